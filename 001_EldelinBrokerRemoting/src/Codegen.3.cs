@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.FSharp.Collections;
+
+namespace Eldelin.Broker.Remoting
+{
+    public static partial class Codegen
+    {
+        /// <summary>
+        /// Returns C# source text that reads one value of type typ from bufexpr at posexpr and
+        /// stores it in assignto; the generated code advances posexpr by ref, so the emitted reads
+        /// must follow the writer's field order exactly.
+        /// </summary>
+        public static string deserialize_val(Reflection.Env env, Type typ, string assignto, string bufexpr, string posexpr)
+        {
+            if (typ == typeof(int))
+                return $"{assignto} = RemotingUtils.ReadInteger({bufexpr}, ref {posexpr});";
+            if (typ == typeof(long))
+                return $"{assignto} = RemotingUtils.ReadLong({bufexpr}, ref {posexpr});";
+            if (typ == typeof(bool))
+                return $"{assignto} = RemotingUtils.ReadBoolean({bufexpr}, ref {posexpr});";
+            if (typ == typeof(Guid))
+                return $"{assignto} = RemotingUtils.ReadGuid({bufexpr}, ref {posexpr});";
+            if (typ == typeof(SooContainer.SooId))
+                return $"{assignto} = RemotingUtils.ReadSooid({bufexpr}, ref {posexpr});";
+            if (typ == typeof(double))
+                return $"{assignto} = RemotingUtils.ReadDouble({bufexpr}, ref {posexpr});";
+            if (typ == typeof(float))
+                return $"{assignto} = RemotingUtils.ReadFloat({bufexpr}, ref {posexpr});";
+            if (typ == typeof(char))
+                return $"{assignto} = RemotingUtils.ReadChar({bufexpr}, ref {posexpr});";
+            if (typ == typeof(string))
+                return $"{assignto} = RemotingUtils.ReadString({bufexpr}, ref {posexpr});";
+            if (typ == typeof(byte[]))
+                return $"{assignto} = RemotingUtils.ReadByteArray({bufexpr}, ref {posexpr});";
+            if (typ == typeof(DateTime))
+                return $"{assignto} = RemotingUtils.ReadDateTime({bufexpr}, ref {posexpr});";
+            // Enums are read as a plain integer and cast, so the wire value is the enum's
+            // underlying number.
+            if (typ.IsEnum)
+                return $"{assignto} = ({CodegenUtils.format_cstype(typ)})RemotingUtils.ReadInteger({bufexpr}, ref {posexpr});";
+            if (typ == typeof(int?))
+                return $"{assignto} = RemotingUtils.ReadOptionalInteger({bufexpr}, ref {posexpr});";
+            if (typ == typeof(long?))
+                return $"{assignto} = RemotingUtils.ReadOptionalLong({bufexpr}, ref {posexpr});";
+            if (typ == typeof(bool?))
+                return $"{assignto} = RemotingUtils.ReadOptionalBoolean({bufexpr}, ref {posexpr});";
+            if (typ == typeof(Guid?))
+                return $"{assignto} = RemotingUtils.ReadOptionalGuid({bufexpr}, ref {posexpr});";
+            if (typ == typeof(SooContainer.SooId?))
+                return $"{assignto} = RemotingUtils.ReadOptionalSooid({bufexpr}, ref {posexpr});";
+            if (typ == typeof(double?))
+                return $"{assignto} = RemotingUtils.ReadOptionalDouble({bufexpr}, ref {posexpr});";
+            if (typ == typeof(float?))
+                return $"{assignto} = RemotingUtils.ReadOptionalFloat({bufexpr}, ref {posexpr});";
+            if (typ == typeof(char?))
+                return $"{assignto} = RemotingUtils.ReadOptionalChar({bufexpr}, ref {posexpr});";
+            if (typ == typeof(DateTime?))
+                return $"{assignto} = RemotingUtils.ReadOptionalDateTime({bufexpr}, ref {posexpr});";
+            if (typeof(global::IMessage).IsAssignableFrom(typ))
+                return $"{assignto} = ({CodegenUtils.format_cstype(typ)})RemotingUtils.ReadMessage({bufexpr}, ref {posexpr});";
+            // Checked before the Nullable<> and collection branches, so a type listed in env.tn is
+            // always read through its custom value reader even when it is also generic.
+            if (env.tn.ContainsKey(typ))
+            {
+                var sb = new StringBuilder();
+                var ctyp = env.tn[typ];
+                // The custom reader is handed the position after the length prefix, so the prefix
+                // is consumed here and its value discarded.
+                sb.bprintfn("RemotingUtils.ReadInteger({0}, ref {1});     // skip length prefix", bufexpr, posexpr);
+                // The field name under CustomValues is built from the mapped type's C# name: for
+                // example "Foo.Bar<int, string>" becomes "Foo_Bar__int__string__", so it must
+                // match how those fields are named.
+                sb.bprintfn("{0} = ((ICustomValue<{1}>)CustomValues.{2}).Read({3}, ref {4});", 
+                    assignto, CodegenUtils.format_cstype(typ), CodegenUtils.format_cstype(ctyp).Replace(".", "_").Replace("<", 
+                        "__").Replace(">", "__").Replace(", ", "__"), bufexpr, posexpr);
+                return sb.ToString();
+            }
+            // Enum nullables must be matched before the general Nullable<> branch; they travel as
+            // an optional integer with no length prefix or flag, unlike other nullables.
+            if (typ.IsGenericType && typ.GetGenericTypeDefinition() == typeof(Nullable<>) && typ.GetGenericArguments()[0].IsEnum)
+            {
+                var sb = new StringBuilder();
+                sb.bprintfn("{");
+                sb.bprintfn("    var ival = ({0})RemotingUtils.ReadOptionalInteger({1}, ref {2});", CodegenUtils.format_cstype(typ), bufexpr, posexpr);
+                sb.bprintfn("    {0} = ival.HasValue ? ({1})ival.Value : ({1})null;", assignto, CodegenUtils.format_cstype(typ));
+                sb.Append("}");
+                return sb.ToString();
+            }
+            // Reached only for Nullable<T> whose T is not listed above (for example a struct); the
+            // wire form is a length prefix, a boolean flag, then the value only when the flag is
+            // true.
+            if (typ.IsGenericType && typ.GetGenericTypeDefinition() == typeof(Nullable<>))
+            {
+                var sb = new StringBuilder();
+                var otyp = typ.GetGenericArguments()[0];
+                sb.bprintfn("{");
+                sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
+                sb.bprintfn("    var hasvalue = RemotingUtils.ReadBoolean({0}, ref {1});", bufexpr, posexpr);
+                sb.bprintfn("    if (hasvalue) {");
+                // Recursion on the inner type writes straight into assignto; an absent value gets
+                // the inner type's default instead of null.
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, otyp, assignto, bufexpr, posexpr)));
+                sb.bprintfn("    } else {");
+                sb.bprintfn("        {0} = {1};", assignto, CodegenUtils.default_val(otyp));
+                sb.bprintfn("    }");
+                sb.Append("}");
+                return sb.ToString();
+            }
+            // A pair is a length prefix followed by the key and then the value; the temporaries
+            // are scoped inside braces so nested pairs do not clash.
+            if (typ.IsKeyValuePair())
+            {
+                var typargs = typ.GetGenericArguments();
+                var kty = typargs[0];
+                var vty = typargs[1];
+                var sb = new StringBuilder();
+                sb.bprintfn("{");
+                sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
+                sb.bprintfn("    {0} key;", CodegenUtils.format_cstype(kty));
+                sb.bprintfn("    {0} value;", CodegenUtils.format_cstype(vty));
+                sb.bprintfn("    {0}", CodegenUtils.indent(1, deserialize_val(env, kty, "key", bufexpr, posexpr)));
+                sb.bprintfn("    {0}", CodegenUtils.indent(1, deserialize_val(env, vty, "value", bufexpr, posexpr)));
+                sb.bprintfn("    {0} = new KeyValuePair<{1},{2}>(key, value);", assignto, CodegenUtils.format_cstype(kty), CodegenUtils.format_cstype(vty));
+                sb.Append("}");
+                return sb.ToString();
+            }
+            // Only the first two generic arguments are read, so the generated code handles
+            // two-item tuples.
+            if (typ.IsTupleType())
+            {
+                var typargs = typ.GetGenericArguments();
+                var kty = typargs[0];
+                var vty = typargs[1];
+                var sb = new StringBuilder();
+                sb.bprintfn("{");
+                sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
+                sb.bprintfn("    {0} item1;", CodegenUtils.format_cstype(kty));
+                sb.bprintfn("    {0} item2;", CodegenUtils.format_cstype(vty));
+                sb.bprintfn("    {0}", CodegenUtils.indent(1, deserialize_val(env, kty, "item1", bufexpr, posexpr)));
+                sb.bprintfn("    {0}", CodegenUtils.indent(1, deserialize_val(env, vty, "item2", bufexpr, posexpr)));
+                sb.bprintfn("    {0} = Tuple.Create(item1, item2);", assignto);
+                sb.Append("}");
+                return sb.ToString();
+            }
+            if (typ.IsDictionaryType())
+            {
+                var typargs = typ.GetGenericArguments();
+                var kty = typargs[0];
+                var vty = typargs[1];
+                var sb = new StringBuilder();
+                sb.bprintfn("{");
+                // Two integers follow in sequence: the skipped length prefix, then the entry count
+                // used for the loop; a count of zero or less yields an empty dictionary.
+                sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
+                sb.bprintfn("    var lendict = RemotingUtils.ReadInteger({0}, ref {1});", bufexpr, posexpr);
+                sb.bprintfn("    {0} = new Dictionary<{1},{2}>();", assignto, CodegenUtils.format_cstype(kty), CodegenUtils.format_cstype(vty));
+                // The loop variable, key and value use fixed names, so a dictionary nested inside
+                // another dictionary's key or value would emit a clashing declaration; lists and
+                // sets use unique_name to avoid this.
+                sb.bprintfn("    for (int idict = 0; idict < lendict; idict++) {");
+                sb.bprintfn("        {0} key;", CodegenUtils.format_cstype(kty));
+                sb.bprintfn("        {0} value;", CodegenUtils.format_cstype(vty));
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, kty, "key", bufexpr, posexpr)));
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, vty, "value", bufexpr, posexpr)));
+                // Add throws on a duplicate key, so a buffer holding repeated keys fails when the
+                // generated code runs.
+                sb.bprintfn("        {0}.Add(key, value);", assignto);
+                sb.bprintfn("    }");
+                sb.Append("}");
+                return sb.ToString();
+            }
+            if (typ.IsListType())
+            {
+                var typargs = typ.GetGenericArguments();
+                var ty = typargs[0];
+                var sb = new StringBuilder();
+                // Fresh names per call let lists nest inside lists without the inner loop
+                // variables hiding the outer ones.
+                var varx = CodegenUtils.unique_name();
+                var varelem = CodegenUtils.unique_name();
+                var varlen = CodegenUtils.unique_name();
+                sb.bprintfn("{");
+                sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
+                sb.bprintfn("    var {0} = RemotingUtils.ReadInteger({1}, ref {2});", varlen, bufexpr, posexpr);
+                sb.bprintfn("    {0} = new List<{1}>();", assignto, CodegenUtils.format_cstype(ty));
+                sb.bprintfn("    for (int {0} = 0; {0} < {1}; {0}++) {{", varx, varlen);
+                sb.bprintfn("        {0} {1};", CodegenUtils.format_cstype(ty), varelem);
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, ty, varelem, bufexpr, posexpr)));
+                sb.bprintfn("        {0}.Add({1});", assignto, varelem);
+                sb.bprintfn("    }");
+                sb.Append("}");
+                return sb.ToString();
+            }
+            // Elements are gathered into a temporary list and then assigned to assignto, which
+            // relies on the target type accepting a List of the element type.
+            if (typ.IsSooSetType())
+            {
+                var typargs = typ.GetGenericArguments();
+                var ty = typargs[0];
+                var sb = new StringBuilder();
+                var varx = CodegenUtils.unique_name();
+                var varelem = CodegenUtils.unique_name();
+                var varlen = CodegenUtils.unique_name();
+                sb.bprintfn("{");
+                sb.bprintfn("    RemotingUtils.ReadInteger({0}, ref {1}); // skip length prefix", bufexpr, posexpr);
+                sb.bprintfn("    var {0} = RemotingUtils.ReadInteger({1}, ref {2});", varlen, bufexpr, posexpr);
+                // tmplist is a fixed name, so two sets nested directly inside each other would
+                // declare it twice in overlapping scopes.
+                sb.bprintfn("    var tmplist = new List<{0}>();", CodegenUtils.format_cstype(ty));
+                sb.bprintfn("    for (int {0} = 0; {0} < {1}; {0}++) {{", varx, varlen);
+                sb.bprintfn("        {0} {1};", CodegenUtils.format_cstype(ty), varelem);
+                sb.bprintfn("        {0}", CodegenUtils.indent(2, deserialize_val(env, ty, varelem, bufexpr, posexpr)));
+                sb.bprintfn("        tmplist.Add({0});", varelem);
+                sb.bprintfn("    }");
+                sb.bprintfn("    {0} = tmplist;", assignto);
+                sb.Append("}");
+                return sb.ToString();
+            }
+            // Otherwise treat it as an object
+            return $"{assignto} = ({CodegenUtils.format_cstype(typ)})_cx.GetObject({bufexpr}, ref {posexpr});";
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Base;
+
+namespace Eldelin.Client.Models
+{
+    /// <summary>
+    /// Integer focus unit with no members of its own beyond IntFocusUnit.
+    /// </summary>
+    public class DeezerTracksFocusUnit : IntFocusUnit
+    {
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using Base;
+using Zalsabex.Broker.Api;
+
+namespace Eldelin.Client.Models
+{
+	public class LabelFocus : ICloneable
+	{
+		public string TextFilter { get; set; }
+
+		public object method_clone()
+		{
+			return Clone();
+		}
+
+		/// <summary>
+		/// Only TextFilter is copied, since it is the only state this focus holds.
+		/// </summary>
+		public object Clone()
+		{
+			return new LabelFocus{
+				TextFilter = TextFilter,
+			};
+		}
+
+		public void save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+		{
+			JDictionary result = new JDictionary();
+
+			result["type"] = "label";
+
+			// A null filter is left out, so a restored bookmark keeps TextFilter null.
+			if (TextFilter != null)
+				result["TextFilter"] = TextFilter;
+
+			cb(BrooJSON.Convert(result));
+		}
+
+		public static void restore_from_bookmark(Zendazo.Runtime.BrooMap dd, Action<LabelFocus> cb)
+		{
+			JDictionary gen = BrooJSON.Convert(dd);
+
+			LabelFocus res = new LabelFocus();
+
+			if (gen.ContainsKey("TextFilter"))
+				res.TextFilter = Convert.ToString(gen["TextFilter"]);
+
+			cb(res);
+		}
+	} // LabelFocus
+
+
+	public class LabelBrowser : Browser<LabelLite, LabelFocus>
+	{
+		public LabelBrowser(RootBase root) : base(root)
+		{
+			HookBrokerReady();
+		}
+
+		protected override Browser<LabelLite, LabelFocus>.QueryMethodDelegate QueryMethod
+		{
+			get
+			{
+				return cb => {
+					// Without a ready broker the callback gets NotLoggedIn and no query is sent.
+					if (!_root.BrokerReady) {
+						cb(Status.NotLoggedIn);
+						return;
+					}
+					var fr = Focus;
+					var profileId = _root.Broker.Accounts.Account.GetCurrentProfile().ProfileId;
+					_root.Broker.Library.LabelQuery(profileId, new LabelQueryCriteria{TextFilter = fr.TextFilter}, cb);
+				};
+			}
+		}
+
+		protected override LabelFocus CreateDefaultFocusRequest()
+		{
+			return new LabelFocus();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace Eldelin.Client.Models
+{
+
+    /// <summary>
+    /// default(NotificationType) is OnGoing, the first member.
+    /// </summary>
+    public enum NotificationType
+    {
+        OnGoing,
+        Progress,
+        Info,
+        Error
+    }
+
+}

@@ -1,0 +1,60 @@
+using Base;
+using Eldelin.Broker.Api;
+
+namespace Eldelin.Client.Models
+{
+    /// <summary>
+    /// Browses a work's performances from one source for the current account profile.
+    /// </summary>
+    public class WorkPerformanceBrowser : Browser<Performance, WorkPerformanceFocus>
+    {
+        public Work Work { get { return _work; } }
+
+        Work _work;
+        MediaSource _source;
+
+        public WorkPerformanceBrowser(RootBase root, Work work, MediaSource source)
+            : base(root)
+        {
+            _work = work;
+            _source = source;
+        }
+
+        public WorkPerformanceQueryCriteria ToQueryCriteria()
+        {
+            return Focus.ToQueryCriteria();
+        }
+
+        protected override QueryMethodDelegate QueryMethod
+        {
+            get
+            {
+                return cb =>
+                {
+                    // Without a ready broker the query ends at once with NotLoggedIn and no
+                    // request is sent.
+                    if (!_root.BrokerReady)
+                    {
+                        cb(Status.NotLoggedIn);
+                    }
+                    else
+                    {
+                        // The profile is read at query time, so a profile switch takes effect on
+                        // the next refresh.
+                        _work.GetPerformances(
+                            _root.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
+                            _source,
+                            Eldelin.Broker.Api.GetPerformancesMode.Default,
+                            ToQueryCriteria(),
+                            cb);
+                    }
+                };
+            }
+        }
+
+        protected override WorkPerformanceFocus CreateDefaultFocusRequest()
+        {
+            return new WorkPerformanceFocus();
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using Zendazo;
+using QuameRio;
+using Zendazo.Runtime;
+using Zalsabex;
+using Zalsabex.Client;
+using Base;
+
+namespace Zalsabex.Client
+{
+	/// <summary>
+	/// Converts between script maps and lists and JSON dictionaries and lists, recursing into
+	/// nested ones; other values are passed through unchanged.
+	/// </summary>
+	public class BrooJSON
+	{
+        public static JDictionary Convert(BrooMap m)
+        {
+            JDictionary news = new JDictionary();
+
+            foreach (BrooKeyValuePair kv in m)
+            {
+                object xval = kv.property_val.GetDynamicValue();
+
+                if (xval is BrooMap) xval = Convert((BrooMap)xval); else if (xval is BrooList) xval = Convert((BrooList)xval);
+
+                // Keys are turned into strings, so keys that stringify alike overwrite each other
+                // and the last one wins.
+                news[Zendazo.Runtime.Helpers.ToString(kv.property_key)] = xval;
+            }
+
+            return news;
+        }
+
+        public static JList Convert(BrooList l)
+        {
+            JList jl = new JList();
+            
+            foreach (var xo in l)
+            {
+                object xv = ((Zendazo.Runtime.Value) xo).GetDynamicValue();
+
+                if (xv is BrooMap)  xv = Convert((BrooMap)xv); else if(xv is BrooList) xv = Convert((BrooList)xv);
+                jl.Add(xv);
+            }
+
+            return jl;
+        }
+
+
+
+        public static BrooMap Convert(JDictionary d)
+        {
+            List<string> keys = new List<string>();
+            List<Zendazo.Runtime.Value> vals = new List<Value>();
+
+            foreach (KeyValuePair<object, object> kv in d)
+            {
+                // Keys must be strings; any other key type makes this cast throw.
+                keys.Add((string)kv.Key);
+                if (kv.Value is JDictionary)
+                {
+                    vals.Add(Value.Make(Convert((JDictionary)kv.Value)));
+                }
+                else if (kv.Value is JList)
+                {
+                    vals.Add(Value.Make(Convert((JList)kv.Value)));
+                }
+                else
+                    vals.Add(Value.MakeDynamic(kv.Value));
+            }
+
+            // Keys and values are gathered in matching order so index i of each stays paired.
+            return new BrooMap(keys.ToArray(), vals.ToArray());
+        }
+
+        public static BrooList Convert(JList l)
+        {
+            List<Zendazo.Runtime.Value> vals = new List<Value>();
+
+            foreach (var o in l)
+            {
+                if (o is JDictionary)
+                {
+                    vals.Add(Value.Make(Convert((JDictionary)o)));
+                }
+                else if (o is JList)
+                {
+                    vals.Add(Value.Make(Convert((JList)o)));
+                }
+                else
+                    vals.Add(Value.MakeDynamic(o));
+            }
+
+            return new BrooList(vals.ToArray());
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalsabex.Client.Models
+{
+    /// <summary>
+    /// Free-text country condition; behaviour inherited from StringFocusUnit unchanged.
+    /// </summary>
+    public class CountryFocusUnit : StringFocusUnit
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace Zalsabex.Client.Models
+{
+    using QuameRio;
+    using Zalsabex.IO;
+}

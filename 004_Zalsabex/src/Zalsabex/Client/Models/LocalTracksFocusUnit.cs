@@ -1,0 +1,12 @@
+using Zalsabex.Broker.Api;
+
+namespace Zalsabex.Client.Models
+{
+    /// <summary>
+    /// Integer flag for local tracks; behaviour from IntFocusUnit unchanged.
+    /// </summary>
+    public class LocalTracksFocusUnit : IntFocusUnit
+    {
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace Zalsabex.Client.Models
+{
+    public class MediaCountFocusUnit : IntRangeFocusUnit
+    {
+        public MediaCountFocusUnit()
+        {
+            // The media-count range cannot switch to an exclusion.
+            CanToggle = false;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zalsabex.Client.Models
+{
+    public class WorkFormFilterFocusUnit : StringFocusUnit
+    {
+        public WorkFormFilterFocusUnit()
+        {
+            // The work form text filter cannot be flipped.
+            CanToggle = false;
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using Zendazo.Runtime;
+using BADM=Zendazo.Runtime.BindingAdapterDefinitionMacros;
+using Base.Platforms;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Api.Impl;
+using Zalsabex.Changes;
+using Zalsabex.Client;
+using Zalsabex.Client.API.Plugin;
+using Zalsabex.Client.Desktop;
+using Zalsabex.Client.Offline;
+using Zalsabex.Client.Views;
+using Zalsabex.DisplayRendering;
+using Zalsabex.Environment.Engine;
+using Zalsabex.Notifications;
+using Zalsabex.Panel;
+using Zalsabex.Platform.Net;
+using Zalsabex.Platform.Net.Internal;
+using Zalsabex.Platform.Zalsabex.Core;
+using Zalsabex.Plugin.Bridge;
+using Zalsabex.Plugin.Broker;
+using Zalsabex.Primitives;
+using Zalsabex.Primitives.EventArguments;
+using Zalsabex.Privilege;
+using Zalsabex.Protocol;
+using Zalsabex.SideBar;
+using Zalsabex.Sipi.Private;
+
+/// <summary>
+/// Adapter for Product. All members are read-only.
+/// </summary>
+public static class TypeAdapter_Zalsabex_Broker_Api_Product
+{
+  // property 'public Zalsabex.Primitives.IImage LineArtImage'
+  public static Value property_get_line_art_image(
+    Binding bnd,
+    object obj)
+  {
+    // The image comes from a static helper taking the Product, not from a property on Product
+    // itself.
+    return bnd.MakeDynamic(
+      Zalsabex.Client.Models.brooexposure_BROKERProduct.property_get_line_art_image((Product)obj));
+  }
+
+  // property 'public Zalsabex.Broker.Api.Vendor Vendor'
+  public static Value property_get_vendor(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((Product)obj).Vendor);
+  }
+
+  // property 'public System.String ModelName'
+  public static Value property_get_model_name(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((Product)obj).ModelName);
+  }
+
+  // property 'public System.String ManualUrl'
+  public static Value property_get_manual_url(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((Product)obj).ManualUrl);
+  }
+
+  // property 'public System.Boolean IsZalsabexTested'
+  public static Value property_get_is_zalsabex_tested(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((Product)obj).IsZalsabexTested);
+  }
+
+  // property 'public System.Boolean IsZalsabexReady'
+  public static Value property_get_is_zalsabex_ready(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((Product)obj).IsZalsabexReady);
+  }
+
+  // property 'public System.String FriendlyName'
+  public static Value property_get_friendly_name(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((Product)obj).FriendlyName);
+  }
+}

@@ -1,0 +1,74 @@
+using System;
+using Zendazo.Runtime;
+using BADM=Zendazo.Runtime.BindingAdapterDefinitionMacros;
+using Base.Platforms;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Api.Impl;
+using Zalsabex.Changes;
+using Zalsabex.Client;
+using Zalsabex.Client.API.Plugin;
+using Zalsabex.Client.Desktop;
+using Zalsabex.Client.Offline;
+using Zalsabex.Client.Views;
+using Zalsabex.DisplayRendering;
+using Zalsabex.Environment.Engine;
+using Zalsabex.Notifications;
+using Zalsabex.Panel;
+using Zalsabex.Platform.Net;
+using Zalsabex.Platform.Net.Internal;
+using Zalsabex.Platform.Zalsabex.Core;
+using Zalsabex.Plugin.Bridge;
+using Zalsabex.Plugin.Broker;
+using Zalsabex.Primitives;
+using Zalsabex.Primitives.EventArguments;
+using Zalsabex.Privilege;
+using Zalsabex.Protocol;
+using Zalsabex.SideBar;
+using Zalsabex.Sipi.Private;
+
+/// <summary>
+/// Adapter for VendorCriteria. It is a smaller counterpart to ProductCriteria, with no vendor
+/// lists.
+/// </summary>
+public static class TypeAdapter_Zalsabex_Broker_Api_VendorCriteria
+{
+  // property 'public System.String TextFilter'
+  public static Value property_get_text_filter(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((VendorCriteria)obj).TextFilter);
+  }
+
+  // property 'public Zalsabex.Broker.Api.AudioDevice AutodetectDevice'
+  public static Value property_get_autodetect_device(
+    Binding bnd,
+    object obj)
+  {
+    return bnd.MakeDynamic(((VendorCriteria)obj).AutodetectDevice);
+  }
+
+  // property 'public System.String TextFilter'
+  public static void property_set_text_filter(
+    Binding bnd,
+    object obj,
+    Value value)
+  {
+    ((VendorCriteria)obj).TextFilter
+      = (string)bnd.CoerceValue(
+          value,
+          typeof(string));
+  }
+
+  // property 'public Zalsabex.Broker.Api.AudioDevice AutodetectDevice'
+  public static void property_set_autodetect_device(
+    Binding bnd,
+    object obj,
+    Value value)
+  {
+    ((VendorCriteria)obj).AutodetectDevice
+      = (AudioDevice)bnd.CoerceValue(
+          value,
+          typeof(AudioDevice));
+  }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.CompilerServices;
+using Zendazo.Runtime;
+using Primitives;
+using QuameRio;
+
+/// <summary>
+/// Only the list data is bound for scripts.
+/// </summary>
+public static class TypeAdapter_QuameRio_VListWidget
+{
+    public static Value property_get_data(Binding _proxy, object _this)
+    {
+        return _proxy.MakeDynamic(((QuameRio.VListWidget)(_this)).property_data);
+    }
+}

@@ -1,0 +1,13 @@
+using Zendazo.Runtime;
+using static Zendazo.Runtime.ValueExtensions;
+
+/// <summary>
+/// Exposes only why a file was skipped. Scripts cannot set it.
+/// </summary>
+public static class TypeAdapter_Zalsabex_Broker_Api_SkippedFileFolderItem
+{
+    public static Value property_get_reason(Binding binding, object arg0)
+    {
+            return binding.MakeDynamic((object) ( ( (Zalsabex.Broker.Api.SkippedFileFolderItem)arg0 ).Reason ));
+    }
+}

@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+using Zendazo.Runtime;
+using QuameRio;
+using Zalsabex.Broker.Api;
+using Zalsabex.Client.Models;
+
+/// <summary>
+/// Read-only adapter for one FilterableItem of GenreLite. It exposes the state and the item as
+/// dynamic values.
+/// </summary>
+public static class TypeAdapter_Zalsabex_Client_Models_FilterableItem_bt_1l_Zalsabex_Broker_Api_GenreLite_l
+{
+	
+	public static global::Zendazo.Runtime.Value property_get_state(Binding binding, object arg1)
+	{
+		return binding.MakeDynamic(((global::Zalsabex.Client.Models.FilterableItem<global::Zalsabex.Broker.Api.GenreLite>)arg1).property_state);
+	}
+	
+	public static global::Zendazo.Runtime.Value property_get_item(Binding binding, object arg1)
+	{
+		return binding.MakeDynamic(((global::Zalsabex.Client.Models.FilterableItem<global::Zalsabex.Broker.Api.GenreLite>)arg1).property_item);
+	}
+}

@@ -1,0 +1,58 @@
+/// <summary>
+/// Adapter for editing many works at once, with the same shape as the revertible work edit.
+/// </summary>
+public static class TypeAdapter_Zalsabex_Client_Models_ManyWorkEdit
+{
+    public static global::System.Reflection.MethodBase[] method_discard()
+    {
+        global::System.Reflection.MethodBase[] methods = new global::System.Reflection.MethodBase[1];
+        // Resolves the model's method_discard, including a non-public one, with no parameters.
+        methods[0] = (global::System.Reflection.MethodBase)typeof(global::Zalsabex.Client.Models.ManyWorkEdit).GetMethod("method_discard", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance, null, new global::System.Type[] { }, null);
+        return methods;
+    }
+    public static global::System.Reflection.MethodBase[] method_save()
+    {
+        global::System.Reflection.MethodBase[] methods = new global::System.Reflection.MethodBase[1];
+        // Save takes the WorkBase list, which is the same signature as RevertWorkEdit.
+        methods[0] = (global::System.Reflection.MethodBase)typeof(global::Zalsabex.Client.Models.ManyWorkEdit).GetMethod("method_save", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance, null, new global::System.Type[] { typeof(global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.WorkBase>) }, null);
+        return methods;
+    }
+    public static global::Zendazo.Runtime.Value property_get(
+        global::Zendazo.Runtime.Binding binding,
+        object self,
+        global::System.String name
+    )
+    {
+        // Property reads return strings and leave unknown names to the model's property_get.
+        return binding.MakeDynamic((global::System.String)((global::Zalsabex.Client.Models.ManyWorkEdit)self).property_get(name));
+    }
+    public static void property_set(
+        global::Zendazo.Runtime.Binding binding,
+        object self,
+        global::System.String name,
+        global::Zendazo.Runtime.Value arg0
+    )
+    {
+        ((global::Zalsabex.Client.Models.ManyWorkEdit)self).property_set(name, (global::System.String)binding.CoerceValue(arg0, typeof(global::System.String)));
+    }
+    public static global::Zendazo.Runtime.Value subscript_get(
+        global::Zendazo.Runtime.Binding binding,
+        object self,
+        global::Zendazo.Runtime.Value arg0
+    )
+    {
+        return binding.MakeDynamic((global::System.String)((global::Zalsabex.Client.Models.ManyWorkEdit)self).subscript_get((global::System.String)binding.CoerceValue(arg0, typeof(global::System.String))));
+    }
+    /// <summary>
+    /// Key and value are both coerced to string before the model's subscript_set.
+    /// </summary>
+    public static void subscript_set(
+        global::Zendazo.Runtime.Binding binding,
+        object self,
+        global::Zendazo.Runtime.Value arg0,
+        global::Zendazo.Runtime.Value arg1
+    )
+    {
+        ((global::Zalsabex.Client.Models.ManyWorkEdit)self).subscript_set((global::System.String)binding.CoerceValue(arg0, typeof(global::System.String)), (global::System.String)binding.CoerceValue(arg1, typeof(global::System.String)));
+    }
+}

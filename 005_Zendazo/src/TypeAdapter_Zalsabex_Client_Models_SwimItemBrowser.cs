@@ -1,0 +1,27 @@
+using System;
+using System.Reflection;
+using Zendazo.Runtime;
+using Base = Zendazo.Runtime.Base;
+using Zalsabex.Bits;
+using Zalsabex.Broker.Api;
+using Zalsabex.Essentials;
+using Zalsabex.Essentials.Authoring;
+using Zalsabex.Essentials.ResultItems;
+using Zalsabex.Essentials.Workflows;
+
+	/// <summary>
+	/// Exposes the browser's bindable methods to the binding runtime.
+	/// </summary>
+	public static class TypeAdapter_Zalsabex_Client_Models_SwimItemBrowser
+	{		
+		/// <summary>
+		/// Finds the parameterless instance method by name; the slot is null if it is renamed or
+		/// given parameters.
+		/// </summary>
+		public static MethodBase[] method_remove_selected_items ()
+		{
+			MethodBase[] m = new MethodBase[1];
+			m [0] = (MethodBase) (typeof (global::Zalsabex.Client.Models.SwimItemBrowser).GetMethod ("method_remove_selected_items", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new System.Type[] {}, null));
+			return m;
+		}			
+	}

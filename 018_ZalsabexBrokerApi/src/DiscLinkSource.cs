@@ -1,0 +1,12 @@
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// Integer values are part of the wire contract.
+    /// </summary>
+    public enum DiscLinkSource : int
+    {
+        IndexContainment = 0,
+        LocalMerge = 1,
+        UserIdentified = 2,
+    }
+}

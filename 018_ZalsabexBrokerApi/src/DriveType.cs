@@ -1,0 +1,12 @@
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// Integer values are part of the wire contract.
+    /// </summary>
+    public enum DriveType : int
+    {
+        Attached = 0,
+        Share = 1,
+        Dropbox = 2,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Zalsabex.Broker.Api
+{
+    using Remoting;
+    /// <summary>
+    /// Read-only description of one step in a signal path.
+    /// </summary>
+    [ByRef]
+    public interface DsdEncapsulateSignalPathElement
+    {
+        DsdEncapsulateMethod Method { get; }
+    }
+}

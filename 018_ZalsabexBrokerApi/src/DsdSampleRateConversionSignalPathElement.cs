@@ -1,0 +1,13 @@
+namespace Zalsabex.Broker.Api
+{
+    using Remoting;
+    /// <summary>
+    /// Read-only description of one step in a signal path.
+    /// </summary>
+    [ByRef]
+    public interface DsdSampleRateConversionSignalPathElement
+    {
+        int FromSampleRate { get; }
+        int ToSampleRate { get; }
+    }
+}

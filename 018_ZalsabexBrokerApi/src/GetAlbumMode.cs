@@ -1,0 +1,11 @@
+using Zalsabex.Broker.Remoting;
+
+namespace Zalsabex.Broker.Api {
+    /// <summary>
+    /// Zero, Full, is the default when no mode is given.
+    /// </summary>
+    public enum GetAlbumMode {
+        Full                = 0,
+        Basic               = 1,
+    }
+}

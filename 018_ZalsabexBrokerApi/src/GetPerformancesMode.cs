@@ -1,0 +1,10 @@
+using Zalsabex.Broker.Remoting;
+
+namespace Zalsabex.Broker.Api {
+    /// <summary>
+    /// The single mode, at zero, so it is the default.
+    /// </summary>
+    public enum GetPerformancesMode {
+        Performances                = 0,
+    }
+}

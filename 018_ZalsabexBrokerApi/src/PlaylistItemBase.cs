@@ -1,0 +1,11 @@
+using Zalsabex.Broker.Remoting;
+
+namespace Zalsabex.Broker.Api
+{
+	public interface PlaylistItemBase
+	{   
+		long          PlaylistItemId { get; }
+		TrackBase     Track          { get; }
+		Playlist      Playlist       { get; }		
+	}
+}

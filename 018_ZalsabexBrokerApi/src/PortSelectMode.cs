@@ -1,0 +1,4 @@
+namespace Zalsabex.Broker.Api
+{
+    public enum PortSelectMode { Automatic, Manual }
+}

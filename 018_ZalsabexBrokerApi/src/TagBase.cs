@@ -1,0 +1,21 @@
+using Zalsabex.Broker.Remoting;
+using DalriVik;
+
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// Identity shared by every tag view.
+    /// </summary>
+    [ByRef]
+    public interface TagBase
+    {
+        /// <summary>
+        /// Tag id, of type sooid.
+        /// </summary>
+        sooid TagId { get; }
+        /// <summary>
+        /// Broker this tag belongs to.
+        /// </summary>
+        Broker Broker { get; }
+    }
+}

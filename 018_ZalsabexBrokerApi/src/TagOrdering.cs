@@ -1,0 +1,24 @@
+using Zalsabex.Broker.Remoting;
+using DalriVik;
+
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// Sort order for tags.
+    /// </summary>
+    public enum TagOrdering
+    {
+        /// <summary>
+        /// Sorts by name.
+        /// </summary>
+        Name,
+        /// <summary>
+        /// Sorts by creation time.
+        /// </summary>
+        CreatedTime,
+        /// <summary>
+        /// Sorts by last change time.
+        /// </summary>
+        ModifiedTime,
+    }
+}

@@ -1,0 +1,22 @@
+using Zalsabex.Broker.Remoting;
+using DalriVik;
+
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// Top-level genre list.
+    /// </summary>
+    [ByRef]
+    public interface ToplevelGenres
+    {
+        /// <summary>
+        /// The top-level genres.
+        /// </summary>
+        DataList<BrowserGenre> Genres { get; }
+
+        /// <summary>
+        /// Releases this list. Do not use it after this call.
+        /// </summary>
+        void Destroy();
+    }
+}

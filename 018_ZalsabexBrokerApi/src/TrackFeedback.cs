@@ -1,0 +1,24 @@
+using Zalsabex.Broker.Remoting;
+using DalriVik;
+
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// A user's mark on a track.
+    /// </summary>
+    public enum TrackFeedback
+    {
+        /// <summary>
+        /// No mark.
+        /// </summary>
+        Unmarked,
+        /// <summary>
+        /// Thumbs up.
+        /// </summary>
+        ThumbsUp,
+        /// <summary>
+        /// Thumbs down.
+        /// </summary>
+        ThumbsDown
+    }
+}

@@ -1,0 +1,17 @@
+using Zalsabex.Broker.Remoting;
+using DalriVik;
+
+namespace Zalsabex.Broker.Api
+{
+    /// <summary>
+    /// Other versions of the same track.
+    /// </summary>
+    [ByRef]
+    public interface TrackLiteVersions
+    {
+        /// <summary>
+        /// The track versions.
+        /// </summary>
+        DataList<TrackLite> Tracks { get; }
+    }
+}

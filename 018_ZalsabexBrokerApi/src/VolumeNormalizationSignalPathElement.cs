@@ -1,0 +1,7 @@
+namespace Zalsabex.Broker.Api {
+[Remoting.ByRef]
+public interface VolumeNormalizationSignalPathElement {
+    double GainDb { get; }
+}
+
+}

@@ -1,0 +1,8 @@
+namespace Zalsabex.Broker.Api {
+[Remoting.ByRef]
+public interface WisaSignalPathElement {
+    string SubType { get; }
+    string WisaDeviceName { get; }
+}
+
+}

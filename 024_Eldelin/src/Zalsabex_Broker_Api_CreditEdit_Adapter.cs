@@ -1,0 +1,75 @@
+using System.IO;
+using System.Linq;
+using Base;
+
+using Zalsabex;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Core;
+using Zalsabex.Broker.Concurrency;
+
+
+public class Zalsabex_Broker_Api_CreditEdit_Adapter:ITypeAdapter
+{
+  private readonly IRemotingContext _cx;
+
+  public Zalsabex_Broker_Api_CreditEdit_Adapter(IRemotingContext cx)
+  {
+    _cx = cx;
+  }
+
+  public object Create(long oid)
+  {
+    return new CreditEdit();
+  }
+
+  public void Populate(PropertyMapping[] props, object obj, bool initial, byte [] r, ref int pos)
+  {
+    CreditEdit h=(CreditEdit)obj;
+    
+    int id;
+    while((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+    {
+      PropertyMapping p=props[id];
+      
+      switch (p.LocalId)
+      {
+        case 1 : h.Performer = RemotingUtils.ReadLong(r, ref pos); break;
+        case 2 : h.Role = RemotingUtils.ReadString(r, ref pos); break;
+        default : p.Skip(r, ref pos); break;
+      }
+    }
+  }
+  
+  public void Serialize(object obj, System.IO.Stream stream)
+  {
+    CreditEdit h=(CreditEdit)obj;
+    
+    if (h.Performer != 0)
+    {
+      RemotingUtils.WriteFlexInt(1, stream);
+      RemotingUtils.WriteLong(h.Performer, stream);
+    }
+
+    if (h.Role != null)
+    {
+      RemotingUtils.WriteFlexInt(2, stream);
+      RemotingUtils.WriteString(h.Role, stream);
+    }
+
+    RemotingUtils.WriteFlexInt(0, stream);
+  }
+
+  public void Bind(object obj)
+  {
+  }
+  
+  public void Unbind(object obj)
+  {
+  }
+
+  public void Call(object obj, int methodid, byte [] args, ref int pos, ResultCallback<byte []> cb_result)
+  {
+    cb_result(Status.NotSupported);
+  }
+}

@@ -1,0 +1,3 @@
+namespace Eldelin.Broker.Api
+{
+}

@@ -1,0 +1,222 @@
+using System;
+using Eldelin.Broker.Remoting;
+using System.Collections.Generic;
+
+/// <summary>
+/// Read-only client copy of a server-held Endpoint list. Contents change only when Populate swaps
+/// in a whole new list, and every public change method throws NotSupportedException.
+/// </summary>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Proxy
+:
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Proxy, Eldelin.Broker.RemotingThread>,
+    Eldelin.Broker.Remoting.IReferenceTypeProxy,
+    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>,
+    System.Collections.Generic.IList<Eldelin.Broker.Api.Endpoint>,
+    System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>,
+    System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Endpoint>,
+    System.Collections.IEnumerable,
+    System.IDataSource
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly long _oid;
+    /// <summary>
+    /// Once assigned, a list is never changed in place; Populate replaces it with a new one.
+    /// Readers holding the old reference keep a stable snapshot.
+    /// </summary>
+    private List<Eldelin.Broker.Api.Endpoint> _backing = new List<Eldelin.Broker.Api.Endpoint>();
+
+    
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    {
+        _cx = cx;
+        _oid = oid;
+    }
+
+        protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Proxy Copy()
+        {
+            var proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Proxy)MemberwiseClone();
+            _backing = new List<Eldelin.Broker.Api.Endpoint>(_backing);
+            return proxy;
+        }
+
+        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+            get { return _cx; }
+        }
+        
+        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+            get { return _oid; }
+        }
+
+        /// <summary>
+        /// Reads an element count and then that many objects from r, starting at pos. pos is left
+        /// just past the last object read.
+        /// </summary>
+        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        {
+            var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+
+            // The new list is filled completely before it is swapped in, so readers never see a
+            // partial list. If GetObject throws, the current contents stay in place.
+            var backing = new List<Eldelin.Broker.Api.Endpoint>(count);
+            for(var i=0; i<count; i++)
+            {
+                var tmp = (Eldelin.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
+                backing.Add(tmp);
+            }
+            
+            // On the first fill no barrier is taken and no Changed event is raised.
+            if(initial)
+            {
+                _backing = backing;
+            }
+            else
+            {
+                // The barrier comes before the swap, so the new reference is published under
+                // SharedObject's write rules.
+                WriteBarrier(false);
+                _backing = backing;
+                // Raised after the swap, so handlers that read the list see the new contents.
+                FireEvent<System.DataSourceChangedDelegate>(ChangedEvent, h => h(this));
+            }
+        }
+        
+        /// <summary>
+        /// This list defines no server events, so every event id is rejected.
+        /// </summary>
+        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        {
+            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        }
+    
+        // Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>
+        private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
+        event System.DataSourceChangedDelegate System.IDataSource.Changed {
+            add      { AddHandler<System.DataSourceChangedDelegate>(ChangedEvent, value); }
+            remove { RemoveHandler<System.DataSourceChangedDelegate>(ChangedEvent, value); }
+        }
+
+            public bool IsLoading {
+                
+                get {
+                    return false;
+                }
+                
+            }
+        
+            
+            // System.Collections.Generic.IList<Eldelin.Broker.Api.Endpoint>
+            public void Insert(int index, Eldelin.Broker.Api.Endpoint item) 
+            {
+                throw new System.NotSupportedException();
+            }
+
+            // System.Collections.Generic.IList<Eldelin.Broker.Api.Endpoint>
+            public void RemoveAt(int index) 
+            {
+                throw new System.NotSupportedException();
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public void Add(Eldelin.Broker.Api.Endpoint item) 
+            {
+                throw new System.NotSupportedException();
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public void Clear() 
+            {
+                throw new System.NotSupportedException();
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public bool Remove(Eldelin.Broker.Api.Endpoint item) 
+            {
+                throw new System.NotSupportedException();
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public void CopyTo(Eldelin.Broker.Api.Endpoint[] array, int arrayIndex) 
+            {
+                // Copies from one snapshot, so a concurrent Populate cannot mix old and new
+                // elements.
+                Read(self => self._backing).CopyTo(array, arrayIndex);
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public int Count {
+                get {
+                    return Read(self => self._backing.Count);
+                }
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public bool IsReadOnly {
+                get {
+                    return true;
+                }
+            }
+
+            // System.Collections.Generic.IList<Eldelin.Broker.Api.Endpoint>
+            public int IndexOf(Eldelin.Broker.Api.Endpoint item) 
+            {
+                return Read(self => self._backing.IndexOf(item));
+            }
+
+            // System.Collections.Generic.IList<Eldelin.Broker.Api.Endpoint>
+            public Eldelin.Broker.Api.Endpoint this[int index] {
+                get {
+                    return Read(self => self._backing[index]);
+                }
+                set {
+                    throw new System.NotSupportedException();
+                }
+            }
+
+            // System.Collections.Generic.ICollection<Eldelin.Broker.Api.Endpoint>
+            public bool Contains(Eldelin.Broker.Api.Endpoint item) 
+            {
+                return Read(self => self._backing.Contains(item));
+            }
+
+            // System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Endpoint>
+            public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.Endpoint> GetEnumerator() 
+            {
+                // Enumerates the snapshot taken here. A later Populate does not change it, so
+                // enumeration does not fail partway through.
+                return Read(self => self._backing).GetEnumerator();
+            }
+
+            // System.Collections.IEnumerable
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() 
+            {
+                return Read(self => self._backing).GetEnumerator();
+            }
+
+            // System.IDataSource
+            object System.IDataSource.this[int index] {
+                get {
+                    // Unlike subscript_get, an out-of-range index throws here.
+                    return Read(self => self._backing)[index];
+                }
+            }
+
+            // System.IDataSource
+            public int property_count {
+                get {
+                    return Count;
+                }
+            }
+
+            // System.IDataSource
+            public object subscript_get(int idx)
+            {
+                return Read(self => {
+	                  // The range check and the element read happen inside the same Read, so both
+	                  // use one snapshot. Any index outside 0..Count-1 yields null instead of
+	                  // throwing; with Count 3, idx 3 returns null.
+	                  if (idx < 0 || idx >= self._backing.Count) return null;
+	                  return self._backing[idx];
+                });
+            }
+         
+}

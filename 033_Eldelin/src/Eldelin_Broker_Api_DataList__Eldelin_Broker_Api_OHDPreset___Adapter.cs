@@ -1,0 +1,38 @@
+using Base;
+using Eldelin.Broker.Remoting;
+using System;
+using System.IO;
+
+/// <summary>
+/// Adapter for DataList of OHDPreset. Population goes through its proxy, and serialization writes a
+/// count and then each preset.
+/// </summary>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly IRemotingContext _cx;
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy(_cx, oid); }
+    public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy)obj;
+        h.Populate(props, initial, r, ref pos);
+    }
+    public void Serialize(Object obj, Stream stream)
+    {
+        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDPreset> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDPreset>)obj;
+        // The number of PutObject writes below must equal this count, or the reader will lose its
+        // place in the stream.
+        RemotingUtils.WriteInteger(h.Count, stream);
+        foreach (Eldelin.Broker.Api.OHDPreset sobj in h)
+            _cx.PutObject(sobj, stream, false);
+    }
+    public void Bind(Object obj) { }
+    public void Unbind(Object obj) { }
+    /// <summary>
+    /// This list has no callable methods, so Call always throws MissingMethodException.
+    /// </summary>
+    public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+    }
+}

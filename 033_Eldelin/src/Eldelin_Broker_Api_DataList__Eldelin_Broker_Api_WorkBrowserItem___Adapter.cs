@@ -1,0 +1,50 @@
+/// <summary>
+/// Adapter for lists of WorkBrowserItem entries. It writes a count, then each item through the
+/// remoting context.
+/// </summary>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Proxy(_cx, oid);
+    }
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        // The cast throws InvalidCastException if the object did not come from this adapter's
+        // Create.
+        Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Proxy)obj;
+        // pos is advanced by the proxy past what it reads.
+        h.Populate(props, initial, r, ref pos);
+    }
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem>)obj;
+        // The count goes first, and an empty list is written as zero alone.
+        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Eldelin.Broker.Api.WorkBrowserItem p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.WorkBrowserItem>)h)
+        {
+            // Items are handed to the context, which decides how each one is encoded.
+            _cx.PutObject((object)p, stream, false);
+        }
+    }
+
+    public void Bind(object obj)
+    {
+
+    }
+    public void Unbind(object obj)
+    {
+
+    }
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+    }
+}

@@ -1,0 +1,54 @@
+using Base;
+using DalriVik.Loggers;
+using DalriVik.Messaging;
+using Zalsabex.Broker.Core.Mini;
+using Metrics;
+using Zalsabex.Broker.Concurrency;
+using System.IO;
+using Eldelin.Broker;
+using Eldelin.Broker.Core;
+using Eldelin.Broker.Remoting;
+using Eldelin.Broker.Messages;
+using Eldelin.Broker.Api;
+/// <summary>
+/// Adapter for ImageShareParameters. The type exchanges no fields, so only the terminator is
+/// written and every incoming field is skipped.
+/// </summary>
+public class Eldelin_Broker_Api_ImageShareParameters_Adapter : ITypeAdapter
+{
+	readonly IRemotingContext _cx;
+
+	public Eldelin_Broker_Api_ImageShareParameters_Adapter(IRemotingContext cx) { _cx = cx; }
+	public object Create(long oid) { return new Eldelin.Broker.Api.ImageShareParameters(); }
+	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	{
+		Eldelin.Broker.Api.ImageShareParameters h = (Eldelin.Broker.Api.ImageShareParameters)obj;
+		int idx;
+		while ((idx = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+		{
+			PropertyMapping p = props[idx];
+			switch (p.LocalId)
+			{
+				// Every field is skipped through its mapping, so data from a peer that sends
+				// fields is consumed without error.
+				default:
+				{
+					p.Skip(r, ref pos);
+					break;
+				}
+			}
+		}
+	}
+	public void Serialize(object obj, Stream stream)
+	{
+		Eldelin.Broker.Api.ImageShareParameters h = (Eldelin.Broker.Api.ImageShareParameters)obj;
+		// A lone zero is the entire encoding of this object.
+		RemotingUtils.WriteFlexInt(0, stream);
+	}
+	public void Bind(object obj) { }
+	public void Unbind(object obj) { }
+	public void Call(object obj, int methodid, byte[] args, ref int pos, ResultCallback<byte[]> cb_result)
+	{
+		cb_result(Status.NotSupported);
+	}
+}

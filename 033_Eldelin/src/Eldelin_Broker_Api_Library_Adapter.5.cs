@@ -1,0 +1,12 @@
+using Broker.Messages.Core;
+using Zalsabex.Broker.Concurrency;
+using Base;
+using Messaging;
+using Zalsabex.Broker.Core.Mini;
+using Eldelin.Broker.Api;
+using Sooid = System.Sooid;
+using Eldelin.Broker.Remoting;
+
+public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
+{
+}

@@ -1,0 +1,58 @@
+using Eldelin.Broker.Remoting;
+/// <summary>
+/// The metadata update status uses fields 1 to 4, in the same order as the other progress statuses.
+/// </summary>
+public class Eldelin_Broker_Api_MetadataUpdateStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_MetadataUpdateStatus_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+		_cx = cx;
+	}
+	public object Create(long oid) {
+		return new Eldelin_Broker_Api_MetadataUpdateStatus_Proxy(_cx, oid);
+		
+	}
+	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+		var hobj = (Eldelin_Broker_Api_MetadataUpdateStatus_Proxy)obj;
+		hobj.Populate(props, initial, r, ref pos);
+		
+	}
+	/// <summary>
+	/// Zero and false are omitted. Only the 0 terminator is guaranteed to be written.
+	/// </summary>
+	public void Serialize(object obj, System.IO.Stream stream) {
+		var hobj = (Eldelin.Broker.Api.MetadataUpdateStatus)obj;
+		if (hobj.TotalItems != 0) {
+			RemotingUtils.WriteFlexInt(1, stream);
+			RemotingUtils.WriteInteger(hobj.TotalItems, stream);
+		}
+		
+		if (hobj.CompletedItems != 0) {
+			RemotingUtils.WriteFlexInt(2, stream);
+			RemotingUtils.WriteInteger(hobj.CompletedItems, stream);
+		}
+		
+		if (hobj.IsInitializing) {
+			RemotingUtils.WriteFlexInt(3, stream);
+			RemotingUtils.WriteBoolean(hobj.IsInitializing, stream);
+		}
+		
+		// IsWorking is field 4, and it is written only when true.
+		if (hobj.IsWorking) {
+			RemotingUtils.WriteFlexInt(4, stream);
+			RemotingUtils.WriteBoolean(hobj.IsWorking, stream);
+		}
+		
+		RemotingUtils.WriteFlexInt(0, stream);
+		
+	}
+	public void Bind(object obj) {}
+	public void Unbind(object obj) {}
+	/// <summary>
+	/// No method ids exist for this type, so every call throws.
+	/// </summary>
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
+		var hobj = (Eldelin.Broker.Api.MetadataUpdateStatus)obj;
+		switch (methodid) {
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+	}}
+}

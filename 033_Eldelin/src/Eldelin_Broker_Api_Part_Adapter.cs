@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Base;
+using Messaging.Extensions;
+using MessagingExtensions = Messaging.Extensions.MessagingExtensions;
+using DalriVik;
+using DalriVik;
+using Eldelin.Broker.Api;
+using Eldelin.Broker.Concurrency;
+using Eldelin.Broker.Messages.Client;
+using Eldelin.Broker.Messages.Core;
+using Eldelin.Broker.Metadata.Pages;
+using Eldelin.Broker.Protocol;
+using Eldelin.Broker.Remoting;
+using Eldelin.Broker.Stores;
+using Eldelin.Broker.Testing;
+using static Eldelin.Broker.Remoting.RemotingUtils;
+
+
+#pragma warning disable 1591
+
+/// <summary>
+/// Remoting adapter for Part, using the same tagged-field layout as the other record adapters. Tag
+/// numbers here are local to Part.
+/// </summary>
+public class Eldelin_Broker_Api_Part_Adapter : ITypeAdapter {
+
+  private readonly IRemotingContext _cx;
+
+  public Eldelin_Broker_Api_Part_Adapter( IRemotingContext cx ) {
+    _cx = cx;
+  }
+
+  public object Create( long oid ) {
+    return new Eldelin_Broker_Api_Part_Proxy( _cx, oid );
+  }
+
+  public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Eldelin_Broker_Api_Part_Proxy)obj;
+    h.Populate( props, initial, r, ref pos );
+  }
+
+  /// <summary>
+  /// Fields are written only when they are non-default. An absent tag means null, zero or false,
+  /// and tag 0 ends the record.
+  /// </summary>
+  public void Serialize( object obj, System.IO.Stream stream ) {
+    Part h = (Part)obj;
+    if( h.PartId != 0L ) {
+      WriteFlexInt( 1, stream );
+      WriteLong( h.PartId, stream );
+    }
+    if( h.Section != null ) {
+      WriteFlexInt( 2, stream );
+      _cx.PutObject( h.Section, stream, false );
+    }
+    // A SequenceNumber of 0 is omitted, so the reader cannot distinguish it from an unset value.
+    if( h.SequenceNumber != 0 ) {
+      WriteFlexInt( 3, stream );
+      WriteInteger( h.SequenceNumber, stream );
+    }
+    if( h.Title != null ) {
+      WriteFlexInt( 4, stream );
+      WriteString( h.Title, stream );
+    }
+    // IsAlternate is only written when true.
+    if( h.IsAlternate ) {
+      WriteFlexInt( 5, stream );
+      WriteBoolean( h.IsAlternate, stream );
+    }
+    if( h.FirstLine != null ) {
+      WriteFlexInt( 6, stream );
+      WriteString( h.FirstLine, stream );
+    }
+    if( h.Role != null ) {
+      WriteFlexInt( 7, stream );
+      WriteString( h.Role, stream );
+    }
+    if( h.Importance.HasValue ) {
+      WriteFlexInt( 8, stream );
+      WriteOptionalInteger( h.Importance, stream );
+    }
+    WriteFlexInt( 0, stream );
+  }
+
+  public void Bind( object obj ) {
+  }
+
+  public void Unbind( object obj ) {
+  }
+
+  /// <summary>
+  /// Part exposes no remote methods, so every method id is rejected.
+  /// </summary>
+  public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result ) {
+    Part h = (Part)obj;
+    {
+      switch( methodid ) {
+      }
+    }
+    throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+  }
+}
+
+#pragma warning restore 1591

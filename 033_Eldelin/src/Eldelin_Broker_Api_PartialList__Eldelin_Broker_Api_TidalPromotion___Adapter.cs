@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using Eldelin.Broker.Remoting;
+using System.Collections.Generic;
+
+/// <summary>
+/// Wire adapter for one page of promotions: the items, the page offset and the total count.
+/// </summary>
+public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TidalPromotion___Adapter : ITypeAdapter
+{
+    private readonly IRemotingContext _cx;
+
+
+    public Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TidalPromotion___Adapter(IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public Object Create(Int64 oid)
+    {
+        return new Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>();
+    }
+
+    public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
+    {
+        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>)obj;
+
+        Int32 k;
+        // Reads (index, value) pairs until index 0. The field is chosen by the mapping's LocalId.
+        while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            var p = props[k];
+
+            switch (p.LocalId)
+            {
+                case 1:
+                {
+                    // Discards the length prefix written by BeginLengthPrefix. The items are read
+                    // one by one instead.
+                    RemotingUtils.ReadInteger(r,ref pos);
+                    var z = RemotingUtils.ReadInteger(r,ref pos);
+
+                    // Capacity is capped by the bytes left and floored at 0. A negative or
+                    // oversized count cannot preallocate a huge list. For example, z = 1000 with
+                    // 40 bytes left reserves 40.
+                    h.Items = new List<Eldelin.Broker.Api.TidalPromotion>(Math.Max(0, Math.Min(z, r.Length - pos)));
+
+                    for (var i = 0; i < z; ++i)
+                    {
+                        // Each item goes through the context, which reads the nested object with
+                        // its own adapter and advances pos.
+                        var it = (Eldelin.Broker.Api.TidalPromotion)_cx.GetObject(r, ref pos);
+
+                        h.Items.Add(it);
+                    }
+                }
+                break;
+
+                case 2:
+                    h.Offset = RemotingUtils.ReadInteger(r,ref pos);
+                    break;
+
+                case 3:
+                    h.TotalCount = RemotingUtils.ReadInteger(r,ref pos);
+                    break;
+
+                // Unknown properties are skipped through their mapping so pos stays aligned.
+                default:
+                    p.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(Object obj, Stream stream)
+    {
+        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>)obj;
+
+        // A null list is left out, while an empty list is sent with count 0. The receiver can
+        // therefore tell the two apart.
+        if (h.Items != null)
+        {
+            RemotingUtils.WriteFlexInt(1, stream);
+            var prefix = RemotingUtils.BeginLengthPrefix(stream);
+            RemotingUtils.WriteInteger(h.Items.Count,stream);
+
+            foreach (var it in h.Items)
+            {
+                _cx.PutObject(it, stream, false);
+            }
+            // Fills in the length reserved before the count. This is the value Populate reads and
+            // discards.
+            RemotingUtils.EndLengthPrefix(stream, prefix);
+        }
+
+        if (h.Offset != 0)
+        {
+            RemotingUtils.WriteFlexInt(2, stream);
+            RemotingUtils.WriteInteger(h.Offset,stream);
+        }
+
+        if (h.TotalCount != 0)
+        {
+            RemotingUtils.WriteFlexInt(3, stream);
+            RemotingUtils.WriteInteger(h.TotalCount,stream);
+        }
+
+        // The 0 terminator ends the property list.
+        RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(Object obj)
+    {
+    }
+
+    public void Unbind(Object obj)
+    {
+    }
+
+    public void Call(Object obj, Int32 methodid, Byte[] args,
+                        ref Int32 pos, Base.ResultCallback<Byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Base;
+using Messaging.Extensions;
+using MessagingExtensions = Messaging.Extensions.MessagingExtensions;
+using DalriVik;
+using DalriVik;
+using Eldelin.Broker.Api;
+using Eldelin.Broker.Concurrency;
+using Eldelin.Broker.Messages.Client;
+using Eldelin.Broker.Messages.Core;
+using Eldelin.Broker.Metadata.Pages;
+using Eldelin.Broker.Protocol;
+using Eldelin.Broker.Remoting;
+using Eldelin.Broker.Stores;
+using Eldelin.Broker.Testing;
+using static Eldelin.Broker.Remoting.RemotingUtils;
+
+
+#pragma warning disable 1591
+
+/// <summary>
+/// Remoting adapter for Section, using the same tagged-field layout. Its tag numbers are
+/// independent of those used by Part and Track.
+/// </summary>
+public class Eldelin_Broker_Api_Section_Adapter : ITypeAdapter {
+
+  private readonly IRemotingContext _cx;
+
+  public Eldelin_Broker_Api_Section_Adapter( IRemotingContext cx ) {
+    _cx = cx;
+  }
+
+  public object Create( long oid ) {
+    return new Eldelin_Broker_Api_Section_Proxy( _cx, oid );
+  }
+
+  public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Eldelin_Broker_Api_Section_Proxy)obj;
+    h.Populate( props, initial, r, ref pos );
+  }
+
+  /// <summary>
+  /// Default-valued fields are omitted, and a trailing tag 0 marks the end of the record.
+  /// </summary>
+  public void Serialize( object obj, System.IO.Stream stream ) {
+    Section h = (Section)obj;
+    if( h.SectionId != 0L ) {
+      WriteFlexInt( 1, stream );
+      WriteLong( h.SectionId, stream );
+    }
+    // Unlike Part, SequenceNumber here is nullable, so an explicit 0 is still sent.
+    if( h.SequenceNumber.HasValue ) {
+      WriteFlexInt( 2, stream );
+      WriteOptionalInteger( h.SequenceNumber, stream );
+    }
+    if( h.Title != null ) {
+      WriteFlexInt( 3, stream );
+      WriteString( h.Title, stream );
+    }
+    if( h.FirstLine != null ) {
+      WriteFlexInt( 4, stream );
+      WriteString( h.FirstLine, stream );
+    }
+    if( h.Role != null ) {
+      WriteFlexInt( 5, stream );
+      WriteString( h.Role, stream );
+    }
+    if( h.Importance.HasValue ) {
+      WriteFlexInt( 6, stream );
+      WriteOptionalInteger( h.Importance, stream );
+    }
+    WriteFlexInt( 0, stream );
+  }
+
+  public void Bind( object obj ) {
+  }
+
+  public void Unbind( object obj ) {
+  }
+
+  /// <summary>
+  /// Section exposes no remote methods, so every method id throws.
+  /// </summary>
+  public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result ) {
+    Section h = (Section)obj;
+    {
+      switch( methodid ) {
+      }
+    }
+    throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+  }
+}
+
+#pragma warning restore 1591

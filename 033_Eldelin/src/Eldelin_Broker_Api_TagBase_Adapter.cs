@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Base;
+using Broker.Messages;
+using Broker.Messages.Core;
+using MClass = Eldelin.Broker.Remoting.RemotingClass;
+using MField = Eldelin.Broker.Remoting.RemotingField;
+using MArgument = Eldelin.Broker.Remoting.RemotingArgument;
+using MType = Eldelin.Broker.Remoting.RemotingType;
+using MMethod = Eldelin.Broker.Remoting.RemotingMethod;
+using Interval = System.Int64;
+using VoiceDetail = System.Int32;
+using Eldelin.Broker.Remoting;
+
+/// <summary>
+/// Remoting adapter for TagBase, which carries only TagId and Broker.
+/// </summary>
+public class Eldelin_Broker_Api_TagBase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    
+    public Eldelin_Broker_Api_TagBase_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        this._cx = cx;
+    }
+    
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_TagBase_Proxy(_cx, oid);
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_TagBase_Proxy @this = (Eldelin_Broker_Api_TagBase_Proxy)obj;
+        @this.Populate(props, initial, r, ref pos);
+    }
+
+    /// <summary>
+    /// Here TagId is number 1 and Broker is number 2, whereas the other tag kinds give these two
+    /// fields higher numbers.
+    /// </summary>
+    public void Serialize(object obj, Stream stream)
+    {
+        Eldelin.Broker.Api.TagBase @this = (Eldelin.Broker.Api.TagBase)obj;
+        if (default != @this.TagId)
+        {
+            RemotingUtils.WriteFlexInt(1, stream);
+            RemotingUtils.WriteSooid(@this.TagId, stream);
+        }
+        if (null != @this.Broker)
+        {
+            RemotingUtils.WriteFlexInt(2, stream);
+            _cx.PutObject(@this.Broker, stream, false);
+        }
+        // The trailing 0 ends the field list, so no field can use number 0.
+        RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+    
+    /// <summary>
+    /// Every method id is unknown for this type and raises MissingMethodException.
+    /// </summary>
+    public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        Eldelin.Broker.Api.TagBase @this = (Eldelin.Broker.Api.TagBase)obj;
+        switch (methodid)
+        {
+        default:
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        }
+    }
+}

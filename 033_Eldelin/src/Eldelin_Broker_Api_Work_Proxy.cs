@@ -1,0 +1,731 @@
+#pragma warning disable 108
+
+/// <summary>
+/// Client-side proxy for one work object on the remote broker. It caches the field values last
+/// pushed by the server, exposes them through the Work, WorkLite, WorkBase and FavoriteLite
+/// interfaces, and relays the server's events. The fields change only through Populate. Every
+/// getter goes through Read.
+/// </summary>
+public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Work_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase, Eldelin.Broker.Api.FavoriteLite
+{
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+  private readonly long _oid;
+
+  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Work_availablesources;
+
+  private bool _backing__Eldelin_Broker_Api_Work_isloading;
+
+  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part> _backing__Eldelin_Broker_Api_Work_parts;
+
+  private bool _backing__Eldelin_Broker_Api_Work_isavailable;
+
+  private Eldelin.Broker.Api.DataList<long> _backing__Eldelin_Broker_Api_Work_sourceworkids;
+
+  private System.Nullable<System.Sooid> _backing__Eldelin_Broker_Api_Work_externalworkid;
+
+  private Eldelin.Broker.Api.PersistentWorkId _backing__Eldelin_Broker_Api_Work_persistentworkid;
+
+  private System.Nullable<long> _backing__Eldelin_Broker_Api_WorkLite_roonworkid;
+
+  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_WorkLite_composers;
+
+  private string _backing__Eldelin_Broker_Api_WorkLite_title;
+
+  private string _backing__Eldelin_Broker_Api_WorkLite_sortkey;
+
+  private string _backing__Eldelin_Broker_Api_WorkLite_filterkey;
+
+  private string _backing__Eldelin_Broker_Api_WorkLite_period;
+
+  private Eldelin.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate;
+
+  private Eldelin.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionenddate;
+
+  private Eldelin.Broker.Api.Description _backing__Eldelin_Broker_Api_WorkLite_description;
+
+  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> _backing__Eldelin_Broker_Api_WorkLite_images;
+
+  private Eldelin.Broker.Api.Instrumentation _backing__Eldelin_Broker_Api_WorkLite_instrumentation;
+
+  private string _backing__Eldelin_Broker_Api_WorkLite_form;
+
+  private System.Nullable<int> _backing__Eldelin_Broker_Api_WorkLite_performancecount;
+
+  private System.Nullable<int> _backing__Eldelin_Broker_Api_WorkLite_performancecountincludinghidden;
+
+  private bool _backing__Eldelin_Broker_Api_WorkLite_hasworklevelmetadata;
+
+  private bool _backing__Eldelin_Broker_Api_WorkLite_isworkinteresting;
+
+  private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_isfavorite;
+
+  private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_isbanned;
+
+  private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_islistenlater;
+
+  private bool _backing__Eldelin_Broker_Api_WorkLite_isexportsupported;
+
+  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber> _backing__Eldelin_Broker_Api_WorkLite_catalognumbers;
+
+  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_WorkLite_tags;
+
+  private System.Nullable<int> _backing__Eldelin_Broker_Api_WorkLite_lengthseconds;
+
+  private bool _backing__Eldelin_Broker_Api_WorkLite_ishidden;
+
+  private System.Nullable<double> _backing__Eldelin_Broker_Api_WorkLite_popularity;
+
+  private long _backing__Eldelin_Broker_Api_WorkBase_workid;
+
+  private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_WorkBase_broker;
+
+  private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_WorkBase_source;
+
+  /// <summary>
+  /// The context and object id are fixed for the proxy's lifetime. Every remote call and every
+  /// object lookup goes through this pair, and Reset never touches them.
+  /// </summary>
+  internal Eldelin_Broker_Api_Work_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  /// <summary>
+  /// Produces a shallow copy for the shared-object machinery. Lists, images and other reference
+  /// fields are shared with the original and not duplicated, so Populate replacing a field in one
+  /// copy does not affect the other.
+  /// </summary>
+  protected override Eldelin_Broker_Api_Work_Proxy Copy()
+  {
+    Eldelin_Broker_Api_Work_Proxy h = (Eldelin_Broker_Api_Work_Proxy)MemberwiseClone();
+    return h;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  {
+    get
+    {
+      return _cx;
+    }
+  }
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  {
+    get
+    {
+      return _oid;
+    }
+  }
+
+  /// <summary>
+  /// Clears every cached field to its default. Each backing field must appear here. A field left
+  /// out would keep its old value across an update even when the server omits it.
+  /// </summary>
+  internal void Reset()
+  {
+    _backing__Eldelin_Broker_Api_Work_availablesources = default;
+    _backing__Eldelin_Broker_Api_Work_isloading = default;
+    _backing__Eldelin_Broker_Api_Work_parts = default;
+    _backing__Eldelin_Broker_Api_Work_isavailable = default;
+    _backing__Eldelin_Broker_Api_Work_sourceworkids = default;
+    _backing__Eldelin_Broker_Api_Work_externalworkid = default;
+    _backing__Eldelin_Broker_Api_Work_persistentworkid = default;
+    _backing__Eldelin_Broker_Api_WorkLite_roonworkid = default;
+    _backing__Eldelin_Broker_Api_WorkLite_composers = default;
+    _backing__Eldelin_Broker_Api_WorkLite_title = default;
+    _backing__Eldelin_Broker_Api_WorkLite_sortkey = default;
+    _backing__Eldelin_Broker_Api_WorkLite_filterkey = default;
+    _backing__Eldelin_Broker_Api_WorkLite_period = default;
+    _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate = default;
+    _backing__Eldelin_Broker_Api_WorkLite_compositionenddate = default;
+    _backing__Eldelin_Broker_Api_WorkLite_description = default;
+    _backing__Eldelin_Broker_Api_WorkLite_images = default;
+    _backing__Eldelin_Broker_Api_WorkLite_instrumentation = default;
+    _backing__Eldelin_Broker_Api_WorkLite_form = default;
+    _backing__Eldelin_Broker_Api_WorkLite_performancecount = default;
+    _backing__Eldelin_Broker_Api_WorkLite_performancecountincludinghidden = default;
+    _backing__Eldelin_Broker_Api_WorkLite_hasworklevelmetadata = default;
+    _backing__Eldelin_Broker_Api_WorkLite_isworkinteresting = default;
+    _backing__Eldelin_Broker_Api_WorkLite_isfavorite = default;
+    _backing__Eldelin_Broker_Api_WorkLite_isbanned = default;
+    _backing__Eldelin_Broker_Api_WorkLite_islistenlater = default;
+    _backing__Eldelin_Broker_Api_WorkLite_isexportsupported = default;
+    _backing__Eldelin_Broker_Api_WorkLite_catalognumbers = default;
+    _backing__Eldelin_Broker_Api_WorkLite_tags = default;
+    _backing__Eldelin_Broker_Api_WorkLite_lengthseconds = default;
+    _backing__Eldelin_Broker_Api_WorkLite_ishidden = default;
+    _backing__Eldelin_Broker_Api_WorkLite_popularity = default;
+    _backing__Eldelin_Broker_Api_WorkBase_workid = default;
+    _backing__Eldelin_Broker_Api_WorkBase_broker = default;
+    _backing__Eldelin_Broker_Api_WorkBase_source = default;
+  }
+
+  /// <summary>
+  /// Applies one property block from the wire to this proxy. When initial is false, the write
+  /// barrier is taken and every field is cleared before reading. Any property the server leaves out
+  /// of an update therefore reads as its default afterwards, not as its previous value.
+  /// </summary>
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  {
+    if (!initial)
+    {
+      base.WriteBarrier(false);
+      // Reset runs after the barrier so the clearing and the refill below happen as one write.
+      // Reordering these would let readers see a half-cleared record.
+      Reset();
+    }
+
+    int k;
+
+    // The block is a sequence of flex-int keys, each followed by its value, and ends with key 0.
+    // Key 0 is never looked up in props, so it cannot name a property.
+    while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+    {
+      // Wire keys index the props table, and that table maps them to local ids. The switch works
+      // on LocalId, so a server may number its properties differently from the ids used below.
+      Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+
+      switch (p.LocalId)
+      {
+        case 1:
+          _backing__Eldelin_Broker_Api_Work_availablesources = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource>)_cx.GetObject(r, ref pos);
+          break;
+        case 2:
+          _backing__Eldelin_Broker_Api_Work_isloading = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 3:
+          _backing__Eldelin_Broker_Api_Work_parts = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part>)_cx.GetObject(r, ref pos);
+          break;
+        case 4:
+          _backing__Eldelin_Broker_Api_Work_isavailable = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 5:
+          _backing__Eldelin_Broker_Api_Work_sourceworkids = (Eldelin.Broker.Api.DataList<long>)_cx.GetObject(r, ref pos);
+          break;
+        case 6:
+          _backing__Eldelin_Broker_Api_Work_externalworkid = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
+          break;
+        case 7:
+          _backing__Eldelin_Broker_Api_Work_persistentworkid = (Eldelin.Broker.Api.PersistentWorkId)_cx.GetObject(r, ref pos);
+          break;
+        case 8:
+          _backing__Eldelin_Broker_Api_WorkLite_roonworkid = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalLong(r, ref pos);
+          break;
+        case 9:
+          _backing__Eldelin_Broker_Api_WorkLite_composers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+          break;
+        case 10:
+          _backing__Eldelin_Broker_Api_WorkLite_title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        case 11:
+          _backing__Eldelin_Broker_Api_WorkLite_sortkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        case 12:
+          _backing__Eldelin_Broker_Api_WorkLite_filterkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        case 13:
+          _backing__Eldelin_Broker_Api_WorkLite_period = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        case 14:
+          // The integer read here is discarded, but it must still be consumed so that pos lands on
+          // the custom value. Cases 15, 24, 25 and 26 follow the same two-step pattern.
+          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+          break;
+        case 15:
+          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_compositionenddate = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+          break;
+        case 16:
+          _backing__Eldelin_Broker_Api_WorkLite_description = (Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos);
+          break;
+        case 17:
+          _backing__Eldelin_Broker_Api_WorkLite_images = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos);
+          break;
+        case 18:
+          _backing__Eldelin_Broker_Api_WorkLite_instrumentation = (Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos);
+          break;
+        case 19:
+          _backing__Eldelin_Broker_Api_WorkLite_form = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        case 20:
+          _backing__Eldelin_Broker_Api_WorkLite_performancecount = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+          break;
+        case 21:
+          _backing__Eldelin_Broker_Api_WorkLite_performancecountincludinghidden = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+          break;
+        case 22:
+          _backing__Eldelin_Broker_Api_WorkLite_hasworklevelmetadata = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 23:
+          _backing__Eldelin_Broker_Api_WorkLite_isworkinteresting = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 24:
+          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_isfavorite = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+          break;
+        case 25:
+          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_isbanned = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+          break;
+        case 26:
+          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_islistenlater = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+          break;
+        case 27:
+          _backing__Eldelin_Broker_Api_WorkLite_isexportsupported = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 28:
+          _backing__Eldelin_Broker_Api_WorkLite_catalognumbers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
+          break;
+        case 29:
+          _backing__Eldelin_Broker_Api_WorkLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
+          break;
+        case 30:
+          _backing__Eldelin_Broker_Api_WorkLite_lengthseconds = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+          break;
+        case 31:
+          _backing__Eldelin_Broker_Api_WorkLite_ishidden = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 32:
+          _backing__Eldelin_Broker_Api_WorkLite_popularity = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos);
+          break;
+        case 33:
+          _backing__Eldelin_Broker_Api_WorkBase_workid = Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
+          break;
+        case 34:
+          _backing__Eldelin_Broker_Api_WorkBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+          break;
+        case 35:
+          // Source travels as a plain integer and is cast straight to MediaSource. No range check
+          // is made, so an unexpected number comes through as an undefined enum value.
+          _backing__Eldelin_Broker_Api_WorkBase_source = (Eldelin.Broker.Api.MediaSource)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          break;
+        default:
+          // Properties this proxy has no field for are still consumed through the mapping's Skip.
+          // Without this, pos would stop mid-value and every later key in the block would be
+          // misread.
+          p.Skip(r, ref pos);
+          break;
+      }
+    }
+
+    // Changed fires only for updates, never for the initial fill. It fires once, after the whole
+    // block has been read, so handlers see every new value together rather than one at a time.
+    if (!initial)
+      FireEvent<System.Action<Eldelin.Broker.Api.WorkLite>>(Eldelin_Broker_Api_WorkLite_ChangedEvent, h => h(this));
+  }
+
+  /// <summary>
+  /// Dispatches a server-raised event by its id. Deleted carries one WorkBase argument read from
+  /// the payload. AvailableSourcesChanged carries no payload.
+  /// </summary>
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  {
+    switch (eid)
+    {
+      case 126:
+        {
+          // The argument is read before the event fires, so pos is left past the payload even when
+          // no handler is attached.
+          Eldelin.Broker.Api.WorkBase arg_arg2 = (Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
+          FireEvent<System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase>>(Eldelin_Broker_Api_Work_DeletedEvent, h => h(this, arg_arg2));
+          break;
+        }
+
+      case 127:
+        FireEvent<System.Action<Eldelin.Broker.Api.Work>>(Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent, h => h(this));
+        break;
+      default:
+        // An id not handled here throws instead of being skipped, because the payload length of an
+        // unknown event is not known.
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+    }
+  }
+
+  /// <summary>
+  /// The event key is static and shared by every proxy of this type. AddHandler and RemoveHandler
+  /// receive it together with the handler.
+  /// </summary>
+  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase>> Eldelin_Broker_Api_Work_DeletedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase>>();
+
+  event System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase> Eldelin.Broker.Api.Work.Deleted
+  {
+    add
+    {
+      AddHandler(Eldelin_Broker_Api_Work_DeletedEvent, value);
+    }
+    remove
+    {
+      RemoveHandler(Eldelin_Broker_Api_Work_DeletedEvent, value);
+    }
+  }
+
+  /// <summary>
+  /// The static key is shared across instances in the same way as Deleted.
+  /// </summary>
+  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work>> Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work>>();
+
+  event System.Action<Eldelin.Broker.Api.Work> Eldelin.Broker.Api.Work.AvailableSourcesChanged
+  {
+    add
+    {
+      AddHandler(Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent, value);
+    }
+    remove
+    {
+      RemoveHandler(Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent, value);
+    }
+  }
+
+  /// <summary>
+  /// Raised by Populate after an update block, never on the initial fill.
+  /// </summary>
+  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.WorkLite>> Eldelin_Broker_Api_WorkLite_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.WorkLite>>();
+
+  event System.Action<Eldelin.Broker.Api.WorkLite> Eldelin.Broker.Api.WorkLite.Changed
+  {
+    add
+    {
+      AddHandler(Eldelin_Broker_Api_WorkLite_ChangedEvent, value);
+    }
+    remove
+    {
+      RemoveHandler(Eldelin_Broker_Api_WorkLite_ChangedEvent, value);
+    }
+  }
+
+  /// <summary>
+  /// Sends the performances query without blocking the caller. Both the encoding and the call run
+  /// inside Post. The result or the failure is handed back on clientcx, so cb_result runs in the
+  /// caller's context and not on the remoting callback.
+  /// </summary>
+  void Eldelin.Broker.Api.Work.GetPerformances(System.Sooid profileid, Eldelin.Broker.Api.MediaSource source, Eldelin.Broker.Api.GetPerformancesMode mode, Eldelin.Broker.Api.WorkPerformanceQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>> cb_result)
+  {
+    Post(clientcx =>
+    {
+      using (System.IO.MemoryStream tmp = new System.IO.MemoryStream())
+      {
+        // Arguments are written in the fixed order profileid, source, mode, criteria, with both
+        // enums sent as ints. Remote method 784 reads them positionally, so the order and the
+        // types must stay in step with it.
+        Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(profileid, tmp);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)source, tmp);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, tmp);
+        _cx.PutObject(criteria, tmp, false);
+
+        // The request is sent even when cb_result is null. In that case the reply is still
+        // decoded, and the result is simply dropped.
+        _cx.CallMethod(_oid, 784, tmp.ToArray(), result =>
+        {
+          if (result.IsSuccess)
+          {
+            int pos = 0;
+            byte[] tmpr = result.Value;
+            Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance> ret = (Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>)_cx.GetObject(tmpr, ref pos);
+            // The result object is decoded here, inside the remoting callback, before control
+            // moves to clientcx. Only the finished wrapper crosses contexts.
+            if (cb_result is not null)
+              clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>>(ret)));
+          }
+          else
+          {
+            if (cb_result is not null)
+              clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>>(result)));
+          }
+        });
+      }
+    });
+  }
+
+  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> Eldelin.Broker.Api.Work.AvailableSources
+  {
+    get
+    {
+      // Getters return the cached value through Read and make no server call. Before the first
+      // Populate, or after a Reset, each one returns the field's default.
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_availablesources);
+    }
+  }
+
+  bool Eldelin.Broker.Api.Work.IsLoading
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_isloading);
+    }
+  }
+
+  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part> Eldelin.Broker.Api.Work.Parts
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_parts);
+    }
+  }
+
+  bool Eldelin.Broker.Api.Work.IsAvailable
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_isavailable);
+    }
+  }
+
+  Eldelin.Broker.Api.DataList<long> Eldelin.Broker.Api.Work.SourceWorkIds
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_sourceworkids);
+    }
+  }
+
+  System.Nullable<System.Sooid> Eldelin.Broker.Api.Work.ExternalWorkId
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_externalworkid);
+    }
+  }
+
+  Eldelin.Broker.Api.PersistentWorkId Eldelin.Broker.Api.Work.PersistentWorkId
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_Work_persistentworkid);
+    }
+  }
+
+  /// <summary>
+  /// Backed by the field that key 8 in Populate fills.
+  /// </summary>
+  System.Nullable<long> Eldelin.Broker.Api.WorkLite.ZalsabexWorkId
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_roonworkid);
+    }
+  }
+
+  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.WorkLite.Composers
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_composers);
+    }
+  }
+
+  string Eldelin.Broker.Api.WorkLite.Title
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_title);
+    }
+  }
+
+  string Eldelin.Broker.Api.WorkLite.SortKey
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_sortkey);
+    }
+  }
+
+  string Eldelin.Broker.Api.WorkLite.FilterKey
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_filterkey);
+    }
+  }
+
+  string Eldelin.Broker.Api.WorkLite.Period
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_period);
+    }
+  }
+
+  Eldelin.NullDate Eldelin.Broker.Api.WorkLite.CompositionStartDate
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_compositionstartdate);
+    }
+  }
+
+  Eldelin.NullDate Eldelin.Broker.Api.WorkLite.CompositionEndDate
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_compositionenddate);
+    }
+  }
+
+  Eldelin.Broker.Api.Description Eldelin.Broker.Api.WorkLite.Description
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_description);
+    }
+  }
+
+  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> Eldelin.Broker.Api.WorkLite.Images
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_images);
+    }
+  }
+
+  Eldelin.Broker.Api.Instrumentation Eldelin.Broker.Api.WorkLite.Instrumentation
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_instrumentation);
+    }
+  }
+
+  string Eldelin.Broker.Api.WorkLite.Form
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_form);
+    }
+  }
+
+  System.Nullable<int> Eldelin.Broker.Api.WorkLite.PerformanceCount
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_performancecount);
+    }
+  }
+
+  System.Nullable<int> Eldelin.Broker.Api.WorkLite.PerformanceCountIncludingHidden
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_performancecountincludinghidden);
+    }
+  }
+
+  bool Eldelin.Broker.Api.WorkLite.HasWorkLevelMetadata
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_hasworklevelmetadata);
+    }
+  }
+
+  bool Eldelin.Broker.Api.WorkLite.IsWorkInteresting
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_isworkinteresting);
+    }
+  }
+
+  Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.WorkLite.IsFavorite
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_isfavorite);
+    }
+  }
+
+  Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.WorkLite.IsBanned
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_isbanned);
+    }
+  }
+
+  Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.WorkLite.IsListenLater
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_islistenlater);
+    }
+  }
+
+  bool Eldelin.Broker.Api.WorkLite.IsExportSupported
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_isexportsupported);
+    }
+  }
+
+  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber> Eldelin.Broker.Api.WorkLite.CatalogNumbers
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_catalognumbers);
+    }
+  }
+
+  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.WorkLite.Tags
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_tags);
+    }
+  }
+
+  System.Nullable<int> Eldelin.Broker.Api.WorkLite.LengthSeconds
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_lengthseconds);
+    }
+  }
+
+  bool Eldelin.Broker.Api.WorkLite.IsHidden
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_ishidden);
+    }
+  }
+
+  System.Nullable<double> Eldelin.Broker.Api.WorkLite.Popularity
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkLite_popularity);
+    }
+  }
+
+  long Eldelin.Broker.Api.WorkBase.WorkId
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkBase_workid);
+    }
+  }
+
+  Eldelin.Broker.Api.Broker Eldelin.Broker.Api.WorkBase.Broker
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkBase_broker);
+    }
+  }
+
+  /// <summary>
+  /// Holds the enum cast from the raw integer in Populate case 35, so it can carry a value outside
+  /// the declared MediaSource members.
+  /// </summary>
+  Eldelin.Broker.Api.MediaSource Eldelin.Broker.Api.WorkBase.Source
+  {
+    get
+    {
+      return Read(h => h._backing__Eldelin_Broker_Api_WorkBase_source);
+    }
+  }
+}

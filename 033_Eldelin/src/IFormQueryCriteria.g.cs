@@ -1,0 +1,59 @@
+#pragma warning disable 0168
+
+using Base;
+using DalriVik;
+using Eldelin.Broker.Api;
+using System.IO;
+using System.Linq;
+using Eldelin.Broker.Remoting;
+
+public class Eldelin_Broker_Api_FormQueryCriteria_Adapter : ITypeAdapter
+{
+    private readonly IRemotingContext _cx;
+    public Eldelin_Broker_Api_FormQueryCriteria_Adapter(IRemotingContext cx) { _cx = cx; }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.FormQueryCriteria();
+    }
+
+    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        var oo = (Eldelin.Broker.Api.FormQueryCriteria)obj;
+        int kk;
+        while ((kk = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            var zz = props[kk];
+            switch (zz.LocalId)
+            {
+                case 1: { oo.Ordering = (Eldelin.Broker.Api.FormQueryOrdering)_cx.GetObject(r, ref pos); break; }
+                case 2: { oo.TextFilter = RemotingUtils.ReadString(r, ref pos); break; }
+                default: zz.Skip(r, ref pos); break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, Stream stream)
+    {
+        var oo = (Eldelin.Broker.Api.FormQueryCriteria)obj;
+        if (oo.Ordering != null) {
+            RemotingUtils.WriteFlexInt(1, stream);
+            _cx.PutObject(oo.Ordering, stream, false);
+        }
+        if (oo.TextFilter != null) {
+            RemotingUtils.WriteFlexInt(2, stream);
+            RemotingUtils.WriteString(oo.TextFilter, stream);
+        }
+        RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj) {
+    }
+
+    public void Unbind(object obj) {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Status.NotSupported);
+    }
+}

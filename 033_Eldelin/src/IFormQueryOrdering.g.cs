@@ -1,0 +1,59 @@
+#pragma warning disable 0168
+
+using Base;
+using DalriVik;
+using Eldelin.Broker.Api;
+using System.IO;
+using System.Linq;
+using Eldelin.Broker.Remoting;
+
+public class Eldelin_Broker_Api_FormQueryOrdering_Adapter : ITypeAdapter
+{
+    private readonly IRemotingContext _cx;
+    public Eldelin_Broker_Api_FormQueryOrdering_Adapter(IRemotingContext cx) { _cx = cx; }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.FormQueryOrdering();
+    }
+
+    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        var oo = (Eldelin.Broker.Api.FormQueryOrdering)obj;
+        int kk;
+        while ((kk = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            var zz = props[kk];
+            switch (zz.LocalId)
+            {
+                case 1: { oo.Ordering = (Eldelin.Broker.Api.FormOrdering)RemotingUtils.ReadInteger(r, ref pos); break; }
+                case 2: { oo.Direction = (Eldelin.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos); break; }
+                default: zz.Skip(r, ref pos); break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, Stream stream)
+    {
+        var oo = (Eldelin.Broker.Api.FormQueryOrdering)obj;
+        if (oo.Ordering != 0) {
+            RemotingUtils.WriteFlexInt(1, stream);
+            RemotingUtils.WriteInteger((int) oo.Ordering, stream);
+        }
+        if (oo.Direction != 0) {
+            RemotingUtils.WriteFlexInt(2, stream);
+            RemotingUtils.WriteInteger((int) oo.Direction, stream);
+        }
+        RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj) {
+    }
+
+    public void Unbind(object obj) {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Status.NotSupported);
+    }
+}

@@ -1,0 +1,489 @@
+using Eldelin.Broker;
+using Eldelin.Broker.Remoting;
+using System.Linq;
+
+/// <summary>
+/// Proxy mirroring one remote crossfeed element; its state changes only through Populate, and
+/// readers see it through Read.
+/// </summary>
+public class Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.CrossfeedSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private string _backing__Eldelin_Broker_Api_CrossfeedSignalPathElement_description;
+
+  internal Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  /// <summary>
+  /// A memberwise copy is enough because every field is immutable or a value type; _cx and _oid
+  /// stay shared with the original.
+  /// </summary>
+  protected override Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  /// <summary>
+  /// Restores every mirrored field to its default; it must list each backing field, or an omitted
+  /// field would keep a stale value across updates.
+  /// </summary>
+  internal void Reset() {
+    _backing__Eldelin_Broker_Api_CrossfeedSignalPathElement_description = default(string);
+  }
+
+  /// <summary>
+  /// Applies one property block from r starting at pos, leaving pos just past the terminating zero
+  /// marker. With initial true the object is still private to its creator, so fields are written
+  /// directly without a barrier or reset.
+  /// </summary>
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      // On an update the barrier is raised before any field is touched, and Reset clears every
+      // field, so a property missing from this block reads as its default rather than keeping the
+      // previous value.
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    // Marker 0 ends the block; any other marker indexes props, so a marker outside its bounds
+    // throws IndexOutOfRangeException.
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      // The marker is the wire-side index; LocalId is this class's own field number, which lets
+      // the wire order differ from the field order.
+      var mapping = props[marker];
+      
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_CrossfeedSignalPathElement_description = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        // Properties this proxy does not know must still be consumed through Skip, or pos would
+        // land inside the value and the next marker would be misread.
+        default:
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    // The barrier is lowered only after the whole block is read, so readers never see a
+    // half-applied update.
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  /// <summary>
+  /// No event ids are handled, so any event sent to this object throws MissingEventException and
+  /// leaves pos unchanged.
+  /// </summary>
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  /// <summary>
+  /// Read goes through SharedObject, so the value is taken from a consistent state even while
+  /// Populate runs.
+  /// </summary>
+  string Eldelin.Broker.Api.CrossfeedSignalPathElement.Description => Read(self => self._backing__Eldelin_Broker_Api_CrossfeedSignalPathElement_description);
+}
+/// <summary>
+/// Proxy mirroring one remote channel-mixing element; Populate follows the same rules as the
+/// crossfeed proxy.
+/// </summary>
+public class Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.ChannelMixingSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private string _backing__Eldelin_Broker_Api_ChannelMixingSignalPathElement_description;
+
+  internal Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  protected override Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  internal void Reset() {
+    _backing__Eldelin_Broker_Api_ChannelMixingSignalPathElement_description = default(string);
+  }
+
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      // Raise the barrier and clear fields before reading, so properties absent from an update
+      // fall back to their defaults.
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      var mapping = props[marker];
+      
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_ChannelMixingSignalPathElement_description = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        default:
+          // Unknown properties are skipped to keep pos aligned with the next marker.
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  string Eldelin.Broker.Api.ChannelMixingSignalPathElement.Description => Read(self => self._backing__Eldelin_Broker_Api_ChannelMixingSignalPathElement_description);
+}
+/// <summary>
+/// Proxy mirroring one remote channel-mapping element; Populate follows the same rules as the
+/// crossfeed proxy.
+/// </summary>
+public class Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.ChannelMappingSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private string _backing__Eldelin_Broker_Api_ChannelMappingSignalPathElement_description;
+
+  internal Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  protected override Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  internal void Reset() {
+    _backing__Eldelin_Broker_Api_ChannelMappingSignalPathElement_description = default(string);
+  }
+
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      var mapping = props[marker];
+      
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_ChannelMappingSignalPathElement_description = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        default:
+          // Unknown properties are skipped to keep pos aligned with the next marker.
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  string Eldelin.Broker.Api.ChannelMappingSignalPathElement.Description => Read(self => self._backing__Eldelin_Broker_Api_ChannelMappingSignalPathElement_description);
+}
+/// <summary>
+/// Proxy mirroring one remote speaker-setup element, holding three independent flags.
+/// </summary>
+public class Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.SpeakerSetupSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private bool _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasdistanceadjustment;
+  private bool _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasgainadjustment;
+  private bool _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasphaseadjustment;
+
+  internal Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  protected override Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  /// <summary>
+  /// All three flags go back to false, so an update that leaves a flag out turns it off.
+  /// </summary>
+  internal void Reset() {
+    _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasdistanceadjustment = default(bool);
+    _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasgainadjustment = default(bool);
+    _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasphaseadjustment = default(bool);
+  }
+
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      var mapping = props[marker];
+      
+      // LocalIds 1 to 3 map in order to distance, gain and phase. A flag sent twice in one block
+      // keeps the last value read.
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasdistanceadjustment = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 2:
+          _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasgainadjustment = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        case 3:
+          _backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasphaseadjustment = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          break;
+        default:
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  bool Eldelin.Broker.Api.SpeakerSetupSignalPathElement.HasDistanceAdjustment => Read(self => self._backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasdistanceadjustment);
+
+  bool Eldelin.Broker.Api.SpeakerSetupSignalPathElement.HasGainAdjustment => Read(self => self._backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasgainadjustment);
+
+  bool Eldelin.Broker.Api.SpeakerSetupSignalPathElement.HasPhaseAdjustment => Read(self => self._backing__Eldelin_Broker_Api_SpeakerSetupSignalPathElement_hasphaseadjustment);
+}
+/// <summary>
+/// Proxy mirroring one remote EQ element that exposes only its filter count.
+/// </summary>
+public class Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.ProceduralEQSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private int _backing__Eldelin_Broker_Api_ProceduralEQSignalPathElement_filtercount;
+
+  internal Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  protected override Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  internal void Reset() {
+    // An update without a filter count reports zero.
+    _backing__Eldelin_Broker_Api_ProceduralEQSignalPathElement_filtercount = default(int);
+  }
+
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      var mapping = props[marker];
+      
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_ProceduralEQSignalPathElement_filtercount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          break;
+        default:
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  int Eldelin.Broker.Api.ProceduralEQSignalPathElement.FilterCount => Read(self => self._backing__Eldelin_Broker_Api_ProceduralEQSignalPathElement_filtercount);
+}
+/// <summary>
+/// Proxy mirroring one remote upmixing element, holding the mode as the raw string the server sent.
+/// </summary>
+public class Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.UpmixingSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private string _backing__Eldelin_Broker_Api_UpmixingSignalPathElement_mode;
+
+  internal Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  protected override Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  internal void Reset() {
+    // After an update without a mode, Mode returns null rather than the previous mode.
+    _backing__Eldelin_Broker_Api_UpmixingSignalPathElement_mode = default(string);
+  }
+
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      var mapping = props[marker];
+      
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_UpmixingSignalPathElement_mode = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        default:
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  string Eldelin.Broker.Api.UpmixingSignalPathElement.Mode => Read(self => self._backing__Eldelin_Broker_Api_UpmixingSignalPathElement_mode);
+}
+/// <summary>
+/// Proxy mirroring one remote loudness element, holding its value as an uninterpreted string.
+/// </summary>
+public class Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.LoudnessSignalPathElement {
+  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly long _oid;
+  private string _backing__Eldelin_Broker_Api_LoudnessSignalPathElement_value;
+
+  internal Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    _cx = cx;
+    _oid = oid;
+  }
+
+  protected override Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy Copy() {
+    Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy result =
+                    (Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy)MemberwiseClone();
+    return result;
+  }
+
+  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+
+  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+  
+  internal void Reset() {
+    // After an update without a value, Value returns null.
+    _backing__Eldelin_Broker_Api_LoudnessSignalPathElement_value = default(string);
+  }
+
+  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    if (!initial) { 
+      WriteBarrier(initialize: false);
+      Reset();
+    }
+    int marker;
+    while ((marker = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      var mapping = props[marker];
+      
+      switch (mapping.LocalId) {
+        case 1:
+          _backing__Eldelin_Broker_Api_LoudnessSignalPathElement_value = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          break;
+        default:
+          mapping.Skip(r, ref pos);
+          break;
+      }
+    }
+    if (!initial) {
+      WriteBarrier(initialize: true);
+    }
+  }
+
+  /// <summary>
+  /// No events are defined for this element, so any event id is rejected with
+  /// MissingEventException.
+  /// </summary>
+  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    
+    switch (eid) {
+      default:
+        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    }
+  }
+
+  string Eldelin.Broker.Api.LoudnessSignalPathElement.Value => Read(self => self._backing__Eldelin_Broker_Api_LoudnessSignalPathElement_value);
+}

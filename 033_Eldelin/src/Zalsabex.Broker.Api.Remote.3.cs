@@ -1,0 +1,501 @@
+using Base;
+using Eldelin.Broker.Api;
+using System;
+using System.IO;
+
+/// <summary>
+/// Adapter between remote Folder objects and their proxies. Create builds a proxy for an object id,
+/// Populate fills it from received bytes, and Serialize writes a local Folder as tagged fields.
+/// </summary>
+public class Eldelin_Broker_Api_Folder_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_Folder_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_Folder_Proxy(_cx, oid);
+    }
+
+    /// <summary>
+    /// The cast assumes obj came from Create on this adapter. Any other type throws
+    /// InvalidCastException. pos advances past whatever the proxy reads.
+    /// </summary>
+    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_Folder_Proxy x = (Eldelin_Broker_Api_Folder_Proxy) obj;
+        x.Populate(props, initial, r, ref pos);
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.Folder x = (Eldelin.Broker.Api.Folder) obj;
+        // Tags are fixed per position: Parent is 1, then each field in order up to ContentLocation
+        // at 12. Fields inherited from FolderBase and FolderItem are renumbered here and do not
+        // keep the numbers used in their own adapters, so reordering or inserting a field changes
+        // the wire format for this type.
+        if ((x.Parent != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            // Object references go through the context instead of being written inline, so the
+            // context decides how the referenced object is encoded.
+            _cx.PutObject(x.Parent, stream, false);
+        }
+        if ((x.IsFavorite != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            // The ProfileData value is wrapped in a length prefix opened here and closed after
+            // WriteTo, so a reader that does not know this custom value can skip exactly that many
+            // bytes. Begin and End must stay paired around the single write.
+            int __m__len__ = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsFavorite, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, __m__len__);
+        }
+        if ((x.IsBanned != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            int __m__len__1 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsBanned, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, __m__len__1);
+        }
+        if ((x.Image != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
+            _cx.PutObject(x.Image, stream, false);
+        }
+        if ((((Eldelin.Broker.Api.FolderBase)(x)).Broker != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
+            _cx.PutObject(((Eldelin.Broker.Api.FolderBase)(x)).Broker, stream, false);
+        }
+        // Source is written only when its integer value is non-zero, so the zero value is never
+        // put on the wire and a reader that sees no tag 6 must treat Source as zero.
+        if ((((int)(((Eldelin.Broker.Api.FolderBase)(x)).Source)) != 0u))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(((Eldelin.Broker.Api.FolderBase)(x)).Source)), stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).PathName != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(((Eldelin.Broker.Api.FolderItem)(x)).PathName, stream);
+        }
+        // Nullable fields are written only when HasValue is true. A value of zero is still
+        // written, unlike Source, because only absence is skipped.
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).FileSize.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(8)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Eldelin.Broker.Api.FolderItem)(x)).FileSize, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(9)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Eldelin.Broker.Api.FolderItem)(x)).TrackCount, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(10)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(11)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).AddedTime, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(12)), stream);
+            _cx.PutObject(((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
+        }
+        // Tag 0 ends the field list. Every set field is written as its tag followed by its value,
+        // so a reader loops over tags until it reads 0. Dropping this line makes the reader run
+        // into the bytes that follow.
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+    }
+
+    /// <summary>
+    /// Binding and unbinding need no per-object work for this type.
+    /// </summary>
+    public void Bind (object obj)
+    {
+    }
+
+    public void Unbind (object obj)
+    {
+    }
+
+    /// <summary>
+    /// No method ids are defined for this type, so every call throws MissingMethodException. The
+    /// cast still runs first, so a wrong object type fails with InvalidCastException before the id
+    /// is checked.
+    /// </summary>
+    public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        Eldelin.Broker.Api.Folder x = (Eldelin.Broker.Api.Folder) obj;
+
+        switch (methodid)
+        {
+            default:
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        }
+    }
+}
+
+
+/// <summary>
+/// Adapter for SkippedFileFolderItem. Reason is tag 1, and the FolderItem fields follow as tags 2
+/// to 7, ending with tag 0.
+/// </summary>
+public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_SkippedFileFolderItem_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_SkippedFileFolderItem_Proxy(_cx, oid);
+    }
+
+    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_SkippedFileFolderItem_Proxy x = (Eldelin_Broker_Api_SkippedFileFolderItem_Proxy) obj;
+        x.Populate(props, initial, r, ref pos);
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        // Field tags here start at Reason = 1. The same FolderItem fields carry different numbers
+        // in the Folder and AuxFile adapters, so each type is decoded with its own tag table.
+        Eldelin.Broker.Api.SkippedFileFolderItem x = (Eldelin.Broker.Api.SkippedFileFolderItem) obj;
+        if ((x.Reason != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Reason, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).PathName != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(((Eldelin.Broker.Api.FolderItem)(x)).PathName, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).FileSize.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Eldelin.Broker.Api.FolderItem)(x)).FileSize, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Eldelin.Broker.Api.FolderItem)(x)).TrackCount, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).AddedTime, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
+            _cx.PutObject(((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
+        }
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+    }
+
+    public void Bind (object obj)
+    {
+    }
+
+    public void Unbind (object obj)
+    {
+    }
+
+    public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        Eldelin.Broker.Api.SkippedFileFolderItem x = (Eldelin.Broker.Api.SkippedFileFolderItem) obj;
+
+        switch (methodid)
+        {
+            default:
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        }
+    }
+}
+
+
+/// <summary>
+/// Adapter for FolderBase on its own: Broker is tag 1 and Source is tag 2. In the Folder adapter
+/// these same fields are tags 5 and 6.
+/// </summary>
+public class Eldelin_Broker_Api_FolderBase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_FolderBase_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_FolderBase_Proxy(_cx, oid);
+    }
+
+    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_FolderBase_Proxy x = (Eldelin_Broker_Api_FolderBase_Proxy) obj;
+        x.Populate(props, initial, r, ref pos);
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.FolderBase x = (Eldelin.Broker.Api.FolderBase) obj;
+        if ((x.Broker != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            _cx.PutObject(x.Broker, stream, false);
+        }
+        // A zero Source is omitted, as in the Folder adapter. The enum is cast to int before
+        // comparing, so the check is on its numeric value.
+        if ((((int)(x.Source)) != 0u))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(x.Source)), stream);
+        }
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+    }
+
+    public void Bind (object obj)
+    {
+    }
+
+    public void Unbind (object obj)
+    {
+    }
+
+    public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        Eldelin.Broker.Api.FolderBase x = (Eldelin.Broker.Api.FolderBase) obj;
+
+        switch (methodid)
+        {
+            default:
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        }
+    }
+}
+
+
+/// <summary>
+/// Adapter for AuxFile, the largest tag table here. Its own fields are tags 1 to 8, the AuxFileBase
+/// fields 9 to 11, the FolderItem fields 12 to 17, and then tag 0.
+/// </summary>
+public class Eldelin_Broker_Api_AuxFile_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_AuxFile_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_AuxFile_Proxy(_cx, oid);
+    }
+
+    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_AuxFile_Proxy x = (Eldelin_Broker_Api_AuxFile_Proxy) obj;
+        x.Populate(props, initial, r, ref pos);
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.AuxFile x = (Eldelin.Broker.Api.AuxFile) obj;
+        if ((x.Type != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Type, stream);
+        }
+        if ((x.FileKey.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(x.FileKey, stream);
+        }
+        if ((x.CreationTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(x.CreationTime, stream);
+        }
+        if ((x.ImageProperties != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
+            _cx.PutObject(x.ImageProperties, stream, false);
+        }
+        if ((x.DocumentProperties != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
+            _cx.PutObject(x.DocumentProperties, stream, false);
+        }
+        if ((x.Url != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Url, stream);
+        }
+        if ((x.Title != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Title, stream);
+        }
+        if ((x.Subtitle != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(8)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Subtitle, stream);
+        }
+        // AuxFileId is a plain long, so zero counts as unset and is never written. A reader that
+        // finds no tag 9 must assume the id is 0.
+        if ((((Eldelin.Broker.Api.AuxFileBase)(x)).AuxFileId != 0L))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(9)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteLong(((Eldelin.Broker.Api.AuxFileBase)(x)).AuxFileId, stream);
+        }
+        if ((((Eldelin.Broker.Api.AuxFileBase)(x)).Broker != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(10)), stream);
+            _cx.PutObject(((Eldelin.Broker.Api.AuxFileBase)(x)).Broker, stream, false);
+        }
+        if ((((int)(((Eldelin.Broker.Api.AuxFileBase)(x)).Source)) != 0u))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(11)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(((Eldelin.Broker.Api.AuxFileBase)(x)).Source)), stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).PathName != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(12)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(((Eldelin.Broker.Api.FolderItem)(x)).PathName, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).FileSize.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(13)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Eldelin.Broker.Api.FolderItem)(x)).FileSize, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(14)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Eldelin.Broker.Api.FolderItem)(x)).TrackCount, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(15)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(16)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).AddedTime, stream);
+        }
+        if ((((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(17)), stream);
+            _cx.PutObject(((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
+        }
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+    }
+
+    public void Bind (object obj)
+    {
+    }
+
+    public void Unbind (object obj)
+    {
+    }
+
+    public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        Eldelin.Broker.Api.AuxFile x = (Eldelin.Broker.Api.AuxFile) obj;
+
+        switch (methodid)
+        {
+            default:
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        }
+    }
+}
+
+
+/// <summary>
+/// Adapter for AuxFileBase on its own: AuxFileId is 1, Broker is 2 and Source is 3. In the AuxFile
+/// adapter these fields are 9 to 11.
+/// </summary>
+public class Eldelin_Broker_Api_AuxFileBase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_AuxFileBase_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin_Broker_Api_AuxFileBase_Proxy(_cx, oid);
+    }
+
+    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin_Broker_Api_AuxFileBase_Proxy x = (Eldelin_Broker_Api_AuxFileBase_Proxy) obj;
+        x.Populate(props, initial, r, ref pos);
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.AuxFileBase x = (Eldelin.Broker.Api.AuxFileBase) obj;
+        if ((x.AuxFileId != 0L))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteLong(x.AuxFileId, stream);
+        }
+        if ((x.Broker != null))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            _cx.PutObject(x.Broker, stream, false);
+        }
+        if ((((int)(x.Source)) != 0u))
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(x.Source)), stream);
+        }
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+    }
+
+    public void Bind (object obj)
+    {
+    }
+
+    public void Unbind (object obj)
+    {
+    }
+
+    public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    {
+        Eldelin.Broker.Api.AuxFileBase x = (Eldelin.Broker.Api.AuxFileBase) obj;
+
+        switch (methodid)
+        {
+            default:
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        }
+    }
+}

@@ -1,0 +1,923 @@
+using System;
+
+using Base = global::Eldelin.Cloudcore.Base;
+using DalriVik = global::DalriVik;
+
+using LockfreeCollections;
+
+using Eldelin.Broker.Remoting;
+using Eldelin.Broker.Helpers;
+using Eldelin.Broker.Helpers.Private;
+
+/// <summary>
+/// This adapter maps MetadataContentSource to four string fields, numbered 1 to 4, which Populate
+/// and Serialize must agree on.
+/// </summary>
+public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_MetadataContentSource_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    /// <summary>
+    /// The oid is ignored. Every call returns a new, empty record that Populate then fills.
+    /// </summary>
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.MetadataContentSource();
+    }
+
+    /// <summary>
+    /// This method reads fields until the 0 terminator, advancing pos past everything it consumes.
+    /// The initial flag is not used, so each call just overwrites the fields it finds.
+    /// </summary>
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.MetadataContentSource h = (Eldelin.Broker.Api.MetadataContentSource)obj;
+
+        int id;
+        // The stream is a sequence of (field id, value) pairs ended by id 0. This matches the
+        // final WriteFlexInt(0) in Serialize, so id 0 can never name a field.
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            // The wire id is mapped through props to this side's LocalId. The two ends can
+            // therefore number fields differently, as long as props covers every id that arrives.
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // sourceName
+                    h.SourceName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 2: // languageName
+                    h.LanguageName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 3: // languageTag
+                    h.LanguageTag = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 4: // displayName
+                    h.DisplayName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                default:
+                    // Unknown or newer fields are consumed rather than rejected, so that pos stays
+                    // aligned for the next id.
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// This method writes only non-null fields, each preceded by its field number, and ends with 0.
+    /// </summary>
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.MetadataContentSource h = (Eldelin.Broker.Api.MetadataContentSource)obj;
+
+        
+        // Null fields are left out entirely. The reader then keeps whatever the freshly created
+        // object holds, so null round-trips without a marker.
+        if (h.SourceName != null)
+        {
+            // These numbers must equal the LocalId cases in Populate, because the two methods form
+            // one format.
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.SourceName, stream);
+        }
+        
+        if (h.LanguageName != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.LanguageName, stream);
+        }
+        
+        if (h.LanguageTag != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.LanguageTag, stream);
+        }
+        
+        if (h.DisplayName != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.DisplayName, stream);
+        }
+        
+        // The 0 terminator ends the loop in Populate. Without it, the reader would run into the
+        // bytes that follow.
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    /// <summary>
+    /// Plain records keep no per-object state, so there is nothing to bind or unbind.
+    /// </summary>
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    /// <summary>
+    /// These records have no remote methods, so every call is answered with NotSupported through
+    /// the callback.
+    /// </summary>
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// This adapter maps MetadataLanguage, including the list of scripts that travels under a length
+/// prefix.
+/// </summary>
+public class Eldelin_Broker_Api_MetadataLanguage_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_MetadataLanguage_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.MetadataLanguage();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.MetadataLanguage h = (Eldelin.Broker.Api.MetadataLanguage)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // name
+                    h.Name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 2: // native
+                    h.Native = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 3: // tag
+                    h.Tag = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 4: // scripts
+                    {
+                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        // The first integer is read and dropped because Serialize writes a length
+                        // prefix ahead of the count. The capacity is clamped to the bytes left, so
+                        // a large or corrupt count cannot reserve a huge list up front, and a
+                        // negative count gives capacity 0 and an empty loop. For example, a count
+                        // of 1000 with 40 bytes left reserves 40 slots; the list still grows if
+                        // more strings really follow.
+                        h.Scripts = new System.Collections.Generic.List<string>(Math.Max(0, Math.Min(count, r.Length - pos)));
+                        // Each element is one string. A null element is passed to WriteString
+                        // unchanged on the writing side.
+                        for (int i = 0; i < count; i++)
+                        {
+                            var el = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                            h.Scripts.Add(el);
+                        }
+                    }
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.MetadataLanguage h = (Eldelin.Broker.Api.MetadataLanguage)obj;
+
+        
+        if (h.Name != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
+        }
+        
+        if (h.Native != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Native, stream);
+        }
+        
+        if (h.Tag != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Tag, stream);
+        }
+        
+        if (h.Scripts != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            {
+                // The prefix spans the count and every string, so a reader that does not know
+                // field 4 can skip the whole list with prop.Skip. Populate reads this prefix and
+                // drops it.
+                var pos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Scripts.Count, stream);
+                foreach (var el in h.Scripts)
+                {
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(el, stream);
+                }
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, pos);
+            }
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// This adapter carries a nested playlist and a count. A count of zero is not written.
+/// </summary>
+public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult h = (Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // playlist
+                    // The nested playlist goes through the context rather than being read in
+                    // place. The context chooses its adapter, and the cast fails if the stored
+                    // object is of another type.
+                    h.Playlist = (Eldelin.Broker.Api.Playlist) _cx.GetObject(r, ref pos);
+                    break;
+                case 2: // untranslatedTracksCount
+                    h.UntranslatedTracksCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult h = (Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult)obj;
+
+        
+        if (h.Playlist != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            // The nested object is written by the context. Its own fields and terminator are
+            // nested inside this record.
+            _cx.PutObject(h.Playlist, stream, false);
+        }
+        
+        // Zero is treated as the default and is not written, so a count of 0 arrives as the
+        // reader's initial value rather than as an explicit 0.
+        if (h.UntranslatedTracksCount != 0) // 0 for integral
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.UntranslatedTracksCount, stream);
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// Both counts are omitted when zero, so an empty result is encoded as the terminator alone.
+/// </summary>
+public class Eldelin_Broker_Api_PlaylistInsertionResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_PlaylistInsertionResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.PlaylistInsertionResult();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.PlaylistInsertionResult h = (Eldelin.Broker.Api.PlaylistInsertionResult)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // totalTrackCount
+                    h.TotalTrackCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    break;
+                case 2: // untranslatedTrackCount
+                    h.UntranslatedTrackCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.PlaylistInsertionResult h = (Eldelin.Broker.Api.PlaylistInsertionResult)obj;
+
+        
+        // An omitted value reads back as 0 only if the created object starts at 0. Here that holds
+        // for a plain int field.
+        if (h.TotalTrackCount != 0) // 0 for integral
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.TotalTrackCount, stream);
+        }
+        
+        if (h.UntranslatedTrackCount != 0) // 0 for integral
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.UntranslatedTrackCount, stream);
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// This adapter maps PlaylistParameters. Its optional ids, profile and criteria each travel only
+/// when set.
+/// </summary>
+public class Eldelin_Broker_Api_PlaylistParameters_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_PlaylistParameters_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.PlaylistParameters();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.PlaylistParameters h = (Eldelin.Broker.Api.PlaylistParameters)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // playlistId
+                    // An optional sooid is read; the field is only present when Serialize found
+                    // PlaylistId non-null.
+                    h.PlaylistId = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
+                    break;
+                case 2: // profile
+                    h.Profile = (Eldelin.Broker.Api.Profile) _cx.GetObject(r, ref pos);
+                    break;
+                case 3: // name
+                    h.Name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 4: // description
+                    h.Description = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 5: // playlistFolderId
+                    h.PlaylistFolderId = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
+                    break;
+                case 6: // albumCriteria
+                    h.AlbumCriteria = (Eldelin.Broker.Api.AlbumQueryCriteria) _cx.GetObject(r, ref pos);
+                    break;
+                case 7: // trackCriteria
+                    h.TrackCriteria = (Eldelin.Broker.Api.TrackQueryCriteria) _cx.GetObject(r, ref pos);
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.PlaylistParameters h = (Eldelin.Broker.Api.PlaylistParameters)obj;
+
+        
+        if (h.PlaylistId != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            // The optional form is used even though null is filtered out above, which keeps the
+            // encoding the same as in Populate.
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalSooid(h.PlaylistId, stream);
+        }
+        
+        if (h.Profile != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            _cx.PutObject(h.Profile, stream, false);
+        }
+        
+        if (h.Name != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
+        }
+        
+        if (h.Description != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Description, stream);
+        }
+        
+        if (h.PlaylistFolderId != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalSooid(h.PlaylistFolderId, stream);
+        }
+        
+        if (h.AlbumCriteria != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            _cx.PutObject(h.AlbumCriteria, stream, false);
+        }
+        
+        if (h.TrackCriteria != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            _cx.PutObject(h.TrackCriteria, stream, false);
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// This adapter maps the search criteria for playlist items: text filters, a duplicates flag and
+/// language preferences.
+/// </summary>
+public class Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.PlaylistItemQueryCriteria();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.PlaylistItemQueryCriteria h = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // uiLanguage
+                    h.UiLanguage = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 2: // ordering
+                    h.Ordering = (Eldelin.Broker.Api.PlaylistItemQueryOrdering) _cx.GetObject(r, ref pos);
+                    break;
+                case 3: // trackTitleTextFilter
+                    h.TrackTitleTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 4: // albumTitleTextFilter
+                    h.AlbumTitleTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 5: // albumPerformedByTextFilter
+                    h.AlbumPerformedByTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 6: // trackMainPerformerTextFilter
+                    h.TrackMainPerformerTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 7: // trackComposerTextFilter
+                    h.TrackComposerTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 8: // pathTextFilter
+                    h.PathTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 9: // requireDuplicates
+                    h.RequireDuplicates = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    break;
+                case 10: // languagePreferences
+                    {
+                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        // The discarded integer is the length prefix that Serialize writes.
+                        // Capacity is bounded by the remaining bytes: a count of 500 with 120
+                        // bytes left reserves 120. A negative count yields capacity 0 and no
+                        // elements.
+                        h.LanguagePreferences = new System.Collections.Generic.List<string>(Math.Max(0, Math.Min(count, r.Length - pos)));
+                        for (int i = 0; i < count; i++)
+                        {
+                            var el = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                            h.LanguagePreferences.Add(el);
+                        }
+                    }
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.PlaylistItemQueryCriteria h = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)obj;
+
+        
+        if (h.UiLanguage != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.UiLanguage, stream);
+        }
+        
+        if (h.Ordering != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            _cx.PutObject(h.Ordering, stream, false);
+        }
+        
+        if (h.TrackTitleTextFilter != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.TrackTitleTextFilter, stream);
+        }
+        
+        if (h.AlbumTitleTextFilter != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.AlbumTitleTextFilter, stream);
+        }
+        
+        if (h.AlbumPerformedByTextFilter != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.AlbumPerformedByTextFilter, stream);
+        }
+        
+        if (h.TrackMainPerformerTextFilter != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.TrackMainPerformerTextFilter, stream);
+        }
+        
+        if (h.TrackComposerTextFilter != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.TrackComposerTextFilter, stream);
+        }
+        
+        if (h.PathTextFilter != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.PathTextFilter, stream);
+        }
+        
+        // Only true is written. A missing field 9 therefore means false on the reading side.
+        if (h.RequireDuplicates) // false for booleans
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.RequireDuplicates, stream);
+        }
+        
+        if (h.LanguagePreferences != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+            {
+                // The count and all strings are wrapped in one length prefix so the field can be
+                // skipped as a unit. EndLengthPrefix must run after the last string, or the
+                // recorded length will not cover the data.
+                var pos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.LanguagePreferences.Count, stream);
+                foreach (var el in h.LanguagePreferences)
+                {
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(el, stream);
+                }
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, pos);
+            }
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// In this adapter, enums travel as integers and are omitted at value 0, and booleans are omitted
+/// when false.
+/// </summary>
+public class Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.PlaylistItemQueryOrdering();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.PlaylistItemQueryOrdering h = (Eldelin.Broker.Api.PlaylistItemQueryOrdering)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // ordering
+                    // The integer is cast straight to the enum without a range check, so an
+                    // unknown number becomes an unnamed enum value rather than an error.
+                    h.Ordering = (Eldelin.Broker.Api.PlaylistItemOrdering) Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    break;
+                case 2: // trackOrdering
+                    // This is a nullable enum read as an optional integer. The field is written
+                    // only when TrackOrdering has a value.
+                    h.TrackOrdering = (Eldelin.Broker.Api.TrackOrdering?) Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    break;
+                case 3: // direction
+                    h.Direction = (Eldelin.Broker.Api.OrderingDirection) Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    break;
+                case 4: // orderByLastFirstName
+                    h.OrderByLastFirstName = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    break;
+                case 5: // orderComposersByLastFirstName
+                    h.OrderComposersByLastFirstName = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    break;
+                case 6: // albumDatePreference
+                    h.AlbumDatePreference = (Eldelin.Broker.Api.AlbumDatePreference) Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    break;
+                case 7: // variousArtistsSortKey
+                    h.VariousArtistsSortKey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.PlaylistItemQueryOrdering h = (Eldelin.Broker.Api.PlaylistItemQueryOrdering)obj;
+
+        
+        // The enum's zero member is never sent. It reaches the reader only as the default of a new
+        // object.
+        if (h.Ordering != 0) // 0 for enums
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int) h.Ordering, stream);
+        }
+        
+        if (h.TrackOrdering != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            // The cast to int? keeps null distinct from 0, matching ReadOptionalInteger on the
+            // reading side.
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger((int?) h.TrackOrdering, stream);
+        }
+        
+        if (h.Direction != 0) // 0 for enums
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int) h.Direction, stream);
+        }
+        
+        // False is the default and is omitted, so only true travels.
+        if (h.OrderByLastFirstName) // false for booleans
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderByLastFirstName, stream);
+        }
+        
+        if (h.OrderComposersByLastFirstName) // false for booleans
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderComposersByLastFirstName, stream);
+        }
+        
+        if (h.AlbumDatePreference != 0) // 0 for enums
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int) h.AlbumDatePreference, stream);
+        }
+        
+        if (h.VariousArtistsSortKey != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.VariousArtistsSortKey, stream);
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}
+
+/// <summary>
+/// This adapter maps a genre mix description. Its two lists are nested context objects.
+/// </summary>
+public class Eldelin_Broker_Api_GenreMixDescription_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+{
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+
+    public Eldelin_Broker_Api_GenreMixDescription_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    {
+        _cx = cx;
+    }
+
+    public object Create(long oid)
+    {
+        return new Eldelin.Broker.Api.GenreMixDescription();
+    }
+
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    {
+        Eldelin.Broker.Api.GenreMixDescription h = (Eldelin.Broker.Api.GenreMixDescription)obj;
+
+        int id;
+        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        {
+            PropertyMapping prop = props[id];
+            switch (prop.LocalId)
+            {
+                case 1: // genreName
+                    h.GenreName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 2: // images
+                    // The image list is a context-managed object, not an inline list. It is
+                    // written with PutObject, so it is read back with GetObject.
+                    h.Images = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>) _cx.GetObject(r, ref pos);
+                    break;
+                case 3: // touchstones
+                    // Touchstones are a context-held list of strings and are not read inline.
+                    h.Touchstones = (Eldelin.Broker.Api.DataList<string>) _cx.GetObject(r, ref pos);
+                    break;
+                default:
+                    prop.Skip(r, ref pos);
+                    break;
+            }
+        }
+    }
+
+    public void Serialize(object obj, System.IO.Stream stream)
+    {
+        Eldelin.Broker.Api.GenreMixDescription h = (Eldelin.Broker.Api.GenreMixDescription)obj;
+
+        
+        if (h.GenreName != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.GenreName, stream);
+        }
+        
+        if (h.Images != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            // This list is handed to the context like any nested object. Its elements are encoded
+            // by that object's adapter.
+            _cx.PutObject(h.Images, stream, false);
+        }
+        
+        if (h.Touchstones != null)
+        {
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            _cx.PutObject(h.Touchstones, stream, false);
+        }
+        
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    }
+
+    public void Bind(object obj)
+    {
+    }
+
+    public void Unbind(object obj)
+    {
+    }
+
+    public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result)
+    {
+        cb_result(Base.Status.NotSupported);
+    }
+}

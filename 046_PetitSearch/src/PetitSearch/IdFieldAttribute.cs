@@ -1,0 +1,11 @@
+using System;
+
+namespace PetitSearch
+{
+    /// <summary>
+    /// Marks the document id property; at most one property may carry it.
+    /// </summary>
+    public class IdFieldAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Linq;
+using Eldelin.Broker.Api;
+using Base.Threading;
+
+namespace Eldelin.Broker
+{
+	public class AlbumLiteVersions : Api.AlbumLiteVersions
+	{
+		/// <summary>
+		/// Both Albums properties return this same list instance, not copies.
+		/// </summary>
+		readonly SharedList<AlbumLite, MediaThread> _albums = new SharedList<AlbumLite, MediaThread>();
+
+		internal object Owner;
+
+		public AlbumLiteVersions()
+		{
+		}
+
+		public AlbumLiteVersions(IEnumerable<AlbumLite> als)
+		{
+			_albums.AddAll(als);
+		}
+
+		internal SharedList<AlbumLite, MediaThread> Albums
+		{
+			get { return _albums; }
+		}
+		DataList<AlbumLite> Api.AlbumLiteVersions.Albums
+		{
+			get { return _albums; }
+		}
+
+		/// <summary>
+		/// Versions are joined with " | " so that a set reads on one line.
+		/// </summary>
+		public override string ToString()
+		{
+			return string.Join(" | ", _albums.Select(x => x.ToString()));
+		}
+	}
+
+	/// <summary>
+	/// Mirrors AlbumLiteVersions for tracks.
+	/// </summary>
+	public class TrackLiteVersions : Api.TrackLiteVersions
+	{
+		readonly SharedList<TrackLite, MediaThread> _tracks = new SharedList<TrackLite, MediaThread>();
+
+		public TrackLiteVersions()
+		{
+		}
+
+		public TrackLiteVersions(IEnumerable<TrackLite> als)
+		{
+			_tracks.AddAll(als);
+		}
+
+		internal SharedList<TrackLite, MediaThread> Tracks
+		{
+			get { return _tracks; }
+		}
+		DataList<TrackLite> Api.TrackLiteVersions.Tracks
+		{
+			get { return _tracks; }
+		}
+
+		public override string ToString()
+		{
+			return string.Join(" | ", _tracks.Select(x => x.ToString()));
+		}
+	}
+}

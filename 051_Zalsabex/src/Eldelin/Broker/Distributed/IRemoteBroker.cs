@@ -1,0 +1,32 @@
+using System;
+using System.Net;
+
+namespace Eldelin.Broker.Distributed {
+
+/// <summary>
+/// Remote server discovered on the network; Matches tells whether discovery data belongs to this
+/// server before Update applies it.
+/// </summary>
+public interface IRemoteBroker : Api.RemoteBroker, IDisposable
+{
+    bool IsConnected { get; }
+
+    void Update(BrokerDiscoveryData data);
+    bool Matches(BrokerDiscoveryData data);
+
+    event Action<Api.RemoteBroker> StaleDiscoveryData;
+    event Action<Api.RemoteBroker> ForceBrokerLost;
+}
+
+/// <summary>
+/// Remoting connection to one peer; SessionId is null until a session is established.
+/// </summary>
+public interface IServerConnection : Remoting.IRemotingContext, IDisposable
+{
+    IPEndPoint RemoteEndPoint { get; }
+    Guid? SessionId { get; }
+
+    void Start();
+}
+
+}

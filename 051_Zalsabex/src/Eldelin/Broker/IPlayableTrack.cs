@@ -1,0 +1,16 @@
+using Eldelin.Broker.Api;
+using LevelDb;
+using Eldelin.Broker.Misc;
+
+using M=Eldelin.Broker.Music;
+
+namespace Eldelin.Broker {
+/// <summary>
+/// LengthSeconds is null when the length is unknown.
+/// </summary>
+public interface IPlayableTrack : Eldelin.Broker.IPlayable
+{
+    int? LengthSeconds { get; }
+}
+
+}

@@ -1,0 +1,11 @@
+namespace Eldelin.Broker
+{
+    /// <summary>
+    /// Lets a service report that its media availability changed.
+    /// </summary>
+    public interface IServiceDetails
+    {
+        void NotifyMediaAvailabilityChanged();
+    }
+
+}

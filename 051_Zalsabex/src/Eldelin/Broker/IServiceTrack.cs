@@ -1,0 +1,10 @@
+namespace Eldelin.Broker
+{
+    /// <summary>
+    /// A service track that can be destroyed.
+    /// </summary>
+    public interface IServiceTrack
+    {
+        void Destroy();
+    }
+}

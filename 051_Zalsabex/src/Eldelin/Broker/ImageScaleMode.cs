@@ -1,0 +1,14 @@
+namespace Eldelin.Broker {
+
+/// <summary>
+/// How an image is scaled into its target box.
+/// </summary>
+public enum ImageScaleMode
+{
+    None,
+    Fit,
+    Fill,
+    Stretch
+}
+
+}

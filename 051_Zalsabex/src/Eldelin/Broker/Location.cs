@@ -1,0 +1,21 @@
+using System;
+
+namespace Eldelin.Broker {
+
+/// <summary>
+/// Storage location with control over scanning and enabled state; a null file count clears the
+/// count.
+/// </summary>
+public interface Location : Api.Location
+{
+    void SetMusicFileCount(int? count);
+    void ForceScan();
+    void Enable();
+    void Disable();
+    void Shutdown();
+    void WriteConfig();
+
+    event Action<Location> AvailabilityChanged;
+}
+
+}

@@ -1,0 +1,26 @@
+using System.Runtime.CompilerServices;
+using Android.Content;
+using Android.Content.Res;
+using CrossPlatform;
+using RH = Resource.Helper;
+using CalriRio;
+using Eldelin.Audio;
+using Eldelin.Broker.Api;
+using Eldelin.Broker.Concurrency;
+using Eldelin.Transport;
+using Eldelin.Util;
+
+namespace Eldelin.Broker.Mobile
+{
+    public class LocalizationHelper
+    {
+        /// <summary>
+        /// Holds the Android context passed in at construction.
+        /// </summary>
+        Context _context;
+        public LocalizationHelper (Context cx)
+        {
+            _context = cx;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Threading.Tasks;
+using Base;
+using Zalsabex.ServiceProxy.MelveTro;
+
+namespace Eldelin.Broker.Mobile {
+public enum PageStatus
+{
+    Completed,
+    Aborted
+}
+
+/// <summary>
+/// Page building steps; after Abort, IsAborted is true and Error holds the cause.
+/// </summary>
+public interface StepContext
+{
+    void QueueStep();
+    void Step();
+    Task Send(Fragment fragment);
+    void Abort(PageException error);
+
+    bool IsAborted { get; }
+    PageException Error { get; }
+}
+
+}

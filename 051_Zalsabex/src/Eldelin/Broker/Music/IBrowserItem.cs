@@ -1,0 +1,21 @@
+using LevelDb;
+using Eldelin.Broker.Api;
+using Eldelin.Broker.Misc;
+using Eldelin.Storage;
+
+namespace Eldelin.Broker.Music
+{
+    /// <summary>
+    /// Item whose data loads lazily: BeginLoad marks it loading, and EndLoad supplies the loaded
+    /// value.
+    /// </summary>
+    public interface IBrowserItem<TValue>
+    {
+        Sooid ItemId { get; }
+        bool IsLoaded { get; }
+        bool IsLoading { get; }
+
+        void BeginLoad();
+        void EndLoad(TValue item);
+    }
+}

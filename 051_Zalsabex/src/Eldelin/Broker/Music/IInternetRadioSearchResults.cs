@@ -1,0 +1,10 @@
+namespace Eldelin.Broker.Music
+{
+    public interface IInternetRadioSearchResults
+    {
+        /// <summary>
+        /// Runs the search and reports only success or failure through the callback.
+        /// </summary>
+        void Compute(Base.ResultCallback cb_result);
+    }
+}

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+
+namespace Eldelin.Broker.Music
+{
+    /// <summary>
+    /// Case-insensitive comparer that orders digit runs by numeric value, so "Track 2" comes before
+    /// "Track 10".
+    /// </summary>
+    public class TitleStringComparer:IComparer<string>
+    {
+        public static readonly TitleStringComparer Instance = new TitleStringComparer();
+
+        /// <summary>
+        /// Advances i past the digit run and returns its value. A very long run can overflow int.
+        /// </summary>
+        static int _ConsumeNumber(string x, ref int i)
+        {
+            int v = 0;
+            while (i < x.Length && char.IsDigit(x[i]))
+            {
+                // Characters that char.IsDigit accepts but that are not ASCII digits give values
+                // outside 0 to 9.
+                int dv = (int)(x[i] - '0');
+                v = v * 10 + dv;
+                i++;
+            }
+            return v;
+        }
+
+        public int Compare(string x, string y)
+        {
+            int xi = 0;
+            int yi = 0;
+            while (true)
+            {
+                if (xi == x.Length)
+                {
+                    if (yi == y.Length)
+                        return 0;
+                    return -1;
+                }
+                if (yi == y.Length)
+                {
+                    if (xi == x.Length)
+                        return 0;
+                    return 1;
+                }
+                char xc = char.ToLower(x[xi]);
+                char yc = char.ToLower(y[yi]);
+                bool xd = char.IsDigit(xc);
+                bool yd = char.IsDigit(yc);
+                if (xd && yd)
+                {
+                    var xv = _ConsumeNumber(x, ref xi);
+                    var yv = _ConsumeNumber(y, ref yi);
+                    if (xv == yv)
+                        continue;
+                    return xv - yv;
+                }
+                if (xc == yc)
+                {
+                    xi++;
+                    yi++;
+                    continue;
+                }
+                return xc - yc;
+            }
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Eldelin.Broker.Api;
+using Eldelin.Broker.Mobile;
+
+namespace Eldelin.Broker {
+/// <summary>
+/// Channel media that can be played and also carries opaque extra bytes.
+/// </summary>
+public interface ChannelMedia : Api.ChannelMedia, IPlayableChannel
+{
+    byte[] ExtraData { get; }
+
+}
+
+/// <summary>
+/// Identifies a channel for a profile, along with its opaque extra bytes.
+/// </summary>
+public interface ChannelMediaData
+{
+    Sooid ProfileId { get; }
+    long ChannelId { get; }
+    byte[] ExtraData { get; }
+}
+
+}

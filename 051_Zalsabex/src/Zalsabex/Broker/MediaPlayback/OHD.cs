@@ -1,0 +1,29 @@
+using System.Collections.Concurrent;
+using Base;
+using Zalsabex.Audio;
+using Zalsabex.Core;
+using Zalsabex.Http;
+using Zalsabex.Moo;
+using Zalsabex.Primitives;
+using Zalsabex.Broker.Transport;
+using CalriRio.Transport.Messages;
+using CalriRio.PlatformTools;
+using IMessage = global::IMessage;
+using Broker.Messages.Core;
+using CalriRio.Transport;
+using ServiceManager;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using JsonStreamingReader;
+using Newtonsoft.Json.Linq;
+using Zalsabex.Audio.Interface.Messages;
+using Zalsabex.Broker.Music;
+using WebSocketSharp;
+using Zalsabex.Broker.Events;
+using Lalafu.Messages.Proxy;
+using Zalsabex.Settings;
+using System.Net.Http;
+using Zalsabex.Broker.ZalsabexApi;
+namespace Zalsabex.Broker.MediaPlayback
+{
+}

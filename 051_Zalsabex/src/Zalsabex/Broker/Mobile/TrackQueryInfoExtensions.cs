@@ -1,0 +1,48 @@
+using System;
+
+using Zalsabex.Broker.Api;
+using Zalsabex.Logging;
+
+namespace Zalsabex.Broker.Mobile;
+
+public static class TrackQueryInfoExtensions
+{
+  private static Logger Log = new Logger("mobile/trackqueryinfo", "roonmobiledebug");
+
+  public static Base.JDictionary ToJson(
+    this TrackQueryInfo trackQueryInfo,
+    Context cx,
+    BrowseSettings settings)
+  {
+    // Throws before anything is logged or built.
+    ArgumentNullException.ThrowIfNull((object) trackQueryInfo, nameof (trackQueryInfo));
+    Log.WriteInfo("Serializing TrackQueryInfo start");
+    Base.JDictionary jdictionary = new Base.JDictionary();
+    jdictionary.Add((object) "totalCount", (object) trackQueryInfo.FilteredTotalCount);
+    // Performer, composer and production lists all use the PerformerLite path, with the same
+    // context and settings.
+    jdictionary.Add((object) "performers", (object) trackQueryInfo.Performers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
+    jdictionary.Add((object) "composers", (object) trackQueryInfo.Composers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
+    jdictionary.Add((object) "production", (object) trackQueryInfo.Production.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
+    jdictionary.Add((object) "allGenres", (object) trackQueryInfo.AllGenres.ToJsonList<HistogramItem<GenreLite>>(settings.UiLanguage));
+    jdictionary.Add((object) "years", (object) trackQueryInfo.Years.ToJsonList<HistogramItem<int>>());
+    jdictionary.Add((object) "locations", (object) trackQueryInfo.Locations.ToJsonList<HistogramItem<Location>>());
+    jdictionary.Add((object) "fileFormat", (object) trackQueryInfo.FileFormat.ToJsonList<HistogramItem<FileFormat>>());
+    jdictionary.Add((object) "sampleRate", (object) trackQueryInfo.SampleRate.ToJsonList<HistogramItem<int>>());
+    jdictionary.Add((object) "lossyBitRate", (object) trackQueryInfo.LossyBitRate.ToJsonList<HistogramItem<int>>());
+    jdictionary.Add((object) "bitsPerSample", (object) trackQueryInfo.BitsPerSample.ToJsonList<HistogramItem<int>>());
+    jdictionary.Add((object) "channelLayout", (object) trackQueryInfo.ChannelLayout.ToJsonList<HistogramItem<string>>());
+    // Each flag is sent with its negated count. The pair can differ from totalCount if a track
+    // lacks the underlying data, so the client should not derive one from the other.
+    jdictionary.Add((object) "isMqaCount", (object) trackQueryInfo.IsMQACount);
+    jdictionary.Add((object) "notIsMqaCount", (object) trackQueryInfo.NotIsMQACount);
+    jdictionary.Add((object) "isPickCount", (object) trackQueryInfo.IsPickCount);
+    jdictionary.Add((object) "notIsPickCount", (object) trackQueryInfo.NotIsPickCount);
+    jdictionary.Add((object) "isLiveCount", (object) trackQueryInfo.IsLiveCount);
+    jdictionary.Add((object) "notIsLiveCount", (object) trackQueryInfo.NotIsLiveCount);
+    jdictionary.Add((object) "hasLyricsCount", (object) trackQueryInfo.HasLyricsCount);
+    jdictionary.Add((object) "notHasLyricsCount", (object) trackQueryInfo.NotHasLyricsCount);
+    Log.WriteInfo("Serializing TrackQueryInfo end");
+    return jdictionary;
+  }
+}

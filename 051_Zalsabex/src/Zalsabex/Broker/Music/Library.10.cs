@@ -1,0 +1,4 @@
+namespace Zalsabex.Broker.Music {
+    public partial class Library {
+    }
+}

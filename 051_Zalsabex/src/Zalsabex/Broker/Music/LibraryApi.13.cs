@@ -1,0 +1,866 @@
+using Messaging;
+using Broker.Core;
+using Broker.Messages.Core;
+using Metadata.Core;
+using Metadata.Api;
+using Base;
+using Zalsabex.Broker.Api;
+using Zalsabex.Concurrency;
+using Zalsabex.FileSystem;
+using Zalsabex.ConfigService;
+using Zalsabex.ServiceProxy.Base;
+using Zalsabex.ServiceProxies.DiscoverService;
+using Eldelin;
+using Eldelin.Http;
+using Zalsabex.Kv.Api;
+using Sqlite.Schema;
+using Sqlite.Kv;
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using Xml;
+using System.Globalization;
+using System.Text.Json;
+
+namespace Zalsabex.Broker.Music
+{
+    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary
+    {
+        public void GetOneBoxFeaturedCoveredPerformer(Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                // With no recommendation collections there is nothing to query, so the caller gets
+                // NotFound without a remote call.
+                if (_library.State.Metadata.RecommendationContext.Collections.Count==0)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+                    
+                var result = await _library.State.Metadata.Discover_FeaturedCoveredPerformer(_library.State.Metadata.RecommendationContext, profileid, ContentPreferencesString);
+                if (result.IsSuccess)
+                {
+                    // Remote ids are mapped to library objects before the result is posted, so the
+                    // callback sees library items.
+                    result.Value.Performer = _library.MapToLibrary(result.Value.Performer);
+                    result.Value.Tracks = _library.MapToLibrary(result.Value.Tracks);
+                }
+                clientcx.Post(() => cb_result(result));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxFeaturedCollaboration => true;
+        public void GetOneBoxFeaturedCollaboration(Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count == 0)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                var result = await _library.State.Metadata.Discover_FeaturedCollaboration(_library.State.Metadata.RecommendationContext, profileid, ContentPreferencesString);
+                if (result.IsSuccess)
+                {
+                    result.Value.Tracks = _library.MapToLibrary(result.Value.Tracks);
+                    result.Value.Performers = _library.MapToLibrary(result.Value.Performers);
+                }
+                clientcx.Post(() => cb_result(result));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxPerformerFeaturedCoveredPerformer => true;
+        public void GetOneBoxPerformerFeaturedCoveredPerformer(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                // FirstOrDefault yields 0 when the performer has no source ids, and 0 is treated
+                // as "no id", which reports NotFound.
+                long performerId = performer.GetSourceIds().FirstOrDefault();
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && performerId != 0)
+                {
+                    var result = await _library.State.Metadata.Discover_PerformerFeaturedCoveredPerformer(_library.State.Metadata.RecommendationContext, performerId, profileid, ContentPreferencesString);
+
+                    if (result.IsSuccess)
+                    {
+                        result.Value.Tracks = _library.MapToLibrary(result.Value.Tracks);
+                        result.Value.Performer = _library.MapToLibrary(result.Value.Performer);
+                    }
+
+                    clientcx.Post(() => cb_result(result));
+                }
+                else
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxPerformerFeaturedCollaboration => true;
+        public void GetOneBoxPerformerFeaturedCollaboration(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count==0)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                long performerId = performer.GetSourceIds().FirstOrDefault();
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && performerId != 0)
+                {
+                    var result = await _library.State.Metadata.Discover_PerformerFeaturedCollaboration(_library.State.Metadata.RecommendationContext, performerId, profileid, ContentPreferencesString);
+                    if (result.IsSuccess)
+                    {
+                        result.Value.Tracks = _library.MapToLibrary(result.Value.Tracks);
+                        result.Value.Performers = _library.MapToLibrary(result.Value.Performers);
+                    }
+                    clientcx.Post(() => cb_result(result));
+                }
+                else
+                    clientcx.Post(() => cb_result(Status.NotFound));
+
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxPerformerNotableBandMembers => true;
+        public void GetOneBoxPerformerNotableBandMembers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                long performerId = performer.GetSourceIds().FirstOrDefault();
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && performerId != 0)
+                {
+                    var result = await _library.State.Metadata.Discover_PerformerNotableBandMembers(_library.State.Metadata.RecommendationContext, performerId, profileid);
+                    if (result.IsSuccess)
+                    {
+                        // On failure, the original status is carried into a result of the list
+                        // type, so the caller sees why the call failed.
+                        DataList<PerformerLite> ret = _library.MapToLibrary(result.Value);
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerLite>>(ret)));
+                    }
+                    else
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerLite>>(result)));
+                }
+                else
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxAlbumNotableContributors => true;
+        public void GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+        {
+            GetOneBoxAlbumNotableContributors(album, profileid, cb_result, null);
+        }
+
+        public void GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> languagePreferences)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                long albumId = album.GetSourceIds().FirstOrDefault();
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && albumId != 0)
+                {
+                    var result = await _library.State.Metadata.Discover_AlbumNotableContributors(_library.State.Metadata.RecommendationContext, albumId, profileid, languagePreferences);
+                    if (result.IsSuccess)
+                    {
+                        // Each entry is mapped in place, covering both its albums and its
+                        // performer.
+                        foreach (var perfResult in result.Value)
+                        {
+                            perfResult.Albums = _library.MapToLibrary(perfResult.Albums);
+                            perfResult.Performer = _library.MapToLibrary(perfResult.Performer);
+                        }
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result.Value)));
+                    }
+                    else
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result)));
+                }
+                else
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxTopPerformers => true;
+        public void GetOneBoxTopPerformers(Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+        {
+            Post(async delegate(ClientContext clientcx)
+            {
+                bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
+                if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
+                {
+                    HttpClient httpClient = new HttpClient();
+                    httpClient.Method = "GET";
+                    // The profile id and system id are appended as they are, with no escaping.
+                    httpClient.Uri = HttpUri.Parse(_library.State.Config.DiscoveryEndpoint + "/topperformers?profileid=" + profileid + "&zalsabex_systemid=" + _library.State.SystemId);
+                    await httpClient.Run();
+                    Result<DataList<PerformerLite>> result;
+                    // Any status other than 200 gives Failed. A body that cannot be parsed as the
+                    // expected XML gives BadData.
+                    if (httpClient.StatusCode == 200)
+                    {
+                        try
+                        {
+                            result = new Result<DataList<PerformerLite>>(EmptyDataList<PerformerLite>.Instance);
+                            foreach (Xml.XmlNode child in new Xml.Reader(httpClient.Content.ToString(), null)["x_result"].Children)
+                            {
+                                if (child.Content != "x_record")
+                                    continue;
+                                LibraryPerformer performer = LibraryPerformer.LoadFromXml(child, null, false);
+                                // Only the first record with images, a positive cached work count
+                                // and positive seconds played for this profile is returned. The
+                                // list therefore holds at most one performer, and it stays empty
+                                // when no record qualifies.
+                                if (!performer.HasImages || performer._cached_work_count <= 0 || GetSecondsPlayed(profileid, performer) <= 0)
+                                    continue;
+                                PerformerLite perf = _library.Shed(performer);
+                                result = new Result<DataList<PerformerLite>>(new DataList<PerformerLite>(perf));
+                                break;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            result = new Result<DataList<PerformerLite>>(Status.BadData);
+                        }
+                    }
+                    else
+                        result = new Result<DataList<PerformerLite>>(Status.Failed);
+                    clientcx.Post(() => cb_result(result));
+                }
+                else
+                    clientcx.Post(() => cb_result(Status.NotFound));
+            });
+        }
+
+        public bool SupportsOneBoxGenresForYou => true;
+        public void GetOneBoxGenresForYou(Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
+                if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
+                {
+                    var result = await _library.State.Metadata.Discover_GenresForYou(_library.State.Metadata.RecommendationContext, profileid);
+                    if (result.IsSuccess)
+                    {
+                        DataList<OneBox_GenreForYou> ret = new DataList<OneBox_GenreForYou>(result.Value);
+                        clientcx.Post(() => cb_result(new Result<DataList<OneBox_GenreForYou>>(ret)));
+                        return;
+                    }
+                    else if (result.Status != Status.NotFound)
+                    {
+                        // A NotFound status is expected and stays silent. Any other failure is
+                        // logged, and the caller still only sees NotFound.
+                        Log.WriteInfo($"Discover_GenresForYou : {result.Status} [query skipped for profile:{profileid}, profile library empty:{'?'}]");
+                    }
+                }
+                clientcx.Post(() => cb_result(Status.NotFound));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxFeaturedPerformers => true;
+        public void GetOneBoxFeaturedPerformers(Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+        {
+            Post(clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                int max = 5;
+
+                // popularity sorted list, with certain things filtered out of result set.
+                List<LibraryPerformer> sel = new List<LibraryPerformer>();
+
+                // Candidates are ordered by this profile's seconds played, and ties are broken by
+                // performer popularity. A missing popularity counts as 0.
+                foreach (var x in _library.Index.Performers.OrderByDescending(x => x.GetSecondsPlayed(profileid.GuidData)).ThenByDescending(x => x.PerformerPopularity ?? 0))
+                {
+                    if (x.HasImagesFalseNegativesOk())
+                    {
+                        var perf_pop = x.ComposerPopularity ?? 0;
+                        var composer_pop = x.PerformerPopularity ?? 0;
+                        // A performer is kept only when the value read from PerformerPopularity
+                        // exceeds 0.3 and is more than 1.5 times the value read from
+                        // ComposerPopularity. For example, 0.6 against 0.3 passes because 0.6 >
+                        // 0.45, while 0.4 against 0.3 fails because 0.4 < 0.45.
+                        if (composer_pop > 0.3 && composer_pop > perf_pop * 1.5)
+                        {
+                            sel.Add(x);
+                        }
+                        // The scan stops once 250 candidates have been kept, so long libraries
+                        // stop early.
+                        if (sel.Count == 250)
+                            break;
+                    }
+                }
+
+                var ret = new List<PerformerLite>();
+                var r = new Random();
+                // Up to 5 performers are drawn at random with no repeats, since each pick is
+                // removed from the pool. Fewer than 5 candidates give a shorter list, and none
+                // gives an empty list rather than NotFound.
+                while (ret.Count < max && sel.Count > 0)
+                {
+                    var next = r.Next(sel.Count);
+                    var result = sel[next];
+                    sel.RemoveAt(next);
+                    ret.Add(result);
+                }
+
+                clientcx.Post(() => cb_result(new Result<DataList<PerformerLite>>(ret.ToDataList())));
+
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxRecommendedPerformers => true;
+        public void GetOneBoxRecommendedPerformers(Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+        {
+            GetOneBoxRecommendedPerformers(profileid, cb_result, null);
+        }
+
+        public void GetOneBoxRecommendedPerformers(Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> languagePreferences)
+        {
+            Post(async clientcx =>
+            {
+                //Preferences
+                int limit = 5;
+                int offset = 0;
+                bool? unheard = null;
+                bool? unplayed = null;
+                SortOrder? order = null;
+
+                bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
+                if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
+                {
+                    var result = await _library.State.Metadata.Discover_PerformerList(_library.State.Metadata.RecommendationContext, profileid, limit, offset, unplayed, unheard, order, languagePreferences);
+                    if (result.IsSuccess)
+                    {
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result.Value as DataList<PerformerWithExtras>)));
+                        return;
+                    }
+                    else if (result.Status != Status.NotFound) // Don't warn for not found
+                    {
+                        // Whatever the failure, the caller receives NotFound. The status is only
+                        // kept in the log.
+                        Log.WriteInfo($"Discover_PerformerList : {result.Status} [query skipped for profile:{profileid}, unheard perf list empty:{'?'}]");
+                    }
+                }
+                clientcx.Post(() => cb_result(Status.NotFound));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxWorkTopTracks => true;
+        public void GetOneBoxWorkTopTracks(WorkLite work, Sooid profileid, ResultCallback<DataList<TrackLite>> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                long work_id = 0;
+                // A library work carries its ids in SourceIds, while any other work uses WorkId.
+                // Either way, 0 means no usable id.
+                if (work is LibraryWork c_w)
+                {
+                    work_id = c_w.SourceIds.FirstOrDefault();
+                }
+                else
+                {
+                    work_id = work.WorkId;
+                }
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && work_id != 0)
+                {
+                    var result = await _library.State.Metadata.Discover_WorkTopTracks(_library.State.Metadata.RecommendationContext, work_id, profileid, ContentPreferencesString);
+                    if (result.IsSuccess)
+                    {
+                        DataList<TrackLite> ret = _library.MapToLibrary(result.Value);
+                        clientcx.Post(() => cb_result(new Result<DataList<TrackLite>>(ret)));
+                    }
+                    else
+                        clientcx.Post(() => cb_result(new Result<DataList<TrackLite>>(result)));
+                }
+                else
+                    clientcx.Post(() => cb_result(new Result<DataList<TrackLite>>(EmptyDataList<TrackLite>.Instance)));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxPerformerTopTracks => true;
+
+        public bool SupportsOneBoxPerformerTopTracksV2 => true;
+
+        public void GetOneBoxPerformerTopTracksV2(PerformerLite performer, Sooid profileid, ResultCallback<PerformerTopTracks> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(Status.NotFound)));
+                    return;
+                }
+
+                long performerId = performer.GetSourceIds().FirstOrDefault();
+
+                // Only ids above 0 are queried here, so a negative id is treated like a missing
+                // one.
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && performerId > 0)
+                {
+                    var result = await _library.State.Metadata.Discover_PerformerTopTracks(_library.State.Metadata.RecommendationContext, performerId, profileid, ContentPreferencesString, null);
+                    if (result.IsSuccess)
+                    {
+                        clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(result.Value)));
+                    }
+                    else
+                        clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(result)));
+
+                }
+                else
+                    clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(Status.NotFound)));
+                return;
+            });
+        }
+
+        public bool SupportsOneBoxAlbumMoreFromArtist => true;
+
+        public void GetOneBoxAlbumMoreFromArtist(AlbumLite album, Sooid profileid, ResultCallback<AlbumMoreFromArtist> cb_result)
+        {
+            Post(async clientcx =>
+            {
+                if (!_library.State.Config.DiscoveryFeaturesSupported)
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                    return;
+                }
+
+                long albumId = album.GetSourceIds().FirstOrDefault();
+
+                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && albumId > 0)
+                {
+                    var result = await _library.State.Metadata.Discover_AlbumMoreFromArtist(_library.State.Metadata.RecommendationContext, albumId, profileid, ContentPreferencesString);
+                    if (result.IsSuccess)
+                    {
+                        AlbumMoreFromArtist ret = new AlbumMoreFromArtist
+                        {
+                            Albums = _library.MapToLibrary(result.Value.Albums),
+                            Performer = _library.MapToLibrary(result.Value.Performer) as PerformerBase
+                        };
+                        clientcx.Post(() => cb_result(new Result<AlbumMoreFromArtist>(ret)));
+                    }
+                    else
+                        clientcx.Post(() => cb_result(new Result<AlbumMoreFromArtist>(result)));
+                }
+                else
+                {
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                }
+                return;
+            });
+        }
+
+        public bool SupportsDailyPicks => _supports_daily_picks;
+
+        // Persists one profile's exclusions to its own registry row, keyed
+        // independently per profile.
+        private void SaveBlacklistToRegistry(Guid profileGuid)
+        {
+            // When the stored blob could not be decoded, it is never overwritten, so the
+            // exclusions it holds can still be recovered by a later load.
+            if (!_blacklistGate.ShouldSave(profileGuid))
+            {
+                // The stored blob could not be decoded, so it is left as it is
+                // rather than overwritten.
+                Log.WriteDebug($"[dailypicks] blacklist save skipped, blob unreadable: profile={profileGuid}");
+                return;
+            }
+
+            string propertyName = $"home_daily_picks_blacklist_{profileGuid}";
+            EldelinRegistry registry = new EldelinRegistry("Core", propertyName);
+
+            // A profile with no in-memory entry writes nothing and leaves the existing row
+            // unchanged.
+            if (_homeRecommendationBlacklists.TryGetValue(profileGuid, out var blacklist))
+            {
+                registry.String = DailyPicksBlacklist.Encode(blacklist);
+            }
+        }
+
+        // Loads one profile's exclusions from its own registry row, falling back
+        // to an empty set when the row cannot be read.
+        private void LoadBlacklistFromRegistry(Guid profileGuid)
+        {
+            string propertyName = $"home_daily_picks_blacklist_{profileGuid}";
+            try
+            {
+                EldelinRegistry registry = new EldelinRegistry("Core", propertyName);
+                if (!registry.Exists)
+                {
+                    return;
+                }
+
+                // Today's local date is passed in so that each entry can be judged against the
+                // current day as it is decoded.
+                Dictionary<long, DateOnly> decoded = DailyPicksBlacklist.Decode(registry.MultiLineString, DateOnly.FromDateTime(DateTime.Now));
+
+                // After an earlier failed load, keep what was learned meanwhile.
+                if (_blacklistGate.LoadFailed(profileGuid) && _homeRecommendationBlacklists.TryGetValue(profileGuid, out Dictionary<long, DateOnly> learned))
+                {
+                    decoded = DailyPicksBlacklist.Merge(decoded, learned);
+                }
+
+                _homeRecommendationBlacklists[profileGuid] = decoded;
+                _blacklistGate.MarkLoadSucceeded(profileGuid);
+            }
+            catch (Exception ex)
+            {
+                // Warn once per run of consecutive failures.
+                if (_blacklistGate.MarkLoadFailed(profileGuid))
+                {
+                    Log.WriteWarning($"[dailypicks] blacklist unreadable, serving with none and leaving the blob intact: profile={profileGuid} err={ex.Message}");
+                }
+                // An entry that already exists is left as it is. Only a profile with no entry at
+                // all gets an empty set, so later reads of the map find an entry.
+                if (!_homeRecommendationBlacklists.ContainsKey(profileGuid))
+                {
+                    _homeRecommendationBlacklists[profileGuid] = new Dictionary<long, DateOnly>();
+                }
+            }
+        }
+
+        public void GetDailyPicks(Sooid profileid, DailyPicksParameters parameters, ResultCallback<DataList<DailyPicksBox>> cb_result)
+        {
+            Post(clientcx =>
+            {
+                Guid profileGuid = profileid.GuidData;
+
+                DateTime now = DateTime.Now;
+                // The key combines the profile, today's local date and the content built from the
+                // parameters. The same profile asking for different content on the same day
+                // therefore gets a separate cached row.
+                string rowKey = DailyPicksRowCache.Key(profileGuid, now.Date, DailyPicksContent.Build(parameters));
+
+                EldelinRegistry cacheRegistry = new EldelinRegistry("Core", rowKey);
+                // A readable cached row for today is replayed and nothing is fetched. A row that
+                // fails to deserialize is only logged, and the call falls through to a remote
+                // fetch.
+                if (cacheRegistry.Exists)
+                {
+                    try
+                    {
+                        DailyPicksBoxesContainer cachedRow = ProtoSerializer.Deserialize<DailyPicksBoxesContainer>(cacheRegistry.MultiLineString);
+                        if (TryReplayDailyPicksRow(cachedRow, profileid, profileGuid, rowKey, clientcx, cb_result))
+                        {
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.WriteWarning($"[dailypicks] failed to read the row from local cache: key={rowKey} err={ex.Message}");
+                    }
+                }
+                else if (DateTime.TryParseExact(parameters.LocalDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime jumpTo) && jumpTo.Date != now.Date)
+                {
+                    Log.WriteInfo($"[dailypicks] forcing remote lookup as local date is different to today: localDate={parameters.LocalDate} today={now.Date}");
+                }
+                else
+                {
+                    Log.WriteInfo($"[dailypicks] local cache miss: key={rowKey}");
+                }
+
+                // The ticket is taken here, before the remote fetch is queued, so that a call made
+                // later always holds a later ticket than this one.
+                long reshuffleTicket = IssueReshuffleTicket(profileGuid);
+
+                // The server is given the local midnight of today, not the current time, so every
+                // call on the same day sends the same value. At 18:30 on a given day the value is
+                // the ticks of 00:00 that day, and dateHint is that same day written as
+                // yyyy-MM-dd.
+                long dayStartTicks = now.Date.Ticks;
+                string dateHint = now.Date.ToString("yyyy-MM-dd");
+
+                Post(async context =>
+                {
+
+                bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
+                if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
+                {
+                    // This assumes the profile already has an entry in the exclusion map, from the
+                    // load path or from an earlier fetch.
+                    Dictionary<long, DateOnly> blacklist = _homeRecommendationBlacklists[profileGuid];
+
+                    Log.WriteTrace($"[dailypicks] exclusions uploaded at box build time = {blacklist.Count}");
+
+                    int fetchSlots = HOME_CARDS.RESPONSE_SLOTS;
+
+                    int dailyPicksMacroCap = DAILY_PICKS_MACRO_CAP;
+
+                    DailyPicksOverwrites typedOverwrites = null;
+                    // The overwrites are copied field by field only when they have this exact
+                    // type. Any other type, or null, sends no overwrites at all.
+                    if (parameters.Overwrites is EldelinPodModel.DailyPicksOverwrites overwrites)
+                    {
+                        typedOverwrites = new DailyPicksOverwrites
+                        {
+                            Guidance = overwrites.Guidance,
+                            AlbumSource = overwrites.AlbumSource,
+                            AlbumComposers = overwrites.AlbumComposers,
+                            AlbumWorkTypeBias = overwrites.AlbumWorkTypeBias,
+                            Scheduling = overwrites.Scheduling,
+                            Genre = overwrites.Genre,
+                            ProfileIds = overwrites.ProfileIds,
+                            ExcludedLabels = overwrites.ExcludedLabels,
+                            ExcludedArtistsWorks = overwrites.ExcludedArtistsWorks,
+                            ExcludedRecordings = overwrites.ExcludedRecordings,
+                            ExcludedTracks = overwrites.ExcludedTracks,
+                            ExcludedAlbums = overwrites.ExcludedAlbums,
+                            Exclusions = overwrites.Exclusions,
+                            RecentlyPlayed = overwrites.RecentlyPlayed,
+                            Popularity = overwrites.Popularity,
+                            AlbumVariety = overwrites.AlbumVariety,
+                            CoverageMode = overwrites.CoverageMode,
+                        };
+                    }
+
+                    FetchResult<DailyPicksBoxesContainer> fetchResult = await _library.State.Metadata.DailyPicks_GetBoxesForProfile
+                    (
+                        _library.State.Metadata.RecommendationContext
+                        , profileid
+                        , dayStartTicks
+                        , parameters.Show
+                        , parameters.BoximageWidth
+                        , parameters.BoximageHeight
+                        , ContentPreferencesString
+                        , blacklist
+                        , fetchSlots
+                        , dailyPicksMacroCap
+                        , dateHint
+                        , languagePreferences: parameters.LanguagePreferences
+                        , labels: parameters.Labels
+                        , ensembleIds: parameters.EnsembleIds
+                        , venueIds: parameters.VenueIds
+                        , trackId: parameters.TrackId
+                        , eventId: parameters.EventId
+                        , performanceId: parameters.PerformanceId
+                        , weather: parameters.Weather
+                        , weatherDate: parameters.WeatherDate
+                        , overwrites: typedOverwrites
+                        , sitUpSetId: parameters.SitUpSetId
+                        , sitUpTunings: parameters.SitUpTunings
+                        , gratitudeGiven: parameters.GratitudeGiven
+                        , localDate: parameters.LocalDate
+                        , fetchInteractions: parameters.GetInteractions
+                    );
+                    var result = fetchResult.Result.MapToNetworkError();
+                    if (result.IsSuccess)
+                    {
+                        DailyPicksBoxesContainer container = fetchResult.Result.Value;
+
+                        // A newer reshuffle for the same profile makes this response stale. It is
+                        // reported as canceled rather than delivered, so an older fetch finishing
+                        // late cannot overwrite the newer row on screen.
+                        if (IsStaleReshuffle(profileGuid, reshuffleTicket, container.Reshuffled))
+                        {
+                            Log.WriteInfo($"[dailypicks] stale reshuffle response dropped client side: profile={profileGuid} ticket={reshuffleTicket}");
+                            clientcx.Post(() => cb_result(Status.CanceledByUser));
+                            return;
+                        }
+
+                        // A null box list is answered with an empty list. It returns before the
+                        // exclusions are updated and before anything is cached, so the next call
+                        // fetches again.
+                        if (container.Boxes == null)
+                        {
+                            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(new DataList<DailyPicksBox>())));
+                            return;
+                        }
+
+                        if (container.Exclusions != null)
+                        {
+                            DailyPicksBlacklist exclusions = DailyPicksBlacklist.FromContainer(container.Exclusions, DateOnly.FromDateTime(DateTime.Now));
+                            // The exclusions the server returns replace the in-memory set first.
+                            // If writing them to the registry fails, only a warning is logged, and
+                            // the in-memory set stays updated for the rest of the run.
+                            _homeRecommendationBlacklists[profileGuid] = exclusions.ExcludeUntil;
+
+                            try
+                            {
+                                EldelinRegistry exclusionsRegistry = new EldelinRegistry("Core", $"home_daily_picks_blacklist_{profileGuid}");
+
+                                exclusionsRegistry.String = DailyPicksExclusions.Encode(
+                                    exclusions.ExcludeUntil,
+                                    exclusions.ExcludedManualWorks,
+                                    exclusions.ExcludedManualRecordings,
+                                    exclusions.ExcludedManualTracks,
+                                    exclusions.ExcludedManualAlbums,
+                                    exclusions.ExcludedManualLabels,
+                                    exclusions.ExcludedManualArtistWorks,
+                                    exclusions.ExcludedRecenceWorks,
+                                    exclusions.ExcludedRecenceRecordings,
+                                    exclusions.ExcludedRecenceTracks,
+                                    exclusions.ExcludedRecenceAlbums,
+                                    exclusions.ExcludedRecenceLabels,
+                                    exclusions.ExcludedRecenceArtistWorks
+                                );
+                            }
+                            catch (Exception ex3)
+                            {
+                                Log.WriteWarning($"[dailypicks] failed to persist blacklist: profile={profileGuid} err={ex3.Message}");
+                            }
+                        }
+
+                    // The row is stored before it is replayed, so the next call with the same key
+                    // today is served from the cache.
+                    SaveDailyPicksRow(rowKey, container);
+
+                        if (ReplayDailyPicksRow(container, profileid, profileGuid) is { } boxes)
+                        {
+                            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(boxes)));
+                        }
+                        else
+                        {
+                            // A failed replay here is reported as an empty list, not as an error.
+                            // The log line is skipped when the status is NotFound.
+                            if (result.Status != Status.NotFound) // Don't warn for not found
+                            {
+                                Log.WriteInfo($"[dailypicks] Discover_DailyPicksBoxes : {result.Status} [empty boxes result for profile:{profileGuid}, library empty:?]");
+                            }
+                            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(new DataList<DailyPicksBox>())));
+                        }
+                    }
+                    else
+                        clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(result)));
+                }
+                else
+                    clientcx.Post(() => cb_result(Status.NotFound));
+                return;
+                }); // Post
+            }); // Post
+        }
+
+        // Removes every cached daily-picks row that belongs to the profile and
+        // returns how many were removed.
+        private static int DeleteDailyPicksRowsForProfile(Guid profileGuid)
+        {
+            try
+            {
+                int removed = 0;
+                // Every registry key that belongs to the profile is deleted one by one. If any
+                // step throws, 0 is returned, even if some rows were already removed.
+                foreach (string key in DailyPicksRowCache.KeysForProfile(EldelinRegistry.GetProperties("Core"), profileGuid))
+                {
+                    new EldelinRegistry("Core", key).Delete();
+                    removed++;
+                }
+                return removed;
+            }
+            catch (Exception ex)
+            {
+                Log.WriteWarning($"[dailypicks] failed to delete the local row cache entries: profile={profileGuid} error={ex.Message}");
+                return 0;
+            }
+        }
+
+        // Removes row-cache entries for days that have already passed.
+        private static void PruneStaleDailyPicksRows(DateTime today)
+        {
+            try
+            {
+                int removed = 0;
+                // Only keys that the row cache judges older than today are deleted. Failures are
+                // logged and never thrown to the caller.
+                foreach (string key in DailyPicksRowCache.StaleKeys(EldelinRegistry.GetProperties("Core"), today))
+                {
+                    new EldelinRegistry("Core", key).Delete();
+                    removed++;
+                }
+                if (removed > 0)
+                {
+                    Log.WriteInfo($"[dailypicks] pruned stale local row cache entries: count={removed}");
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteWarning($"[dailypicks] failed to prune stale local row cache entries: {ex.Message}");
+            }
+        }
+
+        // Replays a cached row to the callback. When the row cannot be replayed
+        // an empty list is reported and false is returned.
+        private bool TryReplayDailyPicksRow(DailyPicksBoxesContainer row, Sooid profileid, Guid profileGuid, string rowKey, ClientContext clientcx, ResultCallback<DataList<DailyPicksBox>> cb_result)
+        {
+            // This reports the replayed boxes when replay succeeds. If replay throws, it reports
+            // an empty list and returns false.
+            DataList<DailyPicksBox> boxes;
+            try
+            {
+                boxes = ReplayDailyPicksRow(row, profileid, profileGuid);
+            }
+            catch (Exception ex)
+            {
+                Log.WriteWarning($"[dailypicks] failed to replay the row: profile={profileGuid} key={rowKey} error={ex}");
+                clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(EmptyDataList<DailyPicksBox>.Instance)));
+                return false;
+            }
+
+            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(boxes)));
+            return true;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Broker.Messages.Core;
+using Zalsabex.Broker.Api;
+
+namespace Zalsabex.Broker.Music
+{
+    /// <summary>
+    /// A named label entry. Change subscriptions are accepted but never fire.
+    /// </summary>
+    public class LibraryLabel : NameBase<LibraryLabel>, LabelLite
+    {
+        public LibraryLabel(LibraryMutationEnv env, string name) : base(env, name)
+        {
+            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+        }
+
+        public override void Dirty(LibraryMutationEnv env)
+        {
+            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+        }
+
+        public event System.Action<LabelLite> Changed
+        {
+            add { }
+            remove { }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Concurrent;
+using Broker.Messages.Core;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Modules;
+
+namespace Zalsabex.Broker.Music
+{
+    /// <summary>
+    /// A named period entry. The "period" category enables localized names.
+    /// </summary>
+    public class LibraryPeriod : NameBase<LibraryPeriod>, PeriodLite
+    {
+        public LibraryPeriod(LibraryMutationEnv env, string name) : base(env, name, "period")
+        {
+            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+        }
+
+        public override void Dirty(LibraryMutationEnv env)
+        {
+            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+        }
+
+        public event Action<PeriodLite> Changed
+        {
+            add { }
+            remove { }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Concurrent;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music.PlaylistImprovers;
+using Zalsabex.Logging;
+
+namespace Zalsabex.Broker.Music
+{
+    /// <summary>
+    /// Pairs a pass state with the action chosen for it.
+    /// </summary>
+    internal readonly record struct PlaylistImproverPassDecision(
+        PlaylistImproverPassState State,
+        PlaylistImproverPassAction Action);
+}

@@ -1,0 +1,18 @@
+using Base;
+using Metadata.Messages;
+
+namespace Zalsabex.Broker.Music
+{
+    /// <summary>
+    /// Stopped and Timeout are reported apart from Error.
+    /// </summary>
+    internal enum StreamingCloudOutcome
+    {
+        Hit,
+        Miss,
+        Rejected,
+        Error,
+        Stopped,
+        Timeout
+    }
+}

@@ -1,0 +1,17 @@
+namespace Zalsabex.Broker.Transport;
+
+/// <summary>
+/// Null members leave the corresponding default playback value in place.
+/// </summary>
+public class OverridePlaybackParameters
+{
+	public int? BaseMs { get; set; }
+	public int? NoiseStartMs { get; set; }
+	public int? NoiseEndMs { get; set; }
+	public int? LengthMs { get; set; }
+	public bool DisableCrossfade { get; set; }
+	public bool DisableVolumeLeveling { get; set; }
+	public bool StartPaused { get; set; }
+	public int? InitialSeekMs { get; set; }
+	public bool PreferAlbumGain { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace Zalsabex.Broker.Transport
+{
+    public enum UPNPQuirks
+    {
+        /// <summary>
+        /// Welratra is 0, so a default-initialized value reads as Welratra.
+        /// </summary>
+        Welratra,
+        Galvelin
+    }
+}

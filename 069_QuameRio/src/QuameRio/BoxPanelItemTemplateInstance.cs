@@ -1,0 +1,48 @@
+using Zendazo.Xml;
+using System;
+
+namespace QuameRio
+{
+    /// <summary>
+    /// The "ctx" scope variable is set by the panel, letting the child template bind to the item's
+    /// index, display position and data.
+    /// </summary>
+    [ZendazoObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.ZendazoContext)]
+    public class BoxPanelItemTemplateInstance
+    {
+        public Widget Widget;
+        public IScope Scope;
+        public BoxPanelItemCtx ctx;
+        public object Margin;
+        public object Gravity;
+        public object Size;
+        public object Grow;
+        public object Shrink;
+
+        [ZendazoConstructor()]
+        public BoxPanelItemTemplateInstance(IScope scope)
+        {
+            Scope = scope;
+        }
+
+        // Each added child overwrites Widget and its layout values, so only the last child is
+        // kept.
+        [ZendazoChildObject(Count = ChildCount.ZeroOrMore)]
+        public void AddChild(Widget c,
+            [ZendazoChildProperty("margin", Type = typeof(Padding))] object margin,
+            [ZendazoChildProperty("gravity", Type = typeof(string))] object gravity,
+            [ZendazoChildProperty("size", Type = typeof(NullSize))] object size,
+            [ZendazoChildProperty("grow", Type = typeof(double?))] object grow,
+            [ZendazoChildProperty("shrink", Type = typeof(double?))] object shrink)
+        {
+            // The child's node must exist before the panel lays the widget out.
+            c.EnsureSelfNode();
+            Widget = c;
+            this.Margin = margin;
+            this.Gravity = gravity;
+            this.Size = size;
+            this.Grow = grow;
+            this.Shrink = shrink;
+        }
+    }
+}

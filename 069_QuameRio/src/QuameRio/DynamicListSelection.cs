@@ -1,0 +1,12 @@
+using Zendazo;
+using Zendazo.Runtime;
+using System.Runtime.CompilerServices;
+
+namespace QuameRio
+{
+    public partial class DynamicList
+    {
+        [BrooProperty("selectionobject")]
+        public object _selectionobjecteq { set { _selectionobjectprop.Set(this, value); } }
+    }
+}

@@ -1,0 +1,147 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.CodeDom.Compiler;
+using System.Runtime.CompilerServices;
+using LevelDB;
+
+using Newtonsoft.Json;
+
+using Zendazo;
+using Base;
+using Zalsabex.Primitives;
+
+namespace QuameRio
+{
+	[BrooObject]
+	public class Selection : IEnumerable
+	{
+		LoadContext _loadcontext;
+		/// <summary>
+		/// Keyed by hash code, so in by-reference mode two distinct objects with equal identity
+		/// hashes collide and one replaces the other.
+		/// </summary>
+		Dictionary<int,object> _selection = new Dictionary<int,object>();
+		object _lastobj = null;
+		string _type;
+		bool _byref;
+
+		[BrooConstructor]
+		public Selection(LoadContext loadcontext,bool byref=true)
+		{
+			_loadcontext=loadcontext;
+			_byref=byref;
+		}
+
+		public object LastObject
+		{
+			get { return _lastobj; }
+			set { _lastobj = value; }
+		}
+
+		public void Toggle(object o,string type)
+		{
+			// Toggling with a different type replaces the selection rather than removing.
+			if (_type==type && Contains(o))
+				Remove(o);
+			else
+				Add(o,type);
+		}
+		
+		public void Add(object o,string type)
+		{
+			// Adding under a different type clears the selection first, so it only ever holds one
+			// type.
+			if (_type != type)
+				Clear();
+			// Null still triggers the clear above when the type differs, so Add(null, newType)
+			// empties the selection.
+			if (o == null)
+				return;
+			if (_byref)
+				_selection[RuntimeHelpers.GetHashCode(o)] = o;
+			else
+				_selection[o.GetHashCode()] = o;
+			_loadcontext.BrooContext.NotifyChanged(this);
+			// Type is set after notifying, so listeners see the old type during the change
+			// notification.
+			_type=type;
+		}
+
+		public bool Contains(object o)
+		{
+			if (o==null)
+				return false;
+			if (_byref)
+				return _selection.ContainsKey(RuntimeHelpers.GetHashCode(o));
+			return _selection.ContainsKey(o.GetHashCode());
+		}
+
+		public void Remove(object o)
+		{
+			if (o==null)
+				return;
+			if (_byref)
+				_selection.Remove(RuntimeHelpers.GetHashCode(o));
+			else
+				_selection.Remove(o.GetHashCode());
+			_loadcontext.BrooContext.NotifyChanged(this);
+		}
+
+		public void Clear()
+		{
+			_selection.Clear();
+			_lastobj=null;
+			_loadcontext.BrooContext.NotifyChanged(this);
+			_type=null;
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return _selection.Values.GetEnumerator();
+		}
+
+		// This is needed to make Selection a "collection". It is used internally
+		public bool subscript_get(object o)
+		{
+			return Contains(o);
+		}
+	
+		// These are here so na Broo will be able to call these directly
+
+		public int property_count
+		{
+			get { return _selection.Count; }
+		}
+
+		public string property_type
+		{
+			get { return _type; }
+		}
+
+		public void method_clear()
+		{
+			Clear();
+		}
+
+		public void method_add(object o,string type)
+		{
+			Add(o,type);
+		}
+
+		public void method_add(object o)
+		{
+			Add(o,null);
+		}
+
+		public void method_remove(object o) 
+		{
+			Remove(o);
+		}
+
+		public object property_first
+		{
+			get { return _selection.Count==0 ? null: _selection.First().Value; }
+		}
+	}
+}

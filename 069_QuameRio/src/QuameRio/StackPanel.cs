@@ -1,0 +1,38 @@
+using Zendazo;
+
+namespace QuameRio
+{
+	/// <summary>
+	/// Vertical list that builds each item from the optional "item" template, with the data
+	/// property as the item source.
+	/// </summary>
+	[BrooObject("stackpanel", OnLoaded="OnLoaded")]
+	public sealed class StackPanel : StackPanelBase
+	{
+		[BrooConstructor]
+		public StackPanel(Engine engine, LoadContext loadcontext)
+			: base(engine, loadcontext, "stackpanel")
+		{
+		}
+
+
+
+
+
+		[BrooProperty("data")]
+		public object __stackpaneldataprop
+		{
+			set {
+				this._dataprop.Set(this, value);
+			}
+		}
+		/// <summary>
+		/// At most one item template is allowed; a later call replaces the stored template.
+		/// </summary>
+		[BrooChildObject("item", Count=ChildCount.ZeroOrOne)]
+		public void AddItemTemplate(Template<StackPanelItemTemplateInstance> template)
+		{
+			this._template = template;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Eldelin.Tidal {
+    using JSONExtensions;
+
+    /// <summary>
+    /// Parse yields an object with no fields read from the reply.
+    /// </summary>
+    public class Creator {
+        public static Creator Parse(object o) {
+            return new Creator {
+
+            };
+        }
+    }
+}

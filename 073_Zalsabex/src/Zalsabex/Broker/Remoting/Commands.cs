@@ -1,0 +1,23 @@
+namespace Zalsabex.Broker.Remoting
+{
+	public static class Commands
+	{
+		public const int SERVERCMD_PING = 1;
+        public const int SERVERCMD_GETSVC = 2;
+		public const int SERVERCMD_CALL = 3;
+		public const int SERVERCMD_GCOBJS = 4;
+		public const int SERVERCMD_DEFTYPE = 5;
+		public const int SERVERCMD_DEFMETHOD = 6;
+		public const int SERVERCMD_SENDMSG = 7;
+
+		public const int CLIENTCMD_PING = 1;
+		public const int CLIENTCMD_EVENT = 2;
+		public const int CLIENTCMD_PUSHOBJ = 3;
+		public const int CLIENTCMD_PUSHSTUB = 4;
+		public const int CLIENTCMD_UPDATEOBJ = 5;
+		public const int CLIENTCMD_FLUSH = 6;
+		public const int CLIENTCMD_DEFTYPE = 7;
+		public const int CLIENTCMD_DEFEVENT = 8;
+		public const int CLIENTCMD_FLUSHRESUME = 9;
+	}
+}

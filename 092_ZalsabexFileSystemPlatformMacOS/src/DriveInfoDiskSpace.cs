@@ -1,0 +1,9 @@
+using Base;
+using Zalsabex.FileSystem.Platform.Shared;
+
+namespace Zalsabex.FileSystem.Platform.MacOS
+{
+	public sealed class DriveInfoDiskSpace : DriveInfoDiskSpaceBase
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using Zalsabex.FileSystem.Platform.Shared;
+
+namespace Zalsabex.FileSystem.Platform.MacOS
+{
+	public sealed class HResultIoErrorClassifier : HResultIoErrorClassifierBase
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace Zalsabex.Audio;
+
+using System;
+
+public class LoggedOutException : Exception
+{
+	public LoggedOutException() : base()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace Zalsabex.Audio;
+
+using System;
+
+public class RemoteLoadTimeoutException : Exception
+{
+    public RemoteLoadTimeoutException(string msg) : base(msg) { }
+}
