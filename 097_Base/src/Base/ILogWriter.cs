@@ -33,3 +33,10 @@ public enum LogLevel
     Critical = 60,
     Off = 100
 }
+
+/// <summary>
+/// A writer whose output goes to the process's console; Log.IsLoggingToConsole asks for it.
+/// </summary>
+public interface IConsoleLogWriter : ILogWriter
+{
+}
