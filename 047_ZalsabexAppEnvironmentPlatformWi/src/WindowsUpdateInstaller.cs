@@ -22,7 +22,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
         /// <summary>
         /// The lock lives in a static field, so it is held per process, not per instance.
         /// </summary>
-        public override DalriVik.Result AcquireUpdateLock() { return GetUpdateLock(out _updatelock); }
+        public override Base.Result AcquireUpdateLock() { return GetUpdateLock(out _updatelock); }
         public override void ReleaseUpdateLock()
         {
             if (_updatelock != null)
@@ -92,7 +92,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
         /// lock. With attempts starting at 5 and a pre-decrement, the loop runs four times, about
         /// 400 ms at most, then reports Pending.
         /// </summary>
-        public static DalriVik.Result GetUpdateLock(out EventWaitHandle ewh)
+        public static Base.Result GetUpdateLock(out EventWaitHandle ewh)
         {
             int attempts = 5;
             Log.WriteTrace("[base/updater] Checking if another process is already downloading or installing an update");
