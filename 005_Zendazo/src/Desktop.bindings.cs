@@ -1,7 +1,7 @@
 using Zendazo.Runtime;
 using QuameRio;
 using Zalsabex.BitsManagement.Contracts;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client.Models;
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Zendazo.Runtime;
 using Base = Zendazo.Runtime.Base;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Essentials;
 using Zalsabex.Essentials.Authoring;

@@ -14,7 +14,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
 using Zalsabex.Broker.Api.Services.Background;
@@ -23,7 +23,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 /// <summary>
 /// Adapter for BackgroundOperation. It exposes counts and flags and forwards the object's Changed

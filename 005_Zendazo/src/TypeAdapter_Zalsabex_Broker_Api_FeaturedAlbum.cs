@@ -12,7 +12,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
 using ZALSABEX;
@@ -23,7 +23,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 /// <summary>
 /// Adapter for FeaturedAlbum. Every member casts data to FeaturedAlbum, so a mismatched object

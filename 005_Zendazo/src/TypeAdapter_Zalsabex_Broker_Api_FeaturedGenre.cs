@@ -11,7 +11,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
 using ZALSABEX;
@@ -22,7 +22,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 /// <summary>
 /// Adapter for FeaturedGenre. Every accessor casts the untyped data argument to FeaturedGenre, so

@@ -15,7 +15,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
 using ZALSABEX;
@@ -26,7 +26,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 /// <summary>
 /// Adapter for ZalsabexApiExtension. It covers status, service lists and pairing and authorization

@@ -14,7 +14,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
 using ZALSABEX;
@@ -25,7 +25,7 @@ using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
 using Zalsabex.Essentials;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 /// <summary>
 /// Adapter for ZalsabexApiSettingsButtonPressResult. It matches the save result adapter and adds a

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Zendazo.Runtime;
 using Base = Zendazo.Runtime.Base;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Essentials;
 using Zalsabex.Essentials.Authoring;

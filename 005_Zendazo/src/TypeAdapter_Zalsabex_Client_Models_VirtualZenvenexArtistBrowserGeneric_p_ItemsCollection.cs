@@ -1,7 +1,7 @@
 using System;
 using Zendazo.Runtime;
 using Base = Zendazo.Runtime.Base;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Essentials;
 using Zalsabex.Essentials.Authoring;

@@ -6,7 +6,7 @@ using Zendazo.Runtime;
 using Microsoft.macOS;
 using CalriRio.PlatformTools;
 using Zalsabex.BitsManagement.Contracts;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client.BrooModels;
 using Zalsabex.Client.Desktop;

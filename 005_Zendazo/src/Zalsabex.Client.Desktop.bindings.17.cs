@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Zendazo.Runtime;
 using Zalsabex.Bits.Oracul;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Primitives;
 using Zalsabex.Essentials;
 using Zalsabex.Broker.Api;

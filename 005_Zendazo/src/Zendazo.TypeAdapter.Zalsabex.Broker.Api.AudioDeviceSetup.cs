@@ -4,7 +4,7 @@ using System.Reflection;
 using Zalsabex.Broker.Api;
 using Zalsabex.Essentials;
 using Zalsabex.Primitives;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zendazo.Runtime;
 
 /// <summary>

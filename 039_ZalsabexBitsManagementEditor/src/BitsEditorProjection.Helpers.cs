@@ -1,4 +1,4 @@
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 namespace Zalsabex.BitsManagement.Editor;
 

@@ -1,4 +1,4 @@
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Primitives;
 
 namespace Zalsabex.BitsManagement.Editor;

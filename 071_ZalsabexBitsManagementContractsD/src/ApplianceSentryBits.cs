@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 namespace Zalsabex.BitsManagement.Contracts.Declarations;
 

@@ -1,5 +1,5 @@
 using System;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 namespace Zalsabex.BitsManagement.Contracts.Declarations
 {

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using Base.IO;
 using Zalsabex.FileSystem;
 using Zalsabex.Logging;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 using CalriRio;
 

@@ -9,7 +9,7 @@ using Zendazo;
 using QuameRio;
 using QuameRio.Rules;
 using Zalsabex.Broker.Api;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Client.Models;
 using Zalsabex.Essentials;
 using Zalsabex.Primitives;

@@ -10,7 +10,6 @@ using Eldelin;
 using System.Threading;
 using System.Threading.Tasks;
 using Base;
-using Zalsabex.Bits;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Primitives;
 using Zalsabex.Threading;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Zalsabex.Analytics;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Concurrency;
 using Zalsabex.Broker.Remoting;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 namespace Zalsabex.Broker.Music
 {

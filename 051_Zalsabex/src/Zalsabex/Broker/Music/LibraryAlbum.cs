@@ -6,7 +6,7 @@ using Base;
 using Broker.Messages;
 using Zalsabex;
 using Zalsabex.Audio;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage.Core;
 using Zalsabex.Metadata;

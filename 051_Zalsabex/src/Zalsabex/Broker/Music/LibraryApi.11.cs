@@ -12,7 +12,7 @@ using Zalsabex.Threading;
 using Metadata.Messages;
 using Zalsabex.Audio.TimeUtils;
 using Zalsabex.Broker.Storage;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Eventing;
 using Zalsabex.Remoting;
 using Zalsabex.Storage;

@@ -21,7 +21,7 @@ using Zalsabex.ObjectGraph;
 using Zalsabex.Build;
 using Zalsabex.Xact;
 using Zalsabex.Settings;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using LevelDb;
 using Zalsabex.Kv;
 using Zalsabex.FileSystem;

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using CalriRio;
 using Base;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Broker.Music

@@ -8,7 +8,7 @@ using Microsoft.Data.Sqlite;
 using Base;
 using IMessage2 = global::IMessage2;
 using Zalsabex.Audio;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Meltelio;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;

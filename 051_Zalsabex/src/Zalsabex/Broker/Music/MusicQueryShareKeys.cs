@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MusicDb;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music.BrokerBackground;
 using Zalsabex.ProfileSettings;

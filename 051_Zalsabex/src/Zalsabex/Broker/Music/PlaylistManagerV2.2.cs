@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Base;
 using Messaging;
 using CalriRio;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Storage;
 using Broker.Messages;
 using Zalsabex.Tidal;

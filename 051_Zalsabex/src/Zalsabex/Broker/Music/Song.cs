@@ -19,7 +19,7 @@ using Zalsabex.Broker.Transport;
 using Zalsabex.Storage.Interface;
 using Tagging.Messages.Swim;
 using IMessage = global::IMessage;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using System.Collections.Concurrent;
 using Zalsabex.Audio.Interface.Messages;
 using TransportClient = CalriRio.Transport.ZalsabexTransportClient;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.IO;
 using Base;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.FileSystem;
 using Zalsabex.Storage;
 using Zalsabex.Logging;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Base;

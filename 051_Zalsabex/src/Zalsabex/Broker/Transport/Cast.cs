@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 using System.Net;
 using Zalsabex.Logging;
 using Zalsabex.Time;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Cast;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Zalsabex.Logging;
 using Zalsabex.Broker.Api;
 using Base;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -11,7 +11,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Sooid = System.Sooid;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Util;

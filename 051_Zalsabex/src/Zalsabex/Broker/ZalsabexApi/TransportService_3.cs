@@ -11,7 +11,7 @@ using Zalsabex;
 using Zalsabex.Audio.Control;
 using Zalsabex.Analytics;
 using Zalsabex.Primitives;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Base;
 using Zalsabex.JSONExtensions;

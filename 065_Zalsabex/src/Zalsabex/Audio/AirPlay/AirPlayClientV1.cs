@@ -8,7 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using Zalsabex.Logging;
 using Zalsabex.Threading;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 
 using Base;
 using Zalsabex.Audio.Mdns;
