@@ -4,8 +4,9 @@ using System.Collections;
 using System.Collections.Generic;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Remoting.Compressed;
 using Eldelin.Broker.Messages.Core;
 using Eldelin.Broker.Core;
@@ -409,7 +410,7 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Adapter: ITypeAdapter {
             // Any other id throws, so an unknown id is never silently ignored. The exception is
             // the remoting library's MissingMethodException, not the one in System.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
         }
     }
 

@@ -1,7 +1,7 @@
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 // Eldelin.Broker.Api.AutoCompleteParameters
 // Eldelin.Broker.Api.AutoCompleteParameters

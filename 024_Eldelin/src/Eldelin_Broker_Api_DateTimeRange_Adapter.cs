@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 // Eldelin.Broker.Api.DateTimeRange
 // Eldelin.Broker.Api.DateTimeRange

@@ -2,19 +2,20 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Core;
 /// <summary>
 /// Adapter for HeadphoneEqItem: proxies, tagged field writing and dispatch of remote commands 436
 /// to 439.
 /// </summary>
-public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 	private readonly IRemotingContext _cx;
 	public Eldelin_Broker_Api_HeadphoneEqItem_Adapter(IRemotingContext cx) { _cx = cx; }
 	public object Create(long oid) { 
 		return new Eldelin_Broker_Api_HeadphoneEqItem_Proxy(_cx, oid);
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var o = (Eldelin_Broker_Api_HeadphoneEqItem_Proxy)obj;
 		o.Populate(props, initial, r, ref pos);
@@ -23,7 +24,7 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Eldelin.Broker.Remotin
 	{
 		// Fields are tag plus value, written only when non-null and ended by tag 0; tags must stay
 		// in step with the reader's property mapping.
-		Eldelin.Broker.Api.HeadphoneEqItem o = (Eldelin.Broker.Api.HeadphoneEqItem)obj;
+		Zalsabex.Broker.Api.HeadphoneEqItem o = (Zalsabex.Broker.Api.HeadphoneEqItem)obj;
 
 		if (o.Vendors != null) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -64,14 +65,14 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Eldelin.Broker.Remotin
 	}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) 
 	{
-		Eldelin.Broker.Api.HeadphoneEqItem o = (Eldelin.Broker.Api.HeadphoneEqItem)obj;
+		Zalsabex.Broker.Api.HeadphoneEqItem o = (Zalsabex.Broker.Api.HeadphoneEqItem)obj;
 		// Arguments are read from r in call order starting at pos; every case reports through
 		// cb_result once the operation's callback runs.
 		switch (methodid) {
 			case 436: {
 				// The preset argument comes back as an object reference resolved by the context,
 				// not as inline data.
-				var preset = (Eldelin.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
+				var preset = (Zalsabex.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
 				o.SetPreset(preset, delegate (Result result){
 					if (result.IsSuccess) {
 						// Success carries an empty payload, since these operations return no
@@ -120,7 +121,7 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Eldelin.Broker.Remotin
 				});
 				break;
 			}
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,8 +1,9 @@
 using System;
 using Base;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for HeadroomAdjustmentItem: gain range, step, current gain and the clipping
@@ -89,7 +90,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter
         var x = (HeadroomAdjustmentItem)obj;
         switch (methodid)
         {
-            case (int)Eldelin.Broker.Api.HeadroomAdjustmentItem.MethodId.SETCLIPPINGINDICATOR:
+            case (int)Zalsabex.Broker.Api.HeadroomAdjustmentItem.MethodId.SETCLIPPINGINDICATOR:
             {
                 var value = RemotingUtils.ReadBoolean(r, ref pos);
                 x.SetClippingIndicator(value, result 
@@ -104,7 +105,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Eldelin.Broker.Api.HeadroomAdjustmentItem.MethodId.SETGAINDB:
+            case (int)Zalsabex.Broker.Api.HeadroomAdjustmentItem.MethodId.SETGAINDB:
             {
                 // The gain comes over as a double and is handed to SetGainDb as received. Any
                 // range or step checks are left to that setter.
@@ -122,7 +123,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter
 
             // An unknown id throws and never calls cb_result.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

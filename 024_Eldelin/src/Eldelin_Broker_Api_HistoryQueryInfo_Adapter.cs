@@ -3,7 +3,8 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Core;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for HistoryQueryInfo on the remoting layer: makes proxies for remote ids, writes set
@@ -64,7 +65,7 @@ public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : ITypeAdapter
                 ((IDisposable)h).Dispose();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
 
     }

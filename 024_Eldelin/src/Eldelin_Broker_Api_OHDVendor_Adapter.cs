@@ -2,19 +2,20 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Core;
 /// <summary>
 /// Adapter for OHDVendor: builds client proxies by object id, fills them from received property
 /// data, writes a vendor's settings as tagged fields and rejects every remote command id.
 /// </summary>
-public class Eldelin_Broker_Api_OHDVendor_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_OHDVendor_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 	private readonly IRemotingContext _cx;
 	public Eldelin_Broker_Api_OHDVendor_Adapter(IRemotingContext cx) { _cx = cx; }
 	public object Create(long oid) { 
 		return new Eldelin_Broker_Api_OHDVendor_Proxy(_cx, oid);
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var o = (Eldelin_Broker_Api_OHDVendor_Proxy)obj;
 		o.Populate(props, initial, r, ref pos);
@@ -23,7 +24,7 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : Eldelin.Broker.Remoting.ITyp
 	{
 		// Each set field is written as its tag number and then its value; null fields are left out
 		// entirely, so the reader must treat a missing tag as null.
-		Eldelin.Broker.Api.OHDVendor o = (Eldelin.Broker.Api.OHDVendor)obj;
+		Zalsabex.Broker.Api.OHDVendor o = (Zalsabex.Broker.Api.OHDVendor)obj;
 
 		if (o.VendorId != null) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -67,11 +68,11 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : Eldelin.Broker.Remoting.ITyp
 	}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) 
 	{
-		Eldelin.Broker.Api.OHDVendor o = (Eldelin.Broker.Api.OHDVendor)obj;
+		Zalsabex.Broker.Api.OHDVendor o = (Zalsabex.Broker.Api.OHDVendor)obj;
 
 		// OHDVendor exposes no remote commands; any id throws here.
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,8 +1,9 @@
 using System;
 using Base;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for RadianceFilter. It has no remote methods and only moves property values.
@@ -88,7 +89,7 @@ public class Eldelin_Broker_Api_RadianceFilter_Adapter : ITypeAdapter
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

@@ -1,8 +1,9 @@
 using System;
 using Base;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for RadianceItem: proxy creation, tagged property writes and dispatch of remote
@@ -98,7 +99,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
         var x = (RadianceItem)obj;
         switch (methodid)
         {
-            case (int)Eldelin.Broker.Api.RadianceItem.MethodId.SETMIX:
+            case (int)Zalsabex.Broker.Api.RadianceItem.MethodId.SETMIX:
             {
                 var value = RemotingUtils.ReadDouble(r, ref pos);
                 x.SetMix(value, result 
@@ -113,7 +114,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Eldelin.Broker.Api.RadianceItem.MethodId.SETTARGETCURVE:
+            case (int)Zalsabex.Broker.Api.RadianceItem.MethodId.SETTARGETCURVE:
             {
                 var value = RemotingUtils.ReadString(r, ref pos);
                 x.SetTargetCurve(value, result 
@@ -126,7 +127,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Eldelin.Broker.Api.RadianceItem.MethodId.SETFILTER:
+            case (int)Zalsabex.Broker.Api.RadianceItem.MethodId.SETFILTER:
             {
                 // The filter argument is decoded by the context, and the cast throws if the object
                 // it returns is not a RadianceFilter.
@@ -144,7 +145,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
 
             // An unknown id throws and never calls cb_result.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

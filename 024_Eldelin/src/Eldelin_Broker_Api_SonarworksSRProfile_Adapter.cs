@@ -2,25 +2,26 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Core;
 /// <summary>
 /// Adapter for SonarworksSRProfile: proxies, a single tagged Name field and no remote commands.
 /// </summary>
-public class Eldelin_Broker_Api_SonarworksSRProfile_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_SonarworksSRProfile_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 	private readonly IRemotingContext _cx;
 	public Eldelin_Broker_Api_SonarworksSRProfile_Adapter(IRemotingContext cx) { _cx = cx; }
 	public object Create(long oid) { 
 		return new Eldelin_Broker_Api_SonarworksSRProfile_Proxy(_cx, oid);
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var o = (Eldelin_Broker_Api_SonarworksSRProfile_Proxy)obj;
 		o.Populate(props, initial, r, ref pos);
 	}
 	public void Serialize(object obj, Stream stream) 
 	{
-		Eldelin.Broker.Api.SonarworksSRProfile o = (Eldelin.Broker.Api.SonarworksSRProfile)obj;
+		Zalsabex.Broker.Api.SonarworksSRProfile o = (Zalsabex.Broker.Api.SonarworksSRProfile)obj;
 
 		// Name is written as tag 1 only when non-null; after it comes the 0 terminator.
 		if (o.Name != null) {
@@ -38,11 +39,11 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Adapter : Eldelin.Broker.Rem
 	}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) 
 	{
-		Eldelin.Broker.Api.SonarworksSRProfile o = (Eldelin.Broker.Api.SonarworksSRProfile)obj;
+		Zalsabex.Broker.Api.SonarworksSRProfile o = (Zalsabex.Broker.Api.SonarworksSRProfile)obj;
 
 		// This profile type has no remote commands, so every id throws.
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,17 +1,18 @@
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 /// <summary>
 /// Adapts a SqueezeboxAudioDevice for remoting: builds client proxies, writes its properties as
 /// tagged fields, and dispatches incoming method ids to the device.
 /// </summary>
-public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -25,7 +26,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
         return new Eldelin_Broker_Api_SqueezeboxAudioDevice_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, 
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, 
         bool initial, byte[] r, ref int pos)
     {
         // The object must be the proxy built by Create; any other type throws an
@@ -42,7 +43,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.SqueezeboxAudioDevice h = (Eldelin.Broker.Api.SqueezeboxAudioDevice)obj;
+        Zalsabex.Broker.Api.SqueezeboxAudioDevice h = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)obj;
 
         if (h.Model != null)
         {
@@ -319,7 +320,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
     public void Call(object obj, int methodid, byte[] r, ref int pos, 
         ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.SqueezeboxAudioDevice h = (Eldelin.Broker.Api.SqueezeboxAudioDevice)obj;
+        Zalsabex.Broker.Api.SqueezeboxAudioDevice h = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)obj;
         
         switch(methodid)
         {        
@@ -329,7 +330,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
             { 
             // The integer is cast without a range check, so values that are not defined
             // DsdStrategy members pass through to SetDsdStrategy.
-            Eldelin.Broker.Api.DsdStrategy fa0 = (Eldelin.Broker.Api.DsdStrategy)RemotingUtils.ReadInteger(r, ref pos);                
+            Zalsabex.Broker.Api.DsdStrategy fa0 = (Zalsabex.Broker.Api.DsdStrategy)RemotingUtils.ReadInteger(r, ref pos);                
             h.SetDsdStrategy(fa0);
             }              
             break;
@@ -410,7 +411,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
         // becomes the call's result.
         case 224:        
             h.Enable( 
-              delegate(Result<Eldelin.Broker.Api.Endpoint> result)
+              delegate(Result<Zalsabex.Broker.Api.Endpoint> result)
               {
                   if (result.IsSuccess)
                   {
@@ -449,7 +450,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
         // BeginSetupParameters decoded from the request.
         case 226:        
             h.BeginSetup( 
-              delegate(Result<Eldelin.Broker.Api.AudioDeviceSetup> result)
+              delegate(Result<Zalsabex.Broker.Api.AudioDeviceSetup> result)
               {
                   if (result.IsSuccess)
                   {
@@ -470,11 +471,11 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
             {     
             // The decoded object is cast without a check, so a different type arriving here throws
             // InvalidCastException.
-            Eldelin.Broker.Api.BeginSetupParameters fa0 = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(
+            Zalsabex.Broker.Api.BeginSetupParameters fa0 = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(
                 r, ref pos);
                            
             h.BeginSetup(fa0,  
-              delegate(Result<Eldelin.Broker.Api.AudioDeviceSetup> result)
+              delegate(Result<Zalsabex.Broker.Api.AudioDeviceSetup> result)
               {
                   if (result.IsSuccess)
                   {
@@ -495,7 +496,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.R
         default:        
             // Ids outside 213–227 are rejected, so adding a device method requires a new case with
             // the same id the client uses.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

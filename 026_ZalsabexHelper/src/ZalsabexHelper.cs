@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace ZalsabexHelper;
 

@@ -2,9 +2,10 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messages.Core;
 using System.Linq;
 

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core;
 using Base;
 
@@ -20,7 +21,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter : ITypeAdapter
   }
   public void Serialize(object obj, Stream stream)
   {
-    var real = (Eldelin.Broker.Api.SourceControl)obj;
+    var real = (Zalsabex.Broker.Api.SourceControl)obj;
     if(real.Status != null)
     {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -52,7 +53,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter : ITypeAdapter
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
   {
-    var real = (Eldelin.Broker.Api.SourceControl)obj;
+    var real = (Zalsabex.Broker.Api.SourceControl)obj;
     switch(methodid)
     {
       // Standby and ToggleStandby return without calling cb_result; only ConvenienceSwitch
@@ -78,7 +79,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter : ITypeAdapter
         }
         );
         break;
-      default:throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+      default:throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

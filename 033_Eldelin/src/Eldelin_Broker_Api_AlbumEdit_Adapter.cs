@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for AlbumEdit. Most fields are Edit wrappers, and a null wrapper means "no change"
@@ -11,7 +11,7 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
   public Eldelin_Broker_Api_AlbumEdit_Adapter(IRemotingContext cx) { _cx = cx; }
 
   public Object Create(long oid) {
-    return new Eldelin.Broker.Api.AlbumEdit();
+    return new Zalsabex.Broker.Api.AlbumEdit();
   }
 
   /// <summary>
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
   /// gave it. On a duplicate tag, the last value read wins.
   /// </summary>
   public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos) {
-    Eldelin.Broker.Api.AlbumEdit h = (Eldelin.Broker.Api.AlbumEdit)obj;
+    Zalsabex.Broker.Api.AlbumEdit h = (Zalsabex.Broker.Api.AlbumEdit)obj;
     int prop;
     while ((prop = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
       // A tag past the end of props throws here instead of being skipped, so both peers must share
@@ -29,34 +29,34 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
         // AlbumId is a bare long, not a wrapper, so on the wire it can only be either set or left
         // at 0.
         case 1:  h.AlbumId = RemotingUtils.ReadLong(r, ref pos); break;
-        case 2:  h.MetadataAlbumId = (Eldelin.Broker.Api.EditOptionalVal<long>)_cx.GetObject(r, ref pos); break;
-        case 3:  h.Title = (Eldelin.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
-        case 4:  h.OriginalReleaseDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 5:  h.ReleaseDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 6:  h.RecordingStartDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 7:  h.RecordingEndDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 8:  h.MainPerformers = (Eldelin.Broker.Api.EditList<long>)_cx.GetObject(r, ref pos); break;
-        case 9:  h.PerformedBy = (Eldelin.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
-        case 10: h.Credits = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CreditEdit>)_cx.GetObject(r, ref pos); break;
-        case 11: h.ContainsExplicitContent = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
-        case 12: h.IsCompilation = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
-        case 13: h.IsLive = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
-        case 14: h.IsBootleg = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
-        case 15: h.IsPick = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
-        case 16: h.Type = (Eldelin.Broker.Api.EditOptionalVal<Eldelin.Broker.Api.AlbumType>)_cx.GetObject(r, ref pos); break;
-        case 17: h.Rating = (Eldelin.Broker.Api.EditOptionalVal<int>)_cx.GetObject(r, ref pos); break;
-        case 18: h.Genres = (Eldelin.Broker.Api.EditList<string>)_cx.GetObject(r, ref pos); break;
-        case 19: h.Labels = (Eldelin.Broker.Api.EditList<string>)_cx.GetObject(r, ref pos); break;
-        case 20: h.Images = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
-        case 21: h.MainImage = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
-        case 22: h.Relationships = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.AlbumRelationshipEdit>)_cx.GetObject(r, ref pos); break;
-        case 23: h.IsUserHidden = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
-        case 24: h.Version = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
-        case 25: h.DuplicateOf = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos); break;
-        case 26: h.Country = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
-        case 27: h.CatalogNumber = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
-        case 28: h.ProductCode = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
-        case 29: h.PerformanceGrouping = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.PerformanceGrouping>)_cx.GetObject(r, ref pos); break;
+        case 2:  h.MetadataAlbumId = (Zalsabex.Broker.Api.EditOptionalVal<long>)_cx.GetObject(r, ref pos); break;
+        case 3:  h.Title = (Zalsabex.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
+        case 4:  h.OriginalReleaseDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 5:  h.ReleaseDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 6:  h.RecordingStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 7:  h.RecordingEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 8:  h.MainPerformers = (Zalsabex.Broker.Api.EditList<long>)_cx.GetObject(r, ref pos); break;
+        case 9:  h.PerformedBy = (Zalsabex.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
+        case 10: h.Credits = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CreditEdit>)_cx.GetObject(r, ref pos); break;
+        case 11: h.ContainsExplicitContent = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
+        case 12: h.IsCompilation = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
+        case 13: h.IsLive = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
+        case 14: h.IsBootleg = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
+        case 15: h.IsPick = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
+        case 16: h.Type = (Zalsabex.Broker.Api.EditOptionalVal<Zalsabex.Broker.Api.AlbumType>)_cx.GetObject(r, ref pos); break;
+        case 17: h.Rating = (Zalsabex.Broker.Api.EditOptionalVal<int>)_cx.GetObject(r, ref pos); break;
+        case 18: h.Genres = (Zalsabex.Broker.Api.EditList<string>)_cx.GetObject(r, ref pos); break;
+        case 19: h.Labels = (Zalsabex.Broker.Api.EditList<string>)_cx.GetObject(r, ref pos); break;
+        case 20: h.Images = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
+        case 21: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
+        case 22: h.Relationships = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.AlbumRelationshipEdit>)_cx.GetObject(r, ref pos); break;
+        case 23: h.IsUserHidden = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
+        case 24: h.Version = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
+        case 25: h.DuplicateOf = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos); break;
+        case 26: h.Country = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
+        case 27: h.CatalogNumber = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
+        case 28: h.ProductCode = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
+        case 29: h.PerformanceGrouping = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.PerformanceGrouping>)_cx.GetObject(r, ref pos); break;
         // ClearMetadataEdits is a plain bool, so it arrives only when true.
         case 30: h.ClearMetadataEdits = RemotingUtils.ReadBoolean(r, ref pos); break;
         default: p.Skip(r, ref pos); break;
@@ -65,7 +65,7 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
   }
 
   public void Serialize(Object obj, System.IO.Stream stream) {
-    Eldelin.Broker.Api.AlbumEdit h = (Eldelin.Broker.Api.AlbumEdit)obj;
+    Zalsabex.Broker.Api.AlbumEdit h = (Zalsabex.Broker.Api.AlbumEdit)obj;
     // A field's tag must match between this writer and the reader's mapping table. Renumbering one
     // side alone puts values into the wrong fields, or makes the cast in Populate throw.
     if (h.AlbumId != 0) {

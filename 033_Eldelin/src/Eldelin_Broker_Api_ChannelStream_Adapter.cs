@@ -5,8 +5,9 @@ using DalriVik;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Messages.Core;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Type adapter for ChannelStream: creates its client proxy, fills it from received data, and
@@ -34,7 +35,7 @@ public class Eldelin_Broker_Api_ChannelStream_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var src = (Eldelin.Broker.Api.ChannelStream)obj;
+        var src = (Zalsabex.Broker.Api.ChannelStream)obj;
 
         // A default StreamId, null strings and false flags are left out, so a reader treats
         // missing numbers as those defaults.
@@ -61,12 +62,12 @@ public class Eldelin_Broker_Api_ChannelStream_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var o = (Eldelin.Broker.Api.ChannelStream)obj;
+        var o = (Zalsabex.Broker.Api.ChannelStream)obj;
 
         switch (methodid)
         {
             // no interface methods
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>

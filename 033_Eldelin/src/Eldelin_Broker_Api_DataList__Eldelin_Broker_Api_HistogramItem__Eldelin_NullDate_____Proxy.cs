@@ -5,8 +5,9 @@ using System.Linq;
 using Eldelin;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Object representing a server-side instance of DataList&lt;Eldelin.Broker.Api.HistogramItem&lt;Eldelin.NullDate&gt;&gt;

@@ -12,7 +12,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 

@@ -2,9 +2,10 @@ using System;
 using Eldelin.Concurrency;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 
 /// <summary>

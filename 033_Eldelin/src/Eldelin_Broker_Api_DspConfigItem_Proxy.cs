@@ -10,7 +10,10 @@ using System.IO;
 
 using Eldelin.Broker.Api;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+
+
+using Zalsabex.Broker.Remoting;
 
 // REMOTE API
 

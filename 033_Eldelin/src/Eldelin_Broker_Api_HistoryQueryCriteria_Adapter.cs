@@ -4,9 +4,10 @@ using System.Collections.Generic;
 using Base;
 using Eldelin.Broker.Core;
 using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for HistoryQueryCriteria. Besides plain values it carries nested objects and lists,

@@ -2,9 +2,10 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Core;
 using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for HistoryQueryOrdering, the nested ordering carried in field 1 of

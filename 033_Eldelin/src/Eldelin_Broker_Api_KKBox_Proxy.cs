@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -10,14 +11,14 @@ using Eldelin.Concurrency;
 /// local copy of the properties and sends each call to the server.
 /// </summary>
 public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KKBox_Proxy, RemotingThread>,
-                                              IReferenceTypeProxy, Eldelin.Broker.Api.KKBox
+                                              IReferenceTypeProxy, Zalsabex.Broker.Api.KKBox
 {
     /// <summary>
     /// Static, so one event registry serves every proxy of this type; AddHandler and RemoveHandler
     /// get it together with this instance.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.KKBox>> Eldelin_Broker_Api_KKBox_ChangedEvent =
-        new Event<Action<Eldelin.Broker.Api.KKBox>>();
+    private static Event<Action<Zalsabex.Broker.Api.KKBox>> Eldelin_Broker_Api_KKBox_ChangedEvent =
+        new Event<Action<Zalsabex.Broker.Api.KKBox>>();
 
     internal Eldelin_Broker_Api_KKBox_Proxy(IRemotingContext cx, long oid)
     {
@@ -42,10 +43,10 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     private bool _backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat>
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat>
         _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat;
-    private Eldelin.Broker.Api.KKBoxStreamFormat _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat;
-    private Eldelin.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_KKBox_loginstatus;
+    private Zalsabex.Broker.Api.KKBoxStreamFormat _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat;
+    private Zalsabex.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_KKBox_loginstatus;
     private string _backing__Eldelin_Broker_Api_KKBox_username;
 
     /// <summary>
@@ -56,8 +57,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     {
         _backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat = false;
         _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat = null;
-        _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat = Eldelin.Broker.Api.KKBoxStreamFormat.k128;
-        _backing__Eldelin_Broker_Api_KKBox_loginstatus = Eldelin.Broker.Api.LoginStatus.Unknown;
+        _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat = Zalsabex.Broker.Api.KKBoxStreamFormat.k128;
+        _backing__Eldelin_Broker_Api_KKBox_loginstatus = Zalsabex.Broker.Api.LoginStatus.Unknown;
         _backing__Eldelin_Broker_Api_KKBox_username = null;
     }
 
@@ -90,17 +91,17 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                     // The list is resolved through the context as an object reference, not decoded
                     // inline like the other fields.
                     _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat =
-                        (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat>)_cx.GetObject(r, ref pos);
+                        (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat>)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
                     // Enum values come over the wire as plain integers and are cast without a
                     // range check, so an unknown number stays as that raw value.
                     _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat =
-                        (Eldelin.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
+                        (Zalsabex.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 4:
                     _backing__Eldelin_Broker_Api_KKBox_loginstatus =
-                        (Eldelin.Broker.Api.LoginStatus)RemotingUtils.ReadInteger(r, ref pos);
+                        (Zalsabex.Broker.Api.LoginStatus)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 5:
                     _backing__Eldelin_Broker_Api_KKBox_username =
@@ -116,7 +117,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         // Changed is raised only for updates, after every field is read, so handlers never see a
         // half-filled state.
         if (!initial) {
-            FireEvent<Action<Eldelin.Broker.Api.KKBox>>(
+            FireEvent<Action<Zalsabex.Broker.Api.KKBox>>(
                 Eldelin_Broker_Api_KKBox_ChangedEvent,
                 h => h(this));
         }
@@ -130,18 +131,18 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                 throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    event Action<Eldelin.Broker.Api.KKBox> Eldelin.Broker.Api.KKBox.
+    event Action<Zalsabex.Broker.Api.KKBox> Zalsabex.Broker.Api.KKBox.
         Changed
     {
         add
         {
-            AddHandler<Action<Eldelin.Broker.Api.KKBox>>(
+            AddHandler<Action<Zalsabex.Broker.Api.KKBox>>(
                 Eldelin_Broker_Api_KKBox_ChangedEvent,
                 value);
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.KKBox>>(
+            RemoveHandler<Action<Zalsabex.Broker.Api.KKBox>>(
                 Eldelin_Broker_Api_KKBox_ChangedEvent,
                 value);
         }
@@ -151,7 +152,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     /// numbered method is called on the server, and the result is posted back to the caller's
     /// context.
     /// </summary>
-    void Eldelin.Broker.Api.KKBox.SetDisabled(bool disabled, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.KKBox.SetDisabled(bool disabled, Base.ResultCallback cb_result)
     {
         // The call is queued through Post, and clientcx is the caller's context, so callbacks run
         // there and not on the remoting thread.
@@ -173,8 +174,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.StartOauth(string user_language,
-                                             Base.ResultCallback<Eldelin.Broker.Api.OauthTransactionFinisher> cb_result)
+    void Zalsabex.Broker.Api.KKBox.StartOauth(string user_language,
+                                             Base.ResultCallback<Zalsabex.Broker.Api.OauthTransactionFinisher> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -186,11 +187,11 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.OauthTransactionFinisher)_cx.GetObject(v, ref r);
+                            (Zalsabex.Broker.Api.OauthTransactionFinisher)_cx.GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.OauthTransactionFinisher>(
+                                    new Base.Result<Zalsabex.Broker.Api.OauthTransactionFinisher>(
                                         ret));
                             });
                         }
@@ -201,7 +202,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                             clientcx.Post(() => {
                                 cb_result(
                                     new
-                                        Base.Result<Eldelin.Broker.Api.OauthTransactionFinisher
+                                        Base.Result<Zalsabex.Broker.Api.OauthTransactionFinisher
                                     >(result));
                             });
                         }
@@ -211,7 +212,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.RetryOauth(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.KKBox.RetryOauth(Base.ResultCallback cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -227,7 +228,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.PollOauth()
+    void Zalsabex.Broker.Api.KKBox.PollOauth()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -238,7 +239,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.ClearLogin()
+    void Zalsabex.Broker.Api.KKBox.ClearLogin()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -247,7 +248,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.SyncLibrary()
+    void Zalsabex.Broker.Api.KKBox.SyncLibrary()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -256,7 +257,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.SyncPlaylists()
+    void Zalsabex.Broker.Api.KKBox.SyncPlaylists()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -265,8 +266,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.SetDesiredStreamFormat(
-        Eldelin.Broker.Api.KKBoxStreamFormat target, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.KKBox.SetDesiredStreamFormat(
+        Zalsabex.Broker.Api.KKBoxStreamFormat target, Base.ResultCallback cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -284,8 +285,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetFavoriteTracks(int offset, int count,
-                                                    Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetFavoriteTracks(int offset, int count,
+                                                    Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -297,12 +298,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>)
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>)
                                 _cx.GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.TrackLite>>(ret));
                             });
                         }
@@ -310,7 +311,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.TrackLite>>(result));
                             });
                         }
@@ -320,8 +321,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetFavoriteAlbums(int offset, int count,
-                                                    Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetFavoriteAlbums(int offset, int count,
+                                                    Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -332,12 +333,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.AlbumLite>>(ret));
                             });
                         }
@@ -345,7 +346,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.AlbumLite>>(result));
                             });
                         }
@@ -355,8 +356,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetCollectedPlaylists(int offset, int count,
-                                                        Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetCollectedPlaylists(int offset, int count,
+                                                        Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -367,12 +368,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -380,7 +381,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -390,8 +391,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetNewHitsPlaylists(int offset, int count,
-                                                      Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetNewHitsPlaylists(int offset, int count,
+                                                      Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -402,12 +403,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -415,7 +416,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -425,8 +426,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetFeaturedPlaylists(int offset, int count,
-                                                       Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetFeaturedPlaylists(int offset, int count,
+                                                       Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -437,12 +438,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -450,7 +451,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -460,8 +461,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetSessionPlaylists(int offset, int count,
-                                                      Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetSessionPlaylists(int offset, int count,
+                                                      Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -472,12 +473,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -485,7 +486,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -495,8 +496,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetRecommendedSeeds(int offset, int count,
-                                                      Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetRecommendedSeeds(int offset, int count,
+                                                      Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -507,12 +508,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -520,7 +521,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -530,8 +531,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetGenres(int offset, int count,
-                                            Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetGenres(int offset, int count,
+                                            Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -542,12 +543,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -555,7 +556,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -565,8 +566,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetMoods(int offset, int count,
-                                           Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetMoods(int offset, int count,
+                                           Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -577,12 +578,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -590,7 +591,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -600,8 +601,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetRadioCategories(int offset, int count,
-                                                     Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetRadioCategories(int offset, int count,
+                                                     Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -612,12 +613,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -625,7 +626,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -638,29 +639,29 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     /// <summary>
     /// Property reads go through Read so they see a consistent snapshot with respect to Populate.
     /// </summary>
-    bool Eldelin.Broker.Api.KKBox.SupportsDesiredStreamFormat
+    bool Zalsabex.Broker.Api.KKBox.SupportsDesiredStreamFormat
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat); }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat> Eldelin.Broker.Api.KKBox.
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat> Zalsabex.Broker.Api.KKBox.
         AvailableDesiredStreamFormat
     {
         // Null until the server sends the list, and again after any update that leaves it out.
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat); }
     }
 
-    Eldelin.Broker.Api.KKBoxStreamFormat Eldelin.Broker.Api.KKBox.DesiredStreamFormat
+    Zalsabex.Broker.Api.KKBoxStreamFormat Zalsabex.Broker.Api.KKBox.DesiredStreamFormat
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_desiredstreamformat); }
     }
 
-    Eldelin.Broker.Api.LoginStatus Eldelin.Broker.Api.KKBox.LoginStatus
+    Zalsabex.Broker.Api.LoginStatus Zalsabex.Broker.Api.KKBox.LoginStatus
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_loginstatus); }
     }
 
-    string Eldelin.Broker.Api.KKBox.Username
+    string Zalsabex.Broker.Api.KKBox.Username
     {
         // Null until the server sends a user name, and again after any update that leaves it out.
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_username); }

@@ -7,15 +7,16 @@ using MessagingExtensions = Messaging.Extensions.MessagingExtensions;
 using DalriVik;
 using DalriVik;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Broker.Messages.Client;
 using Eldelin.Broker.Messages.Core;
 using Eldelin.Broker.Metadata.Pages;
 using Eldelin.Broker.Protocol;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Stores;
 using Eldelin.Broker.Testing;
-using static Eldelin.Broker.Remoting.RemotingUtils;
+using static Zalsabex.Broker.Remoting.RemotingUtils;
 
 
 #pragma warning disable 1591
@@ -99,7 +100,7 @@ public class Eldelin_Broker_Api_Part_Adapter : ITypeAdapter {
       switch( methodid ) {
       }
     }
-    throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+    throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
   }
 }
 

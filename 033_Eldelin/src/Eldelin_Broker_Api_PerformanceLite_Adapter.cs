@@ -1,6 +1,7 @@
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
 

@@ -4,10 +4,11 @@
  using Base;
  
  using Eldelin.Broker;
- using Eldelin.Broker.Remoting;
+ using Zalsabex.Broker.Remoting;
  using Eldelin.Concurrency;
  using Eldelin.Concurrency.Monitoring;
  using Eldelin.Broker.Api;
+ using Zalsabex.Broker.Api;
  
  /// <summary>
  /// Generated for Source/RaatServerAudioDevice_proxy.cs

@@ -1,7 +1,8 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapts RaatServer for remoting: field-by-field state serialization and the single Refresh call.
 /// </summary>

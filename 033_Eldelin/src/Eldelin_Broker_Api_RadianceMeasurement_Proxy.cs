@@ -1,12 +1,12 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Messages;
 using Eldelin.Concurrency;
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
 
 public class Eldelin_Broker_Api_RadianceMeasurement_Proxy :
     SharedObject<Eldelin_Broker_Api_RadianceMeasurement_Proxy, RemotingThread>,

@@ -1,5 +1,6 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 using System.IO;
 /// <summary>

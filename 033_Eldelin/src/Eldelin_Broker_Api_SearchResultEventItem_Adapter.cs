@@ -1,6 +1,7 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 using System.Collections.Generic;
 using System.IO;

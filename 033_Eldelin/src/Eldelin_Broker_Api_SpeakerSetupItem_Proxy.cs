@@ -4,7 +4,8 @@ using System.IO;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 using Base;
 

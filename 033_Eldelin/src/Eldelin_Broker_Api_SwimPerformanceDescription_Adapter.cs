@@ -4,10 +4,11 @@ using System.Linq;
 using System.IO;
 using Base;
 using DalriVik;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Broker.Core;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for SwimPerformanceDescription: a nested work and a list of main performer names.

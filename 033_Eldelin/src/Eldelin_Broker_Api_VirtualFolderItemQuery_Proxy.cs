@@ -5,7 +5,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 

@@ -6,10 +6,11 @@ using System.IO;
 using Base;
 using DalriVik;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-#region Eldelin.Broker.Api.VirtualPlaylistItemQuery
+#region Zalsabex.Broker.Api.VirtualPlaylistItemQuery
 
 public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Adapter : ITypeAdapter
 {
@@ -485,7 +486,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Adapter : ITypeAdapter
         default:
             // An unknown id throws before cb_result is called; ids 885 to 898 are fixed by the
             // wire contract.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

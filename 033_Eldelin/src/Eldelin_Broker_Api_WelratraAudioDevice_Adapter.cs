@@ -1,7 +1,8 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapts WelratraAudioDevice for remoting; its tags start at 1 and are separate from those of the
 /// other device adapter.

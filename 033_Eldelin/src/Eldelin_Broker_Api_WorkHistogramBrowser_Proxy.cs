@@ -4,7 +4,8 @@ using Base;
 using DalriVik;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Messaging;
 

@@ -5,9 +5,10 @@ using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
-using Callable = Eldelin.Broker.RemotingThread;
+using Callable = Zalsabex.Broker.RemotingThread;
 
 /// <summary>
 /// Client-side view of a remote work object identified by its context and object id. Fields are

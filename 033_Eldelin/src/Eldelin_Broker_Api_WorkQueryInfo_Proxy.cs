@@ -8,7 +8,8 @@ using INT=System.Int32;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Client-side proxy for a remote WorkQueryInfo, identified by context and object id. It holds the

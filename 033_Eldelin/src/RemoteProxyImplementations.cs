@@ -2,8 +2,9 @@ using System.Linq;
 using Eldelin;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>

@@ -4,22 +4,23 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using Base;
 using DalriVik;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Maps AlbumEditInfo to the keyed wire format. Each field is an edit wrapper, or an AlbumLite
 /// reference, that is sent as a nested object.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_AlbumEditInfo_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_AlbumEditInfo_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
   /// <summary>
   /// A fresh, empty record is created for each read. Its default field values are what the reader
   /// sees for every key that was not written.
   /// </summary>
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.AlbumEditInfo(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.AlbumEditInfo)obj;
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.AlbumEditInfo(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.AlbumEditInfo)obj;
     int k;
     // A key of zero ends the record, which is why Serialize always writes a trailing 0 and no
     // field may use id 0. Each nonzero key indexes props, so props needs an entry for every key
@@ -29,35 +30,35 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.
       switch (p.LocalId) {
       // GetObject consumes this field's bytes and advances pos. Each case must read exactly one
       // value before the loop reads the next key.
-      case 1: h.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
-      case 2: h.MetadataAlbumId = (Eldelin.Broker.Api.EditOptionalValInfo<long>)_cx.GetObject( r, ref pos ); break;
-      case 3: h.Title = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 4: h.OriginalReleaseDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 5: h.RecordingStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 6: h.RecordingEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 7: h.ReleaseDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 8: h.MainPerformers = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject( r, ref pos ); break;
-      case 9: h.PerformedBy = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 10: h.Credits = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Credit>)_cx.GetObject( r, ref pos ); break;
-      case 11: h.ContainsExplicitContent = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
-      case 12: h.IsCompilation = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
-      case 13: h.IsLive = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
-      case 14: h.IsBootleg = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
-      case 15: h.IsPick = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
-      case 16: h.Type = (Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.AlbumType>)_cx.GetObject( r, ref pos ); break;
-      case 17: h.Rating = (Eldelin.Broker.Api.EditOptionalValInfo<int>)_cx.GetObject( r, ref pos ); break;
-      case 18: h.Genres = (Eldelin.Broker.Api.EditListInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 19: h.Labels = (Eldelin.Broker.Api.EditListInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 20: h.Images = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Image>)_cx.GetObject( r, ref pos ); break;
-      case 21: h.MainImage = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Image>)_cx.GetObject( r, ref pos ); break;
-      case 22: h.Relationships = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.AlbumRelationship>)_cx.GetObject( r, ref pos ); break;
-      case 23: h.IsUserHidden = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
-      case 24: h.Version = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 25: h.DuplicateOf = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject( r, ref pos ); break;
-      case 26: h.Country = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 27: h.CatalogNumber = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 28: h.ProductCode = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 29: h.PerformanceGrouping = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceGrouping>)_cx.GetObject( r, ref pos ); break;
+      case 1: h.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
+      case 2: h.MetadataAlbumId = (Zalsabex.Broker.Api.EditOptionalValInfo<long>)_cx.GetObject( r, ref pos ); break;
+      case 3: h.Title = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 4: h.OriginalReleaseDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 5: h.RecordingStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 6: h.RecordingEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 7: h.ReleaseDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 8: h.MainPerformers = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject( r, ref pos ); break;
+      case 9: h.PerformedBy = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 10: h.Credits = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Credit>)_cx.GetObject( r, ref pos ); break;
+      case 11: h.ContainsExplicitContent = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
+      case 12: h.IsCompilation = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
+      case 13: h.IsLive = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
+      case 14: h.IsBootleg = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
+      case 15: h.IsPick = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
+      case 16: h.Type = (Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.AlbumType>)_cx.GetObject( r, ref pos ); break;
+      case 17: h.Rating = (Zalsabex.Broker.Api.EditOptionalValInfo<int>)_cx.GetObject( r, ref pos ); break;
+      case 18: h.Genres = (Zalsabex.Broker.Api.EditListInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 19: h.Labels = (Zalsabex.Broker.Api.EditListInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 20: h.Images = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject( r, ref pos ); break;
+      case 21: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject( r, ref pos ); break;
+      case 22: h.Relationships = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.AlbumRelationship>)_cx.GetObject( r, ref pos ); break;
+      case 23: h.IsUserHidden = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject( r, ref pos ); break;
+      case 24: h.Version = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 25: h.DuplicateOf = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject( r, ref pos ); break;
+      case 26: h.Country = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 27: h.CatalogNumber = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 28: h.ProductCode = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject( r, ref pos ); break;
+      case 29: h.PerformanceGrouping = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceGrouping>)_cx.GetObject( r, ref pos ); break;
       // Unknown ids still have to be stepped over so pos lands on the next key. Skip uses the
       // mapping to consume this field's bytes, which lets older readers accept records with newer
       // fields.
@@ -66,7 +67,7 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.
     }
   }
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.AlbumEditInfo)obj;
+    var h = (Zalsabex.Broker.Api.AlbumEditInfo)obj;
     // Fields are written only when non-null, so a missing key means "left unset". The reader then
     // keeps whatever Create's new instance holds. The numbers written here must match the LocalId
     // cases in Populate, and once they are on the wire they must not be reused or renumbered.
@@ -117,15 +118,15 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.
 /// Maps AlbumRelationshipEdit, which refers to the other album by its numeric id. Both of its
 /// fields are value types that use zero as "absent".
 /// </summary>
-public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
   /// <summary>
   /// The oid is not used. Each read starts from a new, empty edit record.
   /// </summary>
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.AlbumRelationshipEdit(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationshipEdit)obj;
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.AlbumRelationshipEdit(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.AlbumRelationshipEdit)obj;
     int k;
     while ((k = RemotingUtils.ReadFlexInt( r, ref pos )) != 0) {
       var p = props[k];
@@ -133,13 +134,13 @@ public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Eldelin.Broker.R
       case 1: h.Album = RemotingUtils.ReadLong( r, ref pos ); break;
       // The integer is cast straight to the enum without a range check, so a value this side does
       // not define is kept as a raw number.
-      case 2: h.RelationshipType = (Eldelin.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
+      case 2: h.RelationshipType = (Zalsabex.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
       default: p.Skip( r, ref pos ); break;
       }
     }
   }
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationshipEdit)obj;
+    var h = (Zalsabex.Broker.Api.AlbumRelationshipEdit)obj;
     // Zero is treated as "not set" and is not written. A reader then leaves Album at the new
     // object's default, so the default must stay 0L or the value will not round-trip.
     if (h.Album != 0L) { RemotingUtils.WriteFlexInt( 1, stream ); RemotingUtils.WriteLong( h.Album, stream ); }
@@ -157,18 +158,18 @@ public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Eldelin.Broker.R
 /// Maps AlbumRelationship, which refers to the other album as a nested AlbumLite object rather than
 /// by id. This is why key 1 is null-checked and read with GetObject, unlike in the edit form.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_AlbumRelationship_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.AlbumRelationship(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationship)obj;
+public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_AlbumRelationship_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.AlbumRelationship(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.AlbumRelationship)obj;
     int k;
     while ((k = RemotingUtils.ReadFlexInt( r, ref pos )) != 0) {
       var p = props[k];
       switch (p.LocalId) {
-      case 1: h.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
-      case 2: h.RelationshipType = (Eldelin.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
+      case 1: h.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
+      case 2: h.RelationshipType = (Zalsabex.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
       default: p.Skip( r, ref pos ); break;
       }
     }
@@ -177,7 +178,7 @@ public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Eldelin.Broker.Remot
   /// Writes an AlbumRelationship. A null Album and a zero RelationshipType are both left out.
   /// </summary>
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationship)obj;
+    var h = (Zalsabex.Broker.Api.AlbumRelationship)obj;
     if (h.Album != null) { RemotingUtils.WriteFlexInt( 1, stream ); _cx.PutObject( h.Album, stream, false ); }
     // As in the edit record, an enum value of 0 is omitted and reappears on read as the default.
     if ((uint)(int)h.RelationshipType != 0) { RemotingUtils.WriteFlexInt( 2, stream ); RemotingUtils.WriteInteger( (int)h.RelationshipType, stream ); }
@@ -191,12 +192,12 @@ public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Eldelin.Broker.Remot
 /// Maps TrackEdit. It mixes edit wrappers sent as nested objects with plain values (long, optional
 /// long, bool) that are written inline.
 /// </summary>
-public class Eldelin_Broker_Api_TrackEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_TrackEdit_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.TrackEdit(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.TrackEdit)obj;
+public class Eldelin_Broker_Api_TrackEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_TrackEdit_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.TrackEdit(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.TrackEdit)obj;
     int k;
     while ((k = RemotingUtils.ReadFlexInt( r, ref pos )) != 0) {
       var p = props[k];
@@ -205,21 +206,21 @@ public class Eldelin_Broker_Api_TrackEdit_Adapter : Eldelin.Broker.Remoting.ITyp
       // Serialize.
       case 1: h.TracksFromAlbumId = RemotingUtils.ReadOptionalLong( r, ref pos ); break;
       case 2: h.TrackId = RemotingUtils.ReadLong( r, ref pos ); break;
-      case 3: h.AlbumId = (Eldelin.Broker.Api.EditRequiredVal<long>)_cx.GetObject( r, ref pos ); break;
-      case 4: h.MetadataTrackId = (Eldelin.Broker.Api.EditOptionalVal<long>)_cx.GetObject( r, ref pos ); break;
-      case 5: h.Performance = (Eldelin.Broker.Api.EditOptionalVal<long>)_cx.GetObject( r, ref pos ); break;
-      case 6: h.Title = (Eldelin.Broker.Api.EditRequiredRef<string>)_cx.GetObject( r, ref pos ); break;
-      case 7: h.TrackNumber = (Eldelin.Broker.Api.EditRequiredVal<int>)_cx.GetObject( r, ref pos ); break;
-      case 8: h.MediaNumber = (Eldelin.Broker.Api.EditRequiredVal<int>)_cx.GetObject( r, ref pos ); break;
-      case 9: h.ImportDate = (Eldelin.Broker.Api.EditRequiredVal<System.DateTime>)_cx.GetObject( r, ref pos ); break;
-      case 10: h.IsPick = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
-      case 11: h.ContainsExplicitContent = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
-      case 12: h.Credits = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CreditEdit>)_cx.GetObject( r, ref pos ); break;
-      case 13: h.IsUserHidden = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
-      case 14: h.IsLive = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
-      case 15: h.PerformanceLocation = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject( r, ref pos ); break;
-      case 16: h.PerformanceStartDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 17: h.PerformanceEndDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 3: h.AlbumId = (Zalsabex.Broker.Api.EditRequiredVal<long>)_cx.GetObject( r, ref pos ); break;
+      case 4: h.MetadataTrackId = (Zalsabex.Broker.Api.EditOptionalVal<long>)_cx.GetObject( r, ref pos ); break;
+      case 5: h.Performance = (Zalsabex.Broker.Api.EditOptionalVal<long>)_cx.GetObject( r, ref pos ); break;
+      case 6: h.Title = (Zalsabex.Broker.Api.EditRequiredRef<string>)_cx.GetObject( r, ref pos ); break;
+      case 7: h.TrackNumber = (Zalsabex.Broker.Api.EditRequiredVal<int>)_cx.GetObject( r, ref pos ); break;
+      case 8: h.MediaNumber = (Zalsabex.Broker.Api.EditRequiredVal<int>)_cx.GetObject( r, ref pos ); break;
+      case 9: h.ImportDate = (Zalsabex.Broker.Api.EditRequiredVal<System.DateTime>)_cx.GetObject( r, ref pos ); break;
+      case 10: h.IsPick = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
+      case 11: h.ContainsExplicitContent = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
+      case 12: h.Credits = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CreditEdit>)_cx.GetObject( r, ref pos ); break;
+      case 13: h.IsUserHidden = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
+      case 14: h.IsLive = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
+      case 15: h.PerformanceLocation = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject( r, ref pos ); break;
+      case 16: h.PerformanceStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 17: h.PerformanceEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
       case 18: h.ClearMetadataEdits = RemotingUtils.ReadBoolean( r, ref pos ); break;
       case 19: h.SetImportDateToFileModificationTime = RemotingUtils.ReadBoolean( r, ref pos ); break;
       case 20: h.SetImportDateToFileCreationTime = RemotingUtils.ReadBoolean( r, ref pos ); break;
@@ -232,7 +233,7 @@ public class Eldelin_Broker_Api_TrackEdit_Adapter : Eldelin.Broker.Remoting.ITyp
   /// their zero or false default.
   /// </summary>
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.TrackEdit)obj;
+    var h = (Zalsabex.Broker.Api.TrackEdit)obj;
     // TracksFromAlbumId is a nullable long. Null means absent, and any value, including 0, is
     // written through the optional-long encoding that ReadOptionalLong expects.
     if (h.TracksFromAlbumId != null) { RemotingUtils.WriteFlexInt( 1, stream ); RemotingUtils.WriteOptionalLong( h.TracksFromAlbumId, stream ); }

@@ -3,7 +3,9 @@ using System.Linq;
 using System.IO;
 
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 using Base;
 
@@ -95,7 +97,7 @@ public class Eldelin_Broker_Api_DataDictionary__string__string___Adapter : IType
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -141,7 +143,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -173,7 +175,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -207,7 +209,7 @@ public class Eldelin_Broker_Api_DataList__string___Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -239,7 +241,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -271,7 +273,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Adapter :
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -303,7 +305,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___A
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -335,7 +337,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Location___Adapter 
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -367,7 +369,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BumpMachine___Adapt
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -399,7 +401,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Adapter :
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -431,7 +433,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Adapter : IT
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -463,7 +465,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Adapter 
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -495,7 +497,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Adapt
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -527,7 +529,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ExternalVolumeContr
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -559,6 +561,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ExternalSourceContr
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

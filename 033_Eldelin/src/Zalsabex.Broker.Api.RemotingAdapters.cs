@@ -1,8 +1,9 @@
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for WorkTracksGroup: writes its fields as tag/value pairs ended by tag 0, and dispatches

@@ -1,8 +1,9 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -516,7 +517,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Adapter
       {
         // An id outside 943 to 956 means client and server disagree on the method table, so it is
         // reported rather than ignored.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
       }
     }
   }

@@ -5,13 +5,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public partial class
-Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
-	void Eldelin.Broker.Api.Library.ReAnalyze(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReAnalyze(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
 	{
 		// The call is built and sent on the shared object's thread; clientcx is the caller's
 		// context, kept so that the reply can be posted back there.
@@ -44,7 +45,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.ReScan(IEnumerable<AlbumBase> albums, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReScan(IEnumerable<AlbumBase> albums, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -66,7 +67,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.ReScan(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReScan(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -88,7 +89,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetMaintenanceInfo(ResultCallback<LibraryMaintenanceInfo> cb_result)
+	void Zalsabex.Broker.Api.Library.GetMaintenanceInfo(ResultCallback<LibraryMaintenanceInfo> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -102,7 +103,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 				});
 		});
 	}
-	void Eldelin.Broker.Api.Library.PerformMaintenance(LibraryMaintenance maintenance, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.PerformMaintenance(LibraryMaintenance maintenance, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -119,7 +120,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetSettingsInfo(ResultCallback<LibrarySettingsInfo> cb_result)
+	void Zalsabex.Broker.Api.Library.GetSettingsInfo(ResultCallback<LibrarySettingsInfo> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -131,7 +132,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 				});
 		});
 	}
-	void Eldelin.Broker.Api.Library.EditSettings(LibrarySettingsEdit edit, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.EditSettings(LibrarySettingsEdit edit, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -147,7 +148,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetSkippedFiles(ResultCallback<IList<SkippedFile>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetSkippedFiles(ResultCallback<IList<SkippedFile>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -159,7 +160,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 				});
 		});
 	}
-	void Eldelin.Broker.Api.Library.SetMainImage(AlbumBase album, AuxFileBase auxfile, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.SetMainImage(AlbumBase album, AuxFileBase auxfile, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -178,7 +179,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetRecents(Profile profile, string mode, ResultCallback<DataList<RecentItem>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetRecents(Profile profile, string mode, ResultCallback<DataList<RecentItem>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -196,7 +197,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, ResultCallback<DataList<RecentItem>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, ResultCallback<DataList<RecentItem>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -227,7 +228,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetProfileListening(Profile profile, DateTime nowtime, ResultCallback<ProfileListening> cb_result)
+	void Zalsabex.Broker.Api.Library.GetProfileListening(Profile profile, DateTime nowtime, ResultCallback<ProfileListening> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -246,7 +247,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetProfileStats(Profile profile, string period, ResultCallback<ProfileStats> cb_result)
+	void Zalsabex.Broker.Api.Library.GetProfileStats(Profile profile, string period, ResultCallback<ProfileStats> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -263,7 +264,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.NotifyLongNav(System.Sooid profileid, string type, System.Sooid id)
+	void Zalsabex.Broker.Api.Library.NotifyLongNav(System.Sooid profileid, string type, System.Sooid id)
 	{
 		Post(clientcx =>
 		{
@@ -278,7 +279,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -302,7 +303,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, string text)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, string text)
 	{
 		Post(clientcx =>
 		{
@@ -314,7 +315,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, AlbumBase album)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, AlbumBase album)
 	{
 		Post(clientcx =>
 		{
@@ -326,7 +327,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, TrackBase track)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, TrackBase track)
 	{
 		Post(clientcx =>
 		{
@@ -338,7 +339,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, PerformerBase performer)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, PerformerBase performer)
 	{
 		Post(clientcx =>
 		{
@@ -350,7 +351,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, WorkBase work)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, WorkBase work)
 	{
 		Post(clientcx =>
 		{
@@ -362,7 +363,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, TagBase tag)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, TagBase tag)
 	{
 		Post(clientcx =>
 		{
@@ -374,7 +375,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, PlaylistBase playlist)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, PlaylistBase playlist)
 	{
 		Post(clientcx =>
 		{
@@ -386,7 +387,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, Channel channel)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, Channel channel)
 	{
 		Post(clientcx =>
 		{
@@ -398,7 +399,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, BrowserGenre genre)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, BrowserGenre genre)
 	{
 		Post(clientcx =>
 		{
@@ -410,7 +411,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.RemoveRecent(Eldelin.Broker.Api.RecentItem item)
+	void Zalsabex.Broker.Api.Library.RemoveRecent(Zalsabex.Broker.Api.RecentItem item)
 	{
 		Post(clientcx =>
 		{
@@ -421,7 +422,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.SimulateCorruptDatabase()
+	void Zalsabex.Broker.Api.Library.SimulateCorruptDatabase()
 	{
 		Post(clientcx =>
 		{
@@ -432,7 +433,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolder(Guid locationid, string relativepath, ResultCallback<Folder> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolder(Guid locationid, string relativepath, ResultCallback<Folder> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -451,7 +452,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolderBrowserToplevel(System.Sooid profileid, ResultCallback<FolderBrowserToplevel> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolderBrowserToplevel(System.Sooid profileid, ResultCallback<FolderBrowserToplevel> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -467,7 +468,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -485,7 +486,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -514,7 +515,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolder(TrackBase track, ResultCallback<Folder> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolder(TrackBase track, ResultCallback<Folder> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -530,7 +531,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolder(AlbumBase album, ResultCallback<Folder> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolder(AlbumBase album, ResultCallback<Folder> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -546,7 +547,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetNewReleasesForYou(System.Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetNewReleasesForYou(System.Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -562,7 +563,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetNewReleasesForYouLocalized(System.Sooid profileid, string textsources, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetNewReleasesForYouLocalized(System.Sooid profileid, string textsources, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -579,7 +580,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxFeaturedCoveredPerformer(System.Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedCoveredPerformer(System.Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -595,7 +596,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxFeaturedCollaboration(System.Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedCollaboration(System.Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -611,7 +612,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxGenresForYou(System.Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxGenresForYou(System.Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -627,7 +628,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxTopPerformers(System.Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxTopPerformers(System.Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
 	{
 		Post(clientcx =>
 		{

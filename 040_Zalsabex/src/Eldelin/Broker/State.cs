@@ -1,5 +1,6 @@
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
@@ -17,7 +18,7 @@ using Eldelin.Broker.Messages.Core;
 using Messaging;
 using Capabilities;
 using System.Diagnostics;
-using Eldelin.Broker.Modules.Core;
+using Zalsabex.Broker.Modules.Core;
 
 namespace Eldelin.Broker
 {
@@ -40,7 +41,7 @@ namespace Eldelin.Broker
             RemotingClientContext<RemotingThread>("Broker:Remoting");
 
         private bool _remote_enabled;
-        private Eldelin.Broker.Distributed.DistributedBroker _distributedbroker;
+        private Zalsabex.Broker.Distributed.DistributedBroker _distributedbroker;
 
         public Settings Settings { get { return _settings; } }
         public AppType AppType { get { return Config.AppType; } }
@@ -49,14 +50,14 @@ namespace Eldelin.Broker
         public RemotingClientContext RemotingThread { get { return _remotingthread; } }
         public BrokerConfig Config { get { return _config; } }
         public Updates Updates { get { return _updates; } }
-        public Eldelin.Broker.Api.DistributedBroker DistributedBroker { get { return _distributedbroker; } }
+        public Zalsabex.Broker.Api.DistributedBroker DistributedBroker { get { return _distributedbroker; } }
 
         public NetworkReachability NetworkReachability { get { return NetworkReachability.Instance; } }
         public SystemNotification SystemNotification { get { return _systemnotification; } }
 
         public LoadStatus LoadStatus { get { return _loadstatus; } }
         public Guid BrokerId { get { return _config.UniqueId; } }
-        public Eldelin.Broker.Api.Root ApiRoot { get { return _apiroot; } }
+        public Zalsabex.Broker.Api.Root ApiRoot { get { return _apiroot; } }
         public FileBrowser.Module FileBrowser { get { return _filebrowser; } }
 
         public State(BrokerConfig config)
@@ -136,7 +137,7 @@ namespace Eldelin.Broker
             _apiroot = new ApiRoot(this);
             PT.End();
             PT.Start("init distbroker");
-            _distributedbroker = new Eldelin.Broker.Distributed.DistributedBroker(this);
+            _distributedbroker = new Zalsabex.Broker.Distributed.DistributedBroker(this);
             PT.End();
             PT.Start("init loadstatus");
             _loadstatus = new LoadStatus();
@@ -180,7 +181,7 @@ namespace Eldelin.Broker
             if (should_remote_enable && !_remote_enabled)
             {
                 //only do this the first time we go from false to true
-                if (Eldelin.Broker.Distributed.Constants.ProtocolHash == null)
+                if (Zalsabex.Broker.Distributed.Constants.ProtocolHash == null)
                 {
                     Debug.WriteWarning("+------------------------------------------------+");
                     Debug.WriteWarning("|                                                |");
@@ -299,7 +300,7 @@ namespace Eldelin.Broker
         /// <summary>
         /// Alert event is forwarded to the API broker
         /// </summary>
-        public void Alert(Eldelin.Broker.Api.Alert alert)
+        public void Alert(Zalsabex.Broker.Api.Alert alert)
         {
             _apiroot.Alert(alert);
         }

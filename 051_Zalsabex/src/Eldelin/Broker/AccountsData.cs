@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.FiveAccountServer;
 using Eldelin.JSONExtensions;
 

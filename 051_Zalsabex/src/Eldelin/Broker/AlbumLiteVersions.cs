@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base.Threading;
 
 namespace Eldelin.Broker

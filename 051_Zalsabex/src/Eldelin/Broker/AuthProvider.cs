@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using MessagePack;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies;
 
 namespace Eldelin.Broker

@@ -10,6 +10,9 @@ using Eldelin.Web;
 
 
 using Eldelin.Broker.Api;
+
+
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using MusicDb;
 

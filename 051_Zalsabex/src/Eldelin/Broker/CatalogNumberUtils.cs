@@ -1,5 +1,6 @@
 using Eldelin.Metadata;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker
 {

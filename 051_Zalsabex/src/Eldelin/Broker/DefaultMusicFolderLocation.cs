@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Modules.Core;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Modules.Core;
 using Eldelin.Storage;
 
 namespace Eldelin.Broker

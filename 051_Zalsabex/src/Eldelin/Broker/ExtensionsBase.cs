@@ -1,5 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker
 {
@@ -9,11 +10,11 @@ namespace Eldelin.Broker
         /// <summary>
         /// Each overload maps null to null and copies only MachineValue, Branch and DisplayValue.
         /// </summary>
-        public static Eldelin.Broker.Api.Version ToApi(this Eldelin.Msg.DistributedBroker.Version version)
+        public static Zalsabex.Broker.Api.Version ToApi(this Eldelin.Msg.DistributedBroker.Version version)
         {
             if (version == null) { return null; }
 
-            return new Eldelin.Broker.Api.Version()
+            return new Zalsabex.Broker.Api.Version()
             {
                 MachineValue = version.MachineValue,
                 Branch = version.Branch,
@@ -33,11 +34,11 @@ namespace Eldelin.Broker
             };
         }
 
-        public static Eldelin.Broker.Api.Version ToApi(this Eldelin.Version version)
+        public static Zalsabex.Broker.Api.Version ToApi(this Eldelin.Version version)
         {
             if (version == null) { return null; }
 
-            return new Eldelin.Broker.Api.Version()
+            return new Zalsabex.Broker.Api.Version()
             {
                 MachineValue = version.MachineValue,
                 Branch = version.Branch,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 
 

@@ -1,8 +1,9 @@
 using System;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Storage;
-using ITunesStorageConfig = Eldelin.Broker.Api.ITunesStorageConfig;
+using ITunesStorageConfig = Zalsabex.Broker.Api.ITunesStorageConfig;
 
 namespace Eldelin.Broker
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Base;
 using Meltelio;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using MessagePack;
 

@@ -9,6 +9,7 @@ using System.Text;
 using Base;
 using Zalsabex;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
 using Eldelin.JSONExtensions;

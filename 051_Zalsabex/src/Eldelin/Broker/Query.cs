@@ -7,6 +7,7 @@ using Base;
 using Broker.Api;
 using Broker.Messages;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
 using Message=Broker.Messages.Message;

@@ -1,5 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using ILib = Eldelin.Broker.Api;

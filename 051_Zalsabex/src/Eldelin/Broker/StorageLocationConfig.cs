@@ -1,6 +1,7 @@
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Storage;
 using Eldelin.Concurrency;
 using Eldelin.JSONExtensions;

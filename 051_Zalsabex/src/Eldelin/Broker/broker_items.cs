@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
-using Eldelin.Broker.Api.Sharing;
+using Zalsabex.Broker.Api.Sharing;
 using Eldelin.Media;
 using Zalsabex.Browse;
 using Eldelin;

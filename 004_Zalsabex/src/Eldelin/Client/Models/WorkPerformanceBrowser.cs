@@ -1,5 +1,6 @@
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {
@@ -44,7 +45,7 @@ namespace Eldelin.Client.Models
                         _work.GetPerformances(
                             _root.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
                             _source,
-                            Eldelin.Broker.Api.GetPerformancesMode.Default,
+                            Zalsabex.Broker.Api.GetPerformancesMode.Default,
                             ToQueryCriteria(),
                             cb);
                     }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Eldelin.Broker.Messages;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Linq;
 using System;
 

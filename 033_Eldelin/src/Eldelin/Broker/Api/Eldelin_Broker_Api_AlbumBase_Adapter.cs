@@ -3,7 +3,8 @@ using System.IO;
 
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -120,7 +121,7 @@ namespace Eldelin.Broker.Api
 			{
 				default:
 
-					   throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
+					   throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
 			}
 		}
 	}

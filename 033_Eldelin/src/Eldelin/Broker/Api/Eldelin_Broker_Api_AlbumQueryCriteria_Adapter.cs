@@ -11,7 +11,8 @@ namespace Eldelin.Broker.Api
     using Eldelin;
     using Eldelin.Broker;
     using Eldelin.Broker.Api;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Api;
+    using Zalsabex.Broker.Remoting;
 
     /// <summary>
     /// Adapter that moves AlbumQueryCriteria to and from the tagged binary form used by the

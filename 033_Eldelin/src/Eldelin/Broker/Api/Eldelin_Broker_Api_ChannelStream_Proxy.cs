@@ -2,7 +2,8 @@ namespace Eldelin.Broker.Api
 {
     using Eldelin.Broker;
     using Eldelin.Broker.Api;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Api;
+    using Zalsabex.Broker.Remoting;
     using Eldelin.Concurrency;
     using System;
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 using System.Linq;

@@ -6,13 +6,13 @@ using Base;
 
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Messaging;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
 {
-    using Eldelin.Broker.Remoting;
 
     public class Eldelin_Broker_Api_HistoryQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_HistoryQueryInfo_Proxy,RemotingThread>, IReferenceTypeProxy, HistoryQueryInfo, IDisposable, System.IChanged<HistoryQueryInfo>
     {

@@ -2,7 +2,7 @@ namespace Eldelin.Broker.Api
 {
     using Base;
     using Eldelin.Broker.Concurrency;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Remoting;
     using System;
     using System.IO;
     using System.Linq;

@@ -5,7 +5,8 @@ using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Distributed;
 

@@ -1,6 +1,6 @@
 using System;
 using LevelDb;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Distributed
 {

@@ -3,7 +3,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Msg.DistributedBroker;
 
@@ -14,7 +15,7 @@ namespace Eldelin.Broker.Distributed
     /// Update. The connection is rebuilt with retries, and it is banned for a while after repeated
     /// short connections.
     /// </summary>
-    public class RemoteBroker : SharedObject<RemoteBroker,MiscThread>,Eldelin.Broker.Api.RemoteBroker, IDisposable
+    public class RemoteBroker : SharedObject<RemoteBroker,MiscThread>,Zalsabex.Broker.Api.RemoteBroker, IDisposable
     {
         private const int FirstConnectDelay = 500;
         private const int MaxConnectIter = 6;
@@ -29,24 +30,24 @@ namespace Eldelin.Broker.Distributed
         private DateTime _connecttime;
         private int _shortconnectioncount;
 
-        private static Event<Action<Eldelin.Broker.Api.RemoteBroker>> StaleDiscoveryDataEvent = new Event<Action<Eldelin.Broker.Api.RemoteBroker>>();
-        private static Event<Action<Eldelin.Broker.Api.RemoteBroker>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.RemoteBroker>>();
-        private static Event<Action<Eldelin.Broker.Api.RemoteBroker,ConnectionStatus,ConnectionStatus>> ConnectionStatusChangedEvent = new Event<Action<Eldelin.Broker.Api.RemoteBroker,ConnectionStatus,ConnectionStatus>>();
+        private static Event<Action<Zalsabex.Broker.Api.RemoteBroker>> StaleDiscoveryDataEvent = new Event<Action<Zalsabex.Broker.Api.RemoteBroker>>();
+        private static Event<Action<Zalsabex.Broker.Api.RemoteBroker>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.RemoteBroker>>();
+        private static Event<Action<Zalsabex.Broker.Api.RemoteBroker,ConnectionStatus,ConnectionStatus>> ConnectionStatusChangedEvent = new Event<Action<Zalsabex.Broker.Api.RemoteBroker,ConnectionStatus,ConnectionStatus>>();
  
 
-        public event Action<Eldelin.Broker.Api.RemoteBroker> StaleDiscoveryData
+        public event Action<Zalsabex.Broker.Api.RemoteBroker> StaleDiscoveryData
         {
             add { AddHandler(StaleDiscoveryDataEvent, value); }
             remove { RemoveHandler(StaleDiscoveryDataEvent, value); }
         }
 
-        public event Action<Eldelin.Broker.Api.RemoteBroker> Changed
+        public event Action<Zalsabex.Broker.Api.RemoteBroker> Changed
         { 
             add { AddHandler(ChangedEvent, value); } 
             remove { RemoveHandler(ChangedEvent, value); }
         }
 
-        public event Action<Eldelin.Broker.Api.RemoteBroker, ConnectionStatus, ConnectionStatus>
+        public event Action<Zalsabex.Broker.Api.RemoteBroker, ConnectionStatus, ConnectionStatus>
             ConnectionStatusChanged
         { 
             add { AddHandler(ConnectionStatusChangedEvent, value); } 
@@ -55,14 +56,14 @@ namespace Eldelin.Broker.Distributed
 
         public Guid BrokerId { get; set; }
 
-        Guid Eldelin.Broker.Api.RemoteBroker.BrokerId
+        Guid Zalsabex.Broker.Api.RemoteBroker.BrokerId
         {
             get { return BrokerId; }
         }
 
         public string Name { get; set; }
 
-        string Eldelin.Broker.Api.RemoteBroker.Name
+        string Zalsabex.Broker.Api.RemoteBroker.Name
         {
             get { return Name; }
         }
@@ -73,14 +74,14 @@ namespace Eldelin.Broker.Distributed
 
         public DeviceType DeviceType { get; set; }
 
-        DeviceType Eldelin.Broker.Api.RemoteBroker.DeviceType
+        DeviceType Zalsabex.Broker.Api.RemoteBroker.DeviceType
         {
             get { return Read(self => self.DeviceType); }
         }
 
         public DeviceClass DeviceClass { get; set; }
 
-        DeviceClass Eldelin.Broker.Api.RemoteBroker.DeviceClass
+        DeviceClass Zalsabex.Broker.Api.RemoteBroker.DeviceClass
         {
             get { return Read(self => self.DeviceClass); }
         }
@@ -93,7 +94,7 @@ namespace Eldelin.Broker.Distributed
 
         private RemotingClient _client;
 
-        private Eldelin.Broker.Api.Broker _broker;
+        private Zalsabex.Broker.Api.Broker _broker;
 
         private RemoteUpdates _remoteupdates;
 
@@ -107,7 +108,7 @@ namespace Eldelin.Broker.Distributed
 
         public ConnectionStatus ConnectionStatus { get; private set; }
 
-        ConnectionStatus Eldelin.Broker.Api.RemoteBroker.ConnectionStatus
+        ConnectionStatus Zalsabex.Broker.Api.RemoteBroker.ConnectionStatus
         {
             get { return Read(self => self.ConnectionStatus); }
         }
@@ -118,9 +119,9 @@ namespace Eldelin.Broker.Distributed
 
         public Messaging.IMessageClient Message { get { return Read(self => self._client); } }
 
-        public Eldelin.Broker.Api.Broker Broker { get { return Read(self => self._broker); } }
+        public Zalsabex.Broker.Api.Broker Broker { get { return Read(self => self._broker); } }
 
-        public Eldelin.Broker.Api.Updates Updates { get { return Read(self => self._remoteupdates); } }
+        public Zalsabex.Broker.Api.Updates Updates { get { return Read(self => self._remoteupdates); } }
 
         public string BaseUrl
         {
@@ -506,7 +507,7 @@ namespace Eldelin.Broker.Distributed
                         if (result.IsSuccess)
                         {
                             WriteBarrier();
-                            _broker = (Eldelin.Broker.Api.Broker)result.Value;
+                            _broker = (Zalsabex.Broker.Api.Broker)result.Value;
                             _ChangeStatus(ConnectionStatus.Connected);
                         }
                         else
@@ -535,7 +536,7 @@ namespace Eldelin.Broker.Distributed
             }
         }
 
-        Messaging.IMessageClient Eldelin.Broker.Api.RemoteBroker.Message
+        Messaging.IMessageClient Zalsabex.Broker.Api.RemoteBroker.Message
         {
             get { return Read(self => self._client); }
         }
@@ -593,54 +594,54 @@ namespace Eldelin.Broker.Distributed
             }
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.BaseUrl
+        string Zalsabex.Broker.Api.RemoteBroker.BaseUrl
         {
             get { return Read(self => self.BaseUrl); }
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.IPAddress
+        string Zalsabex.Broker.Api.RemoteBroker.IPAddress
         {
             get { return Read(self => self.Address.ToString()); }
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.IPAddressForUrl
+        string Zalsabex.Broker.Api.RemoteBroker.IPAddressForUrl
         {
             get { return Read(self => self.AddressString); }
         }
 
-        DateTime Eldelin.Broker.Api.RemoteBroker.LastSeen
+        DateTime Zalsabex.Broker.Api.RemoteBroker.LastSeen
         {
             get { return Read(self => self.LastSeen); }
         }
 
-        bool Eldelin.Broker.Api.RemoteBroker.IsDev
+        bool Zalsabex.Broker.Api.RemoteBroker.IsDev
         {
             get { return Read(self => self.IsDev); }
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.ProtocolVersion
+        string Zalsabex.Broker.Api.RemoteBroker.ProtocolVersion
         {
             get { return Read(self => self.ProtocolVersion); }
         }
         
-        string Eldelin.Broker.Api.RemoteBroker.ProtocolHash
+        string Zalsabex.Broker.Api.RemoteBroker.ProtocolHash
         {
             get { return Read(self => self.ProtocolHash); }
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.GetImageUrl(string key, string ext)
+        string Zalsabex.Broker.Api.RemoteBroker.GetImageUrl(string key, string ext)
         {
             // The key and extension are appended as given, so ext must include its dot, for
             // example "abc" and ".jpg".
             return "http://" + AddressString + ":" + HttpPort + "/image/" + key + ext;
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.GetTempImageUrl(string tempkey, string ext)
+        string Zalsabex.Broker.Api.RemoteBroker.GetTempImageUrl(string tempkey, string ext)
         {
             return "http://" + AddressString + ":" + HttpPort + "/tempimage/" + tempkey + ext;
         }
 
-        string Eldelin.Broker.Api.RemoteBroker.GetAuxFileUrl(Api.AuxFile auxfile, int? imagescale)
+        string Zalsabex.Broker.Api.RemoteBroker.GetAuxFileUrl(Api.AuxFile auxfile, int? imagescale)
         {
             var url = "http://" + AddressString + ":" + HttpPort + "/auxfile/" + auxfile.AuxFileId;
 
@@ -652,7 +653,7 @@ namespace Eldelin.Broker.Distributed
             return url;
         }
 
-        void Eldelin.Broker.Api.RemoteBroker.RetryConnection()
+        void Zalsabex.Broker.Api.RemoteBroker.RetryConnection()
         {
             // Posted so the reconnect runs on the owning thread rather than the caller's.
             Post(() => _Connect());

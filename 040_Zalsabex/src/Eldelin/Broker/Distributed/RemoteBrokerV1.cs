@@ -8,11 +8,13 @@ using System.Security.Cryptography;
 
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Diagnostics;
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Distributed {
 	/// <summary>

@@ -7,7 +7,9 @@ using System.Threading.Tasks;
 using Base;
 
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using Eldelin.Msg.DistributedBroker;
@@ -72,7 +74,7 @@ namespace Eldelin.Broker.Distributed
         #nullable enable
         public IMessageClient? Message { get => this.Read(self => self._client); }
         #nullable enable
-        public Eldelin.Broker.Api.Broker? Broker { get => this.Read(self => self._broker); }
+        public Zalsabex.Broker.Api.Broker? Broker { get => this.Read(self => self._broker); }
         #nullable enable
         public Updates? Updates { get => this.Read(self => self._remoteupdates); }
         #nullable enable
@@ -89,11 +91,11 @@ namespace Eldelin.Broker.Distributed
         #nullable enable
         public ConnectionStatus ConnectionStatus { get; private set; }
         #nullable enable
-        public Eldelin.Broker.Api.InvalidVersionReason InvalidVersionReason { get; private set; }
+        public Zalsabex.Broker.Api.InvalidVersionReason InvalidVersionReason { get; private set; }
 
         private readonly State _state;
         private bool _isdisposed;
-        private Eldelin.Broker.Api.Broker? _broker;
+        private Zalsabex.Broker.Api.Broker? _broker;
         private RemoteUpdates? _remoteupdates;
         private RemotingClientContext _remotingclientcx;
         private IClientSessionStore _sessionstore;
@@ -430,8 +432,8 @@ namespace Eldelin.Broker.Distributed
                 {
                     Log.WriteDebug($"Invalid Version");
                     InvalidVersionReason = ivr.Reason == Eldelin.Msg.DistributedBroker.InvalidVersionReason.ZalsabexUpgradeNeeded
-                        ? Eldelin.Broker.Api.InvalidVersionReason.ZalsabexUpgradeNeeded
-                        : Eldelin.Broker.Api.InvalidVersionReason.CoreUpgradeNeeded;
+                        ? Zalsabex.Broker.Api.InvalidVersionReason.ZalsabexUpgradeNeeded
+                        : Zalsabex.Broker.Api.InvalidVersionReason.CoreUpgradeNeeded;
                     
                     BranchName = ivr.ServerBranch;
                     ChangeStatus(ConnectionStatus.InvalidVersion);
@@ -469,7 +471,7 @@ namespace Eldelin.Broker.Distributed
                     if (result.IsSuccess)
                     {
                         WriteBarrier();
-                        _broker = (Eldelin.Broker.Api.Broker)result.Value;
+                        _broker = (Zalsabex.Broker.Api.Broker)result.Value;
                         ChangeStatus(ConnectionStatus.Connected);
                     }
                     else
@@ -536,7 +538,7 @@ namespace Eldelin.Broker.Distributed
 
             
             if(newstatus != ConnectionStatus.InvalidVersion)
-                InvalidVersionReason = Eldelin.Broker.Api.InvalidVersionReason.None;
+                InvalidVersionReason = Zalsabex.Broker.Api.InvalidVersionReason.None;
 
             Log.WriteTrace($"{oldstatus} => {newstatus}");
             ConnectionStatus = newstatus;

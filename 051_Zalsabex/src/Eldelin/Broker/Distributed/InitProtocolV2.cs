@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Distributed
 {

@@ -1,6 +1,7 @@
 using System;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Storage;
 using Base;

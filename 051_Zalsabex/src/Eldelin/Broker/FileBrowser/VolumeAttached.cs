@@ -5,6 +5,7 @@ using Zalsabex;
 using PribeNia;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Platform;
 using Eldelin.JSONExtensions;
 using Eldelin.MainBroker;

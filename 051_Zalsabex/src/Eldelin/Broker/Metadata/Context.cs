@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Credit = Eldelin.Broker.Api.Credit;
-using MediaSource = Eldelin.Broker.Api.MediaSource;
+using Zalsabex.Broker.Api;
+using Credit = Zalsabex.Broker.Api.Credit;
+using MediaSource = Zalsabex.Broker.Api.MediaSource;
 
 namespace Eldelin.Broker.Metadata {
 	/// <summary>

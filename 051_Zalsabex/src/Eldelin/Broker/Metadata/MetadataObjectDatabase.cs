@@ -14,6 +14,8 @@ using Zalsabex.ServiceProxies.MetadataService2;
 
 using Eldelin.Broker.Api;
 
+using Zalsabex.Broker.Api;
+
 using Sooid = System.Sooid;
 
 namespace Eldelin.Broker.Metadata

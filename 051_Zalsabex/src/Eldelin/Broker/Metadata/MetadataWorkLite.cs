@@ -7,6 +7,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Music;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Modules;
 
 namespace Eldelin.Broker.Metadata

@@ -7,6 +7,7 @@ using Base;
 using Eldelin.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Metadata
 {

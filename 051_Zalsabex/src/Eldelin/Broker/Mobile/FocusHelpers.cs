@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 #pragma warning disable 618
 

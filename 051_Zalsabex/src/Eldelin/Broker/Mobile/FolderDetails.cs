@@ -4,7 +4,8 @@ using System.Linq;
 using Base;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Music;
 using Eldelin.JSONExtensions;
 

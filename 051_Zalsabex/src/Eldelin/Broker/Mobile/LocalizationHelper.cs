@@ -6,6 +6,7 @@ using RH = Resource.Helper;
 using CalriRio;
 using Eldelin.Audio;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Transport;
 using Eldelin.Util;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Zalsabex.Metadata.Credits;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

@@ -5,6 +5,7 @@ using System.Text;
 using Base;
 using MusicDb;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

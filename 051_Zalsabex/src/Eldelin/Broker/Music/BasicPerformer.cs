@@ -1,5 +1,6 @@
 using OpenHome.Os;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Modules;
 using Eldelin.Concurrency;
 using Eldelin.Msg.Common;

@@ -1,6 +1,7 @@
 using System;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.ProtocolCommon;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Media;

@@ -2,6 +2,7 @@ namespace Eldelin.Broker.Music {
     using Base;
     using Zalsabex.Analytics;
     using Eldelin.Broker.Api;
+    using Zalsabex.Broker.Api;
     using Eldelin.Storage;
     using System;
     using System.Collections.Generic;

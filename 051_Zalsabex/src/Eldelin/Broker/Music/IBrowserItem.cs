@@ -1,5 +1,6 @@
 using LevelDb;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
 using Eldelin.Storage;
 

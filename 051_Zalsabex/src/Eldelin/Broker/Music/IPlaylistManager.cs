@@ -1,4 +1,5 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using System;
 using System.Collections.Generic;

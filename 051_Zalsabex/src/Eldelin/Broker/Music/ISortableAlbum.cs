@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using LevelDb;
 
 using Eldelin.Broker.Api;
+
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
 
 using M=Eldelin.Broker.Music;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using LevelDb;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
 
 using M=Eldelin.Broker.Music;

@@ -11,6 +11,7 @@ using Eldelin.Metadata.Identifier;
 using Eldelin.Msg.Metadata;
 using System.Diagnostics;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

@@ -25,6 +25,7 @@ using Zalsabex.Storage.API;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Api.Exceptions;
 using Eldelin.Broker.Api.Media;
 using Eldelin.Broker.Exceptions;
@@ -62,7 +63,7 @@ using Zalsabex.Compute.Messages.Selection;
 using CalriRio.Tests;
 using Base.Q5;
 using PribeNia;
-using Eldelin.Broker.Profile;
+using Zalsabex.Broker.Profile;
 using Eldelin.Broker.Storage.Messages.Core;
 using Eldelin.Broker.Core.Tracing;
 using Zalsabex.Broker.Core.Browse;
@@ -72,7 +73,7 @@ using Zalsabex.Broker.Core.Work;
 using Eldelin.Broker.Core.Radio;
 using Zalsabex.Broker.Core.Remoting;
 using Eldelin.Broker.Core.Playlist;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Music
 {

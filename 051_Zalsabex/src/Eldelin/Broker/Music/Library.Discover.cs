@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Base;
 using CalriRio.Library;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
 

@@ -44,9 +44,10 @@ namespace Eldelin.Broker.Music
     using Zalsabex.ServiceProxies.TgzService.Messages;
     using Zalsabex.ServiceProxies.YoutubeVideoImportService;
     using Eldelin.Broker.Api;
+    using Zalsabex.Broker.Api;
     using Eldelin.Broker.Api.ContentManager;
     using Eldelin.Broker.Concurrency;
-    using Eldelin.Broker.Extensions;
+    using Zalsabex.Broker.Extensions;
     using Eldelin.Broker.Messaging.Core;
     using Eldelin.Broker.Music.Extras;
     using Eldelin.Broker.Music.Handlers;

@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Mobile;
 using Eldelin.ChangeManagement;
 using Eldelin.Database.Orm;
@@ -29,7 +30,7 @@ using Zalsabex.Broker.Concurrency;
 namespace Eldelin.Broker.Music
 {
     public partial class LibraryApi
-        : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Eldelin.Broker.Api.Library
+        : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library
     {
         internal void GetZalsabexEditorialPlaylistTracks( Sooid playlistid, ResultCallback<IList<TrackLite>> cb_result )
         {

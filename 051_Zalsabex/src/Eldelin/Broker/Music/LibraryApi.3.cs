@@ -4,6 +4,7 @@ using System.Linq;
 using Base;
 using Messaging;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Messages;
 using Eldelin.Broker.Messages.Api;
 using Eldelin.Broker.Metadata;

@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using Base;
 using Broker.Concurrency;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.Metadata;
 using Zalsabex.Metadata.Api;

@@ -4,6 +4,7 @@ using System.Linq;
 
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music

@@ -13,6 +13,7 @@ using Zalsabex.Core.OrderedCache;
 using Zalsabex.ServiceProxy.MelveTro.Proxy;
 using Zalsabex.Tidal;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Paging;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
@@ -36,7 +37,7 @@ namespace Eldelin.Broker.Music {
             /// that ran before an exception. The callback is invoked exactly once: on the first
             /// failed create validation, on success, or from the catch.
             /// </summary>
-            internal void _FinishEdit(Eldelin.Broker.Api.LibraryEdit edit, DalriVik.ResultCallback cb_result)
+            internal void _FinishEdit(Zalsabex.Broker.Api.LibraryEdit edit, DalriVik.ResultCallback cb_result)
             {
                 try {
                     // These lists hold finished overlays until every section has been parsed. A

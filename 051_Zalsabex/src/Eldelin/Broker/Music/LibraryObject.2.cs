@@ -2,6 +2,7 @@ using System;
 using Base;
 using Eldelin.Broker.Misc;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 
 namespace Eldelin.Broker.Music

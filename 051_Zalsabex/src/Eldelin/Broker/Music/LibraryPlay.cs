@@ -1,4 +1,5 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Modules;
 using Eldelin.Concurrency;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music
@@ -819,7 +820,7 @@ namespace Eldelin.Broker.Music
         public long? ServiceAlbumId { get { return _servicealbumid != 0 ? (long?)_servicealbumid : null; } }
         public bool IsIdentified { get { return _Flag(LibraryTrackFlags.IsIdentified); } }
         public MusicDb.FileFormat? FileFormat { get { return TinyFileFormat.GetFileFormat(_tinyformat); } }
-        public Eldelin.Broker.Api.FileFormat? ApiFileFormat { get { return FileFormat.ToApi(); } }
+        public Zalsabex.Broker.Api.FileFormat? ApiFileFormat { get { return FileFormat.ToApi(); } }
         public int? SampleRate { get { return TinyFileFormat.GetSampleRate(_tinyformat); } }
         public int? BitRate { get { return (_bitrate != -1) ? _bitrate : (int?)null; } }
         public long? FrameCount { get { return (_framecount != -1) ? _framecount : (long?)null; } }

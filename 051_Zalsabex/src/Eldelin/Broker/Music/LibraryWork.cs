@@ -5,6 +5,7 @@ using Base;
 using TransportDb;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {
@@ -37,7 +38,7 @@ namespace Eldelin.Broker.Music
         private bool _hasworklevelmetadata;
         private bool _isclassical;
         private ShortList<long> _sourceids;
-        private CheapSet<Eldelin.Broker.Api.Image> _images;
+        private CheapSet<Zalsabex.Broker.Api.Image> _images;
         private CheapSet<LibraryPerformance> _performances;
         private bool _isexportsupported;
         private int _lengthseconds;
@@ -446,7 +447,7 @@ namespace Eldelin.Broker.Music
         {
             return new TinyPersistentWorkId
             {
-                BrokerId = ((Eldelin.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
+                BrokerId = ((Zalsabex.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
                 LibraryWorkId = _workid,
                 ExternalWorkIds = _sourceids.ToList(),
 
@@ -457,7 +458,7 @@ namespace Eldelin.Broker.Music
         {
             return new PersistentWorkId
             {
-                BrokerId = ((Eldelin.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
+                BrokerId = ((Zalsabex.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
                 LibraryWorkId = TinySooid.Get(_workid),
                 ExternalWorkIds = _sourceids.Select(x => TinySooid.Get(x)).ToList(),
             };
@@ -567,7 +568,7 @@ namespace Eldelin.Broker.Music
             get { return _performances; }
         }
 
-        public CheapSet<Eldelin.Broker.Api.Image> Images
+        public CheapSet<Zalsabex.Broker.Api.Image> Images
         {
             get { return _images; }
         }
@@ -643,7 +644,7 @@ namespace Eldelin.Broker.Music
             get { return _workid; }
         }
 
-        Eldelin.Broker.Api.Broker WorkBase.Broker
+        Zalsabex.Broker.Api.Broker WorkBase.Broker
         {
             get { return Broker.Modules.Core.Api; }
         }
@@ -686,7 +687,7 @@ namespace Eldelin.Broker.Music
             }
         }
 
-        Eldelin.Broker.Api.Instrumentation WorkLite.Instrumentation
+        Zalsabex.Broker.Api.Instrumentation WorkLite.Instrumentation
         {
             get
             {
@@ -717,7 +718,7 @@ namespace Eldelin.Broker.Music
             }
         }
 
-        DataList<Eldelin.Broker.Api.Image> WorkLite.Images
+        DataList<Zalsabex.Broker.Api.Image> WorkLite.Images
         {
             get { return this.Read(self => self._images.ToDataList()); }
         }

@@ -1,10 +1,11 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Audioscrobbler;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Broker.Messages;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Mobile;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Storage;
 using Eldelin.Messaging;
 using System;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Resources;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Msg.Media;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Utils;

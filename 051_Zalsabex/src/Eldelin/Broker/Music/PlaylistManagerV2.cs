@@ -8,6 +8,8 @@ namespace Eldelin.Broker.Music
     using Base;
 
     using Eldelin.Broker.Api;
+
+    using Zalsabex.Broker.Api;
     using Eldelin.Broker.Concurrency;
     using Eldelin.Broker.Music.Tidal;
     using Eldelin.Broker.Music.Qobuz;
@@ -17,7 +19,7 @@ namespace Eldelin.Broker.Music
     using Eldelin.Broker.Metadata;
     using Eldelin.Storage;
 
-    using Extensions = Eldelin.Broker.Extensions;
+    using Extensions = Zalsabex.Broker.Extensions;
 
     using Zalsabex.Analytics;
 

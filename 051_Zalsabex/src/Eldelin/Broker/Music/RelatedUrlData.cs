@@ -1,4 +1,5 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 
 namespace Eldelin.Broker.Music

@@ -4,6 +4,7 @@ using PribeNia;
 using Zalsabex.Broker.Concurrency;
 using Zalsabex.Contracts;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Api.Concrete;
 using Eldelin.Broker.Interfaces;
 using Eldelin.Broker.Loader;

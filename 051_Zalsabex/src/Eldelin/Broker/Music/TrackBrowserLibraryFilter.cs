@@ -1,5 +1,6 @@
 using Zalsabex.Metadata.Credits;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

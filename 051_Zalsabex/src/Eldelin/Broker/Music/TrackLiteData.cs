@@ -4,7 +4,8 @@ using System.Linq;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Modules.Core;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Modules.Core;
 using Eldelin.Broker.Transport;
 
 namespace Eldelin.Broker.Music;

@@ -1,5 +1,6 @@
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Extensions;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,6 +12,7 @@ namespace Eldelin.Broker.Tidal
 
     using Eldelin.Storage;
     using Eldelin.Broker.Api;
+    using Zalsabex.Broker.Api;
     using Eldelin.JSONExtensions;
 
     using Zalsabex.BackgroundScheduler;

@@ -1,4 +1,5 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using DalriVik;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Audio;
@@ -50,13 +51,13 @@ namespace Eldelin.Broker.Transport
 		//--------------------------------------------------
 		#region EndpointIntegration (Volume Control)
 
-		public Eldelin.Broker.Api.VolumeControlType VolumeControlType
+		public Zalsabex.Broker.Api.VolumeControlType VolumeControlType
 		{
 			get
 			{
 				// A device with volume disabled reports Incapable, whatever its receiver says.
 				if (_device.DisableVolume)
-					return Eldelin.Broker.Api.VolumeControlType.Incapable;
+					return Zalsabex.Broker.Api.VolumeControlType.Incapable;
 
 				// A null status or a control type not listed here gives Unknown.
 				switch (_device.ReceiverStatus?.CastVolumeStatus?.VolumeControlType)
@@ -64,12 +65,12 @@ namespace Eldelin.Broker.Transport
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Attenuation:
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Master:
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Fixed:
-						return Eldelin.Broker.Api.VolumeControlType.Internal;
+						return Zalsabex.Broker.Api.VolumeControlType.Internal;
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Unmuted:
-						return Eldelin.Broker.Api.VolumeControlType.Incapable;
+						return Zalsabex.Broker.Api.VolumeControlType.Incapable;
 				}
 
-				return Eldelin.Broker.Api.VolumeControlType.Unknown;
+				return Zalsabex.Broker.Api.VolumeControlType.Unknown;
 			}
 		}
 

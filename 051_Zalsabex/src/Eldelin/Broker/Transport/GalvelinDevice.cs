@@ -6,6 +6,7 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex.Audio.UPnP;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Base;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
@@ -435,8 +436,8 @@ namespace Eldelin.Broker.Transport {
             map.ChangeNeighborhood(null, null, null, addme, null);
         }
 
-        public Eldelin.Broker.Api.EndpointType   EndpointType  {
-            get { return Eldelin.Broker.Api.EndpointType.Galvelin; }
+        public Zalsabex.Broker.Api.EndpointType   EndpointType  {
+            get { return Zalsabex.Broker.Api.EndpointType.Galvelin; }
         }
 
         public string                 Name              {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Base;
 using Eldelin;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.ListenBrainz;
 

@@ -4,6 +4,7 @@ using Zalsabex.Audio.Raat;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.JSONExtensions;
 using System;
@@ -1197,7 +1198,7 @@ namespace Eldelin.Broker.Transport
             private string _orig_bridged_product_override;
             private bool _edited_bridged_product_override;
             private string _new_bridged_product_override;
-            private Eldelin.Broker.Api.Product _bridged_product;
+            private Zalsabex.Broker.Api.Product _bridged_product;
 
             public override bool AlwaysExclusiveMode => true;
 
@@ -1258,8 +1259,8 @@ namespace Eldelin.Broker.Transport
             }
 
             public override bool SupportsBridgedProduct => _device._bridged_device_name != null;
-            public override Eldelin.Broker.Api.Product BridgedProduct => Read(self => self._bridged_product);
-            public override void SetBridgedProduct(Eldelin.Broker.Api.Product value, ResultCallback cb_result)
+            public override Zalsabex.Broker.Api.Product BridgedProduct => Read(self => self._bridged_product);
+            public override void SetBridgedProduct(Zalsabex.Broker.Api.Product value, ResultCallback cb_result)
             {
                 Post(clientcx =>
                 {

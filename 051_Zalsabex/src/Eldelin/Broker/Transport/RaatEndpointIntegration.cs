@@ -254,7 +254,7 @@ namespace Eldelin.Broker.Transport
                     // thread when the wake-up completes.
                     var wakeOnLanCTS = new System.Threading.CancellationTokenSource();
                     var cx = CallingThread.Current;
-                    Action<Eldelin.Broker.Api.RaatAudioDevice> listener = (Eldelin.Broker.Api.RaatAudioDevice device) =>
+                    Action<Zalsabex.Broker.Api.RaatAudioDevice> listener = (Zalsabex.Broker.Api.RaatAudioDevice device) =>
                     {
                         if (device is RaatAudioDevice _rad &&
                             _rad.IsConnected)
@@ -294,7 +294,7 @@ namespace Eldelin.Broker.Transport
             {
                 var wakeOnLanCTS = new System.Threading.CancellationTokenSource();
                 var cx = CallingThread.Current;
-                Action<Eldelin.Broker.Api.RaatAudioDevice> listener = (Eldelin.Broker.Api.RaatAudioDevice device) =>
+                Action<Zalsabex.Broker.Api.RaatAudioDevice> listener = (Zalsabex.Broker.Api.RaatAudioDevice device) =>
                     {
                         if (device is RaatAudioDevice _rad &&
                             _rad.IsConnected)
@@ -493,7 +493,7 @@ namespace Eldelin.Broker.Transport
             {
                 var wakeOnLanCTS = new System.Threading.CancellationTokenSource();
                 var cx = CallingThread.Current;
-                Action<Eldelin.Broker.Api.RaatAudioDevice> listener = (Eldelin.Broker.Api.RaatAudioDevice device) =>
+                Action<Zalsabex.Broker.Api.RaatAudioDevice> listener = (Zalsabex.Broker.Api.RaatAudioDevice device) =>
                 {
                     if (device is RaatAudioDevice rad && rad.IsConnected)
                     {

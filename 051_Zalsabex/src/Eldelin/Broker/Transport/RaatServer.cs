@@ -5,6 +5,7 @@ using System.Net;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 
 namespace Eldelin.Broker.Transport

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Zalsabex.Audio.Telnorex;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base = DalriVik;
 using Zalsabex.Audio;
 

@@ -5,6 +5,7 @@ using Base;
 using CalriRio;
 using Zalsabex.Messages;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

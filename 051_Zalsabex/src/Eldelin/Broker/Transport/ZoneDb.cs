@@ -5,6 +5,7 @@ using System.Linq;
 using Broker.Messages.Core;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.Text;
 using LevelDb;
 

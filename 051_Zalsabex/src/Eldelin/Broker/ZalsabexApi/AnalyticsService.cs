@@ -7,6 +7,8 @@ using System.Linq;
 
 using Eldelin.Broker.Api;
 
+using Zalsabex.Broker.Api;
+
 using Base;
 using Zalsabex.Analytics;
 

@@ -4,6 +4,8 @@ using Base;
 
 using Eldelin.Broker.Api;
 
+using Zalsabex.Broker.Api;
+
 namespace Eldelin.Broker.ZalsabexApi
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Zalsabex.Settings;
 using ServiceManager.Manager;
 using ServiceManager.Proxy;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Module.Api;
 using Eldelin.Broker.Modules;
 using Eldelin.Cloud.Common;

@@ -19,6 +19,8 @@ using Zalsabex.Settings;
 using Zalsabex.Storage.Core.Auth;
 
 using Eldelin.Broker.Api;
+
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.App;
 using Eldelin.Broker.Core;
 using Eldelin.Broker.Implementations;

@@ -4,7 +4,7 @@ using System.Linq;
 
 using Eldelin;
 using Eldelin.Broker.Core;
-using Eldelin.Broker.Database;
+using Zalsabex.Broker.Database;
 
 using Base;
 using Zalsabex.Broker.Api;

@@ -1,5 +1,5 @@
 using System.IO;
-using Eldelin.Broker.Modules.Core;
+using Zalsabex.Broker.Modules.Core;
 using Eldelin.Interface;
 using Eldelin.Storage;
 using System;

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Api.Remote
 {
@@ -148,7 +149,7 @@ namespace Eldelin.Broker.Api.Remote
                 {
                     // An unknown id is reported as an exception rather than a failed result, and
                     // no callback is made.
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
@@ -395,7 +396,7 @@ namespace Eldelin.Broker.Api.Remote
                 }
                 default:
                 {
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
@@ -715,7 +716,7 @@ namespace Eldelin.Broker.Api.Remote
                 }
                 default:
                 {
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.IO;
 
 namespace Zalsabex.Broker.Remote.Api {

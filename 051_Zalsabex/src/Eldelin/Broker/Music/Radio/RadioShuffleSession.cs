@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music.Radio

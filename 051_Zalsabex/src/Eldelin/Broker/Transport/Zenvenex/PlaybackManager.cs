@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eldelin.Broker.Api;
+
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Zenvenex;
 using Eldelin.Broker.Transport;
 
@@ -20,7 +22,7 @@ namespace Eldelin.Broker.Transport.Zenvenex
     /// Playback handler for Zenvenex tracks. Heavy work runs on the media thread, and each result goes
     /// back through the context that posted it.
     /// </summary>
-    public class PlaybackManager : global::Eldelin.Broker.PlaybackManager
+    public class PlaybackManager : global::Zalsabex.Broker.PlaybackManager
     {
         internal readonly State _state;
 
@@ -131,7 +133,7 @@ namespace Eldelin.Broker.Transport.Zenvenex
                         Zalsabex.ServiceProxies.MetadataService2.Track raw_track;
                         // Loudness data comes only from the metadata cache. On a cache miss the
                         // info is returned without gain or peak, and playback still goes ahead.
-                        Eldelin.Broker.Api.TrackLite track = _state.Metadata.GetCachedTrackLite(mediaid, out raw_track);
+                        Zalsabex.Broker.Api.TrackLite track = _state.Metadata.GetCachedTrackLite(mediaid, out raw_track);
                         if (track != null)
                         {
                             // Gain values are already in dB and are copied as they are. Peak

@@ -5,6 +5,8 @@ using DalriVik;
 using Zalsabex.Zenvenex;
 
 using Eldelin.Broker.Api;
+
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Zenvenex;
 using Eldelin.Broker.Transport;
 
