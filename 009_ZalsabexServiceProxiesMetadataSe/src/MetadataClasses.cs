@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using MessagePack;
-using Zalsabex.ServiceProxies.Base;
-using Zalsabex.Web;
+using Base;
+using System.Web;
 
 namespace Zalsabex.ServiceProxies.MetadataService2
 {

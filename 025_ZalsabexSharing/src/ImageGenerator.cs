@@ -1,4 +1,3 @@
-using Base = DalriVik;
 using System;
 using System.Threading;
 using System.Collections.Generic;
@@ -309,7 +308,7 @@ namespace Zalsabex.Sharing
                 addtitle = $"[f:{_songFontSize}-bold]{CalteviaEscape(title)}[/]";
             }
 
-            DalriVik.Log.WriteDebug("[sharing] title text: {0}", addtitle);
+            Base.Log.WriteDebug("[sharing] title text: {0}", addtitle);
 
             watch_font_analysis.Start();
             var titlelayout = new Fonts.ComplexTextLayout(engine)
@@ -329,7 +328,7 @@ namespace Zalsabex.Sharing
 
             if (is_show && !String.IsNullOrWhiteSpace(location))
             {
-                DalriVik.Log.WriteDebug("[sharing] location text: {0}", location);
+                Base.Log.WriteDebug("[sharing] location text: {0}", location);
                 var locationlayout = new Fonts.ComplexTextLayout(engine)
                 {
                     Text = location,

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Zalsabex.ServiceProxies.Base;
+using Base;
 
 namespace Zalsabex.ServiceProxies.DeviceMapService {
     public class Proxy : BaseProxy {
@@ -15,7 +15,7 @@ namespace Zalsabex.ServiceProxies.DeviceMapService {
         /// Posts the data to the relative path "register" under the base address.
         /// </summary>
         public async Task<Result<JDictionary>> SendDeviceMap(JDictionary post_data) {
-			return await this.PostJSON<JDictionary>(@"register", post_data);
+			return await this.PostJSON(@"register", post_data, System.Threading.CancellationToken.None);
 		}
     }
 }

@@ -5,7 +5,7 @@ using MessagePack;
 
 using Zalsabex.ServiceProxies;
 
-using Base.Lib;
+using Base;
 
 namespace Zalsabex.ServiceProxies {
 /// <summary>

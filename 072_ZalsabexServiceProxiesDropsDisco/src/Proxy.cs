@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Base = DalriVik;
 using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.ServiceProxies.DropsDiscovery
 {
-    public class Proxy : DalriVik.BaseProxy
+    public class Proxy : BaseProxy
     {
         public static string OverrideBaseUrl = null;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Base = DalriVik;
 using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.ServiceProxies.DropsDiscovery

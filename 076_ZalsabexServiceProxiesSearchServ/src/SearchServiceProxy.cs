@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalsabex.Primitives;
-using Zalsabex.ServiceProxies.Base;
+using Base;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using Zalsabex.ServiceProxies.MetadataService2;
 

@@ -1,11 +1,10 @@
 using Zalsabex;
 using Zalsabex.Primitives;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Zalsabex.JSONExtensions;
-using Base = global::DalriVik;
-using JDictionary = global::DalriVik.JDictionary;
-using Status = global::DalriVik.Status;
-using Logger = global::DalriVik.Log;
+using JDictionary = global::Base.JDictionary;
+using Status = global::Base.Status;
+using Logger = global::Base.Log;
 using System;
 using System.Linq;
 using System.Threading;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Threading;
-using Base = Zalsabex.ServiceProxies;
 using MetadataService2 = Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Zalsabex.ServiceProxies.KKBoxService

@@ -25,7 +25,7 @@ namespace Zalsabex.ServiceProxies.SongkickService
 		{
 			Base.Result<Base.JDictionary> jsonResult;
 
-			jsonResult = await GetJSON(path: $"mbid:{musicBrainzId}/calendar.json?page={page}");
+			jsonResult = await GetJSON($"mbid:{musicBrainzId}/calendar.json?page={page}", System.Threading.CancellationToken.None);
 
 			// A failed fetch passes its own status on to the caller, and parsing is skipped.
 			if (!jsonResult.IsSuccess)

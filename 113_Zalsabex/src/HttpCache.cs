@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 
 using Base;
-using Zalsabex.Web;
+using System.Web;
 using Debug = Eldelin.Debug;
 
 namespace Zalsabex {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using Zalsabex.Web;
+using System.Web;
 
 namespace Zalsabex {
 

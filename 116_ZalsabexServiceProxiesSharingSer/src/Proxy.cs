@@ -1,5 +1,4 @@
-using Base = DalriVik;
-using BaseProxy = Zalsabex.ServiceProxy.Base.BaseProxy;
+using BaseProxy = Zalsabex.ServiceProxies.BaseProxy;
 
 namespace Zalsabex.ServiceProxies.SharingService
 {
@@ -34,7 +33,7 @@ namespace Zalsabex.ServiceProxies.SharingService
             request.AddValueIfNotNull("sourceAlbumId", sourceAlbumId);
             request.AddValueIfNotNull("upc", upc);
             Base.Log.WriteInfo("albumlink request: {0}", request.ToString());
-            var result = await Post<string>("links/album", request);
+            var result = await Post<string>("links/album", request, System.Threading.CancellationToken.None);
             // Every result is logged at warning level, successes included.
             Base.Log.WriteWarning("albumlink result: {0}", result);
             return result;
@@ -48,7 +47,7 @@ namespace Zalsabex.ServiceProxies.SharingService
             request.AddValueIfNotNull("sourceTrackId", sourceTrackId);
             request.AddValueIfNotNull("isrc", isrc);
             Base.Log.WriteInfo("tracklink request: {0}", request.ToString());
-            var result = await Post<string>("links/track", request);
+            var result = await Post<string>("links/track", request, System.Threading.CancellationToken.None);
             Base.Log.WriteWarning("tracklink result: {0}", result);
             return result;
         }
@@ -59,7 +58,7 @@ namespace Zalsabex.ServiceProxies.SharingService
             request.AddValueIfNotNull("zalsabexArtistId", zalsabexArtistId);
             request.AddValueIfNotNull("sourceArtistId", sourceArtistId);
             Base.Log.WriteInfo("artistlink request: {0}", request.ToString());
-            var result = await Post<string>("links/artist", request);
+            var result = await Post<string>("links/artist", request, System.Threading.CancellationToken.None);
             Base.Log.WriteWarning("artistlink result: {0}", result);
             return result;
         }

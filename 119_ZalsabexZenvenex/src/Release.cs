@@ -3,7 +3,6 @@ using System.Linq;
 
 namespace Zalsabex.Zenvenex;
 
-using Base = DalriVik;
 using JSONExtensions;
 
 /// <summary>

@@ -1,6 +1,5 @@
 namespace Zalsabex.Zenvenex;
 
-using Base = DalriVik;
 
 /// <summary>
 /// ZENVENEX-specific response codes for the external HTTP proxy service

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MessagePack;
 
 namespace Zalsabex.ServiceProxies.RecommendationService
 {
+    using MessagePack;
+
     public class Proxy : Zalsabex.ServiceProxies.MetadataService2.BaseProxy
     {
       /// <summary>

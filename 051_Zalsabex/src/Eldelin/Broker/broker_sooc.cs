@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 using Zalsabex.Http;
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.ServiceProxy.MelveTro;
-using Zalsabex.ServiceProxy.Base;
+using Zalsabex.ServiceProxies.MelveTro;
+using Zalsabex.ServiceProxies;
 
 namespace Eldelin.Broker
 {

@@ -7,7 +7,7 @@ using Zalsabex.Application;
 using Zalsabex.Broker;
 using Zalsabex.Devices;
 using Zalsabex.FileSystem;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Streams;
 
 using Eldelin.Application;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Audio;
 using PribeNia;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Zalsabex.Audio.UPnP;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
@@ -32,14 +32,14 @@ using Eldelin.Metadata;
 using Eldelin.Metadata.Netflix;
 using Eldelin.Network.Session;
 using Eldelin.Playback;
-using Eldelin.Qobuz;
+using Zalsabex.Qobuz;
 using Eldelin.Zalsabex;
 using Eldelin.Zalsabex.Audio;
 using Eldelin.Zalsabex.Metadata;
 using Eldelin.Zalsabex.Rogue;
 using Eldelin.Storage;
 using Eldelin.Storage.Messages;
-using Eldelin.Tidal;
+using Zalsabex.Tidal;
 
 #nullable enable annotations
 

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Base;
-using Zalsabex.ServiceProxy.MelveTro;
+using Zalsabex.ServiceProxies.MelveTro;
 
 namespace Eldelin.Broker.Mobile {
 public enum PageStatus

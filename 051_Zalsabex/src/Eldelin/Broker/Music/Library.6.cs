@@ -20,7 +20,7 @@ using Zalsabex.DiffLib;
 using Zalsabex.Messages;
 using Zalsabex.Metadata;
 using Zalsabex.Search.Utils;
-using Zalsabex.ServiceProxy.AudioAnalysisService;
+using Zalsabex.ServiceProxies.AudioAnalysisService;
 using Zalsabex.Storage.API;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker;

@@ -28,7 +28,7 @@ using Eldelin.Broker.History.Messages;
 using Eldelin.Peb;
 using Eldelin.Broker.Msg;
 using MsgTimeSpan = Eldelin.Msg.Utility.TimeSpan;
-using ServiceName = Zalsabex.ServiceProxy.Base.ServiceName;
+using ServiceName = Zalsabex.ServiceProxies.ServiceName;
 
 namespace Eldelin.Broker.Music
 {

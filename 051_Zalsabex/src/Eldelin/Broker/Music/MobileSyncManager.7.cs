@@ -9,7 +9,7 @@ using MessagePack;
 using Metadata;
 using Metadata.Messages;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.ServiceProxy.MetadataTextService;
+using Zalsabex.ServiceProxies.MetadataTextService;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Messages.Core;
 using Eldelin.Broker.Mobile;

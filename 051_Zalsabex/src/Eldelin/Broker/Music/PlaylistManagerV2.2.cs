@@ -6,7 +6,7 @@ using Base;
 using Messaging;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.Search.Utils;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Messages;

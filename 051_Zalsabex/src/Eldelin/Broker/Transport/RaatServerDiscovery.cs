@@ -5,7 +5,7 @@ namespace Eldelin.Broker.Transport
     using System.Linq;
     using System.Net;
     using Base;
-    using Zalsabex.ServiceProxy.DiscoveryService;
+    using Zalsabex.ServiceProxies.DiscoveryService;
     using Eldelin.JSONExtensions;
     using Eldelin.SOOD;
 

@@ -11,7 +11,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxy.DiscoveryService;
+using Zalsabex.ServiceProxies.DiscoveryService;
 using Eldelin;
 using Eldelin.SOOD;
 

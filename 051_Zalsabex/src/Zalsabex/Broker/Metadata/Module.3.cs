@@ -19,7 +19,7 @@ using Zalsabex.FileSystem;
 using Zalsabex.StorageManagement;
 using CalriRio;
 using CalriRio.PlatformTools;
-using Zalsabex.ServiceProxies.Base;
+using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.MetadataService;
 using Zalsabex.ServiceProxies.MetadataService2;

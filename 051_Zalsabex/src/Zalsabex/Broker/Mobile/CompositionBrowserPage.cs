@@ -3,7 +3,7 @@ using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxy.MelveTro;
+using Zalsabex.ServiceProxies.MelveTro;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -18,7 +18,7 @@ using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxies.Base;
+using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.MelveTro;
 
 namespace Zalsabex.Broker.Mobile

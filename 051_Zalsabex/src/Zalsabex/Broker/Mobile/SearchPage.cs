@@ -6,7 +6,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Threading;
 using Zalsabex.UserCategories;
 using Broker = Zalsabex.Broker.Api.Broker;

@@ -5,7 +5,7 @@ using Zalsabex.Broker.Metadata;
 using Zalsabex.Concurrency;
 using Zalsabex.Core;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxy.MelveTro;
+using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.StorageApi;
 using Zalsabex.WaveformContracts;
 using Base;
@@ -26,7 +26,7 @@ using System.Threading.Channels;
 
 using Zalsabex.Metadata;
 using Zalsabex.Broker.Metadata.Messages;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Buffer = Base.Buffer;
 using TrackStructure = Zalsabex.Broker.Metadata.MetadataStore.TrackStructure;
 

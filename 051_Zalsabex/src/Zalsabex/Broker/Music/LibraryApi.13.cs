@@ -8,7 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
 using Zalsabex.ConfigService;
-using Zalsabex.ServiceProxy.Base;
+using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Eldelin;
 using Eldelin.Http;

@@ -36,7 +36,7 @@ using Zalsabex.Settings.DataStore;
 using Meltelio;
 
 using Zalsabex.Http;
-using Zalsabex.ServiceProxy.DiscoveryService;
+using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.DoubletalkService;

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Zalsabex.Threading;
 using Zalsabex.Concurrency;
-using Zalsabex.ServiceProxy.MelveTro;
+using Zalsabex.ServiceProxies.MelveTro;
 
 using DalriVik;
 using Zalsabex.Config;

@@ -22,7 +22,7 @@ using Zalsabex.Content.Services.Path.Queric;
 using Zalsabex.Broker.Content;
 using Zalsabex.AppStorage.Sql;
 using Zalsabex.Metadata;
-using Zalsabex.ServiceProxy.DiscoveryService;
+using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.Transients;
 using Zalsabex.Upnp;
 using Zalsabex.Sqlite.Kv;

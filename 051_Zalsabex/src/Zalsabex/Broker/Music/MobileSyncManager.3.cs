@@ -11,7 +11,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Http;
 using Zalsabex.Metadata;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Settings;
 using Restriction = Zalsabex.Broker.Api.Restriction;
 using Zalsabex.Broker.Content;

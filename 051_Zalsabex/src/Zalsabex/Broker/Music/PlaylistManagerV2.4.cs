@@ -6,7 +6,7 @@ using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
-using Zalsabex.ServiceProxy.MelveTro;
+using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.Broker.Music.Metadata;
 
 using Base;
@@ -18,7 +18,7 @@ using MessagePack;
 
 using Zalsabex.Broker.Concurrency;
 using Zalsabex.Broker.ServiceProxy.MetadataService2;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 
 
 namespace Zalsabex.Broker.Music

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using System.Linq;
 using PetitSearch;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Metadata;
 
 namespace Zalsabex.Broker.Music

@@ -11,7 +11,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Http;
 using Zalsabex.Kv;
 using Zalsabex.Metadata;
-using Zalsabex.ServiceProxy.MetadataService2;
+using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Settings;
 using Zalsabex.Storage.Collection;
 using Zalsabex.Storage.Core;

@@ -7,7 +7,7 @@ using Zalsabex.Audio;
 using Zalsabex.FileSystem;
 using Zalsabex.Moo;
 using Zalsabex.Primitives;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Zalsabex.Settings;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;

@@ -8,7 +8,7 @@ using Broker.Messages.Core;
 using IMessage = global::IMessage;
 using Zalsabex.Primitives;
 using Zalsabex.Settings;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Zalsabex.Settings.Messages;
 using CalriRio.Services.Broker;
 using CalriRio.PlatformTools;
