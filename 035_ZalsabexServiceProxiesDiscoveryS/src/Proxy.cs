@@ -17,14 +17,12 @@ namespace Zalsabex.ServiceProxies.DiscoveryService
         /// after construction are still seen.
         /// </summary>
         public Proxy(string baseurl = null) : base(
-            preferred_baseurl: "https://discovery.service.example/",
-            version: 1,
-            servicepath: "discoveryservice",
+            defaultbaseurl: "https://discovery.service.example/",
+            protocolversion: 1,
+            commandlinearg: "discoveryservice",
             getoverridebaseurl:     () => OverrideBaseUrl,
             getenvironment:         () => Environment,
-            baseurl: baseurl,
-            safedecode: null,
-            onheaders: null
+            proxybaseurl: baseurl
         )
         {}
 

@@ -27,7 +27,7 @@ public class SearchServiceProxy : MetadataService2.BaseProxy
     private static bool RequestTrace;
 
     public SearchServiceProxy(string baseurl = null, int protocolVersion = 1)
-        : base("https://search.audioservice.example/", protocolVersion, "searchservice", () => OverrideBaseUrl, () => Environment, baseurl, defaultUrlParam: () => DefaultUrlParam)
+        : base("https://search.audioservice.example/", protocolVersion, "searchservice", () => OverrideBaseUrl, () => Environment, baseurl, getdefaulturlparam: () => DefaultUrlParam)
     {
         // All calls on this proxy get a 15-second timeout. Long searches fail rather than wait.
         RequestTimeout = TimeSpan.FromSeconds(15);
