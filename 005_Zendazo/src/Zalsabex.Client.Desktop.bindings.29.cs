@@ -193,7 +193,7 @@ public static class TypeAdapter_QuameRio_ImageSpec
 {
     public static Value property_get_original_width(Binding __binding, object __target)
     {
-        return __binding.MakeDynamic(((QuameRio.ImageSpec)__target).OriginalHeight);
+        return __binding.MakeDynamic(((QuameRio.ImageSpec)__target).OriginalWidth);
     }
     public static Value property_get_original_features(Binding __binding, object __target)
     {
@@ -201,7 +201,7 @@ public static class TypeAdapter_QuameRio_ImageSpec
     }
     public static void property_set_original_width(Binding __binding, object __target, Value __value)
     {
-        ((QuameRio.ImageSpec)__target).OriginalHeight = (System.Nullable<int>)__binding.CoerceValue(__value, typeof(System.Nullable<int>));
+        ((QuameRio.ImageSpec)__target).OriginalWidth = (System.Nullable<int>)__binding.CoerceValue(__value, typeof(System.Nullable<int>));
     }
     public static void property_set_original_features(Binding __binding, object __target, Value __value)
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Zendazo;
 #if RIBBET
 using Broo.Ribbet.Skia;
 using Broo.Ribbet.Skia.Svg;
@@ -245,7 +246,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("image", Required = true)]
+        [ZendazoProperty("image", Required = true)]
         public string __brooonly_Image { get; set; }
 
         public Icon Image
@@ -274,7 +275,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("size", Required = false)]
+        [ZendazoProperty("size", Required = false)]
         public SizeF _setsize
         {
             set
@@ -283,7 +284,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("direction", Required = false)]
+        [ZendazoProperty("direction", Required = false)]
         public string Direction
         {
             set
@@ -320,7 +321,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("gravity", Required = false)]
+        [ZendazoProperty("gravity", Required = false)]
         public string Gravity
         {
             set

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Zendazo;
 
 #if RIBBET
 using Broo.Ribbet.Skia;
@@ -240,7 +241,7 @@ namespace QuameRio
 
         public Color Color2 { get; set; }
 
-        [BrooProperty("size", Required = false)]
+        [ZendazoProperty("size", Required = false)]
         public SizeF _setsize
         {
             set
@@ -260,7 +261,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("direction", Required = false)]
+        [ZendazoProperty("direction", Required = false)]
         public string Direction
         {
             set
@@ -297,7 +298,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("gravity", Required = false)]
+        [ZendazoProperty("gravity", Required = false)]
         public string Gravity
         {
             set

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using Zendazo;
 
 using Base;
 
 namespace QuameRio {
-  [BrooObject("boxpanel", OnLoaded = "OnLoaded", ScopeNoDepsVariables = ["selectionobject"])]
+  [ZendazoObject("boxpanel", OnLoaded = "OnLoaded", ScopeNoDepsVariables = ["selectionobject"])]
   public class BoxPanel : RawContainer {
 
     #region Broo Properties
@@ -12,7 +13,7 @@ namespace QuameRio {
     #endregion
 
     #region Constructors (Broo)
-    [BrooConstructor]
+    [ZendazoConstructor]
     public BoxPanel(Engine engine, LoadContext loadcontext, IScope scope, string widgettype) : base(engine, loadcontext, widgettype) {
       Display = new(this);
       _listscope = scope;
@@ -33,9 +34,9 @@ namespace QuameRio {
     List<BoxPanelItemTemplateInstance> _items = [];
 
     // The child objectwhose props we are modifying (broo)
-    ReferenceObjectBrooProperty<object> _selectionobjectprop;
+    ReferenceObjectZendazoProperty<object> _selectionobjectprop;
 
-    BoolBrooProperty _flexprobeprop = new(false);
+    BoolZendazoProperty _flexprobeprop = new(false);
     FlexProbeState _flexProbe;
     bool _everHadFlexProps;
     bool _flexWarningLogged;
@@ -44,17 +45,17 @@ namespace QuameRio {
     int _pegged;
 
     float _spacing;
-    DoubleBrooProperty _spacingprop;
+    DoubleZendazoProperty _spacingprop;
     int _pegstart;
-    IntBrooProperty _pegstartprop;
+    IntZendazoProperty _pegstartprop;
     float _sepsize;
     string _separatorname;
-    StringBrooProperty _separatorprop;
+    StringZendazoProperty _separatorprop;
     protected bool _vertical;
     protected string _orientation = "horizontal";
-    StringBrooProperty _orientationprop;
+    StringZendazoProperty _orientationprop;
     IDataSource _data;
-    DataSourceBrooProperty _dataprop;
+    DataSourceZendazoProperty _dataprop;
 
     protected override bool NeedsHitTest => true;
     #endregion
@@ -66,34 +67,34 @@ namespace QuameRio {
     public override bool NeedsRelayoutOnScroll => _pegged != 0;
 
     #region Broo Properties (Setters)
-    [BrooProperty("selectionobject")]
+    [ZendazoProperty("selectionobject")]
     public object _selectionobjecteq { set { _selectionobjectprop.Set(this, value); } }
 
-    [BrooProperty("spacing", Type=typeof(double))]
+    [ZendazoProperty("spacing", Type=typeof(double))]
     public object __spacingprop { set { _spacingprop.Set(this, value); } }
 
-    [BrooProperty("pegstart", Type=typeof(int))]
+    [ZendazoProperty("pegstart", Type=typeof(int))]
     public object __pegstartprop { set { _pegstartprop.Set(this, value); } }
 
-    [BrooProperty("separator", Type=typeof(string))]
+    [ZendazoProperty("separator", Type=typeof(string))]
     public object Separator { set { _separatorprop.Set(this, value); } }
 
-    [BrooProperty("orientation", Type=typeof(string))]
+    [ZendazoProperty("orientation", Type=typeof(string))]
     public object __orientationprop { set { _orientationprop.Set(this, value); } }
 
-    [BrooProperty("flexprobe", Type=typeof(bool))]
+    [ZendazoProperty("flexprobe", Type=typeof(bool))]
     public object __flexprobeprop { set { _flexprobeprop.Set(this, value); } }
 
-    [BrooProperty("data")]
+    [ZendazoProperty("data")]
     public object _datasourceeq { set { _dataprop.Set(this, value); } }
     #endregion
 
     #region Properties (Child)
     public class ChildProps : IWidgetChildPropertiesLifetime {
-      public LayoutSizeBrooProperty SizeProp;
-      public PaddingBrooProperty MarginProp;
-      public GravityBrooProperty GravityProp;
-      public DoubleBrooProperty PegProp;
+      public LayoutSizeZendazoProperty SizeProp;
+      public PaddingZendazoProperty MarginProp;
+      public GravityZendazoProperty GravityProp;
+      public DoubleZendazoProperty PegProp;
       internal BoxPanelFlexWeightProperty GrowProp;
       internal BoxPanelFlexWeightProperty ShrinkProp;
 
@@ -198,7 +199,7 @@ namespace QuameRio {
     #endregion
 
     #region Methods (child)
-    [BrooChildObject("item", Count = ChildCount.One)]
+    [ZendazoChildObject("item", Count = ChildCount.One)]
     public void AddItemTemplate(Template<BoxPanelItemTemplateInstance> template) {
       // We have a child/children design pattern (where these are template which will be stamped `n` times)
       _template = template;
@@ -218,7 +219,7 @@ namespace QuameRio {
       RequestLayout();
     }
 
-    [BrooChildObject]
+    [ZendazoChildObject]
     public void AddChild(Widget c, [BrooChildProperty("peg", Type = typeof(int))]object peg, [BrooChildProperty("margin", Type = typeof(Padding))]object margin, [BrooChildProperty("gravity", Type = typeof(string))]object gravity, [BrooChildProperty("size", Type = typeof(NullSize))]object size, [BrooChildProperty("grow", Type = typeof(double?))]object grow, [BrooChildProperty("shrink", Type = typeof(double?))]object shrink) {
       _hasexplicitchildren = true;
       AddChild(c);

@@ -12,21 +12,21 @@ namespace QuameRio {
 	/// This property represents the current index of this item on display.
 	public class BoxPanelItemCtx : ScriptObject {
 
-        private ZendazoContext _sc;
+        private BrooContext _sc;
         private BoxPanel _parent;
 
         /// <summary>
         /// The display index starts at zero until the panel assigns it; the collection index comes
         /// from the constructor.
         /// </summary>
-        public BoxPanelItemCtx(ZendazoContext sc, int index, BoxPanel parent) {
+        public BoxPanelItemCtx(BrooContext sc, int index, BoxPanel parent) {
             _parent = parent;
             _sc = sc;
             this._idx = index;
             Display = new DisplayProperties(this);
         }
 
-        public ZendazoContext ZendazoContext {
+        public BrooContext ZendazoContext {
             get {
                 return _sc;
             }

@@ -1,5 +1,6 @@
 using Zendazo.Xml;
 using System;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -7,7 +8,7 @@ namespace QuameRio
     /// The "ctx" scope variable is set by the panel, letting the child template bind to the item's
     /// index, display position and data.
     /// </summary>
-    [ZendazoObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.ZendazoContext)]
+    [ZendazoObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.Unscoped)]
     public class BoxPanelItemTemplateInstance
     {
         public Widget Widget;
@@ -29,11 +30,11 @@ namespace QuameRio
         // kept.
         [ZendazoChildObject(Count = ChildCount.ZeroOrMore)]
         public void AddChild(Widget c,
-            [ZendazoChildProperty("margin", Type = typeof(Padding))] object margin,
-            [ZendazoChildProperty("gravity", Type = typeof(string))] object gravity,
-            [ZendazoChildProperty("size", Type = typeof(NullSize))] object size,
-            [ZendazoChildProperty("grow", Type = typeof(double?))] object grow,
-            [ZendazoChildProperty("shrink", Type = typeof(double?))] object shrink)
+            [BrooChildProperty("margin", Type = typeof(Padding))] object margin,
+            [BrooChildProperty("gravity", Type = typeof(string))] object gravity,
+            [BrooChildProperty("size", Type = typeof(NullSize))] object size,
+            [BrooChildProperty("grow", Type = typeof(double?))] object grow,
+            [BrooChildProperty("shrink", Type = typeof(double?))] object shrink)
         {
             // The child's node must exist before the panel lays the widget out.
             c.EnsureSelfNode();

@@ -6,11 +6,11 @@ namespace QuameRio
     /// <summary>
     /// A top-level "color" entry in theme data, registered under the name given in "name".
     /// </summary>
-    [BrooObject("color", Toplevel = true, OnLoaded = "OnLoaded")]
+    [ZendazoObject("color", Toplevel = true, OnLoaded = "OnLoaded")]
     public class BrooColorMapping
     {
         private LoadContext _loadcontext;
-        [BrooConstructor]
+        [ZendazoConstructor]
         public BrooColorMapping(LoadContext loadcontext)
         {
             _loadcontext = loadcontext;
@@ -19,10 +19,10 @@ namespace QuameRio
         private string _name;
         private string _value;
 
-        [BrooProperty("name", Required=true, RegistryName="color")]
+        [ZendazoProperty("name", Required=true, RegistryName="color")]
         public string __name { set { _name = value; } }
 
-        [BrooProperty("value", Required=true)]
+        [ZendazoProperty("value", Required=true)]
         public string __value { set { _value = value; } }
 
         public void OnLoaded()

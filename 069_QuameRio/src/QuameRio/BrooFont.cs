@@ -7,30 +7,30 @@ namespace QuameRio
     /// Font properties are applied before the instance acts, and OnLoaded registers the finished
     /// font.
     /// </summary>
-    [BrooObject("font", Toplevel = true, OnLoaded = "OnLoaded", InstantiationBehavior = InstantiationBehavior.OnLoaded)]
+    [ZendazoObject("font", Toplevel = true, OnLoaded = "OnLoaded", InstantiationBehavior = InstantiationBehavior.Lazy)]
     public class BrooFont
     {
         private Engine _e;
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public BrooFont(Engine engine)
         {
             _e = engine;
         }
 
-        [BrooProperty("name", Required = true)]
+        [ZendazoProperty("name", Required = true)]
         public string __name { get; set; }
 
-        [BrooProperty("fontname", Required = true)]
+        [ZendazoProperty("fontname", Required = true)]
         public string __fontname { get; set; }
 
-        [BrooProperty("size", Required = true)]
+        [ZendazoProperty("size", Required = true)]
         public double __size { get; set; }
 
         /// <summary>
         /// Optional. If left out, the stroke is 0.
         /// </summary>
-        [BrooProperty("stroke")]
+        [ZendazoProperty("stroke")]
         public double __stroke { get; set; }
 
         public void OnLoaded()

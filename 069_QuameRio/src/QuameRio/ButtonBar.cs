@@ -20,14 +20,14 @@ namespace QuameRio {
     }
   }
 
-  [ZendazoObject(ScopeVariables = new string[]{"_buttonbarctx"}, ScopingBehavior = ScopingBehavior.SharedCaptured)]
+  [ZendazoObject(ScopeVariables = new string[]{"_buttonbarctx"}, ScopingBehavior = ScopingBehavior.Unscoped)]
   public class ButtonBarTemplate {
     public Widget     Widget;
     public IScope     Scope;
     [ZendazoConstructor] public ButtonBarTemplate(IScope scope) {
       Scope = scope;
     }
-    [ZendazoChildObject(Count=ChildCount.OnlyOne)] public void AddChild(Widget c)          { Widget = c;    }
+    [ZendazoChildObject(Count=ChildCount.One)] public void AddChild(Widget c)          { Widget = c;    }
   }
 
 
@@ -60,7 +60,7 @@ namespace QuameRio {
         b.Dispose();
     }
 
-    [ZendazoChildObject("_uitemplate",Count=ChildCount.OnlyOne)]
+    [ZendazoChildObject("_uitemplate",Count=ChildCount.One)]
     public void AddUITemplate(Template<ButtonBarTemplate> template) {
       var item = template.Instantiate();
       AddChild(item.Widget);
@@ -94,12 +94,12 @@ namespace QuameRio {
     }
 
     public void AddDataButton(ButtonBarDataButton c) {
-      c.ctx = new ButtonBarDataButtonCtx(_loadcontext.ZendazoContext, this);
+      c.ctx = new ButtonBarDataButtonCtx(_loadcontext.BrooContext, this);
       _buttons.Add(c);
       _NotifyChanged();
     }
 
-    [ZendazoChildObject("button", Count=ChildCount.Any)] public void AddChild(ButtonBarButton c)          { 
+    [ZendazoChildObject("button", Count=ChildCount.ZeroOrMore)] public void AddChild(ButtonBarButton c)          { 
       // Explicit buttons are inserted before any data buttons and keep their declaration order.
       // The count marks where data buttons start.
       _buttons.Insert(_explicitchildcount++, c);
@@ -196,14 +196,14 @@ namespace QuameRio {
 
   public class ButtonBarDataButtonCtx : ScriptObject {
 
-    ZendazoContext      _sc;
+    BrooContext      _sc;
     ButtonBar                       _parent;
     object                          _data;
 
-    public ButtonBarDataButtonCtx(ZendazoContext sc, ButtonBar parent) { _parent = parent; _sc = sc; }
+    public ButtonBarDataButtonCtx(BrooContext sc, ButtonBar parent) { _parent = parent; _sc = sc; }
       
 
-    public ZendazoContext ZendazoContext { get { return _sc; } }
+    public BrooContext ZendazoContext { get { return _sc; } }
     public ButtonBar property_parent { get { return _parent;} }
     public object property_data  { get { return _data; } }
     public object Data {
@@ -218,7 +218,7 @@ namespace QuameRio {
     }
   }
 
-  [ZendazoObject(ScopeVariables = new string[]{"ctx"}, ScopingBehavior = ScopingBehavior.SharedCaptured)]
+  [ZendazoObject(ScopeVariables = new string[]{"ctx"}, ScopingBehavior = ScopingBehavior.Unscoped)]
   public class ButtonBarDataButton : ButtonBarButtonBase
   {
     public        IScope              Scope;
@@ -339,23 +339,23 @@ namespace QuameRio {
       if(IfDirtyDoClean()) {
         if(_textprop.IfDirtyDoClean()) {
           _text = _textprop.Value;
-          LoadContext.ZendazoContext.NotifyChanged(this);
+          LoadContext.BrooContext.NotifyChanged(this);
         }
         if(_automationidprop.IfDirtyDoClean()) {
           _automationid = _automationidprop.Value;
-          LoadContext.ZendazoContext.NotifyChanged(this);
+          LoadContext.BrooContext.NotifyChanged(this);
         }
         if(_dataprop.IfDirtyDoClean()) {
           _data = _dataprop.Value;
-          LoadContext.ZendazoContext.NotifyChanged(this);
+          LoadContext.BrooContext.NotifyChanged(this);
         }
         if(_visibilityprop.IfDirtyDoClean()) {
           _visible = _visibilityprop.Value;
-          LoadContext.ZendazoContext.NotifyChanged(this);
+          LoadContext.BrooContext.NotifyChanged(this);
         }
         if(_sensitivityprop.IfDirtyDoClean()) {
           _sensitive = _sensitivityprop.Value;
-          LoadContext.ZendazoContext.NotifyChanged(this);
+          LoadContext.BrooContext.NotifyChanged(this);
         }
         return true;
       }

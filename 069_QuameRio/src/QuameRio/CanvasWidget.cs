@@ -2,6 +2,7 @@ using Droo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Zendazo;
 
 namespace QuameRio;
 

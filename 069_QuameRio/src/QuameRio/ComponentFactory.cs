@@ -1,4 +1,5 @@
 using System;
+using Zendazo;
 
 namespace QuameRio {
   [ZendazoObject("component", Toplevel = true, OnLoaded = "OnLoaded")]
@@ -17,7 +18,7 @@ namespace QuameRio {
       _w = w;
     }
 
-    [ZendazoChildObject(Count=ChildCount.OnlyOne)] public void AddChild(Widget w) { _w = w; }
+    [ZendazoChildObject(Count=ChildCount.One)] public void AddChild(Widget w) { _w = w; }
 
     [ZendazoChildObject] public void AddTrigger (Trigger t) { _triggers.Add(t); }
 
@@ -91,7 +92,7 @@ namespace QuameRio {
     [ZendazoProperty("name", IsNameProperty=true)]
     public string Name { set { } }
     
-    [ZendazoChildObject(Count=ChildCount.OnlyOne)] public void AddItem(Template<Widget> template) { _template = template; }
+    [ZendazoChildObject(Count=ChildCount.One)] public void AddItem(Template<Widget> template) { _template = template; }
 
 
     /// <summary>

@@ -23,7 +23,7 @@ namespace QuameRio
         RenNode _renNode = null;
 
         IDataSource _data = null;
-        DataSourceZendazoProperty _dataProp = null;
+        DataSourceZendazoProperty _dataProp;
         DeviceTexture _dataTexture = null;
         DeviceShaderProgram _dataShader = null;
         Dictionary<string, object> _uniformDict = null;

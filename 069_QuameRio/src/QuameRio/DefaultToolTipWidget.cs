@@ -7,7 +7,7 @@ namespace QuameRio
 	/// <summary>
 	/// The single default tooltip layout, registered through a static slot when it is constructed.
 	/// </summary>
-	[BrooObject("defaulttooltiplayout", Toplevel=true, InstantiationBehavior=InstantiationBehavior.Dynamic)]
+	[ZendazoObject("defaulttooltiplayout", Toplevel=true, InstantiationBehavior=InstantiationBehavior.Lazy)]
 	public class DefaultToolTipWidget : ToolTipWidget
 	{
 		static public ToolTipWidget Default
@@ -19,7 +19,7 @@ namespace QuameRio
 
 
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public DefaultToolTipWidget(Engine engine, LoadContext loadcontext)
 			: base(engine, loadcontext)
 		{

@@ -3,14 +3,14 @@ using Zendazo;
 using System.Linq;
 
 namespace QuameRio {
-  [ZendazoObject(ScopeVariables = new string[]{"_dialogctx"}, ScopingBehavior = ScopingBehavior.SharedReflected)]
+  [ZendazoObject(ScopeVariables = new string[]{"_dialogctx"}, ScopingBehavior = ScopingBehavior.Unscoped)]
   public class DialogUiTemplate {
     public Widget     Widget;
     public IScope     Scope;
     [ZendazoConstructor] public DialogUiTemplate(IScope scope) {
       Scope = scope;
     }
-    [ZendazoChildObject(Count=ChildCount.OnlyOne)] public void AddChild(Widget c)          { Widget = c;    }
+    [ZendazoChildObject(Count=ChildCount.One)] public void AddChild(Widget c)          { Widget = c;    }
   }
 
   [ZendazoObject("_dialog")]
@@ -25,7 +25,7 @@ namespace QuameRio {
     }
 
 
-    [ZendazoChildObject("_uitemplate",Count=ChildCount.OnlyOne)]
+    [ZendazoChildObject("_uitemplate",Count=ChildCount.One)]
     public void AddUiTemplate(Template<DialogUiTemplate> template) {
       var item = template.Instantiate();
       AddChild(item.Widget);
@@ -43,14 +43,14 @@ namespace QuameRio {
     public  DialogLeftFooterButton property_left_footer_button       { get { return _left_footer_button;      } }
 
     // BUTTON LIST
-    [ZendazoChildObject("title_link",       Count=ChildCount.Any)] public void AddChildLinkTitle          (DialogTitleLink c)         { 
+    [ZendazoChildObject("title_link",       Count=ChildCount.ZeroOrMore)] public void AddChildLinkTitle          (DialogTitleLink c)         { 
       // At most 2 title links are allowed. Adding a 3rd throws.
       if(_title_links.Count == 2) 
         throw new Exception("dialog must only have 2 or fewer title_link");
       _title_links.Add(c);
       _NotifyChanged();
     }
-    [ZendazoChildObject("right_footer_button",       Count=ChildCount.Any)] public void AddChildRightFooterButton          (DialogRightFooterButton c)         { 
+    [ZendazoChildObject("right_footer_button",       Count=ChildCount.ZeroOrMore)] public void AddChildRightFooterButton          (DialogRightFooterButton c)         { 
       // At most 3 right footer buttons are allowed. Adding a 4th throws.
       if(_right_footer_buttons.Count == 3) 
         throw new Exception("dialog must only have 3 or fewer right_footer_button");

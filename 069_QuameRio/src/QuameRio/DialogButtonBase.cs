@@ -1,11 +1,12 @@
 using System;
+using Zendazo;
 namespace QuameRio;
 
 /// <summary>
 /// Holds bound button state: each bindable property is staged in a BrooProperty and copied into its
 /// backing field only during Update, so readers see values as of the last update pass.
 /// </summary>
-public class DialogButtonBase : IBrooPropertyHost, IUpdatable, IDisposable
+public class DialogButtonBase : IZendazoPropertyHost, IUpdatable, IDisposable
 {
     public void Dirty()
     {
@@ -38,7 +39,7 @@ public class DialogButtonBase : IBrooPropertyHost, IUpdatable, IDisposable
 
     public LoadContext LoadContext { get; private set; }
 
-    [BrooProperty("name", IsNameProperty = true)]
+    [ZendazoProperty("name", IsNameProperty = true)]
     public string Name { get; set; }
 
     private bool _disposed;
@@ -57,40 +58,40 @@ public class DialogButtonBase : IBrooPropertyHost, IUpdatable, IDisposable
     }
 
     string _text;
-    StringBrooProperty _textprop;
-    [BrooProperty("text", Type = typeof(string))]
+    StringZendazoProperty _textprop;
+    [ZendazoProperty("text", Type = typeof(string))]
     public object __textprop { set { _textprop.Set(this, value); } }
     public string property_text { get { return _text; } }
     bool _visible = true;
-    BoolBrooProperty _visibilityprop = new BoolBrooProperty(true);
-    [BrooProperty("visibility", Type = typeof(bool))]
+    BoolZendazoProperty _visibilityprop = new BoolZendazoProperty(true);
+    [ZendazoProperty("visibility", Type = typeof(bool))]
     public object __visibility_prop { set { _visibilityprop.Set(this, value); } }
     public bool property_visible { get { return _visible; } }
 
     bool _sensitive = true;
-    BoolBrooProperty _sensitivityprop = new BoolBrooProperty(true);
-    [BrooProperty("sensitivity", Type = typeof(bool))]
+    BoolZendazoProperty _sensitivityprop = new BoolZendazoProperty(true);
+    [ZendazoProperty("sensitivity", Type = typeof(bool))]
     public object __sensitivity_prop { set { _sensitivityprop.Set(this, value); } }
     public bool property_sensitive { get { return _sensitive; } }
 
     string _automationid;
-    StringBrooProperty _automationidprop;
-    [BrooProperty("automationid", Type = typeof(string))]
+    StringZendazoProperty _automationidprop;
+    [ZendazoProperty("automationid", Type = typeof(string))]
     public object __automationid_prop { set { _automationidprop.Set(this, value); } }
     public string property_automationid { get { return _automationid; } }
 
     string _analyticsid;
-    StringBrooProperty _analyticsidprop;
-    [BrooProperty("analyticsid", Type = typeof(string))]
+    StringZendazoProperty _analyticsidprop;
+    [ZendazoProperty("analyticsid", Type = typeof(string))]
     public object __analyticsid_prop { set { _analyticsidprop.Set(this, value); } }
     public string property_analyticsid { get { return _analyticsid; } }
 
-    [BrooProperty("click", IsClickAction = true)]
+    [ZendazoProperty("click", IsClickAction = true)]
     public IAction? Click { get; set; } = null;
 
-    [BrooProperty("analytics")] public string? AnalyticsPackage { get; set; } = null;
-    [BrooProperty("analytics-intent")] public string? AnalyticsIntent { get; set; } = null;
-    [BrooProperty("analyticsid-key")] public string? AnalyticsIdKey { get; set; } = null;
+    [ZendazoProperty("analytics")] public string? AnalyticsPackage { get; set; } = null;
+    [ZendazoProperty("analytics-intent")] public string? AnalyticsIntent { get; set; } = null;
+    [ZendazoProperty("analyticsid-key")] public string? AnalyticsIdKey { get; set; } = null;
 
     /// <summary>
     /// Does nothing when no click action is bound; the action sees this button as "args".

@@ -3,7 +3,7 @@ using Zendazo;
 
 namespace QuameRio
 {
-	[BrooObject("dialog", Toplevel=true)]
+	[ZendazoObject("dialog", Toplevel=true)]
 	public class DialogWidget : WindowWidget
 	{
 		/// <summary>
@@ -18,7 +18,7 @@ namespace QuameRio
 		
 
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public DialogWidget(Engine engine, LoadContext loadcontext)
 			: base(engine, loadcontext, "dialog")
 		{

@@ -1,4 +1,5 @@
 using System.Drawing;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -6,16 +7,16 @@ namespace QuameRio
     /// Image drawable tinted by a two-color gradient; the base class blends Color1 and Color2
     /// across the quad by the chosen direction.
     /// </summary>
-    [BrooObject("gradientimagedrawable", Toplevel = true)]
+    [ZendazoObject("gradientimagedrawable", Toplevel = true)]
     public class GradientImageDrawable : BaseImageDrawable
     {
-        [BrooConstructor]
+        [ZendazoConstructor]
         public GradientImageDrawable(LoadContext loadcontext)
             : base(loadcontext)
         {
         }
 
-        [BrooProperty("color1", Required = true)]
+        [ZendazoProperty("color1", Required = true)]
         public string __brooonly_MyColor1
         {
             set
@@ -34,7 +35,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("color2", Required = true)]
+        [ZendazoProperty("color2", Required = true)]
         public string __brooonly_MyColor2
         {
             set
@@ -58,16 +59,16 @@ namespace QuameRio
     /// Single-color tint over an image, built on the same gradient machinery as
     /// GradientImageDrawable.
     /// </summary>
-    [BrooObject("imagedrawable", Toplevel = true)]
+    [ZendazoObject("imagedrawable", Toplevel = true)]
     public class ImageDrawable : BaseImageDrawable
     {
-        [BrooConstructor]
+        [ZendazoConstructor]
         public ImageDrawable(LoadContext loadcontext)
             : base(loadcontext)
         {
         }
 
-        [BrooProperty("color", Required = true)]
+        [ZendazoProperty("color", Required = true)]
         public string __brooonly_MyColor
         {
             set

@@ -1,4 +1,5 @@
 using System.Drawing;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -6,16 +7,16 @@ namespace QuameRio
     /// Plain rectangle filled with a two-color gradient; with no texture, the quad shows only the
     /// vertex colors.
     /// </summary>
-    [BrooObject("gradientcolordrawable", Toplevel = true)]
+    [ZendazoObject("gradientcolordrawable", Toplevel = true)]
     public class GradientColorDrawable : BaseSolidDrawable
     {
-        [BrooConstructor]
+        [ZendazoConstructor]
         public GradientColorDrawable(LoadContext loadcontext)
             : base(loadcontext)
         {
         }
 
-        [BrooProperty("color1", Required = true)]
+        [ZendazoProperty("color1", Required = true)]
         public string __brooonly_MyColor1
         {
             set
@@ -33,7 +34,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("color2", Required = true)]
+        [ZendazoProperty("color2", Required = true)]
         public string __brooonly_MyColor2
         {
             set
@@ -54,16 +55,16 @@ namespace QuameRio
     /// <summary>
     /// Solid fill built on the gradient base class with both ends set to one color.
     /// </summary>
-    [BrooObject("solidcolordrawable", Toplevel = true)]
+    [ZendazoObject("solidcolordrawable", Toplevel = true)]
     public class SolidColorDrawable : BaseSolidDrawable
     {
-        [BrooConstructor]
+        [ZendazoConstructor]
         public SolidColorDrawable(LoadContext loadcontext)
             : base(loadcontext)
         {
         }
 
-        [BrooProperty("color", Required = true)]
+        [ZendazoProperty("color", Required = true)]
         public string __brooonly_MyColor
         {
             set

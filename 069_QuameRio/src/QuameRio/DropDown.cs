@@ -10,26 +10,26 @@ namespace QuameRio;
 /// The template's scope exposes "_dropdownctx" to its child widget; it is filled in after
 /// instantiation.
 /// </summary>
-[BrooObject(ScopeVariables = new[] { "_dropdownctx" }, ScopingBehavior = ScopingBehavior.ScopeChildren)]
+[ZendazoObject(ScopeVariables = new[] { "_dropdownctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
 public class DropDownUITemplate
 {
-    [BrooConstructor]
+    [ZendazoConstructor]
     public DropDownUITemplate(IScope scope)
     {
-        Scope = scope; // has to be named Scope (see [BrooObject] above)
+        Scope = scope; // has to be named Scope (see [ZendazoObject] above)
     }
 
     public Widget? Widget;
     public IScope? Scope;
 
-    [BrooChildObject(Count = ChildCount.One)]
+    [ZendazoChildObject(Count = ChildCount.One)]
     public void AddChild(Widget c)
     {
         Widget = c;
     }
 }
 
-[BrooObject("_dropdown", OnLoaded = nameof(OnLoaded), ScopeNoDepsVariables = new[] { "testitem" } )]
+[ZendazoObject("_dropdown", OnLoaded = nameof(OnLoaded), ScopeNoDepsVariables = new[] { "testitem" } )]
 public class DropDown : WrapperContainer
 {
     // Counts explicit items declared before the dataitem template; items declared after it are
@@ -39,14 +39,14 @@ public class DropDown : WrapperContainer
     Template<DropDownDataItem>? _dataitem = null;
     IScope _scope;
 
-    [BrooConstructor]
+    [ZendazoConstructor]
     public DropDown(Engine engine, LoadContext loadcontext, IScope scope)
         : base(engine, loadcontext, "_dropdown")
     {
         _scope = scope;
     }
 
-    [BrooChildObject("_uitemplate", Count = ChildCount.One)]
+    [ZendazoChildObject("_uitemplate", Count = ChildCount.One)]
     public void AddUITemplate(Template<DropDownUITemplate> template)
     {
         DropDownUITemplate dropdownuitemplate = template.Instantiate();
@@ -68,8 +68,8 @@ public class DropDown : WrapperContainer
     bool _needsdatasync = false;
 
     IDataSource? _data;
-    ReferenceObjectBrooProperty<IDataSource> _dataprop = new ReferenceObjectBrooProperty<IDataSource>();
-    [BrooProperty("data")]
+    ReferenceObjectZendazoProperty<IDataSource> _dataprop = new ReferenceObjectZendazoProperty<IDataSource>();
+    [ZendazoProperty("data")]
     public object? _datasourceeq { set { _dataprop.Set(this, value); } }
 
     // Data changes only flag a resync; the rebuild happens in the next update.
@@ -79,11 +79,11 @@ public class DropDown : WrapperContainer
         Dirty();
     }
 
-    ReferenceObjectBrooProperty<object> _activeitemprop = new ReferenceObjectBrooProperty<object>();
-    [BrooProperty("activeitem")]
+    ReferenceObjectZendazoProperty<object> _activeitemprop = new ReferenceObjectZendazoProperty<object>();
+    [ZendazoProperty("activeitem")]
     public object? __activeitemprop { set { _activeitemprop.Set(this, value); } }
-    BoolBrooProperty _activeitemtestprop = new BoolBrooProperty();
-    [BrooProperty("activeitemtest")]
+    BoolZendazoProperty _activeitemtestprop = new BoolZendazoProperty();
+    [ZendazoProperty("activeitemtest")]
     public object? __activeitemtestprop { set { _activeitemtestprop.Set(this, value); } }
 
     protected override void _Dispose()
@@ -120,13 +120,13 @@ public class DropDown : WrapperContainer
         }
     }
 
-    [BrooChildObject("dataitem", Count = ChildCount.ZeroOrOne)]
+    [ZendazoChildObject("dataitem", Count = ChildCount.ZeroOrOne)]
     public void AddChild(Template<DropDownDataItem> c)
     {
         _dataitem = c;
     }
 
-    [BrooChildObject("item", Count = ChildCount.ZeroOrMore)]
+    [ZendazoChildObject("item", Count = ChildCount.ZeroOrMore)]
     public void AddChild(DropDownItem c)
     {
         c.DropDown = this;
@@ -281,7 +281,7 @@ public class DropDown : WrapperContainer
         _activeitemtestprop.ForceDirty(this);
     }
 
-    [BrooProperty("changeaction", Required = true)]
+    [ZendazoProperty("changeaction", Required = true)]
     public IAction? ChangeAction { get; set; } = null;
 
     public void method_on_select_item(DropDownItemBase d)

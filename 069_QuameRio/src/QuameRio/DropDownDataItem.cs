@@ -4,7 +4,7 @@ namespace QuameRio;
 /// <summary>
 /// Exposes "ctx" to the item's children; the drop-down assigns it right after instantiation.
 /// </summary>
-[BrooObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.ScopeChildren)]
+[ZendazoObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
 public class DropDownDataItem : DropDownItemBase
 {
     public IScope Scope;
@@ -22,8 +22,8 @@ public class DropDownDataItem : DropDownItemBase
         }
     }
 
-    [BrooConstructor]
-    public DropDownDataItem(LoadContext loadcontext, IScope scope) // has to be named Scope (see [BrooObject] above)
+    [ZendazoConstructor]
+    public DropDownDataItem(LoadContext loadcontext, IScope scope) // has to be named Scope (see [ZendazoObject] above)
         : base(loadcontext)
     {
         Scope = scope;

@@ -4,10 +4,10 @@ namespace QuameRio;
 /// <summary>
 /// An item declared in markup; the drop-down marks it explicit when it is added.
 /// </summary>
-[BrooObject]
+[ZendazoObject]
 public class DropDownItem : DropDownItemBase
 {
-    [BrooConstructor]
+    [ZendazoConstructor]
     public DropDownItem(LoadContext loadcontext)
         : base(loadcontext)
     {

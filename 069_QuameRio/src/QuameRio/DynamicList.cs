@@ -7,7 +7,7 @@ using Zendazo;
 using Zendazo.Runtime;
 namespace QuameRio
 {
-    [BrooObject("dynamiclistwidget")]
+    [ZendazoObject("dynamiclistwidget")]
     public partial class DynamicList : RawContainer
     {
         /// <summary>
@@ -16,9 +16,9 @@ namespace QuameRio
         /// </summary>
         private IScope _listscope;
         IDataSource _data;
-        DataSourceBrooProperty _dataprop;
-        DoubleBrooProperty _pegstart;
-        ReferenceObjectBrooProperty<object> _selectionobjectprop;
+        DataSourceZendazoProperty _dataprop;
+        DoubleZendazoProperty _pegstart;
+        ReferenceObjectZendazoProperty<object> _selectionobjectprop;
         float _lastscreenheight;
         float _lastx;
         float _lasty;
@@ -341,9 +341,9 @@ namespace QuameRio
             INFO($"total content height: {y}");
             INFO("-----------------------------------------------------");
         }
-        [BrooPropertyAttribute("pegstart")]
+        [ZendazoPropertyAttribute("pegstart")]
         public object _pegstarteq { set { _pegstart.Set(this, value); } }
-        [BrooPropertyAttribute("data")]
+        [ZendazoPropertyAttribute("data")]
         public object _datasourceeq { set { _dataprop.Set(this, value); } }
 
         public IDataSource property_data { get { return _data; } }
@@ -358,12 +358,12 @@ namespace QuameRio
             RequestLayout();
         }
         float _scrollbartopmargin;
-        DoubleBrooProperty _scrollbartopmarginprop;
-        [BrooProperty("scrollbartopmargin", Type=typeof(double))]
+        DoubleZendazoProperty _scrollbartopmarginprop;
+        [ZendazoProperty("scrollbartopmargin", Type=typeof(double))]
         public object scrollbartopmargin { set { _scrollbartopmarginprop.Set(this, value); } }
         float _minimummaxoffset;
-        DoubleBrooProperty _minimummaxoffsetprop;
-        [BrooProperty("minimummaxoffset", Type = typeof(float))]
+        DoubleZendazoProperty _minimummaxoffsetprop;
+        [ZendazoProperty("minimummaxoffset", Type = typeof(float))]
         public object minimummaxoffset { set { _minimummaxoffsetprop.Set(this, value); } }
         /// <summary>
         /// Maps 0..1 to an offset across the scrollable range, clamping out-of-range input. For
@@ -471,7 +471,7 @@ namespace QuameRio
 
         public HashSet<string> TemplatesWhichHaveHadHeightEstimateWarningsEmitted = new HashSet<string>();
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public DynamicList(Engine engine, LoadContext loadcontext, IScope scope) : base(engine, loadcontext, "dynamiclistwidget")
         {
             _listscope = scope;
@@ -500,7 +500,7 @@ namespace QuameRio
         /// Registers a cell template by key; a later template with the same key replaces the
         /// earlier one. A non-string key is ignored.
         /// </summary>
-        [BrooChildObject("template", Count = ChildCount.Any)]
+        [ZendazoChildObject("template", Count = ChildCount.ZeroOrMore)]
         public void AddTemplate(Template<RealizedCell> template,
             [BrooChildProperty("key", Type = typeof(string), Required = true)] object key,
             [BrooChildProperty("heightestimate", Type = typeof(double))] object heightestimate,

@@ -13,14 +13,14 @@ namespace QuameRio
             readonly DynamicList _parent;
             readonly Template<RealizedCell> _template;
             readonly string _key;
-            DoubleBrooProperty _heightestimateprop;
-            BoolBrooProperty _virtualizedprop;
-            IntBrooProperty _gridcolumnsprop;
-            SizeFBrooProperty _gridcellspacingprop;
-            PaddingBrooProperty _paddingprop;
-            DoubleBrooProperty _maxwidthprop;
-            GravityBrooProperty _gravityprop;
-            IntBrooProperty _pegprop;
+            DoubleZendazoProperty _heightestimateprop;
+            BoolZendazoProperty _virtualizedprop;
+            IntZendazoProperty _gridcolumnsprop;
+            SizeFZendazoProperty _gridcellspacingprop;
+            PaddingZendazoProperty _paddingprop;
+            DoubleZendazoProperty _maxwidthprop;
+            GravityZendazoProperty _gravityprop;
+            IntZendazoProperty _pegprop;
             public float HeightEstimate;
             double _measuredsum;
             int _measuredcount;
@@ -397,13 +397,13 @@ namespace QuameRio
             }
         }
 
-        [BrooObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Isolated)]
+        [ZendazoObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
         public class RealizedCell
         {
             DynamicList _parent;
-            public LayoutSizeBrooProperty SizeProp;
-            public GravityBrooProperty GravityProp;
-            public PaddingBrooProperty MarginProp;
+            public LayoutSizeZendazoProperty SizeProp;
+            public GravityZendazoProperty GravityProp;
+            public PaddingZendazoProperty MarginProp;
             object _margin;
             object _gravity;
             object _size;
@@ -412,7 +412,7 @@ namespace QuameRio
             public string Key { get; private set; }
             public Cell Cell { get; private set; }
 
-            [BrooConstructor]
+            [ZendazoConstructor]
             public RealizedCell(IScope scope)
             {
                 Scope = scope;
@@ -438,7 +438,7 @@ namespace QuameRio
                 return this;
             }
 
-            [BrooChildObject(Count = ChildCount.Many)]
+            [ZendazoChildObject(Count = ChildCount.OneOrMore)]
             public void AddChild(Widget w,
                 [BrooChildProperty("margin", Type = typeof(Padding))] object margin,
                 [BrooChildProperty("gravity", Type = typeof(string))] object gravity,

@@ -89,14 +89,14 @@ namespace QuameRio
             }
         }
 
-        [BrooObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Isolated)]
+        [ZendazoObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
         public class Label
         {
             DynamicList _parent;
             public int Index;
-            public LayoutSizeBrooProperty SizeProp;
-            public GravityBrooProperty GravityProp;
-            public PaddingBrooProperty MarginProp;
+            public LayoutSizeZendazoProperty SizeProp;
+            public GravityZendazoProperty GravityProp;
+            public PaddingZendazoProperty MarginProp;
             object _margin;
             object _gravity;
             object _size;
@@ -111,7 +111,7 @@ namespace QuameRio
                 }
             }
 
-            [BrooConstructor]
+            [ZendazoConstructor]
             public Label(IScope scope)
             {
                 Scope = scope;
@@ -137,7 +137,7 @@ namespace QuameRio
                 return this;
             }
 
-            [BrooChildObject(Count = ChildCount.Many)]
+            [ZendazoChildObject(Count = ChildCount.OneOrMore)]
             public void AddChild(Widget w,
                 [BrooChildProperty("margin", Type = typeof(Padding))] object margin,
                 [BrooChildProperty("gravity", Type = typeof(string))] object gravity,
@@ -191,7 +191,7 @@ namespace QuameRio
         /// <summary>
         /// Only the template is kept; the extra child properties are not read here.
         /// </summary>
-        [BrooChildObject("scrolllabel", Count = ChildCount.One)]
+        [ZendazoChildObject("scrolllabel", Count = ChildCount.One)]
         public void AddScrollLabelTemplate(Template<Label> template,
             [BrooChildProperty("peg", Type = typeof(int))] object peg,
             [BrooChildProperty("margin", Type = typeof(Padding))] object margin,
@@ -205,8 +205,8 @@ namespace QuameRio
         private Template<Label> _labeltemplate;
 
         private IDataSource _labeldata;
-        DataSourceBrooProperty _labeldataprop;
-        [BrooProperty("labeldata")]
+        DataSourceZendazoProperty _labeldataprop;
+        [ZendazoProperty("labeldata")]
         public object _labeldatasourceeq { set { _labeldataprop.Set(this, value); } }
         public IDataSource property_labeldata { get { return _labeldata; } }
         void evc_labeldatachanged(IDataSource d)
@@ -216,8 +216,8 @@ namespace QuameRio
 
 
         bool _showlabels;
-        BoolBrooProperty _showlabelsprop;
-        [BrooProperty("showlabels", Type = typeof(bool))]
+        BoolZendazoProperty _showlabelsprop;
+        [ZendazoProperty("showlabels", Type = typeof(bool))]
         public object showlabels { get { return _showlabels; } set { _showlabelsprop.Set(this, value); } }
 
         public string property_scroll_handle_label { get { return _scrollHandleLabel; } }
@@ -805,21 +805,21 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("rulermode", Type = typeof(bool))]
+        [ZendazoProperty("rulermode", Type = typeof(bool))]
         public object rulermode
         {
             get { return _rulermode; }
             set { _rulermodeprop.Set(this, value); }
         }
 
-        [BrooProperty("rulerlabelgap", Type = typeof(double))]
+        [ZendazoProperty("rulerlabelgap", Type = typeof(double))]
         public object rulerlabelgap { set { _rulerlabelgapprop.Set(this, value); } }
 
         private bool _rulermode;
-        private BoolBrooProperty _rulermodeprop;
+        private BoolZendazoProperty _rulermodeprop;
 
         private float _rulerlabelgap;
-        private DoubleBrooProperty _rulerlabelgapprop;
+        private DoubleZendazoProperty _rulerlabelgapprop;
 
         private const float RulerDiscGap = 70f;
 

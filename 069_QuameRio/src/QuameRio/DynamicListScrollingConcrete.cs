@@ -36,20 +36,20 @@ namespace QuameRio
             }
         }
 
-        [BrooChildObject(Count = ChildCount.Any)]
+        [ZendazoChildObject(Count = ChildCount.ZeroOrMore)]
         public void SetChild(Widget c, [BrooChildProperty("fill", Type = typeof(bool))] bool fill)
         {
             _fillchild = fill;
             Dirty();
         }
 
-        [BrooProperty("flingaction")]
+        [ZendazoProperty("flingaction")]
         public IAction FlingAction { get; set; } = null;
 
-        [BrooProperty("disablebounce")]
+        [ZendazoProperty("disablebounce")]
         public bool _disablebounce { get; set; }
 
-        [BrooProperty("notouchscroll")]
+        [ZendazoProperty("notouchscroll")]
         public bool _notouchscroll { get; set; }
 
         internal bool ScrollsHorizontally
@@ -63,7 +63,7 @@ namespace QuameRio
                 (_scrolldirection != "vertical" && direction == EventDirection.Horizontal));
         }
 
-        [BrooProperty("scrolldirection")]
+        [ZendazoProperty("scrolldirection")]
         public string ScrollDirection
         {
             set
@@ -354,7 +354,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("userscrollaction")]
+        [ZendazoProperty("userscrollaction")]
         public IAction UserScrollAction { get; set; }
 
         public float ScrollableViewItemCount
@@ -432,7 +432,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("scrollindicator")]
+        [ZendazoProperty("scrollindicator")]
         public string __scrollindicator
         {
             set

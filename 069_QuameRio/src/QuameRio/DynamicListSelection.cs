@@ -6,7 +6,7 @@ namespace QuameRio
 {
     public partial class DynamicList
     {
-        [BrooProperty("selectionobject")]
+        [ZendazoProperty("selectionobject")]
         public object _selectionobjecteq { set { _selectionobjectprop.Set(this, value); } }
     }
 }

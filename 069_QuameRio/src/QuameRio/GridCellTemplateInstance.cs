@@ -1,21 +1,22 @@
+using Zendazo;
 namespace QuameRio;
 
 /// <summary>
 /// Exposes "ctx" to the cell's children and holds the one widget the cell template produces.
 /// </summary>
-[BrooObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.ScopeChildren)]
+[ZendazoObject(ScopeVariables = new[] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
 public class GridCellTemplateInstance
 {
-    [BrooConstructor]
+    [ZendazoConstructor]
     public GridCellTemplateInstance(IScope scope)
     {
-        Scope = scope; // has to be named Scope (see [BrooObject] above)
+        Scope = scope; // has to be named Scope (see [ZendazoObject] above)
     }
 
     public Widget? Widget;
     public IScope? Scope;
 
-    [BrooChildObject(Count = ChildCount.One)]
+    [ZendazoChildObject(Count = ChildCount.One)]
     public void AddChild(Widget w)
     {
         Widget = w;

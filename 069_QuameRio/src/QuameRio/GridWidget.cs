@@ -54,7 +54,7 @@ namespace QuameRio
 			_dataprop.Dispose();
 		}
 
-		[ZendazoChildObject("cell", Count = ChildCount.Single)]
+		[ZendazoChildObject("cell", Count = ChildCount.One)]
 		public void AddCellTemplate(Template<GridCellTemplateInstance> template)
 		{
 			_template = template;
@@ -413,7 +413,7 @@ namespace QuameRio
 
 		void AddCell(IScope scope, Widget c)
 		{
-			GridCellItemCtx ctx = new GridCellItemCtx(_loadcontext.ZendazoContext, _cells.Count, this);
+			GridCellItemCtx ctx = new GridCellItemCtx(_loadcontext.BrooContext, _cells.Count, this);
 			GridChildProperties data = new GridChildProperties() { widget = c, ctx = ctx, scope = scope };
 			c.ChildProperties = data;
 			AddChild(c);
@@ -500,7 +500,7 @@ namespace QuameRio
 		void SetScrollPosition(int idx, float subscrolloffset)
 		{
 			_scrollidx = idx;
-			_loadcontext.ZendazoContext.NotifyChanged(this);
+			_loadcontext.BrooContext.NotifyChanged(this);
 			_UpdateCenterPosition();
 
 			bool did_reorganize_without_measure = false;

@@ -659,7 +659,7 @@ namespace QuameRio {
 		void _SetText(string str, bool normal) {
 			_tw.__textprop = str;
 			_tw.__textcolorprop = normal ? _textcolor : _emptytextcolor;
-			_loadcontext.ZendazoContext.NotifyChanged(this);
+			_loadcontext.BrooContext.NotifyChanged(this);
 		}
 
 		public string property_text {

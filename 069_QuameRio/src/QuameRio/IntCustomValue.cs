@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Zendazo.Runtime;
+using Zendazo;
 
 namespace QuameRio
 {

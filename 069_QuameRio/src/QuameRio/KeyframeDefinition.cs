@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Zendazo;
 
 namespace QuameRio;
 
@@ -20,7 +21,7 @@ public sealed class KeyframeDefinition
 
     public IReadOnlyList<KeyframeStop> Stops => _stops ?? throw new InvalidOperationException("Keyframe definition has not been loaded.");
 
-    [ZendazoChildObject("stop", Count = ChildCount.AtLeast)]
+    [ZendazoChildObject("stop", Count = ChildCount.OneOrMore)]
     public void AddStop(KeyframeStopDefinition stop)
     {
         if (stop == null)

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Primitives;
 using Zendazo.Runtime;
+using Zendazo;
 
 namespace QuameRio {
 	public class LabelBase : Widget {

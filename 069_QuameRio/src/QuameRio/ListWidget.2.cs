@@ -115,7 +115,7 @@ namespace  QuameRio
 		private   float _scrollabletotalitemcount=-1;
         private   float _scrollableviewitemcount=-1;
 
-        [ZendazoChildObject("row", Count=ChildCount.Multiple)]
+        [ZendazoChildObject("row", Count=ChildCount.OneOrMore)]
         public void AddRowTemplate(Template<ListRowTemplateInstance> template)
         {
             _template = template;
@@ -562,7 +562,7 @@ namespace  QuameRio
         {
             c._name2 = _createdragrowchild ? "drag" : _rows.Count.ToString();
 
-            var ctx=new ListRowItemCtx(_loadcontext.ZendazoContext, _createdragrowchild ? _dragidx : _rows.Count, this);
+            var ctx=new ListRowItemCtx(_loadcontext.BrooContext, _createdragrowchild ? _dragidx : _rows.Count, this);
             var chp=new ListChildProperties{widget=c, ctx=ctx, scope=scope};
             c.ChildProperties=chp;
 

@@ -20,20 +20,20 @@ namespace QuameRio
         /// <summary>
         /// Change notifications go through this context.
         /// </summary>
-        ZendazoContext _sc; // scripting engine state
+        BrooContext _sc; // scripting engine state
 
         ListWidget _parent;
         int _idx;
         object _data;
 
-        public ListRowItemCtx(ZendazoContext sc, int index, ListWidget parent)
+        public ListRowItemCtx(BrooContext sc, int index, ListWidget parent)
         {
             _parent = parent;
             _sc     = sc;
             _idx    = index;
         }
 
-        public ZendazoContext ZendazoContext => _sc;
+        public BrooContext ZendazoContext => _sc;
 
         //// Properties ////
 
@@ -75,7 +75,7 @@ namespace QuameRio
     }
 
     // Holds the widget created from a list row template.
-    [ZendazoObject(ScopingBehavior = ScopingBehavior.isolated, ScopeVariables = new string[] { "ctx" })]
+    [ZendazoObject(ScopingBehavior = ScopingBehavior.Scoped, ScopeVariables = new string[] { "ctx" })]
     public class ListRowTemplateInstance
     {
         public Widget Widget;
@@ -88,7 +88,7 @@ namespace QuameRio
         }
 
         // Only one child is expected; a later call replaces the stored widget.
-        [ZendazoChildObject(Count = ChildCount.one)]
+        [ZendazoChildObject(Count = ChildCount.One)]
         public void AddChild(Widget w)
         {
             this.Widget = w;

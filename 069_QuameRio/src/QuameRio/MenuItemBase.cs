@@ -1,4 +1,5 @@
 using System;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -6,7 +7,7 @@ namespace QuameRio
     /// Menu entry whose bindable values are staged in property objects and copied into plain fields
     /// only during Update, so getters read the last applied state.
     /// </summary>
-    public class MenuItemBase : IBrooPropertyHost, IUpdatable, IDisposable
+    public class MenuItemBase : IZendazoPropertyHost, IUpdatable, IDisposable
 	{
 		private bool          _disposed,
                               _marked,
@@ -16,25 +17,25 @@ namespace QuameRio
                               _sensitive = true;
         private string        _itemtype;
         private string        _icon;
-        private StringBrooProperty _iconprop;
+        private StringZendazoProperty _iconprop;
         private ImageSpec     _dynamicimageicon;
-        private ValueObjectBrooProperty<ImageSpec> _dynamicimageiconprop;
+        private ValueObjectZendazoProperty<ImageSpec> _dynamicimageiconprop;
         private string        _text;
-        private StringBrooProperty _textprop;
+        private StringZendazoProperty _textprop;
         private object        _childdata;
-        private ReferenceObjectBrooProperty<object> _childdataprop;
-        private BoolBrooProperty _visibilityprop = new BoolBrooProperty(true);
-        private BoolBrooProperty _sensitivityprop = new BoolBrooProperty(true);
+        private ReferenceObjectZendazoProperty<object> _childdataprop;
+        private BoolZendazoProperty _visibilityprop = new BoolZendazoProperty(true);
+        private BoolZendazoProperty _sensitivityprop = new BoolZendazoProperty(true);
         /// <summary>
         /// Starts true, yet _marked stays false until an assignment through __marked_prop is
         /// applied by Update.
         /// </summary>
-        private BoolBrooProperty _markedprop = new BoolBrooProperty(true);
+        private BoolZendazoProperty _markedprop = new BoolZendazoProperty(true);
         /// <summary>
         /// Whether this property has been set decides if the entry is a checkable item, not just
         /// its value.
         /// </summary>
-        private BoolBrooProperty _checkedprop = new BoolBrooProperty(false);
+        private BoolZendazoProperty _checkedprop = new BoolZendazoProperty(false);
 
 		public MenuItemBase(LoadContext loadcontext, string itemtype)
 		{
@@ -66,20 +67,20 @@ namespace QuameRio
 
         public LoadContext LoadContext { get; private set; }
 
-        [BrooProperty("name", IsNameProperty = true)]
+        [ZendazoProperty("name", IsNameProperty = true)]
         public string Name { get; set; } = null;
 
-        [BrooProperty("automationid")]
+        [ZendazoProperty("automationid")]
         public string AutomationId { get; set; } = null;
 
         public string property_automationid { get { return AutomationId; } }
 
-        [BrooProperty("analyticsid")]
+        [ZendazoProperty("analyticsid")]
         public string AnalyticsId { get; set; } = null;
 
         public string property_analyticsid { get { return AnalyticsId; } }
 
-        [BrooProperty("allcaps")]
+        [ZendazoProperty("allcaps")]
         public bool AllCaps { get; set; } = false;
 
         public bool property_allcaps { get { return AllCaps; } }
@@ -89,35 +90,35 @@ namespace QuameRio
         /// Write-only entry point for the loader; the stored value reaches property_icon only after
         /// Update.
         /// </summary>
-        [BrooProperty("icon", Type = typeof(string))]
+        [ZendazoProperty("icon", Type = typeof(string))]
         public object __iconprop { set {_iconprop.Set(this, value); } }
         public string property_icon { get { return _icon; } }
 
-        [BrooProperty("dynamicimageicon", Type = typeof(ImageSpec))]
+        [ZendazoProperty("dynamicimageicon", Type = typeof(ImageSpec))]
         public object __dynamicimageiconprop { set { _dynamicimageiconprop.Set(this, value); } }
         public object property_dynamicimageicon { get { return _dynamicimageicon; } }
 
-        [BrooProperty("text", Type = typeof(string))]
+        [ZendazoProperty("text", Type = typeof(string))]
         public object __textprop { set { _textprop.Set(this, value); } }
         public string property_text { get { return _text; } }
 
-        [BrooProperty("data", Type = typeof(object))]
+        [ZendazoProperty("data", Type = typeof(object))]
         public object __childdataprop { set { _childdataprop.Set(this, value); } }
         public object property_data { get { return _childdata; } }
 
-        [BrooProperty("visibility", Type = typeof(bool))]
+        [ZendazoProperty("visibility", Type = typeof(bool))]
         public object   __visibility_prop { set { _visibilityprop.Set(this, value); } }
         public bool     property_visible  { get { return _visible; } }
 
-        [BrooProperty("sensitivity", Type = typeof(bool))]
+        [ZendazoProperty("sensitivity", Type = typeof(bool))]
         public object   __sensitivity_prop   { set { _sensitivityprop.Set(this, value); } }
         public bool     property_sensitive   { get { return _sensitive; } }
 
-        [BrooProperty("marked", Type = typeof(bool))]
+        [ZendazoProperty("marked", Type = typeof(bool))]
         public object __marked_prop { set { _markedprop.Set(this, value); } }
         public bool property_marked { get { return _marked; } }
 
-        [BrooProperty("checked", Type = typeof(bool))]
+        [ZendazoProperty("checked", Type = typeof(bool))]
         public object __checked_prop { set { _checkedprop.Set(this, value); } }
         public bool property_checked { get { return _checked; } }
         /// <summary>
@@ -138,16 +139,16 @@ namespace QuameRio
             return _markedprop.IsSet;
         }
 
-        [BrooProperty("click", IsClickAction = true)]
+        [ZendazoProperty("click", IsClickAction = true)]
         public IAction Click { get; set; } = null;
 
-        [BrooProperty("analytics")]
+        [ZendazoProperty("analytics")]
         public string AnalyticsPackage { get; set; } = null;
 
-        [BrooProperty("analytics-intent")]
+        [ZendazoProperty("analytics-intent")]
         public string AnalyticsIntent { get; set; } = null;
 
-        [BrooProperty("analyticsid-key")]
+        [ZendazoProperty("analyticsid-key")]
         public string AnalyticsIdKey { get; set; }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -6,7 +7,7 @@ namespace QuameRio
     /// Tabbed container; page selection is deferred to Update so a default set while loading takes
     /// effect after pages are built.
     /// </summary>
-    [BrooObject("_notebook")]
+    [ZendazoObject("_notebook")]
     public class NoteBook : WrapperContainer
     {
         int? _default = null;
@@ -16,14 +17,14 @@ namespace QuameRio
         /// </summary>
         private int _currentidx = -1;
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public NoteBook(Engine engine, LoadContext loadcontext, IScope scope)
             : base(engine, loadcontext, "_notebook")
         {
 
         }
 
-        [BrooChildObject("_uitemplate", Count = ChildCount.OneMany)]
+        [ZendazoChildObject("_uitemplate", Count = ChildCount.OneOrMore)]
         public void AddItemTemplate(Template<NoteBookTemplate> template)
         {
             // The notebook context is set in the head's scope after its widget has been added.
@@ -103,7 +104,7 @@ namespace QuameRio
             }
         }
 
-        [BrooChildObject("page", Count = ChildCount.ZeroMany)]
+        [ZendazoChildObject("page", Count = ChildCount.ZeroOrMore)]
         public void AddChild(NoteBookPage c)
         {
             _pages.Add(c);
@@ -129,7 +130,7 @@ namespace QuameRio
             }
         }
 
-        [BrooProperty("changeaction")]
+        [ZendazoProperty("changeaction")]
         public IAction ChangeAction { get; set; } = null;
 
         void RunChangeAction()

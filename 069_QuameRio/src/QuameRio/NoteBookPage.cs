@@ -1,4 +1,5 @@
 using System;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -6,12 +7,12 @@ namespace QuameRio
     /// One notebook tab; title, visibility and automation id become visible only after Update,
     /// while data is available at once.
     /// </summary>
-    [BrooObject]
-    public class NoteBookPage : IBrooPropertyHost, IUpdatable, IDisposable
+    [ZendazoObject]
+    public class NoteBookPage : IZendazoPropertyHost, IUpdatable, IDisposable
     {
-        private StringBrooProperty _titleprop;
-        private ReferenceObjectBrooProperty<object> _dataprop;
-        private StringBrooProperty _automationidprop;
+        private StringZendazoProperty _titleprop;
+        private ReferenceObjectZendazoProperty<object> _dataprop;
+        private StringZendazoProperty _automationidprop;
         private bool _dirty;
         private bool _disposed;
         private string _title;
@@ -20,9 +21,9 @@ namespace QuameRio
 
         private Widget _child = null;
         private bool _visible = true;
-        private BoolBrooProperty _visibilityprop = new BoolBrooProperty(true);
+        private BoolZendazoProperty _visibilityprop = new BoolZendazoProperty(true);
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public NoteBookPage(LoadContext loadcontext)
         {
             LoadContext = loadcontext;
@@ -49,35 +50,35 @@ namespace QuameRio
 
         public LoadContext LoadContext { get; private set; }
 
-        [BrooProperty("name", IsNameProperty = true)]
+        [ZendazoProperty("name", IsNameProperty = true)]
         public string Name { get; set; }
 
-        [BrooProperty("allcaps")]
+        [ZendazoProperty("allcaps")]
         public bool AllCaps { get; set; } = false;
 
         public bool property_allcaps { get { return AllCaps; } }
 
-        [BrooProperty("default")]
+        [ZendazoProperty("default")]
         public bool IsDefault { get; set; } = false;
 
         /// <summary>
         /// The loader requires a title on every page.
         /// </summary>
-        [BrooProperty("title", Type = typeof(string), Required=true)]
+        [ZendazoProperty("title", Type = typeof(string), Required=true)]
         public object __titleprop { set { 
                 _titleprop.Set(this, value);
             } }
         public string property_title { get { return _title; } }
 
-        [BrooProperty("data", Type = typeof(object))]
+        [ZendazoProperty("data", Type = typeof(object))]
         public object __dataprop { set { _dataprop.Set(this, value); _data = _dataprop.Value; } }
         public object property_data { get { return _data; } }
 
-        [BrooProperty("visibility", Type = typeof(bool))]
+        [ZendazoProperty("visibility", Type = typeof(bool))]
         public object __visibility_prop { set { _visibilityprop.Set(this, value); } }
         public bool property_visible { get { return _visible; } }
 
-        [BrooProperty("automationid", Type = typeof(string))]
+        [ZendazoProperty("automationid", Type = typeof(string))]
         public object __automationid_prop { set { _automationidprop.Set(this, value); } }
         public string property_automationid { get { return _automationid; } }
 
@@ -138,7 +139,7 @@ namespace QuameRio
         /// <summary>
         /// Each added widget replaces the previous one, so a page holds only its last child.
         /// </summary>
-        [BrooChildObject(Count = ChildCount.OneMany)]
+        [ZendazoChildObject(Count = ChildCount.OneOrMore)]
             public void AddPageChild(Widget child)
             {
                 _child = child;

@@ -1,22 +1,23 @@
+using Zendazo;
 namespace QuameRio
 {
     /// <summary>
     /// Each cell template gets an isolated scope exposing its context as ctx.
     /// </summary>
-    [BrooObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Isolated)]
+    [ZendazoObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
     public class PageGridCellTemplateInstance
     {
         public Widget Widget;
         public IScope Scope;
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public PageGridCellTemplateInstance(IScope scope)
         {
             Scope = scope;
         }
 
         // Each added widget replaces the previous one, so only the last is kept.
-        [BrooChildObject(Count = ChildCount.OneMany)]
+        [ZendazoChildObject(Count = ChildCount.OneOrMore)]
         public void AddChild(Widget w)
         {
             Widget = w;

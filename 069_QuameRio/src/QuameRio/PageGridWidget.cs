@@ -6,10 +6,10 @@ using System.Collections.Generic;
 
 namespace QuameRio
 {
-	[BrooObject("pagegrid", ScopeNoDepsVariables = new [] { "selectionobject" })]
+	[ZendazoObject("pagegrid", ScopeNoDepsVariables = new [] { "selectionobject" })]
 	public class PageGridWidget : RawContainer
 	{
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public PageGridWidget(Engine engine, LoadContext loadcontext, IScope scope)
 			: base(engine, loadcontext, "pagegrid")
 		{
@@ -39,17 +39,17 @@ namespace QuameRio
 
 		internal bool ApiDisableDrag => _disabledrag;
 
-		[BrooProperty("disabledrag", Type = typeof(bool))]
+		[ZendazoProperty("disabledrag", Type = typeof(bool))]
 		public object __disabledragrowsprop { set { _disabledragprop.Set(this, value); } }
-		[BrooProperty("rows", Type = typeof(int), Required = true)]
+		[ZendazoProperty("rows", Type = typeof(int), Required = true)]
 		public object __rowsprop { set { _rowsprop.Set(this, value); } }
-		[BrooProperty("columns", Type = typeof(int), Required = true)]
+		[ZendazoProperty("columns", Type = typeof(int), Required = true)]
 		public object __colsprop { set { _colsprop.Set(this, value); } }
-		[BrooProperty("cellspacing", Type = typeof(SizeF))]
+		[ZendazoProperty("cellspacing", Type = typeof(SizeF))]
 		public object __cellspacingprop { set { _cellspacingprop.Set(this, value); } }
-		[BrooProperty("selectionobject")]
+		[ZendazoProperty("selectionobject")]
 		public object _selectionobjecteq { set { _selectionobjectprop.Set(this, value); } }
-		[BrooProperty("data", Required = true)]
+		[ZendazoProperty("data", Required = true)]
 		public object _datasourceeq { set { _dataprop.Set(this, value); } }
 
 		public IDataSource property_data => _data;
@@ -61,7 +61,7 @@ namespace QuameRio
 			RunChangeAction();
 		}
 
-		[BrooProperty("changeaction")]
+		[ZendazoProperty("changeaction")]
 		public IAction ChangeAction { get; set; }
 		void RunChangeAction()
 		{
@@ -72,7 +72,7 @@ namespace QuameRio
 			}
 		}
 
-		[BrooChildObject("cell", Count = ChildCount.Many)]
+		[ZendazoChildObject("cell", Count = ChildCount.OneOrMore)]
 		public void AddCellTemplate(Template<PageGridCellTemplateInstance> template)
 		{
 			_template = template;
@@ -478,13 +478,13 @@ namespace QuameRio
 		}
 
 		int _rows, _cols;
-		IntBrooProperty _rowsprop, _colsprop;
+		IntZendazoProperty _rowsprop, _colsprop;
 		SizeF _cellspacing;
-		SizeFBrooProperty _cellspacingprop;
-		ReferenceObjectBrooProperty<object> _selectionobjectprop;
-		DataSourceBrooProperty _dataprop;
+		SizeFZendazoProperty _cellspacingprop;
+		ReferenceObjectZendazoProperty<object> _selectionobjectprop;
+		DataSourceZendazoProperty _dataprop;
 		bool _disabledrag;
-		BoolBrooProperty _disabledragprop;
+		BoolZendazoProperty _disabledragprop;
 
 		int? _userindex;
 		double? _userscroll;

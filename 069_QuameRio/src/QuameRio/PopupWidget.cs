@@ -7,31 +7,31 @@ namespace QuameRio
 	/// Window that draws a tail toward the element it is shown near. Each side's tail drawable
 	/// comes from its own property when set, else from the style.
 	/// </summary>
-	[BrooObject("popup", Toplevel=true)]
+	[ZendazoObject("popup", Toplevel=true)]
 	public class PopupWidget : WindowWidget
 	{
-		[BrooProperty("menutailtop", Type=typeof(string))]
+		[ZendazoProperty("menutailtop", Type=typeof(string))]
 		public object __menutailtop
 		{
 			set {
 				this._menutailtopprop.Set(this, value);
 			}
 		}
-		[BrooProperty("menutailbottom", Type=typeof(string))]
+		[ZendazoProperty("menutailbottom", Type=typeof(string))]
 		public object __menutailbottom
 		{
 			set {
 				this._menutailbottomprop.Set(this, value);
 			}
 		}
-		[BrooProperty("menutailleft", Type=typeof(string))]
+		[ZendazoProperty("menutailleft", Type=typeof(string))]
 		public object __menutailleft
 		{
 			set {
 				this._menutailleftprop.Set(this, value);
 			}
 		}
-		[BrooProperty("menutailright", Type=typeof(string))]
+		[ZendazoProperty("menutailright", Type=typeof(string))]
 		public object __menutailright
 		{
 			set {
@@ -53,7 +53,7 @@ namespace QuameRio
 
 
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public PopupWidget(Engine engine, LoadContext loadcontext)
 			: this(engine, loadcontext, "popup")
 		{
@@ -250,15 +250,15 @@ namespace QuameRio
 
 		private DrawNode _menutailtop;
 		private string _menutailtopname;
-		private StringBrooProperty _menutailtopprop;
+		private StringZendazoProperty _menutailtopprop;
 		private DrawNode _menutailbottom;
 		private string _menutailbottomname;
-		private StringBrooProperty _menutailbottomprop;
+		private StringZendazoProperty _menutailbottomprop;
 		private DrawNode _menutailleft;
 		private string _menutailleftname;
-		private StringBrooProperty _menutailleftprop;
+		private StringZendazoProperty _menutailleftprop;
 		private DrawNode _menutailright;
 		private string _menutailrightname;
-		private StringBrooProperty _menutailrightprop;
+		private StringZendazoProperty _menutailrightprop;
 	}
 }

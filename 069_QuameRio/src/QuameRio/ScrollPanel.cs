@@ -68,7 +68,7 @@ namespace QuameRio
 		}
 
 		[ZendazoChildObject(Count=ChildCount.One)]
-		public void SetChild(Widget c, [ZendazoChildProperty("fill", Type = typeof(bool))] bool fill)
+		public void SetChild(Widget c, [BrooChildProperty("fill", Type = typeof(bool))] bool fill)
 		{
 			_fillchild = fill;
 

@@ -13,7 +13,7 @@ using Zalsabex.Primitives;
 
 namespace QuameRio
 {
-	[BrooObject]
+	[ZendazoObject]
 	public class Selection : IEnumerable
 	{
 		LoadContext _loadcontext;
@@ -26,7 +26,7 @@ namespace QuameRio
 		string _type;
 		bool _byref;
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public Selection(LoadContext loadcontext,bool byref=true)
 		{
 			_loadcontext=loadcontext;

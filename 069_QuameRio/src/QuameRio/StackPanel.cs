@@ -6,10 +6,10 @@ namespace QuameRio
 	/// Vertical list that builds each item from the optional "item" template, with the data
 	/// property as the item source.
 	/// </summary>
-	[BrooObject("stackpanel", OnLoaded="OnLoaded")]
+	[ZendazoObject("stackpanel", OnLoaded="OnLoaded")]
 	public sealed class StackPanel : StackPanelBase
 	{
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public StackPanel(Engine engine, LoadContext loadcontext)
 			: base(engine, loadcontext, "stackpanel")
 		{
@@ -19,7 +19,7 @@ namespace QuameRio
 
 
 
-		[BrooProperty("data")]
+		[ZendazoProperty("data")]
 		public object __stackpaneldataprop
 		{
 			set {
@@ -29,7 +29,7 @@ namespace QuameRio
 		/// <summary>
 		/// At most one item template is allowed; a later call replaces the stored template.
 		/// </summary>
-		[BrooChildObject("item", Count=ChildCount.ZeroOrOne)]
+		[ZendazoChildObject("item", Count=ChildCount.ZeroOrOne)]
 		public void AddItemTemplate(Template<StackPanelItemTemplateInstance> template)
 		{
 			this._template = template;

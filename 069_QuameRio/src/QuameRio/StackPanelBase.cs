@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -46,15 +47,15 @@ namespace QuameRio
 			_items.Add(ti);
 			// The index passed here is the new count, so it is one-based; RefreshDataItems
 			// overwrites it with the zero-based data index right after.
-			ti.ctx = new StackPanelItemCtx(_loadcontext.ZendazoContext, _items.Count, this);
+			ti.ctx = new StackPanelItemCtx(_loadcontext.BrooContext, _items.Count, this);
 			ti.Scope.Set("ctx", ti.ctx);
 		}
 
 		[ZendazoChildObject]
 		public void AddChild(Widget c,
-				[ZendazoChildProperty("margin", Type=typeof(Padding))] object		margin,
-				[ZendazoChildProperty("gravity", Type=typeof(string))] object		gravity,
-				[ZendazoChildProperty("size", Type=typeof(NullSize))] object		size)
+				[BrooChildProperty("margin", Type=typeof(Padding))] object		margin,
+				[BrooChildProperty("gravity", Type=typeof(string))] object		gravity,
+				[BrooChildProperty("size", Type=typeof(NullSize))] object		size)
 		{
 			_hasexplicitchildren = true;
 			AddChild(c);

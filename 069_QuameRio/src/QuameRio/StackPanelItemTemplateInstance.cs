@@ -83,7 +83,7 @@ namespace QuameRio
 	}
 
 
-	[BrooObject(ScopingBehavior=ScopingBehavior.Group, ScopeVariables=new[] {"ctx"})]
+	[ZendazoObject(ScopingBehavior=ScopingBehavior.Scoped, ScopeVariables=new[] {"ctx"})]
 	public class StackPanelItemTemplateInstance
 	{
 		public Widget Widget;
@@ -93,7 +93,7 @@ namespace QuameRio
 		public object Gravity;
 		public object Size;
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public StackPanelItemTemplateInstance(IScope scope)
 		{
 			this.Scope = scope;
@@ -101,7 +101,7 @@ namespace QuameRio
 
 		// Holds exactly one widget; margin, gravity and size stay as the raw child property
 		// values.
-		[BrooChildObject(Count=ChildCount.One)]
+		[ZendazoChildObject(Count=ChildCount.One)]
 		public void AddChild(Widget c, 
 			[BrooChildProperty("margin", Type=typeof(Padding))] object margin,
 			[BrooChildProperty("gravity", Type=typeof(string))] object gravity,

@@ -7,8 +7,8 @@ namespace QuameRio
 	/// Named text value whose expression can read a "ctx" variable. It notifies the context when
 	/// its value changes.
 	/// </summary>
-	[BrooObject("string", Toplevel=true, ScopeNoDepsVariables=new string[] { "ctx" })]
-	public class Str : IBrooPropertyHost, IUpdatable
+	[ZendazoObject("string", Toplevel=true, ScopeNoDepsVariables=new string[] { "ctx" })]
+	public class Str : IZendazoPropertyHost, IUpdatable
 	{
 		private LoadContext _loadcontext;
 		private string _name;
@@ -16,9 +16,9 @@ namespace QuameRio
 		private Zendazo.IScope _datascope;
 
 		private bool _dirty;
-		private StringBrooProperty _valueprop;
+		private StringZendazoProperty _valueprop;
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public Str(LoadContext loadcontext, Zendazo.IScope scope)
 		{
 			_loadcontext = loadcontext;
@@ -38,9 +38,9 @@ namespace QuameRio
 			if (_dirty) { _dirty = false; return true; }
 			return false;
 		}
-		[BrooProperty("value", Required = true, Type=typeof(string))]
+		[ZendazoProperty("value", Required = true, Type=typeof(string))]
 		public object __valueprop { set { _valueprop.Set(this, value); } }
-		[BrooProperty("name", IsNameProperty = true, RegistryName="string", Required = true)]
+		[ZendazoProperty("name", IsNameProperty = true, RegistryName="string", Required = true)]
 		public string Name
 		{
 			get { return _name; }

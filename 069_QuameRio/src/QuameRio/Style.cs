@@ -17,69 +17,69 @@ namespace QuameRio
         /// </summary>
         private static readonly char[] _space = new char[] { ' ' };
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public Style(LoadContext loadcontext)
         {
             _loadcontext = loadcontext;
         }
 
-        [BrooProperty("background")]
+        [ZendazoProperty("background")]
         public string? Background { get; set; }
-        [BrooProperty("overlay")]
+        [ZendazoProperty("overlay")]
         public string? Overlay { get; set; }
-        [BrooProperty("padding")]
+        [ZendazoProperty("padding")]
         public Padding? Padding { get; set; }
-        [BrooProperty("spacing")]
+        [ZendazoProperty("spacing")]
         public int? Spacing { get; set; }
-        [BrooProperty("separator")]
+        [ZendazoProperty("separator")]
         public string? Separator { get; set; }
-        [BrooProperty("font")]
+        [ZendazoProperty("font")]
         public string? Font { get; set; }
-        [BrooProperty("color")]
+        [ZendazoProperty("color")]
         public string? Color { get; set; }
-        [BrooProperty("dropshadow")]
+        [ZendazoProperty("dropshadow")]
         public Point? DropShadow { get; set; }
-        [BrooProperty("dropshadowcolor")]
+        [ZendazoProperty("dropshadowcolor")]
         public string? DropShadowColor { get; set; }
-        [BrooProperty("alignment")]
+        [ZendazoProperty("alignment")]
         public string? Alignment { get; set; }
-        [BrooProperty("wrap")]
+        [ZendazoProperty("wrap")]
         public bool? Wrap { get; set; }
-        [BrooProperty("underline")]
+        [ZendazoProperty("underline")]
         public bool? Underline { get; set; }
-        [BrooProperty("extralinespacing")]
+        [ZendazoProperty("extralinespacing")]
         public int? ExtraLineSpacing { get; set; }
-        [BrooProperty("allcaps")]
+        [ZendazoProperty("allcaps")]
         public bool? AllCaps { get; set; }
-        [BrooProperty("innerbackground")]
+        [ZendazoProperty("innerbackground")]
         public string? InnerBackground { get; set; }
-        [BrooProperty("innerpadding")]
+        [ZendazoProperty("innerpadding")]
         public Padding? InnerPadding { get; set; }
-        [BrooProperty("failedimage")]
+        [ZendazoProperty("failedimage")]
         public string? FailedImage { get; set; }
-        [BrooProperty("loadingimage")]
+        [ZendazoProperty("loadingimage")]
         public string? LoadingImage { get; set; }
-        [BrooProperty("noneimage")]
+        [ZendazoProperty("noneimage")]
         public string? NoneImage { get; set; }
-        [BrooProperty("overlayimage")]
+        [ZendazoProperty("overlayimage")]
         public string? OverlayImage { get; set; }
-        [BrooProperty("inputemptycolor")]
+        [ZendazoProperty("inputemptycolor")]
         public string? InputEmptyColor { get; set; }
-        [BrooProperty("menutailtop")]
+        [ZendazoProperty("menutailtop")]
         public string? MenuTailTop { get; set; }
-        [BrooProperty("menutailbottom")]
+        [ZendazoProperty("menutailbottom")]
         public string? MenuTailBottom { get; set; }
-        [BrooProperty("menutailleft")]
+        [ZendazoProperty("menutailleft")]
         public string? MenuTailLeft { get; set; }
-        [BrooProperty("menutailright")]
+        [ZendazoProperty("menutailright")]
         public string? MenuTailRight { get; set; }
-        [BrooProperty("scrollbarbar")]
+        [ZendazoProperty("scrollbarbar")]
         public string? ScrollBarBar { get; set; }
-        [BrooProperty("scrollbarhandle")]
+        [ZendazoProperty("scrollbarhandle")]
         public string? ScrollBarHandle { get; set; }
-        [BrooProperty("scrollbarhandlemouseover")]
+        [ZendazoProperty("scrollbarhandlemouseover")]
         public string? ScrollBarHandleMouseOver { get; set; }
-        [BrooProperty("scrollbarhandlemousedown")]
+        [ZendazoProperty("scrollbarhandlemousedown")]
         public string? ScrollBarHandleMouseDown { get; set; }
 
         /// <summary>
@@ -1033,7 +1033,7 @@ namespace QuameRio
     /// A state-conditional override inside a style. Its members apply only when WidgetState.Match
     /// accepts the widget's current state.
     /// </summary>
-    [BrooObject]
+    [ZendazoObject]
     public class StyleWhen : Style
     {
         /// <summary>
@@ -1041,10 +1041,10 @@ namespace QuameRio
         /// </summary>
         public WidgetState State;
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public StyleWhen(LoadContext loadcontext) : base(loadcontext) { }
 
-        [BrooProperty("state")]
+        [ZendazoProperty("state")]
         public string? __state
         {
             // Write-only: the text is parsed into State with allowSkip set.
@@ -1056,13 +1056,13 @@ namespace QuameRio
     /// Data for a copystyle element. When, if present, is a state string under which the copied
     /// style applies.
     /// </summary>
-    [BrooObject]
+    [ZendazoObject]
     public class StyleInclude
     {
-        [BrooConstructor]
+        [ZendazoConstructor]
         public StyleInclude() { }
 
-        [BrooProperty("when")]
+        [ZendazoProperty("when")]
         public string? When { get; set; }
     }
 
@@ -1070,7 +1070,7 @@ namespace QuameRio
     /// A named top-level style. It registers itself in the context cache once loaded, so later
     /// lookups by name find it.
     /// </summary>
-    [BrooObject("style", Toplevel = true, OnLoaded = "OnLoaded")]
+    [ZendazoObject("style", Toplevel = true, OnLoaded = "OnLoaded")]
     public class StyleRoot : Style
     {
         /// <summary>
@@ -1079,14 +1079,14 @@ namespace QuameRio
         /// </summary>
         internal List<StyleWhen> Whens = new List<StyleWhen>();
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public StyleRoot(LoadContext loadcontext) : base(loadcontext) { }
 
-        [BrooProperty("name", RegistryName = "style")]
+        [ZendazoProperty("name", RegistryName = "style")]
         public string? Name { get; set; }
 
 
-        [BrooChildObject("when")]
+        [ZendazoChildObject("when")]
         public void AddWhen(StyleWhen when)
         {
             if (Whens == null)
@@ -1101,7 +1101,7 @@ namespace QuameRio
         /// are merged either directly into this root, or, when inc.When is set, into a new when
         /// bound to that state. The source must already be resolvable by name, or this throws.
         /// </summary>
-        [BrooChildObject("copystyle")]
+        [ZendazoChildObject("copystyle")]
         public void AddInclude(StyleInclude inc, [BrooChildProperty("name")] string name)
         {
             StyleRoot? s = StyleRoot.GetStyle(_loadcontext, name);
@@ -1297,15 +1297,15 @@ namespace QuameRio
     /// Maps a widget type to a style name. Its data is loaded without building a widget, and it
     /// holds a name, not a style object.
     /// </summary>
-    [BrooObject("defaultstyle", Toplevel = true, OnLoaded = "OnLoaded",
-       InstantiationBehavior = InstantiationBehavior.DataOnly)]
+    [ZendazoObject("defaultstyle", Toplevel = true, OnLoaded = "OnLoaded",
+       InstantiationBehavior = InstantiationBehavior.Strict)]
     public class DefaultStyle
     {
         private readonly LoadContext _loadcontext;
         private string? _style;
         private string? _for;
 
-        [BrooConstructor]
+        [ZendazoConstructor]
         public DefaultStyle(LoadContext loadcontext)
         {
             _loadcontext = loadcontext;
@@ -1336,13 +1336,13 @@ namespace QuameRio
             return null;
         }
 
-        [BrooProperty("style", Required = true)]
+        [ZendazoProperty("style", Required = true)]
         public string? __stylename
         {
             set { _style = value; }
         }
 
-        [BrooProperty("forwidget", RegistryName = "defaultstyle", Required = true)]
+        [ZendazoProperty("forwidget", RegistryName = "defaultstyle", Required = true)]
         public string? __widgettype
         {
             set { _for = value; }

@@ -126,7 +126,7 @@ namespace QuameRio
 				ReevaluateOcclusion ();
 			}
 			if (_engine.UI != null)
-				_loadcontext.ZendazoContext.NotifyChanged (_engine.UI);
+				_loadcontext.BrooContext.NotifyChanged (_engine.UI);
 		}
 
 		private void FollowCaret ()
@@ -182,7 +182,7 @@ namespace QuameRio
 		{
 			TrackSession (false);
 			PlaceMirror ();
-			_loadcontext.ZendazoContext.NotifyChanged (this);
+			_loadcontext.BrooContext.NotifyChanged (this);
 			// The callbacks are cleared before the submit callback runs, so a new session started
 			// from inside it keeps its own callbacks.
 			var cb = _cb;

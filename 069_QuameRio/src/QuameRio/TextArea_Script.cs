@@ -9,7 +9,7 @@ namespace QuameRio
 {
 	// Holds the widget of a menu's _uitemplate and the scope in which the
 	// menu is set as _menuctx.
-	[ZendazoObject(ScopeVariables=new string[]{"_menuctx"}, ScopingBehavior=ScopingBehavior.Controlled)]
+	[ZendazoObject(ScopeVariables=new string[]{"_menuctx"}, ScopingBehavior=ScopingBehavior.Scoped)]
 	public class MenuUiTemplate
 	{
 		public Widget Widget;
@@ -95,7 +95,7 @@ namespace QuameRio
 
 		public void AddChildDataItemInstance (MenuDataItem c)
 		{
-			c.ctx = new MenuDataItemCtx(_loadcontext.ZendazoContext,this);
+			c.ctx = new MenuDataItemCtx(_loadcontext.BrooContext,this);
 			_items.Add (c);
 			CheckPropsHas ();
 			_NotifyChanged ();
@@ -103,7 +103,7 @@ namespace QuameRio
 
 		public void AddChildDataItemInstance (MenuDataItem c, int index)
 		{
-			c.ctx = new MenuDataItemCtx(_loadcontext.ZendazoContext,this);
+			c.ctx = new MenuDataItemCtx(_loadcontext.BrooContext,this);
 			_items.Insert (index, c);
 			CheckPropsHas ();
 			_NotifyChanged ();
@@ -111,14 +111,14 @@ namespace QuameRio
 
 		public void ReplaceChildDataItemInstance (MenuDataItem c, int index)
 		{
-			c.ctx = new MenuDataItemCtx(_loadcontext.ZendazoContext,this);;
+			c.ctx = new MenuDataItemCtx(_loadcontext.BrooContext,this);;
 			_items [index].Dispose ();
 			_items [index] = c;
 			CheckPropsHas ();
 			_NotifyChanged ();
 		}
 
-		[ZendazoChildObject("item", Count=ChildCount.Zero)]
+		[ZendazoChildObject("item", Count=ChildCount.ZeroOrMore)]
 		public void AddChildMenuItem (MenuItem c)
 		{
 			// Explicit items and separators stay together ahead of data items, in declaration
@@ -128,7 +128,7 @@ namespace QuameRio
 			_NotifyChanged ();
 		}
 
-		[ZendazoChildObject("separator", Count=ChildCount.Zero)]
+		[ZendazoChildObject("separator", Count=ChildCount.ZeroOrMore)]
 		public void AddChildSeparator (SeparatorMenuItem c)
 		{
 			_items.Insert (_explicitchildcount++, c);
@@ -229,7 +229,7 @@ namespace QuameRio
 
 	public class MenuDataItemCtx : ScriptObject
 	{
-		public ZendazoContext ZendazoContext
+		public BrooContext ZendazoContext
 		{
 			get {return _sc;}
 		}
@@ -260,15 +260,15 @@ namespace QuameRio
 			}
 		}
 
-		ZendazoContext _sc;
-		public MenuDataItemCtx (ZendazoContext sc, Menu parent)
+		BrooContext _sc;
+		public MenuDataItemCtx (BrooContext sc, Menu parent)
 		{
 			_parent = parent;
 			_sc = sc;
 		}
 	}
 
-	[ZendazoObject(ScopeVariables=new string[]{"ctx"}, ScopingBehavior=ScopingBehavior.Controlled)]
+	[ZendazoObject(ScopeVariables=new string[]{"ctx"}, ScopingBehavior=ScopingBehavior.Scoped)]
 	public class MenuDataItem : MenuItemBase
 	{
 		public IScope Scope;

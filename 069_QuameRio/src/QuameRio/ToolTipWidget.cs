@@ -7,17 +7,17 @@ namespace QuameRio
 	/// Popup used as a tooltip. It hides the current tooltip when its associated widget stops being
 	/// really visible.
 	/// </summary>
-	[BrooObject("tooltiplayout", Toplevel=true, InstantiationBehavior=InstantiationBehavior.Dynamic)]
+	[ZendazoObject("tooltiplayout", Toplevel=true, InstantiationBehavior=InstantiationBehavior.Lazy)]
 	public class ToolTipWidget : PopupWidget
 	{
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public ToolTipWidget(Engine engine, LoadContext loadcontext)
 			: base(engine, loadcontext, "tooltiplayout")
 		{
 		}
 
 
-		[BrooProperty("data_action", Required=true)]
+		[ZendazoProperty("data_action", Required=true)]
 		public IAction DataAction
 		{
 			get;

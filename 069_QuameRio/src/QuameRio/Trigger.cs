@@ -6,8 +6,8 @@ namespace QuameRio
 	/// <summary>
 	/// Runs Action whenever any of its ten watched values changes.
 	/// </summary>
-	[BrooObject("trigger", Toplevel=true, InstantiationBehavior=InstantiationBehavior.DemandLazy)]
-	public class Trigger : IBrooPropertyHost, IUpdatable
+	[ZendazoObject("trigger", Toplevel=true, InstantiationBehavior=InstantiationBehavior.Lazy)]
+	public class Trigger : IZendazoPropertyHost, IUpdatable
 	{
 		private LoadContext _loadcontext;
 		private bool _dirty;
@@ -31,19 +31,19 @@ namespace QuameRio
 		private bool _valueset9;
 		private object _cache10;
 		private bool _valueset10;
-private ReferenceObjectBrooProperty<Object> _valueprop1;
-private ReferenceObjectBrooProperty<Object> _valueprop2;
-private ReferenceObjectBrooProperty<Object> _valueprop3;
-private ReferenceObjectBrooProperty<Object> _valueprop4;
-private ReferenceObjectBrooProperty<Object> _valueprop5;
-private ReferenceObjectBrooProperty<Object> _valueprop6;
-private ReferenceObjectBrooProperty<Object> _valueprop7;
-private ReferenceObjectBrooProperty<Object> _valueprop8;
-private ReferenceObjectBrooProperty<Object> _valueprop9;
-private ReferenceObjectBrooProperty<Object> _valueprop10;
+private ReferenceObjectZendazoProperty<Object> _valueprop1;
+private ReferenceObjectZendazoProperty<Object> _valueprop2;
+private ReferenceObjectZendazoProperty<Object> _valueprop3;
+private ReferenceObjectZendazoProperty<Object> _valueprop4;
+private ReferenceObjectZendazoProperty<Object> _valueprop5;
+private ReferenceObjectZendazoProperty<Object> _valueprop6;
+private ReferenceObjectZendazoProperty<Object> _valueprop7;
+private ReferenceObjectZendazoProperty<Object> _valueprop8;
+private ReferenceObjectZendazoProperty<Object> _valueprop9;
+private ReferenceObjectZendazoProperty<Object> _valueprop10;
 		private bool _disposed;
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public Trigger(LoadContext loadcontext)
 		{
 			_loadcontext = loadcontext;
@@ -64,27 +64,27 @@ private ReferenceObjectBrooProperty<Object> _valueprop10;
 			if(_dirty){ _dirty=false; return true;}
 			return false;
 		}
-		[BrooProperty("name", IsNameProperty = true)]
+		[ZendazoProperty("name", IsNameProperty = true)]
 		public string Name { get; set; }
-		[BrooProperty("value", Type=typeof(Object))]
+		[ZendazoProperty("value", Type=typeof(Object))]
 		public Object __valueprop1 { set { _valueprop1.Set(this, value); } }
-		[BrooProperty("value2", Type=typeof(Object))]
+		[ZendazoProperty("value2", Type=typeof(Object))]
 		public Object __valueprop2 { set { _valueprop2.Set(this, value); } }
-		[BrooProperty("value3", Type=typeof(Object))]
+		[ZendazoProperty("value3", Type=typeof(Object))]
 		public Object __valueprop3 { set { _valueprop3.Set(this, value); } }
-		[BrooProperty("value4", Type=typeof(Object))]
+		[ZendazoProperty("value4", Type=typeof(Object))]
 		public Object __valueprop4 { set { _valueprop4.Set(this, value); } }
-		[BrooProperty("value5", Type=typeof(Object))]
+		[ZendazoProperty("value5", Type=typeof(Object))]
 		public Object __valueprop5 { set { _valueprop5.Set(this, value); } }
-		[BrooProperty("value6", Type=typeof(Object))]
+		[ZendazoProperty("value6", Type=typeof(Object))]
 		public Object __valueprop6 { set { _valueprop6.Set(this, value); } }
-		[BrooProperty("value7", Type=typeof(Object))]
+		[ZendazoProperty("value7", Type=typeof(Object))]
 		public Object __valueprop7 { set { _valueprop7.Set(this, value); } }
-		[BrooProperty("value8", Type=typeof(Object))]
+		[ZendazoProperty("value8", Type=typeof(Object))]
 		public Object __valueprop8 { set { _valueprop8.Set(this, value); } }
-		[BrooProperty("value9", Type=typeof(Object))]
+		[ZendazoProperty("value9", Type=typeof(Object))]
 		public Object __valueprop9 { set { _valueprop9.Set(this, value); } }
-		[BrooProperty("value10", Type=typeof(Object))]
+		[ZendazoProperty("value10", Type=typeof(Object))]
 		public Object __valueprop10 { set { _valueprop10.Set(this, value); } }
 		/// <summary>
 		/// After disposal Update does nothing and returns false.
@@ -237,7 +237,7 @@ private ReferenceObjectBrooProperty<Object> _valueprop10;
 			return Object.Equals(a, b);
 		}
 
-		[BrooProperty("action", Required = true)]
+		[ZendazoProperty("action", Required = true)]
 		public IAction Action { get; set; }
 	}
 }

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Zendazo;
 
 namespace QuameRio
 {
-	[BrooObject("vlist", ScopeNoDepsVariables = new [] { "row_height_index", "selectionobject" })]
+	[ZendazoObject("vlist", ScopeNoDepsVariables = new [] { "row_height_index", "selectionobject" })]
 	public class VListWidget : RawContainer
 	{
-		[BrooChildObject("row", Count = ChildCount.Two)]
+		[ZendazoChildObject("row", Count = ChildCount.One)]
 		public void AddRowTemplate(Template<ListRowTemplateInstance> template)
 		{
 			_template = template;
@@ -21,15 +22,15 @@ namespace QuameRio
 		private float _sepsize;
 		private float _spacing;
 		private string _separatorname;
-		private StringBrooProperty _separatorprop;
-		private DoubleBrooProperty _spacingprop;
-		private DoubleBrooProperty _rowheightprop;
-		private DoubleBrooProperty _eachrowheightprop;
-		private ReferenceObjectBrooProperty<object> _selectionobjectprop;
-		private DataSourceBrooProperty _dataprop;
+		private StringZendazoProperty _separatorprop;
+		private DoubleZendazoProperty _spacingprop;
+		private DoubleZendazoProperty _rowheightprop;
+		private DoubleZendazoProperty _eachrowheightprop;
+		private ReferenceObjectZendazoProperty<object> _selectionobjectprop;
+		private DataSourceZendazoProperty _dataprop;
 		private Template<ListRowTemplateInstance> _template;
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public VListWidget(Engine engine, LoadContext loadcontext, IScope scope) : base(engine, loadcontext, "list")
 		{
 			_listscope = scope;
@@ -94,22 +95,22 @@ namespace QuameRio
 			}
 		}
 
-		[BrooProperty("spacing", Type = typeof(double))]
+		[ZendazoProperty("spacing", Type = typeof(double))]
 		public object __spacingprop { set { _spacingprop.Set(this, value); } }
 
-		[BrooProperty("separator", Type = typeof(string))]
+		[ZendazoProperty("separator", Type = typeof(string))]
 		public object Separator { set { _separatorprop.Set(this, value); } }
 
-		[BrooProperty("rowheight", Type = typeof(double))]
+		[ZendazoProperty("rowheight", Type = typeof(double))]
 		public object _rowheighteq { set { _rowheightprop.Set(this, value); } }
 
-		[BrooProperty("eachrowheight", Type = typeof(double))]
+		[ZendazoProperty("eachrowheight", Type = typeof(double))]
 		public object _eachrowheighteq { set { _eachrowheightprop.Set(this, value); } }
 
-		[BrooProperty("selectionobject")]
+		[ZendazoProperty("selectionobject")]
 		public object _selectionobjecteq { set { _selectionobjectprop.Set(this, value); } }
 
-		[BrooProperty("data")]
+		[ZendazoProperty("data")]
 		public object _datasourceeq { set { _dataprop.Set(this, value); } }
 
 		public IDataSource property_data { get { return _data; } }

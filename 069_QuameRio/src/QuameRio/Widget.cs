@@ -478,11 +478,11 @@ namespace QuameRio
 
 		public bool property_block_keys { get { return BlockKeys; } }
 
-		public void Subscribe(ZendazoContext cx)
+		public void Subscribe(BrooContext cx)
 		{
 			_flags |= Flags.Subscribed;
 		}
-		public void Unsubscribe(ZendazoContext cx)
+		public void Unsubscribe(BrooContext cx)
 		{
 			_flags &= ~Flags.Subscribed;
 		}
@@ -490,7 +490,7 @@ namespace QuameRio
 		protected void _NotifyChanged()
 		{
 			if ((_flags & Widget.Flags.Subscribed) != 0)
-				this._loadcontext.ZendazoContext.NotifyChanged(this);
+				this._loadcontext.BrooContext.NotifyChanged(this);
 		}
 
 		public PointF Location {
@@ -499,7 +499,7 @@ namespace QuameRio
 				if (_rootlocation == value) return;
 				_rootlocation = value;
 				if (_scriptrootlocation != null)
-					_loadcontext.ZendazoContext.NotifyChanged(_scriptrootlocation);
+					_loadcontext.BrooContext.NotifyChanged(_scriptrootlocation);
 			}
 		}
 

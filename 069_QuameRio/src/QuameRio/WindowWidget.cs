@@ -8,7 +8,7 @@ namespace QuameRio
 	/// Top-level window element that lays itself out against the render area, or beside another
 	/// element when shown with show_near_.
 	/// </summary>
-	[BrooObject("window", Toplevel=true)]
+	[ZendazoObject("window", Toplevel=true)]
 	public class WindowWidget : StackPanelBase
 	{
 
@@ -64,7 +64,7 @@ namespace QuameRio
 		}
 
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public WindowWidget(Engine engine, LoadContext loadcontext)
 			: this(engine, loadcontext, "window")
 		{
@@ -73,7 +73,7 @@ namespace QuameRio
 
 
 
-		[BrooProperty("size", Type=typeof(SizeF))]
+		[ZendazoProperty("size", Type=typeof(SizeF))]
 		public object __sizeprop
 		{
 			set {
@@ -82,7 +82,7 @@ namespace QuameRio
 		}
 
 
-		[BrooProperty("location", Type=typeof(PointF))]
+		[ZendazoProperty("location", Type=typeof(PointF))]
 		public object __locprop
 		{
 			set {
@@ -103,7 +103,7 @@ namespace QuameRio
 
 
 
-		[BrooProperty("transparent")]
+		[ZendazoProperty("transparent")]
 		public bool IsTransparent { get; set; }
 		public bool property_transparent
 		{
@@ -114,7 +114,7 @@ namespace QuameRio
 
 
 
-		[BrooProperty("is_for_input")]
+		[ZendazoProperty("is_for_input")]
 		public bool IsForInput { get; set; }
 
 
@@ -472,8 +472,8 @@ namespace QuameRio
 		private Widget _near;
 		private string _gravity;
 		private SizeF _nearpadding;
-		private SizeFBrooProperty _sizeprop;
-		private PointFBrooProperty _locprop;
+		private SizeFZendazoProperty _sizeprop;
+		private PointFZendazoProperty _locprop;
 		private PointF? _nearmousepos;
 
 

@@ -30,7 +30,7 @@ public class WrapPanel : RawContainer
 			set {
 				if (_count == value) return;
 				_count = value;
-				_parent.LoadContext.ZendazoContext.NotifyChanged(this);
+				_parent.LoadContext.BrooContext.NotifyChanged(this);
 			}
 		}
 
@@ -92,7 +92,7 @@ public class WrapPanel : RawContainer
 		RequestLayout();
 	}
 
-	[ZendazoChildObject("item", Count=ChildCount.one)]
+	[ZendazoChildObject("item", Count=ChildCount.One)]
 	public void AddItemTemplate(Template<WrapPanelItemTemplateInstance> template)
 	{
 		_template = template;
@@ -127,15 +127,15 @@ public class WrapPanel : RawContainer
 		AddChild(ti.Widget);
 		WrapPanelChildProps.Consume(this, ti.Widget, ti.Margin, ti.Size);
 		_items.Add(ti);
-		ti.ctx = new WrapPanelItemCtx(_loadcontext.ZendazoContext, _items.Count, this);
+		ti.ctx = new WrapPanelItemCtx(_loadcontext.BrooContext, _items.Count, this);
 		ti.Scope.Set("ctx", ti.ctx);
 	}
 
 	[ZendazoChildObject]
 	public void AddChild(
 		Widget c,
-		[ZendazoChildProperty("margin", Type=typeof(Padding))] object margin,
-		[ZendazoChildProperty("size", Type=typeof(NullSize))] object size)
+		[BrooChildProperty("margin", Type=typeof(Padding))] object margin,
+		[BrooChildProperty("size", Type=typeof(NullSize))] object size)
 	{
 		_hasexplicitchildren = true;
 		AddChild(c);

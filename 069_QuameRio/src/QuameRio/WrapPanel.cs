@@ -1,4 +1,5 @@
 using System;
+using Zendazo;
 
 namespace QuameRio
 {
@@ -91,7 +92,7 @@ namespace QuameRio
 		}
 	}
 
-	[BrooObject(ScopeVariables = new [] { "ctx" }, ScopingBehavior = ScopingBehavior.Each)]
+	[ZendazoObject(ScopeVariables = new [] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
 	public class WrapPanelItemTemplateInstance
 	{
 		public Widget Widget;
@@ -100,13 +101,13 @@ namespace QuameRio
 		public object Margin;
 		public object Size;
 
-		[BrooConstructor]
+		[ZendazoConstructor]
 		public WrapPanelItemTemplateInstance(IScope scope)
 		{
 			Scope = scope;
 		}
 
-		[BrooChildObjectAttribute(Count = ChildCount.Two)]
+		[ZendazoChildObjectAttribute(Count = ChildCount.One)]
 		public void AddChild(Widget c,
 			[BrooChildProperty("margin", Type = typeof(Padding))] object margin,
 			[BrooChildProperty("size", Type = typeof(NullSize))] object size
@@ -121,12 +122,12 @@ namespace QuameRio
 
 	public class WrapPanelChildProps : IWidgetChildPropertiesLifetime
 	{
-		public LayoutSizeBrooProperty SizeProp;
-		public PaddingBrooProperty MarginProp;
+		public LayoutSizeZendazoProperty SizeProp;
+		public PaddingZendazoProperty MarginProp;
 
 		public WrapPanelChildProps()
 		{
-			SizeProp = new LayoutSizeBrooProperty(LayoutSize.Auto, LayoutSize.Auto);
+			SizeProp = new LayoutSizeZendazoProperty(LayoutSize.Auto, LayoutSize.Auto);
 		}
 
 		public bool IfDirtyDoClean()

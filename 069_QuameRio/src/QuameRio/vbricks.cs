@@ -80,19 +80,19 @@ public class VBricksCellItemCtx : ScriptObject
 	}
 }
 
-[BrooObject(ScopeVariables = new string[] { "ctx" },ScopingBehavior = ScopingBehavior.Children)]
+[ZendazoObject(ScopeVariables = new string[] { "ctx" },ScopingBehavior = ScopingBehavior.Scoped)]
 public class VBricksCellTemplateInstance
 {
 	public Widget Widget;
 	public IScope Scope;
 
-	[BrooConstructor]
+	[ZendazoConstructor]
 	public VBricksCellTemplateInstance(IScope scope)
 	{
 		Scope = scope;
 	}
 
-	[BrooChildObject(Count = ChildCount.One)]
+	[ZendazoChildObject(Count = ChildCount.One)]
 	public void AddChild(Widget w)
 	{
 		Widget = w;
@@ -103,42 +103,42 @@ public class VBricksCellTemplateInstance
 /// Masonry layout: items fill columns left to right, and each item in a later row starts below the
 /// previous item in the same column, so columns grow independently.
 /// </summary>
-[BrooObject("vbricks", ScopeNoDepsVariables = new string[] { "cell_height_index", "selectionobject" })]
+[ZendazoObject("vbricks", ScopeNoDepsVariables = new string[] { "cell_height_index", "selectionobject" })]
 public class VBricksWidget : RawContainer
 {
 	List<VBricksChildProperties> _cells = new List<VBricksChildProperties>();
 	IScope _bricksscope;
 	IDataSource _data;
 	SizeF _cellspacing;
-	SizeFBrooProperty _cellspacingprop;
+	SizeFZendazoProperty _cellspacingprop;
 	int _cellwidth;
-	IntBrooProperty _cellwidthprop;
-	IntBrooProperty _eachcellheightprop;
-	ReferenceObjectBrooProperty<object> _selectionobjectprop;
-	DataSourceBrooProperty _dataprop;
+	IntZendazoProperty _cellwidthprop;
+	IntZendazoProperty _eachcellheightprop;
+	ReferenceObjectZendazoProperty<object> _selectionobjectprop;
+	DataSourceZendazoProperty _dataprop;
 	Template<VBricksCellTemplateInstance> _template;
 	// Per-item heights from "eachcellheight", indexed by data position; kept at least as long as
 	// the data count.
 	int[] _cellheights = new int[16];
 
-	[BrooConstructor]
+	[ZendazoConstructor]
 	public VBricksWidget(Engine engine, LoadContext loadcontext, IScope scope)
 		: base(engine, loadcontext, "pagebricks")
 	{
 		_bricksscope = scope;
 	}
 
-	[BrooChildObject("cell", Count = ChildCount.One)]
+	[ZendazoChildObject("cell", Count = ChildCount.One)]
 	public void AddCellTemplate(Template<VBricksCellTemplateInstance> template)
 	{
 		_template = template;
 	}
 
-	[BrooProperty("cellspacing", Type = typeof(Size))] public object __cellspacingprop { set => _cellspacingprop.Set(this, value); }
-	[BrooProperty("cellwidth", Type = typeof(Size), Required = true)] public object _cellwidtheq { set => _cellwidthprop.Set(this, value); }
-	[BrooProperty("eachcellheight", Type = typeof(Size), Required = true)] public object _eachcellheighteq { set => _eachcellheightprop.Set(this, value); }
-	[BrooProperty("selectionobject")] public object _selectionobjecteq { set => _selectionobjectprop.Set(this, value); }
-	[BrooProperty("data", Required = true)] public object _datasourceeq { set => _dataprop.Set(this, value); }
+	[ZendazoProperty("cellspacing", Type = typeof(Size))] public object __cellspacingprop { set => _cellspacingprop.Set(this, value); }
+	[ZendazoProperty("cellwidth", Type = typeof(Size), Required = true)] public object _cellwidtheq { set => _cellwidthprop.Set(this, value); }
+	[ZendazoProperty("eachcellheight", Type = typeof(Size), Required = true)] public object _eachcellheighteq { set => _eachcellheightprop.Set(this, value); }
+	[ZendazoProperty("selectionobject")] public object _selectionobjecteq { set => _selectionobjectprop.Set(this, value); }
+	[ZendazoProperty("data", Required = true)] public object _datasourceeq { set => _dataprop.Set(this, value); }
 	public IDataSource data => _data;
 	void evc_datachanged(IDataSource d)
 	{

@@ -69,19 +69,19 @@ public class VGridCellItemCtx : ScriptObject
 	}
 }
 
-[BrooObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Children)]
+[ZendazoObject(ScopeVariables = new string[] { "ctx" }, ScopingBehavior = ScopingBehavior.Scoped)]
 public class VGridCellTemplateInstance
 {
 	public Widget Widget;
 	public IScope Scope;
 
-	[BrooConstructor]
+	[ZendazoConstructor]
 	public VGridCellTemplateInstance(IScope scope)
 	{
 		Scope = scope;
 	}
 
-	[BrooChildObject(Count = ChildCount.One)]
+	[ZendazoChildObject(Count = ChildCount.One)]
 	public void AddChild(Widget w)
 	{
 		Widget = w;
@@ -92,37 +92,37 @@ public class VGridCellTemplateInstance
 /// Fixed-size grid: every cell has the same size, wrapping to a new row when the next cell would
 /// pass the right padding.
 /// </summary>
-[BrooObject("vgrid", ScopeNoDepsVariables = new string[] { "selectionobject" })]
+[ZendazoObject("vgrid", ScopeNoDepsVariables = new string[] { "selectionobject" })]
 public class VGridWidget : RawContainer
 {
 	List<VGridChildProperties> _cells = new List<VGridChildProperties>();
 	IScope _gridscope;
 	IDataSource _data;
 	SizeF _cellspacing;
-	SizeFBrooProperty _cellspacingprop;
+	SizeFZendazoProperty _cellspacingprop;
 	SizeF _cellsize;
-	SizeFBrooProperty _cellsizeprop;
-	ReferenceObjectBrooProperty<object> _selectionobjectprop;
-	DataSourceBrooProperty _dataprop;
+	SizeFZendazoProperty _cellsizeprop;
+	ReferenceObjectZendazoProperty<object> _selectionobjectprop;
+	DataSourceZendazoProperty _dataprop;
 	Template<VGridCellTemplateInstance> _template;
 
-	[BrooConstructor]
+	[ZendazoConstructor]
 	public VGridWidget(Engine engine, LoadContext loadcontext, IScope scope)
 		: base(engine, loadcontext, "pagegrid")
 	{
 		_gridscope = scope;
 	}
 
-	[BrooChildObject("cell", Count = ChildCount.One)]
+	[ZendazoChildObject("cell", Count = ChildCount.One)]
 	public void AddCellTemplate(Template<VGridCellTemplateInstance> template)
 	{
 		_template = template;
 	}
 
-	[BrooProperty("cellspacing", Type = typeof(SizeF))] public object __cellspacingprop { set => _cellspacingprop.Set(this, value); }
-	[BrooProperty("cellsize", Type = typeof(SizeF))] public object _cellsizeeq { set => _cellsizeprop.Set(this, value); }
-	[BrooProperty("selectionobject")] public object _selectionobjecteq { set => _selectionobjectprop.Set(this, value); }
-	[BrooProperty("data", Required = true)] public object _datasourceeq { set => _dataprop.Set(this, value); }
+	[ZendazoProperty("cellspacing", Type = typeof(SizeF))] public object __cellspacingprop { set => _cellspacingprop.Set(this, value); }
+	[ZendazoProperty("cellsize", Type = typeof(SizeF))] public object _cellsizeeq { set => _cellsizeprop.Set(this, value); }
+	[ZendazoProperty("selectionobject")] public object _selectionobjecteq { set => _selectionobjectprop.Set(this, value); }
+	[ZendazoProperty("data", Required = true)] public object _datasourceeq { set => _dataprop.Set(this, value); }
 	public IDataSource data => _data;
 	void evc_datachanged(IDataSource d)
 	{

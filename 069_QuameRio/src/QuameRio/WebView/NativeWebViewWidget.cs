@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Threading;
 using Base;
+using Zendazo;
 
 namespace QuameRio.WebView;
 

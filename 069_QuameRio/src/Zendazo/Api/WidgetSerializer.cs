@@ -185,7 +185,7 @@ namespace Zendazo.Api
             // The XML properties the widget declared via [ZendazoProperty("name")],
             // cached by type. Each one is read through the binding context; when
             // that fails, the widget's backing field is read instead.
-            var ctxBinding = widget.LoadContext?.ZendazoContext?.Binding;
+            var ctxBinding = widget.LoadContext?.BrooContext?.Binding;
             // Without a binding context, only the built-in entries above are returned and the
             // declared XML properties are skipped.
             if (ctxBinding == null) return props;
