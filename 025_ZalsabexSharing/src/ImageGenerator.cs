@@ -1,4 +1,4 @@
-using Base = DalriVik;
+using Base;
 using System;
 using System.Threading;
 using System.Collections.Generic;

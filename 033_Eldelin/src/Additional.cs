@@ -440,12 +440,12 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_NullDate___Adapter 
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>();
+        return new Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate> h = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)obj;
+        Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate> h = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)obj;
         int prop;
         while ((prop = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -458,15 +458,15 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_NullDate___Adapter 
                     RemotingUtils.ReadInteger(r, ref pos);
                     // Dates go through the shared NullDate custom value codec, so this adapter and
                     // the writer in Serialize must use the same codec instance.
-                    h.LocalValue = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    h.LocalValue = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 2: // MetadataValue
                     RemotingUtils.ReadInteger(r, ref pos);
-                    h.MetadataValue = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    h.MetadataValue = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 3: // BaseValue
                     RemotingUtils.ReadInteger(r, ref pos);
-                    h.BaseValue = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    h.BaseValue = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 4: // ClearBaseValue
                     h.ClearBaseValue = RemotingUtils.ReadBoolean(r, ref pos);
@@ -479,11 +479,11 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_NullDate___Adapter 
                     break;
                 case 7: // EditValue
                     RemotingUtils.ReadInteger(r, ref pos);
-                    h.EditValue = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    h.EditValue = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 8: // Value
                     RemotingUtils.ReadInteger(r, ref pos);
-                    h.Value = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    h.Value = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 9: // HasLocalLayer
                     h.HasLocalLayer = RemotingUtils.ReadBoolean(r, ref pos);
@@ -503,7 +503,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_NullDate___Adapter 
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate> h = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)obj;
+        Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate> h = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)obj;
         // A date is written only when the field is not null. It is wrapped in a length prefix, so
         // a reader that does not know the property can skip it as one block.
         if (h.LocalValue != null)
@@ -512,21 +512,21 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_NullDate___Adapter 
             // BeginLengthPrefix and EndLengthPrefix must enclose exactly the WriteTo output,
             // because the reader relies on the prefix only when it skips the property.
             int p = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.LocalValue, stream);
+            ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.LocalValue, stream);
             RemotingUtils.EndLengthPrefix(stream, p);
         }
         if (h.MetadataValue != null)
         {
             RemotingUtils.WriteFlexInt(2, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.MetadataValue, stream);
+            ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.MetadataValue, stream);
             RemotingUtils.EndLengthPrefix(stream, p);
         }
         if (h.BaseValue != null)
         {
             RemotingUtils.WriteFlexInt(3, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.BaseValue, stream);
+            ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.BaseValue, stream);
             RemotingUtils.EndLengthPrefix(stream, p);
         }
         // Like the other flags, ClearBaseValue is sent only when true, and its absence leaves the
@@ -550,14 +550,14 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_NullDate___Adapter 
         {
             RemotingUtils.WriteFlexInt(7, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.EditValue, stream);
+            ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.EditValue, stream);
             RemotingUtils.EndLengthPrefix(stream, p);
         }
         if (h.Value != null)
         {
             RemotingUtils.WriteFlexInt(8, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.Value, stream);
+            ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(h.Value, stream);
             RemotingUtils.EndLengthPrefix(stream, p);
         }
         if (h.HasLocalLayer)

@@ -76,8 +76,8 @@ bool _backing__Eldelin_Broker_Api_TrackLite_iscorrupt;
 bool _backing__Eldelin_Broker_Api_TrackLite_islive;
 double? _backing__Eldelin_Broker_Api_TrackLite_loudnessrange;
 DateTime? _backing__Eldelin_Broker_Api_TrackLite_importdate;
-Eldelin.NullDate _backing__Eldelin_Broker_Api_TrackLite_performancestartdate;
-Eldelin.NullDate _backing__Eldelin_Broker_Api_TrackLite_performanceenddate;
+Zalsabex.NullDate _backing__Eldelin_Broker_Api_TrackLite_performancestartdate;
+Zalsabex.NullDate _backing__Eldelin_Broker_Api_TrackLite_performanceenddate;
 string _backing__Eldelin_Broker_Api_TrackLite_performancelocation;
 long? _backing__Eldelin_Broker_Api_TrackLite_recordingid;
 string _backing__Eldelin_Broker_Api_TrackLite_format;
@@ -656,12 +656,12 @@ return base.Read(h=>h._backing__Eldelin_Broker_Api_TrackLite_importdate);
 /// NullDate is assigned null in Reset, so after a clear this getter returns whatever NullDate's
 /// null represents.
 /// </summary>
-Eldelin.NullDate Eldelin.Broker.Api.TrackLite.PerformanceStartDate {
+Zalsabex.NullDate Eldelin.Broker.Api.TrackLite.PerformanceStartDate {
 get{
 return base.Read(h=>h._backing__Eldelin_Broker_Api_TrackLite_performancestartdate);
 }
 }
-Eldelin.NullDate Eldelin.Broker.Api.TrackLite.PerformanceEndDate {
+Zalsabex.NullDate Eldelin.Broker.Api.TrackLite.PerformanceEndDate {
 get{
 return base.Read(h=>h._backing__Eldelin_Broker_Api_TrackLite_performanceenddate);
 }

@@ -31,10 +31,10 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
         case 1:  h.AlbumId = RemotingUtils.ReadLong(r, ref pos); break;
         case 2:  h.MetadataAlbumId = (Eldelin.Broker.Api.EditOptionalVal<long>)_cx.GetObject(r, ref pos); break;
         case 3:  h.Title = (Eldelin.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
-        case 4:  h.OriginalReleaseDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 5:  h.ReleaseDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 6:  h.RecordingStartDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 7:  h.RecordingEndDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 4:  h.OriginalReleaseDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 5:  h.ReleaseDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 6:  h.RecordingStartDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 7:  h.RecordingEndDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
         case 8:  h.MainPerformers = (Eldelin.Broker.Api.EditList<long>)_cx.GetObject(r, ref pos); break;
         case 9:  h.PerformedBy = (Eldelin.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
         case 10: h.Credits = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CreditEdit>)_cx.GetObject(r, ref pos); break;

@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    private long? _backing__Eldelin_Broker_Api_AlbumLite_roonalbumid;
    private long? _backing__Eldelin_Broker_Api_AlbumLite_roonreleaseid;
    private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AlbumLite_contentsource;
-   private Eldelin.NullDate _backing__Eldelin_Broker_Api_AlbumLite_showperformancedate;
+   private Zalsabex.NullDate _backing__Eldelin_Broker_Api_AlbumLite_showperformancedate;
    private string _backing__Eldelin_Broker_Api_AlbumLite_showvenuename;
    private string _backing__Eldelin_Broker_Api_AlbumLite_showvenuecity;
    private string _backing__Eldelin_Broker_Api_AlbumLite_showvenuestate;
@@ -66,10 +66,10 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_AlbumLite_isfavorite;
    private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_AlbumLite_isbanned;
    private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_AlbumLite_islistenlater;
-   private Eldelin.NullDate _backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate;
-   private Eldelin.NullDate _backing__Eldelin_Broker_Api_AlbumLite_releasedate;
-   private Eldelin.NullDate _backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate;
-   private Eldelin.NullDate _backing__Eldelin_Broker_Api_AlbumLite_recordingenddate;
+   private Zalsabex.NullDate _backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate;
+   private Zalsabex.NullDate _backing__Eldelin_Broker_Api_AlbumLite_releasedate;
+   private Zalsabex.NullDate _backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate;
+   private Zalsabex.NullDate _backing__Eldelin_Broker_Api_AlbumLite_recordingenddate;
    private DateTime? _backing__Eldelin_Broker_Api_AlbumLite_importdate;
    private int? _backing__Eldelin_Broker_Api_AlbumLite_maxmedianumber;
    private int? _backing__Eldelin_Broker_Api_AlbumLite_mediacount;
@@ -219,7 +219,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
                    // sits at the start of the custom NullDate encoding. The same pattern appears
                    // in every custom-value case below.
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_showperformancedate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_showperformancedate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
                case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowVenueName:
                    _backing__Eldelin_Broker_Api_AlbumLite_showvenuename = RemotingUtils.ReadString(r, ref pos);
@@ -354,19 +354,19 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
                    break;
                case (int)Eldelin.Broker.Api.AlbumLite.Property.OriginalReleaseDate:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
                case (int)Eldelin.Broker.Api.AlbumLite.Property.ReleaseDate:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_releasedate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_releasedate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
                case (int)Eldelin.Broker.Api.AlbumLite.Property.RecordingStartDate:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
                case (int)Eldelin.Broker.Api.AlbumLite.Property.RecordingEndDate:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_recordingenddate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_recordingenddate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
                case (int)Eldelin.Broker.Api.AlbumLite.Property.ImportDate:
                    _backing__Eldelin_Broker_Api_AlbumLite_importdate = RemotingUtils.ReadOptionalDateTime(r, ref pos);
@@ -478,7 +478,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    long? Eldelin.Broker.Api.AlbumLite.ZalsabexAlbumId { get { return Read<long?>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_roonalbumid); } } 
    long? Eldelin.Broker.Api.AlbumLite.ZalsabexReleaseId { get { return Read<long?>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_roonreleaseid); } } 
    Eldelin.Broker.Api.MediaSource Eldelin.Broker.Api.AlbumLite.ContentSource { get { return Read<Eldelin.Broker.Api.MediaSource>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_contentsource); } } 
-   Eldelin.NullDate Eldelin.Broker.Api.AlbumLite.ShowPerformanceDate { get { return Read<Eldelin.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_showperformancedate); } } 
+   Zalsabex.NullDate Eldelin.Broker.Api.AlbumLite.ShowPerformanceDate { get { return Read<Zalsabex.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_showperformancedate); } } 
    string Eldelin.Broker.Api.AlbumLite.ShowVenueName { get { return Read<string>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_showvenuename); } } 
    string Eldelin.Broker.Api.AlbumLite.ShowVenueCity { get { return Read<string>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_showvenuecity); } } 
    string Eldelin.Broker.Api.AlbumLite.ShowVenueState { get { return Read<string>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_showvenuestate); } } 
@@ -514,10 +514,10 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.AlbumLite.IsFavorite { get { return Read<Eldelin.Broker.Api.ProfileData<bool>>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_isfavorite); } } 
    Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.AlbumLite.IsBanned { get { return Read<Eldelin.Broker.Api.ProfileData<bool>>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_isbanned); } } 
    Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.AlbumLite.IsListenLater { get { return Read<Eldelin.Broker.Api.ProfileData<bool>>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_islistenlater); } } 
-   Eldelin.NullDate Eldelin.Broker.Api.AlbumLite.OriginalReleaseDate { get { return Read<Eldelin.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate); } } 
-   Eldelin.NullDate Eldelin.Broker.Api.AlbumLite.ReleaseDate { get { return Read<Eldelin.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_releasedate); } } 
-   Eldelin.NullDate Eldelin.Broker.Api.AlbumLite.RecordingStartDate { get { return Read<Eldelin.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate); } } 
-   Eldelin.NullDate Eldelin.Broker.Api.AlbumLite.RecordingEndDate { get { return Read<Eldelin.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_recordingenddate); } } 
+   Zalsabex.NullDate Eldelin.Broker.Api.AlbumLite.OriginalReleaseDate { get { return Read<Zalsabex.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate); } } 
+   Zalsabex.NullDate Eldelin.Broker.Api.AlbumLite.ReleaseDate { get { return Read<Zalsabex.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_releasedate); } } 
+   Zalsabex.NullDate Eldelin.Broker.Api.AlbumLite.RecordingStartDate { get { return Read<Zalsabex.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate); } } 
+   Zalsabex.NullDate Eldelin.Broker.Api.AlbumLite.RecordingEndDate { get { return Read<Zalsabex.NullDate>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_recordingenddate); } } 
    DateTime? Eldelin.Broker.Api.AlbumLite.ImportDate { get { return Read<DateTime?>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_importdate); } } 
    int? Eldelin.Broker.Api.AlbumLite.MaxMediaNumber { get { return Read<int?>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_maxmedianumber); } } 
    int? Eldelin.Broker.Api.AlbumLite.MediaCount { get { return Read<int?>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_mediacount); } } 

@@ -48,8 +48,8 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_mediacount;
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_trackcount;
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_years;
-    private DataList<HistogramItem<Eldelin.NullDate>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_importdate;
-    private DataList<HistogramItem<Eldelin.NullDate>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate;
+    private DataList<HistogramItem<Zalsabex.NullDate>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_importdate;
+    private DataList<HistogramItem<Zalsabex.NullDate>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate;
     private DataList<HistogramItem<Eldelin.Broker.Api.FileFormat>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_fileformat;
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_samplerate;
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_lossybitrate;
@@ -261,10 +261,10 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_years = (DataList<HistogramItem<int>>)_cx.GetObject(r, ref pos);
                     break;
                 case 29:
-                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_importdate = (DataList<HistogramItem<Eldelin.NullDate>>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_importdate = (DataList<HistogramItem<Zalsabex.NullDate>>)_cx.GetObject(r, ref pos);
                     break;
                 case 30:
-                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate = (DataList<HistogramItem<Eldelin.NullDate>>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate = (DataList<HistogramItem<Zalsabex.NullDate>>)_cx.GetObject(r, ref pos);
                     break;
                 case 31:
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_fileformat = (DataList<HistogramItem<Eldelin.Broker.Api.FileFormat>>)_cx.GetObject(r, ref pos);
@@ -705,11 +705,11 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_years); }
     }
-    DataList<HistogramItem<Eldelin.NullDate>> AlbumQueryInfo.ImportDate
+    DataList<HistogramItem<Zalsabex.NullDate>> AlbumQueryInfo.ImportDate
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_importdate); }
     }
-    DataList<HistogramItem<Eldelin.NullDate>> AlbumQueryInfo.PlayDate
+    DataList<HistogramItem<Zalsabex.NullDate>> AlbumQueryInfo.PlayDate
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate); }
     }

@@ -28,11 +28,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>>)obj;
+        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>>)obj;
         // The count goes first so the reader knows how many items follow. A list of three is
         // written as 3 and then three items, and an empty list is just 0.
         Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate> p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>>)h)
+        foreach(Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate> p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>>)h)
         {
             // Each histogram item is written through the context rather than inline, so it gets
             // the context's own object encoding.

@@ -7,9 +7,10 @@ using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
+using Zalsabex;
 
 /// <summary>
-/// Object representing a server-side instance of DataList&lt;Eldelin.Broker.Api.HistogramItem&lt;Eldelin.NullDate&gt;&gt;
+/// Object representing a server-side instance of DataList&lt;Eldelin.Broker.Api.HistogramItem&lt;Zalsabex.NullDate&gt;&gt;
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_NullDate_____Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_NullDate_____Proxy,RemotingThread>, IReferenceTypeProxy, DataList<HistogramItem<NullDate>> {
     private readonly IRemotingContext _cx;

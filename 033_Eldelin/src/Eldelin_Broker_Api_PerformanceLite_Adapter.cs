@@ -3,6 +3,7 @@ using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Eldelin;
 using Base;
+using Zalsabex;
 
 /// <summary>
 /// Adapter for PerformanceLite. Its tags 1 to 14 are the base layout that the Performance adapter

@@ -3,6 +3,7 @@ using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Eldelin;
 using Base;
+using Zalsabex;
 
 /// <summary>
 /// Adapter for Performance. Its field layout is PerformanceLite's with two extra fields placed in

@@ -3,6 +3,7 @@ using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Eldelin;
 using Base;
+using Zalsabex;
 
 /// <summary>
 /// Adapter between PerformerLite and the remoting layer. It makes proxies for incoming objects,

@@ -4,6 +4,7 @@ using Eldelin;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 /// <summary>
 /// Client-side proxy for a remote PerformerLite, identified by _oid within _cx. It caches the

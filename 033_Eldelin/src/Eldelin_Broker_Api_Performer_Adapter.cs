@@ -459,14 +459,14 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
             // Same length-prefixed wrapping as the other custom values; birth and death dates
             // share one NullDate writer but keep separate tags, 80 and 81.
             var cb_BirthDate = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(entity.BirthDate, stream);
+                    ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(entity.BirthDate, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_BirthDate);
         }
 
         if(entity.DeathDate != null) {
             RemotingUtils.WriteFlexInt(81, stream);
             var cb_DeathDate = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(entity.DeathDate, stream);
+                    ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(entity.DeathDate, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_DeathDate);
         }
 

@@ -3,6 +3,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
+using Zalsabex;
 
 /// <summary>
 /// Adapter for TrackLite: the same tagged field layout as the work adapter, with tags 1 to 56 and

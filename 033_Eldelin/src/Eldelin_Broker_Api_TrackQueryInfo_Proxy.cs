@@ -7,6 +7,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 /// <summary>
 /// Client-side view of a server object, identified by _oid within _cx. Statistic properties are

@@ -16,6 +16,7 @@ using Eldelin.Broker.Protocol;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Stores;
 using Eldelin.Broker.Testing;
+using Zalsabex;
 using static Eldelin.Broker.Remoting.RemotingUtils;
 
 

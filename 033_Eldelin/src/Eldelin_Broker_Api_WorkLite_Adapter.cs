@@ -3,6 +3,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
+using Zalsabex;
 
 public class Eldelin_Broker_Api_WorkLite_Adapter : ITypeAdapter
 {

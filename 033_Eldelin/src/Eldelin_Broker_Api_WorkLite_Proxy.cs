@@ -6,6 +6,7 @@ using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
+using Zalsabex;
 
 using Callable = Eldelin.Broker.RemotingThread;
 

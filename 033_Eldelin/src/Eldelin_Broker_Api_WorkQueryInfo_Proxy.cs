@@ -9,6 +9,7 @@ using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
+using Zalsabex;
 
 /// <summary>
 /// Client-side proxy for a remote WorkQueryInfo, identified by context and object id. It holds the

@@ -92,13 +92,13 @@ public class Eldelin_Broker_Api_Work_Adapter : ITypeAdapter {
 			// The date is written inside a length prefix so a reader can skip the field by its
 			// length without knowing how the custom value encodes itself.
 			var pos = RemotingUtils.BeginLengthPrefix( stream );
-			((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( ((Eldelin.Broker.Api.WorkLite)h).CompositionStartDate, stream );
+			((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( ((Eldelin.Broker.Api.WorkLite)h).CompositionStartDate, stream );
 			RemotingUtils.EndLengthPrefix( stream, pos );
 		}
 		if (((Eldelin.Broker.Api.WorkLite)h).CompositionEndDate != null) {
 			RemotingUtils.WriteFlexInt( 15, stream );
 			var pos = RemotingUtils.BeginLengthPrefix( stream );
-			((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( ((Eldelin.Broker.Api.WorkLite)h).CompositionEndDate, stream );
+			((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( ((Eldelin.Broker.Api.WorkLite)h).CompositionEndDate, stream );
 			RemotingUtils.EndLengthPrefix( stream, pos );
 		}
 		if (((Eldelin.Broker.Api.WorkLite)h).Description != null) {

@@ -38,9 +38,9 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
 
   private string _backing__Eldelin_Broker_Api_WorkLite_period;
 
-  private Eldelin.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate;
+  private Zalsabex.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate;
 
-  private Eldelin.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionenddate;
+  private Zalsabex.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionenddate;
 
   private Eldelin.Broker.Api.Description _backing__Eldelin_Broker_Api_WorkLite_description;
 
@@ -232,11 +232,11 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
           // The integer read here is discarded, but it must still be consumed so that pos lands on
           // the custom value. Cases 15, 24, 25 and 26 follow the same two-step pattern.
           Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-          _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_compositionstartdate = ((Eldelin.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
           break;
         case 15:
           Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-          _backing__Eldelin_Broker_Api_WorkLite_compositionenddate = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_compositionenddate = ((Eldelin.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
           break;
         case 16:
           _backing__Eldelin_Broker_Api_WorkLite_description = (Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos);
@@ -549,7 +549,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.NullDate Eldelin.Broker.Api.WorkLite.CompositionStartDate
+  Zalsabex.NullDate Eldelin.Broker.Api.WorkLite.CompositionStartDate
   {
     get
     {
@@ -557,7 +557,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.NullDate Eldelin.Broker.Api.WorkLite.CompositionEndDate
+  Zalsabex.NullDate Eldelin.Broker.Api.WorkLite.CompositionEndDate
   {
     get
     {

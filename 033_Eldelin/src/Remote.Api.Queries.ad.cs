@@ -345,15 +345,15 @@ public class Eldelin_Broker_Api_SongkickEvent_Adapter : ITypeAdapter {
                   // The dates carry a length prefix like lists do, read and ignored here; the
                   // custom reader must consume exactly the bytes the writer produced.
                   RemotingUtils.ReadInteger(r, ref pos); // length: ignored
-                  Eldelin.NullDate __tmp_var_4;
-                  __tmp_var_4 = ((ICustomValue<Eldelin.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos); Eldelin.NullDate item_4 = __tmp_var_4; o.Date = item_4;
+                  Zalsabex.NullDate __tmp_var_4;
+                  __tmp_var_4 = ((ICustomValue<Zalsabex.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos); Zalsabex.NullDate item_4 = __tmp_var_4; o.Date = item_4;
                 }
                 break;
               case 7 /* EndDate */:
                 {
                   RemotingUtils.ReadInteger(r, ref pos); // length: ignored
-                  Eldelin.NullDate __tmp_var_5;
-                  __tmp_var_5 = ((ICustomValue<Eldelin.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos); Eldelin.NullDate item_5 = __tmp_var_5; o.EndDate = item_5;
+                  Zalsabex.NullDate __tmp_var_5;
+                  __tmp_var_5 = ((ICustomValue<Zalsabex.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos); Zalsabex.NullDate item_5 = __tmp_var_5; o.EndDate = item_5;
                 }
                 break;
               case 8 /* Venue */:
@@ -405,17 +405,17 @@ public class Eldelin_Broker_Api_SongkickEvent_Adapter : ITypeAdapter {
           }
           // The cast lets the comparison use NullDate's equality against null rather than a plain
           // reference test.
-          if (o.Date != (Eldelin.NullDate) null) {
+          if (o.Date != (Zalsabex.NullDate) null) {
             RemotingUtils.WriteFlexInt(6, stream);
             // Length prefix wraps the custom encoding so a reader without the codec can skip it.
             int patchIndex1_4 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(o.Date, stream);
+            ((ICustomValue<Zalsabex.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(o.Date, stream);
             RemotingUtils.EndLengthPrefix(stream, patchIndex1_4);
           }
-          if (o.EndDate != (Eldelin.NullDate) null) {
+          if (o.EndDate != (Zalsabex.NullDate) null) {
             RemotingUtils.WriteFlexInt(7, stream);
             int patchIndex1_5 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(o.EndDate, stream);
+            ((ICustomValue<Zalsabex.NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(o.EndDate, stream);
             RemotingUtils.EndLengthPrefix(stream, patchIndex1_5);
           }
           if (o.Venue != null) {

@@ -39,8 +39,8 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     private bool _backing__Eldelin_Broker_Api_TrackLite_islive;
     private System.Nullable<Double> _backing__Eldelin_Broker_Api_TrackLite_loudnessrange;
     private System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_TrackLite_importdate;
-    private Eldelin.NullDate _backing__Eldelin_Broker_Api_TrackLite_performancestartdate;
-    private Eldelin.NullDate _backing__Eldelin_Broker_Api_TrackLite_performanceenddate;
+    private Zalsabex.NullDate _backing__Eldelin_Broker_Api_TrackLite_performancestartdate;
+    private Zalsabex.NullDate _backing__Eldelin_Broker_Api_TrackLite_performanceenddate;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_performancelocation;
     private System.Nullable<long> _backing__Eldelin_Broker_Api_TrackLite_recordingid;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_format;
@@ -143,8 +143,8 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         _backing__Eldelin_Broker_Api_TrackLite_islive = default(bool);
         _backing__Eldelin_Broker_Api_TrackLite_loudnessrange = default(System.Nullable<Double>);
         _backing__Eldelin_Broker_Api_TrackLite_importdate = default(System.Nullable<System.DateTime>);
-        _backing__Eldelin_Broker_Api_TrackLite_performancestartdate = default(Eldelin.NullDate);
-        _backing__Eldelin_Broker_Api_TrackLite_performanceenddate = default(Eldelin.NullDate);
+        _backing__Eldelin_Broker_Api_TrackLite_performancestartdate = default(Zalsabex.NullDate);
+        _backing__Eldelin_Broker_Api_TrackLite_performanceenddate = default(Zalsabex.NullDate);
         _backing__Eldelin_Broker_Api_TrackLite_performancelocation = default(System.String);
         _backing__Eldelin_Broker_Api_TrackLite_recordingid = default(System.Nullable<long>);
         _backing__Eldelin_Broker_Api_TrackLite_format = default(System.String);
@@ -293,13 +293,13 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
                     // A leading integer comes before this custom value and is read only to advance
                     // pos. It must stay, or the NullDate reader starts at the wrong byte.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_performancestartdate = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_performancestartdate = ((Eldelin.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 31:
                     // The leading integer is consumed and discarded, as in case 30, to keep pos
                     // aligned.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_performanceenddate = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_performanceenddate = ((Eldelin.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                     break;
                 case 32:
                     _backing__Eldelin_Broker_Api_TrackLite_performancelocation = RemotingUtils.ReadString(r, ref pos);
@@ -674,7 +674,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PerformanceStartDate
-    Eldelin.NullDate Eldelin.Broker.Api.TrackLite.PerformanceStartDate
+    Zalsabex.NullDate Eldelin.Broker.Api.TrackLite.PerformanceStartDate
     {
         get
         {
@@ -682,7 +682,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PerformanceEndDate
-    Eldelin.NullDate Eldelin.Broker.Api.TrackLite.PerformanceEndDate
+    Zalsabex.NullDate Eldelin.Broker.Api.TrackLite.PerformanceEndDate
     {
         get
         {

@@ -119,12 +119,12 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_NullDate___Adapter
     public Eldelin_Broker_Api_EditOptionalRef__Eldelin_NullDate___Adapter(IRemotingContext cx) { _cx = cx; }
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>();
+        var o = new Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>();
         return o;
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)obj;
+        var s = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)obj;
         int k;
         while((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -148,7 +148,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_NullDate___Adapter
                 // discarded here; the custom value reader then consumes its own bytes, so the
                 // prefix must still be read first or the reader starts at the wrong position.
                 RemotingUtils.ReadInteger(r, ref pos);
-                s.EditValue = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
+                s.EditValue = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -158,7 +158,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_NullDate___Adapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)obj;
+        var s = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)obj;
         // ClearBaseValue : bool?
         if (s.ClearBaseValue.HasValue) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -179,14 +179,14 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_NullDate___Adapter
             RemotingUtils.WriteFlexInt(4, stream);
             RemotingUtils.WriteBoolean(s.ClearPreferLocalValue, stream);
         }
-        // EditValue : Eldelin.NullDate
+        // EditValue : Zalsabex.NullDate
         if (s.EditValue != null) {
             RemotingUtils.WriteFlexInt(5, stream);
             // The NullDate bytes are wrapped in a length prefix so a reader that does not know tag
             // 5 can skip the whole value with PropertyMapping.Skip; Populate must read this prefix
             // before calling Read.
             int p0 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(s.EditValue, stream);
+            ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(s.EditValue, stream);
             RemotingUtils.EndLengthPrefix(stream, p0);
         }
         RemotingUtils.WriteFlexInt(0, stream);

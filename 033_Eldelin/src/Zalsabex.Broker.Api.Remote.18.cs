@@ -32,10 +32,10 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.
       case 1: h.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
       case 2: h.MetadataAlbumId = (Eldelin.Broker.Api.EditOptionalValInfo<long>)_cx.GetObject( r, ref pos ); break;
       case 3: h.Title = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 4: h.OriginalReleaseDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 5: h.RecordingStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 6: h.RecordingEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 7: h.ReleaseDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 4: h.OriginalReleaseDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 5: h.RecordingStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 6: h.RecordingEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 7: h.ReleaseDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
       case 8: h.MainPerformers = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject( r, ref pos ); break;
       case 9: h.PerformedBy = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
       case 10: h.Credits = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Credit>)_cx.GetObject( r, ref pos ); break;
@@ -218,8 +218,8 @@ public class Eldelin_Broker_Api_TrackEdit_Adapter : Eldelin.Broker.Remoting.ITyp
       case 13: h.IsUserHidden = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
       case 14: h.IsLive = (Eldelin.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
       case 15: h.PerformanceLocation = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject( r, ref pos ); break;
-      case 16: h.PerformanceStartDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 17: h.PerformanceEndDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 16: h.PerformanceStartDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 17: h.PerformanceEndDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
       case 18: h.ClearMetadataEdits = RemotingUtils.ReadBoolean( r, ref pos ); break;
       case 19: h.SetImportDateToFileModificationTime = RemotingUtils.ReadBoolean( r, ref pos ); break;
       case 20: h.SetImportDateToFileCreationTime = RemotingUtils.ReadBoolean( r, ref pos ); break;

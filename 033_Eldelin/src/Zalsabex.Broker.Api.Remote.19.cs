@@ -91,7 +91,7 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Eldelin.Broker.Remoting.I
             case 9:
                 {
                     int obj_size = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    o.Date = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).Read(r, ref pos);
+                    o.Date = ((Eldelin.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).Read(r, ref pos);
                     break;
                 }
             default: pm.Skip(r, ref pos); break;
@@ -136,7 +136,7 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Eldelin.Broker.Remoting.I
         if (o.Date != null) {
             Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
             int j = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).WriteTo(o.Date, stream);
+            ((Eldelin.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).WriteTo(o.Date, stream);
             Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, j);
         }
         Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);

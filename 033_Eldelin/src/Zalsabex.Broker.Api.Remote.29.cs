@@ -23,8 +23,8 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 	bool? _backing__Eldelin_Broker_Api_PerformanceLite_iscomplete;
 	bool _backing__Eldelin_Broker_Api_PerformanceLite_ispick;
 	string _backing__Eldelin_Broker_Api_PerformanceLite_location;
-	Eldelin.NullDate _backing__Eldelin_Broker_Api_PerformanceLite_startdate;
-	Eldelin.NullDate _backing__Eldelin_Broker_Api_PerformanceLite_enddate;
+	Zalsabex.NullDate _backing__Eldelin_Broker_Api_PerformanceLite_startdate;
+	Zalsabex.NullDate _backing__Eldelin_Broker_Api_PerformanceLite_enddate;
 	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Credit> _backing__Eldelin_Broker_Api_PerformanceLite_credits;
 	long _backing__Eldelin_Broker_Api_PerformanceBase_performanceid;
 	Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
@@ -108,8 +108,8 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 				case 10: _backing__Eldelin_Broker_Api_PerformanceLite_location = RemotingUtils.ReadString( r, ref pos ); break;
 				// The leading integer is read and discarded before the date value; dropping this
 				// read would misalign every later field in the message.
-				case 11: RemotingUtils.ReadInteger( r, ref pos ); _backing__Eldelin_Broker_Api_PerformanceLite_startdate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); break;
-				case 12: RemotingUtils.ReadInteger( r, ref pos ); _backing__Eldelin_Broker_Api_PerformanceLite_enddate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); break;
+				case 11: RemotingUtils.ReadInteger( r, ref pos ); _backing__Eldelin_Broker_Api_PerformanceLite_startdate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); break;
+				case 12: RemotingUtils.ReadInteger( r, ref pos ); _backing__Eldelin_Broker_Api_PerformanceLite_enddate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); break;
 				case 13: _backing__Eldelin_Broker_Api_PerformanceLite_credits = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Credit>)_cx.GetObject( r, ref pos ); break;
 				case 14: _backing__Eldelin_Broker_Api_PerformanceBase_performanceid = RemotingUtils.ReadLong( r, ref pos ); break;
 				case 15: _backing__Eldelin_Broker_Api_PerformanceBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject( r, ref pos ); break;
@@ -165,8 +165,8 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 	bool? Eldelin.Broker.Api.PerformanceLite.IsComplete { get { return Read<bool?>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_iscomplete ); } }
 	bool Eldelin.Broker.Api.PerformanceLite.IsPick { get { return Read<bool>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_ispick ); } }
 	string Eldelin.Broker.Api.PerformanceLite.Location { get { return Read<string>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_location ); } }
-	Eldelin.NullDate Eldelin.Broker.Api.PerformanceLite.StartDate { get { return Read<Eldelin.NullDate>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_startdate ); } }
-	Eldelin.NullDate Eldelin.Broker.Api.PerformanceLite.EndDate { get { return Read<Eldelin.NullDate>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_enddate ); } }
+	Zalsabex.NullDate Eldelin.Broker.Api.PerformanceLite.StartDate { get { return Read<Zalsabex.NullDate>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_startdate ); } }
+	Zalsabex.NullDate Eldelin.Broker.Api.PerformanceLite.EndDate { get { return Read<Zalsabex.NullDate>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_enddate ); } }
 	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Credit> Eldelin.Broker.Api.PerformanceLite.Credits { get { return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Credit>>( self=>self._backing__Eldelin_Broker_Api_PerformanceLite_credits ); } }
 	long Eldelin.Broker.Api.PerformanceBase.PerformanceId { get { return Read<long>( self=>self._backing__Eldelin_Broker_Api_PerformanceBase_performanceid ); } }
 	Eldelin.Broker.Api.Broker Eldelin.Broker.Api.PerformanceBase.Broker { get { return Read<Eldelin.Broker.Api.Broker>( self=>self._backing__Eldelin_Broker_Api_PerformanceBase_broker ); } }

@@ -97,11 +97,11 @@ public class Eldelin_Broker_Api_TrackEditInfo_Adapter: ITypeAdapter {
                 break;
 
             case 15:
-                h.PerformanceStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.PerformanceStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 16:
-                h.PerformanceEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.PerformanceEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             // Unlike the other properties, the two file times are written inline with no object
@@ -437,11 +437,11 @@ public class Eldelin_Broker_Api_WorkEdit_Adapter: ITypeAdapter {
                 break;
 
             case 7:
-                h.CompositionStartDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionStartDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 8:
-                h.CompositionEndDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionEndDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 9:
@@ -593,11 +593,11 @@ public class Eldelin_Broker_Api_WorkEditInfo_Adapter: ITypeAdapter {
                 break;
 
             case 7:
-                h.CompositionStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionStartDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 8:
-                h.CompositionEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionEndDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 9:

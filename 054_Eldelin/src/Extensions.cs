@@ -1,4 +1,5 @@
 using Eldelin.Msg.Common;
+using Zalsabex;
 
 namespace Eldelin
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Zalsabex.ServiceProxies.Base;
+using Base;
 
 namespace Zalsabex.ServiceProxies.DeviceMapService {
     public class Proxy : BaseProxy {

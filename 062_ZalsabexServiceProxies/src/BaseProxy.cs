@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections;
 using MessagePack;
-using DalriVik;
+using Base;
 using Zalsabex.Primitives;
 
 namespace Zalsabex.ServiceProxies
@@ -466,7 +466,7 @@ namespace Zalsabex.ServiceProxies
                     if (metag == null)
                     {
                         // MetaData is good, url cache is good, return it
-                        return new Result<JDictionary>((JDictionary)DalriVik.JSON.JsonDecode(data!.ToString(System.Text.Encoding.UTF8)));
+                        return new Result<JDictionary>((JDictionary)Base.JSON.JsonDecode(data!.ToString(System.Text.Encoding.UTF8)));
                     }
                 }
 
@@ -502,7 +502,7 @@ namespace Zalsabex.ServiceProxies
                     {
                         // Only reachable when If-None-Match was sent, which needs a cache hit with
                         // an etag, so data is set here.
-                        return new Result<JDictionary>((JDictionary)DalriVik.JSON.JsonDecode(data!.ToString(System.Text.Encoding.UTF8)));
+                        return new Result<JDictionary>((JDictionary)Base.JSON.JsonDecode(data!.ToString(System.Text.Encoding.UTF8)));
                     }
 
                     Status status = ConvertStatusCode(hres.StatusCode);
@@ -531,7 +531,7 @@ namespace Zalsabex.ServiceProxies
                         }
                     }
 #pragma warning disable CS0612
-                    var dict = (JDictionary)DalriVik.JSON.JsonDecode(data2.ToString(System.Text.Encoding.UTF8));
+                    var dict = (JDictionary)Base.JSON.JsonDecode(data2.ToString(System.Text.Encoding.UTF8));
 #pragma warning restore CS0612
                     // Released after decoding, since the decode reads from data2; the cache
                     // receives data2 before this point.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Base = DalriVik;
+using Base;
 using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.ServiceProxies.DropsDiscovery

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Base = DalriVik;
+using Base;
 using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.ServiceProxies.DropsDiscovery

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Zalsabex.Primitives;
 using Zalsabex.ServiceProxies.Base;
 using Zalsabex.ServiceProxies.InternetRadioService;
+using Base;
 using Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Zalsabex.ServiceProxies.SearchService;

@@ -3,7 +3,7 @@ using Zalsabex.Primitives;
 using Zalsabex.ServiceProxy;
 using Zalsabex.JSONExtensions;
 using Base = global::DalriVik;
-using JDictionary = global::DalriVik.JDictionary;
+using JDictionary = global::Base.JDictionary;
 using Status = global::DalriVik.Status;
 using Logger = global::DalriVik.Log;
 using System;

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.Storage
 {

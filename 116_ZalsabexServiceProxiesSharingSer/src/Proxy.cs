@@ -1,4 +1,4 @@
-using Base = DalriVik;
+using Base;
 using BaseProxy = Zalsabex.ServiceProxy.Base.BaseProxy;
 
 namespace Zalsabex.ServiceProxies.SharingService

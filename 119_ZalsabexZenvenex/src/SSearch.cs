@@ -3,7 +3,7 @@ namespace Zalsabex.Zenvenex
 	using System;
 	using Base;
 	using System.Linq;
-	using JSONExtensions;
+	using Zalsabex.JSONExtensions;
 
 	/// <summary>
 	/// Ids are read with the non-optional GetInt while titles and images use optional getters.

@@ -3,7 +3,7 @@ namespace Zalsabex.Zenvenex
 	using System;
 	using System.Collections.Generic;
 	using Base;
-	using JSONExtensions;
+	using Zalsabex.JSONExtensions;
 
 	public class TelemetryRange
 	{

@@ -3,8 +3,8 @@ using System.Linq;
 
 namespace Zalsabex.Zenvenex;
 
-using Base = DalriVik;
-using JSONExtensions;
+using Base;
+using Zalsabex.JSONExtensions;
 
 public class Venue
 {

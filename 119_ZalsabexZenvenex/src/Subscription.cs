@@ -2,7 +2,7 @@ namespace Zalsabex.Zenvenex
 {
 	using System;
 	using Base;
-	using JSONExtensions;
+	using Zalsabex.JSONExtensions;
 
 	/// <summary>
 	/// Subscription record read from and written to JSON; every field is optional in the input.

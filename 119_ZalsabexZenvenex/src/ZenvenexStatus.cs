@@ -1,6 +1,6 @@
 namespace Zalsabex.Zenvenex;
 
-using Base = DalriVik;
+using Base;
 
 /// <summary>
 /// ZENVENEX-specific response codes for the external HTTP proxy service

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Base;
 using Eldelin;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System.Net.Http;
 using System.Net.Http.Headers;
 

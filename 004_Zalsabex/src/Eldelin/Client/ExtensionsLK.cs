@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using Zalsabex.Broker.Api;
 using Eldelin.Client;
+using Zalsabex;
 
 #pragma warning disable 1998, 168, 219, 67, 414
 

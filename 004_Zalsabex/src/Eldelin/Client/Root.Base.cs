@@ -15,7 +15,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.DB.Client;
 using Zalsabex.Client.Models;
 using Eldelin.Client.Models;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Client
 {

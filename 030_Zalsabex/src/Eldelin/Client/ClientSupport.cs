@@ -8,7 +8,7 @@ using Base;
 using Base.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Zalsabex.Exceptions;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Client
 {

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using Base;
 
 namespace Eldelin.Broker
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.FiveAccountServer;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker
 {

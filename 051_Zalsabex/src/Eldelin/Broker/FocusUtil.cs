@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Eldelin.Broker.Api;
 using Base;
+using Zalsabex;
 
 
 

@@ -1,4 +1,5 @@
 using Eldelin.Broker.Api;
+using Base;
 
 namespace Eldelin.Broker {
 /// <summary>

@@ -12,7 +12,7 @@ using Eldelin.Broker.Api;
 using static Eldelin.Broker.Modules.Core;
 using Meltelio;
 using Metadata.Musikxml;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker
 {

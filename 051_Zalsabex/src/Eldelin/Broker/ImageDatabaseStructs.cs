@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Base;
 using Meltelio;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using MessagePack;
 
 namespace Eldelin.Broker

@@ -11,7 +11,7 @@ using Zalsabex;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.Msg.Music.Dump;
 using Eldelin.Storage;
 using ICSharpCode.SharpZipLib.GZip;

@@ -5,6 +5,7 @@ using PELRAVIA;
 using Eldelin;
 using System.IO;
 using Messaging;
+using Base;
 
 namespace Eldelin.Broker
 {

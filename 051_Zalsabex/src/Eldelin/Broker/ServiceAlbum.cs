@@ -5,6 +5,7 @@ using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using Eldelin.Schema;
+using Zalsabex;
 using Exception = System.Exception;
 using IStringResetDispatch = Eldelin.Broker.Music.IStringResetDispatch;
 using Trigger = Eldelin.Concurrency.Trigger;

@@ -2,6 +2,7 @@ using System;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
+using Zalsabex;
 using ILib = Eldelin.Broker.Api;
 
 namespace Eldelin.Broker

@@ -5,6 +5,7 @@ using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using Eldelin.Metadata;
 using Eldelin.Metadata.WorkPartMunger;
+using Zalsabex;
 using ILib = Eldelin.Broker.Api;
 
 namespace Eldelin.Broker

@@ -3,7 +3,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Storage;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker
 {

@@ -6,7 +6,7 @@ using Eldelin.Broker.Api.Sharing;
 using Eldelin.Media;
 using Zalsabex.Browse;
 using Eldelin;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Zalsabex.Audio;
 using Eldelin.Broker.Metadata;
 

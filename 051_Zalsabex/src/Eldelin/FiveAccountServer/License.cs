@@ -1,5 +1,5 @@
 using System;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.FiveAccountServer;
 

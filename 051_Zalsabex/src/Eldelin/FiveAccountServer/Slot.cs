@@ -1,4 +1,4 @@
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.FiveAccountServer;
 

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using Base;
 using Base.EasyHttp;
-using Base.JSON;
+using static Base.JSON;
 using Zalsabex.ServiceProxies;
 using System.Threading;
 using MessagePack;

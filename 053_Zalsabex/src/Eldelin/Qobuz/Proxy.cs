@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Base;
 using static Base.EasyHttp;
 
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.ConnectionTracker;
 
 

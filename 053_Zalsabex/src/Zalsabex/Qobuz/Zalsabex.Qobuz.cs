@@ -31,7 +31,7 @@ namespace Zalsabex.Qobuz
                 // This runs only when the qobuzloginresult command-line switch is present. The
                 // whole response, including the auth token, passes through LogRedaction.Scrub
                 // before it reaches the warning log.
-                Log.WriteWarning("QOBUZ LOGIN RESULT " + LogRedaction.Scrub(JSON.JsonEncode(o, indentOutput: false, shadowing: false)));
+                Log.WriteWarning("QOBUZ LOGIN RESULT " + LogRedaction.Scrub(JSON.JsonEncode(o, indent: false, allow_private_fields: false)));
             }
 
             // The user object is fetched once and then used for both UserId and the full User

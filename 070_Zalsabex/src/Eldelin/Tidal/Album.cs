@@ -1,6 +1,6 @@
 namespace Eldelin.Tidal {
     using System.Runtime.CompilerServices;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
 
     /// <summary>

@@ -1,5 +1,5 @@
 namespace Eldelin.Tidal {
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
     /// <summary>
     /// Id and name are required, while url and picture may be absent and stay null.

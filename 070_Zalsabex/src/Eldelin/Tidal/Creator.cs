@@ -1,5 +1,5 @@
 namespace Eldelin.Tidal {
-    using JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
     /// <summary>
     /// Parse yields an object with no fields read from the reply.

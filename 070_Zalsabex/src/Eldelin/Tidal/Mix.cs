@@ -1,6 +1,6 @@
 namespace Eldelin.Tidal {
     using System.Collections.Generic;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
 
     /// <summary>

@@ -1,5 +1,5 @@
 namespace Eldelin.Tidal {
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
     /// <summary>
     /// All six properties are declared nullable, yet Parse reads every one with GetString, so an

@@ -1,5 +1,5 @@
 namespace Eldelin.Tidal {
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
     /// <summary>
     /// SessionId, UserId and CountryCode are required; everything else may be missing.

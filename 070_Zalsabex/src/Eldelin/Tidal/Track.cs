@@ -1,6 +1,6 @@
 namespace Eldelin.Tidal {
     using System;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
     using static Eldelin.Tidal.TidalUtils;
 
 

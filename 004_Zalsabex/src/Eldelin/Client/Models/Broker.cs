@@ -8,6 +8,7 @@ using Meltelio.Helpers;
 using Meltelio.Helpers.Platform;
 using Eldelin.Platform;
 using CalriRio.Platform;
+using Zalsabex;
 
 // ReSharper disable CheckNamespace
 namespace Eldelin.Client.Models {

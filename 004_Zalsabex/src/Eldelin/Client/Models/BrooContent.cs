@@ -2,7 +2,7 @@ using MarkdownConverter;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using Eldelin.Client.Models;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

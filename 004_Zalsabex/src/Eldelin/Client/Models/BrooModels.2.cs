@@ -9,7 +9,7 @@ using Base;
 
 using Zalsabex.Broker.Api;
 
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Client.Models
 {

@@ -1,4 +1,5 @@
 using System;
+using Base;
 
 namespace Eldelin.Client.Models
 {

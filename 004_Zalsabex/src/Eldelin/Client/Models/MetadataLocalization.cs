@@ -1,7 +1,7 @@
 using Base;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

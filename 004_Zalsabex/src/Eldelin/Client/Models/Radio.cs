@@ -85,7 +85,7 @@ namespace Eldelin.Client.Models
         /// <summary>
         /// Null when there is no import date; otherwise the date is converted to local time first.
         /// </summary>
-        public static Eldelin.NullDate property_get_import_date(AlbumLite album)
+        public static Zalsabex.NullDate property_get_import_date(AlbumLite album)
         {
             if (album.ImportDate == null)
             {

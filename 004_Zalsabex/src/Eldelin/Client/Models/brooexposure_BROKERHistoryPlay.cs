@@ -2,6 +2,7 @@ using QuameRio;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
 using Eldelin;
+using Zalsabex;
 
 namespace Eldelin.Client.Models
 {

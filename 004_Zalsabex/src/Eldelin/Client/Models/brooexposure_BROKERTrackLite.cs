@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Zalsabex;
 
 namespace Eldelin.Client.Models
 {

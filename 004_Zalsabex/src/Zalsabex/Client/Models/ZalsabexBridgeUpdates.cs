@@ -1,8 +1,9 @@
 using Eldelin;
 using Zalsabex;
-using DalriVik;
+using Base;
 
 using System;
+using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.Client.Models
 {

@@ -155,15 +155,15 @@ case 91: v.RequireIsBootleg = RemotingUtils.ReadBoolean( r, ref pos ); break;
 case 92: v.ExcludeIsBootleg = RemotingUtils.ReadBoolean( r, ref pos ); break;
 // Dates are wrapped in a length prefix like the lists. The byte length is read past here, and the
 // NullDate custom value reader then consumes the date's own bytes.
-case 93: { Int32 fullByteSize_174 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MinDate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
-case 94: { Int32 fullByteSize_175 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MaxDate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
+case 93: { Int32 fullByteSize_174 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MinDate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
+case 94: { Int32 fullByteSize_175 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MaxDate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
 // Flags like this are written only when true. An explicit false on the wire still sets the field,
 // so the reader does not assume true.
 case 95: v.InvertDateRange = RemotingUtils.ReadBoolean( r, ref pos ); break;
 case 96: v.RequireHasDate = RemotingUtils.ReadBoolean( r, ref pos ); break;
 case 97: v.ExcludeHasDate = RemotingUtils.ReadBoolean( r, ref pos ); break;
-case 98: { Int32 fullByteSize_179 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MinImportDate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
-case 99: { Int32 fullByteSize_180 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MaxImportDate = ((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
+case 98: { Int32 fullByteSize_179 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MinImportDate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
+case 99: { Int32 fullByteSize_180 = RemotingUtils.ReadInteger( r, ref pos ) /* full length of all packed bytes */; v.MaxImportDate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); } break;
 case 100: v.InvertImportDateRange = RemotingUtils.ReadBoolean( r, ref pos ); break;
 case 101: v.IncludeHidden = RemotingUtils.ReadBoolean( r, ref pos ); break;
 case 102: v.RequireHidden = RemotingUtils.ReadBoolean( r, ref pos ); break;
@@ -763,18 +763,18 @@ RemotingUtils.WriteBoolean( v.ExcludeIsBootleg, stream );
 }
 // The cast selects NullDate's comparison with null before testing. A date that compares equal to
 // null is omitted.
-if ( (Eldelin.NullDate)v.MinDate != null ) {
+if ( (Zalsabex.NullDate)v.MinDate != null ) {
 RemotingUtils.WriteFlexInt( 93, stream );
 // The date goes inside its own length prefix, so a reader without this id can skip the value
 // without knowing the NullDate format.
 var mark_174 = RemotingUtils.BeginLengthPrefix( stream );
-((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MinDate, stream );
+((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MinDate, stream );
 RemotingUtils.EndLengthPrefix( stream, mark_174 );
 }
-if ( (Eldelin.NullDate)v.MaxDate != null ) {
+if ( (Zalsabex.NullDate)v.MaxDate != null ) {
 RemotingUtils.WriteFlexInt( 94, stream );
 var mark_175 = RemotingUtils.BeginLengthPrefix( stream );
-((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MaxDate, stream );
+((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MaxDate, stream );
 RemotingUtils.EndLengthPrefix( stream, mark_175 );
 }
 if ( v.InvertDateRange != false ) {
@@ -789,16 +789,16 @@ if ( v.ExcludeHasDate != false ) {
 RemotingUtils.WriteFlexInt( 97, stream );
 RemotingUtils.WriteBoolean( v.ExcludeHasDate, stream );
 }
-if ( (Eldelin.NullDate)v.MinImportDate != null ) {
+if ( (Zalsabex.NullDate)v.MinImportDate != null ) {
 RemotingUtils.WriteFlexInt( 98, stream );
 var mark_179 = RemotingUtils.BeginLengthPrefix( stream );
-((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MinImportDate, stream );
+((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MinImportDate, stream );
 RemotingUtils.EndLengthPrefix( stream, mark_179 );
 }
-if ( (Eldelin.NullDate)v.MaxImportDate != null ) {
+if ( (Zalsabex.NullDate)v.MaxImportDate != null ) {
 RemotingUtils.WriteFlexInt( 99, stream );
 var mark_180 = RemotingUtils.BeginLengthPrefix( stream );
-((ICustomValue<Eldelin.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MaxImportDate, stream );
+((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( v.MaxImportDate, stream );
 RemotingUtils.EndLengthPrefix( stream, mark_180 );
 }
 if ( v.InvertImportDateRange != false ) {

@@ -1,3 +1,4 @@
+using Zalsabex;
 namespace Eldelin.Broker.Api
 {
     using System;

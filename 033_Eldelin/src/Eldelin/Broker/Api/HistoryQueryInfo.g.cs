@@ -9,6 +9,7 @@ using Eldelin.Broker.Api;
 using Messaging;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {

@@ -1,3 +1,4 @@
+using Zalsabex;
 namespace Eldelin.Broker.Api
 {
     using Base;
@@ -636,15 +637,15 @@ namespace Eldelin.Broker.Api
                         // The same codec instance is used by WriteTo in Serialize, so the read and
                         // write formats have to change together.
                         o.Value = ((ICustomValue<NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>).Value  [<Eldelin.NullDate>]
+                        // (Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>).Value  [<Zalsabex.NullDate>]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>).Count  [System.Int32]
+                        // (Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>).IsPriority  [System.Boolean]
+                        // (Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -657,9 +658,9 @@ namespace Eldelin.Broker.Api
         {
             var o = (HistogramItem<NullDate>) obj;
             // A null NullDate is not written and stays at the default from Create.
-            if (o.Value != null) // [Eldelin.NullDate]
+            if (o.Value != null) // [Zalsabex.NullDate]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>.Value
                 // The value is wrapped in a length prefix so a reader that does not map key 1 to
                 // Value can still skip the whole value; BeginLengthPrefix returns a marker that
                 // EndLengthPrefix needs to fill in the length.
@@ -669,12 +670,12 @@ namespace Eldelin.Broker.Api
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.NullDate>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);

@@ -315,8 +315,8 @@ namespace Eldelin.Broker.Api
                     case 7: h.BirthPlace = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
                     case 8: h.DeathPlace = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
                     case 9: h.Country = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
-                    case 10: h.BirthDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-                    case 11: h.DeathDate = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 10: h.BirthDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 11: h.DeathDate = (Eldelin.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
                     case 12: h.YearsActive = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.YearRange>)_cx.GetObject(r, ref pos); break;
                     case 13: h.Images = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 14: h.MainImage = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
@@ -503,8 +503,8 @@ namespace Eldelin.Broker.Api
                     case 7: h.BirthPlace = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
                     case 8: h.DeathPlace = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
                     case 9: h.Country = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
-                    case 10: h.BirthDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-                    case 11: h.DeathDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 10: h.BirthDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 11: h.DeathDate = (Eldelin.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
                     case 12: h.YearsActive = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)_cx.GetObject(r, ref pos); break;
                     case 13: h.Images = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 14: h.MainImage = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;

@@ -4,6 +4,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {

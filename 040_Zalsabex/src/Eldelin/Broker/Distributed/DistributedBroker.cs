@@ -14,7 +14,7 @@ namespace Eldelin.Broker.Distributed
     using Eldelin.Base;
     using Eldelin.Base.PlatformTools;
     using Zalsabex.Broker.FileSystem;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
     using Logger = Eldelin.Base.Logger;
 
     public class DistributedBroker : Eldelin.Concurrency.SharedObject<DistributedBroker, MiscThread>, Eldelin.Broker.Api.DistributedBroker, IClientSessionStore

@@ -2,7 +2,7 @@ using System;
 
 using Base;
 using Broker.Messages.Core;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.FileBrowser
 {

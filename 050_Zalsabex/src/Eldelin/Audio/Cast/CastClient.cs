@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using Base;
 using Google.Protobuf;
 using Zalsabex.Audio.Cast.Protobuf;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.Playback;
 using Eldelin.Spec;
 

@@ -1,6 +1,6 @@
 using Base;
 using Zalsabex.Audio.Cast.Protobuf;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Audio.Cast
 {

@@ -1,7 +1,7 @@
 using System;
 using Base;
 using Zalsabex.Audio.Cast.Protobuf;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Audio.Cast
 {

@@ -1,7 +1,7 @@
 using Base;
 using Zalsabex.Audio.Cast.Protobuf;
 using Eldelin;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Zalsabex.Audio.Cast.Protobuf;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Audio.Cast
 {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.FileSystem;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Zalsabex.Analytics;
 
 namespace Eldelin.Broker.Dropbox

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Base;
 
 namespace Eldelin.Broker.FileBrowser

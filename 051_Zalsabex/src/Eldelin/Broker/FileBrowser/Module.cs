@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.Concurrency;
 using Eldelin.Http;
 using Base;

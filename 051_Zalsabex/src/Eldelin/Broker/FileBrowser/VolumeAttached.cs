@@ -6,7 +6,7 @@ using PribeNia;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Platform;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.MainBroker;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex;
 using Zalsabex.FileSystem;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using DalriVik;
 
 namespace Eldelin.Broker.FileBrowser

@@ -4,6 +4,7 @@ using System.Linq;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Metadata
 {

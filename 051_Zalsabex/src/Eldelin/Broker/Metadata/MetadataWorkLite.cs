@@ -8,6 +8,7 @@ using Eldelin.Concurrency;
 using Eldelin.Broker.Music;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Modules;
+using Zalsabex;
 
 namespace Eldelin.Broker.Metadata
 {

@@ -31,7 +31,7 @@ using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using Eldelin.Extensions;
 using Eldelin.Http;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.Metadata;
 using Eldelin.Network.UPnP;
 using Eldelin.PlatformInfo;

@@ -4,7 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
+using Zalsabex;
 #pragma warning disable 618
 
 namespace Eldelin.Broker.Mobile

@@ -6,7 +6,8 @@ using Eldelin;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Music;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
+using Zalsabex;
 
 namespace Eldelin.Broker.Mobile;
 

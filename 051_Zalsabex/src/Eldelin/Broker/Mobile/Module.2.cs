@@ -27,7 +27,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Core;
 using Eldelin.Http;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.Metadata;
 using Eldelin.Metadata.Netflix;
 using Eldelin.Network.Session;

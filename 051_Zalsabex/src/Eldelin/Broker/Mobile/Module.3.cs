@@ -20,7 +20,7 @@ using Eldelin.Broker.Music;
 
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using HttpStatusCode = Eldelin.Http.HttpStatusCode;
 
 namespace Eldelin.Broker.Mobile

@@ -11,7 +11,7 @@ using Eldelin.Broker.Messages.Core;
 using Eldelin.Broker.Mobile.Messages;
 using Eldelin.Concurrency;
 using Eldelin.Http;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.MetadataModel;
 #pragma warning disable 1998
 

@@ -6,6 +6,7 @@ using Eldelin.Broker;
 using Zalsabex.FileSystem;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -5,6 +5,7 @@ using Eldelin.Concurrency;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Data.Storage.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -4,6 +4,7 @@ using Eldelin.Broker.Api;
 using Eldelin.ProtocolCommon;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Media;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

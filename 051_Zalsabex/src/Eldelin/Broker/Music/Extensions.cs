@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Base;
 using BROWSE = Zalsabex.ServiceProxies.BrowseService;
 using Eldelin.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

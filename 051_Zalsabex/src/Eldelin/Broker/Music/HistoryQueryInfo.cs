@@ -4,6 +4,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
 using Messaging;
 using MusicQuery;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

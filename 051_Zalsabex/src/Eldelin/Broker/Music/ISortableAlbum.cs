@@ -4,6 +4,7 @@ using LevelDb;
 
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Misc;
+using Zalsabex;
 
 using M=Eldelin.Broker.Music;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using LevelDb;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Misc;
+using Zalsabex;
 
 using M=Eldelin.Broker.Music;
 

@@ -1,5 +1,6 @@
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Misc;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music {
     /// <summary>

@@ -31,6 +31,7 @@ using Zalsabex.Tidal;
 using Zalsabex.Qobuz;
 using Zalsabex.KKBOX;
 using Zalsabex.Media;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -7,6 +7,7 @@ using Zalsabex.Audio;
 using Eldelin.Broker.Api;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Types;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

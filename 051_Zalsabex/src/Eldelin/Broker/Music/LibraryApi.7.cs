@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
+using Base;
 
 namespace Eldelin.Broker.Music
 {

@@ -14,6 +14,7 @@ using CalriRio;
 using Eldelin.Broker.Music.MusicDb;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -6,6 +6,7 @@ using Broker.Api;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Core.Library;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Base;
 using Eldelin.Core.OrderedCache;
 

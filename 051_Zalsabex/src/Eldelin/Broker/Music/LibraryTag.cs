@@ -1,3 +1,4 @@
+using Base;
 namespace Eldelin.Broker.Music
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -9,6 +9,7 @@ using Zalsabex.Qobuz.Api;
 using System.Text.RegularExpressions;
 using Zalsabex.Search.PetitSearch;
 using Zalsabex.Audio;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -7,6 +7,7 @@ using Base;
 using Base.IO;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Metadata;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

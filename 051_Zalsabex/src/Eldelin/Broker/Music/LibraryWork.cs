@@ -5,6 +5,7 @@ using Base;
 using TransportDb;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Base;
 using Zalsabex.Core.OrderedCache;
 using Eldelin.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Eldelin.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music {
 

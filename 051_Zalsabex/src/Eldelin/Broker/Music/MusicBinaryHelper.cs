@@ -9,6 +9,7 @@ using Eldelin.Msg.Media;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Utils;
 using Eldelin.ProtocolCommon;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using Base;
 using Zalsabex.Core.OrderedCache;
 using Eldelin.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

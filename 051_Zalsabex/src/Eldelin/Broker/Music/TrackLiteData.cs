@@ -6,6 +6,7 @@ using Zalsabex.Audio;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Modules.Core;
 using Eldelin.Broker.Transport;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music;
 

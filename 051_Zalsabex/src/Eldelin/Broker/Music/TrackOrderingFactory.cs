@@ -3,6 +3,7 @@ using Eldelin.Broker.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using MusicDb;
 using Eldelin.Msg.Metadata;
 using Base;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -12,7 +12,7 @@ namespace Eldelin.Broker.Tidal
 
     using Eldelin.Storage;
     using Eldelin.Broker.Api;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
     using Zalsabex.BackgroundScheduler;
     using Messaging;

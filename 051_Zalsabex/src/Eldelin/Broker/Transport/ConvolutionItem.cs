@@ -7,7 +7,7 @@ using Base;
 using Base.IO;
 using Broker.Concurrency;
 using ICSharpCode.SharpZipLib.Zip;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Metadata;
 using Zalsabex.Audio;
 using Zalsabex.Storage;

@@ -10,7 +10,7 @@ using Eldelin.Broker.Base;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
 using Eldelin.Core;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.Transport {
     public class GalvelinDevice : SharedObject<GalvelinDevice, TransportThread>, GalvelinAudioDevice, UPNPDevice

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using Base;
 using Broker.Concurrency;
 using ICSharpCode.SharpZipLib.Zip;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Metadata;
 using Zalsabex.Audio;
 using Zalsabex.Storage;

@@ -5,7 +5,7 @@ using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -1,8 +1,9 @@
 using Meltelio;
 using Zalsabex.Audio;
 using Eldelin.Broker.Streaming;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using System;
+using Base;
 
 namespace Eldelin.Broker.Transport
 {

@@ -5,7 +5,7 @@ using System.Net;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.Transport
 {

@@ -14,7 +14,7 @@ using Base;
 using Zalsabex.Audio.Raat;
 using Zalsabex.Audio;
 using Eldelin.Broker;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.Transport
 {

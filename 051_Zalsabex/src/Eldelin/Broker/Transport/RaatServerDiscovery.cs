@@ -6,7 +6,7 @@ namespace Eldelin.Broker.Transport
     using System.Net;
     using Base;
     using Zalsabex.ServiceProxy.DiscoveryService;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
     using Eldelin.SOOD;
 
     public class RaatServerDiscovery: IDisposable

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxy.BaseTypes;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using JDictionary = Base.JDictionary;
 using JList = Base.JList;
 using Result = Base.Result;

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Eldelin.Broker.Api;
-using Base = DalriVik;
+using Base;
 using Zalsabex.Audio;
 
 namespace Eldelin.Broker.Transport

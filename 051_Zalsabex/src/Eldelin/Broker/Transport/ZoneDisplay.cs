@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 using ZoneDisplay_Args = System.Action<Eldelin.Broker.Api.ZoneDisplay>;
 

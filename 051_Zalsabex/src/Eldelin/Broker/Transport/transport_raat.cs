@@ -14,7 +14,7 @@ using Zalsabex.Connect;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using DiscoveryData = Zalsabex.Audio.Raat.DiscoveryData;
 using JDictionary = Base.JDictionary;
 using RaatStreamInfo = Zalsabex.Audio.RaatStreamInfo;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.ZalsabexApi {
 	///

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.ZalsabexApi
 {

@@ -11,7 +11,7 @@ namespace Eldelin.Broker.Zenvenex
     using Zalsabex.ServiceProxies.OauthcbService;
     using Eldelin.Broker.Api;
     using Eldelin.Concurrency;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
 #pragma warning disable 169, 414, 612, 1591, 219, 693, 414
     using _Zenvenex        = Eldelin.Broker.Api.Zenvenex;

@@ -221,7 +221,7 @@ namespace Zalsabex.Broker.Dropbox
             var dict = new JDictionary();
             dict.Add("username", _username);
             dict.Add("authentication", _authentication);
-            string str = JSON.JsonEncode(dict, canonical: false, pretty: false);
+            string str = JSON.JsonEncode(dict, indent: false, allow_private_fields: false);
 
             str = EncryptedAccountHelper.EncryptString(str);
             _reg_account.String = str;

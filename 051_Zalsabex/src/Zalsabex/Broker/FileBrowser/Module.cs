@@ -10,7 +10,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
 using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
-using Base = DalriVik;
+using Base;
 using BrokerApi = Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.FileBrowser

@@ -1,7 +1,7 @@
 using Zalsabex.Broker.Cifs;
 using Zalsabex.FileSystem;
 using Zalsabex.Http;
-using Base = DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.FileBrowser
 {

@@ -1,5 +1,5 @@
 using Zalsabex.FileSystem;
-using Base = DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.FileBrowser
 {

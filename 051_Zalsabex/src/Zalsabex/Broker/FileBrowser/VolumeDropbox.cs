@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Zalsabex.FileSystem;
-using Base = DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.FileBrowser
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;
+using Base;
 using MetadataService2 = Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Zalsabex.Broker.Metadata

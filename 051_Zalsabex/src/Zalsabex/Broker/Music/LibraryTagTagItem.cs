@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 
 using MusicDb;
 using Zalsabex.Broker.Music.Api;
+using Base;
 
 namespace Zalsabex.Broker.Music
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using MusicDb=Zalsabex.MusicDb;
-using Base = DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Music
 {

@@ -123,7 +123,7 @@ namespace Zalsabex.Broker.Streaming
 		}
 		public void PutJsonPlaylist(Sooid playlistid, JDictionary playlist_json)
 		{
-			_db.Put(MakeKey(PlaylistJsonEntry_v1, playlistid), JSON.JsonEncode(playlist_json, pretty: false, triple_array: false));
+			_db.Put(MakeKey(PlaylistJsonEntry_v1, playlistid), JSON.JsonEncode(playlist_json, indent: false, allow_private_fields: false));
 		}
 		public bool HasJsonPlaylist(Sooid playlistid)
 		{

@@ -7,7 +7,7 @@ namespace Zalsabex.Broker.Transport
     using Zalsabex;
     using Zalsabex.Audio;
     using Zalsabex.Broker.Api;
-    using JSONExtensions;
+    using Zalsabex.JSONExtensions;
     using Zalsabex.Concurrency;
 
     public class BS2BItem : DspConfigItemImpBase<BS2BItem>, Zalsabex.Broker.Api.BS2BItem

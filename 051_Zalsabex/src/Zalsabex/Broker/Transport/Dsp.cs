@@ -5,7 +5,7 @@ namespace Zalsabex.Broker.Transport
     using System.Diagnostics.CodeAnalysis;
     using Zalsabex.Audio;
 
-    using JSONExtensions;
+    using Zalsabex.JSONExtensions;
     using Base;
     using Eldelin;
     using Zalsabex.Broker.Api;

@@ -10,6 +10,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Concurrency;
 using Zalsabex.Concurrency;
+using Zalsabex.JSONExtensions;
 
 using Analytics = Zalsabex.Analytics;
 
