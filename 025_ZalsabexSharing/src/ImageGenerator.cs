@@ -1,3 +1,4 @@
+using Base;
 using System;
 using System.Threading;
 using System.Collections.Generic;

@@ -4,6 +4,8 @@ using System.Linq;
 namespace Zalsabex.Zenvenex;
 
 using JSONExtensions;
+using Base;
+using Zalsabex.JSONExtensions;
 
 public class Venue
 {

@@ -13,7 +13,7 @@ using Zalsabex.Broker.Api;
 using static Zalsabex.Broker.Modules.Core;
 using Meltelio;
 using Metadata.Musikxml;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker
 {

@@ -12,7 +12,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.Msg.Music.Dump;
 using Eldelin.Storage;
 using ICSharpCode.SharpZipLib.GZip;

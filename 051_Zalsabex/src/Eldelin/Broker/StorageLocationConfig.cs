@@ -4,7 +4,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Storage;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker
 {

@@ -7,7 +7,8 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Music;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
+using Zalsabex;
 
 namespace Eldelin.Broker.Mobile;
 

@@ -6,6 +6,7 @@ using Eldelin.Broker.Api;
 
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
+using Zalsabex;
 
 using M=Eldelin.Broker.Music;
 

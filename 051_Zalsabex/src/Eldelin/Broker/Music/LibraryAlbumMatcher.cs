@@ -8,6 +8,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Types;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -8,6 +8,7 @@ using Base.IO;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

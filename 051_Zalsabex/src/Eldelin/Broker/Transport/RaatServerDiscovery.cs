@@ -7,6 +7,8 @@ namespace Eldelin.Broker.Transport
     using Base;
     using Zalsabex.ServiceProxies.DiscoveryService;
     using Eldelin.JSONExtensions;
+    using Zalsabex.ServiceProxy.DiscoveryService;
+    using Zalsabex.JSONExtensions;
     using Eldelin.SOOD;
 
     public class RaatServerDiscovery: IDisposable

@@ -4,6 +4,7 @@ using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 using ZoneDisplay_Args = System.Action<Zalsabex.Broker.Api.ZoneDisplay>;
 

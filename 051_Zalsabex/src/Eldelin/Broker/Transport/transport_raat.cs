@@ -16,6 +16,7 @@ using Zalsabex.Core.OrderedCache;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using DiscoveryData = Zalsabex.Audio.Raat.DiscoveryData;
 using JDictionary = Base.JDictionary;
 using RaatStreamInfo = Zalsabex.Audio.RaatStreamInfo;
