@@ -3,7 +3,7 @@ using Base;
 using System;
 using System.Collections.Generic;
 using Zendazo;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
 

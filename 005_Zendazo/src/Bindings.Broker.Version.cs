@@ -21,7 +21,7 @@ using Zalsabex.Platform.Net.Internal;
 using Zalsabex.Platform.Zalsabex.Core;
 using Zalsabex.Plugin.Bridge;
 using Zalsabex.Plugin.Broker;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Primitives.EventArguments;
 using Zalsabex.Privilege;
 using Zalsabex.Protocol;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Client.Models;
 using Zendazo.Runtime;
 

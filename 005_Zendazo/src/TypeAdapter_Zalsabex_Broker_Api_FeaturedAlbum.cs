@@ -11,7 +11,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Bits;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
@@ -22,7 +22,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Bits;
 
 /// <summary>

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Bits;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
@@ -21,7 +21,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Bits;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Client.Models;
 using Zendazo.Runtime;
 

@@ -13,7 +13,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Bits;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Impl;
@@ -24,7 +24,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Foundation;
 using Zalsabex.Controls;
 using Zalsabex.Platform;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Bits;
 
 /// <summary>

@@ -14,8 +14,8 @@ using Zalsabex.Client.BrooModels;
 using Zalsabex.Client.Desktop;
 using Zalsabex.Client.Desktop.ViewModels;
 using Zalsabex.Client.Models;
-using Zalsabex.Essentials;
-using Zalsabex.Primitives;
+using Zalsabex.Client;
+using System;
 /// <summary>
 /// Binding adapter for Export. Every member casts obj straight to Export, so passing any other type
 /// throws InvalidCastException instead of returning a default value.

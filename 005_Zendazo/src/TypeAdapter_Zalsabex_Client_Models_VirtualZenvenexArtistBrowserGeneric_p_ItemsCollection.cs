@@ -3,7 +3,7 @@ using Zendazo.Runtime;
 using Base = Zendazo.Runtime.Base;
 using Zalsabex.Bits;
 using Zalsabex.Broker.Api;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.Essentials.Authoring;
 using Zalsabex.Essentials.ResultItems;
 using Zalsabex.Essentials.Workflows;

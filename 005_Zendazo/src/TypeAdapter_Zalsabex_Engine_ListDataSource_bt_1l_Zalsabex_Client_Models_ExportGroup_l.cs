@@ -12,8 +12,8 @@ using Zalsabex.Client.BrooModels;
 using Zalsabex.Client.Desktop;
 using Zalsabex.Client.Desktop.ViewModels;
 using Zalsabex.Client.Models;
-using Zalsabex.Essentials;
-using Zalsabex.Primitives;
+using Zalsabex.Client;
+using System;
 /// <summary>
 /// Adapter for a ListDataSource of ExportGroup. It exposes the list's count, its indexer and index
 /// lookup to the binding engine.

@@ -2,8 +2,8 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Reflection;
 using Zalsabex.Broker.Api;
-using Zalsabex.Essentials;
-using Zalsabex.Primitives;
+using Zalsabex.Client;
+using System;
 using Zalsabex.Bits;
 using Zendazo.Runtime;
 

@@ -1,6 +1,6 @@
 using System;
 using Zendazo.Runtime;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client.Models;
 using System.Reflection;

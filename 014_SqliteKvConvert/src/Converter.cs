@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 using Base;
 using LevelDb;
 using Microsoft.Data.Sqlite;
-using Zalsabex.Primitives;
+using System;
 using Sqlite.Kv;
 using SqliteKvDatabase=Sqlite.Kv.Database;
 using LevelDbDatabase=LevelDb.Database;

@@ -1,6 +1,6 @@
 namespace Zalsabex.Broker.Api {
     using Zalsabex.Broker.Remoting;
-    using Zalsabex.Settings;
+    using Eldelin;
 
     /// <summary>
     /// One entry of a value-count histogram. The parameterless constructor leaves Value at

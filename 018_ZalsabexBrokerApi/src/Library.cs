@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zalsabex.Primitives;
+using System;
 using Messaging;
 using Zalsabex.Broker.Remoting;
 

@@ -1,7 +1,7 @@
 #region Using directives
 
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Settings;
+using Eldelin;
 
 #endregion
 

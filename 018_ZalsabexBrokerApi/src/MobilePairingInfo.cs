@@ -1,5 +1,5 @@
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Remoting;
 
 namespace Zalsabex.Broker.Api;

@@ -1,6 +1,6 @@
 using System;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
 

@@ -1,9 +1,9 @@
 using System;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Broker.Api;
 

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
 using Base;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.AppEnvironment;
 using Zalsabex.Concurrency;

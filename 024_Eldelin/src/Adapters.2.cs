@@ -1,7 +1,7 @@
 using System;
 using System.Dispatcher;
 using Zalsabex.Broker.Async;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
 using Base;

@@ -3,7 +3,7 @@ using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 

@@ -7,10 +7,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
-using Zalsabex.Primitives;
+using System;
 using Base;
 
 public class Zalsabex_Broker_Api_Playlists_Proxy : SharedObject<Zalsabex_Broker_Api_Playlists_Proxy, RemotingThread>, IReferenceTypeProxy, Playlists {

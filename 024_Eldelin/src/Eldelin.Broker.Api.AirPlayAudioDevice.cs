@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter between the remoting layer and an AirPlayAudioDevice, using the same tagged field format
 /// as the other device adapters.

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter between the remoting layer and a GalvelinAudioDevice: writes its state as tagged fields and
 /// dispatches client method ids to it.

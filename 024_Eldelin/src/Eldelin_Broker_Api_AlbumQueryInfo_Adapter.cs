@@ -4,11 +4,11 @@ using System.Collections;
 using System.Collections.Generic;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Remoting.Compressed;
-using Eldelin.Broker.Messages.Core;
-using Eldelin.Broker.Core;
+using MusicDb;
+using Zalsabex.Broker;
 using System.Linq;
 
 public class Eldelin_Broker_Api_AlbumQueryInfo_Adapter: ITypeAdapter {

@@ -3,7 +3,7 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter for HeadphoneEqItem: proxies, tagged field writing and dispatch of remote commands 436
 /// to 439.

@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
 using System.IO;

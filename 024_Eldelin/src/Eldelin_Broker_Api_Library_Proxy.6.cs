@@ -3,7 +3,7 @@ using System.IO;
 using System;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;

@@ -3,7 +3,7 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter for OHDVendor: builds client proxies by object id, fills them from received property
 /// data, writes a vendor's settings as tagged fields and rejects every remote command id.

@@ -3,7 +3,7 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter for SonarworksSRProfile: proxies, a single tagged Name field and no remote commands.
 /// </summary>

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 

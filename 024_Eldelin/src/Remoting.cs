@@ -4,8 +4,8 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
 using System.Linq;
-using Zalsabex.Primitives;
-using Broker.Messages.Core;
+using System;
+using MusicDb;
 public class Zalsabex_Broker_Api_Profile_Adapter : ITypeAdapter
 {
     private readonly IRemotingContext _cx;

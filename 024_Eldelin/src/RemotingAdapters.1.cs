@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using IExecutor=Zalsabex.Broker.Concurrency.IExecutor;
 

@@ -6,7 +6,7 @@ using System.Collections;
 using Zalsabex.Broker.Remoting;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 using RBC = Zalsabex.Broker.Core;
 
 [assembly: BoundInterface (typeof (Zalsabex_Broker_Api_BackupStatus_Adapter), typeof (BackupStatus))]

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex_Broker_Api = Zalsabex.Broker.Api;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 

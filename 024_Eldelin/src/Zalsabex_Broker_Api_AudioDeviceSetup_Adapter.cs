@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Primitives;
+using System;
 /// <summary>
 /// Type adapter for AudioDeviceSetup. It writes the object's state as tagged fields, builds
 /// client-side proxies, and sends incoming method calls by numeric id to the object.

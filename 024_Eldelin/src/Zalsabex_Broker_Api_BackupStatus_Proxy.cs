@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using Zalsabex.Concurrency;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
 

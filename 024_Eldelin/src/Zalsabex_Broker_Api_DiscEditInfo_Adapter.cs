@@ -5,8 +5,8 @@ using Base;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Core;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex;
 
 
 public class Zalsabex_Broker_Api_DiscEditInfo_Adapter:ITypeAdapter

@@ -1,10 +1,10 @@
 using System;
 using System.Buffers.Binary;
 using System.IO;
-using Zalsabex.Primitives;
-using Zalsabex.Broker.Concurrency;
+using System;
+using Zalsabex;
 using Zalsabex.Broker.Messaging;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 
 /// <summary>

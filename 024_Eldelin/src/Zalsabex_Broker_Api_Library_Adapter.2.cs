@@ -1,12 +1,12 @@
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Broadcasting;
-using Zalsabex.Broker.Concurrency;
-using Zalsabex.Broker.Core;
-using Zalsabex.Broker.Messages;
+using Zalsabex;
+using Zalsabex.Broker;
+using MusicDb;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Type;
-using Zalsabex.Primitives;
+using System;
 
 public partial class Zalsabex_Broker_Api_Library_Adapter : ITypeAdapter
 {

@@ -1,4 +1,4 @@
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 
 public class Zalsabex_Broker_Api_Library_Adapter : ITypeAdapter

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker;
-using Zalsabex.Broker.Core;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex;
 using Base;
 using Zalsabex.Broker.Remoting;
 

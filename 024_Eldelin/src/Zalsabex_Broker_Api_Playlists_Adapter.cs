@@ -8,7 +8,7 @@ using Zalsabex.Broker.Remoting;
 
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 
 public class Zalsabex_Broker_Api_Playlists_Adapter : ITypeAdapter
 {

@@ -2,7 +2,7 @@
 
 using System.IO;
 using Base;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 
 using Zalsabex.Broker.Api;

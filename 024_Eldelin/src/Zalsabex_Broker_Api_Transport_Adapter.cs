@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
-using Zalsabex.Broker.Core;
-using Zalsabex.Primitives;
+using Zalsabex;
+using Zalsabex.Broker;
+using System;
 using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Remoting adapter for Transport. It creates client proxies, serializes server state into tagged

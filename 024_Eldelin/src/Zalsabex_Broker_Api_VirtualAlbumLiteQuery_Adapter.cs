@@ -1,10 +1,10 @@
 using System;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Core;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex;
 using System.Collections.Generic;
-using Zalsabex.Primitives;
-using Broker.Messages.Core;
+using System;
+using MusicDb;
 using System.Linq;
 using System.IO;
 using Messaging;

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Messaging;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Zalsabex.Primitives;
+using System;
 using Meltelio;
 using Caltevia;
 

@@ -5,7 +5,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using System.Linq;
 
 public class Eldelin_Broker_Api_AirPlayAudioDevice_Proxy : SharedObject<Eldelin_Broker_Api_AirPlayAudioDevice_Proxy,RemotingThread>, IReferenceTypeProxy, AirPlayAudioDevice, AudioDevice {

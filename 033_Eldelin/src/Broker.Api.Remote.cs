@@ -1,7 +1,7 @@
 #pragma warning disable 219, 414, 649
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;

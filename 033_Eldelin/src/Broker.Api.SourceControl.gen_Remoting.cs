@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Base;
 
 /// <summary>

@@ -4,7 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Base;
 
 /// <summary>

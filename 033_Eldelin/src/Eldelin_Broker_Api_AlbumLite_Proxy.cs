@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 
 using THIS_CLASS = Eldelin_Broker_Api_AlbumLite_Proxy;
 

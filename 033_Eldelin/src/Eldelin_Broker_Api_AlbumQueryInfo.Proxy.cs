@@ -7,7 +7,7 @@ using Eldelin.Adbg;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
 using Base;
 

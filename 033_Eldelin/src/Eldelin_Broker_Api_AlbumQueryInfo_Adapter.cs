@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using Base;
-using Broker.Messages.Core;
-using Zalsabex.Broker.Concurrency;
+using MusicDb;
+using Zalsabex;
 using Zalsabex.Broker.Core.Mini;
 using String = System.String;
 

@@ -5,7 +5,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Persisting;
 using Eldelin.Broker.Resolution;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Base;
 
 public class Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AudioDeviceVolumeControl

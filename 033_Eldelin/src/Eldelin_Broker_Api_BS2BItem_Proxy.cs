@@ -6,7 +6,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 
 public class Eldelin_Broker_Api_BS2BItem_Proxy : SharedObject<Eldelin_Broker_Api_BS2BItem_Proxy, RemotingThread>, IReferenceTypeProxy, BS2BItem
 {

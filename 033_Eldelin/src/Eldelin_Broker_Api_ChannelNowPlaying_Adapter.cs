@@ -4,8 +4,8 @@ using System.IO;
 using Base;
 using DalriVik;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Core;
+using Zalsabex;
+using Zalsabex.Broker;
 using Eldelin.Broker.Api;
 
 /// <summary>

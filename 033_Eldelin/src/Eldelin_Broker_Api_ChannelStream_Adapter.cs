@@ -5,7 +5,7 @@ using DalriVik;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Remoting;
 
 /// <summary>

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Broker = Eldelin.Broker;
 using IComponent = Eldelin.Broker.Remoting.IComponent;
 using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;

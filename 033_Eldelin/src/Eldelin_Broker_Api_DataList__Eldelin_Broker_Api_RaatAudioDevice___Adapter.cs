@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Serialisation;
 using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO;
 using Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Diagnostics;
 using Eldelin.Broker.Linq;
 using Eldelin.Broker.Timing;

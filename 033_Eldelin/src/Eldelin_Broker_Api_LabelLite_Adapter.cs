@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;

@@ -1,5 +1,5 @@
-using Broker.Messages.Core;
-using Zalsabex.Broker.Concurrency;
+using MusicDb;
+using Zalsabex;
 using Base;
 using Messaging;
 using Zalsabex.Broker.Core.Mini;

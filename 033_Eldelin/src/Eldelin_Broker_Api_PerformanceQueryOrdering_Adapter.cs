@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Core;
-using Eldelin.Broker.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;

@@ -1,16 +1,16 @@
 using System;
 using System.IO;
-using Broker.Messages.Core;
+using MusicDb;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Core.Mini;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Session;
 using System.Linq;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 
 public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Api;
 
 /// <summary>

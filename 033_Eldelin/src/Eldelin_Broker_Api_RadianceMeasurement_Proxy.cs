@@ -2,7 +2,7 @@ using Eldelin.Broker.Remoting;
 
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 using System;
 using System.IO;

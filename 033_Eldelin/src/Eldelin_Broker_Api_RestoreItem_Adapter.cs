@@ -1,10 +1,10 @@
 using Base;
 using System;
 using System.IO;
-using Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Core.Mini;
 using Eldelin.Broker.Core.Mini.Direct;
 using Eldelin.Broker.Core.Concurrency;

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Concurrent;
 using System.IO;
 using Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Diagnostics;
 using Eldelin.Broker.Linq;
 using Eldelin.Broker.Timing;

@@ -3,12 +3,12 @@ using DalriVik.Loggers;
 using DalriVik.Messaging;
 using Zalsabex.Broker.Core.Mini;
 using Metrics;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Api;
 /// <summary>
 /// Adapter for SharingCredit, which carries a performer reference (field 1) and a role string

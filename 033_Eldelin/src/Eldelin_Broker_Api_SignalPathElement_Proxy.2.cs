@@ -1,6 +1,6 @@
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;

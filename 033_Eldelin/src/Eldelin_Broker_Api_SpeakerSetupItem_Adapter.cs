@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Broker = Eldelin.Broker;
 using IComponent = Eldelin.Broker.Remoting.IComponent;
 using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using Base;
-using Broker.Messages;
-using Broker.Messages.Core;
+using MusicDb;
+using MusicDb;
 using MClass = Eldelin.Broker.Remoting.RemotingClass;
 using MField = Eldelin.Broker.Remoting.RemotingField;
 using MArgument = Eldelin.Broker.Remoting.RemotingArgument;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Core.Mini;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;

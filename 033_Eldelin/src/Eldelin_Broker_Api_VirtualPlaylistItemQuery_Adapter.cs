@@ -6,7 +6,7 @@ using System.IO;
 using Base;
 using DalriVik;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Remoting;
 
 #region Eldelin.Broker.Api.VirtualPlaylistItemQuery

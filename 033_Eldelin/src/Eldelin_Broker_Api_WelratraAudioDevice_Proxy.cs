@@ -1,8 +1,8 @@
 using System;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using System.IO;

@@ -2,7 +2,7 @@ using Base;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Messages.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using System;
 using System.Linq;
 

@@ -2,11 +2,11 @@
   using System.Collections;
   using System.Collections.Generic;
   using Eldelin.Concurrency;
-  using Eldelin.Broker.Messages;
+  using Eldelin.Msg.Metadata;
   using Eldelin.Broker;
   using Eldelin.Broker.Api;
   using Eldelin.Broker.Remoting;
-  using Eldelin.Broker.Messages.Core;
+  using MusicDb;
   using DalriVik;
   using Zalsabex.DalriVik;
 

@@ -10,7 +10,7 @@ using Eldelin.Broker.Audio;
 using Eldelin.Broker.Diagnostics;
 using Eldelin.Broker.Disk;
 using Eldelin.Broker.Enums;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Object;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Security;

@@ -6,7 +6,7 @@ using Eldelin.Portable;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
 using System.IO;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messages.Control;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Out = System.Console;
 
 /// <summary>

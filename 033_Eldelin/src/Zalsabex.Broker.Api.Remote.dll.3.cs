@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;

@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Remoting;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using Eldelin.Broker.Api;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Remoting;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using Zalsabex.Audio.Steering;
 using CalriRio.Genre;
 using Zalsabex.Util;
 using WinUtils;
-using Zalsabex.Primitives;
+using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Zalsabex;

@@ -1,6 +1,6 @@
 using Zalsabex;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies.MetadataService2;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Zalsabex.Bits;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.BitsManagement.Editor;
 

@@ -1,6 +1,6 @@
 using System;
 
-using Zalsabex.Primitives;
+using System;
 
 using static Fribidi.FBD;
 

@@ -6,6 +6,10 @@ public static class EldelinMessages
 {
     public static void Init()
     {
+        common_sooschema.Register();
+        metadata_sooschema.Register();
+        metadata_service_sooschema.Register();
+        Identifier_sooschema.Register();
     }
 }
 

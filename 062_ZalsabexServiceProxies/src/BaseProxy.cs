@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Collections;
 using MessagePack;
 using DalriVik;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.ServiceProxies
 {

@@ -1,5 +1,5 @@
 using System;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.ServiceProxies;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using MessagePack;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using Zalsabex.ServiceProxies.MetadataService2;
 

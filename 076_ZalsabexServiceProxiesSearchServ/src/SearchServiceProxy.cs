@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies.Base;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using Zalsabex.ServiceProxies.MetadataService2;

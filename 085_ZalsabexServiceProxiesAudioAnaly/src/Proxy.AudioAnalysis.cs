@@ -1,5 +1,5 @@
 using Zalsabex;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxy;
 using Zalsabex.JSONExtensions;
 using Base = global::DalriVik;

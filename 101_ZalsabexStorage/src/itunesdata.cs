@@ -12,7 +12,7 @@ using DalriVik;
 using Zalsabex;
 using Zalsabex.Logging;
 using Zalsabex.Web;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.IO;
 
 namespace Zalsabex.Storage {

@@ -1,4 +1,4 @@
-using Zalsabex.Primitives;
+using System;
 
 
 namespace Zalsabex.BitsManagement;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Messaging;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Messages;
 using Metadata.Messages;
 

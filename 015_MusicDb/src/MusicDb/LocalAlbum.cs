@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 
 using Messaging;
-using Zalsabex.Primitives;
+using System;
 
 namespace MusicDb
 {

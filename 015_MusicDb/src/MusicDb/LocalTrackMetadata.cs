@@ -5,7 +5,7 @@ using System.Linq;
 
 using Messaging;
 using Eldelin.Msg.Common;
-using Zalsabex.Primitives;
+using System;
 using DateTime = Eldelin.Msg.Common.DateTime;
 
 namespace MusicDb

@@ -1,7 +1,7 @@
 using System;
 
 using Messaging;
-using Zalsabex.Primitives;
+using System;
 
 namespace MusicDb
 {

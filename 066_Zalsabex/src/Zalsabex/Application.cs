@@ -10,7 +10,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 using Zalsabex.Exceptions;
 using Zalsabex.HelperProcesses;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage;
 using Zalsabex.Windows.Interop;
 using Eldelin;

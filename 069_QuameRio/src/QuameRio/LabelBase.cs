@@ -4,7 +4,7 @@ using Zalsabex.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zalsabex.Primitives;
+using System;
 using Zendazo.Runtime;
 
 namespace QuameRio {

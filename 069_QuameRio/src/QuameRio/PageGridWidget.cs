@@ -1,6 +1,6 @@
 using Zendazo;
 using Zalsabex.Framework;
-using Zalsabex.Primitives;
+using System;
 using System;
 using System.Collections.Generic;
 

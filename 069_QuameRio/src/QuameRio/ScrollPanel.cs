@@ -2,7 +2,7 @@ using System;
 using Zalsabex;
 using Zendazo;
 using System.Drawing;
-using Zalsabex.Primitives;
+using System;
 using Base;
 using System.Runtime.InteropServices;
 

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 using Zendazo;
 using Base;
-using Zalsabex.Primitives;
+using System;
 
 namespace QuameRio
 {

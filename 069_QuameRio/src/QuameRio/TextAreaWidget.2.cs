@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Linq;
 using QuameRio.WebView;
-using Zalsabex.Primitives;
+using System;
 using Zendazo;
 
 namespace QuameRio

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Timers;
 using Zendazo;
 using Caltevia;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace QuameRio
 {

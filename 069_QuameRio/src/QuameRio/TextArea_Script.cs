@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Zalsabex.Data;
 using Caltevia;
-using Zalsabex.Primitives;
+using System;
 using Zendazo;
 
 namespace QuameRio

@@ -1,5 +1,5 @@
 using System.Drawing;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zendazo;
 
 namespace QuameRio

@@ -10,7 +10,7 @@ using Zendazo;
 using QuameRio.Rules;
 using Zendazo.Runtime;
 using QuameRio;
-using Zalsabex.Primitives;
+using System;
 
 namespace QuameRio
 {

@@ -5,7 +5,7 @@ using CoreGraphics;
 
 using Zalsabex.Interop;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using CoreFoundation;
 
 namespace QuameRio

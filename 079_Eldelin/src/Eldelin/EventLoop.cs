@@ -8,7 +8,7 @@ using System.Reflection;
 
 using Base;
 using Zalsabex;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Eldelin {
 	public class EventLoop : ISendPost {

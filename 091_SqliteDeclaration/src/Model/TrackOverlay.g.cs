@@ -1,5 +1,5 @@
 using Sqlite;
-using Zalsabex.Primitives;
+using System;
 
 namespace Sqlite.Declaration.Model;
 public sealed record TrackOverlay : Node

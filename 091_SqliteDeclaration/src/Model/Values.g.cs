@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Zalsabex.Primitives;
+using System;
 using Sqlite.Declaration.Schema;
 
 namespace Sqlite.Declaration.Model;

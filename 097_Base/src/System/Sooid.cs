@@ -95,6 +95,15 @@ public partial struct Sooid : IFormattable, IComparable, IComparable<Sooid>, IEq
     public Sooid(byte type, byte[] b, int off, int count)
         : this(type, _DataType.Binary, b, off, count) {}
 
+    /// <summary>
+    /// Parses what Encode writes; Parse and TryParse come here.
+    /// </summary>
+    public Sooid(string s)
+        : this(_FromBase16(s)) {}
+
+    public Sooid(byte type, string s)
+        : this(type, _DataType.String, System.Text.Encoding.UTF8.GetBytes(s)) {}
+
     private Sooid(byte type, _DataType datatype, byte[] b)
         : this(type, datatype, b, 0, b.Length) {}
 

@@ -9,7 +9,7 @@ using System.Net.Http;
 
 using Zalsabex.Platform.Abstractions;
 using Zalsabex.HttpClient;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.LastFm
 {

@@ -6,7 +6,7 @@ using Base;
 using System.Linq;
 using System.Collections;
 
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Client
 {

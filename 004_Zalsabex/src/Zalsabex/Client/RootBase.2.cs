@@ -24,7 +24,7 @@ using Zalsabex.BitsManagement.Editor;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 
 using Eldelin;
 

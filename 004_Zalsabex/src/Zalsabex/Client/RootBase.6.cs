@@ -13,7 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Zalsabex;
 using Meltelio;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Image = Zalsabex.Broker.Api.Image;
 
 using Eldelin;

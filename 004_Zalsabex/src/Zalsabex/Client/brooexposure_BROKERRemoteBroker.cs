@@ -1,7 +1,7 @@
 using Base;
 using Zendazo;
 using Zalsabex.Broker.Api;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 
 namespace Zalsabex.Client
 {

@@ -15,7 +15,7 @@ using Zalsabex.BitsManagement.Contracts;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client.Models;
 using Zalsabex.Client.Models.FileBrowser;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 using Zalsabex.FileSystem;
 #pragma warning disable 1574
 

@@ -13,7 +13,7 @@ using Eldelin.Broker.Boot;
 using Eldelin.Broker.AppUpdates;
 using Base;
 using Broker.Core;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Messaging;
 using Capabilities;
 using System.Diagnostics;

@@ -9,7 +9,7 @@ using System.Text;
 using Base;
 using Zalsabex;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 using Eldelin.JSONExtensions;
 using Eldelin.Msg.Music.Dump;

@@ -5,9 +5,9 @@ using System.Diagnostics;
 using System.Linq;
 using Base;
 using Broker.Api;
-using Broker.Messages;
+using MusicDb;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 using Message=Broker.Messages.Message;
 

@@ -14,7 +14,7 @@ using Zalsabex.Broker.Music;
 using Zalsabex.Kv;
 using Zalsabex.Http;
 using Zalsabex.Http.Servlets;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using METAMSG = Eldelin.Msg.Metadata;
 using Base;
 

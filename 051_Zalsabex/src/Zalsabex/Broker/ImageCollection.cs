@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Base;
 using Base.IO;
-using Broker.Messages;
+using MusicDb;
 using Meltelio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Media.Backup;

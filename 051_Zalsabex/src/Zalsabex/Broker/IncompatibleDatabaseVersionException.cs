@@ -3,10 +3,10 @@ using System.Collections.Concurrent;
 using Base;
 using Zalsabex.Broker.Api;
 using ZalsabexImage;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Eldelin;
 using Broker = Zalsabex.Broker.Api;
-using Broker.Messages.Core;
+using MusicDb;
 using Broker.Messages.Core.SearchService;
 
 namespace Zalsabex.Broker

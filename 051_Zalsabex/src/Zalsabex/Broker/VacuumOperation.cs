@@ -5,7 +5,7 @@ using System.Linq;
 using Zalsabex.Logging;
 using System.Xml.Serialization;
 using Base;
-using Zalsabex.Threading;
+using Zalsabex;
 using CalriRio;
 
 namespace Zalsabex.Broker

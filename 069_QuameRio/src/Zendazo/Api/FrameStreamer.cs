@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Zalsabex.Logging;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zendazo.Api
 {

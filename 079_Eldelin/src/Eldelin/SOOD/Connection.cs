@@ -11,7 +11,7 @@ using Zalsabex;
 using Zalsabex.AppEnvironment;
 using Zalsabex.NetworkAccess;
 using Zalsabex.Logging;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.BitsManagement;
 
 namespace Eldelin.SOOD

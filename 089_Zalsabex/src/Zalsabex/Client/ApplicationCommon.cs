@@ -26,7 +26,7 @@ using Base.IO;
 using Zalsabex;
 using Zalsabex.BitsManagement;
 using Zalsabex.Exceptions;
-using Zalsabex.Settings;
+using Eldelin;
 using Eldelin;
 using Debug = Eldelin.Debug;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;  //for Debug.Assert
 using DalriVik;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Audio
 {

@@ -7,7 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
 using System.Text.RegularExpressions;
-using Zalsabex.Primitives;
+using System;
 using QuameRio;
 using Zalsabex;
 using Zalsabex.Search.Utils;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Threading;
+using Zalsabex;
 using Base;
 
 namespace Zalsabex.Client.Models

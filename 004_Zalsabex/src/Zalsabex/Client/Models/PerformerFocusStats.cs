@@ -1,7 +1,7 @@
 using Base.Tasks;
 using DalriVik;
 using Zalsabex.Broker.Api;
-using Zalsabex.Threading;
+using Zalsabex;
 using System;
 using System.Collections.Generic;
 using System.Linq;

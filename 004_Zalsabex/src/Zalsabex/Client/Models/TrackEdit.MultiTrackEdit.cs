@@ -4,7 +4,7 @@ using System.Linq;
 using Base;
 using Zalsabex.AppEnvironment;
 using Zalsabex.Broker.Api;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Client.Models {
 /// <summary>

@@ -3,7 +3,7 @@ using QuameRio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 
 namespace Zalsabex.Client.Models
 {

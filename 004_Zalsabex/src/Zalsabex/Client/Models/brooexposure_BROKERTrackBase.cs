@@ -5,7 +5,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
-using Zalsabex.Essentials;
+using Zalsabex.Client;
 
 namespace Zalsabex.Client.Models
 {

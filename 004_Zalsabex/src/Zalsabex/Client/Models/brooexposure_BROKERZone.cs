@@ -6,7 +6,7 @@ namespace Zalsabex.Client.Models
 	using System.Collections.Generic;
 	using System.Collections.Concurrent;
 	using System.Linq;
-	using Zalsabex.Threading;
+	using Zalsabex;
 	using System.Net.WebSockets;
 
 	using Zalsabex.Broker.Api;

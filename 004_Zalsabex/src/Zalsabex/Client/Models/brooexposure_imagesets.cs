@@ -1,7 +1,7 @@
 using System;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zendazo;
 using QuameRio;
 

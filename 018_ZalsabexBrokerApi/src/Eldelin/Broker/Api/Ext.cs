@@ -1,6 +1,6 @@
 namespace Eldelin.Broker.Api
 {
-    using Broker.Messages;
+    using MusicDb;
     using Broker.Remoting;
     using System.IO;
     using System.Linq;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Remoting;
 using System.Linq;
 using System;

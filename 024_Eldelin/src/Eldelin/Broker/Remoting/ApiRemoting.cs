@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.IO;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Objects;
 using Eldelin.Broker.Remoting;
 using Objects = Eldelin.Broker.Objects;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using Base;
 using Zalsabex.Broker;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 namespace Zalsabex.Broker.Api
 {
 	public class Zalsabex_Broker_Api_BS2BItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter

@@ -2,7 +2,7 @@ using System.IO;
 using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 

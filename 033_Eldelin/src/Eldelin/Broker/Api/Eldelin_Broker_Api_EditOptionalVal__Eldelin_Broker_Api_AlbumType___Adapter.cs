@@ -2,9 +2,9 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messages;
-using Eldelin.Broker.Core;
-using Eldelin.Broker.Concurrency;
+using Eldelin.Msg.Metadata;
+using Zalsabex.Broker;
+using Zalsabex;
 using System.Linq;
 namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalVal__Eldelin_Broker_Api_AlbumType___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
 		/// <summary>

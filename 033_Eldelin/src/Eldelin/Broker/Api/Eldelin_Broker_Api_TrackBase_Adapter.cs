@@ -4,7 +4,7 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {

@@ -1,7 +1,7 @@
 namespace Eldelin.Broker.Api
 {
     using Base;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Eldelin.Broker.Remoting;
     using System;
     using System.IO;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messaging;
 
 using Eldelin.Broker.Api;

@@ -9,7 +9,7 @@ namespace Eldelin.Broker.Distributed
     using Zalsabex.Analytics;
     using Eldelin.Broker.Api;
     using Eldelin.Broker.Base;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Eldelin.Broker.Remoting;
     using Eldelin.Base;
     using Eldelin.Base.PlatformTools;

@@ -1,7 +1,7 @@
 using System;
 
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Eldelin.JSONExtensions;
 
 namespace Eldelin.Broker.FileBrowser

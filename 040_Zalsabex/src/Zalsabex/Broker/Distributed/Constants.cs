@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Utils;
-using Zalsabex.Settings;
+using Eldelin;
 
 namespace Zalsabex.Broker.Distributed
 {

@@ -17,7 +17,7 @@ using Zalsabex.Logging;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Network;
 using Zalsabex.Platform;
-using Zalsabex.Settings;
+using Eldelin;
 
 namespace Zalsabex.Broker.Distributed
 {

@@ -12,9 +12,9 @@ using System.Net.Sockets;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Messages;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.BitsManagement;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Broker.Distributed;
 

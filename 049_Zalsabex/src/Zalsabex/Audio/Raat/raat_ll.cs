@@ -12,8 +12,8 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Bits;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Primitives;
-using Zalsabex.Threading;
+using System;
+using Zalsabex;
 
 
 namespace Zalsabex.Audio.Raat

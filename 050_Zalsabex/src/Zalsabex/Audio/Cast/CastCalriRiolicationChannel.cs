@@ -1,6 +1,6 @@
 using System;
 using DalriVik;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Audio.Cast.Protobuf;
 

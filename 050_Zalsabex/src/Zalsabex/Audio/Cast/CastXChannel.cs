@@ -5,7 +5,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Audio.Cast.Protobuf;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using CastMessage = Zalsabex.Audio.Cast.Protobuf.CastMessage;
 
 namespace Zalsabex.Audio.Cast;

@@ -6,7 +6,7 @@ using RH = Resource.Helper;
 using CalriRio;
 using Eldelin.Audio;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Transport;
 using Eldelin.Util;
 

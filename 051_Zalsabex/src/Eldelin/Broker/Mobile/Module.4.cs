@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 using Base;
 
-using Broker.Messages.Core;
+using MusicDb;
 
 using Metadata.Messages;
 using Metadata.Messages.Media;

@@ -7,7 +7,7 @@ using Base;
 using Zalsabex.Messages;
 using Zalsabex.ServiceProxies.MelveTro;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Mobile.Messages;
 using Eldelin.Concurrency;
 using Eldelin.Http;

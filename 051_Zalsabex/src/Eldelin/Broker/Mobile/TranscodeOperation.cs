@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using Broker.Messages;
+using MusicDb;
 
 namespace Eldelin.Broker.Mobile
 {

@@ -1,5 +1,5 @@
 using Eldelin.Broker.Misc;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using System;
 
 namespace Eldelin.Broker.Music

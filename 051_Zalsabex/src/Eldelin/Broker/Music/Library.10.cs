@@ -20,7 +20,7 @@ using Zalsabex.FileSystem;
 using Eldelin.Msg.Specs;
 using Eldelin.ProtocolCommon;
 using PribeNia;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Backup;
 using Metadata.Messages.ServiceProxy;
 using OperationCanceledException = System.OperationCanceledException;

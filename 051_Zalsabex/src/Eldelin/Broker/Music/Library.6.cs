@@ -4,7 +4,7 @@ using OhNetMediaSearchKeys;
 using DalriVik;
 using Zalsabex.AudioAnalysis.Client;
 using Zalsabex.Broker.Api.ContentSearch;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Core.Backup;
 using Zalsabex.Broker.Core.Background;
 using Zalsabex.Broker.Core.Playlists;

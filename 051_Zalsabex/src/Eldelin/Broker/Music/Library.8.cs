@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 
 using Base;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.FileSystem;

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Base;
 using CalriRio.Library;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music

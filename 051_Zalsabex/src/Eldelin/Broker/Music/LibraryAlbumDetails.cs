@@ -24,7 +24,7 @@ using Debug=System.Diagnostics.Debug;
 using ImgImage = Meltelio.Image;
 using ImgctxImage = Meltelio.Image<ulong>;
 using Eldelin.Msg.Rpi;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Search.PetitSearch;
 using Zalsabex.Search.Utils;
 using Zalsabex.Tidal;

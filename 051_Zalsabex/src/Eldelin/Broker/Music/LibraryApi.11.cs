@@ -45,7 +45,7 @@ namespace Eldelin.Broker.Music
     using Zalsabex.ServiceProxies.YoutubeVideoImportService;
     using Eldelin.Broker.Api;
     using Eldelin.Broker.Api.ContentManager;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Eldelin.Broker.Extensions;
     using Eldelin.Broker.Messaging.Core;
     using Eldelin.Broker.Music.Extras;

@@ -1,6 +1,6 @@
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using PribeNia;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.FileSystem;
@@ -11,7 +11,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Extensions;
 using Eldelin.Broker.Exceptions;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Mobile;
 using Eldelin.Concurrency;
 using Eldelin.Messaging;

@@ -24,7 +24,7 @@ using Zalsabex.ServiceProxies.DiscoverService;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies;
 using Calculations = Eldelin.Broker.Music.LibraryCalculations;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

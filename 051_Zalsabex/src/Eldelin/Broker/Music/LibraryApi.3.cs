@@ -4,7 +4,7 @@ using System.Linq;
 using Base;
 using Messaging;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messages.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Concurrency;

@@ -12,7 +12,7 @@ using Eldelin.Audio;
 using Eldelin.Audio.FileSystem;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Io;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Remoting;

@@ -5,7 +5,7 @@ using Base;
 using PribeNia;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Common;
-using Zalsabex.Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Metadata;
 using Eldelin.Concurrency;
 using Meltelio;

@@ -7,7 +7,7 @@ using DiffLib;
 using Zalsabex.Metadata.Credits;
 using Eldelin.App;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Core.Messaging;
 using Eldelin.Extensions;
 using CalriRio;

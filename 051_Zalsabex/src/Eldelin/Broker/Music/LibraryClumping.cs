@@ -5,7 +5,7 @@ using System.Text.Json;
 using Base;
 using PribeNia;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.FileSystem;
 using Zalsabex.Messages;
 using Zalsabex.Search.PetitSearch;

@@ -2,7 +2,7 @@ using System;
 using Base;
 using Eldelin.Broker.Misc;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -2,7 +2,7 @@ using Base;
 using Broker.Music.Misc;
 using Eldelin.Broker.Music;
 using Eldelin.Broker.Misc;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 
 using M=Eldelin.Broker.Music;
 

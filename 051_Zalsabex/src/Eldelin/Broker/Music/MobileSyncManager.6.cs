@@ -1,7 +1,7 @@
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Audioscrobbler;
-using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Messages;
+using Zalsabex;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Mobile;
 using Eldelin.Broker.Remoting;

@@ -11,7 +11,7 @@ using Metadata.Messages;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.ServiceProxy.MetadataTextService;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Mobile;
 using Eldelin.Broker.Services;
 

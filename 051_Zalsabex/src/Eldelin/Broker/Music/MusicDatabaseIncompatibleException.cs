@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Base;
 
 namespace Eldelin.Broker.Music

@@ -6,7 +6,7 @@ using Base;
 using Messaging;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 
 namespace Eldelin.Broker.Music
 {

@@ -8,7 +8,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using CalriRio;
 using DalriVik;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Metadata;
 using Zalsabex.Analytics;
 using Eldelin.Concurrency;

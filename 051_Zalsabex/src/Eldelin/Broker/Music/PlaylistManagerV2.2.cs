@@ -9,7 +9,7 @@ using Zalsabex.Search.Utils;
 using Zalsabex.ServiceProxy.MetadataService2;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music

@@ -8,7 +8,7 @@ namespace Eldelin.Broker.Music
     using Base;
 
     using Eldelin.Broker.Api;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Eldelin.Broker.Music.Tidal;
     using Eldelin.Broker.Music.Qobuz;
     using Eldelin.Broker.Music.KKBox;

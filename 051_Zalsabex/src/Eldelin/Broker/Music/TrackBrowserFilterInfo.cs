@@ -1,7 +1,7 @@
 using Base;
 using ohNet;
 using PribeNia;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Contracts;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Api.Concrete;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Eldelin.Broker.Streaming

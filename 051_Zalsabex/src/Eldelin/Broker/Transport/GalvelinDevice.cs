@@ -7,7 +7,7 @@ using Zalsabex.Audio;
 using Zalsabex.Audio.UPnP;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 using Eldelin.Core;
 using Eldelin.JSONExtensions;

@@ -2,7 +2,7 @@ using System;
 using Base;
 using Zalsabex;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Core;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Core.Audio;
 using Zalsabex.Platform.Tools;
 using Zalsabex.ServiceProxies.MetadataService2;

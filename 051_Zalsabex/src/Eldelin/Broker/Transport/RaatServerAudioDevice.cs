@@ -8,7 +8,7 @@ using Eldelin;
 using Eldelin.Broker.Api;
 using Base.Eldelin;
 using Eldelin.Concurrency;
-using Broker.Messages;
+using MusicDb;
 
 using Base;
 using Zalsabex.Audio.Raat;

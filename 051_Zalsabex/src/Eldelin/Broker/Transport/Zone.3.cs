@@ -5,7 +5,7 @@ using System.Timers;
 using System.Xml.Serialization;
 using Eldelin.Audio;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Transport = Eldelin.Broker.Api.Transport;
 using Eldelin.Concurrency;
 using Eldelin.Endpoints;

@@ -5,7 +5,7 @@ using Metadata.Messages;
 using Zalsabex.Analytics;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using Broker.Messages.Core;
+using MusicDb;
 using Base;
 using Eldelin.Broker.Api;
 using System.Text;

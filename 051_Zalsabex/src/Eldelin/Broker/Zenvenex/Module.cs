@@ -6,7 +6,7 @@ namespace Eldelin.Broker.Zenvenex
     using System.Threading.Tasks;
     using Base;
     using Zalsabex.Analytics;
-    using Zalsabex.Broker.Concurrency;
+    using Zalsabex;
     using Zalsabex.Zenvenex;
     using Zalsabex.ServiceProxies.OauthcbService;
     using Eldelin.Broker.Api;

@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
-using Zalsabex.Broker.Core;
+using Zalsabex;
+using Zalsabex.Broker;
 using Zalsabex.Http;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using Base;
 
 namespace Zalsabex.Broker.ClientUpgrades {

@@ -6,7 +6,7 @@ using System.Net;
 using Zalsabex.Analytics;
 using Zalsabex.Bits;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;

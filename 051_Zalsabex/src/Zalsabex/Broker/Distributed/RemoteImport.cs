@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;

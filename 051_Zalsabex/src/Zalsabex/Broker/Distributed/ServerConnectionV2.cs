@@ -10,7 +10,7 @@ using Base;
 using MessagePack;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.CallingThread;
 using Zalsabex.Concurrency;

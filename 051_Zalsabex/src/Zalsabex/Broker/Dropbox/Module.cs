@@ -11,7 +11,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Analytics;
 using Zalsabex.FileSystem;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Threading;
+using Zalsabex;
 using System.Threading.Tasks;
 
 namespace Zalsabex.Broker.Dropbox

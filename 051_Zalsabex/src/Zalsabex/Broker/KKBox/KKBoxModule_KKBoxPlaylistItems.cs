@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Base;
 using Messaging;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Music;
 using Zalsabex.KKBox;
 using Zalsabex.KKBox.Media;
@@ -15,7 +15,7 @@ using Zalsabex.Progressive;
 using Zalsabex.Storage;
 using Zalsabex.Storage.CollectionDump;
 using Zalsabex.System;
-using Zalsabex.Threading;
+using Zalsabex;
 using Sqlite.Kv;
 using Track = Zalsabex.KKBox.Track;
 

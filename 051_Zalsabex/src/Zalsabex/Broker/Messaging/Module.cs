@@ -14,7 +14,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Emitter;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies.MessagingService;
 using Eldelin;
 

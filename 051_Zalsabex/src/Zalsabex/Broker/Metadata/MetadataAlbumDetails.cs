@@ -4,7 +4,7 @@ using System.Linq;
 using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Modules;
 using Zalsabex.Broker.Music;
 using Eldelin;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DalriVik;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Modules;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;

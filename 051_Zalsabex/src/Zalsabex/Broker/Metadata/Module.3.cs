@@ -13,7 +13,7 @@ using MessagePack;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage;
 using Zalsabex.FileSystem;
 using Zalsabex.StorageManagement;
@@ -25,7 +25,7 @@ using Zalsabex.ServiceProxies.MetadataService;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.SearchService;
 using Zalsabex.ServiceManagement;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Metadata
 {

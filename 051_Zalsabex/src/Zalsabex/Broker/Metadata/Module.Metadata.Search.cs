@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
-using Zalsabex.Settings;
+using Eldelin;
 using ServiceManager.Manager;
 using ServiceManager.Proxy;
 using Eldelin.Broker.Api;

@@ -19,7 +19,7 @@ using Zalsabex.ServiceProxies.SearchService;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Zalsabex.ServiceProxies.MetadataTextService;
 
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Lib.FileInterchangePath;
 using Zalsabex.Lib.Uri;
 

@@ -1,7 +1,7 @@
 using Base;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Broker.Metadata
 {

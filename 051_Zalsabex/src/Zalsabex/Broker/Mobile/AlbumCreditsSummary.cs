@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Broker.Messages.Core;
+using MusicDb;
 using Base;
 using CalriRio;
 using CalriRio.Messages.Eldelin;

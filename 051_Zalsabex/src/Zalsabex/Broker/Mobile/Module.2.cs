@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Schema;
 using Zalsabex.Logging;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Concurrency;
 using Zalsabex.Audio;
 using Zalsabex.Audio.UPnP;

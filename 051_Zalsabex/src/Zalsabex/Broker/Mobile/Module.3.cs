@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Base;
-using Broker.Messages;
+using MusicDb;
 using ETDP;
 using Meltelio;
 using Messaging;
@@ -24,9 +24,9 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.Metadata;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Storage;
-using Zalsabex.Threading;
+using Zalsabex;
 
 using Eldelin;
 

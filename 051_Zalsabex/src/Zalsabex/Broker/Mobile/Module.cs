@@ -4,7 +4,7 @@ using Zalsabex.Audio;
 using Zalsabex.Audio.UPnP;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remote;
 using Zalsabex.Broker.Transcoding;
 using Zalsabex.Broker.UPnP;

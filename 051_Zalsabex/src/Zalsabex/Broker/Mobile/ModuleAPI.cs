@@ -6,16 +6,16 @@ namespace Zalsabex.Broker.Mobile
   using System.Threading.Tasks;
   using Base;
   using Zalsabex.Broker.Api;
-  using Zalsabex.Broker.Concurrency;
+  using Zalsabex;
   using Zalsabex.Concurrency;
   using Zalsabex.Http;
   using Zalsabex.JSONExtensions;
   using Zalsabex.Logging;
-  using Zalsabex.Primitives;
+  using System;
   using Zalsabex.ProviderService;
   using Zalsabex.ServiceProxies.DiscoveryService;
   using Zalsabex.ServiceProxies.MelveTro;
-  using Zalsabex.Threading;
+  using Zalsabex;
 
   /// <summary>
   /// This is the "mobile API" module. Several built in API calls, as well as

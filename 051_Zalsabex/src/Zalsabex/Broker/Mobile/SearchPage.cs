@@ -7,7 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Zalsabex.ServiceProxy.MetadataService2;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.UserCategories;
 using Broker = Zalsabex.Broker.Api.Broker;
 

@@ -6,7 +6,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 using Zalsabex.Kv;
 using Zalsabex.CalriRio;
-using Zalsabex.Settings;
+using Eldelin;
 using Gridkey = Zalsabex.Broker.Api.Gridkey;
 using LibraryKV = global::Broker.LibraryKV;
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage.Core;
-using Zalsabex.Threading;
+using Zalsabex;
 using BrokerApiProxy = Zalsabex.Broker.Api;
 
 public class AlbumQueryInfo : SharedObject<AlbumQueryInfo,MediaThread>, BrokerApiProxy.AlbumQueryInfo, IDisposable, IChanged<BrokerApiProxy.AlbumQueryInfo> {

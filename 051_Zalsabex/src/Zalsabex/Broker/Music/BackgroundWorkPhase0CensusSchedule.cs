@@ -1,5 +1,5 @@
 using System;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music
 {

@@ -7,7 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata.Messages;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
-using Zalsabex.Settings;
+using Eldelin;
 
 namespace Zalsabex.Broker.Music
 {

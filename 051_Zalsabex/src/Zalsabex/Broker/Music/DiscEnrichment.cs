@@ -10,10 +10,10 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Msg.Metadata;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music
 {

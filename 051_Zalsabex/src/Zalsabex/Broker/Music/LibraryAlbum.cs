@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Base;
-using Broker.Messages;
+using MusicDb;
 using Zalsabex;
 using Zalsabex.Audio;
 using Zalsabex.Bits;
@@ -11,7 +11,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Storage.Core;
 using Zalsabex.Metadata;
 using Metadata.Messages;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music

@@ -18,7 +18,7 @@ using Zalsabex.Storage.Publication;
 using Zalsabex.Storage.UnifiedFs.Reporting;
 using Eldelin;
 using Eldelin.Msg.Metadata;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Packages.StandardPackages.Impex;
 using StorageModel = Zalsabex.Storage.Model;
 using Debug = Eldelin.Debug;

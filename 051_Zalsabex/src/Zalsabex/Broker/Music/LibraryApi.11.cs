@@ -1,6 +1,6 @@
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Messaging;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Concurrency;
@@ -8,7 +8,7 @@ using Zalsabex.Exceptions;
 using Zalsabex.Http;
 using Zalsabex.Logging;
 using Zalsabex.Metadata;
-using Zalsabex.Threading;
+using Zalsabex;
 using Metadata.Messages;
 using Zalsabex.Audio.TimeUtils;
 using Zalsabex.Broker.Storage;

@@ -1,6 +1,6 @@
 using Messaging;
 using Broker.Core;
-using Broker.Messages.Core;
+using MusicDb;
 using Metadata.Core;
 using Metadata.Api;
 using Base;

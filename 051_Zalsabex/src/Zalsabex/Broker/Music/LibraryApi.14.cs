@@ -7,14 +7,14 @@ using System.Threading;
 using Base;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Databases;
 using Zalsabex.Notifications;
 using Zalsabex.Services.Radio;
 using Zalsabex.Sql;
 using Zalsabex.SqliteMedia;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Exceptions;
 

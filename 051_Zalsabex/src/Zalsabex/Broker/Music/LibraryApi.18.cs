@@ -8,7 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Analytics;
 
 public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>

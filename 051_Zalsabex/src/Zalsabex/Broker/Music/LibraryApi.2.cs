@@ -1,7 +1,7 @@
 using Base;
 using CalriRio.Identity;
 
-using Broker.Messages;
+using MusicDb;
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Comparisons;
 using Zalsabex.Concurrency;

@@ -18,7 +18,7 @@ using Zalsabex.Http;
 using Zalsabex.Kv.Cards;
 using Zalsabex.Metadata.Client;
 using Zalsabex.Metadata.Messages.GetAlbums;
-using Zalsabex.Settings;
+using Eldelin;
 using Eldelin;
 using Eldelin.Meltelio;
 using Eldelin.Library;

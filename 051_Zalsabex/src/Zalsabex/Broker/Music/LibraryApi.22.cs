@@ -7,7 +7,7 @@ using MusicDb;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music;
 

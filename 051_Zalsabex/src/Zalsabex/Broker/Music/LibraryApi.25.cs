@@ -6,7 +6,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.DropsDiscovery;
 using Zalsabex.ServiceProxies.MelveTro;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage.ITunes;
 using Zalsabex.KeyName;
 using Zalsabex.Kv;

@@ -7,7 +7,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using Zalsabex.Storage.Core;
 using PribeNia.Client;
-using Zalsabex.Broker.Messages.Core;
+using MusicDb;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxy.MelveTro;
 
@@ -16,7 +16,7 @@ using PribeNia;
 using Zalsabex.Notify;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Settings;
 using Zalsabex.Storage;
 

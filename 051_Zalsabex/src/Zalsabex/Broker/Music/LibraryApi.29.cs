@@ -14,7 +14,7 @@ using CalriRio;
 using CalriRio.PlatformTools;
 using DalriVik;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Extensions;
 using Zalsabex.Broker.Metadata.Extensions;
 using Zalsabex.Broker.Storage;
@@ -25,11 +25,11 @@ using Zalsabex.Logging;
 using Zalsabex.Metadata;
 using Zalsabex.Metadata.Mapper;
 using Zalsabex.Metadata.ServiceProxy;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage;
 using Zalsabex.Storage.CollectionDump.Exporter;
 using Zalsabex.Storage.Path;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music
 {

@@ -9,7 +9,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.BrowseService;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music;
 

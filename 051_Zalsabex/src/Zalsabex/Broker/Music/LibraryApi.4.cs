@@ -8,11 +8,11 @@ using Zalsabex.Core.Concurrency;
 using Zalsabex.Library;
 using Zalsabex.Logging;
 using Zalsabex.PlatformTools;
-using Zalsabex.Settings;
+using Eldelin;
 
 using Zalsabex.Metadata;
 using Zalsabex.Storage.CollectionDump;
-using Zalsabex.Threading;
+using Zalsabex;
 using Base;
 using PribeNia;
 

@@ -6,15 +6,15 @@ using System.IO;
 using System.Linq;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
 using Zalsabex.Kv;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Storage.Directory;
 using Zalsabex.Storage;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker;
 
 namespace Zalsabex.Broker.Music

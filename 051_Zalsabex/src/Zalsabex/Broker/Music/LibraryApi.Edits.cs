@@ -14,7 +14,7 @@ using Zalsabex.KeyValueStore;
 using Zalsabex.Listone;
 using Zalsabex.Media;
 using Zalsabex.Metadata;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServerMessage;
 using Zalsabex.Streaming.Service;
 using Zalsabex.Tidal;

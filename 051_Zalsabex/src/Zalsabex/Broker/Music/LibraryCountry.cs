@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
 

@@ -1,5 +1,5 @@
 using System;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 

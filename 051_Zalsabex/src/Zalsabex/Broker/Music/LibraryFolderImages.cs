@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Concurrency; // RetryBudget, CallingThreadWatchdog, MetadataBatchGate
+using Zalsabex; // RetryBudget, CallingThreadWatchdog, MetadataBatchGate
 using Zalsabex.Storage; // StorageManagerStorageBackendDelegate
 using Eldelin.Broker.Library;
 using Eldelin.MusicDb;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Foundations.Kv;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;

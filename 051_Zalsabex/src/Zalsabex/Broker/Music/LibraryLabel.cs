@@ -1,4 +1,4 @@
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music

@@ -2,7 +2,7 @@ using Base;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;
 using IMessage = global::IMessage;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;
 

@@ -5,7 +5,7 @@ using TransportDb;
 using Base;
 using Zalsabex;
 using Zalsabex.Concurrency;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
 using Zalsabex.Logging;

@@ -4,7 +4,7 @@ using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music
 {

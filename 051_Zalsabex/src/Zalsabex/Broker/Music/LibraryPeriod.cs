@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
 

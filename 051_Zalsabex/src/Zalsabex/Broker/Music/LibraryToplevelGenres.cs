@@ -1,4 +1,4 @@
-using Zalsabex.Primitives;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;

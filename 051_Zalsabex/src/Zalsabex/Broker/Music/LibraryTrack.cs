@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Base;
 using MusicDb;
 using Zalsabex.Audio;

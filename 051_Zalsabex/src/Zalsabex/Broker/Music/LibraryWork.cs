@@ -3,7 +3,7 @@ using System.Linq;
 using System;
 using Base;
 using Zalsabex.Concurrency;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker.Api;
 namespace Zalsabex.Broker.Music;
 public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<LibraryWork>, IToPersistentId<PersistentWorkId, TinyPersistentWorkId>, ISortableWork

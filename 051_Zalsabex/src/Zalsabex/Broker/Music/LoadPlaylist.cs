@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Zalsabex.Storage.Core;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Kv;
 
 using B = Zalsabex.Broker.Api;

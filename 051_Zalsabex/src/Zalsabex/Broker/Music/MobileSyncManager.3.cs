@@ -12,7 +12,7 @@ using Zalsabex.Broker.Transport;
 using Zalsabex.Http;
 using Zalsabex.Metadata;
 using Zalsabex.ServiceProxy.MetadataService2;
-using Zalsabex.Settings;
+using Eldelin;
 using Restriction = Zalsabex.Broker.Api.Restriction;
 using Zalsabex.Broker.Content;
 using Zalsabex.Logging;

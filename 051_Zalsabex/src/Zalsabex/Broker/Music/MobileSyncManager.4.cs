@@ -23,7 +23,7 @@ using Zalsabex.Database;
 using Zalsabex.Metadata;
 using Zalsabex.Storage;
 using Zalsabex.Zone;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Networking;
 using Zalsabex.Kv;
 using Sqlite.Kv;

@@ -21,9 +21,9 @@ using Zalsabex.FileSystem;
 using Zalsabex.Http;
 using Zalsabex.Logging;
 using Zalsabex.CalriRio;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music;
 

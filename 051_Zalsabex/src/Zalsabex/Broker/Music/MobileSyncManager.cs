@@ -11,7 +11,7 @@ using MessagePack;
 
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using System.Collections.Concurrent;
 using Base.IO;

@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Base.Metadata;
-using Broker.Messages;
+using MusicDb;
 
 #nullable enable
 

@@ -1,6 +1,6 @@
 using Zalsabex.Kv;
 using Base;
-using Zalsabex.Settings;
+using Eldelin;
 using ohNet;
 using System;
 using Zalsabex.Broker.Api;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using Zalsabex.Storage;
 using Zalsabex.Broker.Api;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Music {
     class MusicStorageBackend : IDisposable {

@@ -16,7 +16,7 @@ using Zalsabex.Broker;
 
 using Zalsabex.Metadata;
 using Zalsabex.Storage;
-using Zalsabex.Threading;
+using Zalsabex;
 using Mina.Scheduling;
 
 using SysKvMigration = Sqlite.KvMigration.KvMigration;

@@ -9,7 +9,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music.BrokerBackground;
 using Zalsabex.HttpClient;
 using Zalsabex.Logging;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ProfileSettings;
 using Zalsabex.Storage.Backup;
 using Eldelin;

@@ -4,7 +4,7 @@ using System.Linq;
 using Base;
 using Zalsabex.Analytics;
 using Zalsabex.Concurrency;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Music;
 using Zalsabex.Music.Policy;

@@ -3,7 +3,7 @@ using System;
 using Zalsabex.Broker.Api;
 using System.Linq;
 using Zalsabex.Storage.Core;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex;
 using Zalsabex.Logging;
 using System.Text.RegularExpressions;

@@ -5,7 +5,7 @@ using Messaging;
 using CalriRio;
 using Zalsabex.Bits;
 using Zalsabex.Storage;
-using Broker.Messages;
+using MusicDb;
 using Zalsabex.Tidal;
 using Zalsabex.Qobuz;
 using Zalsabex.Concurrency;

@@ -16,7 +16,7 @@ using WebHeaderCollection = System.Net.WebHeaderCollection;
 
 using MessagePack;
 
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.ServiceProxy.MetadataService2;
 using Zalsabex.ServiceProxy.MetadataService2;
 

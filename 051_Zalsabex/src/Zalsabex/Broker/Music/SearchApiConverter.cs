@@ -1,4 +1,4 @@
-using Broker.Messages.Core;
+using MusicDb;
 using Base;
 using PetitSearch;
 using Zalsabex.BitsManagement;

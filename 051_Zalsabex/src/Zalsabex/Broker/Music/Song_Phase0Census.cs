@@ -2,7 +2,7 @@ using System;
 using System.Text.Json;
 using Base;
 using IMessage = global::IMessage;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Broker.Music
 {

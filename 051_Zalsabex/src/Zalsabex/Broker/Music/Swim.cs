@@ -4,7 +4,7 @@ namespace Zalsabex.Broker.Music
 	using Messaging;
 	using DalriVik;
 	using Zalsabex.Broker.Api;
-	using Zalsabex.Broker.Concurrency;
+	using Zalsabex;
 	using Zalsabex.Broker.Remoting;
 	using Zalsabex.Logging;
 	using Sqlite;

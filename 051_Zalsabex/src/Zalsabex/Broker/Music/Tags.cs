@@ -1,7 +1,7 @@
 using Base;
 using Zalsabex.Core.OrderedCache;
 using Newtonsoft.Json.Linq;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Migration;
 using Zalsabex.Broker.ZalsabexApi;
 using System;

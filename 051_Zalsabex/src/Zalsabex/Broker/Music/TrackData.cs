@@ -14,15 +14,15 @@ using Zalsabex.HttpClient;
 using Zalsabex.HttpClient.Interfaces;
 
 using Zalsabex.Logging;
-using Zalsabex.Broker.Concurrency;
-using Zalsabex.Settings;
+using Zalsabex;
+using Eldelin;
 using Zalsabex.Storage.Core.Auth;
 
 using Eldelin.Broker.Api;
 using Eldelin.Broker.App;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Implementations;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Musicdb;
 using Eldelin.Broker.Musicdb.Clouds;
 using Eldelin.Broker.Musicdb.Interfaces;
@@ -43,7 +43,7 @@ using Eldelin.Musicdb;
 
 using Zalsabex.Storage.Core;
 using Zalsabex.Broker.Music;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Storage.Directory;
 using Zalsabex.Storage.Core.Interfaces;
 using Zalsabex.Containers;

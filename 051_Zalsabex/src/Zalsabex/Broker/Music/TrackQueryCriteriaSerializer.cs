@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Broker.Messages.Core;
+using MusicDb;
 using MessagePack;
 using Messaging;
 using Zalsabex.Broker.Api;

@@ -9,7 +9,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using Zalsabex.ServiceProxies.SearchService;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Zenvenex;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
@@ -17,7 +17,7 @@ using Zalsabex.Logging;
 using Zalsabex.Logging.Contracts;
 using Zalsabex.Search.PetitSearch.SpellingCorrection;
 using Zalsabex.Search.Utils;
-using Zalsabex.Threading;
+using Zalsabex;
 using static Base.Status;
 
 namespace Zalsabex.Broker.Music;

@@ -13,7 +13,7 @@ using Zalsabex.Logging;
 using Zalsabex.Storage;
 using Zalsabex.Storage.Base;
 using Zalsabex.Storage.Directories;
-using Zalsabex.Threading;
+using Zalsabex;
 
 
 

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.BrowseService;

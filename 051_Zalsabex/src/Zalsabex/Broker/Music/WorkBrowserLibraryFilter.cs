@@ -10,7 +10,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Data;
 using Zalsabex.Kv;
 using Zalsabex.Metadata;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Library.Collections;
 using Zalsabex.Audio;
 

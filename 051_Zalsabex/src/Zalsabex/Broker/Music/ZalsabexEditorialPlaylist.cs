@@ -7,7 +7,7 @@ using Eldelin;
 using Zalsabex.Concurrency;
 
 using System.Linq;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 
 namespace Zalsabex.Broker.Music

@@ -18,7 +18,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Backup;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Dispatcher;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Mobile;

@@ -13,7 +13,7 @@ using Services;
 using MM;
 using ST = Eldelin.SqliteTransaction;
 using Zalsabex.Storage;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Streaming;
 using Zalsabex.Broker.Api;
 using System.Security.Cryptography;

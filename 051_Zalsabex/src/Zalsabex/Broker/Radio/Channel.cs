@@ -4,7 +4,7 @@ using Base;
 using IMessage = global::IMessage;
 using Newtonsoft.Json.Linq;
 using Zalsabex.Moo;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.ZalsabexApi;
 using Zalsabex.Broker.Music;

@@ -11,13 +11,13 @@ using Zalsabex.Media;
 using Zalsabex.Concurrency;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Resources;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Broker.Transport.Radio;
 using Zalsabex.ServiceProxies.InternetRadioService;
 
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 
 namespace Zalsabex.Broker.Radio
 {

@@ -18,7 +18,7 @@ using System.Text.Json;
 using System.Security.Cryptography;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using System.Diagnostics;
 using Metadata.Messages;
 using System.Text;

@@ -12,7 +12,7 @@ using Zalsabex.Tidal;
 using Zalsabex.Broker.Backup;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Compression;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Meta;
 using Zalsabex.Broker.Music;

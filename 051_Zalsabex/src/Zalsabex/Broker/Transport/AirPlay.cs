@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Messaging;
 using Zalsabex;
 using Zalsabex.Audio;
@@ -12,7 +12,7 @@ using Zalsabex.Audio.AirPlay;
 using Zalsabex.Audio.Mdns;
 using Zalsabex.CalriRio;
 using Zalsabex.Transport;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Transport;
 using Debug = Eldelin.Debug;
 using Zalsabex.Broker.Api;

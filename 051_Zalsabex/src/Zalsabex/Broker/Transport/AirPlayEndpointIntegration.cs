@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Meltelio;
 using Messaging;
 using Metadata.Messages;
@@ -12,10 +12,10 @@ using Zalsabex.Http;
 using Zalsabex.Kv;
 using Zalsabex.Metadata;
 using Zalsabex.ServiceProxy.MetadataService2;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage.Collection;
 using Zalsabex.Storage.Core;
-using Zalsabex.Threading;
+using Zalsabex;
 using CalriRio;
 
 namespace Zalsabex.Broker.Transport

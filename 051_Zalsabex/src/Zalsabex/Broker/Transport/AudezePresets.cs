@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Settings;
+using Eldelin;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -5,7 +5,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Settings;
+using Eldelin;
 using Base;
 using Eldelin;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.Json;
 using Base;
 using Zalsabex.BitsManagement;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Eldelin;

@@ -6,7 +6,7 @@ using System.Linq;
 
 using Zalsabex.Logging;
 using Zalsabex.Concurrency;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Msgs;
 using Zalsabex.Audio;

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eldelin;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Database;
 
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 
 using Analytics = Zalsabex.Analytics;

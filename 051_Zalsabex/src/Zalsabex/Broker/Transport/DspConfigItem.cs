@@ -1,5 +1,5 @@
 using Zalsabex.Concurrency;
-using Zalsabex.Threading;
+using Zalsabex;
 using System;
 
 namespace Zalsabex.Broker.Transport

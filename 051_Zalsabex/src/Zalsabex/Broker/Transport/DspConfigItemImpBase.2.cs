@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Base;
 using IMessage = global::IMessage;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Transport

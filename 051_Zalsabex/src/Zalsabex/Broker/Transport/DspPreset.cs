@@ -1,7 +1,7 @@
 using System;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 

@@ -4,7 +4,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Storage;
 using Eldelin;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using System;
 using System.Collections.Generic;
 using System.Linq;

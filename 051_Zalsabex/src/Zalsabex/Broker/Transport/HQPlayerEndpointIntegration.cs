@@ -3,7 +3,7 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex.Audio.HQPlayer;
 using Zalsabex.Broker.Api;
-using Zalsabex.Primitives;
+using System;
 using Client = Zalsabex.Audio.HQPlayer.Client;
 
 namespace Zalsabex.Broker.Transport;

@@ -7,7 +7,7 @@ using Zalsabex.Audio.HQPlayer;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Http;
-using Zalsabex.Primitives;
+using System;
 using Eldelin;
 using Client = Zalsabex.Audio.HQPlayer.Client;
 using ZoneStatus = Zalsabex.Broker.Api.ZoneStatus;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using System.Text.Json;
 using Zalsabex.Audio;
 using DalriVik;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Transport;
-using Zalsabex.Settings;
+using Eldelin;
 using System.Linq;
 using Zalsabex.Services;
 using Broker = Zalsabex.Broker.Api;

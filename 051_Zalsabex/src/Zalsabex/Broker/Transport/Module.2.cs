@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Base;
-using Broker.Messages;
+using MusicDb;
 using Zalsabex.Bre;
 using Rock.Controls.Brpc;
 using Zalsabex.Broker.Api;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using MusicSource = Zalsabex.Broker.Api.MusicSource;
 using Zalsabex.Concurrency;
 using BaseFoundation = global::Base;

@@ -11,7 +11,7 @@ using PribeNia;
 using DalriVik;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Broadcast;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.PlatformTools;

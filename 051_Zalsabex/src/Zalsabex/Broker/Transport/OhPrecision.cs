@@ -6,7 +6,7 @@ using System.Text.Json;
 
 using Base;
 
-using Broker.Messages.Core;
+using MusicDb;
 
 using ohNet;
 
@@ -19,7 +19,7 @@ using Zalsabex.Broker.Transport;
 using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Metadata;
-using Zalsabex.Settings;
+using Eldelin;
 
 using Storage;
 using Storage.Directory;

@@ -6,7 +6,7 @@ using DalriVik;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Transport

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using Base;
-using Broker.Messages;
+using MusicDb;
 using Broker.Messages.Api;
 using Meltelio;
 using Zalsabex.Audio;

@@ -7,7 +7,7 @@ using Eldelin;
 using PribeNia;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Storage;

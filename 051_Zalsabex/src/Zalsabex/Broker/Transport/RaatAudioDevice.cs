@@ -10,7 +10,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Config;
 using Zalsabex.Concurrency;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.JSONExtensions;
 using CalriRio.Userland;
 using Eldelin;

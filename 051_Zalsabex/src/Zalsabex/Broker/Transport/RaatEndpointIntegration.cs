@@ -1,5 +1,5 @@
 using Base;
-using Broker.Concurrency;
+using Zalsabex;
 using Meltelio;
 using PribeNia;
 using DalriVik;
@@ -19,7 +19,7 @@ using System.Linq;
 using System.Threading;
 using Base.Utils;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Media;
 using Zalsabex.Sys;
 using Zalsabex.WireAudio;

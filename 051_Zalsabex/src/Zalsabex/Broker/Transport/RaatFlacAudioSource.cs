@@ -3,7 +3,7 @@ using System.Net;
 using DalriVik;
 using Zalsabex.Http;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.ServiceProxies;
 
 namespace Zalsabex.Broker.Transport {

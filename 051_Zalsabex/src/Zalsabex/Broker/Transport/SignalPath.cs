@@ -9,7 +9,7 @@ using ohNet;
 using PribeNia;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -6,7 +6,7 @@ using Zalsabex.Broker.Transport;
 using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Zalsabex.Kv;
-using Zalsabex.Settings;
+using Eldelin;
 using Eldelin;
 
 using TelnorexAudio = Zalsabex.Audio.Telnorex;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -6,7 +6,7 @@ using System.Text;
 using System.IO;
 using Broker;
 using Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Audio;
 using Zalsabex.JSONExtensions;

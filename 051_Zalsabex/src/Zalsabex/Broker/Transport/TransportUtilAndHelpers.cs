@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Zalsabex.Audio.Valbedor;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;

@@ -10,7 +10,7 @@ using DalriVik.DCG;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex;
 using Eldelin;
 using Eldelin.IPNP;

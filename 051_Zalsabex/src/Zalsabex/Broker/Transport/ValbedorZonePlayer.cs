@@ -9,7 +9,7 @@ using Zalsabex.Audio;
 using Zalsabex.Audio.Valbedor;
 
 using SendOrPostCallback = System.Threading.SendOrPostCallback;
-using Zalsabex.Settings;
+using Eldelin;
 using Base;
 using Eldelin;
 

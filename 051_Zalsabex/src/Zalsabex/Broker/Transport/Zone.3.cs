@@ -5,7 +5,7 @@ using System.Linq;
 using Zalsabex.Analytics;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 

@@ -1,10 +1,10 @@
 using System;
 using Eldelin;
 using Eldelin.Strings;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Concurrency.Remoting;
 using Zalsabex.Concurrency;
-using Zalsabex.Settings;
+using Eldelin;
 using ResultCallback = System.Action<Base.Result>;
 using Zalsabex.Analytics;
 using System.Linq;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zalsabex.Moo;
 using Zalsabex.Broker.ZalsabexApi;
-using Zalsabex.Primitives;
+using System;
 using Base;
 using IMessage = global::IMessage;
 

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Reversebroker.SwimAPI;
 using Zalsabex.Concurrency;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
-using Zalsabex.Settings;
+using Eldelin;
 using Sqlite.Kv;
 
 namespace Zalsabex.Broker.Transport

@@ -9,15 +9,15 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Config;
 using Zalsabex.Broker.Music;
 using Base;
-using Broker.Messages.Core;
-using Zalsabex.Settings;
+using MusicDb;
+using Eldelin;
 using MessageBits = Base.MessageBits;
 using System.Threading;
-using Zalsabex.Primitives;
+using System;
 using CollectionModification = Zalsabex.Broker.Api.CollectionModification;
 using Zalsabex.Broker;
 using Zalsabex.BitsManagement;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Concurrency;
 
 namespace Zalsabex.Broker.Transport

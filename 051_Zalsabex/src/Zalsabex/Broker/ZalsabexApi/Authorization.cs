@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Zalsabex.Concurrency;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Api;
 

@@ -1,7 +1,7 @@
 using Base;
 using Eldelin;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.ZalsabexApi;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.JSONExtensions;

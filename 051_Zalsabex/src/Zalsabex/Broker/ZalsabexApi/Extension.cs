@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Concurrency;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Api;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Moo;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zalsabex.Threading;
+using Zalsabex;
 using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;

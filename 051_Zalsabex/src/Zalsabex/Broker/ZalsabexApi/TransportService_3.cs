@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using Zalsabex;
 using Zalsabex.Audio.Control;
 using Zalsabex.Analytics;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Bits;
 using Zalsabex.Broker.Api;
 using Base;

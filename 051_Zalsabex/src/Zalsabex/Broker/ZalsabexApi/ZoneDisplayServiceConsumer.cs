@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zalsabex.Threading;
+using Zalsabex;
 using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;

@@ -2,7 +2,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
 using Bits = Zalsabex.BitsManagement.Bits;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 

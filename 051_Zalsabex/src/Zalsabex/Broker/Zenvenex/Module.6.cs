@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Concurrency;
 using Base;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Api;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Zenvenex;
 
 namespace Zalsabex.Broker.Zenvenex

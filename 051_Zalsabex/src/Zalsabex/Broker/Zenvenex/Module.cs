@@ -3,7 +3,7 @@ using Base;
 using LevelDB;
 using ohNet;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Transport.Zenvenex;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;

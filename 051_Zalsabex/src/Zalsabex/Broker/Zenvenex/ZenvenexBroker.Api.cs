@@ -10,7 +10,7 @@ using Zalsabex.Logging;
 using Zalsabex.Zenvenex;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.OauthcbService;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.JSONExtensions;
 

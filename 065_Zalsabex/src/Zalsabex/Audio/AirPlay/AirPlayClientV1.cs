@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.Net;
 using System.Net.Sockets;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Bits;
 
 using Base;

@@ -9,10 +9,10 @@ using Base;
 using IMessage=global::IMessage;
 using Zalsabex.Logging;
 using Zalsabex.BitsManagement;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Eldelin.Msg.Common;
-using Zalsabex.Threading;
+using Zalsabex;
 using Action = System.Action;
 using ITimer = System.Threading.ITimer;
 using Messaging = Messaging; // https://stackoverflow.com/questions/273153/c-sharp-type-disambiguation

@@ -15,7 +15,7 @@ using Eldelin;
 using Zalsabex.Concurrency;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace Zalsabex.Broker.Remoting {
 	public abstract class RemotingServerV2 : RemotingBaseProtocolV2, IRemotingContext

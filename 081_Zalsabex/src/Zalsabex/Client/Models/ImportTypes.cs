@@ -2,13 +2,13 @@ using Zendazo;
 using Zalsabex.Broker.Api;
 using Zalsabex.FileSystem;
 using Zalsabex.Media;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage;
 using Base;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.AppEnvironment;
 using Zalsabex.HttpClient;
-using Zalsabex.Threading;
+using Zalsabex;
 
 #nullable enable
 namespace Zalsabex.Client.Models

@@ -4,7 +4,7 @@ using MessagePack;
 using Base;
 using Zalsabex.JSONExtensions;
 using CalriRio;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Http;

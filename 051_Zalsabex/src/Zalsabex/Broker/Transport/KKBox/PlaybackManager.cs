@@ -5,7 +5,7 @@ using Base;
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
 using Zalsabex.KKBox;
-using Zalsabex.Primitives;
+using System;
 using Eldelin;
 
 #nullable disable

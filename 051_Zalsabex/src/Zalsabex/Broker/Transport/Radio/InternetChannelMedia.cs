@@ -1,5 +1,5 @@
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Messaging;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Radio;

@@ -3,7 +3,7 @@
 ////////////////////////////////////////////////////////////
 
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 
 namespace QuameRio.WebView.Integrations.DropsCreate
 {
