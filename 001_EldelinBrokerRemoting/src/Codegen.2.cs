@@ -110,7 +110,7 @@ public static partial class Codegen {
 
         // Messages are matched before the custom value table, so a message type listed in env.tn
         // still uses WriteMessage.
-        if (typeof(global::IMessage).IsAssignableFrom(typ)) {
+        if (typeof(global::Messaging.IMessage).IsAssignableFrom(typ)) {
             return PrintfModule.PrintFormatToStringThen(new Format2("RemotingUtils.WriteMessage(%s, %s);")).Invoke(valexpr).Invoke(streamexpr);
         }
 

@@ -62,7 +62,7 @@ namespace Eldelin.Broker.Remoting
                 return $"{assignto} = RemotingUtils.ReadOptionalChar({bufexpr}, ref {posexpr});";
             if (typ == typeof(DateTime?))
                 return $"{assignto} = RemotingUtils.ReadOptionalDateTime({bufexpr}, ref {posexpr});";
-            if (typeof(global::IMessage).IsAssignableFrom(typ))
+            if (typeof(global::Messaging.IMessage).IsAssignableFrom(typ))
                 return $"{assignto} = ({CodegenUtils.format_cstype(typ)})RemotingUtils.ReadMessage({bufexpr}, ref {posexpr});";
             // Checked before the Nullable<> and collection branches, so a type listed in env.tn is
             // always read through its custom value reader even when it is also generic.

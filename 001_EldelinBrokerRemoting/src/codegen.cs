@@ -3,6 +3,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.FSharp.Core;
 using System;
 using System.Collections.Immutable;
+using Messaging;
 
 namespace Eldelin.Broker.Remoting {
   [CompilationMapping(SourceConstructFlags.Module)]

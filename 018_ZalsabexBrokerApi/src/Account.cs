@@ -1,5 +1,5 @@
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Remoting;
 using System;
 

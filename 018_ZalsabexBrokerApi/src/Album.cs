@@ -1,5 +1,5 @@
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.FileSystem.Remoting;
 using Zalsabex.Metadata.Remoting;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Remoting;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using Sooid = System.Sooid;
 
 namespace Zalsabex.Broker.Api

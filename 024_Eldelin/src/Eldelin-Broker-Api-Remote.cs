@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_PEQDelayRule_Adapter : Eldelin.Broker.Remoting.I
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQDelayRule)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -69,13 +69,13 @@ public class Eldelin_Broker_Api_PEQDelayRule_Adapter : Eldelin.Broker.Remoting.I
             // The argument is read from the request before the call, so pos ends up past it
             // whatever the setter does afterwards.
             var __method_value = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetDelayMs(__method_value, delegate (DalriVik.Result result) {
+            v.SetDelayMs(__method_value, delegate (Base.Result result) {
                 // A success reply carries no payload, only the empty bytes; a failure passes the
                 // original result along so the caller receives its error instead of a generic one.
                 if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
@@ -118,7 +118,7 @@ public class Eldelin_Broker_Api_PEQDelay_Adapter : Eldelin.Broker.Remoting.IType
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQDelay)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -166,7 +166,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQParametricEqualizer)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -177,22 +177,22 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
             // them, since both come from the same position in turn.
             var __method_value = (Eldelin.Broker.Api.ParametricEqualizerSpec)(_cx.GetObject(r, ref pos));
             var callNotify = (bool)(RemotingUtils.ReadBoolean(r, ref pos));
-            ((Eldelin.Broker.Api.ParametricEqualizerConfig)v).SetSpec(__method_value, callNotify, delegate (DalriVik.Result result) {
+            ((Eldelin.Broker.Api.ParametricEqualizerConfig)v).SetSpec(__method_value, callNotify, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 411:
             var __method_value_0 = (Eldelin.Broker.Api.ParametricEqualizerPreset)(_cx.GetObject(r, ref pos));
-            ((Eldelin.Broker.Api.ParametricEqualizerConfig)v).LoadPreset(__method_value_0, delegate (DalriVik.Result result) {
+            ((Eldelin.Broker.Api.ParametricEqualizerConfig)v).LoadPreset(__method_value_0, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
@@ -200,11 +200,11 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
         // ResetToDefault takes no arguments, so nothing is read from r and pos is left where it
         // was.
         case 412:
-            ((Eldelin.Broker.Api.ParametricEqualizerConfig)v).ResetToDefault(delegate (DalriVik.Result result) {
+            ((Eldelin.Broker.Api.ParametricEqualizerConfig)v).ResetToDefault(delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
@@ -262,7 +262,7 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Eldelin.Broker.Remoting.I
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQRemixRule)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -270,44 +270,44 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Eldelin.Broker.Remoting.I
         switch (cnt__switch) {
         case 406:
             var __method_value = (Eldelin.Broker.Api.DspChannel)(_cx.GetObject(r, ref pos));
-            v.SetInputChannel(__method_value, delegate (DalriVik.Result result) {
+            v.SetInputChannel(__method_value, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 407:
             var __method_value_0 = (Eldelin.Broker.Api.DspChannel)(_cx.GetObject(r, ref pos));
-            v.SetOutputChannel(__method_value_0, delegate (DalriVik.Result result) {
+            v.SetOutputChannel(__method_value_0, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 408:
             var __method_value_1 = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetGainDb(__method_value_1, delegate (DalriVik.Result result) {
+            v.SetGainDb(__method_value_1, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 409:
             var __method_value_2 = (bool)(RemotingUtils.ReadBoolean(r, ref pos));
-            v.SetInvertPhase(__method_value_2, delegate (DalriVik.Result result) {
+            v.SetInvertPhase(__method_value_2, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
@@ -353,7 +353,7 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.IType
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQRemix)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -389,22 +389,22 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.IType
             }
             // The whole list is passed in a single call, so the removal is requested once for
             // every rule that was read, not rule by rule.
-            v.RemoveRules(method_value, delegate (DalriVik.Result result) {
+            v.RemoveRules(method_value, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 405:
             var __method_value = (Eldelin.Broker.Api.PEQRemixRuleCreate)(_cx.GetObject(r, ref pos));
-            v.CreateRule(__method_value, delegate (DalriVik.Result result) {
+            v.CreateRule(__method_value, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
@@ -467,7 +467,7 @@ public class Eldelin_Broker_Api_PEQSOS_Adapter : Eldelin.Broker.Remoting.ITypeAd
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQSOS)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -477,55 +477,55 @@ public class Eldelin_Broker_Api_PEQSOS_Adapter : Eldelin.Broker.Remoting.ITypeAd
         switch (cnt__switch) {
         case 399:
             var __method_value = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetA1(__method_value, delegate (DalriVik.Result result) {
+            v.SetA1(__method_value, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 400:
             var __method_value_0 = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetA2(__method_value_0, delegate (DalriVik.Result result) {
+            v.SetA2(__method_value_0, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 401:
             var __method_value_1 = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetB0(__method_value_1, delegate (DalriVik.Result result) {
+            v.SetB0(__method_value_1, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 402:
             var __method_value_2 = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetB1(__method_value_2, delegate (DalriVik.Result result) {
+            v.SetB1(__method_value_2, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
 
         case 403:
             var __method_value_3 = (double)(RemotingUtils.ReadDouble(r, ref pos));
-            v.SetB2(__method_value_3, delegate (DalriVik.Result result) {
+            v.SetB2(__method_value_3, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;
@@ -576,7 +576,7 @@ public class Eldelin_Broker_Api_PEQChannel_Adapter : Eldelin.Broker.Remoting.ITy
 
     public void Unbind(object obj) {}
 
-    public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result) {
+    public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         var v = (Eldelin.Broker.Api.PEQChannel)obj;
         int cnt__switch;
         int _cnt__switch_value = methodid;
@@ -584,11 +584,11 @@ public class Eldelin_Broker_Api_PEQChannel_Adapter : Eldelin.Broker.Remoting.ITy
         // 398 is the only id this type accepts; SetEnabled reads a single boolean before the call.
         if (cnt__switch == 398) {
             var __method_value = (bool)(RemotingUtils.ReadBoolean(r, ref pos));
-            v.SetEnabled(__method_value, delegate (DalriVik.Result result) {
+            v.SetEnabled(__method_value, delegate (Base.Result result) {
                 if ((result.IsSuccess)) {
-                    cb_result(new DalriVik.Result<byte[]>(RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
                 } else {
-                    cb_result(new DalriVik.Result<byte[]>(result));
+                    cb_result(new Base.Result<byte[]>(result));
                 }
             });
             return;

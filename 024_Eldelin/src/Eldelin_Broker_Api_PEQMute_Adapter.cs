@@ -11,7 +11,7 @@ using Base.Code;
 using Base.Platform.Foundation.Science;
 using Base.Time;
 using Base.Data.Core;
-using DalriVik;
+using Base;
 using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;

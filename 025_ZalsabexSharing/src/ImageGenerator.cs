@@ -309,7 +309,7 @@ namespace Zalsabex.Sharing
                 addtitle = $"[f:{_songFontSize}-bold]{CalteviaEscape(title)}[/]";
             }
 
-            DalriVik.Log.WriteDebug("[sharing] title text: {0}", addtitle);
+            Base.Log.WriteDebug("[sharing] title text: {0}", addtitle);
 
             watch_font_analysis.Start();
             var titlelayout = new Fonts.ComplexTextLayout(engine)
@@ -329,7 +329,7 @@ namespace Zalsabex.Sharing
 
             if (is_show && !String.IsNullOrWhiteSpace(location))
             {
-                DalriVik.Log.WriteDebug("[sharing] location text: {0}", location);
+                Base.Log.WriteDebug("[sharing] location text: {0}", location);
                 var locationlayout = new Fonts.ComplexTextLayout(engine)
                 {
                     Text = location,

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;

@@ -3,7 +3,7 @@ using Eldelin.Broker.Base;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Base;
-using DalriVik;
+using Base;
 using Objects;
 using Strings;
 using System.IO;

@@ -1,6 +1,6 @@
 using Base;
 using DalriVik.Loggers;
-using DalriVik.Messaging;
+using Messaging;
 using Zalsabex.Broker.Core.Mini;
 using Metrics;
 using Zalsabex;

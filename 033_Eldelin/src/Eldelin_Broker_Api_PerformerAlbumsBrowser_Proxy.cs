@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;

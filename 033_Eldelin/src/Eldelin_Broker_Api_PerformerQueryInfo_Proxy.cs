@@ -7,7 +7,7 @@ using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Base;
-using DalriVik;
+using Base;
 using Util;
 
 public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_PerformerQueryInfo_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.PerformerQueryInfo, IDisposable, System.IChanged<Eldelin.Broker.Api.PerformerQueryInfo>

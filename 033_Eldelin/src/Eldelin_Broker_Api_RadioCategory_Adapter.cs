@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 
 using Base;
-using DalriVik;
+using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Concurrency;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;

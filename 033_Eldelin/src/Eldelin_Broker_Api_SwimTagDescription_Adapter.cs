@@ -1,7 +1,7 @@
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;

@@ -5,7 +5,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Base;
-using DalriVik;
+using Base;
 using Messaging;
 
 public class Eldelin_Broker_Api_TagItem_Proxy : SharedObject<Eldelin_Broker_Api_TagItem_Proxy, RemotingThread>, IReferenceTypeProxy, TagItem

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Api;
 using Zalsabex;
 using Eldelin.Broker.Remoting;

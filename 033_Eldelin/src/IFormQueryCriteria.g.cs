@@ -1,7 +1,7 @@
 #pragma warning disable 0168
 
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Api;
 using System.IO;
 using System.Linq;

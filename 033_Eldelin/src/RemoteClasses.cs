@@ -7,7 +7,7 @@
   using Eldelin.Broker.Api;
   using Eldelin.Broker.Remoting;
   using MusicDb;
-  using DalriVik;
+  using Base;
   using Zalsabex.DalriVik;
 
   public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy,Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LocalizedDescriptionText>, IList<Eldelin.Broker.Api.LocalizedDescriptionText>, ICollection<Eldelin.Broker.Api.LocalizedDescriptionText>, IEnumerable<Eldelin.Broker.Api.LocalizedDescriptionText>, IEnumerable, IDataSource 

@@ -1,6 +1,6 @@
 using System;
 using Base;
-using DalriVik;
+using Base;
 using System.IO;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;

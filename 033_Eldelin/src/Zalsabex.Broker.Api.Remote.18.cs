@@ -3,7 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;

@@ -9,7 +9,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Msg.Music;
 using Eldelin.Msg.Music.Dump;
 using Base;
-using DalriVik;
+using Base;
 
 public partial class Eldelin_Broker_Api_Library_Proxy:Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,Eldelin.Broker.RemotingThread>,Eldelin.Broker.Remoting.IReferenceTypeProxy,Eldelin.Broker.Api.Library {
     // @public Task<ExtendedTrackInfo> GetExtendedTrackInfoAsync(long trackid, ExtendedTrackInfoIntent intent)

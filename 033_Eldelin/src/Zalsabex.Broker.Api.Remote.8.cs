@@ -59,7 +59,7 @@ public class Eldelin_Broker_Api_WiredTransmissionSignalPathElement_Adapter : ITy
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		// No method ids are handled, so every remote call on this type ends in the default branch.
 		global::Eldelin.Broker.Api.WiredTransmissionSignalPathElement x=(global::Eldelin.Broker.Api.WiredTransmissionSignalPathElement)obj;
@@ -106,7 +106,7 @@ public class Eldelin_Broker_Api_WirelessTransmissionSignalPathElement_Adapter : 
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.WirelessTransmissionSignalPathElement x=(global::Eldelin.Broker.Api.WirelessTransmissionSignalPathElement)obj;
 
@@ -149,7 +149,7 @@ public class Eldelin_Broker_Api_WisaSignalPathElement_Adapter : ITypeAdapter
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.WisaSignalPathElement x=(global::Eldelin.Broker.Api.WisaSignalPathElement)obj;
 
@@ -187,7 +187,7 @@ public class Eldelin_Broker_Api_MonoToStereoSignalPathElement_Adapter : ITypeAda
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.MonoToStereoSignalPathElement x=(global::Eldelin.Broker.Api.MonoToStereoSignalPathElement)obj;
 
@@ -228,7 +228,7 @@ public class Eldelin_Broker_Api_DsdToPcmSignalPathElement_Adapter : ITypeAdapter
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.DsdToPcmSignalPathElement x=(global::Eldelin.Broker.Api.DsdToPcmSignalPathElement)obj;
 
@@ -272,7 +272,7 @@ public class Eldelin_Broker_Api_PcmToDsdSignalPathElement_Adapter : ITypeAdapter
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.PcmToDsdSignalPathElement x=(global::Eldelin.Broker.Api.PcmToDsdSignalPathElement)obj;
 
@@ -312,7 +312,7 @@ public class Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Adapter : ITypeA
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.DsdEncapsulateSignalPathElement x=(global::Eldelin.Broker.Api.DsdEncapsulateSignalPathElement)obj;
 
@@ -359,7 +359,7 @@ public class Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Adapter : 
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.SampleRateConversionSignalPathElement x=(global::Eldelin.Broker.Api.SampleRateConversionSignalPathElement)obj;
 
@@ -400,7 +400,7 @@ public class Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Adapter
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement x=(global::Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement)obj;
 
@@ -441,7 +441,7 @@ public class Eldelin_Broker_Api_MQBRestoreSignalPathElement_Adapter : ITypeAdapt
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.MQBRestoreSignalPathElement x=(global::Eldelin.Broker.Api.MQBRestoreSignalPathElement)obj;
 
@@ -479,7 +479,7 @@ public class Eldelin_Broker_Api_MQBPreserveSignalPathElement_Adapter : ITypeAdap
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.MQBPreserveSignalPathElement x=(global::Eldelin.Broker.Api.MQBPreserveSignalPathElement)obj;
 
@@ -520,7 +520,7 @@ public class Eldelin_Broker_Api_TruncateSignalPathElement_Adapter : ITypeAdapter
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.TruncateSignalPathElement x=(global::Eldelin.Broker.Api.TruncateSignalPathElement)obj;
 
@@ -559,7 +559,7 @@ public class Eldelin_Broker_Api_CrossfeedSignalPathElement_Adapter : ITypeAdapte
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.CrossfeedSignalPathElement x=(global::Eldelin.Broker.Api.CrossfeedSignalPathElement)obj;
 
@@ -599,7 +599,7 @@ public class Eldelin_Broker_Api_ChannelMixingSignalPathElement_Adapter : ITypeAd
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 
-	public void Call(object obj, int methodid, byte[] r, ref int pos, DalriVik.ResultCallback<byte[]> cb_result)
+	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		global::Eldelin.Broker.Api.ChannelMixingSignalPathElement x=(global::Eldelin.Broker.Api.ChannelMixingSignalPathElement)obj;
 

@@ -16,7 +16,7 @@ using Zalsabex.Broker.Api.Edit;
 using Zalsabex.Broker.Api.Edit.StreamingApi;
 using Zalsabex.Broker.Api.MetadataProvider;
 using Zalsabex.Broker.Api.Settings;
-using DalriVik;
+using Base;
 using DalriVik.LoudnessAnalyzer;
 
 #pragma warning disable 612, 618

@@ -4,7 +4,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
     using System.IO;
     using System.Diagnostics;
     using System.Threading;
-    using DalriVik;
+    using Base;
     using Zalsabex.AppEnvironmentPlatform.Shared;
 
     public sealed class WindowsUpdateInstaller : UpdateInstallerBase
@@ -22,7 +22,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
         /// <summary>
         /// The lock lives in a static field, so it is held per process, not per instance.
         /// </summary>
-        public override DalriVik.Result AcquireUpdateLock() { return GetUpdateLock(out _updatelock); }
+        public override Base.Result AcquireUpdateLock() { return GetUpdateLock(out _updatelock); }
         public override void ReleaseUpdateLock()
         {
             if (_updatelock != null)
@@ -92,7 +92,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
         /// lock. With attempts starting at 5 and a pre-decrement, the loop runs four times, about
         /// 400 ms at most, then reports Pending.
         /// </summary>
-        public static DalriVik.Result GetUpdateLock(out EventWaitHandle ewh)
+        public static Base.Result GetUpdateLock(out EventWaitHandle ewh)
         {
             int attempts = 5;
             Log.WriteTrace("[base/updater] Checking if another process is already downloading or installing an update");
@@ -106,7 +106,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                 if (createdNew)
                 {
                     Log.WriteTrace("[base/updater] there does not appear to be another download or install in process");
-                    return DalriVik.Status.Success;
+                    return Base.Status.Success;
                 }
                 else
                 {
@@ -116,7 +116,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                     Thread.Sleep(100);
                 }
             }
-            return DalriVik.Status.Pending;
+            return Base.Status.Pending;
         }
     }
 }

@@ -1,3 +1,4 @@
+using Messaging;
 /// <summary>
 /// Identifier_sooschema
 /// </summary>

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections;
 using MessagePack;
-using DalriVik;
+using Base;
 using System;
 
 namespace Zalsabex.ServiceProxies
@@ -443,7 +443,7 @@ namespace Zalsabex.ServiceProxies
         }
 
         /// <summary>
-        /// GET request for a JSON body as a DalriVik.JDictionary, for endpoints
+        /// GET request for a JSON body as a Base.JDictionary, for endpoints
         /// that answer with a plain JSON object.
         /// </summary>
 

@@ -41,21 +41,21 @@ public static class ThreadUtil
             }
             catch(Exception e)
             {
-                DalriVik.Log.WriteException("ThreadUtil.DebugMode", e);
+                Base.Log.WriteException("ThreadUtil.DebugMode", e);
             }
         }
     }
     static void Locked_StartDebugMode() 
     {
-        DalriVik.Log.WriteWarning("----------------------------------------------");
-        DalriVik.Log.WriteWarning("Threadpool debugging is enabled");
-        DalriVik.Log.WriteWarning("----------------------------------------------");
+        Base.Log.WriteWarning("----------------------------------------------");
+        Base.Log.WriteWarning("Threadpool debugging is enabled");
+        Base.Log.WriteWarning("----------------------------------------------");
     }
     static void Locked_EndDebugMode() 
     {
-        DalriVik.Log.WriteWarning("----------------------------------------------");
-        DalriVik.Log.WriteWarning("Threadpool debugging is disabled");
-        DalriVik.Log.WriteWarning("----------------------------------------------");
+        Base.Log.WriteWarning("----------------------------------------------");
+        Base.Log.WriteWarning("Threadpool debugging is disabled");
+        Base.Log.WriteWarning("----------------------------------------------");
     }
 
     /// <summary>
@@ -116,23 +116,23 @@ public static class ThreadUtil
             // workers are busy.
             if (__inprogress.Count > 0)
             {
-                DalriVik.Log.WriteDebug("---[ ThreadPool Stats ]--------------------------------------------------------------");
+                Base.Log.WriteDebug("---[ ThreadPool Stats ]--------------------------------------------------------------");
                 foreach (var item in __inprogress)
                 {
                     var waittime = item.WaitTimer.ElapsedMilliseconds;
                     // A value of -1 marks an item whose run timer was never created.
                     var runtime = item.RunTimer == null ? -1 : item.RunTimer.ElapsedMilliseconds;
-                    if (item.Name != null) DalriVik.Log.WriteDebug("          Name: " + item.Name);
-                    DalriVik.Log.WriteDebug("         State: " + item.State);
-                    DalriVik.Log.WriteDebug($"      Wait(ms): {waittime}");
-                    DalriVik.Log.WriteDebug($"       Run(ms): {runtime}");
+                    if (item.Name != null) Base.Log.WriteDebug("          Name: " + item.Name);
+                    Base.Log.WriteDebug("         State: " + item.State);
+                    Base.Log.WriteDebug($"      Wait(ms): {waittime}");
+                    Base.Log.WriteDebug($"       Run(ms): {runtime}");
                     if (item.StackTrace != null) {
-                        DalriVik.Log.WriteDebug($"         Stack:");
+                        Base.Log.WriteDebug($"         Stack:");
                         foreach (var l in item.StackTrace.Split('\n')) 
-                            DalriVik.Log.WriteDebug("             " + l);
+                            Base.Log.WriteDebug("             " + l);
                     }
                 }
-                DalriVik.Log.WriteDebug("--------------------------------------------------------------------------");
+                Base.Log.WriteDebug("--------------------------------------------------------------------------");
             }
         }
     }
@@ -221,7 +221,7 @@ public static class ThreadUtil
                 }
                 else
                 {
-                    DalriVik.Log.WriteError("Warning: Work item is being delayed because thread pool has reached max (" + MaxThreads.ToString() + ") threads @" + GetStackTrace());
+                    Base.Log.WriteError("Warning: Work item is being delayed because thread pool has reached max (" + MaxThreads.ToString() + ") threads @" + GetStackTrace());
                 }
             }
             __work.Enqueue(new _WorkItem { Callback = cb, Args = o, StackTrace = stacktrace ?? GetStackTraceIfDebugMode(), Name = name, State = "Waiting", WaitTimer = System.Diagnostics.Stopwatch.StartNew(), RunTimer = new System.Diagnostics.Stopwatch() });

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Base;
 using Microsoft.Win32.SafeHandles;
-using DalriVik;
+using Base;
 using Zalsabex;
 using Zalsabex.Logging;
 using Zalsabex.Web;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using Messaging;
 using System;
-using Zalsabex.Messages;
-using Metadata.Messages;
+using Zalsabex.Broker.Api;
+using Eldelin.Msg.Metadata;
 
 namespace MusicDb
 {

@@ -1,3 +1,4 @@
+using Messaging;
 namespace MusicDb
 {
     using Eldelin.Msg.Common;

@@ -80,5 +80,10 @@ namespace Messaging
             }
             return Enum.ToObject(enumType, value);
         }
+
+        public static T SetFieldParse<T>(string name, object value, ref DynamicMessage unknown)
+        {
+            return (T)SetFieldParse(name, typeof(T), value, ref unknown);
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace Zalsabex
                 }
                 catch(Exception ex)
                 {
-                    DalriVik.Log.WriteError("Error in thread pool work item: " + ex);
+                    Base.Log.WriteError("Error in thread pool work item: " + ex);
                 }
             });
         }
@@ -59,7 +59,7 @@ namespace Zalsabex
                 }
                 catch(Exception ex)
                 {
-                    DalriVik.Log.WriteError("Error in thread pool work item: " + ex);
+                    Base.Log.WriteError("Error in thread pool work item: " + ex);
                 }
             });
         }

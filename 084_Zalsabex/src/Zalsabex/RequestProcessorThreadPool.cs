@@ -12,11 +12,11 @@ namespace Zalsabex
                 if (UnhandledRequestException != null)
                     UnhandledRequestException(r,e);
                 else
-                    DalriVik.Log.WriteError("Unhandled request ({0}) exception in RequestProcessorThreadPool {1}", new object[] { r,e });
+                    Base.Log.WriteError("Unhandled request ({0}) exception in RequestProcessorThreadPool {1}", new object[] { r,e });
             }
             catch(Exception ex)
             {
-                DalriVik.Log.WriteError("Exception in unhandled request ({0}) exception handler: {1}", new object[] { r, ex });
+                Base.Log.WriteError("Exception in unhandled request ({0}) exception handler: {1}", new object[] { r, ex });
             }
         }
 

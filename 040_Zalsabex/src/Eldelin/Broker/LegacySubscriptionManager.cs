@@ -1,6 +1,7 @@
 using Eldelin.Msg.Common;
 using System;
 using System.Collections.Generic;
+using Messaging;
 
 namespace Eldelin.Broker
 {

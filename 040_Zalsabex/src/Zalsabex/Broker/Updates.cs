@@ -5,6 +5,7 @@ using Zalsabex.Concurrency;
 
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.DistributedBroker;
+using Messaging;
 
 namespace Zalsabex.Broker;
 

@@ -1,4 +1,5 @@
 using System;
+using Messaging;
 
 namespace Eldelin.Broker
 {

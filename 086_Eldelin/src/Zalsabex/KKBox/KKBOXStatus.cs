@@ -1,29 +1,29 @@
-using static DalriVik.Status;
+using static Base.Status;
 
 namespace Zalsabex.KKBox {
 	
 	public static class KKBoxStatus {
-		public static readonly DalriVik.Status BadRequest = new DalriVik.Status("BadRequest");
-		public static readonly DalriVik.Status InvalidSubscription = new DalriVik.Status("InvalidSubscription");
-		public static readonly DalriVik.Status InvalidAuthentication = new DalriVik.Status("InvalidAuthentication");
-		public static readonly DalriVik.Status InvalidAccessToken = new DalriVik.Status("InvalidAccessToken");
-		public static readonly DalriVik.Status InvalidClient = new DalriVik.Status("InvalidClient");
-		public static readonly DalriVik.Status NotAuthorizedForTerritory = new DalriVik.Status("NotAuthorizedForTerritory");
-		public static readonly DalriVik.Status PlayingOnAnotherDevice = new DalriVik.Status("PlayingOnAnotherDevice");
-		public static readonly DalriVik.Status InvalidTrack = new DalriVik.Status("InvalidTrack");
-		public static readonly DalriVik.Status InvalidDevice = new DalriVik.Status("InvalidDevice");
-		public static readonly DalriVik.Status NoResourceForQuality = new DalriVik.Status("NoResourceForQuality");
+		public static readonly Base.Status BadRequest = new Base.Status("BadRequest");
+		public static readonly Base.Status InvalidSubscription = new Base.Status("InvalidSubscription");
+		public static readonly Base.Status InvalidAuthentication = new Base.Status("InvalidAuthentication");
+		public static readonly Base.Status InvalidAccessToken = new Base.Status("InvalidAccessToken");
+		public static readonly Base.Status InvalidClient = new Base.Status("InvalidClient");
+		public static readonly Base.Status NotAuthorizedForTerritory = new Base.Status("NotAuthorizedForTerritory");
+		public static readonly Base.Status PlayingOnAnotherDevice = new Base.Status("PlayingOnAnotherDevice");
+		public static readonly Base.Status InvalidTrack = new Base.Status("InvalidTrack");
+		public static readonly Base.Status InvalidDevice = new Base.Status("InvalidDevice");
+		public static readonly Base.Status NoResourceForQuality = new Base.Status("NoResourceForQuality");
 
         /// <summary>
         /// Returned only for code zero with one of the known empty-collection messages.
         /// </summary>
-        public static readonly DalriVik.Status EmptyList = new DalriVik.Status("EmptyList");
+        public static readonly Base.Status EmptyList = new Base.Status("EmptyList");
 
         /// <summary>
         /// Extension on int: maps a service error code to a shared status. The message is consulted
         /// only when the code is zero.
         /// </summary>
-        public static DalriVik.Status ToStatus(this int kkbox_error, string message = null)
+        public static Base.Status ToStatus(this int kkbox_error, string message = null)
 		{
 			switch (kkbox_error) {
 				case 40002001:
@@ -50,7 +50,7 @@ namespace Zalsabex.KKBox {
                 // empty-list results are logged too.
                 case 0:
 
-                    DalriVik.Log.WriteWarning("[kkbox/proxy] 0 error code, message: {0}", message);
+                    Base.Log.WriteWarning("[kkbox/proxy] 0 error code, message: {0}", message);
 
                     // Code zero alone does not mean success or failure here: only these exact
                     // messages, matched case-sensitively, count as an empty collection. Any other
@@ -68,7 +68,7 @@ namespace Zalsabex.KKBox {
 				// Unknown codes are logged and reported as UnexpectedError rather than thrown, so
 				// callers always receive a status.
 				default:
-					DalriVik.Log.WriteWarning("[kkbox/proxy] unrecognized error code {0}", kkbox_error);
+					Base.Log.WriteWarning("[kkbox/proxy] unrecognized error code {0}", kkbox_error);
 					return UnexpectedError;
 			}
 		}

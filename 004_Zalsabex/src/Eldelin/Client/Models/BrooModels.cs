@@ -9,7 +9,7 @@ using Eldelin;
 using Base;
 using Meltelio;
 using Zalsabex.Broker.Api;
-using DalriVik;
+using Base;
 using QuameRio;
 
 namespace Eldelin.Client.Models

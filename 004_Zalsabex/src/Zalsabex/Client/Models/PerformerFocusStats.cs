@@ -1,5 +1,5 @@
 using Base.Tasks;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using System;

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
-using DalriVik;
+using Base;
 using Base;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Remoting;
-using DalriVik;
+using Base;
 using Base;
 using Eldelin.Broker.Api;
 using System.Linq;

@@ -1,5 +1,5 @@
 using Base;
-using DalriVik;
+using Base;
 
 namespace Eldelin.Broker.Api
 {

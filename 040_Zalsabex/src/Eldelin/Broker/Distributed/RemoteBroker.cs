@@ -6,6 +6,7 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Msg.DistributedBroker;
+using Messaging;
 
 namespace Eldelin.Broker.Distributed
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Base;
-using DalriVik;
+using Base;
 
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;

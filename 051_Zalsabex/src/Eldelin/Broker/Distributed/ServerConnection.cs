@@ -9,6 +9,7 @@ using Eldelin.Remoting;
 using Msgc = Eldelin.Msg.Common;
 using Common = Eldelin.Msg.Common;
 using Msgdbs = Eldelin.Msg.DistributedBroker;
+using Messaging;
 
 namespace Eldelin.Broker.Distributed {
     /// <summary>

@@ -7,6 +7,7 @@ using Base;
 using Eldelin.Broker.Remoting;
 using Msg = Eldelin.Msg.Common;
 using Msg2 = Eldelin.Msg.DistributedBroker;
+using Messaging;
 
 namespace Eldelin.Broker.Distributed
 {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Messaging;
 
 namespace Eldelin.Broker.Distributed
 {

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 
 using Base;
-using DalriVik;
+using Base;
 
 using Zalsabex.FileSystem;
 

@@ -6,7 +6,7 @@ using Base;
 using Zalsabex;
 using Zalsabex.FileSystem;
 using Eldelin.JSONExtensions;
-using DalriVik;
+using Base;
 
 namespace Eldelin.Broker.FileBrowser
 {

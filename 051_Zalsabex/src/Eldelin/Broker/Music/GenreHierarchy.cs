@@ -1,3 +1,4 @@
+using Messaging;
 namespace Eldelin.Broker.Music
 {
     using GenreName = string;

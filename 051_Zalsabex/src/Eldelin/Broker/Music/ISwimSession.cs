@@ -38,6 +38,6 @@ namespace Eldelin.Broker.Music {
         SwimDescription Description { get; }
 
         event Action<ISwimSession> Changed;
-        event Action<ISwimSession, global::IMessage> Persist;
+        event Action<ISwimSession, global::Messaging.IMessage> Persist;
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Analytics;
 using Zalsabex.FileSystem;
 using Eldelin.Broker;
@@ -11,6 +11,7 @@ using Eldelin.Metadata.Identifier;
 using Eldelin.Msg.Metadata;
 using System.Diagnostics;
 using Eldelin.Broker.Api;
+using Messaging;
 
 namespace Eldelin.Broker.Music
 {

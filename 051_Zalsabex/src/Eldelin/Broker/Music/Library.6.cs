@@ -1,7 +1,7 @@
 using Base;
 using Messaging;
 using OhNetMediaSearchKeys;
-using DalriVik;
+using Base;
 using Zalsabex.AudioAnalysis.Client;
 using Zalsabex.Broker.Api.ContentSearch;
 using Zalsabex;

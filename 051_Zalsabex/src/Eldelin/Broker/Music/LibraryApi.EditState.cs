@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MusicDb;
-using DalriVik;
+using Base;
 using DalriVik.Instrumentation;
 using System.Net.NetworkInformation;
 using Zalsabex.Search.Utils;
@@ -36,7 +36,7 @@ namespace Eldelin.Broker.Music {
             /// that ran before an exception. The callback is invoked exactly once: on the first
             /// failed create validation, on success, or from the catch.
             /// </summary>
-            internal void _FinishEdit(Eldelin.Broker.Api.LibraryEdit edit, DalriVik.ResultCallback cb_result)
+            internal void _FinishEdit(Eldelin.Broker.Api.LibraryEdit edit, Base.ResultCallback cb_result)
             {
                 try {
                     // These lists hold finished overlays until every section has been parsed. A

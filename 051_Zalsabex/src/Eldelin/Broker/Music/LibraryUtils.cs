@@ -7,6 +7,7 @@ using Base;
 using Base.IO;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Metadata;
+using Messaging;
 
 namespace Eldelin.Broker.Music
 {

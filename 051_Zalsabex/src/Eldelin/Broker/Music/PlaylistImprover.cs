@@ -6,7 +6,7 @@ using Base;
 using Zalsabex.Search.Utils;
 using Zalsabex.ServiceProxies.MetadataService2;
 using CalriRio;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Api;
 using Zalsabex;
 using Eldelin.Broker.Metadata;

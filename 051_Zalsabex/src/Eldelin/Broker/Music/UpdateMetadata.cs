@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using Messaging;
 
 namespace Eldelin.Broker.Music {
   public class UpdateMetadata : IDisposable {

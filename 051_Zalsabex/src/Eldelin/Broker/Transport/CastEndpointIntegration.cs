@@ -1,5 +1,5 @@
 using Eldelin.Broker.Api;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Cast;

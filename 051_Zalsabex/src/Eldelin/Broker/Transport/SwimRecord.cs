@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Base;
+using Messaging;
 
 namespace Eldelin.Broker.Transport;
 

@@ -9,7 +9,7 @@ using Meltelio.Tools;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Raat;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Connect;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;

@@ -9,6 +9,7 @@ using Zalsabex.Logging;
 using Zalsabex.BitsManagement;
 using CalriRio;
 using Zalsabex.Broker.Remoting;
+using Messaging;
 
 
 namespace Zalsabex.Broker.Distributed {

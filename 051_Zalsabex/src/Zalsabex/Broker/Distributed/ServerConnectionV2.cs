@@ -21,6 +21,7 @@ using Eldelin;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.DistributedBroker;
 using Debug = Eldelin.Debug;
+using Messaging;
 
 namespace Zalsabex.Broker.Distributed
 {

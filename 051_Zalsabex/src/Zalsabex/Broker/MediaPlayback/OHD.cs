@@ -8,7 +8,7 @@ using System;
 using Zalsabex.Broker.Transport;
 using CalriRio.Transport.Messages;
 using CalriRio.PlatformTools;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using MusicDb;
 using CalriRio.Transport;
 using ServiceManager;

@@ -1,6 +1,6 @@
 using Base;
 using Metadata.Messages.Services;
-using DalriVik;
+using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using Zalsabex.Broker.Music;

@@ -13,7 +13,7 @@ using Zalsabex.HttpClient;
 using Zalsabex.Logging;
 using Zalsabex.Metadata;
 using System;
-using DalriVik;
+using Base;
 using Sqlite.KvMigration;
 using Veneer.Messages;
 using DependencyMode = Zalsabex.ServiceProxies.MetadataService2.DependencyMode;

@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Base;
 using Zalsabex.Broker.Api;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 
 namespace Zalsabex.Broker.Music
 {

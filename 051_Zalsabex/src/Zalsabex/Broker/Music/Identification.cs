@@ -14,6 +14,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Identifier;
 using Exception = System.Exception;
 using Guid = System.Guid;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Base;
 using Metadata.Messages;
 using PetitSearch;
-using DalriVik;
+using Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;

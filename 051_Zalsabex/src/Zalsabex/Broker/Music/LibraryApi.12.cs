@@ -17,7 +17,7 @@ using Zalsabex.Storage.CollectionDump;
 using Zalsabex.Storage.Core;
 using Zalsabex;
 using CalriRio.PlatformTools;
-using DalriVik;
+using Base;
 using static Zalsabex.Broker.Music.ContentSettings;
 
 namespace Zalsabex.Broker.Music

@@ -16,7 +16,7 @@ using Zalsabex.Storage;
 using Zalsabex.Media;
 using Zalsabex;
 using Zalsabex.Net;
-using DalriVik;
+using Base;
 using Zalsabex.ObjectGraph;
 using Zalsabex.Build;
 using Zalsabex.Xact;

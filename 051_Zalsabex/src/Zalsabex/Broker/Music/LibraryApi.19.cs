@@ -72,6 +72,7 @@ using Zalsabex.Broker.Music.Queues.Sources;
 using DebugFlags=Eldelin.Broker.DebugFlags;
 using Zeroconf=Zalsabex.IO.Bonjour.Zeroconf;
 using Debug=Eldelin.Debug;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

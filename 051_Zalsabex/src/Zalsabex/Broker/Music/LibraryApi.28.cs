@@ -7,7 +7,7 @@ using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxy.MelveTro;
 
-using DalriVik;
+using Base;
 using Zalsabex.Config;
 using Zalsabex.TextSearch;
 using Zalsabex.Kv;
@@ -347,7 +347,7 @@ namespace Zalsabex.Broker.Music
         // When no albums resolve to an id, this reports success without calling the junk service.
         if (ids.Count > 0)
         {
-          DalriVik.Log.WriteInfo("[library] reporting junk content: " + string.Join(",", ids.Select(x => x.ToString())));
+          Base.Log.WriteInfo("[library] reporting junk content: " + string.Join(",", ids.Select(x => x.ToString())));
 
           _library.Slurp.ReportJunkContent(ids, (junk_result) =>
           {

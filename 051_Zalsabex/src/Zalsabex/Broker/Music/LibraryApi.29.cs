@@ -12,7 +12,7 @@ using Mono.Unix;
 using Mono.Unix.Native;
 using CalriRio;
 using CalriRio.PlatformTools;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Extensions;

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using Base;
 using Eldelin;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using DiscoverService = Zalsabex.ServiceProxies.DiscoverService;

@@ -1,7 +1,7 @@
 using Base;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using System;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;

@@ -15,6 +15,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Msg.PPC;
 using Zalsabex.Kv.Msg.Transaction;
 using Zalsabex.Broker.Api;
+using Messaging;
 
 namespace Zalsabex.Broker.Music {
 	/*

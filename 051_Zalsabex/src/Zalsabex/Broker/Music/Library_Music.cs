@@ -59,7 +59,7 @@ using ServiceManager;
 using new_TagRelationships = Sqlite.Schema.new_TagRelationships;
 using Tagging.Messages.Swim;
 using new_Credits = Sqlite.Schema.new_Credits;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using new_Works = Sqlite.Schema.new_Works;
 using new_TrackList = Sqlite.Schema.new_TrackList;
 using new_SynchronizedTrackLists = Sqlite.Schema.new_SynchronizedTrackLists;

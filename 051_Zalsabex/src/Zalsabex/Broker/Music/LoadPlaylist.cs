@@ -11,7 +11,7 @@ using B = Zalsabex.Broker.Api;
 using M = MusicDb;
 
 using Base;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Music
 {

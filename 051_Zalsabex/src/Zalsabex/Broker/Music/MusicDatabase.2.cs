@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Messaging;
 
 namespace Zalsabex.Broker.Music;
 
@@ -297,7 +298,7 @@ public partial class MusicDatabase : System.IDisposable
 		}
 	}
 
-	internal void PutMessageForTest(byte[] key, global::IMessage msg)
+	internal void PutMessageForTest(byte[] key, global::Messaging.IMessage msg)
 	{
 		_Put(key, msg);
 	}
@@ -331,7 +332,7 @@ public partial class MusicDatabase : System.IDisposable
 		_Put(key, Base.ByteBuffer.Get(System.BitConverter.GetBytes(val)));
 	}
 
-	private void _Put(byte[] key, global::IMessage msg)
+	private void _Put(byte[] key, global::Messaging.IMessage msg)
 	{
 		if (_trace)
 		{
@@ -350,7 +351,7 @@ public partial class MusicDatabase : System.IDisposable
 		bbuf.Release();
 	}
 
-	private void _PutPromoted(byte[] key, global::IMessage msg)
+	private void _PutPromoted(byte[] key, global::Messaging.IMessage msg)
 	{
 		var bbuf = global::Messaging.PELRAVIAMessageHelper.ToByteBuffer(msg);
 		// With no typed transaction open, promoted records fall back to the key-value store, as in
@@ -639,7 +640,7 @@ public partial class MusicDatabase : System.IDisposable
 		}
 	}
 
-	private System.Collections.Generic.KeyValuePair<string, object>[] _RequireBuildablePromotedRow(byte recordtype, byte[] key, global::IMessage? msg, byte[]? tail = null, byte[]? blob = null)
+	private System.Collections.Generic.KeyValuePair<string, object>[] _RequireBuildablePromotedRow(byte recordtype, byte[] key, global::Messaging.IMessage? msg, byte[]? tail = null, byte[]? blob = null)
 	{
 		_RequirePromotedType(recordtype, key, msg);
 		try
@@ -687,7 +688,7 @@ public partial class MusicDatabase : System.IDisposable
 		}
 	}
 
-	private void _RequirePromotedType(byte recordtype, byte[] key, global::IMessage? msg)
+	private void _RequirePromotedType(byte recordtype, byte[] key, global::Messaging.IMessage? msg)
 	{
 		// A null message means the record could not be decoded. It fails the same way as a wrong
 		// message type.
@@ -707,7 +708,7 @@ public partial class MusicDatabase : System.IDisposable
 		return tail;
 	}
 
-	internal static System.Collections.Generic.KeyValuePair<string, object>[] _BuildPromotedRow(byte recordtype, global::IMessage msg, byte[] tail, byte[] blob)
+	internal static System.Collections.Generic.KeyValuePair<string, object>[] _BuildPromotedRow(byte recordtype, global::Messaging.IMessage msg, byte[] tail, byte[] blob)
 	{
 		var columns = PromotedAccessors.Columns(recordtype);
 		var values = PromotedAccessors.Capture(recordtype, msg);
@@ -745,7 +746,7 @@ public partial class MusicDatabase : System.IDisposable
 		return _merged_select.GetOrAdd(recordtype, (byte rt) => "SELECT r.*, b.\"Blob\" FROM (" + PromotedAccessors.RowsSelect(rt) + ") r LEFT JOIN \"" + PromotedAccessors.BlobTable(rt) + "\" b ON b.\"" + PromotedAccessors.Columns(rt)[0] + "\" = @pk");
 	}
 
-	private bool _TryGetPromoted<T>(object traceid, byte[] key, out T? msg) where T : class, global::IMessage
+	private bool _TryGetPromoted<T>(object traceid, byte[] key, out T? msg) where T : class, global::Messaging.IMessage
 	{
 		msg = null;
 		var typedTransaction = _TypedTx;
@@ -783,7 +784,7 @@ public partial class MusicDatabase : System.IDisposable
 		return msg != null;
 	}
 
-	private bool _TryGetMerged<T>(object traceid, Sqlite.Kv.Transaction typed, byte recordtype, byte[] tail, out T? msg) where T : class, global::IMessage
+	private bool _TryGetMerged<T>(object traceid, Sqlite.Kv.Transaction typed, byte recordtype, byte[] tail, out T? msg) where T : class, global::Messaging.IMessage
 	{
 		if (BoxedMergedRead)
 		{
@@ -791,7 +792,7 @@ public partial class MusicDatabase : System.IDisposable
 		}
 		msg = null;
 		var columns = PromotedAccessors.RowsColumnCount(recordtype);
-		var item = typed.ReadRecordCommitted<(MergedRead Kind, global::IMessage? Message, PromotedAccessors.UnknownEnumNameException? Exception)>(_MergedSelect(recordtype), _ChildQueries(recordtype), tail, delegate (Sqlite.Kv.RecordCursor cursor)
+		var item = typed.ReadRecordCommitted<(MergedRead Kind, global::Messaging.IMessage? Message, PromotedAccessors.UnknownEnumNameException? Exception)>(_MergedSelect(recordtype), _ChildQueries(recordtype), tail, delegate (Sqlite.Kv.RecordCursor cursor)
 		{
 			var values = new System.Text.Json.JsonElement[columns];
 			for (var i = 0; i < columns; i++)
@@ -882,7 +883,7 @@ public partial class MusicDatabase : System.IDisposable
 		Eldelin.Debug.WriteWarning("[music/db] the {0} row {1} has no blob and does not load: {2}", PromotedAccessors.TableName(recordtype), Convert.ToHexStringLower(tail), e.Message);
 	}
 
-	private bool _TryGetMergedBoxed<T>(object traceid, Sqlite.Kv.Transaction typed, byte recordtype, byte[] tail, out T? msg) where T : class, global::IMessage
+	private bool _TryGetMergedBoxed<T>(object traceid, Sqlite.Kv.Transaction typed, byte recordtype, byte[] tail, out T? msg) where T : class, global::Messaging.IMessage
 	{
 		msg = null;
 		var columns = PromotedAccessors.RowsColumnCount(recordtype);
@@ -898,7 +899,7 @@ public partial class MusicDatabase : System.IDisposable
 		// Same checks as the cursor path, but over boxed object arrays. This path also decodes a
 		// blob that is present before applying rows.
 		PromotedAccessors.CheckChildCounts(recordtype, (object[])recordRows.Parent!, recordRows.Children!);
-		global::IMessage? decoded;
+		global::Messaging.IMessage? decoded;
 		if (((object[])recordRows.Parent!)[columns] is byte[] bytes)
 		{
 			decoded = DecodeBinaryMessage(Base.ByteBuffer.Get(bytes));

@@ -83,8 +83,8 @@ namespace Zalsabex.Broker.Music
 		/// and a wrong or null type become StoredRecordCorruptException with the hex key and the
 		/// step name, so a bad record stops the step and is not skipped.
 		/// </summary>
-		private static global::IMessage _DecodeOrCorrupt(byte[] key, ByteBuffer value, string type, string step) {
-			global::IMessage n;
+		private static global::Messaging.IMessage _DecodeOrCorrupt(byte[] key, ByteBuffer value, string type, string step) {
+			global::Messaging.IMessage n;
 			try
 			{
 				n = global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(value);
@@ -235,7 +235,7 @@ namespace Zalsabex.Broker.Music
 		}
 		private StoreGate.RecordFault _FillCloudCacheRecord(byte recordtype, byte[] tail, byte[] blob, SideBlob side) { 
 			StoreGate.RecordFault item;
-			global::IMessage n = StoreGate.Decode(recordtype, tail, blob, out item);
+			global::Messaging.IMessage n = StoreGate.Decode(recordtype, tail, blob, out item);
 			if (n == null)
 			{
 				return item;
@@ -302,7 +302,7 @@ namespace Zalsabex.Broker.Music
 							emptyArray = numArray;
 							if (!this.IsCloudCache(recordtype))
 							{
-								global::IMessage mlocalaux = MusicDatabase._DecodeOrCorrupt(numArray2, ByteBuffer.Get(numArray1), PromotedAccessors.MessageTypeName(recordtype), step);
+								global::Messaging.IMessage mlocalaux = MusicDatabase._DecodeOrCorrupt(numArray2, ByteBuffer.Get(numArray1), PromotedAccessors.MessageTypeName(recordtype), step);
 								this._PutSideBlobRecord(recordtype, mlocalaux, numArray, SideBlob.Keep(str2, str1, "Blob"));
 								num += (long)1;
 							}
@@ -461,9 +461,9 @@ namespace Zalsabex.Broker.Music
 						// Checks the child-row counts before applying, so mismatched children
 						// count as corruption instead of an incomplete rebuild.
 						PromotedAccessors.CheckChildCounts(20, recordRow.Parent, recordRow.Children);
-						global::IMessage mLocalAux = MusicDatabase._DecodeOrCorrupt(numArray3, ByteBuffer.Get((byte[])objArrays[0][0]), PromotedAccessors.MessageTypeName(20), str);
+						global::Messaging.IMessage mLocalAux = MusicDatabase._DecodeOrCorrupt(numArray3, ByteBuffer.Get((byte[])objArrays[0][0]), PromotedAccessors.MessageTypeName(20), str);
 						PromotedAccessors.Apply(20, mLocalAux, recordRow.Parent, recordRow.Children);
-						global::IMessage mLocalAux1 = null;
+						global::Messaging.IMessage mLocalAux1 = null;
 						string exceptionMessage = null;
 						try
 						{

@@ -368,9 +368,9 @@ namespace Zalsabex.Broker.Music {
 		// Holds the reads and pending writes of one entity's local, metadata and overlay records
 		// until Flush writes them through to the database.
 		private class TransactionCache<LOCAL, METADATA, OVERLAY>
-			where LOCAL : class, global::IMessage
-			where METADATA : class, global::IMessage
-			where OVERLAY : class, global::IMessage {
+			where LOCAL : class, global::Messaging.IMessage
+			where METADATA : class, global::Messaging.IMessage
+			where OVERLAY : class, global::Messaging.IMessage {
 
 			private readonly MusicDatabase _db;
 			private byte LOCAL_KEY;

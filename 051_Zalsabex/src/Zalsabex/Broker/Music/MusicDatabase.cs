@@ -20,6 +20,7 @@ using Zalsabex.Extensions;
 
 
 using MessageBroker = Zalsabex.Broker.Api.Broker;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

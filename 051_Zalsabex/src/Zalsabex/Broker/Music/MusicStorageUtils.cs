@@ -11,7 +11,7 @@ using Base;
 
 using Zalsabex;
 using Zalsabex.Assetmanager.TrackIdServiceProxy;
-using DalriVik;
+using Base;
 using Zalsabex.Broker;
 
 using Zalsabex.Metadata;

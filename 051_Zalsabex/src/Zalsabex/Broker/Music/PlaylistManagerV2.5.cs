@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Zalsabex.Analytics;
-using DalriVik;
+using Base;
 using Zalsabex.Config;
 using Zalsabex.Data;
 using Zalsabex.Broker;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Data.Sqlite;
 using Sqlite.Schema;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

@@ -6,7 +6,7 @@ namespace Zalsabex.Broker.Music
 		/// Rebuilds a record from a stored value array indexed by column. Only record types 20 and
 		/// 40 are handled; any other type is rejected.
 		/// </summary>
-		public static global::IMessage Create(byte recordtype, object[] parent)
+		public static global::Messaging.IMessage Create(byte recordtype, object[] parent)
 		{
 			switch (recordtype)
 			{
@@ -40,7 +40,7 @@ namespace Zalsabex.Broker.Music
 			}
 		}
 
-		public static global::IMessage Create(byte recordtype, global::Sqlite.Kv.RecordCursor c)
+		public static global::Messaging.IMessage Create(byte recordtype, global::Sqlite.Kv.RecordCursor c)
 		{
 			// Reads the cursor through its row view.
 			global::Sqlite.Kv.RowReader r = c;

@@ -17,7 +17,7 @@ internal static partial class PromotedAccessors
     /// returns false, so the order of checks changes only how much work is done, never the result.
     /// Both records must be of the kind named by recordtype.
     /// </summary>
-    public static bool KnownFieldsEqual(byte recordtype, global::IMessage a, global::IMessage b)
+    public static bool KnownFieldsEqual(byte recordtype, global::Messaging.IMessage a, global::Messaging.IMessage b)
     {
         switch (recordtype)
         {

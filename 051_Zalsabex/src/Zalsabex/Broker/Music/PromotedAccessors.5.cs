@@ -8,7 +8,7 @@ namespace Zalsabex.Broker.Music
 		/// Only type codes 20 and 40 are accepted; msg must be of the matching class or the cast
 		/// throws InvalidCastException.
 		/// </summary>
-		public static bool HasUnknownFields(byte recordtype, global::IMessage msg)
+		public static bool HasUnknownFields(byte recordtype, global::Messaging.IMessage msg)
 		{
 			switch(recordtype)
 			{

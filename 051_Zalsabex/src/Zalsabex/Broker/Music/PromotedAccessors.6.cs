@@ -5,6 +5,7 @@ using Zalsabex.Broker.Music;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
 using DateTime = Eldelin.Msg.Common.DateTime;
+using Messaging;
 
 #pragma warning disable 0219, 0414, 0162
 

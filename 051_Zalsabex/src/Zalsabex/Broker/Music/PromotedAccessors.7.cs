@@ -1,6 +1,7 @@
 using System;
 using Sqlite.Kv;
 using Eldelin.Msg.Metadata;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

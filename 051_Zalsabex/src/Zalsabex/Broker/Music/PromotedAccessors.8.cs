@@ -1,5 +1,6 @@
 using System;
 using MusicDb;
+using Messaging;
 
 namespace Zalsabex.Broker.Music;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Messaging;
 
 namespace Zalsabex.Broker.Music;
 

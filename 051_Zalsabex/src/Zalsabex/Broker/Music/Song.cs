@@ -18,7 +18,7 @@ using MusicDb;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Storage.Interface;
 using Tagging.Messages.Swim;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using Zalsabex.Bits;
 using System.Collections.Concurrent;
 using Zalsabex.Audio.Interface.Messages;

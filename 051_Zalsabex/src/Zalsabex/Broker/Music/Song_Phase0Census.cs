@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using System;
 
 namespace Zalsabex.Broker.Music

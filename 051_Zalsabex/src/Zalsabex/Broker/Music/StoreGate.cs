@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using Microsoft.Data.Sqlite;
 using Sqlite.Kv;
+using Messaging;
 
 namespace Zalsabex.Broker.Music;
 

@@ -2,7 +2,7 @@ namespace Zalsabex.Broker.Music
 {
 	using Base;
 	using Messaging;
-	using DalriVik;
+	using Base;
 	using Zalsabex.Broker.Api;
 	using Zalsabex;
 	using Zalsabex.Broker.Remoting;

@@ -14,6 +14,7 @@ using Zalsabex.Storage;
 using Zalsabex.Storage.Base;
 using Zalsabex.Storage.Directories;
 using Zalsabex;
+using Messaging;
 
 
 

@@ -6,7 +6,7 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Audio;
 using Zalsabex.Mediaroom;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Xml;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using Zalsabex.Core;
 using Zalsabex.FileSystem;
 using Zalsabex.Moo;

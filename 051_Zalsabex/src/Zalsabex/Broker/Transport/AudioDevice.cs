@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using Base;
 using Zalsabex.Core;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using MusicDb;
 using Eldelin;
 using System;

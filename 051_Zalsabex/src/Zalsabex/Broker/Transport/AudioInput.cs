@@ -1,6 +1,6 @@
 using AudioInput;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using IMessage2 = global::IMessage2;
 using Newtonsoft.Json.Linq;
 using Zalsabex.Audio;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using MusicDb;
 using Zalsabex.Audio;
 

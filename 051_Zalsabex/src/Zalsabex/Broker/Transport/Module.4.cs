@@ -8,7 +8,7 @@ using Base;
 using Base.Threading;
 using Zalsabex.Analytics;
 using PribeNia;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Broadcast;
 using Zalsabex;

@@ -15,7 +15,7 @@ using Zalsabex.FileSystem;
 using Zalsabex.Media;
 using Zalsabex.Streaming;
 using Base;
-using DalriVik;
+using Base;
 using CalriRio;
 using CalriRio.PlatformTools;
 using Zalsabex.Broker;

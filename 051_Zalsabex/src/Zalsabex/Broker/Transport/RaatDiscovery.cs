@@ -6,7 +6,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Zalsabex;
 using Zalsabex.Audio.Raat;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;

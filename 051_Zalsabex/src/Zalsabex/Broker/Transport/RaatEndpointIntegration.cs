@@ -2,7 +2,7 @@ using Base;
 using Zalsabex;
 using Meltelio;
 using PribeNia;
-using DalriVik;
+using Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;

@@ -5,7 +5,7 @@ using Base;
 using Zalsabex.Core;
 using Zalsabex.Moo;
 using MusicDb;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using System;
 using Eldelin;
 using Zalsabex.ServiceProxy;

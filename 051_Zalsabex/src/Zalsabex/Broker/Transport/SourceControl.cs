@@ -104,7 +104,7 @@ namespace Zalsabex.Broker.Transport
         /// Status becomes Selected only on success; the result is handed back through the thread
         /// context so the caller's callback runs there, not on the device's callback thread.
         /// </summary>
-        public void ConvenienceSwitch(DalriVik.ResultCallback cb_result) {
+        public void ConvenienceSwitch(Base.ResultCallback cb_result) {
             Post((tctx) => {
                 _sourcecontrol.ConvenienceSwitch((result) => {
                     if(result.IsSuccess) {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using PELRAVIAMessageHelper = global::Messaging.PELRAVIAMessageHelper;
 
 namespace Zalsabex.Broker.Transport;

@@ -1,6 +1,7 @@
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Transport;
 using Broker = Zalsabex.Broker.Api;
+using Messaging;
 
 namespace Zalsabex.Broker.Transport
 {

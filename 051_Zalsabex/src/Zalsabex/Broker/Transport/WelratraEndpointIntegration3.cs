@@ -171,12 +171,12 @@ namespace Zalsabex.Broker.Transport
 		/// Devices without source selection report success at once, so callers need no special
 		/// case.
 		/// </summary>
-		public void ConvenienceSwitch(DalriVik.ResultCallback cb_result) {
+		public void ConvenienceSwitch(Base.ResultCallback cb_result) {
 			if(_epintegration.SupportsSourceSelection) {
 				_epintegration.SelectSource(cb_result);
 			}
 			else {
-				cb_result(DalriVik.Status.Success);
+				cb_result(Base.Status.Success);
 			}
 		}
 

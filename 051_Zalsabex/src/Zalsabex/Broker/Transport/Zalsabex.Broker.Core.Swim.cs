@@ -13,7 +13,7 @@ using MusicDb;
 using Messaging;
 using Zalsabex.Logging;
 using Eldelin;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -4,7 +4,7 @@ using Zalsabex.Moo;
 using Zalsabex.Broker.ZalsabexApi;
 using System;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Config;
 using Zalsabex.Broker.Music;

@@ -1,5 +1,5 @@
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Concurrency;
 using System;
 using System.Threading.Tasks;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using Base;
-using IMessage=global::IMessage;
+using IMessage=global::Messaging.IMessage;
 using Zalsabex.Logging;
 using Zalsabex.BitsManagement;
 using Zalsabex;
@@ -723,7 +723,7 @@ namespace Zalsabex.Broker.Remoting
 			});
 		}
 
-		public void SendRequest<T>(global::IMessage m,Action<T> cb)
+		public void SendRequest<T>(global::Messaging.IMessage m,Action<T> cb)
 			where T : class,IMessage
 		{
 			SendRequest(m,(mp,isf) =>
@@ -734,14 +734,14 @@ namespace Zalsabex.Broker.Remoting
 
 
 
-		public void SendRequest(global::IMessage m)
+		public void SendRequest(global::Messaging.IMessage m)
 		{
 			Log.WriteTrace("SENT REQUEST "+m);
 			byte[] encoded = Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
 			_cx.Post(() => SendRequest(7,encoded,null));
 		}
 
-		public void SendRequest(global::IMessage m,Messaging.MessageResponseCallback cb)
+		public void SendRequest(global::Messaging.IMessage m,Messaging.MessageResponseCallback cb)
 		{
 			CallingThread cx = CallingThread.Current;
 			byte[] encoded = Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);

@@ -11,6 +11,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Eldelin.Msg.Common;
+using Messaging;
 
 namespace Zalsabex.Broker.Remoting
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using Messaging;
 
 namespace Zalsabex.Broker.Remoting
 {

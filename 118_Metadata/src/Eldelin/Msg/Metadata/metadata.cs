@@ -1,3 +1,4 @@
+using Messaging;
 namespace Eldelin.Msg.Metadata {
 /// <summary>
 /// Message with a binary wire form and a named-field form. Text and IsNative are required by

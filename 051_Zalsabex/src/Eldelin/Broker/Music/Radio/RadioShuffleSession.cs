@@ -6,6 +6,7 @@ using System.Text;
 using Base;
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
+using Messaging;
 
 namespace Eldelin.Broker.Music.Radio
 {

@@ -7,10 +7,10 @@ using Eldelin.Broker.KKBox;
 using Eldelin.Broker.Transport;
 
 using Zalsabex.Analytics;
-using DalriVik;
+using Base;
 using Zalsabex.KKBox;
 
-using ResultCallback = DalriVik.ResultCallback;
+using ResultCallback = Base.ResultCallback;
 
 namespace Eldelin.Broker.Transport.KKBox
 {

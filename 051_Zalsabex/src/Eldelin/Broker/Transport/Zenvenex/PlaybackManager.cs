@@ -7,10 +7,10 @@ using Eldelin.Broker.Zenvenex;
 using Eldelin.Broker.Transport;
 
 using Zalsabex.Analytics;
-using DalriVik;
+using Base;
 using Zalsabex.Zenvenex;
 
-using ResultCallback = DalriVik.ResultCallback;
+using ResultCallback = Base.ResultCallback;
 
 using Debug=DalriVik.Debug;
 

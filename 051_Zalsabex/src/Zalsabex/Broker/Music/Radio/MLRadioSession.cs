@@ -20,6 +20,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Net;
 using Zalsabex.Logging;
+using Messaging;
 
 namespace Zalsabex.Broker.Music.Radio
 {

@@ -11,6 +11,7 @@ using Zalsabex.Logging;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
 using Random = Eldelin.Utils.Random;
+using Messaging;
 
 namespace Zalsabex.Broker.Music.Radio {
     #region RadioSession

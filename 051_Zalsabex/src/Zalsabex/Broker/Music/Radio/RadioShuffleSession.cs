@@ -10,6 +10,7 @@ using Base;
 using Zalsabex.Broker.Api;
 
 using M = Zalsabex.Media;
+using Messaging;
 
 namespace Zalsabex.Broker.Music.Radio;
 
