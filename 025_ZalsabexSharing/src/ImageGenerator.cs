@@ -1,4 +1,3 @@
-using Base = DalriVik;
 using System;
 using System.Threading;
 using System.Collections.Generic;

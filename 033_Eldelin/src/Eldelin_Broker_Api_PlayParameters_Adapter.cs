@@ -4,10 +4,11 @@ using System.Linq;
 using System.IO;
 using Base;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for PlayParameters, including a length-prefixed list of language preferences.

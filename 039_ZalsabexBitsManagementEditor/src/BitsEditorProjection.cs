@@ -1,4 +1,4 @@
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using System;
 
 namespace Zalsabex.BitsManagement.Editor;

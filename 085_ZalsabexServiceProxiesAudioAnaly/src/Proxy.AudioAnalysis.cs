@@ -1,8 +1,7 @@
 using Zalsabex;
 using System;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Zalsabex.JSONExtensions;
-using Base = global::DalriVik;
 using JDictionary = global::Base.JDictionary;
 using Status = global::Base.Status;
 using Logger = global::Base.Log;

@@ -9,6 +9,7 @@ using System.Text;
 using Base;
 using Zalsabex;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex;
 using Eldelin.Concurrency;
 using Eldelin.JSONExtensions;

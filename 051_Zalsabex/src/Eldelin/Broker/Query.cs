@@ -7,6 +7,7 @@ using Base;
 using Broker.Api;
 using MusicDb;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex;
 using Eldelin.Concurrency;
 using Message=Broker.Messages.Message;

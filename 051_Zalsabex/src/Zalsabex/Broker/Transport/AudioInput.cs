@@ -7,7 +7,7 @@ using Zalsabex.Audio;
 using Zalsabex.FileSystem;
 using Zalsabex.Moo;
 using System;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Eldelin;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;

@@ -8,7 +8,7 @@ using MusicDb;
 using IMessage = global::Messaging.IMessage;
 using System;
 using Eldelin;
-using Zalsabex.ServiceProxy;
+using Zalsabex.ServiceProxies;
 using Zalsabex.Settings.Messages;
 using CalriRio.Services.Broker;
 using CalriRio.PlatformTools;
