@@ -4,7 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Persisting;
 using Eldelin.Broker.Resolution;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Base;
 
 public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDevice_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AudioDevice

@@ -2,12 +2,13 @@
   using System.Collections;
   using System.Collections.Generic;
   using Eldelin.Concurrency;
-  using Eldelin.Broker.Messages;
+  using Eldelin.Msg.Metadata;
   using Eldelin.Broker;
   using Eldelin.Broker.Api;
   using Zalsabex.Broker.Api;
   using Zalsabex.Broker.Remoting;
   using Eldelin.Broker.Messages.Core;
+  using MusicDb;
   using Base;
   using Zalsabex.DalriVik;
 

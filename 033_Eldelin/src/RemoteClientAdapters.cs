@@ -11,7 +11,7 @@ using Eldelin.Broker.Audio;
 using Zalsabex.Broker.Diagnostics;
 using Eldelin.Broker.Disk;
 using Eldelin.Broker.Enums;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Object;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Security;

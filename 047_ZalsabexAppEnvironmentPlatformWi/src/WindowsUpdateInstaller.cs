@@ -106,7 +106,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                 if (createdNew)
                 {
                     Log.WriteTrace("[base/updater] there does not appear to be another download or install in process");
-                    return DalriVik.Status.Success;
+                    return Base.Status.Success;
                 }
                 else
                 {
@@ -116,7 +116,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                     Thread.Sleep(100);
                 }
             }
-            return DalriVik.Status.Pending;
+            return Base.Status.Pending;
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Objects;
 using Zalsabex.Broker.Remoting;
 using Objects = Eldelin.Broker.Objects;

@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Msg.DistributedBroker;
+using Messaging;
 
 namespace Eldelin.Broker.Distributed
 {

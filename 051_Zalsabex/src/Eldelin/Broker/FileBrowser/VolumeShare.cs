@@ -7,6 +7,8 @@ using Zalsabex;
 using Zalsabex.FileSystem;
 using Zalsabex.JSONExtensions;
 using DalriVik;
+using Eldelin.JSONExtensions;
+using Base;
 
 namespace Eldelin.Broker.FileBrowser
 {

@@ -1,10 +1,10 @@
 using Base;
 using Messaging;
 using OhNetMediaSearchKeys;
-using DalriVik;
+using Base;
 using Zalsabex.AudioAnalysis.Client;
 using Zalsabex.Broker.Api.ContentSearch;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Core.Backup;
 using Zalsabex.Broker.Core.Background;
 using Zalsabex.Broker.Core.Playlists;

@@ -46,7 +46,7 @@ namespace Eldelin.Broker.Music
     using Eldelin.Broker.Api;
     using Zalsabex.Broker.Api;
     using Eldelin.Broker.Api.ContentManager;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Zalsabex.Broker.Extensions;
     using Eldelin.Broker.Messaging.Core;
     using Eldelin.Broker.Music.Extras;

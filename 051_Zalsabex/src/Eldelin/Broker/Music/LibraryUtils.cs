@@ -9,6 +9,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Zalsabex;
+using Messaging;
 
 namespace Eldelin.Broker.Music
 {

@@ -10,7 +10,7 @@ namespace Eldelin.Broker.Music
     using Eldelin.Broker.Api;
 
     using Zalsabex.Broker.Api;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Eldelin.Broker.Music.Tidal;
     using Eldelin.Broker.Music.Qobuz;
     using Eldelin.Broker.Music.KKBox;

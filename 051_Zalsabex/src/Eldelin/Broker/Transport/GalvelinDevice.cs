@@ -8,7 +8,7 @@ using Zalsabex.Audio.UPnP;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 using Eldelin.Core;
 using Zalsabex.JSONExtensions;

@@ -9,7 +9,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Base.Eldelin;
 using Eldelin.Concurrency;
-using Broker.Messages;
+using MusicDb;
 
 using Base;
 using Zalsabex.Audio.Raat;

@@ -11,7 +11,7 @@ using Meltelio;
 using MessagePack;
 using Zalsabex.Api.Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Music.Queues;
 using Zalsabex.HttpClient;
 using System.Net.Http;
@@ -22,11 +22,11 @@ using Zalsabex.Logging;
 using Zalsabex.MenuService;
 using Zalsabex.Metadata;
 using Zalsabex.Networking;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.MelveTro;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage.CollectionDump;
 using Zalsabex.Storage.Directory;
 using Zalsabex.Storage.ITunes;
@@ -72,6 +72,7 @@ using Zalsabex.Broker.Music.Queues.Sources;
 using DebugFlags=Eldelin.Broker.DebugFlags;
 using Zeroconf=Zalsabex.IO.Bonjour.Zeroconf;
 using Debug=Eldelin.Debug;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

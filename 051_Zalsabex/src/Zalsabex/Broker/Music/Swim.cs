@@ -2,9 +2,9 @@ namespace Zalsabex.Broker.Music
 {
 	using Base;
 	using Messaging;
-	using DalriVik;
+	using Base;
 	using Zalsabex.Broker.Api;
-	using Zalsabex.Broker.Concurrency;
+	using Zalsabex;
 	using Zalsabex.Broker.Remoting;
 	using Zalsabex.Logging;
 	using Sqlite;

@@ -1,14 +1,14 @@
 using AudioInput;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using IMessage2 = global::IMessage2;
 using Newtonsoft.Json.Linq;
 using Zalsabex.Audio;
 using Zalsabex.FileSystem;
 using Zalsabex.Moo;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.ZalsabexApi;
@@ -16,7 +16,7 @@ using CalriRio.Transport;
 using CalriRio.Transport.Messages;
 using CalriRio.PlatformTools;
 using System.Collections.Generic;
-using Broker.Messages.Core;
+using MusicDb;
 using Transport;
 using System.IO.Compression;
 

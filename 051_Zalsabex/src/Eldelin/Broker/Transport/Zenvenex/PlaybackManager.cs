@@ -12,7 +12,7 @@ using Zalsabex.Analytics;
 using Base;
 using Zalsabex.Zenvenex;
 
-using ResultCallback = DalriVik.ResultCallback;
+using ResultCallback = Base.ResultCallback;
 
 using Debug=DalriVik.Debug;
 
