@@ -1,4 +1,3 @@
-using Base = global::Base;
 using Zalsabex.Push;
 using Zalsabex.ServiceProxies.DeviceMapService;
 using Eldelin;

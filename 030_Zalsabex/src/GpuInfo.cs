@@ -1,4 +1,3 @@
-using Base = global::Base;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using System;
-using Base = global::Base;
 using Zalsabex;
 
 namespace Zalsabex {

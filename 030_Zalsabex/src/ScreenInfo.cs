@@ -1,4 +1,3 @@
-using Base = global::Base;
 using System.Collections.Generic;
 
 namespace Zalsabex

@@ -1,24 +1,7 @@
 using CalriRio.Platform.Shared;
 using Base;
-using Grooves.Mediatouch;
-using CalriRio.Location;
-using Zalsabex.Shared;
-using Zalsabex.DataModel;
-using Zalsabex.Pane;
-using Zalsabex.Util;
-using CalriRio.Audioscrobbler;
-using CalriRio.Broker;
-using CalriRio.Data;
-using CalriRio.Device;
-using CalriRio.ServiceAccount;
-using CalriRio.Streaming;
-using Grooves.Extensions.Streaming;
 using System.IO;
-using CalriRio.Location.Local;
-using CalriRio.Upnp;
-using CalriRio.DlnaRenderer;
 using System;
-using WurlitzerSharp;
 
 namespace CalriRio.Platform.Windows
 {

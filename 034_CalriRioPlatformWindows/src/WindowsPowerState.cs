@@ -1,9 +1,4 @@
-using Audioscrobbler;
 using Base;
-using Zalsabex.Engine;
-using Zalsabex.Audio.Steering;
-using CalriRio.Genre;
-using Zalsabex.Util;
 using WinUtils;
 using Zalsabex.Primitives;
 using System.Runtime.InteropServices;

@@ -1,6 +1,6 @@
 using System;
 using Zalsabex;
-using Zalsabex.IPC;
+using static Zalsabex.IPC;
 
 namespace PlatformTools.Platform.Shared;
 

@@ -1,6 +1,6 @@
 using System;
 using Zalsabex;
-using Zalsabex.LaunchRetry;
+using static Zalsabex.LaunchRetry;
 
 namespace PlatformTools.Platform.Shared;
 

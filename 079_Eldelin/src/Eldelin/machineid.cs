@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
-using Zalsabex.AppEnvironmentAccess;
+using static Zalsabex.AppEnvironmentAccess;
 
 using Base;
 using Zalsabex;
