@@ -4,14 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Zalsabex.Analytics;
-using Zalsabex.Bits;
+using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Concurrency;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxy.DiscoveryService;
+using Zalsabex.ServiceProxies.DiscoveryService;
 using Eldelin;
 using Eldelin.SOOD;
 
