@@ -4,6 +4,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
     using System.IO;
     using System.Diagnostics;
     using System.Threading;
+    using Base;
     using DalriVik;
     using Zalsabex.AppEnvironmentPlatform.Shared;
 
@@ -53,8 +54,8 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                         // Both streams are drained on worker threads before waiting; a full,
                         // unread pipe could otherwise stall the installer and WaitForExit would
                         // never return.
-                        Utils.DumpProcessStream(installproc.StandardError, ((s) => { Log.WriteTrace("[base/updater stderr] " + s.TrimEnd()); }));
-                        Utils.DumpProcessStream(installproc.StandardOutput, ((s) => { Log.WriteTrace("[base/updater stdout] " + s.TrimEnd()); }));
+                        ProcessStreams.DumpProcessStream(installproc.StandardError.BaseStream, ((s) => { Log.WriteTrace("[base/updater stderr] " + s.TrimEnd()); }));
+                        ProcessStreams.DumpProcessStream(installproc.StandardOutput.BaseStream, ((s) => { Log.WriteTrace("[base/updater stdout] " + s.TrimEnd()); }));
                     }
 
                     installproc.WaitForExit();
@@ -106,7 +107,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                 if (createdNew)
                 {
                     Log.WriteTrace("[base/updater] there does not appear to be another download or install in process");
-                    return DalriVik.Status.Success;
+                    return Status.Success;
                 }
                 else
                 {
@@ -116,7 +117,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                     Thread.Sleep(100);
                 }
             }
-            return DalriVik.Status.Pending;
+            return Status.Pending;
         }
     }
 }
