@@ -45,6 +45,8 @@ namespace System.Windows.Forms
     {
         public ContextMenuStrip ContextMenuStrip { get; set; }
 
+        public System.Drawing.Icon Icon { get; set; }
+
         public string Text { get; set; }
 
         public bool Visible { get; set; }

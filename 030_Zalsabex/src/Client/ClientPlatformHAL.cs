@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using Base.IO;
 using ICSharpCode.SharpZipLib.Tar;
 using ICSharpCode.SharpZipLib.Zip;
-using Zalsabex.AppEnvironment;
+using static Zalsabex.AppEnvironment;
 using Zalsabex.Client;
 using Base;
 using Zalsabex.Analytics;

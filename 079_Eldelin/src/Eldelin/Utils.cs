@@ -13,7 +13,7 @@ using System.Threading;
 using System.Xml;
 using Base;
 using Base.IO;
-using Zalsabex.AppEnvironmentAccess;
+using static Zalsabex.AppEnvironmentAccess;
 
 namespace Eldelin;
 
