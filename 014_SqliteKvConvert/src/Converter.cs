@@ -12,6 +12,7 @@ using Microsoft.Data.Sqlite;
 using Zalsabex.Primitives;
 using Sqlite.Kv;
 using SqliteKvDatabase=Sqlite.Kv.Database;
+using Exception=System.Exception;
 using LevelDbDatabase=LevelDb.Database;
 
 namespace Sqlite.KvConvert
@@ -714,12 +715,12 @@ namespace Sqlite.KvConvert
                 {
                     // got is reused across iterations and released in the finally block each time,
                     // so every TryGetValue call gets a fresh buffer.
-                    if(!db.TryGetValue(key,ref got))
+                    if(!db.TryGetValue(key,out got))
                         throw new ConvertException(4,"Sqlite.Kv.Database cannot read back key "+Hex(key)+" -- the raw scan agreed, so this is a reader/writer disagreement, not a copy fault");
                     ByteBuffer? want=null;
                     try
                     {
-                        if(!src.TryGetValue(key,ref want))
+                        if(!src.TryGetValue(key,out want))
                             throw new ConvertException(4,"sampled key vanished from the source: "+Hex(key));
                         if(!want.AsSpan().SequenceEqual(got.AsSpan()))
                             throw new ConvertException(4,"Sqlite.Kv.Database returned a different value for "+Hex(key));
@@ -807,6 +808,9 @@ namespace Sqlite.KvConvert
 
         internal static string Hex(byte[]? b)
             => b==null ? "(null)" : Hex(b.AsSpan());
+
+        internal static string Hex(ReadOnlySpan<byte> b)
+            => System.Convert.ToHexString(b);
 
         /// <summary>
         /// Uniform-per-prefix reservoir sample of physical keys.

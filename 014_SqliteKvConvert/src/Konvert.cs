@@ -14,6 +14,7 @@ public class ConvertException : Exception { public readonly int ExitCode; public
 
 public sealed class SourceOpenException : ConvertException {
 	public readonly bool HeldLock;
+	public SourceOpenException(string dir, Exception native) : base(3, _Describe(dir, native, out var held)) { HeldLock = held; }
 	private static string _Describe(string dir, Exception native, out bool held) {
 		var m = native.Message ?? "";
 		// A held lock is recognised by either of two message shapes: one starting "IO error: lock

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Base;
 using Zalsabex.Kv;
+using KeySpaceUtils = Sqlite.Kv.KeySpaceUtils;
 
 namespace LevelDb
 {
@@ -83,7 +84,7 @@ namespace LevelDb
             {
                 // The buffer is released even if decoding throws. Only the string or the copied
                 // array outlives the call.
-                try { val = Encoding.UTF8.GetString(buf); return true; }
+                try { val = Encoding.UTF8.GetString(buf.AsSpan()); return true; }
                 finally { buf.Release(); }
             }
             val = null;
@@ -95,7 +96,7 @@ namespace LevelDb
             ByteBuffer buf;
             if (TryGetValue(System.Text.Encoding.UTF8.GetBytes(key), out buf))
             {
-                try { val = Encoding.UTF8.GetString(buf); return true; }
+                try { val = Encoding.UTF8.GetString(buf.AsSpan()); return true; }
                 finally { buf.Release(); }
             }
             val = null;

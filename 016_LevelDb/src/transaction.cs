@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Kv;
+using KeySpaceUtils = Sqlite.Kv.KeySpaceUtils;
 
 namespace LevelDb
 {

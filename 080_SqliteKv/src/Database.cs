@@ -1296,7 +1296,7 @@ namespace Sqlite.Kv
 
         public bool TryGetValue(byte[] key, out string val)
         {
-            if (TryGetValue(key, out ByteBuffer buffer)) { val = Encoding.UTF8.GetString(buffer); buffer.Release(); return true; }
+            if (TryGetValue(key, out ByteBuffer buffer)) { val = Encoding.UTF8.GetString(buffer.AsSpan()); buffer.Release(); return true; }
             val = null; return false;
         }
 

@@ -56,11 +56,11 @@ public class KeySpace : IEnumerable<KeyValuePair<byte[], ByteBuffer>>, IKeySpace
   {
     // The buffer must be released on every path after a hit, including when decoding throws, hence
     // the finally.
-    if (TryGetValue(key, out var buffer))
+    if (TryGetValue(key, out ByteBuffer buffer))
     {
       try
       {
-        val = Encoding.UTF8.GetString(buffer);
+        val = Encoding.UTF8.GetString(buffer.AsSpan());
         return true;
       }
       finally
@@ -77,11 +77,11 @@ public class KeySpace : IEnumerable<KeyValuePair<byte[], ByteBuffer>>, IKeySpace
 
   public bool TryGetValue(string key, out string val)
   {
-    if (TryGetValue(Encoding.UTF8.GetBytes(key), out var buffer))
+    if (TryGetValue(Encoding.UTF8.GetBytes(key), out ByteBuffer buffer))
     {
       try
       {
-        val = Encoding.UTF8.GetString(buffer);
+        val = Encoding.UTF8.GetString(buffer.AsSpan());
         return true;
       }
       finally
@@ -101,7 +101,7 @@ public class KeySpace : IEnumerable<KeyValuePair<byte[], ByteBuffer>>, IKeySpace
   /// </summary>
   public bool TryGetValue(string key, out byte[] val)
   {
-    if (TryGetValue(Encoding.UTF8.GetBytes(key), out var buffer))
+    if (TryGetValue(Encoding.UTF8.GetBytes(key), out ByteBuffer buffer))
     {
       try
       {
@@ -125,7 +125,7 @@ public class KeySpace : IEnumerable<KeyValuePair<byte[], ByteBuffer>>, IKeySpace
   /// </summary>
   public bool TryGetValue(byte[] key, out byte[] val)
   {
-    if (TryGetValue(key, out var buffer))
+    if (TryGetValue(key, out ByteBuffer buffer))
     {
       try
       {

@@ -1,7 +1,5 @@
 using Base;
 using Zalsabex.Kv;
-using Zalsabex.IO;
-using Zalsabex.Kv.Typed;
 
 using System;
 using System.Collections.Generic;
@@ -255,10 +253,10 @@ public class Transaction : IDisposable
             get
             {
                 // The tables decided are every child table, plus the side blob table unless the
-                // mode is None.
+                // mode is Keep.
                 var decides = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var child in _rows.Children) decides.Add(child.Table);
-                if (_rows.Side.Mode != SideBlobMode.None) decides.Add(_rows.Side.Table);
+                if (_rows.Side.Mode != SideBlobMode.Keep) decides.Add(_rows.Side.Table);
                 return decides;
             }
         }

@@ -32,18 +32,18 @@ public class WriteBatch : IDisposable
     /// Operations are kept in the order they were enlisted.
     /// </summary>
     internal readonly List<Op> _ops = [];
-    internal byte[]? _prefix;
+    internal byte? _prefix;
     internal int _totalbytes;
     internal int _count;
     internal bool _disposed;
 
-    public WriteBatch(byte[]? prefix = null)
+    public WriteBatch(byte? prefix = null)
     {
         // A null prefix leaves keys as the caller gives them.
         _prefix = prefix;
     }
 
-    public byte[]? InternalPrefix => _prefix;
+    public byte? InternalPrefix => _prefix;
 
     /// <summary>
     /// String keys and values are encoded as UTF-8 before use.

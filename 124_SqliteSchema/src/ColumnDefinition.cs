@@ -201,3 +201,14 @@ public class ColumnDefinition
 			+ "short, byte, float, double and decimal. Encode it yourself and pass the encoded value.");
 	}
 }
+
+/// <summary>
+/// Basic column types supported by Sqlite.Schema.
+/// </summary>
+public enum ColumnType
+{
+	Integer,
+	Real,
+	Text,
+	Blob
+}

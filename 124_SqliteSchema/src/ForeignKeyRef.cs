@@ -44,3 +44,14 @@ public sealed class ForeignKeyRef
     /// </summary>
     public ForeignKeyAction OnUpdate { get; }
 }
+
+/// <summary>
+/// Referential actions for a foreign key.
+/// </summary>
+public enum ForeignKeyAction
+{
+    NoAction = 0,
+    Restrict = 1,
+    SetNull = 2,
+    SetDefault = 3
+}

@@ -91,7 +91,7 @@ public static class PromotedSetDigest
 
                 // A node with a side blob table names that table; any other node names its own blob column.
                 if (node.HasBlobTable) AppendSideBlob(sb, node);
-                else sb.Append("  blob ").Append("Blob").Append(' ').Append(ColumnType.Varbinary).Append(" NOTNULL").Append('\n');
+                else sb.Append("  blob ").Append("Blob").Append(' ').Append(ColumnType.Blob).Append(" NOTNULL").Append('\n');
             }
         }
 
@@ -161,5 +161,5 @@ public static class PromotedSetDigest
     /// <summary>The node's side blob table.</summary>
     private static void AppendSideBlob(StringBuilder sb, NodeSchema node) =>
         sb.Append("  sideblob ").Append(DdlEmitter.BlobTable(node)).Append(' ').Append("Blob").Append(' ')
-          .Append(ColumnType.Varbinary).Append(" NOTNULL\n");
+          .Append(ColumnType.Blob).Append(" NOTNULL\n");
 }

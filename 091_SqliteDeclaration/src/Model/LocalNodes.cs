@@ -74,9 +74,9 @@ public sealed record LocalAlbum : Node
     /// </summary>
     public static readonly NodeSchema Schema = new(
         Name: "LocalAlbum",
-        EntityKey: "localalbum",
+        Table: "localalbum",
         Id: new FieldDef(@"AlbumId", @"System.Sooid", FieldClass.Id),
-        BaseFields: [],
+        Fields: [],
         ForeignKeys: [],
         Promotion: null);
 }
@@ -146,9 +146,9 @@ public sealed record MetadataAlbum : Node
     /// </summary>
     public static readonly NodeSchema Schema = new(
         Name: "MetadataAlbum",
-        EntityKey: "metadataalbum",
+        Table: "metadataalbum",
         Id: new FieldDef(@"AlbumId", @"System.Sooid", FieldClass.Id),
-        BaseFields: [],
+        Fields: [],
         ForeignKeys: [],
         Promotion: null);
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Sqlite.Declaration.Schema;
 
-using Value = Zalsabex.Primitives.Value;
 
 /// <summary>
 /// Immutable metadata for one local track. Every scalar is nullable, so null means the tag is
@@ -21,8 +20,8 @@ public sealed record LocalTrackMetadataValue : Value
     /// </summary>
     public const string ValueManifest = "Title:string?;IsTitleReal:bool?;MediaNumber:int?;TrackNumber:int?;MQASampleRate:int?;WorkTag:string?;PartTag:string?;SectionTag:string?;WorkIdTag:string?;PerformanceLocation:string?;IsLive:bool?;AlbumTitleTag:string?;DiscSubtitleTag:string?;Lyrics:string?;LRC:string?";
     public static readonly ValueSchema Schema = new(
-        name: nameof(LocalTrackMetadataValue), messageType: ValueMessageType,
-        fields:
+        Name: nameof(LocalTrackMetadataValue), MessageType: ValueMessageType,
+        Fields:
         [
             new("Title", "string?"),
             new("IsTitleReal", "bool?"),

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sqlite.Declaration.Schema;
-using Sqlite.Declaration.Sql;
 
 namespace Sqlite.Declaration.Model;
 
@@ -81,7 +80,7 @@ public sealed record MetadataTrack : Node
             new FieldDef("Isrc",                   "string?"),
             new FieldDef("MediaTitle",             "string?")
         ],
-        Foreign:
+        ForeignKeys:
         [
             new ForeignKeyDef("AlbumId", "MetadataAlbum", "System.Sooid")
         ],

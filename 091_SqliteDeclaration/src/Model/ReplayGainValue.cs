@@ -2,7 +2,6 @@ namespace Sqlite.Declaration.Model;
 
 using Sqlite.Declaration.Schema;
 
-using Value = Zalsabex.Primitives.Value;
 
 /// <summary>
 /// Immutable loudness-normalisation values for a track and its album. Any value may be null when
@@ -18,8 +17,8 @@ public sealed record ReplayGainValue : Value
     /// </summary>
     public const string ValueManifest = "TrackGainDb:double?;TrackPeakLinear:double?;AlbumGainDb:double?;AlbumPeakLinear:double?;ReferenceLoudnessLUFS:double?";
     public static readonly ValueSchema Schema = new(
-        name: nameof(ReplayGainValue), messageType: ValueMessageType,
-        fields:
+        Name: nameof(ReplayGainValue), MessageType: ValueMessageType,
+        Fields:
         [
             new("TrackGainDb", "double?"),
             new("TrackPeakLinear", "double?"),

@@ -24,7 +24,7 @@ public sealed record TidalTrackCopyrightValue : Value
     {
         // Both dates are nullable, so a null start or end carries no stored struct; only
         // AllowStreaming is always present.
-        Structs = new StructDef[] { new("StreamingStartDate", DateTimeValue.Schema, IsNullable: true), new("StreamingEndDate", DateTimeValue.Schema, IsNullable: true) },
+        Structs = new StructDef[] { new("StreamingStartDate", DateTimeValue.Schema, Nullable: true), new("StreamingEndDate", DateTimeValue.Schema, Nullable: true) },
         Lists = new ListDef[] { }
     };
 

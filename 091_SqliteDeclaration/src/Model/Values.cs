@@ -169,7 +169,7 @@ public sealed record DateTimeValue : Value
     /// </summary>
     public static readonly ValueSchema Schema = new(
         Name: "DateTimeValue",
-        ValueType: "Eldelin.Msg.Common.DateTime",
+        MessageType: "Eldelin.Msg.Common.DateTime",
         Fields: [
             new FieldDef(@"Year", @"int", FieldClass.Base),
             new FieldDef(@"Month", @"int", FieldClass.Base),
@@ -299,7 +299,7 @@ public sealed record CreditRow : Value
     /// </summary>
     public static readonly ValueSchema Schema = new(
         Name: "CreditRow",
-        ValueType: "Eldelin.Msg.Metadata.Credit",
+        MessageType: "Eldelin.Msg.Metadata.Credit",
         Fields: [
             new FieldDef(@"PerformerId", @"System.Sooid", FieldClass.Base),
             new FieldDef(@"Role", @"string", FieldClass.Base),

@@ -8,7 +8,7 @@ namespace Sqlite.Declaration.Schema;
 public sealed record FieldDef(
     string Name,
     string Type,
-    FieldClass Class,
+    FieldClass Class = FieldClass.Base,
     string? Default = null)
 {
     /// <summary>

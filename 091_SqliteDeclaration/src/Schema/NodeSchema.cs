@@ -4,27 +4,6 @@ using Sqlite.Declaration.Model;
 namespace Sqlite.Declaration.Schema;
 
 /// <summary>
-/// How one node's data is kept: promoted to columns, or stored through its declared lists.
-/// </summary>
-public enum PromotionKind { Promoted, Stored }
-
-/// <summary>
-/// Where one node's planned columns live: on the node's own table, or in a parent-row-keyed side table.
-/// </summary>
-public enum RowsLayout { Main, Side }
-
-/// <summary>
-/// A repeated field declared stored as a child table. A message element's fields carry their own
-/// <see cref="FieldDef.Interned"/> declaration.
-/// </summary>
-public sealed record ListDef(string Name, ListElement Element);
-
-/// <summary>
-/// One declared index, emitted as a <c>CREATE INDEX</c> on its node's table.
-/// </summary>
-public sealed record IndexDef(string Name, IReadOnlyList<string> Columns, bool Unique = false, string? Where = null);
-
-/// <summary>
 /// One protocol message reduced to its Sqlite schema — the single value the build stage of the
 /// reducer produces and every Emit stage consumes.
 /// </summary>
@@ -37,9 +16,9 @@ public sealed record NodeSchema(
     PromotionMapping? Promotion = null)
 {
     /// <summary>
-    /// Defaults to Main when it is not set.
+    /// Null when the node declares no rows layout.
     /// </summary>
-    public RowsLayout Rows { get; init; }
+    public RowsLayout? Rows { get; init; }
 
     /// <summary>
     /// Defaults to empty, so readers can enumerate it without a null check.

@@ -4,32 +4,6 @@ using System.Linq;
 namespace Sqlite.KvMigration
 {
     /// <summary>
-    /// The detailed reason a conversion did or did not reach the Migrated verdict.
-    /// </summary>
-    enum ConversionFailure
-    {
-        /// <summary>
-        /// No failure to report; the conversion produced a usable result.
-        /// </summary>
-        None,
-
-        /// <summary>
-        /// The conversion declined to proceed.
-        /// </summary>
-        Refused,
-
-        /// <summary>
-        /// The conversion started but could not finish.
-        /// </summary>
-        Failed,
-
-        /// <summary>
-        /// Any other reason.
-        /// </summary>
-        Other
-    }
-
-    /// <summary>
     /// The outcome of one run of this conversion, recorded once the run has ended.
     /// </summary>
     sealed class ConversionOutcome
@@ -40,7 +14,7 @@ namespace Sqlite.KvMigration
         public ConversionResult Result => Failure switch
         {
             ConversionFailure.None => ConversionResult.Migrated,
-            ConversionFailure.Refused or ConversionFailure.Failed => ConversionResult.Refused,
+            ConversionFailure.TooLittleSpace or ConversionFailure.PathTooLong => ConversionResult.Refused,
             _ => ConversionResult.Failed
         };
 

@@ -34,7 +34,7 @@ internal static partial class StoreMigration
 		{
 			result.Failure = precheck.Verdict == PrecheckVerdict.PathTooLong
 				? ConversionFailure.PathTooLong
-				: ConversionFailure.LowDiskSpace;
+				: ConversionFailure.TooLittleSpace;
 			result.Message = precheck.Message;
 			Log.WriteWarning("[sqlitemigration] REFUSED: " + result.Message);
 			return result;
@@ -98,9 +98,9 @@ internal static partial class StoreMigration
 
 			// Source faults are checked first; a SourceOpenException is a source fault only when
 			// the lock was not held.
-			result.Failure = IsSourceFault(e, src) ? ConversionFailure.Unreadable
-				: e is SourceOpenException { HeldLock: true } ? ConversionFailure.LockHeld
-				: ConversionFailure.OtherFailure;
+			result.Failure = IsSourceFault(e, src) ? ConversionFailure.SourceFault
+				: e is SourceOpenException { HeldLock: true } ? ConversionFailure.SourceLocked
+				: ConversionFailure.Other;
 			return result;
 		}
 	}

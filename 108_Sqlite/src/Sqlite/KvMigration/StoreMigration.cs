@@ -70,9 +70,9 @@ internal static partial class StoreMigration
 	internal static bool IsSqliteStorageUnavailable(Exception e, string dir, Func<string, long?> freeSpace)
 		=> StorageErrors.Classify(e) switch
 		{
-			SqliteFailure.Hardware => true,
-			SqliteFailure.NeedsRestart =>
-				IsSqliteDirectoryGone(dir) || LevelDb.Exception.CheckDirectory(dir, freeSpace) != LevelDb.LevelDbError.Ok,
+			SqliteFailure.StorageUnavailable => true,
+			SqliteFailure.CheckTheDisk =>
+				IsSqliteDirectoryGone(dir) || LevelDb.Exception.CheckDirectory(dir, freeSpace) != LevelDb.Exception.StorageVerdict.Available,
 			_ => false,
 		};
 

@@ -501,6 +501,7 @@ Under 26 the store can already be published beside a live LevelDB, so the caller
             {
                 FsyncFile = native.FsyncFile,
                 FsyncDirectory = native.FsyncDirectory,
+                Retry = native.Retry,
                 Move = (from, to) =>
                 {
                     // Each rename can pause for an external release when the pause variable is
