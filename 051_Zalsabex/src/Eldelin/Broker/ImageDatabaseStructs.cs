@@ -5,6 +5,7 @@ using Meltelio;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using MessagePack;
 
 namespace Eldelin.Broker

@@ -7,7 +7,7 @@ using Zalsabex.Broker.Api.Sharing;
 using Eldelin.Media;
 using Zalsabex.Browse;
 using Eldelin;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Zalsabex.Audio;
 using Eldelin.Broker.Metadata;
 

@@ -7,7 +7,7 @@ using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Platform;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.MainBroker;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,8 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
+using Zalsabex;
 #pragma warning disable 618
 
 namespace Eldelin.Broker.Mobile

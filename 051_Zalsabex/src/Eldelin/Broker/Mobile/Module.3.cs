@@ -22,7 +22,7 @@ using Eldelin.Broker.Api;
 
 using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using HttpStatusCode = Eldelin.Http.HttpStatusCode;
 
 namespace Eldelin.Broker.Mobile

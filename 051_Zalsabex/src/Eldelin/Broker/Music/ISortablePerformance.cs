@@ -1,6 +1,7 @@
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music {
     /// <summary>

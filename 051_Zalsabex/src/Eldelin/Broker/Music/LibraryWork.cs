@@ -6,6 +6,7 @@ using TransportDb;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {
