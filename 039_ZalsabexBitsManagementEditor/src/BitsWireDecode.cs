@@ -179,7 +179,7 @@ public static class BitsWireDecode
 			// Generations with no path are skipped; a missing reason becomes empty text and the
 			// tag may stay null.
 			if (string.IsNullOrEmpty(path)) continue;
-			older.Add(new BitGeneration(path, String(dictionary, "tag"), String(dictionary, "reason") ?? ""));
+			older.Add(new BitGeneration(path, Tag: String(dictionary, "tag"), Reason: String(dictionary, "reason") ?? ""));
 		}
 
 		return older.Count > 0 ? older : null;

@@ -3,6 +3,8 @@ namespace Zalsabex.Broker.Modules
     using System;
     using Eldelin;
     using Zalsabex.Broker.Api;
+    using Zalsabex.Broker.Music;
+    using Zalsabex.BitsManagement;
 
     public static class Core
     {
@@ -80,6 +82,20 @@ namespace Zalsabex.Broker.Modules
 
         public static void StartGcMemoryLogger()
         {
+            // Off by default. The logger gets the library lazily through a lambda, so it tolerates
+            // a null state or a null music object.
+            if (Bits.Get("zalsabex.broker.core.memory_stats").GetBool(false))
+            {
+                GcHeapStatsListener.Start(() =>
+                {
+                    return __state?.Music?.Library;
+                });
+            }
+        }
+
+        public static void CloseForExit()
+        {
+            __state.CloseForExit();
         }
 
         #endregion public

@@ -260,7 +260,7 @@ namespace Zalsabex.BitsManagement.Contracts
             _manifestEntries ??= BitsManifest.Entries.Select(e => new BitsManifestEntry(
                 e.Path, e.Type, e.Description, e.Unit, e.DefaultJson,
                 e.Older.Count == 0 ? null : e.Older
-                    .Select(g => new BitGeneration(g.Path, g.Tag, g.Reason)).ToArray(),
+                    .Select(g => new BitGeneration(g.Path, Tag: g.Tag, Reason: g.Reason)).ToArray(),
                 e.RangeMin, e.RangeMax, e.ClampMin, e.ClampMax, e.Step, e.ClampSentinel, e.Values,
                 e.RestartRequired)).ToArray();
 
