@@ -10,7 +10,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Reflection;
 using Microsoft.FSharp.Linq;
 using Microsoft.FSharp.Control;
-using DalriVik;
+using Base;
 
 namespace Eldelin.Broker.Remoting {
     public static partial class Codegen {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Logging
 {

@@ -1,6 +1,6 @@
 using Zalsabex.Broker.Remoting;
 using System;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Api
 {

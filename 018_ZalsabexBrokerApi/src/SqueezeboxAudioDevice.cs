@@ -1,7 +1,7 @@
 using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Api
 {

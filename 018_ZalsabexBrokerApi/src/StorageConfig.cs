@@ -1,6 +1,6 @@
 using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Api
 {

@@ -1,5 +1,5 @@
 using Zalsabex.Broker.Remoting;
-using DalriVik;
+using Base;
 using System;
 
 namespace Zalsabex.Broker.Api

@@ -1,5 +1,5 @@
 using Zalsabex.Broker.Remoting;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Api
 {

@@ -18,7 +18,7 @@ using Eldelin.Broker.Messages.Core;
 using Eldelin.Messaging;
 using Eldelin.Broker.Objects;
 using Eldelin.Broker.Source;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Ai;
 using Eldelin.Broker.Ai.Srs;
 using Eldelin.Broker.Core.Mini;

@@ -8,7 +8,7 @@
   using Zalsabex.Broker.Api;
   using Zalsabex.Broker.Remoting;
   using Eldelin.Broker.Messages.Core;
-  using DalriVik;
+  using Base;
   using Zalsabex.DalriVik;
 
   public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LocalizedDescriptionText>, IList<Zalsabex.Broker.Api.LocalizedDescriptionText>, ICollection<Zalsabex.Broker.Api.LocalizedDescriptionText>, IEnumerable<Zalsabex.Broker.Api.LocalizedDescriptionText>, IEnumerable, IDataSource 

@@ -1,5 +1,5 @@
 using System.Linq;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.BitsManagement.Editor;
 

@@ -1,4 +1,4 @@
-using DalriVik;
+using Base;
 
 namespace Zalsabex.BitsManagement.Editor;
 

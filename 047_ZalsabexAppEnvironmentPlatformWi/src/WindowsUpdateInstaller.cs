@@ -4,7 +4,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
     using System.IO;
     using System.Diagnostics;
     using System.Threading;
-    using DalriVik;
+    using Base;
     using Zalsabex.AppEnvironmentPlatform.Shared;
 
     public sealed class WindowsUpdateInstaller : UpdateInstallerBase

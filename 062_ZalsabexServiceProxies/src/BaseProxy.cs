@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections;
 using MessagePack;
-using DalriVik;
+using Base;
 using Zalsabex.Primitives;
 
 namespace Zalsabex.ServiceProxies

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Audio.Telnorex;
 

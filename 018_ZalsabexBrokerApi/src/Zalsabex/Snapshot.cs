@@ -3,7 +3,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Remoting.Metadata;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata;
-using DalriVik;
+using Base;
 
 namespace Zalsabex
 {

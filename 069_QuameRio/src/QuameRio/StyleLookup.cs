@@ -1,4 +1,4 @@
-using DalriVik;
+using Base;
 using System.Collections.Generic;
 using Zendazo;
 

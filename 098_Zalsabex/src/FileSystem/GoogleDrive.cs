@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Net.Http;
 
-using DalriVik;
+using Base;
 using Zalsabex.File;
 using Zalsabex.Platform;
 using Zalsabex.UI;

@@ -1,4 +1,4 @@
-using DalriVik;
+using Base;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

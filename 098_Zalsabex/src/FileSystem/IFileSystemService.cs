@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
-using DalriVik;
+using Base;
 
 #nullable enable
 namespace Zalsabex.FileSystem;

@@ -1,5 +1,5 @@
 using System;
-using DalriVik;
+using Base;
 
 namespace Zalsabex
 {

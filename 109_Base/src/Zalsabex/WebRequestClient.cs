@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 
-using DalriVik;
+using Base;
 
 namespace Zalsabex {
 	/// <summary>A concrete HttpClient instance using a legacy .NET Framework transport API</summary>

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using Zalsabex.Concurrency;
 using Eldelin;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Concurrency;
 

@@ -3,7 +3,7 @@ namespace Zalsabex.Tidal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalriVik;
+using Base;
 using System.Collections;
 using JSONExtensions = Zalsabex.JSONExtensions.Extensions;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Metadata
 {

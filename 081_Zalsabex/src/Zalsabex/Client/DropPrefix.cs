@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Client
 {

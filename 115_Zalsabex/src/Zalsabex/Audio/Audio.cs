@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;  //for Debug.Assert
-using DalriVik;
+using Base;
 using Zalsabex.Primitives;
 
 namespace Zalsabex.Audio

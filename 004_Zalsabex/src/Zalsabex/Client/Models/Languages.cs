@@ -2,7 +2,7 @@ using Eldelin;
 
 
 using Zalsabex.Client;
-using DalriVik;
+using Base;
 
 using QuameRio;
 

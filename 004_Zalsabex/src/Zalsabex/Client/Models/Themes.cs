@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
 using Eldelin;
-using DalriVik;
+using Base;
 using Zalsabex;
 
 namespace Zalsabex.Client.Models

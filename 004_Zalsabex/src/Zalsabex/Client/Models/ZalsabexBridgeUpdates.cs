@@ -1,6 +1,6 @@
 using Eldelin;
 using Zalsabex;
-using DalriVik;
+using Base;
 
 using System;
 

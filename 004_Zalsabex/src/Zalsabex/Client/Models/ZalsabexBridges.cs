@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuameRio;
 using Zalsabex;
-using DalriVik;
+using Base;
 using Eldelin;
 
 

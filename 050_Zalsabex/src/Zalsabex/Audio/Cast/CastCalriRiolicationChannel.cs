@@ -1,5 +1,5 @@
 using System;
-using DalriVik;
+using Base;
 using Zalsabex.Threading;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Audio.Cast.Protobuf;

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 using Google.Protobuf;
 using Zalsabex.Audio.Cast.Protobuf;
-using DalriVik;
+using Base;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MusicDb;
-using DalriVik;
+using Base;
 using DalriVik.Instrumentation;
 using System.Net.NetworkInformation;
 using Zalsabex.Search.Utils;

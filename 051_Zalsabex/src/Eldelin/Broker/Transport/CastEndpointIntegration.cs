@@ -1,6 +1,6 @@
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Cast;

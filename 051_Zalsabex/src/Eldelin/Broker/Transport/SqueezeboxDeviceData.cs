@@ -1,4 +1,4 @@
-using DalriVik;
+using Base;
 using System.Net;
 
 namespace Eldelin.Broker.Transport

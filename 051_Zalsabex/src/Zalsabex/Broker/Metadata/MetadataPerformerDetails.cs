@@ -6,7 +6,7 @@ using Eldelin.Broker.Facet;
 using Eldelin.Broker.Messages.Media;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using DalriVik;
+using Base;
 using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex.ServiceProxies.MetadataService2;

@@ -18,7 +18,7 @@ using Zalsabex.Remoting;
 using Zalsabex.Storage;
 using Zalsabex.CollectionDump;
 using ProfileApi = Zalsabex.Broker.Api.ProfileApi;
-using DalriVik;
+using Base;
 using Zalsabex.Kv;
 using Zalsabex.Media;
 

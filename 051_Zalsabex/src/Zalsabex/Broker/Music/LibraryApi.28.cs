@@ -7,7 +7,7 @@ using Zalsabex.Threading;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxy.MelveTro;
 
-using DalriVik;
+using Base;
 using Zalsabex.Config;
 using Zalsabex.TextSearch;
 using Zalsabex.Kv;

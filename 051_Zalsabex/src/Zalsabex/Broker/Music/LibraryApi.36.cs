@@ -23,7 +23,7 @@ using Msp = MessagePack.MessagePackSerializer;
 
 using Zalsabex;
 using Zalsabex.Audio;
-using DalriVik;
+using Base;
 using DalriVik.Library;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;

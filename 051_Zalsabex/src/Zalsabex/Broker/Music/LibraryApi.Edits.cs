@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Analytics;
 using Zalsabex.Analytics.History;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Detection;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
-using DalriVik;
+using Base;
 using Zalsabex;
 using Eldelin.Msg.Metadata;
 using MusicDb;

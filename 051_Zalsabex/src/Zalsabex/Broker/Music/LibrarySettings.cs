@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MusicDb;
 using Zalsabex;
-using DalriVik;
+using Base;
 using Zalsabex.JSONExtensions;
 using Broker.Api;
 using Eldelin;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Raatis;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Metadata.Credits;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using System.Text.RegularExpressions;
 

@@ -1,4 +1,4 @@
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;

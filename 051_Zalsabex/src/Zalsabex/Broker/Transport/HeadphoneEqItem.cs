@@ -8,7 +8,7 @@ using Zalsabex.Logging;
 using Zalsabex.Threading;
 using System.Text.Json;
 using Zalsabex.Audio;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Http;
 using Zalsabex.BitsManagement;

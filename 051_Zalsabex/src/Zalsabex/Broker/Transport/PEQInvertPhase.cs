@@ -1,5 +1,5 @@
 using Zalsabex.Audio;
-using DalriVik;
+using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Media;

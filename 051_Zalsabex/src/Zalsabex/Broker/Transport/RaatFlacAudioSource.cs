@@ -1,6 +1,6 @@
 using System;
 using System.Net;
-using DalriVik;
+using Base;
 using Zalsabex.Http;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Concurrency;

@@ -9,7 +9,7 @@ using Zalsabex.Messaging.Broker;
 using ZonelIdentityMapping = Zalsabex.StateWriter.ZonelIdentityMapping;
 using Broker = Zalsabex.Broker.Api;
 using Parser = Zalsabex.Media.Parser;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Itunes;
 using Zalsabex.Audio;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using DalriVik;
+using Base;
 using Zalsabex.Http;
 using Zalsabex.Concurrency;
 using Zalsabex.Service.Proxy.Primatives;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using DalriVik;
+using Base;
 using Zalsabex.Broker;
 using Zalsabex.BrokerSupport;
 using Zalsabex.BrokerSupport.Metadata;

@@ -1,4 +1,4 @@
-using DalriVik;
+using Base;
 using Zalsabex.Concurrency;
 using System;
 

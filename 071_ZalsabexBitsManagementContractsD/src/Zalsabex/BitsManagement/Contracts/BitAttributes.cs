@@ -119,6 +119,12 @@ namespace Zalsabex.BitsManagement.Contracts
             Min = min;
             Max = max;
         }
+        /// <summary>
+        /// A floor only: the value is clamped to min..int.MaxValue.
+        /// </summary>
+        public ClampAttribute(int min) : this(min, int.MaxValue)
+        {
+        }
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using Zalsabex.Broker.Api;
 using Zalsabex.Storage;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Client.Models
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using Zalsabex.Broker.Api;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Client.Models
 {

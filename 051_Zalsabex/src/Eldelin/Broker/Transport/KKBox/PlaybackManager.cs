@@ -9,7 +9,7 @@ using Eldelin.Broker.KKBox;
 using Eldelin.Broker.Transport;
 
 using Zalsabex.Analytics;
-using DalriVik;
+using Base;
 using Zalsabex.KKBox;
 
 using ResultCallback = DalriVik.ResultCallback;

@@ -9,7 +9,7 @@ using Eldelin.Broker.Zenvenex;
 using Eldelin.Broker.Transport;
 
 using Zalsabex.Analytics;
-using DalriVik;
+using Base;
 using Zalsabex.Zenvenex;
 
 using ResultCallback = DalriVik.ResultCallback;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using DalriVik;
+using Base;
 using Zalsabex.Zenvenex;
 
 using Eldelin.Broker.Api;
