@@ -1,7 +1,7 @@
 using Zalsabex.Broker.Core;
 using Zalsabex.Broker.Remoting;
 
-public class Zalsabex_Broker_Api_Library_Adapter : ITypeAdapter
+public partial class Zalsabex_Broker_Api_Library_Adapter : ITypeAdapter
 {
 	readonly IRemotingContext _cx;
 
