@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using NaCl.Core;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay;
 

@@ -19,6 +19,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
 
 using Chaos.NaCl;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay
 {

@@ -1,4 +1,5 @@
 using Claunia.PropertyList;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay;
 

@@ -1,4 +1,5 @@
 using NaCl.Core;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay;
 

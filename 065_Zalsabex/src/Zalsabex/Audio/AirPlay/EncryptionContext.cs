@@ -6,6 +6,7 @@ using System.Text;
 using Chaos.NaCl;
 using NaCl.Core;
 using ChaCha20Poly1305 = NaCl.Core.ChaCha20Poly1305;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay
 {

@@ -8,6 +8,7 @@ using System.Threading;
 using Base;
 using System.Threading.Tasks;
 using Eldelin;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay
 {
