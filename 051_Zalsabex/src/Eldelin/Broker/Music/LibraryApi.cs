@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Base;
@@ -17,7 +18,7 @@ using Eldelin.Externals;
 using Eldelin.Storage.Test;
 using Eldelin.Msg.Reader;
 using ohBroker.Musicc;
-using Eldelin.Broker.Extensions;
+using Zalsabex.Broker.Extensions;
 using Eldelin.Metadata;
 using Poco;
 using Zalsabex.Tidal;
@@ -28,7 +29,7 @@ using Eldelin.Broker.History.Messages;
 using Eldelin.Peb;
 using Eldelin.Broker.Msg;
 using MsgTimeSpan = Eldelin.Msg.Utility.TimeSpan;
-using ServiceName = Zalsabex.ServiceProxy.Base.ServiceName;
+using ServiceName = Zalsabex.ServiceProxies.ServiceName;
 
 namespace Eldelin.Broker.Music
 {
