@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Base;
 using Zendazo.Runtime;
-using static QuameRio.OpenGL;
+using QuameRio.OpenGL;
 
 namespace QuameRio
 {
@@ -63,7 +63,7 @@ namespace QuameRio
             string[] extensions;
             HashSet<string> extensionsHash;
             string versionString;
-            versionString = Gl.glGetString(OpenGL.GL_VERSION);
+            versionString = Gl.glGetString(Gl.GL_VERSION);
             // A "2." version string takes the single space-separated GL_EXTENSIONS string; other
             // versions enumerate extensions by index with glGetStringi, because the indexed query
             // is what those contexts provide.
@@ -71,18 +71,18 @@ namespace QuameRio
             {
                 // Trim drops leading and trailing spaces so Split does not yield empty entries at
                 // the ends. Repeated inner spaces would still produce empty strings.
-                extensions = Gl.glGetString(OpenGL.GL_EXTENSIONS).Trim().Split(' ');
+                extensions = Gl.glGetString(Gl.GL_EXTENSIONS).Trim().Split(' ');
                 extensionsHash = new HashSet<string>(extensions);
             }
             else
             {
                 int count;
-                Gl.glGetIntegerv(OpenGL.GL_NUM_EXTENSIONS, out count);
+                Gl.glGetIntegerv(Gl.GL_NUM_EXTENSIONS, out count);
                 extensions = new string[count];
                 extensionsHash = new HashSet<string>();
                 for (uint i = 0; i < count; ++i)
                 {
-                    string extension = Gl.glGetStringi(OpenGL.GL_EXTENSIONS, i);
+                    string extension = Gl.glGetStringi(Gl.GL_EXTENSIONS, i);
                     extensions[i] = extension;
                     extensionsHash.Add(extension);
                 }
@@ -91,16 +91,16 @@ namespace QuameRio
             // ES contexts report a version string beginning with "OpenGL ES", so it starts with
             // neither "2." nor a bare digit. Every later check keys off this flag.
             var isOpenGlEs = versionString.StartsWith("OpenGL ES", StringComparison.Ordinal);
-            var vendorString = Gl.glGetString(OpenGL.GL_VENDOR);
-            var rendererString = Gl.glGetString(OpenGL.GL_RENDERER);
-            Gl.glGetIntegerv(OpenGL.GL_MAJOR_VERSION, out var majorVersion);
-            Gl.glGetIntegerv(OpenGL.GL_MINOR_VERSION, out var minorVersion);
+            var vendorString = Gl.glGetString(Gl.GL_VENDOR);
+            var rendererString = Gl.glGetString(Gl.GL_RENDERER);
+            Gl.glGetIntegerv(Gl.GL_MAJOR_VERSION, out var majorVersion);
+            Gl.glGetIntegerv(Gl.GL_MINOR_VERSION, out var minorVersion);
             // Collapses major/minor into one double so feature checks can compare against values
             // like 4.3. Example: 4 and 6 give 4.6. A minor version of 10 or more would overflow
             // into the major part (3.10 becomes 4.0).
             var version = majorVersion + minorVersion / 10.0;
-            Gl.glGetIntegerv(OpenGL.GL_MAX_TEXTURE_SIZE, out var maxTextureSize);
-            Gl.glGetIntegerv(OpenGL.GL_MAX_ARRAY_TEXTURE_LAYERS, out var maxArrayTextureLayers);
+            Gl.glGetIntegerv(Gl.GL_MAX_TEXTURE_SIZE, out var maxTextureSize);
+            Gl.glGetIntegerv(Gl.GL_MAX_ARRAY_TEXTURE_LAYERS, out var maxArrayTextureLayers);
 
             var hasTextureFilterAnisotropic = extensionsHash.Contains("GL_EXT_texture_filter_anisotropic")
                                               || extensionsHash.Contains("GL_ARB_texture_filter_anisotropic")
@@ -187,7 +187,7 @@ namespace QuameRio
                 RendererString = rendererString,
                 MajorVersion = majorVersion,
                 MinorVersion = minorVersion,
-                ShaderLanguageString = Gl.glGetString(OpenGL.GL_SHADING_LANGUAGE_VERSION),
+                ShaderLanguageString = Gl.glGetString(Gl.GL_SHADING_LANGUAGE_VERSION),
                 Extensions = extensions,
                 ExtensionsHash = extensionsHash,
                 MaxTextureSize = maxTextureSize,
@@ -245,21 +245,21 @@ namespace QuameRio
             // major + minor/10 collapse as capability detection.
             if (IsOpenGlES || (MajorVersion + (MinorVersion / 10.0)) >= 4.1) {
 
-                LogShaderPrecision("Vertex highp int", OpenGL.GL_VERTEX_SHADER, OpenGL.GL_HIGH_INT);
-                LogShaderPrecision("Vertex mediump int", OpenGL.GL_VERTEX_SHADER, OpenGL.GL_MEDIUM_INT);
-                LogShaderPrecision("Vertex lowp int", OpenGL.GL_VERTEX_SHADER, OpenGL.GL_LOW_INT);
+                LogShaderPrecision("Vertex highp int", Gl.GL_VERTEX_SHADER, Gl.GL_HIGH_INT);
+                LogShaderPrecision("Vertex mediump int", Gl.GL_VERTEX_SHADER, Gl.GL_MEDIUM_INT);
+                LogShaderPrecision("Vertex lowp int", Gl.GL_VERTEX_SHADER, Gl.GL_LOW_INT);
 
-                LogShaderPrecision("Vertex highp float", OpenGL.GL_VERTEX_SHADER, OpenGL.GL_HIGH_FLOAT);
-                LogShaderPrecision("Vertex mediump float", OpenGL.GL_VERTEX_SHADER, OpenGL.GL_MEDIUM_FLOAT);
-                LogShaderPrecision("Vertex lowp float", OpenGL.GL_VERTEX_SHADER, OpenGL.GL_LOW_FLOAT);
+                LogShaderPrecision("Vertex highp float", Gl.GL_VERTEX_SHADER, Gl.GL_HIGH_FLOAT);
+                LogShaderPrecision("Vertex mediump float", Gl.GL_VERTEX_SHADER, Gl.GL_MEDIUM_FLOAT);
+                LogShaderPrecision("Vertex lowp float", Gl.GL_VERTEX_SHADER, Gl.GL_LOW_FLOAT);
 
-                LogShaderPrecision("Fragment highp int", OpenGL.GL_FRAGMENT_SHADER, OpenGL.GL_HIGH_INT);
-                LogShaderPrecision("Fragment mediump int", OpenGL.GL_FRAGMENT_SHADER, OpenGL.GL_MEDIUM_INT);
-                LogShaderPrecision("Fragment lowp int", OpenGL.GL_FRAGMENT_SHADER, OpenGL.GL_LOW_INT);
+                LogShaderPrecision("Fragment highp int", Gl.GL_FRAGMENT_SHADER, Gl.GL_HIGH_INT);
+                LogShaderPrecision("Fragment mediump int", Gl.GL_FRAGMENT_SHADER, Gl.GL_MEDIUM_INT);
+                LogShaderPrecision("Fragment lowp int", Gl.GL_FRAGMENT_SHADER, Gl.GL_LOW_INT);
 
-                LogShaderPrecision("Fragment highp float", OpenGL.GL_FRAGMENT_SHADER, OpenGL.GL_HIGH_FLOAT);
-                LogShaderPrecision("Fragment mediump float", OpenGL.GL_FRAGMENT_SHADER, OpenGL.GL_MEDIUM_FLOAT);
-                LogShaderPrecision("Fragment lowp float", OpenGL.GL_FRAGMENT_SHADER, OpenGL.GL_LOW_FLOAT);
+                LogShaderPrecision("Fragment highp float", Gl.GL_FRAGMENT_SHADER, Gl.GL_HIGH_FLOAT);
+                LogShaderPrecision("Fragment mediump float", Gl.GL_FRAGMENT_SHADER, Gl.GL_MEDIUM_FLOAT);
+                LogShaderPrecision("Fragment lowp float", Gl.GL_FRAGMENT_SHADER, Gl.GL_LOW_FLOAT);
             }
         }
 
@@ -267,14 +267,14 @@ namespace QuameRio
 
             // The default framebuffer names its back buffer GL_BACK on ES and GL_BACK_LEFT on
             // desktop; depth and stencil use GL_DEPTH and GL_STENCIL.
-            int glAttachment = IsOpenGlES ? OpenGL.GL_BACK : OpenGL.GL_BACK_LEFT;
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, glAttachment, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_RED_SIZE, out int R);
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, glAttachment, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_GREEN_SIZE, out int G);
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, glAttachment, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_BLUE_SIZE, out int B);
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, glAttachment, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_ALPHA_SIZE, out int A);
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, glAttachment, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_COLOR_ENCODING, out int framebufferColorEncoding);
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, OpenGL.GL_DEPTH, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_DEPTH_SIZE, out int depthBufferSize);
-            Gl.glGetFramebufferAttachmentParameteriv(OpenGL.GL_DRAW_FRAMEBUFFER, OpenGL.GL_STENCIL, OpenGL.GL_FRAMEBUFFER_ATTACHMENT_STENCIL_SIZE, out int stencilBufferSize);
+            int glAttachment = IsOpenGlES ? Gl.GL_BACK : Gl.GL_BACK_LEFT;
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, glAttachment, Gl.GL_FRAMEBUFFER_ATTACHMENT_RED_SIZE, out int R);
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, glAttachment, Gl.GL_FRAMEBUFFER_ATTACHMENT_GREEN_SIZE, out int G);
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, glAttachment, Gl.GL_FRAMEBUFFER_ATTACHMENT_BLUE_SIZE, out int B);
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, glAttachment, Gl.GL_FRAMEBUFFER_ATTACHMENT_ALPHA_SIZE, out int A);
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, glAttachment, Gl.GL_FRAMEBUFFER_ATTACHMENT_COLOR_ENCODING, out int framebufferColorEncoding);
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, Gl.GL_DEPTH, Gl.GL_FRAMEBUFFER_ATTACHMENT_DEPTH_SIZE, out int depthBufferSize);
+            Gl.glGetFramebufferAttachmentParameteriv(Gl.GL_DRAW_FRAMEBUFFER, Gl.GL_STENCIL, Gl.GL_FRAMEBUFFER_ATTACHMENT_STENCIL_SIZE, out int stencilBufferSize);
             // Color encoding is printed in hex, so it can be compared against the GL enum values.
             Log.WriteDebug($"Framebuffer info : R{R}G{G}B{B}A{A}, color encoding: 0x{framebufferColorEncoding:x}, depth: {depthBufferSize}, stencil: {stencilBufferSize}");
         }
