@@ -1,6 +1,5 @@
 using Zendazo;
 using QuameRio;
-using Broo.Expressions;
 
 /// <summary>
 /// Cancelled and AlreadyInProgress both mean no refresh is running.

@@ -2,7 +2,6 @@ using System;
 using Zendazo.Runtime;
 using BADM=Zendazo.Runtime.BindingAdapterDefinitionMacros;
 using Base.Platforms;
-using Broo.Compilation.Scan;
 using Zalsabex.Bits.BackendUpdates;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api.Impl;

@@ -551,20 +551,20 @@ public static class CreateHelpers
         return new IList_Adapter<Rectangle>(list, (BrooList)arg1);
     }
     /// <summary>
-    /// The Create*Map helpers mirror the list helpers for BrooMap. Any non-null value that is not a
-    /// BrooMap throws InvalidCastException at the cast.
+    /// The Create*Map helpers mirror the list helpers for ZendazoMap. Any non-null value that is not a
+    /// ZendazoMap throws InvalidCastException at the cast.
     /// </summary>
     public static object CreateStringImageMap([In] Zendazo.Runtime.Binding map, object arg1)
     {
-        return new IDictionary_Adapter<string, Zalsabex.Broker.Api.Image>(map, (BrooMap)arg1);
+        return new IDictionary_Adapter<string, Zalsabex.Broker.Api.Image>(map, (ZendazoMap)arg1);
     }
     public static object CreateStringObjectMap([In] Zendazo.Runtime.Binding map, object arg1)
     {
-        return new IDictionary_Adapter<string, object>(map, (BrooMap)arg1);
+        return new IDictionary_Adapter<string, object>(map, (ZendazoMap)arg1);
     }
     public static object CreateStringStringMap([In] Zendazo.Runtime.Binding map, object arg1)
     {
-        return new IDictionary_Adapter<string, string>(map, (BrooMap)arg1);
+        return new IDictionary_Adapter<string, string>(map, (ZendazoMap)arg1);
     }
     /// <summary>
     /// The Copy*Array helpers expect the engine array as `object[]`. Each one copies it into a new

@@ -25,7 +25,6 @@ using Zalsabex.Client.BrooModels;
 using Zalsabex.Metadata.Broker.ClientContract.PlaylistContract.LocalPlaylistContentWorkerActions.ActionParameters;
 using Zalsabex.CrossPlatformUILogic.Contracts;
 using Zalsabex.Client.Models;
-using Broo.Prelude.String;
 using Zalsabex.Client;
 using Zalsabex.Service.BitsManagement;
 

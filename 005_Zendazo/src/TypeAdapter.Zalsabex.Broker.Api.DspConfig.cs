@@ -5,7 +5,6 @@ using System.Dynamic;
 using System.Linq.Expressions;
 using System.Reflection;
 using Zendazo.Runtime;
-using Broo.Metadata.Base;
 
 /// <summary>
 /// Adapter for DspConfig. All properties are read-only here; changes go through the method_*

@@ -3,7 +3,6 @@ using System.Dynamic;
 using System.Linq.Expressions;
 using System.Reflection;
 using Zendazo.Runtime;
-using Broo.Metadata.Base;
 
 /// <summary>
 /// Adapter for the DSP preset collection. Only Presets is readable, and it has no change

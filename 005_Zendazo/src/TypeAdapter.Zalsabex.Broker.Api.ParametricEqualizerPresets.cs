@@ -3,7 +3,6 @@ using System.Dynamic;
 using System.Linq.Expressions;
 using System.Reflection;
 using Zendazo.Runtime;
-using Broo.Metadata.Base;
 
 /// <summary>
 /// Adapter for parametric equalizer presets, with the same shape as DspPresets but using equalizer

@@ -2,7 +2,6 @@ using System;
 using System.Dynamic;
 using System.Linq.Expressions;
 using Zendazo.Runtime;
-using Broo.Metadata.Base;
 
 /// <summary>
 /// Adapter for PlayFeedback. All four properties can be set from script, and nothing here checks

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq.Expressions;
 using Zendazo.Runtime;
-using Broo.Metadata.Base;
 
 /// <summary>
 /// Adapter for SwimAlbumDescription. It keeps both a single PerformedBy string and a MainPerformers

@@ -3,7 +3,6 @@ using System.Dynamic;
 using System.Linq.Expressions;
 using System.Reflection;
 using Zendazo.Runtime;
-using Broo.Metadata.Base;
 
 /// <summary>
 /// Adapter that exposes ZoneDisplay to the scripted interface. It has no property setters: every

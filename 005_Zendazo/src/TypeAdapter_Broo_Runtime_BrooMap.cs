@@ -4,7 +4,7 @@
 /// </summary>
 public static class TypeAdapter_Broo_Runtime_BrooMap {
   public static Zendazo.Runtime.Value property_get_count(Zendazo.Runtime.Binding binding, System.Object obj) {
-    var tobj = (Zendazo.Runtime.BrooMap)obj;
+    var tobj = (Zendazo.Runtime.ZendazoMap)obj;
     return binding.MakeDynamic(tobj.property_count);
   }
 
@@ -15,13 +15,13 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// </summary>
   public static System.Reflection.MethodBase[] method_contains() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] constmethod_contains() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
     return methods;
   }
 
@@ -31,25 +31,25 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// </summary>
   public static System.Reflection.MethodBase[] method_values() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_values", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_values", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] constmethod_values() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_values", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_values", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] method_keys() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_keys", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_keys", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] constmethod_keys() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_keys", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_keys", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
@@ -59,13 +59,13 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// </summary>
   public static System.Reflection.MethodBase[] method_get() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_get", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_get", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] constmethod_get() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_get", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_get", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
     return methods;
   }
 
@@ -74,13 +74,13 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// </summary>
   public static System.Reflection.MethodBase[] method_clear() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("method_clear", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("method_clear", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] method_remove() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("method_remove", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("method_remove", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] { typeof(Zendazo.Runtime.Value) }, null);
     return methods;
   }
 
@@ -89,13 +89,13 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// </summary>
   public static System.Reflection.MethodBase[] method_clone() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
   public static System.Reflection.MethodBase[] constmethod_clone() {
     var methods = new System.Reflection.MethodBase[1];
-    methods[0] = typeof(Zendazo.Runtime.BrooMap).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
+    methods[0] = typeof(Zendazo.Runtime.ZendazoMap).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[] {  }, null);
     return methods;
   }
 
@@ -104,7 +104,7 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// passed as a raw string.
   /// </summary>
   public static Zendazo.Runtime.Value property_get(Zendazo.Runtime.Binding binding, System.Object obj, string property) {
-    var tobj = (Zendazo.Runtime.BrooMap)obj;
+    var tobj = (Zendazo.Runtime.ZendazoMap)obj;
     return binding.MakeDynamic(tobj.property_get(property));
   }
 
@@ -113,7 +113,7 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// CoerceValue returns a Value instance.
   /// </summary>
   public static void property_set(Zendazo.Runtime.Binding binding, System.Object obj, string property, Zendazo.Runtime.Value value) {
-    var tobj = (Zendazo.Runtime.BrooMap)obj;
+    var tobj = (Zendazo.Runtime.ZendazoMap)obj;
     tobj.property_set(property, (Zendazo.Runtime.Value)(System.Object)binding.CoerceValue(value, typeof(Zendazo.Runtime.Value)));
   }
 
@@ -121,7 +121,7 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// Keys are arbitrary Values, unlike property_get, which only takes string names.
   /// </summary>
   public static Zendazo.Runtime.Value subscript_get(Zendazo.Runtime.Binding binding, System.Object obj, Zendazo.Runtime.Value key) {
-    var tobj = (Zendazo.Runtime.BrooMap)obj;
+    var tobj = (Zendazo.Runtime.ZendazoMap)obj;
     return binding.MakeDynamic(tobj.subscript_get((Zendazo.Runtime.Value)(System.Object)binding.CoerceValue(key, typeof(Zendazo.Runtime.Value))));
   }
 
@@ -130,7 +130,7 @@ public static class TypeAdapter_Broo_Runtime_BrooMap {
   /// converted.
   /// </summary>
   public static void subscript_set(Zendazo.Runtime.Binding binding, System.Object obj, Zendazo.Runtime.Value key, Zendazo.Runtime.Value value) {
-    var tobj = (Zendazo.Runtime.BrooMap)obj;
+    var tobj = (Zendazo.Runtime.ZendazoMap)obj;
     tobj.subscript_set((Zendazo.Runtime.Value)(System.Object)binding.CoerceValue(key, typeof(Zendazo.Runtime.Value)), (Zendazo.Runtime.Value)(System.Object)binding.CoerceValue(value, typeof(Zendazo.Runtime.Value)));
   }
 }

@@ -628,13 +628,13 @@ public static class TypeAdapter_Zalsabex_Client_Models_PerformerFocus
     }
 
     /// <summary>
-    /// Matches only an overload whose single parameter is exactly Action&lt;BrooMap&gt;. A delegate
+    /// Matches only an overload whose single parameter is exactly Action&lt;ZendazoMap&gt;. A delegate
     /// of any other type, even one with the same shape, is not found.
     /// </summary>
     public static System.Reflection.MethodBase[] method_save_for_bookmark()
     {
         System.Reflection.MethodBase[] ms = new System.Reflection.MethodBase[1];
-        ms[0] = typeof(Zalsabex.Client.Models.PerformerFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] {typeof(Action<BrooMap>)}, null);
+        ms[0] = typeof(Zalsabex.Client.Models.PerformerFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] {typeof(Action<ZendazoMap>)}, null);
         return ms;
     }
 

@@ -32,11 +32,11 @@ public static class TypeAdapter_Zalsabex_Client_BrooZalsabexApiSettings
     }
 
     /// <summary>
-    /// Save takes the settings, a BrooMap of values and a flag, then reports a string and a save
+    /// Save takes the settings, a ZendazoMap of values and a flag, then reports a string and a save
     /// result through the callback.
     /// </summary>
     public static MethodBase[] method_save ()
     {
-        return new MethodBase[] { typeof (Zalsabex.Client.BrooZalsabexApiSettings).GetMethod ("method_save", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new System.Type[] { typeof (Zalsabex.Client.ExtensionSettings), typeof (Zendazo.Runtime.BrooMap), typeof (bool), typeof (System.Action<string, Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult>) }, null) };
+        return new MethodBase[] { typeof (Zalsabex.Client.BrooZalsabexApiSettings).GetMethod ("method_save", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new System.Type[] { typeof (Zalsabex.Client.ExtensionSettings), typeof (Zendazo.Runtime.ZendazoMap), typeof (bool), typeof (System.Action<string, Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult>) }, null) };
     }
 }

@@ -823,9 +823,9 @@ public static class TypeAdapter_Zalsabex_Client_Models_AlbumFocus
     public static System.Reflection.MethodBase[] method_save_for_bookmark()
     {
         var result = new System.Reflection.MethodBase[1];
-        // save_for_bookmark expects a callback of type Action<BrooMap>. A delegate of any other
+        // save_for_bookmark expects a callback of type Action<ZendazoMap>. A delegate of any other
         // type, even one with the same shape, does not match this lookup.
-        result[0] = typeof(Zalsabex.Client.Models.AlbumFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] { typeof(Action<Zendazo.Runtime.BrooMap>) }, null);
+        result[0] = typeof(Zalsabex.Client.Models.AlbumFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] { typeof(Action<Zendazo.Runtime.ZendazoMap>) }, null);
         return result;
     }
 

@@ -477,12 +477,12 @@ public static class TypeAdapter_Zalsabex_Client_Models_WorkFocus {
   }
 
   /// <summary>
-  /// The bookmark save takes a callback of Action&lt;BrooMap&gt; rather than returning a map. The
+  /// The bookmark save takes a callback of Action&lt;ZendazoMap&gt; rather than returning a map. The
   /// parameter type must match exactly, because a different delegate type makes the lookup return
   /// null.
   /// </summary>
   public static MethodBase[] method_save_for_bookmark() {
-    return new MethodBase[] { typeof(Zalsabex.Client.Models.WorkFocus).GetMethod("method_save_for_bookmark", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(Action<Zendazo.Runtime.BrooMap>) }, null) };
+    return new MethodBase[] { typeof(Zalsabex.Client.Models.WorkFocus).GetMethod("method_save_for_bookmark", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(Action<Zendazo.Runtime.ZendazoMap>) }, null) };
   }
 
   /// <summary>

@@ -384,16 +384,16 @@ public static class TypeAdapter_Zalsabex_Client_RootBase {
     return methods;
   }
   /// <summary>
-  /// Both serialize_map names resolve to the const member taking a BrooMap.
+  /// Both serialize_map names resolve to the const member taking a ZendazoMap.
   /// </summary>
   public static MethodBase[] method_serialize_map() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_map", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.BrooMap) }, null);
+    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_map", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.ZendazoMap) }, null);
     return methods;
   }
   public static MethodBase[] constmethod_serialize_map() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_map", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.BrooMap) }, null);
+    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_map", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.ZendazoMap) }, null);
     return methods;
   }
   /// <summary>
@@ -549,7 +549,7 @@ public static class TypeAdapter_Zalsabex_Client_RootBase {
   }
   public static MethodBase[] method_new_focus_from_bookmark() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("method_new_focus_from_bookmark", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.BrooMap), typeof(global::System.Action<object>) }, null);
+    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("method_new_focus_from_bookmark", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.ZendazoMap), typeof(global::System.Action<object>) }, null);
     return methods;
   }
   /// <summary>

@@ -857,7 +857,7 @@ public static class TypeAdapter_Zalsabex_Client_Models_TrackFocus
                             | System.Reflection.BindingFlags.NonPublic
                             | System.Reflection.BindingFlags.Instance, 
             null, 
-            new Type[] { typeof(Action<Zendazo.Runtime.BrooMap>) }, 
+            new Type[] { typeof(Action<Zendazo.Runtime.ZendazoMap>) }, 
             null);
         return r;
     }

@@ -1,13 +1,9 @@
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using Broo.Bindings;
-using Broo.Objects;
 using Zendazo.Runtime;
 using Zendazo.Runtime.Interfaces;
-using Broo.Serialization;
 using Zalsabex.Client.Models;
-using Broo.UI.Utilities;
 
 /// <summary>
 /// Read-only adapter over AudioDeviceVolumeControl. Every getter has the same shape: it casts

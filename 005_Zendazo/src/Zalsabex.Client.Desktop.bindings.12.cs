@@ -109,12 +109,12 @@ public static class TypeAdapter_Zalsabex_Client_Models_TagItemFocus
     }
 
     /// <summary>
-    /// Matches only the overload that takes exactly one Action&lt;BrooMap&gt;. If that parameter
+    /// Matches only the overload that takes exactly one Action&lt;ZendazoMap&gt;. If that parameter
     /// type changes, the lookup yields a null entry.
     /// </summary>
     static public System.Reflection.MethodBase[] method_save_for_bookmark()
     {
-        return new System.Reflection.MethodBase[]{ typeof(Zalsabex.Client.Models.TagItemFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<Zendazo.Runtime.BrooMap>)}, null) };
+        return new System.Reflection.MethodBase[]{ typeof(Zalsabex.Client.Models.TagItemFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<Zendazo.Runtime.ZendazoMap>)}, null) };
     }
 
 }
@@ -267,11 +267,11 @@ public static class TypeAdapter_Zalsabex_Client_Models_PlaylistItemFocus
     }
 
     /// <summary>
-    /// Finds only the instance overload taking a single Action&lt;BrooMap&gt;.
+    /// Finds only the instance overload taking a single Action&lt;ZendazoMap&gt;.
     /// </summary>
     static public System.Reflection.MethodBase[] method_save_for_bookmark()
     {
-        return new System.Reflection.MethodBase[]{ typeof(Zalsabex.Client.Models.PlaylistItemFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<Zendazo.Runtime.BrooMap>)}, null) };
+        return new System.Reflection.MethodBase[]{ typeof(Zalsabex.Client.Models.PlaylistItemFocus).GetMethod("method_save_for_bookmark", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new System.Type[]{typeof(System.Action<Zendazo.Runtime.ZendazoMap>)}, null) };
     }
 
 }

@@ -1,11 +1,7 @@
 using System;
 
 using Zendazo;
-using Broo.Binding;
-using Broo.Builtin;
 using Zendazo.Runtime;
-using Broo.Parsing;
-using Broo.Reflection;
 
 public static class TypeAdapter_Zalsabex_Broker_Api_KKBox {
   /// <summary>

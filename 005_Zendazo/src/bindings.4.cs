@@ -1,6 +1,5 @@
 using System;
 
-using Broo.Lang.Ast;
 using Zendazo.Runtime;
 
 /// <summary>

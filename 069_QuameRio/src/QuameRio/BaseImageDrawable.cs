@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using Zendazo;
 #if RIBBET
-using Broo.Ribbet.Skia;
-using Broo.Ribbet.Skia.Svg;
 #endif
 
 namespace QuameRio

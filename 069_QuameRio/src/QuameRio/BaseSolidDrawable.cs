@@ -3,7 +3,6 @@ using System.Drawing;
 using Zendazo;
 
 #if RIBBET
-using Broo.Ribbet.Skia;
 #endif
 
 namespace QuameRio

@@ -58,13 +58,13 @@ namespace QuameRio
 
         /// <summary>
         /// The template key decides which CellTemplate renders an item. Anything other than a
-        /// BrooMap or TypedValue throws, so data sources must yield only those two kinds.
+        /// ZendazoMap or TypedValue throws, so data sources must yield only those two kinds.
         /// </summary>
         static string GetKey(object item)
         {
-            if (item is BrooMap)
+            if (item is ZendazoMap)
             {
-                return ((BrooMap) item).property_get("type").GetString();
+                return ((ZendazoMap) item).property_get("type").GetString();
             }
             else if (item is TypedValue)
             {
@@ -81,9 +81,9 @@ namespace QuameRio
         /// </summary>
         static string GetSection(object item)
         {
-            if (item is BrooMap)
+            if (item is ZendazoMap)
             {
-                return ((BrooMap) item).property_get("section").GetString();
+                return ((ZendazoMap) item).property_get("section").GetString();
             }
             else if (item is TypedValue && ((TypedValue)item).Section != null)
             {
@@ -101,9 +101,9 @@ namespace QuameRio
         /// </summary>
         static object GetData(object item)
         {
-            if (item is BrooMap)
+            if (item is ZendazoMap)
             {
-                return ((BrooMap)item).property_get("value").GetObject();
+                return ((ZendazoMap)item).property_get("value").GetObject();
             }
             else if (item is TypedValue)
             {

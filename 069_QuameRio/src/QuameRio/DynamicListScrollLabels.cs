@@ -276,7 +276,7 @@ namespace QuameRio
                 return retCount;
             }
             var ms = _labeldata[sectionIndex];
-            if (ms is BrooMap dictionary)
+            if (ms is ZendazoMap dictionary)
             {
                 if (dictionary.property_get("item_count") != null)
                 {
@@ -309,7 +309,7 @@ namespace QuameRio
             }
             var ms = _labeldata[sectionIndex];
 
-            if (ms is BrooMap dictionary)
+            if (ms is ZendazoMap dictionary)
             {
                 dictionary.property_set("highlighted", Value.MakeDynamic(enabled));
             }
@@ -337,9 +337,9 @@ namespace QuameRio
             {
                 return "scroll label error";
             }
-            var model = _labeldata[index] as BrooMap;
+            var model = _labeldata[index] as ZendazoMap;
 
-            if (model is BrooMap dictionary) { 
+            if (model is ZendazoMap dictionary) { 
                 return dictionary.property_get("label").GetString(); 
             }
             else if (_labeldata[index] is DynamicListSection section)
@@ -360,9 +360,9 @@ namespace QuameRio
             {
                 return "scroll label error";
             }
-            var model = _labeldata[index] as BrooMap;
+            var model = _labeldata[index] as ZendazoMap;
 
-            if (model is BrooMap dictionary) {
+            if (model is ZendazoMap dictionary) {
                 return dictionary.property_get("shortlabel").GetString(); 
             }
             else if (_labeldata[index] is DynamicListSection section)
@@ -383,8 +383,8 @@ namespace QuameRio
             {
                 return null;
             }
-            var model = _labeldata[labelIndex] as BrooMap;
-            if (model is BrooMap dictionary)
+            var model = _labeldata[labelIndex] as ZendazoMap;
+            if (model is ZendazoMap dictionary)
             {
                 return dictionary.property_get("section").GetString();
             }

@@ -9,7 +9,6 @@ using System.Net;
 using Base;
 using Zendazo;
 using QuameRio;
-using Broo.Extensions;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
 using Zalsabex.DB.Client;

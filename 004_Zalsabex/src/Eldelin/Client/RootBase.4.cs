@@ -133,7 +133,7 @@ namespace Eldelin.Client {
         /// cb gets the restored focus model, or null for an unknown "type" or any exception. A
         /// missing or non-string "type" throws here and ends in the catch.
         /// </summary>
-        public void method_new_focus_from_bookmark(BrooMap bookmarkdata, Action<object> cb) {
+        public void method_new_focus_from_bookmark(ZendazoMap bookmarkdata, Action<object> cb) {
             try {
                 var type = bookmarkdata[Value.Make("type")].GetString();
                 if(type == "work") {
@@ -403,13 +403,13 @@ namespace Eldelin.Client {
         /// Null maps to null, so it round-trips through constmethod_deserialize_map. The array
         /// variant has no such check.
         /// </summary>
-        public string constmethod_serialize_map(BrooMap s) {
+        public string constmethod_serialize_map(ZendazoMap s) {
             if(s == null) return null;
 
             return BrooJSON.Convert(s).ToOneLine();
         }
 
-        public BrooMap constmethod_deserialize_map(string s) {
+        public ZendazoMap constmethod_deserialize_map(string s) {
             try {
                 if(string.IsNullOrEmpty(s)) return null;
 

@@ -15,7 +15,7 @@ namespace Zalsabex.Client
 	/// </summary>
 	public class BrooJSON
 	{
-        public static JDictionary Convert(BrooMap m)
+        public static JDictionary Convert(ZendazoMap m)
         {
             JDictionary news = new JDictionary();
 
@@ -23,7 +23,7 @@ namespace Zalsabex.Client
             {
                 object xval = kv.property_val.GetDynamicValue();
 
-                if (xval is BrooMap) xval = Convert((BrooMap)xval); else if (xval is BrooList) xval = Convert((BrooList)xval);
+                if (xval is ZendazoMap) xval = Convert((ZendazoMap)xval); else if (xval is BrooList) xval = Convert((BrooList)xval);
 
                 // Keys are turned into strings, so keys that stringify alike overwrite each other
                 // and the last one wins.
@@ -41,7 +41,7 @@ namespace Zalsabex.Client
             {
                 object xv = ((Zendazo.Runtime.Value) xo).GetDynamicValue();
 
-                if (xv is BrooMap)  xv = Convert((BrooMap)xv); else if(xv is BrooList) xv = Convert((BrooList)xv);
+                if (xv is ZendazoMap)  xv = Convert((ZendazoMap)xv); else if(xv is BrooList) xv = Convert((BrooList)xv);
                 jl.Add(xv);
             }
 
@@ -50,7 +50,7 @@ namespace Zalsabex.Client
 
 
 
-        public static BrooMap Convert(JDictionary d)
+        public static ZendazoMap Convert(JDictionary d)
         {
             List<string> keys = new List<string>();
             List<Zendazo.Runtime.Value> vals = new List<Value>();
@@ -72,7 +72,7 @@ namespace Zalsabex.Client
             }
 
             // Keys and values are gathered in matching order so index i of each stays paired.
-            return new BrooMap(keys.ToArray(), vals.ToArray());
+            return new ZendazoMap(keys.ToArray(), vals.ToArray());
         }
 
         public static BrooList Convert(JList l)

@@ -67,8 +67,8 @@ namespace Zalsabex.Client
       foreach (var x in overlay) {
         if (x.Value == null)
           d [x.Key] = x.Value;
-        else if (x.Value.GetType () == typeof(BrooMap))
-          d [x.Key] = BrooJSON.Convert ((BrooMap)x.Value);
+        else if (x.Value.GetType () == typeof(ZendazoMap))
+          d [x.Key] = BrooJSON.Convert ((ZendazoMap)x.Value);
         else if (x.Value.GetType () == typeof(BrooList))
           d [x.Key] = BrooJSON.Convert ((BrooList)x.Value);
         else
@@ -151,7 +151,7 @@ namespace Zalsabex.Client
     /// A dry run sends the values without keeping them. Only a real save that succeeds stops later
     /// invalidation notices from reaching the callback.
     /// </summary>
-    public void method_save (ExtensionSettings settings, BrooMap feedback, bool is_dry_run, Action<string, ZalsabexApiSettingsSaveResult> cb) {
+    public void method_save (ExtensionSettings settings, ZendazoMap feedback, bool is_dry_run, Action<string, ZalsabexApiSettingsSaveResult> cb) {
       var d = new Base.JDictionary ();
       d ["values"] = settings.ToJSON ();
       if (feedback != null)

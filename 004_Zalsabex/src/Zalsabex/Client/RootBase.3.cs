@@ -12,8 +12,6 @@ using Base;
 using BRISA;
 using Zendazo;
 using QuameRio;
-using Broo.json;
-using Broo.Typesetting.Markdown;
 using Meltelio;
 using Zalsabex.Client.Models;
 using Zalsabex.BitsManagement;

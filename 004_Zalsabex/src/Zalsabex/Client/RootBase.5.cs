@@ -345,7 +345,7 @@ namespace Zalsabex.Client
 		/// Rebuilds a focus model from saved bookmark data, picked by its "type" entry. An unknown
 		/// type or any exception hands null to cb, so callers must handle a null model.
 		/// </summary>
-		public void method_new_focus_from_bookmark(BrooMap bookmarkdata, System.Action<object> cb)
+		public void method_new_focus_from_bookmark(ZendazoMap bookmarkdata, System.Action<object> cb)
 		{
 			try
 			{

@@ -127,7 +127,7 @@ namespace Zalsabex.Client
             }
         }
 
-        public string constmethod_serialize_map(BrooMap s)
+        public string constmethod_serialize_map(ZendazoMap s)
         {
             if (s == null)
                 return null;
@@ -135,7 +135,7 @@ namespace Zalsabex.Client
             return BrooJSON.Convert(s).ToOneLine();
         }
 
-        public BrooMap constmethod_deserialize_map(string s)
+        public ZendazoMap constmethod_deserialize_map(string s)
         {
             try
             {

@@ -376,7 +376,7 @@ namespace Zalsabex.Client
             return;
         }
 
-        public static void Handle29(in Function func, in BrooMap @arg1)
+        public static void Handle29(in Function func, in ZendazoMap @arg1)
         {
             ArgList args;
             Binding b = func._cx.Binding;

@@ -23,7 +23,7 @@ namespace Eldelin.Client.Models
 			};
 		}
 
-		public void save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+		public void save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
 		{
 			JDictionary result = new JDictionary();
 
@@ -37,7 +37,7 @@ namespace Eldelin.Client.Models
 			cb(BrooJSON.Convert(result));
 		}
 
-		public static void restore_from_bookmark(Zendazo.Runtime.BrooMap dd, Action<CountryFocus> cb)
+		public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap dd, Action<CountryFocus> cb)
 		{
 			JDictionary gen = BrooJSON.Convert(dd);
 

@@ -39,7 +39,7 @@ namespace Eldelin.Client.Models
 		/// <summary>
 		/// Only TextFilter is written to the bookmark, so Performers are lost on save and restore.
 		/// </summary>
-		public void save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+		public void save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
 		{
 			JDictionary result = new JDictionary();
 
@@ -51,7 +51,7 @@ namespace Eldelin.Client.Models
 			cb(BrooJSON.Convert(result));
 		}
 
-		public static void restore_from_bookmark(Zendazo.Runtime.BrooMap dd, Action<CreditRoleFocus> cb)
+		public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap dd, Action<CreditRoleFocus> cb)
 		{
 			JDictionary gen = BrooJSON.Convert(dd);
 

@@ -56,7 +56,7 @@ namespace Eldelin.Client.Models
 		}
 
 		
-		public void method_save_for_bookmark(Action<BrooMap> cb)
+		public void method_save_for_bookmark(Action<ZendazoMap> cb)
 		{
 			// The callback gets null if serialization fails. Otherwise it gets a map with "type"
 			// and the base64 criteria under "focusdata".
@@ -79,7 +79,7 @@ namespace Eldelin.Client.Models
 		}
 
 
-		public static void restore_from_bookmark(BrooMap d, Action<FolderItemFocus>cb)
+		public static void restore_from_bookmark(ZendazoMap d, Action<FolderItemFocus>cb)
 		{
 			RootBase.Instance.Broker.Library.DeserializeFolderItemQuery(
 				Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),

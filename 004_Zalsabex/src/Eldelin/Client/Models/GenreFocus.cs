@@ -35,7 +35,7 @@ namespace Eldelin.Client.Models
 			};
 		}
 
-		public void save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+		public void save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
 		{
 			JDictionary result = new JDictionary();
 
@@ -63,7 +63,7 @@ namespace Eldelin.Client.Models
 			cb(BrooJSON.Convert(result));
 		}
 
-		public static void restore_from_bookmark(Zendazo.Runtime.BrooMap dd, Action<GenreFocus> cb)
+		public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap dd, Action<GenreFocus> cb)
 		{
 			JDictionary gen = BrooJSON.Convert(dd);
 

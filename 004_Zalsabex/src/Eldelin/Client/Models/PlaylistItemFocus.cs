@@ -38,7 +38,7 @@ namespace Eldelin.Client.Models {
     /// The callback receives null when the broker fails to serialize, so callers must handle a
     /// missing bookmark.
     /// </summary>
-    public void method_save_for_bookmark(Action<BrooMap> cb) {
+    public void method_save_for_bookmark(Action<ZendazoMap> cb) {
       JDictionary d = new JDictionary();
       d["type"] = "playlistitem";
       RootBase.Instance.Broker.Library.SerializePlaylistItemQuery(ToQueryCriteria(), res => {
@@ -52,7 +52,7 @@ namespace Eldelin.Client.Models {
       });
     }
 
-    public static void restore_from_bookmark(BrooMap d, Action<PlaylistItemFocus> cb) {
+    public static void restore_from_bookmark(ZendazoMap d, Action<PlaylistItemFocus> cb) {
       // A missing "focusdata" entry or bad Base64 throws here, before the broker is called; a
       // broker failure instead yields a null focus.
       RootBase.Instance.Broker.Library.DeserializePlaylistItemQuery(Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),

@@ -26,7 +26,7 @@ namespace Eldelin.Client.Models {
     /// Same contract as the playlist version: null is passed to the callback when serialization
     /// fails.
     /// </summary>
-    public void method_save_for_bookmark(Action<BrooMap> cb) {
+    public void method_save_for_bookmark(Action<ZendazoMap> cb) {
       JDictionary d = new JDictionary();
       d["type"] = "tagitem";
       RootBase.Instance.Broker.Library.SerializeTagItemQuery(ToQueryCriteria(), res => {
@@ -39,7 +39,7 @@ namespace Eldelin.Client.Models {
       });
     }
 
-    public static void restore_from_bookmark(BrooMap d, Action<TagItemFocus> cb) {
+    public static void restore_from_bookmark(ZendazoMap d, Action<TagItemFocus> cb) {
       // A missing "focusdata" entry or bad Base64 throws before the broker is called.
       RootBase.Instance.Broker.Library.DeserializeTagItemQuery(Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),
         res => cb(res.IsSuccess ? new TagItemFocus(res.Value) : null));

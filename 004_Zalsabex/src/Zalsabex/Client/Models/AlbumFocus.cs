@@ -463,7 +463,7 @@ namespace Zalsabex.Client.Models
         /// Serialize to a bookmark payload (base64-encoded query criteria wrapped
         /// in a JSON dictionary). Calls back with null on serialization failure.
         /// </summary>
-        public void method_save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+        public void method_save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
         {
             // The "type" entry marks the payload as an album focus. The encoded criteria are added
             // under "focusdata" only after serialization succeeds.
@@ -493,7 +493,7 @@ namespace Zalsabex.Client.Models
         /// Restore an album focus from a bookmark payload. Calls back with null
         /// if the data cannot be decoded.
         /// </summary>
-        public static void restore_from_bookmark(Zendazo.Runtime.BrooMap d, Action<AlbumFocus> cb)
+        public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap d, Action<AlbumFocus> cb)
         {
             // The payload is expected to be a map whose "focusdata" entry holds the base64 string
             // written by method_save_for_bookmark. The "type" entry is not read here.

@@ -2,7 +2,7 @@ using System;
 using Base;
 using Zendazo;
 using Zalsabex.Broker.Api;
-using Property = Broo.ExposePropertyAttribute;
+using Property = Zendazo.ExposePropertyAttribute;
 
 namespace Zalsabex.Client.Models
 {

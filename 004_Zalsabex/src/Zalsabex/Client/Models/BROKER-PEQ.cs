@@ -2,7 +2,7 @@ using Zendazo;
 using System;
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
-using Property = Broo.ExposePropertyAttribute;
+using Property = Zendazo.ExposePropertyAttribute;
 
 namespace Zalsabex.Client.Models
 {

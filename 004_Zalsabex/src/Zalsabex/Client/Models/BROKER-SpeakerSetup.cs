@@ -1,7 +1,7 @@
 using Zendazo;
 using System;
 using Zalsabex.Broker.Api;
-using Property = Broo.ExposePropertyAttribute;
+using Property = Zendazo.ExposePropertyAttribute;
 
 namespace Zalsabex.Client.Models
 {

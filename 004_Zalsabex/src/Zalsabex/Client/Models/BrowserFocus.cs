@@ -153,7 +153,7 @@ namespace Zalsabex.Client.Models
             _direction = c.Ordering.Direction;
         }
 
-        public void method_save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+        public void method_save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
         {
             var bm = new Base.JDictionary();
             bm["type"] = "history";
@@ -169,7 +169,7 @@ namespace Zalsabex.Client.Models
                 else cb(null);
             });
         }
-        public static void restore_from_bookmark(Zendazo.Runtime.BrooMap d, Action<HistoryFocus> cb)
+        public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap d, Action<HistoryFocus> cb)
         {
             // The bookmark needs a string "focusdata" entry; without it, the cast or the Base64
             // decode throws before the request starts.

@@ -34,7 +34,7 @@ namespace Zalsabex.Client.Models
             _requireinlibrary = c.RequireInLibrary;
         }
 
-        public void save_for_bookmark(Action<BrooMap> cb)
+        public void save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "channel";
@@ -54,7 +54,7 @@ namespace Zalsabex.Client.Models
             });
         }
 
-        public static void restore_from_bookmark(BrooMap d, Action<ChannelFocus> cb)
+        public static void restore_from_bookmark(ZendazoMap d, Action<ChannelFocus> cb)
         {
             // Expects the map written by save_for_bookmark; a missing "focusdata" entry or bad
             // base64 throws here, before the server is called.

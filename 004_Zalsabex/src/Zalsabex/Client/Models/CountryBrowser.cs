@@ -23,7 +23,7 @@ public class CountryFocus : ICloneable
 	/// <summary>
 	/// Only a non-null TextFilter is written; the "type" key tags the bookmark as a country filter.
 	/// </summary>
-	public void save_for_bookmark(Action<BrooMap> cb)
+	public void save_for_bookmark(Action<ZendazoMap> cb)
 	{
 		JDictionary dd = new JDictionary();
 		dd["type"]	= "country";
@@ -35,7 +35,7 @@ public class CountryFocus : ICloneable
 	/// A bookmark without TextFilter restores a focus with no filter, which is the same as the
 	/// default focus.
 	/// </summary>
-	public static void restore_from_bookmark(BrooMap dd, Action<CountryFocus> cb)
+	public static void restore_from_bookmark(ZendazoMap dd, Action<CountryFocus> cb)
 	{
 		var src = BrooJSON.Convert(dd);
 		var focus	= new CountryFocus();

@@ -39,7 +39,7 @@ public class CreditRoleFocus : ICloneable
 	/// <summary>
 	/// Only TextFilter is saved, so Performers are lost across a bookmark round trip.
 	/// </summary>
-	public void save_for_bookmark(Action<BrooMap> cb)
+	public void save_for_bookmark(Action<ZendazoMap> cb)
 	{
 		JDictionary dd = new JDictionary();
 		dd["type"]	= "creditrole";
@@ -47,7 +47,7 @@ public class CreditRoleFocus : ICloneable
 		cb(BrooJSON.Convert(dd));
 	}
 
-	public static void restore_from_bookmark(BrooMap dd, Action<CreditRoleFocus> cb)
+	public static void restore_from_bookmark(ZendazoMap dd, Action<CreditRoleFocus> cb)
 	{
 		var src = BrooJSON.Convert(dd);
 		var focus	= new CreditRoleFocus();

@@ -3,7 +3,6 @@ using System;
 using Zendazo;
 using Base;
 using QuameRio;
-using Broo.Expressions;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client.Models

@@ -58,7 +58,7 @@ namespace Zalsabex.Client.Models
         /// under "focusdata" next to type "folderitem". When serialization fails, cb receives null
         /// rather than an exception.
         /// </summary>
-        public void method_save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+        public void method_save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
         {
             var      d = new JDictionary();
             d["type"] = "folderitem";
@@ -86,7 +86,7 @@ namespace Zalsabex.Client.Models
         /// string throws here, before the broker is called. cb gets null when the broker cannot
         /// deserialize.
         /// </summary>
-        public static void restore_from_bookmark(Zendazo.Runtime.BrooMap d, Action<FolderItemFocus> cb)
+        public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap d, Action<FolderItemFocus> cb)
         {
             RootBase.Instance.Broker.Library.DeserializeFolderItemQuery(Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),
                 new ResultCallback<FolderItemQueryCriteria>

@@ -38,7 +38,7 @@ public class GenreFocus : ICloneable
 		return new GenreFocus { TextFilter = TextFilter, TextFilterLanguage = TextFilterLanguage, MaximumLevel = MaximumLevel, LimitToParent = LimitToParent, RequireInUse = RequireInUse, RequireDirectlyInUse = RequireDirectlyInUse };
 	}
 
-	public void save_for_bookmark(Action<BrooMap> cb)
+	public void save_for_bookmark(Action<ZendazoMap> cb)
 	{
 		JDictionary dd = new JDictionary();
 		dd["type"]	= "genre";
@@ -51,7 +51,7 @@ public class GenreFocus : ICloneable
 		cb(BrooJSON.Convert(dd));
 	}
 
-	public static void restore_from_bookmark(BrooMap dd, Action<GenreFocus> cb)
+	public static void restore_from_bookmark(ZendazoMap dd, Action<GenreFocus> cb)
 	{
 		var src = BrooJSON.Convert(dd);
 		var focus	= new GenreFocus();

@@ -1,8 +1,6 @@
 using Zendazo;
 using Base;
-using Broo.Extensions;
 using QuameRio;
-using Broo.Expressions;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client.Models

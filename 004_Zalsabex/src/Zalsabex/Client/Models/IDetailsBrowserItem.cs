@@ -4,7 +4,6 @@ using System.Linq;
 using Zendazo;
 using Base;
 using QuameRio;
-using Broo.Expressions;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client.Models

@@ -1,7 +1,6 @@
 using Zendazo;
 using Base;
 using QuameRio;
-using Broo.Expressions;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client.Models

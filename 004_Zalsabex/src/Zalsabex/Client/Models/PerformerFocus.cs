@@ -216,7 +216,7 @@ namespace Zalsabex.Client.Models
 		/// serialize the query. The map holds a "type" tag and the serialized query as Base64 in
 		/// "focusdata".
 		/// </summary>
-		public void method_save_for_bookmark(Action<BrooMap> cb)
+		public void method_save_for_bookmark(Action<ZendazoMap> cb)
 		{
 			JDictionary d = new JDictionary();
 			d["type"] = "performer";
@@ -239,7 +239,7 @@ namespace Zalsabex.Client.Models
 		/// a missing "focusdata" entry or bad Base64 throws here instead, before the broker is
 		/// called.
 		/// </summary>
-		public static void restore_from_bookmark(BrooMap d, Action<PerformerFocus> cb)
+		public static void restore_from_bookmark(ZendazoMap d, Action<PerformerFocus> cb)
 		{
 			RootBase.Instance.Broker.Library.DeserializePerformerQuery(Convert.FromBase64String((string) ((Dictionary<object, object>) BrooJSON.Convert(d))["focusdata"]), delegate(Result<PerformerQueryCriteria> res) {
 				cb(res.IsSuccess ? new PerformerFocus(res.Value) : null);

@@ -47,7 +47,7 @@ namespace Zalsabex.Client.Models
                 Get<PathFilterFocusUnit>().Value = c.PathTextFilter;
         }
 
-        public void save_for_bookmark(Action<BrooMap> cb)
+        public void save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "playlistitem";
@@ -63,7 +63,7 @@ namespace Zalsabex.Client.Models
             });
         }
 
-        public static void restore_from_bookmark(BrooMap d, Action<PlaylistItemFocus> cb)
+        public static void restore_from_bookmark(ZendazoMap d, Action<PlaylistItemFocus> cb)
         {
             RootBase.Instance.Broker.Library.DeserializePlaylistItemQuery(
                 Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),

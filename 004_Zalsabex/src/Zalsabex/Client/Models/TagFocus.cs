@@ -30,7 +30,7 @@ public class TagFocus : BrowserFocus
 	/// </summary>
 	public object method_clone() => new TagFocus(ToQueryCriteria());
 
-	public void method_save_for_bookmark(Action<BrooMap> cb) {
+	public void method_save_for_bookmark(Action<ZendazoMap> cb) {
 		var d = new JDictionary();
 		d["type"] = "tag";
 		RootBase.Instance.Broker.Library.SerializeTagQuery(ToQueryCriteria(),
@@ -44,7 +44,7 @@ public class TagFocus : BrowserFocus
 			});
 	}
 
-	public static void restore_from_bookmark(BrooMap d, Action<TagFocus> cb) {
+	public static void restore_from_bookmark(ZendazoMap d, Action<TagFocus> cb) {
 		RootBase.Instance.Broker.Library.DeserializeTagQuery(Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),
 			(res) => cb(res.IsSuccess ? new TagFocus(res.Value) : null));
 	}

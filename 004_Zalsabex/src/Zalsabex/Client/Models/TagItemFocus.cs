@@ -35,7 +35,7 @@ namespace Zalsabex.Client.Models
                 Get<FilterFocusUnit>().Value = c.TextFilter;
         }
 
-        public void save_for_bookmark(Action<BrooMap> cb)
+        public void save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "tagitem";
@@ -51,7 +51,7 @@ namespace Zalsabex.Client.Models
             });
         }
 
-        public static void restore_from_bookmark(BrooMap d, Action<TagItemFocus> cb)
+        public static void restore_from_bookmark(ZendazoMap d, Action<TagItemFocus> cb)
         {
             RootBase.Instance.Broker.Library.DeserializeTagItemQuery(
                 Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]),

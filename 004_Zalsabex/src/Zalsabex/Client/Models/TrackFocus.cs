@@ -369,7 +369,7 @@ namespace Zalsabex.Client.Models
         /// "focusdata". The callback receives null when serialization fails and is never called
         /// with a partial map.
         /// </summary>
-        public void method_save_for_bookmark(Action<Zendazo.Runtime.BrooMap> cb)
+        public void method_save_for_bookmark(Action<Zendazo.Runtime.ZendazoMap> cb)
         {
             var d = new Base.JDictionary();
             d["type"] = "track";
@@ -392,7 +392,7 @@ namespace Zalsabex.Client.Models
         /// missing key or bad Base64 throws here, before the library is called. The callback
         /// receives null when deserialization fails.
         /// </summary>
-        public static void restore_from_bookmark(Zendazo.Runtime.BrooMap d, Action<TrackFocus> cb)
+        public static void restore_from_bookmark(Zendazo.Runtime.ZendazoMap d, Action<TrackFocus> cb)
         {
             RootBase.Instance.Broker.Library.DeserializeTrackQuery(Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]), res => cb(res.IsSuccess ? new TrackFocus(res.Value) : null));
         }

@@ -97,7 +97,7 @@ namespace Zalsabex.Client.Models
         /// callback fires once, from the broker's result callback: with the map on success, or with
         /// null on failure.
         /// </summary>
-        new public void method_save_for_bookmark(Action<BrooMap> cb)
+        new public void method_save_for_bookmark(Action<ZendazoMap> cb)
         {
             JDictionary d = new JDictionary();
             d["type"] = "work";
@@ -117,7 +117,7 @@ namespace Zalsabex.Client.Models
         /// valid Base64 therefore throws here, and cb is never invoked. A failed deserialization
         /// reports null instead.
         /// </summary>
-        new static public void restore_from_bookmark(BrooMap d, Action<WorkFocus> cb)
+        new static public void restore_from_bookmark(ZendazoMap d, Action<WorkFocus> cb)
         {
             RootBase.Instance.Broker.Library.DeserializeWorkQuery(
                 Convert.FromBase64String((string)BrooJSON.Convert(d)["focusdata"]), new ResultCallback<WorkQueryCriteria>(res =>

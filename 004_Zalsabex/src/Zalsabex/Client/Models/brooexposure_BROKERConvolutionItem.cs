@@ -8,7 +8,7 @@ using Base.IO;
 using Zalsabex.FileSystem;
 using System.Threading;
 using Zendazo;
-using Property = Broo.ExposePropertyAttribute;
+using Property = Zendazo.ExposePropertyAttribute;
 
 namespace Zalsabex.Client.Models
 {

@@ -15,7 +15,7 @@ public static class brooexposure_BROKERMessageTemplate
 	/// Decodes TemplateJson on every read; the top-level JSON must be an object for the cast to
 	/// succeed.
 	/// </summary>
-	public static BrooMap property_get_template_data(Zalsabex.Broker.Api.MessageTemplate mt)
+	public static ZendazoMap property_get_template_data(Zalsabex.Broker.Api.MessageTemplate mt)
 	{
 		return BrooJSON.Convert((JDictionary)JSON.JsonDecode(mt.TemplateJson));
 	}

@@ -1,7 +1,7 @@
 using System;
 using Zendazo;
 using Zalsabex.Broker.Api;
-using Property = Broo.ExposePropertyAttribute;
+using Property = Zendazo.ExposePropertyAttribute;
 
 namespace Zalsabex.Client.Models
 {
