@@ -28,11 +28,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Eldelin.NullDate>> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Eldelin.NullDate>>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>>)obj;
         // The count goes first so the reader knows how many items follow. A list of three is
         // written as 3 and then three items, and an empty list is just 0.
         Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Zalsabex.Broker.Api.HistogramItem<Eldelin.NullDate> p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Eldelin.NullDate>>)h)
+        foreach(Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate> p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>>)h)
         {
             // Each histogram item is written through the context rather than inline, so it gets
             // the context's own object encoding.

@@ -33,10 +33,10 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Zalsabex.Broker.Remoting
       case 1: h.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
       case 2: h.MetadataAlbumId = (Zalsabex.Broker.Api.EditOptionalValInfo<long>)_cx.GetObject( r, ref pos ); break;
       case 3: h.Title = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
-      case 4: h.OriginalReleaseDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 5: h.RecordingStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 6: h.RecordingEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 7: h.ReleaseDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 4: h.OriginalReleaseDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 5: h.RecordingStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 6: h.RecordingEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 7: h.ReleaseDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
       case 8: h.MainPerformers = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject( r, ref pos ); break;
       case 9: h.PerformedBy = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject( r, ref pos ); break;
       case 10: h.Credits = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Credit>)_cx.GetObject( r, ref pos ); break;
@@ -219,8 +219,8 @@ public class Eldelin_Broker_Api_TrackEdit_Adapter : Zalsabex.Broker.Remoting.ITy
       case 13: h.IsUserHidden = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
       case 14: h.IsLive = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject( r, ref pos ); break;
       case 15: h.PerformanceLocation = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject( r, ref pos ); break;
-      case 16: h.PerformanceStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
-      case 17: h.PerformanceEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 16: h.PerformanceStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
+      case 17: h.PerformanceEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject( r, ref pos ); break;
       case 18: h.ClearMetadataEdits = RemotingUtils.ReadBoolean( r, ref pos ); break;
       case 19: h.SetImportDateToFileModificationTime = RemotingUtils.ReadBoolean( r, ref pos ); break;
       case 20: h.SetImportDateToFileCreationTime = RemotingUtils.ReadBoolean( r, ref pos ); break;

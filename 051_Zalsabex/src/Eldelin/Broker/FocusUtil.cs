@@ -5,6 +5,7 @@ using System.Text;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Base;
+using Zalsabex;
 
 
 

@@ -315,8 +315,8 @@ namespace Eldelin.Broker.Api
                     case 7: h.BirthPlace = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
                     case 8: h.DeathPlace = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
                     case 9: h.Country = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
-                    case 10: h.BirthDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-                    case 11: h.DeathDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 10: h.BirthDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 11: h.DeathDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
                     case 12: h.YearsActive = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange>)_cx.GetObject(r, ref pos); break;
                     case 13: h.Images = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 14: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
@@ -503,8 +503,8 @@ namespace Eldelin.Broker.Api
                     case 7: h.BirthPlace = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
                     case 8: h.DeathPlace = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
                     case 9: h.Country = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
-                    case 10: h.BirthDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-                    case 11: h.DeathDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 10: h.BirthDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+                    case 11: h.DeathDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
                     case 12: h.YearsActive = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)_cx.GetObject(r, ref pos); break;
                     case 13: h.Images = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 14: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;

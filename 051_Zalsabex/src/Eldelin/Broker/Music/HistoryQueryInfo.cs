@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Messaging;
 using MusicQuery;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

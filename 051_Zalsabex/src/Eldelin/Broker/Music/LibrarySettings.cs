@@ -4,7 +4,7 @@ using System.Linq;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Base;
 using Eldelin.Core.OrderedCache;
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music {
 

@@ -7,6 +7,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules.Core;
 using Eldelin.Broker.Transport;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music;
 

@@ -12,7 +12,7 @@ namespace Eldelin.Broker.Zenvenex
     using Eldelin.Broker.Api;
     using Zalsabex.Broker.Api;
     using Eldelin.Concurrency;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
 #pragma warning disable 169, 414, 612, 1591, 219, 693, 414
     using _Zenvenex        = Zalsabex.Broker.Api.Zenvenex;
