@@ -106,7 +106,7 @@ namespace Zalsabex.Logging
 		public virtual void WriteInfo(string value)
 		{
 			Log.WriteInfo(_prefix + value);
-			OnMessage(LogLevel.Information, _prefix + value);
+			OnMessage(LogLevel.Info, _prefix + value);
 		}
 
 		public virtual void WriteWarning(string value)

@@ -97,7 +97,7 @@ namespace Eldelin.Concurrency
         {
             if (SharedState<THREAD>.__access_recursion == 0 && SharedState<THREAD>.__mutate_recursion == 0)
             {
-                throw new InvalidOperationException("Attempted to Read() without access in " + Utils.ThreadInfo + "\n" + Environment.StackTrace);
+                throw new InvalidOperationException("Attempted to Read() without access in " + Eldelin.Utils.ThreadInfo + "\n" + Environment.StackTrace);
             }
 
             long startver;
@@ -150,7 +150,7 @@ namespace Eldelin.Concurrency
                 // them alive while readers still need them.
                 if (_prev == null || !_prev.TryGetTarget(out foo) || foo == null)
                 {
-                    throw new InvalidOperationException("Couldn't find version " + pasttime.Number + " of object " + ObjectId.Get(this) + " of type " + GetType().Name + " THREAD=" + typeof(THREAD) + " running in thread " + Utils.ThreadInfo);
+                    throw new InvalidOperationException("Couldn't find version " + pasttime.Number + " of object " + ObjectId.Get(this) + " of type " + GetType().Name + " THREAD=" + typeof(THREAD) + " running in thread " + Eldelin.Utils.ThreadInfo);
                 }
 
                 // Each copy carries the version at which it was current. The walk stops at the
@@ -160,7 +160,7 @@ namespace Eldelin.Concurrency
                 {
                     if (foo._prev == null || !foo._prev.TryGetTarget(out foo))
                     {
-                        throw new InvalidOperationException("Couldn't find version " + pasttime.Number + " of object " + ObjectId.Get(this) + " of type " + GetType().Name + " THREAD=" + typeof(THREAD) + " running in thread " + Utils.ThreadInfo);
+                        throw new InvalidOperationException("Couldn't find version " + pasttime.Number + " of object " + ObjectId.Get(this) + " of type " + GetType().Name + " THREAD=" + typeof(THREAD) + " running in thread " + Eldelin.Utils.ThreadInfo);
                     }
                 }
 

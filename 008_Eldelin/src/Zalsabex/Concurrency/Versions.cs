@@ -87,7 +87,7 @@ namespace Zalsabex.Concurrency {
         protected U Read<U>(Func<T,U> getval) {
             // make sure we can read it (explicitly set a lock)
             if (SharedState<THREAD>.__access_recursion == 0 && SharedState<THREAD>.__mutate_recursion == 0)
-                throw new InvalidOperationException("Attempted to Read() without access in "+Utils.ThreadInfo+"\n"+Environment.StackTrace);
+                throw new InvalidOperationException("Attempted to Read() without access in "+Eldelin.Utils.ThreadInfo+"\n"+Environment.StackTrace);
 
             // find the correct version of this object
             long objver;
@@ -132,7 +132,7 @@ namespace Zalsabex.Concurrency {
             if (_prev == null || !_prev.TryGetTarget(out p) || p == null) throw new InvalidOperationException(
                 "Couldn't find version "+v.Number+" of object "+ObjectId.Get(this)
                 +" of type "+GetType().Name+" THREAD="+typeof(THREAD)+" running "
-                +"in thread "+Utils.ThreadInfo
+                +"in thread "+Eldelin.Utils.ThreadInfo
             );
             // Each hop goes to an older copy. The walk stops at the first copy whose _version is
             // no longer above the reader's number.
@@ -140,7 +140,7 @@ namespace Zalsabex.Concurrency {
                 if (p._prev == null || !p._prev.TryGetTarget(out p)) throw new InvalidOperationException(
                     "Couldn't find version "+v.Number+" of object "+ObjectId.Get(this)
                     +" of type "+GetType().Name+" THREAD="+typeof(THREAD)+" running "
-                    +"in thread "+Utils.ThreadInfo
+                    +"in thread "+Eldelin.Utils.ThreadInfo
                 );
             return getval(p);
         }
