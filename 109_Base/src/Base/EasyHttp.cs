@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Base;
 
-public partial class EasyHttp : IDisposable
+public abstract partial class EasyHttp : IDisposable
 {
     protected const int _NestedRequestLimit = 5;
 
@@ -183,6 +183,13 @@ public partial class EasyHttp : IDisposable
 			return res;
 		});
 	}
+
+	/// <summary>
+	/// Runs one request on the backing API; nestedrequestcount counts the redirects followed so far.
+	/// </summary>
+	protected abstract Task<IHttpResult> QueryAsyncInternal(HttpMethod method, Params p,
+		CancellationToken canceltoken = default(CancellationToken),
+		IAuthProvider auth = null, int nestedrequestcount = 0);
 
 	protected static string BuildRequestUrl(Params p)
     {
