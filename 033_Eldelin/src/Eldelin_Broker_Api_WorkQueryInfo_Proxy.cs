@@ -8,6 +8,8 @@ using INT=System.Int32;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Remoting;
 using Zalsabex;
 

@@ -16,7 +16,7 @@ namespace Zalsabex.ServiceProxies.DeviceMapService {
         /// Posts the data to the relative path "register" under the base address.
         /// </summary>
         public async Task<Result<JDictionary>> SendDeviceMap(JDictionary post_data) {
-			return await this.PostJSON<JDictionary>(@"register", post_data);
+			return await this.PostJSON(@"register", post_data, System.Threading.CancellationToken.None);
 		}
     }
 }

@@ -443,7 +443,7 @@ namespace Zalsabex.ServiceProxies
         }
 
         /// <summary>
-        /// GET request for a JSON body as a DalriVik.JDictionary, for endpoints
+        /// GET request for a JSON body as a Base.JDictionary, for endpoints
         /// that answer with a plain JSON object.
         /// </summary>
 

@@ -6,7 +6,7 @@ using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.ServiceProxies.DropsDiscovery
 {
-    public class Proxy : DalriVik.BaseProxy
+    public class Proxy : BaseProxy
     {
         public static string OverrideBaseUrl = null;
 

@@ -3,6 +3,7 @@ using System.Linq;
 
 namespace Zalsabex.Zenvenex;
 
+using JSONExtensions;
 using Base;
 using Zalsabex.JSONExtensions;
 

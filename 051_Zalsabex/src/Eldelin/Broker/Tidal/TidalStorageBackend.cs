@@ -12,6 +12,8 @@ namespace Eldelin.Broker.Tidal
 
     using Eldelin.Storage;
     using Eldelin.Broker.Api;
+    using Zalsabex.Broker.Api;
+    using Eldelin.JSONExtensions;
     using Zalsabex.JSONExtensions;
 
     using Zalsabex.BackgroundScheduler;

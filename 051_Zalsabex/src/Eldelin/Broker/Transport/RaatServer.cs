@@ -5,6 +5,8 @@ using System.Net;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.Transport

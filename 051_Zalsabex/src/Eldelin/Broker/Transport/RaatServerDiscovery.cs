@@ -5,6 +5,8 @@ namespace Eldelin.Broker.Transport
     using System.Linq;
     using System.Net;
     using Base;
+    using Zalsabex.ServiceProxies.DiscoveryService;
+    using Eldelin.JSONExtensions;
     using Zalsabex.ServiceProxy.DiscoveryService;
     using Zalsabex.JSONExtensions;
     using Eldelin.SOOD;

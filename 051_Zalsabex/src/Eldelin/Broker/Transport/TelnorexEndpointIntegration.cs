@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Eldelin.Broker.Api;
-using Base;
+using Zalsabex.Broker.Api;
+using Base = DalriVik;
 using Zalsabex.Audio;
 
 namespace Eldelin.Broker.Transport
