@@ -34,7 +34,10 @@ public sealed class ByteBuffer
 
     public byte[] Data { get; }
 
-    public int Length { get; }
+    /// <summary>
+    /// The count of bytes in use; a reader that filled less than it got trims it.
+    /// </summary>
+    public int Length { get; set; }
 
     public ArraySegment<byte> DataView => new ArraySegment<byte>(Data, 0, Length);
 

@@ -89,6 +89,35 @@ public partial struct Sooid : IFormattable, IComparable, IComparable<Sooid>, IEq
     public Sooid(byte[] b)
         : this(b, 0, b.Length) {}
 
+    public Sooid(byte type, string s)
+        : this(type, _DataType.String, System.Text.Encoding.UTF8.GetBytes(s)) {}
+
+    /// <summary>
+    /// Reads the text ToString writes, "type:datatype:data", where data is the string itself, the
+    /// Guid, or base64 for binary payloads. Anything else throws.
+    /// </summary>
+    public Sooid(string s)
+    {
+        var parts = s.Split(':', 3);
+        if (parts.Length != 3)
+            throw new FormatException("Invalid Sooid '" + s + "'");
+        var type = byte.Parse(parts[0], Globalization.CultureInfo.InvariantCulture);
+        switch ((_DataType)byte.Parse(parts[1], Globalization.CultureInfo.InvariantCulture)) {
+            case _DataType.String:
+                this = new Sooid(type, parts[2]);
+                break;
+            case _DataType.Guid:
+                this = new Sooid(type, Guid.Parse(parts[2]));
+                break;
+            case _DataType.Binary:
+                this = new Sooid(type, Convert.FromBase64String(parts[2]));
+                break;
+            default:
+                throw new FormatException("Invalid Sooid '" + s + "'");
+        }
+    }
+
+
     public Sooid(byte type, byte[] b)
         : this(type, b, 0, b.Length) {}
 

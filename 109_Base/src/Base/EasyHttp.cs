@@ -105,7 +105,7 @@ public abstract partial class EasyHttp : IDisposable
 	{
 		if (DefaultBackingApi == BackingApi.HttpClient)
 			return new HttpClientEasyHttp(ReportAndAllowCertificateErrorsAttribute.IsDeclaredBy(product)
-				? CertificateValidation.ReportAndAllow
+				? CertificateValidation.ReportAndAllowErrors
 				: CertificateValidation.Strict);
 		if (DefaultBackingApi == BackingApi.HttpWebRequest)
 			return new HttpWebRequestEasyHttp();
