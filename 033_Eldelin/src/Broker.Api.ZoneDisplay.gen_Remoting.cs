@@ -3,7 +3,7 @@ using System.IO;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Base;
 
 /// <summary>

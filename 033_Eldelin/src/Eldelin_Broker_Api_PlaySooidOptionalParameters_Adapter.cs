@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Core;
+using Zalsabex;
+using Zalsabex.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 

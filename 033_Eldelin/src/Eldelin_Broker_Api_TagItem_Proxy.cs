@@ -6,7 +6,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Base;
-using DalriVik;
+using Base;
 using Messaging;
 
 public class Eldelin_Broker_Api_TagItem_Proxy : SharedObject<Eldelin_Broker_Api_TagItem_Proxy, RemotingThread>, IReferenceTypeProxy, TagItem

@@ -3,7 +3,7 @@ using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Messages.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using System;
 using System.Linq;
 

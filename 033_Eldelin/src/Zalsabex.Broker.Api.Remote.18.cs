@@ -3,7 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;

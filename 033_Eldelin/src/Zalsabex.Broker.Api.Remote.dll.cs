@@ -7,9 +7,9 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Base;
 using Eldelin.Messaging;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Core.Mini;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Broker.Api.Fluid;
 using Eldelin.Broker.Api.Device;
 using Eldelin.Broker.Api.Events;
@@ -17,7 +17,7 @@ using Zalsabex.Broker.Api.Edit;
 using Zalsabex.Broker.Api.Edit.StreamingApi;
 using Zalsabex.Broker.Api.MetadataProvider;
 using Zalsabex.Broker.Api.Settings;
-using DalriVik;
+using Base;
 using DalriVik.LoudnessAnalyzer;
 
 #pragma warning disable 612, 618

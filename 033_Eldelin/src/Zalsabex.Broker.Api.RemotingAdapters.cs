@@ -2,7 +2,7 @@ using System.IO;
 using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 
 /// <summary>

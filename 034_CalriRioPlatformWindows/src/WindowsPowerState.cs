@@ -1,11 +1,6 @@
-using Audioscrobbler;
 using Base;
-using Zalsabex.Engine;
-using Zalsabex.Audio.Steering;
-using CalriRio.Genre;
-using Zalsabex.Util;
 using WinUtils;
-using Zalsabex.Primitives;
+using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Zalsabex;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Messaging;
-using Zalsabex.Primitives;
-using Zalsabex.Messages;
-using Metadata.Messages;
+using System;
+using Zalsabex.Broker.Api;
+using Eldelin.Msg.Metadata;
 
 namespace MusicDb
 {

@@ -2,7 +2,7 @@ using Zalsabex;
 namespace Eldelin.Broker.Api
 {
     using Base;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Zalsabex.Broker.Remoting;
     using System;
     using System.IO;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messaging;
 
 using Eldelin.Broker.Api;

@@ -3,7 +3,7 @@ using Base;
 using Eldelin.Broker.Misc;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -12,7 +12,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.ServiceProxies.MetadataTextService;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Mobile;
 using Eldelin.Broker.Services;
 

@@ -10,7 +10,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using Eldelin.Audio;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Transport = Zalsabex.Broker.Api.Transport;
 using Eldelin.Concurrency;
 using Eldelin.Endpoints;

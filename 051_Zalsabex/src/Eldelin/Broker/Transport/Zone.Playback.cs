@@ -6,7 +6,7 @@ using Zalsabex.Analytics;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using System;

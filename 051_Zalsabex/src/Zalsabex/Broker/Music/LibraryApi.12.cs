@@ -4,20 +4,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Base;
-using Broker.Messages.Core;
+using MusicDb;
 using Messaging;
 using PribeNia;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.Storage.CollectionDump;
 using Zalsabex.Storage.Core;
-using Zalsabex.Threading;
+using Zalsabex;
 using CalriRio.PlatformTools;
-using DalriVik;
+using Base;
 using static Zalsabex.Broker.Music.ContentSettings;
 
 namespace Zalsabex.Broker.Music

@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using System.IO;
 
 using Zalsabex.Storage.Core;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Kv;
 
 using B = Zalsabex.Broker.Api;
 using M = MusicDb;
 
 using Base;
-using DalriVik;
+using Base;
 
 namespace Zalsabex.Broker.Music
 {

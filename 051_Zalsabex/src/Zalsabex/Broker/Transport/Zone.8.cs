@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using Zalsabex.Moo;
 using Zalsabex.Broker.ZalsabexApi;
-using Zalsabex.Primitives;
+using System;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 
 namespace Zalsabex.Broker.Transport
 {
