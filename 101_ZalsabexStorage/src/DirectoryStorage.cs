@@ -1786,7 +1786,7 @@ namespace Zalsabex.Storage
             if (cdt == 0 || mdt == 0)
             {
                 if (!StorageUtils.IsPlaylistFile(path))
-                    LongPathFileInfo.GetStatTicks(path, ref cdt, ref mdt);
+                    LongPathFileInfo.GetStatTicks(path, out cdt, out mdt);
             }
 
             var fn = new FileNode(_fscache, path, cdt, mdt) { Seq = sseq };

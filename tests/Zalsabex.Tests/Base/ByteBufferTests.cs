@@ -57,6 +57,30 @@ namespace Zalsabex.Tests.Base
             }
         }
 
+        [Theory]
+        [InlineData(1000)]
+        [InlineData(200_000)]
+        public void FileSignature_IsTheSameFromBufferBytesAndFile(int size)
+        {
+            var data = new byte[size];
+            new Random(size).NextBytes(data);
+            var path = Path.Combine(Path.GetTempPath(), "signature-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                File.WriteAllBytes(path, data);
+                var fromBytes = global::Base.IO.FileSignature.Get(data);
+                Assert.Equal(20, fromBytes.Length);
+                Assert.Equal(fromBytes, global::Base.IO.FileSignature.Get(ByteBuffer.Get(data)));
+                Assert.Equal(fromBytes, global::Base.IO.FileSignature.Get(path));
+                data[size / 2] ^= 1;
+                Assert.NotEqual(fromBytes, global::Base.IO.FileSignature.Get(data));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void Census_CountsBuffersUntilTheirLastReleaseButNeverEmpty()
         {
