@@ -38,6 +38,11 @@ public readonly struct SHA1Hash : IEquatable<SHA1Hash>
     /// </summary>
     public static SHA1Hash Compute(byte[] data) => new SHA1Hash(SHA1.HashData(data));
 
+    /// <summary>
+    /// The SHA-1 hash of the buffer's content (its first Length bytes).
+    /// </summary>
+    public static SHA1Hash Compute(ByteBuffer data) => new SHA1Hash(SHA1.HashData(data.AsSpan()));
+
     public void WriteTo(byte[] b, int idx)
     {
         BinaryPrimitives.WriteUInt64BigEndian(b.AsSpan(idx), _a);
