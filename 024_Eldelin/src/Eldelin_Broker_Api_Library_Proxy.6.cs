@@ -3,7 +3,7 @@ using System.IO;
 using System;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;

@@ -6,7 +6,7 @@ using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using System.Linq;
 
 public class Eldelin_Broker_Api_AirPlayAudioDevice_Proxy : SharedObject<Eldelin_Broker_Api_AirPlayAudioDevice_Proxy,RemotingThread>, IReferenceTypeProxy, AirPlayAudioDevice, AudioDevice {

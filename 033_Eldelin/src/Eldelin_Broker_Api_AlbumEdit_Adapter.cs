@@ -31,10 +31,10 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
         case 1:  h.AlbumId = RemotingUtils.ReadLong(r, ref pos); break;
         case 2:  h.MetadataAlbumId = (Zalsabex.Broker.Api.EditOptionalVal<long>)_cx.GetObject(r, ref pos); break;
         case 3:  h.Title = (Zalsabex.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
-        case 4:  h.OriginalReleaseDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 5:  h.ReleaseDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 6:  h.RecordingStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
-        case 7:  h.RecordingEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 4:  h.OriginalReleaseDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 5:  h.ReleaseDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 6:  h.RecordingStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
+        case 7:  h.RecordingEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
         case 8:  h.MainPerformers = (Zalsabex.Broker.Api.EditList<long>)_cx.GetObject(r, ref pos); break;
         case 9:  h.PerformedBy = (Zalsabex.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos); break;
         case 10: h.Credits = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CreditEdit>)_cx.GetObject(r, ref pos); break;

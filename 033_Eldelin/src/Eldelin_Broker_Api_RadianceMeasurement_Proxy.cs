@@ -3,7 +3,7 @@ using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 using System;
 using System.IO;

@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
+using Zalsabex;
 
 /// <summary>
 /// Adapter for TrackLite: the same tagged field layout as the work adapter, with tags 1 to 56 and

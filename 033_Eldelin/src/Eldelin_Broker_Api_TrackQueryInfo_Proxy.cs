@@ -8,6 +8,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 /// <summary>
 /// Client-side view of a server object, identified by _oid within _cx. Statistic properties are

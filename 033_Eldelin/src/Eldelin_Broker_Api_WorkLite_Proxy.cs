@@ -7,6 +7,8 @@ using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
+using Zalsabex;
 
 using Callable = Zalsabex.Broker.RemotingThread;
 

@@ -7,7 +7,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
 using System.IO;
 

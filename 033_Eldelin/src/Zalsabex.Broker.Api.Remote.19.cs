@@ -92,7 +92,7 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Zalsabex.Broker.Remoting.
             case 9:
                 {
                     int obj_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    o.Date = ((Zalsabex.Broker.Remoting.ICustomValue<Eldelin.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).Read(r, ref pos);
+                    o.Date = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).Read(r, ref pos);
                     break;
                 }
             default: pm.Skip(r, ref pos); break;
@@ -137,7 +137,7 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Zalsabex.Broker.Remoting.
         if (o.Date != null) {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
             int j = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            ((Zalsabex.Broker.Remoting.ICustomValue<Eldelin.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).WriteTo(o.Date, stream);
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).WriteTo(o.Date, stream);
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, j);
         }
         Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);

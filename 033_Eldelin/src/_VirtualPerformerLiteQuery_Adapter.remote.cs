@@ -2,7 +2,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;

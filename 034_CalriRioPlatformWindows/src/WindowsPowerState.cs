@@ -1,6 +1,6 @@
 using Base;
 using WinUtils;
-using Zalsabex.Primitives;
+using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Zalsabex;

@@ -107,7 +107,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                 if (createdNew)
                 {
                     Log.WriteTrace("[base/updater] there does not appear to be another download or install in process");
-                    return Status.Success;
+                    return Base.Status.Success;
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace Zalsabex.AppEnvironmentPlatform.Windows
                     Thread.Sleep(100);
                 }
             }
-            return Status.Pending;
+            return Base.Status.Pending;
         }
     }
 }

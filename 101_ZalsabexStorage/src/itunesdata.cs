@@ -8,11 +8,11 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Base;
 using Microsoft.Win32.SafeHandles;
-using DalriVik;
+using Base;
 using Zalsabex;
 using Zalsabex.Logging;
 using Zalsabex.Web;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.IO;
 
 namespace Zalsabex.Storage {

@@ -4,6 +4,8 @@ using System.Linq;
 namespace Zalsabex.Zenvenex;
 
 using JSONExtensions;
+using Base;
+using Zalsabex.JSONExtensions;
 
 /// <summary>
 /// Built from several response shapes; Parse and ParseCatalogContainer read different key names

@@ -9,13 +9,12 @@ using System.Net;
 using Base;
 using Zendazo;
 using QuameRio;
-using Broo.Extensions;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
 using Zalsabex.DB.Client;
 using Zalsabex.Client.Models;
 using Eldelin.Client.Models;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Client
 {

@@ -5,7 +5,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {

@@ -2,6 +2,8 @@ using System;
 
 using Base;
 using Broker.Messages.Core;
+using Zalsabex.JSONExtensions;
+using MusicDb;
 using Eldelin.JSONExtensions;
 
 namespace Eldelin.Broker.FileBrowser

@@ -5,8 +5,10 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex;
 using Zalsabex.FileSystem;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using DalriVik;
+using Eldelin.JSONExtensions;
+using Base;
 
 namespace Eldelin.Broker.FileBrowser
 {

@@ -5,6 +5,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Metadata
 {

@@ -8,11 +8,11 @@ using Zalsabex.Messages;
 using Zalsabex.ServiceProxies.MelveTro;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Eldelin.Broker.Mobile.Messages;
 using Eldelin.Concurrency;
 using Eldelin.Http;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Eldelin.MetadataModel;
 #pragma warning disable 1998
 

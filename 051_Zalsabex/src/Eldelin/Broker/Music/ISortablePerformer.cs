@@ -3,6 +3,7 @@ using LevelDb;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
+using Zalsabex;
 
 using M=Eldelin.Broker.Music;
 

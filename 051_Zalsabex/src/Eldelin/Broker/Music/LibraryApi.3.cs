@@ -5,7 +5,7 @@ using Base;
 using Messaging;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messages.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Concurrency;

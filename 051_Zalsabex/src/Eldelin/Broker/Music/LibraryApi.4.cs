@@ -13,7 +13,7 @@ using Eldelin.Audio.FileSystem;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Broker.Io;
 using Eldelin.Broker.Metadata;
 using Zalsabex.Broker.Remoting;

@@ -7,6 +7,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core.Library;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -4,6 +4,8 @@ using System.Linq;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
+using Zalsabex.JSONExtensions;
+using Zalsabex;
 using Eldelin.JSONExtensions;
 using Base;
 using Eldelin.Core.OrderedCache;

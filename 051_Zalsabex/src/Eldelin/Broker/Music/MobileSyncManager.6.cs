@@ -1,8 +1,8 @@
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Audioscrobbler;
-using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Messages;
+using Zalsabex;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Mobile;
 using Zalsabex.Broker.Remoting;

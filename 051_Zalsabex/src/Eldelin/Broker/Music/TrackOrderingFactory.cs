@@ -4,6 +4,7 @@ using Zalsabex.Broker.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -8,10 +8,10 @@ using Zalsabex.Audio.UPnP;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Base;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 using Eldelin.Core;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.Transport {
     public class GalvelinDevice : SharedObject<GalvelinDevice, TransportThread>, GalvelinAudioDevice, UPNPDevice

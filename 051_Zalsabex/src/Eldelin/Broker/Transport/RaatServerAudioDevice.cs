@@ -9,13 +9,13 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Base.Eldelin;
 using Eldelin.Concurrency;
-using Broker.Messages;
+using MusicDb;
 
 using Base;
 using Zalsabex.Audio.Raat;
 using Zalsabex.Audio;
 using Eldelin.Broker;
-using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.Transport
 {

@@ -10,7 +10,7 @@ using Base;
 using MessagePack;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
@@ -21,6 +21,7 @@ using Eldelin;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.DistributedBroker;
 using Debug = Eldelin.Debug;
+using Messaging;
 
 namespace Zalsabex.Broker.Distributed
 {

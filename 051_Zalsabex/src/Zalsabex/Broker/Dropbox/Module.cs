@@ -11,7 +11,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Analytics;
 using Zalsabex.FileSystem;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Threading;
+using Zalsabex;
 using System.Threading.Tasks;
 
 namespace Zalsabex.Broker.Dropbox
@@ -221,7 +221,7 @@ namespace Zalsabex.Broker.Dropbox
             var dict = new JDictionary();
             dict.Add("username", _username);
             dict.Add("authentication", _authentication);
-            string str = JSON.JsonEncode(dict, canonical: false, pretty: false);
+            string str = JSON.JsonEncode(dict, indent: false, allow_private_fields: false);
 
             str = EncryptedAccountHelper.EncryptString(str);
             _reg_account.String = str;

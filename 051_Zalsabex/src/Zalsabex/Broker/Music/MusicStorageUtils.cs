@@ -11,12 +11,12 @@ using Base;
 
 using Zalsabex;
 using Zalsabex.Assetmanager.TrackIdServiceProxy;
-using DalriVik;
+using Base;
 using Zalsabex.Broker;
 
 using Zalsabex.Metadata;
 using Zalsabex.Storage;
-using Zalsabex.Threading;
+using Zalsabex;
 using Mina.Scheduling;
 
 using SysKvMigration = Sqlite.KvMigration.KvMigration;

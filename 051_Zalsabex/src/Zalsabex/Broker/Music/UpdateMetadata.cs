@@ -13,7 +13,8 @@ using Zalsabex.Logging;
 using Zalsabex.Storage;
 using Zalsabex.Storage.Base;
 using Zalsabex.Storage.Directories;
-using Zalsabex.Threading;
+using Zalsabex;
+using Messaging;
 
 
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Base;
-using IMessage = global::IMessage;
-using Broker.Messages.Core;
+using IMessage = global::Messaging.IMessage;
+using MusicDb;
 using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Transport

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Audio;
-using DalriVik;
+using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Transport

@@ -1,9 +1,9 @@
 using System;
 using System.Net;
-using DalriVik;
+using Base;
 using Zalsabex.Http;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.ServiceProxies;
 
 namespace Zalsabex.Broker.Transport {
