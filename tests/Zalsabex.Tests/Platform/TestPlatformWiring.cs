@@ -1,4 +1,5 @@
 using CalriRio.Platform.Shared;
+using PlatformTools.Platform.Windows;
 using Zalsabex.Platform;
 
 // Under the test host the entry assembly is the runner, so the test assembly declares the one
@@ -16,6 +17,38 @@ namespace Zalsabex.Tests.Platform
             builder.Register<IITunes, TestITunes>();
             builder.RegisterSingleton(() => new TestPowerState());
             builder.Register<IPowerState, TestPowerState>();
+
+            // The platform tools as the programs wire them.
+            builder.RegisterSingleton(() => new ProcessExecute());
+            builder.Register<ISupportProcessRunner, ProcessExecute>();
+            builder.RegisterSingleton(() => new UnsupportedLaunchServices());
+            builder.Register<ILaunchServices, UnsupportedLaunchServices>();
+            builder.RegisterSingleton(() => new UnsupportedUpdateLockProbe());
+            builder.Register<IUpdateLockProbe, UnsupportedUpdateLockProbe>();
+            builder.RegisterSingleton(() => new WindowsAppLaunched());
+            builder.Register<IAppLaunchedPlatform, WindowsAppLaunched>();
+            builder.RegisterSingleton(() => new WindowsAppLock());
+            builder.Register<IAppLock, WindowsAppLock>();
+            builder.RegisterSingleton(() => new WindowsClientAnalyticsPlatform());
+            builder.Register<IClientAnalyticsPlatform, WindowsClientAnalyticsPlatform>();
+            builder.RegisterSingleton(() => new WindowsClientSupportPlatform());
+            builder.Register<IClientSupportPlatform, WindowsClientSupportPlatform>();
+            builder.RegisterSingleton(() => new WindowsDeviceMapPlatform());
+            builder.Register<IDeviceMapPlatform, WindowsDeviceMapPlatform>();
+            builder.RegisterSingleton(() => new WindowsIpc());
+            builder.Register<IIpc, WindowsIpc>();
+            builder.RegisterSingleton(() => new WindowsMachineInfo());
+            builder.Register<IMachineInfo, WindowsMachineInfo>();
+            builder.RegisterSingleton(() => new WindowsPushCommands());
+            builder.Register<IProcessPushCommands, WindowsPushCommands>();
+            builder.RegisterSingleton(() => new WindowsRestart());
+            builder.Register<IRestart, WindowsRestart>();
+            builder.RegisterSingleton(() => new WindowsVelneNiaRunner());
+            builder.Register<IVelneNiaRunner, WindowsVelneNiaRunner>();
+            builder.RegisterSingleton(() => new WindowsSystemNotification());
+            builder.Register<ISystemNotification, WindowsSystemNotification>();
+            builder.RegisterSingleton(() => new WindowsUnhandledExceptionPlatform());
+            builder.Register<IUnhandledExceptionPlatform, WindowsUnhandledExceptionPlatform>();
             return builder.Build();
         }
     }
