@@ -16,6 +16,29 @@ namespace Sqlite.Canary
         Bundle,
     }
 
+    // A fault a run is asked to inject at a named step; None runs clean.
+    public enum CanaryFault
+    {
+        None,
+        EngineLoad,
+        Crash,
+        Zipvfs,
+        ZipvfsUnregistered,
+        DiskWrite,
+        ReadMismatch,
+        WalUnavailable,
+        Hang,
+        NativeCrash,
+        Unrecognized,
+    }
+
+    // The product a canary run reports for.
+    public enum CanaryProduct
+    {
+        Desktop,
+        ApplianceWindows,
+    }
+
     // Where a canary run got to.
     public enum CanaryStep
     {

@@ -26,6 +26,8 @@ using BitsWindowsMulticastInterface = global::Zalsabex.Network.Platform.Windows.
 using BitsINetworkReachability = global::Zalsabex.INetworkReachability;
 using BitsWindowsNetworkReachability = global::Zalsabex.Network.Platform.Windows.WindowsNetworkReachability;
 
+[assembly: PlatformWiring(typeof(RaldaVel.PlatformWiring))]
+
 namespace RaldaVel;
 
 /// <summary>

@@ -16,6 +16,15 @@ namespace Zalsabex.Tests.Platform
             builder.Register<IITunes, TestITunes>();
             builder.RegisterSingleton(() => new TestPowerState());
             builder.Register<IPowerState, TestPowerState>();
+            // The LevelDB code runs on the native library Debian's package installs.
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.DefaultLevelDbCompression());
+            builder.Register<LevelDb.ILevelDbCompression, LevelDb.Platform.Windows.DefaultLevelDbCompression>();
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.LevelDbNative());
+            builder.Register<LevelDb.ILevelDbNative, LevelDb.Platform.Windows.LevelDbNative>();
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.WindowsLevelDbFree());
+            builder.Register<LevelDb.ILevelDbFree, LevelDb.Platform.Windows.WindowsLevelDbFree>();
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.WindowsLevelDbStorageCheck());
+            builder.Register<LevelDb.ILevelDbStorageCheck, LevelDb.Platform.Windows.WindowsLevelDbStorageCheck>();
             return builder.Build();
         }
     }
