@@ -4,7 +4,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter for OHDVendor: builds client proxies by object id, fills them from received property
 /// data, writes a vendor's settings as tagged fields and rejects every remote command id.

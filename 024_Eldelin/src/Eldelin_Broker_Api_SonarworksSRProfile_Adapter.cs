@@ -4,7 +4,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter for SonarworksSRProfile: proxies, a single tagged Name field and no remote commands.
 /// </summary>

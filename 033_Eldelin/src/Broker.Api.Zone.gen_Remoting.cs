@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 using Base;
 
 /// <summary>

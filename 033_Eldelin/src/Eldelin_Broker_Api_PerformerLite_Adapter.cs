@@ -4,6 +4,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
+using Zalsabex;
 
 /// <summary>
 /// Adapter between PerformerLite and the remoting layer. It makes proxies for incoming objects,

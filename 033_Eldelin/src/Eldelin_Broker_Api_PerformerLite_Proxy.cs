@@ -5,6 +5,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 /// <summary>
 /// Client-side proxy for a remote PerformerLite, identified by _oid within _cx. It caches the

@@ -10,6 +10,8 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
+using Zalsabex;
 
 /// <summary>
 /// Client-side proxy for a remote WorkQueryInfo, identified by context and object id. It holds the

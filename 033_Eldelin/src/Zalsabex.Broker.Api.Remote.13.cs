@@ -1,6 +1,6 @@
 using System;
 using Base;
-using DalriVik;
+using Base;
 using System.IO;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Api;

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Api;
 using Eldelin.Msg.Music;
 using Eldelin.Msg.Music.Dump;
 using Base;
-using DalriVik;
+using Base;
 
 public partial class Eldelin_Broker_Api_Library_Proxy:Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,Zalsabex.Broker.RemotingThread>,Zalsabex.Broker.Remoting.IReferenceTypeProxy,Zalsabex.Broker.Api.Library {
     // @public Task<ExtendedTrackInfo> GetExtendedTrackInfoAsync(long trackid, ExtendedTrackInfoIntent intent)

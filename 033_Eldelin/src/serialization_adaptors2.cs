@@ -98,11 +98,11 @@ public class Eldelin_Broker_Api_TrackEditInfo_Adapter: ITypeAdapter {
                 break;
 
             case 15:
-                h.PerformanceStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.PerformanceStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 16:
-                h.PerformanceEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.PerformanceEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             // Unlike the other properties, the two file times are written inline with no object
@@ -438,11 +438,11 @@ public class Eldelin_Broker_Api_WorkEdit_Adapter: ITypeAdapter {
                 break;
 
             case 7:
-                h.CompositionStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionStartDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 8:
-                h.CompositionEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionEndDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 9:
@@ -594,11 +594,11 @@ public class Eldelin_Broker_Api_WorkEditInfo_Adapter: ITypeAdapter {
                 break;
 
             case 7:
-                h.CompositionStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionStartDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 8:
-                h.CompositionEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.NullDate>)_cx.GetObject(r, ref pos);
+                h.CompositionEndDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos);
                 break;
 
             case 9:

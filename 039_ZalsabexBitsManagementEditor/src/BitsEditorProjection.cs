@@ -1,5 +1,5 @@
 using Zalsabex.BitsManagement;
-using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.BitsManagement.Editor;
 

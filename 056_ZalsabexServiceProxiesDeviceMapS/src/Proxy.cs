@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Zalsabex.ServiceProxies.Base;
 using Base;
 
 namespace Zalsabex.ServiceProxies.DeviceMapService {

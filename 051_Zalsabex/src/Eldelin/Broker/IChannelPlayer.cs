@@ -1,5 +1,6 @@
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Base;
 
 namespace Eldelin.Broker {
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker
 {

@@ -3,6 +3,7 @@ using Zalsabex;
 using Base;
 
 using System;
+using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.Client.Models
 {

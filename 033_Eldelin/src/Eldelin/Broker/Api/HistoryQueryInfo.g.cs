@@ -10,6 +10,7 @@ using Zalsabex.Broker.Api;
 using Messaging;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {

@@ -5,6 +5,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {

@@ -10,12 +10,12 @@ namespace Eldelin.Broker.Distributed
     using Eldelin.Broker.Api;
     using Zalsabex.Broker.Api;
     using Eldelin.Broker.Base;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Zalsabex.Broker.Remoting;
     using Eldelin.Base;
     using Eldelin.Base.PlatformTools;
     using Zalsabex.Broker.FileSystem;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
     using Logger = Eldelin.Base.Logger;
 
     public class DistributedBroker : Eldelin.Concurrency.SharedObject<DistributedBroker, MiscThread>, Zalsabex.Broker.Api.DistributedBroker, IClientSessionStore

@@ -4,6 +4,7 @@ using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 using Base;
 
 namespace Eldelin.Broker.FileBrowser

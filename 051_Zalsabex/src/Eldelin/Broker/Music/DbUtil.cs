@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Eldelin.ProtocolCommon;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Media;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Analytics;
 using Zalsabex.FileSystem;
 using Eldelin.Broker;
@@ -12,6 +12,7 @@ using Eldelin.Msg.Metadata;
 using System.Diagnostics;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Messaging;
 
 namespace Eldelin.Broker.Music
 {

@@ -8,13 +8,14 @@ using Zalsabex.Metadata.Credits;
 using Eldelin.App;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Core.Messaging;
 using Eldelin.Extensions;
 using CalriRio;
 using Eldelin.Broker.Music.MusicDb;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

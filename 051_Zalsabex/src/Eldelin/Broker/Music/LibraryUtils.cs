@@ -8,6 +8,8 @@ using Base.IO;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
+using Zalsabex;
+using Messaging;
 
 namespace Eldelin.Broker.Music
 {

@@ -10,6 +10,7 @@ using Eldelin.Msg.Media;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Utils;
 using Eldelin.ProtocolCommon;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -5,6 +5,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
+using Zalsabex.JSONExtensions;
 
 namespace Eldelin.Broker.ZalsabexApi
 {

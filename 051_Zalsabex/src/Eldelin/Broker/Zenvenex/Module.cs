@@ -6,13 +6,13 @@ namespace Eldelin.Broker.Zenvenex
     using System.Threading.Tasks;
     using Base;
     using Zalsabex.Analytics;
-    using Zalsabex.Broker.Concurrency;
+    using Zalsabex;
     using Zalsabex.Zenvenex;
     using Zalsabex.ServiceProxies.OauthcbService;
     using Eldelin.Broker.Api;
     using Zalsabex.Broker.Api;
     using Eldelin.Concurrency;
-    using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
 #pragma warning disable 169, 414, 612, 1591, 219, 693, 414
     using _Zenvenex        = Zalsabex.Broker.Api.Zenvenex;

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Base;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 using Newtonsoft.Json.Linq;
 using Zalsabex.Moo;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.ZalsabexApi;
 using Zalsabex.Broker.Music;

@@ -4,16 +4,16 @@ using System.Linq;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Base;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.FileSystem;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Music.Event;
 using Zalsabex.Concurrency;
-using Broker.Messages.Core;
+using MusicDb;
 using Messaging;
 using Zalsabex.Logging;
 using Eldelin;
-using IMessage = global::IMessage;
+using IMessage = global::Messaging.IMessage;
 
 namespace Zalsabex.Broker.Transport
 {

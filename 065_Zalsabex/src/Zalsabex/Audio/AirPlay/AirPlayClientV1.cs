@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.Net;
 using System.Net.Sockets;
 using Zalsabex.Logging;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.BitsManagement;
 
 using Base;
@@ -19,6 +19,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
 
 using Chaos.NaCl;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay
 {

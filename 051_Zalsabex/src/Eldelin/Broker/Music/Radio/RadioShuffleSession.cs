@@ -7,6 +7,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
+using Messaging;
 
 namespace Eldelin.Broker.Music.Radio
 {

@@ -4,7 +4,7 @@ using MessagePack;
 using Base;
 using Zalsabex.JSONExtensions;
 using CalriRio;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Http;
@@ -20,6 +20,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Net;
 using Zalsabex.Logging;
+using Messaging;
 
 namespace Zalsabex.Broker.Music.Radio
 {
