@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Zalsabex.ServiceProxies.Base;
 using Base;
 
 namespace Zalsabex.ServiceProxies.DeviceMapService {
