@@ -7,4 +7,3 @@ public delegate void ResultCallback(Result result);
 public delegate void ResultCallback<T>(Result<T> result);
 public delegate void ResultListCallback(Result[] result);
 public delegate void ResultListCallback<T>(Result<T>[] result);
-public delegate void Thunk();
