@@ -4,7 +4,7 @@ using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Core;
+using Zalsabex.Broker;
 /// <summary>
 /// Adapter for HeadphoneEqItem: proxies, tagged field writing and dispatch of remote commands 436
 /// to 439.

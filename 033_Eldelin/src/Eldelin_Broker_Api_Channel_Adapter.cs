@@ -2,12 +2,12 @@ using System;
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Broker.Remoting;
 
 /// <summary>

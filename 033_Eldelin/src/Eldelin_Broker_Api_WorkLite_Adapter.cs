@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
+using Zalsabex;
 
 public class Eldelin_Broker_Api_WorkLite_Adapter : ITypeAdapter
 {

@@ -2,13 +2,14 @@
   using System.Collections;
   using System.Collections.Generic;
   using Eldelin.Concurrency;
-  using Eldelin.Broker.Messages;
+  using Eldelin.Msg.Metadata;
   using Eldelin.Broker;
   using Eldelin.Broker.Api;
   using Zalsabex.Broker.Api;
   using Zalsabex.Broker.Remoting;
   using Eldelin.Broker.Messages.Core;
-  using DalriVik;
+  using MusicDb;
+  using Base;
   using Zalsabex.DalriVik;
 
   public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LocalizedDescriptionText>, IList<Zalsabex.Broker.Api.LocalizedDescriptionText>, ICollection<Zalsabex.Broker.Api.LocalizedDescriptionText>, IEnumerable<Zalsabex.Broker.Api.LocalizedDescriptionText>, IEnumerable, IDataSource 

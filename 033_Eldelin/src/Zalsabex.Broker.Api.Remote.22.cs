@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messages.Control;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;

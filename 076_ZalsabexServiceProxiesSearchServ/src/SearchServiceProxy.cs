@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Zalsabex.Primitives;
+using System;
 using Base;
 using Zalsabex.ServiceProxies.InternetRadioService;
+using Base;
 using Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Zalsabex.ServiceProxies.SearchService;

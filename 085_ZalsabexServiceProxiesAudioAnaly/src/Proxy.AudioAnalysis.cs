@@ -1,5 +1,5 @@
 using Zalsabex;
-using Zalsabex.Primitives;
+using System;
 using Zalsabex.ServiceProxies;
 using Zalsabex.JSONExtensions;
 using JDictionary = global::Base.JDictionary;

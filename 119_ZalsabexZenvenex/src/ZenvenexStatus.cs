@@ -1,5 +1,6 @@
 namespace Zalsabex.Zenvenex;
 
+using Base;
 
 /// <summary>
 /// ZENVENEX-specific response codes for the external HTTP proxy service

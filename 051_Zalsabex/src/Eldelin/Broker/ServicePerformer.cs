@@ -3,6 +3,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
+using Zalsabex;
 using ILib = Eldelin.Broker.Api;
 
 namespace Eldelin.Broker

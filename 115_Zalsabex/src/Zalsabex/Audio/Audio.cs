@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;  //for Debug.Assert
-using DalriVik;
+using Base;
 using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Audio
 {

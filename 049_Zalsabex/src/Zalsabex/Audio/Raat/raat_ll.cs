@@ -11,8 +11,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Base;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Primitives;
-using Zalsabex.Threading;
+using System;
+using Zalsabex;
 
 
 namespace Zalsabex.Audio.Raat

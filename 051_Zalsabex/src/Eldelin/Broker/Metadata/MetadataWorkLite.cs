@@ -9,6 +9,7 @@ using Eldelin.Broker.Music;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Modules;
+using Zalsabex;
 
 namespace Eldelin.Broker.Metadata
 {

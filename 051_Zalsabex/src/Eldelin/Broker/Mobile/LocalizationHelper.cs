@@ -7,7 +7,7 @@ using CalriRio;
 using Eldelin.Audio;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Transport;
 using Eldelin.Util;
 

@@ -6,6 +6,7 @@ using Base;
 using BROWSE = Zalsabex.ServiceProxies.BrowseService;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

@@ -7,7 +7,7 @@ using Base;
 using CalriRio.Library;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music

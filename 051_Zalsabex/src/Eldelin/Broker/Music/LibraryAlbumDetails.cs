@@ -25,13 +25,14 @@ using Debug=System.Diagnostics.Debug;
 using ImgImage = Meltelio.Image;
 using ImgctxImage = Meltelio.Image<ulong>;
 using Eldelin.Msg.Rpi;
-using Broker.Messages.Core;
+using MusicDb;
 using Zalsabex.Search.PetitSearch;
 using Zalsabex.Search.Utils;
 using Zalsabex.Tidal;
 using Zalsabex.Qobuz;
 using Zalsabex.KKBOX;
 using Zalsabex.Media;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

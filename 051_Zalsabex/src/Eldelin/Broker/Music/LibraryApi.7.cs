@@ -4,6 +4,7 @@ using System.Linq;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
+using Base;
 
 namespace Eldelin.Broker.Music
 {

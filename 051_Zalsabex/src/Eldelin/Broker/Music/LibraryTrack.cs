@@ -6,6 +6,7 @@ using Zalsabex.Audio;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
+using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {

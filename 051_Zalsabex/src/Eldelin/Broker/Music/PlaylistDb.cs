@@ -7,7 +7,7 @@ using Messaging;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 
 namespace Eldelin.Broker.Music
 {

@@ -14,6 +14,7 @@ namespace Eldelin.Broker.Tidal
     using Eldelin.Broker.Api;
     using Zalsabex.Broker.Api;
     using Eldelin.JSONExtensions;
+    using Zalsabex.JSONExtensions;
 
     using Zalsabex.BackgroundScheduler;
     using Messaging;
