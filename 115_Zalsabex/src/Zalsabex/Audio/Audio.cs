@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;  //for Debug.Assert
 using Base;
-using Zalsabex.Primitives;
+using System;
 using System;
 
 namespace Zalsabex.Audio

@@ -1,6 +1,6 @@
 using System;
 using Base;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Audio.Cast.Protobuf;
