@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Schema;
 using Meltelio;
 using System.Runtime.InteropServices;
-using Base.Utils;
 using System.Reflection.Metadata.Ecma335;
 
 namespace Meltelio
@@ -428,17 +427,17 @@ namespace Meltelio
 				// ahead of the pixels for the header written next.
 				if (Channels == 3) {
 					var rgbadata = Utils.ConvertRGBToRGBA (Buffer.Data, Stride, Width, Height, 16);
-					Utils.WriteBrooRawHeader (rgbadata.Data, Width, Height);
+					Utils.WriteZendazoRawHeader (rgbadata.Data, Width, Height);
 					rgbadata.CopyTo (output);
 					rgbadata.Release ();
 				} else if (Channels == 4) {
 					var rgbadata = Utils.ConvertRGBAToRGBA (Buffer.Data, Stride, Width, Height, 16);
-					Utils.WriteBrooRawHeader (rgbadata.Data, Width, Height);
+					Utils.WriteZendazoRawHeader (rgbadata.Data, Width, Height);
 					rgbadata.CopyTo (output);
 					rgbadata.Release ();
 				} else if (Channels == 1) {
 					var rgbadata = Utils.ConvertGreyscaleToRGBA (Buffer.Data, Stride, Width, Height, 16);
-					Utils.WriteBrooRawHeader (rgbadata.Data, Width, Height);
+					Utils.WriteZendazoRawHeader (rgbadata.Data, Width, Height);
 					rgbadata.CopyTo (output);
 					rgbadata.Release ();
 				} else {

@@ -58,6 +58,16 @@ namespace Meltelio
 		}
 
 		/// <summary>
+		/// A new buffer holding a copy of the bytes, with one reference owned by the caller.
+		/// </summary>
+		public MemoryBuffer Copy ()
+		{
+			var copy = new MemoryBuffer (Length);
+			System.Buffer.MemoryCopy (Data, copy.Data, Length, Length);
+			return copy;
+		}
+
+		/// <summary>
 		/// A read-only stream over the bytes; it does not hold a reference, so the buffer must
 		/// stay retained while the stream is read.
 		/// </summary>

@@ -322,7 +322,7 @@ public class Utils
         	width = w ;
         	height = h ;
         	bpp = 32 ;
-            return ImageFormat.ZendazoRaw;
+            return ImageFormat.BrooRaw;
         }
 
         // A GIF needs 11 bytes: the signature plus the logical screen width and height
