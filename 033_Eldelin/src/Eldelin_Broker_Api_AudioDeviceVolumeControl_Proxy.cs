@@ -6,7 +6,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Persisting;
 using Eldelin.Broker.Resolution;
-using Eldelin.Broker.Messages;
+using Eldelin.Msg.Metadata;
 using Base;
 
 public class Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AudioDeviceVolumeControl

@@ -8,7 +8,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Base;
-using DalriVik;
+using Base;
 using Util;
 
 public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_PerformerQueryInfo_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerQueryInfo, IDisposable, System.IChanged<Zalsabex.Broker.Api.PerformerQueryInfo>

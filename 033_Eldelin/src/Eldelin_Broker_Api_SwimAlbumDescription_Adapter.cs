@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Base;
-using DalriVik;
+using Base;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Concurrency;
-using Eldelin.Broker.Core;
+using Zalsabex;
+using Zalsabex.Broker;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 
 using Base;
-using DalriVik;
+using Base;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Remoting;
 
 #region Zalsabex.Broker.Api.VirtualPlaylistItemQuery

@@ -10,7 +10,7 @@ using Base;
 using Zalsabex;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Concurrency;
 using Zalsabex.JSONExtensions;
 using Eldelin.Msg.Music.Dump;

@@ -8,10 +8,10 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalsabex;
-using Zalsabex.AppEnvironment;
-using Zalsabex.NetworkAccess;
+using static Zalsabex.AppEnvironment;
+using static Zalsabex.NetworkAccess;
 using Zalsabex.Logging;
-using Zalsabex.Settings;
+using Eldelin;
 using Zalsabex.BitsManagement;
 
 namespace Eldelin.SOOD

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;  //for Debug.Assert
 using Base;
 using Zalsabex.Primitives;
+using System;
 
 namespace Zalsabex.Audio
 {

@@ -10,7 +10,7 @@ namespace Eldelin.Broker.Distributed
     using Eldelin.Broker.Api;
     using Zalsabex.Broker.Api;
     using Eldelin.Broker.Base;
-    using Eldelin.Broker.Concurrency;
+    using Zalsabex;
     using Zalsabex.Broker.Remoting;
     using Eldelin.Base;
     using Eldelin.Base.PlatformTools;

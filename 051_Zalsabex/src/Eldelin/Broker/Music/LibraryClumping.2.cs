@@ -8,7 +8,7 @@ using Zalsabex.Metadata.Credits;
 using Eldelin.App;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Concurrency;
+using Zalsabex;
 using Eldelin.Core.Messaging;
 using Eldelin.Extensions;
 using CalriRio;

@@ -5,6 +5,8 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Concurrency;
 using Zalsabex.JSONExtensions;
+using Zalsabex;
+using Eldelin.JSONExtensions;
 using Base;
 using Eldelin.Core.OrderedCache;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using Zalsabex.Threading;
+using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MelveTro;
 
@@ -16,7 +16,7 @@ using PribeNia;
 using Zalsabex.Notify;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.Broker.Settings;
 using Zalsabex.Storage;
 
@@ -347,7 +347,7 @@ namespace Zalsabex.Broker.Music
         // When no albums resolve to an id, this reports success without calling the junk service.
         if (ids.Count > 0)
         {
-          DalriVik.Log.WriteInfo("[library] reporting junk content: " + string.Join(",", ids.Select(x => x.ToString())));
+          Base.Log.WriteInfo("[library] reporting junk content: " + string.Join(",", ids.Select(x => x.ToString())));
 
           _library.Slurp.ReportJunkContent(ids, (junk_result) =>
           {

@@ -1,8 +1,8 @@
 using Base;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;
-using IMessage = global::IMessage;
-using Zalsabex.Primitives;
+using IMessage = global::Messaging.IMessage;
+using System;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;
 

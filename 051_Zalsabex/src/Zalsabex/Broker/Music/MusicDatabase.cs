@@ -1,6 +1,6 @@
 using Zalsabex.Kv;
 using Base;
-using Zalsabex.Settings;
+using Eldelin;
 using ohNet;
 using System;
 using Zalsabex.Broker.Api;
@@ -20,6 +20,7 @@ using Zalsabex.Extensions;
 
 
 using MessageBroker = Zalsabex.Broker.Api.Broker;
+using Messaging;
 
 namespace Zalsabex.Broker.Music
 {

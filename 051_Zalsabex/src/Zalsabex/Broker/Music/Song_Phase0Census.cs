@@ -1,8 +1,8 @@
 using System;
 using System.Text.Json;
 using Base;
-using IMessage = global::IMessage;
-using Zalsabex.Primitives;
+using IMessage = global::Messaging.IMessage;
+using System;
 
 namespace Zalsabex.Broker.Music
 {

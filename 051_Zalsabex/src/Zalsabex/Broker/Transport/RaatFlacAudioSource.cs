@@ -3,7 +3,7 @@ using System.Net;
 using Base;
 using Zalsabex.Http;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Concurrency;
+using Zalsabex;
 using Zalsabex.ServiceProxies;
 
 namespace Zalsabex.Broker.Transport {

@@ -12,7 +12,7 @@ using Zalsabex.Analytics;
 using Base;
 using Zalsabex.KKBox;
 
-using ResultCallback = DalriVik.ResultCallback;
+using ResultCallback = Base.ResultCallback;
 
 namespace Eldelin.Broker.Transport.KKBox
 {
