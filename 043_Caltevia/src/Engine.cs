@@ -198,7 +198,7 @@ namespace Caltevia
                 {
                     // Non-text runs draw nothing here but still move the pen by their full
                     // advance.
-                    if (run.Type != ComplexTextRunType.Text) 
+                    if (run.Type != ComplexTextRun.RunType.Text) 
                     { 
                         x64th += run.TotalXAdvance64ths; 
                         continue; 
