@@ -66,7 +66,7 @@ namespace Messaging
         /// <summary>
         /// Turns a field value read from a message (the enum itself, its name or its number) into a
         /// value of enumType. A name the enum does not hold is kept in the unknown-field store and
-        /// the enum's default is returned.
+        /// the enum's Messaging_Unknown (or, where it has none, its default) is returned.
         /// </summary>
         public static object SetFieldParse(string name, Type enumType, object value, ref DynamicMessage unknown)
         {
@@ -76,7 +76,7 @@ namespace Messaging
                 if (Enum.TryParse(enumType, s, false, out object parsed)) return parsed;
                 if (unknown == null) unknown = new DynamicMessage();
                 unknown.SetField(name, value);
-                return Enum.ToObject(enumType, 0);
+                return Enum.IsDefined(enumType, "Messaging_Unknown") ? Enum.Parse(enumType, "Messaging_Unknown") : Enum.ToObject(enumType, 0);
             }
             return Enum.ToObject(enumType, value);
         }

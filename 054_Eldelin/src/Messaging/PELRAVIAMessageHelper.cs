@@ -48,6 +48,26 @@ namespace Messaging
             return m;
         }
 
+        public static IMessage DecodeBinaryMessage(Base.ByteBuffer data)
+        {
+            return DecodeBinaryMessage(data.Length == data.Data.Length ? data.Data : data.ToArray());
+        }
+
+        public static T DecodeBinaryMessage<T>(byte[] data) where T : IMessage
+        {
+            return (T)DecodeBinaryMessage(data);
+        }
+
+        public static T DecodeBinaryMessage<T>(Base.ByteBuffer data) where T : IMessage
+        {
+            return (T)DecodeBinaryMessage(data);
+        }
+
+        public static Base.ByteBuffer ToByteBuffer(IMessage m)
+        {
+            return Base.ByteBuffer.Get(EncodeBinaryMessage(m));
+        }
+
         static readonly ConcurrentDictionary<string, Type> _typesByName = new ConcurrentDictionary<string, Type>();
 
         /// <summary>

@@ -76,5 +76,23 @@ namespace Zalsabex.Tests.Messaging
             Assert.Throws<FormatException>(() => PELRAVIAMessageHelper.DecodeBinaryMessage(bytes.AsSpan(0, bytes.Length - 3).ToArray()));
             Assert.Throws<FormatException>(() => PELRAVIAMessageHelper.DecodeBinaryMessage(new byte[] { 9 }));
         }
+
+        [Fact]
+        public void EnumFields_KnownNamesReadBackAndUnknownNamesAreKept()
+        {
+            var known = new MusicDb.StreamingWaveform { ServiceTrackId = new Sooid(1, "t1"), Waveform = new byte[] { 1, 2 }, Source = MusicDb.StreamingWaveformSource.CloudCache };
+            var unknown = new MusicDb.StreamingWaveform { ServiceTrackId = new Sooid(1, "t2") };
+            unknown.SetField("Source", "FutureSource");
+
+            var knownBack = PELRAVIAMessageHelper.DecodeBinaryMessage<MusicDb.StreamingWaveform>(PELRAVIAMessageHelper.ToByteBuffer(known));
+            var unknownBack = (MusicDb.StreamingWaveform)PELRAVIAMessageHelper.DecodeBinaryMessage(PELRAVIAMessageHelper.EncodeBinaryMessage(unknown));
+
+            Assert.Equal(MusicDb.StreamingWaveformSource.CloudCache, knownBack.Source);
+            Assert.Equal(new byte[] { 1, 2 }, knownBack.Waveform);
+            Assert.Equal(new Sooid(1, "t1"), knownBack.ServiceTrackId);
+            Assert.Equal(MusicDb.StreamingWaveformSource.Messaging_Unknown, unknownBack.Source);
+            Assert.True(unknownBack.HasUnknownFields);
+            Assert.Contains("Source=\"FutureSource\"", unknownBack.ToString());
+        }
     }
 }
