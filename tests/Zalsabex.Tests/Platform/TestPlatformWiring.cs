@@ -18,6 +18,16 @@ namespace Zalsabex.Tests.Platform
             builder.RegisterSingleton(() => new TestPowerState());
             builder.Register<IPowerState, TestPowerState>();
 
+            // The LevelDB code runs on the native library Debian's package installs.
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.DefaultLevelDbCompression());
+            builder.Register<LevelDb.ILevelDbCompression, LevelDb.Platform.Windows.DefaultLevelDbCompression>();
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.LevelDbNative());
+            builder.Register<LevelDb.ILevelDbNative, LevelDb.Platform.Windows.LevelDbNative>();
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.WindowsLevelDbFree());
+            builder.Register<LevelDb.ILevelDbFree, LevelDb.Platform.Windows.WindowsLevelDbFree>();
+            builder.RegisterSingleton(() => new LevelDb.Platform.Windows.WindowsLevelDbStorageCheck());
+            builder.Register<LevelDb.ILevelDbStorageCheck, LevelDb.Platform.Windows.WindowsLevelDbStorageCheck>();
+
             // The platform tools as the programs wire them.
             builder.RegisterSingleton(() => new ProcessExecute());
             builder.Register<ISupportProcessRunner, ProcessExecute>();
