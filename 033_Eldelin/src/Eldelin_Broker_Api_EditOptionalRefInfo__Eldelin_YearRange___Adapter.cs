@@ -20,11 +20,11 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>();
+        return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange>();
     }
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange> target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)obj;
+        Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange> target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange>)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -37,15 +37,15 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
                     RemotingUtils.ReadInteger(r, ref pos);
                     // Each YearRange field uses the same custom value codec on both sides, so both
                     // sides must agree on its format.
-                    target.LocalValue = ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
+                    target.LocalValue = ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
                     break;
                 case 2:
                     RemotingUtils.ReadInteger(r, ref pos);
-                    target.MetadataValue = ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
+                    target.MetadataValue = ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
                     break;
                 case 3:
                     RemotingUtils.ReadInteger(r, ref pos);
-                    target.BaseValue = ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
+                    target.BaseValue = ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
                     break;
                 case 4:
                     target.ClearBaseValue = RemotingUtils.ReadBoolean(r, ref pos);
@@ -58,11 +58,11 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
                     break;
                 case 7:
                     RemotingUtils.ReadInteger(r, ref pos);
-                    target.EditValue = ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
+                    target.EditValue = ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
                     break;
                 case 8:
                     RemotingUtils.ReadInteger(r, ref pos);
-                    target.Value = ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
+                    target.Value = ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
                     break;
                 case 9:
                     target.HasLocalLayer = RemotingUtils.ReadBoolean(r, ref pos);
@@ -83,7 +83,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange> source = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)obj;
+        Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange> source = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange>)obj;
         // The cast to object makes this a reference null test, so no equality operator defined on
         // YearRange takes part in it.
         if ((object)source.LocalValue != null)
@@ -93,21 +93,21 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
             // once the codec has written the range, so the two calls must always come in pairs
             // around one value.
             int start1 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.LocalValue, stream);
+            ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.LocalValue, stream);
             RemotingUtils.EndLengthPrefix(stream, start1);
         }
         if ((object)source.MetadataValue != null)
         {
             RemotingUtils.WriteFlexInt(2, stream);
             int start2 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.MetadataValue, stream);
+            ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.MetadataValue, stream);
             RemotingUtils.EndLengthPrefix(stream, start2);
         }
         if ((object)source.BaseValue != null)
         {
             RemotingUtils.WriteFlexInt(3, stream);
             int start3 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.BaseValue, stream);
+            ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.BaseValue, stream);
             RemotingUtils.EndLengthPrefix(stream, start3);
         }
         // A boolean is written only when true, so false and absent look the same on the wire.
@@ -132,14 +132,14 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
         {
             RemotingUtils.WriteFlexInt(7, stream);
             int start4 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.EditValue, stream);
+            ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.EditValue, stream);
             RemotingUtils.EndLengthPrefix(stream, start4);
         }
         if ((object)source.Value != null)
         {
             RemotingUtils.WriteFlexInt(8, stream);
             int start5 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.Value, stream);
+            ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(source.Value, stream);
             RemotingUtils.EndLengthPrefix(stream, start5);
         }
         if (source.HasLocalLayer)

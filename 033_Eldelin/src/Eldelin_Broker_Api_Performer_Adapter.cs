@@ -87,7 +87,7 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
             // length without knowing its format. Begin and End must always be paired on the same
             // stream with the marker returned by Begin.
             var cb_YearsActive = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(entity.YearsActive, stream);
+                    ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(entity.YearsActive, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_YearsActive);
         }
 

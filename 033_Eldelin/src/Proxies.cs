@@ -123,11 +123,11 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_YearRange___Adapter : I
    }
    public object Create(long oid)
    {
-      return new Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange>();
+      return new Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.YearRange>();
    }
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
    {
-      Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange> h = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange>)obj;
+      Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.YearRange> h = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.YearRange>)obj;
       int i;
       while((i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
       {
@@ -150,7 +150,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_YearRange___Adapter : I
             // Drops the length prefix that Serialize writes around the year range, so the custom
             // reader starts at the value itself.
             RemotingUtils.ReadInteger(r, ref pos);
-            h.EditValue = ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
+            h.EditValue = ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).Read(r, ref pos);
             break;
          default:
             p.Skip(r, ref pos);
@@ -160,7 +160,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_YearRange___Adapter : I
    }
    public void Serialize(object obj, System.IO.Stream stream)
    {
-      Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange> h = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange>)obj;
+      Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.YearRange> h = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.YearRange>)obj;
       if (h.ClearBaseValue != null)
       {
         RemotingUtils.WriteFlexInt(1, stream);
@@ -187,7 +187,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_YearRange___Adapter : I
         // The value is length-prefixed so that a reader without this field's mapping can skip it
         // whole through the default branch.
         int ofs = RemotingUtils.BeginLengthPrefix(stream);
-        ((ICustomValue<Eldelin.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(h.EditValue, stream);
+        ((ICustomValue<Zalsabex.YearRange>)CustomValues.Eldelin_Broker_Api_YearRange_CustomValue).WriteTo(h.EditValue, stream);
         RemotingUtils.EndLengthPrefix(stream, ofs);
       }
       RemotingUtils.WriteFlexInt(0, stream);

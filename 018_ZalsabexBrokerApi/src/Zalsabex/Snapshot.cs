@@ -681,7 +681,7 @@ namespace Zalsabex.Broker.Api {
 		public static PerformerBase GetPerformerLink(Broker broker, string linkstring) {
 				if (linkstring == null) return null;
 				long id;
-				if ((DalriVik.Utils.TryParseLong(linkstring, out id)) && (IsPerformerId(id))) return new PerformerLink(broker, id);
+				if ((Base.Utils.TryParseLong(linkstring, out id)) && (IsPerformerId(id))) return new PerformerLink(broker, id);
 				return null;
 		}
 
@@ -691,7 +691,7 @@ namespace Zalsabex.Broker.Api {
 		public static AlbumBase GetAlbumLink(Broker broker, string linkstring) {
 				if (linkstring == null) return null;
 				long id;
-				if ((DalriVik.Utils.TryParseLong(linkstring, out id)) && (IsAlbumId(id))) return new AlbumLink(broker, id);
+				if ((Base.Utils.TryParseLong(linkstring, out id)) && (IsAlbumId(id))) return new AlbumLink(broker, id);
 				return null;
 		}
 
@@ -701,7 +701,7 @@ namespace Zalsabex.Broker.Api {
 		public static WorkBase GetWorkLink(Broker broker, string linkstring) {
 				if (linkstring == null) return null;
 				long id;
-				if ((DalriVik.Utils.TryParseLong(linkstring, out id)) && (IsWorkId(id))) return new WorkLink(broker, id);
+				if ((Base.Utils.TryParseLong(linkstring, out id)) && (IsWorkId(id))) return new WorkLink(broker, id);
 				return null;
 		}
 	}

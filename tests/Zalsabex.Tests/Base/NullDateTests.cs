@@ -88,5 +88,21 @@ namespace Zalsabex.Tests.Base
             Assert.True(new NullDateTime().IsEmpty);
             Assert.Throws<FormatException>(() => NullDateTime.Parse("yesterday"));
         }
+
+        [Fact]
+        public void YearRange_BinaryRoundTripAndWidestRangeKeepsItsEnds()
+        {
+            var r = new YearRange(1990, 9);
+            Assert.Equal(1999, r.EndYear);
+            var back = YearRange.FromBinary(r.ToBinary());
+            Assert.Equal((1990, 9), (back.StartYear, back.Length));
+            Assert.NotEqual(0, new YearRange(-50, 0).ToBinary());
+            Assert.Equal(-50, YearRange.FromBinary(new YearRange(-50, 0).ToBinary()).StartYear);
+
+            var all = YearRangeValue.FromStartEnd(int.MinValue, int.MaxValue);
+            Assert.Equal((int.MinValue, int.MaxValue), (all.StartYear, all.EndYear));
+            Assert.False(YearRangeValue.Empty.HasValue);
+            Assert.Null(YearRangeValue.Empty.ToYearRange());
+        }
     }
 }

@@ -15,6 +15,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using MusicDb;
+using Zalsabex;
 
 
 

@@ -317,7 +317,7 @@ namespace Eldelin.Broker.Api
                     case 9: h.Country = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos); break;
                     case 10: h.BirthDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
                     case 11: h.DeathDate = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
-                    case 12: h.YearsActive = (Zalsabex.Broker.Api.EditOptionalRef<Eldelin.YearRange>)_cx.GetObject(r, ref pos); break;
+                    case 12: h.YearsActive = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.YearRange>)_cx.GetObject(r, ref pos); break;
                     case 13: h.Images = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 14: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 15: h.Relationships = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.PerformerRelationshipEdit>)_cx.GetObject(r, ref pos); break;
@@ -505,7 +505,7 @@ namespace Eldelin.Broker.Api
                     case 9: h.Country = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos); break;
                     case 10: h.BirthDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
                     case 11: h.DeathDate = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.NullDate>)_cx.GetObject(r, ref pos); break;
-                    case 12: h.YearsActive = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)_cx.GetObject(r, ref pos); break;
+                    case 12: h.YearsActive = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange>)_cx.GetObject(r, ref pos); break;
                     case 13: h.Images = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     case 14: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     // Relationships here hold PerformerRelationship, not the edit form used by

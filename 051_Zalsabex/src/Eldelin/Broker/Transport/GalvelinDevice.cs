@@ -523,7 +523,7 @@ namespace Eldelin.Broker.Transport {
         /// </summary>
         public Sooid EndpointId {
             get {
-                return new Sooid(23, DalriVik.Utils.StringToGuid(_deviceid));
+                return new Sooid(23, Base.Utils.StringToGuid(_deviceid));
             }
         }
 
