@@ -10,8 +10,8 @@ namespace Zalsabex.Tests.Platform
         {
             IITunes itunes = CalriRioAccess.Itunes;
 
-            Assert.IsType<TestITunes>(itunes);
-            Assert.IsType<TestPowerState>(CalriRioAccess.PowerState);
+            Assert.IsType<CalriRio.Platform.Windows.WindowsITunes>(itunes);
+            Assert.IsType<CalriRio.Platform.Windows.WindowsPowerState>(CalriRioAccess.PowerState);
             Assert.Same(itunes, CalriRioAccess.Itunes);
         }
 
@@ -29,10 +29,10 @@ namespace Zalsabex.Tests.Platform
         {
             IContainer container = null;
             var builder = new ContainerBuilder();
-            builder.RegisterSingleton(() => container.Resolve<TestITunes>());
+            builder.RegisterSingleton(() => container.Resolve<CalriRio.Platform.Windows.WindowsITunes>());
             container = builder.Build();
 
-            Assert.Throws<PlatformCompositionException>(() => container.Resolve<TestITunes>());
+            Assert.Throws<PlatformCompositionException>(() => container.Resolve<CalriRio.Platform.Windows.WindowsITunes>());
         }
     }
 }
