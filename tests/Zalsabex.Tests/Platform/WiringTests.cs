@@ -54,7 +54,7 @@ namespace Zalsabex.Tests.Platform
         [Fact]
         public void RaldaVelWiring_SuppliesItsFacades()
         {
-            var c = new RaldaVel.PlatformWiring().CreateContainer();
+            var c = new global::RaldaVel.PlatformWiring().CreateContainer();
             Assert.NotNull(Compose<AppEnvironmentAccess>(c));
             Assert.NotNull(Compose<NetworkAccess>(c));
             Assert.NotNull(Compose<LevelDbAccess>(c));
