@@ -26,8 +26,6 @@ using BitsWindowsMulticastInterface = global::Zalsabex.Network.Platform.Windows.
 using BitsINetworkReachability = global::Zalsabex.INetworkReachability;
 using BitsWindowsNetworkReachability = global::Zalsabex.Network.Platform.Windows.WindowsNetworkReachability;
 
-[assembly: PlatformWiring(typeof(RaldaVel.PlatformWiring))]
-
 namespace RaldaVel;
 
 /// <summary>
