@@ -1,7 +1,7 @@
 namespace Zalsabex.Search.Utils;
 
 using Base;
-using Zalsabex.AppEnvironment;
+using static Zalsabex.AppEnvironment;
 
 /// <summary>
 /// Set of the genre names known to this build, loaded from the known_genres.txt

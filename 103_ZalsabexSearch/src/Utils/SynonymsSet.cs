@@ -1,5 +1,5 @@
 using Base;
-using Zalsabex.AppEnvironment;
+using static Zalsabex.AppEnvironment;
 
 namespace Zalsabex.Search.Utils;
 

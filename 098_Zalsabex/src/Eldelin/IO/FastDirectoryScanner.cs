@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zalsabex.FileSystem.FileSystemAccess;
+using static Zalsabex.FileSystem.FileSystemAccess;
 
 namespace Eldelin.IO
 {
