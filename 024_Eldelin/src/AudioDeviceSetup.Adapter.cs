@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -906,7 +905,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Adapter : ITypeAdapter {
         // An unknown id throws the broker's own MissingMethodException, not the System one, and no
         // reply is sent through cb_result.
         default:
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 

@@ -16,7 +16,7 @@ var o = (Eldelin_Broker_Api_AirPlayAudioDevice_Proxy)obj;
 o.Populate(props,initial,r,ref pos);
 }
 public void Serialize(object obj, Stream stream) {
-var o = (Zalsabex.Broker.Api.AirPlayAudioDevice)obj;
+var o = (Eldelin.Broker.Api.AirPlayAudioDevice)obj;
 // A field is written only when set, as its tag then its value; tags here differ from the GALVELIN
 // adapter's, since the AirPlay fields come first.
 if(o.AirPlayDeviceId != null) { RemotingUtils.WriteFlexInt(1,stream);
@@ -57,26 +57,26 @@ if(o.DisableVolume) { RemotingUtils.WriteFlexInt(12,stream);
 RemotingUtils.WriteBoolean(o.DisableVolume,stream);
 }
 // Tags 13 to 19 carry the AudioDevice base-class members, numbered after this type's own fields.
-if(((Zalsabex.Broker.Api.AudioDevice)o).Product != null) { RemotingUtils.WriteFlexInt(13,stream);
-_cx.PutObject(((Zalsabex.Broker.Api.AudioDevice)o).Product,stream,false);
+if(((Eldelin.Broker.Api.AudioDevice)o).Product != null) { RemotingUtils.WriteFlexInt(13,stream);
+_cx.PutObject(((Eldelin.Broker.Api.AudioDevice)o).Product,stream,false);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).ProductState != null) { RemotingUtils.WriteFlexInt(14,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).ProductState,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).ProductState != null) { RemotingUtils.WriteFlexInt(14,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).ProductState,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProduct != null) { RemotingUtils.WriteFlexInt(15,stream);
-_cx.PutObject(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProduct,stream,false);
+if(((Eldelin.Broker.Api.AudioDevice)o).BridgedProduct != null) { RemotingUtils.WriteFlexInt(15,stream);
+_cx.PutObject(((Eldelin.Broker.Api.AudioDevice)o).BridgedProduct,stream,false);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProductState != null) { RemotingUtils.WriteFlexInt(16,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProductState,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).BridgedProductState != null) { RemotingUtils.WriteFlexInt(16,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).BridgedProductState,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).Name != null) { RemotingUtils.WriteFlexInt(17,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).Name,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).Name != null) { RemotingUtils.WriteFlexInt(17,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).Name,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).BridgedDeviceName != null) { RemotingUtils.WriteFlexInt(18,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).BridgedDeviceName,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).BridgedDeviceName != null) { RemotingUtils.WriteFlexInt(18,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).BridgedDeviceName,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).EndpointType != Eldelin.Broker.Api.AudioDeviceEndpointType.Unknown) { RemotingUtils.WriteFlexInt(19,stream);
-RemotingUtils.WriteInteger((int)((Zalsabex.Broker.Api.AudioDevice)o).EndpointType,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).EndpointType != Eldelin.Broker.Api.AudioDeviceEndpointType.Unknown) { RemotingUtils.WriteFlexInt(19,stream);
+RemotingUtils.WriteInteger((int)((Eldelin.Broker.Api.AudioDevice)o).EndpointType,stream);
 }
 // Tag 0 marks the end of the fields.
 RemotingUtils.WriteFlexInt(0, stream);
@@ -87,13 +87,13 @@ public void Unbind(object obj) { }
 /// Method ids 290 to 295 belong to this type.
 /// </summary>
 public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-var o = (Zalsabex.Broker.Api.AirPlayAudioDevice)obj;
+var o = (Eldelin.Broker.Api.AirPlayAudioDevice)obj;
 switch(methodid) {
 case 290: {
 // The password is read from the request before Enable is called; the Endpoint is sent back from
 // the callback once enabling completes.
 var password = RemotingUtils.ReadString(r,ref pos);
-o.Enable(password,delegate(Base.Result<Zalsabex.Broker.Api.Endpoint> result) {
+o.Enable(password,delegate(Base.Result<Eldelin.Broker.Api.Endpoint> result) {
 	if(result.IsSuccess) {
 		using(var stream = new MemoryStream()) {
 		_cx.PutObject(result.Value,stream,false);
@@ -125,7 +125,7 @@ o.StartPin();
 break;
 }
 case 294: {
-((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(delegate(Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> result) {
+((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(delegate(Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> result) {
 	if(result.IsSuccess) {
 		using(var stream = new MemoryStream()) {
 		_cx.PutObject(result.Value,stream,false);
@@ -139,8 +139,8 @@ break;
 case 295: {
 // 295 is the BeginSetup overload that reads a BeginSetupParameters object from the request first;
 // 294 takes none.
-var parameters = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(r,ref pos);
-((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(parameters,delegate(Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> result) {
+var parameters = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(r,ref pos);
+((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(parameters,delegate(Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> result) {
 	if(result.IsSuccess) {
 		using(var stream = new MemoryStream()) {
 		_cx.PutObject(result.Value,stream,false);
@@ -151,7 +151,7 @@ var parameters = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(r,ref p
 });
 break;
 }
-default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 }
 }
 }

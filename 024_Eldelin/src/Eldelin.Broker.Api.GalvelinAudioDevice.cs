@@ -16,7 +16,7 @@ var o = (Eldelin_Broker_Api_GalvelinAudioDevice_Proxy)obj;
 o.Populate(props,initial,r,ref pos);
 }
 public void Serialize(object obj, Stream stream) {
-var o = (Zalsabex.Broker.Api.GalvelinAudioDevice)obj;
+var o = (Eldelin.Broker.Api.GalvelinAudioDevice)obj;
 // Each field is written as its tag followed by its value, and only when it is set, so a null,
 // false or absent value is simply left out rather than sent as a default.
 if(o.GalvelinDeviceId != null) { RemotingUtils.WriteFlexInt(1,stream);
@@ -72,28 +72,28 @@ RemotingUtils.WriteOptionalInteger(o.MaxBitsPerSample,stream);
 }
 // Tags from 17 on carry AudioDevice base-class members; they follow the GALVELIN fields, so adding a
 // GALVELIN field would shift their numbers.
-if(((Zalsabex.Broker.Api.AudioDevice)o).Product != null) { RemotingUtils.WriteFlexInt(17,stream);
-_cx.PutObject(((Zalsabex.Broker.Api.AudioDevice)o).Product,stream,false);
+if(((Eldelin.Broker.Api.AudioDevice)o).Product != null) { RemotingUtils.WriteFlexInt(17,stream);
+_cx.PutObject(((Eldelin.Broker.Api.AudioDevice)o).Product,stream,false);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).ProductState != null) { RemotingUtils.WriteFlexInt(18,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).ProductState,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).ProductState != null) { RemotingUtils.WriteFlexInt(18,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).ProductState,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProduct != null) { RemotingUtils.WriteFlexInt(19,stream);
-_cx.PutObject(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProduct,stream,false);
+if(((Eldelin.Broker.Api.AudioDevice)o).BridgedProduct != null) { RemotingUtils.WriteFlexInt(19,stream);
+_cx.PutObject(((Eldelin.Broker.Api.AudioDevice)o).BridgedProduct,stream,false);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProductState != null) { RemotingUtils.WriteFlexInt(20,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).BridgedProductState,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).BridgedProductState != null) { RemotingUtils.WriteFlexInt(20,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).BridgedProductState,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).Name != null) { RemotingUtils.WriteFlexInt(21,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).Name,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).Name != null) { RemotingUtils.WriteFlexInt(21,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).Name,stream);
 }
-if(((Zalsabex.Broker.Api.AudioDevice)o).BridgedDeviceName != null) { RemotingUtils.WriteFlexInt(22,stream);
-RemotingUtils.WriteString(((Zalsabex.Broker.Api.AudioDevice)o).BridgedDeviceName,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).BridgedDeviceName != null) { RemotingUtils.WriteFlexInt(22,stream);
+RemotingUtils.WriteString(((Eldelin.Broker.Api.AudioDevice)o).BridgedDeviceName,stream);
 }
 // Unknown is the default and is left out, so a reader must fall back to Unknown when tag 23 is
 // missing.
-if(((Zalsabex.Broker.Api.AudioDevice)o).EndpointType != Eldelin.Broker.Api.AudioDeviceEndpointType.Unknown) { RemotingUtils.WriteFlexInt(23,stream);
-RemotingUtils.WriteInteger((int)((Zalsabex.Broker.Api.AudioDevice)o).EndpointType,stream);
+if(((Eldelin.Broker.Api.AudioDevice)o).EndpointType != Eldelin.Broker.Api.AudioDeviceEndpointType.Unknown) { RemotingUtils.WriteFlexInt(23,stream);
+RemotingUtils.WriteInteger((int)((Eldelin.Broker.Api.AudioDevice)o).EndpointType,stream);
 }
 // Tag 0 ends the field list and must come last.
 RemotingUtils.WriteFlexInt(0, stream);
@@ -105,12 +105,12 @@ public void Unbind(object obj) { }
 /// shown.
 /// </summary>
 public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-var o = (Zalsabex.Broker.Api.GalvelinAudioDevice)obj;
+var o = (Eldelin.Broker.Api.GalvelinAudioDevice)obj;
 switch(methodid) {
 case 296: {
 // The reply is sent only from the callback, once the device has finished enabling, and carries the
 // serialized Endpoint.
-o.Enable(delegate(Base.Result<Zalsabex.Broker.Api.Endpoint> result) {
+o.Enable(delegate(Base.Result<Eldelin.Broker.Api.Endpoint> result) {
 	if(result.IsSuccess) {
 		using(var stream = new MemoryStream()) {
 		_cx.PutObject(result.Value,stream,false);
@@ -148,7 +148,7 @@ o.SetMaxBitsPerSample(maxBitsPerSample);
 break;
 }
 case 301: {
-((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(delegate(Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> result) {
+((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(delegate(Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> result) {
 	if(result.IsSuccess) {
 		using(var stream = new MemoryStream()) {
 		_cx.PutObject(result.Value,stream,false);
@@ -160,8 +160,8 @@ case 301: {
 break;
 }
 case 302: {
-var parameters = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(r,ref pos);
-((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(parameters,delegate(Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> result) {
+var parameters = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(r,ref pos);
+((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(parameters,delegate(Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> result) {
 	if(result.IsSuccess) {
 		using(var stream = new MemoryStream()) {
 		_cx.PutObject(result.Value,stream,false);
@@ -173,7 +173,7 @@ var parameters = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(r,ref p
 break;
 }
 // An id outside this type's range fails the call instead of being ignored.
-default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 }
 }
 }

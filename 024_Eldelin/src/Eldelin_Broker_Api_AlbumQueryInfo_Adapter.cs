@@ -410,7 +410,7 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Adapter: ITypeAdapter {
             // Any other id throws, so an unknown id is never silently ignored. The exception is
             // the remoting library's MissingMethodException, not the one in System.
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for AssociatedDocument, which is a reference type: Create hands back a proxy bound to
@@ -48,6 +48,6 @@ public class Eldelin_Broker_Api_AssociatedDocument_Adapter : ITypeAdapter {
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
         Eldelin.Broker.Api.AssociatedDocument target = (Eldelin.Broker.Api.AssociatedDocument)obj;
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

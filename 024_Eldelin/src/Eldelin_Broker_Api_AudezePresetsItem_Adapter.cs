@@ -16,7 +16,7 @@ using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;
 using ResultCallback = Base.ResultCallback;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapts a preset list item: support flags, the preset list, the chosen preset, the mix and the
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Zalsabex.Broker.Api.AudezePresetsItem)obj;
+        var h = (Eldelin.Broker.Api.AudezePresetsItem)obj;
         if (h.SupportsPreset) { RemotingUtils.WriteFlexInt(1, stream); RemotingUtils.WriteBoolean(h.SupportsPreset, stream); }
         if (h.SupportedPresets != null) { RemotingUtils.WriteFlexInt(2, stream); _cx.PutObject(h.SupportedPresets, stream, false); }
         if (h.Preset != null) { RemotingUtils.WriteFlexInt(3, stream); _cx.PutObject(h.Preset, stream, false); }
@@ -55,19 +55,19 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var m = (Zalsabex.Broker.Api.AudezePresetsItem)obj;
+        var m = (Eldelin.Broker.Api.AudezePresetsItem)obj;
         // Each case reads its single argument from r, advancing pos, then calls the setter.
         // Success is answered with empty bytes and failure with the setter's own result.
         switch (methodid)
         {
         // The preset arrives as an object reference resolved by the context, not as inline fields.
-        case 415:            var i0 = (Zalsabex.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
+        case 415:            var i0 = (Eldelin.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
  m.SetPreset(i0, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;
         case 416:            var i1 = RemotingUtils.ReadDouble(r, ref pos);
  m.SetMix(i1, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;
         case 417:            var i2 = RemotingUtils.ReadString(r, ref pos);
  m.SetFilterType(i2, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;        default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -16,7 +16,7 @@ using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;
 using ResultCallback = Base.ResultCallback;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapts the spatializer item. Every adjustable setting has a support flag, then default, maximum,
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_AudezeSpatializerItem_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Zalsabex.Broker.Api.AudezeSpatializerItem)obj;
+        var h = (Eldelin.Broker.Api.AudezeSpatializerItem)obj;
         if (h.SupportsPreset) { RemotingUtils.WriteFlexInt(1, stream); RemotingUtils.WriteBoolean(h.SupportsPreset, stream); }
         if (h.SupportedPresets != null) { RemotingUtils.WriteFlexInt(2, stream); _cx.PutObject(h.SupportedPresets, stream, false); }
         if (h.Preset != null) { RemotingUtils.WriteFlexInt(3, stream); _cx.PutObject(h.Preset, stream, false); }
@@ -92,13 +92,13 @@ public class Eldelin_Broker_Api_AudezeSpatializerItem_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var m = (Zalsabex.Broker.Api.AudezeSpatializerItem)obj;
+        var m = (Eldelin.Broker.Api.AudezeSpatializerItem)obj;
         switch (methodid)
         {
-        case 418:            var i0 = (Zalsabex.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
+        case 418:            var i0 = (Eldelin.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
  m.SetPreset(i0, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;
         // The HRTF is read and cast as a preset object, the same type the preset setter takes.
-        case 419:            var i1 = (Zalsabex.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
+        case 419:            var i1 = (Eldelin.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
  m.SetHRTF(i1, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;
         // Numeric setters take one double read straight from the request bytes.
         case 420:            var i2 = RemotingUtils.ReadDouble(r, ref pos);
@@ -114,7 +114,7 @@ public class Eldelin_Broker_Api_AudezeSpatializerItem_Adapter : ITypeAdapter
         case 425:            var i7 = RemotingUtils.ReadDouble(r, ref pos);
  // Any id outside 418 to 425 throws instead of answering through the callback.
  m.SetDepth(i7, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;        default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

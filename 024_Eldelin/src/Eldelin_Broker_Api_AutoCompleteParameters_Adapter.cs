@@ -1,7 +1,7 @@
 using System.IO;
 
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 // Eldelin.Broker.Api.AutoCompleteParameters
 // Eldelin.Broker.Api.AutoCompleteParameters

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 // Eldelin.Broker.Api.DateTimeRange
 // Eldelin.Broker.Api.DateTimeRange

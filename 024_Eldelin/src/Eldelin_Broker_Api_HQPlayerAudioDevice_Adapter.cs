@@ -1,18 +1,17 @@
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
 /// <summary>
 /// Remoting adapter for HQPlayerAudioDevice, using the same tagged-field and method-id scheme as
 /// the Squeezebox adapter but with its own tag and id numbering.
 /// </summary>
-public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -22,7 +21,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Re
         return new Eldelin_Broker_Api_HQPlayerAudioDevice_Proxy(_cx, oid);
     }
 
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, 
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, 
         bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_HQPlayerAudioDevice_Proxy h = (Eldelin_Broker_Api_HQPlayerAudioDevice_Proxy)obj;
@@ -35,7 +34,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Re
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.HQPlayerAudioDevice h = (Zalsabex.Broker.Api.HQPlayerAudioDevice)obj;
+        Eldelin.Broker.Api.HQPlayerAudioDevice h = (Eldelin.Broker.Api.HQPlayerAudioDevice)obj;
 
         if (h.Hostname != null)
         {
@@ -102,7 +101,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Re
     public void Call(object obj, int methodid, byte[] r, ref int pos, 
         ResultCallback<byte[]> cb_result)
     {
-        Zalsabex.Broker.Api.HQPlayerAudioDevice h = (Zalsabex.Broker.Api.HQPlayerAudioDevice)obj;
+        Eldelin.Broker.Api.HQPlayerAudioDevice h = (Eldelin.Broker.Api.HQPlayerAudioDevice)obj;
         
         switch(methodid)
         {        
@@ -127,7 +126,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Re
         // from r.
         case 211:        
             h.BeginSetup( 
-              delegate(Result<Zalsabex.Broker.Api.AudioDeviceSetup> result)
+              delegate(Result<Eldelin.Broker.Api.AudioDeviceSetup> result)
               {
                   if (result.IsSuccess)
                   {
@@ -148,11 +147,11 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Re
             {     
             // The argument is cast without a type check, so a mismatched object throws
             // InvalidCastException.
-            Zalsabex.Broker.Api.BeginSetupParameters fa0 = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(
+            Eldelin.Broker.Api.BeginSetupParameters fa0 = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(
                 r, ref pos);
                            
             h.BeginSetup(fa0,  
-              delegate(Result<Zalsabex.Broker.Api.AudioDeviceSetup> result)
+              delegate(Result<Eldelin.Broker.Api.AudioDeviceSetup> result)
               {
                   if (result.IsSuccess)
                   {
@@ -172,7 +171,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter : Zalsabex.Broker.Re
                      
         default:        
             // Any id other than 210–212 throws, so client and server id tables must agree.
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -9,13 +9,13 @@ using Zalsabex.Broker;
 /// Adapter for HeadphoneEqItem: proxies, tagged field writing and dispatch of remote commands 436
 /// to 439.
 /// </summary>
-public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
 	private readonly IRemotingContext _cx;
 	public Eldelin_Broker_Api_HeadphoneEqItem_Adapter(IRemotingContext cx) { _cx = cx; }
 	public object Create(long oid) { 
 		return new Eldelin_Broker_Api_HeadphoneEqItem_Proxy(_cx, oid);
 	}
-	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var o = (Eldelin_Broker_Api_HeadphoneEqItem_Proxy)obj;
 		o.Populate(props, initial, r, ref pos);
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Zalsabex.Broker.Remoti
 	{
 		// Fields are tag plus value, written only when non-null and ended by tag 0; tags must stay
 		// in step with the reader's property mapping.
-		Zalsabex.Broker.Api.HeadphoneEqItem o = (Zalsabex.Broker.Api.HeadphoneEqItem)obj;
+		Eldelin.Broker.Api.HeadphoneEqItem o = (Eldelin.Broker.Api.HeadphoneEqItem)obj;
 
 		if (o.Vendors != null) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -65,14 +65,14 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Zalsabex.Broker.Remoti
 	}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) 
 	{
-		Zalsabex.Broker.Api.HeadphoneEqItem o = (Zalsabex.Broker.Api.HeadphoneEqItem)obj;
+		Eldelin.Broker.Api.HeadphoneEqItem o = (Eldelin.Broker.Api.HeadphoneEqItem)obj;
 		// Arguments are read from r in call order starting at pos; every case reports through
 		// cb_result once the operation's callback runs.
 		switch (methodid) {
 			case 436: {
 				// The preset argument comes back as an object reference resolved by the context,
 				// not as inline data.
-				var preset = (Zalsabex.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
+				var preset = (Eldelin.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
 				o.SetPreset(preset, delegate (Result result){
 					if (result.IsSuccess) {
 						// Success carries an empty payload, since these operations return no
@@ -121,7 +121,7 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : Zalsabex.Broker.Remoti
 				});
 				break;
 			}
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

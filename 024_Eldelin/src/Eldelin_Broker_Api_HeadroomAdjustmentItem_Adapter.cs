@@ -1,9 +1,8 @@
 using System;
 using Base;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for HeadroomAdjustmentItem: gain range, step, current gain and the clipping
@@ -90,7 +89,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter
         var x = (HeadroomAdjustmentItem)obj;
         switch (methodid)
         {
-            case (int)Zalsabex.Broker.Api.HeadroomAdjustmentItem.MethodId.SETCLIPPINGINDICATOR:
+            case (int)Eldelin.Broker.Api.HeadroomAdjustmentItem.MethodId.SETCLIPPINGINDICATOR:
             {
                 var value = RemotingUtils.ReadBoolean(r, ref pos);
                 x.SetClippingIndicator(value, result 
@@ -105,7 +104,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.HeadroomAdjustmentItem.MethodId.SETGAINDB:
+            case (int)Eldelin.Broker.Api.HeadroomAdjustmentItem.MethodId.SETGAINDB:
             {
                 // The gain comes over as a double and is handed to SetGainDb as received. Any
                 // range or step checks are left to that setter.
@@ -123,7 +122,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter
 
             // An unknown id throws and never calls cb_result.
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

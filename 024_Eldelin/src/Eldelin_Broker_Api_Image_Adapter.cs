@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for Eldelin.Broker.Api.Image
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_Image_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var inst = (Zalsabex.Broker.Api.Image) obj;
+        var inst = (Eldelin.Broker.Api.Image) obj;
         if (inst.Url != null) {
             // Field numbers are the wire contract with the client proxy; renumbering or reusing
             // one breaks older readers.
@@ -102,11 +102,11 @@ public class Eldelin_Broker_Api_Image_Adapter : ITypeAdapter
        byte[] r, ref int pos,
        Base.ResultCallback<byte[]> cb_result)
     {
-        var inst = (Zalsabex.Broker.Api.Image) obj;
+        var inst = (Eldelin.Broker.Api.Image) obj;
         switch (methodid) {
     }
 
         // Image exposes no remote methods, so every method id ends here.
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

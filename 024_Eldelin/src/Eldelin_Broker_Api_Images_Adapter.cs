@@ -1,5 +1,5 @@
 using System;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 using System.IO;
 
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter
     public void Serialize(object obj, Stream stream)
     {
         // Both paths are optional; a record with neither is just the 0 terminator.
-        var inst = (Zalsabex.Broker.Api.Images) obj;
+        var inst = (Eldelin.Broker.Api.Images) obj;
         if (inst.BaseLocalPath != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteString(inst.BaseLocalPath, stream);
@@ -55,13 +55,13 @@ public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter
        byte[] r, ref int pos,
        Base.ResultCallback<byte[]> cb_result)
     {
-        var inst = (Zalsabex.Broker.Api.Images) obj;
+        var inst = (Eldelin.Broker.Api.Images) obj;
         switch (methodid) {
         // Method id 50 must match the id the client proxy sends for AddImage.
         case 50: { // AddImage
             // The request carries the raw image bytes; pos advances past them.
             var inarg_image = RemotingUtils.ReadByteArray(r, ref pos);
-            inst.AddImage(inarg_image, new ResultCallback<Zalsabex.Broker.Api.Image>(
+            inst.AddImage(inarg_image, new ResultCallback<Eldelin.Broker.Api.Image>(
                 (result) => {
                     if (result.IsSuccess) {
                         using (var outrmstream = new MemoryStream()) {
@@ -80,6 +80,6 @@ public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter
         }
     }
 
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for Eldelin.Broker.Api.ImportLocationInfo
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_ImportLocationInfo_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var inst = (Zalsabex.Broker.Api.ImportLocationInfo) obj;
+        var inst = (Eldelin.Broker.Api.ImportLocationInfo) obj;
         // A zero figure is left out, so a full disk with 0 MB free is sent the same as an unknown
         // value.
         if (inst.TotalSpaceMb != 0) {
@@ -57,10 +57,10 @@ public class Eldelin_Broker_Api_ImportLocationInfo_Adapter : ITypeAdapter
        byte[] r, ref int pos,
        Base.ResultCallback<byte[]> cb_result)
     {
-        var inst = (Zalsabex.Broker.Api.ImportLocationInfo) obj;
+        var inst = (Eldelin.Broker.Api.ImportLocationInfo) obj;
         switch (methodid) {
     }
 
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

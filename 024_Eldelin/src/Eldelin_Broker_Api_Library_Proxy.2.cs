@@ -12,19 +12,19 @@ using System.Linq;
 /// bound to one operation, so reordering, reusing or renumbering them breaks the pairing with the
 /// remote end.
 /// </summary>
-public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library 
+public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library 
 {
     /// <summary>
     /// Remoting context that serializes objects and carries the calls; shared by every method of
     /// this proxy.
     /// </summary>
-    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
     /// <summary>
     /// Remote object identifier passed as the first argument of every CallMethod.
     /// </summary>
     readonly long _oid;
 
-    void Zalsabex.Broker.Api.Library.GetPersistentPerformerId(Zalsabex.Broker.Api.PerformerBase performer, ResultCallback<Zalsabex.Broker.Api.PersistentPerformerId> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPersistentPerformerId(Eldelin.Broker.Api.PerformerBase performer, ResultCallback<Eldelin.Broker.Api.PersistentPerformerId> cb_result) 
     {
         // Serialization and the call happen inside Post, not on the caller's thread; clientcx is
         // the caller's context, captured so the reply can be sent back to it.
@@ -39,13 +39,13 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 {
                     // The result is posted to clientcx so cb_result runs in the caller's context,
                     // never on the remoting thread that delivered the reply.
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.PersistentPerformerId(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.PersistentPerformerId(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPersistentPerformerIds(IEnumerable<Zalsabex.Broker.Api.PerformerBase> performers, ResultCallback<IList<Zalsabex.Broker.Api.PersistentPerformerId>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPersistentPerformerIds(IEnumerable<Eldelin.Broker.Api.PerformerBase> performers, ResultCallback<IList<Eldelin.Broker.Api.PersistentPerformerId>> cb_result) 
     {
         Post(clientcx => 
         {
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 // enumerated twice, once by Count and once by foreach, so it must yield the same
                 // items both times or the count will not match what follows; an empty sequence
                 // sends a count of zero and no items.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(performers.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(performers.Count(), wstrm);
                 foreach (var ix in performers) {
                     _cx.PutObject(ix, wstrm);
                 }
@@ -63,13 +63,13 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 {
                     // The reply is wrapped as a read-only list, so callers receive an IList they
                     // cannot add to or remove from.
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.PersistentPerformerId>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.PersistentPerformerId>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPersistentWorkId(Zalsabex.Broker.Api.WorkBase work, ResultCallback<Zalsabex.Broker.Api.PersistentWorkId> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPersistentWorkId(Eldelin.Broker.Api.WorkBase work, ResultCallback<Eldelin.Broker.Api.PersistentWorkId> cb_result) 
     {
         Post(clientcx => 
         {
@@ -78,31 +78,31 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 _cx.PutObject(work, wstrm);
                 _cx.CallMethod(_oid, 570, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.PersistentWorkId(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.PersistentWorkId(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPersistentWorkIds(IEnumerable<Zalsabex.Broker.Api.WorkBase> works, ResultCallback<IList<Zalsabex.Broker.Api.PersistentWorkId>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPersistentWorkIds(IEnumerable<Eldelin.Broker.Api.WorkBase> works, ResultCallback<IList<Eldelin.Broker.Api.PersistentWorkId>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(works.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(works.Count(), wstrm);
                 foreach (var ix in works) {
                     _cx.PutObject(ix, wstrm);
                 }
                 _cx.CallMethod(_oid, 571, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.PersistentWorkId>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.PersistentWorkId>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPersistentPerformanceId(Zalsabex.Broker.Api.PerformanceBase performance, ResultCallback<Zalsabex.Broker.Api.PersistentPerformanceId> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPersistentPerformanceId(Eldelin.Broker.Api.PerformanceBase performance, ResultCallback<Eldelin.Broker.Api.PersistentPerformanceId> cb_result) 
     {
         Post(clientcx => 
         {
@@ -111,31 +111,31 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 _cx.PutObject(performance, wstrm);
                 _cx.CallMethod(_oid, 572, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.PersistentPerformanceId(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.PersistentPerformanceId(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPersistentPerformanceIds(IEnumerable<Zalsabex.Broker.Api.PerformanceBase> performances, ResultCallback<IList<Zalsabex.Broker.Api.PersistentPerformanceId>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPersistentPerformanceIds(IEnumerable<Eldelin.Broker.Api.PerformanceBase> performances, ResultCallback<IList<Eldelin.Broker.Api.PersistentPerformanceId>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(performances.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(performances.Count(), wstrm);
                 foreach (var ix in performances) {
                     _cx.PutObject(ix, wstrm);
                 }
                 _cx.CallMethod(_oid, 573, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.PersistentPerformanceId>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.PersistentPerformanceId>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetAlbumLite(Zalsabex.Broker.Api.PersistentAlbumId albumid, ResultCallback<Zalsabex.Broker.Api.AlbumLite> cb_result) 
+    void Eldelin.Broker.Api.Library.GetAlbumLite(Eldelin.Broker.Api.PersistentAlbumId albumid, ResultCallback<Eldelin.Broker.Api.AlbumLite> cb_result) 
     {
         Post(clientcx => 
         {
@@ -143,16 +143,16 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
             {
                 // Identifiers are sent as their ToString form rather than as objects, so that text
                 // must be something the remote side can parse back into the same identifier.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(albumid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(albumid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 574, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.AlbumLite(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.AlbumLite(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetAlbumLites(IEnumerable<Zalsabex.Broker.Api.PersistentAlbumId> albumids, ResultCallback<IList<Zalsabex.Broker.Api.AlbumLite>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetAlbumLites(IEnumerable<Eldelin.Broker.Api.PersistentAlbumId> albumids, ResultCallback<IList<Eldelin.Broker.Api.AlbumLite>> cb_result) 
     {
         Post(clientcx => 
         {
@@ -160,208 +160,208 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
             {
                 // Count first, then one string per identifier, in enumeration order; the reply
                 // list is built from the reply alone, not matched to the inputs on this side.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(albumids.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(albumids.Count(), wstrm);
                 foreach (var ix in albumids) {
-                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
                 }
                 _cx.CallMethod(_oid, 575, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.AlbumLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.AlbumLite>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetAlbum(Zalsabex.Broker.Api.PersistentAlbumId albumid, ResultCallback<Zalsabex.Broker.Api.Album> cb_result) 
+    void Eldelin.Broker.Api.Library.GetAlbum(Eldelin.Broker.Api.PersistentAlbumId albumid, ResultCallback<Eldelin.Broker.Api.Album> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(albumid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(albumid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 576, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.Album(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.Album(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetTrackLite(Zalsabex.Broker.Api.PersistentTrackId trackid, ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result) 
+    void Eldelin.Broker.Api.Library.GetTrackLite(Eldelin.Broker.Api.PersistentTrackId trackid, ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(trackid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(trackid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 577, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.TrackLite(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.TrackLite(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetTrackLites(IEnumerable<Zalsabex.Broker.Api.PersistentTrackId> trackids, ResultCallback<IList<Zalsabex.Broker.Api.TrackLite>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetTrackLites(IEnumerable<Eldelin.Broker.Api.PersistentTrackId> trackids, ResultCallback<IList<Eldelin.Broker.Api.TrackLite>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(trackids.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(trackids.Count(), wstrm);
                 foreach (var ix in trackids) {
-                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
                 }
                 _cx.CallMethod(_oid, 578, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.TrackLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.TrackLite>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPerformerLite(Zalsabex.Broker.Api.PersistentPerformerId performerid, ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPerformerLite(Eldelin.Broker.Api.PersistentPerformerId performerid, ResultCallback<Eldelin.Broker.Api.PerformerLite> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(performerid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(performerid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 579, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.PerformerLite(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.PerformerLite(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPerformerLites(IEnumerable<Zalsabex.Broker.Api.PersistentPerformerId> performerids, ResultCallback<IList<Zalsabex.Broker.Api.PerformerLite>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPerformerLites(IEnumerable<Eldelin.Broker.Api.PersistentPerformerId> performerids, ResultCallback<IList<Eldelin.Broker.Api.PerformerLite>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(performerids.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(performerids.Count(), wstrm);
                 foreach (var ix in performerids) {
-                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
                 }
                 _cx.CallMethod(_oid, 580, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.PerformerLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.PerformerLite>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPerformer(Zalsabex.Broker.Api.PersistentPerformerId performerid, ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPerformer(Eldelin.Broker.Api.PersistentPerformerId performerid, ResultCallback<Eldelin.Broker.Api.Performer> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(performerid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(performerid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 581, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.Performer(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.Performer(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetWorkLite(Zalsabex.Broker.Api.PersistentWorkId workid, ResultCallback<Zalsabex.Broker.Api.WorkLite> cb_result) 
+    void Eldelin.Broker.Api.Library.GetWorkLite(Eldelin.Broker.Api.PersistentWorkId workid, ResultCallback<Eldelin.Broker.Api.WorkLite> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(workid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(workid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 582, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.WorkLite(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.WorkLite(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetWorkLites(IEnumerable<Zalsabex.Broker.Api.PersistentWorkId> workids, ResultCallback<IList<Zalsabex.Broker.Api.WorkLite>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetWorkLites(IEnumerable<Eldelin.Broker.Api.PersistentWorkId> workids, ResultCallback<IList<Eldelin.Broker.Api.WorkLite>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(workids.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(workids.Count(), wstrm);
                 foreach (var ix in workids) {
-                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
                 }
                 _cx.CallMethod(_oid, 583, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.WorkLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.WorkLite>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetWork(Zalsabex.Broker.Api.PersistentWorkId workid, ResultCallback<Zalsabex.Broker.Api.Work> cb_result) 
+    void Eldelin.Broker.Api.Library.GetWork(Eldelin.Broker.Api.PersistentWorkId workid, ResultCallback<Eldelin.Broker.Api.Work> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(workid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(workid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 584, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.Work(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.Work(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPerformanceLite(Zalsabex.Broker.Api.PersistentPerformanceId performanceid, ResultCallback<Zalsabex.Broker.Api.PerformanceLite> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPerformanceLite(Eldelin.Broker.Api.PersistentPerformanceId performanceid, ResultCallback<Eldelin.Broker.Api.PerformanceLite> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(performanceid.ToString(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(performanceid.ToString(), wstrm);
                 _cx.CallMethod(_oid, 585, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.PerformanceLite(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.PerformanceLite(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetPerformanceLites(IEnumerable<Zalsabex.Broker.Api.PersistentPerformanceId> performanceids, ResultCallback<IList<Zalsabex.Broker.Api.PerformanceLite>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetPerformanceLites(IEnumerable<Eldelin.Broker.Api.PersistentPerformanceId> performanceids, ResultCallback<IList<Eldelin.Broker.Api.PerformanceLite>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(performanceids.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(performanceids.Count(), wstrm);
                 foreach (var ix in performanceids) {
-                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(ix.ToString(), wstrm);
                 }
                 _cx.CallMethod(_oid, 586, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.PerformanceLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.PerformanceLite>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetAlternateAlbumVersions(IEnumerable<Zalsabex.Broker.Api.AlbumBase> albums, ResultCallback<IList<Zalsabex.Broker.Api.AlternateAlbumVersion>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetAlternateAlbumVersions(IEnumerable<Eldelin.Broker.Api.AlbumBase> albums, ResultCallback<IList<Eldelin.Broker.Api.AlternateAlbumVersion>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
                 foreach (var ix in albums) {
                     _cx.PutObject(ix, wstrm);
                 }
                 _cx.CallMethod(_oid, 587, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.AlternateAlbumVersion>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.AlternateAlbumVersion>(result)));
                 });
             }
         }); 
@@ -371,23 +371,23 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
     /// FileSearch writes the parameters before count; the remote side reads them in this order, so
     /// swapping the two lines changes what each value is taken as.
     /// </summary>
-    void Zalsabex.Broker.Api.Library.FileSearch(Zalsabex.Broker.Api.FileSearchParameters ps, int count, ResultCallback<IList<Zalsabex.Broker.Api.FileSearchResult>> cb_result) 
+    void Eldelin.Broker.Api.Library.FileSearch(Eldelin.Broker.Api.FileSearchParameters ps, int count, ResultCallback<IList<Eldelin.Broker.Api.FileSearchResult>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
                 _cx.PutObject(ps, wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(count, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(count, wstrm);
                 _cx.CallMethod(_oid, 588, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.FileSearchResult>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.FileSearchResult>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.ReIdentify(IEnumerable<Zalsabex.Broker.Api.AlbumBase> albums, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.ReIdentify(IEnumerable<Eldelin.Broker.Api.AlbumBase> albums, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
@@ -396,8 +396,8 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 // The argument block is wrapped in a length prefix opened here and closed by
                 // EndLengthPrefix after the last album; writing anything to wstrm before this call
                 // or after that close would fall outside the measured span.
-                var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
+                var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
                 foreach (var ix in albums) {
                     // Objects in a length-prefixed block are written with the third argument
                     // false, unlike the lookup calls that use the two-argument PutObject; the same
@@ -408,7 +408,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 // EndLengthPrefix must run after the loop and before ToArray, so the prefix
                 // written at lenpos covers the count plus every album; calling ToArray first would
                 // send an unfinished prefix.
-                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
                 _cx.CallMethod(_oid, 589, wstrm.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -417,7 +417,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.ReIdentify(IEnumerable<Zalsabex.Broker.Api.TrackBase> tracks, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.ReIdentify(IEnumerable<Eldelin.Broker.Api.TrackBase> tracks, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
@@ -426,12 +426,12 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 // Same length-prefixed layout as the album overload, with tracks as the items and
                 // 590 as the method number; the two overloads differ only in element type and
                 // number.
-                var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count(), wstrm);
+                var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count(), wstrm);
                 foreach (var ix in tracks) {
                     _cx.PutObject(ix, wstrm, false);
                 }
-                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
                 _cx.CallMethod(_oid, 590, wstrm.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -440,18 +440,18 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.ReAnalyze(IEnumerable<Zalsabex.Broker.Api.AlbumBase> albums, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.ReAnalyze(IEnumerable<Eldelin.Broker.Api.AlbumBase> albums, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
+                var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
                 foreach (var ix in albums) {
                     _cx.PutObject(ix, wstrm, false);
                 }
-                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
                 _cx.CallMethod(_oid, 591, wstrm.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -460,18 +460,18 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.ReAnalyze(IEnumerable<Zalsabex.Broker.Api.TrackBase> tracks, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.ReAnalyze(IEnumerable<Eldelin.Broker.Api.TrackBase> tracks, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count(), wstrm);
+                var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count(), wstrm);
                 foreach (var ix in tracks) {
                     _cx.PutObject(ix, wstrm, false);
                 }
-                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
                 _cx.CallMethod(_oid, 592, wstrm.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -480,18 +480,18 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.ReScan(IEnumerable<Zalsabex.Broker.Api.AlbumBase> albums, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.ReScan(IEnumerable<Eldelin.Broker.Api.AlbumBase> albums, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
+                var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count(), wstrm);
                 foreach (var ix in albums) {
                     _cx.PutObject(ix, wstrm, false);
                 }
-                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
                 _cx.CallMethod(_oid, 593, wstrm.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -500,18 +500,18 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.ReScan(IEnumerable<Zalsabex.Broker.Api.TrackBase> tracks, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.ReScan(IEnumerable<Eldelin.Broker.Api.TrackBase> tracks, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count(), wstrm);
+                var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count(), wstrm);
                 foreach (var ix in tracks) {
                     _cx.PutObject(ix, wstrm, false);
                 }
-                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
+                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(wstrm, lenpos);
                 _cx.CallMethod(_oid, 594, wstrm.ToArray(), result =>
                 {
                     if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -520,7 +520,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetMaintenanceInfo(ResultCallback<Zalsabex.Broker.Api.LibraryMaintenanceInfo> cb_result) 
+    void Eldelin.Broker.Api.Library.GetMaintenanceInfo(ResultCallback<Eldelin.Broker.Api.LibraryMaintenanceInfo> cb_result) 
     {
         Post(clientcx => 
         {
@@ -529,13 +529,13 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 // No arguments: the stream is left empty and ToArray sends a zero-length payload.
                 _cx.CallMethod(_oid, 595, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.LibraryMaintenanceInfo(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.LibraryMaintenanceInfo(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.PerformMaintenance(Zalsabex.Broker.Api.LibraryMaintenance maintenance, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.PerformMaintenance(Eldelin.Broker.Api.LibraryMaintenance maintenance, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
@@ -552,7 +552,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetSettingsInfo(ResultCallback<Zalsabex.Broker.Api.LibrarySettingsInfo> cb_result) 
+    void Eldelin.Broker.Api.Library.GetSettingsInfo(ResultCallback<Eldelin.Broker.Api.LibrarySettingsInfo> cb_result) 
     {
         Post(clientcx => 
         {
@@ -560,13 +560,13 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
             {
                 _cx.CallMethod(_oid, 597, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.LibrarySettingsInfo(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.LibrarySettingsInfo(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.EditSettings(Zalsabex.Broker.Api.LibrarySettingsEdit edit, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.EditSettings(Eldelin.Broker.Api.LibrarySettingsEdit edit, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
@@ -581,7 +581,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetSkippedFiles(ResultCallback<IList<Zalsabex.Broker.Api.SkippedFile>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetSkippedFiles(ResultCallback<IList<Eldelin.Broker.Api.SkippedFile>> cb_result) 
     {
         Post(clientcx => 
         {
@@ -589,13 +589,13 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
             {
                 _cx.CallMethod(_oid, 599, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Zalsabex.Broker.Api.SkippedFile>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Remoting.ReadOnlyRemoteList<Eldelin.Broker.Api.SkippedFile>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.SetMainImage(Zalsabex.Broker.Api.AlbumBase album, Zalsabex.Broker.Api.AuxFileBase auxfile, ResultCallback cb_result) 
+    void Eldelin.Broker.Api.Library.SetMainImage(Eldelin.Broker.Api.AlbumBase album, Eldelin.Broker.Api.AuxFileBase auxfile, ResultCallback cb_result) 
     {
         Post(clientcx => 
         {
@@ -616,45 +616,45 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
     /// GetRecents and GetRecentsv2 use different numbers (601, 602); the second adds a counted list
     /// of language strings after mode.
     /// </summary>
-    void Zalsabex.Broker.Api.Library.GetRecents(Zalsabex.Broker.Api.Profile profile, string mode, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RecentItem>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetRecents(Eldelin.Broker.Api.Profile profile, string mode, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RecentItem>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
                 _cx.PutObject(profile, wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(mode, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(mode, wstrm);
                 _cx.CallMethod(_oid, 601, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RecentItem>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RecentItem>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetRecentsv2(Zalsabex.Broker.Api.Profile profile, string mode, IList<string> languageSettings, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RecentItem>> cb_result) 
+    void Eldelin.Broker.Api.Library.GetRecentsv2(Eldelin.Broker.Api.Profile profile, string mode, IList<string> languageSettings, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RecentItem>> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
                 _cx.PutObject(profile, wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(mode, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(mode, wstrm);
                 // languageSettings is an IList, yet the count comes from LINQ Count(); the count
                 // must precede the strings, and an empty list sends zero with no strings.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(languageSettings.Count(), wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(languageSettings.Count(), wstrm);
                 foreach (var ix in languageSettings) {
-                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(ix, wstrm);
+                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(ix, wstrm);
                 }
                 _cx.CallMethod(_oid, 602, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RecentItem>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RecentItem>(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetProfileListening(Zalsabex.Broker.Api.Profile profile, DateTime nowtime, ResultCallback<Zalsabex.Broker.Api.ProfileListening> cb_result) 
+    void Eldelin.Broker.Api.Library.GetProfileListening(Eldelin.Broker.Api.Profile profile, DateTime nowtime, ResultCallback<Eldelin.Broker.Api.ProfileListening> cb_result) 
     {
         Post(clientcx => 
         {
@@ -663,26 +663,26 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
                 _cx.PutObject(profile, wstrm);
                 // nowtime is taken from the caller rather than read here, so the value sent is
                 // whatever time the caller chose.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteDateTime(nowtime, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteDateTime(nowtime, wstrm);
                 _cx.CallMethod(_oid, 603, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.ProfileListening(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.ProfileListening(result)));
                 });
             }
         }); 
     }
 
-    void Zalsabex.Broker.Api.Library.GetProfileStats(Zalsabex.Broker.Api.Profile profile, string period, ResultCallback<Zalsabex.Broker.Api.ProfileStats> cb_result) 
+    void Eldelin.Broker.Api.Library.GetProfileStats(Eldelin.Broker.Api.Profile profile, string period, ResultCallback<Eldelin.Broker.Api.ProfileStats> cb_result) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
                 _cx.PutObject(profile, wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(period, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(period, wstrm);
                 _cx.CallMethod(_oid, 604, wstrm.ToArray(), result =>
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Zalsabex.Broker.Api.ProfileStats(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Eldelin.Broker.Api.ProfileStats(result)));
                 });
             }
         }); 
@@ -692,15 +692,15 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
     /// NotifyLongNav sends a call with no reply handling: CallMethod gets no callback, so the
     /// caller learns nothing about the outcome.
     /// </summary>
-    void Zalsabex.Broker.Api.Library.NotifyLongNav(Sooid profileid, string type, Sooid id) 
+    void Eldelin.Broker.Api.Library.NotifyLongNav(Sooid profileid, string type, Sooid id) 
     {
         Post(clientcx => 
         {
             using (var wstrm = new MemoryStream()) 
             {
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(profileid, wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(type, wstrm);
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(id, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(profileid, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteString(type, wstrm);
+                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(id, wstrm);
                 // This is the only call in the class made without a result callback.
                 _cx.CallMethod(_oid, 605, wstrm.ToArray());
             }

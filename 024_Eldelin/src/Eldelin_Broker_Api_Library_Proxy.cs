@@ -5,15 +5,14 @@ using System.IO;
 using Base;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public partial class Eldelin_Broker_Api_Library_Proxy
   : SharedObject<Eldelin_Broker_Api_Library_Proxy,RemotingThread>
   , IReferenceTypeProxy
-  , Zalsabex.Broker.Api.Library
+  , Eldelin.Broker.Api.Library
 {
   void Library.GetLyrics(TrackBase track, ResultCallback<Lyrics> cb_result)
   {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for Eldelin.Broker.Api.Location
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_Location_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var inst = (Zalsabex.Broker.Api.Location) obj;
+        var inst = (Eldelin.Broker.Api.Location) obj;
         // An empty Guid is treated as unset and left out of the record.
         if (inst.LocationId != Guid.Empty) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -143,10 +143,10 @@ public class Eldelin_Broker_Api_Location_Adapter : ITypeAdapter
        byte[] r, ref int pos,
        Base.ResultCallback<byte[]> cb_result)
     {
-        var inst = (Zalsabex.Broker.Api.Location) obj;
+        var inst = (Eldelin.Broker.Api.Location) obj;
         switch (methodid) {
     }
 
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

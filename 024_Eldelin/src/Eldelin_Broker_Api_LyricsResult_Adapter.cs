@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for LyricsResult. Both match fields are optional integers, and an absent one stays null
@@ -29,11 +29,11 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
             PropertyMapping mapping = props[id];
             switch (mapping.LocalId) {
                 case 1: {
-                    target.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                    target.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 2: {
-                    target.Lyrics = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.Lyrics = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 3: {

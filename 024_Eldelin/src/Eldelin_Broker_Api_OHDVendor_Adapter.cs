@@ -9,13 +9,13 @@ using Zalsabex.Broker;
 /// Adapter for OHDVendor: builds client proxies by object id, fills them from received property
 /// data, writes a vendor's settings as tagged fields and rejects every remote command id.
 /// </summary>
-public class Eldelin_Broker_Api_OHDVendor_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_OHDVendor_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
 	private readonly IRemotingContext _cx;
 	public Eldelin_Broker_Api_OHDVendor_Adapter(IRemotingContext cx) { _cx = cx; }
 	public object Create(long oid) { 
 		return new Eldelin_Broker_Api_OHDVendor_Proxy(_cx, oid);
 	}
-	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var o = (Eldelin_Broker_Api_OHDVendor_Proxy)obj;
 		o.Populate(props, initial, r, ref pos);
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : Zalsabex.Broker.Remoting.ITy
 	{
 		// Each set field is written as its tag number and then its value; null fields are left out
 		// entirely, so the reader must treat a missing tag as null.
-		Zalsabex.Broker.Api.OHDVendor o = (Zalsabex.Broker.Api.OHDVendor)obj;
+		Eldelin.Broker.Api.OHDVendor o = (Eldelin.Broker.Api.OHDVendor)obj;
 
 		if (o.VendorId != null) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -68,11 +68,11 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : Zalsabex.Broker.Remoting.ITy
 	}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) 
 	{
-		Zalsabex.Broker.Api.OHDVendor o = (Zalsabex.Broker.Api.OHDVendor)obj;
+		Eldelin.Broker.Api.OHDVendor o = (Eldelin.Broker.Api.OHDVendor)obj;
 
 		// OHDVendor exposes no remote commands; any id throws here.
 		switch (methodid) {
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

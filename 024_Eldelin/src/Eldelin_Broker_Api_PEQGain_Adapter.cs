@@ -16,7 +16,7 @@ using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;
 using ResultCallback = Base.ResultCallback;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapts a parametric-equalizer gain item, with its gain in dB and its channel set.
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_PEQGain_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Zalsabex.Broker.Api.PEQGain)obj;
+        var h = (Eldelin.Broker.Api.PEQGain)obj;
         // A gain of exactly 0 dB is omitted, so a reader without tag 1 must assume 0.
         if (h.GainDb != 0) { RemotingUtils.WriteFlexInt(1, stream); RemotingUtils.WriteDouble(h.GainDb, stream); }
         // Channels are written as an object reference through the context, not inline.
@@ -45,14 +45,14 @@ public class Eldelin_Broker_Api_PEQGain_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var m = (Zalsabex.Broker.Api.PEQGain)obj;
+        var m = (Eldelin.Broker.Api.PEQGain)obj;
         switch (methodid)
         {
         // Id 414 reads one double and sets the gain, answering with empty bytes on success or with
         // the error result.
         case 414:            var i0 = RemotingUtils.ReadDouble(r, ref pos);
  m.SetGainDb(i0, delegate(Base.Result result) { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } ); break;        default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -16,7 +16,7 @@ using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;
 using ResultCallback = Base.ResultCallback;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapts a phase-invert item, whose only serialized field is its channel set.
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Zalsabex.Broker.Api.PEQInvertPhase)obj;
+        var h = (Eldelin.Broker.Api.PEQInvertPhase)obj;
         // A null channel set is omitted and only the terminator is written.
         if (h.Channels != null) { RemotingUtils.WriteFlexInt(1, stream); _cx.PutObject(h.Channels, stream, false); }
         RemotingUtils.WriteFlexInt(0, stream);
@@ -43,13 +43,13 @@ public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var m = (Zalsabex.Broker.Api.PEQInvertPhase)obj;
+        var m = (Eldelin.Broker.Api.PEQInvertPhase)obj;
         switch (methodid)
         {
             // No remote methods exist on this type, so any call fails with an unknown-method
             // error.
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,9 +1,8 @@
 using System;
 using Base;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for RadianceFilter. It has no remote methods and only moves property values.
@@ -89,7 +88,7 @@ public class Eldelin_Broker_Api_RadianceFilter_Adapter : ITypeAdapter
         switch (methodid)
         {
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

@@ -1,9 +1,8 @@
 using System;
 using Base;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for RadianceItem: proxy creation, tagged property writes and dispatch of remote
@@ -99,7 +98,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
         var x = (RadianceItem)obj;
         switch (methodid)
         {
-            case (int)Zalsabex.Broker.Api.RadianceItem.MethodId.SETMIX:
+            case (int)Eldelin.Broker.Api.RadianceItem.MethodId.SETMIX:
             {
                 var value = RemotingUtils.ReadDouble(r, ref pos);
                 x.SetMix(value, result 
@@ -114,7 +113,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.RadianceItem.MethodId.SETTARGETCURVE:
+            case (int)Eldelin.Broker.Api.RadianceItem.MethodId.SETTARGETCURVE:
             {
                 var value = RemotingUtils.ReadString(r, ref pos);
                 x.SetTargetCurve(value, result 
@@ -127,7 +126,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.RadianceItem.MethodId.SETFILTER:
+            case (int)Eldelin.Broker.Api.RadianceItem.MethodId.SETFILTER:
             {
                 // The filter argument is decoded by the context, and the cast throws if the object
                 // it returns is not a RadianceFilter.
@@ -145,7 +144,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter
 
             // An unknown id throws and never calls cb_result.
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

@@ -1,9 +1,8 @@
 using System;
 using Base;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for SampleRateConversionItem: builds proxies for remote objects, writes local
@@ -219,7 +218,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
         var x = (SampleRateConversionItem)obj;
         switch (methodid)
         {
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETSRCFILTERTYPE:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETSRCFILTERTYPE:
             {
                 // Arguments must be read in the order the caller wrote them, because pos moves
                 // forward with each read.
@@ -236,7 +235,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETDSDMODULATOR:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETDSDMODULATOR:
             {
                 var value = RemotingUtils.ReadString(r, ref pos);
                 x.SetDSDModulator(value, result 
@@ -249,7 +248,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETPARALLELDSDMODULATOR:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETPARALLELDSDMODULATOR:
             {
                 var value = RemotingUtils.ReadBoolean(r, ref pos);
                 x.SetParallelDSDModulator(value, result 
@@ -262,7 +261,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETALLOWDSDPROCESSING:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETALLOWDSDPROCESSING:
             {
                 var value = RemotingUtils.ReadBoolean(r, ref pos);
                 x.SetAllowDSDProcessing(value, result 
@@ -275,7 +274,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETSAMPLERATECONVERSIONMODE:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETSAMPLERATECONVERSIONMODE:
             {
                 var value = RemotingUtils.ReadString(r, ref pos);
                 x.SetSampleRateConversionMode(value, result 
@@ -288,7 +287,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETDSDOUTPUTRATE:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETDSDOUTPUTRATE:
             {
                 var value = RemotingUtils.ReadInteger(r, ref pos);
                 x.SetDsdOutputRate(value, result 
@@ -301,7 +300,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETDSDOUTPUTGAINADJUSTMENTDB:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETDSDOUTPUTGAINADJUSTMENTDB:
             {
                 var value = RemotingUtils.ReadDouble(r, ref pos);
                 x.SetDsdOutputGainAdjustmentDb(value, result 
@@ -314,7 +313,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETDSDTOPCMFILTER:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETDSDTOPCMFILTER:
             {
                 var id = RemotingUtils.ReadString(r, ref pos);
                 x.SetDsdToPcmFilter(id, result 
@@ -327,7 +326,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
                     });
                 break;
             }
-            case (int)Zalsabex.Broker.Api.SampleRateConversionItem.MethodId.SETDSDTOPCMGAIN:
+            case (int)Eldelin.Broker.Api.SampleRateConversionItem.MethodId.SETDSDTOPCMGAIN:
             {
                 var value = RemotingUtils.ReadDouble(r, ref pos);
                 x.SetDsdToPcmGain(value, result 
@@ -344,7 +343,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter
             // An id this adapter does not recognise throws instead of calling back, so cb_result
             // is never invoked on that path.
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

@@ -9,13 +9,13 @@ using Zalsabex.Broker;
 /// Adapter for SonarworksSRItem: proxies, tagged field writing and dispatch of remote commands 426
 /// to 435.
 /// </summary>
-public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
 	private readonly IRemotingContext _cx;
 	public Eldelin_Broker_Api_SonarworksSRItem_Adapter(IRemotingContext cx) { _cx = cx; }
 	public object Create(long oid) { 
 		return new Eldelin_Broker_Api_SonarworksSRItem_Proxy(_cx, oid);
 	}
-	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var o = (Eldelin_Broker_Api_SonarworksSRItem_Proxy)obj;
 		o.Populate(props, initial, r, ref pos);
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Zalsabex.Broker.Remot
 		// Booleans are written only when true, and numbers only when nonzero, so false and 0 never
 		// appear on the stream; the reader has to default missing tags to those values. A Tilt of
 		// 0.0 therefore sends no tag 32 at all.
-		Zalsabex.Broker.Api.SonarworksSRItem o = (Zalsabex.Broker.Api.SonarworksSRItem)obj;
+		Eldelin.Broker.Api.SonarworksSRItem o = (Eldelin.Broker.Api.SonarworksSRItem)obj;
 
 		if (o.IsLoading != false) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -226,7 +226,7 @@ public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Zalsabex.Broker.Remot
 	}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) 
 	{
-		Zalsabex.Broker.Api.SonarworksSRItem o = (Zalsabex.Broker.Api.SonarworksSRItem)obj;
+		Eldelin.Broker.Api.SonarworksSRItem o = (Eldelin.Broker.Api.SonarworksSRItem)obj;
 		// Each case reads its arguments from r at pos in declaration order, then forwards them to
 		// the matching operation.
 		switch (methodid) {
@@ -239,7 +239,7 @@ public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Zalsabex.Broker.Remot
 			case 427: {
 				// The profile argument arrives as an object reference and is resolved by the
 				// context.
-				var profile = (Zalsabex.Broker.Api.SonarworksSRProfile)_cx.GetObject(r, ref pos);
+				var profile = (Eldelin.Broker.Api.SonarworksSRProfile)_cx.GetObject(r, ref pos);
 				o.SetProfile(profile, delegate (Result result){
 					if (result.IsSuccess) {
 						// The setters return no value, so success is reported with an empty byte
@@ -350,7 +350,7 @@ public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Zalsabex.Broker.Remot
 				break;
 			}
 			// Ids outside 426 to 435 throw instead of replying.
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

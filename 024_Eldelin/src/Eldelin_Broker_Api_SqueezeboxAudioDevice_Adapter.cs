@@ -1,18 +1,17 @@
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
 /// <summary>
 /// Adapts a SqueezeboxAudioDevice for remoting: builds client proxies, writes its properties as
 /// tagged fields, and dispatches incoming method ids to the device.
 /// </summary>
-public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -26,7 +25,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
         return new Eldelin_Broker_Api_SqueezeboxAudioDevice_Proxy(_cx, oid);
     }
 
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, 
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, 
         bool initial, byte[] r, ref int pos)
     {
         // The object must be the proxy built by Create; any other type throws an
@@ -43,7 +42,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.SqueezeboxAudioDevice h = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)obj;
+        Eldelin.Broker.Api.SqueezeboxAudioDevice h = (Eldelin.Broker.Api.SqueezeboxAudioDevice)obj;
 
         if (h.Model != null)
         {
@@ -320,7 +319,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
     public void Call(object obj, int methodid, byte[] r, ref int pos, 
         ResultCallback<byte[]> cb_result)
     {
-        Zalsabex.Broker.Api.SqueezeboxAudioDevice h = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)obj;
+        Eldelin.Broker.Api.SqueezeboxAudioDevice h = (Eldelin.Broker.Api.SqueezeboxAudioDevice)obj;
         
         switch(methodid)
         {        
@@ -330,7 +329,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
             { 
             // The integer is cast without a range check, so values that are not defined
             // DsdStrategy members pass through to SetDsdStrategy.
-            Zalsabex.Broker.Api.DsdStrategy fa0 = (Zalsabex.Broker.Api.DsdStrategy)RemotingUtils.ReadInteger(r, ref pos);                
+            Eldelin.Broker.Api.DsdStrategy fa0 = (Eldelin.Broker.Api.DsdStrategy)RemotingUtils.ReadInteger(r, ref pos);                
             h.SetDsdStrategy(fa0);
             }              
             break;
@@ -411,7 +410,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
         // becomes the call's result.
         case 224:        
             h.Enable( 
-              delegate(Result<Zalsabex.Broker.Api.Endpoint> result)
+              delegate(Result<Eldelin.Broker.Api.Endpoint> result)
               {
                   if (result.IsSuccess)
                   {
@@ -450,7 +449,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
         // BeginSetupParameters decoded from the request.
         case 226:        
             h.BeginSetup( 
-              delegate(Result<Zalsabex.Broker.Api.AudioDeviceSetup> result)
+              delegate(Result<Eldelin.Broker.Api.AudioDeviceSetup> result)
               {
                   if (result.IsSuccess)
                   {
@@ -471,11 +470,11 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
             {     
             // The decoded object is cast without a check, so a different type arriving here throws
             // InvalidCastException.
-            Zalsabex.Broker.Api.BeginSetupParameters fa0 = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(
+            Eldelin.Broker.Api.BeginSetupParameters fa0 = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(
                 r, ref pos);
                            
             h.BeginSetup(fa0,  
-              delegate(Result<Zalsabex.Broker.Api.AudioDeviceSetup> result)
+              delegate(Result<Eldelin.Broker.Api.AudioDeviceSetup> result)
               {
                   if (result.IsSuccess)
                   {
@@ -496,7 +495,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter : Zalsabex.Broker.
         default:        
             // Ids outside 213–227 are rejected, so adding a device method requires a new case with
             // the same id the client uses.
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for Eldelin.Broker.Api.StorageConfig
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_StorageConfig_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var inst = (Zalsabex.Broker.Api.StorageConfig) obj;
+        var inst = (Eldelin.Broker.Api.StorageConfig) obj;
         if (inst.Location != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(inst.Location, stream, false);
@@ -84,10 +84,10 @@ public class Eldelin_Broker_Api_StorageConfig_Adapter : ITypeAdapter
        byte[] r, ref int pos,
        Base.ResultCallback<byte[]> cb_result)
     {
-        var inst = (Zalsabex.Broker.Api.StorageConfig) obj;
+        var inst = (Eldelin.Broker.Api.StorageConfig) obj;
         switch (methodid) {
     }
 
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -3,8 +3,7 @@ using System.IO;
 using Base;
 using Zalsabex.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for WorkQueryInfo: makes proxies for remote ids, writes set fields by tag, and serves
@@ -221,7 +220,7 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : ITypeAdapter
                 ((IDisposable)h).Dispose();
                 break;
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
 
     }

@@ -1,4 +1,4 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 using System;
 using System.IO;
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter:ITypeAdapter {
     /// Same scheme as the other adapters: tagged non-default properties, terminated by tag 0.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        var src=(Zalsabex.Broker.Api.ZoneDisplay)obj;
+        var src=(Eldelin.Broker.Api.ZoneDisplay)obj;
         if(src.Type!=default) {
             RemotingUtils.WriteFlexInt( 1, stream);
             RemotingUtils.WriteString(src.Type,stream);
@@ -77,7 +77,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter:ITypeAdapter {
     /// Every method here completes through cb_result, with success mapped to an empty payload.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        var proxy=(Zalsabex.Broker.Api.ZoneDisplay)obj;
+        var proxy=(Eldelin.Broker.Api.ZoneDisplay)obj;
         switch(methodid) {
             case( 128) : {
                 var p0=RemotingUtils.ReadString(r,ref pos);
@@ -87,12 +87,12 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter:ITypeAdapter {
             case( 129) : {
                 // Zone arguments are resolved through the context from an object reference in the
                 // request. The cast throws if the reference resolves to another type.
-                var p0=(Zalsabex.Broker.Api.Zone)_cx.GetObject(r,ref pos);
+                var p0=(Eldelin.Broker.Api.Zone)_cx.GetObject(r,ref pos);
                 proxy.AddAutomaticZone(p0,(Result result)=>{if(result.IsSuccess){cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));}else{cb_result(new Result<byte[]>(result));}});
                 break;
             }
             case( 130) : {
-                var p0=(Zalsabex.Broker.Api.Zone)_cx.GetObject(r,ref pos);
+                var p0=(Eldelin.Broker.Api.Zone)_cx.GetObject(r,ref pos);
                 proxy.RemoveAutomaticZone(p0,(Result result)=>{if(result.IsSuccess){cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));}else{cb_result(new Result<byte[]>(result));}});
                 break;
             }
@@ -107,7 +107,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter:ITypeAdapter {
                 break;
             }
             case( 133) : {
-                var p0=(Zalsabex.Broker.Api.Zone)_cx.GetObject(r,ref pos);
+                var p0=(Eldelin.Broker.Api.Zone)_cx.GetObject(r,ref pos);
                 proxy.Activate(p0,(Result result)=>{if(result.IsSuccess){cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));}else{cb_result(new Result<byte[]>(result));}});
                 break;
             }
@@ -116,7 +116,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter:ITypeAdapter {
                 break;
             }
             // An unknown id throws without calling cb_result.
-            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
+            default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
         }
     }
 }

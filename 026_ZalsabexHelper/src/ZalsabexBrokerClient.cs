@@ -10,7 +10,7 @@ using Zalsabex.Broker.Remoting;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Msg.DistributedBroker;
 

@@ -5,8 +5,7 @@ using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Read-only client view of a server-held list of PEQChannel values. It is refilled only by

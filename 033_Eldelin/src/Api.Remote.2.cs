@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Zalsabex.Broker.Remoting;

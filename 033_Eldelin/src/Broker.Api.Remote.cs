@@ -5,7 +5,6 @@ using Zalsabex.Broker;
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System.Linq;
 using Base;
 
@@ -190,7 +189,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
 		}
 	}
 
-	#region Eldelin.Broker.Api.IVirtualQuery<Zalsabex.Broker.Api.AlbumLite,Zalsabex.Broker.Api.AlbumBase>
+	#region Eldelin.Broker.Api.IVirtualQuery<Eldelin.Broker.Api.AlbumLite,Eldelin.Broker.Api.AlbumBase>
 	/// <summary>
 	/// Each remote call is posted, then run with a client context. Its result callback is posted
 	/// back onto that context, so cb_result runs there and not on the remoting thread. A null

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
@@ -21,7 +21,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter : ITypeAdapter
   }
   public void Serialize(object obj, Stream stream)
   {
-    var real = (Zalsabex.Broker.Api.SourceControl)obj;
+    var real = (Eldelin.Broker.Api.SourceControl)obj;
     if(real.Status != null)
     {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -53,7 +53,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter : ITypeAdapter
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
   {
-    var real = (Zalsabex.Broker.Api.SourceControl)obj;
+    var real = (Eldelin.Broker.Api.SourceControl)obj;
     switch(methodid)
     {
       // Standby and ToggleStandby return without calling cb_result; only ConvenienceSwitch
@@ -79,7 +79,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter : ITypeAdapter
         }
         );
         break;
-      default:throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+      default:throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

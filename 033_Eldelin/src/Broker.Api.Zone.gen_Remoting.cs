@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Collections.Generic;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_Zone_Adapter : ITypeAdapter
   }
   public void Serialize(object obj, Stream stream)
   {
-    var real = (Zalsabex.Broker.Api.Zone)obj;
+    var real = (Eldelin.Broker.Api.Zone)obj;
     // Each field is written only when it differs from its default; a missing tag means the
     // default, so a reader must reset absent fields rather than keep stale values.
     if(real.ZoneId != default(Sooid))
@@ -231,7 +231,7 @@ public class Eldelin_Broker_Api_Zone_Adapter : ITypeAdapter
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
   {
-    var real = (Zalsabex.Broker.Api.Zone)obj;
+    var real = (Eldelin.Broker.Api.Zone)obj;
     switch(methodid)
     {
       // Method ids 131 through 155 are this type's slice; they must not collide with the ranges
@@ -249,7 +249,7 @@ public class Eldelin_Broker_Api_Zone_Adapter : ITypeAdapter
         break;
       case 133:
       {
-        LoopMode arg0 = (Zalsabex.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r, ref pos);
+        LoopMode arg0 = (Eldelin.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r, ref pos);
         real.SetLoop(arg0);
         break;
       }
@@ -273,7 +273,7 @@ public class Eldelin_Broker_Api_Zone_Adapter : ITypeAdapter
       }
       case 137:
       {
-        VolumeLeveling arg0 = (Zalsabex.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r, ref pos);
+        VolumeLeveling arg0 = (Eldelin.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r, ref pos);
         real.SetVolumeLeveling(arg0);
         break;
       }
@@ -405,7 +405,7 @@ public class Eldelin_Broker_Api_Zone_Adapter : ITypeAdapter
         break;
       // An unknown id throws rather than replying, leaving the caller to see the exception from
       // the dispatcher.
-      default:throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+      default:throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

@@ -1,5 +1,5 @@
 using System;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter {

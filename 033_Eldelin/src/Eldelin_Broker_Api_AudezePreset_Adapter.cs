@@ -1,11 +1,11 @@
 /// <summary>
 /// Adapts AudezePreset, which carries only a preset key and has no remote methods.
 /// </summary>
-public class Eldelin_Broker_Api_AudezePreset_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_AudezePreset_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_AudezePreset_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_AudezePreset_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_AudezePreset_Adapter : Zalsabex.Broker.Remoting.
         return new Eldelin_Broker_Api_AudezePreset_Proxy(_cx, oid);
     }
 
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_AudezePreset_Proxy proxy = (Eldelin_Broker_Api_AudezePreset_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
@@ -26,14 +26,14 @@ public class Eldelin_Broker_Api_AudezePreset_Adapter : Zalsabex.Broker.Remoting.
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Zalsabex.Broker.Api.AudezePreset o = (Zalsabex.Broker.Api.AudezePreset)obj;
+        Eldelin.Broker.Api.AudezePreset o = (Eldelin.Broker.Api.AudezePreset)obj;
 
         if (null != o.PresetKey)
         {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.PresetKey, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.PresetKey, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -49,12 +49,12 @@ public class Eldelin_Broker_Api_AudezePreset_Adapter : Zalsabex.Broker.Remoting.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Zalsabex.Broker.Api.AudezePreset o = (Zalsabex.Broker.Api.AudezePreset)obj;
+        Eldelin.Broker.Api.AudezePreset o = (Eldelin.Broker.Api.AudezePreset)obj;
 
         switch (methodid)
         {
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

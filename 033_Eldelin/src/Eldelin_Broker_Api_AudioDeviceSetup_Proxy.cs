@@ -6,8 +6,7 @@ using System.Linq;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 /// <summary>
 /// Client-side mirror of a remote AudioDeviceSetup, addressed by the object id _oid through the
@@ -15,7 +14,7 @@ using Eldelin.Concurrency;
 /// call; nothing is written locally, so a new value shows up only after the server sends a later
 /// update to Populate.
 /// </summary>
-public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Broker_Api_AudioDeviceSetup_Proxy, Zalsabex.Broker.RemotingThread> , IReferenceTypeProxy, AudioDeviceSetup
+public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Broker_Api_AudioDeviceSetup_Proxy, Eldelin.Broker.RemotingThread> , IReferenceTypeProxy, AudioDeviceSetup
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -1440,7 +1439,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
     /// Every getter reads its field through Read on the shared-object base, so it sees the state
     /// left by the last completed Populate.
     /// </summary>
-    AudioDevice Zalsabex.Broker.Api.AudioDeviceSetup.Device
+    AudioDevice Eldelin.Broker.Api.AudioDeviceSetup.Device
     {
         get
         {
@@ -1448,7 +1447,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.HasUnsavedChanges
+    bool Eldelin.Broker.Api.AudioDeviceSetup.HasUnsavedChanges
     {
         get
         {
@@ -1456,7 +1455,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsProduct
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsProduct
     {
         get
         {
@@ -1464,7 +1463,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    Product Zalsabex.Broker.Api.AudioDeviceSetup.Product
+    Product Eldelin.Broker.Api.AudioDeviceSetup.Product
     {
         get
         {
@@ -1472,7 +1471,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsBridgedProduct
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsBridgedProduct
     {
         get
         {
@@ -1480,7 +1479,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    Product Zalsabex.Broker.Api.AudioDeviceSetup.BridgedProduct
+    Product Eldelin.Broker.Api.AudioDeviceSetup.BridgedProduct
     {
         get
         {
@@ -1488,7 +1487,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsIsPrivate
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsIsPrivate
     {
         get
         {
@@ -1496,7 +1495,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.IsPrivate
+    bool Eldelin.Broker.Api.AudioDeviceSetup.IsPrivate
     {
         get
         {
@@ -1504,7 +1503,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsExclusiveMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsExclusiveMode
     {
         get
         {
@@ -1512,7 +1511,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.AlwaysExclusiveMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.AlwaysExclusiveMode
     {
         get
         {
@@ -1520,7 +1519,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.ExclusiveMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.ExclusiveMode
     {
         get
         {
@@ -1528,7 +1527,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsDsdStrategy
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsDsdStrategy
     {
         get
         {
@@ -1536,7 +1535,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<DsdStrategy> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedDsdStrategies
+    DataList<DsdStrategy> Eldelin.Broker.Api.AudioDeviceSetup.SupportedDsdStrategies
     {
         get
         {
@@ -1544,7 +1543,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DsdStrategy Zalsabex.Broker.Api.AudioDeviceSetup.DsdStrategy
+    DsdStrategy Eldelin.Broker.Api.AudioDeviceSetup.DsdStrategy
     {
         get
         {
@@ -1552,7 +1551,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsVolumeControl
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsVolumeControl
     {
         get
         {
@@ -1560,7 +1559,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<AudioDeviceVolumeControl> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedVolumeControls
+    DataList<AudioDeviceVolumeControl> Eldelin.Broker.Api.AudioDeviceSetup.SupportedVolumeControls
     {
         get
         {
@@ -1568,7 +1567,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    AudioDeviceVolumeControl Zalsabex.Broker.Api.AudioDeviceSetup.VolumeControl
+    AudioDeviceVolumeControl Eldelin.Broker.Api.AudioDeviceSetup.VolumeControl
     {
         get
         {
@@ -1576,7 +1575,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMaxSampleRateMultiplier
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMaxSampleRateMultiplier
     {
         get
         {
@@ -1584,7 +1583,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMaxSampleRateMultipliers
+    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMaxSampleRateMultipliers
     {
         get
         {
@@ -1592,7 +1591,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Zalsabex.Broker.Api.AudioDeviceSetup.MaxSampleRateMultiplier
+    int? Eldelin.Broker.Api.AudioDeviceSetup.MaxSampleRateMultiplier
     {
         get
         {
@@ -1600,7 +1599,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMaxDsdSampleRateMultiplier
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMaxDsdSampleRateMultiplier
     {
         get
         {
@@ -1608,7 +1607,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMaxDsdSampleRateMultipliers
+    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMaxDsdSampleRateMultipliers
     {
         get
         {
@@ -1616,7 +1615,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Zalsabex.Broker.Api.AudioDeviceSetup.MaxDsdSampleRateMultiplier
+    int? Eldelin.Broker.Api.AudioDeviceSetup.MaxDsdSampleRateMultiplier
     {
         get
         {
@@ -1624,7 +1623,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMaxBitsPerSample
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMaxBitsPerSample
     {
         get
         {
@@ -1632,7 +1631,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMaxBitsPerSample
+    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMaxBitsPerSample
     {
         get
         {
@@ -1640,7 +1639,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Zalsabex.Broker.Api.AudioDeviceSetup.MaxBitsPerSample
+    int? Eldelin.Broker.Api.AudioDeviceSetup.MaxBitsPerSample
     {
         get
         {
@@ -1648,7 +1647,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsResyncDelay
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsResyncDelay
     {
         get
         {
@@ -1656,7 +1655,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Zalsabex.Broker.Api.AudioDeviceSetup.ResyncDelay
+    double Eldelin.Broker.Api.AudioDeviceSetup.ResyncDelay
     {
         get
         {
@@ -1664,7 +1663,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.AirPlay_SupportsCompatMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.AirPlay_SupportsCompatMode
     {
         get
         {
@@ -1672,7 +1671,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.AirPlay_IsCompatMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.AirPlay_IsCompatMode
     {
         get
         {
@@ -1680,7 +1679,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay
     {
         get
         {
@@ -1688,7 +1687,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplayValues
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplayValues
     {
         get
         {
@@ -1696,7 +1695,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay
+    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay
     {
         get
         {
@@ -1704,7 +1703,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay2
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay2
     {
         get
         {
@@ -1712,7 +1711,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplay2Values
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplay2Values
     {
         get
         {
@@ -1720,7 +1719,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay2
+    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay2
     {
         get
         {
@@ -1728,7 +1727,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsInactiveDisplay
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsInactiveDisplay
     {
         get
         {
@@ -1736,7 +1735,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedInactiveDisplayValues
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedInactiveDisplayValues
     {
         get
         {
@@ -1744,7 +1743,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_InactiveDisplay
+    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_InactiveDisplay
     {
         get
         {
@@ -1752,7 +1751,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsTimeZone
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsTimeZone
     {
         get
         {
@@ -1760,7 +1759,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedTimeZoneValues
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedTimeZoneValues
     {
         get
         {
@@ -1768,7 +1767,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_TimeZone
+    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_TimeZone
     {
         get
         {
@@ -1776,7 +1775,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUse24HourClock
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUse24HourClock
     {
         get
         {
@@ -1784,7 +1783,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_Use24HourClock
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_Use24HourClock
     {
         get
         {
@@ -1792,7 +1791,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUseFlacCompression
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUseFlacCompression
     {
         get
         {
@@ -1800,7 +1799,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_UseFlacCompression
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_UseFlacCompression
     {
         get
         {
@@ -1808,7 +1807,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsBrightness
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsBrightness
     {
         get
         {
@@ -1816,7 +1815,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_Brightness
+    int Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_Brightness
     {
         get
         {
@@ -1824,7 +1823,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.Telnorex_SupportsBufferSize
+    bool Eldelin.Broker.Api.AudioDeviceSetup.Telnorex_SupportsBufferSize
     {
         get
         {
@@ -1832,7 +1831,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.Telnorex_SupportedBufferSizes
+    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.Telnorex_SupportedBufferSizes
     {
         get
         {
@@ -1840,7 +1839,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Zalsabex.Broker.Api.AudioDeviceSetup.Telnorex_BufferSize
+    int? Eldelin.Broker.Api.AudioDeviceSetup.Telnorex_BufferSize
     {
         get
         {
@@ -1848,7 +1847,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsClockMasterPriority
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsClockMasterPriority
     {
         get
         {
@@ -1856,7 +1855,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_ClockMasterPriority
+    int? Eldelin.Broker.Api.AudioDeviceSetup.RAAT_ClockMasterPriority
     {
         get
         {
@@ -1864,7 +1863,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsSyncAdjustment
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsSyncAdjustment
     {
         get
         {
@@ -1872,7 +1871,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double? Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SyncAdjustment
+    double? Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SyncAdjustment
     {
         get
         {
@@ -1880,7 +1879,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsForceMaxVolume
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsForceMaxVolume
     {
         get
         {
@@ -1888,7 +1887,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_ForceMaxVolume
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_ForceMaxVolume
     {
         get
         {
@@ -1896,7 +1895,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsDisableMQADeviceSupport
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsDisableMQADeviceSupport
     {
         get
         {
@@ -1904,7 +1903,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_DisableMQADeviceSupport
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_DisableMQADeviceSupport
     {
         get
         {
@@ -1912,7 +1911,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsIntegerMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsIntegerMode
     {
         get
         {
@@ -1920,7 +1919,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_IntegerMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_IntegerMode
     {
         get
         {
@@ -1928,7 +1927,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsNastyFormatProbe
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsNastyFormatProbe
     {
         get
         {
@@ -1936,7 +1935,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_NastyFormatProbe
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_NastyFormatProbe
     {
         get
         {
@@ -1944,7 +1943,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsEventDrivenMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsEventDrivenMode
     {
         get
         {
@@ -1952,7 +1951,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_EventDrivenMode
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_EventDrivenMode
     {
         get
         {
@@ -1960,7 +1959,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsBufferSize
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsBufferSize
     {
         get
         {
@@ -1968,7 +1967,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<double> Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportedBufferSizes
+    DataList<double> Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportedBufferSizes
     {
         get
         {
@@ -1976,7 +1975,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double? Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_BufferSize
+    double? Eldelin.Broker.Api.AudioDeviceSetup.RAAT_BufferSize
     {
         get
         {
@@ -1984,7 +1983,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsUseMaxBufferSize
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsUseMaxBufferSize
     {
         get
         {
@@ -1992,7 +1991,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_UseMaxBufferSize
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_UseMaxBufferSize
     {
         get
         {
@@ -2000,7 +1999,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsUsePowerOfTwoBufferSize
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsUsePowerOfTwoBufferSize
     {
         get
         {
@@ -2008,7 +2007,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_UsePowerOfTwoBufferSize
+    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_UsePowerOfTwoBufferSize
     {
         get
         {
@@ -2016,7 +2015,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsExternalSourceControls
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsExternalSourceControls
     {
         get
         {
@@ -2024,7 +2023,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<ExternalSourceControl> Zalsabex.Broker.Api.AudioDeviceSetup.ExternalSourceControls
+    DataList<ExternalSourceControl> Eldelin.Broker.Api.AudioDeviceSetup.ExternalSourceControls
     {
         get
         {
@@ -2032,7 +2031,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsOutputChannels
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsOutputChannels
     {
         get
         {
@@ -2040,7 +2039,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedOutputChannels
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.SupportedOutputChannels
     {
         get
         {
@@ -2048,7 +2047,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.OutputChannels
+    string Eldelin.Broker.Api.AudioDeviceSetup.OutputChannels
     {
         get
         {
@@ -2056,7 +2055,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsSwapRearAndSurroundChannels
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsSwapRearAndSurroundChannels
     {
         get
         {
@@ -2064,7 +2063,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SwapRearAndSurroundChannels
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SwapRearAndSurroundChannels
     {
         get
         {
@@ -2072,7 +2071,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsEnableStereoChannelMapping
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsEnableStereoChannelMapping
     {
         get
         {
@@ -2080,7 +2079,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.EnableStereoChannelMapping
+    bool Eldelin.Broker.Api.AudioDeviceSetup.EnableStereoChannelMapping
     {
         get
         {
@@ -2088,7 +2087,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsOutputMixing
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsOutputMixing
     {
         get
         {
@@ -2096,7 +2095,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedOutputMixing
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.SupportedOutputMixing
     {
         get
         {
@@ -2104,7 +2103,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.OutputMixing
+    string Eldelin.Broker.Api.AudioDeviceSetup.OutputMixing
     {
         get
         {
@@ -2112,7 +2111,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMQACapabilities
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMQACapabilities
     {
         get
         {
@@ -2120,7 +2119,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Zalsabex.Broker.Api.AudioDeviceSetup.MQACapabilities
+    string Eldelin.Broker.Api.AudioDeviceSetup.MQACapabilities
     {
         get
         {
@@ -2128,7 +2127,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMQACapabilities
+    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMQACapabilities
     {
         get
         {
@@ -2136,7 +2135,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsEnableMQACoreDecoder
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsEnableMQACoreDecoder
     {
         get
         {
@@ -2144,7 +2143,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.EnableMQACoreDecoder
+    bool Eldelin.Broker.Api.AudioDeviceSetup.EnableMQACoreDecoder
     {
         get
         {
@@ -2152,7 +2151,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsAutoSleepSeconds
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsAutoSleepSeconds
     {
         get
         {
@@ -2160,7 +2159,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedAutoSleepSecondsValues
+    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedAutoSleepSecondsValues
     {
         get
         {
@@ -2168,7 +2167,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Zalsabex.Broker.Api.AudioDeviceSetup.AutoSleepSeconds
+    int? Eldelin.Broker.Api.AudioDeviceSetup.AutoSleepSeconds
     {
         get
         {
@@ -2176,7 +2175,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsVolumeLimits
+    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsVolumeLimits
     {
         get
         {
@@ -2184,7 +2183,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Zalsabex.Broker.Api.AudioDeviceSetup.VolumeHardLimitMin
+    double Eldelin.Broker.Api.AudioDeviceSetup.VolumeHardLimitMin
     {
         get
         {
@@ -2192,7 +2191,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Zalsabex.Broker.Api.AudioDeviceSetup.VolumeHardLimitMax
+    double Eldelin.Broker.Api.AudioDeviceSetup.VolumeHardLimitMax
     {
         get
         {
@@ -2200,7 +2199,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Zalsabex.Broker.Api.AudioDeviceSetup.VolumeSoftLimit
+    double Eldelin.Broker.Api.AudioDeviceSetup.VolumeSoftLimit
     {
         get
         {

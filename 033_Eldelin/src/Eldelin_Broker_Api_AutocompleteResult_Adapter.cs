@@ -1,10 +1,9 @@
 #pragma warning disable 162
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 
 
@@ -60,25 +59,25 @@ public class Eldelin_Broker_Api_AutocompleteResult_Adapter : ITypeAdapter {
          }
          break;
         case 6:  // Performer
-         x.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+         x.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
          break;
         case 7:  // Album
-         x.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+         x.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
          break;
         case 8:  // Track
-         x.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+         x.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
          break;
         case 9:  // Work
-         x.Work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+         x.Work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
          break;
         case 10:  // Tag
-         x.Tag = (Zalsabex.Broker.Api.Tag)_cx.GetObject(r, ref pos);
+         x.Tag = (Eldelin.Broker.Api.Tag)_cx.GetObject(r, ref pos);
          break;
         case 11:  // Playlist
-         x.Playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+         x.Playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
          break;
         case 12:  // Genre
-         x.Genre = (Zalsabex.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
+         x.Genre = (Eldelin.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
          break;
         // Unknown or unmapped properties are skipped through their mapping, so newer senders with
         // extra fields still parse.

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// ITypeAdapter for BS2BItem
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_BS2BItem_Adapter
 
 	public void Serialize(object obj, Stream stream) 
 	{
-		var o = (Zalsabex.Broker.Api.BS2BItem)obj;
+		var o = (Eldelin.Broker.Api.BS2BItem)obj;
 		
 		// Each field is written as a numeric tag followed by its value, and only when it differs
 		// from its default (false, null or zero). A reader must treat a missing tag as that
@@ -131,7 +131,7 @@ public class Eldelin_Broker_Api_BS2BItem_Adapter
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) 
 	{
-		var _object = (Zalsabex.Broker.Api.BS2BItem)obj;
+		var _object = (Eldelin.Broker.Api.BS2BItem)obj;
 		switch (methodid) {
 			case 0x161: // SetPreset
 			{
@@ -173,7 +173,7 @@ public class Eldelin_Broker_Api_BS2BItem_Adapter
 				});
 				break;
 			}
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 

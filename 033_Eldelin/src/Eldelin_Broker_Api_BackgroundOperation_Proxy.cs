@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Metadata;
 using Eldelin.Messaging;
 using Messaging;
@@ -12,9 +12,9 @@ using Tag = Metadata.Tag;
 /// Proxy for one remote background operation; the latest server values are kept here and read back
 /// through Read.
 /// </summary>
-public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin_Broker_Api_BackgroundOperation_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BackgroundOperation
+public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin_Broker_Api_BackgroundOperation_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.BackgroundOperation
 {
-    private static Event<Action<Zalsabex.Broker.Api.BackgroundOperation>> Eldelin_Broker_Api_BackgroundOperation_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.BackgroundOperation>>();
+    private static Event<Action<Eldelin.Broker.Api.BackgroundOperation>> Eldelin_Broker_Api_BackgroundOperation_ChangedEvent = new Event<Action<Eldelin.Broker.Api.BackgroundOperation>>();
 
     private readonly IRemotingContext _cx;
     private readonly Int64 _oid;
@@ -40,19 +40,19 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
 
     IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
     Int64 IReferenceTypeProxy.ObjectId { get { return _oid; } }
-    event Action<Zalsabex.Broker.Api.BackgroundOperation> Zalsabex.Broker.Api.BackgroundOperation.Changed
+    event Action<Eldelin.Broker.Api.BackgroundOperation> Eldelin.Broker.Api.BackgroundOperation.Changed
     {
         add 
         {
-            AddHandler<Action<Zalsabex.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
+            AddHandler<Action<Eldelin.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
         }
         remove
         {
-            RemoveHandler<Action<Zalsabex.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
+            RemoveHandler<Action<Eldelin.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
         }
     }
 
-    string Zalsabex.Broker.Api.BackgroundOperation.KeyName 
+    string Eldelin.Broker.Api.BackgroundOperation.KeyName 
     {
         get 
         {
@@ -60,7 +60,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
     }
 
-    int? Zalsabex.Broker.Api.BackgroundOperation.CompletedItems 
+    int? Eldelin.Broker.Api.BackgroundOperation.CompletedItems 
     {
         get 
         {
@@ -68,7 +68,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
     }
 
-    int? Zalsabex.Broker.Api.BackgroundOperation.TotalItems 
+    int? Eldelin.Broker.Api.BackgroundOperation.TotalItems 
     {
         get 
         {
@@ -76,7 +76,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
     }
 
-    bool Zalsabex.Broker.Api.BackgroundOperation.CanDisplayItemCounts 
+    bool Eldelin.Broker.Api.BackgroundOperation.CanDisplayItemCounts 
     {
         get 
         {
@@ -132,7 +132,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
         if (!initial)
         {
-            FireEvent(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, h => h((Zalsabex.Broker.Api.BackgroundOperation)this));
+            FireEvent(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, h => h((Eldelin.Broker.Api.BackgroundOperation)this));
         }
     }
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)

@@ -1,7 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for BrowserGenre. It carries the same data as Genre except Description and Subgenres, so
@@ -117,7 +116,7 @@ public class Eldelin_Broker_Api_BrowserGenre_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

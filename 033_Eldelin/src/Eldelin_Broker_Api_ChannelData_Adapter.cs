@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
     /// The oid is not used. Every call returns a fresh instance with all properties at their
     /// defaults, and Populate then fills them in.
     /// </summary>
-    public object Create(long oid) { return new Zalsabex.Broker.Api.ChannelData(); }
+    public object Create(long oid) { return new Eldelin.Broker.Api.ChannelData(); }
     /// <summary>
     /// Reads (wire property id, value) pairs until a zero id. props maps each wire id to the local
     /// property number. Properties that are absent keep their current values, so anything Serialize
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex.Broker.Api.ChannelData h = (Zalsabex.Broker.Api.ChannelData)obj;
+        Eldelin.Broker.Api.ChannelData h = (Eldelin.Broker.Api.ChannelData)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -48,7 +48,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
                 case 2: h.Name = RemotingUtils.ReadString(r, ref pos); break;
                 case 3: h.ImportDate = RemotingUtils.ReadOptionalDateTime(r, ref pos); break;
                 case 4: h.Description = RemotingUtils.ReadString(r, ref pos); break;
-                case 5: h.Image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos); break;
+                case 5: h.Image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos); break;
                 case 6: h.Website = RemotingUtils.ReadString(r, ref pos); break;
                 case 7:
                 {
@@ -109,7 +109,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.ChannelData h = (Zalsabex.Broker.Api.ChannelData)obj;
+        Eldelin.Broker.Api.ChannelData h = (Eldelin.Broker.Api.ChannelData)obj;
         // SerializeProperties()
         if(h.ChannelId != default(System.Sooid))
         {

@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -24,7 +23,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.ChannelMedia o = (Zalsabex.Broker.Api.ChannelMedia)obj;
+        Eldelin.Broker.Api.ChannelMedia o = (Eldelin.Broker.Api.ChannelMedia)obj;
         if (o.Channel != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -49,11 +48,11 @@ public class Eldelin_Broker_Api_ChannelMedia_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Zalsabex.Broker.Api.ChannelMedia o = (Zalsabex.Broker.Api.ChannelMedia)obj;
+        Eldelin.Broker.Api.ChannelMedia o = (Eldelin.Broker.Api.ChannelMedia)obj;
         switch (methodid)
         {
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -18,14 +18,14 @@ public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
     /// <summary>
     /// Returns an empty criteria object. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Zalsabex.Broker.Api.ChannelQueryCriteria(); }
+    public object Create(long oid) { return new Eldelin.Broker.Api.ChannelQueryCriteria(); }
     /// <summary>
     /// Reads id/value pairs until a zero id. Ordering is a nested object that is resolved through
     /// the remoting context.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex.Broker.Api.ChannelQueryCriteria h = (Zalsabex.Broker.Api.ChannelQueryCriteria)obj;
+        Eldelin.Broker.Api.ChannelQueryCriteria h = (Eldelin.Broker.Api.ChannelQueryCriteria)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
             // DeserializeProperties()
             switch (p.LocalId)
             {
-                case 1: h.Ordering = (Zalsabex.Broker.Api.ChannelQueryOrdering)_cx.GetObject(r, ref pos); break;
+                case 1: h.Ordering = (Eldelin.Broker.Api.ChannelQueryOrdering)_cx.GetObject(r, ref pos); break;
                 case 2: h.TextFilter = RemotingUtils.ReadString(r, ref pos); break;
                 case 3: h.RequireIsPlayed = RemotingUtils.ReadBoolean(r, ref pos); break;
                 case 4: h.RequireInLibrary = RemotingUtils.ReadBoolean(r, ref pos); break;
@@ -51,7 +51,7 @@ public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.ChannelQueryCriteria h = (Zalsabex.Broker.Api.ChannelQueryCriteria)obj;
+        Eldelin.Broker.Api.ChannelQueryCriteria h = (Eldelin.Broker.Api.ChannelQueryCriteria)obj;
         // SerializeProperties()
         if(h.Ordering != null)
         {

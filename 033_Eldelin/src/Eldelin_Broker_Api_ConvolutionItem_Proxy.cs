@@ -4,8 +4,7 @@ using System.IO;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 using Base;
 

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for CreditRoleQueryOrdering, which adds a performer list to the usual ordering and

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System.Linq;
 
 public class Eldelin_Broker_Api_DataDictionary__string__string___Proxy: SharedObject<Eldelin_Broker_Api_DataDictionary__string__string___Proxy,RemotingThread>, IReferenceTypeProxy, DataDictionary<string,string>

@@ -2,10 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Read-only list proxy for a remote list of aux files. It behaves the same as the alternate album

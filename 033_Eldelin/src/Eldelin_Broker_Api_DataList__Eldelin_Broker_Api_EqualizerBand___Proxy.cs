@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 
 /// <summary>

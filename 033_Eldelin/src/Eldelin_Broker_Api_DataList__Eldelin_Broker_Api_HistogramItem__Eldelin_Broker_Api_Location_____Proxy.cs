@@ -3,13 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_Location_____Proxy : 
     SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_Location_____Proxy, RemotingThread>, 
-    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+    Eldelin.Broker.Remoting.IReferenceTypeProxy,
     DataList<HistogramItem<Location>>,
     IList<HistogramItem<Location>>, System.IDataSource {
 

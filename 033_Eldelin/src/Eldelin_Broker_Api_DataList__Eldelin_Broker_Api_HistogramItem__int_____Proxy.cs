@@ -1,10 +1,9 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 // ReSharper disable InconsistentNaming

@@ -1,8 +1,7 @@
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.Collections;

@@ -1,9 +1,8 @@
 using Eldelin.Broker;
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -11,10 +10,10 @@ using System.Collections.Generic;
 /// Read-only client mirror of a server-held list of ZalsabexApiExtension. It is refilled only by
 /// Populate, and every caller-side mutator throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZalsabexApiExtension> {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private List<Zalsabex.Broker.Api.ZalsabexApiExtension> _backing = new List<Zalsabex.Broker.Api.ZalsabexApiExtension>();
+	private List<Eldelin.Broker.Api.ZalsabexApiExtension> _backing = new List<Eldelin.Broker.Api.ZalsabexApiExtension>();
 
 	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy(IRemotingContext cx, long oid) {
 		_cx = cx;
@@ -23,7 +22,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy Copy() {
 		Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy)MemberwiseClone();
-		_backing = new List<Zalsabex.Broker.Api.ZalsabexApiExtension>(_backing);
+		_backing = new List<Eldelin.Broker.Api.ZalsabexApiExtension>(_backing);
 		return copy;
 	}
 
@@ -50,9 +49,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 	internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 		var mutation___TempName___ = RemotingUtils.ReadInteger(r, ref pos);
 		// The count doubles as the list capacity, so the loop adds all items without reallocating.
-		List<Zalsabex.Broker.Api.ZalsabexApiExtension> value = new List<Zalsabex.Broker.Api.ZalsabexApiExtension>(mutation___TempName___);
+		List<Eldelin.Broker.Api.ZalsabexApiExtension> value = new List<Eldelin.Broker.Api.ZalsabexApiExtension>(mutation___TempName___);
 		for (var step = 0; step < mutation___TempName___; step++) {
-			var k = (Zalsabex.Broker.Api.ZalsabexApiExtension)_cx.GetObject(r, ref pos);
+			var k = (Eldelin.Broker.Api.ZalsabexApiExtension)_cx.GetObject(r, ref pos);
 			value.Add(k);
 		}
 
@@ -88,9 +87,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region IList<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
+	#region IList<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
 
-		public void Insert (int index, Zalsabex.Broker.Api.ZalsabexApiExtension item) {
+		public void Insert (int index, Eldelin.Broker.Api.ZalsabexApiExtension item) {
 			throw new NotSupportedException();
 		}
 
@@ -100,9 +99,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region ICollection<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
+	#region ICollection<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
 
-		public void Add (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
+		public void Add (Eldelin.Broker.Api.ZalsabexApiExtension item) {
 			throw new NotSupportedException();
 		}
 
@@ -110,11 +109,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 			throw new NotSupportedException();
 		}
 
-		public bool Remove (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
+		public bool Remove (Eldelin.Broker.Api.ZalsabexApiExtension item) {
 			throw new NotSupportedException();
 		}
 
-		public void CopyTo (Zalsabex.Broker.Api.ZalsabexApiExtension[] array, int arrayIndex) {
+		public void CopyTo (Eldelin.Broker.Api.ZalsabexApiExtension[] array, int arrayIndex) {
 			Read(self => self._backing).CopyTo(array, arrayIndex);
 		}
 
@@ -128,9 +127,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region IList<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
+	#region IList<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
 
-		public int IndexOf (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
+		public int IndexOf (Eldelin.Broker.Api.ZalsabexApiExtension item) {
 			return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy self) {
 				return self._backing.IndexOf(item);
 			});
@@ -139,7 +138,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 		/// <summary>
 		/// An out-of-range index throws here. Use subscript_get when null is wanted instead.
 		/// </summary>
-		public Zalsabex.Broker.Api.ZalsabexApiExtension this[int index] {
+		public Eldelin.Broker.Api.ZalsabexApiExtension this[int index] {
 			get { 
 				return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy self) {
 					return self._backing[index];
@@ -152,9 +151,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region ICollection<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
+	#region ICollection<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
 
-		public bool Contains (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
+		public bool Contains (Eldelin.Broker.Api.ZalsabexApiExtension item) {
 			return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy self) {
 				return self._backing.Contains(item);
 			});
@@ -162,9 +161,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region IEnumerable<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
+	#region IEnumerable<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
 
-		public IEnumerator<Zalsabex.Broker.Api.ZalsabexApiExtension> GetEnumerator () {
+		public IEnumerator<Eldelin.Broker.Api.ZalsabexApiExtension> GetEnumerator () {
 			// This enumerates whichever list was current at the call. A later Populate swaps in a
 			// new list, so it never invalidates an enumerator that is already running.
 			return Read(self => self._backing).GetEnumerator();

@@ -2,10 +2,9 @@ using System;
 using Eldelin.Concurrency;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System.Linq;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 
 /// <summary>

@@ -2,10 +2,9 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for DownmixToMonoSignalPathElement, which has no serialized fields.
@@ -45,7 +44,7 @@ public class Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Adapter : ITypeAd
 		{
 		default:
 			// No remote methods exist, so every id throws.
-			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// ITypeAdapter for DspConfigItem
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_DspConfigItem_Adapter
 
 	public void Serialize(object obj, Stream stream) 
 	{
-		var o = (Zalsabex.Broker.Api.DspConfigItem)obj;
+		var o = (Eldelin.Broker.Api.DspConfigItem)obj;
 		
 		// Fields are tagged 1 to 15 and written only when true or non-null. Tag 0 below closes the
 		// list, so tag numbers must not be reused or reordered.
@@ -152,7 +152,7 @@ public class Eldelin_Broker_Api_DspConfigItem_Adapter
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) 
 	{
-		var _object = (Zalsabex.Broker.Api.DspConfigItem)obj;
+		var _object = (Eldelin.Broker.Api.DspConfigItem)obj;
 		switch (methodid) {
 			case 0x160: // SetEnabled
 			{
@@ -169,7 +169,7 @@ public class Eldelin_Broker_Api_DspConfigItem_Adapter
 				});
 				break;
 			}
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 

@@ -10,10 +10,7 @@ using System.IO;
 
 using Eldelin.Broker.Api;
 
-using Zalsabex.Broker.Api;
-
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 // REMOTE API
 

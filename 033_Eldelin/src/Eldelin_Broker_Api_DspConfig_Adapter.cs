@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// ITypeAdapter for DspConfig
@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter
 
 	public void Serialize(object obj, Stream stream) 
 	{
-		var o = (Zalsabex.Broker.Api.DspConfig)obj;
+		var o = (Eldelin.Broker.Api.DspConfig)obj;
 		
 		// Tags 1 to 16 identify the fields, and a field left at its default (null or false) is
 		// omitted. Readers depend on these numbers, so new fields need new tags.
@@ -153,11 +153,11 @@ public class Eldelin_Broker_Api_DspConfig_Adapter
 	
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) 
 	{
-		var _object = (Zalsabex.Broker.Api.DspConfig)obj;
+		var _object = (Eldelin.Broker.Api.DspConfig)obj;
 		switch (methodid) {
 			case 0x154: // LoadPreset
 			{
-				var _preset = (Zalsabex.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
+				var _preset = (Eldelin.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
 				// serialize ServiceResult
 				_object.LoadPreset(_preset, delegate(Base.Result result) {
 					if (result.IsSuccess) {
@@ -226,9 +226,9 @@ public class Eldelin_Broker_Api_DspConfig_Adapter
 				var _length = RemotingUtils.ReadInteger(r, ref pos);
 				// ListCapacity limits the initial capacity, so a large or forged count cannot
 				// preallocate a huge list. The loop still runs _length times.
-				var _items = new List<Zalsabex.Broker.Api.DspConfigItem>(ListCapacity(_length, r, pos));
+				var _items = new List<Eldelin.Broker.Api.DspConfigItem>(ListCapacity(_length, r, pos));
 				for(int i = 0; i < _length; ++i) {
-					var _items__temp = (Zalsabex.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
+					var _items__temp = (Eldelin.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
 					_items.Add(_items__temp);
 				}
 				
@@ -248,9 +248,9 @@ public class Eldelin_Broker_Api_DspConfig_Adapter
 				// skip list item
 				RemotingUtils.ReadInteger(r, ref pos);
 				var _length = RemotingUtils.ReadInteger(r, ref pos);
-				var _items = new List<Zalsabex.Broker.Api.DspConfigItem>(ListCapacity(_length, r, pos));
+				var _items = new List<Eldelin.Broker.Api.DspConfigItem>(ListCapacity(_length, r, pos));
 				for(int i = 0; i < _length; ++i) {
-					var _items__temp = (Zalsabex.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
+					var _items__temp = (Eldelin.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
 					_items.Add(_items__temp);
 				}
 				
@@ -269,7 +269,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter
 				var _name = RemotingUtils.ReadString(r, ref pos);
 				// AddItem is the only call here that returns a value. On success, the new item is
 				// written to a fresh stream and those bytes become the payload.
-				_object.AddItem(_name, delegate(Base.Result<Zalsabex.Broker.Api.DspConfigItem> result) {
+				_object.AddItem(_name, delegate(Base.Result<Eldelin.Broker.Api.DspConfigItem> result) {
 					if (result.IsSuccess) {
 						using (var mem = new MemoryStream()) {
 							_cx.PutObject(result.Value, mem, false); // DspConfigItem
@@ -325,7 +325,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter
 				});
 				break;
 			}
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 

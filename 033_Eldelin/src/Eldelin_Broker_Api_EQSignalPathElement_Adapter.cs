@@ -2,10 +2,9 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for EQSignalPathElement; note Subtype here is id 1 and GainDb is id 2, the reverse of
@@ -59,7 +58,7 @@ public class Eldelin_Broker_Api_EQSignalPathElement_Adapter : ITypeAdapter
 		switch (methodid)
 		{
 		default:
-			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -7,15 +7,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 using host = Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_EditList__string___Adapter : ITypeAdapter {
 	private readonly IRemotingContext _cx;
 
-	public Eldelin_Broker_Api_EditList__string___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+	public Eldelin_Broker_Api_EditList__string___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
 	{ _cx = cx; }
 
 	public object Create(long oid)

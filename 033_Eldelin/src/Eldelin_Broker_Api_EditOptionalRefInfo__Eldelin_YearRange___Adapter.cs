@@ -1,34 +1,33 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System.IO;
 using System.Linq;
 using Base;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Collections;
 
 /// <summary>
 /// Adapter for EditOptionalRefInfo of YearRange: range values are written through a custom value
 /// codec inside a length prefix, and the other fields are plain booleans.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>();
+        return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange> target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)obj;
+        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange> target = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Zalsabex.Broker.Remoting.PropertyMapping prop = props[id];
+            Eldelin.Broker.Remoting.PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1:
@@ -83,7 +82,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange> source = (Zalsabex.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)obj;
+        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange> source = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.YearRange>)obj;
         // The cast to object makes this a reference null test, so no equality operator defined on
         // YearRange takes part in it.
         if ((object)source.LocalValue != null)

@@ -1,7 +1,7 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Base;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 using Base;
 using Objects;
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_EditSmartTagParameters_Adapter : ITypeAdapter {
                 case 1: {
                     // The criteria object is resolved through the remoting context, so its own
                     // fields are decoded by the adapter registered for its type.
-                    o.Criteria = (Zalsabex.Broker.Api.SmartTagCriteria)_cx.GetObject(r, ref pos);
+                    o.Criteria = (Eldelin.Broker.Api.SmartTagCriteria)_cx.GetObject(r, ref pos);
                     break;
                 }
             }

@@ -9,10 +9,9 @@ using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
-#region Zalsabex.Broker.Api.EqualizerBand proxy
+#region Eldelin.Broker.Api.EqualizerBand proxy
 
 /// <summary>
 /// Proxy for a server-side EqualizerBand; its fields hold the last state pushed by the server and

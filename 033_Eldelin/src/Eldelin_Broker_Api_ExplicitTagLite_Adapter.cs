@@ -10,16 +10,16 @@ using MType = Eldelin.Broker.Remoting.RemotingType;
 using MMethod = Eldelin.Broker.Remoting.RemotingMethod;
 using Interval = System.Int64;
 using VoiceDetail = System.Int32;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for ExplicitTagLite. It raises no events and has no remote methods.
 /// </summary>
-public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_ExplicitTagLite_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_ExplicitTagLite_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Zalsabex.Broker.Remoti
         return new Eldelin_Broker_Api_ExplicitTagLite_Proxy(_cx, oid);
     }
 
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_ExplicitTagLite_Proxy @this = (Eldelin_Broker_Api_ExplicitTagLite_Proxy)obj;
         @this.Populate(props, initial, r, ref pos);
@@ -138,7 +138,7 @@ public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Zalsabex.Broker.Remoti
         switch (methodid)
         {
         default:
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

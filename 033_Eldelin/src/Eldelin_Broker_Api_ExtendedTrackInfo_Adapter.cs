@@ -1,7 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for ExtendedTrackInfo. It serializes up to 22 tagged fields and exposes no remote
@@ -178,7 +177,7 @@ public class Eldelin_Broker_Api_ExtendedTrackInfo_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,9 +1,8 @@
 using System;
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for FileSearchResult using the same zero-terminated tagged-field layout.

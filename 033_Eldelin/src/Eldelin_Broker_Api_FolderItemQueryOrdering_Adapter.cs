@@ -5,7 +5,6 @@ using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter that reads and writes FolderItemQueryOrdering as a run of tagged fields ended by a zero

@@ -10,7 +10,6 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter for GenerateAlbumImageParameters, using the same tagged-field layout with indexes 1 to
 /// 12 and a zero terminator. Remote calls are not supported.
@@ -20,10 +19,10 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Zalsabex.Broker.Api.GenerateAlbumImageParameters(); }
+	public object Create(long oid) { return new Eldelin.Broker.Api.GenerateAlbumImageParameters(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Zalsabex.Broker.Api.GenerateAlbumImageParameters h = (Zalsabex.Broker.Api.GenerateAlbumImageParameters)obj;
+		Eldelin.Broker.Api.GenerateAlbumImageParameters h = (Eldelin.Broker.Api.GenerateAlbumImageParameters)obj;
 		int idx;
 		while ((idx = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -32,7 +31,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 			{
 				case 1:
 				{
-					h.Album = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+					h.Album = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 2:
@@ -59,7 +58,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 				}
 				case 6:
 				{
-					h.Quote = (Zalsabex.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
+					h.Quote = (Eldelin.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 7:
@@ -69,10 +68,10 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 					int count = RemotingUtils.ReadInteger(r, ref pos);
 					// Capacity is bounded by the remaining bytes so a corrupt count cannot
 					// over-allocate. Every element is still read.
-					h.Credits = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingCredit>(ListCapacity(count, r, pos));
+					h.Credits = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingCredit>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Zalsabex.Broker.Api.SharingCredit z = (Zalsabex.Broker.Api.SharingCredit)_cx.GetObject(r, ref pos);
+						Eldelin.Broker.Api.SharingCredit z = (Eldelin.Broker.Api.SharingCredit)_cx.GetObject(r, ref pos);
 						h.Credits.Add(z);
 					}
 					break;
@@ -127,7 +126,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Zalsabex.Broker.Api.GenerateAlbumImageParameters h = (Zalsabex.Broker.Api.GenerateAlbumImageParameters)obj;
+		Eldelin.Broker.Api.GenerateAlbumImageParameters h = (Eldelin.Broker.Api.GenerateAlbumImageParameters)obj;
 		if (h.Album != null)
 		{
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -163,7 +162,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 			RemotingUtils.WriteFlexInt(7, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Credits.Count, stream);
-			foreach (Zalsabex.Broker.Api.SharingCredit t in h.Credits)
+			foreach (Eldelin.Broker.Api.SharingCredit t in h.Credits)
 			{
 				_cx.PutObject(t, stream, false);
 			}

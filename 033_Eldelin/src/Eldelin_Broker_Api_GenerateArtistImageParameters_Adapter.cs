@@ -10,7 +10,6 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter that reads and writes GenerateArtistImageParameters as a sequence of tagged fields ended
 /// by a zero tag. The type has no remote methods, so Call always reports NotSupported.
@@ -20,10 +19,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Zalsabex.Broker.Api.GenerateArtistImageParameters(); }
+	public object Create(long oid) { return new Eldelin.Broker.Api.GenerateArtistImageParameters(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Zalsabex.Broker.Api.GenerateArtistImageParameters h = (Zalsabex.Broker.Api.GenerateArtistImageParameters)obj;
+		Eldelin.Broker.Api.GenerateArtistImageParameters h = (Eldelin.Broker.Api.GenerateArtistImageParameters)obj;
 		int idx;
 		// A zero index ends the field list, so Serialize must always write the trailing 0. Any
 		// nonzero index is looked up in props, and the switch dispatches on that mapping's LocalId
@@ -35,7 +34,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			{
 				case 1:
 				{
-					h.Artist = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+					h.Artist = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 2:
@@ -45,7 +44,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 				}
 				case 3:
 				{
-					h.Quote = (Zalsabex.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
+					h.Quote = (Eldelin.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 4:
@@ -58,10 +57,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 					// The capacity is capped by the bytes left in the buffer, so a huge or
 					// negative count cannot force a large allocation up front. The loop still runs
 					// count times.
-					h.Albums = new System.Collections.Generic.List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(count, r, pos));
+					h.Albums = new System.Collections.Generic.List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Zalsabex.Broker.Api.AlbumBase z = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+						Eldelin.Broker.Api.AlbumBase z = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
 						h.Albums.Add(z);
 					}
 					break;
@@ -70,10 +69,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 				{
 					RemotingUtils.ReadInteger(r, ref pos);
 					int count = RemotingUtils.ReadInteger(r, ref pos);
-					h.Similar = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingRelatedArtist>(ListCapacity(count, r, pos));
+					h.Similar = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingRelatedArtist>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Zalsabex.Broker.Api.SharingRelatedArtist z = (Zalsabex.Broker.Api.SharingRelatedArtist)_cx.GetObject(r, ref pos);
+						Eldelin.Broker.Api.SharingRelatedArtist z = (Eldelin.Broker.Api.SharingRelatedArtist)_cx.GetObject(r, ref pos);
 						h.Similar.Add(z);
 					}
 					break;
@@ -94,10 +93,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 				{
 					RemotingUtils.ReadInteger(r, ref pos);
 					int count = RemotingUtils.ReadInteger(r, ref pos);
-					h.Contents = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingArtistContent>(ListCapacity(count, r, pos));
+					h.Contents = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingArtistContent>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Zalsabex.Broker.Api.SharingArtistContent z = (Zalsabex.Broker.Api.SharingArtistContent)_cx.GetObject(r, ref pos);
+						Eldelin.Broker.Api.SharingArtistContent z = (Eldelin.Broker.Api.SharingArtistContent)_cx.GetObject(r, ref pos);
 						h.Contents.Add(z);
 					}
 					break;
@@ -126,7 +125,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Zalsabex.Broker.Api.GenerateArtistImageParameters h = (Zalsabex.Broker.Api.GenerateArtistImageParameters)obj;
+		Eldelin.Broker.Api.GenerateArtistImageParameters h = (Eldelin.Broker.Api.GenerateArtistImageParameters)obj;
 		// Null members are omitted entirely, so on read they keep whatever value the freshly
 		// created object had.
 		if (h.Artist != null)
@@ -152,7 +151,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			// prefix-then-count layout.
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Albums.Count, stream);
-			foreach (Zalsabex.Broker.Api.AlbumBase t in h.Albums)
+			foreach (Eldelin.Broker.Api.AlbumBase t in h.Albums)
 			{
 				_cx.PutObject(t, stream, false);
 			}
@@ -163,7 +162,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			RemotingUtils.WriteFlexInt(5, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Similar.Count, stream);
-			foreach (Zalsabex.Broker.Api.SharingRelatedArtist t in h.Similar)
+			foreach (Eldelin.Broker.Api.SharingRelatedArtist t in h.Similar)
 			{
 				_cx.PutObject(t, stream, false);
 			}
@@ -185,7 +184,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			RemotingUtils.WriteFlexInt(7, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Contents.Count, stream);
-			foreach (Zalsabex.Broker.Api.SharingArtistContent t in h.Contents)
+			foreach (Eldelin.Broker.Api.SharingArtistContent t in h.Contents)
 			{
 				_cx.PutObject(t, stream, false);
 			}

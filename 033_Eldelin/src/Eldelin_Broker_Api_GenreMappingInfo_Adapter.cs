@@ -2,8 +2,7 @@ using System.IO;
 
 using Base;
 
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for GenreMappingInfo. Its two genre fields are object references resolved through the
@@ -20,12 +19,12 @@ public class Eldelin_Broker_Api_GenreMappingInfo_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Zalsabex.Broker.Api.GenreMappingInfo();
+		return new Eldelin.Broker.Api.GenreMappingInfo();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Zalsabex.Broker.Api.GenreMappingInfo) obj;
+		var h = (Eldelin.Broker.Api.GenreMappingInfo) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -34,11 +33,11 @@ public class Eldelin_Broker_Api_GenreMappingInfo_Adapter : ITypeAdapter
 			switch (p.LocalId)
 			{
 				case 1: /* LocalGenre */
-					h.LocalGenre = (Zalsabex.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
+					h.LocalGenre = (Eldelin.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
 					break;
 
 				case 2: /* Genre */
-					h.Genre = (Zalsabex.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
+					h.Genre = (Eldelin.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
 					break;
 
 				case 3: /* IsEdited */
@@ -53,7 +52,7 @@ public class Eldelin_Broker_Api_GenreMappingInfo_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Zalsabex.Broker.Api.GenreMappingInfo) obj;
+		var h = (Eldelin.Broker.Api.GenreMappingInfo) obj;
 
 		if (h.LocalGenre != null)
 		{

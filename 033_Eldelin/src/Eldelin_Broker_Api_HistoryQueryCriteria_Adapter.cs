@@ -7,7 +7,6 @@ using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for HistoryQueryCriteria. Besides plain values it carries nested objects and lists,

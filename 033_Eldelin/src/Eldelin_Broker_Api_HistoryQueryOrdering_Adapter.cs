@@ -5,7 +5,6 @@ using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for HistoryQueryOrdering, the nested ordering carried in field 1 of

@@ -6,13 +6,11 @@ using Zalsabex;
 using Zalsabex.Broker.Diagnostics;
 using Eldelin.Broker.Linq;
 using Eldelin.Broker.Timing;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Items;
 using Eldelin.Broker.Events;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for ImportCandidate: a local path and a byte-array signature.
@@ -27,12 +25,12 @@ public class Eldelin_Broker_Api_ImportCandidate_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.ImportCandidate();
+        return new Eldelin.Broker.Api.ImportCandidate();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Zalsabex.Broker.Api.ImportCandidate)obj;
+        var v = (Eldelin.Broker.Api.ImportCandidate)obj;
         int propid;
         // Reads id and value pairs until id 0; absent fields keep their initial values.
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -56,7 +54,7 @@ public class Eldelin_Broker_Api_ImportCandidate_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Zalsabex.Broker.Api.ImportCandidate) obj;
+        var v = (Eldelin.Broker.Api.ImportCandidate) obj;
         
         
         if (v.LocalFilePath != null)

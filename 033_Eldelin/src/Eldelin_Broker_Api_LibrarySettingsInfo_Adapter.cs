@@ -1,9 +1,8 @@
 using System.IO;
 using Base;
 using Eldelin.Broker.Concurrency.Memory;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for LibrarySettingsInfo. Each field travels as a flex-int tag followed by its value, and

@@ -4,8 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using IO = System.IO;
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter {

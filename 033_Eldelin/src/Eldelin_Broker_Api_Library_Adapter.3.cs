@@ -4,8 +4,7 @@ using System.Linq;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter {
     private sealed partial class bg {

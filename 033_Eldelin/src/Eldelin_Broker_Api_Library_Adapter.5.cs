@@ -4,9 +4,8 @@ using Base;
 using Messaging;
 using Zalsabex.Broker.Core.Mini;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Sooid = System.Sooid;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 {

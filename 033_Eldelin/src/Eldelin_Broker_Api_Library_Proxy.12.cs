@@ -5,8 +5,7 @@ using System.Linq;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public partial class Eldelin_Broker_Api_Library_Proxy :

@@ -1,10 +1,9 @@
 using Base;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Library {
     /// <summary>
     /// Each method of this class has the same shape. The work is handed to Post, so the method
     /// returns before any remote call is made, and the arguments are captured by the delegate

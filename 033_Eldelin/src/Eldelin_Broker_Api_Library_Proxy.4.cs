@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Broker = Eldelin.Broker.Api;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>,
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>,
                     IReferenceTypeProxy, Broker.Library
 {
     // Synchronous service for looking up small display records in volume by id

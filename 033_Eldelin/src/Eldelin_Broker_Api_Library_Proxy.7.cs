@@ -6,7 +6,7 @@
 #pragma warning disable 1591
 #nullable disable
 
-public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
+public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
 {
  
 	/// <summary>
@@ -14,7 +14,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// 509. It returns at once, and the result arrives later through cb_result on the caller's
 	/// context.
 	/// </summary>
-	public void findSimilarPerformers(Zalsabex.Broker.Api.AlbumLite album, System.Sooid profileid, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
+	public void findSimilarPerformers(Eldelin.Broker.Api.AlbumLite album, System.Sooid profileid, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
 	{
 		// The arguments are copied into locals before posting, so the delegate reads these values
 		// when it runs on the scheduling context. The album and callback are captured directly.
@@ -31,20 +31,20 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 				// first, then the Sooid, then the prefixed list. Reordering or inserting fields
 				// breaks the request.
 				_cx.PutObject(album, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				// The language list is written inside a length prefix, so the request carries the
 				// byte length of the list before its contents. BeginLengthPrefix returns the
 				// position that EndLengthPrefix needs to fill in that length. Both calls must
 				// bracket exactly the count and the strings.
-				var offset2 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(s);
+				var offset2 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(s);
 				// The element count goes first, and then each string in enumeration order. A null
 				// list throws here, inside the posted delegate, instead of in the caller.
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(v2.Count, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(v2.Count, s);
 				foreach(var item in v2)
 				{
-					Zalsabex.Broker.Remoting.RemotingUtils.WriteString(item, s);
+					Eldelin.Broker.Remoting.RemotingUtils.WriteString(item, s);
 				}
-				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(s, offset2);
+				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(s, offset2);
 				// The method number selects the server operation. Each method in this class uses
 				// its own number, from 509 to 517, and two methods sharing a number would call the
 				// same server code.
@@ -59,17 +59,17 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 						// The cast fails with InvalidCastException if the server returns a
 						// different type. That exception is raised in the reply delegate and is
 						// not turned into a failed Result.
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
 						// Posting to clientcx runs the callback on the caller's context, not the
 						// thread that received the reply. A null callback means the answer is
 						// dropped, while the request is still sent.
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret)));
 					}
 					else
 					{
 						// The failure is forwarded by wrapping the original result, so the caller
 						// sees the remote error instead of a value.
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result)));
 					}
 				});
 			}
@@ -86,7 +86,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// Same pattern as above with a performer and a profile id and no list, sent as method 510. The
 	/// payload is the object followed by the Sooid.
 	/// </summary>
-	public void findSimilarAlbums(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result)
+	public void findSimilarAlbums(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -95,19 +95,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)510, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(result)));
 					}
 				});
 			}
@@ -121,7 +121,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Sends method 511 and expects a single PerformerRecommendedAlbums, not a DataList.
 	/// </summary>
-	public void findRelatedToAlbum(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerRecommendedAlbums> cb_result)
+	public void findRelatedToAlbum(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.PerformerRecommendedAlbums> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -130,19 +130,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)511, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.PerformerRecommendedAlbums)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerRecommendedAlbums>(ret)));
+						var ret = (Eldelin.Broker.Api.PerformerRecommendedAlbums)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerRecommendedAlbums>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerRecommendedAlbums>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerRecommendedAlbums>(result)));
 					}
 				});
 			}
@@ -157,7 +157,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// Method 512. It has the same payload and reply type as methods 513 and 514, so only the
 	/// method number tells the three apart.
 	/// </summary>
-	public void findStyleSimilarPerformers(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
+	public void findStyleSimilarPerformers(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -166,19 +166,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)512, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result)));
 					}
 				});
 			}
@@ -192,7 +192,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Method 513. The payload and reply type match methods 512 and 514.
 	/// </summary>
-	public void findInsightsPerformers(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
+	public void findInsightsPerformers(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -201,19 +201,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)513, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result)));
 					}
 				});
 			}
@@ -227,7 +227,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Method 514. The payload and reply type match methods 512 and 513.
 	/// </summary>
-	public void findRelatedPerformers(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
+	public void findRelatedPerformers(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -236,19 +236,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)514, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result)));
 					}
 				});
 			}
@@ -262,7 +262,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Method 515, which replies with a DataList of WorkLite.
 	/// </summary>
-	public void findSimilarRecordingsOfWork(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>> cb_result)
+	public void findSimilarRecordingsOfWork(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -271,19 +271,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)515, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>>(result)));
 					}
 				});
 			}
@@ -297,7 +297,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Method 516, which replies with a DataList of TrackLite.
 	/// </summary>
-	public void findSimilarWorksOfWork(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>> cb_result)
+	public void findSimilarWorksOfWork(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -306,19 +306,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)516, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>>(result)));
 					}
 				});
 			}
@@ -332,7 +332,7 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Method 517, which replies with a DataList of OneBox_WorksByForm.
 	/// </summary>
-	public void findWorksByForm(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>> cb_result)
+	public void findWorksByForm(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>> cb_result)
 	{
 		System.Sooid v = profileid;
 		CurrentSchedulingContext.Post(delegate (Eldelin.Concurrency.ClientContext clientcx)
@@ -341,19 +341,19 @@ public class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject
 			try
 			{
 				_cx.PutObject(performer, s, false);
-				Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
+				Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(v, s);
 				_cx.CallMethod(_oid, (ushort)517, s.ToArray(), delegate(Base.Result<byte[]> result)
 				{
 					if (result.IsSuccess)
 					{
 						int offset = 0;
 						var v = result.Value;
-						var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>)_cx.GetObject(v, ref offset);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>>(ret)));
+						var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>)_cx.GetObject(v, ref offset);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>>(ret)));
 					}
 					else
 					{
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>>(result)));
 					}
 				});
 			}

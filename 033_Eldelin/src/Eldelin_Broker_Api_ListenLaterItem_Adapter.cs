@@ -2,9 +2,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Concurrency.Memory;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for ListenLaterItem. It uses the same tag/value format, ended by a 0 tag. Nested objects

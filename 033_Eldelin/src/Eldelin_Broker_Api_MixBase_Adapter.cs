@@ -1,7 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for MixBase on its own. MixId is tag 1 and Broker is tag 2.
@@ -60,7 +59,7 @@ public class Eldelin_Broker_Api_MixBase_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -2,10 +2,9 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for MultiBandEQSignalPathElement, writing Value as id 1 and PresetName as id 2.
@@ -59,7 +58,7 @@ public class Eldelin_Broker_Api_MultiBandEQSignalPathElement_Adapter : ITypeAdap
 		switch (methodid)
 		{
 		default:
-			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

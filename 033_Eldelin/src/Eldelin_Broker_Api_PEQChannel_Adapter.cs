@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PEQChannel, which exposes its channel, an enabled flag and a hidden flag.
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_PEQChannel_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQChannel o = (Zalsabex.Broker.Api.PEQChannel) obj;
+		Eldelin.Broker.Api.PEQChannel o = (Eldelin.Broker.Api.PEQChannel) obj;
 		if ( null != o.Channel )
 		{
 			RemotingUtils.WriteFlexInt ( 1, stream );
@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_PEQChannel_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQChannel o = (Zalsabex.Broker.Api.PEQChannel) obj;
+                Eldelin.Broker.Api.PEQChannel o = (Eldelin.Broker.Api.PEQChannel) obj;
 		switch ( methodid )
 		{
 		// Only the enabled flag can be changed remotely, and the hidden flag has no setter here.

@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter between PEQDelayRule objects and the remoting wire format, keyed by the tags and method
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_PEQDelayRule_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQDelayRule o = (Zalsabex.Broker.Api.PEQDelayRule) obj;
+		Eldelin.Broker.Api.PEQDelayRule o = (Eldelin.Broker.Api.PEQDelayRule) obj;
 		// Each property is written as a tag followed by its value, and a property left at its
 		// default is skipped entirely. A reader must therefore treat an absent tag as null, false
 		// or zero.
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_PEQDelayRule_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQDelayRule o = (Zalsabex.Broker.Api.PEQDelayRule) obj;
+                Eldelin.Broker.Api.PEQDelayRule o = (Eldelin.Broker.Api.PEQDelayRule) obj;
 		switch ( methodid )
 		{
 		// Method ids are shared with clients and must not be renumbered.

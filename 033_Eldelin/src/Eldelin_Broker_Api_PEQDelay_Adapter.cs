@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PEQDelay, whose only serialized property is its rule collection.
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_PEQDelay_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQDelay o = (Zalsabex.Broker.Api.PEQDelay) obj;
+		Eldelin.Broker.Api.PEQDelay o = (Eldelin.Broker.Api.PEQDelay) obj;
 		// A null rule collection writes no tag 1. Clients then see only the terminator, not an
 		// empty list.
 		if ( null != o.Rules )
@@ -48,7 +48,7 @@ public class Eldelin_Broker_Api_PEQDelay_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQDelay o = (Zalsabex.Broker.Api.PEQDelay) obj;
+                Eldelin.Broker.Api.PEQDelay o = (Eldelin.Broker.Api.PEQDelay) obj;
 		switch ( methodid )
 		{
 		// PEQDelay exposes no remote methods, so every id is rejected.

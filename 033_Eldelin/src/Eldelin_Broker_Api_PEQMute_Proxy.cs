@@ -1,12 +1,11 @@
 #nullable disable
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
-using RemotingThread = Zalsabex.Broker.RemotingThread;
+using RemotingThread = Eldelin.Broker.RemotingThread;
 using System;
-using static Zalsabex.Broker.Remoting.RemotingUtils;
+using static Eldelin.Broker.Remoting.RemotingUtils;
 
 /// <summary>
 /// Client-side copy of a remote mute list over PEQ channels. It is read-only, with no methods

@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PEQParametricEqualizer. Spec and its setters are reached through the
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQParametricEqualizer o = (Zalsabex.Broker.Api.PEQParametricEqualizer) obj;
+		Eldelin.Broker.Api.PEQParametricEqualizer o = (Eldelin.Broker.Api.PEQParametricEqualizer) obj;
 		if ( null != o.Channels )
 		{
 			RemotingUtils.WriteFlexInt ( 1, stream );
@@ -36,10 +36,10 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : ITypeAdapter
 		}
 		// The cast picks the ParametricEqualizerConfig member Spec explicitly. Removing it could
 		// bind to a different Spec if the class declares one.
-		if ( null != ((Zalsabex.Broker.Api.ParametricEqualizerConfig)(o)).Spec )
+		if ( null != ((Eldelin.Broker.Api.ParametricEqualizerConfig)(o)).Spec )
 		{
 			RemotingUtils.WriteFlexInt ( 2, stream );
-			_cx.PutObject ( ((Zalsabex.Broker.Api.ParametricEqualizerConfig)(o)).Spec, stream, false );  
+			_cx.PutObject ( ((Eldelin.Broker.Api.ParametricEqualizerConfig)(o)).Spec, stream, false );  
 		}
 		RemotingUtils.WriteFlexInt ( 0, stream );
 	}
@@ -54,16 +54,16 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQParametricEqualizer o = (Zalsabex.Broker.Api.PEQParametricEqualizer) obj;
+                Eldelin.Broker.Api.PEQParametricEqualizer o = (Eldelin.Broker.Api.PEQParametricEqualizer) obj;
 		switch ( methodid )
 		{
 		case 406 : // SetSpec
 		{
 		  // Arguments must be read in the order the client wrote them: the spec object first, then
 		  // the boolean flag.
-		  Zalsabex.Broker.Api.ParametricEqualizerSpec p1 = (Zalsabex.Broker.Api.ParametricEqualizerSpec) _cx.GetObject ( r, ref pos );
+		  Eldelin.Broker.Api.ParametricEqualizerSpec p1 = (Eldelin.Broker.Api.ParametricEqualizerSpec) _cx.GetObject ( r, ref pos );
 		  bool p2= RemotingUtils.ReadBoolean ( r, ref pos );
-		  ( (Zalsabex.Broker.Api.ParametricEqualizerConfig) (o) ).SetSpec( p1, p2, result =>
+		  ( (Eldelin.Broker.Api.ParametricEqualizerConfig) (o) ).SetSpec( p1, p2, result =>
 		          {
 		           if ( result.IsSuccess )
 		           {
@@ -81,8 +81,8 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : ITypeAdapter
 		}
 		case 407 : // LoadPreset
 		{
-		  Zalsabex.Broker.Api.ParametricEqualizerPreset p1 = (Zalsabex.Broker.Api.ParametricEqualizerPreset) _cx.GetObject ( r, ref pos );
-		  ( (Zalsabex.Broker.Api.ParametricEqualizerConfig) (o) ).LoadPreset( p1, result =>
+		  Eldelin.Broker.Api.ParametricEqualizerPreset p1 = (Eldelin.Broker.Api.ParametricEqualizerPreset) _cx.GetObject ( r, ref pos );
+		  ( (Eldelin.Broker.Api.ParametricEqualizerConfig) (o) ).LoadPreset( p1, result =>
 		          {
 		           if ( result.IsSuccess )
 		           {
@@ -99,7 +99,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : ITypeAdapter
 		// ResetToDefault reads no arguments, so pos is left untouched.
 		case 408 : // ResetToDefault
 		{
-		  ( (Zalsabex.Broker.Api.ParametricEqualizerConfig) (o) ).ResetToDefault(  result =>
+		  ( (Eldelin.Broker.Api.ParametricEqualizerConfig) (o) ).ResetToDefault(  result =>
 		          {
 		           if ( result.IsSuccess )
 		           {

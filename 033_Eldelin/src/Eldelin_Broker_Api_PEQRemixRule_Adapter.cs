@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for one PEQRemixRule, which routes an input channel to an output channel with a gain and
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQRemixRule o = (Zalsabex.Broker.Api.PEQRemixRule) obj;
+		Eldelin.Broker.Api.PEQRemixRule o = (Eldelin.Broker.Api.PEQRemixRule) obj;
 		// Tags 1 to 4 fix the wire order of the properties. Changing a tag number breaks clients
 		// that read by tag.
 		if ( null != o.InputChannel )
@@ -66,14 +66,14 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQRemixRule o = (Zalsabex.Broker.Api.PEQRemixRule) obj;
+                Eldelin.Broker.Api.PEQRemixRule o = (Eldelin.Broker.Api.PEQRemixRule) obj;
 		switch ( methodid )
 		{
 		case 402 : // SetInputChannel
 		{
 		  // The channel arrives as a remote object reference. A cast failure throws
 		  // InvalidCastException before any setter runs.
-		  Zalsabex.Broker.Api.DspChannel p1 = (Zalsabex.Broker.Api.DspChannel) _cx.GetObject ( r, ref pos );
+		  Eldelin.Broker.Api.DspChannel p1 = (Eldelin.Broker.Api.DspChannel) _cx.GetObject ( r, ref pos );
 		  o.SetInputChannel( p1, result =>
 		          {
 		           if ( result.IsSuccess )
@@ -90,7 +90,7 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : ITypeAdapter
 		}
 		case 403 : // SetOutputChannel
 		{
-		  Zalsabex.Broker.Api.DspChannel p1 = (Zalsabex.Broker.Api.DspChannel) _cx.GetObject ( r, ref pos );
+		  Eldelin.Broker.Api.DspChannel p1 = (Eldelin.Broker.Api.DspChannel) _cx.GetObject ( r, ref pos );
 		  o.SetOutputChannel( p1, result =>
 		          {
 		           if ( result.IsSuccess )

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PEQRemix, covering its rule list and channel list and the methods that add or remove
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQRemix o = (Zalsabex.Broker.Api.PEQRemix) obj;
+		Eldelin.Broker.Api.PEQRemix o = (Eldelin.Broker.Api.PEQRemix) obj;
 		if ( null != o.Rules )
 		{
 			RemotingUtils.WriteFlexInt ( 1, stream );
@@ -53,7 +53,7 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQRemix o = (Zalsabex.Broker.Api.PEQRemix) obj;
+                Eldelin.Broker.Api.PEQRemix o = (Eldelin.Broker.Api.PEQRemix) obj;
 		switch ( methodid )
 		{
 		case 400 : // RemoveRules
@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : ITypeAdapter
 		  // This leading integer is read to keep the position aligned with the stream, but its
 		  // value is not used.
 		  int n1 = RemotingUtils.ReadInteger ( r, ref pos );
-		  IList<Zalsabex.Broker.Api.PEQRemixRule> p1;
+		  IList<Eldelin.Broker.Api.PEQRemixRule> p1;
 		  {
 		   int count = RemotingUtils.ReadInteger ( r, ref pos );
 		   // A negative count is rejected before any allocation or loop.
@@ -72,13 +72,13 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : ITypeAdapter
 		   // The initial capacity is capped by the bytes remaining. For example, a count of
 		   // 1000000 with 20 bytes left reserves only 20 slots, so a forged count cannot force a
 		   // huge allocation.
-		   p1 = new List<Zalsabex.Broker.Api.PEQRemixRule> ( System.Math.Min ( count, System.Math.Max ( 0, r.Length - pos ) ) );
+		   p1 = new List<Eldelin.Broker.Api.PEQRemixRule> ( System.Math.Min ( count, System.Math.Max ( 0, r.Length - pos ) ) );
 		   for ( int i1 = 0; i1 < count; i1++ )
 		   {
-		    Zalsabex.Broker.Api.PEQRemixRule i;   
+		    Eldelin.Broker.Api.PEQRemixRule i;   
 		    // Every element is read through the context and cast. A wrong object type throws while
 		    // the list is still partly filled, and RemoveRules is not called.
-		    i = (Zalsabex.Broker.Api.PEQRemixRule) _cx.GetObject ( r, ref pos );
+		    i = (Eldelin.Broker.Api.PEQRemixRule) _cx.GetObject ( r, ref pos );
 		    p1.Add ( i );
 		   }
 		  }
@@ -98,7 +98,7 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : ITypeAdapter
 		}
 		case 401 : // CreateRule
 		{
-		  Zalsabex.Broker.Api.PEQRemixRuleCreate p1 = (Zalsabex.Broker.Api.PEQRemixRuleCreate) _cx.GetObject ( r, ref pos );
+		  Eldelin.Broker.Api.PEQRemixRuleCreate p1 = (Eldelin.Broker.Api.PEQRemixRuleCreate) _cx.GetObject ( r, ref pos );
 		  o.CreateRule( p1, result =>
 		          {
 		           if ( result.IsSuccess )

@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PEQSOS, a filter stage with coefficients A1, A2, B0, B1, B2 and the channels it
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_PEQSOS_Adapter : ITypeAdapter
 	
 	public void Serialize ( object obj, Stream stream )
 	{
-		Zalsabex.Broker.Api.PEQSOS o = (Zalsabex.Broker.Api.PEQSOS) obj;
+		Eldelin.Broker.Api.PEQSOS o = (Eldelin.Broker.Api.PEQSOS) obj;
 		// Any coefficient equal to 0 is left out of the stream, so a reader must assume 0 for each
 		// missing tag from 1 to 5. There is no A0 tag.
 		if ( o.A1 != 0 )
@@ -75,7 +75,7 @@ public class Eldelin_Broker_Api_PEQSOS_Adapter : ITypeAdapter
 	
 	public void Call ( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
 	{
-                Zalsabex.Broker.Api.PEQSOS o = (Zalsabex.Broker.Api.PEQSOS) obj;
+                Eldelin.Broker.Api.PEQSOS o = (Eldelin.Broker.Api.PEQSOS) obj;
 		switch ( methodid )
 		{
 		// Ids 395 to 399 map one-to-one to the coefficient setters, in the order A1, A2, B0, B1,

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// ITypeAdapter for ParametricEqualizerPreset
@@ -42,7 +42,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerPreset_Adapter
 	/// </summary>
 	public void Serialize(object obj, Stream stream) 
 	{
-		var o = (Zalsabex.Broker.Api.ParametricEqualizerPreset)obj;
+		var o = (Eldelin.Broker.Api.ParametricEqualizerPreset)obj;
 		
 		if (o.Name != null)
 		{
@@ -66,9 +66,9 @@ public class Eldelin_Broker_Api_ParametricEqualizerPreset_Adapter
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) 
 	{
-		var _object = (Zalsabex.Broker.Api.ParametricEqualizerPreset)obj;
+		var _object = (Eldelin.Broker.Api.ParametricEqualizerPreset)obj;
 		switch (methodid) {
-			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 

@@ -13,10 +13,10 @@ using Eldelin.Broker.Messages.Client;
 using MusicDb;
 using Eldelin.Broker.Metadata.Pages;
 using Eldelin.Broker.Protocol;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Stores;
 using Eldelin.Broker.Testing;
-using static Zalsabex.Broker.Remoting.RemotingUtils;
+using static Eldelin.Broker.Remoting.RemotingUtils;
 
 
 #pragma warning disable 1591
@@ -100,7 +100,7 @@ public class Eldelin_Broker_Api_Part_Adapter : ITypeAdapter {
       switch( methodid ) {
       }
     }
-    throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+    throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
   }
 }
 

@@ -1,7 +1,6 @@
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
 using Zalsabex;

@@ -5,7 +5,6 @@ using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for PerformanceQueryOrdering, using the same zero-terminated tagged layout as the folder

@@ -4,8 +4,7 @@ using Base;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Messaging;
 

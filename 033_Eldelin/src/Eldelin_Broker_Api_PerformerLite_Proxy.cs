@@ -2,8 +2,7 @@ using System;
 using System.Linq;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Zalsabex;
 
@@ -12,7 +11,7 @@ using Zalsabex;
 /// record's properties locally, serves every getter from that cache, and raises Changed when an
 /// update replaces them.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broker_Api_PerformerLite_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, PerformerLite, PerformerBase, FavoriteLite, ListenLaterLite
+public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broker_Api_PerformerLite_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, PerformerLite, PerformerBase, FavoriteLite, ListenLaterLite
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -65,7 +64,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
     private ProfileData<PlayInfo> _playInfo;
     private ProfileData<int> _favoriteCount;
     private long _performerId;
-    private Zalsabex.Broker.Api.Broker _broker;
+    private Eldelin.Broker.Api.Broker _broker;
     private MediaSource _source;
 
     /// <summary>
@@ -335,7 +334,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
                     _performerId = RemotingUtils.ReadLong(r, ref pos);
                     break;
                 case 49:
-                    _broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                    _broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                     break;
                 case 50:
                     _source = (MediaSource)RemotingUtils.ReadInteger(r, ref pos);
@@ -463,7 +462,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
 
     long PerformerBase.PerformerId => Read<long>(h => h._performerId);
 
-    Zalsabex.Broker.Api.Broker PerformerBase.Broker => Read<Zalsabex.Broker.Api.Broker>(h => h._broker);
+    Eldelin.Broker.Api.Broker PerformerBase.Broker => Read<Eldelin.Broker.Api.Broker>(h => h._broker);
 
     MediaSource PerformerBase.Source => Read<MediaSource>(h => h._source);
 
@@ -498,6 +497,6 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
     /// </summary>
     bool ListenLaterLite.GetIsListenLater(Guid profileid)
     {
-        throw new Zalsabex.Broker.Remoting.RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
+        throw new Eldelin.Broker.Remoting.RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
     }
 }

@@ -1,8 +1,7 @@
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PlaceQueryOrdering: an ordering enum and a direction.

@@ -8,7 +8,6 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for PlayParameters, including a length-prefixed list of language preferences.

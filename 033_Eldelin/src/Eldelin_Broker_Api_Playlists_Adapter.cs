@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 using Eldelin.Broker;
 using System.Linq;
@@ -985,7 +984,7 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter {
         // Any id outside 794 to 840 throws instead of answering through cb_result, so the caller
         // sees an exception rather than a result.
         default:
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -6,27 +6,26 @@ using Eldelin.Broker;
 using Zalsabex.Broker.Remoting;
 using MusicDb;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side proxy for a profile object identified by _oid within the remoting context _cx.
 /// Property values are cached locally and only change through Populate; edits and deletes are sent
 /// to the remote object by method id.
 /// </summary>
-public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Profile_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Profile {
-	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Profile_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Profile {
+	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	internal Eldelin_Broker_Api_Profile_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) { _cx = cx; _oid = oid;}
+	internal Eldelin_Broker_Api_Profile_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) { _cx = cx; _oid = oid;}
 	protected override Eldelin_Broker_Api_Profile_Proxy Copy() {
 		Eldelin_Broker_Api_Profile_Proxy z = (Eldelin_Broker_Api_Profile_Proxy)MemberwiseClone();
 		return z;
 	}
 
-	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get {
+	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get {
 		return _cx;
 	}}
 
-	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get {
+	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get {
 		return _oid;
 	}}
 
@@ -44,10 +43,10 @@ public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject
 	/// The handler store is static, but AddHandler and RemoveHandler are given the instance, so
 	/// subscriptions are kept per profile.
 	/// </summary>
-	static private Event<System.Action<Zalsabex.Broker.Api.Profile>> Eldelin_Broker_Api_Profile_ChangedEvent = new Event<System.Action<Zalsabex.Broker.Api.Profile>>();
+	static private Event<System.Action<Eldelin.Broker.Api.Profile>> Eldelin_Broker_Api_Profile_ChangedEvent = new Event<System.Action<Eldelin.Broker.Api.Profile>>();
 	private System.Sooid _backing__Eldelin_Broker_Api_Profile_profileid;
 	private string _backing__Eldelin_Broker_Api_Profile_name;
-	private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Profile_image;
+	private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Profile_image;
 	private string _backing__Eldelin_Broker_Api_Profile_birthdate;
 	private string _backing__Eldelin_Broker_Api_Profile_scrobblertoken;
 	private string _backing__Eldelin_Broker_Api_Profile_facebookauth;
@@ -57,7 +56,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject
 	/// entry of props, whose LocalId picks the field; unknown ids are skipped so newer fields do
 	/// not desynchronize pos.
 	/// </summary>
-	internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+	internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 		// On a refresh, the fields are cleared before reading, so any property absent from the
 		// update ends up null or default rather than keeping its old value. WriteBarrier(false)
 		// comes before Reset so the clear happens inside the write.
@@ -75,7 +74,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject
 					_backing__Eldelin_Broker_Api_Profile_name = RemotingUtils.ReadString(r, ref pos);
 					break;
 				case 3:
-					_backing__Eldelin_Broker_Api_Profile_image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_Profile_image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
 					break;
 				case 4:
 					_backing__Eldelin_Broker_Api_Profile_birthdate = RemotingUtils.ReadString(r, ref pos);
@@ -97,26 +96,26 @@ public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject
 		// Changed fires only on refreshes, after every field is read, so handlers never see a
 		// half-filled profile. The initial fill raises no event.
 		if (!initial) {
-			FireEvent<System.Action<Zalsabex.Broker.Api.Profile>>(Eldelin_Broker_Api_Profile_ChangedEvent, h => h(this));
+			FireEvent<System.Action<Eldelin.Broker.Api.Profile>>(Eldelin_Broker_Api_Profile_ChangedEvent, h => h(this));
 		}
 	}
 
 	/// <summary>
 	/// The profile declares no remote events, so any event id is rejected with an exception.
 	/// </summary>
-	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
 		switch (eid) {
 			default:
-				throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+				throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
 		}
 	}
 
-	event Action<Zalsabex.Broker.Api.Profile> Zalsabex.Broker.Api.Profile.Changed {
-		add { AddHandler<System.Action<Zalsabex.Broker.Api.Profile>>(Eldelin_Broker_Api_Profile_ChangedEvent, value); }
-		remove { RemoveHandler<System.Action<Zalsabex.Broker.Api.Profile>>(Eldelin_Broker_Api_Profile_ChangedEvent, value); }
+	event Action<Eldelin.Broker.Api.Profile> Eldelin.Broker.Api.Profile.Changed {
+		add { AddHandler<System.Action<Eldelin.Broker.Api.Profile>>(Eldelin_Broker_Api_Profile_ChangedEvent, value); }
+		remove { RemoveHandler<System.Action<Eldelin.Broker.Api.Profile>>(Eldelin_Broker_Api_Profile_ChangedEvent, value); }
 	}
 
-	void Zalsabex.Broker.Api.Profile.Edit(Zalsabex.Broker.Api.ProfileEdit edit, Base.ResultCallback cb_result) {
+	void Eldelin.Broker.Api.Profile.Edit(Eldelin.Broker.Api.ProfileEdit edit, Base.ResultCallback cb_result) {
 		// The request is built and sent from the posted work item. The result callback is posted
 		// back to the caller's context, so cb_result does not run on the remoting thread, and a
 		// null cb_result discards the result.
@@ -131,7 +130,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject
 		});
 	}
 
-	void Zalsabex.Broker.Api.Profile.Delete(Base.ResultCallback cb_result) {
+	void Eldelin.Broker.Api.Profile.Delete(Base.ResultCallback cb_result) {
 		Post(clientcx => {
 			using (MemoryStream w = new MemoryStream()) {
 				// Delete takes no arguments, so it sends an empty payload to method 63.
@@ -143,31 +142,31 @@ public class Eldelin_Broker_Api_Profile_Proxy : Eldelin.Concurrency.SharedObject
 		});
 	}
 
-	System.Sooid Zalsabex.Broker.Api.Profile.ProfileId { get {
+	System.Sooid Eldelin.Broker.Api.Profile.ProfileId { get {
 		return Read<System.Sooid>(self => self._backing__Eldelin_Broker_Api_Profile_profileid);
 	}}
 
-	string Zalsabex.Broker.Api.Profile.Name { get {
+	string Eldelin.Broker.Api.Profile.Name { get {
 		return Read<string>(self => self._backing__Eldelin_Broker_Api_Profile_name);
 	}}
 
-	Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.Profile.Image { get {
-		return Read<Zalsabex.Broker.Api.Image>(self => self._backing__Eldelin_Broker_Api_Profile_image);
+	Eldelin.Broker.Api.Image Eldelin.Broker.Api.Profile.Image { get {
+		return Read<Eldelin.Broker.Api.Image>(self => self._backing__Eldelin_Broker_Api_Profile_image);
 	}}
 
-	string Zalsabex.Broker.Api.Profile.BirthDate { get {
+	string Eldelin.Broker.Api.Profile.BirthDate { get {
 		return Read<string>(self => self._backing__Eldelin_Broker_Api_Profile_birthdate);
 	}}
 
-	string Zalsabex.Broker.Api.Profile.ScrobblerToken { get {
+	string Eldelin.Broker.Api.Profile.ScrobblerToken { get {
 		return Read<string>(self => self._backing__Eldelin_Broker_Api_Profile_scrobblertoken);
 	}}
 
-	string Zalsabex.Broker.Api.Profile.FacebookAuth { get {
+	string Eldelin.Broker.Api.Profile.FacebookAuth { get {
 		return Read<string>(self => self._backing__Eldelin_Broker_Api_Profile_facebookauth);
 	}}
 
-	string Zalsabex.Broker.Api.Profile.TwitterAuth { get {
+	string Eldelin.Broker.Api.Profile.TwitterAuth { get {
 		return Read<string>(self => self._backing__Eldelin_Broker_Api_Profile_twitterauth);
 	}}
 }

@@ -1,6 +1,5 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 using System.IO;
 /// <summary>

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 
 /// <summary>
@@ -63,7 +62,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object /* <Eldelin.Broker.Api.Qobuz> */ obj, Stream stream)
     {
-        var qobuz = (Zalsabex.Broker.Api.Qobuz) obj;
+        var qobuz = (Eldelin.Broker.Api.Qobuz) obj;
         if(qobuz.LoginStatus!=default(QobuzLoginStatus))
         {
             RemotingUtils.WriteFlexInt(1,stream);
@@ -115,7 +114,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object /* <Eldelin.Broker.Api.Qobuz> */ obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var qobuz = (Zalsabex.Broker.Api.Qobuz) obj;
+        var qobuz = (Eldelin.Broker.Api.Qobuz) obj;
         switch(methodid)
         {
             // Calls with no return value reply with an empty byte array on success, so the caller
@@ -169,7 +168,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
             case 1039: {
                         // The integer is cast to the enum without any range check, so values
                         // outside the defined members pass through as they are.
-                        QobuzStreamFormat format = (Zalsabex.Broker.Api.QobuzStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
+                        QobuzStreamFormat format = (Eldelin.Broker.Api.QobuzStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
                 qobuz.SetDesiredStreamFormat(format,delegate(Result result)
                 {
                     if(result.IsSuccess)
@@ -750,7 +749,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
             // An id with no case throws before any callback runs, so cb_result is never invoked
             // for an unknown method.
             default : {
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
             }
         }
     }

@@ -2,8 +2,7 @@ using System;
 using Base;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 /// <summary>
 /// Remoting adapter for RaatAudioDevice. It handles serialization and dispatches method ids 313 to
 /// 324.
@@ -403,7 +402,7 @@ public class Eldelin_Broker_Api_RaatAudioDevice_Adapter : ITypeAdapter
 			default:
 			{
 				// An unknown id throws, and no reply is sent.
-				throw new Zalsabex.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
+				throw new Eldelin.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
 			}
 		}
 	}

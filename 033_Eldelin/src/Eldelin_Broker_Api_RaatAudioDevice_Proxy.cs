@@ -8,13 +8,11 @@ using System.IO;
 using Eldelin.Concurrency;
 
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 using Base;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side cache for one server device object, picked out by _oid within _cx. Its state is

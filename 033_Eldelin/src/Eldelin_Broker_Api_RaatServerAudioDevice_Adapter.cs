@@ -1,8 +1,7 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapts RaatServerAudioDevice for remoting: builds proxies on the client side, writes device
 /// state as tagged fields, and routes numbered calls to the real device.

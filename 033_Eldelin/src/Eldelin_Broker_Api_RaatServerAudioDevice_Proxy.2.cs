@@ -4,11 +4,10 @@
  using Base;
  
  using Eldelin.Broker;
- using Zalsabex.Broker.Remoting;
+ using Eldelin.Broker.Remoting;
  using Eldelin.Concurrency;
  using Eldelin.Concurrency.Monitoring;
  using Eldelin.Broker.Api;
- using Zalsabex.Broker.Api;
  
  /// <summary>
  /// Generated for Source/RaatServerAudioDevice_proxy.cs

@@ -1,8 +1,7 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapts RaatServer for remoting: field-by-field state serialization and the single Refresh call.
 /// </summary>

@@ -1,4 +1,4 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
@@ -7,6 +7,7 @@ using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 using System;
 using System.IO;
+using Eldelin.Broker.Remoting;
 
 public class Eldelin_Broker_Api_RadianceMeasurement_Proxy :
     SharedObject<Eldelin_Broker_Api_RadianceMeasurement_Proxy, RemotingThread>,

@@ -1,6 +1,6 @@
-public class Eldelin_Broker_Api_RemoteState_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_RemoteState_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_RemoteState_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_RemoteState_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
@@ -10,7 +10,7 @@ public class Eldelin_Broker_Api_RemoteState_Adapter : Zalsabex.Broker.Remoting.I
     /// Incoming updates are only consumed here, which advances pos past this object's data so the
     /// next object in the buffer reads from the right offset.
     /// </summary>
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_RemoteState_Proxy h = (Eldelin_Broker_Api_RemoteState_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
@@ -18,7 +18,7 @@ public class Eldelin_Broker_Api_RemoteState_Adapter : Zalsabex.Broker.Remoting.I
         Eldelin.Broker.Api.RemoteState h = (Eldelin.Broker.Api.RemoteState)obj;
         // A single zero flex int writes an empty property list, the same terminator Populate stops
         // on.
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }
@@ -27,6 +27,6 @@ public class Eldelin_Broker_Api_RemoteState_Adapter : Zalsabex.Broker.Remoting.I
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         Eldelin.Broker.Api.RemoteState h = (Eldelin.Broker.Api.RemoteState)obj;
         // This type defines no methods, so every method id is rejected.
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -19,10 +19,10 @@ public class Eldelin_Broker_Api_RestoreItem_Adapter : ITypeAdapter
     /// <summary>
     /// Returns an empty restore entry. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Zalsabex.Broker.Api.RestoreItem(); }
+    public object Create(long oid) { return new Eldelin.Broker.Api.RestoreItem(); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex.Broker.Api.RestoreItem h = (Zalsabex.Broker.Api.RestoreItem)obj;
+        Eldelin.Broker.Api.RestoreItem h = (Eldelin.Broker.Api.RestoreItem)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -50,7 +50,7 @@ public class Eldelin_Broker_Api_RestoreItem_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.RestoreItem h = (Zalsabex.Broker.Api.RestoreItem)obj;
+        Eldelin.Broker.Api.RestoreItem h = (Eldelin.Broker.Api.RestoreItem)obj;
         // SerializeProperties()
         if(h.MachineName != null)
         {

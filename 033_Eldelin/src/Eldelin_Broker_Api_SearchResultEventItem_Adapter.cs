@@ -1,7 +1,6 @@
 using System;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 using System.Collections.Generic;
 using System.IO;

@@ -1,9 +1,8 @@
 #pragma warning disable 162
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 
 

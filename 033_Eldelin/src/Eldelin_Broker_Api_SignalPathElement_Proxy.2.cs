@@ -4,14 +4,13 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side cache of one remote signal path element, addressed by _oid within _cx. Fields change
 /// only through Populate and Reset. Every getter reads its field through Read instead of touching
 /// it directly.
 /// </summary>
-public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Broker_Api_SignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SignalPathElement
+public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Broker_Api_SignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SignalPathElement
 {
     readonly IRemotingContext _cx;
     readonly long             _oid;
@@ -376,7 +375,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
     /// the server. Before the first Populate, or after a refresh that left the field out, it
     /// returns the default.
     /// </summary>
-    SignalPathQuality Zalsabex.Broker.Api.SignalPathElement.Quality
+    SignalPathQuality Eldelin.Broker.Api.SignalPathElement.Quality
     {
         get
         {
@@ -390,7 +389,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
     /// The value is the integer last read for LocalId 2. It is 0 if the last record did not include
     /// it.
     /// </summary>
-    int Zalsabex.Broker.Api.SignalPathElement.UniqueId
+    int Eldelin.Broker.Api.SignalPathElement.UniqueId
     {
         get
         {
@@ -402,7 +401,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
     /// Returns null when the last record carried no entry for LocalId 3 or carried a null
     /// reference. The same applies to every element getter below.
     /// </summary>
-    SourceSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Source
+    SourceSignalPathElement Eldelin.Broker.Api.SignalPathElement.Source
     {
         get
         {
@@ -410,7 +409,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    UpgradeBitDepthSignalPathElement Zalsabex.Broker.Api.SignalPathElement.UpgradeBitDepth
+    UpgradeBitDepthSignalPathElement Eldelin.Broker.Api.SignalPathElement.UpgradeBitDepth
     {
         get
         {
@@ -418,7 +417,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    VolumeNormalizationSignalPathElement Zalsabex.Broker.Api.SignalPathElement.VolumeNormalization
+    VolumeNormalizationSignalPathElement Eldelin.Broker.Api.SignalPathElement.VolumeNormalization
     {
         get
         {
@@ -426,7 +425,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    CrossFadeSignalPathElement Zalsabex.Broker.Api.SignalPathElement.CrossFade
+    CrossFadeSignalPathElement Eldelin.Broker.Api.SignalPathElement.CrossFade
     {
         get
         {
@@ -434,7 +433,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    SampleRateConversionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.SampleRateConversion
+    SampleRateConversionSignalPathElement Eldelin.Broker.Api.SignalPathElement.SampleRateConversion
     {
         get
         {
@@ -442,7 +441,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DsdSampleRateConversionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DsdSampleRateConversion
+    DsdSampleRateConversionSignalPathElement Eldelin.Broker.Api.SignalPathElement.DsdSampleRateConversion
     {
         get
         {
@@ -450,7 +449,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MonoToStereoSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MonoToStereo
+    MonoToStereoSignalPathElement Eldelin.Broker.Api.SignalPathElement.MonoToStereo
     {
         get
         {
@@ -458,7 +457,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    TruncateSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Truncate
+    TruncateSignalPathElement Eldelin.Broker.Api.SignalPathElement.Truncate
     {
         get
         {
@@ -466,7 +465,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MQBRestoreSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MQBRestore
+    MQBRestoreSignalPathElement Eldelin.Broker.Api.SignalPathElement.MQBRestore
     {
         get
         {
@@ -474,7 +473,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MQBPreserveSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MQBPreserve
+    MQBPreserveSignalPathElement Eldelin.Broker.Api.SignalPathElement.MQBPreserve
     {
         get
         {
@@ -482,7 +481,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DitherSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Dither
+    DitherSignalPathElement Eldelin.Broker.Api.SignalPathElement.Dither
     {
         get
         {
@@ -490,7 +489,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DigitalVolumeSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DigitalVolume
+    DigitalVolumeSignalPathElement Eldelin.Broker.Api.SignalPathElement.DigitalVolume
     {
         get
         {
@@ -498,7 +497,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    HeadroomGainSignalPathElement Zalsabex.Broker.Api.SignalPathElement.HeadroomGain
+    HeadroomGainSignalPathElement Eldelin.Broker.Api.SignalPathElement.HeadroomGain
     {
         get
         {
@@ -506,7 +505,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    AnalogVolumeSignalPathElement Zalsabex.Broker.Api.SignalPathElement.AnalogVolume
+    AnalogVolumeSignalPathElement Eldelin.Broker.Api.SignalPathElement.AnalogVolume
     {
         get
         {
@@ -514,7 +513,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    OutputSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Output
+    OutputSignalPathElement Eldelin.Broker.Api.SignalPathElement.Output
     {
         get
         {
@@ -522,7 +521,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DsdToPcmSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DsdToPcm
+    DsdToPcmSignalPathElement Eldelin.Broker.Api.SignalPathElement.DsdToPcm
     {
         get
         {
@@ -530,7 +529,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    PcmToDsdSignalPathElement Zalsabex.Broker.Api.SignalPathElement.PcmToDsd
+    PcmToDsdSignalPathElement Eldelin.Broker.Api.SignalPathElement.PcmToDsd
     {
         get
         {
@@ -538,7 +537,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DsdEncapsulateSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DsdEncapsulate
+    DsdEncapsulateSignalPathElement Eldelin.Broker.Api.SignalPathElement.DsdEncapsulate
     {
         get
         {
@@ -546,7 +545,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    RaatSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Raat
+    RaatSignalPathElement Eldelin.Broker.Api.SignalPathElement.Raat
     {
         get
         {
@@ -554,7 +553,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    HQPlayerSignalPathElement Zalsabex.Broker.Api.SignalPathElement.HQPlayer
+    HQPlayerSignalPathElement Eldelin.Broker.Api.SignalPathElement.HQPlayer
     {
         get
         {
@@ -562,7 +561,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    TelnorexAirSignalPathElement Zalsabex.Broker.Api.SignalPathElement.TelnorexAir
+    TelnorexAirSignalPathElement Eldelin.Broker.Api.SignalPathElement.TelnorexAir
     {
         get
         {
@@ -570,7 +569,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    SpeakerSetupSignalPathElement Zalsabex.Broker.Api.SignalPathElement.SpeakerSetup
+    SpeakerSetupSignalPathElement Eldelin.Broker.Api.SignalPathElement.SpeakerSetup
     {
         get
         {
@@ -578,7 +577,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ParametricEQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ParametricEQ
+    ParametricEQSignalPathElement Eldelin.Broker.Api.SignalPathElement.ParametricEQ
     {
         get
         {
@@ -586,7 +585,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ProceduralEQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ProceduralEQ
+    ProceduralEQSignalPathElement Eldelin.Broker.Api.SignalPathElement.ProceduralEQ
     {
         get
         {
@@ -594,7 +593,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    OHDSignalPathElement Zalsabex.Broker.Api.SignalPathElement.OpenHeadphones
+    OHDSignalPathElement Eldelin.Broker.Api.SignalPathElement.OpenHeadphones
     {
         get
         {
@@ -602,7 +601,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    LoudnessSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Loudness
+    LoudnessSignalPathElement Eldelin.Broker.Api.SignalPathElement.Loudness
     {
         get
         {
@@ -610,7 +609,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    UpmixingSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Upmixing
+    UpmixingSignalPathElement Eldelin.Broker.Api.SignalPathElement.Upmixing
     {
         get
         {
@@ -618,7 +617,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ConvolutionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Convolution
+    ConvolutionSignalPathElement Eldelin.Broker.Api.SignalPathElement.Convolution
     {
         get
         {
@@ -626,7 +625,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ChannelMappingSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ChannelMapping
+    ChannelMappingSignalPathElement Eldelin.Broker.Api.SignalPathElement.ChannelMapping
     {
         get
         {
@@ -634,7 +633,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ChannelMixingSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ChannelMixing
+    ChannelMixingSignalPathElement Eldelin.Broker.Api.SignalPathElement.ChannelMixing
     {
         get
         {
@@ -642,7 +641,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    CrossfeedSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Crossfeed
+    CrossfeedSignalPathElement Eldelin.Broker.Api.SignalPathElement.Crossfeed
     {
         get
         {
@@ -650,7 +649,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    EQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.EQ
+    EQSignalPathElement Eldelin.Broker.Api.SignalPathElement.EQ
     {
         get
         {
@@ -658,7 +657,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    AudioDistributionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.AudioDistribution
+    AudioDistributionSignalPathElement Eldelin.Broker.Api.SignalPathElement.AudioDistribution
     {
         get
         {
@@ -666,7 +665,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    InvertPhaseSignalPathElement Zalsabex.Broker.Api.SignalPathElement.InvertPhase
+    InvertPhaseSignalPathElement Eldelin.Broker.Api.SignalPathElement.InvertPhase
     {
         get
         {
@@ -674,7 +673,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DownmixToMonoSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DownmixToMono
+    DownmixToMonoSignalPathElement Eldelin.Broker.Api.SignalPathElement.DownmixToMono
     {
         get
         {
@@ -682,7 +681,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    BalanceSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Balance
+    BalanceSignalPathElement Eldelin.Broker.Api.SignalPathElement.Balance
     {
         get
         {
@@ -690,7 +689,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DelaySignalPathElement Zalsabex.Broker.Api.SignalPathElement.Delay
+    DelaySignalPathElement Eldelin.Broker.Api.SignalPathElement.Delay
     {
         get
         {
@@ -698,7 +697,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DspSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DSP
+    DspSignalPathElement Eldelin.Broker.Api.SignalPathElement.DSP
     {
         get
         {
@@ -706,7 +705,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    WirelessTransmissionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.WirelessTransmission
+    WirelessTransmissionSignalPathElement Eldelin.Broker.Api.SignalPathElement.WirelessTransmission
     {
         get
         {
@@ -714,7 +713,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    WiredTransmissionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.WiredTransmission
+    WiredTransmissionSignalPathElement Eldelin.Broker.Api.SignalPathElement.WiredTransmission
     {
         get
         {
@@ -722,7 +721,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    AmplifierSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Amplifier
+    AmplifierSignalPathElement Eldelin.Broker.Api.SignalPathElement.Amplifier
     {
         get
         {
@@ -730,7 +729,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MQASignalPathElement Zalsabex.Broker.Api.SignalPathElement.MQA
+    MQASignalPathElement Eldelin.Broker.Api.SignalPathElement.MQA
     {
         get
         {
@@ -738,7 +737,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    WisaSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Wisa
+    WisaSignalPathElement Eldelin.Broker.Api.SignalPathElement.Wisa
     {
         get
         {
@@ -746,7 +745,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MultiBandEQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MultiBandEQ
+    MultiBandEQSignalPathElement Eldelin.Broker.Api.SignalPathElement.MultiBandEQ
     {
         get
         {
@@ -754,7 +753,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    SpeakerPlacementSignalPathElement Zalsabex.Broker.Api.SignalPathElement.SpeakerPlacement
+    SpeakerPlacementSignalPathElement Eldelin.Broker.Api.SignalPathElement.SpeakerPlacement
     {
         get
         {

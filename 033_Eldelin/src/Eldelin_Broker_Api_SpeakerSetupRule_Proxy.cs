@@ -9,10 +9,9 @@ using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
-#region Zalsabex.Broker.Api.SpeakerSetupRule proxy
+#region Eldelin.Broker.Api.SpeakerSetupRule proxy
 
 /// <summary>
 /// Proxy for a server-side SpeakerSetupRule identified by _oid within _cx; property values are a

@@ -4,12 +4,9 @@ using System.Linq;
 using System.IO;
 
 
-
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 using Base;
 
@@ -28,7 +25,7 @@ public class Eldelin_Broker_Api_SyncPlaylistSpec_Adapter:ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.SyncPlaylistSpec();
+        return new Eldelin.Broker.Api.SyncPlaylistSpec();
     }
 
     /// <summary>
@@ -36,7 +33,7 @@ public class Eldelin_Broker_Api_SyncPlaylistSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex.Broker.Api.SyncPlaylistSpec _obj = (Zalsabex.Broker.Api.SyncPlaylistSpec)obj;
+        Eldelin.Broker.Api.SyncPlaylistSpec _obj = (Eldelin.Broker.Api.SyncPlaylistSpec)obj;
 
         int pid;
         while ((pid = RemotingUtils.ReadFlexInt(r,ref pos)) != 0)
@@ -88,7 +85,7 @@ public class Eldelin_Broker_Api_SyncPlaylistSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.SyncPlaylistSpec _obj = (Zalsabex.Broker.Api.SyncPlaylistSpec)obj;
+        Eldelin.Broker.Api.SyncPlaylistSpec _obj = (Eldelin.Broker.Api.SyncPlaylistSpec)obj;
 
         if (_obj.PlaylistId != default(System.Sooid))
         {

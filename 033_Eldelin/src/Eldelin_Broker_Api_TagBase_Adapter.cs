@@ -10,16 +10,16 @@ using MType = Eldelin.Broker.Remoting.RemotingType;
 using MMethod = Eldelin.Broker.Remoting.RemotingMethod;
 using Interval = System.Int64;
 using VoiceDetail = System.Int32;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for TagBase, which carries only TagId and Broker.
 /// </summary>
-public class Eldelin_Broker_Api_TagBase_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_TagBase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_TagBase_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_TagBase_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_TagBase_Adapter : Zalsabex.Broker.Remoting.IType
         return new Eldelin_Broker_Api_TagBase_Proxy(_cx, oid);
     }
 
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_TagBase_Proxy @this = (Eldelin_Broker_Api_TagBase_Proxy)obj;
         @this.Populate(props, initial, r, ref pos);
@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_TagBase_Adapter : Zalsabex.Broker.Remoting.IType
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.TagBase @this = (Zalsabex.Broker.Api.TagBase)obj;
+        Eldelin.Broker.Api.TagBase @this = (Eldelin.Broker.Api.TagBase)obj;
         if (default != @this.TagId)
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -69,11 +69,11 @@ public class Eldelin_Broker_Api_TagBase_Adapter : Zalsabex.Broker.Remoting.IType
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Zalsabex.Broker.Api.TagBase @this = (Zalsabex.Broker.Api.TagBase)obj;
+        Eldelin.Broker.Api.TagBase @this = (Eldelin.Broker.Api.TagBase)obj;
         switch (methodid)
         {
         default:
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -3,9 +3,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
-using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Remoting;
+using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
 
 public class Eldelin_Broker_Api_TagItem_Adapter : ITypeAdapter {
   readonly IRemotingContext _cx; 

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter for TagQueryCriteria, with a language, nested ordering, text filter, profile id list and

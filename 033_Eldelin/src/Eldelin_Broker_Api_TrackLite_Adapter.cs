@@ -1,7 +1,6 @@
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
 using Zalsabex;
@@ -380,7 +379,7 @@ public class Eldelin_Broker_Api_TrackLite_Adapter : ITypeAdapter
                 }
             // Any other id raises the remoting MissingMethodException, with the id in the message.
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,8 +1,7 @@
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 
 public class Eldelin_Broker_Api_TrackQueryOrdering_Adapter : ITypeAdapter

@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -24,7 +23,7 @@ public class Eldelin_Broker_Api_TransportTrack_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Zalsabex.Broker.Api.TransportTrack o = (Zalsabex.Broker.Api.TransportTrack)obj;
+        Eldelin.Broker.Api.TransportTrack o = (Eldelin.Broker.Api.TransportTrack)obj;
         if (o.ProfileId != default(Sooid))
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -70,11 +69,11 @@ public class Eldelin_Broker_Api_TransportTrack_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Zalsabex.Broker.Api.TransportTrack o = (Zalsabex.Broker.Api.TransportTrack)obj;
+        Eldelin.Broker.Api.TransportTrack o = (Eldelin.Broker.Api.TransportTrack)obj;
         switch (methodid)
         {
             default:
-                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -2,8 +2,7 @@ using System;
 using Base;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 /// <summary>
 /// Remoting adapter for ValbedorAudioDevice: builds client proxies, writes the device's state as
 /// tagged fields and dispatches remote method ids 325 to 330 onto the device.
@@ -273,7 +272,7 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Adapter : ITypeAdapter
 			default:
 			{
 				// An unrecognised id throws at once, and cb_result is not called.
-				throw new Zalsabex.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
+				throw new Eldelin.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
 			}
 		}
 	}

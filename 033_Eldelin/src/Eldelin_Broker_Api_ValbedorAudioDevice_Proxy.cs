@@ -1,9 +1,8 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 /// <summary>
 /// Client-side mirror of a remote device identified by _oid within _cx. State arrives only through
@@ -213,7 +212,7 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
     /// <summary>
     /// Setup without parameters; the reply holds one AudioDeviceSetup object.
     /// </summary>
-    void AudioDevice.BeginSetup (Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
+    void AudioDevice.BeginSetup (Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
     {
         Post (clientcx =>
         {
@@ -223,10 +222,10 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
                     if (result.IsSuccess) {
                         int pos = 0;
                         var v = result.Value;
-                        var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (ret)));
+                        var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (result)));
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (result)));
                     }
                 } );
             }
@@ -236,7 +235,7 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
     /// Same as the parameterless setup call, but ps is written into the request before it is sent
     /// and a different method id is used.
     /// </summary>
-    void AudioDevice.BeginSetup (Zalsabex.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
+    void AudioDevice.BeginSetup (Eldelin.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
     {
         Post (clientcx =>
         {
@@ -249,10 +248,10 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
                     if (result.IsSuccess) {
                         int pos = 0;
                         var v = result.Value;
-                        var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (ret)));
+                        var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (result)));
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (result)));
                     }
                 } );
             }

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
 
-#region Zalsabex.Broker.Api.VirtualPlaylistItemQuery
+#region Eldelin.Broker.Api.VirtualPlaylistItemQuery
 
 public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Adapter : ITypeAdapter
 {
@@ -486,7 +486,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Adapter : ITypeAdapter
         default:
             // An unknown id throws before cb_result is called; ids 885 to 898 are fixed by the
             // wire contract.
-            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

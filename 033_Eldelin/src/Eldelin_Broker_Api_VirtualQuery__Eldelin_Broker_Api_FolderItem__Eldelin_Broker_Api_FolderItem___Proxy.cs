@@ -4,9 +4,8 @@ using System.Linq;
 using System.IO;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client proxy for a server-side VirtualQuery of FolderItem. Count, SelectedCount and Sections are

@@ -1,8 +1,7 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapts WelratraAudioDevice for remoting; its tags start at 1 and are separate from those of the
 /// other device adapter.

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Remoting;
 using Zalsabex;
 
-using Callable = Zalsabex.Broker.RemotingThread;
+using Callable = Eldelin.Broker.RemotingThread;
 
 /// <summary>
 /// Client-side view of a remote work object identified by its context and object id. Fields are

@@ -3,14 +3,13 @@ using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
-public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zone_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Zone
+public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zone_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Zone
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -48,17 +47,17 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_Zone_zoneid = default(Sooid);
-        _backing__Eldelin_Broker_Api_Zone_signalpath = default(Zalsabex.Broker.Api.SignalPath);
-        _backing__Eldelin_Broker_Api_Zone_endpoints = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>);
-        _backing__Eldelin_Broker_Api_Zone_mode = default(Zalsabex.Broker.Api.ZoneMode);
-        _backing__Eldelin_Broker_Api_Zone_state = default(Zalsabex.Broker.Api.ZoneState);
+        _backing__Eldelin_Broker_Api_Zone_signalpath = default(Eldelin.Broker.Api.SignalPath);
+        _backing__Eldelin_Broker_Api_Zone_endpoints = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>);
+        _backing__Eldelin_Broker_Api_Zone_mode = default(Eldelin.Broker.Api.ZoneMode);
+        _backing__Eldelin_Broker_Api_Zone_state = default(Eldelin.Broker.Api.ZoneState);
         _backing__Eldelin_Broker_Api_Zone_seekposition = default(System.Nullable<int>);
-        _backing__Eldelin_Broker_Api_Zone_waveformdata = default(Zalsabex.Broker.Api.DataList<int>);
-        _backing__Eldelin_Broker_Api_Zone_audioinput = default(Zalsabex.Broker.Api.AudioInputMedia);
-        _backing__Eldelin_Broker_Api_Zone_channel = default(Zalsabex.Broker.Api.ChannelMedia);
-        _backing__Eldelin_Broker_Api_Zone_nowplaying = default(Zalsabex.Broker.Api.TransportItem);
-        _backing__Eldelin_Broker_Api_Zone_queue = default(Zalsabex.Broker.Api.Queue);
-        _backing__Eldelin_Broker_Api_Zone_swim = default(Zalsabex.Broker.Api.Swim);
+        _backing__Eldelin_Broker_Api_Zone_waveformdata = default(Eldelin.Broker.Api.DataList<int>);
+        _backing__Eldelin_Broker_Api_Zone_audioinput = default(Eldelin.Broker.Api.AudioInputMedia);
+        _backing__Eldelin_Broker_Api_Zone_channel = default(Eldelin.Broker.Api.ChannelMedia);
+        _backing__Eldelin_Broker_Api_Zone_nowplaying = default(Eldelin.Broker.Api.TransportItem);
+        _backing__Eldelin_Broker_Api_Zone_queue = default(Eldelin.Broker.Api.Queue);
+        _backing__Eldelin_Broker_Api_Zone_swim = default(Eldelin.Broker.Api.Swim);
         _backing__Eldelin_Broker_Api_Zone_isnextallowed = default(bool);
         _backing__Eldelin_Broker_Api_Zone_isskipallowed = default(bool);
         _backing__Eldelin_Broker_Api_Zone_ispreviousallowed = default(bool);
@@ -67,10 +66,10 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
         _backing__Eldelin_Broker_Api_Zone_isseekallowed = default(bool);
         _backing__Eldelin_Broker_Api_Zone_autoswim = default(bool);
         _backing__Eldelin_Broker_Api_Zone_canautoswimnow = default(bool);
-        _backing__Eldelin_Broker_Api_Zone_loop = default(Zalsabex.Broker.Api.LoopMode);
+        _backing__Eldelin_Broker_Api_Zone_loop = default(Eldelin.Broker.Api.LoopMode);
         _backing__Eldelin_Broker_Api_Zone_shuffle = default(bool);
         _backing__Eldelin_Broker_Api_Zone_crossfade = default(int);
-        _backing__Eldelin_Broker_Api_Zone_volumeleveling = default(Zalsabex.Broker.Api.VolumeLeveling);
+        _backing__Eldelin_Broker_Api_Zone_volumeleveling = default(Eldelin.Broker.Api.VolumeLeveling);
         _backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment = default(double);
         _backing__Eldelin_Broker_Api_Zone_volumelevelingtargetlevel = default(double);
         _backing__Eldelin_Broker_Api_Zone_privatetomachineid = default(System.Nullable<System.Guid>);
@@ -124,18 +123,18 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 case 2:
                     // Object-valued properties are resolved through the remoting context, and the
                     // cast fails if the server sends another type for this key.
-                    _backing__Eldelin_Broker_Api_Zone_signalpath = (Zalsabex.Broker.Api.SignalPath)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_signalpath = (Eldelin.Broker.Api.SignalPath)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_Zone_endpoints = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_endpoints = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>)_cx.GetObject(r, ref pos);
                     break;
                 case 4:
                     // Enum values are read as plain integers and cast without a range check. A
                     // number this build does not know still lands in the field.
-                    _backing__Eldelin_Broker_Api_Zone_mode = (Zalsabex.Broker.Api.ZoneMode)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_mode = (Eldelin.Broker.Api.ZoneMode)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 5:
-                    _backing__Eldelin_Broker_Api_Zone_state = (Zalsabex.Broker.Api.ZoneState)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_state = (Eldelin.Broker.Api.ZoneState)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 6:
                     // The optional reader allows an absent position, so SeekPosition can be null
@@ -143,22 +142,22 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     _backing__Eldelin_Broker_Api_Zone_seekposition = RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 7:
-                    _backing__Eldelin_Broker_Api_Zone_waveformdata = (Zalsabex.Broker.Api.DataList<int>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_waveformdata = (Eldelin.Broker.Api.DataList<int>)_cx.GetObject(r, ref pos);
                     break;
                 case 8:
-                    _backing__Eldelin_Broker_Api_Zone_audioinput = (Zalsabex.Broker.Api.AudioInputMedia)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_audioinput = (Eldelin.Broker.Api.AudioInputMedia)_cx.GetObject(r, ref pos);
                     break;
                 case 9:
-                    _backing__Eldelin_Broker_Api_Zone_channel = (Zalsabex.Broker.Api.ChannelMedia)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_channel = (Eldelin.Broker.Api.ChannelMedia)_cx.GetObject(r, ref pos);
                     break;
                 case 10:
-                    _backing__Eldelin_Broker_Api_Zone_nowplaying = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_nowplaying = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                     break;
                 case 11:
-                    _backing__Eldelin_Broker_Api_Zone_queue = (Zalsabex.Broker.Api.Queue)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_queue = (Eldelin.Broker.Api.Queue)_cx.GetObject(r, ref pos);
                     break;
                 case 12:
-                    _backing__Eldelin_Broker_Api_Zone_swim = (Zalsabex.Broker.Api.Swim)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_swim = (Eldelin.Broker.Api.Swim)_cx.GetObject(r, ref pos);
                     break;
                 case 13:
                     _backing__Eldelin_Broker_Api_Zone_isnextallowed = RemotingUtils.ReadBoolean(r, ref pos);
@@ -185,7 +184,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     _backing__Eldelin_Broker_Api_Zone_canautoswimnow = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 21:
-                    _backing__Eldelin_Broker_Api_Zone_loop = (Zalsabex.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_loop = (Eldelin.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 22:
                     _backing__Eldelin_Broker_Api_Zone_shuffle = RemotingUtils.ReadBoolean(r, ref pos);
@@ -194,7 +193,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     _backing__Eldelin_Broker_Api_Zone_crossfade = RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 24:
-                    _backing__Eldelin_Broker_Api_Zone_volumeleveling = (Zalsabex.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_volumeleveling = (Eldelin.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 25:
                     _backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment = RemotingUtils.ReadDouble(r, ref pos);
@@ -243,7 +242,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
         // Changed is raised only for updates, never for the first fill. Subscribers get no call
         // for the state the proxy starts with.
         if (!initial)
-            FireEvent(_Eldelin_Broker_Api_Zone_ChangedEvent, h => h((Zalsabex.Broker.Api.Zone)this));
+            FireEvent(_Eldelin_Broker_Api_Zone_ChangedEvent, h => h((Eldelin.Broker.Api.Zone)this));
     }
 
     /// <summary>
@@ -251,9 +250,9 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// instance from this, so handlers still run per proxy.
     /// </summary>
     static Eldelin.Concurrency.Event<
-        System.Action<Zalsabex.Broker.Api.Zone>
+        System.Action<Eldelin.Broker.Api.Zone>
         > _Eldelin_Broker_Api_Zone_ChangedEvent = new Eldelin.Concurrency.Event<
-        System.Action<Zalsabex.Broker.Api.Zone>
+        System.Action<Eldelin.Broker.Api.Zone>
         >();
 
     /// <summary>
@@ -269,7 +268,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
         }
     }
 
-    event System.Action<Zalsabex.Broker.Api.Zone> Zalsabex.Broker.Api.Zone.Changed
+    event System.Action<Eldelin.Broker.Api.Zone> Eldelin.Broker.Api.Zone.Changed
     {
         add
         {
@@ -287,7 +286,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// must match the number the server assigns. The local properties change only when the server
     /// sends back a new state, not when the call is made.
     /// </summary>
-    void Zalsabex.Broker.Api.Zone.SetAutoSwim(
+    void Eldelin.Broker.Api.Zone.SetAutoSwim(
         bool autoswim
         )
     {
@@ -304,7 +303,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.AutoSwimNow(
+    void Eldelin.Broker.Api.Zone.AutoSwimNow(
         )
     {
             Post((clientcx) =>
@@ -317,7 +316,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetLoop(
+    void Eldelin.Broker.Api.Zone.SetLoop(
         LoopMode loop
         )
     {
@@ -334,7 +333,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetShuffle(
+    void Eldelin.Broker.Api.Zone.SetShuffle(
         bool shuffle
         )
     {
@@ -349,7 +348,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetName(
+    void Eldelin.Broker.Api.Zone.SetName(
         string name
         )
     {
@@ -364,7 +363,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetCrossFade(
+    void Eldelin.Broker.Api.Zone.SetCrossFade(
         int crossfade
         )
     {
@@ -379,7 +378,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetVolumeLeveling(
+    void Eldelin.Broker.Api.Zone.SetVolumeLeveling(
         VolumeLeveling volumeleveling
         )
     {
@@ -395,7 +394,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetVolumeLevelingDefaultAdjustment(
+    void Eldelin.Broker.Api.Zone.SetVolumeLevelingDefaultAdjustment(
         double adj
         )
     {
@@ -410,7 +409,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.SetVolumeLevelingTargetLevel(
+    void Eldelin.Broker.Api.Zone.SetVolumeLevelingTargetLevel(
         double adj
         )
     {
@@ -429,7 +428,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// Both arguments are optional and written in this order, enabled first and then minutes. A
     /// null for either one is sent as absent, not as false or zero.
     /// </summary>
-    void Zalsabex.Broker.Api.Zone.SetSleepTimer(
+    void Eldelin.Broker.Api.Zone.SetSleepTimer(
         bool? is_enabled, 
         int? duration_minutes, 
         Base.ResultCallback cb_result
@@ -459,7 +458,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// Same as SetSleepTimer: the reply reaches cb_result through clientcx, and a null callback is
     /// allowed.
     /// </summary>
-    void Zalsabex.Broker.Api.Zone.SetIconKey(
+    void Eldelin.Broker.Api.Zone.SetIconKey(
         string icon_key, 
         Base.ResultCallback cb_result
         )
@@ -483,7 +482,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.RemoveAll(
+    void Eldelin.Broker.Api.Zone.RemoveAll(
         )
     {
             Post((clientcx) =>
@@ -496,7 +495,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Clear(
+    void Eldelin.Broker.Api.Zone.Clear(
         string mode
         )
     {
@@ -511,7 +510,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Play(
+    void Eldelin.Broker.Api.Zone.Play(
         )
     {
             Post((clientcx) =>
@@ -524,7 +523,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.PlayPause(
+    void Eldelin.Broker.Api.Zone.PlayPause(
         )
     {
             Post((clientcx) =>
@@ -537,7 +536,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Pause(
+    void Eldelin.Broker.Api.Zone.Pause(
         )
     {
             Post((clientcx) =>
@@ -550,7 +549,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Unpause(
+    void Eldelin.Broker.Api.Zone.Unpause(
         )
     {
             Post((clientcx) =>
@@ -563,7 +562,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Suspend(
+    void Eldelin.Broker.Api.Zone.Suspend(
         )
     {
             Post((clientcx) =>
@@ -576,7 +575,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Stop(
+    void Eldelin.Broker.Api.Zone.Stop(
         )
     {
             Post((clientcx) =>
@@ -589,7 +588,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Next(
+    void Eldelin.Broker.Api.Zone.Next(
         )
     {
             Post((clientcx) =>
@@ -602,7 +601,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Skip(
+    void Eldelin.Broker.Api.Zone.Skip(
         )
     {
             Post((clientcx) =>
@@ -615,7 +614,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Previous(
+    void Eldelin.Broker.Api.Zone.Previous(
         )
     {
             Post((clientcx) =>
@@ -633,7 +632,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// offset from the current position, for example -10 to go back ten seconds. Each uses its own
     /// method number, 153 or 154.
     /// </summary>
-    void Zalsabex.Broker.Api.Zone.Seek(
+    void Eldelin.Broker.Api.Zone.Seek(
         int seconds, 
         Base.ResultCallback cb_done
         )
@@ -661,7 +660,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// A negative seconds value is written as is, with no check here, so any range limits belong to
     /// the server.
     /// </summary>
-    void Zalsabex.Broker.Api.Zone.SeekRelative(
+    void Eldelin.Broker.Api.Zone.SeekRelative(
         int seconds, 
         Base.ResultCallback cb_done
         )
@@ -685,7 +684,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Zalsabex.Broker.Api.Zone.Undo(
+    void Eldelin.Broker.Api.Zone.Undo(
         )
     {
             Post((clientcx) =>
@@ -703,23 +702,23 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
             /// Every getter goes through Read on the shared object and does not return the backing
             /// field directly. Until the first Populate, each one returns its type's default.
             /// </summary>
-            Sooid Zalsabex.Broker.Api.Zone.ZoneId
+            Sooid Eldelin.Broker.Api.Zone.ZoneId
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_zoneid); }
             }
-            Zalsabex.Broker.Api.SignalPath Zalsabex.Broker.Api.Zone.SignalPath
+            Eldelin.Broker.Api.SignalPath Eldelin.Broker.Api.Zone.SignalPath
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_signalpath); }
             }
-            Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> Zalsabex.Broker.Api.Zone.Endpoints
+            Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> Eldelin.Broker.Api.Zone.Endpoints
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_endpoints); }
             }
-            Zalsabex.Broker.Api.ZoneMode Zalsabex.Broker.Api.Zone.Mode
+            Eldelin.Broker.Api.ZoneMode Eldelin.Broker.Api.Zone.Mode
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_mode); }
             }
-            Zalsabex.Broker.Api.ZoneState Zalsabex.Broker.Api.Zone.State
+            Eldelin.Broker.Api.ZoneState Eldelin.Broker.Api.Zone.State
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_state); }
             }
@@ -727,111 +726,111 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
             /// Null here is distinct from zero: zero is a real position at the start, while null
             /// means the server sent none.
             /// </summary>
-            System.Nullable<int> Zalsabex.Broker.Api.Zone.SeekPosition
+            System.Nullable<int> Eldelin.Broker.Api.Zone.SeekPosition
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_seekposition); }
             }
-            Zalsabex.Broker.Api.DataList<int> Zalsabex.Broker.Api.Zone.WaveformData
+            Eldelin.Broker.Api.DataList<int> Eldelin.Broker.Api.Zone.WaveformData
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_waveformdata); }
             }
-            Zalsabex.Broker.Api.AudioInputMedia Zalsabex.Broker.Api.Zone.AudioInput
+            Eldelin.Broker.Api.AudioInputMedia Eldelin.Broker.Api.Zone.AudioInput
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_audioinput); }
             }
-            Zalsabex.Broker.Api.ChannelMedia Zalsabex.Broker.Api.Zone.Channel
+            Eldelin.Broker.Api.ChannelMedia Eldelin.Broker.Api.Zone.Channel
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_channel); }
             }
-            Zalsabex.Broker.Api.TransportItem Zalsabex.Broker.Api.Zone.NowPlaying
+            Eldelin.Broker.Api.TransportItem Eldelin.Broker.Api.Zone.NowPlaying
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_nowplaying); }
             }
-            Zalsabex.Broker.Api.Queue Zalsabex.Broker.Api.Zone.Queue
+            Eldelin.Broker.Api.Queue Eldelin.Broker.Api.Zone.Queue
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_queue); }
             }
-            Zalsabex.Broker.Api.Swim Zalsabex.Broker.Api.Zone.Swim
+            Eldelin.Broker.Api.Swim Eldelin.Broker.Api.Zone.Swim
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_swim); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsNextAllowed
+            bool Eldelin.Broker.Api.Zone.IsNextAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isnextallowed); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsSkipAllowed
+            bool Eldelin.Broker.Api.Zone.IsSkipAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isskipallowed); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsPreviousAllowed
+            bool Eldelin.Broker.Api.Zone.IsPreviousAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_ispreviousallowed); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsPauseAllowed
+            bool Eldelin.Broker.Api.Zone.IsPauseAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_ispauseallowed); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsPlayAllowed
+            bool Eldelin.Broker.Api.Zone.IsPlayAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isplayallowed); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsSeekAllowed
+            bool Eldelin.Broker.Api.Zone.IsSeekAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isseekallowed); }
             }
-            bool Zalsabex.Broker.Api.Zone.AutoSwim
+            bool Eldelin.Broker.Api.Zone.AutoSwim
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_autoswim); }
             }
-            bool Zalsabex.Broker.Api.Zone.CanAutoSwimNow
+            bool Eldelin.Broker.Api.Zone.CanAutoSwimNow
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_canautoswimnow); }
             }
-            Zalsabex.Broker.Api.LoopMode Zalsabex.Broker.Api.Zone.Loop
+            Eldelin.Broker.Api.LoopMode Eldelin.Broker.Api.Zone.Loop
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_loop); }
             }
-            bool Zalsabex.Broker.Api.Zone.Shuffle
+            bool Eldelin.Broker.Api.Zone.Shuffle
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_shuffle); }
             }
-            int Zalsabex.Broker.Api.Zone.CrossFade
+            int Eldelin.Broker.Api.Zone.CrossFade
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_crossfade); }
             }
-            Zalsabex.Broker.Api.VolumeLeveling Zalsabex.Broker.Api.Zone.VolumeLeveling
+            Eldelin.Broker.Api.VolumeLeveling Eldelin.Broker.Api.Zone.VolumeLeveling
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_volumeleveling); }
             }
-            double Zalsabex.Broker.Api.Zone.VolumeLevelingDefaultAdjustment
+            double Eldelin.Broker.Api.Zone.VolumeLevelingDefaultAdjustment
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment); }
             }
-            double Zalsabex.Broker.Api.Zone.VolumeLevelingTargetLevel
+            double Eldelin.Broker.Api.Zone.VolumeLevelingTargetLevel
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_volumelevelingtargetlevel); }
             }
-            System.Nullable<System.Guid> Zalsabex.Broker.Api.Zone.PrivateToMachineId
+            System.Nullable<System.Guid> Eldelin.Broker.Api.Zone.PrivateToMachineId
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_privatetomachineid); }
             }
-            string Zalsabex.Broker.Api.Zone.Name
+            string Eldelin.Broker.Api.Zone.Name
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_name); }
             }
-            bool Zalsabex.Broker.Api.Zone.SupportsVolumeLevelingDefaultAdjustment
+            bool Eldelin.Broker.Api.Zone.SupportsVolumeLevelingDefaultAdjustment
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_supportsvolumelevelingdefaultadjustment); }
             }
-            bool Zalsabex.Broker.Api.Zone.SupportsVolumeLevelingTargetLevel
+            bool Eldelin.Broker.Api.Zone.SupportsVolumeLevelingTargetLevel
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_supportsvolumelevelingtargetlevel); }
             }
-            bool Zalsabex.Broker.Api.Zone.IsSleepTimerEnabled
+            bool Eldelin.Broker.Api.Zone.IsSleepTimerEnabled
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_issleeptimerenabled); }
             }
-            int Zalsabex.Broker.Api.Zone.SleepTimerDurationMinutes
+            int Eldelin.Broker.Api.Zone.SleepTimerDurationMinutes
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_sleeptimerdurationminutes); }
             }
@@ -839,19 +838,19 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
             /// Null when the server sends no expiration, which is possible even while
             /// IsSleepTimerEnabled is true, since each field is sent separately.
             /// </summary>
-            System.Nullable<System.DateTime> Zalsabex.Broker.Api.Zone.SleepTimerExpiration
+            System.Nullable<System.DateTime> Eldelin.Broker.Api.Zone.SleepTimerExpiration
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_sleeptimerexpiration); }
             }
-            bool Zalsabex.Broker.Api.Zone.SleepTimerPendingAtTrackEnd
+            bool Eldelin.Broker.Api.Zone.SleepTimerPendingAtTrackEnd
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_sleeptimerpendingattrackend); }
             }
-            string Zalsabex.Broker.Api.Zone.IconKey
+            string Eldelin.Broker.Api.Zone.IconKey
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_iconkey); }
             }
-            bool Zalsabex.Broker.Api.Zone.CanUndo
+            bool Eldelin.Broker.Api.Zone.CanUndo
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_canundo); }
             }
@@ -862,17 +861,17 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// interface getters, and any change comes from the server.
     /// </summary>
     private Sooid _backing__Eldelin_Broker_Api_Zone_zoneid;
-    private Zalsabex.Broker.Api.SignalPath _backing__Eldelin_Broker_Api_Zone_signalpath;
-    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Zone_endpoints;
-    private Zalsabex.Broker.Api.ZoneMode _backing__Eldelin_Broker_Api_Zone_mode;
-    private Zalsabex.Broker.Api.ZoneState _backing__Eldelin_Broker_Api_Zone_state;
+    private Eldelin.Broker.Api.SignalPath _backing__Eldelin_Broker_Api_Zone_signalpath;
+    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Zone_endpoints;
+    private Eldelin.Broker.Api.ZoneMode _backing__Eldelin_Broker_Api_Zone_mode;
+    private Eldelin.Broker.Api.ZoneState _backing__Eldelin_Broker_Api_Zone_state;
     private System.Nullable<int> _backing__Eldelin_Broker_Api_Zone_seekposition;
-    private Zalsabex.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_Zone_waveformdata;
-    private Zalsabex.Broker.Api.AudioInputMedia _backing__Eldelin_Broker_Api_Zone_audioinput;
-    private Zalsabex.Broker.Api.ChannelMedia _backing__Eldelin_Broker_Api_Zone_channel;
-    private Zalsabex.Broker.Api.TransportItem _backing__Eldelin_Broker_Api_Zone_nowplaying;
-    private Zalsabex.Broker.Api.Queue _backing__Eldelin_Broker_Api_Zone_queue;
-    private Zalsabex.Broker.Api.Swim _backing__Eldelin_Broker_Api_Zone_swim;
+    private Eldelin.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_Zone_waveformdata;
+    private Eldelin.Broker.Api.AudioInputMedia _backing__Eldelin_Broker_Api_Zone_audioinput;
+    private Eldelin.Broker.Api.ChannelMedia _backing__Eldelin_Broker_Api_Zone_channel;
+    private Eldelin.Broker.Api.TransportItem _backing__Eldelin_Broker_Api_Zone_nowplaying;
+    private Eldelin.Broker.Api.Queue _backing__Eldelin_Broker_Api_Zone_queue;
+    private Eldelin.Broker.Api.Swim _backing__Eldelin_Broker_Api_Zone_swim;
     private bool _backing__Eldelin_Broker_Api_Zone_isnextallowed;
     private bool _backing__Eldelin_Broker_Api_Zone_isskipallowed;
     private bool _backing__Eldelin_Broker_Api_Zone_ispreviousallowed;
@@ -881,10 +880,10 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     private bool _backing__Eldelin_Broker_Api_Zone_isseekallowed;
     private bool _backing__Eldelin_Broker_Api_Zone_autoswim;
     private bool _backing__Eldelin_Broker_Api_Zone_canautoswimnow;
-    private Zalsabex.Broker.Api.LoopMode _backing__Eldelin_Broker_Api_Zone_loop;
+    private Eldelin.Broker.Api.LoopMode _backing__Eldelin_Broker_Api_Zone_loop;
     private bool _backing__Eldelin_Broker_Api_Zone_shuffle;
     private int _backing__Eldelin_Broker_Api_Zone_crossfade;
-    private Zalsabex.Broker.Api.VolumeLeveling _backing__Eldelin_Broker_Api_Zone_volumeleveling;
+    private Eldelin.Broker.Api.VolumeLeveling _backing__Eldelin_Broker_Api_Zone_volumeleveling;
     private double _backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment;
     private double _backing__Eldelin_Broker_Api_Zone_volumelevelingtargetlevel;
     private System.Nullable<System.Guid> _backing__Eldelin_Broker_Api_Zone_privatetomachineid;

@@ -1,7 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
@@ -9,8 +8,8 @@ using Eldelin.Concurrency;
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy
    : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy, RemotingThread>
    , IReferenceTypeProxy
-   , DataList<Zalsabex.Broker.Api.CastAudioDevice>
-   , IList<Zalsabex.Broker.Api.CastAudioDevice>
+   , DataList<Eldelin.Broker.Api.CastAudioDevice>
+   , IList<Eldelin.Broker.Api.CastAudioDevice>
    , System.IDataSource
 {
    private readonly IRemotingContext _cx;
@@ -26,7 +25,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy Copy()
    {
       var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy)MemberwiseClone();
-      _backing = new List<Zalsabex.Broker.Api.CastAudioDevice>(_backing);
+      _backing = new List<Eldelin.Broker.Api.CastAudioDevice>(_backing);
       return copy;
    }
 
@@ -41,7 +40,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       get { return _oid; }
    }
 
-   private List<Zalsabex.Broker.Api.CastAudioDevice> _backing = new List<Zalsabex.Broker.Api.CastAudioDevice>();
+   private List<Eldelin.Broker.Api.CastAudioDevice> _backing = new List<Eldelin.Broker.Api.CastAudioDevice>();
 
    /// <summary>
    /// The list is built in full before it is swapped in, so readers see either the old list or the
@@ -50,9 +49,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
    {
       int length = RemotingUtils.ReadInteger(r, ref pos);
-      var v = new List<Zalsabex.Broker.Api.CastAudioDevice>(length);
+      var v = new List<Eldelin.Broker.Api.CastAudioDevice>(length);
       for (int i = 0; i < length; i++) {
-         var o = (Zalsabex.Broker.Api.CastAudioDevice)_cx.GetObject(r, ref pos);
+         var o = (Eldelin.Broker.Api.CastAudioDevice)_cx.GetObject(r, ref pos);
          v.Add(o);
       }
 
@@ -95,7 +94,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    static readonly Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<System.DataSourceChangedDelegate>();
 
   // ============================================================================ 
-   public void Insert(int index, Zalsabex.Broker.Api.CastAudioDevice item)
+   public void Insert(int index, Eldelin.Broker.Api.CastAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -105,7 +104,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       throw new NotSupportedException();
    }
 
-   public void Add(Zalsabex.Broker.Api.CastAudioDevice item)
+   public void Add(Eldelin.Broker.Api.CastAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -115,12 +114,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       throw new NotSupportedException();
    }
 
-   public bool Remove(Zalsabex.Broker.Api.CastAudioDevice item)
+   public bool Remove(Eldelin.Broker.Api.CastAudioDevice item)
    {
       throw new NotSupportedException();
    }
 
-   public void CopyTo(Zalsabex.Broker.Api.CastAudioDevice[] array, int arrayIndex)
+   public void CopyTo(Eldelin.Broker.Api.CastAudioDevice[] array, int arrayIndex)
    {
       Read(self => self._backing).CopyTo(array, arrayIndex);
    }
@@ -135,18 +134,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       get { return true; }
    }
 
-   public int IndexOf(Zalsabex.Broker.Api.CastAudioDevice item)
+   public int IndexOf(Eldelin.Broker.Api.CastAudioDevice item)
    {
       return Read(self => self._backing.IndexOf(item));
    }
 
-   public Zalsabex.Broker.Api.CastAudioDevice this[int index]
+   public Eldelin.Broker.Api.CastAudioDevice this[int index]
    {
       get { return Read(self => self._backing[index]); }
       set { throw new NotSupportedException(); }
    }
 
-   public bool Contains(Zalsabex.Broker.Api.CastAudioDevice item)
+   public bool Contains(Eldelin.Broker.Api.CastAudioDevice item)
    {
       return Read(self => self._backing.Contains(item));
    }
@@ -155,7 +154,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    /// The list is fetched under Read and enumerated outside it. Populate replaces the list rather
    /// than changing it, so a running enumeration keeps the contents it started with.
    /// </summary>
-   public IEnumerator<Zalsabex.Broker.Api.CastAudioDevice> GetEnumerator()
+   public IEnumerator<Eldelin.Broker.Api.CastAudioDevice> GetEnumerator()
    {
       return Read(self => self._backing).GetEnumerator();
    }
@@ -194,8 +193,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy
    : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy, RemotingThread>
    , IReferenceTypeProxy
-   , DataList<Zalsabex.Broker.Api.JalvonoAudioDevice>
-   , IList<Zalsabex.Broker.Api.JalvonoAudioDevice>
+   , DataList<Eldelin.Broker.Api.JalvonoAudioDevice>
+   , IList<Eldelin.Broker.Api.JalvonoAudioDevice>
    , System.IDataSource
 {
    private readonly IRemotingContext _cx;
@@ -211,7 +210,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy Copy()
    {
       var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy)MemberwiseClone();
-      _backing = new List<Zalsabex.Broker.Api.JalvonoAudioDevice>(_backing);
+      _backing = new List<Eldelin.Broker.Api.JalvonoAudioDevice>(_backing);
       return copy;
    }
 
@@ -226,7 +225,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       get { return _oid; }
    }
 
-   private List<Zalsabex.Broker.Api.JalvonoAudioDevice> _backing = new List<Zalsabex.Broker.Api.JalvonoAudioDevice>();
+   private List<Eldelin.Broker.Api.JalvonoAudioDevice> _backing = new List<Eldelin.Broker.Api.JalvonoAudioDevice>();
 
    /// <summary>
    /// The list is built in full before it is swapped in, so readers see either the old list or the
@@ -235,9 +234,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
    {
       int length = RemotingUtils.ReadInteger(r, ref pos);
-      var v = new List<Zalsabex.Broker.Api.JalvonoAudioDevice>(length);
+      var v = new List<Eldelin.Broker.Api.JalvonoAudioDevice>(length);
       for (int i = 0; i < length; i++) {
-         var o = (Zalsabex.Broker.Api.JalvonoAudioDevice)_cx.GetObject(r, ref pos);
+         var o = (Eldelin.Broker.Api.JalvonoAudioDevice)_cx.GetObject(r, ref pos);
          v.Add(o);
       }
 
@@ -276,7 +275,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    static readonly Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<System.DataSourceChangedDelegate>();
 
   // ============================================================================ 
-   public void Insert(int index, Zalsabex.Broker.Api.JalvonoAudioDevice item)
+   public void Insert(int index, Eldelin.Broker.Api.JalvonoAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -286,7 +285,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       throw new NotSupportedException();
    }
 
-   public void Add(Zalsabex.Broker.Api.JalvonoAudioDevice item)
+   public void Add(Eldelin.Broker.Api.JalvonoAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -296,12 +295,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       throw new NotSupportedException();
    }
 
-   public bool Remove(Zalsabex.Broker.Api.JalvonoAudioDevice item)
+   public bool Remove(Eldelin.Broker.Api.JalvonoAudioDevice item)
    {
       throw new NotSupportedException();
    }
 
-   public void CopyTo(Zalsabex.Broker.Api.JalvonoAudioDevice[] array, int arrayIndex)
+   public void CopyTo(Eldelin.Broker.Api.JalvonoAudioDevice[] array, int arrayIndex)
    {
       Read(self => self._backing).CopyTo(array, arrayIndex);
    }
@@ -316,18 +315,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       get { return true; }
    }
 
-   public int IndexOf(Zalsabex.Broker.Api.JalvonoAudioDevice item)
+   public int IndexOf(Eldelin.Broker.Api.JalvonoAudioDevice item)
    {
       return Read(self => self._backing.IndexOf(item));
    }
 
-   public Zalsabex.Broker.Api.JalvonoAudioDevice this[int index]
+   public Eldelin.Broker.Api.JalvonoAudioDevice this[int index]
    {
       get { return Read(self => self._backing[index]); }
       set { throw new NotSupportedException(); }
    }
 
-   public bool Contains(Zalsabex.Broker.Api.JalvonoAudioDevice item)
+   public bool Contains(Eldelin.Broker.Api.JalvonoAudioDevice item)
    {
       return Read(self => self._backing.Contains(item));
    }
@@ -336,7 +335,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    /// Enumeration uses the list fetched at call time. A later refresh swaps in a new list and
    /// leaves this one unchanged.
    /// </summary>
-   public IEnumerator<Zalsabex.Broker.Api.JalvonoAudioDevice> GetEnumerator()
+   public IEnumerator<Eldelin.Broker.Api.JalvonoAudioDevice> GetEnumerator()
    {
       return Read(self => self._backing).GetEnumerator();
    }

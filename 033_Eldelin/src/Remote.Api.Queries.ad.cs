@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 /// <summary>
 /// Adapter that reads and writes FolderItemQueryCriteria field by field over the remoting link; it

@@ -1,10 +1,9 @@
 using System;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System.IO;
-using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for Broker: the server side writes the real object's set fields and runs remote calls

@@ -2,9 +2,8 @@ using System.Linq;
 using Eldelin;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 
 /// <summary>

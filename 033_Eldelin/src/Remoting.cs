@@ -3,8 +3,7 @@ using System.IO;
 
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
       /// <summary>
@@ -180,8 +179,8 @@ using Eldelin.Concurrency;
          readonly IRemotingContext _cx;
          readonly long _oid;
 
-         DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> _backing__Eldelin_Broker_Api_ZalsabexApi_extensions;
-         DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> _backing__Eldelin_Broker_Api_ZalsabexApi_authorizations;
+         DataList<Eldelin.Broker.Api.ZalsabexApiExtension> _backing__Eldelin_Broker_Api_ZalsabexApi_extensions;
+         DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization> _backing__Eldelin_Broker_Api_ZalsabexApi_authorizations;
          internal Eldelin_Broker_Api_ZalsabexApi_Proxy(IRemotingContext cx, long oid)
          {
          _cx = cx;
@@ -210,10 +209,10 @@ using Eldelin.Concurrency;
          var p = props[local_id];
          switch (p.LocalId) {
          case 1:
-         		_backing__Eldelin_Broker_Api_ZalsabexApi_extensions = (DataList<Zalsabex.Broker.Api.ZalsabexApiExtension>)_cx.GetObject(r, ref pos);
+         		_backing__Eldelin_Broker_Api_ZalsabexApi_extensions = (DataList<Eldelin.Broker.Api.ZalsabexApiExtension>)_cx.GetObject(r, ref pos);
          		break;
          	case 2:
-         		_backing__Eldelin_Broker_Api_ZalsabexApi_authorizations = (DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization>)_cx.GetObject(r, ref pos);
+         		_backing__Eldelin_Broker_Api_ZalsabexApi_authorizations = (DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization>)_cx.GetObject(r, ref pos);
          		break;
          default:
          p.Skip(r, ref pos);
@@ -232,6 +231,6 @@ using Eldelin.Concurrency;
          throw new MissingEventException("unknown event id: " + eid);
          }
 
-         DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> ZalsabexApi.Extensions { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_extensions); } }
-         DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> ZalsabexApi.Authorizations { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_authorizations); } }
+         DataList<Eldelin.Broker.Api.ZalsabexApiExtension> ZalsabexApi.Extensions { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_extensions); } }
+         DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization> ZalsabexApi.Authorizations { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_authorizations); } }
          }

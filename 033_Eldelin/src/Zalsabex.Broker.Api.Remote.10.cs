@@ -2,9 +2,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
-using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Remoting;
+using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
 
 /** Provides the adapter for marshalling aspects of instances of *AudioDeviceVolumeControl* in a form suitable for remote
  * calls. Note that there is one adapter but (potentially) multiple proxies. */
@@ -300,7 +299,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Adapter : ITypeAdapter
             // 244 on the AudioDevice adapter, but the numbers are assigned per type.
             case 241: // BeginSetup0
                 {
-                    ((Zalsabex.Broker.Api.AudioDevice)h).BeginSetup(delegate(Result<AudioDeviceSetup> result)
+                    ((Eldelin.Broker.Api.AudioDevice)h).BeginSetup(delegate(Result<AudioDeviceSetup> result)
                     {
                         if (result.IsSuccess)
                         {
@@ -321,7 +320,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Adapter : ITypeAdapter
             case 242: // BeginSetup
                 {
                     BeginSetupParameters a0 = (BeginSetupParameters)_cx.GetObject(r, ref pos);
-                    ((Zalsabex.Broker.Api.AudioDevice)h).BeginSetup(
+                    ((Eldelin.Broker.Api.AudioDevice)h).BeginSetup(
                         a0,
                         delegate(Result<AudioDeviceSetup> result)
                         {

@@ -2,55 +2,54 @@
 using System;
 using System.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
-public class Eldelin_Broker_Api_PerformerMixDescription_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_PerformerMixDescription_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_PerformerMixDescription_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_PerformerMixDescription_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.PerformerMixDescription();
+        return new Eldelin.Broker.Api.PerformerMixDescription();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.PerformerMixDescription)obj;
+        var o = (Eldelin.Broker.Api.PerformerMixDescription)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.PerformerName = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.Avatar = ((Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos)); break; 
-            case 3: o.Photo = ((Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos)); break; 
-            case 4: o.Touchstones = ((Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos)); break; 
+            case 1: o.PerformerName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.Avatar = ((Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos)); break; 
+            case 3: o.Photo = ((Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos)); break; 
+            case 4: o.Touchstones = ((Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos)); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.PerformerMixDescription)obj;
+        var o = (Eldelin.Broker.Api.PerformerMixDescription)obj;
         if (o.PerformerName != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.PerformerName, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.PerformerName, stream);
         }
         if (o.Avatar != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(o.Avatar, stream, false);
         }
         if (o.Photo != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.Photo, stream, false);
         }
         if (o.Touchstones != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
             _cx.PutObject(o.Touchstones, stream, false);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -63,32 +62,32 @@ public class Eldelin_Broker_Api_PerformerMixDescription_Adapter : Zalsabex.Broke
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_FileMetadata_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FileMetadata_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_FileMetadata_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FileMetadata_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.FileMetadata();
+        return new Eldelin.Broker.Api.FileMetadata();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.FileMetadata)obj;
+        var o = (Eldelin.Broker.Api.FileMetadata)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.AlbumMainPerformer = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.TrackMainPerformer = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 3: o.AlbumTitle = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 4: o.Title = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 5: o.TrackNumber = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
-            case 6: o.MediaNumber = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
-            case 7: o.TrackNumberFromFilename = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
-            case 8: o.MediaNumberFromFilename = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
+            case 1: o.AlbumMainPerformer = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.TrackMainPerformer = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 3: o.AlbumTitle = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 4: o.Title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 5: o.TrackNumber = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
+            case 6: o.MediaNumber = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
+            case 7: o.TrackNumberFromFilename = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
+            case 8: o.MediaNumberFromFilename = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos); break; 
             case 9:
                 {
                     int obj_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
@@ -101,38 +100,38 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Zalsabex.Broker.Remoting.
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.FileMetadata)obj;
+        var o = (Eldelin.Broker.Api.FileMetadata)obj;
         if (o.AlbumMainPerformer != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.AlbumMainPerformer, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.AlbumMainPerformer, stream);
         }
         if (o.TrackMainPerformer != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.TrackMainPerformer, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.TrackMainPerformer, stream);
         }
         if (o.AlbumTitle != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.AlbumTitle, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.AlbumTitle, stream);
         }
         if (o.Title != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Title, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Title, stream);
         }
         if (o.TrackNumber != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.TrackNumber, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.TrackNumber, stream);
         }
         if (o.MediaNumber != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.MediaNumber, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.MediaNumber, stream);
         }
         if (o.TrackNumberFromFilename != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.TrackNumberFromFilename, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.TrackNumberFromFilename, stream);
         }
         if (o.MediaNumberFromFilename != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.MediaNumberFromFilename, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(o.MediaNumberFromFilename, stream);
         }
         if (o.Date != null) {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
@@ -140,7 +139,7 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Zalsabex.Broker.Remoting.
             ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)(CustomValues.Eldelin_Broker_Api_NullDate_CustomValue)).WriteTo(o.Date, stream);
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, j);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -153,42 +152,42 @@ public class Eldelin_Broker_Api_FileMetadata_Adapter : Zalsabex.Broker.Remoting.
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_FilePathInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FilePathInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_FilePathInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FilePathInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.FilePathInfo();
+        return new Eldelin.Broker.Api.FilePathInfo();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.FilePathInfo)obj;
+        var o = (Eldelin.Broker.Api.FilePathInfo)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.UserVisiblePath = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.LocalPath = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 1: o.UserVisiblePath = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.LocalPath = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.FilePathInfo)obj;
+        var o = (Eldelin.Broker.Api.FilePathInfo)obj;
         if (o.UserVisiblePath != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.UserVisiblePath, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.UserVisiblePath, stream);
         }
         if (o.LocalPath != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.LocalPath, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.LocalPath, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -201,57 +200,57 @@ public class Eldelin_Broker_Api_FilePathInfo_Adapter : Zalsabex.Broker.Remoting.
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_VolumeNormalizationData_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_VolumeNormalizationData_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_VolumeNormalizationData_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_VolumeNormalizationData_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.VolumeNormalizationData();
+        return new Eldelin.Broker.Api.VolumeNormalizationData();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.VolumeNormalizationData)obj;
+        var o = (Eldelin.Broker.Api.VolumeNormalizationData)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.Source = (Zalsabex.Broker.Api.VolumeNormalizationDataSource)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break; 
-            case 2: o.TrackGainDb = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
-            case 3: o.AlbumGainDb = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
-            case 4: o.TrackPeakDb = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
-            case 5: o.AlbumPeakDb = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
+            case 1: o.Source = (Eldelin.Broker.Api.VolumeNormalizationDataSource)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break; 
+            case 2: o.TrackGainDb = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
+            case 3: o.AlbumGainDb = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
+            case 4: o.TrackPeakDb = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
+            case 5: o.AlbumPeakDb = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.VolumeNormalizationData)obj;
+        var o = (Eldelin.Broker.Api.VolumeNormalizationData)obj;
         if ((int)o.Source != default) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)o.Source, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)o.Source, stream);
         }
         if (o.TrackGainDb != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.TrackGainDb, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.TrackGainDb, stream);
         }
         if (o.AlbumGainDb != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.AlbumGainDb, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.AlbumGainDb, stream);
         }
         if (o.TrackPeakDb != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.TrackPeakDb, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.TrackPeakDb, stream);
         }
         if (o.AlbumPeakDb != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.AlbumPeakDb, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDouble(o.AlbumPeakDb, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -264,47 +263,47 @@ public class Eldelin_Broker_Api_VolumeNormalizationData_Adapter : Zalsabex.Broke
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_Credit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Credit_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_Credit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Credit_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.Credit();
+        return new Eldelin.Broker.Api.Credit();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.Credit)obj;
+        var o = (Eldelin.Broker.Api.Credit)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.Role = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.Type = (Zalsabex.Broker.Api.CreditType)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break; 
-            case 3: o.Performer = ((Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos)); break; 
+            case 1: o.Role = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.Type = (Eldelin.Broker.Api.CreditType)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break; 
+            case 3: o.Performer = ((Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos)); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.Credit)obj;
+        var o = (Eldelin.Broker.Api.Credit)obj;
         if (o.Role != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Role, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Role, stream);
         }
         if ((int)o.Type != default) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)o.Type, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)o.Type, stream);
         }
         if (o.Performer != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.Performer, stream, false);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -317,37 +316,37 @@ public class Eldelin_Broker_Api_Credit_Adapter : Zalsabex.Broker.Remoting.ITypeA
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_GetGenreParameters_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_GetGenreParameters_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_GetGenreParameters_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_GetGenreParameters_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.GetGenreParameters();
+        return new Eldelin.Broker.Api.GetGenreParameters();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.GetGenreParameters)obj;
+        var o = (Eldelin.Broker.Api.GetGenreParameters)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.IncludeHidden = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break; 
+            case 1: o.IncludeHidden = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.GetGenreParameters)obj;
+        var o = (Eldelin.Broker.Api.GetGenreParameters)obj;
         if (o.IncludeHidden != default) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.IncludeHidden, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.IncludeHidden, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -360,42 +359,42 @@ public class Eldelin_Broker_Api_GetGenreParameters_Adapter : Zalsabex.Broker.Rem
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_RelatedUrl_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_RelatedUrl_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_RelatedUrl_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_RelatedUrl_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.RelatedUrl();
+        return new Eldelin.Broker.Api.RelatedUrl();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.RelatedUrl)obj;
+        var o = (Eldelin.Broker.Api.RelatedUrl)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.Url = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.Type = (Zalsabex.Broker.Api.RelatedUrlType)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break; 
+            case 1: o.Url = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.Type = (Eldelin.Broker.Api.RelatedUrlType)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.RelatedUrl)obj;
+        var o = (Eldelin.Broker.Api.RelatedUrl)obj;
         if (o.Url != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Url, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Url, stream);
         }
         if ((int)o.Type != default) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)o.Type, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)o.Type, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -408,57 +407,57 @@ public class Eldelin_Broker_Api_RelatedUrl_Adapter : Zalsabex.Broker.Remoting.IT
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_Lyrics_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Lyrics_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_Lyrics_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Lyrics_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.Lyrics();
+        return new Eldelin.Broker.Api.Lyrics();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.Lyrics)obj;
+        var o = (Eldelin.Broker.Api.Lyrics)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.LyricsSooid = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos); break; 
-            case 2: o.Text = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 3: o.LRC = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 4: o.Author = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 5: o.Publisher = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 1: o.LyricsSooid = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos); break; 
+            case 2: o.Text = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 3: o.LRC = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 4: o.Author = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 5: o.Publisher = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.Lyrics)obj;
+        var o = (Eldelin.Broker.Api.Lyrics)obj;
         if (o.LyricsSooid != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalSooid(o.LyricsSooid, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalSooid(o.LyricsSooid, stream);
         }
         if (o.Text != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Text, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Text, stream);
         }
         if (o.LRC != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.LRC, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.LRC, stream);
         }
         if (o.Author != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Author, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Author, stream);
         }
         if (o.Publisher != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Publisher, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Publisher, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -471,42 +470,42 @@ public class Eldelin_Broker_Api_Lyrics_Adapter : Zalsabex.Broker.Remoting.ITypeA
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_Biography_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Biography_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_Biography_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Biography_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.Biography();
+        return new Eldelin.Broker.Api.Biography();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.Biography)obj;
+        var o = (Eldelin.Broker.Api.Biography)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.Text = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.Author = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 1: o.Text = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.Author = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.Biography)obj;
+        var o = (Eldelin.Broker.Api.Biography)obj;
         if (o.Text != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Text, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Text, stream);
         }
         if (o.Author != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Author, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Author, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {
@@ -519,42 +518,42 @@ public class Eldelin_Broker_Api_Biography_Adapter : Zalsabex.Broker.Remoting.ITy
         cb_result(Base.Status.NotSupported);
     }
 }
-public class Eldelin_Broker_Api_Review_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
-    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Review_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
+public class Eldelin_Broker_Api_Review_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Review_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Zalsabex.Broker.Api.Review();
+        return new Eldelin.Broker.Api.Review();
     }
-    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex.Broker.Api.Review)obj;
+        var o = (Eldelin.Broker.Api.Review)obj;
         int p;
-        while ((p = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((p = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var pm = props[p];
             switch (pm.LocalId)
             {
-            case 1: o.Text = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
-            case 2: o.Author = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 1: o.Text = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
+            case 2: o.Author = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break; 
             default: pm.Skip(r, ref pos); break;
             }
         }
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Zalsabex.Broker.Api.Review)obj;
+        var o = (Eldelin.Broker.Api.Review)obj;
         if (o.Text != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Text, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Text, stream);
         }
         if (o.Author != null) {
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Author, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Author, stream);
         }
-        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {

@@ -4,16 +4,14 @@ using System.IO;
 using Base;
 using Base;
 using Eldelin.Broker;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using Eldelin.Broker.Api;
 
-using Zalsabex.Broker.Api;
-
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Library {
   /***** Method(0): Library.GetTrack(Eldelin.Broker.Api.PersistentTrackId): Base.Result<Eldelin.Broker.Api.TrackLite> */
-  public void GetTrack(Zalsabex.Broker.Api.PersistentTrackId trackid, Base.ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result)
+  public void GetTrack(Eldelin.Broker.Api.PersistentTrackId trackid, Base.ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result)
   {
     // Only the first privileged client is used: the break after CallMethod ends the loop, so the
     // call is sent once and its answer is posted to that client's context. With no privileged
@@ -28,13 +26,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Zalsabex.Broker.Api.TrackLite ret = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
+            Eldelin.Broker.Api.TrackLite ret = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(result)));
           }
         });
         break;
@@ -43,7 +41,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(1): Library.GetTracks(IEnumerable<Eldelin.Broker.Api.PersistentTrackId>): Base.Result<IList<Eldelin.Broker.Api.TrackLite>> */
-  public void GetTracks(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentTrackId> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result)
+  public void GetTracks(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentTrackId> trackids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>> cb_result)
   {
     // Only the first privileged client is used, because of the break after CallMethod. With no
     // privileged clients the request is never sent and cb_result is never invoked.
@@ -57,8 +55,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // The count is written before the items, so trackids is enumerated twice, once by Count
         // and once by the foreach. A sequence that yields a different number of items the second
         // time would make the count disagree with the ids written.
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentTrackId>(trackids), __send);
-        foreach (Zalsabex.Broker.Api.PersistentTrackId obj0 in trackids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentTrackId>(trackids), __send);
+        foreach (Eldelin.Broker.Api.PersistentTrackId obj0 in trackids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -74,11 +72,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
             // count0 is used as the list capacity and as the loop bound. A count of zero gives an
             // empty list, which is still passed on as a success.
-            IList<Zalsabex.Broker.Api.TrackLite> ret = new List<Zalsabex.Broker.Api.TrackLite>(count0);
+            IList<Eldelin.Broker.Api.TrackLite> ret = new List<Eldelin.Broker.Api.TrackLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
               // Each item is read at the running offset, so the items must be read in order and
               // each read must consume exactly one serialized object.
-              Zalsabex.Broker.Api.TrackLite obj0 = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
+              Eldelin.Broker.Api.TrackLite obj0 = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
@@ -87,12 +85,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // thread that delivered the reply. A null cb_result makes the call fire-and-forget,
             // though the request is still sent.
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(ret)));
           } else {
             // A failed call is rewrapped into the typed Result from the failed result, so the
             // error reaches the caller without any payload being parsed.
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(result)));
           }
         });
         break;
@@ -101,7 +99,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(2): Library.GetPerformer(Eldelin.Broker.Api.PersistentPerformerId): Base.Result<Eldelin.Broker.Api.PerformerLite> */
-  public void GetPerformer(Zalsabex.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result)
+  public void GetPerformer(Eldelin.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Eldelin.Broker.Api.PerformerLite> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -113,13 +111,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Zalsabex.Broker.Api.PerformerLite ret = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
+            Eldelin.Broker.Api.PerformerLite ret = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerLite>(result)));
           }
         });
         break;
@@ -128,7 +126,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(3): Library.GetPerformers(IEnumerable<Eldelin.Broker.Api.PersistentPerformerId>): Base.Result<IList<Eldelin.Broker.Api.PerformerLite>> */
-  public void GetPerformers(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentPerformerId> performerids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>> cb_result)
+  public void GetPerformers(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentPerformerId> performerids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -136,8 +134,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // count and ids. performerids is enumerated twice, by Count and then by the foreach.
         int __off1 = RemotingUtils.BeginLengthPrefix(__send);
 
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentPerformerId>(performerids), __send);
-        foreach (Zalsabex.Broker.Api.PersistentPerformerId obj0 in performerids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentPerformerId>(performerids), __send);
+        foreach (Eldelin.Broker.Api.PersistentPerformerId obj0 in performerids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -150,18 +148,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // The leading length prefix is skipped before the element count is read.
             RemotingUtils.ReadInteger(bytes, ref __off);
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
-            IList<Zalsabex.Broker.Api.PerformerLite> ret = new List<Zalsabex.Broker.Api.PerformerLite>(count0);
+            IList<Eldelin.Broker.Api.PerformerLite> ret = new List<Eldelin.Broker.Api.PerformerLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
-              Zalsabex.Broker.Api.PerformerLite obj0 = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
+              Eldelin.Broker.Api.PerformerLite obj0 = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>>(result)));
           }
         });
         break;
@@ -170,7 +168,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(4): Library.GetPerformerFull(Eldelin.Broker.Api.PersistentPerformerId): Base.Result<Eldelin.Broker.Api.Performer> */
-  public void GetPerformerFull(Zalsabex.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result)
+  public void GetPerformerFull(Eldelin.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -187,13 +185,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Zalsabex.Broker.Api.Performer ret = (Zalsabex.Broker.Api.Performer)_cx.GetObject(bytes, ref __off);
+            Eldelin.Broker.Api.Performer ret = (Eldelin.Broker.Api.Performer)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Performer>(ret)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Performer>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Performer>(result)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Performer>(result)));
           }
         });
         break;
@@ -202,7 +200,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(5): Library.GetWork(Eldelin.Broker.Api.PersistentWorkId): Base.Result<Eldelin.Broker.Api.WorkLite> */
-  public void GetWork(Zalsabex.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Zalsabex.Broker.Api.WorkLite> cb_result)
+  public void GetWork(Eldelin.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Eldelin.Broker.Api.WorkLite> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -214,13 +212,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Zalsabex.Broker.Api.WorkLite ret = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
+            Eldelin.Broker.Api.WorkLite ret = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.WorkLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.WorkLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.WorkLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.WorkLite>(result)));
           }
         });
         break;
@@ -229,7 +227,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(6): Library.GetWorks(IEnumerable<Eldelin.Broker.Api.PersistentWorkId>): Base.Result<IList<Eldelin.Broker.Api.WorkLite>> */
-  public void GetWorks(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentWorkId> workids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite>> cb_result)
+  public void GetWorks(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentWorkId> workids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite>> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -237,8 +235,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // for writing.
         int __off1 = RemotingUtils.BeginLengthPrefix(__send);
 
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentWorkId>(workids), __send);
-        foreach (Zalsabex.Broker.Api.PersistentWorkId obj0 in workids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentWorkId>(workids), __send);
+        foreach (Eldelin.Broker.Api.PersistentWorkId obj0 in workids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -251,18 +249,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // The leading length prefix is skipped before the element count is read.
             RemotingUtils.ReadInteger(bytes, ref __off);
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
-            IList<Zalsabex.Broker.Api.WorkLite> ret = new List<Zalsabex.Broker.Api.WorkLite>(count0);
+            IList<Eldelin.Broker.Api.WorkLite> ret = new List<Eldelin.Broker.Api.WorkLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
-              Zalsabex.Broker.Api.WorkLite obj0 = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
+              Eldelin.Broker.Api.WorkLite obj0 = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite>>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite>>(result)));
           }
         });
         break;
@@ -271,7 +269,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(7): Library.GetWorkFull(Eldelin.Broker.Api.PersistentWorkId): Base.Result<Eldelin.Broker.Api.Work> */
-  public void GetWorkFull(Zalsabex.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result)
+  public void GetWorkFull(Eldelin.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -285,13 +283,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Zalsabex.Broker.Api.Work ret = (Zalsabex.Broker.Api.Work)_cx.GetObject(bytes, ref __off);
+            Eldelin.Broker.Api.Work ret = (Eldelin.Broker.Api.Work)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Work>(ret)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Work>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Work>(result)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Work>(result)));
           }
         });
         break;
@@ -300,7 +298,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(8): Library.GetPerformance(Eldelin.Broker.Api.PersistentPerformanceId): Base.Result<Eldelin.Broker.Api.PerformanceLite> */
-  public void GetPerformance(Zalsabex.Broker.Api.PersistentPerformanceId performanceid, Base.ResultCallback<Zalsabex.Broker.Api.PerformanceLite> cb_result)
+  public void GetPerformance(Eldelin.Broker.Api.PersistentPerformanceId performanceid, Base.ResultCallback<Eldelin.Broker.Api.PerformanceLite> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -312,13 +310,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Zalsabex.Broker.Api.PerformanceLite ret = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
+            Eldelin.Broker.Api.PerformanceLite ret = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformanceLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformanceLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformanceLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformanceLite>(result)));
           }
         });
         break;
@@ -327,7 +325,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
   }
 
   /***** Method(9): Library.GetPerformances(IEnumerable<Eldelin.Broker.Api.PersistentPerformanceId>): Base.Result<IList<Eldelin.Broker.Api.PerformanceLite>> */
-  public void GetPerformances(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentPerformanceId> performanceids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceLite>> cb_result)
+  public void GetPerformances(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentPerformanceId> performanceids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformanceLite>> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -335,8 +333,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // and once for writing.
         int __off1 = RemotingUtils.BeginLengthPrefix(__send);
 
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentPerformanceId>(performanceids), __send);
-        foreach (Zalsabex.Broker.Api.PersistentPerformanceId obj0 in performanceids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentPerformanceId>(performanceids), __send);
+        foreach (Eldelin.Broker.Api.PersistentPerformanceId obj0 in performanceids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -349,18 +347,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // The leading length prefix is skipped before the element count is read.
             RemotingUtils.ReadInteger(bytes, ref __off);
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
-            IList<Zalsabex.Broker.Api.PerformanceLite> ret = new List<Zalsabex.Broker.Api.PerformanceLite>(count0);
+            IList<Eldelin.Broker.Api.PerformanceLite> ret = new List<Eldelin.Broker.Api.PerformanceLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
-              Zalsabex.Broker.Api.PerformanceLite obj0 = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
+              Eldelin.Broker.Api.PerformanceLite obj0 = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformanceLite>>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformanceLite>>(result)));
           }
         });
         break;

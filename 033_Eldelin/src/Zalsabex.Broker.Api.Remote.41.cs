@@ -3,9 +3,8 @@ using System.IO;
 using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 
 public class Eldelin_Broker_Api_ClientData_Proxy : SharedObject<Eldelin_Broker_Api_ClientData_Proxy, RemotingThread>,

@@ -3,9 +3,7 @@ using System.Linq;
 using System.IO;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 using Base;
 
@@ -97,7 +95,7 @@ public class Eldelin_Broker_Api_DataDictionary__string__string___Adapter : IType
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -143,7 +141,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -175,7 +173,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -209,7 +207,7 @@ public class Eldelin_Broker_Api_DataList__string___Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -241,7 +239,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -273,7 +271,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Adapter :
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -305,7 +303,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___A
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -337,7 +335,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Location___Adapter 
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -369,7 +367,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BumpMachine___Adapt
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -401,7 +399,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Adapter :
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -433,7 +431,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Adapter : IT
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -465,7 +463,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Adapter 
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -497,7 +495,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Adapt
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -529,7 +527,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ExternalVolumeContr
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -561,6 +559,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ExternalSourceContr
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<TopSearchResult>, IList<TopSearchResult>, ICollection<TopSearchResult>, IEnumerable<TopSearchResult>, IEnumerable, IDataSource {

@@ -7,9 +7,8 @@ using System.IO;
 using Base;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Drive_Proxy, RemotingThread>, IReferenceTypeProxy, Drive
 {
@@ -19,7 +18,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
 
     private String _backing__Eldelin_Broker_Api_Drive_volumeid = null;
     private Guid _backing__Eldelin_Broker_Api_Drive_brokerid = default(System.Guid);
-    private DriveType _backing__Eldelin_Broker_Api_Drive_type = default(Zalsabex.Broker.Api.DriveType);
+    private DriveType _backing__Eldelin_Broker_Api_Drive_type = default(Eldelin.Broker.Api.DriveType);
     private String _backing__Eldelin_Broker_Api_Drive_title = null;
     private String _backing__Eldelin_Broker_Api_Drive_subtitle = null;
     private Boolean _backing__Eldelin_Broker_Api_Drive_isremovable = default(System.Boolean);
@@ -46,7 +45,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
     {
         _backing__Eldelin_Broker_Api_Drive_volumeid = null;
         _backing__Eldelin_Broker_Api_Drive_brokerid = default(System.Guid);
-        _backing__Eldelin_Broker_Api_Drive_type = default(Zalsabex.Broker.Api.DriveType);
+        _backing__Eldelin_Broker_Api_Drive_type = default(Eldelin.Broker.Api.DriveType);
         _backing__Eldelin_Broker_Api_Drive_title = null;
         _backing__Eldelin_Broker_Api_Drive_subtitle = null;
         _backing__Eldelin_Broker_Api_Drive_isremovable = default(System.Boolean);

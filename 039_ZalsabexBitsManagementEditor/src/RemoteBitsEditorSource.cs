@@ -364,7 +364,7 @@ public sealed class RemoteBitsEditorSource : IBitsEditorSource, System.IDisposab
             _state[remote.State.Path] = remote.State;
             // A desk-request source counts as overridden even without the overridden flag; any
             // other row clears both the reported and acknowledged marks for that path.
-            if (remote.Overridden || remote.State.Source == BitProvenance.DeskRequest)
+            if (remote.Overridden || remote.State.Source == BitProvenance.Override)
             {
                 _reported.Add(remote.State.Path);
             }

@@ -454,7 +454,7 @@ public static class Bits
  }
 
  public static BitProvenance ProvenanceOf(string bitname) {
-  lock(_lock) { var layers=_LayersLocked(bitname, firstOnly:true); return layers.Count==0 ? BitProvenance.None : layers[0].Key; }
+  lock(_lock) { var layers=_LayersLocked(bitname, firstOnly:true); return layers.Count==0 ? BitProvenance.Default : layers[0].Key; }
  }
 
  static System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<BitProvenance,object>> _LayersLocked(string bitname, bool firstOnly) {

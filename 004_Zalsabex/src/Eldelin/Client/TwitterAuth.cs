@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Base;
 using QuameRio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin;
 using Zalsabex.Twitter;
 

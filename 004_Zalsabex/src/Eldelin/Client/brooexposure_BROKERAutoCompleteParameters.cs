@@ -1,6 +1,5 @@
 using Zendazo;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client
 {

@@ -1,7 +1,6 @@
 using System;
 using Zendazo;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client
 {

@@ -6,7 +6,7 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Base;
 using Base.Diagnostics;
 using System.Linq;
@@ -17,7 +17,7 @@ namespace Eldelin.Broker {
    using api;
 
    public class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, api.Library {
-      public void GetTrackIdsForTracks(System.Collections.Generic.IList<Zalsabex.Broker.Api.PersistentTrackId> trackids, ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PersistentTrackId>> cb_result) {
+      public void GetTrackIdsForTracks(System.Collections.Generic.IList<Eldelin.Broker.Api.PersistentTrackId> trackids, ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.PersistentTrackId>> cb_result) {
          _cx.QueueWork(cx => {
          using(var st = new MemoryStream()) {
                   int _sizelength2 = RemotingUtils.BeginLengthPrefix(st); 

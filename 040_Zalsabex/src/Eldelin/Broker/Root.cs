@@ -1,6 +1,5 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Base;
 
@@ -10,7 +9,7 @@ namespace Eldelin.Broker
     /// Reports a fully loaded, idle state: every flag is false. Changed discards handlers on add,
     /// so subscribers are never called.
     /// </summary>
-    public class LoadStatus : Zalsabex.Broker.Api.LoadStatus
+    public class LoadStatus : Eldelin.Broker.Api.LoadStatus
     {
         public bool IsStartup { get { return false; } }
         public bool IsTransportLoading { get { return false; } }
@@ -23,14 +22,14 @@ namespace Eldelin.Broker
 
 		public bool IsDatabaseCorrupt { get { return false; } }
 
-        public event Action<Zalsabex.Broker.Api.LoadStatus> Changed { add { } remove { } }
+        public event Action<Eldelin.Broker.Api.LoadStatus> Changed { add { } remove { } }
     }
     /// <summary>
     /// Mirrors network reachability into a field owned by the misc thread; readers go through Read.
     /// </summary>
-    public sealed class ApiNetworkStatus : SharedObject<ApiNetworkStatus, MiscThread>, Zalsabex.Broker.Api.NetworkStatus
+    public sealed class ApiNetworkStatus : SharedObject<ApiNetworkStatus, MiscThread>, Eldelin.Broker.Api.NetworkStatus
     {
-        static Event<Action<Zalsabex.Broker.Api.NetworkStatus>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.NetworkStatus>>();
+        static Event<Action<Eldelin.Broker.Api.NetworkStatus>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.NetworkStatus>>();
 
         State _state;
         
@@ -57,11 +56,11 @@ namespace Eldelin.Broker
                     WriteBarrier(false);
                     _isinternetconnected = _state.NetworkReachability.Status == _NetworkReachability.NetworkStatus.Reachable;
 
-                    FireEvent<Action<Zalsabex.Broker.Api.NetworkStatus>>(ChangedEvent, h => h((Zalsabex.Broker.Api.NetworkStatus)this));
+                    FireEvent<Action<Eldelin.Broker.Api.NetworkStatus>>(ChangedEvent, h => h((Eldelin.Broker.Api.NetworkStatus)this));
                 });
         }
 
-        public event Action<Zalsabex.Broker.Api.NetworkStatus> Changed
+        public event Action<Eldelin.Broker.Api.NetworkStatus> Changed
         {
             add { AddHandler(ChangedEvent, value); }
             remove { RemoveHandler(ChangedEvent, value); }
@@ -76,7 +75,7 @@ namespace Eldelin.Broker
         }
     }
 
-    public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Zalsabex.Broker.Api.Root, Zalsabex.Broker.Api.Broker
+    public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Eldelin.Broker.Api.Root, Eldelin.Broker.Api.Broker
     {
         public bool RemoteLocalTimeZoneSupported
         {
@@ -94,8 +93,8 @@ namespace Eldelin.Broker
         EldelinRegistry _reg_local_time_offset_from_utc = new EldelinRegistry("Core", "local_time_offset_from_utc");
         double? _remote_local_utc_offset_minutes;
 
-        static Event<Action<Zalsabex.Broker.Api.Broker>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Broker>>();
-        static Event<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>> AlertIssuedEvent = new Event<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>();
+        static Event<Action<Eldelin.Broker.Api.Broker>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.Broker>>();
+        static Event<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>> AlertIssuedEvent = new Event<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>();
 
         public ApiRoot(State state)
         {
@@ -134,7 +133,7 @@ namespace Eldelin.Broker
         }
         public void Relaunch()
         {
-            Zalsabex.Broker.Modules.Core.Relaunch.Invoke();
+            Eldelin.Broker.Modules.Core.Relaunch.Invoke();
         }
         public void GCCollect()
         {
@@ -180,7 +179,7 @@ namespace Eldelin.Broker
             }
         }
 
-        public Zalsabex.Broker.Api.BrokerConfig Config { get { return _state.Config; } }
+        public Eldelin.Broker.Api.BrokerConfig Config { get { return _state.Config; } }
         public Guid MachineId { get { return Eldelin.MachineId.GetMachineId(); } }
         public Guid BrokerId { get { return _state.BrokerId; } }
         public bool Is64Bit { get { return Environment.Is64BitProcess; } }
@@ -193,21 +192,21 @@ namespace Eldelin.Broker
         /// Members that return null have no backing object in this service, so callers must check
         /// for null.
         /// </summary>
-        public Zalsabex.Broker.Api.Library Library { get { return null; } }
-        public Zalsabex.Broker.Api.Images Images { get { return null; } }
-        public Zalsabex.Broker.Api.Settings Settings { get { return _state.Settings; } }
-        public Zalsabex.Broker.Api.Locations Locations { get { return null; } }
-        public Zalsabex.Broker.Api.Updates Updates { get { return _state.Updates; } }
-        public Zalsabex.Broker.Api.BackgroundWork BackgroundWork { get { return null; } }
-        public Zalsabex.Broker.Api.LoadStatus LoadStatus { get { return _state.LoadStatus; } }
-        public Zalsabex.Broker.Api.ClientData ClientData { get { return null; } }
-        public Zalsabex.Broker.Api.Backups Backups { get { return null; } }
-        public Zalsabex.Broker.Api.DistributedBroker DistributedBroker { get { return _state.DistributedBroker; } }
-        public Zalsabex.Broker.Api.Transport Transport { get { return null; } }
-        public Zalsabex.Broker.Api.Mobile Mobile { get { return null; } }
-        public Zalsabex.Broker.Api.Accounts Accounts { get { return null; } }
+        public Eldelin.Broker.Api.Library Library { get { return null; } }
+        public Eldelin.Broker.Api.Images Images { get { return null; } }
+        public Eldelin.Broker.Api.Settings Settings { get { return _state.Settings; } }
+        public Eldelin.Broker.Api.Locations Locations { get { return null; } }
+        public Eldelin.Broker.Api.Updates Updates { get { return _state.Updates; } }
+        public Eldelin.Broker.Api.BackgroundWork BackgroundWork { get { return null; } }
+        public Eldelin.Broker.Api.LoadStatus LoadStatus { get { return _state.LoadStatus; } }
+        public Eldelin.Broker.Api.ClientData ClientData { get { return null; } }
+        public Eldelin.Broker.Api.Backups Backups { get { return null; } }
+        public Eldelin.Broker.Api.DistributedBroker DistributedBroker { get { return _state.DistributedBroker; } }
+        public Eldelin.Broker.Api.Transport Transport { get { return null; } }
+        public Eldelin.Broker.Api.Mobile Mobile { get { return null; } }
+        public Eldelin.Broker.Api.Accounts Accounts { get { return null; } }
         public Eldelin.Broker.Api.LocalLibrary LocalLibrary { get { return null; } }
-        public Zalsabex.Broker.Api.Radio Radio { get { return null; } }
+        public Eldelin.Broker.Api.Radio Radio { get { return null; } }
 
         public string FirmwareDisplayVersion { get { return _state.Config.FirmwareDisplayVersion; } }
         public string ZalsabexOSDisplayVersion { get { return _state.Config.ZalsabexOSDisplayVersion; } }
@@ -217,21 +216,21 @@ namespace Eldelin.Broker
 
         public bool IsMissingCodecs { get { return false; } }
 
-        public Zalsabex.Broker.Api.Tidal Tidal { get { return null; } }
-        public Zalsabex.Broker.Api.Qobuz Qobuz { get { return null; } }
-        public Zalsabex.Broker.Api.KKBox KKBox { get { return null; } }
-        public Zalsabex.Broker.Api.Zenvenex Zenvenex { get { return null; } }
-        public Zalsabex.Broker.Api.Dropbox Dropbox { get { return null; } }
-        public Zalsabex.Broker.Api.FileBrowser FileBrowser { get { return _state.FileBrowser; } }
-        public Zalsabex.Broker.Api.Messaging Messaging { get { return null; } }
-        public Zalsabex.Broker.Api.Sharing Sharing { get { return null; } }
-        public Zalsabex.Broker.Api.AppType AppType { get { return _state.Config.AppType; } }
+        public Eldelin.Broker.Api.Tidal Tidal { get { return null; } }
+        public Eldelin.Broker.Api.Qobuz Qobuz { get { return null; } }
+        public Eldelin.Broker.Api.KKBox KKBox { get { return null; } }
+        public Eldelin.Broker.Api.Zenvenex Zenvenex { get { return null; } }
+        public Eldelin.Broker.Api.Dropbox Dropbox { get { return null; } }
+        public Eldelin.Broker.Api.FileBrowser FileBrowser { get { return _state.FileBrowser; } }
+        public Eldelin.Broker.Api.Messaging Messaging { get { return null; } }
+        public Eldelin.Broker.Api.Sharing Sharing { get { return null; } }
+        public Eldelin.Broker.Api.AppType AppType { get { return _state.Config.AppType; } }
 
-        public Zalsabex.Broker.Api.RemoteImport RemoteImport { get { return null; } }
-        public Zalsabex.Broker.Api.Metadata Metadata { get { return null; } }
-        public Zalsabex.Broker.Api.Songkick Songkick { get { return null; } }
-        public Zalsabex.Broker.Api.NetworkStatus NetworkStatus { get { return _networkstatus; } }
-        public Zalsabex.Broker.Api.ZalsabexApi ZalsabexApi { get { return null; } }
+        public Eldelin.Broker.Api.RemoteImport RemoteImport { get { return null; } }
+        public Eldelin.Broker.Api.Metadata Metadata { get { return null; } }
+        public Eldelin.Broker.Api.Songkick Songkick { get { return null; } }
+        public Eldelin.Broker.Api.NetworkStatus NetworkStatus { get { return _networkstatus; } }
+        public Eldelin.Broker.Api.ZalsabexApi ZalsabexApi { get { return null; } }
 
         public string LocalBaseUrl { get { return null; } }
 
@@ -239,13 +238,13 @@ namespace Eldelin.Broker
         {
         }
 
-        public void Alert(Zalsabex.Broker.Api.Alert alert)
+        public void Alert(Eldelin.Broker.Api.Alert alert)
         {
             // Handlers run later on the misc thread, so the caller returns before they see the
             // alert.
             Post(() =>
             {
-                FireEvent<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>(AlertIssuedEvent, h => h(this, alert));
+                FireEvent<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>(AlertIssuedEvent, h => h(this, alert));
             });
         }
 
@@ -285,10 +284,10 @@ namespace Eldelin.Broker
         {
             cb(Status.Success);
         }
-        public event Action<Zalsabex.Broker.Api.Broker> Changed { add { AddHandler(ChangedEvent, value); }
+        public event Action<Eldelin.Broker.Api.Broker> Changed { add { AddHandler(ChangedEvent, value); }
             remove { RemoveHandler(ChangedEvent, value); } }
 
-        public event Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert> AlertIssued { add { AddHandler(AlertIssuedEvent, value); }
+        public event Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert> AlertIssued { add { AddHandler(AlertIssuedEvent, value); }
             remove { RemoveHandler(AlertIssuedEvent, value); } }
 
         public string GetLocalStoragePath(Guid storagebackendid, Int64 filekey)

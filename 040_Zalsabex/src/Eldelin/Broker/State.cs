@@ -1,6 +1,5 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
@@ -18,7 +17,7 @@ using MusicDb;
 using Messaging;
 using Capabilities;
 using System.Diagnostics;
-using Zalsabex.Broker.Modules.Core;
+using Eldelin.Broker.Modules.Core;
 
 namespace Eldelin.Broker
 {
@@ -41,7 +40,7 @@ namespace Eldelin.Broker
             RemotingClientContext<RemotingThread>("Broker:Remoting");
 
         private bool _remote_enabled;
-        private Zalsabex.Broker.Distributed.DistributedBroker _distributedbroker;
+        private Eldelin.Broker.Distributed.DistributedBroker _distributedbroker;
 
         public Settings Settings { get { return _settings; } }
         public AppType AppType { get { return Config.AppType; } }
@@ -50,14 +49,14 @@ namespace Eldelin.Broker
         public RemotingClientContext RemotingThread { get { return _remotingthread; } }
         public BrokerConfig Config { get { return _config; } }
         public Updates Updates { get { return _updates; } }
-        public Zalsabex.Broker.Api.DistributedBroker DistributedBroker { get { return _distributedbroker; } }
+        public Eldelin.Broker.Api.DistributedBroker DistributedBroker { get { return _distributedbroker; } }
 
         public NetworkReachability NetworkReachability { get { return NetworkReachability.Instance; } }
         public SystemNotification SystemNotification { get { return _systemnotification; } }
 
         public LoadStatus LoadStatus { get { return _loadstatus; } }
         public Guid BrokerId { get { return _config.UniqueId; } }
-        public Zalsabex.Broker.Api.Root ApiRoot { get { return _apiroot; } }
+        public Eldelin.Broker.Api.Root ApiRoot { get { return _apiroot; } }
         public FileBrowser.Module FileBrowser { get { return _filebrowser; } }
 
         public State(BrokerConfig config)
@@ -137,7 +136,7 @@ namespace Eldelin.Broker
             _apiroot = new ApiRoot(this);
             PT.End();
             PT.Start("init distbroker");
-            _distributedbroker = new Zalsabex.Broker.Distributed.DistributedBroker(this);
+            _distributedbroker = new Eldelin.Broker.Distributed.DistributedBroker(this);
             PT.End();
             PT.Start("init loadstatus");
             _loadstatus = new LoadStatus();
@@ -181,7 +180,7 @@ namespace Eldelin.Broker
             if (should_remote_enable && !_remote_enabled)
             {
                 //only do this the first time we go from false to true
-                if (Zalsabex.Broker.Distributed.Constants.ProtocolHash == null)
+                if (Eldelin.Broker.Distributed.Constants.ProtocolHash == null)
                 {
                     Debug.WriteWarning("+------------------------------------------------+");
                     Debug.WriteWarning("|                                                |");
@@ -300,7 +299,7 @@ namespace Eldelin.Broker
         /// <summary>
         /// Alert event is forwarded to the API broker
         /// </summary>
-        public void Alert(Zalsabex.Broker.Api.Alert alert)
+        public void Alert(Eldelin.Broker.Api.Alert alert)
         {
             _apiroot.Alert(alert);
         }

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.FiveAccountServer;
 using Zalsabex.JSONExtensions;
 

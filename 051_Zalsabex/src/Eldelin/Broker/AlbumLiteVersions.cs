@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base.Threading;
 
 namespace Eldelin.Broker

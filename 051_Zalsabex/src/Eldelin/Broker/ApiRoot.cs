@@ -3,7 +3,6 @@ using System.Linq;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Media.ServiceManager;
 using Eldelin.Metadata;

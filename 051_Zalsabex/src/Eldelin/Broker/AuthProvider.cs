@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using MessagePack;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies;
 
 namespace Eldelin.Broker

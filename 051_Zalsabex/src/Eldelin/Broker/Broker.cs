@@ -17,11 +17,11 @@ namespace Eldelin.Broker
 		string _machine_name;
 		string _default_machine_name;
 
-		Zalsabex.Broker.Api.AnalysisSpeed _audioanalysis_speed;
-		Zalsabex.Broker.Api.AnalysisSpeed _ondemand_audioanalysis_speed;
+		Eldelin.Broker.Api.AnalysisSpeed _audioanalysis_speed;
+		Eldelin.Broker.Api.AnalysisSpeed _ondemand_audioanalysis_speed;
 		int _audioanalysis_parallel;
 
-		Zalsabex.Broker.Api.UpdateMode _update_mode;
+		Eldelin.Broker.Api.UpdateMode _update_mode;
 
 		Guid? _import_location_id;
 
@@ -710,7 +710,7 @@ namespace Eldelin.Broker
 		/// The event tables are static. Handlers are registered through the instance's AddHandler
 		/// and RemoveHandler.
 		/// </summary>
-		static Event<Action<Zalsabex.Broker.Api.Settings>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Settings>>();
+		static Event<Action<Eldelin.Broker.Api.Settings>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.Settings>>();
 		internal void OnChanged()
 		{
 			FireEvent(
@@ -721,7 +721,7 @@ namespace Eldelin.Broker
 				}
 			);
 		}
-		public event Action<Zalsabex.Broker.Api.Settings> Changed
+		public event Action<Eldelin.Broker.Api.Settings> Changed
 		{
 			add { AddHandler(ChangedEvent, value); }
 			remove { RemoveHandler(ChangedEvent, value); }

@@ -10,9 +10,6 @@ using Eldelin.Web;
 
 
 using Eldelin.Broker.Api;
-
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using MusicDb;
 

@@ -1,6 +1,5 @@
 using Eldelin.Metadata;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker
 {

@@ -5,7 +5,6 @@ using Eldelin.Concurrency;
 using Base;
 using Sooid = System.Sooid;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker
 {
@@ -13,7 +12,7 @@ namespace Eldelin.Broker
     /// Settings live in _dict (every record, including deletions) and are mirrored into _clientdict
     /// (only entries whose value is non-null), which is what clients read through Data.
     /// </summary>
-    public class ClientData : SharedObject<ClientData, MiscThread>, Zalsabex.Broker.Api.ClientData, IDisposable
+    public class ClientData : SharedObject<ClientData, MiscThread>, Eldelin.Broker.Api.ClientData, IDisposable
     {
         private string _dbpath;
         private LevelDb.Database _db;
@@ -29,7 +28,7 @@ namespace Eldelin.Broker
         /// </summary>
         private const int CLIENTDATA_RECORD_V0 = 1;
 
-        static Event<Action<Zalsabex.Broker.Api.ClientData>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.ClientData>>();
+        static Event<Action<Eldelin.Broker.Api.ClientData>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.ClientData>>();
 
         /// <summary>
         /// A null Value marks a deleted setting. The record is still kept and persisted, with its
@@ -238,7 +237,7 @@ namespace Eldelin.Broker
         /// ChangedEvent is static, so every handler registered through this interface goes through
         /// that single event.
         /// </summary>
-        event Action<Zalsabex.Broker.Api.ClientData> Zalsabex.Broker.Api.ClientData.Changed { add { AddHandler(ChangedEvent, value); } remove { RemoveHandler(ChangedEvent, value); } }
+        event Action<Eldelin.Broker.Api.ClientData> Eldelin.Broker.Api.ClientData.Changed { add { AddHandler(ChangedEvent, value); } remove { RemoveHandler(ChangedEvent, value); } }
         void OnChanged()
         {
             this.WriteBarrier();

@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Modules.Core;
+using Eldelin.Broker.Modules.Core;
 using Eldelin.Storage;
 
 namespace Eldelin.Broker

@@ -2,7 +2,6 @@ using Eldelin;
 using Eldelin.Concurrency;
 using Zalsabex.Browse;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Core.Persistence;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.Core.Diagnostics;

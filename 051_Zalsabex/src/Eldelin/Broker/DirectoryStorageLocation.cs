@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Base;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.FileBrowser;
 using Eldelin.Concurrency;
 using Eldelin.IO;

@@ -1,6 +1,5 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker
 {
@@ -10,11 +9,11 @@ namespace Eldelin.Broker
         /// <summary>
         /// Each overload maps null to null and copies only MachineValue, Branch and DisplayValue.
         /// </summary>
-        public static Zalsabex.Broker.Api.Version ToApi(this Eldelin.Msg.DistributedBroker.Version version)
+        public static Eldelin.Broker.Api.Version ToApi(this Eldelin.Msg.DistributedBroker.Version version)
         {
             if (version == null) { return null; }
 
-            return new Zalsabex.Broker.Api.Version()
+            return new Eldelin.Broker.Api.Version()
             {
                 MachineValue = version.MachineValue,
                 Branch = version.Branch,
@@ -34,11 +33,11 @@ namespace Eldelin.Broker
             };
         }
 
-        public static Zalsabex.Broker.Api.Version ToApi(this Eldelin.Version version)
+        public static Eldelin.Broker.Api.Version ToApi(this Eldelin.Version version)
         {
             if (version == null) { return null; }
 
-            return new Zalsabex.Broker.Api.Version()
+            return new Eldelin.Broker.Api.Version()
             {
                 MachineValue = version.MachineValue,
                 Branch = version.Branch,

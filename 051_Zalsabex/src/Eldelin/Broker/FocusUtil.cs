@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 using Zalsabex;
 

@@ -1,5 +1,4 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using LevelDb;
 using Eldelin.Broker.Misc;
 

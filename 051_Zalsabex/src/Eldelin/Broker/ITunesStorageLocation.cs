@@ -1,9 +1,8 @@
 using System;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Storage;
-using ITunesStorageConfig = Zalsabex.Broker.Api.ITunesStorageConfig;
+using ITunesStorageConfig = Eldelin.Broker.Api.ITunesStorageConfig;
 
 namespace Eldelin.Broker
 {

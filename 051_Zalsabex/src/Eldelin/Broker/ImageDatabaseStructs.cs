@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Base;
 using Meltelio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 using MessagePack;

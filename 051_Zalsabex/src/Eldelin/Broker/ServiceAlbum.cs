@@ -1,7 +1,6 @@
 using Base;
 using Broker.Db;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
@@ -93,7 +92,7 @@ namespace Eldelin.Broker
       _tracks = new ImmutableDataList<Track>(tracks);
       _persistent_id = new PersistentAlbumId
       {
-        BrokerId = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
+        BrokerId = ((Eldelin.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
         ExternalAlbumIds = { TinySooid.Get(AlbumId) }
       };
       _state.ServiceDetailsCache.Cache(this);
@@ -162,7 +161,7 @@ namespace Eldelin.Broker
     {
       return new TinyPersistentAlbumId
       {
-        BrokerId = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
+        BrokerId = ((Eldelin.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
         ExternalAlbumIds = { AlbumId }
       };
     }
@@ -564,7 +563,7 @@ namespace Eldelin.Broker
       get { return AlbumType.Streaming; }
     }
 
-    public virtual Zalsabex.Broker.Api.Broker Broker
+    public virtual Eldelin.Broker.Api.Broker Broker
     {
       get { return _state.ApiRoot; }
     }

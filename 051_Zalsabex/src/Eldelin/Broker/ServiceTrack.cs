@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using Eldelin.Metadata;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker

@@ -1,7 +1,6 @@
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Storage;
 using Eldelin.Concurrency;
 using Zalsabex.JSONExtensions;

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
-using Zalsabex.Broker.Api.Sharing;
+using Eldelin.Broker.Api.Sharing;
 using Eldelin.Media;
 using Zalsabex.Browse;
 using Eldelin;

@@ -2,7 +2,6 @@ using System;
 using Zendazo;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {

@@ -1,6 +1,5 @@
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,15 +25,15 @@ namespace Eldelin.Client.Models
         /// Each source appears here at most once; entries are added on a load error and never
         /// cleared by this class, so errors survive refreshes.
         /// </summary>
-        List<Zalsabex.Broker.Api.MediaSource> _work_errors = new List<Zalsabex.Broker.Api.MediaSource>();
+        List<Eldelin.Broker.Api.MediaSource> _work_errors = new List<Eldelin.Broker.Api.MediaSource>();
         List<WorksSection> _sections = new List<WorksSection>();
         bool _loadingworks;
         public class WorksSection {
             public PerformerWorkBrowser Browser { get; set; }
             public global::System.Collections.Generic.List<Broker.Api.WorkLite> Works { get; set; }
             public global::System.Collections.Generic.List<Broker.Api.WorkLite> property_works { get { return Works; } }
-            public global::Zalsabex.Broker.Api.MediaSource Source;
-            public global::Zalsabex.Broker.Api.MediaSource property_source { get { return Source; } }
+            public global::Eldelin.Broker.Api.MediaSource Source;
+            public global::Eldelin.Broker.Api.MediaSource property_source { get { return Source; } }
             public bool Loading;
         }
 
@@ -254,7 +253,7 @@ namespace Eldelin.Client.Models
             ComputeSections();
         }
 
-        public Zalsabex.Broker.Api.OrderingDirection property_direction { get; set; }
+        public Eldelin.Broker.Api.OrderingDirection property_direction { get; set; }
 
         public string property_numbering_system { get; set; }
         public string property_text_filter { get; set; }

@@ -1,6 +1,5 @@
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {
@@ -45,7 +44,7 @@ namespace Eldelin.Client.Models
                         _work.GetPerformances(
                             _root.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
                             _source,
-                            Zalsabex.Broker.Api.GetPerformancesMode.Default,
+                            Eldelin.Broker.Api.GetPerformancesMode.Default,
                             ToQueryCriteria(),
                             cb);
                     }

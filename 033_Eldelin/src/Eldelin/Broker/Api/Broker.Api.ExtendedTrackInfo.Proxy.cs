@@ -2,11 +2,11 @@
 
 namespace Eldelin.Broker.Api {
     using System;
-    using Zalsabex.Broker.Remoting;
+    using Eldelin.Broker.Remoting;
 
     // {{{ class Eldelin_Broker_Api_ExtendedTrackInfo_Proxy
 
-    public class Eldelin_Broker_Api_ExtendedTrackInfo_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExtendedTrackInfo_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy,
+    public class Eldelin_Broker_Api_ExtendedTrackInfo_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExtendedTrackInfo_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy,
 ExtendedTrackInfo {
         /// <summary>
         /// The context that resolves nested object references while decoding. It is also exposed

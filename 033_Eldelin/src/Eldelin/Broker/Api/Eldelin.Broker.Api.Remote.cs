@@ -15,13 +15,13 @@ public class Eldelin_Broker_Api_Product_Proxy :
 {
     private readonly Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private Zalsabex.Broker.Api.Vendor _backing__Eldelin_Broker_Api_Product_vendor;
+    private Eldelin.Broker.Api.Vendor _backing__Eldelin_Broker_Api_Product_vendor;
     private string _backing__Eldelin_Broker_Api_Product_friendlyname;
     private string _backing__Eldelin_Broker_Api_Product_modelname;
     private bool _backing__Eldelin_Broker_Api_Product_isroonready;
     private bool _backing__Eldelin_Broker_Api_Product_isroontested;
     private string _backing__Eldelin_Broker_Api_Product_manualurl;
-    private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Product_lineartimage;
+    private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Product_lineartimage;
     private string _backing__Eldelin_Broker_Api_Product_lineartimagefilename;
     internal Eldelin_Broker_Api_Product_Proxy(
         Remoting.IRemotingContext cx, long oid)
@@ -94,7 +94,7 @@ public class Eldelin_Broker_Api_Product_Proxy :
             Remoting.PropertyMapping p = props[id];
             switch (p.LocalId) {
             case    1:
-                _backing__Eldelin_Broker_Api_Product_vendor = (Zalsabex.Broker.Api.Vendor) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_vendor = (Eldelin.Broker.Api.Vendor) _cx.GetObject(r, ref pos);
                 break;
             case    2:
                 _backing__Eldelin_Broker_Api_Product_friendlyname = Remoting.RemotingUtils.ReadString(r, ref pos);
@@ -112,7 +112,7 @@ public class Eldelin_Broker_Api_Product_Proxy :
                 _backing__Eldelin_Broker_Api_Product_manualurl = Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    7:
-                _backing__Eldelin_Broker_Api_Product_lineartimage = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_lineartimage = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
                 break;
             case    8:
                 _backing__Eldelin_Broker_Api_Product_lineartimagefilename = Remoting.RemotingUtils.ReadString(r, ref pos);
@@ -139,13 +139,13 @@ public class Eldelin_Broker_Api_Product_Proxy :
         }
     }
 
-    Zalsabex.Broker.Api.Vendor Product.Vendor
+    Eldelin.Broker.Api.Vendor Product.Vendor
     {
         get
         {
             // The value is read through Read rather than taken from the field, so it comes through
             // the shared-object access path. The other getters follow the same rule.
-            Zalsabex.Broker.Api.Vendor ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_vendor);
+            Eldelin.Broker.Api.Vendor ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_vendor);
             return ret_result;
         }
     }
@@ -195,11 +195,11 @@ public class Eldelin_Broker_Api_Product_Proxy :
         }
     }
 
-    Zalsabex.Broker.Api.Image Product.LineArtImage
+    Eldelin.Broker.Api.Image Product.LineArtImage
     {
         get
         {
-            Zalsabex.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_lineartimage);
+            Eldelin.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_lineartimage);
             return ret_result;
         }
     }
@@ -227,7 +227,7 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
     private string _backing__Eldelin_Broker_Api_Vendor_name;
     private string _backing__Eldelin_Broker_Api_Vendor_friendlyname;
     private string _backing__Eldelin_Broker_Api_Vendor_websiteurl;
-    private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Vendor_image;
+    private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Vendor_image;
     internal Eldelin_Broker_Api_Vendor_Proxy(
         Remoting.IRemotingContext cx, long oid)
     {
@@ -289,7 +289,7 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
                 _backing__Eldelin_Broker_Api_Vendor_websiteurl = Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    4:
-                _backing__Eldelin_Broker_Api_Vendor_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Vendor_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -335,11 +335,11 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
         }
     }
 
-    Zalsabex.Broker.Api.Image Vendor.Image
+    Eldelin.Broker.Api.Image Vendor.Image
     {
         get
         {
-            Zalsabex.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Vendor_image);
+            Eldelin.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Vendor_image);
             return ret_result;
         }
     }
@@ -410,7 +410,7 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
         // Event 36 carries a single Product reference, which is resolved through the context and
         // then passed to every ProductChanged handler with this proxy as the sender.
         case 36: {
-                Zalsabex.Broker.Api.Product arg_arg2 = (Zalsabex.Broker.Api.Product) _cx.GetObject(r, ref pos);
+                Eldelin.Broker.Api.Product arg_arg2 = (Eldelin.Broker.Api.Product) _cx.GetObject(r, ref pos);
                 FireEvent(Eldelin_Broker_Api_DeviceDb_ProductChangedEvent, h =>
                     h(this, arg_arg2));
             }
@@ -427,9 +427,9 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
 /// The event is static and shared by all DeviceDb proxies. AddHandler, RemoveHandler and FireEvent
 /// are given this instance, so handlers are kept apart by that call rather than by this field.
 /// </summary>
-private static Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Product>> Eldelin_Broker_Api_DeviceDb_ProductChangedEvent = new Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Product>>();
+private static Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Product>> Eldelin_Broker_Api_DeviceDb_ProductChangedEvent = new Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Product>>();
 
-    event Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Product> DeviceDb.ProductChanged
+    event Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Product> DeviceDb.ProductChanged
     {
         add { AddHandler(Eldelin_Broker_Api_DeviceDb_ProductChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_DeviceDb_ProductChangedEvent, value); }
@@ -441,7 +441,7 @@ private static Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Pr
     /// request but drops the answer.
     /// </summary>
     void DeviceDb.GetVendors(
-        VendorCriteria criteria, Base.ResultCallback<DataList<Zalsabex.Broker.Api.Vendor>> cb_result)
+        VendorCriteria criteria, Base.ResultCallback<DataList<Eldelin.Broker.Api.Vendor>> cb_result)
     {
         Post(clientcx => {
             using (System.IO.MemoryStream outStream = new System.IO.MemoryStream()) {
@@ -453,15 +453,15 @@ private static Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Pr
                         // The reply buffer holds one serialized object, read from offset zero.
                         int pos = 0;
                         byte[] inBuf = result.Value;
-                        DataList<Zalsabex.Broker.Api.Vendor> ret;
+                        DataList<Eldelin.Broker.Api.Vendor> ret;
                         // The reply is cast without a check, so a reply of another type throws
                         // InvalidCastException inside the callback, and cb_result is not called.
-                        ret = (DataList<Zalsabex.Broker.Api.Vendor>) _cx.GetObject(inBuf, ref pos);
+                        ret = (DataList<Eldelin.Broker.Api.Vendor>) _cx.GetObject(inBuf, ref pos);
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Vendor>>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Vendor>>(ret)));
                     } else {
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Vendor>>(result)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Vendor>>(result)));
                     }
                 });
             }
@@ -472,7 +472,7 @@ private static Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Pr
     /// Same pattern as GetVendors, with method id 107 and a list of products in reply.
     /// </summary>
     void DeviceDb.GetProducts(
-        ProductCriteria criteria, Base.ResultCallback<DataList<Zalsabex.Broker.Api.Product>> cb_result)
+        ProductCriteria criteria, Base.ResultCallback<DataList<Eldelin.Broker.Api.Product>> cb_result)
     {
         Post(clientcx => {
             using (System.IO.MemoryStream outStream = new System.IO.MemoryStream()) {
@@ -481,13 +481,13 @@ private static Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Pr
                     if (result.IsSuccess) {
                         int pos = 0;
                         byte[] inBuf = result.Value;
-                        DataList<Zalsabex.Broker.Api.Product> ret;
-                        ret = (DataList<Zalsabex.Broker.Api.Product>) _cx.GetObject(inBuf, ref pos);
+                        DataList<Eldelin.Broker.Api.Product> ret;
+                        ret = (DataList<Eldelin.Broker.Api.Product>) _cx.GetObject(inBuf, ref pos);
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Product>>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Product>>(ret)));
                     } else {
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Product>>(result)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Product>>(result)));
                     }
                 });
             }

@@ -121,7 +121,7 @@ namespace Eldelin.Broker.Api
 			{
 				default:
 
-					   throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
+					   throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
 			}
 		}
 	}

@@ -12,8 +12,7 @@ namespace Eldelin.Broker.Api
     using Eldelin;
     using Eldelin.Broker;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
-    using Zalsabex.Broker.Remoting;
+    using Eldelin.Broker.Remoting;
 
     /// <summary>
     /// Adapter that moves AlbumQueryCriteria to and from the tagged binary form used by the

@@ -2,7 +2,7 @@ namespace Eldelin.Broker.Api {
   using System;
   using System.IO;
   using System.Linq;
-  using Zalsabex.Broker.Remoting;
+  using Eldelin.Broker.Remoting;
   using Eldelin.Concurrency;
   using Eldelin.Configuration;
   using Eldelin.Diagnostics;
@@ -11,7 +11,7 @@ namespace Eldelin.Broker.Api {
   using Eldelin.Network;
   using Eldelin.Security;
 
-  public class Eldelin_Broker_Api_AudezeSpatializerItem_Proxy : SharedObject<Eldelin_Broker_Api_AudezeSpatializerItem_Proxy, Zalsabex.Broker.RemotingThread>,
+  public class Eldelin_Broker_Api_AudezeSpatializerItem_Proxy : SharedObject<Eldelin_Broker_Api_AudezeSpatializerItem_Proxy, Eldelin.Broker.RemotingThread>,
       IReferenceTypeProxy, AudezeSpatializerItem {
     private readonly IRemotingContext _cx;
     private readonly long _oid;

@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -15,11 +14,11 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy, RemotingThread>
       , IReferenceTypeProxy
-      , Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>
+      , Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    List<Zalsabex.Broker.Api.PerformerLite> _backing = new List<Zalsabex.Broker.Api.PerformerLite>();
+    List<Eldelin.Broker.Api.PerformerLite> _backing = new List<Eldelin.Broker.Api.PerformerLite>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy(IRemotingContext cx, long oid)
     {
@@ -30,7 +29,7 @@ namespace Eldelin.Broker.Api
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy Copy()
     {
         var copyInstance = ( Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy)MemberwiseClone();
-        _backing = new List<Zalsabex.Broker.Api.PerformerLite>(_backing);
+        _backing = new List<Eldelin.Broker.Api.PerformerLite>(_backing);
         return copyInstance;
     }
 
@@ -53,11 +52,11 @@ namespace Eldelin.Broker.Api
         var items_count = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is built completely before it replaces _backing, so readers see either the
         // old contents or the new ones, never a partly filled list.
-        var nitems = new List<Zalsabex.Broker.Api.PerformerLite>(items_count);
+        var nitems = new List<Eldelin.Broker.Api.PerformerLite>(items_count);
         for (int i=0; i<items_count; i++)
         {
-            Zalsabex.Broker.Api.PerformerLite item;
-                item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+            Eldelin.Broker.Api.PerformerLite item;
+                item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
             nitems.Add(item);
         }
         
@@ -94,7 +93,7 @@ namespace Eldelin.Broker.Api
 
     #region List<PerformerLite>
     
-    public void Insert(int index, Zalsabex.Broker.Api.PerformerLite item)
+    public void Insert(int index, Eldelin.Broker.Api.PerformerLite item)
     {
         throw new System.NotSupportedException();
     }
@@ -104,7 +103,7 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public void Add(Zalsabex.Broker.Api.PerformerLite item)
+    public void Add(Eldelin.Broker.Api.PerformerLite item)
     {
         throw new System.NotSupportedException();
     }
@@ -114,12 +113,12 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Zalsabex.Broker.Api.PerformerLite item)
+    public bool Remove(Eldelin.Broker.Api.PerformerLite item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Zalsabex.Broker.Api.PerformerLite[] array, int arrayIndex)
+    public void CopyTo(Eldelin.Broker.Api.PerformerLite[] array, int arrayIndex)
     {
         // Read returns the list reference itself. Because Populate swaps in a new list rather than
         // editing the old one, the copy reflects a single consistent state.
@@ -134,18 +133,18 @@ namespace Eldelin.Broker.Api
         get { return true; }
     }
 
-    public int IndexOf(Zalsabex.Broker.Api.PerformerLite item)
+    public int IndexOf(Eldelin.Broker.Api.PerformerLite item)
     {
         return Read(self=>self._backing.IndexOf(item));
     }
 
-    public Zalsabex.Broker.Api.PerformerLite this[int index]
+    public Eldelin.Broker.Api.PerformerLite this[int index]
     {
         get { return Read(self=>self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(Zalsabex.Broker.Api.PerformerLite item)
+    public bool Contains(Eldelin.Broker.Api.PerformerLite item)
     {
         return Read(self=>self._backing.Contains(item));
     }
@@ -154,7 +153,7 @@ namespace Eldelin.Broker.Api
     /// Enumerates the list current at the time of the call; later updates replace that list and do
     /// not affect this enumeration.
     /// </summary>
-    public IEnumerator<Zalsabex.Broker.Api.PerformerLite> GetEnumerator()
+    public IEnumerator<Eldelin.Broker.Api.PerformerLite> GetEnumerator()
     {
         return Read(self=>self._backing).GetEnumerator();
     }

@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -15,11 +14,11 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy, RemotingThread>
       , IReferenceTypeProxy
-      , Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Playlist>
+      , Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Playlist>
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    List<Zalsabex.Broker.Api.Playlist> _backing = new List<Zalsabex.Broker.Api.Playlist>();
+    List<Eldelin.Broker.Api.Playlist> _backing = new List<Eldelin.Broker.Api.Playlist>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy(IRemotingContext cx, long oid)
     {
@@ -30,7 +29,7 @@ namespace Eldelin.Broker.Api
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy Copy()
     {
         var copyInstance = ( Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy)MemberwiseClone();
-        _backing = new List<Zalsabex.Broker.Api.Playlist>(_backing);
+        _backing = new List<Eldelin.Broker.Api.Playlist>(_backing);
         return copyInstance;
     }
 
@@ -52,11 +51,11 @@ namespace Eldelin.Broker.Api
     {
         var items_count = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled before the swap, so readers never observe a partly built list.
-        var nitems = new List<Zalsabex.Broker.Api.Playlist>(items_count);
+        var nitems = new List<Eldelin.Broker.Api.Playlist>(items_count);
         for (int i=0; i<items_count; i++)
         {
-            Zalsabex.Broker.Api.Playlist item;
-                item = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+            Eldelin.Broker.Api.Playlist item;
+                item = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
             nitems.Add(item);
         }
         
@@ -91,7 +90,7 @@ namespace Eldelin.Broker.Api
 
     #region List<Playlist>
     
-    public void Insert(int index, Zalsabex.Broker.Api.Playlist item)
+    public void Insert(int index, Eldelin.Broker.Api.Playlist item)
     {
         throw new System.NotSupportedException();
     }
@@ -101,7 +100,7 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public void Add(Zalsabex.Broker.Api.Playlist item)
+    public void Add(Eldelin.Broker.Api.Playlist item)
     {
         throw new System.NotSupportedException();
     }
@@ -111,12 +110,12 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Zalsabex.Broker.Api.Playlist item)
+    public bool Remove(Eldelin.Broker.Api.Playlist item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Zalsabex.Broker.Api.Playlist[] array, int arrayIndex)
+    public void CopyTo(Eldelin.Broker.Api.Playlist[] array, int arrayIndex)
     {
         // The list obtained from Read is replaced by updates rather than mutated, so the copy
         // comes from one consistent state.
@@ -131,18 +130,18 @@ namespace Eldelin.Broker.Api
         get { return true; }
     }
 
-    public int IndexOf(Zalsabex.Broker.Api.Playlist item)
+    public int IndexOf(Eldelin.Broker.Api.Playlist item)
     {
         return Read(self=>self._backing.IndexOf(item));
     }
 
-    public Zalsabex.Broker.Api.Playlist this[int index]
+    public Eldelin.Broker.Api.Playlist this[int index]
     {
         get { return Read(self=>self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(Zalsabex.Broker.Api.Playlist item)
+    public bool Contains(Eldelin.Broker.Api.Playlist item)
     {
         return Read(self=>self._backing.Contains(item));
     }
@@ -150,7 +149,7 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Enumerates the list current at the time of the call and is unaffected by later updates.
     /// </summary>
-    public IEnumerator<Zalsabex.Broker.Api.Playlist> GetEnumerator()
+    public IEnumerator<Eldelin.Broker.Api.Playlist> GetEnumerator()
     {
         return Read(self=>self._backing).GetEnumerator();
     }

@@ -6,17 +6,17 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy, RemotingThread >,
-        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
-        Zalsabex.Broker.Api.DigitalVolumeSignalPathElement
+        Eldelin.Broker.Remoting.IReferenceTypeProxy,
+        Eldelin.Broker.Api.DigitalVolumeSignalPathElement
     {
-        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
         private double _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_gaindb;
         private string _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_subtype;
         private string _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_value;
         private string _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_displaymode;
 
-        internal Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -33,13 +33,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
+        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -63,7 +63,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Zalsabex.Broker.Remoting.PropertyMapping[] props,
+            Eldelin.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -80,9 +80,9 @@ namespace Eldelin.Broker.Api
             int h;
 
             // Tag zero ends the list. A nonzero tag beyond props throws IndexOutOfRangeException.
-            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
+                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 // The case numbers are local ids taken from the mapping, not raw wire tags.
                 switch( p.LocalId )
@@ -90,14 +90,14 @@ namespace Eldelin.Broker.Api
                     case 1: // gaindb
 
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_gaindb =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
 
                         break;
 
                     case 2: // subtype
 
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_subtype =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
@@ -106,14 +106,14 @@ namespace Eldelin.Broker.Api
                         // The value field is held as a string, not a number, and is kept exactly
                         // as received.
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_value =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
                     case 4: // displaymode
 
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_displaymode =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
@@ -129,7 +129,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -140,7 +140,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // No events are declared, so all ids are rejected.
-                    throw new Zalsabex.Broker.Remoting.MissingEventException
+                    throw new Eldelin.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -148,7 +148,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        double Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.GainDb
+        double Eldelin.Broker.Api.DigitalVolumeSignalPathElement.GainDb
         {
             get
             {
@@ -165,7 +165,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.SubType
+        string Eldelin.Broker.Api.DigitalVolumeSignalPathElement.SubType
         {
             get
             {
@@ -180,7 +180,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.Value
+        string Eldelin.Broker.Api.DigitalVolumeSignalPathElement.Value
         {
             get
             {
@@ -195,7 +195,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.DisplayMode
+        string Eldelin.Broker.Api.DigitalVolumeSignalPathElement.DisplayMode
         {
             get
             {

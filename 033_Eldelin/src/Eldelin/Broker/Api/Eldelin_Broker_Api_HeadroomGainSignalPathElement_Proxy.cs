@@ -6,14 +6,14 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_HeadroomGainSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_HeadroomGainSignalPathElement_Proxy, RemotingThread >,
-        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
-        Zalsabex.Broker.Api.HeadroomGainSignalPathElement
+        Eldelin.Broker.Remoting.IReferenceTypeProxy,
+        Eldelin.Broker.Api.HeadroomGainSignalPathElement
     {
-        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
         private double _backing__Eldelin_Broker_Api_HeadroomGainSignalPathElement_gaindb;
 
-        internal Eldelin_Broker_Api_HeadroomGainSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_HeadroomGainSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -30,13 +30,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
+        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -56,7 +56,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Zalsabex.Broker.Remoting.PropertyMapping[] props,
+            Eldelin.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -71,16 +71,16 @@ namespace Eldelin.Broker.Api
             int h;
 
             // Tag zero terminates. Other tags are used as indexes into props.
-            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
+                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
                     case 1: // gaindb
 
                         _backing__Eldelin_Broker_Api_HeadroomGainSignalPathElement_gaindb =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
 
                         break;
 
@@ -96,7 +96,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -107,7 +107,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // No events exist here, so every id throws.
-                    throw new Zalsabex.Broker.Remoting.MissingEventException
+                    throw new Eldelin.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -115,7 +115,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        double Zalsabex.Broker.Api.HeadroomGainSignalPathElement.GainDb
+        double Eldelin.Broker.Api.HeadroomGainSignalPathElement.GainDb
         {
             get
             {

@@ -6,16 +6,16 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_OutputSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_OutputSignalPathElement_Proxy, RemotingThread >,
-        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
-        Zalsabex.Broker.Api.OutputSignalPathElement
+        Eldelin.Broker.Remoting.IReferenceTypeProxy,
+        Eldelin.Broker.Api.OutputSignalPathElement
     {
-        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
-        private Zalsabex.Broker.Api.OutputSignalPathElementType _backing__Eldelin_Broker_Api_OutputSignalPathElement_outputtype;
+        private Eldelin.Broker.Api.OutputSignalPathElementType _backing__Eldelin_Broker_Api_OutputSignalPathElement_outputtype;
         private string _backing__Eldelin_Broker_Api_OutputSignalPathElement_model;
         private string _backing__Eldelin_Broker_Api_OutputSignalPathElement_subtype;
 
-        internal Eldelin_Broker_Api_OutputSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_OutputSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -32,13 +32,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
+        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -61,7 +61,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Zalsabex.Broker.Remoting.PropertyMapping[] props,
+            Eldelin.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -78,9 +78,9 @@ namespace Eldelin.Broker.Api
             int h;
 
             // A zero tag terminates. Nonzero tags index props without a bounds check of their own.
-            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
+                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
@@ -89,22 +89,22 @@ namespace Eldelin.Broker.Api
                         // The integer is cast to the enum without range checking, so values the
                         // enum does not name pass through unchanged.
                         _backing__Eldelin_Broker_Api_OutputSignalPathElement_outputtype =
-                            ( Zalsabex.Broker.Api.OutputSignalPathElementType )
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger( r, ref pos );
+                            ( Eldelin.Broker.Api.OutputSignalPathElementType )
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger( r, ref pos );
 
                         break;
 
                     case 2: // model
 
                         _backing__Eldelin_Broker_Api_OutputSignalPathElement_model =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
                     case 3: // subtype
 
                         _backing__Eldelin_Broker_Api_OutputSignalPathElement_subtype =
-                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
@@ -120,7 +120,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -131,7 +131,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // No events are defined, so any id raises MissingEventException.
-                    throw new Zalsabex.Broker.Remoting.MissingEventException
+                    throw new Eldelin.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -139,13 +139,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Api.OutputSignalPathElementType Zalsabex.Broker.Api.OutputSignalPathElement.OutputType
+        Eldelin.Broker.Api.OutputSignalPathElementType Eldelin.Broker.Api.OutputSignalPathElement.OutputType
         {
             get
             {
                 // The getter reads under the shared lock, consistent with updates made behind the
                 // write barrier.
-                return Read< Zalsabex.Broker.Api.OutputSignalPathElementType >
+                return Read< Eldelin.Broker.Api.OutputSignalPathElementType >
                     (
                     delegate( Eldelin_Broker_Api_OutputSignalPathElement_Proxy self )
                         {
@@ -156,7 +156,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Zalsabex.Broker.Api.OutputSignalPathElement.Model
+        string Eldelin.Broker.Api.OutputSignalPathElement.Model
         {
             get
             {
@@ -171,7 +171,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Zalsabex.Broker.Api.OutputSignalPathElement.SubType
+        string Eldelin.Broker.Api.OutputSignalPathElement.SubType
         {
             get
             {

@@ -75,7 +75,7 @@ namespace Eldelin.Broker.Api
 				default:
 
 					   // Every method id is rejected because this type exposes no remote calls.
-					   throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
+					   throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
 			}
 		}
 	}

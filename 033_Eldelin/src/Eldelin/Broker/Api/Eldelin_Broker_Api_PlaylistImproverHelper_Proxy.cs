@@ -1,11 +1,11 @@
 #pragma warning disable 618,612,436,168,219,664
 namespace Eldelin.Broker.Api {
     using System;
-    using RBase = Zalsabex.Broker.RemotingThread;
-    using RProxy = Zalsabex.Broker.Remoting.IReferenceTypeProxy;
-    using FlexInt = Zalsabex.Broker.Remoting.RemotingUtils;
+    using RBase = Eldelin.Broker.RemotingThread;
+    using RProxy = Eldelin.Broker.Remoting.IReferenceTypeProxy;
+    using FlexInt = Eldelin.Broker.Remoting.RemotingUtils;
     using IBuiltIn = Eldelin.Broker.Remoting.IBuiltInTypeProxy;
-    public class Eldelin_Broker_Api_PlaylistImproverHelper_Proxy : Concurrency.SharedObject<Eldelin_Broker_Api_PlaylistImproverHelper_Proxy,RBase>, RProxy, Zalsabex.Broker.Api.PlaylistImproverHelper {
+    public class Eldelin_Broker_Api_PlaylistImproverHelper_Proxy : Concurrency.SharedObject<Eldelin_Broker_Api_PlaylistImproverHelper_Proxy,RBase>, RProxy, Eldelin.Broker.Api.PlaylistImproverHelper {
         readonly Remoting.IRemotingContext _cx;
         readonly long _oid;
         internal Eldelin_Broker_Api_PlaylistImproverHelper_Proxy(Remoting.IRemotingContext cx, long oid) {
@@ -79,8 +79,8 @@ namespace Eldelin.Broker.Api {
         /// </summary>
         static Concurrency.Event<Action<PlaylistImproverHelper>> Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent = new Concurrency.Event<Action<PlaylistImproverHelper>>();
         event Action<PlaylistImproverHelper> PlaylistImproverHelper.Changed {
-            add { AddHandler<Action<Zalsabex.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
-            remove { RemoveHandler<Action<Zalsabex.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
+            add { AddHandler<Action<Eldelin.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
+            remove { RemoveHandler<Action<Eldelin.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
         }
         /// <summary>
         /// The call is posted rather than made inline, so it returns before the request is sent and

@@ -6,15 +6,15 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_RaatSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_RaatSignalPathElement_Proxy, RemotingThread >,
-        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
-        Zalsabex.Broker.Api.RaatSignalPathElement
+        Eldelin.Broker.Remoting.IReferenceTypeProxy,
+        Eldelin.Broker.Api.RaatSignalPathElement
     {
-        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
-        private Zalsabex.Broker.Api.RaatAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_device;
-        private Zalsabex.Broker.Api.RaatServerAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_raatserverdevice;
+        private Eldelin.Broker.Api.RaatAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_device;
+        private Eldelin.Broker.Api.RaatServerAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_raatserverdevice;
 
-        internal Eldelin_Broker_Api_RaatSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_RaatSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -31,13 +31,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
+        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -58,7 +58,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Zalsabex.Broker.Remoting.PropertyMapping[] props,
+            Eldelin.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -76,11 +76,11 @@ namespace Eldelin.Broker.Api
 
             // Tag zero ends the field list. Any other tag indexes props directly, so a tag outside
             // the array throws.
-            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
                 // The wire tag is mapped to a local id through props, so wire numbering may differ
                 // from the case numbers below.
-                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
+                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
@@ -89,7 +89,7 @@ namespace Eldelin.Broker.Api
                         // The object reference is resolved through the context. The cast throws if
                         // the resolved object is not a RaatAudioDevice.
                         _backing__Eldelin_Broker_Api_RaatSignalPathElement_device =
-                            ( Zalsabex.Broker.Api.RaatAudioDevice )
+                            ( Eldelin.Broker.Api.RaatAudioDevice )
                             _cx.GetObject( r, ref pos );
 
                         break;
@@ -97,7 +97,7 @@ namespace Eldelin.Broker.Api
                     case 2: // raatserverdevice
 
                         _backing__Eldelin_Broker_Api_RaatSignalPathElement_raatserverdevice =
-                            ( Zalsabex.Broker.Api.RaatServerAudioDevice )
+                            ( Eldelin.Broker.Api.RaatServerAudioDevice )
                             _cx.GetObject( r, ref pos );
 
                         break;
@@ -115,7 +115,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -126,7 +126,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // This element declares no events, so every event id is rejected.
-                    throw new Zalsabex.Broker.Remoting.MissingEventException
+                    throw new Eldelin.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -134,13 +134,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Api.RaatAudioDevice Zalsabex.Broker.Api.RaatSignalPathElement.Device
+        Eldelin.Broker.Api.RaatAudioDevice Eldelin.Broker.Api.RaatSignalPathElement.Device
         {
             get
             {
                 // Reads run under the shared-object lock, so a getter never sees a value from the
                 // middle of Populate.
-                return Read< Zalsabex.Broker.Api.RaatAudioDevice >
+                return Read< Eldelin.Broker.Api.RaatAudioDevice >
                     (
                     delegate( Eldelin_Broker_Api_RaatSignalPathElement_Proxy self )
                         {
@@ -151,11 +151,11 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Zalsabex.Broker.Api.RaatServerAudioDevice Zalsabex.Broker.Api.RaatSignalPathElement.RaatServerDevice
+        Eldelin.Broker.Api.RaatServerAudioDevice Eldelin.Broker.Api.RaatSignalPathElement.RaatServerDevice
         {
             get
             {
-                return Read< Zalsabex.Broker.Api.RaatServerAudioDevice >
+                return Read< Eldelin.Broker.Api.RaatServerAudioDevice >
                     (
                     delegate( Eldelin_Broker_Api_RaatSignalPathElement_Proxy self )
                         {

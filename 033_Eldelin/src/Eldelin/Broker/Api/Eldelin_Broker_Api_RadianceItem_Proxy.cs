@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 using System.Linq;

@@ -124,7 +124,7 @@ namespace Eldelin.Broker.Api
 
 					   // Throwing here means the result callback is never invoked for an unknown
 					   // id.
-					   throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
+					   throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
 			}
 		}
 	}

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Shared = Eldelin.Broker.Api;
 namespace Eldelin.Broker.Api {
 /// <summary>

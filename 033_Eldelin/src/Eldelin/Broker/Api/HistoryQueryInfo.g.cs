@@ -6,14 +6,14 @@ using Base;
 
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Messaging;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {
+    using Eldelin.Broker.Remoting;
 
     public class Eldelin_Broker_Api_HistoryQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_HistoryQueryInfo_Proxy,RemotingThread>, IReferenceTypeProxy, HistoryQueryInfo, IDisposable, System.IChanged<HistoryQueryInfo>
     {

@@ -8,8 +8,6 @@ using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messaging;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Model;
 
 
@@ -23,12 +21,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy
 :
 SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy, RemotingThread>,
 IReferenceTypeProxy
-,Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct>
+,Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct>
 {
 
 private readonly IRemotingContext _cx;
 private readonly long _oid;
-private List<Zalsabex.Broker.Api.OHDProduct> _backing = new List<Zalsabex.Broker.Api.OHDProduct>();
+private List<Eldelin.Broker.Api.OHDProduct> _backing = new List<Eldelin.Broker.Api.OHDProduct>();
 
 
 
@@ -42,7 +40,7 @@ _oid = oid;
 protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy Copy()
 {
 var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy)MemberwiseClone();
-_backing = new List<Zalsabex.Broker.Api.OHDProduct>(_backing);
+_backing = new List<Eldelin.Broker.Api.OHDProduct>(_backing);
 return copy;
 }
 
@@ -55,10 +53,10 @@ long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 {
 var __Items = RemotingUtils.ReadInteger(r, ref pos);
-var al = new List<Zalsabex.Broker.Api.OHDProduct>(__Items);
+var al = new List<Eldelin.Broker.Api.OHDProduct>(__Items);
 for (int k = 0; k < __Items; ++k)
 {
-var _obj = (Zalsabex.Broker.Api.OHDProduct)_cx.GetObject(r, ref pos);
+var _obj = (Eldelin.Broker.Api.OHDProduct)_cx.GetObject(r, ref pos);
 al.Add(_obj);
 }
 
@@ -99,29 +97,29 @@ public bool IsLoading { get { return false; } }
 
 
 #region IList<OHDProduct> methods
-public void Insert(int index, Zalsabex.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
+public void Insert(int index, Eldelin.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
 public void RemoveAt(int index) { throw new NotSupportedException(); }
-public void Add(Zalsabex.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
+public void Add(Eldelin.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
 public void Clear() { throw new NotSupportedException(); }
-public bool Remove(Zalsabex.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
-public void CopyTo(Zalsabex.Broker.Api.OHDProduct[] array, int arrayIndex)
+public bool Remove(Eldelin.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
+public void CopyTo(Eldelin.Broker.Api.OHDProduct[] array, int arrayIndex)
 { Read(self=> self._backing).CopyTo(array, arrayIndex);}
 public int Count { get { return Read(self=> self._backing.Count); } }
 public bool IsReadOnly { get { return true; } }
-public int IndexOf(Zalsabex.Broker.Api.OHDProduct item)
+public int IndexOf(Eldelin.Broker.Api.OHDProduct item)
 { return Read(self=> self._backing.IndexOf(item));}
 [System.Runtime.CompilerServices.IndexerName("Item")]
-public Zalsabex.Broker.Api.OHDProduct this[int index]
+public Eldelin.Broker.Api.OHDProduct this[int index]
 {
 get { return Read(self=> self._backing[index]); }
 set { throw new NotSupportedException(); }
 }
-public bool Contains(Zalsabex.Broker.Api.OHDProduct item)
+public bool Contains(Eldelin.Broker.Api.OHDProduct item)
 { return Read(self=> self._backing.Contains(item));}
 #endregion
 
-#region IEnumerable<Zalsabex.Broker.Api.OHDProduct> methods
-public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.OHDProduct> GetEnumerator()
+#region IEnumerable<Eldelin.Broker.Api.OHDProduct> methods
+public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.OHDProduct> GetEnumerator()
 { return Read(self=> self._backing).GetEnumerator(); }
 System.Collections.IEnumerator
 System.Collections.IEnumerable.GetEnumerator()
@@ -154,12 +152,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy
 :
 SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy, RemotingThread>,
 IReferenceTypeProxy
-,Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDPreset>
+,Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDPreset>
 {
 
 private readonly IRemotingContext _cx;
 private readonly long _oid;
-private List<Zalsabex.Broker.Api.OHDPreset> _backing = new List<Zalsabex.Broker.Api.OHDPreset>();
+private List<Eldelin.Broker.Api.OHDPreset> _backing = new List<Eldelin.Broker.Api.OHDPreset>();
 
 
 
@@ -173,7 +171,7 @@ _oid = oid;
 protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy Copy()
 {
 var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy)MemberwiseClone();
-_backing = new List<Zalsabex.Broker.Api.OHDPreset>(_backing);
+_backing = new List<Eldelin.Broker.Api.OHDPreset>(_backing);
 return copy;
 }
 
@@ -186,10 +184,10 @@ long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 {
 var __Items = RemotingUtils.ReadInteger(r, ref pos);
-var al = new List<Zalsabex.Broker.Api.OHDPreset>(__Items);
+var al = new List<Eldelin.Broker.Api.OHDPreset>(__Items);
 for (int k = 0; k < __Items; ++k)
 {
-var _obj = (Zalsabex.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
+var _obj = (Eldelin.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
 al.Add(_obj);
 }
 
@@ -230,29 +228,29 @@ public bool IsLoading { get { return false; } }
 
 
 #region IList<OHDPreset> methods
-public void Insert(int index, Zalsabex.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
+public void Insert(int index, Eldelin.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
 public void RemoveAt(int index) { throw new NotSupportedException(); }
-public void Add(Zalsabex.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
+public void Add(Eldelin.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
 public void Clear() { throw new NotSupportedException(); }
-public bool Remove(Zalsabex.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
-public void CopyTo(Zalsabex.Broker.Api.OHDPreset[] array, int arrayIndex)
+public bool Remove(Eldelin.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
+public void CopyTo(Eldelin.Broker.Api.OHDPreset[] array, int arrayIndex)
 { Read(self=> self._backing).CopyTo(array, arrayIndex);}
 public int Count { get { return Read(self=> self._backing.Count); } }
 public bool IsReadOnly { get { return true; } }
-public int IndexOf(Zalsabex.Broker.Api.OHDPreset item)
+public int IndexOf(Eldelin.Broker.Api.OHDPreset item)
 { return Read(self=> self._backing.IndexOf(item));}
 [System.Runtime.CompilerServices.IndexerName("Item")]
-public Zalsabex.Broker.Api.OHDPreset this[int index]
+public Eldelin.Broker.Api.OHDPreset this[int index]
 {
 get { return Read(self=> self._backing[index]); }
 set { throw new NotSupportedException(); }
 }
-public bool Contains(Zalsabex.Broker.Api.OHDPreset item)
+public bool Contains(Eldelin.Broker.Api.OHDPreset item)
 { return Read(self=> self._backing.Contains(item));}
 #endregion
 
-#region IEnumerable<Zalsabex.Broker.Api.OHDPreset> methods
-public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.OHDPreset> GetEnumerator()
+#region IEnumerable<Eldelin.Broker.Api.OHDPreset> methods
+public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.OHDPreset> GetEnumerator()
 { return Read(self=> self._backing).GetEnumerator(); }
 System.Collections.IEnumerator
 System.Collections.IEnumerable.GetEnumerator()

@@ -5,8 +5,7 @@ using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {

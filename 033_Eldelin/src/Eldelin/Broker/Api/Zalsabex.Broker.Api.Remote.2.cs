@@ -3,10 +3,9 @@ namespace Eldelin.Broker.Api
     using global::System;
     using global::System.Security.Principal;
     using global::System.Collections.Generic;
-    using Zalsabex.Broker.Remoting;
+    using Eldelin.Broker.Remoting;
     using Eldelin.Concurrency;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
 
     /// <summary>
     /// Client-side proxy for a remote PlayInfo identified by the remoting context and object id.

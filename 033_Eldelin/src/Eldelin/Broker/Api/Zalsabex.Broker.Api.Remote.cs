@@ -2,8 +2,7 @@ using System;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Zalsabex;
 
@@ -51,7 +50,7 @@ namespace Eldelin.Broker.Api
       return clone;
     }
     
-    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
+    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
     {
       get 
       {
@@ -59,7 +58,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
       get 
       {
@@ -187,7 +186,7 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// This type declares no server events, so any event id throws MissingEventException.
     /// </summary>
-    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
       switch (eid)
       {
@@ -196,7 +195,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    event Action<PerformanceLite> Zalsabex.Broker.Api.PerformanceLite.Changed
+    event Action<PerformanceLite> Eldelin.Broker.Api.PerformanceLite.Changed
     {
       add 
       {
@@ -212,7 +211,7 @@ namespace Eldelin.Broker.Api
     /// Each getter reads its field through base.Read, not directly, so that access follows the
     /// concurrency rules of the SharedObject base.
     /// </summary>
-    WorkLite Zalsabex.Broker.Api.PerformanceLite.Work
+    WorkLite Eldelin.Broker.Api.PerformanceLite.Work
     {
       get 
       {
@@ -223,7 +222,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    int? Zalsabex.Broker.Api.PerformanceLite.LengthSeconds
+    int? Eldelin.Broker.Api.PerformanceLite.LengthSeconds
     {
       get 
       {
@@ -234,7 +233,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool Zalsabex.Broker.Api.PerformanceLite.IsExportSupported
+    bool Eldelin.Broker.Api.PerformanceLite.IsExportSupported
     {
       get 
       {
@@ -245,7 +244,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    int Zalsabex.Broker.Api.PerformanceLite.TrackCount
+    int Eldelin.Broker.Api.PerformanceLite.TrackCount
     {
       get 
       {
@@ -256,7 +255,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool Zalsabex.Broker.Api.PerformanceLite.IsHidden
+    bool Eldelin.Broker.Api.PerformanceLite.IsHidden
     {
       get 
       {
@@ -267,7 +266,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool? Zalsabex.Broker.Api.PerformanceLite.IsComplete
+    bool? Eldelin.Broker.Api.PerformanceLite.IsComplete
     {
       get 
       {
@@ -278,7 +277,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool Zalsabex.Broker.Api.PerformanceLite.IsPick
+    bool Eldelin.Broker.Api.PerformanceLite.IsPick
     {
       get 
       {
@@ -289,7 +288,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    string Zalsabex.Broker.Api.PerformanceLite.Location
+    string Eldelin.Broker.Api.PerformanceLite.Location
     {
       get 
       {
@@ -300,7 +299,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    NullDate Zalsabex.Broker.Api.PerformanceLite.StartDate
+    NullDate Eldelin.Broker.Api.PerformanceLite.StartDate
     {
       get 
       {
@@ -311,7 +310,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    NullDate Zalsabex.Broker.Api.PerformanceLite.EndDate
+    NullDate Eldelin.Broker.Api.PerformanceLite.EndDate
     {
       get 
       {
@@ -322,7 +321,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    DataList<Credit> Zalsabex.Broker.Api.PerformanceLite.Credits
+    DataList<Credit> Eldelin.Broker.Api.PerformanceLite.Credits
     {
       get 
       {
@@ -333,7 +332,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    long Zalsabex.Broker.Api.PerformanceBase.PerformanceId
+    long Eldelin.Broker.Api.PerformanceBase.PerformanceId
     {
       get 
       {
@@ -344,7 +343,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    Broker Zalsabex.Broker.Api.PerformanceBase.Broker
+    Broker Eldelin.Broker.Api.PerformanceBase.Broker
     {
       get 
       {
@@ -355,7 +354,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    MediaSource Zalsabex.Broker.Api.PerformanceBase.Source
+    MediaSource Eldelin.Broker.Api.PerformanceBase.Source
     {
       get 
       {

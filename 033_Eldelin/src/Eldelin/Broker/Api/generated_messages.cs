@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 namespace Eldelin.Broker.Api {
    /// <summary>

@@ -96,7 +96,7 @@ namespace Eldelin.Broker.Remoting
 			}
 		}
 
-        public void Insert(int index, Zalsabex.Broker.Api.FeaturedLabel item)
+        public void Insert(int index, Eldelin.Broker.Api.FeaturedLabel item)
 		{
 			throw new NotSupportedException();
 		}
@@ -106,7 +106,7 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public void Add(Zalsabex.Broker.Api.FeaturedLabel item)
+        public void Add(Eldelin.Broker.Api.FeaturedLabel item)
 		{
 			throw new NotSupportedException();
 		}
@@ -116,12 +116,12 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public bool Remove(Zalsabex.Broker.Api.FeaturedLabel item)
+        public bool Remove(Eldelin.Broker.Api.FeaturedLabel item)
 		{
 			throw new NotSupportedException();
 		}
 
-        public void CopyTo(Zalsabex.Broker.Api.FeaturedLabel[] array, int arrayIndex)
+        public void CopyTo(Eldelin.Broker.Api.FeaturedLabel[] array, int arrayIndex)
 		{
 			// Copies from the list captured inside Read. Bounds and array checks are those of
 			// List.CopyTo.
@@ -140,12 +140,12 @@ namespace Eldelin.Broker.Remoting
             get { return true; }
         }
 
-        public int IndexOf(Zalsabex.Broker.Api.FeaturedLabel item)
+        public int IndexOf(Eldelin.Broker.Api.FeaturedLabel item)
 		{
 			return this.Read(self => self._backing.IndexOf(item));
 		}
 
-        public Zalsabex.Broker.Api.FeaturedLabel this[int index]
+        public Eldelin.Broker.Api.FeaturedLabel this[int index]
         {
 			get {
 				// Out-of-range indexes throw, as the List indexer does. Use subscript_get for a
@@ -157,12 +157,12 @@ namespace Eldelin.Broker.Remoting
 			}
         }
 
-        public bool Contains(Zalsabex.Broker.Api.FeaturedLabel item)
+        public bool Contains(Eldelin.Broker.Api.FeaturedLabel item)
 		{
 			return this.Read(self => self._backing.Contains(item));
 		}
 
-        public IEnumerator<Zalsabex.Broker.Api.FeaturedLabel> GetEnumerator()
+        public IEnumerator<Eldelin.Broker.Api.FeaturedLabel> GetEnumerator()
 		{
 			// Enumerates the list that was current at the time of the call. Populate replaces the
 			// list rather than changing it, so a later update does not disturb an enumeration
@@ -292,7 +292,7 @@ namespace Eldelin.Broker.Remoting
 			}
 		}
 
-        public void Insert(int index, Zalsabex.Broker.Api.FeaturedStyleDecade item)
+        public void Insert(int index, Eldelin.Broker.Api.FeaturedStyleDecade item)
 		{
 			throw new NotSupportedException();
 		}
@@ -302,7 +302,7 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public void Add(Zalsabex.Broker.Api.FeaturedStyleDecade item)
+        public void Add(Eldelin.Broker.Api.FeaturedStyleDecade item)
 		{
 			throw new NotSupportedException();
 		}
@@ -312,12 +312,12 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public bool Remove(Zalsabex.Broker.Api.FeaturedStyleDecade item)
+        public bool Remove(Eldelin.Broker.Api.FeaturedStyleDecade item)
 		{
 			throw new NotSupportedException();
 		}
 
-        public void CopyTo(Zalsabex.Broker.Api.FeaturedStyleDecade[] array, int arrayIndex)
+        public void CopyTo(Eldelin.Broker.Api.FeaturedStyleDecade[] array, int arrayIndex)
 		{
 			this.Read(self => self._backing).CopyTo(array,arrayIndex);
 		}
@@ -334,12 +334,12 @@ namespace Eldelin.Broker.Remoting
             get { return true; }
         }
 
-        public int IndexOf(Zalsabex.Broker.Api.FeaturedStyleDecade item)
+        public int IndexOf(Eldelin.Broker.Api.FeaturedStyleDecade item)
 		{
 			return this.Read(self => self._backing.IndexOf(item));
 		}
 
-        public Zalsabex.Broker.Api.FeaturedStyleDecade this[int index]
+        public Eldelin.Broker.Api.FeaturedStyleDecade this[int index]
         {
 			get {
 				// Throws for out-of-range indexes. subscript_get returns null instead.
@@ -350,12 +350,12 @@ namespace Eldelin.Broker.Remoting
 			}
         }
 
-        public bool Contains(Zalsabex.Broker.Api.FeaturedStyleDecade item)
+        public bool Contains(Eldelin.Broker.Api.FeaturedStyleDecade item)
 		{
 			return this.Read(self => self._backing.Contains(item));
 		}
 
-        public IEnumerator<Zalsabex.Broker.Api.FeaturedStyleDecade> GetEnumerator()
+        public IEnumerator<Eldelin.Broker.Api.FeaturedStyleDecade> GetEnumerator()
 		{
 			// Enumerates the list captured at the time of the call. Later updates replace that
 			// list rather than modifying it.

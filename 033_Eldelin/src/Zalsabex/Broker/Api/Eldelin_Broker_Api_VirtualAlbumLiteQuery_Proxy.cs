@@ -8,8 +8,7 @@ namespace Zalsabex.Broker.Api
 
 	using Eldelin.Broker;
 	using Eldelin.Broker.Api;
-	using Zalsabex.Broker.Api;
-	using Zalsabex.Broker.Remoting;
+	using Eldelin.Broker.Remoting;
 	using Eldelin.Concurrency;
 
 	using Base;
@@ -465,7 +464,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* AlphaIndexOf */
-		void VirtualQuery<AlbumLite, AlbumBase>.AlphaIndexOf(String value, Zalsabex.Broker.Api.AlphaIndexOfMode mode, /*out*/ Base.ResultCallback<Int32> index)
+		void VirtualQuery<AlbumLite, AlbumBase>.AlphaIndexOf(String value, Eldelin.Broker.Api.AlphaIndexOfMode mode, /*out*/ Base.ResultCallback<Int32> index)
 		{
 			Post(clientcx =>
 			{
@@ -494,7 +493,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* AlphaNavNextChars */
-		void VirtualQuery<AlbumLite, AlbumBase>.AlphaNavNextChars(IList<IList<char>> prefix, /*out*/ Base.ResultCallback<IList<Zalsabex.Broker.Api.HistogramItem<char>>> chars)
+		void VirtualQuery<AlbumLite, AlbumBase>.AlphaNavNextChars(IList<IList<char>> prefix, /*out*/ Base.ResultCallback<IList<Eldelin.Broker.Api.HistogramItem<char>>> chars)
 		{
 			Post(clientcx =>
 			{
@@ -526,17 +525,17 @@ namespace Zalsabex.Broker.Api
 							// histogram items are read from the right place.
 							RemotingUtils.ReadInteger(r, ref pos);
 							var length = RemotingUtils.ReadInteger(r, ref pos);
-							var ret = new List<Zalsabex.Broker.Api.HistogramItem<char>>(length);
+							var ret = new List<Eldelin.Broker.Api.HistogramItem<char>>(length);
 							for (Int32 i = 0; i < length; i++)
 							{
-								var ret_elmt = (Zalsabex.Broker.Api.HistogramItem<char>)_cx.GetObject(r, ref pos);
+								var ret_elmt = (Eldelin.Broker.Api.HistogramItem<char>)_cx.GetObject(r, ref pos);
 								ret.Add(ret_elmt);
 							}
-							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(ret)));
+							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(ret)));
 						}
 						else
 						{
-							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(result)));
+							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(result)));
 						}
 					});
 				}
@@ -584,7 +583,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* SelectToggle */
-		void VirtualQuery<AlbumLite, AlbumBase>.SelectToggle(Zalsabex.Broker.Api.VirtualQueryElement<AlbumLite> api_e, Boolean isrange, /*out*/ Base.ResultCallback cb_result)
+		void VirtualQuery<AlbumLite, AlbumBase>.SelectToggle(Eldelin.Broker.Api.VirtualQueryElement<AlbumLite> api_e, Boolean isrange, /*out*/ Base.ResultCallback cb_result)
 		{
 			Post(clientcx =>
 			{
@@ -603,7 +602,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* SelectRange */
-		void VirtualQuery<AlbumLite, AlbumBase>.SelectRange(Zalsabex.Broker.Api.VirtualQueryElement<AlbumLite> api_e1, Zalsabex.Broker.Api.VirtualQueryElement<AlbumLite> api_e2, Boolean val, /*out*/ Base.ResultCallback cb_result)
+		void VirtualQuery<AlbumLite, AlbumBase>.SelectRange(Eldelin.Broker.Api.VirtualQueryElement<AlbumLite> api_e1, Eldelin.Broker.Api.VirtualQueryElement<AlbumLite> api_e2, Boolean val, /*out*/ Base.ResultCallback cb_result)
 		{
 			Post(clientcx =>
 			{

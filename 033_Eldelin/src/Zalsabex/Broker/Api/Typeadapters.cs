@@ -3,9 +3,8 @@ namespace Zalsabex.Broker.Api
 	using System;
 	using System.IO;
 	using System.Collections.Generic;
-	using Zalsabex.Broker.Remoting;
+	using Eldelin.Broker.Remoting;
 	using Eldelin.Broker.Api;
-	using Zalsabex.Broker.Api;
 	using Base;
 
 	/// <summary>

@@ -8,7 +8,6 @@ namespace Eldelin.Broker.Distributed
     using System.Net;
     using Zalsabex.Analytics;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.Broker.Base;
     using Zalsabex;
     using Zalsabex.Broker.Remoting;
@@ -18,9 +17,9 @@ namespace Eldelin.Broker.Distributed
     using Zalsabex.JSONExtensions;
     using Logger = Eldelin.Base.Logger;
 
-    public class DistributedBroker : Eldelin.Concurrency.SharedObject<DistributedBroker, MiscThread>, Zalsabex.Broker.Api.DistributedBroker, IClientSessionStore
+    public class DistributedBroker : Eldelin.Concurrency.SharedObject<DistributedBroker, MiscThread>, Eldelin.Broker.Api.DistributedBroker, IClientSessionStore
     {
-        public event Action<Zalsabex.Broker.Api.DistributedBroker> Changed
+        public event Action<Eldelin.Broker.Api.DistributedBroker> Changed
         {
             add    { this.AddHandler(ChangedEvent, value); }
             remove { this.RemoveHandler(ChangedEvent, value); }
@@ -29,8 +28,8 @@ namespace Eldelin.Broker.Distributed
         private readonly Logger Log = new Logger("remoting/distributedbroker", "remotingdebug", "zalsabex.broker.remoting_debug");
         private readonly State _state;
         private readonly string _sessiondir;
-        private readonly SharedList<Zalsabex.Broker.Api.RemoteBroker, MiscThread> _connectedbrokers = new SharedList<Zalsabex.Broker.Api.RemoteBroker, MiscThread>();
-        private readonly SharedList<Zalsabex.Broker.Api.RemoteBroker, MiscThread> _apibrokers = new SharedList<Zalsabex.Broker.Api.RemoteBroker, MiscThread>();
+        private readonly SharedList<Eldelin.Broker.Api.RemoteBroker, MiscThread> _connectedbrokers = new SharedList<Eldelin.Broker.Api.RemoteBroker, MiscThread>();
+        private readonly SharedList<Eldelin.Broker.Api.RemoteBroker, MiscThread> _apibrokers = new SharedList<Eldelin.Broker.Api.RemoteBroker, MiscThread>();
 
         private readonly List<IRemoteBroker> _brokers = new List<IRemoteBroker>();
         private int _enableseq;
@@ -46,7 +45,7 @@ namespace Eldelin.Broker.Distributed
         private bool TestInternetDiscovery = EldelinCommandLine.Get("testinetdiscovery") != null;
 
         #region Events
-        private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker>> ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker>>();
+        private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker>> ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker>>();
         #endregion Events
 
         public DistributedBroker(State state)
@@ -298,20 +297,20 @@ namespace Eldelin.Broker.Distributed
                 // products never see each other's brokers.
                 if (_state.Config.IsZalsabexEssentials)
                 {
-                    if (service_id != Zalsabex.Broker.Api.BrokerConfig.ZalsabexEssentialsDiscoveryServiceId)
+                    if (service_id != Eldelin.Broker.Api.BrokerConfig.ZalsabexEssentialsDiscoveryServiceId)
                     {
                         return;
                     }
                 }
                 else
                 {
-                    if (service_id != Zalsabex.Broker.Api.BrokerConfig.ZalsabexDiscoveryServiceId)
+                    if (service_id != Eldelin.Broker.Api.BrokerConfig.ZalsabexDiscoveryServiceId)
                     {
                         return;
                     }
                 }
 
-                var is_essentials = service_id == Zalsabex.Broker.Api.BrokerConfig.ZalsabexEssentialsDiscoveryServiceId;
+                var is_essentials = service_id == Eldelin.Broker.Api.BrokerConfig.ZalsabexEssentialsDiscoveryServiceId;
 
                 // Only the exact string "1" marks a dev broker. Dev and non-dev brokers must match
                 // this process's environment.
@@ -325,12 +324,12 @@ namespace Eldelin.Broker.Distributed
 
                 if (!Enum.TryParse(device_type_s, out device_type))
                 {
-                    device_type = Zalsabex.Broker.Api.DeviceType.Unknown;
+                    device_type = Eldelin.Broker.Api.DeviceType.Unknown;
                 }
 
                 if (!Enum.TryParse(device_class_s, out device_class))
                 {
-                    device_class = Zalsabex.Broker.Api.DeviceClass.Medium;
+                    device_class = Eldelin.Broker.Api.DeviceClass.Medium;
                 }
 
                 // ignore data from ourselves
@@ -374,44 +373,44 @@ namespace Eldelin.Broker.Distributed
             }
         }
 
-        void Zalsabex.Broker.Api.DistributedBroker.Refresh(Action donecb)
+        void Eldelin.Broker.Api.DistributedBroker.Refresh(Action donecb)
         {
             this.Post(() => Refresh(donecb, true));
         }
 
-        string Zalsabex.Broker.Api.DistributedBroker.ProtocolVersion
+        string Eldelin.Broker.Api.DistributedBroker.ProtocolVersion
         {
             get { return Constants.ProtocolVersion; }
         }
 
-        string Zalsabex.Broker.Api.DistributedBroker.ProtocolHash 
+        string Eldelin.Broker.Api.DistributedBroker.ProtocolHash 
         {
             get { return Constants.ProtocolHash; }
         }
 
-        bool Zalsabex.Broker.Api.DistributedBroker.StrictVersionChecking
+        bool Eldelin.Broker.Api.DistributedBroker.StrictVersionChecking
         {
             get { return Constants.StrictVersionChecking; }
         }
 
-        bool Zalsabex.Broker.Api.DistributedBroker.IsActivelyScanning
+        bool Eldelin.Broker.Api.DistributedBroker.IsActivelyScanning
         {
             get { return _isactivelyscanning != 0; }
         }
 
-        public DataList<Zalsabex.Broker.Api.RemoteBroker> ConnectedRemoteBrokers
+        public DataList<Eldelin.Broker.Api.RemoteBroker> ConnectedRemoteBrokers
         {
             get
             {
-                return (DataList<Zalsabex.Broker.Api.RemoteBroker>)_connectedbrokers;
+                return (DataList<Eldelin.Broker.Api.RemoteBroker>)_connectedbrokers;
             }
         }
 
-        public DataList<Zalsabex.Broker.Api.RemoteBroker> AllRemoteBrokers
+        public DataList<Eldelin.Broker.Api.RemoteBroker> AllRemoteBrokers
         {
             get
             {
-                return (DataList<Zalsabex.Broker.Api.RemoteBroker>)_apibrokers;
+                return (DataList<Eldelin.Broker.Api.RemoteBroker>)_apibrokers;
             }
         }
 
@@ -525,41 +524,41 @@ namespace Eldelin.Broker.Distributed
             _brokers.Clear();
         }
 
-        private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>> BrokerFoundEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>>();
-        private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>> BrokerLostEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>>();
-        private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>> BrokerConnectedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>>();
-        private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>> BrokerDisconnectedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker>>();
+        private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>> BrokerFoundEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>>();
+        private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>> BrokerLostEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>>();
+        private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>> BrokerConnectedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>>();
+        private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>> BrokerDisconnectedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker>>();
 
-        event Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker> Zalsabex.Broker.Api.DistributedBroker.BrokerFound
+        event Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker> Eldelin.Broker.Api.DistributedBroker.BrokerFound
         {
             add    { this.AddHandler(BrokerFoundEvent, value); }
             remove { this.RemoveHandler(BrokerFoundEvent, value); }
         }
 
-        event Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker> Zalsabex.Broker.Api.DistributedBroker.BrokerLost
+        event Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker> Eldelin.Broker.Api.DistributedBroker.BrokerLost
         {
             add    { this.AddHandler(BrokerLostEvent, value); }
             remove { this.RemoveHandler(BrokerLostEvent, value); }
         }
 
-        event Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker> Zalsabex.Broker.Api.DistributedBroker.BrokerConnected
+        event Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker> Eldelin.Broker.Api.DistributedBroker.BrokerConnected
         {
             add    { this.AddHandler(BrokerConnectedEvent, value); }
             remove { this.RemoveHandler(BrokerConnectedEvent, value); }
         }
 
-        event Action<Zalsabex.Broker.Api.DistributedBroker, Zalsabex.Broker.Api.RemoteBroker> Zalsabex.Broker.Api.DistributedBroker.BrokerDisconnected
+        event Action<Eldelin.Broker.Api.DistributedBroker, Eldelin.Broker.Api.RemoteBroker> Eldelin.Broker.Api.DistributedBroker.BrokerDisconnected
         {
             add    { this.AddHandler(BrokerDisconnectedEvent, value); }
             remove { this.RemoveHandler(BrokerDisconnectedEvent, value); }
         }
 
-        private void ev_stalediscoverydata(Zalsabex.Broker.Api.RemoteBroker broker)
+        private void ev_stalediscoverydata(Eldelin.Broker.Api.RemoteBroker broker)
         {
             LostBroker((IRemoteBroker)broker, "stale discovery data");
         }
 
-        private void ev_force_broker_lost(Zalsabex.Broker.Api.RemoteBroker broker)
+        private void ev_force_broker_lost(Eldelin.Broker.Api.RemoteBroker broker)
         {
             LostBroker((IRemoteBroker)broker, "force broker lost");
         }
@@ -672,7 +671,7 @@ namespace Eldelin.Broker.Distributed
             FireEvent(BrokerFoundEvent, h => h(this, broker));
         }
 
-        private void ev_connectionstatus(Zalsabex.Broker.Api.RemoteBroker broker, ConnectionStatus oldstatus, ConnectionStatus newstatus)
+        private void ev_connectionstatus(Eldelin.Broker.Api.RemoteBroker broker, ConnectionStatus oldstatus, ConnectionStatus newstatus)
         {
             // A report with the same old and new status is ignored. Otherwise a Connected to
             // Connected report would disconnect and then reconnect.
@@ -692,16 +691,16 @@ namespace Eldelin.Broker.Distributed
             }
         }
 
-        private void ev_connect(Zalsabex.Broker.Api.RemoteBroker broker)
+        private void ev_connect(Eldelin.Broker.Api.RemoteBroker broker)
         {
             SentryHelper.AddBreadcrumb($"Broker connected: {broker.Name}", "connection", Crumb.Info);
 
-            _connectedbrokers.Add((Zalsabex.Broker.Api.RemoteBroker)broker);
+            _connectedbrokers.Add((Eldelin.Broker.Api.RemoteBroker)broker);
 
             FireEvent (BrokerConnectedEvent, h => h (this, broker));
         }
 
-        private void ev_disconnect(Zalsabex.Broker.Api.RemoteBroker broker)
+        private void ev_disconnect(Eldelin.Broker.Api.RemoteBroker broker)
         {
             // This guard makes the method idempotent. LostBroker and status changes can both call
             // it for the same broker, and BrokerDisconnected must fire only once.
@@ -729,8 +728,8 @@ namespace Eldelin.Broker.Distributed
             }
 
             Guid service_id = _state.Config.IsZalsabexEssentials
-                                  ? Zalsabex.Broker.Api.BrokerConfig.ZalsabexEssentialsDiscoveryServiceId
-                                  : Zalsabex.Broker.Api.BrokerConfig.ZalsabexDiscoveryServiceId;
+                                  ? Eldelin.Broker.Api.BrokerConfig.ZalsabexEssentialsDiscoveryServiceId
+                                  : Eldelin.Broker.Api.BrokerConfig.ZalsabexDiscoveryServiceId;
 
             // _isactivelyscanning is a counter, not a flag, so overlapping refreshes nest.
             // IsActivelyScanning stays true until every SendMessage completion has decremented it,

@@ -1,6 +1,6 @@
 using System;
 using LevelDb;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 namespace Eldelin.Broker.Distributed
 {

@@ -8,13 +8,11 @@ using System.Security.Cryptography;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Diagnostics;
 using Messaging;
 
-
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 namespace Eldelin.Broker.Distributed {
 	/// <summary>

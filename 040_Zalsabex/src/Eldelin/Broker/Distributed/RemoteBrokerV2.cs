@@ -7,9 +7,7 @@ using System.Threading.Tasks;
 using Base;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using Eldelin.Msg.DistributedBroker;
@@ -74,7 +72,7 @@ namespace Eldelin.Broker.Distributed
         #nullable enable
         public IMessageClient? Message { get => this.Read(self => self._client); }
         #nullable enable
-        public Zalsabex.Broker.Api.Broker? Broker { get => this.Read(self => self._broker); }
+        public Eldelin.Broker.Api.Broker? Broker { get => this.Read(self => self._broker); }
         #nullable enable
         public Updates? Updates { get => this.Read(self => self._remoteupdates); }
         #nullable enable
@@ -91,11 +89,11 @@ namespace Eldelin.Broker.Distributed
         #nullable enable
         public ConnectionStatus ConnectionStatus { get; private set; }
         #nullable enable
-        public Zalsabex.Broker.Api.InvalidVersionReason InvalidVersionReason { get; private set; }
+        public Eldelin.Broker.Api.InvalidVersionReason InvalidVersionReason { get; private set; }
 
         private readonly State _state;
         private bool _isdisposed;
-        private Zalsabex.Broker.Api.Broker? _broker;
+        private Eldelin.Broker.Api.Broker? _broker;
         private RemoteUpdates? _remoteupdates;
         private RemotingClientContext _remotingclientcx;
         private IClientSessionStore _sessionstore;
@@ -432,8 +430,8 @@ namespace Eldelin.Broker.Distributed
                 {
                     Log.WriteDebug($"Invalid Version");
                     InvalidVersionReason = ivr.Reason == Eldelin.Msg.DistributedBroker.InvalidVersionReason.ZalsabexUpgradeNeeded
-                        ? Zalsabex.Broker.Api.InvalidVersionReason.ZalsabexUpgradeNeeded
-                        : Zalsabex.Broker.Api.InvalidVersionReason.CoreUpgradeNeeded;
+                        ? Eldelin.Broker.Api.InvalidVersionReason.ZalsabexUpgradeNeeded
+                        : Eldelin.Broker.Api.InvalidVersionReason.CoreUpgradeNeeded;
                     
                     BranchName = ivr.ServerBranch;
                     ChangeStatus(ConnectionStatus.InvalidVersion);
@@ -471,7 +469,7 @@ namespace Eldelin.Broker.Distributed
                     if (result.IsSuccess)
                     {
                         WriteBarrier();
-                        _broker = (Zalsabex.Broker.Api.Broker)result.Value;
+                        _broker = (Eldelin.Broker.Api.Broker)result.Value;
                         ChangeStatus(ConnectionStatus.Connected);
                     }
                     else
@@ -538,7 +536,7 @@ namespace Eldelin.Broker.Distributed
 
             
             if(newstatus != ConnectionStatus.InvalidVersion)
-                InvalidVersionReason = Zalsabex.Broker.Api.InvalidVersionReason.None;
+                InvalidVersionReason = Eldelin.Broker.Api.InvalidVersionReason.None;
 
             Log.WriteTrace($"{oldstatus} => {newstatus}");
             ConnectionStatus = newstatus;

@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 using Logger = Base.Logger;
 

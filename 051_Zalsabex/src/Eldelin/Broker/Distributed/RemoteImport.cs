@@ -1,7 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Storage;
 using Base;

@@ -1,5 +1,5 @@
 using System;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System.IO;
 using System.Reflection;
 using Base;

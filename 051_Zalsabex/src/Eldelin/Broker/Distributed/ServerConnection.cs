@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using Base;
 using System.Net;
 using CalriRio;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Remoting;
 using Msgc = Eldelin.Msg.Common;
 using Common = Eldelin.Msg.Common;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Msg = Eldelin.Msg.Common;
 using Msg2 = Eldelin.Msg.DistributedBroker;
 using Messaging;

@@ -1,5 +1,5 @@
 using Eldelin.Concurrency;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ using Zalsabex.Analytics;
 
 namespace Eldelin.Broker.Dropbox
 {
-    public class Module : SharedRequestProcessor<Module,MiscThread>, Zalsabex.Broker.Api.Dropbox, IDropboxTokenRefreshHelper
+    public class Module : SharedRequestProcessor<Module,MiscThread>, Eldelin.Broker.Api.Dropbox, IDropboxTokenRefreshHelper
     {
         internal readonly State _state;
 
@@ -24,7 +24,7 @@ namespace Eldelin.Broker.Dropbox
 
         // Member state - available from anywhere
         //
-        Zalsabex.Broker.Api.LoginStatus  _loginstatus;
+        Eldelin.Broker.Api.LoginStatus  _loginstatus;
         string                          _username;
         string                          _authentication;
 
@@ -61,7 +61,7 @@ namespace Eldelin.Broker.Dropbox
         internal Module( State state )
         {
             _state = state;
-            _loginstatus = Zalsabex.Broker.Api.LoginStatus.NotLoggedIn;
+            _loginstatus = Eldelin.Broker.Api.LoginStatus.NotLoggedIn;
 
             var provider = DropboxFileSystemProvider.InitInstance( this );
             _dropbox = provider.Use( "broker/dropbox" );
@@ -83,7 +83,7 @@ namespace Eldelin.Broker.Dropbox
                 WriteBarrier();
 
                 // State.
-                _loginstatus = Zalsabex.Broker.Api.LoginStatus.NotLoggedIn;
+                _loginstatus = Eldelin.Broker.Api.LoginStatus.NotLoggedIn;
                 _username = null;
                 _authentication = null;
 
@@ -111,7 +111,7 @@ namespace Eldelin.Broker.Dropbox
             {
                 Log.WriteWarning( "[broker/dropbox] failed to load Core/dropbox_account regkey: {0}", ex.ToString() );
 
-                _loginstatus = Zalsabex.Broker.Api.LoginStatus.NotLoggedIn;
+                _loginstatus = Eldelin.Broker.Api.LoginStatus.NotLoggedIn;
                 _username = null;
                 _authentication = null;
 
@@ -120,7 +120,7 @@ namespace Eldelin.Broker.Dropbox
                 return;
             }
 
-            _loginstatus = Zalsabex.Broker.Api.LoginStatus.WaitingForStatus;
+            _loginstatus = Eldelin.Broker.Api.LoginStatus.WaitingForStatus;
 
             Log.WriteInfo( "[broker/dropbox] account configured ({0}), attempting to authenticate", _username );
             
@@ -149,7 +149,7 @@ namespace Eldelin.Broker.Dropbox
             {
                 WriteBarrier();
 
-                _loginstatus = Zalsabex.Broker.Api.LoginStatus.NotLoggedIn;
+                _loginstatus = Eldelin.Broker.Api.LoginStatus.NotLoggedIn;
 
                 // _authentication is still set here, so this saves the credentials again rather
                 // than deleting them.
@@ -162,7 +162,7 @@ namespace Eldelin.Broker.Dropbox
 
             WriteBarrier();
 
-            _loginstatus = Zalsabex.Broker.Api.LoginStatus.LoggedIn;
+            _loginstatus = Eldelin.Broker.Api.LoginStatus.LoggedIn;
 
             // Adopts the account email as the username, and saves only when it has changed.
             if( result.IsSuccess )
@@ -269,14 +269,14 @@ namespace Eldelin.Broker.Dropbox
 
                 WriteBarrier();
 
-                if( _loginstatus != Zalsabex.Broker.Api.LoginStatus.NotLoggedIn )
+                if( _loginstatus != Eldelin.Broker.Api.LoginStatus.NotLoggedIn )
                 {
                     var ev = new Zalsabex.Analytics.Event { Type = "core.dropbox.logged_out" };
                     EventManager.Instance.Report( new [] { ev } );
                 }
 
                 // State.
-                _loginstatus = Zalsabex.Broker.Api.LoginStatus.NotLoggedIn;
+                _loginstatus = Eldelin.Broker.Api.LoginStatus.NotLoggedIn;
 
                 _dropbox.Init( null );
                 _username = null;
@@ -393,7 +393,7 @@ namespace Eldelin.Broker.Dropbox
         // Properties
         //
 
-        public Zalsabex.Broker.Api.LoginStatus LoginStatus
+        public Eldelin.Broker.Api.LoginStatus LoginStatus
         {
             get { return Read( self => _loginstatus ); }
         }
@@ -414,12 +414,12 @@ namespace Eldelin.Broker.Dropbox
 
         internal void OnChanged()
         {
-            FireEvent<Action<Zalsabex.Broker.Api.Dropbox>>( ChangedEvent,
+            FireEvent<Action<Eldelin.Broker.Api.Dropbox>>( ChangedEvent,
                 h => h( this ) );
         }
 
-        private static Event<Action<Zalsabex.Broker.Api.Dropbox>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Dropbox>>();
-        public  event Action<Zalsabex.Broker.Api.Dropbox> Changed
+        private static Event<Action<Eldelin.Broker.Api.Dropbox>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.Dropbox>>();
+        public  event Action<Eldelin.Broker.Api.Dropbox> Changed
         {
             add    { AddHandler( ChangedEvent, value ); }
             remove { RemoveHandler( ChangedEvent, value ); }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.ExitCodes;
 
 namespace Eldelin.Broker.FileBrowser

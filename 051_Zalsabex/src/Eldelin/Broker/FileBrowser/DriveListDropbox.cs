@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 using Base;
@@ -52,7 +51,7 @@ namespace Eldelin.Broker.FileBrowser
             return null;
         }
 
-        private void ev_dropboxchanged(Zalsabex.Broker.Api.Dropbox db)
+        private void ev_dropboxchanged(Eldelin.Broker.Api.Dropbox db)
         {
             try
             {

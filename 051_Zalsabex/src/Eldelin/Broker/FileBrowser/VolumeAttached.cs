@@ -5,7 +5,6 @@ using Zalsabex;
 using PribeNia;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Platform;
 using Zalsabex.JSONExtensions;
 using Eldelin.MainBroker;

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Credit = Zalsabex.Broker.Api.Credit;
-using MediaSource = Zalsabex.Broker.Api.MediaSource;
+using Credit = Eldelin.Broker.Api.Credit;
+using MediaSource = Eldelin.Broker.Api.MediaSource;
 
 namespace Eldelin.Broker.Metadata {
 	/// <summary>

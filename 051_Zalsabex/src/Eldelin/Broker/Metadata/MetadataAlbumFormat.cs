@@ -1,10 +1,9 @@
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Metadata
 {
-    public class MetadataAlbumFormat : Zalsabex.Broker.Api.AlbumFormat
+    public class MetadataAlbumFormat : Eldelin.Broker.Api.AlbumFormat
     {
         private readonly Zalsabex.ServiceProxies.MetadataService2.AlbumFormat _format;
 

@@ -4,7 +4,6 @@ using Base;
 using LevelDb;
 using Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 using DateTime = Eldelin.Msg.Common.DateTime;
 

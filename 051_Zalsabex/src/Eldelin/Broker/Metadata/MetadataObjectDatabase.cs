@@ -14,8 +14,6 @@ using Zalsabex.ServiceProxies.MetadataService2;
 
 using Eldelin.Broker.Api;
 
-using Zalsabex.Broker.Api;
-
 using Sooid = System.Sooid;
 
 namespace Eldelin.Broker.Metadata

@@ -1,8 +1,6 @@
 using System;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Eldelin.Broker.Metadata

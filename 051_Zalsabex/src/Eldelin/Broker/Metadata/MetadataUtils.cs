@@ -2,8 +2,6 @@ using System.Text.RegularExpressions;
 
 using Eldelin.Broker.Api;
 
-using Zalsabex.Broker.Api;
-
 namespace Eldelin.Broker.Metadata
 {
     public static class MetadataUtils

@@ -7,7 +7,6 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Music;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Modules;
 using Zalsabex;
 

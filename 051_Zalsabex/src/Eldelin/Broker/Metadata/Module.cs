@@ -7,7 +7,6 @@ using Base;
 using Eldelin.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Metadata
 {

@@ -21,7 +21,6 @@ using Zalsabex.Tidal.Crypto;
 using Sentry;
 using Sentry.Protocol;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core.ExtensionMethods;
 using Eldelin.Broker.Core.SearchService;
 using Eldelin.Broker.Crawler;
@@ -43,13 +42,13 @@ using Eldelin.Util;
 using Eldelin.Util.Formatters;
 using SqliteMetadata.Web;
 using static JsonCodeGen.JsonExtensions;
-using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
-using FolderItem = Zalsabex.Broker.Api.FolderItem;
+using ContentLocation = Eldelin.Broker.Api.ContentLocation;
+using FolderItem = Eldelin.Broker.Api.FolderItem;
 using MediaFile = Eldelin.Media.MediaFile;
 
 namespace Eldelin.Broker.Mobile
 {
-    public partial class Module : SharedObject<Module,MobileThread>, Zalsabex.Broker.Api.Mobile
+    public partial class Module : SharedObject<Module,MobileThread>, Eldelin.Broker.Api.Mobile
     {
         private async Task API_object_files(string filestring, HttpTransaction tx)
         {
@@ -106,7 +105,7 @@ namespace Eldelin.Broker.Mobile
             var textFilter = body.GetOptString("textFilter");
 
             Log.WriteInfo($"GetFolder {contentLocation}");
-            var folderresult = await ((Zalsabex.Broker.Api.Broker)cx.Api).Library.GetFolder(contentLocation.LocationId, contentLocation.RelativePath);
+            var folderresult = await ((Eldelin.Broker.Api.Broker)cx.Api).Library.GetFolder(contentLocation.LocationId, contentLocation.RelativePath);
             Log.WriteInfo($"\tresult status={folderresult.Status} value={folderresult.Value}");
             if (!folderresult.IsSuccess) {
                 tx.Response.Respond(HttpStatusCode.NotFound);
@@ -121,7 +120,7 @@ namespace Eldelin.Broker.Mobile
             };
             Log.WriteInfo($"FolderItemQuery {folder} {folderItemQueryCriteria}");
             var curator = cx.Profile.ProfileId;
-            var query = await ((Zalsabex.Broker.Api.Broker)cx.Api).Library.FolderItemQuery(curator, folder, folderItemQueryCriteria);
+            var query = await ((Eldelin.Broker.Api.Broker)cx.Api).Library.FolderItemQuery(curator, folder, folderItemQueryCriteria);
             Log.WriteInfo($"\tresult status={query.Status} value={query.Value}");
             if (!query.IsSuccess) {
                 tx.Response.Respond(HttpStatusCode.NotFound);
@@ -156,7 +155,7 @@ namespace Eldelin.Broker.Mobile
                 tx.Response.RespondJson(HttpStatusCode.OK, kp, resp);
             }
         }
-        async Task API_library_folder_track_radio(Eldelin.Http.HttpTransaction tx, Zalsabex.ServiceProxies.MelveTro.KeypairResponse kp, Base.JDictionary body, Eldelin.Broker.Mobile.Context cx, BrowseSettings settings, Zalsabex.Broker.Api.TrackLite trackToPlay)
+        async Task API_library_folder_track_radio(Eldelin.Http.HttpTransaction tx, Zalsabex.ServiceProxies.MelveTro.KeypairResponse kp, Base.JDictionary body, Eldelin.Broker.Mobile.Context cx, BrowseSettings settings, Eldelin.Broker.Api.TrackLite trackToPlay)
         {
             // The response is written from the callback, so the returned task finishes before the
             // client gets an answer.

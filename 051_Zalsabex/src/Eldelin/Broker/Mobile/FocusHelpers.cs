@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 using Zalsabex;

@@ -19,15 +19,13 @@ using Zalsabex.MultiNAT;
 using Eldelin.Broker.Music;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.JSONExtensions;
 using HttpStatusCode = Eldelin.Http.HttpStatusCode;
 
 namespace Eldelin.Broker.Mobile
 {
-    public partial class Module : SharedObject<Module, MobileThread>, Zalsabex.Broker.Api.Mobile
+    public partial class Module : SharedObject<Module, MobileThread>, Eldelin.Broker.Api.Mobile
     {
         public static IAuthProvider DefaultAuthProvider { get; set; } = new NullAuthProvider();
 
@@ -168,7 +166,7 @@ namespace Eldelin.Broker.Mobile
         /// </summary>
         private static readonly string EmptyContentHash = Utils.ConvertToBase16(SHA256.Create().ComputeHash(new byte[0]));
 
-        private static Event<Action<Zalsabex.Broker.Api.Mobile>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Mobile>>();
+        private static Event<Action<Eldelin.Broker.Api.Mobile>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.Mobile>>();
         private void Canceled(JDictionary j)
         {
             Post(new Action(OnCanceled));

@@ -17,8 +17,6 @@ using Metadata.Messages.Tracks;
 using Zalsabex.Messages;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Common;
 using Eldelin.Concurrency;

@@ -18,9 +18,9 @@ using Eldelin.MetadataModel;
 
 namespace Eldelin.Broker.Mobile
 {
-    public partial class Module : SharedObject<Module, MobileThread>, Zalsabex.Broker.Api.Mobile
+    public partial class Module : SharedObject<Module, MobileThread>, Eldelin.Broker.Api.Mobile
     {
-        public event Action<Zalsabex.Broker.Api.Mobile> Changed { add { AddHandler(ref ChangedEvent, value); } remove { RemoveHandler(ref ChangedEvent, value); } }
+        public event Action<Eldelin.Broker.Api.Mobile> Changed { add { AddHandler(ref ChangedEvent, value); } remove { RemoveHandler(ref ChangedEvent, value); } }
 
         /// <summary>
         /// Routing checks the path before the method, so a wrong-method request to a known POST

@@ -7,7 +7,6 @@ using System.IO;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.Media.ServiceManager;
 using Eldelin.Storage;

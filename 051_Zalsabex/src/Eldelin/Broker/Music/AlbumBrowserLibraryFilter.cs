@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Zalsabex.Metadata.Credits;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

@@ -5,7 +5,6 @@ using System.Text;
 using Base;
 using MusicDb;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

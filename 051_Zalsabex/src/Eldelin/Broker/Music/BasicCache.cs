@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 
 namespace Eldelin.Broker.Music {

@@ -1,6 +1,5 @@
 using OpenHome.Os;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Modules;
 using Eldelin.Concurrency;
 using Eldelin.Msg.Common;

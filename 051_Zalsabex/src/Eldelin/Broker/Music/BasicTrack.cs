@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;

@@ -235,7 +235,7 @@ namespace Eldelin.Broker.Music
 	}
 	public sealed class TrackQualityParameter
 	{
-		public Zalsabex.Broker.Api.TrackLite Track { get; set; }
+		public Eldelin.Broker.Api.TrackLite Track { get; set; }
 		public string FileFormat { get; set; }
 		public int? SampleRate { get; set; }
 		public int? BitsPerSample { get; set; }
@@ -471,9 +471,9 @@ namespace Eldelin.Broker.Music
 		{
 			return new Eldelin.Metadata.CatalogNumber(SystemName, Number, IsPartial, -1, -1);
 		}
-		public Zalsabex.Broker.Api.CatalogNumber ToApi()
+		public Eldelin.Broker.Api.CatalogNumber ToApi()
 		{
-			return new Zalsabex.Broker.Api.CatalogNumber()
+			return new Eldelin.Broker.Api.CatalogNumber()
 			{
 				SystemName = this.SystemName,
 				Number = this.Number,
@@ -519,7 +519,7 @@ namespace Eldelin.Broker.Music
 		/// An explicit type wins over one derived from the role. Any type not listed throws
 		/// InvalidOperationException.
 		/// </summary>
-		static private Zalsabex.Broker.Api.CreditType DefaultCreditType(string role, Msg.Metadata.CreditType? type = null)
+		static private Eldelin.Broker.Api.CreditType DefaultCreditType(string role, Msg.Metadata.CreditType? type = null)
 		{
 			Msg.Metadata.CreditType t = type ?? CreditRoleHelper.ToMETAMSG(CreditRoleHelper.GetType(role));
 			switch(t)

@@ -5,7 +5,6 @@ using Base;
 using Base.IO;
 using MusicDb;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 
 namespace Eldelin.Broker.Music

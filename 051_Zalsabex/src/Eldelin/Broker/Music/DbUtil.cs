@@ -1,7 +1,6 @@
 using System;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.ProtocolCommon;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Media;

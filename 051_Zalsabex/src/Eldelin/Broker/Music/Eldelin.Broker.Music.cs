@@ -2,7 +2,6 @@ namespace Eldelin.Broker.Music {
     using Base;
     using Zalsabex.Analytics;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.Storage;
     using System;
     using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Messaging;
 using MusicQuery;
@@ -9,7 +8,7 @@ using Zalsabex;
 
 namespace Eldelin.Broker.Music
 {
-    public class HistoryQueryInfo : SharedObject<HistoryQueryInfo, MediaThread>, Zalsabex.Broker.Api.HistoryQueryInfo, IDisposable, IChanged<Zalsabex.Broker.Api.HistoryQueryInfo>
+    public class HistoryQueryInfo : SharedObject<HistoryQueryInfo, MediaThread>, Eldelin.Broker.Api.HistoryQueryInfo, IDisposable, IChanged<Eldelin.Broker.Api.HistoryQueryInfo>
     {
         private readonly Library _library;
         private readonly Sooid _profileid;
@@ -119,12 +118,12 @@ namespace Eldelin.Broker.Music
 
         internal void OnChanged()
         {
-            FireEvent<Action<Zalsabex.Broker.Api.HistoryQueryInfo>>( ChangedEvent, h => h( this ) );
+            FireEvent<Action<Eldelin.Broker.Api.HistoryQueryInfo>>( ChangedEvent, h => h( this ) );
         }
 
-        private static Event<Action<Zalsabex.Broker.Api.HistoryQueryInfo>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.HistoryQueryInfo>>();
+        private static Event<Action<Eldelin.Broker.Api.HistoryQueryInfo>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.HistoryQueryInfo>>();
         
-        public event Action<Zalsabex.Broker.Api.HistoryQueryInfo> Changed
+        public event Action<Eldelin.Broker.Api.HistoryQueryInfo> Changed
         {
             add { AddHandler( ChangedEvent, value ); }
             remove { RemoveHandler( ChangedEvent, value ); }
@@ -133,7 +132,7 @@ namespace Eldelin.Broker.Music
         private readonly List<Query<HistoryPlay>> _queries = new List<Query<HistoryPlay>>();
         private Query<HistoryPlay> _client_query;
         private Query<HistoryPlay> _playdate_query;
-        private readonly SharedList<Zalsabex.Broker.Api.HistogramItem<NullDate>> _playdate = new SharedList<Zalsabex.Broker.Api.HistogramItem<NullDate>>();
+        private readonly SharedList<Eldelin.Broker.Api.HistogramItem<NullDate>> _playdate = new SharedList<Eldelin.Broker.Api.HistogramItem<NullDate>>();
     }
 
     public static class HistoryQueryCriteriaSerializer

@@ -1,5 +1,4 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using System;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using LevelDb;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
 using Zalsabex;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LevelDb;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
 using Zalsabex;
 

@@ -1,5 +1,4 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Misc;
 using Zalsabex;
 

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {
@@ -69,7 +68,7 @@ namespace Eldelin.Broker.Music
             // If we don't have anything to tie this play to, don't record it.  This
             // is crazy.
 
-            if (!play.MediaId.HasValue || !Zalsabex.Broker.Api.Utils.IsTrackId(TinySooid.GetType(play.MediaId.Value)))
+            if (!play.MediaId.HasValue || !Eldelin.Broker.Api.Utils.IsTrackId(TinySooid.GetType(play.MediaId.Value)))
                 return;
 
             // TinySooid.Get is given the nullable ids as they are, so a missing id is logged

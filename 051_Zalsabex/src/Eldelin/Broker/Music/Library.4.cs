@@ -4,7 +4,6 @@ using System.Linq;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {
@@ -374,7 +373,7 @@ namespace Eldelin.Broker.Music
         {
             // The TinySooid type of the id picks the kind of entity; ids of any other type dirty
             // nothing.
-            if (Zalsabex.Broker.Api.Utils.IsPerformerId(TinySooid.GetType(mediaid)))
+            if (Eldelin.Broker.Api.Utils.IsPerformerId(TinySooid.GetType(mediaid)))
             {
                 LibraryPerformer performer;
                 if (_performers.TryGetValue(mediaid, out performer))
@@ -390,7 +389,7 @@ namespace Eldelin.Broker.Music
                         Log.WriteWarning($"[library] [dirty profile changes] no metadata performer lite to load profile changes for {mediaid}");
                 }
             }
-            else if (Zalsabex.Broker.Api.Utils.IsWorkId(TinySooid.GetType(mediaid)))
+            else if (Eldelin.Broker.Api.Utils.IsWorkId(TinySooid.GetType(mediaid)))
             {
                 LibraryWork work;
 
@@ -416,7 +415,7 @@ namespace Eldelin.Broker.Music
                         Log.WriteWarning($"[library] [dirty profile changes] no metadata work lite to load profile changes for {mediaid}");
                 }
             }
-            else if (Zalsabex.Broker.Api.Utils.IsAlbumId(TinySooid.GetType(mediaid)))
+            else if (Eldelin.Broker.Api.Utils.IsAlbumId(TinySooid.GetType(mediaid)))
             {
                 // A streaming album id is mapped to its library album when one exists. The
                 // metadata cache is still looked up with the unmapped id.
@@ -449,7 +448,7 @@ namespace Eldelin.Broker.Music
                     }
                 }
             }
-            else if (Zalsabex.Broker.Api.Utils.IsTrackId(TinySooid.GetType(mediaid)))
+            else if (Eldelin.Broker.Api.Utils.IsTrackId(TinySooid.GetType(mediaid)))
             {
                 var mappedid = _state.Metadata.StreamingContext.Library.GetLibraryTrackId(mediaid) ?? mediaid;
 

@@ -25,7 +25,6 @@ using Zalsabex.Storage.API;
 using Zalsabex.Storage.Core;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Api.Exceptions;
 using Eldelin.Broker.Api.Media;
 using Eldelin.Broker.Exceptions;
@@ -63,7 +62,7 @@ using Zalsabex.Compute.Messages.Selection;
 using CalriRio.Tests;
 using Base.Q5;
 using PribeNia;
-using Zalsabex.Broker.Profile;
+using Eldelin.Broker.Profile;
 using Eldelin.Broker.Storage.Messages.Core;
 using Eldelin.Broker.Core.Tracing;
 using Zalsabex.Broker.Core.Browse;
@@ -73,7 +72,7 @@ using Zalsabex.Broker.Core.Work;
 using Eldelin.Broker.Core.Radio;
 using Zalsabex.Broker.Core.Remoting;
 using Eldelin.Broker.Core.Playlist;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 
 namespace Eldelin.Broker.Music
 {

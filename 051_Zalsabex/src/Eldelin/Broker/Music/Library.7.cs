@@ -2,7 +2,6 @@ namespace Eldelin.Broker.Music
 {
     using Core.OrderedCache;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.Msg.Control;
     using Eldelin.Msg.Metadata;
     using System;
@@ -892,7 +891,7 @@ namespace Eldelin.Broker.Music
             return tags.Select(x => GetTag(x)).Where(x => x != null).ToArray();
         }
 
-        public IEnumerable<LibraryTag> GetTags(IEnumerable<Zalsabex.Broker.Api.TagLite> tags)
+        public IEnumerable<LibraryTag> GetTags(IEnumerable<Eldelin.Broker.Api.TagLite> tags)
         {
             return tags.Select(x => GetTag(x.TagId)).Where(x => x != null).ToArray();
         }

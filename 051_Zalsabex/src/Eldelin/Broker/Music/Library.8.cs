@@ -11,8 +11,6 @@ using Zalsabex.Core.OrderedCache;
 using Zalsabex.FileSystem;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Messages.Metadata;
 using Eldelin.Http;
 using Eldelin.Zalsabex;

@@ -12,7 +12,6 @@ using Zalsabex.Search.Utils;
 using Zalsabex.Storage;
 using ZalsabexLabs.API;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Discovery;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Messages.Online;
@@ -874,7 +873,7 @@ namespace Eldelin.Broker.Music
             };
 
             // Simplification
-            var album_has_album_releasetype = album_tracks.Any(x => x.Album.Type == Zalsabex.Broker.Api.AlbumType.Album);
+            var album_has_album_releasetype = album_tracks.Any(x => x.Album.Type == Eldelin.Broker.Api.AlbumType.Album);
 
             // To keep all the titles in sync, we do this little step:
             // We do not sync composers though, for various artists mashups that actually just makes

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Types;
 using Zalsabex;

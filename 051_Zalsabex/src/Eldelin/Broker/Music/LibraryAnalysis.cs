@@ -3,7 +3,6 @@ using Meltelio;
 using Zalsabex.Analytics;
 using Zalsabex.ServiceProxies.AudioAnalysisService;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Media;
 using Eldelin.Storage;
 using System;

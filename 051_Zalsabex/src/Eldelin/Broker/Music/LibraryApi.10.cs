@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music
@@ -260,7 +259,7 @@ namespace Eldelin.Broker.Music
                             {
                                 if (genre_to_performers.TryGetValue(g.Name, out var list))
                                 {
-                                    return new Zalsabex.Broker.Api.OneBox_GenreForYou
+                                    return new Eldelin.Broker.Api.OneBox_GenreForYou
                                     {
                                         Genre = g,
                                         Performers = list.OrderByDescending(x => g.IsClassical() ? x.ComposerPopularity.GetValueOrDefault(0.2) : x.PerformerPopularity.GetValueOrDefault(0.2)).Take(10).Shuffle().Take(4).ToDataList()
@@ -270,15 +269,15 @@ namespace Eldelin.Broker.Music
                             })
                             .Where(x => x != null && x.Performers.Count >= 4);
                         
-                        Queue<Zalsabex.Broker.Api.OneBox_GenreForYou> genres_queue = new(genres);
-                        List<Zalsabex.Broker.Api.OneBox_GenreForYou> genres_queue_no_timeout = new();
+                        Queue<Eldelin.Broker.Api.OneBox_GenreForYou> genres_queue = new(genres);
+                        List<Eldelin.Broker.Api.OneBox_GenreForYou> genres_queue_no_timeout = new();
                         var loopagain = false;
                         // Each pass re-queues the deferred genres. Passes repeat while a pass
                         // accepts at least one genre. Genres still deferred when a pass accepts
                         // none are left out.
                         do
                         {
-                            List<Zalsabex.Broker.Api.OneBox_GenreForYou> taken = new();
+                            List<Eldelin.Broker.Api.OneBox_GenreForYou> taken = new();
                             loopagain = false;
 
                             while (genres_queue.Count > 0)

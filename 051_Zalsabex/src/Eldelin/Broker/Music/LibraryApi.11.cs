@@ -44,7 +44,6 @@ namespace Eldelin.Broker.Music
     using Zalsabex.ServiceProxies.TgzService.Messages;
     using Zalsabex.ServiceProxies.YoutubeVideoImportService;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.Broker.Api.ContentManager;
     using Zalsabex;
     using Zalsabex.Broker.Extensions;

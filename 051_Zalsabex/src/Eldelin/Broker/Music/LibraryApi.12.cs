@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Playlist = Zalsabex.Broker.Api.Playlist;
+using Playlist = Eldelin.Broker.Api.Playlist;
 
 namespace Eldelin.Broker.Music
 {
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>,
-        Eldelin.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
+        Eldelin.Broker.Api.LocalLibrary, Eldelin.Broker.Api.Library
     {
         // ---------------------------------------------------------------------
         // HomeRecommendations
@@ -121,7 +120,7 @@ namespace Eldelin.Broker.Music
             clientcx.Post(() => cb_result((DataList<DailyPicksBox>)EmptyDataList<DailyPicksBox>.Instance));
         }
 
-        public async void GetProfileMixes(Sooid profileid, DateTime localtime, IList<string> languagePreferences, ResultCallback<DataList<Zalsabex.Broker.Api.Mix>> cb_result, ClientContext clientcx)
+        public async void GetProfileMixes(Sooid profileid, DateTime localtime, IList<string> languagePreferences, ResultCallback<DataList<Eldelin.Broker.Api.Mix>> cb_result, ClientContext clientcx)
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -133,7 +132,7 @@ namespace Eldelin.Broker.Music
             // row.
             if (_library.State.Metadata.RecommendationContext!.Collections.Count==0)
             {
-                clientcx.Post(() => cb_result((DataList<Zalsabex.Broker.Api.Mix>)EmptyDataList<Zalsabex.Broker.Api.Mix>.Instance));
+                clientcx.Post(() => cb_result((DataList<Eldelin.Broker.Api.Mix>)EmptyDataList<Eldelin.Broker.Api.Mix>.Instance));
                 return;
             }
 
@@ -144,14 +143,14 @@ namespace Eldelin.Broker.Music
             var result = await new Zalsabex.ServiceProxies.DiscoverService.Proxy().ProfileMixes(profileid.GuidData.ToString(), localtime, _library.State.Metadata.RecommendationContext!.Collections, languagePreferences);
             if (result.IsSuccess)
             {
-                var ret = result.Value.mixes.Select(x => (Zalsabex.Broker.Api.Mix)new Mix(_library, x)).ToDataList();
+                var ret = result.Value.mixes.Select(x => (Eldelin.Broker.Api.Mix)new Mix(_library, x)).ToDataList();
                 clientcx.Post(() => cb_result(ret));
             }
             else
                 clientcx.Post(() => cb_result(result));
         }
 
-        public async void GetMix(Sooid mixid, IList<string> languagePreferences, ResultCallback<Zalsabex.Broker.Api.Mix> cb_result, ClientContext clientcx)
+        public async void GetMix(Sooid mixid, IList<string> languagePreferences, ResultCallback<Eldelin.Broker.Api.Mix> cb_result, ClientContext clientcx)
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {

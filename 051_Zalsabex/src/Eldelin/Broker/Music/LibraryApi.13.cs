@@ -7,7 +7,6 @@ using Base;
 using Eldelin.Concurrency;
 using Eldelin.Storage;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Transport;
 using Eldelin.Broker.Mobile;
 using DiscoverService = Zalsabex.ServiceProxies.DiscoverService;

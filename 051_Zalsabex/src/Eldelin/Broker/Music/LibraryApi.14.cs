@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Analytics;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base;
 using Eldelin.Concurrency;
 
@@ -357,7 +356,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
             });
         }
 
-        public void GetPerformerWorkBrowser(ClientContext clientcx, ResultCallback<PerformerWorksBrowser> cb_result, Profile profile, PerformerLite performer, Zalsabex.Broker.Api.WorkBrowserSpec spec)
+        public void GetPerformerWorkBrowser(ClientContext clientcx, ResultCallback<PerformerWorksBrowser> cb_result, Profile profile, PerformerLite performer, Eldelin.Broker.Api.WorkBrowserSpec spec)
         {
             clientcx.Post(async () =>
             {

@@ -5,21 +5,20 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Concurrency;
 using GroupedBrowser = Zalsabex.ServiceProxies.BrowseService.GroupedBrowser;
 using LibraryInfo = Zalsabex.ServiceProxies.BrowseService.LibraryInfo;
 using LibraryItem = Zalsabex.ServiceProxies.BrowseService.LibraryItem;
-using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
+using TrackBrowserSpec = Eldelin.Broker.Api.TrackBrowserSpec;
 using TrackFilterInfo = Zalsabex.ServiceProxies.BrowseService.TrackFilterInfo;
 using TracksBrowser = Zalsabex.ServiceProxies.BrowseService.TracksBrowser;
 
 namespace Eldelin.Broker.Music;
 
-public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library
+public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Eldelin.Broker.Api.Library
 {
-	public void PerformerTracksFromLibrary(Profile profile, PerformerBase performer, TrackBrowserSpec spec, Action<Result<Zalsabex.Broker.Api.PerformerTracksBrowser>> cb_result)
+	public void PerformerTracksFromLibrary(Profile profile, PerformerBase performer, TrackBrowserSpec spec, Action<Result<Eldelin.Broker.Api.PerformerTracksBrowser>> cb_result)
 	{
 		async void txn_callback(ClientContext clientcx)
 		{
@@ -87,7 +86,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 					// built or registered with the query manager.
 					clientcx.Post(delegate
 					{
-						cb_result(new Result<Zalsabex.Broker.Api.PerformerTracksBrowser>(streaming_browser_result));
+						cb_result(new Result<Eldelin.Broker.Api.PerformerTracksBrowser>(streaming_browser_result));
 					});
 					return;
 				}
@@ -143,7 +142,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 		}
 	}
 
-	public void GetLibraryProfileListening(Profile profile, ResultCallback<Zalsabex.Broker.Api.ProfileListening> cb_result)
+	public void GetLibraryProfileListening(Profile profile, ResultCallback<Eldelin.Broker.Api.ProfileListening> cb_result)
 	{
 		// The time is taken when the request arrives, before the transaction runs, so staleness is
 		// judged against request time.
@@ -177,7 +176,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 		}
 	}
 
-	public void GetLibraryProfileStats(Profile profile, string period, ResultCallback<Zalsabex.Broker.Api.ProfileStats> cb_result)
+	public void GetLibraryProfileStats(Profile profile, string period, ResultCallback<Eldelin.Broker.Api.ProfileStats> cb_result)
 	{
 		async void txn_callback(ClientContext clientcx)
 		{
@@ -222,7 +221,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 		}
 	}
 
-	public void GetLibraryFolderBrowserToplevelByProfileID(Sooid profileid, ResultCallback<Zalsabex.Broker.Api.FolderBrowserToplevel> cb_result)
+	public void GetLibraryFolderBrowserToplevelByProfileID(Sooid profileid, ResultCallback<Eldelin.Broker.Api.FolderBrowserToplevel> cb_result)
 	{
 		void txn(ClientContext clientcx)
 		{

@@ -9,7 +9,7 @@ using Zalsabex.ServiceProxies.BrowseService;
 using CalriRio.PlatformTools;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Extensions;
+using Eldelin.Broker.Extensions;
 using Eldelin.Broker.Exceptions;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Mobile;
@@ -31,7 +31,7 @@ using System.Threading.Tasks;
 
 namespace Eldelin.Broker.Music {
 /// Provides access to the music library
-public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library {
+public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Eldelin.Broker.Api.Library {
 
     /// Look up the containing folder of an album
     public void GetAlbumContainingFolder(AlbumBase album,

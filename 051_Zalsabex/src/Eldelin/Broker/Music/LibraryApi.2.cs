@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Mobile;
 using Eldelin.ChangeManagement;
 using Eldelin.Database.Orm;
@@ -30,7 +29,7 @@ using Zalsabex;
 namespace Eldelin.Broker.Music
 {
     public partial class LibraryApi
-        : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library
+        : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Eldelin.Broker.Api.Library
     {
         internal void GetZalsabexEditorialPlaylistTracks( Sooid playlistid, ResultCallback<IList<TrackLite>> cb_result )
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using MusicDb;
 using Eldelin.Msg.Metadata;
@@ -102,7 +101,7 @@ namespace Eldelin.Broker.Music
             /// Merges one image list edit into the pending add and remove id lists, comparing
             /// images only by ImageId.
             /// </summary>
-            void EditList(EditList<Zalsabex.Broker.Api.Image> edit, Action<bool?> set_clear_base_value, IList<long> adds, IList<long> removes, Action<bool?> set_prefer_local = null)
+            void EditList(EditList<Eldelin.Broker.Api.Image> edit, Action<bool?> set_clear_base_value, IList<long> adds, IList<long> removes, Action<bool?> set_prefer_local = null)
             {
                 // Each value is cast to Image to read its ImageId, so a value of any other
                 // Api.Image type throws InvalidCastException here.
@@ -189,7 +188,7 @@ namespace Eldelin.Broker.Music
                 }
             }
 
-            void EditList(EditList<Zalsabex.Broker.Api.CatalogNumber> edit, Action<bool?> set_clear_base_value, IList<MusicDb.CatalogNumber> adds, IList<MusicDb.CatalogNumber> removes, Action<bool?> set_prefer_local = null)
+            void EditList(EditList<Eldelin.Broker.Api.CatalogNumber> edit, Action<bool?> set_clear_base_value, IList<MusicDb.CatalogNumber> adds, IList<MusicDb.CatalogNumber> removes, Action<bool?> set_prefer_local = null)
             {
                 // Catalog numbers are rebuilt as MusicDb values with SystemName as a string.
                 // Contains and Distinct below then match them against stored entries through
@@ -237,7 +236,7 @@ namespace Eldelin.Broker.Music
                 }
             }
 
-            void EditList(EditList<Zalsabex.Broker.Api.RelatedUrl> edit, Action<bool?> set_clear_base_value, IList<Eldelin.Msg.Metadata.RelatedUrl> adds, IList<Eldelin.Msg.Metadata.RelatedUrl> removes, Action<bool?> set_prefer_local = null)
+            void EditList(EditList<Eldelin.Broker.Api.RelatedUrl> edit, Action<bool?> set_clear_base_value, IList<Eldelin.Msg.Metadata.RelatedUrl> adds, IList<Eldelin.Msg.Metadata.RelatedUrl> removes, Action<bool?> set_prefer_local = null)
             {
                 // Urls are converted to message values before comparison, so the match against
                 // pending entries goes through RelatedUrl's Equals on these new instances.

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using Base;
 using Zalsabex;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.Metadata;
 using Zalsabex.Metadata.Api;

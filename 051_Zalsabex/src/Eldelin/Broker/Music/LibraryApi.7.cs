@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Base;
 
 namespace Eldelin.Broker.Music
 {
-    public partial class LibraryApi : Eldelin.Concurrency.SharedObject<LibraryApi, MediaThread>, Eldelin.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
+    public partial class LibraryApi : Eldelin.Concurrency.SharedObject<LibraryApi, MediaThread>, Eldelin.Broker.Api.LocalLibrary, Eldelin.Broker.Api.Library
     {
         private sealed partial class bup
         {
@@ -71,7 +70,7 @@ namespace Eldelin.Broker.Music
                     Dictionary<long, PerformerLite> bysourceid = new Dictionary<long, PerformerLite>();
                     foreach (PerformerLite streamingperformer in result.Value)
                     {
-                        foreach (long sourceid in Zalsabex.Broker.Extensions.GetSourceIds(streamingperformer))
+                        foreach (long sourceid in Eldelin.Broker.Extensions.GetSourceIds(streamingperformer))
                         {
                             // A source id shared by several streaming performers maps to the last
                             // one seen.

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music

@@ -13,7 +13,6 @@ using Zalsabex.Core.OrderedCache;
 using Zalsabex.ServiceProxy.MelveTro.Proxy;
 using Zalsabex.Tidal;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Paging;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;

@@ -4,7 +4,6 @@ using System.Linq;
 using Broker.Api;
 using Broker.Api.Query;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core.Library;
 using Base;
 

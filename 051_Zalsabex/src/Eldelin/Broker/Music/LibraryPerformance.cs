@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Broker.Api;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core.Library;
 using Eldelin.Concurrency;
 using Zalsabex;

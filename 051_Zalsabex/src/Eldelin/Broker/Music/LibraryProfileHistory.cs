@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Music
 {

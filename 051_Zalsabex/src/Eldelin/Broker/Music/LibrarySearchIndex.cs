@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using PetitSearch;
 using Zalsabex.Search.Utils;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 
 namespace Eldelin.Broker.Music

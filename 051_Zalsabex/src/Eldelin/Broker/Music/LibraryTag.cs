@@ -141,8 +141,8 @@ namespace Eldelin.Broker.Music
             _tags.Remove(tag);
         }
 
-        DataList<global::Zalsabex.Broker.Api.TagLite> global::Zalsabex.Broker.Api.TagLite.Tags =>
-            Read(self => self._tags.Select(x => (global::Zalsabex.Broker.Api.TagLite)x).ToDataList());
+        DataList<global::Eldelin.Broker.Api.TagLite> global::Eldelin.Broker.Api.TagLite.Tags =>
+            Read(self => self._tags.Select(x => (global::Eldelin.Broker.Api.TagLite)x).ToDataList());
 
         /// <summary>
         /// Orders by culture-invariant, case-sensitive sort key. Ties fall back to TagId, so two

@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex;
 
@@ -821,7 +820,7 @@ namespace Eldelin.Broker.Music
         public long? ServiceAlbumId { get { return _servicealbumid != 0 ? (long?)_servicealbumid : null; } }
         public bool IsIdentified { get { return _Flag(LibraryTrackFlags.IsIdentified); } }
         public MusicDb.FileFormat? FileFormat { get { return TinyFileFormat.GetFileFormat(_tinyformat); } }
-        public Zalsabex.Broker.Api.FileFormat? ApiFileFormat { get { return FileFormat.ToApi(); } }
+        public Eldelin.Broker.Api.FileFormat? ApiFileFormat { get { return FileFormat.ToApi(); } }
         public int? SampleRate { get { return TinyFileFormat.GetSampleRate(_tinyformat); } }
         public int? BitRate { get { return (_bitrate != -1) ? _bitrate : (int?)null; } }
         public long? FrameCount { get { return (_framecount != -1) ? _framecount : (long?)null; } }

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using Base;
 using Base.IO;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Zalsabex;
 using Messaging;
@@ -849,7 +848,7 @@ namespace Eldelin.Broker.Music
             };
         }
 
-        public static Biography ConvertBiography(Library library, long selfid, Zalsabex.Broker.Api.Biography biography)
+        public static Biography ConvertBiography(Library library, long selfid, Eldelin.Broker.Api.Biography biography)
         {
             return biography == null ? null : new Biography
             {
@@ -858,7 +857,7 @@ namespace Eldelin.Broker.Music
             };
         }
 
-        public static Review ConvertReview(Library library, long selfid, Zalsabex.Broker.Api.Review review)
+        public static Review ConvertReview(Library library, long selfid, Eldelin.Broker.Api.Review review)
         {
             return review == null ? null : new Review
             {
@@ -903,7 +902,7 @@ namespace Eldelin.Broker.Music
             };
         }
 
-        public static Description ConvertDescription(Library library, long selfid, Zalsabex.Broker.Api.Description description)
+        public static Description ConvertDescription(Library library, long selfid, Eldelin.Broker.Api.Description description)
         {
             return description == null ? null : new Description
             {
@@ -1776,7 +1775,7 @@ namespace Eldelin.Broker.Music
             if (localizedText == null)
                 return null;
 
-            var localizedDict = localizedText.Select(x => new Zalsabex.Broker.Api.LocalizedText
+            var localizedDict = localizedText.Select(x => new Eldelin.Broker.Api.LocalizedText
             {
                 Languages = x.Languages,
                 Text = !linkifiedText ? x.Text : LibraryUtils.TransformLinks(x.Text, link => TinySooid.Get(new Sooid(link)).ToString()),
@@ -1797,7 +1796,7 @@ namespace Eldelin.Broker.Music
             if (localizedText == null)
                 return null;
 
-            var localizedDict = localizedText.Select(x => new Zalsabex.Broker.Api.LocalizedText
+            var localizedDict = localizedText.Select(x => new Eldelin.Broker.Api.LocalizedText
             {
                 Languages = x.languages,
                 Text = !linkifiedText ? x.text : LibraryUtils.TransformLinks(x.text, link => TinySooid.Get(new Sooid(link)).ToString()),

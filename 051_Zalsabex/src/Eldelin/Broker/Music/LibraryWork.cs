@@ -39,7 +39,7 @@ namespace Eldelin.Broker.Music
         private bool _hasworklevelmetadata;
         private bool _isclassical;
         private ShortList<long> _sourceids;
-        private CheapSet<Zalsabex.Broker.Api.Image> _images;
+        private CheapSet<Eldelin.Broker.Api.Image> _images;
         private CheapSet<LibraryPerformance> _performances;
         private bool _isexportsupported;
         private int _lengthseconds;
@@ -448,7 +448,7 @@ namespace Eldelin.Broker.Music
         {
             return new TinyPersistentWorkId
             {
-                BrokerId = ((Zalsabex.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
+                BrokerId = ((Eldelin.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
                 LibraryWorkId = _workid,
                 ExternalWorkIds = _sourceids.ToList(),
 
@@ -459,7 +459,7 @@ namespace Eldelin.Broker.Music
         {
             return new PersistentWorkId
             {
-                BrokerId = ((Zalsabex.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
+                BrokerId = ((Eldelin.Broker.Api.Broker)Broker.Modules.Core.Api).BrokerId,
                 LibraryWorkId = TinySooid.Get(_workid),
                 ExternalWorkIds = _sourceids.Select(x => TinySooid.Get(x)).ToList(),
             };
@@ -569,7 +569,7 @@ namespace Eldelin.Broker.Music
             get { return _performances; }
         }
 
-        public CheapSet<Zalsabex.Broker.Api.Image> Images
+        public CheapSet<Eldelin.Broker.Api.Image> Images
         {
             get { return _images; }
         }
@@ -645,7 +645,7 @@ namespace Eldelin.Broker.Music
             get { return _workid; }
         }
 
-        Zalsabex.Broker.Api.Broker WorkBase.Broker
+        Eldelin.Broker.Api.Broker WorkBase.Broker
         {
             get { return Broker.Modules.Core.Api; }
         }
@@ -688,7 +688,7 @@ namespace Eldelin.Broker.Music
             }
         }
 
-        Zalsabex.Broker.Api.Instrumentation WorkLite.Instrumentation
+        Eldelin.Broker.Api.Instrumentation WorkLite.Instrumentation
         {
             get
             {
@@ -719,7 +719,7 @@ namespace Eldelin.Broker.Music
             }
         }
 
-        DataList<Zalsabex.Broker.Api.Image> WorkLite.Images
+        DataList<Eldelin.Broker.Api.Image> WorkLite.Images
         {
             get { return this.Read(self => self._images.ToDataList()); }
         }

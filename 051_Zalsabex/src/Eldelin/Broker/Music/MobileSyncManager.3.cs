@@ -24,7 +24,6 @@ using Zalsabex.Messages;
 using Zalsabex.Search.PetitSearch;
 using Sentry;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Audio;
 using Eldelin.Broker.Backup;
 using Eldelin.Broker.BackupReports;

@@ -1,11 +1,10 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Audioscrobbler;
 using Zalsabex;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Mobile;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Storage;
 using Eldelin.Messaging;
 using System;

@@ -10,7 +10,7 @@ using Zalsabex.Mobile.Types;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Mobile;
 using Eldelin.Broker.Transport;
-using Profile = Zalsabex.Broker.Api.Profile;
+using Profile = Eldelin.Broker.Api.Profile;
 
 namespace Eldelin.Broker.Music {
     public partial class MobileSyncManager : IDisposable {

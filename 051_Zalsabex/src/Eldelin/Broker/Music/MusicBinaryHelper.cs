@@ -5,7 +5,6 @@ using System.Linq;
 using System.Resources;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Msg.Media;
 using Eldelin.Msg.Metadata;
 using Eldelin.Msg.Utils;

@@ -391,7 +391,7 @@ namespace Eldelin.Broker.Music
                         t = new MusicDb.Tag
                         {
                             TagId = new Sooid( 53, Guid.NewGuid() ),
-                            BrokerId = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
+                            BrokerId = ((Eldelin.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
                             Type = MusicDb.TagType.Plain,
                             CreateTimestamp = ts,
                             Timestamp = ts,

@@ -126,7 +126,7 @@ namespace Eldelin.Broker.Music
                             var folder = new MusicDb.PlaylistFolder()
                             {
                                 PlaylistFolderId = new Sooid(10, profileid.Value.GuidData),
-                                PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(Zalsabex.Broker.Api.PlaylistFolderType.Profile),
+                                PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(Eldelin.Broker.Api.PlaylistFolderType.Profile),
                                 Name = profile.Name,
                                 ParentId = PlaylistManagerV2.RootFolderId
                             };
@@ -221,7 +221,7 @@ namespace Eldelin.Broker.Music
                     var shared_folder = new MusicDb.PlaylistFolder()
                     {
                         PlaylistFolderId = shared_playlist_folder_id,
-                        PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(Zalsabex.Broker.Api.PlaylistFolderType.Shared),
+                        PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(Eldelin.Broker.Api.PlaylistFolderType.Shared),
                         Name = "Shared Playlists",
                         ParentId = PlaylistManagerV2.RootFolderId
                     };

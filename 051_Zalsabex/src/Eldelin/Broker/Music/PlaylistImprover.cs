@@ -22,12 +22,12 @@ namespace Eldelin.Broker.Music
     /// Base class for the improver types. The shared state runs on MediaThread, and Read and Post
     /// access it there.
     /// </summary>
-    public abstract class PlaylistImprover : SharedObject<PlaylistImprover, MediaThread>, Zalsabex.Broker.Api.PlaylistImprover
+    public abstract class PlaylistImprover : SharedObject<PlaylistImprover, MediaThread>, Eldelin.Broker.Api.PlaylistImprover
     {
         protected State _state;
         protected Library _library;
 
-        protected Zalsabex.Broker.Api.Playlist _playlist;
+        protected Eldelin.Broker.Api.Playlist _playlist;
         protected readonly Logger Log;
         protected PlaylistImproverType _improverType;
 
@@ -48,7 +48,7 @@ namespace Eldelin.Broker.Music
         /// </summary>
         public abstract void CalculateImprovements(ResultCallback<IList<ImprovedItem>> cb_result);
 
-        protected PlaylistImprover(Zalsabex.Broker.Api.Playlist playlist, PlaylistImproverType type)
+        protected PlaylistImprover(Eldelin.Broker.Api.Playlist playlist, PlaylistImproverType type)
         {
             Log = new Logger(null, "improverdebug", "zalsabex.broker.improver_debug", new[] { "music/improver", $"{type}", $"id={playlist.PlaylistId}", "name=" + playlist.Name }, null, null, false);
         }
@@ -57,10 +57,10 @@ namespace Eldelin.Broker.Music
 
         public int ImproveCount => Read(self => self._improveCount);
 
-        public DataList<Zalsabex.Broker.Api.ImprovedItem> ImprovedItems => Read(self => self._improvedItems.Select<ImprovedItem, Zalsabex.Broker.Api.ImprovedItem>(x => x)
+        public DataList<Eldelin.Broker.Api.ImprovedItem> ImprovedItems => Read(self => self._improvedItems.Select<ImprovedItem, Eldelin.Broker.Api.ImprovedItem>(x => x)
                                                                                     .ToDataList());
 
-        public virtual void CommitImprovements(IList<Zalsabex.Broker.Api.ImprovedItem> replaced_items, ResultCallback cb_done)
+        public virtual void CommitImprovements(IList<Eldelin.Broker.Api.ImprovedItem> replaced_items, ResultCallback cb_done)
         {
             Post(clientcx =>
             {
@@ -395,9 +395,9 @@ namespace Eldelin.Broker.Music
         /// The event storage is static and shared by all improvers. Handlers are added and fired
         /// through the SharedObject helpers.
         /// </summary>
-        static Event<Action<Zalsabex.Broker.Api.PlaylistImprover>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.PlaylistImprover>>();
+        static Event<Action<Eldelin.Broker.Api.PlaylistImprover>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.PlaylistImprover>>();
 
-        event Action<Zalsabex.Broker.Api.PlaylistImprover> Zalsabex.Broker.Api.PlaylistImprover.Changed
+        event Action<Eldelin.Broker.Api.PlaylistImprover> Eldelin.Broker.Api.PlaylistImprover.Changed
         {
             add { AddHandler(ChangedEvent, value); }
             remove { RemoveHandler(ChangedEvent, value); }

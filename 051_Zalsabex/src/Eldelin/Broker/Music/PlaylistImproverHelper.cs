@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Analytics;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;

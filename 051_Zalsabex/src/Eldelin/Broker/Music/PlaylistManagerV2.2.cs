@@ -15,7 +15,7 @@ using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Music
 {
-    public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaThread>, Zalsabex.Broker.Api.Playlists, IPlaylistManager
+    public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaThread>, Eldelin.Broker.Api.Playlists, IPlaylistManager
     {
         /// <summary>
         /// Turns track sooids into playlist items in input order, reusing ids from existing_items

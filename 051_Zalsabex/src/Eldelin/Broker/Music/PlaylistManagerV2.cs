@@ -19,7 +19,7 @@ namespace Eldelin.Broker.Music
     using Eldelin.Broker.Metadata;
     using Eldelin.Storage;
 
-    using Extensions = Zalsabex.Broker.Extensions;
+    using Extensions = Eldelin.Broker.Extensions;
 
     using Zalsabex.Analytics;
 

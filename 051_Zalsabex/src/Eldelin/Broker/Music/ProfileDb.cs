@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 using Base;
 using Zalsabex.Audio;
@@ -75,12 +74,12 @@ namespace Eldelin.Broker.Music
                 foreach (ProfileFavoriteBanData fb in fbs)
                 {
                     newFB = null;
-                    if (Zalsabex.Broker.Api.Utils.IsTrackId(fb.MediaId))
+                    if (Eldelin.Broker.Api.Utils.IsTrackId(fb.MediaId))
                     {
                         var track = _state.Music.Library.GetTrackById(fb.MediaId, false, false);
                         // The record is left as it was. It is neither deleted nor rewritten.
                         if (track == null) continue; // no track to update - leave stale record
-                        bool isServiceTrack = track.ServiceTrackId.HasValue && Zalsabex.Broker.Api.Utils.IsServiceMedia(track.ServiceTrackId.Value);
+                        bool isServiceTrack = track.ServiceTrackId.HasValue && Eldelin.Broker.Api.Utils.IsServiceMedia(track.ServiceTrackId.Value);
                         // old MediaId for tracks was not normalized (online tracks could have differed depending on how they were browsed to)
                         newFB = new ProfileFavoriteBanData
                         {
@@ -94,11 +93,11 @@ namespace Eldelin.Broker.Music
                             FileSignature = fb.FileSignature
                         };
                     }
-                    else if (Zalsabex.Broker.Api.Utils.IsAlbumId(fb.MediaId))
+                    else if (Eldelin.Broker.Api.Utils.IsAlbumId(fb.MediaId))
                     {
                         var album = _state.Music.Library.GetAlbumById(fb.MediaId, false, false);
                         if (album == null) continue; // no album to update - leave stale record
-                        bool isServiceAlbum = album.SafeServiceAlbumId.HasValue && Zalsabex.Broker.Api.Utils.IsServiceMedia(album.SafeServiceAlbumId.Value);
+                        bool isServiceAlbum = album.SafeServiceAlbumId.HasValue && Eldelin.Broker.Api.Utils.IsServiceMedia(album.SafeServiceAlbumId.Value);
                         // old MediaId for albums was not normalized (online albums could have differed depending on how they were browsed to)
                         newFB = new ProfileFavoriteBanData
                         {
@@ -111,7 +110,7 @@ namespace Eldelin.Broker.Music
                             StateTimestamp = fb.StateTimestamp,
                         };
                     }
-                    else if (Zalsabex.Broker.Api.Utils.IsPerformerId(fb.MediaId))
+                    else if (Eldelin.Broker.Api.Utils.IsPerformerId(fb.MediaId))
                     {
                         var performer = _state.Music.Library.GetPerformerById(fb.MediaId, false, false);
                         if (performer == null) continue; // no performer to update - leave stale record
@@ -126,7 +125,7 @@ namespace Eldelin.Broker.Music
                             StateTimestamp = fb.StateTimestamp,
                         };
                     }
-                    else if (Zalsabex.Broker.Api.Utils.IsWorkId(fb.MediaId))
+                    else if (Eldelin.Broker.Api.Utils.IsWorkId(fb.MediaId))
                     {
                         var work = _state.Music.Library.GetWorkById(fb.MediaId, false, false);
                         if (work == null) continue; // no work to update - leave stale record

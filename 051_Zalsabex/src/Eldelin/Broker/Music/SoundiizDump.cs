@@ -7,7 +7,6 @@ namespace Eldelin.Broker.Music
     using System.IO;
     using Base;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.Broker.Metadata;
 
     /// <summary>

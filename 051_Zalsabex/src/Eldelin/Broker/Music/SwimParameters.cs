@@ -1,7 +1,6 @@
 using Base;
 using Messaging;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Metadata;
 using System;
 using System.Collections;

@@ -4,7 +4,6 @@ using PribeNia;
 using Zalsabex;
 using Zalsabex.Contracts;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Api.Concrete;
 using Eldelin.Broker.Interfaces;
 using Eldelin.Broker.Loader;

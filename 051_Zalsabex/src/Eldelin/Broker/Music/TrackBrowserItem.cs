@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Extensions;
+using Eldelin.Broker.Extensions;
 using System.Linq;
 using Eldelin.Broker.Music;
 using System.CodeDom.Compiler;
@@ -15,7 +14,7 @@ namespace Eldelin.Broker.Music
     /// object, but if not, it is assumed to come pre-built from a service proxy
     /// (because the metadata objects are not compatible with BrowseService.) 
     /// </summary>
-	public class TrackBrowserItem : BrowserItemBase<TrackBrowserItem, TrackLite>, Zalsabex.Broker.Api.TrackBrowserItem
+	public class TrackBrowserItem : BrowserItemBase<TrackBrowserItem, TrackLite>, Eldelin.Broker.Api.TrackBrowserItem
     {
         private readonly DataList<MediaSource> _sources;
         internal LibraryTrack LibraryTrack;

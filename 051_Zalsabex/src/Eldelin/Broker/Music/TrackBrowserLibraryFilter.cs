@@ -1,6 +1,5 @@
 using Zalsabex.Metadata.Credits;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -4,8 +4,7 @@ using System.Linq;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Modules.Core;
+using Eldelin.Broker.Modules.Core;
 using Eldelin.Broker.Transport;
 using Zalsabex;
 

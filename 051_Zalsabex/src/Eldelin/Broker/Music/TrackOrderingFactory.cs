@@ -1,6 +1,5 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Extensions;
+using Eldelin.Broker.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,14 +7,14 @@ using Base;
 
 namespace Eldelin.Broker.Music
 {
-  public partial class LibraryApi : Eldelin.Concurrency.SharedObject<LibraryApi, MediaThread>, Eldelin.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
+  public partial class LibraryApi : Eldelin.Concurrency.SharedObject<LibraryApi, MediaThread>, Eldelin.Broker.Api.LocalLibrary, Eldelin.Broker.Api.Library
   {
     /// <summary>
     /// Builds the performer's works browser. Local library works are merged with the online
     /// catalogue unless the service is bypassed. The browser or an error is always delivered
     /// through cb_result.
     /// </summary>
-    public async Task PerformerWorksAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Zalsabex.Broker.Api.WorkBrowserSpec spec, Zalsabex.Broker.Api.PerformerLite performer, Zalsabex.Broker.Api.Profile profile, ResultCallback<Zalsabex.Broker.Api.PerformerWorksBrowser> cb_result)
+    public async Task PerformerWorksAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Eldelin.Broker.Api.WorkBrowserSpec spec, Eldelin.Broker.Api.PerformerLite performer, Eldelin.Broker.Api.Profile profile, ResultCallback<Eldelin.Broker.Api.PerformerWorksBrowser> cb_result)
     {
       var streaming_context = _library.State.Metadata.StreamingContext;
       // With no source ids, FirstOrDefault yields 0, which always takes the bypass below.
@@ -30,7 +30,7 @@ namespace Eldelin.Broker.Music
       {
         // This filter uses a fresh, default spec rather than the caller's spec, so every library
         // work of this performer is sent to the service whatever filters the caller chose.
-        var filter = new WorkBrowserLibraryFilter(_library, profile, new Zalsabex.Broker.Api.WorkBrowserSpec(), libraryDb);
+        var filter = new WorkBrowserLibraryFilter(_library, profile, new Eldelin.Broker.Api.WorkBrowserSpec(), libraryDb);
         libraryItems = _library.Works.Where(x => filter.Accepts(x)).ToBROWSELibraryItems(null);
       }
 
@@ -57,7 +57,7 @@ namespace Eldelin.Broker.Music
         {
           // On failure the callback gets an error result built from the service result. No browser
           // is created or registered with the QueryManager.
-          clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerWorksBrowser>(streaming_browser_result)));
+          clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerWorksBrowser>(streaming_browser_result)));
           return;
         }
       }
@@ -77,8 +77,8 @@ namespace Eldelin.Broker.Music
     /// Builds the browser of albums that contain the given work, merging library albums with
     /// catalogue results.
     /// </summary>
-    public async Task WorkAlbumsAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Zalsabex.Broker.Api.AlbumBrowserSpec spec,
-        Zalsabex.Broker.Api.WorkLite work, Zalsabex.Broker.Api.Profile profile, ResultCallback<Zalsabex.Broker.Api.WorkAlbumsBrowser> cb_result)
+    public async Task WorkAlbumsAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Eldelin.Broker.Api.AlbumBrowserSpec spec,
+        Eldelin.Broker.Api.WorkLite work, Eldelin.Broker.Api.Profile profile, ResultCallback<Eldelin.Broker.Api.WorkAlbumsBrowser> cb_result)
     {
       var streaming_context = _library.State.Metadata.RecommendationContext;
 
@@ -97,7 +97,7 @@ namespace Eldelin.Broker.Music
 
       if (libraryWork != null)
       {
-        var filter = new AlbumBrowserLibraryFilter(_library, profile, new Zalsabex.Broker.Api.AlbumBrowserSpec(), null, libraryWork, null, sortEnv);
+        var filter = new AlbumBrowserLibraryFilter(_library, profile, new Eldelin.Broker.Api.AlbumBrowserSpec(), null, libraryWork, null, sortEnv);
         // This is cloned so that clearing its source and quality lists leaves the caller's spec
         // untouched. countfilter applies the caller's other filters, without any source or quality
         // constraint.
@@ -126,7 +126,7 @@ namespace Eldelin.Broker.Music
         }
         else
         {
-          clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.WorkAlbumsBrowser>(streaming_browser_result)));
+          clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.WorkAlbumsBrowser>(streaming_browser_result)));
           return;
         }
       }
@@ -140,7 +140,7 @@ namespace Eldelin.Broker.Music
     /// Builds the browser of tracks that perform the given work. It also records whether any
     /// library track is a complete performance.
     /// </summary>
-    public async Task WorkTracksAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Zalsabex.Broker.Api.TrackBrowserSpec spec, Zalsabex.Broker.Api.WorkLite work, Zalsabex.Broker.Api.Profile profile, ResultCallback<Zalsabex.Broker.Api.WorkTracksBrowser> cb_result)
+    public async Task WorkTracksAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Eldelin.Broker.Api.TrackBrowserSpec spec, Eldelin.Broker.Api.WorkLite work, Eldelin.Broker.Api.Profile profile, ResultCallback<Eldelin.Broker.Api.WorkTracksBrowser> cb_result)
     {
       var streaming_context = _library.State.Metadata.StreamingContext;
       var sortEnv = new SortEnv { Language = spec.UiLanguage, LanguagePreferences = spec.LanguagePreferences, Library = _library };
@@ -157,7 +157,7 @@ namespace Eldelin.Broker.Music
 
       if (libraryWork != null)
       {
-        var filter = new TrackBrowserLibraryFilter(_library, profile, new Zalsabex.Broker.Api.TrackBrowserSpec(), null, libraryWork, false);
+        var filter = new TrackBrowserLibraryFilter(_library, profile, new Eldelin.Broker.Api.TrackBrowserSpec(), null, libraryWork, false);
         var countspec = spec.Clone();
         countspec.Filter.RequireSources.Clear();
         countspec.Filter.ExcludeSources.Clear();
@@ -189,7 +189,7 @@ namespace Eldelin.Broker.Music
         }
         else
         {
-          clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.WorkTracksBrowser>(streaming_browser_result)));
+          clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.WorkTracksBrowser>(streaming_browser_result)));
           return;
         }
       }
@@ -203,7 +203,7 @@ namespace Eldelin.Broker.Music
     /// Builds the performer's track browser. When the service answered, the service browser is
     /// wrapped in an inner PerformerTracksBrowser.
     /// </summary>
-    public async Task PerformerTracksAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Zalsabex.Broker.Api.TrackBrowserSpec spec, Zalsabex.Broker.Api.PerformerLite performer, Zalsabex.Broker.Api.Profile profile, Base.ResultCallback<Zalsabex.Broker.Api.PerformerTracksBrowser> cb_result)
+    public async Task PerformerTracksAsyncV2(Eldelin.Concurrency.ClientContext clientcx, Eldelin.Broker.Api.TrackBrowserSpec spec, Eldelin.Broker.Api.PerformerLite performer, Eldelin.Broker.Api.Profile profile, Base.ResultCallback<Eldelin.Broker.Api.PerformerTracksBrowser> cb_result)
     {
       var streaming_context = _library.State.Metadata.StreamingContext;
       var performerId = performer.GetSourceIds().FirstOrDefault();
@@ -220,7 +220,7 @@ namespace Eldelin.Broker.Music
 
       if (libraryPerformer != null)
       {
-        var filter = new TrackBrowserLibraryFilter(_library, profile, new Zalsabex.Broker.Api.TrackBrowserSpec(), null, libraryPerformer, studioWork: false);
+        var filter = new TrackBrowserLibraryFilter(_library, profile, new Eldelin.Broker.Api.TrackBrowserSpec(), null, libraryPerformer, studioWork: false);
         var countspec = spec.Clone();
         countspec.Filter.RequireSources.Clear();
         countspec.Filter.ExcludeSources.Clear();
@@ -249,7 +249,7 @@ namespace Eldelin.Broker.Music
         }
         else
         {
-          clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerTracksBrowser>(streaming_browser_result)));
+          clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerTracksBrowser>(streaming_browser_result)));
           return;
         }
 

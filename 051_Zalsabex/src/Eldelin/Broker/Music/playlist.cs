@@ -23,9 +23,8 @@ using Zalsabex.Tidal.Messages;
 using Zalsabex.Tracking;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Credit;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Search;
 using Eldelin.Concurrency;
 using Eldelin.Http;
@@ -1052,7 +1051,7 @@ namespace Eldelin.Broker.Music
 
 		public Api.Broker Broker
 		{
-			get { return Zalsabex.Broker.Modules.Core.Api; }
+			get { return Eldelin.Broker.Modules.Core.Api; }
 		}
 
 		public Api.MediaSource Source

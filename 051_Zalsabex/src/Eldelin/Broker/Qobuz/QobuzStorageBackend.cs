@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using System.Text;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Storage;
 using Base;
 using Eldelin.Broker.Streaming;

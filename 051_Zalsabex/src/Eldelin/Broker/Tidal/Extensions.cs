@@ -1,6 +1,5 @@
 using System;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Tidal
 {

@@ -12,7 +12,6 @@ namespace Eldelin.Broker.Tidal
 
     using Eldelin.Storage;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.JSONExtensions;
     using Zalsabex.JSONExtensions;
 

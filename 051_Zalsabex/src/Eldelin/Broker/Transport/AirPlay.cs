@@ -8,7 +8,6 @@ using Zalsabex.Audio.Mdns;
 using Eldelin;
 using Zalsabex.Audio.AirPlay;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

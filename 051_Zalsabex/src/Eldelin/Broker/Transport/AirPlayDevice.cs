@@ -6,7 +6,6 @@ using System.Threading;
 using System.Security.Cryptography;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Models;
 using Eldelin.Concurrency;
 using Zalsabex.Audio;
@@ -461,7 +460,7 @@ namespace Eldelin.Broker.Transport
         public bool RequiresPassword => Read(self => self._data.RequiresPassword);
         public bool RequiresVerification => Read(self => self._data.RequiresOneTimePairing);
         public bool IsEnabled => Read(self => self._isenabled);
-        Zalsabex.Broker.Api.Endpoint AirPlayAudioDevice.Endpoint => Read(self => self._endpoint);
+        Eldelin.Broker.Api.Endpoint AirPlayAudioDevice.Endpoint => Read(self => self._endpoint);
 
         // internal
 

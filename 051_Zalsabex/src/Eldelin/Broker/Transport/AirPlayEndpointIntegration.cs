@@ -7,7 +7,6 @@ using Zalsabex.Http;
 using Zalsabex.Media;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Audio.Mdns;
 
 namespace Eldelin.Broker.Transport
@@ -26,7 +25,7 @@ namespace Eldelin.Broker.Transport
 		private string _last_title;
 		private string _last_artist;
 		private string _last_album;
-		private Zalsabex.Broker.Api.Image _last_image;
+		private Eldelin.Broker.Api.Image _last_image;
 		private int? _last_length;
 		private int? _last_seek;
 
@@ -35,7 +34,7 @@ namespace Eldelin.Broker.Transport
 		private readonly CallingThread _cx = CallingThread.Current;
 		private readonly Logger VolumeLog = new Logger("volume_debug", "volume_debug", "zalsabex.broker.set_volume_debugging", null);
 
-		private void ev_changed( Zalsabex.Broker.Api.AirPlayAudioDevice device )
+		private void ev_changed( Eldelin.Broker.Api.AirPlayAudioDevice device )
 		{
 			OnChanged();
 		}
@@ -390,7 +389,7 @@ namespace Eldelin.Broker.Transport
 		
 		}
 
-		private bool _ImagesSame(Zalsabex.Broker.Api.Image a, Zalsabex.Broker.Api.Image b)
+		private bool _ImagesSame(Eldelin.Broker.Api.Image a, Eldelin.Broker.Api.Image b)
 		{
 			if (a == b)
 				return true;
@@ -408,7 +407,7 @@ namespace Eldelin.Broker.Transport
 			string title = null;
 			string artist = null;
 			string album = null;
-			Zalsabex.Broker.Api.Image image = null;
+			Eldelin.Broker.Api.Image image = null;
 			int? length;
 			int? seek = status.Seek;
 			if (status.NowPlaying == null)
@@ -430,13 +429,13 @@ namespace Eldelin.Broker.Transport
 			(_device.DeviceData.Model != null &&
 			 _device.DeviceData.Model.ToLowerInvariant().Contains("appletv"));
 
-		private void UpdateMetadata(string title = null, string artist = null, string album = null, Zalsabex.Broker.Api.Image image = null, int? length = null, int? seek = null)
+		private void UpdateMetadata(string title = null, string artist = null, string album = null, Eldelin.Broker.Api.Image image = null, int? length = null, int? seek = null)
 		{
 			foreach (AirPlayDevice d in _device.Devices)
 				this._UpdateMetadata(d, title, artist, album, image, length, seek);
 		}
 
-		private void _UpdateMetadata(AirPlayDevice device, string title = null, string artist = null, string album = null, Zalsabex.Broker.Api.Image image = null, int? length = null, int? seek = null)
+		private void _UpdateMetadata(AirPlayDevice device, string title = null, string artist = null, string album = null, Eldelin.Broker.Api.Image image = null, int? length = null, int? seek = null)
 		{
 			int imgload_seq;
 			// Metadata is sent only while the client is recording; otherwise nothing is sent and

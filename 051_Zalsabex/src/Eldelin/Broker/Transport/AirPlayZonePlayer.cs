@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Versioning;
 using System.Threading;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Base;
 using Zalsabex.Search.Utils;
@@ -92,7 +91,7 @@ namespace Eldelin.Broker.Transport {
         // fed 44100 Hz.
         _original_samplerate = ps.Stream.Format.SampleRate;
         var signal_path = _devices.Select(device =>
-            new OutputSignalPathElement(OutputSignalPathElementType.External, Zalsabex.Broker.Api.SignalPathQuality.Lossy, device.InternalModel,
+            new OutputSignalPathElement(OutputSignalPathElementType.External, Eldelin.Broker.Api.SignalPathQuality.Lossy, device.InternalModel,
             device.DeviceData.AirPlayVersion > 0 ? device.DeviceData.AirPlayVersion.ToString() : null)
           ).ToList();
 

@@ -69,7 +69,7 @@ namespace Eldelin.Broker.Transport
 			}
             // Product data is reported only on an "exact_match" state, so partial matches add no
             // vendor or model properties.
-            var x = device as Zalsabex.Broker.Api.AudioDevice;
+            var x = device as Eldelin.Broker.Api.AudioDevice;
             var product = x.ProductState == "exact_match" ? x.Product : null;
             var bridged_product = x.BridgedProductState == "exact_match" ? x.BridgedProduct : null;
 			if (product != null)

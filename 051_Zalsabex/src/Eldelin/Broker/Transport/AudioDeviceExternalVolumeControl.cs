@@ -8,20 +8,20 @@ namespace Eldelin.Broker.Transport
     /// <see cref="Eldelin.Broker.Api.ExternalVolumeControl"/>. This allows
     /// extensions to manage device volumes.
     /// </summary>
-    public class AudioDeviceExternalVolumeControl : Zalsabex.Broker.Api.AudioDeviceVolumeControl
+    public class AudioDeviceExternalVolumeControl : Eldelin.Broker.Api.AudioDeviceVolumeControl
     {
         /// <summary>
         /// Every member reads through to this wrapped control, so a null ext only fails on first
         /// use, not here.
         /// </summary>
-        readonly Zalsabex.Broker.Api.ExternalVolumeControl _ext;
+        readonly Eldelin.Broker.Api.ExternalVolumeControl _ext;
 
-        public AudioDeviceExternalVolumeControl(Zalsabex.Broker.Api.ExternalVolumeControl ext)
+        public AudioDeviceExternalVolumeControl(Eldelin.Broker.Api.ExternalVolumeControl ext)
         {
             _ext = ext;
         }
 
-        internal Zalsabex.Broker.Api.ExternalVolumeControl ExternalControl
+        internal Eldelin.Broker.Api.ExternalVolumeControl ExternalControl
         {
             get { return _ext; }
         }

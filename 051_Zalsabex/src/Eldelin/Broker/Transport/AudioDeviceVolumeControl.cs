@@ -7,7 +7,7 @@ namespace Eldelin.Broker.Transport
     /// A built-in volume control described by a type string plus optional display name, device type
     /// and unique id.
     /// </summary>
-    public class AudioDeviceVolumeControl : Zalsabex.Broker.Api.AudioDeviceVolumeControl
+    public class AudioDeviceVolumeControl : Eldelin.Broker.Api.AudioDeviceVolumeControl
     {
         readonly string _type;
         readonly string _displayname;

@@ -4,7 +4,6 @@ using System.Linq;
 using Zalsabex.Audio.Cast;
 using Zalsabex.Audio.Mdns;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

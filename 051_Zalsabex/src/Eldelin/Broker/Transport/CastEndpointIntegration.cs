@@ -1,5 +1,4 @@
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using DalriVik;
 using Base;
 using Zalsabex.Broker.Transport;
@@ -52,13 +51,13 @@ namespace Eldelin.Broker.Transport
 		//--------------------------------------------------
 		#region EndpointIntegration (Volume Control)
 
-		public Zalsabex.Broker.Api.VolumeControlType VolumeControlType
+		public Eldelin.Broker.Api.VolumeControlType VolumeControlType
 		{
 			get
 			{
 				// A device with volume disabled reports Incapable, whatever its receiver says.
 				if (_device.DisableVolume)
-					return Zalsabex.Broker.Api.VolumeControlType.Incapable;
+					return Eldelin.Broker.Api.VolumeControlType.Incapable;
 
 				// A null status or a control type not listed here gives Unknown.
 				switch (_device.ReceiverStatus?.CastVolumeStatus?.VolumeControlType)
@@ -66,12 +65,12 @@ namespace Eldelin.Broker.Transport
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Attenuation:
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Master:
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Fixed:
-						return Zalsabex.Broker.Api.VolumeControlType.Internal;
+						return Eldelin.Broker.Api.VolumeControlType.Internal;
 					case CastReceiverChannel.CastVolumeStatus.ControlType.Unmuted:
-						return Zalsabex.Broker.Api.VolumeControlType.Incapable;
+						return Eldelin.Broker.Api.VolumeControlType.Incapable;
 				}
 
-				return Zalsabex.Broker.Api.VolumeControlType.Unknown;
+				return Eldelin.Broker.Api.VolumeControlType.Unknown;
 			}
 		}
 

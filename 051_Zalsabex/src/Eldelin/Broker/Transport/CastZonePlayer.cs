@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Cast;
 using Zalsabex.Broker.Transport;

@@ -18,19 +18,18 @@ using MusicDb;
 using Zalsabex;
 using Cache = Zalsabex.Queue.Cache;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using System.IO;
-using ConvolutionFilterParseResult = Zalsabex.Broker.Api.ConvolutionFilterParseResult;
-using ConvolutionFilterParseError = Zalsabex.Broker.Api.ConvolutionFilterParseError;
+using ConvolutionFilterParseResult = Eldelin.Broker.Api.ConvolutionFilterParseResult;
+using ConvolutionFilterParseError = Eldelin.Broker.Api.ConvolutionFilterParseError;
 
 namespace Eldelin.Broker.Transport;
 
 #nullable enable
 
-public class ConvolutionItem : DspConfigItemImpBase<ConvolutionItem>, Zalsabex.Broker.Api.ConvolutionItem {
+public class ConvolutionItem : DspConfigItemImpBase<ConvolutionItem>, Eldelin.Broker.Api.ConvolutionItem {
 
-    private static readonly Event<Action<Zalsabex.Broker.Api.ConvolutionItem>> ChangedEvent = new();
+    private static readonly Event<Action<Eldelin.Broker.Api.ConvolutionItem>> ChangedEvent = new();
 
     private string? _filename;
     private string? _filterid;
@@ -318,7 +317,7 @@ public class ConvolutionItem : DspConfigItemImpBase<ConvolutionItem>, Zalsabex.B
         base.OnChanged();
     }
 
-    event Action<Zalsabex.Broker.Api.ConvolutionItem> Zalsabex.Broker.Api.ConvolutionItem.Changed {
+    event Action<Eldelin.Broker.Api.ConvolutionItem> Eldelin.Broker.Api.ConvolutionItem.Changed {
         add { AddHandler(ChangedEvent, value); }
         remove { RemoveHandler(ChangedEvent, value); }
     }

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Xml;
 using Zalsabex.Audio.UPnP;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Services;
 
 namespace Eldelin.Broker.Transport

@@ -6,7 +6,6 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex.Audio.UPnP;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Base;
 using Zalsabex;
 using Eldelin.Concurrency;
@@ -436,8 +435,8 @@ namespace Eldelin.Broker.Transport {
             map.ChangeNeighborhood(null, null, null, addme, null);
         }
 
-        public Zalsabex.Broker.Api.EndpointType   EndpointType  {
-            get { return Zalsabex.Broker.Api.EndpointType.Galvelin; }
+        public Eldelin.Broker.Api.EndpointType   EndpointType  {
+            get { return Eldelin.Broker.Api.EndpointType.Galvelin; }
         }
 
         public string                 Name              {

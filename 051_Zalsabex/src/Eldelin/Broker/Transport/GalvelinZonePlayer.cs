@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Base;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

@@ -1,7 +1,6 @@
 using System;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Base;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 using Eldelin.ListenBrainz;
 

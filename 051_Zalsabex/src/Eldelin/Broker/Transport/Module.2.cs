@@ -8,7 +8,6 @@ using Zalsabex.Audio;
 using PribeNia;
 using Zalsabex.Sharing;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Audio.Mdns;
 using Zalsabex.Audio.UPnP;
 using Eldelin.Concurrency;

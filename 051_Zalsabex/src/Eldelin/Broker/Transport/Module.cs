@@ -715,16 +715,16 @@ namespace Eldelin.Broker.Transport
         {
             // Every zone is suspended before any zone's PreBackup runs, so no zone is still
             // playing while another prepares for the backup.
-            foreach (Zalsabex.Broker.Api.Zone z in _zones)
+            foreach (Eldelin.Broker.Api.Zone z in _zones)
                 ((Zone)z)._Suspend(false);
 
-            foreach (Zalsabex.Broker.Api.Zone z in _zones)
+            foreach (Eldelin.Broker.Api.Zone z in _zones)
                 ((Zone)z).PreBackup();
         }
 
         public void PostBackup()
         {
-            foreach (Zalsabex.Broker.Api.Zone z in _zones)
+            foreach (Eldelin.Broker.Api.Zone z in _zones)
                 ((Zone)z).PostBackup();
         }
 

@@ -16,16 +16,15 @@ using MusicDb;
 using Zalsabex;
 using Cache = Zalsabex.Queue.Cache;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Transport;
 
 #nullable enable
 
-public class ParametricEqualizerItem : DspConfigItemImpBase<ParametricEqualizerItem>, Zalsabex.Broker.Api.ParametricEqualizerItem, ParametricEqualizerConfig {
+public class ParametricEqualizerItem : DspConfigItemImpBase<ParametricEqualizerItem>, Eldelin.Broker.Api.ParametricEqualizerItem, ParametricEqualizerConfig {
 
-    private static readonly Event<Action<Zalsabex.Broker.Api.ParametricEqualizerItem>> ChangedEvent = new();
+    private static readonly Event<Action<Eldelin.Broker.Api.ParametricEqualizerItem>> ChangedEvent = new();
 
     ParametricEqualizerSpec _spec;
 
@@ -140,7 +139,7 @@ public class ParametricEqualizerItem : DspConfigItemImpBase<ParametricEqualizerI
         base.OnChanged();
     }
 
-    event Action<Zalsabex.Broker.Api.ParametricEqualizerItem> Zalsabex.Broker.Api.ParametricEqualizerItem.Changed {
+    event Action<Eldelin.Broker.Api.ParametricEqualizerItem> Eldelin.Broker.Api.ParametricEqualizerItem.Changed {
         add { AddHandler(ChangedEvent, value); }
         remove { RemoveHandler(ChangedEvent, value); }
     }

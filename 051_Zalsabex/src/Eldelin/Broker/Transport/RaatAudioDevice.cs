@@ -4,7 +4,6 @@ using Zalsabex.Audio.Raat;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.JSONExtensions;
 using System;
@@ -1198,7 +1197,7 @@ namespace Eldelin.Broker.Transport
             private string _orig_bridged_product_override;
             private bool _edited_bridged_product_override;
             private string _new_bridged_product_override;
-            private Zalsabex.Broker.Api.Product _bridged_product;
+            private Eldelin.Broker.Api.Product _bridged_product;
 
             public override bool AlwaysExclusiveMode => true;
 
@@ -1259,8 +1258,8 @@ namespace Eldelin.Broker.Transport
             }
 
             public override bool SupportsBridgedProduct => _device._bridged_device_name != null;
-            public override Zalsabex.Broker.Api.Product BridgedProduct => Read(self => self._bridged_product);
-            public override void SetBridgedProduct(Zalsabex.Broker.Api.Product value, ResultCallback cb_result)
+            public override Eldelin.Broker.Api.Product BridgedProduct => Read(self => self._bridged_product);
+            public override void SetBridgedProduct(Eldelin.Broker.Api.Product value, ResultCallback cb_result)
             {
                 Post(clientcx =>
                 {

@@ -255,7 +255,7 @@ namespace Eldelin.Broker.Transport
                     // thread when the wake-up completes.
                     var wakeOnLanCTS = new System.Threading.CancellationTokenSource();
                     var cx = CallingThread.Current;
-                    Action<Zalsabex.Broker.Api.RaatAudioDevice> listener = (Zalsabex.Broker.Api.RaatAudioDevice device) =>
+                    Action<Eldelin.Broker.Api.RaatAudioDevice> listener = (Eldelin.Broker.Api.RaatAudioDevice device) =>
                     {
                         if (device is RaatAudioDevice _rad &&
                             _rad.IsConnected)
@@ -295,7 +295,7 @@ namespace Eldelin.Broker.Transport
             {
                 var wakeOnLanCTS = new System.Threading.CancellationTokenSource();
                 var cx = CallingThread.Current;
-                Action<Zalsabex.Broker.Api.RaatAudioDevice> listener = (Zalsabex.Broker.Api.RaatAudioDevice device) =>
+                Action<Eldelin.Broker.Api.RaatAudioDevice> listener = (Eldelin.Broker.Api.RaatAudioDevice device) =>
                     {
                         if (device is RaatAudioDevice _rad &&
                             _rad.IsConnected)
@@ -494,7 +494,7 @@ namespace Eldelin.Broker.Transport
             {
                 var wakeOnLanCTS = new System.Threading.CancellationTokenSource();
                 var cx = CallingThread.Current;
-                Action<Zalsabex.Broker.Api.RaatAudioDevice> listener = (Zalsabex.Broker.Api.RaatAudioDevice device) =>
+                Action<Eldelin.Broker.Api.RaatAudioDevice> listener = (Eldelin.Broker.Api.RaatAudioDevice device) =>
                 {
                     if (device is RaatAudioDevice rad && rad.IsConnected)
                     {

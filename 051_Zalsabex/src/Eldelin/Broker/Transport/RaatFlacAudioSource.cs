@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport {
 

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base.Eldelin;
 using Eldelin.Concurrency;
 using MusicDb;

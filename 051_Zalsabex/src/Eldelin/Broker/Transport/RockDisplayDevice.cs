@@ -235,7 +235,7 @@ namespace Eldelin.Broker.Transport
         Sooid? IZoneDisplay.AssociatedEndpointId => _host.FindLocalSystemOutputEndpointId();
 
         // HDMI has no product/serial, so no product page.
-        Zalsabex.Broker.Api.Product IZoneDisplay.Product => null;
+        Eldelin.Broker.Api.Product IZoneDisplay.Product => null;
 
         // Auto-enable follows whether an HDMI monitor is connected.
         bool IZoneDisplay.WantsAutoEnable => _host.HdmiConnected;
@@ -564,7 +564,7 @@ namespace Eldelin.Broker.Transport
                 {
                     return _cachedEndpointId;
                 }
-                foreach (Zalsabex.Broker.Api.RaatServerAudioDevice dev in _module.RaatServerAudioDevices)
+                foreach (Eldelin.Broker.Api.RaatServerAudioDevice dev in _module.RaatServerAudioDevices)
                 {
                     // The endpoint must be a system output and belong to this machine's id, so
                     // outputs of other machines are never linked.

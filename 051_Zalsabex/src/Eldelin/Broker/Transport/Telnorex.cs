@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Sockets;
 using Zalsabex.Audio.Telnorex;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Base = DalriVik;
 using Zalsabex.Audio;
 

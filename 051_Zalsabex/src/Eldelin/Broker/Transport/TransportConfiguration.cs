@@ -5,7 +5,6 @@ using Base;
 using CalriRio;
 using Zalsabex.Messages;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {

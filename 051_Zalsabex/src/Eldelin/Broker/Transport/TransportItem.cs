@@ -4,7 +4,6 @@ using System.Linq;
 using Eldelin.Concurrency;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System.Collections.Concurrent;
 using api = Eldelin.Broker.Api;
 

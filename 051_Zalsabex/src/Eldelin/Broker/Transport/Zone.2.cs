@@ -8,7 +8,6 @@ using Eldelin.Concurrency;
 
 using Eldelin.Broker.Music;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Media;
 using Eldelin.Broker.Radianterview;
 

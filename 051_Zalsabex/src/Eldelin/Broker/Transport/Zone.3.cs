@@ -80,12 +80,12 @@ namespace Eldelin.Broker.Transport
                         // Telnorex endpoints can take a couple minutes to come online, so we give a slightly different message.
                         if ((endpoint.EndpointIntegration as TelnorexEndpointIntegration) != null)
                         {
-                            _state.Alert(new Zalsabex.Broker.Api.Alert(Broker.Api.AlertType.Info, "",
+                            _state.Alert(new Eldelin.Broker.Api.Alert(Broker.Api.AlertType.Info, "",
                             "waiting_for_device_startup_telnorex"));
                         }
                         else
                         {
-                            _state.Alert(new Zalsabex.Broker.Api.Alert(Broker.Api.AlertType.Info, "",
+                            _state.Alert(new Eldelin.Broker.Api.Alert(Broker.Api.AlertType.Info, "",
                             "waiting_for_device_startup"));
                         }
                     }
@@ -123,12 +123,12 @@ namespace Eldelin.Broker.Transport
                            string alert_name = result.Status.ToString() == "HQPlayerAuthError" ? "auth_error_hqplayer" :
                            result.Status.ToString() == "HQPlayerSigError" ? "sig_error_hqplayer" :
                            result.Status.ToString() == "HQPlayerVersionError" ? "version_error_hqplayer" : "source_select_failed_hqplayer";
-                           _state.Alert(new Zalsabex.Broker.Api.Alert(Broker.Api.AlertType.Warning, "Transport", alert_name, zoneid: _zoneid));
+                           _state.Alert(new Eldelin.Broker.Api.Alert(Broker.Api.AlertType.Warning, "Transport", alert_name, zoneid: _zoneid));
                        }
                    }
                    else
                    {
-                       _state.Alert(new Zalsabex.Broker.Api.Alert(Broker.Api.AlertType.Warning, "Transport", "source_select_failed", zoneid: _zoneid));
+                       _state.Alert(new Eldelin.Broker.Api.Alert(Broker.Api.AlertType.Warning, "Transport", "source_select_failed", zoneid: _zoneid));
                    }
 
                    // Reached only on failure. A zone with several failing endpoints calls

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Media;
 using Eldelin.Broker.Transport;
 using Eldelin.Concurrency;
@@ -386,7 +385,7 @@ namespace Eldelin.Broker.Transport
                 }
 
                 _endpoints?.Clear();
-                _apiendpoints = Base.EmptyDataList<Zalsabex.Broker.Api.Endpoint>.Instance;
+                _apiendpoints = Base.EmptyDataList<Eldelin.Broker.Api.Endpoint>.Instance;
             }
             _state.IsMediaAvailableChanged -= ev_mediaisavailablechanged;
 

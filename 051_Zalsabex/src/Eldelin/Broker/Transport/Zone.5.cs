@@ -8,9 +8,7 @@ using System.Diagnostics;
 using Eldelin.Concurrency;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Extensions;
+using Eldelin.Broker.Extensions;
 using Zalsabex.Audio;
 
 using Eldelin.Broker.Radio.TransportChannel;
@@ -29,11 +27,11 @@ using System.Net.Http;
 
 namespace Eldelin.Broker.Transport
 {
-    public sealed partial class Zone : SharedObject<Zone, TransportThread>, Zalsabex.Broker.Api.Zone
+    public sealed partial class Zone : SharedObject<Zone, TransportThread>, Eldelin.Broker.Api.Zone
     {
         static readonly Bit _rrd1305_bit = Bits.Get("zalsabex.broker.debug.rrd1305");
 
-        private static Event<Action<Zalsabex.Broker.Api.Zone>> ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Zone>>();
+        private static Event<Action<Eldelin.Broker.Api.Zone>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.Zone>>();
 
         private partial class LL_Media
         {
@@ -269,7 +267,7 @@ namespace Eldelin.Broker.Transport
                     LL_PlaybackEnded(true, false);
                     LL_ClearNext();
                     LL_DelaySuspend();
-                    _state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", "playback_error_missing_codec", null, _zoneid, false));
+                    _state.Alert(new Eldelin.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", "playback_error_missing_codec", null, _zoneid, false));
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaUnnatural);
                     break;
 
@@ -321,7 +319,7 @@ namespace Eldelin.Broker.Transport
                                 break;
                         }
 
-                        _state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
+                        _state.Alert(new Eldelin.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
                         break;
                     }
 
@@ -335,7 +333,7 @@ namespace Eldelin.Broker.Transport
 
                     {
                         var message = "playback_error_endpoint_device_init_failed";
-                        _state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
+                        _state.Alert(new Eldelin.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
                     }
                     break;
 
@@ -349,7 +347,7 @@ namespace Eldelin.Broker.Transport
 
                     {
                         var message = "playback_error_endpoint_device_open_failed";
-                        _state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
+                        _state.Alert(new Eldelin.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
                     }
                     break;
 
@@ -363,7 +361,7 @@ namespace Eldelin.Broker.Transport
 
                     {
                         var message = "playback_error_endpoint_device_in_use";
-                        _state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
+                        _state.Alert(new Eldelin.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", message, null, _zoneid, false));
                     }
                     break;
 
@@ -387,7 +385,7 @@ namespace Eldelin.Broker.Transport
                     LL_ClearNext();
                     LL_DelaySuspend();
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaUnnatural);
-                    _state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", "playback_error_track_start_failed", null, _zoneid, false));
+                    _state.Alert(new Eldelin.Broker.Api.Alert(AlertType.ChangeMinor, "Transport", "playback_error_track_start_failed", null, _zoneid, false));
                     break;
 
                 case PlayFeedbackType.StoppedDueToLoggedOut:

@@ -4,11 +4,10 @@ using System.Linq;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Transport
 {
-public sealed partial class Zone : SharedObject<Zone, TransportThread>, Zalsabex.Broker.Api.Zone, IDisposable
+public sealed partial class Zone : SharedObject<Zone, TransportThread>, Eldelin.Broker.Api.Zone, IDisposable
 {
 	public enum LL_PlayFeedback : int
 	{
@@ -47,10 +46,10 @@ public class ZoneDisplayManager : SharedObject<ZoneDisplayManager, TransportThre
 	private static readonly Logger Log = new Logger(tags: new[] { "transport/zonedisplay" });
 
 	private readonly Module _module;
-	private readonly SharedList<Zalsabex.Broker.Api.ZoneDisplay, TransportThread> _displays = new SharedList<Zalsabex.Broker.Api.ZoneDisplay, TransportThread>();
+	private readonly SharedList<Eldelin.Broker.Api.ZoneDisplay, TransportThread> _displays = new SharedList<Eldelin.Broker.Api.ZoneDisplay, TransportThread>();
 
 	// Data seen by clients
-	public DataList<Zalsabex.Broker.Api.ZoneDisplay> ClientZoneDisplays { get { return _displays; } }
+	public DataList<Eldelin.Broker.Api.ZoneDisplay> ClientZoneDisplays { get { return _displays; } }
 
 	internal IEnumerable<ZoneDisplay> ZoneDisplays
 	{

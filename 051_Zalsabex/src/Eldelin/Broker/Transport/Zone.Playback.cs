@@ -18,7 +18,7 @@ using Debug = Base.Debug;
 
 namespace Eldelin.Broker.Transport
 {
-    public sealed partial class Zone : SharedObject<Zone, TransportThread>, Zalsabex.Broker.Api.Zone, IDisposable
+    public sealed partial class Zone : SharedObject<Zone, TransportThread>, Eldelin.Broker.Api.Zone, IDisposable
     {
         #region methods
 
@@ -158,7 +158,7 @@ namespace Eldelin.Broker.Transport
                         transporttrack.UpdateAccountingSeconds(seconds);
                         if (transporttrack.PlayLogged)
                         {
-                            var storedseconds = ((Zalsabex.Broker.Api.TransportTrack)transporttrack).SecondsPlayed;
+                            var storedseconds = ((Eldelin.Broker.Api.TransportTrack)transporttrack).SecondsPlayed;
                             // A stored count is never lowered. This happens after a
                             // restart-by-seek, when the new count starts again from zero.
                             if (seconds < storedseconds)

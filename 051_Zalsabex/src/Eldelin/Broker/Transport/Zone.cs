@@ -8,7 +8,6 @@ using Zalsabex.Media;
 using Zalsabex.ZalsabexDiff;
 using Zalsabex.ZalsabexDiff.DataAccess;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Db;
 using Eldelin.Broker.Music;
 using Eldelin.Broker.Music.SwimGenerators;
@@ -22,7 +21,7 @@ using Sentry;
 
 namespace Eldelin.Broker.Transport
 {
-    public sealed partial class Zone : SharedObject<Zone, TransportThread>, Zalsabex.Broker.Api.Zone, IDisposable
+    public sealed partial class Zone : SharedObject<Zone, TransportThread>, Eldelin.Broker.Api.Zone, IDisposable
     {
         /// <summary>
         /// The read goes through Read rather than touching the field directly.
@@ -641,7 +640,7 @@ namespace Eldelin.Broker.Transport
                     var artists = new List<string>();
                     var composers = new List<string>();
                     var subtitle_names = new List<string>();
-                    var artist_images = new List<Zalsabex.Broker.Api.Image>();
+                    var artist_images = new List<Eldelin.Broker.Api.Image>();
                     var extradata = _CurrentTrack.ToTransportTrackRecord().ExtraData;
                     // The track's extra data is read as a comma-separated list of locales and used
                     // to choose localized names. Without extra data the list is null.

@@ -5,7 +5,6 @@ using System.Linq;
 using MusicDb;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System.Text;
 using LevelDb;
 

@@ -2,24 +2,23 @@ using System;
 using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 
-using ZoneDisplay_Args = System.Action<Zalsabex.Broker.Api.ZoneDisplay>;
+using ZoneDisplay_Args = System.Action<Eldelin.Broker.Api.ZoneDisplay>;
 
 namespace Eldelin.Broker.Transport
 {
-    public class ZoneDisplay : SharedObject<ZoneDisplay, TransportThread>, Zalsabex.Broker.Api.ZoneDisplay, IDisposable
+    public class ZoneDisplay : SharedObject<ZoneDisplay, TransportThread>, Eldelin.Broker.Api.ZoneDisplay, IDisposable
     {
         private readonly IZoneDisplay _backend;
         private readonly ZoneDisplayManager _manager;
         private readonly Base.JDictionary _config;
 
-        private readonly SharedList<Zalsabex.Broker.Api.Zone, TransportThread>
-            _automatic_zones = new SharedList<Zalsabex.Broker.Api.Zone, TransportThread>();
+        private readonly SharedList<Eldelin.Broker.Api.Zone, TransportThread>
+            _automatic_zones = new SharedList<Eldelin.Broker.Api.Zone, TransportThread>();
 
-        private Zalsabex.Broker.Api.Product _product;
+        private Eldelin.Broker.Api.Product _product;
         private string _name;
         private Nullable<Sooid> _active_zone_id;
         private Zone _active_zone;
@@ -294,7 +293,7 @@ namespace Eldelin.Broker.Transport
             }
         }
 
-        private void ev_endpoint_changed(Zalsabex.Broker.Api.Endpoint ep)
+        private void ev_endpoint_changed(Eldelin.Broker.Api.Endpoint ep)
         {
             base.WriteBarrier(shared: false);
             _name = _associated_endpoint.Name;
@@ -314,12 +313,12 @@ namespace Eldelin.Broker.Transport
             Update();
         }
 
-        public Zalsabex.Broker.Api.Zone ActiveZone
+        public Eldelin.Broker.Api.Zone ActiveZone
         {
             get { return Read(self => self._active_zone); }
         }
 
-        public Zalsabex.Broker.Api.Product Product
+        public Eldelin.Broker.Api.Product Product
         {
             get { return Read(self => self._product); }
         }
@@ -469,12 +468,12 @@ namespace Eldelin.Broker.Transport
             _manager.SaveConfig(_backend.UniqueId, _config);
         }
 
-        public DataList<Zalsabex.Broker.Api.Zone> AutomaticZones
+        public DataList<Eldelin.Broker.Api.Zone> AutomaticZones
         {
             get { return _automatic_zones; }
         }
 
-        public void AddAutomaticZone(Zalsabex.Broker.Api.Zone zone, Base.ResultCallback cb_result)
+        public void AddAutomaticZone(Eldelin.Broker.Api.Zone zone, Base.ResultCallback cb_result)
         {
             Post(clientcx =>
                  {
@@ -503,7 +502,7 @@ namespace Eldelin.Broker.Transport
                      clientcx.Post(() => cb_result(Base.Status.Success));
                  });
         }
-        public void RemoveAutomaticZone(Zalsabex.Broker.Api.Zone zone, Base.ResultCallback cb_result)
+        public void RemoveAutomaticZone(Eldelin.Broker.Api.Zone zone, Base.ResultCallback cb_result)
         {
             Post(clientcx =>
                  {
@@ -528,20 +527,20 @@ namespace Eldelin.Broker.Transport
                  });
         }
 
-        internal bool IsAutomaticZone(Zalsabex.Broker.Api.Zone zone)
+        internal bool IsAutomaticZone(Eldelin.Broker.Api.Zone zone)
         {
             var id = Sooid.Encode(zone.ZoneId);
             return _config.GetList("automatic_zone_ids")
                    .Any(x => (string) x == id);
         }
 
-        public void Activate(Zalsabex.Broker.Api.Zone zone, Base.ResultCallback cb_result)
+        public void Activate(Eldelin.Broker.Api.Zone zone, Base.ResultCallback cb_result)
         {
             Post(clientcx =>
                  {
                      // take control of the zone this asscioated endpoint is bound to if any
                      if (_associated_endpoint != null && _associated_endpoint.Zone != null && _associated_endpoint.Zone != zone)
-                         ((Zalsabex.Broker.Api.Zone)_associated_endpoint.Zone).Suspend();
+                         ((Eldelin.Broker.Api.Zone)_associated_endpoint.Zone).Suspend();
                      else
                      {
                          Log.WriteWarning($"ae null? {_associated_endpoint == null} ae.z null? {_associated_endpoint?.Zone == null} ae.z.id {_associated_endpoint?.Zone?.ZoneId} z.id {zone.ZoneId}");

@@ -14,7 +14,6 @@ using Zalsabex.Connect;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 using DiscoveryData = Zalsabex.Audio.Raat.DiscoveryData;

@@ -7,8 +7,6 @@ using System.Linq;
 
 using Eldelin.Broker.Api;
 
-using Zalsabex.Broker.Api;
-
 using Base;
 using Zalsabex.Analytics;
 

@@ -13,7 +13,6 @@ using Eldelin.SOOD;
 using Eldelin.ZoneControl;
 using Zalsabex.Moo;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Zalsabex.Analytics;
 
 namespace Eldelin.Broker.ZalsabexApi
@@ -27,7 +26,7 @@ namespace Eldelin.Broker.ZalsabexApi
     /// service registry, discovery announcements and one-time tokens. Work is posted onto the
     /// module's thread through Post.
     /// </summary>
-    public class Module : SharedObject<Module, ZalsabexApiThread>, Zalsabex.Broker.Api.ZalsabexApi
+    public class Module : SharedObject<Module, ZalsabexApiThread>, Eldelin.Broker.Api.ZalsabexApi
     {
         private readonly State _state;
 

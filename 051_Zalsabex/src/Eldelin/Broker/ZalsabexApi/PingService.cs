@@ -4,8 +4,6 @@ using Base;
 
 using Eldelin.Broker.Api;
 
-using Zalsabex.Broker.Api;
-
 namespace Eldelin.Broker.ZalsabexApi
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.JSONExtensions;
 using Zalsabex.JSONExtensions;
 
@@ -53,11 +52,11 @@ namespace Eldelin.Broker.ZalsabexApi
         readonly List<Authorization> _authorizations = new List<Authorization>();
         readonly EldelinRegistry _reg_authorizedextensions = new EldelinRegistry("Core", "authorizedextensions_v1");
 
-        readonly SharedList<Zalsabex.Broker.Api.ZalsabexApiExtension, ZalsabexApiThread> _api_extensions = new SharedList<Zalsabex.Broker.Api.ZalsabexApiExtension, ZalsabexApiThread>();
-        internal DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> ApiExtensions { get { return _api_extensions; } }
+        readonly SharedList<Eldelin.Broker.Api.ZalsabexApiExtension, ZalsabexApiThread> _api_extensions = new SharedList<Eldelin.Broker.Api.ZalsabexApiExtension, ZalsabexApiThread>();
+        internal DataList<Eldelin.Broker.Api.ZalsabexApiExtension> ApiExtensions { get { return _api_extensions; } }
 
-        readonly SharedList<Zalsabex.Broker.Api.ZalsabexApiAuthorization, ZalsabexApiThread> _api_authorizations = new SharedList<Zalsabex.Broker.Api.ZalsabexApiAuthorization, ZalsabexApiThread>();
-        internal DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> ApiAuthorizations { get { return _api_authorizations; } }
+        readonly SharedList<Eldelin.Broker.Api.ZalsabexApiAuthorization, ZalsabexApiThread> _api_authorizations = new SharedList<Eldelin.Broker.Api.ZalsabexApiAuthorization, ZalsabexApiThread>();
+        internal DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization> ApiAuthorizations { get { return _api_authorizations; } }
 
 
         readonly List<ServiceConsumer> _service_consumers = new List<ServiceConsumer>();

@@ -10,12 +10,11 @@ namespace Eldelin.Broker.Zenvenex
     using Zalsabex.Zenvenex;
     using Zalsabex.ServiceProxies.OauthcbService;
     using Eldelin.Broker.Api;
-    using Zalsabex.Broker.Api;
     using Eldelin.Concurrency;
     using Zalsabex.JSONExtensions;
 
 #pragma warning disable 169, 414, 612, 1591, 219, 693, 414
-    using _Zenvenex        = Zalsabex.Broker.Api.Zenvenex;
+    using _Zenvenex        = Eldelin.Broker.Api.Zenvenex;
 #pragma warning restore 169, 414, 612, 1591, 219, 693, 414
 
     using Debug              = Eldelin.Debug;

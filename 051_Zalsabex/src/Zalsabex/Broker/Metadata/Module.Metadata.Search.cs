@@ -9,7 +9,6 @@ using Eldelin;
 using ServiceManager.Manager;
 using ServiceManager.Proxy;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Module.Api;
 using Eldelin.Broker.Modules;
 using Eldelin.Cloud.Common;

@@ -45,7 +45,7 @@ using Eldelin.Msg.Search;
 using Eldelin.Msg.UPNP;
 using Color = Eldelin.Msg.Metadata.Color;
 using Device = Zalsabex.Broker.Api.Device;
-using Image = Zalsabex.Broker.Image;
+using Image = Eldelin.Broker.Image;
 using MetadataTrack = Eldelin.Msg.Metadata.Track;
 using Rectangle = System.Drawing.Rectangle;
 using Eldelin.Stubs;

@@ -19,7 +19,7 @@ using ILogger = Zalsabex.ILogger;
 
 using Eldelin;
 using Eldelin.Broker;
-using Zalsabex.Broker.Extensions;
+using Eldelin.Broker.Extensions;
 using Eldelin.Broker.Interfaces;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;

@@ -5,7 +5,7 @@ using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Metadata;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Transport;
 using Eldelin.Broker.Transport.Music;
 using Eldelin.Broker.Transport.Radio;

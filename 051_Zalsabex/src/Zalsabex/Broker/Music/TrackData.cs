@@ -19,8 +19,6 @@ using Eldelin;
 using Zalsabex.Storage.Core.Auth;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.App;
 using Zalsabex.Broker;
 using Eldelin.Broker.Implementations;

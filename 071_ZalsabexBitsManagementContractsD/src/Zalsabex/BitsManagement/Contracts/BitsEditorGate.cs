@@ -53,12 +53,12 @@ namespace Zalsabex.BitsManagement.Contracts
         public static bool IsAllowed => Evaluate(IsDebugBuild, Bits.LayersOf(Path));
 
         /// <summary>
-        /// Only a Base layer holding boolean true opens the gate; a string "true" or an override
+        /// Only the cloud layer holding boolean true opens the gate; a string "true" or an override
         /// layer does not.
         /// </summary>
         internal static bool Evaluate(bool debugBuild, IReadOnlyList<KeyValuePair<BitProvenance, object>> layers) =>
             debugBuild
-            || layers.Any(layer => layer.Key == BitProvenance.Base && layer.Value is true);
+            || layers.Any(layer => layer.Key == BitProvenance.Cloud && layer.Value is true);
 
         /// <summary>
         /// Constant false, so IsAllowed rests on the base layer alone.

@@ -1,5 +1,5 @@
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using System;
 using System.IO;
 

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Api.Remote
 {
@@ -149,7 +148,7 @@ namespace Eldelin.Broker.Api.Remote
                 {
                     // An unknown id is reported as an exception rather than a failed result, and
                     // no callback is made.
-                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
@@ -396,7 +395,7 @@ namespace Eldelin.Broker.Api.Remote
                 }
                 default:
                 {
-                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
@@ -716,7 +715,7 @@ namespace Eldelin.Broker.Api.Remote
                 }
                 default:
                 {
-                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }

@@ -1,8 +1,7 @@
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Remoting;
 namespace Eldelin.Broker.Api.Remote
 {
 	/// <summary>
@@ -38,11 +37,11 @@ namespace Eldelin.Broker.Api.Remote
 			get  { return _oid; }
 		}
 		bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___isselected;
-		Zalsabex.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data;
+		Eldelin.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data;
 		internal void Reset()
 		{
 			_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___isselected = default(bool);
-			_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = default(Zalsabex.Broker.Api.AlbumLite);
+			_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = default(Eldelin.Broker.Api.AlbumLite);
 		}
 
 		/// <summary>
@@ -72,7 +71,7 @@ namespace Eldelin.Broker.Api.Remote
 					}
 					case 2:
 					{
-						_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
 						break;
 					}
 					default:
@@ -111,9 +110,9 @@ namespace Eldelin.Broker.Api.Remote
 		{
 			get { return Read<bool>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___isselected); }
 		}
-		Zalsabex.Broker.Api.AlbumLite VirtualQueryElement<AlbumLite>.Data
+		Eldelin.Broker.Api.AlbumLite VirtualQueryElement<AlbumLite>.Data
 		{
-			get { return Read<Zalsabex.Broker.Api.AlbumLite>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data); }
+			get { return Read<Eldelin.Broker.Api.AlbumLite>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data); }
 		}
 	}
 }

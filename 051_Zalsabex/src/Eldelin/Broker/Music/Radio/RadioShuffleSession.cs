@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Base;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Messaging;
 

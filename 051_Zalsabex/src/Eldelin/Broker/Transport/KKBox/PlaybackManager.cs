@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.KKBox;
 using Eldelin.Broker.Transport;
 
@@ -20,7 +18,7 @@ namespace Eldelin.Broker.Transport.KKBox
     /// Playback handler for KKBOX tracks. It follows the same thread and callback rules as the Zenvenex
     /// handler.
     /// </summary>
-    public class PlaybackManager : global::Zalsabex.Broker.PlaybackManager
+    public class PlaybackManager : global::Eldelin.Broker.PlaybackManager
     {
         internal readonly State _state;
 
@@ -121,7 +119,7 @@ namespace Eldelin.Broker.Transport.KKBox
                         Zalsabex.ServiceProxies.MetadataService2.Track raw_track;
                         // Loudness comes from the metadata cache only. On a miss, playback goes
                         // ahead without gain or peak.
-                        Zalsabex.Broker.Api.TrackLite track = _state.Metadata.GetCachedTrackLite(mediaid, out raw_track);
+                        Eldelin.Broker.Api.TrackLite track = _state.Metadata.GetCachedTrackLite(mediaid, out raw_track);
                         if (track != null)
                         {
                             // Gain is copied as it is. Linear peaks are converted to dB.

@@ -4,7 +4,6 @@ using Zalsabex;
 using SlurpDb.api;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core.ZalsabexAccount;
 using Eldelin.Broker.Radio;
 using Eldelin.Concurrency;
@@ -255,7 +254,7 @@ public static class Extensions {
     /// <summary>
     /// orig_id picks the media URLs the same way MediaUrls does on the media.
     /// </summary>
-    public static BasicChannelMetadata ToBasicMetadata(this Zalsabex.Broker.Api.Channel self, Sooid? orig_id = null) {
+    public static BasicChannelMetadata ToBasicMetadata(this Eldelin.Broker.Api.Channel self, Sooid? orig_id = null) {
         return new BasicChannelMetadata {
             ChannelId = self.ChannelId,
             Name = self.Name,

@@ -2,7 +2,6 @@ using Base;
 using CalriRio;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;

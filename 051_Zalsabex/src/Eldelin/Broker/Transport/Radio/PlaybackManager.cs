@@ -5,7 +5,6 @@ using MusicDb;
 using Zalsabex;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Core.ZalsabexAccount;
 using Eldelin.Broker.Radio;
 using Eldelin.Broker.Transport;
@@ -20,7 +19,7 @@ namespace Eldelin.Broker.Transport.Radio;
 /// Radio playback manager: builds internet channel media and shares one metadata proxy across all
 /// of it.
 /// </summary>
-public class PlaybackManager : Zalsabex.Broker.PlaybackManager {
+public class PlaybackManager : Eldelin.Broker.PlaybackManager {
     readonly internal State _state;
     private readonly Proxy _proxy;
 
@@ -43,7 +42,7 @@ public class PlaybackManager : Zalsabex.Broker.PlaybackManager {
         // caller's context.
         SharedState<MediaThread>.Post(new Action<ClientContext>(clientcx => {
             var channelsooid = TinySooid.Get(tinymediaid);
-            _state.Radio.GetChannel(channelsooid, new ResultCallback<Zalsabex.Broker.Api.Channel>(result => {
+            _state.Radio.GetChannel(channelsooid, new ResultCallback<Eldelin.Broker.Api.Channel>(result => {
                 if (result.IsSuccess) {
                     // The requested sooid is kept as orig_id to choose media URLs.
                     var media = new InternetChannelMedia(_state, _proxy, (Eldelin.Broker.Radio.Channel) result.Value, channelsooid);

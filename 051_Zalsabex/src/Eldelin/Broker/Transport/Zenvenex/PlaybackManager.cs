@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Zenvenex;
 using Eldelin.Broker.Transport;
 
@@ -22,7 +20,7 @@ namespace Eldelin.Broker.Transport.Zenvenex
     /// Playback handler for Zenvenex tracks. Heavy work runs on the media thread, and each result goes
     /// back through the context that posted it.
     /// </summary>
-    public class PlaybackManager : global::Zalsabex.Broker.PlaybackManager
+    public class PlaybackManager : global::Eldelin.Broker.PlaybackManager
     {
         internal readonly State _state;
 
@@ -133,7 +131,7 @@ namespace Eldelin.Broker.Transport.Zenvenex
                         Zalsabex.ServiceProxies.MetadataService2.Track raw_track;
                         // Loudness data comes only from the metadata cache. On a cache miss the
                         // info is returned without gain or peak, and playback still goes ahead.
-                        Zalsabex.Broker.Api.TrackLite track = _state.Metadata.GetCachedTrackLite(mediaid, out raw_track);
+                        Eldelin.Broker.Api.TrackLite track = _state.Metadata.GetCachedTrackLite(mediaid, out raw_track);
                         if (track != null)
                         {
                             // Gain values are already in dB and are copied as they are. Peak

@@ -5,8 +5,6 @@ using Base;
 using Zalsabex.Zenvenex;
 
 using Eldelin.Broker.Api;
-
-using Zalsabex.Broker.Api;
 using Eldelin.Broker.Zenvenex;
 using Eldelin.Broker.Transport;
 
