@@ -466,7 +466,7 @@ namespace Zalsabex.ServiceProxies
                     if (metag == null)
                     {
                         // MetaData is good, url cache is good, return it
-                        return new Result<JDictionary>((JDictionary)Base.JSON.JsonDecode(data!.ToString(System.Text.Encoding.UTF8)));
+                        return new Result<JDictionary>((JDictionary)Base.JSON.JsonDecode(System.Text.Encoding.UTF8.GetString(data!)));
                     }
                 }
 
@@ -502,7 +502,7 @@ namespace Zalsabex.ServiceProxies
                     {
                         // Only reachable when If-None-Match was sent, which needs a cache hit with
                         // an etag, so data is set here.
-                        return new Result<JDictionary>((JDictionary)Base.JSON.JsonDecode(data!.ToString(System.Text.Encoding.UTF8)));
+                        return new Result<JDictionary>((JDictionary)Base.JSON.JsonDecode(System.Text.Encoding.UTF8.GetString(data!)));
                     }
 
                     Status status = ConvertStatusCode(hres.StatusCode);
@@ -522,8 +522,8 @@ namespace Zalsabex.ServiceProxies
                         TimeSpan? expire = null;
                         // Cached only when the response has an etag or a Cache-Control lifetime;
                         // with neither there would be nothing to judge freshness by later.
-                        HttpUtils.GetETag(hres.Headers, ref metag);
-                        HttpUtils.GetCacheControlExpiration(hres.Headers, ref expire);
+                        HttpUtils.GetETag(hres.Headers, out metag);
+                        HttpUtils.GetCacheControlExpiration(hres.Headers, out expire);
 
                         if (metag != null || expire != null)
                         {
@@ -531,7 +531,7 @@ namespace Zalsabex.ServiceProxies
                         }
                     }
 #pragma warning disable CS0612
-                    var dict = (JDictionary)Base.JSON.JsonDecode(data2.ToString(System.Text.Encoding.UTF8));
+                    var dict = (JDictionary)Base.JSON.JsonDecode(System.Text.Encoding.UTF8.GetString(data2));
 #pragma warning restore CS0612
                     // Released after decoding, since the decode reads from data2; the cache
                     // receives data2 before this point.
@@ -627,8 +627,8 @@ namespace Zalsabex.ServiceProxies
                     if (HttpCache != null)
                     {
                         TimeSpan? expire = null;
-                        HttpUtils.GetETag(hres.Headers, ref metag);
-                        HttpUtils.GetCacheControlExpiration(hres.Headers, ref expire);
+                        HttpUtils.GetETag(hres.Headers, out metag);
+                        HttpUtils.GetCacheControlExpiration(hres.Headers, out expire);
 
                         if (metag != null || expire != null)
                         {
@@ -769,7 +769,7 @@ namespace Zalsabex.ServiceProxies
                     string? etag = null;
                     // The tag is read before the body so both the string and MessagePack paths
                     // return it.
-                    HttpUtils.GetETag(hres.Headers, ref etag);
+                    HttpUtils.GetETag(hres.Headers, out etag);
 
                     // A caller asking for T = string gets the body as text back,
                     // not as a MessagePack decode of it.

@@ -23,10 +23,10 @@ public static class MessagePackSerializerSafe {
 	/// Input must be JSON text; the result is MessagePack bytes that Deserialize can read back.
 	/// </summary>
 	public static byte[] FromJson(String s) {
-		return MessagePackSerializer.FromJson(s);
+		return MessagePackSerializer.ConvertFromJson(s);
 		}
 	public static String ToJson<T>(T obj) {
-		return MessagePackSerializer.ToJson<T>(obj);
+		return MessagePackSerializer.SerializeToJson<T>(obj);
 		}
 	}
 }

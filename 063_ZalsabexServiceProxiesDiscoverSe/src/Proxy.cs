@@ -15,7 +15,7 @@ namespace Zalsabex.ServiceProxies.DiscoverService
     /// token. Results come back as Base.Result values, so callers check IsSuccess instead of
     /// catching HTTP errors.
     /// </summary>
-    public class Proxy : BaseProxy
+    public class Proxy : MetadataService2.BaseProxy
     {
         /// <summary>
         /// These three fields are static, so they are shared by every Proxy in the process. The
@@ -79,12 +79,12 @@ namespace Zalsabex.ServiceProxies.DiscoverService
 
         public Task<Base.Result<PerformersWithExtrasContainer>> PerformerSimilarPerformers (string performerId, string profileId = null, int? count = null, IList<string> collections = null, IList<string> preferredLanguages = null, CancellationToken ctok = default)
         {
-            return Get<PerformersWithExtrasContainer>($"performers/{performerId}/performers/similar?profileId={profileId}&count={count}", collections, ctok, preferredLanguages: preferredLanguages);
+            return Get<PerformersWithExtrasContainer>($"performers/{performerId}/performers/similar?profileId={profileId}&count={count}", collections, ctok, languages: preferredLanguages);
         }
 
         public Task<Base.Result<PerformersWithExtrasContainer>> AlbumSimilarPerformers (string albumId, string profileId = null, int? count = null, IList<string> collections = null, IList<string> preferredLanguages = null, CancellationToken ctok = default)
         {
-            return Get<PerformersWithExtrasContainer>($"albums/{albumId}/performers/similar?profileId={profileId}&count={count}", collections, ctok, preferredLanguages: preferredLanguages);
+            return Get<PerformersWithExtrasContainer>($"albums/{albumId}/performers/similar?profileId={profileId}&count={count}", collections, ctok, languages: preferredLanguages);
         }
 
         public Task<Base.Result<PerformerHeydayAlbumsResponse>> PerformerHeydayAlbums (string performerId, string profileId = null, int? count = null, IList<string> collections = null, string contentPreferences = null, string textSources = null, CancellationToken ctok = default)
@@ -163,7 +163,7 @@ namespace Zalsabex.ServiceProxies.DiscoverService
 
         public Task<Base.Result<NotablePerformersResponse>> AlbumNotableContributors (string albumId, string profileId = null, IList<string> collections = null, IList<string> preferredLanguages = null, CancellationToken ctok = default)
         {
-            return Get<NotablePerformersResponse>($"albums/{albumId}/performers/notablecontributors?profileId={profileId}", collections, ctok, preferredLanguages: preferredLanguages);
+            return Get<NotablePerformersResponse>($"albums/{albumId}/performers/notablecontributors?profileId={profileId}", collections, ctok, languages: preferredLanguages);
         }
 
         public Task<Base.Result<Zalsabex.ServiceProxies.MetadataService2.PerformersContainer>> PerformerNotableBandMembers (string performerId, string profileId = null, IList<string> collections = null, CancellationToken ctok = default)
@@ -216,7 +216,7 @@ namespace Zalsabex.ServiceProxies.DiscoverService
 
         public Task<Base.Result<PerformersWithExtrasContainer>> GenreRecommendedPerformers (string profileId, string genre, int? count = null, IList<string> collections = null, IList<string> preferredLanguages = null, CancellationToken ctok = default)
         {
-            return Get<PerformersWithExtrasContainer>($"genres/{EscapeGenreName (genre)}/performers/recommended?count={count}&profile={profileId}", collections, ctok, preferredLanguages: preferredLanguages);
+            return Get<PerformersWithExtrasContainer>($"genres/{EscapeGenreName (genre)}/performers/recommended?count={count}&profile={profileId}", collections, ctok, languages: preferredLanguages);
         }
 
         public Task<Base.Result<AlbumsWithExtrasContainer>> GenreNewReleases (string profileId, string genre, int? count = null, IList<string> collections = null, string contentPreferences = null, string textSources = null, CancellationToken ctok = default)
@@ -272,7 +272,7 @@ namespace Zalsabex.ServiceProxies.DiscoverService
                                                     IList<string> preferredLanguages = null, CancellationToken ctok = default)
         {
             // profileId goes into both the path and the "profile" query key.
-            return Get<PerformersWithExtrasContainer>($"profiles/{profileId}/performers/recommended?count={count}&profile={profileId}", collections, ctok, preferredLanguages: preferredLanguages);
+            return Get<PerformersWithExtrasContainer>($"profiles/{profileId}/performers/recommended?count={count}&profile={profileId}", collections, ctok, languages: preferredLanguages);
         }
 
         public Task<Base.Result<Zalsabex.ServiceProxies.MetadataService2.TracksContainer>> WorkTopTracks (string profileId, string work, int? count = null, IList<string> collections = null,
@@ -308,7 +308,7 @@ namespace Zalsabex.ServiceProxies.DiscoverService
             // for Unspecified. The timestamp goes through the encoder because a raw "+" in a query
             // string is commonly read as a space, which would turn the offset into a different
             // value. profileId is concatenated as given.
-            return Get<MixesContainer>("mixes/profiles/" + profileId + "/mixes?localTime=" + Zalsabex.UrlEncoding.Encode(localTime.ToString ("o")), collections, ctok, preferredLanguages: preferredLanguages);
+            return Get<MixesContainer>("mixes/profiles/" + profileId + "/mixes?localTime=" + Zalsabex.UrlEncoding.Encode(localTime.ToString ("o")), collections, ctok, languages: preferredLanguages);
         }
 
         public Task PrefetchProfileMixes (string profileId, System.DateTime localTime, IList<string> collections = null, IList<string> preferredLanguages = null, CancellationToken ctok = default)
@@ -317,14 +317,14 @@ namespace Zalsabex.ServiceProxies.DiscoverService
             // calls Query instead of Get, so no body is decoded and the returned Task carries no
             // result. Keep the path and time format in step with ProfileMixes, since the defer
             // flag is the only intended difference.
-            return Query(HttpMethod.Get, "mixes/profiles/" + profileId + "/mixes?defer=true&localTime=" + Zalsabex.UrlEncoding.Encode(localTime.ToString ("o")), collections, ctok, preferredLanguages: preferredLanguages);
+            return Query(HttpMethod.Get, "mixes/profiles/" + profileId + "/mixes?defer=true&localTime=" + Zalsabex.UrlEncoding.Encode(localTime.ToString ("o")), collections, ctok, languages: preferredLanguages);
         }
 
         public Task<Base.Result<MixContainer>> Mix (string mixId, IList<string> collections = null, string contentPreferences = null, IList<string> preferredLanguages = null, CancellationToken ctok = default)
         {
             // mixId is appended as a single path segment without encoding, so it must not contain
             // "/" or "?".
-            return Get<MixContainer>("mixes/" + mixId, collections, ctok, contentPreferences: contentPreferences, preferredLanguages: preferredLanguages);
+            return Get<MixContainer>("mixes/" + mixId, collections, ctok, contentPreferences: contentPreferences, languages: preferredLanguages);
         }
 
         public Task<Base.Result<PlaylistsContainer>> ZalsabexEditorialPlaylists (string profileId, IList<string> collections = null, string contentPreferences = null, CancellationToken ctok = default)
@@ -461,7 +461,7 @@ namespace Zalsabex.ServiceProxies.DiscoverService
                 collections,
                 ctok,
                 contentPreferences,
-                timeout: 120000);
+                requestTimeoutMs: 120000);
         }
 
     }

@@ -11,6 +11,15 @@ namespace Zalsabex.ServiceProxies.DropsDiscovery
         public static string OverrideBaseUrl = null;
 
         /// <summary>
+        /// The address is used as given: the argument, else OverrideBaseUrl, else the production
+        /// gateway.
+        /// </summary>
+        public Proxy( string baseurl )
+            : base( ProdBaseUrl, 0, "dropsdiscovery", () => OverrideBaseUrl, () => null, baseurl ?? OverrideBaseUrl ?? ProdBaseUrl )
+        {
+        }
+
+        /// <summary>
         /// Static, so repeats are held back across all instances.
         /// </summary>
         static readonly DropsFailureGate _failures = new DropsFailureGate();

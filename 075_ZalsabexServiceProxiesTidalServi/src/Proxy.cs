@@ -4,7 +4,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Zalsabex.ServiceProxies.TidalService
 {
-	public class Proxy : BaseProxy
+	public class Proxy : MetadataService2.BaseProxy
 	{
 		/// <summary>
 		/// The static settings are passed as lambdas rather than values, so each read sees the

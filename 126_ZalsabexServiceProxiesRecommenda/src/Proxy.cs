@@ -39,7 +39,7 @@ namespace Zalsabex.ServiceProxies.RecommendationService
       // ProfileId yields an empty profileId value. Round-trip "o" format keeps the offset or Kind,
       // e.g. 2024-05-01T08:30:00.0000000+02:00, and is encoded because '+' and ':' would otherwise
       // be misread in the query.
-      var url = "daily-picks?profileId=" + request.ProfileId + "&localTime=" + Base.Utils.UrlEncode(localTime.ToString("o"));
+      var url = "daily-picks?profileId=" + request.ProfileId + "&localTime=" + Zalsabex.UrlEncoding.Encode(localTime.ToString("o"));
       // Timeout of 120000 ms is two minutes, far longer than the hello call, which passes null
       // here.
       return this.Post<DailyPicksBoxesContainer>(url, request, collections, cancellationToken, contentPreferences, null, default(Zalsabex.ServiceProxies.MetadataService2.DependencyMode), 120000);

@@ -7,8 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Net.Http;
 
-using Zalsabex.Platform.Abstractions;
-using Zalsabex.HttpClient;
+using Zalsabex.Platform;
+using Base;
 using Zalsabex;
 
 namespace Zalsabex.LastFm

@@ -304,7 +304,7 @@ namespace Zalsabex.Tidal
 			{
 				host_params.Headers.Add("If-None-Match", request.ClientETag);
 			}
-			else if (_cache.TryGetCachedRequest(request.Url, ref cachedtag, ref cachedbody))
+			else if (_cache.TryGetCachedRequest(request.Url, out cachedtag, out cachedbody))
 			{
 				host_params.Headers.Add("If-None-Match", cachedtag);
 			}
@@ -339,7 +339,7 @@ namespace Zalsabex.Tidal
 				{
 					var response = new Response();
 					var body = await result.GetByteBufferAsync();
-					response.Content = body.ToString(Encoding.UTF8);
+					response.Content = Encoding.UTF8.GetString(body);
 
 					// All 2xx codes, including 204, are handled here. The separate 204 branch
 					// below is therefore never reached.
@@ -379,7 +379,7 @@ namespace Zalsabex.Tidal
 						}
 						else
 						{
-							var cachedbodystr = cachedbody.ToString(Encoding.UTF8);
+							var cachedbodystr = Encoding.UTF8.GetString(cachedbody);
 
 							WriteDebug("(cached) {0} chars", cachedbodystr.Length);
 							response.ContentType = "application/json;charset=UTF-8";
