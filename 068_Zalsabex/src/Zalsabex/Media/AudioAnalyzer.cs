@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Base;
-using Contract;
+using Zalsabex.Audio;
 using HttpStatusCode = System.Net.HttpStatusCode;
 
 namespace Zalsabex.Media;

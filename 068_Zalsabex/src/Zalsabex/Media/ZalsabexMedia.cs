@@ -1,7 +1,7 @@
 using System;
 using Zalsabex.Audio;
 using Base;
-using Contract;
+using Zalsabex.Audio;
 
 namespace Zalsabex.Media;
 
