@@ -36,7 +36,7 @@ namespace Zalsabex.Tests.Platform
             {
                 var second = AppLock.GetAppLock(AppLock.AppLockType.VelneNia);
                 Assert.False(second.IsSuccess);
-                Assert.Equal(Base.Status.QuotaExceeded, second.Status);
+                Assert.Equal(global::Base.Status.QuotaExceeded, second.Status);
                 // Another lock type is a lock of its own.
                 Assert.True(AppLock.TestAppLock(AppLock.AppLockType.TeldeVel));
             }
