@@ -48,7 +48,7 @@ public static class DropsStripCache
     /// </summary>
     public static bool Landed(int essentials, int keptCards) => essentials == 0 || keptCards > 0;
 
-    public static bool KeepsCard(DropsCardArt art) => art != DropsCardArt.Missing;
+    public static bool KeepsCard(DropsCardArt art) => art != DropsCardArt.Failed;
 
     /// <summary>
     /// The leading stretch of cards whose artwork gets cropped up front — every
@@ -60,7 +60,7 @@ public static class DropsStripCache
         var indices = new List<int>(Math.Max(0, thumbs));
         for (var i = 0; i < art.Count && indices.Count < thumbs; i++)
         {
-            if (art[i] != DropsCardArt.Missing)
+            if (art[i] != DropsCardArt.Failed)
                 indices.Add(i);
         }
 

@@ -152,7 +152,7 @@ namespace Zalsabex.Client
 				{
 						// The notice is raised only once, and only when a play is asked for on a
 						// muted system output.
-						if (_deviceMessage || SystemOutput != SystemOutputStatus.Muted) return;
+						if (_deviceMessage || SystemOutput != SystemOutputStatus.MutedByOs) return;
 						_deviceMessage = true;
 						Notify();
 				}

@@ -2638,7 +2638,7 @@ namespace Zalsabex.Client {
 			var gate = new object();
 			// A card without an image URL can never produce art, so neither count waits for it.
 			for (var i = 0; i < all.Count; i++)
-				art[i] = string.IsNullOrEmpty(all[i].ImageUrl) ? Zalsabex.Client.Models.DropsCardArt.Dropped : Zalsabex.Client.Models.DropsCardArt.Pending;
+				art[i] = string.IsNullOrEmpty(all[i].ImageUrl) ? Zalsabex.Client.Models.DropsCardArt.Failed : Zalsabex.Client.Models.DropsCardArt.Loading;
 
 			// The thumbnails settle first, the deck at large after, both into the shared engine cache.
 			// A failed thumbnail moves the window on, so the next card is started in its place.
@@ -2652,7 +2652,7 @@ namespace Zalsabex.Client {
 					// first: true sends thumbnails through the reserved slots ahead of the rest of
 					// the deck.
 					EssentialArt.Load(helper, brooexposure_BROKERDropEssential.ThumbSpec(all[i].ImageUrl), first: true,
-						done: (got) => { lock (gate) art[i] = got ? Zalsabex.Client.Models.DropsCardArt.Kept : Zalsabex.Client.Models.DropsCardArt.Dropped; if (!got) StartThumbs(); AfterStart(); });
+						done: (got) => { lock (gate) art[i] = got ? Zalsabex.Client.Models.DropsCardArt.Loaded : Zalsabex.Client.Models.DropsCardArt.Failed; if (!got) StartThumbs(); AfterStart(); });
 				}
 			}
 
@@ -2682,7 +2682,7 @@ namespace Zalsabex.Client {
 				// Cards still Pending that the window never started are the ones left to cache.
 				// Dropped cards, such as those without a URL, are skipped.
 				lock (gate) for (var i = 0; i < all.Count; i++)
-					if (!started[i] && art[i] != Zalsabex.Client.Models.DropsCardArt.Dropped) rest.Add(all[i]);
+					if (!started[i] && art[i] != Zalsabex.Client.Models.DropsCardArt.Failed) rest.Add(all[i]);
 				var sw = PT.Enabled ? System.Diagnostics.Stopwatch.StartNew() : null;
 				var left = rest.Count;
 				foreach (var card in rest) {
