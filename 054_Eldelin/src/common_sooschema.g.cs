@@ -8,8 +8,6 @@ public static class EldelinMessages
     {
         common_sooschema.Register();
         metadata_sooschema.Register();
-        metadata_service_sooschema.Register();
-        Identifier_sooschema.Register();
     }
 }
 
