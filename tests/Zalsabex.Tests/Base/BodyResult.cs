@@ -4,7 +4,7 @@ using System.Net;
 using System.Text;
 using Base;
 
-namespace Zalsabex.Tests.Base
+namespace Zalsabex.Tests.Foundation
 {
     /// <summary>
     /// An HTTP result whose body is fixed bytes, so the reading helpers of HttpResultBase run as

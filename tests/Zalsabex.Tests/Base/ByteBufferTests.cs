@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Base;
 using Xunit;
 
-namespace Zalsabex.Tests.Base
+namespace Zalsabex.Tests.Foundation
 {
     public class ByteBufferTests
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using Base;
 using Xunit;
 
-namespace Zalsabex.Tests.Base
+namespace Zalsabex.Tests.Foundation
 {
     public class CollectionTests
     {

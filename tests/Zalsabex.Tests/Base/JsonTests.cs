@@ -4,7 +4,7 @@ using Base;
 using Xunit;
 using Zalsabex.JSONExtensions;
 
-namespace Zalsabex.Tests.Base
+namespace Zalsabex.Tests.Foundation
 {
     public class JsonTests
     {

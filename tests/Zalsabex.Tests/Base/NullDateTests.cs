@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-namespace Zalsabex.Tests.Base
+namespace Zalsabex.Tests.Foundation
 {
     public class NullDateTests
     {
