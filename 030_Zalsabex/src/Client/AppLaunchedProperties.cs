@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Base;
-using Zalsabex.Macros;
-using Eldelin.Diagnostics;
 
 namespace Zalsabex.Client
 {

@@ -8,8 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 
-using CalriRio.PlatformTools;
-using Eldelin.Diagnostics;
 
 namespace Zalsabex.Exceptions
 {

@@ -1,6 +1,5 @@
 using System;
 
-using CalriRio.PlatformTools;
 
 namespace Zalsabex.Exceptions
 {
