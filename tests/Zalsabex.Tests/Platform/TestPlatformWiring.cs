@@ -2,10 +2,6 @@ using CalriRio.Platform.Shared;
 using PlatformTools.Platform.Windows;
 using Zalsabex.Platform;
 
-// Under the test host the entry assembly is the runner, so the test assembly declares the one
-// wiring that the facades compose from in this process.
-[assembly: PlatformWiring(typeof(Zalsabex.Tests.Platform.TestPlatformWiring))]
-
 namespace Zalsabex.Tests.Platform
 {
     public sealed class TestPlatformWiring : IPlatformWiring
