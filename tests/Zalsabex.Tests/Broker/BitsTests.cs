@@ -1,47 +1,58 @@
 using System;
 using Zalsabex.BitsManagement;
+using Zalsabex.BitsManagement.Contracts;
 using Xunit;
 
 namespace Zalsabex.Tests.Broker
 {
+    // Bits is process-wide state: these tests set and clear overrides, so they run one at a time.
+    [Collection("Bits")]
     public class BitsTests
     {
+        const string HeartbeatPath = "zalsabex.broker.account.heartbeat_interval";
+
         [Fact]
-        public void Bit_ReadsItsDefaultUntilAValueIsSetAtRunTime()
+        public void DeclaredBit_ReadsItsDeclaredDefaultUntilAValueIsSetAtRunTime()
         {
-            const string name = "zalsabex.tests.broker.bits.run_time_value";
-            Bit bit = Bits.Get(name);
+            Assert.Equal(300, BitsModel.Account.HeartbeatInterval);
+            Assert.Equal(BitProvenance.Default, Bits.ProvenanceOf(HeartbeatPath));
 
-            Assert.Equal(30, bit.GetInt(30));
-
-            Bits.SetOverride(name, 45);
+            Bits.SetOverride(HeartbeatPath, 120);
             try
             {
-                Assert.Equal(45, bit.GetInt(30));
-                Assert.Equal(BitProvenance.Override, Bits.ProvenanceOf(name));
+                Assert.Equal(120, BitsModel.Account.HeartbeatInterval);
+                Assert.Equal(BitProvenance.Override, Bits.ProvenanceOf(HeartbeatPath));
             }
             finally
             {
-                Bits.ClearOverride(name);
+                Bits.ClearOverride(HeartbeatPath);
             }
 
-            Assert.Equal(30, bit.GetInt(30));
-            Assert.Equal(BitProvenance.Default, Bits.ProvenanceOf(name));
+            Assert.Equal(300, BitsModel.Account.HeartbeatInterval);
         }
 
         [Fact]
-        public void Bit_ClampsASetValueAndFallsBackOnAValueOfTheWrongType()
+        public void DeclaredBit_ClampsASetValueToItsDeclaredFloor()
         {
-            const string name = "zalsabex.tests.broker.bits.bounded_value";
-            Bit bit = Bits.Get(name);
-
-            Bits.SetOverride(name, 250);
+            Bits.SetOverride(HeartbeatPath, 0);
             try
             {
-                Assert.Equal(100, bit.GetInt(30, 0, 100));
+                Assert.Equal(1, BitsModel.Account.HeartbeatInterval);
+            }
+            finally
+            {
+                Bits.ClearOverride(HeartbeatPath);
+            }
+        }
 
-                Bits.SetOverride(name, "many");
-                Assert.Equal(30, bit.GetInt(30));
+        [Fact]
+        public void Bit_FallsBackToTheDefaultOnAValueOfTheWrongType()
+        {
+            const string name = "zalsabex.tests.broker.bits.wrong_type";
+            Bits.SetOverride(name, "many");
+            try
+            {
+                Assert.Equal(30, Bits.Get(name).GetInt(30));
             }
             finally
             {
@@ -53,13 +64,11 @@ namespace Zalsabex.Tests.Broker
         public void SetOverride_RefusesAValueJsonCannotCarryAndKeepsTheOldOne()
         {
             const string name = "zalsabex.tests.broker.bits.refused_value";
-            Bit bit = Bits.Get(name);
-
             Bits.SetOverride(name, 2.5);
             try
             {
                 Assert.Throws<ArgumentException>(() => Bits.SetOverride(name, double.NaN));
-                Assert.Equal(2.5, bit.GetDouble(1.0));
+                Assert.Equal(2.5, Bits.Get(name).GetDouble(1.0));
             }
             finally
             {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using DalriVik.Streams;
+using Base.IO;
 
 namespace Zalsabex.Broker.Remoting
 {
