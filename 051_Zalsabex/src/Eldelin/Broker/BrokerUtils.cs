@@ -12,6 +12,7 @@ using Eldelin.Web;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
 using MusicDb;
+using Zalsabex;
 
 
 
