@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using MessagePack;
+using Xunit;
+
+namespace Zalsabex.Tests.Proxies
+{
+    /// <summary>
+    /// A loopback HTTP server that answers every request with one canned reply and keeps what
+    /// the proxy sent.
+    /// </summary>
+    sealed class LoopbackService : IDisposable
+    {
+        readonly HttpListener _listener = new HttpListener();
+        readonly int _status;
+        readonly string _contenttype;
+        readonly byte[] _reply;
+
+        public string BaseUrl { get; }
+        public string Method { get; private set; }
+        public string PathAndQuery { get; private set; }
+        public string ContentType { get; private set; }
+        public string Accept { get; private set; }
+        public byte[] Body { get; private set; }
+
+        public LoopbackService(int status, string contenttype, byte[] reply)
+        {
+            _status = status;
+            _contenttype = contenttype;
+            _reply = reply;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = $"http://127.0.0.1:{port}/";
+            _listener.Prefixes.Add(BaseUrl);
+            _listener.Start();
+            _ = Task.Run(Serve);
+        }
+
+        async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext cx;
+                try { cx = await _listener.GetContextAsync(); } catch { return; }
+                Method = cx.Request.HttpMethod;
+                PathAndQuery = cx.Request.RawUrl;
+                ContentType = cx.Request.ContentType;
+                Accept = cx.Request.Headers["Accept"];
+                using (var ms = new MemoryStream())
+                {
+                    cx.Request.InputStream.CopyTo(ms);
+                    Body = ms.ToArray();
+                }
+                cx.Response.StatusCode = _status;
+                if (_contenttype != null) cx.Response.ContentType = _contenttype;
+                cx.Response.ContentLength64 = _reply.Length;
+                await cx.Response.OutputStream.WriteAsync(_reply);
+                cx.Response.Close();
+            }
+        }
+
+        public void Dispose() => _listener.Close();
+    }
+
+    [Collection("ServiceProxies")]
+    public class ServiceProxyTests
+    {
+        [Fact]
+        public async Task DailyPicks_PostsMessagePackAndReadsMessagePackReply()
+        {
+            var reply = MessagePackSerializer.Serialize(new Dictionary<string, object>
+            {
+                ["container_type"] = "daily",
+                ["boxes"] = new object[] { new Dictionary<string, object> { ["box_type"] = "album", ["album_id"] = "a1" } },
+                ["processed_zalsabex_ids"] = new[] { "z1" },
+                ["unknown_field"] = 7,
+            });
+            using var service = new LoopbackService(200, "application/msgpack", reply);
+            ServiceProxies.RecommendationService.Proxy.OverrideBaseUrl = service.BaseUrl + "v";
+            try
+            {
+                var proxy = new ServiceProxies.RecommendationService.Proxy();
+                var request = new ServiceProxies.RecommendationService.DailyPicksRequest
+                {
+                    ProfileId = "p1",
+                    Candidates = new[] { new ServiceProxies.RecommendationService.DailyPicksCandidate { Type = "album", ZalsabexId = "z1" } },
+                };
+                var localtime = new DateTimeOffset(2024, 5, 1, 8, 30, 0, TimeSpan.FromHours(2)).DateTime;
+
+                var result = await proxy.DailyPicksAsync(request, localtime, new[] { "tidal" });
+
+                Assert.True(result.IsSuccess, result.ErrorText);
+                Assert.Equal("daily", result.Value.ContainerType);
+                Assert.Equal("a1", result.Value.Boxes.Single().AlbumId);
+                Assert.Equal(new[] { "z1" }, result.Value.ProcessedZalsabexIds);
+
+                Assert.Equal("POST", service.Method);
+                Assert.StartsWith("/v1/daily-picks?profileId=p1&localTime=", service.PathAndQuery);
+                Assert.Contains("&c=tidal", service.PathAndQuery);
+                Assert.Equal("application/msgpack", service.ContentType);
+                var sent = MessagePackSerializer.Deserialize<Dictionary<string, object>>(service.Body);
+                Assert.Equal("p1", sent["profile_id"]);
+                Assert.Equal("z1", ((Dictionary<object, object>)((object[])sent["candidates"])[0])["zalsabex_id"]);
+            }
+            finally
+            {
+                ServiceProxies.RecommendationService.Proxy.OverrideBaseUrl = null;
+            }
+        }
+
+        [Fact]
+        public async Task DiscoveryQuery_PostsJsonAndReadsJsonReply()
+        {
+            var reply = Encoding.UTF8.GetBytes(
+                "{\"devices\":[{\"deviceId\":\"d1\",\"expiration\":\"2030-01-02T03:04:05Z\",\"domains\":[\"home\"]," +
+                "\"properties\":{\"name\":\"Den\"},\"services\":[{\"serviceId\":\"s1\",\"localEndpoints\":[\"10.0.0.2:9100\"],\"publicEndpoints\":[]}]}]}");
+            using var service = new LoopbackService(200, "application/json", reply);
+            ServiceProxies.DiscoveryService.Proxy.OverrideBaseUrl = service.BaseUrl + "v";
+            try
+            {
+                var proxy = new ServiceProxies.DiscoveryService.Proxy();
+                var request = new ServiceProxies.DiscoveryService.QueryRequest();
+                request.domains.Add("home");
+                request.serviceIds.Add("s1");
+
+                var result = await proxy.Query(request);
+
+                Assert.True(result.IsSuccess, result.ErrorText);
+                var device = result.Value.devices.Single();
+                Assert.Equal("d1", device.deviceId);
+                Assert.Equal("Den", device.properties["name"]);
+                Assert.Equal("10.0.0.2:9100", device.services.Single().localEndpoints.Single());
+
+                Assert.Equal("POST", service.Method);
+                Assert.Equal("/v1/query", service.PathAndQuery);
+                Assert.StartsWith("application/json", service.ContentType);
+                Assert.Equal("{\"domains\":[\"home\"],\"serviceIds\":[\"s1\"]}", Encoding.UTF8.GetString(service.Body).Replace(" ", ""));
+            }
+            finally
+            {
+                ServiceProxies.DiscoveryService.Proxy.OverrideBaseUrl = null;
+            }
+        }
+
+        [Fact]
+        public async Task FailedReply_IsReportedWithTheStatusOfItsHttpCode()
+        {
+            using var service = new LoopbackService(503, "text/plain", Encoding.UTF8.GetBytes("busy"));
+            ServiceProxies.InternetRadioService.Proxy.OverrideBaseUrl = service.BaseUrl + "v";
+            try
+            {
+                var proxy = new ServiceProxies.InternetRadioService.Proxy();
+
+                var result = await proxy.Stations(genre: "jazz", count: 2);
+
+                Assert.False(result.IsSuccess);
+                Assert.Equal(global::Base.Status.ServiceUnavailable, result.Status);
+                Assert.Equal("GET", service.Method);
+                Assert.Equal("/v2/api/stations/all?genre=jazz&count=2&format=msgpack&", service.PathAndQuery);
+                Assert.Equal("application/msgpack", service.Accept);
+            }
+            finally
+            {
+                ServiceProxies.InternetRadioService.Proxy.OverrideBaseUrl = null;
+            }
+        }
+
+        [Fact]
+        public async Task EmptyCollectionName_FailsAsInvalidRequestWithoutSending()
+        {
+            using var service = new LoopbackService(200, "application/msgpack", MessagePackSerializer.Serialize(new Dictionary<string, object>()));
+            ServiceProxies.RecommendationService.Proxy.OverrideBaseUrl = service.BaseUrl + "v";
+            try
+            {
+                var proxy = new ServiceProxies.RecommendationService.Proxy();
+
+                var result = await proxy.GetHelloAsync(new[] { "" });
+
+                Assert.Equal(global::Base.Status.InvalidRequest, result.Status);
+                Assert.Null(service.Method);
+            }
+            finally
+            {
+                ServiceProxies.RecommendationService.Proxy.OverrideBaseUrl = null;
+            }
+        }
+    }
+}
