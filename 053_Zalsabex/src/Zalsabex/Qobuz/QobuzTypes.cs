@@ -238,6 +238,19 @@ namespace Zalsabex.Qobuz
         {
             return new DateTimeOffset(DateTime.SpecifyKind(utc, DateTimeKind.Utc)).ToUnixTimeSeconds();
         }
+
+        public static long? ToUnixTimeSeconds(this DateTime? utc)
+        {
+            return utc == null ? null : ToUnixTimeSeconds(utc.Value);
+        }
+
+        /// <summary>
+        /// The items' text joined by separator, as list parameters are sent ("1,2,3").
+        /// </summary>
+        public static string Join<T>(this IEnumerable<T> items, string separator)
+        {
+            return string.Join(separator, items);
+        }
     }
 
     #endregion
