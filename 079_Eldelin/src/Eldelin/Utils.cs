@@ -127,7 +127,7 @@ public static class Utils
 
     public static void DumpProcessStream(TextReader s)
     {
-        Base.Utils.DumpProcessStream(s, null);
+        ThreadUtil.QueueUserWorkItem(delegate { try { while (s.ReadLine() != null) { } } catch { } });
     }
 
     /// <summary>
