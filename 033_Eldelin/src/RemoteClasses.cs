@@ -6,7 +6,7 @@
   using Eldelin.Broker;
   using Eldelin.Broker.Api;
   using Eldelin.Broker.Remoting;
-  using Eldelin.Broker.Messages.Core;
+  using MusicDb;
   using MusicDb;
   using Base;
   using Zalsabex.DalriVik;
