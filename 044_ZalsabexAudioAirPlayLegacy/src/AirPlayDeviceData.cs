@@ -104,7 +104,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
 
         public string Version { get; private set; }
 
-        public Version OSVersion { get; private set; }
+        public System.Version OSVersion { get; private set; }
 
         public string Model { get; private set; }
         public string Manufacturer { get; private set; }
@@ -205,7 +205,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
         // last unparseable OS version seen per device, so each is logged only once
         private static readonly ConcurrentDictionary<string, string> _unreadable_os_versions = new ConcurrentDictionary<string, string>();
 
-        private static Version ParseOSVersion(string value)
+        private static System.Version ParseOSVersion(string value)
         {
             // Only the leading major and optional minor numbers are read: "17.4.1" gives 17.4,
             // "12" gives 12.0, and text with no leading digit gives null.
@@ -213,7 +213,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
             if (m.Success &&
                 int.TryParse(m.Groups[1].Value, out var maj))
             {
-                return new Version(maj, m.Groups[2].Success && int.TryParse(m.Groups[2].Value, out var min) ? min : 0);
+                return new System.Version(maj, m.Groups[2].Success && int.TryParse(m.Groups[2].Value, out var min) ? min : 0);
             }
 
             return null;
