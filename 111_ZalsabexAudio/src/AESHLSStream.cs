@@ -369,9 +369,9 @@ public class AESHLSStream : Stream {
                 Format = _GetMediaType(content_type, url);
             }
 
-            if (Format == FileFormat.AAC) {
+            if (Format == FileFormat.Aac) {
                 // The audio PID found in one segment is passed on, so later segments reuse it.
-                var tsStream = new MPEG2TSStream(new MemoryStream(dec, offset, dec.Length - offset), _discovered_audio_pid);
+                var tsStream = new HLSAudioSignal.MPEG2TSStream(new MemoryStream(dec, offset, dec.Length - offset), _discovered_audio_pid);
                 var pesStream = new PESStream(tsStream);
                 using (var ms = new MemoryStream()) {
                     byte[] tmp = new byte[8192];
@@ -472,34 +472,34 @@ public class AESHLSStream : Stream {
         case "audio/mpg":
         case "audio/x-mpegaudio":
         case "audio/mpegaudio":
-            return FileFormat.MP3;
+            return FileFormat.Mp3;
         case "audio/aac":
         case "audio/x-aac":
         case "audio/aacp":
         case "video/mp2t":
-            return FileFormat.AAC;
+            return FileFormat.Aac;
         case "audio/flac":
-            return FileFormat.FLAC;
+            return FileFormat.Flac;
         case "application/ogg":
         case "audio/ogg":
-            return FileFormat.OGG;
+            return FileFormat.Ogg;
         }
 
         switch (Path.GetExtension(uri).ToLowerInvariant()) {
         case ".mp3":
-            return FileFormat.MP3;
+            return FileFormat.Mp3;
         case ".aac":
-            return FileFormat.AAC;
+            return FileFormat.Aac;
         case ".flac":
-            return FileFormat.FLAC;
+            return FileFormat.Flac;
         case ".ts":
-            return FileFormat.AAC;
+            return FileFormat.Aac;
         default:
             return null;
         }
     }
 
-    static Logging.Logger Log = new Logging.Logger(tags: new[] { "audiosignal", "aeshls" });
+    static Logging.Logger Log = new Logging.Logger(prefixes: new[] { "audiosignal", "aeshls" });
 
     public FileFormat? Format { get; private set; }
 

@@ -93,7 +93,7 @@ public class Bit {
     // The bit is set.
     public bool IsSet => _Read(out _);
     public object GetObject(object default_value) => _Read(out object v) ? v : default_value;
-    public bool   GetBool(bool default_value) =>
+    public bool   GetBool(bool default_value = false) =>
         _Read(out object v) ? (v is bool vb ? vb : WarnOut(default_value, "a bool"))  // else: set wrong type
                             : default_value;
     public int    GetInt(int default_value) =>

@@ -729,7 +729,7 @@ public static class Utils
         return char.IsLetterOrDigit(c) || c == ' ' || char.IsPunctuation(c) || c == '=';
     }
 
-    public static string ToXxd(byte[] b)
+    public static string ToXxd(this byte[] b)
     {
         return ToXxd(b, 0, b.Length);
     }
@@ -787,7 +787,7 @@ public static class Utils
         return sb.ToString();
     }
 
-    public static string ToXxd(byte[] b, int offset, int count)
+    public static string ToXxd(this byte[] b, int offset, int count)
     {
         StringBuilder sb = new StringBuilder();
         StringBuilder line = new StringBuilder(20);

@@ -29,7 +29,7 @@ public class MediaDecoderStream : AudioStream
 
         if( Zalsabex.Media.Support.IsCorruptOpenStatus( status ) )
             throw new CorruptMediaException( $"Got {status} while creating decoder (1)" );
-        if( status != Zalsabex.Media.Status.Okay )
+        if( status != Zalsabex.Media.Status.Success )
             throw new Exception( $"failed to open location '{location}': {status}" );
 
         _framecount = _decoder.AudioFileInfo.FrameCount;
@@ -53,7 +53,7 @@ public class MediaDecoderStream : AudioStream
         var status = Zalsabex.Media.ServiceManager.AudioExtractionService.CreateStreamingDecoder( format, stream, 0, out _decoder );
         if( status == Zalsabex.Media.Status.CorruptFile || status == Zalsabex.Media.Status.UnsupportedFormat )
             throw new CorruptMediaException( $"Got {status} while creating decoder (2)" );
-        if( status != Zalsabex.Media.Status.Okay )
+        if( status != Zalsabex.Media.Status.Success )
             throw new Exception( $"failed to open location '{location}': {status}" );
 
         _framecount = _decoder.AudioFileInfo.FrameCount;
@@ -170,7 +170,7 @@ public class MediaDecoderStream : AudioStream
                     // frames.
                     navail *= 8;
                     buffer.Init( _format, navail );
-                    if( status == Zalsabex.Media.Status.Okay ) {
+                    if( status == Zalsabex.Media.Status.Success ) {
                         System.Buffer.BlockCopy( _dsdbuf!, 0, buffer.ByteBuffer, 0, navail * _format.Channels / 8 );
                     } else {
                         navail = 0;
@@ -188,7 +188,7 @@ public class MediaDecoderStream : AudioStream
                     // DSD and PCM paths, which size it to navail afterwards.
                     buffer.Init( _format, nsamples );
                     var status = decoder.ReadFloat( buffer.FloatBuffer, nsamples, out navail );
-                    if( status != Zalsabex.Media.Status.Okay ) {
+                    if( status != Zalsabex.Media.Status.Success ) {
                         navail = 0;
 
                         if( status == Zalsabex.Media.Status.CorruptFile || status == Zalsabex.Media.Status.UnsupportedFormat )
@@ -205,7 +205,7 @@ public class MediaDecoderStream : AudioStream
                     var status = decoder.Read( _pcmbuf!, nsamples, out navail );
 
                     buffer.Init( _format, navail );
-                    if( status == Zalsabex.Media.Status.Okay ) {
+                    if( status == Zalsabex.Media.Status.Success ) {
                         _helper.RepackFrom32( _pcmbuf!, buffer.ByteBuffer, 0, navail );
                     } else {
                         navail = 0;
@@ -262,7 +262,7 @@ public class MediaDecoderStream : AudioStream
 
         if( status == Zalsabex.Media.Status.CorruptFile || status == Zalsabex.Media.Status.UnsupportedFormat )
             throw new CorruptMediaException( $"Got {status} while creating decoder (2)" );
-        if( status != Zalsabex.Media.Status.Okay )
+        if( status != Zalsabex.Media.Status.Success )
             throw new Exception( $"failed to open location '{_location}': {status}" );
     }
 

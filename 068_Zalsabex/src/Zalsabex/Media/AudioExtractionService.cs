@@ -100,7 +100,7 @@ public class AudioExtractionService : IAudioExtractionService
         );
         // An invalid format is checked before iostat, so an unrecognised file reports
         // UnsupportedFormat even if the read also failed.
-        if (format == FileFormat.Invalid)
+        if (format == FileFormat.Unknown)
         {
             return Status.UnsupportedFormat;
         }
@@ -288,7 +288,7 @@ public class AudioExtractionService : IAudioExtractionService
                 mediafile,
                 out FileFormat format
             );
-            if (format == FileFormat.Invalid)
+            if (format == FileFormat.Unknown)
             {
                 return Status.UnsupportedFormat;
             }

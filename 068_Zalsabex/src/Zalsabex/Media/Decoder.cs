@@ -255,7 +255,7 @@ namespace Zalsabex.Media
 
 				var audioparams = Native.raltadex_decoder_get_params(handle, out var format_rate, out var format_nbits, out var format_nchannels, out var dsp64_only, out var srclayout, out var length);
 
-				if (audioparams != DecoderStatus.Ok) {
+				if (audioparams != DecoderStatus.Success) {
 					return Native.ConvertDecoderStatus(audioparams);
 				}
 
@@ -329,7 +329,7 @@ namespace Zalsabex.Media
 
 				var audioparams = Native.raltadex_decoder_get_params(handle, out var format_rate, out var format_nbits, out var format_nchannels, out var dsp64_only, out var srclayout, out var length);
 
-				if (audioparams != DecoderStatus.Ok) {
+				if (audioparams != DecoderStatus.Success) {
 					return Native.ConvertDecoderStatus(audioparams);
 				}
 

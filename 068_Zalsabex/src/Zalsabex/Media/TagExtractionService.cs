@@ -14,8 +14,8 @@ namespace Zalsabex.Media
 			null,
 			null,
 			Zalsabex.BitsManagement.Bits.Gate(new[] { "zalsabex.broker.media.tagextractionservice_debug" }),
-			suffixes: new[] {"media", "tagextractionservice" },
-			topics: new[] { "tagextractionservicedebug", "mediaservicedebug" },
+			prefixes: new[] {"media", "tagextractionservice" },
+			debugflags: new[] { "tagextractionservicedebug", "mediaservicedebug" },
 			false
 		);
 

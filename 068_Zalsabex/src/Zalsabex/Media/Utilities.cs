@@ -132,6 +132,18 @@ internal enum EncoderStatus
     /// </summary>
 	[Obsolete("Use Status codes instead")]
 	ErrorUnsupported = -2,
+
+    /// <summary>
+    /// Could not start an external codec (the decoder's code).
+    /// </summary>
+	[Obsolete("Use Status codes instead")]
+    ErrorExternalProcFailed = -7,
+
+    /// <summary>
+    /// An external codec is missing (the decoder's code).
+    /// </summary>
+	[Obsolete("Use Status codes instead")]
+    ErrorExternalProcMissing = -8,
 }
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Base;
-using ZalsabexHeader;
+using Zalsabex.Audio;
 
 namespace Zalsabex.Audio {
     // Pool of 32-bit unsigned ints where each bit stores a binary flag.

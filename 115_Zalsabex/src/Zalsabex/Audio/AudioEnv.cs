@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Base;
-using ZalsabexHeader;
+using Zalsabex.Audio;
 using System.Runtime.CompilerServices;
 
 namespace Zalsabex.Audio

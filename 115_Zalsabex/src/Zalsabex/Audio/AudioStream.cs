@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using ZalsabexHeader;
+using Zalsabex.Audio;
 
 namespace Zalsabex.Audio {
     /// <summary>
@@ -33,7 +33,7 @@ namespace Zalsabex.Audio {
             }
         }
 
-        protected void AddSourceAudioStream(AudioStream source, bool take_ownership = true)
+        protected void AddSourceAudioStream(AudioStream source, bool dispose = true)
         {
             lock (_lock) {
                 if (_isdisposed)
@@ -42,7 +42,7 @@ namespace Zalsabex.Audio {
                     throw new InvalidOperationException("Duplicate source stream");
                 // Only owned sources are disposed with this stream; others are just listened to.
                 _source_streams.Add(source);
-                if (take_ownership)
+                if (dispose)
                     _source_streams_owned.Add(source);
                 source.Message += ev_source_stream_message;
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Zalsabex.Threading.Collections;
+using System.Collections.Concurrent;
 
 namespace Zalsabex.Audio
 {

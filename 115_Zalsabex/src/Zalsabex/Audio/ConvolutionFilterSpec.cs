@@ -26,7 +26,7 @@ namespace Zalsabex.Audio {
         /// </summary>
         public StreamChannelLayout EffectiveOutputChannelLayout {
             get {
-                if (OutputChannelLayout != StreamChannelLayout.NotSpecified) {
+                if (OutputChannelLayout != StreamChannelLayout.Unknown) {
                     return OutputChannelLayout;
                 }
                 return StreamChannelLayoutUtils.GuessChannelLayout(OutputChannels);

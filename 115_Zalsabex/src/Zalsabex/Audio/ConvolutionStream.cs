@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Zalsabex.Threading.Collections;
+using System.Collections.Concurrent;
 
 namespace Zalsabex.Audio
 {

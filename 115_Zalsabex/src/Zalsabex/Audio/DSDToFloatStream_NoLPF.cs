@@ -1,6 +1,6 @@
 using System;
 using Base;
-using Zalsabex.Threading.Collections;
+using System.Collections.Concurrent;
 
 namespace Zalsabex.Audio
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Base;
-using ZalsabexHeader;
+using Zalsabex.Audio;
 
 namespace Zalsabex.Audio {
     /// <summary>

@@ -11,7 +11,7 @@ namespace Zalsabex.Audio
         /// Yields each set channel bit from the lowest bit upward; this order defines channel index
         /// order in a stream.
         /// </summary>
-        public static IEnumerable<StreamChannelLayout> GetChannelsInOrder(StreamChannelLayout layout)
+        public static IEnumerable<StreamChannelLayout> GetChannelsInOrder(this StreamChannelLayout layout)
         {
             for (int i = 0; i < 32; ++i)
             {

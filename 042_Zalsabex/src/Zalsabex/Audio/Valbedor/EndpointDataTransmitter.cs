@@ -287,7 +287,8 @@ namespace Zalsabex.Audio.Valbedor
                 int cnt = 0;
                 while (_pendingnaks.Count > 0)
                 {
-                    int seq = _pendingnaks.DeleteMin();
+                    int seq = _pendingnaks.Min;
+                    _pendingnaks.Remove(seq);
                     if (_history.TryGetValue(seq, out byte[] buf))
                     {
                         _resend.Add(buf);

@@ -38,7 +38,7 @@ public class EndpointStreamingClient : CommonProtocol, IEndpointStreaming {
 	public void Prepare( EndpointStreamingParams sparams, EndpointPrepareDelegate cb_prepare ) {
 		StringBuilder b = new StringBuilder("P");
 
-		if (sparams.Format == StreamingFormat.UncompressedPCM) {
+		if (sparams.Format == EndpointStreamingFormat.Pcm) {
 			b.Append("format=pcm");
 			b.Append(",samplerate=" + sparams.SampleRate);
 			b.Append(",bitspersample=" + sparams.BitsPerSample);

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Audio.Raat
 {

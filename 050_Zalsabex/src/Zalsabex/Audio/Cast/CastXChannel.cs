@@ -161,7 +161,7 @@ public class CastConnectionChannel: CastChannel
 
         // Sending is fire-and-forget; the returned result is discarded, so send failures are not
         // seen here.
-        var _ = _client.SendCastMessage(msg);
+        _client.SendCastMessage(msg);
     }
 
     public override void HandleCastMessage(CastMessage msg) { }
@@ -179,13 +179,13 @@ public class CastHeartbeatChannel: CastChannel
     public void SendPing()
     {
         CastMessage message = CreateMessage(CreateTypedPayload("PING"));
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
 
     public void SendPong()
     {
         CastMessage message = CreateMessage(CreateTypedPayload("PONG"));
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
 
     /// <summary>
@@ -217,7 +217,7 @@ public class CastReceiverChannel : CastChannel
         // A request id is attached but no response callback is registered; the reply arrives as an
         // unsolicited RECEIVER_STATUS through HandleCastMessage.
         CastMessage message = CreateMessage(CreateTypedRequestPayload("GET_STATUS", out int _));
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
     
     public void RequestApplicationAvailability(string[] appIds, Action<Dictionary<string, bool>?>? resultListener = null)
@@ -226,7 +226,7 @@ public class CastReceiverChannel : CastChannel
         getAvailabitlityMessage["appId"] = new JList(appIds);
         
         CastMessage message = CreateMessage(getAvailabitlityMessage);
-        var _ = _client.SendCastMessage(message, requestId, 
+        _client.SendCastMessage(message, requestId, 
             (json) =>
             {
                 if (json?.GetOptObject("availability") is JDictionary availability)
@@ -254,7 +254,7 @@ public class CastReceiverChannel : CastChannel
         launchMessage["appId"] = appId;
         
         CastMessage message = CreateMessage(launchMessage);
-        var _ = _client.SendCastMessage(message, requestId,
+        _client.SendCastMessage(message, requestId,
             (json) =>
             {
                 ApplicationStatus? app = null;
@@ -284,7 +284,7 @@ public class CastReceiverChannel : CastChannel
         stopMessage["sessionId"] = sessionId;
         
         CastMessage message = CreateMessage(stopMessage);
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
     
     public void RequestSetVolume(double level)
@@ -299,7 +299,7 @@ public class CastReceiverChannel : CastChannel
             };
 
         CastMessage message = CreateMessage(setVolumeMessage);
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
     
     public void RequestSetMute(bool mute)
@@ -312,7 +312,7 @@ public class CastReceiverChannel : CastChannel
             };
         
         CastMessage message = CreateMessage(setVolumeMessage);
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
     
     public override void HandleCastMessage(CastMessage msg)
@@ -508,6 +508,6 @@ public class UrlCastApplicationChannel : CastApplicationChannel
         urlMessage["url"] = url;
 
         CastMessage message = CreateMessage(urlMessage);
-        var _ = _client.SendCastMessage(message);
+        _client.SendCastMessage(message);
     }
 }

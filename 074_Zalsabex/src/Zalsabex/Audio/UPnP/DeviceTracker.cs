@@ -1,6 +1,7 @@
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
 using Eldelin;
+using Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -694,6 +695,104 @@ namespace Zalsabex.Audio.UPnP
 		private void Dispatch(TDelegate handler, TArg value)
 		{
 			_invoke(handler, value);
+		}
+
+		/// <summary>
+		/// The first handler attached gets the last value raised before it; values raised while
+		/// that one is delivered queue behind it, so handlers see them in order.
+		/// </summary>
+		public void Add(TDelegate handler)
+		{
+			TArg pending = default;
+			bool flush = false;
+			lock (_lock)
+			{
+				_handler = (TDelegate)Delegate.Combine(_handler, handler);
+				if (!_ever_attached)
+				{
+					_ever_attached = true;
+					if (_has_pending)
+					{
+						pending = _pending;
+						_pending = default;
+						_has_pending = false;
+						_flushing = flush = true;
+					}
+				}
+			}
+			if (flush)
+				Flush(handler, pending);
+		}
+
+		public void Remove(TDelegate handler)
+		{
+			lock (_lock)
+			{
+				_handler = (TDelegate)Delegate.Remove(_handler, handler);
+			}
+		}
+
+		/// <summary>
+		/// Calls the attached handlers on the caller's thread. Before any handler was ever attached
+		/// the value is kept for the first one; once they are all detached it is dropped.
+		/// </summary>
+		public void Raise(TArg value)
+		{
+			TDelegate handler;
+			lock (_lock)
+			{
+				if (_flushing)
+				{
+					(_deferred ??= new Queue<TArg>()).Enqueue(value);
+					return;
+				}
+				handler = _handler;
+				if (handler == null)
+				{
+					if (!_ever_attached)
+					{
+						_pending = value;
+						_has_pending = true;
+					}
+					return;
+				}
+			}
+			Dispatch(handler, value);
+		}
+
+		private void Flush(TDelegate handler, TArg value)
+		{
+			bool done = false;
+			try
+			{
+				while (true)
+				{
+					if (handler != null)
+						Dispatch(handler, value);
+					lock (_lock)
+					{
+						if (_deferred == null || _deferred.Count == 0)
+						{
+							_flushing = false;
+							done = true;
+							return;
+						}
+						value = _deferred.Dequeue();
+						handler = _handler;
+					}
+				}
+			}
+			finally
+			{
+				if (!done)
+				{
+					lock (_lock)
+					{
+						_flushing = false;
+						_deferred?.Clear();
+					}
+				}
+			}
 		}
 	}
 }
