@@ -11,6 +11,7 @@ using Base;
 using Zalsabex.Media;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
+using Status = Zalsabex.Media.Status;
 
 namespace Zalsabex.Audio {
     public class HLSAudioSignal : IAudioSignal, IDisposable {
@@ -35,8 +36,8 @@ namespace Zalsabex.Audio {
                 }
                 _streamformat = _stream.Format.Value;
                 Status ok;
-                ok = ServiceManager.AudioExtractionService.CreateStreamingDecoder(_stream.Format.Value, _decoderstream = new FailureRecordingStream(_stream), 0, ref _decoder);
-                if (ok == Status.StreamingNotSupported || ok == Status.Corrupt) {
+                ok = ServiceManager.AudioExtractionService.CreateStreamingDecoder(_stream.Format.Value, _decoderstream = new FailureRecordingStream(_stream), 0, out _decoder);
+                if (ok == Status.NotSupported || ok == Status.CorruptFile) {
                     throw new CorruptMediaException();
                 } else if (ok != Status.Success) {
                     throw new Exception("Decoder init failure: " + ok);
@@ -110,7 +111,7 @@ namespace Zalsabex.Audio {
                 _helper.RepackFrom32(_buf, buffer, offset, frames_read);
             } else {
                 frames_read = 0; 
-                if ((ok == Status.StreamingNotSupported) || (ok == Status.Corrupt)) {
+                if ((ok == Status.NotSupported) || (ok == Status.CorruptFile)) {
                     throw new CorruptMediaException();
                 }
                 throw new IOException("Read failure: " + ok);
@@ -182,7 +183,7 @@ namespace Zalsabex.Audio {
                                         foreach (string tag in tags) {
                                             string[] kv = tag.Split('=');
                                             if (kv.Length == 2 && kv[0] == "BANDWIDTH") {
-                                                Utils.TryParseInt(kv[1], ref bandwidth);
+                                                Utils.TryParseInt(kv[1], out bandwidth);
                                             }
                                         }
                                         Log.WriteDebug("    Got Variant Stream (Bandwidth {0}): {1}", bandwidth, LogRedaction.UrlForLog(mediaLine));
@@ -637,7 +638,7 @@ namespace Zalsabex.Audio {
                         } else {
                             Log.WriteWarning("Could not extract AudioSpecificConfig from esds box");
                         }
-                        return FileFormat.AAC;
+                        return FileFormat.Aac;
                     }
                     
                     case "fLaC": {
@@ -648,7 +649,7 @@ namespace Zalsabex.Audio {
                         } else {
                             Log.WriteWarning("Could not extract FLAC metadata from dfLa box");
                         }
-                        return FileFormat.FLAC;
+                        return FileFormat.Flac;
                     }
                     
                     default:
@@ -748,27 +749,27 @@ namespace Zalsabex.Audio {
                 if (_IsMP4ContentType(content_type_string, uri)) return null;
                 
                 switch (content_type_string.ToLowerInvariant()) {
-                    case "audio/mpeg":      return FileFormat.MP3;
-                    case "audio/mpeg3":     return FileFormat.MP3;
-                    case "audio/x-mpeg":    return FileFormat.MP3;
-                    case "audio/mp3":       return FileFormat.MP3;
-                    case "audio/x-mp3":     return FileFormat.MP3;
-                    case "audio/x-mpeg3":   return FileFormat.MP3;
-                    case "audio/mpg":       return FileFormat.MP3;
+                    case "audio/mpeg":      return FileFormat.Mp3;
+                    case "audio/mpeg3":     return FileFormat.Mp3;
+                    case "audio/x-mpeg":    return FileFormat.Mp3;
+                    case "audio/mp3":       return FileFormat.Mp3;
+                    case "audio/x-mp3":     return FileFormat.Mp3;
+                    case "audio/x-mpeg3":   return FileFormat.Mp3;
+                    case "audio/mpg":       return FileFormat.Mp3;
                     case "audio/x-mpegaudio":
-                    case "audio/mpegaudio": return FileFormat.MP3;
-                    case "audio/aac":       return FileFormat.AAC;
-                    case "audio/x-aac":     return FileFormat.AAC;
-                    case "audio/aacp":      return FileFormat.AAC;
-                    case "video/mp2t":      return FileFormat.AAC;
-                    case "audio/flac":      return FileFormat.FLAC;
-                    case "application/ogg": return FileFormat.OGG;
-                    case "audio/ogg":       return FileFormat.OGG;
+                    case "audio/mpegaudio": return FileFormat.Mp3;
+                    case "audio/aac":       return FileFormat.Aac;
+                    case "audio/x-aac":     return FileFormat.Aac;
+                    case "audio/aacp":      return FileFormat.Aac;
+                    case "video/mp2t":      return FileFormat.Aac;
+                    case "audio/flac":      return FileFormat.Flac;
+                    case "application/ogg": return FileFormat.Ogg;
+                    case "audio/ogg":       return FileFormat.Ogg;
                 }
                 switch (Path.GetExtension(uri).ToLowerInvariant()) {
-                    case ".mp3": return FileFormat.MP3;
-                    case ".aac": return FileFormat.AAC;
-                    case ".flac": return FileFormat.FLAC;
+                    case ".mp3": return FileFormat.Mp3;
+                    case ".aac": return FileFormat.Aac;
+                    case ".flac": return FileFormat.Flac;
                 }
                 return null;
             }
@@ -969,6 +970,13 @@ namespace Zalsabex.Audio {
             public MPEG2TSStream(Stream stream) {
                 _stream = stream;
             }
+
+            // Starts with the audio PID found in an earlier segment of the same stream, if any.
+            public MPEG2TSStream(Stream stream, uint? audio_pid) : this(stream) {
+                this.audio_pid = audio_pid ?? 0;
+            }
+
+            public uint AudioPid => audio_pid;
 
             public override bool CanRead { get { return true; } }
 
