@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Audio.AirPlay.Legacy
 {

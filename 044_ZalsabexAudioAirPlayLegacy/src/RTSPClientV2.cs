@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Base;
 using NaCl.Core;
+using ChaCha20Poly1305 = NaCl.Core.ChaCha20Poly1305;
 
 namespace Zalsabex.Audio.AirPlay.Legacy
 {

@@ -40,7 +40,8 @@ namespace Zalsabex.Audio.AirPlay.Legacy
         PasswordRequired = 1 << 7,
         OneTimePairingRequired = 1 << 9,
         DeviceWasSetupForHKAccessControl = 1 << 10,
-        TightSyncIsGroupLeader = 1 << 13
+        TightSyncIsGroupLeader = 1 << 13,
+        ReceiverSessionIsActive = 1 << 17
     }
 
     // Sources: https://openairplay.github.io/airplay-spec/features.html
@@ -228,6 +229,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
         EncryptedDataWithTag  = 0x05,
         State          = 0x06,
         Error          = 0x07,
+        RetryDelay     = 0x08,
         Signature      = 0x0A,
         Flags          = 0x13
     };

@@ -10,7 +10,7 @@ public static partial class Utils
     /// <summary>
     /// Invariant culture, so a number reads the same on every machine; a leading sign is allowed.
     /// </summary>
-    public static int ParseInt(string s)
+    public static int ParseInt(this string s)
     {
         return int.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture);
     }

@@ -6,6 +6,7 @@ using System.Text;
 using Xunit;
 using Zalsabex.Audio.AirPlay;
 using Zalsabex.Audio.AirPlay.Legacy;
+using EncryptionContext = Zalsabex.Audio.AirPlay.EncryptionContext;
 
 namespace Zalsabex.Tests.Audio
 {

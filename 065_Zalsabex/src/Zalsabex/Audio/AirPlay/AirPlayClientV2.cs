@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using Claunia.PropertyList;
 using Chaos.NaCl;
 using NaCl.Core;
+using ChaCha20Poly1305 = NaCl.Core.ChaCha20Poly1305;
 using Org.BouncyCastle.Crypto.Modes;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Parameters;

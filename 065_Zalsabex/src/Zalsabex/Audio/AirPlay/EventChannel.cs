@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay
 {

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using Zalsabex.Audio.AirPlay.Legacy;
 
 namespace Zalsabex.Audio.AirPlay
 {

@@ -139,7 +139,7 @@ namespace Zalsabex.Audio.AirPlay
 					{
 						if (request.Data != null)
 						{
-							Log.WriteTrace("[airplay/rtsp] REQUEST {0}\n    {1}\n{2}", _endpoint, req.ToString().Replace("\r\n", "\n    "), Utils.ToXxd(request.Data, 0, request.Data.Length));
+							Log.WriteTrace("[airplay/rtsp] REQUEST {0}\n    {1}\n{2}", _endpoint, req.ToString().Replace("\r\n", "\n    "), Eldelin.Utils.ToXxd(request.Data, 0, request.Data.Length));
 						}
 						else if (request.StringData != null)
 						{
@@ -184,7 +184,7 @@ namespace Zalsabex.Audio.AirPlay
 
 					if (protocol != "RTSP/1.0")
 						throw new FormatException("invalid protocol: '" + protocol + "'");
-					response.Status = Utils.ParseInt(status[1]);
+					response.Status = Base.Utils.ParseInt(status[1]);
 					if (status.Length > 2)
 						response.StatusText = status[2];
 	
@@ -201,7 +201,7 @@ namespace Zalsabex.Audio.AirPlay
 	
 					if (response.Headers.ContainsKey("Content-Length"))
 					{
-						var bytesLeft = Utils.ParseInt(response.Headers["Content-Length"]);
+						var bytesLeft = Base.Utils.ParseInt(response.Headers["Content-Length"]);
 						if (bytesLeft < 0)
 							throw new FormatException("invalid content length");
 						using (var body = new MemoryStream())
@@ -232,7 +232,7 @@ namespace Zalsabex.Audio.AirPlay
 						catch
 						{
 							if (response.Data != null && response.Data.Length > 0)
-								Log.WriteTrace("[airplay/rtsp] Data:\n{0}", Utils.ToXxd(response.Data, 0, response.Data.Length));
+								Log.WriteTrace("[airplay/rtsp] Data:\n{0}", Eldelin.Utils.ToXxd(response.Data, 0, response.Data.Length));
 						}
 					}
 	
