@@ -1,8 +1,6 @@
 using Base;
 using Base;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.FileSystem.Remoting;
-using Zalsabex.Metadata.Remoting;
 using System;
 
 namespace Zalsabex.Broker.Api

@@ -19,11 +19,11 @@ namespace Zalsabex.Broker.Api
         /// failure report from these calls. The single-item and IEnumerable forms come in matching
         /// sets for tracks, albums and raw media ids.
         /// </summary>
-        void AddToLibrary(Broker.Messages.Core.TrackBase track);
-        void AddToLibrary(Broker.Messages.Core.AlbumBase album);
+        void AddToLibrary(TrackBase track);
+        void AddToLibrary(AlbumBase album);
         void AddToLibrary(long mediaid);
-        void AddToLibrary(IEnumerable<Broker.Messages.Core.TrackBase> track);
-        void AddToLibrary(IEnumerable<Broker.Messages.Core.AlbumBase> album);
+        void AddToLibrary(IEnumerable<TrackBase> track);
+        void AddToLibrary(IEnumerable<AlbumBase> album);
         void AddToLibrary(IEnumerable<long> mediaid);
         Broker Broker { get; }
         /// <summary>
@@ -96,28 +96,28 @@ namespace Zalsabex.Broker.Api
         /// id and, further down, by persistent id, plus optional mode variants. Keep new overloads
         /// in step across all three id kinds.
         /// </summary>
-        void GetAlbum(Broker.Messages.Core.AlbumBase album, Base.ResultCallback<Album> cb_result);
+        void GetAlbum(AlbumBase album, Base.ResultCallback<Album> cb_result);
         void GetAlbum(long albumid, Base.ResultCallback<Album> cb_result);
-        void GetAlbum(Broker.Messages.Core.AlbumBase album, GetAlbumMode mode, Base.ResultCallback<Album> cb_result);
+        void GetAlbum(AlbumBase album, GetAlbumMode mode, Base.ResultCallback<Album> cb_result);
         void GetAlbum(long albumid, GetAlbumMode mode, Base.ResultCallback<Album> cb_result);
-        void GetPerformer(Broker.Messages.Core.PerformerBase performer, Base.ResultCallback<Performer> cb_result);
+        void GetPerformer(PerformerBase performer, Base.ResultCallback<Performer> cb_result);
         void GetPerformer(long performerid, Base.ResultCallback<Performer> cb_result);
-        void GetPerformer(Broker.Messages.Core.PerformerBase performer, GetPerformerMode mode, Base.ResultCallback<Performer> cb_result);
+        void GetPerformer(PerformerBase performer, GetPerformerMode mode, Base.ResultCallback<Performer> cb_result);
         void GetPerformer(long performerid, GetPerformerMode mode, Base.ResultCallback<Performer> cb_result);
-        void GetWork(Broker.Messages.Core.WorkBase work, Base.ResultCallback<Work> cb_result);
+        void GetWork(WorkBase work, Base.ResultCallback<Work> cb_result);
         void GetWork(long workid, Base.ResultCallback<Work> cb_result);
-        void GetWork(Broker.Messages.Core.WorkBase work, GetWorkMode mode, Base.ResultCallback<Work> cb_result);
+        void GetWork(WorkBase work, GetWorkMode mode, Base.ResultCallback<Work> cb_result);
         void GetWork(long workid, GetWorkMode mode, Base.ResultCallback<Work> cb_result);
         void GetToplevelGenres(GetGenreParameters p, Base.ResultCallback<ToplevelGenres> cb_result);
         void GetGenre(GetGenreParameters p, string genre, Base.ResultCallback<Genre> cb_result);
         void GetAlbumLite(long albumid, Base.ResultCallback<AlbumLite> cb_result);
-        void GetAlbumLite(Broker.Messages.Core.AlbumBase albumid, Base.ResultCallback<AlbumLite> cb_result);
+        void GetAlbumLite(AlbumBase albumid, Base.ResultCallback<AlbumLite> cb_result);
         /// <summary>
         /// Batch "Lites" calls return an IList in a single callback and do not invoke the callback
         /// once per id.
         /// </summary>
         void GetAlbumLites(IEnumerable<long> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result);
-        void GetAlbumLites(IEnumerable<Broker.Messages.Core.AlbumBase> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result);
+        void GetAlbumLites(IEnumerable<AlbumBase> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result);
         void GetOpenableAlbumForMetadataAlbum(long albumid, string expectedtitle, Base.ResultCallback<AlbumLite> cb_result);
         /// <summary>
         /// The album ids and expected titles are passed as two separate lists and not as pairs.
@@ -129,43 +129,43 @@ namespace Zalsabex.Broker.Api
         bool SupportsGetGenreLites { get; }
         void GetGenreLites(IEnumerable<string> genres, Base.ResultCallback<IList<GenreLite>> cb_result);
         void GetTrackLite(long trackid, Base.ResultCallback<TrackLite> cb_result);
-        void GetTrackLite(Broker.Messages.Core.TrackBase trackid, Base.ResultCallback<TrackLite> cb_result);
+        void GetTrackLite(TrackBase trackid, Base.ResultCallback<TrackLite> cb_result);
         void GetTrackLites(IEnumerable<long> trackids, Base.ResultCallback<IList<TrackLite>> cb_result);
-        void GetTrackLites(IEnumerable<Broker.Messages.Core.TrackBase> trackids, Base.ResultCallback<IList<TrackLite>> cb_result);
+        void GetTrackLites(IEnumerable<TrackBase> trackids, Base.ResultCallback<IList<TrackLite>> cb_result);
         void GetTrackLites(IEnumerable<Sooid> trackids, Base.ResultCallback<IList<TrackLite>> cb_result);
         void GetPerformerLite(long performerid, Base.ResultCallback<PerformerLite> cb_result);
-        void GetPerformerLite(Broker.Messages.Core.PerformerBase performerid, Base.ResultCallback<PerformerLite> cb_result);
+        void GetPerformerLite(PerformerBase performerid, Base.ResultCallback<PerformerLite> cb_result);
         void GetPerformerLites(IEnumerable<long> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result);
-        void GetPerformerLites(IEnumerable<Broker.Messages.Core.PerformerBase> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result);
+        void GetPerformerLites(IEnumerable<PerformerBase> performerids, Base.ResultCallback<IList<PerformerLite>> cb_result);
         void GetWorkLite(long workid, Base.ResultCallback<WorkLite> cb_result);
-        void GetWorkLite(Broker.Messages.Core.WorkBase workid, Base.ResultCallback<WorkLite> cb_result);
+        void GetWorkLite(WorkBase workid, Base.ResultCallback<WorkLite> cb_result);
         void GetWorkLites(IEnumerable<long> workids, Base.ResultCallback<IList<WorkLite>> cb_result);
-        void GetWorkLites(IEnumerable<Broker.Messages.Core.WorkBase> workids, Base.ResultCallback<IList<WorkLite>> cb_result);
+        void GetWorkLites(IEnumerable<WorkBase> workids, Base.ResultCallback<IList<WorkLite>> cb_result);
         /// <summary>
         /// The result pairs each track Sooid with a numeric album id, so callers can map the input
         /// back to the output even if the order differs.
         /// </summary>
         void GetAlbumIdsForTrackIds(IEnumerable<Sooid> trackids, Base.ResultCallback<IList<Tuple<Sooid,long>>> cb_result);
-        void GetAlbumTrackLites(Broker.Messages.Core.AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result);
+        void GetAlbumTrackLites(AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result);
         /// <summary>
         /// This is the variant of GetAlbumTrackLites that also returns hidden tracks. The plain
         /// call is the one to use when hidden tracks must stay out.
         /// </summary>
-        void GetAlbumTrackLitesIncludingHidden(Broker.Messages.Core.AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result);
+        void GetAlbumTrackLitesIncludingHidden(AlbumBase album, Base.ResultCallback<IList<TrackLite>> cb_result);
         void UnifiedSearch(SearchParameters p, Base.ResultCallback<UnifiedSearchResults> cb_result);
         void UnifiedAutocomplete(AutocompleteParameters p, Base.ResultCallback<UnifiedAutocompleteSearchResults> callbackResult);
         void VoiceSearch(VoiceSearchParameters p, Base.ResultCallback<VoiceSearchResults> callbackResult);
-        void GetExtendedTrackInfo(Broker.Messages.Core.TrackBase track, Base.ResultCallback<ExtendedTrackInfo> cb_result);
+        void GetExtendedTrackInfo(TrackBase track, Base.ResultCallback<ExtendedTrackInfo> cb_result);
         void GetExtendedTrackInfo(long trackid, Base.ResultCallback<ExtendedTrackInfo> cb_result);
         /// <summary>
         /// Passing a collection selects the overloads that return an IList. The intent overloads
         /// mirror all four shapes.
         /// </summary>
-        void GetExtendedTrackInfo(IEnumerable<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result);
+        void GetExtendedTrackInfo(IEnumerable<TrackBase> tracks, Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result);
         void GetExtendedTrackInfo(IEnumerable<long> trackids, Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result);
-        void GetExtendedTrackInfo(Broker.Messages.Core.TrackBase track, ExtendedTrackInfoIntent intent, Base.ResultCallback<ExtendedTrackInfo> cb_result);
+        void GetExtendedTrackInfo(TrackBase track, ExtendedTrackInfoIntent intent, Base.ResultCallback<ExtendedTrackInfo> cb_result);
         void GetExtendedTrackInfo(long trackid, ExtendedTrackInfoIntent intent, Base.ResultCallback<ExtendedTrackInfo> cb_result);
-        void GetExtendedTrackInfo(IEnumerable<Broker.Messages.Core.TrackBase> tracks, ExtendedTrackInfoIntent intent, Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result);
+        void GetExtendedTrackInfo(IEnumerable<TrackBase> tracks, ExtendedTrackInfoIntent intent, Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result);
         void GetExtendedTrackInfo(IEnumerable<long> trackids, ExtendedTrackInfoIntent intent, Base.ResultCallback<IList<ExtendedTrackInfo>> cb_result);
         void GetPerformersByKeyNameMatchRequest(string keyname, Base.ResultCallback<IList<PerformerLite>> cb_result);
         int CreditCount { get; }
@@ -190,11 +190,11 @@ namespace Zalsabex.Broker.Api
         /// These overloads mirror the AddToLibrary set above with a target Profile added. Like
         /// those, they take no callback.
         /// </summary>
-        void AddToLibrary(Profile profile, Broker.Messages.Core.TrackBase track);
-        void AddToLibrary(Profile profile, Broker.Messages.Core.AlbumBase album);
+        void AddToLibrary(Profile profile, TrackBase track);
+        void AddToLibrary(Profile profile, AlbumBase album);
         void AddToLibrary(Profile profile, long mediaid);
-        void AddToLibrary(Profile profile, IEnumerable<Broker.Messages.Core.TrackBase> track);
-        void AddToLibrary(Profile profile, IEnumerable<Broker.Messages.Core.AlbumBase> album);
+        void AddToLibrary(Profile profile, IEnumerable<TrackBase> track);
+        void AddToLibrary(Profile profile, IEnumerable<AlbumBase> album);
         void AddToLibrary(Profile profile, IEnumerable<long> mediaid);
         /// <summary>
         /// Overloads run from narrow to broad: selected plays, plays of either type, everything for
@@ -232,9 +232,9 @@ namespace Zalsabex.Broker.Api
         /// <summary>
         /// These Soundiiz export calls reuse DumpToExcelResult as their result type.
         /// </summary>
-        void DumpTracksSoundiiz(IList<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback<DumpToExcelResult> cb_result);
-        void DumpAlbumsSoundiiz(IList<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback<DumpToExcelResult> cb_result);
-        void DumpPerformersSoundiiz(IList<Broker.Messages.Core.PerformerBase> performers, Base.ResultCallback<DumpToExcelResult> cb_result);
+        void DumpTracksSoundiiz(IList<TrackBase> tracks, Base.ResultCallback<DumpToExcelResult> cb_result);
+        void DumpAlbumsSoundiiz(IList<AlbumBase> albums, Base.ResultCallback<DumpToExcelResult> cb_result);
+        void DumpPerformersSoundiiz(IList<PerformerBase> performers, Base.ResultCallback<DumpToExcelResult> cb_result);
         void DumpPlaylistSoundiiz(Playlist playlist, Base.ResultCallback<DumpToExcelResult> cb_result);
         void FindImportDuplicates(IEnumerable<ImportCandidate> candidates, Base.ResultCallback<IList<ImportCandidateStatus>> cb_result);
 
@@ -242,17 +242,17 @@ namespace Zalsabex.Broker.Api
         /// This call, FileSearch and the tag calls use the Remoting Broker ResultCallback instead
         /// of Base.ResultCallback, so handlers for them have a different type.
         /// </summary>
-        void GetTrackIds(IEnumerable<long> ids, Zalsabex.Broker.Remoting.Broker.ResultCallback<IEnumerable<long>> cb_result);
+        void GetTrackIds(IEnumerable<long> ids, Base.ResultCallback<IEnumerable<long>> cb_result);
 
         void GetTrackExportInfo(IEnumerable<long> ids, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
-        void GetTrackExportInfoForAlbums(IEnumerable<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
-        void GetTrackExportInfoForTracks(IEnumerable<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
-        void GetTrackExportInfoForWorks(IEnumerable<Broker.Messages.Core.WorkBase> works, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
-        void GetTrackExportInfoForPerformances(IEnumerable<Broker.Messages.Core.PerformanceBase> performances, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
-        void GetTrackExportInfoForComposers(IEnumerable<Broker.Messages.Core.PerformerBase> composers, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
-        void GetTrackExportInfoForPerformers(IEnumerable<Broker.Messages.Core.PerformerBase> performers, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
+        void GetTrackExportInfoForAlbums(IEnumerable<AlbumBase> albums, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
+        void GetTrackExportInfoForTracks(IEnumerable<TrackBase> tracks, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
+        void GetTrackExportInfoForWorks(IEnumerable<WorkBase> works, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
+        void GetTrackExportInfoForPerformances(IEnumerable<PerformanceBase> performances, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
+        void GetTrackExportInfoForComposers(IEnumerable<PerformerBase> composers, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
+        void GetTrackExportInfoForPerformers(IEnumerable<PerformerBase> performers, Base.ResultCallback<IList<TrackExportInfo>> cb_result);
 
-        void GetLyrics(Broker.Messages.Core.TrackBase track, Base.ResultCallback<Lyrics> cb_result);
+        void GetLyrics(TrackBase track, Base.ResultCallback<Lyrics> cb_result);
         /// <summary>
         /// This overload looks lyrics up by three free-text strings instead of a library track.
         /// </summary>
@@ -261,7 +261,7 @@ namespace Zalsabex.Broker.Api
         /// <summary>
         /// The rating is nullable, so null is a value the call accepts, separate from any number.
         /// </summary>
-        void SetProfileRating(Sooid profileid, Broker.Messages.Core.AlbumBase album, int? rating,Base.ResultCallback  cb_result);
+        void SetProfileRating(Sooid profileid, AlbumBase album, int? rating,Base.ResultCallback  cb_result);
 
         bool SupportsGlobalBans { get; }
         /// <summary>
@@ -269,25 +269,25 @@ namespace Zalsabex.Broker.Api
         /// works. Folders have their own pair further down. One FavoriteBanState applies to every
         /// item in a batch.
         /// </summary>
-        void FavoriteOrBan(Sooid profileid, Broker.Messages.Core.TrackBase track, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, Broker.Messages.Core.AlbumBase album, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, Broker.Messages.Core.PerformerBase performer, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, Broker.Messages.Core.WorkBase work, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, IEnumerable<Broker.Messages.Core.TrackBase> track, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, IEnumerable<Broker.Messages.Core.AlbumBase> album, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, IEnumerable<Broker.Messages.Core.PerformerBase> performer, FavoriteBanState state, Base.ResultCallback cb_result);
-        void FavoriteOrBan(Sooid profileid, IEnumerable<Broker.Messages.Core.WorkBase> work, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, TrackBase track, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, AlbumBase album, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, PerformerBase performer, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, WorkBase work, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, IEnumerable<TrackBase> track, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, IEnumerable<AlbumBase> album, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, IEnumerable<PerformerBase> performer, FavoriteBanState state, Base.ResultCallback cb_result);
+        void FavoriteOrBan(Sooid profileid, IEnumerable<WorkBase> work, FavoriteBanState state, Base.ResultCallback cb_result);
 
         /// <summary>
         /// Guard flag for the listen-later calls that follow.
         /// </summary>
         bool SupportsListenLater { get; }
-        void SetListenLaterState(Sooid profileid, Broker.Messages.Core.TrackBase track, ListenLaterState state, Base.ResultCallback cb_result);
-        void SetListenLaterState(Sooid profileid, Broker.Messages.Core.AlbumBase album, ListenLaterState state, Base.ResultCallback cb_result);
-        void SetListenLaterState(Sooid profileid, Broker.Messages.Core.PerformerBase performer, ListenLaterState state, Base.ResultCallback cb_result);
-        void SetListenLaterState(Sooid profileid, IEnumerable<Broker.Messages.Core.TrackBase> track, ListenLaterState state, Base.ResultCallback cb_result);
-        void SetListenLaterState(Sooid profileid, IEnumerable<Broker.Messages.Core.AlbumBase> album, ListenLaterState state, Base.ResultCallback cb_result);
-        void SetListenLaterState(Sooid profileid, IEnumerable<Broker.Messages.Core.PerformerBase> performer, ListenLaterState state, Base.ResultCallback cb_result);
+        void SetListenLaterState(Sooid profileid, TrackBase track, ListenLaterState state, Base.ResultCallback cb_result);
+        void SetListenLaterState(Sooid profileid, AlbumBase album, ListenLaterState state, Base.ResultCallback cb_result);
+        void SetListenLaterState(Sooid profileid, PerformerBase performer, ListenLaterState state, Base.ResultCallback cb_result);
+        void SetListenLaterState(Sooid profileid, IEnumerable<TrackBase> track, ListenLaterState state, Base.ResultCallback cb_result);
+        void SetListenLaterState(Sooid profileid, IEnumerable<AlbumBase> album, ListenLaterState state, Base.ResultCallback cb_result);
+        void SetListenLaterState(Sooid profileid, IEnumerable<PerformerBase> performer, ListenLaterState state, Base.ResultCallback cb_result);
         /// <summary>
         /// This overload takes mixed ListenLaterItem values, so a list of varied kinds can be set
         /// in one call.
@@ -307,16 +307,16 @@ namespace Zalsabex.Broker.Api
         /// The persistent-id calls convert library objects into PersistentXxxId values. The
         /// matching Get*Lite and Get* overloads below accept those ids back.
         /// </summary>
-        void GetPersistentAlbumId(Broker.Messages.Core.AlbumBase album, Base.ResultCallback<PersistentAlbumId> cb_result);
-        void GetPersistentAlbumIds(IEnumerable<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback<IList<PersistentAlbumId>> cb_result);
-        void GetPersistentTrackId(Broker.Messages.Core.TrackBase track, Base.ResultCallback<PersistentTrackId> cb_result);
-        void GetPersistentTrackIds(IEnumerable<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback<IList<PersistentTrackId>> cb_result);
-        void GetPersistentPerformerId(Broker.Messages.Core.PerformerBase performer, Base.ResultCallback<PersistentPerformerId> cb_result);
-        void GetPersistentPerformerIds(IEnumerable<Broker.Messages.Core.PerformerBase> performers, Base.ResultCallback<IList<PersistentPerformerId>> cb_result);
-        void GetPersistentWorkId(Broker.Messages.Core.WorkBase work, Base.ResultCallback<PersistentWorkId> cb_result);
-        void GetPersistentWorkIds(IEnumerable<Broker.Messages.Core.WorkBase> works, Base.ResultCallback<IList<PersistentWorkId>> cb_result);
-        void GetPersistentPerformanceId(Broker.Messages.Core.PerformanceBase performance, Base.ResultCallback<PersistentPerformanceId> cb_result);
-        void GetPersistentPerformanceIds(IEnumerable<Broker.Messages.Core.PerformanceBase> performances, Base.ResultCallback<IList<PersistentPerformanceId>> cb_result);
+        void GetPersistentAlbumId(AlbumBase album, Base.ResultCallback<PersistentAlbumId> cb_result);
+        void GetPersistentAlbumIds(IEnumerable<AlbumBase> albums, Base.ResultCallback<IList<PersistentAlbumId>> cb_result);
+        void GetPersistentTrackId(TrackBase track, Base.ResultCallback<PersistentTrackId> cb_result);
+        void GetPersistentTrackIds(IEnumerable<TrackBase> tracks, Base.ResultCallback<IList<PersistentTrackId>> cb_result);
+        void GetPersistentPerformerId(PerformerBase performer, Base.ResultCallback<PersistentPerformerId> cb_result);
+        void GetPersistentPerformerIds(IEnumerable<PerformerBase> performers, Base.ResultCallback<IList<PersistentPerformerId>> cb_result);
+        void GetPersistentWorkId(WorkBase work, Base.ResultCallback<PersistentWorkId> cb_result);
+        void GetPersistentWorkIds(IEnumerable<WorkBase> works, Base.ResultCallback<IList<PersistentWorkId>> cb_result);
+        void GetPersistentPerformanceId(PerformanceBase performance, Base.ResultCallback<PersistentPerformanceId> cb_result);
+        void GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, Base.ResultCallback<IList<PersistentPerformanceId>> cb_result);
 
         void GetAlbumLite(PersistentAlbumId albumid, Base.ResultCallback<AlbumLite> cb_result);
         void GetAlbumLites(IEnumerable<PersistentAlbumId> albumids, Base.ResultCallback<IList<AlbumLite>> cb_result);
@@ -336,24 +336,24 @@ namespace Zalsabex.Broker.Api
         void GetPerformanceLite(PersistentPerformanceId performanceid, Base.ResultCallback<PerformanceLite> cb_result);
         void GetPerformanceLites(IEnumerable<PersistentPerformanceId> performanceids, Base.ResultCallback<IList<PerformanceLite>> cb_result);
 
-        void GetAlternateAlbumVersions(IEnumerable<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback<IList<AlternateAlbumVersion>> cb_result);
+        void GetAlternateAlbumVersions(IEnumerable<AlbumBase> albums, Base.ResultCallback<IList<AlternateAlbumVersion>> cb_result);
 
         bool SupportsFileSearch { get; }
         /// <summary>
         /// The count parameter is passed separately from the search parameters.
         /// </summary>
-        void FileSearch(FileSearchParameters ps, int count, Zalsabex.Broker.Remoting.Broker.ResultCallback<IList<FileSearchResult>> cb_result);
+        void FileSearch(FileSearchParameters ps, int count, Base.ResultCallback<IList<FileSearchResult>> cb_result);
         bool SupportsLayeredGenres { get; }
         /// <summary>
         /// ReIdentify, ReAnalyze and ReScan each come in album and track forms and report
         /// completion through a callback.
         /// </summary>
-        void ReIdentify(IEnumerable<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback cb_result);
-        void ReIdentify(IEnumerable<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback cb_result);
-        void ReAnalyze(IEnumerable<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback cb_result);
-        void ReAnalyze(IEnumerable<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback cb_result);
-        void ReScan(IEnumerable<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback cb_result);
-        void ReScan(IEnumerable<Broker.Messages.Core.TrackBase> tracks, Base.ResultCallback cb_result);
+        void ReIdentify(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result);
+        void ReIdentify(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result);
+        void ReAnalyze(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result);
+        void ReAnalyze(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result);
+        void ReScan(IEnumerable<AlbumBase> albums, Base.ResultCallback cb_result);
+        void ReScan(IEnumerable<TrackBase> tracks, Base.ResultCallback cb_result);
         void GetMaintenanceInfo(Base.ResultCallback<LibraryMaintenanceInfo> cb_result);
         void PerformMaintenance(LibraryMaintenance maintenance, Base.ResultCallback cb_result);
 
@@ -365,15 +365,15 @@ namespace Zalsabex.Broker.Api
         void GetSkippedFiles(Base.ResultCallback<IList<SkippedFile>> cb_result);
 
         bool SupportsSetMainImage { get; }
-        void SetMainImage(Broker.Messages.Core.AlbumBase album, Broker.Messages.Core.AuxFileBase auxfile, Base.ResultCallback cb_result);
+        void SetMainImage(AlbumBase album, AuxFileBase auxfile, Base.ResultCallback cb_result);
         bool SupportsGetRecents { get; }
         bool SupportsGetRecentsv2 { get; }
         /// <summary>
         /// GetRecentsv2 adds languageSettings. Check SupportsGetRecentsv2 before calling it, and
         /// fall back to GetRecents otherwise.
         /// </summary>
-        void GetRecents(Broker.Api.Profile profile, string mode, Base.ResultCallback<DataList<Broker.Api.RecentItem>> cb_result); 
-        void GetRecentsv2(Broker.Api.Profile profile, string mode, IList<string> languageSettings, Base.ResultCallback<DataList<Broker.Api.RecentItem>> cb_result); 
+        void GetRecents(Profile profile, string mode, Base.ResultCallback<DataList<RecentItem>> cb_result); 
+        void GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, Base.ResultCallback<DataList<RecentItem>> cb_result); 
 
         bool SupportsGetProfileListening { get; }
         /// <summary>
@@ -391,26 +391,26 @@ namespace Zalsabex.Broker.Api
         /// </summary>
         void NotifyLongNav(Sooid profileid, string type, Sooid id);
 
-        void ReportJunkContent(IList<Broker.Messages.Core.AlbumBase> albums, Base.ResultCallback cb_result);
+        void ReportJunkContent(IList<AlbumBase> albums, Base.ResultCallback cb_result);
 
         bool SupportsAddRecentSearch { get; }
         /// <summary>
         /// AddRecentSearch overloads cover text and each kind of browsable item. None takes a
         /// callback.
         /// </summary>
-        void AddRecentSearch(Broker.Api.Profile profile, string text);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Messages.Core.AlbumBase album);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Messages.Core.TrackBase track);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Messages.Core.PerformerBase performer);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Messages.Core.WorkBase work);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Messages.Core.TagBase tag);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Messages.Core.PlaylistBase playlist);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Api.Channel channel);
-        void AddRecentSearch(Broker.Api.Profile profile, Broker.Api.BrowserGenre genre);
+        void AddRecentSearch(Profile profile, string text);
+        void AddRecentSearch(Profile profile, AlbumBase album);
+        void AddRecentSearch(Profile profile, TrackBase track);
+        void AddRecentSearch(Profile profile, PerformerBase performer);
+        void AddRecentSearch(Profile profile, WorkBase work);
+        void AddRecentSearch(Profile profile, TagBase tag);
+        void AddRecentSearch(Profile profile, PlaylistBase playlist);
+        void AddRecentSearch(Profile profile, Channel channel);
+        void AddRecentSearch(Profile profile, BrowserGenre genre);
         /// <summary>
         /// Removal takes the RecentItem itself, as returned by GetRecents or GetRecentsv2.
         /// </summary>
-        void RemoveRecent(Broker.Api.RecentItem item);
+        void RemoveRecent(RecentItem item);
 
         void SimulateCorruptDatabase();
 
@@ -423,12 +423,12 @@ namespace Zalsabex.Broker.Api
         void GetFolderBrowserToplevel(Sooid profileid,Base.ResultCallback<FolderBrowserToplevel> cb_result);
         void FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, Base.ResultCallback cb_result);
         void FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, Base.ResultCallback cb_result);
-        void GetFolder(Broker.Messages.Core.TrackBase track, Base.ResultCallback<Folder> cb_result);
-        void GetFolder(Broker.Messages.Core.AlbumBase album, Base.ResultCallback<Folder> cb_result);
+        void GetFolder(TrackBase track, Base.ResultCallback<Folder> cb_result);
+        void GetFolder(AlbumBase album, Base.ResultCallback<Folder> cb_result);
 
         bool SupportsArtistDrops { get; }
         void GetArtistDrops(long performerId, Sooid profileId, Base.ResultCallback<ArtistDrops> cb_result);
-        void SetDiscoveryStripHidden(Sooid profileid, Broker.Messages.Core.PerformerBase performer, bool hidden, Base.ResultCallback cb_result);
+        void SetDiscoveryStripHidden(Sooid profileid, PerformerBase performer, bool hidden, Base.ResultCallback cb_result);
         void ShowDiscoveryStripForAllPerformers(Sooid profileid, Base.ResultCallback cb_result);
         void GetHiddenDiscoveryStripCount(Sooid profileid, Base.ResultCallback<int> cb_result);
         void GetDropsTrack(string zalsabexTrackId, Base.ResultCallback<TrackLite> cb_result);
@@ -528,7 +528,7 @@ namespace Zalsabex.Broker.Api
         /// SupportsOneBoxPerformerTopTracksV2 is the one that guards GetOneBoxPerformerTopTracksV2.
         /// </summary>
         bool SupportsOneBoxPerformerTopTracksV2 { get; }
-        void GetOneBoxPerformerTopTracksV2(PerformerLite performer, Sooid profileid, Base.ResultCallback<Broker.Api.PerformerTopTracks> cb_result);
+        void GetOneBoxPerformerTopTracksV2(PerformerLite performer, Sooid profileid, Base.ResultCallback<PerformerTopTracks> cb_result);
 
         bool SupportsOneBoxSimilarAlbums { get; }
         void GetOneBoxSimilarAlbums(AlbumLite album, Sooid profileid, Base.ResultCallback<OneBox_SimilarAlbums> cb_result);
@@ -628,13 +628,13 @@ namespace Zalsabex.Broker.Api
         /// The objects are passed as an untyped IList&lt;object&gt;, alongside a rectype string.
         /// </summary>
         void DismissRecommendations(string rectype, IList<object> objs, Base.ResultCallback  cb_result);
-        void GetAllTagLites(Profile p, Broker.Remoting.Broker.ResultCallback<DataList<TagLite>> cb_result);
-        void GetTag(Profile p, TagBase tag, Broker.Remoting.Broker.ResultCallback<Tag> cb_result);
-        void GetTag(Profile p, Sooid tag_id, Broker.Remoting.Broker.ResultCallback<Tag> cb_result);
-        void CreateTag(CreateTagParameters ps, Broker.Remoting.Broker.ResultCallback<CreateTagResult> cb_result);
-        void EditTag(TagBase tag, EditTagParameters ps, Broker.Remoting.Broker.ResultCallback<EditTagResult> cb_result);
-        void DeleteTag(TagBase tag, Broker.Remoting.Broker.ResultCallback cb_result);
-        void DeleteTags(IList<TagBase> tags, Broker.Remoting.Broker.ResultCallback cb_result);
+        void GetAllTagLites(Profile p, Base.ResultCallback<DataList<TagLite>> cb_result);
+        void GetTag(Profile p, TagBase tag, Base.ResultCallback<Tag> cb_result);
+        void GetTag(Profile p, Sooid tag_id, Base.ResultCallback<Tag> cb_result);
+        void CreateTag(CreateTagParameters ps, Base.ResultCallback<CreateTagResult> cb_result);
+        void EditTag(TagBase tag, EditTagParameters ps, Base.ResultCallback<EditTagResult> cb_result);
+        void DeleteTag(TagBase tag, Base.ResultCallback cb_result);
+        void DeleteTags(IList<TagBase> tags, Base.ResultCallback cb_result);
 
         /// <summary>
         /// Delete takes DeletePreview values, and PreviewDelete is the call here that produces
@@ -648,25 +648,25 @@ namespace Zalsabex.Broker.Api
         /// GetAlbumEditInfoV2 takes a parameter object. Check SupportsGetAlbumEditInfoV2 before
         /// using it, as with the performer V2 call.
         /// </summary>
-        void GetAlbumEditInfo(Broker.Messages.Core.AlbumBase albumid, Base.ResultCallback<AlbumEditInfo> cb_result);
+        void GetAlbumEditInfo(AlbumBase albumid, Base.ResultCallback<AlbumEditInfo> cb_result);
         void GetAlbumEditInfoV2(AlbumEditInfoParameters p, Base.ResultCallback<AlbumEditInfo> cb_result);
-        void GetTrackEditInfo(Broker.Messages.Core.TrackBase trackid, Base.ResultCallback<TrackEditInfo> cb_result);
-        void GetWorkEditInfo(Broker.Messages.Core.WorkBase workid, Base.ResultCallback<WorkEditInfo> cb_result);
-        void GetPerformanceEditInfo(Broker.Messages.Core.PerformanceBase performanceid, Base.ResultCallback<PerformanceEditInfo> cb_result);
+        void GetTrackEditInfo(TrackBase trackid, Base.ResultCallback<TrackEditInfo> cb_result);
+        void GetWorkEditInfo(WorkBase workid, Base.ResultCallback<WorkEditInfo> cb_result);
+        void GetPerformanceEditInfo(PerformanceBase performanceid, Base.ResultCallback<PerformanceEditInfo> cb_result);
         bool SupportsGetPerformerEditInfoV2 { get; }
-        void GetPerformerEditInfo(Broker.Messages.Core.PerformerBase performerid, Base.ResultCallback<PerformerEditInfo> cb_result);
+        void GetPerformerEditInfo(PerformerBase performerid, Base.ResultCallback<PerformerEditInfo> cb_result);
         void GetPerformerEditInfoV2(PerformerEditInfoParameters p, Base.ResultCallback<PerformerEditInfo> cb_result);
         void GetGenreEditInfo(string genre, Base.ResultCallback<GenreEditInfo> cb_result);
         /// <summary>
         /// This overload takes an album and returns edit info for a list of tracks.
         /// </summary>
-        void GetTrackEditInfo(Broker.Messages.Core.AlbumBase albumid, Base.ResultCallback<IList<TrackEditInfo>> cb_result);
-        void GetAlbumEditInfo(IEnumerable<Broker.Messages.Core.AlbumBase> albumids, Base.ResultCallback<IList<AlbumEditInfo>> cb_result);
+        void GetTrackEditInfo(AlbumBase albumid, Base.ResultCallback<IList<TrackEditInfo>> cb_result);
+        void GetAlbumEditInfo(IEnumerable<AlbumBase> albumids, Base.ResultCallback<IList<AlbumEditInfo>> cb_result);
         void GetMultiAlbumEditInfo(AlbumEditInfoParameters p, Base.ResultCallback<IList<AlbumEditInfo>> cb_result);
-        void GetTrackEditInfo(IEnumerable<Broker.Messages.Core.TrackBase> trackids, Base.ResultCallback<IList<TrackEditInfo>> cb_result);
-        void GetWorkEditInfo(IEnumerable<Broker.Messages.Core.WorkBase> workids, Base.ResultCallback<IList<WorkEditInfo>> cb_result);
-        void GetPerformanceEditInfo(IEnumerable<Broker.Messages.Core.PerformanceBase> performanceids, Base.ResultCallback<IList<PerformanceEditInfo>> cb_result);
-        void GetPerformerEditInfo(IEnumerable<Broker.Messages.Core.PerformerBase> performerids, Base.ResultCallback<IList<PerformerEditInfo>> cb_result);
+        void GetTrackEditInfo(IEnumerable<TrackBase> trackids, Base.ResultCallback<IList<TrackEditInfo>> cb_result);
+        void GetWorkEditInfo(IEnumerable<WorkBase> workids, Base.ResultCallback<IList<WorkEditInfo>> cb_result);
+        void GetPerformanceEditInfo(IEnumerable<PerformanceBase> performanceids, Base.ResultCallback<IList<PerformanceEditInfo>> cb_result);
+        void GetPerformerEditInfo(IEnumerable<PerformerBase> performerids, Base.ResultCallback<IList<PerformerEditInfo>> cb_result);
         void GetMultiPerformerEditInfo(PerformerEditInfoParameters p, Base.ResultCallback<IList<PerformerEditInfo>> cb_result);
         void GetGenreEditInfo(IEnumerable<string> genres, Base.ResultCallback<IList<GenreEditInfo>> cb_result);
         /// <summary>

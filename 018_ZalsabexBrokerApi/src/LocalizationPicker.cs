@@ -20,9 +20,9 @@ namespace Zalsabex.Broker.Api
         /// Keyed by the comma-joined language list as given, before any script tags are inserted,
         /// so the same input list always hits the same entry.
         /// </summary>
-        static private Dictionary<string, Metadata.LocalizationPicker> _dict = new Dictionary<string, Metadata.LocalizationPicker>();
+        static private Dictionary<string, Zalsabex.Metadata.LocalizationPicker> _dict = new Dictionary<string, Zalsabex.Metadata.LocalizationPicker>();
 
-        static private Metadata.LocalizationPicker GetLocalizationPicker(List<string> selectedLanguages)
+        static private Zalsabex.Metadata.LocalizationPicker GetLocalizationPicker(List<string> selectedLanguages)
         {
             // The key is built before the list is mutated below; for example ["en","ru"] is keyed
             // "en,ru" even though the picker gets ["en","latn","ru","cyrl"].
@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Api
 
             // ToList takes a copy, so the picker keeps the script-augmented list even if the
             // caller's list changes later.
-            picker = new Metadata.LocalizationPicker(selectedLanguages.ToList());
+            picker = new Zalsabex.Metadata.LocalizationPicker(selectedLanguages.ToList());
             _dict.Add(languagesKey, picker);
             return picker;
         }

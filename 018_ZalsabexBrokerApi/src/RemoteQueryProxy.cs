@@ -10,7 +10,7 @@ using System.Linq;
 using Base;
 using System;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.AppEnvironment;
+using static Zalsabex.AppEnvironment;
 using Zalsabex.Concurrency;
 using Zalsabex.Metadata;
 

@@ -12,7 +12,7 @@ namespace Zalsabex.Broker.Api
         /// <summary>
         /// Tag id, of type sooid.
         /// </summary>
-        sooid TagId { get; }
+        Sooid TagId { get; }
         /// <summary>
         /// Broker this tag belongs to.
         /// </summary>

@@ -188,7 +188,7 @@ namespace Zalsabex.Broker.Api
         /// <summary>
         /// Returns all tracks of the playlist in one list, without paging.
         /// </summary>
-        void GetPlaylistTrackLites(sooid playlistid, ResultCallback<IList<TrackLite>> cb_result);
+        void GetPlaylistTrackLites(Sooid playlistid, ResultCallback<IList<TrackLite>> cb_result);
 
         /// <summary>
         /// When false, GetMastersAlbums has no meaning.

@@ -1,6 +1,5 @@
 using System;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Remoting.Metadata;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata;
 using Base;

@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Api
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Broker.Api
 {
