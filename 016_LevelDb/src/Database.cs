@@ -17,6 +17,11 @@ namespace LevelDb
         /// </summary>
         public event Action<Database, System.Exception> Error;
 
+        /// <summary>
+        /// Raised like Error, for every database of the process.
+        /// </summary>
+        public static event Action<Database, System.Exception> GlobalError;
+
         public Database(string path)
         {
             _path = path;
@@ -199,6 +204,7 @@ namespace LevelDb
                 return;
             var e = _Fault(err);
             Error?.Invoke(this, e);
+            GlobalError?.Invoke(this, e);
             throw e;
         }
 

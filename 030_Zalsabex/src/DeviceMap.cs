@@ -1,4 +1,3 @@
-using Zalsabex.Push;
 using Zalsabex.ServiceProxies.DeviceMapService;
 using Eldelin;
 using System;
@@ -8,8 +7,6 @@ using System.Text;
 using System.Collections.Generic;
 using Zalsabex;
 using Zalsabex.BitsManagement;
-using Eldelin.Copy;
-using Eldelin.Debug;
 
 namespace Zalsabex {
 	/// <summary>

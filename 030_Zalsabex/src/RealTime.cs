@@ -30,7 +30,7 @@ namespace Zalsabex
 		if (Eldelin.EldelinRegistry.Get("Client", "clockskew").Exists) Zalsabex.RealTime._skew = Eldelin.EldelinRegistry.Get("Client", "clockskew").Double;
 		SystemNotification.Instance.TimeChanged += Zalsabex.RealTime._TimeChanged;
 		Eldelin.NetworkReachability.Instance.ReachabilityChanged += (Eldelin.NetworkReachability reachability) => {
-			if (reachability.Status == Eldelin._NetworkReachability.NetworkStatus.Connected) {
+			if (reachability.Status == Eldelin.NetworkReachability.NetworkStatus.Reachable) {
 				Zalsabex.RealTime._UpdateIfOutdated();
 			}
 		};

@@ -49,6 +49,11 @@ namespace Eldelin
             return new JDictionary("machine_value", MachineValue, "display_value", DisplayValue, "branch", Branch);
         }
 
+        public static explicit operator string(Version v)
+        {
+            return v?.ToString();
+        }
+
         public override string ToString()
         {
             return DisplayValue + " (" + MachineValue.ToString(CultureInfo.InvariantCulture) + (string.IsNullOrEmpty(Branch) ? "" : ", " + Branch) + ")";

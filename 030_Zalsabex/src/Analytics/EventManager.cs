@@ -976,7 +976,7 @@ namespace Zalsabex.Analytics
                 foreach (var ev in evs)
                 {
                     _recentevents.Enqueue(ev);
-                    if (_debugEvents.GetBool())
+                    if (_debugEvents.GetBool(false))
                         Log.WriteInfo("[ae] event logged: " + ev);
 
                     // The debug log holds at most 100 recent events; the oldest is dropped first.
@@ -1135,7 +1135,7 @@ namespace Zalsabex.Analytics
 
         public bool TryGetLocalState(string name, out DateTime value)
         {
-            if (TryGetLocalState(name, out var o))
+            if (TryGetLocalState(name, out PropertyValue o))
             {
                 // The typed overloads read the accessor without checking the stored type.
                 value = o.DateTimeValue;
@@ -1150,7 +1150,7 @@ namespace Zalsabex.Analytics
 
         public bool TryGetLocalState(string name, out bool value)
         {
-            if (TryGetLocalState(name, out var o))
+            if (TryGetLocalState(name, out PropertyValue o))
             {
                 value = o.BoolValue;
                 return true;
@@ -1164,7 +1164,7 @@ namespace Zalsabex.Analytics
 
         public bool TryGetLocalState(string name, out double value)
         {
-            if (TryGetLocalState(name, out var o))
+            if (TryGetLocalState(name, out PropertyValue o))
             {
                 value = o.DoubleValue;
                 return true;
@@ -1177,7 +1177,7 @@ namespace Zalsabex.Analytics
         }
         public bool TryGetLocalState(string name, out int value)
         {
-            if (TryGetLocalState(name, out var o))
+            if (TryGetLocalState(name, out PropertyValue o))
             {
                 value = o.IntValue;
                 return true;
@@ -1191,7 +1191,7 @@ namespace Zalsabex.Analytics
 
         public bool TryGetLocalState(string name, out string value)
         {
-            if (TryGetLocalState(name, out var o))
+            if (TryGetLocalState(name, out PropertyValue o))
             {
                 value = o.StringValue;
                 return true;

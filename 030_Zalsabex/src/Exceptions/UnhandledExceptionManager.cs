@@ -31,7 +31,7 @@ namespace Zalsabex.Exceptions
 
 		public ExceptionInfo(Exception objException, string prefix = null)
 		{
-			Source = Eldelin.Debug.Source;
+			Source = Eldelin.Debug.AppName;
 			Version = Eldelin.Debug.Version;
 			SystemInfo = ExceptionUtils.SysInfoToString();
 

@@ -240,5 +240,7 @@ namespace Eldelin
         Vendor = 5,
         NAS = 6,
         Vendor2 = 7,
+        Full = 8,
+        Browserware = 9,
     }
 }

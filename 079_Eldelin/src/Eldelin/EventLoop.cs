@@ -25,7 +25,7 @@ namespace Eldelin {
 		List<ManualResetEvent> _pendingsends = new List<ManualResetEvent>();
 
 		public EventLoop() {
-			_mycx = new ISendPostSynchronizationContext(this);
+			_mycx = new QuameRio.ISendPostSynchronizationContext(this);
 		}
 
 		public void Start() {
@@ -141,7 +141,7 @@ namespace Eldelin {
 		Queue<_WorkItem> _q = new Queue<_WorkItem>();
 		List<_WorkItem> _pendingsends = new List<_WorkItem>();
 		public ThreadPoolSynchronizationContext() {
-			_mycx = new ISendPostSynchronizationContext(this);
+			_mycx = new QuameRio.ISendPostSynchronizationContext(this);
 		}
 
 		public void Start() {

@@ -1,5 +1,4 @@
 using Base;
-using Zalsabex.HttpClient;
 using Zalsabex.JSONExtensions;
 using System;
 using System.Collections;

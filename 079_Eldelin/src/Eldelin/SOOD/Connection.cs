@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalsabex;
+using Base;
 using static Zalsabex.AppEnvironment;
 using static Zalsabex.NetworkAccess;
 using Zalsabex.Logging;

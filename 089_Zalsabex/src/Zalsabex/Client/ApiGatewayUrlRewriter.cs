@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 
 using Base;
-using Base.EasyHttp;
+using static Base.EasyHttp;
 using Zalsabex.BitsManagement;
 
 namespace Zalsabex.Client
@@ -21,7 +21,7 @@ namespace Zalsabex.Client
         public bool Rewrite(string url, out string new_url)
         {
             new_url = null;
-            if (!_bit_phase1.GetBool())
+            if (!_bit_phase1.GetBool(false))
                 return false;
 
             // URLs already on the gateway host are returned unchanged, so a rewritten URL is never
@@ -51,7 +51,7 @@ namespace Zalsabex.Client
             if (Rewrite_PrefixReplacement(@"https://profileimages.musicvendor-storage.example", @"https://api.musicvendor.example/profileimages", out new_url))
                 return true;
 
-            if (!_bit_phase2.GetBool())
+            if (!_bit_phase2.GetBool(false))
                 return false;
 
             if (Rewrite_SlashZalsabexLabsSubDomainHosts(out new_url))
@@ -63,7 +63,7 @@ namespace Zalsabex.Client
 
             // Phase 3 applies only when phase 2 is on as well, since a disabled phase 2 returns
             // before this check.
-            if (!_bit_phase3.GetBool())
+            if (!_bit_phase3.GetBool(false))
                 return false;
 
             if (Rewrite_PrefixReplacement(@"https://api.tidal.com", @"https://api.musicvendor.example/tidalapi", out new_url))

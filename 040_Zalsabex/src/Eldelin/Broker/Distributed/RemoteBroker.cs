@@ -552,9 +552,9 @@ namespace Eldelin.Broker.Distributed
             // Only Connected publishes this server into the neighborhood. Every other status
             // removes the entry "broker/" plus the id.
             if (newstatus == ConnectionStatus.Connected)
-                ZalsabexPush.Instance.ChangeNeighborhood(
+                DeviceMap.Instance.ChangeNeighborhood(
                     null, null, null,
-                    new ZalsabexPush.Device
+                    new DeviceMap.Device
                     {
                         Type = "broker",
                         Id = BrokerId.ToString(),
@@ -570,7 +570,7 @@ namespace Eldelin.Broker.Distributed
                             },
                     }, null);
             else
-                ZalsabexPush.Instance.ChangeNeighborhood(null, null, null, null, "broker/"+BrokerId);
+                DeviceMap.Instance.ChangeNeighborhood(null, null, null, null, "broker/"+BrokerId);
 
             // The status is stored before the events fire, so handlers that read ConnectionStatus
             // see the new value.

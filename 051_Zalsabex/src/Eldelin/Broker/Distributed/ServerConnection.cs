@@ -155,8 +155,8 @@ namespace Eldelin.Broker.Distributed {
 
                     // since ConnectRequest is the first request a client sends, we'll also send the
                     // broker's NeighborhoodDiscovery record here.
-                    ZalsabexPush push = ZalsabexPush.Instance;
-                    ZalsabexPush.Device desc = new ZalsabexPush.Device { Type = "broker", Id = ClientBrokerId.ToString() };
+                    DeviceMap push = DeviceMap.Instance;
+                    DeviceMap.Device desc = new DeviceMap.Device { Type = "broker", Id = ClientBrokerId.ToString() };
                     // The cast assumes the socket's remote endpoint is an IP endpoint.
                     desc.Information = new JDictionary("name", request.ClientBrokerName, "role", "client", "protocol_hash", request.ProtocolHash, "protocol_version", request.ProtocolVersion, "ips", new JList { ((IPEndPoint)_remoteep).Address.ToString() });
                     // Announces the client as a neighbour; Dispose removes it again under the key
@@ -258,7 +258,7 @@ namespace Eldelin.Broker.Distributed {
             // Only an accepted ConnectRequest sets the id, so only announced clients are
             // withdrawn.
             if (ClientBrokerId != default(Guid)) {
-                ZalsabexPush push = ZalsabexPush.Instance;
+                DeviceMap push = DeviceMap.Instance;
                 push.ChangeNeighborhood(null, null, null, null, "broker/" + ClientBrokerId);
             }
 

@@ -1,0 +1,23 @@
+using System.Linq;
+
+namespace Zalsabex
+{
+    /// <summary>
+    /// Helpers shared by the push commands.
+    /// </summary>
+    public static class ZalsabexPushCommonHelpers
+    {
+        static readonly char[] _unsafe = { '/', '\\', ':', '*', '?', '"', '<', '>', '|' };
+
+        /// <summary>
+        /// Makes one name safe as a single piece of a path (a folder or file name in an uploaded
+        /// zip): separators, characters file systems refuse and control characters become '_'.
+        /// </summary>
+        public static string CleanPath(string name)
+        {
+            if (name == null)
+                return null;
+            return new string(name.Select(c => c < ' ' || _unsafe.Contains(c) ? '_' : c).ToArray());
+        }
+    }
+}

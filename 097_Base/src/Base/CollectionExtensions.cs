@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace Base;
+
+/// <summary>
+/// Adding many items to a collection at once, and cutting a list into pieces of a given size.
+/// </summary>
+public static class CollectionExtensions
+{
+    public static void AddAll<T>(this ICollection<T> c, IEnumerable<T> items)
+    {
+        foreach (var x in items)
+            c.Add(x);
+    }
+
+    /// <summary>
+    /// The items in order, in lists of size items; the last list holds what is left.
+    /// </summary>
+    public static IEnumerable<List<T>> Partition<T>(this IEnumerable<T> items, int size)
+    {
+        var part = new List<T>(size);
+        foreach (var x in items) {
+            part.Add(x);
+            if (part.Count == size) {
+                yield return part;
+                part = new List<T>(size);
+            }
+        }
+        if (part.Count > 0)
+            yield return part;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Base;
+
+public static partial class Utils
+{
+    /// <summary>
+    /// The member of enum T with the given name.
+    /// </summary>
+    public static T Parse<T>(string s) where T : struct, Enum
+    {
+        return Enum.Parse<T>(s);
+    }
+}
