@@ -6,15 +6,21 @@ namespace Zalsabex.Tests.Platform
 {
     public class IpcTests
     {
+        /// <summary>
+        /// The goer's ping and the server's answer, as the programs exchange them: the server's
+        /// handler answers on the goer's own channel, from inside the handler.
+        /// </summary>
         [Fact]
-        public async Task Server_ReceivesWhatTheClientSends()
+        public async Task Server_AnswersWhatTheClientSends()
         {
             string id = "ZalsabexTest" + Guid.NewGuid().ToString("N");
-            var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            using (IPC.CreateServer(id, m => received.TrySetResult(m)))
+            string goer = id + "Goer";
+            var answered = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            using (IPC.CreateServer(goer, m => answered.TrySetResult(m)))
+            using (IPC.CreateServer(id, m => IPC.SendMessage(goer, "OK" + m.Substring(m.IndexOf('#')))))
             {
-                Assert.True(IPC.SendMessage(id, "PING#42"));
-                Assert.Equal("PING#42", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+                Assert.True(IPC.SendMessage(id, "GOER-PING#42"));
+                Assert.Equal("OK#42", await answered.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             }
         }
 
