@@ -196,12 +196,12 @@ namespace Zalsabex.Client
         static void ev_updates_changed(Updates updates)
         {
             // Ignores repeat notifications with an unchanged status, so the swap below runs at
-            // most once per transition into Ready.
+            // most once per transition into Pending.
             if (updates.Status == _last_update_status)
                 return;
-            // The executables are only swapped on the step from DownloadFixedBuild to Ready, so a
+            // The executables are only swapped on the step from Installing to Pending, so a
             // repeated or different transition never renames files.
-            if (updates.Status == Updates.UpdateStatus.Ready && _last_update_status == Updates.UpdateStatus.DownloadFixedBuild)
+            if (updates.Status == Updates.UpdateStatus.Pending && _last_update_status == Updates.UpdateStatus.Installing)
             {
                 // This has to be done in 2 parts or we get into trouble
                 // remote doesn't launch with 'open' url correctly, because dir is locked (by us) when spawning subprocess
@@ -218,7 +218,7 @@ namespace Zalsabex.Client
                     {
                         // The server executable is replaced only while this process holds the
                         // server lock; without the lock the step is skipped silently.
-                        var result = AppLock.GetAppLock(AppLock.AppLockType.Server);
+                        var result = AppLock.GetAppLock(AppLock.AppLockType.VelneNia);
                         if (result.IsSuccess)
                         {
                             lk = result.Value;
@@ -255,7 +255,7 @@ namespace Zalsabex.Client
                 {
                     // try and obtain the remote application lock
                     {
-                        var result = AppLock.GetAppLock(AppLock.AppLockType.Remote);
+                        var result = AppLock.GetAppLock(AppLock.AppLockType.Zalsabex);
                         if (result.IsSuccess)
                         {
                             lk = result.Value;
@@ -291,7 +291,7 @@ namespace Zalsabex.Client
             _last_update_status = updates.Status;
         }
 
-        static Updates.UpdateStatus _last_update_status = Updates.UpdateStatus.None;
+        static Updates.UpdateStatus _last_update_status = Updates.UpdateStatus.UpToDate;
 
         private static void CorrectFriendlyAppNameToBe(string appname)
         {
@@ -885,7 +885,7 @@ namespace Zalsabex.Client
         public static void Init3()
         {
             ClientSupport.AddClientFilesDelegate(GetZalsabexReadyLogs);
-            ClientSupport.Init(isDesktopApp: true);
+            ClientSupport.Init(pullraatserver: true);
         }
 
 		public static void InitDone(bool objc) {
