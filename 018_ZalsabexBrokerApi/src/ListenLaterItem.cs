@@ -34,7 +34,7 @@ public sealed class ListenLaterItem {
     public override string ToString() {
         // Shows the album, else the track, else the performer; if all three are null, Object is
         // empty.
-        var o = (object)Album ?? Track ?? Performer;
+        var o = (object)Album ?? (object)Track ?? Performer;
         return $"[ListenLaterItem DataType={DataType} Time={Timestamp} Object={o}]";
     }  
 }

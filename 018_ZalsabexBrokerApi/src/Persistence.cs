@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Api
 {

@@ -31,7 +31,7 @@ public sealed class RecentItem {
     public override string ToString() {
         // The label uses the first non-null value in the order Album, Track, Performer, Work,
         // Channel, Text; Tag, Playlist and Genre never appear in it.
-        var o = (object)Album ?? Track ?? Performer ?? Work ?? Channel ?? Text;
+        var o = (object)Album ?? (object)Track ?? (object)Performer ?? (object)Work ?? (object)Channel ?? Text;
         return $"[Recent DataType={DataType} Type={Type} Time={Time} Object={o} Count={Count}]";
     }  
 

@@ -740,6 +740,38 @@ namespace Zalsabex.Broker.Remoting
 			return b;
 		}
 
+		/// <summary>
+		/// The same form as WriteByteArray, which already writes a null array as length -1.
+		/// </summary>
+		public static void WriteOptionalByteArray(byte[] p, Stream ms)
+		{
+			WriteByteArray(p, ms);
+		}
+
+		public static byte[] ReadOptionalByteArray(byte[] r, ref int pos)
+		{
+			return ReadByteArray(r, ref pos);
+		}
+
+		/// <summary>
+		/// An Int32 count, then each id as WriteSooid writes it.
+		/// </summary>
+		public static void WriteSooidList(System.Collections.Generic.ICollection<Sooid> list, Stream ms)
+		{
+			WriteInteger(list.Count, ms);
+			foreach (Sooid s in list)
+				WriteSooid(s, ms);
+		}
+
+		public static System.Collections.Generic.List<Sooid> ReadSooidList(byte[] r, ref int pos)
+		{
+			int n = ReadInteger(r, ref pos);
+			var ret = new System.Collections.Generic.List<Sooid>(n);
+			for (int i = 0; i < n; i++)
+				ret.Add(ReadSooid(r, ref pos));
+			return ret;
+		}
+
 		public static DateTime ReadDateTime(byte[] arr, ref int pos)
 		{
 			return DateTime.FromBinary(ReadLong(arr, ref pos));
