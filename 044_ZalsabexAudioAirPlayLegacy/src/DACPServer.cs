@@ -1,6 +1,7 @@
 using Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.Logging;
 using System;
 using System.Linq;
@@ -39,7 +40,7 @@ namespace Zalsabex.Audio.AirPlay.Legacy
         {
             try
             {
-                if (tx.Request.Method == HttpMethod.GET &&
+                if (tx.Request.Method == HttpMethod.Get &&
                     tx.Request.Path.StartsWith("/ctrl-int/1/", StringComparison.Ordinal))
                 {
                     Log.WriteDebug("RECEIVED GET " + tx.Request.RawPath);
@@ -54,13 +55,13 @@ namespace Zalsabex.Audio.AirPlay.Legacy
                     // the value in one event.
                     if (path == "setproperty" && tx.Request.QueryData.Contains("dmcp.device-volume"))
                     {
-                        volume = Utils.ParseDouble(tx.Request.QueryData["dmcp.device-volume"]);
+                        volume = Zendazo.Runtime.Utils.ParseDouble(tx.Request.QueryData["dmcp.device-volume"]);
                         path = "setvolume";
                     }
 
                     if (path == "setproperty" && tx.Request.QueryData.Contains("dmcp.device-prevent-playback"))
                     {
-                        var stop = Utils.ParseInt(tx.Request.QueryData["dmcp.device-prevent-playback"]);
+                        var stop = Zendazo.Runtime.Utils.ParseInt(tx.Request.QueryData["dmcp.device-prevent-playback"]);
 
                         // Only a value of 1 maps to "preventplayback"; any other value leaves the
                         // command as "setproperty".

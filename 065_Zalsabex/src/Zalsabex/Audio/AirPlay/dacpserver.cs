@@ -1,6 +1,7 @@
 using System;
 using Base;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Audio.AirPlay
@@ -35,7 +36,7 @@ namespace Zalsabex.Audio.AirPlay
             {
                 // Only GET under /ctrl-int/1/ is handled, answered with 204; everything else gets
                 // 404, and handler exceptions get 500.
-                if (tx.Request.Method == HttpMethod.GET &&
+                if (tx.Request.Method == HttpMethod.Get &&
                     tx.Request.Path.StartsWith("/ctrl-int/1/", StringComparison.Ordinal))
                 {
                     Log.WriteDebug("RECEIVED GET " + tx.Request.RawPath);
@@ -74,13 +75,13 @@ namespace Zalsabex.Audio.AirPlay
                 string vol = query("dmcp.device-volume");
                 if (vol != null)
                 {
-                    return ("setvolume", Utils.ParseDouble(vol));
+                    return ("setvolume", Zendazo.Runtime.Utils.ParseDouble(vol));
                 }
 
                 string pp = query("dmcp.device-prevent-playback");
                 if (pp != null)
                 {
-                    int prevent = Utils.ParseInt(pp);
+                    int prevent = Zendazo.Runtime.Utils.ParseInt(pp);
                     // Only 1 means prevent; any other number allows playback, and the number is
                     // passed on as the value.
                     return (prevent == 1 ? "preventplayback" : "allowplayback", prevent);
