@@ -30,7 +30,7 @@ namespace Zalsabex.Broker.Mobile
     {
       // Routing below matches on the path without its query string, so query parameters never
       // affect which handler is chosen.
-      var path = tx.Request.PathNoQuery;
+      var path = tx.Request.Path;
 
       // This check comes before any logging or routing, so while the module is not connectible
       // every request, known or unknown, gets the same reply and reaches no handler.
