@@ -22,6 +22,7 @@ namespace Zalsabex.Http
         OK                           = 200,
         NoContent                    = 204,
         PartialContent               = 206,
+        MovedPermanently             = 301,
         NotModified                  = 304,
         BadRequest                   = 400,
         Unauthorized                 = 401,

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Zalsabex.JSONExtensions;
 using Eldelin.Concurrency;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Base;
 using Zalsabex.FileSystem;
 using System.Threading;
@@ -136,7 +136,7 @@ namespace Eldelin.Broker.FileBrowser
                              v = _dl_shares.VolumeFromId(driveid);
                          if(v == null)
                          {
-                             tx.Response.Respond(HttpStatusCode._404, "NotFound");
+                             tx.Response.Respond(HttpStatusCode.NotFound, "NotFound");
                              return;
                          }
 
@@ -144,7 +144,7 @@ namespace Eldelin.Broker.FileBrowser
                                                 {
                                                     if(res.IsFailure)
                                                     {
-                                                        tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                        tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                                         return;
                                                     }
                                                     cb(res.Value);
@@ -167,11 +167,11 @@ namespace Eldelin.Broker.FileBrowser
                                         {
                                             var res = await fs.MkDir(t.Item2, path, CancellationToken.None);
                                             if (res.IsSuccess)
-                                                tx.Response.Respond(HttpStatusCode._200);
+                                                tx.Response.Respond(HttpStatusCode.OK);
                                             else if (res.Status == Status.NotFound)
-                                                tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                             else
-                                                tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                         }
                                     });
                     return;
@@ -187,11 +187,11 @@ namespace Eldelin.Broker.FileBrowser
                                             {
                                                 var res = await fs.Exists(t.Item2, path, CancellationToken.None);
                                                 if (res.IsSuccess)
-                                                    tx.Response.Respond(HttpStatusCode._200, new JDictionary { { "type", res.Value.ToString().ToLower() } }.ToOneLine());
+                                                    tx.Response.Respond(HttpStatusCode.OK, new JDictionary { { "type", res.Value.ToString().ToLower() } }.ToOneLine());
                                                 else if (res.Status == Status.NotFound)
-                                                    tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                                 else
-                                                    tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                             }
                                         });
                     return;
@@ -207,11 +207,11 @@ namespace Eldelin.Broker.FileBrowser
                                         {
                                             var res = await fs.LsDir(fs.GetDir(t.Item2, path), CancellationToken.None);
                                             if (res.IsSuccess)
-                                                tx.Response.Respond(HttpStatusCode._200, new JDictionary { { "type", res.Value.ToString().ToLower() } }.ToOneLine());
+                                                tx.Response.Respond(HttpStatusCode.OK, new JDictionary { { "type", res.Value.ToString().ToLower() } }.ToOneLine());
                                             else if (res.Status == Status.NotFound)
-                                                tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                             else
-                                                tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                         }
                                     });
                     return;
@@ -227,11 +227,11 @@ namespace Eldelin.Broker.FileBrowser
                                             {
                                                 var res = await fs.RmFile(t.Item2, path, CancellationToken.None);
                                                 if (res.IsSuccess)
-                                                    tx.Response.Respond(HttpStatusCode._200);
+                                                    tx.Response.Respond(HttpStatusCode.OK);
                                                 else if (res.Status == Status.NotFound)
-                                                    tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                                 else
-                                                    tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                             }
                                         });
                     return;
@@ -252,11 +252,11 @@ namespace Eldelin.Broker.FileBrowser
                                             {
                                                 var res = await fs.PutFile(stream, t.Item2, path, overwrite, CancellationToken.None);
                                                 if (res.IsSuccess)
-                                                    tx.Response.Respond(HttpStatusCode._200);
+                                                    tx.Response.Respond(HttpStatusCode.OK);
                                                 else if (res.Status == Status.NotFound)
-                                                    tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                                 else
-                                                    tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                             }
                                         });
                     }
@@ -278,13 +278,13 @@ namespace Eldelin.Broker.FileBrowser
                                                     if (res.IsSuccess)
                                                     {
                                                         data.Position = 0;
-                                                        tx.Response.Respond(HttpStatusCode._200, data);
+                                                        tx.Response.Respond(HttpStatusCode.OK, data);
                                                         data = null;
                                                     }
                                                     else if (res.Status == Status.NotFound)
-                                                        tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                        tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                                     else
-                                                        tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                        tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                                 }
                                             }
                                             finally
@@ -306,21 +306,21 @@ namespace Eldelin.Broker.FileBrowser
                                             {
                                                 var res = await fs.GetSpace(fs.GetDir(t.Item2, path), CancellationToken.None);
                                                 if (res.IsSuccess)
-                                                    tx.Response.Respond(HttpStatusCode._200, new JDictionary { 
+                                                    tx.Response.Respond(HttpStatusCode.OK, new JDictionary { 
                                                                                             {"total_bytes", res.Value.TotalBytes},
                                                                                             {"available_bytes", res.Value.AvailableBytes}
                                                     }.ToOneLine());
                                                 else if (res.Status == Status.NotFound)
-                                                    tx.Response.Respond(HttpStatusCode._404, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.NotFound, res.ToString());
                                                 else
-                                                    tx.Response.Respond(HttpStatusCode._500, res.ToString());
+                                                    tx.Response.Respond(HttpStatusCode.InternalServerError, res.ToString());
                                             }
                                         });
                     return;
                 }
             }
 
-            tx.Response.Respond(HttpStatusCode._404, "Unsupported API call: " + apimethod);
+            tx.Response.Respond(HttpStatusCode.NotFound, "Unsupported API call: " + apimethod);
         }
 
         private bool ScanCIFSWatcher()

@@ -30,7 +30,7 @@ using Eldelin.Broker.Mobile;
 using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using Eldelin.Extensions;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
 using Eldelin.Metadata;
 using Eldelin.Network.UPnP;
@@ -155,7 +155,7 @@ namespace Eldelin.Broker.Mobile
                 tx.Response.RespondJson(HttpStatusCode.OK, kp, resp);
             }
         }
-        async Task API_library_folder_track_radio(Eldelin.Http.HttpTransaction tx, Zalsabex.ServiceProxies.MelveTro.KeypairResponse kp, Base.JDictionary body, Eldelin.Broker.Mobile.Context cx, BrowseSettings settings, Eldelin.Broker.Api.TrackLite trackToPlay)
+        async Task API_library_folder_track_radio(Zalsabex.Http.HttpTransaction tx, Zalsabex.ServiceProxies.MelveTro.KeypairResponse kp, Base.JDictionary body, Eldelin.Broker.Mobile.Context cx, BrowseSettings settings, Eldelin.Broker.Api.TrackLite trackToPlay)
         {
             // The response is written from the callback, so the returned task finishes before the
             // client gets an answer.

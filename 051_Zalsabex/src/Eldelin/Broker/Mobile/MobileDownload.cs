@@ -9,7 +9,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using Base;
 using Base.IO;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Zalsabex.Audio;
 
 namespace Eldelin.Broker.Mobile

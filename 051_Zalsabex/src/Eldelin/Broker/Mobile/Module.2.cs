@@ -26,7 +26,7 @@ using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Core;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
 using Eldelin.Metadata;
 using Eldelin.Metadata.Netflix;

@@ -11,7 +11,7 @@ using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 
 using Base;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.Audio.UPnP;
@@ -21,7 +21,7 @@ using Eldelin.Broker.Music;
 using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.JSONExtensions;
-using HttpStatusCode = Eldelin.Http.HttpStatusCode;
+using HttpStatusCode = Zalsabex.Http.HttpStatusCode;
 
 namespace Eldelin.Broker.Mobile
 {
@@ -66,7 +66,7 @@ namespace Eldelin.Broker.Mobile
 
             session.SwimSession.ThumbsUp(soo_ids, ids);
 
-            tx.Response.Respond(HttpStatusCode.Ok);
+            tx.Response.Respond(HttpStatusCode.OK);
         }
 
         private async Task API_radio_thumbsdown(HttpTransaction tx, KeypairResponse kp, MobileRadioSession session, JDictionary body)
@@ -75,7 +75,7 @@ namespace Eldelin.Broker.Mobile
 
             session.SwimSession.ThumbsDown(soo_ids);
 
-            tx.Response.Respond(HttpStatusCode.Ok);
+            tx.Response.Respond(HttpStatusCode.OK);
         }
 
         private async Task API_radio_notifypicked(HttpTransaction tx, KeypairResponse kp, MobileRadioSession session, JDictionary body)
@@ -84,7 +84,7 @@ namespace Eldelin.Broker.Mobile
 
             session.SwimSession.NotifyPicked(soo_ids);
 
-            tx.Response.Respond(HttpStatusCode.Ok);
+            tx.Response.Respond(HttpStatusCode.OK);
         }
 
         private async Task API_radio_pickanother(HttpTransaction tx, KeypairResponse kp, MobileRadioSession session, JDictionary body)
@@ -93,7 +93,7 @@ namespace Eldelin.Broker.Mobile
 
             session.SwimSession.PickAnother(soo_ids);
 
-            tx.Response.Respond(HttpStatusCode.Ok);
+            tx.Response.Respond(HttpStatusCode.OK);
         }
 
         private async Task API_radio_next(HttpTransaction tx, KeypairResponse kp, MobileRadioSession session, JDictionary body)
@@ -112,7 +112,7 @@ namespace Eldelin.Broker.Mobile
             {
                 if (result.Status == Status.Success)
                 {
-                    tx.Response.RespondJson(HttpStatusCode.Ok, kp, new JDictionary()
+                    tx.Response.RespondJson(HttpStatusCode.OK, kp, new JDictionary()
                     {
                         { "items", result.Value.Select(x => x.RadioItemToApi(cx, settings)).AsJList() }
                     });
@@ -134,7 +134,7 @@ namespace Eldelin.Broker.Mobile
             // session that is still live but about to be dropped.
             session.End();
             _radioSessions.Remove(session.SessionId);
-            tx.Response.Respond(HttpStatusCode.Ok);
+            tx.Response.Respond(HttpStatusCode.OK);
         }
 
         /// <summary>

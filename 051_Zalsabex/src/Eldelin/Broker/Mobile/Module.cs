@@ -11,7 +11,8 @@ using Zalsabex.Broker.Api;
 using MusicDb;
 using Eldelin.Broker.Mobile.Messages;
 using Eldelin.Concurrency;
-using Eldelin.Http;
+using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.JSONExtensions;
 using Eldelin.MetadataModel;
 #pragma warning disable 1998
@@ -37,7 +38,7 @@ namespace Eldelin.Broker.Mobile
             // Note: the path is checked BEFORE the method.
             if (path == "album/all/info")
             {
-                if (tx.Request.Method != HttpMethod.POST)
+                if (tx.Request.Method != HttpMethod.Post)
                 {
                     Log.WriteWarning(path+ " => Not a POST request");
                     tx.Response.Respond(HttpStatusCode.NotFound);
@@ -48,7 +49,7 @@ namespace Eldelin.Broker.Mobile
             }
             if (path == "library/estimatedsize")
             {
-                if (tx.Request.Method != HttpMethod.POST)
+                if (tx.Request.Method != HttpMethod.Post)
                 {
                     Log.WriteWarning(path+ " => Not a POST request");
                     tx.Response.Respond(HttpStatusCode.NotFound);
@@ -59,7 +60,7 @@ namespace Eldelin.Broker.Mobile
             }
 
             // From here, only GET requests are allowed:
-            if (tx.Request.Method != HttpMethod.GET)
+            if (tx.Request.Method != HttpMethod.Get)
             {
                 Log.WriteWarning(path +" => Not a GET request");
                 tx.Response.Respond(HttpStatusCode.NotFound);

@@ -12,7 +12,7 @@ using Zalsabex.FileSystem;
 
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Messages.Metadata;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Eldelin.Zalsabex;
 using Eldelin.Storage.Core;
 using Eldelin.Broker.Audio;

@@ -21,7 +21,7 @@ using Zalsabex.ServiceProxies.MetadataTextService;
 using Zalsabex.ServiceProxies.DataplexService;
 using System.Collections.Concurrent;
 using Language = Zalsabex.Metadata.Language;
-using Eldelin.Http;
+using Zalsabex.Http;
 
 namespace Eldelin.Broker.Music {
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library {

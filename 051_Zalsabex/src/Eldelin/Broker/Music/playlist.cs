@@ -27,7 +27,7 @@ using Eldelin.Broker.Credit;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Search;
 using Eldelin.Concurrency;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Eldelin.Metadata;
 using Eldelin.Storage;
 using Debug = Base.Debug;

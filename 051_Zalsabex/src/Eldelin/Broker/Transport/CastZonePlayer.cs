@@ -8,7 +8,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Cast;
 using Zalsabex.Broker.Transport;
-using Eldelin.Http;
+using Zalsabex.Http;
 
 namespace Eldelin.Broker.Transport
 {
@@ -435,7 +435,7 @@ namespace Eldelin.Broker.Transport
 					tx.Response.Headers.SetNormalizedHeader("Content-Type", "audio/flac");
 					tx.Response.Headers.SetNormalizedHeader("Access-Control-Allow-Origin", "*");
 
-					tx.Response.BeginResponse(HttpStatusCode._200_OK, async httpBuffer =>
+					tx.Response.BeginResponse(HttpStatusCode.OK, async httpBuffer =>
 					{
 						//this will loop until a new flac stream is requested, in which case we will be stopped
 						while (!IsDone && !IsStopped)

@@ -4,8 +4,9 @@ using System.IO;
 using System.Net;
 using Base;
 using Logc;
-using Eldelin.Http;
-using HttpStatusCode = Eldelin.Http.HttpStatusCode;
+using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
+using HttpStatusCode = Zalsabex.Http.HttpStatusCode;
 
 namespace Eldelin.Broker.Web {
 	/// <summary>
@@ -69,7 +70,7 @@ namespace Eldelin.Broker.Web {
 			var path = _webroot;
 			if (path == null) {
 				Log.WriteWarning($"Received {tx.Request.Method} request for {tx.Request.Path}, but webroot = null. Returning 500");
-				Respond(tx, HttpStatusCode.INTERNAL_SERVER_ERROR);
+				Respond(tx, HttpStatusCode.InternalServerError);
 				return;
 			}
 
@@ -77,7 +78,7 @@ namespace Eldelin.Broker.Web {
 
 			// Methods other than GET and HEAD get 404, not 405.
 			if (method != HttpMethod.Get && method != HttpMethod.Head) {
-				Respond(tx, HttpStatusCode.NOT_FOUND);
+				Respond(tx, HttpStatusCode.NotFound);
 				return;
 			}
 
@@ -89,13 +90,13 @@ namespace Eldelin.Broker.Web {
 				}
 			}
 			if (relPath == null) {
-				Respond(tx, HttpStatusCode.BAD_REQUEST);
+				Respond(tx, HttpStatusCode.BadRequest);
 				return;
 			}
 
 			// Any ".." anywhere in the raw path is rejected before it is joined onto the webroot.
 			if (tx.Request.Path.Contains("..")) {
-				Respond(tx, HttpStatusCode.BAD_REQUEST);
+				Respond(tx, HttpStatusCode.BadRequest);
 				return;
 			}
 
@@ -105,7 +106,7 @@ namespace Eldelin.Broker.Web {
 				// it appears.
 				if (!_display2_enabled && t == "2") {
 					Log.WriteWarning("Display 2 is not enabled, but " + t + " was requested");
-					Respond(tx, HttpStatusCode.NOT_FOUND);
+					Respond(tx, HttpStatusCode.NotFound);
 					return;
 				}
 
@@ -128,7 +129,7 @@ namespace Eldelin.Broker.Web {
 				} else {
 					//# redirect!
 					tx.Response.Headers.SetHeader("Location", (tx.Request.Path + "/"));
-					Respond(tx, HttpStatusCode.MOVED_PERMANENTLY);
+					Respond(tx, HttpStatusCode.MovedPermanently);
 					return;
 				}
 			}
@@ -161,7 +162,7 @@ namespace Eldelin.Broker.Web {
 								// seconds, so a file written within the same second as the stated
 								// time may still count as modified.
 								if (fi.LastWriteTimeUtc <= lastmodified) {
-									Respond(tx, HttpStatusCode.NOT_MODIFIED);
+									Respond(tx, HttpStatusCode.NotModified);
 									return;
 								}
 							}
@@ -178,7 +179,7 @@ namespace Eldelin.Broker.Web {
 							// Only a start at or past the end is refused; e.g. for a 1000-byte
 							// file, offset 1000 gives 416.
 							if (range.Offset >= bb.Length) {
-								Respond(tx, HttpStatusCode.REQUESTED_RANGE_NOT_SATISFIABLE);
+								Respond(tx, HttpStatusCode.RequestedRangeNotSatisfiable);
 								return;
 							}
 
@@ -194,7 +195,7 @@ namespace Eldelin.Broker.Web {
 							if (range.Offset + count > bb.Length)
 								count = bb.Length - range.Offset;
 
-							status = HttpStatusCode.PARTIAL_CONTENT;
+							status = HttpStatusCode.PartialContent;
 							tx.Response.Headers.ContentRange = new HttpContentRange(range.Offset, count, bb.Length);
 						} else {
 							count = bb.Length;
@@ -220,13 +221,13 @@ namespace Eldelin.Broker.Web {
 					}
 				} catch (FileNotFoundException ex) {
 					Log.WriteWarning("error serving " + relPath + ": " + ex.Message);
-					Respond(tx, HttpStatusCode.BAD_REQUEST);
+					Respond(tx, HttpStatusCode.BadRequest);
 				} catch (Exception ex) {
 					Log.WriteWarning("error serving " + relPath + ": " + ex.Message);
-					Respond(tx, HttpStatusCode.INTERNAL_SERVER_ERROR);
+					Respond(tx, HttpStatusCode.InternalServerError);
 				}
 			} else {
-				Respond(tx, HttpStatusCode.NOT_FOUND);
+				Respond(tx, HttpStatusCode.NotFound);
 			}
 		}
 

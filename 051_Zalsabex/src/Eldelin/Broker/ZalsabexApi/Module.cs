@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Eldelin.CoreRelease;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.SOOD;
@@ -589,7 +589,7 @@ namespace Eldelin.Broker.ZalsabexApi
                 if (!_did_init)
                 {
                     Log.WriteDebug("[roonapi] ignoring early websocket connection");
-                    tx.Response.Respond(Eldelin.Http.HttpStatusCode.ServiceUnavailable);
+                    tx.Response.Respond(Zalsabex.Http.HttpStatusCode.ServiceUnavailable);
                     return;
                 }
 

@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.Logging;
 using Zalsabex;
 using Base;

@@ -245,11 +245,11 @@ namespace Zalsabex.Broker.Mobile
             {
                 // The base constructor has already set the state to Metadata; this overrides it to
                 // Error.
-                SignalError(HttpStatusCode.Not_Found, "file not found: " + filePath);
+                SignalError(HttpStatusCode.NotFound, "file not found: " + filePath);
             }
             catch (Exception)
             {
-                SignalError(HttpStatusCode.Internal_Server_Error, "exception opening " + filePath);
+                SignalError(HttpStatusCode.InternalServerError, "exception opening " + filePath);
             }
         }
         private static byte[] GenerateDataPacket(FileStream fs, int maxBlockSize)

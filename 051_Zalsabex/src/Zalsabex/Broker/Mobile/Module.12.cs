@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Mobile
                     return;
                 }
                 module.Log.WriteWarning("failed to create session: " + result);
-                tx.Response.Respond(Zalsabex.Http.HttpStatusCode.Internal_Server_Error);
+                tx.Response.Respond(Zalsabex.Http.HttpStatusCode.InternalServerError);
             }
 
             internal JDictionary ItemToApi(Zalsabex.Broker.Music.SwimSessionItem x)
@@ -134,7 +134,7 @@ namespace Zalsabex.Broker.Mobile
                 {
                     request.module.Log.WriteWarning("failed to get initial item: " + itemresult);
                     request.module.DropRadioSession(session);
-                    request.tx.Response.Respond(Zalsabex.Http.HttpStatusCode.Internal_Server_Error);
+                    request.tx.Response.Respond(Zalsabex.Http.HttpStatusCode.InternalServerError);
                 }
             }
         }

@@ -20,6 +20,7 @@ using CalriRio.PlatformTools;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Zalsabex.ServiceProxies.MelveTro;
@@ -274,7 +275,7 @@ namespace Zalsabex.Broker.Mobile
 
             if ( path == "album/all/info" )
             {
-                if (tx.Request.Method != HttpMethod.POST)
+                if (tx.Request.Method != HttpMethod.Post)
                 {
                     Log.WriteWarning(path + " => Not a POST request");
                     tx.Response.Respond(HttpStatusCode.NotFound);
@@ -285,7 +286,7 @@ namespace Zalsabex.Broker.Mobile
             }
             else if (path == "library/estimatedsize")
             {
-                if (tx.Request.Method != HttpMethod.POST)
+                if (tx.Request.Method != HttpMethod.Post)
                 {
                     Log.WriteWarning(path + " => Not a POST request");
                     tx.Response.Respond(HttpStatusCode.NotFound);
@@ -296,7 +297,7 @@ namespace Zalsabex.Broker.Mobile
             }
             else
             {
-                if (tx.Request.Method != HttpMethod.GET)
+                if (tx.Request.Method != HttpMethod.Get)
                 {
                     Log.WriteWarning(path + " => Not a GET request");
                     tx.Response.Respond(HttpStatusCode.NotFound);

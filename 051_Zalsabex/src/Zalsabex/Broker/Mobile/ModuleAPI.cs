@@ -9,6 +9,7 @@ namespace Zalsabex.Broker.Mobile
   using Zalsabex;
   using Zalsabex.Concurrency;
   using Zalsabex.Http;
+  using HttpMethod = Zalsabex.Http.HttpMethod;
   using Zalsabex.JSONExtensions;
   using Zalsabex.Logging;
   using System;

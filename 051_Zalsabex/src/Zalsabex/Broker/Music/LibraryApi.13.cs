@@ -11,7 +11,7 @@ using Zalsabex.ConfigService;
 using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Eldelin;
-using Eldelin.Http;
+using Zalsabex.Http;
 using Zalsabex.Kv.Api;
 using Sqlite.Schema;
 using Sqlite.Kv;

@@ -15,6 +15,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Eldelin;

@@ -7,6 +7,7 @@ using Zalsabex.Audio.HQPlayer;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using System;
 using Eldelin;
 using Client = Zalsabex.Audio.HQPlayer.Client;

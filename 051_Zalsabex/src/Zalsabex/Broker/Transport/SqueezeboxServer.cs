@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.JSONExtensions;
 using HttpStatusCode = Zalsabex.Http.HttpStatusCode;
 

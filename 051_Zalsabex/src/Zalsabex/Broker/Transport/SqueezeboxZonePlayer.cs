@@ -445,7 +445,7 @@ namespace Zalsabex.Broker.Transport
                             return;
                         }
 
-                        transaction.Response.BeginResponse(HttpStatusCode.Ok, buffer =>
+                        transaction.Response.BeginResponse(HttpStatusCode.OK, buffer =>
                         {
                             try
                             {
@@ -565,7 +565,7 @@ namespace Zalsabex.Broker.Transport
                             return;
                         }
 
-                        transaction.Response.BeginResponse(HttpStatusCode.Ok, buffer =>
+                        transaction.Response.BeginResponse(HttpStatusCode.OK, buffer =>
                         {
                             try
                             {

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.IO.Compression;
 using System.Threading.Tasks;
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.BitsManagement;
 using Base;
 using Eldelin;
@@ -161,7 +162,7 @@ namespace Zalsabex.Broker.Web
                 {
                     // Append '/', send user back there
                     tx.Response.Headers.SetHeader("Location", tx.Request.Path + '/');
-                    this.Respond(tx, HttpStatusCode.RedirectPermanently);
+                    this.Respond(tx, HttpStatusCode.MovedPermanently);
                     return;
                 }
             }
@@ -192,7 +193,7 @@ namespace Zalsabex.Broker.Web
                     if (tx.Request.Method == HttpMethod.Head)
                     {
                         tx.Response.Headers.ContentLength = f.Length;
-                        this.Respond(tx, HttpStatusCode.Ok);
+                        this.Respond(tx, HttpStatusCode.OK);
                     }
                     else if (tx.Request.Method == HttpMethod.Get)
                     {
@@ -235,7 +236,7 @@ namespace Zalsabex.Broker.Web
                         else
                         {
                             count = bb.Length;
-                            status = HttpStatusCode.Ok;
+                            status = HttpStatusCode.OK;
                         }
 
                         tx.Response.Headers.ContentLength = count;
@@ -594,12 +595,12 @@ namespace Zalsabex.Broker.Web
                 {
                     // A 200 with the length that GET would produce, and no bytes.
                     tx.Response.Headers.ContentLength = body.Length;
-                    this.Respond(tx, HttpStatusCode.Ok);
+                    this.Respond(tx, HttpStatusCode.OK);
                     return;
                 }
 
                 this.Log.WriteTrace($"[webui] {path} => 200 {body.Length} bytes{(cachehit ? " (cached)" : "")}");
-                tx.Response.Respond(HttpStatusCode.Ok, body);
+                tx.Response.Respond(HttpStatusCode.OK, body);
             }
             catch (Exception e)
             {

@@ -7,6 +7,7 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Api;
 
 using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 
 namespace Zalsabex.Broker.ZalsabexApi {
 public class ImageService : ApiService {
@@ -164,7 +165,7 @@ public class ImageService : ApiService {
                                 if (contentrange == null) {
                                     tx.Response.Headers.ContentRange = HttpContentRange.Unsatisfied(data.Length);
                                     data.Release();
-                                    tx.Response.Respond(HttpStatusCode.RangeNotSatisfiable);
+                                    tx.Response.Respond(HttpStatusCode.RequestedRangeNotSatisfiable);
                                     return;
                                 }
 

@@ -1,5 +1,6 @@
 using System;
-using Eldelin.Http;
+using Zalsabex.Http;
+using HttpMethod = Zalsabex.Http.HttpMethod;
 
 namespace Eldelin.Audio.AirPlay
 {
