@@ -15,7 +15,7 @@ namespace Eldelin.Broker.Mobile
         private IntPtr encoder = IntPtr.Zero;
         private FLAC__StreamEncoderWriteCallback writeCallback;
 
-        public ETDPDownloadFlac(long trackId, string filePath_, JDictionary formatDetails, JDictionary sourceElement, Http.HttpTransaction tx) : base(trackId, filePath_, formatDetails, Quality.CD, tx)
+        public ETDPDownloadFlac(long trackId, string filePath_, JDictionary formatDetails, JDictionary sourceElement, Zalsabex.Http.HttpTransaction tx) : base(trackId, filePath_, formatDetails, Quality.CD, tx)
         {
             signalPath.Add(sourceElement);
             
@@ -27,7 +27,7 @@ namespace Eldelin.Broker.Mobile
             // description below labels anything that is not 44100 as 48 kHz.
             if(audioStream.Format.SampleRate != 44100 && audioStream.Format.SampleRate != 48000)
             {
-                SignalError(Http.HttpStatusCode.InternalServerError, "TranscodeStream generated an unexpected sample rate");
+                SignalError(Zalsabex.Http.HttpStatusCode.InternalServerError, "TranscodeStream generated an unexpected sample rate");
                 // The constructor returns before the encoder is created or Start runs, so the
                 // error is the only result the caller sees.
                 return;
@@ -121,7 +121,7 @@ namespace Eldelin.Broker.Mobile
                 var encSuccess = FLAC__stream_encoder_process_interleaved(encoder, flacInputBuf, decodedSamples);
                 if (encSuccess != 1)
                 {
-                    SignalError(Http.HttpStatusCode.InternalServerError, $"FLAC__stream_encoder_process_interleaved failed: {encSuccess}");
+                    SignalError(Zalsabex.Http.HttpStatusCode.InternalServerError, $"FLAC__stream_encoder_process_interleaved failed: {encSuccess}");
                 }
             }
             return eof;
