@@ -1,5 +1,5 @@
 using Messaging;
-using Zalsabex.Messages.Metadata;
+using Eldelin.Msg.Metadata;
 using System;
 using System.Collections;
 using System.Collections.Generic;

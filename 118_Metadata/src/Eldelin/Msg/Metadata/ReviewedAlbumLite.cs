@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Messaging = global::Messaging;
+using Messaging;
 using System.IO;
 
 namespace Eldelin.Msg.Metadata {
