@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using Messaging;
+
+
+namespace Eldelin.Msg.Rhapsody
+{
+/// <summary>
+/// The properties of one account that is logged in or suspended. No caller reads a field of it
+/// yet, so every field it is given is kept as an unknown field and written back out.
+/// </summary>
+public class AccountProperties : IMessage, ICloneable, IReportsUnknownFields
+{
+    DynamicMessage _dynamicmessage;
+
+    public AccountProperties() 
+    {
+    }
+
+    public static AccountProperties Empty { get { return Singleton.Instance; } }
+
+    internal class Singleton
+    {
+        Singleton() { }
+        public static AccountProperties Instance = new AccountProperties();
+    }
+
+    public string MessageTypeName {
+        get { return GetType().FullName; }
+    }
+
+    public bool HasUnknownFields {
+        get {
+            if (_dynamicmessage != null) return true;
+            return false;
+        }
+    }
+
+    public override string ToString()
+    {
+        return StringMessageWriter.MessageToStringForLog(this);
+    }
+
+    public void SetField(string name, object value)
+    {
+        switch (name[0]) {
+          // Names that match no field, or a name that only shares a first letter with one, are
+          // stored as unknown fields.
+          default: {
+            if (_dynamicmessage == null) _dynamicmessage = new DynamicMessage();
+            _dynamicmessage.SetField(name, value);
+            break;
+          }
+        }
+    }
+
+    public object Clone()
+    {
+        var o = new AccountProperties();
+        if (_dynamicmessage != null)
+            o._dynamicmessage = (DynamicMessage)_dynamicmessage.Clone();
+        return o;
+    }
+
+    /// <summary>
+    /// Optional fields are written only when they hold a value; arrays are written even when empty.
+    /// </summary>
+    public void Serialize(IMessageWriter writer)
+    {
+        if (_dynamicmessage != null) _dynamicmessage.Serialize(writer);
+    }
+
+    public IMessage MakeObjectField(string name)
+    {
+        switch (name) {
+          default: {
+            if (_dynamicmessage == null) _dynamicmessage = new DynamicMessage();
+            return _dynamicmessage.MakeObjectField(name);
+          }
+        }
+    }
+
+    /// <summary>
+    /// Checks required fields in declaration order and throws at the first one missing.
+    /// </summary>
+    public void Validate(string prefix)
+    {
+    }
+
+    public void Clear()
+    {
+    }
+
+}
+}
