@@ -58,6 +58,7 @@ namespace Zalsabex.Tests.Discovery
             finally
             {
                 conn.MessageReceived -= listener;
+                conn.Dispose();
             }
         }
     }
