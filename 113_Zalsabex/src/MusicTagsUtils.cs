@@ -283,7 +283,7 @@ namespace Zalsabex
         }
     }
 
-    public static class Extensions
+    public static partial class Extensions
     {
         // Add an item to a list if it isn't already in the list
         public static void AddNoDups(this IList<string> items, string item)

@@ -3,7 +3,7 @@ using Eldelin.Msg.Common;
 
 namespace Zalsabex;
 
-public static class Extensions {
+public static partial class Extensions {
     public static Eldelin.Msg.Common.DateTime ToMessage(this NullDate date)
     {
         // A null NullDate yields a null message rather than an empty DateTime.

@@ -151,6 +151,38 @@ namespace Zalsabex.Tests.Proxies
         }
 
         [Fact]
+        public async Task LastFmRequest_PostsSignedFormAndReadsXmlReply()
+        {
+            var reply = Encoding.UTF8.GetBytes(
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><lfm status=\"ok\"><album><name>Kind of Blue</name><artist>Miles Davis</artist>" +
+                "<mbid>m1</mbid><image size=\"large\">http://img/l</image><image size=\"small\">http://img/s</image><listeners>12</listeners></album></lfm>");
+            using var service = new LoopbackService(200, "text/xml", reply);
+            var api = new Zalsabex.LastFm.WebServices { SessionKey = "sk1" };
+
+            var xml = await api.Request(service.BaseUrl + "2.0/", "album.getInfo", new[] { "artist", "Miles Davis", "album", "Kind of Blue" });
+            var album = (Zalsabex.LastFm.Album)Zalsabex.LastFm.WebServices.ParseResponse(xml).Single();
+
+            Assert.Equal("Kind of Blue", album.Name);
+            Assert.Equal("Miles Davis", album.Artist);
+            Assert.Equal("http://img/l", album.Image);
+            Assert.Equal(12, album.Listeners);
+
+            Assert.Equal("POST", service.Method);
+            Assert.Equal("/2.0/", service.PathAndQuery);
+            Assert.StartsWith("application/x-www-form-urlencoded", service.ContentType);
+            var pairs = Encoding.UTF8.GetString(service.Body).TrimStart('&').Split('&')
+                .Select(p => p.Split('=')).Select(p => (Name: p[0], Value: WebUtility.UrlDecode(p[1]))).ToList();
+            Assert.Equal(new[] { "album", "api_key", "artist", "method", "sk", "api_sig" }, pairs.Select(p => p.Name));
+            Assert.Equal("album.getInfo", pairs.Single(p => p.Name == "method").Value);
+            Assert.Equal("Miles Davis", pairs.Single(p => p.Name == "artist").Value);
+            Assert.Equal("sk1", pairs.Single(p => p.Name == "sk").Value);
+            var secret = (string)typeof(Zalsabex.LastFm.WebServices).GetField("_consumerSecret", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(api);
+            var signed = string.Concat(pairs.Where(p => p.Name != "api_sig").Select(p => p.Name + p.Value)) + secret;
+            var expected = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(signed))).ToLowerInvariant();
+            Assert.Equal(expected, pairs.Single(p => p.Name == "api_sig").Value);
+        }
+
+        [Fact]
         public async Task FailedReply_IsReportedWithTheStatusOfItsHttpCode()
         {
             using var service = new LoopbackService(503, "text/plain", Encoding.UTF8.GetBytes("busy"));

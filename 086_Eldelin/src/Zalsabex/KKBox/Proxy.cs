@@ -12,7 +12,7 @@ using Zalsabex;
 using static Base.JSON;
 using static Zalsabex.JSONExtensions.Extensions;
 
-using ThreadPool = Base.ThreadPool;
+using ThreadPool = System.Threading.ThreadPool;
 
 namespace Zalsabex.KKBox
 {
