@@ -87,7 +87,7 @@ namespace Zalsabex
                     }
                 }
                 int n = 0;
-                if (all_digits && Base.Utils.TryParseInt(title, ref n))
+                if (all_digits && Base.Utils.TryParseInt(title, out n))
                 {
                     normalized_title = string.Empty;
                     medianum = n;
