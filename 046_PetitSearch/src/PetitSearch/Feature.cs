@@ -6,5 +6,8 @@ namespace PetitSearch
     public class Feature
     {
         public string FeatureName { get; set; }
+
+        /// <summary>Weight of the feature in a search's score.</summary>
+        public double Factor { get; set; } = 1.0;
     }
 }

@@ -42,7 +42,7 @@ namespace PetitSearch
                     if (postings == null || postings.Count == 0) return null;
                     foreach (var item in postings)
                         if (item.Seq == seq)
-                            dict[item.DocumentHashId] = new Posting(item.AllPositions.ToArray());
+                            dict[item.DocumentHashId] = new Posting(item.DocumentHashId, item.AllPositions.ToArray());
                 }
                 return dict;
             }
@@ -137,7 +137,7 @@ namespace PetitSearch
             // A null result means the node holds no postings at all, while an empty dictionary
             // means none carry this seq, so both cases must be checked.
             if (node.GetPostingsByDocumentId(seq) != null && node.GetPostingsByDocumentId(seq).Count > 0)
-                yield return new TrieResultItem(prefixLen + 1, node.GetPostingsByDocumentId(seq));
+                yield return new TrieResultItem(prefixLen + 1, node.GetPostingsByDocumentId(seq).Values);
 
             // Left and right siblings are alternatives at the same character position and keep
             // prefixLen, while only the center child moves one character deeper.
@@ -167,7 +167,7 @@ namespace PetitSearch
                     if (++pos == token.Length)
                     {
                         if (node.GetPostingsByDocumentId(_seq) != null && node.GetPostingsByDocumentId(_seq).Count > 0)
-                            yield return new TrieResultItem(pos, node.GetPostingsByDocumentId(_seq), isFinal: true);
+                            yield return new TrieResultItem(pos, node.GetPostingsByDocumentId(_seq).Values, isFullMatch: true);
                         // Partial matching: if there are children nodes, then we can return all postings found in them too.
                         if (!usePartialMatching || node.Center == null || (isCompletelyNumeric && !CjkUtils.IsCjkChar(token[0])))
                             break;
