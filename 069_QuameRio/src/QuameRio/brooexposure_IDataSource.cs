@@ -1,3 +1,5 @@
+using Zendazo;
+
 namespace QuameRio
 {
     /// <summary>

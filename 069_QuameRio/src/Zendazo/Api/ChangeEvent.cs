@@ -1,5 +1,4 @@
 using System;
-using QuameRio.Api;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,3 +1,4 @@
+using Zendazo;
 namespace QuameRio.WebView.BitsEditor;
 
 /// <summary>One bits leaf, flattened from the group-tree catalog for its description

@@ -1,5 +1,6 @@
 using System;
 
+using Zendazo;
 namespace QuameRio.WebView.BitsEditor;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using Zendazo;
 namespace QuameRio.WebView.BitsEditor;
 /// <summary>
 /// What the bits editor panel renders: the tree of groups and bits, the settings' ambient state

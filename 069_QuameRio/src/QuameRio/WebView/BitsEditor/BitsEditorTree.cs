@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Zalsabex.BitsManagement;
 using Zalsabex.BitsManagement.Editor;
 
+using Zendazo;
 namespace QuameRio.WebView.BitsEditor;
 /// <summary>
 /// Projects the editor rows into the tree the panel renders. The rows arrive sorted by path,

@@ -1,5 +1,6 @@
 using Base;
 using System.Collections.Generic;
+using Zendazo;
 
 namespace QuameRio.WebView.Integrations.DropsPlayer;
 
