@@ -1,3 +1,4 @@
+using System.Drawing;
 #nullable enable
 using System;
 using Zendazo;

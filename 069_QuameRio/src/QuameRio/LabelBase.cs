@@ -1,3 +1,4 @@
+using System.Drawing;
 using Caltevia;
 using Base;
 using Zalsabex.Logging;

@@ -1,3 +1,4 @@
+using System.Drawing;
 using Newtonsoft.Json;
 using Zendazo;
 

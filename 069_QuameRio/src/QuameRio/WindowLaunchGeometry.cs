@@ -1,4 +1,4 @@
-using SizeF = Zalsabex.Primitives.SizeF;
+using SizeF = QuameRio.SizeF;
 
 namespace QuameRio;
 

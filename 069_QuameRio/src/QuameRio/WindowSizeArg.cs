@@ -1,5 +1,5 @@
 using Zalsabex;
-using SizeF = Zalsabex.Primitives.SizeF;
+using SizeF = QuameRio.SizeF;
 
 namespace QuameRio;
 
