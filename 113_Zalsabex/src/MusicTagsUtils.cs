@@ -87,7 +87,7 @@ namespace Zalsabex
                     }
                 }
                 int n = 0;
-                if (all_digits && Base.Utils.TryParseInt(title, ref n))
+                if (all_digits && Base.Utils.TryParseInt(title, out n))
                 {
                     normalized_title = string.Empty;
                     medianum = n;
@@ -283,7 +283,7 @@ namespace Zalsabex
         }
     }
 
-    public static class Extensions
+    public static partial class Extensions
     {
         // Add an item to a list if it isn't already in the list
         public static void AddNoDups(this IList<string> items, string item)
