@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using Status = Zalsabex.Media.Status;
 
 namespace Zalsabex.Audio
 {
@@ -71,16 +72,16 @@ namespace Zalsabex.Audio
                         case ShoutcastMediaType.Unknown:
                             throw new Exception("Unsupported ICY Content Type '" + _req.ContentType + "'");
                         case ShoutcastMediaType.Flac:
-                            _streamformat = FileFormat.FLAC;
+                            _streamformat = FileFormat.Flac;
                             break;
                         case ShoutcastMediaType.Mp3:
-                            _streamformat = FileFormat.MPEG;
+                            _streamformat = FileFormat.Mp3;
                             break;
                         case ShoutcastMediaType.Aac:
-                            _streamformat = FileFormat.AAC;
+                            _streamformat = FileFormat.Aac;
                             break;
                         case ShoutcastMediaType.OggFlac:
-                            _streamformat = FileFormat.OGG;
+                            _streamformat = FileFormat.Ogg;
                             break;
                         default:
                             throw new InvalidOperationException();
@@ -104,13 +105,13 @@ namespace Zalsabex.Audio
                     Status r = ServiceManager.AudioExtractionService.CreateStreamingDecoder(_streamformat, _decoderstream = new FailureRecordingStream(_stream), 0, out _decoder);
                     switch (r)
                     {
-                        case Status.Ok:
+                        case Status.Success:
                             _format = new StreamFormat(((StreamFormat)_decoder.AudioFileInfo).Channels, ((StreamFormat)_decoder.AudioFileInfo).BitsPerSample, ((StreamFormat)_decoder.AudioFileInfo).SampleRate);
                             _helper = new DspHelper(_format.BitsPerSample, _format.Channels);
                             _ReadFirstSample();
                             break;
                         case Status.NeedMoreInput:
-                        case Status.Corrupt:
+                        case Status.CorruptFile:
                             throw new CorruptMediaException();
                         default:
                             throw new Exception("Decoder init failure: " + r.ToString());
@@ -222,14 +223,14 @@ namespace Zalsabex.Audio
 
             // A failed or empty decode is reported as the underlying network failure when one was
             // recorded, in preference to a generic decoder status.
-            if (r != Status.Ok || got == 0)
+            if (r != Status.Success || got == 0)
             {
                 var f = _decoderstream?.Failure;
                 if (f != null)
                     throw new IOException("ICY stream failed: " + f.Message, f);
             }
 
-            if (r == Status.Ok)
+            if (r == Status.Success)
             {
                 _helper.RepackFrom32(_buf, buffer, offset, got);
             }
@@ -239,7 +240,7 @@ namespace Zalsabex.Audio
                 switch (r)
                 {
                     case Status.NeedMoreInput:
-                    case Status.Corrupt:
+                    case Status.CorruptFile:
                         throw new CorruptMediaException();
                     default:
                         throw new IOException("Read failure: " + r.ToString());
@@ -332,7 +333,7 @@ namespace Zalsabex.Audio
                 Status r = ServiceManager.AudioExtractionService.CreateFileDecoder(location, 0, out decoder, cachehints);
                 if (Zalsabex.Media.Support.IsCorruptOpenStatus(r))
                     throw new CorruptMediaException("Got " + r.ToString() + " while creating decoder (1)");
-                if (r != Status.Ok)
+                if (r != Status.Success)
                     throw new Exception("failed to open location '" + location + "': " + r.ToString());
 
                 if (!Zalsabex.Media.Support.IsStreamValid(decoder.AudioFileInfo)) throw new CorruptMediaException("Got " + r.ToString() + " while checking for valid stream");
@@ -488,7 +489,7 @@ namespace Zalsabex.Audio
                     {
                         r = dec.ReadDSD(_dsdbuf, frames, out a);
 
-                        if (r == Zalsabex.Media.Status.Ok)
+                        if (r == Zalsabex.Media.Status.Success)
                         {
                             Array.Copy(_dsdbuf, 0, buffer, offset, a * _format.Channels);
                         }
@@ -498,9 +499,9 @@ namespace Zalsabex.Audio
                             switch (r)
                             {
                                 case Zalsabex.Media.Status.NeedMoreInput:
-                                case Zalsabex.Media.Status.Corrupt:
+                                case Zalsabex.Media.Status.CorruptFile:
                                     throw new CorruptMediaException("Got " + r.ToString() + " while reading from stream");
-                                case Zalsabex.Media.Status.MissingCodec:
+                                case Zalsabex.Media.Status.ExternalProcMissing:
                                     throw new MissingCodecException();
                                 default:
                                     throw new Exception("Read failure: " + r.ToString());
@@ -511,7 +512,7 @@ namespace Zalsabex.Audio
                     {
                         r = dec.Read(_pcmbuf, frames, out a);
 
-                        if (r == Zalsabex.Media.Status.Ok)
+                        if (r == Zalsabex.Media.Status.Success)
                         {
                             _helper.RepackFrom32(_pcmbuf, buffer, offset, a);
                         }
@@ -521,9 +522,9 @@ namespace Zalsabex.Audio
                             switch (r)
                             {
                                 case Zalsabex.Media.Status.NeedMoreInput:
-                                case Zalsabex.Media.Status.Corrupt:
+                                case Zalsabex.Media.Status.CorruptFile:
                                     throw new CorruptMediaException("Got " + r.ToString() + " while reading from stream");
-                                case Zalsabex.Media.Status.MissingCodec:
+                                case Zalsabex.Media.Status.ExternalProcMissing:
                                     throw new MissingCodecException();
                                 default:
                                     throw new Exception("Read failure: " + r.ToString());
@@ -576,9 +577,9 @@ namespace Zalsabex.Audio
             switch (r)
             {
                 case Zalsabex.Media.Status.NeedMoreInput:
-                case Zalsabex.Media.Status.Corrupt:
+                case Zalsabex.Media.Status.CorruptFile:
                     throw new CorruptMediaException("Got " + r.ToString() + " while creating decoder (2)");
-                case Zalsabex.Media.Status.Ok:
+                case Zalsabex.Media.Status.Success:
                     break;
                 default:
                     throw new Exception("failed to open location '" + _location + "': " + r.ToString());

@@ -201,6 +201,11 @@ public enum Status
 	/// An external codec is missing.
 	/// </summary>
 	ExternalProcMissing = 9,
+
+	/// <summary>
+	/// A streaming decoder ran out of input before it had a whole frame.
+	/// </summary>
+	NeedMoreInput = 10,
 }
 
 /// <summary>
