@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+using Zalsabex.Audio;
+
+namespace Zalsabex.Tests.Audio
+{
+    // Internet radio as IcyAudioSignal opens it: the request asks for metadata, the server answers
+    // "ICY 200 OK", and the body carries a metadata block after every icy-metaint audio bytes.
+    public class ShoutcastTests
+    {
+        [Fact]
+        public async Task IcyBody_YieldsTheAudioAlone_AndReportsEachTitle()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var server = Task.Run(async () =>
+            {
+                using var conn = await listener.AcceptTcpClientAsync();
+                var s = conn.GetStream();
+                var head = new StringBuilder();
+                while (!head.ToString().EndsWith("\r\n\r\n"))
+                    head.Append((char)s.ReadByte());
+                var body = new MemoryStream();
+                body.Write(Encoding.ASCII.GetBytes("ICY 200 OK\r\nicy-name: Loop FM\r\nicy-br: 128\r\ncontent-type: audio/mpeg\r\nicy-metaint: 4\r\n\r\n"));
+                body.Write(Encoding.ASCII.GetBytes("abcd"));
+                body.WriteByte(2);
+                body.Write(Encoding.ASCII.GetBytes("StreamTitle='First song';".PadRight(32, '\0')));
+                body.Write(Encoding.ASCII.GetBytes("efgh"));
+                body.WriteByte(0);
+                body.Write(Encoding.ASCII.GetBytes("ij"));
+                s.Write(body.ToArray());
+                return head.ToString();
+            });
+
+            using var req = new ShoutcastHttpRequest(new FixedUserAgent("internal", "loop-test"), $"http://127.0.0.1:{port}/stream");
+            req.SupportIcyMetadata = true;
+            req.GetResponse();
+            string head = await server;
+            listener.Stop();
+
+            Assert.Contains("Icy-MetaData: 1\r\n", head);
+            Assert.Equal(HttpStatusCode.OK, req.StatusCode);
+            Assert.True(req.IsIcyServer);
+            Assert.Equal("Loop FM", req.IcyName);
+            Assert.Equal(128, req.IcyBitrate);
+            Assert.Equal(ShoutcastMediaType.Mp3, ShoutcastUtil.GetMediaType(req.ContentType));
+
+            var titles = new List<string>();
+            var audio = new ShoutcastStream(req.GetResponseStream(), req.IcyMetadataInterval);
+            audio.IcyMetadataReceived += t => titles.Add(t);
+            var got = new MemoryStream();
+            audio.CopyTo(got);
+
+            Assert.Equal("abcdefghij", Encoding.ASCII.GetString(got.ToArray()));
+            Assert.Equal(new[] { "First song" }, titles);
+        }
+    }
+}
