@@ -6,6 +6,8 @@ using System.IO;
 using System.Security.Cryptography;
 using Base;
 
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
+
 namespace Zalsabex.Analytics
 {
     /// <summary>

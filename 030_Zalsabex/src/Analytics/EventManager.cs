@@ -7,6 +7,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
+
 namespace Zalsabex.Analytics
 {
     /// <summary>

@@ -772,6 +772,85 @@ namespace Zalsabex.Broker.Remoting
 			return ret;
 		}
 
+		/// <summary>
+		/// Lists of plain values: an Int32 count, then each item as its single Write writes it;
+		/// the Reads give arrays back.
+		/// </summary>
+		public static void WriteStringList(System.Collections.Generic.ICollection<string> list, Stream ms)
+		{
+			WriteInteger(list.Count, ms);
+			foreach (string x in list)
+				WriteString(x, ms);
+		}
+
+		public static string[] ReadStringList(byte[] r, ref int pos)
+		{
+			var ret = new string[ReadInteger(r, ref pos)];
+			for (int i = 0; i < ret.Length; i++)
+				ret[i] = ReadString(r, ref pos);
+			return ret;
+		}
+
+		public static void WriteLongList(System.Collections.Generic.ICollection<long> list, Stream ms)
+		{
+			WriteInteger(list.Count, ms);
+			foreach (long x in list)
+				WriteLong(x, ms);
+		}
+
+		public static long[] ReadLongList(byte[] r, ref int pos)
+		{
+			var ret = new long[ReadInteger(r, ref pos)];
+			for (int i = 0; i < ret.Length; i++)
+				ret[i] = ReadLong(r, ref pos);
+			return ret;
+		}
+
+		public static void WriteDoubleList(System.Collections.Generic.ICollection<double> list, Stream ms)
+		{
+			WriteInteger(list.Count, ms);
+			foreach (double x in list)
+				WriteDouble(x, ms);
+		}
+
+		public static double[] ReadDoubleList(byte[] r, ref int pos)
+		{
+			var ret = new double[ReadInteger(r, ref pos)];
+			for (int i = 0; i < ret.Length; i++)
+				ret[i] = ReadDouble(r, ref pos);
+			return ret;
+		}
+
+		public static void WriteDateTimeList(System.Collections.Generic.ICollection<DateTime> list, Stream ms)
+		{
+			WriteInteger(list.Count, ms);
+			foreach (DateTime x in list)
+				WriteDateTime(x, ms);
+		}
+
+		public static DateTime[] ReadDateTimeList(byte[] r, ref int pos)
+		{
+			var ret = new DateTime[ReadInteger(r, ref pos)];
+			for (int i = 0; i < ret.Length; i++)
+				ret[i] = ReadDateTime(r, ref pos);
+			return ret;
+		}
+
+		public static void WriteBooleanList(System.Collections.Generic.ICollection<bool> list, Stream ms)
+		{
+			WriteInteger(list.Count, ms);
+			foreach (bool x in list)
+				WriteBoolean(x, ms);
+		}
+
+		public static bool[] ReadBooleanList(byte[] r, ref int pos)
+		{
+			var ret = new bool[ReadInteger(r, ref pos)];
+			for (int i = 0; i < ret.Length; i++)
+				ret[i] = ReadBoolean(r, ref pos);
+			return ret;
+		}
+
 		public static DateTime ReadDateTime(byte[] arr, ref int pos)
 		{
 			return DateTime.FromBinary(ReadLong(arr, ref pos));
