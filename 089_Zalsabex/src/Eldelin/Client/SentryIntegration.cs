@@ -47,15 +47,15 @@ namespace Eldelin.Client
 
                 SentrySdk.Init(options => {
                     options.Dsn = dsn;
-                    options.Environment = Utils.IsDevEnvironment ? "development" : "production";
+                    options.Environment = Zalsabex.AppEnvironment.IsDevEnvironment ? "development" : "production";
                     options.Release = GetReleaseName(appName);
                     // Personal data is sent only in development builds.
-                    options.SendDefaultPii = Utils.IsDevEnvironment;
+                    options.SendDefaultPii = Zalsabex.AppEnvironment.IsDevEnvironment;
                     options.AutoSessionTracking = true;
                     // Traces are sampled at 50% of transactions in development and 2% in
                     // production.
-                    options.TracesSampleRate = Utils.IsDevEnvironment ? 0.5 : 0.02;
-                    var cachePath = PathUtils.Combine(Utils.GetLocalApplicationDataDirectory(), "SentryCache");
+                    options.TracesSampleRate = Zalsabex.AppEnvironment.IsDevEnvironment ? 0.5 : 0.02;
+                    var cachePath = System.IO.Path.Combine(Zalsabex.AppEnvironment.GetLocalApplicationDataDirectory(), "SentryCache");
                     options.CacheDirectoryPath = cachePath;
                     // Startup waits at most two seconds to flush events cached from earlier runs.
                     options.InitCacheFlushTimeout = TimeSpan.FromSeconds(2);
@@ -268,8 +268,8 @@ namespace Eldelin.Client
         {
             SentrySdk.ConfigureScope(scope => {
                 try {
-                    scope.SetExtra("is_dev", Utils.IsDevEnvironment);
-                    scope.SetExtra("app_name_modifier", Utils.AppNameModifier ?? "");
+                    scope.SetExtra("is_dev", Zalsabex.AppEnvironment.IsDevEnvironment);
+                    scope.SetExtra("app_name_modifier", Zalsabex.AppEnvironment.AppNameModifier ?? "");
                 }
                 catch {
                     // Scope configuration failure shouldn't break app
@@ -288,8 +288,8 @@ namespace Eldelin.Client
                 if (!string.IsNullOrEmpty(_component))
                     sentryEvent.SetTag("component", _component);
 
-                sentryEvent.SetTag("platform", Utils.Platform ?? "unknown");
-                sentryEvent.SetTag("os_version", Utils.OSVersion ?? "unknown");
+                sentryEvent.SetTag("platform", Zalsabex.AppEnvironment.Platform ?? "unknown");
+                sentryEvent.SetTag("os_version", Zalsabex.AppEnvironment.OSVersion ?? "unknown");
                 sentryEvent.SetTag("is_64_bit", Environment.Is64BitProcess.ToString().ToLower());
 
                 if (Debug.Version != null) {
