@@ -11,7 +11,7 @@ using Microsoft.Win32.SafeHandles;
 using Base;
 using Zalsabex;
 using Zalsabex.Logging;
-using Zalsabex.Web;
+using System.Web;
 using Zalsabex;
 using Zalsabex.IO;
 

@@ -24,4 +24,18 @@ public class MusicTagsSettings
     public string[] ArtistDelimiters { get; set; }
     public string[] GenreDelimiters { get; set; }
 }
+
+/// <summary>
+/// The tags of one music file that name and place it: who, which album, which track.
+/// </summary>
+public class MusicTags
+{
+    public string Title { get; set; }
+    public string Artist { get; set; }
+    public string AlbumArtist { get; set; }
+    public string Album { get; set; }
+    public int? TrackNumber { get; set; }
+    public int? MediaNumber { get; set; }
+    public int? MediaCount { get; set; }
+}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.IO;
 
 using Zalsabex.IO;

@@ -9,7 +9,7 @@ using Base;
 using Microsoft.Win32.SafeHandles;
 using Zalsabex.Logging;
 using Zalsabex.Media;
-using Zalsabex.Web;
+using System.Web;
 using Sooid = System.Sooid;
 
 namespace Zalsabex.Storage
