@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Base;
-using Zalsabex.IO;
+using Base.IO;
 
 namespace Zalsabex.Storage;
 

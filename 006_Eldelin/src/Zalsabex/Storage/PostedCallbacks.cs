@@ -1,6 +1,5 @@
 using System;
 
-using Eldelin.Bind;
 
 namespace Zalsabex.Storage
 {

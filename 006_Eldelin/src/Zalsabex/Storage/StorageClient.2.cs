@@ -8,7 +8,6 @@ using System.Threading;
 using Base;
 using Base.IO;
 using Meltelio;
-using Zalsabex.IO;
 using Zalsabex.Media;
 
 namespace Zalsabex.Storage

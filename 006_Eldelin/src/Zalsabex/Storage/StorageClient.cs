@@ -4,9 +4,8 @@ using System.Linq;
 using System.Security;
 using System.Timers;
 
-using Eldelin.Bind;
 using Base;
-using Zalsabex.IO;
+using Base.IO;
 using Meltelio;
 using Zalsabex.Media;
 

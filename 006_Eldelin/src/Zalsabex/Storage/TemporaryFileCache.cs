@@ -6,7 +6,7 @@ using System.Timers;
 using Timer = System.Timers.Timer;
 using System.IO;
 
-using Zalsabex.IO;
+using Base.IO;
 using Zalsabex.Media;
 using Base;
 
