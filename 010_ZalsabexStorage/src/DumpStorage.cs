@@ -345,51 +345,51 @@ namespace Zalsabex.Storage
                 );
         }
 
-        private Zalsabex.StorageBackendType _Convert(Eldelin.Msg.Music.Dump.StorageBackendType type)
+        private Zalsabex.Storage.StorageBackendType _Convert(Eldelin.Msg.Music.Dump.StorageBackendType type)
         {
             switch (type)
             {
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Excluded:
-                    return Zalsabex.StorageBackendType.Excluded;
+                    return Zalsabex.Storage.StorageBackendType.Excluded;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Local:
-                    return Zalsabex.StorageBackendType.Local;
+                    return Zalsabex.Storage.StorageBackendType.Local;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Nas:
-                    return Zalsabex.StorageBackendType.Nas;
+                    return Zalsabex.Storage.StorageBackendType.Nas;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.NtfsChangeJournal:
-                    return Zalsabex.StorageBackendType.NtfsChangeJournal;
+                    return Zalsabex.Storage.StorageBackendType.NtfsChangeJournal;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Upnp:
-                    return Zalsabex.StorageBackendType.Upnp;
+                    return Zalsabex.Storage.StorageBackendType.Upnp;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Airplay:
-                    return Zalsabex.StorageBackendType.Airplay;
+                    return Zalsabex.Storage.StorageBackendType.Airplay;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.WebService:
-                    return Zalsabex.StorageBackendType.WebService;
+                    return Zalsabex.Storage.StorageBackendType.WebService;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Welratra:
-                    return Zalsabex.StorageBackendType.Welratra;
+                    return Zalsabex.Storage.StorageBackendType.Welratra;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.CloudDrive:
-                    return Zalsabex.StorageBackendType.CloudDrive;
+                    return Zalsabex.Storage.StorageBackendType.CloudDrive;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Spotify:
-                    return Zalsabex.StorageBackendType.Spotify;
+                    return Zalsabex.Storage.StorageBackendType.Spotify;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Qobuz:
-                    return Zalsabex.StorageBackendType.Qobuz;
+                    return Zalsabex.Storage.StorageBackendType.Qobuz;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Volatile:
-                    return Zalsabex.StorageBackendType.Volatile;
+                    return Zalsabex.Storage.StorageBackendType.Volatile;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Lastfm:
-                    return Zalsabex.StorageBackendType.Lastfm;
+                    return Zalsabex.Storage.StorageBackendType.Lastfm;
 
                 case Eldelin.Msg.Music.Dump.StorageBackendType.Local2:
-                    return Zalsabex.StorageBackendType.Local2;
+                    return Zalsabex.Storage.StorageBackendType.Local2;
 
                 // Unmapped source types are printed to the console and then rejected, so adding a
                 // type to the dump enum needs a case here.
@@ -399,63 +399,63 @@ namespace Zalsabex.Storage
             }
         }
 
-        private Zalsabex.MediaFileType _Convert(Eldelin.Msg.Music.Dump.MediaFileType type)
+        private Zalsabex.Storage.MediaFileType _Convert(Eldelin.Msg.Music.Dump.MediaFileType type)
         {
             switch (type)
             {
                 case Eldelin.Msg.Music.Dump.MediaFileType.Mov:
-                    return Zalsabex.MediaFileType.Mov;
+                    return Zalsabex.Storage.MediaFileType.Mov;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.M4P:
-                    return Zalsabex.MediaFileType.M4P;
+                    return Zalsabex.Storage.MediaFileType.M4P;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.M4A:
-                    return Zalsabex.MediaFileType.M4A;
+                    return Zalsabex.Storage.MediaFileType.M4A;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Mp4:
-                    return Zalsabex.MediaFileType.Mp4;
+                    return Zalsabex.Storage.MediaFileType.Mp4;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Mp3:
-                    return Zalsabex.MediaFileType.Mp3;
+                    return Zalsabex.Storage.MediaFileType.Mp3;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Flac:
-                    return Zalsabex.MediaFileType.Flac;
+                    return Zalsabex.Storage.MediaFileType.Flac;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Wav:
-                    return Zalsabex.MediaFileType.Wav;
+                    return Zalsabex.Storage.MediaFileType.Wav;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Aif:
-                    return Zalsabex.MediaFileType.Aif;
+                    return Zalsabex.Storage.MediaFileType.Aif;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Alac:
-                    return Zalsabex.MediaFileType.Alac;
+                    return Zalsabex.Storage.MediaFileType.Alac;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.AppleLossless:
-                    return Zalsabex.MediaFileType.AppleLossless;
+                    return Zalsabex.Storage.MediaFileType.AppleLossless;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Ogg:
-                    return Zalsabex.MediaFileType.Ogg;
+                    return Zalsabex.Storage.MediaFileType.Ogg;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Ape:
-                    return Zalsabex.MediaFileType.Ape;
+                    return Zalsabex.Storage.MediaFileType.Ape;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Vorbis:
-                    return Zalsabex.MediaFileType.Vorbis;
+                    return Zalsabex.Storage.MediaFileType.Vorbis;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Wma:
-                    return Zalsabex.MediaFileType.Wma;
+                    return Zalsabex.Storage.MediaFileType.Wma;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Shn:
-                    return Zalsabex.MediaFileType.Shn;
+                    return Zalsabex.Storage.MediaFileType.Shn;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Wv:
-                    return Zalsabex.MediaFileType.Wv;
+                    return Zalsabex.Storage.MediaFileType.Wv;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Tta:
-                    return Zalsabex.MediaFileType.Tta;
+                    return Zalsabex.Storage.MediaFileType.Tta;
 
                 case Eldelin.Msg.Music.Dump.MediaFileType.Dsf:
-                    return Zalsabex.MediaFileType.Dsf;
+                    return Zalsabex.Storage.MediaFileType.Dsf;
 
                 // An unmapped media type throws, which in GetMediaFiles drops that file and in a
                 // batch ends the whole load.

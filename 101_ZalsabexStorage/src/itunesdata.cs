@@ -13,7 +13,7 @@ using Zalsabex;
 using Zalsabex.Logging;
 using System.Web;
 using Zalsabex;
-using Zalsabex.IO;
+using Base.IO;
 
 namespace Zalsabex.Storage {
 	class ITunesData : IDisposable {
