@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
 using Base.Threading;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

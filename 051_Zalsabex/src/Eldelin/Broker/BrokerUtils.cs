@@ -13,6 +13,10 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex;
+using Zalsabex.Metadata;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
+using Zalsabex.Broker;
 
 
 

@@ -1,5 +1,8 @@
 using Eldelin.Metadata;
 using Eldelin.Broker.Api;
+using Zalsabex.Metadata;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

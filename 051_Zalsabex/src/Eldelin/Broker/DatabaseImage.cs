@@ -4,6 +4,7 @@ using Base;
 using Meltelio;
 using LevelDb;
 using Eldelin.Msg.Core;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

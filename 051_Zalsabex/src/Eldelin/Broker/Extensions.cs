@@ -2,6 +2,7 @@ using System;
 using Eldelin.Msg.Common;
 using Msgc = Eldelin.Msg.Common;
 using Guid = System.Guid;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker {
     /// <summary>

@@ -5,6 +5,8 @@ using System.Text;
 using Eldelin.Broker.Api;
 using Base;
 using Zalsabex;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 
 
 

@@ -1,6 +1,7 @@
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Base;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker {
 /// <summary>

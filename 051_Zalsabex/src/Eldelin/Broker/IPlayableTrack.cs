@@ -3,6 +3,8 @@ using LevelDb;
 using Eldelin.Broker.Misc;
 
 using M=Eldelin.Broker.Music;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker {
 /// <summary>

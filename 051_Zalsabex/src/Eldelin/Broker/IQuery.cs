@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker {
 

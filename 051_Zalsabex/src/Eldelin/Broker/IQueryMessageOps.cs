@@ -1,5 +1,6 @@
 using System;
 using Messaging;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

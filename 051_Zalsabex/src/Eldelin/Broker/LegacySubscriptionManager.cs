@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Messaging;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

@@ -1,4 +1,5 @@
 using System;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker {
 

@@ -1,4 +1,6 @@
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

@@ -6,6 +6,7 @@ using Eldelin;
 using System.IO;
 using Messaging;
 using Base;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

@@ -1,5 +1,6 @@
 using System;
 using Base;
+using Zalsabex.Broker;
 
 
 namespace Eldelin.Broker

@@ -9,6 +9,11 @@ using Zalsabex;
 using Exception = System.Exception;
 using IStringResetDispatch = Eldelin.Broker.Music.IStringResetDispatch;
 using Trigger = Eldelin.Concurrency.Trigger;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Metadata;
+using Zalsabex.Broker.Music;
+using Zalsabex.Concurrency;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {
@@ -92,7 +97,7 @@ namespace Eldelin.Broker
       _tracks = new ImmutableDataList<Track>(tracks);
       _persistent_id = new PersistentAlbumId
       {
-        BrokerId = ((Eldelin.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
+        BrokerId = ((Zalsabex.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
         ExternalAlbumIds = { TinySooid.Get(AlbumId) }
       };
       _state.ServiceDetailsCache.Cache(this);
@@ -161,7 +166,7 @@ namespace Eldelin.Broker
     {
       return new TinyPersistentAlbumId
       {
-        BrokerId = ((Eldelin.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
+        BrokerId = ((Zalsabex.Broker.Api.Broker)Eldelin.Broker.Modules.Core.Api).BrokerId,
         ExternalAlbumIds = { AlbumId }
       };
     }
@@ -563,7 +568,7 @@ namespace Eldelin.Broker
       get { return AlbumType.Streaming; }
     }
 
-    public virtual Eldelin.Broker.Api.Broker Broker
+    public virtual Zalsabex.Broker.Api.Broker Broker
     {
       get { return _state.ApiRoot; }
     }

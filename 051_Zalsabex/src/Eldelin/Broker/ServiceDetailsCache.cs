@@ -1,4 +1,5 @@
 using Base;
+using Zalsabex.Broker;
 namespace Eldelin.Broker
 {
   /// <summary>

@@ -4,6 +4,10 @@ using Eldelin.Broker.Music;
 using Eldelin.Concurrency;
 using Zalsabex;
 using ILib = Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
+using Zalsabex.Concurrency;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

@@ -7,6 +7,11 @@ using Eldelin.Metadata;
 using Eldelin.Metadata.WorkPartMunger;
 using Zalsabex;
 using ILib = Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
+using Zalsabex.Concurrency;
+using Zalsabex.Metadata;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

@@ -2,6 +2,7 @@ using System;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

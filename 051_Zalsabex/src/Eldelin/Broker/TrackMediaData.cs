@@ -1,3 +1,4 @@
+using Zalsabex.Broker;
 namespace Eldelin.Broker {
 /// <summary>
 /// PlaylistItemId is null when the track is not played from a playlist item.

@@ -1,3 +1,4 @@
+using Zalsabex.Broker;
 namespace Eldelin.Broker {
 
 public enum UItemHint

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Base;
 using LevelDb;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {

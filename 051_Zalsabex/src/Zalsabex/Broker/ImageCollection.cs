@@ -12,6 +12,7 @@ using Meltelio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Media.Backup;
 using System.Text;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

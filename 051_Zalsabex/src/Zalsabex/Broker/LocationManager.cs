@@ -26,6 +26,7 @@ using Zalsabex.Storage.CollectionDump;
 using PribeNia;
 using Zalsabex.JSONExtensions;
 using Zalsabex.FileSystem;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

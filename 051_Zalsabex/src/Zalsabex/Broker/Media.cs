@@ -5,6 +5,7 @@ using Messaging;
 using Base;
 using MessagePack;
 using Zalsabex.Broker.Library;
+using Eldelin.Broker;
 
 #pragma warning disable 0067 // event never used
 

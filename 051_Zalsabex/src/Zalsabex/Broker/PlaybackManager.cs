@@ -5,6 +5,7 @@ using Eldelin;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

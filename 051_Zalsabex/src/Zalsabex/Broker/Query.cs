@@ -8,6 +8,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 using Debug = Eldelin.Debug;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker {
 	/// <summary>

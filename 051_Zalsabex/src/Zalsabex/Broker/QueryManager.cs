@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

@@ -5,6 +5,7 @@ using System.Linq;
 
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
+using Eldelin.Broker;
 namespace Zalsabex.Broker
 {
     #region BackgroundService Definitions

@@ -57,6 +57,7 @@ using Zalsabex.ServiceProxies.TidalService;
 using Zalsabex.Storage;
 using Eldelin;
 using Eldelin.SOOD;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin;
 using Zalsabex.Broker;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

@@ -5,6 +5,7 @@ using Zalsabex.Concurrency;
 using StorageCollection = Zalsabex.Storage.Collection;
 using PribeNia;
 using ICSharpCode.SharpZipLib.Zip;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker;
 

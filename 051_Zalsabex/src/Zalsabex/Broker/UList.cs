@@ -6,6 +6,7 @@ using Zalsabex.API;
 using StorageCollection = Zalsabex.Storage.Collection;
 using PribeNia;
 using ICSharpCode.SharpZipLib.Zip;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker;
 

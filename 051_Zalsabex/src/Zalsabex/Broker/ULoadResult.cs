@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using StorageCollection = Zalsabex.Storage.Collection;
 using PribeNia;
 using ICSharpCode.SharpZipLib.Zip;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker;
 

@@ -6,6 +6,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

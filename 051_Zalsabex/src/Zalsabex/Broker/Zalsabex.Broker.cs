@@ -8,6 +8,7 @@ using Messaging;
 using System.Threading;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Distributed;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker
 {

@@ -7,6 +7,10 @@ using Zalsabex.FileSystem;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;
 using Zalsabex;
+using Zalsabex.Broker.Api;
+using Zalsabex.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

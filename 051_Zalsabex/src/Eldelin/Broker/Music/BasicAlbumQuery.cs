@@ -1,6 +1,9 @@
 using Eldelin.Broker.Api;
 using System.Collections.Generic;
 using System.Linq;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using Eldelin.Broker;
 using Eldelin.Broker.Api;
 using Eldelin.Msg.Metadata;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
 

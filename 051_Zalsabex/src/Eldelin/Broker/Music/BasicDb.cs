@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using LevelDb;
 using Messaging;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
 

@@ -7,6 +7,11 @@ using Eldelin.Msg.Metadata;
 using System;
 using System.Linq;
 using Eldelin.Msg.Library;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Modules;
+using Zalsabex.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -6,6 +6,10 @@ using Eldelin.Msg;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Data.Storage.Api;
 using Zalsabex;
+using Zalsabex.Broker.Api;
+using Zalsabex.Concurrency;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

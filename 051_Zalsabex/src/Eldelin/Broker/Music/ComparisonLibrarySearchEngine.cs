@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using PetitSearch;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -4,6 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music;
 

@@ -5,6 +5,8 @@ using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Base;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -2,6 +2,10 @@ using LevelDb;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Misc;
 using Eldelin.Storage;
+using Zalsabex.Broker.Api;
+using Zalsabex.Storage;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

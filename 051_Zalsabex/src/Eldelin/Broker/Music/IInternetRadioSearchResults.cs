@@ -1,3 +1,5 @@
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 namespace Eldelin.Broker.Music
 {
     public interface IInternetRadioSearchResults

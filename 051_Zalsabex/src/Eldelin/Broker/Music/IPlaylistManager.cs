@@ -3,6 +3,9 @@ using Eldelin.Broker.Music;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker.Music {
 

@@ -3,6 +3,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Eldelin.Broker.Music;
+using Zalsabex.Broker.Music;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker.Music {
 

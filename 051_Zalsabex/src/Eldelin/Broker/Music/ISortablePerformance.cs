@@ -1,6 +1,9 @@
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Misc;
 using Zalsabex;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
     /// <summary>

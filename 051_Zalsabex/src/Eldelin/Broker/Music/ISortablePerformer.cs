@@ -5,6 +5,9 @@ using Eldelin.Broker.Misc;
 using Zalsabex;
 
 using M=Eldelin.Broker.Music;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
     /// <summary>

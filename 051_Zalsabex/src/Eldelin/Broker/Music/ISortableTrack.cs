@@ -3,6 +3,8 @@ using LevelDb;
 using Eldelin.Broker.Misc;
 
 using M=Eldelin.Broker.Music;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
     /// <summary>

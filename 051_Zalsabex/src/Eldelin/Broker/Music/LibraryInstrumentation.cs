@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Api = Eldelin.Broker.Api;
 using Msg = Eldelin.Msg.Library;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -4,6 +4,8 @@ using Eldelin.Broker.Misc;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

@@ -8,6 +8,9 @@ using PetitSearch;
 using Zalsabex.Search.Utils;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music;
+using Zalsabex.Broker;
 
 namespace Eldelin.Broker.Music
 {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
 

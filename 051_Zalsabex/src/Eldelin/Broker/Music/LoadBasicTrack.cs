@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
 

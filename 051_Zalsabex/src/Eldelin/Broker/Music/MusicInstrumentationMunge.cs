@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using ZalsabexStorage;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

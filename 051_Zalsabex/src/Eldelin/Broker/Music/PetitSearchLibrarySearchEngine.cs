@@ -1,5 +1,7 @@
 using PetitSearch;
 using Zalsabex.Search.PetitSearch.SpellingCorrection;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music;
 

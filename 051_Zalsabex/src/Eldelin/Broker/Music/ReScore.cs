@@ -6,6 +6,10 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Core.Util;
 using Eldelin.Broker.Metadata;
 using Zalsabex.Search;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Metadata;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

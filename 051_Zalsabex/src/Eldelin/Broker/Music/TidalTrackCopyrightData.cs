@@ -1,5 +1,7 @@
 using System;
 using Eldelin.Msg.Metadata;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
 

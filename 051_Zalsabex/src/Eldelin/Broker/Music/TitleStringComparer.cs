@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {

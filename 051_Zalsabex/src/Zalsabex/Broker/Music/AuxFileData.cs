@@ -1,3 +1,4 @@
+using Eldelin.Broker.Music;
 namespace Zalsabex.Broker.Music
 {
     #region

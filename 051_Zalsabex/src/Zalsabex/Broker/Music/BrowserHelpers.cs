@@ -6,6 +6,7 @@ using Base;
 using Base.Generic;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

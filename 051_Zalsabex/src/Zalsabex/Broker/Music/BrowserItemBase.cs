@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -6,6 +6,7 @@ using Base;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -14,6 +14,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Search;
 using Zalsabex.Search.Utils;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

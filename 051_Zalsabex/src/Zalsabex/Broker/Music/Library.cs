@@ -26,6 +26,7 @@ using MessagePack;
 using Zalsabex.Kv;
 using LevelDb.Database;
 using Zalsabex.Broker.MetadataManagement;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

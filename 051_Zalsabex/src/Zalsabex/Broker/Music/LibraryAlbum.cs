@@ -13,6 +13,7 @@ using Zalsabex.Metadata;
 using Metadata.Messages;
 using Eldelin;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

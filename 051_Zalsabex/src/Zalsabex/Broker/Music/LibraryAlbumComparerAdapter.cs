@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

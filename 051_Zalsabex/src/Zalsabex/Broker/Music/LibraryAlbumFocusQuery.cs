@@ -14,6 +14,8 @@ using Zalsabex.KeyNameService;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.HealthMonitor;
 using Zalsabex.Broker;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

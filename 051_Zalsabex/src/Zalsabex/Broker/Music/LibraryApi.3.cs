@@ -8,6 +8,7 @@ using Zalsabex.Storage;
 using Zalsabex.Media;
 using Zalsabex.Metadata;
 using Zalsabex.Concurrency;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

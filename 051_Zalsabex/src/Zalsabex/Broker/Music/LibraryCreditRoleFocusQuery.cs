@@ -5,6 +5,7 @@ using Eldelin;
 using Base;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Base;
 using Eldelin;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -11,6 +11,7 @@ using Base;
 using Zalsabex.Broker.Api;
 
 using Zalsabex.Core.OrderedCache;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

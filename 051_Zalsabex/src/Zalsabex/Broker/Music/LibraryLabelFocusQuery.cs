@@ -1,6 +1,7 @@
 using Eldelin;
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music{
 	/// <summary>

@@ -6,6 +6,7 @@ using Zalsabex;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Transport;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

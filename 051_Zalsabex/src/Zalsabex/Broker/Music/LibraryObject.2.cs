@@ -5,6 +5,7 @@ using IMessage = global::Messaging.IMessage;
 using System;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

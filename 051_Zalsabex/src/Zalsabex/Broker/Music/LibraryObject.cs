@@ -1,5 +1,6 @@
 using Zalsabex.Concurrency;
 using Zalsabex.Core.OrderedCache;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -10,6 +10,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
 using Zalsabex.Logging;
 using BrokerCore = Zalsabex.Broker.Modules.Core;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Eldelin.Msg.Metadata;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
   {

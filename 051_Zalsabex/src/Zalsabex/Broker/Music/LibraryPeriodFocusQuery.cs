@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Eldelin;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

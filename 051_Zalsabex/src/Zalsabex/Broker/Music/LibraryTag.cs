@@ -9,6 +9,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker.Music;
 using Base;
 using System.Globalization;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Messaging;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

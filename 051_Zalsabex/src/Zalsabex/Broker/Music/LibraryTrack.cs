@@ -12,6 +12,7 @@ using MusicDb;
 using Zalsabex.Audio;
 using Zalsabex.Concurrency;
 using FileFormat = MusicDb.FileFormat;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

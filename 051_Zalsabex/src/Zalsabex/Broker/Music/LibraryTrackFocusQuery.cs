@@ -7,6 +7,8 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.Broker.Diagnostics;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -5,6 +5,7 @@ using Base;
 using Zalsabex.Concurrency;
 using Zalsabex;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Music;
 namespace Zalsabex.Broker.Music;
 public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<LibraryWork>, IToPersistentId<PersistentWorkId, TinyPersistentWorkId>, ISortableWork
 {

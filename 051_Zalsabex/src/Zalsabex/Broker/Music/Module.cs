@@ -43,6 +43,7 @@ using Zalsabex.Storage;
 using CalriRio;
 using CalriRio.PlatformTools;
 using Debug = Eldelin.Debug;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music 
 {

@@ -5,6 +5,8 @@ using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using Base;
 using Zalsabex.Core.OrderedCache; //required for OrderedCache based mutation aware comparers
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using Zalsabex.Core.OrderedCache;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using Base;
 using MusicDb;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

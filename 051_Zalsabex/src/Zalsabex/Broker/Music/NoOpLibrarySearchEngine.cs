@@ -1,5 +1,6 @@
 using Zalsabex.Metadata.Library.DataModel;
 using Zalsabex.Search.PetitSearch;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music;
 

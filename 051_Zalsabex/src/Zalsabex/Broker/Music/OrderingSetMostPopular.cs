@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Linq.Expressions;
 using Zalsabex.Core.OrderedCache;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

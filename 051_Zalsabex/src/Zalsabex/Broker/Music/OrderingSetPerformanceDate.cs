@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Zalsabex.Core.OrderedCache;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

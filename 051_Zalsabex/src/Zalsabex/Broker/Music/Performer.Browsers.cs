@@ -9,6 +9,7 @@ using Zalsabex.ServiceProxies;
 using Metadata.Messages;
 using Zalsabex.Concurrency;
 using BrowserItem = Zalsabex.Broker.Api.BrowserItem;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music {
 	/// <summary>

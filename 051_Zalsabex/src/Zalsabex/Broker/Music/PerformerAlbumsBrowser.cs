@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music;
 

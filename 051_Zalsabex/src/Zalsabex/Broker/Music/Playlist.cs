@@ -12,6 +12,8 @@ using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Storage;
 using Eldelin;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

@@ -7,6 +7,8 @@ using Zalsabex;
 using Zalsabex;
 using Zalsabex.Logging;
 using System.Text.RegularExpressions;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

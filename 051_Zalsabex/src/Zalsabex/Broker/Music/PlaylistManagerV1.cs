@@ -11,6 +11,7 @@ using Zalsabex.Analytics;
 using Zalsabex.Tidal;
 using Zalsabex.Qobuz;
 using Zalsabex.KKBox;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

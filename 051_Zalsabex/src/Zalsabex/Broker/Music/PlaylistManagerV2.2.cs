@@ -14,6 +14,7 @@ using System;
 using Zalsabex.Broker.Api;
 using System.Linq;
 using Zalsabex.Analytics;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

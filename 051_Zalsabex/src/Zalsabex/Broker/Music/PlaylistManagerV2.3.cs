@@ -15,6 +15,7 @@ using Kv = Zalsabex.Kv.Kv;
 using LibraryMessages = Zalsabex.Broker.Music.Messages;
 using Meta = Zalsabex.Broker.Metadata;
 using ServiceProxies = Zalsabex.ServiceProxies;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music {
  public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaThread>, Zalsabex.Broker.Api.Playlists, IPlaylistManager {

@@ -19,6 +19,7 @@ using MessagePack;
 using Zalsabex;
 using Zalsabex.Broker.ServiceProxy.MetadataService2;
 using Zalsabex.ServiceProxies.MetadataService2;
+using Eldelin.Broker.Music;
 
 
 namespace Zalsabex.Broker.Music

@@ -22,6 +22,7 @@ using Zalsabex.FileSystem;
 using Zalsabex.Broker.Upgrade;
 using Zalsabex.Broker.SocialMusic;
 using Zalsabex.Broker.BrowseContext;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

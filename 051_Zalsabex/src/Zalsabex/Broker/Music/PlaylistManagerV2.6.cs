@@ -15,6 +15,7 @@ using Zalsabex.Storage;
 using ThreadState = System.Threading.ThreadState;
 
 using Base; using FileSystem; using Imaging; using Kv; using Parsing; using Storage; using CalriRio.PlatformTools; using Media; using Media.Models;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music {
 	public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaThread>, Playlists, IPlaylistManager {

@@ -8,6 +8,7 @@ using Zalsabex.Broker.KKBox;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using API = Zalsabex.Broker.Api;
+using Eldelin.Broker.Music;
 
 #nullable enable
 namespace Zalsabex.Broker.Music;

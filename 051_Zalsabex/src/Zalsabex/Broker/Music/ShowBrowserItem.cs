@@ -1,5 +1,6 @@
 using System;
 using Zalsabex.Broker.Mobile;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music {
 	/// <summary>

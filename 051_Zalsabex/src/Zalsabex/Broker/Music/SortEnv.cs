@@ -10,6 +10,7 @@ using Sooid = System.Sooid;
 using Base;
 using System.Collections.Immutable;
 using Zalsabex.Core;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

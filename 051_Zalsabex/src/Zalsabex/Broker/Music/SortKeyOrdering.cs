@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {

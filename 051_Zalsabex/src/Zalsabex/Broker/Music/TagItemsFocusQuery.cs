@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using MusicDb=Zalsabex.MusicDb;
 using Base;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -10,6 +10,7 @@ using MusicDb;
 using Tagging.Messages.Swim;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -16,6 +16,7 @@ using Zalsabex.Platform;
 using Zalsabex.Streaming;
 using Zalsabex;
 using Zalsabex.Broker;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

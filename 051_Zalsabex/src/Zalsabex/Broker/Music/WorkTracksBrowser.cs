@@ -8,6 +8,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using ProxyTrackFilterInfo = Zalsabex.ServiceProxies.BrowseService.TrackFilterInfo;
 using ProxyDict = System.Collections.Generic.Dictionary<object, object>;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {

@@ -4,6 +4,8 @@ using System.Linq;
 using Base;
 using Zalsabex.Broker.Api;
 using System.Text.RegularExpressions;
+using Eldelin.Broker;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {
