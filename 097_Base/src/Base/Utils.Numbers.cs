@@ -25,6 +25,11 @@ public static partial class Utils
         return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out d);
     }
 
+    public static bool TryParseLong(string s, out long d)
+    {
+        return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out d);
+    }
+
     /// <summary>
     /// Turns an IPv4-mapped IPv6 address into its IPv4 form; false for an address with no IPv4
     /// form, which is left as it was.
