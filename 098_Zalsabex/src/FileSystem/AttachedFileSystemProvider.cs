@@ -1,4 +1,3 @@
-using Zalsabex.HttpClient;
 
 namespace Zalsabex.FileSystem;
 
