@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 using System.IO;
 using System.Collections.Generic;
-using ThreadUtil = global::ThreadUtil;
+using ThreadUtil = @global::ThreadUtil;
 
 namespace Zalsabex.Storage {
     /// <summary>
