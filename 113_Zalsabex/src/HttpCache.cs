@@ -5,6 +5,7 @@ using System.Text;
 using Base;
 using System.Web;
 using Debug = Eldelin.Debug;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex {
 	public class HttpCache : IHttpCache {
@@ -151,7 +152,7 @@ namespace Zalsabex {
 
 		public bool TryGetCachedRequest(string url, out string etag, out ByteBuffer content) {
 			lock (_lock) {
-				if (_db.TryGetValue(MakeUrlKey(url), out var bb)) {
+				if (_db.TryGetValue(MakeUrlKey(url), out ByteBuffer bb)) {
 					UpdateLastUsedTime(url);
 
 					var req = new CachedRequest(bb);
@@ -212,7 +213,7 @@ namespace Zalsabex {
 					Debug.WriteDebug("[broker/httpcache] PUT CACHED URL={0} ETAG={1} MAX_AGE={2} CONTENTLENGTH={3}", url, etag, max_age, content.Length);
 				}
 
-				if (_db.TryGetValue(MakeUrlKey(url), out var bb)) {
+				if (_db.TryGetValue(MakeUrlKey(url), out ByteBuffer bb)) {
 					var oldreq = new CachedRequest(bb);
 
 					// release the old entry's size; the new size is added below
@@ -255,7 +256,7 @@ namespace Zalsabex {
 		/// do so without it.
 		/// </summary>
 		public void UpdateLastUsedTime(string url) {
-			if (_db.TryGetValue(MakeUrlKey(url), out var bb)) {
+			if (_db.TryGetValue(MakeUrlKey(url), out ByteBuffer bb)) {
 				if (_trace) {
 					Debug.WriteDebug("[broker/httpcache] UPDATING LAST USED URL={0}", url);
 				}
@@ -289,7 +290,7 @@ namespace Zalsabex {
 					}
 
 					var url = Encoding.UTF8.GetString(kv.Key, 9, kv.Key.Length - 9);
-					if (_db.TryGetValue(MakeUrlKey(url), out var bb)) {
+					if (_db.TryGetValue(MakeUrlKey(url), out ByteBuffer bb)) {
 						var req = new CachedRequest(bb);
 
 						// release the entry's size

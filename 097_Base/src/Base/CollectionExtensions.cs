@@ -29,4 +29,21 @@ public static class CollectionExtensions
         if (part.Count > 0)
             yield return part;
     }
+
+    public static HashSet<T> ToSet<T>(this IEnumerable<T> items)
+    {
+        return new HashSet<T>(items);
+    }
+
+    /// <summary>
+    /// The values try_get finds, in order; items it finds nothing for are left out.
+    /// </summary>
+    public static IEnumerable<TOut> TryGetValues<TIn, TOut>(this IEnumerable<TIn> items, TryGetter<TIn, TOut> try_get)
+    {
+        foreach (var x in items)
+            if (try_get(x, out var v))
+                yield return v;
+    }
 }
+
+public delegate bool TryGetter<TIn, TOut>(TIn key, out TOut value);

@@ -15,10 +15,10 @@ using Eldelin.Msg.Common;
 using Zalsabex;
 using Action = System.Action;
 using ITimer = System.Threading.ITimer;
-using Messaging = Messaging; // https://stackoverflow.com/questions/273153/c-sharp-type-disambiguation
 
 namespace Zalsabex.Broker.Remoting
 {
+	using Messaging = global::Messaging; // https://stackoverflow.com/questions/273153/c-sharp-type-disambiguation
 	/// <summary>
 	/// Client end of the remoting protocol: pushed objects are cached weakly in _objs and their
 	/// state in the session store, so a proxy can be rebuilt after collection.

@@ -625,7 +625,7 @@ namespace Zalsabex.Broker.Remoting {
 
 			// Only interfaces with a binding are candidates. Any candidate that another candidate
 			// extends is dropped, so for IB : IA, with both bound, IB is chosen.
-			var candidates = type.GetInterfaces().TryGetValues( _helper.TryGetType );
+			var candidates = type.GetInterfaces().TryGetValues<Type, TypeDescriptor>( _helper.TryGetType );
 
 			// of the bound interfaces, keep the ones no other candidate's interfaces extend (the leaf of the
 			// interface chain); exactly one must remain.

@@ -726,6 +726,26 @@ namespace Zalsabex.Broker.Remoting
 			ms.Write(p, 0, p.Length);
 		}
 
+		/// <summary>
+		/// The ByteArray form for a buffer: its length, then its bytes; null as length -1.
+		/// </summary>
+		public static void WriteByteBuffer(Base.ByteBuffer p, Stream ms)
+		{
+			if (p == null)
+			{
+				WriteInteger(-1, ms);
+				return;
+			}
+			WriteInteger(p.Length, ms);
+			ms.Write(p.Data, 0, p.Length);
+		}
+
+		public static Base.ByteBuffer ReadByteBuffer(byte[] r, ref int pos)
+		{
+			byte[] b = ReadByteArray(r, ref pos);
+			return b == null ? null : Base.ByteBuffer.Get(b);
+		}
+
 		public static byte[] ReadByteArray(byte[] r, ref int pos)
 		{
 			int len = ReadInteger(r, ref pos);
