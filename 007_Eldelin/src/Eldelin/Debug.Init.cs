@@ -16,5 +16,14 @@ namespace Eldelin
                 Version = v;
             });
         }
+
+        /// <summary>
+        /// InitAsync for a program that needs its name and version before it goes on: returns once
+        /// the version has been read.
+        /// </summary>
+        public static void Init(string appname)
+        {
+            InitAsync(appname).Wait();
+        }
     }
 }
