@@ -36,7 +36,7 @@ namespace Zalsabex.Audio {
                 }
                 _streamformat = _stream.Format.Value;
                 Status ok;
-                ok = ServiceManager.AudioExtractionService.CreateStreamingDecoder(_stream.Format.Value, _decoderstream = new FailureRecordingStream(_stream), 0, out _decoder);
+                ok = Zalsabex.Media.ServiceManager.AudioExtractionService.CreateStreamingDecoder(_stream.Format.Value, _decoderstream = new FailureRecordingStream(_stream), 0, out _decoder);
                 if (ok == Status.NotSupported || ok == Status.CorruptFile) {
                     throw new CorruptMediaException();
                 } else if (ok != Status.Success) {

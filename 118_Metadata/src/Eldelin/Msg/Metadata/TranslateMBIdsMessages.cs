@@ -36,6 +36,10 @@ namespace Eldelin.Msg.Metadata
     Soundtrack,
     Other,
     Show,
+    Compilation,
+    Live,
+    Studio,
+    Bootleg,
     Messaging_Unknown
   }
 
@@ -48,6 +52,15 @@ namespace Eldelin.Msg.Metadata
     Performer,
     Ensemble,
     Production,
+    Publisher,
+    Lyricist,
+    Contributor,
+    Supervisor,
+    Speaker,
+    Writer,
+    Engineer,
+    Producer,
+    Other,
     Messaging_Unknown
   }
 
