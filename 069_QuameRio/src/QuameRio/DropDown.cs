@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zendazo;
-using QuameRio.Rules;
 
 namespace QuameRio;
 

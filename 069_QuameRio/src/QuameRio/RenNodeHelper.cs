@@ -1,5 +1,5 @@
+using System.Drawing;
 using System;
-using QuameRio.Rules;
 
 namespace QuameRio
 {

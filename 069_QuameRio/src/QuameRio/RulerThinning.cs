@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using QuameRio;
-using QuameRio.Rules;
 using Zendazo;
 using System.Text.Json;
 using Zalsabex.Logging;

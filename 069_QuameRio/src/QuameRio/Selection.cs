@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
-using LevelDB;
+using LevelDb;
 
 using Newtonsoft.Json;
 

@@ -67,6 +67,10 @@ internal readonly struct TransitionPose : IEquatable<TransitionPose>
 
     public override bool Equals(object obj) => obj is TransitionPose other && Equals(other);
 
+    public static bool operator ==(TransitionPose a, TransitionPose b) => a.Equals(b);
+
+    public static bool operator !=(TransitionPose a, TransitionPose b) => !a.Equals(b);
+
     public override int GetHashCode() =>
         HashCode.Combine(HashCode.Combine(Opacity, TranslateX, TranslateY, ScaleX, ScaleY, RotationDegrees),
             HashCode.Combine(SkewXDegrees, SkewYDegrees, RotateXDegrees, RotateYDegrees, OriginX, OriginY));

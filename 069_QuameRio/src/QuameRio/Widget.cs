@@ -7,7 +7,6 @@ using System.Diagnostics;
 using Base;
 using Meltelio;
 using Zendazo;
-using QuameRio.Rules;
 using Zendazo.Runtime;
 using QuameRio;
 using System;

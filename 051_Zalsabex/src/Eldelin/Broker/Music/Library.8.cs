@@ -16,7 +16,7 @@ using Eldelin.Http;
 using Eldelin.Zalsabex;
 using Eldelin.Storage.Core;
 using Eldelin.Broker.Audio;
-using LevelDB;
+using LevelDb;
 using Eldelin.Broker.Music.Data;
 using Zalsabex.Messages;
 using Zalsabex.FileSystem.MetadataAccess;

@@ -10,7 +10,7 @@ using LibNSpotify.Tunables;
 using LibNSpotify.Utils;
 using LibNSpotify.Utils.Compression;
 
-using LevelDB;
+using LevelDb;
 
 using LibProtocol;
 using LibProtocol.Util;

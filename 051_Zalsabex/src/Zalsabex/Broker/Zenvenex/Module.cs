@@ -1,6 +1,6 @@
 #nullable enable
 using Base;
-using LevelDB;
+using LevelDb;
 using ohNet;
 using Zalsabex.Broker.Api;
 using Zalsabex;
