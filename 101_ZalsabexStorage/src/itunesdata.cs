@@ -11,9 +11,9 @@ using Microsoft.Win32.SafeHandles;
 using Base;
 using Zalsabex;
 using Zalsabex.Logging;
-using Zalsabex.Web;
+using System.Web;
 using Zalsabex;
-using Zalsabex.IO;
+using Base.IO;
 
 namespace Zalsabex.Storage {
 	class ITunesData : IDisposable {
