@@ -1,6 +1,5 @@
 using LevelDb;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Misc;
 using Eldelin.Storage;
 using Zalsabex.Broker.Api;
 using Zalsabex.Storage;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using Base.Generic;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Eldelin.Broker.Music;

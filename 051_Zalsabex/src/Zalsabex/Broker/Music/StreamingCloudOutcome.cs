@@ -1,5 +1,4 @@
 using Base;
-using Metadata.Messages;
 
 namespace Zalsabex.Broker.Music
 {
