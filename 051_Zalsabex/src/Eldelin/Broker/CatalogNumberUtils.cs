@@ -3,6 +3,7 @@ using Eldelin.Broker.Api;
 using Zalsabex.Metadata;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
+using Eldelin.Broker.Music;
 
 namespace Eldelin.Broker
 {

@@ -1,6 +1,7 @@
 using System;
 using Base;
 using Zalsabex.Broker;
+using Zalsabex;
 
 namespace Eldelin.Broker
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
+using Base;
 
 namespace Zalsabex.Broker
 {
