@@ -10,7 +10,7 @@ public static partial class Utils
     /// <summary>
     /// Invariant culture, so a number reads the same on every machine; a leading sign is allowed.
     /// </summary>
-    public static int ParseInt(string s)
+    public static int ParseInt(this string s)
     {
         return int.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture);
     }
@@ -23,6 +23,11 @@ public static partial class Utils
     public static bool TryParseInt(string s, out int d)
     {
         return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out d);
+    }
+
+    public static bool TryParseLong(string s, out long d)
+    {
+        return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out d);
     }
 
     /// <summary>

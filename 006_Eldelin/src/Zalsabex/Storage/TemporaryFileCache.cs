@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.IO;
 
-using Zalsabex.IO;
+using Base.IO;
 using Zalsabex.Media;
 using Base;
 
