@@ -15,8 +15,146 @@ namespace Zalsabex
     public static class ServiceManager
     {
         static readonly Lazy<ServiceRegistration> _registration = new Lazy<ServiceRegistration>(() => new ServiceRegistration(new Proxy()));
+        static readonly Lazy<ServiceDiscoveryClient> _client = new Lazy<ServiceDiscoveryClient>(() => new ServiceDiscoveryClient(new Proxy()));
 
         public static ServiceRegistration Registration => _registration.Value;
+        public static ServiceDiscoveryClient Client => _client.Value;
+    }
+
+    /// <summary>
+    /// Finds devices other processes registered with the discovery service. A query asks once when
+    /// it is made and again on each Refresh, until it is stopped.
+    /// </summary>
+    public class ServiceDiscoveryClient
+    {
+        readonly Proxy _proxy;
+        readonly List<ServiceInternetDiscoveryQuery> _queries = new List<ServiceInternetDiscoveryQuery>();
+
+        public ServiceDiscoveryClient(Proxy proxy)
+        {
+            _proxy = proxy;
+        }
+
+        /// <summary>
+        /// Devices in any of the domains that offer any of the services; each one found is
+        /// reported through the query's DeviceFound.
+        /// </summary>
+        public ServiceInternetDiscoveryQuery Query(IEnumerable<string> serviceids, IEnumerable<string> domains)
+        {
+            var query = new ServiceInternetDiscoveryQuery(this, serviceids, domains);
+            lock (_queries) _queries.Add(query);
+            query.Run(_proxy);
+            return query;
+        }
+
+        public void Refresh()
+        {
+            List<ServiceInternetDiscoveryQuery> queries;
+            lock (_queries) queries = _queries.ToList();
+            foreach (var query in queries)
+                query.Run(_proxy);
+        }
+
+        internal void Remove(ServiceInternetDiscoveryQuery query)
+        {
+            lock (_queries) _queries.Remove(query);
+        }
+    }
+
+    public class ServiceInternetDiscoveryQuery
+    {
+        readonly ServiceDiscoveryClient _client;
+        readonly List<string> _serviceids;
+        readonly List<string> _domains;
+        readonly CancellationTokenSource _stop = new CancellationTokenSource();
+        int _running;
+
+        internal ServiceInternetDiscoveryQuery(ServiceDiscoveryClient client, IEnumerable<string> serviceids, IEnumerable<string> domains)
+        {
+            _client = client;
+            _serviceids = serviceids.ToList();
+            _domains = domains.ToList();
+        }
+
+        public event Action<ServiceInternetDiscoveryQuery, ServiceInternetDiscoveryDevice> DeviceFound;
+
+        /// <summary>
+        /// True while an ask is on its way; it turns false when the answer is in, or at Stop.
+        /// </summary>
+        public bool IsRunning => !_stop.IsCancellationRequested && Volatile.Read(ref _running) > 0;
+
+        /// <summary>
+        /// No more asks and no more devices reported, an ask under way included.
+        /// </summary>
+        public void Stop()
+        {
+            _client.Remove(this);
+            _stop.Cancel();
+        }
+
+        internal async void Run(Proxy proxy)
+        {
+            if (_stop.IsCancellationRequested)
+                return;
+            Interlocked.Increment(ref _running);
+            try
+            {
+                var request = new QueryRequest { domains = _domains.ToList(), serviceIds = _serviceids.ToList() };
+                var result = await proxy.Query(request, _stop.Token).ConfigureAwait(false);
+                if (!result.IsSuccess)
+                {
+                    if (!_stop.IsCancellationRequested)
+                        Eldelin.Debug.WriteWarning("[discovery] query failed: {0}", result);
+                    return;
+                }
+                foreach (var device in result.Value.devices)
+                {
+                    if (_stop.IsCancellationRequested)
+                        return;
+                    DeviceFound?.Invoke(this, new ServiceInternetDiscoveryDevice(device));
+                }
+            }
+            catch (Exception e)
+            {
+                if (!_stop.IsCancellationRequested)
+                    Eldelin.Debug.WriteException("[discovery] query failed", e);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _running);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A device as the discovery service reported it.
+    /// </summary>
+    public class ServiceInternetDiscoveryDevice
+    {
+        internal ServiceInternetDiscoveryDevice(Device device)
+        {
+            DeviceId = device.deviceId;
+            Properties = device.properties;
+            Services = device.services.Select(x => new ServiceInternetDiscoveryService(x)).ToList();
+        }
+
+        public string DeviceId { get; }
+        public JDictionary Properties { get; }
+        public IList<ServiceInternetDiscoveryService> Services { get; }
+    }
+
+    public class ServiceInternetDiscoveryService
+    {
+        internal ServiceInternetDiscoveryService(Service service)
+        {
+            ServiceId = service.serviceId;
+            LocalEndpoints = service.localEndpoints;
+            Properties = service.properties;
+        }
+
+        public string ServiceId { get; }
+        public IList<string> LocalEndpoints { get; }
+        public JDictionary Properties { get; }
     }
 
     /// <summary>
