@@ -102,7 +102,7 @@ namespace Zalsabex.Audio
 
                     // The decoder reads through a FailureRecordingStream so that a network error
                     // swallowed by the decoder can later be rethrown by Read.
-                    Status r = ServiceManager.AudioExtractionService.CreateStreamingDecoder(_streamformat, _decoderstream = new FailureRecordingStream(_stream), 0, out _decoder);
+                    Status r = Zalsabex.Media.ServiceManager.AudioExtractionService.CreateStreamingDecoder(_streamformat, _decoderstream = new FailureRecordingStream(_stream), 0, out _decoder);
                     switch (r)
                     {
                         case Status.Success:
@@ -330,7 +330,7 @@ namespace Zalsabex.Audio
 
             try
             {
-                Status r = ServiceManager.AudioExtractionService.CreateFileDecoder(location, 0, out decoder, cachehints);
+                Status r = Zalsabex.Media.ServiceManager.AudioExtractionService.CreateFileDecoder(location, 0, out decoder, cachehints);
                 if (Zalsabex.Media.Support.IsCorruptOpenStatus(r))
                     throw new CorruptMediaException("Got " + r.ToString() + " while creating decoder (1)");
                 if (r != Status.Success)
@@ -570,7 +570,7 @@ namespace Zalsabex.Audio
 
             // The decoder is opened at a start time in milliseconds; e.g. position 88200 at 44100
             // Hz gives 2000.
-            Zalsabex.Media.Status r = ServiceManager.AudioExtractionService.CreateFileDecoder(_location,
+            Zalsabex.Media.Status r = Zalsabex.Media.ServiceManager.AudioExtractionService.CreateFileDecoder(_location,
                                   (int)(((double)position / (double)_format.SampleRate) * 1000),
                                   out decoder);
 
