@@ -5,6 +5,7 @@ using System.Threading;
 using Eldelin;
 using Base;
 using Base.IO;
+using PetitSearch;
 
 namespace Zalsabex.Storage
 {

@@ -9,6 +9,7 @@ using Base;
 using Base.IO;
 using Meltelio;
 using Zalsabex.Media;
+using Status = Zalsabex.Media.Status;
 
 namespace Zalsabex.Storage
 {
@@ -139,8 +140,8 @@ namespace Zalsabex.Storage
                     return;
                 }
                 Tags tags = new Tags();
-                var status = ServiceManager.TagExtractionService.GetTags(Path, media_file, ref tags);
-                if (status != Status.SUCCESS)
+                var status = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(Path, media_file, out tags);
+                if (status != Status.Success)
                 {
                     Eldelin.Debug.WriteWarning("[storage] Failed to get signature from tags for '{0}': {1}", Path, status);
                     IsUnreadable = true;
@@ -161,8 +162,8 @@ namespace Zalsabex.Storage
         public Media.MediaFile OpenMediaFile()
         {
             Media.MediaFile file = null;
-            var status = Media.MediaFile.TryCreate(Path, ref file);
-            if (status != Status.SUCCESS)
+            var status = Media.MediaFile.TryCreate(Path, out file);
+            if (status != Status.Success)
                 return null;
             return file;
         }

@@ -144,11 +144,11 @@ namespace Zalsabex.Storage {
 			int x, y, t;
 			var detected = Meltelio.Utils.DetectFormat(data.Data, data.Length, out x, out y, out t);
 			switch (detected) {
-			case Meltelio.ImageFormat.JPEG: return MediaFileType.Image_Jpeg;
-			case Meltelio.ImageFormat.PNG:  return MediaFileType.Image_Png;
-			case Meltelio.ImageFormat.TIFF: return MediaFileType.Image_Tiff;
-			case Meltelio.ImageFormat.BMP:  return MediaFileType.Image_Bmp;
-			case Meltelio.ImageFormat.GIF:  return MediaFileType.Image_Gif;
+			case Meltelio.ImageFormat.Jpeg: return MediaFileType.Image_Jpeg;
+			case Meltelio.ImageFormat.Png:  return MediaFileType.Image_Png;
+			case Meltelio.ImageFormat.Tiff: return MediaFileType.Image_Tiff;
+			case Meltelio.ImageFormat.Bmp:  return MediaFileType.Image_Bmp;
+			case Meltelio.ImageFormat.Gif:  return MediaFileType.Image_Gif;
 			default: throw new ArgumentException("unknown image file format");
 			}
 		}
@@ -160,15 +160,15 @@ namespace Zalsabex.Storage {
 
 		public static MediaFileType GetFileType(Zalsabex.Media.ImageFormat fmt) {
 			switch (fmt) {
-				case Zalsabex.Media.ImageFormat.PNG:
+				case Zalsabex.Media.ImageFormat.Png:
 					return MediaFileType.Image_Png;
-				case Zalsabex.Media.ImageFormat.JPEG:
+				case Zalsabex.Media.ImageFormat.Jpeg:
 					return MediaFileType.Image_Jpeg;
-				case Zalsabex.Media.ImageFormat.TIFF:
+				case Zalsabex.Media.ImageFormat.Tiff:
 					return MediaFileType.Image_Tiff;
-				case Zalsabex.Media.ImageFormat.BMP:
+				case Zalsabex.Media.ImageFormat.Bmp:
 					return MediaFileType.Image_Bmp;
-				case Zalsabex.Media.ImageFormat.GIF:
+				case Zalsabex.Media.ImageFormat.Gif:
 					return MediaFileType.Image_Gif;
 				default:
 					throw new Exception("unknown image format");
@@ -194,16 +194,16 @@ namespace Zalsabex.Storage {
 
 		public static void CopyFormatToTags(AudioFileInfo fileparams, Tags tags) {
 			switch(fileparams.Format) {
-			case FileFormat.MP3: tags.Replace("format", "mp3"); break;
-			case FileFormat.DSF: tags.Replace("format", "dsf"); break;
-			case FileFormat.DFF: tags.Replace("format", "dff"); break;
-			case FileFormat.AAC: tags.Replace("format", "aac"); break;
-			case FileFormat.ALAC: tags.Replace("format", "alac"); break;
-			case FileFormat.WAV: tags.Replace("format", "wav"); break;
-			case FileFormat.FLAC: tags.Replace("format", "flac"); break;
-			case FileFormat.OGG: tags.Replace("format", "ogg"); break;
-			case FileFormat.AIFF: tags.Replace("format", "aiff"); break;
-			case FileFormat.WMA: tags.Replace("format", "wma"); break; 
+			case FileFormat.Mp3: tags.Replace("format", "mp3"); break;
+			case FileFormat.Dsf: tags.Replace("format", "dsf"); break;
+			case FileFormat.Dff: tags.Replace("format", "dff"); break;
+			case FileFormat.Aac: tags.Replace("format", "aac"); break;
+			case FileFormat.Alac: tags.Replace("format", "alac"); break;
+			case FileFormat.Wav: tags.Replace("format", "wav"); break;
+			case FileFormat.Flac: tags.Replace("format", "flac"); break;
+			case FileFormat.Ogg: tags.Replace("format", "ogg"); break;
+			case FileFormat.Aiff: tags.Replace("format", "aiff"); break;
+			case FileFormat.Wma: tags.Replace("format", "wma"); break; 
 			default: throw new Exception("Unknown file format: " + fileparams.Format);
 			}
 
@@ -228,13 +228,13 @@ namespace Zalsabex.Storage {
 
 			Tags t;
 			Zalsabex.Media.AudioFileInfo fileparams;
-			var response = ServiceManager.AudioExtractionService.GetFileFormat(path, out fileparams);
+			var response = Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(path, out fileparams);
 			if (response != Zalsabex.Media.Status.Success) {
 				Logger.WriteDebug("Failed to extract audio format from '" + path + "': " + response.ToString());
 				return false;
 			}
 
-			response = ServiceManager.TagExtractionService.GetTags(path, out t);
+			response = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(path, out t);
 			if (response != Zalsabex.Media.Status.Success) {
 				Logger.WriteDebug("Failed to extract tags from '" + path + "': " + response.ToString());
 				return false;
@@ -613,17 +613,17 @@ namespace Zalsabex.Storage {
 			// Nothing is cached until AppName is set, so calls made before that return null and
 			// retry on the next call. A failure also leaves needsinit set, so the lookup is
 			// retried.
-			if (_appdir_needsinit && Zalsabex.AppEnvironment.AppEnvironment.AppName != null) {
+			if (_appdir_needsinit && Zalsabex.AppEnvironment.AppName != null) {
 				try {
 					// The trailing "/" means only the folder itself and its children match, not
 					// siblings that share its name as a prefix. For this to match, the returned
 					// directory must already use "/" separators.
-					_appdir = Zalsabex.AppEnvironment.AppEnvironment.GetLocalApplicationDataDirectory().ToLowerInvariant() + "/";
+					_appdir = Zalsabex.AppEnvironment.GetLocalApplicationDataDirectory().ToLowerInvariant() + "/";
 					_appdir_needsinit = false;
 				}
 				catch(Exception ex) {
 					IgnoreLog.WriteDebug("Exception getting application data directory: {0}", ex.ToString());
-					IgnoreLog.WriteDebug($"_appdir: {_appdir}, Zalsabex.AppEnvironment.GetLocalApplicationDataDirectory().ToLowerInvariant(): {AppEnvironment.AppEnvironment.GetLocalApplicationDataDirectory().ToLowerInvariant()}, Zalsabex.AppEnvironment.AppNameModifier: {AppEnvironment.AppEnvironment.AppNameModifier}");
+					IgnoreLog.WriteDebug($"_appdir: {_appdir}, Zalsabex.AppEnvironment.GetLocalApplicationDataDirectory().ToLowerInvariant(): {AppEnvironment.GetLocalApplicationDataDirectory().ToLowerInvariant()}, Zalsabex.AppEnvironment.AppNameModifier: {AppEnvironment.AppNameModifier}");
 				}
 			}
 			return _appdir;

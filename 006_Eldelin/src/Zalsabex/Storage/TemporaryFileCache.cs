@@ -8,6 +8,7 @@ using System.IO;
 
 using Base.IO;
 using Zalsabex.Media;
+using Status = Zalsabex.Media.Status;
 using Base;
 
 namespace Zalsabex.Storage
@@ -146,7 +147,7 @@ namespace Zalsabex.Storage
         /// passes a cover, it is retained here, and each path through the method must release it
         /// once.
         /// </summary>
-        public static string ExtractTagImage(string filepath, Tags tags, MediaFile mediafile = null, ByteBuffer cover = null)
+        public static string ExtractTagImage(string filepath, Tags tags, Media.MediaFile mediafile = null, ByteBuffer cover = null)
         {
             // we're gonna hold a strong reference to cover, so don't forget to release it
             if (cover != null)
@@ -187,13 +188,13 @@ namespace Zalsabex.Storage
                 Status status;
                 if (mediafile != null)
                 {
-                    // On success, GetCover fills the cover by ref. The comment below treats it as
+                    // On success, GetCover fills the cover. The comment below treats it as
                     // not populated when the status is not Success.
-                    status = ServiceManager.TagExtractionService.GetCover(filepath, mediafile, ref cover);
+                    status = Zalsabex.Media.ServiceManager.TagExtractionService.GetCover(filepath, mediafile, out cover);
                 }
                 else
                 {
-                    status = ServiceManager.TagExtractionService.GetCover(filepath, ref cover);
+                    status = Zalsabex.Media.ServiceManager.TagExtractionService.GetCover(filepath, out cover);
                 }
                 if (status != Status.Success)
                 {
@@ -239,7 +240,7 @@ namespace Zalsabex.Storage
             // so the image is fetched once more.
             if (cover == null)
             {
-                var status = ServiceManager.TagExtractionService.GetCover(filepath, ref cover);
+                var status = Zalsabex.Media.ServiceManager.TagExtractionService.GetCover(filepath, out cover);
                 if (status != Status.Success)
                 {
                     StorageUtils.Logger.WriteDebug("Failed to extract cover from '" + filepath + "': " + status.ToString());
