@@ -1,5 +1,5 @@
 using Base;
-using Broker;
+using Zalsabex.Broker;
 using Zalsabex;
 using Zalsabex.Storage;
 using Eldelin;
