@@ -93,5 +93,5 @@ public class DirectoryStorageConfig {
     public bool IgnoreItunes;
     public bool IgnorePlaylists;
 
-    public StorageScanTrigger InitialScanTrigger = StorageScanTrigger.Schedule;
+    public StorageScanTrigger InitialScanTrigger = StorageScanTrigger.ScheduledWork;
 }

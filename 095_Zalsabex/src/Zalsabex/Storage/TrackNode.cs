@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using Base;
 using Zalsabex.Logging;
 using Zalsabex.Media;
+using Status = Zalsabex.Media.Status;
 
 namespace Zalsabex.Storage
 {
@@ -107,8 +108,8 @@ namespace Zalsabex.Storage
                 using(var mediafile = this.OpenMediaFile())
                 {
                     var tags = new Tags();
-                    Status tags_status = ServiceManager.TagExtractionService.GetTags(Path, mediafile, out tags);
-                    if(tags_status != Status.Ok)
+                    Status tags_status = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(Path, mediafile, out tags);
+                    if(tags_status != Status.Success)
                     {
                         // if this happens frequently for a certain type of media we may need to
                         // implement some kind of alternative
@@ -130,13 +131,13 @@ namespace Zalsabex.Storage
             }
         }
 
-        public MediaFile OpenMediaFile()
+        public Media.MediaFile OpenMediaFile()
         {
-            MediaFile result = null;
+            Media.MediaFile result = null;
             // Null means the file could not be opened; callers must check before using it.
-            var status = MediaFile.TryCreate(Path, ref result, null);
+            var status = Media.MediaFile.TryCreate(Path, out result, null);
 
-            if(status != Status.Ok)
+            if(status != Status.Success)
             {
                 return null;
             }
