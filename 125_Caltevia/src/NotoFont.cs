@@ -18,8 +18,11 @@ namespace Caltevia
 
 		private List<NotoGlyphCollection> _l = new List<NotoGlyphCollection>();
 
-		internal NotoFont(Engine e, string dir, string name, float size)
+		private string _dir;
+
+		internal NotoFont(Engine e, string dir, string name, float size) : base(name, size, 0)
 		{
+			_dir = dir;
 			_e = e;
 			_name = name;
 			_size = size;
@@ -525,6 +528,36 @@ namespace Caltevia
 
 		public bool IsItalic { get; private set; }
 
+		public override Font Clone(float? size = null, float? stroke = null)
+		{
+			return new NotoFont(_e, _dir, _name, size ?? _size);
+		}
+
+		/// <summary>
+		/// One glyph a character, each from the first collection that maps it; characters no
+		/// collection maps are counted as missing and left out.
+		/// </summary>
+		public override IEnumerable<Glyph> ShapeString(uint[] utf32Chars, int utf32UsedLength, int offset, int length, string language, bool useFallback, out int xAdvance64ths, out int fontBaseline, out int fontHeight, out int fontUnderlinePosition, out int fontUnderlineThickness, out int fontGlyphCount, out int fontMissingGlyphCount, bool debug = false)
+		{
+			var glyphs = new List<Glyph>();
+			xAdvance64ths = fontBaseline = fontHeight = fontUnderlinePosition = fontUnderlineThickness = fontMissingGlyphCount = 0;
+			for (int i = offset; i < offset + length && i < utf32UsedLength; ++i)
+			{
+				NotoGlyphCollection col;
+				var g = FindGlyph((char)utf32Chars[i], out col);
+				if (g == null) { ++fontMissingGlyphCount; continue; }
+				g.Cluster = (uint)i;
+				xAdvance64ths += g.Advance64ths;
+				fontBaseline = Math.Max(fontBaseline, (int)Math.Ceiling(col.Baseline));
+				fontHeight = Math.Max(fontHeight, (int)Math.Ceiling(col.Height));
+				glyphs.Add(g);
+			}
+			fontUnderlinePosition = fontBaseline + Math.Max(1, fontHeight / 16);
+			fontUnderlineThickness = Math.Max(1, fontHeight / 16);
+			fontGlyphCount = glyphs.Count;
+			return glyphs;
+		}
+
 		/// <summary>
 		/// Faces are cached by file name, and also by family/style string when one is given, so
 		/// each face is opened once per font.
@@ -552,7 +585,7 @@ namespace Caltevia
 		/// Returns the first glyph found in list order together with the collection it came from.
 		/// Both are null if no collection maps the character.
 		/// </summary>
-		public Glyph FindGlyph(char c, out GlyphCollection glyphs)
+		public Glyph FindGlyph(char c, out NotoGlyphCollection glyphs)
 		{
 			foreach (var glyphcol in _l)
 			{

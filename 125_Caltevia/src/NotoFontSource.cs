@@ -28,7 +28,7 @@ namespace Caltevia
 			else
 			{
 				// Noto fonts are distributed in Resources dir
-				var path = Base.Utils.PathForResource("NotoSans-Regular.ttf"); // any file that is expected to exist in dir works
+				var path = Zalsabex.AppEnvironment.PathForResource("NotoSans-Regular.ttf"); // any file that is expected to exist in dir works
 				if (path == null)
 					throw new Exception("could not locate Noto fonts");
 
@@ -49,7 +49,7 @@ namespace Caltevia
 
 		internal static IntPtr _lib = IntPtr.Zero;
 
-		public Font GetFont(string name, float size)
+		public override Font GetFont(string name, float size, float stroke = 0)
 		{
 			NotoFont ff;
 			// The key joins name and size, e.g. "bold-12" for name "bold" and size 12. It is

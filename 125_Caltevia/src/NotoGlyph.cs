@@ -20,6 +20,25 @@ namespace Caltevia
 		public int BitmapLeft { get; private set; }
 		public int BitmapStride { get; private set; }
 
+		public bool IsPlaceholder => false;
+		public (ulong, ulong) TextureCacheKey => ((ulong)GlyphCollection.GetHashCode(), Index);
+		public uint Cluster { get; set; }
+		public int Advance64ths => (int)Advance << 6;
+		public int OffsetX64ths => 0;
+		public int OffsetY => 0;
+		public int SubPixelOffset64ths { get; set; }
+		public object PlaceholderObject => null;
+		public void RenderToCallbackBuffer(out int width, out int height, out int top, out int left, Func<int, int, int, nint> bufferAllocFunc) => throw new NotSupportedException();
+		public unsafe void RenderAtlasBitmapToBufferRGBA(UInt32* buffer, int bufferSize) => throw new NotSupportedException();
+		public void ClearInternalBuffer() { }
+
+		public nint RenderToInternalBuffer(out int width, out int height, out int top, out int left)
+		{
+			PrepareRenderToBuffer();
+			width = BitmapWidth; height = BitmapHeight; top = BitmapTop; left = BitmapLeft;
+			return IntPtr.Zero;
+		}
+
 		/// <summary>
 		/// Loads and renders this glyph into the face's single glyph slot. It must run right before
 		/// a RenderToBuffer call, since any other load on the same face overwrites the slot.
@@ -59,16 +78,16 @@ namespace Caltevia
 		/// Copies coverage bytes row by row. The target needs BitmapWidth bytes per row for
 		/// BitmapHeight rows at the given stride.
 		/// </summary>
-		public unsafe void RenderToBufferA8(Byte* buffer, int stride)
+		public unsafe void RenderToBufferA8(Byte* buffer, int stride, int availableWidth, int availableHeight)
 		{
 			Byte* src = (Byte*)GlyphCollection._nfface._face->glyph->bitmap.buffer;
 
-			for (int y = 0; y < BitmapHeight; ++y)
+			for (int y = 0; y < Math.Min(BitmapHeight, availableHeight); ++y)
 			{
 				Byte* s = src;
 				Byte* t = buffer;
 
-				for (int x = 0; x < BitmapWidth; ++x)
+				for (int x = 0; x < Math.Min(BitmapWidth, availableWidth); ++x)
 					*t++ = *s++;
 
 				src += BitmapStride;
@@ -80,21 +99,21 @@ namespace Caltevia
 		/// color is packed as 0xAARRGGBB, e.g. 0x80FF0000 gives ca 128 and cr 255. Coverage is
 		/// scaled by that alpha, so coverage 255 with ca 128 gives a = 128.
 		/// </summary>
-		public unsafe void RenderToBufferRGBA(Byte* buffer, int stride, uint color)
+		public unsafe void RenderToBufferRGBA(Byte* buffer, int stride, uint color, int skipX, int skipY, int availableWidth, int availableHeight, bool srgbBuffer = true)
 		{
 			Byte ca = (Byte)((color >> 24) & 0xff);
 			Byte cr = (Byte)((color >> 16) & 0xff);
 			Byte cg = (Byte)((color >> 8) & 0xff);
 			Byte cb = (Byte)((color >> 0) & 0xff);
 
-			Byte* src = (Byte*)GlyphCollection._nfface._face->glyph->bitmap.buffer;
+			Byte* src = (Byte*)GlyphCollection._nfface._face->glyph->bitmap.buffer + skipY * BitmapStride + skipX;
 
-			for (int y = 0; y < BitmapHeight; ++y)
+			for (int y = 0; y < Math.Min(BitmapHeight - skipY, availableHeight); ++y)
 			{
 				Byte* s = src;
 				Byte* t = buffer;
 
-				for (int x = 0; x < BitmapWidth; ++x)
+				for (int x = 0; x < Math.Min(BitmapWidth - skipX, availableWidth); ++x)
 				{
 					int a = (*s) * ca / 255;
 
@@ -136,21 +155,21 @@ namespace Caltevia
 		/// Three bytes per pixel. The destination has no alpha channel, so it is treated as fully
 		/// opaque.
 		/// </summary>
-		public unsafe void RenderToBufferRGB(Byte* buffer, int stride, uint color)
+		public unsafe void RenderToBufferRGB(Byte* buffer, int stride, uint color, int skipX, int skipY, int availableWidth, int availableHeight, bool srgbBuffer = true)
 		{
 			Byte ca = (Byte)((color >> 24) & 0xff);
 			Byte cr = (Byte)((color >> 16) & 0xff);
 			Byte cg = (Byte)((color >> 8) & 0xff);
 			Byte cb = (Byte)((color >> 0) & 0xff);
 
-			Byte* src = (Byte*)GlyphCollection._nfface._face->glyph->bitmap.buffer;
+			Byte* src = (Byte*)GlyphCollection._nfface._face->glyph->bitmap.buffer + skipY * BitmapStride + skipX;
 
-			for (int y = 0; y < BitmapHeight; ++y)
+			for (int y = 0; y < Math.Min(BitmapHeight - skipY, availableHeight); ++y)
 			{
 				Byte* s = src;
 				Byte* t = buffer;
 
-				for (int x = 0; x < BitmapWidth; ++x)
+				for (int x = 0; x < Math.Min(BitmapWidth - skipX, availableWidth); ++x)
 				{
 					int a = (*s) * ca / 255;
 

@@ -7,7 +7,7 @@ namespace Caltevia
 	/// One pixel size of a face. It has its own FreeType size object, so collections sharing a face
 	/// keep separate sizes.
 	/// </summary>
-	internal class NotoGlyphCollection : GlyphCollection
+	internal class NotoGlyphCollection
 	{
 		/// <summary>
 		/// FreeType load-target flags that choose light or mono hinting.
@@ -32,7 +32,7 @@ namespace Caltevia
 
 			FT.FT_Activate_Size(_sizeptr);
 			// 72 dpi scaled by the engine scale
-			var scale = _nfface.Font.Engine.Scale;
+			var scale = _nfface.Font.Engine.DisplayScale * _nfface.Font.Engine.FontScaleEffective;
 			// FreeType takes sizes in 26.6 fixed point, so 12 becomes 768. At scale 2 the
 			// resolution is 144 dpi, giving 24 pixels per em.
 			FT.FT_Set_Char_Size(_nfface._face, (int)(size * 64.0f), (int)(size * 64.0f), (uint)(72.0f * scale), (uint)(72.0f * scale));
