@@ -53,7 +53,7 @@ namespace Zalsabex.Sharing
             {
                 // Every second tile is mirrored vertically, so each seam joins two matching edges
                 // instead of a hard cut.
-                var bg = flip ? new Bitmap(_background.Stride, _background.Width, _background.Height, _background.Channels, Utils.FlipY(_background.Buffer.Data, _background.Stride, _background.Height)) : _background.DeepClone();
+                var bg = flip ? new Bitmap(_background.Stride, _background.Width, _background.Height, _background.Channels, Meltelio.Utils.FlipY(_background.Buffer.Data, _background.Stride, _background.Height)) : _background.DeepClone();
                 // The last tile is cut to the remaining rows; for height 1200 the tiles are 512,
                 // 512 and 176 rows.
                 bg.Crop(0, 0, _width, Math.Min(height - y, _background.Height));

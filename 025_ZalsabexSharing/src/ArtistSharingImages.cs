@@ -41,7 +41,7 @@ namespace Zalsabex.Sharing
 
             // The flipped copy is taken before cropping, so its top edge matches the bottom rows
             // of the scaled image.
-            _blurred = new Bitmap(_top.Stride, _top.Width, _top.Height, _top.Channels, Utils.FlipY(_top.Buffer.Data, _top.Stride, _top.Height));
+            _blurred = new Bitmap(_top.Stride, _top.Width, _top.Height, _top.Channels, Meltelio.Utils.FlipY(_top.Buffer.Data, _top.Stride, _top.Height));
 
             if (height > 350 || width > _width)
             {
@@ -61,7 +61,7 @@ namespace Zalsabex.Sharing
             _blurred.Overlay(0, 0, 0, 220, 0, 0, -1, -1);
 
             // A vertical gradient near the top, up to alpha 220, darkens behind the text.
-            _top.OverlayGradient(0, 0, 0, 0, 220, 0, (_gradientheight - 100), _top.Width, _gradientheight + 50, Utils.GradientDirection.Vertical);
+            _top.OverlayGradient(0, 0, 0, 0, 220, 0, (_gradientheight - 100), _top.Width, _gradientheight + 50, Meltelio.Utils.GradientDirection.FromTop);
             // Rows below 350 get the same alpha-220 darkening as the blurred tiles, so they blend
             // into the tiling.
             if (_top.Height > 350)
@@ -97,7 +97,7 @@ namespace Zalsabex.Sharing
                 // seam joins matching edges.
                 for (var y = _top.Height; y < height; y += _blurred.Height)
                 {
-                    var bg = flip ? new Bitmap(_blurred.Stride, _blurred.Width, _blurred.Height, _blurred.Channels, Utils.FlipY(_blurred.Buffer.Data, _blurred.Stride, _blurred.Height)) : _blurred.DeepClone();
+                    var bg = flip ? new Bitmap(_blurred.Stride, _blurred.Width, _blurred.Height, _blurred.Channels, Meltelio.Utils.FlipY(_blurred.Buffer.Data, _blurred.Stride, _blurred.Height)) : _blurred.DeepClone();
                     bg.Crop(0, 0, _width, Math.Min(height - y, _blurred.Height));
                     composed.Compose(bg, 0, y, 255, true);
                     bg.Dispose();

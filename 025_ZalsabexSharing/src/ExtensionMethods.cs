@@ -37,7 +37,7 @@ namespace Zalsabex.Sharing
                 // Each tag may use only the width still left after the right pad.
                 using(var genre_image = ImageGenerator.GenGenreBubble( genre, image.Width - (gx + x + right_pad)))
                 {
-                    image.Compose( genre_image, x + gx, y, 0xff, allow_wrap: true );
+                    image.Compose( genre_image, x + gx, y, 0xff );
                     gx += genre_image.Width;
                     // The check follows drawing, so the first tag is always drawn. With width 800,
                     // x 20, pad 20 and gx 700, 60 pixels remain.

@@ -10,7 +10,7 @@ using Meltelio;
 
 namespace Zalsabex.Sharing
 {
-    using AppEnvironment = Zalsabex.AppEnvironment.AppEnvironment;
+    using AppEnvironment = Zalsabex.AppEnvironment;
 
     public class ImageGenerator
     {
@@ -110,7 +110,7 @@ namespace Zalsabex.Sharing
             showcover_underlay.BoxBlur(5);
             showcover_underlay.EnsureXXXA();
 
-            Bitmap showcover_underlay_scale = new Bitmap(_coversize, _coversize, Meltelio.ColorSpace.MELTELIO_COLORSPACE_RGBA);
+            Bitmap showcover_underlay_scale = new Bitmap(_coversize, _coversize, 4);
             showcover_underlay_scale.FillRGBA(0, 0, 0, 255, 0, 0, -1, -1);
             showcover_underlay.Compose(showcover_underlay_scale, 0, 0, 255);
             showcover_underlay_scale.Dispose();
@@ -195,7 +195,7 @@ namespace Zalsabex.Sharing
 
             watch_gen.Start();
             var engine = new Fonts.Engine();
-            var fonts = new Fonts.FreetypeFontSource(engine);
+            var fonts = new Fonts.NotoFontSource(engine);
 
             var totalwidth = _overallwidth - _bordersize * 2;
 
@@ -252,7 +252,7 @@ namespace Zalsabex.Sharing
                     DefaultFormat = new Fonts.ComplexTextFormat(fonts, fonts.GetFont("regular", _reviewFontSize)),
                     EatLeadingSpaces = true,
                     WidthAvailable = totalwidth,
-                    HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Justified,
+                    HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Justify,
                     MaxLines = _reviewMaxLines,
                     EllipsifyIfClipped = true
                 }.Layout();
@@ -286,7 +286,7 @@ namespace Zalsabex.Sharing
             }
             else
             {
-                composition = new Meltelio.Bitmap(_overallwidth, totalheight, Meltelio.ColorSpace.MELTELIO_COLORSPACE_RGB);
+                composition = new Meltelio.Bitmap(_overallwidth, totalheight, 3);
                 composition.FillRGB(0, 0, 0, 0, 0, -1, -1);
                 y = _bordersize;
             }
@@ -485,7 +485,7 @@ namespace Zalsabex.Sharing
             var imageheight = 225;
 
             var engine = new Fonts.Engine();
-            var fonts = new Fonts.FreetypeFontSource(engine);
+            var fonts = new Fonts.NotoFontSource(engine);
 
             var artistlayoutresult = new Fonts.ComplexTextLayout(engine)
             {
@@ -493,7 +493,7 @@ namespace Zalsabex.Sharing
                 DefaultFormat = new Fonts.ComplexTextFormat(fonts, fonts.GetFont("regular", _artistFontSize)),
                 EatLeadingSpaces = true,
                 MaxLines = 3,
-                HorizontalTextAlignment = (((albumImages == null || albumImages.Count == 0) && ((relatedImages == null || relatedImages.Count == 0) && String.IsNullOrEmpty(quote)))? Fonts.HorizontalTextAlignment.Leading : Fonts.HorizontalTextAlignment.Centered),
+                HorizontalTextAlignment = (((albumImages == null || albumImages.Count == 0) && ((relatedImages == null || relatedImages.Count == 0) && String.IsNullOrEmpty(quote)))? Fonts.HorizontalTextAlignment.Left : Fonts.HorizontalTextAlignment.Middle),
                 VerticalTextAlignment = Fonts.VerticalTextAlignment.Top,
                 WidthAvailable = _overallwidth - _bordersize * 2,
             }.Layout();
@@ -555,7 +555,7 @@ namespace Zalsabex.Sharing
                             DefaultFormat = format,
                             EatLeadingSpaces = true,
                             WidthAvailable = width,
-                            HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Centered,
+                            HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Middle,
                             MaxLines = 3
                         }.Layout();
                         aLineLayoutResults.Add(albumlayoutresult);
@@ -615,7 +615,7 @@ namespace Zalsabex.Sharing
 
                         // Spread the tint hue over Count + 1 steps so the last tile does not wrap
                         // back to the first hue. For example, 3 items give hues 0, 90 and 180.
-                        Utils.FromHSV((i + currentIndex) * 360.0 / (relatedImages.Count + 1), 0.25, 0.50, ref cover_tint_start_r, ref cover_tint_start_g, ref cover_tint_start_b);
+                        Meltelio.Utils.FromHSV((i + currentIndex) * 360.0 / (relatedImages.Count + 1), 0.25, 0.50, out cover_tint_start_r, out cover_tint_start_g, out cover_tint_start_b);
 
 
                         // Gradient-map the cloned cover from black through the tint to white. The
@@ -631,7 +631,7 @@ namespace Zalsabex.Sharing
                             EatLeadingSpaces = true,
                             WidthAvailable = width,
                             HeightAvailable = height,
-                            HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Centered,
+                            HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Middle,
                             MaxLines = 2
                         }.Layout();
 
@@ -643,7 +643,7 @@ namespace Zalsabex.Sharing
                             EatLeadingSpaces = true,
                             WidthAvailable = width,
                             HeightAvailable = height - textlayoutresult.HeightConsumed,
-                            HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Centered,
+                            HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Middle,
                             MaxLines = 2
                         }.Layout();
 
@@ -747,7 +747,7 @@ namespace Zalsabex.Sharing
             }
             else
             {
-                composition = new Bitmap(_overallwidth, imageheight, ColorSpace.MELTELIO_COLORSPACE_RGB);
+                composition = new Bitmap(_overallwidth, imageheight, 3);
                 composition.FillRGB(0, 0, 0, 0, 0, -1, -1);
             }
 
@@ -900,7 +900,7 @@ namespace Zalsabex.Sharing
         {
             var images = (AlbumSharingImages)images_;
             var engine = new Fonts.Engine();
-            var fonts = new Fonts.FreetypeFontSource(engine);
+            var fonts = new Fonts.NotoFontSource(engine);
 
             // The waveform is rendered so the peak height is exactly the waveform max height, with some padding
             int waveformpaddingtop = 2;
@@ -951,7 +951,7 @@ namespace Zalsabex.Sharing
                         DefaultFormat = new Fonts.ComplexTextFormat(fonts, fonts.GetFont("regular", 18)),
                         EatLeadingSpaces = true,
                         WidthAvailable = w,
-                        HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Centered,
+                        HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Middle,
                         MaxLines = 15
                     };
                     
@@ -1008,7 +1008,7 @@ namespace Zalsabex.Sharing
             }
             else
             {
-                composition_buffer = new Bitmap(_overallwidth, totalheight, ColorSpace.MELTELIO_COLORSPACE_RGB);
+                composition_buffer = new Bitmap(_overallwidth, totalheight, 3);
                 composition_buffer.FillRGB(0, 0, 0, 0, 0, -1, -1);
                 composition_buffer_y = _bordersize;
             }
@@ -1247,7 +1247,7 @@ namespace Zalsabex.Sharing
             var width = maxwidth - (20 + extraleftpad);
 
             var engine = new Fonts.Engine();
-            var fonts = new Fonts.FreetypeFontSource(engine);
+            var fonts = new Fonts.NotoFontSource(engine);
 
             var qquotelayoutresult = new Fonts.ComplexTextLayout(engine)
             {
@@ -1256,7 +1256,7 @@ namespace Zalsabex.Sharing
                 EatLeadingSpaces = true,
                 WidthAvailable = width,
                 HeightAvailable = int.MaxValue,
-                HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Justified,
+                HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Justify,
                 MaxLines = 15
             }.Layout();
             var svheight = (int)engine.GridFitUp(qquotelayoutresult.HeightConsumed);
@@ -1306,7 +1306,7 @@ namespace Zalsabex.Sharing
         internal static Bitmap GenGenreBubble(string name, int maxwidth)
         {
             var engine = new Fonts.Engine();
-            var fonts = new Fonts.FreetypeFontSource(engine);
+            var fonts = new Fonts.NotoFontSource(engine);
 
             var qquotelayoutresult = new Fonts.ComplexTextLayout(engine)
             {
@@ -1377,7 +1377,7 @@ namespace Zalsabex.Sharing
         private static int LayoutCredits(
             IList<string>                                   performers,
             IList<string>                                   roles,
-            Fonts.FreetypeFontSource                        fonts,
+            Fonts.NotoFontSource                        fonts,
             Fonts.Engine                                    engine,
             out List<Fonts.ComplexTextLayoutResult>	        performerLayoutResults,
             out List<Fonts.ComplexTextLayoutResult>	        roleLayoutResults)
@@ -1407,7 +1407,7 @@ namespace Zalsabex.Sharing
                     DefaultFormat = performerformat,
                     EatLeadingSpaces = true,
                     WidthAvailable = compwidth,
-                    HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Trailing,
+                    HorizontalTextAlignment = Fonts.HorizontalTextAlignment.Right,
                     MaxLines = 3
                 }.Layout();
 
