@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using Base;
 using Zendazo.Runtime;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace QuameRio
 {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Base;
 using Base.IO;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Storage;
 
