@@ -6,6 +6,11 @@ using Xunit;
 
 namespace Zalsabex.Tests.Foundation
 {
+    // The census counts every buffer in the process, so these tests run alone, after the others.
+    [CollectionDefinition("ByteBuffer census", DisableParallelization = true)]
+    public class ByteBufferCensusCollection { }
+
+    [Collection("ByteBuffer census")]
     public class ByteBufferTests
     {
         [Fact]
