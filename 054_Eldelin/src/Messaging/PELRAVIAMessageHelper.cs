@@ -15,7 +15,7 @@ namespace Messaging
         const byte BinaryForm = 1;
         const byte FieldForm = 2;
 
-        public static byte[] EncodeBinaryMessage(IMessage m)
+        public static byte[] EncodeBinaryMessage(this IMessage m)
         {
             var ms = new MemoryStream();
             EncodeBinaryMessageToStream(m, ms);
@@ -53,7 +53,7 @@ namespace Messaging
             return DecodeBinaryMessage(data.Length == data.Data.Length ? data.Data : data.ToArray());
         }
 
-        public static T DecodeBinaryMessage<T>(byte[] data) where T : IMessage
+        public static T DecodeBinaryMessage<T>(this byte[] data) where T : IMessage
         {
             return (T)DecodeBinaryMessage(data);
         }
@@ -63,7 +63,7 @@ namespace Messaging
             return (T)DecodeBinaryMessage(data);
         }
 
-        public static Base.ByteBuffer ToByteBuffer(IMessage m)
+        public static Base.ByteBuffer ToByteBuffer(this IMessage m)
         {
             return Base.ByteBuffer.Get(EncodeBinaryMessage(m));
         }

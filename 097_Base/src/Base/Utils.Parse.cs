@@ -11,4 +11,12 @@ public static partial class Utils
     {
         return Enum.Parse<T>(s);
     }
+
+    /// <summary>
+    /// The member of enum T named as the given member of another enum.
+    /// </summary>
+    public static T Parse<T>(Enum e) where T : struct, Enum
+    {
+        return Enum.Parse<T>(e.ToString());
+    }
 }

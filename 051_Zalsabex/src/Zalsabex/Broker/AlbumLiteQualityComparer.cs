@@ -38,7 +38,7 @@ namespace Zalsabex.Broker
 
             bool IsLocalLibraryAlbum(AlbumLite alb) => alb is LibraryAlbum;
             bool IsUnidentifiedAlbum(AlbumLite alb) => alb.IsDuplicate;
-            bool IsFlacAlbum(AlbumLite alb) => (alb.AlbumFormat != null) && (alb.AlbumFormat.Format == FileFormat.FLAC);
+            bool IsFlacAlbum(AlbumLite alb) => (alb.AlbumFormat != null) && (alb.AlbumFormat.Format == FileFormat.Flac);
 
             {
                 // Source is checked before quality, so a local library copy wins even over a
@@ -121,7 +121,7 @@ namespace Zalsabex.Broker
 
             bool IsLocalLibraryAlbum(AlbumLite alb) => alb is LibraryAlbum;
             bool IsUnidentifiedAlbum(AlbumLite alb) => alb.IsDuplicate;
-            bool IsFlacAlbum(AlbumLite alb) => (alb.AlbumFormat != null) && (alb.AlbumFormat.Format == FileFormat.FLAC);
+            bool IsFlacAlbum(AlbumLite alb) => (alb.AlbumFormat != null) && (alb.AlbumFormat.Format == FileFormat.Flac);
 
             {
                 bool aIsFlacAlbum = IsFlacAlbum(a), bIsFlacAlbum = IsFlacAlbum(b);

@@ -1194,7 +1194,7 @@ namespace Zalsabex.Broker.Music
 
             // Only cover aux files with image properties of at most 16 * 1024 * 1024 bytes (16
             // MiB) are considered as disc folder covers.
-            var discfoldercovers = _DiscFolderCovers(discfolderlists, _auxfiles.Where(x => x.Type == MusicDb.AuxFileType.Cover && x.ImageProperties != null && x.FileSize <= 16 * 1024 * 1024).Select(x => new DiscFolderImage<LibraryAuxFile>(x, _StorageFolderKey(x.LocationId, x.RelativePath ?? ""), x.ImageProperties.Value.Type == AuxFileImageType.FrontCover, x.ImageProperties.Value.Width, x.ImageProperties.Value.Height, x.FileSize)));
+            var discfoldercovers = _DiscFolderCovers(discfolderlists, _auxfiles.Where(x => x.Type == MusicDb.AuxFileType.Image && x.ImageProperties != null && x.FileSize <= 16 * 1024 * 1024).Select(x => new DiscFolderImage<LibraryAuxFile>(x, _StorageFolderKey(x.LocationId, x.RelativePath ?? ""), x.ImageProperties.Value.Type == AuxFileImageType.FrontCover, x.ImageProperties.Value.Width, x.ImageProperties.Value.Height, x.FileSize)));
             _discfoldercovers = discfoldercovers.Count > 0 ? discfoldercovers.Values.ToList() : null;
             foreach (var discmedia in discfoldercovers)
             {

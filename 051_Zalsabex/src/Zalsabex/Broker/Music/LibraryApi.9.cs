@@ -73,24 +73,24 @@ namespace Zalsabex.Broker.Music
             if (format == null)
                 return ".unknown";
             switch (format.Value) {
-                case MusicDb.FileFormat.FLAC:
+                case MusicDb.FileFormat.Flac:
                     return ".flac";
-                case MusicDb.FileFormat.MP4:
-                case MusicDb.FileFormat.AAC:
+                case MusicDb.FileFormat.Mp4:
+                case MusicDb.FileFormat.Aac:
                     return ".m4a";
-                case MusicDb.FileFormat.MP3:
+                case MusicDb.FileFormat.Mp3:
                     return ".mp3";
-                case MusicDb.FileFormat.WAV:
+                case MusicDb.FileFormat.Wav:
                     return ".wav";
-                case MusicDb.FileFormat.OGG:
+                case MusicDb.FileFormat.Ogg:
                     return ".ogg";
-                case MusicDb.FileFormat.AIFF:
+                case MusicDb.FileFormat.Aiff:
                     return ".aiff";
-                case MusicDb.FileFormat.WMA:
+                case MusicDb.FileFormat.Wma:
                     return ".wma";
-                case MusicDb.FileFormat.DSD_DSF:
+                case MusicDb.FileFormat.Dsf:
                     return ".dsf";
-                case MusicDb.FileFormat.DSD_DFF:
+                case MusicDb.FileFormat.Dff:
                     return ".dff";
                 default:
                     return ".unknown";

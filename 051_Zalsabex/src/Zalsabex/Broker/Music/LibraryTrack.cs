@@ -1093,12 +1093,13 @@ namespace Zalsabex.Broker.Music
 
                 switch(fmt.Value)
                 {
-                    case MusicDb.FileFormat.DSD:
-                    case MusicDb.FileFormat.FLAC:
-                    case MusicDb.FileFormat.ALAC:
-                    case MusicDb.FileFormat.WAV:
-                    case MusicDb.FileFormat.AIFF:
-                    case MusicDb.FileFormat.APE:
+                    case MusicDb.FileFormat.Dsf:
+                    case MusicDb.FileFormat.Dff:
+                    case MusicDb.FileFormat.Flac:
+                    case MusicDb.FileFormat.Alac:
+                    case MusicDb.FileFormat.Wav:
+                    case MusicDb.FileFormat.Aiff:
+                    case MusicDb.FileFormat.Ape:
                         return true;
 
                     default:

@@ -1390,7 +1390,7 @@ namespace Zalsabex.Broker.Music {
 				Formats = album.Tracks.Cast<LibraryTrack>().ToLookup(x => x.Format).Select(tracks => {
 					int key = tracks.Key;
 					MusicDb.FileFormat? nullable = TinyFileFormat.GetFileFormat(key);
-					bool flag = nullable.GetValueOrDefault() == MusicDb.FileFormat.MP3 || nullable.GetValueOrDefault() == MusicDb.FileFormat.AAC || nullable.GetValueOrDefault() == MusicDb.FileFormat.ALAC || nullable.GetValueOrDefault() == MusicDb.FileFormat.ALAC_WEBRADIO;
+					bool flag = nullable.GetValueOrDefault() == MusicDb.FileFormat.Mp3 || nullable.GetValueOrDefault() == MusicDb.FileFormat.Aac || nullable.GetValueOrDefault() == MusicDb.FileFormat.Alac || nullable.GetValueOrDefault() == MusicDb.FileFormat.AlacWebRadio;
 					int num1 = 0, num2 = 0;
 					foreach (LibraryTrack libraryTrack in tracks) {
 						if (flag) {

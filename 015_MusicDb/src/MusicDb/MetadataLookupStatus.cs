@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Messaging;
+using DateTime = Eldelin.Msg.Common.DateTime;
+
+namespace MusicDb
+{
+  public enum MetadataLookupStatus
+  {
+    Never,
+    Success,
+    Failure,
+    NotFound,
+    Manual,
+    UserOverride,
+    Deleted
+  }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Messaging;
+using DateTime = Eldelin.Msg.Common.DateTime;
+
+namespace MusicDb
+{
+  public enum TagItemType
+  {
+    Album,
+    Track,
+    Work,
+    Performer,
+    Composer,
+    Genre,
+    Playlist,
+    Tag
+  }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Messaging;
+using DateTime = Eldelin.Msg.Common.DateTime;
+
+namespace MusicDb
+{
+  public enum TagType
+  {
+    User,
+    Smart,
+    Explicit
+  }
+}
