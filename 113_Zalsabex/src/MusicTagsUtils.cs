@@ -327,6 +327,15 @@ namespace Zalsabex
         }
 
         /// <summary>
+        /// One entry per key, its values joined by newlines; MusicTags splits list values on
+        /// newlines again when it reads such a dictionary.
+        /// </summary>
+        public static IDictionary<string, string> ToDictionary(this MultiDictionary<string, string> d)
+        {
+            return d.ToDictionary(g => g.Key, g => string.Join("\n", g));
+        }
+
+        /// <summary>
         /// Technical tag names in upper case. Matching against this array is case-sensitive, so
         /// each method below adds its own case handling.
         /// </summary>

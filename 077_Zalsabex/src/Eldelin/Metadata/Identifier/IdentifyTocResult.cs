@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Zalsabex;
 
 namespace Eldelin.Metadata.Identifier
 {
