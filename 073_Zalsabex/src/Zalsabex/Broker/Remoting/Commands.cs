@@ -20,4 +20,35 @@ namespace Zalsabex.Broker.Remoting
 		public const int CLIENTCMD_DEFEVENT = 8;
 		public const int CLIENTCMD_FLUSHRESUME = 9;
 	}
+
+	/// <summary>
+	/// The commands RemotingClientV2 sends, under the codes of Commands.SERVERCMD_*.
+	/// </summary>
+	public enum ServerCmd
+	{
+		PING = Commands.SERVERCMD_PING,
+		SERVICEBROKER = Commands.SERVERCMD_GETSVC,
+		CALLMETHOD = Commands.SERVERCMD_CALL,
+		OBJECTRELEASE = Commands.SERVERCMD_GCOBJS,
+		DEFINETYPE = Commands.SERVERCMD_DEFTYPE,
+		DEFINEMETHOD = Commands.SERVERCMD_DEFMETHOD,
+		MESSAGE = Commands.SERVERCMD_SENDMSG,
+	}
+
+	/// <summary>
+	/// The commands RemotingClientV2 receives, under the codes of Commands.CLIENTCMD_*: PUSHSTUB
+	/// carries a whole object, POOLSTUB only its id and type, POOLOBJECT a new state of it.
+	/// </summary>
+	public enum ClientCmd
+	{
+		PING = Commands.CLIENTCMD_PING,
+		EVENT = Commands.CLIENTCMD_EVENT,
+		PUSHSTUB = Commands.CLIENTCMD_PUSHOBJ,
+		POOLSTUB = Commands.CLIENTCMD_PUSHSTUB,
+		POOLOBJECT = Commands.CLIENTCMD_UPDATEOBJ,
+		FLUSH = Commands.CLIENTCMD_FLUSH,
+		DEFINETYPE = Commands.CLIENTCMD_DEFTYPE,
+		DEFINEEVENT = Commands.CLIENTCMD_DEFEVENT,
+		RESUME = Commands.CLIENTCMD_FLUSHRESUME,
+	}
 }
