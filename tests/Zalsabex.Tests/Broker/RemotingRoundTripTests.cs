@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Base;
+using Eldelin;
+using Messaging;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Concurrency;
+using Xunit;
+
+namespace Zalsabex.Tests.Broker
+{
+    public class RemotingRoundTripTests
+    {
+        sealed class TestRemotingThread { }
+
+        sealed class Server : RemotingServerV2
+        {
+            public Server(Socket socket) : base(socket)
+            {
+                Initialize();
+            }
+
+            protected override void OnDispatchMessage(IRequestContext cx, IMessage r)
+            {
+            }
+
+            protected override void OnGetService(Guid guid, ResultCallback<object> cb_result)
+            {
+                cb_result(Status.NotFound);
+            }
+        }
+
+        sealed class Sessions : IClientSessionStore
+        {
+            public IClientSession GetSession(Guid sessionid) => new Session();
+
+            sealed class Session : IClientSession
+            {
+                readonly ConcurrentDictionary<long, byte[]> _objects = new ConcurrentDictionary<long, byte[]>();
+                public bool TryGetObject(long oid, out byte[] data) => _objects.TryGetValue(oid, out data);
+                public void PutObject(long oid, byte[] data) => _objects[oid] = data;
+                public void Dispose() { }
+            }
+        }
+
+        // Each side describes SkippedFile the way the generated type directory does: both register
+        // it, and the server sends its definition to the client ahead of the first value.
+        static void _Register(IRemotingContext cx)
+        {
+            cx.RegisterType(new TypeDescriptor(1, RemotingStrategy.Value, TypePersistence.Transient,
+                "Zalsabex.Broker.Api.SkippedFile", typeof(SkippedFile),
+                MemberDescriptor.EmptyArray, MemberDescriptor.EmptyArray,
+                new[]
+                {
+                    new PropertyDescriptor(1, "ContentLocation", PropertyType.Object),
+                    new PropertyDescriptor(2, "Reason", PropertyType.String),
+                    new PropertyDescriptor(3, "FileSize", PropertyType.NullableLong),
+                    new PropertyDescriptor(4, "CreationTime", PropertyType.NullableDateTime),
+                    new PropertyDescriptor(5, "ModificationTime", PropertyType.NullableDateTime),
+                },
+                new Zalsabex_Broker_Api_SkippedFile_Adapter(cx)));
+        }
+
+        [Fact]
+        public void ApiObject_WrittenByTheServer_ReadsBackOnTheClient()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var tcp = new TcpClient();
+            tcp.Connect((IPEndPoint)listener.LocalEndpoint);
+            var serversocket = listener.AcceptSocket();
+            listener.Stop();
+
+            var context = new RemotingClientContext<TestRemotingThread>();
+            context.Entry += SharedState<TestRemotingThread>.BeginMutation;
+            context.Exit += SharedState<TestRemotingThread>.EndMutation;
+            context.Start();
+
+            var server = new Server(serversocket);
+            var client = new RemotingClientV2(context, new Sessions(), tcp.Client, null);
+            try
+            {
+                _Register(server);
+                _Register(client);
+                server.Start();
+                client.Start();
+
+                var sent = new SkippedFile
+                {
+                    Reason = "unsupported format",
+                    FileSize = 5_000_000_000L,
+                    CreationTime = new DateTime(2024, 3, 1, 12, 30, 0, DateTimeKind.Utc),
+                };
+
+                byte[] wire = null;
+                server.Send(() =>
+                {
+                    using (var s = new MemoryStream())
+                    {
+                        ((IRemotingContext)server).PutObject(sent, s, true);
+                        wire = s.ToArray();
+                    }
+                    server.Flush();
+                });
+
+                // The client knows the type once the server's definition and flush have arrived.
+                SkippedFile back = null;
+                for (int i = 0; i < 100 && back == null; i++)
+                {
+                    context.Send(() =>
+                    {
+                        int pos = 0;
+                        back = (SkippedFile)((IRemotingContext)client).GetObject(wire, ref pos);
+                    });
+                    if (back == null)
+                        Thread.Sleep(50);
+                }
+
+                Assert.NotNull(back);
+                Assert.NotSame(sent, back);
+                Assert.Equal(sent.Reason, back.Reason);
+                Assert.Equal(sent.FileSize, back.FileSize);
+                Assert.Equal(sent.CreationTime, back.CreationTime);
+                Assert.Null(back.ModificationTime);
+                Assert.Null(back.ContentLocation);
+            }
+            finally
+            {
+                client.Dispose();
+                server.Dispose();
+                context.Dispose();
+                tcp.Dispose();
+            }
+        }
+    }
+}
