@@ -13,8 +13,8 @@ namespace Zendazo.Lib
     }
 
     /// <summary>
-    /// Converts a JSON string into a broo representation, if possible. Maps to BrooList and
-    /// BrooMap respectively.
+    /// Converts a JSON string into a broo representation, if possible. Maps to ZendazoList and
+    /// ZendazoMap respectively.
     /// </summary>
     public object constmethod_string_to_broo(string s)
     {
@@ -32,7 +32,7 @@ namespace Zendazo.Lib
       var list = o as Base.JList;
       if ((object)list != null)
       {
-        var retval = new Zendazo.Runtime.BrooList();
+        var retval = new Zendazo.Runtime.ZendazoList();
 
         // Recurses into elements and keeps their order.
         foreach (var i in (System.Collections.Generic.List<object>)list)
@@ -44,7 +44,7 @@ namespace Zendazo.Lib
       var dict = o as Base.JDictionary;
       if ((object)dict != null)
       {
-        var retval = new BrooMap();
+        var retval = new ZendazoMap();
         // Keys are converted as well as values.
         foreach (var kv in (System.Collections.Generic.Dictionary<object, object>)dict)
           retval.subscript_set(constmethod_obj_to_broo(kv.Key), constmethod_obj_to_broo(kv.Value));
@@ -64,7 +64,7 @@ namespace Zendazo.Lib
       if (o == null || o.GetType().IsPrimitive || o is string)
         return o;
 
-      var list = o as BrooList;
+      var list = o as ZendazoList;
       if ((object)list != null)
       {
         var retval = new Base.JList();
@@ -74,7 +74,7 @@ namespace Zendazo.Lib
         return retval;
       }
 
-      var map = o as BrooMap;
+      var map = o as ZendazoMap;
       if ((object)map != null)
       {
         var retval = new Base.JDictionary();

@@ -386,11 +386,11 @@ namespace Zendazo.Lib
             return mystring.ToString();
         }
 
-        public BrooTuple constmethod_to_brootuple(string str)
+        public ZendazoTuple constmethod_to_brootuple(string str)
         {
             // Every comma-separated piece must parse as an Int64, so "1,2,3" gives a three-element
             // tuple.
-            return new BrooTuple(str.Split(',').Select(x => Value.Make(Convert.ToInt64(x))).ToArray());
+            return new ZendazoTuple(str.Split(',').Select(x => Value.Make(Convert.ToInt64(x))).ToArray());
         }
     }
 

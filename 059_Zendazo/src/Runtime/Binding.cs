@@ -22,7 +22,7 @@ namespace Zendazo.Runtime
 
         public delegate void SubscriptSetDelegate(Binding binding, object obj, Value sub, Value value);
 
-        public readonly ZendazoContext _cx;
+        public readonly BrooContext _cx;
 
         public readonly Assembly _bindingassembly;
 
@@ -94,7 +94,7 @@ namespace Zendazo.Runtime
 			_cx.NotifyChanged(r);
 		}
 
-        public Binding(ZendazoContext cx, Assembly bindingassembly)
+        public Binding(BrooContext cx, Assembly bindingassembly)
         {
             _cx = cx;
             _bindingassembly = bindingassembly;
@@ -129,7 +129,7 @@ namespace Zendazo.Runtime
 
             var meth = _type_createhelpers.GetMethod(typ.ToString());
             if (meth == null)
-                throw new ZendazoRuntimeException("failed to get create method for " + typ);
+                throw new BrooRuntimeException("failed to get create method for " + typ);
 
             d = (Func<Binding, object, object>)Delegate.CreateDelegate(typeof(Func<Binding, object, object>), meth);
             _create_delegates[typ] = d;
@@ -142,7 +142,7 @@ namespace Zendazo.Runtime
         /// directly, every other parameter is resolved by its name through the context, and a null
         /// dependency fails the construction.
         /// </summary>
-        public Value InvokeConstructorStatic(MethodBase meth, IScope scope, ZendazoContext cx)
+        public Value InvokeConstructorStatic(MethodBase meth, IScope scope, BrooContext cx)
         {
             var parameterinfos = meth.GetParameters();
             var targ = new object[parameterinfos.Length];
@@ -159,7 +159,7 @@ namespace Zendazo.Runtime
                     if (dval != null)
                         targ[i] = dval;
                     else
-                        throw new ZendazoRuntimeException(string.Format("Can't inject dependency '{0}' into [ZendazoConstructor] of {1}", parinfo.Name, meth.DeclaringType));
+                        throw new BrooRuntimeException(string.Format("Can't inject dependency '{0}' into [ZendazoConstructor] of {1}", parinfo.Name, meth.DeclaringType));
                 }
             }
 

@@ -1,3 +1,4 @@
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

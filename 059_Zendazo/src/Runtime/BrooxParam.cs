@@ -1,3 +1,4 @@
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 using System.Text;
 
 namespace Zendazo.Runtime

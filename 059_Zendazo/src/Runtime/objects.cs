@@ -378,7 +378,7 @@ namespace Zendazo.Runtime
     {
       Update();
       _datasource.Changed += ev_datasource_changed;
-      foreach (var s in _children.Distinct(ReferenceEqualityComparer.Instance))
+      foreach (var s in _children.Distinct<IDataSource>(ReferenceEqualityComparer.Instance))
       {
         s.Changed += ev_datasource_changed;
       }
@@ -388,7 +388,7 @@ namespace Zendazo.Runtime
     void Unsubscribe()
     {
       _datasource.Changed -= ev_datasource_changed;
-      foreach (var s in _children.Distinct(ReferenceEqualityComparer.Instance))
+      foreach (var s in _children.Distinct<IDataSource>(ReferenceEqualityComparer.Instance))
       {
         s.Changed -= ev_datasource_changed;
       }

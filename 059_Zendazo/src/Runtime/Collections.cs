@@ -1,0 +1,334 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Zendazo.Runtime
+{
+    /// <summary>
+    /// The arguments of a call: values in order, each with the name it was passed under (null for
+    /// a positional argument). Names and Values are exactly Length long.
+    /// </summary>
+    public class ArgList
+    {
+        public static readonly ArgList Empty = new ArgList(0);
+
+        private Value[] _values;
+        private string[] _names;
+        private int _count;
+
+        public ArgList(int capacity)
+        {
+            _values = capacity == 0 ? Helpers.EmptyValues : new Value[capacity];
+            _names = capacity == 0 ? Helpers.EmptyStrings : new string[capacity];
+        }
+
+        public int Length { get { return _count; } }
+
+        public Value[] Values
+        {
+            get
+            {
+                if (_values.Length != _count)
+                    Array.Resize(ref _values, _count);
+                return _values;
+            }
+        }
+
+        public string[] Names
+        {
+            get
+            {
+                if (_names.Length != _count)
+                    Array.Resize(ref _names, _count);
+                return _names;
+            }
+        }
+
+        public void Push(Value value)
+        {
+            Push(null, value);
+        }
+
+        public void Push(string name, Value value)
+        {
+            if (_count == _values.Length)
+            {
+                Array.Resize(ref _values, _count + 1);
+                Array.Resize(ref _names, _count + 1);
+            }
+            _values[_count] = value ?? Value.UndefinedValue;
+            _names[_count] = name;
+            _count++;
+        }
+    }
+
+    /// <summary>
+    /// A script object whose members never change, so no equation needs to watch it.
+    /// </summary>
+    public abstract class ImmutableScriptObject : ScriptObject
+    {
+        internal override bool IsMutable { get { return false; } }
+    }
+
+    /// <summary>
+    /// An item of a typed data source: the item, the type name (and section) the UI picks its
+    /// template by.
+    /// </summary>
+    public interface TypedValue
+    {
+        object Value { get; }
+        string Type { get; }
+        string Section { get; }
+    }
+
+    /// <summary>
+    /// A data source with no items that never changes.
+    /// </summary>
+    public class EmptyDataSource : IDataSource
+    {
+        public int Count { get { return 0; } }
+
+        public object this[int index] { get { return null; } }
+
+        public event DataSourceChangedDelegate Changed { add { } remove { } }
+    }
+
+    /// <summary>
+    /// A script list.
+    /// </summary>
+    public class ZendazoList : ScriptObject, IEnumerable<Value>
+    {
+        internal readonly List<Value> _imp;
+
+        public ZendazoList()
+        {
+            _imp = new List<Value>();
+        }
+
+        public ZendazoList(IEnumerable<Value> values)
+        {
+            _imp = new List<Value>(values);
+        }
+
+        public int Count { get { return _imp.Count; } }
+
+        public Value this[int index] { get { return _imp[index]; } }
+
+        /// <summary>
+        /// Appends an item while a list comprehension builds the list.
+        /// </summary>
+        public void constmethod_add_for_listcomp(Value val)
+        {
+            _imp.Add(val);
+        }
+
+        public void method_push(Value val)
+        {
+            _imp.Add(val ?? Value.UndefinedValue);
+        }
+
+        public IEnumerator<Value> GetEnumerator()
+        {
+            return _imp.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return _imp.GetEnumerator();
+        }
+    }
+
+    /// <summary>
+    /// A script map from keys to values; its string keys also read and write as properties.
+    /// </summary>
+    public class ZendazoMap : ScriptObject, IEnumerable<ZendazoKeyValuePair>
+    {
+        internal readonly Dictionary<Value, Value> _imp = new Dictionary<Value, Value>();
+
+        public ZendazoMap()
+        {
+        }
+
+        public ZendazoMap(string[] keys, Value[] values)
+        {
+            for (int i = 0; i < keys.Length; i++)
+                _imp[Value.Make(keys[i])] = values[i];
+        }
+
+        public ZendazoMap(Value[] keys, Value[] values)
+        {
+            for (int i = 0; i < keys.Length; i++)
+                _imp[keys[i]] = values[i];
+        }
+
+        public int Count { get { return _imp.Count; } }
+
+        /// <summary>
+        /// A missing key reads as undefined.
+        /// </summary>
+        public Value property_get(string name)
+        {
+            return _imp.TryGetValue(Value.Make(name), out var v) ? v : Value.UndefinedValue;
+        }
+
+        /// <summary>
+        /// Equations that read the map are not told by the map itself: the caller tells the
+        /// context (BrooContext.NotifyChanged) as for any other object.
+        /// </summary>
+        public void property_set(string name, Value value)
+        {
+            _imp[Value.Make(name)] = value ?? Value.UndefinedValue;
+        }
+
+        public void subscript_set(Value key, Value value)
+        {
+            _imp[key] = value ?? Value.UndefinedValue;
+        }
+
+        public IEnumerator<ZendazoKeyValuePair> GetEnumerator()
+        {
+            return _imp.Select(kv => new ZendazoKeyValuePair(kv.Key, kv.Value)).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    /// <summary>
+    /// A fixed row of script values.
+    /// </summary>
+    public class ZendazoTuple : ITuple
+    {
+        private readonly Value[] _values;
+
+        public ZendazoTuple(Value[] values)
+        {
+            _values = values;
+        }
+
+        protected override object[] InternalValues
+        {
+            get { return _values.Cast<object>().ToArray(); }
+        }
+
+        public Value this[int index] { get { return _values[index]; } }
+
+        public Value subscript_get(int index)
+        {
+            return _values[index];
+        }
+    }
+
+    /// <summary>
+    /// What a script sees of a host list: it enumerates the list's items.
+    /// </summary>
+    public class IListWrapper : IEnumerable
+    {
+        private readonly Binding _binding;
+        private readonly IList _list;
+
+        public IListWrapper(Binding binding, IList list)
+        {
+            _binding = binding;
+            _list = list;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _list.GetEnumerator();
+        }
+
+        public override string ToString()
+        {
+            return "[list " + _list.Count + "]";
+        }
+    }
+
+    /// <summary>
+    /// What a script sees of a host dictionary: it enumerates the dictionary's entries as key/value
+    /// pairs.
+    /// </summary>
+    public class IDictionaryWrapper : IEnumerable
+    {
+        private readonly Binding _binding;
+        private readonly IDictionary _dict;
+
+        public IDictionaryWrapper(Binding binding, IDictionary dict)
+        {
+            _binding = binding;
+            _dict = dict;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            foreach (DictionaryEntry e in _dict)
+                yield return new ZendazoKeyValuePair(_binding.MakeDynamic(e.Key), _binding.MakeDynamic(e.Value));
+        }
+
+        public override string ToString()
+        {
+            return "[map " + _dict.Count + "]";
+        }
+    }
+
+    /// <summary>
+    /// A script function closed over the scope it was made in.
+    /// </summary>
+    public class Function : SelfObjectValue
+    {
+        public readonly BrooContext _cx;
+        private readonly Scope _closure;
+        private readonly BrooxFunction _def;
+
+        public Function(BrooContext cx, Scope closure, BrooxFunction def)
+        {
+            _cx = cx;
+            _closure = closure;
+            _def = def;
+        }
+
+        public string Name { get { return _def.Name; } }
+
+        public override string ToString()
+        {
+            return "[function " + _def.Name + "]";
+        }
+
+        /// <summary>
+        /// Runs the body in a new scope under the closure. A parameter takes the positional
+        /// argument at its index, else the argument of its name, else its default. When called
+        /// while an equation evaluates, what the body reads is read by that equation.
+        /// </summary>
+        public Value Call(ArgList args, Equation eq = null)
+        {
+            var scope = new Scope(_cx, _closure, _def.Scope, false);
+            var names = args.Names;
+            var values = args.Values;
+            for (int i = 0; i < _def.Params.Length; i++)
+            {
+                var p = _def.Params[i];
+                Value val = null;
+                if (i < values.Length && names[i] == null)
+                    val = values[i];
+                else
+                {
+                    for (int j = 0; j < names.Length; j++)
+                    {
+                        if (names[j] == p.Name)
+                        {
+                            val = values[j];
+                            break;
+                        }
+                    }
+                }
+                if (val == null)
+                    val = new Interpreter(_cx).Run(scope, p.Code, ArgList.Empty, _def.Name + ":" + p.Name, eq);
+                scope.Set(p.Name, val);
+            }
+            return new Interpreter(_cx).Run(scope, _def.Code, args, _def.Name, eq);
+        }
+    }
+}

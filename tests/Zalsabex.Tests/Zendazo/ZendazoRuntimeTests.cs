@@ -1,0 +1,185 @@
+using System;
+using QuameRio;
+using Zendazo;
+using Zendazo.Runtime;
+using Xunit;
+using Scope = Zendazo.Runtime.Scope;
+
+// The binding assembly of these tests is the test assembly: the runtime finds an object's members
+// on the TypeAdapter_* class named after its type, as in the generated bindings.
+public static class TypeAdapter_Zalsabex_Tests_ZendazoRuntime_Album
+{
+    public static Value property_get_title(Binding binding, object obj)
+    {
+        return binding.MakeDynamic(((Zalsabex.Tests.ZendazoRuntime.Album)obj).Title);
+    }
+
+    public static void subscribe(Binding binding, object obj)
+    {
+        ((Zalsabex.Tests.ZendazoRuntime.Album)obj).Changed += binding.Handler1;
+    }
+
+    public static void unsubscribe(Binding binding, object obj)
+    {
+        ((Zalsabex.Tests.ZendazoRuntime.Album)obj).Changed -= binding.Handler1;
+    }
+}
+
+namespace Zalsabex.Tests.ZendazoRuntime
+{
+    public class Album
+    {
+        string _title;
+        public event Action<object> Changed;
+        public string Title { get => _title; set { _title = value; Changed?.Invoke(this); } }
+        public int Listeners => Changed?.GetInvocationList().Length ?? 0;
+    }
+
+    public class LabelView : IZendazoPropertyHost
+    {
+        public StringZendazoProperty Text = new StringZendazoProperty("");
+        public int DirtyCalls;
+        public void Dirty() { DirtyCalls++; }
+
+        [ZendazoProperty("text")]
+        public object _texteq { set { Text.Set(this, value); } }
+    }
+
+    public class ZendazoRuntimeTests
+    {
+        static BrooContext Context(Broox b)
+        {
+            return new BrooContext(b.Build(), Array.Empty<string>(), typeof(ZendazoRuntimeTests).Assembly);
+        }
+
+        /// <summary>
+        /// The global script binds a view's text to `model.title + "!"`; the view follows the model.
+        /// </summary>
+        [Fact]
+        public void BoundProperty_FollowsTheModel()
+        {
+            var b = new Broox();
+            var eq = b.Code(a => a.Load("model").Member("title").String("!").Binary(BinaryOp.Add).Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("model", "label"));
+            b.Dir("_global", "code", b.Code(a => a.Load("label").Op(OpCode.MakeEquation, eq).Op(OpCode.SetProperty, b.Str("text")).Op(OpCode.Pop)));
+            var cx = Context(b);
+            var album = new Album { Title = "Kind of Blue" };
+            var view = new LabelView();
+            cx.GlobalScope.Set("model", album);
+            cx.GlobalScope.Set("label", view);
+            cx.GlobalScope.Run();
+
+            Assert.True(view.Text.IfDirtyDoClean());
+            Assert.Equal("Kind of Blue!", view.Text.Value);
+            Assert.Equal(1, album.Listeners);
+
+            album.Title = "Blue Train";
+            Assert.Equal(2, view.DirtyCalls);
+            Assert.True(view.Text.IfDirtyDoClean());
+            Assert.Equal("Blue Train!", view.Text.Value);
+        }
+
+        /// <summary>
+        /// A change reaches the equations that read the changed equation, once until they are read
+        /// again; and an equation follows only what its last evaluation read.
+        /// </summary>
+        [Fact]
+        public void Dirty_PropagatesOncePerChange_AndFollowsOnlyWhatWasRead()
+        {
+            var b = new Broox();
+            // a = x ; eq = cond ? a : y  (each Load and the jump take two bytes: the else branch
+            // starts at 7)
+            var a = b.Code(s => s.Load("x").Op(OpCode.Return));
+            var c = b.Code(s => s.Load("cond").Op(OpCode.JumpIfFalse, 7).Load("a").Op(OpCode.Return).Load("y").Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("x", "y", "cond", "a"));
+            b.Dir("_global", "code", b.Code(s => s.Op(OpCode.MakeEquation, a).Store("a")));
+            var cx = Context(b);
+            var global = cx.GlobalScope;
+            global.Set("x", 1);
+            global.Set("y", 2);
+            global.Set("cond", true);
+            global.Run();
+
+            var scope = ((GlobalScope)global).Scope;
+            var eq = new Equation(cx, scope, cx.Loader.GetCode(c));
+            int calls = 0;
+            eq.Connect(_ => calls++);
+            Assert.Equal(1, eq.GetNumberValue());
+
+            global.Set("x", 10);
+            global.Set("x", 11);
+            Assert.Equal(1, calls);
+            Assert.Equal(11, eq.GetNumberValue());
+
+            global.Set("y", 20);
+            Assert.Equal(1, calls);
+
+            global.Set("cond", false);
+            Assert.Equal(2, calls);
+            Assert.Equal(20, eq.GetNumberValue());
+            global.Set("x", 12);
+            Assert.Equal(2, calls);
+        }
+
+        /// <summary>
+        /// A scope reads through its parents, its declared names shadow theirs, an assignment goes
+        /// to the scope that holds the name, and an unknown name fails.
+        /// </summary>
+        [Fact]
+        public void Scope_LookupShadowingAndAssignment()
+        {
+            var b = new Broox();
+            var inner = b.Scope("ctx");
+            var loader = new BrooxLoader(b.Build(), Array.Empty<string>());
+            var parent = new Scope(null, null, null, true);
+            parent.Set("ctx", "outer");
+            parent.Set("count", 1);
+            var child = new Scope(null, parent, loader.GetScope(inner), false);
+
+            Assert.True(child.Get("ctx").IsUndefined);
+            Assert.Equal("outer", parent.Get("ctx").GetString());
+            Assert.Equal(1, child.Get("count").GetNumber());
+
+            child.Assign("count", Value.Make(2));
+            Assert.Equal(2, parent.Get("count").GetNumber());
+            child.Assign("fresh", Value.Make(3));
+            Assert.Throws<BrooRuntimeException>(() => { parent.Get("fresh"); });
+            Assert.Equal(3, child.Get("fresh").GetNumber());
+        }
+
+        /// <summary>
+        /// An equation read while nothing observes it lets go of the objects it watches when the
+        /// context releases unobserved equations.
+        /// </summary>
+        [Fact]
+        public void UnobservedEquation_IsReleased()
+        {
+            var b = new Broox();
+            var code = b.Code(s => s.Load("model").Member("title").Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("model"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = Context(b);
+            var album = new Album { Title = "Giant Steps" };
+            cx.GlobalScope.Set("model", album);
+            var eq = new Equation(cx, ((GlobalScope)cx.GlobalScope).Scope, cx.Loader.GetCode(code));
+
+            Assert.Equal("Giant Steps", eq.GetStringValue());
+            Assert.Equal(1, album.Listeners);
+            cx.ReleaseUnobservedEquations();
+            Assert.Equal(0, album.Listeners);
+            Assert.Equal("Giant Steps", eq.GetStringValue());
+        }
+
+        /// <summary>
+        /// + joins when either side is a string and adds otherwise; == compares loosely.
+        /// </summary>
+        [Fact]
+        public void Operators_AddJoinsStrings_EqualityIsLoose()
+        {
+            Assert.Equal("12", Interpreter.Binary(BinaryOp.Add, Value.Make("1"), Value.Make(2)).GetString());
+            Assert.Equal(3, Interpreter.Binary(BinaryOp.Add, Value.Make(1), Value.Make(2)).GetNumber());
+            Assert.True(Interpreter.Binary(BinaryOp.Eq, Value.Make("1"), Value.Make(1)).GetBoolean());
+            Assert.True(Interpreter.Binary(BinaryOp.Lt, Value.Make("9"), Value.Make(10)).GetBoolean());
+        }
+    }
+}
