@@ -1,5 +1,4 @@
 using System;
-using Zalsabex.HttpClient;
 
 namespace Zalsabex.FileSystem;
 

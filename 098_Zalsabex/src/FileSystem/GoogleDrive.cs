@@ -4,9 +4,7 @@ using System.IO;
 using System.Net.Http;
 
 using Base;
-using Zalsabex.File;
 using Zalsabex.Platform;
-using Zalsabex.UI;
 
 namespace Zalsabex.FileSystem
 {

@@ -80,7 +80,7 @@ namespace Zalsabex.FileSystem {
         }
 
         public string RequestOAuthUrl() {
-            return String.Format("https://accounts.google.com/o/oauth2/auth?client_id={0}&response_type=code&scope=https://www.googleapis.com/auth/drive&redirect_uri=urn:ietf:wg:oauth:2.0:oob", Utils.UrlEncode(KEY));
+            return String.Format("https://accounts.google.com/o/oauth2/auth?client_id={0}&response_type=code&scope=https://www.googleapis.com/auth/drive&redirect_uri=urn:ietf:wg:oauth:2.0:oob", UrlEncoding.Encode(KEY));
         }
 
         public async Task<Result> FinishOAuth(string code, CancellationToken canceltoken) {
@@ -89,7 +89,7 @@ namespace Zalsabex.FileSystem {
                     using (var req = new HttpRequestMessage(HttpMethod.Post, "https://www.googleapis.com/oauth2/v3/token")) {
                         req.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                        StringContent body = new StringContent(String.Format("code={0}&grant_type=authorization_code&client_id={1}&client_secret={2}&redirect_uri=urn:ietf:wg:oauth:2.0:oob", code, Utils.UrlEncode(KEY), Utils.UrlEncode(SECRET)));
+                        StringContent body = new StringContent(String.Format("code={0}&grant_type=authorization_code&client_id={1}&client_secret={2}&redirect_uri=urn:ietf:wg:oauth:2.0:oob", code, UrlEncoding.Encode(KEY), UrlEncoding.Encode(SECRET)));
                         body.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
                         req.Content = body;
 
@@ -124,17 +124,17 @@ namespace Zalsabex.FileSystem {
 
         private async Task<bool> _RetryLogin(CancellationToken canceltoken) {
             _accesstoken=null;
-            var result=await RefreshAccessToken(canceltoken);
+            var result=await RefreshToken(canceltoken);
             return result.IsSuccess;
         }
 
-        private async Task<Result> RefreshAccessToken(CancellationToken canceltoken) {
+        public async Task<Result<JDictionary>> RefreshToken(CancellationToken canceltoken) {
             try {
                 using (var client = new HttpClient()) {
                     using (var req = new HttpRequestMessage(HttpMethod.Post, "https://www.googleapis.com/oauth2/v3/token")) {
                         req.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                        StringContent body = new StringContent(String.Format("refresh_token={0}&grant_type=refresh_token&client_id={1}&client_secret={2}", _refreshtoken, Utils.UrlEncode(KEY), Utils.UrlEncode(SECRET)));
+                        StringContent body = new StringContent(String.Format("refresh_token={0}&grant_type=refresh_token&client_id={1}&client_secret={2}", _refreshtoken, UrlEncoding.Encode(KEY), UrlEncoding.Encode(SECRET)));
                         body.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
                         req.Content = body;
 
@@ -143,16 +143,16 @@ namespace Zalsabex.FileSystem {
 
                             var json = JSON.JsonDecode(message);
                             _accesstoken = json.GetString("access_token");
-                            return Status.Success; 
+                            return (JDictionary)json; 
                         }				
                     }
                 }
             } catch(WebException e) {
-                return new Result(Status.NetworkError, "WebException: " + e);
+                return new Result<JDictionary>(Status.NetworkError, "WebException: " + e);
             } catch(Exception x) {
                 _accesstoken=null;
                 _refreshtoken=null;
-                return new Result(Status.NotLoggedIn, x.ToString());
+                return new Result<JDictionary>(Status.NotLoggedIn, x.ToString());
             }
         }
 
@@ -201,7 +201,7 @@ namespace Zalsabex.FileSystem {
 
                 while(true) {
                     using (var client = new HttpClient()) {
-                        using (var req = new HttpRequestMessage(HttpMethod.Get, "https://www.googleapis.com/drive/v2/files/" + parent.Id + "/children?maxResults=1&q=trashed+%3D+false+and+title+%3D+%22" + Utils.UrlEncode(name) + "%22")) {
+                        using (var req = new HttpRequestMessage(HttpMethod.Get, "https://www.googleapis.com/drive/v2/files/" + parent.Id + "/children?maxResults=1&q=trashed+%3D+false+and+title+%3D+%22" + UrlEncoding.Encode(name) + "%22")) {
                             req.Headers.Add ("Authorization", "Bearer " + _accesstoken);
                             req.Headers.Accept.Add (new MediaTypeWithQualityHeaderValue ("application/json"));
 
@@ -255,7 +255,7 @@ namespace Zalsabex.FileSystem {
 
         private async Task<Result> _CheckInitialAuth(CancellationToken canceltoken) {
             if(string.IsNullOrEmpty(_accesstoken)) {
-                return await RefreshAccessToken(canceltoken);
+                return await RefreshToken(canceltoken);
             } else {
                 return Status.Success;
             }
@@ -464,9 +464,9 @@ namespace Zalsabex.FileSystem {
                 var result2 = await _GetInfoById(result1.Value.GetString("id"), canceltoken);
                 if(result2.IsSuccess) {
                     if(result2.Value.GetString("mimeType") == "application/vnd.google-apps.folder") {
-                        return Result<FileSystemEntryType>.Succeeded(FileSystemEntryType.Directory);
+                        return new Result<FileSystemEntryType>(FileSystemEntryType.Directory);
                     } else {
-                        return Result<FileSystemEntryType>.Succeeded(FileSystemEntryType.File);
+                        return new Result<FileSystemEntryType>(FileSystemEntryType.File);
                     }
                 } else {
                     return new Result<FileSystemEntryType>(result2);
@@ -493,7 +493,7 @@ namespace Zalsabex.FileSystem {
                             Id = result.Value.GetString("id"),
                             Service = this
                         };
-                        return Result<IFileSystemDir>.Succeeded(dirresult);
+                        return new Result<IFileSystemDir>(dirresult);
                     } else {
                         return new Result<IFileSystemDir>(Status.NotFound, (string.Format("ID/Directory Not Found: {0}/{1}", parent.Id, name)));
                     }
@@ -889,7 +889,7 @@ namespace Zalsabex.FileSystem {
         public async Task<Result<FileSystemSpace>> GetSpace(IFileSystemDir dir_, CancellationToken canceltoken) {
             await Task.Delay(10);
 
-            return Result<FileSystemSpace>.Succeeded(
+            return new Result<FileSystemSpace>(
                 new FileSystemSpace{
                     TotalBytes = 1099511627776, // 1Terabyte
                     AvailableBytes = 549755813888 // 512Gigabytes

@@ -8,9 +8,11 @@ using System.Text;
 using System.Threading;
 using System.IO;
 using System.Collections.Generic;
-using ThreadUtil = @global::ThreadUtil;
 
 namespace Zalsabex.Storage {
+    using ServiceManager = Zalsabex.Media.ServiceManager;
+    using Status = Zalsabex.Media.Status;
+
     /// <summary>
     /// Reports the tracks and playlists of a local iTunes library by reading its XML export. All
     /// scans and cache changes run on one worker thread fed by _workqueue.
@@ -76,7 +78,7 @@ namespace Zalsabex.Storage {
 			_workqueue = new Queue<WorkItem>();
             UniqueId = config.UniqueId;
             DisplayName = config.DisplayName;
-            Type = StorageBackendType.Local;
+            Type = StorageBackendType.ITunes;
 			BaseDirectory = Path.GetFullPath( config.LibraryPath );
 			IsAvailable = false;
 			ReasonForNotAvailable = "Initializing";
@@ -829,7 +831,7 @@ namespace Zalsabex.Storage {
 					AudioFileInfo file_properties;
 					Status status = ServiceManager.AudioExtractionService.GetFileFormat( tn.Path, format_media_file, out file_properties );
 
-					if( status != Status.NONE ) {
+					if( status != Status.Success ) {
 						Logger.WriteWarning( "Failed to extract audio format from '" + tn.Path + "': " + status );
 						return null;
 					}
@@ -842,7 +844,7 @@ namespace Zalsabex.Storage {
 					Tags tags;
 					status = ServiceManager.TagExtractionService.GetTags( tn.Path, format_media_file, out tags );
 
-					if( status != Status.NONE ) {
+					if( status != Status.Success ) {
 						Logger.WriteWarning( "Failed to read tags from '" + tn.Path + "': " + status );
 						return null;
 					}
@@ -907,7 +909,7 @@ namespace Zalsabex.Storage {
 					0,
 					pn.Signature,
 					0,
-					MediaFileType.ITunesPlaylist,
+					MediaFileType.Playlist_FileKeyList,
 					tags );
 			} catch( Exception e ) {
 				Log.WriteException( "can't get mediafile for playlist", e );
@@ -926,7 +928,7 @@ namespace Zalsabex.Storage {
 
 				if( tags == null ) {
 					Status status = ServiceManager.TagExtractionService.GetTags( tn.Path, out mf_tags );
-					if( status != Status.NONE ) {
+					if( status != Status.Success ) {
 						Logger.WriteDebug( "Failed to read tags from '" + tn.Path + "': " + status );
 						return null;
 					}
@@ -1054,12 +1056,12 @@ namespace Zalsabex.Storage {
 		}
 
 		/// <summary>
-		/// Deletion is not supported. The method yields one NotSupported per key, and only when the
+		/// Deletion is not supported. The method yields one FailedNotSupported per key, and only when the
 		/// result is enumerated.
 		/// </summary>
 		public IEnumerable<DeleteStatus> Delete( IEnumerable<Sooid> filekeys ) {
 			foreach( Sooid filekey in filekeys ) {
-				yield return DeleteStatus.NotSupported;
+				yield return DeleteStatus.FailedNotSupported;
 			}
 		}
     }
