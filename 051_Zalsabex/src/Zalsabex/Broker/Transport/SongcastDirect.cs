@@ -15,6 +15,7 @@ using Zalsabex.FileSystem;
 using OpenHome.Net.ControlPoint;
 using OpenHome.Net.ControlPoint.Proxies;
 using OpenHome.Net.Core;
+using Library = OpenHome.Net.Core.Library;
 
 namespace Zalsabex.Broker.Transport
 {
