@@ -35,7 +35,7 @@ namespace Zalsabex.Broker.Transport
         private bool _isrunning = false;
         private int _debounce_seq;
         private static readonly char[] _codesigningkeyseparators = new char[] { ',' };
-        private static readonly string[] _internetdiscoveryserviceids = new string[] { "com.torvolix.raatserver.tcp" };
+        private static readonly string[] _internetdiscoveryserviceids = new string[] { "com.roonlabs.raatserver.tcp" };
 
         public void Start()
         {
@@ -118,7 +118,7 @@ namespace Zalsabex.Broker.Transport
                 if (!device.DeviceId.StartsWith("raatserver/", StringComparison.Ordinal))
                     return;
 
-                var tcp_svc = device.Services.Where(x => x.ServiceId == "com.torvolix.raatserver.tcp").FirstOrDefault();
+                var tcp_svc = device.Services.Where(x => x.ServiceId == "com.roonlabs.raatserver.tcp").FirstOrDefault();
                 if (tcp_svc == null)
                     return;
 
