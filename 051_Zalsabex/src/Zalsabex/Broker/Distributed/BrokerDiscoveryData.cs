@@ -10,13 +10,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.Kv;
 using Eldelin;
-using Zalsabex.Winec;
-using Zalsabex.Winec.Discovery;
-using Zalsabex.Winec.Discovery.IPV4;
-using Zalsabex.Winec.Discovery.IPV6;
 using Base;
-using Zalsabex.Networking;
-using CalriRioTools;
 
 namespace Zalsabex.Broker.Distributed
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO.Compression;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
 

@@ -4,10 +4,8 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
-using ZalsabexStorage;
 using Eldelin;
 
 namespace Zalsabex.Broker.Distributed

@@ -12,14 +12,11 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Storage;
-using ZalsabexStorage;
 using Eldelin;
 using Eldelin.Msg.Common;
-using Eldelin.Msg.DistributedBroker;
 using Debug = Eldelin.Debug;
 using Messaging;
 

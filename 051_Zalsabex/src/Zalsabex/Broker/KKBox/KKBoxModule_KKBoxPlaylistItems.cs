@@ -8,16 +8,12 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Music;
 using Zalsabex.KKBox;
-using Zalsabex.KKBox.Media;
 using Zalsabex.Media;
-using Zalsabex.Media.Difference;
-using Zalsabex.Progressive;
 using Zalsabex.Storage;
-using Zalsabex.Storage.CollectionDump;
-using Zalsabex.System;
 using Zalsabex;
 using Sqlite.Kv;
 using Track = Zalsabex.KKBox.Track;
+using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.KKBox
 {

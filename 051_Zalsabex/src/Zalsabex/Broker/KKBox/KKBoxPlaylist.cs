@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Music.Primitives;
 using Zalsabex.Concurrency;
 using Eldelin;
 using static Zalsabex.KeyNameHelper;

@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using System.Collections.Generic;
 using System.Linq;
+using Library = Zalsabex.Broker.Music.Library;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -11,6 +11,11 @@ using LevelDb;
 using Eldelin.Msg.Metadata;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Broker.Api;
+using Album = Zalsabex.ServiceProxies.MetadataService2.Album;
+using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
+using Work = Zalsabex.ServiceProxies.MetadataService2.Work;
+using Performer = Zalsabex.ServiceProxies.MetadataService2.Performer;
+using Performance = Zalsabex.ServiceProxies.MetadataService2.Performance;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -4,6 +4,8 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies.MetadataService2;
+using Performance = Zalsabex.ServiceProxies.MetadataService2.Performance;
+using Credit = Zalsabex.Broker.Api.Credit;
 
 namespace Zalsabex.Broker.Metadata {
   public class MetadataPerformanceLite : SharedObject<MetadataPerformanceLite,MediaThread>, PerformanceLite, IComparable<MetadataPerformanceLite> {

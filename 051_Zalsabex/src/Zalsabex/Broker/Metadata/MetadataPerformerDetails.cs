@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
-using Eldelin.Broker.Facet;
-using Eldelin.Broker.Messages.Media;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Base;
@@ -11,6 +9,8 @@ using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies;
+using Performer = Zalsabex.Broker.Api.Performer;
+using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Metadata
 {

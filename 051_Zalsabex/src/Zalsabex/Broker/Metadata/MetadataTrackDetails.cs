@@ -7,6 +7,7 @@ using Zalsabex.Broker.Music;
 
 using Zalsabex.Broker.Api;
 using ServiceCredit = Zalsabex.ServiceProxies.MetadataService2.Credit;
+using Library = Zalsabex.Broker.Music.Library;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
-using Zalsabex.Util;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Broker.Modules.Core;
-using UserCache;
 using Credit = Zalsabex.Broker.Api.Credit;
+using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -8,6 +8,9 @@ using Zalsabex.Broker.Modules;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
+using Work = Zalsabex.ServiceProxies.MetadataService2.Work;
+using Image = Zalsabex.Broker.Api.Image;
+using CatalogNumber = Zalsabex.Broker.Api.CatalogNumber;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using System.Text.RegularExpressions;
+using Library = Zalsabex.Broker.Music.Library;
 
 namespace Zalsabex.Broker.Metadata
 {

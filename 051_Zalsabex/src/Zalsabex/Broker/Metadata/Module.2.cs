@@ -1,12 +1,7 @@
 using Base;
-using Currents;
-using Media;
-using Metadata;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.KernelDbLib;
-using Zalsabex.StorageLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,16 +16,15 @@ using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex.Storage;
 using Zalsabex.FileSystem;
-using Zalsabex.StorageManagement;
 using CalriRio;
-using CalriRio.PlatformTools;
 using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.DiscoveryService;
-using Zalsabex.ServiceProxies.MetadataService;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.SearchService;
-using Zalsabex.ServiceManagement;
 using Zalsabex;
+using Album = Zalsabex.Broker.Api.Album;
+using Performer = Zalsabex.Broker.Api.Performer;
+using Work = Zalsabex.Broker.Api.Work;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -1,10 +1,8 @@
 using Base;
-using Metadata.Messages.Services;
 using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using Zalsabex.Broker.Music;
-using Zalsabex.Storage.CollectionDump;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -10,6 +10,7 @@ using Zalsabex.Broker.Music;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
+using Track = Zalsabex.Broker.Api.Track;
 
 namespace Zalsabex.Broker.Metadata
 {

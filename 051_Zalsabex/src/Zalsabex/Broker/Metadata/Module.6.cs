@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
+using Album = Zalsabex.Broker.Api.Album;
 
 namespace Zalsabex.Broker.Metadata
 {

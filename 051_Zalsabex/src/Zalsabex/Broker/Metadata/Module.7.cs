@@ -6,16 +6,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Base;
 using MusicDb;
-using ohNet.Core;
-using Zalsabex.Broker.Api.Version05;
 using Zalsabex.Concurrency;
-using Zalsabex.HttpClient;
 using Zalsabex.Logging;
 using Zalsabex.Metadata;
 using System;
 using Base;
 using Sqlite.KvMigration;
-using Veneer.Messages;
 using DependencyMode = Zalsabex.ServiceProxies.MetadataService2.DependencyMode;
 
 namespace Zalsabex.Broker.Metadata

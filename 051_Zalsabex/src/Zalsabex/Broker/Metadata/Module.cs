@@ -1,7 +1,6 @@
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Base;
-using Metadata.Messages;
 
 using MSP=Zalsabex.ServiceProxies.MetadataService2;
 
@@ -9,7 +8,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Diagnostics;
 
 using System;
 using System.Collections.Generic;
@@ -20,8 +18,6 @@ using Zalsabex.ServiceProxies.DiscoverService;
 using Zalsabex.ServiceProxies.MetadataTextService;
 
 using Eldelin;
-using Zalsabex.Lib.FileInterchangePath;
-using Zalsabex.Lib.Uri;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -2,7 +2,6 @@ using System;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Qobuz;
-using Services;
 namespace Zalsabex.Broker.Qobuz {
   public static class Extensions {
     /// <summary>

@@ -3,27 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Base;
-using Zalsabex.Music;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.CatalogIdentifier;
 using Zalsabex.Broker.Modules;
-using Zalsabex.Broker.Modules.Events;
 using Zalsabex.Concurrency;
-using Zalsabex.Optional.Concurrency;
-using Zalsabex.Util;
-using Zalsabex.Disk;
-using Zalsabex.Player;
 using Zalsabex.Qobuz;
 using QobuzPlaylistQuery = Zalsabex.Qobuz.PlaylistQuery;
 using Playlist = Zalsabex.Broker.Api.Playlist;
-using Zalsabex.Music;
-using Zalsabex.Storage.Status;
 using Eldelin.Media;
-using Eldelin.StreamCaching;
-using Streaming.Services.Qobuz;
 using Eldelin;
 using static Zalsabex.Broker.Modules.Core;
-using Zalsabex.Broker.Media;
+using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Qobuz
 {

@@ -2,7 +2,6 @@ using System;
 
 using Messaging;
 
-using MusicQuery;
 
 using Api = Zalsabex.Broker.Api;
 

@@ -12,7 +12,6 @@ using Zalsabex.Concurrency;
 
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.Broker.Resources;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Broker.Transport.Radio;
 using Zalsabex.ServiceProxies.InternetRadioService;

@@ -7,9 +7,10 @@ using Zalsabex.Kv;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using MessagePack;
 using Messaging;
-using RadioDb;
+using Zalsabex.Broker.Radio.RadioDb;
 using Eldelin;
 using Debug = Eldelin.Debug;
+using Stream = System.IO.Stream;
 
 namespace Zalsabex.Broker.Radio;
 

@@ -6,7 +6,6 @@ using Zalsabex.ServiceProxies;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using tinyweb;
 
 namespace Zalsabex.Broker.Songkick
 {

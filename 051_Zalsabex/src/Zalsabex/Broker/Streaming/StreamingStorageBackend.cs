@@ -1,8 +1,4 @@
 using Base;
-using Eldelin.Msg.Zalsabex.Broker;
-using Eldelin.Msg.Zalsabex.ZalsabexMobileTransport2;
-using ohNet;
-using IosService;
 using Eldelin.Storage;
 using Eldelin.Msg.Metadata;
 using System;
@@ -20,7 +16,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex;
 using System.Diagnostics;
-using Metadata.Messages;
 using System.Text;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Storage;
@@ -28,6 +23,9 @@ using Zalsabex.Logging;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.BitsManagement;
 using Zalsabex.Analytics;
+using StorageBackendType = Zalsabex.Storage.StorageBackendType;
+using DeletePreviewStatus = Zalsabex.Storage.DeletePreviewStatus;
+using DeleteStatus = Zalsabex.Storage.DeleteStatus;
 
 namespace Zalsabex.Broker.Streaming
 {

@@ -7,12 +7,10 @@ using System.Threading.Tasks;
 using Eldelin.Broker;
 using Eldelin;
 using MusicDb;
-using Eldelin.Broker.Core.Enumerations;
 using Zalsabex.BitsManagement;
 using Base;
 using PribeNia;
 using CalriRio;
-using CalriRio.Metadata;
 using Zalsabex.JSONExtensions;
 using Sqlite.Kv;
 using Zalsabex.Analytics;
@@ -20,7 +18,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Music.Library;
 using Zalsabex.Broker.Transport.Tidal;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
@@ -28,6 +25,10 @@ using Zalsabex.ServiceProxies.OauthcbService;
 using Zalsabex.ServiceProxies.TidalService;
 using Zalsabex.Storage;
 using Zalsabex.Tidal;
+using Album = Zalsabex.Broker.Api.Album;
+using Performer = Zalsabex.Broker.Api.Performer;
+using Work = Zalsabex.Broker.Api.Work;
+using Mix = Zalsabex.Tidal.Mix;
 
 namespace Zalsabex.Broker.Tidal
 {
@@ -1759,7 +1760,7 @@ namespace Zalsabex.Broker.Tidal
             });
         }
 
-        public void GetGenrePlaylists(TidalGenre genre, int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetGenrePlaylists(TidalGenre genre, int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -1772,7 +1773,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if(result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Items.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
@@ -1782,7 +1783,7 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
@@ -1814,7 +1815,7 @@ namespace Zalsabex.Broker.Tidal
             });
         }
 
-        public void GetMoodPlaylists(TidalMood mood, int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetMoodPlaylists(TidalMood mood, int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -1827,7 +1828,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if(result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Items.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
@@ -1837,27 +1838,27 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
 
-        public void GetFavoriteTracks(int offset, int count, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void GetFavoriteTracks(int offset, int count, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             TracksListRequest(() => _roontidalproxy.FavoriteTracks(_accountdata.LoginResult.UserId, _accountdata.AccessToken, TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetFavoriteAlbums(int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetFavoriteAlbums(int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => _roontidalproxy.FavoriteAlbums(_accountdata.LoginResult.UserId, _accountdata.AccessToken, TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetFavoriteArtists(int offset, int count, ResultCallback<PartialList<PerformerLite>> cb_result)
+        public void GetFavoriteArtists(int offset, int count, ResultCallback<Api.PartialList<PerformerLite>> cb_result)
         {
             PerformersListRequest(() => _roontidalproxy.FavoriteArtists(_accountdata.LoginResult.UserId, _accountdata.AccessToken, TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void AlbumsListRequest(Func<Task<Result<AlbumsContainer>>> cb_getalbumstask, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void AlbumsListRequest(Func<Task<Result<AlbumsContainer>>> cb_getalbumstask, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             Action callback_notloggedin = null;
             Action callback_notloggedin2 = null;
@@ -1882,7 +1883,7 @@ namespace Zalsabex.Broker.Tidal
 
                 if (result.IsSuccess)
                 {
-                    var ret = new PartialList<AlbumLite>
+                    var ret = new Api.PartialList<AlbumLite>
                     {
                         Items = _state.Metadata.GetAlbumLites(TidalContext, result.Value), Offset = result.Value.offset,
                         TotalCount = result.Value.totalCount,
@@ -1891,11 +1892,11 @@ namespace Zalsabex.Broker.Tidal
                     clientcx.Post(() => cb_result(ret));
                 }
                 else
-                    clientcx.Post(() => cb_result(new Result<PartialList<AlbumLite>>(result)));
+                    clientcx.Post(() => cb_result(new Result<Api.PartialList<AlbumLite>>(result)));
             });
         }
 
-        public void TracksListRequest(Func<Task<Result<TracksContainer>>> cb_gettrackstask, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void TracksListRequest(Func<Task<Result<TracksContainer>>> cb_gettrackstask, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             Action callback_notloggedin = null;
             Action callback_notloggedin2 = null;
@@ -1917,7 +1918,7 @@ namespace Zalsabex.Broker.Tidal
 
                 if (result.IsSuccess)
                 {
-                    var ret = new PartialList<TrackLite>
+                    var ret = new Api.PartialList<TrackLite>
                     {
                         Items = _state.Metadata.GetTrackLites(TidalContext, result.Value), Offset = result.Value.offset,
                         TotalCount = result.Value.totalCount,
@@ -1926,11 +1927,11 @@ namespace Zalsabex.Broker.Tidal
                     clientcx.Post(() => cb_result(ret));
                 }
                 else
-                    clientcx.Post(() => cb_result(new Result<PartialList<TrackLite>>(result)));
+                    clientcx.Post(() => cb_result(new Result<Api.PartialList<TrackLite>>(result)));
             });
         }
 
-        public void PerformersListRequest(Func<Task<Result<PerformersContainer>>> cb_getperformerstask, ResultCallback<PartialList<PerformerLite>> cb_result)
+        public void PerformersListRequest(Func<Task<Result<PerformersContainer>>> cb_getperformerstask, ResultCallback<Api.PartialList<PerformerLite>> cb_result)
         {
             Action callback_notloggedin = null;
             Action callback_notloggedin2 = null;
@@ -1952,7 +1953,7 @@ namespace Zalsabex.Broker.Tidal
 
                 if (result.IsSuccess)
                 {
-                    var ret = new PartialList<PerformerLite>
+                    var ret = new Api.PartialList<PerformerLite>
                     {
                         Items = _state.Metadata.GetPerformerLites(TidalContext, result.Value), Offset = result.Value.offset,
                         TotalCount = result.Value.totalCount,
@@ -1961,7 +1962,7 @@ namespace Zalsabex.Broker.Tidal
                     clientcx.Post(() => cb_result(ret));
                 }
                 else
-                    clientcx.Post(() => cb_result(new Result<PartialList<PerformerLite>>(result)));
+                    clientcx.Post(() => cb_result(new Result<Api.PartialList<PerformerLite>>(result)));
             });
         }
 
@@ -2001,68 +2002,68 @@ namespace Zalsabex.Broker.Tidal
             return await _roontidalproxy.FeaturedNewTracks(TidalContext.Collection, offset, count);
         }
 
-        public void GetNewAlbums(int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetNewAlbums(int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => PersonalizedSuggestionsEnabled
                 ? SuggestedOrFeaturedNewAlbums(offset, count)
                 : _roontidalproxy.FeaturedNewAlbums(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetRecommendedAlbums(int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetRecommendedAlbums(int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => _roontidalproxy.FeaturedRecommendedAlbums(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetGenreTracks(TidalGenre genre, int offset, int count, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void GetGenreTracks(TidalGenre genre, int offset, int count, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             TracksListRequest(() => _roontidalproxy.GenreTracks(genre.Path, TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetGenreAlbums(TidalGenre genre, int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetGenreAlbums(TidalGenre genre, int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => _roontidalproxy.GenreAlbums(genre.Path, TidalContext.Collection, offset, count), cb_result);
         }
 
         public bool SupportsMasters => true;
 
-        public void GetMastersAlbums(int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetMastersAlbums(int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => _roontidalproxy.MasterRecommendedAlbums(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetRisingTracks(int offset, int count, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void GetRisingTracks(int offset, int count, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             TracksListRequest(() => _roontidalproxy.RisingNewTracks(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetRisingAlbums(int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetRisingAlbums(int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => _roontidalproxy.RisingNewAlbums(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetTopAlbums(int offset, int count, ResultCallback<PartialList<AlbumLite>> cb_result)
+        public void GetTopAlbums(int offset, int count, ResultCallback<Api.PartialList<AlbumLite>> cb_result)
         {
             AlbumsListRequest(() => _roontidalproxy.FeaturedTopAlbums(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetNewTracks(int offset, int count, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void GetNewTracks(int offset, int count, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             TracksListRequest(() => PersonalizedSuggestionsEnabled
                 ? SuggestedOrFeaturedNewTracks(offset, count)
                 : _roontidalproxy.FeaturedNewTracks(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetRecommendedTracks(int offset, int count, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void GetRecommendedTracks(int offset, int count, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             TracksListRequest(() => _roontidalproxy.FeaturedRecommendedTracks(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetTopTracks(int offset, int count, ResultCallback<PartialList<TrackLite>> cb_result)
+        public void GetTopTracks(int offset, int count, ResultCallback<Api.PartialList<TrackLite>> cb_result)
         {
             TracksListRequest(() => _roontidalproxy.FeaturedTopTracks(TidalContext.Collection, offset, count), cb_result);
         }
 
-        public void GetNewPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetNewPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -2076,7 +2077,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if(result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Items.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
@@ -2086,12 +2087,12 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
 
-        public void GetMastersPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetMastersPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -2105,7 +2106,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if(result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Items.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
@@ -2115,12 +2116,12 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
 
-        public void GetExclusivePlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetExclusivePlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -2134,7 +2135,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if(result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Items.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
@@ -2144,12 +2145,12 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
 
-        public void GetRecommendedPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetRecommendedPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -2163,7 +2164,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if(result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Items.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
@@ -2173,37 +2174,37 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
 
-        public void GetPopularPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetPopularPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             GetPlaylistFromTidalProxy(_tidalproxy.GetPopularPlaylists, cb_result);
         }
 
 
-        public void GetHiResHeadphoneClassicsPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetHiResHeadphoneClassicsPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             GetPlaylistFromTidalProxy(_tidalproxy.GetHiResHeadphoneClassicsPlaylists, cb_result);
         }
 
-        public void GetEssentialPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetEssentialPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             GetPlaylistFromTidalProxy(_tidalproxy.GetEssentialPlaylists, cb_result);
         }
-        public void GetRecentlyUpdatedPlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetRecentlyUpdatedPlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             GetPlaylistFromTidalProxy(_tidalproxy.GetRecentlyUpdatedPlaylists, cb_result);
         }
 
-        public void GetForgottenFavoritePlaylists(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetForgottenFavoritePlaylists(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             GetPlaylistFromTidalProxy(_tidalproxy.GetForgottenFavoritePlaylists, cb_result);
         }
 
-        private void GetPlaylistFromTidalProxy(Action<ResultCallback<IList<Zalsabex.Tidal.Playlist>>> getPlaylistsFunc, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        private void GetPlaylistFromTidalProxy(Action<ResultCallback<IList<Zalsabex.Tidal.Playlist>>> getPlaylistsFunc, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx =>
             {
@@ -2219,7 +2220,7 @@ namespace Zalsabex.Broker.Tidal
                     {
                         // These playlist sources ignore offset and count. The whole list is
                         // returned from offset 0.
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Select(GetOrCreatePlaylist).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = 0,
@@ -2229,12 +2230,12 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             });
         }
 
-        public void GetDailyMixes(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetDailyMixes(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             // Mix lists wait up to 30 s for login to finish before answering NotLoggedIn.
             Post(clientcx => _wait_for_login(() =>
@@ -2249,7 +2250,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if (result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Select(GetOrCreateMix).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = 0,
@@ -2259,12 +2260,12 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             }));
         }
 
-        public void GetHistoryMixes(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
+        public void GetHistoryMixes(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
         {
             Post(clientcx => _wait_for_login(() =>
             {
@@ -2278,7 +2279,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     if (result.IsSuccess)
                     {
-                        var ret = new PartialList<Zalsabex.Broker.Api.Playlist>
+                        var ret = new Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
                             Items = result.Value.Select(GetOrCreateMix).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = 0,
@@ -2288,7 +2289,7 @@ namespace Zalsabex.Broker.Tidal
                         clientcx.Post(() => cb_result(ret));
                     }
                     else
-                        clientcx.Post(() => cb_result(new Result<PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
+                        clientcx.Post(() => cb_result(new Result<Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
                 });
             }));
         }
@@ -2402,7 +2403,7 @@ namespace Zalsabex.Broker.Tidal
             return ret;
         }
 
-        public void GetPromotions(int offset, int count, ResultCallback<PartialList<TidalPromotion>> cb_result)
+        public void GetPromotions(int offset, int count, ResultCallback<Api.PartialList<TidalPromotion>> cb_result)
         {
             Post(clientcx =>
             {
@@ -2416,7 +2417,7 @@ namespace Zalsabex.Broker.Tidal
                     {
                         if (result.IsSuccess)
                         {
-                            var list = new PartialList<TidalPromotion>
+                            var list = new Api.PartialList<TidalPromotion>
                             {
                                 Items = result.Value.Items.Select(x => MakeTidalPromotion(x)).Where(x => x != null).ToList(),
                                 Offset = result.Value.Offset,
@@ -2425,7 +2426,7 @@ namespace Zalsabex.Broker.Tidal
                             clientcx.Post(() => cb_result(list));
                         }
                         else
-                            clientcx.Post(() => cb_result(new Result<PartialList<TidalPromotion>>(result)));
+                            clientcx.Post(() => cb_result(new Result<Api.PartialList<TidalPromotion>>(result)));
                     });
             });
         }

@@ -4,10 +4,9 @@ using System.Linq;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Util;
 using Zalsabex.Concurrency;
-using Zalsabex.Service;
 using Zalsabex.Tidal;
+using Mix = Zalsabex.Tidal.Mix;
 
 namespace Zalsabex.Broker.Tidal
 {

@@ -9,20 +9,12 @@ using Base;
 using Zalsabex.FileSystem;
 using Zalsabex.Tidal;
 
-using Zalsabex.Broker.Backup;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Compression;
 using Zalsabex;
 using Zalsabex.Broker.Metadata;
-using Zalsabex.Broker.Meta;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Playback;
-using Zalsabex.Broker.PlaybackTargets;
-using Zalsabex.Broker.Profiles;
-using Zalsabex.Broker.Recording;
-using Zalsabex.Broker.Settings;
-using Zalsabex.Broker.Storage;
 using Zalsabex.Broker.Tidal;
+using Playlist = Zalsabex.Broker.Api.Playlist;
 
 
 namespace Zalsabex.Broker.Tidal

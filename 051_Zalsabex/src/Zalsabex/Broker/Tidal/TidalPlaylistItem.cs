@@ -4,6 +4,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Tidal;
+using Playlist = Zalsabex.Broker.Api.Playlist;
 
 namespace Zalsabex.Broker.Tidal
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Services;
 using Zalsabex.Broker.Streaming;
 using Zalsabex.JSONExtensions;
 using Zalsabex.ServiceProxies.MetadataService2;

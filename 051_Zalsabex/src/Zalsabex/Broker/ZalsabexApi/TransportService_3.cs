@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Zalsabex;
-using Zalsabex.Audio.Control;
 using Zalsabex.Analytics;
 using System;
 using Zalsabex.BitsManagement;

@@ -7,7 +7,6 @@ using Zalsabex.Moo;
 using Zalsabex.Http;
 using Base;
 using Zalsabex.JSONExtensions;
-using Zalsabex.CallingThread;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {

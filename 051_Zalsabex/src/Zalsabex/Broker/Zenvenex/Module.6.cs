@@ -17,7 +17,7 @@ namespace Zalsabex.Broker.Zenvenex
 		public void
 		async_request_artist_recent_releases(
 			PerformerLite performer,
-			ResultCallback<PartialList<AlbumLite>> cb_result,
+			ResultCallback<Api.PartialList<AlbumLite>> cb_result,
 			int count,
 			int offset ) {
 			// The lookup and fetch run on the request queue, and the callback is always posted
@@ -25,14 +25,14 @@ namespace Zalsabex.Broker.Zenvenex
 			_Enqueue( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
-					clientcx.Post( () => cb_result( new Result<PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
+					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
 					return;
 				}
 
 				// A successful lookup that finds no ids is reported as NotFound rather than an
 				// empty list.
 				if ( artistIdsResult.Value == null || artistIdsResult.Value.Count == 0 ) {
-					clientcx.Post( () => cb_result( new Result<PartialList<AlbumLite>>( Status.NotFound, "No Zenvenex artist IDs found for this performer" ) ) );
+					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( Status.NotFound, "No Zenvenex artist IDs found for this performer" ) ) );
 					return;
 				}
 
@@ -109,19 +109,19 @@ namespace Zalsabex.Broker.Zenvenex
 
 		public void
 		async_request_artist_recent_popular_releases( PerformerLite performer,
-												 ResultCallback<PartialList<AlbumLite>> cb_result,
+												 ResultCallback<Api.PartialList<AlbumLite>> cb_result,
 												 int count,
 												 int offset )
 		{
 			_Enqueue( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
-					clientcx.Post( () => cb_result( new Result<PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
+					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
 					return;
 				}
 
 				if ( artistIdsResult.Value == null || artistIdsResult.Value.Count == 0 ) {
-					clientcx.Post( () => cb_result( new Result<PartialList<AlbumLite>>( Status.NotFound, "No Zenvenex artist IDs found for this performer" ) ) );
+					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( Status.NotFound, "No Zenvenex artist IDs found for this performer" ) ) );
 					return;
 				}
 
@@ -141,18 +141,18 @@ namespace Zalsabex.Broker.Zenvenex
 		public void
 		async_request_artist_releases(
 			PerformerLite performer,
-			ResultCallback<PartialList<AlbumLite>> cb_result,
+			ResultCallback<Api.PartialList<AlbumLite>> cb_result,
 			int count,
 			int offset ) {
 			_Enqueue( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
-					clientcx.Post( () => cb_result( new Result<PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
+					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
 					return;
 				}
 
 				if ( artistIdsResult.Value == null || artistIdsResult.Value.Count == 0 ) {
-					clientcx.Post( () => cb_result( new Result<PartialList<AlbumLite>>( Status.NotFound, "No Zenvenex artist IDs found for this performer" ) ) );
+					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( Status.NotFound, "No Zenvenex artist IDs found for this performer" ) ) );
 					return;
 				}
 

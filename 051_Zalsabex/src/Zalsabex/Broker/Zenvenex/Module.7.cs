@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Base;
-using Zalsabex.BackupFramework;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Zenvenex;

@@ -1,7 +1,6 @@
 #nullable enable
 using Base;
 using LevelDb;
-using ohNet;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Transport.Zenvenex;
@@ -11,8 +10,6 @@ using Zalsabex.Logging;
 using Zalsabex.Zenvenex;
 using Zalsabex.ServiceProxies.OauthcbService;
 using Eldelin;
-using Soq;
-using Soq.Collections;
 
 namespace Zalsabex.Broker.Zenvenex {
     public partial class Module : SharedRequestProcessor<Module, MediaThread>, Api.Zenvenex, IZenvenexTokenRefreshHelper {
