@@ -19,7 +19,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using KKBoxHttpContext = Zalsabex.KKBox.HttpContext;
 
 namespace Zalsabex.Broker.KKBox
 {

@@ -12,8 +12,6 @@ using ResultCallback = Base.ResultCallback;
 using Result = Base.Result;
 using Status = Base.Status;
 using ResultCallbackException = Base.ResultCallback<System.Exception>;
-using Track = Zalsabex.Broker.Music.Track;
-using Album = Zalsabex.Broker.Music.Album;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.JSONExtensions;

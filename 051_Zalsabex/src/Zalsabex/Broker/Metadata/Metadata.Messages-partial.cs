@@ -35,6 +35,17 @@ internal sealed record TranslateScope(
         mode == TranslateMode.Name || mode == TranslateMode.Name_and_art;
 }
 
+/// <summary>
+/// How a cached translate answer differs from a fresh one: missing on one side, or present on
+/// both with a different body.
+/// </summary>
+internal enum TranslateMismatchKind
+{
+    MissingInCache,
+    MissingInFresh,
+    Body,
+}
+
 internal sealed record TranslateMismatch(
     TranslateMismatchKind Kind,
     string RequestId,

@@ -8,7 +8,6 @@ using Base;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Qobuz;
 using Eldelin;
-using ST = Eldelin.SqliteTransaction;
 using Zalsabex.Storage;
 using Zalsabex;
 using Zalsabex.Broker.Streaming;

@@ -7,7 +7,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
 using Zalsabex.Concurrency;
 using Zalsabex.Qobuz;
-using QobuzPlaylistQuery = Zalsabex.Qobuz.PlaylistQuery;
 using Playlist = Zalsabex.Broker.Api.Playlist;
 using Eldelin.Media;
 using Eldelin;

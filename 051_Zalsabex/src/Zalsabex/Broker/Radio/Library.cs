@@ -8,7 +8,6 @@ using Base;
 
 using Metadata = MusicDb;
 
-using Band = Zalsabex.ServiceProxies.InternetRadioService.Band;
 using ChannelData = Zalsabex.Broker.Api.ChannelData;
 
 namespace Zalsabex.Broker.Radio

@@ -7,6 +7,7 @@ using Zalsabex.Moo;
 using Zalsabex.Http;
 using Base;
 using Zalsabex.JSONExtensions;
+using static Zalsabex.CallingThread;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {

@@ -194,7 +194,7 @@ namespace Zalsabex.Broker.ZalsabexApi
     /// Module's own work runs on the ZalsabexApiThread. Event handlers raised elsewhere use Post to
     /// move onto it.
     /// </summary>
-    public class Module : Zalsabex.Concurrency.SharedObject<Zalsabex.Broker.ZalsabexApi.Module, Zalsabex.Broker.Concurrency.ZalsabexApiThread>, Zalsabex.Broker.Api.ZalsabexApi
+    public class Module : Zalsabex.Concurrency.SharedObject<Zalsabex.Broker.ZalsabexApi.Module, Zalsabex.Broker.ZalsabexApiThread>, Zalsabex.Broker.Api.ZalsabexApi
     {
         public Module(Zalsabex.Broker.State state)
         {
@@ -206,12 +206,12 @@ namespace Zalsabex.Broker.ZalsabexApi
                 throw new System.InvalidOperationException("zalsabex api not supported");
             }
 
-            _svc_transport_1 = new TransportService_1(_state.ApiRoot);
+            _svc_transport_1 = new TransportService(_state.ApiRoot);
             _svc_transport_2 = new TransportService_2(_state.ApiRoot);
             _svc_transport_3 = new TransportService_3(_state.ApiRoot);
             _svc_audioinput_1 = new AudioInputService_1(_state);
             _svc_image = new ImageService(_state);
-            _svc_browse_1 = new BrowseService_1(_state);
+            _svc_browse_1 = new BrowseService(_state);
             _svc_browse_2 = new BrowseService_2(_state);
             _svc_image = new ImageService(_state);
             _svc_ping = new PingService();
@@ -794,7 +794,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         private Dictionary<System.String,System.String> _discoverydata;
         private Zalsabex.Broker.ZalsabexApi.Registry _registry;
         private System.Net.Sockets.Socket _listener;
-        private TransportService_1 _svc_transport_1;
+        private TransportService _svc_transport_1;
         private TransportService_2 _svc_transport_2;
         private TransportService_3 _svc_transport_3;
         private AudioInputService_1 _svc_audioinput_1;
@@ -802,7 +802,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         private BitsService_1 _svc_bits_1;
         private PingService _svc_ping;
         private ImageService _svc_image;
-        private BrowseService_1 _svc_browse_1;
+        private BrowseService _svc_browse_1;
         private BrowseService_2 _svc_browse_2;
         private ProfilesService_1 _svc_profiles_1;
         private AnalyticsService _svc_analytics;

@@ -9,7 +9,7 @@ namespace Zalsabex.Broker.Zenvenex
 {
   public partial class Module :
     SharedRequestProcessor<Module,MediaThread>,
-    ZalsabexApi.Zenvenex,
+    Api.Zenvenex,
     Zalsabex.Zenvenex.IZenvenexTokenRefreshHelper
   {
 
