@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Distributed
     /// </summary>
     public class ServerConnectionV2 : RemotingServerV2, IServerConnection, IRemotingContext
     {
-        private readonly State   _state;
+        private readonly Broker.State _state;
         private readonly Server  _server;
         private IRequestContext  _connectcx;
         private EndPoint         _remoteep;
@@ -56,7 +56,7 @@ namespace Zalsabex.Broker.Distributed
         private readonly Stopwatch _recv_sw = Stopwatch.StartNew();
         private readonly TimerOwner _reaper = new TimerOwner();
 
-        public ServerConnectionV2( State state, Socket socket, Server server, Guid sessionid, Guid clientuniqueid, Action<long,string> latency_cb )
+        public ServerConnectionV2( Broker.State state, Socket socket, Server server, Guid sessionid, Guid clientuniqueid, Action<long,string> latency_cb )
         : base( socket, latency_cb )
         {
             _state = state;

@@ -22,6 +22,7 @@ using System.Threading.Tasks;
 
 namespace Zalsabex.Broker.KKBox
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
     /// <summary>
     /// Storage backend that mirrors the user's KKBOX collection (favourite tracks, favourite
     /// albums, shared and private playlists) into a CachedLibrary and pushes local edits back

@@ -14,7 +14,6 @@ using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Metadata
 {
-    using Query=Zalsabex.Broker.Api.Query;
     using Core=Zalsabex.Broker.Api;
 
     public class MetadataPerformerDetails : SharedObject<MetadataPerformerDetails, MediaThread>,

@@ -14,6 +14,7 @@ using Zalsabex.Storage;
 
 #nullable disable
 namespace Zalsabex.Broker.Qobuz;
+using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
 
 internal partial class QobuzStorageBackend : StreamingStorageBackend
 {

@@ -10,6 +10,7 @@ using Bits = Zalsabex.BitsManagement.Bits;
 
 namespace Zalsabex.Broker.Streaming
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
 	public class StreamingCache : IDisposable
 	{
 		private Database _db;

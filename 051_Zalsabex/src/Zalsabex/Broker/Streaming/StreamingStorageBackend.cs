@@ -29,6 +29,7 @@ using DeleteStatus = Zalsabex.Storage.DeleteStatus;
 
 namespace Zalsabex.Broker.Streaming
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
     public abstract partial class StreamingStorageBackend : IStorageBackend, IDisposable
     {
         private RefreshPhase.Phasing _phasing;

@@ -6,6 +6,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 
 namespace Zalsabex.Broker.Tidal
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
 	/// <summary>
 	/// Each stored key starts with one type byte, so the entry kinds share one store without
 	/// colliding. Every fault goes through ev_db_error.

@@ -13,6 +13,7 @@ using Eldelin;
 
 namespace Zalsabex.Broker.Tidal
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
     class TidalStorageBackend : Zalsabex.Storage.IStorageBackend, IDisposable
     {
         /// <summary>

@@ -13,7 +13,7 @@ public partial class Module : SharedRequestProcessor<Module, MediaThread>, Zalsa
         /// An exception thrown here never reaches the caller, so cb_result is not invoked in that
         /// case.
         /// </summary>
-        public async void Fav(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result, ClientContext clientcx)
+        public async void Fav(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result, ClientContext clientcx)
         {
             // offset and count pass straight to the proxy. The label names the request in the
             // handler's output.
@@ -21,37 +21,37 @@ public partial class Module : SharedRequestProcessor<Module, MediaThread>, Zalsa
             clientcx.Post(() => cb_result(result));
         }
 
-        public async void Rec(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result, ClientContext clientcx)
+        public async void Rec(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result, ClientContext clientcx)
         {
             var result = await _HandleZenvenexArtistRequest(() => _zenvenex_proxy.GetRecommendedArtistsForUser(offset, count), "recommended artists");
             clientcx.Post(() => cb_result(result));
         }
 
-        public async void RecentlyPlayed(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
+        public async void RecentlyPlayed(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
         {
             var result = await _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetRecentlyPlayedReleases(offset, count), "recently played releases");
             clientcx.Post(() => cb_result(result));
         }
 
-        public async void RecentRels(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
+        public async void RecentRels(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
         {
             var result = await _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetRecentReleases(offset, count), "recent releases");
             clientcx.Post(() => cb_result(result));
         }
 
-        public async void PopularRels(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
+        public async void PopularRels(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
         {
             var result = await _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetPopularReleases(offset, count), "popular releases");
             clientcx.Post(() => cb_result(result));
         }
 
-        public async void RecommendedRels(int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
+        public async void RecommendedRels(int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
         {
             var result = await _HandleZenvenexReleaseRequest(() => _zenvenex_proxy.GetRecommendedReleasesForUser(offset, count), "recommended releases");
             clientcx.Post(() => cb_result(result));
         }
 
-        public async void SimilarAlbums(Zalsabex.Broker.Api.AlbumLite album, int offset, int count, ResultCallback<PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
+        public async void SimilarAlbums(Zalsabex.Broker.Api.AlbumLite album, int offset, int count, ResultCallback<Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result, ClientContext clientcx)
         {
             // Takes the first source id whose media source is ServicesZenvenex. FirstOrDefault returns
             // 0 when none matches, and the check below treats 0 as "no service id".
