@@ -193,6 +193,62 @@ namespace Zalsabex.Broker.Streaming
             }
         }
 
+        public Zalsabex.Storage.IEndChangeDetection BeginChangeDetection(
+            IEnumerable<Zalsabex.Storage.ExistingMediaFile> existingFiles,
+            Zalsabex.Storage.StorageBackendMediaFilesAddedDelegate cb_added,
+            Zalsabex.Storage.StorageBackendMediaFilesRemovedDelegate cb_removed,
+            Zalsabex.Storage.StorageBackendMediaFilesModifiedDelegate cb_modified)
+        {
+            lock (_lock)
+            {
+                _logger.WriteTrace("beginning change detection");
+                // One StorageClient at a time; a second call throws until the first is removed.
+                if (_client != null)
+                    throw new InvalidOperationException("only one change detection allowed at a time");
+                _client = new Zalsabex.Storage.StorageClient(this, existingFiles, cb_added, cb_removed, cb_modified);
+                _client.Removed += _EndChangeDetection;
+                // The first forced sync reconciles against exactly the stored files.
+                _existing_files = new Dictionary<Sooid, LibraryItem>();
+                foreach (var mf in existingFiles)
+                {
+                    _existing_files[mf.Key] = new LibraryItem(mf);
+                }
+                _Sync(true, false);
+                return _client;
+            }
+        }
+
+        public void Sync()
+        {
+            _Sync(true, false);
+        }
+
+        public void SyncPlaylists()
+        {
+            _Sync(false, true);
+        }
+
+        public void SyncPlaylist(Sooid playlistSooid, ResultCallback<Zalsabex.Storage.MediaFile> cb_result)
+        {
+            _ = _SyncPlaylist(playlistSooid, cb_result);
+        }
+
+        /// <summary>
+        /// Each tick of the maintenance window, and its opening, give a due full refresh its turn:
+        /// the unforced sync turns into a full one when the refresh is due and yields to a running
+        /// sync.
+        /// </summary>
+        private void _OnScheduledWorkTime()
+        {
+            if (_client != null && !_isdisposed && _ReadyForFullRefresh())
+                _Sync(false, false);
+        }
+
+        private void _OnWindowOpened()
+        {
+            _OnScheduledWorkTime();
+        }
+
         private void _EndChangeDetection(StorageClient client)
         {
             lock (_lock)

@@ -15,7 +15,7 @@ namespace Zalsabex.Broker.ZalsabexApi
         /// Broker-side proxy for one display offered by an extension; each action is forwarded to
         /// the extension over its client connection.
         /// </summary>
-        public class ZoneDisplay : Zalsabex.Broker.Transport.IZoneDisplay
+        public class ZoneDisplay : Zalsabex.Broker.Transport.IServiceZoneDisplay
         {
             Extension _extension;
             string _service;
