@@ -12,14 +12,13 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.CallingThread;
+using static Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Storage;
-using ZalsabexStorage;
 using Eldelin;
+using IServerConnection = Eldelin.Broker.Distributed.IServerConnection;
 using Eldelin.Msg.Common;
-using Eldelin.Msg.DistributedBroker;
 using Debug = Eldelin.Debug;
 using Messaging;
 
@@ -30,7 +29,7 @@ namespace Zalsabex.Broker.Distributed
     /// </summary>
     public class ServerConnectionV2 : RemotingServerV2, IServerConnection, IRemotingContext
     {
-        private readonly State   _state;
+        private readonly Broker.State _state;
         private readonly Server  _server;
         private IRequestContext  _connectcx;
         private EndPoint         _remoteep;
@@ -57,7 +56,7 @@ namespace Zalsabex.Broker.Distributed
         private readonly Stopwatch _recv_sw = Stopwatch.StartNew();
         private readonly TimerOwner _reaper = new TimerOwner();
 
-        public ServerConnectionV2( State state, Socket socket, Server server, Guid sessionid, Guid clientuniqueid, Action<long,string> latency_cb )
+        public ServerConnectionV2( Broker.State state, Socket socket, Server server, Guid sessionid, Guid clientuniqueid, Action<long,string> latency_cb )
         : base( socket, latency_cb )
         {
             _state = state;
