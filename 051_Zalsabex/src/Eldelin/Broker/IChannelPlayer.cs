@@ -11,13 +11,13 @@ public interface IChannelPlayer
 {
     event Callback<IChannelPlayer> Ended;
 
-    void Play(Transport.Zone z);
+    void Play(Zalsabex.Broker.Transport.Zone z);
     void NotifyStartedPlayingMedia();
     /// <summary>
     /// Seek reports both the playback position and the accounting positions used for play tracking.
     /// </summary>
     void NotifySeek(int seconds, int accountingseconds, int accountingmaxpos, IPlayable current);
-    void NotifyFinishedPlayingMedia(Transport.Zone zone, bool error, int seconds, IPlayable current);
+    void NotifyFinishedPlayingMedia(Zalsabex.Broker.Transport.Zone zone, bool error, int seconds, IPlayable current);
 
     bool CanSkip { get; }
     /// <summary>

@@ -1,15 +1,9 @@
 using System.Runtime.CompilerServices;
-using Android.Content;
-using Android.Content.Res;
-using CrossPlatform;
-using RH = Resource.Helper;
 using CalriRio;
 using Eldelin.Audio;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Eldelin.Transport;
-using Eldelin.Util;
 
 namespace Eldelin.Broker.Mobile
 {

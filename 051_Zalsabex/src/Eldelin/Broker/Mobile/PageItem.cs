@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Base;
 using Zalsabex.ServiceProxies.MelveTro;
+using Zalsabex.Broker.Mobile;
 
 namespace Eldelin.Broker.Mobile {
     public enum Priority { First, Default, Last }

@@ -1,7 +1,6 @@
 using Base;
 using Meltelio;
 using Messaging;
-using Metadata.Messages;
 using Zalsabex.Analytics;
 using Zalsabex.Audio;
 using Eldelin.Broker.Api;

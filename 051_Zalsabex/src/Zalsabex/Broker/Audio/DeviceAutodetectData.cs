@@ -1,3 +1,4 @@
+using Zalsabex.Broker.Transport;
 namespace Zalsabex.Broker.Audio;
 
 public class DeviceAutodetectData

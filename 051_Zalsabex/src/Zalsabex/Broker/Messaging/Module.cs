@@ -6,16 +6,13 @@ using System.Threading.Tasks;
 
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.BackgroundJobs;
 using Zalsabex.BitsManagement;
 
-using Zalsabex.CallingThread;
+using static Zalsabex.CallingThread;
 using Zalsabex.Concurrency;
-using Zalsabex.Emitter;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using System;
-using Zalsabex.ServiceProxies.MessagingService;
 using Eldelin;
 
 namespace Zalsabex.Broker.Messaging

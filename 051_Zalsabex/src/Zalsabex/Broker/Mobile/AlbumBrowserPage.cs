@@ -6,6 +6,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using MusicDb;
 using Base;
 using CalriRio;
-using CalriRio.Messages.Eldelin;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Eldelin;

@@ -6,9 +6,10 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Mobile;
-using Zalsabex.Extensions;
+using static Zalsabex.Extensions;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

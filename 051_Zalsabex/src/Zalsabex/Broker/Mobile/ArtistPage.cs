@@ -8,6 +8,7 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Zalsabex.Broker.Music;
 using Zalsabex.BitsManagement;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile;
 

@@ -7,6 +7,7 @@ using Zalsabex.ServiceProxies.MelveTro;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

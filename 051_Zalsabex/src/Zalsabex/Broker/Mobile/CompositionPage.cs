@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.JSONExtensions;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

@@ -4,6 +4,7 @@ using Zalsabex.Http;
 using System;
 using System.IO;
 using System.Text;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

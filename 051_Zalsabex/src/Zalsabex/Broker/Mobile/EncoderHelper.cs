@@ -1,3 +1,4 @@
+using Eldelin.Broker.Mobile;
 namespace Zalsabex.Broker.Mobile
 {
     using System;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using Eldelin.Broker.Mobile;
 
 
 namespace Zalsabex.Broker.Mobile

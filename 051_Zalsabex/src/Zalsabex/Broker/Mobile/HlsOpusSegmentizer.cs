@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {
@@ -15,7 +16,7 @@ namespace Zalsabex.Broker.Mobile
     internal class HlsOpusSegmentizer : HlsSegmentizer, IDisposable
     {
         private readonly Stopwatch _sw = new Stopwatch();
-        private readonly Audio.AudioStream _stream;
+        private readonly Zalsabex.Audio.AudioStream _stream;
         private readonly Logger Log;
         private readonly int _bitrate;
         /// <summary>
@@ -54,7 +55,7 @@ namespace Zalsabex.Broker.Mobile
         public IList<string> ExtraHeaderLines { get { return new string[] { $"#EXT-X-ZALSABEX-MEDIA-FORMAT:ogg/opus" }; } }
         public IList<HlsSegment> Segments { get; } = new List<HlsSegment>();
 
-        public HlsOpusSegmentizer(Logger log, Audio.AudioStream stream, string dir, double targetDuration, int bitrate)
+        public HlsOpusSegmentizer(Logger log, Zalsabex.Audio.AudioStream stream, string dir, double targetDuration, int bitrate)
         {
             Log = log;
             _stream = stream;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.Json;
 using System.IO.Compression;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Base;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile {
 	public static class IndexHelper {

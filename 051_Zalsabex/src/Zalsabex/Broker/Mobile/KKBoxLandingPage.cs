@@ -13,6 +13,7 @@ using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Mobile
 {
+    using KKBox = Zalsabex.Broker.Api.KKBox;
     /// <summary>
     /// KKBox landing page handler for playlist, album, and track categories.
     /// Builds KKBox fragments and fetches items for specified categories using TaskCompletionSource patterns.

@@ -14,6 +14,7 @@ using LibraryAlbumDetails = Zalsabex.Broker.Music.LibraryAlbumDetails;
 using LibraryTrack = Zalsabex.Broker.Music.LibraryTrack;
 using LibraryTrackDetails = Zalsabex.Broker.Music.LibraryTrackDetails;
 using Zalsabex;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

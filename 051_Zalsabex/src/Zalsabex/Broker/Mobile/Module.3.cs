@@ -10,13 +10,10 @@ using System.Threading.Tasks;
 
 using Base;
 using MusicDb;
-using ETDP;
 using Meltelio;
 using Messaging;
-using ohNet;
 using Zalsabex;
 using CalriRio;
-using CalriRio.PlatformTools;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
@@ -30,6 +27,7 @@ using Zalsabex.Storage;
 using Zalsabex;
 
 using Eldelin;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

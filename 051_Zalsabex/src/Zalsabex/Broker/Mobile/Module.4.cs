@@ -8,6 +8,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
 using Zalsabex.ServiceProxies.MelveTro;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

@@ -5,9 +5,6 @@ using Zalsabex.Audio.UPnP;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.Broker.Remote;
-using Zalsabex.Broker.Transcoding;
-using Zalsabex.Broker.UPnP;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.Logging;
@@ -27,6 +24,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using Zalsabex.BitsManagement;
 using Zalsabex.JSONExtensions;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

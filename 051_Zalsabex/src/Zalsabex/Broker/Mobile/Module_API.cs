@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using Base.Dictionary;
 using Base.IO;
 using Meltelio;
 using Zalsabex.Analytics;
@@ -15,7 +14,7 @@ using Zalsabex.Logging;
 using Zalsabex.Media;
 using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.Storage;
-using TinySooid = Zalsabex.Broker.Api.TinySooid;
+using TinySooid = Zalsabex.Broker.TinySooid;
 
 namespace Zalsabex.Broker.Mobile
 {

@@ -1,4 +1,5 @@
 using System.Linq;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

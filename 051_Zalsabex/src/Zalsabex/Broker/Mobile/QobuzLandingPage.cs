@@ -5,9 +5,11 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Api; // for Qobuz types (PartialList<AlbumLite>, PerformerLite, Playlist, TrackLite)
 using Zalsabex.JSONExtensions;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {
+    using Qobuz = Zalsabex.Broker.Api.Qobuz;
     public static class QobuzLandingPage
     {
         private static Zalsabex.Logging.Logger Log = new Zalsabex.Logging.Logger("mobile/page/qobuz_landing", "roonmobiledebug", null, null, null, false);

@@ -7,6 +7,7 @@ using System.Threading;
 using Base;
 using Eldelin;
 using Zalsabex;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile {
 

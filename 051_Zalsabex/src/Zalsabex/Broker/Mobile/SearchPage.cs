@@ -8,7 +8,6 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex;
-using Zalsabex.UserCategories;
 using Broker = Zalsabex.Broker.Api.Broker;
 
 namespace Zalsabex.Broker.Mobile;

@@ -1,15 +1,13 @@
 using Base;
 using Meltelio;
 using Zalsabex.Broker.Api;
-using Zalsabex.Chrome;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Zalsabex.CalriRio;
-using Zalsabex.CalriRio.Broker.Api;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Dict = Base.JDictionary;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

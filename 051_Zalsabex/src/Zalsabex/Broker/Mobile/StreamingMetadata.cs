@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile {
 	public static class StreamingMetadata {

@@ -1,6 +1,4 @@
 using Base;
-using Base.Broker;
-using CalriRio.PlatformTools.BrokerApi;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
@@ -9,6 +7,7 @@ using System.Linq;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile {
     public static class TidalLandingPage {

@@ -6,7 +6,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
-using Metadata.Messages;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

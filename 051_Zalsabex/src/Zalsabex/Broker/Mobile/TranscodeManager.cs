@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Mobile;
 using Zalsabex.Logging;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

@@ -7,6 +7,7 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Mobile;
 using Zalsabex.Logging;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {

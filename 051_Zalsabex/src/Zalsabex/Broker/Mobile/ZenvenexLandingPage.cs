@@ -7,6 +7,7 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile;
 

@@ -10,8 +10,6 @@ using Zalsabex;
 using Zalsabex.Audio;
 using Zalsabex.Audio.AirPlay;
 using Zalsabex.Audio.Mdns;
-using Zalsabex.CalriRio;
-using Zalsabex.Transport;
 using Zalsabex;
 using Zalsabex.Broker.Transport;
 using Debug = Eldelin.Debug;

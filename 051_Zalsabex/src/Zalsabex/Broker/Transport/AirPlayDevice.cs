@@ -11,6 +11,7 @@ using Eldelin;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Zalsabex.Broker.Audio;
 
 public class AirPlayDevice : SharedObject<AirPlayDevice, TransportThread>, AirPlayAudioDevice
 {

@@ -4,7 +4,6 @@ using Base;
 using MusicDb;
 using Meltelio;
 using Messaging;
-using Metadata.Messages;
 using Zalsabex.Audio;
 using Zalsabex.Audio.AirPlay;
 using Zalsabex.Broker.Api;
@@ -13,8 +12,6 @@ using Zalsabex.Kv;
 using Zalsabex.Metadata;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin;
-using Zalsabex.Storage.Collection;
-using Zalsabex.Storage.Core;
 using Zalsabex;
 using CalriRio;
 

@@ -8,6 +8,7 @@ using Zalsabex.JSONExtensions;
 using Eldelin;
 using Base;
 using Eldelin;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -20,7 +21,7 @@ namespace Zalsabex.Broker.Transport
         private AudezePreset _preset;
         private double _mix;
         private string _filter_type; // "lowlatency" or "clear"
-        private IList<Audio.ConvolutionFilterSpec> _lazyspecs;
+        private IList<Zalsabex.Audio.ConvolutionFilterSpec> _lazyspecs;
         private IList<AudezePreset> _all;
 
         public AudezePresetsItem(DspConfig config, Base.JDictionary data) : base(config, data, true)
@@ -77,7 +78,7 @@ namespace Zalsabex.Broker.Transport
             }
         }
 
-        public Audio.AudioDeviceBranding TransducerBranding
+        public Zalsabex.Audio.AudioDeviceBranding TransducerBranding
         {
             get
             {

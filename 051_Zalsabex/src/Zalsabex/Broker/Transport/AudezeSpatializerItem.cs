@@ -4,7 +4,6 @@ using System.Linq;
 using Zalsabex;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Audio;
-using Zalsabex.Mediaroom;
 using Base;
 using Base;
 using Zalsabex.Concurrency;

@@ -14,9 +14,8 @@ using System.Collections;
 using Newtonsoft.Json.Linq;
 using Zalsabex.Broker.Music;
 using Zalsabex.Audio;
-using CalriRio.Transport;
-using CalriRio.Bits;
 using Zalsabex.FileSystem;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

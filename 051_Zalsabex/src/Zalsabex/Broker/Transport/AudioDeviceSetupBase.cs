@@ -8,7 +8,6 @@ using Zalsabex.Logging;
 using Zalsabex.Concurrency;
 using Zalsabex;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Msgs;
 using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Transport

@@ -1,7 +1,5 @@
-using AudioInput;
 using Base;
 using IMessage = global::Messaging.IMessage;
-using IMessage2 = global::IMessage2;
 using Newtonsoft.Json.Linq;
 using Zalsabex.Audio;
 using Zalsabex.FileSystem;
@@ -12,12 +10,8 @@ using Eldelin;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.ZalsabexApi;
-using CalriRio.Transport;
-using CalriRio.Transport.Messages;
-using CalriRio.PlatformTools;
 using System.Collections.Generic;
 using MusicDb;
-using Transport;
 using System.IO.Compression;
 
 namespace Zalsabex.Broker.Transport

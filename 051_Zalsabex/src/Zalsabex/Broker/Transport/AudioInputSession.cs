@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using TrackInfoMap = System.Collections.Generic.SortedDictionary<int, Zalsabex.Broker.Transport.AudioInputTrackInfo>;
+using Eldelin.Broker;
 
 
 namespace Zalsabex.Broker.Transport {
@@ -294,7 +295,7 @@ namespace Zalsabex.Broker.Transport {
 	class AudioInputChannelPlayer : IChannelPlayer
 	{
 		AudioInputTrack _track;
-		Audio.InternetChannelUrlProcessor _proc;
+		Zalsabex.Audio.InternetChannelUrlProcessor _proc;
 		Zone _zone;
 		bool _stopped = false;
 

@@ -10,8 +10,8 @@ using Zalsabex.Audio.Mdns;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.ZalsabexApi;
 using Zalsabex.Concurrency;
-using Zalsabex.Core.Audio;
 using Eldelin;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

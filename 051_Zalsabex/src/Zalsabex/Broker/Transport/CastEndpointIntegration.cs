@@ -5,7 +5,7 @@ using Zalsabex.Logging;
 using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Cast;
-using Zalsabex.Audio.Cast.CastReceiverChannel;
+using static Zalsabex.Audio.Cast.CastReceiverChannel;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Audio.Mdns;
 using Zalsabex.Broker.Remoting;

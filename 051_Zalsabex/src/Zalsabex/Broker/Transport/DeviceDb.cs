@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
-using Jint;
 using Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
@@ -19,6 +18,7 @@ using HttpMethod = Zalsabex.Http.HttpMethod;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Eldelin;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

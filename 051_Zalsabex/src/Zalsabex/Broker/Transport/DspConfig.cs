@@ -4,7 +4,6 @@ using System.Linq;
 
 using Eldelin;
 using Zalsabex.Broker;
-using Zalsabex.Broker.Database;
 
 using Base;
 using Zalsabex.Broker.Api;
@@ -13,6 +12,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 
 using Analytics = Zalsabex.Analytics;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

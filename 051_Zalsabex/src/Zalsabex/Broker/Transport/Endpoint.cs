@@ -1,5 +1,4 @@
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Api.Metrics.Values;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Storage;

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Broker;
-using Broker.Api;
 using Base;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
-using Raat;
-using Zalsabex.CalriRio.Api;
 
 namespace Zalsabex.Broker.Transport
 {

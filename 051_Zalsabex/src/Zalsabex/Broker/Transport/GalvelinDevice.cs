@@ -9,7 +9,6 @@ using Base;
 
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.HttpClient;
 using Zalsabex.Audio;
 using Zalsabex.Audio.UPnP;
 using Zalsabex.JSONExtensions;
@@ -21,6 +20,7 @@ using Zalsabex.Logging;
 using Zalsabex.BitsManagement;
 
 using Eldelin;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

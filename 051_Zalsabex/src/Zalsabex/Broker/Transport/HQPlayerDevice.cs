@@ -9,6 +9,7 @@ using Zalsabex.Broker.Api;
 using Eldelin;
 using Zalsabex.Audio.HQPlayer;
 using Client = Zalsabex.Audio.HQPlayer.Client;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

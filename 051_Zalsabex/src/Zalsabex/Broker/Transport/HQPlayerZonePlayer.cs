@@ -11,7 +11,6 @@ using HttpMethod = Zalsabex.Http.HttpMethod;
 using System;
 using Eldelin;
 using Client = Zalsabex.Audio.HQPlayer.Client;
-using ZoneStatus = Zalsabex.Broker.Api.ZoneStatus;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -14,7 +14,6 @@ using Zalsabex.Http;
 using Zalsabex.BitsManagement;
 using Zalsabex.FileSystem;
 using Zalsabex.JSONExtensions;
-using Zalsabex.Remoting;
 using Zalsabex.Analytics;
 using HttpMethod = System.Net.Http.HttpMethod;
 

@@ -4,7 +4,6 @@ using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Transport;
 using Eldelin;
 using System.Linq;
-using Zalsabex.Services;
 using Broker = Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Transport

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport
 {

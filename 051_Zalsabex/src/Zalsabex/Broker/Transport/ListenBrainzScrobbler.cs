@@ -9,6 +9,7 @@ using Zalsabex.Broker.Music;
 using Zalsabex.ListenBrainz;
 using Zalsabex.BitsManagement;
 using Eldelin;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport
 {

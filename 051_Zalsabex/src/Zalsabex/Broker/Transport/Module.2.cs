@@ -5,15 +5,12 @@ using System.Linq;
 using System.Threading;
 using Base;
 using MusicDb;
-using Zalsabex.Bre;
-using Rock.Controls.Brpc;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.Metadata;
 using Zalsabex.Storage;
 using Zalsabex.Audio.UPnP;
-using Zalsabex.Audio.DspEngine;
 using Zalsabex.Broker;
 using Eldelin;
 

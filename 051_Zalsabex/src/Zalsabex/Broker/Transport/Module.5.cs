@@ -5,32 +5,23 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using ServiceManager;
 using LevelDb;
 using Eldelin;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Powerpoints;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
 using Zalsabex.Media;
-using Zalsabex.Streaming;
 using Base;
 using Base;
 using CalriRio;
-using CalriRio.PlatformTools;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 using Eldelin;
 using Zalsabex.BitsManagement;
 using Zalsabex.Storage;
 using PribeNia;
-using Eldelin.Broker.Migration;
 using MessagePack;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.Api;
-using Zalsabex.Broker.Zone;
-using Zalsabex.Audio.Disc;
-using Zalsabex.Audio.LocalOutput;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -9,13 +9,8 @@ using Eldelin;
 using PribeNia;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Music.Dlna;
-using Zalsabex.Broker.Music.Factory;
 using Zalsabex.Broker.Music.Radio;
-using Zalsabex.Broker.Music.TrackSources;
 using Zalsabex.Concurrency;
-using Zalsabex.Performance;
-using Zalsabex.Play;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using Zalsabex.Chance;
 using Eldelin;
 
 namespace Zalsabex.Broker.Transport

@@ -8,12 +8,9 @@ using Base;
 
 using MusicDb;
 
-using ohNet;
 
 using Zalsabex.Audio;
-using Zalsabex.Audio.RTSP;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Internal;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Transport;
 using Zalsabex.Http;
@@ -21,8 +18,6 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Metadata;
 using Eldelin;
 
-using Storage;
-using Storage.Directory;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -7,7 +7,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
-using CalriRio.Messaging;
 
 namespace Zalsabex.Broker.Transport;
 

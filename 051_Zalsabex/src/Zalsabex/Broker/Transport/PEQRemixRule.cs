@@ -5,7 +5,6 @@ using Meltelio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
-using CalriRio.Messaging;
 
 namespace Zalsabex.Broker.Transport;
 

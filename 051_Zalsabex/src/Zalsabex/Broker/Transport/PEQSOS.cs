@@ -2,14 +2,12 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using Base;
 using MusicDb;
-using Broker.Messages.Api;
 using Meltelio;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
-using CalriRio.Messaging;
 
 namespace Zalsabex.Broker.Transport;
 

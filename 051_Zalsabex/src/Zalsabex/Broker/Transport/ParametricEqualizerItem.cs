@@ -5,7 +5,6 @@ using Zalsabex.Audio;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Eldelin;
-using Eldelin.Bits;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;

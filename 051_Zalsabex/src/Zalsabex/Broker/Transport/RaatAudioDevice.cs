@@ -8,13 +8,12 @@ using Zalsabex.Audio;
 using Zalsabex.Audio.Raat;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Config;
 using Zalsabex.Concurrency;
 using MusicDb;
 using Zalsabex.JSONExtensions;
-using CalriRio.Userland;
 using Eldelin;
 using Debug = Eldelin.Debug;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -7,22 +7,18 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Network;
-using Zalsabex.ServiceManagement;
 using CalriRio;
 using LevelDb;
-using CalriRio.PlatformTools;
 using Eldelin;
 using Eldelin.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Base.Utils;
+using static Base.Utils;
 using Zalsabex.Audio;
 using Zalsabex;
 using Zalsabex.Media;
-using Zalsabex.Sys;
-using Zalsabex.WireAudio;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -9,6 +9,7 @@ using Zalsabex.Audio.Raat;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Transport;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -3,7 +3,6 @@ using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Api;
-using Zalsabex.Storage.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

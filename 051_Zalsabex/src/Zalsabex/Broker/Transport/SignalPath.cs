@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
-using ohNet;
 using PribeNia;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;

@@ -9,12 +9,8 @@ using Zalsabex.Audio;
 using PribeNia;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
-using Zalsabex.Storage.Core;
 using Zalsabex.Media;
 using Zalsabex.FileSystem;
-using OpenHome.Net.ControlPoint;
-using OpenHome.Net.ControlPoint.Proxies;
-using OpenHome.Net.Core;
 
 namespace Zalsabex.Broker.Transport
 {

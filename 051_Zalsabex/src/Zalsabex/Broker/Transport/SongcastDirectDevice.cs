@@ -1,3 +1,4 @@
+using Zalsabex.Broker.Audio;
 namespace Zalsabex.Broker.Transport
 {
   using System;

@@ -1,3 +1,4 @@
+using Eldelin.Broker;
 //
 // SongcastDirectZonePlayer.cs - Implementation of a zone player controlling a
 //                               SongcastDirect device

@@ -2,24 +2,10 @@ using System;
 
 using Zalsabex.Http;
 using Zalsabex.Concurrency;
-using Zalsabex.Service.Proxy;
-using Zalsabex.Service.Proxy.Primatives;
-using Zalsabex.StateWriter;
-using Zalsabex.Messaging;
-using Zalsabex.Messaging.Broker;
 
 using Broker = Zalsabex.Broker.Api;
-using DiscoveryService = Zalsabex.Service.Proxy.Discovery;
-using MetadataService = Zalsabex.Service.Proxy.Metadata2;
-using ServiceManager = Zalsabex.Service.Proxy.ManagedService.ServiceManager;
 using Zalsabex.Broker.Api;
-using Zalsabex.Concurrency.Primitives;
 using Zalsabex.Media;
-using Zalsabex.Service.Proxy.Primitives.ControllerProtocols.UPnP;
-using CalriRio.Metadata.Messages;
-using Metadata1 = Zalsabex.Service.Proxy.Metadata.Metadata1;
-using FreeForm = Zalsabex.Service.Proxy.Primatives.FreeForm;
-using MediaServiceProxy = Zalsabex.ServiceProxy.DiscoveryService.MediaServiceProxy;
 
 
 namespace Zalsabex.Broker.Transport

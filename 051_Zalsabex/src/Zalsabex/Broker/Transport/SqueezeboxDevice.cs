@@ -10,6 +10,7 @@ using Zalsabex.Concurrency;
 using Sooid = System.Sooid;
 using Eldelin;
 using Eldelin.Broker;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -6,7 +6,7 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Transport;
-using Zalsabex.CallingThread;
+using static Zalsabex.CallingThread;
 using Zalsabex.Http;
 
 namespace Zalsabex.Broker.Transport

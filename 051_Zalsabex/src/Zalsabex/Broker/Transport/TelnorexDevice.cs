@@ -10,6 +10,7 @@ using Eldelin;
 using Eldelin;
 
 using TelnorexAudio = Zalsabex.Audio.Telnorex;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

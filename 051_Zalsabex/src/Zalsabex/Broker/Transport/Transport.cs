@@ -5,13 +5,12 @@ using System.Threading.Tasks;
 using System.Text;
 using System.IO;
 using Broker;
-using Broker.Api;
 using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Audio;
 using Zalsabex.JSONExtensions;
 using Base;
-using Zalsabex.CalriRio.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -1,6 +1,7 @@
 using System;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -6,14 +6,13 @@ using System.Text;
 using Base;
 using Zalsabex.Audio;
 using Zalsabex.Audio.Valbedor;
-using DalriVik.DCG;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Zalsabex;
 using Zalsabex;
 using Eldelin;
-using Eldelin.IPNP;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport {
 	public class ValbedorAudioDevice : SharedObject<ValbedorAudioDevice,TransportThread>, Broker.Api.ValbedorAudioDevice, IDisposable, IComparable<ValbedorAudioDevice> {

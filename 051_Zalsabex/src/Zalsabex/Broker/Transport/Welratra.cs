@@ -10,10 +10,7 @@ using Base;
 using Zalsabex.Audio.UPnP;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
-using Zalsabex.IO;
-using Zalsabex.Import;
 using Zalsabex.Logging;
-using Zalsabex.Resources;
 using Zalsabex.Storage;
 using Eldelin;
 

@@ -14,6 +14,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Eldelin;
 using ResultCallback=Base.ResultCallback;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -3,22 +3,17 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 
-using Zalsabex.Endpoint;
 using Zalsabex.Network;
 using Zalsabex.Metadata;
 using Zalsabex.Concurrency;
-using Zalsabex.PlatformRemoting;
 using Zalsabex.BitsManagement;
-using Zalsabex.TracingApi;
 using Zalsabex.Analytics;
 
 using T = Zalsabex.Broker.Api;
 
-using Log = Zalsabex.Logging.Log;
+using Log = Base.Log;
 using Endpoint = Zalsabex.Broker.Transport.Endpoint;
 
-using M1 = Zalsabex.Metadata.Messages;
-using M2 = Zalsabex.Broker.Transport.Messages;
 namespace Zalsabex.Broker.Transport
 {
 	public sealed partial class Zone : SharedObject< Zone, TransportThread>, T.Zone

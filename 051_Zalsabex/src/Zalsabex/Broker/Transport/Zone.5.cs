@@ -1,8 +1,6 @@
 using System;
 using Eldelin;
-using Eldelin.Strings;
 using Zalsabex;
-using Zalsabex.Broker.Concurrency.Remoting;
 using Zalsabex.Concurrency;
 using Eldelin;
 using ResultCallback = System.Action<Base.Result>;
@@ -14,12 +12,10 @@ using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
 using Sooid = System.Sooid;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Util;
 using Zalsabex;
-using Zalsabex.AnalysisApi;
-using Zalsabex.Broker.Transport.Stream;
 using Zalsabex.Logging;
 using System.Runtime.CompilerServices;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport {
 	public sealed partial class Zone : SharedObject<Zalsabex.Broker.Transport.Zone,TransportThread>, Broker.Api.Zone, IDisposable {

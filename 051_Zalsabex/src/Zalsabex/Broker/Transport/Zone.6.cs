@@ -13,6 +13,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Security.Cryptography;
+using Eldelin.Broker;
+using PlayFeedback = Zalsabex.Audio.PlayFeedback;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -72,7 +74,7 @@ namespace Zalsabex.Broker.Transport
             });
         }
 
-        private void LL_PlayOrAdd(Sooid profileid, Audio.PlayMode mode, IPlayable p, OverridePlaybackParameters overrideparams, bool ischannelmedia, Dictionary<String, String> analyticsprops)
+        private void LL_PlayOrAdd(Sooid profileid, Zalsabex.Audio.PlayMode mode, IPlayable p, OverridePlaybackParameters overrideparams, bool ischannelmedia, Dictionary<String, String> analyticsprops)
         {
             // The generation counter for this mode is bumped before the null check and type
             // dispatch. Any still-pending request of the same mode becomes stale even when p is
@@ -143,7 +145,7 @@ namespace Zalsabex.Broker.Transport
             }
         }
 
-        private void LL_PlayHelper(Audio.PlayMode mode, Sooid profileid, AudioPlaybackInfo info, IPlayable media, bool ischannelmedia, Dictionary<string, string> analyticsprops, OverridePlaybackParameters overrideparams)
+        private void LL_PlayHelper(Zalsabex.Audio.PlayMode mode, Sooid profileid, AudioPlaybackInfo info, IPlayable media, bool ischannelmedia, Dictionary<string, string> analyticsprops, OverridePlaybackParameters overrideparams)
         {
             if(info == null)
             {
@@ -290,7 +292,7 @@ namespace Zalsabex.Broker.Transport
             });
         }
 
-        private void _NextTrackFeedback(Audio.PlayFeedback fb)
+        private void _NextTrackFeedback(Zalsabex.Audio.PlayFeedback fb)
         {
             switch(fb.FeedbackType)
             {

@@ -6,6 +6,8 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
+using Eldelin.Broker;
+using PlayFeedback = Zalsabex.Audio.PlayFeedback;
 
 namespace Zalsabex.Broker.Transport
 {

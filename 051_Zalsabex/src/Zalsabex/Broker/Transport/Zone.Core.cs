@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Analytics;
 using Zalsabex.Audio;
-using Zalsabex.Broker.Analytics;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Reversebroker.SwimAPI;
 using Zalsabex.Concurrency;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
 using Eldelin;
 using Sqlite.Kv;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -6,19 +6,17 @@ using System.IO;
 using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Config;
 using Zalsabex.Broker.Music;
 using Base;
 using MusicDb;
 using Eldelin;
-using MessageBits = Base.MessageBits;
 using System.Threading;
 using System;
-using CollectionModification = Zalsabex.Broker.Api.CollectionModification;
 using Zalsabex.Broker;
 using Zalsabex.BitsManagement;
 using Zalsabex;
 using Zalsabex.Concurrency;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport
 {

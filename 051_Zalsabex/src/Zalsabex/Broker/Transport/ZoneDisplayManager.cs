@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using JValue = Base.JValue;
 using JDictionary = Base.JDictionary;
 using JList = Base.JList;
 using BaseIServiceZoneDisplay = Zalsabex.Broker.Transport.IServiceZoneDisplay;

@@ -1,4 +1,5 @@
 using System;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Boot;
 using Zalsabex.Audio;
 using Zalsabex.Concurrency;
 using Eldelin;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Media;
+using Eldelin.Broker;
+using PlayFeedback = Zalsabex.Audio.PlayFeedback;
 
 namespace Zalsabex.Broker.Transport {
     public abstract class ZonePlayerBase : ZonePlayer, IDisposable {

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 
 using Zalsabex.Http;
 using Zalsabex.Concurrency;
-using Zalsabex.Messaging;
-using Zalsabex.Messaging.Broker;
 
-using ZonelIdentityMapping = Zalsabex.StateWriter.ZonelIdentityMapping;
 using Broker = Zalsabex.Broker.Api;
-using Parser = Zalsabex.Media.Parser;
 using Base;
-using Zalsabex.Broker.Itunes;
 using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Transport 

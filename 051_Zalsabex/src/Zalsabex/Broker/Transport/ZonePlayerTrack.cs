@@ -5,6 +5,8 @@ using System.Linq;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
 using Eldelin;
+using Eldelin.Broker;
+using PlayFeedback = Zalsabex.Audio.PlayFeedback;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -5,16 +5,10 @@ using System.Linq;
 using Base;
 using Zalsabex.Http;
 using Zalsabex.Concurrency;
-using Zalsabex.Service.Proxy.Primatives;
 using Zalsabex.Broker.Api;
-using Zalsabex.Log;
 using Zalsabex.Media;
 
-using ZonelIdentityMapping = Zalsabex.StateWriter.ZonelIdentityMapping;
 using Broker = Zalsabex.Broker.Api;
-using Parser = Zalsabex.Media.Parser;
-using Img = Zalsabex.Service.Proxy.Metadata.Services.Schemas.Img;
-using ImgFit = Zalsabex.Service.Proxy.Metadata.Services.Schemas.ImgFit;
 using System.Collections;
 
 namespace Zalsabex.Broker.Transport

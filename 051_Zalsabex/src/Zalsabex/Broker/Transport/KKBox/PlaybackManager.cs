@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.KKBox;
 using System;
 using Eldelin;
+using Eldelin.Broker;
 
 #nullable disable
 

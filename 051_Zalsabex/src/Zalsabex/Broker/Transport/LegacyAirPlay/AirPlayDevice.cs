@@ -12,6 +12,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Kv;
 using Eldelin;
+using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport.LegacyAirPlay
 {

@@ -8,6 +8,7 @@ using Zalsabex.Media;
 using Base;
 using MusicDb;
 using Zalsabex.Broker;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport.Music
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Zalsabex.Analytics;
-using Zalsabex.Authn;
 using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Storage;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport.Qobuz
 {

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport.Radio
 {

@@ -9,6 +9,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport.Radio
 {

@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Radio;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using System;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport.Radio
 {

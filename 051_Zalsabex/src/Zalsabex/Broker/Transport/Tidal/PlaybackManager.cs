@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Zalsabex.Analytics;
-using Zalsabex.Authn;
 using Zalsabex.Broker.Api;
 using Zalsabex.Media;
 using Zalsabex.Storage;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport.Tidal
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Base;
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 
 #nullable disable
 
