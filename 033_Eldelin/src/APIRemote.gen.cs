@@ -1,17 +1,17 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Messaging;
 
 
 public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
-    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.HeadroomAdjustmentItem
+    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.HeadroomAdjustmentItem
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     private bool _backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_supportsclippingindicator;
     private bool _backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_clippingindicator;
@@ -21,7 +21,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
     private double _backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_gaindbstep;
     private double _backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_gaindb;
 
-    internal Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -37,12 +37,12 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
         return h;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
         _backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_gaindb = 0;        
     }
 
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // On a refresh every field is cleared before reading, so a property absent from the update
         // reads back as false or zero rather than keeping its old value.
@@ -74,7 +74,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
         // terminator; each id indexes props, so an id past its length throws.
         while ((p_0 = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[p_0];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[p_0];
             // The switch uses the local id from the mapping, not the id on the wire, so the
             // server's numbering can differ from this table.
             switch (p.LocalId)
@@ -111,11 +111,11 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
         // of the update has been read, so handlers see a complete state.
         if (!initial)
         {
-            FireEvent<Action<Eldelin.Broker.Api.HeadroomAdjustmentItem>>(Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent, h => h((Eldelin.Broker.Api.HeadroomAdjustmentItem)this));
+            FireEvent<Action<Zalsabex.Broker.Api.HeadroomAdjustmentItem>>(Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent, h => h((Zalsabex.Broker.Api.HeadroomAdjustmentItem)this));
         }
     }
 
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte [] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte [] r, ref int pos)
     {
         switch (eid)
         {
@@ -124,13 +124,13 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
         throw new MissingEventException("unknown event id: " + eid);
     }
 
-    event Action<Eldelin.Broker.Api.HeadroomAdjustmentItem> Eldelin.Broker.Api.HeadroomAdjustmentItem.Changed
+    event Action<Zalsabex.Broker.Api.HeadroomAdjustmentItem> Zalsabex.Broker.Api.HeadroomAdjustmentItem.Changed
     {
-        add { AddHandler<Action<Eldelin.Broker.Api.HeadroomAdjustmentItem>>(Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent, value); }
-        remove { RemoveHandler<Action<Eldelin.Broker.Api.HeadroomAdjustmentItem>>(Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent, value); }
+        add { AddHandler<Action<Zalsabex.Broker.Api.HeadroomAdjustmentItem>>(Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent, value); }
+        remove { RemoveHandler<Action<Zalsabex.Broker.Api.HeadroomAdjustmentItem>>(Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent, value); }
     }
 
-    void Eldelin.Broker.Api.HeadroomAdjustmentItem.SetClippingIndicator(bool enable, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.HeadroomAdjustmentItem.SetClippingIndicator(bool enable, Base.ResultCallback cb_result)
     {
         // The call is built and sent from the remoting side; the reply callback is posted back to
         // the caller's context, so cb_result runs there and not on the remoting thread.
@@ -154,7 +154,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.HeadroomAdjustmentItem.SetGainDb(double db, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.HeadroomAdjustmentItem.SetGainDb(double db, Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -178,37 +178,37 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
     /// All getters go through Read, so values come from the shared state and are never read while a
     /// refresh is writing them.
     /// </summary>
-    bool Eldelin.Broker.Api.HeadroomAdjustmentItem.SupportsClippingIndicator
+    bool Zalsabex.Broker.Api.HeadroomAdjustmentItem.SupportsClippingIndicator
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_supportsclippingindicator); }
     }
 
-    bool Eldelin.Broker.Api.HeadroomAdjustmentItem.ClippingIndicator
+    bool Zalsabex.Broker.Api.HeadroomAdjustmentItem.ClippingIndicator
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_clippingindicator); }
     }
 
-    bool Eldelin.Broker.Api.HeadroomAdjustmentItem.SupportsGainDb
+    bool Zalsabex.Broker.Api.HeadroomAdjustmentItem.SupportsGainDb
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_supportsgaindb); }
     }
 
-    double Eldelin.Broker.Api.HeadroomAdjustmentItem.MinGainDb
+    double Zalsabex.Broker.Api.HeadroomAdjustmentItem.MinGainDb
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_mingaindb); }
     }
 
-    double Eldelin.Broker.Api.HeadroomAdjustmentItem.MaxGainDb
+    double Zalsabex.Broker.Api.HeadroomAdjustmentItem.MaxGainDb
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_maxgaindb); }
     }
 
-    double Eldelin.Broker.Api.HeadroomAdjustmentItem.GainDbStep
+    double Zalsabex.Broker.Api.HeadroomAdjustmentItem.GainDbStep
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_gaindbstep); }
     }
 
-    double Eldelin.Broker.Api.HeadroomAdjustmentItem.GainDb
+    double Zalsabex.Broker.Api.HeadroomAdjustmentItem.GainDb
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HeadroomAdjustmentItem_gaindb); }
     }
@@ -217,5 +217,5 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Proxy
     /// Static, so one event key serves every proxy of this type; handlers are still stored per
     /// instance through AddHandler.
     /// </summary>
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.HeadroomAdjustmentItem>> Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.HeadroomAdjustmentItem>>();
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.HeadroomAdjustmentItem>> Eldelin_Broker_Api_HeadroomAdjustmentItem_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.HeadroomAdjustmentItem>>();
 }

@@ -1,28 +1,28 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
 using System.IO;
 using Eldelin.Concurrency;
 // Class Eldelin_Broker_Api_PEQGain_Proxy is a client-side proxy for interface PEQGain.
 public class Eldelin_Broker_Api_PEQGain_Proxy :
-	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQGain_Proxy, Eldelin.Broker.RemotingThread>,
-	Eldelin.Broker.Remoting.IReferenceTypeProxy,
-	Eldelin.Broker.Api.PEQGain
+	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQGain_Proxy, Zalsabex.Broker.RemotingThread>,
+	Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+	Zalsabex.Broker.Api.PEQGain
 {
 	#region IReferenceTypeProxy Implementation
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get { return _cx; }
 	}
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get { return _oid; }
 	}
 
 	internal Eldelin_Broker_Api_PEQGain_Proxy(
-		Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+		Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_PEQGain_Proxy :
 	#endregion // IReferenceTypeProxy Implementation
 	// Create a field for each remote property of type PEQGain declared in interface PEQGain.
 	private double _backing__Eldelin_Broker_Api_PEQGain_gaindb;
-	private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel> _backing__Eldelin_Broker_Api_PEQGain_channels;
+	private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel> _backing__Eldelin_Broker_Api_PEQGain_channels;
 	// Handle cloning property state.
 	protected override Eldelin_Broker_Api_PEQGain_Proxy Copy()
 	{
@@ -74,7 +74,7 @@ public class Eldelin_Broker_Api_PEQGain_Proxy :
 			case 2: // PEQGain.Channels
 				// The cast throws if the remote side sends an object of another type. A null from
 				// GetObject is stored as is.
-				_backing__Eldelin_Broker_Api_PEQGain_channels = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel>) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_PEQGain_channels = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel>) _cx.GetObject(r, ref pos);
 				break;
 			default:
 				// We don't recognize this property - skip it.
@@ -89,29 +89,29 @@ public class Eldelin_Broker_Api_PEQGain_Proxy :
 			FireEvent(Eldelin_Broker_Api_PEQGain_ChangedEvent, (h) => h(this));
 		}
 	}
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 		int eid, byte[] r, ref int pos)
 	{
 		// This interface declares no remote events, so any event id reaching this proxy throws.
 		switch (eid)
 		{
 			default:
-				throw new Eldelin.Broker.Remoting.MissingEventException(
+				throw new Zalsabex.Broker.Remoting.MissingEventException(
 					"unknown event id: " + eid);
 		}
 	}
 	// Implement feature members.
-	private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQGain>> Eldelin_Broker_Api_PEQGain_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQGain>>();
-	event Action<Eldelin.Broker.Api.PEQGain> Eldelin.Broker.Api.PEQGain.Changed
+	private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQGain>> Eldelin_Broker_Api_PEQGain_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQGain>>();
+	event Action<Zalsabex.Broker.Api.PEQGain> Zalsabex.Broker.Api.PEQGain.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_PEQGain_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQGain_ChangedEvent, value); }
 	}
-	void Eldelin.Broker.Api.PEQGain.SetGainDb(double gain_db, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQGain.SetGainDb(double gain_db, Base.ResultCallback cb_result)
 	{
 		// The call is built and sent from inside Post, not on the caller's thread. The result
 		// callback is posted back through clientcx.
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQGain_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx =>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQGain_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx =>
 		{
 			using (var stream = new MemoryStream())
 			{
@@ -128,44 +128,44 @@ public class Eldelin_Broker_Api_PEQGain_Proxy :
 	}
 
 	// Return the value of the remote property declared in interface PEQGain.
-	double Eldelin.Broker.Api.PEQGain.GainDb
+	double Zalsabex.Broker.Api.PEQGain.GainDb
 	{
 		// Reads go through Read rather than the field directly, so they use the same shared state
 		// that Populate writes.
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQGain_gaindb); }
 	}
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel> Eldelin.Broker.Api.PEQGain.Channels
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel> Zalsabex.Broker.Api.PEQGain.Channels
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQGain_channels); }
 	}
 }
 // Class Eldelin_Broker_Api_PEQDelayRule_Proxy is a client-side proxy for interface PEQDelayRule.
 public class Eldelin_Broker_Api_PEQDelayRule_Proxy :
-	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQDelayRule_Proxy, Eldelin.Broker.RemotingThread>,
-	Eldelin.Broker.Remoting.IReferenceTypeProxy,
-	Eldelin.Broker.Api.PEQDelayRule
+	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQDelayRule_Proxy, Zalsabex.Broker.RemotingThread>,
+	Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+	Zalsabex.Broker.Api.PEQDelayRule
 {
 	#region IReferenceTypeProxy Implementation
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get { return _cx; }
 	}
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get { return _oid; }
 	}
 
 	internal Eldelin_Broker_Api_PEQDelayRule_Proxy(
-		Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+		Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
 	}
 	#endregion // IReferenceTypeProxy Implementation
 	// Create a field for each remote property of type PEQDelayRule declared in interface PEQDelayRule.
-	private Eldelin.Broker.Api.DspChannel _backing__Eldelin_Broker_Api_PEQDelayRule_channel;
+	private Zalsabex.Broker.Api.DspChannel _backing__Eldelin_Broker_Api_PEQDelayRule_channel;
 	private bool _backing__Eldelin_Broker_Api_PEQDelayRule_ishidden;
 	private double _backing__Eldelin_Broker_Api_PEQDelayRule_delayms;
 	// Handle cloning property state.
@@ -200,7 +200,7 @@ public class Eldelin_Broker_Api_PEQDelayRule_Proxy :
 			switch (res.LocalId)
 			{
 			case 1: // PEQDelayRule.Channel
-				_backing__Eldelin_Broker_Api_PEQDelayRule_channel = (Eldelin.Broker.Api.DspChannel) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_PEQDelayRule_channel = (Zalsabex.Broker.Api.DspChannel) _cx.GetObject(r, ref pos);
 				break;
 			case 2: // PEQDelayRule.IsHidden
 				_backing__Eldelin_Broker_Api_PEQDelayRule_ishidden = RemotingUtils.ReadBoolean(r, ref pos);
@@ -220,26 +220,26 @@ public class Eldelin_Broker_Api_PEQDelayRule_Proxy :
 			FireEvent(Eldelin_Broker_Api_PEQDelayRule_ChangedEvent, (h) => h(this));
 		}
 	}
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 		int eid, byte[] r, ref int pos)
 	{
 		switch (eid)
 		{
 			default:
-				throw new Eldelin.Broker.Remoting.MissingEventException(
+				throw new Zalsabex.Broker.Remoting.MissingEventException(
 					"unknown event id: " + eid);
 		}
 	}
 	// Implement feature members.
-	private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQDelayRule>> Eldelin_Broker_Api_PEQDelayRule_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQDelayRule>>();
-	event Action<Eldelin.Broker.Api.PEQDelayRule> Eldelin.Broker.Api.PEQDelayRule.Changed
+	private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQDelayRule>> Eldelin_Broker_Api_PEQDelayRule_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQDelayRule>>();
+	event Action<Zalsabex.Broker.Api.PEQDelayRule> Zalsabex.Broker.Api.PEQDelayRule.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_PEQDelayRule_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQDelayRule_ChangedEvent, value); }
 	}
-	void Eldelin.Broker.Api.PEQDelayRule.SetDelayMs(double value, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQDelayRule.SetDelayMs(double value, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQDelayRule_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx =>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQDelayRule_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx =>
 		{
 			using (var stream = new MemoryStream())
 			{
@@ -256,46 +256,46 @@ public class Eldelin_Broker_Api_PEQDelayRule_Proxy :
 	}
 
 	// Return the value of the remote property declared in interface PEQDelayRule.
-	Eldelin.Broker.Api.DspChannel Eldelin.Broker.Api.PEQDelayRule.Channel
+	Zalsabex.Broker.Api.DspChannel Zalsabex.Broker.Api.PEQDelayRule.Channel
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQDelayRule_channel); }
 	}
-	bool Eldelin.Broker.Api.PEQDelayRule.IsHidden
+	bool Zalsabex.Broker.Api.PEQDelayRule.IsHidden
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQDelayRule_ishidden); }
 	}
-	double Eldelin.Broker.Api.PEQDelayRule.DelayMs
+	double Zalsabex.Broker.Api.PEQDelayRule.DelayMs
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQDelayRule_delayms); }
 	}
 }
 // Class Eldelin_Broker_Api_PEQDelay_Proxy is a client-side proxy for interface PEQDelay.
 public class Eldelin_Broker_Api_PEQDelay_Proxy :
-	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQDelay_Proxy, Eldelin.Broker.RemotingThread>,
-	Eldelin.Broker.Remoting.IReferenceTypeProxy,
-	Eldelin.Broker.Api.PEQDelay
+	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQDelay_Proxy, Zalsabex.Broker.RemotingThread>,
+	Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+	Zalsabex.Broker.Api.PEQDelay
 {
 	#region IReferenceTypeProxy Implementation
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get { return _cx; }
 	}
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get { return _oid; }
 	}
 
 	internal Eldelin_Broker_Api_PEQDelay_Proxy(
-		Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+		Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
 	}
 	#endregion // IReferenceTypeProxy Implementation
 	// Create a field for each remote property of type PEQDelay declared in interface PEQDelay.
-	private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQDelayRule> _backing__Eldelin_Broker_Api_PEQDelay_rules;
+	private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQDelayRule> _backing__Eldelin_Broker_Api_PEQDelay_rules;
 	// Handle cloning property state.
 	protected override Eldelin_Broker_Api_PEQDelay_Proxy Copy()
 	{
@@ -325,7 +325,7 @@ public class Eldelin_Broker_Api_PEQDelay_Proxy :
 			{
 			case 1: // PEQDelay.Rules
 				// The cast throws if the object read is not a DataList of PEQDelayRule.
-				_backing__Eldelin_Broker_Api_PEQDelay_rules = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQDelayRule>) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_PEQDelay_rules = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQDelayRule>) _cx.GetObject(r, ref pos);
 				break;
 			default:
 				// We don't recognize this property - skip it.
@@ -339,63 +339,63 @@ public class Eldelin_Broker_Api_PEQDelay_Proxy :
 			FireEvent(Eldelin_Broker_Api_PEQDelay_ChangedEvent, (h) => h(this));
 		}
 	}
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 		int eid, byte[] r, ref int pos)
 	{
 		switch (eid)
 		{
 			default:
 				// No remote events exist for this interface, so every id is rejected.
-				throw new Eldelin.Broker.Remoting.MissingEventException(
+				throw new Zalsabex.Broker.Remoting.MissingEventException(
 					"unknown event id: " + eid);
 		}
 	}
 	// Implement feature members.
-	private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQDelay>> Eldelin_Broker_Api_PEQDelay_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQDelay>>();
-	event Action<Eldelin.Broker.Api.PEQDelay> Eldelin.Broker.Api.PEQDelay.Changed
+	private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQDelay>> Eldelin_Broker_Api_PEQDelay_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQDelay>>();
+	event Action<Zalsabex.Broker.Api.PEQDelay> Zalsabex.Broker.Api.PEQDelay.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_PEQDelay_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQDelay_ChangedEvent, value); }
 	}
 	// Return the value of the remote property declared in interface PEQDelay.
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQDelayRule> Eldelin.Broker.Api.PEQDelay.Rules
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQDelayRule> Zalsabex.Broker.Api.PEQDelay.Rules
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQDelay_rules); }
 	}
 }
 // Class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy is a client-side proxy for interface PEQParametricEqualizer.
 public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
-	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Eldelin.Broker.RemotingThread>,
-	Eldelin.Broker.Remoting.IReferenceTypeProxy,
-	Eldelin.Broker.Api.PEQParametricEqualizer,
-	Eldelin.Broker.Api.ParametricEqualizerConfig
+	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Zalsabex.Broker.RemotingThread>,
+	Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+	Zalsabex.Broker.Api.PEQParametricEqualizer,
+	Zalsabex.Broker.Api.ParametricEqualizerConfig
 {
 	#region IReferenceTypeProxy Implementation
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get { return _cx; }
 	}
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get { return _oid; }
 	}
 
 	internal Eldelin_Broker_Api_PEQParametricEqualizer_Proxy(
-		Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+		Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
 	}
 	#endregion // IReferenceTypeProxy Implementation
 	// Create a field for each remote property of type PEQParametricEqualizer declared in interface PEQParametricEqualizer.
-	private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel> _backing__Eldelin_Broker_Api_PEQParametricEqualizer_channels;
+	private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel> _backing__Eldelin_Broker_Api_PEQParametricEqualizer_channels;
 	/// <summary>
 	/// Spec belongs to ParametricEqualizerConfig, but it arrives in the same property block as
 	/// Channels. Both are cleared together by Reset.
 	/// </summary>
-	private Eldelin.Broker.Api.ParametricEqualizerSpec _backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec;
+	private Zalsabex.Broker.Api.ParametricEqualizerSpec _backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec;
 	// Handle cloning property state.
 	protected override Eldelin_Broker_Api_PEQParametricEqualizer_Proxy Copy()
 	{
@@ -426,11 +426,11 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 			switch (res.LocalId)
 			{
 			case 1: // PEQParametricEqualizer.Channels
-				_backing__Eldelin_Broker_Api_PEQParametricEqualizer_channels = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel>) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_PEQParametricEqualizer_channels = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel>) _cx.GetObject(r, ref pos);
 				break;
 			case 2: // ParametricEqualizerConfig.Spec
 				// The cast throws if the object is not a ParametricEqualizerSpec.
-				_backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec = (Eldelin.Broker.Api.ParametricEqualizerSpec) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec = (Zalsabex.Broker.Api.ParametricEqualizerSpec) _cx.GetObject(r, ref pos);
 				break;
 			default:
 				// We don't recognize this property - skip it.
@@ -445,26 +445,26 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 			FireEvent(Eldelin_Broker_Api_PEQParametricEqualizer_ChangedEvent, (h) => h(this));
 		}
 	}
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 		int eid, byte[] r, ref int pos)
 	{
 		switch (eid)
 		{
 			default:
-				throw new Eldelin.Broker.Remoting.MissingEventException(
+				throw new Zalsabex.Broker.Remoting.MissingEventException(
 					"unknown event id: " + eid);
 		}
 	}
 	// Implement feature members.
-	private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQParametricEqualizer>> Eldelin_Broker_Api_PEQParametricEqualizer_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.PEQParametricEqualizer>>();
-	event Action<Eldelin.Broker.Api.PEQParametricEqualizer> Eldelin.Broker.Api.PEQParametricEqualizer.Changed
+	private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQParametricEqualizer>> Eldelin_Broker_Api_PEQParametricEqualizer_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.PEQParametricEqualizer>>();
+	event Action<Zalsabex.Broker.Api.PEQParametricEqualizer> Zalsabex.Broker.Api.PEQParametricEqualizer.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_PEQParametricEqualizer_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQParametricEqualizer_ChangedEvent, value); }
 	}
-	void Eldelin.Broker.Api.ParametricEqualizerConfig.SetSpec(Eldelin.Broker.Api.ParametricEqualizerSpec spec, bool apply, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.ParametricEqualizerConfig.SetSpec(Zalsabex.Broker.Api.ParametricEqualizerSpec spec, bool apply, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx =>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx =>
 		{
 			using (var stream = new MemoryStream())
 			{
@@ -482,9 +482,9 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 		});
 	}
 
-	void Eldelin.Broker.Api.ParametricEqualizerConfig.LoadPreset(Eldelin.Broker.Api.ParametricEqualizerPreset preset, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.ParametricEqualizerConfig.LoadPreset(Zalsabex.Broker.Api.ParametricEqualizerPreset preset, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx =>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx =>
 		{
 			using (var stream = new MemoryStream())
 			{
@@ -499,9 +499,9 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 		});
 	}
 
-	void Eldelin.Broker.Api.ParametricEqualizerConfig.ResetToDefault(Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.ParametricEqualizerConfig.ResetToDefault(Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx =>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQParametricEqualizer_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx =>
 		{
 			using (var stream = new MemoryStream())
 			{
@@ -516,11 +516,11 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Proxy :
 	}
 
 	// Return the value of the remote property declared in interface PEQParametricEqualizer.
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel> Eldelin.Broker.Api.PEQParametricEqualizer.Channels
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel> Zalsabex.Broker.Api.PEQParametricEqualizer.Channels
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_PEQParametricEqualizer_channels); }
 	}
-	Eldelin.Broker.Api.ParametricEqualizerSpec Eldelin.Broker.Api.ParametricEqualizerConfig.Spec
+	Zalsabex.Broker.Api.ParametricEqualizerSpec Zalsabex.Broker.Api.ParametricEqualizerConfig.Spec
 	{
 		get { return Read(s => s._backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec); }
 	}

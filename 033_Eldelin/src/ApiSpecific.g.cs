@@ -1,11 +1,11 @@
 #pragma warning disable CS0219
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MetadataLanguage>, System.Collections.Generic.IList<Eldelin.Broker.Api.MetadataLanguage>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.MetadataLanguage>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.MetadataLanguage>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MetadataLanguage>, System.Collections.Generic.IList<Zalsabex.Broker.Api.MetadataLanguage>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.MetadataLanguage>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.MetadataLanguage>, System.Collections.IEnumerable, System.IDataSource
 {
-  readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   readonly long _oid;
-  System.Collections.Generic.List<Eldelin.Broker.Api.MetadataLanguage> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MetadataLanguage>();
-  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataLanguage> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataLanguage>();
+  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
     _oid = oid;
@@ -13,31 +13,31 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy Copy()
   {
     var result_36370 = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___Proxy)MemberwiseClone();
-    _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MetadataLanguage>(_backing);
+    _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataLanguage>(_backing);
     return result_36370;
   }
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get
     {
       return _cx;
     }
   }
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get
     {
       return _oid;
     }
   }
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
     {
-      var k = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-      var v = new System.Collections.Generic.List<Eldelin.Broker.Api.MetadataLanguage>(k);
+      var k = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+      var v = new System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataLanguage>(k);
       for (var i = 0; i < k; i++)
       {
-        var x = (Eldelin.Broker.Api.MetadataLanguage)_cx.GetObject(r, ref pos);
+        var x = (Zalsabex.Broker.Api.MetadataLanguage)_cx.GetObject(r, ref pos);
         v.Add(x);
       }
       if (initial)
@@ -56,9 +56,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
       }
     }
   }
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
-    throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
   }
   static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
   event System.DataSourceChangedDelegate System.IDataSource.Changed
@@ -81,7 +81,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
       }
     }
   }
-  public void Insert(int index, Eldelin.Broker.Api.MetadataLanguage item)
+  public void Insert(int index, Zalsabex.Broker.Api.MetadataLanguage item)
   {
     {
       throw new System.NotSupportedException();
@@ -93,7 +93,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
       throw new System.NotSupportedException();
     }
   }
-  public void Add(Eldelin.Broker.Api.MetadataLanguage item)
+  public void Add(Zalsabex.Broker.Api.MetadataLanguage item)
   {
     {
       throw new System.NotSupportedException();
@@ -105,13 +105,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
       throw new System.NotSupportedException();
     }
   }
-  public bool Remove(Eldelin.Broker.Api.MetadataLanguage item)
+  public bool Remove(Zalsabex.Broker.Api.MetadataLanguage item)
   {
     {
       throw new System.NotSupportedException();
     }
   }
-  public void CopyTo(Eldelin.Broker.Api.MetadataLanguage[] array, int arrayIndex)
+  public void CopyTo(Zalsabex.Broker.Api.MetadataLanguage[] array, int arrayIndex)
   {
     {
       Read(static (self) => self._backing).CopyTo(array, arrayIndex);
@@ -135,13 +135,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
       }
     }
   }
-  public int IndexOf(Eldelin.Broker.Api.MetadataLanguage item)
+  public int IndexOf(Zalsabex.Broker.Api.MetadataLanguage item)
   {
     {
       return Read((self) => self._backing.IndexOf(item));
     }
   }
-  public Eldelin.Broker.Api.MetadataLanguage this[int index]
+  public Zalsabex.Broker.Api.MetadataLanguage this[int index]
   {
     get
     {
@@ -156,13 +156,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
       }
     }
   }
-  public bool Contains(Eldelin.Broker.Api.MetadataLanguage item)
+  public bool Contains(Zalsabex.Broker.Api.MetadataLanguage item)
   {
     {
       return Read((self) => self._backing.Contains(item));
     }
   }
-  public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.MetadataLanguage> GetEnumerator()
+  public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.MetadataLanguage> GetEnumerator()
   {
     {
       return Read(static (self) => self._backing).GetEnumerator();
@@ -205,12 +205,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataLanguage___
     );
   }
 }
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MetadataContentSource>, System.Collections.Generic.IList<Eldelin.Broker.Api.MetadataContentSource>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.MetadataContentSource>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.MetadataContentSource>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MetadataContentSource>, System.Collections.Generic.IList<Zalsabex.Broker.Api.MetadataContentSource>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.MetadataContentSource>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.MetadataContentSource>, System.Collections.IEnumerable, System.IDataSource
 {
-  readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   readonly long _oid;
-  System.Collections.Generic.List<Eldelin.Broker.Api.MetadataContentSource> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MetadataContentSource>();
-  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataContentSource> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataContentSource>();
+  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
     _oid = oid;
@@ -218,31 +218,31 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy Copy()
   {
     var result_36370 = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy)MemberwiseClone();
-    _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MetadataContentSource>(_backing);
+    _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataContentSource>(_backing);
     return result_36370;
   }
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get
     {
       return _cx;
     }
   }
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get
     {
       return _oid;
     }
   }
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
     {
-      var k = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-      var v = new System.Collections.Generic.List<Eldelin.Broker.Api.MetadataContentSource>(k);
+      var k = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+      var v = new System.Collections.Generic.List<Zalsabex.Broker.Api.MetadataContentSource>(k);
       for (var i = 0; i < k; i++)
       {
-        var x = (Eldelin.Broker.Api.MetadataContentSource)_cx.GetObject(r, ref pos);
+        var x = (Zalsabex.Broker.Api.MetadataContentSource)_cx.GetObject(r, ref pos);
         v.Add(x);
       }
       if (initial)
@@ -261,9 +261,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
       }
     }
   }
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
-    throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
   }
   static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
   event System.DataSourceChangedDelegate System.IDataSource.Changed
@@ -286,7 +286,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
       }
     }
   }
-  public void Insert(int index, Eldelin.Broker.Api.MetadataContentSource item)
+  public void Insert(int index, Zalsabex.Broker.Api.MetadataContentSource item)
   {
     {
       throw new System.NotSupportedException();
@@ -298,7 +298,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
       throw new System.NotSupportedException();
     }
   }
-  public void Add(Eldelin.Broker.Api.MetadataContentSource item)
+  public void Add(Zalsabex.Broker.Api.MetadataContentSource item)
   {
     {
       throw new System.NotSupportedException();
@@ -310,13 +310,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
       throw new System.NotSupportedException();
     }
   }
-  public bool Remove(Eldelin.Broker.Api.MetadataContentSource item)
+  public bool Remove(Zalsabex.Broker.Api.MetadataContentSource item)
   {
     {
       throw new System.NotSupportedException();
     }
   }
-  public void CopyTo(Eldelin.Broker.Api.MetadataContentSource[] array, int arrayIndex)
+  public void CopyTo(Zalsabex.Broker.Api.MetadataContentSource[] array, int arrayIndex)
   {
     {
       Read(static (self) => self._backing).CopyTo(array, arrayIndex);
@@ -340,13 +340,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
       }
     }
   }
-  public int IndexOf(Eldelin.Broker.Api.MetadataContentSource item)
+  public int IndexOf(Zalsabex.Broker.Api.MetadataContentSource item)
   {
     {
       return Read((self) => self._backing.IndexOf(item));
     }
   }
-  public Eldelin.Broker.Api.MetadataContentSource this[int index]
+  public Zalsabex.Broker.Api.MetadataContentSource this[int index]
   {
     get
     {
@@ -361,13 +361,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
       }
     }
   }
-  public bool Contains(Eldelin.Broker.Api.MetadataContentSource item)
+  public bool Contains(Zalsabex.Broker.Api.MetadataContentSource item)
   {
     {
       return Read((self) => self._backing.Contains(item));
     }
   }
-  public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.MetadataContentSource> GetEnumerator()
+  public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.MetadataContentSource> GetEnumerator()
   {
     {
       return Read(static (self) => self._backing).GetEnumerator();

@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System.Linq;
 
@@ -7,7 +7,7 @@ using System.Linq;
 /// Client-side proxy for a plain backup destination. It carries only the status last sent by the
 /// server.
 /// </summary>
-public class Eldelin_Broker_Api_BackupDestination_Proxy : SharedObject< Eldelin_Broker_Api_BackupDestination_Proxy  , Eldelin.Broker.RemotingThread >, IReferenceTypeProxy, Eldelin.Broker.Api.BackupDestination
+public class Eldelin_Broker_Api_BackupDestination_Proxy : SharedObject< Eldelin_Broker_Api_BackupDestination_Proxy  , Zalsabex.Broker.RemotingThread >, IReferenceTypeProxy, Zalsabex.Broker.Api.BackupDestination
   {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -50,7 +50,7 @@ public class Eldelin_Broker_Api_BackupDestination_Proxy : SharedObject< Eldelin_
         switch (p.LocalId)
         {
           case 1:
-            _backing__Eldelin_Broker_Api_BackupDestination_status = (Eldelin.Broker.Api.BackupStatus)_cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_BackupDestination_status = (Zalsabex.Broker.Api.BackupStatus)_cx.GetObject(r, ref pos);
             break;
             
           default:
@@ -73,25 +73,25 @@ public class Eldelin_Broker_Api_BackupDestination_Proxy : SharedObject< Eldelin_
       }
     }
 
-    event Action<Eldelin.Broker.Api.BackupDestination> Eldelin.Broker.Api.BackupDestination.Changed
+    event Action<Zalsabex.Broker.Api.BackupDestination> Zalsabex.Broker.Api.BackupDestination.Changed
     {
       add { AddHandler(Eldelin_Broker_Api_BackupDestination_ChangedEvent, value); }
       remove { RemoveHandler(Eldelin_Broker_Api_BackupDestination_ChangedEvent, value); }
     }
 
 
-    Eldelin.Broker.Api.BackupStatus Eldelin.Broker.Api.BackupDestination.Status { get { return Read(self => self._backing__Eldelin_Broker_Api_BackupDestination_status); } }
+    Zalsabex.Broker.Api.BackupStatus Zalsabex.Broker.Api.BackupDestination.Status { get { return Read(self => self._backing__Eldelin_Broker_Api_BackupDestination_status); } }
     
 
-    private static Event< Action<Eldelin.Broker.Api.BackupDestination> > Eldelin_Broker_Api_BackupDestination_ChangedEvent = new Event< Action<Eldelin.Broker.Api.BackupDestination> >();
+    private static Event< Action<Zalsabex.Broker.Api.BackupDestination> > Eldelin_Broker_Api_BackupDestination_ChangedEvent = new Event< Action<Zalsabex.Broker.Api.BackupDestination> >();
 
-    private Eldelin.Broker.Api.BackupStatus _backing__Eldelin_Broker_Api_BackupDestination_status;
+    private Zalsabex.Broker.Api.BackupStatus _backing__Eldelin_Broker_Api_BackupDestination_status;
   }
 /// <summary>
 /// Client-side proxy for an immediate backup destination. It holds the location and status last
 /// sent by the server.
 /// </summary>
-public class Eldelin_Broker_Api_ImmediateBackupDestination_Proxy : SharedObject< Eldelin_Broker_Api_ImmediateBackupDestination_Proxy  , Eldelin.Broker.RemotingThread >, IReferenceTypeProxy, Eldelin.Broker.Api.ImmediateBackupDestination, Eldelin.Broker.Api.BackupDestination
+public class Eldelin_Broker_Api_ImmediateBackupDestination_Proxy : SharedObject< Eldelin_Broker_Api_ImmediateBackupDestination_Proxy  , Zalsabex.Broker.RemotingThread >, IReferenceTypeProxy, Zalsabex.Broker.Api.ImmediateBackupDestination, Zalsabex.Broker.Api.BackupDestination
   {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -136,11 +136,11 @@ public class Eldelin_Broker_Api_ImmediateBackupDestination_Proxy : SharedObject<
         switch (p.LocalId)
         {
           case 1:
-            _backing__Eldelin_Broker_Api_ImmediateBackupDestination_location = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_ImmediateBackupDestination_location = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
             break;
             
           case 2:
-            _backing__Eldelin_Broker_Api_BackupDestination_status = (Eldelin.Broker.Api.BackupStatus)_cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_BackupDestination_status = (Zalsabex.Broker.Api.BackupStatus)_cx.GetObject(r, ref pos);
             break;
             
           default:
@@ -163,28 +163,28 @@ public class Eldelin_Broker_Api_ImmediateBackupDestination_Proxy : SharedObject<
       }
     }
 
-    event Action<Eldelin.Broker.Api.BackupDestination> Eldelin.Broker.Api.BackupDestination.Changed
+    event Action<Zalsabex.Broker.Api.BackupDestination> Zalsabex.Broker.Api.BackupDestination.Changed
     {
       add { AddHandler(Eldelin_Broker_Api_BackupDestination_ChangedEvent, value); }
       remove { RemoveHandler(Eldelin_Broker_Api_BackupDestination_ChangedEvent, value); }
     }
 
 
-    Eldelin.Broker.Api.FileSystemEntry Eldelin.Broker.Api.ImmediateBackupDestination.Location { get { return Read(self => self._backing__Eldelin_Broker_Api_ImmediateBackupDestination_location); } }
+    Zalsabex.Broker.Api.FileSystemEntry Zalsabex.Broker.Api.ImmediateBackupDestination.Location { get { return Read(self => self._backing__Eldelin_Broker_Api_ImmediateBackupDestination_location); } }
     
-    Eldelin.Broker.Api.BackupStatus Eldelin.Broker.Api.BackupDestination.Status { get { return Read(self => self._backing__Eldelin_Broker_Api_BackupDestination_status); } }
+    Zalsabex.Broker.Api.BackupStatus Zalsabex.Broker.Api.BackupDestination.Status { get { return Read(self => self._backing__Eldelin_Broker_Api_BackupDestination_status); } }
     
 
-    private static Event< Action<Eldelin.Broker.Api.BackupDestination> > Eldelin_Broker_Api_BackupDestination_ChangedEvent = new Event< Action<Eldelin.Broker.Api.BackupDestination> >();
+    private static Event< Action<Zalsabex.Broker.Api.BackupDestination> > Eldelin_Broker_Api_BackupDestination_ChangedEvent = new Event< Action<Zalsabex.Broker.Api.BackupDestination> >();
 
-    private Eldelin.Broker.Api.FileSystemEntry _backing__Eldelin_Broker_Api_ImmediateBackupDestination_location;
-    private Eldelin.Broker.Api.BackupStatus _backing__Eldelin_Broker_Api_BackupDestination_status;
+    private Zalsabex.Broker.Api.FileSystemEntry _backing__Eldelin_Broker_Api_ImmediateBackupDestination_location;
+    private Zalsabex.Broker.Api.BackupStatus _backing__Eldelin_Broker_Api_BackupDestination_status;
   }
 /// <summary>
 /// Client-side proxy for an automatic backup destination. It holds the schedule, interval,
 /// kept-backup count, location and status last sent by the server for object _oid.
 /// </summary>
-public class Eldelin_Broker_Api_AutomaticBackupDestination_Proxy : SharedObject< Eldelin_Broker_Api_AutomaticBackupDestination_Proxy  , Eldelin.Broker.RemotingThread >, IReferenceTypeProxy, Eldelin.Broker.Api.AutomaticBackupDestination, Eldelin.Broker.Api.BackupDestination
+public class Eldelin_Broker_Api_AutomaticBackupDestination_Proxy : SharedObject< Eldelin_Broker_Api_AutomaticBackupDestination_Proxy  , Zalsabex.Broker.RemotingThread >, IReferenceTypeProxy, Zalsabex.Broker.Api.AutomaticBackupDestination, Zalsabex.Broker.Api.BackupDestination
   {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -259,11 +259,11 @@ public class Eldelin_Broker_Api_AutomaticBackupDestination_Proxy : SharedObject<
             break;
             
           case 5:
-            _backing__Eldelin_Broker_Api_AutomaticBackupDestination_location = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_AutomaticBackupDestination_location = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
             break;
             
           case 6:
-            _backing__Eldelin_Broker_Api_BackupDestination_status = (Eldelin.Broker.Api.BackupStatus)_cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_BackupDestination_status = (Zalsabex.Broker.Api.BackupStatus)_cx.GetObject(r, ref pos);
             break;
             
           // Properties with no local field still have to be consumed through Skip, so pos lands on
@@ -294,7 +294,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestination_Proxy : SharedObject<
       }
     }
 
-    event Action<Eldelin.Broker.Api.BackupDestination> Eldelin.Broker.Api.BackupDestination.Changed
+    event Action<Zalsabex.Broker.Api.BackupDestination> Zalsabex.Broker.Api.BackupDestination.Changed
     {
       add { AddHandler(Eldelin_Broker_Api_BackupDestination_ChangedEvent, value); }
       remove { RemoveHandler(Eldelin_Broker_Api_BackupDestination_ChangedEvent, value); }
@@ -305,29 +305,29 @@ public class Eldelin_Broker_Api_AutomaticBackupDestination_Proxy : SharedObject<
     /// Every getter goes through Read, so values come from the shared-object state rather than the
     /// bare field.
     /// </summary>
-    int Eldelin.Broker.Api.AutomaticBackupDestination.SecondsAfterMidnightUtc { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsaftermidnightutc); } }
+    int Zalsabex.Broker.Api.AutomaticBackupDestination.SecondsAfterMidnightUtc { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsaftermidnightutc); } }
     
-    int Eldelin.Broker.Api.AutomaticBackupDestination.SecondsAfterMidnightLocal { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsaftermidnightlocal); } }
+    int Zalsabex.Broker.Api.AutomaticBackupDestination.SecondsAfterMidnightLocal { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsaftermidnightlocal); } }
     
-    int Eldelin.Broker.Api.AutomaticBackupDestination.SecondsBetweenBackups { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsbetweenbackups); } }
+    int Zalsabex.Broker.Api.AutomaticBackupDestination.SecondsBetweenBackups { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsbetweenbackups); } }
     
-    int Eldelin.Broker.Api.AutomaticBackupDestination.NumberOfBackupsKept { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_numberofbackupskept); } }
+    int Zalsabex.Broker.Api.AutomaticBackupDestination.NumberOfBackupsKept { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_numberofbackupskept); } }
     
-    Eldelin.Broker.Api.FileSystemEntry Eldelin.Broker.Api.AutomaticBackupDestination.Location { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_location); } }
+    Zalsabex.Broker.Api.FileSystemEntry Zalsabex.Broker.Api.AutomaticBackupDestination.Location { get { return Read(self => self._backing__Eldelin_Broker_Api_AutomaticBackupDestination_location); } }
     
-    Eldelin.Broker.Api.BackupStatus Eldelin.Broker.Api.BackupDestination.Status { get { return Read(self => self._backing__Eldelin_Broker_Api_BackupDestination_status); } }
+    Zalsabex.Broker.Api.BackupStatus Zalsabex.Broker.Api.BackupDestination.Status { get { return Read(self => self._backing__Eldelin_Broker_Api_BackupDestination_status); } }
     
 
     /// <summary>
     /// The event key is static, so all instances of this class use one key. Handlers are registered
     /// through AddHandler on each instance.
     /// </summary>
-    private static Event< Action<Eldelin.Broker.Api.BackupDestination> > Eldelin_Broker_Api_BackupDestination_ChangedEvent = new Event< Action<Eldelin.Broker.Api.BackupDestination> >();
+    private static Event< Action<Zalsabex.Broker.Api.BackupDestination> > Eldelin_Broker_Api_BackupDestination_ChangedEvent = new Event< Action<Zalsabex.Broker.Api.BackupDestination> >();
 
     private int _backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsaftermidnightutc;
     private int _backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsaftermidnightlocal;
     private int _backing__Eldelin_Broker_Api_AutomaticBackupDestination_secondsbetweenbackups;
     private int _backing__Eldelin_Broker_Api_AutomaticBackupDestination_numberofbackupskept;
-    private Eldelin.Broker.Api.FileSystemEntry _backing__Eldelin_Broker_Api_AutomaticBackupDestination_location;
-    private Eldelin.Broker.Api.BackupStatus _backing__Eldelin_Broker_Api_BackupDestination_status;
+    private Zalsabex.Broker.Api.FileSystemEntry _backing__Eldelin_Broker_Api_AutomaticBackupDestination_location;
+    private Zalsabex.Broker.Api.BackupStatus _backing__Eldelin_Broker_Api_BackupDestination_status;
   }

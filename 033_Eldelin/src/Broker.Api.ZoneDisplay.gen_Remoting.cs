@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Base;
@@ -22,7 +22,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter
   }
   public void Serialize(object obj, Stream stream)
   {
-    var real = (Eldelin.Broker.Api.ZoneDisplay)obj;
+    var real = (Zalsabex.Broker.Api.ZoneDisplay)obj;
     if(real.Type != null)
     {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -85,7 +85,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
   {
-    var real = (Eldelin.Broker.Api.ZoneDisplay)obj;
+    var real = (Zalsabex.Broker.Api.ZoneDisplay)obj;
     switch(methodid)
     {
       case 124:
@@ -110,7 +110,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter
       {
         // The zone argument arrives as an object reference resolved by the context, not as a
         // serialized copy; the cast fails if the reference is not a Zone.
-        var arg0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+        var arg0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
         real.AddAutomaticZone(arg0
         , (result) => {
           if(result.IsSuccess)
@@ -128,7 +128,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter
       }
       case 126:
       {
-        var arg0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+        var arg0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
         real.RemoveAutomaticZone(arg0
         , (result) => {
           if(result.IsSuccess)
@@ -182,7 +182,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter
       }
       case 129:
       {
-        var arg0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+        var arg0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
         real.Activate(arg0
         , (result) => {
           if(result.IsSuccess)
@@ -214,7 +214,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter
         }
         );
         break;
-      default:throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+      default:throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

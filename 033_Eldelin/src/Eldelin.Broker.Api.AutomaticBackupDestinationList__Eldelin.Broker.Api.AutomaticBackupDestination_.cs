@@ -2,18 +2,18 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 /// <summary>
 /// Read-only client view of the remote list of automatic backup destinations. The server drives all
 /// changes through Populate, and every mutating member throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AutomaticBackupDestination>, System.Collections.Generic.IList<Eldelin.Broker.Api.AutomaticBackupDestination>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.AutomaticBackupDestination>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AutomaticBackupDestination>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutomaticBackupDestination>, System.Collections.Generic.IList<Zalsabex.Broker.Api.AutomaticBackupDestination>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.AutomaticBackupDestination>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AutomaticBackupDestination>, System.Collections.IEnumerable, System.IDataSource
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
-    private List<Eldelin.Broker.Api.AutomaticBackupDestination> _backing = new List<Eldelin.Broker.Api.AutomaticBackupDestination>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    private List<Zalsabex.Broker.Api.AutomaticBackupDestination> _backing = new List<Zalsabex.Broker.Api.AutomaticBackupDestination>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -21,22 +21,22 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDest
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy Copy()
     {
         var proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDestination___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.AutomaticBackupDestination>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.AutomaticBackupDestination>(_backing);
         return proxy;
     }
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     /// <summary>
     /// Reads an integer count and then count objects, in that order, from r at pos. A count of 0
     /// leaves an empty list. When initial is false, it also fires Changed.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        var items = new System.Collections.Generic.List<Eldelin.Broker.Api.AutomaticBackupDestination>(count);
+        var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var items = new System.Collections.Generic.List<Zalsabex.Broker.Api.AutomaticBackupDestination>(count);
         for (int n = 0; n < count; n++)
         {
-            var item = (Eldelin.Broker.Api.AutomaticBackupDestination)_cx.GetObject(r, ref pos);
+            var item = (Zalsabex.Broker.Api.AutomaticBackupDestination)_cx.GetObject(r, ref pos);
             items.Add(item);
         }
         // The initial fill happens before any reader or listener can exist, so there is no barrier
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDest
             FireEvent(ChangedEvent, h => h(this));
         }
     }
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         // No event ids are defined for this list, so every id throws.
         throw new MissingEventException("unknown event id: " + eid);
@@ -72,23 +72,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDest
     /// </summary>
     static Eldelin.Concurrency.Event<DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<DataSourceChangedDelegate>();
     public bool IsLoading { get { return false; } }
-    public void Insert(int index, Eldelin.Broker.Api.AutomaticBackupDestination item) { throw new System.NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.AutomaticBackupDestination item) { throw new System.NotSupportedException(); }
     public void RemoveAt(int index) { throw new System.NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.AutomaticBackupDestination item) { throw new System.NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.AutomaticBackupDestination item) { throw new System.NotSupportedException(); }
     public void Clear() { throw new System.NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.AutomaticBackupDestination item) { throw new System.NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.AutomaticBackupDestination item) { throw new System.NotSupportedException(); }
     /// <summary>
     /// CopyTo works on the list taken under Read. This is consistent only because the list is never
     /// modified after it is assigned.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.AutomaticBackupDestination[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.AutomaticBackupDestination[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.AutomaticBackupDestination item)
+    public int IndexOf(Zalsabex.Broker.Api.AutomaticBackupDestination item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.AutomaticBackupDestination this[int index]
+    public Zalsabex.Broker.Api.AutomaticBackupDestination this[int index]
     {
         get
         {
@@ -99,11 +99,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutomaticBackupDest
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.AutomaticBackupDestination item)
+    public bool Contains(Zalsabex.Broker.Api.AutomaticBackupDestination item)
     {
         return Read(self => self._backing.Contains(item));
     }
-    public IEnumerator<Eldelin.Broker.Api.AutomaticBackupDestination> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.AutomaticBackupDestination> GetEnumerator()
     {
         // The enumerator walks a fixed snapshot list, so a concurrent Populate cannot invalidate
         // it.

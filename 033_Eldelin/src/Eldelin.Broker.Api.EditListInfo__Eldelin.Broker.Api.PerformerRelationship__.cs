@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 // ReSharper restore RedundantUsingDirective
 // ReSharper disable RedundantCast
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
     /// </summary>
     public object Create(long oid)
     {
-        var v = new global::Eldelin.Broker.Api.EditListInfo<global::Eldelin.Broker.Api.PerformerRelationship>();
+        var v = new global::Zalsabex.Broker.Api.EditListInfo<global::Zalsabex.Broker.Api.PerformerRelationship>();
         return v;
     }
 
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (global::Eldelin.Broker.Api.EditListInfo<global::Eldelin.Broker.Api.PerformerRelationship>)obj;
+        var v = (global::Zalsabex.Broker.Api.EditListInfo<global::Zalsabex.Broker.Api.PerformerRelationship>)obj;
         int k;
         while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -60,10 +60,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
                         // The count is checked before it is used as a list capacity, so a huge or
                         // negative value cannot trigger a large allocation.
                         int n = ReadCount(r, ref pos);
-                        v.LocalValues = new List<global::Eldelin.Broker.Api.PerformerRelationship>(n);
+                        v.LocalValues = new List<global::Zalsabex.Broker.Api.PerformerRelationship>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
                             v.LocalValues.Add(av);
                         }
                         break;
@@ -72,10 +72,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.MetadataValues = new List<global::Eldelin.Broker.Api.PerformerRelationship>(n);
+                        v.MetadataValues = new List<global::Zalsabex.Broker.Api.PerformerRelationship>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
                             v.MetadataValues.Add(av);
                         }
                         break;
@@ -84,10 +84,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.BaseValues = new List<global::Eldelin.Broker.Api.PerformerRelationship>(n);
+                        v.BaseValues = new List<global::Zalsabex.Broker.Api.PerformerRelationship>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
                             v.BaseValues.Add(av);
                         }
                         break;
@@ -107,10 +107,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.AddValues = new List<global::Eldelin.Broker.Api.PerformerRelationship>(n);
+                        v.AddValues = new List<global::Zalsabex.Broker.Api.PerformerRelationship>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
                             v.AddValues.Add(av);
                         }
                         break;
@@ -119,10 +119,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.RemoveValues = new List<global::Eldelin.Broker.Api.PerformerRelationship>(n);
+                        v.RemoveValues = new List<global::Zalsabex.Broker.Api.PerformerRelationship>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
                             v.RemoveValues.Add(av);
                         }
                         break;
@@ -131,10 +131,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.Values = new List<global::Eldelin.Broker.Api.PerformerRelationship>(n);
+                        v.Values = new List<global::Zalsabex.Broker.Api.PerformerRelationship>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.PerformerRelationship)_cx.GetObject(r, ref pos);
                             v.Values.Add(av);
                         }
                         break;
@@ -176,7 +176,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerRelati
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var v = (global::Eldelin.Broker.Api.EditListInfo<global::Eldelin.Broker.Api.PerformerRelationship>)obj;
+        var v = (global::Zalsabex.Broker.Api.EditListInfo<global::Zalsabex.Broker.Api.PerformerRelationship>)obj;
         if (v.LocalValues != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

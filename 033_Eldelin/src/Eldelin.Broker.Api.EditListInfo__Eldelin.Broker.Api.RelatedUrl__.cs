@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 // ReSharper restore RedundantUsingDirective
 // ReSharper disable RedundantCast
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
     /// </summary>
     public object Create(long oid)
     {
-        var v = new global::Eldelin.Broker.Api.EditListInfo<global::Eldelin.Broker.Api.RelatedUrl>();
+        var v = new global::Zalsabex.Broker.Api.EditListInfo<global::Zalsabex.Broker.Api.RelatedUrl>();
         return v;
     }
 
@@ -37,7 +37,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (global::Eldelin.Broker.Api.EditListInfo<global::Eldelin.Broker.Api.RelatedUrl>)obj;
+        var v = (global::Zalsabex.Broker.Api.EditListInfo<global::Zalsabex.Broker.Api.RelatedUrl>)obj;
         int k;
         while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -56,10 +56,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
                         // The count is checked against the bytes that remain before it sizes the
                         // list.
                         int n = ReadCount(r, ref pos);
-                        v.LocalValues = new List<global::Eldelin.Broker.Api.RelatedUrl>(n);
+                        v.LocalValues = new List<global::Zalsabex.Broker.Api.RelatedUrl>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                             v.LocalValues.Add(av);
                         }
                         break;
@@ -68,10 +68,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.MetadataValues = new List<global::Eldelin.Broker.Api.RelatedUrl>(n);
+                        v.MetadataValues = new List<global::Zalsabex.Broker.Api.RelatedUrl>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                             v.MetadataValues.Add(av);
                         }
                         break;
@@ -80,10 +80,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.BaseValues = new List<global::Eldelin.Broker.Api.RelatedUrl>(n);
+                        v.BaseValues = new List<global::Zalsabex.Broker.Api.RelatedUrl>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                             v.BaseValues.Add(av);
                         }
                         break;
@@ -103,10 +103,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.AddValues = new List<global::Eldelin.Broker.Api.RelatedUrl>(n);
+                        v.AddValues = new List<global::Zalsabex.Broker.Api.RelatedUrl>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                             v.AddValues.Add(av);
                         }
                         break;
@@ -115,10 +115,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.RemoveValues = new List<global::Eldelin.Broker.Api.RelatedUrl>(n);
+                        v.RemoveValues = new List<global::Zalsabex.Broker.Api.RelatedUrl>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                             v.RemoveValues.Add(av);
                         }
                         break;
@@ -127,10 +127,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
                     {
                         RemotingUtils.ReadInteger(r, ref pos); // length-prefix.
                         int n = ReadCount(r, ref pos);
-                        v.Values = new List<global::Eldelin.Broker.Api.RelatedUrl>(n);
+                        v.Values = new List<global::Zalsabex.Broker.Api.RelatedUrl>(n);
                         for (int i = 0; i < n; i++)
                         {
-                            var av = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+                            var av = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                             v.Values.Add(av);
                         }
                         break;
@@ -171,7 +171,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_RelatedUrl___Ad
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var v = (global::Eldelin.Broker.Api.EditListInfo<global::Eldelin.Broker.Api.RelatedUrl>)obj;
+        var v = (global::Zalsabex.Broker.Api.EditListInfo<global::Zalsabex.Broker.Api.RelatedUrl>)obj;
         if (v.LocalValues != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

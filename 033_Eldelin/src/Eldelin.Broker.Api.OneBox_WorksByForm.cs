@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,29 +14,29 @@ Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_WorksByForm___Proxy
 Eldelin.Concurrency.SharedObject
 <
 Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_WorksByForm___Proxy,
-Eldelin.Broker.RemotingThread
+Zalsabex.Broker.RemotingThread
 >
 ,
-Eldelin.Broker.Remoting.IReferenceTypeProxy,
-Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>,
-System.Collections.Generic.IList<Eldelin.Broker.Api.OneBox_WorksByForm>,
-System.Collections.Generic.ICollection<Eldelin.Broker.Api.OneBox_WorksByForm>,
+Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>,
+System.Collections.Generic.IList<Zalsabex.Broker.Api.OneBox_WorksByForm>,
+System.Collections.Generic.ICollection<Zalsabex.Broker.Api.OneBox_WorksByForm>,
 System.Collections.Generic.IEnumerable
 <
-Eldelin.Broker.Api.OneBox_WorksByForm
+Zalsabex.Broker.Api.OneBox_WorksByForm
 >,
 System.Collections.IEnumerable,
 System.IDataSource
 {
-private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 private readonly long _oid;
-private List<Eldelin.Broker.Api.OneBox_WorksByForm> _backing
+private List<Zalsabex.Broker.Api.OneBox_WorksByForm> _backing
 =
-new List<Eldelin.Broker.Api.OneBox_WorksByForm>();
+new List<Zalsabex.Broker.Api.OneBox_WorksByForm>();
 
 internal
 Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_WorksByForm___Proxy(
-Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
+Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
 {
 _cx=cx;
 _oid=oid;
@@ -54,20 +54,20 @@ Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_WorksByForm___Proxy
 MemberwiseClone();
 _backing
 =
-new List<Eldelin.Broker.Api.OneBox_WorksByForm>
+new List<Zalsabex.Broker.Api.OneBox_WorksByForm>
 (
 _backing
 );
 return that;
 }
 
-Eldelin.Broker.Remoting.IRemotingContext
-Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+Zalsabex.Broker.Remoting.IRemotingContext
+Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 {
 get { return _cx; }
 }
 
-long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 {
 get { return _oid; }
 }
@@ -83,13 +83,13 @@ Populate( PropertyMapping[] props, bool initial, byte[] r, ref int pos )
 int len= RemotingUtils.ReadInteger( r, ref pos );
 // The new list is filled completely before it replaces _backing, so readers see either the old
 // contents or the new ones, never a half-filled list.
-List<Eldelin.Broker.Api.OneBox_WorksByForm> backing
+List<Zalsabex.Broker.Api.OneBox_WorksByForm> backing
 =
-new List<Eldelin.Broker.Api.OneBox_WorksByForm>( len );
+new List<Zalsabex.Broker.Api.OneBox_WorksByForm>( len );
 
 for( int i = 0 ; i < len ; i++ )
 {
-Eldelin.Broker.Api.OneBox_WorksByForm d= (Eldelin.Broker.Api.OneBox_WorksByForm)_cx.GetObject( r, ref pos );
+Zalsabex.Broker.Api.OneBox_WorksByForm d= (Zalsabex.Broker.Api.OneBox_WorksByForm)_cx.GetObject( r, ref pos );
 backing.Add( d );
 }
 
@@ -107,7 +107,7 @@ FireEvent<System.DataSourceChangedDelegate>(ChangedEvent,(System.DataSourceChang
 /// <summary>
 /// This list defines no server events, so every event id is rejected.
 /// </summary>
-void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 int eid, byte[] r, ref int pos )
 {
 throw new MissingEventException(
@@ -119,7 +119,7 @@ event System.DataSourceChangedDelegate System.IDataSource.Changed { add{AddHandl
 public bool IsLoading{get{return false;}}
 
 public void
-Insert( int index, Eldelin.Broker.Api.OneBox_WorksByForm item )
+Insert( int index, Zalsabex.Broker.Api.OneBox_WorksByForm item )
 {
 throw new System.NotSupportedException();
 }
@@ -131,7 +131,7 @@ throw new System.NotSupportedException();
 }
 
 public void
-Add( Eldelin.Broker.Api.OneBox_WorksByForm item )
+Add( Zalsabex.Broker.Api.OneBox_WorksByForm item )
 {
 throw new System.NotSupportedException();
 }
@@ -143,13 +143,13 @@ throw new System.NotSupportedException();
 }
 
 public bool
-Remove( Eldelin.Broker.Api.OneBox_WorksByForm item )
+Remove( Zalsabex.Broker.Api.OneBox_WorksByForm item )
 {
 throw new System.NotSupportedException();
 }
 
 public void
-CopyTo( Eldelin.Broker.Api.OneBox_WorksByForm[] array, int arrayIndex )
+CopyTo( Zalsabex.Broker.Api.OneBox_WorksByForm[] array, int arrayIndex )
 {
 // Copies from whichever list is current at the moment of the read.
 Read(h=>h._backing).CopyTo(array,arrayIndex);
@@ -174,12 +174,12 @@ return true;
 }
 
 public int
-IndexOf( Eldelin.Broker.Api.OneBox_WorksByForm item )
+IndexOf( Zalsabex.Broker.Api.OneBox_WorksByForm item )
 {
 return Read(h=>h._backing.IndexOf(item));
 }
 
-public Eldelin.Broker.Api.OneBox_WorksByForm
+public Zalsabex.Broker.Api.OneBox_WorksByForm
 this[ int index ]
 {
 get
@@ -193,14 +193,14 @@ throw new System.NotSupportedException();
 }
 
 public bool
-Contains( Eldelin.Broker.Api.OneBox_WorksByForm item )
+Contains( Zalsabex.Broker.Api.OneBox_WorksByForm item )
 {
 return Read(h=>h._backing.Contains(item));
 }
 
 public
 System.Collections.Generic.IEnumerator
-<Eldelin.Broker.Api.OneBox_WorksByForm>
+<Zalsabex.Broker.Api.OneBox_WorksByForm>
 GetEnumerator( )
 {
 // _backing is replaced, never changed in place, so an enumerator keeps walking the old contents

@@ -2,11 +2,11 @@
 /// Adapter for PEQFilter: creates client proxies, writes the filter's set properties and dispatches
 /// incoming method ids to the filter.
 /// </summary>
-public class Eldelin_Broker_Api_PEQFilter_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PEQFilter_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQFilter_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PEQFilter_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{
         _cx = cx;
     }
@@ -17,7 +17,7 @@ public class Eldelin_Broker_Api_PEQFilter_Adapter : Eldelin.Broker.Remoting.ITyp
     }
 
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj,
         bool initial,
         byte[] r,
@@ -31,62 +31,62 @@ public class Eldelin_Broker_Api_PEQFilter_Adapter : Eldelin.Broker.Remoting.ITyp
         object obj,
         System.IO.Stream stream)
 	{
-        Eldelin.Broker.Api.PEQFilter o = (Eldelin.Broker.Api.PEQFilter)obj;
+        Zalsabex.Broker.Api.PEQFilter o = (Zalsabex.Broker.Api.PEQFilter)obj;
 
         // Each property goes out as a field number and then its value, and only when it differs
         // from its default. A false flag or a null reference is never written, so the reader must
         // treat a missing field as its default.
         if (o.IsEnabled)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.IsEnabled, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.IsEnabled, stream);
         }
 
         if (o.ParametricEqualizer != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(o.ParametricEqualizer, stream);
         }
 
         if (o.Delay != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.Delay, stream);
         }
 
         if (o.SOS != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
             _cx.PutObject(o.SOS, stream);
         }
 
         if (o.Remix != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
             _cx.PutObject(o.Remix, stream);
         }
 
         if (o.Gain != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(o.Gain, stream);
         }
 
         if (o.InvertPhase != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(o.InvertPhase, stream);
         }
 
         if (o.Mute != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
             _cx.PutObject(o.Mute, stream);
         }
 
         // Field number 0 ends the property list. It is written even when no property was written,
         // so an all-default filter comes out as a single 0.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -104,17 +104,17 @@ public class Eldelin_Broker_Api_PEQFilter_Adapter : Eldelin.Broker.Remoting.ITyp
         ref int pos,
         Base.ResultCallback<byte[]> cb_result)
 	{
-        Eldelin.Broker.Api.PEQFilter o = (Eldelin.Broker.Api.PEQFilter)obj;
+        Zalsabex.Broker.Api.PEQFilter o = (Zalsabex.Broker.Api.PEQFilter)obj;
         switch (methodid)
 		{
         // The single boolean argument is read before the call. The reply is empty bytes on
         // success, or the failure result passed on unchanged.
         case 393: // SetEnabled
-            var isEnabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var isEnabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SetEnabled(isEnabled, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -125,7 +125,7 @@ public class Eldelin_Broker_Api_PEQFilter_Adapter : Eldelin.Broker.Remoting.ITyp
         default:
             // Any id not handled here throws before anything is read, so pos is left where the
             // method arguments begin.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -2,11 +2,11 @@
 /// Adapter for PEQItem: proxies, property writing, and the filter list operations called by method
 /// id.
 /// </summary>
-public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PEQItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQItem_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PEQItem_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{
         _cx = cx;
     }
@@ -17,7 +17,7 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
     }
 
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj,
         bool initial,
         byte[] r,
@@ -31,29 +31,29 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
         object obj,
         System.IO.Stream stream)
 	{
-        Eldelin.Broker.Api.PEQItem o = (Eldelin.Broker.Api.PEQItem)obj;
+        Zalsabex.Broker.Api.PEQItem o = (Zalsabex.Broker.Api.PEQItem)obj;
 
         // Field numbers 1 to 3 must match what the proxy's Populate expects. A null Filters or
         // AddFilterTypes, or a false ShowAllChannels, is left out of the stream.
         if (o.Filters != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(o.Filters, stream);
         }
 
         if (o.ShowAllChannels)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ShowAllChannels, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ShowAllChannels, stream);
         }
 
         if (o.AddFilterTypes != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.AddFilterTypes, stream);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -71,30 +71,30 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
         ref int pos,
         Base.ResultCallback<byte[]> cb_result)
 	{
-        Eldelin.Broker.Api.PEQItem o = (Eldelin.Broker.Api.PEQItem)obj;
+        Zalsabex.Broker.Api.PEQItem o = (Zalsabex.Broker.Api.PEQItem)obj;
         switch (methodid)
 		{
         case 389: // ReorderFilters
 			// The first integer is read and thrown away. It still has to be consumed so that pos
 			// lands on the element count.
-			Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-			int _count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			int _count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			// The starting capacity is capped by the bytes still unread. A large or forged count
 			// then cannot force a huge allocation up front, because each element takes at least
 			// one byte. For example, a count of 1,000,000 with 40 bytes left reserves 40 slots. A
 			// negative count would make the capacity negative, which List rejects.
-			var filters = new System.Collections.Generic.List<Eldelin.Broker.Api.PEQFilter>(System.Math.Min(_count, r.Length - pos));
+			var filters = new System.Collections.Generic.List<Zalsabex.Broker.Api.PEQFilter>(System.Math.Min(_count, r.Length - pos));
 			// Each element is read through the context, so the order in which filters arrive is
 			// the order passed on. This matters for ReorderFilters.
 			for (int i = 0; i < _count; i++)
 			{
-				var _filter = (Eldelin.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
+				var _filter = (Zalsabex.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
 				filters.Add(_filter);
 			}
             o.ReorderFilters(filters, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -105,18 +105,18 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
         case 390: // RemoveFilters
 			// This uses the same list layout as ReorderFilters: an unused integer, a count, then
 			// that many object references.
-			Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-			int _count1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-			var filters1 = new System.Collections.Generic.List<Eldelin.Broker.Api.PEQFilter>(System.Math.Min(_count1, r.Length - pos));
+			Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			int _count1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			var filters1 = new System.Collections.Generic.List<Zalsabex.Broker.Api.PEQFilter>(System.Math.Min(_count1, r.Length - pos));
 			for (int i = 0; i < _count1; i++)
 			{
-				var _filter1 = (Eldelin.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
+				var _filter1 = (Zalsabex.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
 				filters1.Add(_filter1);
 			}
             o.RemoveFilters(filters1, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -125,11 +125,11 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
             });
             break;
         case 391: // SetShowAllChannels
-            var showAll = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var showAll = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SetShowAllChannels(showAll, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -140,8 +140,8 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
         case 392: // AddFilter
             // The argument is a string that names the filter to add. Unlike the other calls, the
             // reply carries data.
-            var _filterRef = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-            o.AddFilter(_filterRef, (Base.Result<Eldelin.Broker.Api.PEQFilter> result) => {
+            var _filterRef = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+            o.AddFilter(_filterRef, (Base.Result<Zalsabex.Broker.Api.PEQFilter> result) => {
                 if (result.IsSuccess)
 				{
                     byte[] rets;
@@ -161,7 +161,7 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : Eldelin.Broker.Remoting.ITypeA
             });
             break;
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

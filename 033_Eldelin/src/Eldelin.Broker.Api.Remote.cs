@@ -2,11 +2,11 @@
 /// Wire adapter for an artist with extras: biography, touchstones, tracks, albums and works, each
 /// as an optional tagged property.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerWithExtras_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PerformerWithExtras_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PerformerWithExtras_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PerformerWithExtras_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -16,45 +16,45 @@ public class Eldelin_Broker_Api_PerformerWithExtras_Adapter : Eldelin.Broker.Rem
     /// </summary>
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.PerformerWithExtras();
+        return new Zalsabex.Broker.Api.PerformerWithExtras();
     }
 
     /// <summary>
     /// Populate sets only the properties present in the stream and leaves the rest untouched,
     /// whether or not this is the first fill.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.PerformerWithExtras h = (Eldelin.Broker.Api.PerformerWithExtras)obj;
+        Zalsabex.Broker.Api.PerformerWithExtras h = (Zalsabex.Broker.Api.PerformerWithExtras)obj;
         int id;
         // Each property is a flexible-integer id followed by its value, and the list ends at id 0;
         // because 0 is the end marker, no property may use local id 0.
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             // The wire id indexes the connection's mapping table, which translates it to this
             // type's local id; an id past the table's length throws here instead of being skipped.
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
                     // The cast trusts the context to return the right type for this id; a
                     // mismatched peer surfaces as an invalid cast, not a skipped field.
-                    h.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                    h.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                     break;
                 case (2):
-                    h.Touchstones = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+                    h.Touchstones = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
                     break;
                 case (3):
-                    h.Biography = (Eldelin.Broker.Api.Biography)_cx.GetObject(r, ref pos);
+                    h.Biography = (Zalsabex.Broker.Api.Biography)_cx.GetObject(r, ref pos);
                     break;
                 case (4):
-                    h.Tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    h.Tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     break;
                 case (5):
-                    h.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    h.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 case (6):
-                    h.Works = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                    h.Works = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     // Ids this side does not know are skipped by the mapping itself, so a peer
@@ -72,44 +72,44 @@ public class Eldelin_Broker_Api_PerformerWithExtras_Adapter : Eldelin.Broker.Rem
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.PerformerWithExtras h = (Eldelin.Broker.Api.PerformerWithExtras)obj;
+        Zalsabex.Broker.Api.PerformerWithExtras h = (Zalsabex.Broker.Api.PerformerWithExtras)obj;
         // Null properties are left off the stream entirely, so the reader keeps whatever the
         // freshly created object already holds for them.
         if (h.Performer != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             // Nested objects go through the remoting context rather than being written inline, so
             // their own adapters decide their layout.
             _cx.PutObject(h.Performer, stream, false);
         }
         if (h.Touchstones != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Touchstones, stream, false);
         }
         if (h.Biography != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(h.Biography, stream, false);
         }
         if (h.Tracks != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
             _cx.PutObject(h.Tracks, stream, false);
         }
         if (h.Albums != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
             _cx.PutObject(h.Albums, stream, false);
         }
         if (h.Works != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(h.Works, stream, false);
         }
         // The closing 0 is what ends the reader's loop; if it is left out, the reader runs on into
         // whatever bytes follow.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -135,34 +135,34 @@ public class Eldelin_Broker_Api_PerformerWithExtras_Adapter : Eldelin.Broker.Rem
 /// <summary>
 /// Wire adapter for the similar-albums panel: a similarity type string and a list of albums.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_SimilarAlbums_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_SimilarAlbums_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_SimilarAlbums_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_SimilarAlbums_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_SimilarAlbums();
+        return new Zalsabex.Broker.Api.OneBox_SimilarAlbums();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_SimilarAlbums h = (Eldelin.Broker.Api.OneBox_SimilarAlbums)obj;
+        Zalsabex.Broker.Api.OneBox_SimilarAlbums h = (Zalsabex.Broker.Api.OneBox_SimilarAlbums)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.SimilarityType = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.SimilarityType = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case (2):
-                    h.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    h.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -173,20 +173,20 @@ public class Eldelin_Broker_Api_OneBox_SimilarAlbums_Adapter : Eldelin.Broker.Re
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_SimilarAlbums h = (Eldelin.Broker.Api.OneBox_SimilarAlbums)obj;
+        Zalsabex.Broker.Api.OneBox_SimilarAlbums h = (Zalsabex.Broker.Api.OneBox_SimilarAlbums)obj;
         // A null string is omitted, so the reader cannot tell a null type from one that was never
         // sent.
         if (h.SimilarityType != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.SimilarityType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.SimilarityType, stream);
         }
         if (h.Albums != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Albums, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -206,34 +206,34 @@ public class Eldelin_Broker_Api_OneBox_SimilarAlbums_Adapter : Eldelin.Broker.Re
 /// <summary>
 /// Wire adapter for the genre pick panel: one genre and a list of artists.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_GenreForYou_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_GenreForYou_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_GenreForYou_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_GenreForYou_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_GenreForYou();
+        return new Zalsabex.Broker.Api.OneBox_GenreForYou();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_GenreForYou h = (Eldelin.Broker.Api.OneBox_GenreForYou)obj;
+        Zalsabex.Broker.Api.OneBox_GenreForYou h = (Zalsabex.Broker.Api.OneBox_GenreForYou)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Genre = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    h.Genre = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 case (2):
-                    h.Performers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                    h.Performers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -244,18 +244,18 @@ public class Eldelin_Broker_Api_OneBox_GenreForYou_Adapter : Eldelin.Broker.Remo
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_GenreForYou h = (Eldelin.Broker.Api.OneBox_GenreForYou)obj;
+        Zalsabex.Broker.Api.OneBox_GenreForYou h = (Zalsabex.Broker.Api.OneBox_GenreForYou)obj;
         if (h.Genre != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(h.Genre, stream, false);
         }
         if (h.Performers != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Performers, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -275,34 +275,34 @@ public class Eldelin_Broker_Api_OneBox_GenreForYou_Adapter : Eldelin.Broker.Remo
 /// <summary>
 /// Wire adapter for the collaborators panel: artists and their albums as two optional lists.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_MoreFromCollaborators_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_MoreFromCollaborators_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_MoreFromCollaborators_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_MoreFromCollaborators_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_MoreFromCollaborators();
+        return new Zalsabex.Broker.Api.OneBox_MoreFromCollaborators();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_MoreFromCollaborators h = (Eldelin.Broker.Api.OneBox_MoreFromCollaborators)obj;
+        Zalsabex.Broker.Api.OneBox_MoreFromCollaborators h = (Zalsabex.Broker.Api.OneBox_MoreFromCollaborators)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Performers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                    h.Performers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                     break;
                 case (2):
-                    h.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    h.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -313,18 +313,18 @@ public class Eldelin_Broker_Api_OneBox_MoreFromCollaborators_Adapter : Eldelin.B
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_MoreFromCollaborators h = (Eldelin.Broker.Api.OneBox_MoreFromCollaborators)obj;
+        Zalsabex.Broker.Api.OneBox_MoreFromCollaborators h = (Zalsabex.Broker.Api.OneBox_MoreFromCollaborators)obj;
         if (h.Performers != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(h.Performers, stream, false);
         }
         if (h.Albums != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Albums, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -344,34 +344,34 @@ public class Eldelin_Broker_Api_OneBox_MoreFromCollaborators_Adapter : Eldelin.B
 /// <summary>
 /// Wire adapter for a featured collaboration: the artists involved and the tracks they share.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_FeaturedCollaboration_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_FeaturedCollaboration_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_FeaturedCollaboration_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_FeaturedCollaboration_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_FeaturedCollaboration();
+        return new Zalsabex.Broker.Api.OneBox_FeaturedCollaboration();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_FeaturedCollaboration h = (Eldelin.Broker.Api.OneBox_FeaturedCollaboration)obj;
+        Zalsabex.Broker.Api.OneBox_FeaturedCollaboration h = (Zalsabex.Broker.Api.OneBox_FeaturedCollaboration)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Performers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                    h.Performers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                     break;
                 case (2):
-                    h.Tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    h.Tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -382,18 +382,18 @@ public class Eldelin_Broker_Api_OneBox_FeaturedCollaboration_Adapter : Eldelin.B
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_FeaturedCollaboration h = (Eldelin.Broker.Api.OneBox_FeaturedCollaboration)obj;
+        Zalsabex.Broker.Api.OneBox_FeaturedCollaboration h = (Zalsabex.Broker.Api.OneBox_FeaturedCollaboration)obj;
         if (h.Performers != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(h.Performers, stream, false);
         }
         if (h.Tracks != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Tracks, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -413,34 +413,34 @@ public class Eldelin_Broker_Api_OneBox_FeaturedCollaboration_Adapter : Eldelin.B
 /// <summary>
 /// Wire adapter for a covered artist: the artist plus the tracks that cover them.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_FeaturedCoveredPerformer_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_FeaturedCoveredPerformer_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_FeaturedCoveredPerformer_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_FeaturedCoveredPerformer_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer();
+        return new Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer h = (Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer)obj;
+        Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer h = (Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                    h.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                     break;
                 case (2):
-                    h.Tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    h.Tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -451,18 +451,18 @@ public class Eldelin_Broker_Api_OneBox_FeaturedCoveredPerformer_Adapter : Eldeli
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer h = (Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer)obj;
+        Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer h = (Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer)obj;
         if (h.Performer != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(h.Performer, stream, false);
         }
         if (h.Tracks != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Tracks, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -483,39 +483,39 @@ public class Eldelin_Broker_Api_OneBox_FeaturedCoveredPerformer_Adapter : Eldeli
 /// Wire adapter for artists from a place: a location string, a groups-only flag and artists with
 /// extras.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_PerformerAlsoFrom_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_PerformerAlsoFrom_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_PerformerAlsoFrom_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_PerformerAlsoFrom_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_PerformerAlsoFrom();
+        return new Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_PerformerAlsoFrom h = (Eldelin.Broker.Api.OneBox_PerformerAlsoFrom)obj;
+        Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom h = (Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Location = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Location = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case (2):
-                    h.IsGroupsOnly = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    h.IsGroupsOnly = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case (3):
                     // Each entry in this list is an artist with extras, so decoding it goes
                     // through that type's adapter in turn.
-                    h.Performers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(r, ref pos);
+                    h.Performers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -526,25 +526,25 @@ public class Eldelin_Broker_Api_OneBox_PerformerAlsoFrom_Adapter : Eldelin.Broke
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_PerformerAlsoFrom h = (Eldelin.Broker.Api.OneBox_PerformerAlsoFrom)obj;
+        Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom h = (Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom)obj;
         if (h.Location != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Location, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Location, stream);
         }
         // Only true is written; a false flag is left off the stream and the reader keeps the
         // object's default, so both ends must agree that absent means false.
         if (h.IsGroupsOnly)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.IsGroupsOnly, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.IsGroupsOnly, stream);
         }
         if (h.Performers != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(h.Performers, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -564,34 +564,34 @@ public class Eldelin_Broker_Api_OneBox_PerformerAlsoFrom_Adapter : Eldelin.Broke
 /// <summary>
 /// Wire adapter for works grouped by a form name.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_WorksByForm_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_WorksByForm_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_WorksByForm_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_WorksByForm_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_WorksByForm();
+        return new Zalsabex.Broker.Api.OneBox_WorksByForm();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_WorksByForm h = (Eldelin.Broker.Api.OneBox_WorksByForm)obj;
+        Zalsabex.Broker.Api.OneBox_WorksByForm h = (Zalsabex.Broker.Api.OneBox_WorksByForm)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Form = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Form = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case (2):
-                    h.Works = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                    h.Works = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -602,18 +602,18 @@ public class Eldelin_Broker_Api_OneBox_WorksByForm_Adapter : Eldelin.Broker.Remo
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_WorksByForm h = (Eldelin.Broker.Api.OneBox_WorksByForm)obj;
+        Zalsabex.Broker.Api.OneBox_WorksByForm h = (Zalsabex.Broker.Api.OneBox_WorksByForm)obj;
         if (h.Form != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Form, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Form, stream);
         }
         if (h.Works != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Works, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -633,42 +633,42 @@ public class Eldelin_Broker_Api_OneBox_WorksByForm_Adapter : Eldelin.Broker.Remo
 /// <summary>
 /// Wire adapter for more from a genre, with optional start and end years bounding the albums.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_MoreFromGenre_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_MoreFromGenre_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_MoreFromGenre_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_MoreFromGenre_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_MoreFromGenre();
+        return new Zalsabex.Broker.Api.OneBox_MoreFromGenre();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_MoreFromGenre h = (Eldelin.Broker.Api.OneBox_MoreFromGenre)obj;
+        Zalsabex.Broker.Api.OneBox_MoreFromGenre h = (Zalsabex.Broker.Api.OneBox_MoreFromGenre)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.Genre = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Genre = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case (2):
                     // The optional reader gives back null when the value marks no year, so the
                     // property keeps its nullable meaning across the wire.
-                    h.StartYear = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    h.StartYear = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case (3):
-                    h.EndYear = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    h.EndYear = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case (4):
-                    h.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    h.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -679,30 +679,30 @@ public class Eldelin_Broker_Api_OneBox_MoreFromGenre_Adapter : Eldelin.Broker.Re
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_MoreFromGenre h = (Eldelin.Broker.Api.OneBox_MoreFromGenre)obj;
+        Zalsabex.Broker.Api.OneBox_MoreFromGenre h = (Zalsabex.Broker.Api.OneBox_MoreFromGenre)obj;
         if (h.Genre != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Genre, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Genre, stream);
         }
         // Unlike the date-range panel, these years are nullable: null is skipped, but a year of 0
         // is still sent, so an empty bound and year 0 stay distinct here.
         if (h.StartYear != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(h.StartYear, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(h.StartYear, stream);
         }
         if (h.EndYear != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(h.EndYear, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(h.EndYear, stream);
         }
         if (h.Albums != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
             _cx.PutObject(h.Albums, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -722,39 +722,39 @@ public class Eldelin_Broker_Api_OneBox_MoreFromGenre_Adapter : Eldelin.Broker.Re
 /// <summary>
 /// Wire adapter for a date range of albums; here the years are plain integers, not optional.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_MoreFromDateRange_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_MoreFromDateRange_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_MoreFromDateRange_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_MoreFromDateRange_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_MoreFromDateRange();
+        return new Zalsabex.Broker.Api.OneBox_MoreFromDateRange();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_MoreFromDateRange h = (Eldelin.Broker.Api.OneBox_MoreFromDateRange)obj;
+        Zalsabex.Broker.Api.OneBox_MoreFromDateRange h = (Zalsabex.Broker.Api.OneBox_MoreFromDateRange)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
                     // A year missing from the stream leaves the property at 0, which is also what
                     // a year of 0 turns into after a round trip.
-                    h.StartYear = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.StartYear = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case (2):
-                    h.EndYear = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.EndYear = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case (3):
-                    h.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    h.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -765,26 +765,26 @@ public class Eldelin_Broker_Api_OneBox_MoreFromDateRange_Adapter : Eldelin.Broke
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_MoreFromDateRange h = (Eldelin.Broker.Api.OneBox_MoreFromDateRange)obj;
+        Zalsabex.Broker.Api.OneBox_MoreFromDateRange h = (Zalsabex.Broker.Api.OneBox_MoreFromDateRange)obj;
         // A start year of 0 is never written, so it reads back as the default 0 rather than as an
         // explicit value; the same holds for the end year and for the matching fields in the
         // peak-years panel.
         if (h.StartYear != default(int))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.StartYear, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.StartYear, stream);
         }
         if (h.EndYear != default(int))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.EndYear, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.EndYear, stream);
         }
         if (h.Albums != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(h.Albums, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -804,40 +804,40 @@ public class Eldelin_Broker_Api_OneBox_MoreFromDateRange_Adapter : Eldelin.Broke
 /// <summary>
 /// Wire adapter for peak-years albums: a year range and albums with extras.
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_HeydayAlbums_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_OneBox_HeydayAlbums_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_OneBox_HeydayAlbums_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_OneBox_HeydayAlbums_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.OneBox_HeydayAlbums();
+        return new Zalsabex.Broker.Api.OneBox_HeydayAlbums();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.OneBox_HeydayAlbums h = (Eldelin.Broker.Api.OneBox_HeydayAlbums)obj;
+        Zalsabex.Broker.Api.OneBox_HeydayAlbums h = (Zalsabex.Broker.Api.OneBox_HeydayAlbums)obj;
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId)
             {
                 case (1):
-                    h.StartYear = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.StartYear = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case (2):
-                    h.EndYear = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.EndYear = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case (3):
                     // This list holds albums with extras, not the lite album type used in the
                     // other panels, so the two cannot be swapped without changing the type on both
                     // ends.
-                    h.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)_cx.GetObject(r, ref pos);
+                    h.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -848,24 +848,24 @@ public class Eldelin_Broker_Api_OneBox_HeydayAlbums_Adapter : Eldelin.Broker.Rem
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OneBox_HeydayAlbums h = (Eldelin.Broker.Api.OneBox_HeydayAlbums)obj;
+        Zalsabex.Broker.Api.OneBox_HeydayAlbums h = (Zalsabex.Broker.Api.OneBox_HeydayAlbums)obj;
         // As in the date-range panel, zero years are not written and read back as 0.
         if (h.StartYear != default(int))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.StartYear, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.StartYear, stream);
         }
         if (h.EndYear != default(int))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.EndYear, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.EndYear, stream);
         }
         if (h.Albums != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(h.Albums, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)

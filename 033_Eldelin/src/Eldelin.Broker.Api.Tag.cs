@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Tag, Eldelin.Broker.Api.TagLite, Eldelin.Broker.Api.TagBase {
+public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Tag, Zalsabex.Broker.Api.TagLite, Zalsabex.Broker.Api.TagBase {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     /// <summary>
     /// Both event tables are static, so each handler is registered through AddHandler and
     /// RemoveHandler on this instance rather than kept in a per-instance delegate field.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.Tag>> Eldelin_Broker_Api_Tag_DeletedEvent = new Event<Action<Eldelin.Broker.Api.Tag>>();
-    private static Event<Action<Eldelin.Broker.Api.TagLite>> Eldelin_Broker_Api_TagLite_ChangedEvent = new Event<Action<Eldelin.Broker.Api.TagLite>>();
+    private static Event<Action<Zalsabex.Broker.Api.Tag>> Eldelin_Broker_Api_Tag_DeletedEvent = new Event<Action<Zalsabex.Broker.Api.Tag>>();
+    private static Event<Action<Zalsabex.Broker.Api.TagLite>> Eldelin_Broker_Api_TagLite_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.TagLite>>();
 
     internal Eldelin_Broker_Api_Tag_Proxy(IRemotingContext cx, long oid) {
       _cx = cx;
@@ -37,19 +37,19 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
       get { return _oid; }
     }
 
-    event Action<Eldelin.Broker.Api.Tag> Eldelin.Broker.Api.Tag.Deleted {
+    event Action<Zalsabex.Broker.Api.Tag> Zalsabex.Broker.Api.Tag.Deleted {
       add { AddHandler(Eldelin_Broker_Api_Tag_DeletedEvent, value); }
       remove { RemoveHandler(Eldelin_Broker_Api_Tag_DeletedEvent, value); }
     }
 
-    event Action<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TagLite.Changed {
+    event Action<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TagLite.Changed {
       add { AddHandler(Eldelin_Broker_Api_TagLite_ChangedEvent, value); }
       remove { RemoveHandler(Eldelin_Broker_Api_TagLite_ChangedEvent, value); }
     }
 
     // Eldelin.Broker.Api.Tag
 
-    void Eldelin.Broker.Api.Tag.GetImages(int max_count, ResultCallback<IList<Eldelin.Broker.Api.Image>> cb_result) {
+    void Zalsabex.Broker.Api.Tag.GetImages(int max_count, ResultCallback<IList<Zalsabex.Broker.Api.Image>> cb_result) {
       // The request is encoded and sent on the posted context, and the callback, whether it
       // succeeds or fails, is posted back to the caller's context, so cb_result never runs on the
       // remoting thread. A null callback is allowed and simply drops the result.
@@ -68,110 +68,110 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
               int _ret_count = RemotingUtils.ReadInteger(_ret_r, ref _pos);
               // The list is sized to the count the server sent; a count of zero yields an empty
               // list, not a failure.
-              IList<Eldelin.Broker.Api.Image> ret = new List<Eldelin.Broker.Api.Image>(_ret_count);
+              IList<Zalsabex.Broker.Api.Image> ret = new List<Zalsabex.Broker.Api.Image>(_ret_count);
               for (int __i = 0; __i < _ret_count; __i++) {
-                Eldelin.Broker.Api.Image _ret_ret = (Eldelin.Broker.Api.Image) _cx.GetObject(_ret_r, ref _pos);
+                Zalsabex.Broker.Api.Image _ret_ret = (Zalsabex.Broker.Api.Image) _cx.GetObject(_ret_r, ref _pos);
                 ret.Add(_ret_ret);
               }
-              if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.Image>>(ret)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.Image>>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.Image>>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.Image>>(result)));
             }
           });
         }
       });
     }
 
-    Eldelin.Broker.Api.Image Eldelin.Broker.Api.Tag.Image {
+    Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.Tag.Image {
       // Every property getter goes through Read, which reads the field under the shared-object
       // access rules rather than touching it directly.
-      get { return Read<Eldelin.Broker.Api.Image>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_Tag_image); }
+      get { return Read<Zalsabex.Broker.Api.Image>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_Tag_image); }
     }
-    private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Tag_image;
+    private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Tag_image;
 
-    string Eldelin.Broker.Api.Tag.Description {
+    string Zalsabex.Broker.Api.Tag.Description {
       get { return Read<string>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_Tag_description); }
     }
     private string _backing__Eldelin_Broker_Api_Tag_description;
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> Eldelin.Broker.Api.Tag.SampleImages {
-      get { return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_Tag_sampleimages); }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> Zalsabex.Broker.Api.Tag.SampleImages {
+      get { return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_Tag_sampleimages); }
     }
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> _backing__Eldelin_Broker_Api_Tag_sampleimages;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> _backing__Eldelin_Broker_Api_Tag_sampleimages;
 
     // Eldelin.Broker.Api.TagLite
 
-    string Eldelin.Broker.Api.TagLite.FilterKey {
+    string Zalsabex.Broker.Api.TagLite.FilterKey {
       get { return Read<string>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_filterkey); }
     }
     private string _backing__Eldelin_Broker_Api_TagLite_filterkey;
 
-    string Eldelin.Broker.Api.TagLite.SortKey {
+    string Zalsabex.Broker.Api.TagLite.SortKey {
       get { return Read<string>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_sortkey); }
     }
     private string _backing__Eldelin_Broker_Api_TagLite_sortkey;
 
-    string Eldelin.Broker.Api.TagLite.Name {
+    string Zalsabex.Broker.Api.TagLite.Name {
       get { return Read<string>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_name); }
     }
     private string _backing__Eldelin_Broker_Api_TagLite_name;
 
-    Eldelin.Broker.Api.Profile Eldelin.Broker.Api.TagLite.Profile {
-      get { return Read<Eldelin.Broker.Api.Profile>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_profile); }
+    Zalsabex.Broker.Api.Profile Zalsabex.Broker.Api.TagLite.Profile {
+      get { return Read<Zalsabex.Broker.Api.Profile>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_profile); }
     }
-    private Eldelin.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;
+    private Zalsabex.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;
 
-    string Eldelin.Broker.Api.TagLite.Type {
+    string Zalsabex.Broker.Api.TagLite.Type {
       get { return Read<string>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_type); }
     }
     private string _backing__Eldelin_Broker_Api_TagLite_type;
 
-    string Eldelin.Broker.Api.TagLite.Subtype {
+    string Zalsabex.Broker.Api.TagLite.Subtype {
       get { return Read<string>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_subtype); }
     }
     private string _backing__Eldelin_Broker_Api_TagLite_subtype;
 
-    bool Eldelin.Broker.Api.TagLite.IsReadOnly {
+    bool Zalsabex.Broker.Api.TagLite.IsReadOnly {
       get { return Read<bool>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_isreadonly); }
     }
     private bool _backing__Eldelin_Broker_Api_TagLite_isreadonly;
 
-    bool Eldelin.Broker.Api.TagLite.IsDeletable {
+    bool Zalsabex.Broker.Api.TagLite.IsDeletable {
       get { return Read<bool>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_isdeletable); }
     }
     private bool _backing__Eldelin_Broker_Api_TagLite_isdeletable;
 
-    bool Eldelin.Broker.Api.TagLite.IsAvailable {
+    bool Zalsabex.Broker.Api.TagLite.IsAvailable {
       get { return Read<bool>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_isavailable); }
     }
     private bool _backing__Eldelin_Broker_Api_TagLite_isavailable;
 
-    DateTime Eldelin.Broker.Api.TagLite.CreatedTime {
+    DateTime Zalsabex.Broker.Api.TagLite.CreatedTime {
       get { return Read<DateTime>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_createdtime); }
     }
     private DateTime _backing__Eldelin_Broker_Api_TagLite_createdtime;
 
-    DateTime Eldelin.Broker.Api.TagLite.ModifiedTime {
+    DateTime Zalsabex.Broker.Api.TagLite.ModifiedTime {
       get { return Read<DateTime>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_modifiedtime); }
     }
     private DateTime _backing__Eldelin_Broker_Api_TagLite_modifiedtime;
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TagLite.Tags {
-      get { return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_tags); }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TagLite.Tags {
+      get { return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagLite_tags); }
     }
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
 
     // Eldelin.Broker.Api.TagBase
 
-    System.Sooid Eldelin.Broker.Api.TagBase.TagId {
+    System.Sooid Zalsabex.Broker.Api.TagBase.TagId {
       get { return Read<System.Sooid>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagBase_tagid); }
     }
     private System.Sooid _backing__Eldelin_Broker_Api_TagBase_tagid;
 
-    Eldelin.Broker.Api.Broker Eldelin.Broker.Api.TagBase.Broker {
-      get { return Read<Eldelin.Broker.Api.Broker>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagBase_broker); }
+    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.TagBase.Broker {
+      get { return Read<Zalsabex.Broker.Api.Broker>((Eldelin_Broker_Api_Tag_Proxy self) => self._backing__Eldelin_Broker_Api_TagBase_broker); }
     }
-    private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;
+    private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;
 
     #region Property population
 
@@ -219,7 +219,7 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
         PropertyMapping p = props[fid];
         switch (p.LocalId) {
           case 1: {  // image
-            _backing__Eldelin_Broker_Api_Tag_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_Tag_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
             break;
           }
           case 2: {  // description
@@ -227,7 +227,7 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
             break;
           }
           case 3: {  // sampleimages
-            _backing__Eldelin_Broker_Api_Tag_sampleimages = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>) _cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_Tag_sampleimages = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) _cx.GetObject(r, ref pos);
             break;
           }
           case 4: {  // filterkey
@@ -243,7 +243,7 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
             break;
           }
           case 7: {  // profile
-            _backing__Eldelin_Broker_Api_TagLite_profile = (Eldelin.Broker.Api.Profile) _cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_TagLite_profile = (Zalsabex.Broker.Api.Profile) _cx.GetObject(r, ref pos);
             break;
           }
           case 8: {  // type
@@ -275,7 +275,7 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
             break;
           }
           case 15: {  // tags
-            _backing__Eldelin_Broker_Api_TagLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>) _cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_TagLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>) _cx.GetObject(r, ref pos);
             break;
           }
           case 16: {  // tagid
@@ -283,7 +283,7 @@ public class Eldelin_Broker_Api_Tag_Proxy : SharedObject<Eldelin_Broker_Api_Tag_
             break;
           }
           case 17: {  // broker
-            _backing__Eldelin_Broker_Api_TagBase_broker = (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_TagBase_broker = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos);
             break;
           }
           // Fields with no local counterpart are skipped through their mapping so that pos still

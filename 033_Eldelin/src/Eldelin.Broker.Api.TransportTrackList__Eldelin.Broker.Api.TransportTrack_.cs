@@ -2,17 +2,17 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 /// <summary>
 /// Read-only client view of a remote list, filled only by Populate from the server's stream.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TransportTrack>, System.Collections.Generic.IList<Eldelin.Broker.Api.TransportTrack>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.TransportTrack>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TransportTrack>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TransportTrack>, System.Collections.Generic.IList<Zalsabex.Broker.Api.TransportTrack>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.TransportTrack>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TransportTrack>, System.Collections.IEnumerable, System.IDataSource
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
-    private List<Eldelin.Broker.Api.TransportTrack> _backing = new List<Eldelin.Broker.Api.TransportTrack>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    private List<Zalsabex.Broker.Api.TransportTrack> _backing = new List<Zalsabex.Broker.Api.TransportTrack>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -20,23 +20,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Pr
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy Copy()
     {
         var proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.TransportTrack>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.TransportTrack>(_backing);
         return proxy;
     }
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     /// <summary>
     /// Wire layout is an integer count followed by that many objects, each decoded by the context.
     /// pos advances past all of them, so a short or bad count misaligns every field read after this
     /// list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        var items = new System.Collections.Generic.List<Eldelin.Broker.Api.TransportTrack>(count);
+        var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var items = new System.Collections.Generic.List<Zalsabex.Broker.Api.TransportTrack>(count);
         for (int n = 0; n < count; n++)
         {
-            var item = (Eldelin.Broker.Api.TransportTrack)_cx.GetObject(r, ref pos);
+            var item = (Zalsabex.Broker.Api.TransportTrack)_cx.GetObject(r, ref pos);
             items.Add(item);
         }
         // On the first fill nothing has observed the list yet, so it is swapped in without a
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Pr
             FireEvent(ChangedEvent, h => h(this));
         }
     }
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         // This type declares no events, so any event id from the server is rejected.
         throw new MissingEventException("unknown event id: " + eid);
@@ -72,23 +72,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Pr
     /// </summary>
     static Eldelin.Concurrency.Event<DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<DataSourceChangedDelegate>();
     public bool IsLoading { get { return false; } }
-    public void Insert(int index, Eldelin.Broker.Api.TransportTrack item) { throw new System.NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.TransportTrack item) { throw new System.NotSupportedException(); }
     public void RemoveAt(int index) { throw new System.NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.TransportTrack item) { throw new System.NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.TransportTrack item) { throw new System.NotSupportedException(); }
     public void Clear() { throw new System.NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.TransportTrack item) { throw new System.NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.TransportTrack item) { throw new System.NotSupportedException(); }
     /// <summary>
     /// The list is fetched under Read, but the copy runs after Read returns. This relies on the
     /// list never being changed in place.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.TransportTrack[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.TransportTrack[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.TransportTrack item)
+    public int IndexOf(Zalsabex.Broker.Api.TransportTrack item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.TransportTrack this[int index]
+    public Zalsabex.Broker.Api.TransportTrack this[int index]
     {
         get
         {
@@ -99,11 +99,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TransportTrack___Pr
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.TransportTrack item)
+    public bool Contains(Zalsabex.Broker.Api.TransportTrack item)
     {
         return Read(self => self._backing.Contains(item));
     }
-    public IEnumerator<Eldelin.Broker.Api.TransportTrack> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.TransportTrack> GetEnumerator()
     {
         // The enumerator walks the list that was current when it was fetched. A later Populate
         // does not affect it.

@@ -1,6 +1,6 @@
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 /// <summary>

@@ -2,17 +2,17 @@
 using System;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
-public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Account_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, global::Eldelin.Broker.Api.Account
+public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Account_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, global::Zalsabex.Broker.Api.Account
 {
-	readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
+	readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	readonly long _oid;
 
-	internal Eldelin_Broker_Api_Account_Proxy (global::Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+	internal Eldelin_Broker_Api_Account_Proxy (global::Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
@@ -24,15 +24,15 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 		return copy;
 	}
 	
-	global::Eldelin.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } } 
+	global::Zalsabex.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } } 
 	long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
 	/// <summary>
 	/// The event holders are static, so one set is shared by all Account proxies. Each handler
 	/// still receives the sending account as its first argument.
 	/// </summary>
-	static Event<System.Action<global::Eldelin.Broker.Api.Account, global::Eldelin.Broker.Api.Profile>> Eldelin_Broker_Api_Account_ProfileDeletedEvent = new Event<System.Action<global::Eldelin.Broker.Api.Account, global::Eldelin.Broker.Api.Profile>> ();
-	static Event<System.Action<global::Eldelin.Broker.Api.Account>> Eldelin_Broker_Api_Account_ChangedEvent = new Event<System.Action<global::Eldelin.Broker.Api.Account>> ();
+	static Event<System.Action<global::Zalsabex.Broker.Api.Account, global::Zalsabex.Broker.Api.Profile>> Eldelin_Broker_Api_Account_ProfileDeletedEvent = new Event<System.Action<global::Zalsabex.Broker.Api.Account, global::Zalsabex.Broker.Api.Profile>> ();
+	static Event<System.Action<global::Zalsabex.Broker.Api.Account>> Eldelin_Broker_Api_Account_ChangedEvent = new Event<System.Action<global::Zalsabex.Broker.Api.Account>> ();
 	
 	string _backing__Eldelin_Broker_Api_Account_userid;
 	string _backing__Eldelin_Broker_Api_Account_token;
@@ -41,10 +41,10 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 	string _backing__Eldelin_Broker_Api_Account_country2iso;
 	string _backing__Eldelin_Broker_Api_Account_email;
 	bool _backing__Eldelin_Broker_Api_Account_joinmailinglist;
-	global::Eldelin.Broker.Api.LicenseExpiringSoon _backing__Eldelin_Broker_Api_Account_expiringsoon;
-	global::Eldelin.Broker.Api.Nag _backing__Eldelin_Broker_Api_Account_nag;
+	global::Zalsabex.Broker.Api.LicenseExpiringSoon _backing__Eldelin_Broker_Api_Account_expiringsoon;
+	global::Zalsabex.Broker.Api.Nag _backing__Eldelin_Broker_Api_Account_nag;
 	bool _backing__Eldelin_Broker_Api_Account_isburnin;
-	global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Profile> _backing__Eldelin_Broker_Api_Account_profiles;
+	global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Profile> _backing__Eldelin_Broker_Api_Account_profiles;
 	
 	internal void Reset ()
 	{
@@ -55,10 +55,10 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 		_backing__Eldelin_Broker_Api_Account_country2iso = default(string);
 		_backing__Eldelin_Broker_Api_Account_email = default(string);
 		_backing__Eldelin_Broker_Api_Account_joinmailinglist = default(bool);
-		_backing__Eldelin_Broker_Api_Account_expiringsoon = default(global::Eldelin.Broker.Api.LicenseExpiringSoon);
-		_backing__Eldelin_Broker_Api_Account_nag = default(global::Eldelin.Broker.Api.Nag);
+		_backing__Eldelin_Broker_Api_Account_expiringsoon = default(global::Zalsabex.Broker.Api.LicenseExpiringSoon);
+		_backing__Eldelin_Broker_Api_Account_nag = default(global::Zalsabex.Broker.Api.Nag);
 		_backing__Eldelin_Broker_Api_Account_isburnin = default(bool);
-		_backing__Eldelin_Broker_Api_Account_profiles = default(global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Profile>);
+		_backing__Eldelin_Broker_Api_Account_profiles = default(global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Profile>);
 	}
 
 	/// <summary>
@@ -106,16 +106,16 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 				_backing__Eldelin_Broker_Api_Account_joinmailinglist = RemotingUtils.ReadBoolean (r, ref pos);
 				break;
 			case 8:
-				_backing__Eldelin_Broker_Api_Account_expiringsoon = (global::Eldelin.Broker.Api.LicenseExpiringSoon)_cx.GetObject (r, ref pos);
+				_backing__Eldelin_Broker_Api_Account_expiringsoon = (global::Zalsabex.Broker.Api.LicenseExpiringSoon)_cx.GetObject (r, ref pos);
 				break;
 			case 9:
-				_backing__Eldelin_Broker_Api_Account_nag = (global::Eldelin.Broker.Api.Nag)_cx.GetObject (r, ref pos);
+				_backing__Eldelin_Broker_Api_Account_nag = (global::Zalsabex.Broker.Api.Nag)_cx.GetObject (r, ref pos);
 				break;
 			case 10:
 				_backing__Eldelin_Broker_Api_Account_isburnin = RemotingUtils.ReadBoolean (r, ref pos);
 				break;
 			case 11:
-				_backing__Eldelin_Broker_Api_Account_profiles = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Profile>)_cx.GetObject (r, ref pos);
+				_backing__Eldelin_Broker_Api_Account_profiles = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Profile>)_cx.GetObject (r, ref pos);
 				break;
 			default:
 				// Properties this proxy does not know are still read past, so the next id is read
@@ -142,21 +142,21 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 		switch (eid)
 		{
 		case 31:
-			var arg_arg2 = (global::Eldelin.Broker.Api.Profile)_cx.GetObject (r, ref pos);
+			var arg_arg2 = (global::Zalsabex.Broker.Api.Profile)_cx.GetObject (r, ref pos);
 			FireEvent (Eldelin_Broker_Api_Account_ProfileDeletedEvent, h => h (this, arg_arg2));
 			break;
 		default:
-			throw new Eldelin.Broker.Remoting.MissingEventException ("unknown event id: " + eid);
+			throw new Zalsabex.Broker.Remoting.MissingEventException ("unknown event id: " + eid);
 		}
 	}
 	
-	event System.Action<global::Eldelin.Broker.Api.Account, global::Eldelin.Broker.Api.Profile> global::Eldelin.Broker.Api.Account.ProfileDeleted
+	event System.Action<global::Zalsabex.Broker.Api.Account, global::Zalsabex.Broker.Api.Profile> global::Zalsabex.Broker.Api.Account.ProfileDeleted
 	{
 		add { AddHandler (Eldelin_Broker_Api_Account_ProfileDeletedEvent, value); }
 		remove { RemoveHandler (Eldelin_Broker_Api_Account_ProfileDeletedEvent, value); }
 	}
 	
-	event System.Action<global::Eldelin.Broker.Api.Account> global::Eldelin.Broker.Api.Account.Changed
+	event System.Action<global::Zalsabex.Broker.Api.Account> global::Zalsabex.Broker.Api.Account.Changed
 	{
 		add { AddHandler (Eldelin_Broker_Api_Account_ChangedEvent, value); }
 		remove { RemoveHandler (Eldelin_Broker_Api_Account_ChangedEvent, value); }
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 	/// thread, then cb_result is posted back to the caller's context. A null cb_result drops the
 	/// result, but the call is still made.
 	/// </summary>
-	void global::Eldelin.Broker.Api.Account.CreateProfile (global::Eldelin.Broker.Api.ProfileCreate createoptions, Base.ResultCallback<global::Eldelin.Broker.Api.Profile> cb_result)
+	void global::Zalsabex.Broker.Api.Account.CreateProfile (global::Zalsabex.Broker.Api.ProfileCreate createoptions, Base.ResultCallback<global::Zalsabex.Broker.Api.Profile> cb_result)
 	{
 		Post (clientcx => {
 			using (var s = new System.IO.MemoryStream ()) {
@@ -178,14 +178,14 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 					if (result . IsSuccess)
 					{
 						int pos = 0; var r = result.Value;
-						var ret = (global::Eldelin.Broker.Api.Profile)_cx.GetObject (r, ref pos);
-						if (cb_result != null) clientcx . Post (() => cb_result (new Base.Result<global::Eldelin.Broker.Api.Profile> (ret)));
+						var ret = (global::Zalsabex.Broker.Api.Profile)_cx.GetObject (r, ref pos);
+						if (cb_result != null) clientcx . Post (() => cb_result (new Base.Result<global::Zalsabex.Broker.Api.Profile> (ret)));
 					}
 					else
 					{
 						// On failure only the error part of the byte result is carried over. No
 						// Profile is decoded.
-						if (cb_result != null) clientcx . Post (() => cb_result (new Base.Result<global::Eldelin.Broker.Api.Profile> ((Base.Result) result)));
+						if (cb_result != null) clientcx . Post (() => cb_result (new Base.Result<global::Zalsabex.Broker.Api.Profile> ((Base.Result) result)));
 					}
 				});
 			}
@@ -197,7 +197,7 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 	/// are ignored. The account's new values come in later through Populate and Changed, not
 	/// through this callback.
 	/// </summary>
-	void global::Eldelin.Broker.Api.Account.Edit (global::Eldelin.Broker.Api.AccountEdit edit, Base.ResultCallback cb_result)
+	void global::Zalsabex.Broker.Api.Account.Edit (global::Zalsabex.Broker.Api.AccountEdit edit, Base.ResultCallback cb_result)
 	{
 		Post (clientcx => {
 			using (var s = new System.IO.MemoryStream ()) {
@@ -213,15 +213,15 @@ public class Eldelin_Broker_Api_Account_Proxy : Eldelin.Concurrency.SharedObject
 	/// Every getter reads through Read, so callers see a consistent snapshot of the shared state
 	/// rather than a half-applied update.
 	/// </summary>
-	string global::Eldelin.Broker.Api.Account.UserId { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_userid); } }
-	string global::Eldelin.Broker.Api.Account.Token { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_token); } }
-	string global::Eldelin.Broker.Api.Account.FirstName { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_firstname); } }
-	string global::Eldelin.Broker.Api.Account.LastName { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_lastname); } }
-	string global::Eldelin.Broker.Api.Account.Country2ISO { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_country2iso); } }
-	string global::Eldelin.Broker.Api.Account.Email { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_email); } }
-	bool global::Eldelin.Broker.Api.Account.JoinMailingList { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_joinmailinglist); } }
-	global::Eldelin.Broker.Api.LicenseExpiringSoon global::Eldelin.Broker.Api.Account.ExpiringSoon { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_expiringsoon); } }
-	global::Eldelin.Broker.Api.Nag global::Eldelin.Broker.Api.Account.Nag { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_nag); } }
-	bool global::Eldelin.Broker.Api.Account.IsBurnIn { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_isburnin); } }
-	global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Profile> global::Eldelin.Broker.Api.Account.Profiles { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_profiles); } }
+	string global::Zalsabex.Broker.Api.Account.UserId { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_userid); } }
+	string global::Zalsabex.Broker.Api.Account.Token { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_token); } }
+	string global::Zalsabex.Broker.Api.Account.FirstName { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_firstname); } }
+	string global::Zalsabex.Broker.Api.Account.LastName { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_lastname); } }
+	string global::Zalsabex.Broker.Api.Account.Country2ISO { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_country2iso); } }
+	string global::Zalsabex.Broker.Api.Account.Email { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_email); } }
+	bool global::Zalsabex.Broker.Api.Account.JoinMailingList { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_joinmailinglist); } }
+	global::Zalsabex.Broker.Api.LicenseExpiringSoon global::Zalsabex.Broker.Api.Account.ExpiringSoon { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_expiringsoon); } }
+	global::Zalsabex.Broker.Api.Nag global::Zalsabex.Broker.Api.Account.Nag { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_nag); } }
+	bool global::Zalsabex.Broker.Api.Account.IsBurnIn { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_isburnin); } }
+	global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Profile> global::Zalsabex.Broker.Api.Account.Profiles { get { return Read (self => self._backing__Eldelin_Broker_Api_Account_profiles); } }
 }

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 {
@@ -138,21 +138,21 @@ public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 			case 17:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var requireGenresCount = ReadCount(r, ref pos);
-				h.RequireGenres = new List<Eldelin.Broker.Api.GenreLite>(requireGenresCount);
+				h.RequireGenres = new List<Zalsabex.Broker.Api.GenreLite>(requireGenresCount);
 				for (int i = 0; i < requireGenresCount; ++i) {
 					// Genre and person entries are object references resolved through the remoting
 					// context rather than inline data, so each element's size depends on how the
 					// context encodes it.
-					var item = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
 					h.RequireGenres.Add(item);
 				}
 				break;
 			case 18:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var excludeGenresCount = ReadCount(r, ref pos);
-				h.ExcludeGenres = new List<Eldelin.Broker.Api.GenreLite>(excludeGenresCount);
+				h.ExcludeGenres = new List<Zalsabex.Broker.Api.GenreLite>(excludeGenresCount);
 				for (int i = 0; i < excludeGenresCount; ++i) {
-					var item = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
 					h.ExcludeGenres.Add(item);
 				}
 				break;
@@ -183,18 +183,18 @@ public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 			case 23:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var requireComposersCount = ReadCount(r, ref pos);
-				h.RequireComposers = new List<Eldelin.Broker.Api.PerformerLite>(requireComposersCount);
+				h.RequireComposers = new List<Zalsabex.Broker.Api.PerformerLite>(requireComposersCount);
 				for (int i = 0; i < requireComposersCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.RequireComposers.Add(item);
 				}
 				break;
 			case 24:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var excludeComposersCount = ReadCount(r, ref pos);
-				h.ExcludeComposers = new List<Eldelin.Broker.Api.PerformerLite>(excludeComposersCount);
+				h.ExcludeComposers = new List<Zalsabex.Broker.Api.PerformerLite>(excludeComposersCount);
 				for (int i = 0; i < excludeComposersCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.ExcludeComposers.Add(item);
 				}
 				break;
@@ -204,18 +204,18 @@ public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 			case 26:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var requireConductorsCount = ReadCount(r, ref pos);
-				h.RequireConductors = new List<Eldelin.Broker.Api.PerformerLite>(requireConductorsCount);
+				h.RequireConductors = new List<Zalsabex.Broker.Api.PerformerLite>(requireConductorsCount);
 				for (int i = 0; i < requireConductorsCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.RequireConductors.Add(item);
 				}
 				break;
 			case 27:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var excludeConductorsCount = ReadCount(r, ref pos);
-				h.ExcludeConductors = new List<Eldelin.Broker.Api.PerformerLite>(excludeConductorsCount);
+				h.ExcludeConductors = new List<Zalsabex.Broker.Api.PerformerLite>(excludeConductorsCount);
 				for (int i = 0; i < excludeConductorsCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.ExcludeConductors.Add(item);
 				}
 				break;
@@ -225,18 +225,18 @@ public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 			case 29:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var requireProducersCount = ReadCount(r, ref pos);
-				h.RequireProducers = new List<Eldelin.Broker.Api.PerformerLite>(requireProducersCount);
+				h.RequireProducers = new List<Zalsabex.Broker.Api.PerformerLite>(requireProducersCount);
 				for (int i = 0; i < requireProducersCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.RequireProducers.Add(item);
 				}
 				break;
 			case 30:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var excludeProducersCount = ReadCount(r, ref pos);
-				h.ExcludeProducers = new List<Eldelin.Broker.Api.PerformerLite>(excludeProducersCount);
+				h.ExcludeProducers = new List<Zalsabex.Broker.Api.PerformerLite>(excludeProducersCount);
 				for (int i = 0; i < excludeProducersCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.ExcludeProducers.Add(item);
 				}
 				break;
@@ -246,18 +246,18 @@ public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 			case 32:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var requireEnsemblesCount = ReadCount(r, ref pos);
-				h.RequireEnsembles = new List<Eldelin.Broker.Api.PerformerLite>(requireEnsemblesCount);
+				h.RequireEnsembles = new List<Zalsabex.Broker.Api.PerformerLite>(requireEnsemblesCount);
 				for (int i = 0; i < requireEnsemblesCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.RequireEnsembles.Add(item);
 				}
 				break;
 			case 33:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var excludeEnsemblesCount = ReadCount(r, ref pos);
-				h.ExcludeEnsembles = new List<Eldelin.Broker.Api.PerformerLite>(excludeEnsemblesCount);
+				h.ExcludeEnsembles = new List<Zalsabex.Broker.Api.PerformerLite>(excludeEnsemblesCount);
 				for (int i = 0; i < excludeEnsemblesCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.ExcludeEnsembles.Add(item);
 				}
 				break;
@@ -267,18 +267,18 @@ public class Eldelin_Broker_Api_AlbumBrowserFilter_Adapter : ITypeAdapter
 			case 35:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var requirePerformersCount = ReadCount(r, ref pos);
-				h.RequirePerformers = new List<Eldelin.Broker.Api.PerformerLite>(requirePerformersCount);
+				h.RequirePerformers = new List<Zalsabex.Broker.Api.PerformerLite>(requirePerformersCount);
 				for (int i = 0; i < requirePerformersCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.RequirePerformers.Add(item);
 				}
 				break;
 			case 36:
 				RemotingUtils.ReadInteger(r, ref pos);
 				var excludePerformersCount = ReadCount(r, ref pos);
-				h.ExcludePerformers = new List<Eldelin.Broker.Api.PerformerLite>(excludePerformersCount);
+				h.ExcludePerformers = new List<Zalsabex.Broker.Api.PerformerLite>(excludePerformersCount);
 				for (int i = 0; i < excludePerformersCount; ++i) {
-					var item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+					var item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 					h.ExcludePerformers.Add(item);
 				}
 				break;

@@ -4,9 +4,9 @@ using System.Linq;
 using System.IO;
 
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 using Base;
 
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_AlbumBrowserSpec_Adapter:ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.AlbumBrowserSpec();
+        return new Zalsabex.Broker.Api.AlbumBrowserSpec();
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ public class Eldelin_Broker_Api_AlbumBrowserSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.AlbumBrowserSpec _obj = (Eldelin.Broker.Api.AlbumBrowserSpec)obj;
+        Zalsabex.Broker.Api.AlbumBrowserSpec _obj = (Zalsabex.Broker.Api.AlbumBrowserSpec)obj;
 
         int pid;
         while ((pid = RemotingUtils.ReadFlexInt(r,ref pos)) != 0)
@@ -62,7 +62,7 @@ public class Eldelin_Broker_Api_AlbumBrowserSpec_Adapter:ITypeAdapter
                 _obj.OrderingIsAscending = RemotingUtils.ReadOptionalBoolean(r,ref pos);
                 break;
             case 6:
-                _obj.Filter = (Eldelin.Broker.Api.AlbumBrowserFilter)_cx.GetObject(r,ref pos);
+                _obj.Filter = (Zalsabex.Broker.Api.AlbumBrowserFilter)_cx.GetObject(r,ref pos);
                 break;
             case 7:
                 _obj.IncludeHidden = RemotingUtils.ReadBoolean(r,ref pos);
@@ -114,7 +114,7 @@ public class Eldelin_Broker_Api_AlbumBrowserSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.AlbumBrowserSpec _obj = (Eldelin.Broker.Api.AlbumBrowserSpec)obj;
+        Zalsabex.Broker.Api.AlbumBrowserSpec _obj = (Zalsabex.Broker.Api.AlbumBrowserSpec)obj;
 
         if (_obj.UiLanguage != null)
         {

@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for AlbumEdit. Most fields are Edit wrappers, and a null wrapper means "no change"
@@ -11,7 +11,7 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
   public Eldelin_Broker_Api_AlbumEdit_Adapter(IRemotingContext cx) { _cx = cx; }
 
   public Object Create(long oid) {
-    return new Eldelin.Broker.Api.AlbumEdit();
+    return new Zalsabex.Broker.Api.AlbumEdit();
   }
 
   /// <summary>
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
   /// gave it. On a duplicate tag, the last value read wins.
   /// </summary>
   public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos) {
-    Eldelin.Broker.Api.AlbumEdit h = (Eldelin.Broker.Api.AlbumEdit)obj;
+    Zalsabex.Broker.Api.AlbumEdit h = (Zalsabex.Broker.Api.AlbumEdit)obj;
     int prop;
     while ((prop = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
       // A tag past the end of props throws here instead of being skipped, so both peers must share
@@ -65,7 +65,7 @@ public class Eldelin_Broker_Api_AlbumEdit_Adapter : ITypeAdapter {
   }
 
   public void Serialize(Object obj, System.IO.Stream stream) {
-    Eldelin.Broker.Api.AlbumEdit h = (Eldelin.Broker.Api.AlbumEdit)obj;
+    Zalsabex.Broker.Api.AlbumEdit h = (Zalsabex.Broker.Api.AlbumEdit)obj;
     // A field's tag must match between this writer and the reader's mapping table. Renumbering one
     // side alone puts values into the wrong fields, or makes the cast in Populate throw.
     if (h.AlbumId != 0) {

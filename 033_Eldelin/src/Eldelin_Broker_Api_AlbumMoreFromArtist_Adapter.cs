@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_AlbumMoreFromArtist_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_AlbumMoreFromArtist_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.AlbumMoreFromArtist();
+        return new Zalsabex.Broker.Api.AlbumMoreFromArtist();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.AlbumMoreFromArtist)obj;
+        var q_ = (Zalsabex.Broker.Api.AlbumMoreFromArtist)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,10 +28,10 @@ public class Eldelin_Broker_Api_AlbumMoreFromArtist_Adapter : ITypeAdapter
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.Timeline = (Eldelin.Broker.Api.TimelineAlbums)_cx.GetObject(r, ref pos);
+                    q_.Timeline = (Zalsabex.Broker.Api.TimelineAlbums)_cx.GetObject(r, ref pos);
                     break;
                 case  2:
-                    q_.InLibrary = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    q_.InLibrary = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
 
                 default:
@@ -43,7 +43,7 @@ public class Eldelin_Broker_Api_AlbumMoreFromArtist_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.AlbumMoreFromArtist)obj;
+        var q_ = (Zalsabex.Broker.Api.AlbumMoreFromArtist)obj;
         if (q_.Timeline != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

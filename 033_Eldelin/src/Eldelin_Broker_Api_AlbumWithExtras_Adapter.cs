@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_AlbumWithExtras_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_AlbumWithExtras_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.AlbumWithExtras();
+        return new Zalsabex.Broker.Api.AlbumWithExtras();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.AlbumWithExtras)obj;
+        var q_ = (Zalsabex.Broker.Api.AlbumWithExtras)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,10 +28,10 @@ public class Eldelin_Broker_Api_AlbumWithExtras_Adapter : ITypeAdapter
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                    q_.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                     break;
                 case  2:
-                    q_.Review = (Eldelin.Broker.Api.Review)_cx.GetObject(r, ref pos);
+                    q_.Review = (Zalsabex.Broker.Api.Review)_cx.GetObject(r, ref pos);
                     break;
                 case  3:
                     q_.AlbumId = RemotingUtils.ReadLong(r, ref pos);
@@ -46,7 +46,7 @@ public class Eldelin_Broker_Api_AlbumWithExtras_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.AlbumWithExtras)obj;
+        var q_ = (Zalsabex.Broker.Api.AlbumWithExtras)obj;
         if (q_.Album != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -2,11 +2,11 @@
 /// Adapts AudezePresetsItem: preset choice, mix and filter type, written as tagged fields ending
 /// with 0.
 /// </summary>
-public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_AudezePresetsItem_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_AudezePresetsItem_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -16,7 +16,7 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remot
         return new Eldelin_Broker_Api_AudezePresetsItem_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_AudezePresetsItem_Proxy proxy = (Eldelin_Broker_Api_AudezePresetsItem_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
@@ -27,47 +27,47 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remot
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.AudezePresetsItem o = (Eldelin.Broker.Api.AudezePresetsItem)obj;
+        Zalsabex.Broker.Api.AudezePresetsItem o = (Zalsabex.Broker.Api.AudezePresetsItem)obj;
 
         if (o.SupportsPreset)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.SupportsPreset, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.SupportsPreset, stream);
         }
         if (null != o.SupportedPresets)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(o.SupportedPresets, stream, false);
         }
         if (null != o.Preset)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.Preset, stream, false);
         }
         if (o.SupportsMix)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.SupportsMix, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.SupportsMix, stream);
         }
         // A mix of exactly 0 is not written; the reader gets back 0, which is the same value.
         if (o.Mix != 0)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.Mix, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.Mix, stream);
         }
         if (o.SupportsFilterType)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.SupportsFilterType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.SupportsFilterType, stream);
         }
         // FilterType is skipped only when it is null; an empty string is still written under field
         // 7.
         if (null != o.FilterType)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.FilterType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.FilterType, stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -84,18 +84,18 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remot
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.AudezePresetsItem o = (Eldelin.Broker.Api.AudezePresetsItem)obj;
+        Zalsabex.Broker.Api.AudezePresetsItem o = (Zalsabex.Broker.Api.AudezePresetsItem)obj;
 
         switch (methodid)
         {
-            case 411: /* Void Eldelin.Broker.Api.AudezePresetsItem.SetPreset(Eldelin.Broker.Api.AudezePreset) */
-                Eldelin.Broker.Api.AudezePreset _preset = (Eldelin.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
+            case 411: /* Void Zalsabex.Broker.Api.AudezePresetsItem.SetPreset(Zalsabex.Broker.Api.AudezePreset) */
+                Zalsabex.Broker.Api.AudezePreset _preset = (Zalsabex.Broker.Api.AudezePreset)_cx.GetObject(r, ref pos);
                 o.SetPreset(_preset,
                     (Base.Result result) =>
                     {
                         if (result.IsSuccess)
                         {
-                            cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         }
                         else
                         {
@@ -103,14 +103,14 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remot
                         }
                     });
                 break;
-            case 412: /* Void Eldelin.Broker.Api.AudezePresetsItem.SetMix(Double) */
-                double _mix = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+            case 412: /* Void Zalsabex.Broker.Api.AudezePresetsItem.SetMix(Double) */
+                double _mix = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
                 o.SetMix(_mix,
                     (Base.Result result) =>
                     {
                         if (result.IsSuccess)
                         {
-                            cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         }
                         else
                         {
@@ -118,15 +118,15 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remot
                         }
                     });
                 break;
-            case 413: /* Void Eldelin.Broker.Api.AudezePresetsItem.SetFilterType(String) */
+            case 413: /* Void Zalsabex.Broker.Api.AudezePresetsItem.SetFilterType(String) */
                 // The string is read from r at pos before the setter runs, and pos moves past it.
-                string _filterType = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                string _filterType = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 o.SetFilterType(_filterType,
                     (Base.Result result) =>
                     {
                         if (result.IsSuccess)
                         {
-                            cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         }
                         else
                         {
@@ -136,7 +136,7 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Adapter : Eldelin.Broker.Remot
                 break;
             default:
                 // Any other id throws, and no result is sent back.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

@@ -1,12 +1,12 @@
 #nullable disable
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
-using RemotingThread = Eldelin.Broker.RemotingThread;
+using RemotingThread = Zalsabex.Broker.RemotingThread;
 using System;
 using System.IO;
-using static Eldelin.Broker.Remoting.RemotingUtils;
+using static Zalsabex.Broker.Remoting.RemotingUtils;
 
 /// <summary>
 /// Client-side copy of a remote presets object. Properties are filled from the server by Populate

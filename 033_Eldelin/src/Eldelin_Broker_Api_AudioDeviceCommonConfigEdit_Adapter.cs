@@ -1,10 +1,10 @@
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Reads and writes AudioDeviceCommonConfigEdit as a list of tagged fields ended by a zero tag.

@@ -1,10 +1,10 @@
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Reads and writes AudioDeviceCommonConfigInfo with the same tagged layout: each field is a tag

@@ -2,12 +2,12 @@
 /// Client-side proxy for a remote audio device configuration. Only SupportsDspConfig is cached
 /// locally. Everything else is fetched or changed through asynchronous remote calls.
 /// </summary>
-public class Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy:global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy,global::Eldelin.Broker.RemotingThread>,global::Eldelin.Broker.Remoting.IReferenceTypeProxy,global::Eldelin.Broker.Api.AudioDeviceCommonConfig
+public class Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy:global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy,global::Zalsabex.Broker.RemotingThread>,global::Zalsabex.Broker.Remoting.IReferenceTypeProxy,global::Zalsabex.Broker.Api.AudioDeviceCommonConfig
 {
-readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
+readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
 readonly long _oid;
 bool _backing__Eldelin_Broker_Api_AudioDeviceCommonConfig_supportsdspconfig;
-internal Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy(global::Eldelin.Broker.Remoting.IRemotingContext cx,long oid)
+internal Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy(global::Zalsabex.Broker.Remoting.IRemotingContext cx,long oid)
 {
 this._cx=cx;
 this._oid=oid;
@@ -17,14 +17,14 @@ protected override Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy Copy()
 Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy h=(Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy)MemberwiseClone();
 return h;
 }
-global::Eldelin.Broker.Remoting.IRemotingContext global::Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+global::Zalsabex.Broker.Remoting.IRemotingContext global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 {
 get
 {
 return this._cx;
 }
 }
-long global::Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+long global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 {
 get
 {
@@ -39,7 +39,7 @@ this._backing__Eldelin_Broker_Api_AudioDeviceCommonConfig_supportsdspconfig=fals
 /// <summary>
 /// Unlike the external-control proxies, this Populate fires no change notification after an update.
 /// </summary>
-internal void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos)
+internal void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos)
 {
 if(!initial)
 {
@@ -47,13 +47,13 @@ WriteBarrier(false);
 Reset();
 }
 int pi;
-while((pi=global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
+while((pi=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
 {
-global::Eldelin.Broker.Remoting.PropertyMapping p=props[pi];
+global::Zalsabex.Broker.Remoting.PropertyMapping p=props[pi];
 switch(p.LocalId)
 {
 case 1:
-this._backing__Eldelin_Broker_Api_AudioDeviceCommonConfig_supportsdspconfig=global::Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r,ref pos);
+this._backing__Eldelin_Broker_Api_AudioDeviceCommonConfig_supportsdspconfig=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r,ref pos);
 break;
 default:
 p.Skip(r,ref pos);
@@ -61,12 +61,12 @@ break;
 }
 }
 }
-void global::Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos)
+void global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos)
 {
 switch(eid)
 {
 default:
-throw new global::Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+throw new global::Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
 }
 }
 /// <summary>
@@ -74,7 +74,7 @@ throw new global::Eldelin.Broker.Remoting.MissingEventException("unknown event i
 /// and the callback runs on the caller's client context rather than the remoting thread. If
 /// cb_result is null, the call is still made.
 /// </summary>
-void global::Eldelin.Broker.Api.AudioDeviceCommonConfig.GetConfigInfo(global::Base.ResultCallback<global::Eldelin.Broker.Api.AudioDeviceCommonConfigInfo> cb_result)
+void global::Zalsabex.Broker.Api.AudioDeviceCommonConfig.GetConfigInfo(global::Base.ResultCallback<global::Zalsabex.Broker.Api.AudioDeviceCommonConfigInfo> cb_result)
 {
 Post(new global::System.Action<global::Eldelin.Concurrency.ClientContext>((global::Eldelin.Concurrency.ClientContext clientcx)=>
 {
@@ -86,14 +86,14 @@ if(result.IsSuccess)
 {
 int rpos=0;
 // The object is decoded only on success. On failure, the error result is passed through unchanged.
-global::Eldelin.Broker.Api.AudioDeviceCommonConfigInfo ret=(global::Eldelin.Broker.Api.AudioDeviceCommonConfigInfo)this._cx.GetObject(result.Value,ref rpos);
+global::Zalsabex.Broker.Api.AudioDeviceCommonConfigInfo ret=(global::Zalsabex.Broker.Api.AudioDeviceCommonConfigInfo)this._cx.GetObject(result.Value,ref rpos);
 if(cb_result!=null)
-clientcx.Post(new global::System.Action(()=>cb_result(new global::Base.Result<global::Eldelin.Broker.Api.AudioDeviceCommonConfigInfo>(ret))));
+clientcx.Post(new global::System.Action(()=>cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.AudioDeviceCommonConfigInfo>(ret))));
 }
 else
 {
 if(cb_result!=null)
-clientcx.Post(new global::System.Action(()=>cb_result(new global::Base.Result<global::Eldelin.Broker.Api.AudioDeviceCommonConfigInfo>((global::Base.Result)result))));
+clientcx.Post(new global::System.Action(()=>cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.AudioDeviceCommonConfigInfo>((global::Base.Result)result))));
 }
 }));
 }
@@ -103,7 +103,7 @@ clientcx.Post(new global::System.Action(()=>cb_result(new global::Base.Result<gl
 /// Serializes the edit object and sends it as the only argument of method 332. The callback
 /// receives only success or failure, with no payload.
 /// </summary>
-void global::Eldelin.Broker.Api.AudioDeviceCommonConfig.EditConfig(global::Eldelin.Broker.Api.AudioDeviceCommonConfigEdit edit,global::Base.ResultCallback cb_result)
+void global::Zalsabex.Broker.Api.AudioDeviceCommonConfig.EditConfig(global::Zalsabex.Broker.Api.AudioDeviceCommonConfigEdit edit,global::Base.ResultCallback cb_result)
 {
 Post(new global::System.Action<global::Eldelin.Concurrency.ClientContext>((global::Eldelin.Concurrency.ClientContext clientcx)=>
 {
@@ -124,7 +124,7 @@ clientcx.Post(new global::System.Action(()=>cb_result(new global::Base.Result((g
 /// Sends method 333 with no arguments and decodes the reply into a DspConfig. Delivery and error
 /// handling follow the same pattern as GetConfigInfo.
 /// </summary>
-void global::Eldelin.Broker.Api.AudioDeviceCommonConfig.GetDspConfig(global::Base.ResultCallback<global::Eldelin.Broker.Api.DspConfig> conf)
+void global::Zalsabex.Broker.Api.AudioDeviceCommonConfig.GetDspConfig(global::Base.ResultCallback<global::Zalsabex.Broker.Api.DspConfig> conf)
 {
 Post(new global::System.Action<global::Eldelin.Concurrency.ClientContext>((global::Eldelin.Concurrency.ClientContext clientcx)=>
 {
@@ -135,20 +135,20 @@ this._cx.CallMethod(this._oid,333,ms.ToArray(),new global::Base.ResultCallback<b
 if(result.IsSuccess)
 {
 int rpos=0;
-global::Eldelin.Broker.Api.DspConfig ret=(global::Eldelin.Broker.Api.DspConfig)this._cx.GetObject(result.Value,ref rpos);
+global::Zalsabex.Broker.Api.DspConfig ret=(global::Zalsabex.Broker.Api.DspConfig)this._cx.GetObject(result.Value,ref rpos);
 if(conf!=null)
-clientcx.Post(new global::System.Action(()=>conf(new global::Base.Result<global::Eldelin.Broker.Api.DspConfig>(ret))));
+clientcx.Post(new global::System.Action(()=>conf(new global::Base.Result<global::Zalsabex.Broker.Api.DspConfig>(ret))));
 }
 else
 {
 if(conf!=null)
-clientcx.Post(new global::System.Action(()=>conf(new global::Base.Result<global::Eldelin.Broker.Api.DspConfig>((global::Base.Result)result))));
+clientcx.Post(new global::System.Action(()=>conf(new global::Base.Result<global::Zalsabex.Broker.Api.DspConfig>((global::Base.Result)result))));
 }
 }));
 }
 }));
 }
-bool global::Eldelin.Broker.Api.AudioDeviceCommonConfig.SupportsDspConfig
+bool global::Zalsabex.Broker.Api.AudioDeviceCommonConfig.SupportsDspConfig
 {
 get
 {

@@ -5,8 +5,8 @@ using System.IO;
 using System.Linq;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 /// <summary>
 /// Client-side mirror of a remote AudioDeviceSetup, addressed by the object id _oid through the
@@ -14,7 +14,7 @@ using Eldelin.Concurrency;
 /// call; nothing is written locally, so a new value shows up only after the server sends a later
 /// update to Populate.
 /// </summary>
-public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Broker_Api_AudioDeviceSetup_Proxy, Eldelin.Broker.RemotingThread> , IReferenceTypeProxy, AudioDeviceSetup
+public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Broker_Api_AudioDeviceSetup_Proxy, Zalsabex.Broker.RemotingThread> , IReferenceTypeProxy, AudioDeviceSetup
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -1439,7 +1439,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
     /// Every getter reads its field through Read on the shared-object base, so it sees the state
     /// left by the last completed Populate.
     /// </summary>
-    AudioDevice Eldelin.Broker.Api.AudioDeviceSetup.Device
+    AudioDevice Zalsabex.Broker.Api.AudioDeviceSetup.Device
     {
         get
         {
@@ -1447,7 +1447,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.HasUnsavedChanges
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.HasUnsavedChanges
     {
         get
         {
@@ -1455,7 +1455,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsProduct
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsProduct
     {
         get
         {
@@ -1463,7 +1463,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    Product Eldelin.Broker.Api.AudioDeviceSetup.Product
+    Product Zalsabex.Broker.Api.AudioDeviceSetup.Product
     {
         get
         {
@@ -1471,7 +1471,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsBridgedProduct
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsBridgedProduct
     {
         get
         {
@@ -1479,7 +1479,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    Product Eldelin.Broker.Api.AudioDeviceSetup.BridgedProduct
+    Product Zalsabex.Broker.Api.AudioDeviceSetup.BridgedProduct
     {
         get
         {
@@ -1487,7 +1487,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsIsPrivate
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsIsPrivate
     {
         get
         {
@@ -1495,7 +1495,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.IsPrivate
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.IsPrivate
     {
         get
         {
@@ -1503,7 +1503,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsExclusiveMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsExclusiveMode
     {
         get
         {
@@ -1511,7 +1511,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.AlwaysExclusiveMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.AlwaysExclusiveMode
     {
         get
         {
@@ -1519,7 +1519,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.ExclusiveMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.ExclusiveMode
     {
         get
         {
@@ -1527,7 +1527,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsDsdStrategy
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsDsdStrategy
     {
         get
         {
@@ -1535,7 +1535,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<DsdStrategy> Eldelin.Broker.Api.AudioDeviceSetup.SupportedDsdStrategies
+    DataList<DsdStrategy> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedDsdStrategies
     {
         get
         {
@@ -1543,7 +1543,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DsdStrategy Eldelin.Broker.Api.AudioDeviceSetup.DsdStrategy
+    DsdStrategy Zalsabex.Broker.Api.AudioDeviceSetup.DsdStrategy
     {
         get
         {
@@ -1551,7 +1551,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsVolumeControl
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsVolumeControl
     {
         get
         {
@@ -1559,7 +1559,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<AudioDeviceVolumeControl> Eldelin.Broker.Api.AudioDeviceSetup.SupportedVolumeControls
+    DataList<AudioDeviceVolumeControl> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedVolumeControls
     {
         get
         {
@@ -1567,7 +1567,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    AudioDeviceVolumeControl Eldelin.Broker.Api.AudioDeviceSetup.VolumeControl
+    AudioDeviceVolumeControl Zalsabex.Broker.Api.AudioDeviceSetup.VolumeControl
     {
         get
         {
@@ -1575,7 +1575,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMaxSampleRateMultiplier
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMaxSampleRateMultiplier
     {
         get
         {
@@ -1583,7 +1583,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMaxSampleRateMultipliers
+    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMaxSampleRateMultipliers
     {
         get
         {
@@ -1591,7 +1591,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Eldelin.Broker.Api.AudioDeviceSetup.MaxSampleRateMultiplier
+    int? Zalsabex.Broker.Api.AudioDeviceSetup.MaxSampleRateMultiplier
     {
         get
         {
@@ -1599,7 +1599,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMaxDsdSampleRateMultiplier
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMaxDsdSampleRateMultiplier
     {
         get
         {
@@ -1607,7 +1607,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMaxDsdSampleRateMultipliers
+    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMaxDsdSampleRateMultipliers
     {
         get
         {
@@ -1615,7 +1615,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Eldelin.Broker.Api.AudioDeviceSetup.MaxDsdSampleRateMultiplier
+    int? Zalsabex.Broker.Api.AudioDeviceSetup.MaxDsdSampleRateMultiplier
     {
         get
         {
@@ -1623,7 +1623,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMaxBitsPerSample
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMaxBitsPerSample
     {
         get
         {
@@ -1631,7 +1631,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMaxBitsPerSample
+    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMaxBitsPerSample
     {
         get
         {
@@ -1639,7 +1639,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Eldelin.Broker.Api.AudioDeviceSetup.MaxBitsPerSample
+    int? Zalsabex.Broker.Api.AudioDeviceSetup.MaxBitsPerSample
     {
         get
         {
@@ -1647,7 +1647,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsResyncDelay
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsResyncDelay
     {
         get
         {
@@ -1655,7 +1655,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Eldelin.Broker.Api.AudioDeviceSetup.ResyncDelay
+    double Zalsabex.Broker.Api.AudioDeviceSetup.ResyncDelay
     {
         get
         {
@@ -1663,7 +1663,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.AirPlay_SupportsCompatMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.AirPlay_SupportsCompatMode
     {
         get
         {
@@ -1671,7 +1671,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.AirPlay_IsCompatMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.AirPlay_IsCompatMode
     {
         get
         {
@@ -1679,7 +1679,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay
     {
         get
         {
@@ -1687,7 +1687,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplayValues
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplayValues
     {
         get
         {
@@ -1695,7 +1695,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay
+    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay
     {
         get
         {
@@ -1703,7 +1703,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay2
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsNowPlayingDisplay2
     {
         get
         {
@@ -1711,7 +1711,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplay2Values
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedNowPlayingDisplay2Values
     {
         get
         {
@@ -1719,7 +1719,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay2
+    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_NowPlayingDisplay2
     {
         get
         {
@@ -1727,7 +1727,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsInactiveDisplay
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsInactiveDisplay
     {
         get
         {
@@ -1735,7 +1735,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedInactiveDisplayValues
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedInactiveDisplayValues
     {
         get
         {
@@ -1743,7 +1743,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_InactiveDisplay
+    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_InactiveDisplay
     {
         get
         {
@@ -1751,7 +1751,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsTimeZone
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsTimeZone
     {
         get
         {
@@ -1759,7 +1759,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedTimeZoneValues
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportedTimeZoneValues
     {
         get
         {
@@ -1767,7 +1767,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_TimeZone
+    string Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_TimeZone
     {
         get
         {
@@ -1775,7 +1775,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUse24HourClock
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUse24HourClock
     {
         get
         {
@@ -1783,7 +1783,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_Use24HourClock
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_Use24HourClock
     {
         get
         {
@@ -1791,7 +1791,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUseFlacCompression
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsUseFlacCompression
     {
         get
         {
@@ -1799,7 +1799,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_UseFlacCompression
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_UseFlacCompression
     {
         get
         {
@@ -1807,7 +1807,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsBrightness
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_SupportsBrightness
     {
         get
         {
@@ -1815,7 +1815,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int Eldelin.Broker.Api.AudioDeviceSetup.Squeezebox_Brightness
+    int Zalsabex.Broker.Api.AudioDeviceSetup.Squeezebox_Brightness
     {
         get
         {
@@ -1823,7 +1823,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.Telnorex_SupportsBufferSize
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.Telnorex_SupportsBufferSize
     {
         get
         {
@@ -1831,7 +1831,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.Telnorex_SupportedBufferSizes
+    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.Telnorex_SupportedBufferSizes
     {
         get
         {
@@ -1839,7 +1839,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Eldelin.Broker.Api.AudioDeviceSetup.Telnorex_BufferSize
+    int? Zalsabex.Broker.Api.AudioDeviceSetup.Telnorex_BufferSize
     {
         get
         {
@@ -1847,7 +1847,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsClockMasterPriority
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsClockMasterPriority
     {
         get
         {
@@ -1855,7 +1855,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Eldelin.Broker.Api.AudioDeviceSetup.RAAT_ClockMasterPriority
+    int? Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_ClockMasterPriority
     {
         get
         {
@@ -1863,7 +1863,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsSyncAdjustment
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsSyncAdjustment
     {
         get
         {
@@ -1871,7 +1871,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double? Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SyncAdjustment
+    double? Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SyncAdjustment
     {
         get
         {
@@ -1879,7 +1879,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsForceMaxVolume
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsForceMaxVolume
     {
         get
         {
@@ -1887,7 +1887,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_ForceMaxVolume
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_ForceMaxVolume
     {
         get
         {
@@ -1895,7 +1895,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsDisableMQADeviceSupport
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsDisableMQADeviceSupport
     {
         get
         {
@@ -1903,7 +1903,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_DisableMQADeviceSupport
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_DisableMQADeviceSupport
     {
         get
         {
@@ -1911,7 +1911,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsIntegerMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsIntegerMode
     {
         get
         {
@@ -1919,7 +1919,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_IntegerMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_IntegerMode
     {
         get
         {
@@ -1927,7 +1927,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsNastyFormatProbe
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsNastyFormatProbe
     {
         get
         {
@@ -1935,7 +1935,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_NastyFormatProbe
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_NastyFormatProbe
     {
         get
         {
@@ -1943,7 +1943,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsEventDrivenMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsEventDrivenMode
     {
         get
         {
@@ -1951,7 +1951,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_EventDrivenMode
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_EventDrivenMode
     {
         get
         {
@@ -1959,7 +1959,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsBufferSize
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsBufferSize
     {
         get
         {
@@ -1967,7 +1967,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<double> Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportedBufferSizes
+    DataList<double> Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportedBufferSizes
     {
         get
         {
@@ -1975,7 +1975,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double? Eldelin.Broker.Api.AudioDeviceSetup.RAAT_BufferSize
+    double? Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_BufferSize
     {
         get
         {
@@ -1983,7 +1983,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsUseMaxBufferSize
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsUseMaxBufferSize
     {
         get
         {
@@ -1991,7 +1991,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_UseMaxBufferSize
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_UseMaxBufferSize
     {
         get
         {
@@ -1999,7 +1999,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_SupportsUsePowerOfTwoBufferSize
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_SupportsUsePowerOfTwoBufferSize
     {
         get
         {
@@ -2007,7 +2007,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.RAAT_UsePowerOfTwoBufferSize
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.RAAT_UsePowerOfTwoBufferSize
     {
         get
         {
@@ -2015,7 +2015,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsExternalSourceControls
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsExternalSourceControls
     {
         get
         {
@@ -2023,7 +2023,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<ExternalSourceControl> Eldelin.Broker.Api.AudioDeviceSetup.ExternalSourceControls
+    DataList<ExternalSourceControl> Zalsabex.Broker.Api.AudioDeviceSetup.ExternalSourceControls
     {
         get
         {
@@ -2031,7 +2031,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsOutputChannels
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsOutputChannels
     {
         get
         {
@@ -2039,7 +2039,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.SupportedOutputChannels
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedOutputChannels
     {
         get
         {
@@ -2047,7 +2047,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.OutputChannels
+    string Zalsabex.Broker.Api.AudioDeviceSetup.OutputChannels
     {
         get
         {
@@ -2055,7 +2055,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsSwapRearAndSurroundChannels
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsSwapRearAndSurroundChannels
     {
         get
         {
@@ -2063,7 +2063,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SwapRearAndSurroundChannels
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SwapRearAndSurroundChannels
     {
         get
         {
@@ -2071,7 +2071,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsEnableStereoChannelMapping
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsEnableStereoChannelMapping
     {
         get
         {
@@ -2079,7 +2079,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.EnableStereoChannelMapping
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.EnableStereoChannelMapping
     {
         get
         {
@@ -2087,7 +2087,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsOutputMixing
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsOutputMixing
     {
         get
         {
@@ -2095,7 +2095,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.SupportedOutputMixing
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedOutputMixing
     {
         get
         {
@@ -2103,7 +2103,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.OutputMixing
+    string Zalsabex.Broker.Api.AudioDeviceSetup.OutputMixing
     {
         get
         {
@@ -2111,7 +2111,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsMQACapabilities
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsMQACapabilities
     {
         get
         {
@@ -2119,7 +2119,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    string Eldelin.Broker.Api.AudioDeviceSetup.MQACapabilities
+    string Zalsabex.Broker.Api.AudioDeviceSetup.MQACapabilities
     {
         get
         {
@@ -2127,7 +2127,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<string> Eldelin.Broker.Api.AudioDeviceSetup.SupportedMQACapabilities
+    DataList<string> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedMQACapabilities
     {
         get
         {
@@ -2135,7 +2135,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsEnableMQACoreDecoder
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsEnableMQACoreDecoder
     {
         get
         {
@@ -2143,7 +2143,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.EnableMQACoreDecoder
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.EnableMQACoreDecoder
     {
         get
         {
@@ -2151,7 +2151,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsAutoSleepSeconds
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsAutoSleepSeconds
     {
         get
         {
@@ -2159,7 +2159,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    DataList<int> Eldelin.Broker.Api.AudioDeviceSetup.SupportedAutoSleepSecondsValues
+    DataList<int> Zalsabex.Broker.Api.AudioDeviceSetup.SupportedAutoSleepSecondsValues
     {
         get
         {
@@ -2167,7 +2167,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    int? Eldelin.Broker.Api.AudioDeviceSetup.AutoSleepSeconds
+    int? Zalsabex.Broker.Api.AudioDeviceSetup.AutoSleepSeconds
     {
         get
         {
@@ -2175,7 +2175,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    bool Eldelin.Broker.Api.AudioDeviceSetup.SupportsVolumeLimits
+    bool Zalsabex.Broker.Api.AudioDeviceSetup.SupportsVolumeLimits
     {
         get
         {
@@ -2183,7 +2183,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Eldelin.Broker.Api.AudioDeviceSetup.VolumeHardLimitMin
+    double Zalsabex.Broker.Api.AudioDeviceSetup.VolumeHardLimitMin
     {
         get
         {
@@ -2191,7 +2191,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Eldelin.Broker.Api.AudioDeviceSetup.VolumeHardLimitMax
+    double Zalsabex.Broker.Api.AudioDeviceSetup.VolumeHardLimitMax
     {
         get
         {
@@ -2199,7 +2199,7 @@ public class Eldelin_Broker_Api_AudioDeviceSetup_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    double Eldelin.Broker.Api.AudioDeviceSetup.VolumeSoftLimit
+    double Zalsabex.Broker.Api.AudioDeviceSetup.VolumeSoftLimit
     {
         get
         {

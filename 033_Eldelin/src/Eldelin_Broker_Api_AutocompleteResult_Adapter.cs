@@ -1,9 +1,9 @@
 #pragma warning disable 162
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 
@@ -59,25 +59,25 @@ public class Eldelin_Broker_Api_AutocompleteResult_Adapter : ITypeAdapter {
          }
          break;
         case 6:  // Performer
-         x.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+         x.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
          break;
         case 7:  // Album
-         x.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+         x.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
          break;
         case 8:  // Track
-         x.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+         x.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
          break;
         case 9:  // Work
-         x.Work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+         x.Work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
          break;
         case 10:  // Tag
-         x.Tag = (Eldelin.Broker.Api.Tag)_cx.GetObject(r, ref pos);
+         x.Tag = (Zalsabex.Broker.Api.Tag)_cx.GetObject(r, ref pos);
          break;
         case 11:  // Playlist
-         x.Playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+         x.Playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
          break;
         case 12:  // Genre
-         x.Genre = (Eldelin.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
+         x.Genre = (Zalsabex.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
          break;
         // Unknown or unmapped properties are skipped through their mapping, so newer senders with
         // extra fields still parse.

@@ -1,17 +1,17 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Auto-generated Type adapter for remoting class Eldelin.Broker.Api.AuxFileDocumentProperties
 /// </summary>
-public class Eldelin_Broker_Api_AuxFileDocumentProperties_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_AuxFileDocumentProperties_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     /// <summary>
     /// Initialize with context
     /// </summary>
-    public Eldelin_Broker_Api_AuxFileDocumentProperties_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_AuxFileDocumentProperties_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     
@@ -19,23 +19,23 @@ public class Eldelin_Broker_Api_AuxFileDocumentProperties_Adapter : Eldelin.Brok
     /// Factory method called for each incoming object of this type
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.AuxFileDocumentProperties();
+        return new Zalsabex.Broker.Api.AuxFileDocumentProperties();
     }
     
     /// <summary>
     /// Deserialize incoming data into an object instance
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.AuxFileDocumentProperties hobj = (Eldelin.Broker.Api.AuxFileDocumentProperties)obj;
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        Zalsabex.Broker.Api.AuxFileDocumentProperties hobj = (Zalsabex.Broker.Api.AuxFileDocumentProperties)obj;
         int key;
         // Reads tagged fields until a zero tag; each tag is mapped to a LocalId through props.
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId) {
                 case 1:
                     // The format travels as its plain integer value, so the enum numbering must
                     // match on both sides.
-                    hobj.Format = (Eldelin.Broker.Api.DocumentFormat)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    hobj.Format = (Zalsabex.Broker.Api.DocumentFormat)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 default:
                     // An unknown field is skipped, which keeps pos aligned.
@@ -49,14 +49,14 @@ public class Eldelin_Broker_Api_AuxFileDocumentProperties_Adapter : Eldelin.Brok
     /// Serialize an object to byte array
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.AuxFileDocumentProperties hobj = (Eldelin.Broker.Api.AuxFileDocumentProperties)obj;
+        Zalsabex.Broker.Api.AuxFileDocumentProperties hobj = (Zalsabex.Broker.Api.AuxFileDocumentProperties)obj;
         // A format equal to 0 is not sent, so a reader cannot tell it apart from a missing field.
         if (hobj.Format!=0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)hobj.Format, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)hobj.Format, stream);
         }
         // The zero tag marks the end of the record.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
     }
     
     // The following features are not supported on this platform

@@ -1,8 +1,8 @@
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Reads and writes BeginSetupParameters, which has one flag. A false AvoidDisruption is not sent

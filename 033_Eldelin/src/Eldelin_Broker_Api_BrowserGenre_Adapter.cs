@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for BrowserGenre. It carries the same data as Genre except Description and Subgenres, so
@@ -116,7 +116,7 @@ public class Eldelin_Broker_Api_BrowserGenre_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,5 +1,5 @@
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
 
@@ -7,7 +7,7 @@ using System;
 /// Remote proxy implementation for Eldelin.Broker.Api.BrowserGenre
 /// </summary>
 public class Eldelin_Broker_Api_BrowserGenre_Proxy :
-	SharedObject<Eldelin_Broker_Api_BrowserGenre_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, BrowserGenre, GenreLite
+	SharedObject<Eldelin_Broker_Api_BrowserGenre_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, BrowserGenre, GenreLite
 {
 	#region IReferenceTypeProxy methods
 

@@ -6,7 +6,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for ChannelNowPlaying: builds instances, fills them from a property stream and writes

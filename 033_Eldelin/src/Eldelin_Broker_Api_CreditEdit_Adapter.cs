@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for CreditEdit: the performer travels as a raw long id rather than a nested object.
@@ -9,11 +9,11 @@ public class Eldelin_Broker_Api_CreditEdit_Adapter : ITypeAdapter {
   public Eldelin_Broker_Api_CreditEdit_Adapter(IRemotingContext cx) { _cx = cx; }
 
   public Object Create(long oid) {
-    return new Eldelin.Broker.Api.CreditEdit();
+    return new Zalsabex.Broker.Api.CreditEdit();
   }
 
   public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos) {
-    Eldelin.Broker.Api.CreditEdit h = (Eldelin.Broker.Api.CreditEdit)obj;
+    Zalsabex.Broker.Api.CreditEdit h = (Zalsabex.Broker.Api.CreditEdit)obj;
     int prop;
     while ((prop = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
       PropertyMapping p = props[prop];
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_CreditEdit_Adapter : ITypeAdapter {
   }
 
   public void Serialize(Object obj, System.IO.Stream stream) {
-    Eldelin.Broker.Api.CreditEdit h = (Eldelin.Broker.Api.CreditEdit)obj;
+    Zalsabex.Broker.Api.CreditEdit h = (Zalsabex.Broker.Api.CreditEdit)obj;
     // A performer id of 0 is treated as unset and is not written, so 0 cannot be sent as a real
     // id.
     if (h.Performer != 0) {

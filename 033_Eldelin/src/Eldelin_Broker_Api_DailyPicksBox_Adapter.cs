@@ -1,17 +1,17 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Auto-generated Type adapter for remoting class Eldelin.Broker.Api.DailyPicksBox
 /// </summary>
-public class Eldelin_Broker_Api_DailyPicksBox_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_DailyPicksBox_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     /// <summary>
     /// Initialize with context
     /// </summary>
-    public Eldelin_Broker_Api_DailyPicksBox_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_DailyPicksBox_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     
@@ -19,48 +19,48 @@ public class Eldelin_Broker_Api_DailyPicksBox_Adapter : Eldelin.Broker.Remoting.
     /// Factory method called for each incoming object of this type
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.DailyPicksBox();
+        return new Zalsabex.Broker.Api.DailyPicksBox();
     }
     
     /// <summary>
     /// Deserialize incoming data into an object instance
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.DailyPicksBox hobj = (Eldelin.Broker.Api.DailyPicksBox)obj;
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        Zalsabex.Broker.Api.DailyPicksBox hobj = (Zalsabex.Broker.Api.DailyPicksBox)obj;
         int key;
         // Loops until the zero tag; each key must index props, and dispatch uses the mapped
         // LocalId.
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId) {
                 case 1:
-                    hobj.ObjectId = Eldelin.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
+                    hobj.ObjectId = Zalsabex.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
                     break;
                 case 2:
-                    hobj.OneBoxType = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.OneBoxType = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 3:
-                    hobj.Reason = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.Reason = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4:
-                    hobj.ItemType = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.ItemType = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 5:
                     // The lists come back through the context, so the cast assumes the sender
                     // wrote a DataList of the matching element type.
-                    hobj.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    hobj.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 case 6:
-                    hobj.Performers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                    hobj.Performers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                     break;
                 case 7:
-                    hobj.Tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    hobj.Tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     break;
                 case 8:
-                    hobj.SeedAlbum = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                    hobj.SeedAlbum = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                     break;
                 case 9:
-                    hobj.SeedPerformer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                    hobj.SeedPerformer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     // Unknown fields are skipped so that pos stays aligned with the rest of the
@@ -75,49 +75,49 @@ public class Eldelin_Broker_Api_DailyPicksBox_Adapter : Eldelin.Broker.Remoting.
     /// Serialize an object to byte array
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.DailyPicksBox hobj = (Eldelin.Broker.Api.DailyPicksBox)obj;
+        Zalsabex.Broker.Api.DailyPicksBox hobj = (Zalsabex.Broker.Api.DailyPicksBox)obj;
         // Tags 1 to 9 here must match the LocalIds that Populate handles; a field left at null or
         // default is not written and is not reset on read.
         if (hobj.ObjectId!=default(System.Sooid)) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(hobj.ObjectId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(hobj.ObjectId, stream);
         }
         if (hobj.OneBoxType!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.OneBoxType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.OneBoxType, stream);
         }
         if (hobj.Reason!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.Reason, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.Reason, stream);
         }
         if (hobj.ItemType!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.ItemType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.ItemType, stream);
         }
         if (hobj.Albums!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
             // The lists are written as whole objects through the context rather than element by
             // element, unlike the List fields in other adapters.
             _cx.PutObject(hobj.Albums, stream, false);
         }
         if (hobj.Performers!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(hobj.Performers, stream, false);
         }
         if (hobj.Tracks!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(hobj.Tracks, stream, false);
         }
         if (hobj.SeedAlbum!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
             _cx.PutObject(hobj.SeedAlbum, stream, false);
         }
         if (hobj.SeedPerformer!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
             _cx.PutObject(hobj.SeedPerformer, stream, false);
         }
         // The closing zero tag is what stops the read loop in Populate.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
     }
     
     // The following features are not supported on this platform

@@ -1,9 +1,9 @@
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.DspChannel>, System.Collections.Generic.IList<Eldelin.Broker.Api.DspChannel>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.DspChannel>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.DspChannel>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.DspChannel>, System.Collections.Generic.IList<Zalsabex.Broker.Api.DspChannel>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.DspChannel>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.DspChannel>, System.Collections.IEnumerable, System.IDataSource
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
-    System.Collections.Generic.List<Eldelin.Broker.Api.DspChannel> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.DspChannel>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    System.Collections.Generic.List<Zalsabex.Broker.Api.DspChannel> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.DspChannel>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -13,26 +13,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy 
         // MemberwiseClone leaves the clone holding the current list object, so this instance gets
         // a fresh copy of it. Afterwards the two never share one List.
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy)MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.DspChannel>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.DspChannel>(_backing);
         return h;
     }
     #region IReferenceTypeProxy implementation
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     /// <summary>
     /// Reads an element count and then that many objects from r, advancing pos past all of them.
     /// The whole list is built before _backing is replaced, so readers see either the old list or
     /// the complete new one, never a partial one.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // A negative count makes the List constructor throw ArgumentOutOfRangeException. A count
         // of zero leaves the mirror empty.
-        int arrayDimension0ActualLength = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        var list = new System.Collections.Generic.List<Eldelin.Broker.Api.DspChannel>(arrayDimension0ActualLength);
+        int arrayDimension0ActualLength = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var list = new System.Collections.Generic.List<Zalsabex.Broker.Api.DspChannel>(arrayDimension0ActualLength);
         for (int i = 0; i < arrayDimension0ActualLength; i++)
         {
-            Eldelin.Broker.Api.DspChannel elem = (Eldelin.Broker.Api.DspChannel)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.DspChannel elem = (Zalsabex.Broker.Api.DspChannel)_cx.GetObject(r, ref pos);
             list.Add(elem);
         }
         // The initial fill runs before any reader can hold this object, so it skips the write
@@ -49,10 +49,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy 
             FireEvent(ChangedEvent, h => h(this));
         }
     }
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         // This list proxy declares no events, so every event id is rejected.
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
     #endregion
     /// <summary>
@@ -71,21 +71,21 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy 
             return false;
         }
     }
-    public void Insert(int index, Eldelin.Broker.Api.DspChannel item) { throw new System.NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.DspChannel item) { throw new System.NotSupportedException(); }
     public void RemoveAt(int index) { throw new System.NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.DspChannel item) { throw new System.NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.DspChannel item) { throw new System.NotSupportedException(); }
     public void Clear() { throw new System.NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.DspChannel item) { throw new System.NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.DspChannel item) { throw new System.NotSupportedException(); }
     /// <summary>
     /// Populate replaces _backing and never mutates a list already handed out. Copying, enumerating
     /// or indexing the list returned by Read therefore stays consistent even if an update arrives
     /// meanwhile.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.DspChannel[] array, int arrayIndex) { Read(p => p._backing).CopyTo(array, arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.DspChannel[] array, int arrayIndex) { Read(p => p._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(p => p._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.DspChannel item) { return Read(p => p._backing.IndexOf(item)); }
-    public Eldelin.Broker.Api.DspChannel this[int index] {
+    public int IndexOf(Zalsabex.Broker.Api.DspChannel item) { return Read(p => p._backing.IndexOf(item)); }
+    public Zalsabex.Broker.Api.DspChannel this[int index] {
         get {
             return Read(p => p._backing[index]); 
         }
@@ -93,8 +93,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy 
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.DspChannel item) { return Read(p => p._backing.Contains(item)); }
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.DspChannel> GetEnumerator() { return Read(p => p._backing).GetEnumerator(); }
+    public bool Contains(Zalsabex.Broker.Api.DspChannel item) { return Read(p => p._backing.Contains(item)); }
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.DspChannel> GetEnumerator() { return Read(p => p._backing).GetEnumerator(); }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return Read(p => p._backing).GetEnumerator(); }
     /// <summary>
     /// An index out of range throws here, unlike subscript_get.
@@ -115,12 +115,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy 
         );
     }
 }
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQDelayRule>, System.Collections.Generic.IList<Eldelin.Broker.Api.PEQDelayRule>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.PEQDelayRule>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PEQDelayRule>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQDelayRule>, System.Collections.Generic.IList<Zalsabex.Broker.Api.PEQDelayRule>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.PEQDelayRule>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PEQDelayRule>, System.Collections.IEnumerable, System.IDataSource
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
-    System.Collections.Generic.List<Eldelin.Broker.Api.PEQDelayRule> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.PEQDelayRule>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    System.Collections.Generic.List<Zalsabex.Broker.Api.PEQDelayRule> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.PEQDelayRule>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -130,23 +130,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Prox
         // Same as the DspChannel proxy: the clone keeps the current list, and this instance gets a
         // copy.
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy)MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.PEQDelayRule>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.PEQDelayRule>(_backing);
         return h;
     }
     #region IReferenceTypeProxy implementation
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     /// <summary>
     /// Builds the complete list before swapping it in. A negative count throws, and zero gives an
     /// empty list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        int arrayDimension0ActualLength = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        var list = new System.Collections.Generic.List<Eldelin.Broker.Api.PEQDelayRule>(arrayDimension0ActualLength);
+        int arrayDimension0ActualLength = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var list = new System.Collections.Generic.List<Zalsabex.Broker.Api.PEQDelayRule>(arrayDimension0ActualLength);
         for (int i = 0; i < arrayDimension0ActualLength; i++)
         {
-            Eldelin.Broker.Api.PEQDelayRule elem = (Eldelin.Broker.Api.PEQDelayRule)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.PEQDelayRule elem = (Zalsabex.Broker.Api.PEQDelayRule)_cx.GetObject(r, ref pos);
             list.Add(elem);
         }
         // The initial fill skips the barrier and the Changed event. Later updates do both, with
@@ -160,10 +160,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Prox
             FireEvent(ChangedEvent, h => h(this));
         }
     }
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         // No events are defined for this proxy, so any id is refused.
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
     #endregion
     private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
@@ -178,20 +178,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Prox
             return false;
         }
     }
-    public void Insert(int index, Eldelin.Broker.Api.PEQDelayRule item) { throw new System.NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.PEQDelayRule item) { throw new System.NotSupportedException(); }
     public void RemoveAt(int index) { throw new System.NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.PEQDelayRule item) { throw new System.NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.PEQDelayRule item) { throw new System.NotSupportedException(); }
     public void Clear() { throw new System.NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.PEQDelayRule item) { throw new System.NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.PEQDelayRule item) { throw new System.NotSupportedException(); }
     /// <summary>
     /// The list returned by Read is never mutated afterwards, because updates replace it instead.
     /// That keeps CopyTo and enumeration stable.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.PEQDelayRule[] array, int arrayIndex) { Read(p => p._backing).CopyTo(array, arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.PEQDelayRule[] array, int arrayIndex) { Read(p => p._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(p => p._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.PEQDelayRule item) { return Read(p => p._backing.IndexOf(item)); }
-    public Eldelin.Broker.Api.PEQDelayRule this[int index] {
+    public int IndexOf(Zalsabex.Broker.Api.PEQDelayRule item) { return Read(p => p._backing.IndexOf(item)); }
+    public Zalsabex.Broker.Api.PEQDelayRule this[int index] {
         get {
             return Read(p => p._backing[index]); 
         }
@@ -199,8 +199,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Prox
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.PEQDelayRule item) { return Read(p => p._backing.Contains(item)); }
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.PEQDelayRule> GetEnumerator() { return Read(p => p._backing).GetEnumerator(); }
+    public bool Contains(Zalsabex.Broker.Api.PEQDelayRule item) { return Read(p => p._backing.Contains(item)); }
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.PEQDelayRule> GetEnumerator() { return Read(p => p._backing).GetEnumerator(); }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return Read(p => p._backing).GetEnumerator(); }
     /// <summary>
     /// Throws when out of range, whereas subscript_get returns null.

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
 using System.Collections;
@@ -8,11 +8,11 @@ using System.Collections.Generic;
 /// Read-only client view of a server-held album list. Reads go through Read, server updates replace
 /// the whole list, and every mutator throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>, IList<Eldelin.Broker.Api.AlbumLite>, ICollection<Eldelin.Broker.Api.AlbumLite>, IEnumerable<Eldelin.Broker.Api.AlbumLite>, IEnumerable, IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>, IList<Zalsabex.Broker.Api.AlbumLite>, ICollection<Zalsabex.Broker.Api.AlbumLite>, IEnumerable<Zalsabex.Broker.Api.AlbumLite>, IEnumerable, IDataSource
 {
    private readonly IRemotingContext _cx;
    private readonly long _oid;
-   private List<Eldelin.Broker.Api.AlbumLite> _backing = new List<Eldelin.Broker.Api.AlbumLite>();
+   private List<Zalsabex.Broker.Api.AlbumLite> _backing = new List<Zalsabex.Broker.Api.AlbumLite>();
 
    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy(IRemotingContext cx, long oid)
    {
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy :
    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy Copy()
    {
       Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy)MemberwiseClone();
-      _backing = new List<Eldelin.Broker.Api.AlbumLite>(_backing);
+      _backing = new List<Zalsabex.Broker.Api.AlbumLite>(_backing);
       return h;
    }
 
@@ -39,8 +39,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy :
       // The count comes from the stream, so capacity is capped by the bytes left. For example, k =
       // 1,000,000 with 40 bytes left gives capacity 40. A negative k gives 0, and the loop below
       // then adds nothing, leaving an empty list.
-      List<Eldelin.Broker.Api.AlbumLite> p = new List<Eldelin.Broker.Api.AlbumLite>(Math.Max(0, Math.Min(k, r.Length - pos)));
-      for (int i = 0; i < k; i++) { Eldelin.Broker.Api.AlbumLite y = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos); p.Add(y); }
+      List<Zalsabex.Broker.Api.AlbumLite> p = new List<Zalsabex.Broker.Api.AlbumLite>(Math.Max(0, Math.Min(k, r.Length - pos)));
+      for (int i = 0; i < k; i++) { Zalsabex.Broker.Api.AlbumLite y = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos); p.Add(y); }
       // The first fill swaps the list in directly, with no write barrier and no Changed event.
       if (initial)
       {
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy :
 
    public bool IsLoading { get { return false; } }
 
-   public void Insert(int index, Eldelin.Broker.Api.AlbumLite item)
+   public void Insert(int index, Zalsabex.Broker.Api.AlbumLite item)
    {
       throw new NotSupportedException();
    }
@@ -81,7 +81,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy :
       throw new NotSupportedException();
    }
 
-   public void Add(Eldelin.Broker.Api.AlbumLite item)
+   public void Add(Zalsabex.Broker.Api.AlbumLite item)
    {
       throw new NotSupportedException();
    }
@@ -91,12 +91,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy :
       throw new NotSupportedException();
    }
 
-   public bool Remove(Eldelin.Broker.Api.AlbumLite item)
+   public bool Remove(Zalsabex.Broker.Api.AlbumLite item)
    {
       throw new NotSupportedException();
    }
 
-   public void CopyTo(Eldelin.Broker.Api.AlbumLite[] array, int arrayIndex)
+   public void CopyTo(Zalsabex.Broker.Api.AlbumLite[] array, int arrayIndex)
    {
       Read(self => self._backing).CopyTo(array, arrayIndex);
    }
@@ -108,23 +108,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Proxy :
    /// </summary>
    public bool IsReadOnly { get { return true; } }
 
-   public int IndexOf(Eldelin.Broker.Api.AlbumLite item)
+   public int IndexOf(Zalsabex.Broker.Api.AlbumLite item)
    {
       return Read(self => self._backing.IndexOf(item));
    }
 
-   public Eldelin.Broker.Api.AlbumLite this[int index]
+   public Zalsabex.Broker.Api.AlbumLite this[int index]
    {
       get { return Read(self => self._backing[index]); }
       set { throw new NotSupportedException(); }
    }
 
-   public bool Contains(Eldelin.Broker.Api.AlbumLite item)
+   public bool Contains(Zalsabex.Broker.Api.AlbumLite item)
    {
       return Read(self => self._backing.Contains(item));
    }
 
-   public IEnumerator<Eldelin.Broker.Api.AlbumLite> GetEnumerator()
+   public IEnumerator<Zalsabex.Broker.Api.AlbumLite> GetEnumerator()
    {
       return Read(self => self._backing).GetEnumerator();
    }

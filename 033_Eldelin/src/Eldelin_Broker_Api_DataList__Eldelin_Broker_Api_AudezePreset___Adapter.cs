@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of AudezePreset. It writes a count and then each preset through the
 /// context, and it refuses all remote calls.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Adap
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.AudezePreset> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.AudezePreset>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.AudezePreset> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.AudezePreset>)obj;
         // The reader relies on this count to know how many objects come next, so the count must
         // stay ahead of the loop.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.AudezePreset sobj in h)
+        foreach (Zalsabex.Broker.Api.AudezePreset sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     /// <summary>
@@ -33,6 +33,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Adap
     public void Unbind(Object obj) { }
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

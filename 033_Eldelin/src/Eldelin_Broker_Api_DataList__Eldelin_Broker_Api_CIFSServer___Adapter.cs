@@ -2,11 +2,11 @@
 /// Adapter for lists of CIFSServer entries. It writes the count, then each server through the
 /// remoting context.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapte
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object did not come from this adapter's
         // Create.
@@ -25,11 +25,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapte
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer>)obj;
         // The count goes first so the reader knows how many servers follow, and an empty list
         // writes only zero.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.CIFSServer p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.CIFSServer>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.CIFSServer p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.CIFSServer>)h)
         {
             // Each server is handed to the context, which chooses its encoding.
             _cx.PutObject((object)p, stream, false);
@@ -46,6 +46,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Adapte
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

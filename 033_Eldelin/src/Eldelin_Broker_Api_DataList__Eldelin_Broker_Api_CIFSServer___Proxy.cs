@@ -2,19 +2,19 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Read-only client mirror of a remote list of CIFSServer items. Its contents change only through
 /// Populate, and every reader goes through Read.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer>, System.IDataSource {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer>, System.IDataSource {
   static Event<DataSourceChangedDelegate> s_eventSharedVectorChanged = new Event<DataSourceChangedDelegate>();
 
   private readonly IRemotingContext _cx;
   private readonly long _oid;
 
-  List<Eldelin.Broker.Api.CIFSServer> _backing = new List<Eldelin.Broker.Api.CIFSServer>();
+  List<Zalsabex.Broker.Api.CIFSServer> _backing = new List<Zalsabex.Broker.Api.CIFSServer>();
 
   internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy(IRemotingContext cx, long oid) {
     _cx = cx;
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy 
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy Copy() {
     Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy t = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy)base.MemberwiseClone();
 
-    _backing = new List<Eldelin.Broker.Api.CIFSServer>(_backing);
+    _backing = new List<Zalsabex.Broker.Api.CIFSServer>(_backing);
     
     return t;
   }
@@ -41,10 +41,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy 
 
     // The new list is fully built before it replaces the old one, so readers never see it half
     // filled. If GetObject throws, the old contents stay. A count of zero gives an empty list.
-    List<Eldelin.Broker.Api.CIFSServer> backing = new List<Eldelin.Broker.Api.CIFSServer>(count);
+    List<Zalsabex.Broker.Api.CIFSServer> backing = new List<Zalsabex.Broker.Api.CIFSServer>(count);
     
     for (int i = 0; i < count; ++i) {
-      Eldelin.Broker.Api.CIFSServer e = (Eldelin.Broker.Api.CIFSServer)_cx.GetObject(r, ref pos);
+      Zalsabex.Broker.Api.CIFSServer e = (Zalsabex.Broker.Api.CIFSServer)_cx.GetObject(r, ref pos);
       backing.Add(e);
     }
 
@@ -75,7 +75,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy 
   
   public bool IsLoading { get { return false; } }
 
-  public void Insert(int index, Eldelin.Broker.Api.CIFSServer item) {
+  public void Insert(int index, Zalsabex.Broker.Api.CIFSServer item) {
     throw new NotSupportedException();
   }
 
@@ -83,7 +83,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy 
     throw new NotSupportedException();
   }
 
-  public void Add(Eldelin.Broker.Api.CIFSServer item) {
+  public void Add(Zalsabex.Broker.Api.CIFSServer item) {
     throw new NotSupportedException();
   }
 
@@ -91,11 +91,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy 
     throw new NotSupportedException();
   }
 
-  public bool Remove(Eldelin.Broker.Api.CIFSServer item) {
+  public bool Remove(Zalsabex.Broker.Api.CIFSServer item) {
     throw new NotSupportedException();
   }
 
-  public void CopyTo(Eldelin.Broker.Api.CIFSServer[] array, int arrayIndex) {
+  public void CopyTo(Zalsabex.Broker.Api.CIFSServer[] array, int arrayIndex) {
     // The list comes out of Read and is then used outside it. A later refresh swaps in a new list
     // and leaves this one unchanged.
     Read(self => self._backing).CopyTo(array,arrayIndex);
@@ -104,19 +104,19 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSServer___Proxy 
   public int Count { get { return Read(self => self._backing.Count); } }
   public bool IsReadOnly { get { return true; } }
 
-  public int IndexOf(Eldelin.Broker.Api.CIFSServer item) {
+  public int IndexOf(Zalsabex.Broker.Api.CIFSServer item) {
     return Read(self => self._backing.IndexOf(item));
   }
 
   /// <summary>
   /// The indexer throws when index is out of range, unlike subscript_get.
   /// </summary>
-  public Eldelin.Broker.Api.CIFSServer this[int index] { get { return Read(self => self._backing[index]); } set { throw new NotSupportedException(); } }
-  public bool Contains(Eldelin.Broker.Api.CIFSServer item) {
+  public Zalsabex.Broker.Api.CIFSServer this[int index] { get { return Read(self => self._backing[index]); } set { throw new NotSupportedException(); } }
+  public bool Contains(Zalsabex.Broker.Api.CIFSServer item) {
     return Read(self => self._backing.Contains(item));
   }
 
-  public IEnumerator<Eldelin.Broker.Api.CIFSServer> GetEnumerator() {
+  public IEnumerator<Zalsabex.Broker.Api.CIFSServer> GetEnumerator() {
     return Read(self => self._backing).GetEnumerator();
   }
 

@@ -2,11 +2,11 @@
 /// Adapter for lists of CIFSShare entries, using the same count-then-objects layout as the server
 /// list.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object is not this adapter's proxy.
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Proxy)obj;
@@ -24,10 +24,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSShare> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSShare>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSShare> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSShare>)obj;
         // This count must match the number of shares the loop writes.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.CIFSShare p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.CIFSShare>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.CIFSShare p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.CIFSShare>)h)
         {
             // Shares are written as objects through the context.
             _cx.PutObject((object)p, stream, false);
@@ -44,6 +44,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CIFSShare___Adapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

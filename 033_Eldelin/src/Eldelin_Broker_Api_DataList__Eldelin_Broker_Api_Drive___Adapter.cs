@@ -2,11 +2,11 @@
 /// Adapter for lists of Drive entries. It writes a count, then each drive through the remoting
 /// context.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter : E
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object did not come from this adapter's
         // Create.
@@ -25,10 +25,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter : E
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Drive> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Drive>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Drive> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Drive>)obj;
         // The count comes first, and zero means no drive entries follow.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.Drive p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Drive>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.Drive p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Drive>)h)
         {
             // Each drive's encoding is left to the context's object writer.
             _cx.PutObject((object)p, stream, false);
@@ -45,6 +45,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Adapter : E
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

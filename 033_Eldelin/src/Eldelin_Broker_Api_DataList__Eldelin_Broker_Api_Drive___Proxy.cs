@@ -1,27 +1,27 @@
 #nullable disable
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Read-only client view of a remote list of drives, refilled by update messages. Every mutator
 /// throws NotSupportedException.
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
     Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy,
-                              Eldelin.Broker.RemotingThread>,
+                              Zalsabex.Broker.RemotingThread>,
     IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Drive>,
-    System.Collections.Generic.IList<Eldelin.Broker.Api.Drive>,
-    System.Collections.Generic.ICollection<Eldelin.Broker.Api.Drive>,
-    System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Drive>,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Drive>,
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.Drive>,
+    System.Collections.Generic.ICollection<Zalsabex.Broker.Api.Drive>,
+    System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Drive>,
     System.Collections.IEnumerable,
     System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long             _oid;
 
-    private List<Eldelin.Broker.Api.Drive> _backing = new List<Eldelin.Broker.Api.Drive>();
+    private List<Zalsabex.Broker.Api.Drive> _backing = new List<Zalsabex.Broker.Api.Drive>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy(IRemotingContext cx, long oid)
     { 
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
     {
         var ret = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy)MemberwiseClone();
 
-        _backing = new List<Eldelin.Broker.Api.Drive>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.Drive>(_backing);
 
         return ret;
     }
@@ -63,10 +63,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
     { 
         int    s0 = RemotingUtils.ReadInteger(r, ref pos);
         // A negative count makes the List constructor throw before anything is replaced.
-        List<Eldelin.Broker.Api.Drive>    v0 = new List<Eldelin.Broker.Api.Drive>(s0);
+        List<Zalsabex.Broker.Api.Drive>    v0 = new List<Zalsabex.Broker.Api.Drive>(s0);
         for(int i0 = 0; i0 < s0; ++i0)
         {
-           Eldelin.Broker.Api.Drive a0 = (Eldelin.Broker.Api.Drive)_cx.GetObject(r, ref pos);
+           Zalsabex.Broker.Api.Drive a0 = (Zalsabex.Broker.Api.Drive)_cx.GetObject(r, ref pos);
             v0.Add(a0);
         }
         // The first fill sets the list without a barrier and without notifying anyone.
@@ -116,7 +116,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
         }
     }
 
-    public void Insert(int index, Eldelin.Broker.Api.Drive item)
+    public void Insert(int index, Zalsabex.Broker.Api.Drive item)
     {
         throw new System.NotSupportedException();
     }
@@ -126,7 +126,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
         throw new System.NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.Drive item)
+    public void Add(Zalsabex.Broker.Api.Drive item)
     {
         throw new System.NotSupportedException();
     }
@@ -136,12 +136,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.Drive item)
+    public bool Remove(Zalsabex.Broker.Api.Drive item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.Drive[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.Drive[] array, int arrayIndex)
     {
         // Only fetching the reference happens inside Read. Copying from it afterwards is still
         // consistent because updates replace the list rather than change it.
@@ -164,12 +164,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
         }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.Drive item)
+    public int IndexOf(Zalsabex.Broker.Api.Drive item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.Drive this[int index]
+    public Zalsabex.Broker.Api.Drive this[int index]
     {
         get
         {
@@ -181,12 +181,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Drive___Proxy :
         }
     }
 
-    public bool Contains(Eldelin.Broker.Api.Drive item)
+    public bool Contains(Zalsabex.Broker.Api.Drive item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.Drive> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.Drive> GetEnumerator()
     {
         // The enumerator walks the list present at this call. Later updates do not affect it.
         return Read(self => self._backing).GetEnumerator();

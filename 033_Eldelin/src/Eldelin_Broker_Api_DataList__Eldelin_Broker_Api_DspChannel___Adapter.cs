@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of DspChannel. Its wire form is a count and then each channel in list
 /// order. Calls on it are always rejected.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Adapte
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.DspChannel> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.DspChannel>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.DspChannel> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.DspChannel>)obj;
         // The count goes first so the reader knows how many elements follow. An empty list writes
         // only a zero count.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.DspChannel sobj in h)
+        foreach (Zalsabex.Broker.Api.DspChannel sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -31,6 +31,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspChannel___Adapte
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // This list exposes no remote methods, so every method id is rejected.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -2,25 +2,25 @@
 /// Client-side list mirroring a remote object identified by _oid. Contents change only when
 /// Populate swaps in a new list, and every read goes through base.Read.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.FeaturedLabelDecade>, System.Collections.Generic.IList<Eldelin.Broker.Api.FeaturedLabelDecade>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.FeaturedLabelDecade>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.FeaturedLabelDecade>, System.Collections.IEnumerable, System.IDataSource {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedLabelDecade>, System.Collections.Generic.IList<Zalsabex.Broker.Api.FeaturedLabelDecade>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.FeaturedLabelDecade>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.FeaturedLabelDecade>, System.Collections.IEnumerable, System.IDataSource {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         _cx = cx;
         _oid = oid;
     }
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy Copy() {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy)(object)base.MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>((System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.FeaturedLabelDecade>)_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>((System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.FeaturedLabelDecade>)_backing);
         return copy;
     }
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get {
             return _cx;
         }
     }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get {
             return _oid;
         }
@@ -30,11 +30,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade
     /// built in full before it is assigned, so if GetObject throws partway through, _backing keeps
     /// its previous contents. A count of 0 gives an empty list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
-        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade> items = new System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>(count);
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+        int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade> items = new System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>(count);
         for (int i = 0; i < count; i++) {
-            Eldelin.Broker.Api.FeaturedLabelDecade item = (Eldelin.Broker.Api.FeaturedLabelDecade)(object)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.FeaturedLabelDecade item = (Zalsabex.Broker.Api.FeaturedLabelDecade)(object)_cx.GetObject(r, ref pos);
             items.Add(item);
         }
         // The initial fill assigns the list directly, with no write barrier and no Changed event.
@@ -54,8 +54,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade
     /// <summary>
     /// This list defines no remote events, so any event id is rejected.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
     }
     event System.DataSourceChangedDelegate System.IDataSource.Changed {
         add {
@@ -77,23 +77,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade
     /// The list is read-only on the client, matching IsReadOnly. Every mutator throws
     /// NotSupportedException.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.FeaturedLabelDecade item) {
+    public void Insert(int index, Zalsabex.Broker.Api.FeaturedLabelDecade item) {
         throw new System.NotSupportedException();
     }
     public void RemoveAt(int index) {
         throw new System.NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.FeaturedLabelDecade item) {
+    public void Add(Zalsabex.Broker.Api.FeaturedLabelDecade item) {
         throw new System.NotSupportedException();
     }
     public void Clear() {
         throw new System.NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.FeaturedLabelDecade item) {
+    public bool Remove(Zalsabex.Broker.Api.FeaturedLabelDecade item) {
         throw new System.NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.FeaturedLabelDecade[] array, int arrayIndex) {
-        base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing).CopyTo(array, arrayIndex);
+    public void CopyTo(Zalsabex.Broker.Api.FeaturedLabelDecade[] array, int arrayIndex) {
+        base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing).CopyTo(array, arrayIndex);
     }
     public int Count {
         get {
@@ -105,18 +105,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade
             return true;
         }
     }
-    public int IndexOf(Eldelin.Broker.Api.FeaturedLabelDecade item) {
+    public int IndexOf(Zalsabex.Broker.Api.FeaturedLabelDecade item) {
         return base.Read<int>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.FeaturedLabelDecade this[int index] {
+    public Zalsabex.Broker.Api.FeaturedLabelDecade this[int index] {
         get {
-            return base.Read<Eldelin.Broker.Api.FeaturedLabelDecade>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing[index]);
+            return base.Read<Zalsabex.Broker.Api.FeaturedLabelDecade>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing[index]);
         }
         set {
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.FeaturedLabelDecade item) {
+    public bool Contains(Zalsabex.Broker.Api.FeaturedLabelDecade item) {
         return base.Read<bool>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing.Contains(item));
     }
     /// <summary>
@@ -124,11 +124,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade
     /// lists rather than editing them, a later update does not disturb an enumeration that is
     /// already running.
     /// </summary>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.FeaturedLabelDecade> GetEnumerator() {
-        return (System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.FeaturedLabelDecade>)(object)base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing).GetEnumerator();
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.FeaturedLabelDecade> GetEnumerator() {
+        return (System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.FeaturedLabelDecade>)(object)base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing).GetEnumerator();
     }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
-        return ((System.Collections.IEnumerable)base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing)).GetEnumerator();
+        return ((System.Collections.IEnumerable)base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing)).GetEnumerator();
     }
     /// <summary>
     /// Throws on an out-of-range index, just like the typed indexer. Use subscript_get when null is
@@ -136,7 +136,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade
     /// </summary>
     object System.IDataSource.this[int index] {
         get {
-            return base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing)[index];
+            return base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedLabelDecade>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabelDecade___Proxy self) => self._backing)[index];
         }
     }
     public int property_count {

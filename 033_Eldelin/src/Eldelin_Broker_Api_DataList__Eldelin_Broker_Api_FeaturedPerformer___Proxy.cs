@@ -1,27 +1,27 @@
 using Eldelin;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy :
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy, Eldelin.Broker.RemotingThread>,
-    Eldelin.Broker.Remoting.IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.FeaturedPerformer>,
-    System.Collections.Generic.IList<Eldelin.Broker.Api.FeaturedPerformer>,
-    System.Collections.Generic.ICollection<Eldelin.Broker.Api.FeaturedPerformer>,
-    System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.FeaturedPerformer>,
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy, Zalsabex.Broker.RemotingThread>,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer>,
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.FeaturedPerformer>,
+    System.Collections.Generic.ICollection<Zalsabex.Broker.Api.FeaturedPerformer>,
+    System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.FeaturedPerformer>,
     System.Collections.IEnumerable,
     System.IDataSource /* primary interface */
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
     /// <summary>
     /// Starts empty, so Count is 0 and enumeration yields nothing until the first Populate.
     /// </summary>
-    private List<Eldelin.Broker.Api.FeaturedPerformer> _backing = new List<Eldelin.Broker.Api.FeaturedPerformer>();
+    private List<Zalsabex.Broker.Api.FeaturedPerformer> _backing = new List<Zalsabex.Broker.Api.FeaturedPerformer>();
 
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
     {
         /* do a shallow copy, but make sure to copy the backing list */
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer___Proxy)this.MemberwiseClone();
-        this._backing = new List<Eldelin.Broker.Api.FeaturedPerformer>(this._backing);
+        this._backing = new List<Zalsabex.Broker.Api.FeaturedPerformer>(this._backing);
         return h;
     }
 
@@ -44,16 +44,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
     /// Consumes a count followed by that many serialized objects from r, advancing pos past them. A
     /// count of 0 yields an empty list, and a negative count makes the List constructor throw.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        int n = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        int n = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
         // The list is built completely before it replaces _backing, so no reader ever observes a
         // partial fill.
-        List<Eldelin.Broker.Api.FeaturedPerformer> backing = new List<Eldelin.Broker.Api.FeaturedPerformer>(n);
+        List<Zalsabex.Broker.Api.FeaturedPerformer> backing = new List<Zalsabex.Broker.Api.FeaturedPerformer>(n);
 
         for (int i = 0; i < n; ++i)
         {
-            Eldelin.Broker.Api.FeaturedPerformer entry = (Eldelin.Broker.Api.FeaturedPerformer)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.FeaturedPerformer entry = (Zalsabex.Broker.Api.FeaturedPerformer)_cx.GetObject(r, ref pos);
             backing.Add(entry);
         }
 
@@ -78,7 +78,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
     /// </summary>
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     /* event getters/putters/invokers */
@@ -106,7 +106,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
 
     /* IListProperty implementation as a .NET IList. */
     // IList
-    public void Insert(int index, Eldelin.Broker.Api.FeaturedPerformer item)
+    public void Insert(int index, Zalsabex.Broker.Api.FeaturedPerformer item)
     {
         // The contents belong to the service. This and every other mutator throw, matching
         // IsReadOnly.
@@ -118,7 +118,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
     }
 
     // ICollection
-    public void Add(Eldelin.Broker.Api.FeaturedPerformer item)
+    public void Add(Zalsabex.Broker.Api.FeaturedPerformer item)
     {
         throw new NotSupportedException();
     }
@@ -126,11 +126,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
     {
         throw new NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.FeaturedPerformer item)
+    public bool Remove(Zalsabex.Broker.Api.FeaturedPerformer item)
     {
         throw new NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.FeaturedPerformer[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.FeaturedPerformer[] array, int arrayIndex)
     {
         // _backing is swapped, never mutated. The list obtained through Read is therefore a stable
         // snapshot even when used outside Read.
@@ -151,12 +151,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
         }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.FeaturedPerformer item)
+    public int IndexOf(Zalsabex.Broker.Api.FeaturedPerformer item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.FeaturedPerformer this[int index]
+    public Zalsabex.Broker.Api.FeaturedPerformer this[int index]
     {
         get
         {
@@ -168,13 +168,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedPerformer__
             throw new NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.FeaturedPerformer item)
+    public bool Contains(Zalsabex.Broker.Api.FeaturedPerformer item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
     /* IEnumerable<> */
-    public IEnumerator<Eldelin.Broker.Api.FeaturedPerformer> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.FeaturedPerformer> GetEnumerator()
     {
         // Enumeration continues over the snapshot taken at this call, even if a refresh replaces
         // _backing midway.

@@ -2,25 +2,25 @@
 /// Read-only client mirror of a remote list of FeaturedStyle. Only Populate changes what it holds,
 /// and all reads are routed through base.Read.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.FeaturedStyle>, System.Collections.Generic.IList<Eldelin.Broker.Api.FeaturedStyle>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.FeaturedStyle>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.FeaturedStyle>, System.Collections.IEnumerable, System.IDataSource {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedStyle>, System.Collections.Generic.IList<Zalsabex.Broker.Api.FeaturedStyle>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.FeaturedStyle>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.FeaturedStyle>, System.Collections.IEnumerable, System.IDataSource {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         _cx = cx;
         _oid = oid;
     }
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy Copy() {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy)(object)base.MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>((System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.FeaturedStyle>)_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>((System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.FeaturedStyle>)_backing);
         return copy;
     }
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get {
             return _cx;
         }
     }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get {
             return _oid;
         }
@@ -30,11 +30,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Pro
     /// Items are collected into a fresh list first, so a failure in GetObject leaves _backing as it
     /// was. A count of 0 yields an empty list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
-        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle> items = new System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>(count);
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+        int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle> items = new System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>(count);
         for (int i = 0; i < count; i++) {
-            Eldelin.Broker.Api.FeaturedStyle item = (Eldelin.Broker.Api.FeaturedStyle)(object)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.FeaturedStyle item = (Zalsabex.Broker.Api.FeaturedStyle)(object)_cx.GetObject(r, ref pos);
             items.Add(item);
         }
         // On the initial fill, the list is set without the write barrier and without raising
@@ -54,8 +54,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Pro
     /// <summary>
     /// No remote events exist for this list, so every event id ends in MissingEventException.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
     }
     event System.DataSourceChangedDelegate System.IDataSource.Changed {
         add {
@@ -77,23 +77,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Pro
     /// Mutation is unsupported because IsReadOnly is true. Insert, RemoveAt, Add, Clear, Remove and
     /// the indexer setter all throw.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.FeaturedStyle item) {
+    public void Insert(int index, Zalsabex.Broker.Api.FeaturedStyle item) {
         throw new System.NotSupportedException();
     }
     public void RemoveAt(int index) {
         throw new System.NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.FeaturedStyle item) {
+    public void Add(Zalsabex.Broker.Api.FeaturedStyle item) {
         throw new System.NotSupportedException();
     }
     public void Clear() {
         throw new System.NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.FeaturedStyle item) {
+    public bool Remove(Zalsabex.Broker.Api.FeaturedStyle item) {
         throw new System.NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.FeaturedStyle[] array, int arrayIndex) {
-        base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing).CopyTo(array, arrayIndex);
+    public void CopyTo(Zalsabex.Broker.Api.FeaturedStyle[] array, int arrayIndex) {
+        base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing).CopyTo(array, arrayIndex);
     }
     public int Count {
         get {
@@ -105,36 +105,36 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Pro
             return true;
         }
     }
-    public int IndexOf(Eldelin.Broker.Api.FeaturedStyle item) {
+    public int IndexOf(Zalsabex.Broker.Api.FeaturedStyle item) {
         return base.Read<int>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.FeaturedStyle this[int index] {
+    public Zalsabex.Broker.Api.FeaturedStyle this[int index] {
         get {
-            return base.Read<Eldelin.Broker.Api.FeaturedStyle>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing[index]);
+            return base.Read<Zalsabex.Broker.Api.FeaturedStyle>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing[index]);
         }
         set {
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.FeaturedStyle item) {
+    public bool Contains(Zalsabex.Broker.Api.FeaturedStyle item) {
         return base.Read<bool>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing.Contains(item));
     }
     /// <summary>
     /// The enumerator walks the list that _backing referenced when this was called. Updates replace
     /// the reference, so an ongoing loop is unaffected.
     /// </summary>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.FeaturedStyle> GetEnumerator() {
-        return (System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.FeaturedStyle>)(object)base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing).GetEnumerator();
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.FeaturedStyle> GetEnumerator() {
+        return (System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.FeaturedStyle>)(object)base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing).GetEnumerator();
     }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
-        return ((System.Collections.IEnumerable)base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing)).GetEnumerator();
+        return ((System.Collections.IEnumerable)base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing)).GetEnumerator();
     }
     /// <summary>
     /// An out-of-range index throws here, unlike subscript_get.
     /// </summary>
     object System.IDataSource.this[int index] {
         get {
-            return base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing)[index];
+            return base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.FeaturedStyle>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyle___Proxy self) => self._backing)[index];
         }
     }
     public int property_count {

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of FeaturedWork. The list goes out as a count and then the works through
 /// the context, and it accepts no remote calls.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Adap
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedWork> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedWork>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedWork> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedWork>)obj;
         // The count written here fixes how many objects the reader takes next. Zero means no
         // element entries follow.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.FeaturedWork sobj in h)
+        foreach (Zalsabex.Broker.Api.FeaturedWork sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     /// <summary>
@@ -33,6 +33,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Adap
     public void Unbind(Object obj) { }
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -1,27 +1,27 @@
 using Eldelin;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy :
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy, Eldelin.Broker.RemotingThread>,
-    Eldelin.Broker.Remoting.IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.FeaturedWork>,
-    System.Collections.Generic.IList<Eldelin.Broker.Api.FeaturedWork>,
-    System.Collections.Generic.ICollection<Eldelin.Broker.Api.FeaturedWork>,
-    System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.FeaturedWork>,
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy, Zalsabex.Broker.RemotingThread>,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedWork>,
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.FeaturedWork>,
+    System.Collections.Generic.ICollection<Zalsabex.Broker.Api.FeaturedWork>,
+    System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.FeaturedWork>,
     System.Collections.IEnumerable,
     System.IDataSource /* primary interface */
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
     /// <summary>
     /// Starts empty, so reads before the first Populate see a count of 0 rather than null.
     /// </summary>
-    private List<Eldelin.Broker.Api.FeaturedWork> _backing = new List<Eldelin.Broker.Api.FeaturedWork>();
+    private List<Zalsabex.Broker.Api.FeaturedWork> _backing = new List<Zalsabex.Broker.Api.FeaturedWork>();
 
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
     {
         /* do a shallow copy, but make sure to copy the backing list */
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Proxy)this.MemberwiseClone();
-        this._backing = new List<Eldelin.Broker.Api.FeaturedWork>(this._backing);
+        this._backing = new List<Zalsabex.Broker.Api.FeaturedWork>(this._backing);
         return h;
     }
 
@@ -45,16 +45,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
     /// last one. A zero count gives an empty list, and a negative count makes the List constructor
     /// throw.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        int n = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        int n = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled off to the side and swapped in whole, so readers never see a
         // partly filled list.
-        List<Eldelin.Broker.Api.FeaturedWork> backing = new List<Eldelin.Broker.Api.FeaturedWork>(n);
+        List<Zalsabex.Broker.Api.FeaturedWork> backing = new List<Zalsabex.Broker.Api.FeaturedWork>(n);
 
         for (int i = 0; i < n; ++i)
         {
-            Eldelin.Broker.Api.FeaturedWork entry = (Eldelin.Broker.Api.FeaturedWork)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.FeaturedWork entry = (Zalsabex.Broker.Api.FeaturedWork)_cx.GetObject(r, ref pos);
             backing.Add(entry);
         }
 
@@ -79,7 +79,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
     /// </summary>
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     /* event getters/putters/invokers */
@@ -107,7 +107,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
 
     /* IListProperty implementation as a .NET IList. */
     // IList
-    public void Insert(int index, Eldelin.Broker.Api.FeaturedWork item)
+    public void Insert(int index, Zalsabex.Broker.Api.FeaturedWork item)
     {
         // The list mirrors data held by the service. Local edits are refused here and by the other
         // mutators below.
@@ -119,7 +119,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
     }
 
     // ICollection
-    public void Add(Eldelin.Broker.Api.FeaturedWork item)
+    public void Add(Zalsabex.Broker.Api.FeaturedWork item)
     {
         throw new NotSupportedException();
     }
@@ -127,11 +127,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
     {
         throw new NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.FeaturedWork item)
+    public bool Remove(Zalsabex.Broker.Api.FeaturedWork item)
     {
         throw new NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.FeaturedWork[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.FeaturedWork[] array, int arrayIndex)
     {
         // The backing list is only ever replaced, never changed in place. Copying from the
         // reference Read returns therefore stays consistent even if a refresh happens at the same
@@ -153,12 +153,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
         }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.FeaturedWork item)
+    public int IndexOf(Zalsabex.Broker.Api.FeaturedWork item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.FeaturedWork this[int index]
+    public Zalsabex.Broker.Api.FeaturedWork this[int index]
     {
         get
         {
@@ -170,13 +170,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedWork___Prox
             throw new NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.FeaturedWork item)
+    public bool Contains(Zalsabex.Broker.Api.FeaturedWork item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
     /* IEnumerable<> */
-    public IEnumerator<Eldelin.Broker.Api.FeaturedWork> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.FeaturedWork> GetEnumerator()
     {
         // The enumerator walks the list current at this call, so a later refresh does not disturb
         // it.

@@ -1,15 +1,15 @@
 using System;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy :
-	Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy, Eldelin.Broker.RemotingThread >, 
-	Eldelin.Broker.Remoting.IReferenceTypeProxy, 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>>
+	Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy, Zalsabex.Broker.RemotingThread >, 
+	Zalsabex.Broker.Remoting.IReferenceTypeProxy, 
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>>
 {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	private System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>>();
+	private System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>>();
 
-	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
@@ -18,26 +18,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy Copy()
 	{
 		var _c = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumType_____Proxy)MemberwiseClone();
-		_backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>>(_backing);
+		_backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>>(_backing);
 		return _c;
 	}
 
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
-    internal void Populate( Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate( Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 	{
 	    // The element count comes first in the message, and it is also used as the list capacity.
 	    // A negative count makes the List constructor throw before any element is read.
-	    int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+	    int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 	
 	    // The new list is filled completely before it is swapped in, so readers never see a partly
 	    // read list.
-	    var backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>>(count);
+	    var backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>>(count);
 		
 		for (int i=0; i<count; i++)
 		{
-		    Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> v = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>)_cx.GetObject(r, ref pos);
+		    Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> v = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>)_cx.GetObject(r, ref pos);
 			
 			backing.Add(v);
 		}
@@ -61,9 +61,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	/// <summary>
 	/// This proxy declares no remote events, so every event id throws.
 	/// </summary>
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent( int eid, byte[] r, ref int pos )
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent( int eid, byte[] r, ref int pos )
 	{
-		throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+		throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
 	}
 	
 	/// <summary>
@@ -79,7 +79,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	/// <summary>
 	/// The list is read-only on the client, so every edit throws.
 	/// </summary>
-	public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> item)
+	public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -89,7 +89,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 		throw new System.NotSupportedException();
 	}
 
-	public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> item)
+	public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -99,12 +99,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 		throw new System.NotSupportedException();
 	}
 
-	public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> item)
+	public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> item)
 	{
 		throw new System.NotSupportedException();
 	}
 
-	public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>[] array, int arrayIndex)
 	{
 	    Read(self=>self._backing).CopyTo(array, arrayIndex);
 	}
@@ -113,23 +113,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 
 	public bool IsReadOnly { get { return true; } }
 
-	public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> item)
+	public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> item)
 	{
 	    return Read(self=>self._backing.IndexOf(item));
 	}
 
-	public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> this[int index]
+	public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> this[int index]
 	{
 		get { return Read(self=>self._backing[index]); }
 		set { throw new System.NotSupportedException(); }
 	}
 
-	public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType> item)
+	public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType> item)
 	{
 		return Read(self=>self._backing.Contains(item));
 	}
 
-	public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumType>> GetEnumerator()
+	public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumType>> GetEnumerator()
 	{
 		// The list is only ever replaced, never changed in place, so an enumerator keeps walking
 		// the list it started on even if a later fill swaps in a new one.

@@ -1,27 +1,27 @@
 #nullable disable
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Read-only client view of a remote list of histogram items over media sources. It is filled only
 /// by Populate, and Insert, Add, Remove, Clear and the setter all throw.
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource_____Proxy :
     Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource_____Proxy,
-                              Eldelin.Broker.RemotingThread>,
+                              Zalsabex.Broker.RemotingThread>,
     IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>,
-    System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>,
-    System.Collections.Generic.ICollection<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>,
-    System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>,
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>,
+    System.Collections.Generic.ICollection<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>,
+    System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>,
     System.Collections.IEnumerable,
     System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long             _oid;
 
-    private List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>> _backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>();
+    private List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>> _backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource_____Proxy(IRemotingContext cx, long oid)
     { 
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     {
         var ret = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource_____Proxy)MemberwiseClone();
 
-        _backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>(_backing);
 
         return ret;
     }
@@ -65,10 +65,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         int    s0 = RemotingUtils.ReadInteger(r, ref pos);
         // A negative count makes this constructor throw, leaving _backing and pos-consumed data in
         // their prior state for the list.
-        List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>    v0 = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>(s0);
+        List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>    v0 = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>(s0);
         for(int i0 = 0; i0 < s0; ++i0)
         {
-           Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> a0 = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>)_cx.GetObject(r, ref pos);
+           Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> a0 = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>)_cx.GetObject(r, ref pos);
             v0.Add(a0);
         }
         // The initial fill skips both the barrier and the Changed event, so subscribers hear only
@@ -119,7 +119,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         }
     }
 
-    public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> item)
+    public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> item)
     {
         throw new System.NotSupportedException();
     }
@@ -129,7 +129,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         throw new System.NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> item)
+    public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> item)
     {
         throw new System.NotSupportedException();
     }
@@ -139,12 +139,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> item)
+    public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>[] array, int arrayIndex)
     {
         // Copying happens outside Read on the fetched reference. This holds together because
         // Populate never mutates a list in place.
@@ -167,12 +167,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> item)
+    public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> this[int index]
+    public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> this[int index]
     {
         get
         {
@@ -184,12 +184,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         }
     }
 
-    public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource> item)
+    public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource> item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>> GetEnumerator()
     {
         // Enumeration covers the snapshot taken at this call, unaffected by updates arriving
         // during iteration.

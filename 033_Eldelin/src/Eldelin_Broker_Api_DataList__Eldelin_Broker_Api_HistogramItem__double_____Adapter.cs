@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of HistogramItem over double. Each entry is sent as an object through the
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__doub
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<double>>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<double>>) obj;
         // The count comes first, then one object per entry. For 4 buckets the stream holds 4 and
         // then four objects.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -50,6 +50,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__doub
     public void Call(object obj, Int32 methodid, byte[] r, ref Int32 pos, ResultCallback<byte[]> cb_result)
     {
         // Calls are not supported for this type, and every method id is reported back as unknown.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -2,11 +2,11 @@
 /// Adapter for lists of histogram items keyed by string. It follows the same create, populate and
 /// count-then-items layout as the other adapters.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object is not a proxy built by Create here.
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy)obj;
@@ -24,10 +24,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)obj;
         // The count comes first, and zero items means the stream holds only this integer.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.HistogramItem<string> p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<string>>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.HistogramItem<string> p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<string>>)h)
         {
             // Each item goes through the context's object writer instead of being written field by
             // field here.
@@ -45,6 +45,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

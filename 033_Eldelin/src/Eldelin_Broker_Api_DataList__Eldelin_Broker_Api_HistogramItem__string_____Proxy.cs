@@ -1,10 +1,10 @@
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>, System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<string>>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.HistogramItem<string>>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<string>>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>, System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<string>>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.HistogramItem<string>>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<string>>, System.Collections.IEnumerable, System.IDataSource
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>();
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>();
     
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -13,11 +13,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy Copy()
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy)base.MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>(_backing);
         return h;
     }
     
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get
         {
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         }
     }
     
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get
         {
@@ -33,18 +33,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         }
     }
     
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // The wire data holds an element count followed by that many serialized objects; a count
         // of 0 yields an empty list, which still replaces the contents and, outside the initial
         // fill, still raises Changed.
-        int k = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        int k = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
         // The new list is built in full before it is swapped in, so readers never see a partly
         // filled list.
-        System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>> p = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>(k);
+        System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>> p = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>(k);
         for(int v = 0; v < k; v++)
         {
-            Eldelin.Broker.Api.HistogramItem<string> x = (Eldelin.Broker.Api.HistogramItem<string>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.HistogramItem<string> x = (Zalsabex.Broker.Api.HistogramItem<string>)_cx.GetObject(r, ref pos);
             p.Add(x);
         }
         // The first fill skips the write barrier and the Changed event.
@@ -65,10 +65,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         });
     }
     
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         // No events are defined for this type, so every event id throws.
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
     
     event System.DataSourceChangedDelegate System.IDataSource.Changed
@@ -104,7 +104,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
     /// Only Populate changes the contents; every mutator throws NotSupportedException, matching
     /// IsReadOnly.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.HistogramItem<string> item)
+    public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<string> item)
     {
         throw new System.NotSupportedException();
     }
@@ -114,7 +114,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         throw new System.NotSupportedException();
     }
     
-    public void Add(Eldelin.Broker.Api.HistogramItem<string> item)
+    public void Add(Zalsabex.Broker.Api.HistogramItem<string> item)
     {
         throw new System.NotSupportedException();
     }
@@ -124,14 +124,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         throw new System.NotSupportedException();
     }
     
-    public bool Remove(Eldelin.Broker.Api.HistogramItem<string> item)
+    public bool Remove(Zalsabex.Broker.Api.HistogramItem<string> item)
     {
         throw new System.NotSupportedException();
     }
     
-    public void CopyTo(Eldelin.Broker.Api.HistogramItem<string>[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.HistogramItem<string>[] array, int arrayIndex)
     {
-        base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing).CopyTo(array, arrayIndex);
+        base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing).CopyTo(array, arrayIndex);
     }
     
     public int Count
@@ -150,16 +150,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         }
     }
     
-    public int IndexOf(Eldelin.Broker.Api.HistogramItem<string> item)
+    public int IndexOf(Zalsabex.Broker.Api.HistogramItem<string> item)
     {
         return base.Read<int>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing.IndexOf(item));
     }
     
-    public Eldelin.Broker.Api.HistogramItem<string> this[int index]
+    public Zalsabex.Broker.Api.HistogramItem<string> this[int index]
     {
         get
         {
-            return base.Read<Eldelin.Broker.Api.HistogramItem<string>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing[index]);
+            return base.Read<Zalsabex.Broker.Api.HistogramItem<string>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing[index]);
         }
         set
         {
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
         }
     }
     
-    public bool Contains(Eldelin.Broker.Api.HistogramItem<string> item)
+    public bool Contains(Zalsabex.Broker.Api.HistogramItem<string> item)
     {
         return base.Read<bool>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing.Contains(item));
     }
@@ -176,20 +176,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__stri
     /// The enumerator walks the list that was current at the call, and later refreshes do not
     /// affect it.
     /// </summary>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.HistogramItem<string>> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.HistogramItem<string>> GetEnumerator()
     {
-        return (System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.HistogramItem<string>>)base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing).GetEnumerator();
+        return (System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.HistogramItem<string>>)base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing).GetEnumerator();
     }
     
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
     {
-        return ((System.Collections.IEnumerable)base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing)).GetEnumerator();
+        return ((System.Collections.IEnumerable)base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing)).GetEnumerator();
     }
     
     /// <summary>
     /// An out-of-range index throws ArgumentOutOfRangeException from List, unlike subscript_get.
     /// </summary>
-    object System.IDataSource.this[int index] { get { return base.Read<System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing)[index]; } }
+    object System.IDataSource.this[int index] { get { return base.Read<System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<string>>>((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__string_____Proxy self) => self._backing)[index]; } }
     public int property_count { get { return Count; } }
     
     /// <summary>

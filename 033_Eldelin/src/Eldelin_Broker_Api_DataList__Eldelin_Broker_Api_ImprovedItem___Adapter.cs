@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of ImprovedItem. It builds the proxy, fills it from received bytes, and
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Adap
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ImprovedItem>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ImprovedItem>) obj;
         // The count leads the payload, and one object follows for each item. For 2 items the
         // stream holds 2 and then two objects.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -50,6 +50,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Adap
     public void Call(object obj, Int32 methodid, byte[] r, ref Int32 pos, ResultCallback<byte[]> cb_result)
     {
         // Calls are never dispatched for this type, so each method id raises an error naming it.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

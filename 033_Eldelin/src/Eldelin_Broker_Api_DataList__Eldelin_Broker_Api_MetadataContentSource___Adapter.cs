@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of MetadataContentSource. Incoming data fills the proxy, and outgoing lists
 /// are written as a count and then each source.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSource___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -21,17 +21,17 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MetadataContentSour
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.MetadataContentSource> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.MetadataContentSource>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.MetadataContentSource> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.MetadataContentSource>)obj;
         // The count must come first because the reader uses it to decide how many content sources
         // to read.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.MetadataContentSource sobj in h)
+        foreach (Zalsabex.Broker.Api.MetadataContentSource sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
     public void Unbind(Object obj) { }
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of PEQDelayRule. The list is sent as an integer count and then one object
 /// entry per rule, kept in list order.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -20,9 +20,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Adap
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.PEQDelayRule> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.PEQDelayRule>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.PEQDelayRule> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.PEQDelayRule>)obj;
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.PEQDelayRule sobj in h)
+        foreach (Zalsabex.Broker.Api.PEQDelayRule sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -30,6 +30,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PEQDelayRule___Adap
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // Every method id lands here because this list accepts no remote calls.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -2,10 +2,10 @@
 /// Read-only client view of a server-held list of PerformerShowsGroup. Contents change only through
 /// Populate, and every edit from the IList interface throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup>, System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerShowsGroup>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.PerformerShowsGroup>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformerShowsGroup>, System.Collections.IEnumerable, System.IDataSource 
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup>, System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerShowsGroup>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.PerformerShowsGroup>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformerShowsGroup>, System.Collections.IEnumerable, System.IDataSource 
 {
-    private System.Collections.Generic.List<Eldelin.Broker.Api.PerformerShowsGroup> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerShowsGroup>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerShowsGroup> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerShowsGroup>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -14,20 +14,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy Copy()
     {
         var proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup___Proxy)MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerShowsGroup>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerShowsGroup>(_backing);
         return proxy;
     }
     
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     readonly long _oid;
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
     
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -37,15 +37,15 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
     /// pos is moved past each item, so the next reader starts after the list. A count of zero
     /// leaves an empty list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
         // Fills a new list and swaps it in whole, never editing _backing. Lists already returned
         // by Read stay as they were.
-        var newbacking = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerShowsGroup>(count);
+        var newbacking = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerShowsGroup>(count);
         for(var i = 0; i < count; i++)
         {
-            var x = (Eldelin.Broker.Api.PerformerShowsGroup)_cx.GetObject(r, ref pos);
+            var x = (Zalsabex.Broker.Api.PerformerShowsGroup)_cx.GetObject(r, ref pos);
             newbacking.Add(x);
         }
         // On the initial load nobody has subscribed yet, so no barrier is taken and no Changed
@@ -67,9 +67,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
     /// <summary>
     /// No events are defined for this list, so any id sent by the server throws.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
@@ -85,7 +85,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
         get { return false; }
     }
     
-    public void Insert(int index, Eldelin.Broker.Api.PerformerShowsGroup item)
+    public void Insert(int index, Zalsabex.Broker.Api.PerformerShowsGroup item)
     {
         throw new System.NotSupportedException();
     }
@@ -95,7 +95,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
         throw new System.NotSupportedException();
     }
     
-    public void Add(Eldelin.Broker.Api.PerformerShowsGroup item)
+    public void Add(Zalsabex.Broker.Api.PerformerShowsGroup item)
     {
         throw new System.NotSupportedException();
     }
@@ -105,12 +105,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
         throw new System.NotSupportedException();
     }
     
-    public bool Remove(Eldelin.Broker.Api.PerformerShowsGroup item)
+    public bool Remove(Zalsabex.Broker.Api.PerformerShowsGroup item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.PerformerShowsGroup[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.PerformerShowsGroup[] array, int arrayIndex)
     {
         // Takes the list reference once, so all copied items come from the same state.
         Read(self => self._backing).CopyTo(array, arrayIndex);
@@ -126,18 +126,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
         get { return true; }
     }
     
-    public int IndexOf(Eldelin.Broker.Api.PerformerShowsGroup item)
+    public int IndexOf(Zalsabex.Broker.Api.PerformerShowsGroup item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
     
-    public Eldelin.Broker.Api.PerformerShowsGroup this[int index]
+    public Zalsabex.Broker.Api.PerformerShowsGroup this[int index]
     {
         get { return Read(self => self._backing[index]); }
         set { throw new System.NotSupportedException(); }
     }
     
-    public bool Contains(Eldelin.Broker.Api.PerformerShowsGroup item)
+    public bool Contains(Zalsabex.Broker.Api.PerformerShowsGroup item)
     {
         return Read(self => self._backing.Contains(item));
     }
@@ -146,7 +146,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
     /// Enumerates the list captured by Read. A later Populate replaces that list rather than
     /// changing it, so the loop continues over the old contents without failing.
     /// </summary>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.PerformerShowsGroup> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.PerformerShowsGroup> GetEnumerator()
     {
         return Read(self => self._backing).GetEnumerator();
     }

@@ -2,10 +2,10 @@
 /// Read-only client view of a server-held list of ShowBrowserItem. Contents change only through
 /// Populate, and every edit from the IList interface throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem>, System.Collections.Generic.IList<Eldelin.Broker.Api.ShowBrowserItem>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.ShowBrowserItem>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.ShowBrowserItem>, System.Collections.IEnumerable, System.IDataSource 
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem>, System.Collections.Generic.IList<Zalsabex.Broker.Api.ShowBrowserItem>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.ShowBrowserItem>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.ShowBrowserItem>, System.Collections.IEnumerable, System.IDataSource 
 {
-    private System.Collections.Generic.List<Eldelin.Broker.Api.ShowBrowserItem> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.ShowBrowserItem>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.ShowBrowserItem> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.ShowBrowserItem>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -14,20 +14,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy Copy()
     {
         var proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___Proxy)MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.ShowBrowserItem>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.ShowBrowserItem>(_backing);
         return proxy;
     }
     
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     readonly long _oid;
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
     
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -36,15 +36,15 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
     /// Reads an integer count, then that many objects through the context, from r starting at pos.
     /// pos is advanced past every item consumed. A count of zero gives an empty list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
         // Builds a fresh list rather than editing _backing in place. A list already handed out by
         // Read or GetEnumerator therefore keeps its old contents.
-        var newbacking = new System.Collections.Generic.List<Eldelin.Broker.Api.ShowBrowserItem>(count);
+        var newbacking = new System.Collections.Generic.List<Zalsabex.Broker.Api.ShowBrowserItem>(count);
         for(var i = 0; i < count; i++)
         {
-            var x = (Eldelin.Broker.Api.ShowBrowserItem)_cx.GetObject(r, ref pos);
+            var x = (Zalsabex.Broker.Api.ShowBrowserItem)_cx.GetObject(r, ref pos);
             newbacking.Add(x);
         }
         // On the first load there are no listeners to tell, so the list is set without the barrier
@@ -66,9 +66,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
     /// <summary>
     /// This list declares no events, so every event id from the server is rejected.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
@@ -84,7 +84,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
         get { return false; }
     }
     
-    public void Insert(int index, Eldelin.Broker.Api.ShowBrowserItem item)
+    public void Insert(int index, Zalsabex.Broker.Api.ShowBrowserItem item)
     {
         throw new System.NotSupportedException();
     }
@@ -94,7 +94,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
         throw new System.NotSupportedException();
     }
     
-    public void Add(Eldelin.Broker.Api.ShowBrowserItem item)
+    public void Add(Zalsabex.Broker.Api.ShowBrowserItem item)
     {
         throw new System.NotSupportedException();
     }
@@ -104,7 +104,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
         throw new System.NotSupportedException();
     }
     
-    public bool Remove(Eldelin.Broker.Api.ShowBrowserItem item)
+    public bool Remove(Zalsabex.Broker.Api.ShowBrowserItem item)
     {
         throw new System.NotSupportedException();
     }
@@ -113,7 +113,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
     /// Copies from a single list, so the copy is one consistent state even if Populate runs
     /// meanwhile.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.ShowBrowserItem[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.ShowBrowserItem[] array, int arrayIndex)
     {
         Read(self => self._backing).CopyTo(array, arrayIndex);
     }
@@ -128,18 +128,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
         get { return true; }
     }
     
-    public int IndexOf(Eldelin.Broker.Api.ShowBrowserItem item)
+    public int IndexOf(Zalsabex.Broker.Api.ShowBrowserItem item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
     
-    public Eldelin.Broker.Api.ShowBrowserItem this[int index]
+    public Zalsabex.Broker.Api.ShowBrowserItem this[int index]
     {
         get { return Read(self => self._backing[index]); }
         set { throw new System.NotSupportedException(); }
     }
     
-    public bool Contains(Eldelin.Broker.Api.ShowBrowserItem item)
+    public bool Contains(Zalsabex.Broker.Api.ShowBrowserItem item)
     {
         return Read(self => self._backing.Contains(item));
     }
@@ -148,7 +148,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___P
     /// Only the list reference is taken under Read. Enumeration then runs over that list, which
     /// Populate never changes, so a refresh does not break a loop already running.
     /// </summary>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.ShowBrowserItem> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.ShowBrowserItem> GetEnumerator()
     {
         return Read(self => self._backing).GetEnumerator();
     }

@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Track>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Track>
 {
 	/***************************************************************************
 	 * For proxying remote objects
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy : Sha
 
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private List<Eldelin.Broker.Api.Track> _backing = new List<Eldelin.Broker.Api.Track>();
+	private List<Zalsabex.Broker.Api.Track> _backing = new List<Zalsabex.Broker.Api.Track>();
 	
 	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy(IRemotingContext cx, long oid)
 	{
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy : Sha
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy)MemberwiseClone();
 
-		_backing = new List<Eldelin.Broker.Api.Track>(_backing);
+		_backing = new List<Zalsabex.Broker.Api.Track>(_backing);
 
         return h;
     }
@@ -47,9 +47,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Proxy : Sha
 	internal void Populate (PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 	{
 		var n = RemotingUtils.ReadInteger(r, ref pos);
-		var backing = new List<Eldelin.Broker.Api.Track>(n);
+		var backing = new List<Zalsabex.Broker.Api.Track>(n);
 		for (var i = 0; i < n; ++i) {
-var item = (Eldelin.Broker.Api.Track)_cx.GetObject (r, ref pos);
+var item = (Zalsabex.Broker.Api.Track)_cx.GetObject (r, ref pos);
 			backing.Add(item);
 		}
 
@@ -84,30 +84,30 @@ public bool IsLoading { get { return false; } }
 /// <summary>
 /// The contents come only from the remote side, so every edit throws.
 /// </summary>
-public void Insert (int index, Eldelin.Broker.Api.Track item) { throw new NotSupportedException(); }
+public void Insert (int index, Zalsabex.Broker.Api.Track item) { throw new NotSupportedException(); }
 public void RemoveAt (int index) { throw new NotSupportedException(); }
-public void Add (Eldelin.Broker.Api.Track item) { throw new NotSupportedException(); }
+public void Add (Zalsabex.Broker.Api.Track item) { throw new NotSupportedException(); }
 public void Clear () { throw new NotSupportedException(); }
-public bool Remove (Eldelin.Broker.Api.Track item) { throw new NotSupportedException(); }
+public bool Remove (Zalsabex.Broker.Api.Track item) { throw new NotSupportedException(); }
 
-public void CopyTo (Eldelin.Broker.Api.Track[] array, int arrayIndex) { 
+public void CopyTo (Zalsabex.Broker.Api.Track[] array, int arrayIndex) { 
 Read(self => self._backing).CopyTo(array, arrayIndex); }
 
 public int Count { get { return Read(self => self._backing.Count); } }
 public bool IsReadOnly { get { return true; } }
-public int IndexOf (Eldelin.Broker.Api.Track item) { 
+public int IndexOf (Zalsabex.Broker.Api.Track item) { 
 return Read(self => self._backing.IndexOf(item)); }
 
-public Eldelin.Broker.Api.Track this[int index] {
+public Zalsabex.Broker.Api.Track this[int index] {
 	get {
 return Read(self => self._backing[index]); }
 	set {
 throw new NotSupportedException(); }
 }
-public bool Contains (Eldelin.Broker.Api.Track item) { 
+public bool Contains (Zalsabex.Broker.Api.Track item) { 
 return Read(self => self._backing.Contains(item)); }
 
-public IEnumerator<Eldelin.Broker.Api.Track> GetEnumerator () { 
+public IEnumerator<Zalsabex.Broker.Api.Track> GetEnumerator () { 
 // Only the list reference is taken under Read. Populate always installs a fresh list and never
 // edits the old one, so the enumeration stays consistent even if a refresh arrives meanwhile.
 return Read(self => self._backing).GetEnumerator(); }

@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 
 /// <summary>
@@ -8,25 +8,25 @@ using System.Collections.Generic;
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
 :
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy, Eldelin.Broker.RemotingThread>,
-    Eldelin.Broker.Remoting.IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZoneDisplay>,
-    System.Collections.Generic.IList<Eldelin.Broker.Api.ZoneDisplay>,
-    System.Collections.Generic.ICollection<Eldelin.Broker.Api.ZoneDisplay>,
-    System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.ZoneDisplay>,
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy, Zalsabex.Broker.RemotingThread>,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZoneDisplay>,
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.ZoneDisplay>,
+    System.Collections.Generic.ICollection<Zalsabex.Broker.Api.ZoneDisplay>,
+    System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.ZoneDisplay>,
     System.Collections.IEnumerable,
     System.IDataSource
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     /// <summary>
     /// Once assigned, a list is never changed in place; Populate replaces it with a new one.
     /// Readers holding the old reference keep a stable snapshot.
     /// </summary>
-    private List<Eldelin.Broker.Api.ZoneDisplay> _backing = new List<Eldelin.Broker.Api.ZoneDisplay>();
+    private List<Zalsabex.Broker.Api.ZoneDisplay> _backing = new List<Zalsabex.Broker.Api.ZoneDisplay>();
 
     
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -35,15 +35,15 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy Copy()
         {
             var proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy)MemberwiseClone();
-            _backing = new List<Eldelin.Broker.Api.ZoneDisplay>(_backing);
+            _backing = new List<Zalsabex.Broker.Api.ZoneDisplay>(_backing);
             return proxy;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
             get { return _cx; }
         }
         
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
             get { return _oid; }
         }
 
@@ -51,16 +51,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
         /// Reads an element count and then that many objects from r, starting at pos. pos is left
         /// just past the last object read.
         /// </summary>
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
-            var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 
             // The new list is filled completely before it is swapped in, so readers never see a
             // partial list. If GetObject throws, the current contents stay in place.
-            var backing = new List<Eldelin.Broker.Api.ZoneDisplay>(count);
+            var backing = new List<Zalsabex.Broker.Api.ZoneDisplay>(count);
             for(var i=0; i<count; i++)
             {
-                var tmp = (Eldelin.Broker.Api.ZoneDisplay)_cx.GetObject(r, ref pos);
+                var tmp = (Zalsabex.Broker.Api.ZoneDisplay)_cx.GetObject(r, ref pos);
                 backing.Add(tmp);
             }
             
@@ -83,9 +83,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
         /// <summary>
         /// This list defines no server events, so every event id is rejected.
         /// </summary>
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
-            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     
         // Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZoneDisplay>
@@ -105,7 +105,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
         
             
             // System.Collections.Generic.IList<Eldelin.Broker.Api.ZoneDisplay>
-            public void Insert(int index, Eldelin.Broker.Api.ZoneDisplay item) 
+            public void Insert(int index, Zalsabex.Broker.Api.ZoneDisplay item) 
             {
                 throw new System.NotSupportedException();
             }
@@ -117,7 +117,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
             }
 
             // System.Collections.Generic.ICollection<Eldelin.Broker.Api.ZoneDisplay>
-            public void Add(Eldelin.Broker.Api.ZoneDisplay item) 
+            public void Add(Zalsabex.Broker.Api.ZoneDisplay item) 
             {
                 throw new System.NotSupportedException();
             }
@@ -129,13 +129,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
             }
 
             // System.Collections.Generic.ICollection<Eldelin.Broker.Api.ZoneDisplay>
-            public bool Remove(Eldelin.Broker.Api.ZoneDisplay item) 
+            public bool Remove(Zalsabex.Broker.Api.ZoneDisplay item) 
             {
                 throw new System.NotSupportedException();
             }
 
             // System.Collections.Generic.ICollection<Eldelin.Broker.Api.ZoneDisplay>
-            public void CopyTo(Eldelin.Broker.Api.ZoneDisplay[] array, int arrayIndex) 
+            public void CopyTo(Zalsabex.Broker.Api.ZoneDisplay[] array, int arrayIndex) 
             {
                 // Copies from one snapshot, so a concurrent Populate cannot mix old and new
                 // elements.
@@ -157,13 +157,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
             }
 
             // System.Collections.Generic.IList<Eldelin.Broker.Api.ZoneDisplay>
-            public int IndexOf(Eldelin.Broker.Api.ZoneDisplay item) 
+            public int IndexOf(Zalsabex.Broker.Api.ZoneDisplay item) 
             {
                 return Read(self => self._backing.IndexOf(item));
             }
 
             // System.Collections.Generic.IList<Eldelin.Broker.Api.ZoneDisplay>
-            public Eldelin.Broker.Api.ZoneDisplay this[int index] {
+            public Zalsabex.Broker.Api.ZoneDisplay this[int index] {
                 get {
                     return Read(self => self._backing[index]);
                 }
@@ -173,13 +173,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Proxy
             }
 
             // System.Collections.Generic.ICollection<Eldelin.Broker.Api.ZoneDisplay>
-            public bool Contains(Eldelin.Broker.Api.ZoneDisplay item) 
+            public bool Contains(Zalsabex.Broker.Api.ZoneDisplay item) 
             {
                 return Read(self => self._backing.Contains(item));
             }
 
             // System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.ZoneDisplay>
-            public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.ZoneDisplay> GetEnumerator() 
+            public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.ZoneDisplay> GetEnumerator() 
             {
                 // Enumerates the snapshot taken here. A later Populate does not change it, so
                 // enumeration does not fail partway through.

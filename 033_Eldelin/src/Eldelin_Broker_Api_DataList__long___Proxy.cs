@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-public class Eldelin_Broker_Api_DataList__long___Proxy : SharedObject<Eldelin_Broker_Api_DataList__long___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<long>
+public class Eldelin_Broker_Api_DataList__long___Proxy : SharedObject<Eldelin_Broker_Api_DataList__long___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<long>
 {
 	/***************************************************************************
 	 * For proxying remote objects

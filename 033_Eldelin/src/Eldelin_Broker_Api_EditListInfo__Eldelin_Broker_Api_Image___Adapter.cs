@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.IO;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
 
   public Object Create(Int64 oid)
   {
-    return new Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Image>();
+    return new Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Image>();
   }
 
   public void Populate(
@@ -40,7 +40,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
     Byte[] r,
     ref Int32 pos)
   {
-    var target = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Image>)obj;
+    var target = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Image>)obj;
 
     Int32 num;
     while ((num = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -55,13 +55,13 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
           RemotingUtils.ReadInteger(r, ref pos);
           int count0;
           count0 = RemotingUtils.ReadInteger(r, ref pos);
-          target.LocalValues = new System.Collections.Generic.List<Eldelin.Broker.Api.Image>(InitialCapacity(count0, r, pos));
+          target.LocalValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.Image>(InitialCapacity(count0, r, pos));
           for (var j = 0; j < count0; j++)
           {
-            Eldelin.Broker.Api.Image val0;
+            Zalsabex.Broker.Api.Image val0;
             // The context decodes each element. The cast requires the object on the wire to be an
             // Image, and an element of another type throws here.
-            val0 = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+            val0 = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
             target.LocalValues.Add(val0);
           }
           break;
@@ -70,11 +70,11 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
           RemotingUtils.ReadInteger(r, ref pos);
           int count1;
           count1 = RemotingUtils.ReadInteger(r, ref pos);
-          target.MetadataValues = new System.Collections.Generic.List<Eldelin.Broker.Api.Image>(InitialCapacity(count1, r, pos));
+          target.MetadataValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.Image>(InitialCapacity(count1, r, pos));
           for (var j = 0; j < count1; j++)
           {
-            Eldelin.Broker.Api.Image val1;
-            val1 = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.Image val1;
+            val1 = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
             target.MetadataValues.Add(val1);
           }
           break;
@@ -83,11 +83,11 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
           RemotingUtils.ReadInteger(r, ref pos);
           int count2;
           count2 = RemotingUtils.ReadInteger(r, ref pos);
-          target.BaseValues = new System.Collections.Generic.List<Eldelin.Broker.Api.Image>(InitialCapacity(count2, r, pos));
+          target.BaseValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.Image>(InitialCapacity(count2, r, pos));
           for (var j = 0; j < count2; j++)
           {
-            Eldelin.Broker.Api.Image val2;
-            val2 = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.Image val2;
+            val2 = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
             target.BaseValues.Add(val2);
           }
           break;
@@ -108,11 +108,11 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
           RemotingUtils.ReadInteger(r, ref pos);
           int count3;
           count3 = RemotingUtils.ReadInteger(r, ref pos);
-          target.AddValues = new System.Collections.Generic.List<Eldelin.Broker.Api.Image>(InitialCapacity(count3, r, pos));
+          target.AddValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.Image>(InitialCapacity(count3, r, pos));
           for (var j = 0; j < count3; j++)
           {
-            Eldelin.Broker.Api.Image val3;
-            val3 = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.Image val3;
+            val3 = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
             target.AddValues.Add(val3);
           }
           break;
@@ -121,11 +121,11 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
           RemotingUtils.ReadInteger(r, ref pos);
           int count4;
           count4 = RemotingUtils.ReadInteger(r, ref pos);
-          target.RemoveValues = new System.Collections.Generic.List<Eldelin.Broker.Api.Image>(InitialCapacity(count4, r, pos));
+          target.RemoveValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.Image>(InitialCapacity(count4, r, pos));
           for (var j = 0; j < count4; j++)
           {
-            Eldelin.Broker.Api.Image val4;
-            val4 = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.Image val4;
+            val4 = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
             target.RemoveValues.Add(val4);
           }
           break;
@@ -134,11 +134,11 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
           RemotingUtils.ReadInteger(r, ref pos);
           int count5;
           count5 = RemotingUtils.ReadInteger(r, ref pos);
-          target.Values = new System.Collections.Generic.List<Eldelin.Broker.Api.Image>(InitialCapacity(count5, r, pos));
+          target.Values = new System.Collections.Generic.List<Zalsabex.Broker.Api.Image>(InitialCapacity(count5, r, pos));
           for (var j = 0; j < count5; j++)
           {
-            Eldelin.Broker.Api.Image val5;
-            val5 = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.Image val5;
+            val5 = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
             target.Values.Add(val5);
           }
           break;
@@ -169,7 +169,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_Image___Adapter
   /// </summary>
   public void Serialize(Object obj, Stream stream)
   {
-    var target = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Image>)obj;
+    var target = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Image>)obj;
     if (target.LocalValues != null)
     {
       RemotingUtils.WriteFlexInt(1, stream);

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.IO;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_EditListInfo__string___Adapter : ITypeAdapter
 
   public Object Create(Int64 oid)
   {
-    return new Eldelin.Broker.Api.EditListInfo<System.String>();
+    return new Zalsabex.Broker.Api.EditListInfo<System.String>();
   }
 
   public void Populate(
@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_EditListInfo__string___Adapter : ITypeAdapter
     Byte[] r,
     ref Int32 pos)
   {
-    var target = (Eldelin.Broker.Api.EditListInfo<System.String>)obj;
+    var target = (Zalsabex.Broker.Api.EditListInfo<System.String>)obj;
 
     Int32 num;
     // A tag of 0 ends the object. Any other tag indexes props, so the sender's numbering must fit
@@ -172,7 +172,7 @@ public class Eldelin_Broker_Api_EditListInfo__string___Adapter : ITypeAdapter
   /// </summary>
   public void Serialize(Object obj, Stream stream)
   {
-    var target = (Eldelin.Broker.Api.EditListInfo<System.String>)obj;
+    var target = (Zalsabex.Broker.Api.EditListInfo<System.String>)obj;
     if (target.LocalValues != null)
     {
       RemotingUtils.WriteFlexInt(1, stream);

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -20,7 +20,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Image___
 
   public Object Create(Int64 oid)
   {
-    return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Image>();
+    return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>();
   }
 
   public void Populate(
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Image___
     Byte[] r,
     ref Int32 pos)
   {
-    var target = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Image>)obj;
+    var target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>)obj;
 
     Int32 num;
     while ((num = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -43,15 +43,15 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Image___
         case 1:
           // The context reads the image. Its result is cast to Image, so a value of any other type
           // throws.
-          target.LocalValue = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+          target.LocalValue = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
           break;
 
         case 2:
-          target.MetadataValue = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+          target.MetadataValue = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
           break;
 
         case 3:
-          target.BaseValue = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+          target.BaseValue = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
           break;
 
         case 4:
@@ -67,11 +67,11 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Image___
           break;
 
         case 7:
-          target.EditValue = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+          target.EditValue = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
           break;
 
         case 8:
-          target.Value = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+          target.Value = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
           break;
 
         case 9:
@@ -99,7 +99,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Image___
   /// </summary>
   public void Serialize(Object obj, Stream stream)
   {
-    var target = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Image>)obj;
+    var target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>)obj;
     if (target.LocalValue != null)
     {
       RemotingUtils.WriteFlexInt(1, stream);

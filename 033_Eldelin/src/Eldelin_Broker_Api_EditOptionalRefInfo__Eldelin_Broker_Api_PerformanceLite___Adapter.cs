@@ -2,9 +2,9 @@
 /// Adapter for EditOptionalRefInfo&lt;PerformanceLite&gt;. It has the same field numbering as the
 /// optional value form, but the layer values are object references encoded by the remoting context.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceLite___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -13,51 +13,51 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Performa
     /// PerformanceLite objects are resolved later through _cx.
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceLite>();
+        return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceLite>();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceLite> h = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceLite>)obj;
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceLite> h = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceLite>)obj;
         int k;
         // Keys index props and the switch uses LocalId. Unknown fields are skipped and a zero key
         // ends the loop.
-        while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
                 // The reference is decoded by _cx.GetObject and cast to PerformanceLite. If the
                 // context returns another type, the cast throws InvalidCastException.
-                h.LocalValue = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
+                h.LocalValue = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
                 break;
             case 2:
-                h.MetadataValue = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
+                h.MetadataValue = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
                 break;
             case 3:
-                h.BaseValue = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
+                h.BaseValue = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
                 break;
             case 4:
-                h.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                h.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 5:
-                h.BasePreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                h.BasePreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 6:
-                h.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                h.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                 break;
             case 7:
-                h.EditValue = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
+                h.EditValue = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
                 break;
             case 8:
-                h.Value = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
+                h.Value = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
                 break;
             case 9:
-                h.HasLocalLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                h.HasLocalLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 10:
-                h.HasMetadataLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                h.HasMetadataLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 11:
-                h.HasEditLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                h.HasEditLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -71,70 +71,70 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Performa
     /// receiver's existing reference stays in place.
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream) {
-        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceLite> h = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceLite>)obj;
+        Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceLite> h = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceLite>)obj;
         // The cast to object makes this a reference check that any == overload on PerformanceLite
         // cannot change.
         if ((object)h.LocalValue != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             // Every reference goes through _cx.PutObject with false as the last argument. Keep
             // that argument the same for all layers, so that all of them are encoded the same way.
             _cx.PutObject(h.LocalValue, stream, false);
         }
 
         if ((object)h.MetadataValue != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.MetadataValue, stream, false);
         }
 
         if ((object)h.BaseValue != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(h.BaseValue, stream, false);
         }
 
         // ClearBaseValue lets a sender ask for the base to be cleared, since a null BaseValue is
         // never written.
         if (h.ClearBaseValue) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValue, stream);
         }
 
         if (h.BasePreferLocalValue) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValue, stream);
         }
 
         if (h.PreferLocalValue.HasValue) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
         }
 
         if ((object)h.EditValue != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(h.EditValue, stream, false);
         }
 
         if ((object)h.Value != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
             _cx.PutObject(h.Value, stream, false);
         }
 
         if (h.HasLocalLayer) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
         }
 
         if (h.HasMetadataLayer) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
         }
 
         if (h.HasEditLayer) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
         }
 
         // The zero key closes the object for the reader.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_EditTagParameters_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_EditTagParameters_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.EditTagParameters();
+        return new Zalsabex.Broker.Api.EditTagParameters();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.EditTagParameters)obj;
+        var q_ = (Zalsabex.Broker.Api.EditTagParameters)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -37,7 +37,7 @@ public class Eldelin_Broker_Api_EditTagParameters_Adapter : ITypeAdapter
                     q_.ClearProfile = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case  4:
-                    q_.Profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                    q_.Profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                     break;
                 case  5:
                     q_.ClearDescription = RemotingUtils.ReadBoolean(r, ref pos);
@@ -49,13 +49,13 @@ public class Eldelin_Broker_Api_EditTagParameters_Adapter : ITypeAdapter
                     q_.ClearImage = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case  8:
-                    q_.Image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+                    q_.Image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                     break;
                 case  9:
-                    q_.EditSmartTag = (Eldelin.Broker.Api.EditSmartTagParameters)_cx.GetObject(r, ref pos);
+                    q_.EditSmartTag = (Zalsabex.Broker.Api.EditSmartTagParameters)_cx.GetObject(r, ref pos);
                     break;
                 case  10:
-                    q_.EditExplicitTag = (Eldelin.Broker.Api.EditExplicitTagParameters)_cx.GetObject(r, ref pos);
+                    q_.EditExplicitTag = (Zalsabex.Broker.Api.EditExplicitTagParameters)_cx.GetObject(r, ref pos);
                     break;
 
                 default:
@@ -67,7 +67,7 @@ public class Eldelin_Broker_Api_EditTagParameters_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.EditTagParameters)obj;
+        var q_ = (Zalsabex.Broker.Api.EditTagParameters)obj;
         if (q_.Name != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Sooid = System.Sooid;
 
@@ -8,7 +8,7 @@ using Sooid = System.Sooid;
 /// Holds the last values the server sent for one remote tag. Getters read those values through
 /// Read; only Populate changes them, and only from a server update.
 /// </summary>
-public class Eldelin_Broker_Api_ExplicitTagLite_Proxy : SharedObject<Eldelin_Broker_Api_ExplicitTagLite_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, ExplicitTagLite {
+public class Eldelin_Broker_Api_ExplicitTagLite_Proxy : SharedObject<Eldelin_Broker_Api_ExplicitTagLite_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, ExplicitTagLite {
 	/// <summary>
 	/// Context and object id are fixed at construction and are what IReferenceTypeProxy reports for
 	/// this proxy.

@@ -1,10 +1,10 @@
 using System.IO;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
-using IRemotingContext = Eldelin.Broker.Remoting.IRemotingContext;
-using PropertyMapping = Eldelin.Broker.Remoting.PropertyMapping;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
+using IRemotingContext = Zalsabex.Broker.Remoting.IRemotingContext;
+using PropertyMapping = Zalsabex.Broker.Remoting.PropertyMapping;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_FeaturedWork_Adapter : ITypeAdapter
 {
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_FeaturedWork_Adapter : ITypeAdapter
             switch (prop.LocalId)
             { 
                 case 1: 
-                    target.Work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                    target.Work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);

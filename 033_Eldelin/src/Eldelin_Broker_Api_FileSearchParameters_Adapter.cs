@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for FileSearchParameters; the lists of tracks are sent as object references with a

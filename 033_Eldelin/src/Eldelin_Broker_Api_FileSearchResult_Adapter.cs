@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for FileSearchResult using the same zero-terminated tagged-field layout.

@@ -1,20 +1,20 @@
 using System;
 using System.Linq;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Proxy for a server folder browser holding its root and favourite folder lists, keyed by _oid
 /// within _cx.
 /// </summary>
-public class Eldelin_Broker_Api_FolderBrowserToplevel_Proxy : SharedObject<Eldelin_Broker_Api_FolderBrowserToplevel_Proxy, Eldelin.Broker.RemotingThread>,
-    Eldelin.Broker.Remoting.IReferenceTypeProxy, FolderBrowserToplevel
+public class Eldelin_Broker_Api_FolderBrowserToplevel_Proxy : SharedObject<Eldelin_Broker_Api_FolderBrowserToplevel_Proxy, Zalsabex.Broker.RemotingThread>,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy, FolderBrowserToplevel
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
     internal Eldelin_Broker_Api_FolderBrowserToplevel_Proxy(
-        Eldelin.Broker.Remoting.IRemotingContext cx,
+        Zalsabex.Broker.Remoting.IRemotingContext cx,
         long oid)
     {
         _cx = cx;
@@ -25,13 +25,13 @@ public class Eldelin_Broker_Api_FolderBrowserToplevel_Proxy : SharedObject<Eldel
         var r = (Eldelin_Broker_Api_FolderBrowserToplevel_Proxy)MemberwiseClone();
         return r;
     }
-    Eldelin.Broker.Remoting.IRemotingContext
-        Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
     long
-        Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_FolderBrowserToplevel_Proxy : SharedObject<Eldel
         _backing__Eldelin_Broker_Api_FolderBrowserToplevel_favoritefolders = null;
     }
     internal void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         bool initial,
         byte[] r, ref int pos)
     {
@@ -60,17 +60,17 @@ public class Eldelin_Broker_Api_FolderBrowserToplevel_Proxy : SharedObject<Eldel
         int pid;
         // The property list ends at id 0; each id indexes props, so an id outside its range
         // throws.
-        while ((pid = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((pid = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             var p = props[pid];
 
             switch (p.LocalId)
             {
                 case 1: // Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Folder>
-                    _backing__Eldelin_Broker_Api_FolderBrowserToplevel_rootfolders = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Folder>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_FolderBrowserToplevel_rootfolders = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Folder>)_cx.GetObject(r, ref pos);
                     break;
                 case 2: // Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Folder>
-                    _backing__Eldelin_Broker_Api_FolderBrowserToplevel_favoritefolders = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Folder>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_FolderBrowserToplevel_favoritefolders = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Folder>)_cx.GetObject(r, ref pos);
                     break;
                 // Properties this proxy does not store are still read past, so pos stays aligned
                 // with the next id.
@@ -84,12 +84,12 @@ public class Eldelin_Broker_Api_FolderBrowserToplevel_Proxy : SharedObject<Eldel
         if ( ! initial)
             FireEvent(Eldelin_Broker_Api_FolderBrowserToplevel_ChangedEvent, h => h(this));
     }
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid)
         {
             // No event ids are handled here, so every incoming event throws.
-            default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
 

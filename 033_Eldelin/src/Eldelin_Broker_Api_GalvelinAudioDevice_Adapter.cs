@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for GalvelinAudioDevice. It writes the device's state as tagged fields and sends
@@ -251,7 +251,7 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Adapter: ITypeAdapter
 		default:
 			// An unknown id throws instead of leaving the caller waiting on a callback that never
 			// comes.
-			throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+			throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
 		}
 	}
 }

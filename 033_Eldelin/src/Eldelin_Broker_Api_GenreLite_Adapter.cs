@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for GenreLite on its own, with tags 1 to 7 and no remote methods.
@@ -85,7 +85,7 @@ public class Eldelin_Broker_Api_GenreLite_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

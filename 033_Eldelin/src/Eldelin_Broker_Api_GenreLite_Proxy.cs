@@ -1,5 +1,5 @@
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
 
@@ -7,7 +7,7 @@ using System;
 /// Remote proxy implementation for Eldelin.Broker.Api.GenreLite
 /// </summary>
 public class Eldelin_Broker_Api_GenreLite_Proxy :
-	SharedObject<Eldelin_Broker_Api_GenreLite_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, GenreLite
+	SharedObject<Eldelin_Broker_Api_GenreLite_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, GenreLite
 {
 	#region IReferenceTypeProxy methods
 

@@ -4,7 +4,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Tagged-field adapter for GenreMappingEditInfo. It has a single list field, Mappings, under tag
@@ -21,12 +21,12 @@ public class Eldelin_Broker_Api_GenreMappingEditInfo_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.GenreMappingEditInfo();
+		return new Zalsabex.Broker.Api.GenreMappingEditInfo();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.GenreMappingEditInfo) obj;
+		var h = (Zalsabex.Broker.Api.GenreMappingEditInfo) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -42,10 +42,10 @@ public class Eldelin_Broker_Api_GenreMappingEditInfo_Adapter : ITypeAdapter
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
 						// The capacity is bounded by the remaining bytes, so an oversized count
 						// only costs list growth.
-						h.Mappings = new List<Eldelin.Broker.Api.GenreMappingInfo>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Mappings = new List<Zalsabex.Broker.Api.GenreMappingInfo>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.GenreMappingInfo) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.GenreMappingInfo) _cx.GetObject(r, ref pos);
 							h.Mappings.Add(ref_cookie);
 						}
 						break;
@@ -59,7 +59,7 @@ public class Eldelin_Broker_Api_GenreMappingEditInfo_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.GenreMappingEditInfo) obj;
+		var h = (Zalsabex.Broker.Api.GenreMappingEditInfo) obj;
 
 		// Null is omitted, so on read Mappings keeps whatever value it had.
 		if (h.Mappings != null)

@@ -4,7 +4,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Tagged-field adapter for GenreMappingEdit. Tag 1 carries the mappings to add and tag 2 the
@@ -21,12 +21,12 @@ public class Eldelin_Broker_Api_GenreMappingEdit_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.GenreMappingEdit();
+		return new Zalsabex.Broker.Api.GenreMappingEdit();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.GenreMappingEdit) obj;
+		var h = (Zalsabex.Broker.Api.GenreMappingEdit) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -42,10 +42,10 @@ public class Eldelin_Broker_Api_GenreMappingEdit_Adapter : ITypeAdapter
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
 						// The capacity is clamped to the remaining buffer bytes, so a corrupt
 						// count cannot trigger a large allocation.
-						h.AddMappings = new List<Eldelin.Broker.Api.GenreMapping>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.AddMappings = new List<Zalsabex.Broker.Api.GenreMapping>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.GenreMapping) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.GenreMapping) _cx.GetObject(r, ref pos);
 							h.AddMappings.Add(ref_cookie);
 						}
 						break;
@@ -55,10 +55,10 @@ public class Eldelin_Broker_Api_GenreMappingEdit_Adapter : ITypeAdapter
 					{
 						RemotingUtils.ReadInteger(r, ref pos);
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
-						h.RemoveMappings = new List<Eldelin.Broker.Api.GenreMapping>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.RemoveMappings = new List<Zalsabex.Broker.Api.GenreMapping>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.GenreMapping) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.GenreMapping) _cx.GetObject(r, ref pos);
 							h.RemoveMappings.Add(ref_cookie);
 						}
 						break;
@@ -72,7 +72,7 @@ public class Eldelin_Broker_Api_GenreMappingEdit_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.GenreMappingEdit) obj;
+		var h = (Zalsabex.Broker.Api.GenreMappingEdit) obj;
 
 		// Null lists are omitted entirely. Empty lists are sent with a count of 0.
 		if (h.AddMappings != null)

@@ -2,7 +2,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for GenreMappingInfo. Its two genre fields are object references resolved through the
@@ -19,12 +19,12 @@ public class Eldelin_Broker_Api_GenreMappingInfo_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.GenreMappingInfo();
+		return new Zalsabex.Broker.Api.GenreMappingInfo();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.GenreMappingInfo) obj;
+		var h = (Zalsabex.Broker.Api.GenreMappingInfo) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -33,11 +33,11 @@ public class Eldelin_Broker_Api_GenreMappingInfo_Adapter : ITypeAdapter
 			switch (p.LocalId)
 			{
 				case 1: /* LocalGenre */
-					h.LocalGenre = (Eldelin.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
+					h.LocalGenre = (Zalsabex.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
 					break;
 
 				case 2: /* Genre */
-					h.Genre = (Eldelin.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
+					h.Genre = (Zalsabex.Broker.Api.GenreLite) _cx.GetObject(r, ref pos);
 					break;
 
 				case 3: /* IsEdited */
@@ -52,7 +52,7 @@ public class Eldelin_Broker_Api_GenreMappingInfo_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.GenreMappingInfo) obj;
+		var h = (Zalsabex.Broker.Api.GenreMappingInfo) obj;
 
 		if (h.LocalGenre != null)
 		{

@@ -2,7 +2,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for GenreMapping. Both fields are plain strings, written directly with no length prefix
@@ -19,12 +19,12 @@ public class Eldelin_Broker_Api_GenreMapping_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.GenreMapping();
+		return new Zalsabex.Broker.Api.GenreMapping();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.GenreMapping) obj;
+		var h = (Zalsabex.Broker.Api.GenreMapping) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -50,7 +50,7 @@ public class Eldelin_Broker_Api_GenreMapping_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.GenreMapping) obj;
+		var h = (Zalsabex.Broker.Api.GenreMapping) obj;
 
 		// A null string is not sent, so a reader cannot tell null from never set.
 		if (h.LocalGenre != null)

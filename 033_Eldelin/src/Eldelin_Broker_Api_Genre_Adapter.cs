@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for Genre. Tags 1 to 7 hold Genre's own fields, tags 8 to 14 the GenreLite fields. It
@@ -144,7 +144,7 @@ public class Eldelin_Broker_Api_Genre_Adapter : ITypeAdapter
         target.Destroy();
         return;
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Client-side proxy for a remote genre, implementing both Genre and GenreLite over one set of
 /// fields filled by Populate.
 /// </summary>
-public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Genre_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Genre, Eldelin.Broker.Api.GenreLite
+public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Genre_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Genre, Zalsabex.Broker.Api.GenreLite
 {
   readonly IRemotingContext _cx;
   readonly long _oid;
@@ -17,18 +17,18 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
   
   Nullable<int> _backing__Eldelin_Broker_Api_Genre_albumcount;
   Nullable<int> _backing__Eldelin_Broker_Api_Genre_mainperformercount;
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_Genre_sampleperformers;
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite> _backing__Eldelin_Broker_Api_Genre_samplealbums;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_Genre_sampleperformers;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite> _backing__Eldelin_Broker_Api_Genre_samplealbums;
   string _backing__Eldelin_Broker_Api_Genre_description;
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre> _backing__Eldelin_Broker_Api_Genre_subgenres;
-  Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Genre_image;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre> _backing__Eldelin_Broker_Api_Genre_subgenres;
+  Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Genre_image;
   string _backing__Eldelin_Broker_Api_GenreLite_name;
   bool _backing__Eldelin_Broker_Api_GenreLite_isavailable;
   bool _backing__Eldelin_Broker_Api_GenreLite_isdefaultgenre;
-  Eldelin.Broker.Api.GenreLite _backing__Eldelin_Broker_Api_GenreLite_parent;
+  Zalsabex.Broker.Api.GenreLite _backing__Eldelin_Broker_Api_GenreLite_parent;
   int _backing__Eldelin_Broker_Api_GenreLite_level;
   int _backing__Eldelin_Broker_Api_GenreLite_subgenrecount;
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_GenreLite_tags;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_GenreLite_tags;
 
   /*----------------------------------------------------------------------------*/
   
@@ -103,11 +103,11 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
         break;
         
         case 3:
-        _backing__Eldelin_Broker_Api_Genre_sampleperformers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_Genre_sampleperformers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
         break;
         
         case 4:
-        _backing__Eldelin_Broker_Api_Genre_samplealbums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_Genre_samplealbums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
         break;
         
         case 5:
@@ -115,11 +115,11 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
         break;
         
         case 6:
-        _backing__Eldelin_Broker_Api_Genre_subgenres = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_Genre_subgenres = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre>)_cx.GetObject(r, ref pos);
         break;
         
         case 7:
-        _backing__Eldelin_Broker_Api_Genre_image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_Genre_image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
         break;
         
         case 8:
@@ -135,7 +135,7 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
         break;
         
         case 11:
-        _backing__Eldelin_Broker_Api_GenreLite_parent = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_GenreLite_parent = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
         break;
         
         case 12:
@@ -147,7 +147,7 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
         break;
         
         case 14:
-        _backing__Eldelin_Broker_Api_GenreLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_GenreLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
         break;
         
         default:
@@ -162,7 +162,7 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
     // Changed fires only for later updates, once all fields are written, so handlers see the
     // complete new state; the initial fill raises nothing.
     if (!initial) {
-      FireEvent<Action<Eldelin.Broker.Api.GenreLite>>(Eldelin_Broker_Api_GenreLite_ChangedEvent, h => h(this));
+      FireEvent<Action<Zalsabex.Broker.Api.GenreLite>>(Eldelin_Broker_Api_GenreLite_ChangedEvent, h => h(this));
     }
   }
   
@@ -172,7 +172,7 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
     	
     // Event id 141 is the server's delete notice; it carries no payload, so pos is left unread.
     case 141:
-      FireEvent<Action<Eldelin.Broker.Api.Genre>>(Eldelin_Broker_Api_Genre_DeletedEvent, h => h(this));
+      FireEvent<Action<Zalsabex.Broker.Api.Genre>>(Eldelin_Broker_Api_Genre_DeletedEvent, h => h(this));
     break;
     
     default:
@@ -184,18 +184,18 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
   
   /*----------------------------------------------------------------------------*/
   
-  static Event<Action<Eldelin.Broker.Api.Genre>> Eldelin_Broker_Api_Genre_DeletedEvent = new Event<Action<Eldelin.Broker.Api.Genre>>();
-  event Action<Eldelin.Broker.Api.Genre> Eldelin.Broker.Api.Genre.Deleted {
+  static Event<Action<Zalsabex.Broker.Api.Genre>> Eldelin_Broker_Api_Genre_DeletedEvent = new Event<Action<Zalsabex.Broker.Api.Genre>>();
+  event Action<Zalsabex.Broker.Api.Genre> Zalsabex.Broker.Api.Genre.Deleted {
     add { AddHandler(Eldelin_Broker_Api_Genre_DeletedEvent, value); }
     remove { RemoveHandler(Eldelin_Broker_Api_Genre_DeletedEvent, value); }
   }
-  static Event<Action<Eldelin.Broker.Api.GenreLite>> Eldelin_Broker_Api_GenreLite_ChangedEvent = new Event<Action<Eldelin.Broker.Api.GenreLite>>();
-  event Action<Eldelin.Broker.Api.GenreLite> Eldelin.Broker.Api.GenreLite.Changed {
+  static Event<Action<Zalsabex.Broker.Api.GenreLite>> Eldelin_Broker_Api_GenreLite_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.GenreLite>>();
+  event Action<Zalsabex.Broker.Api.GenreLite> Zalsabex.Broker.Api.GenreLite.Changed {
     add { AddHandler(Eldelin_Broker_Api_GenreLite_ChangedEvent, value); }
     remove { RemoveHandler(Eldelin_Broker_Api_GenreLite_ChangedEvent, value); }
   }
   
-  void Eldelin.Broker.Api.Genre.Destroy() {
+  void Zalsabex.Broker.Api.Genre.Destroy() {
   
     // Asks the server to release the object with method 791 and no arguments; it runs later on the
     // posted context, not on the caller's thread.
@@ -209,86 +209,86 @@ public class Eldelin_Broker_Api_Genre_Proxy : SharedObject<Eldelin_Broker_Api_Ge
     });
   }
   
-  Nullable<int> Eldelin.Broker.Api.Genre.AlbumCount {
+  Nullable<int> Zalsabex.Broker.Api.Genre.AlbumCount {
     get {
       // Reads go through Read so they see a consistent snapshot relative to Populate.
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_albumcount);
     }
   }
   
-  Nullable<int> Eldelin.Broker.Api.Genre.MainPerformerCount {
+  Nullable<int> Zalsabex.Broker.Api.Genre.MainPerformerCount {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_mainperformercount);
     }
   }
   
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.Genre.SamplePerformers {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> Zalsabex.Broker.Api.Genre.SamplePerformers {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_sampleperformers);
     }
   }
   
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite> Eldelin.Broker.Api.Genre.SampleAlbums {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite> Zalsabex.Broker.Api.Genre.SampleAlbums {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_samplealbums);
     }
   }
   
-  string Eldelin.Broker.Api.Genre.Description {
+  string Zalsabex.Broker.Api.Genre.Description {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_description);
     }
   }
   
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre> Eldelin.Broker.Api.Genre.Subgenres {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre> Zalsabex.Broker.Api.Genre.Subgenres {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_subgenres);
     }
   }
   
-  Eldelin.Broker.Api.Image Eldelin.Broker.Api.Genre.Image {
+  Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.Genre.Image {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_Genre_image);
     }
   }
   
-  string Eldelin.Broker.Api.GenreLite.Name {
+  string Zalsabex.Broker.Api.GenreLite.Name {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_name);
     }
   }
   
-  bool Eldelin.Broker.Api.GenreLite.IsAvailable {
+  bool Zalsabex.Broker.Api.GenreLite.IsAvailable {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_isavailable);
     }
   }
   
-  bool Eldelin.Broker.Api.GenreLite.IsDefaultGenre {
+  bool Zalsabex.Broker.Api.GenreLite.IsDefaultGenre {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_isdefaultgenre);
     }
   }
   
-  Eldelin.Broker.Api.GenreLite Eldelin.Broker.Api.GenreLite.Parent {
+  Zalsabex.Broker.Api.GenreLite Zalsabex.Broker.Api.GenreLite.Parent {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_parent);
     }
   }
   
-  int Eldelin.Broker.Api.GenreLite.Level {
+  int Zalsabex.Broker.Api.GenreLite.Level {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_level);
     }
   }
   
-  int Eldelin.Broker.Api.GenreLite.SubgenreCount {
+  int Zalsabex.Broker.Api.GenreLite.SubgenreCount {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_subgenrecount);
     }
   }
   
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.GenreLite.Tags {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.GenreLite.Tags {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_GenreLite_tags);
     }

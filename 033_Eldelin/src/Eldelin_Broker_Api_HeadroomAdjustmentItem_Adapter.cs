@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
@@ -33,45 +33,45 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter {
     /// to 0 dB arrives with MaxGainDb absent and must read back as 0.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.HeadroomAdjustmentItem _this = (Eldelin.Broker.Api.HeadroomAdjustmentItem)obj;
+        Zalsabex.Broker.Api.HeadroomAdjustmentItem _this = (Zalsabex.Broker.Api.HeadroomAdjustmentItem)obj;
 
         if (_this.SupportsClippingIndicator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
         if (_this.SupportsClippingIndicator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsClippingIndicator, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsClippingIndicator, stream);
 
         if (_this.ClippingIndicator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
         if (_this.ClippingIndicator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.ClippingIndicator, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.ClippingIndicator, stream);
 
         if (_this.SupportsGainDb)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
         if (_this.SupportsGainDb)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsGainDb, stream);
 
         if (_this.MinGainDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
         if (_this.MinGainDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.MinGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.MinGainDb, stream);
 
         if (_this.MaxGainDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
         if (_this.MaxGainDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.MaxGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.MaxGainDb, stream);
 
         if (_this.GainDbStep != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
         if (_this.GainDbStep != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.GainDbStep, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.GainDbStep, stream);
 
         // Zero gain, the neutral setting, is the usual omitted case here.
         if (_this.GainDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
         if (_this.GainDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.GainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.GainDb, stream);
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
 
@@ -88,7 +88,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter {
     /// encoding misreads the stream from pos onward.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        Eldelin.Broker.Api.HeadroomAdjustmentItem _this = (Eldelin.Broker.Api.HeadroomAdjustmentItem)obj;
+        Zalsabex.Broker.Api.HeadroomAdjustmentItem _this = (Zalsabex.Broker.Api.HeadroomAdjustmentItem)obj;
         switch(methodid) {
             case 356: {
                 bool value = RemotingUtils.ReadBoolean(r, ref pos);
@@ -111,7 +111,7 @@ public class Eldelin_Broker_Api_HeadroomAdjustmentItem_Adapter : ITypeAdapter {
                 });
             } break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

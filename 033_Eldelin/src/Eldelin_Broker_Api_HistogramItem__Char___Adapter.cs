@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for a histogram entry keyed by a single character, with its count and priority
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_HistogramItem__char___Adapter : ITypeAdapter
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.HistogramItem<Char>();
+        return new Zalsabex.Broker.Api.HistogramItem<Char>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.HistogramItem<Char>)obj;
+        var h = (Zalsabex.Broker.Api.HistogramItem<Char>)obj;
 
         Int32 k;
         // Loops over (index, value) pairs until index 0. The mapping's LocalId picks the field.
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_HistogramItem__char___Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.HistogramItem<Char>)obj;
+        var h = (Zalsabex.Broker.Api.HistogramItem<Char>)obj;
 
         // A char of code 0 counts as unset and is not sent.
         if (h.Value != 0)

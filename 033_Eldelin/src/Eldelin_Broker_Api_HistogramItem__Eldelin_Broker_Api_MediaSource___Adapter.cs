@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for a histogram entry keyed by media source, with its count and priority flag.
@@ -17,12 +17,12 @@ public class Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource___
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>();
+        return new Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>)obj;
+        var h = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>)obj;
 
         Int32 k;
         // Reads (index, value) pairs until index 0. LocalId from the mapping chooses the field, so
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource___
             switch (p.LocalId)
             {
                 case 1:
-                    h.Value = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r,ref pos);
+                    h.Value = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r,ref pos);
                     break;
 
                 case 2:
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_MediaSource___
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>)obj;
+        var h = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>)obj;
 
         // Zero values and a false flag are not written. The receiver keeps the default it got from
         // Create.

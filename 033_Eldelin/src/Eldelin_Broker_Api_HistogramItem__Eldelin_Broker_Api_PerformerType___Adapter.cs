@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for a histogram entry keyed by performer type. It carries the key, its count and a
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>();
+        return new Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>)obj;
+        var h = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>)obj;
 
         Int32 k;
         // Properties arrive as (index, value) pairs until an index of 0. The index picks a mapping
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_
             switch (p.LocalId)
             {
                 case 1:
-                    h.Value = (Eldelin.Broker.Api.PerformerType)RemotingUtils.ReadInteger(r,ref pos);
+                    h.Value = (Zalsabex.Broker.Api.PerformerType)RemotingUtils.ReadInteger(r,ref pos);
                     break;
 
                 case 2:
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>)obj;
+        var h = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>)obj;
 
         // Fields equal to their default are left out. A reader keeps whatever the freshly created
         // object holds, so zero round-trips without being sent.

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 		/// <summary>
@@ -17,13 +17,13 @@ using System.IO;
 
 			public object Create(long oid)
 			{
-				var rslt = new Eldelin.Broker.Api.ImageSyncInfo();
+				var rslt = new Zalsabex.Broker.Api.ImageSyncInfo();
 				return rslt;
 			}
 
 			public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 			{
-				var target = (Eldelin.Broker.Api.ImageSyncInfo)obj;
+				var target = (Zalsabex.Broker.Api.ImageSyncInfo)obj;
 				int localid;
 				while ((localid = RemotingUtils.ReadFlexInt( r, ref pos)) != 0) {
 					PropertyMapping p = props[localid];
@@ -31,7 +31,7 @@ using System.IO;
 						case 1: {
 							// Nested objects are decoded by the context, which moves pos past the
 							// whole embedded record.
-							var tmp = (Eldelin.Broker.Api.Image)this._cx.GetObject(r, ref pos);
+							var tmp = (Zalsabex.Broker.Api.Image)this._cx.GetObject(r, ref pos);
 							target.Image = tmp;
 							break;
 						}
@@ -47,7 +47,7 @@ using System.IO;
 			}
 			public void Serialize( object obj, Stream stream)
 			{
-				var target = (Eldelin.Broker.Api.ImageSyncInfo)obj;
+				var target = (Zalsabex.Broker.Api.ImageSyncInfo)obj;
 				if( target.Image != null) {
 					// write start tag
 					RemotingUtils.WriteFlexInt(1, stream);

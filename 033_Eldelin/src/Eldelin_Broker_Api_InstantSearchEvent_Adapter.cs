@@ -1,9 +1,9 @@
 #pragma warning disable 162
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 
@@ -54,12 +54,12 @@ public class Eldelin_Broker_Api_InstantSearchEvent_Adapter : ITypeAdapter {
          // context object.
          RemotingUtils.ReadInteger(r, ref pos);
          int __Results_c = RemotingUtils.ReadInteger(r, ref pos); // collection count
-         x.Results = new System.Collections.Generic.List<Eldelin.Broker.Api.InstantSearchResult>(Math.Max(0, Math.Min(__Results_c, r.Length - pos)));
+         x.Results = new System.Collections.Generic.List<Zalsabex.Broker.Api.InstantSearchResult>(Math.Max(0, Math.Min(__Results_c, r.Length - pos)));
          for (int index = 0; index < __Results_c; index++)
          {
            // The cast throws if the stream holds an object of another type at this position.
            Object o = _cx.GetObject(r, ref pos);
-           Eldelin.Broker.Api.InstantSearchResult _val = (Eldelin.Broker.Api.InstantSearchResult)o;
+           Zalsabex.Broker.Api.InstantSearchResult _val = (Zalsabex.Broker.Api.InstantSearchResult)o;
            x.Results.Add(_val);
          }
          break;
@@ -73,10 +73,10 @@ public class Eldelin_Broker_Api_InstantSearchEvent_Adapter : ITypeAdapter {
          x.EventResolution = RemotingUtils.ReadString(r, ref pos);
          break;
         case 9:  // CloudTrace
-         x.CloudTrace = (Eldelin.Broker.Api.SearchCloudTrace)_cx.GetObject(r, ref pos);
+         x.CloudTrace = (Zalsabex.Broker.Api.SearchCloudTrace)_cx.GetObject(r, ref pos);
          break;
         case 10:  // ClientTrace
-         x.ClientTrace = (Eldelin.Broker.Api.SearchTrace)_cx.GetObject(r, ref pos);
+         x.ClientTrace = (Zalsabex.Broker.Api.SearchTrace)_cx.GetObject(r, ref pos);
          break;
         case 11:  // IsClassical
          x.IsClassical = RemotingUtils.ReadBoolean(r, ref pos);
@@ -123,8 +123,8 @@ public class Eldelin_Broker_Api_InstantSearchEvent_Adapter : ITypeAdapter {
       RemotingUtils.WriteFlexInt(5, stream);
       // The byte length covers all nested result objects, letting a reader skip them whole.
       int __Results_size = RemotingUtils.BeginLengthPrefix(stream); // length of collection in bytes
-      RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Eldelin.Broker.Api.InstantSearchResult>)x.Results).Count, stream);
-      foreach (Eldelin.Broker.Api.InstantSearchResult _val in x.Results) {
+      RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Zalsabex.Broker.Api.InstantSearchResult>)x.Results).Count, stream);
+      foreach (Zalsabex.Broker.Api.InstantSearchResult _val in x.Results) {
         _cx.PutObject(_val, stream, false);
       }
       RemotingUtils.EndLengthPrefix(stream, __Results_size);

@@ -1,9 +1,9 @@
 #pragma warning disable 162
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_InstantSearchResult_Adapter : ITypeAdapter {
          }
          break;
         case 4:  // AutocompleteResult
-         x.AutocompleteResult = (Eldelin.Broker.Api.AutocompleteResult)_cx.GetObject(r, ref pos);
+         x.AutocompleteResult = (Zalsabex.Broker.Api.AutocompleteResult)_cx.GetObject(r, ref pos);
          break;
         default:
          p.Skip(r, ref pos);

@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for LabelQueryOrdering: an ordering enum and a direction.

@@ -4,7 +4,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Reads and writes a LibraryEdit as tagged fields: each field is a flex-int tag followed by its
@@ -21,12 +21,12 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.LibraryEdit();
+		return new Zalsabex.Broker.Api.LibraryEdit();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.LibraryEdit) obj;
+		var h = (Zalsabex.Broker.Api.LibraryEdit) obj;
 	    int tag;
 		// Tag 0 is the terminator, so no field can use it. Each nonzero tag indexes props, so the
 		// props table must cover every tag the peer sends.
@@ -45,10 +45,10 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 						// The initial capacity is capped by the bytes left in the buffer, so a
 						// huge or negative count cannot force a large allocation. For example, a
 						// count of 1000000 with 40 bytes left reserves 40 slots.
-						h.Performers = new List<Eldelin.Broker.Api.PerformerEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Performers = new List<Zalsabex.Broker.Api.PerformerEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.PerformerEdit) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.PerformerEdit) _cx.GetObject(r, ref pos);
 							h.Performers.Add(ref_cookie);
 						}
 						break;
@@ -58,10 +58,10 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 					{
 						RemotingUtils.ReadInteger(r, ref pos);
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
-						h.Albums = new List<Eldelin.Broker.Api.AlbumEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Albums = new List<Zalsabex.Broker.Api.AlbumEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.AlbumEdit) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.AlbumEdit) _cx.GetObject(r, ref pos);
 							h.Albums.Add(ref_cookie);
 						}
 						break;
@@ -71,10 +71,10 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 					{
 						RemotingUtils.ReadInteger(r, ref pos);
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
-						h.Tracks = new List<Eldelin.Broker.Api.TrackEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Tracks = new List<Zalsabex.Broker.Api.TrackEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.TrackEdit) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.TrackEdit) _cx.GetObject(r, ref pos);
 							h.Tracks.Add(ref_cookie);
 						}
 						break;
@@ -84,10 +84,10 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 					{
 						RemotingUtils.ReadInteger(r, ref pos);
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
-						h.Works = new List<Eldelin.Broker.Api.WorkEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Works = new List<Zalsabex.Broker.Api.WorkEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.WorkEdit) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.WorkEdit) _cx.GetObject(r, ref pos);
 							h.Works.Add(ref_cookie);
 						}
 						break;
@@ -97,10 +97,10 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 					{
 						RemotingUtils.ReadInteger(r, ref pos);
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
-						h.Performances = new List<Eldelin.Broker.Api.PerformanceEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Performances = new List<Zalsabex.Broker.Api.PerformanceEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.PerformanceEdit) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.PerformanceEdit) _cx.GetObject(r, ref pos);
 							h.Performances.Add(ref_cookie);
 						}
 						break;
@@ -110,10 +110,10 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 					{
 						RemotingUtils.ReadInteger(r, ref pos);
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
-						h.Genres = new List<Eldelin.Broker.Api.GenreEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Genres = new List<Zalsabex.Broker.Api.GenreEdit>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.GenreEdit) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.GenreEdit) _cx.GetObject(r, ref pos);
 							h.Genres.Add(ref_cookie);
 						}
 						break;
@@ -129,7 +129,7 @@ public class Eldelin_Broker_Api_LibraryEdit_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.LibraryEdit) obj;
+		var h = (Zalsabex.Broker.Api.LibraryEdit) obj;
 
 		// A null list is not written, and the reader then leaves the property untouched. An empty
 		// list is still written with a count of 0, so null and empty stay distinct.

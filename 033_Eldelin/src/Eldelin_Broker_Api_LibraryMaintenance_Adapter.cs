@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for LibraryMaintenance clean-up requests, which hold three boolean switches.

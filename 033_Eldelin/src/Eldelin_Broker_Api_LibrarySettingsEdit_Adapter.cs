@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter that moves a settings-edit object across the remoting layer as a sparse list of numbered
@@ -17,7 +17,7 @@ public class Eldelin_Broker_Api_LibrarySettingsEdit_Adapter : ITypeAdapter {
     /// The object id is not used; every call yields a fresh settings object with all fields unset.
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.LibrarySettingsEdit();
+        return new Zalsabex.Broker.Api.LibrarySettingsEdit();
     }
 
     /// <summary>
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_LibrarySettingsEdit_Adapter : ITypeAdapter {
     /// consulted. An index beyond the bounds of props throws rather than being skipped.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        var o = (Eldelin.Broker.Api.LibrarySettingsEdit)obj;
+        var o = (Zalsabex.Broker.Api.LibrarySettingsEdit)obj;
         int idx;
         // A 0 index ends the object, so no property mapping may use index 0. Otherwise a field
         // would be cut short and its bytes read as the next index.
@@ -101,7 +101,7 @@ public class Eldelin_Broker_Api_LibrarySettingsEdit_Adapter : ITypeAdapter {
     /// one it never received.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        var o = (Eldelin.Broker.Api.LibrarySettingsEdit)obj;
+        var o = (Zalsabex.Broker.Api.LibrarySettingsEdit)obj;
         // Booleans are written only when HasValue is true, so WriteOptionalBoolean here always
         // receives a value. The optional encoding is still kept so that it matches
         // ReadOptionalBoolean in Populate.

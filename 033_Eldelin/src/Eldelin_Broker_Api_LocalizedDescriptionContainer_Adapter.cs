@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
-using IRemotingContext = Eldelin.Broker.Remoting.IRemotingContext;
-using PropertyMapping = Eldelin.Broker.Remoting.PropertyMapping;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
+using IRemotingContext = Zalsabex.Broker.Remoting.IRemotingContext;
+using PropertyMapping = Zalsabex.Broker.Remoting.PropertyMapping;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_LocalizedDescriptionContainer_Adapter : ITypeAdapter
 {
@@ -32,25 +32,25 @@ public class Eldelin_Broker_Api_LocalizedDescriptionContainer_Adapter : ITypeAda
             switch (prop.LocalId)
             { 
                 case 1: 
-                    target.Blobs = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LocalizedDescriptionText>)_cx.GetObject(r, ref pos);
+                    target.Blobs = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LocalizedDescriptionText>)_cx.GetObject(r, ref pos);
                     break;
                 case 2: 
                 {
                     RemotingUtils.ReadInteger(r, ref pos);
                     int bytelen = RemotingUtils.ReadInteger(r, ref pos);
-                    target.Images = new System.Collections.Generic.Dictionary<string, Eldelin.Broker.Api.Image>();
+                    target.Images = new System.Collections.Generic.Dictionary<string, Zalsabex.Broker.Api.Image>();
                     for (int i = 0; i < bytelen; i++)
                     {
                         string key;
-                        Eldelin.Broker.Api.Image keyvalue;
+                        Zalsabex.Broker.Api.Image keyvalue;
                         key = RemotingUtils.ReadString(r, ref pos);
-                        keyvalue = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+                        keyvalue = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                         target.Images.Add(key, keyvalue);
                     }
                     break;
                 }
                 case 3: 
-                    target.SelectedBlob = (Eldelin.Broker.Api.LocalizedDescriptionText)_cx.GetObject(r, ref pos);
+                    target.SelectedBlob = (Zalsabex.Broker.Api.LocalizedDescriptionText)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
-using IRemotingContext = Eldelin.Broker.Remoting.IRemotingContext;
-using PropertyMapping = Eldelin.Broker.Remoting.PropertyMapping;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
+using IRemotingContext = Zalsabex.Broker.Remoting.IRemotingContext;
+using PropertyMapping = Zalsabex.Broker.Remoting.PropertyMapping;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_LocalizedTextLookup_Adapter : ITypeAdapter
 {
@@ -35,11 +35,11 @@ public class Eldelin_Broker_Api_LocalizedTextLookup_Adapter : ITypeAdapter
                 {
                     RemotingUtils.ReadInteger(r, ref pos);
                     int size = RemotingUtils.ReadInteger(r, ref pos);
-                    target.List = new System.Collections.Generic.List<Eldelin.Broker.Api.LocalizedText>(Math.Max(0, Math.Min(size, r.Length - pos)));
+                    target.List = new System.Collections.Generic.List<Zalsabex.Broker.Api.LocalizedText>(Math.Max(0, Math.Min(size, r.Length - pos)));
                     for (int i = 0; i < size; i++)
                     {
-                        Eldelin.Broker.Api.LocalizedText entry;
-                        entry = (Eldelin.Broker.Api.LocalizedText)_cx.GetObject(r, ref pos);
+                        Zalsabex.Broker.Api.LocalizedText entry;
+                        entry = (Zalsabex.Broker.Api.LocalizedText)_cx.GetObject(r, ref pos);
                         target.List.Add(entry);
                     }
                     break;

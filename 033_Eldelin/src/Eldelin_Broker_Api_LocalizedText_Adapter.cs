@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
-using IRemotingContext = Eldelin.Broker.Remoting.IRemotingContext;
-using PropertyMapping = Eldelin.Broker.Remoting.PropertyMapping;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
+using IRemotingContext = Zalsabex.Broker.Remoting.IRemotingContext;
+using PropertyMapping = Zalsabex.Broker.Remoting.PropertyMapping;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_LocalizedText_Adapter : ITypeAdapter
 {

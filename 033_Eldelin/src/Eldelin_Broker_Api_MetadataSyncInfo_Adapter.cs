@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,13 +19,13 @@ using System.IO;
 
 			public object Create(long oid)
 			{
-				var rslt = new Eldelin.Broker.Api.MetadataSyncInfo();
+				var rslt = new Zalsabex.Broker.Api.MetadataSyncInfo();
 				return rslt;
 			}
 
 			public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 			{
-				var target = (Eldelin.Broker.Api.MetadataSyncInfo)obj;
+				var target = (Zalsabex.Broker.Api.MetadataSyncInfo)obj;
 				int localid;
 				while ((localid = RemotingUtils.ReadFlexInt( r, ref pos)) != 0) {
 					PropertyMapping p = props[localid];
@@ -51,9 +51,9 @@ using System.IO;
 								throw new InvalidDataException( "Negative element count" );
 							// A negative count has already been rejected, so Math.Min always gets
 							// a non-negative first argument.
-							target.Images = new List<Eldelin.Broker.Api.ImageSyncInfo>(Math.Min(count, r.Length - pos));
+							target.Images = new List<Zalsabex.Broker.Api.ImageSyncInfo>(Math.Min(count, r.Length - pos));
 							for( int i = 0; i < count; ++i ) {
-								var tmp = (Eldelin.Broker.Api.ImageSyncInfo)this._cx.GetObject(r, ref pos);
+								var tmp = (Zalsabex.Broker.Api.ImageSyncInfo)this._cx.GetObject(r, ref pos);
 								target.Images.Add(tmp);
 							}
 							break;
@@ -66,7 +66,7 @@ using System.IO;
 			}
 			public void Serialize( object obj, Stream stream)
 			{
-				var target = (Eldelin.Broker.Api.MetadataSyncInfo)obj;
+				var target = (Zalsabex.Broker.Api.MetadataSyncInfo)obj;
 				// A default Sooid is never written, so the reader keeps the default it had; a real
 				// value equal to default cannot be told apart from unset.
 				if( target.MediaId != default(Sooid)) {

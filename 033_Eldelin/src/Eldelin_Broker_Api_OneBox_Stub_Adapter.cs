@@ -1,17 +1,17 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Auto-generated Type adapter for remoting class Eldelin.Broker.Api.OneBox_Stub
 /// </summary>
-public class Eldelin_Broker_Api_OneBox_Stub_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_OneBox_Stub_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     /// <summary>
     /// Initialize with context
     /// </summary>
-    public Eldelin_Broker_Api_OneBox_Stub_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_OneBox_Stub_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     
@@ -19,39 +19,39 @@ public class Eldelin_Broker_Api_OneBox_Stub_Adapter : Eldelin.Broker.Remoting.IT
     /// Factory method called for each incoming object of this type
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.OneBox_Stub();
+        return new Zalsabex.Broker.Api.OneBox_Stub();
     }
     
     /// <summary>
     /// Deserialize incoming data into an object instance
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.OneBox_Stub hobj = (Eldelin.Broker.Api.OneBox_Stub)obj;
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        Zalsabex.Broker.Api.OneBox_Stub hobj = (Zalsabex.Broker.Api.OneBox_Stub)obj;
         int key;
         // Reads tagged fields until a zero tag, which Serialize always writes last; the tag
         // indexes props, so it must be a valid index there.
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             // Dispatch is on LocalId from the mapping, not on the raw tag, so the two numberings
             // can differ.
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId) {
                 case 1:
-                    hobj.ObjectId = Eldelin.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
+                    hobj.ObjectId = Zalsabex.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
                     break;
                 case 2:
-                    hobj.OneBoxType = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.OneBoxType = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 3:
-                    hobj.Reason = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.Reason = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4:
-                    hobj.ItemType = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.ItemType = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 5:
-                    hobj.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                    hobj.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                     break;
                 case 6:
-                    hobj.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                    hobj.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                     break;
                 case 7:
                     hobj.OneBox = _cx.GetObject(r, ref pos);
@@ -69,40 +69,40 @@ public class Eldelin_Broker_Api_OneBox_Stub_Adapter : Eldelin.Broker.Remoting.IT
     /// Serialize an object to byte array
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.OneBox_Stub hobj = (Eldelin.Broker.Api.OneBox_Stub)obj;
+        Zalsabex.Broker.Api.OneBox_Stub hobj = (Zalsabex.Broker.Api.OneBox_Stub)obj;
         // Fields holding their default value are left out entirely, and Populate then leaves that
         // property untouched.
         if (hobj.ObjectId!=default(System.Sooid)) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(hobj.ObjectId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(hobj.ObjectId, stream);
         }
         if (hobj.OneBoxType!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.OneBoxType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.OneBoxType, stream);
         }
         if (hobj.Reason!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.Reason, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.Reason, stream);
         }
         if (hobj.ItemType!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.ItemType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.ItemType, stream);
         }
         if (hobj.Album!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
             // Nested records go through the context so that their own adapters write them.
             _cx.PutObject(hobj.Album, stream, false);
         }
         if (hobj.Performer!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(hobj.Performer, stream, false);
         }
         if (hobj.OneBox!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(hobj.OneBox, stream, false);
         }
         // The zero tag ends the record; without it Populate would read past this object.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
     }
     
     // The following features are not supported on this platform

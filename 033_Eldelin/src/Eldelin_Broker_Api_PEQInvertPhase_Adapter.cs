@@ -1,11 +1,11 @@
 /// <summary>
 /// Adapts PEQInvertPhase; like PEQMute, it carries only the channel list and has no methods.
 /// </summary>
-public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQInvertPhase_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PEQInvertPhase_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : Eldelin.Broker.Remoting
         return new Eldelin_Broker_Api_PEQInvertPhase_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_PEQInvertPhase_Proxy proxy = (Eldelin_Broker_Api_PEQInvertPhase_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
@@ -27,14 +27,14 @@ public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : Eldelin.Broker.Remoting
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.PEQInvertPhase o = (Eldelin.Broker.Api.PEQInvertPhase)obj;
+        Zalsabex.Broker.Api.PEQInvertPhase o = (Zalsabex.Broker.Api.PEQInvertPhase)obj;
 
         if (null != o.Channels)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(o.Channels, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -50,12 +50,12 @@ public class Eldelin_Broker_Api_PEQInvertPhase_Adapter : Eldelin.Broker.Remoting
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.PEQInvertPhase o = (Eldelin.Broker.Api.PEQInvertPhase)obj;
+        Zalsabex.Broker.Api.PEQInvertPhase o = (Zalsabex.Broker.Api.PEQInvertPhase)obj;
 
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }

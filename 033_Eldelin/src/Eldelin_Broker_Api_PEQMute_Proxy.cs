@@ -1,11 +1,11 @@
 #nullable disable
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
-using RemotingThread = Eldelin.Broker.RemotingThread;
+using RemotingThread = Zalsabex.Broker.RemotingThread;
 using System;
-using static Eldelin.Broker.Remoting.RemotingUtils;
+using static Zalsabex.Broker.Remoting.RemotingUtils;
 
 /// <summary>
 /// Client-side copy of a remote mute list over PEQ channels. It is read-only, with no methods

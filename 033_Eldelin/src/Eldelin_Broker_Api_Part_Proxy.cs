@@ -1,6 +1,6 @@
 #pragma warning disable 108
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -8,15 +8,15 @@ using Eldelin.Concurrency;
 /// read through the SharedObject Read wrapper, so readers never touch fields that Populate is
 /// rewriting.
 /// </summary>
-public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Part_Proxy, Eldelin.Broker.RemotingThread>,
+public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Part_Proxy, Zalsabex.Broker.RemotingThread>,
                                IReferenceTypeProxy,
-                               Eldelin.Broker.Api.Part
+                               Zalsabex.Broker.Api.Part
 {
     private readonly IRemotingContext _cx;
     private readonly long  _oid;
         
     private long _backing__Eldelin_Broker_Api_Part_partid;
-    private Eldelin.Broker.Api.Section _backing__Eldelin_Broker_Api_Part_section;
+    private Zalsabex.Broker.Api.Section _backing__Eldelin_Broker_Api_Part_section;
     private int _backing__Eldelin_Broker_Api_Part_sequencenumber;
     private string _backing__Eldelin_Broker_Api_Part_title;
     private bool _backing__Eldelin_Broker_Api_Part_isalternate;
@@ -89,7 +89,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
                 case 2:
                     // The section arrives as an object reference resolved through the context, not
                     // as inline fields.
-                    _backing__Eldelin_Broker_Api_Part_section = (Eldelin.Broker.Api.Section)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Part_section = (Zalsabex.Broker.Api.Section)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
                     _backing__Eldelin_Broker_Api_Part_sequencenumber = RemotingUtils.ReadInteger(r, ref pos);
@@ -135,7 +135,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
     }
 
 
-    long Eldelin.Broker.Api.Part.PartId
+    long Zalsabex.Broker.Api.Part.PartId
     {
         get
         {
@@ -143,7 +143,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    Eldelin.Broker.Api.Section Eldelin.Broker.Api.Part.Section
+    Zalsabex.Broker.Api.Section Zalsabex.Broker.Api.Part.Section
     {
         get
         {
@@ -151,7 +151,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    int Eldelin.Broker.Api.Part.SequenceNumber
+    int Zalsabex.Broker.Api.Part.SequenceNumber
     {
         get
         {
@@ -159,7 +159,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    string Eldelin.Broker.Api.Part.Title
+    string Zalsabex.Broker.Api.Part.Title
     {
         get
         {
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    bool Eldelin.Broker.Api.Part.IsAlternate
+    bool Zalsabex.Broker.Api.Part.IsAlternate
     {
         get
         {
@@ -175,7 +175,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    string Eldelin.Broker.Api.Part.FirstLine
+    string Zalsabex.Broker.Api.Part.FirstLine
     {
         get
         {
@@ -183,7 +183,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    string Eldelin.Broker.Api.Part.Role
+    string Zalsabex.Broker.Api.Part.Role
     {
         get
         {
@@ -191,7 +191,7 @@ public class Eldelin_Broker_Api_Part_Proxy : SharedObject<Eldelin_Broker_Api_Par
         }
     }
 
-    int? Eldelin.Broker.Api.Part.Importance
+    int? Zalsabex.Broker.Api.Part.Importance
     {
         get
         {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 
 /// <summary>
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_AlbumLite___Adap
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>();
+        return new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)obj;
 
         Int32 k;
         // Reads (index, value) pairs until index 0. The field comes from the mapping's LocalId.
@@ -41,12 +41,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_AlbumLite___Adap
 
                     // Capacity is clamped to between 0 and the bytes left, so a bad count cannot
                     // over-allocate. For example, z = -3 gives 0.
-                    h.Items = new List<Eldelin.Broker.Api.AlbumLite>(Math.Max(0, Math.Min(z, r.Length - pos)));
+                    h.Items = new List<Zalsabex.Broker.Api.AlbumLite>(Math.Max(0, Math.Min(z, r.Length - pos)));
 
                     for (var i = 0; i < z; ++i)
                     {
                         // The context decodes each nested album and advances pos.
-                        var it = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                        var it = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
 
                         h.Items.Add(it);
                     }
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_AlbumLite___Adap
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)obj;
 
         // Only null is omitted. An empty list goes out with count 0.
         if (h.Items != null)

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 
 /// <summary>
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_PerformerLite___
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>();
+        return new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>)obj;
 
         Int32 k;
         // Reads (index, value) pairs until index 0. The field is picked by the mapping's LocalId.
@@ -41,12 +41,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_PerformerLite___
 
                     // Capacity is clamped to the bytes remaining and floored at 0. For example, z
                     // = 10 with 4 bytes left reserves 4.
-                    h.Items = new List<Eldelin.Broker.Api.PerformerLite>(Math.Max(0, Math.Min(z, r.Length - pos)));
+                    h.Items = new List<Zalsabex.Broker.Api.PerformerLite>(Math.Max(0, Math.Min(z, r.Length - pos)));
 
                     for (var i = 0; i < z; ++i)
                     {
                         // The context reads each nested performer and advances pos.
-                        var it = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                        var it = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
 
                         h.Items.Add(it);
                     }
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_PerformerLite___
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>)obj;
 
         // A null list is omitted, while an empty one is sent with count 0.
         if (h.Items != null)

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 
 /// <summary>
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_Playlist___Adapt
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>();
+        return new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)obj;
 
         Int32 k;
         // Reads (index, value) pairs until index 0. LocalId from the mapping picks the field.
@@ -41,12 +41,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_Playlist___Adapt
 
                     // Capacity is limited to the remaining bytes and never negative. For example,
                     // z = 500 with 12 bytes left reserves 12.
-                    h.Items = new List<Eldelin.Broker.Api.Playlist>(Math.Max(0, Math.Min(z, r.Length - pos)));
+                    h.Items = new List<Zalsabex.Broker.Api.Playlist>(Math.Max(0, Math.Min(z, r.Length - pos)));
 
                     for (var i = 0; i < z; ++i)
                     {
                         // The context reads each nested playlist and moves pos past it.
-                        var it = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                        var it = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
 
                         h.Items.Add(it);
                     }
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_Playlist___Adapt
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)obj;
 
         // Null Items are omitted, but an empty list is still written with count 0.
         if (h.Items != null)

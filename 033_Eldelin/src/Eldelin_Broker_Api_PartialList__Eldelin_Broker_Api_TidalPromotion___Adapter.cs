@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 
 /// <summary>
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TidalPromotion__
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>();
+        return new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TidalPromotion>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TidalPromotion>)obj;
 
         Int32 k;
         // Reads (index, value) pairs until index 0. The field is chosen by the mapping's LocalId.
@@ -43,13 +43,13 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TidalPromotion__
                     // Capacity is capped by the bytes left and floored at 0. A negative or
                     // oversized count cannot preallocate a huge list. For example, z = 1000 with
                     // 40 bytes left reserves 40.
-                    h.Items = new List<Eldelin.Broker.Api.TidalPromotion>(Math.Max(0, Math.Min(z, r.Length - pos)));
+                    h.Items = new List<Zalsabex.Broker.Api.TidalPromotion>(Math.Max(0, Math.Min(z, r.Length - pos)));
 
                     for (var i = 0; i < z; ++i)
                     {
                         // Each item goes through the context, which reads the nested object with
                         // its own adapter and advances pos.
-                        var it = (Eldelin.Broker.Api.TidalPromotion)_cx.GetObject(r, ref pos);
+                        var it = (Zalsabex.Broker.Api.TidalPromotion)_cx.GetObject(r, ref pos);
 
                         h.Items.Add(it);
                     }
@@ -74,7 +74,7 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TidalPromotion__
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TidalPromotion>)obj;
 
         // A null list is left out, while an empty list is sent with count 0. The receiver can
         // therefore tell the two apart.

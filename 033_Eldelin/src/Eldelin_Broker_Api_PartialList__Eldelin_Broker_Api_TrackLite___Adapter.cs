@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 
 /// <summary>
@@ -18,12 +18,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TrackLite___Adap
 
     public Object Create(Int64 oid)
     {
-        return new Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>();
+        return new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, Boolean initial, Byte[] r, ref Int32 pos)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>)obj;
 
         Int32 k;
         // Reads (index, value) pairs until index 0. The mapping's LocalId selects the field.
@@ -41,12 +41,12 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TrackLite___Adap
 
                     // Capacity is no more than the remaining bytes and at least 0. For example, z
                     // = 200 with 50 bytes left reserves 50.
-                    h.Items = new List<Eldelin.Broker.Api.TrackLite>(Math.Max(0, Math.Min(z, r.Length - pos)));
+                    h.Items = new List<Zalsabex.Broker.Api.TrackLite>(Math.Max(0, Math.Min(z, r.Length - pos)));
 
                     for (var i = 0; i < z; ++i)
                     {
                         // The context decodes each nested track and moves pos past it.
-                        var it = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                        var it = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
 
                         h.Items.Add(it);
                     }
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_TrackLite___Adap
 
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>)obj;
+        var h = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>)obj;
 
         // Null Items are left out. An empty list is written with count 0 so it stays distinct from
         // null.

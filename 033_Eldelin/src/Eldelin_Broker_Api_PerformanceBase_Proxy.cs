@@ -1,12 +1,12 @@
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client-side copy of a remote PerformanceBase, keyed by the object id it was built with; fields
 /// are written only through Populate and read through Read.
 /// </summary>
-public class Eldelin_Broker_Api_PerformanceBase_Proxy: SharedObject<Eldelin_Broker_Api_PerformanceBase_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, PerformanceBase
+public class Eldelin_Broker_Api_PerformanceBase_Proxy: SharedObject<Eldelin_Broker_Api_PerformanceBase_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, PerformanceBase
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
@@ -30,14 +30,14 @@ public class Eldelin_Broker_Api_PerformanceBase_Proxy: SharedObject<Eldelin_Brok
 	long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     long _backing__Eldelin_Broker_Api_PerformanceBase_performanceid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
-    Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_PerformanceBase_source;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
+    Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_PerformanceBase_source;
 
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_PerformanceBase_performanceid = 0;
         _backing__Eldelin_Broker_Api_PerformanceBase_broker = null;
-        _backing__Eldelin_Broker_Api_PerformanceBase_source = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_PerformanceBase_source = default(Zalsabex.Broker.Api.MediaSource);
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -62,11 +62,11 @@ public class Eldelin_Broker_Api_PerformanceBase_Proxy: SharedObject<Eldelin_Brok
                 break;
 
             case 2: /* Broker */
-                _backing__Eldelin_Broker_Api_PerformanceBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_PerformanceBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                 break;
 
             case 3: /* Source */
-                _backing__Eldelin_Broker_Api_PerformanceBase_source = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_PerformanceBase_source = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                 break;
 
             // Unknown properties are skipped so that pos stays aligned with the next index.

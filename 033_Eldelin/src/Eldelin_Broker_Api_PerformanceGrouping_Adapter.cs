@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for PerformanceGrouping: it carries two integer counts.
@@ -9,11 +9,11 @@ public class Eldelin_Broker_Api_PerformanceGrouping_Adapter : ITypeAdapter {
   public Eldelin_Broker_Api_PerformanceGrouping_Adapter(IRemotingContext cx) { _cx = cx; }
 
   public Object Create(long oid) {
-    return new Eldelin.Broker.Api.PerformanceGrouping();
+    return new Zalsabex.Broker.Api.PerformanceGrouping();
   }
 
   public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos) {
-    Eldelin.Broker.Api.PerformanceGrouping h = (Eldelin.Broker.Api.PerformanceGrouping)obj;
+    Zalsabex.Broker.Api.PerformanceGrouping h = (Zalsabex.Broker.Api.PerformanceGrouping)obj;
     int prop;
     while ((prop = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
       PropertyMapping p = props[prop];
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_PerformanceGrouping_Adapter : ITypeAdapter {
   }
 
   public void Serialize(Object obj, System.IO.Stream stream) {
-    Eldelin.Broker.Api.PerformanceGrouping h = (Eldelin.Broker.Api.PerformanceGrouping)obj;
+    Zalsabex.Broker.Api.PerformanceGrouping h = (Zalsabex.Broker.Api.PerformanceGrouping)obj;
     // A count of 0 is not sent, so a real zero cannot be told apart from "not set".
     if (h.TrackCount != 0) {
       RemotingUtils.WriteFlexInt(1, stream);

@@ -1,12 +1,12 @@
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client-side copy of a remote PerformerBase, keyed by the object id it was built with; fields are
 /// written only through Populate and read through Read.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerBase_Proxy: SharedObject<Eldelin_Broker_Api_PerformerBase_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, PerformerBase
+public class Eldelin_Broker_Api_PerformerBase_Proxy: SharedObject<Eldelin_Broker_Api_PerformerBase_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, PerformerBase
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
@@ -30,14 +30,14 @@ public class Eldelin_Broker_Api_PerformerBase_Proxy: SharedObject<Eldelin_Broker
 	long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     long _backing__Eldelin_Broker_Api_PerformerBase_performerid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformerBase_broker;
-    Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_PerformerBase_source;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformerBase_broker;
+    Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_PerformerBase_source;
 
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_PerformerBase_performerid = 0;
         _backing__Eldelin_Broker_Api_PerformerBase_broker = null;
-        _backing__Eldelin_Broker_Api_PerformerBase_source = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_PerformerBase_source = default(Zalsabex.Broker.Api.MediaSource);
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -61,11 +61,11 @@ public class Eldelin_Broker_Api_PerformerBase_Proxy: SharedObject<Eldelin_Broker
                 break;
 
             case 2: /* Broker */
-                _backing__Eldelin_Broker_Api_PerformerBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_PerformerBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                 break;
 
             case 3: /* Source */
-                _backing__Eldelin_Broker_Api_PerformerBase_source = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_PerformerBase_source = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                 break;
 
             // Unmapped properties are still consumed so later reads start at the right offset.

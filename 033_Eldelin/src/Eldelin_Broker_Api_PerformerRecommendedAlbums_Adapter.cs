@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_PerformerRecommendedAlbums_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_PerformerRecommendedAlbums_Adapter : ITypeAdapte
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.PerformerRecommendedAlbums();
+        return new Zalsabex.Broker.Api.PerformerRecommendedAlbums();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.PerformerRecommendedAlbums)obj;
+        var q_ = (Zalsabex.Broker.Api.PerformerRecommendedAlbums)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,13 +28,13 @@ public class Eldelin_Broker_Api_PerformerRecommendedAlbums_Adapter : ITypeAdapte
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.RecommendedAlbums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    q_.RecommendedAlbums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 case  2:
-                    q_.LatestAlbums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    q_.LatestAlbums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 case  3:
-                    q_.AppearsOnAlbums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    q_.AppearsOnAlbums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 case  4:
                     q_.IsComposer = RemotingUtils.ReadBoolean(r, ref pos);
@@ -49,7 +49,7 @@ public class Eldelin_Broker_Api_PerformerRecommendedAlbums_Adapter : ITypeAdapte
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.PerformerRecommendedAlbums)obj;
+        var q_ = (Zalsabex.Broker.Api.PerformerRecommendedAlbums)obj;
         if (q_.RecommendedAlbums != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for PerformerRelationship: each set field is written as its tag followed by its
@@ -10,11 +10,11 @@ public class Eldelin_Broker_Api_PerformerRelationship_Adapter : ITypeAdapter {
   public Eldelin_Broker_Api_PerformerRelationship_Adapter(IRemotingContext cx) { _cx = cx; }
 
   public Object Create(long oid) {
-    return new Eldelin.Broker.Api.PerformerRelationship();
+    return new Zalsabex.Broker.Api.PerformerRelationship();
   }
 
   public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos) {
-    Eldelin.Broker.Api.PerformerRelationship h = (Eldelin.Broker.Api.PerformerRelationship)obj;
+    Zalsabex.Broker.Api.PerformerRelationship h = (Zalsabex.Broker.Api.PerformerRelationship)obj;
     int prop;
     // Tag 0 ends the record, so no field may use 0 as its tag; the loop reads tag/value pairs
     // until that terminator.
@@ -23,8 +23,8 @@ public class Eldelin_Broker_Api_PerformerRelationship_Adapter : ITypeAdapter {
       // two sides may number fields differently.
       PropertyMapping p = props[prop];
       switch (p.LocalId) {
-        case 1:  h.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos); break;
-        case 2:  h.RelationshipType = (Eldelin.Broker.Api.PerformerRelationshipType)RemotingUtils.ReadInteger(r, ref pos); break;
+        case 1:  h.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos); break;
+        case 2:  h.RelationshipType = (Zalsabex.Broker.Api.PerformerRelationshipType)RemotingUtils.ReadInteger(r, ref pos); break;
         // Unknown fields are skipped through their mapping, so a newer peer can add fields without
         // breaking this reader.
         default: p.Skip(r, ref pos); break;
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_PerformerRelationship_Adapter : ITypeAdapter {
   }
 
   public void Serialize(Object obj, System.IO.Stream stream) {
-    Eldelin.Broker.Api.PerformerRelationship h = (Eldelin.Broker.Api.PerformerRelationship)obj;
+    Zalsabex.Broker.Api.PerformerRelationship h = (Zalsabex.Broker.Api.PerformerRelationship)obj;
     if (h.Performer != null) {
       RemotingUtils.WriteFlexInt(1, stream);
       _cx.PutObject(h.Performer, stream, false);

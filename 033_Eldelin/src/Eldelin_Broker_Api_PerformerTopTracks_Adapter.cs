@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_PerformerTopTracks_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_PerformerTopTracks_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.PerformerTopTracks();
+        return new Zalsabex.Broker.Api.PerformerTopTracks();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.PerformerTopTracks)obj;
+        var q_ = (Zalsabex.Broker.Api.PerformerTopTracks)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,10 +28,10 @@ public class Eldelin_Broker_Api_PerformerTopTracks_Adapter : ITypeAdapter
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.Popular = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    q_.Popular = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     break;
                 case  2:
-                    q_.InLibrary = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    q_.InLibrary = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     break;
 
                 default:
@@ -43,7 +43,7 @@ public class Eldelin_Broker_Api_PerformerTopTracks_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.PerformerTopTracks)obj;
+        var q_ = (Zalsabex.Broker.Api.PerformerTopTracks)obj;
         if (q_.Popular != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

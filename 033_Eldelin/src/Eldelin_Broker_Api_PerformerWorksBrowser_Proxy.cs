@@ -1,14 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client proxy for a remote works browser; state is filled by Populate and read through Read, and
 /// calls go out through Post with the method ids 1133 and 1134.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldelin_Broker_Api_PerformerWorksBrowser_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.PerformerWorksBrowser
+public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldelin_Broker_Api_PerformerWorksBrowser_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerWorksBrowser
 {
   private readonly IRemotingContext _cx;
   private readonly long _oid;
@@ -24,21 +24,21 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
     return copy;
   }
 
-  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PerformerWorksBrowser>> Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PerformerWorksBrowser>>();
+  private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PerformerWorksBrowser>> Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PerformerWorksBrowser>>();
 
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get { return _cx; }
   }
 
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get { return _oid; }
   }
 
-  private Eldelin.Broker.Api.WorkBrowserFilterInfo _backing__Eldelin_Broker_Api_PerformerWorksBrowser_filterinfo;
+  private Zalsabex.Broker.Api.WorkBrowserFilterInfo _backing__Eldelin_Broker_Api_PerformerWorksBrowser_filterinfo;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem> _backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___items;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkBrowserItem> _backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___items;
 
   /// <summary>
   /// Clears both cached values so that a non-initial update starts from nulls for any property it
@@ -54,7 +54,7 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
   /// Reads (property index, value) pairs from r starting at pos until a zero index, leaving pos
   /// after the terminator. An index outside props throws.
   /// </summary>
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
     // On the first fill nothing has been read yet, so no barrier, no reset and no change event are
     // needed.
@@ -64,14 +64,14 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
     }
     int ix;
     // Index 0 is the terminator, so real property indexes start at 1.
-    while ((ix = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) { // 0 terminates list
+    while ((ix = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) { // 0 terminates list
       var pm = props[ix];
       switch(pm.LocalId) {
         case 1:
-          _backing__Eldelin_Broker_Api_PerformerWorksBrowser_filterinfo = (Eldelin.Broker.Api.WorkBrowserFilterInfo)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_PerformerWorksBrowser_filterinfo = (Zalsabex.Broker.Api.WorkBrowserFilterInfo)_cx.GetObject(r, ref pos);
           break;
         case 2:
-          _backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___items = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___items = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkBrowserItem>)_cx.GetObject(r, ref pos);
           break;
         
         // Unknown ids must still be consumed, or pos would stop in the middle of a value and later
@@ -85,21 +85,21 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
     // Handlers run only after every field of this update is set, so they never see a partly filled
     // proxy.
     if (!initial)
-      FireEvent<Action<Eldelin.Broker.Api.PerformerWorksBrowser>>(Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___ChangedEvent, h => h(this));
+      FireEvent<Action<Zalsabex.Broker.Api.PerformerWorksBrowser>>(Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___ChangedEvent, h => h(this));
   }
 
   /// <summary>
   /// This type defines no server events, so any event id is an error.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
     switch (eid) {
       default:
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
   }
 
-  event System.Action<Eldelin.Broker.Api.PerformerWorksBrowser> Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerWorksBrowser, Eldelin.Broker.Api.WorkBrowserItem>.Changed
+  event System.Action<Zalsabex.Broker.Api.PerformerWorksBrowser> Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerWorksBrowser, Zalsabex.Broker.Api.WorkBrowserItem>.Changed
   {
     add {
       AddHandler(Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___ChangedEvent, value);
@@ -113,7 +113,7 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
   /// Encodes offset then count, in that order, for remote method 1133. The callback is optional and
   /// is posted back to the caller's context rather than run on the remoting thread.
   /// </summary>
-  void Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerWorksBrowser, Eldelin.Broker.Api.WorkBrowserItem>.Load(int offset, int count, Base.ResultCallback cb_result)
+  void Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerWorksBrowser, Zalsabex.Broker.Api.WorkBrowserItem>.Load(int offset, int count, Base.ResultCallback cb_result)
   {
     Post(clientcx => {
       using (var m = new MemoryStream()) {
@@ -130,7 +130,7 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
   /// <summary>
   /// Sends method 1134 with an empty argument buffer and no result callback.
   /// </summary>
-  void Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerWorksBrowser, Eldelin.Broker.Api.WorkBrowserItem>.Discard()
+  void Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerWorksBrowser, Zalsabex.Broker.Api.WorkBrowserItem>.Discard()
   {
     Post(clientcx => {
       using (var m = new MemoryStream()) {
@@ -139,12 +139,12 @@ public class Eldelin_Broker_Api_PerformerWorksBrowser_Proxy : SharedObject<Eldel
     });
   }
 
-  Eldelin.Broker.Api.WorkBrowserFilterInfo Eldelin.Broker.Api.PerformerWorksBrowser.FilterInfo
+  Zalsabex.Broker.Api.WorkBrowserFilterInfo Zalsabex.Broker.Api.PerformerWorksBrowser.FilterInfo
   {
     get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerWorksBrowser_filterinfo); }
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem> Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerWorksBrowser, Eldelin.Broker.Api.WorkBrowserItem>.Items
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkBrowserItem> Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerWorksBrowser, Zalsabex.Broker.Api.WorkBrowserItem>.Items
   {
     get { return Read(self => self._backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerWorksBrowser__Eldelin_Broker_Api_WorkBrowserItem___items); }
   }

@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for PlaceQueryCriteria: nested ordering, text filter, and four require/exclude flags on

@@ -6,7 +6,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for PlaySooidOptionalParameters; the same keyed property format, with value-type fields

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -17,13 +17,13 @@ using System.IO;
 
 			public object Create(long oid)
 			{
-				var rslt = new Eldelin.Broker.Api.Play();
+				var rslt = new Zalsabex.Broker.Api.Play();
 				return rslt;
 			}
 
 			public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 			{
-				var target = (Eldelin.Broker.Api.Play)obj;
+				var target = (Zalsabex.Broker.Api.Play)obj;
 				int localid;
 				while ((localid = RemotingUtils.ReadFlexInt( r, ref pos)) != 0) {
 					PropertyMapping p = props[localid];
@@ -79,7 +79,7 @@ using System.IO;
 			}
 			public void Serialize( object obj, Stream stream)
 			{
-				var target = (Eldelin.Broker.Api.Play)obj;
+				var target = (Zalsabex.Broker.Api.Play)obj;
 				if( target.ZoneId != default(Sooid)) {
 					// write start tag
 					RemotingUtils.WriteFlexInt(1, stream);

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
-using IRemotingContext = Eldelin.Broker.Remoting.IRemotingContext;
-using PropertyMapping = Eldelin.Broker.Remoting.PropertyMapping;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
+using IRemotingContext = Zalsabex.Broker.Remoting.IRemotingContext;
+using PropertyMapping = Zalsabex.Broker.Remoting.PropertyMapping;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_ProfileListeningDetails_Adapter : ITypeAdapter
 {
@@ -41,19 +41,19 @@ public class Eldelin_Broker_Api_ProfileListeningDetails_Adapter : ITypeAdapter
                     target.LastDay = RemotingUtils.ReadDateTime(r, ref pos);
                     break;
                 case 4: 
-                    target.TopPerformers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerLite>>)_cx.GetObject(r, ref pos);
+                    target.TopPerformers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerLite>>)_cx.GetObject(r, ref pos);
                     break;
                 case 5: 
                     target.MaxPerformerPlayTimeMinutes = RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 6: 
-                    target.TopAlbums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>)_cx.GetObject(r, ref pos);
+                    target.TopAlbums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>)_cx.GetObject(r, ref pos);
                     break;
                 case 7: 
                     target.MaxAlbumPlayTimeMinutes = RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 8: 
-                    target.Genres = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.BrowserGenre>>)_cx.GetObject(r, ref pos);
+                    target.Genres = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.BrowserGenre>>)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);

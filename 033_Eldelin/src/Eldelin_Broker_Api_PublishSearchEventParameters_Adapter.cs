@@ -1,5 +1,5 @@
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
 using System.IO;
 /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 
 #pragma warning disable 649, 1591, 0168
@@ -13,14 +13,14 @@ using Base;
 /// results return through callbacks posted back to the caller's context. CountryCode and Channels
 /// are local copies refreshed by Populate.
 /// </summary>
-public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Radio_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Radio
+public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Radio_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Radio
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     private string _backing__Eldelin_Broker_Api_Radio_countrycode;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel> _backing__Eldelin_Broker_Api_Radio_channels;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel> _backing__Eldelin_Broker_Api_Radio_channels;
 
-    internal Eldelin_Broker_Api_Radio_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_Radio_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -36,12 +36,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
         return ret;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -59,7 +59,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// props maps wire ids to local ids; pos advances past everything this proxy reads or skips in
     /// r.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // On an update (not the first fill) the write barrier is raised and both mirrored fields
         // are cleared first, so a property absent from this message reads as null rather than
@@ -86,7 +86,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 case 2:
                     // The channel list arrives as a remote object reference, resolved through the
                     // context rather than read inline.
-                    _backing__Eldelin_Broker_Api_Radio_channels = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Radio_channels = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel>)_cx.GetObject(r, ref pos);
                     break;
                 // Properties this proxy does not mirror are still consumed with Skip, so pos stays
                 // aligned for the ids that follow.
@@ -100,19 +100,19 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
         // has been read; the first fill raises no event.
         if (!initial)
         {
-            FireEvent<Action<Eldelin.Broker.Api.Radio>>(Eldelin_Broker_Api_Radio_ChangedEvent, delegate(Action<Eldelin.Broker.Api.Radio> h) { h(this); });
+            FireEvent<Action<Zalsabex.Broker.Api.Radio>>(Eldelin_Broker_Api_Radio_ChangedEvent, delegate(Action<Zalsabex.Broker.Api.Radio> h) { h(this); });
         }
     }
 
     /// <summary>
     /// Radio defines no remote events, so every event id is rejected as unknown.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid)
     {
     default:
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
     }
     
@@ -121,9 +121,9 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// The event table is static, shared by all proxy instances; AddHandler and RemoveHandler take
     /// the instance into account.
     /// </summary>
-    private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Radio>> Eldelin_Broker_Api_Radio_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Radio>>();
+    private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Radio>> Eldelin_Broker_Api_Radio_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Radio>>();
     
-    event Action<Eldelin.Broker.Api.Radio> Eldelin.Broker.Api.Radio.Changed
+    event Action<Zalsabex.Broker.Api.Radio> Zalsabex.Broker.Api.Radio.Changed
     {
         add
         {
@@ -138,7 +138,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 192. Only success or failure is reported; any reply bytes are ignored.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.CreateOrEdit(Eldelin.Broker.Api.ChannelData data, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Radio.CreateOrEdit(Zalsabex.Broker.Api.ChannelData data, ResultCallback cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -160,7 +160,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 193. Writes the channel id and reads a single ChannelData object from the reply.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.GetChannelData(System.Sooid channelid, ResultCallback<Eldelin.Broker.Api.ChannelData> cb_result)
+    void Zalsabex.Broker.Api.Radio.GetChannelData(System.Sooid channelid, ResultCallback<Zalsabex.Broker.Api.ChannelData> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -175,12 +175,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.ChannelData)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.ChannelData>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.ChannelData)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.ChannelData>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.ChannelData>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.ChannelData>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -191,7 +191,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 194. Sends the URL as a string and returns the ChannelData created for it.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.AddChannelByUrl(string url, ResultCallback<Eldelin.Broker.Api.ChannelData> cb_result)
+    void Zalsabex.Broker.Api.Radio.AddChannelByUrl(string url, ResultCallback<Zalsabex.Broker.Api.ChannelData> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -204,12 +204,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.ChannelData)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.ChannelData>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.ChannelData)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.ChannelData>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.ChannelData>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.ChannelData>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -221,7 +221,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// Method id 195. The profile id is written before the criteria; the receiver reads them in
     /// that order.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.ChannelQuery(System.Sooid profileid, Eldelin.Broker.Api.ChannelQueryCriteria criteria, ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Channel>> cb_result)
+    void Zalsabex.Broker.Api.Radio.ChannelQuery(System.Sooid profileid, Zalsabex.Broker.Api.ChannelQueryCriteria criteria, ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Channel>> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -235,12 +235,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Channel>)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Channel>>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Channel>)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Channel>>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Channel>>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Channel>>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -251,7 +251,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 196. The criteria are serialized remotely and returned as a raw byte array.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.SerializeChannelQuery(Eldelin.Broker.Api.ChannelQueryCriteria criteria, ResultCallback<byte[]> cb_result)
+    void Zalsabex.Broker.Api.Radio.SerializeChannelQuery(Zalsabex.Broker.Api.ChannelQueryCriteria criteria, ResultCallback<byte[]> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 197. Inverse of SerializeChannelQuery: bytes go out, criteria objects come back.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.DeserializeChannelQuery(byte[] bytes, ResultCallback<Eldelin.Broker.Api.ChannelQueryCriteria> cb_result)
+    void Zalsabex.Broker.Api.Radio.DeserializeChannelQuery(byte[] bytes, ResultCallback<Zalsabex.Broker.Api.ChannelQueryCriteria> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -295,12 +295,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.ChannelQueryCriteria)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.ChannelQueryCriteria>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.ChannelQueryCriteria)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.ChannelQueryCriteria>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.ChannelQueryCriteria>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.ChannelQueryCriteria>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -311,7 +311,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 198. Profile id, then browse criteria.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.BrowseCategories(System.Sooid profileid, Eldelin.Broker.Api.RadioBrowseCriteria criterid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RadioCategory>> cb_result)
+    void Zalsabex.Broker.Api.Radio.BrowseCategories(System.Sooid profileid, Zalsabex.Broker.Api.RadioBrowseCriteria criterid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RadioCategory>> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -325,12 +325,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RadioCategory>)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RadioCategory>>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RadioCategory>)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RadioCategory>>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RadioCategory>>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RadioCategory>>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -342,7 +342,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// Method id 199. Order is profile id, criteria, then count; a null count is still written as
     /// an optional integer so the layout stays fixed.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.BrowseChannels(System.Sooid profileid, Eldelin.Broker.Api.RadioBrowseCriteria criteria, int? count, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel>> cb_result)
+    void Zalsabex.Broker.Api.Radio.BrowseChannels(System.Sooid profileid, Zalsabex.Broker.Api.RadioBrowseCriteria criteria, int? count, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel>> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -357,12 +357,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel>)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel>>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel>)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel>>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel>>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel>>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -373,7 +373,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 200. Returns language names as a list of strings.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.BrowseLanguages(System.Sooid profileid, Eldelin.Broker.Api.RadioBrowseCriteria criteria, ResultCallback<Eldelin.Broker.Api.DataList<string>> cb_result)
+    void Zalsabex.Broker.Api.Radio.BrowseLanguages(System.Sooid profileid, Zalsabex.Broker.Api.RadioBrowseCriteria criteria, ResultCallback<Zalsabex.Broker.Api.DataList<string>> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -387,12 +387,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.DataList<string>>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.DataList<string>>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.DataList<string>>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.DataList<string>>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -403,7 +403,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 201. Fetches one category by id.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.GetCategory(System.Sooid categoryid, ResultCallback<Eldelin.Broker.Api.RadioCategory> cb_result)
+    void Zalsabex.Broker.Api.Radio.GetCategory(System.Sooid categoryid, ResultCallback<Zalsabex.Broker.Api.RadioCategory> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -416,12 +416,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.RadioCategory)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.RadioCategory>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.RadioCategory)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.RadioCategory>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.RadioCategory>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.RadioCategory>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -432,7 +432,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Method id 202. Fetches one channel by id.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.GetChannel(System.Sooid channelid, ResultCallback<Eldelin.Broker.Api.Channel> cb_result)
+    void Zalsabex.Broker.Api.Radio.GetChannel(System.Sooid channelid, ResultCallback<Zalsabex.Broker.Api.Channel> cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -445,12 +445,12 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
                 if (result.IsSuccess)
                 {
                     int pos = 0;
-                    var ret = (Eldelin.Broker.Api.Channel)_cx.GetObject(result.Value, ref pos);
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.Channel>(ret)); });
+                    var ret = (Zalsabex.Broker.Api.Channel)_cx.GetObject(result.Value, ref pos);
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.Channel>(ret)); });
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Eldelin.Broker.Api.Channel>(result)); /* pass along exception */ });
+                    if (cb_result != null) clientcx.Post(delegate() { cb_result(new Result<Zalsabex.Broker.Api.Channel>(result)); /* pass along exception */ });
                 }
             });
         }
@@ -462,7 +462,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// Method id 203. channel is written before stream; swapping them changes the meaning on the
     /// receiving side.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.MakeStreamDefault(Eldelin.Broker.Api.Channel channel, Eldelin.Broker.Api.ChannelStream stream, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Radio.MakeStreamDefault(Zalsabex.Broker.Api.Channel channel, Zalsabex.Broker.Api.ChannelStream stream, ResultCallback cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -484,7 +484,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// channels is dereferenced inside the posted delegate, so a null list fails there rather than
     /// at the call site.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.AddToLibrary(IList<Eldelin.Broker.Api.Channel> channels, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Radio.AddToLibrary(IList<Zalsabex.Broker.Api.Channel> channels, ResultCallback cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -498,7 +498,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
             // The element count is written before the items, so the list must not change while
             // this delegate runs, or the count and the items written will disagree.
             RemotingUtils.WriteInteger(channels.Count, requestBytes);
-            foreach (Eldelin.Broker.Api.Channel v1 in channels)
+            foreach (Zalsabex.Broker.Api.Channel v1 in channels)
             {
                 _cx.PutObject(v1, requestBytes, false);
             }
@@ -515,7 +515,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     /// <summary>
     /// Sends the channels with method id 205; the callback gets only success or the failure.
     /// </summary>
-    void Eldelin.Broker.Api.Radio.RemoveFromLibrary(IList<Eldelin.Broker.Api.Channel> channels, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Radio.RemoveFromLibrary(IList<Zalsabex.Broker.Api.Channel> channels, ResultCallback cb_result)
     {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx)
     {
@@ -526,7 +526,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
             // objects.
             int requestBytesPos = RemotingUtils.BeginLengthPrefix(requestBytes);
             RemotingUtils.WriteInteger(channels.Count, requestBytes);
-            foreach (Eldelin.Broker.Api.Channel v1 in channels)
+            foreach (Zalsabex.Broker.Api.Channel v1 in channels)
             {
                 _cx.PutObject(v1, requestBytes, false);
             }
@@ -540,7 +540,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
     });
     }
     
-    string Eldelin.Broker.Api.Radio.CountryCode
+    string Zalsabex.Broker.Api.Radio.CountryCode
     {
         get
         {
@@ -550,7 +550,7 @@ public class Eldelin_Broker_Api_Radio_Proxy : SharedObject<Eldelin_Broker_Api_Ra
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel> Eldelin.Broker.Api.Radio.Channels
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel> Zalsabex.Broker.Api.Radio.Channels
     {
         get
         {

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
-using IRemotingContext = Eldelin.Broker.Remoting.IRemotingContext;
-using PropertyMapping = Eldelin.Broker.Remoting.PropertyMapping;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
+using IRemotingContext = Zalsabex.Broker.Remoting.IRemotingContext;
+using PropertyMapping = Zalsabex.Broker.Remoting.PropertyMapping;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_RecentItem_Adapter : ITypeAdapter
 {
@@ -50,28 +50,28 @@ public class Eldelin_Broker_Api_RecentItem_Adapter : ITypeAdapter
                     target.Count = RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 7: 
-                    target.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                    target.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                     break;
                 case 8: 
-                    target.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                    target.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                     break;
                 case 9: 
-                    target.Performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                    target.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                     break;
                 case 10: 
-                    target.Work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                    target.Work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                     break;
                 case 11: 
-                    target.Channel = (Eldelin.Broker.Api.Channel)_cx.GetObject(r, ref pos);
+                    target.Channel = (Zalsabex.Broker.Api.Channel)_cx.GetObject(r, ref pos);
                     break;
                 case 12: 
-                    target.Tag = (Eldelin.Broker.Api.Tag)_cx.GetObject(r, ref pos);
+                    target.Tag = (Zalsabex.Broker.Api.Tag)_cx.GetObject(r, ref pos);
                     break;
                 case 13: 
-                    target.Playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                    target.Playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                     break;
                 case 14: 
-                    target.Genre = (Eldelin.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
+                    target.Genre = (Zalsabex.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
                     break;
                 case 15: 
                     target.Text = RemotingUtils.ReadString(r, ref pos);

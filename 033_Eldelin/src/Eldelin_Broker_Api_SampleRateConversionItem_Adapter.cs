@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
@@ -44,147 +44,147 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter 
     /// order and a 0 tag closes the record.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.SampleRateConversionItem _this = (Eldelin.Broker.Api.SampleRateConversionItem)obj;
+        Zalsabex.Broker.Api.SampleRateConversionItem _this = (Zalsabex.Broker.Api.SampleRateConversionItem)obj;
 
         // The flag is written only when true, so the value written after tag 1 is always true.
         if (_this.SupportsSRCFilterType)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
         if (_this.SupportsSRCFilterType)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsSRCFilterType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsSRCFilterType, stream);
 
         // List-like values go through the context rather than being written inline; the final
         // false argument is passed the same way for every such field here.
         if (_this.SupportedSRCFilterType != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
         if (_this.SupportedSRCFilterType != null)
             _cx.PutObject(_this.SupportedSRCFilterType, stream, false);
 
         if (_this.SRCFilterType != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
         if (_this.SRCFilterType != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.SRCFilterType, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.SRCFilterType, stream);
 
         if (_this.SupportsDSDModulator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
         if (_this.SupportsDSDModulator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDSDModulator, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDSDModulator, stream);
 
         if (_this.SupportedDSDModulator != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
         if (_this.SupportedDSDModulator != null)
             _cx.PutObject(_this.SupportedDSDModulator, stream, false);
 
         if (_this.DSDModulator != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
         if (_this.DSDModulator != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.DSDModulator, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.DSDModulator, stream);
 
         if (_this.SupportsParallelDSDModulator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
         if (_this.SupportsParallelDSDModulator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsParallelDSDModulator, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsParallelDSDModulator, stream);
 
         if (_this.ParallelDSDModulator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
         if (_this.ParallelDSDModulator)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.ParallelDSDModulator, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.ParallelDSDModulator, stream);
 
         if (_this.SupportsAllowDSDProcessing)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
         if (_this.SupportsAllowDSDProcessing)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsAllowDSDProcessing, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsAllowDSDProcessing, stream);
 
         if (_this.AllowDSDProcessing)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
         if (_this.AllowDSDProcessing)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.AllowDSDProcessing, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.AllowDSDProcessing, stream);
 
         if (_this.SupportsSampleRateConversionMode)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
         if (_this.SupportsSampleRateConversionMode)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsSampleRateConversionMode, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsSampleRateConversionMode, stream);
 
         if (_this.SupportedSampleRateConversionModes != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
         if (_this.SupportedSampleRateConversionModes != null)
             _cx.PutObject(_this.SupportedSampleRateConversionModes, stream, false);
 
         if (_this.SampleRateConversionMode != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
         if (_this.SampleRateConversionMode != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.SampleRateConversionMode, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.SampleRateConversionMode, stream);
 
         if (_this.SupportsSampleRateConversionRules)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
         if (_this.SupportsSampleRateConversionRules)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsSampleRateConversionRules, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsSampleRateConversionRules, stream);
 
         if (_this.SampleRateConversionRules != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
         if (_this.SampleRateConversionRules != null)
             _cx.PutObject(_this.SampleRateConversionRules, stream, false);
 
         if (_this.SupportsDsdOutputRate)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
         if (_this.SupportsDsdOutputRate)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdOutputRate, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdOutputRate, stream);
 
         if (_this.SupportedDsdOutputRates != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
         if (_this.SupportedDsdOutputRates != null)
             _cx.PutObject(_this.SupportedDsdOutputRates, stream, false);
 
         // Zero means "not sent", so a rate of 0 and an unset rate look the same to the reader.
         if (_this.DsdOutputRate != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
         if (_this.DsdOutputRate != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(_this.DsdOutputRate, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(_this.DsdOutputRate, stream);
 
         if (_this.SupportsDsdOutputGainAdjustmentDb)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(19, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(19, stream);
         if (_this.SupportsDsdOutputGainAdjustmentDb)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdOutputGainAdjustmentDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdOutputGainAdjustmentDb, stream);
 
         if (_this.SupportedDsdOutputGainAdjustmentDb != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(20, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(20, stream);
         if (_this.SupportedDsdOutputGainAdjustmentDb != null)
             _cx.PutObject(_this.SupportedDsdOutputGainAdjustmentDb, stream, false);
 
         // A gain of exactly 0.0 dB is omitted and read back as the default. A negative zero also
         // compares equal to 0 and is dropped.
         if (_this.DsdOutputGainAdjustmentDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(21, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(21, stream);
         if (_this.DsdOutputGainAdjustmentDb != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.DsdOutputGainAdjustmentDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.DsdOutputGainAdjustmentDb, stream);
 
         if (_this.SupportsDsdToPcmFilter)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(22, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(22, stream);
         if (_this.SupportsDsdToPcmFilter)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdToPcmFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdToPcmFilter, stream);
 
         if (_this.DsdToPcmFilter != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(23, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(23, stream);
         if (_this.DsdToPcmFilter != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.DsdToPcmFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.DsdToPcmFilter, stream);
 
         if (_this.SupportedDsdToPcmFilterValues != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(24, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(24, stream);
         if (_this.SupportedDsdToPcmFilterValues != null)
             _cx.PutObject(_this.SupportedDsdToPcmFilterValues, stream, false);
 
         if (_this.SupportsDsdToPcmGain)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(25, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(25, stream);
         if (_this.SupportsDsdToPcmGain)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdToPcmGain, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsDsdToPcmGain, stream);
 
         if (_this.DsdToPcmGain != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(26, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(26, stream);
         if (_this.DsdToPcmGain != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.DsdToPcmGain, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.DsdToPcmGain, stream);
 
         // The 0 terminator is required even when every field was skipped; an empty item is then
         // just this single tag.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
 
@@ -206,7 +206,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter 
     /// caller's numbering.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        Eldelin.Broker.Api.SampleRateConversionItem _this = (Eldelin.Broker.Api.SampleRateConversionItem)obj;
+        Zalsabex.Broker.Api.SampleRateConversionItem _this = (Zalsabex.Broker.Api.SampleRateConversionItem)obj;
         switch(methodid) {
             case 361: {
                 string srcFilterType = RemotingUtils.ReadString(r, ref pos);
@@ -303,7 +303,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Adapter : ITypeAdapter 
             // An id not listed here throws at once rather than going through cb_result, so the
             // caller must catch the exception itself.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client-side proxy for one server object, identified by the remoting context and object id. Reads
 /// come from a locally cached copy, and writes are sent as remote method calls.
 /// </summary>
-public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<Eldelin_Broker_Api_SampleRateConversionItem_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SampleRateConversionItem {
+public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<Eldelin_Broker_Api_SampleRateConversionItem_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SampleRateConversionItem {
   internal Eldelin_Broker_Api_SampleRateConversionItem_Proxy(IRemotingContext cx, long oid) {
     _cx = cx;
     _oid = oid;
@@ -82,7 +82,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssrcfiltertype = RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 2:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsrcfiltertype = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsrcfiltertype = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
         break;
       case 3:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_srcfiltertype = RemotingUtils.ReadString(r, ref pos);
@@ -91,7 +91,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdmodulator = RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 5:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdmodulator = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdmodulator = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
         break;
       case 6:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdmodulator = RemotingUtils.ReadString(r, ref pos);
@@ -112,7 +112,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssamplerateconversionmode = RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 12:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsamplerateconversionmodes = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsamplerateconversionmodes = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
         break;
       case 13:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionmode = RemotingUtils.ReadString(r, ref pos);
@@ -121,13 +121,13 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssamplerateconversionrules = RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 15:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionrules = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SampleRateConversionRule>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionrules = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SampleRateConversionRule>)_cx.GetObject(r, ref pos);
         break;
       case 16:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdoutputrate = RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 17:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputrates = (Eldelin.Broker.Api.DataList<int>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputrates = (Zalsabex.Broker.Api.DataList<int>)_cx.GetObject(r, ref pos);
         break;
       case 18:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdoutputrate = RemotingUtils.ReadInteger(r, ref pos);
@@ -136,7 +136,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdoutputgainadjustmentdb = RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 20:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputgainadjustmentdb = (Eldelin.Broker.Api.DataList<double>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputgainadjustmentdb = (Zalsabex.Broker.Api.DataList<double>)_cx.GetObject(r, ref pos);
         break;
       case 21:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdoutputgainadjustmentdb = RemotingUtils.ReadDouble(r, ref pos);
@@ -148,7 +148,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdtopcmfilter = RemotingUtils.ReadString(r, ref pos);
         break;
       case 24:
-        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdtopcmfiltervalues = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdtopcmfiltervalues = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
         break;
       case 25:
         _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdtopcmgain = RemotingUtils.ReadBoolean(r, ref pos);
@@ -168,26 +168,26 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
     // field of the refresh at once, never a partly filled copy. The first population raises no
     // event.
     if (!initial) {
-      FireEvent(Eldelin_Broker_Api_SampleRateConversionItem_ChangedEvent, h => h((Eldelin.Broker.Api.SampleRateConversionItem)this));
+      FireEvent(Eldelin_Broker_Api_SampleRateConversionItem_ChangedEvent, h => h((Zalsabex.Broker.Api.SampleRateConversionItem)this));
     }
   }
   void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
     switch (eid) {
     // This type declares no server events of its own, so any event id that reaches it is rejected
     // with an exception instead of being ignored.
-    default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
   }
   /// <summary>
   /// The event registry is static, shared by every instance; handlers are added and removed through
   /// the instance so that each one is tied to this object.
   /// </summary>
-  static Event<Action<Eldelin.Broker.Api.SampleRateConversionItem>> Eldelin_Broker_Api_SampleRateConversionItem_ChangedEvent = new Event<Action<Eldelin.Broker.Api.SampleRateConversionItem>>();
-  event Action<Eldelin.Broker.Api.SampleRateConversionItem> Eldelin.Broker.Api.SampleRateConversionItem.Changed {
+  static Event<Action<Zalsabex.Broker.Api.SampleRateConversionItem>> Eldelin_Broker_Api_SampleRateConversionItem_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.SampleRateConversionItem>>();
+  event Action<Zalsabex.Broker.Api.SampleRateConversionItem> Zalsabex.Broker.Api.SampleRateConversionItem.Changed {
     add { AddHandler(Eldelin_Broker_Api_SampleRateConversionItem_ChangedEvent, value); }
     remove { RemoveHandler(Eldelin_Broker_Api_SampleRateConversionItem_ChangedEvent, value); }
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetSRCFilterType(string value, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetSRCFilterType(string value, Base.ResultCallback cb_result) {
     // The call is built and sent on the posting thread; the captured client context is used so
     // that the result callback runs back on the caller's side and not on the remoting thread.
     Post(clientcx => {
@@ -203,7 +203,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetDSDModulator(string value, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetDSDModulator(string value, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         RemotingUtils.WriteString(value, ms);
@@ -213,7 +213,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetParallelDSDModulator(bool enable, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetParallelDSDModulator(bool enable, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         RemotingUtils.WriteBoolean(enable, ms);
@@ -223,7 +223,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetAllowDSDProcessing(bool enable, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetAllowDSDProcessing(bool enable, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         RemotingUtils.WriteBoolean(enable, ms);
@@ -233,7 +233,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetSampleRateConversionMode(string mode, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetSampleRateConversionMode(string mode, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         RemotingUtils.WriteString(mode, ms);
@@ -243,7 +243,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetDsdOutputRate(int rate, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetDsdOutputRate(int rate, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         // The rate is sent as an integer with no range check on this side; the supported values
@@ -255,7 +255,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetDsdOutputGainAdjustmentDb(double db, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetDsdOutputGainAdjustmentDb(double db, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         // The gain is sent as a double exactly as given; the supported values are listed in
@@ -267,7 +267,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetDsdToPcmFilter(string filt, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetDsdToPcmFilter(string filt, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         RemotingUtils.WriteString(filt, ms);
@@ -277,7 +277,7 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  void Eldelin.Broker.Api.SampleRateConversionItem.SetDsdToPcmGain(double gain, Base.ResultCallback cb_result) {
+  void Zalsabex.Broker.Api.SampleRateConversionItem.SetDsdToPcmGain(double gain, Base.ResultCallback cb_result) {
     Post(clientcx => {
       using (var ms = new MemoryStream()) {
         RemotingUtils.WriteDouble(gain, ms);
@@ -287,112 +287,112 @@ public class Eldelin_Broker_Api_SampleRateConversionItem_Proxy : SharedObject<El
       }
     });
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsSRCFilterType {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsSRCFilterType {
     // Reads go through Read so that they see a consistent snapshot of the cached fields, even
     // while Populate is replacing them.
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssrcfiltertype); }
   }
-  Eldelin.Broker.Api.DataList<string> Eldelin.Broker.Api.SampleRateConversionItem.SupportedSRCFilterType {
+  Zalsabex.Broker.Api.DataList<string> Zalsabex.Broker.Api.SampleRateConversionItem.SupportedSRCFilterType {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsrcfiltertype); }
   }
-  string Eldelin.Broker.Api.SampleRateConversionItem.SRCFilterType {
+  string Zalsabex.Broker.Api.SampleRateConversionItem.SRCFilterType {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_srcfiltertype); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsDSDModulator {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsDSDModulator {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdmodulator); }
   }
-  Eldelin.Broker.Api.DataList<string> Eldelin.Broker.Api.SampleRateConversionItem.SupportedDSDModulator {
+  Zalsabex.Broker.Api.DataList<string> Zalsabex.Broker.Api.SampleRateConversionItem.SupportedDSDModulator {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdmodulator); }
   }
-  string Eldelin.Broker.Api.SampleRateConversionItem.DSDModulator {
+  string Zalsabex.Broker.Api.SampleRateConversionItem.DSDModulator {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdmodulator); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsParallelDSDModulator {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsParallelDSDModulator {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsparalleldsdmodulator); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.ParallelDSDModulator {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.ParallelDSDModulator {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_paralleldsdmodulator); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsAllowDSDProcessing {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsAllowDSDProcessing {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsallowdsdprocessing); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.AllowDSDProcessing {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.AllowDSDProcessing {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_allowdsdprocessing); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsSampleRateConversionMode {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsSampleRateConversionMode {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssamplerateconversionmode); }
   }
-  Eldelin.Broker.Api.DataList<string> Eldelin.Broker.Api.SampleRateConversionItem.SupportedSampleRateConversionModes {
+  Zalsabex.Broker.Api.DataList<string> Zalsabex.Broker.Api.SampleRateConversionItem.SupportedSampleRateConversionModes {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsamplerateconversionmodes); }
   }
-  string Eldelin.Broker.Api.SampleRateConversionItem.SampleRateConversionMode {
+  string Zalsabex.Broker.Api.SampleRateConversionItem.SampleRateConversionMode {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionmode); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsSampleRateConversionRules {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsSampleRateConversionRules {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssamplerateconversionrules); }
   }
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SampleRateConversionRule> Eldelin.Broker.Api.SampleRateConversionItem.SampleRateConversionRules {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SampleRateConversionRule> Zalsabex.Broker.Api.SampleRateConversionItem.SampleRateConversionRules {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionrules); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsDsdOutputRate {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsDsdOutputRate {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdoutputrate); }
   }
-  Eldelin.Broker.Api.DataList<int> Eldelin.Broker.Api.SampleRateConversionItem.SupportedDsdOutputRates {
+  Zalsabex.Broker.Api.DataList<int> Zalsabex.Broker.Api.SampleRateConversionItem.SupportedDsdOutputRates {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputrates); }
   }
-  int Eldelin.Broker.Api.SampleRateConversionItem.DsdOutputRate {
+  int Zalsabex.Broker.Api.SampleRateConversionItem.DsdOutputRate {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdoutputrate); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsDsdOutputGainAdjustmentDb {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsDsdOutputGainAdjustmentDb {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdoutputgainadjustmentdb); }
   }
-  Eldelin.Broker.Api.DataList<double> Eldelin.Broker.Api.SampleRateConversionItem.SupportedDsdOutputGainAdjustmentDb {
+  Zalsabex.Broker.Api.DataList<double> Zalsabex.Broker.Api.SampleRateConversionItem.SupportedDsdOutputGainAdjustmentDb {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputgainadjustmentdb); }
   }
-  double Eldelin.Broker.Api.SampleRateConversionItem.DsdOutputGainAdjustmentDb {
+  double Zalsabex.Broker.Api.SampleRateConversionItem.DsdOutputGainAdjustmentDb {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdoutputgainadjustmentdb); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsDsdToPcmFilter {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsDsdToPcmFilter {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdtopcmfilter); }
   }
-  string Eldelin.Broker.Api.SampleRateConversionItem.DsdToPcmFilter {
+  string Zalsabex.Broker.Api.SampleRateConversionItem.DsdToPcmFilter {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdtopcmfilter); }
   }
-  Eldelin.Broker.Api.DataList<string> Eldelin.Broker.Api.SampleRateConversionItem.SupportedDsdToPcmFilterValues {
+  Zalsabex.Broker.Api.DataList<string> Zalsabex.Broker.Api.SampleRateConversionItem.SupportedDsdToPcmFilterValues {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdtopcmfiltervalues); }
   }
-  bool Eldelin.Broker.Api.SampleRateConversionItem.SupportsDsdToPcmGain {
+  bool Zalsabex.Broker.Api.SampleRateConversionItem.SupportsDsdToPcmGain {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdtopcmgain); }
   }
-  double Eldelin.Broker.Api.SampleRateConversionItem.DsdToPcmGain {
+  double Zalsabex.Broker.Api.SampleRateConversionItem.DsdToPcmGain {
     get { return Read(p => p._backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdtopcmgain); }
   }
   readonly IRemotingContext _cx;
   readonly long _oid;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssrcfiltertype;
-  Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsrcfiltertype;
+  Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsrcfiltertype;
   string _backing__Eldelin_Broker_Api_SampleRateConversionItem_srcfiltertype;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdmodulator;
-  Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdmodulator;
+  Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdmodulator;
   string _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdmodulator;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsparalleldsdmodulator;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_paralleldsdmodulator;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsallowdsdprocessing;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_allowdsdprocessing;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssamplerateconversionmode;
-  Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsamplerateconversionmodes;
+  Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportedsamplerateconversionmodes;
   string _backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionmode;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportssamplerateconversionrules;
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SampleRateConversionRule> _backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionrules;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SampleRateConversionRule> _backing__Eldelin_Broker_Api_SampleRateConversionItem_samplerateconversionrules;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdoutputrate;
-  Eldelin.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputrates;
+  Zalsabex.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputrates;
   int _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdoutputrate;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdoutputgainadjustmentdb;
-  Eldelin.Broker.Api.DataList<double> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputgainadjustmentdb;
+  Zalsabex.Broker.Api.DataList<double> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdoutputgainadjustmentdb;
   double _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdoutputgainadjustmentdb;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdtopcmfilter;
   string _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdtopcmfilter;
-  Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdtopcmfiltervalues;
+  Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_SampleRateConversionItem_supporteddsdtopcmfiltervalues;
   bool _backing__Eldelin_Broker_Api_SampleRateConversionItem_supportsdsdtopcmgain;
   double _backing__Eldelin_Broker_Api_SampleRateConversionItem_dsdtopcmgain;
 }

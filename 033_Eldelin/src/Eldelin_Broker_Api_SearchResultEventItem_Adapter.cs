@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
 using System.Collections.Generic;
 using System.IO;

@@ -1,22 +1,22 @@
-public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SearchResults_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.SearchResults, System.IDisposable {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SearchResults_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.SearchResults, System.IDisposable {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LabelLite> _backing__Eldelin_Broker_Api_SearchResults_labels;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre> _backing__Eldelin_Broker_Api_SearchResults_genres;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_mainperformers;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_performers;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_production;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_composers;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Playlist> _backing__Eldelin_Broker_Api_SearchResults_playlists;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite> _backing__Eldelin_Broker_Api_SearchResults_albums;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite> _backing__Eldelin_Broker_Api_SearchResults_tracks;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite> _backing__Eldelin_Broker_Api_SearchResults_works;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Tag> _backing__Eldelin_Broker_Api_SearchResults_tags;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LabelLite> _backing__Eldelin_Broker_Api_SearchResults_labels;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre> _backing__Eldelin_Broker_Api_SearchResults_genres;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_mainperformers;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_performers;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_production;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_SearchResults_composers;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Playlist> _backing__Eldelin_Broker_Api_SearchResults_playlists;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite> _backing__Eldelin_Broker_Api_SearchResults_albums;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite> _backing__Eldelin_Broker_Api_SearchResults_tracks;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite> _backing__Eldelin_Broker_Api_SearchResults_works;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Tag> _backing__Eldelin_Broker_Api_SearchResults_tags;
 
     /// <summary>
     /// Neither argument is checked; the proxy fills its lists only once Populate is called.
     /// </summary>
-    internal Eldelin_Broker_Api_SearchResults_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    internal Eldelin_Broker_Api_SearchResults_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         _cx = cx;
         _oid = oid;
     }
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
         return h;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get {
             return _cx;
         }
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
     /// <summary>
     /// Together with Context, the id identifies the remote object this proxy stands for.
     /// </summary>
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get {
             return _oid;
         }
@@ -67,7 +67,7 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
     /// the terminating 0. With initial true, the fields are filled without clearing and no notice
     /// is raised.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         // On an update, WriteBarrier comes before Reset and before any field is written, so the
         // stores below go through the SharedObject barrier.
         if (!initial) {
@@ -79,45 +79,45 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
         int k;
         // Each entry starts with a property index read as a flex int; an index of 0 ends the
         // update, so the server's mapping table must never use 0 for a real property.
-        while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             // The index selects an entry in the server-supplied mapping table, and that entry's
             // LocalId picks the field, so server and client may number properties differently.
-            Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
                 case 1:
                     // The cast throws if the server sends an object of another type for this
                     // property.
-                    _backing__Eldelin_Broker_Api_SearchResults_labels = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LabelLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_labels = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LabelLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_SearchResults_genres = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_genres = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_SearchResults_mainperformers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_mainperformers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 4:
-                    _backing__Eldelin_Broker_Api_SearchResults_performers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_performers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 5:
-                    _backing__Eldelin_Broker_Api_SearchResults_production = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_production = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 6:
-                    _backing__Eldelin_Broker_Api_SearchResults_composers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_composers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 7:
-                    _backing__Eldelin_Broker_Api_SearchResults_playlists = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Playlist>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_playlists = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Playlist>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 8:
-                    _backing__Eldelin_Broker_Api_SearchResults_albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 9:
-                    _backing__Eldelin_Broker_Api_SearchResults_tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 10:
-                    _backing__Eldelin_Broker_Api_SearchResults_works = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_works = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>)(object)_cx.GetObject(r, ref pos);
                     break;
                 case 11:
-                    _backing__Eldelin_Broker_Api_SearchResults_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Tag>)(object)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SearchResults_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Tag>)(object)_cx.GetObject(r, ref pos);
                     break;
                 // Properties this client has no field for are consumed with Skip so that pos stays
                 // aligned for the next entry; dropping this would misread the rest of the buffer.
@@ -129,7 +129,7 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
         // Changed fires only for updates, once after every field has been read, so handlers see
         // the whole new state and the first fill raises no notice.
         if (!initial) {
-            base.FireEvent<System.Action<Eldelin.Broker.Api.SearchResults>>(Eldelin_Broker_Api_SearchResults_ChangedEvent, h => h.Invoke(this));
+            base.FireEvent<System.Action<Zalsabex.Broker.Api.SearchResults>>(Eldelin_Broker_Api_SearchResults_ChangedEvent, h => h.Invoke(this));
         }
     }
 
@@ -137,10 +137,10 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
     /// No server events are defined for this type, so every event id is rejected with
     /// MissingEventException.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
         switch (eid) {
         default:
-            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
 
@@ -148,12 +148,12 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
     /// Handlers are kept in the SharedObject's registry under the static ChangedEvent key, not in a
     /// field of this instance.
     /// </summary>
-    event System.Action<Eldelin.Broker.Api.SearchResults> Eldelin.Broker.Api.SearchResults.Changed {
+    event System.Action<Zalsabex.Broker.Api.SearchResults> Zalsabex.Broker.Api.SearchResults.Changed {
         add {
-            base.AddHandler<System.Action<Eldelin.Broker.Api.SearchResults>>(Eldelin_Broker_Api_SearchResults_ChangedEvent, value);
+            base.AddHandler<System.Action<Zalsabex.Broker.Api.SearchResults>>(Eldelin_Broker_Api_SearchResults_ChangedEvent, value);
         }
         remove {
-            base.RemoveHandler<System.Action<Eldelin.Broker.Api.SearchResults>>(Eldelin_Broker_Api_SearchResults_ChangedEvent, value);
+            base.RemoveHandler<System.Action<Zalsabex.Broker.Api.SearchResults>>(Eldelin_Broker_Api_SearchResults_ChangedEvent, value);
         }
     }
 
@@ -175,69 +175,69 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
     /// Each getter reads through SharedObject.Read, so it sees whatever the latest Populate stored,
     /// and null when the server never sent that list.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LabelLite> Eldelin.Broker.Api.SearchResults.Labels {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LabelLite> Zalsabex.Broker.Api.SearchResults.Labels {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LabelLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_labels);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LabelLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_labels);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre> Eldelin.Broker.Api.SearchResults.Genres {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre> Zalsabex.Broker.Api.SearchResults.Genres {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre>>(self => self._backing__Eldelin_Broker_Api_SearchResults_genres);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre>>(self => self._backing__Eldelin_Broker_Api_SearchResults_genres);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.SearchResults.MainPerformers {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> Zalsabex.Broker.Api.SearchResults.MainPerformers {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_mainperformers);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_mainperformers);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.SearchResults.Performers {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> Zalsabex.Broker.Api.SearchResults.Performers {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_performers);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_performers);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.SearchResults.Production {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> Zalsabex.Broker.Api.SearchResults.Production {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_production);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_production);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.SearchResults.Composers {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> Zalsabex.Broker.Api.SearchResults.Composers {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_composers);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_composers);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Playlist> Eldelin.Broker.Api.SearchResults.Playlists {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Playlist> Zalsabex.Broker.Api.SearchResults.Playlists {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Playlist>>(self => self._backing__Eldelin_Broker_Api_SearchResults_playlists);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Playlist>>(self => self._backing__Eldelin_Broker_Api_SearchResults_playlists);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite> Eldelin.Broker.Api.SearchResults.Albums {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite> Zalsabex.Broker.Api.SearchResults.Albums {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_albums);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_albums);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite> Eldelin.Broker.Api.SearchResults.Tracks {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite> Zalsabex.Broker.Api.SearchResults.Tracks {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_tracks);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_tracks);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite> Eldelin.Broker.Api.SearchResults.Works {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite> Zalsabex.Broker.Api.SearchResults.Works {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_works);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>>(self => self._backing__Eldelin_Broker_Api_SearchResults_works);
         }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Tag> Eldelin.Broker.Api.SearchResults.Tags {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Tag> Zalsabex.Broker.Api.SearchResults.Tags {
         get {
-            return base.Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Tag>>(self => self._backing__Eldelin_Broker_Api_SearchResults_tags);
+            return base.Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Tag>>(self => self._backing__Eldelin_Broker_Api_SearchResults_tags);
         }
     }
 
@@ -245,5 +245,5 @@ public class Eldelin_Broker_Api_SearchResults_Proxy : Eldelin.Concurrency.Shared
     /// One static key is shared by all instances; the base class keeps handlers per object under
     /// it.
     /// </summary>
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.SearchResults>> Eldelin_Broker_Api_SearchResults_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.SearchResults>>();
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.SearchResults>> Eldelin_Broker_Api_SearchResults_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.SearchResults>>();
 }

@@ -1,8 +1,8 @@
 #pragma warning disable 162
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 

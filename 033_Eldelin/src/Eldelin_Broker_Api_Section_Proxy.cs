@@ -1,15 +1,15 @@
 #pragma warning disable 108
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client-side proxy for a remote Section, built the same way as the Part proxy. Here
 /// SequenceNumber is nullable, so a section may have no position.
 /// </summary>
-public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_Section_Proxy, Eldelin.Broker.RemotingThread>,
+public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_Section_Proxy, Zalsabex.Broker.RemotingThread>,
                                IReferenceTypeProxy,
-                               Eldelin.Broker.Api.Section
+                               Zalsabex.Broker.Api.Section
 {
     private readonly IRemotingContext _cx;
     private readonly long  _oid;
@@ -117,7 +117,7 @@ public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_
     }
 
 
-    long Eldelin.Broker.Api.Section.SectionId
+    long Zalsabex.Broker.Api.Section.SectionId
     {
         get
         {
@@ -125,7 +125,7 @@ public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    int? Eldelin.Broker.Api.Section.SequenceNumber
+    int? Zalsabex.Broker.Api.Section.SequenceNumber
     {
         get
         {
@@ -133,7 +133,7 @@ public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    string Eldelin.Broker.Api.Section.Title
+    string Zalsabex.Broker.Api.Section.Title
     {
         get
         {
@@ -141,7 +141,7 @@ public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    string Eldelin.Broker.Api.Section.FirstLine
+    string Zalsabex.Broker.Api.Section.FirstLine
     {
         get
         {
@@ -149,7 +149,7 @@ public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    string Eldelin.Broker.Api.Section.Role
+    string Zalsabex.Broker.Api.Section.Role
     {
         get
         {
@@ -157,7 +157,7 @@ public class Eldelin_Broker_Api_Section_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    int? Eldelin.Broker.Api.Section.Importance
+    int? Zalsabex.Broker.Api.Section.Importance
     {
         get
         {

@@ -3,14 +3,14 @@ using Eldelin.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side cache of one remote signal path element, addressed by _oid within _cx. Fields change
 /// only through Populate and Reset. Every getter reads its field through Read instead of touching
 /// it directly.
 /// </summary>
-public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Broker_Api_SignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SignalPathElement
+public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Broker_Api_SignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SignalPathElement
 {
     readonly IRemotingContext _cx;
     readonly long             _oid;
@@ -375,7 +375,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
     /// the server. Before the first Populate, or after a refresh that left the field out, it
     /// returns the default.
     /// </summary>
-    SignalPathQuality Eldelin.Broker.Api.SignalPathElement.Quality
+    SignalPathQuality Zalsabex.Broker.Api.SignalPathElement.Quality
     {
         get
         {
@@ -389,7 +389,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
     /// The value is the integer last read for LocalId 2. It is 0 if the last record did not include
     /// it.
     /// </summary>
-    int Eldelin.Broker.Api.SignalPathElement.UniqueId
+    int Zalsabex.Broker.Api.SignalPathElement.UniqueId
     {
         get
         {
@@ -401,7 +401,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
     /// Returns null when the last record carried no entry for LocalId 3 or carried a null
     /// reference. The same applies to every element getter below.
     /// </summary>
-    SourceSignalPathElement Eldelin.Broker.Api.SignalPathElement.Source
+    SourceSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Source
     {
         get
         {
@@ -409,7 +409,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    UpgradeBitDepthSignalPathElement Eldelin.Broker.Api.SignalPathElement.UpgradeBitDepth
+    UpgradeBitDepthSignalPathElement Zalsabex.Broker.Api.SignalPathElement.UpgradeBitDepth
     {
         get
         {
@@ -417,7 +417,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    VolumeNormalizationSignalPathElement Eldelin.Broker.Api.SignalPathElement.VolumeNormalization
+    VolumeNormalizationSignalPathElement Zalsabex.Broker.Api.SignalPathElement.VolumeNormalization
     {
         get
         {
@@ -425,7 +425,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    CrossFadeSignalPathElement Eldelin.Broker.Api.SignalPathElement.CrossFade
+    CrossFadeSignalPathElement Zalsabex.Broker.Api.SignalPathElement.CrossFade
     {
         get
         {
@@ -433,7 +433,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    SampleRateConversionSignalPathElement Eldelin.Broker.Api.SignalPathElement.SampleRateConversion
+    SampleRateConversionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.SampleRateConversion
     {
         get
         {
@@ -441,7 +441,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DsdSampleRateConversionSignalPathElement Eldelin.Broker.Api.SignalPathElement.DsdSampleRateConversion
+    DsdSampleRateConversionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DsdSampleRateConversion
     {
         get
         {
@@ -449,7 +449,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MonoToStereoSignalPathElement Eldelin.Broker.Api.SignalPathElement.MonoToStereo
+    MonoToStereoSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MonoToStereo
     {
         get
         {
@@ -457,7 +457,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    TruncateSignalPathElement Eldelin.Broker.Api.SignalPathElement.Truncate
+    TruncateSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Truncate
     {
         get
         {
@@ -465,7 +465,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MQBRestoreSignalPathElement Eldelin.Broker.Api.SignalPathElement.MQBRestore
+    MQBRestoreSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MQBRestore
     {
         get
         {
@@ -473,7 +473,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MQBPreserveSignalPathElement Eldelin.Broker.Api.SignalPathElement.MQBPreserve
+    MQBPreserveSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MQBPreserve
     {
         get
         {
@@ -481,7 +481,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DitherSignalPathElement Eldelin.Broker.Api.SignalPathElement.Dither
+    DitherSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Dither
     {
         get
         {
@@ -489,7 +489,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DigitalVolumeSignalPathElement Eldelin.Broker.Api.SignalPathElement.DigitalVolume
+    DigitalVolumeSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DigitalVolume
     {
         get
         {
@@ -497,7 +497,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    HeadroomGainSignalPathElement Eldelin.Broker.Api.SignalPathElement.HeadroomGain
+    HeadroomGainSignalPathElement Zalsabex.Broker.Api.SignalPathElement.HeadroomGain
     {
         get
         {
@@ -505,7 +505,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    AnalogVolumeSignalPathElement Eldelin.Broker.Api.SignalPathElement.AnalogVolume
+    AnalogVolumeSignalPathElement Zalsabex.Broker.Api.SignalPathElement.AnalogVolume
     {
         get
         {
@@ -513,7 +513,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    OutputSignalPathElement Eldelin.Broker.Api.SignalPathElement.Output
+    OutputSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Output
     {
         get
         {
@@ -521,7 +521,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DsdToPcmSignalPathElement Eldelin.Broker.Api.SignalPathElement.DsdToPcm
+    DsdToPcmSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DsdToPcm
     {
         get
         {
@@ -529,7 +529,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    PcmToDsdSignalPathElement Eldelin.Broker.Api.SignalPathElement.PcmToDsd
+    PcmToDsdSignalPathElement Zalsabex.Broker.Api.SignalPathElement.PcmToDsd
     {
         get
         {
@@ -537,7 +537,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DsdEncapsulateSignalPathElement Eldelin.Broker.Api.SignalPathElement.DsdEncapsulate
+    DsdEncapsulateSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DsdEncapsulate
     {
         get
         {
@@ -545,7 +545,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    RaatSignalPathElement Eldelin.Broker.Api.SignalPathElement.Raat
+    RaatSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Raat
     {
         get
         {
@@ -553,7 +553,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    HQPlayerSignalPathElement Eldelin.Broker.Api.SignalPathElement.HQPlayer
+    HQPlayerSignalPathElement Zalsabex.Broker.Api.SignalPathElement.HQPlayer
     {
         get
         {
@@ -561,7 +561,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    TelnorexAirSignalPathElement Eldelin.Broker.Api.SignalPathElement.TelnorexAir
+    TelnorexAirSignalPathElement Zalsabex.Broker.Api.SignalPathElement.TelnorexAir
     {
         get
         {
@@ -569,7 +569,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    SpeakerSetupSignalPathElement Eldelin.Broker.Api.SignalPathElement.SpeakerSetup
+    SpeakerSetupSignalPathElement Zalsabex.Broker.Api.SignalPathElement.SpeakerSetup
     {
         get
         {
@@ -577,7 +577,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ParametricEQSignalPathElement Eldelin.Broker.Api.SignalPathElement.ParametricEQ
+    ParametricEQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ParametricEQ
     {
         get
         {
@@ -585,7 +585,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ProceduralEQSignalPathElement Eldelin.Broker.Api.SignalPathElement.ProceduralEQ
+    ProceduralEQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ProceduralEQ
     {
         get
         {
@@ -593,7 +593,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    OHDSignalPathElement Eldelin.Broker.Api.SignalPathElement.OpenHeadphones
+    OHDSignalPathElement Zalsabex.Broker.Api.SignalPathElement.OpenHeadphones
     {
         get
         {
@@ -601,7 +601,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    LoudnessSignalPathElement Eldelin.Broker.Api.SignalPathElement.Loudness
+    LoudnessSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Loudness
     {
         get
         {
@@ -609,7 +609,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    UpmixingSignalPathElement Eldelin.Broker.Api.SignalPathElement.Upmixing
+    UpmixingSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Upmixing
     {
         get
         {
@@ -617,7 +617,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ConvolutionSignalPathElement Eldelin.Broker.Api.SignalPathElement.Convolution
+    ConvolutionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Convolution
     {
         get
         {
@@ -625,7 +625,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ChannelMappingSignalPathElement Eldelin.Broker.Api.SignalPathElement.ChannelMapping
+    ChannelMappingSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ChannelMapping
     {
         get
         {
@@ -633,7 +633,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    ChannelMixingSignalPathElement Eldelin.Broker.Api.SignalPathElement.ChannelMixing
+    ChannelMixingSignalPathElement Zalsabex.Broker.Api.SignalPathElement.ChannelMixing
     {
         get
         {
@@ -641,7 +641,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    CrossfeedSignalPathElement Eldelin.Broker.Api.SignalPathElement.Crossfeed
+    CrossfeedSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Crossfeed
     {
         get
         {
@@ -649,7 +649,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    EQSignalPathElement Eldelin.Broker.Api.SignalPathElement.EQ
+    EQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.EQ
     {
         get
         {
@@ -657,7 +657,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    AudioDistributionSignalPathElement Eldelin.Broker.Api.SignalPathElement.AudioDistribution
+    AudioDistributionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.AudioDistribution
     {
         get
         {
@@ -665,7 +665,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    InvertPhaseSignalPathElement Eldelin.Broker.Api.SignalPathElement.InvertPhase
+    InvertPhaseSignalPathElement Zalsabex.Broker.Api.SignalPathElement.InvertPhase
     {
         get
         {
@@ -673,7 +673,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DownmixToMonoSignalPathElement Eldelin.Broker.Api.SignalPathElement.DownmixToMono
+    DownmixToMonoSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DownmixToMono
     {
         get
         {
@@ -681,7 +681,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    BalanceSignalPathElement Eldelin.Broker.Api.SignalPathElement.Balance
+    BalanceSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Balance
     {
         get
         {
@@ -689,7 +689,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DelaySignalPathElement Eldelin.Broker.Api.SignalPathElement.Delay
+    DelaySignalPathElement Zalsabex.Broker.Api.SignalPathElement.Delay
     {
         get
         {
@@ -697,7 +697,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    DspSignalPathElement Eldelin.Broker.Api.SignalPathElement.DSP
+    DspSignalPathElement Zalsabex.Broker.Api.SignalPathElement.DSP
     {
         get
         {
@@ -705,7 +705,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    WirelessTransmissionSignalPathElement Eldelin.Broker.Api.SignalPathElement.WirelessTransmission
+    WirelessTransmissionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.WirelessTransmission
     {
         get
         {
@@ -713,7 +713,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    WiredTransmissionSignalPathElement Eldelin.Broker.Api.SignalPathElement.WiredTransmission
+    WiredTransmissionSignalPathElement Zalsabex.Broker.Api.SignalPathElement.WiredTransmission
     {
         get
         {
@@ -721,7 +721,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    AmplifierSignalPathElement Eldelin.Broker.Api.SignalPathElement.Amplifier
+    AmplifierSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Amplifier
     {
         get
         {
@@ -729,7 +729,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MQASignalPathElement Eldelin.Broker.Api.SignalPathElement.MQA
+    MQASignalPathElement Zalsabex.Broker.Api.SignalPathElement.MQA
     {
         get
         {
@@ -737,7 +737,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    WisaSignalPathElement Eldelin.Broker.Api.SignalPathElement.Wisa
+    WisaSignalPathElement Zalsabex.Broker.Api.SignalPathElement.Wisa
     {
         get
         {
@@ -745,7 +745,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    MultiBandEQSignalPathElement Eldelin.Broker.Api.SignalPathElement.MultiBandEQ
+    MultiBandEQSignalPathElement Zalsabex.Broker.Api.SignalPathElement.MultiBandEQ
     {
         get
         {
@@ -753,7 +753,7 @@ public class Eldelin_Broker_Api_SignalPathElement_Proxy: SharedObject<Eldelin_Br
         }
     }
 
-    SpeakerPlacementSignalPathElement Eldelin.Broker.Api.SignalPathElement.SpeakerPlacement
+    SpeakerPlacementSignalPathElement Zalsabex.Broker.Api.SignalPathElement.SpeakerPlacement
     {
         get
         {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_SmartTagCriteria_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_SmartTagCriteria_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.SmartTagCriteria();
+        return new Zalsabex.Broker.Api.SmartTagCriteria();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.SmartTagCriteria)obj;
+        var q_ = (Zalsabex.Broker.Api.SmartTagCriteria)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,19 +28,19 @@ public class Eldelin_Broker_Api_SmartTagCriteria_Adapter : ITypeAdapter
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.AlbumCriteria = (Eldelin.Broker.Api.AlbumQueryCriteria)_cx.GetObject(r, ref pos);
+                    q_.AlbumCriteria = (Zalsabex.Broker.Api.AlbumQueryCriteria)_cx.GetObject(r, ref pos);
                     break;
                 case  2:
-                    q_.TrackCriteria = (Eldelin.Broker.Api.TrackQueryCriteria)_cx.GetObject(r, ref pos);
+                    q_.TrackCriteria = (Zalsabex.Broker.Api.TrackQueryCriteria)_cx.GetObject(r, ref pos);
                     break;
                 case  3:
-                    q_.PerformerCriteria = (Eldelin.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
+                    q_.PerformerCriteria = (Zalsabex.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
                     break;
                 case  4:
-                    q_.WorkCriteria = (Eldelin.Broker.Api.WorkQueryCriteria)_cx.GetObject(r, ref pos);
+                    q_.WorkCriteria = (Zalsabex.Broker.Api.WorkQueryCriteria)_cx.GetObject(r, ref pos);
                     break;
                 case  5:
-                    q_.ComposerCriteria = (Eldelin.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
+                    q_.ComposerCriteria = (Zalsabex.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
                     break;
 
                 default:
@@ -52,7 +52,7 @@ public class Eldelin_Broker_Api_SmartTagCriteria_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.SmartTagCriteria)obj;
+        var q_ = (Zalsabex.Broker.Api.SmartTagCriteria)obj;
         if (q_.AlbumCriteria != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

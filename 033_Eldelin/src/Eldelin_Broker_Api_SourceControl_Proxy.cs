@@ -2,9 +2,9 @@
 /// Client-side proxy for a remote source control object. It caches status, display name, standby
 /// support and the control key, and forwards standby commands to the server.
 /// </summary>
-public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.SourceControl
+public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.SourceControl
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
     string _backing__Eldelin_Broker_Api_SourceControl_status;
@@ -12,7 +12,7 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
     bool _backing__Eldelin_Broker_Api_SourceControl_supportsstandby;
     string _backing__Eldelin_Broker_Api_SourceControl_controlkey;
 
-    internal Eldelin_Broker_Api_SourceControl_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_SourceControl_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx; _oid = oid;
     }
@@ -21,8 +21,8 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
         var __copy = base.MemberwiseClone();
         return ((Eldelin_Broker_Api_SourceControl_Proxy)(__copy));
     }
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_SourceControl_status = default(string);
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
     /// values, ending with 0. Updates clear every field before reading and raise Changed once at
     /// the end.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!(initial))
         {
@@ -45,29 +45,29 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
             Reset();
         }
         int sel;
-        while (((sel = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0))
+        while (((sel = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0))
         {
             var __xprop = props[sel];
             switch (__xprop.LocalId)
             {
                 case 1:
                 {
-                    _backing__Eldelin_Broker_Api_SourceControl_status = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SourceControl_status = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 }
                 case 2:
                 {
-                    _backing__Eldelin_Broker_Api_SourceControl_displayname = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SourceControl_displayname = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 }
                 case 3:
                 {
-                    _backing__Eldelin_Broker_Api_SourceControl_supportsstandby = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SourceControl_supportsstandby = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 }
                 case 4:
                 {
-                    _backing__Eldelin_Broker_Api_SourceControl_controlkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_SourceControl_controlkey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 }
                 // Unknown properties must still be skipped so that pos stays on a selector
@@ -82,35 +82,35 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
         // Only updates raise Changed. The initial population is silent.
         if (!(initial))
         {
-            FireEvent<System.Action<Eldelin.Broker.Api.SourceControl>>(Eldelin_Broker_Api_SourceControl_ChangedEvent, ((h) => h(this)));
+            FireEvent<System.Action<Zalsabex.Broker.Api.SourceControl>>(Eldelin_Broker_Api_SourceControl_ChangedEvent, ((h) => h(this)));
         }
     }
 
     /// <summary>
     /// No events are defined for this type, so every event id is rejected.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException(("unknown event id: " + eid.ToString()));
+        throw new Zalsabex.Broker.Remoting.MissingEventException(("unknown event id: " + eid.ToString()));
     }
-    event System.Action<Eldelin.Broker.Api.SourceControl> Eldelin.Broker.Api.SourceControl.Changed
+    event System.Action<Zalsabex.Broker.Api.SourceControl> Zalsabex.Broker.Api.SourceControl.Changed
     {
         add
         {
-            AddHandler<System.Action<Eldelin.Broker.Api.SourceControl>>(Eldelin_Broker_Api_SourceControl_ChangedEvent, value);
+            AddHandler<System.Action<Zalsabex.Broker.Api.SourceControl>>(Eldelin_Broker_Api_SourceControl_ChangedEvent, value);
         }
         remove
         {
-            RemoveHandler<System.Action<Eldelin.Broker.Api.SourceControl>>(Eldelin_Broker_Api_SourceControl_ChangedEvent, value);
+            RemoveHandler<System.Action<Zalsabex.Broker.Api.SourceControl>>(Eldelin_Broker_Api_SourceControl_ChangedEvent, value);
         }
     }
     /// <summary>
     /// Standby and ToggleStandby are fire-and-forget calls. They use the CallMethod overload with
     /// no callback, so the caller never learns whether the call succeeded.
     /// </summary>
-    void Eldelin.Broker.Api.SourceControl.Standby()
+    void Zalsabex.Broker.Api.SourceControl.Standby()
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     {
                         using (var __xs = new System.IO.MemoryStream())
@@ -121,9 +121,9 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
                 }
         ));
     }
-    void Eldelin.Broker.Api.SourceControl.ToggleStandby()
+    void Zalsabex.Broker.Api.SourceControl.ToggleStandby()
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     {
                         using (var __xs = new System.IO.MemoryStream())
@@ -138,9 +138,9 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
     /// Unlike the standby calls, this one reports its result, which is posted to the caller's
     /// context when cb_result is not null.
     /// </summary>
-    void Eldelin.Broker.Api.SourceControl.ConvenienceSwitch(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.SourceControl.ConvenienceSwitch(Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SourceControl_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
@@ -157,9 +157,9 @@ public class Eldelin_Broker_Api_SourceControl_Proxy : Eldelin.Concurrency.Shared
         ));
     }
 
-    string Eldelin.Broker.Api.SourceControl.Status { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_status); } }
-    string Eldelin.Broker.Api.SourceControl.DisplayName { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_displayname); } }
-    bool Eldelin.Broker.Api.SourceControl.SupportsStandby { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_supportsstandby); } }
-    string Eldelin.Broker.Api.SourceControl.ControlKey { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_controlkey); } }
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.SourceControl>> Eldelin_Broker_Api_SourceControl_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.SourceControl>>();
+    string Zalsabex.Broker.Api.SourceControl.Status { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_status); } }
+    string Zalsabex.Broker.Api.SourceControl.DisplayName { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_displayname); } }
+    bool Zalsabex.Broker.Api.SourceControl.SupportsStandby { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_supportsstandby); } }
+    string Zalsabex.Broker.Api.SourceControl.ControlKey { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_SourceControl_controlkey); } }
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.SourceControl>> Eldelin_Broker_Api_SourceControl_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.SourceControl>>();
 }

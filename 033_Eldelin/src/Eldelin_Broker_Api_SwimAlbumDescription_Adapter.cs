@@ -7,7 +7,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for SwimAlbumDescription: title, performer text and a list of main performers.

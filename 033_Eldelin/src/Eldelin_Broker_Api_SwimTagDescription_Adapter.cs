@@ -5,7 +5,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for SwimTagDescription: a name and a Sooid tag id.

@@ -7,7 +7,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for SwimWorkDescription: a title and a list of composers.

@@ -4,9 +4,9 @@ using System.Linq;
 using System.IO;
 
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 using Base;
 
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_SyncPlaylistSpec_Adapter:ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.SyncPlaylistSpec();
+        return new Zalsabex.Broker.Api.SyncPlaylistSpec();
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_SyncPlaylistSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.SyncPlaylistSpec _obj = (Eldelin.Broker.Api.SyncPlaylistSpec)obj;
+        Zalsabex.Broker.Api.SyncPlaylistSpec _obj = (Zalsabex.Broker.Api.SyncPlaylistSpec)obj;
 
         int pid;
         while ((pid = RemotingUtils.ReadFlexInt(r,ref pos)) != 0)
@@ -85,7 +85,7 @@ public class Eldelin_Broker_Api_SyncPlaylistSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.SyncPlaylistSpec _obj = (Eldelin.Broker.Api.SyncPlaylistSpec)obj;
+        Zalsabex.Broker.Api.SyncPlaylistSpec _obj = (Zalsabex.Broker.Api.SyncPlaylistSpec)obj;
 
         if (_obj.PlaylistId != default(System.Sooid))
         {

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,13 +19,13 @@ using System.IO;
 
 			public object Create(long oid)
 			{
-				var rslt = new Eldelin.Broker.Api.SyncSpec();
+				var rslt = new Zalsabex.Broker.Api.SyncSpec();
 				return rslt;
 			}
 
 			public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 			{
-				var target = (Eldelin.Broker.Api.SyncSpec)obj;
+				var target = (Zalsabex.Broker.Api.SyncSpec)obj;
 				int localid;
 				// Tag 0 ends the record, so no property may ever use local id 0.
 				while ((localid = RemotingUtils.ReadFlexInt( r, ref pos)) != 0) {
@@ -44,9 +44,9 @@ using System.IO;
 								throw new InvalidDataException( "Negative element count" );
 							// Capacity is capped by the bytes left, so a huge count in short input
 							// cannot force a huge allocation up front.
-							target.Tracks = new List<Eldelin.Broker.Api.SyncTrackSpec>(Math.Min(count, r.Length - pos));
+							target.Tracks = new List<Zalsabex.Broker.Api.SyncTrackSpec>(Math.Min(count, r.Length - pos));
 							for( int i = 0; i < count; ++i ) {
-								var tmp = (Eldelin.Broker.Api.SyncTrackSpec)this._cx.GetObject(r, ref pos);
+								var tmp = (Zalsabex.Broker.Api.SyncTrackSpec)this._cx.GetObject(r, ref pos);
 								target.Tracks.Add(tmp);
 							}
 							break;
@@ -58,9 +58,9 @@ using System.IO;
 							count = RemotingUtils.ReadInteger( r, ref pos );
 							if( count < 0 )
 								throw new InvalidDataException( "Negative element count" );
-							target.Playlists = new List<Eldelin.Broker.Api.SyncPlaylistSpec>(Math.Min(count, r.Length - pos));
+							target.Playlists = new List<Zalsabex.Broker.Api.SyncPlaylistSpec>(Math.Min(count, r.Length - pos));
 							for( int i = 0; i < count; ++i ) {
-								var tmp = (Eldelin.Broker.Api.SyncPlaylistSpec)this._cx.GetObject(r, ref pos);
+								var tmp = (Zalsabex.Broker.Api.SyncPlaylistSpec)this._cx.GetObject(r, ref pos);
 								target.Playlists.Add(tmp);
 							}
 							break;
@@ -75,7 +75,7 @@ using System.IO;
 			}
 			public void Serialize( object obj, Stream stream)
 			{
-				var target = (Eldelin.Broker.Api.SyncSpec)obj;
+				var target = (Zalsabex.Broker.Api.SyncSpec)obj;
 				// A null list is left out entirely, while an empty list is written with count
 				// zero, so the reader can tell them apart.
 				if( target.Tracks != null) {

@@ -3,9 +3,9 @@ using System.Linq;
 using System.IO;
 
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 using Base;
 
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_SyncTrackSpec_Adapter:ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.SyncTrackSpec();
+        return new Zalsabex.Broker.Api.SyncTrackSpec();
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_SyncTrackSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.SyncTrackSpec _obj = (Eldelin.Broker.Api.SyncTrackSpec)obj;
+        Zalsabex.Broker.Api.SyncTrackSpec _obj = (Zalsabex.Broker.Api.SyncTrackSpec)obj;
 
         int pid;
         while ((pid = RemotingUtils.ReadFlexInt(r,ref pos)) != 0)
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_SyncTrackSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.SyncTrackSpec _obj = (Eldelin.Broker.Api.SyncTrackSpec)obj;
+        Zalsabex.Broker.Api.SyncTrackSpec _obj = (Zalsabex.Broker.Api.SyncTrackSpec)obj;
 
         if (_obj.TrackId != 0)
         {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_TagItemQueryCriteria_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_TagItemQueryCriteria_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.TagItemQueryCriteria();
+        return new Zalsabex.Broker.Api.TagItemQueryCriteria();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.TagItemQueryCriteria)obj;
+        var q_ = (Zalsabex.Broker.Api.TagItemQueryCriteria)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -42,7 +42,7 @@ public class Eldelin_Broker_Api_TagItemQueryCriteria_Adapter : ITypeAdapter
 
                     break;
                 case  3:
-                    q_.Ordering = (Eldelin.Broker.Api.TagItemQueryOrdering)_cx.GetObject(r, ref pos);
+                    q_.Ordering = (Zalsabex.Broker.Api.TagItemQueryOrdering)_cx.GetObject(r, ref pos);
                     break;
                 case  4:
                     q_.TextFilter = RemotingUtils.ReadString(r, ref pos);
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_TagItemQueryCriteria_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.TagItemQueryCriteria)obj;
+        var q_ = (Zalsabex.Broker.Api.TagItemQueryCriteria)obj;
         if (q_.UiLanguage != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_TagItemQueryOrdering_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_TagItemQueryOrdering_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.TagItemQueryOrdering();
+        return new Zalsabex.Broker.Api.TagItemQueryOrdering();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.TagItemQueryOrdering)obj;
+        var q_ = (Zalsabex.Broker.Api.TagItemQueryOrdering)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,10 +28,10 @@ public class Eldelin_Broker_Api_TagItemQueryOrdering_Adapter : ITypeAdapter
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.Ordering = (Eldelin.Broker.Api.TagItemOrdering)RemotingUtils.ReadInteger(r, ref pos);
+                    q_.Ordering = (Zalsabex.Broker.Api.TagItemOrdering)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case  2:
-                    q_.Direction = (Eldelin.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos);
+                    q_.Direction = (Zalsabex.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case  3:
                     q_.OrderByLastFirstName = RemotingUtils.ReadBoolean(r, ref pos);
@@ -40,7 +40,7 @@ public class Eldelin_Broker_Api_TagItemQueryOrdering_Adapter : ITypeAdapter
                     q_.OrderComposersByLastFirstName = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case  5:
-                    q_.AlbumDatePreference = (Eldelin.Broker.Api.AlbumDatePreference)RemotingUtils.ReadInteger(r, ref pos);
+                    q_.AlbumDatePreference = (Zalsabex.Broker.Api.AlbumDatePreference)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case  6:
                     q_.VariousArtistsSortKey = RemotingUtils.ReadString(r, ref pos);
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_TagItemQueryOrdering_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.TagItemQueryOrdering)obj;
+        var q_ = (Zalsabex.Broker.Api.TagItemQueryOrdering)obj;
         if ((q_.Ordering) != (0))
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -1,6 +1,6 @@
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 using System.Linq;
 
@@ -36,7 +36,7 @@ public class Eldelin_Broker_Api_TagLink_Adapter : ITypeAdapter
             PropertyMapping map = props[propmask];
             switch (map.LocalId) {
 case  1: o.TagId = RemotingUtils.ReadSooid(r, ref pos); break;
-case  2: o.Broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
+case  2: o.Broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
 // Tags this version does not know are skipped through their mapping, so newer peers can add fields
 // without breaking this reader.
 default: map.Skip(r, ref pos); break;

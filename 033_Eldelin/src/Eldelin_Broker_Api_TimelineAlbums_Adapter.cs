@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_TimelineAlbums_Adapter : ITypeAdapter
@@ -14,12 +14,12 @@ public class Eldelin_Broker_Api_TimelineAlbums_Adapter : ITypeAdapter
 
     public Object Create(System.Int64 oid)
     {
-        return new Eldelin.Broker.Api.TimelineAlbums();
+        return new Zalsabex.Broker.Api.TimelineAlbums();
     }
 
     public void Populate(PropertyMapping[] props, Object obj, System.Boolean initial, byte[] r, ref System.Int32 pos)
     {
-        var q_ = (Eldelin.Broker.Api.TimelineAlbums)obj;
+        var q_ = (Zalsabex.Broker.Api.TimelineAlbums)obj;
         int i_;
 
         while ((i_ = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_TimelineAlbums_Adapter : ITypeAdapter
             switch(p_.LocalId)
             {
                 case  1:
-                    q_.Albums = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+                    q_.Albums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
                     break;
                 case  2:
                     q_.IsFallback = RemotingUtils.ReadBoolean(r, ref pos);
@@ -43,7 +43,7 @@ public class Eldelin_Broker_Api_TimelineAlbums_Adapter : ITypeAdapter
 
     public void Serialize(Object obj, Stream stream)
     {
-        var q_ = (Eldelin.Broker.Api.TimelineAlbums)obj;
+        var q_ = (Zalsabex.Broker.Api.TimelineAlbums)obj;
         if (q_.Albums != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);

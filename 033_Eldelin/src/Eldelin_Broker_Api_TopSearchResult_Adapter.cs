@@ -1,8 +1,8 @@
 #pragma warning disable 162
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 
@@ -49,37 +49,37 @@ public class Eldelin_Broker_Api_TopSearchResult_Adapter : ITypeAdapter {
         // Artist is written under key 7 while AutocompleteResult uses that key for Album; the keys
         // are numbered separately for each type.
         case 7:  // Artist
-         x.Artist = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+         x.Artist = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
          break;
         case 8:  // Album
-         x.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+         x.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
          break;
         case 9:  // Track
-         x.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+         x.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
          break;
         case 10:  // Work
-         x.Work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+         x.Work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
          break;
         case 11:  // Tag
-         x.Tag = (Eldelin.Broker.Api.Tag)_cx.GetObject(r, ref pos);
+         x.Tag = (Zalsabex.Broker.Api.Tag)_cx.GetObject(r, ref pos);
          break;
         case 12:  // Playlist
-         x.Playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+         x.Playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
          break;
         case 13:  // Genre
-         x.Genre = (Eldelin.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
+         x.Genre = (Zalsabex.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
          break;
         case 14:  // LibraryArtist
-         x.LibraryArtist = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+         x.LibraryArtist = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
          break;
         case 15:  // LibraryAlbum
-         x.LibraryAlbum = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+         x.LibraryAlbum = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
          break;
         case 16:  // LibraryTrack
-         x.LibraryTrack = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+         x.LibraryTrack = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
          break;
         case 17:  // LibraryWork
-         x.LibraryWork = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+         x.LibraryWork = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
          break;
         // Unknown keys are skipped, which keeps older readers working when the sender adds fields.
         default:

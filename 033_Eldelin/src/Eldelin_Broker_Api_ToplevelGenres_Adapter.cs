@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for ToplevelGenres. It serializes Genres and supports Destroy.
@@ -54,7 +54,7 @@ public class Eldelin_Broker_Api_ToplevelGenres_Adapter : ITypeAdapter
         target.Destroy();
         return;
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,11 +1,11 @@
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Client-side proxy for a remote ToplevelGenres object, identified by _oid within _cx; property
 /// values are kept locally and read through the SharedObject base.
 /// </summary>
-public class Eldelin_Broker_Api_ToplevelGenres_Proxy : SharedObject<Eldelin_Broker_Api_ToplevelGenres_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.ToplevelGenres
+public class Eldelin_Broker_Api_ToplevelGenres_Proxy : SharedObject<Eldelin_Broker_Api_ToplevelGenres_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.ToplevelGenres
 {
   readonly IRemotingContext _cx;
   readonly long _oid;
@@ -14,7 +14,7 @@ public class Eldelin_Broker_Api_ToplevelGenres_Proxy : SharedObject<Eldelin_Brok
   
   /*----------------------------------------------------------------------------*/
   
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre> _backing__Eldelin_Broker_Api_ToplevelGenres_genres;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre> _backing__Eldelin_Broker_Api_ToplevelGenres_genres;
 
   /*----------------------------------------------------------------------------*/
   
@@ -64,7 +64,7 @@ public class Eldelin_Broker_Api_ToplevelGenres_Proxy : SharedObject<Eldelin_Brok
       switch(f.LocalId) {
         
         case 1:
-        _backing__Eldelin_Broker_Api_ToplevelGenres_genres = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_ToplevelGenres_genres = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre>)_cx.GetObject(r, ref pos);
         break;
         
         default:
@@ -89,7 +89,7 @@ public class Eldelin_Broker_Api_ToplevelGenres_Proxy : SharedObject<Eldelin_Brok
   
   
   
-  void Eldelin.Broker.Api.ToplevelGenres.Destroy() {
+  void Zalsabex.Broker.Api.ToplevelGenres.Destroy() {
   
     // The call is queued rather than sent inline; the empty argument buffer means method 792 takes
     // no parameters.
@@ -103,7 +103,7 @@ public class Eldelin_Broker_Api_ToplevelGenres_Proxy : SharedObject<Eldelin_Brok
     });
   }
   
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BrowserGenre> Eldelin.Broker.Api.ToplevelGenres.Genres {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BrowserGenre> Zalsabex.Broker.Api.ToplevelGenres.Genres {
     get {
       return Read(self => self._backing__Eldelin_Broker_Api_ToplevelGenres_genres);
     }

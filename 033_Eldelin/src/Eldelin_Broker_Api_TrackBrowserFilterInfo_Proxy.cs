@@ -2,9 +2,9 @@
 /// Proxy for a remote track filter summary. It holds only the values last received through Populate
 /// and never fetches a value on read. Each getter returns the cached field through Read.
 /// </summary>
-public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.TrackBrowserFilterInfo
+public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.TrackBrowserFilterInfo
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     private bool _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrary;
     private int _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_iscompleteperformancecount;
@@ -17,28 +17,28 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
     private int _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotfavoritecount;
     private int _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_islivecount;
     private int _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotlivecount;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_qualities;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_sources;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genres;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genreobjects;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_roles;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_labels;
-    private Eldelin.Broker.Api.WorkHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_works;
-    private Eldelin.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_composers;
-    private Eldelin.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_conductors;
-    private Eldelin.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_producers;
-    private Eldelin.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_ensembles;
-    private Eldelin.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_performers;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_periods;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_instrumentations;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_forms;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_qualities;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_sources;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genres;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genreobjects;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_roles;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_labels;
+    private Zalsabex.Broker.Api.WorkHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_works;
+    private Zalsabex.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_composers;
+    private Zalsabex.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_conductors;
+    private Zalsabex.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_producers;
+    private Zalsabex.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_ensembles;
+    private Zalsabex.Broker.Api.PerformerHistogramBrowser _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_performers;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_periods;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_instrumentations;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_forms;
 
     /// <summary>
     /// cx resolves nested objects during Populate and is exposed through
     /// IReferenceTypeProxy.Context. oid is the id this proxy reports as ObjectId. Neither changes
     /// after construction.
     /// </summary>
-    internal Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -54,8 +54,8 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
         return h;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
 
     /// <summary>
     /// Returns every cached value to its default: false for the flag, 0 for each count, and null
@@ -98,7 +98,7 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
     /// property the message leaves out reads as false, 0 or null afterwards, not as its previous
     /// value. Each message therefore acts as a full replacement, never a partial patch.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if(!initial)
         {
@@ -115,12 +115,12 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
             // A wire index of 0 ends the property list. Any other value is used directly as an
             // index into props. An index outside props throws IndexOutOfRangeException, and fields
             // already written by this call keep their new values.
-            int i = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos);
+            int i = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos);
             if(i == 0)
             {
                 return ;
             }
-            Eldelin.Broker.Remoting.PropertyMapping p = props[i];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[i];
             // The switch runs on the mapped LocalId, not the wire index. The sender's numbering
             // can therefore differ from this proxy's, as long as props translates between them.
             switch(p.LocalId)
@@ -130,57 +130,57 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
             // or too much misaligns the rest of the message.
             case 1:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrary = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrary = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             }
             case 2:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_iscompleteperformancecount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_iscompleteperformancecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 3:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotcompleteperformancecount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotcompleteperformancecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 4:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrarycount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrarycount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 5:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotinlibrarycount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotinlibrarycount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 6:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isplayedcount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isplayedcount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 7:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotplayedcount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotplayedcount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 8:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isfavoritecount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isfavoritecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 9:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotfavoritecount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotfavoritecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 10:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_islivecount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_islivecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 11:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotlivecount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotlivecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             }
             case 12:
@@ -188,77 +188,77 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
                 // The cast throws InvalidCastException if GetObject returns an object of another
                 // type. A null result passes the cast and leaves the field null. The same holds
                 // for every object-valued case below.
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_qualities = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_qualities = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 13:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_sources = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_sources = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 14:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genres = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genres = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 15:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genreobjects = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genreobjects = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 16:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_roles = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_roles = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 17:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_labels = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_labels = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 18:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_works = (Eldelin.Broker.Api.WorkHistogramBrowser)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_works = (Zalsabex.Broker.Api.WorkHistogramBrowser)_cx.GetObject(r, ref pos);
                 break;
             }
             case 19:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_composers = (Eldelin.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_composers = (Zalsabex.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
                 break;
             }
             case 20:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_conductors = (Eldelin.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_conductors = (Zalsabex.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
                 break;
             }
             case 21:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_producers = (Eldelin.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_producers = (Zalsabex.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
                 break;
             }
             case 22:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_ensembles = (Eldelin.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_ensembles = (Zalsabex.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
                 break;
             }
             case 23:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_performers = (Eldelin.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_performers = (Zalsabex.Broker.Api.PerformerHistogramBrowser)_cx.GetObject(r, ref pos);
                 break;
             }
             case 24:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_periods = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_periods = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 25:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_instrumentations = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_instrumentations = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 26:
             {
-                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_forms = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_forms = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)_cx.GetObject(r, ref pos);
                 break;
             }
             // Properties this proxy has no field for are still consumed through the mapping.
@@ -277,13 +277,13 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
     /// No events are defined for this type, so every event id, including 0, throws
     /// MissingEventException. The bytes at pos are then left unread.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch(eid)
         {
         default:
         {
-            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
         }
     }
@@ -292,34 +292,34 @@ public class Eldelin_Broker_Api_TrackBrowserFilterInfo_Proxy : Eldelin.Concurren
     /// Getters read the cached fields through Read and never touch the wire. A property that no
     /// message has supplied returns its default value.
     /// </summary>
-    bool Eldelin.Broker.Api.TrackBrowserFilterInfo.IsInLibrary => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrary);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsCompletePerformanceCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_iscompleteperformancecount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsNotCompletePerformanceCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotcompleteperformancecount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsInLibraryCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrarycount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsNotInLibraryCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotinlibrarycount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsPlayedCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isplayedcount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsNotPlayedCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotplayedcount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsFavoriteCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isfavoritecount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsNotFavoriteCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotfavoritecount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsLiveCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_islivecount);
-    int Eldelin.Broker.Api.TrackBrowserFilterInfo.IsNotLiveCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotlivecount);
+    bool Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsInLibrary => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrary);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsCompletePerformanceCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_iscompleteperformancecount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsNotCompletePerformanceCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotcompleteperformancecount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsInLibraryCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isinlibrarycount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsNotInLibraryCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotinlibrarycount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsPlayedCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isplayedcount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsNotPlayedCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotplayedcount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsFavoriteCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isfavoritecount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsNotFavoriteCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotfavoritecount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsLiveCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_islivecount);
+    int Zalsabex.Broker.Api.TrackBrowserFilterInfo.IsNotLiveCount => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_isnotlivecount);
     /// <summary>
     /// This getter, and every other collection getter here, can return null when the last message
     /// left the property out or sent a null object.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Qualities => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_qualities);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.MediaSource>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Sources => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_sources);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Genres => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genres);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>> Eldelin.Broker.Api.TrackBrowserFilterInfo.GenreObjects => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genreobjects);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Roles => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_roles);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Labels => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_labels);
-    Eldelin.Broker.Api.WorkHistogramBrowser Eldelin.Broker.Api.TrackBrowserFilterInfo.Works => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_works);
-    Eldelin.Broker.Api.PerformerHistogramBrowser Eldelin.Broker.Api.TrackBrowserFilterInfo.Composers => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_composers);
-    Eldelin.Broker.Api.PerformerHistogramBrowser Eldelin.Broker.Api.TrackBrowserFilterInfo.Conductors => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_conductors);
-    Eldelin.Broker.Api.PerformerHistogramBrowser Eldelin.Broker.Api.TrackBrowserFilterInfo.Producers => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_producers);
-    Eldelin.Broker.Api.PerformerHistogramBrowser Eldelin.Broker.Api.TrackBrowserFilterInfo.Ensembles => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_ensembles);
-    Eldelin.Broker.Api.PerformerHistogramBrowser Eldelin.Broker.Api.TrackBrowserFilterInfo.Performers => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_performers);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Periods => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_periods);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Instrumentations => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_instrumentations);
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.TrackBrowserFilterInfo.Forms => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_forms);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Qualities => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_qualities);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.MediaSource>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Sources => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_sources);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Genres => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genres);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.GenreObjects => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_genreobjects);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Roles => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_roles);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Labels => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_labels);
+    Zalsabex.Broker.Api.WorkHistogramBrowser Zalsabex.Broker.Api.TrackBrowserFilterInfo.Works => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_works);
+    Zalsabex.Broker.Api.PerformerHistogramBrowser Zalsabex.Broker.Api.TrackBrowserFilterInfo.Composers => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_composers);
+    Zalsabex.Broker.Api.PerformerHistogramBrowser Zalsabex.Broker.Api.TrackBrowserFilterInfo.Conductors => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_conductors);
+    Zalsabex.Broker.Api.PerformerHistogramBrowser Zalsabex.Broker.Api.TrackBrowserFilterInfo.Producers => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_producers);
+    Zalsabex.Broker.Api.PerformerHistogramBrowser Zalsabex.Broker.Api.TrackBrowserFilterInfo.Ensembles => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_ensembles);
+    Zalsabex.Broker.Api.PerformerHistogramBrowser Zalsabex.Broker.Api.TrackBrowserFilterInfo.Performers => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_performers);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Periods => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_periods);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Instrumentations => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_instrumentations);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.TrackBrowserFilterInfo.Forms => Read((self) => self._backing__Eldelin_Broker_Api_TrackBrowserFilterInfo_forms);
 }

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 
 public class Eldelin_Broker_Api_TrackBrowserSpec_Adapter : ITypeAdapter
@@ -10,9 +10,9 @@ public class Eldelin_Broker_Api_TrackBrowserSpec_Adapter : ITypeAdapter
   public Eldelin_Broker_Api_TrackBrowserSpec_Adapter (IRemotingContext cx) { _cx = cx; }
   private readonly IRemotingContext _cx;
 
-  public object Create (long oid) { return new Eldelin.Broker.Api.TrackBrowserSpec(); }
+  public object Create (long oid) { return new Zalsabex.Broker.Api.TrackBrowserSpec(); }
   public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-    Eldelin.Broker.Api.TrackBrowserSpec h = (Eldelin.Broker.Api.TrackBrowserSpec)obj;
+    Zalsabex.Broker.Api.TrackBrowserSpec h = (Zalsabex.Broker.Api.TrackBrowserSpec)obj;
     int pd;
     // Each field arrives as a property index followed by its value, and a zero index ends the
     // object; this matches the trailing zero Serialize writes.
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_TrackBrowserSpec_Adapter : ITypeAdapter
       case 2: h.Grouping = RemotingUtils.ReadString (r, ref pos); break;
       case 3: h.Ordering = RemotingUtils.ReadString (r, ref pos); break;
       case 4: h.OrderingIsAscending = RemotingUtils.ReadOptionalBoolean (r, ref pos); break;
-      case 5: h.Filter = (Eldelin.Broker.Api.TrackBrowserFilter)_cx.GetObject (r, ref pos); break;
+      case 5: h.Filter = (Zalsabex.Broker.Api.TrackBrowserFilter)_cx.GetObject (r, ref pos); break;
       case 6: h.IncludeHidden = RemotingUtils.ReadBoolean (r, ref pos); break;
       case 7: {
         // Discards the length prefix that Serialize writes before the count; Populate reads the
@@ -50,7 +50,7 @@ public class Eldelin_Broker_Api_TrackBrowserSpec_Adapter : ITypeAdapter
     }
   }
   public void Serialize (object obj, System.IO.Stream stream) {
-    Eldelin.Broker.Api.TrackBrowserSpec h = (Eldelin.Broker.Api.TrackBrowserSpec)obj;
+    Zalsabex.Broker.Api.TrackBrowserSpec h = (Zalsabex.Broker.Api.TrackBrowserSpec)obj;
     if (h.UiLanguage != null) {
       RemotingUtils.WriteFlexInt (1, stream);
       RemotingUtils.WriteString (h.UiLanguage, stream);

@@ -1,7 +1,7 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 
 public class Eldelin_Broker_Api_TrackQueryOrdering_Adapter : ITypeAdapter

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,13 +18,13 @@ using System.IO;
 
 			public object Create(long oid)
 			{
-				var rslt = new Eldelin.Broker.Api.TrackSyncInfo();
+				var rslt = new Zalsabex.Broker.Api.TrackSyncInfo();
 				return rslt;
 			}
 
 			public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 			{
-				var target = (Eldelin.Broker.Api.TrackSyncInfo)obj;
+				var target = (Zalsabex.Broker.Api.TrackSyncInfo)obj;
 				int localid;
 				while ((localid = RemotingUtils.ReadFlexInt( r, ref pos)) != 0) {
 					PropertyMapping p = props[localid];
@@ -56,9 +56,9 @@ using System.IO;
 								throw new InvalidDataException( "Negative element count" );
 							// Both lists use the same pattern: length prefix, count, then one
 							// nested object per element.
-							target.LocalImages = new List<Eldelin.Broker.Api.ImageSyncInfo>(Math.Min(count, r.Length - pos));
+							target.LocalImages = new List<Zalsabex.Broker.Api.ImageSyncInfo>(Math.Min(count, r.Length - pos));
 							for( int i = 0; i < count; ++i ) {
-								var tmp = (Eldelin.Broker.Api.ImageSyncInfo)this._cx.GetObject(r, ref pos);
+								var tmp = (Zalsabex.Broker.Api.ImageSyncInfo)this._cx.GetObject(r, ref pos);
 								target.LocalImages.Add(tmp);
 							}
 							break;
@@ -78,9 +78,9 @@ using System.IO;
 							count = RemotingUtils.ReadInteger( r, ref pos );
 							if( count < 0 )
 								throw new InvalidDataException( "Negative element count" );
-							target.Metadata = new List<Eldelin.Broker.Api.MetadataSyncInfo>(Math.Min(count, r.Length - pos));
+							target.Metadata = new List<Zalsabex.Broker.Api.MetadataSyncInfo>(Math.Min(count, r.Length - pos));
 							for( int i = 0; i < count; ++i ) {
-								var tmp = (Eldelin.Broker.Api.MetadataSyncInfo)this._cx.GetObject(r, ref pos);
+								var tmp = (Zalsabex.Broker.Api.MetadataSyncInfo)this._cx.GetObject(r, ref pos);
 								target.Metadata.Add(tmp);
 							}
 							break;
@@ -93,7 +93,7 @@ using System.IO;
 			}
 			public void Serialize( object obj, Stream stream)
 			{
-				var target = (Eldelin.Broker.Api.TrackSyncInfo)obj;
+				var target = (Zalsabex.Broker.Api.TrackSyncInfo)obj;
 				// A TrackId of 0 is never sent; receivers see the default instead.
 				if( target.TrackId != 0) {
 					// write start tag

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 		/// <summary>
@@ -17,13 +17,13 @@ using System.IO;
 
 			public object Create(long oid)
 			{
-				var rslt = new Eldelin.Broker.Api.TranslateShareLinkResponse();
+				var rslt = new Zalsabex.Broker.Api.TranslateShareLinkResponse();
 				return rslt;
 			}
 
 			public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 			{
-				var target = (Eldelin.Broker.Api.TranslateShareLinkResponse)obj;
+				var target = (Zalsabex.Broker.Api.TranslateShareLinkResponse)obj;
 				int localid;
 				while ((localid = RemotingUtils.ReadFlexInt( r, ref pos)) != 0) {
 					PropertyMapping p = props[localid];
@@ -60,7 +60,7 @@ using System.IO;
 			}
 			public void Serialize( object obj, Stream stream)
 			{
-				var target = (Eldelin.Broker.Api.TranslateShareLinkResponse)obj;
+				var target = (Zalsabex.Broker.Api.TranslateShareLinkResponse)obj;
 				if( target.AlbumId != null) {
 					// write start tag
 					RemotingUtils.WriteFlexInt(1, stream);

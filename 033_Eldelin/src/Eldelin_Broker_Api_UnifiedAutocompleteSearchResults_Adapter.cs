@@ -1,9 +1,9 @@
 #pragma warning disable 162
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 
@@ -28,15 +28,15 @@ public class Eldelin_Broker_Api_UnifiedAutocompleteSearchResults_Adapter : IType
       PropertyMapping p = props[k];
       switch(p.LocalId) {
         case 1:  // AutocompleteResults
-         x.AutocompleteResults = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AutocompleteResult>)_cx.GetObject(r, ref pos);
+         x.AutocompleteResults = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutocompleteResult>)_cx.GetObject(r, ref pos);
          break;
         case 2:  // InstantSearchEvent
-         x.InstantSearchEvent = (Eldelin.Broker.Api.InstantSearchEvent)_cx.GetObject(r, ref pos);
+         x.InstantSearchEvent = (Zalsabex.Broker.Api.InstantSearchEvent)_cx.GetObject(r, ref pos);
          break;
         case 3:  // SearchResultState
          // The enum is sent as its integer value; values outside the enum's defined names are
          // still cast through.
-         x.SearchResultState = (Eldelin.Broker.Api.SearchResultState)RemotingUtils.ReadInteger(r, ref pos);
+         x.SearchResultState = (Zalsabex.Broker.Api.SearchResultState)RemotingUtils.ReadInteger(r, ref pos);
          break;
         default:
          p.Skip(r, ref pos);

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 public class Eldelin_Broker_Api_VirtualAlbumLiteQuery_Adapter : ITypeAdapter
@@ -425,7 +425,7 @@ public class Eldelin_Broker_Api_VirtualAlbumLiteQuery_Adapter : ITypeAdapter
         }
         default:
             // Throwing means cb_result is never invoked for this request.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 

@@ -5,20 +5,20 @@ using System.Linq;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>, IDisposable{
-      private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>, IDisposable{
+      private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
       private readonly long _oid;
       private int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___count;
       private int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___selectedcount;
-      private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___sections;
+      private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___sections;
       /// <summary>
       /// Wraps the remote object known as oid inside the context cx. Every method call below is
       /// sent to this same pair.
       /// </summary>
-      internal Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+      internal Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         this._cx = cx;
         this._oid = oid;
       }
@@ -30,12 +30,12 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy h = (Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy) this.MemberwiseClone();
         return (Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy) h;
       }
-      Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+      Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get {
           return this._cx;
         }
       }
-      long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+      long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get {
           return this._oid;
         }
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// with no reset and no event. Otherwise every field is reset before the listed ones are
       /// read, so any property the message leaves out comes back as 0 or null.
       /// </summary>
-      internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+      internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         if (!initial) {
           // The barrier comes before Reset so that readers going through Read never see the
           // half-cleared state. Keep these two calls in this order.
@@ -66,20 +66,20 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         int k;
         // Property ids are read until a zero id, which ends the list. A non-zero id indexes into
         // props, so an id outside the array's bounds throws.
-        while (( k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-          Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while (( k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+          Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
           // The switch goes by LocalId, not by the wire id k. The same wire id can therefore map
           // to different fields depending on the props table the caller passes in.
           switch (p.LocalId) {
             case 1:
-              this._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+              this._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
               break;
             case 2:
-              this._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___selectedcount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+              this._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___selectedcount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
               break;
             
             case 3:
-              this._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___sections = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos); 
+              this._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___sections = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos); 
               break;
             // Unknown properties still have to be consumed through Skip. Otherwise pos would stop
             // in the middle of a value and every later id would be misread.
@@ -91,46 +91,46 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         // Changed fires only after all fields are read, so handlers see the full new state. It
         // never fires on the initial fill.
         if (!initial) {
-          FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent, h => h((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>) this));
+          FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent, h => h((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>) this));
         }
       }
       /// <summary>
       /// Dispatches a server-side event by its numeric id. The payload layout for each id must
       /// match the server's write order exactly, because values are read in sequence from pos.
       /// </summary>
-      void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+      void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
         switch (eid) {
           case 242: {
-              var arg_arg2 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+              var arg_arg2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
               // This second integer is read only to move pos past it. Its value is not passed to
               // Page handlers.
-              Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-              var v = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+              Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+              var v = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
               // v is the element count sent by the server. It sizes the list, and exactly v
               // objects are then read. With v = 0 handlers get an empty list, not null.
-              var arg_arg3 = new List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>(v);
+              var arg_arg3 = new List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>(v);
               for (int i = 0; i < v; i++) {
-                var t = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>) _cx.GetObject(r, ref pos);
+                var t = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>) _cx.GetObject(r, ref pos);
                 arg_arg3.Add(t);
               }
               // The first integer read above becomes the int argument of Page. The element list is
               // the third argument.
-              FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent, h => h((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>) this, arg_arg2, arg_arg3)); 
+              FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent, h => h((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>) this, arg_arg2, arg_arg3)); 
               break;
             }
           
           // This event carries no payload. DataChanged handlers receive only this proxy.
           case 244: {
-              FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent, h => h((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>) this));
+              FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent, h => h((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>) this));
               break;
             }
           // An id other than 242 or 244 throws without reading the payload, so pos is left where
           // it was.
           default:
-            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
       }
-      event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>,int,IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>> Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.Page {
+      event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>,int,IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>> Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.Page {
         add {
           AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent, value); 
         }
@@ -140,7 +140,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         }
       }
       
-      event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>> Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.Changed {
+      event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>> Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.Changed {
         add {
           AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent, value); 
         }
@@ -150,7 +150,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         }
       }
       
-      event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>> Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.DataChanged {
+      event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>> Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.DataChanged {
         add {
           AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent, value); 
         }
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// that delivered the reply. A null callback is allowed: the call is still sent and the
       /// result is dropped.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.RetainPage(int pagen, ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.RetainPage(int pagen, ResultCallback cb_result) {
         // The work is queued with Post, so this method returns before the request is sent. Calls
         // from one caller go out in the order Post runs them.
         Post(delegate(ClientContext clientcx) {
@@ -183,7 +183,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         
       }
       
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.ReleasePage(int pagen, ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.ReleasePage(int pagen, ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    RemotingUtils.WriteInteger(pagen, os);
@@ -199,7 +199,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// The reply holds a leading integer, then a count n, then n objects. Only the objects go
       /// into the list passed to the callback.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.GetSelected(ResultCallback<IList<Eldelin.Broker.Api.PerformerBase>> cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.GetSelected(ResultCallback<IList<Zalsabex.Broker.Api.PerformerBase>> cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    _cx.CallMethod(_oid, 1239, os.ToArray(), delegate(Result<byte[]> result) {
@@ -210,18 +210,18 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
                                                                 // the count.
                                                                 var ret = RemotingUtils.ReadInteger(stream, ref pos);
                                                                 var n = RemotingUtils.ReadInteger(stream, ref pos);
-                                                                IList<Eldelin.Broker.Api.PerformerBase> ret_entries = new List<Eldelin.Broker.Api.PerformerBase>(n);
+                                                                IList<Zalsabex.Broker.Api.PerformerBase> ret_entries = new List<Zalsabex.Broker.Api.PerformerBase>(n);
                                                                 for (var i = 0; i < n; i++) {
                                                                   
-                                                                  var obj = (Eldelin.Broker.Api.PerformerBase) _cx.GetObject(stream, ref pos);
+                                                                  var obj = (Zalsabex.Broker.Api.PerformerBase) _cx.GetObject(stream, ref pos);
                                                                   ret_entries.Add(obj);
                                                                 }
                                                                 // On success the callback gets the list, which is
                                                                 // empty when n is 0. On failure it gets the failed
                                                                 // result wrapped as the list type.
-                                                                if(cb_result != null) clientcx.Post(delegate{cb_result(new Result<IList<Eldelin.Broker.Api.PerformerBase>>(ret_entries));});
+                                                                if(cb_result != null) clientcx.Post(delegate{cb_result(new Result<IList<Zalsabex.Broker.Api.PerformerBase>>(ret_entries));});
                                                               } else {
-                                                                  if(cb_result != null) clientcx.Post(delegate{cb_result(new Result<IList<Eldelin.Broker.Api.PerformerBase>>(result));});
+                                                                  if(cb_result != null) clientcx.Post(delegate{cb_result(new Result<IList<Zalsabex.Broker.Api.PerformerBase>>(result));});
                                                               } }
                    );
                  }
@@ -229,7 +229,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         
       }
       
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.SelectAll(ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.SelectAll(ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    _cx.CallMethod(_oid, 1240, os.ToArray(), delegate(Result<byte[]> result) {
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         
       }
       
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.SelectNone(ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.SelectNone(ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    _cx.CallMethod(_oid, 1241, os.ToArray(), delegate(Result<byte[]> result) {
@@ -256,7 +256,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// yields different items on a second pass would produce a count that does not match the
       /// objects written.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.Select(IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>> elements, ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.Select(IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>> elements, ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    // The whole argument is wrapped in a length prefix that EndLengthPrefix fills
@@ -279,7 +279,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// <summary>
       /// Same layout as Select, sent to method 1243.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.Deselect(IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>> elements, ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.Deselect(IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>> elements, ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    var lpos = RemotingUtils.BeginLengthPrefix(os);
@@ -300,7 +300,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// The reply's first integer is the index given to the callback. A failed call passes the
       /// failure on instead of a value.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.NumericIndexOf(int value, Base.ResultCallback<int> index) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.NumericIndexOf(int value, Base.ResultCallback<int> index) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    RemotingUtils.WriteInteger(value, os);
@@ -323,7 +323,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// The mode goes out as its underlying int after the string. A reordering of AlphaIndexOfMode
       /// members changes what the server receives.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.AlphaIndexOf(string value, Eldelin.Broker.Api.AlphaIndexOfMode mode, Base.ResultCallback<int> index) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.AlphaIndexOf(string value, Zalsabex.Broker.Api.AlphaIndexOfMode mode, Base.ResultCallback<int> index) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    RemotingUtils.WriteString(value, os);
@@ -349,7 +349,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// example, two inner lists of 1 and 3 chars produce an outer count of 2, then count 1 with
       /// one char, then count 3 with three chars.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.AlphaNavNextChars(IList<IList<char>> prefix, Base.ResultCallback<IList<Eldelin.Broker.Api.HistogramItem<char>>> chars) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.AlphaNavNextChars(IList<IList<char>> prefix, Base.ResultCallback<IList<Zalsabex.Broker.Api.HistogramItem<char>>> chars) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    var lpos = RemotingUtils.BeginLengthPrefix(os);
@@ -373,15 +373,15 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
                                                                 // integer, a count, then that many histogram items.
                                                                 var ret = RemotingUtils.ReadInteger(stream, ref pos);
                                                                 var n = RemotingUtils.ReadInteger(stream, ref pos);
-                                                                IList<Eldelin.Broker.Api.HistogramItem<char>> ret_entries = new List<Eldelin.Broker.Api.HistogramItem<char>>(n);
+                                                                IList<Zalsabex.Broker.Api.HistogramItem<char>> ret_entries = new List<Zalsabex.Broker.Api.HistogramItem<char>>(n);
                                                                 for (var i = 0; i < n; i++) {
                                                                   
-                                                                  var obj = (Eldelin.Broker.Api.HistogramItem<char>) _cx.GetObject(stream, ref pos);
+                                                                  var obj = (Zalsabex.Broker.Api.HistogramItem<char>) _cx.GetObject(stream, ref pos);
                                                                   ret_entries.Add(obj);
                                                                 }
-                                                                if(chars != null) clientcx.Post(delegate{chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(ret_entries));});
+                                                                if(chars != null) clientcx.Post(delegate{chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(ret_entries));});
                                                               } else {
-                                                                  if(chars != null) clientcx.Post(delegate{chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(result));});
+                                                                  if(chars != null) clientcx.Post(delegate{chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(result));});
                                                               } }
                    );
                  }
@@ -392,7 +392,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// <summary>
       /// Encodes the prefix the same way as AlphaNavNextChars. The reply is a single index.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.AlphaNavIndexOf(IList<IList<char>> prefix, Base.ResultCallback<int> index) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.AlphaNavIndexOf(IList<IList<char>> prefix, Base.ResultCallback<int> index) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    var lpos = RemotingUtils.BeginLengthPrefix(os);
@@ -424,7 +424,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// <summary>
       /// The element goes first, then the isrange flag. The server reads them in this order.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.SelectToggle(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> api_e, bool isrange, ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.SelectToggle(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> api_e, bool isrange, ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    _cx.PutObject(api_e, os);
@@ -440,7 +440,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// <summary>
       /// Sends both endpoints in argument order, followed by the flag val.
       /// </summary>
-      void Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.SelectRange(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> api_e1, Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> api_e2, bool val, ResultCallback cb_result) {
+      void Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.SelectRange(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> api_e1, Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> api_e2, bool val, ResultCallback cb_result) {
         Post(delegate(ClientContext clientcx) {
                  using (var os = new MemoryStream()) {
                    _cx.PutObject(api_e1, os);
@@ -471,21 +471,21 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// Returns the cached values from the last Populate without a server round trip. They are 0
       /// or null until the first fill, and again after a reset that the update does not refill.
       /// </summary>
-      int Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.Count {
+      int Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.Count {
         get {
           return Read<int>(static self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___count);
         }
       }
       
-      int Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.SelectedCount {
+      int Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.SelectedCount {
         get {
           return Read<int>(static self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___selectedcount);
         }
       }
       
-      Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection> Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>.Sections {
+      Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection> Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>.Sections {
         get {
-          return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>>(static self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___sections);
+          return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>>(static self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___sections);
         }
       }
       
@@ -494,7 +494,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
       /// These event keys are static and shared by all instances. Handlers are stored per instance
       /// through AddHandler with these keys.
       /// </summary>
-      private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>,int,IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>,int,IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>>>();
-      private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>>>();
-      private static readonly Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite,Eldelin.Broker.Api.PerformerBase>>>();
+      private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>,int,IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>,int,IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>>>();
+      private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>>>();
+      private static readonly Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite,Zalsabex.Broker.Api.PerformerBase>>>();
 }

@@ -1,6 +1,6 @@
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy : global::Eldelin.Concurrency.SharedObject<global::Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy, global::Eldelin.Broker.RemotingThread>, global::Eldelin.Broker.Remoting.IReferenceTypeProxy, global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>, global::System.IDisposable
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy : global::Eldelin.Concurrency.SharedObject<global::Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy, global::Zalsabex.Broker.RemotingThread>, global::Zalsabex.Broker.Remoting.IReferenceTypeProxy, global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>, global::System.IDisposable
 {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     private readonly long _oid;
 
@@ -8,19 +8,19 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
 
     private int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___selectedcount;
 
-    private global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections;
+    private global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections;
 
     /// <summary>
     /// The event tables are static, but handlers are added and removed through this instance's
     /// AddHandler and RemoveHandler. FireEvent passes this as the sender.
     /// </summary>
-    private static global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___PageEvent = new global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>>>();
+    private static global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___PageEvent = new global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>>>();
 
-    private static global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___ChangedEvent = new global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>>>();
+    private static global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___ChangedEvent = new global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>>>();
 
-    private static global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___DataChangedEvent = new global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>>>();
+    private static global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___DataChangedEvent = new global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>>>();
 
-    internal Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy(global::Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy(global::Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -36,7 +36,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         return copy;
     }
 
-    global::Eldelin.Broker.Remoting.IRemotingContext global::Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    global::Zalsabex.Broker.Remoting.IRemotingContext global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get
         {
@@ -44,7 +44,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
     }
 
-    long global::Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get
         {
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections = null;
     }
 
-    internal void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // An update that is not the first one first takes the write barrier and then clears every
         // cached field. A property the server leaves out of this update therefore reads back as
@@ -78,19 +78,19 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         // Property records are read until a zero key, so zero ends the list and is never used as a
         // property index. Each nonzero key indexes into props, so a key outside that array throws
         // before any later property is applied.
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId)
             {
                 case 1:
-                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___selectedcount = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___selectedcount = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos);
                     break;
                 // Properties this proxy does not store are still consumed through the mapping's
                 // Skip. Without it, the cursor would stay on that value and the next key would be
@@ -105,13 +105,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         // first population.
         if (!initial)
         {
-            this.FireEvent<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>>>(
+            this.FireEvent<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>>>(
                 Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___ChangedEvent,
                 h => h(this));
         }
     }
 
-    void global::Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid)
         {
@@ -120,37 +120,37 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
             // completely before any handler runs.
             case 222:
             {
-                int arg2 = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int arg2 = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 // The second integer is read only to advance the cursor past it; its value is
                 // discarded, but the read must stay so that the element count and the elements
                 // that follow are read from the right offset.
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>> arg3 =
-                    new global::System.Collections.Generic.List<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>(count);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>> arg3 =
+                    new global::System.Collections.Generic.List<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>(count);
                 for (int i = 0; i < count; i++)
                 {
-                    var element = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                    var element = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                     arg3.Add(element);
                 }
-                this.FireEvent<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>>>(
+                this.FireEvent<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>>>(
                     Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___PageEvent,
                     h => h(this, arg2, arg3));
                 break;
             }
             case 224:
-                this.FireEvent<global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>>>(
+                this.FireEvent<global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>>>(
                     Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___DataChangedEvent,
                     h => h(this));
                 break;
             default:
                 // Any event id other than 222 or 224 throws, so a new server event needs a case
                 // here before it can be delivered.
-                throw new global::Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+                throw new global::Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
         }
     }
 
-    event global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>> global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.Page
+    event global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>, int, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>> global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.Page
     {
         add
         {
@@ -162,7 +162,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
     }
 
-    event global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>> global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.Changed
+    event global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>> global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.Changed
     {
         add
         {
@@ -174,7 +174,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
     }
 
-    event global::System.Action<global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>> global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.DataChanged
+    event global::System.Action<global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>> global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.DataChanged
     {
         add
         {
@@ -186,7 +186,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.RetainPage(int pagen, global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.RetainPage(int pagen, global::Base.ResultCallback cb_result)
     {
         // The request is built and sent from within Post, while the reply is handed back through
         // clientcx.Post. This way the caller's callback runs on the caller's context, not on the
@@ -195,7 +195,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         {
             using (var stream = new global::System.IO.MemoryStream())
             {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(pagen, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(pagen, stream);
                 _cx.CallMethod(_oid, 1167, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     // A null callback is allowed; the call is still sent and its result is
@@ -209,13 +209,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.ReleasePage(int pagen, global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.ReleasePage(int pagen, global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
             using (var stream = new global::System.IO.MemoryStream())
             {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(pagen, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(pagen, stream);
                 _cx.CallMethod(_oid, 1168, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (cb_result != null)
@@ -227,7 +227,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.GetSelected(global::Base.ResultCallback<global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackBase>> cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.GetSelected(global::Base.ResultCallback<global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackBase>> cb_result)
     {
         Post(clientcx =>
         {
@@ -245,25 +245,25 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                         // This leading integer is read and discarded so the cursor reaches the
                         // element count. Removing it would make the count come from the wrong
                         // bytes and misread every track after it.
-                        global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
-                        int count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
-                        global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackBase> ret =
-                            new global::System.Collections.Generic.List<global::Eldelin.Broker.Api.TrackBase>(count);
+                        global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        int count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackBase> ret =
+                            new global::System.Collections.Generic.List<global::Zalsabex.Broker.Api.TrackBase>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            var track = (global::Eldelin.Broker.Api.TrackBase)_cx.GetObject(data, ref offset);
+                            var track = (global::Zalsabex.Broker.Api.TrackBase)_cx.GetObject(data, ref offset);
                             ret.Add(track);
                         }
                         if (cb_result != null)
                         {
-                            clientcx.Post(() => cb_result(new global::Base.Result<global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackBase>>(ret)));
+                            clientcx.Post(() => cb_result(new global::Base.Result<global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackBase>>(ret)));
                         }
                     }
                     else
                     {
                         if (cb_result != null)
                         {
-                            clientcx.Post(() => cb_result(new global::Base.Result<global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackBase>>((global::Base.Result)result)));
+                            clientcx.Post(() => cb_result(new global::Base.Result<global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackBase>>((global::Base.Result)result)));
                         }
                     }
                 }));
@@ -271,7 +271,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.SelectAll(global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.SelectAll(global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -288,7 +288,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.SelectNone(global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.SelectNone(global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -305,7 +305,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.Select(global::System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>> elements, global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.Select(global::System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>> elements, global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -315,16 +315,16 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                 // without knowing how many bytes each element takes. BeginLengthPrefix returns the
                 // position that EndLengthPrefix later fills in, so the two calls must enclose
                 // exactly the count and the elements.
-                int prefixPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                int prefixPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
                 // The elements are counted first and then enumerated again to write them, so the
                 // sequence must give the same items both times or the count written will not match
                 // the objects that follow.
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(global::System.Linq.Enumerable.Count(elements), stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(global::System.Linq.Enumerable.Count(elements), stream);
                 foreach (var element in elements)
                 {
                     _cx.PutObject(element, stream, false);
                 }
-                global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, prefixPos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, prefixPos);
                 _cx.CallMethod(_oid, 1172, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (cb_result != null)
@@ -336,7 +336,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.Deselect(global::System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>> elements, global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.Deselect(global::System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>> elements, global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -344,13 +344,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
             {
                 // Deselect uses the same framing as Select: a length prefix around the count and
                 // the elements, with the count taken before they are written.
-                int prefixPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(global::System.Linq.Enumerable.Count(elements), stream);
+                int prefixPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(global::System.Linq.Enumerable.Count(elements), stream);
                 foreach (var element in elements)
                 {
                     _cx.PutObject(element, stream, false);
                 }
-                global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, prefixPos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, prefixPos);
                 _cx.CallMethod(_oid, 1173, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (cb_result != null)
@@ -362,13 +362,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.NumericIndexOf(int value, global::Base.ResultCallback<int> index)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.NumericIndexOf(int value, global::Base.ResultCallback<int> index)
     {
         Post(clientcx =>
         {
             using (var stream = new global::System.IO.MemoryStream())
             {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(value, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(value, stream);
                 _cx.CallMethod(_oid, 1174, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     // The reply holds a single integer index. A failure is forwarded as a failed
@@ -377,7 +377,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                     {
                         int offset = 0;
                         byte[] data = result.Value;
-                        int ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        int ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
                         if (index != null)
                         {
                             clientcx.Post(() => index(new global::Base.Result<int>(ret)));
@@ -395,7 +395,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.AlphaIndexOf(string value, global::Eldelin.Broker.Api.AlphaIndexOfMode mode, global::Base.ResultCallback<int> index)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.AlphaIndexOf(string value, global::Zalsabex.Broker.Api.AlphaIndexOfMode mode, global::Base.ResultCallback<int> index)
     {
         Post(clientcx =>
         {
@@ -403,15 +403,15 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
             {
                 // The string comes first and the mode second, sent as its integer value; the
                 // receiver reads them in that order.
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(value, stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(value, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, stream);
                 _cx.CallMethod(_oid, 1175, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (result.IsSuccess)
                     {
                         int offset = 0;
                         byte[] data = result.Value;
-                        int ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        int ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
                         if (index != null)
                         {
                             clientcx.Post(() => index(new global::Base.Result<int>(ret)));
@@ -429,7 +429,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.AlphaNavNextChars(global::System.Collections.Generic.IList<global::System.Collections.Generic.IList<char>> prefix, global::Base.ResultCallback<global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.HistogramItem<char>>> chars)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.AlphaNavNextChars(global::System.Collections.Generic.IList<global::System.Collections.Generic.IList<char>> prefix, global::Base.ResultCallback<global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.HistogramItem<char>>> chars)
     {
         Post(clientcx =>
         {
@@ -440,19 +440,19 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                 // For example, two groups of 1 and 3 chars give an outer count of 2 and inner
                 // counts of 1 and 3. A null prefix or a null group throws inside the posted
                 // action.
-                int outerPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(prefix.Count, stream);
+                int outerPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(prefix.Count, stream);
                 foreach (global::System.Collections.Generic.IList<char> group in prefix)
                 {
-                    int innerPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                    global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(group.Count, stream);
+                    int innerPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                    global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(group.Count, stream);
                     foreach (char c in group)
                     {
-                        global::Eldelin.Broker.Remoting.RemotingUtils.WriteChar(c, stream);
+                        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteChar(c, stream);
                     }
-                    global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, innerPos);
+                    global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, innerPos);
                 }
-                global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, outerPos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, outerPos);
                 _cx.CallMethod(_oid, 1176, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (result.IsSuccess)
@@ -461,25 +461,25 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                         byte[] data = result.Value;
                         // As in GetSelected, the first integer is skipped and only the second is
                         // used as the histogram item count.
-                        global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
-                        int count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
-                        global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.HistogramItem<char>> ret =
-                            new global::System.Collections.Generic.List<global::Eldelin.Broker.Api.HistogramItem<char>>(count);
+                        global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        int count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.HistogramItem<char>> ret =
+                            new global::System.Collections.Generic.List<global::Zalsabex.Broker.Api.HistogramItem<char>>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            var item = (global::Eldelin.Broker.Api.HistogramItem<char>)_cx.GetObject(data, ref offset);
+                            var item = (global::Zalsabex.Broker.Api.HistogramItem<char>)_cx.GetObject(data, ref offset);
                             ret.Add(item);
                         }
                         if (chars != null)
                         {
-                            clientcx.Post(() => chars(new global::Base.Result<global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.HistogramItem<char>>>(ret)));
+                            clientcx.Post(() => chars(new global::Base.Result<global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.HistogramItem<char>>>(ret)));
                         }
                     }
                     else
                     {
                         if (chars != null)
                         {
-                            clientcx.Post(() => chars(new global::Base.Result<global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.HistogramItem<char>>>((global::Base.Result)result)));
+                            clientcx.Post(() => chars(new global::Base.Result<global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.HistogramItem<char>>>((global::Base.Result)result)));
                         }
                     }
                 }));
@@ -487,7 +487,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.AlphaNavIndexOf(global::System.Collections.Generic.IList<global::System.Collections.Generic.IList<char>> prefix, global::Base.ResultCallback<int> index)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.AlphaNavIndexOf(global::System.Collections.Generic.IList<global::System.Collections.Generic.IList<char>> prefix, global::Base.ResultCallback<int> index)
     {
         Post(clientcx =>
         {
@@ -495,26 +495,26 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
             {
                 // Uses the same nested framing as AlphaNavNextChars. Only the method id and the
                 // reply shape differ: this call returns a single index.
-                int outerPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(prefix.Count, stream);
+                int outerPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(prefix.Count, stream);
                 foreach (global::System.Collections.Generic.IList<char> group in prefix)
                 {
-                    int innerPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                    global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(group.Count, stream);
+                    int innerPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                    global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(group.Count, stream);
                     foreach (char c in group)
                     {
-                        global::Eldelin.Broker.Remoting.RemotingUtils.WriteChar(c, stream);
+                        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteChar(c, stream);
                     }
-                    global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, innerPos);
+                    global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, innerPos);
                 }
-                global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, outerPos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, outerPos);
                 _cx.CallMethod(_oid, 1177, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (result.IsSuccess)
                     {
                         int offset = 0;
                         byte[] data = result.Value;
-                        int ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
+                        int ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(data, ref offset);
                         if (index != null)
                         {
                             clientcx.Post(() => index(new global::Base.Result<int>(ret)));
@@ -532,7 +532,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.SelectToggle(global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite> api_e, bool isrange, global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.SelectToggle(global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite> api_e, bool isrange, global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -541,7 +541,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                 // The element is written before the range flag, matching the order the receiver
                 // reads them.
                 _cx.PutObject(api_e, stream, false);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(isrange, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(isrange, stream);
                 _cx.CallMethod(_oid, 1178, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (cb_result != null)
@@ -553,7 +553,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         });
     }
 
-    void global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.SelectRange(global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite> api_e1, global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite> api_e2, bool val, global::Base.ResultCallback cb_result)
+    void global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.SelectRange(global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite> api_e1, global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite> api_e2, bool val, global::Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -563,7 +563,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
                 // PutObject calls changes which end of the range each element marks.
                 _cx.PutObject(api_e1, stream, false);
                 _cx.PutObject(api_e2, stream, false);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(val, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(val, stream);
                 _cx.CallMethod(_oid, 1179, stream.ToArray(), new global::Base.ResultCallback<byte[]>(result =>
                 {
                     if (cb_result != null)
@@ -594,7 +594,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// Reads go through the shared-object Read accessor, not the backing field directly, so that
     /// they are coordinated with the writes Populate makes under its barrier.
     /// </summary>
-    int global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.Count
+    int global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.Count
     {
         get
         {
@@ -602,7 +602,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
     }
 
-    int global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.SelectedCount
+    int global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.SelectedCount
     {
         get
         {
@@ -614,11 +614,11 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// Holds null until a property update provides sections, and again after each Reset that an
     /// update does not refill.
     /// </summary>
-    global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.VirtualQuerySection> global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>.Sections
+    global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.VirtualQuerySection> global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>.Sections
     {
         get
         {
-            return this.Read<global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.VirtualQuerySection>>(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections);
+            return this.Read<global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.VirtualQuerySection>>(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___sections);
         }
     }
 }

@@ -4,10 +4,10 @@ using MusicDb;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.IO;
 
-public class Eldelin_Broker_Api_WelratraAudioDevice_Proxy : SharedObject<Eldelin_Broker_Api_WelratraAudioDevice_Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.WelratraAudioDevice {
+public class Eldelin_Broker_Api_WelratraAudioDevice_Proxy : SharedObject<Eldelin_Broker_Api_WelratraAudioDevice_Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.WelratraAudioDevice {
 IRemotingContext _cx;
 long _oid;
 string _backing__Eldelin_Broker_Api_WelratraAudioDevice_sonosdeviceid;
@@ -15,17 +15,17 @@ string _backing__Eldelin_Broker_Api_WelratraAudioDevice_ipaddress;
 string _backing__Eldelin_Broker_Api_WelratraAudioDevice_model;
 string _backing__Eldelin_Broker_Api_WelratraAudioDevice_version;
 bool _backing__Eldelin_Broker_Api_WelratraAudioDevice_isenabled;
-Eldelin.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_WelratraAudioDevice_endpoint;
-Eldelin.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_WelratraAudioDevice_commonconfig;
+Zalsabex.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_WelratraAudioDevice_endpoint;
+Zalsabex.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_WelratraAudioDevice_commonconfig;
 bool _backing__Eldelin_Broker_Api_WelratraAudioDevice_supportsdisablevolume;
 bool _backing__Eldelin_Broker_Api_WelratraAudioDevice_disablevolume;
-Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
+Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
 string _backing__Eldelin_Broker_Api_AudioDevice_productstate;
-Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
+Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
 string _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate;
 string _backing__Eldelin_Broker_Api_AudioDevice_name;
 string _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename;
-Eldelin.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
+Zalsabex.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
 
 
 internal Eldelin_Broker_Api_WelratraAudioDevice_Proxy(IRemotingContext cx, long oid) {
@@ -57,7 +57,7 @@ this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = null;
 this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = null;
 this._backing__Eldelin_Broker_Api_AudioDevice_name = null;
 this._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = null;
-this._backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(Eldelin.Broker.Api.EndpointType);
+this._backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(Zalsabex.Broker.Api.EndpointType);
 }
 
 /// <summary>
@@ -98,10 +98,10 @@ case 5:
 _backing__Eldelin_Broker_Api_WelratraAudioDevice_isenabled = RemotingUtils.ReadBoolean(r, ref pos);
 break;
 case 6:
-_backing__Eldelin_Broker_Api_WelratraAudioDevice_endpoint = (Eldelin.Broker.Api.Endpoint) _cx.GetObject(r, ref pos);
+_backing__Eldelin_Broker_Api_WelratraAudioDevice_endpoint = (Zalsabex.Broker.Api.Endpoint) _cx.GetObject(r, ref pos);
 break;
 case 7:
-_backing__Eldelin_Broker_Api_WelratraAudioDevice_commonconfig = (Eldelin.Broker.Api.AudioDeviceCommonConfig) _cx.GetObject(r, ref pos);
+_backing__Eldelin_Broker_Api_WelratraAudioDevice_commonconfig = (Zalsabex.Broker.Api.AudioDeviceCommonConfig) _cx.GetObject(r, ref pos);
 break;
 case 8:
 _backing__Eldelin_Broker_Api_WelratraAudioDevice_supportsdisablevolume = RemotingUtils.ReadBoolean(r, ref pos);
@@ -110,13 +110,13 @@ case 9:
 _backing__Eldelin_Broker_Api_WelratraAudioDevice_disablevolume = RemotingUtils.ReadBoolean(r, ref pos);
 break;
 case 10:
-_backing__Eldelin_Broker_Api_AudioDevice_product = (Eldelin.Broker.Api.Product) _cx.GetObject(r, ref pos);
+_backing__Eldelin_Broker_Api_AudioDevice_product = (Zalsabex.Broker.Api.Product) _cx.GetObject(r, ref pos);
 break;
 case 11:
 _backing__Eldelin_Broker_Api_AudioDevice_productstate = RemotingUtils.ReadString(r, ref pos);
 break;
 case 12:
-_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Eldelin.Broker.Api.Product) _cx.GetObject(r, ref pos);
+_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Zalsabex.Broker.Api.Product) _cx.GetObject(r, ref pos);
 break;
 case 13:
 _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = RemotingUtils.ReadString(r, ref pos);
@@ -128,7 +128,7 @@ case 15:
 _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = RemotingUtils.ReadString(r, ref pos);
 break;
 case 16:
-_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Eldelin.Broker.Api.EndpointType) RemotingUtils.ReadInteger(r, ref pos);
+_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Zalsabex.Broker.Api.EndpointType) RemotingUtils.ReadInteger(r, ref pos);
 break;
 default:
 // Properties this client does not know are skipped rather than rejected, so the remaining ones can
@@ -140,7 +140,7 @@ break;
 // Changed is raised only after a refresh, never on the first fill, so handlers do not see the
 // object while it is being built.
 if (!initial)
-FireEvent<Action<Eldelin.Broker.Api.WelratraAudioDevice>>(Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent, (h) => h(this));
+FireEvent<Action<Zalsabex.Broker.Api.WelratraAudioDevice>>(Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent, (h) => h(this));
 }
 
 /// <summary>
@@ -154,27 +154,27 @@ throw new MissingEventException("unknown event id: " + eid);
 /// This is static, so there is one event object for all proxies of this type. AddHandler and
 /// FireEvent presumably keep handlers apart per instance.
 /// </summary>
-static Event<Action<Eldelin.Broker.Api.WelratraAudioDevice>> Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent = new Event<Action<Eldelin.Broker.Api.WelratraAudioDevice>>();
-event Action<Eldelin.Broker.Api.WelratraAudioDevice> Eldelin.Broker.Api.WelratraAudioDevice.Changed {
-add { AddHandler<Action<Eldelin.Broker.Api.WelratraAudioDevice>>(Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent, value); }
-remove { RemoveHandler<Action<Eldelin.Broker.Api.WelratraAudioDevice>>(Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent, value); }
+static Event<Action<Zalsabex.Broker.Api.WelratraAudioDevice>> Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.WelratraAudioDevice>>();
+event Action<Zalsabex.Broker.Api.WelratraAudioDevice> Zalsabex.Broker.Api.WelratraAudioDevice.Changed {
+add { AddHandler<Action<Zalsabex.Broker.Api.WelratraAudioDevice>>(Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent, value); }
+remove { RemoveHandler<Action<Zalsabex.Broker.Api.WelratraAudioDevice>>(Eldelin_Broker_Api_WelratraAudioDevice_ChangedEvent, value); }
 }
 
 /// <summary>
 /// Method 299 sends an empty argument buffer. On success the reply is read as one Endpoint. On
 /// failure the server's error is handed to the callback unchanged.
 /// </summary>
-void Eldelin.Broker.Api.WelratraAudioDevice.Enable(Base.ResultCallback<Eldelin.Broker.Api.Endpoint> cb_result) {
+void Zalsabex.Broker.Api.WelratraAudioDevice.Enable(Base.ResultCallback<Zalsabex.Broker.Api.Endpoint> cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 _cx.CallMethod(_oid, 299, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (result.IsSuccess) {
-var p = 0; var r = result.Value; var ret = (Eldelin.Broker.Api.Endpoint)_cx.GetObject(r, ref p);
+var p = 0; var r = result.Value; var ret = (Zalsabex.Broker.Api.Endpoint)_cx.GetObject(r, ref p);
 // The callback is posted back to the client context instead of being run on the remoting thread. A
 // null callback means the result is thrown away.
-if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Endpoint>(ret)));
+if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Endpoint>(ret)));
 }
-else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Endpoint>(result))); }
+else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Endpoint>(result))); }
 }
 );
 }
@@ -184,7 +184,7 @@ else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Elde
 /// Method 300 returns no value, so success and failure both reach the callback as a plain Result
 /// built from the raw reply.
 /// </summary>
-void Eldelin.Broker.Api.WelratraAudioDevice.Disable(Base.ResultCallback cb_result) {
+void Zalsabex.Broker.Api.WelratraAudioDevice.Disable(Base.ResultCallback cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 _cx.CallMethod(_oid, 300, ms.ToArray(), (Base.Result<byte[]> result) => {
@@ -198,7 +198,7 @@ if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
 /// Method 301 takes one boolean and sends no reply callback, so the caller never learns whether it
 /// worked. DisableVolume changes only when the server later sends a refresh.
 /// </summary>
-void Eldelin.Broker.Api.WelratraAudioDevice.SetDisableVolume(System.Boolean enabled) {
+void Zalsabex.Broker.Api.WelratraAudioDevice.SetDisableVolume(System.Boolean enabled) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 {
@@ -212,21 +212,21 @@ _cx.CallMethod(_oid, 301, ms.ToArray());
 /// This overload with no parameters calls method 302, and the one with parameters calls method 303.
 /// The two ids must not be swapped.
 /// </summary>
-void Eldelin.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result) {
+void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 _cx.CallMethod(_oid, 302, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (result.IsSuccess) {
-var p = 0; var r = result.Value; var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref p);
-if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(ret)));
+var p = 0; var r = result.Value; var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref p);
+if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
 }
-else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(result))); }
-}
-);
+else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(result))); }
 }
 );
 }
-void Eldelin.Broker.Api.AudioDevice.BeginSetup(Eldelin.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result) {
+);
+}
+void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Zalsabex.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
 Post((ClientContext clientcx) => {
 using (var ms = new MemoryStream())
 {
@@ -235,10 +235,10 @@ using (var ms = new MemoryStream())
 _cx.PutObject(ps, ms, false);
 _cx.CallMethod(_oid, 303, ms.ToArray(), (Base.Result<byte[]> result) => {
 if (result.IsSuccess) {
-var p = 0; var r = result.Value; var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref p);
-if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(ret)));
+var p = 0; var r = result.Value; var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref p);
+if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
 }
-else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(result))); }
+else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(result))); }
 }
 );
 }
@@ -249,20 +249,20 @@ else { if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Elde
 /// Every getter goes through Read so it sees a consistent snapshot while Populate may be writing. A
 /// value stays null or false until the server has sent it.
 /// </summary>
-string Eldelin.Broker.Api.WelratraAudioDevice.WelratraDeviceId { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_sonosdeviceid); } }
-string Eldelin.Broker.Api.WelratraAudioDevice.IPAddress { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_ipaddress); } }
-string Eldelin.Broker.Api.WelratraAudioDevice.Model { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_model); } }
-string Eldelin.Broker.Api.WelratraAudioDevice.Version { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_version); } }
-bool Eldelin.Broker.Api.WelratraAudioDevice.IsEnabled { get { return Read<bool>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_isenabled); } }
-Eldelin.Broker.Api.Endpoint Eldelin.Broker.Api.WelratraAudioDevice.Endpoint { get { return Read<Eldelin.Broker.Api.Endpoint>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_endpoint); } }
-Eldelin.Broker.Api.AudioDeviceCommonConfig Eldelin.Broker.Api.WelratraAudioDevice.CommonConfig { get { return Read<Eldelin.Broker.Api.AudioDeviceCommonConfig>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_commonconfig); } }
-bool Eldelin.Broker.Api.WelratraAudioDevice.SupportsDisableVolume { get { return Read<bool>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_supportsdisablevolume); } }
-bool Eldelin.Broker.Api.WelratraAudioDevice.DisableVolume { get { return Read<bool>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_disablevolume); } }
-Eldelin.Broker.Api.Product Eldelin.Broker.Api.AudioDevice.Product { get { return Read<Eldelin.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_product); } }
-string Eldelin.Broker.Api.AudioDevice.ProductState { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_productstate); } }
-Eldelin.Broker.Api.Product Eldelin.Broker.Api.AudioDevice.BridgedProduct { get { return Read<Eldelin.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); } }
-string Eldelin.Broker.Api.AudioDevice.BridgedProductState { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate); } }
-string Eldelin.Broker.Api.AudioDevice.Name { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_name); } }
-string Eldelin.Broker.Api.AudioDevice.BridgedDeviceName { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); } }
-Eldelin.Broker.Api.EndpointType Eldelin.Broker.Api.AudioDevice.EndpointType { get { return Read<Eldelin.Broker.Api.EndpointType>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); } }
+string Zalsabex.Broker.Api.WelratraAudioDevice.WelratraDeviceId { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_sonosdeviceid); } }
+string Zalsabex.Broker.Api.WelratraAudioDevice.IPAddress { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_ipaddress); } }
+string Zalsabex.Broker.Api.WelratraAudioDevice.Model { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_model); } }
+string Zalsabex.Broker.Api.WelratraAudioDevice.Version { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_version); } }
+bool Zalsabex.Broker.Api.WelratraAudioDevice.IsEnabled { get { return Read<bool>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_isenabled); } }
+Zalsabex.Broker.Api.Endpoint Zalsabex.Broker.Api.WelratraAudioDevice.Endpoint { get { return Read<Zalsabex.Broker.Api.Endpoint>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_endpoint); } }
+Zalsabex.Broker.Api.AudioDeviceCommonConfig Zalsabex.Broker.Api.WelratraAudioDevice.CommonConfig { get { return Read<Zalsabex.Broker.Api.AudioDeviceCommonConfig>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_commonconfig); } }
+bool Zalsabex.Broker.Api.WelratraAudioDevice.SupportsDisableVolume { get { return Read<bool>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_supportsdisablevolume); } }
+bool Zalsabex.Broker.Api.WelratraAudioDevice.DisableVolume { get { return Read<bool>((self) => self._backing__Eldelin_Broker_Api_WelratraAudioDevice_disablevolume); } }
+Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.AudioDevice.Product { get { return Read<Zalsabex.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_product); } }
+string Zalsabex.Broker.Api.AudioDevice.ProductState { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_productstate); } }
+Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.AudioDevice.BridgedProduct { get { return Read<Zalsabex.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); } }
+string Zalsabex.Broker.Api.AudioDevice.BridgedProductState { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate); } }
+string Zalsabex.Broker.Api.AudioDevice.Name { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_name); } }
+string Zalsabex.Broker.Api.AudioDevice.BridgedDeviceName { get { return Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); } }
+Zalsabex.Broker.Api.EndpointType Zalsabex.Broker.Api.AudioDevice.EndpointType { get { return Read<Zalsabex.Broker.Api.EndpointType>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); } }
 }

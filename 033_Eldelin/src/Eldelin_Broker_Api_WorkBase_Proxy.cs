@@ -1,12 +1,12 @@
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client-side copy of a remote WorkBase, keyed by the object id it was built with; fields are
 /// written only through Populate and read through Read.
 /// </summary>
-public class Eldelin_Broker_Api_WorkBase_Proxy: SharedObject<Eldelin_Broker_Api_WorkBase_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, WorkBase
+public class Eldelin_Broker_Api_WorkBase_Proxy: SharedObject<Eldelin_Broker_Api_WorkBase_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, WorkBase
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
@@ -30,14 +30,14 @@ public class Eldelin_Broker_Api_WorkBase_Proxy: SharedObject<Eldelin_Broker_Api_
 	long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     long _backing__Eldelin_Broker_Api_WorkBase_workid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_WorkBase_broker;
-    Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_WorkBase_source;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_WorkBase_broker;
+    Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_WorkBase_source;
 
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_WorkBase_workid = 0;
         _backing__Eldelin_Broker_Api_WorkBase_broker = null;
-        _backing__Eldelin_Broker_Api_WorkBase_source = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_WorkBase_source = default(Zalsabex.Broker.Api.MediaSource);
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -61,11 +61,11 @@ public class Eldelin_Broker_Api_WorkBase_Proxy: SharedObject<Eldelin_Broker_Api_
                 break;
 
             case 2: /* Broker */
-                _backing__Eldelin_Broker_Api_WorkBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_WorkBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                 break;
 
             case 3: /* Source */
-                _backing__Eldelin_Broker_Api_WorkBase_source = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_WorkBase_source = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                 break;
 
             // Skipping keeps pos on the next property when the message carries one this side does

@@ -4,9 +4,9 @@ using System.Linq;
 using System.IO;
 
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 using Base;
 
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilter_Adapter:ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.WorkBrowserFilter();
+        return new Zalsabex.Broker.Api.WorkBrowserFilter();
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilter_Adapter:ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.WorkBrowserFilter _obj = (Eldelin.Broker.Api.WorkBrowserFilter)obj;
+        Zalsabex.Broker.Api.WorkBrowserFilter _obj = (Zalsabex.Broker.Api.WorkBrowserFilter)obj;
 
         int pid;
         while ((pid = RemotingUtils.ReadFlexInt(r,ref pos)) != 0)
@@ -64,7 +64,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilter_Adapter:ITypeAdapter
             case 6:
                 // The mode is cast from the raw integer without a range check, so a value outside
                 // CriteriaMode still lands in the field.
-                _obj.PeriodsMode = (Eldelin.Broker.Api.CriteriaMode)RemotingUtils.ReadInteger(r,ref pos);
+                _obj.PeriodsMode = (Zalsabex.Broker.Api.CriteriaMode)RemotingUtils.ReadInteger(r,ref pos);
                 break;
             case 7:
                 {
@@ -95,7 +95,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilter_Adapter:ITypeAdapter
                 }
                 break;
             case 9:
-                _obj.FormsMode = (Eldelin.Broker.Api.CriteriaMode)RemotingUtils.ReadInteger(r,ref pos);
+                _obj.FormsMode = (Zalsabex.Broker.Api.CriteriaMode)RemotingUtils.ReadInteger(r,ref pos);
                 break;
             case 10:
                 {
@@ -122,7 +122,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilter_Adapter:ITypeAdapter
                 }
                 break;
             case 12:
-                _obj.InstrumentationsMode = (Eldelin.Broker.Api.CriteriaMode)RemotingUtils.ReadInteger(r,ref pos);
+                _obj.InstrumentationsMode = (Zalsabex.Broker.Api.CriteriaMode)RemotingUtils.ReadInteger(r,ref pos);
                 break;
             case 13:
                 {
@@ -171,7 +171,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilter_Adapter:ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.WorkBrowserFilter _obj = (Eldelin.Broker.Api.WorkBrowserFilter)obj;
+        Zalsabex.Broker.Api.WorkBrowserFilter _obj = (Zalsabex.Broker.Api.WorkBrowserFilter)obj;
 
         if (_obj.TextFilter != null)
         {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.IO;
 
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 using Base;
 
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_WorkBrowserSpec_Adapter:ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.WorkBrowserSpec();
+        return new Zalsabex.Broker.Api.WorkBrowserSpec();
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_WorkBrowserSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.WorkBrowserSpec _obj = (Eldelin.Broker.Api.WorkBrowserSpec)obj;
+        Zalsabex.Broker.Api.WorkBrowserSpec _obj = (Zalsabex.Broker.Api.WorkBrowserSpec)obj;
 
         int pid;
         while ((pid = RemotingUtils.ReadFlexInt(r,ref pos)) != 0)
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_WorkBrowserSpec_Adapter:ITypeAdapter
             case 5:
                 // The nested filter is read by its own adapter through the context; the cast
                 // throws if another type arrives.
-                _obj.Filter = (Eldelin.Broker.Api.WorkBrowserFilter)_cx.GetObject(r,ref pos);
+                _obj.Filter = (Zalsabex.Broker.Api.WorkBrowserFilter)_cx.GetObject(r,ref pos);
                 break;
             case 6:
                 {
@@ -92,7 +92,7 @@ public class Eldelin_Broker_Api_WorkBrowserSpec_Adapter:ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.WorkBrowserSpec _obj = (Eldelin.Broker.Api.WorkBrowserSpec)obj;
+        Zalsabex.Broker.Api.WorkBrowserSpec _obj = (Zalsabex.Broker.Api.WorkBrowserSpec)obj;
 
         if (_obj.Grouping != null)
         {

@@ -4,7 +4,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Tagged-field adapter for WorkMappingEditInfo. It has a single list field, Mappings, under tag 1.
@@ -20,12 +20,12 @@ public class Eldelin_Broker_Api_WorkMappingEditInfo_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.WorkMappingEditInfo();
+		return new Zalsabex.Broker.Api.WorkMappingEditInfo();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.WorkMappingEditInfo) obj;
+		var h = (Zalsabex.Broker.Api.WorkMappingEditInfo) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -40,10 +40,10 @@ public class Eldelin_Broker_Api_WorkMappingEditInfo_Adapter : ITypeAdapter
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
 						// The capacity is capped by the remaining bytes, so a corrupt count cannot
 						// trigger a large allocation.
-						h.Mappings = new List<Eldelin.Broker.Api.WorkMappingInfo>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.Mappings = new List<Zalsabex.Broker.Api.WorkMappingInfo>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.WorkMappingInfo) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.WorkMappingInfo) _cx.GetObject(r, ref pos);
 							h.Mappings.Add(ref_cookie);
 						}
 						break;
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_WorkMappingEditInfo_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.WorkMappingEditInfo) obj;
+		var h = (Zalsabex.Broker.Api.WorkMappingEditInfo) obj;
 
 		// Null is omitted rather than sent as an empty list.
 		if (h.Mappings != null)

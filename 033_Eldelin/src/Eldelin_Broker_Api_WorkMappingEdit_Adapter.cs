@@ -4,7 +4,7 @@ using System.IO;
 
 using Base;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Tagged-field adapter for WorkMappingEdit. Here tag 1 is the removals and tag 2 the additions,
@@ -21,12 +21,12 @@ public class Eldelin_Broker_Api_WorkMappingEdit_Adapter : ITypeAdapter
 
 	public object Create(long oid)
 	{
-		return new Eldelin.Broker.Api.WorkMappingEdit();
+		return new Zalsabex.Broker.Api.WorkMappingEdit();
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		var h = (Eldelin.Broker.Api.WorkMappingEdit) obj;
+		var h = (Zalsabex.Broker.Api.WorkMappingEdit) obj;
 	    int tag;
 		while ((tag = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -42,10 +42,10 @@ public class Eldelin_Broker_Api_WorkMappingEdit_Adapter : ITypeAdapter
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
 						// The capacity is clamped to the remaining bytes, so a bad count cannot
 						// force a large allocation.
-						h.RemoveMappings = new List<Eldelin.Broker.Api.WorkBase>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.RemoveMappings = new List<Zalsabex.Broker.Api.WorkBase>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.WorkBase) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.WorkBase) _cx.GetObject(r, ref pos);
 							h.RemoveMappings.Add(ref_cookie);
 						}
 						break;
@@ -57,10 +57,10 @@ public class Eldelin_Broker_Api_WorkMappingEdit_Adapter : ITypeAdapter
 						var list_size = RemotingUtils.ReadInteger(r, ref pos);
 						// The element type here is WorkMapping, whereas removals are WorkBase, so
 						// the two lists are not interchangeable.
-						h.AddMappings = new List<Eldelin.Broker.Api.WorkMapping>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
+						h.AddMappings = new List<Zalsabex.Broker.Api.WorkMapping>(Math.Max(0, Math.Min(list_size, r.Length - pos)));
 						for (var list_idx = 0; list_idx < list_size; list_idx++)
 						{
-							var ref_cookie = (Eldelin.Broker.Api.WorkMapping) _cx.GetObject(r, ref pos);
+							var ref_cookie = (Zalsabex.Broker.Api.WorkMapping) _cx.GetObject(r, ref pos);
 							h.AddMappings.Add(ref_cookie);
 						}
 						break;
@@ -74,7 +74,7 @@ public class Eldelin_Broker_Api_WorkMappingEdit_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		var h = (Eldelin.Broker.Api.WorkMappingEdit) obj;
+		var h = (Zalsabex.Broker.Api.WorkMappingEdit) obj;
 
 		// Null lists are skipped, while an empty list is written with a count of 0.
 		if (h.RemoveMappings != null)

@@ -3,22 +3,22 @@
 /// Populate from server pushes, and commands are posted to the remoting thread and sent as remote
 /// calls identified by _oid and a method number.
 /// </summary>
-public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.ZoneDisplay
+public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.ZoneDisplay
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
     string _backing__Eldelin_Broker_Api_ZoneDisplay_type;
     string _backing__Eldelin_Broker_Api_ZoneDisplay_name;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone> _backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones;
-    Eldelin.Broker.Api.Zone _backing__Eldelin_Broker_Api_ZoneDisplay_activezone;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone> _backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones;
+    Zalsabex.Broker.Api.Zone _backing__Eldelin_Broker_Api_ZoneDisplay_activezone;
     bool _backing__Eldelin_Broker_Api_ZoneDisplay_supportsisenabled;
     bool _backing__Eldelin_Broker_Api_ZoneDisplay_isenabled;
     bool _backing__Eldelin_Broker_Api_ZoneDisplay_supportsenablelyrics;
     bool _backing__Eldelin_Broker_Api_ZoneDisplay_enablelyrics;
-    Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_ZoneDisplay_product;
+    Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_ZoneDisplay_product;
 
-    internal Eldelin_Broker_Api_ZoneDisplay_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_ZoneDisplay_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx; _oid = oid;
     }
@@ -27,26 +27,26 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
         var __copy = base.MemberwiseClone();
         return ((Eldelin_Broker_Api_ZoneDisplay_Proxy)(__copy));
     }
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_ZoneDisplay_type = default(string);
         _backing__Eldelin_Broker_Api_ZoneDisplay_name = default(string);
-        _backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone>);
-        _backing__Eldelin_Broker_Api_ZoneDisplay_activezone = default(Eldelin.Broker.Api.Zone);
+        _backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone>);
+        _backing__Eldelin_Broker_Api_ZoneDisplay_activezone = default(Zalsabex.Broker.Api.Zone);
         _backing__Eldelin_Broker_Api_ZoneDisplay_supportsisenabled = default(bool);
         _backing__Eldelin_Broker_Api_ZoneDisplay_isenabled = default(bool);
         _backing__Eldelin_Broker_Api_ZoneDisplay_supportsenablelyrics = default(bool);
         _backing__Eldelin_Broker_Api_ZoneDisplay_enablelyrics = default(bool);
-        _backing__Eldelin_Broker_Api_ZoneDisplay_product = default(Eldelin.Broker.Api.Product);
+        _backing__Eldelin_Broker_Api_ZoneDisplay_product = default(Zalsabex.Broker.Api.Product);
     }
     /// <summary>
     /// Fills the cache from a property stream. The stream is a sequence of selectors into props,
     /// each followed by its value and ended by a zero selector. When initial is false this is an
     /// update, so the cache is cleared first and Changed is raised at the end.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!(initial))
         {
@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
             Reset();
         }
         int sel;
-        while (((sel = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0))
+        while (((sel = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0))
         {
             // The selector indexes the server's property table, and LocalId maps that entry to a
             // field here. Selector 0 ends the loop, so it never reaches this lookup.
@@ -67,47 +67,47 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
             {
                 case 1:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_type = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_type = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 }
                 case 2:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 }
                 case 3:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones = ((Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone>)(_cx.GetObject(r, ref pos)));
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones = ((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone>)(_cx.GetObject(r, ref pos)));
                     break;
                 }
                 case 4:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_activezone = ((Eldelin.Broker.Api.Zone)(_cx.GetObject(r, ref pos)));
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_activezone = ((Zalsabex.Broker.Api.Zone)(_cx.GetObject(r, ref pos)));
                     break;
                 }
                 case 5:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_supportsisenabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_supportsisenabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 }
                 case 6:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_isenabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_isenabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 }
                 case 7:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_supportsenablelyrics = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_supportsenablelyrics = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 }
                 case 8:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_enablelyrics = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_enablelyrics = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 }
                 case 9:
                 {
-                    _backing__Eldelin_Broker_Api_ZoneDisplay_product = ((Eldelin.Broker.Api.Product)(_cx.GetObject(r, ref pos)));
+                    _backing__Eldelin_Broker_Api_ZoneDisplay_product = ((Zalsabex.Broker.Api.Product)(_cx.GetObject(r, ref pos)));
                     break;
                 }
                 // Properties with no matching field are still consumed through Skip, which keeps
@@ -123,26 +123,26 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
         // once. The initial fill raises nothing.
         if (!(initial))
         {
-            FireEvent<System.Action<Eldelin.Broker.Api.ZoneDisplay>>(Eldelin_Broker_Api_ZoneDisplay_ChangedEvent, ((h) => h(this)));
+            FireEvent<System.Action<Zalsabex.Broker.Api.ZoneDisplay>>(Eldelin_Broker_Api_ZoneDisplay_ChangedEvent, ((h) => h(this)));
         }
     }
 
     /// <summary>
     /// This type declares no server events, so any event id is treated as an error.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException(("unknown event id: " + eid.ToString()));
+        throw new Zalsabex.Broker.Remoting.MissingEventException(("unknown event id: " + eid.ToString()));
     }
-    event System.Action<Eldelin.Broker.Api.ZoneDisplay> Eldelin.Broker.Api.ZoneDisplay.Changed
+    event System.Action<Zalsabex.Broker.Api.ZoneDisplay> Zalsabex.Broker.Api.ZoneDisplay.Changed
     {
         add
         {
-            AddHandler<System.Action<Eldelin.Broker.Api.ZoneDisplay>>(Eldelin_Broker_Api_ZoneDisplay_ChangedEvent, value);
+            AddHandler<System.Action<Zalsabex.Broker.Api.ZoneDisplay>>(Eldelin_Broker_Api_ZoneDisplay_ChangedEvent, value);
         }
         remove
         {
-            RemoveHandler<System.Action<Eldelin.Broker.Api.ZoneDisplay>>(Eldelin_Broker_Api_ZoneDisplay_ChangedEvent, value);
+            RemoveHandler<System.Action<Zalsabex.Broker.Api.ZoneDisplay>>(Eldelin_Broker_Api_ZoneDisplay_ChangedEvent, value);
         }
     }
     /// <summary>
@@ -150,13 +150,13 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
     /// the method number is sent, and the outcome is posted back to the caller's context. A null
     /// cb_result still sends the call but discards the result.
     /// </summary>
-    void Eldelin.Broker.Api.ZoneDisplay.SetName(string name, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.SetName(string name, Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteString(name, __xs);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteString(name, __xs);
                         _cx.CallMethod(_oid, 124, __xs.ToArray(), ((Base.Result<byte[]> result) => 
                                     {
                                         if (cb_result is not null)
@@ -173,9 +173,9 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
                 }
         ));
     }
-    void Eldelin.Broker.Api.ZoneDisplay.AddAutomaticZone(Eldelin.Broker.Api.Zone zone, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.AddAutomaticZone(Zalsabex.Broker.Api.Zone zone, Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
@@ -194,9 +194,9 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
                 }
         ));
     }
-    void Eldelin.Broker.Api.ZoneDisplay.RemoveAutomaticZone(Eldelin.Broker.Api.Zone zone, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.RemoveAutomaticZone(Zalsabex.Broker.Api.Zone zone, Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
@@ -213,13 +213,13 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
                 }
         ));
     }
-    void Eldelin.Broker.Api.ZoneDisplay.SetIsEnabled(bool val, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.SetIsEnabled(bool val, Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(val, __xs);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(val, __xs);
                         _cx.CallMethod(_oid, 127, __xs.ToArray(), ((Base.Result<byte[]> result) => 
                                     {
                                         if (cb_result is not null)
@@ -232,13 +232,13 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
                 }
         ));
     }
-    void Eldelin.Broker.Api.ZoneDisplay.SetEnableLyrics(bool val, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.SetEnableLyrics(bool val, Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(val, __xs);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(val, __xs);
                         _cx.CallMethod(_oid, 128, __xs.ToArray(), ((Base.Result<byte[]> result) => 
                                     {
                                         if (cb_result is not null)
@@ -251,9 +251,9 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
                 }
         ));
     }
-    void Eldelin.Broker.Api.ZoneDisplay.Activate(Eldelin.Broker.Api.Zone zone, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.Activate(Zalsabex.Broker.Api.Zone zone, Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
@@ -273,9 +273,9 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
     /// <summary>
     /// Deactivate takes no arguments, so it sends an empty argument buffer.
     /// </summary>
-    void Eldelin.Broker.Api.ZoneDisplay.Deactivate(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.ZoneDisplay.Deactivate(Base.ResultCallback cb_result)
     {
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Eldelin.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZoneDisplay_Proxy, Zalsabex.Broker.RemotingThread>.Post(((Eldelin.Concurrency.ClientContext clientcx) => 
                 {
                     using (var __xs = new System.IO.MemoryStream())
                     {
@@ -292,18 +292,18 @@ public class Eldelin_Broker_Api_ZoneDisplay_Proxy : Eldelin.Concurrency.SharedOb
         ));
     }
 
-    string Eldelin.Broker.Api.ZoneDisplay.Type { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_type); } }
-    string Eldelin.Broker.Api.ZoneDisplay.Name { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_name); } }
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone> Eldelin.Broker.Api.ZoneDisplay.AutomaticZones { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones); } }
-    Eldelin.Broker.Api.Zone Eldelin.Broker.Api.ZoneDisplay.ActiveZone { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_activezone); } }
-    bool Eldelin.Broker.Api.ZoneDisplay.SupportsIsEnabled { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_supportsisenabled); } }
-    bool Eldelin.Broker.Api.ZoneDisplay.IsEnabled { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_isenabled); } }
-    bool Eldelin.Broker.Api.ZoneDisplay.SupportsEnableLyrics { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_supportsenablelyrics); } }
-    bool Eldelin.Broker.Api.ZoneDisplay.EnableLyrics { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_enablelyrics); } }
-    Eldelin.Broker.Api.Product Eldelin.Broker.Api.ZoneDisplay.Product { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_product); } }
+    string Zalsabex.Broker.Api.ZoneDisplay.Type { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_type); } }
+    string Zalsabex.Broker.Api.ZoneDisplay.Name { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_name); } }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone> Zalsabex.Broker.Api.ZoneDisplay.AutomaticZones { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_automaticzones); } }
+    Zalsabex.Broker.Api.Zone Zalsabex.Broker.Api.ZoneDisplay.ActiveZone { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_activezone); } }
+    bool Zalsabex.Broker.Api.ZoneDisplay.SupportsIsEnabled { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_supportsisenabled); } }
+    bool Zalsabex.Broker.Api.ZoneDisplay.IsEnabled { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_isenabled); } }
+    bool Zalsabex.Broker.Api.ZoneDisplay.SupportsEnableLyrics { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_supportsenablelyrics); } }
+    bool Zalsabex.Broker.Api.ZoneDisplay.EnableLyrics { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_enablelyrics); } }
+    Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.ZoneDisplay.Product { get { return Read(__xx_priv => __xx_priv._backing__Eldelin_Broker_Api_ZoneDisplay_product); } }
     /// <summary>
     /// The event key is static and shared by all instances. Handlers are stored per instance by
     /// AddHandler, and FireEvent passes this to them.
     /// </summary>
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.ZoneDisplay>> Eldelin_Broker_Api_ZoneDisplay_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.ZoneDisplay>>();
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.ZoneDisplay>> Eldelin_Broker_Api_ZoneDisplay_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.ZoneDisplay>>();
 }

@@ -2,10 +2,10 @@
 
 using Base;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_CountryQueryCriteria_Adapter : ITypeAdapter
 {
@@ -14,18 +14,18 @@ public class Eldelin_Broker_Api_CountryQueryCriteria_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.CountryQueryCriteria();
+        return new Zalsabex.Broker.Api.CountryQueryCriteria();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var oo = (Eldelin.Broker.Api.CountryQueryCriteria)obj;
+        var oo = (Zalsabex.Broker.Api.CountryQueryCriteria)obj;
         int kk;
         while ((kk = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var zz = props[kk];
             switch (zz.LocalId)
             {
-                case 1: { oo.Ordering = (Eldelin.Broker.Api.CountryQueryOrdering)_cx.GetObject(r, ref pos); break; }
+                case 1: { oo.Ordering = (Zalsabex.Broker.Api.CountryQueryOrdering)_cx.GetObject(r, ref pos); break; }
                 case 2: { oo.TextFilter = RemotingUtils.ReadString(r, ref pos); break; }
                 default: zz.Skip(r, ref pos); break;
             }
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_CountryQueryCriteria_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var oo = (Eldelin.Broker.Api.CountryQueryCriteria)obj;
+        var oo = (Zalsabex.Broker.Api.CountryQueryCriteria)obj;
         if (oo.Ordering != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(oo.Ordering, stream, false);

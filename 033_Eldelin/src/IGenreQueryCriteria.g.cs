@@ -2,10 +2,10 @@
 
 using Base;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_GenreQueryCriteria_Adapter : ITypeAdapter
 {
@@ -14,19 +14,19 @@ public class Eldelin_Broker_Api_GenreQueryCriteria_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.GenreQueryCriteria();
+        return new Zalsabex.Broker.Api.GenreQueryCriteria();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var oo = (Eldelin.Broker.Api.GenreQueryCriteria)obj;
+        var oo = (Zalsabex.Broker.Api.GenreQueryCriteria)obj;
         int kk;
         while ((kk = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var zz = props[kk];
             switch (zz.LocalId)
             {
                 case 1: { oo.UiLanguage = RemotingUtils.ReadString(r, ref pos); break; }
-                case 2: { oo.Ordering = (Eldelin.Broker.Api.GenreQueryOrdering)_cx.GetObject(r, ref pos); break; }
+                case 2: { oo.Ordering = (Zalsabex.Broker.Api.GenreQueryOrdering)_cx.GetObject(r, ref pos); break; }
                 case 3: { oo.RequireInUse = RemotingUtils.ReadOptionalBoolean(r, ref pos); break; }
                 case 4: { oo.RequireDirectlyInUse = RemotingUtils.ReadOptionalBoolean(r, ref pos); break; }
                 case 5: { oo.LimitToParent = RemotingUtils.ReadString(r, ref pos); break; }
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_GenreQueryCriteria_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var oo = (Eldelin.Broker.Api.GenreQueryCriteria)obj;
+        var oo = (Zalsabex.Broker.Api.GenreQueryCriteria)obj;
         if (oo.UiLanguage != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteString(oo.UiLanguage, stream);

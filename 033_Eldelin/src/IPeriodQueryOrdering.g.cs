@@ -2,10 +2,10 @@
 
 using Base;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_PeriodQueryOrdering_Adapter : ITypeAdapter
 {
@@ -14,19 +14,19 @@ public class Eldelin_Broker_Api_PeriodQueryOrdering_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.PeriodQueryOrdering();
+        return new Zalsabex.Broker.Api.PeriodQueryOrdering();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var oo = (Eldelin.Broker.Api.PeriodQueryOrdering)obj;
+        var oo = (Zalsabex.Broker.Api.PeriodQueryOrdering)obj;
         int kk;
         while ((kk = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var zz = props[kk];
             switch (zz.LocalId)
             {
-                case 1: { oo.Ordering = (Eldelin.Broker.Api.PeriodOrdering)RemotingUtils.ReadInteger(r, ref pos); break; }
-                case 2: { oo.Direction = (Eldelin.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos); break; }
+                case 1: { oo.Ordering = (Zalsabex.Broker.Api.PeriodOrdering)RemotingUtils.ReadInteger(r, ref pos); break; }
+                case 2: { oo.Direction = (Zalsabex.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos); break; }
                 default: zz.Skip(r, ref pos); break;
             }
         }
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_PeriodQueryOrdering_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var oo = (Eldelin.Broker.Api.PeriodQueryOrdering)obj;
+        var oo = (Zalsabex.Broker.Api.PeriodQueryOrdering)obj;
         if (oo.Ordering != 0) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteInteger((int) oo.Ordering, stream);

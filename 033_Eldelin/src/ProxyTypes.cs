@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Numerics;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /* File ProxyTypes.cs */
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_ImageSize_____Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_ImageSize_____Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>, IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>, ICollection<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>, IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>, IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_ImageSize_____Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_ImageSize_____Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>, IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>, ICollection<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>, IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>, IEnumerable, System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>> _backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>();
+    private List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>> _backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>();
 
     //////////////////////////////////////////////////
     // created from a broker stub:
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_ImageSize_____Proxy Copy()
     {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_ImageSize_____Proxy)this.MemberwiseClone();
-        this._backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>(_backing);
+        this._backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>(_backing);
         return copy;
     }
 
@@ -51,10 +51,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         var count = RemotingUtils.ReadInteger(r, ref pos);
         // The whole list is built before it replaces _backing, so readers never see a half-filled
         // list. A count of zero gives an empty list.
-        var list = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>>(count);
+        var list = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>>(count);
         for(var i=0;i<count;i++)
         {
-            var item = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>)_cx.GetObject(r, ref pos);
+            var item = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>)_cx.GetObject(r, ref pos);
             list.Add(item);
         }
         // The initial load installs the list directly, with no write barrier and no Changed
@@ -102,19 +102,19 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     /// <summary>
     /// Every mutator throws; contents change only through Populate.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize> item) { throw new NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize> item) { throw new NotSupportedException(); }
     public void RemoveAt(int index) { throw new NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize> item) { throw new NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize> item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize> item) { throw new NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize> item) { throw new NotSupportedException(); }
     /// <summary>
     /// Same snapshot rule: the copy is taken from whichever list Read returned.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>[] array, int arrayIndex) { Read(h => h._backing).CopyTo(array, arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>[] array, int arrayIndex) { Read(h => h._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(h => h._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize> item) { return this.Read(h => h._backing.IndexOf(item)); }
-    public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize> this[int index]
+    public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize> item) { return this.Read(h => h._backing.IndexOf(item)); }
+    public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize> this[int index]
     {
         get
         {
@@ -125,12 +125,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
             throw new NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize> item) { return this.Read(h => h._backing.Contains(item)); }
+    public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize> item) { return this.Read(h => h._backing.Contains(item)); }
     /// <summary>
     /// Populate replaces _backing rather than changing it, so this enumerator keeps walking the
     /// list that was current when Read returned, even if an update arrives.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.ImageSize>> GetEnumerator() { return Read(h => h._backing).GetEnumerator(); }
+    public IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.ImageSize>> GetEnumerator() { return Read(h => h._backing).GetEnumerator(); }
     IEnumerator IEnumerable.GetEnumerator() { return Read(h => h._backing).GetEnumerator(); }
 
 

@@ -3,17 +3,17 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using RemotingUtils = Eldelin.Broker.Remoting.RemotingUtils;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using RemotingUtils = Zalsabex.Broker.Remoting.RemotingUtils;
 
 /// <summary>
 /// Adapter for WorkMapping: two work references under tags 1 and 2, no methods callable remotely.
 /// </summary>
-public class Eldelin_Broker_Api_WorkMapping_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_WorkMapping_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_WorkMapping_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_WorkMapping_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -83,10 +83,10 @@ public class Eldelin_Broker_Api_WorkMapping_Adapter : Eldelin.Broker.Remoting.IT
 /// Adapter for WorkMappingInfo; same wire layout as WorkMapping but both references are read as
 /// WorkLite, so a peer sending another type fails the cast.
 /// </summary>
-public class Eldelin_Broker_Api_WorkMappingInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_WorkMappingInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_WorkMappingInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_WorkMappingInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -139,10 +139,10 @@ public class Eldelin_Broker_Api_WorkMappingInfo_Adapter : Eldelin.Broker.Remotin
 /// Adapter for PerformerMappingEdit, carrying two lists: tag 1 holds performers whose mappings are
 /// removed, tag 2 the mappings to add.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerMappingEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PerformerMappingEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PerformerMappingEdit_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_PerformerMappingEdit_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -230,10 +230,10 @@ public class Eldelin_Broker_Api_PerformerMappingEdit_Adapter : Eldelin.Broker.Re
 /// Adapter for PerformerMappingEditInfo, with one length-prefixed list of PerformerMappingInfo
 /// under tag 1.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerMappingEditInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PerformerMappingEditInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PerformerMappingEditInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_PerformerMappingEditInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -291,10 +291,10 @@ public class Eldelin_Broker_Api_PerformerMappingEditInfo_Adapter : Eldelin.Broke
 /// <summary>
 /// Adapter for PerformerMapping, linking a source and a target performer under tags 1 and 2.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerMapping_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PerformerMapping_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PerformerMapping_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_PerformerMapping_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -346,10 +346,10 @@ public class Eldelin_Broker_Api_PerformerMapping_Adapter : Eldelin.Broker.Remoti
 /// <summary>
 /// Adapter for PerformerMappingInfo; same layout as PerformerMapping with the Lite performer type.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerMappingInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PerformerMappingInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PerformerMappingInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_PerformerMappingInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -402,10 +402,10 @@ public class Eldelin_Broker_Api_PerformerMappingInfo_Adapter : Eldelin.Broker.Re
 /// Adapter for PerformerEditInfoParameters: performers under tag 1 and language preference strings
 /// under tag 2, both as length-prefixed lists.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerEditInfoParameters_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PerformerEditInfoParameters_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PerformerEditInfoParameters_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_PerformerEditInfoParameters_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -484,10 +484,10 @@ public class Eldelin_Broker_Api_PerformerEditInfoParameters_Adapter : Eldelin.Br
 /// Adapter for AlbumEditInfoParameters, laid out like the performer version but with albums under
 /// tag 1.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumEditInfoParameters_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_AlbumEditInfoParameters_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_AlbumEditInfoParameters_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_AlbumEditInfoParameters_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -562,10 +562,10 @@ public class Eldelin_Broker_Api_AlbumEditInfoParameters_Adapter : Eldelin.Broker
 /// Adapter for EditTagResult; its only field, tag 1, is the duplicated tag, and it is null when not
 /// sent.
 /// </summary>
-public class Eldelin_Broker_Api_EditTagResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_EditTagResult_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EditTagResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_EditTagResult_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 
@@ -611,10 +611,10 @@ public class Eldelin_Broker_Api_EditTagResult_Adapter : Eldelin.Broker.Remoting.
 /// Adapter for CreateTagResult: the new tag under tag 1 and the duplicated tag under tag 2, either
 /// of which may be absent.
 /// </summary>
-public class Eldelin_Broker_Api_CreateTagResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_CreateTagResult_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_CreateTagResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext  cx) {
+    public Eldelin_Broker_Api_CreateTagResult_Adapter(Zalsabex.Broker.Remoting.IRemotingContext  cx) {
         _cx = cx;
     }
 

@@ -1,33 +1,33 @@
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy
-  : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HQPlayerAudioDevice>, System.Collections.Generic.IList<Eldelin.Broker.Api.HQPlayerAudioDevice>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.HQPlayerAudioDevice>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HQPlayerAudioDevice>, System.Collections.IEnumerable, System.IDataSource {
-  readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HQPlayerAudioDevice>, System.Collections.Generic.IList<Zalsabex.Broker.Api.HQPlayerAudioDevice>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.HQPlayerAudioDevice>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HQPlayerAudioDevice>, System.Collections.IEnumerable, System.IDataSource {
+  readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   readonly long _oid;
 
-  List<Eldelin.Broker.Api.HQPlayerAudioDevice> _backing = new List<Eldelin.Broker.Api.HQPlayerAudioDevice>();
+  List<Zalsabex.Broker.Api.HQPlayerAudioDevice> _backing = new List<Zalsabex.Broker.Api.HQPlayerAudioDevice>();
 
-  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
     _cx = cx;
     _oid = oid;
   }
 
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy Copy() {
     var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice___Proxy) this.MemberwiseClone();
-    _backing = new List<Eldelin.Broker.Api.HQPlayerAudioDevice>(_backing);
+    _backing = new List<Zalsabex.Broker.Api.HQPlayerAudioDevice>(_backing);
     return copy;
   }
 
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
     get { return _cx; }
   }
 
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
     get { return _oid; }
   }
 
@@ -36,11 +36,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
   /// caller can keep reading after this list. The old contents are replaced as a whole, never
   /// merged.
   /// </summary>
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, System.Byte[] r, ref System.Int32 pos) {
-    var count_1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-    var pnew = new List<Eldelin.Broker.Api.HQPlayerAudioDevice>(count_1);
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, System.Byte[] r, ref System.Int32 pos) {
+    var count_1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+    var pnew = new List<Zalsabex.Broker.Api.HQPlayerAudioDevice>(count_1);
     for (int i = 0; i < count_1; i++) {
-      var item = (Eldelin.Broker.Api.HQPlayerAudioDevice) _cx.GetObject(r, ref pos);
+      var item = (Zalsabex.Broker.Api.HQPlayerAudioDevice) _cx.GetObject(r, ref pos);
       pnew.Add(item);
     }
     // The first fill skips the write barrier and raises no Changed event. Later fills take the
@@ -63,8 +63,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
   /// This list defines no remote events of its own. Any event id sent for it throws
   /// MissingEventException.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(System.Int32 eid, System.Byte[] r, ref System.Int32 pos) {
-    throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(System.Int32 eid, System.Byte[] r, ref System.Int32 pos) {
+    throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
   }
 
   event System.DataSourceChangedDelegate IDataSource.Changed {
@@ -83,7 +83,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
   /// The list mirrors the server and cannot be edited here. Every mutating member throws
   /// NotSupportedException, matching IsReadOnly.
   /// </summary>
-  public void Insert(int index, Eldelin.Broker.Api.HQPlayerAudioDevice item) {
+  public void Insert(int index, Zalsabex.Broker.Api.HQPlayerAudioDevice item) {
     throw new NotSupportedException(); 
   }
 
@@ -91,7 +91,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
     throw new NotSupportedException(); 
   }
 
-  public void Add(Eldelin.Broker.Api.HQPlayerAudioDevice item) {
+  public void Add(Zalsabex.Broker.Api.HQPlayerAudioDevice item) {
     throw new NotSupportedException(); 
   }
 
@@ -99,11 +99,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
     throw new NotSupportedException(); 
   }
 
-  public bool Remove(Eldelin.Broker.Api.HQPlayerAudioDevice item) {
+  public bool Remove(Zalsabex.Broker.Api.HQPlayerAudioDevice item) {
     throw new NotSupportedException(); 
   }
 
-  public void CopyTo(Eldelin.Broker.Api.HQPlayerAudioDevice[] array, int arrayIndex) {
+  public void CopyTo(Zalsabex.Broker.Api.HQPlayerAudioDevice[] array, int arrayIndex) {
     Read(s => s._backing).CopyTo(array, arrayIndex); 
   }
 
@@ -111,20 +111,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
   
   public bool IsReadOnly { get { return true; } }
 
-  public int IndexOf(Eldelin.Broker.Api.HQPlayerAudioDevice item) {
+  public int IndexOf(Zalsabex.Broker.Api.HQPlayerAudioDevice item) {
     return Read(s => s._backing.IndexOf(item));
   }
 
-  public Eldelin.Broker.Api.HQPlayerAudioDevice this[int index] { 
+  public Zalsabex.Broker.Api.HQPlayerAudioDevice this[int index] { 
     get { return Read(s => s._backing[index]); }
     set { throw new NotSupportedException(); }
   }
 
-  public bool Contains(Eldelin.Broker.Api.HQPlayerAudioDevice item) {
+  public bool Contains(Zalsabex.Broker.Api.HQPlayerAudioDevice item) {
     return Read(s => s._backing.Contains(item));
   }
 
-  public IEnumerator<Eldelin.Broker.Api.HQPlayerAudioDevice> GetEnumerator() {
+  public IEnumerator<Zalsabex.Broker.Api.HQPlayerAudioDevice> GetEnumerator() {
     return Read(s => s._backing).GetEnumerator(); 
   }
 
@@ -149,28 +149,28 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HQPlayerAudioDevice
 }
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy
-  : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AirPlayAudioDevice>, System.Collections.Generic.IList<Eldelin.Broker.Api.AirPlayAudioDevice>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.AirPlayAudioDevice>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AirPlayAudioDevice>, System.Collections.IEnumerable, System.IDataSource {
-  readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AirPlayAudioDevice>, System.Collections.Generic.IList<Zalsabex.Broker.Api.AirPlayAudioDevice>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.AirPlayAudioDevice>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AirPlayAudioDevice>, System.Collections.IEnumerable, System.IDataSource {
+  readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   readonly long _oid;
 
-  List<Eldelin.Broker.Api.AirPlayAudioDevice> _backing = new List<Eldelin.Broker.Api.AirPlayAudioDevice>();
+  List<Zalsabex.Broker.Api.AirPlayAudioDevice> _backing = new List<Zalsabex.Broker.Api.AirPlayAudioDevice>();
 
-  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
     _cx = cx;
     _oid = oid;
   }
 
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy Copy() {
     var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice___Proxy) this.MemberwiseClone();
-    _backing = new List<Eldelin.Broker.Api.AirPlayAudioDevice>(_backing);
+    _backing = new List<Zalsabex.Broker.Api.AirPlayAudioDevice>(_backing);
     return copy;
   }
 
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
     get { return _cx; }
   }
 
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
     get { return _oid; }
   }
 
@@ -179,11 +179,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice_
   /// caller can keep reading after this list. The old contents are replaced as a whole, never
   /// merged.
   /// </summary>
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, System.Byte[] r, ref System.Int32 pos) {
-    var count_1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-    var pnew = new List<Eldelin.Broker.Api.AirPlayAudioDevice>(count_1);
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, System.Byte[] r, ref System.Int32 pos) {
+    var count_1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+    var pnew = new List<Zalsabex.Broker.Api.AirPlayAudioDevice>(count_1);
     for (int i = 0; i < count_1; i++) {
-      var item = (Eldelin.Broker.Api.AirPlayAudioDevice) _cx.GetObject(r, ref pos);
+      var item = (Zalsabex.Broker.Api.AirPlayAudioDevice) _cx.GetObject(r, ref pos);
       pnew.Add(item);
     }
     // The first fill skips the write barrier and raises no Changed event. Later fills take the
@@ -206,8 +206,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice_
   /// This list defines no remote events of its own. Any event id sent for it throws
   /// MissingEventException.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(System.Int32 eid, System.Byte[] r, ref System.Int32 pos) {
-    throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(System.Int32 eid, System.Byte[] r, ref System.Int32 pos) {
+    throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
   }
 
   event System.DataSourceChangedDelegate IDataSource.Changed {
@@ -226,7 +226,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice_
   /// The list mirrors the server and cannot be edited here. Every mutating member throws
   /// NotSupportedException, matching IsReadOnly.
   /// </summary>
-  public void Insert(int index, Eldelin.Broker.Api.AirPlayAudioDevice item) {
+  public void Insert(int index, Zalsabex.Broker.Api.AirPlayAudioDevice item) {
     throw new NotSupportedException(); 
   }
 
@@ -234,7 +234,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice_
     throw new NotSupportedException(); 
   }
 
-  public void Add(Eldelin.Broker.Api.AirPlayAudioDevice item) {
+  public void Add(Zalsabex.Broker.Api.AirPlayAudioDevice item) {
     throw new NotSupportedException(); 
   }
 
@@ -242,11 +242,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice_
     throw new NotSupportedException(); 
   }
 
-  public bool Remove(Eldelin.Broker.Api.AirPlayAudioDevice item) {
+  public bool Remove(Zalsabex.Broker.Api.AirPlayAudioDevice item) {
     throw new NotSupportedException(); 
   }
 
-  public void CopyTo(Eldelin.Broker.Api.AirPlayAudioDevice[] array, int arrayIndex) {
+  public void CopyTo(Zalsabex.Broker.Api.AirPlayAudioDevice[] array, int arrayIndex) {
     Read(s => s._backing).CopyTo(array, arrayIndex); 
   }
 
@@ -254,20 +254,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AirPlayAudioDevice_
   
   public bool IsReadOnly { get { return true; } }
 
-  public int IndexOf(Eldelin.Broker.Api.AirPlayAudioDevice item) {
+  public int IndexOf(Zalsabex.Broker.Api.AirPlayAudioDevice item) {
     return Read(s => s._backing.IndexOf(item));
   }
 
-  public Eldelin.Broker.Api.AirPlayAudioDevice this[int index] { 
+  public Zalsabex.Broker.Api.AirPlayAudioDevice this[int index] { 
     get { return Read(s => s._backing[index]); }
     set { throw new NotSupportedException(); }
   }
 
-  public bool Contains(Eldelin.Broker.Api.AirPlayAudioDevice item) {
+  public bool Contains(Zalsabex.Broker.Api.AirPlayAudioDevice item) {
     return Read(s => s._backing.Contains(item));
   }
 
-  public IEnumerator<Eldelin.Broker.Api.AirPlayAudioDevice> GetEnumerator() {
+  public IEnumerator<Zalsabex.Broker.Api.AirPlayAudioDevice> GetEnumerator() {
     return Read(s => s._backing).GetEnumerator(); 
   }
 

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Profile>, IList<Eldelin.Broker.Api.Profile>, ICollection<Eldelin.Broker.Api.Profile>, IEnumerable<Eldelin.Broker.Api.Profile>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Profile>, IList<Zalsabex.Broker.Api.Profile>, ICollection<Zalsabex.Broker.Api.Profile>, IEnumerable<Zalsabex.Broker.Api.Profile>, System.Collections.IEnumerable, System.IDataSource
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    List<Eldelin.Broker.Api.Profile> _backing = new List<Eldelin.Broker.Api.Profile>();
+    List<Zalsabex.Broker.Api.Profile> _backing = new List<Zalsabex.Broker.Api.Profile>();
     
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy(IRemotingContext cx, long oid)
     {
@@ -20,11 +20,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy : E
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy Copy()
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.Profile>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.Profile>(_backing);
         return h;
     }
-    IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+    IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
     
     /// <summary>
     /// Reads a count, then that many objects, advancing pos past all of them. A negative count
@@ -35,9 +35,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy : E
         var k = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled completely before it replaces _backing, so readers see either the
         // old contents or the new ones, never a half-filled list.
-        var p = new List<Eldelin.Broker.Api.Profile>(k);
+        var p = new List<Zalsabex.Broker.Api.Profile>(k);
         for (var i = 0; i < k; i++) {
-            var v = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+            var v = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
             p.Add(v);
         }
         // The first fill sends no Changed event and skips the write barrier. Later fills do both.
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy : E
     /// <summary>
     /// This list defines no remote events, so every event id is rejected.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         throw new MissingEventException("unknown event id: " + eid);
     }
@@ -149,11 +149,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Proxy : E
         });
     }
 }
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone>, IList<Eldelin.Broker.Api.Zone>, ICollection<Eldelin.Broker.Api.Zone>, IEnumerable<Eldelin.Broker.Api.Zone>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone>, IList<Zalsabex.Broker.Api.Zone>, ICollection<Zalsabex.Broker.Api.Zone>, IEnumerable<Zalsabex.Broker.Api.Zone>, System.Collections.IEnumerable, System.IDataSource
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    List<Eldelin.Broker.Api.Zone> _backing = new List<Eldelin.Broker.Api.Zone>();
+    List<Zalsabex.Broker.Api.Zone> _backing = new List<Zalsabex.Broker.Api.Zone>();
     
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy(IRemotingContext cx, long oid)
     {
@@ -163,11 +163,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy : Elde
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy Copy()
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.Zone>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.Zone>(_backing);
         return h;
     }
-    IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
+    IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context => _cx;
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId => _oid;
     
     /// <summary>
     /// Same protocol as the profile list. The count is followed by that many objects.
@@ -176,9 +176,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy : Elde
     {
         var k = RemotingUtils.ReadInteger(r, ref pos);
         // Filled completely before the swap, so readers never see a partial list.
-        var p = new List<Eldelin.Broker.Api.Zone>(k);
+        var p = new List<Zalsabex.Broker.Api.Zone>(k);
         for (var i = 0; i < k; i++) {
-            var v = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+            var v = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
             p.Add(v);
         }
         // The first fill sends no Changed event and skips the write barrier.
@@ -195,7 +195,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Proxy : Elde
     /// <summary>
     /// No remote events are defined for this list.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         throw new MissingEventException("unknown event id: " + eid);
     }

@@ -1,18 +1,18 @@
-using Eldelin.Broker.Remoting;
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>, System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>, System.Collections.IEnumerable, System.IDataSource {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+using Zalsabex.Broker.Remoting;
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>, System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>, System.Collections.IEnumerable, System.IDataSource {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>();
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>();
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         _cx = cx;
         _oid = oid;
     }
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy Copy() {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_PerformerType_____Proxy)(object)base.MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>((System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>)_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>((System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>)_backing);
         return h;
     }
-    Eldelin.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context {
+    Zalsabex.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context {
         get { return _cx; }
     }
     long IReferenceTypeProxy.ObjectId {
@@ -25,9 +25,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         int k = RemotingUtils.ReadInteger(r, ref pos);
         // A count of zero gives an empty list, which still replaces the current one.
-        var p = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>>(k);
+        var p = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>>(k);
         for (int v = 0; v < k; v++) {
-            Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> x = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> x = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>)_cx.GetObject(r, ref pos);
             p.Add(x);
         }
         // On the initial load the list is set with no write barrier and no Changed event. Later
@@ -44,7 +44,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     /// This proxy handles no server events by id, so any id it receives is reported as missing.
     /// </summary>
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
     event System.DataSourceChangedDelegate System.IDataSource.Changed {
         add { AddHandler(ChangedEvent, value); }
@@ -55,22 +55,22 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
             return false;
         }
     }
-    public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> item) {
+    public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> item) {
         throw new System.NotSupportedException();
     }
     public void RemoveAt(int index) {
         throw new System.NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> item) {
+    public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> item) {
         throw new System.NotSupportedException();
     }
     public void Clear() {
         throw new System.NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> item) {
+    public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> item) {
         throw new System.NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>[] array, int arrayIndex) {
+    public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>[] array, int arrayIndex) {
         // The list is never changed after it is built, only replaced. So a snapshot taken under
         // Read stays consistent after Read returns.
         Read(self => self._backing).CopyTo(array, arrayIndex);
@@ -85,10 +85,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
             return true;
         }
     }
-    public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> item) {
+    public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> item) {
         return Read(self => self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> this[int index] {
+    public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> this[int index] {
         get {
             return Read(self => self._backing[index]);
         }
@@ -96,10 +96,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
             throw new System.NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType> item) {
+    public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType> item) {
         return Read(self => self._backing.Contains(item));
     }
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerType>> GetEnumerator() {
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerType>> GetEnumerator() {
         // The enumerator walks the list current at this call. A later update replaces the list, so
         // it does not affect an enumeration already in progress.
         return Read(self => self._backing).GetEnumerator();

@@ -3,15 +3,15 @@
 /// it was created with. Its four string properties are a local cache refreshed only through
 /// Populate, and readers see them through Read.
 /// </summary>
-public class Eldelin_Broker_Api_ExternalSourceControl_Proxy:global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExternalSourceControl_Proxy,global::Eldelin.Broker.RemotingThread>,global::Eldelin.Broker.Remoting.IReferenceTypeProxy,global::Eldelin.Broker.Api.ExternalSourceControl
+public class Eldelin_Broker_Api_ExternalSourceControl_Proxy:global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExternalSourceControl_Proxy,global::Zalsabex.Broker.RemotingThread>,global::Zalsabex.Broker.Remoting.IReferenceTypeProxy,global::Zalsabex.Broker.Api.ExternalSourceControl
 {
-readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
+readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
 readonly long _oid;
 string _backing__Eldelin_Broker_Api_ExternalSourceControl_uniqueid;
 string _backing__Eldelin_Broker_Api_ExternalSourceControl_displayname;
 string _backing__Eldelin_Broker_Api_ExternalSourceControl_extensiondisplayname;
 string _backing__Eldelin_Broker_Api_ExternalSourceControl_extensionpublisher;
-internal Eldelin_Broker_Api_ExternalSourceControl_Proxy(global::Eldelin.Broker.Remoting.IRemotingContext cx,long oid)
+internal Eldelin_Broker_Api_ExternalSourceControl_Proxy(global::Zalsabex.Broker.Remoting.IRemotingContext cx,long oid)
 {
 this._cx=cx;
 this._oid=oid;
@@ -25,14 +25,14 @@ protected override Eldelin_Broker_Api_ExternalSourceControl_Proxy Copy()
 Eldelin_Broker_Api_ExternalSourceControl_Proxy h=(Eldelin_Broker_Api_ExternalSourceControl_Proxy)MemberwiseClone();
 return h;
 }
-global::Eldelin.Broker.Remoting.IRemotingContext global::Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+global::Zalsabex.Broker.Remoting.IRemotingContext global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 {
 get
 {
 return this._cx;
 }
 }
-long global::Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+long global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 {
 get
 {
@@ -54,7 +54,7 @@ this._backing__Eldelin_Broker_Api_ExternalSourceControl_extensionpublisher=null;
 /// Decodes a property stream of (index, value) pairs ended by a zero index. The initial fill writes
 /// into a fresh proxy with no barrier, no reset and no Changed event.
 /// </summary>
-internal void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos)
+internal void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos)
 {
 if(!initial)
 {
@@ -66,24 +66,24 @@ Reset();
 int pi;
 // Index zero ends the list, so a mapping table is never looked up at slot zero. Any nonzero index
 // must lie inside props, or the lookup throws.
-while((pi=global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
+while((pi=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
 {
 // Wire indices go through the mapping table to local ids, so the server's numbering may differ
 // from the cases below.
-global::Eldelin.Broker.Remoting.PropertyMapping p=props[pi];
+global::Zalsabex.Broker.Remoting.PropertyMapping p=props[pi];
 switch(p.LocalId)
 {
 case 1:
-this._backing__Eldelin_Broker_Api_ExternalSourceControl_uniqueid=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalSourceControl_uniqueid=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 case 2:
-this._backing__Eldelin_Broker_Api_ExternalSourceControl_displayname=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalSourceControl_displayname=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 case 3:
-this._backing__Eldelin_Broker_Api_ExternalSourceControl_extensiondisplayname=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalSourceControl_extensiondisplayname=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 case 4:
-this._backing__Eldelin_Broker_Api_ExternalSourceControl_extensionpublisher=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalSourceControl_extensionpublisher=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 // Properties with no local field are still skipped so that pos lands on the next index. Without
 // this the rest of the stream would be misread.
@@ -96,27 +96,27 @@ break;
 // half-applied state.
 if(!initial)
 {
-FireEvent<global::System.Action<global::Eldelin.Broker.Api.ExternalSourceControl>>(Eldelin_Broker_Api_ExternalSourceControl_ChangedEvent,
- h=>h((global::Eldelin.Broker.Api.ExternalSourceControl)this));
+FireEvent<global::System.Action<global::Zalsabex.Broker.Api.ExternalSourceControl>>(Eldelin_Broker_Api_ExternalSourceControl_ChangedEvent,
+ h=>h((global::Zalsabex.Broker.Api.ExternalSourceControl)this));
 }
 }
 /// <summary>
 /// This type declares no server events, so every event id is rejected.
 /// </summary>
-void global::Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos)
+void global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos)
 {
 switch(eid)
 {
 default:
-throw new global::Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+throw new global::Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
 }
 }
 /// <summary>
 /// The event table is static and shared by all instances. The handlers are kept per instance
 /// through AddHandler and RemoveHandler.
 /// </summary>
-static global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.ExternalSourceControl>> Eldelin_Broker_Api_ExternalSourceControl_ChangedEvent=new global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.ExternalSourceControl>>();
-event global::System.Action<global::Eldelin.Broker.Api.ExternalSourceControl> global::Eldelin.Broker.Api.ExternalSourceControl.Changed
+static global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.ExternalSourceControl>> Eldelin_Broker_Api_ExternalSourceControl_ChangedEvent=new global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.ExternalSourceControl>>();
+event global::System.Action<global::Zalsabex.Broker.Api.ExternalSourceControl> global::Zalsabex.Broker.Api.ExternalSourceControl.Changed
 {
 add
 {
@@ -127,28 +127,28 @@ remove
 RemoveHandler(Eldelin_Broker_Api_ExternalSourceControl_ChangedEvent,value);
 }
 }
-string global::Eldelin.Broker.Api.ExternalSourceControl.UniqueId
+string global::Zalsabex.Broker.Api.ExternalSourceControl.UniqueId
 {
 get
 {
 return Read(self=>self._backing__Eldelin_Broker_Api_ExternalSourceControl_uniqueid);
 }
 }
-string global::Eldelin.Broker.Api.ExternalSourceControl.DisplayName
+string global::Zalsabex.Broker.Api.ExternalSourceControl.DisplayName
 {
 get
 {
 return Read(self=>self._backing__Eldelin_Broker_Api_ExternalSourceControl_displayname);
 }
 }
-string global::Eldelin.Broker.Api.ExternalSourceControl.ExtensionDisplayName
+string global::Zalsabex.Broker.Api.ExternalSourceControl.ExtensionDisplayName
 {
 get
 {
 return Read(self=>self._backing__Eldelin_Broker_Api_ExternalSourceControl_extensiondisplayname);
 }
 }
-string global::Eldelin.Broker.Api.ExternalSourceControl.ExtensionPublisher
+string global::Zalsabex.Broker.Api.ExternalSourceControl.ExtensionPublisher
 {
 get
 {
@@ -161,15 +161,15 @@ return Read(self=>self._backing__Eldelin_Broker_Api_ExternalSourceControl_extens
 /// same four cached strings, the same full reset on each update, and Changed fires only after
 /// non-initial updates.
 /// </summary>
-public class Eldelin_Broker_Api_ExternalVolumeControl_Proxy:global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExternalVolumeControl_Proxy,global::Eldelin.Broker.RemotingThread>,global::Eldelin.Broker.Remoting.IReferenceTypeProxy,global::Eldelin.Broker.Api.ExternalVolumeControl
+public class Eldelin_Broker_Api_ExternalVolumeControl_Proxy:global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExternalVolumeControl_Proxy,global::Zalsabex.Broker.RemotingThread>,global::Zalsabex.Broker.Remoting.IReferenceTypeProxy,global::Zalsabex.Broker.Api.ExternalVolumeControl
 {
-readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
+readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
 readonly long _oid;
 string _backing__Eldelin_Broker_Api_ExternalVolumeControl_uniqueid;
 string _backing__Eldelin_Broker_Api_ExternalVolumeControl_displayname;
 string _backing__Eldelin_Broker_Api_ExternalVolumeControl_extensiondisplayname;
 string _backing__Eldelin_Broker_Api_ExternalVolumeControl_extensionpublisher;
-internal Eldelin_Broker_Api_ExternalVolumeControl_Proxy(global::Eldelin.Broker.Remoting.IRemotingContext cx,long oid)
+internal Eldelin_Broker_Api_ExternalVolumeControl_Proxy(global::Zalsabex.Broker.Remoting.IRemotingContext cx,long oid)
 {
 this._cx=cx;
 this._oid=oid;
@@ -179,14 +179,14 @@ protected override Eldelin_Broker_Api_ExternalVolumeControl_Proxy Copy()
 Eldelin_Broker_Api_ExternalVolumeControl_Proxy h=(Eldelin_Broker_Api_ExternalVolumeControl_Proxy)MemberwiseClone();
 return h;
 }
-global::Eldelin.Broker.Remoting.IRemotingContext global::Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+global::Zalsabex.Broker.Remoting.IRemotingContext global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 {
 get
 {
 return this._cx;
 }
 }
-long global::Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+long global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 {
 get
 {
@@ -204,7 +204,7 @@ this._backing__Eldelin_Broker_Api_ExternalVolumeControl_extensionpublisher=null;
 /// The end-of-list marker, the index mapping and the skip rules are the same as in the
 /// source-control Populate.
 /// </summary>
-internal void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos)
+internal void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos)
 {
 if(!initial)
 {
@@ -213,22 +213,22 @@ WriteBarrier(false);
 Reset();
 }
 int pi;
-while((pi=global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
+while((pi=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
 {
-global::Eldelin.Broker.Remoting.PropertyMapping p=props[pi];
+global::Zalsabex.Broker.Remoting.PropertyMapping p=props[pi];
 switch(p.LocalId)
 {
 case 1:
-this._backing__Eldelin_Broker_Api_ExternalVolumeControl_uniqueid=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalVolumeControl_uniqueid=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 case 2:
-this._backing__Eldelin_Broker_Api_ExternalVolumeControl_displayname=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalVolumeControl_displayname=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 case 3:
-this._backing__Eldelin_Broker_Api_ExternalVolumeControl_extensiondisplayname=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalVolumeControl_extensiondisplayname=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 case 4:
-this._backing__Eldelin_Broker_Api_ExternalVolumeControl_extensionpublisher=global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+this._backing__Eldelin_Broker_Api_ExternalVolumeControl_extensionpublisher=global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
 break;
 default:
 p.Skip(r,ref pos);
@@ -237,20 +237,20 @@ break;
 }
 if(!initial)
 {
-FireEvent<global::System.Action<global::Eldelin.Broker.Api.ExternalVolumeControl>>(Eldelin_Broker_Api_ExternalVolumeControl_ChangedEvent,
- h=>h((global::Eldelin.Broker.Api.ExternalVolumeControl)this));
+FireEvent<global::System.Action<global::Zalsabex.Broker.Api.ExternalVolumeControl>>(Eldelin_Broker_Api_ExternalVolumeControl_ChangedEvent,
+ h=>h((global::Zalsabex.Broker.Api.ExternalVolumeControl)this));
 }
 }
-void global::Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos)
+void global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos)
 {
 switch(eid)
 {
 default:
-throw new global::Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+throw new global::Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
 }
 }
-static global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.ExternalVolumeControl>> Eldelin_Broker_Api_ExternalVolumeControl_ChangedEvent=new global::Eldelin.Concurrency.Event<global::System.Action<global::Eldelin.Broker.Api.ExternalVolumeControl>>();
-event global::System.Action<global::Eldelin.Broker.Api.ExternalVolumeControl> global::Eldelin.Broker.Api.ExternalVolumeControl.Changed
+static global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.ExternalVolumeControl>> Eldelin_Broker_Api_ExternalVolumeControl_ChangedEvent=new global::Eldelin.Concurrency.Event<global::System.Action<global::Zalsabex.Broker.Api.ExternalVolumeControl>>();
+event global::System.Action<global::Zalsabex.Broker.Api.ExternalVolumeControl> global::Zalsabex.Broker.Api.ExternalVolumeControl.Changed
 {
 add
 {
@@ -261,28 +261,28 @@ remove
 RemoveHandler(Eldelin_Broker_Api_ExternalVolumeControl_ChangedEvent,value);
 }
 }
-string global::Eldelin.Broker.Api.ExternalVolumeControl.UniqueId
+string global::Zalsabex.Broker.Api.ExternalVolumeControl.UniqueId
 {
 get
 {
 return Read(self=>self._backing__Eldelin_Broker_Api_ExternalVolumeControl_uniqueid);
 }
 }
-string global::Eldelin.Broker.Api.ExternalVolumeControl.DisplayName
+string global::Zalsabex.Broker.Api.ExternalVolumeControl.DisplayName
 {
 get
 {
 return Read(self=>self._backing__Eldelin_Broker_Api_ExternalVolumeControl_displayname);
 }
 }
-string global::Eldelin.Broker.Api.ExternalVolumeControl.ExtensionDisplayName
+string global::Zalsabex.Broker.Api.ExternalVolumeControl.ExtensionDisplayName
 {
 get
 {
 return Read(self=>self._backing__Eldelin_Broker_Api_ExternalVolumeControl_extensiondisplayname);
 }
 }
-string global::Eldelin.Broker.Api.ExternalVolumeControl.ExtensionPublisher
+string global::Zalsabex.Broker.Api.ExternalVolumeControl.ExtensionPublisher
 {
 get
 {

@@ -8,11 +8,11 @@ using System.Linq;
 /// Wire adapter for a paged artist list: the Items slice plus its Offset and the TotalCount of the
 /// whole result.
 /// </summary>
-public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -22,26 +22,26 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist__
     /// </summary>
     public object Create(long oid)
     {
-        return new global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.ZenvenexArtist>();
+        return new global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.ZenvenexArtist>();
     }
 
     /// <summary>
     /// Populate assigns only the fields present in the stream; absent ones keep their current
     /// value, which for a fresh object is the default that Serialize omits.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.ZenvenexArtist> o = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.ZenvenexArtist>)obj;
+        global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.ZenvenexArtist> o = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.ZenvenexArtist>)obj;
 
         int key;
         // Fields arrive as key/value pairs until a zero key. Zero is reserved as the terminator,
         // so no field may ever use id 0.
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             // The wire key indexes the per-connection mapping table, and LocalId, not the key,
             // picks the field; the sender's numbering can differ from ours. A key outside the
             // table throws here rather than being skipped.
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId)
             {
                 case 1: // Items
@@ -49,25 +49,25 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist__
                         // The byte length written by BeginLengthPrefix/EndLengthPrefix is read and
                         // dropped here because the elements are decoded one by one; it is there so
                         // a reader without this field can skip the whole block.
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); // consume byte length
-                        int _count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); // consume byte length
+                        int _count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                         // The capacity is capped by the bytes left after the count, so a corrupt
                         // or hostile count cannot force a huge allocation up front; each element
                         // takes at least one byte, so the real list never needs more. A negative
                         // count gives capacity 0 and the loop below runs zero times.
-                        o.Items = new System.Collections.Generic.List<global::Eldelin.Broker.Api.ZenvenexArtist>(Math.Max(0, Math.Min(_count, r.Length - pos)));
+                        o.Items = new System.Collections.Generic.List<global::Zalsabex.Broker.Api.ZenvenexArtist>(Math.Max(0, Math.Min(_count, r.Length - pos)));
                         for (int i = 0; i < _count; i++)
                         {
-                            global::Eldelin.Broker.Api.ZenvenexArtist v = (global::Eldelin.Broker.Api.ZenvenexArtist)_cx.GetObject(r, ref pos);
+                            global::Zalsabex.Broker.Api.ZenvenexArtist v = (global::Zalsabex.Broker.Api.ZenvenexArtist)_cx.GetObject(r, ref pos);
                             o.Items.Add(v);
                         }
                         break;
                     }
                 case 2: // Offset
-                    o.Offset = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    o.Offset = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 3: // TotalCount
-                    o.TotalCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    o.TotalCount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 // Fields unknown to this side are skipped by their mapping, so a newer peer can
                 // add fields without breaking this reader.
@@ -84,38 +84,38 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist__
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.ZenvenexArtist> o = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.ZenvenexArtist>)obj;
+        global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.ZenvenexArtist> o = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.ZenvenexArtist>)obj;
 
         // A null Items is left out, but an empty list is written with count 0, so a reader can
         // tell "no page" from "empty page".
         if (o.Items != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             // The length prefix must wrap both the count and every element, matching the block
             // that Populate reads and that PropertyMapping.Skip can jump over. EndLengthPrefix
             // must get back the context returned here and must run after the last PutObject.
-            int _lenctx_Items = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.Items.Count, stream);
-            foreach (global::Eldelin.Broker.Api.ZenvenexArtist v in o.Items)
+            int _lenctx_Items = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.Items.Count, stream);
+            foreach (global::Zalsabex.Broker.Api.ZenvenexArtist v in o.Items)
             {
                 _cx.PutObject(v, stream, false);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _lenctx_Items);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _lenctx_Items);
         }
         // Offset 0 and TotalCount 0 are not sent; a reader populating a fresh object gets 0
         // anyway.
         if (o.Offset != 0)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.Offset, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.Offset, stream);
         }
         if (o.TotalCount != 0)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.TotalCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.TotalCount, stream);
         }
         // The zero key ends the field list and must come last; Populate loops until it sees it.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -138,66 +138,66 @@ public class Eldelin_Broker_Api_PartialList__Eldelin_Broker_Api_ZenvenexArtist__
 /// Wire adapter for the read view of an editable optional genre: values from the local, metadata
 /// and edit layers, the merged result, and flags showing which layers exist.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_GenreLite___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_GenreLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_GenreLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_GenreLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new global::Eldelin.Broker.Api.EditOptionalRefInfo<global::Eldelin.Broker.Api.GenreLite>();
+        return new global::Zalsabex.Broker.Api.EditOptionalRefInfo<global::Zalsabex.Broker.Api.GenreLite>();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        global::Eldelin.Broker.Api.EditOptionalRefInfo<global::Eldelin.Broker.Api.GenreLite> o = (global::Eldelin.Broker.Api.EditOptionalRefInfo<global::Eldelin.Broker.Api.GenreLite>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRefInfo<global::Zalsabex.Broker.Api.GenreLite> o = (global::Zalsabex.Broker.Api.EditOptionalRefInfo<global::Zalsabex.Broker.Api.GenreLite>)obj;
 
         int key;
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId)
             {
                 case 1: // LocalValue
                     // A genre is carried as a reference object through the context rather than
                     // inline, so its own adapter decodes it.
-                    o.LocalValue = (global::Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    o.LocalValue = (global::Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 case 2: // MetadataValue
-                    o.MetadataValue = (global::Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    o.MetadataValue = (global::Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 case 3: // BaseValue
-                    o.BaseValue = (global::Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    o.BaseValue = (global::Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 case 4: // ClearBaseValue
-                    o.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 5: // BasePreferLocalValue
-                    o.BasePreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.BasePreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 6: // PreferLocalValue
                     // PreferLocalValue is tri-state; null means no preference was set. This is why
                     // it is written when non-null, not when true.
-                    o.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                    o.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 7: // EditValue
-                    o.EditValue = (global::Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    o.EditValue = (global::Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 case 8: // Value
-                    o.Value = (global::Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    o.Value = (global::Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 case 9: // HasLocalLayer
-                    o.HasLocalLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.HasLocalLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 10: // HasMetadataLayer
-                    o.HasMetadataLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.HasMetadataLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 11: // HasEditLayer
-                    o.HasEditLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.HasEditLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -208,66 +208,66 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_GenreLit
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        global::Eldelin.Broker.Api.EditOptionalRefInfo<global::Eldelin.Broker.Api.GenreLite> o = (global::Eldelin.Broker.Api.EditOptionalRefInfo<global::Eldelin.Broker.Api.GenreLite>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRefInfo<global::Zalsabex.Broker.Api.GenreLite> o = (global::Zalsabex.Broker.Api.EditOptionalRefInfo<global::Zalsabex.Broker.Api.GenreLite>)obj;
 
         if (o.LocalValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(o.LocalValue, stream, false);
         }
         if (o.MetadataValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(o.MetadataValue, stream, false);
         }
         if (o.BaseValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.BaseValue, stream, false);
         }
         // False flags are omitted, so a reader cannot tell an explicit false from a missing field;
         // both leave the default.
         if (o.ClearBaseValue != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearBaseValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearBaseValue, stream);
         }
         if (o.BasePreferLocalValue != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.BasePreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.BasePreferLocalValue, stream);
         }
         if (o.PreferLocalValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
         }
         if (o.EditValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(o.EditValue, stream, false);
         }
         if (o.Value != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
             _cx.PutObject(o.Value, stream, false);
         }
         if (o.HasLocalLayer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasLocalLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasLocalLayer, stream);
         }
         if (o.HasMetadataLayer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasMetadataLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasMetadataLayer, stream);
         }
         if (o.HasEditLayer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasEditLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasEditLayer, stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) { }
@@ -283,62 +283,62 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_GenreLit
 /// Same layout as the genre variant, but its values are plain strings written inline instead of
 /// context objects. The field ids 1 to 11 must stay in step with that variant's.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRefInfo__string___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRefInfo__string___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EditOptionalRefInfo__string___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_EditOptionalRefInfo__string___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new global::Eldelin.Broker.Api.EditOptionalRefInfo<string>();
+        return new global::Zalsabex.Broker.Api.EditOptionalRefInfo<string>();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        global::Eldelin.Broker.Api.EditOptionalRefInfo<string> o = (global::Eldelin.Broker.Api.EditOptionalRefInfo<string>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRefInfo<string> o = (global::Zalsabex.Broker.Api.EditOptionalRefInfo<string>)obj;
 
         int key;
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId)
             {
                 case 1: // LocalValue
-                    o.LocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    o.LocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 2: // MetadataValue
-                    o.MetadataValue = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    o.MetadataValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 3: // BaseValue
-                    o.BaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    o.BaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4: // ClearBaseValue
-                    o.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 5: // BasePreferLocalValue
-                    o.BasePreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.BasePreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 6: // PreferLocalValue
-                    o.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                    o.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 7: // EditValue
-                    o.EditValue = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    o.EditValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 8: // Value
-                    o.Value = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    o.Value = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 9: // HasLocalLayer
-                    o.HasLocalLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.HasLocalLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 10: // HasMetadataLayer
-                    o.HasMetadataLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.HasMetadataLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 11: // HasEditLayer
-                    o.HasEditLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.HasEditLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -349,66 +349,66 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__string___Adapter : Eldelin.
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        global::Eldelin.Broker.Api.EditOptionalRefInfo<string> o = (global::Eldelin.Broker.Api.EditOptionalRefInfo<string>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRefInfo<string> o = (global::Zalsabex.Broker.Api.EditOptionalRefInfo<string>)obj;
 
         // A null string is omitted, while an empty string is still written, so the two stay
         // distinct on the wire.
         if (o.LocalValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.LocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.LocalValue, stream);
         }
         if (o.MetadataValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.MetadataValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.MetadataValue, stream);
         }
         if (o.BaseValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.BaseValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.BaseValue, stream);
         }
         if (o.ClearBaseValue != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearBaseValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearBaseValue, stream);
         }
         if (o.BasePreferLocalValue != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.BasePreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.BasePreferLocalValue, stream);
         }
         if (o.PreferLocalValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
         }
         if (o.EditValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.EditValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.EditValue, stream);
         }
         if (o.Value != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.Value, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.Value, stream);
         }
         if (o.HasLocalLayer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasLocalLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasLocalLayer, stream);
         }
         if (o.HasMetadataLayer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasMetadataLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasMetadataLayer, stream);
         }
         if (o.HasEditLayer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasEditLayer, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.HasEditLayer, stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) { }
@@ -424,46 +424,46 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__string___Adapter : Eldelin.
 /// Wire adapter for an edit request on an optional genre. It uses its own field ids, 1 to 5, which
 /// do not match the read-view adapter's.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_GenreLite___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_GenreLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_GenreLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_GenreLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new global::Eldelin.Broker.Api.EditOptionalRef<global::Eldelin.Broker.Api.GenreLite>();
+        return new global::Zalsabex.Broker.Api.EditOptionalRef<global::Zalsabex.Broker.Api.GenreLite>();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        global::Eldelin.Broker.Api.EditOptionalRef<global::Eldelin.Broker.Api.GenreLite> o = (global::Eldelin.Broker.Api.EditOptionalRef<global::Eldelin.Broker.Api.GenreLite>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRef<global::Zalsabex.Broker.Api.GenreLite> o = (global::Zalsabex.Broker.Api.EditOptionalRef<global::Zalsabex.Broker.Api.GenreLite>)obj;
 
         int key;
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId)
             {
                 case 1: // ClearBaseValue
                     // In this request ClearBaseValue is tri-state, unlike the plain boolean in the
                     // read view; null means leave the base value alone.
-                    o.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                    o.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 2: // ClearEdits
-                    o.ClearEdits = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.ClearEdits = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 3: // PreferLocalValue
-                    o.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                    o.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 4: // ClearPreferLocalValue
-                    o.ClearPreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.ClearPreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 5: // EditValue
-                    o.EditValue = (global::Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                    o.EditValue = (global::Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -474,36 +474,36 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_GenreLite___
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        global::Eldelin.Broker.Api.EditOptionalRef<global::Eldelin.Broker.Api.GenreLite> o = (global::Eldelin.Broker.Api.EditOptionalRef<global::Eldelin.Broker.Api.GenreLite>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRef<global::Zalsabex.Broker.Api.GenreLite> o = (global::Zalsabex.Broker.Api.EditOptionalRef<global::Zalsabex.Broker.Api.GenreLite>)obj;
 
         // A false ClearBaseValue is still written here, since only null is skipped; an explicit
         // false therefore reaches the reader.
         if (o.ClearBaseValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.ClearBaseValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.ClearBaseValue, stream);
         }
         if (o.ClearEdits != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearEdits, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearEdits, stream);
         }
         if (o.PreferLocalValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
         }
         if (o.ClearPreferLocalValue != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearPreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearPreferLocalValue, stream);
         }
         if (o.EditValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
             _cx.PutObject(o.EditValue, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) { }
@@ -519,46 +519,46 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_GenreLite___
 /// String variant of the edit request; field ids and order must stay in step with the genre
 /// variant.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRef__string___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRef__string___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EditOptionalRef__string___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_EditOptionalRef__string___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new global::Eldelin.Broker.Api.EditOptionalRef<string>();
+        return new global::Zalsabex.Broker.Api.EditOptionalRef<string>();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        global::Eldelin.Broker.Api.EditOptionalRef<string> o = (global::Eldelin.Broker.Api.EditOptionalRef<string>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRef<string> o = (global::Zalsabex.Broker.Api.EditOptionalRef<string>)obj;
 
         int key;
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId)
             {
                 case 1: // ClearBaseValue
-                    o.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                    o.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 2: // ClearEdits
-                    o.ClearEdits = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.ClearEdits = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 3: // PreferLocalValue
-                    o.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                    o.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 4: // ClearPreferLocalValue
-                    o.ClearPreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    o.ClearPreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 5: // EditValue
                     // EditValue is read inline as a string; with no field sent the property keeps
                     // its current value, so null cannot be told from absent.
-                    o.EditValue = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    o.EditValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -569,34 +569,34 @@ public class Eldelin_Broker_Api_EditOptionalRef__string___Adapter : Eldelin.Brok
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        global::Eldelin.Broker.Api.EditOptionalRef<string> o = (global::Eldelin.Broker.Api.EditOptionalRef<string>)obj;
+        global::Zalsabex.Broker.Api.EditOptionalRef<string> o = (global::Zalsabex.Broker.Api.EditOptionalRef<string>)obj;
 
         if (o.ClearBaseValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.ClearBaseValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.ClearBaseValue, stream);
         }
         if (o.ClearEdits != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearEdits, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearEdits, stream);
         }
         if (o.PreferLocalValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(o.PreferLocalValue, stream);
         }
         if (o.ClearPreferLocalValue != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearPreferLocalValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.ClearPreferLocalValue, stream);
         }
         if (o.EditValue != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(o.EditValue, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(o.EditValue, stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) { }

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter between TrackBrowserFilter and its tagged wire form. Each field is written as a tag
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_TrackBrowserFilter_Adapter : ITypeAdapter
     /// </summary>
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.TrackBrowserFilter();
+        return new Zalsabex.Broker.Api.TrackBrowserFilter();
     }
 
     /// <summary>

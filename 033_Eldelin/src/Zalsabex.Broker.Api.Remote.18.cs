@@ -5,21 +5,21 @@ using System.Runtime.CompilerServices;
 using Base;
 using Base;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Maps AlbumEditInfo to the keyed wire format. Each field is an edit wrapper, or an AlbumLite
 /// reference, that is sent as a nested object.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_AlbumEditInfo_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_AlbumEditInfo_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
   /// <summary>
   /// A fresh, empty record is created for each read. Its default field values are what the reader
   /// sees for every key that was not written.
   /// </summary>
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.AlbumEditInfo(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.AlbumEditInfo)obj;
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.AlbumEditInfo(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.AlbumEditInfo)obj;
     int k;
     // A key of zero ends the record, which is why Serialize always writes a trailing 0 and no
     // field may use id 0. Each nonzero key indexes props, so props needs an entry for every key
@@ -66,7 +66,7 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.
     }
   }
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.AlbumEditInfo)obj;
+    var h = (Zalsabex.Broker.Api.AlbumEditInfo)obj;
     // Fields are written only when non-null, so a missing key means "left unset". The reader then
     // keeps whatever Create's new instance holds. The numbers written here must match the LocalId
     // cases in Populate, and once they are on the wire they must not be reused or renumbered.
@@ -117,15 +117,15 @@ public class Eldelin_Broker_Api_AlbumEditInfo_Adapter : Eldelin.Broker.Remoting.
 /// Maps AlbumRelationshipEdit, which refers to the other album by its numeric id. Both of its
 /// fields are value types that use zero as "absent".
 /// </summary>
-public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
   /// <summary>
   /// The oid is not used. Each read starts from a new, empty edit record.
   /// </summary>
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.AlbumRelationshipEdit(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationshipEdit)obj;
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.AlbumRelationshipEdit(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.AlbumRelationshipEdit)obj;
     int k;
     while ((k = RemotingUtils.ReadFlexInt( r, ref pos )) != 0) {
       var p = props[k];
@@ -133,13 +133,13 @@ public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Eldelin.Broker.R
       case 1: h.Album = RemotingUtils.ReadLong( r, ref pos ); break;
       // The integer is cast straight to the enum without a range check, so a value this side does
       // not define is kept as a raw number.
-      case 2: h.RelationshipType = (Eldelin.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
+      case 2: h.RelationshipType = (Zalsabex.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
       default: p.Skip( r, ref pos ); break;
       }
     }
   }
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationshipEdit)obj;
+    var h = (Zalsabex.Broker.Api.AlbumRelationshipEdit)obj;
     // Zero is treated as "not set" and is not written. A reader then leaves Album at the new
     // object's default, so the default must stay 0L or the value will not round-trip.
     if (h.Album != 0L) { RemotingUtils.WriteFlexInt( 1, stream ); RemotingUtils.WriteLong( h.Album, stream ); }
@@ -157,18 +157,18 @@ public class Eldelin_Broker_Api_AlbumRelationshipEdit_Adapter : Eldelin.Broker.R
 /// Maps AlbumRelationship, which refers to the other album as a nested AlbumLite object rather than
 /// by id. This is why key 1 is null-checked and read with GetObject, unlike in the edit form.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_AlbumRelationship_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.AlbumRelationship(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationship)obj;
+public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_AlbumRelationship_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.AlbumRelationship(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.AlbumRelationship)obj;
     int k;
     while ((k = RemotingUtils.ReadFlexInt( r, ref pos )) != 0) {
       var p = props[k];
       switch (p.LocalId) {
-      case 1: h.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
-      case 2: h.RelationshipType = (Eldelin.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
+      case 1: h.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject( r, ref pos ); break;
+      case 2: h.RelationshipType = (Zalsabex.Broker.Api.AlbumRelationshipType)RemotingUtils.ReadInteger( r, ref pos ); break;
       default: p.Skip( r, ref pos ); break;
       }
     }
@@ -177,7 +177,7 @@ public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Eldelin.Broker.Remot
   /// Writes an AlbumRelationship. A null Album and a zero RelationshipType are both left out.
   /// </summary>
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.AlbumRelationship)obj;
+    var h = (Zalsabex.Broker.Api.AlbumRelationship)obj;
     if (h.Album != null) { RemotingUtils.WriteFlexInt( 1, stream ); _cx.PutObject( h.Album, stream, false ); }
     // As in the edit record, an enum value of 0 is omitted and reappears on read as the default.
     if ((uint)(int)h.RelationshipType != 0) { RemotingUtils.WriteFlexInt( 2, stream ); RemotingUtils.WriteInteger( (int)h.RelationshipType, stream ); }
@@ -191,12 +191,12 @@ public class Eldelin_Broker_Api_AlbumRelationship_Adapter : Eldelin.Broker.Remot
 /// Maps TrackEdit. It mixes edit wrappers sent as nested objects with plain values (long, optional
 /// long, bool) that are written inline.
 /// </summary>
-public class Eldelin_Broker_Api_TrackEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-  public Eldelin_Broker_Api_TrackEdit_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
-  public object Create ( long oid ) { return new Eldelin.Broker.Api.TrackEdit(); }
-  public void Populate ( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
-    var h = (Eldelin.Broker.Api.TrackEdit)obj;
+public class Eldelin_Broker_Api_TrackEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+  public Eldelin_Broker_Api_TrackEdit_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx ) { _cx = cx; }
+  public object Create ( long oid ) { return new Zalsabex.Broker.Api.TrackEdit(); }
+  public void Populate ( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) {
+    var h = (Zalsabex.Broker.Api.TrackEdit)obj;
     int k;
     while ((k = RemotingUtils.ReadFlexInt( r, ref pos )) != 0) {
       var p = props[k];
@@ -232,7 +232,7 @@ public class Eldelin_Broker_Api_TrackEdit_Adapter : Eldelin.Broker.Remoting.ITyp
   /// their zero or false default.
   /// </summary>
   public void Serialize ( object obj, Stream stream ) {
-    var h = (Eldelin.Broker.Api.TrackEdit)obj;
+    var h = (Zalsabex.Broker.Api.TrackEdit)obj;
     // TracksFromAlbumId is a nullable long. Null means absent, and any value, including 0, is
     // written through the optional-long encoding that ReadOptionalLong expects.
     if (h.TracksFromAlbumId != null) { RemotingUtils.WriteFlexInt( 1, stream ); RemotingUtils.WriteOptionalLong( h.TracksFromAlbumId, stream ); }

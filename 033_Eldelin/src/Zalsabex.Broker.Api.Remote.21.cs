@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 #pragma warning disable 168, 219, 472, 642, 693
@@ -11,18 +11,18 @@ using Eldelin.Concurrency;
 /// <summary>
 /// Client-side proxy for a list of AudezePreset items.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AudezePreset>, System.Collections.Generic.IList<Eldelin.Broker.Api.AudezePreset>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.AudezePreset>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AudezePreset>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AudezePreset>, System.Collections.Generic.IList<Zalsabex.Broker.Api.AudezePreset>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.AudezePreset>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AudezePreset>, System.Collections.IEnumerable, System.IDataSource
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.AudezePreset> _backing = new List<Eldelin.Broker.Api.AudezePreset> ();
+    private List<Zalsabex.Broker.Api.AudezePreset> _backing = new List<Zalsabex.Broker.Api.AudezePreset> ();
 
     /// <summary>
     /// Constructor for proxy type.
     /// </summary>
     /// <param name="cx">RemotingContext for communicating with server.</param>
     /// <param name="oid">Handle for the corresponding object instance on server.</param>
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy (Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy (Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
         : base ()
     {
         _cx = cx;
@@ -39,13 +39,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Proxy)this.MemberwiseClone();
         // This instance, not the copy, gets a new List holding the same items in the same order.
         // The copy keeps the list that existed before the call.
-        _backing = new List<Eldelin.Broker.Api.AudezePreset>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.AudezePreset>(_backing);
         return copy;
     }
     /// <summary>
     /// Gets the RemotingContext for this proxy object.
     /// </summary>
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get
         {
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// <summary>
     /// Gets the object handle for this object.
     /// </summary>
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get
         {
@@ -69,20 +69,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// <param name="initial">Indicates if this is the initial packet or properties following a change packet.</param>
     /// <param name="r">The packet data</param>
     /// <param name="pos">Cursor to indicate read position in packet.</param>
-    internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        int c1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+        int c1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
         // The whole list is decoded into a new list before anything is swapped in. If a GetObject
         // call throws partway, _backing still holds the previous complete list, and pos is left
         // wherever reading stopped. A count of zero yields an empty list, which still replaces the
         // old contents. A negative count makes the List constructor throw before any element is
         // read.
-        var tmp1 = new List<Eldelin.Broker.Api.AudezePreset> (c1);
+        var tmp1 = new List<Zalsabex.Broker.Api.AudezePreset> (c1);
         for (int i1 = 0; i1 < c1; i1++) {
             // Each element is read from the packet in turn and advances pos. The cast assumes the
             // context returns an AudezePreset or null for every slot. Any other type throws
             // InvalidCastException and leaves _backing unchanged.
-            var tmp2 = (Eldelin.Broker.Api.AudezePreset)_cx.GetObject (r, ref pos);
+            var tmp2 = (Zalsabex.Broker.Api.AudezePreset)_cx.GetObject (r, ref pos);
             tmp1.Add (tmp2);
         }
         // An initial packet fills the proxy before it is handed out, so no barrier or Changed
@@ -110,11 +110,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// <param name="r">A byte array containing data for this event notification</param>
     /// <param name="pos">Read position in byte array.</param>
     /// <exception cref="Eldelin.Broker.Remoting.MissingEventException">thrown if the event ID doesn't correspond to any known event for this object.</exception>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (int eid, byte[] r, ref int pos)
     {
         // No server event ids are defined for this list. Every id, including zero, throws, and pos
         // is not advanced.
-        throw new Eldelin.Broker.Remoting.MissingEventException ("unknown event id: " + eid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingEventException ("unknown event id: " + eid.ToString ());
     }
     /// <summary>
     /// Event notifying of the Changed event.
@@ -153,7 +153,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// </summary>
     /// <param name="index">The item index.</param>
     /// <param name="item">The item to insert.</param>
-    public void Insert (int index, Eldelin.Broker.Api.AudezePreset item)
+    public void Insert (int index, Zalsabex.Broker.Api.AudezePreset item)
     {
         // immutable; don't call remote
         throw new System.NotSupportedException();
@@ -171,7 +171,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// Add an item to the list.
     /// </summary>
     /// <param name="item">The item to add.</param>
-    public void Add (Eldelin.Broker.Api.AudezePreset item)
+    public void Add (Zalsabex.Broker.Api.AudezePreset item)
     {
         // immutable; don't call remote
         throw new System.NotSupportedException();
@@ -189,7 +189,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// </summary>
     /// <param name="item">The item to remove.</param>
     /// <returns>True if found.</returns>
-    public bool Remove (Eldelin.Broker.Api.AudezePreset item)
+    public bool Remove (Zalsabex.Broker.Api.AudezePreset item)
     {
         // immutable; don't call remote
         throw new System.NotSupportedException();
@@ -199,7 +199,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// </summary>
     /// <param name="array">The target array to receive the items.</param>
     /// <param name="arrayIndex">The insertion point.</param>
-    public void CopyTo (Eldelin.Broker.Api.AudezePreset[] array, int arrayIndex)
+    public void CopyTo (Zalsabex.Broker.Api.AudezePreset[] array, int arrayIndex)
     {
         // Read hands back the current list reference and the copy runs outside the read lambda. A
         // later Populate swaps in a new list and leaves this one untouched, so the copy comes from
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// </summary>
     /// <param name="item">The item to search for.</param>
     /// <returns>The index of the item or -1 if not found.</returns>
-    public int IndexOf (Eldelin.Broker.Api.AudezePreset item)
+    public int IndexOf (Zalsabex.Broker.Api.AudezePreset item)
     {
         // IndexOf uses the element type's default equality comparer. It returns -1 when the item
         // is absent, including for null when no null element was received.
@@ -254,7 +254,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// </summary>
     /// <param name="index">The item index.</param>
     /// <returns>The found item.</returns>
-    public Eldelin.Broker.Api.AudezePreset this[int index]
+    public Zalsabex.Broker.Api.AudezePreset this[int index]
     {
         get
         {
@@ -276,7 +276,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// </summary>
     /// <param name="item">The item to locate.</param>
     /// <returns>True if found.</returns>
-    public bool Contains (Eldelin.Broker.Api.AudezePreset item)
+    public bool Contains (Zalsabex.Broker.Api.AudezePreset item)
     {
         return Read ((self) => self._backing.Contains (item));
     }
@@ -287,7 +287,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
     /// Obtain an IEnumerator to move through this collection.
     /// </summary>
     /// <returns>The enumerator for this collection.</returns>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.AudezePreset> GetEnumerator ()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.AudezePreset> GetEnumerator ()
     {
         // The enumerator walks the list that is current when GetEnumerator is called. Updates
         // arriving during enumeration replace _backing but do not affect this enumeration.
@@ -351,18 +351,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AudezePreset___Prox
 /// <summary>
 /// Client-side proxy for a list of SonarworksSRProfile items.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SonarworksSRProfile>, System.Collections.Generic.IList<Eldelin.Broker.Api.SonarworksSRProfile>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.SonarworksSRProfile>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.SonarworksSRProfile>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SonarworksSRProfile>, System.Collections.Generic.IList<Zalsabex.Broker.Api.SonarworksSRProfile>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.SonarworksSRProfile>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.SonarworksSRProfile>, System.Collections.IEnumerable, System.IDataSource
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.SonarworksSRProfile> _backing = new List<Eldelin.Broker.Api.SonarworksSRProfile> ();
+    private List<Zalsabex.Broker.Api.SonarworksSRProfile> _backing = new List<Zalsabex.Broker.Api.SonarworksSRProfile> ();
 
     /// <summary>
     /// Constructor for proxy type.
     /// </summary>
     /// <param name="cx">RemotingContext for communicating with server.</param>
     /// <param name="oid">Handle for the corresponding object instance on server.</param>
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy (Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy (Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
         : base ()
     {
         _cx = cx;
@@ -378,13 +378,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile___Proxy)this.MemberwiseClone();
         // This instance receives the fresh list with the same items. The copy keeps the previous
         // list object.
-        _backing = new List<Eldelin.Broker.Api.SonarworksSRProfile>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.SonarworksSRProfile>(_backing);
         return copy;
     }
     /// <summary>
     /// Gets the RemotingContext for this proxy object.
     /// </summary>
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get
         {
@@ -394,7 +394,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// <summary>
     /// Gets the object handle for this object.
     /// </summary>
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get
         {
@@ -408,16 +408,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// <param name="initial">Indicates if this is the initial packet or properties following a change packet.</param>
     /// <param name="r">The packet data</param>
     /// <param name="pos">Cursor to indicate read position in packet.</param>
-    internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        int c1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+        int c1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
         // The new list is fully built before the swap. A failure while reading leaves the previous
         // list in place, and a count of zero replaces the contents with an empty list.
-        var tmp1 = new List<Eldelin.Broker.Api.SonarworksSRProfile> (c1);
+        var tmp1 = new List<Zalsabex.Broker.Api.SonarworksSRProfile> (c1);
         for (int i1 = 0; i1 < c1; i1++) {
             // The cast assumes each decoded object is a SonarworksSRProfile or null. Any other
             // type throws InvalidCastException and leaves _backing unchanged.
-            var tmp2 = (Eldelin.Broker.Api.SonarworksSRProfile)_cx.GetObject (r, ref pos);
+            var tmp2 = (Zalsabex.Broker.Api.SonarworksSRProfile)_cx.GetObject (r, ref pos);
             tmp1.Add (tmp2);
         }
         // The first fill happens before the proxy is visible, so it skips the barrier and the
@@ -442,10 +442,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// <param name="r">A byte array containing data for this event notification</param>
     /// <param name="pos">Read position in byte array.</param>
     /// <exception cref="Eldelin.Broker.Remoting.MissingEventException">thrown if the event ID doesn't correspond to any known event for this object.</exception>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (int eid, byte[] r, ref int pos)
     {
         // This list defines no server events, so every event id throws.
-        throw new Eldelin.Broker.Remoting.MissingEventException ("unknown event id: " + eid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingEventException ("unknown event id: " + eid.ToString ());
     }
     /// <summary>
     /// Event notifying of the Changed event.
@@ -481,7 +481,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// </summary>
     /// <param name="index">The item index.</param>
     /// <param name="item">The item to insert.</param>
-    public void Insert (int index, Eldelin.Broker.Api.SonarworksSRProfile item)
+    public void Insert (int index, Zalsabex.Broker.Api.SonarworksSRProfile item)
     {
         // immutable; don't call remote
         throw new System.NotSupportedException();
@@ -499,7 +499,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// Add an item to the list.
     /// </summary>
     /// <param name="item">The item to add.</param>
-    public void Add (Eldelin.Broker.Api.SonarworksSRProfile item)
+    public void Add (Zalsabex.Broker.Api.SonarworksSRProfile item)
     {
         // immutable; don't call remote
         throw new System.NotSupportedException();
@@ -517,7 +517,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// </summary>
     /// <param name="item">The item to remove.</param>
     /// <returns>True if found.</returns>
-    public bool Remove (Eldelin.Broker.Api.SonarworksSRProfile item)
+    public bool Remove (Zalsabex.Broker.Api.SonarworksSRProfile item)
     {
         // immutable; don't call remote
         throw new System.NotSupportedException();
@@ -527,7 +527,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// </summary>
     /// <param name="array">The target array to receive the items.</param>
     /// <param name="arrayIndex">The insertion point.</param>
-    public void CopyTo (Eldelin.Broker.Api.SonarworksSRProfile[] array, int arrayIndex)
+    public void CopyTo (Zalsabex.Broker.Api.SonarworksSRProfile[] array, int arrayIndex)
     {
         // The copy runs against the snapshot returned by Read. A null or too small array throws
         // from List.CopyTo.
@@ -565,7 +565,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// </summary>
     /// <param name="item">The item to search for.</param>
     /// <returns>The index of the item or -1 if not found.</returns>
-    public int IndexOf (Eldelin.Broker.Api.SonarworksSRProfile item)
+    public int IndexOf (Zalsabex.Broker.Api.SonarworksSRProfile item)
     {
         // IndexOf uses default equality and returns -1 when the item is absent.
         return Read ((self) => self._backing.IndexOf (item));
@@ -578,7 +578,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// </summary>
     /// <param name="index">The item index.</param>
     /// <returns>The found item.</returns>
-    public Eldelin.Broker.Api.SonarworksSRProfile this[int index]
+    public Zalsabex.Broker.Api.SonarworksSRProfile this[int index]
     {
         get
         {
@@ -599,7 +599,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// </summary>
     /// <param name="item">The item to locate.</param>
     /// <returns>True if found.</returns>
-    public bool Contains (Eldelin.Broker.Api.SonarworksSRProfile item)
+    public bool Contains (Zalsabex.Broker.Api.SonarworksSRProfile item)
     {
         return Read ((self) => self._backing.Contains (item));
     }
@@ -610,7 +610,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SonarworksSRProfile
     /// Obtain an IEnumerator to move through this collection.
     /// </summary>
     /// <returns>The enumerator for this collection.</returns>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.SonarworksSRProfile> GetEnumerator ()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.SonarworksSRProfile> GetEnumerator ()
     {
         // The enumeration is unaffected by later updates, because they replace the list instead of
         // editing it.

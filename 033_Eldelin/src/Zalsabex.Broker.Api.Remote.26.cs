@@ -9,7 +9,7 @@ using Out = System.Console;
 /// Client-side copy of a browsed work, holding its work, load flag, load state and sort key, with
 /// Changed raised on each later update.
 /// </summary>
-public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_WorkBrowserItem_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.WorkBrowserItem {
+public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_WorkBrowserItem_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.WorkBrowserItem {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
 
@@ -41,9 +41,9 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 
 	// proxy fields
 
-	Eldelin.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_WorkBrowserItem_work;
+	Zalsabex.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_WorkBrowserItem_work;
 	bool _backing__Eldelin_Broker_Api_BrowserItem_isloaded;
-	Eldelin.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
+	Zalsabex.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
 	string _backing__Eldelin_Broker_Api_BrowserItem_sortkey;
 
 	// proxy initialize and populate
@@ -76,7 +76,7 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 			case 1:
 				// The work arrives as an object reference resolved through the context; the cast
 				// throws if the stream names an object of another type.
-				_backing__Eldelin_Broker_Api_WorkBrowserItem_work=(Eldelin.Broker.Api.WorkLite)((IRemotingContext)_cx).GetObject(r,ref pos);
+				_backing__Eldelin_Broker_Api_WorkBrowserItem_work=(Zalsabex.Broker.Api.WorkLite)((IRemotingContext)_cx).GetObject(r,ref pos);
 				break;
 			case 2:
 				_backing__Eldelin_Broker_Api_BrowserItem_isloaded=RemotingUtils.ReadBoolean(r,ref pos);
@@ -84,7 +84,7 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 			case 3:
 				// The load state is sent as a plain integer and cast without a range check, so an
 				// unknown value is stored as is.
-				_backing__Eldelin_Broker_Api_BrowserItem_loadstate=(Eldelin.Broker.Api.BrowserItemLoadState)RemotingUtils.ReadInteger(r,ref pos);
+				_backing__Eldelin_Broker_Api_BrowserItem_loadstate=(Zalsabex.Broker.Api.BrowserItemLoadState)RemotingUtils.ReadInteger(r,ref pos);
 				break;
 			case 4:
 				_backing__Eldelin_Broker_Api_BrowserItem_sortkey=RemotingUtils.ReadString(r,ref pos);
@@ -98,12 +98,12 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 		}
 		// Changed fires only after the whole update is applied, so handlers see every new value
 		// together; the first populate raises no event.
-		if (!initial) FireEvent<Action<Eldelin.Broker.Api.BrowserItem>>(Eldelin_Broker_Api_BrowserItem_ChangedEvent,h=>h(this));
+		if (!initial) FireEvent<Action<Zalsabex.Broker.Api.BrowserItem>>(Eldelin_Broker_Api_BrowserItem_ChangedEvent,h=>h(this));
 	}
 
 	// events
 
-	private static Event<Action<Eldelin.Broker.Api.BrowserItem>> Eldelin_Broker_Api_BrowserItem_ChangedEvent=new Event<Action<Eldelin.Broker.Api.BrowserItem>>();
+	private static Event<Action<Zalsabex.Broker.Api.BrowserItem>> Eldelin_Broker_Api_BrowserItem_ChangedEvent=new Event<Action<Zalsabex.Broker.Api.BrowserItem>>();
 
 	/// <summary>
 	/// This type takes no pushed events by id, so any id is rejected with MissingEventException.
@@ -115,7 +115,7 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 		}
 	}
 
-	event Action<Eldelin.Broker.Api.BrowserItem> Eldelin.Broker.Api.BrowserItem.Changed {
+	event Action<Zalsabex.Broker.Api.BrowserItem> Zalsabex.Broker.Api.BrowserItem.Changed {
 		add {
 			AddHandler(Eldelin_Broker_Api_BrowserItem_ChangedEvent,value);
 		}
@@ -128,25 +128,25 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 	/// Each getter goes through Read rather than touching the field directly, so the value comes
 	/// from the shared object's read path.
 	/// </summary>
-	Eldelin.Broker.Api.WorkLite Eldelin.Broker.Api.WorkBrowserItem.Work {
+	Zalsabex.Broker.Api.WorkLite Zalsabex.Broker.Api.WorkBrowserItem.Work {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserItem_work);
 		}
 	}
 
-	bool Eldelin.Broker.Api.BrowserItem.IsLoaded {
+	bool Zalsabex.Broker.Api.BrowserItem.IsLoaded {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_BrowserItem_isloaded);
 		}
 	}
 
-	Eldelin.Broker.Api.BrowserItemLoadState Eldelin.Broker.Api.BrowserItem.LoadState {
+	Zalsabex.Broker.Api.BrowserItemLoadState Zalsabex.Broker.Api.BrowserItem.LoadState {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
 		}
 	}
 
-	string Eldelin.Broker.Api.BrowserItem.SortKey {
+	string Zalsabex.Broker.Api.BrowserItem.SortKey {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_BrowserItem_sortkey);
 		}
@@ -158,7 +158,7 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Proxy : SharedObject<Eldelin_Bro
 /// Client-side copy of the filter state for the work browser: in-library and favourite counts, plus
 /// histograms for periods, instrumentations, forms and catalog numbering systems.
 /// </summary>
-public class Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy : SharedObject<Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.WorkBrowserFilterInfo {
+public class Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy : SharedObject<Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.WorkBrowserFilterInfo {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
 
@@ -191,10 +191,10 @@ public class Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy : SharedObject<Eldel
 	int _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isnotinlibrarycount;
 	int _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isfavoritecount;
 	int _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isnotfavoritecount;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_periods;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_instrumentations;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_forms;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_catalognumberingsystems;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_periods;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_instrumentations;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_forms;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_catalognumberingsystems;
 
 	// proxy initialize and populate
 
@@ -240,16 +240,16 @@ public class Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy : SharedObject<Eldel
 			case 6:
 				// The four histograms are object references resolved through the context; each may
 				// be null after a reset or when the update leaves it out.
-				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_periods=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
+				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_periods=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
 				break;
 			case 7:
-				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_instrumentations=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
+				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_instrumentations=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
 				break;
 			case 8:
-				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_forms=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
+				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_forms=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
 				break;
 			case 9:
-				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_catalognumberingsystems=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
+				_backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_catalognumberingsystems=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>>)((IRemotingContext)_cx).GetObject(r,ref pos);
 				break;
 			default:
 				p.Skip(r,ref pos);
@@ -270,55 +270,55 @@ public class Eldelin_Broker_Api_WorkBrowserFilterInfo_Proxy : SharedObject<Eldel
 		}
 	}
 
-	bool Eldelin.Broker.Api.WorkBrowserFilterInfo.IsInLibrary {
+	bool Zalsabex.Broker.Api.WorkBrowserFilterInfo.IsInLibrary {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isinlibrary);
 		}
 	}
 
-	int Eldelin.Broker.Api.WorkBrowserFilterInfo.IsInLibraryCount {
+	int Zalsabex.Broker.Api.WorkBrowserFilterInfo.IsInLibraryCount {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isinlibrarycount);
 		}
 	}
 
-	int Eldelin.Broker.Api.WorkBrowserFilterInfo.IsNotInLibraryCount {
+	int Zalsabex.Broker.Api.WorkBrowserFilterInfo.IsNotInLibraryCount {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isnotinlibrarycount);
 		}
 	}
 
-	int Eldelin.Broker.Api.WorkBrowserFilterInfo.IsFavoriteCount {
+	int Zalsabex.Broker.Api.WorkBrowserFilterInfo.IsFavoriteCount {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isfavoritecount);
 		}
 	}
 
-	int Eldelin.Broker.Api.WorkBrowserFilterInfo.IsNotFavoriteCount {
+	int Zalsabex.Broker.Api.WorkBrowserFilterInfo.IsNotFavoriteCount {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_isnotfavoritecount);
 		}
 	}
 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.WorkBrowserFilterInfo.Periods {
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.WorkBrowserFilterInfo.Periods {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_periods);
 		}
 	}
 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.WorkBrowserFilterInfo.Instrumentations {
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.WorkBrowserFilterInfo.Instrumentations {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_instrumentations);
 		}
 	}
 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.WorkBrowserFilterInfo.Forms {
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.WorkBrowserFilterInfo.Forms {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_forms);
 		}
 	}
 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<string>> Eldelin.Broker.Api.WorkBrowserFilterInfo.CatalogNumberingSystems {
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<string>> Zalsabex.Broker.Api.WorkBrowserFilterInfo.CatalogNumberingSystems {
 		get {
 			return Read(self=>self._backing__Eldelin_Broker_Api_WorkBrowserFilterInfo_catalognumberingsystems);
 		}

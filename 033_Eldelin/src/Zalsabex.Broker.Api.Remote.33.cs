@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
-public class Eldelin_Broker_Api_OHDPreset_Proxy : SharedObject<Eldelin_Broker_Api_OHDPreset_Proxy,Eldelin.Broker.RemotingThread>,IReferenceTypeProxy,OHDPreset {
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
+public class Eldelin_Broker_Api_OHDPreset_Proxy : SharedObject<Eldelin_Broker_Api_OHDPreset_Proxy,Zalsabex.Broker.RemotingThread>,IReferenceTypeProxy,OHDPreset {
     readonly IRemotingContext _cx;
     readonly long _oid;
     private  string _backing__Eldelin_Broker_Api_OHDPreset_presettype;
@@ -145,7 +145,7 @@ public class Eldelin_Broker_Api_OHDPreset_Proxy : SharedObject<Eldelin_Broker_Ap
     /// </summary>
     static Event<Action<OHDPreset>> Eldelin_Broker_Api_OHDPreset_ChangedEvent = new Event<Action<OHDPreset>>();
 }
-public class Eldelin_Broker_Api_OHDProduct_Proxy : SharedObject<Eldelin_Broker_Api_OHDProduct_Proxy,Eldelin.Broker.RemotingThread>,IReferenceTypeProxy,OHDProduct {
+public class Eldelin_Broker_Api_OHDProduct_Proxy : SharedObject<Eldelin_Broker_Api_OHDProduct_Proxy,Zalsabex.Broker.RemotingThread>,IReferenceTypeProxy,OHDProduct {
     readonly IRemotingContext _cx;
     readonly long _oid;
     private  string _backing__Eldelin_Broker_Api_OHDProduct_productid;

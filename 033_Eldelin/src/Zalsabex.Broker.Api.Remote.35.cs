@@ -1,6 +1,6 @@
-public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQFilter_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.PEQFilter
+public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQFilter_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.PEQFilter
 {
-    internal Eldelin_Broker_Api_PEQFilter_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_PEQFilter_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -20,10 +20,10 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 	/// The event is static, shared by all instances of this proxy type; each handler gets the
 	/// instance that changed, through InvokeChangedHandler.
 	/// </summary>
-	private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PEQFilter>> Eldelin_Broker_Api_PEQFilter_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PEQFilter>>();
-	private void InvokeChangedHandler(System.Action<Eldelin.Broker.Api.PEQFilter> h) => h(this);
+	private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PEQFilter>> Eldelin_Broker_Api_PEQFilter_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PEQFilter>>();
+	private void InvokeChangedHandler(System.Action<Zalsabex.Broker.Api.PEQFilter> h) => h(this);
 
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get
 		{
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 		}
 	}
 
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get
 		{
@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 		}
 	}
 	
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	
 	private readonly long _oid;
     
@@ -50,16 +50,16 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
     internal void Reset()
     {
 	    _backing__Eldelin_Broker_Api_PEQFilter_isenabled = false;
-	    _backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer = default(Eldelin.Broker.Api.PEQParametricEqualizer);
-	    _backing__Eldelin_Broker_Api_PEQFilter_delay = default(Eldelin.Broker.Api.PEQDelay);
-	    _backing__Eldelin_Broker_Api_PEQFilter_sos = default(Eldelin.Broker.Api.PEQSOS);
-	    _backing__Eldelin_Broker_Api_PEQFilter_remix = default(Eldelin.Broker.Api.PEQRemix);
-	    _backing__Eldelin_Broker_Api_PEQFilter_gain = default(Eldelin.Broker.Api.PEQGain);
-	    _backing__Eldelin_Broker_Api_PEQFilter_invertphase = default(Eldelin.Broker.Api.PEQInvertPhase);
-	    _backing__Eldelin_Broker_Api_PEQFilter_mute = default(Eldelin.Broker.Api.PEQMute);
+	    _backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer = default(Zalsabex.Broker.Api.PEQParametricEqualizer);
+	    _backing__Eldelin_Broker_Api_PEQFilter_delay = default(Zalsabex.Broker.Api.PEQDelay);
+	    _backing__Eldelin_Broker_Api_PEQFilter_sos = default(Zalsabex.Broker.Api.PEQSOS);
+	    _backing__Eldelin_Broker_Api_PEQFilter_remix = default(Zalsabex.Broker.Api.PEQRemix);
+	    _backing__Eldelin_Broker_Api_PEQFilter_gain = default(Zalsabex.Broker.Api.PEQGain);
+	    _backing__Eldelin_Broker_Api_PEQFilter_invertphase = default(Zalsabex.Broker.Api.PEQInvertPhase);
+	    _backing__Eldelin_Broker_Api_PEQFilter_mute = default(Zalsabex.Broker.Api.PEQMute);
     }
     
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
 	    // A later update replaces the whole state: WriteBarrier runs before Reset so the clearing
 	    // and refilling happen on a fresh copy, and properties the update leaves out read back as
@@ -75,20 +75,20 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 	    // A property index of 0 ends the list, so the server sends only the properties it
 	    // includes, in any order; each index selects an entry of props, whose LocalId picks the
 	    // field.
-	    while((n = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+	    while((n = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 	    {
 		    var p = props[n];
 
 		    switch(p.LocalId)
 		    {
-		    case 1: _backing__Eldelin_Broker_Api_PEQFilter_isenabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-		    case 2: _backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer = (Eldelin.Broker.Api.PEQParametricEqualizer) _cx.GetObject(r, ref pos); break;
-		    case 3: _backing__Eldelin_Broker_Api_PEQFilter_delay = (Eldelin.Broker.Api.PEQDelay) _cx.GetObject(r, ref pos); break;
-		    case 4: _backing__Eldelin_Broker_Api_PEQFilter_sos = (Eldelin.Broker.Api.PEQSOS) _cx.GetObject(r, ref pos); break;
-		    case 5: _backing__Eldelin_Broker_Api_PEQFilter_remix = (Eldelin.Broker.Api.PEQRemix) _cx.GetObject(r, ref pos); break;
-		    case 6: _backing__Eldelin_Broker_Api_PEQFilter_gain = (Eldelin.Broker.Api.PEQGain) _cx.GetObject(r, ref pos); break;
-		    case 7: _backing__Eldelin_Broker_Api_PEQFilter_invertphase = (Eldelin.Broker.Api.PEQInvertPhase) _cx.GetObject(r, ref pos); break;
-		    case 8: _backing__Eldelin_Broker_Api_PEQFilter_mute = (Eldelin.Broker.Api.PEQMute) _cx.GetObject(r, ref pos); break;
+		    case 1: _backing__Eldelin_Broker_Api_PEQFilter_isenabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+		    case 2: _backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer = (Zalsabex.Broker.Api.PEQParametricEqualizer) _cx.GetObject(r, ref pos); break;
+		    case 3: _backing__Eldelin_Broker_Api_PEQFilter_delay = (Zalsabex.Broker.Api.PEQDelay) _cx.GetObject(r, ref pos); break;
+		    case 4: _backing__Eldelin_Broker_Api_PEQFilter_sos = (Zalsabex.Broker.Api.PEQSOS) _cx.GetObject(r, ref pos); break;
+		    case 5: _backing__Eldelin_Broker_Api_PEQFilter_remix = (Zalsabex.Broker.Api.PEQRemix) _cx.GetObject(r, ref pos); break;
+		    case 6: _backing__Eldelin_Broker_Api_PEQFilter_gain = (Zalsabex.Broker.Api.PEQGain) _cx.GetObject(r, ref pos); break;
+		    case 7: _backing__Eldelin_Broker_Api_PEQFilter_invertphase = (Zalsabex.Broker.Api.PEQInvertPhase) _cx.GetObject(r, ref pos); break;
+		    case 8: _backing__Eldelin_Broker_Api_PEQFilter_mute = (Zalsabex.Broker.Api.PEQMute) _cx.GetObject(r, ref pos); break;
 		    // Properties this client does not know are skipped so that pos stays aligned with the
 		    // next index; reading them as any known field would misread the rest of the buffer.
 		    default: p.Skip(r, ref pos); break;
@@ -101,29 +101,29 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 		    FireEvent(Eldelin_Broker_Api_PEQFilter_ChangedEvent, InvokeChangedHandler);
 	}	
 
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
 	{
 		// No events are defined for a filter, so any event id is rejected.
 		switch(eid)
 		{
-		default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+		default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
 		}
 	}
 
-	event System.Action<Eldelin.Broker.Api.PEQFilter> Eldelin.Broker.Api.PEQFilter.Changed
+	event System.Action<Zalsabex.Broker.Api.PEQFilter> Zalsabex.Broker.Api.PEQFilter.Changed
 	{ 
 		add { AddHandler(Eldelin_Broker_Api_PEQFilter_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQFilter_ChangedEvent, value); }
 	}
 
-	void Eldelin.Broker.Api.PEQFilter.SetEnabled(bool enabled, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQFilter.SetEnabled(bool enabled, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQFilter_Proxy, Eldelin.Broker.RemotingThread>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQFilter_Proxy, Zalsabex.Broker.RemotingThread>
 		.Post(clientcx =>
 		{
 			using(var s_params = new System.IO.MemoryStream())
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(enabled, s_params);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(enabled, s_params);
 				// 393 is the server-side method id for SetEnabled; ids must match the server and
 				// differ for each method.
 				_cx.CallMethod(_oid, 393, s_params.ToArray(), result =>
@@ -142,49 +142,49 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 	/// Reads come from the state cached by Populate and do not contact the server; they change only
 	/// when an update arrives.
 	/// </summary>
-	bool Eldelin.Broker.Api.PEQFilter.IsEnabled
+	bool Zalsabex.Broker.Api.PEQFilter.IsEnabled
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_isenabled); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQParametricEqualizer Eldelin.Broker.Api.PEQFilter.ParametricEqualizer
+	Zalsabex.Broker.Api.PEQParametricEqualizer Zalsabex.Broker.Api.PEQFilter.ParametricEqualizer
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQDelay Eldelin.Broker.Api.PEQFilter.Delay
+	Zalsabex.Broker.Api.PEQDelay Zalsabex.Broker.Api.PEQFilter.Delay
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_delay); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQSOS Eldelin.Broker.Api.PEQFilter.SOS
+	Zalsabex.Broker.Api.PEQSOS Zalsabex.Broker.Api.PEQFilter.SOS
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_sos); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQRemix Eldelin.Broker.Api.PEQFilter.Remix
+	Zalsabex.Broker.Api.PEQRemix Zalsabex.Broker.Api.PEQFilter.Remix
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_remix); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQGain Eldelin.Broker.Api.PEQFilter.Gain
+	Zalsabex.Broker.Api.PEQGain Zalsabex.Broker.Api.PEQFilter.Gain
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_gain); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQInvertPhase Eldelin.Broker.Api.PEQFilter.InvertPhase
+	Zalsabex.Broker.Api.PEQInvertPhase Zalsabex.Broker.Api.PEQFilter.InvertPhase
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_invertphase); }
 	}
 	
 	
-	Eldelin.Broker.Api.PEQMute Eldelin.Broker.Api.PEQFilter.Mute
+	Zalsabex.Broker.Api.PEQMute Zalsabex.Broker.Api.PEQFilter.Mute
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQFilter_mute); }
 	}
@@ -194,23 +194,23 @@ public class Eldelin_Broker_Api_PEQFilter_Proxy : Eldelin.Concurrency.SharedObje
 			
 	private bool _backing__Eldelin_Broker_Api_PEQFilter_isenabled;
 			
-	private Eldelin.Broker.Api.PEQParametricEqualizer _backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer;
+	private Zalsabex.Broker.Api.PEQParametricEqualizer _backing__Eldelin_Broker_Api_PEQFilter_parametricequalizer;
 			
-	private Eldelin.Broker.Api.PEQDelay _backing__Eldelin_Broker_Api_PEQFilter_delay;
+	private Zalsabex.Broker.Api.PEQDelay _backing__Eldelin_Broker_Api_PEQFilter_delay;
 			
-	private Eldelin.Broker.Api.PEQSOS _backing__Eldelin_Broker_Api_PEQFilter_sos;
+	private Zalsabex.Broker.Api.PEQSOS _backing__Eldelin_Broker_Api_PEQFilter_sos;
 			
-	private Eldelin.Broker.Api.PEQRemix _backing__Eldelin_Broker_Api_PEQFilter_remix;
+	private Zalsabex.Broker.Api.PEQRemix _backing__Eldelin_Broker_Api_PEQFilter_remix;
 			
-	private Eldelin.Broker.Api.PEQGain _backing__Eldelin_Broker_Api_PEQFilter_gain;
+	private Zalsabex.Broker.Api.PEQGain _backing__Eldelin_Broker_Api_PEQFilter_gain;
 			
-	private Eldelin.Broker.Api.PEQInvertPhase _backing__Eldelin_Broker_Api_PEQFilter_invertphase;
+	private Zalsabex.Broker.Api.PEQInvertPhase _backing__Eldelin_Broker_Api_PEQFilter_invertphase;
 			
-	private Eldelin.Broker.Api.PEQMute _backing__Eldelin_Broker_Api_PEQFilter_mute;
+	private Zalsabex.Broker.Api.PEQMute _backing__Eldelin_Broker_Api_PEQFilter_mute;
 }
-public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.PEQItem
+public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.PEQItem
 {
-    internal Eldelin_Broker_Api_PEQItem_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_PEQItem_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -222,10 +222,10 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
         return r;
     }
         
-	private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PEQItem>> Eldelin_Broker_Api_PEQItem_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PEQItem>>();
-	private void InvokeChangedHandler(System.Action<Eldelin.Broker.Api.PEQItem> h) => h(this);
+	private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PEQItem>> Eldelin_Broker_Api_PEQItem_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PEQItem>>();
+	private void InvokeChangedHandler(System.Action<Zalsabex.Broker.Api.PEQItem> h) => h(this);
 
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get
 		{
@@ -233,7 +233,7 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 		}
 	}
 
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get
 		{
@@ -241,18 +241,18 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 		}
 	}
 	
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	
 	private readonly long _oid;
     
     internal void Reset()
     {
-	    _backing__Eldelin_Broker_Api_PEQItem_filters = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQFilter>);
+	    _backing__Eldelin_Broker_Api_PEQItem_filters = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQFilter>);
 	    _backing__Eldelin_Broker_Api_PEQItem_showallchannels = false;
-	    _backing__Eldelin_Broker_Api_PEQItem_addfiltertypes = default(Eldelin.Broker.Api.DataList<string>);
+	    _backing__Eldelin_Broker_Api_PEQItem_addfiltertypes = default(Zalsabex.Broker.Api.DataList<string>);
     }
     
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
 	    if(!initial)
 	    {
@@ -260,15 +260,15 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 		    Reset();
 	    }
 	    int n;
-	    while((n = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+	    while((n = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 	    {
 		    var p = props[n];
 
 		    switch(p.LocalId)
 		    {
-		    case 1: _backing__Eldelin_Broker_Api_PEQItem_filters = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQFilter>) _cx.GetObject(r, ref pos); break;
-		    case 2: _backing__Eldelin_Broker_Api_PEQItem_showallchannels = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-		    case 3: _backing__Eldelin_Broker_Api_PEQItem_addfiltertypes = (Eldelin.Broker.Api.DataList<string>) _cx.GetObject(r, ref pos); break;
+		    case 1: _backing__Eldelin_Broker_Api_PEQItem_filters = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQFilter>) _cx.GetObject(r, ref pos); break;
+		    case 2: _backing__Eldelin_Broker_Api_PEQItem_showallchannels = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+		    case 3: _backing__Eldelin_Broker_Api_PEQItem_addfiltertypes = (Zalsabex.Broker.Api.DataList<string>) _cx.GetObject(r, ref pos); break;
 		    default: p.Skip(r, ref pos); break;
 		    }
 	    }
@@ -277,24 +277,24 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 		    FireEvent(Eldelin_Broker_Api_PEQItem_ChangedEvent, InvokeChangedHandler);
 	}	
 
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
 	{
 		// No events are defined for this item, so any event id is rejected.
 		switch(eid)
 		{
-		default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+		default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
 		}
 	}
 
-	event System.Action<Eldelin.Broker.Api.PEQItem> Eldelin.Broker.Api.PEQItem.Changed
+	event System.Action<Zalsabex.Broker.Api.PEQItem> Zalsabex.Broker.Api.PEQItem.Changed
 	{ 
 		add { AddHandler(Eldelin_Broker_Api_PEQItem_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQItem_ChangedEvent, value); }
 	}
 
-	void Eldelin.Broker.Api.PEQItem.ReorderFilters(System.Collections.Generic.IList<Eldelin.Broker.Api.PEQFilter> filters, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQItem.ReorderFilters(System.Collections.Generic.IList<Zalsabex.Broker.Api.PEQFilter> filters, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Eldelin.Broker.RemotingThread>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Zalsabex.Broker.RemotingThread>
 		.Post(clientcx =>
 		{
 			using(var s_params = new System.IO.MemoryStream())
@@ -302,10 +302,10 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 				// The filter list is written inside a length prefix: BeginLengthPrefix reserves
 				// the slot, and EndLengthPrefix fills in the byte count once the count and every
 				// object are written.
-				var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(s_params);
+				var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(s_params);
 				// The count goes first so the receiver knows how many object references follow; an
 				// empty list sends a count of 0 and no references.
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(filters.Count, s_params);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(filters.Count, s_params);
 				
 				foreach(var v in filters)
 				{
@@ -314,7 +314,7 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 					_cx.PutObject(v, s_params, false);
 				}
 				
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(s_params, lenpos);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(s_params, lenpos);
 				_cx.CallMethod(_oid, 389, s_params.ToArray(), result =>
 				{
 					if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -323,22 +323,22 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 		});
 	}
 
-	void Eldelin.Broker.Api.PEQItem.RemoveFilters(System.Collections.Generic.IList<Eldelin.Broker.Api.PEQFilter> filters, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQItem.RemoveFilters(System.Collections.Generic.IList<Zalsabex.Broker.Api.PEQFilter> filters, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Eldelin.Broker.RemotingThread>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Zalsabex.Broker.RemotingThread>
 		.Post(clientcx =>
 		{
 			using(var s_params = new System.IO.MemoryStream())
 			{
-				var lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(s_params);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(filters.Count, s_params);
+				var lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(s_params);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(filters.Count, s_params);
 				
 				foreach(var v in filters)
 				{
 					_cx.PutObject(v, s_params, false);
 				}
 				
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(s_params, lenpos);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(s_params, lenpos);
 				_cx.CallMethod(_oid, 390, s_params.ToArray(), result =>
 				{
 					if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -347,14 +347,14 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 		});
 	}
 
-	void Eldelin.Broker.Api.PEQItem.SetShowAllChannels(bool showallchannels, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQItem.SetShowAllChannels(bool showallchannels, Base.ResultCallback cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Eldelin.Broker.RemotingThread>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Zalsabex.Broker.RemotingThread>
 		.Post(clientcx =>
 		{
 			using(var s_params = new System.IO.MemoryStream())
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(showallchannels, s_params);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(showallchannels, s_params);
 				_cx.CallMethod(_oid, 391, s_params.ToArray(), result =>
 				{
 					if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -366,14 +366,14 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 	/// <summary>
 	/// Adds a filter of the given type on the server; on success cb_result receives the new filter.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQItem.AddFilter(string filter_type, Base.ResultCallback<Eldelin.Broker.Api.PEQFilter> cb_result)
+	void Zalsabex.Broker.Api.PEQItem.AddFilter(string filter_type, Base.ResultCallback<Zalsabex.Broker.Api.PEQFilter> cb_result)
 	{
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Eldelin.Broker.RemotingThread>
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQItem_Proxy, Zalsabex.Broker.RemotingThread>
 		.Post(clientcx =>
 		{
 			using(var s_params = new System.IO.MemoryStream())
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteString(filter_type, s_params);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteString(filter_type, s_params);
 				_cx.CallMethod(_oid, 392, s_params.ToArray(), result =>
 				{
 					// Only a successful result carries a returned filter to decode; on failure the
@@ -384,12 +384,12 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 						byte[] r = result.Value;
 						// The new filter is decoded from the reply whether or not cb_result is
 						// null, so the context still reads the returned object.
-						var ret = (Eldelin.Broker.Api.PEQFilter) _cx.GetObject(r, ref pos);
-						if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PEQFilter>(ret)));
+						var ret = (Zalsabex.Broker.Api.PEQFilter) _cx.GetObject(r, ref pos);
+						if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PEQFilter>(ret)));
 					}
 					else
 					{
-						if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PEQFilter>(result)));
+						if(cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PEQFilter>(result)));
 					}
 				});
 			}
@@ -402,13 +402,13 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 	/// The cached filter list from the last update; it stays the default until the server sends
 	/// property 1.
 	/// </summary>
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQFilter> Eldelin.Broker.Api.PEQItem.Filters
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQFilter> Zalsabex.Broker.Api.PEQItem.Filters
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQItem_filters); }
 	}
 	
 	
-	bool Eldelin.Broker.Api.PEQItem.ShowAllChannels
+	bool Zalsabex.Broker.Api.PEQItem.ShowAllChannels
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQItem_showallchannels); }
 	}
@@ -418,7 +418,7 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 	/// The filter type names from the last update; these are the strings AddFilter takes as
 	/// filter_type.
 	/// </summary>
-	Eldelin.Broker.Api.DataList<string> Eldelin.Broker.Api.PEQItem.AddFilterTypes
+	Zalsabex.Broker.Api.DataList<string> Zalsabex.Broker.Api.PEQItem.AddFilterTypes
 	{
 		get { return Read(x => x._backing__Eldelin_Broker_Api_PEQItem_addfiltertypes); }
 	}
@@ -426,9 +426,9 @@ public class Eldelin_Broker_Api_PEQItem_Proxy : Eldelin.Concurrency.SharedObject
 	
 
 			
-	private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQFilter> _backing__Eldelin_Broker_Api_PEQItem_filters;
+	private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQFilter> _backing__Eldelin_Broker_Api_PEQItem_filters;
 			
 	private bool _backing__Eldelin_Broker_Api_PEQItem_showallchannels;
 			
-	private Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_PEQItem_addfiltertypes;
+	private Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_PEQItem_addfiltertypes;
 }

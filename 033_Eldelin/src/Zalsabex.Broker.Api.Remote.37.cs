@@ -3,17 +3,17 @@
 /// The properties are cached copies that the server refreshes through Populate. All commands are
 /// sent asynchronously over the remoting thread.
 /// </summary>
-public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>,
-	Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.GalvelinAudioDevice, Eldelin.Broker.Api.AudioDevice
+public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>,
+	Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.GalvelinAudioDevice, Zalsabex.Broker.Api.AudioDevice
 {
 	/// <summary>
 	/// The event is static, so one registry holds the handlers for all proxies of this type.
 	/// AddHandler and FireEvent are given this instance, which keys the handlers to it.
 	/// </summary>
-	private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.GalvelinAudioDevice>> Eldelin_Broker_Api_GalvelinAudioDevice_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.GalvelinAudioDevice>>();
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.GalvelinAudioDevice>> Eldelin_Broker_Api_GalvelinAudioDevice_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.GalvelinAudioDevice>>();
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
-	internal Eldelin_Broker_Api_GalvelinAudioDevice_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+	internal Eldelin_Broker_Api_GalvelinAudioDevice_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
 		this._cx = cx;
 		this._oid = oid;
 	}
@@ -25,13 +25,13 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 		var h = (Eldelin_Broker_Api_GalvelinAudioDevice_Proxy) base.MemberwiseClone();
 		return h;
 	}
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 		get {
 			return this._cx;
 		}
 	}
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 		get {
 			return this._oid;
@@ -49,9 +49,9 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 
 	private bool _backing__Eldelin_Broker_Api_GalvelinAudioDevice_isenabled;
 
-	private Eldelin.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_GalvelinAudioDevice_endpoint;
+	private Zalsabex.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_GalvelinAudioDevice_endpoint;
 
-	private Eldelin.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_GalvelinAudioDevice_commonconfig;
+	private Zalsabex.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_GalvelinAudioDevice_commonconfig;
 
 	private bool _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsdisablevolume;
 
@@ -59,21 +59,21 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 
 	private bool _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxsampleratemultiplier;
 
-	private Eldelin.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxsampleratemultipliers;
+	private Zalsabex.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxsampleratemultipliers;
 
 	private System.Nullable<int> _backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxsampleratemultiplier;
 
 	private bool _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxbitspersample;
 
-	private Eldelin.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxbitspersample;
+	private Zalsabex.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxbitspersample;
 
 	private System.Nullable<int> _backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxbitspersample;
 
-	private Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
+	private Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
 
 	private string _backing__Eldelin_Broker_Api_AudioDevice_productstate;
 
-	private Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
+	private Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
 
 	private string _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate;
 
@@ -81,7 +81,7 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 
 	private string _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename;
 
-	private Eldelin.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
+	private Zalsabex.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
 
 	/// <summary>
 	/// Sets every cached property back to its default. Populate calls it before each update after
@@ -111,7 +111,7 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 		this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = null;
 		this._backing__Eldelin_Broker_Api_AudioDevice_name = null;
 		this._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = null;
-		this._backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(Eldelin.Broker.Api.EndpointType);
+		this._backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(Zalsabex.Broker.Api.EndpointType);
 	}
 	/// <summary>
 	/// Applies one property record from the server, read from r starting at pos. The initial load
@@ -119,7 +119,7 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// property the record leaves out comes back as its default (null, false or an empty nullable)
 	/// and keeps no stale value. Changed fires only for later updates, never for the initial load.
 	/// </summary>
-	internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+	internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 		if (!initial) {
 			// The write barrier is taken before Reset, so the fields are never cleared while a
 			// Read on another thread can still see the object half built.
@@ -133,84 +133,84 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 		// props, which maps the server's numbering to LocalId. Every branch must read exactly its
 		// own value so that pos lands on the next tag. For example, the tags 6 then 0 read one
 		// boolean and stop.
-		for (var t = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos); (t != 0); t = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) {
+		for (var t = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos); (t != 0); t = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) {
 			// A tag past the end of props throws here, and pos is left partway through the record.
 			var p = props[t];
 			switch (p.LocalId) {
 			case 1:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_kefdeviceid = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_kefdeviceid = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 2:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_ipaddress = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_ipaddress = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 3:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_model = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_model = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 4:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_version = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_version = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 5:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_serial = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_serial = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 6:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_isenabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_isenabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 				break;
 			case 7:
 				// Object-valued properties are resolved through the remoting context, not read
 				// inline, so the same server object can give back a shared proxy.
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_endpoint = (Eldelin.Broker.Api.Endpoint) this._cx.GetObject(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_endpoint = (Zalsabex.Broker.Api.Endpoint) this._cx.GetObject(r, ref pos);
 				break;
 			case 8:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_commonconfig = (Eldelin.Broker.Api.AudioDeviceCommonConfig) this._cx.GetObject(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_commonconfig = (Zalsabex.Broker.Api.AudioDeviceCommonConfig) this._cx.GetObject(r, ref pos);
 				break;
 			case 9:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsdisablevolume = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsdisablevolume = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 				break;
 			case 10:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_disablevolume = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_disablevolume = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 				break;
 			case 11:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxsampleratemultiplier = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxsampleratemultiplier = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 				break;
 			case 12:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxsampleratemultipliers = (Eldelin.Broker.Api.DataList<int>) this._cx.GetObject(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxsampleratemultipliers = (Zalsabex.Broker.Api.DataList<int>) this._cx.GetObject(r, ref pos);
 				break;
 			case 13:
 				// ReadOptionalInteger keeps the difference between "no limit set" (null) and a set
 				// value. Reset also restores null.
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxsampleratemultiplier = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxsampleratemultiplier = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
 				break;
 			case 14:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxbitspersample = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxbitspersample = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 				break;
 			case 15:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxbitspersample = (Eldelin.Broker.Api.DataList<int>) this._cx.GetObject(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxbitspersample = (Zalsabex.Broker.Api.DataList<int>) this._cx.GetObject(r, ref pos);
 				break;
 			case 16:
-				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxbitspersample = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+				this._backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxbitspersample = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
 				break;
 			case 17:
-				this._backing__Eldelin_Broker_Api_AudioDevice_product = (Eldelin.Broker.Api.Product) this._cx.GetObject(r, ref pos);
+				this._backing__Eldelin_Broker_Api_AudioDevice_product = (Zalsabex.Broker.Api.Product) this._cx.GetObject(r, ref pos);
 				break;
 			case 18:
-				this._backing__Eldelin_Broker_Api_AudioDevice_productstate = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_AudioDevice_productstate = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 19:
-				this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Eldelin.Broker.Api.Product) this._cx.GetObject(r, ref pos);
+				this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Zalsabex.Broker.Api.Product) this._cx.GetObject(r, ref pos);
 				break;
 			case 20:
-				this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 21:
-				this._backing__Eldelin_Broker_Api_AudioDevice_name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_AudioDevice_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 22:
-				this._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+				this._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 				break;
 			case 23:
 				// The integer is cast straight to the enum. A value with no named member is stored
 				// as it comes, with no check.
-				this._backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Eldelin.Broker.Api.EndpointType)(Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos));
+				this._backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Zalsabex.Broker.Api.EndpointType)(Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos));
 				break;
 
 			// Properties this proxy does not know are stepped over with their mapping's Skip, so a
@@ -230,26 +230,26 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// This type declares no server events, so any event id that reaches here is treated as a
 	/// protocol mismatch and throws.
 	/// </summary>
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
 		switch (eid) {
 
 		default:
 			{
-				throw new Eldelin.Broker.Remoting.MissingEventException(("unknown event id: " + eid));
+				throw new Zalsabex.Broker.Remoting.MissingEventException(("unknown event id: " + eid));
 			}
 		}
 	}
 
 	/// <summary>This value changes whenever the API object is changed.</summary>
-	event System.Action<Eldelin.Broker.Api.GalvelinAudioDevice> Eldelin.Broker.Api.GalvelinAudioDevice.Changed
+	event System.Action<Zalsabex.Broker.Api.GalvelinAudioDevice> Zalsabex.Broker.Api.GalvelinAudioDevice.Changed
 	{
 		add
 		{
-			this.AddHandler<System.Action<Eldelin.Broker.Api.GalvelinAudioDevice>>(Eldelin_Broker_Api_GalvelinAudioDevice_ChangedEvent, value);
+			this.AddHandler<System.Action<Zalsabex.Broker.Api.GalvelinAudioDevice>>(Eldelin_Broker_Api_GalvelinAudioDevice_ChangedEvent, value);
 		}
 		remove
 		{
-			this.RemoveHandler<System.Action<Eldelin.Broker.Api.GalvelinAudioDevice>>(Eldelin_Broker_Api_GalvelinAudioDevice_ChangedEvent, value);
+			this.RemoveHandler<System.Action<Zalsabex.Broker.Api.GalvelinAudioDevice>>(Eldelin_Broker_Api_GalvelinAudioDevice_ChangedEvent, value);
 		}
 	}
 
@@ -258,8 +258,8 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// answers. The result callback is posted back to the caller's context and is skipped when it
 	/// is null. On success the reply holds one object reference, the Endpoint, read from offset 0.
 	/// </summary>
-	void Eldelin.Broker.Api.GalvelinAudioDevice.Enable(Base.ResultCallback<Eldelin.Broker.Api.Endpoint> cb_result) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.GalvelinAudioDevice.Enable(Base.ResultCallback<Zalsabex.Broker.Api.Endpoint> cb_result) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
 				// Method 292 takes no arguments, so the payload is empty. The ids 292 to 298 must
 				// match the server's numbering for these methods.
@@ -268,22 +268,22 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 						if (result.IsSuccess) {
 							var r = (int) 0;
 							var v = result.Value;
-							var ret = (Eldelin.Broker.Api.Endpoint)(this._cx.GetObject(v, ref r));
-							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Eldelin.Broker.Api.Endpoint>) ( new Base.Result<Eldelin.Broker.Api.Endpoint>((ret) ))));
+							var ret = (Zalsabex.Broker.Api.Endpoint)(this._cx.GetObject(v, ref r));
+							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Zalsabex.Broker.Api.Endpoint>) ( new Base.Result<Zalsabex.Broker.Api.Endpoint>((ret) ))));
 						}
 						else
 						{
 							// On failure the error is carried over into a typed Result, and no
 							// reply payload is parsed.
-							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Eldelin.Broker.Api.Endpoint>) ( new Base.Result<Eldelin.Broker.Api.Endpoint>((Base.Result) (result) ))));
+							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Zalsabex.Broker.Api.Endpoint>) ( new Base.Result<Zalsabex.Broker.Api.Endpoint>((Base.Result) (result) ))));
 						}
 					});
 			}
 		});
 	}
 
-	void Eldelin.Broker.Api.GalvelinAudioDevice.Disable(Base.ResultCallback cb_result) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.GalvelinAudioDevice.Disable(Base.ResultCallback cb_result) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
 				this._cx.CallMethod(this._oid, (int) 293, w.ToArray(),
 					(result) => {
@@ -299,10 +299,10 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// server accepted the value. The cached DisableVolume changes only when a later Populate
 	/// brings the new state.
 	/// </summary>
-	void Eldelin.Broker.Api.GalvelinAudioDevice.SetDisableVolume(bool enabled) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.GalvelinAudioDevice.SetDisableVolume(bool enabled) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(enabled, w);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(enabled, w);
 				this._cx.CallMethod(this._oid, (int) 294, w.ToArray());
 			}
 		});
@@ -312,10 +312,10 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// Passing null is sent as an absent optional value, not as zero. As with the other setters,
 	/// the cached value updates only through a later Populate.
 	/// </summary>
-	void Eldelin.Broker.Api.GalvelinAudioDevice.SetMaxSampleRateMultiplier(System.Nullable<int> mult) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.GalvelinAudioDevice.SetMaxSampleRateMultiplier(System.Nullable<int> mult) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(mult, w);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(mult, w);
 				this._cx.CallMethod(this._oid, (int) 295, w.ToArray());
 			}
 		});
@@ -325,37 +325,37 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// The parameter is named mult, but it carries the bits-per-sample limit. It is written as an
 	/// optional integer, the same way as the sample rate.
 	/// </summary>
-	void Eldelin.Broker.Api.GalvelinAudioDevice.SetMaxBitsPerSample(System.Nullable<int> mult) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.GalvelinAudioDevice.SetMaxBitsPerSample(System.Nullable<int> mult) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(mult, w);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(mult, w);
 				this._cx.CallMethod(this._oid, (int) 296, w.ToArray());
 			}
 		});
 	}
 
-	void Eldelin.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
 				this._cx.CallMethod(this._oid, (int) 297, w.ToArray(),
 					(result) => {
 						if (result.IsSuccess) {
 							var r = (int) 0;
 							var v = result.Value;
-							var ret = (Eldelin.Broker.Api.AudioDeviceSetup)(this._cx.GetObject(v, ref r));
-							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>((ret) ))));
+							var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)(this._cx.GetObject(v, ref r));
+							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>((ret) ))));
 						}
 						else
 						{
-							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>((Base.Result) (result) ))));
+							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>((Base.Result) (result) ))));
 						}
 					});
 			}
 		});
 	}
 
-	void Eldelin.Broker.Api.AudioDevice.BeginSetup(Eldelin.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result) {
-		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Eldelin.Broker.RemotingThread>.Post((clientcx) => {
+	void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Zalsabex.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
+		Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_GalvelinAudioDevice_Proxy, Zalsabex.Broker.RemotingThread>.Post((clientcx) => {
 			using (var w = new System.IO.MemoryStream()) {
 				// The parameters are serialised into the request payload before the call. The
 				// other overload sends an empty payload to method 297.
@@ -365,12 +365,12 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 						if (result.IsSuccess) {
 							var r = (int) 0;
 							var v = result.Value;
-							var ret = (Eldelin.Broker.Api.AudioDeviceSetup)(this._cx.GetObject(v, ref r));
-							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>((ret) ))));
+							var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)(this._cx.GetObject(v, ref r));
+							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>((ret) ))));
 						}
 						else
 						{
-							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>((Base.Result) (result) ))));
+							if (cb_result != null) clientcx.Post(() => cb_result.Invoke((Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>) ( new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>((Base.Result) (result) ))));
 						}
 					});
 			}
@@ -381,164 +381,164 @@ public class Eldelin_Broker_Api_GalvelinAudioDevice_Proxy : Eldelin.Concurrency.
 	/// Every getter goes through Read, which takes the value under the shared-object discipline, so
 	/// the value is never read while Populate is rewriting the fields.
 	/// </summary>
-	string Eldelin.Broker.Api.GalvelinAudioDevice.GalvelinDeviceId
+	string Zalsabex.Broker.Api.GalvelinAudioDevice.GalvelinDeviceId
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_kefdeviceid);
 		}
 	}
 
-	string Eldelin.Broker.Api.GalvelinAudioDevice.IPAddress
+	string Zalsabex.Broker.Api.GalvelinAudioDevice.IPAddress
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_ipaddress);
 		}
 	}
 
-	string Eldelin.Broker.Api.GalvelinAudioDevice.Model
+	string Zalsabex.Broker.Api.GalvelinAudioDevice.Model
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_model);
 		}
 	}
 
-	string Eldelin.Broker.Api.GalvelinAudioDevice.Version
+	string Zalsabex.Broker.Api.GalvelinAudioDevice.Version
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_version);
 		}
 	}
 
-	string Eldelin.Broker.Api.GalvelinAudioDevice.Serial
+	string Zalsabex.Broker.Api.GalvelinAudioDevice.Serial
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_serial);
 		}
 	}
 
-	bool Eldelin.Broker.Api.GalvelinAudioDevice.IsEnabled
+	bool Zalsabex.Broker.Api.GalvelinAudioDevice.IsEnabled
 	{
 		get {
 			return this.Read<bool>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_isenabled);
 		}
 	}
 
-	Eldelin.Broker.Api.Endpoint Eldelin.Broker.Api.GalvelinAudioDevice.Endpoint
+	Zalsabex.Broker.Api.Endpoint Zalsabex.Broker.Api.GalvelinAudioDevice.Endpoint
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.Endpoint>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_endpoint);
+			return this.Read<Zalsabex.Broker.Api.Endpoint>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_endpoint);
 		}
 	}
 
-	Eldelin.Broker.Api.AudioDeviceCommonConfig Eldelin.Broker.Api.GalvelinAudioDevice.CommonConfig
+	Zalsabex.Broker.Api.AudioDeviceCommonConfig Zalsabex.Broker.Api.GalvelinAudioDevice.CommonConfig
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.AudioDeviceCommonConfig>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_commonconfig);
+			return this.Read<Zalsabex.Broker.Api.AudioDeviceCommonConfig>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_commonconfig);
 		}
 	}
 
-	bool Eldelin.Broker.Api.GalvelinAudioDevice.SupportsDisableVolume
+	bool Zalsabex.Broker.Api.GalvelinAudioDevice.SupportsDisableVolume
 	{
 		get {
 			return this.Read<bool>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsdisablevolume);
 		}
 	}
 
-	bool Eldelin.Broker.Api.GalvelinAudioDevice.DisableVolume
+	bool Zalsabex.Broker.Api.GalvelinAudioDevice.DisableVolume
 	{
 		get {
 			return this.Read<bool>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_disablevolume);
 		}
 	}
 
-	bool Eldelin.Broker.Api.GalvelinAudioDevice.SupportsMaxSampleRateMultiplier
+	bool Zalsabex.Broker.Api.GalvelinAudioDevice.SupportsMaxSampleRateMultiplier
 	{
 		get {
 			return this.Read<bool>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxsampleratemultiplier);
 		}
 	}
 
-	Eldelin.Broker.Api.DataList<int> Eldelin.Broker.Api.GalvelinAudioDevice.SupportedMaxSampleRateMultipliers
+	Zalsabex.Broker.Api.DataList<int> Zalsabex.Broker.Api.GalvelinAudioDevice.SupportedMaxSampleRateMultipliers
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.DataList<int>>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxsampleratemultipliers);
+			return this.Read<Zalsabex.Broker.Api.DataList<int>>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxsampleratemultipliers);
 		}
 	}
 
-	System.Nullable<int> Eldelin.Broker.Api.GalvelinAudioDevice.MaxSampleRateMultiplier
+	System.Nullable<int> Zalsabex.Broker.Api.GalvelinAudioDevice.MaxSampleRateMultiplier
 	{
 		get {
 			return this.Read<System.Nullable<int>>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxsampleratemultiplier);
 		}
 	}
 
-	bool Eldelin.Broker.Api.GalvelinAudioDevice.SupportsMaxBitsPerSample
+	bool Zalsabex.Broker.Api.GalvelinAudioDevice.SupportsMaxBitsPerSample
 	{
 		get {
 			return this.Read<bool>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportsmaxbitspersample);
 		}
 	}
 
-	Eldelin.Broker.Api.DataList<int> Eldelin.Broker.Api.GalvelinAudioDevice.SupportedMaxBitsPerSample
+	Zalsabex.Broker.Api.DataList<int> Zalsabex.Broker.Api.GalvelinAudioDevice.SupportedMaxBitsPerSample
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.DataList<int>>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxbitspersample);
+			return this.Read<Zalsabex.Broker.Api.DataList<int>>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_supportedmaxbitspersample);
 		}
 	}
 
-	System.Nullable<int> Eldelin.Broker.Api.GalvelinAudioDevice.MaxBitsPerSample
+	System.Nullable<int> Zalsabex.Broker.Api.GalvelinAudioDevice.MaxBitsPerSample
 	{
 		get {
 			return this.Read<System.Nullable<int>>((self) => self._backing__Eldelin_Broker_Api_GalvelinAudioDevice_maxbitspersample);
 		}
 	}
 
-	Eldelin.Broker.Api.Product Eldelin.Broker.Api.AudioDevice.Product
+	Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.AudioDevice.Product
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_product);
+			return this.Read<Zalsabex.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_product);
 		}
 	}
 
-	string Eldelin.Broker.Api.AudioDevice.ProductState
+	string Zalsabex.Broker.Api.AudioDevice.ProductState
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_productstate);
 		}
 	}
 
-	Eldelin.Broker.Api.Product Eldelin.Broker.Api.AudioDevice.BridgedProduct
+	Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.AudioDevice.BridgedProduct
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct);
+			return this.Read<Zalsabex.Broker.Api.Product>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct);
 		}
 	}
 
-	string Eldelin.Broker.Api.AudioDevice.BridgedProductState
+	string Zalsabex.Broker.Api.AudioDevice.BridgedProductState
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate);
 		}
 	}
 
-	string Eldelin.Broker.Api.AudioDevice.Name
+	string Zalsabex.Broker.Api.AudioDevice.Name
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_name);
 		}
 	}
 
-	string Eldelin.Broker.Api.AudioDevice.BridgedDeviceName
+	string Zalsabex.Broker.Api.AudioDevice.BridgedDeviceName
 	{
 		get {
 			return this.Read<string>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename);
 		}
 	}
 
-	Eldelin.Broker.Api.EndpointType Eldelin.Broker.Api.AudioDevice.EndpointType
+	Zalsabex.Broker.Api.EndpointType Zalsabex.Broker.Api.AudioDevice.EndpointType
 	{
 		get {
-			return this.Read<Eldelin.Broker.Api.EndpointType>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype);
+			return this.Read<Zalsabex.Broker.Api.EndpointType>((self) => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype);
 		}
 	}
 }

@@ -3,20 +3,20 @@ using System.Linq;
 using Eldelin.Broker;
 using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client proxy for one remote query element, identified by its context and object id. Members read
 /// state through Read so callers see a consistent snapshot from the shared-object base.
 /// </summary>
-public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>
+public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>
 {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   private readonly long _oid;
   private bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___isselected;
-  private Eldelin.Broker.Api.HistoryPlay _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data;
-  internal Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  private Zalsabex.Broker.Api.HistoryPlay _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data;
+  internal Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
     _oid = oid;
@@ -26,14 +26,14 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryP
     Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy h = (Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___Proxy)this.MemberwiseClone();
     return h;
   }
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get
     {
       return _cx;
     }
   }
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get
     {
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryP
     _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___isselected = false;
     _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data = null;
   }
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
     if(!initial)
     {
@@ -58,18 +58,18 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryP
     }
     int k;
     // Property keys are read until a zero terminator, so zero is never a valid mapping index.
-    while((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+    while((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
     {
       // Keys index the caller's mapping table, which translates server property ids into the local
       // ids handled below.
-      Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+      Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
       switch(p.LocalId)
       {
       case 1:
-        _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___isselected = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+        _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___isselected = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
         break;
       case 2:
-        _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data = (Eldelin.Broker.Api.HistoryPlay)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data = (Zalsabex.Broker.Api.HistoryPlay)_cx.GetObject(r, ref pos);
         break;
       // Unknown properties are skipped so the read position stays aligned for the next key.
       default:
@@ -80,10 +80,10 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryP
     // No Changed event is raised for the initial fill; only later updates notify subscribers.
     if(!initial)
     {
-      FireEvent<System.Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>>(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent, h => h.Invoke(this));
+      FireEvent<System.Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>>(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent, h => h.Invoke(this));
     }
   }
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
     {
       int h;
@@ -91,37 +91,37 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryP
       switch(eid)
       {
       }
-      throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+      throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
     }
   }
-  event System.Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>> Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>.Changed
+  event System.Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>> Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>.Changed
   {
     add
     {
-      AddHandler<System.Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>>(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent, value);
+      AddHandler<System.Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>>(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent, value);
     }
     remove
     {
-      RemoveHandler<System.Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>>(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent, value);
+      RemoveHandler<System.Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>>(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent, value);
     }
   }
-  bool Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>.IsSelected
+  bool Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>.IsSelected
   {
     get
     {
       return Read<bool>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___isselected);
     }
   }
-  Eldelin.Broker.Api.HistoryPlay Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>.Data
+  Zalsabex.Broker.Api.HistoryPlay Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>.Data
   {
     get
     {
-      return Read<Eldelin.Broker.Api.HistoryPlay>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data);
+      return Read<Zalsabex.Broker.Api.HistoryPlay>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___data);
     }
   }
   /// <summary>
   /// Static event key shared by all instances; AddHandler and FireEvent scope handlers to each
   /// instance.
   /// </summary>
-  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>> Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>>();
+  private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>> Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_HistoryPlay___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>>();
 }

@@ -1,20 +1,20 @@
 using System.Runtime.CompilerServices;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
 /// Represents a SonarworksSRProfile.
 /// </summary>
-public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SonarworksSRProfile_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.SonarworksSRProfile {
+public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SonarworksSRProfile_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.SonarworksSRProfile {
 
     /// <summary>
     /// The reference to the remoting context the object is mapped into.
     /// </summary>
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     /// <summary>
     /// The object id this is mapped to in the context.
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.S
     /// </summary>
     /// <param name="cx">The remoting context the object is mapped into.</param>
     /// <param name="oid">The object id this is mapped to in the context.</param>
-    internal Eldelin_Broker_Api_SonarworksSRProfile_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx,long oid) { _cx=cx; _oid=oid; }
+    internal Eldelin_Broker_Api_SonarworksSRProfile_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx,long oid) { _cx=cx; _oid=oid; }
 
     /// <summary>
     /// Creates a writable copy of this object's state.
@@ -47,12 +47,12 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.S
     /// <summary>
     /// Gets the remoting context the object is mapped into.
     /// </summary>
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
 
     /// <summary>
     /// Gets the remoting context's id the object is mapped to.
     /// </summary>
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     /// <summary>
     /// Resets this to a state where we don't know anything about the remote object's state.
@@ -70,7 +70,7 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.S
     /// <param name="initial">True if initial.</param>
     /// <param name="r">The bytes we are reading.</param>
     /// <param name="pos">The position in the bytes we are reading.</param>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos) {
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,bool initial,byte[] r,ref int pos) {
         if (!initial) {
             // On a refresh the state is made writable before the cached name is cleared, so the
             // update does not act on the shared instance directly.
@@ -82,12 +82,12 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.S
         int h;
         // A zero field handle ends the property list, so an empty list leaves every cached value
         // at its reset state; a nonzero handle indexes props, so it must fall inside that array.
-        while ((h=Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0) {
-            Eldelin.Broker.Remoting.PropertyMapping p=props[h];
+        while ((h=Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p=props[h];
             switch (p.LocalId) {
                 case 1: {
                     // The name is stored without raising any change notification.
-                    _backing__Eldelin_Broker_Api_SonarworksSRProfile_name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
+                    _backing__Eldelin_Broker_Api_SonarworksSRProfile_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r,ref pos);
                     break;
                 }
                 default: {
@@ -108,13 +108,13 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.S
     /// <param name="eid">The remote's id of the event.</param>
     /// <param name="r">The bytes to read the event from.</param>
     /// <param name="pos">The position in the bytes to read the event from.</param>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos) {
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos) {
         int h;
         switch (eid) {
             default: {
                 // No events are declared for this type, so every id is rejected and the bytes at
                 // pos are left unread.
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
             }
         }
     }
@@ -122,6 +122,6 @@ public class Eldelin_Broker_Api_SonarworksSRProfile_Proxy: Eldelin.Concurrency.S
     /// <summary>
     /// Property value accessors.
     /// </summary>
-    string Eldelin.Broker.Api.SonarworksSRProfile.Name { get { return Read((self)=> self._backing__Eldelin_Broker_Api_SonarworksSRProfile_name); } }
+    string Zalsabex.Broker.Api.SonarworksSRProfile.Name { get { return Read((self)=> self._backing__Eldelin_Broker_Api_SonarworksSRProfile_name); } }
 
 }

@@ -3,12 +3,12 @@
 /// and every mutating member throws NotSupportedException.
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy :
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy,Eldelin.Broker.RemotingThread>,
-    Eldelin.Broker.Remoting.IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ImprovedItem>,
-    System.Collections.Generic.IList<Eldelin.Broker.Api.ImprovedItem>,
-    System.Collections.Generic.ICollection<Eldelin.Broker.Api.ImprovedItem>,
-	System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.ImprovedItem>,
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy,Zalsabex.Broker.RemotingThread>,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ImprovedItem>,
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.ImprovedItem>,
+    System.Collections.Generic.ICollection<Zalsabex.Broker.Api.ImprovedItem>,
+	System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.ImprovedItem>,
     System.Collections.IEnumerable,
     System.IDataSource
 {
@@ -16,12 +16,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
 		new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
 
 
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long              _oid;
 
-    System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>();
+    System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>();
 
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -30,26 +30,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy Copy()
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy)MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>(_backing);
         return h;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     /// <summary>
     /// Reads a count followed by that many objects, advancing pos past them. A negative count makes
     /// the List constructor throw before any object is read.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-        int size          = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        int size          = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
         // The new items go into a fresh list that is swapped in at the end. Readers therefore see
         // either the old contents or the new ones, never a partly read list.
-        var   local_backing = new System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>(size);
+        var   local_backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>(size);
         for (int n = 0; n < size; n++)
         {
-            var index0 = (Eldelin.Broker.Api.ImprovedItem)_cx.GetObject(r, ref pos);
+            var index0 = (Zalsabex.Broker.Api.ImprovedItem)_cx.GetObject(r, ref pos);
             local_backing.Add(index0);
         }
         // The first population raises no Changed event, so listeners hear only about later
@@ -69,10 +69,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
     /// </summary>
     void InvokeChanged(System.DataSourceChangedDelegate h) => h(this);
 
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         // This list declares no remote events, so every event id is rejected.
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     event System.DataSourceChangedDelegate System.IDataSource.Changed {
@@ -85,7 +85,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
         get { return false; }
     }
 
-    public void Insert(int index, Eldelin.Broker.Api.ImprovedItem item)
+    public void Insert(int index, Zalsabex.Broker.Api.ImprovedItem item)
     {
         throw new System.NotSupportedException();
     }
@@ -95,7 +95,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
         throw new System.NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.ImprovedItem item)
+    public void Add(Zalsabex.Broker.Api.ImprovedItem item)
     {
         throw new System.NotSupportedException();
     }
@@ -105,14 +105,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.ImprovedItem item)
+    public bool Remove(Zalsabex.Broker.Api.ImprovedItem item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.ImprovedItem[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.ImprovedItem[] array, int arrayIndex)
     {
-        Read<System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>>(static p=>p._backing).CopyTo(array, arrayIndex);
+        Read<System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>>(static p=>p._backing).CopyTo(array, arrayIndex);
     }
 
     public int Count { get {
@@ -121,18 +121,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
 
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.ImprovedItem item)
+    public int IndexOf(Zalsabex.Broker.Api.ImprovedItem item)
     {
         return Read<int>(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy self) { return self._backing.IndexOf(item); });
     }
 
-    public Eldelin.Broker.Api.ImprovedItem this[int index] { get {
-        return Read<Eldelin.Broker.Api.ImprovedItem>(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy self) { return self._backing[index]; });
+    public Zalsabex.Broker.Api.ImprovedItem this[int index] { get {
+        return Read<Zalsabex.Broker.Api.ImprovedItem>(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy self) { return self._backing[index]; });
     } set {
         throw new System.NotSupportedException();
     }}
 
-    public bool Contains(Eldelin.Broker.Api.ImprovedItem item)
+    public bool Contains(Zalsabex.Broker.Api.ImprovedItem item)
     {
         return Read<bool>(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Proxy self) { return self._backing.Contains(item); });
     }
@@ -142,20 +142,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ImprovedItem___Prox
     /// instance rather than changing it, so an enumeration in progress keeps the old items and is
     /// not invalidated.
     /// </summary>
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.ImprovedItem> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.ImprovedItem> GetEnumerator()
     {
-        return Read<System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>>(static p=>p._backing).GetEnumerator();
+        return Read<System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>>(static p=>p._backing).GetEnumerator();
     }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
     {
-        return Read<System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>>(static p=>p._backing).GetEnumerator();
+        return Read<System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>>(static p=>p._backing).GetEnumerator();
     }
 
     /// <summary>
     /// Unlike subscript_get, this indexer throws on an out-of-range index.
     /// </summary>
-    object System.IDataSource.this[int index] { get { return Read<System.Collections.Generic.List<Eldelin.Broker.Api.ImprovedItem>>(static p=>p._backing)[index]; } }
+    object System.IDataSource.this[int index] { get { return Read<System.Collections.Generic.List<Zalsabex.Broker.Api.ImprovedItem>>(static p=>p._backing)[index]; } }
     public int property_count { get { return Count; } }
     /// <summary>
     /// Returns null instead of throwing when idx is negative or at least Count. For example, with 3

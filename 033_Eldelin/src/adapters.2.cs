@@ -2,48 +2,48 @@
 /// Adapter for Nag. Besides Severity and Url, the four text fields are string-to-string
 /// dictionaries, each framed as a length prefix, a count and key/value pairs.
 /// </summary>
-public class Eldelin_Broker_Api_Nag_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Nag_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_Nag_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Nag_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     /// <summary>
     /// The oid is not used. Every call returns a new, empty object for Populate to fill.
     /// </summary>
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.Nag();
+        return new global::Zalsabex.Broker.Api.Nag();
     }
     /// <summary>
     /// Only keys present in the stream are assigned. Any property that is absent keeps whatever
     /// value obj already had, and the initial flag is not consulted.
     /// </summary>
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.Nag c = (global::Eldelin.Broker.Api.Nag)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.Nag c = (global::Zalsabex.Broker.Api.Nag)obj;
         int k;
         // Each field starts with a flex-int key, and key 0 ends the object, so the loop stops
         // exactly where Serialize wrote its final 0. The key indexes props and the switch runs on
         // that mapping's LocalId, so the key on the wire and the local id need not match. A key at
         // or beyond props.Length throws IndexOutOfRangeException.
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
-                c.Severity = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Severity = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 2:
                 // This reads and discards the length prefix that Serialize reserves through
                 // BeginLengthPrefix and fills through EndLengthPrefix. It must still be read to
                 // move past it. The prefix is there so that a reader without this case can skip
                 // the whole block through its mapping.
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int alertCount = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int alertCount = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 // A new dictionary replaces any earlier one, so entries are never merged with what
                 // the object already held. A count of zero or less leaves an empty dictionary
                 // rather than null.
                 c.AlertText = new global::System.Collections.Generic.Dictionary<string, string>();
                 for (int i = 0; i < alertCount; i++) {
-                    string key = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-                    string value = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string key = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string value = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     // Dictionary.Add throws ArgumentException on a repeated key, so a stream with
                     // the same key twice fails here instead of keeping the last value. A null key
                     // read from the stream would also throw.
@@ -51,37 +51,37 @@ public class Eldelin_Broker_Api_Nag_Adapter : global::Eldelin.Broker.Remoting.IT
                 }
                 break;
             case 3:
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int titleCount = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int titleCount = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 c.PopupTitle = new global::System.Collections.Generic.Dictionary<string, string>();
                 for (int i = 0; i < titleCount; i++) {
-                    string key = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-                    string value = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string key = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string value = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     c.PopupTitle.Add(key, value);
                 }
                 break;
             case 4:
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int bodyCount = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int bodyCount = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 c.PopupBody = new global::System.Collections.Generic.Dictionary<string, string>();
                 for (int i = 0; i < bodyCount; i++) {
-                    string key = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-                    string value = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string key = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string value = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     c.PopupBody.Add(key, value);
                 }
                 break;
             case 5:
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int buttonCount = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int buttonCount = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 c.ButtonText = new global::System.Collections.Generic.Dictionary<string, string>();
                 for (int i = 0; i < buttonCount; i++) {
-                    string key = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-                    string value = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string key = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string value = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     c.ButtonText.Add(key, value);
                 }
                 break;
             case 6:
-                c.Url = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Url = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             // A LocalId with no case here is stepped over by its mapping, so a stream that carries
             // fields this class does not know still parses, and the position stays aligned for the
@@ -98,63 +98,63 @@ public class Eldelin_Broker_Api_Nag_Adapter : global::Eldelin.Broker.Remoting.IT
     /// resolve, so they must not be renumbered on one side only.
     /// </summary>
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.Nag c = (global::Eldelin.Broker.Api.Nag)obj;
+        global::Zalsabex.Broker.Api.Nag c = (global::Zalsabex.Broker.Api.Nag)obj;
         if (c.Severity != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Severity, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Severity, stream);
         }
         if (c.AlertText != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             // BeginLengthPrefix returns a position that EndLengthPrefix later patches. The pair
             // must enclose the count and every entry, or the prefix will not match what a skipping
             // reader steps over.
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.AlertText.Count, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.AlertText.Count, stream);
             // Dictionary enumeration order is not specified, so two equal dictionaries may produce
             // different bytes. The reader does not depend on the order.
             foreach (global::System.Collections.Generic.KeyValuePair<string, string> e in c.AlertText) {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
         if (c.PopupTitle != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.PopupTitle.Count, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.PopupTitle.Count, stream);
             foreach (global::System.Collections.Generic.KeyValuePair<string, string> e in c.PopupTitle) {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
         if (c.PopupBody != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.PopupBody.Count, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.PopupBody.Count, stream);
             foreach (global::System.Collections.Generic.KeyValuePair<string, string> e in c.PopupBody) {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
         if (c.ButtonText != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.ButtonText.Count, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.ButtonText.Count, stream);
             foreach (global::System.Collections.Generic.KeyValuePair<string, string> e in c.ButtonText) {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Key, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(e.Value, stream);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
         if (c.Url != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Url, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Url, stream);
         }
         // This terminator must be the last key. Without it, the reader's loop would run into
         // whatever bytes follow.
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     /// <summary>
     /// There is no per-object state to attach or release for this type.
@@ -175,30 +175,30 @@ public class Eldelin_Broker_Api_Nag_Adapter : global::Eldelin.Broker.Remoting.IT
 /// Adapter for LicenseExpiringSoon, which has two strings and one DateTime, each omitted at its
 /// default.
 /// </summary>
-public class Eldelin_Broker_Api_LicenseExpiringSoon_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_LicenseExpiringSoon_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_LicenseExpiringSoon_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_LicenseExpiringSoon_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.LicenseExpiringSoon();
+        return new global::Zalsabex.Broker.Api.LicenseExpiringSoon();
     }
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.LicenseExpiringSoon c = (global::Eldelin.Broker.Api.LicenseExpiringSoon)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.LicenseExpiringSoon c = (global::Zalsabex.Broker.Api.LicenseExpiringSoon)obj;
         int k;
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
-                c.LicenseId = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.LicenseId = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 2:
-                c.Type = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Type = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 3:
                 // An absent key 3 leaves Expiration at its current value, which is
                 // default(DateTime) on an object from Create.
-                c.Expiration = global::Eldelin.Broker.Remoting.RemotingUtils.ReadDateTime(r, ref pos);
+                c.Expiration = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadDateTime(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -207,22 +207,22 @@ public class Eldelin_Broker_Api_LicenseExpiringSoon_Adapter : global::Eldelin.Br
         }
     }
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.LicenseExpiringSoon c = (global::Eldelin.Broker.Api.LicenseExpiringSoon)obj;
+        global::Zalsabex.Broker.Api.LicenseExpiringSoon c = (global::Zalsabex.Broker.Api.LicenseExpiringSoon)obj;
         if (c.LicenseId != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.LicenseId, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.LicenseId, stream);
         }
         if (c.Type != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Type, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Type, stream);
         }
         // An Expiration equal to default(DateTime) (DateTime.MinValue) is never written, so the
         // receiver cannot tell that value apart from an absent field.
         if (c.Expiration != default(global::System.DateTime)) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteDateTime(c.Expiration, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteDateTime(c.Expiration, stream);
         }
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }
@@ -235,25 +235,25 @@ public class Eldelin_Broker_Api_LicenseExpiringSoon_Adapter : global::Eldelin.Br
 /// <summary>
 /// Adapter for BumpMachine, which has two strings, each omitted when null.
 /// </summary>
-public class Eldelin_Broker_Api_BumpMachine_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_BumpMachine_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_BumpMachine_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_BumpMachine_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.BumpMachine();
+        return new global::Zalsabex.Broker.Api.BumpMachine();
     }
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.BumpMachine c = (global::Eldelin.Broker.Api.BumpMachine)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.BumpMachine c = (global::Zalsabex.Broker.Api.BumpMachine)obj;
         int k;
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
-                c.MachineName = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.MachineName = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 2:
-                c.MachineId = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.MachineId = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -262,16 +262,16 @@ public class Eldelin_Broker_Api_BumpMachine_Adapter : global::Eldelin.Broker.Rem
         }
     }
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.BumpMachine c = (global::Eldelin.Broker.Api.BumpMachine)obj;
+        global::Zalsabex.Broker.Api.BumpMachine c = (global::Zalsabex.Broker.Api.BumpMachine)obj;
         if (c.MachineName != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.MachineName, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.MachineName, stream);
         }
         if (c.MachineId != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.MachineId, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.MachineId, stream);
         }
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }
@@ -285,27 +285,27 @@ public class Eldelin_Broker_Api_BumpMachine_Adapter : global::Eldelin.Broker.Rem
 /// Adapter for StorageCreate. Its value-type fields are omitted when false or 0, which relies on
 /// the receiver starting from a fresh object.
 /// </summary>
-public class Eldelin_Broker_Api_StorageCreate_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_StorageCreate_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_StorageCreate_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_StorageCreate_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.StorageCreate();
+        return new global::Zalsabex.Broker.Api.StorageCreate();
     }
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.StorageCreate c = (global::Eldelin.Broker.Api.StorageCreate)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.StorageCreate c = (global::Zalsabex.Broker.Api.StorageCreate)obj;
         int k;
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
                 // The cast throws InvalidCastException if the context yields a different type.
-                c.Location = (global::Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
+                c.Location = (global::Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
                 break;
             case 2:
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 // The capacity is clamped to the bytes left in the buffer, so a corrupt or hostile
                 // count cannot force a huge allocation before any element is read. For example, a
                 // count of 1,000,000 with 40 bytes left reserves 40 slots. Max(0, ...) keeps the
@@ -314,21 +314,21 @@ public class Eldelin_Broker_Api_StorageCreate_Adapter : global::Eldelin.Broker.R
                 // where that surfaces.
                 c.IgnorePatterns = new global::System.Collections.Generic.List<string>(global::System.Math.Max(0, global::System.Math.Min(count, r.Length - pos)));
                 for (int i = 0; i < count; i++) {
-                    string pattern = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string pattern = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     c.IgnorePatterns.Add(pattern);
                 }
                 break;
             case 3:
-                c.IgnoreItunes = global::Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                c.IgnoreItunes = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 4:
-                c.IgnorePlaylists = global::Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                c.IgnorePlaylists = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 5:
-                c.RescanDelay = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                c.RescanDelay = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 break;
             case 6:
-                c.RespectBgWorkSchedule = global::Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                c.RespectBgWorkSchedule = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -337,46 +337,46 @@ public class Eldelin_Broker_Api_StorageCreate_Adapter : global::Eldelin.Broker.R
         }
     }
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.StorageCreate c = (global::Eldelin.Broker.Api.StorageCreate)obj;
+        global::Zalsabex.Broker.Api.StorageCreate c = (global::Zalsabex.Broker.Api.StorageCreate)obj;
         if (c.Location != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             // The nested entry goes through the context instead of inline field writes, so its own
             // adapter decides how it is encoded. The reader must use _cx.GetObject to match.
             _cx.PutObject(c.Location, stream, false);
         }
         if (c.IgnorePatterns != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
             // The count must equal the number of strings that follow, because the reader loops
             // exactly that many times.
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.IgnorePatterns.Count, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.IgnorePatterns.Count, stream);
             foreach (string pattern in c.IgnorePatterns) {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(pattern, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(pattern, stream);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
         // The booleans are sent only when true, and a false value is left off the wire. Because
         // Create starts a new object with false, the receiver still ends up with false, but only
         // when it populates a fresh object.
         if (c.IgnoreItunes) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(c.IgnoreItunes, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(c.IgnoreItunes, stream);
         }
         if (c.IgnorePlaylists) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(c.IgnorePlaylists, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(c.IgnorePlaylists, stream);
         }
         // A RescanDelay of 0 is omitted, so 0 and a missing value read back the same on a fresh
         // object. A negative delay is still sent.
         if (c.RescanDelay != 0) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.RescanDelay, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.RescanDelay, stream);
         }
         if (c.RespectBgWorkSchedule) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(c.RespectBgWorkSchedule, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(c.RespectBgWorkSchedule, stream);
         }
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }
@@ -390,32 +390,32 @@ public class Eldelin_Broker_Api_StorageCreate_Adapter : global::Eldelin.Broker.R
 /// Adapter for StorageEdit. Unlike StorageCreate, it uses nullable settings, so only null is left
 /// off the wire.
 /// </summary>
-public class Eldelin_Broker_Api_StorageEdit_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_StorageEdit_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_StorageEdit_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_StorageEdit_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.StorageEdit();
+        return new global::Zalsabex.Broker.Api.StorageEdit();
     }
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.StorageEdit c = (global::Eldelin.Broker.Api.StorageEdit)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.StorageEdit c = (global::Zalsabex.Broker.Api.StorageEdit)obj;
         int k;
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
-                c.LocationId = global::Eldelin.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
+                c.LocationId = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
                 break;
             case 2:
-                c.Location = (global::Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
+                c.Location = (global::Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
                 break;
             case 3:
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 c.IgnorePatterns = new global::System.Collections.Generic.List<string>(global::System.Math.Max(0, global::System.Math.Min(count, r.Length - pos)));
                 for (int i = 0; i < count; i++) {
-                    string pattern = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string pattern = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     c.IgnorePatterns.Add(pattern);
                 }
                 break;
@@ -423,16 +423,16 @@ public class Eldelin_Broker_Api_StorageEdit_Adapter : global::Eldelin.Broker.Rem
                 // These keys use the optional readers, which must stay paired with
                 // WriteOptionalBoolean and WriteOptionalInteger in Serialize. Using the plain
                 // readers here would misread the bytes.
-                c.IgnoreItunes = global::Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                c.IgnoreItunes = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                 break;
             case 5:
-                c.IgnorePlaylists = global::Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                c.IgnorePlaylists = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                 break;
             case 6:
-                c.RescanDelay = global::Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                c.RescanDelay = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
                 break;
             case 7:
-                c.RespectBgWorkSchedule = global::Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+                c.RespectBgWorkSchedule = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -441,45 +441,45 @@ public class Eldelin_Broker_Api_StorageEdit_Adapter : global::Eldelin.Broker.Rem
         }
     }
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.StorageEdit c = (global::Eldelin.Broker.Api.StorageEdit)obj;
+        global::Zalsabex.Broker.Api.StorageEdit c = (global::Zalsabex.Broker.Api.StorageEdit)obj;
         // Guid.Empty is treated as unset and is not sent. A LocationId of all zeros therefore
         // never reaches the receiver.
         if (c.LocationId != default(global::System.Guid)) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteGuid(c.LocationId, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteGuid(c.LocationId, stream);
         }
         if (c.Location != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(c.Location, stream, false);
         }
         if (c.IgnorePatterns != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.IgnorePatterns.Count, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.IgnorePatterns.Count, stream);
             foreach (string pattern in c.IgnorePatterns) {
-                global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(pattern, stream);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(pattern, stream);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
         // These fields are nullable, and only null is omitted. An explicit false or 0 is written,
         // unlike in StorageCreate, so the receiver can tell "set to false" from "not given".
         if (c.IgnoreItunes.HasValue) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(c.IgnoreItunes, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(c.IgnoreItunes, stream);
         }
         if (c.IgnorePlaylists.HasValue) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(c.IgnorePlaylists, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(c.IgnorePlaylists, stream);
         }
         if (c.RescanDelay.HasValue) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(c.RescanDelay, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(c.RescanDelay, stream);
         }
         if (c.RespectBgWorkSchedule.HasValue) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(c.RespectBgWorkSchedule, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(c.RespectBgWorkSchedule, stream);
         }
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }
@@ -492,22 +492,22 @@ public class Eldelin_Broker_Api_StorageEdit_Adapter : global::Eldelin.Broker.Rem
 /// <summary>
 /// Adapter for ITunesStorageConfig, which has a single Path string that is omitted when null.
 /// </summary>
-public class Eldelin_Broker_Api_ITunesStorageConfig_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_ITunesStorageConfig_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_ITunesStorageConfig_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_ITunesStorageConfig_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.ITunesStorageConfig();
+        return new global::Zalsabex.Broker.Api.ITunesStorageConfig();
     }
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.ITunesStorageConfig c = (global::Eldelin.Broker.Api.ITunesStorageConfig)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.ITunesStorageConfig c = (global::Zalsabex.Broker.Api.ITunesStorageConfig)obj;
         int k;
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
-                c.Path = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Path = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -516,12 +516,12 @@ public class Eldelin_Broker_Api_ITunesStorageConfig_Adapter : global::Eldelin.Br
         }
     }
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.ITunesStorageConfig c = (global::Eldelin.Broker.Api.ITunesStorageConfig)obj;
+        global::Zalsabex.Broker.Api.ITunesStorageConfig c = (global::Zalsabex.Broker.Api.ITunesStorageConfig)obj;
         if (c.Path != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Path, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Path, stream);
         }
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }
@@ -535,40 +535,40 @@ public class Eldelin_Broker_Api_ITunesStorageConfig_Adapter : global::Eldelin.Br
 /// Adapter for Rule. A rule can hold a list of child rules, so reading and writing recurse through
 /// the context.
 /// </summary>
-public class Eldelin_Broker_Api_Rule_Adapter : global::Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly global::Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Rule_Adapter(global::Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_Rule_Adapter : global::Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Rule_Adapter(global::Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new global::Eldelin.Broker.Api.Rule();
+        return new global::Zalsabex.Broker.Api.Rule();
     }
-    public void Populate(global::Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        global::Eldelin.Broker.Api.Rule c = (global::Eldelin.Broker.Api.Rule)obj;
+    public void Populate(global::Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        global::Zalsabex.Broker.Api.Rule c = (global::Zalsabex.Broker.Api.Rule)obj;
         int k;
-        while ((k = global::Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            global::Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+        while ((k = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            global::Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
             switch (p.LocalId) {
             case 1:
-                c.Op = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Op = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 2:
-                c.Field = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Field = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 3:
-                c.Value = global::Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                c.Value = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case 4:
-                global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int count = global::Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int count = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 // The capacity is clamped to the remaining bytes, as for the string lists. Nested
                 // rules are read through the context, so a rule tree deserializes recursively with
                 // no depth limit in this method.
-                c.Rules = new global::System.Collections.Generic.List<global::Eldelin.Broker.Api.Rule>(global::System.Math.Max(0, global::System.Math.Min(count, r.Length - pos)));
+                c.Rules = new global::System.Collections.Generic.List<global::Zalsabex.Broker.Api.Rule>(global::System.Math.Max(0, global::System.Math.Min(count, r.Length - pos)));
                 for (int i = 0; i < count; i++) {
                     // The cast throws InvalidCastException if the context returns an object that
                     // is not a Rule. A null from the context would be added as a null element.
-                    global::Eldelin.Broker.Api.Rule rule = (global::Eldelin.Broker.Api.Rule)_cx.GetObject(r, ref pos);
+                    global::Zalsabex.Broker.Api.Rule rule = (global::Zalsabex.Broker.Api.Rule)_cx.GetObject(r, ref pos);
                     c.Rules.Add(rule);
                 }
                 break;
@@ -579,33 +579,33 @@ public class Eldelin_Broker_Api_Rule_Adapter : global::Eldelin.Broker.Remoting.I
         }
     }
     public void Serialize(object obj, global::System.IO.Stream stream) {
-        global::Eldelin.Broker.Api.Rule c = (global::Eldelin.Broker.Api.Rule)obj;
+        global::Zalsabex.Broker.Api.Rule c = (global::Zalsabex.Broker.Api.Rule)obj;
         if (c.Op != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Op, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Op, stream);
         }
         if (c.Field != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Field, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Field, stream);
         }
         if (c.Value != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteString(c.Value, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteString(c.Value, stream);
         }
         if (c.Rules != null) {
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
             // The prefix covers the count and all child rules, so a reader without case 4 can skip
             // the entire subtree in one step.
-            int lengthPos = global::Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            global::Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(c.Rules.Count, stream);
+            int lengthPos = global::Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(c.Rules.Count, stream);
             // Each child rule is written through the context, which handles its own fields and
             // terminator. Serialization recurses as deeply as the rule tree goes.
-            foreach (global::Eldelin.Broker.Api.Rule rule in c.Rules) {
+            foreach (global::Zalsabex.Broker.Api.Rule rule in c.Rules) {
                 _cx.PutObject(rule, stream, false);
             }
-            global::Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
+            global::Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, lengthPos);
         }
-        global::Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        global::Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj) {
     }

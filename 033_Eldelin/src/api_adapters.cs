@@ -1,8 +1,8 @@
-public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_SonarworksSRItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-public Eldelin_Broker_Api_SonarworksSRItem_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+public Eldelin_Broker_Api_SonarworksSRItem_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
 
 /// <summary>
 /// The oid identifies the remote object. The proxy is bound to this context and that id.
@@ -11,7 +11,7 @@ public object Create(long oid) {
   return new Eldelin_Broker_Api_SonarworksSRItem_Proxy (_cx, oid);
 }
 
-public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 {
   Eldelin_Broker_Api_SonarworksSRItem_Proxy x = (Eldelin_Broker_Api_SonarworksSRItem_Proxy)obj;
   // Reading is delegated to the proxy, which advances pos past the fields it consumes. Later
@@ -20,203 +20,203 @@ public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj
 }
 
 public void Serialize(object obj, System.IO.Stream stream) {
-  Eldelin.Broker.Api.SonarworksSRItem h = (Eldelin.Broker.Api.SonarworksSRItem)obj;
+  Zalsabex.Broker.Api.SonarworksSRItem h = (Zalsabex.Broker.Api.SonarworksSRItem)obj;
   // A field is written only when it differs from its default: false, zero or null. For example,
   // Age 0 and MinTilt 0.0 are left out entirely. A reader therefore has to treat a missing tag as
   // the default, and it cannot tell "set to zero" from "not sent".
   if (h.IsLoading) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.IsLoading, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.IsLoading, stream);
   }
   if (h.LoadingFailed) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.LoadingFailed, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.LoadingFailed, stream);
   }
   if (h.SupportsProfile) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsProfile, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsProfile, stream);
   }
   if (h.SupportedProfiles != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
     // Nested objects go through the remoting context, not through an inline write. The context
     // decides how to encode the reference. The false flag is passed unchanged for every object
     // field in this method.
     _cx.PutObject(h.SupportedProfiles, stream, false);
   }
   if (h.Profile != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
     _cx.PutObject(h.Profile, stream, false);
   }
   if (h.SupportsEnablePersonalizedCorrection) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsEnablePersonalizedCorrection, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsEnablePersonalizedCorrection, stream);
   }
   if (h.EnablePersonalizedCorrection) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.EnablePersonalizedCorrection, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.EnablePersonalizedCorrection, stream);
   }
   if (h.SupportsPersonalizedCorrectionAmount) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsPersonalizedCorrectionAmount, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsPersonalizedCorrectionAmount, stream);
   }
   if (h.MinPersonalizedCorrectionAmount != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.MinPersonalizedCorrectionAmount, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.MinPersonalizedCorrectionAmount, stream);
   }
   if (h.MaxPersonalizedCorrectionAmount != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.MaxPersonalizedCorrectionAmount, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.MaxPersonalizedCorrectionAmount, stream);
   }
   if (h.DefaultPersonalizedCorrectionAmount != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.DefaultPersonalizedCorrectionAmount, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.DefaultPersonalizedCorrectionAmount, stream);
   }
   if (h.PersonalizedCorrectionAmount != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.PersonalizedCorrectionAmount, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.PersonalizedCorrectionAmount, stream);
   }
   if (h.SupportsAge) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsAge, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsAge, stream);
   }
   if (h.MinAge != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.MinAge, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.MinAge, stream);
   }
   if (h.MaxAge != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.MaxAge, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.MaxAge, stream);
   }
   if (h.Age != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Age, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Age, stream);
   }
   if (h.SupportsGender) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsGender, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsGender, stream);
   }
   // Gender is a string, so it is sent only when non-null. An empty string is still written under
   // tag 18.
   if (h.Gender != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Gender, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Gender, stream);
   }
   if (h.SupportsEnableBassBoost) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(19, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsEnableBassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(19, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsEnableBassBoost, stream);
   }
   if (h.EnableBassBoost) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(20, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.EnableBassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(20, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.EnableBassBoost, stream);
   }
   if (h.SupportsBassBoost) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(21, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsBassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(21, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsBassBoost, stream);
   }
   if (h.MinBassBoost != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(22, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.MinBassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(22, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.MinBassBoost, stream);
   }
   if (h.MaxBassBoost != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(23, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.MaxBassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(23, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.MaxBassBoost, stream);
   }
   if (h.DefaultBassBoost != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(24, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.DefaultBassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(24, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.DefaultBassBoost, stream);
   }
   if (h.BassBoost != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(25, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.BassBoost, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(25, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.BassBoost, stream);
   }
   if (h.SupportsEnableTilt) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(26, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsEnableTilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(26, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsEnableTilt, stream);
   }
   if (h.EnableTilt) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(27, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.EnableTilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(27, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.EnableTilt, stream);
   }
   if (h.SupportsTilt) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(28, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsTilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(28, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsTilt, stream);
   }
   if (h.MinTilt != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(29, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.MinTilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(29, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.MinTilt, stream);
   }
   if (h.MaxTilt != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(30, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.MaxTilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(30, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.MaxTilt, stream);
   }
   if (h.DefaultTilt != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(31, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.DefaultTilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(31, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.DefaultTilt, stream);
   }
   if (h.Tilt != 0) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(32, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(h.Tilt, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(32, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(h.Tilt, stream);
   }
   if (h.LeftResponseCurve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(33, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(33, stream);
     _cx.PutObject(h.LeftResponseCurve, stream, false);
   }
   if (h.RightResponseCurve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(34, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(34, stream);
     _cx.PutObject(h.RightResponseCurve, stream, false);
   }
   if (h.LeftTargetCurve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(35, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(35, stream);
     _cx.PutObject(h.LeftTargetCurve, stream, false);
   }
   if (h.RightTargetCurve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(36, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(36, stream);
     _cx.PutObject(h.RightTargetCurve, stream, false);
   }
   if (h.BassBoostCurve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(37, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(37, stream);
     _cx.PutObject(h.BassBoostCurve, stream, false);
   }
   if (h.TiltCurve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(38, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(38, stream);
     _cx.PutObject(h.TiltCurve, stream, false);
   }
   if (h.MaleUnder30Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(39, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(39, stream);
     _cx.PutObject(h.MaleUnder30Curve, stream, false);
   }
   if (h.MaleUnder40Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(40, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(40, stream);
     _cx.PutObject(h.MaleUnder40Curve, stream, false);
   }
   if (h.MaleUnder50Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(41, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(41, stream);
     _cx.PutObject(h.MaleUnder50Curve, stream, false);
   }
   if (h.MaleOver50Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(42, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(42, stream);
     _cx.PutObject(h.MaleOver50Curve, stream, false);
   }
   if (h.FemaleUnder30Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(43, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(43, stream);
     _cx.PutObject(h.FemaleUnder30Curve, stream, false);
   }
   if (h.FemaleUnder40Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(44, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(44, stream);
     _cx.PutObject(h.FemaleUnder40Curve, stream, false);
   }
   if (h.FemaleUnder50Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(45, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(45, stream);
     _cx.PutObject(h.FemaleUnder50Curve, stream, false);
   }
   if (h.FemaleOver50Curve != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(46, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(46, stream);
     _cx.PutObject(h.FemaleOver50Curve, stream, false);
   }
   // Field 0 ends the record, so a reader stops here. Every field above is written as a tag number,
   // then its value. A new property needs a fresh tag before this terminator, and existing tags
   // must keep their numbers.
-  Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+  Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 }
 
 /// <summary>
@@ -238,7 +238,7 @@ public void Unbind(object obj)
 /// unexpected call fails loudly rather than being ignored.
 /// </summary>
 public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-  Eldelin.Broker.Api.SonarworksSRItem h = (Eldelin.Broker.Api.SonarworksSRItem)obj;
+  Zalsabex.Broker.Api.SonarworksSRItem h = (Zalsabex.Broker.Api.SonarworksSRItem)obj;
   switch (methodid) {
   // RetryLoad takes no arguments and reads nothing from r. cb_result is never invoked on this
   // path.
@@ -251,13 +251,13 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   {
     // The profile argument is decoded through the context as an object reference. The client must
     // therefore send a value encoded the same way it was serialized.
-    Eldelin.Broker.Api.SonarworksSRProfile profile = (Eldelin.Broker.Api.SonarworksSRProfile)_cx.GetObject(r, ref pos);
+    Zalsabex.Broker.Api.SonarworksSRProfile profile = (Zalsabex.Broker.Api.SonarworksSRProfile)_cx.GetObject(r, ref pos);
     // Setters report completion asynchronously. Success is answered with an empty payload, because
     // none of these setters returns data. A failure Result is wrapped as-is, so the client
     // receives the original error.
     h.SetProfile(profile, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -265,10 +265,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 424:
   {
-    bool enableCorrection = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+    bool enableCorrection = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
     h.SetEnablePersonalizedCorrection(enableCorrection, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -276,10 +276,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 425:
   {
-    double correctionAmount = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+    double correctionAmount = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
     h.SetPersonalizedCorrectionAmount(correctionAmount, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -289,10 +289,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   {
     // Age travels as an integer, while the correction amount, bass boost and tilt travel as
     // doubles. The reader used here must match the writer used for the same value in Serialize.
-    int age = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+    int age = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
     h.SetAge(age, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -300,10 +300,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 427:
   {
-    string gender = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+    string gender = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
     h.SetGender(gender, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -311,10 +311,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 428:
   {
-    bool enableBassBoost = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+    bool enableBassBoost = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
     h.SetEnableBassBoost(enableBassBoost, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -322,10 +322,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 429:
   {
-    double bassBoost = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+    double bassBoost = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
     h.SetBassBoost(bassBoost, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -333,10 +333,10 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 430:
   {
-    bool enableTilt = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+    bool enableTilt = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
     h.SetEnableTilt(enableTilt, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
@@ -344,47 +344,47 @@ public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCal
   break;
   case 431:
   {
-    double tilt = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+    double tilt = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
     h.SetTilt(tilt, (Base.Result res0) => {
     if (res0.IsSuccess)
-        cb_result(new Base.Result<byte[]> (Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result(new Base.Result<byte[]> (Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
     else
         cb_result(new Base.Result<byte[]> (res0));
     });
   }
   break;
   default:
-  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 }
 }
 }
 /// <summary>
 /// The adapter for a single profile. A profile carries only a name and exposes no remote methods.
 /// </summary>
-public class Eldelin_Broker_Api_SonarworksSRProfile_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_SonarworksSRProfile_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-public Eldelin_Broker_Api_SonarworksSRProfile_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+public Eldelin_Broker_Api_SonarworksSRProfile_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
 
 public object Create(long oid) {
   return new Eldelin_Broker_Api_SonarworksSRProfile_Proxy (_cx, oid);
 }
 
-public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 {
   Eldelin_Broker_Api_SonarworksSRProfile_Proxy x = (Eldelin_Broker_Api_SonarworksSRProfile_Proxy)obj;
   x.Populate(props, initial, r, ref pos);
 }
 
 public void Serialize(object obj, System.IO.Stream stream) {
-  Eldelin.Broker.Api.SonarworksSRProfile h = (Eldelin.Broker.Api.SonarworksSRProfile)obj;
+  Zalsabex.Broker.Api.SonarworksSRProfile h = (Zalsabex.Broker.Api.SonarworksSRProfile)obj;
   // A null name is omitted. A profile with no name therefore serializes to just the terminator.
   if (h.Name != null) {
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-    Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
   }
-  Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+  Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 }
 
 public void Bind(object obj)
@@ -398,11 +398,11 @@ public void Unbind(object obj)
 }
 
 public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-  Eldelin.Broker.Api.SonarworksSRProfile h = (Eldelin.Broker.Api.SonarworksSRProfile)obj;
+  Zalsabex.Broker.Api.SonarworksSRProfile h = (Zalsabex.Broker.Api.SonarworksSRProfile)obj;
   // No method ids are defined, so every call to a profile throws.
   switch (methodid) {
   default:
-  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 }
 }
 }

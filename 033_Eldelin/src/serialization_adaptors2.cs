@@ -7,7 +7,7 @@
 // Eldelin.Broker.Api.GenreEdit
 // Eldelin.Broker.Api.GenreEditInfo
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 //
@@ -26,12 +26,12 @@ public class Eldelin_Broker_Api_TrackEditInfo_Adapter: ITypeAdapter {
 
         // The record is made empty here, and its fields are set only by the tags that arrive in
         // Populate.
-        return new Eldelin.Broker.Api.TrackEditInfo();
+        return new Zalsabex.Broker.Api.TrackEditInfo();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.TrackEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.TrackEditInfo)obj;
 
         // Each property is read as a tag followed by its value, and tag 0 ends the record, so a
         // record with no properties is just the 0. The tag indexes props, which maps the sender's
@@ -41,59 +41,59 @@ public class Eldelin_Broker_Api_TrackEditInfo_Adapter: ITypeAdapter {
             PropertyMapping p = props[i];
             switch (p.LocalId) {
             case 1:
-                h.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                h.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                 break;
 
             case 2:
-                h.AlbumId = (Eldelin.Broker.Api.EditRequiredValInfo<long>)_cx.GetObject(r, ref pos);
+                h.AlbumId = (Zalsabex.Broker.Api.EditRequiredValInfo<long>)_cx.GetObject(r, ref pos);
                 break;
 
             case 3:
-                h.MetadataTrackId = (Eldelin.Broker.Api.EditOptionalValInfo<long>)_cx.GetObject(r, ref pos);
+                h.MetadataTrackId = (Zalsabex.Broker.Api.EditOptionalValInfo<long>)_cx.GetObject(r, ref pos);
                 break;
 
             case 4:
-                h.Performance = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.PerformanceLite>)_cx.GetObject(r, ref pos);
+                h.Performance = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.PerformanceLite>)_cx.GetObject(r, ref pos);
                 break;
 
             case 5:
-                h.Title = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.Title = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 6:
-                h.TrackNumber = (Eldelin.Broker.Api.EditRequiredValInfo<int>)_cx.GetObject(r, ref pos);
+                h.TrackNumber = (Zalsabex.Broker.Api.EditRequiredValInfo<int>)_cx.GetObject(r, ref pos);
                 break;
 
             case 7:
-                h.MediaNumber = (Eldelin.Broker.Api.EditRequiredValInfo<int>)_cx.GetObject(r, ref pos);
+                h.MediaNumber = (Zalsabex.Broker.Api.EditRequiredValInfo<int>)_cx.GetObject(r, ref pos);
                 break;
 
             case 8:
-                h.IsPick = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
+                h.IsPick = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
                 break;
 
             case 9:
-                h.ContainsExplicitContent = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
+                h.ContainsExplicitContent = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
                 break;
 
             case 10:
-                h.Credits = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.Credit>)_cx.GetObject(r, ref pos);
+                h.Credits = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.Credit>)_cx.GetObject(r, ref pos);
                 break;
 
             case 11:
-                h.ImportDate = (Eldelin.Broker.Api.EditRequiredValInfo<System.DateTime>)_cx.GetObject(r, ref pos);
+                h.ImportDate = (Zalsabex.Broker.Api.EditRequiredValInfo<System.DateTime>)_cx.GetObject(r, ref pos);
                 break;
 
             case 12:
-                h.IsUserHidden = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
+                h.IsUserHidden = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
                 break;
 
             case 13:
-                h.IsLive = (Eldelin.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
+                h.IsLive = (Zalsabex.Broker.Api.EditOptionalValInfo<bool>)_cx.GetObject(r, ref pos);
                 break;
 
             case 14:
-                h.PerformanceLocation = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.PerformanceLocation = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 15:
@@ -131,7 +131,7 @@ public class Eldelin_Broker_Api_TrackEditInfo_Adapter: ITypeAdapter {
     /// </summary>
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.TrackEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.TrackEditInfo)obj;
 
         if (h.Track != null) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -257,12 +257,12 @@ public class Eldelin_Broker_Api_PerformanceEdit_Adapter: ITypeAdapter {
     public object Create(long oid) {
 
         // The oid is unused because the record is made empty and filled by Populate.
-        return new Eldelin.Broker.Api.PerformanceEdit();
+        return new Zalsabex.Broker.Api.PerformanceEdit();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.PerformanceEdit)obj;
+        var h = (Zalsabex.Broker.Api.PerformanceEdit)obj;
 
         // This uses the same tag-then-value loop as the other adapters, and tag 0 ends it. Each
         // case must read exactly the same form that Serialize writes for its number.
@@ -276,7 +276,7 @@ public class Eldelin_Broker_Api_PerformanceEdit_Adapter: ITypeAdapter {
                 break;
 
             case 2:
-                h.Work = (Eldelin.Broker.Api.EditRequiredVal<long>)_cx.GetObject(r, ref pos);
+                h.Work = (Zalsabex.Broker.Api.EditRequiredVal<long>)_cx.GetObject(r, ref pos);
                 break;
 
             case 3:
@@ -294,7 +294,7 @@ public class Eldelin_Broker_Api_PerformanceEdit_Adapter: ITypeAdapter {
     }
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.PerformanceEdit)obj;
+        var h = (Zalsabex.Broker.Api.PerformanceEdit)obj;
 
         // A zero id is left out, so it reads back as the default 0. Any id that is not zero is
         // written as a full long.
@@ -337,23 +337,23 @@ public class Eldelin_Broker_Api_PerformanceEditInfo_Adapter: ITypeAdapter {
     public object Create(long oid) {
 
         // The oid is unused because the record is made empty and filled by Populate.
-        return new Eldelin.Broker.Api.PerformanceEditInfo();
+        return new Zalsabex.Broker.Api.PerformanceEditInfo();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.PerformanceEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.PerformanceEditInfo)obj;
 
         // This is the same tag loop, and a tag it does not know is skipped by its mapping.
         for (int i; (i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0; ) {
             PropertyMapping p = props[i];
             switch (p.LocalId) {
             case 1:
-                h.Performance = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
+                h.Performance = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(r, ref pos);
                 break;
 
             case 2:
-                h.Work = (Eldelin.Broker.Api.EditRequiredRefInfo<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                h.Work = (Zalsabex.Broker.Api.EditRequiredRefInfo<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                 break;
 
             default:
@@ -365,7 +365,7 @@ public class Eldelin_Broker_Api_PerformanceEditInfo_Adapter: ITypeAdapter {
     }
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.PerformanceEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.PerformanceEditInfo)obj;
 
         // Only properties that are not null get tagged, and the 0 tag at the end closes the
         // record.
@@ -400,12 +400,12 @@ public class Eldelin_Broker_Api_WorkEdit_Adapter: ITypeAdapter {
     public object Create(long oid) {
 
         // The oid is unused because the record is made empty and filled by Populate.
-        return new Eldelin.Broker.Api.WorkEdit();
+        return new Zalsabex.Broker.Api.WorkEdit();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.WorkEdit)obj;
+        var h = (Zalsabex.Broker.Api.WorkEdit)obj;
 
         // This is the same tag loop, and a tag it does not know is skipped by its mapping.
         for (int i; (i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0; ) {
@@ -417,23 +417,23 @@ public class Eldelin_Broker_Api_WorkEdit_Adapter: ITypeAdapter {
                 break;
 
             case 2:
-                h.Composers = (Eldelin.Broker.Api.EditList<long>)_cx.GetObject(r, ref pos);
+                h.Composers = (Zalsabex.Broker.Api.EditList<long>)_cx.GetObject(r, ref pos);
                 break;
 
             case 3:
-                h.Title = (Eldelin.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos);
+                h.Title = (Zalsabex.Broker.Api.EditRequiredRef<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 4:
-                h.Type = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
+                h.Type = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 5:
-                h.Period = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
+                h.Period = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 6:
-                h.Form = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
+                h.Form = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 7:
@@ -445,15 +445,15 @@ public class Eldelin_Broker_Api_WorkEdit_Adapter: ITypeAdapter {
                 break;
 
             case 9:
-                h.Description = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Description>)_cx.GetObject(r, ref pos);
+                h.Description = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Description>)_cx.GetObject(r, ref pos);
                 break;
 
             case 10:
-                h.CatalogNumbers = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
+                h.CatalogNumbers = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
                 break;
 
             case 11:
-                h.Instrumentation = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Instrumentation>)_cx.GetObject(r, ref pos);
+                h.Instrumentation = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Instrumentation>)_cx.GetObject(r, ref pos);
                 break;
 
             case 12:
@@ -470,7 +470,7 @@ public class Eldelin_Broker_Api_WorkEdit_Adapter: ITypeAdapter {
     }
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.WorkEdit)obj;
+        var h = (Zalsabex.Broker.Api.WorkEdit)obj;
 
         // A WorkId of zero is left out and reads back as 0. Any other id is written as a full
         // long.
@@ -557,39 +557,39 @@ public class Eldelin_Broker_Api_WorkEditInfo_Adapter: ITypeAdapter {
     public object Create(long oid) {
 
         // The oid is unused because the record is made empty and filled by Populate.
-        return new Eldelin.Broker.Api.WorkEditInfo();
+        return new Zalsabex.Broker.Api.WorkEditInfo();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.WorkEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.WorkEditInfo)obj;
 
         // This is the same tag loop, and a tag it does not know is skipped by its mapping.
         for (int i; (i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0; ) {
             PropertyMapping p = props[i];
             switch (p.LocalId) {
             case 1:
-                h.Work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                h.Work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                 break;
 
             case 2:
-                h.Composers = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                h.Composers = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                 break;
 
             case 3:
-                h.Title = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.Title = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 4:
-                h.Type = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.Type = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 5:
-                h.Period = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.Period = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 6:
-                h.Form = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.Form = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 7:
@@ -601,15 +601,15 @@ public class Eldelin_Broker_Api_WorkEditInfo_Adapter: ITypeAdapter {
                 break;
 
             case 9:
-                h.Description = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Description>)_cx.GetObject(r, ref pos);
+                h.Description = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Description>)_cx.GetObject(r, ref pos);
                 break;
 
             case 10:
-                h.CatalogNumbers = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
+                h.CatalogNumbers = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
                 break;
 
             case 11:
-                h.Instrumentation = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Instrumentation>)_cx.GetObject(r, ref pos);
+                h.Instrumentation = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Instrumentation>)_cx.GetObject(r, ref pos);
                 break;
 
             default:
@@ -621,7 +621,7 @@ public class Eldelin_Broker_Api_WorkEditInfo_Adapter: ITypeAdapter {
     }
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.WorkEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.WorkEditInfo)obj;
 
         // Only properties that are not null get tagged, in LocalId order, with the 0 tag as the
         // terminator.
@@ -701,12 +701,12 @@ public class Eldelin_Broker_Api_GenreEdit_Adapter: ITypeAdapter {
     public object Create(long oid) {
 
         // The oid is unused because the record is made empty and filled by Populate.
-        return new Eldelin.Broker.Api.GenreEdit();
+        return new Zalsabex.Broker.Api.GenreEdit();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.GenreEdit)obj;
+        var h = (Zalsabex.Broker.Api.GenreEdit)obj;
 
         // This is the same tag loop, and a tag it does not know is skipped by its mapping.
         for (int i; (i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0; ) {
@@ -719,11 +719,11 @@ public class Eldelin_Broker_Api_GenreEdit_Adapter: ITypeAdapter {
                 break;
 
             case 2:
-                h.Parent = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
+                h.Parent = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
                 break;
 
             case 3:
-                h.Description = (Eldelin.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
+                h.Description = (Zalsabex.Broker.Api.EditOptionalRef<string>)_cx.GetObject(r, ref pos);
                 break;
 
             case 4:
@@ -740,7 +740,7 @@ public class Eldelin_Broker_Api_GenreEdit_Adapter: ITypeAdapter {
     }
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.GenreEdit)obj;
+        var h = (Zalsabex.Broker.Api.GenreEdit)obj;
 
         // A null genre is left out, so it reads back as null. An empty string is still written,
         // because only null is skipped.
@@ -786,27 +786,27 @@ public class Eldelin_Broker_Api_GenreEditInfo_Adapter: ITypeAdapter {
     public object Create(long oid) {
 
         // The oid is unused because the record is made empty and filled by Populate.
-        return new Eldelin.Broker.Api.GenreEditInfo();
+        return new Zalsabex.Broker.Api.GenreEditInfo();
 
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 
-        var h = (Eldelin.Broker.Api.GenreEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.GenreEditInfo)obj;
 
         // This is the same tag loop, and a tag it does not know is skipped by its mapping.
         for (int i; (i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0; ) {
             PropertyMapping p = props[i];
             switch (p.LocalId) {
             case 1:
-                h.Genre = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                h.Genre = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                 break;
 
             case 2:
-                h.Parent = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
+                h.Parent = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
                 break;
 
             case 3:
-                h.Description = (Eldelin.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
+                h.Description = (Zalsabex.Broker.Api.EditOptionalRefInfo<string>)_cx.GetObject(r, ref pos);
                 break;
 
             default:
@@ -818,7 +818,7 @@ public class Eldelin_Broker_Api_GenreEditInfo_Adapter: ITypeAdapter {
     }
     public void Serialize(object obj, Stream stream) {
 
-        var h = (Eldelin.Broker.Api.GenreEditInfo)obj;
+        var h = (Zalsabex.Broker.Api.GenreEditInfo)obj;
 
         // Only properties that are not null get tagged, with the 0 tag as the terminator.
         if (h.Genre != null) {

@@ -1,22 +1,22 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection___Proxy :
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection___Proxy, Eldelin.Broker.RemotingThread>,
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection___Proxy, Zalsabex.Broker.RemotingThread>,
         IReferenceTypeProxy,
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>,
-        IList<Eldelin.Broker.Api.VirtualQuerySection>,
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>,
+        IList<Zalsabex.Broker.Api.VirtualQuerySection>,
         System.IDataSource
 {
     readonly IRemotingContext _cx;
     readonly Int64 _oid;
 
-    List<Eldelin.Broker.Api.VirtualQuerySection>  _backing = new List<Eldelin.Broker.Api.VirtualQuerySection>();
+    List<Zalsabex.Broker.Api.VirtualQuerySection>  _backing = new List<Zalsabex.Broker.Api.VirtualQuerySection>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection___Proxy(IRemotingContext cx, Int64 oid)
     { _cx = cx; _oid = oid; }
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection___Proxy that =
             (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection___Proxy)MemberwiseClone();
 
-        _backing = new List<Eldelin.Broker.Api.VirtualQuerySection>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.VirtualQuerySection>(_backing);
 
         return that;
     }
@@ -40,10 +40,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection
 
         // The count read from the wire only sizes the new list. A count of zero yields an empty
         // list that still replaces the old one.
-        var  ret = new List<Eldelin.Broker.Api.VirtualQuerySection>(T_k_incoming_elems);
+        var  ret = new List<Zalsabex.Broker.Api.VirtualQuerySection>(T_k_incoming_elems);
         for (int T_k = 0; T_k < T_k_incoming_elems; ++T_k)
         {
-            Eldelin.Broker.Api.VirtualQuerySection  T_k_k = (Eldelin.Broker.Api.VirtualQuerySection)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.VirtualQuerySection  T_k_k = (Zalsabex.Broker.Api.VirtualQuerySection)_cx.GetObject(r, ref pos);
 
             ret.Add(T_k_k);
         }
@@ -92,13 +92,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection
     /// The list mirrors remote state and is read-only here. Every mutator throws, and IsReadOnly
     /// reports true.
     /// </summary>
-    public void Insert(Int32 index, Eldelin.Broker.Api.VirtualQuerySection item) { throw new NotSupportedException(); }
+    public void Insert(Int32 index, Zalsabex.Broker.Api.VirtualQuerySection item) { throw new NotSupportedException(); }
     public void RemoveAt(Int32 index) { throw new NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.VirtualQuerySection item) { throw new NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.VirtualQuerySection item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public Boolean Remove(Eldelin.Broker.Api.VirtualQuerySection item) { throw new NotSupportedException(); }
+    public Boolean Remove(Zalsabex.Broker.Api.VirtualQuerySection item) { throw new NotSupportedException(); }
 
-    public void  CopyTo(Eldelin.Broker.Api.VirtualQuerySection[] array, Int32 arrayIndex)
+    public void  CopyTo(Zalsabex.Broker.Api.VirtualQuerySection[] array, Int32 arrayIndex)
     { Read(self => self._backing).CopyTo(array, arrayIndex); }
 
 
@@ -107,23 +107,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection
     public Boolean IsReadOnly { get { return true; } }
 
 
-    public Int32 IndexOf(Eldelin.Broker.Api.VirtualQuerySection item)
+    public Int32 IndexOf(Zalsabex.Broker.Api.VirtualQuerySection item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.VirtualQuerySection this[Int32 index]
+    public Zalsabex.Broker.Api.VirtualQuerySection this[Int32 index]
     {
         get { return Read(self => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public Boolean Contains(Eldelin.Broker.Api.VirtualQuerySection item)
+    public Boolean Contains(Zalsabex.Broker.Api.VirtualQuerySection item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
-    public IEnumerator<Eldelin.Broker.Api.VirtualQuerySection> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.VirtualQuerySection> GetEnumerator()
     {
         // Once a list is published it is replaced whole, never edited in place, so this enumerator
         // walks a stable snapshot even if a later update swaps in another list.
@@ -148,16 +148,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_VirtualQuerySection
 
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__double_____Proxy :
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__double_____Proxy, Eldelin.Broker.RemotingThread>,
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__double_____Proxy, Zalsabex.Broker.RemotingThread>,
         IReferenceTypeProxy,
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<double>>,
-        IList<Eldelin.Broker.Api.HistogramItem<double>>,
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<double>>,
+        IList<Zalsabex.Broker.Api.HistogramItem<double>>,
         System.IDataSource
 {
     readonly IRemotingContext _cx;
     readonly Int64 _oid;
 
-    List<Eldelin.Broker.Api.HistogramItem<double>>  _backing = new List<Eldelin.Broker.Api.HistogramItem<double>>();
+    List<Zalsabex.Broker.Api.HistogramItem<double>>  _backing = new List<Zalsabex.Broker.Api.HistogramItem<double>>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__double_____Proxy(IRemotingContext cx, Int64 oid)
     { _cx = cx; _oid = oid; }
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__doub
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__double_____Proxy that =
             (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__double_____Proxy)MemberwiseClone();
 
-        _backing = new List<Eldelin.Broker.Api.HistogramItem<double>>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.HistogramItem<double>>(_backing);
 
         return that;
     }
@@ -179,10 +179,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__doub
     {
         int  T_k_incoming_elems = RemotingUtils.ReadInteger(r, ref pos);
 
-        var  ret = new List<Eldelin.Broker.Api.HistogramItem<double>>(T_k_incoming_elems);
+        var  ret = new List<Zalsabex.Broker.Api.HistogramItem<double>>(T_k_incoming_elems);
         for (int T_k = 0; T_k < T_k_incoming_elems; ++T_k)
         {
-            Eldelin.Broker.Api.HistogramItem<double>  T_k_k = (Eldelin.Broker.Api.HistogramItem<double>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.HistogramItem<double>  T_k_k = (Zalsabex.Broker.Api.HistogramItem<double>)_cx.GetObject(r, ref pos);
 
             ret.Add(T_k_k);
         }
@@ -224,13 +224,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__doub
     /// <summary>
     /// Read-only mirror of remote state. All mutators throw.
     /// </summary>
-    public void Insert(Int32 index, Eldelin.Broker.Api.HistogramItem<double> item) { throw new NotSupportedException(); }
+    public void Insert(Int32 index, Zalsabex.Broker.Api.HistogramItem<double> item) { throw new NotSupportedException(); }
     public void RemoveAt(Int32 index) { throw new NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.HistogramItem<double> item) { throw new NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.HistogramItem<double> item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public Boolean Remove(Eldelin.Broker.Api.HistogramItem<double> item) { throw new NotSupportedException(); }
+    public Boolean Remove(Zalsabex.Broker.Api.HistogramItem<double> item) { throw new NotSupportedException(); }
 
-    public void  CopyTo(Eldelin.Broker.Api.HistogramItem<double>[] array, Int32 arrayIndex)
+    public void  CopyTo(Zalsabex.Broker.Api.HistogramItem<double>[] array, Int32 arrayIndex)
     { Read(self => self._backing).CopyTo(array, arrayIndex); }
 
 
@@ -239,23 +239,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__doub
     public Boolean IsReadOnly { get { return true; } }
 
 
-    public Int32 IndexOf(Eldelin.Broker.Api.HistogramItem<double> item)
+    public Int32 IndexOf(Zalsabex.Broker.Api.HistogramItem<double> item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.HistogramItem<double> this[Int32 index]
+    public Zalsabex.Broker.Api.HistogramItem<double> this[Int32 index]
     {
         get { return Read(self => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public Boolean Contains(Eldelin.Broker.Api.HistogramItem<double> item)
+    public Boolean Contains(Zalsabex.Broker.Api.HistogramItem<double> item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
-    public IEnumerator<Eldelin.Broker.Api.HistogramItem<double>> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.HistogramItem<double>> GetEnumerator()
     {
         // Published lists are never edited in place, so the enumeration is a stable snapshot.
         return Read(self => self._backing).GetEnumerator();

@@ -13,17 +13,17 @@ namespace Eldelin
       /// strings.
       /// </summary>
       public class Eldelin_Broker_Api_AmplifierSignalPathElement_Proxy :
-        SharedObject <Eldelin_Broker_Api_AmplifierSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.AmplifierSignalPathElement
+        SharedObject <Eldelin_Broker_Api_AmplifierSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>,
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.AmplifierSignalPathElement
       {
-        readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly Int64 _oid;
 
         string _backing__Eldelin_Broker_Api_AmplifierSignalPathElement_method;
         string _backing__Eldelin_Broker_Api_AmplifierSignalPathElement_stringvalue;
 
         internal Eldelin_Broker_Api_AmplifierSignalPathElement_Proxy (
-          Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+          Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
           _cx = cx;
           _oid = oid;
@@ -37,11 +37,11 @@ namespace Eldelin
           return _;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
             get{return _cx;}
           }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
             get{return _oid;}
           }
 
@@ -53,7 +53,7 @@ namespace Eldelin
           _backing__Eldelin_Broker_Api_AmplifierSignalPathElement_stringvalue = null;
         }
 
-        internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
           if (!initial) {
             // The barrier is raised before Reset so clearing and refilling happen as one write
@@ -65,21 +65,21 @@ namespace Eldelin
           int index;
           // A zero index terminates the list; the mapping's LocalId, not the wire index, picks the
           // field.
-          while ((index = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
+          while ((index = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             var p = props [index];
             switch (p.LocalId) {
 
             case 1: // method
               {
                 _backing__Eldelin_Broker_Api_AmplifierSignalPathElement_method = (string)
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
             case 2: // stringvalue
               {
                 _backing__Eldelin_Broker_Api_AmplifierSignalPathElement_stringvalue = (string)
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
@@ -95,24 +95,24 @@ namespace Eldelin
           }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
           Int32 eid, byte[] r, ref int pos)
         {
           // The amplifier element defines no events; any id throws MissingEventException.
           switch (eid) {
 
           default:
-            throw new Eldelin.Broker.Remoting.MissingEventException (
+            throw new Zalsabex.Broker.Remoting.MissingEventException (
               "unknown event id: " + eid);
           }
         }
 
-        #region Eldelin.Broker.Api.AmplifierSignalPathElement
-        string Eldelin.Broker.Api.AmplifierSignalPathElement.Method {
+        #region Zalsabex.Broker.Api.AmplifierSignalPathElement
+        string Zalsabex.Broker.Api.AmplifierSignalPathElement.Method {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_AmplifierSignalPathElement_method);}
         }
 
-        string Eldelin.Broker.Api.AmplifierSignalPathElement.StringValue {
+        string Zalsabex.Broker.Api.AmplifierSignalPathElement.StringValue {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_AmplifierSignalPathElement_stringvalue);}
         }
         #endregion

@@ -12,16 +12,16 @@ namespace Eldelin
       /// Client-side copy of a server-held crossfade element holding one duration in milliseconds.
       /// </summary>
       public class Eldelin_Broker_Api_CrossFadeSignalPathElement_Proxy :
-        SharedObject <Eldelin_Broker_Api_CrossFadeSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.CrossFadeSignalPathElement
+        SharedObject <Eldelin_Broker_Api_CrossFadeSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>,
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.CrossFadeSignalPathElement
       {
-        readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly Int64 _oid;
 
         int _backing__Eldelin_Broker_Api_CrossFadeSignalPathElement_milliseconds;
 
         internal Eldelin_Broker_Api_CrossFadeSignalPathElement_Proxy (
-          Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+          Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
           _cx = cx;
           _oid = oid;
@@ -33,11 +33,11 @@ namespace Eldelin
           return _;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
             get{return _cx;}
           }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
             get{return _oid;}
           }
 
@@ -46,7 +46,7 @@ namespace Eldelin
           _backing__Eldelin_Broker_Api_CrossFadeSignalPathElement_milliseconds = 0;
         }
 
-        internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
           if (!initial) {
             // The barrier and Reset run only on updates; a property absent from an update reads
@@ -58,14 +58,14 @@ namespace Eldelin
           int index;
           // The loop stops at index 0, and each non-zero index must be within props or the lookup
           // throws.
-          while ((index = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
+          while ((index = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             var p = props [index];
             switch (p.LocalId) {
 
             case 1: // milliseconds
               {
                 _backing__Eldelin_Broker_Api_CrossFadeSignalPathElement_milliseconds = (int)
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
                 break;
               }
 
@@ -81,20 +81,20 @@ namespace Eldelin
           }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
           Int32 eid, byte[] r, ref int pos)
         {
           // No events exist for this element; every id is rejected with MissingEventException.
           switch (eid) {
 
           default:
-            throw new Eldelin.Broker.Remoting.MissingEventException (
+            throw new Zalsabex.Broker.Remoting.MissingEventException (
               "unknown event id: " + eid);
           }
         }
 
-        #region Eldelin.Broker.Api.CrossFadeSignalPathElement
-        Int32 Eldelin.Broker.Api.CrossFadeSignalPathElement.Milliseconds {
+        #region Zalsabex.Broker.Api.CrossFadeSignalPathElement
+        Int32 Zalsabex.Broker.Api.CrossFadeSignalPathElement.Milliseconds {
           get{ return Read <Int32> (x=>x._backing__Eldelin_Broker_Api_CrossFadeSignalPathElement_milliseconds);}
         }
         #endregion

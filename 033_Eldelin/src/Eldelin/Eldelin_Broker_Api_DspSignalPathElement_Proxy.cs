@@ -13,10 +13,10 @@ namespace Eldelin
       /// server omits reads as null rather than as a zero.
       /// </summary>
       public class Eldelin_Broker_Api_DspSignalPathElement_Proxy :
-        SharedObject <Eldelin_Broker_Api_DspSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DspSignalPathElement
+        SharedObject <Eldelin_Broker_Api_DspSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>,
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DspSignalPathElement
       {
-        readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly Int64 _oid;
 
         string _backing__Eldelin_Broker_Api_DspSignalPathElement_subtype;
@@ -35,7 +35,7 @@ namespace Eldelin
         int? _backing__Eldelin_Broker_Api_DspSignalPathElement_tosamplerate;
 
         internal Eldelin_Broker_Api_DspSignalPathElement_Proxy (
-          Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+          Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
           _cx = cx;
           _oid = oid;
@@ -49,11 +49,11 @@ namespace Eldelin
           return _;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
             get{return _cx;}
           }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
             get{return _oid;}
           }
 
@@ -73,7 +73,7 @@ namespace Eldelin
           _backing__Eldelin_Broker_Api_DspSignalPathElement_tosamplerate = null;
         }
 
-        internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
           if (!initial) {
             // Only on updates: the write barrier is taken before Reset so readers do not see the
@@ -84,7 +84,7 @@ namespace Eldelin
 
           int index;
           // Index 0 ends the list; an update with no properties leaves every field null.
-          while ((index = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
+          while ((index = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             // The wire index is looked up in props and mapped to a LocalId from 1 to 10; an index
             // past the array end throws.
             var p = props [index];
@@ -93,42 +93,42 @@ namespace Eldelin
             case 1: // subtype
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_subtype =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
             case 2: // presetkey
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_presetkey =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
             case 3: // presetname
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_presetname =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
             case 4: // modename
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_modename =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
             case 5: // model
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_model =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
             case 6: // stringvalue
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_stringvalue =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                 break;
               }
 
@@ -137,14 +137,14 @@ namespace Eldelin
                 // The optional readers return null when the server sends no number, which keeps
                 // absent distinct from 0.0.
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_value =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble (r, ref pos);
                 break;
               }
 
             case 8: // truepeak
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_truepeak =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble (r, ref pos);
                 break;
               }
 
@@ -153,14 +153,14 @@ namespace Eldelin
                 // ReadOptionalInteger already yields int?, so no narrowing cast is needed here,
                 // unlike the other proxies.
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_fromsamplerate =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger (r, ref pos);
                 break;
               }
 
             case 10: // tosamplerate
               {
                 _backing__Eldelin_Broker_Api_DspSignalPathElement_tosamplerate =
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger (r, ref pos);
                 break;
               }
 
@@ -176,59 +176,59 @@ namespace Eldelin
           }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
           Int32 eid, byte[] r, ref int pos)
         {
           // The DSP element has no events; every id raises MissingEventException.
           switch (eid) {
 
           default:
-            throw new Eldelin.Broker.Remoting.MissingEventException (
+            throw new Zalsabex.Broker.Remoting.MissingEventException (
               "unknown event id: " + eid);
           }
         }
 
-        #region Eldelin.Broker.Api.DspSignalPathElement
-        string Eldelin.Broker.Api.DspSignalPathElement.SubType {
+        #region Zalsabex.Broker.Api.DspSignalPathElement
+        string Zalsabex.Broker.Api.DspSignalPathElement.SubType {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_subtype);}
         }
 
-        string Eldelin.Broker.Api.DspSignalPathElement.PresetKey {
+        string Zalsabex.Broker.Api.DspSignalPathElement.PresetKey {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_presetkey);}
         }
 
-        string Eldelin.Broker.Api.DspSignalPathElement.PresetName {
+        string Zalsabex.Broker.Api.DspSignalPathElement.PresetName {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_presetname);}
         }
 
-        string Eldelin.Broker.Api.DspSignalPathElement.ModeName {
+        string Zalsabex.Broker.Api.DspSignalPathElement.ModeName {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_modename);}
         }
 
-        string Eldelin.Broker.Api.DspSignalPathElement.Model {
+        string Zalsabex.Broker.Api.DspSignalPathElement.Model {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_model);}
         }
 
-        string Eldelin.Broker.Api.DspSignalPathElement.StringValue {
+        string Zalsabex.Broker.Api.DspSignalPathElement.StringValue {
           get{ return Read <string> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_stringvalue);}
         }
 
         /// <summary>
         /// The getters return null for any property not sent in the latest update.
         /// </summary>
-        Double? Eldelin.Broker.Api.DspSignalPathElement.Value {
+        Double? Zalsabex.Broker.Api.DspSignalPathElement.Value {
           get{ return Read <Double?> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_value);}
         }
 
-        Double? Eldelin.Broker.Api.DspSignalPathElement.TruePeak {
+        Double? Zalsabex.Broker.Api.DspSignalPathElement.TruePeak {
           get{ return Read <Double?> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_truepeak);}
         }
 
-        int? Eldelin.Broker.Api.DspSignalPathElement.FromSampleRate {
+        int? Zalsabex.Broker.Api.DspSignalPathElement.FromSampleRate {
           get{ return Read <int?> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_fromsamplerate);}
         }
 
-        int? Eldelin.Broker.Api.DspSignalPathElement.ToSampleRate {
+        int? Zalsabex.Broker.Api.DspSignalPathElement.ToSampleRate {
           get{ return Read <int?> (x=>x._backing__Eldelin_Broker_Api_DspSignalPathElement_tosamplerate);}
         }
         #endregion

@@ -13,17 +13,17 @@ namespace Eldelin
       /// Populate and are read through the shared-object Read accessor.
       /// </summary>
       public class Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_Proxy :
-        SharedObject <Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.UpgradeBitDepthSignalPathElement
+        SharedObject <Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>,
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.UpgradeBitDepthSignalPathElement
       {
-        readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly Int64 _oid;
 
         int _backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_frombitspersample;
         int _backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_tobitspersample;
 
         internal Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_Proxy (
-          Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+          Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
           _cx = cx;
           _oid = oid;
@@ -37,11 +37,11 @@ namespace Eldelin
           return _;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
             get{return _cx;}
           }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
             get{return _oid;}
           }
 
@@ -51,7 +51,7 @@ namespace Eldelin
           _backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_tobitspersample = 0;
         }
 
-        internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
           // On an update, the write barrier comes before Reset so readers never see the
           // half-cleared state; the initial fill skips both because the fields still hold their
@@ -64,7 +64,7 @@ namespace Eldelin
           int index;
           // Index 0 ends the property list, so a stream with no properties leaves both values at 0
           // after an update.
-          while ((index = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
+          while ((index = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             // The wire index selects a mapping, and the mapping's LocalId selects the field, so
             // wire order and numbering can differ from the local cases.
             var p = props [index];
@@ -73,14 +73,14 @@ namespace Eldelin
             case 1: // frombitspersample
               {
                 _backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_frombitspersample = (int)
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
                 break;
               }
 
             case 2: // tobitspersample
               {
                 _backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_tobitspersample = (int)
-                  Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+                  Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
                 break;
               }
 
@@ -96,24 +96,24 @@ namespace Eldelin
           }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent (
           Int32 eid, byte[] r, ref int pos)
         {
           // This element declares no events, so any event id ends in MissingEventException.
           switch (eid) {
 
           default:
-            throw new Eldelin.Broker.Remoting.MissingEventException (
+            throw new Zalsabex.Broker.Remoting.MissingEventException (
               "unknown event id: " + eid);
           }
         }
 
-        #region Eldelin.Broker.Api.UpgradeBitDepthSignalPathElement
-        Int32 Eldelin.Broker.Api.UpgradeBitDepthSignalPathElement.FromBitsPerSample {
+        #region Zalsabex.Broker.Api.UpgradeBitDepthSignalPathElement
+        Int32 Zalsabex.Broker.Api.UpgradeBitDepthSignalPathElement.FromBitsPerSample {
           get{ return Read <Int32> (x=>x._backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_frombitspersample);}
         }
 
-        Int32 Eldelin.Broker.Api.UpgradeBitDepthSignalPathElement.ToBitsPerSample {
+        Int32 Zalsabex.Broker.Api.UpgradeBitDepthSignalPathElement.ToBitsPerSample {
           get{ return Read <Int32> (x=>x._backing__Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_tobitspersample);}
         }
         #endregion

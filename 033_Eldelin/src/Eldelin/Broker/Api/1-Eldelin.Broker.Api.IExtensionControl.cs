@@ -8,10 +8,10 @@ namespace Eldelin.Broker.Api
     /// Adapter for ExternalSourceControl. It has the same shape as the other adapters: proxy
     /// creation, tagged property output and no callable methods.
     /// </summary>
-    public class Eldelin_Broker_Api_ExternalSourceControl_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public class Eldelin_Broker_Api_ExternalSourceControl_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-        public Eldelin_Broker_Api_ExternalSourceControl_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+        public Eldelin_Broker_Api_ExternalSourceControl_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
             _cx = cx;
         }
 
@@ -19,7 +19,7 @@ namespace Eldelin.Broker.Api
             return new Eldelin_Broker_Api_ExternalSourceControl_Proxy(_cx, oid);
         }
 
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
             var h = (Eldelin_Broker_Api_ExternalSourceControl_Proxy)obj;
             h.Populate(props, initial, r, ref pos);
         }
@@ -30,24 +30,24 @@ namespace Eldelin.Broker.Api
         /// so it is still written.
         /// </summary>
         public void Serialize(object obj, Stream stream) {
-            var h = (Eldelin.Broker.Api.ExternalSourceControl)obj;
+            var h = (Zalsabex.Broker.Api.ExternalSourceControl)obj;
             if (h.UniqueId != null) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.UniqueId, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.UniqueId, stream);
             }
             if (h.DisplayName != null) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.DisplayName, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.DisplayName, stream);
             }
             if (h.ExtensionDisplayName != null) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.ExtensionDisplayName, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.ExtensionDisplayName, stream);
             }
             if (h.ExtensionPublisher != null) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.ExtensionPublisher, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.ExtensionPublisher, stream);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
         }
 
         public void Bind(object obj) {}
@@ -59,8 +59,8 @@ namespace Eldelin.Broker.Api
         /// called.
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-            var h = (Eldelin.Broker.Api.ExternalSourceControl)obj;
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            var h = (Zalsabex.Broker.Api.ExternalSourceControl)obj;
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

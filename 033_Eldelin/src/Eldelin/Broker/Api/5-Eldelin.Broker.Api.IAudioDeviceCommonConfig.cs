@@ -7,10 +7,10 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Adapter for AudioDeviceCommonConfig, the only type in this set that answers remote calls.
     /// </summary>
-    public class Eldelin_Broker_Api_AudioDeviceCommonConfig_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    public class Eldelin_Broker_Api_AudioDeviceCommonConfig_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-        public Eldelin_Broker_Api_AudioDeviceCommonConfig_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+        public Eldelin_Broker_Api_AudioDeviceCommonConfig_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
             _cx = cx;
         }
 
@@ -18,7 +18,7 @@ namespace Eldelin.Broker.Api
             return new Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy(_cx, oid);
         }
 
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
             var h = (Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy)obj;
             h.Populate(props, initial, r, ref pos);
         }
@@ -28,12 +28,12 @@ namespace Eldelin.Broker.Api
         /// the reader must default it to false. The 0 terminator always follows.
         /// </summary>
         public void Serialize(object obj, Stream stream) {
-            var h = (Eldelin.Broker.Api.AudioDeviceCommonConfig)obj;
+            var h = (Zalsabex.Broker.Api.AudioDeviceCommonConfig)obj;
             if (h.SupportsDspConfig) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsDspConfig, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.SupportsDspConfig, stream);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
         }
 
         public void Bind(object obj) {}
@@ -46,7 +46,7 @@ namespace Eldelin.Broker.Api
         /// an error through cb_result.
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-            var k = (Eldelin.Broker.Api.AudioDeviceCommonConfig)obj;
+            var k = (Zalsabex.Broker.Api.AudioDeviceCommonConfig)obj;
             switch (methodid) {
                 case 331:
                     // On success the returned object is written into a fresh buffer and that
@@ -71,12 +71,12 @@ namespace Eldelin.Broker.Api
                 case 332:
                     // The argument is read from the request bytes at pos, which advances past it.
                     // A payload of another type fails the cast here, before EditConfig runs.
-                    var __arg_x = (Eldelin.Broker.Api.AudioDeviceCommonConfigEdit)_cx.GetObject(r, ref pos);
+                    var __arg_x = (Zalsabex.Broker.Api.AudioDeviceCommonConfigEdit)_cx.GetObject(r, ref pos);
                     k.EditConfig(__arg_x, result => {
                         if (result.IsSuccess) {
                             // EditConfig reports only success or failure, so a successful reply
                             // carries the shared empty byte array rather than a serialized value.
-                            cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         } else {
                             cb_result(new Result<byte[]>(result));
                         }
@@ -99,7 +99,7 @@ namespace Eldelin.Broker.Api
                     break;
             
                 default:
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
             }
         }
     }

@@ -14,23 +14,23 @@ namespace Eldelin.Broker.Api
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Channel___Proxy
         : Eldelin.Concurrency.SharedObject
                 <Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Channel___Proxy,
-                    Eldelin.Broker.RemotingThread>,
-          Eldelin.Broker.Remoting.IReferenceTypeProxy,
-          Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Channel>,
-          System.Collections.Generic.IList<Eldelin.Broker.Api.Channel>,
-          System.Collections.Generic.ICollection<Eldelin.Broker.Api.Channel>,
-          System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Channel>,
+                    Zalsabex.Broker.RemotingThread>,
+          Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+          Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Channel>,
+          System.Collections.Generic.IList<Zalsabex.Broker.Api.Channel>,
+          System.Collections.Generic.ICollection<Zalsabex.Broker.Api.Channel>,
+          System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Channel>,
           System.Collections.IEnumerable,
           System.IDataSource
     {
         #region implementation
 
-        readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly long _oid;
-        List<Eldelin.Broker.Api.Channel> _backing = new List<Eldelin.Broker.Api.Channel>();
+        List<Zalsabex.Broker.Api.Channel> _backing = new List<Zalsabex.Broker.Api.Channel>();
 
         internal
-        Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Channel___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+        Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Channel___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
         {
             _cx = cx;
             _oid = oid;
@@ -40,7 +40,7 @@ namespace Eldelin.Broker.Api
         Copy()
         {
             var that = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Channel___Proxy)MemberwiseClone();
-            _backing = new List<Eldelin.Broker.Api.Channel>(_backing);
+            _backing = new List<Zalsabex.Broker.Api.Channel>(_backing);
             return that;
         }
 
@@ -48,23 +48,23 @@ namespace Eldelin.Broker.Api
 
         #region IReferenceTypeProxy
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
 
         internal void
-        Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
-            var list_count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            var list = new List<Eldelin.Broker.Api.Channel>(list_count);
+            var list_count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var list = new List<Zalsabex.Broker.Api.Channel>(list_count);
             for (var i = 0; i < list_count; ++i) {
-                var x = (Eldelin.Broker.Api.Channel)_cx.GetObject(r, ref pos);
+                var x = (Zalsabex.Broker.Api.Channel)_cx.GetObject(r, ref pos);
                 list.Add(x);
             }
 
@@ -79,13 +79,13 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             #pragma warning disable 219
 
             switch (eid) {
 
-            default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Eldelin.Broker.Api
             = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
 
         public void
-        Insert(int index, Eldelin.Broker.Api.Channel item)
+        Insert(int index, Zalsabex.Broker.Api.Channel item)
         {
             throw new System.NotSupportedException();
         }
@@ -120,7 +120,7 @@ namespace Eldelin.Broker.Api
         }
 
         public void
-        Add(Eldelin.Broker.Api.Channel item)
+        Add(Zalsabex.Broker.Api.Channel item)
         {
             throw new System.NotSupportedException();
         }
@@ -132,13 +132,13 @@ namespace Eldelin.Broker.Api
         }
 
         public bool
-        Remove(Eldelin.Broker.Api.Channel item)
+        Remove(Zalsabex.Broker.Api.Channel item)
         {
             throw new System.NotSupportedException();
         }
 
         public void
-        CopyTo(Eldelin.Broker.Api.Channel[] array, int arrayIndex)
+        CopyTo(Zalsabex.Broker.Api.Channel[] array, int arrayIndex)
         {
             Read(self => self._backing).CopyTo(array, arrayIndex);
         }
@@ -154,24 +154,24 @@ namespace Eldelin.Broker.Api
         }
 
         public int
-        IndexOf(Eldelin.Broker.Api.Channel item)
+        IndexOf(Zalsabex.Broker.Api.Channel item)
         {
             return Read(self => self._backing.IndexOf(item));
         }
 
-        public Eldelin.Broker.Api.Channel
+        public Zalsabex.Broker.Api.Channel
         this[int index] {
             get { return Read(self => self._backing[index]); }
             set { throw new System.NotSupportedException(); }
         }
 
         public bool
-        Contains(Eldelin.Broker.Api.Channel item)
+        Contains(Zalsabex.Broker.Api.Channel item)
         {
             return Read(self => self._backing.Contains(item));
         }
 
-        public IEnumerator<Eldelin.Broker.Api.Channel>
+        public IEnumerator<Zalsabex.Broker.Api.Channel>
         GetEnumerator()
         {
             return Read(self => self._backing).GetEnumerator();
@@ -205,23 +205,23 @@ namespace Eldelin.Broker.Api
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DsdStrategy___Proxy
         : Eldelin.Concurrency.SharedObject
                 <Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DsdStrategy___Proxy,
-                    Eldelin.Broker.RemotingThread>,
-          Eldelin.Broker.Remoting.IReferenceTypeProxy,
-          Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.DsdStrategy>,
-          System.Collections.Generic.IList<Eldelin.Broker.Api.DsdStrategy>,
-          System.Collections.Generic.ICollection<Eldelin.Broker.Api.DsdStrategy>,
-          System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.DsdStrategy>,
+                    Zalsabex.Broker.RemotingThread>,
+          Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+          Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.DsdStrategy>,
+          System.Collections.Generic.IList<Zalsabex.Broker.Api.DsdStrategy>,
+          System.Collections.Generic.ICollection<Zalsabex.Broker.Api.DsdStrategy>,
+          System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.DsdStrategy>,
           System.Collections.IEnumerable,
           System.IDataSource
     {
         #region implementation
 
-        readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly long _oid;
-        List<Eldelin.Broker.Api.DsdStrategy> _backing = new List<Eldelin.Broker.Api.DsdStrategy>();
+        List<Zalsabex.Broker.Api.DsdStrategy> _backing = new List<Zalsabex.Broker.Api.DsdStrategy>();
 
         internal
-        Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DsdStrategy___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+        Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DsdStrategy___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
         {
             _cx = cx;
             _oid = oid;
@@ -231,7 +231,7 @@ namespace Eldelin.Broker.Api
         Copy()
         {
             var that = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DsdStrategy___Proxy)MemberwiseClone();
-            _backing = new List<Eldelin.Broker.Api.DsdStrategy>(_backing);
+            _backing = new List<Zalsabex.Broker.Api.DsdStrategy>(_backing);
             return that;
         }
 
@@ -239,23 +239,23 @@ namespace Eldelin.Broker.Api
 
         #region IReferenceTypeProxy
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
 
         internal void
-        Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
-            var list_count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            var list = new List<Eldelin.Broker.Api.DsdStrategy>(list_count);
+            var list_count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var list = new List<Zalsabex.Broker.Api.DsdStrategy>(list_count);
             for (var i = 0; i < list_count; ++i) {
-                var x = (Eldelin.Broker.Api.DsdStrategy)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var x = (Zalsabex.Broker.Api.DsdStrategy)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 list.Add(x);
             }
 
@@ -270,13 +270,13 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             #pragma warning disable 219
 
             switch (eid) {
 
-            default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
@@ -299,7 +299,7 @@ namespace Eldelin.Broker.Api
             = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
 
         public void
-        Insert(int index, Eldelin.Broker.Api.DsdStrategy item)
+        Insert(int index, Zalsabex.Broker.Api.DsdStrategy item)
         {
             throw new System.NotSupportedException();
         }
@@ -311,7 +311,7 @@ namespace Eldelin.Broker.Api
         }
 
         public void
-        Add(Eldelin.Broker.Api.DsdStrategy item)
+        Add(Zalsabex.Broker.Api.DsdStrategy item)
         {
             throw new System.NotSupportedException();
         }
@@ -323,13 +323,13 @@ namespace Eldelin.Broker.Api
         }
 
         public bool
-        Remove(Eldelin.Broker.Api.DsdStrategy item)
+        Remove(Zalsabex.Broker.Api.DsdStrategy item)
         {
             throw new System.NotSupportedException();
         }
 
         public void
-        CopyTo(Eldelin.Broker.Api.DsdStrategy[] array, int arrayIndex)
+        CopyTo(Zalsabex.Broker.Api.DsdStrategy[] array, int arrayIndex)
         {
             Read(self => self._backing).CopyTo(array, arrayIndex);
         }
@@ -345,24 +345,24 @@ namespace Eldelin.Broker.Api
         }
 
         public int
-        IndexOf(Eldelin.Broker.Api.DsdStrategy item)
+        IndexOf(Zalsabex.Broker.Api.DsdStrategy item)
         {
             return Read(self => self._backing.IndexOf(item));
         }
 
-        public Eldelin.Broker.Api.DsdStrategy
+        public Zalsabex.Broker.Api.DsdStrategy
         this[int index] {
             get { return Read(self => self._backing[index]); }
             set { throw new System.NotSupportedException(); }
         }
 
         public bool
-        Contains(Eldelin.Broker.Api.DsdStrategy item)
+        Contains(Zalsabex.Broker.Api.DsdStrategy item)
         {
             return Read(self => self._backing.Contains(item));
         }
 
-        public IEnumerator<Eldelin.Broker.Api.DsdStrategy>
+        public IEnumerator<Zalsabex.Broker.Api.DsdStrategy>
         GetEnumerator()
         {
             return Read(self => self._backing).GetEnumerator();

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Concurrent;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 using Eldelin.Concurrency;
 
@@ -12,13 +12,13 @@ namespace Eldelin.Broker.Api
     /// Client-side mirror of one signal-path element; the remoting thread fills it from server
     /// messages and other threads read it through the shared-object wrapper.
     /// </summary>
-    public class Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DsdEncapsulateSignalPathElement
+    public class Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DsdEncapsulateSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly Int64 _oid;
-        private Eldelin.Broker.Api.DsdEncapsulateMethod _backing__Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_method;
+        private Zalsabex.Broker.Api.DsdEncapsulateMethod _backing__Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_method;
 
-        internal Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+        internal Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
             _cx = cx;
             _oid = oid;
@@ -34,7 +34,7 @@ namespace Eldelin.Broker.Api
             return h;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
     		get
     		{
@@ -42,7 +42,7 @@ namespace Eldelin.Broker.Api
     		}
         }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
     		get
     		{
@@ -56,10 +56,10 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Reset()
         {
-            _backing__Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_method = default(Eldelin.Broker.Api.DsdEncapsulateMethod);
+            _backing__Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_method = default(Zalsabex.Broker.Api.DsdEncapsulateMethod);
         }
 
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             int localId;
 
@@ -72,11 +72,11 @@ namespace Eldelin.Broker.Api
             // Properties arrive as a flex-int id followed by its value, ending with an id of 0;
             // the 0 terminator is never used as a real property id, and an empty property list is
             // just a lone 0.
-            while((localId = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+            while((localId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
             {
                 // The wire id indexes the shared mapping table, so an id beyond the table's length
                 // throws IndexOutOfRangeException and leaves the rest of the message unread.
-                Eldelin.Broker.Remoting.PropertyMapping pm = props[localId];
+                Zalsabex.Broker.Remoting.PropertyMapping pm = props[localId];
 
                 // Dispatch is on the mapping's LocalId, not on the wire id, so the server's
                 // numbering may differ from the ids hard-coded in the cases below.
@@ -86,7 +86,7 @@ namespace Eldelin.Broker.Api
             	    {
             	        // The integer is cast straight to the enum with no range check, so a value
             	        // the enum does not name is stored as is.
-            	        _backing__Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_method = (Eldelin.Broker.Api.DsdEncapsulateMethod)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_method = (Zalsabex.Broker.Api.DsdEncapsulateMethod)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    // Properties this proxy does not know are skipped by the mapping so pos stays
@@ -97,17 +97,17 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             switch(eid)
             {
             	// No events are declared for this element, so any event id is an error rather than
             	// being ignored.
-            	default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            	default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
-        Eldelin.Broker.Api.DsdEncapsulateMethod Eldelin.Broker.Api.DsdEncapsulateSignalPathElement.Method
+        Zalsabex.Broker.Api.DsdEncapsulateMethod Zalsabex.Broker.Api.DsdEncapsulateSignalPathElement.Method
         {
             get 
             {
@@ -121,16 +121,16 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Mirrors a PCM sample-rate conversion step; both rates read 0 until the server sends them.
     /// </summary>
-    public class Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.SampleRateConversionSignalPathElement
+    public class Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.SampleRateConversionSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly Int64 _oid;
         private Int32 _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_fromsamplerate;
         private Int32 _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_tosamplerate;
         private String _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_srcfiltertype;
-        private Eldelin.Broker.Api.SampleRateConversionAlgorithm _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_algorithm;
+        private Zalsabex.Broker.Api.SampleRateConversionAlgorithm _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_algorithm;
 
-        internal Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+        internal Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
             _cx = cx;
             _oid = oid;
@@ -142,7 +142,7 @@ namespace Eldelin.Broker.Api
             return h;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
     		get
     		{
@@ -150,7 +150,7 @@ namespace Eldelin.Broker.Api
     		}
         }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
     		get
     		{
@@ -163,10 +163,10 @@ namespace Eldelin.Broker.Api
             _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_fromsamplerate = default(Int32);
             _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_tosamplerate = default(Int32);
             _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_srcfiltertype = default(String);
-            _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_algorithm = default(Eldelin.Broker.Api.SampleRateConversionAlgorithm);
+            _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_algorithm = default(Zalsabex.Broker.Api.SampleRateConversionAlgorithm);
         }
 
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             int localId;
 
@@ -174,11 +174,11 @@ namespace Eldelin.Broker.Api
             // first, so a missing rate becomes 0 and a missing filter type becomes null.
             if (!initial) { WriteBarrier(); Reset(); }
 
-            while((localId = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+            while((localId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
             {
                 // An id outside the mapping table throws here, with the remaining properties left
                 // unread.
-                Eldelin.Broker.Remoting.PropertyMapping pm = props[localId];
+                Zalsabex.Broker.Remoting.PropertyMapping pm = props[localId];
 
                 switch(pm.LocalId)
             	{
@@ -186,26 +186,26 @@ namespace Eldelin.Broker.Api
             	    {
             	        // ReadInteger's result is narrowed to Int32 with an unchecked cast, so a
             	        // value beyond Int32's range wraps instead of failing.
-            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_fromsamplerate = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_fromsamplerate = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    case 0x02:
             	    {
-            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_tosamplerate = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_tosamplerate = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    case 0x03:
             	    {
             	        // The filter type stays null until the server sends it and goes back to
             	        // null on any update that leaves it out; readers must allow for null.
-            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_srcfiltertype = (String)Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_srcfiltertype = (String)Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
             		    break;
             	    }
             	    case 0x04:
             	    {
             	        // Cast to the enum without validation, so an unnamed numeric value is kept
             	        // as is.
-            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_algorithm = (Eldelin.Broker.Api.SampleRateConversionAlgorithm)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_SampleRateConversionSignalPathElement_algorithm = (Zalsabex.Broker.Api.SampleRateConversionAlgorithm)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    // Skipping unknown properties keeps pos aligned for the next id.
@@ -214,15 +214,15 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             switch(eid)
             {
-            	default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            	default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
-        Int32 Eldelin.Broker.Api.SampleRateConversionSignalPathElement.FromSampleRate
+        Int32 Zalsabex.Broker.Api.SampleRateConversionSignalPathElement.FromSampleRate
         {
             get 
             {
@@ -230,7 +230,7 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        Int32 Eldelin.Broker.Api.SampleRateConversionSignalPathElement.ToSampleRate
+        Int32 Zalsabex.Broker.Api.SampleRateConversionSignalPathElement.ToSampleRate
         {
             get 
             {
@@ -238,7 +238,7 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        String Eldelin.Broker.Api.SampleRateConversionSignalPathElement.SRCFilterType
+        String Zalsabex.Broker.Api.SampleRateConversionSignalPathElement.SRCFilterType
         {
             get 
             {
@@ -247,7 +247,7 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        Eldelin.Broker.Api.SampleRateConversionAlgorithm Eldelin.Broker.Api.SampleRateConversionSignalPathElement.Algorithm
+        Zalsabex.Broker.Api.SampleRateConversionAlgorithm Zalsabex.Broker.Api.SampleRateConversionSignalPathElement.Algorithm
         {
             get 
             {
@@ -260,14 +260,14 @@ namespace Eldelin.Broker.Api
     /// Mirrors the DSD rate conversion step; both rates read 0 until sent, and an update that
     /// leaves one out resets it to 0.
     /// </summary>
-    public class Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement
+    public class Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly Int64 _oid;
         private Int32 _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_fromsamplerate;
         private Int32 _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_tosamplerate;
 
-        internal Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+        internal Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
             _cx = cx;
             _oid = oid;
@@ -279,7 +279,7 @@ namespace Eldelin.Broker.Api
             return h;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
     		get
     		{
@@ -287,7 +287,7 @@ namespace Eldelin.Broker.Api
     		}
         }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
     		get
     		{
@@ -301,28 +301,28 @@ namespace Eldelin.Broker.Api
             _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_tosamplerate = default(Int32);
         }
 
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             int localId;
 
             // A non-initial update resets both rates before reading, so a missing one becomes 0.
             if (!initial) { WriteBarrier(); Reset(); }
 
-            while((localId = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+            while((localId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
             {
-                Eldelin.Broker.Remoting.PropertyMapping pm = props[localId];
+                Zalsabex.Broker.Remoting.PropertyMapping pm = props[localId];
 
                 switch(pm.LocalId)
             	{
             	    case 0x01:
             	    {
             	        // Unchecked narrowing to Int32, as in the other elements.
-            	        _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_fromsamplerate = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_fromsamplerate = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    case 0x02:
             	    {
-            	        _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_tosamplerate = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_tosamplerate = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    // Unknown properties are skipped so the stream stays aligned.
@@ -331,15 +331,15 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             switch(eid)
             {
-            	default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            	default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
-        Int32 Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement.FromSampleRate
+        Int32 Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement.FromSampleRate
         {
             get 
             {
@@ -347,7 +347,7 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        Int32 Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement.ToSampleRate
+        Int32 Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement.ToSampleRate
         {
             get 
             {
@@ -359,14 +359,14 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Mirrors a bit-depth restore step; both depths read 0 until the server sends them.
     /// </summary>
-    public class Eldelin_Broker_Api_MQBRestoreSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_MQBRestoreSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.MQBRestoreSignalPathElement
+    public class Eldelin_Broker_Api_MQBRestoreSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_MQBRestoreSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.MQBRestoreSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly Int64 _oid;
         private Int32 _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_frombitspersample;
         private Int32 _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_tobitspersample;
 
-        internal Eldelin_Broker_Api_MQBRestoreSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+        internal Eldelin_Broker_Api_MQBRestoreSignalPathElement_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
             _cx = cx;
             _oid = oid;
@@ -378,7 +378,7 @@ namespace Eldelin.Broker.Api
             return h;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
     		get
     		{
@@ -386,7 +386,7 @@ namespace Eldelin.Broker.Api
     		}
         }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
     		get
     		{
@@ -400,7 +400,7 @@ namespace Eldelin.Broker.Api
             _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_tobitspersample = default(Int32);
         }
 
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             int localId;
 
@@ -408,20 +408,20 @@ namespace Eldelin.Broker.Api
             // shows as 0, not its previous value.
             if (!initial) { WriteBarrier(); Reset(); }
 
-            while((localId = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+            while((localId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
             {
-                Eldelin.Broker.Remoting.PropertyMapping pm = props[localId];
+                Zalsabex.Broker.Remoting.PropertyMapping pm = props[localId];
 
                 switch(pm.LocalId)
             	{
             	    case 0x01:
             	    {
-            	        _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_frombitspersample = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_frombitspersample = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    case 0x02:
             	    {
-            	        _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_tobitspersample = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_MQBRestoreSignalPathElement_tobitspersample = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    // Unknown properties are skipped so pos stays aligned.
@@ -430,15 +430,15 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             switch(eid)
             {
-            	default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            	default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
-        Int32 Eldelin.Broker.Api.MQBRestoreSignalPathElement.FromBitsPerSample
+        Int32 Zalsabex.Broker.Api.MQBRestoreSignalPathElement.FromBitsPerSample
         {
             get 
             {
@@ -446,7 +446,7 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        Int32 Eldelin.Broker.Api.MQBRestoreSignalPathElement.ToBitsPerSample
+        Int32 Zalsabex.Broker.Api.MQBRestoreSignalPathElement.ToBitsPerSample
         {
             get 
             {
@@ -459,12 +459,12 @@ namespace Eldelin.Broker.Api
     /// Mirrors an element with no properties of its own; Populate only walks the message to its
     /// terminator.
     /// </summary>
-    public class Eldelin_Broker_Api_MQBPreserveSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_MQBPreserveSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.MQBPreserveSignalPathElement
+    public class Eldelin_Broker_Api_MQBPreserveSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_MQBPreserveSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.MQBPreserveSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly Int64 _oid;
 
-        internal Eldelin_Broker_Api_MQBPreserveSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+        internal Eldelin_Broker_Api_MQBPreserveSignalPathElement_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
             _cx = cx;
             _oid = oid;
@@ -476,7 +476,7 @@ namespace Eldelin.Broker.Api
             return h;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
     		get
     		{
@@ -484,7 +484,7 @@ namespace Eldelin.Broker.Api
     		}
         }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
     		get
     		{
@@ -500,15 +500,15 @@ namespace Eldelin.Broker.Api
         {
         }
 
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             int localId;
 
             if (!initial) { WriteBarrier(); Reset(); }
 
-            while((localId = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+            while((localId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
             {
-                Eldelin.Broker.Remoting.PropertyMapping pm = props[localId];
+                Zalsabex.Broker.Remoting.PropertyMapping pm = props[localId];
 
                 // With no cases, every property the server sends is skipped; this still has to run
                 // so pos ends past the terminating 0 for whatever is parsed next.
@@ -519,11 +519,11 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             switch(eid)
             {
-            	default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            	default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
     }
@@ -532,14 +532,14 @@ namespace Eldelin.Broker.Api
     /// Mirrors a truncation step; both depths read 0 until sent and reset to 0 on any update that
     /// leaves them out.
     /// </summary>
-    public class Eldelin_Broker_Api_TruncateSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_TruncateSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.TruncateSignalPathElement
+    public class Eldelin_Broker_Api_TruncateSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_TruncateSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.TruncateSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly Int64 _oid;
         private Int32 _backing__Eldelin_Broker_Api_TruncateSignalPathElement_frombitspersample;
         private Int32 _backing__Eldelin_Broker_Api_TruncateSignalPathElement_tobitspersample;
 
-        internal Eldelin_Broker_Api_TruncateSignalPathElement_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, Int64 oid)
+        internal Eldelin_Broker_Api_TruncateSignalPathElement_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, Int64 oid)
         {
             _cx = cx;
             _oid = oid;
@@ -551,7 +551,7 @@ namespace Eldelin.Broker.Api
             return h;
         }
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
     		get
     		{
@@ -559,7 +559,7 @@ namespace Eldelin.Broker.Api
     		}
         }
 
-        Int64 Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        Int64 Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
     		get
     		{
@@ -573,7 +573,7 @@ namespace Eldelin.Broker.Api
             _backing__Eldelin_Broker_Api_TruncateSignalPathElement_tobitspersample = default(Int32);
         }
 
-        internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             int localId;
 
@@ -581,21 +581,21 @@ namespace Eldelin.Broker.Api
             // read.
             if (!initial) { WriteBarrier(); Reset(); }
 
-            while((localId = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+            while((localId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
             {
-                Eldelin.Broker.Remoting.PropertyMapping pm = props[localId];
+                Zalsabex.Broker.Remoting.PropertyMapping pm = props[localId];
 
                 switch(pm.LocalId)
             	{
             	    case 0x01:
             	    {
             	        // Unchecked narrowing to Int32, so an out-of-range value wraps.
-            	        _backing__Eldelin_Broker_Api_TruncateSignalPathElement_frombitspersample = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_TruncateSignalPathElement_frombitspersample = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    case 0x02:
             	    {
-            	        _backing__Eldelin_Broker_Api_TruncateSignalPathElement_tobitspersample = (Int32)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            	        _backing__Eldelin_Broker_Api_TruncateSignalPathElement_tobitspersample = (Int32)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             		    break;
             	    }
             	    // Unknown properties are skipped to keep pos aligned.
@@ -604,15 +604,15 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             switch(eid)
             {
-            	default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            	default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
             }
         }
 
-        Int32 Eldelin.Broker.Api.TruncateSignalPathElement.FromBitsPerSample
+        Int32 Zalsabex.Broker.Api.TruncateSignalPathElement.FromBitsPerSample
         {
             get 
             {
@@ -620,7 +620,7 @@ namespace Eldelin.Broker.Api
             }
         }
 
-        Int32 Eldelin.Broker.Api.TruncateSignalPathElement.ToBitsPerSample
+        Int32 Zalsabex.Broker.Api.TruncateSignalPathElement.ToBitsPerSample
         {
             get 
             {

@@ -7,7 +7,7 @@ using Zalsabex.Broker.Remoting;
 using Base;
 using Base;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.Linq;
 
 // This PEQRemixProxy type is a proxy for a remote broker object.
@@ -21,7 +21,7 @@ namespace Eldelin.Broker.Api
 	/// Proxy for a remix: caches its rule list and channel list and forwards rule creation and
 	/// removal to the remote object.
 	/// </summary>
-	public class Eldelin_Broker_Api_PEQRemix_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQRemix_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.PEQRemix
+	public class Eldelin_Broker_Api_PEQRemix_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQRemix_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.PEQRemix
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;
@@ -41,8 +41,8 @@ namespace Eldelin.Broker.Api
 			return result;
 		}
 
-		IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-		long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+		IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+		long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
 		internal void Reset()
 		{
@@ -92,7 +92,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+		void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
 		{
 			switch (eid)
 			{

@@ -6,7 +6,7 @@ using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 using Base;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.Linq;
 
 // This PEQRemixRuleProxy type is a proxy for a remote broker object.
@@ -20,7 +20,7 @@ namespace Eldelin.Broker.Api
 	/// Proxy for one remix rule: caches input and output channel, gain in dB and phase inversion,
 	/// and forwards setters to the remote rule identified by _oid.
 	/// </summary>
-	public class Eldelin_Broker_Api_PEQRemixRule_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQRemixRule_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.PEQRemixRule
+	public class Eldelin_Broker_Api_PEQRemixRule_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_PEQRemixRule_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.PEQRemixRule
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;
@@ -42,8 +42,8 @@ namespace Eldelin.Broker.Api
 			return result;
 		}
 
-		IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-		long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+		IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+		long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
 		internal void Reset()
 		{
@@ -112,7 +112,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+		void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
 		{
 			switch (eid)
 			{

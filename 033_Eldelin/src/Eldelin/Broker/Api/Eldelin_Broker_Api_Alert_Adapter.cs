@@ -1,19 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
     /// <summary>
     /// Adapter type for Alert.
     /// </summary>
-    public class Eldelin_Broker_Api_Alert_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_Alert_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
         ///<summary>Constructor.</summary>
-        public Eldelin_Broker_Api_Alert_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+        public Eldelin_Broker_Api_Alert_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
         {
             _cx = cx;
         }
@@ -21,56 +21,56 @@ namespace Eldelin.Broker.Api
         ///<summary>Create a new Alert.</summary>
         public object Create (long oid)
         {
-            return new Eldelin.Broker.Api.Alert ();
+            return new Zalsabex.Broker.Api.Alert ();
         }
 
         ///<summary>Populate a Alert using the provided byte buffer.</summary>
-        public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
             // The loop ends at tag 0. Each case must read exactly the encoding that Serialize uses
             // for that tag.
-            Eldelin.Broker.Api.Alert o = (Eldelin.Broker.Api.Alert)obj;
+            Zalsabex.Broker.Api.Alert o = (Zalsabex.Broker.Api.Alert)obj;
             int prop;
-            while ((prop = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
+            while ((prop = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
                 var p = props[prop];
                 switch (p.LocalId) {
                     case 1: // alert_id
-                    o.AlertId = Eldelin.Broker.Remoting.RemotingUtils.ReadSooid (r, ref pos);
+                    o.AlertId = Zalsabex.Broker.Remoting.RemotingUtils.ReadSooid (r, ref pos);
                     break;
                     case 2: // type
                     // The integer is cast straight to AlertType with no range check, so values
                     // from a newer peer pass through unchanged.
-                    o.Type = (Eldelin.Broker.Api.AlertType)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+                    o.Type = (Zalsabex.Broker.Api.AlertType)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
                     break;
                     case 3: // sender
-                    o.Sender = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                    o.Sender = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                     break;
                     case 4: // name
-                    o.Name = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                    o.Name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                     break;
                     case 5: // zone_id
                     // The zone id is optional. Its absence is kept as null rather than a default
                     // id.
-                    o.ZoneId = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid (r, ref pos);
+                    o.ZoneId = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalSooid (r, ref pos);
                     break;
                     case 6: // wait_until_idle
-                    o.WaitUntilIdle = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean (r, ref pos);
+                    o.WaitUntilIdle = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean (r, ref pos);
                     break;
                     case 7: // text_key
-                    o.TextKey = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                    o.TextKey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                     break;
                     case 8: // text_parameters
                     {
                         // This is the byte length from BeginLengthPrefix. It is read only to move
                         // past it to the entry count.
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos); // skip dictionary size
-                        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos); // read dictionary count
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos); // skip dictionary size
+                        int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos); // read dictionary count
                         // Unlike the settings lists, the dictionary is not given an initial
                         // capacity.
                         o.TextParameters = new Dictionary<string,string> ();
                         for (int i = 0; i < count; ++i) {
-                            string _key_ = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
-                            string _value_ = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                            string _key_ = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                            string _value_ = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                             // Add throws on a duplicate key, so a stream that repeats a key fails
                             // to populate.
                             o.TextParameters.Add (_key_, _value_);
@@ -87,64 +87,64 @@ namespace Eldelin.Broker.Api
         ///<summary>Serialize a Alert into the supplied stream.</summary>
         public void Serialize (object obj, global::System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.Alert o = (Eldelin.Broker.Api.Alert)obj;
+            Zalsabex.Broker.Api.Alert o = (Zalsabex.Broker.Api.Alert)obj;
             if (o.AlertId != new global::System.Sooid () /* the alert id. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid (o.AlertId, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid (o.AlertId, stream);
             }
 
             // The default AlertType value is not written, so the reader falls back to that same
             // default.
-            if (o.Type != new Eldelin.Broker.Api.AlertType () /* alert type. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger ((int)o.Type, stream);
+            if (o.Type != new Zalsabex.Broker.Api.AlertType () /* alert type. */) {
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger ((int)o.Type, stream);
             }
 
             if (o.Sender != null /* the identification of alert issuer. expect to be alertsystem, playbacksystem, sound, or transportmuse. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString (o.Sender, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString (o.Sender, stream);
             }
 
             if (o.Name != null /* a distinct name for the error, unique to broker. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (4, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString (o.Name, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (4, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString (o.Name, stream);
             }
 
             // The zone id is written only when present. A null means the alert is not tied to a
             // zone.
             if (o.ZoneId != null /* if present, specifies that the error is specific to the zone. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (5, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalSooid (o.ZoneId, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (5, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalSooid (o.ZoneId, stream);
             }
 
             // A false value is omitted and reads back as false.
             if (o.WaitUntilIdle != false /* indicates whether or not the alert should defer until playback is idle. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (6, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean (o.WaitUntilIdle, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (6, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean (o.WaitUntilIdle, stream);
             }
 
             if (o.TextKey != null /* the text to be displayed. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (7, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString (o.TextKey, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (7, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString (o.TextKey, stream);
             }
 
             if (o.TextParameters != null /* the parameters to the text key */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (8, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (8, stream);
                 // The length wraps the count and the key/value strings, so a reader can skip the
                 // whole map.
-                int mark = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix (stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger (o.TextParameters.Count, stream);
+                int mark = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix (stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger (o.TextParameters.Count, stream);
                 // Each entry is written as a key string followed by its value string, and Populate
                 // reads them in that order.
                 foreach (var pair in o.TextParameters) {
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteString (pair.Key, stream);
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteString (pair.Value, stream);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString (pair.Key, stream);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString (pair.Value, stream);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix (stream, mark);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix (stream, mark);
             }
 
             // The zero tag must follow the last property.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
         }
 
         ///<summary>Bind a Alert.</summary>

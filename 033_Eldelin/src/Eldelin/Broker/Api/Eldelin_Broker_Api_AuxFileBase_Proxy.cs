@@ -1,5 +1,5 @@
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -8,7 +8,7 @@ namespace Eldelin.Broker.Api
 	/// Client-side proxy for a remote AuxFileBase object, identified by its remoting context and
 	/// object id; property values are cached locally and refreshed by Populate.
 	/// </summary>
-	public class Eldelin_Broker_Api_AuxFileBase_Proxy : SharedObject<Eldelin_Broker_Api_AuxFileBase_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AuxFileBase
+	public class Eldelin_Broker_Api_AuxFileBase_Proxy : SharedObject<Eldelin_Broker_Api_AuxFileBase_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AuxFileBase
 	{
 		private readonly IRemotingContext _cx;
 		private readonly long _oid;
@@ -39,15 +39,15 @@ namespace Eldelin.Broker.Api
 
 		private long _backing__Eldelin_Broker_Api_AuxFileBase_auxfileid;
 
-		private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_AuxFileBase_broker;
+		private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_AuxFileBase_broker;
 
-		private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AuxFileBase_source;
+		private Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AuxFileBase_source;
 
 		internal void Reset()
 		{
 			 _backing__Eldelin_Broker_Api_AuxFileBase_auxfileid = 0L;
 			 _backing__Eldelin_Broker_Api_AuxFileBase_broker = null;
-			 _backing__Eldelin_Broker_Api_AuxFileBase_source = default(Eldelin.Broker.Api.MediaSource);
+			 _backing__Eldelin_Broker_Api_AuxFileBase_source = default(Zalsabex.Broker.Api.MediaSource);
 		}
 
 		internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -72,20 +72,20 @@ namespace Eldelin.Broker.Api
 				case 2:
 				{ 
 					Eldelin_Broker_Api_AuxFileBase_Proxy gf_self = this;
-					Eldelin.Broker.Api.Broker gf_val;
+					Zalsabex.Broker.Api.Broker gf_val;
 					// The broker arrives as an object reference that the context resolves to a
 					// proxy; it may be null after Reset.
-					gf_val = (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos);
+					gf_val = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos);
 					gf_self._backing__Eldelin_Broker_Api_AuxFileBase_broker = gf_val;
 				} 
 				break;
 				case 3:
 				{ 
 					Eldelin_Broker_Api_AuxFileBase_Proxy gf_self = this;
-					Eldelin.Broker.Api.MediaSource gf_val;
+					Zalsabex.Broker.Api.MediaSource gf_val;
 					// The source is sent as a plain integer and cast to the enum without a range
 					// check.
-					gf_val = (Eldelin.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos);
+					gf_val = (Zalsabex.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos);
 					gf_self._backing__Eldelin_Broker_Api_AuxFileBase_source = gf_val;
 				} 
 				break;
@@ -109,7 +109,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		long Eldelin.Broker.Api.AuxFileBase.AuxFileId
+		long Zalsabex.Broker.Api.AuxFileBase.AuxFileId
 		{
 			get
 			{
@@ -117,7 +117,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		Eldelin.Broker.Api.Broker Eldelin.Broker.Api.AuxFileBase.Broker
+		Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.AuxFileBase.Broker
 		{
 			get
 			{
@@ -125,7 +125,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		Eldelin.Broker.Api.MediaSource Eldelin.Broker.Api.AuxFileBase.Source
+		Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.AuxFileBase.Source
 		{
 			get
 			{

@@ -8,13 +8,13 @@ namespace Eldelin.Broker.Api
   /// NotSupportedException.
   /// </summary>
   public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy
-    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Vendor>, System.Collections.Generic.IList<Eldelin.Broker.Api.Vendor>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.Vendor>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Vendor>, System.Collections.IEnumerable, System.IDataSource
+    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Vendor>, System.Collections.Generic.IList<Zalsabex.Broker.Api.Vendor>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.Vendor>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Vendor>, System.Collections.IEnumerable, System.IDataSource
   {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.Vendor> _backing = new List<Eldelin.Broker.Api.Vendor>();
+    private List<Zalsabex.Broker.Api.Vendor> _backing = new List<Zalsabex.Broker.Api.Vendor>();
 
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
       _cx = cx;
       _oid = oid;
@@ -25,25 +25,25 @@ namespace Eldelin.Broker.Api
       var copy = ((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy)(MemberwiseClone()));
       // This replaces the list on the original object, not on the copy. After the call the copy
       // holds the old list instance, and the original gets a fresh duplicate of it.
-      this._backing = new List<Eldelin.Broker.Api.Vendor>(_backing);
+      this._backing = new List<Zalsabex.Broker.Api.Vendor>(_backing);
       return copy;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get {return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get {return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get {return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get {return _oid; } }
 
     /// <summary>
     /// The wire format is a count followed by that many objects. The new list is fully built before
     /// it replaces the old one, so readers never see a half-filled list. A count of zero gives an
     /// empty list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
-      var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-      var backing = new List<Eldelin.Broker.Api.Vendor>(count);
+      var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+      var backing = new List<Zalsabex.Broker.Api.Vendor>(count);
       for (int i = 0; i < count; i++)
       {
-        var element = ((Eldelin.Broker.Api.Vendor)_cx.GetObject(r, ref pos));
+        var element = ((Zalsabex.Broker.Api.Vendor)_cx.GetObject(r, ref pos));
         backing.Add(element);
       }
       if (initial)
@@ -60,12 +60,12 @@ namespace Eldelin.Broker.Api
       }
     }
 
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
       switch (eid)
       {
         default:
-          throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+          throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
       }
     }
 
@@ -85,7 +85,7 @@ namespace Eldelin.Broker.Api
       get {return false;}
     }
 
-    public void Insert(int index, Eldelin.Broker.Api.Vendor item)
+    public void Insert(int index, Zalsabex.Broker.Api.Vendor item)
     {
       throw new NotSupportedException();
     }
@@ -95,7 +95,7 @@ namespace Eldelin.Broker.Api
       throw new NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.Vendor item)
+    public void Add(Zalsabex.Broker.Api.Vendor item)
     {
       throw new NotSupportedException();
     }
@@ -105,12 +105,12 @@ namespace Eldelin.Broker.Api
       throw new NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.Vendor item)
+    public bool Remove(Zalsabex.Broker.Api.Vendor item)
     {
       throw new NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.Vendor[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.Vendor[] array, int arrayIndex)
     {
       // Read returns the list itself, so the copy happens outside the Read call.
       Read(self => self._backing).CopyTo(array, arrayIndex);
@@ -121,27 +121,27 @@ namespace Eldelin.Broker.Api
       get {return Read(self => self._backing.Count);}
     }
 
-    public int IndexOf(Eldelin.Broker.Api.Vendor item)
+    public int IndexOf(Zalsabex.Broker.Api.Vendor item)
     {
       return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.Vendor this[int index]
+    public Zalsabex.Broker.Api.Vendor this[int index]
     {
       get {return Read(self => self._backing[index]);}
       set {throw new NotSupportedException();}
     }
 
-    public bool Contains(Eldelin.Broker.Api.Vendor item)
+    public bool Contains(Zalsabex.Broker.Api.Vendor item)
     {
       return Read(self => self._backing.Contains(item));
     }
 
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.Vendor> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.Vendor> GetEnumerator()
     {
       // The enumerator belongs to the list that is current at call time. Later updates install a
       // new list rather than modifying that one.
-      return ((System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.Vendor>)(Read(self => self._backing).GetEnumerator()));
+      return ((System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.Vendor>)(Read(self => self._backing).GetEnumerator()));
     }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 
@@ -13,7 +13,7 @@ namespace Eldelin.Broker.Api
 	/// Client-side proxy for the remote Metadata service; each call is posted, serialized and sent,
 	/// and its result comes back through a callback.
 	/// </summary>
-	public class Eldelin_Broker_Api_Metadata_Proxy : SharedObject<Eldelin_Broker_Api_Metadata_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Metadata
+	public class Eldelin_Broker_Api_Metadata_Proxy : SharedObject<Eldelin_Broker_Api_Metadata_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Metadata
 	{
 		private readonly IRemotingContext _cx;
 		private readonly long _oid;
@@ -81,7 +81,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		void Eldelin.Broker.Api.Metadata.AutomaticSearch(IEnumerable<IList<int>> tocs, IEnumerable<IDictionary<string,string>> files, ResultCallback<MetadataSearchResult> cb_result)
+		void Zalsabex.Broker.Api.Metadata.AutomaticSearch(IEnumerable<IList<int>> tocs, IEnumerable<IDictionary<string,string>> files, ResultCallback<MetadataSearchResult> cb_result)
 		{
 			// The request is built and sent on the posted context, and the callback is always
 			// posted back to the captured client context, never run on the remoting thread.
@@ -133,7 +133,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 
-		void Eldelin.Broker.Api.Metadata.UserSearch(string album, string artist, ResultCallback<MetadataSearchResult> cb_result)
+		void Zalsabex.Broker.Api.Metadata.UserSearch(string album, string artist, ResultCallback<MetadataSearchResult> cb_result)
 		{
 			Post(delegate(ClientContext clientcx) {
 				using (System.IO.MemoryStream gf_mem = new System.IO.MemoryStream()) {
@@ -155,7 +155,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 
-		void Eldelin.Broker.Api.Metadata.GetMatchingEditions(long albumid, IEnumerable<IDictionary<string,string>> files, ResultCallback<IList<MatchingEdition>> cb_result)
+		void Zalsabex.Broker.Api.Metadata.GetMatchingEditions(long albumid, IEnumerable<IDictionary<string,string>> files, ResultCallback<IList<MatchingEdition>> cb_result)
 		{
 			Post(delegate(ClientContext clientcx) {
 				using (System.IO.MemoryStream gf_mem = new System.IO.MemoryStream()) {
@@ -196,7 +196,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 
-		void Eldelin.Broker.Api.Metadata.GetStreamingWorkLites(IEnumerable<long> workids, ResultCallback<IList<WorkLite>> cb_result)
+		void Zalsabex.Broker.Api.Metadata.GetStreamingWorkLites(IEnumerable<long> workids, ResultCallback<IList<WorkLite>> cb_result)
 		{
 			Post(delegate(ClientContext clientcx) {
 				using (System.IO.MemoryStream gf_mem = new System.IO.MemoryStream()) {
@@ -231,7 +231,7 @@ namespace Eldelin.Broker.Api
 		/// Whether the server supports GetStreamingWorkLites; this is false until the server sends
 		/// it as true.
 		/// </summary>
-		bool Eldelin.Broker.Api.Metadata.SupportsGetStreamingWorkLites
+		bool Zalsabex.Broker.Api.Metadata.SupportsGetStreamingWorkLites
 		{
 			get
 			{

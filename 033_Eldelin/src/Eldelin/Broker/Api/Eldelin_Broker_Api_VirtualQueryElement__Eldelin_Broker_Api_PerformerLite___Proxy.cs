@@ -7,9 +7,9 @@ namespace Eldelin.Broker.Api
   /// Fields change only through Populate.
   /// </summary>
   public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy
-    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>
+    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>
   {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     /// <summary>
     /// Identity of the remote object. It is readonly, so copies made by Copy keep pointing at the
     /// same remote object.
@@ -17,9 +17,9 @@ namespace Eldelin.Broker.Api
     private readonly long _oid;
 
     private bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___isselected;
-    private Eldelin.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data;
+    private Zalsabex.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data;
     
-    internal Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
       _cx = cx;
       _oid = oid;
@@ -31,8 +31,8 @@ namespace Eldelin.Broker.Api
       return copy;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get {return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get {return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get {return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get {return _oid; } }
 
     /// <summary>
     /// Clears both fields to their defaults so that a property missing from an update ends up unset
@@ -41,14 +41,14 @@ namespace Eldelin.Broker.Api
     internal void Reset()
     {
       _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___isselected = default(bool);
-      _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data = default(Eldelin.Broker.Api.PerformerLite);
+      _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data = default(Zalsabex.Broker.Api.PerformerLite);
     }
 
     /// <summary>
     /// Reads property records from r, starting at pos, until it meets a zero key, and leaves pos
     /// just past them. Keys index into props, so each nonzero key must be a valid index there.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
       if (!initial)
       {
@@ -61,16 +61,16 @@ namespace Eldelin.Broker.Api
       int k;
       // A key of zero ends the record list. An update with no properties therefore still resets
       // the fields and raises Changed.
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
       {
         var p = props[k];
         switch (p.LocalId)
         {
           case 1:
-            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___isselected = ((bool)Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos));
+            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___isselected = ((bool)Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos));
             break;
           case 2:
-            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data = ((Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos));
+            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data = ((Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos));
             break;
           // Unknown properties are skipped by their mapping, which keeps pos aligned for the
           // records that follow.
@@ -87,31 +87,31 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// This type declares no events, so any event id sent to it throws.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
       switch (eid)
       {
         default:
-          throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+          throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
       }
     }
 
-    event Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>> Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>.Changed
+    event Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>> Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>.Changed
     {
       add {AddHandler(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___ChangedEvent, value);}
       remove {RemoveHandler(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___ChangedEvent, value);}
     }
 
-    bool Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>.IsSelected
+    bool Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>.IsSelected
     {
       get {return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___isselected);}
     }
 
-    Eldelin.Broker.Api.PerformerLite Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>.Data
+    Zalsabex.Broker.Api.PerformerLite Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>.Data
     {
       get {return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___data);}
     }
 
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>> Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>>();
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>> Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>>();
   } // Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy
 }

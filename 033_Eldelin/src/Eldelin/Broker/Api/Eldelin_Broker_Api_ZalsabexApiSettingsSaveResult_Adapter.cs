@@ -1,19 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
     /// <summary>
     /// Adapter type for ZalsabexApiSettingsSaveResult.
     /// </summary>
-    public class Eldelin_Broker_Api_ZalsabexApiSettingsSaveResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_ZalsabexApiSettingsSaveResult_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
         ///<summary>Constructor.</summary>
-        public Eldelin_Broker_Api_ZalsabexApiSettingsSaveResult_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+        public Eldelin_Broker_Api_ZalsabexApiSettingsSaveResult_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
         {
             _cx = cx;
         }
@@ -21,36 +21,36 @@ namespace Eldelin.Broker.Api
         ///<summary>Create a new ZalsabexApiSettingsSaveResult.</summary>
         public object Create (long oid)
         {
-            return new Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult ();
+            return new Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult ();
         }
 
         ///<summary>Populate a ZalsabexApiSettingsSaveResult using the provided byte buffer.</summary>
-        public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
             // The loop ends at tag 0. It has the same layout as the button-press result, minus the
             // message tag.
-            Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult o = (Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult)obj;
+            Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult o = (Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult)obj;
             int prop;
-            while ((prop = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
+            while ((prop = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
                 var p = props[prop];
                 switch (p.LocalId) {
                     case 1: // is_success
-                    o.IsSuccess = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean (r, ref pos);
+                    o.IsSuccess = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean (r, ref pos);
                     break;
                     case 2: // settings_json
-                    o.SettingsJson = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                    o.SettingsJson = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                     break;
                     case 3: // errors
                     {
                         // This is the byte length of the list, written by BeginLengthPrefix. It is
                         // read and discarded to reach the count.
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos); // skip array size
-                        int n = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos); // skip array size
+                        int n = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r, ref pos);
                         // The capacity is clamped to the bytes remaining, so a bad count cannot
                         // allocate a huge list. A negative count gives capacity 0 and no items.
                         o.Errors = new List<global::System.String> (Math.Max (0, Math.Min (n, r.Length - pos)));
                         for (int i = 0; i < n; ++i) {
-                            var tmp = Eldelin.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
+                            var tmp = Zalsabex.Broker.Remoting.RemotingUtils.ReadString (r, ref pos);
                             o.Errors.Add (tmp);
                         }
                     }
@@ -66,31 +66,31 @@ namespace Eldelin.Broker.Api
         ///<summary>Serialize a ZalsabexApiSettingsSaveResult into the supplied stream.</summary>
         public void Serialize (object obj, global::System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult o = (Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult)obj;
+            Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult o = (Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult)obj;
             // A false value is not written, so the reader sees false whether it was sent or not.
             if (o.IsSuccess != false /* indicates success/failure of the settings saving. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean (o.IsSuccess, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean (o.IsSuccess, stream);
             }
 
             if (o.SettingsJson != null /* json serialization of new apisetting data. or, null if nothing needs to change.  */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString (o.SettingsJson, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString (o.SettingsJson, stream);
             }
 
             if (o.Errors != null /* if failure, indicates which settings items have specific errors. */) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
                 // The length covers the count and the items, so a reader can skip the whole list.
-                int mark = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix (stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger (o.Errors.Count, stream);
+                int mark = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix (stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger (o.Errors.Count, stream);
                 foreach (var item in o.Errors) {
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteString (item, stream);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString (item, stream);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix (stream, mark);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix (stream, mark);
             }
 
             // The zero tag ends the property list.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
         }
 
         ///<summary>Bind a ZalsabexApiSettingsSaveResult.</summary>

@@ -7,11 +7,11 @@ namespace Eldelin.Broker.Api
     /// Adapter for AlbumQueryOrdering: writes each non-default field as a tag and value, ends with
     /// tag 0, and reads the same layout back.
     /// </summary>
-    public class Eldelin_Broker_Api_AlbumQueryOrdering_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_AlbumQueryOrdering_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
     
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-        public Eldelin_Broker_Api_AlbumQueryOrdering_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        public Eldelin_Broker_Api_AlbumQueryOrdering_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
         { _cx = cx; }
     
         /// <summary>
@@ -19,37 +19,37 @@ namespace Eldelin.Broker.Api
         /// Serialize's skip-on-default rule relies on.
         /// </summary>
         public object Create(long oid)
-        { return new Eldelin.Broker.Api.AlbumQueryOrdering(); }
+        { return new Zalsabex.Broker.Api.AlbumQueryOrdering(); }
         
         /// <summary>
         /// The initial flag is not consulted; the same decoding runs on first fill and on later
         /// updates.
         /// </summary>
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
-            Eldelin.Broker.Api.AlbumQueryOrdering h = (Eldelin.Broker.Api.AlbumQueryOrdering)obj;
+            Zalsabex.Broker.Api.AlbumQueryOrdering h = (Zalsabex.Broker.Api.AlbumQueryOrdering)obj;
             int flag;
             // Fields arrive as tag/value pairs until a zero tag, which is why tag 0 can never name
             // a field. A stream missing the zero terminator keeps reading past this record.
-            while((flag = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
+            while((flag = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
             {
                 // The tag read from the stream indexes props, not the switch; props maps the
                 // sender's tag to this side's LocalId, so tags may differ between the two ends. A
                 // tag at or beyond props.Length throws IndexOutOfRangeException.
-                Eldelin.Broker.Remoting.PropertyMapping p = props[flag];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[flag];
                 // Cases are keyed by LocalId; any LocalId this adapter does not know is passed to
                 // p.Skip so fields from a newer peer are stepped over instead of desynchronising
                 // pos.
                 switch(p.LocalId)
                 {
-                    case 1: h.Ordering = (Eldelin.Broker.Api.AlbumOrdering)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                    case 2: h.Direction = (Eldelin.Broker.Api.OrderingDirection)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                    case 3: h.OrderByLastFirstName = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                    case 4: h.OrderComposersByLastFirstName = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                    case 5: h.OrderVariousArtistsByAlbumTitle = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                    case 6: h.AlbumDatePreference = (Eldelin.Broker.Api.AlbumDatePreference)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                    case 7: h.RandomSeed = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                    case 8: h.VariousArtistsSortKey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break;
+                    case 1: h.Ordering = (Zalsabex.Broker.Api.AlbumOrdering)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 2: h.Direction = (Zalsabex.Broker.Api.OrderingDirection)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 3: h.OrderByLastFirstName = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                    case 4: h.OrderComposersByLastFirstName = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                    case 5: h.OrderVariousArtistsByAlbumTitle = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                    case 6: h.AlbumDatePreference = (Zalsabex.Broker.Api.AlbumDatePreference)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 7: h.RandomSeed = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 8: h.VariousArtistsSortKey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos); break;
                     default: p.Skip(r, ref pos); break;
                 }
             }
@@ -57,7 +57,7 @@ namespace Eldelin.Broker.Api
         
         public void Serialize(object obj, System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.AlbumQueryOrdering h = (Eldelin.Broker.Api.AlbumQueryOrdering)obj;
+            Zalsabex.Broker.Api.AlbumQueryOrdering h = (Zalsabex.Broker.Api.AlbumQueryOrdering)obj;
 
             // Zero-valued fields are not written at all, so a reader that never sees tag 1 keeps
             // whatever Ordering the object already had. For a fresh object from Create that is the
@@ -67,57 +67,57 @@ namespace Eldelin.Broker.Api
             {
                 // The tag numbers written here must match the sender-side numbering expected by
                 // the peer's props table; renumbering a field breaks older peers.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Ordering, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Ordering, stream);
             }
 
             if ((int)(h.Direction) != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Direction, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Direction, stream);
             }
 
             if (h.OrderByLastFirstName)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderByLastFirstName, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderByLastFirstName, stream);
             }
 
             if (h.OrderComposersByLastFirstName)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderComposersByLastFirstName, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderComposersByLastFirstName, stream);
             }
 
             if (h.OrderVariousArtistsByAlbumTitle)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderVariousArtistsByAlbumTitle, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderVariousArtistsByAlbumTitle, stream);
             }
 
             if ((int)(h.AlbumDatePreference) != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)h.AlbumDatePreference, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)h.AlbumDatePreference, stream);
             }
 
             if (h.RandomSeed != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.RandomSeed, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.RandomSeed, stream);
             }
 
             // Only null is skipped; an empty string is still written, so null and empty stay
             // distinct across the link.
             if (h.VariousArtistsSortKey != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.VariousArtistsSortKey, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.VariousArtistsSortKey, stream);
             }
 
             // Terminator required by Populate; writing it is what ends the reader's loop even when
             // every field above was skipped.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
         }
         
         /// <summary>
@@ -143,29 +143,29 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Adapter for DeleteResult: a nested DeletePreview plus a status code.
     /// </summary>
-    public class Eldelin_Broker_Api_DeleteResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_DeleteResult_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
     
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-        public Eldelin_Broker_Api_DeleteResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        public Eldelin_Broker_Api_DeleteResult_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
         { _cx = cx; }
     
         public object Create(long oid)
-        { return new Eldelin.Broker.Api.DeleteResult(); }
+        { return new Zalsabex.Broker.Api.DeleteResult(); }
         
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
-            Eldelin.Broker.Api.DeleteResult h = (Eldelin.Broker.Api.DeleteResult)obj;
+            Zalsabex.Broker.Api.DeleteResult h = (Zalsabex.Broker.Api.DeleteResult)obj;
             int flag;
-            while((flag = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
+            while((flag = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[flag];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[flag];
                 switch(p.LocalId)
                 {
                     // The nested object is decoded by the context, which reads its own tagged
                     // fields and zero terminator; pos lands just after it.
-                    case 1: h.Preview = (Eldelin.Broker.Api.DeletePreview)_cx.GetObject(r, ref pos); break;
-                    case 2: h.Status = (Eldelin.Broker.Api.DeleteStatus)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 1: h.Preview = (Zalsabex.Broker.Api.DeletePreview)_cx.GetObject(r, ref pos); break;
+                    case 2: h.Status = (Zalsabex.Broker.Api.DeleteStatus)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
                     default: p.Skip(r, ref pos); break;
                 }
             }
@@ -173,13 +173,13 @@ namespace Eldelin.Broker.Api
         
         public void Serialize(object obj, System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.DeleteResult h = (Eldelin.Broker.Api.DeleteResult)obj;
+            Zalsabex.Broker.Api.DeleteResult h = (Zalsabex.Broker.Api.DeleteResult)obj;
 
             // A null Preview is omitted rather than written, so on the reader it stays null on a
             // new object.
             if (h.Preview != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
                 _cx.PutObject(h.Preview, stream);
             }
 
@@ -187,11 +187,11 @@ namespace Eldelin.Broker.Api
             // member by default.
             if ((int)(h.Status) != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Status, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Status, stream);
             }
 
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
         }
         
         public void Bind(object obj) {}
@@ -210,30 +210,30 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Adapter for DeletePreview: an action code and optional nested track and album summaries.
     /// </summary>
-    public class Eldelin_Broker_Api_DeletePreview_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_DeletePreview_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
     
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-        public Eldelin_Broker_Api_DeletePreview_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        public Eldelin_Broker_Api_DeletePreview_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
         { _cx = cx; }
     
         public object Create(long oid)
-        { return new Eldelin.Broker.Api.DeletePreview(); }
+        { return new Zalsabex.Broker.Api.DeletePreview(); }
         
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
-            Eldelin.Broker.Api.DeletePreview h = (Eldelin.Broker.Api.DeletePreview)obj;
+            Zalsabex.Broker.Api.DeletePreview h = (Zalsabex.Broker.Api.DeletePreview)obj;
             int flag;
-            while((flag = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
+            while((flag = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[flag];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[flag];
                 switch(p.LocalId)
                 {
-                    case 1: h.Action = (Eldelin.Broker.Api.DeleteAction)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 1: h.Action = (Zalsabex.Broker.Api.DeleteAction)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
                     // Track and Album are read through the context, so their own adapters decide
                     // their layout.
-                    case 2: h.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos); break;
-                    case 3: h.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos); break;
+                    case 2: h.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos); break;
+                    case 3: h.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos); break;
                     default: p.Skip(r, ref pos); break;
                 }
             }
@@ -241,28 +241,28 @@ namespace Eldelin.Broker.Api
         
         public void Serialize(object obj, System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.DeletePreview h = (Eldelin.Broker.Api.DeletePreview)obj;
+            Zalsabex.Broker.Api.DeletePreview h = (Zalsabex.Broker.Api.DeletePreview)obj;
 
             // An Action of 0 is left off the wire, like the other enum fields here.
             if ((int)(h.Action) != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Action, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)h.Action, stream);
             }
 
             if (h.Track != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
                 _cx.PutObject(h.Track, stream);
             }
 
             if (h.Album != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
                 _cx.PutObject(h.Album, stream);
             }
 
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
         }
         
         public void Bind(object obj) {}
@@ -283,28 +283,28 @@ namespace Eldelin.Broker.Api
     /// edit wrapper sent as a nested object, so a null wrapper means "not part of this edit" and is
     /// simply not written.
     /// </summary>
-    public class Eldelin_Broker_Api_PerformerEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_PerformerEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
     
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-        public Eldelin_Broker_Api_PerformerEdit_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        public Eldelin_Broker_Api_PerformerEdit_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
         { _cx = cx; }
     
         public object Create(long oid)
-        { return new Eldelin.Broker.Api.PerformerEdit(); }
+        { return new Zalsabex.Broker.Api.PerformerEdit(); }
         
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
-            Eldelin.Broker.Api.PerformerEdit h = (Eldelin.Broker.Api.PerformerEdit)obj;
+            Zalsabex.Broker.Api.PerformerEdit h = (Zalsabex.Broker.Api.PerformerEdit)obj;
             int flag;
-            while((flag = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
+            while((flag = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[flag];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[flag];
                 switch(p.LocalId)
                 {
                     // PerformerId is read as a 64-bit value; an id of 0 is never written, so it
                     // reads as unset.
-                    case 1: h.PerformerId = Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos); break;
+                    case 1: h.PerformerId = Zalsabex.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos); break;
                     // The casts assume the peer sent the matching wrapper type for this LocalId; a
                     // different type throws InvalidCastException.
                     case 2: h.IsClassicalComposer = (Zalsabex.Broker.Api.EditOptionalVal<bool>)_cx.GetObject(r, ref pos); break;
@@ -326,7 +326,7 @@ namespace Eldelin.Broker.Api
                     case 18: h.AlsoKnownAs = (Zalsabex.Broker.Api.EditList<string>)_cx.GetObject(r, ref pos); break;
                     // ClearMetadataEdits is only sent when true, so false and absent mean the same
                     // thing.
-                    case 19: h.ClearMetadataEdits = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                    case 19: h.ClearMetadataEdits = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
                     default: p.Skip(r, ref pos); break;
                 }
             }
@@ -334,128 +334,128 @@ namespace Eldelin.Broker.Api
         
         public void Serialize(object obj, System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.PerformerEdit h = (Eldelin.Broker.Api.PerformerEdit)obj;
+            Zalsabex.Broker.Api.PerformerEdit h = (Zalsabex.Broker.Api.PerformerEdit)obj;
 
             // Order of the blocks below follows tag numbers 1 to 19; the reader accepts any order,
             // but the zero terminator must stay last.
             if (h.PerformerId != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(h.PerformerId, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(h.PerformerId, stream);
             }
 
             // Null wrappers are skipped, so the reader keeps null for each field the edit leaves
             // alone.
             if (h.IsClassicalComposer != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
                 _cx.PutObject(h.IsClassicalComposer, stream);
             }
 
             if (h.Type != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
                 _cx.PutObject(h.Type, stream);
             }
 
             if (h.Rating != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
                 _cx.PutObject(h.Rating, stream);
             }
 
             if (h.Name != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
                 _cx.PutObject(h.Name, stream);
             }
 
             if (h.LastFirstName != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
                 _cx.PutObject(h.LastFirstName, stream);
             }
 
             if (h.BirthPlace != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
                 _cx.PutObject(h.BirthPlace, stream);
             }
 
             if (h.DeathPlace != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
                 _cx.PutObject(h.DeathPlace, stream);
             }
 
             if (h.Country != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
                 _cx.PutObject(h.Country, stream);
             }
 
             if (h.BirthDate != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
                 _cx.PutObject(h.BirthDate, stream);
             }
 
             if (h.DeathDate != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
                 _cx.PutObject(h.DeathDate, stream);
             }
 
             if (h.YearsActive != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
                 _cx.PutObject(h.YearsActive, stream);
             }
 
             if (h.Images != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
                 _cx.PutObject(h.Images, stream);
             }
 
             if (h.MainImage != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
                 _cx.PutObject(h.MainImage, stream);
             }
 
             if (h.Relationships != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
                 _cx.PutObject(h.Relationships, stream);
             }
 
             if (h.RelatedUrls != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
                 _cx.PutObject(h.RelatedUrls, stream);
             }
 
             if (h.Genres != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
                 _cx.PutObject(h.Genres, stream);
             }
 
             if (h.AlsoKnownAs != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
                 _cx.PutObject(h.AlsoKnownAs, stream);
             }
 
             // A false flag writes nothing, matching the default on a new object.
             if (h.ClearMetadataEdits)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(19, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearMetadataEdits, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(19, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearMetadataEdits, stream);
             }
 
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
         }
         
         public void Bind(object obj) {}
@@ -475,23 +475,23 @@ namespace Eldelin.Broker.Api
     /// Adapter for PerformerEditInfo, the read-side counterpart of PerformerEdit: it uses the Info
     /// wrapper types and a nested performer summary, and it has no tag 19 clear flag.
     /// </summary>
-    public class Eldelin_Broker_Api_PerformerEditInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_PerformerEditInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
     
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-        public Eldelin_Broker_Api_PerformerEditInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        public Eldelin_Broker_Api_PerformerEditInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
         { _cx = cx; }
     
         public object Create(long oid)
-        { return new Eldelin.Broker.Api.PerformerEditInfo(); }
+        { return new Zalsabex.Broker.Api.PerformerEditInfo(); }
         
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
-            Eldelin.Broker.Api.PerformerEditInfo h = (Eldelin.Broker.Api.PerformerEditInfo)obj;
+            Zalsabex.Broker.Api.PerformerEditInfo h = (Zalsabex.Broker.Api.PerformerEditInfo)obj;
             int flag;
-            while((flag = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
+            while((flag = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[flag];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[flag];
                 switch(p.LocalId)
                 {
                     case 1: h.Performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos); break;
@@ -510,10 +510,10 @@ namespace Eldelin.Broker.Api
                     case 14: h.MainImage = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos); break;
                     // Relationships here hold PerformerRelationship, not the edit form used by
                     // PerformerEdit; the two must not be swapped.
-                    case 15: h.Relationships = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerRelationship>)_cx.GetObject(r, ref pos); break;
-                    case 16: h.RelatedUrls = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.RelatedUrl>)_cx.GetObject(r, ref pos); break;
-                    case 17: h.Genres = (Eldelin.Broker.Api.EditListInfo<string>)_cx.GetObject(r, ref pos); break;
-                    case 18: h.AlsoKnownAs = (Eldelin.Broker.Api.EditListInfo<string>)_cx.GetObject(r, ref pos); break;
+                    case 15: h.Relationships = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerRelationship>)_cx.GetObject(r, ref pos); break;
+                    case 16: h.RelatedUrls = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.RelatedUrl>)_cx.GetObject(r, ref pos); break;
+                    case 17: h.Genres = (Zalsabex.Broker.Api.EditListInfo<string>)_cx.GetObject(r, ref pos); break;
+                    case 18: h.AlsoKnownAs = (Zalsabex.Broker.Api.EditListInfo<string>)_cx.GetObject(r, ref pos); break;
                     default: p.Skip(r, ref pos); break;
                 }
             }
@@ -521,118 +521,118 @@ namespace Eldelin.Broker.Api
         
         public void Serialize(object obj, System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.PerformerEditInfo h = (Eldelin.Broker.Api.PerformerEditInfo)obj;
+            Zalsabex.Broker.Api.PerformerEditInfo h = (Zalsabex.Broker.Api.PerformerEditInfo)obj;
 
             // Every field is a nested object, so each is sent only when not null.
             if (h.Performer != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
                 _cx.PutObject(h.Performer, stream);
             }
 
             if (h.IsClassicalComposer != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
                 _cx.PutObject(h.IsClassicalComposer, stream);
             }
 
             if (h.Type != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
                 _cx.PutObject(h.Type, stream);
             }
 
             if (h.Rating != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
                 _cx.PutObject(h.Rating, stream);
             }
 
             if (h.Name != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
                 _cx.PutObject(h.Name, stream);
             }
 
             if (h.LastFirstName != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
                 _cx.PutObject(h.LastFirstName, stream);
             }
 
             if (h.BirthPlace != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
                 _cx.PutObject(h.BirthPlace, stream);
             }
 
             if (h.DeathPlace != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
                 _cx.PutObject(h.DeathPlace, stream);
             }
 
             if (h.Country != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
                 _cx.PutObject(h.Country, stream);
             }
 
             if (h.BirthDate != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
                 _cx.PutObject(h.BirthDate, stream);
             }
 
             if (h.DeathDate != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
                 _cx.PutObject(h.DeathDate, stream);
             }
 
             if (h.YearsActive != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
                 _cx.PutObject(h.YearsActive, stream);
             }
 
             if (h.Images != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(13, stream);
                 _cx.PutObject(h.Images, stream);
             }
 
             if (h.MainImage != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(14, stream);
                 _cx.PutObject(h.MainImage, stream);
             }
 
             if (h.Relationships != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(15, stream);
                 _cx.PutObject(h.Relationships, stream);
             }
 
             if (h.RelatedUrls != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(16, stream);
                 _cx.PutObject(h.RelatedUrls, stream);
             }
 
             if (h.Genres != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(17, stream);
                 _cx.PutObject(h.Genres, stream);
             }
 
             if (h.AlsoKnownAs != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(18, stream);
                 _cx.PutObject(h.AlsoKnownAs, stream);
             }
 
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
         }
         
         public void Bind(object obj) {}
@@ -652,29 +652,29 @@ namespace Eldelin.Broker.Api
     /// Adapter for PerformerRelationshipEdit: the related performer as a 64-bit id and the kind of
     /// relationship.
     /// </summary>
-    public class Eldelin_Broker_Api_PerformerRelationshipEdit_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+    public class Eldelin_Broker_Api_PerformerRelationshipEdit_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
     {
     
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-        public Eldelin_Broker_Api_PerformerRelationshipEdit_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+        public Eldelin_Broker_Api_PerformerRelationshipEdit_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
         { _cx = cx; }
     
         public object Create(long oid)
-        { return new Eldelin.Broker.Api.PerformerRelationshipEdit(); }
+        { return new Zalsabex.Broker.Api.PerformerRelationshipEdit(); }
         
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
         {
-            Eldelin.Broker.Api.PerformerRelationshipEdit h = (Eldelin.Broker.Api.PerformerRelationshipEdit)obj;
+            Zalsabex.Broker.Api.PerformerRelationshipEdit h = (Zalsabex.Broker.Api.PerformerRelationshipEdit)obj;
             int flag;
-            while((flag = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
+            while((flag = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 /* eof */)
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[flag];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[flag];
                 switch(p.LocalId)
                 {
                     // Performer is an id here, not a nested object, so it is read directly as a
                     // long.
-                    case 1: h.Performer = Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos); break;
-                    case 2: h.RelationshipType = (Eldelin.Broker.Api.PerformerRelationshipType)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case 1: h.Performer = Zalsabex.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos); break;
+                    case 2: h.RelationshipType = (Zalsabex.Broker.Api.PerformerRelationshipType)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
                     default: p.Skip(r, ref pos); break;
                 }
             }
@@ -682,23 +682,23 @@ namespace Eldelin.Broker.Api
         
         public void Serialize(object obj, System.IO.Stream stream)
         {
-            Eldelin.Broker.Api.PerformerRelationshipEdit h = (Eldelin.Broker.Api.PerformerRelationshipEdit)obj;
+            Zalsabex.Broker.Api.PerformerRelationshipEdit h = (Zalsabex.Broker.Api.PerformerRelationshipEdit)obj;
 
             // An id of 0 is not written and reads back as 0 on a new object.
             if (h.Performer != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(h.Performer, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(h.Performer, stream);
             }
 
             // A RelationshipType whose integer value is 0 is omitted, the same as the other enums.
             if ((int)(h.RelationshipType) != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)h.RelationshipType, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)h.RelationshipType, stream);
             }
 
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream); // eof
         }
         
         public void Bind(object obj) {}

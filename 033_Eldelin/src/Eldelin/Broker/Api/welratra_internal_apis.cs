@@ -11,24 +11,24 @@ namespace Eldelin.Broker.Api
 	:
 	Eldelin.Concurrency.SharedObject<
 				Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexVenue___Proxy,
-				Eldelin.Broker.RemotingThread
+				Zalsabex.Broker.RemotingThread
 			>,
-			Eldelin.Broker.Remoting.IReferenceTypeProxy,
-	Eldelin.Broker.Api.DataList<
-				Eldelin.Broker.Api.ZenvenexVenue
+			Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+	Zalsabex.Broker.Api.DataList<
+				Zalsabex.Broker.Api.ZenvenexVenue
 			>
 	{
 		private List<
-				Eldelin.Broker.Api.ZenvenexVenue
+				Zalsabex.Broker.Api.ZenvenexVenue
 			> _backing = new List<
-				Eldelin.Broker.Api.ZenvenexVenue
+				Zalsabex.Broker.Api.ZenvenexVenue
 			>();
 		
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 		private readonly long _oid;
 		
 		internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexVenue___Proxy(
-				Eldelin.Broker.Remoting.IRemotingContext cx,
+				Zalsabex.Broker.Remoting.IRemotingContext cx,
 				long oid
 		) {
 			_cx = cx;
@@ -39,45 +39,45 @@ namespace Eldelin.Broker.Api
 			var h =
 			(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexVenue___Proxy)MemberwiseClone();
 			_backing = new List<
-				Eldelin.Broker.Api.ZenvenexVenue
+				Zalsabex.Broker.Api.ZenvenexVenue
 			>(
 				_backing
 			);
 			return h;
 		}
 		
-		Eldelin.Broker.Remoting.IRemotingContext
-		Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+		Zalsabex.Broker.Remoting.IRemotingContext
+		Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
 			get {
 				return _cx;
 			}
 		}
 		
 		long
-		Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+		Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
 			get {
 				return _oid;
 			}
 		}
 		
 		internal void Populate(
-				Eldelin.Broker.Remoting.PropertyMapping[] props,
+				Zalsabex.Broker.Remoting.PropertyMapping[] props,
 				bool initial,
 				byte[] r,
 				ref int pos
 		) {
 			// The count comes first in the stream and sizes the new list; a count of zero leaves
 			// the list empty and reads nothing more.
-			var cnt = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			var cnt = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			var tmp = new List<
-				Eldelin.Broker.Api.ZenvenexVenue
+				Zalsabex.Broker.Api.ZenvenexVenue
 			>(
 				cnt
 			);
 			// All items are read into a fresh list before anything is replaced, so if a read
 			// throws partway, the old contents stay in place and no event fires.
 			for(var i = 0; i < cnt; i++) {
-				var h = ((Eldelin.Broker.Api.ZenvenexVenue)_cx.GetObject(
+				var h = ((Zalsabex.Broker.Api.ZenvenexVenue)_cx.GetObject(
 				r,
 				ref pos));
 				tmp.Add( h );
@@ -100,13 +100,13 @@ namespace Eldelin.Broker.Api
 		}
 		
 		void
-		Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+		Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 				int eid,
 				byte[] r,
 				ref int pos
 		) {
 			// This list has no server events, so any event id sent to it is refused.
-			throw new Eldelin.Broker.Remoting.MissingEventException(
+			throw new Zalsabex.Broker.Remoting.MissingEventException(
 					"unknown event id: " + eid
 			);
 		}
@@ -136,7 +136,7 @@ namespace Eldelin.Broker.Api
 		public void
 		Insert(
 			int index, 
-			 Eldelin.Broker.Api.ZenvenexVenue item
+			 Zalsabex.Broker.Api.ZenvenexVenue item
 		) {
 			throw new NotSupportedException();
 		}
@@ -150,7 +150,7 @@ namespace Eldelin.Broker.Api
 		
 		public void
 		Add(
-			 Eldelin.Broker.Api.ZenvenexVenue item
+			 Zalsabex.Broker.Api.ZenvenexVenue item
 		) {
 			throw new NotSupportedException();
 		}
@@ -163,14 +163,14 @@ namespace Eldelin.Broker.Api
 		
 		public bool
 		Remove(
-			 Eldelin.Broker.Api.ZenvenexVenue item
+			 Zalsabex.Broker.Api.ZenvenexVenue item
 		) {
 			throw new NotSupportedException();
 		}
 		
 		public void
 		CopyTo(
-			 Eldelin.Broker.Api.ZenvenexVenue[] array, 
+			 Zalsabex.Broker.Api.ZenvenexVenue[] array, 
 			int arrayIndex
 		) {
 			Read(x => x._backing).CopyTo(array, arrayIndex);
@@ -191,13 +191,13 @@ namespace Eldelin.Broker.Api
 		}
 		
 		public int IndexOf(
-				 Eldelin.Broker.Api.ZenvenexVenue item
+				 Zalsabex.Broker.Api.ZenvenexVenue item
 		) {
 			return Read(x => x._backing.IndexOf(item));
 		}
 		
 		public 
-			Eldelin.Broker.Api.ZenvenexVenue
+			Zalsabex.Broker.Api.ZenvenexVenue
 		this[int index] {
 			get {
 				return Read(
@@ -211,13 +211,13 @@ namespace Eldelin.Broker.Api
 		
 		public bool
 		Contains(
-			 Eldelin.Broker.Api.ZenvenexVenue item
+			 Zalsabex.Broker.Api.ZenvenexVenue item
 		) {
 			return Read(x => x._backing.Contains(item));
 		}
 		
 		public IEnumerator<
-				Eldelin.Broker.Api.ZenvenexVenue
+				Zalsabex.Broker.Api.ZenvenexVenue
 			> GetEnumerator() {
 			// This enumerates the list that is current at the call; a later update does not
 			// disturb it.
@@ -272,24 +272,24 @@ namespace Eldelin.Broker.Api
 	:
 	Eldelin.Concurrency.SharedObject<
 				Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TagLite___Proxy,
-				Eldelin.Broker.RemotingThread
+				Zalsabex.Broker.RemotingThread
 			>,
-			Eldelin.Broker.Remoting.IReferenceTypeProxy,
-	Eldelin.Broker.Api.DataList<
-				Eldelin.Broker.Api.TagLite
+			Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+	Zalsabex.Broker.Api.DataList<
+				Zalsabex.Broker.Api.TagLite
 			>
 	{
 		private List<
-				Eldelin.Broker.Api.TagLite
+				Zalsabex.Broker.Api.TagLite
 			> _backing = new List<
-				Eldelin.Broker.Api.TagLite
+				Zalsabex.Broker.Api.TagLite
 			>();
 		
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 		private readonly long _oid;
 		
 		internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TagLite___Proxy(
-				Eldelin.Broker.Remoting.IRemotingContext cx,
+				Zalsabex.Broker.Remoting.IRemotingContext cx,
 				long oid
 		) {
 			_cx = cx;
@@ -300,45 +300,45 @@ namespace Eldelin.Broker.Api
 			var h =
 			(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TagLite___Proxy)MemberwiseClone();
 			_backing = new List<
-				Eldelin.Broker.Api.TagLite
+				Zalsabex.Broker.Api.TagLite
 			>(
 				_backing
 			);
 			return h;
 		}
 		
-		Eldelin.Broker.Remoting.IRemotingContext
-		Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+		Zalsabex.Broker.Remoting.IRemotingContext
+		Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
 			get {
 				return _cx;
 			}
 		}
 		
 		long
-		Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+		Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
 			get {
 				return _oid;
 			}
 		}
 		
 		internal void Populate(
-				Eldelin.Broker.Remoting.PropertyMapping[] props,
+				Zalsabex.Broker.Remoting.PropertyMapping[] props,
 				bool initial,
 				byte[] r,
 				ref int pos
 		) {
 			// The count comes first in the stream and sizes the new list; a count of zero leaves
 			// the list empty and reads nothing more.
-			var cnt = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			var cnt = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			var tmp = new List<
-				Eldelin.Broker.Api.TagLite
+				Zalsabex.Broker.Api.TagLite
 			>(
 				cnt
 			);
 			// All items are read into a fresh list before anything is replaced, so if a read
 			// throws partway, the old contents stay in place and no event fires.
 			for(var i = 0; i < cnt; i++) {
-				var h = ((Eldelin.Broker.Api.TagLite)_cx.GetObject(
+				var h = ((Zalsabex.Broker.Api.TagLite)_cx.GetObject(
 				r,
 				ref pos));
 				tmp.Add( h );
@@ -361,13 +361,13 @@ namespace Eldelin.Broker.Api
 		}
 		
 		void
-		Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
+		Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(
 				int eid,
 				byte[] r,
 				ref int pos
 		) {
 			// This list has no server events, so any event id sent to it is refused.
-			throw new Eldelin.Broker.Remoting.MissingEventException(
+			throw new Zalsabex.Broker.Remoting.MissingEventException(
 					"unknown event id: " + eid
 			);
 		}
@@ -397,7 +397,7 @@ namespace Eldelin.Broker.Api
 		public void
 		Insert(
 			int index, 
-			 Eldelin.Broker.Api.TagLite item
+			 Zalsabex.Broker.Api.TagLite item
 		) {
 			throw new NotSupportedException();
 		}
@@ -411,7 +411,7 @@ namespace Eldelin.Broker.Api
 		
 		public void
 		Add(
-			 Eldelin.Broker.Api.TagLite item
+			 Zalsabex.Broker.Api.TagLite item
 		) {
 			throw new NotSupportedException();
 		}
@@ -424,14 +424,14 @@ namespace Eldelin.Broker.Api
 		
 		public bool
 		Remove(
-			 Eldelin.Broker.Api.TagLite item
+			 Zalsabex.Broker.Api.TagLite item
 		) {
 			throw new NotSupportedException();
 		}
 		
 		public void
 		CopyTo(
-			 Eldelin.Broker.Api.TagLite[] array, 
+			 Zalsabex.Broker.Api.TagLite[] array, 
 			int arrayIndex
 		) {
 			Read(x => x._backing).CopyTo(array, arrayIndex);
@@ -452,13 +452,13 @@ namespace Eldelin.Broker.Api
 		}
 		
 		public int IndexOf(
-				 Eldelin.Broker.Api.TagLite item
+				 Zalsabex.Broker.Api.TagLite item
 		) {
 			return Read(x => x._backing.IndexOf(item));
 		}
 		
 		public 
-			Eldelin.Broker.Api.TagLite
+			Zalsabex.Broker.Api.TagLite
 		this[int index] {
 			get {
 				return Read(
@@ -472,13 +472,13 @@ namespace Eldelin.Broker.Api
 		
 		public bool
 		Contains(
-			 Eldelin.Broker.Api.TagLite item
+			 Zalsabex.Broker.Api.TagLite item
 		) {
 			return Read(x => x._backing.Contains(item));
 		}
 		
 		public IEnumerator<
-				Eldelin.Broker.Api.TagLite
+				Zalsabex.Broker.Api.TagLite
 			> GetEnumerator() {
 			// This enumerates the list that is current at the call; a later update does not
 			// disturb it.

@@ -4,17 +4,17 @@ using System.IO;
 using System.Linq;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 namespace Eldelin.Broker.Remoting {
     /// <summary>
     /// This is an adapter for type Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>
     /// </summary>
     [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+    public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
         
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         
-        public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+        public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
             this._cx = cx;
         }
         
@@ -32,35 +32,35 @@ namespace Eldelin.Broker.Remoting {
             return new Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Proxy(_cx, oid);
         }
         
-        public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
             Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Proxy __obj = ((Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___Proxy)(obj));
             __obj.Populate(props, initial, r, ref pos);
         }
         
         public void Serialize(object obj, System.IO.Stream stream) {
-            Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase> __obj = ((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)(obj));
+            Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase> __obj = ((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)(obj));
             // Each property is written as a field tag then its value, and a property at its
             // default (zero count, null sections) is skipped entirely; the reader has to treat a
             // missing tag as the default.
             if ((__obj.Count != 0)) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(__obj.Count, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(__obj.Count, stream);
             }
             if ((__obj.SelectedCount != 0)) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(__obj.SelectedCount, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(__obj.SelectedCount, stream);
             }
             if ((__obj.Sections != null)) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
                 _cx.PutObject(__obj.Sections, stream, false);
             }
             // Tag 0 ends the property list, so 0 can never be used as a property tag and this must
             // come after every property.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
         }
         
         public void Bind(object obj) {
-            Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase> __obj = ((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)(obj));
+            Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase> __obj = ((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)(obj));
             // Bind and Unbind must subscribe and remove the same handlers, or events keep firing
             // to the remote side after the object is unbound.
             __obj.Page += ev_Page;
@@ -68,7 +68,7 @@ namespace Eldelin.Broker.Remoting {
         }
         
         public void Unbind(object obj) {
-            Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase> __obj = ((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)(obj));
+            Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase> __obj = ((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)(obj));
             __obj.Page -= ev_Page;
             __obj.DataChanged -= ev_DataChanged;
         }
@@ -78,25 +78,25 @@ namespace Eldelin.Broker.Remoting {
         /// is opened before the count and closed after the last element, so the reader can skip the
         /// whole list without decoding it.
         /// </summary>
-        public void ev_Page(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase> arg1, int arg2, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>> arg3) {
+        public void ev_Page(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase> arg1, int arg2, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>> arg3) {
             using (MemoryStream _event = new MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg2, _event);
-                int _lengthPrefixPos2 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(_event);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, _event);
-                foreach(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay> _item2 in arg3) {
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg2, _event);
+                int _lengthPrefixPos2 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(_event);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, _event);
+                foreach(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay> _item2 in arg3) {
                     _cx.PutObject(_item2, _event, false);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(_event, _lengthPrefixPos2);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(_event, _lengthPrefixPos2);
                 // 218 is the page event id and 220 the data-changed id; they must match what the
                 // remote proxy expects for these events.
                 _cx.NotifyEvent(arg1, 218, _event.ToArray());
             }
         }
         
-        public void ev_DataChanged(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase> obj) {
+        public void ev_DataChanged(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase> obj) {
             // Data-changed carries no arguments, so the shared empty byte array is sent instead of
             // building a stream.
-            _cx.NotifyEvent(obj, 220, Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes);
+            _cx.NotifyEvent(obj, 220, Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes);
         }
         
         /// <summary>
@@ -105,16 +105,16 @@ namespace Eldelin.Broker.Remoting {
         /// must be read in exactly the order the caller wrote them.
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-            Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase> __obj = ((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)(obj));
+            Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase> __obj = ((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)(obj));
             switch (methodid) {
                 case 1153:
                     // Retain Page
-                    int index = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int index = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     // On success the reply is an empty payload. On failure the failed result is
                     // wrapped so its error reaches the caller instead of a value.
                     __obj.RetainPage(index, delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -123,10 +123,10 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1154:
                     // Release Page
-                    int index2 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int index2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     __obj.ReleasePage(index2, delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -135,16 +135,16 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1155:
                     // Get Selected
-                    __obj.GetSelected(delegate(Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistoryPlayBase>> result) {
+                    __obj.GetSelected(delegate(Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistoryPlayBase>> result) {
                                 if (result.IsSuccess) {
                                     using (MemoryStream mem = new MemoryStream())
                                     {
-                                        int _lengthPrefixPos3 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(mem);
-                                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, mem);
-                                        foreach(Eldelin.Broker.Api.HistoryPlayBase _item3 in result.Value) {
+                                        int _lengthPrefixPos3 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(mem);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, mem);
+                                        foreach(Zalsabex.Broker.Api.HistoryPlayBase _item3 in result.Value) {
                                             _cx.PutObject(_item3, mem, false);
                                         }
-                                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(mem, _lengthPrefixPos3);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(mem, _lengthPrefixPos3);
                                         cb_result(new Result<byte[]>(mem.ToArray()));
                                     }
                                 }
@@ -157,7 +157,7 @@ namespace Eldelin.Broker.Remoting {
                     // Select All
                     __obj.SelectAll(delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -168,7 +168,7 @@ namespace Eldelin.Broker.Remoting {
                     // Select None
                     __obj.SelectNone(delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -177,19 +177,19 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1158:
                     // Select
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int Item3_5_size = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>> Item3_5 = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>(ListCapacity(Item3_5_size, r, pos));
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int Item3_5_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>> Item3_5 = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>(ListCapacity(Item3_5_size, r, pos));
                     // The loop runs Item3_5_size times whatever capacity was chosen. Each
                     // GetObject call advances pos, so a size larger than the data makes the read
                     // fail instead of silently stopping.
                     for (int Item3_5_i = 0; (Item3_5_i < Item3_5_size); Item3_5_i = (Item3_5_i + 1)) {
-                        Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay> Item3_5_item = ((Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
+                        Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay> Item3_5_item = ((Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
                         Item3_5.Add(Item3_5_item);
                     }
                     __obj.Select(Item3_5, delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -198,16 +198,16 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1159:
                     // Deselect
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int Item3_6_size = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>> Item3_6 = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>>(ListCapacity(Item3_6_size, r, pos));
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int Item3_6_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>> Item3_6 = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>>(ListCapacity(Item3_6_size, r, pos));
                     for (int Item3_6_i = 0; (Item3_6_i < Item3_6_size); Item3_6_i = (Item3_6_i + 1)) {
-                        Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay> Item3_6_item = ((Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
+                        Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay> Item3_6_item = ((Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
                         Item3_6.Add(Item3_6_item);
                     }
                     __obj.Deselect(Item3_6, delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -216,12 +216,12 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1160:
                     // Numeric IndexOf
-                    int value_1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int value_1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     __obj.NumericIndexOf(value_1, delegate(Result<int> result) {
                                 if (result.IsSuccess) {
                                     using (MemoryStream mem2 = new MemoryStream())
                                     {
-                                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, mem2);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, mem2);
                                         cb_result(new Result<byte[]>(mem2.ToArray()));
                                     }
                                 }
@@ -232,15 +232,15 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1161:
                     // AlphaIndexOf
-                    string value_2 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    string value_2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     // The mode arrives as a plain integer and is cast to the enum without a range
                     // check, so any integer value gets through.
-                    Eldelin.Broker.Api.AlphaIndexOfMode value1 = ((Eldelin.Broker.Api.AlphaIndexOfMode)(Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos)));
+                    Zalsabex.Broker.Api.AlphaIndexOfMode value1 = ((Zalsabex.Broker.Api.AlphaIndexOfMode)(Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos)));
                     __obj.AlphaIndexOf(value_2, value1, delegate(Result<int> result) {
                                 if (result.IsSuccess) {
                                     using (MemoryStream mem3 = new MemoryStream())
                                     {
-                                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, mem3);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, mem3);
                                         cb_result(new Result<byte[]>(mem3.ToArray()));
                                     }
                                 }
@@ -251,31 +251,31 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1162:
                     // AlphaNavNextChars
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int Item3_9_size = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int Item3_9_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     System.Collections.Generic.IList<System.Collections.Generic.IList<char>> Item3_9 = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>(ListCapacity(Item3_9_size, r, pos));
                     for (int Item3_i = 0; (Item3_i < Item3_9_size); Item3_i = (Item3_i + 1)) {
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                        int Item3_item_size = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        int Item3_item_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                         System.Collections.Generic.IList<char> Item3_item = new System.Collections.Generic.List<char>(ListCapacity(Item3_item_size, r, pos));
                         for (int Item3_item_i = 0; (Item3_item_i < Item3_item_size); Item3_item_i = (Item3_item_i + 1)) {
-                            char Item3_item_item = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                            char Item3_item_item = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                             Item3_item.Add(Item3_item_item);
                         }
                         Item3_9.Add(Item3_item);
                     }
-                    __obj.AlphaNavNextChars(Item3_9, delegate(Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<char>>> result) {
+                    __obj.AlphaNavNextChars(Item3_9, delegate(Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<char>>> result) {
                                 if (result.IsSuccess) {
                                     using (MemoryStream mem4 = new MemoryStream())
                                     {
                                         // The histogram result uses the same length-prefixed list
                                         // layout as the page event.
-                                        int _lengthPrefixPos5 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(mem4);
-                                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, mem4);
-                                        foreach(Eldelin.Broker.Api.HistogramItem<char> _item5 in result.Value) {
+                                        int _lengthPrefixPos5 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(mem4);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, mem4);
+                                        foreach(Zalsabex.Broker.Api.HistogramItem<char> _item5 in result.Value) {
                                             _cx.PutObject(_item5, mem4, false);
                                         }
-                                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(mem4, _lengthPrefixPos5);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(mem4, _lengthPrefixPos5);
                                         cb_result(new Result<byte[]>(mem4.ToArray()));
                                     }
                                 }
@@ -286,15 +286,15 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1163:
                     // AlphaNavIndexOf
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int Item3_11_size = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int Item3_11_size = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     System.Collections.Generic.IList<System.Collections.Generic.IList<char>> Item3_11 = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>(ListCapacity(Item3_11_size, r, pos));
                     for (int Item3_i_1 = 0; (Item3_i_1 < Item3_11_size); Item3_i_1 = (Item3_i_1 + 1)) {
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                        int Item3_item_size_1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        int Item3_item_size_1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                         System.Collections.Generic.IList<char> Item3_item_1 = new System.Collections.Generic.List<char>(ListCapacity(Item3_item_size_1, r, pos));
                         for (int Item3_item_i_1 = 0; (Item3_item_i_1 < Item3_item_size_1); Item3_item_i_1 = (Item3_item_i_1 + 1)) {
-                            char Item3_item_item_1 = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                            char Item3_item_item_1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                             Item3_item_1.Add(Item3_item_item_1);
                         }
                         Item3_11.Add(Item3_item_1);
@@ -303,7 +303,7 @@ namespace Eldelin.Broker.Remoting {
                                 if (result.IsSuccess) {
                                     using (MemoryStream mem5 = new MemoryStream())
                                     {
-                                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, mem5);
+                                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, mem5);
                                         cb_result(new Result<byte[]>(mem5.ToArray()));
                                     }
                                 }
@@ -314,11 +314,11 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1164:
                     // Select Toggle
-                    Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay> item = ((Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
-                    bool isSelected = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay> item = ((Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
+                    bool isSelected = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     __obj.SelectToggle(item, isSelected, delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -327,12 +327,12 @@ namespace Eldelin.Broker.Remoting {
                     break;
                 case 1165:
                     // Select Range
-                    Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay> begin = ((Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
-                    Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay> end = ((Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
-                    bool isSelected_1 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay> begin = ((Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
+                    Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay> end = ((Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.HistoryPlay>)(_cx.GetObject(r, ref pos)));
+                    bool isSelected_1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     __obj.SelectRange(begin, end, isSelected_1, delegate(Base.Result result) {
                                 if (result.IsSuccess) {
-                                    cb_result(new Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                                    cb_result(new Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                                 }
                                 else {
                                     cb_result(new Result<byte[]>(result));
@@ -346,7 +346,7 @@ namespace Eldelin.Broker.Remoting {
                 default:
                     // An unrecognised method id is raised as an exception to the caller rather
                     // than reported through cb_result.
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
             }
         }
     }

@@ -2,8 +2,8 @@ using Base;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 namespace Eldelin.Broker.Remoting
 {
 	/// <summary>
@@ -11,11 +11,11 @@ namespace Eldelin.Broker.Remoting
 	/// of tagged fields ended by a zero tag. The tag numbers in Serialize must match the LocalId
 	/// cases in Populate, or fields land in the wrong properties.
 	/// </summary>
-	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Description___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Description___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 	{
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Description___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Description___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 		{
 			_cx = cx;
 		}
@@ -26,7 +26,7 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public object Create(long oid)
 		{
-			return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Description>();
+			return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Description>();
 		}
 
 		/// <summary>
@@ -34,49 +34,49 @@ namespace Eldelin.Broker.Remoting
 		/// whatever value the object already holds, so a sender that leaves out defaults relies on
 		/// that.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 		{
-			var h = ((Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Description>)obj);
+			var h = ((Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Description>)obj);
 			int fid;
-			while ((fid = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+			while ((fid = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 			{
 				// The wire tag indexes the mapping table, and LocalId gives this side's field
 				// number. Sender and receiver can therefore number fields differently.
-				Eldelin.Broker.Remoting.PropertyMapping prop = props[fid];
+				Zalsabex.Broker.Remoting.PropertyMapping prop = props[fid];
 				switch (prop.LocalId)
 				{
 					case 1:
-						h.LocalValue = ((Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos));
+						h.LocalValue = ((Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos));
 						break;
 					case 2:
-						h.MetadataValue = ((Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos));
+						h.MetadataValue = ((Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos));
 						break;
 					case 3:
-						h.BaseValue = ((Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos));
+						h.BaseValue = ((Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos));
 						break;
 					case 4:
-						h.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 5:
-						h.BasePreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.BasePreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 6:
-						h.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+						h.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
 						break;
 					case 7:
-						h.EditValue = ((Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos));
+						h.EditValue = ((Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos));
 						break;
 					case 8:
-						h.Value = ((Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos));
+						h.Value = ((Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos));
 						break;
 					case 9:
-						h.HasLocalLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasLocalLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 10:
-						h.HasMetadataLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasMetadataLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 11:
-						h.HasEditLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasEditLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					// Unknown fields are skipped by their mapping rather than rejected. This keeps
 					// pos aligned for the fields that follow when the other side knows more fields
@@ -96,67 +96,67 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public void Serialize(object obj, Stream stream)
 		{
-			var h = ((Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Description>)obj);
+			var h = ((Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Description>)obj);
 			if (h.LocalValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
 				_cx.PutObject(h.LocalValue, stream, false);
 			}
 			if (h.MetadataValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
 				_cx.PutObject(h.MetadataValue, stream, false);
 			}
 			if (h.BaseValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
 				_cx.PutObject(h.BaseValue, stream, false);
 			}
 			if (h.ClearBaseValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValue, stream);
 			}
 			if (h.BasePreferLocalValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValue, stream);
 			}
 			// An optional flag is sent only when it holds a value, so null and false stay
 			// distinct. Null is sent as nothing at all; false is sent as tag 6 with false.
 			if (h.PreferLocalValue.HasValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
 			}
 			if (h.EditValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
 				_cx.PutObject(h.EditValue, stream, false);
 			}
 			if (h.Value != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
 				_cx.PutObject(h.Value, stream, false);
 			}
 			if (h.HasLocalLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
 			}
 			if (h.HasMetadataLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
 			}
 			if (h.HasEditLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
 			}
 			// The zero tag ends the record. Populate loops until it reads this tag, so leaving it
 			// out would run the reader into the next data.
-			Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+			Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 		}
 
 		/// <summary>
@@ -188,11 +188,11 @@ namespace Eldelin.Broker.Remoting
 	/// Adapter for EditListInfo of CatalogNumber. Each list field is written inside a length
 	/// prefix, followed by an element count and the elements themselves.
 	/// </summary>
-	public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_CatalogNumber___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+	public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_CatalogNumber___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 	{
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-		public Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_CatalogNumber___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+		public Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_CatalogNumber___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 		{
 			_cx = cx;
 		}
@@ -205,7 +205,7 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		private static int ReadCount(byte[] r, ref int pos)
 		{
-			int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			if (count < 0 || count > r.Length - pos)
 				throw new InvalidDataException("List element count exceeds the remaining data.");
 			return count;
@@ -213,116 +213,116 @@ namespace Eldelin.Broker.Remoting
 
 		public object Create(long oid)
 		{
-			return new Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.CatalogNumber>();
+			return new Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.CatalogNumber>();
 		}
 
 		/// <summary>
 		/// Same tag loop as the other adapters. List fields replace the target list outright rather
 		/// than appending to it.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 		{
-			var h = ((Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.CatalogNumber>)obj);
+			var h = ((Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.CatalogNumber>)obj);
 			int fid;
-			while ((fid = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+			while ((fid = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 			{
-				Eldelin.Broker.Remoting.PropertyMapping prop = props[fid];
+				Zalsabex.Broker.Remoting.PropertyMapping prop = props[fid];
 				switch (prop.LocalId)
 				{
 					case 1:
 						// Consumes the length prefix that Serialize writes around each list. Its
 						// value is not needed here because the elements are read one by one after
 						// the count.
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
 							// The list is created even when the count is 0. An empty list on the
 							// wire therefore arrives as an empty list, not as null.
-							h.LocalValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(cap);
+							h.LocalValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								Eldelin.Broker.Api.CatalogNumber e = ((Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
+								Zalsabex.Broker.Api.CatalogNumber e = ((Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
 								h.LocalValues.Add(e);
 							}
 						}
 						break;
 					case 2:
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
-							h.MetadataValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(cap);
+							h.MetadataValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								Eldelin.Broker.Api.CatalogNumber e = ((Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
+								Zalsabex.Broker.Api.CatalogNumber e = ((Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
 								h.MetadataValues.Add(e);
 							}
 						}
 						break;
 					case 3:
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
-							h.BaseValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(cap);
+							h.BaseValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								Eldelin.Broker.Api.CatalogNumber e = ((Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
+								Zalsabex.Broker.Api.CatalogNumber e = ((Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
 								h.BaseValues.Add(e);
 							}
 						}
 						break;
 					case 4:
-						h.ClearBaseValues = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.ClearBaseValues = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 5:
-						h.BasePreferLocalValues = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.BasePreferLocalValues = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 6:
-						h.PreferLocalValues = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+						h.PreferLocalValues = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
 						break;
 					case 7:
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
-							h.AddValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(cap);
+							h.AddValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								Eldelin.Broker.Api.CatalogNumber e = ((Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
+								Zalsabex.Broker.Api.CatalogNumber e = ((Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
 								h.AddValues.Add(e);
 							}
 						}
 						break;
 					case 8:
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
-							h.RemoveValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(cap);
+							h.RemoveValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								Eldelin.Broker.Api.CatalogNumber e = ((Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
+								Zalsabex.Broker.Api.CatalogNumber e = ((Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
 								h.RemoveValues.Add(e);
 							}
 						}
 						break;
 					case 9:
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
-							h.Values = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(cap);
+							h.Values = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								Eldelin.Broker.Api.CatalogNumber e = ((Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
+								Zalsabex.Broker.Api.CatalogNumber e = ((Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos));
 								h.Values.Add(e);
 							}
 						}
 						break;
 					case 10:
-						h.HasLocalLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasLocalLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 11:
-						h.HasMetadataLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasMetadataLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 12:
-						h.HasEditLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasEditLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					// Skipping unknown tags through their mapping also steps over length-prefixed
 					// lists that this side does not know.
@@ -339,126 +339,126 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public void Serialize(object obj, Stream stream)
 		{
-			var h = ((Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.CatalogNumber>)obj);
+			var h = ((Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.CatalogNumber>)obj);
 			if (h.LocalValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
 				// BeginLengthPrefix reserves room for the size, and EndLengthPrefix fills it in
 				// after the elements are written. Everything between the two calls counts toward
 				// that size, so they must stay paired around exactly one list.
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.LocalValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.LocalValues)
 					{
 						_cx.PutObject(item, stream, false);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.MetadataValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.MetadataValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.MetadataValues)
 					{
 						_cx.PutObject(item, stream, false);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.BaseValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.BaseValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.BaseValues)
 					{
 						_cx.PutObject(item, stream, false);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.ClearBaseValues)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValues, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValues, stream);
 			}
 			if (h.BasePreferLocalValues)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValues, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValues, stream);
 			}
 			if (h.PreferLocalValues.HasValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValues, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValues, stream);
 			}
 			if (h.AddValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.AddValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.AddValues)
 					{
 						_cx.PutObject(item, stream, false);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.RemoveValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.RemoveValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.RemoveValues)
 					{
 						_cx.PutObject(item, stream, false);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.Values != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.Values.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.Values)
 					{
 						_cx.PutObject(item, stream, false);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.HasLocalLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
 			}
 			if (h.HasMetadataLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
 			}
 			if (h.HasEditLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
 			}
 			// The terminating zero tag that Populate waits for.
-			Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+			Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 		}
 
 		public void Bind(object obj)
@@ -486,11 +486,11 @@ namespace Eldelin.Broker.Remoting
 	/// Adapter for EditOptionalRefInfo of Instrumentation. Its tag layout, 1 to 11, is the same as
 	/// the Description adapter's; only the element type differs.
 	/// </summary>
-	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Instrumentation___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Instrumentation___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 	{
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Instrumentation___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Instrumentation___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 		{
 			_cx = cx;
 		}
@@ -500,54 +500,54 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public object Create(long oid)
 		{
-			return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Instrumentation>();
+			return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Instrumentation>();
 		}
 
 		/// <summary>
 		/// Reads tagged fields until tag 0. Fields missing from the stream keep their current
 		/// values.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 		{
-			var h = ((Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Instrumentation>)obj);
+			var h = ((Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Instrumentation>)obj);
 			int fid;
-			while ((fid = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+			while ((fid = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 			{
-				Eldelin.Broker.Remoting.PropertyMapping prop = props[fid];
+				Zalsabex.Broker.Remoting.PropertyMapping prop = props[fid];
 				switch (prop.LocalId)
 				{
 					case 1:
-						h.LocalValue = ((Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
+						h.LocalValue = ((Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
 						break;
 					case 2:
-						h.MetadataValue = ((Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
+						h.MetadataValue = ((Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
 						break;
 					case 3:
-						h.BaseValue = ((Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
+						h.BaseValue = ((Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
 						break;
 					case 4:
-						h.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 5:
-						h.BasePreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.BasePreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 6:
-						h.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+						h.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
 						break;
 					case 7:
-						h.EditValue = ((Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
+						h.EditValue = ((Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
 						break;
 					case 8:
-						h.Value = ((Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
+						h.Value = ((Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos));
 						break;
 					case 9:
-						h.HasLocalLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasLocalLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 10:
-						h.HasMetadataLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasMetadataLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 11:
-						h.HasEditLayer = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.HasEditLayer = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					// Unknown local ids are stepped over so the following fields still line up.
 					default:
@@ -562,65 +562,65 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public void Serialize(object obj, Stream stream)
 		{
-			var h = ((Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Instrumentation>)obj);
+			var h = ((Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Instrumentation>)obj);
 			if (h.LocalValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
 				_cx.PutObject(h.LocalValue, stream, false);
 			}
 			if (h.MetadataValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
 				_cx.PutObject(h.MetadataValue, stream, false);
 			}
 			if (h.BaseValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
 				_cx.PutObject(h.BaseValue, stream, false);
 			}
 			if (h.ClearBaseValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearBaseValue, stream);
 			}
 			if (h.BasePreferLocalValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.BasePreferLocalValue, stream);
 			}
 			// Sent only when set, so the reader can tell null from false.
 			if (h.PreferLocalValue.HasValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
 			}
 			if (h.EditValue != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
 				_cx.PutObject(h.EditValue, stream, false);
 			}
 			if (h.Value != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
 				_cx.PutObject(h.Value, stream, false);
 			}
 			if (h.HasLocalLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasLocalLayer, stream);
 			}
 			if (h.HasMetadataLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasMetadataLayer, stream);
 			}
 			if (h.HasEditLayer)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.HasEditLayer, stream);
 			}
 			// Ends the record for the reader's loop.
-			Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+			Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 		}
 
 		public void Bind(object obj)
@@ -649,11 +649,11 @@ namespace Eldelin.Broker.Remoting
 	/// here is the optional ClearBaseValue. The elements are plain 64-bit values, not object
 	/// references.
 	/// </summary>
-	public class Eldelin_Broker_Api_EditList__long___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+	public class Eldelin_Broker_Api_EditList__long___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 	{
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-		public Eldelin_Broker_Api_EditList__long___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+		public Eldelin_Broker_Api_EditList__long___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 		{
 			_cx = cx;
 		}
@@ -664,7 +664,7 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		private static int ReadCount(byte[] r, ref int pos)
 		{
-			int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+			int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			if (count < 0 || count > r.Length - pos)
 				throw new InvalidDataException("List element count exceeds the remaining data.");
 			return count;
@@ -675,40 +675,40 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public object Create(long oid)
 		{
-			return new Eldelin.Broker.Api.EditList<long>();
+			return new Zalsabex.Broker.Api.EditList<long>();
 		}
 
 		/// <summary>
 		/// Tag loop ended by 0. Tags 5 and 6 carry length-prefixed lists of longs, and the other
 		/// tags carry single flags.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 		{
-			var h = ((Eldelin.Broker.Api.EditList<long>)obj);
+			var h = ((Zalsabex.Broker.Api.EditList<long>)obj);
 			int fid;
-			while ((fid = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+			while ((fid = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 			{
-				Eldelin.Broker.Remoting.PropertyMapping prop = props[fid];
+				Zalsabex.Broker.Remoting.PropertyMapping prop = props[fid];
 				switch (prop.LocalId)
 				{
 					case 1:
 						// ClearBaseValue is optional here, unlike in the EditListInfo records, so
 						// an absent tag leaves it null.
-						h.ClearBaseValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+						h.ClearBaseValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
 						break;
 					case 2:
-						h.ClearEdits = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.ClearEdits = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 3:
-						h.PreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
+						h.PreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalBoolean(r, ref pos);
 						break;
 					case 4:
-						h.ClearPreferLocalValue = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+						h.ClearPreferLocalValue = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 5:
 						// Discards the length prefix written by Serialize. The count that follows
 						// drives the read.
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
 							// Built even for a count of 0, so an empty add list survives the round
@@ -716,19 +716,19 @@ namespace Eldelin.Broker.Remoting
 							h.AddValues = new System.Collections.Generic.List<long>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								long e = Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
+								long e = Zalsabex.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
 								h.AddValues.Add(e);
 							}
 						}
 						break;
 					case 6:
-						Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 						{
 							var cap = ReadCount(r, ref pos);
 							h.RemoveValues = new System.Collections.Generic.List<long>(cap);
 							for (int i = 0; i < cap; ++i)
 							{
-								long e = Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
+								long e = Zalsabex.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
 								h.RemoveValues.Add(e);
 							}
 						}
@@ -747,59 +747,59 @@ namespace Eldelin.Broker.Remoting
 		/// </summary>
 		public void Serialize(object obj, Stream stream)
 		{
-			var h = ((Eldelin.Broker.Api.EditList<long>)obj);
+			var h = ((Zalsabex.Broker.Api.EditList<long>)obj);
 			if (h.ClearBaseValue.HasValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.ClearBaseValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.ClearBaseValue, stream);
 			}
 			if (h.ClearEdits)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearEdits, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearEdits, stream);
 			}
 			if (h.PreferLocalValue.HasValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalBoolean(h.PreferLocalValue, stream);
 			}
 			if (h.ClearPreferLocalValue)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearPreferLocalValue, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.ClearPreferLocalValue, stream);
 			}
 			if (h.AddValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
 				// The size is filled in by EndLengthPrefix once the count and all the longs are
 				// written.
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.AddValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.AddValues)
 					{
-						Eldelin.Broker.Remoting.RemotingUtils.WriteLong(item, stream);
+						Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(item, stream);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			if (h.RemoveValues != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-				var mp = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+				var mp = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
 				{
 					var cap = h.RemoveValues.Count;
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(cap, stream);
 					foreach (var item in h.RemoveValues)
 					{
-						Eldelin.Broker.Remoting.RemotingUtils.WriteLong(item, stream);
+						Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(item, stream);
 					}
 				}
-				Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
+				Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, mp);
 			}
 			// Terminating zero tag.
-			Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+			Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 		}
 
 		public void Bind(object obj)

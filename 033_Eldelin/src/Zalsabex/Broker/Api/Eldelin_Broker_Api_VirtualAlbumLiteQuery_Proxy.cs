@@ -7,8 +7,8 @@ namespace Zalsabex.Broker.Api
 	using System.Linq;
 
 	using Eldelin.Broker;
-	using Eldelin.Broker.Api;
-	using Eldelin.Broker.Remoting;
+	using Zalsabex.Broker.Api;
+	using Zalsabex.Broker.Remoting;
 	using Eldelin.Concurrency;
 
 	using Base;
@@ -211,7 +211,7 @@ namespace Zalsabex.Broker.Api
 		{
 			switch (eid)
 			{
-				case 174: /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.Page */
+				case 174: /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.Page */
 				{
 					Int32 _arg2 = RemotingUtils.ReadInteger(r, ref pos); /* pageN */
 					// This integer comes before the element count and is read only to move pos
@@ -230,7 +230,7 @@ namespace Zalsabex.Broker.Api
 					FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___PageEvent, h => h(this, _arg2 /* pageN */, _arg3));
 					break;
 				}
-				case 176: /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.DataChanged */
+				case 176: /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.DataChanged */
 				{
 					FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___DataChangedEvent, h => h(this));
 					break;
@@ -293,7 +293,7 @@ namespace Zalsabex.Broker.Api
 					RemotingUtils.WriteInteger(pagen, k);
 					// Method ids 915 through 928 must match the server's numbering for this query
 					// type.
-					_cx.CallMethod(_oid, 915 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.RetainPage */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 915 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.RetainPage */, k.ToArray(), result =>
 					{
 						// The result is posted back to the caller's context. A null callback drops
 						// the result, but the call is still made.
@@ -311,7 +311,7 @@ namespace Zalsabex.Broker.Api
 				using (var k = new MemoryStream())
 				{
 					RemotingUtils.WriteInteger(pagen, k);
-					_cx.CallMethod(_oid, 916 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.ReleasePage */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 916 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.ReleasePage */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -326,7 +326,7 @@ namespace Zalsabex.Broker.Api
 			{
 				using (var k = new MemoryStream())
 				{
-					_cx.CallMethod(_oid, 917 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.GetSelected */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 917 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.GetSelected */, k.ToArray(), result =>
 					{
 						// A result is decoded only on success. On failure, the callback gets the
 						// failed result wrapped with no decoding.
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Api
 			{
 				using (var k = new MemoryStream())
 				{
-					_cx.CallMethod(_oid, 918 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.SelectAll */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 918 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.SelectAll */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -377,7 +377,7 @@ namespace Zalsabex.Broker.Api
 			{
 				using (var k = new MemoryStream())
 				{
-					_cx.CallMethod(_oid, 919 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.SelectNone */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 919 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.SelectNone */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -404,7 +404,7 @@ namespace Zalsabex.Broker.Api
 						_cx.PutObject(elmt, k, false);
 					}
 					RemotingUtils.EndLengthPrefix(k, l1);
-					_cx.CallMethod(_oid, 920 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.Select */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 920 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.Select */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -428,7 +428,7 @@ namespace Zalsabex.Broker.Api
 						_cx.PutObject(elmt, k, false);
 					}
 					RemotingUtils.EndLengthPrefix(k, l1);
-					_cx.CallMethod(_oid, 921 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.Deselect */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 921 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.Deselect */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -444,7 +444,7 @@ namespace Zalsabex.Broker.Api
 				using (var k = new MemoryStream())
 				{
 					RemotingUtils.WriteInteger(value, k);
-					_cx.CallMethod(_oid, 922 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.NumericIndexOf */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 922 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.NumericIndexOf */, k.ToArray(), result =>
 					{
 						// The reply body holds only the index as an integer.
 						if (result.IsSuccess)
@@ -464,7 +464,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* AlphaIndexOf */
-		void VirtualQuery<AlbumLite, AlbumBase>.AlphaIndexOf(String value, Eldelin.Broker.Api.AlphaIndexOfMode mode, /*out*/ Base.ResultCallback<Int32> index)
+		void VirtualQuery<AlbumLite, AlbumBase>.AlphaIndexOf(String value, Zalsabex.Broker.Api.AlphaIndexOfMode mode, /*out*/ Base.ResultCallback<Int32> index)
 		{
 			Post(clientcx =>
 			{
@@ -474,7 +474,7 @@ namespace Zalsabex.Broker.Api
 					// The server reads them in that order.
 					RemotingUtils.WriteString(value, k);
 					RemotingUtils.WriteInteger((Int32)mode, k);
-					_cx.CallMethod(_oid, 923 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.AlphaIndexOf */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 923 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.AlphaIndexOf */, k.ToArray(), result =>
 					{
 						if (result.IsSuccess)
 						{
@@ -493,7 +493,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* AlphaNavNextChars */
-		void VirtualQuery<AlbumLite, AlbumBase>.AlphaNavNextChars(IList<IList<char>> prefix, /*out*/ Base.ResultCallback<IList<Eldelin.Broker.Api.HistogramItem<char>>> chars)
+		void VirtualQuery<AlbumLite, AlbumBase>.AlphaNavNextChars(IList<IList<char>> prefix, /*out*/ Base.ResultCallback<IList<Zalsabex.Broker.Api.HistogramItem<char>>> chars)
 		{
 			Post(clientcx =>
 			{
@@ -515,7 +515,7 @@ namespace Zalsabex.Broker.Api
 						RemotingUtils.EndLengthPrefix(k, l2);
 					}
 					RemotingUtils.EndLengthPrefix(k, l1);
-					_cx.CallMethod(_oid, 924 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.AlphaNavNextChars */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 924 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.AlphaNavNextChars */, k.ToArray(), result =>
 					{
 						if (result.IsSuccess)
 						{
@@ -525,17 +525,17 @@ namespace Zalsabex.Broker.Api
 							// histogram items are read from the right place.
 							RemotingUtils.ReadInteger(r, ref pos);
 							var length = RemotingUtils.ReadInteger(r, ref pos);
-							var ret = new List<Eldelin.Broker.Api.HistogramItem<char>>(length);
+							var ret = new List<Zalsabex.Broker.Api.HistogramItem<char>>(length);
 							for (Int32 i = 0; i < length; i++)
 							{
-								var ret_elmt = (Eldelin.Broker.Api.HistogramItem<char>)_cx.GetObject(r, ref pos);
+								var ret_elmt = (Zalsabex.Broker.Api.HistogramItem<char>)_cx.GetObject(r, ref pos);
 								ret.Add(ret_elmt);
 							}
-							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(ret)));
+							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(ret)));
 						}
 						else
 						{
-							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(result)));
+							if (chars != null) clientcx.Post(()=>chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(result)));
 						}
 					});
 				}
@@ -564,7 +564,7 @@ namespace Zalsabex.Broker.Api
 						RemotingUtils.EndLengthPrefix(k, l2);
 					}
 					RemotingUtils.EndLengthPrefix(k, l1);
-					_cx.CallMethod(_oid, 925 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.AlphaNavIndexOf */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 925 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.AlphaNavIndexOf */, k.ToArray(), result =>
 					{
 						if (result.IsSuccess)
 						{
@@ -583,7 +583,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* SelectToggle */
-		void VirtualQuery<AlbumLite, AlbumBase>.SelectToggle(Eldelin.Broker.Api.VirtualQueryElement<AlbumLite> api_e, Boolean isrange, /*out*/ Base.ResultCallback cb_result)
+		void VirtualQuery<AlbumLite, AlbumBase>.SelectToggle(Zalsabex.Broker.Api.VirtualQueryElement<AlbumLite> api_e, Boolean isrange, /*out*/ Base.ResultCallback cb_result)
 		{
 			Post(clientcx =>
 			{
@@ -593,7 +593,7 @@ namespace Zalsabex.Broker.Api
 					// order of the call.
 					_cx.PutObject(api_e, k, false);
 					RemotingUtils.WriteBoolean(isrange, k);
-					_cx.CallMethod(_oid, 926 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.SelectToggle */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 926 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.SelectToggle */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -602,7 +602,7 @@ namespace Zalsabex.Broker.Api
 		}
 		
 		/* SelectRange */
-		void VirtualQuery<AlbumLite, AlbumBase>.SelectRange(Eldelin.Broker.Api.VirtualQueryElement<AlbumLite> api_e1, Eldelin.Broker.Api.VirtualQueryElement<AlbumLite> api_e2, Boolean val, /*out*/ Base.ResultCallback cb_result)
+		void VirtualQuery<AlbumLite, AlbumBase>.SelectRange(Zalsabex.Broker.Api.VirtualQueryElement<AlbumLite> api_e1, Zalsabex.Broker.Api.VirtualQueryElement<AlbumLite> api_e2, Boolean val, /*out*/ Base.ResultCallback cb_result)
 		{
 			Post(clientcx =>
 			{
@@ -613,7 +613,7 @@ namespace Zalsabex.Broker.Api
 					_cx.PutObject(api_e1, k, false);
 					_cx.PutObject(api_e2, k, false);
 					RemotingUtils.WriteBoolean(val, k);
-					_cx.CallMethod(_oid, 927 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.SelectRange */, k.ToArray(), result =>
+					_cx.CallMethod(_oid, 927 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.SelectRange */, k.ToArray(), result =>
 					{
 						if (cb_result != null) clientcx.Post(()=>cb_result(new Result(result)));
 					});
@@ -631,7 +631,7 @@ namespace Zalsabex.Broker.Api
 			{
 				using (var o = new MemoryStream())
 				{
-					_cx.CallMethod(_oid, 928 /* Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>.__Dispose__ */, o.ToArray());
+					_cx.CallMethod(_oid, 928 /* Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>.__Dispose__ */, o.ToArray());
 				}
 			});
 		}

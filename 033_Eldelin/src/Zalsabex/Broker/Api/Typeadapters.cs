@@ -3,8 +3,8 @@ namespace Zalsabex.Broker.Api
 	using System;
 	using System.IO;
 	using System.Collections.Generic;
-	using Eldelin.Broker.Remoting;
-	using Eldelin.Broker.Api;
+	using Zalsabex.Broker.Remoting;
+	using Zalsabex.Broker.Api;
 	using Base;
 
 	/// <summary>

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 #pragma warning disable 414
@@ -13,7 +13,7 @@ using Eldelin.Concurrency;
 namespace Zalsabex.Broker.Api.Remote
 {
     ///<summary>internal</summary>
-    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<TidalStreamFormat>, IList<TidalStreamFormat>, ICollection<TidalStreamFormat>, IEnumerable<TidalStreamFormat>, IEnumerable, IDataSource
+    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<TidalStreamFormat>, IList<TidalStreamFormat>, ICollection<TidalStreamFormat>, IEnumerable<TidalStreamFormat>, IEnumerable, IDataSource
 	{
 		internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy(IRemotingContext cx, long oid)
 		{
@@ -109,7 +109,7 @@ private static Event<DataSourceChangedDelegate> ChangedEvent = new Event<DataSou
 	}
 	
 	///<summary>internal</summary>
-	public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<QobuzStreamFormat>, IList<QobuzStreamFormat>, ICollection<QobuzStreamFormat>, IEnumerable<QobuzStreamFormat>, IEnumerable, IDataSource
+	public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<QobuzStreamFormat>, IList<QobuzStreamFormat>, ICollection<QobuzStreamFormat>, IEnumerable<QobuzStreamFormat>, IEnumerable, IDataSource
 	{
 		internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy(IRemotingContext cx, long oid)
 		{

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using System.IO;
 
 namespace Zalsabex.Broker.Remote.Api {
