@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zalsabex.Broker.Mobile;
 
 namespace Eldelin.Broker.Mobile {
 /// <summary>

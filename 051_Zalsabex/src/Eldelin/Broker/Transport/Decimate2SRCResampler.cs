@@ -1,4 +1,5 @@
 using Eldelin.Audio;
+using Zalsabex.Audio;
 using Zalsabex.Broker.Transport;
 
 namespace Eldelin.Broker.Transport

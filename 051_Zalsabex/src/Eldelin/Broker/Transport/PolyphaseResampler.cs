@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Eldelin.Audio;
+using Zalsabex.Audio;
 using Zalsabex.Broker.Transport;
 
 namespace Eldelin.Broker.Transport

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Collections.Generic;
 using Base;
+using Zalsabex.Audio;
 
 namespace Eldelin.Broker.Transport {
     /// <summary>
@@ -270,7 +271,7 @@ namespace Eldelin.Broker.Transport {
 
         public int NextSequenceNumber { get { return _nextseq; } }
 
-        public void SendFrames(IPEndPoint ep, Int32 stream_id, Int64 streamsample, double buffersize, Eldelin.Audio.StreamFormat format, double gain, double peak, byte[] buf, int nsamples) {
+        public void SendFrames(IPEndPoint ep, Int32 stream_id, Int64 streamsample, double buffersize, Zalsabex.Audio.StreamFormat format, double gain, double peak, byte[] buf, int nsamples) {
             // offset 0: 8 bytes: 'RAATDATA'
             // offset 8: 4 bytes: stream ID
             // offset 12: 4 bytes: sequence number

@@ -1,5 +1,6 @@
 using System;
 using Eldelin.Audio;
+using Zalsabex.Audio;
 using Zalsabex.Broker.Transport;
 
 namespace Eldelin.Broker.Transport

@@ -7,6 +7,7 @@ using CalriRio;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Eldelin;
+using CreditSummary = Zalsabex.Client.Models.CreditSummary;
 
 //
 // Usage:

@@ -15,9 +15,11 @@ using LibraryTrack = Zalsabex.Broker.Music.LibraryTrack;
 using LibraryTrackDetails = Zalsabex.Broker.Music.LibraryTrackDetails;
 using Zalsabex;
 using Eldelin.Broker.Mobile;
+using CreditSummary = Zalsabex.Client.Models.CreditSummary;
 
 namespace Zalsabex.Broker.Mobile
 {
+    using DocumentFormat = Zalsabex.Broker.Api.DocumentFormat;
     internal static class MobileApiHelperExtensions
     {
         static readonly Zalsabex.Logging.Logger Log = new Zalsabex.Logging.Logger(

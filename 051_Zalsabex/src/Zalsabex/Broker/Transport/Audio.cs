@@ -17,6 +17,7 @@ using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Transport;
 using PribeNia;
 using Zalsabex.Logging;
+using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Transport
 {

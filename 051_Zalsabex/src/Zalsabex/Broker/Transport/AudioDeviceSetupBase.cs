@@ -25,7 +25,7 @@ namespace Zalsabex.Broker.Transport
 
 		Endpoint _endpoint;
 
-		SharedList<AudioDeviceVolumeControl, TransportThread> _supported_volume_controls = new ();
+		SharedList<Api.AudioDeviceVolumeControl, TransportThread> _supported_volume_controls = new ();
 		SharedList<ExternalSourceControl, TransportThread> _commonconfig_sourcecontrols = new ();
 
 		bool _is_done;
@@ -134,12 +134,12 @@ namespace Zalsabex.Broker.Transport
 		public AudioDevice Device => _device ;
 
 		virtual public bool SupportsProduct => false;
-		virtual public Product Product => null;
-		virtual public void SetProduct( Product product, ResultCallback cb_result ) { cb_result( Status.NotImplemented ); }
+		virtual public Api.Product Product => null;
+		virtual public void SetProduct( Api.Product product, ResultCallback cb_result ) { cb_result( Status.NotImplemented ); }
 
 		virtual public bool SupportsBridgedProduct => false;
-		virtual public Product BridgedProduct => null;
-		virtual public void SetBridgedProduct( Product product, ResultCallback cb_result ) { cb_result( Status.NotImplemented ); }
+		virtual public Api.Product BridgedProduct => null;
+		virtual public void SetBridgedProduct( Api.Product product, ResultCallback cb_result ) { cb_result( Status.NotImplemented ); }
 
 		virtual public bool SupportsIsPrivate => false;
 		virtual public bool IsPrivate => false;
@@ -261,9 +261,9 @@ namespace Zalsabex.Broker.Transport
 		// VolumeControl
 
 		virtual protected bool SupportsVolumeControl => false;
-		virtual protected DataList<AudioDeviceVolumeControl> SupportedVolumeControls => EmptyDataList<AudioDeviceVolumeControl>.Instance ;
-		virtual protected AudioDeviceVolumeControl VolumeControl => null;
-		virtual protected void SetVolumeControl( AudioDeviceVolumeControl value ) { }
+		virtual protected DataList<Api.AudioDeviceVolumeControl> SupportedVolumeControls => EmptyDataList<Api.AudioDeviceVolumeControl>.Instance ;
+		virtual protected Api.AudioDeviceVolumeControl VolumeControl => null;
+		virtual protected void SetVolumeControl( Api.AudioDeviceVolumeControl value ) { }
 
 		private void UpdateVolumeControl()
 		{
@@ -277,7 +277,7 @@ namespace Zalsabex.Broker.Transport
 		/// device has none of its own.
 		/// </summary>
 		bool        AudioDeviceSetup.SupportsVolumeControl => SupportsVolumeControl || _module.ExternalControls.ExternalVolumeControls.Count > 0;
-		DataList<AudioDeviceVolumeControl> AudioDeviceSetup.SupportedVolumeControls => _supported_volume_controls;
+		DataList<Api.AudioDeviceVolumeControl> AudioDeviceSetup.SupportedVolumeControls => _supported_volume_controls;
 
 		// The volume control now works differently. Instead of
 		// allowing the user to configure a device controlling
@@ -297,14 +297,14 @@ namespace Zalsabex.Broker.Transport
 		/// A stored external control takes precedence over the device's internal control when
 		/// reporting what is currently saved.
 		/// </summary>
-		AudioDeviceVolumeControl OriginalVolumeControl => _commonconfig_info.ExternalVolumeControl == null ? VolumeControl : new AudioDeviceExternalVolumeControl( _commonconfig_info.ExternalVolumeControl );
+		Api.AudioDeviceVolumeControl OriginalVolumeControl => _commonconfig_info.ExternalVolumeControl == null ? VolumeControl : new AudioDeviceExternalVolumeControl( _commonconfig_info.ExternalVolumeControl );
 		/// <summary>
 		/// Until an edit is made, the effective value tracks the saved one. After an edit it stays
 		/// fixed at the staged choice.
 		/// </summary>
-		AudioDeviceVolumeControl EffectiveVolumeControl => _volume_control_edited ? _new_volume_control : OriginalVolumeControl;
+		Api.AudioDeviceVolumeControl EffectiveVolumeControl => _volume_control_edited ? _new_volume_control : OriginalVolumeControl;
 
-		AudioDeviceVolumeControl AudioDeviceSetup.VolumeControl => Read( self=>self.EffectiveVolumeControl );
+		Api.AudioDeviceVolumeControl AudioDeviceSetup.VolumeControl => Read( self=>self.EffectiveVolumeControl );
 
 		/// <summary>
 		/// Stages the device's internal control as the default, which also means dropping any
@@ -360,7 +360,7 @@ namespace Zalsabex.Broker.Transport
 		/// Rejects a value that is not in the current offered list. Equality is by Equals, so a
 		/// fresh wrapper of the same external control still matches.
 		/// </summary>
-		void AudioDeviceSetup.SetVolumeControl( AudioDeviceVolumeControl value, ResultCallback cb_result )
+		void AudioDeviceSetup.SetVolumeControl( Api.AudioDeviceVolumeControl value, ResultCallback cb_result )
 		{
 			Post( clientcx =>
 			{
@@ -892,7 +892,7 @@ namespace Zalsabex.Broker.Transport
 
 
 		bool _volume_control_edited;
-		AudioDeviceVolumeControl _new_volume_control; // may be an AudioDeviceExternalVolumeControl
+		Api.AudioDeviceVolumeControl _new_volume_control; // may be an AudioDeviceExternalVolumeControl
 		AudioDeviceCommonConfigInfo _commonconfig_info;
 
 		bool _commonconfig_dirty;

@@ -801,15 +801,15 @@ namespace Zalsabex.Broker.Transport
       get => Read(self => self._transducer_branding?.ModelKey);
     }
 
-    public Product? Product
+    public Api.Product? Product
     {
       get => Read(self => self._product);
     }
-    public Product? BridgeProduct
+    public Api.Product? BridgeProduct
     {
       get => Read(self => self._bridge_product);
     }
-    public Product? TransducerProduct
+    public Api.Product? TransducerProduct
     {
       get => Read(self => self._transducer_product);
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Broker;
 using Base;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;

@@ -467,7 +467,7 @@ namespace Zalsabex.Broker.Transport
 			}
 		}
 
-		public Product Product
+		public Api.Product Product
 		{
 			get
 			{
@@ -491,7 +491,7 @@ namespace Zalsabex.Broker.Transport
 			}
 		}
 
-		public Product BridgedProduct
+		public Api.Product BridgedProduct
 		{
 			get
 			{

@@ -37,7 +37,7 @@ namespace Zalsabex.Broker.Transport
 
         private readonly Sooid _endpointid;
         private DiscoveryData _data;
-        private Zalsabex.Broker.Config.Endpoint _endpoint;
+        private Endpoint _endpoint;
         private RaatTransportClient _client;
         private bool _isdisposed;
 
@@ -1077,7 +1077,7 @@ namespace Zalsabex.Broker.Transport
         public event Action<RaatAudioDevice> Disconnected;
         public event Action<RaatAudioDevice> ConnectionFailed;
 
-        public void SetEndpoint(Zalsabex.Broker.Config.Endpoint endpoint)
+        public void SetEndpoint(Endpoint endpoint)
         {
             if (ReferenceEquals(endpoint, _endpoint))
                 return;
@@ -1253,7 +1253,7 @@ namespace Zalsabex.Broker.Transport
             }
         }
 
-        public Zalsabex.Broker.Config.Endpoint Endpoint
+        public Endpoint Endpoint
         {
             get { return _endpoint; }
         }

@@ -100,7 +100,7 @@ namespace Zalsabex.Broker.Transport
       _resyncdelay = _setting_output_resyncdelay.Double;
     }
 
-    public Product Product
+    public Api.Product Product
     {
       get { return Read( self=>self._product ); }
     }
@@ -110,7 +110,7 @@ namespace Zalsabex.Broker.Transport
       get { return Read( self=>self._product != null ? "exact_match" : "none" ); }
     }
 
-    public Product BridgedProduct
+    public Api.Product BridgedProduct
     {
       get { return null; }
     }
@@ -185,7 +185,7 @@ namespace Zalsabex.Broker.Transport
       get { return Read( self=>self._isenabled ); }
     }
 
-    Broker.Api.Endpoint SongcastDirectAudioDevice.Endpoint
+    Api.Endpoint SongcastDirectAudioDevice.Endpoint
     {
       get { return Read( self=>self._endpoint ); }
     }
@@ -228,7 +228,7 @@ namespace Zalsabex.Broker.Transport
     /// Enabling is idempotent. If the device is already enabled, the callback simply gets the
     /// current endpoint.
     /// </summary>
-    public void Enable( ResultCallback<Broker.Api.Endpoint> cb_result )
+    public void Enable( ResultCallback<Api.Endpoint> cb_result )
     {
       Post( clientcx =>
       {
@@ -841,7 +841,7 @@ namespace Zalsabex.Broker.Transport
       get { return _descriptive_name ?? _udn; }
     }
 
-    public Broker.Api.Endpoint Endpoint
+    public Api.Endpoint Endpoint
     {
       get { return _endpoint; }
     }

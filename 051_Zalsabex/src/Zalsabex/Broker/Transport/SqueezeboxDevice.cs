@@ -138,9 +138,9 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
 
   public string PushDeviceId => $"squeezebox/{_macaddress}";
   
-  public Product Product         => Read(self => self._product);
+  public Api.Product Product         => Read(self => self._product);
   public string  ProductState    => Read(self => self._product != null ? "exact_match" : "none");
-  public Product BridgedProduct  => null;
+  public Api.Product BridgedProduct  => null;
   public string  BridgedProductState => "none";
 
   public bool OverrideProduct      => false;

@@ -94,9 +94,9 @@ namespace Zalsabex.Broker.Transport
 			}
 		}
 
-		public Product Product => Read(self => self._product);
+		public Api.Product Product => Read(self => self._product);
 		public string ProductState => Read(self => self._product != null ? "candidate_match" : "none");
-		public Product BridgedProduct => null;
+		public Api.Product BridgedProduct => null;
 		public string BridgedProductState => "none";
 		public bool OverrideProduct => true;
 		public Product OverrideProductValue => _product;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Text;
 using System.IO;
-using Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Audio;

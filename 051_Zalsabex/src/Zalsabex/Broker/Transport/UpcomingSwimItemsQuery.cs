@@ -1,3 +1,4 @@
+using Eldelin.Broker;
 namespace Zalsabex.Broker.Transport
 {
     internal class UpcomingSwimItemsQuery : IQueryCriteria<TransportItem>

@@ -103,7 +103,7 @@ namespace Zalsabex.Broker.Transport {
 		}
 
 		private Product _product;
-		public Product Product {
+		public Api.Product Product {
 			get { return Read (self => self._product); }
 		}
 
@@ -111,7 +111,7 @@ namespace Zalsabex.Broker.Transport {
 			get { return Read (self => self._product != null ? "exact_match" : "none"); }
 		}
 
-		public Product BridgedProduct {
+		public Api.Product BridgedProduct {
 			get { return null; }
 		}
 

@@ -16,6 +16,7 @@ using Zalsabex;
 using Zalsabex.Logging;
 using System.Runtime.CompilerServices;
 using Eldelin.Broker;
+using VolumeLeveling = Zalsabex.Broker.Api.VolumeLeveling;
 
 namespace Zalsabex.Broker.Transport {
 	public sealed partial class Zone : SharedObject<Zalsabex.Broker.Transport.Zone,TransportThread>, Broker.Api.Zone, IDisposable {

@@ -194,7 +194,7 @@ namespace Zalsabex.Broker.Transport.KKBox
             } );
         }
 
-        private void _ReportNoPlaybackInfo( Zalsabex.Primitives.Sooid zoneid )
+        private void _ReportNoPlaybackInfo( Sooid zoneid )
         {
             EventManager.Instance.Report( new Event { Type = "core.kkbox.account_error" } );
             Eldelin.Debug.WriteWarning( "[kkbox] account error" );

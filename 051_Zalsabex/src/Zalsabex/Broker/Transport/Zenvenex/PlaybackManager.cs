@@ -195,7 +195,7 @@ namespace Zalsabex.Broker.Transport.Zenvenex
         /// <summary>
         /// Logs an analytics event and a warning, and raises an error alert on the given zone.
         /// </summary>
-        private void _ReportNoPlaybackInfo( Zalsabex.Primitives.Sooid zoneid )
+        private void _ReportNoPlaybackInfo( Sooid zoneid )
         {
             EventManager.Instance.Report( new Event { Type = "core.zenvenex.account_error" } );
             Eldelin.Debug.WriteWarning( "[zenvenex] account error" );
