@@ -446,13 +446,13 @@ namespace Zalsabex.Broker.Mobile
         /// <summary>
         /// count is nullable and forwarded as is. Null is left to the radio service to interpret.
         /// </summary>
-        public static Task<Result<DataList<Channel>>> BrowseChannels(this Radio radio,
+        public static Task<Result<DataList<Channel>>> BrowseChannels(this Api.Radio radio,
                                                                       Sooid profileid,
                                                                       RadioBrowseCriteria criteria,
                                                                       int? count) =>
             Taskify<DataList<Channel>>(cb_result => radio.BrowseChannels(profileid, criteria, count, cb_result));
 
-        public static Task<Result<Query<Channel>>> ChannelQuery(this Radio radio,
+        public static Task<Result<Query<Channel>>> ChannelQuery(this Api.Radio radio,
                                                                 Sooid profileid,
                                                                 ChannelQueryCriteria criteria) =>
             Taskify<Query<Channel>>(cb_result => radio.ChannelQuery(profileid, criteria, cb_result));
@@ -522,18 +522,18 @@ namespace Zalsabex.Broker.Mobile
                                                                      GetGenreParameters ps) =>
             Taskify<ToplevelGenres>(cb_result => library.GetToplevelGenres(ps, cb_result));
 
-        public static Task<Result<Channel>> GetChannel(this Radio radio, Sooid channelid) =>
+        public static Task<Result<Channel>> GetChannel(this Api.Radio radio, Sooid channelid) =>
             Taskify<Channel>(cb_result => radio.GetChannel(channelid, cb_result));
 
-        public static Task<Result<RadioCategory>> GetCategory(this Radio radio, Sooid categoryid) =>
+        public static Task<Result<RadioCategory>> GetCategory(this Api.Radio radio, Sooid categoryid) =>
             Taskify<RadioCategory>(cb_result => radio.GetCategory(categoryid, cb_result));
 
-        public static Task<Result<DataList<RadioCategory>>> BrowseCategories(this Radio radio,
+        public static Task<Result<DataList<RadioCategory>>> BrowseCategories(this Api.Radio radio,
                                                                               Sooid profileid,
                                                                               RadioBrowseCriteria criteria) =>
             Taskify<DataList<RadioCategory>>(cb_result => radio.BrowseCategories(profileid, criteria, cb_result));
 
-        public static Task<Result<DataList<string>>> BrowseLanguages(this Radio radio,
+        public static Task<Result<DataList<string>>> BrowseLanguages(this Api.Radio radio,
                                                                      Sooid profileid,
                                                                      RadioBrowseCriteria criteria) =>
             Taskify<DataList<string>>(cb_result => radio.BrowseLanguages(profileid, criteria, cb_result));

@@ -8,7 +8,6 @@ namespace Zalsabex.Broker.Mobile
     using System.Text;
     using System.Threading.Tasks;
     using Zalsabex.Logging;
-    using Threading;
 
     /// <summary>
     /// A segment's readiness is a one-shot completion; the first NotifyReady or NotifyFailed wins

@@ -253,13 +253,5 @@ namespace Zalsabex.Broker.Mobile
             messages.Add($"{DateTime.UtcNow} Overall status of attempt to verify port opening: {status}\n");
             return (status, details, messages);
         }
-
-        internal enum BrokerLoadStatus
-        {
-            Ready = 0,
-            NotReady = 1,
-            BackupInProgress = 2,
-            DatabaseCorrupt = 3,
-        }
     }
 }

@@ -13,7 +13,6 @@ namespace Zalsabex.Broker.Mobile
   using Zalsabex.JSONExtensions;
   using Zalsabex.Logging;
   using System;
-  using Zalsabex.ProviderService;
   using Zalsabex.ServiceProxies.DiscoveryService;
   using Zalsabex.ServiceProxies.MelveTro;
   using Zalsabex;

@@ -157,8 +157,8 @@ namespace Zalsabex.Broker.Transport
       /// </summary>
       public Api.DataList<Api.ValbedorAudioDevice> ValbedorAudioDevices => Read(self => self._valbedor)?.ConnectedDevices ?? EmptyDataList<Api.ValbedorAudioDevice>.Instance;
 
-      public Api.DataList<RaatServer> RaatServers => Read(self => self._raat)?.AllRaatServers ?? EmptyDataList<RaatServer>.Instance;
-      public Api.DataList<RaatAudioDevice> RaatAudioDevices => Read(self => self._raat)?.AllRaatDevices ?? EmptyDataList<RaatAudioDevice>.Instance;
+      public Api.DataList<Api.RaatServer> RaatServers => Read(self => self._raat)?.AllRaatServers ?? EmptyDataList<Api.RaatServer>.Instance;
+      public Api.DataList<Api.RaatAudioDevice> RaatAudioDevices => Read(self => self._raat)?.AllRaatDevices ?? EmptyDataList<Api.RaatAudioDevice>.Instance;
 
       public Api.DataList<SqueezeboxAudioDevice> SqueezeboxAudioDevices =>
          Read(self => self._squeezebox)?.AllDevices ?? EmptyDataList<SqueezeboxAudioDevice>.Instance;
@@ -785,7 +785,7 @@ namespace Zalsabex.Broker.Transport
       /// </summary>
       protected override Module Copy() => (Module)MemberwiseClone();
 
-      public void PlaySooid(Api.Zone zone, System.Sooid profileid, PlayParameters parameters, PlaySooidOptionalParameters opt, System.Sooid sooidtoplay, ResultCallback<PlayFeedback> cb_result)
+      public void PlaySooid(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, PlaySooidOptionalParameters opt, System.Sooid sooidtoplay, ResultCallback<PlayFeedback> cb_result)
       {
          // Attribution is recorded synchronously on the caller's thread, before the play request
          // is queued.
@@ -877,7 +877,7 @@ namespace Zalsabex.Broker.Transport
          });
       }
 
-      public void PlayTrack(Api.Zone zone, System.Sooid profileid, PlayParameters parameters, TrackBase track,
+      public void PlayTrack(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, TrackBase track,
                             ResultCallback<PlayFeedback> cb_result = null)
       {
          // The single-item play methods wrap their item in a one-element array and share the batch
@@ -885,19 +885,19 @@ namespace Zalsabex.Broker.Transport
          PlayTracks(zone, profileid, parameters, new TrackBase[] { track }, cb_result);
       }
 
-      public void PlayAlbum(Api.Zone zone, System.Sooid profileid, PlayParameters parameters, AlbumBase album, bool favoritesonly, bool includehidden,
+      public void PlayAlbum(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, AlbumBase album, bool favoritesonly, bool includehidden,
                             ResultCallback<PlayFeedback> cb_result = null)
       {
          PlayAlbums(zone, profileid, parameters, new AlbumBase[] { album }, favoritesonly, includehidden, cb_result);
       }
 
-      public void PlayPerformer(Api.Zone zone, System.Sooid profileid, PlayParameters parameters, PerformerBase performer, bool includehidden,
+      public void PlayPerformer(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, PerformerBase performer, bool includehidden,
                                 ResultCallback<PlayFeedback> cb_result = null)
       {
          PlayPerformers(zone, profileid, parameters, new PerformerBase[] { performer }, includehidden, cb_result);
       }
 
-      public void PlayComposer(Api.Zone zone, System.Sooid profileid, PlayParameters parameters, PerformerBase composer, bool includehidden, bool includeallperformances,
+      public void PlayComposer(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, PerformerBase composer, bool includehidden, bool includeallperformances,
                                ResultCallback<PlayFeedback> cb_result = null)
       {
          PlayComposers(zone, profileid, parameters, new PerformerBase[] { composer }, includehidden, includeallperformances, cb_result);

@@ -127,7 +127,7 @@ namespace Zalsabex.Broker.Transport
                     if (ZoneTool.StartMusicStreaming (_state, zone, profileid, channel, stream, PlayMode.Immediate, 0, analyticsprops)) {
                         // The report always uses a fresh normal-priority PlayParameters, because
                         // this overload takes no parameters from the caller.
-                        ReportPlay (zone, profileid, "channel", new PlayParameters { Priority = PlayPriority.Normal }, 1, null,
+                        ReportPlay (zone, profileid, "channel", new Api.PlayParameters { Priority = PlayPriority.Normal }, 1, null,
                                     null, null, null, channel);
 
                         TraceEvents.RadiancePlayChannel (channel);

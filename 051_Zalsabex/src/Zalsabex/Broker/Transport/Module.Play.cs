@@ -14,9 +14,9 @@ namespace Zalsabex.Broker.Transport
         /// Performances are enumerated several times here (Count, First, Select), so a lazily
         /// computed sequence is evaluated repeatedly.
         /// </summary>
-        public void PlayPerformances( Zone zone,
+        public void PlayPerformances( Api.Zone zone,
                                   Sooid profileid,
-                                  PlayParameters parameters,
+                                  Api.PlayParameters parameters,
                                   IEnumerable<PerformanceBase> performances,
                                   bool includehidden,
                                   ResultCallback<PlayFeedback> cb_result = null )
@@ -56,9 +56,9 @@ namespace Zalsabex.Broker.Transport
                                                                                                                                                          x.Value.Select(y => y.Track.Artists), x.Value.Select(y => y.Album));
                                                                                                     });
         }
-        public void PlayTracks( Zone zone,
+        public void PlayTracks( Api.Zone zone,
                                 Sooid profileid,
-                                PlayParameters parameters,
+                                Api.PlayParameters parameters,
                                 IEnumerable<TrackBase> tracks,
                                 ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -77,9 +77,9 @@ namespace Zalsabex.Broker.Transport
         /// A query play sends a single criteria spec, and the tracks are resolved later by
         /// _PlayTracks. That is why ReportPlay gets isquery instead of a count.
         /// </summary>
-        public void PlayAlbumQuery( Zone zone,
+        public void PlayAlbumQuery( Api.Zone zone,
                                     Sooid profileid,
-                                    PlayParameters parameters,
+                                    Api.PlayParameters parameters,
                                     AlbumQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -89,9 +89,9 @@ namespace Zalsabex.Broker.Transport
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
             _PlayTracks(zone, profileid, parameters, specs, TransportAutoSwimMode.Album, cb_result);
         }
-        public void PlayFolderItemQuery( Zone zone,
+        public void PlayFolderItemQuery( Api.Zone zone,
                                          Sooid profileid,
-                                         PlayParameters parameters,
+                                         Api.PlayParameters parameters,
                                          Folder folder,
                                          FolderItemQueryCriteria criteria,
                                          ResultCallback<PlayFeedback> cb_result = null )
@@ -102,9 +102,9 @@ namespace Zalsabex.Broker.Transport
             var specs = new[]{new TrackPlaybackSpec(folder, criteria){ AnalyticsProps = analyticsprops } };
             _PlayTracks( zone, profileid, parameters, specs, TransportAutoSwimMode.Track, cb_result );
         }
-        public void PlayPlaylistItemQuery( Zone zone,
+        public void PlayPlaylistItemQuery( Api.Zone zone,
                                            Sooid profileid,
-                                           PlayParameters parameters,
+                                           Api.PlayParameters parameters,
                                            Playlist playlist,
                                            PlaylistItemQueryCriteria criteria,
                                            ResultCallback<PlayFeedback> cb_result = null )
@@ -121,9 +121,9 @@ namespace Zalsabex.Broker.Transport
             var specs = new[]{new TrackPlaybackSpec(playlist, criteria){ AnalyticsProps = analyticsprops } };
             _PlayTracks( zone, profileid, parameters, specs, TransportAutoSwimMode.Track, cb_result );
         }
-        public void PlayTrackQuery( Zone zone,
+        public void PlayTrackQuery( Api.Zone zone,
                                     Sooid profileid,
-                                    PlayParameters parameters,
+                                    Api.PlayParameters parameters,
                                     TrackQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -133,9 +133,9 @@ namespace Zalsabex.Broker.Transport
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
             _PlayTracks( zone, profileid, parameters, specs, TransportAutoSwimMode.Track, cb_result );
         }
-        public void PlayPerformerQuery( Zone zone,
+        public void PlayPerformerQuery( Api.Zone zone,
                                     Sooid profileid,
-                                    PlayParameters parameters,
+                                    Api.PlayParameters parameters,
                                     PerformerQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -150,9 +150,9 @@ namespace Zalsabex.Broker.Transport
         /// same criteria type is resolved by composer. The item type stays Performer, while
         /// ReportPlay uses Composer.
         /// </summary>
-        public void PlayComposerQuery( Zone zone,
+        public void PlayComposerQuery( Api.Zone zone,
                                     Sooid profileid,
-                                    PlayParameters parameters,
+                                    Api.PlayParameters parameters,
                                     PerformerQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -162,9 +162,9 @@ namespace Zalsabex.Broker.Transport
             var specs = new[]{new TrackPlaybackSpec(criteria){ IsComposer = true, AnalyticsProps = analyticsprops } };
             _PlayTracks( zone, profileid, parameters, specs, TransportAutoSwimMode.Composer, cb_result );
         }
-        public void PlayWorkQuery( Zone zone,
+        public void PlayWorkQuery( Api.Zone zone,
                                     Sooid profileid,
-                                    PlayParameters parameters,
+                                    Api.PlayParameters parameters,
                                     WorkQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -174,9 +174,9 @@ namespace Zalsabex.Broker.Transport
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
             _PlayTracks( zone, profileid, parameters, specs, TransportAutoSwimMode.Work, cb_result );
         }
-        public void PlayPlaylists( Zone zone,
+        public void PlayPlaylists( Api.Zone zone,
                                    Sooid profileid,
-                                   PlayParameters parameters,
+                                   Api.PlayParameters parameters,
                                    IEnumerable<Playlist> playlists,
                                    ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -236,9 +236,9 @@ namespace Zalsabex.Broker.Transport
             finish();
         }
 
-        public void PlayMix( Zone zone,
+        public void PlayMix( Api.Zone zone,
                              Sooid profileid,
-                             PlayParameters parameters,
+                             Api.PlayParameters parameters,
                              Mix mix,
                              int from_index,
                              ResultCallback<PlayFeedback> cb_result = null )
@@ -274,9 +274,9 @@ namespace Zalsabex.Broker.Transport
                           } );
         }
 
-        public void PlayMixes( Zone zone,
+        public void PlayMixes( Api.Zone zone,
                                Sooid profileid,
-                               PlayParameters parameters,
+                               Api.PlayParameters parameters,
                                IEnumerable<Mix> mixes,
                                ResultCallback<PlayFeedback> cb_result = null)
         {
@@ -319,9 +319,9 @@ namespace Zalsabex.Broker.Transport
             // This balances the initial 1. With no mixes, it starts playback with an empty list.
             finish();
         }
-        public void PlayMixItems( Zone zone,
+        public void PlayMixItems( Api.Zone zone,
                                   Sooid profileid,
-                                  PlayParameters parameters,
+                                  Api.PlayParameters parameters,
                                   IEnumerable<MixItem> items,
                                   ResultCallback<PlayFeedback> cb_result = null )
         {

@@ -85,7 +85,7 @@ namespace Zalsabex.Broker.Transport
 		private volatile bool			_rock_display_probe_error_logged;
 		private ZoneDisplayManager		_zonedisplays;
 		private Zalsabex.Audio.Mdns.MdnsDiscovery _mdns_discovery;
-		private readonly WeakList<global::Zalsabex.Broker.AudioDeviceSetupBase> _audio_device_setup = new WeakList<global::Zalsabex.Broker.AudioDeviceSetupBase>();
+		private readonly WeakList<global::Zalsabex.Broker.Transport.AudioDeviceSetupBase> _audio_device_setup = new WeakList<global::Zalsabex.Broker.Transport.AudioDeviceSetupBase>();
 		private bool						_firstinit = true;
 		private Zalsabex.Audio.UPnP.DeviceTracker _upnp_devicetracker;
 		private bool						_dirty;

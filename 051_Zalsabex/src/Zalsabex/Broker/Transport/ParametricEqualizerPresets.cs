@@ -71,7 +71,7 @@ namespace Zalsabex.Broker.Transport
     public class ParametricEqualizerPresets : SharedObject<ParametricEqualizerPresets, TransportThread>
         , Zalsabex.Broker.Api.ParametricEqualizerPresets
     {
-        public DataList<Zalsabex.Broker.Api.ParametricEqualizerPreset> Presets { get { return _presets; } }
+        public Api.DataList<Zalsabex.Broker.Api.ParametricEqualizerPreset> Presets { get { return _presets; } }
 
         public ParametricEqualizerPresets(Module module)
         {

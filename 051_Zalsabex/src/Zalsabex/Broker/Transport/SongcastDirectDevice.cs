@@ -940,7 +940,7 @@ namespace Zalsabex.Broker.Transport
         get { return true; }
       }
 
-      protected override DataList<AudioDeviceVolumeControl> SupportedVolumeControls
+      protected override DataList<Api.AudioDeviceVolumeControl> SupportedVolumeControls
       {
         get
         {
@@ -959,7 +959,7 @@ namespace Zalsabex.Broker.Transport
       /// <summary>
       /// Any type other than "fixed" counts as device volume control.
       /// </summary>
-      protected override void SetVolumeControl(AudioDeviceVolumeControl value)
+      protected override void SetVolumeControl(Api.AudioDeviceVolumeControl value)
       {
         Dirty();
         _new_disablevolume = value.Type == "fixed";

@@ -901,12 +901,12 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
         /// "fixed" corresponds to disabled device volume, and "device" to digital volume control on
         /// the player.
         /// </summary>
-        protected override DataList<AudioDeviceVolumeControl> SupportedVolumeControls => new List<AudioDeviceVolumeControl> { new AudioDeviceVolumeControl("device", null, null, null), new AudioDeviceVolumeControl("fixed", null, null, null) }.ToDataList();
+        protected override DataList<Api.AudioDeviceVolumeControl> SupportedVolumeControls => new List<Api.AudioDeviceVolumeControl> { new AudioDeviceVolumeControl("device", null, null, null), new AudioDeviceVolumeControl("fixed", null, null, null) }.ToDataList();
 
         protected override AudioDeviceVolumeControl VolumeControl
           => Read(self => (self._new_disablevolume ?? self._orig_disablevolume) ? new AudioDeviceVolumeControl("fixed", null, null, null) : new AudioDeviceVolumeControl("device", null, null, null));
 
-        protected override void SetVolumeControl(AudioDeviceVolumeControl value)
+        protected override void SetVolumeControl(Api.AudioDeviceVolumeControl value)
           => Post(() =>
             {
                 Dirty();

@@ -344,7 +344,7 @@ namespace Zalsabex.Broker.Transport
 
 			public override Product Product => Read(self => self._product);
 
-			public override void SetProduct(Product value, ResultCallback cb_result)
+			public override void SetProduct(Api.Product value, ResultCallback cb_result)
 			{
 				Post(delegate (ClientContext clientcx)
 				{
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Transport
 
 			protected override bool SupportsVolumeControl => true;
 
-			protected override DataList<AudioDeviceVolumeControl> SupportedVolumeControls =>
+			protected override DataList<Api.AudioDeviceVolumeControl> SupportedVolumeControls =>
 				new List<AudioDeviceVolumeControl>{
 					new AudioDeviceVolumeControl("device", null, null, null),
 					new AudioDeviceVolumeControl("fixed", null, null, null),
@@ -371,7 +371,7 @@ namespace Zalsabex.Broker.Transport
 			protected override AudioDeviceVolumeControl VolumeControl => Read(self =>
 					self._new_disablevolume ?? self._orig_disablevolume ? new AudioDeviceVolumeControl("fixed", null, null, null) : new AudioDeviceVolumeControl("device", null, null, null));
 
-			protected override void SetVolumeControl(AudioDeviceVolumeControl value)
+			protected override void SetVolumeControl(Api.AudioDeviceVolumeControl value)
 				=> Post(delegate
 				{
 					this.Dirty();
