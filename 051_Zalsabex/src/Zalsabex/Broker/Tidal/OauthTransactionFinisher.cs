@@ -1,5 +1,4 @@
 using System;
-using Base=DalriVik;
 using Concurrency=Zalsabex.Concurrency;
 
 

@@ -18,7 +18,6 @@ namespace Zalsabex.Broker.Zenvenex
 {
     public partial class Module : SharedRequestProcessor<Module, MediaThread>, Zalsabex.Broker.Api.Zenvenex, Zalsabex.Zenvenex.IZenvenexTokenRefreshHelper
     {
-        internal readonly State _state;
 
         /// <summary>
         /// async void: exceptions after the first await are caught below and never reach the
