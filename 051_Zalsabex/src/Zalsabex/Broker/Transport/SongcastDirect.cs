@@ -9,7 +9,6 @@ using Zalsabex.Audio;
 using PribeNia;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
-using Zalsabex.Storage.Core;
 using Zalsabex.Media;
 using Zalsabex.FileSystem;
 using OpenHome.Net.ControlPoint;
