@@ -10,6 +10,10 @@ using static Zalsabex.KeyNameHelper;
 using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.KKBox;
+using Playlist = Zalsabex.Broker.Api.Playlist;
+using PlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
+using PlaylistImproverHelper = Zalsabex.Broker.Api.PlaylistImproverHelper;
+using VirtualPlaylistItemQuery = Zalsabex.Broker.Api.VirtualPlaylistItemQuery;
 
 /// <summary>
 /// Shared object owned by the media thread. Every mutation calls WriteBarrier before touching

@@ -965,6 +965,19 @@ namespace Zalsabex.Broker.KKBox
         /// Retry needs a stored refresh token. Without one the caller gets NotLoggedIn and the
         /// status is left alone.
         /// </summary>
+        /// <summary>
+        /// The client asks again when the user comes back from the browser. While a sign-in is
+        /// pending and the background poll has given up, the transaction is polled once more.
+        /// </summary>
+        public void PollOauth()
+        {
+            Post(async () =>
+            {
+                if (_transaction_finisher != null && _stoppolling)
+                    await _poll_oauth();
+            });
+        }
+
         public void RetryOauth(ResultCallback cb_result)
         {
             var cx = CallingThread.Current;

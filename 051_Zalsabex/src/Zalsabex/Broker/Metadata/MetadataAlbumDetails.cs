@@ -11,6 +11,7 @@ using Eldelin;
 using Module = Zalsabex.Broker.Modules.Core;
 
 namespace Zalsabex.Broker.Metadata {
+    using Image = Zalsabex.Broker.Api.Image;
     public class MetadataAlbumDetails : SharedObject<MetadataAlbumDetails, MediaThread>, Api.Album
     {
         private readonly Context _metacx;

@@ -10,13 +10,13 @@ using AlbumRelationship = Zalsabex.ServiceProxies.MetadataService2.AlbumRelation
 using DiscEnrichment     = Zalsabex.Broker.Music.DiscEnrichment;
 using ShowNote = Zalsabex.ServiceProxies.MetadataService2.ShowNote; 
 using LocalizedText = Zalsabex.Broker.Api.LocalizedText; 
-using Album = Zalsabex.ServiceProxies.MetadataService2.Album;
-using Image = Zalsabex.Broker.Api.Image;
-using Disc = Zalsabex.Broker.Api.Disc;
-using AlbumFormat = Zalsabex.Broker.Api.AlbumFormat;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using Album = Zalsabex.ServiceProxies.MetadataService2.Album;
+    using Image = Zalsabex.Broker.Api.Image;
+    using Disc = Zalsabex.Broker.Api.Disc;
+    using AlbumFormat = Zalsabex.Broker.Api.AlbumFormat;
     public class MetadataAlbumLite
         : SharedObject<MetadataAlbumLite, MediaThread>,
         AlbumLite,

@@ -9,11 +9,11 @@ using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies;
-using Performer = Zalsabex.Broker.Api.Performer;
-using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using Performer = Zalsabex.Broker.Api.Performer;
+    using Image = Zalsabex.Broker.Api.Image;
     using Core=Zalsabex.Broker.Api;
 
     public class MetadataPerformerDetails : SharedObject<MetadataPerformerDetails, MediaThread>,

@@ -9,6 +9,7 @@ using Zalsabex.Broker.Music;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using Image = Zalsabex.Broker.Api.Image;
     /// <summary>
     /// A performer record filled from a metadata-service Performer. Most members are read through
     /// Read on the shared-object snapshot, and Load replaces the whole record in place.

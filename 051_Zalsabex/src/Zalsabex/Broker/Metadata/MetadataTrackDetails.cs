@@ -7,10 +7,13 @@ using Zalsabex.Broker.Music;
 
 using Zalsabex.Broker.Api;
 using ServiceCredit = Zalsabex.ServiceProxies.MetadataService2.Credit;
-using Library = Zalsabex.Broker.Music.Library;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using Library = Zalsabex.Broker.Music.Library;
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
+    using Playlist = Zalsabex.Broker.Api.Playlist;
+    using Play = Zalsabex.Broker.Api.Play;
     /// <summary>
     /// Detail view of one catalogue track that mirrors most values from the wrapped
     /// MetadataTrackLite and adds credits, album, performance and library play history. Reads go

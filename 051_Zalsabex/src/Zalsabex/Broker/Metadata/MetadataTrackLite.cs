@@ -8,10 +8,11 @@ using Zalsabex.Broker.Music;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Broker.Modules.Core;
 using Credit = Zalsabex.Broker.Api.Credit;
-using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
 	/// <summary>
 	/// One track from the metadata catalogue, shared across threads. Reads go through Read and
 	/// changes go through WriteBarrier then OnChanged, so every change to a field should follow

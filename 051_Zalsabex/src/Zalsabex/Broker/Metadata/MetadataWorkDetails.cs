@@ -9,6 +9,8 @@ using MD2 = Zalsabex.ServiceProxies.MetadataService2;
 using Debug = Eldelin.Debug;
 
 namespace Zalsabex.Broker.Metadata {
+    using Image = Zalsabex.Broker.Api.Image;
+    using Instrumentation = Zalsabex.Broker.Api.Instrumentation;
     public class MetadataWorkDetails : SharedObject<MetadataWorkDetails, MediaThread>, Work {
         public void ev_lite_changed(WorkLite worklite) {
             // Any change to the wrapped lite work is re-raised as a change of this details object,

@@ -8,12 +8,12 @@ using Zalsabex.Broker.Modules;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Work = Zalsabex.ServiceProxies.MetadataService2.Work;
-using Image = Zalsabex.Broker.Api.Image;
-using CatalogNumber = Zalsabex.Broker.Api.CatalogNumber;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using Work = Zalsabex.ServiceProxies.MetadataService2.Work;
+    using Image = Zalsabex.Broker.Api.Image;
+    using CatalogNumber = Zalsabex.Broker.Api.CatalogNumber;
     /// <summary>
     /// A classical work as described by the metadata service. State is read through Read and
     /// changed only after WriteBarrier, and Copy clones it shallowly, so fields are replaced as a

@@ -27,6 +27,10 @@ using Sqlite.Kv;
 
 namespace Zalsabex.Broker.Qobuz
 {
+    using AuxFileImageProperties = Zalsabex.Broker.Api.AuxFileImageProperties;
+    using AuxFileDocumentProperties = Zalsabex.Broker.Api.AuxFileDocumentProperties;
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
+    using Context = Zalsabex.Broker.Metadata.Context;
     /// <summary>
     /// Streaming-service module for the broker. Work that touches account state is queued with Post
     /// onto the module's own thread, and results go back to the caller through clientcx.Post. Code

@@ -11,10 +11,11 @@ using Playlist = Zalsabex.Broker.Api.Playlist;
 using Eldelin.Media;
 using Eldelin;
 using static Zalsabex.Broker.Modules.Core;
-using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.Qobuz
 {
+    using Image = Zalsabex.Broker.Api.Image;
+    using Profile = Zalsabex.Broker.Api.Profile;
     public class QobuzPlaylist : SharedObject<QobuzPlaylist, MediaThread>, Playlist
     {
         readonly Module _module;

@@ -20,6 +20,7 @@ using MusicDb;
 
 namespace Zalsabex.Broker.Radio
 {
+    using Zone = Zalsabex.Broker.Transport.Zone;
     /// <summary>
     /// Radio module of the broker. Public entry points queue work with Post and hand every result
     /// back through the caller's client context, so callbacks never run on the worker that did the
@@ -775,7 +776,7 @@ namespace Zalsabex.Broker.Radio
             return container.stations.Select((Station x) => _library.CreateChannel(x, true)).ToDataList();
         }
 
-        public void MakeStreamDefault(Api.Channel channel, ChannelStream stream, Base.ResultCallback cb_result)
+        public void MakeStreamDefault(Api.Channel channel, Api.ChannelStream stream, Base.ResultCallback cb_result)
         {
             Post(clientcx =>
             {

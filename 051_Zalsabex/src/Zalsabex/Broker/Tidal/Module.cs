@@ -1105,6 +1105,19 @@ namespace Zalsabex.Broker.Tidal
             return poll_res;
         }
 
+        /// <summary>
+        /// The client asks again when the user comes back from the browser. While a sign-in is
+        /// pending and the background poll has given up, the transaction is polled once more.
+        /// </summary>
+        public void PollOauth()
+        {
+            Post(async () =>
+            {
+                if (_transaction_finisher != null && _stoppolling)
+                    await _poll_oauth();
+            });
+        }
+
         public void RetryOauth(ResultCallback cb_result)
         {
             CallingThread cx = CallingThread.Current;

@@ -6,10 +6,11 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 using Zalsabex.Tidal;
-using Mix = Zalsabex.Tidal.Mix;
 
 namespace Zalsabex.Broker.Tidal
 {
+    using Mix = Zalsabex.Tidal.Mix;
+    using PlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
     /// <summary>
     /// A mix shown as a playlist. Title, artists and artwork come from the Mix; the track list is
     /// fetched only when items are asked for, and the item count and duration stay null until then.

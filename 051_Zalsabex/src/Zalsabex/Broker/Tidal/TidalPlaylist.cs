@@ -14,11 +14,16 @@ using Zalsabex;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Tidal;
-using Playlist = Zalsabex.Broker.Api.Playlist;
 
 
 namespace Zalsabex.Broker.Tidal
 {
+    using Playlist = Zalsabex.Broker.Api.Playlist;
+    using PlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
+    using PlaylistImproverHelper = Zalsabex.Broker.Api.PlaylistImproverHelper;
+    using VirtualPlaylistItemQuery = Zalsabex.Broker.Api.VirtualPlaylistItemQuery;
+    using Image = Zalsabex.Broker.Api.Image;
+    using Profile = Zalsabex.Broker.Api.Profile;
 /// <summary>
 /// Read-only playlist backed by the streaming service; fields are read through Read and changed
 /// only after WriteBarrier, with a copy made by Copy.

@@ -25,6 +25,31 @@ public class BrowseService_2 : ApiService
         "com.roonlabs.browse:2",
     };
 
+    public void OnRequestReceived(ApiRequestContext rcx, string svcname, string reqname, JDictionary request)
+    {
+        switch (reqname)
+        {
+            case "browse":
+                req_browse(rcx, request);
+                break;
+            case "load":
+                req_load(rcx, request);
+                break;
+            case "set_display_offset":
+                req_set_display_offset(rcx, request);
+                break;
+            case "recently_played":
+                req_recently_played(rcx, request);
+                break;
+            case "recent_playlists":
+                req_recent_playlists(rcx, request);
+                break;
+            default:
+                rcx.Complete("InvalidRequest");
+                break;
+        }
+    }
+
     class BrowseList
     {
         /// <summary>

@@ -154,6 +154,91 @@ namespace Zalsabex.Broker.ZalsabexApi
 
         public IList<string> ServiceIds => new[] { "com.torvolix.transport:3" };
 
+        public void OnRequestReceived(ApiRequestContext rcx, string svcname, string reqname, JDictionary request)
+        {
+            switch (reqname)
+            {
+                case "get_zones":
+                    req_get_zones(rcx, request);
+                    break;
+                case "subscribe_zones":
+                    req_subscribe_zones(rcx, request);
+                    break;
+                case "unsubscribe_zones":
+                    req_unsubscribe_zones(rcx, request);
+                    break;
+                case "get_outputs":
+                    req_get_outputs(rcx, request);
+                    break;
+                case "subscribe_outputs":
+                    req_subscribe_outputs(rcx, request);
+                    break;
+                case "unsubscribe_outputs":
+                    req_unsubscribe_outputs(rcx, request);
+                    break;
+                case "transfer_zone":
+                    req_transfer_zone(rcx, request);
+                    break;
+                case "group_outputs":
+                    req_group_outputs(rcx, request);
+                    break;
+                case "ungroup_outputs":
+                    req_ungroup_outputs(rcx, request);
+                    break;
+                case "control":
+                    req_control(rcx, request);
+                    break;
+                case "seek":
+                    req_seek(rcx, request);
+                    break;
+                case "change_settings":
+                    req_change_settings(rcx, request);
+                    break;
+                case "change_volume":
+                    req_change_volume(rcx, request);
+                    break;
+                case "change_volume_limits":
+                    req_change_volume_limits(rcx, request);
+                    break;
+                case "change_name":
+                    req_change_name(rcx, request);
+                    break;
+                case "mute":
+                    req_mute(rcx, request);
+                    break;
+                case "pause_all":
+                    req_pause_all(rcx, request);
+                    break;
+                case "mute_all":
+                    req_mute_all(rcx, request);
+                    break;
+                case "standby":
+                    req_standby(rcx, request);
+                    break;
+                case "convenience_switch":
+                    req_convenience_switch(rcx, request);
+                    break;
+                case "toggle_standby":
+                    req_toggle_standby(rcx, request);
+                    break;
+                case "subscribe_queue":
+                    req_subscribe_queue(rcx, request);
+                    break;
+                case "unsubscribe_queue":
+                    req_unsubscribe_queue(rcx, request);
+                    break;
+                case "play_from_here":
+                    req_play_from_here(rcx, request);
+                    break;
+                case "report_lrc_viewed":
+                    req_report_lrc_viewed(rcx, request);
+                    break;
+                default:
+                    rcx.Complete("InvalidRequest");
+                    break;
+            }
+        }
+
         void _ActivateZoneSubscriptions()
         {
             Log.WriteInfo("[roonapi/transport] activating zone subscriptions");
