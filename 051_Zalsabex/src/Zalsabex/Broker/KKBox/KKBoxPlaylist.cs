@@ -7,13 +7,14 @@ using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
 using Eldelin;
 using static Zalsabex.KeyNameHelper;
-using Image = Zalsabex.Broker.Api.Image;
 
 namespace Zalsabex.Broker.KKBox;
 using Playlist = Zalsabex.Broker.Api.Playlist;
 using PlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
 using PlaylistImproverHelper = Zalsabex.Broker.Api.PlaylistImproverHelper;
 using VirtualPlaylistItemQuery = Zalsabex.Broker.Api.VirtualPlaylistItemQuery;
+using Image = Zalsabex.Broker.Api.Image;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 /// <summary>
 /// Shared object owned by the media thread. Every mutation calls WriteBarrier before touching

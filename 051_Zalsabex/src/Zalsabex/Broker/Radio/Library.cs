@@ -310,7 +310,7 @@ namespace Zalsabex.Broker.Radio
             }
         }
 
-        internal CustomChannel CreateChannel(Metadata.BasicChannelMetadata channel)
+        internal CustomChannel CreateChannel(MusicDb.BasicChannelMetadata channel)
         {
             Dirty();
             var channelid = channel.ChannelId;
@@ -334,7 +334,7 @@ namespace Zalsabex.Broker.Radio
         /// <summary>
         /// Used by the transport code for historical states.
         /// </summary>
-        internal Channel CreateChannelForTransport(Metadata.BasicChannelMetadata channel)
+        internal Channel CreateChannelForTransport(MusicDb.BasicChannelMetadata channel)
         {
             Dirty();
             var channelid = channel.ChannelId;

@@ -7,6 +7,8 @@ using Zalsabex.Broker.Music;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {
+    using Mix = Zalsabex.Broker.Api.Mix;
+    using Playlist = Zalsabex.Broker.Api.Playlist;
 	public static class ApiUtils
 	{
 		private static int _subidgen = 0;
