@@ -68,6 +68,19 @@ namespace Zalsabex.Broker.Zenvenex
         }
 
         /// <summary>
+        /// The client asks again when the user comes back from the browser. While a sign-in is
+        /// pending and the background poll has given up, the transaction is polled once more.
+        /// </summary>
+        public void PollOauth()
+        {
+            Post(async () =>
+            {
+                if (_transaction_finisher != null && _stoppolling)
+                    await _poll_oauth();
+            });
+        }
+
+        /// <summary>
         /// Starts or rejoins a browser sign-in. The URL is handed back at once while a background
         /// task polls for completion; each call bumps a sequence number so that a newer attempt
         /// silences any older poll loop and its five-minute expiry timer.
