@@ -9,6 +9,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Http;
+using HttpStatusCode = Zalsabex.Http.HttpStatusCode;
 using Zalsabex.Logging;
 using Eldelin;
 using Eldelin.SOOD;
