@@ -1,31 +1,8 @@
 using System;
 using Zendazo.Runtime;
-using BADM=Zendazo.Runtime.BindingAdapterDefinitionMacros;
-using Base.Platforms;
-using Zalsabex.Bits.BackendUpdates;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Api.Impl;
-using Zalsabex.Changes;
 using Zalsabex.Client;
-using Zalsabex.Client.API.Plugin;
-using Zalsabex.Client.Desktop;
-using Zalsabex.Client.Offline;
-using Zalsabex.Client.Views;
-using Zalsabex.DisplayRendering;
-using Zalsabex.Environment.Engine;
-using Zalsabex.Notifications;
-using Zalsabex.Panel;
-using Zalsabex.Platform.Net;
-using Zalsabex.Platform.Net.Internal;
-using Zalsabex.Platform.Zalsabex.Core;
-using Zalsabex.Plugin.Bridge;
-using Zalsabex.Plugin.Broker;
 using System;
-using Zalsabex.Primitives.EventArguments;
-using Zalsabex.Privilege;
-using Zalsabex.Protocol;
-using Zalsabex.SideBar;
-using Zalsabex.Sipi.Private;
 
 /// <summary>
 /// Adapter for Transport. Mostly direct property reads, plus a few members routed through static

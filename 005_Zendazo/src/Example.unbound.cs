@@ -2,31 +2,10 @@ using System;
 using Zendazo.Runtime;
 using Zalsabex;
 using System.Reflection;
-using Base.Contract.Commands;
-using Zalsabex.BitTransport;
-using Base.Requests;
-using Zalsabex.QuameRioPlugin.BrooBinding;
-using Zalsabex.QuameRioPlugin;
-using Zalsabex.PlatformTools;
-using Zalsabex.QuameRioPlugin.UI;
-using Zalsabex.QuameRioPlugin.VOCore;
-using Zalsabex.QuameRioPlugin.ZalsabexTextBinding;
 using Zalsabex.Core;
 using Zalsabex.BitsManagement.Contracts;
-using Microsoft.MacOS.CoreAudio;
-using Zalsabex.Host.PlatformInfo;
-using CalriRio.PlatformTools;
-using Zalsabex.Client.BrooModels.IQueue;
-using Zalsabex.Metadata.Broker.ClientContract.ClassicalContract;
-using Zalsabex.ZalsabexServices;
-using Zalsabex.WebsiteUpdateClient;
-using Zalsabex.Client.BrooModels.BusinessLogic;
-using Zalsabex.Client.BrooModels;
-using Zalsabex.Metadata.Broker.ClientContract.PlaylistContract.LocalPlaylistContentWorkerActions.ActionParameters;
-using Zalsabex.CrossPlatformUILogic.Contracts;
 using Zalsabex.Client.Models;
 using Zalsabex.Client;
-using Zalsabex.Service.BitsManagement;
 
 public class BrooBindings {
     /// <summary>

@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Zendazo.Runtime;
-using Base = Zendazo.Runtime.Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
-using Zalsabex.Essentials.Authoring;
-using Zalsabex.Essentials.ResultItems;
-using Zalsabex.Essentials.Workflows;
 
 	/// <summary>
 	/// Read-only adapter: every property here has a getter and no setter, so views cannot write

@@ -4,12 +4,8 @@ using System.Reflection;
 
 using Zendazo;
 using QuameRio;
-using QuameRio.Bindings;
-using QuameRio.Implementations;
-using QuameRio.Renderables;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
-using CalriRio.HL;
 
 /// <summary>
 /// Same list adapter as the integer histogram, but for buckets keyed by PerformerLite. Reads, index

@@ -4,12 +4,8 @@ using System.Reflection;
 
 using Zendazo;
 using QuameRio;
-using QuameRio.Bindings;
-using QuameRio.Implementations;
-using QuameRio.Renderables;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
-using CalriRio.HL;
 
 /// <summary>
 /// List adapter for TrackLite items, passing count, indexing, index lookup and Changed through to

@@ -4,9 +4,6 @@ using System.Reflection;
 
 using Zendazo;
 using QuameRio;
-using QuameRio.Bindings;
-using QuameRio.Implementations;
-using QuameRio.Renderables;
 using Zendazo.Runtime;
 using Zalsabex.Client.Models;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Zendazo.Runtime;
-using Primitives;
 using QuameRio;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Reflection;
 using Zendazo.Runtime;
-using Primitives;
 using QuameRio;
 
 /// <summary>

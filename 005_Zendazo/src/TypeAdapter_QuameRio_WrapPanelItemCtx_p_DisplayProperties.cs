@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Zendazo.Runtime;
-using Primitives;
 using QuameRio;
 
 /// <summary>

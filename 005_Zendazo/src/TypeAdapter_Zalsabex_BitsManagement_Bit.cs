@@ -1,9 +1,7 @@
 using System;
 using System.Reflection;
 using Zendazo.Runtime;
-using Basetypes;
 using Zalsabex.BitsManagement;
-using Zalsabex.Client.RootBase;
 using BrooExposure = Zalsabex.Client.RootBase.brooexposure_Bit;
 using RonStatic = Zalsabex.BitsManagement.Bit;
 using RonValue = Zalsabex.BitsManagement.Bit;

@@ -2,7 +2,6 @@ using System;
 using Zendazo.Runtime;
 using Zalsabex.BitsManagement.Contracts;
 using QuameRio;
-using Zalsabex.Client.RootBase;
 using BrooExposure = QuameRio.BitsBinding.brooexposure_ITypedBitGroup;
 using RonStatic = Zalsabex.BitsManagement.Contracts.ITypedBitGroup;
 using RonValue = Zalsabex.BitsManagement.Contracts.ITypedBitGroup;

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Adapter through which scripts read an AuxFile. Each getter casts arg0 directly, so a wrong

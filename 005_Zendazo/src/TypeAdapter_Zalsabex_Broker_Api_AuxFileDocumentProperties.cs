@@ -1,5 +1,4 @@
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Only Format is exposed here, and scripts may both read and write it.

@@ -1,6 +1,5 @@
 using System;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Width, Height, Bpp, Type and Format are writable from scripts. Aspect ratio is read-only and

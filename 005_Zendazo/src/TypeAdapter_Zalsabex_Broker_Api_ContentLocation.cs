@@ -1,6 +1,5 @@
 using System;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// RelativePath and LocationId are writable. Location is derived from them by the client helper and

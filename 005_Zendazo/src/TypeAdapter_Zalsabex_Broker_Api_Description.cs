@@ -1,5 +1,4 @@
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Both fields are plain strings that scripts may read and overwrite.

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Ban and favourite state are read through helper getters. They are changed only through the

@@ -1,5 +1,4 @@
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// The as_* getters go through the client helper, which presumably gives a typed view of the item.

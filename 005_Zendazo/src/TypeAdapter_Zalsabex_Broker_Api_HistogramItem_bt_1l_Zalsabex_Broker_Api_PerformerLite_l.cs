@@ -4,12 +4,8 @@ using System.Diagnostics.CodeAnalysis;
 
 using Zendazo;
 using QuameRio;
-using QuameRio.Bindings;
-using QuameRio.Implementations;
-using QuameRio.Renderables;
 using Zendazo.Runtime;
 using Zalsabex.Broker.Api;
-using CalriRio.HL;
 
 /// <summary>
 /// Adapter for a performer histogram bucket: Value is a PerformerLite and Count is an int, and both

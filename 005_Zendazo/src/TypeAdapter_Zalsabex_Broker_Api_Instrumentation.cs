@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// The summary and details lists can be replaced wholesale from scripts.

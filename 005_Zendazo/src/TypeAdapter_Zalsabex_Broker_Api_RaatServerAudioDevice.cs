@@ -1,10 +1,6 @@
 using System;
 using Zendazo;
-using Zendazo.Exceptions;
-using Zendazo.Bindings;
 using Zendazo.Runtime;
-using Zendazo.Json;
-using Zendazo.Core.Dynamics;
 using System.Reflection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

@@ -1,5 +1,4 @@
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Exposes only why a file was skipped. Scripts cannot set it.

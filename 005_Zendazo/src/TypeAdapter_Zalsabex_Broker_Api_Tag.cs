@@ -1,5 +1,4 @@
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// The image value and the imageobj value come from separate sources. imageobj is built by the

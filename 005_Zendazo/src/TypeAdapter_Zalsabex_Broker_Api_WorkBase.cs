@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Identity getters for any WorkBase, plus a reflected bookmark-id generator.

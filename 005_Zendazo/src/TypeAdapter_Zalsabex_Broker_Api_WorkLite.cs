@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Zendazo.Runtime;
-using static Zendazo.Runtime.ValueExtensions;
 
 /// <summary>
 /// Adapter for WorkLite. Fields mix direct reads with helper-derived values: composition_dates,

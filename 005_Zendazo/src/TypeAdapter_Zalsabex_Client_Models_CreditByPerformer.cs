@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using Zendazo.Runtime;
-using Base = Zendazo.Runtime.Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
-using Zalsabex.Essentials.Authoring;
-using Zalsabex.Essentials.ResultItems;
-using Zalsabex.Essentials.Workflows;
 
 	/// <summary>
 	/// Read-write adapter for one performer and the roles credited to them.

@@ -1,12 +1,8 @@
 using System;
 using Zendazo.Runtime;
-using Base = Zendazo.Runtime.Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
-using Zalsabex.Essentials.Authoring;
-using Zalsabex.Essentials.ResultItems;
-using Zalsabex.Essentials.Workflows;
 
 	/// <summary>
 	/// Adapter for a string-keyed settings store: any property name or subscript is passed through

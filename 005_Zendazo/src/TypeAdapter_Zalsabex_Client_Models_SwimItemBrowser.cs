@@ -1,13 +1,9 @@
 using System;
 using System.Reflection;
 using Zendazo.Runtime;
-using Base = Zendazo.Runtime.Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client;
-using Zalsabex.Essentials.Authoring;
-using Zalsabex.Essentials.ResultItems;
-using Zalsabex.Essentials.Workflows;
 
 	/// <summary>
 	/// Exposes the browser's bindable methods to the binding runtime.

@@ -3,9 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Zendazo;
 using QuameRio;
-using QuameRio.Bindings;
-using QuameRio.Implementations;
-using QuameRio.Renderables;
 using Zendazo.Runtime;
 using Zalsabex.Client.Models;
 

@@ -6,7 +6,6 @@ using Zalsabex.Client;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement.Contracts;
-using Zalsabex.Contracts;
 using Zalsabex.Core;
 using System.Collections.Generic;
 

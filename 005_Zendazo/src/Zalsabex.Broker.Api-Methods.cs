@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Zendazo.Runtime;
-using Zendazo.Runtime.Interfaces;
 using Zalsabex.Client.Models;
 
 /// <summary>

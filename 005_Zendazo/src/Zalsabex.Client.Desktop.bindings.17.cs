@@ -3,15 +3,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Zendazo.Runtime;
-using Zalsabex.Bits.Oracul;
 using Zalsabex.BitsManagement;
 using System;
 using Zalsabex.Client;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement.Contracts;
 using Zalsabex.Client.Models;
-using Microsoft.macOS;
-using CalriRio.PlatformTools;
 using System.Reflection;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Collections.Generic;
 using Zendazo.Runtime;
-using Types;
 
 /// <summary>
 /// Static adapter that exposes AlbumFocusStats members to the binding runtime by name. Each getter

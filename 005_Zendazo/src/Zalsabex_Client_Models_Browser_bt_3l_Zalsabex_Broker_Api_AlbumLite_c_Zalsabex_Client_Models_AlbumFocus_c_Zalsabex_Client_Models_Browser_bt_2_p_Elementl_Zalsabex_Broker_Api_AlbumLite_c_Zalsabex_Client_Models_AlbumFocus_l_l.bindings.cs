@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Collections.Generic;
 using Zendazo.Runtime;
-using Types;
 
 /// <summary>
 /// Adapter for the album browser that is closed over AlbumLite, AlbumFocus and its own nested

@@ -1,6 +1,5 @@
 using System;
 using Zendazo.Runtime;
-using Types;
 
 /// <summary>
 /// Adapter for HistogramItem. "count" is an alias of "focus_count": both the getter and the setter

@@ -1,5 +1,4 @@
 using Zendazo.Runtime;
-using Types;
 
 /// <summary>
 /// Exposes only the performer browser's property_stats member, under the name "stats".

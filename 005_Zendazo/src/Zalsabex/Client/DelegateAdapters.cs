@@ -6,10 +6,8 @@ namespace Zalsabex.Client
     using Zalsabex.BitsManagement;
     using Zalsabex.Broker.Api;
     using Zalsabex.Client;
-    using Zalsabex.Client.BrooModels;
     using Zalsabex.Client.Models;
     using Zalsabex.Client.Models.FileBrowser;
-    using Zalsabex.Client.Models.MarkdownConverter;
     using Base;
     using RootBase = Zalsabex.Client.RootBase;
 
