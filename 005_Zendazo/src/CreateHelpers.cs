@@ -147,124 +147,124 @@ public static class CreateHelpers
     /// </summary>
     public static object CreateObjectList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        // The cast to BrooList throws InvalidCastException for any non-null value of another type.
+        // The cast to ZendazoList throws InvalidCastException for any non-null value of another type.
         // A null value passes the cast and reaches the adapter constructor as null. The element
         // type argument only types the adapter; the cast itself does not inspect the elements.
-        return new IList_Adapter<object>(list, (BrooList)arg1);
+        return new IList_Adapter<object>(list, (ZendazoList)arg1);
     }
     public static object CreateTransportItemList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TransportItem>(list, (BrooList)arg1);
+        return new IList_Adapter<TransportItem>(list, (ZendazoList)arg1);
     }
     public static object CreateIntList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<int>(list, (BrooList)arg1);
+        return new IList_Adapter<int>(list, (ZendazoList)arg1);
     }
     public static object CreateTrackBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TrackBase>(list, (BrooList)arg1);
+        return new IList_Adapter<TrackBase>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaylistItemList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PlaylistItem>(list, (BrooList)arg1);
+        return new IList_Adapter<PlaylistItem>(list, (ZendazoList)arg1);
     }
     public static object CreateStringList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<string>(list, (BrooList)arg1);
+        return new IList_Adapter<string>(list, (ZendazoList)arg1);
     }
     public static object CreateGenreMappingInfoList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<GenreMappingInfo>(list, (BrooList)arg1);
+        return new IList_Adapter<GenreMappingInfo>(list, (ZendazoList)arg1);
     }
     public static object CreatePerformerMappingInfoList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PerformerMappingInfo>(list, (BrooList)arg1);
+        return new IList_Adapter<PerformerMappingInfo>(list, (ZendazoList)arg1);
     }
     public static object CreateWorkMappingInfoList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<WorkMappingInfo>(list, (BrooList)arg1);
+        return new IList_Adapter<WorkMappingInfo>(list, (ZendazoList)arg1);
     }
     public static object CreatePerformerLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PerformerLite>(list, (BrooList)arg1);
+        return new IList_Adapter<PerformerLite>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<AlbumLite>(list, (BrooList)arg1);
+        return new IList_Adapter<AlbumLite>(list, (ZendazoList)arg1);
     }
     public static object CreateTrackLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TrackLite>(list, (BrooList)arg1);
+        return new IList_Adapter<TrackLite>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaylistList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Playlist>(list, (BrooList)arg1);
+        return new IList_Adapter<Playlist>(list, (ZendazoList)arg1);
     }
     public static object CreateZenvenexArtistList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<ZenvenexArtist>(list, (BrooList)arg1);
+        return new IList_Adapter<ZenvenexArtist>(list, (ZendazoList)arg1);
     }
     public static object CreateIntList2([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<int>(list, (BrooList)arg1);
+        return new IList_Adapter<int>(list, (ZendazoList)arg1);
     }
     public static object CreateLRCLineList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<LRCLine>(list, (BrooList)arg1);
+        return new IList_Adapter<LRCLine>(list, (ZendazoList)arg1);
     }
     public static object CreateDspConfigItemList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<DspConfigItem>(list, (BrooList)arg1);
+        return new IList_Adapter<DspConfigItem>(list, (ZendazoList)arg1);
     }
     public static object CreateConvolutionFilterParseErrorList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<ConvolutionFilterParseError>(list, (BrooList)arg1);
+        return new IList_Adapter<ConvolutionFilterParseError>(list, (ZendazoList)arg1);
     }
     public static object CreatePEQFilterList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PEQFilter>(list, (BrooList)arg1);
+        return new IList_Adapter<PEQFilter>(list, (ZendazoList)arg1);
     }
     public static object CreatePEQRemixRuleList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PEQRemixRule>(list, (BrooList)arg1);
+        return new IList_Adapter<PEQRemixRule>(list, (ZendazoList)arg1);
     }
     public static object CreateExternalSourceControlList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<ExternalSourceControl>(list, (BrooList)arg1);
+        return new IList_Adapter<ExternalSourceControl>(list, (ZendazoList)arg1);
     }
     public static object CreateDsdStrategyList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<DsdStrategy>(list, (BrooList)arg1);
+        return new IList_Adapter<DsdStrategy>(list, (ZendazoList)arg1);
     }
     public static object CreateTrackWrapForMergeList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.TrackWrapForMerge>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.TrackWrapForMerge>(list, (ZendazoList)arg1);
     }
     public static object CreateStringPairList([In] Zendazo.Runtime.Binding list, object arg1)
     {
         // Pairs are typed as `Tuple<string, string>`, a reference type. This is not a value tuple,
         // so elements must match that exact generic type.
-        return new IList_Adapter<Tuple<string, string>>(list, (BrooList)arg1);
+        return new IList_Adapter<Tuple<string, string>>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<AlbumBase>(list, (BrooList)arg1);
+        return new IList_Adapter<AlbumBase>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumizerTrackList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.AlbumizerTrack>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.AlbumizerTrack>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumizerDiscList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.AlbumizerDisc>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.AlbumizerDisc>(list, (ZendazoList)arg1);
     }
     public static object CreateTrackBaseList2([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TrackBase>(list, (BrooList)arg1);
+        return new IList_Adapter<TrackBase>(list, (ZendazoList)arg1);
     }
     public static object CreateTagItemList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TagItem>(list, (BrooList)arg1);
+        return new IList_Adapter<TagItem>(list, (ZendazoList)arg1);
     }
     public static object CreateTagItemElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
@@ -272,283 +272,283 @@ public static class CreateHelpers
         // depends on both the item type and the focus type. An element list for
         // `AlbumLiteVersions` with `AlbumFocus` is a different type from one for `AlbumLite` with
         // `AlbumFocus`.
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<TagItem, Zalsabex.Client.Models.TagItemFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<TagItem, Zalsabex.Client.Models.TagItemFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumLiteVersionsList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<AlbumLiteVersions>(list, (BrooList)arg1);
+        return new IList_Adapter<AlbumLiteVersions>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumLiteVersionsElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<AlbumLiteVersions, Zalsabex.Client.Models.AlbumFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<AlbumLiteVersions, Zalsabex.Client.Models.AlbumFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateWorkLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<WorkLite>(list, (BrooList)arg1);
+        return new IList_Adapter<WorkLite>(list, (ZendazoList)arg1);
     }
     public static object CreatePerformerWorkElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<WorkLite, Zalsabex.Client.Models.PerformerWorkFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<WorkLite, Zalsabex.Client.Models.PerformerWorkFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreatePerformanceBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PerformanceBase>(list, (BrooList)arg1);
+        return new IList_Adapter<PerformanceBase>(list, (ZendazoList)arg1);
     }
     public static object CreatePerformerBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PerformerBase>(list, (BrooList)arg1);
+        return new IList_Adapter<PerformerBase>(list, (ZendazoList)arg1);
     }
     public static object CreateLongList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<long>(list, (BrooList)arg1);
+        return new IList_Adapter<long>(list, (ZendazoList)arg1);
     }
     public static object CreateEndpointList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Endpoint>(list, (BrooList)arg1);
+        return new IList_Adapter<Endpoint>(list, (ZendazoList)arg1);
     }
     public static object CreateMixList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Mix>(list, (BrooList)arg1);
+        return new IList_Adapter<Mix>(list, (ZendazoList)arg1);
     }
     public static object CreateWorkBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<WorkBase>(list, (BrooList)arg1);
+        return new IList_Adapter<WorkBase>(list, (ZendazoList)arg1);
     }
     public static object CreateMixItemList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<MixItem>(list, (BrooList)arg1);
+        return new IList_Adapter<MixItem>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaylistItemBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PlaylistItemBase>(list, (BrooList)arg1);
+        return new IList_Adapter<PlaylistItemBase>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaylistItemList2([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PlaylistItem>(list, (BrooList)arg1);
+        return new IList_Adapter<PlaylistItem>(list, (ZendazoList)arg1);
     }
     public static object CreateTagBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TagBase>(list, (BrooList)arg1);
+        return new IList_Adapter<TagBase>(list, (ZendazoList)arg1);
     }
     public static object CreateTransportItemList2([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TransportItem>(list, (BrooList)arg1);
+        return new IList_Adapter<TransportItem>(list, (ZendazoList)arg1);
     }
     public static object CreateSwimWorkDescriptionList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<SwimWorkDescription>(list, (BrooList)arg1);
+        return new IList_Adapter<SwimWorkDescription>(list, (ZendazoList)arg1);
     }
     public static object CreateSwimTrackDescriptionList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<SwimTrackDescription>(list, (BrooList)arg1);
+        return new IList_Adapter<SwimTrackDescription>(list, (ZendazoList)arg1);
     }
     public static object CreateSwimPerformanceDescriptionList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<SwimPerformanceDescription>(list, (BrooList)arg1);
+        return new IList_Adapter<SwimPerformanceDescription>(list, (ZendazoList)arg1);
     }
     public static object CreateSwimAlbumDescriptionList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<SwimAlbumDescription>(list, (BrooList)arg1);
+        return new IList_Adapter<SwimAlbumDescription>(list, (ZendazoList)arg1);
     }
     public static object CreateTransportItemElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<TransportItem, object>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<TransportItem, object>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateImportFileList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.ImportFile>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.ImportFile>(list, (ZendazoList)arg1);
     }
     public static object CreateTagLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TagLite>(list, (BrooList)arg1);
+        return new IList_Adapter<TagLite>(list, (ZendazoList)arg1);
     }
     public static object CreateGenreLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<GenreLite>(list, (BrooList)arg1);
+        return new IList_Adapter<GenreLite>(list, (ZendazoList)arg1);
     }
     public static object CreateBrowserGenreList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<BrowserGenre>(list, (BrooList)arg1);
+        return new IList_Adapter<BrowserGenre>(list, (ZendazoList)arg1);
     }
     public static object CreateTagRetList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<TagRet>(list, (BrooList)arg1);
+        return new IList_Adapter<TagRet>(list, (ZendazoList)arg1);
     }
     public static object CreateCreditRoleLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<CreditRoleLite>(list, (BrooList)arg1);
+        return new IList_Adapter<CreditRoleLite>(list, (ZendazoList)arg1);
     }
     public static object CreateCreditRoleElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<CreditRoleLite, Zalsabex.Client.Models.CreditRoleFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<CreditRoleLite, Zalsabex.Client.Models.CreditRoleFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateLabelLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<LabelLite>(list, (BrooList)arg1);
+        return new IList_Adapter<LabelLite>(list, (ZendazoList)arg1);
     }
     public static object CreateLabelElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<LabelLite, Zalsabex.Client.Models.LabelFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<LabelLite, Zalsabex.Client.Models.LabelFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaceLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<PlaceLite>(list, (BrooList)arg1);
+        return new IList_Adapter<PlaceLite>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaceElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<PlaceLite, Zalsabex.Client.Models.PlaceFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<PlaceLite, Zalsabex.Client.Models.PlaceFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateCountryLiteList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<CountryLite>(list, (BrooList)arg1);
+        return new IList_Adapter<CountryLite>(list, (ZendazoList)arg1);
     }
     public static object CreateCountryElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<CountryLite, Zalsabex.Client.Models.CountryFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<CountryLite, Zalsabex.Client.Models.CountryFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateChannelList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Channel>(list, (BrooList)arg1);
+        return new IList_Adapter<Channel>(list, (ZendazoList)arg1);
     }
     public static object CreateChannelElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<Channel, Zalsabex.Client.Models.ChannelFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<Channel, Zalsabex.Client.Models.ChannelFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateTagList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Tag>(list, (BrooList)arg1);
+        return new IList_Adapter<Tag>(list, (ZendazoList)arg1);
     }
     public static object CreateTagElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<Tag, Zalsabex.Client.Models.TagFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<Tag, Zalsabex.Client.Models.TagFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateGenreElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<GenreLite, Zalsabex.Client.Models.GenreFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<GenreLite, Zalsabex.Client.Models.GenreFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateHistoryPlayList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<HistoryPlay>(list, (BrooList)arg1);
+        return new IList_Adapter<HistoryPlay>(list, (ZendazoList)arg1);
     }
     public static object CreateHistoryPlayElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<HistoryPlay, Zalsabex.Client.Models.HistoryFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<HistoryPlay, Zalsabex.Client.Models.HistoryFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateGenreHistogramList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<HistogramItem<GenreLite>>(list, (BrooList)arg1);
+        return new IList_Adapter<HistogramItem<GenreLite>>(list, (ZendazoList)arg1);
     }
     public static object CreateTrackElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<TrackLite, Zalsabex.Client.Models.TrackFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<TrackLite, Zalsabex.Client.Models.TrackFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateAlbumElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<AlbumLite, Zalsabex.Client.Models.AlbumFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<AlbumLite, Zalsabex.Client.Models.AlbumFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateWorkElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<WorkLite, Zalsabex.Client.Models.WorkFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<WorkLite, Zalsabex.Client.Models.WorkFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreatePerformerElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<PerformerLite, Zalsabex.Client.Models.PerformerFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<PerformerLite, Zalsabex.Client.Models.PerformerFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateFileSystemEntryList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<FileSystemEntry>(list, (BrooList)arg1);
+        return new IList_Adapter<FileSystemEntry>(list, (ZendazoList)arg1);
     }
     public static object CreateImageList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Broker.Api.Image>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Broker.Api.Image>(list, (ZendazoList)arg1);
     }
     public static object CreateDiscEditUnitList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.DiscEditUnit>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.DiscEditUnit>(list, (ZendazoList)arg1);
     }
     public static object CreateCreditList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Credit>(list, (BrooList)arg1);
+        return new IList_Adapter<Credit>(list, (ZendazoList)arg1);
     }
     public static object CreateVendorList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Vendor>(list, (BrooList)arg1);
+        return new IList_Adapter<Vendor>(list, (ZendazoList)arg1);
     }
     public static object CreateSooidList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Sooid>(list, (BrooList)arg1);
+        return new IList_Adapter<Sooid>(list, (ZendazoList)arg1);
     }
     public static object CreateQobuzGenreList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<QobuzGenre>(list, (BrooList)arg1);
+        return new IList_Adapter<QobuzGenre>(list, (ZendazoList)arg1);
     }
     public static object CreateObjectList2([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<object>(list, (BrooList)arg1);
+        return new IList_Adapter<object>(list, (ZendazoList)arg1);
     }
     public static object CreateHistoryPlayBaseList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<HistoryPlayBase>(list, (BrooList)arg1);
+        return new IList_Adapter<HistoryPlayBase>(list, (ZendazoList)arg1);
     }
     public static object CreateDeletePreviewList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<DeletePreview>(list, (BrooList)arg1);
+        return new IList_Adapter<DeletePreview>(list, (ZendazoList)arg1);
     }
     public static object CreateListenLaterItemList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<ListenLaterItem>(list, (BrooList)arg1);
+        return new IList_Adapter<ListenLaterItem>(list, (ZendazoList)arg1);
     }
     public static object CreateMediaSourceList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<MediaSource>(list, (BrooList)arg1);
+        return new IList_Adapter<MediaSource>(list, (ZendazoList)arg1);
     }
     public static object CreateDropGapTrackList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<DropGapTrack>(list, (BrooList)arg1);
+        return new IList_Adapter<DropGapTrack>(list, (ZendazoList)arg1);
     }
     public static object CreateInstrumentationElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<InstrumentationElement>(list, (BrooList)arg1);
+        return new IList_Adapter<InstrumentationElement>(list, (ZendazoList)arg1);
     }
     public static object CreateGenreFocusUnitList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.GenreFocusUnit>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.GenreFocusUnit>(list, (ZendazoList)arg1);
     }
     public static object CreateLocationFocusUnitList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.LocationFocusUnit>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.LocationFocusUnit>(list, (ZendazoList)arg1);
     }
     public static object CreateLabelFocusUnitList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.LabelFocusUnit>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.LabelFocusUnit>(list, (ZendazoList)arg1);
     }
     public static object CreateTagFocusUnitList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.TagFocusUnit>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.TagFocusUnit>(list, (ZendazoList)arg1);
     }
     public static object CreatePlaylistItemElementList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Zalsabex.Client.Models.Browser<PlaylistItem, Zalsabex.Client.Models.PlaylistItemFocus>.Element>(list, (BrooList)arg1);
+        return new IList_Adapter<Zalsabex.Client.Models.Browser<PlaylistItem, Zalsabex.Client.Models.PlaylistItemFocus>.Element>(list, (ZendazoList)arg1);
     }
     public static object CreateChannelStreamList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<ChannelStream>(list, (BrooList)arg1);
+        return new IList_Adapter<ChannelStream>(list, (ZendazoList)arg1);
     }
     public static object CreateRadioCategoryList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<RadioCategory>(list, (BrooList)arg1);
+        return new IList_Adapter<RadioCategory>(list, (ZendazoList)arg1);
     }
     public static object CreateContentLocationList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<ContentLocation>(list, (BrooList)arg1);
+        return new IList_Adapter<ContentLocation>(list, (ZendazoList)arg1);
     }
     public static object CreateRectList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Rect>(list, (BrooList)arg1);
+        return new IList_Adapter<Rect>(list, (ZendazoList)arg1);
     }
     public static object CreateRectangleList([In] Zendazo.Runtime.Binding list, object arg1)
     {
-        return new IList_Adapter<Rectangle>(list, (BrooList)arg1);
+        return new IList_Adapter<Rectangle>(list, (ZendazoList)arg1);
     }
     /// <summary>
     /// The Create*Map helpers mirror the list helpers for ZendazoMap. Any non-null value that is not a

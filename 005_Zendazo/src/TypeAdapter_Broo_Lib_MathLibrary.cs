@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Zendazo.Lib;
 
-public static class TypeAdapter_Broo_Lib_MathLibrary
+public static class TypeAdapter_Zendazo_Lib_MathLibrary
 {
     // Member property
     public static Zendazo.Runtime.Value property_get_pi(Zendazo.Runtime.Binding binding, object target)

@@ -2,7 +2,7 @@
 /// Script-visible mutators map to method_* targets, while read-only operations map to constmethod_*
 /// targets.
 /// </summary>
-public static class TypeAdapter_Broo_Runtime_BrooMap {
+public static class TypeAdapter_Zendazo_Runtime_ZendazoMap {
   public static Zendazo.Runtime.Value property_get_count(Zendazo.Runtime.Binding binding, System.Object obj) {
     var tobj = (Zendazo.Runtime.ZendazoMap)obj;
     return binding.MakeDynamic(tobj.property_count);

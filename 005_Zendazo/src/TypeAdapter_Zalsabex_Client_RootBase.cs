@@ -410,16 +410,16 @@ public static class TypeAdapter_Zalsabex_Client_RootBase {
     return methods;
   }
   /// <summary>
-  /// Both serialize_array names resolve to the const member taking a BrooList.
+  /// Both serialize_array names resolve to the const member taking a ZendazoList.
   /// </summary>
   public static MethodBase[] method_serialize_array() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_array", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.BrooList) }, null);
+    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_array", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.ZendazoList) }, null);
     return methods;
   }
   public static MethodBase[] constmethod_serialize_array() {
     MethodBase[] methods = new MethodBase[1];
-    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_array", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.BrooList) }, null);
+    methods[0] = typeof(global::Zalsabex.Client.RootBase).GetMethod("constmethod_serialize_array", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(global::Zendazo.Runtime.ZendazoList) }, null);
     return methods;
   }
   public static MethodBase[] method_get_bookmark_id() {

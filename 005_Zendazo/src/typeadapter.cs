@@ -1,11 +1,11 @@
 using System;
 
 /// <summary>
-/// Script adapter for Broo.Runtime.BrooList. Every member is static and receives the target list as
+/// Script adapter for Broo.Runtime.ZendazoList. Every member is static and receives the target list as
 /// an untyped object, so a call with the wrong object type fails with InvalidCastException at the
 /// cast, not when the adapter is looked up.
 /// </summary>
-public static class TypeAdapter_Broo_Runtime_BrooList
+public static class TypeAdapter_Zendazo_Runtime_ZendazoList
 {
     /// <summary>
     /// Property getters read the list member and wrap it with the binding's MakeDynamic. The cast
@@ -13,27 +13,27 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// but it still throws if the runtime object is not a Value.
     /// </summary>
     public static Zendazo.Runtime.Value property_get_by_value(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList)arg1).property_by_value);
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList)arg1).property_by_value);
         return (Zendazo.Runtime.Value)(object)result0;
     }
     
     public static Zendazo.Runtime.Value property_get_first(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList)arg1).property_first);
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList)arg1).property_first);
         return (Zendazo.Runtime.Value)(object)result0;
     }
     
     public static Zendazo.Runtime.Value property_get_last(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList)arg1).property_last);
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList)arg1).property_last);
         return (Zendazo.Runtime.Value)(object)result0;
     }
     
     public static Zendazo.Runtime.Value property_get_top(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList)arg1).property_top);
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList)arg1).property_top);
         return (Zendazo.Runtime.Value)(object)result0;
     }
     
     public static Zendazo.Runtime.Value property_get_count(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList)arg1).property_count);
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList)arg1).property_count);
         return (Zendazo.Runtime.Value)(object)result0;
     }
     
@@ -47,37 +47,37 @@ public static class TypeAdapter_Broo_Runtime_BrooList
         // GetMethod matches the parameter types exactly, and NonPublic lets it find private
         // targets. Instance excludes static members. If nothing matches, GetMethod returns null
         // and the returned array holds one null entry instead of being empty.
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_skip", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_skip", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_skip() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_skip", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_skip", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_take() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_take", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_take", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_take() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_take", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_take", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_contains() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_contains() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_contains", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -88,25 +88,25 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_reduce() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value), typeof(System.Func<Zendazo.Runtime.Value, Zendazo.Runtime.Value, Zendazo.Runtime.Value>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_reduce", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_reduce", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_reduce() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value), typeof(System.Func<Zendazo.Runtime.Value, Zendazo.Runtime.Value, Zendazo.Runtime.Value>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_reduce", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_reduce", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_get_first_or_null() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_get_first_or_null", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_get_first_or_null", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_get_first_or_null() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_get_first_or_null", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_get_first_or_null", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -116,37 +116,37 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_all() {
         var arg0 = new System.Type[] { typeof(System.Func<Zendazo.Runtime.Value, bool>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_all", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_all", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_all() {
         var arg0 = new System.Type[] { typeof(System.Func<Zendazo.Runtime.Value, bool>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_all", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_all", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_map() {
         var arg0 = new System.Type[] { typeof(System.Func<Zendazo.Runtime.Value, Zendazo.Runtime.Value>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_map() {
         var arg0 = new System.Type[] { typeof(System.Func<Zendazo.Runtime.Value, Zendazo.Runtime.Value>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_distinct() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_distinct", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_distinct", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_distinct() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_distinct", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_distinct", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -155,13 +155,13 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_order_by() {
         var arg0 = new System.Type[] { typeof(System.Func<Zendazo.Runtime.Value, Zendazo.Runtime.Value, int>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_order_by", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_order_by", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_order_by() {
         var arg0 = new System.Type[] { typeof(System.Func<Zendazo.Runtime.Value, Zendazo.Runtime.Value, int>) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_order_by", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_order_by", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -171,7 +171,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_reverse() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_reverse", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_reverse", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -180,13 +180,13 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_flatten() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_flatten", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_flatten", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_flatten() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_flatten", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_flatten", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -196,25 +196,25 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_randomized_seed() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_randomized_seed", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_randomized_seed", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_randomized_seed() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_randomized_seed", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_randomized_seed", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_randomized() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_randomized", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_randomized", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_randomized() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_randomized", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_randomized", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -225,7 +225,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_randomize() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_randomize", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_randomize", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -235,43 +235,43 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_randomize_seed() {
         var arg0 = new System.Type[] { typeof(Zendazo.Lib.MathRandom) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_randomize_seed", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_randomize_seed", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_clear() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_clear", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_clear", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_index_of() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_index_of", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_index_of", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_index_of() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_index_of", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_index_of", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_remove_at() {
         var arg0 = new System.Type[] { typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_remove_at", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_remove_at", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_remove() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_remove", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_remove", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_insert() {
         var arg0 = new System.Type[] { typeof(int), typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_insert", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_insert", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -282,25 +282,25 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_insert_consthack() {
         var arg0 = new System.Type[] { typeof(int), typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_insert_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_insert_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_insert_consthack() {
         var arg0 = new System.Type[] { typeof(int), typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_insert_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_insert_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_pop() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_pop", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_pop", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_add() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_add", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_add", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -310,13 +310,13 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_add_consthack() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_add_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_add_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_add_consthack() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_add_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_add_consthack", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -325,35 +325,35 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_add_for_listcomp() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_add_for_listcomp", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_add_for_listcomp", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_add_for_listcomp() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_add_for_listcomp", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_add_for_listcomp", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_push() {
         var arg0 = new System.Type[] { typeof(Zendazo.Runtime.Value) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("method_push", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("method_push", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     /// <summary>
-    /// concat takes another BrooList, not a Value. The exact-type lookup requires the parameter
-    /// type to stay BrooList.
+    /// concat takes another ZendazoList, not a Value. The exact-type lookup requires the parameter
+    /// type to stay ZendazoList.
     /// </summary>
     public static System.Reflection.MethodBase[] method_concat() {
-        var arg0 = new System.Type[] { typeof(Zendazo.Runtime.BrooList) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_concat", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var arg0 = new System.Type[] { typeof(Zendazo.Runtime.ZendazoList) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_concat", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_concat() {
-        var arg0 = new System.Type[] { typeof(Zendazo.Runtime.BrooList) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_concat", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var arg0 = new System.Type[] { typeof(Zendazo.Runtime.ZendazoList) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_concat", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -363,49 +363,49 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static System.Reflection.MethodBase[] method_slice() {
         var arg0 = new System.Type[] { typeof(int), typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_slice", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_slice", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_slice() {
         var arg0 = new System.Type[] { typeof(int), typeof(int) };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_slice", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_slice", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_to_map() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_to_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_to_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_to_map() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_to_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_to_map", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_to_list() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_to_list", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_to_list", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_to_list() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_to_list", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_to_list", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] method_clone() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
     public static System.Reflection.MethodBase[] constmethod_clone() {
         var arg0 = new System.Type[] {  };
-        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.BrooList).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
+        var result0 = new System.Reflection.MethodBase[] { typeof(Zendazo.Runtime.ZendazoList).GetMethod("constmethod_clone", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, (Type[])arg0, null) };
         return (System.Reflection.MethodBase[])(object)result0;
     }
     
@@ -416,7 +416,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// </summary>
     public static Zendazo.Runtime.Value subscript_get(Zendazo.Runtime.Binding arg0, System.Object arg1, Zendazo.Runtime.Value arg2) {
         var arg2_0 = arg0.CoerceValue(arg2, typeof(int));
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList)arg1).subscript_get((int)arg2_0));
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList)arg1).subscript_get((int)arg2_0));
         return (Zendazo.Runtime.Value)(object)result0;
     }
     
@@ -427,7 +427,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     public static void subscript_set(Zendazo.Runtime.Binding arg0, System.Object arg1, Zendazo.Runtime.Value arg2, Zendazo.Runtime.Value arg3) {
         var arg2_0 = arg0.CoerceValue(arg2, typeof(int));
         var arg3_0 = arg0.CoerceValue(arg3, typeof(Zendazo.Runtime.Value));
-        ((Zendazo.Runtime.BrooList)arg1).subscript_set((int)arg2_0, (Zendazo.Runtime.Value)arg3_0);
+        ((Zendazo.Runtime.ZendazoList)arg1).subscript_set((int)arg2_0, (Zendazo.Runtime.Value)arg3_0);
     }
     
     /// <summary>
@@ -435,7 +435,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// adds another handler, so subscribing twice with the same binding delivers each change twice.
     /// </summary>
     public static void subscribe(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        ((Zendazo.Runtime.BrooList)arg1).Changed += (System.DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), (System.Object)arg0, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] { typeof(System.Object) }, null));
+        ((Zendazo.Runtime.ZendazoList)arg1).Changed += (System.DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), (System.Object)arg0, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] { typeof(System.Object) }, null));
     }
     
     /// <summary>
@@ -444,14 +444,14 @@ public static class TypeAdapter_Broo_Runtime_BrooList
     /// removes only one matching entry.
     /// </summary>
     public static void unsubscribe(Zendazo.Runtime.Binding arg0, System.Object arg1) {
-        ((Zendazo.Runtime.BrooList)arg1).Changed -= (System.DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), (System.Object)arg0, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] { typeof(System.Object) }, null));
+        ((Zendazo.Runtime.ZendazoList)arg1).Changed -= (System.DataSourceChangedDelegate)System.Delegate.CreateDelegate(typeof(System.DataSourceChangedDelegate), (System.Object)arg0, typeof(Zendazo.Runtime.Binding).GetMethod("Handler1", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new Type[] { typeof(System.Object) }, null));
     }
 }
 
 /// <summary>
 /// Adapter for the ByValue view of a list. It exposes only subscripted reads.
 /// </summary>
-public static class TypeAdapter_Broo_Runtime_BrooList_p_ByValue
+public static class TypeAdapter_Zendazo_Runtime_ZendazoList_p_ByValue
 {
     /// <summary>
     /// The key is coerced to Value, not to int, so lookups here go by value rather than by
@@ -459,7 +459,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList_p_ByValue
     /// </summary>
     public static Zendazo.Runtime.Value subscript_get(Zendazo.Runtime.Binding arg0, System.Object arg1, Zendazo.Runtime.Value arg2) {
         var arg2_0 = arg0.CoerceValue(arg2, typeof(Zendazo.Runtime.Value));
-        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.BrooList.ByValue)arg1).subscript_get((Zendazo.Runtime.Value)arg2_0));
+        var result0 = arg0.MakeDynamic(((Zendazo.Runtime.ZendazoList.ByValue)arg1).subscript_get((Zendazo.Runtime.Value)arg2_0));
         return (Zendazo.Runtime.Value)(object)result0;
     }
 }
@@ -468,7 +468,7 @@ public static class TypeAdapter_Broo_Runtime_BrooList_p_ByValue
 /// Adapter for the MathRandom random source. Both entries of each pair resolve to the same
 /// constmethod_ target.
 /// </summary>
-public static class TypeAdapter_Broo_Lib_MathRandom
+public static class TypeAdapter_Zendazo_Lib_MathRandom
 {
     /// <summary>
     /// next_range takes a single int.

@@ -181,9 +181,54 @@ namespace Zendazo.Runtime
             _imp[Value.Make(name)] = value ?? Value.UndefinedValue;
         }
 
+        public int property_count { get { return _imp.Count; } }
+
+        /// <summary>
+        /// A missing key reads as undefined.
+        /// </summary>
+        public Value subscript_get(Value key)
+        {
+            return _imp.TryGetValue(key, out var v) ? v : Value.UndefinedValue;
+        }
+
         public void subscript_set(Value key, Value value)
         {
             _imp[key] = value ?? Value.UndefinedValue;
+        }
+
+        public bool constmethod_contains(Value key)
+        {
+            return _imp.ContainsKey(key);
+        }
+
+        public Value constmethod_get(Value key)
+        {
+            return subscript_get(key);
+        }
+
+        public ZendazoList constmethod_keys()
+        {
+            return new ZendazoList(_imp.Keys);
+        }
+
+        public ZendazoList constmethod_values()
+        {
+            return new ZendazoList(_imp.Values);
+        }
+
+        public ZendazoMap constmethod_clone()
+        {
+            return new ZendazoMap(_imp.Keys.ToArray(), _imp.Values.ToArray());
+        }
+
+        public void method_clear()
+        {
+            _imp.Clear();
+        }
+
+        public void method_remove(Value key)
+        {
+            _imp.Remove(key);
         }
 
         public IEnumerator<ZendazoKeyValuePair> GetEnumerator()
@@ -219,6 +264,11 @@ namespace Zendazo.Runtime
         public Value subscript_get(int index)
         {
             return _values[index];
+        }
+
+        public void subscript_set(int index, Value value)
+        {
+            _values[index] = value ?? Value.UndefinedValue;
         }
     }
 

@@ -90,6 +90,7 @@ namespace Zalsabex.Tests.ZendazoRuntime
             public Asm Load(string name) => Op(OpCode.Load, _b.Str(name));
             public Asm Store(string name) => Op(OpCode.Store, _b.Str(name));
             public Asm Member(string name) => Op(OpCode.GetMember, _b.Str(name));
+            public Asm Number(double d) { _ms.WriteByte((byte)OpCode.PushNumber); _ms.Write(BitConverter.GetBytes(d)); return this; }
             public Asm String(string s) => Op(OpCode.PushString, _b.Str(s));
             public Asm Binary(BinaryOp op) { _ms.WriteByte((byte)OpCode.Binary); _ms.WriteByte((byte)op); return this; }
         }

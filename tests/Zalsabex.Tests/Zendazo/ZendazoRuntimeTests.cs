@@ -80,6 +80,30 @@ namespace Zalsabex.Tests.ZendazoRuntime
         }
 
         /// <summary>
+        /// With the core library as the binding assembly, scripts reach the global libraries and
+        /// the runtime's own maps through the generated adapters: `math.pow(x, 2)` and
+        /// `{"a": x}["a"]`.
+        /// </summary>
+        [Fact]
+        public void Script_UsesTheGeneratedAdapters()
+        {
+            var b = new Broox();
+            var pow = b.Code(s => s.Load("math").Member("pow").Load("x").Number(2).Op(OpCode.Call, 2, 0, 0).Op(OpCode.Return));
+            var map = b.Code(s => s.String("a").Load("x").Op(OpCode.MakeMap, 1).String("a").Op(OpCode.GetSubscript).Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("x"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = new BrooContext(b.Build(), Array.Empty<string>(), typeof(BrooContext).Assembly);
+            cx.GlobalScope.Set("x", 3);
+            var scope = ((GlobalScope)cx.GlobalScope).Scope;
+
+            var eq = new Equation(cx, scope, cx.Loader.GetCode(pow));
+            Assert.Equal(9, eq.GetNumberValue());
+            Assert.Equal(3, new Equation(cx, scope, cx.Loader.GetCode(map)).GetNumberValue());
+            cx.GlobalScope.Set("x", 4);
+            Assert.Equal(16, eq.GetNumberValue());
+        }
+
+        /// <summary>
         /// A change reaches the equations that read the changed equation, once until they are read
         /// again; and an equation follows only what its last evaluation read.
         /// </summary>
