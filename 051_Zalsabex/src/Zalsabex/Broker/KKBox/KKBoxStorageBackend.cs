@@ -1,38 +1,28 @@
 using Base;
-using Base.Http;
 using Meltelio;
 using LevelDb;
 using CalriRio;
-using CalriRio.PlatformTools;
-using Zalsabex.AudioManagement;
-using PribeNia.Local;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Streaming;
 using Zalsabex.FileSystem;
-using Zalsabex.FileSystem.Timeout;
 using Zalsabex.Http;
-using Zalsabex.ServiceProxies.Discovery;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.MelveTro;
 using Eldelin;
 using Zalsabex.Storage;
-using Zalsabex.Storage.Core;
-using Zalsabex.Storage.Directory;
 using Zalsabex;
 using Zalsabex.KKBox;
-using Sqlite.Database;
-using RdMessenger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using KKBoxHttpContext = Zalsabex.KKBox.HttpContext;
 
 namespace Zalsabex.Broker.KKBox
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
     /// <summary>
     /// Storage backend that mirrors the user's KKBOX collection (favourite tracks, favourite
     /// albums, shared and private playlists) into a CachedLibrary and pushes local edits back
