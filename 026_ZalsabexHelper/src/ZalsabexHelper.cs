@@ -169,3 +169,23 @@ internal sealed class ClientIdStore
         }
     }
 }
+
+/// <summary>
+/// One artist of the library as the helper reports it: its id, name, whether any image source
+/// exists, the image shown for it (the photo, else the avatar) and the image counts.
+/// </summary>
+internal sealed record ArtistResponse(
+    string PerformerId,
+    string Name,
+    bool HasImage,
+    string? ImageUrl,
+    string? PhotoUrl,
+    string? AvatarUrl,
+    int PhotoCount,
+    int AvatarCount,
+    bool HasLegacyImage);
+
+/// <summary>
+/// The artist whose main image was set, and the URL of that image.
+/// </summary>
+internal sealed record ArtistImageResponse(string PerformerId, string? Url);

@@ -7,7 +7,7 @@ namespace QuameRio
 	/// perspective in m14, m24, m44). <c>a * b</c> applies a first, then b; <c>m * v</c> takes the
 	/// point v through m.
 	/// </summary>
-	public struct GlMatrix
+	public struct GlMatrix : IEquatable<GlMatrix>, IComparable<GlMatrix>
 	{
 		public float m11, m12, m13, m14;
 		public float m21, m22, m23, m24;
@@ -114,6 +114,51 @@ namespace QuameRio
 				v.m1 * m.m12 + v.m2 * m.m22 + v.m3 * m.m32 + v.m4 * m.m42,
 				v.m1 * m.m13 + v.m2 * m.m23 + v.m3 * m.m33 + v.m4 * m.m43,
 				v.m1 * m.m14 + v.m2 * m.m24 + v.m3 * m.m34 + v.m4 * m.m44);
+		}
+
+		public bool IsIdentity => this == Identity;
+
+		public bool Equals(GlMatrix o) =>
+			m11 == o.m11 && m12 == o.m12 && m13 == o.m13 && m14 == o.m14 &&
+			m21 == o.m21 && m22 == o.m22 && m23 == o.m23 && m24 == o.m24 &&
+			m31 == o.m31 && m32 == o.m32 && m33 == o.m33 && m34 == o.m34 &&
+			m41 == o.m41 && m42 == o.m42 && m43 == o.m43 && m44 == o.m44;
+
+		public override bool Equals(object o) => o is GlMatrix m && Equals(m);
+
+		public override int GetHashCode() =>
+			HashCode.Combine(
+				HashCode.Combine(m11, m12, m13, m14, m21, m22, m23, m24),
+				HashCode.Combine(m31, m32, m33, m34, m41, m42, m43, m44));
+
+		public static bool operator ==(GlMatrix a, GlMatrix b) => a.Equals(b);
+
+		public static bool operator !=(GlMatrix a, GlMatrix b) => !a.Equals(b);
+
+		/// <summary>
+		/// A total order, element by element in row order, so draw items sort stably by transform.
+		/// </summary>
+		public int CompareTo(GlMatrix o)
+		{
+			ReadOnlySpan<float> a = [m11, m12, m13, m14, m21, m22, m23, m24, m31, m32, m33, m34, m41, m42, m43, m44];
+			ReadOnlySpan<float> b = [o.m11, o.m12, o.m13, o.m14, o.m21, o.m22, o.m23, o.m24, o.m31, o.m32, o.m33, o.m34, o.m41, o.m42, o.m43, o.m44];
+			for (int i = 0; i < 16; i++)
+			{
+				int c = a[i].CompareTo(b[i]);
+				if (c != 0) return c;
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Sends the matrix to a mat4 uniform of the bound program; rows here are OpenGL's columns.
+		/// </summary>
+		public unsafe void glUniformMatrix(int location)
+		{
+			fixed (float* p = &m11)
+			{
+				QuameRio.OpenGL.Gl.glUniformMatrix4fv(location, 1, false, p);
+			}
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace QuameRio {
         StringZendazoProperty _imgprop;
 
         [ZendazoConstructor]
-        public ImageWidget(Engine engine, Zendazo.LoadContext loadcontext)
+        public ImageWidget(Engine engine, LoadContext loadcontext)
             : base(engine, loadcontext, "image") {
             EnsureSelfNode();
         }

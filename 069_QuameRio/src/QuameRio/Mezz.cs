@@ -31,7 +31,7 @@ namespace QuameRio
 		/// subtracted first, then the child's max size narrows the result and its min size widens
 		/// it. The child is measured at most twice.
 		/// </summary>
-		public static void MeasureChild(Widget widget, Padding childmargin, Zalsabex.LayoutSize childsize,
+		public static void MeasureChild(Widget widget, Padding childmargin, LayoutSize childsize,
 				Mezz w, float wextra, Mezz h, float hextra, RectangleF clip
 				)
 		{
@@ -109,16 +109,16 @@ namespace QuameRio
 			switch(parent.Spec)
 			{
 			case MeasureSpec.Exactly:
-				if(childsize == Zalsabex.LayoutSize.Fill) return Mezz.Exactly(resultSize);
-				else if(childsize == Zalsabex.LayoutSize.Auto) return Mezz.AtMost(resultSize);
+				if(childsize == LayoutSize.Fill) return Mezz.Exactly(resultSize);
+				else if(childsize == LayoutSize.Auto) return Mezz.AtMost(resultSize);
 				else return Mezz.Exactly(childsize);
 			case MeasureSpec.AtMost:
-				if(childsize == Zalsabex.LayoutSize.Fill) return Mezz.AtMost(resultSize);
-				else if(childsize == Zalsabex.LayoutSize.Auto) return Mezz.AtMost(resultSize);
+				if(childsize == LayoutSize.Fill) return Mezz.AtMost(resultSize);
+				else if(childsize == LayoutSize.Auto) return Mezz.AtMost(resultSize);
 				return Mezz.Exactly(childsize);
 			case MeasureSpec.Unspecified:
-				if(childsize == Zalsabex.LayoutSize.Fill) return Mezz.Unspecified;
-				else if(childsize == Zalsabex.LayoutSize.Auto) return Mezz.Unspecified;
+				if(childsize == LayoutSize.Fill) return Mezz.Unspecified;
+				else if(childsize == LayoutSize.Auto) return Mezz.Unspecified;
 				return Mezz.Exactly(childsize);
 			}
 			throw new Exception("what is this spec? " + parent.Spec.ToString());

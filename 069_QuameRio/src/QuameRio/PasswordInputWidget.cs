@@ -6,7 +6,7 @@ namespace QuameRio {
 	[ZendazoObject ("passwordinput")]
 	public class PasswordInputWidget : InputWidget {
 		[ZendazoConstructor]
-		public PasswordInputWidget(Engine engine, Zendazo.LoadContext loadcontext) : base(engine, loadcontext, "passwordinput") {
+		public PasswordInputWidget(Engine engine, LoadContext loadcontext) : base(engine, loadcontext, "passwordinput") {
 			LabelVisibility = true;
 		}
 

@@ -5,7 +5,7 @@ namespace QuameRio
 {
     /// <summary>
     /// Stock shader. The effects flag picks between two linked programs, and apply_opacity comes
-    /// from EffectsPreamble.
+    /// from GlShaderHelper.opacityCode.
     /// </summary>
     public class Shader_Color : StockShader, IComparable
     {
@@ -27,7 +27,7 @@ namespace QuameRio
 
         public static void Compile(string preamble, OpenGlCapabilities glCaps)
         {
-            string[] effectsPreamble = { EffectsPreamble, source };
+            string[] effectsPreamble = { GlShaderHelper.opacityCode, source };
             // Item1 is the effects program and Item2 the plain one. Both are linked from the same
             // source.
             var pair = GlShader.LinkStockPair(__Name, preamble, effectsPreamble);

@@ -26,7 +26,7 @@ namespace QuameRio
         public static void Compile(
             string preamble, OpenGlCapabilities glCaps)
         {
-            string[] effectsPreamble = { EffectsPreamble, source };
+            string[] effectsPreamble = { GlShaderHelper.opacityCode, source };
             var pair = GlShader.LinkStockPair(__Name, preamble, effectsPreamble);
             __fx = pair.Item1;
             __plain = pair.Item2;

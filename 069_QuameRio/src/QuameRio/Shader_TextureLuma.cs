@@ -76,9 +76,9 @@ namespace QuameRio
 
         public static void Compile(string preamble, OpenGlCapabilities glCaps)
         {
-            // Order matters: the helpers come first, then EffectsPreamble for apply_opacity, then
+            // Order matters: the helpers come first, then GlShaderHelper.opacityCode for apply_opacity, then
             // main.
-            string[] stockPreamble = { __preamble, EffectsPreamble, source };
+            string[] stockPreamble = { __preamble, GlShaderHelper.opacityCode, source };
             var pair = GlShader.LinkStockPair(__Name, preamble, stockPreamble);
             __fx = pair.Item1;
             __plain = pair.Item2;

@@ -32,7 +32,7 @@ namespace Zendazo
             string brooxfile,
             string bindingsdllfile,
             string atlasname,
-            out Engine.Engine engine,
+            out QuameRio.Engine engine,
             out Window window,
             out LoadContext loadcontext,
             out string err)
@@ -151,7 +151,7 @@ namespace Zendazo
                 Log.WriteDebug("creating Engine");
                 // The engine and the atlas load are built here while the script context is still
                 // being made on the pool thread.
-                engine = new Engine.Engine(dt, window);
+                engine = new QuameRio.Engine(dt, window);
                 engine.RenderTrace = rendertrace;
                 PT.End();
 

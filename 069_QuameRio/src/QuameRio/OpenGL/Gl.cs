@@ -1,9 +1,12 @@
 // Plain stand-in for the OpenGL entry points the renderer calls. This machine has no GPU, no
 // display and no OpenGL context to render into, so nothing is drawn: calls that create objects
 // hand out fresh names, queries answer as a complete OpenGL 3.3 context with 8-bit RGBA, 24-bit
-// depth and 8-bit stencil framebuffers would, shaders always compile and link, and every other
+// depth and 8-bit stencil framebuffers would, shaders always compile and link, buffer objects
+// hold their storage in process memory (so mapping one gives writable memory), and every other
 // call does nothing. The constants carry OpenGL's real values.
 using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 
@@ -74,7 +77,25 @@ namespace QuameRio.OpenGL
 		public const int GL_TIMEOUT_EXPIRED_APPLE = 0x911B;
 		public const int GL_WAIT_FAILED_APPLE = 0x911D;
 		public const int GL_SYNC_FLUSH_COMMANDS_BIT = 0x00000001;
-		const int GL_LINEAR = 0x2601;
+		public const int GL_LINEAR = 0x2601;
+		public const int GL_NEAREST = 0x2600;
+		public const int GL_LINEAR_MIPMAP_LINEAR = 0x2703;
+		public const int GL_TEXTURE_MAG_FILTER = 0x2800;
+		public const int GL_TEXTURE_MIN_FILTER = 0x2801;
+		public const int GL_TEXTURE_WRAP_S = 0x2802;
+		public const int GL_TEXTURE_WRAP_T = 0x2803;
+		public const int GL_REPEAT = 0x2901;
+		public const int GL_CLAMP_TO_EDGE = 0x812F;
+		public const int GL_TEXTURE_SWIZZLE_RGBA = 0x8E46;
+		public const int GL_ARRAY_BUFFER = 0x8892;
+		public const int GL_STREAM_DRAW = 0x88E0;
+		public const int GL_DYNAMIC_DRAW = 0x88E8;
+		public const int GL_MAP_WRITE_BIT = 0x0002;
+		public const int GL_MAP_INVALIDATE_BUFFER_BIT = 0x0008;
+		public const int GL_MAP_FLUSH_EXPLICIT_BIT = 0x0010;
+		public const int GL_MAP_UNSYNCHRONIZED_BIT = 0x0020;
+		public const int GL_MAP_PERSISTENT_BIT = 0x0040;
+		public const int GL_RGBA8 = 0x8058;
 
 		static int _lastname;
 
@@ -164,16 +185,62 @@ namespace QuameRio.OpenGL
 		public static void glUniform2f(int location, float v0, float v1) { }
 		public static void glUniform3f(int location, float v0, float v1, float v2) { }
 		public static void glUniform4f(int location, float v0, float v1, float v2, float v3) { }
+		public static unsafe void glUniformMatrix4fv(int location, int count, bool transpose, float* value) { }
+		public static void glActiveTexture(int texture) { }
 		public static void glEnableVertexAttribArray(int index) { }
 
 		public static void glGenTextures(int n, out uint texture) { texture = (uint)NewName(); }
 		public static void glDeleteTextures(int n, ref uint texture) { }
 		public static void glBindTexture(int target, uint texture) { }
 		public static void glGenerateMipmap(int target) { }
+		public static void glTexParameteri(int target, int pname, int param) { }
+		public static void glTexParameteriv(int target, int pname, int[] parameters) { }
+		public static void glTexImage2D(int target, int level, int internalformat, int width, int height, int border, int format, int type, IntPtr pixels) { }
+		public static void glCompressedTexImage2D(int target, int level, int internalformat, int width, int height, int border, int imagesize, IntPtr data) { }
 		public static void glTexSubImage2D(int target, int level, int x, int y, int width, int height, int format, int type, IntPtr pixels) { }
 		public static void glCompressedTexSubImage2D(int target, int level, int x, int y, int width, int height, int format, int imagesize, IntPtr data) { }
 
-		public static void glBindBuffer(int target, uint buffer) { }
+		// Buffer objects keep their storage in this process's memory, so what the renderer writes
+		// through a mapped pointer lands somewhere real.
+		static readonly Dictionary<uint, (IntPtr Data, long Size)> _buffers = new();
+		static readonly Dictionary<int, uint> _boundbuffers = new();
+
+		public static void glGenBuffers(int n, out uint buffer) { buffer = (uint)NewName(); }
+
+		public static void glBindBuffer(int target, uint buffer)
+		{
+			lock (_buffers) _boundbuffers[target] = buffer;
+		}
+
+		public static void glBufferData(int target, IntPtr size, IntPtr data, int usage)
+		{
+			lock (_buffers)
+			{
+				if (!_boundbuffers.TryGetValue(target, out var name) || name == 0) return;
+				if (_buffers.TryGetValue(name, out var old)) Marshal.FreeHGlobal(old.Data);
+				var mem = Marshal.AllocHGlobal(size);
+				_buffers[name] = (mem, (long)size);
+			}
+		}
+
+		public static IntPtr glMapBufferRange(int target, IntPtr offset, IntPtr length, int access)
+		{
+			lock (_buffers)
+			{
+				if (!_boundbuffers.TryGetValue(target, out var name) || !_buffers.TryGetValue(name, out var b)) return IntPtr.Zero;
+				if ((long)offset + (long)length > b.Size) return IntPtr.Zero;
+				return b.Data + (nint)offset;
+			}
+		}
+
+		public static void glDeleteBuffers(int n, ref uint buffer)
+		{
+			lock (_buffers)
+			{
+				if (_buffers.Remove(buffer, out var b)) Marshal.FreeHGlobal(b.Data);
+			}
+		}
+
 		public static void glFlushMappedBufferRange(int target, IntPtr offset, IntPtr length) { }
 		public static bool glUnmapBuffer(int target) { return true; }
 

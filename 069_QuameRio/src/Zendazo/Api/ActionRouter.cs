@@ -10,7 +10,7 @@ namespace Zendazo.Api;
 
 public class ActionRouter
 {
-    private readonly Engine.Engine _engine;
+    private readonly QuameRio.Engine _engine;
     private Type _sendKeyTargetType;
     private MethodInfo _sendKeyMethod;
 
@@ -19,7 +19,7 @@ public class ActionRouter
 
     internal PointerOwner Pointer { get; } = new PointerOwner();
 
-    public ActionRouter(Engine.Engine engine)
+    public ActionRouter(QuameRio.Engine engine)
     {
         _engine = engine;
     }
@@ -1313,7 +1313,7 @@ public class ActionRouter
 
     internal sealed class PacedDragRun : IPacedDragSteps
     {
-        private readonly Engine.Engine _engine;
+        private readonly QuameRio.Engine _engine;
         private readonly Widget _target;
         private readonly DragParams _drag;
         private readonly List<DragBinding> _bindings = new List<DragBinding>();
@@ -1323,7 +1323,7 @@ public class ActionRouter
         private DragEffectRunResult _effect;
         private bool _pressRefused;
 
-        public PacedDragRun(Engine.Engine engine, Widget target, DragParams drag)
+        public PacedDragRun(QuameRio.Engine engine, Widget target, DragParams drag)
         {
             _engine = engine;
             _target = target;

@@ -15,7 +15,7 @@ namespace Zendazo.Api
 	/// </summary>
 	public class ScreenCapture
 	{
-		readonly Engine.Engine _engine;
+		readonly QuameRio.Engine _engine;
 		bool _screenshotRequested;
 		Action<byte[]> _screenshotCallback;
 		bool _recording;
@@ -57,7 +57,7 @@ namespace Zendazo.Api
 			_streamer = streamer;
 		}
 
-		public ScreenCapture(Engine.Engine engine)
+		public ScreenCapture(QuameRio.Engine engine)
 		{
 			_engine = engine;
 		}

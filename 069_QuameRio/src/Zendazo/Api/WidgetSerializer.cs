@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using Base;
 using Zendazo.Runtime;
+using QuameRio;
 
 namespace Zendazo.Api
 {
@@ -16,7 +17,7 @@ namespace Zendazo.Api
     /// </summary>
     public class WidgetSerializer
     {
-        private readonly Engine.Engine _engine;
+        private readonly QuameRio.Engine _engine;
         private readonly ActionRouter _router;
 
         // Reflection cache: for each widget Type, the ordered
@@ -69,10 +70,10 @@ namespace Zendazo.Api
         /// Matched by type, so the text and everything derived from it is
         /// masked.<seealso cref="Api.SecretMask"/>
         /// </summary>
-        private static bool IsSecretWidget(Engine.Widget w)
-            => w is Engine.PasswordInputWidget;
+        private static bool IsSecretWidget(QuameRio.Widget w)
+            => w is QuameRio.PasswordInputWidget;
 
-        public WidgetSerializer(Engine.Engine engine, ActionRouter router)
+        public WidgetSerializer(QuameRio.Engine engine, ActionRouter router)
         {
             _engine = engine;
             _router = router;
@@ -109,7 +110,7 @@ namespace Zendazo.Api
         /// <summary>
         /// Get the current property text value for any widget (simulates XML property access).
         /// </summary>
-        private string GetPropertyText(Engine.Widget widget)
+        private string GetPropertyText(QuameRio.Widget widget)
         {
             try
             {
@@ -137,7 +138,7 @@ namespace Zendazo.Api
         /// Serialize the widget's non-default properties: sensitivity, bounds,
         /// scroll state and its declared XML properties.
         /// </summary>
-        private JObject SerializeProperties(Engine.Widget widget)
+        private JObject SerializeProperties(QuameRio.Widget widget)
         {
             var props = new JObject();
 
@@ -158,12 +159,12 @@ namespace Zendazo.Api
             if (IsClippedByScrollContainer(widget)) props["clipped"] = true;
 
             // Scroll container state: current position and allowed range
-            if (widget is Engine.ScrollPanel sp)
+            if (widget is QuameRio.ScrollPanel sp)
             {
                 props["scroll_offset"] = sp.property_scroll_position;
                 props["scroll_max"] = sp.property_maximum_scroll_position;
             }
-            else if (widget is Engine.DynamicList dl)
+            else if (widget is QuameRio.DynamicList dl)
             {
                 props["scroll_offset"] = dl.property_scroll_position;
                 props["scroll_max"] = dl.ApiMaxScrollOffset;
@@ -238,7 +239,7 @@ namespace Zendazo.Api
         /// image-path → _imagepath, source → _source, callback-root
         /// → _callbackroot, etc.
         /// </summary>
-        private static void TryReadBackingField(Engine.Widget widget, string zendazoName, JObject props)
+        private static void TryReadBackingField(QuameRio.Widget widget, string zendazoName, JObject props)
         {
             try
             {
@@ -382,22 +383,22 @@ namespace Zendazo.Api
         /// <summary>
         /// Get the absolute screen position of a widget.
         /// </summary>
-        private static Engine.PointF GetScreenPosition(Engine.Widget widget)
+        private static QuameRio.PointF GetScreenPosition(QuameRio.Widget widget)
         {
             widget.GetRealLocation(out float x, out float y);
-            return new Engine.PointF(x, y);
+            return new QuameRio.PointF(x, y);
         }
 
         /// <summary>
         /// True when the widget is entirely outside a scroll window's visible viewport.
         /// </summary>
-        private static bool IsClippedByScrollContainer(Engine.Widget widget)
+        private static bool IsClippedByScrollContainer(QuameRio.Widget widget)
         {
             for (var parent = widget.Parent; parent != null; parent = parent.Parent)
             {
                 // Only the nearest scroll ancestor is checked, and the loop stops there; outer
                 // scroll containers do not affect the result.
-                if (parent is Engine.ScrollPanel || parent is Engine.DynamicList)
+                if (parent is QuameRio.ScrollPanel || parent is QuameRio.DynamicList)
                 {
                     var cp = GetScreenPosition(parent);
                     var cw = parent.Size.Width;
@@ -419,7 +420,7 @@ namespace Zendazo.Api
         /// <summary>
         /// Serialize a widget and its children recursively (tree view).
         /// </summary>
-        private JObject SerializeWidget(Engine.Widget widget)
+        private JObject SerializeWidget(QuameRio.Widget widget)
         {
             var widgetObj = new JObject
             {
@@ -437,12 +438,12 @@ namespace Zendazo.Api
             // set; the bits are independent, so the same widget can be e.g.
             // both selected and hovered.
             var stateObj = new JObject();
-            if (state.ContainsPlus(Engine.WidgetState.selected)) stateObj["selected"] = true;
-            if (state.ContainsPlus(Engine.WidgetState.selected2)) stateObj["selected2"] = true;
-            if (state.ContainsPlus(Engine.WidgetState.check)) stateObj["checked"] = true;
-            if (state.ContainsPlus(Engine.WidgetState.hover)) stateObj["hover"] = true;
-            if (state.ContainsPlus(Engine.WidgetState.down)) stateObj["pressed"] = true;
-            if (state.ContainsPlus(Engine.WidgetState.insensitive)) stateObj["insensitive"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.selected)) stateObj["selected"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.selected2)) stateObj["selected2"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.check)) stateObj["checked"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.hover)) stateObj["hover"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.down)) stateObj["pressed"] = true;
+            if (state.ContainsPlus(QuameRio.WidgetState.insensitive)) stateObj["insensitive"] = true;
             widgetObj["state"] = stateObj;
 
             // Widget properties (simulates XML property access)
@@ -462,11 +463,11 @@ namespace Zendazo.Api
             // Children: visible widgets only, with ListWidget and DynamicList
             // in reading order (top-to-bottom, then left-to-right), keyed on
             // the widget's screen position.
-            IEnumerable<Engine.Widget> visibleChildren =
+            IEnumerable<QuameRio.Widget> visibleChildren =
                 widget.AllChildren.Where(child => child.ReallyVisible);
             // Ties on Y fall back to X, and OrderBy is stable, so children at the same position
             // keep their original order.
-            if (widget is Engine.ListWidget || widget is Engine.DynamicList)
+            if (widget is QuameRio.ListWidget || widget is QuameRio.DynamicList)
                 visibleChildren = visibleChildren
                     .Select(child => new { child, pos = GetScreenPosition(child) })
                     .OrderBy(t => t.pos.Y)
@@ -497,23 +498,23 @@ namespace Zendazo.Api
         /// Empty, not null, when the widget is not a WebView or has no
         /// automation session.
         /// </summary>
-        private static IReadOnlyList<JObject> WebViewFramesFor(Engine.Widget widget)
+        private static IReadOnlyList<JObject> WebViewFramesFor(QuameRio.Widget widget)
         {
-            var surface = (widget as Engine.WebView.NativeWebViewWidget)?.AutomationSurface;
+            var surface = (widget as QuameRio.WebView.NativeWebViewWidget)?.AutomationSurface;
             if (surface == null)
             {
-                return Engine.WebView.Automation.WebViewAutomationNodes.NoFrames;
+                return QuameRio.WebView.Automation.WebViewAutomationNodes.NoFrames;
             }
 
             // A surface without a live session yields no frames; the method never returns null, so
             // callers can enumerate the result directly.
-            var session = Engine.WebView.Automation.WebViewAutomation.For(surface);
+            var session = QuameRio.WebView.Automation.WebViewAutomation.For(surface);
             if (session == null)
             {
-                return Engine.WebView.Automation.WebViewAutomationNodes.NoFrames;
+                return QuameRio.WebView.Automation.WebViewAutomationNodes.NoFrames;
             }
 
-            return Engine.WebView.Automation.WebViewAutomationNodes.Frames(session);
+            return QuameRio.WebView.Automation.WebViewAutomationNodes.Frames(session);
         }
 
         /// <summary>
@@ -557,7 +558,7 @@ namespace Zendazo.Api
         /// <summary>
         /// Collect both data and actions in one traversal (view mode).
         /// </summary>
-        private void CollectDataAndActions(Engine.Widget widget, string path, JObject data, JArray actions)
+        private void CollectDataAndActions(QuameRio.Widget widget, string path, JObject data, JArray actions)
         {
             // An invisible widget hides its whole subtree, including any WebView DOM below it.
             if (!widget.ReallyVisible) return;
@@ -581,7 +582,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = propertyText ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = !widget.State.ContainsPlus(Engine.WidgetState.insensitive)
+                    ["enabled"] = !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
                 });
             }
 
@@ -594,7 +595,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = propertyText ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = !widget.State.ContainsPlus(Engine.WidgetState.insensitive)
+                    ["enabled"] = !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
                 });
             }
 
@@ -612,7 +613,7 @@ namespace Zendazo.Api
         /// <summary>
         /// Walk the widget tree and collect all actionable widgets.
         /// </summary>
-        private void CollectActions(Engine.Widget widget, string path, JArray actions)
+        private void CollectActions(QuameRio.Widget widget, string path, JArray actions)
         {
             if (!widget.ReallyVisible)
                 return;
@@ -627,7 +628,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = text ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(Engine.WidgetState.insensitive)
+                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
                 });
             }
 
@@ -641,7 +642,7 @@ namespace Zendazo.Api
                     ["elementName"] = widget.RawName != "" ? widget.RawName : null,
                     ["typeName"] = widget.GetType().Name,
                     ["label"] = text ?? widget.RawName ?? widget.GetType().Name,
-                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(Engine.WidgetState.insensitive)
+                    ["enabled"] = widget.Sensitive && !widget.State.ContainsPlus(QuameRio.WidgetState.insensitive)
                 });
             }
 
@@ -659,7 +660,7 @@ namespace Zendazo.Api
         /// Emit the source-component name of the widget's nearest ancestor
         /// componentpanel, or null when the widget stands alone.
         /// </summary>
-        private static string GetSourceComponent(Engine.Widget widget)
+        private static string GetSourceComponent(QuameRio.Widget widget)
         {
             // Walk up the parent chain to find the nearest componentpanel
             // ancestor and emit its source component's Name. Null for widgets
@@ -668,12 +669,12 @@ namespace Zendazo.Api
             {
                 // The private "_component" field is read through reflection; if it is missing or
                 // renamed, the walk continues to outer component panels.
-                if (!(w is Engine.ComponentPanel cp)) continue;
+                if (!(w is QuameRio.ComponentPanel cp)) continue;
                 try
                 {
                     var field = cp.GetType().GetField("_component",
                         BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (field?.GetValue(cp) is Engine.Component cmp && cmp.Name != null)
+                    if (field?.GetValue(cp) is QuameRio.Component cmp && cmp.Name != null)
                         return cmp.Name;
                 }
                 catch { /* reflection failure → don't emit the field */ }
@@ -688,9 +689,9 @@ namespace Zendazo.Api
         /// Tuple fields are (widgetInstanceId, automationId, absX, absY,
         /// width, height, surface).
         /// </summary>
-        public List<(string, string, float, float, float, float, Engine.WebView.IWebViewSurface)> CollectWebViewSurfaces()
+        public List<(string, string, float, float, float, float, QuameRio.WebView.IWebViewSurface)> CollectWebViewSurfaces()
         {
-            var result = new List<(string, string, float, float, float, float, Engine.WebView.IWebViewSurface)>();
+            var result = new List<(string, string, float, float, float, float, QuameRio.WebView.IWebViewSurface)>();
             foreach (var window in _engine.GetWindows().Where(w => w.ReallyVisible))
             {
                 CollectWebViewSurfaces(window, result);
@@ -699,12 +700,12 @@ namespace Zendazo.Api
         }
 
         private void CollectWebViewSurfaces(
-            Engine.Widget widget,
-            List<(string, string, float, float, float, float, Engine.WebView.IWebViewSurface)> into)
+            QuameRio.Widget widget,
+            List<(string, string, float, float, float, float, QuameRio.WebView.IWebViewSurface)> into)
         {
             if (widget == null || !widget.ReallyVisible) return;
 
-            if (widget is Engine.WebView.NativeWebViewWidget webView)
+            if (widget is QuameRio.WebView.NativeWebViewWidget webView)
             {
                 var surface = webView.AutomationSurface;
                 if (surface != null)

@@ -31,10 +31,10 @@ namespace Zalsabex.Client
         private bool _quitting;
         private Eldelin.EldelinRegistry _proppos = new Eldelin.EldelinRegistry("Client", "saved_window_pos");
 
-        public RootDesktop(string branding, Engine.Window w, Engine.Engine e, Engine.LoadContext lc) : base(branding, w, e, lc)
+        public RootDesktop(string branding, QuameRio.Window w, QuameRio.Engine e, QuameRio.LoadContext lc) : base(branding, w, e, lc)
         {
             RootDesktop.Instance = this;
-            base.Window.SetDragDropHandlers(new Engine.DragDropIsOkHandler(this.ev_dragdrop_is_ok), new Engine.DragDropEnterExitHandler(this.ev_dragdrop_enter_exit), new Engine.DragDropDroppedHandler(this.ev_dragdrop_dropped));
+            base.Window.SetDragDropHandlers(new QuameRio.DragDropIsOkHandler(this.ev_dragdrop_is_ok), new QuameRio.DragDropEnterExitHandler(this.ev_dragdrop_enter_exit), new QuameRio.DragDropDroppedHandler(this.ev_dragdrop_dropped));
             base.Window.Title = Zalsabex.AppEnvironment.AppTitle;
             if (TaskbarManager.IsPlatformSupported)
             {
@@ -48,7 +48,7 @@ namespace Zalsabex.Client
                 });
             }
             this.Adjust_FormIsDark();
-            base.Window.SetIsOkToCloseHandler(new Engine.WindowClosingHandler(this.ev_IsOkToClose));
+            base.Window.SetIsOkToCloseHandler(new QuameRio.WindowClosingHandler(this.ev_IsOkToClose));
             base.Window.SizeChanged += delegate()
             {
                 base.NotifyChanged(this);
@@ -224,7 +224,7 @@ namespace Zalsabex.Client
             }
         }
 
-        public void ShowWindow(char mode, Engine.PointF p, Engine.SizeF s, bool fullscreen = false, bool maximize = false, bool minimize = false, bool hidden = false, Engine.SizeF? sizeoverride = null)
+        public void ShowWindow(char mode, QuameRio.PointF p, QuameRio.SizeF s, bool fullscreen = false, bool maximize = false, bool minimize = false, bool hidden = false, QuameRio.SizeF? sizeoverride = null)
         {
             if (sizeoverride != null)
             {
@@ -274,12 +274,12 @@ namespace Zalsabex.Client
             }
         }
 
-        public void ShowWindow(bool fullscreen = false, bool maximize = false, bool minimize = false, bool hidden = false, Engine.SizeF? sizeoverride = null)
+        public void ShowWindow(bool fullscreen = false, bool maximize = false, bool minimize = false, bool hidden = false, QuameRio.SizeF? sizeoverride = null)
         {
-            ValueTuple<char, Engine.PointF, Engine.SizeF> restorePosition = this.GetRestorePosition();
+            ValueTuple<char, QuameRio.PointF, QuameRio.SizeF> restorePosition = this.GetRestorePosition();
             char item = restorePosition.Item1;
-            Engine.PointF item2 = restorePosition.Item2;
-            Engine.SizeF item3 = restorePosition.Item3;
+            QuameRio.PointF item2 = restorePosition.Item2;
+            QuameRio.SizeF item3 = restorePosition.Item3;
             this.ShowWindow(item, item2, item3, fullscreen, maximize, minimize, hidden, sizeoverride);
         }
 
@@ -764,14 +764,14 @@ namespace Zalsabex.Client
             this._proppos.String = text;
         }
 
-        public ValueTuple<char, Engine.PointF, Engine.SizeF> DefaultRestorePosition
+        public ValueTuple<char, QuameRio.PointF, QuameRio.SizeF> DefaultRestorePosition
         {
             get
             {
                 float num;
                 float num2;
                 char item = ' ';
-                Engine.SizeF primaryScreenSize = base.Window.PrimaryScreenSize;
+                QuameRio.SizeF primaryScreenSize = base.Window.PrimaryScreenSize;
                 Log.WriteDebug(string.Format("[windowpos] primary screen size={0}", primaryScreenSize));
                 if (primaryScreenSize.Width <= 1024f || primaryScreenSize.Height <= 768f)
                 {
@@ -789,18 +789,18 @@ namespace Zalsabex.Client
                     num = (float)((int)(primaryScreenSize.Width * 0.6));
                     num2 = (float)((int)(primaryScreenSize.Height * 0.6));
                 }
-                Engine.PointF item2 = new Engine.PointF((primaryScreenSize.Width - num) / 2f, (primaryScreenSize.Height - num2) / 2f);
-                Engine.SizeF item3 = new Engine.SizeF(num, num2);
+                QuameRio.PointF item2 = new QuameRio.PointF((primaryScreenSize.Width - num) / 2f, (primaryScreenSize.Height - num2) / 2f);
+                QuameRio.SizeF item3 = new QuameRio.SizeF(num, num2);
                 Log.WriteDebug(string.Format("[windowpos] default p={0} default s={1}", item2, item3));
-                return new ValueTuple<char, Engine.PointF, Engine.SizeF>(item, item2, item3);
+                return new ValueTuple<char, QuameRio.PointF, QuameRio.SizeF>(item, item2, item3);
             }
         }
 
-        public ValueTuple<char, Engine.PointF, Engine.SizeF> GetRestorePosition()
+        public ValueTuple<char, QuameRio.PointF, QuameRio.SizeF> GetRestorePosition()
         {
             char item = ' ';
-            Engine.PointF item2 = new Engine.PointF(0f, 0f);
-            Engine.SizeF item3 = new Engine.SizeF(0f, 0f);
+            QuameRio.PointF item2 = new QuameRio.PointF(0f, 0f);
+            QuameRio.SizeF item3 = new QuameRio.SizeF(0f, 0f);
             bool flag = true;
             if (this._proppos.Exists)
             {
@@ -818,8 +818,8 @@ namespace Zalsabex.Client
                         text = text.Substring(1);
                     }
                     string[] separator = text.Split(text.Contains('|') ? _pipe : _comma);
-                    item2 = new Engine.PointF(Convert.ToSingle(separator[0]), Convert.ToSingle(separator[1]));
-                    item3 = new Engine.SizeF(Convert.ToSingle(separator[2]), Convert.ToSingle(separator[3]));
+                    item2 = new QuameRio.PointF(Convert.ToSingle(separator[0]), Convert.ToSingle(separator[1]));
+                    item3 = new QuameRio.SizeF(Convert.ToSingle(separator[2]), Convert.ToSingle(separator[3]));
                     if (item == 'F' || item == 'M' || base.Window.IsRectangleOnDesktop(item2, item3))
                     {
                         flag = false;
@@ -837,13 +837,13 @@ namespace Zalsabex.Client
             if (flag)
             {
                 Log.WriteDebug("[windowpos] get restore pos failed, returning default pos");
-                ValueTuple<char, Engine.PointF, Engine.SizeF> defaultRestorePosition = this.DefaultRestorePosition;
+                ValueTuple<char, QuameRio.PointF, QuameRio.SizeF> defaultRestorePosition = this.DefaultRestorePosition;
                 item = defaultRestorePosition.Item1;
                 item2 = defaultRestorePosition.Item2;
                 item3 = defaultRestorePosition.Item3;
             }
             Log.WriteDebug(string.Format("[windowpos] get restore pos: mode={0}, p={1}, s={2}", item, item2, item3));
-            return new ValueTuple<char, Engine.PointF, Engine.SizeF>(item, item2, item3);
+            return new ValueTuple<char, QuameRio.PointF, QuameRio.SizeF>(item, item2, item3);
         }
 
         private bool ev_IsOkToClose(bool isshutdown)

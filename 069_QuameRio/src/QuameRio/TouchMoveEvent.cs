@@ -1,0 +1,34 @@
+using System.Text;
+using System.Runtime.CompilerServices;
+using System.Linq;
+
+namespace QuameRio
+{
+    /// <summary>
+    /// Movement of a touch to X, Y; its fields match TouchStartEvent.
+    /// </summary>
+    public class TouchMoveEvent : UIEvent
+    {
+        public bool Shifted;
+        public float X, Y;
+        public EventDirection? Direction;
+
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("[TouchMoveEvent: ");
+            sb.AppendFormat("X,Y: {0},{1}", X, Y);
+            if (Shifted)
+            {
+                sb.Append(", Shifted");
+            }
+            if (Direction.HasValue)
+            {
+                sb.AppendFormat($", Direction: {Direction.Value}");
+            }
+            sb.Append(']');
+
+            return sb.ToString();
+        }
+    }
+}
