@@ -262,7 +262,7 @@ namespace Zalsabex.Metadata
             // as of right now, the post requests we make all have an encoded message as the
             // request body, just with different urls; so this is all in here;
 
-            var boundary = "_=" + DateTime.Now.Ticks.ToString("x");
+            var boundary = "_=" + System.DateTime.Now.Ticks.ToString("x");
             // The boundary comes from the clock's ticks in hex, so it differs from request to
             // request.
             content_type = "multipart/form-data; boundary=" + boundary;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using Messaging;
-using Eldelin.Msg.Services;
 using Zalsabex.ServiceProxies;
 using Base;
 

@@ -353,7 +353,7 @@ namespace Zalsabex.Metadata.Identifier
         /// leading separator. Example: "/home/u/Music/A/B/t.flac" becomes "/Music/A/B/t.flac" on
         /// Unix. Paths with four or fewer components are sent unchanged.
         /// </summary>
-        private static Tags ConvertTags(IdentifyTags o)
+        private static Eldelin.Msg.Identifier.Tags ConvertTags(IdentifyTags o)
         {
             // Cut off the path at 4 elements to avoid privacy
             // concerns.
@@ -373,7 +373,7 @@ namespace Zalsabex.Metadata.Identifier
                 }
             }
 
-            return new Tags
+            return new Eldelin.Msg.Identifier.Tags
             {
                 AlbumArtist = o.AlbumArtist,
                 TrackNumber = o.TrackNumber,

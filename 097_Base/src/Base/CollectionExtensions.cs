@@ -30,6 +30,14 @@ public static class CollectionExtensions
             yield return part;
     }
 
+    /// <summary>
+    /// The first item of each key, in order.
+    /// </summary>
+    public static IEnumerable<T> Distinct<T, K>(this IEnumerable<T> items, System.Func<T, K> key)
+    {
+        return System.Linq.Enumerable.DistinctBy(items, key);
+    }
+
     public static HashSet<T> ToSet<T>(this IEnumerable<T> items)
     {
         return new HashSet<T>(items);

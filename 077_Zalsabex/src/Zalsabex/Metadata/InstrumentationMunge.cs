@@ -719,7 +719,7 @@ namespace Zalsabex.Metadata
             {
                 startidx--;
             }
-            if (Utils.TryParseInt(a.Substring(startidx, endindex - startidx), out int count))
+            if (Base.Utils.TryParseInt(a.Substring(startidx, endindex - startidx), out int count))
             {
                 return count;
             }
