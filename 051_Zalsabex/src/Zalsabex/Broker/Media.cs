@@ -148,13 +148,13 @@ namespace Zalsabex.Broker
           }
 
           /// <summary>
-          /// Smart prefers album gain and falls back to track gain. PreferTrack uses the reverse
-          /// order. If neither value exists, gain is default_leveling and peak is 0.0. None leaves
+          /// Album prefers album gain and falls back to track gain. Track uses the reverse
+          /// order. If neither value exists, gain is default_leveling and peak is 0.0. Off leaves
           /// gain at 0.0 and peak at null. Any other value throws.
           /// </summary>
           public PlayParameters GetPlayParameters(
               bool xfade = false,
-              VolumeLeveling leveling = VolumeLeveling.None,
+              VolumeLeveling leveling = VolumeLeveling.Off,
               double default_leveling = -5.0,
               double target_level = -14.0)
           {
@@ -167,7 +167,7 @@ namespace Zalsabex.Broker
 
             switch (leveling)
             {
-              case VolumeLeveling.Smart:
+              case VolumeLeveling.Album:
                 if (AlbumGainDb != null)
                 {
                   gain_db = AlbumGainDb.Value + leveling_offset;
@@ -185,7 +185,7 @@ namespace Zalsabex.Broker
                 }
                 break;
 
-              case VolumeLeveling.PreferTrack:
+              case VolumeLeveling.Track:
                 if (TrackGainDb != null)
                 {
                   gain_db = TrackGainDb.Value + leveling_offset;
@@ -203,7 +203,7 @@ namespace Zalsabex.Broker
                 }
                 break;
 
-              case VolumeLeveling.None:
+              case VolumeLeveling.Off:
                 break;
 
               default:
@@ -222,7 +222,7 @@ namespace Zalsabex.Broker
               peak_db,
               source,
               IsDts,
-              enable_dsp: !IsDts && (xfade || (leveling != VolumeLeveling.None)),
+              enable_dsp: !IsDts && (xfade || (leveling != VolumeLeveling.Off)),
               bitrate: BitRate,
               mqa_sample_rate: MQASampleRate);
           }

@@ -33,8 +33,8 @@ namespace Zalsabex.Broker
                 case Crumb.Info: return BreadcrumbLevel.Info;
                 case Crumb.Warning: return BreadcrumbLevel.Warning;
                 case Crumb.Error: return BreadcrumbLevel.Error;
-                case Crumb.Critical: return BreadcrumbLevel.Critical;
-                case Crumb.Fatal: return BreadcrumbLevel.Critical;
+                case Crumb.Critical: return BreadcrumbLevel.Fatal;
+                case Crumb.Fatal: return BreadcrumbLevel.Fatal;
                 default: return BreadcrumbLevel.Info;
             }
         }

@@ -1,5 +1,4 @@
 using Base;
-using Zalsabex.API;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using PribeNia;

@@ -1,8 +1,6 @@
 using System;
 using Base;
-using Zalsabex.API;
 using Zalsabex.Concurrency;
-using StorageCollection = Zalsabex.Storage.Collection;
 using PribeNia;
 using ICSharpCode.SharpZipLib.Zip;
 using Eldelin.Broker;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.JSONExtensions;
-using Zalsabex.API;
-using StorageCollection = Zalsabex.Storage.Collection;
 using PribeNia;
 using ICSharpCode.SharpZipLib.Zip;
 using Eldelin.Broker;

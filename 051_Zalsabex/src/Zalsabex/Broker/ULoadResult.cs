@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using StorageCollection = Zalsabex.Storage.Collection;
 using PribeNia;
 using ICSharpCode.SharpZipLib.Zip;
 using Eldelin.Broker;

@@ -220,7 +220,7 @@ namespace Zalsabex.Broker.Tidal
                     Debug.WriteTrace("[tidal/storage] scan {0}: finished", _id);
                     IsFinished = true;
                     OnLibraryUpdated();
-                    _sync_reporter.Report(_sync_aborted ? LibrarySyncOutcome.Aborted : LibrarySyncOutcome.Succeeded);
+                    _sync_reporter.Report(_sync_aborted ? LibrarySyncOutcome.Aborted : LibrarySyncOutcome.Success);
                     // IsAborted (set by MarkAborted) changes the callback status. MarkSyncAborted
                     // only changes the analytics outcome and still reports Success to callers.
                     ProcessCallbacks(IsAborted ? new Status("AbortedCollapse") : Status.Success);
