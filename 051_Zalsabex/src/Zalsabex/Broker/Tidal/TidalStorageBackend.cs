@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Services;
 using Zalsabex.Broker.Streaming;
 using Zalsabex.JSONExtensions;
 using Zalsabex.ServiceProxies.MetadataService2;
@@ -14,6 +13,7 @@ using Eldelin;
 
 namespace Zalsabex.Broker.Tidal
 {
+    using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
     class TidalStorageBackend : Zalsabex.Storage.IStorageBackend, IDisposable
     {
         /// <summary>
