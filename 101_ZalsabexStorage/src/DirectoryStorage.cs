@@ -14,9 +14,12 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Zalsabex.JSONExtensions;
+using Zalsabex.Storage.DirectoryITunes;
 
 namespace Zalsabex.Storage
 {
+    using Utils = Eldelin.Utils;
+
     public partial class DirectoryStorage : IMutableStorageBackend
     {
         public event StorageBackendFreeSpaceDelegate FreeSpaceChanged;
@@ -160,7 +163,7 @@ namespace Zalsabex.Storage
                 config.LocationOnDisk.TrimEnd(Path.DirectorySeparatorChar) : config.LocationOnDisk;
             IgnorePatterns = StorageConstants.MandatoryIgnorePatterns.ToList();
             if (config.IsDefaultMusicFolder)
-                _type = StorageBackendType.System;
+                _type = StorageBackendType.DefaultMusicFolder;
             if (config.IgnorePatterns != null)
                 IgnorePatterns.AddAll(config.IgnorePatterns);
             // The mandatory patterns come first. Distinct then drops configured duplicates of
@@ -249,7 +252,7 @@ namespace Zalsabex.Storage
 
         public void ForceScan()
         {
-            ForceScan(StorageScanTrigger.Unknown);
+            ForceScan(StorageScanTrigger.Manual);
         }
 
         public void ForceScan(StorageScanTrigger trigger)
@@ -482,7 +485,7 @@ namespace Zalsabex.Storage
                     // An embedded-image key maps to its audio file. The cover is extracted to a
                     // temporary image, and that image's path is returned.
                     string fakeimagepath = _AudioPathFromEmbeddedImageKey(LocationOnDisk, filekey);
-                    return fakeimagepath != null ? TemporaryImageCache.ExtractTagImage(fakeimagepath) : null;
+                    return fakeimagepath != null ? TemporaryImageCache.ExtractTagImage(fakeimagepath, null) : null;
                 }
             }
             catch (Exception e)
@@ -872,7 +875,7 @@ namespace Zalsabex.Storage
             var retrySequence = diagnostics.Lineage.LogBudget.RetryCount;
             var duration = Stopwatch.StartNew();
             var completed = false;
-            if (decision == ScanLogDecision.WriteEvent) {
+            if (decision == ScanLogDecision.Log) {
                 _logger.WriteInfo(
                     "[storage/scan] retry start storage_id={0}, id={1}, parent_id={2}, trigger={3}, lineage_retry_seq={4}, path={5}",
                     UniqueId,
@@ -896,7 +899,7 @@ namespace Zalsabex.Storage
                     diagnostics.Lineage.Accumulate(diagnostics);
                 }
                 var status = ScanStatus.Get(completed, diagnostics.Aborted, diagnostics.RootMissing, diagnostics.QueuedRetries);
-                if (decision == ScanLogDecision.WriteEvent) {
+                if (decision == ScanLogDecision.Log) {
                     _logger.WriteInfo(
                         "[storage/scan] retry finish storage_id={0}, id={1}, parent_id={2}, trigger={3}, lineage_retry_seq={4}, status={5}, duration_ms={6}, directories={7}, files_seen={8}, adds={9}, removes={10}, modifications={11}, enumeration_failures={12}, unhandled_exceptions={13}, queued_retries={14}, lineage_failures={15}",
                         UniqueId,
@@ -921,7 +924,7 @@ namespace Zalsabex.Storage
                 // completes.
                 if (completed && Interlocked.Decrement(ref diagnostics.Lineage.OutstandingRetries) == 0) {
                     var lineageDecision = diagnostics.Lineage.LogBudget.NextLineageFinish();
-                    if (lineageDecision == ScanLogDecision.WriteEvent) {
+                    if (lineageDecision == ScanLogDecision.Log) {
                         _logger.WriteInfo(
                             "[storage/scan] lineage finish storage_id={0}, trigger={1}, lineage_finish_seq={2}, retries={3}, failures={4}, directories={5}, files_seen={6}, adds={7}, removes={8}, modifications={9}, enumeration_failures={10}, unhandled_exceptions={11}",
                             UniqueId,
@@ -948,7 +951,7 @@ namespace Zalsabex.Storage
 
         private void _LogScanFailure(ScanDiagnostics diagnostics, string operation, string path, Exception ex) {
             var decision = diagnostics.Lineage.LogBudget.NextFailure();
-            if (decision == ScanLogDecision.WriteEvent) {
+            if (decision == ScanLogDecision.Log) {
                 _logger.WriteWarning(
                     "[storage/scan] failure id={0}, trigger={1}, operation={2}, path={3}, retry=true, error={4}",
                     diagnostics.Id,
@@ -1013,7 +1016,7 @@ namespace Zalsabex.Storage
                 }
 
                 FileNode fn = default;
-                if (path == null || !_fscache.TryGetFile(path, ref fn))
+                if (path == null || !_fscache.TryGetFile(path, out fn))
                     continue;
 
                 // A playlist previously held back as unreadable is offered again as an add.
@@ -1257,7 +1260,7 @@ namespace Zalsabex.Storage
                     }
 
                     FileNode fn = default;
-                    if (!thisdir.TryGetFile(entry.FullPath, ref fn) )
+                    if (!thisdir.TryGetFile(entry.FullPath, out fn) )
                     {
                         if(!isplaylist)
                         {
@@ -1475,7 +1478,7 @@ namespace Zalsabex.Storage
                                 FileNode fn0 = default;
                                 // A playlist key whose file is no longer in the cache is reported
                                 // as removed and unlinked from this track.
-                                if (path == null || !_fscache.TryGetFile(path, ref fn0))
+                                if (path == null || !_fscache.TryGetFile(path, out fn0))
                                 {
                                     _AddDelEvents(remove, playlist);
                                     playlists.Remove(playlist);
@@ -1516,7 +1519,7 @@ namespace Zalsabex.Storage
                                 }
 
                                 FileNode fn0 = default;
-                                if (path2 == null || !_fscache.TryGetFile(path2, ref fn0))
+                                if (path2 == null || !_fscache.TryGetFile(path2, out fn0))
                                 {
                                     _AddDelEvents(remove, playlist);
                                     playlists.Remove(playlist);
@@ -1583,7 +1586,7 @@ namespace Zalsabex.Storage
                         {
                             string path = pid.ToString() + ".m3u";
                             FileNode fn0 = default;
-                            if (_fscache.TryGetFile(path, ref fn0)) {
+                            if (_fscache.TryGetFile(path, out fn0)) {
                                 Log.WriteTrace("_FreeItunesCache fscache path exist " + path + ", removing it");
                                 _fscache.RemoveFile(path);
                             } else {
@@ -1637,7 +1640,7 @@ namespace Zalsabex.Storage
                     var sig = _GetPlaylistSig(tup.Item2, keys);
 
                     FileNode fn0 = default;
-                    if (!_fscache.TryGetFile(path, ref fn0))
+                    if (!_fscache.TryGetFile(path, out fn0))
                     {
                         FileNode fn = new FileNode(_fscache, path, 0, sig);
                         _fscache.AddFile(fn);
@@ -2081,11 +2084,11 @@ namespace Zalsabex.Storage
         private static StorageBackendType _GetBackendType(string basedir)
         {
             if (CommandLine.Get("forceloadstorage") != null)
-                return StorageBackendType.InternalDrive;
+                return StorageBackendType.PermanentDrive;
 
             try
             {
-                StorageBackendType type = StorageBackendType.InternalDrive;
+                StorageBackendType type = StorageBackendType.PermanentDrive;
                 // UNC paths are classed as Folder without querying a drive. A fixed-drive path
                 // that is not the drive root also becomes Folder.
                 if (basedir.StartsWith("\\\\", StringComparison.Ordinal))
@@ -2095,20 +2098,20 @@ namespace Zalsabex.Storage
                 switch (drive.DriveType)
                 {
                     case DriveType.Removable:
-                        type = StorageBackendType.ExternalDrive;
+                        type = StorageBackendType.RemovableDrive;
                         break;
                     case DriveType.Network:
-                        type = StorageBackendType.ExternalDrive;
+                        type = StorageBackendType.RemovableDrive;
                         break;
                     case DriveType.Fixed:
-                        type = StorageBackendType.InternalDrive;
+                        type = StorageBackendType.PermanentDrive;
                         break;
                     case DriveType.CDRom:
-                        type = StorageBackendType.OpticalDrive;
+                        type = StorageBackendType.OpticalDisk;
                         break;
                 }
 
-                if (type == StorageBackendType.InternalDrive && Path.GetPathRoot(basedir) != basedir)
+                if (type == StorageBackendType.PermanentDrive && Path.GetPathRoot(basedir) != basedir)
                     type = StorageBackendType.Folder;
 
                 return type;
@@ -2119,21 +2122,66 @@ namespace Zalsabex.Storage
             }
         }
 
+        /// <summary>
+        /// Playlists go to _GetPlaylistMediaFile; audio files whose format or tags can't be read
+        /// come back as skipped files with the reason; files that are neither audio nor images
+        /// give null.
+        /// </summary>
+        private MediaFile _GetMediaFile(FileNode fn)
+        {
+            if (StorageUtils.IsPlaylistFile(fn.Path))
+                return _GetPlaylistMediaFile(fn);
+
+            var tags = new Zalsabex.Media.Tags();
+            if (StorageUtils.IsAudioFile(fn.Path))
+            {
+                using (Zalsabex.Media.MediaFile media_file = fn.OpenMediaFile())
+                {
+                    Zalsabex.Media.AudioFileInfo file_properties;
+                    var status = Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(fn.Path, media_file, out file_properties);
+                    if (status != Zalsabex.Media.Status.Success)
+                        return _GetSkippedMediaFile(fn, status);
+                    if (!Zalsabex.Media.Support.IsFileStreamValid(file_properties))
+                        return _GetSkippedMediaFile(fn, "audio_stream_format_not_supported");
+
+                    status = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(fn.Path, media_file, out tags);
+                    if (status != Zalsabex.Media.Status.Success)
+                        return _GetSkippedMediaFile(fn, status);
+                    fn.UpdateSignature(tags);
+                    StorageUtils.CopyFormatToTags(file_properties, tags);
+                }
+            }
+            else if (StorageUtils.IsValidImage(fn.Path))
+            {
+                fn.UpdateSignature((Zalsabex.Media.MediaFile)null);
+                if (StorageUtils.IsFrontCoverImage(fn.Path))
+                    tags.Replace("imagetype", "frontcover");
+            }
+            else
+            {
+                return null;
+            }
+
+            tags.Replace("originalpath", fn.Path);
+            return new MediaFile(_MakeFileKey(LocationOnDisk, fn.Path), fn.Path, StorageUtils.GetClumpingPath(LocationOnDisk, fn.Path), fn.Path.Substring(LocationOnDisk.Length),
+                fn.CreationTime, fn.ModificationTime, fn.Signature, new LongPathFileInfo(fn.Path).Length, StorageUtils.GetFileType(fn.Path), tags);
+        }
+
         private MediaFile _GetSkippedMediaFile(FileNode fn, Zalsabex.Media.Status status)
         {
             switch (status)
             {
                 case Zalsabex.Media.Status.IoFailure:
                     return _GetSkippedMediaFile(fn, "io_failure");
-                case Zalsabex.Media.Status.FormatNotSupported:
+                case Zalsabex.Media.Status.UnsupportedFormat:
                     return _GetSkippedMediaFile(fn, "audio_stream_format_not_supported");
                 case Zalsabex.Media.Status.CorruptFile:
                     return _GetSkippedMediaFile(fn, "corrupt_file");
                 case Zalsabex.Media.Status.FileNotFound:
                     return _GetSkippedMediaFile(fn, "file_not_found");
-                case Zalsabex.Media.Status.CodecNotSupported:
+                case Zalsabex.Media.Status.NotSupported:
                     return _GetSkippedMediaFile(fn, "audio_stream_format_not_supported");
-                case Zalsabex.Media.Status.ExternalDecoderFailed:
+                case Zalsabex.Media.Status.ExternalProcFailed:
                     return _GetSkippedMediaFile(fn, "external_decoder_failed");
                 default:
                     return _GetSkippedMediaFile(fn, "unexpected_error");
@@ -2156,7 +2204,7 @@ namespace Zalsabex.Storage
             }
             tags.Replace("skipped_reason", reason);
             return new MediaFile(filekey, fn.Path, StorageUtils.GetClumpingPath(LocationOnDisk, fn.Path), fn.Path.Substring(LocationOnDisk.Length),
-                fn.CreationTime, fn.ModificationTime, null, length ?? -1, MediaFileType.Skipped, tags);
+                fn.CreationTime, fn.ModificationTime, null, length ?? -1, MediaFileType.Skipped_File, tags);
         }
 
         private MediaFile _GetPlaylistMediaFile(Sooid filekey)
@@ -2279,7 +2327,7 @@ namespace Zalsabex.Storage
 
             if (audiotags == null)
             {
-                var status = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(mf.UserVisiblePath, ref audiotags);
+                var status = Zalsabex.Media.ServiceManager.TagExtractionService.GetTags(mf.UserVisiblePath, out audiotags);
                 if (status != Zalsabex.Media.Status.Success)
                 {
                     _logger.WriteDebug("_GetMediaFileForEmbeddedImage: failed to read tags: " + mf.UserVisiblePath + ": " + status.ToString());
@@ -2338,7 +2386,7 @@ namespace Zalsabex.Storage
                             // A node is flagged unreadable when the file yields no media or is
                             // skipped. It is then re-tried on the next scan even if its times are
                             // unchanged.
-                            fn.IsUnreadable = mf == null || mf.Type == MediaFileType.Skipped;
+                            fn.IsUnreadable = mf == null || mf.Type == MediaFileType.Skipped_File;
                             if (mf != null)
                                 mediafiles.Add(mf);
                         }
@@ -2449,7 +2497,7 @@ namespace Zalsabex.Storage
 
                 data = new Dictionary<string, string>();
                 data["path"] = path;
-                return DeletePreviewStatus.Success;
+                return DeletePreviewStatus.Ok;
             }
             catch (Exception e)
             {
@@ -2470,7 +2518,7 @@ namespace Zalsabex.Storage
                     if (path == null || !LongPathFile.Exists(path))
                     {
                         _logger.WriteWarning("[directory] While deleting, file not found: {0}", path);
-                        result = DeleteStatus.NotFound;
+                        result = DeleteStatus.FailedNotFound;
                     }
                     else
                     {
@@ -2486,28 +2534,28 @@ namespace Zalsabex.Storage
                         {
                             // intentionally ignored - this just means there's additional stuff there, we don't care
                         }
-                        result = DeleteStatus.Success;
+                        result = DeleteStatus.Deleted;
                     }
                 }
                 catch (UnauthorizedAccessException)
                 {
                     _logger.WriteWarning("[directory] while deleting '{0}': UnauthorizedAccessException", path);
-                    result = DeleteStatus.EPerm;
+                    result = DeleteStatus.FailedPermissions;
                 }
                 catch (DirectoryNotFoundException)
                 {
                     _logger.WriteWarning("[directory] while deleting '{0}': DirectoryNotFoundException", path);
-                    result = DeleteStatus.NotFound;
+                    result = DeleteStatus.FailedNotFound;
                 }
                 catch (IOException)
                 {
                     _logger.WriteWarning("[directory] while deleting '{0}': IOException", path);
-                    result = DeleteStatus.Busy;
+                    result = DeleteStatus.FailedInUse;
                 }
                 catch (Exception ex)
                 {
                     _logger.WriteWarning("[directory] while deleting '{0}': {1}", path, ex);
-                    result = DeleteStatus.NotImplemented;
+                    result = DeleteStatus.FailedOther;
                 }
                 yield return result;
             }
@@ -2958,7 +3006,7 @@ namespace Zalsabex.Storage
             foreach (string path in pinfo.Tracks)
             {
                 FileNode fn2 = default;
-                if (_fscache.TryGetFile(path, ref fn2))
+                if (_fscache.TryGetFile(path, out fn2))
                 {
                     if (LongPathFile.Exists(fn2.Path))
                         tracksKeys.Add(_MakeFileKey(LocationOnDisk, fn2.Path));
@@ -3025,7 +3073,7 @@ namespace Zalsabex.Storage
             foreach (string track in pinfo.Tracks)
             {
                 FileNode fn2 = default;
-                if (_fscache.TryGetFile(track, ref fn2))
+                if (_fscache.TryGetFile(track, out fn2))
                 {
                     tracksKeys.Add(fn2.Path);
                     if (LongPath.GetDirectoryName(fn2.Path) != plf_directory)
@@ -3085,7 +3133,7 @@ namespace Zalsabex.Storage
                                     .Where(o => StorageUtils.IsAudioFile(o.Path)))
                         {
                             if (MusicTagsUtils.TryGetMediaTrackNumbersFromPath(
-                                scanfile.Path, ref mediaSequence, ref trackSequence))
+                                scanfile.Path, out mediaSequence, out trackSequence))
                             {
                                 if (_playlist_trace)
                                     _logger.WriteTrace("  found media/track {0}/{1} from {2}",
@@ -3301,7 +3349,7 @@ namespace Zalsabex.Storage
         {
             var diagnostics = new ScanDiagnostics {
                 Id = Interlocked.Increment(ref _nextscanid),
-                Trigger = StorageScanTrigger.Watcher,
+                Trigger = StorageScanTrigger.DirectoryWatcher,
                 Lineage = lineage
             };
             var duration = Stopwatch.StartNew();

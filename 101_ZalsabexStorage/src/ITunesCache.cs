@@ -1,4 +1,4 @@
-namespace Zalsabex.Storage;
+namespace Zalsabex.Storage.DirectoryITunes;
 
 using System;
 using System.Collections.Generic;
@@ -61,12 +61,12 @@ class TrackNode
             var bytes = System.Text.Encoding.UTF8.GetBytes(trypath);
             ITunesData.Logger.WriteDebug("trial_path, str: {0}", trypath);
             // Hex bytes are logged because paths that differ only in normalization print the same.
-            ITunesData.Logger.WriteDebug("trial_path, bytes: {0}", bytes.Select(x => x.ToString("x")).Join(""));
+            ITunesData.Logger.WriteDebug("trial_path, bytes: {0}", string.Join("", bytes.Select(x => x.ToString("x"))));
 
             var base_dir_combined = _TryBaseDir(ITunesCache.BaseDirectory, trypath);
             bytes = System.Text.Encoding.UTF8.GetBytes(base_dir_combined);
             ITunesData.Logger.WriteDebug("base_dir_combined, str: {0}", base_dir_combined);
-            ITunesData.Logger.WriteDebug("base_dir_combined, bytes: {0}", bytes.Select(x => x.ToString("x")).Join(""));
+            ITunesData.Logger.WriteDebug("base_dir_combined, bytes: {0}", string.Join("", bytes.Select(x => x.ToString("x"))));
             if (Base.IO.LongPathFile.Exists(base_dir_combined)) {
                 CachedPath = base_dir_combined;
                 return base_dir_combined;
@@ -75,7 +75,7 @@ class TrackNode
             var xml_dir_combined = _TryBaseDir(ITunesCache.XmlPath, trypath);
             bytes = System.Text.Encoding.UTF8.GetBytes(xml_dir_combined);
             ITunesData.Logger.WriteDebug("xml_combined, str: {0}", xml_dir_combined);
-            ITunesData.Logger.WriteDebug("xml_combined, bytes: {0}", bytes.Select(x => x.ToString("x")).Join(""));
+            ITunesData.Logger.WriteDebug("xml_combined, bytes: {0}", string.Join("", bytes.Select(x => x.ToString("x"))));
 
             if (Base.IO.LongPathFile.Exists(xml_dir_combined)) {
                 CachedPath = xml_dir_combined;

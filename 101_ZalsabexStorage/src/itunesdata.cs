@@ -15,7 +15,7 @@ using System.Web;
 using Zalsabex;
 using Base.IO;
 
-namespace Zalsabex.Storage {
+namespace Zalsabex.Storage.DirectoryITunes {
 	class ITunesData : IDisposable {
 		private StorageClient _client;
 		private Dictionary<string, DateTime> _timesbyid;
