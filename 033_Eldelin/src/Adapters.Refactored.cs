@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for UnifiedSearchResults: builds proxies, writes its set fields as tagged values and

@@ -4,8 +4,12 @@ using System.Linq;
 
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Read-only client view of a server-held list of PEQChannel values. It is refilled only by

@@ -1,12 +1,14 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Registry;
-using Eldelin.Broker.Data;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_PlaceLite_Proxy : SharedObject<Eldelin_Broker_Api_PlaceLite_Proxy, RemotingThread>, IReferenceTypeProxy, PlaceLite {
     private readonly IRemotingContext _cx;

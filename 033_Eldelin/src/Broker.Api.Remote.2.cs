@@ -3,10 +3,13 @@ using System.IO;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy,RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.SongcastDirectAudioDevice, global::Eldelin.Broker.Api.AudioDevice {
+public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy,RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.SongcastDirectAudioDevice, global::Zalsabex.Broker.Api.AudioDevice {
 
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -18,25 +21,25 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     string _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_configurl;
     string _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_version;
     bool _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_isenabled;
-    global::Eldelin.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_endpoint;
-    global::Eldelin.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_commonconfig;
+    global::Zalsabex.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_endpoint;
+    global::Zalsabex.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_commonconfig;
     bool _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_supportsdisablevolume;
     bool _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_disablevolume;
     bool _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_supportsresyncdelay;
     double _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_resyncdelay;
-    global::Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
+    global::Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
     string _backing__Eldelin_Broker_Api_AudioDevice_productstate;
-    global::Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
+    global::Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
     string _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate;
     string _backing__Eldelin_Broker_Api_AudioDevice_name;
     string _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename;
-    global::Eldelin.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
+    global::Zalsabex.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
 
     /// <summary>
     /// The event object is static, so Changed subscriptions are shared by every proxy of this type.
     /// Each handler receives the proxy that changed.
     /// </summary>
-    private static Event<Action<global::Eldelin.Broker.Api.SongcastDirectAudioDevice>> Eldelin_Broker_Api_SongcastDirectAudioDevice_ChangedEvent = new Event<Action<global::Eldelin.Broker.Api.SongcastDirectAudioDevice>>();
+    private static Event<Action<global::Zalsabex.Broker.Api.SongcastDirectAudioDevice>> Eldelin_Broker_Api_SongcastDirectAudioDevice_ChangedEvent = new Event<Action<global::Zalsabex.Broker.Api.SongcastDirectAudioDevice>>();
 
     internal Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -85,7 +88,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
         _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = null;
         _backing__Eldelin_Broker_Api_AudioDevice_name = null;
         _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = null;
-        _backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (global::Eldelin.Broker.Api.EndpointType) 0;
+        _backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (global::Zalsabex.Broker.Api.EndpointType) 0;
     }
 
     /// <summary>
@@ -140,10 +143,10 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
             case 9:
                     // Object-valued properties are read through the context rather than as plain
                     // values, and the result is cast to the expected interface.
-                    _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_endpoint = (global::Eldelin.Broker.Api.Endpoint) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_endpoint = (global::Zalsabex.Broker.Api.Endpoint) _cx.GetObject(r,ref pos);
                 break;
             case 10:
-                    _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_commonconfig = (global::Eldelin.Broker.Api.AudioDeviceCommonConfig) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_commonconfig = (global::Zalsabex.Broker.Api.AudioDeviceCommonConfig) _cx.GetObject(r,ref pos);
                 break;
             case 11:
                     _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_supportsdisablevolume = RemotingUtils.ReadBoolean(r,ref pos);
@@ -158,13 +161,13 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
                     _backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_resyncdelay = RemotingUtils.ReadDouble(r,ref pos);
                 break;
             case 15:
-                    _backing__Eldelin_Broker_Api_AudioDevice_product = (global::Eldelin.Broker.Api.Product) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_AudioDevice_product = (global::Zalsabex.Broker.Api.Product) _cx.GetObject(r,ref pos);
                 break;
             case 16:
                     _backing__Eldelin_Broker_Api_AudioDevice_productstate = RemotingUtils.ReadString(r,ref pos);
                 break;
             case 17:
-                    _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (global::Eldelin.Broker.Api.Product) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (global::Zalsabex.Broker.Api.Product) _cx.GetObject(r,ref pos);
                 break;
             case 18:
                     _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = RemotingUtils.ReadString(r,ref pos);
@@ -178,7 +181,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
             case 21:
                     // The integer is cast straight to the enum. An unknown number comes through as
                     // an unnamed enum value rather than failing.
-                    _backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (global::Eldelin.Broker.Api.EndpointType) RemotingUtils.ReadInteger(r,ref pos);
+                    _backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (global::Zalsabex.Broker.Api.EndpointType) RemotingUtils.ReadInteger(r,ref pos);
                 break;
             // Properties without a local field are skipped so that pos stays aligned for the
             // entries after them.
@@ -188,7 +191,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
         // The event fires only after the whole record is read, so handlers see a consistent
         // snapshot. The initial load never raises it.
         if (!initial) {
-            FireEvent(Eldelin_Broker_Api_SongcastDirectAudioDevice_ChangedEvent, h => h((global::Eldelin.Broker.Api.SongcastDirectAudioDevice) this ));
+            FireEvent(Eldelin_Broker_Api_SongcastDirectAudioDevice_ChangedEvent, h => h((global::Zalsabex.Broker.Api.SongcastDirectAudioDevice) this ));
         }
     }
 
@@ -201,7 +204,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
         }
     }
 
-    event Action<global::Eldelin.Broker.Api.SongcastDirectAudioDevice> global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Changed {
+    event Action<global::Zalsabex.Broker.Api.SongcastDirectAudioDevice> global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Changed {
         add { AddHandler(Eldelin_Broker_Api_SongcastDirectAudioDevice_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_SongcastDirectAudioDevice_ChangedEvent, value); }
     }
@@ -211,7 +214,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// endpoint. Success or failure is delivered to cb_result through clientcx.Post. A null
     /// cb_result is allowed, and then the outcome is dropped.
     /// </summary>
-    void global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Enable(ResultCallback<global::Eldelin.Broker.Api.Endpoint> cb_result) {
+    void global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Enable(ResultCallback<global::Zalsabex.Broker.Api.Endpoint> cb_result) {
         Post(clientcx => {
             using(var ms = new MemoryStream()){
                 // The numeric method ids must match the remote service's numbering. Changing one
@@ -220,12 +223,12 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
                     if(result.IsSuccess){
                         var pos = 0;
                         var r = result.Value;
-                        var ret = (global::Eldelin.Broker.Api.Endpoint) _cx.GetObject(r,ref pos);
-                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.Endpoint>(ret)));
+                        var ret = (global::Zalsabex.Broker.Api.Endpoint) _cx.GetObject(r,ref pos);
+                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.Endpoint>(ret)));
                     } else {
                         // On failure the original result is wrapped and passed on, so the caller
                         // sees the remote error instead of a value.
-                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.Endpoint>(result)));
+                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.Endpoint>(result)));
                     }
                 });
             }
@@ -236,7 +239,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// This sends method 238 with no arguments and a reply that carries no value. Only success or
     /// failure is forwarded, and only when cb_result is not null.
     /// </summary>
-    void global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Disable(ResultCallback cb_result) {
+    void global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Disable(ResultCallback cb_result) {
         Post(clientcx => {
             using(var ms = new MemoryStream()){
                 _cx.CallMethod(_oid,238,ms.ToArray(),result => {
@@ -250,7 +253,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// This sends method 239 with a single boolean and no reply callback. The caller gets no
     /// outcome, and the cached DisableVolume changes only when a later record reports it.
     /// </summary>
-    void global::Eldelin.Broker.Api.SongcastDirectAudioDevice.SetDisableVolume(bool enabled) {
+    void global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.SetDisableVolume(bool enabled) {
         Post(clientcx => {
             using(var ms = new MemoryStream()){
                 RemotingUtils.WriteBoolean(enabled,ms);
@@ -263,7 +266,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// This sends method 240 with a single double and no reply callback. The shown code applies no
     /// range check to delay, so any value, including a negative one, is sent as given.
     /// </summary>
-    void global::Eldelin.Broker.Api.SongcastDirectAudioDevice.SetResyncDelay(double delay) {
+    void global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.SetResyncDelay(double delay) {
         Post(clientcx => {
             using(var ms = new MemoryStream()){
                 RemotingUtils.WriteDouble(delay,ms);
@@ -276,17 +279,17 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// This sends method 241 with no arguments, and the reply holds one setup object. It is the
     /// overload without parameters; the other overload uses a different id.
     /// </summary>
-    void global::Eldelin.Broker.Api.AudioDevice.BeginSetup(ResultCallback<global::Eldelin.Broker.Api.AudioDeviceSetup> cb_result) {
+    void global::Zalsabex.Broker.Api.AudioDevice.BeginSetup(ResultCallback<global::Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
         Post(clientcx => {
             using(var ms = new MemoryStream()){
                 _cx.CallMethod(_oid,241,ms.ToArray(),result => {
                     if(result.IsSuccess){
                         var pos = 0;
                         var r = result.Value;
-                        var ret = (global::Eldelin.Broker.Api.AudioDeviceSetup) _cx.GetObject(r,ref pos);
-                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.AudioDeviceSetup>(ret)));
+                        var ret = (global::Zalsabex.Broker.Api.AudioDeviceSetup) _cx.GetObject(r,ref pos);
+                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
                     } else {
-                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.AudioDeviceSetup>(result)));
+                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.AudioDeviceSetup>(result)));
                     }
                 });
             }
@@ -297,7 +300,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// This sends method 242 with ps serialized as the only argument. The final false passed to
     /// PutObject is left exactly as given.
     /// </summary>
-    void global::Eldelin.Broker.Api.AudioDevice.BeginSetup(global::Eldelin.Broker.Api.BeginSetupParameters ps,ResultCallback<global::Eldelin.Broker.Api.AudioDeviceSetup> cb_result) {
+    void global::Zalsabex.Broker.Api.AudioDevice.BeginSetup(global::Zalsabex.Broker.Api.BeginSetupParameters ps,ResultCallback<global::Zalsabex.Broker.Api.AudioDeviceSetup> cb_result) {
         Post(clientcx => {
             using(var ms = new MemoryStream()){
                 _cx.PutObject(ps,ms,false);
@@ -305,10 +308,10 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
                     if(result.IsSuccess){
                         var pos = 0;
                         var r = result.Value;
-                        var ret = (global::Eldelin.Broker.Api.AudioDeviceSetup) _cx.GetObject(r,ref pos);
-                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.AudioDeviceSetup>(ret)));
+                        var ret = (global::Zalsabex.Broker.Api.AudioDeviceSetup) _cx.GetObject(r,ref pos);
+                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
                     } else {
-                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.AudioDeviceSetup>(result)));
+                        if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.AudioDeviceSetup>(result)));
                     }
                 });
             }
@@ -320,87 +323,87 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Proxy : SharedObject<E
     /// makes no remote call. Until a record has set a value, or after an update that omits it, the
     /// getter returns the Reset default.
     /// </summary>
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.IPAddress {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.IPAddress {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_ipaddress); }
     }
 
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Vendor {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Vendor {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_vendor); }
     }
 
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Model {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Model {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_model); }
     }
 
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.RoomName {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.RoomName {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_roomname); }
     }
 
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Serial {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Serial {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_serial); }
     }
 
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.ConfigUrl {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.ConfigUrl {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_configurl); }
     }
 
-    string global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Version {
+    string global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Version {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_version); }
     }
 
-    bool global::Eldelin.Broker.Api.SongcastDirectAudioDevice.IsEnabled {
+    bool global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.IsEnabled {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_isenabled); }
     }
 
-    global::Eldelin.Broker.Api.Endpoint global::Eldelin.Broker.Api.SongcastDirectAudioDevice.Endpoint {
+    global::Zalsabex.Broker.Api.Endpoint global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.Endpoint {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_endpoint); }
     }
 
-    global::Eldelin.Broker.Api.AudioDeviceCommonConfig global::Eldelin.Broker.Api.SongcastDirectAudioDevice.CommonConfig {
+    global::Zalsabex.Broker.Api.AudioDeviceCommonConfig global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.CommonConfig {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_commonconfig); }
     }
 
-    bool global::Eldelin.Broker.Api.SongcastDirectAudioDevice.SupportsDisableVolume {
+    bool global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.SupportsDisableVolume {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_supportsdisablevolume); }
     }
 
-    bool global::Eldelin.Broker.Api.SongcastDirectAudioDevice.DisableVolume {
+    bool global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.DisableVolume {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_disablevolume); }
     }
 
-    bool global::Eldelin.Broker.Api.SongcastDirectAudioDevice.SupportsResyncDelay {
+    bool global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.SupportsResyncDelay {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_supportsresyncdelay); }
     }
 
-    double global::Eldelin.Broker.Api.SongcastDirectAudioDevice.ResyncDelay {
+    double global::Zalsabex.Broker.Api.SongcastDirectAudioDevice.ResyncDelay {
         get { return Read(self => self._backing__Eldelin_Broker_Api_SongcastDirectAudioDevice_resyncdelay); }
     }
 
-    global::Eldelin.Broker.Api.Product global::Eldelin.Broker.Api.AudioDevice.Product {
+    global::Zalsabex.Broker.Api.Product global::Zalsabex.Broker.Api.AudioDevice.Product {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_product); }
     }
 
-    string global::Eldelin.Broker.Api.AudioDevice.ProductState {
+    string global::Zalsabex.Broker.Api.AudioDevice.ProductState {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_productstate); }
     }
 
-    global::Eldelin.Broker.Api.Product global::Eldelin.Broker.Api.AudioDevice.BridgedProduct {
+    global::Zalsabex.Broker.Api.Product global::Zalsabex.Broker.Api.AudioDevice.BridgedProduct {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); }
     }
 
-    string global::Eldelin.Broker.Api.AudioDevice.BridgedProductState {
+    string global::Zalsabex.Broker.Api.AudioDevice.BridgedProductState {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate); }
     }
 
-    string global::Eldelin.Broker.Api.AudioDevice.Name {
+    string global::Zalsabex.Broker.Api.AudioDevice.Name {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_name); }
     }
 
-    string global::Eldelin.Broker.Api.AudioDevice.BridgedDeviceName {
+    string global::Zalsabex.Broker.Api.AudioDevice.BridgedDeviceName {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); }
     }
 
-    global::Eldelin.Broker.Api.EndpointType global::Eldelin.Broker.Api.AudioDevice.EndpointType {
+    global::Zalsabex.Broker.Api.EndpointType global::Zalsabex.Broker.Api.AudioDevice.EndpointType {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); }
     }
 }

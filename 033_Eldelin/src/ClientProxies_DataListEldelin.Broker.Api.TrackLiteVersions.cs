@@ -6,15 +6,18 @@
 #pragma warning disable 0168
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 /// <summary>
 /// Read-only client view of a server list. Contents are replaced wholesale by Populate and never
 /// edited in place, so every mutator throws.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLiteVersions>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLiteVersions>
 {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
@@ -26,7 +29,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions__
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions___Proxy Copy()
 	{
 		var ret = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions___Proxy) MemberwiseClone();
-		_backing = new List<Eldelin.Broker.Api.TrackLiteVersions>(_backing);
+		_backing = new List<Zalsabex.Broker.Api.TrackLiteVersions>(_backing);
 		return ret;
 	}
 	IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
@@ -40,10 +43,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions__
 		var listcount = RemotingUtils.ReadInteger(r, ref pos);
 		// The new list is filled completely before the swap, so a reader never sees a half-read
 		// list.
-		var newbacking = new List<Eldelin.Broker.Api.TrackLiteVersions>(listcount);
+		var newbacking = new List<Zalsabex.Broker.Api.TrackLiteVersions>(listcount);
 		for (int j = 0; j < listcount; j++)
 		{
-			var newitem = (Eldelin.Broker.Api.TrackLiteVersions) _cx.GetObject(r, ref pos);
+			var newitem = (Zalsabex.Broker.Api.TrackLiteVersions) _cx.GetObject(r, ref pos);
 			newbacking.Add(newitem);
 		}
 		// The first load sets the field directly, with no barrier and no Changed event.
@@ -75,7 +78,7 @@ public bool IsLoading
 			return false;
 		}
 	}
-	public void Insert(int index, Eldelin.Broker.Api.TrackLiteVersions item)
+	public void Insert(int index, Zalsabex.Broker.Api.TrackLiteVersions item)
 	{
 		throw new NotSupportedException();
 	}
@@ -83,7 +86,7 @@ public bool IsLoading
 	{
 		throw new NotSupportedException();
 	}
-	public void Add(Eldelin.Broker.Api.TrackLiteVersions item)
+	public void Add(Zalsabex.Broker.Api.TrackLiteVersions item)
 	{
 		throw new NotSupportedException();
 	}
@@ -91,11 +94,11 @@ public bool IsLoading
 	{
 		throw new NotSupportedException();
 	}
-	public bool Remove(Eldelin.Broker.Api.TrackLiteVersions item)
+	public bool Remove(Zalsabex.Broker.Api.TrackLiteVersions item)
 	{
 		throw new NotSupportedException();
 	}
-	public void CopyTo(Eldelin.Broker.Api.TrackLiteVersions[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.TrackLiteVersions[] array, int arrayIndex)
 	{
 		// Because the list is swapped rather than mutated, a list obtained from Read stays stable
 		// after the read returns.
@@ -115,11 +118,11 @@ public bool IsLoading
 			return true;
 		}
 	}
-	public int IndexOf(Eldelin.Broker.Api.TrackLiteVersions item)
+	public int IndexOf(Zalsabex.Broker.Api.TrackLiteVersions item)
 	{
 		return Read(self => self._backing.IndexOf(item));
 	}
-	public Eldelin.Broker.Api.TrackLiteVersions this[int index]
+	public Zalsabex.Broker.Api.TrackLiteVersions this[int index]
 	{
 		get
 		{
@@ -130,11 +133,11 @@ public bool IsLoading
 			throw new NotSupportedException();
 		}
 	}
-	public bool Contains(Eldelin.Broker.Api.TrackLiteVersions item)
+	public bool Contains(Zalsabex.Broker.Api.TrackLiteVersions item)
 	{
 		return Read(self => self._backing.Contains(item));
 	}
-	public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.TrackLiteVersions> GetEnumerator()
+	public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.TrackLiteVersions> GetEnumerator()
 	{
 		// This enumerates the list current at the call. A later refresh does not disturb an
 		// enumeration already in progress.
@@ -151,5 +154,5 @@ public bool IsLoading
 	/// throws.
 	/// </summary>
 	public object subscript_get(int idx) { return Read(self =>  { if (idx < 0 || idx >= self._backing.Count) return null; return self._backing[idx]; }); }
-	private List<Eldelin.Broker.Api.TrackLiteVersions> _backing = new List<Eldelin.Broker.Api.TrackLiteVersions>();
+	private List<Zalsabex.Broker.Api.TrackLiteVersions> _backing = new List<Zalsabex.Broker.Api.TrackLiteVersions>();
 }

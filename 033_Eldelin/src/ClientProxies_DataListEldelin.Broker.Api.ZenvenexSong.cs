@@ -5,14 +5,17 @@
 #pragma warning disable 0219
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 /// <summary>
 /// Same read-only replace-on-refresh list as the track version list, holding ZenvenexSong items.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexSong>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexSong>
 {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
@@ -24,7 +27,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Prox
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Proxy Copy()
 	{
 		var ret = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Proxy) MemberwiseClone();
-		_backing = new List<Eldelin.Broker.Api.ZenvenexSong>(_backing);
+		_backing = new List<Zalsabex.Broker.Api.ZenvenexSong>(_backing);
 		return ret;
 	}
 	IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
@@ -38,10 +41,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Prox
 		var listcount = RemotingUtils.ReadInteger(r, ref pos);
 		// The list is built aside and assigned in one step, so readers see either the old list or
 		// the new one.
-		var newbacking = new List<Eldelin.Broker.Api.ZenvenexSong>(listcount);
+		var newbacking = new List<Zalsabex.Broker.Api.ZenvenexSong>(listcount);
 		for (int j = 0; j < listcount; j++)
 		{
-			var newitem = (Eldelin.Broker.Api.ZenvenexSong) _cx.GetObject(r, ref pos);
+			var newitem = (Zalsabex.Broker.Api.ZenvenexSong) _cx.GetObject(r, ref pos);
 			newbacking.Add(newitem);
 		}
 		// The initial population skips the barrier and does not notify listeners.
@@ -73,7 +76,7 @@ public bool IsLoading
 			return false;
 		}
 	}
-	public void Insert(int index, Eldelin.Broker.Api.ZenvenexSong item)
+	public void Insert(int index, Zalsabex.Broker.Api.ZenvenexSong item)
 	{
 		throw new NotSupportedException();
 	}
@@ -81,7 +84,7 @@ public bool IsLoading
 	{
 		throw new NotSupportedException();
 	}
-	public void Add(Eldelin.Broker.Api.ZenvenexSong item)
+	public void Add(Zalsabex.Broker.Api.ZenvenexSong item)
 	{
 		throw new NotSupportedException();
 	}
@@ -89,11 +92,11 @@ public bool IsLoading
 	{
 		throw new NotSupportedException();
 	}
-	public bool Remove(Eldelin.Broker.Api.ZenvenexSong item)
+	public bool Remove(Zalsabex.Broker.Api.ZenvenexSong item)
 	{
 		throw new NotSupportedException();
 	}
-	public void CopyTo(Eldelin.Broker.Api.ZenvenexSong[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.ZenvenexSong[] array, int arrayIndex)
 	{
 		Read(self => self._backing).CopyTo(array, arrayIndex);
 	}
@@ -111,11 +114,11 @@ public bool IsLoading
 			return true;
 		}
 	}
-	public int IndexOf(Eldelin.Broker.Api.ZenvenexSong item)
+	public int IndexOf(Zalsabex.Broker.Api.ZenvenexSong item)
 	{
 		return Read(self => self._backing.IndexOf(item));
 	}
-	public Eldelin.Broker.Api.ZenvenexSong this[int index]
+	public Zalsabex.Broker.Api.ZenvenexSong this[int index]
 	{
 		get
 		{
@@ -126,11 +129,11 @@ public bool IsLoading
 			throw new NotSupportedException();
 		}
 	}
-	public bool Contains(Eldelin.Broker.Api.ZenvenexSong item)
+	public bool Contains(Zalsabex.Broker.Api.ZenvenexSong item)
 	{
 		return Read(self => self._backing.Contains(item));
 	}
-	public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.ZenvenexSong> GetEnumerator()
+	public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.ZenvenexSong> GetEnumerator()
 	{
 		// Enumerates the list current at the call. Refreshes install a new list, so this
 		// enumeration is unaffected.
@@ -146,5 +149,5 @@ public bool IsLoading
 	/// Returns null for any index outside 0 to Count-1 instead of throwing.
 	/// </summary>
 	public object subscript_get(int idx) { return Read(self =>  { if (idx < 0 || idx >= self._backing.Count) return null; return self._backing[idx]; }); }
-	private List<Eldelin.Broker.Api.ZenvenexSong> _backing = new List<Eldelin.Broker.Api.ZenvenexSong>();
+	private List<Zalsabex.Broker.Api.ZenvenexSong> _backing = new List<Zalsabex.Broker.Api.ZenvenexSong>();
 }

@@ -3,15 +3,18 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Read-only client mirror of a remote string list. Reads go through Read, and Populate swaps in a
 /// whole new list, so contents are never changed in place.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__string___Proxy : SharedObject<Eldelin_Broker_Api_DataList__string___Proxy,RemotingThread>,IReferenceTypeProxy,Eldelin.Broker.Api.DataList<string>,IList<string>,IDataSource{
+public class Eldelin_Broker_Api_DataList__string___Proxy : SharedObject<Eldelin_Broker_Api_DataList__string___Proxy,RemotingThread>,IReferenceTypeProxy,Zalsabex.Broker.Api.DataList<string>,IList<string>,IDataSource{
 	readonly IRemotingContext _cx;
 	readonly long _oid;
 	List<string> _backing=new List<string>();
@@ -150,28 +153,28 @@ public class Eldelin_Broker_Api_DataList__string___Proxy : SharedObject<Eldelin_
 /// Same mirror as the string list, but for BackgroundOperation items resolved through the remoting
 /// context.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy,RemotingThread>,IReferenceTypeProxy,Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BackgroundOperation>,IList<Eldelin.Broker.Api.BackgroundOperation>,IDataSource{ 
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy,RemotingThread>,IReferenceTypeProxy,Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BackgroundOperation>,IList<Zalsabex.Broker.Api.BackgroundOperation>,IDataSource{ 
 	readonly IRemotingContext _cx;
 	readonly long _oid;
-	List<Eldelin.Broker.Api.BackgroundOperation> _backing=new List<Eldelin.Broker.Api.BackgroundOperation>();
+	List<Zalsabex.Broker.Api.BackgroundOperation> _backing=new List<Zalsabex.Broker.Api.BackgroundOperation>();
 	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy(IRemotingContext cx,long oid){
 		_cx=cx;
 		_oid=oid;
 	}
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy Copy(){
 		var h=(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation___Proxy)MemberwiseClone();
-		_backing=new List<Eldelin.Broker.Api.BackgroundOperation>(_backing);
+		_backing=new List<Zalsabex.Broker.Api.BackgroundOperation>(_backing);
 		return h;
 	}
 	IRemotingContext IReferenceTypeProxy.Context{get{return _cx;}}
 	long IReferenceTypeProxy.ObjectId{get{return _oid;}}
 	internal void Populate(PropertyMapping[] props,bool initial,byte[] r,ref int pos){
 		var n=RemotingUtils.ReadInteger(r,ref pos);
-		var list=new List<Eldelin.Broker.Api.BackgroundOperation>(n);
+		var list=new List<Zalsabex.Broker.Api.BackgroundOperation>(n);
 		for(var i=0;i<n;i++){
 			// Each item is read as an object reference through the context, which advances pos.
 			// The cast throws if the stream holds an object of another type.
-			var h=(Eldelin.Broker.Api.BackgroundOperation)_cx.GetObject(r,ref pos);
+			var h=(Zalsabex.Broker.Api.BackgroundOperation)_cx.GetObject(r,ref pos);
 			list.Add(h);
 		}
 		if(initial)_backing=list;
@@ -196,14 +199,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation
 	//  IList<BackgroundOperation> impl
 	// --------------------
 #pragma warning disable 809
-	public void  Insert(int index,Eldelin.Broker.Api.BackgroundOperation item){throw new NotSupportedException();}
+	public void  Insert(int index,Zalsabex.Broker.Api.BackgroundOperation item){throw new NotSupportedException();}
 	public void  RemoveAt(int index)                                           {throw new NotSupportedException();}
-	public void  Add(Eldelin.Broker.Api.BackgroundOperation item)              {throw new NotSupportedException();}
+	public void  Add(Zalsabex.Broker.Api.BackgroundOperation item)              {throw new NotSupportedException();}
 	public void  Clear()                                                       {throw new NotSupportedException();}
-	public bool  Remove(Eldelin.Broker.Api.BackgroundOperation item)           {throw new NotSupportedException();}
+	public bool  Remove(Zalsabex.Broker.Api.BackgroundOperation item)           {throw new NotSupportedException();}
 #pragma warning restore 809
 
-	public  void CopyTo(Eldelin.Broker.Api.BackgroundOperation[] array,int arrayIndex){
+	public  void CopyTo(Zalsabex.Broker.Api.BackgroundOperation[] array,int arrayIndex){
 		Read(self=>self._backing).CopyTo(array,arrayIndex);
 	}
 	public int Count{
@@ -214,12 +217,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation
 		}
 	}
 	public bool IsReadOnly{get{return true;}}
-	public int IndexOf(Eldelin.Broker.Api.BackgroundOperation item){
+	public int IndexOf(Zalsabex.Broker.Api.BackgroundOperation item){
 		return Read(
 			self=>self._backing.IndexOf(item)
 		);
 	}
-	public Eldelin.Broker.Api.BackgroundOperation this[int index] {
+	public Zalsabex.Broker.Api.BackgroundOperation this[int index] {
 		get {
 			return Read(
 				self=>self._backing[index]
@@ -229,12 +232,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation
 			throw new NotSupportedException();
 		}
 	}
-	public bool Contains(Eldelin.Broker.Api.BackgroundOperation item){
+	public bool Contains(Zalsabex.Broker.Api.BackgroundOperation item){
 		return Read(
 			self=>self._backing.Contains(item)
 		);
 	}
-	public IEnumerator<Eldelin.Broker.Api.BackgroundOperation> GetEnumerator(){
+	public IEnumerator<Zalsabex.Broker.Api.BackgroundOperation> GetEnumerator(){
 		return Read(self=>self._backing).GetEnumerator();
 	}
 	IEnumerator IEnumerable.GetEnumerator(){

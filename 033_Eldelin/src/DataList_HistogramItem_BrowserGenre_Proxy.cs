@@ -2,10 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using GenreItem = Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.BrowserGenre>;
+using GenreItem = Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.BrowserGenre>;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_BrowserGenre_____Proxy
    : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_BrowserGenre_____Proxy, RemotingThread>,

@@ -3,16 +3,19 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy : SharedObject<global::Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy, RemotingThread>, global::Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite>>, IList<global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite>>, ICollection<global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite>>, IEnumerable<global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite>>, IEnumerable, IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy : SharedObject<global::Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy, RemotingThread>, global::Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite>>, IList<global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite>>, ICollection<global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite>>, IEnumerable<global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite>>, IEnumerable, IDataSource
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
 
-    List<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>> _backing = new List<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>>();
+    List<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>> _backing = new List<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>>();
 
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy(IRemotingContext cx, long oid)
@@ -24,7 +27,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy Copy()
     {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite_____Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>>(_backing);
         return copy;
     }
 
@@ -38,10 +41,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
         // The count read here sets the capacity and how many objects are read next, so pos ends
         // just past the last element.
         var vl = RemotingUtils.ReadInteger(r, ref pos);
-        var n = new List<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>>(vl);
+        var n = new List<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>>(vl);
         for (var i = 0; i < vl; i++)
         {
-            var g1 = (Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+            var g1 = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
             n.Add(g1);
         }
         if(initial) {
@@ -74,32 +77,32 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
     event DataSourceChangedDelegate IDataSource.Changed { add { AddHandler(ChangedEvent, value); } remove { RemoveHandler(ChangedEvent, value); } }
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index, global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite> item) { throw new NotSupportedException(); }
+    public void Insert(int index, global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite> item) { throw new NotSupportedException(); }
     public void RemoveAt(int index) { throw new NotSupportedException(); }
-    public void Add(global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite> item) { throw new NotSupportedException(); }
+    public void Add(global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite> item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public bool Remove(global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite> item) { throw new NotSupportedException(); }
+    public bool Remove(global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite> item) { throw new NotSupportedException(); }
     /// <summary>
     /// Edits throw NotSupportedException because the server owns the contents. CopyTo follows List
     /// rules: it throws on a null array or too little space.
     /// </summary>
-    public void CopyTo(global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite>[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public void CopyTo(global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite>[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite> item) { return Read(self => self._backing.IndexOf(item)); }
+    public int IndexOf(global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite> item) { return Read(self => self._backing.IndexOf(item)); }
 
-    public global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite> this[int index]
+    public global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite> this[int index]
     {
         get { return Read(self => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite> item) { return Read(self => self._backing.Contains(item)); }
+    public bool Contains(global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite> item) { return Read(self => self._backing.Contains(item)); }
     /// <summary>
     /// The list is only ever replaced, never changed in place, so an enumerator taken here keeps
     /// walking the old snapshot after a later update.
     /// </summary>
-    public IEnumerator<global::Eldelin.Broker.Api.HistogramBrowserItem<global::Eldelin.Broker.Api.PerformerLite>> GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
+    public IEnumerator<global::Zalsabex.Broker.Api.HistogramBrowserItem<global::Zalsabex.Broker.Api.PerformerLite>> GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
     IEnumerator IEnumerable.GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
 
 

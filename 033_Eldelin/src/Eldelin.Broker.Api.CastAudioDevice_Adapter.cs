@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Base;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 #pragma warning disable 1591
 
@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Adapter : ITypeAdapter {
 	/// to 19 must stay stable for existing readers.
 	/// </summary>
 	public void Serialize(object obj, Stream stream) {
-		Eldelin.Broker.Api.CastAudioDevice o = (Eldelin.Broker.Api.CastAudioDevice) obj;
+		Zalsabex.Broker.Api.CastAudioDevice o = (Zalsabex.Broker.Api.CastAudioDevice) obj;
 
 		 {
 			 {
@@ -156,7 +156,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Adapter : ITypeAdapter {
 	/// are read from r at pos in declaration order.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-		Eldelin.Broker.Api.CastAudioDevice o = (Eldelin.Broker.Api.CastAudioDevice) obj;
+		Zalsabex.Broker.Api.CastAudioDevice o = (Zalsabex.Broker.Api.CastAudioDevice) obj;
 
 		switch (methodid) {
 		case  231: {
@@ -198,7 +198,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Adapter : ITypeAdapter {
  			}
 			break;
 		case  235: {
-				((Eldelin.Broker.Api.AudioDevice) o).BeginSetup(result => { if (result.IsSuccess) {
+				((Zalsabex.Broker.Api.AudioDevice) o).BeginSetup(result => { if (result.IsSuccess) {
  					using (MemoryStream stream = new MemoryStream()) {
  						_cx.PutObject(result.Value, stream, false);
 						cb_result(new Result<byte[]>(stream.ToArray()));
@@ -212,8 +212,8 @@ public class Eldelin_Broker_Api_CastAudioDevice_Adapter : ITypeAdapter {
 		case  236: {
 				// The parameters object is read from the request before the call, which moves pos
 				// past it.
-				Eldelin.Broker.Api.BeginSetupParameters inValue = (Eldelin.Broker.Api.BeginSetupParameters) _cx.GetObject(r, ref pos);
-				((Eldelin.Broker.Api.AudioDevice) o).BeginSetup(
+				Zalsabex.Broker.Api.BeginSetupParameters inValue = (Zalsabex.Broker.Api.BeginSetupParameters) _cx.GetObject(r, ref pos);
+				((Zalsabex.Broker.Api.AudioDevice) o).BeginSetup(
 					inValue, result => { if (result.IsSuccess) {
  					using (MemoryStream stream = new MemoryStream()) {
  						_cx.PutObject(result.Value, stream, false);
@@ -226,7 +226,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Adapter : ITypeAdapter {
 			}
 			break;
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,11 +1,11 @@
 /// <summary>
 /// Adapter for EqualizerBand: proxies, the band's frequency and gain limits, and a gain setter.
 /// </summary>
-public class Eldelin_Broker_Api_EqualizerBand_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EqualizerBand_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EqualizerBand_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_EqualizerBand_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{
         _cx = cx;
     }
@@ -16,7 +16,7 @@ public class Eldelin_Broker_Api_EqualizerBand_Adapter : Eldelin.Broker.Remoting.
     }
 
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj,
         bool initial,
         byte[] r,
@@ -30,35 +30,35 @@ public class Eldelin_Broker_Api_EqualizerBand_Adapter : Eldelin.Broker.Remoting.
         object obj,
         System.IO.Stream stream)
 	{
-        Eldelin.Broker.Api.EqualizerBand o = (Eldelin.Broker.Api.EqualizerBand)obj;
+        Zalsabex.Broker.Api.EqualizerBand o = (Zalsabex.Broker.Api.EqualizerBand)obj;
 
         // Fields 1 to 4 are written in a fixed order, and each is skipped when it is exactly 0. A
         // band at 0 dB gain therefore sends only its frequency and its limits.
         if (o.Frequency != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.Frequency, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.Frequency, stream);
         }
 
         if (o.MinGainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.MinGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.MinGainDb, stream);
         }
 
         if (o.MaxGainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.MaxGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.MaxGainDb, stream);
         }
 
         if (o.GainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.GainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.GainDb, stream);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -76,17 +76,17 @@ public class Eldelin_Broker_Api_EqualizerBand_Adapter : Eldelin.Broker.Remoting.
         ref int pos,
         Base.ResultCallback<byte[]> cb_result)
 	{
-        Eldelin.Broker.Api.EqualizerBand o = (Eldelin.Broker.Api.EqualizerBand)obj;
+        Zalsabex.Broker.Api.EqualizerBand o = (Zalsabex.Broker.Api.EqualizerBand)obj;
         switch (methodid)
 		{
         // Gain is the only band value clients can set. The value is passed on without being
         // clamped to MinGainDb or MaxGainDb here.
         case 385: // SetGainDb
-			var db = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+			var db = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
             o.SetGainDb(db, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -95,7 +95,7 @@ public class Eldelin_Broker_Api_EqualizerBand_Adapter : Eldelin.Broker.Remoting.
             });
             break;
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

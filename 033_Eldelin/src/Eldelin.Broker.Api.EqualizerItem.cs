@@ -2,11 +2,11 @@
 /// Adapter for EqualizerItem: proxies, the band list and preamp limits, plus preamp and reset
 /// calls.
 /// </summary>
-public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EqualizerItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_EqualizerItem_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_EqualizerItem_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{
         _cx = cx;
     }
@@ -17,7 +17,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.
     }
 
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj,
         bool initial,
         byte[] r,
@@ -31,12 +31,12 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.
         object obj,
         System.IO.Stream stream)
 	{
-        Eldelin.Broker.Api.EqualizerItem o = (Eldelin.Broker.Api.EqualizerItem)obj;
+        Zalsabex.Broker.Api.EqualizerItem o = (Zalsabex.Broker.Api.EqualizerItem)obj;
 
         // Bands is written as one object reference through the context, not element by element.
         if (o.Bands != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(o.Bands, stream);
         }
 
@@ -44,23 +44,23 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.
         // with a limit of 0 dB is sent with that limit missing.
         if (o.MinPreampGainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.MinPreampGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.MinPreampGainDb, stream);
         }
 
         if (o.MaxPreampGainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.MaxPreampGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.MaxPreampGainDb, stream);
         }
 
         if (o.PreampGainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.PreampGainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.PreampGainDb, stream);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -78,17 +78,17 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.
         ref int pos,
         Base.ResultCallback<byte[]> cb_result)
 	{
-        Eldelin.Broker.Api.EqualizerItem o = (Eldelin.Broker.Api.EqualizerItem)obj;
+        Zalsabex.Broker.Api.EqualizerItem o = (Zalsabex.Broker.Api.EqualizerItem)obj;
         switch (methodid)
 		{
         // One double argument is read. No range check happens here; the preamp limits are only
         // sent to the client.
         case 383: // SetPreampGainDb
-			var db = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+			var db = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
             o.SetPreampGainDb(db, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -101,7 +101,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.
             o.ResetAll((Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -110,7 +110,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : Eldelin.Broker.Remoting.
             });
             break;
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side proxy for a remote ImageShare object; calls are posted to the remoting thread and
@@ -18,7 +21,7 @@ public class Eldelin_Broker_Api_ImageShare_Proxy : SharedObject<Eldelin_Broker_A
     private static Event<Action<ImageShare>> Eldelin_Broker_Api_ImageShare_ChangedEvent =
         new Event<Action<ImageShare>>();
 
-    private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_ImageShare_image;
+    private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_ImageShare_image;
     internal Eldelin_Broker_Api_ImageShare_Proxy(IRemotingContext cx, long oid)
     {
         _cx = cx;
@@ -43,7 +46,7 @@ public class Eldelin_Broker_Api_ImageShare_Proxy : SharedObject<Eldelin_Broker_A
 
     internal void Reset()
     {
-        _backing__Eldelin_Broker_Api_ImageShare_image = default(Eldelin.Broker.Api.Image);
+        _backing__Eldelin_Broker_Api_ImageShare_image = default(Zalsabex.Broker.Api.Image);
     }
 
     /// <summary>
@@ -70,7 +73,7 @@ public class Eldelin_Broker_Api_ImageShare_Proxy : SharedObject<Eldelin_Broker_A
             switch (propLocalId)
             {
                 case 0:
-                    _backing__Eldelin_Broker_Api_ImageShare_image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ImageShare_image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);
@@ -235,7 +238,7 @@ public class Eldelin_Broker_Api_ImageShare_Proxy : SharedObject<Eldelin_Broker_A
     /// Returns the value from the most recent Populate; Read takes the snapshot that belongs to the
     /// calling thread.
     /// </summary>
-    Eldelin.Broker.Api.Image ImageShare.Image
+    Zalsabex.Broker.Api.Image ImageShare.Image
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_ImageShare_image); }
     }

@@ -2,11 +2,11 @@
 /// Adapter for ParametricEqualizerItem: proxies, its Spec object, and the spec, preset and reset
 /// calls.
 /// </summary>
-public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_ParametricEqualizerItem_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_ParametricEqualizerItem_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{
         _cx = cx;
     }
@@ -17,7 +17,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker
     }
 
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj,
         bool initial,
         byte[] r,
@@ -31,16 +31,16 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker
         object obj,
         System.IO.Stream stream)
 	{
-        Eldelin.Broker.Api.ParametricEqualizerItem o = (Eldelin.Broker.Api.ParametricEqualizerItem)obj;
+        Zalsabex.Broker.Api.ParametricEqualizerItem o = (Zalsabex.Broker.Api.ParametricEqualizerItem)obj;
 
         // Spec is the only property. When it is null, the stream holds just the terminating 0.
         if (o.Spec != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(o.Spec, stream);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -58,18 +58,18 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker
         ref int pos,
         Base.ResultCallback<byte[]> cb_result)
 	{
-        Eldelin.Broker.Api.ParametricEqualizerItem o = (Eldelin.Broker.Api.ParametricEqualizerItem)obj;
+        Zalsabex.Broker.Api.ParametricEqualizerItem o = (Zalsabex.Broker.Api.ParametricEqualizerItem)obj;
         switch (methodid)
 		{
         case 380: // SetSpec
 			// The order of the arguments is fixed: the spec object reference first, then the
 			// boolean. Reading them in the other order would misparse the stream.
-			var spec = (Eldelin.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
-			var raiseMaxFromCurrent = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+			var spec = (Zalsabex.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
+			var raiseMaxFromCurrent = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SetSpec(spec, raiseMaxFromCurrent, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -80,11 +80,11 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker
         case 381: // LoadPreset
 			// The preset arrives as an object reference resolved through the context, and the cast
 			// throws if it is of another type.
-			var preset = (Eldelin.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
+			var preset = (Zalsabex.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
             o.LoadPreset(preset, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -97,7 +97,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker
             o.ResetToDefault((Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -106,7 +106,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : Eldelin.Broker
             });
             break;
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

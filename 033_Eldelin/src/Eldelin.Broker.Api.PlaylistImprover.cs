@@ -6,10 +6,10 @@ using System.IO;
 using System.Collections.Generic;
 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Sooid = System.Sooid;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_PlaylistImprover_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;
@@ -96,7 +96,7 @@ public class Eldelin_Broker_Api_PlaylistImprover_Adapter : ITypeAdapter {
             break;
         }
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -3,8 +3,11 @@ using System.Linq;
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
   /// <summary>
   /// Read-only client view of a server-side list of external volume controls. Its contents change

@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 public class Eldelin_Broker_Api_ZalsabexApiSettings_Adapter : ITypeAdapter
 {

@@ -1,10 +1,13 @@
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side proxy for a remote Sharing object; its only mirrored state is SupportsLinkSharing.
@@ -84,7 +87,7 @@ public class Eldelin_Broker_Api_Sharing_Proxy : SharedObject<Eldelin_Broker_Api_
     /// Argument order in the buffer is profile id, then the object; the server reads them in that
     /// order.
     /// </summary>
-    void Sharing.GetShareLink(Sooid profileid, Eldelin.Broker.Api.AlbumBase album, ResultCallback<string> cb_result)
+    void Sharing.GetShareLink(Sooid profileid, Zalsabex.Broker.Api.AlbumBase album, ResultCallback<string> cb_result)
     {
         Post(clientcx =>
         {
@@ -116,7 +119,7 @@ public class Eldelin_Broker_Api_Sharing_Proxy : SharedObject<Eldelin_Broker_Api_
     /// <summary>
     /// Same shape as the album overload, but method id 1121 picks the track variant on the server.
     /// </summary>
-    void Sharing.GetShareLink(Sooid profileid, Eldelin.Broker.Api.TrackBase track, ResultCallback<string> cb_result)
+    void Sharing.GetShareLink(Sooid profileid, Zalsabex.Broker.Api.TrackBase track, ResultCallback<string> cb_result)
     {
         Post(clientcx =>
         {
@@ -146,7 +149,7 @@ public class Eldelin_Broker_Api_Sharing_Proxy : SharedObject<Eldelin_Broker_Api_
     /// <summary>
     /// Method id 1122 picks the performer variant on the server.
     /// </summary>
-    void Sharing.GetShareLink(Sooid profileid, Eldelin.Broker.Api.PerformerBase performer, ResultCallback<string> cb_result)
+    void Sharing.GetShareLink(Sooid profileid, Zalsabex.Broker.Api.PerformerBase performer, ResultCallback<string> cb_result)
     {
         Post(clientcx =>
         {

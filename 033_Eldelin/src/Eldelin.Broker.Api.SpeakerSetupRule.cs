@@ -2,11 +2,11 @@
 /// Adapter for SpeakerSetupRule: proxies, property writing, and setters for gain, distance and
 /// phase.
 /// </summary>
-public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_SpeakerSetupRule_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_SpeakerSetupRule_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{
         _cx = cx;
     }
@@ -17,7 +17,7 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
     }
 
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj,
         bool initial,
         byte[] r,
@@ -31,11 +31,11 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
         object obj,
         System.IO.Stream stream)
 	{
-        Eldelin.Broker.Api.SpeakerSetupRule o = (Eldelin.Broker.Api.SpeakerSetupRule)obj;
+        Zalsabex.Broker.Api.SpeakerSetupRule o = (Zalsabex.Broker.Api.SpeakerSetupRule)obj;
 
         if (o.Channel != null)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(o.Channel, stream);
         }
 
@@ -43,31 +43,31 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
         // reader gets it back as the default.
         if (o.GainDb != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.GainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.GainDb, stream);
         }
 
         if (o.DistanceCm != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.DistanceCm, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.DistanceCm, stream);
         }
 
         // ComputedDelayMs is written out but has no setter among the calls below. Clients only
         // read it.
         if (o.ComputedDelayMs != 0)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(o.ComputedDelayMs, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(o.ComputedDelayMs, stream);
         }
 
         if (o.InvertPhase)
 		{
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.InvertPhase, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.InvertPhase, stream);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -85,17 +85,17 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
         ref int pos,
         Base.ResultCallback<byte[]> cb_result)
 	{
-        Eldelin.Broker.Api.SpeakerSetupRule o = (Eldelin.Broker.Api.SpeakerSetupRule)obj;
+        Zalsabex.Broker.Api.SpeakerSetupRule o = (Zalsabex.Broker.Api.SpeakerSetupRule)obj;
         switch (methodid)
 		{
         // Each setter reads one argument and then forwards to the rule. The callback turns success
         // into empty bytes and passes failure on unchanged.
         case 386: // SetGainDb
-			var db = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+			var db = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
             o.SetGainDb(db, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -106,11 +106,11 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
         // The distance arrives as a double in centimetres, as the name says. No range check is
         // done here.
         case 387: // SetDistanceCm
-			var cm = Eldelin.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
+			var cm = Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble(r, ref pos);
             o.SetDistanceCm(cm, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -119,11 +119,11 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
             });
             break;
         case 388: // SetInvertPhase
-            var invert = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var invert = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SetInvertPhase(invert, (Base.Result result) => {
                 if (result.IsSuccess)
 				{
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 }
 				else
 				{
@@ -134,7 +134,7 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : Eldelin.Broker.Remoti
         default:
             // Method ids 386 to 388 belong to this type. Any other id throws
             // MissingMethodException.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -8,14 +8,16 @@ using System.Threading.Tasks;
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
-using Message = Eldelin.Broker.Remoting.Message;
 
 #pragma warning disable 0219
 
-public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api_Zenvenex_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Zenvenex
+public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api_Zenvenex_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Zenvenex
 {
     /// <summary>
     /// The object id names the server-side instance that every CallMethod targets. It is fixed for
@@ -30,7 +32,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     /// A single static event is shared by all instances of this proxy. Add and remove go through
     /// the shared-object handler helpers.
     /// </summary>
-    static Event<Action<Eldelin.Broker.Api.Zenvenex>> Eldelin_Broker_Api_Zenvenex_ChangedEvent = new Event<Action<Eldelin.Broker.Api.Zenvenex>>();
+    static Event<Action<Zalsabex.Broker.Api.Zenvenex>> Eldelin_Broker_Api_Zenvenex_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Zenvenex>>();
 
     #endregion
 
@@ -71,7 +73,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     /// </summary>
     internal void Reset()
     {
-        _backing__Eldelin_Broker_Api_Zenvenex_loginstatus = default(Eldelin.Broker.Api.LoginStatus);
+        _backing__Eldelin_Broker_Api_Zenvenex_loginstatus = default(Zalsabex.Broker.Api.LoginStatus);
         _backing__Eldelin_Broker_Api_Zenvenex_username = null;
         _backing__Eldelin_Broker_Api_Zenvenex_userid = null;
         _backing__Eldelin_Broker_Api_Zenvenex_isstreamingcapable = false;
@@ -79,7 +81,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         _backing__Eldelin_Broker_Api_Zenvenex_hasvalidsubscription = false;
         _backing__Eldelin_Broker_Api_Zenvenex_supportsdesiredstreamformat = false;
         _backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat = null;
-        _backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat = default(Eldelin.Broker.Api.ZenvenexStreamFormat);
+        _backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat = default(Zalsabex.Broker.Api.ZenvenexStreamFormat);
     }
 
     /// <summary>
@@ -116,7 +118,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             switch (pm.LocalId)
             {
                 case 1:
-                    _backing__Eldelin_Broker_Api_Zenvenex_loginstatus = (Eldelin.Broker.Api.LoginStatus) RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zenvenex_loginstatus = (Zalsabex.Broker.Api.LoginStatus) RemotingUtils.ReadInteger(r, ref pos);
                     break;
 
                 case 2:
@@ -146,11 +148,11 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
                 case 8:
                     // A reference-typed value, decoded by the remoting context rather than read as
                     // a primitive. It may be a shared object and not a plain copy.
-                    _backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexStreamFormat>) (_cx.GetObject(r, ref pos));
+                    _backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexStreamFormat>) (_cx.GetObject(r, ref pos));
                     break;
 
                 case 9:
-                    _backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat = (Eldelin.Broker.Api.ZenvenexStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat = (Zalsabex.Broker.Api.ZenvenexStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
                     break;
 
                 // Ids this proxy does not know are skipped using the mapping's own skip logic.
@@ -167,7 +169,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         if (!initial)
         {
             // Notify about changes
-            FireEvent<Action<Eldelin.Broker.Api.Zenvenex>>(Eldelin_Broker_Api_Zenvenex_ChangedEvent,
+            FireEvent<Action<Zalsabex.Broker.Api.Zenvenex>>(Eldelin_Broker_Api_Zenvenex_ChangedEvent,
                 h => h(this)
             );
         }
@@ -188,13 +190,13 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
 
     #region Method and event stubs
 
-    event Action<Eldelin.Broker.Api.Zenvenex> Eldelin.Broker.Api.Zenvenex.Changed
+    event Action<Zalsabex.Broker.Api.Zenvenex> Zalsabex.Broker.Api.Zenvenex.Changed
     {
-        add { AddHandler<Action<Eldelin.Broker.Api.Zenvenex>>(Eldelin_Broker_Api_Zenvenex_ChangedEvent, value); }
-        remove { RemoveHandler<Action<Eldelin.Broker.Api.Zenvenex>>(Eldelin_Broker_Api_Zenvenex_ChangedEvent, value); }
+        add { AddHandler<Action<Zalsabex.Broker.Api.Zenvenex>>(Eldelin_Broker_Api_Zenvenex_ChangedEvent, value); }
+        remove { RemoveHandler<Action<Zalsabex.Broker.Api.Zenvenex>>(Eldelin_Broker_Api_Zenvenex_ChangedEvent, value); }
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetFeaturedReleases(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetFeaturedReleases(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         // The request is built on the remoting thread. The result callback is posted back to the
         // caller's context, so cb_result never runs on the remoting thread. A null cb_result still
@@ -216,10 +218,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
                 var bytes = result.Value;
                 // A failed cast after a successful call throws inside the reply handler, and
                 // cb_result is then not called.
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -228,7 +230,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetRecentlyPlayedReleases(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetRecentlyPlayedReleases(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -240,10 +242,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -252,7 +254,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetRecentReleases(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetRecentReleases(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -264,10 +266,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -276,7 +278,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetPopularReleases(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetPopularReleases(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -288,10 +290,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -300,7 +302,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetRecommendedArtists(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetRecommendedArtists(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result)
     {
         Post(clientcx => {
 
@@ -312,10 +314,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(result)));
             }
         });
 
@@ -324,7 +326,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetRecommendedReleases(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetRecommendedReleases(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -336,10 +338,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -348,7 +350,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetArtistRecentReleases(Eldelin.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetArtistRecentReleases(Zalsabex.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -363,10 +365,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -375,7 +377,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetArtistReleases(Eldelin.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetArtistReleases(Zalsabex.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -388,10 +390,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -400,7 +402,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetArtistPerformanceYears(Eldelin.Broker.Api.PerformerLite performer, Base.ResultCallback<System.Collections.Generic.IList<string>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetArtistPerformanceYears(Zalsabex.Broker.Api.PerformerLite performer, Base.ResultCallback<System.Collections.Generic.IList<string>> cb_result)
     {
         Post(clientcx => {
 
@@ -434,7 +436,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetArtistShowsByYear(Eldelin.Broker.Api.PerformerLite performer, string year, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetArtistShowsByYear(Zalsabex.Broker.Api.PerformerLite performer, string year, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -450,10 +452,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -462,7 +464,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetPopularArtistReleases(Eldelin.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetPopularArtistReleases(Zalsabex.Broker.Api.PerformerLite performer, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -475,10 +477,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -487,7 +489,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetFavoriteReleases(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetFavoriteReleases(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -499,10 +501,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -511,7 +513,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetSongReleases(string songTitle, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetSongReleases(string songTitle, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -524,10 +526,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -536,7 +538,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetReleasesByVenues(System.Collections.Generic.IList<int> venueIds, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetReleasesByVenues(System.Collections.Generic.IList<int> venueIds, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -558,10 +560,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -574,19 +576,19 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     /// Property reads go through Read so they see a consistent snapshot of the shared object. They
     /// are never fetched from the server.
     /// </summary>
-    Eldelin.Broker.Api.LoginStatus Eldelin.Broker.Api.Zenvenex.LoginStatus => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_loginstatus);
+    Zalsabex.Broker.Api.LoginStatus Zalsabex.Broker.Api.Zenvenex.LoginStatus => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_loginstatus);
 
-    string Eldelin.Broker.Api.Zenvenex.Username => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_username);
+    string Zalsabex.Broker.Api.Zenvenex.Username => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_username);
 
-    string Eldelin.Broker.Api.Zenvenex.UserId => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_userid);
+    string Zalsabex.Broker.Api.Zenvenex.UserId => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_userid);
 
-    Task<Eldelin.Broker.Api.ZenvenexSearchResult> Eldelin.Broker.Api.Zenvenex.Search(string query, CancellationToken cancellationToken) {
+    Task<Zalsabex.Broker.Api.ZenvenexSearchResult> Zalsabex.Broker.Api.Zenvenex.Search(string query, CancellationToken cancellationToken) {
         // Synchronous calls that return a value are refused by this proxy. Callers must use the
         // callback-based methods, and this call always throws.
         throw new RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetAllPerformanceYears(Base.ResultCallback<IList<Eldelin.Broker.Api.ZenvenexDecade>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetAllPerformanceYears(Base.ResultCallback<IList<Zalsabex.Broker.Api.ZenvenexDecade>> cb_result)
     {
         Post(clientcx => {
 
@@ -602,15 +604,15 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
                 // constructor.
                 int num_0 = RemotingUtils.ReadInteger(bytes, ref pos);
                 int num_1 = RemotingUtils.ReadInteger(bytes, ref pos);
-                IList<Eldelin.Broker.Api.ZenvenexDecade> ret = new System.Collections.Generic.List<Eldelin.Broker.Api.ZenvenexDecade>((int)num_1);
+                IList<Zalsabex.Broker.Api.ZenvenexDecade> ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.ZenvenexDecade>((int)num_1);
                 for (int num_2 = 0; num_2 < num_1; num_2++)
                 {
-                    Eldelin.Broker.Api.ZenvenexDecade element = (Eldelin.Broker.Api.ZenvenexDecade) _cx.GetObject(bytes, ref pos);
+                    Zalsabex.Broker.Api.ZenvenexDecade element = (Zalsabex.Broker.Api.ZenvenexDecade) _cx.GetObject(bytes, ref pos);
                     ret.Add(element);
                 }
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.ZenvenexDecade>>(ret)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.ZenvenexDecade>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.ZenvenexDecade>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.ZenvenexDecade>>(result)));
             }
         });
 
@@ -619,7 +621,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetArtistsByYear(int year, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetArtistsByYear(int year, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result)
     {
         Post(clientcx => {
 
@@ -630,10 +632,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(result)));
             }
         });
 
@@ -642,7 +644,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetFavoriteArtists(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetFavoriteArtists(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result)
     {
         Post(clientcx => {
 
@@ -654,10 +656,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(result)));
             }
         });
 
@@ -666,7 +668,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetFeaturedArtists(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetFeaturedArtists(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result)
     {
         Post(clientcx => {
 
@@ -678,10 +680,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(result)));
             }
         });
 
@@ -690,7 +692,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetAllArtists(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetAllArtists(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result)
     {
         Post(clientcx => {
 
@@ -702,10 +704,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.ZenvenexArtist>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(result)));
             }
         });
 
@@ -714,7 +716,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    void Eldelin.Broker.Api.Zenvenex.GetSimilarReleases(Eldelin.Broker.Api.AlbumLite album, int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.GetSimilarReleases(Zalsabex.Broker.Api.AlbumLite album, int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
 
@@ -727,10 +729,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                var ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(bytes, ref pos);
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
             }
         });
 
@@ -742,7 +744,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     /// <summary>
     /// The finisher comes back as a remote object. Any further step of the sign-in goes through it.
     /// </summary>
-    void Eldelin.Broker.Api.Zenvenex.StartOauth(string lang, Base.ResultCallback<Eldelin.Broker.Api.OauthTransactionFinisher> cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.StartOauth(string lang, Base.ResultCallback<Zalsabex.Broker.Api.OauthTransactionFinisher> cb_result)
     {
         Post(clientcx => {
 
@@ -753,10 +755,10 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
             if (result.IsSuccess) {
                 int pos = 0;
                 var bytes = result.Value;
-                var ret = (Eldelin.Broker.Api.OauthTransactionFinisher) (_cx.GetObject(bytes, ref pos));
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.OauthTransactionFinisher>(ret)));
+                var ret = (Zalsabex.Broker.Api.OauthTransactionFinisher) (_cx.GetObject(bytes, ref pos));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.OauthTransactionFinisher>(ret)));
             } else {
-                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.OauthTransactionFinisher>(result)));
+                if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.OauthTransactionFinisher>(result)));
             }
         });
 
@@ -769,7 +771,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     /// Fire-and-forget: there is no reply handler, so neither success nor failure reaches the
     /// caller. Any state change shows up only through Populate and the Changed event.
     /// </summary>
-    void Eldelin.Broker.Api.Zenvenex.PollOauth()
+    void Zalsabex.Broker.Api.Zenvenex.PollOauth()
     {
 
         Post(clientcx => {
@@ -782,7 +784,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
 
     }
 
-    void Eldelin.Broker.Api.Zenvenex.RetryOauth(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.RetryOauth(Base.ResultCallback cb_result)
     {
 
         Post(clientcx => {
@@ -803,7 +805,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     /// Also fire-and-forget. The cached login fields change only when the server pushes a new
     /// snapshot, not at the moment of this call.
     /// </summary>
-    void Eldelin.Broker.Api.Zenvenex.ClearLogin()
+    void Zalsabex.Broker.Api.Zenvenex.ClearLogin()
     {
 
         Post(clientcx => {
@@ -816,7 +818,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
 
     }
 
-    void Eldelin.Broker.Api.Zenvenex.SetDisabled(bool disabled, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.SetDisabled(bool disabled, Base.ResultCallback cb_result)
     {
 
         Post(clientcx => {
@@ -832,24 +834,24 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
 
     }
 
-    bool Eldelin.Broker.Api.Zenvenex.IsStreamingCapable => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_isstreamingcapable);
+    bool Zalsabex.Broker.Api.Zenvenex.IsStreamingCapable => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_isstreamingcapable);
 
-    string Eldelin.Broker.Api.Zenvenex.SubscriptionType => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_subscriptiontype);
+    string Zalsabex.Broker.Api.Zenvenex.SubscriptionType => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_subscriptiontype);
 
-    bool Eldelin.Broker.Api.Zenvenex.HasValidSubscription => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_hasvalidsubscription);
+    bool Zalsabex.Broker.Api.Zenvenex.HasValidSubscription => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_hasvalidsubscription);
 
-    bool Eldelin.Broker.Api.Zenvenex.SupportsDesiredStreamFormat => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_supportsdesiredstreamformat);
+    bool Zalsabex.Broker.Api.Zenvenex.SupportsDesiredStreamFormat => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_supportsdesiredstreamformat);
 
     /// <summary>
     /// This may be null before the first population or after a Reset.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexStreamFormat> Eldelin.Broker.Api.Zenvenex.AvailableDesiredStreamFormat => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexStreamFormat> Zalsabex.Broker.Api.Zenvenex.AvailableDesiredStreamFormat => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat);
 
     /// <summary>
     /// The local DesiredStreamFormat does not change when this call completes. It follows the next
     /// pushed update.
     /// </summary>
-    void Eldelin.Broker.Api.Zenvenex.SetDesiredStreamFormat(Eldelin.Broker.Api.ZenvenexStreamFormat target, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Zenvenex.SetDesiredStreamFormat(Zalsabex.Broker.Api.ZenvenexStreamFormat target, Base.ResultCallback cb_result)
     {
 
         Post(clientcx => {
@@ -867,7 +869,7 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
 
     }
 
-    Eldelin.Broker.Api.ZenvenexStreamFormat Eldelin.Broker.Api.Zenvenex.DesiredStreamFormat => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat);
+    Zalsabex.Broker.Api.ZenvenexStreamFormat Zalsabex.Broker.Api.Zenvenex.DesiredStreamFormat => Read(self => self._backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat);
 
     #endregion
 
@@ -882,15 +884,15 @@ public class Eldelin_Broker_Api_Zenvenex_Proxy : SharedObject<Eldelin_Broker_Api
     // 7: SupportsDesiredStreamFormat
     // 8: AvailableDesiredStreamFormat
     // 9: DesiredStreamFormat
-    Eldelin.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_Zenvenex_loginstatus;
+    Zalsabex.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_Zenvenex_loginstatus;
     string _backing__Eldelin_Broker_Api_Zenvenex_username;
     string _backing__Eldelin_Broker_Api_Zenvenex_userid;
     bool _backing__Eldelin_Broker_Api_Zenvenex_isstreamingcapable;
     string _backing__Eldelin_Broker_Api_Zenvenex_subscriptiontype;
     bool _backing__Eldelin_Broker_Api_Zenvenex_hasvalidsubscription;
     bool _backing__Eldelin_Broker_Api_Zenvenex_supportsdesiredstreamformat;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexStreamFormat> _backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat;
-    Eldelin.Broker.Api.ZenvenexStreamFormat _backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexStreamFormat> _backing__Eldelin_Broker_Api_Zenvenex_availabledesiredstreamformat;
+    Zalsabex.Broker.Api.ZenvenexStreamFormat _backing__Eldelin_Broker_Api_Zenvenex_desiredstreamformat;
 
     #endregion
 

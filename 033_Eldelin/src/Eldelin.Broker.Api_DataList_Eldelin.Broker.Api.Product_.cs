@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Read-only proxy for a product list held remotely. Contents change only through Populate, and
 /// every local edit throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Product>, IList<Eldelin.Broker.Api.Product>, ICollection<Eldelin.Broker.Api.Product>, IEnumerable<Eldelin.Broker.Api.Product>, System.Collections.IEnumerable
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Product>, IList<Zalsabex.Broker.Api.Product>, ICollection<Zalsabex.Broker.Api.Product>, IEnumerable<Zalsabex.Broker.Api.Product>, System.Collections.IEnumerable
 , System.IDataSource
 {
     private readonly IRemotingContext _cx;
@@ -24,7 +27,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy : S
     {
         var r = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy)MemberwiseClone();
 
-        _backing = new List<Eldelin.Broker.Api.Product>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.Product>(_backing);
 
         return r;
     }
@@ -42,10 +45,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy : S
 
         // The new list is filled completely before it replaces _backing, so readers see either the
         // old contents or the new ones, never a partial list.
-        var new_backing = new List<Eldelin.Broker.Api.Product>(count);
+        var new_backing = new List<Zalsabex.Broker.Api.Product>(count);
 
         for (var i = 0; i < count; i++) {
-            var v = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos);
+            var v = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos);
             new_backing.Add(v);
         }
 
@@ -89,24 +92,24 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Product___Proxy : S
     
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index, global::Eldelin.Broker.Api.Product item) { throw new NotSupportedException(); }
+    public void Insert(int index, global::Zalsabex.Broker.Api.Product item) { throw new NotSupportedException(); }
     public void RemoveAt(int index) { throw new NotSupportedException(); }
-    public void Add(global::Eldelin.Broker.Api.Product item) { throw new NotSupportedException(); }
+    public void Add(global::Zalsabex.Broker.Api.Product item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public bool Remove(global::Eldelin.Broker.Api.Product item) { throw new NotSupportedException(); }
-    public void CopyTo(global::Eldelin.Broker.Api.Product[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public bool Remove(global::Zalsabex.Broker.Api.Product item) { throw new NotSupportedException(); }
+    public void CopyTo(global::Zalsabex.Broker.Api.Product[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(global::Eldelin.Broker.Api.Product item) { return Read(self => self._backing.IndexOf(item)); }
-    public global::Eldelin.Broker.Api.Product this[int index] { get { return Read(self => self._backing[index]); } set { throw new NotSupportedException(); } }
-    public bool Contains(global::Eldelin.Broker.Api.Product item) { return Read(self => self._backing.Contains(item)); }
-    public IEnumerator<Eldelin.Broker.Api.Product> GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
+    public int IndexOf(global::Zalsabex.Broker.Api.Product item) { return Read(self => self._backing.IndexOf(item)); }
+    public global::Zalsabex.Broker.Api.Product this[int index] { get { return Read(self => self._backing[index]); } set { throw new NotSupportedException(); } }
+    public bool Contains(global::Zalsabex.Broker.Api.Product item) { return Read(self => self._backing.Contains(item)); }
+    public IEnumerator<Zalsabex.Broker.Api.Product> GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
     
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
     object System.IDataSource.this[int index] { get { return Read(self => self._backing)[index]; } }
 
 
-	List<Eldelin.Broker.Api.Product> _backing = new List<Eldelin.Broker.Api.Product>();
+	List<Zalsabex.Broker.Api.Product> _backing = new List<Zalsabex.Broker.Api.Product>();
     
     public int property_count { get { return Count; } }
 	/// <summary>

@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Read-only proxy for a radio category list held remotely. Contents are replaced only by Populate,
 /// and Insert, Add, Remove, Clear and the indexer setter all throw NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RadioCategory>, IList<Eldelin.Broker.Api.RadioCategory>, ICollection<Eldelin.Broker.Api.RadioCategory>, IEnumerable<Eldelin.Broker.Api.RadioCategory>, System.Collections.IEnumerable
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RadioCategory>, IList<Zalsabex.Broker.Api.RadioCategory>, ICollection<Zalsabex.Broker.Api.RadioCategory>, IEnumerable<Zalsabex.Broker.Api.RadioCategory>, System.Collections.IEnumerable
 , System.IDataSource
 {
     private readonly IRemotingContext _cx;
@@ -24,7 +27,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Pro
     {
         var r = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Proxy)MemberwiseClone();
 
-        _backing = new List<Eldelin.Broker.Api.RadioCategory>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.RadioCategory>(_backing);
 
         return r;
     }
@@ -43,10 +46,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Pro
 
         // The replacement list is complete before the swap, so readers never see a half-filled
         // list.
-        var new_backing = new List<Eldelin.Broker.Api.RadioCategory>(count);
+        var new_backing = new List<Zalsabex.Broker.Api.RadioCategory>(count);
 
         for (var i = 0; i < count; i++) {
-            var v = (Eldelin.Broker.Api.RadioCategory)_cx.GetObject(r, ref pos);
+            var v = (Zalsabex.Broker.Api.RadioCategory)_cx.GetObject(r, ref pos);
             new_backing.Add(v);
         }
 
@@ -86,18 +89,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Pro
     
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index, global::Eldelin.Broker.Api.RadioCategory item) { throw new NotSupportedException(); }
+    public void Insert(int index, global::Zalsabex.Broker.Api.RadioCategory item) { throw new NotSupportedException(); }
     public void RemoveAt(int index) { throw new NotSupportedException(); }
-    public void Add(global::Eldelin.Broker.Api.RadioCategory item) { throw new NotSupportedException(); }
+    public void Add(global::Zalsabex.Broker.Api.RadioCategory item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public bool Remove(global::Eldelin.Broker.Api.RadioCategory item) { throw new NotSupportedException(); }
-    public void CopyTo(global::Eldelin.Broker.Api.RadioCategory[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public bool Remove(global::Zalsabex.Broker.Api.RadioCategory item) { throw new NotSupportedException(); }
+    public void CopyTo(global::Zalsabex.Broker.Api.RadioCategory[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int Count { get { return Read(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(global::Eldelin.Broker.Api.RadioCategory item) { return Read(self => self._backing.IndexOf(item)); }
-    public global::Eldelin.Broker.Api.RadioCategory this[int index] { get { return Read(self => self._backing[index]); } set { throw new NotSupportedException(); } }
-    public bool Contains(global::Eldelin.Broker.Api.RadioCategory item) { return Read(self => self._backing.Contains(item)); }
-    public IEnumerator<Eldelin.Broker.Api.RadioCategory> GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
+    public int IndexOf(global::Zalsabex.Broker.Api.RadioCategory item) { return Read(self => self._backing.IndexOf(item)); }
+    public global::Zalsabex.Broker.Api.RadioCategory this[int index] { get { return Read(self => self._backing[index]); } set { throw new NotSupportedException(); } }
+    public bool Contains(global::Zalsabex.Broker.Api.RadioCategory item) { return Read(self => self._backing.Contains(item)); }
+    public IEnumerator<Zalsabex.Broker.Api.RadioCategory> GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
     
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return Read(self => self._backing).GetEnumerator(); }
     /// <summary>
@@ -107,7 +110,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RadioCategory___Pro
     object System.IDataSource.this[int index] { get { return Read(self => self._backing)[index]; } }
 
 
-	List<Eldelin.Broker.Api.RadioCategory> _backing = new List<Eldelin.Broker.Api.RadioCategory>();
+	List<Zalsabex.Broker.Api.RadioCategory> _backing = new List<Zalsabex.Broker.Api.RadioCategory>();
     
     public int property_count { get { return Count; } }
 	/// <summary>

@@ -4,22 +4,25 @@ using System.IO;
 using Eldelin.Concurrency;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 public class Eldelin_Broker_Api_Accounts_Proxy
 :SharedObject<Eldelin_Broker_Api_Accounts_Proxy, RemotingThread>
 ,IReferenceTypeProxy
-,Eldelin.Broker.Api.Accounts
+,Zalsabex.Broker.Api.Accounts
 
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    Eldelin.Broker.Api.AccountStatus _backing__Eldelin_Broker_Api_Accounts_accountstatus;
-    Eldelin.Broker.Api.Account _backing__Eldelin_Broker_Api_Accounts_account;
-    Eldelin.Broker.Api.MachineStatus _backing__Eldelin_Broker_Api_Accounts_machinestatus;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BumpMachine> _backing__Eldelin_Broker_Api_Accounts_bumpmachines;
+    Zalsabex.Broker.Api.AccountStatus _backing__Eldelin_Broker_Api_Accounts_accountstatus;
+    Zalsabex.Broker.Api.Account _backing__Eldelin_Broker_Api_Accounts_account;
+    Zalsabex.Broker.Api.MachineStatus _backing__Eldelin_Broker_Api_Accounts_machinestatus;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BumpMachine> _backing__Eldelin_Broker_Api_Accounts_bumpmachines;
     bool _backing__Eldelin_Broker_Api_Accounts_supportsfacebook;
     bool _backing__Eldelin_Broker_Api_Accounts_isssosupported;
 
@@ -57,10 +60,10 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// </summary>
     internal void Reset ()
     {
-        _backing__Eldelin_Broker_Api_Accounts_accountstatus = (Eldelin.Broker.Api.AccountStatus)0;
-        _backing__Eldelin_Broker_Api_Accounts_account = default(Eldelin.Broker.Api.Account);
-        _backing__Eldelin_Broker_Api_Accounts_machinestatus = (Eldelin.Broker.Api.MachineStatus)0;
-        _backing__Eldelin_Broker_Api_Accounts_bumpmachines = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BumpMachine>);
+        _backing__Eldelin_Broker_Api_Accounts_accountstatus = (Zalsabex.Broker.Api.AccountStatus)0;
+        _backing__Eldelin_Broker_Api_Accounts_account = default(Zalsabex.Broker.Api.Account);
+        _backing__Eldelin_Broker_Api_Accounts_machinestatus = (Zalsabex.Broker.Api.MachineStatus)0;
+        _backing__Eldelin_Broker_Api_Accounts_bumpmachines = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BumpMachine>);
         _backing__Eldelin_Broker_Api_Accounts_supportsfacebook = default(bool);
         _backing__Eldelin_Broker_Api_Accounts_isssosupported = default(bool);
     }
@@ -70,7 +73,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// key. On an update (initial false) all values are cleared first and Changed is raised
     /// afterwards; the first fill raises nothing.
     /// </summary>
-    internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!initial) {
             // The barrier and Reset come before any field is written, so the update replaces the
@@ -83,22 +86,22 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         // A key of zero ends the property list; every other key indexes props, so a key outside
         // props throws.
         while ((key = RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
-            Eldelin.Broker.Remoting.PropertyMapping map = props [key];
+            Zalsabex.Broker.Remoting.PropertyMapping map = props [key];
             
             // Dispatch is on the mapped local id rather than the raw key, so the wire numbering
             // can differ from the order of the fields here.
             switch (map.LocalId) {
                 case 1:
-                    _backing__Eldelin_Broker_Api_Accounts_accountstatus = (Eldelin.Broker.Api.AccountStatus)RemotingUtils.ReadInteger (r, ref pos);
+                    _backing__Eldelin_Broker_Api_Accounts_accountstatus = (Zalsabex.Broker.Api.AccountStatus)RemotingUtils.ReadInteger (r, ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_Accounts_account = (Eldelin.Broker.Api.Account)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Accounts_account = (Zalsabex.Broker.Api.Account)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_Accounts_machinestatus = (Eldelin.Broker.Api.MachineStatus)RemotingUtils.ReadInteger (r, ref pos);
+                    _backing__Eldelin_Broker_Api_Accounts_machinestatus = (Zalsabex.Broker.Api.MachineStatus)RemotingUtils.ReadInteger (r, ref pos);
                     break;
                 case 4:
-                    _backing__Eldelin_Broker_Api_Accounts_bumpmachines = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BumpMachine>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Accounts_bumpmachines = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BumpMachine>)_cx.GetObject(r, ref pos);
                     break;
                 case 5:
                     _backing__Eldelin_Broker_Api_Accounts_supportsfacebook = RemotingUtils.ReadBoolean (r, ref pos);
@@ -117,7 +120,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         if (!initial) {
             // Raised only after every property has been read, so handlers see the complete new
             // state.
-            FireEvent<Action<Eldelin.Broker.Api.Accounts>> (Eldelin_Broker_Api_Accounts_ChangedEvent, h => h (this));
+            FireEvent<Action<Zalsabex.Broker.Api.Accounts>> (Eldelin_Broker_Api_Accounts_ChangedEvent, h => h (this));
         }
 
     }
@@ -131,8 +134,8 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         }
     }
 
-    static Event<Action<Eldelin.Broker.Api.Accounts > > Eldelin_Broker_Api_Accounts_ChangedEvent=new  Event<Action<Eldelin.Broker.Api.Accounts > > ();
-    event Action<Eldelin.Broker.Api.Accounts > Eldelin.Broker.Api.Accounts.Changed {
+    static Event<Action<Zalsabex.Broker.Api.Accounts > > Eldelin_Broker_Api_Accounts_ChangedEvent=new  Event<Action<Zalsabex.Broker.Api.Accounts > > ();
+    event Action<Zalsabex.Broker.Api.Accounts > Zalsabex.Broker.Api.Accounts.Changed {
         add { AddHandler (Eldelin_Broker_Api_Accounts_ChangedEvent, value); }
         remove { RemoveHandler (Eldelin_Broker_Api_Accounts_ChangedEvent, value); }
     }
@@ -142,7 +145,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// posted task, the method number is sent, and the callback is posted back to the caller's
     /// context. A null callback silently drops the result, including failures.
     /// </summary>
-    void Eldelin.Broker.Api.Accounts.Login (string email, string password, ResultCallback<Eldelin.Broker.Api.Account> cb_result)
+    void Zalsabex.Broker.Api.Accounts.Login (string email, string password, ResultCallback<Zalsabex.Broker.Api.Account> cb_result)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -153,17 +156,17 @@ public class Eldelin_Broker_Api_Accounts_Proxy
                                                         _cx.CallMethod(_oid, 51, st.ToArray(), delegate(Result<byte[]> result){
         if (result.IsSuccess) {
             int pos = 0; var r = result.Value;
-            var ret = (Eldelin.Broker.Api.Account)_cx.GetObject(r, ref pos);
-            if (cb_result!=null) clientcx.Post (()=> cb_result (new Result<Eldelin.Broker.Api.Account> (ret)));
+            var ret = (Zalsabex.Broker.Api.Account)_cx.GetObject(r, ref pos);
+            if (cb_result!=null) clientcx.Post (()=> cb_result (new Result<Zalsabex.Broker.Api.Account> (ret)));
         } else {
             // A failure is passed on as an error result with no value.
-            if (cb_result!=null) clientcx.Post (()=> cb_result (new Result<Eldelin.Broker.Api.Account>(result)));
+            if (cb_result!=null) clientcx.Post (()=> cb_result (new Result<Zalsabex.Broker.Api.Account>(result)));
         }});
             }
         });
     }
 
-    void Eldelin.Broker.Api.Accounts.LoginSSOGenerateUrl (ResultCallback<string> cb_url)
+    void Zalsabex.Broker.Api.Accounts.LoginSSOGenerateUrl (ResultCallback<string> cb_url)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -182,7 +185,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// <summary>
     /// Fire-and-forget: no reply is awaited and no error is reported to the caller.
     /// </summary>
-    void Eldelin.Broker.Api.Accounts.LoginSSOConfirm (string code)
+    void Zalsabex.Broker.Api.Accounts.LoginSSOConfirm (string code)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -196,7 +199,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// Also fire-and-forget; any account status change should arrive through a later Populate and
     /// Changed event, not a return value.
     /// </summary>
-    void Eldelin.Broker.Api.Accounts.Logout ()
+    void Zalsabex.Broker.Api.Accounts.Logout ()
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -205,7 +208,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.Accounts.ResetPassword (string email, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Accounts.ResetPassword (string email, ResultCallback cb_result)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -216,7 +219,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.Accounts.RefreshAccountData (ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Accounts.RefreshAccountData (ResultCallback cb_result)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -226,7 +229,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.Accounts.BumpMachine (string machine_id_to_bump, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Accounts.BumpMachine (string machine_id_to_bump, ResultCallback cb_result)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -237,7 +240,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.Accounts.RefreshMachineStatus (ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Accounts.RefreshMachineStatus (ResultCallback cb_result)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -251,7 +254,7 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// The argument order must match the remote signature exactly, since the values are written
     /// positionally with no names.
     /// </summary>
-    void Eldelin.Broker.Api.Accounts.UserCreate (string branding, string firstname, string lastname, string email, string password, string source, string referredby, bool joinmailinglist, string birthdate, bool? sendemail, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Accounts.UserCreate (string branding, string firstname, string lastname, string email, string password, string source, string referredby, bool joinmailinglist, string birthdate, bool? sendemail, ResultCallback cb_result)
     {
         Post (delegate (ClientContext clientcx) {
                         using (var st = new MemoryStream ()) {
@@ -277,32 +280,32 @@ public class Eldelin_Broker_Api_Accounts_Proxy
     /// <summary>
     /// Property getters read the cached state through Read and never make a remote call.
     /// </summary>
-    Eldelin.Broker.Api.AccountStatus Eldelin.Broker.Api.Accounts.AccountStatus
+    Zalsabex.Broker.Api.AccountStatus Zalsabex.Broker.Api.Accounts.AccountStatus
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_Accounts_accountstatus); }
      }
 
-    Eldelin.Broker.Api.Account Eldelin.Broker.Api.Accounts.Account
+    Zalsabex.Broker.Api.Account Zalsabex.Broker.Api.Accounts.Account
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_Accounts_account); }
      }
 
-    Eldelin.Broker.Api.MachineStatus Eldelin.Broker.Api.Accounts.MachineStatus
+    Zalsabex.Broker.Api.MachineStatus Zalsabex.Broker.Api.Accounts.MachineStatus
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_Accounts_machinestatus); }
      }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BumpMachine> Eldelin.Broker.Api.Accounts.BumpMachines
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BumpMachine> Zalsabex.Broker.Api.Accounts.BumpMachines
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_Accounts_bumpmachines); }
      }
 
-    bool Eldelin.Broker.Api.Accounts.SupportsFacebook
+    bool Zalsabex.Broker.Api.Accounts.SupportsFacebook
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_Accounts_supportsfacebook); }
      }
 
-    bool Eldelin.Broker.Api.Accounts.IsSSOSupported
+    bool Zalsabex.Broker.Api.Accounts.IsSSOSupported
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_Accounts_isssosupported); }
      }

@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
     /// <summary>
     /// This is the client proxy for AlbumBrowserFilterInfo. It holds a local copy of the counts and

@@ -1,14 +1,12 @@
 using System;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Persisting;
-using Eldelin.Broker.Resolution;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
 using Base;
 
-public class Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AudioDeviceVolumeControl
+public class Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDeviceVolumeControl_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AudioDeviceVolumeControl
 {
 	readonly IRemotingContext _cx;
 	readonly long _oid;

@@ -1,22 +1,20 @@
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Persisting;
-using Eldelin.Broker.Resolution;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
 using Base;
 
-public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDevice_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AudioDevice
+public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedObject <Eldelin_Broker_Api_AudioDevice_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AudioDevice
 {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
-	private Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
+	private Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
 	private string _backing__Eldelin_Broker_Api_AudioDevice_productstate;
-	private Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
+	private Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
 	private string _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate;
 	private string _backing__Eldelin_Broker_Api_AudioDevice_name;
 	private string _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename;
-	private Eldelin.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
+	private Zalsabex.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
 
 	internal Eldelin_Broker_Api_AudioDevice_Proxy(IRemotingContext cx, long oid)
 	{
@@ -46,13 +44,13 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 	/// </summary>
 	internal void Reset()
 	{
-		_backing__Eldelin_Broker_Api_AudioDevice_product = default(Eldelin.Broker.Api.Product);
+		_backing__Eldelin_Broker_Api_AudioDevice_product = default(Zalsabex.Broker.Api.Product);
 		_backing__Eldelin_Broker_Api_AudioDevice_productstate = default(string);
-		_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = default(Eldelin.Broker.Api.Product);
+		_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = default(Zalsabex.Broker.Api.Product);
 		_backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = default(string);
 		_backing__Eldelin_Broker_Api_AudioDevice_name = default(string);
 		_backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = default(string);
-		_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(Eldelin.Broker.Api.EndpointType);
+		_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(Zalsabex.Broker.Api.EndpointType);
 	}
 
 	internal void  Populate(PropertyMapping[] props, bool initial,  byte[] r, ref int pos)
@@ -78,7 +76,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 			switch (p.LocalId) {
 				case 1: {
 // AudioDevice.Product = 1
-					_backing__Eldelin_Broker_Api_AudioDevice_product = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos); break;
+					_backing__Eldelin_Broker_Api_AudioDevice_product = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos); break;
 				}
 				case 2: {
 // AudioDevice.ProductState = 2
@@ -86,7 +84,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 				}
 				case 3: {
 // AudioDevice.BridgedProduct = 3
-					_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos); break;
+					_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos); break;
 				}
 				case 4: {
 // AudioDevice.BridgedProductState = 4
@@ -102,7 +100,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 				}
 				case 7: {
 // AudioDevice.EndpointType = 7
-					_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Eldelin.Broker.Api.EndpointType)RemotingUtils.ReadInteger(r, ref pos); break;
+					_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Zalsabex.Broker.Api.EndpointType)RemotingUtils.ReadInteger(r, ref pos); break;
 				}
 				default:
 				{
@@ -131,7 +129,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 		}
 	}
 
-	void AudioDevice.BeginSetup(ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
+	void AudioDevice.BeginSetup(ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
 	{
 		// The call is marshalled onto the remoting thread, and clientcx is the caller's context
 		// that the result is posted back to.
@@ -152,16 +150,16 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 							int pos = 0;
 							// On success the reply holds a single object reference, decoded from
 							// offset 0 as the AudioDeviceSetup.
-							var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref pos);
+							var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref pos);
 
 							// cb_result is optional: when it is null the reply is still decoded
 							// but nobody is told. The callback always runs on the caller's
 							// context, never on the remoting thread.
-							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AudioDeviceSetup>(ret)));
+							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
 						} else {
 							// The failed result is wrapped as-is so the caller sees the remote
 							// error.
-							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AudioDeviceSetup>(result)));
+							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AudioDeviceSetup>(result)));
 						}
 					}
 				);
@@ -169,7 +167,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 		});
 	}
 
-	void AudioDevice.BeginSetup(Eldelin.Broker.Api.BeginSetupParameters ps, ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
+	void AudioDevice.BeginSetup(Zalsabex.Broker.Api.BeginSetupParameters ps, ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -189,11 +187,11 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 						{
 							var r = result.Value;
 							int pos = 0;
-							var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref pos);
+							var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(r, ref pos);
 
-							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AudioDeviceSetup>(ret)));
+							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret)));
 						} else {
-							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AudioDeviceSetup>(result)));
+							if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AudioDeviceSetup>(result)));
 						}
 					}
 				);
@@ -201,7 +199,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 		});
 	}
 
-	Eldelin.Broker.Api.Product AudioDevice.Product
+	Zalsabex.Broker.Api.Product AudioDevice.Product
 	{
 		get { return Read(_ => _._backing__Eldelin_Broker_Api_AudioDevice_product); }
 	}
@@ -211,7 +209,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 		get { return Read(_ => _._backing__Eldelin_Broker_Api_AudioDevice_productstate); }
 	}
 
-	Eldelin.Broker.Api.Product AudioDevice.BridgedProduct
+	Zalsabex.Broker.Api.Product AudioDevice.BridgedProduct
 	{
 		get { return Read(_ => _._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); }
 	}
@@ -231,7 +229,7 @@ public class Eldelin_Broker_Api_AudioDevice_Proxy : Eldelin.Concurrency.SharedOb
 		get { return Read(_ => _._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); }
 	}
 
-	Eldelin.Broker.Api.EndpointType AudioDevice.EndpointType
+	Zalsabex.Broker.Api.EndpointType AudioDevice.EndpointType
 	{
 		get { return Read(_ => _._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); }
 	}

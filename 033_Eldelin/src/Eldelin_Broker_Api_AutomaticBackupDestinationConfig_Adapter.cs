@@ -2,13 +2,10 @@ using Base;
 using System;
 using System.IO;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_AutomaticBackupDestinationConfig_Adapter : ITypeAdapter
 {
@@ -19,13 +16,13 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationConfig_Adapter : IType
     /// <summary>
     /// Returns a config with zeros and a null Location. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.AutomaticBackupDestinationConfig(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.AutomaticBackupDestinationConfig(); }
     /// <summary>
     /// The schedule values are plain integers. Absent ids leave them at 0.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.AutomaticBackupDestinationConfig h = (Eldelin.Broker.Api.AutomaticBackupDestinationConfig)obj;
+        Zalsabex.Broker.Api.AutomaticBackupDestinationConfig h = (Zalsabex.Broker.Api.AutomaticBackupDestinationConfig)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -38,7 +35,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationConfig_Adapter : IType
                 case 2: h.SecondsBetweenBackups = RemotingUtils.ReadInteger(r, ref pos); break;
                 case 3: h.NumberOfBackupsKept = RemotingUtils.ReadInteger(r, ref pos); break;
                 // Location is a nested object that is resolved through the remoting context.
-                case 4: h.Location = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos); break;
+                case 4: h.Location = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos); break;
                 default: p.Skip(r, ref pos); break;
             }
         }
@@ -51,7 +48,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationConfig_Adapter : IType
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.AutomaticBackupDestinationConfig h = (Eldelin.Broker.Api.AutomaticBackupDestinationConfig)obj;
+        Zalsabex.Broker.Api.AutomaticBackupDestinationConfig h = (Zalsabex.Broker.Api.AutomaticBackupDestinationConfig)obj;
         // SerializeProperties()
         if(h.SecondsAfterMidnightUtc != default(System.Int32))
         {

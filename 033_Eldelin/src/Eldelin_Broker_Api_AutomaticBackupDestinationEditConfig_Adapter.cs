@@ -1,13 +1,10 @@
 using Base;
 using System.IO;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_AutomaticBackupDestinationEditConfig_Adapter : ITypeAdapter
 {
@@ -18,7 +15,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationEditConfig_Adapter : I
     /// <summary>
     /// Returns an edit config where all values are null or false. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig(); }
     /// <summary>
     /// The integer fields here are nullable, unlike in AutomaticBackupDestinationConfig. A null
     /// value stays null when its id is absent, so an unset value can be told apart from an explicit
@@ -26,7 +23,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationEditConfig_Adapter : I
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig h = (Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig)obj;
+        Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig h = (Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -41,7 +38,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationEditConfig_Adapter : I
                 // HasLocation is carried separately from Location. That lets an edit mark the
                 // location as set even when Location itself is null.
                 case 4: h.HasLocation = RemotingUtils.ReadBoolean(r, ref pos); break;
-                case 5: h.Location = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos); break;
+                case 5: h.Location = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos); break;
                 default: p.Skip(r, ref pos); break;
             }
         }
@@ -53,7 +50,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestinationEditConfig_Adapter : I
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig h = (Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig)obj;
+        Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig h = (Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig)obj;
         // SerializeProperties()
         if(h.SecondsAfterMidnightUtc != null)
         {

@@ -3,8 +3,11 @@
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
 using MusicDb;
 
@@ -154,7 +157,7 @@ public class Eldelin_Broker_Api_BS2BItem_Proxy : SharedObject<Eldelin_Broker_Api
 
     #endregion
 
-    #region Implementation of interface Eldelin.Broker.Api.BS2BItem
+    #region Implementation of interface Zalsabex.Broker.Api.BS2BItem
 
     event Action<BS2BItem> BS2BItem.Changed
     {

@@ -3,7 +3,10 @@ using System;
 using System.Linq;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -11,7 +14,7 @@ using Eldelin.Concurrency;
 /// base provides the Read, Post, WriteBarrier and event plumbing used below, with RemotingThread as
 /// its thread type.
 /// </summary>
-public class Eldelin_Broker_Api_BackgroundWork_Proxy : SharedObject<Eldelin_Broker_Api_BackgroundWork_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.BackgroundWork {
+public class Eldelin_Broker_Api_BackgroundWork_Proxy : SharedObject<Eldelin_Broker_Api_BackgroundWork_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BackgroundWork {
 
           readonly IRemotingContext _cx;
           readonly long             _oid;
@@ -20,18 +23,18 @@ public class Eldelin_Broker_Api_BackgroundWork_Proxy : SharedObject<Eldelin_Brok
           /// Static, so one event slot is shared by all instances; AddHandler and RemoveHandler in
           /// the base class are what tie each handler to a specific instance.
           /// </summary>
-          static Event<Action<Eldelin.Broker.Api.BackgroundWork>> Eldelin_Broker_Api_BackgroundWork_ChangedEvent = new Event<Action<Eldelin.Broker.Api.BackgroundWork>>();
-        Eldelin.Broker.Api.ImportStatus _backing__Eldelin_Broker_Api_BackgroundWork_import;
-        Eldelin.Broker.Api.MetadataImprovementStatus _backing__Eldelin_Broker_Api_BackgroundWork_metadataimprovement;
-        Eldelin.Broker.Api.MetadataUpdateStatus _backing__Eldelin_Broker_Api_BackgroundWork_metadataupdate;
-        Eldelin.Broker.Api.AdditionalImageRetrievalStatus _backing__Eldelin_Broker_Api_BackgroundWork_additionalimageretrieval;
-        Eldelin.Broker.Api.AudioAnalysisStatus _backing__Eldelin_Broker_Api_BackgroundWork_audioanalysis;
-        Eldelin.Broker.Api.ReTagExtractStatus _backing__Eldelin_Broker_Api_BackgroundWork_retagextract;
-        Eldelin.Broker.Api.ReIdentifyStatus _backing__Eldelin_Broker_Api_BackgroundWork_reidentify;
-        Eldelin.Broker.Api.ServiceLibrarySyncStatus _backing__Eldelin_Broker_Api_BackgroundWork_tidallibrarysync;
-        Eldelin.Broker.Api.ServiceLibrarySyncStatus _backing__Eldelin_Broker_Api_BackgroundWork_qobuzlibrarysync;
-        Eldelin.Broker.Api.ServiceLibrarySyncStatus _backing__Eldelin_Broker_Api_BackgroundWork_kkboxlibrarysync;
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BackgroundOperation> _backing__Eldelin_Broker_Api_BackgroundWork_backgroundoperations;
+          static Event<Action<Zalsabex.Broker.Api.BackgroundWork>> Eldelin_Broker_Api_BackgroundWork_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.BackgroundWork>>();
+        Zalsabex.Broker.Api.ImportStatus _backing__Eldelin_Broker_Api_BackgroundWork_import;
+        Zalsabex.Broker.Api.MetadataImprovementStatus _backing__Eldelin_Broker_Api_BackgroundWork_metadataimprovement;
+        Zalsabex.Broker.Api.MetadataUpdateStatus _backing__Eldelin_Broker_Api_BackgroundWork_metadataupdate;
+        Zalsabex.Broker.Api.AdditionalImageRetrievalStatus _backing__Eldelin_Broker_Api_BackgroundWork_additionalimageretrieval;
+        Zalsabex.Broker.Api.AudioAnalysisStatus _backing__Eldelin_Broker_Api_BackgroundWork_audioanalysis;
+        Zalsabex.Broker.Api.ReTagExtractStatus _backing__Eldelin_Broker_Api_BackgroundWork_retagextract;
+        Zalsabex.Broker.Api.ReIdentifyStatus _backing__Eldelin_Broker_Api_BackgroundWork_reidentify;
+        Zalsabex.Broker.Api.ServiceLibrarySyncStatus _backing__Eldelin_Broker_Api_BackgroundWork_tidallibrarysync;
+        Zalsabex.Broker.Api.ServiceLibrarySyncStatus _backing__Eldelin_Broker_Api_BackgroundWork_qobuzlibrarysync;
+        Zalsabex.Broker.Api.ServiceLibrarySyncStatus _backing__Eldelin_Broker_Api_BackgroundWork_kkboxlibrarysync;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BackgroundOperation> _backing__Eldelin_Broker_Api_BackgroundWork_backgroundoperations;
         bool _backing__Eldelin_Broker_Api_BackgroundWork_backgroundworkschedulingenabled;
         bool _backing__Eldelin_Broker_Api_BackgroundWork_iswithinmaintenancewindow;
         /// <summary>
@@ -121,37 +124,37 @@ public class Eldelin_Broker_Api_BackgroundWork_Proxy : SharedObject<Eldelin_Brok
                   switch ( p.LocalId ) {
 
 case 1: {
- _backing__Eldelin_Broker_Api_BackgroundWork_import =(Eldelin.Broker.Api.ImportStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_import =(Zalsabex.Broker.Api.ImportStatus)_cx.GetObject(r,ref pos);
 } break;
 case 2: {
- _backing__Eldelin_Broker_Api_BackgroundWork_metadataimprovement =(Eldelin.Broker.Api.MetadataImprovementStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_metadataimprovement =(Zalsabex.Broker.Api.MetadataImprovementStatus)_cx.GetObject(r,ref pos);
 } break;
 case 3: {
- _backing__Eldelin_Broker_Api_BackgroundWork_metadataupdate =(Eldelin.Broker.Api.MetadataUpdateStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_metadataupdate =(Zalsabex.Broker.Api.MetadataUpdateStatus)_cx.GetObject(r,ref pos);
 } break;
 case 4: {
- _backing__Eldelin_Broker_Api_BackgroundWork_additionalimageretrieval =(Eldelin.Broker.Api.AdditionalImageRetrievalStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_additionalimageretrieval =(Zalsabex.Broker.Api.AdditionalImageRetrievalStatus)_cx.GetObject(r,ref pos);
 } break;
 case 5: {
- _backing__Eldelin_Broker_Api_BackgroundWork_audioanalysis =(Eldelin.Broker.Api.AudioAnalysisStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_audioanalysis =(Zalsabex.Broker.Api.AudioAnalysisStatus)_cx.GetObject(r,ref pos);
 } break;
 case 6: {
- _backing__Eldelin_Broker_Api_BackgroundWork_retagextract =(Eldelin.Broker.Api.ReTagExtractStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_retagextract =(Zalsabex.Broker.Api.ReTagExtractStatus)_cx.GetObject(r,ref pos);
 } break;
 case 7: {
- _backing__Eldelin_Broker_Api_BackgroundWork_reidentify =(Eldelin.Broker.Api.ReIdentifyStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_reidentify =(Zalsabex.Broker.Api.ReIdentifyStatus)_cx.GetObject(r,ref pos);
 } break;
 case 8: {
- _backing__Eldelin_Broker_Api_BackgroundWork_tidallibrarysync =(Eldelin.Broker.Api.ServiceLibrarySyncStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_tidallibrarysync =(Zalsabex.Broker.Api.ServiceLibrarySyncStatus)_cx.GetObject(r,ref pos);
 } break;
 case 9: {
- _backing__Eldelin_Broker_Api_BackgroundWork_qobuzlibrarysync =(Eldelin.Broker.Api.ServiceLibrarySyncStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_qobuzlibrarysync =(Zalsabex.Broker.Api.ServiceLibrarySyncStatus)_cx.GetObject(r,ref pos);
 } break;
 case 10: {
- _backing__Eldelin_Broker_Api_BackgroundWork_kkboxlibrarysync =(Eldelin.Broker.Api.ServiceLibrarySyncStatus)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_kkboxlibrarysync =(Zalsabex.Broker.Api.ServiceLibrarySyncStatus)_cx.GetObject(r,ref pos);
 } break;
 case 11: {
- _backing__Eldelin_Broker_Api_BackgroundWork_backgroundoperations =(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BackgroundOperation>)_cx.GetObject(r,ref pos);
+ _backing__Eldelin_Broker_Api_BackgroundWork_backgroundoperations =(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BackgroundOperation>)_cx.GetObject(r,ref pos);
 } break;
 case 12: {
  _backing__Eldelin_Broker_Api_BackgroundWork_backgroundworkschedulingenabled =RemotingUtils.ReadBoolean(r,ref pos);
@@ -183,7 +186,7 @@ p.Skip(r, ref pos);
               // notified after every field has been read, so a handler always observes a complete
               // state.
               if (!initial) {
-                 FireEvent(Eldelin_Broker_Api_BackgroundWork_ChangedEvent, h => h((Eldelin.Broker.Api.BackgroundWork)this));
+                 FireEvent(Eldelin_Broker_Api_BackgroundWork_ChangedEvent, h => h((Zalsabex.Broker.Api.BackgroundWork)this));
               }
           }
 
@@ -196,7 +199,7 @@ p.Skip(r, ref pos);
               }
           }
 
-          event Action<Eldelin.Broker.Api.BackgroundWork> Eldelin.Broker.Api.BackgroundWork.Changed {
+          event Action<Zalsabex.Broker.Api.BackgroundWork> Zalsabex.Broker.Api.BackgroundWork.Changed {
               add    { AddHandler(   Eldelin_Broker_Api_BackgroundWork_ChangedEvent, value); }
               remove { RemoveHandler(Eldelin_Broker_Api_BackgroundWork_ChangedEvent, value); }
           }
@@ -207,7 +210,7 @@ p.Skip(r, ref pos);
                   /// has processed it; the snooze shows up here only when a later update sets
                   /// IsAlertSnoozed and SnoozeUntil.
                   /// </summary>
-                  void Eldelin.Broker.Api.BackgroundWork.SnoozeAlert() {
+                  void Zalsabex.Broker.Api.BackgroundWork.SnoozeAlert() {
                       Post(clientcx => {
                           // The method takes no arguments, so the payload sent is the empty
                           // contents of the stream.
@@ -220,7 +223,7 @@ p.Skip(r, ref pos);
                   }
               
 
-          Eldelin.Broker.Api.ImportStatus Eldelin.Broker.Api.BackgroundWork.Import {
+          Zalsabex.Broker.Api.ImportStatus Zalsabex.Broker.Api.BackgroundWork.Import {
                   get {
                       // Every getter goes through Read so it sees a consistent snapshot instead of
                       // a half-applied update.
@@ -229,112 +232,112 @@ p.Skip(r, ref pos);
           }
         
 
-          Eldelin.Broker.Api.MetadataImprovementStatus Eldelin.Broker.Api.BackgroundWork.MetadataImprovement {
+          Zalsabex.Broker.Api.MetadataImprovementStatus Zalsabex.Broker.Api.BackgroundWork.MetadataImprovement {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_metadataimprovement);
                   }
           }
         
 
-          Eldelin.Broker.Api.MetadataUpdateStatus Eldelin.Broker.Api.BackgroundWork.MetadataUpdate {
+          Zalsabex.Broker.Api.MetadataUpdateStatus Zalsabex.Broker.Api.BackgroundWork.MetadataUpdate {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_metadataupdate);
                   }
           }
         
 
-          Eldelin.Broker.Api.AdditionalImageRetrievalStatus Eldelin.Broker.Api.BackgroundWork.AdditionalImageRetrieval {
+          Zalsabex.Broker.Api.AdditionalImageRetrievalStatus Zalsabex.Broker.Api.BackgroundWork.AdditionalImageRetrieval {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_additionalimageretrieval);
                   }
           }
         
 
-          Eldelin.Broker.Api.AudioAnalysisStatus Eldelin.Broker.Api.BackgroundWork.AudioAnalysis {
+          Zalsabex.Broker.Api.AudioAnalysisStatus Zalsabex.Broker.Api.BackgroundWork.AudioAnalysis {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_audioanalysis);
                   }
           }
         
 
-          Eldelin.Broker.Api.ReTagExtractStatus Eldelin.Broker.Api.BackgroundWork.ReTagExtract {
+          Zalsabex.Broker.Api.ReTagExtractStatus Zalsabex.Broker.Api.BackgroundWork.ReTagExtract {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_retagextract);
                   }
           }
         
 
-          Eldelin.Broker.Api.ReIdentifyStatus Eldelin.Broker.Api.BackgroundWork.ReIdentify {
+          Zalsabex.Broker.Api.ReIdentifyStatus Zalsabex.Broker.Api.BackgroundWork.ReIdentify {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_reidentify);
                   }
           }
         
 
-          Eldelin.Broker.Api.ServiceLibrarySyncStatus Eldelin.Broker.Api.BackgroundWork.TidalLibrarySync {
+          Zalsabex.Broker.Api.ServiceLibrarySyncStatus Zalsabex.Broker.Api.BackgroundWork.TidalLibrarySync {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_tidallibrarysync);
                   }
           }
         
 
-          Eldelin.Broker.Api.ServiceLibrarySyncStatus Eldelin.Broker.Api.BackgroundWork.QobuzLibrarySync {
+          Zalsabex.Broker.Api.ServiceLibrarySyncStatus Zalsabex.Broker.Api.BackgroundWork.QobuzLibrarySync {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_qobuzlibrarysync);
                   }
           }
         
 
-          Eldelin.Broker.Api.ServiceLibrarySyncStatus Eldelin.Broker.Api.BackgroundWork.KKBoxLibrarySync {
+          Zalsabex.Broker.Api.ServiceLibrarySyncStatus Zalsabex.Broker.Api.BackgroundWork.KKBoxLibrarySync {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_kkboxlibrarysync);
                   }
           }
         
 
-          Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.BackgroundOperation> Eldelin.Broker.Api.BackgroundWork.BackgroundOperations {
+          Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.BackgroundOperation> Zalsabex.Broker.Api.BackgroundWork.BackgroundOperations {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_backgroundoperations);
                   }
           }
         
 
-          bool Eldelin.Broker.Api.BackgroundWork.BackgroundWorkSchedulingEnabled {
+          bool Zalsabex.Broker.Api.BackgroundWork.BackgroundWorkSchedulingEnabled {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_backgroundworkschedulingenabled);
                   }
           }
         
 
-          bool Eldelin.Broker.Api.BackgroundWork.IsWithinMaintenanceWindow {
+          bool Zalsabex.Broker.Api.BackgroundWork.IsWithinMaintenanceWindow {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_iswithinmaintenancewindow);
                   }
           }
         
 
-          System.DateTime? Eldelin.Broker.Api.BackgroundWork.LastSuccessfulMaintenanceRun {
+          System.DateTime? Zalsabex.Broker.Api.BackgroundWork.LastSuccessfulMaintenanceRun {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_lastsuccessfulmaintenancerun);
                   }
           }
         
 
-          System.DateTime? Eldelin.Broker.Api.BackgroundWork.LastSuccessfulMaintenanceRunUtc {
+          System.DateTime? Zalsabex.Broker.Api.BackgroundWork.LastSuccessfulMaintenanceRunUtc {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_lastsuccessfulmaintenancerunutc);
                   }
           }
         
 
-          bool Eldelin.Broker.Api.BackgroundWork.IsAlertSnoozed {
+          bool Zalsabex.Broker.Api.BackgroundWork.IsAlertSnoozed {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_isalertsnoozed);
                   }
           }
         
 
-          System.DateTime? Eldelin.Broker.Api.BackgroundWork.SnoozeUntil {
+          System.DateTime? Zalsabex.Broker.Api.BackgroundWork.SnoozeUntil {
                   get {
                       return Read(self => self._backing__Eldelin_Broker_Api_BackgroundWork_snoozeuntil);
                   }

@@ -3,16 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_Backups_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Backups
+public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_Backups_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Backups
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AutomaticBackupDestination> _backing__Eldelin_Broker_Api_Backups_automaticbackups;
-    Eldelin.Broker.Api.ImmediateBackupDestination _backing__Eldelin_Broker_Api_Backups_immediatebackup;
-    Eldelin.Broker.Api.RestoreStatus _backing__Eldelin_Broker_Api_Backups_restoreprogress;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutomaticBackupDestination> _backing__Eldelin_Broker_Api_Backups_automaticbackups;
+    Zalsabex.Broker.Api.ImmediateBackupDestination _backing__Eldelin_Broker_Api_Backups_immediatebackup;
+    Zalsabex.Broker.Api.RestoreStatus _backing__Eldelin_Broker_Api_Backups_restoreprogress;
     bool _backing__Eldelin_Broker_Api_Backups_isrestorebackup2supported;
 
     internal Eldelin_Broker_Api_Backups_Proxy(IRemotingContext cx, long oid)
@@ -64,13 +67,13 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
             var p = props[id];
             switch (p.LocalId) {
             case 1:
-                _backing__Eldelin_Broker_Api_Backups_automaticbackups = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AutomaticBackupDestination>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Backups_automaticbackups = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutomaticBackupDestination>)_cx.GetObject(r, ref pos);
                 break;
             case 2:
-                _backing__Eldelin_Broker_Api_Backups_immediatebackup = (Eldelin.Broker.Api.ImmediateBackupDestination)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Backups_immediatebackup = (Zalsabex.Broker.Api.ImmediateBackupDestination)_cx.GetObject(r, ref pos);
                 break;
             case 3:
-                _backing__Eldelin_Broker_Api_Backups_restoreprogress = (Eldelin.Broker.Api.RestoreStatus)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Backups_restoreprogress = (Zalsabex.Broker.Api.RestoreStatus)_cx.GetObject(r, ref pos);
                 break;
             case 4:
                 _backing__Eldelin_Broker_Api_Backups_isrestorebackup2supported = RemotingUtils.ReadBoolean(r, ref pos);
@@ -104,13 +107,13 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
 
     #region Method implementations
 
-    event Action<Eldelin.Broker.Api.Backups> Eldelin.Broker.Api.Backups.Changed
+    event Action<Zalsabex.Broker.Api.Backups> Zalsabex.Broker.Api.Backups.Changed
     {
         add { AddHandler(Eldelin_Broker_Api_Backups_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_Backups_ChangedEvent, value); }
     }
 
-    void Eldelin.Broker.Api.Backups.AddAutomaticBackupDestination(Eldelin.Broker.Api.AutomaticBackupDestinationConfig config, ResultCallback<Eldelin.Broker.Api.AutomaticBackupDestination> cb_result)
+    void Zalsabex.Broker.Api.Backups.AddAutomaticBackupDestination(Zalsabex.Broker.Api.AutomaticBackupDestinationConfig config, ResultCallback<Zalsabex.Broker.Api.AutomaticBackupDestination> cb_result)
     {
         // The request is built and sent inside Post, on the remoting thread. Each callback is then
         // posted back through clientcx, so callers get results on their own context.
@@ -126,21 +129,21 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
                 if (result.IsSuccess) {
                     var r_cb_0 = 0;
                     var retbuf_cb_0 = result.Value;
-                    var ret = (Eldelin.Broker.Api.AutomaticBackupDestination)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
+                    var ret = (Zalsabex.Broker.Api.AutomaticBackupDestination)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
                     // When no callback is given, the reply is still decoded but then dropped.
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AutomaticBackupDestination>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AutomaticBackupDestination>(ret)));
                 }
                 else
                 {
                     // A failed call is handed on as a typed failure carrying the same result, so
                     // the caller sees the remote error.
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AutomaticBackupDestination>((Result)result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AutomaticBackupDestination>((Result)result)));
                 }
             }
         });
     }
 
-    void Eldelin.Broker.Api.Backups.RemoveAutomaticBackupDestination(Eldelin.Broker.Api.AutomaticBackupDestination destination, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Backups.RemoveAutomaticBackupDestination(Zalsabex.Broker.Api.AutomaticBackupDestination destination, ResultCallback cb_result)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -150,7 +153,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
         });
     }
 
-    void Eldelin.Broker.Api.Backups.EditAutomaticBackupDestination(Eldelin.Broker.Api.AutomaticBackupDestination destination, Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig config, ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Backups.EditAutomaticBackupDestination(Zalsabex.Broker.Api.AutomaticBackupDestination destination, Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig config, ResultCallback cb_result)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -163,7 +166,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
         });
     }
 
-    void Eldelin.Broker.Api.Backups.StartAutomaticBackupNow(Eldelin.Broker.Api.AutomaticBackupDestination dest)
+    void Zalsabex.Broker.Api.Backups.StartAutomaticBackupNow(Zalsabex.Broker.Api.AutomaticBackupDestination dest)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -175,7 +178,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
         });
     }
 
-    void Eldelin.Broker.Api.Backups.StartImmediateBackupNow(Eldelin.Broker.Api.FileSystemEntry Location)
+    void Zalsabex.Broker.Api.Backups.StartImmediateBackupNow(Zalsabex.Broker.Api.FileSystemEntry Location)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -185,7 +188,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
         });
     }
 
-    void Eldelin.Broker.Api.Backups.GetRestoreItems(Eldelin.Broker.Api.FileSystemEntry location, ResultCallback<IList<Eldelin.Broker.Api.RestoreItem>> cb_result)
+    void Zalsabex.Broker.Api.Backups.GetRestoreItems(Zalsabex.Broker.Api.FileSystemEntry location, ResultCallback<IList<Zalsabex.Broker.Api.RestoreItem>> cb_result)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -203,22 +206,22 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
                     var count_cb_0 = RemotingUtils.ReadInteger(retbuf_cb_0, ref r_cb_0);
                     // The count sets the list's capacity and the loop bound. A count of zero
                     // yields an empty list, not a failure.
-                    IList<Eldelin.Broker.Api.RestoreItem> retlist_cb_0 = new List<Eldelin.Broker.Api.RestoreItem>(count_cb_0);
+                    IList<Zalsabex.Broker.Api.RestoreItem> retlist_cb_0 = new List<Zalsabex.Broker.Api.RestoreItem>(count_cb_0);
                     for (int i_cb_0 = 0; i_cb_0 < count_cb_0; ++i_cb_0) {
-                        var ret = (Eldelin.Broker.Api.RestoreItem)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
+                        var ret = (Zalsabex.Broker.Api.RestoreItem)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
                         retlist_cb_0.Add(ret);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.RestoreItem>>(retlist_cb_0)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.RestoreItem>>(retlist_cb_0)));
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.RestoreItem>>((Result)result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.RestoreItem>>((Result)result)));
                 }
             }
         });
     }
 
-    void Eldelin.Broker.Api.Backups.RestoreBackup(Eldelin.Broker.Api.FileSystemEntry location, string machineid, string backupname, ResultCallback<Eldelin.Broker.Api.BackupStatus> cb_result)
+    void Zalsabex.Broker.Api.Backups.RestoreBackup(Zalsabex.Broker.Api.FileSystemEntry location, string machineid, string backupname, ResultCallback<Zalsabex.Broker.Api.BackupStatus> cb_result)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -234,12 +237,12 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
                 if (result.IsSuccess) {
                     var r_cb_0 = 0;
                     var retbuf_cb_0 = result.Value;
-                    var ret = (Eldelin.Broker.Api.BackupStatus)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.BackupStatus>(ret)));
+                    var ret = (Zalsabex.Broker.Api.BackupStatus)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.BackupStatus>(ret)));
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.BackupStatus>((Result)result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.BackupStatus>((Result)result)));
                 }
             }
         });
@@ -249,7 +252,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
     /// This sends the same arguments as RestoreBackup but waits for no reply.
     /// IsRestoreBackup2Supported reports whether the server offers it.
     /// </summary>
-    void Eldelin.Broker.Api.Backups.RestoreBackup2(Eldelin.Broker.Api.FileSystemEntry location, string machineid, string backupname)
+    void Zalsabex.Broker.Api.Backups.RestoreBackup2(Zalsabex.Broker.Api.FileSystemEntry location, string machineid, string backupname)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -261,7 +264,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
         });
     }
 
-    void Eldelin.Broker.Api.Backups.ClearRestoreProgress()
+    void Zalsabex.Broker.Api.Backups.ClearRestoreProgress()
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -271,7 +274,7 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
         });
     }
 
-    void Eldelin.Broker.Api.Backups.RemoveBackup(Eldelin.Broker.Api.FileSystemEntry location, string machineid, string backupname, ResultCallback<Eldelin.Broker.Api.BackupStatus> cb_result)
+    void Zalsabex.Broker.Api.Backups.RemoveBackup(Zalsabex.Broker.Api.FileSystemEntry location, string machineid, string backupname, ResultCallback<Zalsabex.Broker.Api.BackupStatus> cb_result)
     {
         Post(clientcx => {
             using (var ms_cb_0 = new MemoryStream()) {
@@ -285,12 +288,12 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
                 if (result.IsSuccess) {
                     var r_cb_0 = 0;
                     var retbuf_cb_0 = result.Value;
-                    var ret = (Eldelin.Broker.Api.BackupStatus)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.BackupStatus>(ret)));
+                    var ret = (Zalsabex.Broker.Api.BackupStatus)_cx.GetObject(retbuf_cb_0, ref r_cb_0);
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.BackupStatus>(ret)));
                 }
                 else
                 {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.BackupStatus>((Result)result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.BackupStatus>((Result)result)));
                 }
             }
         });
@@ -302,16 +305,16 @@ public class Eldelin_Broker_Api_Backups_Proxy : SharedObject<Eldelin_Broker_Api_
     /// Each getter reads through Read, which returns the field as it stands in the current
     /// snapshot. Before the first fill, or after a Reset, it can be null.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AutomaticBackupDestination> Eldelin.Broker.Api.Backups.AutomaticBackups { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_automaticbackups); } }
-    Eldelin.Broker.Api.ImmediateBackupDestination Eldelin.Broker.Api.Backups.ImmediateBackup { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_immediatebackup); } }
-    Eldelin.Broker.Api.RestoreStatus Eldelin.Broker.Api.Backups.RestoreProgress { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_restoreprogress); } }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutomaticBackupDestination> Zalsabex.Broker.Api.Backups.AutomaticBackups { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_automaticbackups); } }
+    Zalsabex.Broker.Api.ImmediateBackupDestination Zalsabex.Broker.Api.Backups.ImmediateBackup { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_immediatebackup); } }
+    Zalsabex.Broker.Api.RestoreStatus Zalsabex.Broker.Api.Backups.RestoreProgress { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_restoreprogress); } }
     /// <summary>
     /// This is false until the server reports support.
     /// </summary>
-    bool Eldelin.Broker.Api.Backups.IsRestoreBackup2Supported { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_isrestorebackup2supported); } }
+    bool Zalsabex.Broker.Api.Backups.IsRestoreBackup2Supported { get { return Read(self => self._backing__Eldelin_Broker_Api_Backups_isrestorebackup2supported); } }
     #endregion Properties
 
     #region Events and event sources
-    static Event<Action<Eldelin.Broker.Api.Backups>> Eldelin_Broker_Api_Backups_ChangedEvent = new Event<Action<Eldelin.Broker.Api.Backups>>();
+    static Event<Action<Zalsabex.Broker.Api.Backups>> Eldelin_Broker_Api_Backups_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Backups>>();
     #endregion Events and event sources
 }

@@ -2,9 +2,8 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for BalanceSignalPathElement, with numeric Value as id 1 and text StringValue as id 2.
@@ -57,7 +56,7 @@ public class Eldelin_Broker_Api_BalanceSignalPathElement_Adapter : ITypeAdapter
 		switch (methodid)
 		{
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

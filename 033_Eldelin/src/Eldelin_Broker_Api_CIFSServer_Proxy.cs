@@ -3,20 +3,23 @@ using System.IO;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Client-side mirror of one remote server object. Its fields are filled from wire data by
 /// Populate, and its calls are forwarded to the remote object identified by _oid.
 /// </summary>
-public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Api_CIFSServer_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.CIFSServer {
+public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Api_CIFSServer_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.CIFSServer {
     readonly IRemotingContext _cx;
     readonly long _oid;
     string _backing__Eldelin_Broker_Api_CIFSServer_servername = null;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSShare> _backing__Eldelin_Broker_Api_CIFSServer_sharelist = null;
-    Eldelin.Broker.Api.CIFSLoginStatus _backing__Eldelin_Broker_Api_CIFSServer_loginstatus = default(Eldelin.Broker.Api.CIFSLoginStatus);
-    Eldelin.Broker.Api.ShareListStatus _backing__Eldelin_Broker_Api_CIFSServer_liststatus = default(Eldelin.Broker.Api.ShareListStatus);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSShare> _backing__Eldelin_Broker_Api_CIFSServer_sharelist = null;
+    Zalsabex.Broker.Api.CIFSLoginStatus _backing__Eldelin_Broker_Api_CIFSServer_loginstatus = default(Zalsabex.Broker.Api.CIFSLoginStatus);
+    Zalsabex.Broker.Api.ShareListStatus _backing__Eldelin_Broker_Api_CIFSServer_liststatus = default(Zalsabex.Broker.Api.ShareListStatus);
     
     internal Eldelin_Broker_Api_CIFSServer_Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -38,8 +41,8 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
     internal void Reset() {
         _backing__Eldelin_Broker_Api_CIFSServer_servername = null;
         _backing__Eldelin_Broker_Api_CIFSServer_sharelist = null;
-        _backing__Eldelin_Broker_Api_CIFSServer_loginstatus = default(Eldelin.Broker.Api.CIFSLoginStatus);
-        _backing__Eldelin_Broker_Api_CIFSServer_liststatus = default(Eldelin.Broker.Api.ShareListStatus);
+        _backing__Eldelin_Broker_Api_CIFSServer_loginstatus = default(Zalsabex.Broker.Api.CIFSLoginStatus);
+        _backing__Eldelin_Broker_Api_CIFSServer_liststatus = default(Zalsabex.Broker.Api.ShareListStatus);
     }
     
     /// <summary>
@@ -68,15 +71,15 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
                     break;
                 }
                 case 2: {
-                    _backing__Eldelin_Broker_Api_CIFSServer_sharelist = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSShare>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_CIFSServer_sharelist = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSShare>)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 3: {
-                    _backing__Eldelin_Broker_Api_CIFSServer_loginstatus = (Eldelin.Broker.Api.CIFSLoginStatus) RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_CIFSServer_loginstatus = (Zalsabex.Broker.Api.CIFSLoginStatus) RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 }
                 case 4: {
-                    _backing__Eldelin_Broker_Api_CIFSServer_liststatus = (Eldelin.Broker.Api.ShareListStatus) RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_CIFSServer_liststatus = (Zalsabex.Broker.Api.ShareListStatus) RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 }
                 default: {                    
@@ -91,7 +94,7 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
         if (!initial) {
             // There is one change notification per populate, fired only after all fields are
             // written. Handlers therefore never see a half-updated object.
-            FireEvent<Action<Eldelin.Broker.Api.CIFSServer>>(Eldelin_Broker_Api_CIFSServer_ChangedEvent, h => h.Invoke(this));
+            FireEvent<Action<Zalsabex.Broker.Api.CIFSServer>>(Eldelin_Broker_Api_CIFSServer_ChangedEvent, h => h.Invoke(this));
         }
     }
     
@@ -105,7 +108,7 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
         }
     }
     
-    event Action<Eldelin.Broker.Api.CIFSServer> Eldelin.Broker.Api.CIFSServer.Changed {
+    event Action<Zalsabex.Broker.Api.CIFSServer> Zalsabex.Broker.Api.CIFSServer.Changed {
         add {
             AddHandler(Eldelin_Broker_Api_CIFSServer_ChangedEvent, value);
         }
@@ -118,9 +121,9 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
     /// The event key is static and shared by every instance. AddHandler and FireEvent are expected
     /// to keep handlers apart per object.
     /// </summary>
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.CIFSServer>> Eldelin_Broker_Api_CIFSServer_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.CIFSServer>>();
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.CIFSServer>> Eldelin_Broker_Api_CIFSServer_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.CIFSServer>>();
     
-    void Eldelin.Broker.Api.CIFSServer.Login(String username, String password, String workgroup, ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.CIFSServer.Login(String username, String password, String workgroup, ResultCallback cb_result) {
         // The call is built on the owning thread, and its result is posted back to the caller's
         // context. A null callback is allowed and just drops the result.
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx) { 
@@ -137,7 +140,7 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
         }); 
     }
     
-    void Eldelin.Broker.Api.CIFSServer.GetCIFSConfigForShare(Eldelin.Broker.Api.CIFSShare share, ResultCallback<Eldelin.Broker.Api.CIFSConfig> cb_result) {
+    void Zalsabex.Broker.Api.CIFSServer.GetCIFSConfigForShare(Zalsabex.Broker.Api.CIFSShare share, ResultCallback<Zalsabex.Broker.Api.CIFSConfig> cb_result) {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx) { 
             using (MemoryStream msg = new MemoryStream()) {
                 // The share is sent by reference through the context, not as a copy of its fields.
@@ -148,17 +151,17 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
                     if (result.IsSuccess) { 
                         int pos = 0;
                         byte[] bytes = result.Value;
-                        var ret = (Eldelin.Broker.Api.CIFSConfig)_cx.GetObject(bytes, ref pos);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.CIFSConfig>(ret))); 
+                        var ret = (Zalsabex.Broker.Api.CIFSConfig)_cx.GetObject(bytes, ref pos);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.CIFSConfig>(ret))); 
                     } else { 
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.CIFSConfig>(result))); 
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.CIFSConfig>(result))); 
                     }
                 });
             }
         }); 
     }
     
-    void Eldelin.Broker.Api.CIFSServer.Refresh(ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.CIFSServer.Refresh(ResultCallback cb_result) {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx) { 
             using (var msg = new MemoryStream()) {
                 // Method 1116 takes no arguments, so an empty payload is sent.
@@ -171,8 +174,8 @@ public class Eldelin_Broker_Api_CIFSServer_Proxy: SharedObject<Eldelin_Broker_Ap
     /// The getters go through Read so callers get a consistent snapshot while Populate may be
     /// writing.
     /// </summary>
-    string Eldelin.Broker.Api.CIFSServer.ServerName { get { return Read<string>(self => self._backing__Eldelin_Broker_Api_CIFSServer_servername); } } 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSShare> Eldelin.Broker.Api.CIFSServer.ShareList { get { return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSShare>>(self => self._backing__Eldelin_Broker_Api_CIFSServer_sharelist); } } 
-    Eldelin.Broker.Api.CIFSLoginStatus Eldelin.Broker.Api.CIFSServer.LoginStatus { get { return Read<Eldelin.Broker.Api.CIFSLoginStatus>(self => self._backing__Eldelin_Broker_Api_CIFSServer_loginstatus); } } 
-    Eldelin.Broker.Api.ShareListStatus Eldelin.Broker.Api.CIFSServer.ListStatus { get { return Read<Eldelin.Broker.Api.ShareListStatus>(self => self._backing__Eldelin_Broker_Api_CIFSServer_liststatus); } } 
+    string Zalsabex.Broker.Api.CIFSServer.ServerName { get { return Read<string>(self => self._backing__Eldelin_Broker_Api_CIFSServer_servername); } } 
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSShare> Zalsabex.Broker.Api.CIFSServer.ShareList { get { return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSShare>>(self => self._backing__Eldelin_Broker_Api_CIFSServer_sharelist); } } 
+    Zalsabex.Broker.Api.CIFSLoginStatus Zalsabex.Broker.Api.CIFSServer.LoginStatus { get { return Read<Zalsabex.Broker.Api.CIFSLoginStatus>(self => self._backing__Eldelin_Broker_Api_CIFSServer_loginstatus); } } 
+    Zalsabex.Broker.Api.ShareListStatus Zalsabex.Broker.Api.CIFSServer.ListStatus { get { return Read<Zalsabex.Broker.Api.ShareListStatus>(self => self._backing__Eldelin_Broker_Api_CIFSServer_liststatus); } } 
 }

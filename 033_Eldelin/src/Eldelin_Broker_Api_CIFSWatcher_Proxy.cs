@@ -3,18 +3,21 @@ using System.IO;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Client-side mirror of the remote watcher. It holds the server list and scan status and forwards
 /// scan requests to the remote side.
 /// </summary>
-public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_Api_CIFSWatcher_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.CIFSWatcher {
+public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_Api_CIFSWatcher_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.CIFSWatcher {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer> _backing__Eldelin_Broker_Api_CIFSWatcher_servers = null;
-    Eldelin.Broker.Api.ScanStatus _backing__Eldelin_Broker_Api_CIFSWatcher_status = default(Eldelin.Broker.Api.ScanStatus);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer> _backing__Eldelin_Broker_Api_CIFSWatcher_servers = null;
+    Zalsabex.Broker.Api.ScanStatus _backing__Eldelin_Broker_Api_CIFSWatcher_status = default(Zalsabex.Broker.Api.ScanStatus);
     
     internal Eldelin_Broker_Api_CIFSWatcher_Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -31,7 +34,7 @@ public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_A
     
     internal void Reset() {
         _backing__Eldelin_Broker_Api_CIFSWatcher_servers = null;
-        _backing__Eldelin_Broker_Api_CIFSWatcher_status = default(Eldelin.Broker.Api.ScanStatus);
+        _backing__Eldelin_Broker_Api_CIFSWatcher_status = default(Zalsabex.Broker.Api.ScanStatus);
     }
     
     /// <summary>
@@ -52,11 +55,11 @@ public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_A
                 case 1: {
                     // The servers list is resolved through the context, which may hand back
                     // proxies for each server.
-                    _backing__Eldelin_Broker_Api_CIFSWatcher_servers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_CIFSWatcher_servers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer>)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 2: {
-                    _backing__Eldelin_Broker_Api_CIFSWatcher_status = (Eldelin.Broker.Api.ScanStatus) RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_CIFSWatcher_status = (Zalsabex.Broker.Api.ScanStatus) RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 }
                 default: {                    
@@ -68,7 +71,7 @@ public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_A
         // if this is an initial population we haven't been published so don't fire events
         if (!initial) {
             // Changed fires once, only after both fields have been set.
-            FireEvent<Action<Eldelin.Broker.Api.CIFSWatcher>>(Eldelin_Broker_Api_CIFSWatcher_ChangedEvent, h => h.Invoke(this));
+            FireEvent<Action<Zalsabex.Broker.Api.CIFSWatcher>>(Eldelin_Broker_Api_CIFSWatcher_ChangedEvent, h => h.Invoke(this));
         }
     }
     
@@ -81,7 +84,7 @@ public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_A
         }
     }
     
-    event Action<Eldelin.Broker.Api.CIFSWatcher> Eldelin.Broker.Api.CIFSWatcher.Changed {
+    event Action<Zalsabex.Broker.Api.CIFSWatcher> Zalsabex.Broker.Api.CIFSWatcher.Changed {
         add {
             AddHandler(Eldelin_Broker_Api_CIFSWatcher_ChangedEvent, value);
         }
@@ -90,13 +93,13 @@ public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_A
         }
     }
     
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.CIFSWatcher>> Eldelin_Broker_Api_CIFSWatcher_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.CIFSWatcher>>();
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.CIFSWatcher>> Eldelin_Broker_Api_CIFSWatcher_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.CIFSWatcher>>();
     
     /// <summary>
     /// The scan is fire-and-forget: no callback is taken and method 1113 is sent with an empty
     /// payload. Results show up later through Status and Servers updates.
     /// </summary>
-    void Eldelin.Broker.Api.CIFSWatcher.Scan() {
+    void Zalsabex.Broker.Api.CIFSWatcher.Scan() {
         Post(delegate(Eldelin.Concurrency.ClientContext clientcx) { 
             using (var msg = new MemoryStream()) {
                     _cx.CallMethod(_oid, 1113, msg.ToArray());
@@ -104,6 +107,6 @@ public class Eldelin_Broker_Api_CIFSWatcher_Proxy: SharedObject<Eldelin_Broker_A
         }); 
     }
      
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer> Eldelin.Broker.Api.CIFSWatcher.Servers { get { return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CIFSServer>>(self => self._backing__Eldelin_Broker_Api_CIFSWatcher_servers); } } 
-    Eldelin.Broker.Api.ScanStatus Eldelin.Broker.Api.CIFSWatcher.Status { get { return Read<Eldelin.Broker.Api.ScanStatus>(self => self._backing__Eldelin_Broker_Api_CIFSWatcher_status); } } 
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer> Zalsabex.Broker.Api.CIFSWatcher.Servers { get { return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CIFSServer>>(self => self._backing__Eldelin_Broker_Api_CIFSWatcher_servers); } } 
+    Zalsabex.Broker.Api.ScanStatus Zalsabex.Broker.Api.CIFSWatcher.Status { get { return Read<Zalsabex.Broker.Api.ScanStatus>(self => self._backing__Eldelin_Broker_Api_CIFSWatcher_status); } } 
 }

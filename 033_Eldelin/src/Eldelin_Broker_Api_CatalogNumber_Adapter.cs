@@ -3,14 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for CatalogNumber; fields 1 to 3 are written only when set and ended by a 0 id.
@@ -25,12 +20,12 @@ public class Eldelin_Broker_Api_CatalogNumber_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.CatalogNumber();
+        return new Zalsabex.Broker.Api.CatalogNumber();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.CatalogNumber)obj;
+        var v = (Zalsabex.Broker.Api.CatalogNumber)obj;
         int propid;
         // Fields may come in any order or not at all; a missing field keeps the constructor's
         // value.
@@ -59,7 +54,7 @@ public class Eldelin_Broker_Api_CatalogNumber_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.CatalogNumber) obj;
+        var v = (Zalsabex.Broker.Api.CatalogNumber) obj;
         
         
         if (v.SystemName != null)

@@ -3,13 +3,10 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
 {
@@ -25,7 +22,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
     /// The oid is not used. Every call returns a fresh instance with all properties at their
     /// defaults, and Populate then fills them in.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.ChannelData(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.ChannelData(); }
     /// <summary>
     /// Reads (wire property id, value) pairs until a zero id. props maps each wire id to the local
     /// property number. Properties that are absent keep their current values, so anything Serialize
@@ -33,7 +30,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.ChannelData h = (Eldelin.Broker.Api.ChannelData)obj;
+        Zalsabex.Broker.Api.ChannelData h = (Zalsabex.Broker.Api.ChannelData)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -48,7 +45,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
                 case 2: h.Name = RemotingUtils.ReadString(r, ref pos); break;
                 case 3: h.ImportDate = RemotingUtils.ReadOptionalDateTime(r, ref pos); break;
                 case 4: h.Description = RemotingUtils.ReadString(r, ref pos); break;
-                case 5: h.Image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos); break;
+                case 5: h.Image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos); break;
                 case 6: h.Website = RemotingUtils.ReadString(r, ref pos); break;
                 case 7:
                 {
@@ -109,7 +106,7 @@ public class Eldelin_Broker_Api_ChannelData_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.ChannelData h = (Eldelin.Broker.Api.ChannelData)obj;
+        Zalsabex.Broker.Api.ChannelData h = (Zalsabex.Broker.Api.ChannelData)obj;
         // SerializeProperties()
         if(h.ChannelId != default(System.Sooid))
         {

@@ -1,13 +1,10 @@
 using Base;
 using System.IO;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
 {
@@ -18,14 +15,14 @@ public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
     /// <summary>
     /// Returns an empty criteria object. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.ChannelQueryCriteria(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.ChannelQueryCriteria(); }
     /// <summary>
     /// Reads id/value pairs until a zero id. Ordering is a nested object that is resolved through
     /// the remoting context.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.ChannelQueryCriteria h = (Eldelin.Broker.Api.ChannelQueryCriteria)obj;
+        Zalsabex.Broker.Api.ChannelQueryCriteria h = (Zalsabex.Broker.Api.ChannelQueryCriteria)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -34,7 +31,7 @@ public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
             // DeserializeProperties()
             switch (p.LocalId)
             {
-                case 1: h.Ordering = (Eldelin.Broker.Api.ChannelQueryOrdering)_cx.GetObject(r, ref pos); break;
+                case 1: h.Ordering = (Zalsabex.Broker.Api.ChannelQueryOrdering)_cx.GetObject(r, ref pos); break;
                 case 2: h.TextFilter = RemotingUtils.ReadString(r, ref pos); break;
                 case 3: h.RequireIsPlayed = RemotingUtils.ReadBoolean(r, ref pos); break;
                 case 4: h.RequireInLibrary = RemotingUtils.ReadBoolean(r, ref pos); break;
@@ -51,7 +48,7 @@ public class Eldelin_Broker_Api_ChannelQueryCriteria_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.ChannelQueryCriteria h = (Eldelin.Broker.Api.ChannelQueryCriteria)obj;
+        Zalsabex.Broker.Api.ChannelQueryCriteria h = (Zalsabex.Broker.Api.ChannelQueryCriteria)obj;
         // SerializeProperties()
         if(h.Ordering != null)
         {

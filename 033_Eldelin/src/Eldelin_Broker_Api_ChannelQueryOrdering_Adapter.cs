@@ -1,12 +1,9 @@
 using System.IO;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 using CResultCallbackbyte = Base.ResultCallback<byte[]>;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_ChannelQueryOrdering_Adapter : ITypeAdapter
@@ -18,10 +15,10 @@ public class Eldelin_Broker_Api_ChannelQueryOrdering_Adapter : ITypeAdapter
     /// <summary>
     /// Returns an empty ordering. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.ChannelQueryOrdering(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.ChannelQueryOrdering(); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.ChannelQueryOrdering h = (Eldelin.Broker.Api.ChannelQueryOrdering)obj;
+        Zalsabex.Broker.Api.ChannelQueryOrdering h = (Zalsabex.Broker.Api.ChannelQueryOrdering)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -32,8 +29,8 @@ public class Eldelin_Broker_Api_ChannelQueryOrdering_Adapter : ITypeAdapter
             {
                 // Enums travel as plain integers. A value with no matching named member is still
                 // cast and stored without any check.
-                case 1: h.Ordering = (Eldelin.Broker.Api.ChannelOrdering)RemotingUtils.ReadInteger(r, ref pos); break;
-                case 2: h.Direction = (Eldelin.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos); break;
+                case 1: h.Ordering = (Zalsabex.Broker.Api.ChannelOrdering)RemotingUtils.ReadInteger(r, ref pos); break;
+                case 2: h.Direction = (Zalsabex.Broker.Api.OrderingDirection)RemotingUtils.ReadInteger(r, ref pos); break;
                 default: p.Skip(r, ref pos); break;
             }
         }
@@ -45,14 +42,14 @@ public class Eldelin_Broker_Api_ChannelQueryOrdering_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.ChannelQueryOrdering h = (Eldelin.Broker.Api.ChannelQueryOrdering)obj;
+        Zalsabex.Broker.Api.ChannelQueryOrdering h = (Zalsabex.Broker.Api.ChannelQueryOrdering)obj;
         // SerializeProperties()
-        if(h.Ordering != default(Eldelin.Broker.Api.ChannelOrdering))
+        if(h.Ordering != default(Zalsabex.Broker.Api.ChannelOrdering))
         {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteInteger((int)h.Ordering, stream); 
         }
-        if(h.Direction != default(Eldelin.Broker.Api.OrderingDirection))
+        if(h.Direction != default(Zalsabex.Broker.Api.OrderingDirection))
         {
             RemotingUtils.WriteFlexInt(2, stream);
             RemotingUtils.WriteInteger((int)h.Direction, stream); 

@@ -5,7 +5,7 @@ using Base;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using MusicDb;
 using Zalsabex.Broker.Remoting;
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_Channel_Adapter : ITypeAdapter
     {
         // Only fields holding a non-default value are written, so a reader must treat any absent
         // number as the default: false, null or an all-default id.
-        var src = (Eldelin.Broker.Api.Channel)obj;
+        var src = (Zalsabex.Broker.Api.Channel)obj;
 
         if (src.ChannelId != default(Sooid)) { RemotingUtils.WriteFlexInt(1, stream); RemotingUtils.WriteSooid(src.ChannelId, stream); }
         if (src.Broker != null) { RemotingUtils.WriteFlexInt(2, stream); _cx.PutObject(src.Broker, stream, false); }
@@ -117,12 +117,12 @@ public class Eldelin_Broker_Api_Channel_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var o = (Eldelin.Broker.Api.Channel)obj;
+        var o = (Zalsabex.Broker.Api.Channel)obj;
 
         switch (methodid)
         {
             // no interface methods
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -1,8 +1,11 @@
 using System;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 #pragma warning disable 1591
 
@@ -16,7 +19,7 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
     readonly long             _oid;
 
     Sooid _backing__Eldelin_Broker_Api_Channel_channelid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_Channel_broker;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_Channel_broker;
     Guid _backing__Eldelin_Broker_Api_Channel_contentlocation;
     bool _backing__Eldelin_Broker_Api_Channel_isinlibrary;
     bool _backing__Eldelin_Broker_Api_Channel_iseditable;
@@ -25,7 +28,7 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
     string _backing__Eldelin_Broker_Api_Channel_type;
     DateTime? _backing__Eldelin_Broker_Api_Channel_importdate;
     string _backing__Eldelin_Broker_Api_Channel_description;
-    Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Channel_image;
+    Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Channel_image;
     string _backing__Eldelin_Broker_Api_Channel_website;
     System.Collections.Generic.IList<string> _backing__Eldelin_Broker_Api_Channel_languages;
     string _backing__Eldelin_Broker_Api_Channel_location;
@@ -33,9 +36,9 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
     string _backing__Eldelin_Broker_Api_Channel_band;
     bool? _backing__Eldelin_Broker_Api_Channel_hasadvertising;
     bool? _backing__Eldelin_Broker_Api_Channel_isexplicit;
-    System.Collections.Generic.IList<Eldelin.Broker.Api.RadioCategory> _backing__Eldelin_Broker_Api_Channel_categories;
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.RadioCategory> _backing__Eldelin_Broker_Api_Channel_categories;
     System.Collections.Generic.IList<string> _backing__Eldelin_Broker_Api_Channel_keywords;
-    System.Collections.Generic.IList<Eldelin.Broker.Api.ChannelStream> _backing__Eldelin_Broker_Api_Channel_streams;
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.ChannelStream> _backing__Eldelin_Broker_Api_Channel_streams;
 
     internal Eldelin_Broker_Api_Channel_Proxy(IRemotingContext cx, long oid) {
         _cx  = cx;
@@ -64,7 +67,7 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
     /// added through any instance is invoked for updates to all of them, and it receives the
     /// changed proxy as its argument.
     /// </summary>
-    static Event<Action<Eldelin.Broker.Api.Channel>> Eldelin_Broker_Api_Channel_ChangedEvent = new Event<Action<Eldelin.Broker.Api.Channel>>();
+    static Event<Action<Zalsabex.Broker.Api.Channel>> Eldelin_Broker_Api_Channel_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Channel>>();
 
     /// <summary>
     /// Returns every field to its default. Lists become null rather than empty.
@@ -129,7 +132,7 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
                     _backing__Eldelin_Broker_Api_Channel_channelid = RemotingUtils.ReadSooid(r, ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_Channel_broker = (Eldelin.Broker.Api.Broker) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Channel_broker = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r,ref pos);
                     break;
                 case 3:
                     _backing__Eldelin_Broker_Api_Channel_contentlocation = RemotingUtils.ReadGuid(r,ref pos);
@@ -156,7 +159,7 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
                     _backing__Eldelin_Broker_Api_Channel_description = RemotingUtils.ReadString(r,ref pos);
                     break;
                 case 11:
-                    _backing__Eldelin_Broker_Api_Channel_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Channel_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r,ref pos);
                     break;
                 case 12:
                     _backing__Eldelin_Broker_Api_Channel_website = RemotingUtils.ReadString(r,ref pos);
@@ -197,12 +200,12 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
                 case 19:
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c19 = RemotingUtils.ReadInteger(r,ref pos);
-                    _backing__Eldelin_Broker_Api_Channel_categories = new System.Collections.Generic.List<Eldelin.Broker.Api.RadioCategory>(c19);
+                    _backing__Eldelin_Broker_Api_Channel_categories = new System.Collections.Generic.List<Zalsabex.Broker.Api.RadioCategory>(c19);
                     for (var i=0;i<c19;i++) {
                         // Object references are resolved through the context, which advances pos
                         // by whatever the context consumes. The cast throws InvalidCastException
                         // if the resolved object has a different type.
-                        var i19 = ((Eldelin.Broker.Api.RadioCategory) _cx.GetObject(r,ref pos));
+                        var i19 = ((Zalsabex.Broker.Api.RadioCategory) _cx.GetObject(r,ref pos));
                         _backing__Eldelin_Broker_Api_Channel_categories.Add(i19);
                     }
                     break;
@@ -218,9 +221,9 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
                 case 21:
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c21 = RemotingUtils.ReadInteger(r,ref pos);
-                    _backing__Eldelin_Broker_Api_Channel_streams = new System.Collections.Generic.List<Eldelin.Broker.Api.ChannelStream>(c21);
+                    _backing__Eldelin_Broker_Api_Channel_streams = new System.Collections.Generic.List<Zalsabex.Broker.Api.ChannelStream>(c21);
                     for (var i=0;i<c21;i++) {
-                        var i21 = ((Eldelin.Broker.Api.ChannelStream) _cx.GetObject(r,ref pos));
+                        var i21 = ((Zalsabex.Broker.Api.ChannelStream) _cx.GetObject(r,ref pos));
                         _backing__Eldelin_Broker_Api_Channel_streams.Add(i21);
                     }
                     break;
@@ -236,7 +239,7 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
         // Changed is raised after all fields have been assigned, so handlers see the complete new
         // state. The initial load stays silent.
         if (!initial)
-            FireEvent<Action<Eldelin.Broker.Api.Channel>>(Eldelin_Broker_Api_Channel_ChangedEvent, h => h((Eldelin.Broker.Api.Channel) this));
+            FireEvent<Action<Zalsabex.Broker.Api.Channel>>(Eldelin_Broker_Api_Channel_ChangedEvent, h => h((Zalsabex.Broker.Api.Channel) this));
     }
 
     /// <summary>
@@ -251,138 +254,138 @@ public class Eldelin_Broker_Api_Channel_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    event Action<Eldelin.Broker.Api.Channel> Eldelin.Broker.Api.Channel.Changed {
-        add         {         AddHandler<Action<Eldelin.Broker.Api.Channel>>(Eldelin_Broker_Api_Channel_ChangedEvent, value);         }
-        remove      {      RemoveHandler<Action<Eldelin.Broker.Api.Channel>>(Eldelin_Broker_Api_Channel_ChangedEvent, value);         }
+    event Action<Zalsabex.Broker.Api.Channel> Zalsabex.Broker.Api.Channel.Changed {
+        add         {         AddHandler<Action<Zalsabex.Broker.Api.Channel>>(Eldelin_Broker_Api_Channel_ChangedEvent, value);         }
+        remove      {      RemoveHandler<Action<Zalsabex.Broker.Api.Channel>>(Eldelin_Broker_Api_Channel_ChangedEvent, value);         }
     }
 
     /// <summary>
     /// Every getter goes through Read with a selector over the fields. This prevents callers from
     /// touching the backing fields directly while Populate is changing them.
     /// </summary>
-    Sooid Eldelin.Broker.Api.Channel.ChannelId {
+    Sooid Zalsabex.Broker.Api.Channel.ChannelId {
         get {
             return Read<Sooid>(self => self._backing__Eldelin_Broker_Api_Channel_channelid);
         }
     }
 
-    Eldelin.Broker.Api.Broker Eldelin.Broker.Api.Channel.Broker {
+    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.Channel.Broker {
         get {
-            return Read<Eldelin.Broker.Api.Broker>(self => self._backing__Eldelin_Broker_Api_Channel_broker);
+            return Read<Zalsabex.Broker.Api.Broker>(self => self._backing__Eldelin_Broker_Api_Channel_broker);
         }
     }
 
-    Guid Eldelin.Broker.Api.Channel.ContentLocation {
+    Guid Zalsabex.Broker.Api.Channel.ContentLocation {
         get {
             return Read<Guid>(self => self._backing__Eldelin_Broker_Api_Channel_contentlocation);
         }
     }
 
-    bool Eldelin.Broker.Api.Channel.IsInLibrary {
+    bool Zalsabex.Broker.Api.Channel.IsInLibrary {
         get {
             return Read<bool>(self => self._backing__Eldelin_Broker_Api_Channel_isinlibrary);
         }
     }
 
-    bool Eldelin.Broker.Api.Channel.IsEditable {
+    bool Zalsabex.Broker.Api.Channel.IsEditable {
         get {
             return Read<bool>(self => self._backing__Eldelin_Broker_Api_Channel_iseditable);
         }
     }
 
-    bool Eldelin.Broker.Api.Channel.IsDeletable {
+    bool Zalsabex.Broker.Api.Channel.IsDeletable {
         get {
             return Read<bool>(self => self._backing__Eldelin_Broker_Api_Channel_isdeletable);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Name {
+    string Zalsabex.Broker.Api.Channel.Name {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_name);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Type {
+    string Zalsabex.Broker.Api.Channel.Type {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_type);
         }
     }
 
-    DateTime? Eldelin.Broker.Api.Channel.ImportDate {
+    DateTime? Zalsabex.Broker.Api.Channel.ImportDate {
         get {
             return Read<DateTime?>(self => self._backing__Eldelin_Broker_Api_Channel_importdate);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Description {
+    string Zalsabex.Broker.Api.Channel.Description {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_description);
         }
     }
 
-    Eldelin.Broker.Api.Image Eldelin.Broker.Api.Channel.Image {
+    Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.Channel.Image {
         get {
-            return Read<Eldelin.Broker.Api.Image>(self => self._backing__Eldelin_Broker_Api_Channel_image);
+            return Read<Zalsabex.Broker.Api.Image>(self => self._backing__Eldelin_Broker_Api_Channel_image);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Website {
+    string Zalsabex.Broker.Api.Channel.Website {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_website);
         }
     }
 
-    System.Collections.Generic.IList<string> Eldelin.Broker.Api.Channel.Languages {
+    System.Collections.Generic.IList<string> Zalsabex.Broker.Api.Channel.Languages {
         get {
             return Read<System.Collections.Generic.IList<string>>(self => self._backing__Eldelin_Broker_Api_Channel_languages);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Location {
+    string Zalsabex.Broker.Api.Channel.Location {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_location);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Frequency {
+    string Zalsabex.Broker.Api.Channel.Frequency {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_frequency);
         }
     }
 
-    string Eldelin.Broker.Api.Channel.Band {
+    string Zalsabex.Broker.Api.Channel.Band {
         get {
             return Read<string>(self => self._backing__Eldelin_Broker_Api_Channel_band);
         }
     }
 
-    bool? Eldelin.Broker.Api.Channel.HasAdvertising {
+    bool? Zalsabex.Broker.Api.Channel.HasAdvertising {
         get {
             return Read<bool?>(self => self._backing__Eldelin_Broker_Api_Channel_hasadvertising);
         }
     }
 
-    bool? Eldelin.Broker.Api.Channel.IsExplicit {
+    bool? Zalsabex.Broker.Api.Channel.IsExplicit {
         get {
             return Read<bool?>(self => self._backing__Eldelin_Broker_Api_Channel_isexplicit);
         }
     }
 
-    System.Collections.Generic.IList<Eldelin.Broker.Api.RadioCategory> Eldelin.Broker.Api.Channel.Categories {
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.RadioCategory> Zalsabex.Broker.Api.Channel.Categories {
         get {
-            return Read<System.Collections.Generic.IList<Eldelin.Broker.Api.RadioCategory>>(self => self._backing__Eldelin_Broker_Api_Channel_categories);
+            return Read<System.Collections.Generic.IList<Zalsabex.Broker.Api.RadioCategory>>(self => self._backing__Eldelin_Broker_Api_Channel_categories);
         }
     }
 
-    System.Collections.Generic.IList<string> Eldelin.Broker.Api.Channel.Keywords {
+    System.Collections.Generic.IList<string> Zalsabex.Broker.Api.Channel.Keywords {
         get {
             return Read<System.Collections.Generic.IList<string>>(self => self._backing__Eldelin_Broker_Api_Channel_keywords);
         }
     }
 
-    System.Collections.Generic.IList<Eldelin.Broker.Api.ChannelStream> Eldelin.Broker.Api.Channel.Streams {
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.ChannelStream> Zalsabex.Broker.Api.Channel.Streams {
         get {
-            return Read<System.Collections.Generic.IList<Eldelin.Broker.Api.ChannelStream>>(self => self._backing__Eldelin_Broker_Api_Channel_streams);
+            return Read<System.Collections.Generic.IList<Zalsabex.Broker.Api.ChannelStream>>(self => self._backing__Eldelin_Broker_Api_Channel_streams);
         }
     }
 }

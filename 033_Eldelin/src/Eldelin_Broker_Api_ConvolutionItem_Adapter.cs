@@ -1,15 +1,13 @@
-using Eldelin.Broker.Interfaces;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Broker = Eldelin.Broker;
-using IComponent = Eldelin.Broker.Remoting.IComponent;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for ConvolutionItem, including both the single-call filter upload and the begin, chunk
@@ -37,7 +35,7 @@ public class Eldelin_Broker_Api_ConvolutionItem_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        var host = (global::Eldelin.Broker.Api.ConvolutionItem) obj;
+        var host = (global::Zalsabex.Broker.Api.ConvolutionItem) obj;
         if( ((object)(host.FilterName)) != null )
         {
             RemotingUtils.WriteFlexInt( 1, stream );
@@ -63,7 +61,7 @@ public class Eldelin_Broker_Api_ConvolutionItem_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        var host = (global::Eldelin.Broker.Api.ConvolutionItem) obj;
+        var host = (global::Zalsabex.Broker.Api.ConvolutionItem) obj;
 
         switch ( methodid )
         {

@@ -4,8 +4,7 @@ using Base;
 using Eldelin.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter between CreditRoleLite values and the remoting protocol; adds an integer Type field to
@@ -60,7 +59,7 @@ public class Eldelin_Broker_Api_CreditRoleLite_Adapter : ITypeAdapter
         switch (methodid) {
           default:
             // CreditRoleLite exposes no remote methods, so every method id lands here.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -3,8 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System.Linq;
 
 public class Eldelin_Broker_Api_DataDictionary__string__string___Proxy: SharedObject<Eldelin_Broker_Api_DataDictionary__string__string___Proxy,RemotingThread>, IReferenceTypeProxy, DataDictionary<string,string>

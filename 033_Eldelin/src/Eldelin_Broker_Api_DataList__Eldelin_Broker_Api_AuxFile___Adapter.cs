@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of AuxFile. It builds the proxy from an object id and writes a count
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AuxFile___Adapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AuxFile>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AuxFile>) obj;
         // The count must come before the items, because the receiver reads exactly that many
         // entries. For three files the stream holds 3 and then three objects.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -50,6 +50,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AuxFile___Adapter
     public void Call(object obj, Int32 methodid, byte[] r, ref Int32 pos, ResultCallback<byte[]> cb_result)
     {
         // No method ids are served for this type, so any call fails with the id in the message.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

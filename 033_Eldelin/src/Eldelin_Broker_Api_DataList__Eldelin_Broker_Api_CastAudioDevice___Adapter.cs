@@ -1,14 +1,12 @@
 using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Serialisation;
-using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;
 
 /// <summary>
 /// Adapter for a remote DataList of CastAudioDevice: creates the proxy, populates it from received
 /// bytes and writes the list out.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     readonly IRemotingContext _cx;
 
@@ -33,12 +31,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___A
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CastAudioDevice> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CastAudioDevice>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CastAudioDevice> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CastAudioDevice>)obj;
     
         // The count is written ahead of the items so the reader knows how many follow. An empty
         // list is only a count of 0.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.CastAudioDevice p in h) {
+        foreach (Zalsabex.Broker.Api.CastAudioDevice p in h) {
             _cx.PutObject((object)p, stream, false);
         }
     }
@@ -60,6 +58,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___A
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // should not happen
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

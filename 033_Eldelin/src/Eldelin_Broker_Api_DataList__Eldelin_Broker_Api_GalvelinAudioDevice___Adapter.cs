@@ -1,14 +1,12 @@
 using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Serialisation;
-using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;
 
 /// <summary>
 /// Adapter for a remote DataList of GalvelinAudioDevice: proxy creation, population from received bytes
 /// and writing to a stream.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     readonly IRemotingContext _cx;
 
@@ -33,12 +31,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice>)obj;
     
         // The item count precedes the items so the reader can size the list. An empty list is just
         // a count of 0.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.GalvelinAudioDevice p in h) {
+        foreach (Zalsabex.Broker.Api.GalvelinAudioDevice p in h) {
             _cx.PutObject((object)p, stream, false);
         }
     }
@@ -60,6 +58,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // should not happen
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

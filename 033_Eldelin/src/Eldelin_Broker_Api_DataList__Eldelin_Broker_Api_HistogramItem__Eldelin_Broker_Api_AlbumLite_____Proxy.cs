@@ -2,18 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 // *********************************************************************
 // DataList<HistogramItem<AlbumLite>> Proxy
 // *********************************************************************
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy, RemotingThread>, IReferenceTypeProxy, DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>, IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>, ICollection<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>, IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>, System.Collections.IEnumerable, System.IDataSource {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy, RemotingThread>, IReferenceTypeProxy, DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>, IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>, ICollection<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>, IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>, System.Collections.IEnumerable, System.IDataSource {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>> _backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>();
+    private List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>> _backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -22,7 +25,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy Copy() {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_AlbumLite_____Proxy) MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>(_backing);
         return h;
     }
 
@@ -35,9 +38,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     /// </summary>
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         var n = RemotingUtils.ReadInteger(r, ref pos);
-        var v = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>>(n);
+        var v = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>>(n);
         for (var i = 0; i < n; i++) {
-            var item = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(r, ref pos);
+            var item = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(r, ref pos);
             v.Add(item);
         }
         // The first fill only sets the list and raises no Changed event. Later fills swap in the
@@ -75,36 +78,36 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     /// <summary>
     /// Every mutating member throws, because the list only changes through Populate.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite> item) {
+    public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite> item) {
         throw new NotSupportedException();
     }
     public void RemoveAt(int index) {
         throw new NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite> item) {
+    public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite> item) {
         throw new NotSupportedException();
     }
     public void Clear() {
         throw new NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite> item) {
+    public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite> item) {
         throw new NotSupportedException();
     }
     /// <summary>
     /// Reads the current list inside Read, then copies outside it. This is stable because lists are
     /// replaced, not mutated.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>[] array, int arrayIndex) {
+    public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>[] array, int arrayIndex) {
         Read(self => self._backing).CopyTo(array, arrayIndex);
     }
 
     public int Count { get { return Read(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite> item) {
+    public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite> item) {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite> this[int index] {
+    public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite> this[int index] {
         get {
             return Read(self => self._backing[index]);
         }
@@ -113,7 +116,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
         }
     }
 
-    public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite> item) {
+    public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite> item) {
         return Read(self => self._backing.Contains(item));
     }
 
@@ -121,7 +124,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     /// Enumerates the list current at the call. A later Populate does not affect an enumeration
     /// that has already started.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.AlbumLite>> GetEnumerator() {
+    public IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.AlbumLite>> GetEnumerator() {
         return Read(self => self._backing).GetEnumerator();
     }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {

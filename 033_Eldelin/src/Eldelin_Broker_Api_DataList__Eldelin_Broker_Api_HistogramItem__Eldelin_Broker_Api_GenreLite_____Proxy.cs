@@ -1,23 +1,19 @@
 using Eldelin;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.BrokerUtility;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.T;
-using Eldelin.Broker.T.EventHelpers;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Utility;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>>
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>>
 {
 
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
 
-	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
 	{
 		_cx = cx;
 		_oid = oid;
@@ -27,35 +23,35 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	{
 	var v = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_GenreLite_____Proxy)MemberwiseClone();
 
-	_backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>>(_backing);
+	_backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>>(_backing);
 	return v;
 	}
 
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
 	{
 	get { return _cx; }
 	}
 
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
 	{
 	get { return _oid; }
 	}
 
-	private List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>> _backing = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>>();
+	private List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>> _backing = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>>();
 
 	/// <summary>
 	/// Reads an integer count followed by that many objects from r, advancing pos past each one; a
 	/// count of zero leaves an empty list.
 	/// </summary>
-	internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+	internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 	{
 	var k = RemotingUtils.ReadInteger(r, ref pos);
 	// The new list is filled completely before it is assigned, so readers see either the old
 	// entries or the whole new set, never a partly loaded list.
-	var vv = new List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>>(k);
+	var vv = new List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>>(k);
 	for (var i = 0; i < k; i++)
 	{
-		var v = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
+		var v = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
 		vv.Add(v);
 	}
 	// The first load assigns directly with no barrier and no Changed event, because no handler can
@@ -80,7 +76,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	/// <summary>
 	/// This list defines no remote events of its own, so any event id is rejected.
 	/// </summary>
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
 	{
 		throw new MissingEventException("unknown event id: " + eid);
 	}
@@ -96,7 +92,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	}
 	public bool IsLoading { get { return false; } }
 
-	public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> item)
+	public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> item)
 	{
 	throw new NotSupportedException();
 	}
@@ -104,7 +100,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	{
 	throw new NotSupportedException();
 	}
-	public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> item)
+	public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> item)
 	{
 	throw new NotSupportedException();
 	}
@@ -112,11 +108,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	{
 	throw new NotSupportedException();
 	}
-	public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> item)
+	public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> item)
 	{
 	throw new NotSupportedException();
 	}
-	public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>[] array, int arrayIndex)
 	{
 	// _backing is only ever replaced, never changed in place, so copying or enumerating the
 	// returned list does not race with Populate.
@@ -127,23 +123,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 	get { return Read(self => self._backing.Count); }
 	}
 	public bool IsReadOnly { get { return true; } }
-	public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> item)
+	public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> item)
 	{
 	return Read(self => self._backing.IndexOf(item));
 	}
-	public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> this[int index]
+	public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> this[int index]
 	{
 	get {		return Read(self => self._backing[index]);
 	}
 	set {		throw new NotSupportedException();
 	}
 	}
-	public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> item)
+	public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> item)
 	{
 	return Read(self => self._backing.Contains(item));
 	}
 
-	public IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>> GetEnumerator()
+	public IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>> GetEnumerator()
 	{
 		return Read(self => self._backing).GetEnumerator();
 	}

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of HistogramItem over Location. It creates the proxy from an object id
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>>) obj;
         // The entry count is written first and must match the number of objects that follow, or
         // the receiving side misreads the stream.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -51,6 +51,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     {
         // Every method id is rejected here, because this histogram list exposes no callable
         // methods.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

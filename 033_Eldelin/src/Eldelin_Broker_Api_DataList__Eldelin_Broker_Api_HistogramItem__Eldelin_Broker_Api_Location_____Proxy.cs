@@ -2,13 +2,16 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_Location_____Proxy : 
     SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_Location_____Proxy, RemotingThread>, 
-    Eldelin.Broker.Remoting.IReferenceTypeProxy,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
     DataList<HistogramItem<Location>>,
     IList<HistogramItem<Location>>, System.IDataSource {
 

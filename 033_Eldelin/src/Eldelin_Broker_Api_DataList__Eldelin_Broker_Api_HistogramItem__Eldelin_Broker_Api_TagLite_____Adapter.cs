@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of HistogramItem over TagLite. It creates the matching proxy and writes
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>>) obj;
         // The entry count must be written before the entries, so the peer can read exactly that
         // many. An empty histogram writes just 0.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -51,6 +51,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     {
         // This list type exposes no methods, so every incoming method id throws with the id
         // included.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

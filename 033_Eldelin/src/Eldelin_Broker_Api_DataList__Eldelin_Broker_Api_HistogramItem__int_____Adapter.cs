@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of HistogramItem over int. It creates the proxy and writes the histogram
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__int_
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<int>>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<int>>) obj;
         // The receiver depends on this leading count to know where the list ends. An empty list
         // writes only 0.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -50,6 +50,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__int_
     public void Call(object obj, Int32 methodid, byte[] r, ref Int32 pos, ResultCallback<byte[]> cb_result)
     {
         // This type has no remote methods, so every call throws with the id it was given.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

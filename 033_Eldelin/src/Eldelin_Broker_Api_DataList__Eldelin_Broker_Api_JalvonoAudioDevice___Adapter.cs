@@ -1,14 +1,12 @@
 using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Serialisation;
-using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;
 
 /// <summary>
 /// Adapter for a remote DataList of JalvonoAudioDevice: builds the proxy, fills it from incoming
 /// data and writes a local list to a stream.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     readonly IRemotingContext _cx;
 
@@ -32,12 +30,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.JalvonoAudioDevice> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.JalvonoAudioDevice>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.JalvonoAudioDevice> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.JalvonoAudioDevice>)obj;
     
         // The item count precedes the items so the receiver can size the list. An empty list
         // writes only 0.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.JalvonoAudioDevice p in h) {
+        foreach (Zalsabex.Broker.Api.JalvonoAudioDevice p in h) {
             _cx.PutObject((object)p, stream, false);
         }
     }
@@ -59,6 +57,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // should not happen
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

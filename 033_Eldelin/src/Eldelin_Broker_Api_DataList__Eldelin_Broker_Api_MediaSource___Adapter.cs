@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of MediaSource. Unlike the other lists, its items are written as plain
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MediaSource___Adapt
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource>) obj;
         RemotingUtils.WriteInteger(t.Count, stream);
         foreach (var x in t)
             RemotingUtils.WriteInteger((Int32)x, stream);
@@ -48,6 +48,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MediaSource___Adapt
     public void Call(object obj, Int32 methodid, byte[] r, ref Int32 pos, ResultCallback<byte[]> cb_result)
     {
         // Any method id is rejected, because this list type offers no callable methods.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

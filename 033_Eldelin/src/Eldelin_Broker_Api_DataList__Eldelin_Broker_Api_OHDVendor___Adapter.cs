@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of OHDVendor. The list is sent as a count and then each vendor in
 /// enumeration order.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -20,17 +20,17 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Adapter
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDVendor> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDVendor>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.OHDVendor> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.OHDVendor>)obj;
         // The count is taken before enumeration, and the reader expects exactly that many objects
         // after it.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.OHDVendor sobj in h)
+        foreach (Zalsabex.Broker.Api.OHDVendor sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
     public void Unbind(Object obj) { }
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

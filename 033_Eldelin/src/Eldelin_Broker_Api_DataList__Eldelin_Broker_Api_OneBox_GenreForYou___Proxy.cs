@@ -3,21 +3,24 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using T = Eldelin.Broker.Api.OneBox_GenreForYou;
+using T = Zalsabex.Broker.Api.OneBox_GenreForYou;
 /// <summary>
 /// Read-only client view of a server-held list of OneBox_GenreForYou items. Contents change only
 /// through Populate, when the server sends the list.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>, IList<Eldelin.Broker.Api.OneBox_GenreForYou>, ICollection<Eldelin.Broker.Api.OneBox_GenreForYou>, IEnumerable<Eldelin.Broker.Api.OneBox_GenreForYou>, IEnumerable, IDataSource {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>, IList<Zalsabex.Broker.Api.OneBox_GenreForYou>, ICollection<Zalsabex.Broker.Api.OneBox_GenreForYou>, IEnumerable<Zalsabex.Broker.Api.OneBox_GenreForYou>, IEnumerable, IDataSource {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-        private List<Eldelin.Broker.Api.OneBox_GenreForYou> _backing = new List<Eldelin.Broker.Api.OneBox_GenreForYou>();
+        private List<Zalsabex.Broker.Api.OneBox_GenreForYou> _backing = new List<Zalsabex.Broker.Api.OneBox_GenreForYou>();
         internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy(IRemotingContext cx, long oid) {_cx = cx; _oid = oid;}
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy Copy() {
             var s = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou___Proxy)MemberwiseClone();
-            _backing = new List<Eldelin.Broker.Api.OneBox_GenreForYou>(_backing);
+            _backing = new List<Zalsabex.Broker.Api.OneBox_GenreForYou>(_backing);
             return s;
         }
         IRemotingContext IReferenceTypeProxy.Context {get {return _cx;}}
@@ -30,9 +33,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou_
             int count = RemotingUtils.ReadInteger(r, ref pos);
             // The new list is built in full before it replaces _backing. Readers therefore see
             // either the old list or the new one, never a half-filled one.
-            var list = new List<Eldelin.Broker.Api.OneBox_GenreForYou>(count);
+            var list = new List<Zalsabex.Broker.Api.OneBox_GenreForYou>(count);
             for(int i = 0; i < count; i++) {
-                Eldelin.Broker.Api.OneBox_GenreForYou e = (Eldelin.Broker.Api.OneBox_GenreForYou)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.OneBox_GenreForYou e = (Zalsabex.Broker.Api.OneBox_GenreForYou)_cx.GetObject(r, ref pos);
                 list.Add(e);
             }
             // The first load only sets the field and fires no event. Later loads take the write
@@ -60,22 +63,22 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OneBox_GenreForYou_
         /// <summary>
         /// All mutators throw, so the list can change only from the server.
         /// </summary>
-        public void Insert(int index, Eldelin.Broker.Api.OneBox_GenreForYou item) {throw new NotSupportedException();}
+        public void Insert(int index, Zalsabex.Broker.Api.OneBox_GenreForYou item) {throw new NotSupportedException();}
         public void RemoveAt(int index) {throw new NotSupportedException();}
-        public void Add(Eldelin.Broker.Api.OneBox_GenreForYou item) {throw new NotSupportedException();}
+        public void Add(Zalsabex.Broker.Api.OneBox_GenreForYou item) {throw new NotSupportedException();}
         public void Clear() {throw new NotSupportedException();}
-        public bool Remove(Eldelin.Broker.Api.OneBox_GenreForYou item) {throw new NotSupportedException();}
-        public void CopyTo(Eldelin.Broker.Api.OneBox_GenreForYou[] array, int arrayIndex) {Read(_ => _._backing).CopyTo(array, arrayIndex);}
+        public bool Remove(Zalsabex.Broker.Api.OneBox_GenreForYou item) {throw new NotSupportedException();}
+        public void CopyTo(Zalsabex.Broker.Api.OneBox_GenreForYou[] array, int arrayIndex) {Read(_ => _._backing).CopyTo(array, arrayIndex);}
         public int Count {get {return Read(_ => _._backing.Count);}}
         public bool IsReadOnly{get{return true;}}
-        public int IndexOf(Eldelin.Broker.Api.OneBox_GenreForYou item) {return Read(_ => _._backing.IndexOf(item));}
-        public Eldelin.Broker.Api.OneBox_GenreForYou this[int index] {get {return Read(_ => _._backing[index]);} set {throw new NotSupportedException();}}
-        public bool Contains(Eldelin.Broker.Api.OneBox_GenreForYou item) {return Read(_ => _._backing.Contains(item));}
+        public int IndexOf(Zalsabex.Broker.Api.OneBox_GenreForYou item) {return Read(_ => _._backing.IndexOf(item));}
+        public Zalsabex.Broker.Api.OneBox_GenreForYou this[int index] {get {return Read(_ => _._backing[index]);} set {throw new NotSupportedException();}}
+        public bool Contains(Zalsabex.Broker.Api.OneBox_GenreForYou item) {return Read(_ => _._backing.Contains(item));}
         /// <summary>
         /// Enumerates the list held at call time. Populate replaces the list rather than changing
         /// it, so a later update does not disturb a running enumeration.
         /// </summary>
-        public IEnumerator<Eldelin.Broker.Api.OneBox_GenreForYou> GetEnumerator() {return Read(_ => _._backing).GetEnumerator();}
+        public IEnumerator<Zalsabex.Broker.Api.OneBox_GenreForYou> GetEnumerator() {return Read(_ => _._backing).GetEnumerator();}
         IEnumerator IEnumerable.GetEnumerator() {return Read(_ => _._backing).GetEnumerator();}
         object IDataSource.this[int index] { get { return Read(_ => _._backing)[index]; } }
         public int property_count {get {return Count;}}

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a DataList of Part. It creates the client proxy, forwards populate bytes to it, and
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Part___Adapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var t = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part>) obj;
+        var t = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Part>) obj;
         // The item count precedes the items. The receiver relies on it to stop reading, so the two
         // must always match.
         RemotingUtils.WriteInteger(t.Count, stream);
@@ -50,6 +50,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Part___Adapter
     public void Call(object obj, Int32 methodid, byte[] r, ref Int32 pos, ResultCallback<byte[]> cb_result)
     {
         // There are no remote methods for this type, so every call throws with the offending id.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -1,7 +1,10 @@
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.Collections;

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of TrackCollaboration. It writes a count and then each collaboration
 /// through the context, in list order.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration_
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.TrackCollaboration> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.TrackCollaboration>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.TrackCollaboration> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.TrackCollaboration>)obj;
         // The reader consumes exactly this many objects after the count, so the count must match
         // the loop below.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.TrackCollaboration sobj in h)
+        foreach (Zalsabex.Broker.Api.TrackCollaboration sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -34,6 +34,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackCollaboration_
     /// </summary>
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

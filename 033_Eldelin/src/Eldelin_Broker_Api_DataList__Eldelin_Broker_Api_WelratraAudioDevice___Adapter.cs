@@ -1,14 +1,12 @@
 using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Serialisation;
-using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;
 
 /// <summary>
 /// Adapter for a remote DataList of WelratraAudioDevice: creates the proxy, fills it from incoming
 /// data and writes a local list to a stream.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WelratraAudioDevice___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WelratraAudioDevice___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     readonly IRemotingContext _cx;
 
@@ -33,12 +31,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WelratraAudioDevice
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WelratraAudioDevice> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WelratraAudioDevice>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WelratraAudioDevice> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WelratraAudioDevice>)obj;
     
         // The count goes first and each item follows through the context. For an empty list only 0
         // is written.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.WelratraAudioDevice p in h) {
+        foreach (Zalsabex.Broker.Api.WelratraAudioDevice p in h) {
             _cx.PutObject((object)p, stream, false);
         }
     }
@@ -60,6 +58,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WelratraAudioDevice
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // should not happen
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

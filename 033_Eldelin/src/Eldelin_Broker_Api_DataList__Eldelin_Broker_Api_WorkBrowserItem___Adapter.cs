@@ -2,11 +2,11 @@
 /// Adapter for lists of WorkBrowserItem entries. It writes a count, then each item through the
 /// remoting context.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___A
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object did not come from this adapter's
         // Create.
@@ -25,10 +25,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___A
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkBrowserItem>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkBrowserItem> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkBrowserItem>)obj;
         // The count goes first, and an empty list is written as zero alone.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.WorkBrowserItem p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.WorkBrowserItem>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.WorkBrowserItem p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.WorkBrowserItem>)h)
         {
             // Items are handed to the context, which decides how each one is encoded.
             _cx.PutObject((object)p, stream, false);
@@ -45,6 +45,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkBrowserItem___A
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

@@ -1,8 +1,11 @@
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using System;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -10,10 +13,10 @@ using System.Collections.Generic;
 /// Read-only client mirror of a server-held list of ZalsabexApiAuthorization. Only Populate changes
 /// its contents, and Add, Insert, Remove, Clear and the indexer setter all throw.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization> {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private List<Eldelin.Broker.Api.ZalsabexApiAuthorization> _backing = new List<Eldelin.Broker.Api.ZalsabexApiAuthorization>();
+	private List<Zalsabex.Broker.Api.ZalsabexApiAuthorization> _backing = new List<Zalsabex.Broker.Api.ZalsabexApiAuthorization>();
 
 	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy(IRemotingContext cx, long oid) {
 		_cx = cx;
@@ -22,7 +25,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy Copy() {
 		Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy)MemberwiseClone();
-		_backing = new List<Eldelin.Broker.Api.ZalsabexApiAuthorization>(_backing);
+		_backing = new List<Zalsabex.Broker.Api.ZalsabexApiAuthorization>(_backing);
 		return copy;
 	}
 
@@ -48,9 +51,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 	/// </summary>
 	internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 		var mutation___TempName___ = RemotingUtils.ReadInteger(r, ref pos);
-		List<Eldelin.Broker.Api.ZalsabexApiAuthorization> value = new List<Eldelin.Broker.Api.ZalsabexApiAuthorization>(mutation___TempName___);
+		List<Zalsabex.Broker.Api.ZalsabexApiAuthorization> value = new List<Zalsabex.Broker.Api.ZalsabexApiAuthorization>(mutation___TempName___);
 		for (var step = 0; step < mutation___TempName___; step++) {
-			var k = (Eldelin.Broker.Api.ZalsabexApiAuthorization)_cx.GetObject(r, ref pos);
+			var k = (Zalsabex.Broker.Api.ZalsabexApiAuthorization)_cx.GetObject(r, ref pos);
 			value.Add(k);
 		}
 
@@ -84,9 +87,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 
 	#endregion
 
-	#region IList<Eldelin.Broker.Api.ZalsabexApiAuthorization> implementation
+	#region IList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> implementation
 
-		public void Insert (int index, Eldelin.Broker.Api.ZalsabexApiAuthorization item) {
+		public void Insert (int index, Zalsabex.Broker.Api.ZalsabexApiAuthorization item) {
 			throw new NotSupportedException();
 		}
 
@@ -96,9 +99,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 
 	#endregion
 
-	#region ICollection<Eldelin.Broker.Api.ZalsabexApiAuthorization> implementation
+	#region ICollection<Zalsabex.Broker.Api.ZalsabexApiAuthorization> implementation
 
-		public void Add (Eldelin.Broker.Api.ZalsabexApiAuthorization item) {
+		public void Add (Zalsabex.Broker.Api.ZalsabexApiAuthorization item) {
 			throw new NotSupportedException();
 		}
 
@@ -106,11 +109,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 			throw new NotSupportedException();
 		}
 
-		public bool Remove (Eldelin.Broker.Api.ZalsabexApiAuthorization item) {
+		public bool Remove (Zalsabex.Broker.Api.ZalsabexApiAuthorization item) {
 			throw new NotSupportedException();
 		}
 
-		public void CopyTo (Eldelin.Broker.Api.ZalsabexApiAuthorization[] array, int arrayIndex) {
+		public void CopyTo (Zalsabex.Broker.Api.ZalsabexApiAuthorization[] array, int arrayIndex) {
 			Read(self => self._backing).CopyTo(array, arrayIndex);
 		}
 
@@ -124,9 +127,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 
 	#endregion
 
-	#region IList<Eldelin.Broker.Api.ZalsabexApiAuthorization> implementation
+	#region IList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> implementation
 
-		public int IndexOf (Eldelin.Broker.Api.ZalsabexApiAuthorization item) {
+		public int IndexOf (Zalsabex.Broker.Api.ZalsabexApiAuthorization item) {
 			return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy self) {
 				return self._backing.IndexOf(item);
 			});
@@ -135,7 +138,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 		/// <summary>
 		/// Like List indexing, this throws for an index below 0 or at or above Count.
 		/// </summary>
-		public Eldelin.Broker.Api.ZalsabexApiAuthorization this[int index] {
+		public Zalsabex.Broker.Api.ZalsabexApiAuthorization this[int index] {
 			get { 
 				return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy self) {
 					return self._backing[index];
@@ -148,9 +151,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 
 	#endregion
 
-	#region ICollection<Eldelin.Broker.Api.ZalsabexApiAuthorization> implementation
+	#region ICollection<Zalsabex.Broker.Api.ZalsabexApiAuthorization> implementation
 
-		public bool Contains (Eldelin.Broker.Api.ZalsabexApiAuthorization item) {
+		public bool Contains (Zalsabex.Broker.Api.ZalsabexApiAuthorization item) {
 			return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthorization___Proxy self) {
 				return self._backing.Contains(item);
 			});
@@ -158,9 +161,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
 
 	#endregion
 
-	#region IEnumerable<Eldelin.Broker.Api.ZalsabexApiAuthorization> implementation
+	#region IEnumerable<Zalsabex.Broker.Api.ZalsabexApiAuthorization> implementation
 
-		public IEnumerator<Eldelin.Broker.Api.ZalsabexApiAuthorization> GetEnumerator () {
+		public IEnumerator<Zalsabex.Broker.Api.ZalsabexApiAuthorization> GetEnumerator () {
 			// Enumeration uses the list captured at call time. Later updates replace that list, so
 			// they do not disturb an ongoing enumeration.
 			return Read(self => self._backing).GetEnumerator();

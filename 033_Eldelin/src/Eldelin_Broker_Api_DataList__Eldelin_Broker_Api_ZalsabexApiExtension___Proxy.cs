@@ -1,8 +1,11 @@
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using System;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -10,10 +13,10 @@ using System.Collections.Generic;
 /// Read-only client mirror of a server-held list of ZalsabexApiExtension. It is refilled only by
 /// Populate, and every caller-side mutator throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZalsabexApiExtension> {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private List<Eldelin.Broker.Api.ZalsabexApiExtension> _backing = new List<Eldelin.Broker.Api.ZalsabexApiExtension>();
+	private List<Zalsabex.Broker.Api.ZalsabexApiExtension> _backing = new List<Zalsabex.Broker.Api.ZalsabexApiExtension>();
 
 	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy(IRemotingContext cx, long oid) {
 		_cx = cx;
@@ -22,7 +25,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy Copy() {
 		Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy)MemberwiseClone();
-		_backing = new List<Eldelin.Broker.Api.ZalsabexApiExtension>(_backing);
+		_backing = new List<Zalsabex.Broker.Api.ZalsabexApiExtension>(_backing);
 		return copy;
 	}
 
@@ -49,9 +52,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 	internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 		var mutation___TempName___ = RemotingUtils.ReadInteger(r, ref pos);
 		// The count doubles as the list capacity, so the loop adds all items without reallocating.
-		List<Eldelin.Broker.Api.ZalsabexApiExtension> value = new List<Eldelin.Broker.Api.ZalsabexApiExtension>(mutation___TempName___);
+		List<Zalsabex.Broker.Api.ZalsabexApiExtension> value = new List<Zalsabex.Broker.Api.ZalsabexApiExtension>(mutation___TempName___);
 		for (var step = 0; step < mutation___TempName___; step++) {
-			var k = (Eldelin.Broker.Api.ZalsabexApiExtension)_cx.GetObject(r, ref pos);
+			var k = (Zalsabex.Broker.Api.ZalsabexApiExtension)_cx.GetObject(r, ref pos);
 			value.Add(k);
 		}
 
@@ -87,9 +90,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region IList<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
+	#region IList<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
 
-		public void Insert (int index, Eldelin.Broker.Api.ZalsabexApiExtension item) {
+		public void Insert (int index, Zalsabex.Broker.Api.ZalsabexApiExtension item) {
 			throw new NotSupportedException();
 		}
 
@@ -99,9 +102,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region ICollection<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
+	#region ICollection<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
 
-		public void Add (Eldelin.Broker.Api.ZalsabexApiExtension item) {
+		public void Add (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
 			throw new NotSupportedException();
 		}
 
@@ -109,11 +112,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 			throw new NotSupportedException();
 		}
 
-		public bool Remove (Eldelin.Broker.Api.ZalsabexApiExtension item) {
+		public bool Remove (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
 			throw new NotSupportedException();
 		}
 
-		public void CopyTo (Eldelin.Broker.Api.ZalsabexApiExtension[] array, int arrayIndex) {
+		public void CopyTo (Zalsabex.Broker.Api.ZalsabexApiExtension[] array, int arrayIndex) {
 			Read(self => self._backing).CopyTo(array, arrayIndex);
 		}
 
@@ -127,9 +130,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region IList<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
+	#region IList<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
 
-		public int IndexOf (Eldelin.Broker.Api.ZalsabexApiExtension item) {
+		public int IndexOf (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
 			return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy self) {
 				return self._backing.IndexOf(item);
 			});
@@ -138,7 +141,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 		/// <summary>
 		/// An out-of-range index throws here. Use subscript_get when null is wanted instead.
 		/// </summary>
-		public Eldelin.Broker.Api.ZalsabexApiExtension this[int index] {
+		public Zalsabex.Broker.Api.ZalsabexApiExtension this[int index] {
 			get { 
 				return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy self) {
 					return self._backing[index];
@@ -151,9 +154,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region ICollection<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
+	#region ICollection<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
 
-		public bool Contains (Eldelin.Broker.Api.ZalsabexApiExtension item) {
+		public bool Contains (Zalsabex.Broker.Api.ZalsabexApiExtension item) {
 			return Read(delegate (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtension___Proxy self) {
 				return self._backing.Contains(item);
 			});
@@ -161,9 +164,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
 
 	#endregion
 
-	#region IEnumerable<Eldelin.Broker.Api.ZalsabexApiExtension> implementation
+	#region IEnumerable<Zalsabex.Broker.Api.ZalsabexApiExtension> implementation
 
-		public IEnumerator<Eldelin.Broker.Api.ZalsabexApiExtension> GetEnumerator () {
+		public IEnumerator<Zalsabex.Broker.Api.ZalsabexApiExtension> GetEnumerator () {
 			// This enumerates whichever list was current at the call. A later Populate swaps in a
 			// new list, so it never invalidates an enumerator that is already running.
 			return Read(self => self._backing).GetEnumerator();

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of float. Unlike the object lists, each number is written inline as a float
 /// value rather than as an object entry.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__float___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__float___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__float___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__float___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__float___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_DataList__float___Adapter : Eldelin.Broker.Remot
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<float> h = (Eldelin.Broker.Api.DataList<float>)obj;
+        Zalsabex.Broker.Api.DataList<float> h = (Zalsabex.Broker.Api.DataList<float>)obj;
         RemotingUtils.WriteInteger(h.Count, stream);
         // Each element goes through WriteFloat, so this layout differs from the PutObject layout
         // used for the object lists.
@@ -31,6 +31,6 @@ public class Eldelin_Broker_Api_DataList__float___Adapter : Eldelin.Broker.Remot
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // No method ids exist for this list, so any call throws.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -2,9 +2,8 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for DownmixToMonoSignalPathElement, which has no serialized fields.
@@ -44,7 +43,7 @@ public class Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Adapter : ITypeAd
 		{
 		default:
 			// No remote methods exist, so every id throws.
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

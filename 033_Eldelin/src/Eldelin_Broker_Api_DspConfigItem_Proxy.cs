@@ -1,6 +1,9 @@
 using Base;
 
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 
 using Eldelin.Concurrency;
 
@@ -8,9 +11,9 @@ using System;
 
 using System.IO;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 // REMOTE API
 

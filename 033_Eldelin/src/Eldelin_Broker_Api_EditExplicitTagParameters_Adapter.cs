@@ -1,13 +1,10 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
 using Base;
-using Objects;
-using Strings;
 using System.IO;
 using System.Linq;
 
@@ -65,12 +62,12 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                     // A received list replaces any existing list rather than merging into it. A
                     // count of 0 still yields an empty non-null list, distinct from the field
                     // being absent, which leaves the property untouched.
-                    o.RemoveAlbums = new List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(c, r, pos));
+                    o.RemoveAlbums = new List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
                             // The cast throws InvalidCastException if the context resolves an
                             // object of another type, aborting the whole Populate with pos left
                             // mid-field.
-                            var v = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
                             o.RemoveAlbums.Add(v);
                     }
                     break;
@@ -78,9 +75,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 3: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddAlbums = new List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(c, r, pos));
+                    o.AddAlbums = new List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
                             o.AddAlbums.Add(v);
                     }
                     break;
@@ -92,9 +89,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 5: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddTracks = new List<Eldelin.Broker.Api.TrackBase>(ListCapacity(c, r, pos));
+                    o.AddTracks = new List<Zalsabex.Broker.Api.TrackBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
                             o.AddTracks.Add(v);
                     }
                     break;
@@ -102,9 +99,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 6: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemoveTracks = new List<Eldelin.Broker.Api.TrackBase>(ListCapacity(c, r, pos));
+                    o.RemoveTracks = new List<Zalsabex.Broker.Api.TrackBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
                             o.RemoveTracks.Add(v);
                     }
                     break;
@@ -116,9 +113,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 8: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddWorks = new List<Eldelin.Broker.Api.WorkBase>(ListCapacity(c, r, pos));
+                    o.AddWorks = new List<Zalsabex.Broker.Api.WorkBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
                             o.AddWorks.Add(v);
                     }
                     break;
@@ -126,9 +123,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 9: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemoveWorks = new List<Eldelin.Broker.Api.WorkBase>(ListCapacity(c, r, pos));
+                    o.RemoveWorks = new List<Zalsabex.Broker.Api.WorkBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
                             o.RemoveWorks.Add(v);
                     }
                     break;
@@ -140,9 +137,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 11: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddPerformers = new List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
+                    o.AddPerformers = new List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
                             o.AddPerformers.Add(v);
                     }
                     break;
@@ -150,9 +147,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 12: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemovePerformers = new List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
+                    o.RemovePerformers = new List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
                             o.RemovePerformers.Add(v);
                     }
                     break;
@@ -166,9 +163,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                     var c = RemotingUtils.ReadInteger(r, ref pos);
                     // Composers are carried as PerformerBase, the same element type as performers,
                     // under their own field ids 14 and 15.
-                    o.AddComposers = new List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
+                    o.AddComposers = new List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
                             o.AddComposers.Add(v);
                     }
                     break;
@@ -176,9 +173,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 15: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemoveComposers = new List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
+                    o.RemoveComposers = new List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
                             o.RemoveComposers.Add(v);
                     }
                     break;
@@ -190,9 +187,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 17: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddGenres = new List<Eldelin.Broker.Api.GenreLite>(ListCapacity(c, r, pos));
+                    o.AddGenres = new List<Zalsabex.Broker.Api.GenreLite>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                             o.AddGenres.Add(v);
                     }
                     break;
@@ -200,9 +197,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 18: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemoveGenres = new List<Eldelin.Broker.Api.GenreLite>(ListCapacity(c, r, pos));
+                    o.RemoveGenres = new List<Zalsabex.Broker.Api.GenreLite>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(r, ref pos);
                             o.RemoveGenres.Add(v);
                     }
                     break;
@@ -214,9 +211,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 20: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddPlaylists = new List<Eldelin.Broker.Api.Playlist>(ListCapacity(c, r, pos));
+                    o.AddPlaylists = new List<Zalsabex.Broker.Api.Playlist>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                             o.AddPlaylists.Add(v);
                     }
                     break;
@@ -224,9 +221,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 21: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemovePlaylists = new List<Eldelin.Broker.Api.Playlist>(ListCapacity(c, r, pos));
+                    o.RemovePlaylists = new List<Zalsabex.Broker.Api.Playlist>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                             o.RemovePlaylists.Add(v);
                     }
                     break;
@@ -238,9 +235,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 23: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.AddTags = new List<Eldelin.Broker.Api.TagBase>(ListCapacity(c, r, pos));
+                    o.AddTags = new List<Zalsabex.Broker.Api.TagBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.TagBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.TagBase)_cx.GetObject(r, ref pos);
                             o.AddTags.Add(v);
                     }
                     break;
@@ -248,9 +245,9 @@ public class Eldelin_Broker_Api_EditExplicitTagParameters_Adapter : ITypeAdapter
                 case 24: {
                     RemotingUtils.ReadInteger(r, ref pos);
                     var c = RemotingUtils.ReadInteger(r, ref pos);
-                    o.RemoveTags = new List<Eldelin.Broker.Api.TagBase>(ListCapacity(c, r, pos));
+                    o.RemoveTags = new List<Zalsabex.Broker.Api.TagBase>(ListCapacity(c, r, pos));
                     for (int i = 0; i < c; ++i) {
-                            var v = (Eldelin.Broker.Api.TagBase)_cx.GetObject(r, ref pos);
+                            var v = (Zalsabex.Broker.Api.TagBase)_cx.GetObject(r, ref pos);
                             o.RemoveTags.Add(v);
                     }
                     break;

@@ -1,36 +1,35 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 using System.Linq;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
-using Eldelin.Collections;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for EditOptionalRef of PerformanceGrouping: the record is a run of (property id, value)
 /// pairs ended by a zero id, and any remote method call on it is refused.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_PerformanceGrouping___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_PerformanceGrouping___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_PerformanceGrouping___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_PerformanceGrouping___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.PerformanceGrouping>();
+        return new Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.PerformanceGrouping>();
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.PerformanceGrouping> target = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.PerformanceGrouping>)obj;
+        Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.PerformanceGrouping> target = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.PerformanceGrouping>)obj;
         int id;
         // Id 0 marks the end of the record, which is why property ids on the wire start at 1.
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             // The wire id indexes the mapping table, and that table's LocalId picks the field, so
             // both sides can number properties differently.
-            Eldelin.Broker.Remoting.PropertyMapping prop = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1:
@@ -46,7 +45,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_PerformanceG
                     target.ClearPreferLocalValue = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 5:
-                    target.EditValue = (Eldelin.Broker.Api.PerformanceGrouping)(object)_cx.GetObject(r, ref pos);
+                    target.EditValue = (Zalsabex.Broker.Api.PerformanceGrouping)(object)_cx.GetObject(r, ref pos);
                     break;
                 // Ids this side has no field for are stepped over through their mapping, so the
                 // reader stays aligned with the next pair.
@@ -58,7 +57,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_PerformanceG
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.PerformanceGrouping> source = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.PerformanceGrouping>)obj;
+        Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.PerformanceGrouping> source = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.PerformanceGrouping>)obj;
         // Only set or true fields are written, so a false bool or a null optional never appears on
         // the wire and the target keeps its current value for it.
         if (source.ClearBaseValue.HasValue)

@@ -1,45 +1,44 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 using System.Linq;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
-using Eldelin.Collections;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for EditOptionalValInfo of PerformerType: eleven fields covering the local, metadata,
 /// base and edit layers, written as id and value pairs ended by a zero id.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_PerformerType___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_PerformerType___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_PerformerType___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_PerformerType___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.PerformerType>();
+        return new Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.PerformerType>();
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.PerformerType> target = (Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.PerformerType>)obj;
+        Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.PerformerType> target = (Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.PerformerType>)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping prop = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1:
                     // PerformerType travels as an optional integer and is cast back to the enum,
                     // so an integer with no named member is kept as it is.
-                    target.LocalValue = (Eldelin.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    target.LocalValue = (Zalsabex.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 2:
-                    target.MetadataValue = (Eldelin.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    target.MetadataValue = (Zalsabex.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 3:
-                    target.BaseValue = (Eldelin.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    target.BaseValue = (Zalsabex.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 4:
                     target.ClearBaseValue = RemotingUtils.ReadBoolean(r, ref pos);
@@ -51,10 +50,10 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_Performe
                     target.PreferLocalValue = RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 7:
-                    target.EditValue = (Eldelin.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    target.EditValue = (Zalsabex.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 8:
-                    target.Value = (Eldelin.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    target.Value = (Zalsabex.Broker.Api.PerformerType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 9:
                     target.HasLocalLayer = RemotingUtils.ReadBoolean(r, ref pos);
@@ -75,7 +74,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_Performe
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.PerformerType> source = (Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.PerformerType>)obj;
+        Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.PerformerType> source = (Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.PerformerType>)obj;
         // Fields are written only when present. For example, a record with just HasEditLayer true
         // goes out as id 11, a boolean and then 0.
         if (source.LocalValue.HasValue)

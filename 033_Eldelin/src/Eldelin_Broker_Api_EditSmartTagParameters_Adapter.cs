@@ -1,11 +1,8 @@
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
 using Base;
-using Objects;
-using Strings;
 using System.IO;
 using System.Linq;
 
@@ -28,7 +25,7 @@ public class Eldelin_Broker_Api_EditSmartTagParameters_Adapter : ITypeAdapter {
                 case 1: {
                     // The criteria object is resolved through the remoting context, so its own
                     // fields are decoded by the adapter registered for its type.
-                    o.Criteria = (Eldelin.Broker.Api.SmartTagCriteria)_cx.GetObject(r, ref pos);
+                    o.Criteria = (Zalsabex.Broker.Api.SmartTagCriteria)_cx.GetObject(r, ref pos);
                     break;
                 }
             }

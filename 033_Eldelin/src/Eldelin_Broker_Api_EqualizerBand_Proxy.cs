@@ -7,11 +7,14 @@ using Base;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
-#region Eldelin.Broker.Api.EqualizerBand proxy
+#region Zalsabex.Broker.Api.EqualizerBand proxy
 
 /// <summary>
 /// Proxy for a server-side EqualizerBand; its fields hold the last state pushed by the server and

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using SC = System.Collections;
 using SCG = System.Collections.Generic;
@@ -14,12 +17,12 @@ using SCG = System.Collections.Generic;
 public class Eldelin_Broker_Api_EqualizerItem_Proxy
    : SharedObject<Eldelin_Broker_Api_EqualizerItem_Proxy, RemotingThread>,
      IReferenceTypeProxy,
-     Eldelin.Broker.Api.EqualizerItem
+     Zalsabex.Broker.Api.EqualizerItem
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.EqualizerBand> _backing__Eldelin_Broker_Api_EqualizerItem_bands;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.EqualizerBand> _backing__Eldelin_Broker_Api_EqualizerItem_bands;
     private double _backing__Eldelin_Broker_Api_EqualizerItem_minpreampgaindb;
     private double _backing__Eldelin_Broker_Api_EqualizerItem_maxpreampgaindb;
     private double _backing__Eldelin_Broker_Api_EqualizerItem_preampgaindb;
@@ -71,7 +74,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Proxy
             switch (mapping.LocalId)
             {
    case 1:
-      _backing__Eldelin_Broker_Api_EqualizerItem_bands = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.EqualizerBand>)_cx.GetObject(r, ref pos);
+      _backing__Eldelin_Broker_Api_EqualizerItem_bands = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.EqualizerBand>)_cx.GetObject(r, ref pos);
       break;
 
    case 2:
@@ -95,7 +98,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Proxy
         // initial population as a change.
         if (!initial)
         {
-      FireEvent<Action<Eldelin.Broker.Api.EqualizerItem>>(Eldelin_Broker_Api_EqualizerItem_ChangedEvent, h => h(this));
+      FireEvent<Action<Zalsabex.Broker.Api.EqualizerItem>>(Eldelin_Broker_Api_EqualizerItem_ChangedEvent, h => h(this));
         }
     }
 
@@ -108,13 +111,13 @@ public class Eldelin_Broker_Api_EqualizerItem_Proxy
                 throw new MissingEventException("unknown event id: " + eid);
         }
     }
-   private static Event<Action<Eldelin.Broker.Api.EqualizerItem>> Eldelin_Broker_Api_EqualizerItem_ChangedEvent = new Event<Action<Eldelin.Broker.Api.EqualizerItem>>();
-   event Action<Eldelin.Broker.Api.EqualizerItem> Eldelin.Broker.Api.EqualizerItem.Changed { add { AddHandler(Eldelin_Broker_Api_EqualizerItem_ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_EqualizerItem_ChangedEvent, value); } }
+   private static Event<Action<Zalsabex.Broker.Api.EqualizerItem>> Eldelin_Broker_Api_EqualizerItem_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.EqualizerItem>>();
+   event Action<Zalsabex.Broker.Api.EqualizerItem> Zalsabex.Broker.Api.EqualizerItem.Changed { add { AddHandler(Eldelin_Broker_Api_EqualizerItem_ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_EqualizerItem_ChangedEvent, value); } }
    /// <summary>
    /// The gain goes to the server as one double under method id 383; the local PreampGainDb stays
    /// unchanged until the server sends an update.
    /// </summary>
-   void Eldelin.Broker.Api.EqualizerItem.SetPreampGainDb(double @gain_db, Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.EqualizerItem.SetPreampGainDb(double @gain_db, Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -133,7 +136,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Proxy
            });
    }
 
-   void Eldelin.Broker.Api.EqualizerItem.ResetAll(Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.EqualizerItem.ResetAll(Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -153,11 +156,11 @@ public class Eldelin_Broker_Api_EqualizerItem_Proxy
    /// <summary>
    /// Getters return the last value the server pushed; before any update this is null or 0.
    /// </summary>
-   Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.EqualizerBand> Eldelin.Broker.Api.EqualizerItem.Bands { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_bands); } }
+   Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.EqualizerBand> Zalsabex.Broker.Api.EqualizerItem.Bands { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_bands); } }
 
-   double Eldelin.Broker.Api.EqualizerItem.MinPreampGainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_minpreampgaindb); } }
+   double Zalsabex.Broker.Api.EqualizerItem.MinPreampGainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_minpreampgaindb); } }
 
-   double Eldelin.Broker.Api.EqualizerItem.MaxPreampGainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_maxpreampgaindb); } }
+   double Zalsabex.Broker.Api.EqualizerItem.MaxPreampGainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_maxpreampgaindb); } }
 
-   double Eldelin.Broker.Api.EqualizerItem.PreampGainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_preampgaindb); } }
+   double Zalsabex.Broker.Api.EqualizerItem.PreampGainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EqualizerItem_preampgaindb); } }
 }

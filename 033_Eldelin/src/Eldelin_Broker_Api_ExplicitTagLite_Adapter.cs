@@ -3,23 +3,18 @@ using System.IO;
 using Base;
 using MusicDb;
 using MusicDb;
-using MClass = Eldelin.Broker.Remoting.RemotingClass;
-using MField = Eldelin.Broker.Remoting.RemotingField;
-using MArgument = Eldelin.Broker.Remoting.RemotingArgument;
-using MType = Eldelin.Broker.Remoting.RemotingType;
-using MMethod = Eldelin.Broker.Remoting.RemotingMethod;
 using Interval = System.Int64;
 using VoiceDetail = System.Int32;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for ExplicitTagLite. It raises no events and has no remote methods.
 /// </summary>
-public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_ExplicitTagLite_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_ExplicitTagLite_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
@@ -29,7 +24,7 @@ public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Eldelin.Broker.Remotin
         return new Eldelin_Broker_Api_ExplicitTagLite_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_ExplicitTagLite_Proxy @this = (Eldelin_Broker_Api_ExplicitTagLite_Proxy)obj;
         @this.Populate(props, initial, r, ref pos);
@@ -41,7 +36,7 @@ public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Eldelin.Broker.Remotin
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.ExplicitTagLite @this = (Eldelin.Broker.Api.ExplicitTagLite)obj;
+        Zalsabex.Broker.Api.ExplicitTagLite @this = (Zalsabex.Broker.Api.ExplicitTagLite)obj;
         if (null != @this.FilterKey)
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -134,11 +129,11 @@ public class Eldelin_Broker_Api_ExplicitTagLite_Adapter : Eldelin.Broker.Remotin
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.ExplicitTagLite @this = (Eldelin.Broker.Api.ExplicitTagLite)obj;
+        Zalsabex.Broker.Api.ExplicitTagLite @this = (Zalsabex.Broker.Api.ExplicitTagLite)obj;
         switch (methodid)
         {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,14 +1,17 @@
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side mirror of one remote file system entry, identified by its context and object id;
 /// property reads go through Read, and refreshes replace the whole cached state.
 /// </summary>
-public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_FileSystemEntry_Proxy, RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, FileSystemEntry
+public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_FileSystemEntry_Proxy, RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, FileSystemEntry
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
     private Drive _backing__Eldelin_Broker_Api_FileSystemEntry_drive;
     private string _backing__Eldelin_Broker_Api_FileSystemEntry_displaypath;
@@ -20,7 +23,7 @@ public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.Shar
     private bool _backing__Eldelin_Broker_Api_FileSystemEntry_isreadonly;
     private bool _backing__Eldelin_Broker_Api_FileSystemEntry_isrestrictedaccess;
 
-    internal Eldelin_Broker_Api_FileSystemEntry_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_FileSystemEntry_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -36,12 +39,12 @@ public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.Shar
         return h;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -63,7 +66,7 @@ public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.Shar
     /// Reads a property list from r starting at pos and leaves pos just past the terminating zero
     /// id.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // A non-initial update first takes the write barrier and clears every field, so any
         // property the server omits reads back as null, zero or false rather than keeping its old
@@ -76,7 +79,7 @@ public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.Shar
         int id;
         // A zero id ends the property list, so ids start at 1 and an update with no properties
         // leaves every field at its reset value.
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             var prop = props[id];
             switch (prop.LocalId)
@@ -87,35 +90,35 @@ public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.Shar
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.DisplayPath
             case 2:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_displaypath = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_displaypath = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.Name
             case 3:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.Size
             case 4:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_size = (long)Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_size = (long)Zalsabex.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.IsDirectory
             case 5:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_isdirectory = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_isdirectory = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.IsRoot
             case 6:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_isroot = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_isroot = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.IsHidden
             case 7:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_ishidden = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_ishidden = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.IsReadOnly
             case 8:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_isreadonly = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_isreadonly = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             // Eldelin.Broker.Api.FileSystemEntry.IsRestrictedAccess
             case 9:
-                _backing__Eldelin_Broker_Api_FileSystemEntry_isrestrictedaccess = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_FileSystemEntry_isrestrictedaccess = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             // Unknown property ids are skipped by their mapping so the read position stays aligned
             // for the properties after them.
@@ -130,13 +133,13 @@ public class Eldelin_Broker_Api_FileSystemEntry_Proxy : Eldelin.Concurrency.Shar
             FireEvent(Eldelin_Broker_Api_FileSystemEntry_ChangedEvent, h => h((FileSystemEntry)this));
     }
     
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid)
         {
         default:
             // This type declares no server events, so any event id reaching here is rejected.
-            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
 

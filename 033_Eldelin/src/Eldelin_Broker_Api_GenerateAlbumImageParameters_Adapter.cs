@@ -1,15 +1,12 @@
 using Base;
-using DalriVik.Loggers;
 using Messaging;
-using Zalsabex.Broker.Core.Mini;
-using Metrics;
 using Zalsabex;
 using System.IO;
 using Eldelin.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter for GenerateAlbumImageParameters, using the same tagged-field layout with indexes 1 to
 /// 12 and a zero terminator. Remote calls are not supported.
@@ -19,10 +16,10 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Eldelin.Broker.Api.GenerateAlbumImageParameters(); }
+	public object Create(long oid) { return new Zalsabex.Broker.Api.GenerateAlbumImageParameters(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Eldelin.Broker.Api.GenerateAlbumImageParameters h = (Eldelin.Broker.Api.GenerateAlbumImageParameters)obj;
+		Zalsabex.Broker.Api.GenerateAlbumImageParameters h = (Zalsabex.Broker.Api.GenerateAlbumImageParameters)obj;
 		int idx;
 		while ((idx = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -31,7 +28,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 			{
 				case 1:
 				{
-					h.Album = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+					h.Album = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 2:
@@ -58,7 +55,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 				}
 				case 6:
 				{
-					h.Quote = (Eldelin.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
+					h.Quote = (Zalsabex.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 7:
@@ -68,10 +65,10 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 					int count = RemotingUtils.ReadInteger(r, ref pos);
 					// Capacity is bounded by the remaining bytes so a corrupt count cannot
 					// over-allocate. Every element is still read.
-					h.Credits = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingCredit>(ListCapacity(count, r, pos));
+					h.Credits = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingCredit>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Eldelin.Broker.Api.SharingCredit z = (Eldelin.Broker.Api.SharingCredit)_cx.GetObject(r, ref pos);
+						Zalsabex.Broker.Api.SharingCredit z = (Zalsabex.Broker.Api.SharingCredit)_cx.GetObject(r, ref pos);
 						h.Credits.Add(z);
 					}
 					break;
@@ -126,7 +123,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Eldelin.Broker.Api.GenerateAlbumImageParameters h = (Eldelin.Broker.Api.GenerateAlbumImageParameters)obj;
+		Zalsabex.Broker.Api.GenerateAlbumImageParameters h = (Zalsabex.Broker.Api.GenerateAlbumImageParameters)obj;
 		if (h.Album != null)
 		{
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -162,7 +159,7 @@ public class Eldelin_Broker_Api_GenerateAlbumImageParameters_Adapter : ITypeAdap
 			RemotingUtils.WriteFlexInt(7, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Credits.Count, stream);
-			foreach (Eldelin.Broker.Api.SharingCredit t in h.Credits)
+			foreach (Zalsabex.Broker.Api.SharingCredit t in h.Credits)
 			{
 				_cx.PutObject(t, stream, false);
 			}

@@ -1,15 +1,12 @@
 using Base;
-using DalriVik.Loggers;
 using Messaging;
-using Zalsabex.Broker.Core.Mini;
-using Metrics;
 using Zalsabex;
 using System.IO;
 using Eldelin.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter that reads and writes GenerateArtistImageParameters as a sequence of tagged fields ended
 /// by a zero tag. The type has no remote methods, so Call always reports NotSupported.
@@ -19,10 +16,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Eldelin.Broker.Api.GenerateArtistImageParameters(); }
+	public object Create(long oid) { return new Zalsabex.Broker.Api.GenerateArtistImageParameters(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Eldelin.Broker.Api.GenerateArtistImageParameters h = (Eldelin.Broker.Api.GenerateArtistImageParameters)obj;
+		Zalsabex.Broker.Api.GenerateArtistImageParameters h = (Zalsabex.Broker.Api.GenerateArtistImageParameters)obj;
 		int idx;
 		// A zero index ends the field list, so Serialize must always write the trailing 0. Any
 		// nonzero index is looked up in props, and the switch dispatches on that mapping's LocalId
@@ -34,7 +31,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			{
 				case 1:
 				{
-					h.Artist = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+					h.Artist = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 2:
@@ -44,7 +41,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 				}
 				case 3:
 				{
-					h.Quote = (Eldelin.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
+					h.Quote = (Zalsabex.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 4:
@@ -57,10 +54,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 					// The capacity is capped by the bytes left in the buffer, so a huge or
 					// negative count cannot force a large allocation up front. The loop still runs
 					// count times.
-					h.Albums = new System.Collections.Generic.List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(count, r, pos));
+					h.Albums = new System.Collections.Generic.List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Eldelin.Broker.Api.AlbumBase z = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+						Zalsabex.Broker.Api.AlbumBase z = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
 						h.Albums.Add(z);
 					}
 					break;
@@ -69,10 +66,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 				{
 					RemotingUtils.ReadInteger(r, ref pos);
 					int count = RemotingUtils.ReadInteger(r, ref pos);
-					h.Similar = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingRelatedArtist>(ListCapacity(count, r, pos));
+					h.Similar = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingRelatedArtist>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Eldelin.Broker.Api.SharingRelatedArtist z = (Eldelin.Broker.Api.SharingRelatedArtist)_cx.GetObject(r, ref pos);
+						Zalsabex.Broker.Api.SharingRelatedArtist z = (Zalsabex.Broker.Api.SharingRelatedArtist)_cx.GetObject(r, ref pos);
 						h.Similar.Add(z);
 					}
 					break;
@@ -93,10 +90,10 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 				{
 					RemotingUtils.ReadInteger(r, ref pos);
 					int count = RemotingUtils.ReadInteger(r, ref pos);
-					h.Contents = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingArtistContent>(ListCapacity(count, r, pos));
+					h.Contents = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingArtistContent>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Eldelin.Broker.Api.SharingArtistContent z = (Eldelin.Broker.Api.SharingArtistContent)_cx.GetObject(r, ref pos);
+						Zalsabex.Broker.Api.SharingArtistContent z = (Zalsabex.Broker.Api.SharingArtistContent)_cx.GetObject(r, ref pos);
 						h.Contents.Add(z);
 					}
 					break;
@@ -125,7 +122,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Eldelin.Broker.Api.GenerateArtistImageParameters h = (Eldelin.Broker.Api.GenerateArtistImageParameters)obj;
+		Zalsabex.Broker.Api.GenerateArtistImageParameters h = (Zalsabex.Broker.Api.GenerateArtistImageParameters)obj;
 		// Null members are omitted entirely, so on read they keep whatever value the freshly
 		// created object had.
 		if (h.Artist != null)
@@ -151,7 +148,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			// prefix-then-count layout.
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Albums.Count, stream);
-			foreach (Eldelin.Broker.Api.AlbumBase t in h.Albums)
+			foreach (Zalsabex.Broker.Api.AlbumBase t in h.Albums)
 			{
 				_cx.PutObject(t, stream, false);
 			}
@@ -162,7 +159,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			RemotingUtils.WriteFlexInt(5, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Similar.Count, stream);
-			foreach (Eldelin.Broker.Api.SharingRelatedArtist t in h.Similar)
+			foreach (Zalsabex.Broker.Api.SharingRelatedArtist t in h.Similar)
 			{
 				_cx.PutObject(t, stream, false);
 			}
@@ -184,7 +181,7 @@ public class Eldelin_Broker_Api_GenerateArtistImageParameters_Adapter : ITypeAda
 			RemotingUtils.WriteFlexInt(7, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Contents.Count, stream);
-			foreach (Eldelin.Broker.Api.SharingArtistContent t in h.Contents)
+			foreach (Zalsabex.Broker.Api.SharingArtistContent t in h.Contents)
 			{
 				_cx.PutObject(t, stream, false);
 			}

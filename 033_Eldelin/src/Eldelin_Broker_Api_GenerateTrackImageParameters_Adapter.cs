@@ -1,15 +1,12 @@
 using Base;
-using DalriVik.Loggers;
 using Messaging;
-using Zalsabex.Broker.Core.Mini;
-using Metrics;
 using Zalsabex;
 using System.IO;
 using Eldelin.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter for GenerateTrackImageParameters, using tagged fields 1 to 10 ended by zero. No remote
 /// operations are offered.
@@ -19,10 +16,10 @@ public class Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter : ITypeAdap
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Eldelin.Broker.Api.GenerateTrackImageParameters(); }
+	public object Create(long oid) { return new Zalsabex.Broker.Api.GenerateTrackImageParameters(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Eldelin.Broker.Api.GenerateTrackImageParameters h = (Eldelin.Broker.Api.GenerateTrackImageParameters)obj;
+		Zalsabex.Broker.Api.GenerateTrackImageParameters h = (Zalsabex.Broker.Api.GenerateTrackImageParameters)obj;
 		int idx;
 		while ((idx = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -31,7 +28,7 @@ public class Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter : ITypeAdap
 			{
 				case 1:
 				{
-					h.Track = (Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
+					h.Track = (Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 2:
@@ -61,7 +58,7 @@ public class Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter : ITypeAdap
 				}
 				case 7:
 				{
-					h.Quote = (Eldelin.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
+					h.Quote = (Zalsabex.Broker.Api.SharingQuote)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 8:
@@ -71,10 +68,10 @@ public class Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter : ITypeAdap
 					int count = RemotingUtils.ReadInteger(r, ref pos);
 					// The list capacity is limited to the bytes left, so a bogus count cannot
 					// reserve a large list.
-					h.Credits = new System.Collections.Generic.List<Eldelin.Broker.Api.SharingCredit>(ListCapacity(count, r, pos));
+					h.Credits = new System.Collections.Generic.List<Zalsabex.Broker.Api.SharingCredit>(ListCapacity(count, r, pos));
 					for (int i = 0; i < count; i++)
 					{
-						Eldelin.Broker.Api.SharingCredit z = (Eldelin.Broker.Api.SharingCredit)_cx.GetObject(r, ref pos);
+						Zalsabex.Broker.Api.SharingCredit z = (Zalsabex.Broker.Api.SharingCredit)_cx.GetObject(r, ref pos);
 						h.Credits.Add(z);
 					}
 					break;
@@ -116,7 +113,7 @@ public class Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter : ITypeAdap
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Eldelin.Broker.Api.GenerateTrackImageParameters h = (Eldelin.Broker.Api.GenerateTrackImageParameters)obj;
+		Zalsabex.Broker.Api.GenerateTrackImageParameters h = (Zalsabex.Broker.Api.GenerateTrackImageParameters)obj;
 		// Only non-null members are emitted. Each index written here must match the case number
 		// Populate uses for that member.
 		if (h.Track != null)
@@ -159,7 +156,7 @@ public class Eldelin_Broker_Api_GenerateTrackImageParameters_Adapter : ITypeAdap
 			RemotingUtils.WriteFlexInt(8, stream);
 			int at = RemotingUtils.BeginLengthPrefix(stream);
 			RemotingUtils.WriteInteger(h.Credits.Count, stream);
-			foreach (Eldelin.Broker.Api.SharingCredit t in h.Credits)
+			foreach (Zalsabex.Broker.Api.SharingCredit t in h.Credits)
 			{
 				_cx.PutObject(t, stream, false);
 			}

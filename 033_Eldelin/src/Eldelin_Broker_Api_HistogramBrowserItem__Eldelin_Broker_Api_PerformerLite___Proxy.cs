@@ -1,8 +1,11 @@
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___Proxy : SharedObject<Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___Proxy, RemotingThread>, IReferenceTypeProxy, HistogramBrowserItem<PerformerLite>, BrowserItem
 {
@@ -13,10 +16,10 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
     /// through AddHandler on the instance.
     /// </summary>
     static Event<Action<BrowserItem>> Eldelin_Broker_Api_BrowserItem_ChangedEvent = new Event<Action<BrowserItem>>();
-    Eldelin.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___value;
+    Zalsabex.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___value;
     int _backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___count;
     bool _backing__Eldelin_Broker_Api_BrowserItem_isloaded;
-    Eldelin.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
+    Zalsabex.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
     string _backing__Eldelin_Broker_Api_BrowserItem_sortkey;
     internal Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -65,13 +68,13 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
             var p = props[k];
             switch (p.LocalId) {
                 case 1: 
-                    _backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___value = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos); break;
+                    _backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___value = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos); break;
                 case 2: 
                     _backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___count = RemotingUtils.ReadInteger(r, ref pos); break;
                 case 3: 
                     _backing__Eldelin_Broker_Api_BrowserItem_isloaded = RemotingUtils.ReadBoolean(r, ref pos); break;
                 case 4: 
-                    _backing__Eldelin_Broker_Api_BrowserItem_loadstate = (Eldelin.Broker.Api.BrowserItemLoadState)RemotingUtils.ReadInteger(r, ref pos); break;
+                    _backing__Eldelin_Broker_Api_BrowserItem_loadstate = (Zalsabex.Broker.Api.BrowserItemLoadState)RemotingUtils.ReadInteger(r, ref pos); break;
                 case 5: 
                     _backing__Eldelin_Broker_Api_BrowserItem_sortkey = RemotingUtils.ReadString(r, ref pos); break;
                 default:
@@ -103,9 +106,9 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
         remove { RemoveHandler(Eldelin_Broker_Api_BrowserItem_ChangedEvent, value); }
     }
 
-    Eldelin.Broker.Api.PerformerLite HistogramBrowserItem<PerformerLite>.Value => Read(self => self._backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___value);
+    Zalsabex.Broker.Api.PerformerLite HistogramBrowserItem<PerformerLite>.Value => Read(self => self._backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___value);
     int HistogramBrowserItem<PerformerLite>.Count => Read(self => self._backing__Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_PerformerLite___count);
     Boolean BrowserItem.IsLoaded => Read(self => self._backing__Eldelin_Broker_Api_BrowserItem_isloaded);
-    Eldelin.Broker.Api.BrowserItemLoadState BrowserItem.LoadState => Read(self => self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
+    Zalsabex.Broker.Api.BrowserItemLoadState BrowserItem.LoadState => Read(self => self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
     String BrowserItem.SortKey => Read(self => self._backing__Eldelin_Broker_Api_BrowserItem_sortkey);
 }

@@ -5,8 +5,7 @@ using Base;
 using Zalsabex.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for HistoryQueryCriteria. Besides plain values it carries nested objects and lists,

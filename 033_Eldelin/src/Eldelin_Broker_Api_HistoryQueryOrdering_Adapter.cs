@@ -3,8 +3,7 @@ using Base;
 using Zalsabex.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for HistoryQueryOrdering, the nested ordering carried in field 1 of

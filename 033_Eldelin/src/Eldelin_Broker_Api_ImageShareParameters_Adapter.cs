@@ -1,15 +1,12 @@
 using Base;
-using DalriVik.Loggers;
 using Messaging;
-using Zalsabex.Broker.Core.Mini;
-using Metrics;
 using Zalsabex;
 using System.IO;
 using Eldelin.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter for ImageShareParameters. The type exchanges no fields, so only the terminator is
 /// written and every incoming field is skipped.
@@ -19,10 +16,10 @@ public class Eldelin_Broker_Api_ImageShareParameters_Adapter : ITypeAdapter
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_ImageShareParameters_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Eldelin.Broker.Api.ImageShareParameters(); }
+	public object Create(long oid) { return new Zalsabex.Broker.Api.ImageShareParameters(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Eldelin.Broker.Api.ImageShareParameters h = (Eldelin.Broker.Api.ImageShareParameters)obj;
+		Zalsabex.Broker.Api.ImageShareParameters h = (Zalsabex.Broker.Api.ImageShareParameters)obj;
 		int idx;
 		while ((idx = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -41,7 +38,7 @@ public class Eldelin_Broker_Api_ImageShareParameters_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Eldelin.Broker.Api.ImageShareParameters h = (Eldelin.Broker.Api.ImageShareParameters)obj;
+		Zalsabex.Broker.Api.ImageShareParameters h = (Zalsabex.Broker.Api.ImageShareParameters)obj;
 		// A lone zero is the entire encoding of this object.
 		RemotingUtils.WriteFlexInt(0, stream);
 	}

@@ -3,14 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for ImportCandidateStatus: a local path and an optional duplicate track.
@@ -25,12 +20,12 @@ public class Eldelin_Broker_Api_ImportCandidateStatus_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.ImportCandidateStatus();
+        return new Zalsabex.Broker.Api.ImportCandidateStatus();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.ImportCandidateStatus)obj;
+        var v = (Zalsabex.Broker.Api.ImportCandidateStatus)obj;
         int propid;
         // Loop until id 0; fields may be absent or in any order.
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -43,7 +38,7 @@ public class Eldelin_Broker_Api_ImportCandidateStatus_Adapter : ITypeAdapter
                 break;
             case 2:
                 // The track is read as a nested object through the context, not inline.
-                v.DuplicateOf = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                v.DuplicateOf = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                 break;
             default:
                 // Unknown ids are skipped to keep older readers working.
@@ -55,7 +50,7 @@ public class Eldelin_Broker_Api_ImportCandidateStatus_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.ImportCandidateStatus) obj;
+        var v = (Zalsabex.Broker.Api.ImportCandidateStatus) obj;
         
         
         if (v.LocalFilePath != null)

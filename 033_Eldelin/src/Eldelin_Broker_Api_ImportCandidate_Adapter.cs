@@ -3,14 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for ImportCandidate: a local path and a byte-array signature.
@@ -25,12 +20,12 @@ public class Eldelin_Broker_Api_ImportCandidate_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.ImportCandidate();
+        return new Zalsabex.Broker.Api.ImportCandidate();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.ImportCandidate)obj;
+        var v = (Zalsabex.Broker.Api.ImportCandidate)obj;
         int propid;
         // Reads id and value pairs until id 0; absent fields keep their initial values.
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -54,7 +49,7 @@ public class Eldelin_Broker_Api_ImportCandidate_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.ImportCandidate) obj;
+        var v = (Zalsabex.Broker.Api.ImportCandidate) obj;
         
         
         if (v.LocalFilePath != null)

@@ -4,14 +4,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for InstrumentationElement: an enum, a name, a flag and an optional count, each with its
@@ -27,12 +22,12 @@ public class Eldelin_Broker_Api_InstrumentationElement_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.InstrumentationElement();
+        return new Zalsabex.Broker.Api.InstrumentationElement();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.InstrumentationElement)obj;
+        var v = (Zalsabex.Broker.Api.InstrumentationElement)obj;
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -42,7 +37,7 @@ public class Eldelin_Broker_Api_InstrumentationElement_Adapter : ITypeAdapter
             case 1:
                 // The enum travels as its integer value; an integer with no named member is still
                 // cast and stored.
-                v.Type = (Eldelin.Broker.Api.InstrumentationElementType)RemotingUtils.ReadInteger(r, ref pos);
+                v.Type = (Zalsabex.Broker.Api.InstrumentationElementType)RemotingUtils.ReadInteger(r, ref pos);
                 break;
             case 2:
                 v.Name = RemotingUtils.ReadString(r, ref pos);
@@ -63,7 +58,7 @@ public class Eldelin_Broker_Api_InstrumentationElement_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.InstrumentationElement) obj;
+        var v = (Zalsabex.Broker.Api.InstrumentationElement) obj;
         
         
         // The default enum value is never sent, so the reader sees it only through the new

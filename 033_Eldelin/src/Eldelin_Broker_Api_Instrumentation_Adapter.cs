@@ -5,15 +5,10 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for Instrumentation, holding two lists of InstrumentationElement written as
@@ -29,12 +24,12 @@ public class Eldelin_Broker_Api_Instrumentation_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.Instrumentation();
+        return new Zalsabex.Broker.Api.Instrumentation();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.Instrumentation)obj;
+        var v = (Zalsabex.Broker.Api.Instrumentation)obj;
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -53,7 +48,7 @@ public class Eldelin_Broker_Api_Instrumentation_Adapter : ITypeAdapter
                     // A count of zero or less runs no iterations and leaves an empty list.
                     for(var i2 = 0; i2 < v2; ++i2)
                     {
-                        var v3 = (Eldelin.Broker.Api.InstrumentationElement)_cx.GetObject(r, ref pos);
+                        var v3 = (Zalsabex.Broker.Api.InstrumentationElement)_cx.GetObject(r, ref pos);
                         v.Summary.Add(v3);
                     }
                 }
@@ -67,7 +62,7 @@ public class Eldelin_Broker_Api_Instrumentation_Adapter : ITypeAdapter
                     v.Details = new List<InstrumentationElement>(Math.Max(0, Math.Min(v2, r.Length - pos)));
                     for(var i2 = 0; i2 < v2; ++i2)
                     {
-                        var v3 = (Eldelin.Broker.Api.InstrumentationElement)_cx.GetObject(r, ref pos);
+                        var v3 = (Zalsabex.Broker.Api.InstrumentationElement)_cx.GetObject(r, ref pos);
                         v.Details.Add(v3);
                     }
                 }
@@ -82,7 +77,7 @@ public class Eldelin_Broker_Api_Instrumentation_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.Instrumentation) obj;
+        var v = (Zalsabex.Broker.Api.Instrumentation) obj;
         
         
         // A null list is left out, while an empty list is sent with count 0, so the reader can

@@ -2,9 +2,8 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for InvertPhaseSignalPathElement; the element carries no data beyond its type.
@@ -44,7 +43,7 @@ public class Eldelin_Broker_Api_InvertPhaseSignalPathElement_Adapter : ITypeAdap
 		{
 		default:
 			// Any method id is rejected.
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

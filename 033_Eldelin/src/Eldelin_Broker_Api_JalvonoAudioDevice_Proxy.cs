@@ -2,22 +2,25 @@ using System;
 using System.IO;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using base_ResultCallback = Base.ResultCallback;
 using string_t = System.String;
 using byte_array_t = System.Byte[];
 using bool_t = System.Boolean;
-using Eldelin_Broker_Api_JalvonoAudioDevice_interface_t = Eldelin.Broker.Api.JalvonoAudioDevice;
-using Eldelin_Broker_Api_AudioDevice_interface_t = Eldelin.Broker.Api.AudioDevice;
-using Eldelin_Broker_Api_Endpoint_interface_t = Eldelin.Broker.Api.Endpoint;
-using Eldelin_Broker_Api_AudioDeviceCommonConfig_interface_t = Eldelin.Broker.Api.AudioDeviceCommonConfig;
-using Eldelin_Broker_Api_Product_interface_t = Eldelin.Broker.Api.Product;
-using Eldelin_Broker_Api_AudioDeviceSetup_interface_t = Eldelin.Broker.Api.AudioDeviceSetup;
-using Eldelin_Broker_Api_BeginSetupParameters_interface_t = Eldelin.Broker.Api.BeginSetupParameters;
-using Eldelin_Broker_Api_EndpointType_enum_t = Eldelin.Broker.Api.EndpointType;
+using Eldelin_Broker_Api_JalvonoAudioDevice_interface_t = Zalsabex.Broker.Api.JalvonoAudioDevice;
+using Eldelin_Broker_Api_AudioDevice_interface_t = Zalsabex.Broker.Api.AudioDevice;
+using Eldelin_Broker_Api_Endpoint_interface_t = Zalsabex.Broker.Api.Endpoint;
+using Eldelin_Broker_Api_AudioDeviceCommonConfig_interface_t = Zalsabex.Broker.Api.AudioDeviceCommonConfig;
+using Eldelin_Broker_Api_Product_interface_t = Zalsabex.Broker.Api.Product;
+using Eldelin_Broker_Api_AudioDeviceSetup_interface_t = Zalsabex.Broker.Api.AudioDeviceSetup;
+using Eldelin_Broker_Api_BeginSetupParameters_interface_t = Zalsabex.Broker.Api.BeginSetupParameters;
+using Eldelin_Broker_Api_EndpointType_enum_t = Zalsabex.Broker.Api.EndpointType;
 
 /// <summary>
 /// Client-side proxy for one remote device object, identified by the context and object id.

@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for MixBase on its own. MixId is tag 1 and Broker is tag 2.
@@ -59,7 +59,7 @@ public class Eldelin_Broker_Api_MixBase_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for MixItem, whose only serialized field is Tracks under tag 1. It exposes no remote
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_MixItem_Adapter : ITypeAdapter
     {
       default:
         // MixItem has no callable methods, so every method id reaches this throw.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for Mix. Its own fields take tags 1 to 3, and the fields inherited from MixBase follow
@@ -99,7 +99,7 @@ public class Eldelin_Broker_Api_Mix_Adapter : ITypeAdapter
         });
         return;
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -2,9 +2,8 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for MultiBandEQSignalPathElement, writing Value as id 1 and PresetName as id 2.
@@ -58,7 +57,7 @@ public class Eldelin_Broker_Api_MultiBandEQSignalPathElement_Adapter : ITypeAdap
 		switch (methodid)
 		{
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -3,7 +3,10 @@
 // incorrect behavior and will be lost if the code is regenerated.
 //------------------------------------------------------------------------
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using System;
@@ -16,11 +19,11 @@ using System;
 public class Eldelin_Broker_Api_PEQChannel_Proxy
 	: SharedObject<Eldelin_Broker_Api_PEQChannel_Proxy, RemotingThread>
 	, IReferenceTypeProxy
-	, Eldelin.Broker.Api.PEQChannel
+	, Zalsabex.Broker.Api.PEQChannel
 {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
-	private  Eldelin.Broker.Api.DspChannel _backing__Eldelin_Broker_Api_PEQChannel_channel;
+	private  Zalsabex.Broker.Api.DspChannel _backing__Eldelin_Broker_Api_PEQChannel_channel;
 	private  bool _backing__Eldelin_Broker_Api_PEQChannel_isenabled;
 	private  bool _backing__Eldelin_Broker_Api_PEQChannel_ishidden;
 
@@ -70,7 +73,7 @@ public class Eldelin_Broker_Api_PEQChannel_Proxy
 			PropertyMapping m = props[flexint];
 			switch (m.LocalId) {
 			case 1:
-				_backing__Eldelin_Broker_Api_PEQChannel_channel = (Eldelin.Broker.Api.DspChannel) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_PEQChannel_channel = (Zalsabex.Broker.Api.DspChannel) _cx.GetObject(r, ref pos);
 				break;
 			case 2:
 				_backing__Eldelin_Broker_Api_PEQChannel_isenabled = RemotingUtils.ReadBoolean(r, ref pos);
@@ -86,7 +89,7 @@ public class Eldelin_Broker_Api_PEQChannel_Proxy
 
 		// Changed fires only after the whole record has been applied, and not on the first fill.
 		if (!initial) {
-			FireEvent(Eldelin_Broker_Api_PEQChannel_ChangedEvent, (h) => h((Eldelin.Broker.Api.PEQChannel) this));
+			FireEvent(Eldelin_Broker_Api_PEQChannel_ChangedEvent, (h) => h((Zalsabex.Broker.Api.PEQChannel) this));
 		}
 	}
 
@@ -99,9 +102,9 @@ public class Eldelin_Broker_Api_PEQChannel_Proxy
 		}
 	}
 
-	static Event<Action<Eldelin.Broker.Api.PEQChannel>> Eldelin_Broker_Api_PEQChannel_ChangedEvent = new Event<Action<Eldelin.Broker.Api.PEQChannel>>();
+	static Event<Action<Zalsabex.Broker.Api.PEQChannel>> Eldelin_Broker_Api_PEQChannel_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.PEQChannel>>();
 
-	event Action<Eldelin.Broker.Api.PEQChannel> Eldelin.Broker.Api.PEQChannel.Changed
+	event Action<Zalsabex.Broker.Api.PEQChannel> Zalsabex.Broker.Api.PEQChannel.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_PEQChannel_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQChannel_ChangedEvent, value); }
@@ -110,7 +113,7 @@ public class Eldelin_Broker_Api_PEQChannel_Proxy
 	/// <summary>
 	/// Set the enabled flag.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQChannel.SetEnabled(Boolean enabled, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQChannel.SetEnabled(Boolean enabled, Base.ResultCallback cb_result)
 	{
 		SharedObject<Eldelin_Broker_Api_PEQChannel_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
@@ -124,17 +127,17 @@ public class Eldelin_Broker_Api_PEQChannel_Proxy
 		});
 	}
 
-	Eldelin.Broker.Api.DspChannel Eldelin.Broker.Api.PEQChannel.Channel
+	Zalsabex.Broker.Api.DspChannel Zalsabex.Broker.Api.PEQChannel.Channel
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQChannel_channel);	}
 	}
 
-	Boolean Eldelin.Broker.Api.PEQChannel.IsEnabled
+	Boolean Zalsabex.Broker.Api.PEQChannel.IsEnabled
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQChannel_isenabled);	}
 	}
 
-	Boolean Eldelin.Broker.Api.PEQChannel.IsHidden
+	Boolean Zalsabex.Broker.Api.PEQChannel.IsHidden
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQChannel_ishidden);	}
 	}

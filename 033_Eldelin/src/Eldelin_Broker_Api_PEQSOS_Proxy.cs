@@ -3,7 +3,10 @@
 // incorrect behavior and will be lost if the code is regenerated.
 //------------------------------------------------------------------------
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using System;
@@ -16,7 +19,7 @@ using System;
 public class Eldelin_Broker_Api_PEQSOS_Proxy
 	: SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>
 	, IReferenceTypeProxy
-	, Eldelin.Broker.Api.PEQSOS
+	, Zalsabex.Broker.Api.PEQSOS
 {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
@@ -25,7 +28,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 	private  double _backing__Eldelin_Broker_Api_PEQSOS_b0;
 	private  double _backing__Eldelin_Broker_Api_PEQSOS_b1;
 	private  double _backing__Eldelin_Broker_Api_PEQSOS_b2;
-	private  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel> _backing__Eldelin_Broker_Api_PEQSOS_channels;
+	private  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel> _backing__Eldelin_Broker_Api_PEQSOS_channels;
 
 	internal Eldelin_Broker_Api_PEQSOS_Proxy(IRemotingContext cx, long oid)
 	{
@@ -96,7 +99,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 			case 6:
 				// The channel list is resolved through the context as an object reference and then
 				// cast. A payload of another type makes this cast throw.
-				_backing__Eldelin_Broker_Api_PEQSOS_channels = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel>) _cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_PEQSOS_channels = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel>) _cx.GetObject(r, ref pos);
 				break;
 			default:
 				m.Skip(r, ref pos);
@@ -107,7 +110,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		// Changed fires only on later updates, never on the first fill, and only after every field
 		// has been read. Handlers therefore see a complete state.
 		if (!initial) {
-			FireEvent(Eldelin_Broker_Api_PEQSOS_ChangedEvent, (h) => h((Eldelin.Broker.Api.PEQSOS) this));
+			FireEvent(Eldelin_Broker_Api_PEQSOS_ChangedEvent, (h) => h((Zalsabex.Broker.Api.PEQSOS) this));
 		}
 	}
 
@@ -120,9 +123,9 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		}
 	}
 
-	static Event<Action<Eldelin.Broker.Api.PEQSOS>> Eldelin_Broker_Api_PEQSOS_ChangedEvent = new Event<Action<Eldelin.Broker.Api.PEQSOS>>();
+	static Event<Action<Zalsabex.Broker.Api.PEQSOS>> Eldelin_Broker_Api_PEQSOS_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.PEQSOS>>();
 
-	event Action<Eldelin.Broker.Api.PEQSOS> Eldelin.Broker.Api.PEQSOS.Changed
+	event Action<Zalsabex.Broker.Api.PEQSOS> Zalsabex.Broker.Api.PEQSOS.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_PEQSOS_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_PEQSOS_ChangedEvent, value); }
@@ -131,7 +134,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 	/// <summary>
 	/// Set a1.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQSOS.SetA1(Double value, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQSOS.SetA1(Double value, Base.ResultCallback cb_result)
 	{
 		// The call is queued on the remoting thread. The result callback is posted back to the
 		// caller's context, and only when one was given. The local field does not change until the
@@ -151,7 +154,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 	/// <summary>
 	/// Set a2.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQSOS.SetA2(Double value, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQSOS.SetA2(Double value, Base.ResultCallback cb_result)
 	{
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
@@ -166,7 +169,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 	/// <summary>
 	/// Set b0.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQSOS.SetB0(Double value, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQSOS.SetB0(Double value, Base.ResultCallback cb_result)
 	{
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
@@ -181,7 +184,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 	/// <summary>
 	/// Set b1.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQSOS.SetB1(Double value, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQSOS.SetB1(Double value, Base.ResultCallback cb_result)
 	{
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
@@ -196,7 +199,7 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 	/// <summary>
 	/// Set b2.
 	/// </summary>
-	void Eldelin.Broker.Api.PEQSOS.SetB2(Double value, Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.PEQSOS.SetB2(Double value, Base.ResultCallback cb_result)
 	{
 		SharedObject<Eldelin_Broker_Api_PEQSOS_Proxy, RemotingThread>.Post((clientcx) => {
 			using (var _wstream = new System.IO.MemoryStream()) {
@@ -208,33 +211,33 @@ public class Eldelin_Broker_Api_PEQSOS_Proxy
 		});
 	}
 
-	Double Eldelin.Broker.Api.PEQSOS.A1
+	Double Zalsabex.Broker.Api.PEQSOS.A1
 	{
 		// Reads go through Read, so they see a consistent snapshot even while Populate runs.
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQSOS_a1);	}
 	}
 
-	Double Eldelin.Broker.Api.PEQSOS.A2
+	Double Zalsabex.Broker.Api.PEQSOS.A2
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQSOS_a2);	}
 	}
 
-	Double Eldelin.Broker.Api.PEQSOS.B0
+	Double Zalsabex.Broker.Api.PEQSOS.B0
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQSOS_b0);	}
 	}
 
-	Double Eldelin.Broker.Api.PEQSOS.B1
+	Double Zalsabex.Broker.Api.PEQSOS.B1
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQSOS_b1);	}
 	}
 
-	Double Eldelin.Broker.Api.PEQSOS.B2
+	Double Zalsabex.Broker.Api.PEQSOS.B2
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQSOS_b2);	}
 	}
 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PEQChannel> Eldelin.Broker.Api.PEQSOS.Channels
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PEQChannel> Zalsabex.Broker.Api.PEQSOS.Channels
 	{
 		get {	return Read((self) => self._backing__Eldelin_Broker_Api_PEQSOS_channels);	}
 	}

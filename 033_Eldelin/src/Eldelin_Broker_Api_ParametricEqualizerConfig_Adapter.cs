@@ -1,14 +1,12 @@
-using Eldelin.Broker.Interfaces;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Broker = Eldelin.Broker;
-using IComponent = Eldelin.Broker.Remoting.IComponent;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter between the remoting layer and ParametricEqualizerConfig: builds proxies for remote
@@ -37,7 +35,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        var host = (global::Eldelin.Broker.Api.ParametricEqualizerConfig) obj;
+        var host = (global::Zalsabex.Broker.Api.ParametricEqualizerConfig) obj;
         // Each present field is written as its tag followed by its value; a null Spec is left out
         // entirely, so the reader keeps whatever default it has for tag 1.
         if( ((object)(host.Spec)) != null )
@@ -60,7 +58,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        var host = (global::Eldelin.Broker.Api.ParametricEqualizerConfig) obj;
+        var host = (global::Zalsabex.Broker.Api.ParametricEqualizerConfig) obj;
 
         switch ( methodid )
         {
@@ -68,7 +66,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Adapter : ITypeAdapter
           {
               // Arguments are read in declaration order from the shared position, so the order of
               // these reads must match the order the caller wrote them.
-              var arg1 = (global::Eldelin.Broker.Api.ParametricEqualizerSpec) _cx.GetObject( r, ref pos );
+              var arg1 = (global::Zalsabex.Broker.Api.ParametricEqualizerSpec) _cx.GetObject( r, ref pos );
               var arg2 = RemotingUtils.ReadBoolean( r, ref pos );
               host.SetSpec( arg1, arg2, result =>
               {
@@ -81,7 +79,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Adapter : ITypeAdapter
           }
           case 378:
           {
-              var arg1 = (global::Eldelin.Broker.Api.ParametricEqualizerPreset) _cx.GetObject( r, ref pos );
+              var arg1 = (global::Zalsabex.Broker.Api.ParametricEqualizerPreset) _cx.GetObject( r, ref pos );
               host.LoadPreset( arg1, result =>
               {
                   if ( result.IsSuccess ) cb_result.Invoke( new Result<byte[]>( RemotingUtils.EmptyBytes ) );

@@ -1,6 +1,9 @@
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using SC = System.Collections;
 using SCG = System.Collections.Generic;
@@ -13,12 +16,12 @@ using SCG = System.Collections.Generic;
 public class Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy
    : SharedObject<Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy, RemotingThread>,
      IReferenceTypeProxy,
-     Eldelin.Broker.Api.ParametricEqualizerConfig
+     Zalsabex.Broker.Api.ParametricEqualizerConfig
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
-   private Eldelin.Broker.Api.ParametricEqualizerSpec _backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec;
+   private Zalsabex.Broker.Api.ParametricEqualizerSpec _backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec;
 
     internal Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy(IRemotingContext cx, long oid)
     {
@@ -60,7 +63,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy
             switch (mapping.LocalId)
             {
 				case 1:
-					_backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec = (Eldelin.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec = (Zalsabex.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
 					break;
                 default:
                     mapping.Skip(r, ref pos);
@@ -86,7 +89,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy
    /// Argument order is spec then apply flag, sent as method 377; the result callback, if given, is
    /// posted back to the caller's context.
    /// </summary>
-   void Eldelin.Broker.Api.ParametricEqualizerConfig.SetSpec(Eldelin.Broker.Api.ParametricEqualizerSpec @spec, bool @apply, Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.ParametricEqualizerConfig.SetSpec(Zalsabex.Broker.Api.ParametricEqualizerSpec @spec, bool @apply, Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -107,7 +110,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy
    /// <summary>
    /// LoadPreset sends the serialized preset as method 378.
    /// </summary>
-   void Eldelin.Broker.Api.ParametricEqualizerConfig.LoadPreset(Eldelin.Broker.Api.ParametricEqualizerPreset @preset, Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.ParametricEqualizerConfig.LoadPreset(Zalsabex.Broker.Api.ParametricEqualizerPreset @preset, Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -127,7 +130,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy
    /// <summary>
    /// ResetToDefault sends method 379 with an empty payload.
    /// </summary>
-   void Eldelin.Broker.Api.ParametricEqualizerConfig.ResetToDefault(Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.ParametricEqualizerConfig.ResetToDefault(Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -143,5 +146,5 @@ public class Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy
            });
    }
 
-   Eldelin.Broker.Api.ParametricEqualizerSpec Eldelin.Broker.Api.ParametricEqualizerConfig.Spec { get { return Read(self => self._backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec); } }
+   Zalsabex.Broker.Api.ParametricEqualizerSpec Zalsabex.Broker.Api.ParametricEqualizerConfig.Spec { get { return Read(self => self._backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec); } }
 }

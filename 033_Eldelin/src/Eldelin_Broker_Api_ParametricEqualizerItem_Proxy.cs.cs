@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using SC = System.Collections;
 using SCG = System.Collections.Generic;
@@ -14,12 +17,12 @@ using SCG = System.Collections.Generic;
 public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
    : SharedObject<Eldelin_Broker_Api_ParametricEqualizerItem_Proxy, RemotingThread>,
      IReferenceTypeProxy,
-     Eldelin.Broker.Api.ParametricEqualizerItem, Eldelin.Broker.Api.ParametricEqualizerConfig
+     Zalsabex.Broker.Api.ParametricEqualizerItem, Zalsabex.Broker.Api.ParametricEqualizerConfig
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
-   private Eldelin.Broker.Api.ParametricEqualizerSpec _backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec;
+   private Zalsabex.Broker.Api.ParametricEqualizerSpec _backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec;
 
     internal Eldelin_Broker_Api_ParametricEqualizerItem_Proxy(IRemotingContext cx, long oid)
     {
@@ -63,7 +66,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
             switch (mapping.LocalId)
             {
 				case 1:
-					_backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec = (Eldelin.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec = (Zalsabex.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
 					break;
                 default:
                     mapping.Skip(r, ref pos);
@@ -74,7 +77,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
         // Changed is raised for updates after the first, passing this proxy as the item.
         if (!initial)
         {
-      FireEvent<Action<Eldelin.Broker.Api.ParametricEqualizerItem>>(Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent, h => h(this));
+      FireEvent<Action<Zalsabex.Broker.Api.ParametricEqualizerItem>>(Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent, h => h(this));
         }
     }
 
@@ -86,13 +89,13 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
                 throw new MissingEventException("unknown event id: " + eid);
         }
     }
-   private static Event<Action<Eldelin.Broker.Api.ParametricEqualizerItem>> Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent = new Event<Action<Eldelin.Broker.Api.ParametricEqualizerItem>>();
-   event Action<Eldelin.Broker.Api.ParametricEqualizerItem> Eldelin.Broker.Api.ParametricEqualizerItem.Changed { add { AddHandler(Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent, value); } }
+   private static Event<Action<Zalsabex.Broker.Api.ParametricEqualizerItem>> Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.ParametricEqualizerItem>>();
+   event Action<Zalsabex.Broker.Api.ParametricEqualizerItem> Zalsabex.Broker.Api.ParametricEqualizerItem.Changed { add { AddHandler(Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_ParametricEqualizerItem_ChangedEvent, value); } }
    /// <summary>
    /// The spec is written before the apply flag; the server reads the arguments in that order, so
    /// they must not be reordered.
    /// </summary>
-   void Eldelin.Broker.Api.ParametricEqualizerConfig.SetSpec(Eldelin.Broker.Api.ParametricEqualizerSpec @spec, bool @apply, Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.ParametricEqualizerConfig.SetSpec(Zalsabex.Broker.Api.ParametricEqualizerSpec @spec, bool @apply, Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -113,7 +116,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
    /// <summary>
    /// The preset object is serialized with PutObject and sent as the only argument of method 381.
    /// </summary>
-   void Eldelin.Broker.Api.ParametricEqualizerConfig.LoadPreset(Eldelin.Broker.Api.ParametricEqualizerPreset @preset, Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.ParametricEqualizerConfig.LoadPreset(Zalsabex.Broker.Api.ParametricEqualizerPreset @preset, Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -133,7 +136,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
    /// <summary>
    /// Sends method 382 with no arguments; any reset spec arrives later through Populate.
    /// </summary>
-   void Eldelin.Broker.Api.ParametricEqualizerConfig.ResetToDefault(Base.ResultCallback @cb_result)
+   void Zalsabex.Broker.Api.ParametricEqualizerConfig.ResetToDefault(Base.ResultCallback @cb_result)
    {
        Post((clientcx) =>
            {
@@ -149,5 +152,5 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Proxy
            });
    }
 
-   Eldelin.Broker.Api.ParametricEqualizerSpec Eldelin.Broker.Api.ParametricEqualizerConfig.Spec { get { return Read(self => self._backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec); } }
+   Zalsabex.Broker.Api.ParametricEqualizerSpec Zalsabex.Broker.Api.ParametricEqualizerConfig.Spec { get { return Read(self => self._backing__Eldelin_Broker_Api_ParametricEqualizerConfig_spec); } }
 }

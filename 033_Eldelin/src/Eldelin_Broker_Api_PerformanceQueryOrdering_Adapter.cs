@@ -3,8 +3,7 @@ using Base;
 using Zalsabex.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for PerformanceQueryOrdering, using the same zero-terminated tagged layout as the folder

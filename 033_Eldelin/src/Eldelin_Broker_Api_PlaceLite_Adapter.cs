@@ -4,8 +4,7 @@ using Base;
 using Eldelin.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter between PlaceLite values and the remoting protocol; creates proxies, fills them, writes
@@ -56,7 +55,7 @@ public class Eldelin_Broker_Api_PlaceLite_Adapter : ITypeAdapter
         switch (methodid) {
           default:
             // PlaceLite exposes no remote methods, so every method id lands here.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

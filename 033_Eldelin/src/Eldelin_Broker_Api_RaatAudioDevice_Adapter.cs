@@ -1,8 +1,8 @@
 using System;
 using Base;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Remoting adapter for RaatAudioDevice. It handles serialization and dispatches method ids 313 to
 /// 324.
@@ -402,7 +402,7 @@ public class Eldelin_Broker_Api_RaatAudioDevice_Adapter : ITypeAdapter
 			default:
 			{
 				// An unknown id throws, and no reply is sent.
-				throw new Eldelin.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
+				throw new Zalsabex.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
 			}
 		}
 	}

@@ -8,11 +8,14 @@ using System.IO;
 using Eldelin.Concurrency;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
 using Base;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side cache for one server device object, picked out by _oid within _cx. Its state is

@@ -1,13 +1,16 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 using Eldelin.Concurrency;
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_RadianceMeasurement_Proxy :
     SharedObject<Eldelin_Broker_Api_RadianceMeasurement_Proxy, RemotingThread>,

@@ -3,13 +3,10 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_RadioBrowseCriteria_Adapter : ITypeAdapter
 {
@@ -20,10 +17,10 @@ public class Eldelin_Broker_Api_RadioBrowseCriteria_Adapter : ITypeAdapter
     /// <summary>
     /// Returns an empty criteria object. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.RadioBrowseCriteria(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.RadioBrowseCriteria(); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.RadioBrowseCriteria h = (Eldelin.Broker.Api.RadioBrowseCriteria)obj;
+        Zalsabex.Broker.Api.RadioBrowseCriteria h = (Zalsabex.Broker.Api.RadioBrowseCriteria)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -33,7 +30,7 @@ public class Eldelin_Broker_Api_RadioBrowseCriteria_Adapter : ITypeAdapter
             switch (p.LocalId)
             {
                 // The ordering enum is read as a raw integer and cast without a range check.
-                case 1: h.Ordering = (Eldelin.Broker.Api.RadioBrowseOrdering)RemotingUtils.ReadInteger(r, ref pos); break;
+                case 1: h.Ordering = (Zalsabex.Broker.Api.RadioBrowseOrdering)RemotingUtils.ReadInteger(r, ref pos); break;
                 case 2: h.RequireIsExplicit = RemotingUtils.ReadBoolean(r, ref pos); break;
                 case 3: h.ExcludeIsExplicit = RemotingUtils.ReadBoolean(r, ref pos); break;
                 case 4: h.RequireHasAdvertising = RemotingUtils.ReadBoolean(r, ref pos); break;
@@ -56,7 +53,7 @@ public class Eldelin_Broker_Api_RadioBrowseCriteria_Adapter : ITypeAdapter
                 // MaxDistance is nullable. Its value is present only when the sender had one,
                 // because Serialize writes it only when HasValue is true.
                 case 7: h.MaxDistance = RemotingUtils.ReadOptionalInteger(r, ref pos); break;
-                case 8: h.Category = (Eldelin.Broker.Api.RadioCategory)_cx.GetObject(r, ref pos); break;
+                case 8: h.Category = (Zalsabex.Broker.Api.RadioCategory)_cx.GetObject(r, ref pos); break;
                 case 9: h.Genre = RemotingUtils.ReadString(r, ref pos); break;
                 default: p.Skip(r, ref pos); break;
             }
@@ -69,9 +66,9 @@ public class Eldelin_Broker_Api_RadioBrowseCriteria_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.RadioBrowseCriteria h = (Eldelin.Broker.Api.RadioBrowseCriteria)obj;
+        Zalsabex.Broker.Api.RadioBrowseCriteria h = (Zalsabex.Broker.Api.RadioBrowseCriteria)obj;
         // SerializeProperties()
-        if(h.Ordering != default(Eldelin.Broker.Api.RadioBrowseOrdering))
+        if(h.Ordering != default(Zalsabex.Broker.Api.RadioBrowseOrdering))
         {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteInteger((int)h.Ordering, stream); 

@@ -1,17 +1,17 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Status adapter with four fields: totals 1 and 2, flags 3 and 4. It exposes no callable methods.
 /// </summary>
-public class Eldelin_Broker_Api_ReIdentifyStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_ReIdentifyStatus_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_ReIdentifyStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_ReIdentifyStatus_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_ReIdentifyStatus_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_ReIdentifyStatus_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -21,7 +21,7 @@ public class Eldelin_Broker_Api_ReIdentifyStatus_Adapter : Eldelin.Broker.Remoti
 	/// terminator 0 alone.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.ReIdentifyStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.ReIdentifyStatus)obj;
 		if (hobj.TotalItems != 0) {
 			RemotingUtils.WriteFlexInt(1, stream);
 			// The field is only reached when TotalItems is not zero. For example, 120 total and 0
@@ -53,8 +53,8 @@ public class Eldelin_Broker_Api_ReIdentifyStatus_Adapter : Eldelin.Broker.Remoti
 	/// No method ids are defined for this type, so every call throws.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.ReIdentifyStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.ReIdentifyStatus)obj;
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

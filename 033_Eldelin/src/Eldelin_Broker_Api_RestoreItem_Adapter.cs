@@ -2,13 +2,10 @@ using Base;
 using System;
 using System.IO;
 using MusicDb;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Direct;
-using Eldelin.Broker.Core.Concurrency;
 // EmitClientAdapterClass()
 public class Eldelin_Broker_Api_RestoreItem_Adapter : ITypeAdapter
 {
@@ -19,10 +16,10 @@ public class Eldelin_Broker_Api_RestoreItem_Adapter : ITypeAdapter
     /// <summary>
     /// Returns an empty restore entry. The oid is ignored.
     /// </summary>
-    public object Create(long oid) { return new Eldelin.Broker.Api.RestoreItem(); }
+    public object Create(long oid) { return new Zalsabex.Broker.Api.RestoreItem(); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.RestoreItem h = (Eldelin.Broker.Api.RestoreItem)obj;
+        Zalsabex.Broker.Api.RestoreItem h = (Zalsabex.Broker.Api.RestoreItem)obj;
 
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -50,7 +47,7 @@ public class Eldelin_Broker_Api_RestoreItem_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.RestoreItem h = (Eldelin.Broker.Api.RestoreItem)obj;
+        Zalsabex.Broker.Api.RestoreItem h = (Zalsabex.Broker.Api.RestoreItem)obj;
         // SerializeProperties()
         if(h.MachineName != null)
         {

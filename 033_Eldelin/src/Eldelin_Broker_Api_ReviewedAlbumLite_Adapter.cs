@@ -3,14 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter that writes and reads a ReviewedAlbumLite as numbered fields closed by a 0 id, so the
@@ -26,12 +21,12 @@ public class Eldelin_Broker_Api_ReviewedAlbumLite_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.ReviewedAlbumLite();
+        return new Zalsabex.Broker.Api.ReviewedAlbumLite();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.ReviewedAlbumLite)obj;
+        var v = (Zalsabex.Broker.Api.ReviewedAlbumLite)obj;
         int propid;
         // Id 0 ends the record, so no real field may use 0; ids are looked up in props, which maps
         // wire ids to this type's local ids.
@@ -41,10 +36,10 @@ public class Eldelin_Broker_Api_ReviewedAlbumLite_Adapter : ITypeAdapter
             switch (p.LocalId)
             {
             case 1:
-                v.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                v.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                 break;
             case 2:
-                v.Review = (Eldelin.Broker.Api.Review)_cx.GetObject(r, ref pos);
+                v.Review = (Zalsabex.Broker.Api.Review)_cx.GetObject(r, ref pos);
                 break;
             default:
                 // Unknown ids are skipped through their mapping, which lets a newer peer add
@@ -57,7 +52,7 @@ public class Eldelin_Broker_Api_ReviewedAlbumLite_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.ReviewedAlbumLite) obj;
+        var v = (Zalsabex.Broker.Api.ReviewedAlbumLite) obj;
         
         
         // Null references are left out entirely, so the reader keeps whatever value the new object

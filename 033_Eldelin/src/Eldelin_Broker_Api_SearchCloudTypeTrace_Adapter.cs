@@ -3,14 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for SearchCloudTypeTrace: three long values for timing and result count.
@@ -25,12 +20,12 @@ public class Eldelin_Broker_Api_SearchCloudTypeTrace_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.SearchCloudTypeTrace();
+        return new Zalsabex.Broker.Api.SearchCloudTypeTrace();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.SearchCloudTypeTrace)obj;
+        var v = (Zalsabex.Broker.Api.SearchCloudTypeTrace)obj;
         int propid;
         // Reads fields until id 0; any of the three may be absent.
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
@@ -57,7 +52,7 @@ public class Eldelin_Broker_Api_SearchCloudTypeTrace_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.SearchCloudTypeTrace) obj;
+        var v = (Zalsabex.Broker.Api.SearchCloudTypeTrace) obj;
         
         
         // Zero values are not written and read back as the new object's initial value, which has

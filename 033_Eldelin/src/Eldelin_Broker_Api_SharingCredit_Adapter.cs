@@ -1,15 +1,12 @@
 using Base;
-using DalriVik.Loggers;
 using Messaging;
-using Zalsabex.Broker.Core.Mini;
-using Metrics;
 using Zalsabex;
 using System.IO;
 using Eldelin.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 /// <summary>
 /// Adapter for SharingCredit, which carries a performer reference (field 1) and a role string
 /// (field 2).
@@ -19,10 +16,10 @@ public class Eldelin_Broker_Api_SharingCredit_Adapter : ITypeAdapter
 	readonly IRemotingContext _cx;
 
 	public Eldelin_Broker_Api_SharingCredit_Adapter(IRemotingContext cx) { _cx = cx; }
-	public object Create(long oid) { return new Eldelin.Broker.Api.SharingCredit(); }
+	public object Create(long oid) { return new Zalsabex.Broker.Api.SharingCredit(); }
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
-		Eldelin.Broker.Api.SharingCredit h = (Eldelin.Broker.Api.SharingCredit)obj;
+		Zalsabex.Broker.Api.SharingCredit h = (Zalsabex.Broker.Api.SharingCredit)obj;
 		int idx;
 		while ((idx = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
 		{
@@ -33,7 +30,7 @@ public class Eldelin_Broker_Api_SharingCredit_Adapter : ITypeAdapter
 				{
 					// The performer is resolved through the remoting context as an object
 					// reference, not read inline as a plain value.
-					h.Performer = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+					h.Performer = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
 					break;
 				}
 				case 2:
@@ -51,7 +48,7 @@ public class Eldelin_Broker_Api_SharingCredit_Adapter : ITypeAdapter
 	}
 	public void Serialize(object obj, Stream stream)
 	{
-		Eldelin.Broker.Api.SharingCredit h = (Eldelin.Broker.Api.SharingCredit)obj;
+		Zalsabex.Broker.Api.SharingCredit h = (Zalsabex.Broker.Api.SharingCredit)obj;
 		// Null fields are left out, so an empty credit encodes as just the terminator.
 		if (h.Performer != null)
 		{

@@ -1,11 +1,14 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 // Generated -- do not edit.
-public class Eldelin_Broker_Api_OHDSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_OHDSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.OHDSignalPathElement {
+public class Eldelin_Broker_Api_OHDSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_OHDSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.OHDSignalPathElement {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_OHDSignalPathElement_Proxy(IRemotingContext cx, long oid) {
@@ -27,9 +30,9 @@ public class Eldelin_Broker_Api_OHDSignalPathElement_Proxy : SharedObject<Eldeli
         }
     }
 
-    private Eldelin.Broker.Api.OHDPreset _backing__Eldelin_Broker_Api_OHDSignalPathElement_preset;
-    private Eldelin.Broker.Api.OHDVendor _backing__Eldelin_Broker_Api_OHDSignalPathElement_vendor;
-    private Eldelin.Broker.Api.OHDProduct _backing__Eldelin_Broker_Api_OHDSignalPathElement_product;
+    private Zalsabex.Broker.Api.OHDPreset _backing__Eldelin_Broker_Api_OHDSignalPathElement_preset;
+    private Zalsabex.Broker.Api.OHDVendor _backing__Eldelin_Broker_Api_OHDSignalPathElement_vendor;
+    private Zalsabex.Broker.Api.OHDProduct _backing__Eldelin_Broker_Api_OHDSignalPathElement_product;
     
     internal void Reset() {
         _backing__Eldelin_Broker_Api_OHDSignalPathElement_preset = null;
@@ -46,13 +49,13 @@ public class Eldelin_Broker_Api_OHDSignalPathElement_Proxy : SharedObject<Eldeli
             PropertyMapping m = props[id];
             switch (m.LocalId) {
             case 1:
-                _backing__Eldelin_Broker_Api_OHDSignalPathElement_preset = (Eldelin.Broker.Api.OHDPreset) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_OHDSignalPathElement_preset = (Zalsabex.Broker.Api.OHDPreset) _cx.GetObject(r, ref pos);
                 break;
             case 2:
-                _backing__Eldelin_Broker_Api_OHDSignalPathElement_vendor = (Eldelin.Broker.Api.OHDVendor) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_OHDSignalPathElement_vendor = (Zalsabex.Broker.Api.OHDVendor) _cx.GetObject(r, ref pos);
                 break;
             case 3:
-                _backing__Eldelin_Broker_Api_OHDSignalPathElement_product = (Eldelin.Broker.Api.OHDProduct) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_OHDSignalPathElement_product = (Zalsabex.Broker.Api.OHDProduct) _cx.GetObject(r, ref pos);
                 break;
             default:
                 m.Skip(r, ref pos);
@@ -69,21 +72,21 @@ public class Eldelin_Broker_Api_OHDSignalPathElement_Proxy : SharedObject<Eldeli
         }
     }
 
-    Eldelin.Broker.Api.OHDPreset Eldelin.Broker.Api.OHDSignalPathElement.Preset
+    Zalsabex.Broker.Api.OHDPreset Zalsabex.Broker.Api.OHDSignalPathElement.Preset
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_OHDSignalPathElement_preset);
         }
     }
 
-    Eldelin.Broker.Api.OHDVendor Eldelin.Broker.Api.OHDSignalPathElement.Vendor
+    Zalsabex.Broker.Api.OHDVendor Zalsabex.Broker.Api.OHDSignalPathElement.Vendor
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_OHDSignalPathElement_vendor);
         }
     }
 
-    Eldelin.Broker.Api.OHDProduct Eldelin.Broker.Api.OHDSignalPathElement.Product
+    Zalsabex.Broker.Api.OHDProduct Zalsabex.Broker.Api.OHDSignalPathElement.Product
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_OHDSignalPathElement_product);
@@ -93,7 +96,7 @@ public class Eldelin_Broker_Api_OHDSignalPathElement_Proxy : SharedObject<Eldeli
 }
 
 // Generated -- do not edit.
-public class Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.ParametricEQSignalPathElement {
+public class Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.ParametricEQSignalPathElement {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy(IRemotingContext cx, long oid) {
@@ -152,14 +155,14 @@ public class Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy : SharedObje
         }
     }
 
-    Int32 Eldelin.Broker.Api.ParametricEQSignalPathElement.FilterCount
+    Int32 Zalsabex.Broker.Api.ParametricEQSignalPathElement.FilterCount
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_ParametricEQSignalPathElement_filtercount);
         }
     }
 
-    String Eldelin.Broker.Api.ParametricEQSignalPathElement.PresetName
+    String Zalsabex.Broker.Api.ParametricEQSignalPathElement.PresetName
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_ParametricEQSignalPathElement_presetname);
@@ -169,7 +172,7 @@ public class Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy : SharedObje
 }
 
 // Generated -- do not edit.
-public class Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.ConvolutionSignalPathElement {
+public class Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.ConvolutionSignalPathElement {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy(IRemotingContext cx, long oid) {
@@ -228,14 +231,14 @@ public class Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy : SharedObjec
         }
     }
 
-    Int32 Eldelin.Broker.Api.ConvolutionSignalPathElement.PathCount
+    Int32 Zalsabex.Broker.Api.ConvolutionSignalPathElement.PathCount
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_ConvolutionSignalPathElement_pathcount);
         }
     }
 
-    Int32 Eldelin.Broker.Api.ConvolutionSignalPathElement.TapCount
+    Int32 Zalsabex.Broker.Api.ConvolutionSignalPathElement.TapCount
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_ConvolutionSignalPathElement_tapcount);
@@ -245,7 +248,7 @@ public class Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy : SharedObjec
 }
 
 // Generated -- do not edit.
-public class Eldelin_Broker_Api_DitherSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DitherSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DitherSignalPathElement {
+public class Eldelin_Broker_Api_DitherSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DitherSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DitherSignalPathElement {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_DitherSignalPathElement_Proxy(IRemotingContext cx, long oid) {
@@ -299,7 +302,7 @@ public class Eldelin_Broker_Api_DitherSignalPathElement_Proxy : SharedObject<Eld
         }
     }
 
-    Int32 Eldelin.Broker.Api.DitherSignalPathElement.SignificantBits
+    Int32 Zalsabex.Broker.Api.DitherSignalPathElement.SignificantBits
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_DitherSignalPathElement_significantbits);
@@ -309,7 +312,7 @@ public class Eldelin_Broker_Api_DitherSignalPathElement_Proxy : SharedObject<Eld
 }
 
 // Generated -- do not edit.
-public class Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.HQPlayerSignalPathElement {
+public class Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.HQPlayerSignalPathElement {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy(IRemotingContext cx, long oid) {
@@ -378,28 +381,28 @@ public class Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy : SharedObject<E
         }
     }
 
-    String Eldelin.Broker.Api.HQPlayerSignalPathElement.Filter
+    String Zalsabex.Broker.Api.HQPlayerSignalPathElement.Filter
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_HQPlayerSignalPathElement_filter);
         }
     }
 
-    String Eldelin.Broker.Api.HQPlayerSignalPathElement.Shaper
+    String Zalsabex.Broker.Api.HQPlayerSignalPathElement.Shaper
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_HQPlayerSignalPathElement_shaper);
         }
     }
 
-    Int32? Eldelin.Broker.Api.HQPlayerSignalPathElement.Rate
+    Int32? Zalsabex.Broker.Api.HQPlayerSignalPathElement.Rate
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_HQPlayerSignalPathElement_rate);
         }
     }
 
-    String Eldelin.Broker.Api.HQPlayerSignalPathElement.Mode
+    String Zalsabex.Broker.Api.HQPlayerSignalPathElement.Mode
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_HQPlayerSignalPathElement_mode);
@@ -409,7 +412,7 @@ public class Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy : SharedObject<E
 }
 
 // Generated -- do not edit.
-public class Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.TelnorexAirSignalPathElement {
+public class Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.TelnorexAirSignalPathElement {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy(IRemotingContext cx, long oid) {
@@ -463,7 +466,7 @@ public class Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy : SharedObjec
         }
     }
 
-    String Eldelin.Broker.Api.TelnorexAirSignalPathElement.NetworkMode
+    String Zalsabex.Broker.Api.TelnorexAirSignalPathElement.NetworkMode
     {
         get {
             return Read(self => self._backing__Eldelin_Broker_Api_TelnorexAirSignalPathElement_networkmode);

@@ -1,9 +1,8 @@
 #pragma warning disable 1634, 1691, 612
 using System;
 using System.Text;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
-using Encoding = Eldelin.Broker.Remoting.Encoding;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using ArgumentException = System.ArgumentException;
 using ArgumentNullException = System.ArgumentNullException;
 using ArgumentOutOfRangeException = System.ArgumentOutOfRangeException;
@@ -15,14 +14,14 @@ using StringBuilder = System.Text.StringBuilder;
     /// A client-side proxy for a remote smart tag, addressed by the context and object id it was
     /// created with. Its cached fields change only when Populate runs.
     /// </summary>
-    public class Eldelin_Broker_Api_SmartTagLite_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SmartTagLite_Proxy,Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.SmartTagLite
+    public class Eldelin_Broker_Api_SmartTagLite_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_SmartTagLite_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.SmartTagLite
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     private string _backing__Eldelin_Broker_Api_TagLite_filterkey;
     private string _backing__Eldelin_Broker_Api_TagLite_sortkey;
     private string _backing__Eldelin_Broker_Api_TagLite_name;
-    private Eldelin.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;
+    private Zalsabex.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;
     private string _backing__Eldelin_Broker_Api_TagLite_type;
     private string _backing__Eldelin_Broker_Api_TagLite_subtype;
     private bool _backing__Eldelin_Broker_Api_TagLite_isreadonly;
@@ -30,9 +29,9 @@ using StringBuilder = System.Text.StringBuilder;
     private bool _backing__Eldelin_Broker_Api_TagLite_isavailable;
     private DateTime _backing__Eldelin_Broker_Api_TagLite_createdtime;
     private DateTime _backing__Eldelin_Broker_Api_TagLite_modifiedtime;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
     private System.Sooid _backing__Eldelin_Broker_Api_TagBase_tagid;
-    private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;
+    private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;
 
     internal Eldelin_Broker_Api_SmartTagLite_Proxy(IRemotingContext cx, long oid)
     {
@@ -111,7 +110,7 @@ using StringBuilder = System.Text.StringBuilder;
                 _backing__Eldelin_Broker_Api_TagLite_name = RemotingUtils.ReadString(r, ref pos);
                 break;
             case 4:
-                _backing__Eldelin_Broker_Api_TagLite_profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TagLite_profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 break;
             case 5:
                 _backing__Eldelin_Broker_Api_TagLite_type = RemotingUtils.ReadString(r, ref pos);
@@ -135,13 +134,13 @@ using StringBuilder = System.Text.StringBuilder;
                 _backing__Eldelin_Broker_Api_TagLite_modifiedtime = RemotingUtils.ReadDateTime(r, ref pos);
                 break;
             case 12:
-                _backing__Eldelin_Broker_Api_TagLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TagLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
                 break;
             case 13:
                 _backing__Eldelin_Broker_Api_TagBase_tagid = RemotingUtils.ReadSooid(r, ref pos);
                 break;
             case 14:
-                _backing__Eldelin_Broker_Api_TagBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TagBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                 break;
             // An id with no matching field is still read past by its mapping's Skip, so properties
             // this proxy does not know do not break the read of those after them.
@@ -154,7 +153,7 @@ using StringBuilder = System.Text.StringBuilder;
         // the complete new state. It fires once per message, even when no value actually differs.
         if (!initial)
         {
-            FireEvent(Eldelin_Broker_Api_TagLite_ChangedEvent, (Action<Eldelin.Broker.Api.TagLite> h)=>h.Invoke(this));
+            FireEvent(Eldelin_Broker_Api_TagLite_ChangedEvent, (Action<Zalsabex.Broker.Api.TagLite> h)=>h.Invoke(this));
         }
     }
 
@@ -172,87 +171,87 @@ using StringBuilder = System.Text.StringBuilder;
     /// The event key is static and shared by all instances; the handlers themselves are kept per
     /// object through AddHandler and RemoveHandler.
     /// </summary>
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.TagLite>> Eldelin_Broker_Api_TagLite_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.TagLite>>();
-    event Action<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TagLite.Changed
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.TagLite>> Eldelin_Broker_Api_TagLite_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.TagLite>>();
+    event Action<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TagLite.Changed
     {
         add
         {
-            AddHandler((Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.TagLite>>)Eldelin_Broker_Api_TagLite_ChangedEvent, value);
+            AddHandler((Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.TagLite>>)Eldelin_Broker_Api_TagLite_ChangedEvent, value);
         }
         remove
         {
-            RemoveHandler((Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.TagLite>>)Eldelin_Broker_Api_TagLite_ChangedEvent, value);
+            RemoveHandler((Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.TagLite>>)Eldelin_Broker_Api_TagLite_ChangedEvent, value);
         }
     }
 
-    string Eldelin.Broker.Api.TagLite.FilterKey
+    string Zalsabex.Broker.Api.TagLite.FilterKey
     {
         // Every getter reads through Read rather than touching the field directly, so a caller
         // never sees a state that Populate is still in the middle of writing.
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_filterkey); }
     }
 
-    string Eldelin.Broker.Api.TagLite.SortKey
+    string Zalsabex.Broker.Api.TagLite.SortKey
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_sortkey); }
     }
 
-    string Eldelin.Broker.Api.TagLite.Name
+    string Zalsabex.Broker.Api.TagLite.Name
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_name); }
     }
 
-    Eldelin.Broker.Api.Profile Eldelin.Broker.Api.TagLite.Profile
+    Zalsabex.Broker.Api.Profile Zalsabex.Broker.Api.TagLite.Profile
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_profile); }
     }
 
-    string Eldelin.Broker.Api.TagLite.Type
+    string Zalsabex.Broker.Api.TagLite.Type
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_type); }
     }
 
-    string Eldelin.Broker.Api.TagLite.Subtype
+    string Zalsabex.Broker.Api.TagLite.Subtype
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_subtype); }
     }
 
-    bool Eldelin.Broker.Api.TagLite.IsReadOnly
+    bool Zalsabex.Broker.Api.TagLite.IsReadOnly
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_isreadonly); }
     }
 
-    bool Eldelin.Broker.Api.TagLite.IsDeletable
+    bool Zalsabex.Broker.Api.TagLite.IsDeletable
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_isdeletable); }
     }
 
-    bool Eldelin.Broker.Api.TagLite.IsAvailable
+    bool Zalsabex.Broker.Api.TagLite.IsAvailable
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_isavailable); }
     }
 
-    DateTime Eldelin.Broker.Api.TagLite.CreatedTime
+    DateTime Zalsabex.Broker.Api.TagLite.CreatedTime
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_createdtime); }
     }
 
-    DateTime Eldelin.Broker.Api.TagLite.ModifiedTime
+    DateTime Zalsabex.Broker.Api.TagLite.ModifiedTime
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_modifiedtime); }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TagLite.Tags
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TagLite.Tags
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagLite_tags); }
     }
 
-    System.Sooid Eldelin.Broker.Api.TagBase.TagId
+    System.Sooid Zalsabex.Broker.Api.TagBase.TagId
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagBase_tagid); }
     }
 
-    Eldelin.Broker.Api.Broker Eldelin.Broker.Api.TagBase.Broker
+    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.TagBase.Broker
     {
         get { return Read(self=>self._backing__Eldelin_Broker_Api_TagBase_broker); }
     }

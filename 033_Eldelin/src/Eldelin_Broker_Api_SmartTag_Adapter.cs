@@ -2,9 +2,9 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 public class Eldelin_Broker_Api_SmartTag_Adapter : ITypeAdapter {
   readonly IRemotingContext _cx; 

@@ -2,9 +2,8 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for SpeakerPlacementSignalPathElement; its only serialized field is Mode, as id 1.
@@ -52,7 +51,7 @@ public class Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_Adapter : ITyp
 		switch (methodid)
 		{
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,14 +1,12 @@
-using Eldelin.Broker.Interfaces;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Broker = Eldelin.Broker;
-using IComponent = Eldelin.Broker.Remoting.IComponent;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for SpeakerSetupItem; the only remote operation it exposes is setting phase inversion.
@@ -35,7 +33,7 @@ public class Eldelin_Broker_Api_SpeakerSetupItem_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        var host = (global::Eldelin.Broker.Api.SpeakerSetupItem) obj;
+        var host = (global::Zalsabex.Broker.Api.SpeakerSetupItem) obj;
         if( ((object)(host.Speakers)) != null )
         {
             RemotingUtils.WriteFlexInt( 1, stream );
@@ -68,7 +66,7 @@ public class Eldelin_Broker_Api_SpeakerSetupItem_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        var host = (global::Eldelin.Broker.Api.SpeakerSetupItem) obj;
+        var host = (global::Zalsabex.Broker.Api.SpeakerSetupItem) obj;
 
         switch ( methodid )
         {

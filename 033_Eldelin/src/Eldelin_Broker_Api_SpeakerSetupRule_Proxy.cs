@@ -7,11 +7,14 @@ using Base;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
-#region Eldelin.Broker.Api.SpeakerSetupRule proxy
+#region Zalsabex.Broker.Api.SpeakerSetupRule proxy
 
 /// <summary>
 /// Proxy for a server-side SpeakerSetupRule identified by _oid within _cx; property values are a

@@ -1,13 +1,12 @@
-using Eldelin.Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Client-side copy of a server TagBase record holding only the tag id and broker. It has no
 /// Changed event, so updates change state silently.
 /// </summary>
-public class Eldelin_Broker_Api_TagBase_Proxy : SharedObject<Eldelin_Broker_Api_TagBase_Proxy,Eldelin.Broker.RemotingThread>,IReferenceTypeProxy,TagBase
+public class Eldelin_Broker_Api_TagBase_Proxy : SharedObject<Eldelin_Broker_Api_TagBase_Proxy,Zalsabex.Broker.RemotingThread>,IReferenceTypeProxy,TagBase
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -54,7 +53,7 @@ public class Eldelin_Broker_Api_TagBase_Proxy : SharedObject<Eldelin_Broker_Api_
     /// terminator. On updates, the write barrier precedes Reset, and no notification is raised
     /// afterwards.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
     	if(!initial)
         {
@@ -62,14 +61,14 @@ public class Eldelin_Broker_Api_TagBase_Proxy : SharedObject<Eldelin_Broker_Api_
             Reset();
         }
         int id;
-        while((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             var p = props[id];
             switch(p.LocalId)
             {
                 case 1:
                     {
-                        _backing__Eldelin_Broker_Api_TagBase_tagid = Eldelin.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagBase_tagid = Zalsabex.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
                         break;
                     }
                 case 2:

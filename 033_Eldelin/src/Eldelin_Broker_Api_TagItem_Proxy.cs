@@ -2,8 +2,11 @@ using System;
 using System.Linq;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 using Base;
 using Messaging;
@@ -14,14 +17,14 @@ public class Eldelin_Broker_Api_TagItem_Proxy : SharedObject<Eldelin_Broker_Api_
    readonly long _oid;
 
    System.DateTime _backing__Eldelin_Broker_Api_TagItem_addedtimestamp;
-   Eldelin.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_TagItem_album;
-   Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_TagItem_track;
-   Eldelin.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_TagItem_performer;
-   Eldelin.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_TagItem_composer;
-   Eldelin.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_TagItem_work;
-   Eldelin.Broker.Api.Playlist _backing__Eldelin_Broker_Api_TagItem_playlist;
-   Eldelin.Broker.Api.BrowserGenre _backing__Eldelin_Broker_Api_TagItem_genre;
-   Eldelin.Broker.Api.Tag _backing__Eldelin_Broker_Api_TagItem_tag;
+   Zalsabex.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_TagItem_album;
+   Zalsabex.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_TagItem_track;
+   Zalsabex.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_TagItem_performer;
+   Zalsabex.Broker.Api.PerformerLite _backing__Eldelin_Broker_Api_TagItem_composer;
+   Zalsabex.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_TagItem_work;
+   Zalsabex.Broker.Api.Playlist _backing__Eldelin_Broker_Api_TagItem_playlist;
+   Zalsabex.Broker.Api.BrowserGenre _backing__Eldelin_Broker_Api_TagItem_genre;
+   Zalsabex.Broker.Api.Tag _backing__Eldelin_Broker_Api_TagItem_tag;
 
    internal Eldelin_Broker_Api_TagItem_Proxy(IRemotingContext cx, long oid)
    {
@@ -80,29 +83,29 @@ public class Eldelin_Broker_Api_TagItem_Proxy : SharedObject<Eldelin_Broker_Api_
                _backing__Eldelin_Broker_Api_TagItem_addedtimestamp = RemotingUtils.ReadDateTime(r, ref pos);
                break;
             case 2:
-               _backing__Eldelin_Broker_Api_TagItem_album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                break;
             case 3:
-               _backing__Eldelin_Broker_Api_TagItem_track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                break;
             case 4:
-               _backing__Eldelin_Broker_Api_TagItem_performer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_performer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                break;
             case 5:
                // Composer is held as the same type as performer but in its own field.
-               _backing__Eldelin_Broker_Api_TagItem_composer = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_composer = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                break;
             case 6:
-               _backing__Eldelin_Broker_Api_TagItem_work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                break;
             case 7:
-               _backing__Eldelin_Broker_Api_TagItem_playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                break;
             case 8:
-               _backing__Eldelin_Broker_Api_TagItem_genre = (Eldelin.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_genre = (Zalsabex.Broker.Api.BrowserGenre)_cx.GetObject(r, ref pos);
                break;
             case 9:
-               _backing__Eldelin_Broker_Api_TagItem_tag = (Eldelin.Broker.Api.Tag)_cx.GetObject(r, ref pos);
+               _backing__Eldelin_Broker_Api_TagItem_tag = (Zalsabex.Broker.Api.Tag)_cx.GetObject(r, ref pos);
                break;
             // Fields this proxy does not keep are still consumed through the mapping, so pos stays
             // aligned for the tags that follow.
@@ -129,12 +132,12 @@ public class Eldelin_Broker_Api_TagItem_Proxy : SharedObject<Eldelin_Broker_Api_
    /// Each getter goes through Read so it sees a consistent state relative to Populate.
    /// </summary>
    System.DateTime TagItem.AddedTimestamp { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_addedtimestamp); } }
-   Eldelin.Broker.Api.AlbumLite TagItem.Album { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_album); } }
-   Eldelin.Broker.Api.TrackLite TagItem.Track { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_track); } }
-   Eldelin.Broker.Api.PerformerLite TagItem.Performer { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_performer); } }
-   Eldelin.Broker.Api.PerformerLite TagItem.Composer { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_composer); } }
-   Eldelin.Broker.Api.WorkLite TagItem.Work { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_work); } }
-   Eldelin.Broker.Api.Playlist TagItem.Playlist { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_playlist); } }
-   Eldelin.Broker.Api.BrowserGenre TagItem.Genre { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_genre); } }
-   Eldelin.Broker.Api.Tag TagItem.Tag { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_tag); } }
+   Zalsabex.Broker.Api.AlbumLite TagItem.Album { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_album); } }
+   Zalsabex.Broker.Api.TrackLite TagItem.Track { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_track); } }
+   Zalsabex.Broker.Api.PerformerLite TagItem.Performer { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_performer); } }
+   Zalsabex.Broker.Api.PerformerLite TagItem.Composer { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_composer); } }
+   Zalsabex.Broker.Api.WorkLite TagItem.Work { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_work); } }
+   Zalsabex.Broker.Api.Playlist TagItem.Playlist { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_playlist); } }
+   Zalsabex.Broker.Api.BrowserGenre TagItem.Genre { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_genre); } }
+   Zalsabex.Broker.Api.Tag TagItem.Tag { get { return Read(_ => _._backing__Eldelin_Broker_Api_TagItem_tag); } }
 }

@@ -1,7 +1,6 @@
 using System;
-using Eldelin.Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -9,7 +8,7 @@ using Eldelin.Concurrency;
 /// filled only by Populate and read through Read, so callers see them under the SharedObject read
 /// path rather than touching the backing fields directly.
 /// </summary>
-public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_TagLite_Proxy,Eldelin.Broker.RemotingThread>,IReferenceTypeProxy,TagLite
+public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_TagLite_Proxy,Zalsabex.Broker.RemotingThread>,IReferenceTypeProxy,TagLite
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -25,7 +24,7 @@ public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_
     private bool _backing__Eldelin_Broker_Api_TagLite_isavailable;
     private System.DateTime _backing__Eldelin_Broker_Api_TagLite_createdtime;
     private System.DateTime _backing__Eldelin_Broker_Api_TagLite_modifiedtime;
-    private Eldelin.Broker.Api.DataList<TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
+    private Zalsabex.Broker.Api.DataList<TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
     
     /// <summary>
     /// Static, so every TagLite proxy shares one event list; a handler added through one proxy
@@ -90,7 +89,7 @@ public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_
     /// past each value. props maps the wire id to a local id; an id outside props throws
     /// IndexOutOfRangeException.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
     	// On an update, WriteBarrier must come before Reset so that the fields are cleared and
     	// rewritten under the write side of the SharedObject, not while readers use them.
@@ -101,7 +100,7 @@ public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_
         }
         int id;
         // A zero id ends the record, so pos is left just after the terminator for the caller.
-        while((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             var p = props[id];
             // Cases switch on LocalId, not the wire id, so the server may number properties
@@ -110,17 +109,17 @@ public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_
             {
                 case 1:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_filterkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_filterkey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         break;
                     }
                 case 2:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_sortkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_sortkey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         break;
                     }
                 case 3:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         break;
                     }
                 case 4:
@@ -133,47 +132,47 @@ public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_
                     }
                 case 5:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_type = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_type = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         break;
                     }
                 case 6:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_subtype = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_subtype = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         break;
                     }
                 case 7:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_isreadonly = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_isreadonly = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                         break;
                     }
                 case 8:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_isdeletable = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_isdeletable = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                         break;
                     }
                 case 9:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_isavailable = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_isavailable = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                         break;
                     }
                 case 10:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_createdtime = Eldelin.Broker.Remoting.RemotingUtils.ReadDateTime(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_createdtime = Zalsabex.Broker.Remoting.RemotingUtils.ReadDateTime(r, ref pos);
                         break;
                     }
                 case 11:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_modifiedtime = Eldelin.Broker.Remoting.RemotingUtils.ReadDateTime(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_modifiedtime = Zalsabex.Broker.Remoting.RemotingUtils.ReadDateTime(r, ref pos);
                         break;
                     }
                 case 12:
                     {
-                        _backing__Eldelin_Broker_Api_TagLite_tags = (Eldelin.Broker.Api.DataList<TagLite>)_cx.GetObject(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagLite_tags = (Zalsabex.Broker.Api.DataList<TagLite>)_cx.GetObject(r, ref pos);
                         break;
                     }
                 case 13:
                     {
-                        _backing__Eldelin_Broker_Api_TagBase_tagid = Eldelin.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
+                        _backing__Eldelin_Broker_Api_TagBase_tagid = Zalsabex.Broker.Remoting.RemotingUtils.ReadSooid(r, ref pos);
                         break;
                     }
                 case 14:
@@ -280,7 +279,7 @@ public class Eldelin_Broker_Api_TagLite_Proxy : SharedObject<Eldelin_Broker_Api_
         get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_modifiedtime); }
     }
     
-    Eldelin.Broker.Api.DataList<TagLite> TagLite.Tags
+    Zalsabex.Broker.Api.DataList<TagLite> TagLite.Tags
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_tags); }
     }

@@ -3,24 +3,19 @@ using System.IO;
 using Base;
 using MusicDb;
 using MusicDb;
-using MClass = Eldelin.Broker.Remoting.RemotingClass;
-using MField = Eldelin.Broker.Remoting.RemotingField;
-using MArgument = Eldelin.Broker.Remoting.RemotingArgument;
-using MType = Eldelin.Broker.Remoting.RemotingType;
-using MMethod = Eldelin.Broker.Remoting.RemotingMethod;
 using Interval = System.Int64;
 using VoiceDetail = System.Int32;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for Tag: makes client proxies, writes a Tag's set fields as numbered entries,
 /// relays its Deleted event and dispatches its one remote method.
 /// </summary>
-public class Eldelin_Broker_Api_Tag_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_Tag_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     
-    public Eldelin_Broker_Api_Tag_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_Tag_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
@@ -34,7 +29,7 @@ public class Eldelin_Broker_Api_Tag_Adapter : Eldelin.Broker.Remoting.ITypeAdapt
     /// The object must be a Tag proxy made by Create; any other type fails the cast with
     /// InvalidCastException.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_Tag_Proxy @this = (Eldelin_Broker_Api_Tag_Proxy)obj;
         @this.Populate(props, initial, r, ref pos);
@@ -46,7 +41,7 @@ public class Eldelin_Broker_Api_Tag_Adapter : Eldelin.Broker.Remoting.ITypeAdapt
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.Tag @this = (Eldelin.Broker.Api.Tag)obj;
+        Zalsabex.Broker.Api.Tag @this = (Zalsabex.Broker.Api.Tag)obj;
         // Null reference fields are skipped rather than written as an explicit null.
         if (null != @this.Image)
         {
@@ -147,20 +142,20 @@ public class Eldelin_Broker_Api_Tag_Adapter : Eldelin.Broker.Remoting.ITypeAdapt
     /// </summary>
     public void Bind(object obj)
     {
-        Eldelin.Broker.Api.Tag @this = (Eldelin.Broker.Api.Tag)obj;
-        @this.Deleted += new Action<Eldelin.Broker.Api.Tag>(ev_Deleted);
+        Zalsabex.Broker.Api.Tag @this = (Zalsabex.Broker.Api.Tag)obj;
+        @this.Deleted += new Action<Zalsabex.Broker.Api.Tag>(ev_Deleted);
     }
 
     public void Unbind(object obj)
     {
-        Eldelin.Broker.Api.Tag @this = (Eldelin.Broker.Api.Tag)obj;
-        @this.Deleted -= new Action<Eldelin.Broker.Api.Tag>(ev_Deleted);
+        Zalsabex.Broker.Api.Tag @this = (Zalsabex.Broker.Api.Tag)obj;
+        @this.Deleted -= new Action<Zalsabex.Broker.Api.Tag>(ev_Deleted);
     }
 
     /// <summary>
     /// Forwards the deletion as remote event 156 with an empty payload.
     /// </summary>
-    public void ev_Deleted(Eldelin.Broker.Api.Tag obj)
+    public void ev_Deleted(Zalsabex.Broker.Api.Tag obj)
     {
         _cx.NotifyEvent(obj, 156, RemotingUtils.EmptyBytes);
     }
@@ -171,7 +166,7 @@ public class Eldelin_Broker_Api_Tag_Adapter : Eldelin.Broker.Remoting.ITypeAdapt
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.Tag @this = (Eldelin.Broker.Api.Tag)obj;
+        Zalsabex.Broker.Api.Tag @this = (Zalsabex.Broker.Api.Tag)obj;
         switch (methodid)
         {
         case 852:
@@ -209,7 +204,7 @@ public class Eldelin_Broker_Api_Tag_Adapter : Eldelin.Broker.Remoting.ITypeAdapt
             break;
         default:
             // Any id other than 852 raises MissingMethodException.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

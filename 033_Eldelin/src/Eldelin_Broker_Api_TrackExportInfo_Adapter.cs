@@ -5,15 +5,10 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using Zalsabex;
-using Zalsabex.Broker.Diagnostics;
-using Eldelin.Broker.Linq;
-using Eldelin.Broker.Timing;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Items;
-using Eldelin.Broker.Events;
+using Zalsabex.Broker.Remoting;
 
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for TrackExportInfo with eight field ids, including two lists and a nested pair list.
@@ -28,12 +23,12 @@ public class Eldelin_Broker_Api_TrackExportInfo_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.TrackExportInfo();
+        return new Zalsabex.Broker.Api.TrackExportInfo();
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var v = (Eldelin.Broker.Api.TrackExportInfo)obj;
+        var v = (Zalsabex.Broker.Api.TrackExportInfo)obj;
         int propid;
         while ((propid = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -46,10 +41,10 @@ public class Eldelin_Broker_Api_TrackExportInfo_Adapter : ITypeAdapter
                 v.TrackId = RemotingUtils.ReadSooid(r, ref pos);
                 break;
             case 2:
-                v.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                v.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                 break;
             case 3:
-                v.Format = (Eldelin.Broker.Api.FileFormat)RemotingUtils.ReadInteger(r, ref pos);
+                v.Format = (Zalsabex.Broker.Api.FileFormat)RemotingUtils.ReadInteger(r, ref pos);
                 break;
             case 4:
                 v.FilePath = RemotingUtils.ReadString(r, ref pos);
@@ -69,7 +64,7 @@ public class Eldelin_Broker_Api_TrackExportInfo_Adapter : ITypeAdapter
                     {
                         // Elements are the same type as this record, so each one goes through this
                         // adapter again.
-                        var v3 = (Eldelin.Broker.Api.TrackExportInfo)_cx.GetObject(r, ref pos);
+                        var v3 = (Zalsabex.Broker.Api.TrackExportInfo)_cx.GetObject(r, ref pos);
                         v.DuplicateTracks.Add(v3);
                     }
                 }
@@ -106,7 +101,7 @@ public class Eldelin_Broker_Api_TrackExportInfo_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var v = (Eldelin.Broker.Api.TrackExportInfo) obj;
+        var v = (Zalsabex.Broker.Api.TrackExportInfo) obj;
         
         
         // The default Sooid is never sent, so a reader can't tell "not set" from an actual default

@@ -4,8 +4,7 @@ using Base;
 using Eldelin.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for TrackLiteVersions, whose only field is the Tracks collection.
@@ -50,7 +49,7 @@ public class Eldelin_Broker_Api_TrackLiteVersions_Adapter : ITypeAdapter
         switch (methodid) {
           default:
             // TrackLiteVersions exposes no remote methods, so every method id lands here.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

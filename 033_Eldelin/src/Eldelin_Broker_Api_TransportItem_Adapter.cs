@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_TransportItem_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.TransportItem o = (Eldelin.Broker.Api.TransportItem)obj;
+        Zalsabex.Broker.Api.TransportItem o = (Zalsabex.Broker.Api.TransportItem)obj;
         // Fields holding their default value are skipped, so a zero id or a false flag never
         // reaches the stream and the reader must treat an absent tag as the default.
         if (o.TransportItemId != default(long))
@@ -64,12 +64,12 @@ public class Eldelin_Broker_Api_TransportItem_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.TransportItem o = (Eldelin.Broker.Api.TransportItem)obj;
+        Zalsabex.Broker.Api.TransportItem o = (Zalsabex.Broker.Api.TransportItem)obj;
         switch (methodid)
         {
             default:
                 // No method ids are defined for this type, so every call fails here.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_TransportTrack_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.TransportTrack o = (Eldelin.Broker.Api.TransportTrack)obj;
+        Zalsabex.Broker.Api.TransportTrack o = (Zalsabex.Broker.Api.TransportTrack)obj;
         if (o.ProfileId != default(Sooid))
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -69,11 +69,11 @@ public class Eldelin_Broker_Api_TransportTrack_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.TransportTrack o = (Eldelin.Broker.Api.TransportTrack)obj;
+        Zalsabex.Broker.Api.TransportTrack o = (Zalsabex.Broker.Api.TransportTrack)obj;
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

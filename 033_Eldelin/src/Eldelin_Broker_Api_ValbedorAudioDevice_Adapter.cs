@@ -1,8 +1,8 @@
 using System;
 using Base;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Remoting adapter for ValbedorAudioDevice: builds client proxies, writes the device's state as
 /// tagged fields and dispatches remote method ids 325 to 330 onto the device.
@@ -272,7 +272,7 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Adapter : ITypeAdapter
 			default:
 			{
 				// An unrecognised id throws at once, and cb_result is not called.
-				throw new Eldelin.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
+				throw new Zalsabex.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid .ToString()));
 			}
 		}
 	}

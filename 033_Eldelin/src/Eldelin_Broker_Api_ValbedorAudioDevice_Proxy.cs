@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 /// <summary>
 /// Client-side mirror of a remote device identified by _oid within _cx. State arrives only through
@@ -212,7 +215,7 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
     /// <summary>
     /// Setup without parameters; the reply holds one AudioDeviceSetup object.
     /// </summary>
-    void AudioDevice.BeginSetup (Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
+    void AudioDevice.BeginSetup (Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
     {
         Post (clientcx =>
         {
@@ -222,10 +225,10 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
                     if (result.IsSuccess) {
                         int pos = 0;
                         var v = result.Value;
-                        var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (ret)));
+                        var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (result)));
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (result)));
                     }
                 } );
             }
@@ -235,7 +238,7 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
     /// Same as the parameterless setup call, but ps is written into the request before it is sent
     /// and a different method id is used.
     /// </summary>
-    void AudioDevice.BeginSetup (Eldelin.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
+    void AudioDevice.BeginSetup (Zalsabex.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
     {
         Post (clientcx =>
         {
@@ -248,10 +251,10 @@ public class Eldelin_Broker_Api_ValbedorAudioDevice_Proxy: SharedObject<Eldelin_
                     if (result.IsSuccess) {
                         int pos = 0;
                         var v = result.Value;
-                        var ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (ret)));
+                        var ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject (v, ref pos);
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup> (result)));
+                        if (cb_result != null) clientcx.Post (() => cb_result (new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup> (result)));
                     }
                 } );
             }

@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_VirtualFolderItemQuery_Adapter:ITypeAdapter
 {
@@ -485,7 +485,7 @@ public class Eldelin_Broker_Api_VirtualFolderItemQuery_Adapter:ITypeAdapter
         default:
             // An unrecognised method id raises an error rather than replying, and pos is left
             // unchanged.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
         }
     }
 }

@@ -5,12 +5,12 @@ using System.IO;
 
 using Base;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
 
-#region Eldelin.Broker.Api.VirtualPlaylistItemQuery
+#region Zalsabex.Broker.Api.VirtualPlaylistItemQuery
 
 public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Adapter : ITypeAdapter
 {
@@ -486,7 +486,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Adapter : ITypeAdapter
         default:
             // An unknown id throws before cb_result is called; ids 885 to 898 are fixed by the
             // wire contract.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

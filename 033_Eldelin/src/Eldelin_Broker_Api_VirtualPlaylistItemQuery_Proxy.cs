@@ -6,14 +6,17 @@ using Base;
 using Eldelin;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remote reference proxy.
 /// </summary>
 public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
-    : SharedObject<Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy, RemotingThread>, IReferenceTypeProxy, VirtualPlaylistItemQuery, VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, IDisposable {
+    : SharedObject<Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy, RemotingThread>, IReferenceTypeProxy, VirtualPlaylistItemQuery, VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, IDisposable {
 
     /// <summary>
     /// The remoting context, fixed at construction. Every call and every object decode goes through
@@ -41,10 +44,10 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     bool _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectionisalltidal;
     bool _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectionisallqobuz;
     bool _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectionisallkkbox;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>> _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectiontags;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>> _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectiontags;
     int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count;
     int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections;
 
     /// <summary>
     /// Internal, so outside code cannot create proxies. The context and id can never change
@@ -157,7 +160,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
         // The object-valued fields are decoded through the context with GetObject and then cast.
         // Any other result throws InvalidCastException. A null reference still casts without
         // error.
-        _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectiontags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectiontags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>>)_cx.GetObject(r, ref pos);
         break;
     case 18:
         _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count = RemotingUtils.ReadInteger(r, ref pos);
@@ -166,13 +169,13 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
         _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount = RemotingUtils.ReadInteger(r, ref pos);
         break;
     case 20:
-        _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos);
         break;
             default: p.Skip(r, ref pos); continue; } }
         // Changed fires only after every field of the update has been read, so handlers see a
         // whole snapshot. It never fires on the initial fill.
         if (!initial) {
-            FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, h => { h((VirtualQuery<Eldelin.Broker.Api.PlaylistItem,Eldelin.Broker.Api.PlaylistItemBase>)this); });
+            FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, h => { h((VirtualQuery<Zalsabex.Broker.Api.PlaylistItem,Zalsabex.Broker.Api.PlaylistItemBase>)this); });
         }
     }
 
@@ -192,15 +195,15 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
         int arg_arg3_c = RemotingUtils.ReadInteger(r, ref pos);
         // The list is presized to the count sent by the server, so a count of 0 gives an empty
         // list and the Page event still fires.
-        var arg_arg3 = new List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>(arg_arg3_c);
+        var arg_arg3 = new List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>(arg_arg3_c);
         for (int k = 0; k < arg_arg3_c; k++) {
-            Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> arg_arg3_v = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> arg_arg3_v = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject(r, ref pos);
             arg_arg3.Add(arg_arg3_v);
         }
-            FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, h => { h((VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>)this, arg_arg2, arg_arg3); });
+            FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, h => { h((VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>)this, arg_arg2, arg_arg3); });
             break;
     case 170:
-            FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, h => { h((VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>)this); });
+            FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, h => { h((VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>)this); });
             break;
             default: throw new MissingEventException("unknown event id: " + eid);
         }
@@ -211,22 +214,22 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// The event tables are static, but AddHandler and RemoveHandler are instance calls, so each
     /// handler is registered against this proxy instance.
     /// </summary>
-    static readonly Event<Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, int, IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent
-        = new Event<Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, int, IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>>>();
-    event Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, int, IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Page { add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, value); } }
-    static readonly Event<Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent
-        = new Event<Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>>();
-    event Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Changed { add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, value); } }
-    static readonly Event<Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent
-        = new Event<Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>>();
-    event Action<VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.DataChanged { add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, value); } }
+    static readonly Event<Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, int, IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent
+        = new Event<Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, int, IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>>>();
+    event Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, int, IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Page { add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, value); } }
+    static readonly Event<Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent
+        = new Event<Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>>();
+    event Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Changed { add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, value); } }
+    static readonly Event<Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent
+        = new Event<Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>>();
+    event Action<VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.DataChanged { add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, value); } }
 
     /// <summary>
     /// The call is queued through Post, which builds the request and sends it. The result callback
     /// is then posted back onto clientcx, so cb_result runs there and not on the thread that
     /// delivered the reply. A null cb_result is allowed and simply skipped.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.RetainPage(int pagen, ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.RetainPage(int pagen, ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             RemotingUtils.WriteInteger(pagen, wr);
@@ -241,7 +244,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// This is the counterpart to RetainPage and is encoded the same way. Only the method id
     /// differs.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.ReleasePage(int pagen, ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.ReleasePage(int pagen, ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             RemotingUtils.WriteInteger(pagen, wr);
@@ -255,7 +258,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// <summary>
     /// Return a list of the API objects for the current selection
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.GetSelected(ResultCallback<IList<Eldelin.Broker.Api.PlaylistItemBase>> cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.GetSelected(ResultCallback<IList<Zalsabex.Broker.Api.PlaylistItemBase>> cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             _cx.CallMethod(_oid, 887, wr.ToArray(), result =>
@@ -269,14 +272,14 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
                         // that return lists read it the same way.
                         RemotingUtils.ReadInteger(arr, ref ofs);
                         var ret_count = RemotingUtils.ReadInteger(arr, ref ofs);
-                        var ret = new List<Eldelin.Broker.Api.PlaylistItemBase>(ret_count);
+                        var ret = new List<Zalsabex.Broker.Api.PlaylistItemBase>(ret_count);
                         for (int k = 0; k < ret_count; k++) {
-                            var ret_v = (Eldelin.Broker.Api.PlaylistItemBase)_cx.GetObject(arr, ref ofs);
+                            var ret_v = (Zalsabex.Broker.Api.PlaylistItemBase)_cx.GetObject(arr, ref ofs);
                             ret.Add(ret_v);
                         }
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.PlaylistItemBase>>(ret)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.PlaylistItemBase>>(ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.PlaylistItemBase>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.PlaylistItemBase>>(result)));
                     }
                 });
         }});
@@ -285,7 +288,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// <summary>
     /// Selects all elements of this query. The change event will be fired if necessary
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectAll(ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectAll(ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             _cx.CallMethod(_oid, 888, wr.ToArray(), result =>
@@ -298,7 +301,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// <summary>
     /// Clears the selection of this query. The change event will be fired if necessary
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectNone(ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectNone(ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             _cx.CallMethod(_oid, 889, wr.ToArray(), result =>
@@ -312,7 +315,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// Select a set of elements. Each element must have been previously retained. The change
     /// event will be fired if necessary
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Select(IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Select(IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             { int len_pos = RemotingUtils.BeginLengthPrefix(wr);
@@ -334,7 +337,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// Deselect a set of elements. Each element must have been previously retained. The change
     /// event will be fired if necessary.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Deselect(IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Deselect(IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             { int len_pos = RemotingUtils.BeginLengthPrefix(wr);
@@ -353,7 +356,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// Returns the index of the element with the smallest identifier greater than or equal
     /// to the supplied value, or Count if there is no such value.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.NumericIndexOf(int value, ResultCallback<int> index) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.NumericIndexOf(int value, ResultCallback<int> index) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             RemotingUtils.WriteInteger(value, wr);
@@ -376,7 +379,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// Returns the index of the element with the requested value, or Count if there is no such
     /// element
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.AlphaIndexOf(string value, AlphaIndexOfMode mode, ResultCallback<int> index) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.AlphaIndexOf(string value, AlphaIndexOfMode mode, ResultCallback<int> index) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             RemotingUtils.WriteString(value, wr);
@@ -401,7 +404,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// Sends a list of character lists. The reply is a count followed by that many histogram items,
     /// preceded by the same leading integer that GetSelected skips.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.AlphaNavNextChars(IList<IList<char>> prefix, ResultCallback<IList<Eldelin.Broker.Api.HistogramItem<char>>> chars) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.AlphaNavNextChars(IList<IList<char>> prefix, ResultCallback<IList<Zalsabex.Broker.Api.HistogramItem<char>>> chars) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             { int len_pos = RemotingUtils.BeginLengthPrefix(wr);
@@ -422,20 +425,20 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
                         // GetSelected.
                         RemotingUtils.ReadInteger(arr, ref ofs);
                         var ret_count = RemotingUtils.ReadInteger(arr, ref ofs);
-                        var ret = new List<Eldelin.Broker.Api.HistogramItem<char>>(ret_count);
+                        var ret = new List<Zalsabex.Broker.Api.HistogramItem<char>>(ret_count);
                         for (int k = 0; k < ret_count; k++) {
-                            var ret_v = (Eldelin.Broker.Api.HistogramItem<char>)_cx.GetObject(arr, ref ofs);
+                            var ret_v = (Zalsabex.Broker.Api.HistogramItem<char>)_cx.GetObject(arr, ref ofs);
                             ret.Add(ret_v);
                         }
-                        if (chars != null) clientcx.Post(() => chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(ret)));
+                        if (chars != null) clientcx.Post(() => chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(ret)));
                     } else {
-                        if (chars != null) clientcx.Post(() => chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(result)));
+                        if (chars != null) clientcx.Post(() => chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(result)));
                     }
                 });
         }});
     }
 
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.AlphaNavIndexOf(IList<IList<char>> prefix, ResultCallback<int> index) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.AlphaNavIndexOf(IList<IList<char>> prefix, ResultCallback<int> index) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             { int len_pos = RemotingUtils.BeginLengthPrefix(wr);
@@ -465,7 +468,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// Sends the element and then the isrange flag, in that order. The server reads its arguments
     /// by position.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectToggle(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> api_e, bool isrange, ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectToggle(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> api_e, bool isrange, ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             // The element is sent by PutObject with its third argument set to false, the same as
@@ -483,7 +486,7 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// The two elements are written in the order e1, e2, followed by val. Swapping them changes
     /// what the server receives.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectRange(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> api_e1, Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> api_e2, bool val, ResultCallback cb_result) {
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectRange(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> api_e1, Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> api_e2, bool val, ResultCallback cb_result) {
         Post(clientcx =>
         { using (var wr = new MemoryStream()) {
             _cx.PutObject(api_e1, wr, false);
@@ -531,16 +534,16 @@ public class Eldelin_Broker_Api_VirtualPlaylistItemQuery_Proxy
     /// SelectionTags is null until field 17 arrives, and it goes back to null after an update that
     /// leaves it out.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>> VirtualPlaylistItemQuery.SelectionTags { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectiontags); } }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>> VirtualPlaylistItemQuery.SelectionTags { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualPlaylistItemQuery_selectiontags); } }
     /// <summary>
     /// Count is the value mirrored at the last update. It stays 0 until Populate supplies field 18.
     /// </summary>
-    int VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Count { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count); } }
-    int VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectedCount { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount); } }
+    int VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Count { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count); } }
+    int VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectedCount { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount); } }
     /// <summary>
     /// Sections is null until Populate receives field 20, and it becomes null again after any
     /// non-initial update that does not include it.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Sections { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections); } }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Sections { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections); } }
 
 }

@@ -1,8 +1,11 @@
 using System;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side proxy for one remote VirtualQueryElement&lt;FolderItem&gt;, identified by the
@@ -56,7 +59,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderIt
                      _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___isselected =  RemotingUtils.ReadBoolean(r, ref pos); 
                     break;
                 case 2:
-                     _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___data =  (global::Eldelin.Broker.Api.FolderItem)_cx.GetObject(r, ref pos); 
+                     _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___data =  (global::Zalsabex.Broker.Api.FolderItem)_cx.GetObject(r, ref pos); 
                     break;
                 // Properties this proxy does not know are still consumed via Skip, so pos stays
                 // aligned for the following entries.
@@ -89,6 +92,6 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderIt
     /// Getters go through Read rather than reading the fields directly.
     /// </summary>
     bool VirtualQueryElement<FolderItem>.IsSelected {get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___isselected); }}
-    Eldelin.Broker.Api.FolderItem VirtualQueryElement<FolderItem>.Data {get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___data); }}
+    Zalsabex.Broker.Api.FolderItem VirtualQueryElement<FolderItem>.Data {get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___data); }}
     static Event<Action<VirtualQueryElement<FolderItem>>> _event_Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderItem___Changed = new Event<Action<VirtualQueryElement<FolderItem>>>();
 }

@@ -8,9 +8,7 @@
 
 using System;
 using System.IO;
-using Serializer = Eldelin.Broker.Remoting.PrimitiveSerializer;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Remoting.Endpoint;
+using Zalsabex.Broker.Remoting;
 
 #pragma warning disable 0169, 1591
 
@@ -20,15 +18,15 @@ using Eldelin.Broker.Remoting.Endpoint;
 /// Adapter for a single list element; it has no events and no remote methods, so it only sends
 /// state.
 /// </summary>
-public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
     /// <summary>
     /// Instantiates a new type adapter specific to one client.
     /// </summary>
     /// <param name="cx">remoting context</param>
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     public Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Adapter(
-      Eldelin.Broker.Remoting.IRemotingContext cx) {
+      Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -36,7 +34,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLit
         return new Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         var objp = (Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Proxy)obj;
         objp.Populate(props, initial, r, ref pos);
     }
@@ -46,19 +44,19 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLit
     /// no tag 1, so false is the implied default.
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream) {
-        var o = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)obj;
+        var o = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)obj;
 
         // one of the following lines will error if the property is not retained
         if (o.IsSelected != default(bool)) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.IsSelected, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.IsSelected, stream);
         }
         if (o.Data != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(o.Data, stream, false);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -71,11 +69,11 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLit
     }
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-        var o = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)obj;
+        var o = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)obj;
         switch (methodid) {
         // Every method id is rejected because the element exposes no callable methods.
         default: {
-            throw new Eldelin.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid.ToString()));
+            throw new Zalsabex.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid.ToString()));
         }
         }
     }

@@ -4,13 +4,16 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 
 
-public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Proxy, RemotingThread>, IReferenceTypeProxy, VirtualQueryElement<Eldelin.Broker.Api.TrackLite> {
+public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___Proxy, RemotingThread>, IReferenceTypeProxy, VirtualQueryElement<Zalsabex.Broker.Api.TrackLite> {
 
 
 
@@ -39,7 +42,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLit
 
 
 bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___isselected;
-Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data;
+Zalsabex.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data;
 
 
     /// <summary>
@@ -47,7 +50,7 @@ Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_VirtualQueryElement__E
     /// </summary>
     internal void Reset() {
             _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___isselected = default(Boolean);
-            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data = default(Eldelin.Broker.Api.TrackLite);
+            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data = default(Zalsabex.Broker.Api.TrackLite);
     }
 
     internal void Populate(PropertyMapping[] props, Boolean initial, Byte[] r, ref Int32 pos) {
@@ -65,7 +68,7 @@ Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_VirtualQueryElement__E
             var prop = props[idx];
             switch (prop.LocalId) {
             case 1: _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___isselected = RemotingUtils.ReadBoolean(r, ref pos); break;
-            case 2: _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos); break;
+            case 2: _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos); break;
             // Properties this proxy does not map still have to be consumed, so that pos stays
             // aligned with the next index.
             default: prop.Skip(r, ref pos); break;
@@ -90,13 +93,13 @@ Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_VirtualQueryElement__E
     /// One static event key serves all instances; AddHandler and RemoveHandler scope handlers to
     /// this instance.
     /// </summary>
-    static Event<Action<VirtualQueryElement<Eldelin.Broker.Api.TrackLite> > > Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___ChangedEvent = new Event<Action<VirtualQueryElement<Eldelin.Broker.Api.TrackLite> > >();
+    static Event<Action<VirtualQueryElement<Zalsabex.Broker.Api.TrackLite> > > Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___ChangedEvent = new Event<Action<VirtualQueryElement<Zalsabex.Broker.Api.TrackLite> > >();
 
-    event Action<VirtualQueryElement<Eldelin.Broker.Api.TrackLite> > VirtualQueryElement<Eldelin.Broker.Api.TrackLite>.Changed {
+    event Action<VirtualQueryElement<Zalsabex.Broker.Api.TrackLite> > VirtualQueryElement<Zalsabex.Broker.Api.TrackLite>.Changed {
         add { AddHandler(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___ChangedEvent, value); }
     }
 
-    bool VirtualQueryElement<Eldelin.Broker.Api.TrackLite>.IsSelected { get { return (Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___isselected)); } }
-Eldelin.Broker.Api.TrackLite VirtualQueryElement<Eldelin.Broker.Api.TrackLite>.Data { get { return (Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data)); } }
+    bool VirtualQueryElement<Zalsabex.Broker.Api.TrackLite>.IsSelected { get { return (Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___isselected)); } }
+Zalsabex.Broker.Api.TrackLite VirtualQueryElement<Zalsabex.Broker.Api.TrackLite>.Data { get { return (Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_TrackLite___data)); } }
 }

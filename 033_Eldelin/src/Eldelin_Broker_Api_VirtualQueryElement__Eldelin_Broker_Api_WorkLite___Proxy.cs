@@ -1,16 +1,19 @@
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy:SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy,RemotingThread>,IReferenceTypeProxy,Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> {
+public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy:SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy,RemotingThread>,IReferenceTypeProxy,Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
-	bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___isselected;Eldelin.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___data;
+	bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___isselected;Zalsabex.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___data;
 	/// <summary>
 	/// Static, so one handler list is shared by every instance of this proxy type.
 	/// </summary>
-	static Event<Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>> Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___ChangedEvent= new Event<Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>>();
+	static Event<Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>> Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___ChangedEvent= new Event<Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>>();
 
 	internal Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy(IRemotingContext cx, Int64 oid) {
 		_cx = cx;
@@ -50,7 +53,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite
 			switch (p.LocalId) {
 			case 1:
 				_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___isselected=RemotingUtils.ReadBoolean(r,ref pos);break;case 2:
-				_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___data=(Eldelin.Broker.Api.WorkLite)_cx.GetObject(r,ref pos);break;
+				_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___data=(Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r,ref pos);break;
 			default:
 				p.Skip(r,ref pos);
 				break;
@@ -69,19 +72,19 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite
 		}
 	}
 
-	event Action<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>> Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>.Changed {
+	event Action<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>> Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>.Changed {
 		add {AddHandler(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___ChangedEvent,value);}
 		remove {RemoveHandler(Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___ChangedEvent,value);}
 	}
 
 
-	bool Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>.IsSelected {
+	bool Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>.IsSelected {
 		// Reads go through Read so they see a consistent state relative to Populate's write
 		// barrier.
 		get {return Read(self=>self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___isselected);}
 	}
 
-	Eldelin.Broker.Api.WorkLite Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>.Data {
+	Zalsabex.Broker.Api.WorkLite Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>.Data {
 		get {return Read(self=>self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___data);}
 	}
 }

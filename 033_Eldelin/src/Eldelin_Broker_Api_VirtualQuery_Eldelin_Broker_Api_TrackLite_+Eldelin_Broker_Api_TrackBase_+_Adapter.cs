@@ -9,9 +9,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Serializer = Eldelin.Broker.Remoting.PrimitiveSerializer;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Remoting.Endpoint;
+using Zalsabex.Broker.Remoting;
 
 #pragma warning disable 0169, 1591
 
@@ -22,15 +20,15 @@ using Eldelin.Broker.Remoting.Endpoint;
 /// list's state, forwards its Page and DataChanged events, and dispatches remote calls by method
 /// id.
 /// </summary>
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
     /// <summary>
     /// Instantiates a new type adapter specific to one client.
     /// </summary>
     /// <param name="cx">remoting context</param>
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Adapter(
-      Eldelin.Broker.Remoting.IRemotingContext cx) {
+      Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -38,7 +36,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         return new Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         var objp = (Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Eldelin_Broker_Api_TrackBase___Proxy)obj;
         objp.Populate(props, initial, r, ref pos);
     }
@@ -49,25 +47,25 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// must treat a missing tag as the default value.
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream) {
-        var o = (global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>)obj;
+        var o = (global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>)obj;
 
         // one of the following lines will error if the property is not retained
         if (o.Count != default(int)) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.Count, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.Count, stream);
         }
         if (o.SelectedCount != default(int)) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.SelectedCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.SelectedCount, stream);
         }
         if (o.Sections != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.Sections, stream, false);
         }
 
         // The zero tag ends the property list and must come last; without it the reader cannot
         // tell where this object stops.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -75,13 +73,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// query sending events to this client.
     /// </summary>
     public void Bind(object obj) {
-        var o = (global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>)obj;
+        var o = (global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>)obj;
         o.Page += ev_Page;
         o.DataChanged += ev_DataChanged;
     }
 
     public void Unbind(object obj) {
-        var o = (global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>)obj;
+        var o = (global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>)obj;
         o.Page -= ev_Page;
         o.DataChanged -= ev_DataChanged;
     }
@@ -90,17 +88,17 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// Event 222 payload: the page number, then a length-prefixed block that holds the element
     /// count followed by each element.
     /// </summary>
-    public void ev_Page(global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase> arg1, int arg2, System.Collections.Generic.IList<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>> arg3) {
+    public void ev_Page(global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase> arg1, int arg2, System.Collections.Generic.IList<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>> arg3) {
         using (var resultStream = new MemoryStream()) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg2, resultStream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg2, resultStream);
             // The prefix is filled in by EndLengthPrefix once the block is written, so both calls
             // must wrap exactly the count and the elements.
-            var resultLengthPrefix = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(resultStream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, resultStream);
+            var resultLengthPrefix = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(resultStream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, resultStream);
             foreach (var d in arg3) {
                 _cx.PutObject(d, resultStream, false);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(resultStream, resultLengthPrefix);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(resultStream, resultLengthPrefix);
             _cx.NotifyEvent(arg1, 222, resultStream.ToArray());
         }
     }
@@ -108,8 +106,8 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// <summary>
     /// Event 224 carries no payload; the client only learns that the data changed.
     /// </summary>
-    public void ev_DataChanged(global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase> obj) {
-        var resultBytes = Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes;
+    public void ev_DataChanged(global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase> obj) {
+        var resultBytes = Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes;
         _cx.NotifyEvent(obj, 224, resultBytes);
     }
 
@@ -128,13 +126,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
     /// failed result on.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-        var o = (global::Eldelin.Broker.Api.VirtualQuery<global::Eldelin.Broker.Api.TrackLite, global::Eldelin.Broker.Api.TrackBase>)obj;
+        var o = (global::Zalsabex.Broker.Api.VirtualQuery<global::Zalsabex.Broker.Api.TrackLite, global::Zalsabex.Broker.Api.TrackBase>)obj;
         switch (methodid) {
         case 1167: {
-            var arg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var arg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.RetainPage(arg1, (Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -143,10 +141,10 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1168: {
-            var arg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var arg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.ReleasePage(arg1, (Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -157,15 +155,15 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         // Reply layout matches the Page event list: a length prefix around the count and the
         // objects.
         case 1169: {
-            o.GetSelected((Base.Result<IList<global::Eldelin.Broker.Api.TrackBase>> result) => {
+            o.GetSelected((Base.Result<IList<global::Zalsabex.Broker.Api.TrackBase>> result) => {
                 if( result.IsSuccess ) {
                     using (var resultStream = new MemoryStream()) {
-                        var resultLengthPrefix = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(resultStream);
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, resultStream);
+                        var resultLengthPrefix = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(resultStream);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, resultStream);
                         foreach (var d in result.Value) {
                             _cx.PutObject(d, resultStream, false);
                         }
-                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(resultStream, resultLengthPrefix);
+                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(resultStream, resultLengthPrefix);
                         cb_result(new Base.Result<byte[]>(resultStream.ToArray()));
                     }
                 } else {
@@ -178,7 +176,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         case 1170: {
             o.SelectAll((Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -189,7 +187,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         case 1171: {
             o.SelectNone((Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -200,18 +198,18 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         case 1172: {
             // The first integer read here is skipped; only the element count that follows drives
             // the loop.
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sizeArg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sizeArg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // The loop still reads sizeArg1 elements even when the capacity was capped, so a count
             // larger than the data fails while reading, not while allocating.
-            var arg1 = new global::System.Collections.Generic.List<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>(InitialCapacity(sizeArg1, r, pos));
+            var arg1 = new global::System.Collections.Generic.List<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>(InitialCapacity(sizeArg1, r, pos));
             for( int idArg1 = 0; idArg1 < sizeArg1; idArg1++ ) {
-                var el = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                var el = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                 arg1.Add(el);
             }
             o.Select(arg1, (Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -220,16 +218,16 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1173: {
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sizeArg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            var arg1 = new global::System.Collections.Generic.List<global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>>(InitialCapacity(sizeArg1, r, pos));
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sizeArg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var arg1 = new global::System.Collections.Generic.List<global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>>(InitialCapacity(sizeArg1, r, pos));
             for( int idArg1 = 0; idArg1 < sizeArg1; idArg1++ ) {
-                var el = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+                var el = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
                 arg1.Add(el);
             }
             o.Deselect(arg1, (Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -238,11 +236,11 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1174: {
-            var arg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var arg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.NumericIndexOf(arg1, (Base.Result<int> result) => {
                 if( result.IsSuccess ) {
                     using (var resultStream = new MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, resultStream);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, resultStream);
                         cb_result(new Base.Result<byte[]>(resultStream.ToArray()));
                     }
                 } else {
@@ -253,12 +251,12 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1175: {
-            var arg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-            var arg2 = (global::Eldelin.Broker.Api.AlphaIndexOfMode)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var arg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+            var arg2 = (global::Zalsabex.Broker.Api.AlphaIndexOfMode)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.AlphaIndexOf(arg1, arg2, (Base.Result<int> result) => {
                 if( result.IsSuccess ) {
                     using (var resultStream = new MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, resultStream);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, resultStream);
                         cb_result(new Base.Result<byte[]>(resultStream.ToArray()));
                     }
                 } else {
@@ -271,29 +269,29 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         // The argument is a list of character lists. Each inner list also starts with a skipped
         // integer and then its own count, read the same way as the outer list.
         case 1176: {
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sizeArg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sizeArg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             var arg1 = new global::System.Collections.Generic.List<global::System.Collections.Generic.IList<char>>(InitialCapacity(sizeArg1, r, pos));
             for( int idArg1 = 0; idArg1 < sizeArg1; idArg1++ ) {
-                Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int sizeArg2 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int sizeArg2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 var lst = new global::System.Collections.Generic.List<global::System.Char>(InitialCapacity(sizeArg2, r, pos));
                 for( int idArg2 = 0; idArg2 < sizeArg2; idArg2++ ) {
-                    var val = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                    var val = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                     lst.Add(val);
                 }
                 arg1.Add(lst);
             }
             // The histogram items are returned as objects in the same length-prefixed list layout.
-            o.AlphaNavNextChars(arg1, (Base.Result<IList<global::Eldelin.Broker.Api.HistogramItem<char>>> result) => {
+            o.AlphaNavNextChars(arg1, (Base.Result<IList<global::Zalsabex.Broker.Api.HistogramItem<char>>> result) => {
                 if( result.IsSuccess ) {
                     using (var resultStream = new MemoryStream()) {
-                        var resultLengthPrefix = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(resultStream);
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, resultStream);
+                        var resultLengthPrefix = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(resultStream);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, resultStream);
                         foreach (var d in result.Value) {
                             _cx.PutObject(d, resultStream, false);
                         }
-                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(resultStream, resultLengthPrefix);
+                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(resultStream, resultLengthPrefix);
                         cb_result(new Base.Result<byte[]>(resultStream.ToArray()));
                     }
                 } else {
@@ -304,15 +302,15 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1177: {
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sizeArg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sizeArg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             var arg1 = new global::System.Collections.Generic.List<global::System.Collections.Generic.IList<char>>(InitialCapacity(sizeArg1, r, pos));
             for( int idArg1 = 0; idArg1 < sizeArg1; idArg1++ ) {
-                Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int sizeArg2 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int sizeArg2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 var lst = new global::System.Collections.Generic.List<global::System.Char>(InitialCapacity(sizeArg2, r, pos));
                 for( int idArg2 = 0; idArg2 < sizeArg2; idArg2++ ) {
-                    var val = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                    var val = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                     lst.Add(val);
                 }
                 arg1.Add(lst);
@@ -320,7 +318,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
             o.AlphaNavIndexOf(arg1, (Base.Result<int> result) => {
                 if( result.IsSuccess ) {
                     using (var resultStream = new MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, resultStream);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, resultStream);
                         cb_result(new Base.Result<byte[]>(resultStream.ToArray()));
                     }
                 } else {
@@ -331,11 +329,11 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1178: {
-            var arg1 = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
-            var arg2 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var arg1 = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+            var arg2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SelectToggle(arg1, arg2, (Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -344,12 +342,12 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         }
         break;
         case 1179: {
-            var arg1 = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
-            var arg2 = (global::Eldelin.Broker.Api.VirtualQueryElement<global::Eldelin.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
-            var arg3 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var arg1 = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+            var arg2 = (global::Zalsabex.Broker.Api.VirtualQueryElement<global::Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(r, ref pos);
+            var arg3 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SelectRange(arg1, arg2, arg3, (Base.Result result) => {
                 if( result.IsSuccess ) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -364,7 +362,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_TrackLite__Elde
         break;
         // Any unknown id throws, so client and server must agree on method ids 1167 to 1180.
         default: {
-            throw new Eldelin.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid.ToString()));
+            throw new Zalsabex.Broker.Remoting.MissingMethodException(string.Concat("unknown method id: ", methodid.ToString()));
         }
         }
     }

@@ -1,14 +1,17 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Base;
 using System.Linq;
 
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldelin_Broker_Api_WorkBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldelin_Broker_Api_WorkBase___Proxy,RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase>, System.IDisposable {
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldelin_Broker_Api_WorkBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldelin_Broker_Api_WorkBase___Proxy,RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase>, System.IDisposable {
     readonly IRemotingContext _cx;
     readonly long _oid;
     
@@ -26,13 +29,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldel
         return h;
     }
     
-    IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { 
+    IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { 
         get {
             return _cx;
         }
     } 
     
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { 
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { 
         get {
             return _oid;
         }
@@ -108,7 +111,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldel
     /// <summary>
     /// Server events arrive here, and pos is advanced past whatever arguments each event carries.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
         switch (eid) {
                 
             // Page notification. The first integer is passed to handlers as the page argument. The
@@ -137,7 +140,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldel
             // An event id other than 238 or 240 throws instead of being ignored, so an event added
             // on the server side fails here until it is decoded.
             default:
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
     

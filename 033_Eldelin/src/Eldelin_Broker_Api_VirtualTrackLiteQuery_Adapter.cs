@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 using Eldelin.Broker;
 
@@ -547,7 +547,7 @@ public class Eldelin_Broker_Api_VirtualTrackLiteQuery_Adapter : ITypeAdapter
 			default:
 				// An unrecognised id throws here before anything is read, which keeps pos
 				// unchanged.
-				throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+				throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

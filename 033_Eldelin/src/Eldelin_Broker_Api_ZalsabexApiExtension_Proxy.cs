@@ -3,15 +3,18 @@ using System;
 using System.IO;
 using System.Linq;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using System.Runtime.CompilerServices;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Remote (proxy) implementation of interface ZalsabexApiExtension
 /// </summary>
-public class Eldelin_Broker_Api_ZalsabexApiExtension_Proxy : SharedObject<Eldelin_Broker_Api_ZalsabexApiExtension_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.ZalsabexApiExtension {
+public class Eldelin_Broker_Api_ZalsabexApiExtension_Proxy : SharedObject<Eldelin_Broker_Api_ZalsabexApiExtension_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.ZalsabexApiExtension {
     IRemotingContext _cx;
     long _oid;
     DataList<string> _backing__Eldelin_Broker_Api_ZalsabexApiExtension_unauthorizedservices;

@@ -2,14 +2,17 @@ using System;
 using Base;
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zone_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Zone
+public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zone_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Zone
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -47,17 +50,17 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_Zone_zoneid = default(Sooid);
-        _backing__Eldelin_Broker_Api_Zone_signalpath = default(Eldelin.Broker.Api.SignalPath);
-        _backing__Eldelin_Broker_Api_Zone_endpoints = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>);
-        _backing__Eldelin_Broker_Api_Zone_mode = default(Eldelin.Broker.Api.ZoneMode);
-        _backing__Eldelin_Broker_Api_Zone_state = default(Eldelin.Broker.Api.ZoneState);
+        _backing__Eldelin_Broker_Api_Zone_signalpath = default(Zalsabex.Broker.Api.SignalPath);
+        _backing__Eldelin_Broker_Api_Zone_endpoints = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>);
+        _backing__Eldelin_Broker_Api_Zone_mode = default(Zalsabex.Broker.Api.ZoneMode);
+        _backing__Eldelin_Broker_Api_Zone_state = default(Zalsabex.Broker.Api.ZoneState);
         _backing__Eldelin_Broker_Api_Zone_seekposition = default(System.Nullable<int>);
-        _backing__Eldelin_Broker_Api_Zone_waveformdata = default(Eldelin.Broker.Api.DataList<int>);
-        _backing__Eldelin_Broker_Api_Zone_audioinput = default(Eldelin.Broker.Api.AudioInputMedia);
-        _backing__Eldelin_Broker_Api_Zone_channel = default(Eldelin.Broker.Api.ChannelMedia);
-        _backing__Eldelin_Broker_Api_Zone_nowplaying = default(Eldelin.Broker.Api.TransportItem);
-        _backing__Eldelin_Broker_Api_Zone_queue = default(Eldelin.Broker.Api.Queue);
-        _backing__Eldelin_Broker_Api_Zone_swim = default(Eldelin.Broker.Api.Swim);
+        _backing__Eldelin_Broker_Api_Zone_waveformdata = default(Zalsabex.Broker.Api.DataList<int>);
+        _backing__Eldelin_Broker_Api_Zone_audioinput = default(Zalsabex.Broker.Api.AudioInputMedia);
+        _backing__Eldelin_Broker_Api_Zone_channel = default(Zalsabex.Broker.Api.ChannelMedia);
+        _backing__Eldelin_Broker_Api_Zone_nowplaying = default(Zalsabex.Broker.Api.TransportItem);
+        _backing__Eldelin_Broker_Api_Zone_queue = default(Zalsabex.Broker.Api.Queue);
+        _backing__Eldelin_Broker_Api_Zone_swim = default(Zalsabex.Broker.Api.Swim);
         _backing__Eldelin_Broker_Api_Zone_isnextallowed = default(bool);
         _backing__Eldelin_Broker_Api_Zone_isskipallowed = default(bool);
         _backing__Eldelin_Broker_Api_Zone_ispreviousallowed = default(bool);
@@ -66,10 +69,10 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
         _backing__Eldelin_Broker_Api_Zone_isseekallowed = default(bool);
         _backing__Eldelin_Broker_Api_Zone_autoswim = default(bool);
         _backing__Eldelin_Broker_Api_Zone_canautoswimnow = default(bool);
-        _backing__Eldelin_Broker_Api_Zone_loop = default(Eldelin.Broker.Api.LoopMode);
+        _backing__Eldelin_Broker_Api_Zone_loop = default(Zalsabex.Broker.Api.LoopMode);
         _backing__Eldelin_Broker_Api_Zone_shuffle = default(bool);
         _backing__Eldelin_Broker_Api_Zone_crossfade = default(int);
-        _backing__Eldelin_Broker_Api_Zone_volumeleveling = default(Eldelin.Broker.Api.VolumeLeveling);
+        _backing__Eldelin_Broker_Api_Zone_volumeleveling = default(Zalsabex.Broker.Api.VolumeLeveling);
         _backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment = default(double);
         _backing__Eldelin_Broker_Api_Zone_volumelevelingtargetlevel = default(double);
         _backing__Eldelin_Broker_Api_Zone_privatetomachineid = default(System.Nullable<System.Guid>);
@@ -123,18 +126,18 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 case 2:
                     // Object-valued properties are resolved through the remoting context, and the
                     // cast fails if the server sends another type for this key.
-                    _backing__Eldelin_Broker_Api_Zone_signalpath = (Eldelin.Broker.Api.SignalPath)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_signalpath = (Zalsabex.Broker.Api.SignalPath)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_Zone_endpoints = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_endpoints = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>)_cx.GetObject(r, ref pos);
                     break;
                 case 4:
                     // Enum values are read as plain integers and cast without a range check. A
                     // number this build does not know still lands in the field.
-                    _backing__Eldelin_Broker_Api_Zone_mode = (Eldelin.Broker.Api.ZoneMode)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_mode = (Zalsabex.Broker.Api.ZoneMode)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 5:
-                    _backing__Eldelin_Broker_Api_Zone_state = (Eldelin.Broker.Api.ZoneState)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_state = (Zalsabex.Broker.Api.ZoneState)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 6:
                     // The optional reader allows an absent position, so SeekPosition can be null
@@ -142,22 +145,22 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     _backing__Eldelin_Broker_Api_Zone_seekposition = RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 7:
-                    _backing__Eldelin_Broker_Api_Zone_waveformdata = (Eldelin.Broker.Api.DataList<int>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_waveformdata = (Zalsabex.Broker.Api.DataList<int>)_cx.GetObject(r, ref pos);
                     break;
                 case 8:
-                    _backing__Eldelin_Broker_Api_Zone_audioinput = (Eldelin.Broker.Api.AudioInputMedia)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_audioinput = (Zalsabex.Broker.Api.AudioInputMedia)_cx.GetObject(r, ref pos);
                     break;
                 case 9:
-                    _backing__Eldelin_Broker_Api_Zone_channel = (Eldelin.Broker.Api.ChannelMedia)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_channel = (Zalsabex.Broker.Api.ChannelMedia)_cx.GetObject(r, ref pos);
                     break;
                 case 10:
-                    _backing__Eldelin_Broker_Api_Zone_nowplaying = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_nowplaying = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                     break;
                 case 11:
-                    _backing__Eldelin_Broker_Api_Zone_queue = (Eldelin.Broker.Api.Queue)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_queue = (Zalsabex.Broker.Api.Queue)_cx.GetObject(r, ref pos);
                     break;
                 case 12:
-                    _backing__Eldelin_Broker_Api_Zone_swim = (Eldelin.Broker.Api.Swim)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_swim = (Zalsabex.Broker.Api.Swim)_cx.GetObject(r, ref pos);
                     break;
                 case 13:
                     _backing__Eldelin_Broker_Api_Zone_isnextallowed = RemotingUtils.ReadBoolean(r, ref pos);
@@ -184,7 +187,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     _backing__Eldelin_Broker_Api_Zone_canautoswimnow = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 21:
-                    _backing__Eldelin_Broker_Api_Zone_loop = (Eldelin.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_loop = (Zalsabex.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 22:
                     _backing__Eldelin_Broker_Api_Zone_shuffle = RemotingUtils.ReadBoolean(r, ref pos);
@@ -193,7 +196,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                     _backing__Eldelin_Broker_Api_Zone_crossfade = RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 24:
-                    _backing__Eldelin_Broker_Api_Zone_volumeleveling = (Eldelin.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Zone_volumeleveling = (Zalsabex.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 25:
                     _backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment = RemotingUtils.ReadDouble(r, ref pos);
@@ -242,7 +245,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
         // Changed is raised only for updates, never for the first fill. Subscribers get no call
         // for the state the proxy starts with.
         if (!initial)
-            FireEvent(_Eldelin_Broker_Api_Zone_ChangedEvent, h => h((Eldelin.Broker.Api.Zone)this));
+            FireEvent(_Eldelin_Broker_Api_Zone_ChangedEvent, h => h((Zalsabex.Broker.Api.Zone)this));
     }
 
     /// <summary>
@@ -250,9 +253,9 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// instance from this, so handlers still run per proxy.
     /// </summary>
     static Eldelin.Concurrency.Event<
-        System.Action<Eldelin.Broker.Api.Zone>
+        System.Action<Zalsabex.Broker.Api.Zone>
         > _Eldelin_Broker_Api_Zone_ChangedEvent = new Eldelin.Concurrency.Event<
-        System.Action<Eldelin.Broker.Api.Zone>
+        System.Action<Zalsabex.Broker.Api.Zone>
         >();
 
     /// <summary>
@@ -268,7 +271,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
         }
     }
 
-    event System.Action<Eldelin.Broker.Api.Zone> Eldelin.Broker.Api.Zone.Changed
+    event System.Action<Zalsabex.Broker.Api.Zone> Zalsabex.Broker.Api.Zone.Changed
     {
         add
         {
@@ -286,7 +289,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// must match the number the server assigns. The local properties change only when the server
     /// sends back a new state, not when the call is made.
     /// </summary>
-    void Eldelin.Broker.Api.Zone.SetAutoSwim(
+    void Zalsabex.Broker.Api.Zone.SetAutoSwim(
         bool autoswim
         )
     {
@@ -303,7 +306,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.AutoSwimNow(
+    void Zalsabex.Broker.Api.Zone.AutoSwimNow(
         )
     {
             Post((clientcx) =>
@@ -316,7 +319,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetLoop(
+    void Zalsabex.Broker.Api.Zone.SetLoop(
         LoopMode loop
         )
     {
@@ -333,7 +336,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetShuffle(
+    void Zalsabex.Broker.Api.Zone.SetShuffle(
         bool shuffle
         )
     {
@@ -348,7 +351,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetName(
+    void Zalsabex.Broker.Api.Zone.SetName(
         string name
         )
     {
@@ -363,7 +366,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetCrossFade(
+    void Zalsabex.Broker.Api.Zone.SetCrossFade(
         int crossfade
         )
     {
@@ -378,7 +381,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetVolumeLeveling(
+    void Zalsabex.Broker.Api.Zone.SetVolumeLeveling(
         VolumeLeveling volumeleveling
         )
     {
@@ -394,7 +397,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetVolumeLevelingDefaultAdjustment(
+    void Zalsabex.Broker.Api.Zone.SetVolumeLevelingDefaultAdjustment(
         double adj
         )
     {
@@ -409,7 +412,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.SetVolumeLevelingTargetLevel(
+    void Zalsabex.Broker.Api.Zone.SetVolumeLevelingTargetLevel(
         double adj
         )
     {
@@ -428,7 +431,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// Both arguments are optional and written in this order, enabled first and then minutes. A
     /// null for either one is sent as absent, not as false or zero.
     /// </summary>
-    void Eldelin.Broker.Api.Zone.SetSleepTimer(
+    void Zalsabex.Broker.Api.Zone.SetSleepTimer(
         bool? is_enabled, 
         int? duration_minutes, 
         Base.ResultCallback cb_result
@@ -458,7 +461,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// Same as SetSleepTimer: the reply reaches cb_result through clientcx, and a null callback is
     /// allowed.
     /// </summary>
-    void Eldelin.Broker.Api.Zone.SetIconKey(
+    void Zalsabex.Broker.Api.Zone.SetIconKey(
         string icon_key, 
         Base.ResultCallback cb_result
         )
@@ -482,7 +485,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.RemoveAll(
+    void Zalsabex.Broker.Api.Zone.RemoveAll(
         )
     {
             Post((clientcx) =>
@@ -495,7 +498,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Clear(
+    void Zalsabex.Broker.Api.Zone.Clear(
         string mode
         )
     {
@@ -510,7 +513,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Play(
+    void Zalsabex.Broker.Api.Zone.Play(
         )
     {
             Post((clientcx) =>
@@ -523,7 +526,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.PlayPause(
+    void Zalsabex.Broker.Api.Zone.PlayPause(
         )
     {
             Post((clientcx) =>
@@ -536,7 +539,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Pause(
+    void Zalsabex.Broker.Api.Zone.Pause(
         )
     {
             Post((clientcx) =>
@@ -549,7 +552,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Unpause(
+    void Zalsabex.Broker.Api.Zone.Unpause(
         )
     {
             Post((clientcx) =>
@@ -562,7 +565,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Suspend(
+    void Zalsabex.Broker.Api.Zone.Suspend(
         )
     {
             Post((clientcx) =>
@@ -575,7 +578,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Stop(
+    void Zalsabex.Broker.Api.Zone.Stop(
         )
     {
             Post((clientcx) =>
@@ -588,7 +591,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Next(
+    void Zalsabex.Broker.Api.Zone.Next(
         )
     {
             Post((clientcx) =>
@@ -601,7 +604,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Skip(
+    void Zalsabex.Broker.Api.Zone.Skip(
         )
     {
             Post((clientcx) =>
@@ -614,7 +617,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Previous(
+    void Zalsabex.Broker.Api.Zone.Previous(
         )
     {
             Post((clientcx) =>
@@ -632,7 +635,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// offset from the current position, for example -10 to go back ten seconds. Each uses its own
     /// method number, 153 or 154.
     /// </summary>
-    void Eldelin.Broker.Api.Zone.Seek(
+    void Zalsabex.Broker.Api.Zone.Seek(
         int seconds, 
         Base.ResultCallback cb_done
         )
@@ -660,7 +663,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// A negative seconds value is written as is, with no check here, so any range limits belong to
     /// the server.
     /// </summary>
-    void Eldelin.Broker.Api.Zone.SeekRelative(
+    void Zalsabex.Broker.Api.Zone.SeekRelative(
         int seconds, 
         Base.ResultCallback cb_done
         )
@@ -684,7 +687,7 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
                 }
             });
     }
-    void Eldelin.Broker.Api.Zone.Undo(
+    void Zalsabex.Broker.Api.Zone.Undo(
         )
     {
             Post((clientcx) =>
@@ -702,23 +705,23 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
             /// Every getter goes through Read on the shared object and does not return the backing
             /// field directly. Until the first Populate, each one returns its type's default.
             /// </summary>
-            Sooid Eldelin.Broker.Api.Zone.ZoneId
+            Sooid Zalsabex.Broker.Api.Zone.ZoneId
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_zoneid); }
             }
-            Eldelin.Broker.Api.SignalPath Eldelin.Broker.Api.Zone.SignalPath
+            Zalsabex.Broker.Api.SignalPath Zalsabex.Broker.Api.Zone.SignalPath
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_signalpath); }
             }
-            Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> Eldelin.Broker.Api.Zone.Endpoints
+            Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> Zalsabex.Broker.Api.Zone.Endpoints
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_endpoints); }
             }
-            Eldelin.Broker.Api.ZoneMode Eldelin.Broker.Api.Zone.Mode
+            Zalsabex.Broker.Api.ZoneMode Zalsabex.Broker.Api.Zone.Mode
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_mode); }
             }
-            Eldelin.Broker.Api.ZoneState Eldelin.Broker.Api.Zone.State
+            Zalsabex.Broker.Api.ZoneState Zalsabex.Broker.Api.Zone.State
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_state); }
             }
@@ -726,111 +729,111 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
             /// Null here is distinct from zero: zero is a real position at the start, while null
             /// means the server sent none.
             /// </summary>
-            System.Nullable<int> Eldelin.Broker.Api.Zone.SeekPosition
+            System.Nullable<int> Zalsabex.Broker.Api.Zone.SeekPosition
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_seekposition); }
             }
-            Eldelin.Broker.Api.DataList<int> Eldelin.Broker.Api.Zone.WaveformData
+            Zalsabex.Broker.Api.DataList<int> Zalsabex.Broker.Api.Zone.WaveformData
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_waveformdata); }
             }
-            Eldelin.Broker.Api.AudioInputMedia Eldelin.Broker.Api.Zone.AudioInput
+            Zalsabex.Broker.Api.AudioInputMedia Zalsabex.Broker.Api.Zone.AudioInput
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_audioinput); }
             }
-            Eldelin.Broker.Api.ChannelMedia Eldelin.Broker.Api.Zone.Channel
+            Zalsabex.Broker.Api.ChannelMedia Zalsabex.Broker.Api.Zone.Channel
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_channel); }
             }
-            Eldelin.Broker.Api.TransportItem Eldelin.Broker.Api.Zone.NowPlaying
+            Zalsabex.Broker.Api.TransportItem Zalsabex.Broker.Api.Zone.NowPlaying
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_nowplaying); }
             }
-            Eldelin.Broker.Api.Queue Eldelin.Broker.Api.Zone.Queue
+            Zalsabex.Broker.Api.Queue Zalsabex.Broker.Api.Zone.Queue
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_queue); }
             }
-            Eldelin.Broker.Api.Swim Eldelin.Broker.Api.Zone.Swim
+            Zalsabex.Broker.Api.Swim Zalsabex.Broker.Api.Zone.Swim
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_swim); }
             }
-            bool Eldelin.Broker.Api.Zone.IsNextAllowed
+            bool Zalsabex.Broker.Api.Zone.IsNextAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isnextallowed); }
             }
-            bool Eldelin.Broker.Api.Zone.IsSkipAllowed
+            bool Zalsabex.Broker.Api.Zone.IsSkipAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isskipallowed); }
             }
-            bool Eldelin.Broker.Api.Zone.IsPreviousAllowed
+            bool Zalsabex.Broker.Api.Zone.IsPreviousAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_ispreviousallowed); }
             }
-            bool Eldelin.Broker.Api.Zone.IsPauseAllowed
+            bool Zalsabex.Broker.Api.Zone.IsPauseAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_ispauseallowed); }
             }
-            bool Eldelin.Broker.Api.Zone.IsPlayAllowed
+            bool Zalsabex.Broker.Api.Zone.IsPlayAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isplayallowed); }
             }
-            bool Eldelin.Broker.Api.Zone.IsSeekAllowed
+            bool Zalsabex.Broker.Api.Zone.IsSeekAllowed
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_isseekallowed); }
             }
-            bool Eldelin.Broker.Api.Zone.AutoSwim
+            bool Zalsabex.Broker.Api.Zone.AutoSwim
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_autoswim); }
             }
-            bool Eldelin.Broker.Api.Zone.CanAutoSwimNow
+            bool Zalsabex.Broker.Api.Zone.CanAutoSwimNow
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_canautoswimnow); }
             }
-            Eldelin.Broker.Api.LoopMode Eldelin.Broker.Api.Zone.Loop
+            Zalsabex.Broker.Api.LoopMode Zalsabex.Broker.Api.Zone.Loop
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_loop); }
             }
-            bool Eldelin.Broker.Api.Zone.Shuffle
+            bool Zalsabex.Broker.Api.Zone.Shuffle
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_shuffle); }
             }
-            int Eldelin.Broker.Api.Zone.CrossFade
+            int Zalsabex.Broker.Api.Zone.CrossFade
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_crossfade); }
             }
-            Eldelin.Broker.Api.VolumeLeveling Eldelin.Broker.Api.Zone.VolumeLeveling
+            Zalsabex.Broker.Api.VolumeLeveling Zalsabex.Broker.Api.Zone.VolumeLeveling
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_volumeleveling); }
             }
-            double Eldelin.Broker.Api.Zone.VolumeLevelingDefaultAdjustment
+            double Zalsabex.Broker.Api.Zone.VolumeLevelingDefaultAdjustment
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment); }
             }
-            double Eldelin.Broker.Api.Zone.VolumeLevelingTargetLevel
+            double Zalsabex.Broker.Api.Zone.VolumeLevelingTargetLevel
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_volumelevelingtargetlevel); }
             }
-            System.Nullable<System.Guid> Eldelin.Broker.Api.Zone.PrivateToMachineId
+            System.Nullable<System.Guid> Zalsabex.Broker.Api.Zone.PrivateToMachineId
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_privatetomachineid); }
             }
-            string Eldelin.Broker.Api.Zone.Name
+            string Zalsabex.Broker.Api.Zone.Name
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_name); }
             }
-            bool Eldelin.Broker.Api.Zone.SupportsVolumeLevelingDefaultAdjustment
+            bool Zalsabex.Broker.Api.Zone.SupportsVolumeLevelingDefaultAdjustment
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_supportsvolumelevelingdefaultadjustment); }
             }
-            bool Eldelin.Broker.Api.Zone.SupportsVolumeLevelingTargetLevel
+            bool Zalsabex.Broker.Api.Zone.SupportsVolumeLevelingTargetLevel
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_supportsvolumelevelingtargetlevel); }
             }
-            bool Eldelin.Broker.Api.Zone.IsSleepTimerEnabled
+            bool Zalsabex.Broker.Api.Zone.IsSleepTimerEnabled
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_issleeptimerenabled); }
             }
-            int Eldelin.Broker.Api.Zone.SleepTimerDurationMinutes
+            int Zalsabex.Broker.Api.Zone.SleepTimerDurationMinutes
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_sleeptimerdurationminutes); }
             }
@@ -838,19 +841,19 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
             /// Null when the server sends no expiration, which is possible even while
             /// IsSleepTimerEnabled is true, since each field is sent separately.
             /// </summary>
-            System.Nullable<System.DateTime> Eldelin.Broker.Api.Zone.SleepTimerExpiration
+            System.Nullable<System.DateTime> Zalsabex.Broker.Api.Zone.SleepTimerExpiration
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_sleeptimerexpiration); }
             }
-            bool Eldelin.Broker.Api.Zone.SleepTimerPendingAtTrackEnd
+            bool Zalsabex.Broker.Api.Zone.SleepTimerPendingAtTrackEnd
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_sleeptimerpendingattrackend); }
             }
-            string Eldelin.Broker.Api.Zone.IconKey
+            string Zalsabex.Broker.Api.Zone.IconKey
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_iconkey); }
             }
-            bool Eldelin.Broker.Api.Zone.CanUndo
+            bool Zalsabex.Broker.Api.Zone.CanUndo
             {
                 get { return Read(_ => _._backing__Eldelin_Broker_Api_Zone_canundo); }
             }
@@ -861,17 +864,17 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     /// interface getters, and any change comes from the server.
     /// </summary>
     private Sooid _backing__Eldelin_Broker_Api_Zone_zoneid;
-    private Eldelin.Broker.Api.SignalPath _backing__Eldelin_Broker_Api_Zone_signalpath;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Zone_endpoints;
-    private Eldelin.Broker.Api.ZoneMode _backing__Eldelin_Broker_Api_Zone_mode;
-    private Eldelin.Broker.Api.ZoneState _backing__Eldelin_Broker_Api_Zone_state;
+    private Zalsabex.Broker.Api.SignalPath _backing__Eldelin_Broker_Api_Zone_signalpath;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Zone_endpoints;
+    private Zalsabex.Broker.Api.ZoneMode _backing__Eldelin_Broker_Api_Zone_mode;
+    private Zalsabex.Broker.Api.ZoneState _backing__Eldelin_Broker_Api_Zone_state;
     private System.Nullable<int> _backing__Eldelin_Broker_Api_Zone_seekposition;
-    private Eldelin.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_Zone_waveformdata;
-    private Eldelin.Broker.Api.AudioInputMedia _backing__Eldelin_Broker_Api_Zone_audioinput;
-    private Eldelin.Broker.Api.ChannelMedia _backing__Eldelin_Broker_Api_Zone_channel;
-    private Eldelin.Broker.Api.TransportItem _backing__Eldelin_Broker_Api_Zone_nowplaying;
-    private Eldelin.Broker.Api.Queue _backing__Eldelin_Broker_Api_Zone_queue;
-    private Eldelin.Broker.Api.Swim _backing__Eldelin_Broker_Api_Zone_swim;
+    private Zalsabex.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_Zone_waveformdata;
+    private Zalsabex.Broker.Api.AudioInputMedia _backing__Eldelin_Broker_Api_Zone_audioinput;
+    private Zalsabex.Broker.Api.ChannelMedia _backing__Eldelin_Broker_Api_Zone_channel;
+    private Zalsabex.Broker.Api.TransportItem _backing__Eldelin_Broker_Api_Zone_nowplaying;
+    private Zalsabex.Broker.Api.Queue _backing__Eldelin_Broker_Api_Zone_queue;
+    private Zalsabex.Broker.Api.Swim _backing__Eldelin_Broker_Api_Zone_swim;
     private bool _backing__Eldelin_Broker_Api_Zone_isnextallowed;
     private bool _backing__Eldelin_Broker_Api_Zone_isskipallowed;
     private bool _backing__Eldelin_Broker_Api_Zone_ispreviousallowed;
@@ -880,10 +883,10 @@ public class Eldelin_Broker_Api_Zone_Proxy : SharedObject<Eldelin_Broker_Api_Zon
     private bool _backing__Eldelin_Broker_Api_Zone_isseekallowed;
     private bool _backing__Eldelin_Broker_Api_Zone_autoswim;
     private bool _backing__Eldelin_Broker_Api_Zone_canautoswimnow;
-    private Eldelin.Broker.Api.LoopMode _backing__Eldelin_Broker_Api_Zone_loop;
+    private Zalsabex.Broker.Api.LoopMode _backing__Eldelin_Broker_Api_Zone_loop;
     private bool _backing__Eldelin_Broker_Api_Zone_shuffle;
     private int _backing__Eldelin_Broker_Api_Zone_crossfade;
-    private Eldelin.Broker.Api.VolumeLeveling _backing__Eldelin_Broker_Api_Zone_volumeleveling;
+    private Zalsabex.Broker.Api.VolumeLeveling _backing__Eldelin_Broker_Api_Zone_volumeleveling;
     private double _backing__Eldelin_Broker_Api_Zone_volumelevelingdefaultadjustment;
     private double _backing__Eldelin_Broker_Api_Zone_volumelevelingtargetlevel;
     private System.Nullable<System.Guid> _backing__Eldelin_Broker_Api_Zone_privatetomachineid;

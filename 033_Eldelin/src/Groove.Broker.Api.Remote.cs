@@ -2,22 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
 /// A read-only client copy of a remote list of RelatedUrl. Its contents are replaced only through
 /// Populate, and all reads go through Read.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<global::Eldelin.Broker.Api.RelatedUrl>, IList<global::Eldelin.Broker.Api.RelatedUrl>, ICollection<global::Eldelin.Broker.Api.RelatedUrl>, IEnumerable<global::Eldelin.Broker.Api.RelatedUrl>, System.Collections.IEnumerable, IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<global::Zalsabex.Broker.Api.RelatedUrl>, IList<global::Zalsabex.Broker.Api.RelatedUrl>, ICollection<global::Zalsabex.Broker.Api.RelatedUrl>, IEnumerable<global::Zalsabex.Broker.Api.RelatedUrl>, System.Collections.IEnumerable, IDataSource
 {
     static Event<DataSourceChangedDelegate> ChangedEvent = new Event<DataSourceChangedDelegate>();
 
     readonly IRemotingContext _cx;
  readonly long _oid;
- List<global::Eldelin.Broker.Api.RelatedUrl> _backing = new List<global::Eldelin.Broker.Api.RelatedUrl>();
+ List<global::Zalsabex.Broker.Api.RelatedUrl> _backing = new List<global::Zalsabex.Broker.Api.RelatedUrl>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy(IRemotingContext cx, long oid)
     {
@@ -28,7 +31,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy Copy()
     {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy)MemberwiseClone();
-        _backing = new List<global::Eldelin.Broker.Api.RelatedUrl>(_backing);
+        _backing = new List<global::Zalsabex.Broker.Api.RelatedUrl>(_backing);
         return copy;
     }
 
@@ -43,10 +46,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         var c0 = RemotingUtils.ReadInteger(r, ref pos);
-        var p0 = new List<global::Eldelin.Broker.Api.RelatedUrl>(c0);
+        var p0 = new List<global::Zalsabex.Broker.Api.RelatedUrl>(c0);
         for(int _j = 0; _j < c0; _j++)
         {
-            var _i = (global::Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+            var _i = (global::Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
             p0.Add(_i);
         }
         // The first fill only stores the list. It skips the write barrier and raises no Changed
@@ -89,30 +92,30 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy 
   /// Every mutating member throws, because the contents change only through server messages in
   /// Populate.
   /// </summary>
-  public void Insert(int index, global::Eldelin.Broker.Api.RelatedUrl item) { throw new NotSupportedException(); }
+  public void Insert(int index, global::Zalsabex.Broker.Api.RelatedUrl item) { throw new NotSupportedException(); }
   public void RemoveAt(int index) { throw new NotSupportedException(); }
  #endregion
  #region ICollection<RelatedUrl>
-  public void Add(global::Eldelin.Broker.Api.RelatedUrl item) { throw new NotSupportedException(); }
+  public void Add(global::Zalsabex.Broker.Api.RelatedUrl item) { throw new NotSupportedException(); }
   public void Clear() { throw new NotSupportedException(); }
-  public bool Remove(global::Eldelin.Broker.Api.RelatedUrl item) { throw new NotSupportedException(); }
-  public void CopyTo(global::Eldelin.Broker.Api.RelatedUrl[] array, int arrayIndex) { Read(q => q._backing).CopyTo(array, arrayIndex); }
+  public bool Remove(global::Zalsabex.Broker.Api.RelatedUrl item) { throw new NotSupportedException(); }
+  public void CopyTo(global::Zalsabex.Broker.Api.RelatedUrl[] array, int arrayIndex) { Read(q => q._backing).CopyTo(array, arrayIndex); }
   public int Count { get { return Read(q => q._backing.Count); } }
   public bool IsReadOnly { get { return true; } }
  #endregion
  #region IList<RelatedUrl>
-  public int IndexOf(global::Eldelin.Broker.Api.RelatedUrl item) { return Read(q => q._backing.IndexOf(item)); }
+  public int IndexOf(global::Zalsabex.Broker.Api.RelatedUrl item) { return Read(q => q._backing.IndexOf(item)); }
   /// <summary>
   /// An out-of-range index throws from List, just as the setter always throws.
   /// </summary>
-  public global::Eldelin.Broker.Api.RelatedUrl this[int index] { get { return Read(q => q._backing[index]); } set { throw new NotSupportedException(); } }
+  public global::Zalsabex.Broker.Api.RelatedUrl this[int index] { get { return Read(q => q._backing[index]); } set { throw new NotSupportedException(); } }
  #endregion
  #region ICollection<RelatedUrl>
-  public bool Contains(global::Eldelin.Broker.Api.RelatedUrl item) { return Read(q => q._backing.Contains(item)); }
+  public bool Contains(global::Zalsabex.Broker.Api.RelatedUrl item) { return Read(q => q._backing.Contains(item)); }
  #endregion
  #region IEnumerable<RelatedUrl>
 
-  public IEnumerator<global::Eldelin.Broker.Api.RelatedUrl> GetEnumerator() { return Read(q => q._backing).GetEnumerator(); }
+  public IEnumerator<global::Zalsabex.Broker.Api.RelatedUrl> GetEnumerator() { return Read(q => q._backing).GetEnumerator(); }
   System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return Read(q => q._backing).GetEnumerator(); }
 
  #endregion
@@ -138,13 +141,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RelatedUrl___Proxy 
 /// A read-only client copy of a remote list of PlaylistFolder. Its contents are replaced only
 /// through Populate, and all reads go through Read.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<global::Eldelin.Broker.Api.PlaylistFolder>, IList<global::Eldelin.Broker.Api.PlaylistFolder>, ICollection<global::Eldelin.Broker.Api.PlaylistFolder>, IEnumerable<global::Eldelin.Broker.Api.PlaylistFolder>, System.Collections.IEnumerable, IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<global::Zalsabex.Broker.Api.PlaylistFolder>, IList<global::Zalsabex.Broker.Api.PlaylistFolder>, ICollection<global::Zalsabex.Broker.Api.PlaylistFolder>, IEnumerable<global::Zalsabex.Broker.Api.PlaylistFolder>, System.Collections.IEnumerable, IDataSource
 {
     static Event<DataSourceChangedDelegate> ChangedEvent = new Event<DataSourceChangedDelegate>();
 
     readonly IRemotingContext _cx;
  readonly long _oid;
- List<global::Eldelin.Broker.Api.PlaylistFolder> _backing = new List<global::Eldelin.Broker.Api.PlaylistFolder>();
+ List<global::Zalsabex.Broker.Api.PlaylistFolder> _backing = new List<global::Zalsabex.Broker.Api.PlaylistFolder>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy(IRemotingContext cx, long oid)
     {
@@ -155,7 +158,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Pr
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy Copy()
     {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Proxy)MemberwiseClone();
-        _backing = new List<global::Eldelin.Broker.Api.PlaylistFolder>(_backing);
+        _backing = new List<global::Zalsabex.Broker.Api.PlaylistFolder>(_backing);
         return copy;
     }
 
@@ -170,10 +173,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Pr
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         var c0 = RemotingUtils.ReadInteger(r, ref pos);
-        var p0 = new List<global::Eldelin.Broker.Api.PlaylistFolder>(c0);
+        var p0 = new List<global::Zalsabex.Broker.Api.PlaylistFolder>(c0);
         for(int _j = 0; _j < c0; _j++)
         {
-            var _i = (global::Eldelin.Broker.Api.PlaylistFolder)_cx.GetObject(r, ref pos);
+            var _i = (global::Zalsabex.Broker.Api.PlaylistFolder)_cx.GetObject(r, ref pos);
             p0.Add(_i);
         }
         // The first fill only stores the list. It skips the write barrier and raises no Changed
@@ -208,27 +211,27 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PlaylistFolder___Pr
   /// <summary>
   /// Every mutating member throws, because the contents change only through Populate.
   /// </summary>
-  public void Insert(int index, global::Eldelin.Broker.Api.PlaylistFolder item) { throw new NotSupportedException(); }
+  public void Insert(int index, global::Zalsabex.Broker.Api.PlaylistFolder item) { throw new NotSupportedException(); }
   public void RemoveAt(int index) { throw new NotSupportedException(); }
  #endregion
  #region ICollection<PlaylistFolder>
-  public void Add(global::Eldelin.Broker.Api.PlaylistFolder item) { throw new NotSupportedException(); }
+  public void Add(global::Zalsabex.Broker.Api.PlaylistFolder item) { throw new NotSupportedException(); }
   public void Clear() { throw new NotSupportedException(); }
-  public bool Remove(global::Eldelin.Broker.Api.PlaylistFolder item) { throw new NotSupportedException(); }
-  public void CopyTo(global::Eldelin.Broker.Api.PlaylistFolder[] array, int arrayIndex) { Read(q => q._backing).CopyTo(array, arrayIndex); }
+  public bool Remove(global::Zalsabex.Broker.Api.PlaylistFolder item) { throw new NotSupportedException(); }
+  public void CopyTo(global::Zalsabex.Broker.Api.PlaylistFolder[] array, int arrayIndex) { Read(q => q._backing).CopyTo(array, arrayIndex); }
   public int Count { get { return Read(q => q._backing.Count); } }
   public bool IsReadOnly { get { return true; } }
  #endregion
  #region IList<PlaylistFolder>
-  public int IndexOf(global::Eldelin.Broker.Api.PlaylistFolder item) { return Read(q => q._backing.IndexOf(item)); }
-  public global::Eldelin.Broker.Api.PlaylistFolder this[int index] { get { return Read(q => q._backing[index]); } set { throw new NotSupportedException(); } }
+  public int IndexOf(global::Zalsabex.Broker.Api.PlaylistFolder item) { return Read(q => q._backing.IndexOf(item)); }
+  public global::Zalsabex.Broker.Api.PlaylistFolder this[int index] { get { return Read(q => q._backing[index]); } set { throw new NotSupportedException(); } }
  #endregion
  #region ICollection<PlaylistFolder>
-  public bool Contains(global::Eldelin.Broker.Api.PlaylistFolder item) { return Read(q => q._backing.Contains(item)); }
+  public bool Contains(global::Zalsabex.Broker.Api.PlaylistFolder item) { return Read(q => q._backing.Contains(item)); }
  #endregion
  #region IEnumerable<PlaylistFolder>
 
-  public IEnumerator<global::Eldelin.Broker.Api.PlaylistFolder> GetEnumerator() { return Read(q => q._backing).GetEnumerator(); }
+  public IEnumerator<global::Zalsabex.Broker.Api.PlaylistFolder> GetEnumerator() { return Read(q => q._backing).GetEnumerator(); }
   System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return Read(q => q._backing).GetEnumerator(); }
 
  #endregion

@@ -2,14 +2,17 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 	SharedObject<Eldelin_Broker_Api_CastAudioDevice_Proxy, RemotingThread>,
 	IReferenceTypeProxy,
-	Eldelin.Broker.Api.CastAudioDevice,
-	Eldelin.Broker.Api.AudioDevice
+	Zalsabex.Broker.Api.CastAudioDevice,
+	Zalsabex.Broker.Api.AudioDevice
 {
 	private readonly IRemotingContext _cx;
 	private readonly Int64 _oid;
@@ -21,23 +24,23 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 	private String _backing__Eldelin_Broker_Api_CastAudioDevice_configurl;
 	private String _backing__Eldelin_Broker_Api_CastAudioDevice_version;
 	private Boolean _backing__Eldelin_Broker_Api_CastAudioDevice_isenabled;
-	private Eldelin.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_CastAudioDevice_endpoint;
-	private Eldelin.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_CastAudioDevice_commonconfig;
+	private Zalsabex.Broker.Api.Endpoint _backing__Eldelin_Broker_Api_CastAudioDevice_endpoint;
+	private Zalsabex.Broker.Api.AudioDeviceCommonConfig _backing__Eldelin_Broker_Api_CastAudioDevice_commonconfig;
 	private Boolean _backing__Eldelin_Broker_Api_CastAudioDevice_supportsdisablevolume;
 	private Boolean _backing__Eldelin_Broker_Api_CastAudioDevice_disablevolume;
 	private Boolean _backing__Eldelin_Broker_Api_CastAudioDevice_supportsresyncdelay;
 	private Double _backing__Eldelin_Broker_Api_CastAudioDevice_resyncdelay;
 
-	private Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
+	private Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_product;
 	private String _backing__Eldelin_Broker_Api_AudioDevice_productstate;
-	private Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
+	private Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct;
 	private String _backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate;
 	private String _backing__Eldelin_Broker_Api_AudioDevice_name;
 	private String _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename;
-	private Eldelin.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
+	private Zalsabex.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
 
 	// Static events
-	private static Event<Action<Eldelin.Broker.Api.CastAudioDevice>> Eldelin_Broker_Api_CastAudioDevice_ChangedEvent = new Event<Action<Eldelin.Broker.Api.CastAudioDevice>>();
+	private static Event<Action<Zalsabex.Broker.Api.CastAudioDevice>> Eldelin_Broker_Api_CastAudioDevice_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.CastAudioDevice>>();
 
 	// Constructor
 	internal Eldelin_Broker_Api_CastAudioDevice_Proxy(IRemotingContext cx, Int64 oid)
@@ -79,7 +82,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 		_backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = null;
 		_backing__Eldelin_Broker_Api_AudioDevice_name = null;
 		_backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = null;
-		_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Eldelin.Broker.Api.EndpointType)0;
+		_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Zalsabex.Broker.Api.EndpointType)0;
 	}
 
 	// Read properties from the remoting buffer
@@ -120,10 +123,10 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 					_backing__Eldelin_Broker_Api_CastAudioDevice_isenabled = RemotingUtils.ReadBoolean(r, ref pos);
 					break;
 				case 7: // CastAudioDevice.Endpoint
-					_backing__Eldelin_Broker_Api_CastAudioDevice_endpoint = (Eldelin.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_CastAudioDevice_endpoint = (Zalsabex.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
 					break;
 				case 8: // CastAudioDevice.CommonConfig
-					_backing__Eldelin_Broker_Api_CastAudioDevice_commonconfig = (Eldelin.Broker.Api.AudioDeviceCommonConfig)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_CastAudioDevice_commonconfig = (Zalsabex.Broker.Api.AudioDeviceCommonConfig)_cx.GetObject(r, ref pos);
 					break;
 				case 9: // CastAudioDevice.SupportsDisableVolume
 					_backing__Eldelin_Broker_Api_CastAudioDevice_supportsdisablevolume = RemotingUtils.ReadBoolean(r, ref pos);
@@ -139,13 +142,13 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 					break;
 
 				case 13: // Eldelin.Broker.Api.AudioDevice.Product
-					_backing__Eldelin_Broker_Api_AudioDevice_product = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_AudioDevice_product = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos);
 					break;
 				case 14: // Eldelin.Broker.Api.AudioDevice.ProductState
 					_backing__Eldelin_Broker_Api_AudioDevice_productstate = RemotingUtils.ReadString(r, ref pos);
 					break;
 				case 15: // Eldelin.Broker.Api.AudioDevice.BridgedProduct
-					_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos);
 					break;
 				case 16: // Eldelin.Broker.Api.AudioDevice.BridgedProductState
 					_backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate = RemotingUtils.ReadString(r, ref pos);
@@ -157,7 +160,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 					_backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = RemotingUtils.ReadString(r, ref pos);
 					break;
 				case 19: // Eldelin.Broker.Api.AudioDevice.EndpointType
-					_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Eldelin.Broker.Api.EndpointType)RemotingUtils.ReadInteger(r, ref pos);
+					_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (Zalsabex.Broker.Api.EndpointType)RemotingUtils.ReadInteger(r, ref pos);
 					break;
 
 				default: p.Skip(r, ref pos); break;
@@ -165,7 +168,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 		}
 
 		if (!initial)
-			FireEvent<Action<Eldelin.Broker.Api.CastAudioDevice>>(Eldelin_Broker_Api_CastAudioDevice_ChangedEvent, h => h((Eldelin.Broker.Api.CastAudioDevice)this));
+			FireEvent<Action<Zalsabex.Broker.Api.CastAudioDevice>>(Eldelin_Broker_Api_CastAudioDevice_ChangedEvent, h => h((Zalsabex.Broker.Api.CastAudioDevice)this));
 	}
 
 	// Dispatch remote events; this type defines none
@@ -179,13 +182,13 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 	}
 
 	// Event forwarding
-	event Action<Eldelin.Broker.Api.CastAudioDevice> Eldelin.Broker.Api.CastAudioDevice.Changed
+	event Action<Zalsabex.Broker.Api.CastAudioDevice> Zalsabex.Broker.Api.CastAudioDevice.Changed
 	{
-		add       { AddHandler<Action<Eldelin.Broker.Api.CastAudioDevice>>(Eldelin_Broker_Api_CastAudioDevice_ChangedEvent, value); }
-		remove    { RemoveHandler<Action<Eldelin.Broker.Api.CastAudioDevice>>(Eldelin_Broker_Api_CastAudioDevice_ChangedEvent, value); }
+		add       { AddHandler<Action<Zalsabex.Broker.Api.CastAudioDevice>>(Eldelin_Broker_Api_CastAudioDevice_ChangedEvent, value); }
+		remove    { RemoveHandler<Action<Zalsabex.Broker.Api.CastAudioDevice>>(Eldelin_Broker_Api_CastAudioDevice_ChangedEvent, value); }
 	}
 
-	void Eldelin.Broker.Api.CastAudioDevice.Enable(Base.ResultCallback<Eldelin.Broker.Api.Endpoint> cb_result)
+	void Zalsabex.Broker.Api.CastAudioDevice.Enable(Base.ResultCallback<Zalsabex.Broker.Api.Endpoint> cb_result)
 	{
 		Post(clientcx =>
 	    {
@@ -199,22 +202,22 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 						if (result.IsSuccess)
 						{
 							Int32 pos = 0;
-							Eldelin.Broker.Api.Endpoint ret = (Eldelin.Broker.Api.Endpoint)_cx.GetObject(result.Value, ref pos);
+							Zalsabex.Broker.Api.Endpoint ret = (Zalsabex.Broker.Api.Endpoint)_cx.GetObject(result.Value, ref pos);
 							if (cb_result != null) clientcx.Post(() =>
-								cb_result(new Base.Result<Eldelin.Broker.Api.Endpoint>(ret))
+								cb_result(new Base.Result<Zalsabex.Broker.Api.Endpoint>(ret))
 							);
 						}
 						else
 						{
 							if (cb_result != null) clientcx.Post(() =>
-								cb_result(new Base.Result<Eldelin.Broker.Api.Endpoint>(result))
+								cb_result(new Base.Result<Zalsabex.Broker.Api.Endpoint>(result))
 							);
 						}
 					} );
 		} );
 	}
 
-	void Eldelin.Broker.Api.CastAudioDevice.Disable(Base.ResultCallback cb_result)
+	void Zalsabex.Broker.Api.CastAudioDevice.Disable(Base.ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -232,7 +235,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 		} );
 	}
 
-	void Eldelin.Broker.Api.CastAudioDevice.SetDisableVolume(Boolean enabled)
+	void Zalsabex.Broker.Api.CastAudioDevice.SetDisableVolume(Boolean enabled)
 	{
 		Post(clientcx =>
 		{
@@ -247,7 +250,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 		} );
 	}
 
-	void Eldelin.Broker.Api.CastAudioDevice.SetResyncDelay(Double delay)
+	void Zalsabex.Broker.Api.CastAudioDevice.SetResyncDelay(Double delay)
 	{
 		Post(clientcx =>
 		{
@@ -262,7 +265,7 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 		} );
 	}
 
-	void Eldelin.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
+	void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -276,22 +279,22 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 						if (result.IsSuccess)
 						{
 							Int32 pos = 0;
-							Eldelin.Broker.Api.AudioDeviceSetup ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject(result.Value, ref pos);
+							Zalsabex.Broker.Api.AudioDeviceSetup ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(result.Value, ref pos);
 							if (cb_result != null) clientcx.Post(() =>
-								cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(ret))
+								cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret))
 							);
 						}
 						else
 						{
 							if (cb_result != null) clientcx.Post(() =>
-								cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(result))
+								cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(result))
 							);
 						}
 					} );
 		} );
 	}
 
-	void Eldelin.Broker.Api.AudioDevice.BeginSetup(Eldelin.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Eldelin.Broker.Api.AudioDeviceSetup> cb_result)
+	void Zalsabex.Broker.Api.AudioDevice.BeginSetup(Zalsabex.Broker.Api.BeginSetupParameters ps, Base.ResultCallback<Zalsabex.Broker.Api.AudioDeviceSetup> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -307,15 +310,15 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 						if (result.IsSuccess)
 						{
 							Int32 pos = 0;
-							Eldelin.Broker.Api.AudioDeviceSetup ret = (Eldelin.Broker.Api.AudioDeviceSetup)_cx.GetObject(result.Value, ref pos);
+							Zalsabex.Broker.Api.AudioDeviceSetup ret = (Zalsabex.Broker.Api.AudioDeviceSetup)_cx.GetObject(result.Value, ref pos);
 							if (cb_result != null) clientcx.Post(() =>
-								cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(ret))
+								cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(ret))
 							);
 						}
 						else
 						{
 							if (cb_result != null) clientcx.Post(() =>
-								cb_result(new Base.Result<Eldelin.Broker.Api.AudioDeviceSetup>(result))
+								cb_result(new Base.Result<Zalsabex.Broker.Api.AudioDeviceSetup>(result))
 							);
 						}
 					} );
@@ -323,25 +326,25 @@ public class Eldelin_Broker_Api_CastAudioDevice_Proxy :
 		} );
 	}
 
-	String Eldelin.Broker.Api.CastAudioDevice.IPAddress { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_ipaddress); } }
-	String Eldelin.Broker.Api.CastAudioDevice.Model { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_model); } }
-	String Eldelin.Broker.Api.CastAudioDevice.Serial { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_serial); } }
-	String Eldelin.Broker.Api.CastAudioDevice.ConfigUrl { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_configurl); } }
-	String Eldelin.Broker.Api.CastAudioDevice.Version { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_version); } }
-	Boolean Eldelin.Broker.Api.CastAudioDevice.IsEnabled { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_isenabled); } }
-	Eldelin.Broker.Api.Endpoint Eldelin.Broker.Api.CastAudioDevice.Endpoint { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_endpoint); } }
-	Eldelin.Broker.Api.AudioDeviceCommonConfig Eldelin.Broker.Api.CastAudioDevice.CommonConfig { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_commonconfig); } }
-	Boolean Eldelin.Broker.Api.CastAudioDevice.SupportsDisableVolume { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_supportsdisablevolume); } }
-	Boolean Eldelin.Broker.Api.CastAudioDevice.DisableVolume { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_disablevolume); } }
-	Boolean Eldelin.Broker.Api.CastAudioDevice.SupportsResyncDelay { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_supportsresyncdelay); } }
-	Double Eldelin.Broker.Api.CastAudioDevice.ResyncDelay { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_resyncdelay); } }
+	String Zalsabex.Broker.Api.CastAudioDevice.IPAddress { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_ipaddress); } }
+	String Zalsabex.Broker.Api.CastAudioDevice.Model { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_model); } }
+	String Zalsabex.Broker.Api.CastAudioDevice.Serial { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_serial); } }
+	String Zalsabex.Broker.Api.CastAudioDevice.ConfigUrl { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_configurl); } }
+	String Zalsabex.Broker.Api.CastAudioDevice.Version { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_version); } }
+	Boolean Zalsabex.Broker.Api.CastAudioDevice.IsEnabled { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_isenabled); } }
+	Zalsabex.Broker.Api.Endpoint Zalsabex.Broker.Api.CastAudioDevice.Endpoint { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_endpoint); } }
+	Zalsabex.Broker.Api.AudioDeviceCommonConfig Zalsabex.Broker.Api.CastAudioDevice.CommonConfig { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_commonconfig); } }
+	Boolean Zalsabex.Broker.Api.CastAudioDevice.SupportsDisableVolume { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_supportsdisablevolume); } }
+	Boolean Zalsabex.Broker.Api.CastAudioDevice.DisableVolume { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_disablevolume); } }
+	Boolean Zalsabex.Broker.Api.CastAudioDevice.SupportsResyncDelay { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_supportsresyncdelay); } }
+	Double Zalsabex.Broker.Api.CastAudioDevice.ResyncDelay { get { return Read(h => h._backing__Eldelin_Broker_Api_CastAudioDevice_resyncdelay); } }
 
-	Eldelin.Broker.Api.Product Eldelin.Broker.Api.AudioDevice.Product { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_product); } }
-	String Eldelin.Broker.Api.AudioDevice.ProductState { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_productstate); } }
-	Eldelin.Broker.Api.Product Eldelin.Broker.Api.AudioDevice.BridgedProduct { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); } }
-	String Eldelin.Broker.Api.AudioDevice.BridgedProductState { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate); } }
-	String Eldelin.Broker.Api.AudioDevice.Name { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_name); } }
-	String Eldelin.Broker.Api.AudioDevice.BridgedDeviceName { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); } }
-	Eldelin.Broker.Api.EndpointType Eldelin.Broker.Api.AudioDevice.EndpointType { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); } }
+	Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.AudioDevice.Product { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_product); } }
+	String Zalsabex.Broker.Api.AudioDevice.ProductState { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_productstate); } }
+	Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.AudioDevice.BridgedProduct { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); } }
+	String Zalsabex.Broker.Api.AudioDevice.BridgedProductState { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate); } }
+	String Zalsabex.Broker.Api.AudioDevice.Name { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_name); } }
+	String Zalsabex.Broker.Api.AudioDevice.BridgedDeviceName { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); } }
+	Zalsabex.Broker.Api.EndpointType Zalsabex.Broker.Api.AudioDevice.EndpointType { get { return Read(h => h._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); } }
 
 }

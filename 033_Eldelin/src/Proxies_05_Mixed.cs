@@ -2,18 +2,21 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Read-only local copy of a remote list of RaatServer items. The list is refreshed only by
 /// Populate, and every mutating IList member throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServer>, IList<Eldelin.Broker.Api.RaatServer>, ICollection<Eldelin.Broker.Api.RaatServer>, IEnumerable<Eldelin.Broker.Api.RaatServer>, IEnumerable, IDataSource {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServer>, IList<Zalsabex.Broker.Api.RaatServer>, ICollection<Zalsabex.Broker.Api.RaatServer>, IEnumerable<Zalsabex.Broker.Api.RaatServer>, IEnumerable, IDataSource {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
-    private List<Eldelin.Broker.Api.RaatServer> _backing = new List<Eldelin.Broker.Api.RaatServer>();
+    private List<Zalsabex.Broker.Api.RaatServer> _backing = new List<Zalsabex.Broker.Api.RaatServer>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -22,7 +25,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy 
 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy Copy() {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.RaatServer>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.RaatServer>(_backing);
         return copy;
     }
 
@@ -38,9 +41,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy 
         int n = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled completely before it is swapped in, so a reader never sees a
         // half-read list.
-        var list = new List<Eldelin.Broker.Api.RaatServer>(n);
+        var list = new List<Zalsabex.Broker.Api.RaatServer>(n);
         for (int i = 0; i < n; i++) {
-            var item = (Eldelin.Broker.Api.RaatServer)_cx.GetObject(r, ref pos);
+            var item = (Zalsabex.Broker.Api.RaatServer)_cx.GetObject(r, ref pos);
             list.Add(item);
         }
         // The first fill skips the write barrier and the Changed event. Later fills take the
@@ -64,30 +67,30 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy 
     }
 
     public bool     IsLoading { get { return false; } }
-    public void     Insert (int index, Eldelin.Broker.Api.RaatServer item) { throw new NotSupportedException(); }
+    public void     Insert (int index, Zalsabex.Broker.Api.RaatServer item) { throw new NotSupportedException(); }
     public void     RemoveAt (int index) { throw new NotSupportedException(); }
-    public void     Add (Eldelin.Broker.Api.RaatServer item) { throw new NotSupportedException(); }
+    public void     Add (Zalsabex.Broker.Api.RaatServer item) { throw new NotSupportedException(); }
     public void     Clear () { throw new NotSupportedException(); }
-    public bool     Remove (Eldelin.Broker.Api.RaatServer item) { throw new NotSupportedException(); }
+    public bool     Remove (Zalsabex.Broker.Api.RaatServer item) { throw new NotSupportedException(); }
     /// <summary>
     /// Copies from whichever list is current when Read runs. A later Populate does not affect this
     /// copy.
     /// </summary>
-    public void     CopyTo (Eldelin.Broker.Api.RaatServer[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public void     CopyTo (Zalsabex.Broker.Api.RaatServer[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int      Count { get { return Read(self => self._backing.Count); } }
     public bool     IsReadOnly { get { return true; } }
-    public int      IndexOf (Eldelin.Broker.Api.RaatServer item) { return Read(self => self._backing.IndexOf(item)); }
+    public int      IndexOf (Zalsabex.Broker.Api.RaatServer item) { return Read(self => self._backing.IndexOf(item)); }
 
-    public Eldelin.Broker.Api.RaatServer this[int index] {
+    public Zalsabex.Broker.Api.RaatServer this[int index] {
         get { return Read(self => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains (Eldelin.Broker.Api.RaatServer item) {
+    public bool Contains (Zalsabex.Broker.Api.RaatServer item) {
         return Read(self => self._backing.Contains(item));
     }
 
-    public IEnumerator<Eldelin.Broker.Api.RaatServer> GetEnumerator () {
+    public IEnumerator<Zalsabex.Broker.Api.RaatServer> GetEnumerator () {
         // Enumerates the list that is current at the time of the call. Populate swaps lists rather
         // than editing them, so the enumerator never sees a mid-update change.
         return Read(self => self._backing).GetEnumerator();
@@ -116,11 +119,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatServer___Proxy 
 /// <summary>
 /// Same contract as the RaatServer list proxy, for SqueezeboxAudioDevice items.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SqueezeboxAudioDevice>, IList<Eldelin.Broker.Api.SqueezeboxAudioDevice>, ICollection<Eldelin.Broker.Api.SqueezeboxAudioDevice>, IEnumerable<Eldelin.Broker.Api.SqueezeboxAudioDevice>, IEnumerable, IDataSource {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SqueezeboxAudioDevice>, IList<Zalsabex.Broker.Api.SqueezeboxAudioDevice>, ICollection<Zalsabex.Broker.Api.SqueezeboxAudioDevice>, IEnumerable<Zalsabex.Broker.Api.SqueezeboxAudioDevice>, IEnumerable, IDataSource {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
-    private List<Eldelin.Broker.Api.SqueezeboxAudioDevice> _backing = new List<Eldelin.Broker.Api.SqueezeboxAudioDevice>();
+    private List<Zalsabex.Broker.Api.SqueezeboxAudioDevice> _backing = new List<Zalsabex.Broker.Api.SqueezeboxAudioDevice>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -129,7 +132,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevi
 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy Copy() {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevice___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.SqueezeboxAudioDevice>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.SqueezeboxAudioDevice>(_backing);
         return copy;
     }
 
@@ -142,9 +145,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevi
     /// </summary>
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         int n = RemotingUtils.ReadInteger(r, ref pos);
-        var list = new List<Eldelin.Broker.Api.SqueezeboxAudioDevice>(n);
+        var list = new List<Zalsabex.Broker.Api.SqueezeboxAudioDevice>(n);
         for (int i = 0; i < n; i++) {
-            var item = (Eldelin.Broker.Api.SqueezeboxAudioDevice)_cx.GetObject(r, ref pos);
+            var item = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)_cx.GetObject(r, ref pos);
             list.Add(item);
         }
         // The first fill is applied silently. Later fills take the write barrier, swap the list
@@ -168,26 +171,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SqueezeboxAudioDevi
     }
 
     public bool     IsLoading { get { return false; } }
-    public void     Insert (int index, Eldelin.Broker.Api.SqueezeboxAudioDevice item) { throw new NotSupportedException(); }
+    public void     Insert (int index, Zalsabex.Broker.Api.SqueezeboxAudioDevice item) { throw new NotSupportedException(); }
     public void     RemoveAt (int index) { throw new NotSupportedException(); }
-    public void     Add (Eldelin.Broker.Api.SqueezeboxAudioDevice item) { throw new NotSupportedException(); }
+    public void     Add (Zalsabex.Broker.Api.SqueezeboxAudioDevice item) { throw new NotSupportedException(); }
     public void     Clear () { throw new NotSupportedException(); }
-    public bool     Remove (Eldelin.Broker.Api.SqueezeboxAudioDevice item) { throw new NotSupportedException(); }
-    public void     CopyTo (Eldelin.Broker.Api.SqueezeboxAudioDevice[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
+    public bool     Remove (Zalsabex.Broker.Api.SqueezeboxAudioDevice item) { throw new NotSupportedException(); }
+    public void     CopyTo (Zalsabex.Broker.Api.SqueezeboxAudioDevice[] array, int arrayIndex) { Read(self => self._backing).CopyTo(array, arrayIndex); }
     public int      Count { get { return Read(self => self._backing.Count); } }
     public bool     IsReadOnly { get { return true; } }
-    public int      IndexOf (Eldelin.Broker.Api.SqueezeboxAudioDevice item) { return Read(self => self._backing.IndexOf(item)); }
+    public int      IndexOf (Zalsabex.Broker.Api.SqueezeboxAudioDevice item) { return Read(self => self._backing.IndexOf(item)); }
 
-    public Eldelin.Broker.Api.SqueezeboxAudioDevice this[int index] {
+    public Zalsabex.Broker.Api.SqueezeboxAudioDevice this[int index] {
         get { return Read(self => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains (Eldelin.Broker.Api.SqueezeboxAudioDevice item) {
+    public bool Contains (Zalsabex.Broker.Api.SqueezeboxAudioDevice item) {
         return Read(self => self._backing.Contains(item));
     }
 
-    public IEnumerator<Eldelin.Broker.Api.SqueezeboxAudioDevice> GetEnumerator () {
+    public IEnumerator<Zalsabex.Broker.Api.SqueezeboxAudioDevice> GetEnumerator () {
         // Iterates the list current at call time, which Populate never modifies in place.
         return Read(self => self._backing).GetEnumerator();
     }

@@ -1,15 +1,18 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 #pragma warning disable 109
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy
    : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy, RemotingThread>
    , IReferenceTypeProxy
-   , DataList<Eldelin.Broker.Api.CastAudioDevice>
-   , IList<Eldelin.Broker.Api.CastAudioDevice>
+   , DataList<Zalsabex.Broker.Api.CastAudioDevice>
+   , IList<Zalsabex.Broker.Api.CastAudioDevice>
    , System.IDataSource
 {
    private readonly IRemotingContext _cx;
@@ -25,7 +28,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy Copy()
    {
       var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___Proxy)MemberwiseClone();
-      _backing = new List<Eldelin.Broker.Api.CastAudioDevice>(_backing);
+      _backing = new List<Zalsabex.Broker.Api.CastAudioDevice>(_backing);
       return copy;
    }
 
@@ -40,7 +43,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       get { return _oid; }
    }
 
-   private List<Eldelin.Broker.Api.CastAudioDevice> _backing = new List<Eldelin.Broker.Api.CastAudioDevice>();
+   private List<Zalsabex.Broker.Api.CastAudioDevice> _backing = new List<Zalsabex.Broker.Api.CastAudioDevice>();
 
    /// <summary>
    /// The list is built in full before it is swapped in, so readers see either the old list or the
@@ -49,9 +52,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
    {
       int length = RemotingUtils.ReadInteger(r, ref pos);
-      var v = new List<Eldelin.Broker.Api.CastAudioDevice>(length);
+      var v = new List<Zalsabex.Broker.Api.CastAudioDevice>(length);
       for (int i = 0; i < length; i++) {
-         var o = (Eldelin.Broker.Api.CastAudioDevice)_cx.GetObject(r, ref pos);
+         var o = (Zalsabex.Broker.Api.CastAudioDevice)_cx.GetObject(r, ref pos);
          v.Add(o);
       }
 
@@ -94,7 +97,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    static readonly Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<System.DataSourceChangedDelegate>();
 
   // ============================================================================ 
-   public void Insert(int index, Eldelin.Broker.Api.CastAudioDevice item)
+   public void Insert(int index, Zalsabex.Broker.Api.CastAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -104,7 +107,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       throw new NotSupportedException();
    }
 
-   public void Add(Eldelin.Broker.Api.CastAudioDevice item)
+   public void Add(Zalsabex.Broker.Api.CastAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -114,12 +117,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       throw new NotSupportedException();
    }
 
-   public bool Remove(Eldelin.Broker.Api.CastAudioDevice item)
+   public bool Remove(Zalsabex.Broker.Api.CastAudioDevice item)
    {
       throw new NotSupportedException();
    }
 
-   public void CopyTo(Eldelin.Broker.Api.CastAudioDevice[] array, int arrayIndex)
+   public void CopyTo(Zalsabex.Broker.Api.CastAudioDevice[] array, int arrayIndex)
    {
       Read(self => self._backing).CopyTo(array, arrayIndex);
    }
@@ -134,18 +137,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
       get { return true; }
    }
 
-   public int IndexOf(Eldelin.Broker.Api.CastAudioDevice item)
+   public int IndexOf(Zalsabex.Broker.Api.CastAudioDevice item)
    {
       return Read(self => self._backing.IndexOf(item));
    }
 
-   public Eldelin.Broker.Api.CastAudioDevice this[int index]
+   public Zalsabex.Broker.Api.CastAudioDevice this[int index]
    {
       get { return Read(self => self._backing[index]); }
       set { throw new NotSupportedException(); }
    }
 
-   public bool Contains(Eldelin.Broker.Api.CastAudioDevice item)
+   public bool Contains(Zalsabex.Broker.Api.CastAudioDevice item)
    {
       return Read(self => self._backing.Contains(item));
    }
@@ -154,7 +157,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
    /// The list is fetched under Read and enumerated outside it. Populate replaces the list rather
    /// than changing it, so a running enumeration keeps the contents it started with.
    /// </summary>
-   public IEnumerator<Eldelin.Broker.Api.CastAudioDevice> GetEnumerator()
+   public IEnumerator<Zalsabex.Broker.Api.CastAudioDevice> GetEnumerator()
    {
       return Read(self => self._backing).GetEnumerator();
    }
@@ -193,8 +196,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CastAudioDevice___P
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy
    : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy, RemotingThread>
    , IReferenceTypeProxy
-   , DataList<Eldelin.Broker.Api.JalvonoAudioDevice>
-   , IList<Eldelin.Broker.Api.JalvonoAudioDevice>
+   , DataList<Zalsabex.Broker.Api.JalvonoAudioDevice>
+   , IList<Zalsabex.Broker.Api.JalvonoAudioDevice>
    , System.IDataSource
 {
    private readonly IRemotingContext _cx;
@@ -210,7 +213,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy Copy()
    {
       var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice___Proxy)MemberwiseClone();
-      _backing = new List<Eldelin.Broker.Api.JalvonoAudioDevice>(_backing);
+      _backing = new List<Zalsabex.Broker.Api.JalvonoAudioDevice>(_backing);
       return copy;
    }
 
@@ -225,7 +228,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       get { return _oid; }
    }
 
-   private List<Eldelin.Broker.Api.JalvonoAudioDevice> _backing = new List<Eldelin.Broker.Api.JalvonoAudioDevice>();
+   private List<Zalsabex.Broker.Api.JalvonoAudioDevice> _backing = new List<Zalsabex.Broker.Api.JalvonoAudioDevice>();
 
    /// <summary>
    /// The list is built in full before it is swapped in, so readers see either the old list or the
@@ -234,9 +237,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
    {
       int length = RemotingUtils.ReadInteger(r, ref pos);
-      var v = new List<Eldelin.Broker.Api.JalvonoAudioDevice>(length);
+      var v = new List<Zalsabex.Broker.Api.JalvonoAudioDevice>(length);
       for (int i = 0; i < length; i++) {
-         var o = (Eldelin.Broker.Api.JalvonoAudioDevice)_cx.GetObject(r, ref pos);
+         var o = (Zalsabex.Broker.Api.JalvonoAudioDevice)_cx.GetObject(r, ref pos);
          v.Add(o);
       }
 
@@ -275,7 +278,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    static readonly Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<System.DataSourceChangedDelegate>();
 
   // ============================================================================ 
-   public void Insert(int index, Eldelin.Broker.Api.JalvonoAudioDevice item)
+   public void Insert(int index, Zalsabex.Broker.Api.JalvonoAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -285,7 +288,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       throw new NotSupportedException();
    }
 
-   public void Add(Eldelin.Broker.Api.JalvonoAudioDevice item)
+   public void Add(Zalsabex.Broker.Api.JalvonoAudioDevice item)
    {
       throw new NotSupportedException();
    }
@@ -295,12 +298,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       throw new NotSupportedException();
    }
 
-   public bool Remove(Eldelin.Broker.Api.JalvonoAudioDevice item)
+   public bool Remove(Zalsabex.Broker.Api.JalvonoAudioDevice item)
    {
       throw new NotSupportedException();
    }
 
-   public void CopyTo(Eldelin.Broker.Api.JalvonoAudioDevice[] array, int arrayIndex)
+   public void CopyTo(Zalsabex.Broker.Api.JalvonoAudioDevice[] array, int arrayIndex)
    {
       Read(self => self._backing).CopyTo(array, arrayIndex);
    }
@@ -315,18 +318,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
       get { return true; }
    }
 
-   public int IndexOf(Eldelin.Broker.Api.JalvonoAudioDevice item)
+   public int IndexOf(Zalsabex.Broker.Api.JalvonoAudioDevice item)
    {
       return Read(self => self._backing.IndexOf(item));
    }
 
-   public Eldelin.Broker.Api.JalvonoAudioDevice this[int index]
+   public Zalsabex.Broker.Api.JalvonoAudioDevice this[int index]
    {
       get { return Read(self => self._backing[index]); }
       set { throw new NotSupportedException(); }
    }
 
-   public bool Contains(Eldelin.Broker.Api.JalvonoAudioDevice item)
+   public bool Contains(Zalsabex.Broker.Api.JalvonoAudioDevice item)
    {
       return Read(self => self._backing.Contains(item));
    }
@@ -335,7 +338,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_JalvonoAudioDevice_
    /// Enumeration uses the list fetched at call time. A later refresh swaps in a new list and
    /// leaves this one unchanged.
    /// </summary>
-   public IEnumerator<Eldelin.Broker.Api.JalvonoAudioDevice> GetEnumerator()
+   public IEnumerator<Zalsabex.Broker.Api.JalvonoAudioDevice> GetEnumerator()
    {
       return Read(self => self._backing).GetEnumerator();
    }

@@ -1,11 +1,14 @@
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using System.Linq;
 using ClientContext = Eldelin.Concurrency.ClientContext;
-public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RemoteImport_Proxy,RemotingThread>,IReferenceTypeProxy, Eldelin.Broker.Api.RemoteImport {
+public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RemoteImport_Proxy,RemotingThread>,IReferenceTypeProxy, Zalsabex.Broker.Api.RemoteImport {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
 	internal Eldelin_Broker_Api_RemoteImport_Proxy(IRemotingContext cx, long oid) {
@@ -48,7 +51,7 @@ public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedO
 		default: throw new MissingEventException("unknown event id: "+eid.ToString());
 		}
 	}
-	void Eldelin.Broker.Api.RemoteImport.Begin(Guid location_id, Base.ResultCallback<Guid> cb_result) {
+	void Zalsabex.Broker.Api.RemoteImport.Begin(Guid location_id, Base.ResultCallback<Guid> cb_result) {
 		Post(clientcx => {
 			using (var ms = new MemoryStream()) {
 				RemotingUtils.WriteGuid(location_id, ms);
@@ -72,7 +75,7 @@ public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedO
 	/// This is sent without a reply callback, so the caller learns nothing of success or failure.
 	/// An ordering problem would only show up at Commit.
 	/// </summary>
-	void Eldelin.Broker.Api.RemoteImport.AddFile(Guid transaction_id, byte[] serialized_storage_mediafile) {
+	void Zalsabex.Broker.Api.RemoteImport.AddFile(Guid transaction_id, byte[] serialized_storage_mediafile) {
 		Post(clientcx => {
 		using (var ms = new MemoryStream()) {
 			RemotingUtils.WriteGuid(transaction_id, ms);
@@ -82,7 +85,7 @@ public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedO
 			_cx.CallMethod(_oid, 18, ms.ToArray());
 		}});
 	}
-	void Eldelin.Broker.Api.RemoteImport.Commit(Guid transaction_id, Base.ResultCallback cb_result) {
+	void Zalsabex.Broker.Api.RemoteImport.Commit(Guid transaction_id, Base.ResultCallback cb_result) {
 		Post(clientcx => {
 		using (var ms = new MemoryStream()) {
 			RemotingUtils.WriteGuid(transaction_id, ms);
@@ -91,7 +94,7 @@ public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedO
 			});
 		}});
 	}
-	void Eldelin.Broker.Api.RemoteImport.Cancel(Guid transaction_id) {
+	void Zalsabex.Broker.Api.RemoteImport.Cancel(Guid transaction_id) {
 		Post(clientcx => {
 		using (var ms = new MemoryStream()) {
 			RemotingUtils.WriteGuid(transaction_id, ms);
@@ -99,7 +102,7 @@ public class Eldelin_Broker_Api_RemoteImport_Proxy : Eldelin.Concurrency.SharedO
 		}});
 	}
 }
-public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZalsabexApiSettings_Proxy,RemotingThread>,IReferenceTypeProxy, Eldelin.Broker.Api.ZalsabexApiSettings {
+public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ZalsabexApiSettings_Proxy,RemotingThread>,IReferenceTypeProxy, Zalsabex.Broker.Api.ZalsabexApiSettings {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
 	string _backing__Eldelin_Broker_Api_ZalsabexApiSettings_settingsjson;
@@ -150,15 +153,15 @@ public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.
 		default: throw new MissingEventException("unknown event id: "+eid.ToString());
 		}
 	}
-	event Action<Eldelin.Broker.Api.ZalsabexApiSettings> Eldelin.Broker.Api.ZalsabexApiSettings.Changed {
+	event Action<Zalsabex.Broker.Api.ZalsabexApiSettings> Zalsabex.Broker.Api.ZalsabexApiSettings.Changed {
 		add { AddHandler(Eldelin_Broker_Api_ZalsabexApiSettings_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_ZalsabexApiSettings_ChangedEvent, value); }
 	}
-	event Action<Eldelin.Broker.Api.ZalsabexApiSettings> Eldelin.Broker.Api.ZalsabexApiSettings.Invalidated {
+	event Action<Zalsabex.Broker.Api.ZalsabexApiSettings> Zalsabex.Broker.Api.ZalsabexApiSettings.Invalidated {
 		add { AddHandler(Eldelin_Broker_Api_ZalsabexApiSettings_InvalidatedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_ZalsabexApiSettings_InvalidatedEvent, value); }
 	}
-	void Eldelin.Broker.Api.ZalsabexApiSettings.SaveSettings(string settings_json, bool is_dry_run, Base.ResultCallback<Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult> cb_result) {
+	void Zalsabex.Broker.Api.ZalsabexApiSettings.SaveSettings(string settings_json, bool is_dry_run, Base.ResultCallback<Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult> cb_result) {
 		Post(clientcx => {
 			using (var ms = new MemoryStream()) {
 				// The server reads the JSON string first and then the dry-run flag, so this order
@@ -170,16 +173,16 @@ public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.
 						int pos = 0; var r = result.Value;
 						// The reply holds an object reference that the context resolves. The cast
 						// throws if the server sends some other type.
-						var ret = (Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult)_cx.GetObject(r, ref pos);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult>(ret)));
+						var ret = (Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult)_cx.GetObject(r, ref pos);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult>(ret)));
 					} else {
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.ZalsabexApiSettingsSaveResult>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult>(result)));
 					}
 				});
 			}
 		});
 	}
-	void Eldelin.Broker.Api.ZalsabexApiSettings.ButtonPress(string buttonid, string settings_json, Base.ResultCallback<Eldelin.Broker.Api.ZalsabexApiSettingsButtonPressResult> cb_result) {
+	void Zalsabex.Broker.Api.ZalsabexApiSettings.ButtonPress(string buttonid, string settings_json, Base.ResultCallback<Zalsabex.Broker.Api.ZalsabexApiSettingsButtonPressResult> cb_result) {
 		Post(clientcx => {
 			using (var ms = new MemoryStream()) {
 				RemotingUtils.WriteString(buttonid, ms);
@@ -187,10 +190,10 @@ public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.
 				_cx.CallMethod(_oid, 15, ms.ToArray(), result => {
 					if (result.IsSuccess) {
 						int pos = 0; var r = result.Value;
-						var ret = (Eldelin.Broker.Api.ZalsabexApiSettingsButtonPressResult)_cx.GetObject(r, ref pos);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.ZalsabexApiSettingsButtonPressResult>(ret)));
+						var ret = (Zalsabex.Broker.Api.ZalsabexApiSettingsButtonPressResult)_cx.GetObject(r, ref pos);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.ZalsabexApiSettingsButtonPressResult>(ret)));
 					} else {
-						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.ZalsabexApiSettingsButtonPressResult>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.ZalsabexApiSettingsButtonPressResult>(result)));
 					}
 				});
 			}
@@ -200,7 +203,7 @@ public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.
 	/// Destroy is fire-and-forget with an empty argument buffer. Nothing on this proxy changes
 	/// locally.
 	/// </summary>
-	void Eldelin.Broker.Api.ZalsabexApiSettings.Destroy() {
+	void Zalsabex.Broker.Api.ZalsabexApiSettings.Destroy() {
 		Post(clientcx => {
 		using (var ms = new MemoryStream()) {
 			_cx.CallMethod(_oid, 16, ms.ToArray());
@@ -210,11 +213,11 @@ public class Eldelin_Broker_Api_ZalsabexApiSettings_Proxy : Eldelin.Concurrency.
 	/// The read goes through Read so it is consistent with updates applied under WriteBarrier. It
 	/// is null until id 1 has arrived.
 	/// </summary>
-	string Eldelin.Broker.Api.ZalsabexApiSettings.SettingsJson { get { return Read(self => self._backing__Eldelin_Broker_Api_ZalsabexApiSettings_settingsjson); }}
+	string Zalsabex.Broker.Api.ZalsabexApiSettings.SettingsJson { get { return Read(self => self._backing__Eldelin_Broker_Api_ZalsabexApiSettings_settingsjson); }}
 	/// <summary>
 	/// Both event keys are static and shared by all instances. Handlers are stored per object
 	/// through AddHandler.
 	/// </summary>
-	static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.ZalsabexApiSettings>> Eldelin_Broker_Api_ZalsabexApiSettings_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.ZalsabexApiSettings>>();
-	static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.ZalsabexApiSettings>> Eldelin_Broker_Api_ZalsabexApiSettings_InvalidatedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.ZalsabexApiSettings>>();
+	static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.ZalsabexApiSettings>> Eldelin_Broker_Api_ZalsabexApiSettings_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.ZalsabexApiSettings>>();
+	static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.ZalsabexApiSettings>> Eldelin_Broker_Api_ZalsabexApiSettings_InvalidatedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.ZalsabexApiSettings>>();
 }

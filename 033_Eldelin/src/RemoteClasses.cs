@@ -4,14 +4,13 @@
   using Eldelin.Concurrency;
   using Eldelin.Msg.Metadata;
   using Eldelin.Broker;
-  using Eldelin.Broker.Api;
-  using Eldelin.Broker.Remoting;
+  using Zalsabex.Broker.Api;
+  using Zalsabex.Broker.Remoting;
   using MusicDb;
   using MusicDb;
   using Base;
-  using Zalsabex.DalriVik;
 
-  public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy,Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.LocalizedDescriptionText>, IList<Eldelin.Broker.Api.LocalizedDescriptionText>, ICollection<Eldelin.Broker.Api.LocalizedDescriptionText>, IEnumerable<Eldelin.Broker.Api.LocalizedDescriptionText>, IEnumerable, IDataSource 
+  public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.LocalizedDescriptionText>, IList<Zalsabex.Broker.Api.LocalizedDescriptionText>, ICollection<Zalsabex.Broker.Api.LocalizedDescriptionText>, IEnumerable<Zalsabex.Broker.Api.LocalizedDescriptionText>, IEnumerable, IDataSource 
   {
     readonly IRemotingContext _cx;
     readonly long _oid;
@@ -22,9 +21,9 @@
       _oid = oid;
     }
 
-    List<Eldelin.Broker.Api.LocalizedDescriptionText> _backing = new List<Eldelin.Broker.Api.LocalizedDescriptionText>();
+    List<Zalsabex.Broker.Api.LocalizedDescriptionText> _backing = new List<Zalsabex.Broker.Api.LocalizedDescriptionText>();
 
-    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy Copy() {  Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy)MemberwiseClone();  _backing = new List<Eldelin.Broker.Api.LocalizedDescriptionText>(_backing);  return h;  }
+    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy Copy() {  Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LocalizedDescriptionText___Proxy)MemberwiseClone();  _backing = new List<Zalsabex.Broker.Api.LocalizedDescriptionText>(_backing);  return h;  }
 
     IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
     long IReferenceTypeProxy.ObjectId { get { return _oid; } }
@@ -35,7 +34,7 @@
       // The whole list is decoded into a fresh List before anything is swapped in, so readers
       // never see a half-built list. A count of zero yields an empty list. A negative count makes
       // the List constructor throw ArgumentOutOfRangeException before any item is read.
-      List<Eldelin.Broker.Api.LocalizedDescriptionText> _eldelin_result = new List<Eldelin.Broker.Api.LocalizedDescriptionText>(_eldelin_count); for (int _i = 0; _i<_eldelin_count; _i++) { Eldelin.Broker.Api.LocalizedDescriptionText item = (Eldelin.Broker.Api.LocalizedDescriptionText)_cx.GetObject(r,ref pos); _eldelin_result.Add(item); } 
+      List<Zalsabex.Broker.Api.LocalizedDescriptionText> _eldelin_result = new List<Zalsabex.Broker.Api.LocalizedDescriptionText>(_eldelin_count); for (int _i = 0; _i<_eldelin_count; _i++) { Zalsabex.Broker.Api.LocalizedDescriptionText item = (Zalsabex.Broker.Api.LocalizedDescriptionText)_cx.GetObject(r,ref pos); _eldelin_result.Add(item); } 
       // An initial populate replaces the list without a write barrier or a Changed event. Later
       // updates go through WriteBarrier first and then notify listeners.
       if (initial) { _backing = _eldelin_result; }
@@ -71,25 +70,25 @@
     /// The list is read-only on the client, and its contents change only through Populate. Every
     /// mutator throws NotSupportedException, which matches IsReadOnly returning true.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.LocalizedDescriptionText item) { throw new NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.LocalizedDescriptionText item) { throw new NotSupportedException(); }
     public void RemoveAt(int index) { throw new NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.LocalizedDescriptionText item) { throw new NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.LocalizedDescriptionText item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.LocalizedDescriptionText item) { throw new NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.LocalizedDescriptionText item) { throw new NotSupportedException(); }
 
-    public void CopyTo(Eldelin.Broker.Api.LocalizedDescriptionText[] array, int arrayIndex) { base.Read<List<Eldelin.Broker.Api.LocalizedDescriptionText>>(self => self._backing).CopyTo(array,arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.LocalizedDescriptionText[] array, int arrayIndex) { base.Read<List<Zalsabex.Broker.Api.LocalizedDescriptionText>>(self => self._backing).CopyTo(array,arrayIndex); }
     /// <summary>
     /// All reads go through base.Read, so they see one consistent backing list.
     /// </summary>
     public int Count { get { return base.Read<int>(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.LocalizedDescriptionText item) { return base.Read<int>(self => self._backing.IndexOf(item)); }
-    public Eldelin.Broker.Api.LocalizedDescriptionText this[int index] { get { return base.Read<Eldelin.Broker.Api.LocalizedDescriptionText>(self => self._backing[index]); } set { throw new NotSupportedException(); }}
-    public bool Contains(Eldelin.Broker.Api.LocalizedDescriptionText item) { return base.Read<bool>(self => self._backing.Contains(item)); }
-    public IEnumerator<Eldelin.Broker.Api.LocalizedDescriptionText> GetEnumerator() { return base.Read<List<Eldelin.Broker.Api.LocalizedDescriptionText>>(self => self._backing).GetEnumerator(); }
-    IEnumerator IEnumerable.GetEnumerator() { return base.Read<List<Eldelin.Broker.Api.LocalizedDescriptionText>>(self => self._backing).GetEnumerator(); }
-    object IDataSource.this[int index] { get { return base.Read<List<Eldelin.Broker.Api.LocalizedDescriptionText>>(self => self._backing)[index]; } }
+    public int IndexOf(Zalsabex.Broker.Api.LocalizedDescriptionText item) { return base.Read<int>(self => self._backing.IndexOf(item)); }
+    public Zalsabex.Broker.Api.LocalizedDescriptionText this[int index] { get { return base.Read<Zalsabex.Broker.Api.LocalizedDescriptionText>(self => self._backing[index]); } set { throw new NotSupportedException(); }}
+    public bool Contains(Zalsabex.Broker.Api.LocalizedDescriptionText item) { return base.Read<bool>(self => self._backing.Contains(item)); }
+    public IEnumerator<Zalsabex.Broker.Api.LocalizedDescriptionText> GetEnumerator() { return base.Read<List<Zalsabex.Broker.Api.LocalizedDescriptionText>>(self => self._backing).GetEnumerator(); }
+    IEnumerator IEnumerable.GetEnumerator() { return base.Read<List<Zalsabex.Broker.Api.LocalizedDescriptionText>>(self => self._backing).GetEnumerator(); }
+    object IDataSource.this[int index] { get { return base.Read<List<Zalsabex.Broker.Api.LocalizedDescriptionText>>(self => self._backing)[index]; } }
     /// <summary>
     /// This has the same value as Count and exists for callers that use the property_count and
     /// subscript_get names.
@@ -109,7 +108,7 @@
     }
   }
 
-  public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy,Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AutocompleteResult>, IList<Eldelin.Broker.Api.AutocompleteResult>, ICollection<Eldelin.Broker.Api.AutocompleteResult>, IEnumerable<Eldelin.Broker.Api.AutocompleteResult>, IEnumerable, IDataSource 
+  public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AutocompleteResult>, IList<Zalsabex.Broker.Api.AutocompleteResult>, ICollection<Zalsabex.Broker.Api.AutocompleteResult>, IEnumerable<Zalsabex.Broker.Api.AutocompleteResult>, IEnumerable, IDataSource 
   {
     readonly IRemotingContext _cx;
     readonly long _oid;
@@ -120,9 +119,9 @@
       _oid = oid;
     }
 
-    List<Eldelin.Broker.Api.AutocompleteResult> _backing = new List<Eldelin.Broker.Api.AutocompleteResult>();
+    List<Zalsabex.Broker.Api.AutocompleteResult> _backing = new List<Zalsabex.Broker.Api.AutocompleteResult>();
 
-    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy Copy() {  Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy)MemberwiseClone();  _backing = new List<Eldelin.Broker.Api.AutocompleteResult>(_backing);  return h;  }
+    protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy Copy() {  Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AutocompleteResult___Proxy)MemberwiseClone();  _backing = new List<Zalsabex.Broker.Api.AutocompleteResult>(_backing);  return h;  }
 
     IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
     long IReferenceTypeProxy.ObjectId { get { return _oid; } }
@@ -133,7 +132,7 @@
       // The whole list is decoded into a fresh List before anything is swapped in, so readers
       // never see a half-built list. A count of zero yields an empty list. A negative count makes
       // the List constructor throw ArgumentOutOfRangeException before any item is read.
-      List<Eldelin.Broker.Api.AutocompleteResult> _eldelin_result = new List<Eldelin.Broker.Api.AutocompleteResult>(_eldelin_count); for (int _i = 0; _i<_eldelin_count; _i++) { Eldelin.Broker.Api.AutocompleteResult item = (Eldelin.Broker.Api.AutocompleteResult)_cx.GetObject(r,ref pos); _eldelin_result.Add(item); } 
+      List<Zalsabex.Broker.Api.AutocompleteResult> _eldelin_result = new List<Zalsabex.Broker.Api.AutocompleteResult>(_eldelin_count); for (int _i = 0; _i<_eldelin_count; _i++) { Zalsabex.Broker.Api.AutocompleteResult item = (Zalsabex.Broker.Api.AutocompleteResult)_cx.GetObject(r,ref pos); _eldelin_result.Add(item); } 
       // An initial populate replaces the list without a write barrier or a Changed event. Later
       // updates go through WriteBarrier first and then notify listeners.
       if (initial) { _backing = _eldelin_result; }
@@ -164,22 +163,22 @@
     /// The list is read-only on the client, and its contents change only through Populate. Every
     /// mutator throws NotSupportedException, which matches IsReadOnly returning true.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.AutocompleteResult item) { throw new NotSupportedException(); }
+    public void Insert(int index, Zalsabex.Broker.Api.AutocompleteResult item) { throw new NotSupportedException(); }
     public void RemoveAt(int index) { throw new NotSupportedException(); }
-    public void Add(Eldelin.Broker.Api.AutocompleteResult item) { throw new NotSupportedException(); }
+    public void Add(Zalsabex.Broker.Api.AutocompleteResult item) { throw new NotSupportedException(); }
     public void Clear() { throw new NotSupportedException(); }
-    public bool Remove(Eldelin.Broker.Api.AutocompleteResult item) { throw new NotSupportedException(); }
+    public bool Remove(Zalsabex.Broker.Api.AutocompleteResult item) { throw new NotSupportedException(); }
 
-    public void CopyTo(Eldelin.Broker.Api.AutocompleteResult[] array, int arrayIndex) { base.Read<List<Eldelin.Broker.Api.AutocompleteResult>>(self => self._backing).CopyTo(array,arrayIndex); }
+    public void CopyTo(Zalsabex.Broker.Api.AutocompleteResult[] array, int arrayIndex) { base.Read<List<Zalsabex.Broker.Api.AutocompleteResult>>(self => self._backing).CopyTo(array,arrayIndex); }
     public int Count { get { return base.Read<int>(self => self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.AutocompleteResult item) { return base.Read<int>(self => self._backing.IndexOf(item)); }
-    public Eldelin.Broker.Api.AutocompleteResult this[int index] { get { return base.Read<Eldelin.Broker.Api.AutocompleteResult>(self => self._backing[index]); } set { throw new NotSupportedException(); }}
-    public bool Contains(Eldelin.Broker.Api.AutocompleteResult item) { return base.Read<bool>(self => self._backing.Contains(item)); }
-    public IEnumerator<Eldelin.Broker.Api.AutocompleteResult> GetEnumerator() { return base.Read<List<Eldelin.Broker.Api.AutocompleteResult>>(self => self._backing).GetEnumerator(); }
-    IEnumerator IEnumerable.GetEnumerator() { return base.Read<List<Eldelin.Broker.Api.AutocompleteResult>>(self => self._backing).GetEnumerator(); }
-    object IDataSource.this[int index] { get { return base.Read<List<Eldelin.Broker.Api.AutocompleteResult>>(self => self._backing)[index]; } }
+    public int IndexOf(Zalsabex.Broker.Api.AutocompleteResult item) { return base.Read<int>(self => self._backing.IndexOf(item)); }
+    public Zalsabex.Broker.Api.AutocompleteResult this[int index] { get { return base.Read<Zalsabex.Broker.Api.AutocompleteResult>(self => self._backing[index]); } set { throw new NotSupportedException(); }}
+    public bool Contains(Zalsabex.Broker.Api.AutocompleteResult item) { return base.Read<bool>(self => self._backing.Contains(item)); }
+    public IEnumerator<Zalsabex.Broker.Api.AutocompleteResult> GetEnumerator() { return base.Read<List<Zalsabex.Broker.Api.AutocompleteResult>>(self => self._backing).GetEnumerator(); }
+    IEnumerator IEnumerable.GetEnumerator() { return base.Read<List<Zalsabex.Broker.Api.AutocompleteResult>>(self => self._backing).GetEnumerator(); }
+    object IDataSource.this[int index] { get { return base.Read<List<Zalsabex.Broker.Api.AutocompleteResult>>(self => self._backing)[index]; } }
     public int property_count { get { return Count; } }
     public object subscript_get(int idx) 
     {

@@ -2,22 +2,25 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Proxy :
     SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Proxy, RemotingThread>,
     IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice>,
-    IList<Eldelin.Broker.Api.GalvelinAudioDevice>,
-    ICollection<Eldelin.Broker.Api.GalvelinAudioDevice>,
-    IEnumerable<Eldelin.Broker.Api.GalvelinAudioDevice>,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice>,
+    IList<Zalsabex.Broker.Api.GalvelinAudioDevice>,
+    ICollection<Zalsabex.Broker.Api.GalvelinAudioDevice>,
+    IEnumerable<Zalsabex.Broker.Api.GalvelinAudioDevice>,
     IEnumerable,
     System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.GalvelinAudioDevice> _backing = new List<Eldelin.Broker.Api.GalvelinAudioDevice>();
+    private List<Zalsabex.Broker.Api.GalvelinAudioDevice> _backing = new List<Zalsabex.Broker.Api.GalvelinAudioDevice>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Proxy(IRemotingContext cx, long oid)
     {
@@ -28,7 +31,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Proxy Copy()
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice___Proxy)base.MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.GalvelinAudioDevice>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.GalvelinAudioDevice>(_backing);
         return h;
     }
 
@@ -41,16 +44,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
     /// through the context. Advances pos past everything it reads, so a later reader of the same
     /// buffer continues after this list.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         int k = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled completely before it replaces _backing, so readers see either the
         // old contents or the new ones and never a partly built list. A count of zero yields an
         // empty list.
-        var p = new List<Eldelin.Broker.Api.GalvelinAudioDevice>(k);
+        var p = new List<Zalsabex.Broker.Api.GalvelinAudioDevice>(k);
         for (int v = 0; v < k; v++)
         {
-            var x = (Eldelin.Broker.Api.GalvelinAudioDevice)(object)_cx.GetObject(r, ref pos);
+            var x = (Zalsabex.Broker.Api.GalvelinAudioDevice)(object)_cx.GetObject(r, ref pos);
             p.Add(x);
         }
 
@@ -93,7 +96,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
     /// The list mirrors server state and is only changed by Populate; every mutating member throws
     /// NotSupportedException.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.GalvelinAudioDevice item)
+    public void Insert(int index, Zalsabex.Broker.Api.GalvelinAudioDevice item)
     {
         throw new NotSupportedException();
     }
@@ -103,7 +106,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
         throw new NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.GalvelinAudioDevice item)
+    public void Add(Zalsabex.Broker.Api.GalvelinAudioDevice item)
     {
         throw new NotSupportedException();
     }
@@ -113,12 +116,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
         throw new NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.GalvelinAudioDevice item)
+    public bool Remove(Zalsabex.Broker.Api.GalvelinAudioDevice item)
     {
         throw new NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.GalvelinAudioDevice[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.GalvelinAudioDevice[] array, int arrayIndex)
     {
         // Populate never mutates a list in place and only swaps the reference, so a list obtained
         // under Read stays unchanged after the read ends.
@@ -132,12 +135,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
 
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.GalvelinAudioDevice item)
+    public int IndexOf(Zalsabex.Broker.Api.GalvelinAudioDevice item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.GalvelinAudioDevice this[int index]
+    public Zalsabex.Broker.Api.GalvelinAudioDevice this[int index]
     {
         get
         {
@@ -149,12 +152,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
         }
     }
 
-    public bool Contains(Eldelin.Broker.Api.GalvelinAudioDevice item)
+    public bool Contains(Zalsabex.Broker.Api.GalvelinAudioDevice item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
-    public IEnumerator<Eldelin.Broker.Api.GalvelinAudioDevice> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.GalvelinAudioDevice> GetEnumerator()
     {
         // Enumerates the list that was current when the enumerator was taken. A later update
         // replaces _backing and does not disturb an enumeration already running.
@@ -193,16 +196,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GalvelinAudioDevice
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___Proxy :
     SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___Proxy, RemotingThread>,
     IReferenceTypeProxy,
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatAudioDevice>,
-    IList<Eldelin.Broker.Api.RaatAudioDevice>,
-    ICollection<Eldelin.Broker.Api.RaatAudioDevice>,
-    IEnumerable<Eldelin.Broker.Api.RaatAudioDevice>,
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatAudioDevice>,
+    IList<Zalsabex.Broker.Api.RaatAudioDevice>,
+    ICollection<Zalsabex.Broker.Api.RaatAudioDevice>,
+    IEnumerable<Zalsabex.Broker.Api.RaatAudioDevice>,
     IEnumerable,
     System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.RaatAudioDevice> _backing = new List<Eldelin.Broker.Api.RaatAudioDevice>();
+    private List<Zalsabex.Broker.Api.RaatAudioDevice> _backing = new List<Zalsabex.Broker.Api.RaatAudioDevice>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___Proxy(IRemotingContext cx, long oid)
     {
@@ -213,7 +216,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___Proxy Copy()
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___Proxy)base.MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.RaatAudioDevice>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.RaatAudioDevice>(_backing);
         return h;
     }
 
@@ -225,13 +228,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
     /// Same protocol as the GalvelinAudioDevice list: a count, then that many encoded objects, with
     /// pos left just past the last one.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         int k = RemotingUtils.ReadInteger(r, ref pos);
-        var p = new List<Eldelin.Broker.Api.RaatAudioDevice>(k);
+        var p = new List<Zalsabex.Broker.Api.RaatAudioDevice>(k);
         for (int v = 0; v < k; v++)
         {
-            var x = (Eldelin.Broker.Api.RaatAudioDevice)(object)_cx.GetObject(r, ref pos);
+            var x = (Zalsabex.Broker.Api.RaatAudioDevice)(object)_cx.GetObject(r, ref pos);
             p.Add(x);
         }
 
@@ -265,7 +268,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
 
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index, Eldelin.Broker.Api.RaatAudioDevice item)
+    public void Insert(int index, Zalsabex.Broker.Api.RaatAudioDevice item)
     {
         throw new NotSupportedException();
     }
@@ -275,7 +278,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
         throw new NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.RaatAudioDevice item)
+    public void Add(Zalsabex.Broker.Api.RaatAudioDevice item)
     {
         throw new NotSupportedException();
     }
@@ -285,12 +288,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
         throw new NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.RaatAudioDevice item)
+    public bool Remove(Zalsabex.Broker.Api.RaatAudioDevice item)
     {
         throw new NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.RaatAudioDevice[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.RaatAudioDevice[] array, int arrayIndex)
     {
         // Copies from the list that was current at the time of the read, so the copy is never a
         // mix of two updates.
@@ -304,12 +307,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
 
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.RaatAudioDevice item)
+    public int IndexOf(Zalsabex.Broker.Api.RaatAudioDevice item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.RaatAudioDevice this[int index]
+    public Zalsabex.Broker.Api.RaatAudioDevice this[int index]
     {
         get
         {
@@ -321,12 +324,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_RaatAudioDevice___P
         }
     }
 
-    public bool Contains(Eldelin.Broker.Api.RaatAudioDevice item)
+    public bool Contains(Zalsabex.Broker.Api.RaatAudioDevice item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
-    public IEnumerator<Eldelin.Broker.Api.RaatAudioDevice> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.RaatAudioDevice> GetEnumerator()
     {
         // The enumerator walks one list instance, so it is unaffected by later Populate calls.
         return Read(self => self._backing).GetEnumerator();

@@ -2,8 +2,11 @@ using System.Linq;
 using Eldelin;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>

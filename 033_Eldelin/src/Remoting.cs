@@ -2,8 +2,11 @@ using System;
 using System.IO;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
       /// <summary>
@@ -179,8 +182,8 @@ using Eldelin.Concurrency;
          readonly IRemotingContext _cx;
          readonly long _oid;
 
-         DataList<Eldelin.Broker.Api.ZalsabexApiExtension> _backing__Eldelin_Broker_Api_ZalsabexApi_extensions;
-         DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization> _backing__Eldelin_Broker_Api_ZalsabexApi_authorizations;
+         DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> _backing__Eldelin_Broker_Api_ZalsabexApi_extensions;
+         DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> _backing__Eldelin_Broker_Api_ZalsabexApi_authorizations;
          internal Eldelin_Broker_Api_ZalsabexApi_Proxy(IRemotingContext cx, long oid)
          {
          _cx = cx;
@@ -209,10 +212,10 @@ using Eldelin.Concurrency;
          var p = props[local_id];
          switch (p.LocalId) {
          case 1:
-         		_backing__Eldelin_Broker_Api_ZalsabexApi_extensions = (DataList<Eldelin.Broker.Api.ZalsabexApiExtension>)_cx.GetObject(r, ref pos);
+         		_backing__Eldelin_Broker_Api_ZalsabexApi_extensions = (DataList<Zalsabex.Broker.Api.ZalsabexApiExtension>)_cx.GetObject(r, ref pos);
          		break;
          	case 2:
-         		_backing__Eldelin_Broker_Api_ZalsabexApi_authorizations = (DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization>)_cx.GetObject(r, ref pos);
+         		_backing__Eldelin_Broker_Api_ZalsabexApi_authorizations = (DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization>)_cx.GetObject(r, ref pos);
          		break;
          default:
          p.Skip(r, ref pos);
@@ -231,6 +234,6 @@ using Eldelin.Concurrency;
          throw new MissingEventException("unknown event id: " + eid);
          }
 
-         DataList<Eldelin.Broker.Api.ZalsabexApiExtension> ZalsabexApi.Extensions { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_extensions); } }
-         DataList<Eldelin.Broker.Api.ZalsabexApiAuthorization> ZalsabexApi.Authorizations { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_authorizations); } }
+         DataList<Zalsabex.Broker.Api.ZalsabexApiExtension> ZalsabexApi.Extensions { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_extensions); } }
+         DataList<Zalsabex.Broker.Api.ZalsabexApiAuthorization> ZalsabexApi.Authorizations { get { return Read(h => h._backing__Eldelin_Broker_Api_ZalsabexApi_authorizations); } }
          }

@@ -1,16 +1,19 @@
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 // ------------- Generated source begins
 
 public class Eldelin_Broker_Api_FolderBase_Proxy : SharedObject<Eldelin_Broker_Api_FolderBase_Proxy, RemotingThread>, IReferenceTypeProxy, FolderBase {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_FolderBase_broker;
-    Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_FolderBase_source;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_FolderBase_broker;
+    Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_FolderBase_source;
 
     /// <summary>
     /// The object id is the server's identity for this record. It never changes, and the context
@@ -39,8 +42,8 @@ public class Eldelin_Broker_Api_FolderBase_Proxy : SharedObject<Eldelin_Broker_A
     /// property missing from the next update reads as empty.
     /// </summary>
     internal void Reset() {
-        _backing__Eldelin_Broker_Api_FolderBase_broker = default(Eldelin.Broker.Api.Broker);
-        _backing__Eldelin_Broker_Api_FolderBase_source = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_FolderBase_broker = default(Zalsabex.Broker.Api.Broker);
+        _backing__Eldelin_Broker_Api_FolderBase_source = default(Zalsabex.Broker.Api.MediaSource);
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
@@ -60,10 +63,10 @@ public class Eldelin_Broker_Api_FolderBase_Proxy : SharedObject<Eldelin_Broker_A
             switch (pm.LocalId) {
                 // The broker comes as an object reference resolved through the context, not inline
                 // data, so several records can share one proxy.
-                case 1: _backing__Eldelin_Broker_Api_FolderBase_broker = (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.FolderBase#broker
+                case 1: _backing__Eldelin_Broker_Api_FolderBase_broker = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.FolderBase#broker
                 // The source travels as a plain integer and is cast to the enum without a range
                 // check, so an unknown number passes through as an undefined MediaSource value.
-                case 2: _backing__Eldelin_Broker_Api_FolderBase_source = (Eldelin.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos); break; //Eldelin.Broker.Api.FolderBase#source
+                case 2: _backing__Eldelin_Broker_Api_FolderBase_source = (Zalsabex.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos); break; //Eldelin.Broker.Api.FolderBase#source
                 // Ids this proxy has no slot for are read past through their mapping, so pos stays
                 // aligned for the next pair instead of failing.
                 default: pm.Skip(r, ref pos); break;
@@ -87,12 +90,12 @@ public class Eldelin_Broker_Api_FolderBase_Proxy : SharedObject<Eldelin_Broker_A
 
     // Eldelin.Broker.Api.FolderBase
 
-    Eldelin.Broker.Api.Broker FolderBase.Broker {
+    Zalsabex.Broker.Api.Broker FolderBase.Broker {
         // Reads go through the shared-object accessor, not the field directly, so they respect the
         // barrier that Populate raises during an update.
         get { return Read(x => x._backing__Eldelin_Broker_Api_FolderBase_broker); }
     }
-    Eldelin.Broker.Api.MediaSource FolderBase.Source {
+    Zalsabex.Broker.Api.MediaSource FolderBase.Source {
         get { return Read(x => x._backing__Eldelin_Broker_Api_FolderBase_source); }
     }
 }
@@ -102,20 +105,20 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
     System.String _backing__Eldelin_Broker_Api_AuxFile_type;
     System.Nullable<System.Int64> _backing__Eldelin_Broker_Api_AuxFile_filekey;
     System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_AuxFile_creationtime;
-    Eldelin.Broker.Api.AuxFileImageProperties _backing__Eldelin_Broker_Api_AuxFile_imageproperties;
-    Eldelin.Broker.Api.AuxFileDocumentProperties _backing__Eldelin_Broker_Api_AuxFile_documentproperties;
+    Zalsabex.Broker.Api.AuxFileImageProperties _backing__Eldelin_Broker_Api_AuxFile_imageproperties;
+    Zalsabex.Broker.Api.AuxFileDocumentProperties _backing__Eldelin_Broker_Api_AuxFile_documentproperties;
     System.String _backing__Eldelin_Broker_Api_AuxFile_url;
     System.String _backing__Eldelin_Broker_Api_AuxFile_title;
     System.String _backing__Eldelin_Broker_Api_AuxFile_subtitle;
     System.Int64 _backing__Eldelin_Broker_Api_AuxFileBase_auxfileid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_AuxFileBase_broker;
-    Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AuxFileBase_source;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_AuxFileBase_broker;
+    Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AuxFileBase_source;
     System.String _backing__Eldelin_Broker_Api_FolderItem_pathname;
     System.Nullable<System.Int64> _backing__Eldelin_Broker_Api_FolderItem_filesize;
     System.Nullable<System.Int32> _backing__Eldelin_Broker_Api_FolderItem_trackcount;
     System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_FolderItem_modificationtime;
     System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_FolderItem_addedtime;
-    Eldelin.Broker.Api.ContentLocation _backing__Eldelin_Broker_Api_FolderItem_contentlocation;
+    Zalsabex.Broker.Api.ContentLocation _backing__Eldelin_Broker_Api_FolderItem_contentlocation;
 
     internal Eldelin_Broker_Api_AuxFile_Proxy(IRemotingContext cx, long oid) {
         _cx = cx;
@@ -137,20 +140,20 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
         _backing__Eldelin_Broker_Api_AuxFile_type = default(System.String);
         _backing__Eldelin_Broker_Api_AuxFile_filekey = default(System.Nullable<System.Int64>);
         _backing__Eldelin_Broker_Api_AuxFile_creationtime = default(System.Nullable<System.DateTime>);
-        _backing__Eldelin_Broker_Api_AuxFile_imageproperties = default(Eldelin.Broker.Api.AuxFileImageProperties);
-        _backing__Eldelin_Broker_Api_AuxFile_documentproperties = default(Eldelin.Broker.Api.AuxFileDocumentProperties);
+        _backing__Eldelin_Broker_Api_AuxFile_imageproperties = default(Zalsabex.Broker.Api.AuxFileImageProperties);
+        _backing__Eldelin_Broker_Api_AuxFile_documentproperties = default(Zalsabex.Broker.Api.AuxFileDocumentProperties);
         _backing__Eldelin_Broker_Api_AuxFile_url = default(System.String);
         _backing__Eldelin_Broker_Api_AuxFile_title = default(System.String);
         _backing__Eldelin_Broker_Api_AuxFile_subtitle = default(System.String);
         _backing__Eldelin_Broker_Api_AuxFileBase_auxfileid = default(System.Int64);
-        _backing__Eldelin_Broker_Api_AuxFileBase_broker = default(Eldelin.Broker.Api.Broker);
-        _backing__Eldelin_Broker_Api_AuxFileBase_source = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_AuxFileBase_broker = default(Zalsabex.Broker.Api.Broker);
+        _backing__Eldelin_Broker_Api_AuxFileBase_source = default(Zalsabex.Broker.Api.MediaSource);
         _backing__Eldelin_Broker_Api_FolderItem_pathname = default(System.String);
         _backing__Eldelin_Broker_Api_FolderItem_filesize = default(System.Nullable<System.Int64>);
         _backing__Eldelin_Broker_Api_FolderItem_trackcount = default(System.Nullable<System.Int32>);
         _backing__Eldelin_Broker_Api_FolderItem_modificationtime = default(System.Nullable<System.DateTime>);
         _backing__Eldelin_Broker_Api_FolderItem_addedtime = default(System.Nullable<System.DateTime>);
-        _backing__Eldelin_Broker_Api_FolderItem_contentlocation = default(Eldelin.Broker.Api.ContentLocation);
+        _backing__Eldelin_Broker_Api_FolderItem_contentlocation = default(Zalsabex.Broker.Api.ContentLocation);
     }
 
     /// <summary>
@@ -171,16 +174,16 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
                 case 1: _backing__Eldelin_Broker_Api_AuxFile_type = RemotingUtils.ReadString(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#type
                 case 2: _backing__Eldelin_Broker_Api_AuxFile_filekey = RemotingUtils.ReadOptionalLong(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#filekey
                 case 3: _backing__Eldelin_Broker_Api_AuxFile_creationtime = RemotingUtils.ReadOptionalDateTime(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#creationtime
-                case 4: _backing__Eldelin_Broker_Api_AuxFile_imageproperties = (Eldelin.Broker.Api.AuxFileImageProperties) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#imageproperties
-                case 5: _backing__Eldelin_Broker_Api_AuxFile_documentproperties = (Eldelin.Broker.Api.AuxFileDocumentProperties) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#documentproperties
+                case 4: _backing__Eldelin_Broker_Api_AuxFile_imageproperties = (Zalsabex.Broker.Api.AuxFileImageProperties) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#imageproperties
+                case 5: _backing__Eldelin_Broker_Api_AuxFile_documentproperties = (Zalsabex.Broker.Api.AuxFileDocumentProperties) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#documentproperties
                 case 6: _backing__Eldelin_Broker_Api_AuxFile_url = RemotingUtils.ReadString(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#url
                 case 7: _backing__Eldelin_Broker_Api_AuxFile_title = RemotingUtils.ReadString(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#title
                 case 8: _backing__Eldelin_Broker_Api_AuxFile_subtitle = RemotingUtils.ReadString(r, ref pos); break; //Eldelin.Broker.Api.AuxFile#subtitle
                 // Unlike most fields here, the aux file id is read as a required long. If it is
                 // missing from an update, it reads as 0 after Reset.
                 case 9: _backing__Eldelin_Broker_Api_AuxFileBase_auxfileid = RemotingUtils.ReadLong(r, ref pos); break; //Eldelin.Broker.Api.AuxFileBase#auxfileid
-                case 10: _backing__Eldelin_Broker_Api_AuxFileBase_broker = (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.AuxFileBase#broker
-                case 11: _backing__Eldelin_Broker_Api_AuxFileBase_source = (Eldelin.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos); break; //Eldelin.Broker.Api.AuxFileBase#source
+                case 10: _backing__Eldelin_Broker_Api_AuxFileBase_broker = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.AuxFileBase#broker
+                case 11: _backing__Eldelin_Broker_Api_AuxFileBase_source = (Zalsabex.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos); break; //Eldelin.Broker.Api.AuxFileBase#source
                 case 12: _backing__Eldelin_Broker_Api_FolderItem_pathname = RemotingUtils.ReadString(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#pathname
                 case 13: _backing__Eldelin_Broker_Api_FolderItem_filesize = RemotingUtils.ReadOptionalLong(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#filesize
                 // Optional values arrive with their own presence marker and stay null when the
@@ -188,7 +191,7 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
                 case 14: _backing__Eldelin_Broker_Api_FolderItem_trackcount = RemotingUtils.ReadOptionalInteger(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#trackcount
                 case 15: _backing__Eldelin_Broker_Api_FolderItem_modificationtime = RemotingUtils.ReadOptionalDateTime(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#modificationtime
                 case 16: _backing__Eldelin_Broker_Api_FolderItem_addedtime = RemotingUtils.ReadOptionalDateTime(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#addedtime
-                case 17: _backing__Eldelin_Broker_Api_FolderItem_contentlocation = (Eldelin.Broker.Api.ContentLocation) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#contentlocation
+                case 17: _backing__Eldelin_Broker_Api_FolderItem_contentlocation = (Zalsabex.Broker.Api.ContentLocation) _cx.GetObject(r, ref pos); break; //Eldelin.Broker.Api.FolderItem#contentlocation
                 default: pm.Skip(r, ref pos); break;
             }
         }
@@ -222,10 +225,10 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
     System.Nullable<System.DateTime> AuxFile.CreationTime {
         get { return Read(x => x._backing__Eldelin_Broker_Api_AuxFile_creationtime); }
     }
-    Eldelin.Broker.Api.AuxFileImageProperties AuxFile.ImageProperties {
+    Zalsabex.Broker.Api.AuxFileImageProperties AuxFile.ImageProperties {
         get { return Read(x => x._backing__Eldelin_Broker_Api_AuxFile_imageproperties); }
     }
-    Eldelin.Broker.Api.AuxFileDocumentProperties AuxFile.DocumentProperties {
+    Zalsabex.Broker.Api.AuxFileDocumentProperties AuxFile.DocumentProperties {
         get { return Read(x => x._backing__Eldelin_Broker_Api_AuxFile_documentproperties); }
     }
     string AuxFile.Url {
@@ -242,10 +245,10 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
     long AuxFileBase.AuxFileId {
         get { return Read(x => x._backing__Eldelin_Broker_Api_AuxFileBase_auxfileid); }
     }
-    Eldelin.Broker.Api.Broker AuxFileBase.Broker {
+    Zalsabex.Broker.Api.Broker AuxFileBase.Broker {
         get { return Read(x => x._backing__Eldelin_Broker_Api_AuxFileBase_broker); }
     }
-    Eldelin.Broker.Api.MediaSource AuxFileBase.Source {
+    Zalsabex.Broker.Api.MediaSource AuxFileBase.Source {
         get { return Read(x => x._backing__Eldelin_Broker_Api_AuxFileBase_source); }
     }
 
@@ -265,7 +268,7 @@ public class Eldelin_Broker_Api_AuxFile_Proxy : SharedObject<Eldelin_Broker_Api_
     System.Nullable<System.DateTime> FolderItem.AddedTime {
         get { return Read(x => x._backing__Eldelin_Broker_Api_FolderItem_addedtime); }
     }
-    Eldelin.Broker.Api.ContentLocation FolderItem.ContentLocation {
+    Zalsabex.Broker.Api.ContentLocation FolderItem.ContentLocation {
         get { return Read(x => x._backing__Eldelin_Broker_Api_FolderItem_contentlocation); }
     }
 }

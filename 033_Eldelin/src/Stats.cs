@@ -2,9 +2,12 @@ using System;
 using System.Runtime.CompilerServices;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 
 
@@ -13,22 +16,22 @@ using Base;
 /// are filled by Populate and read through Read, which goes through the shared-object machinery
 /// rather than touching the fields directly.
 /// </summary>
-public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker_Api_ProfileStats_Proxy,RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.ProfileStats {
+public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker_Api_ProfileStats_Proxy,RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.ProfileStats {
     /// <summary>
     /// Static, so one event key serves all instances; handlers are still registered per instance
     /// through AddHandler.
     /// </summary>
-    private static Event<Action<global::Eldelin.Broker.Api.ProfileStats>> Eldelin_Broker_Api_ProfileStats_ChangedEvent = new Event<Action<global::Eldelin.Broker.Api.ProfileStats>>();
+    private static Event<Action<global::Zalsabex.Broker.Api.ProfileStats>> Eldelin_Broker_Api_ProfileStats_ChangedEvent = new Event<Action<global::Zalsabex.Broker.Api.ProfileStats>>();
     private readonly IRemotingContext _cx;
     private readonly Int64 _oid;
     private bool _backing__Eldelin_Broker_Api_ProfileStats_isprofileempty;
     private string _backing__Eldelin_Broker_Api_ProfileStats_period;
-    private global::Eldelin.Broker.Api.DataList<String> _backing__Eldelin_Broker_Api_ProfileStats_validperiods;
-    private global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.PerformerLite>> _backing__Eldelin_Broker_Api_ProfileStats_topperformers;
+    private global::Zalsabex.Broker.Api.DataList<String> _backing__Eldelin_Broker_Api_ProfileStats_validperiods;
+    private global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.PerformerLite>> _backing__Eldelin_Broker_Api_ProfileStats_topperformers;
     private Int32 _backing__Eldelin_Broker_Api_ProfileStats_maxperformerplaytimeminutes;
-    private global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.AlbumLite>> _backing__Eldelin_Broker_Api_ProfileStats_topalbums;
+    private global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.AlbumLite>> _backing__Eldelin_Broker_Api_ProfileStats_topalbums;
     private Int32 _backing__Eldelin_Broker_Api_ProfileStats_maxalbumplaytimeminutes;
-    private global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.BrowserGenre>> _backing__Eldelin_Broker_Api_ProfileStats_genres;
+    private global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.BrowserGenre>> _backing__Eldelin_Broker_Api_ProfileStats_genres;
 
     internal Eldelin_Broker_Api_ProfileStats_Proxy(IRemotingContext cx, Int64 oid) {
         _cx = cx;
@@ -53,12 +56,12 @@ public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker
     internal void Reset() {
 	    _backing__Eldelin_Broker_Api_ProfileStats_isprofileempty = default(bool);
 	    _backing__Eldelin_Broker_Api_ProfileStats_period = default(string);
-	    _backing__Eldelin_Broker_Api_ProfileStats_validperiods = default(global::Eldelin.Broker.Api.DataList<String>);
-	    _backing__Eldelin_Broker_Api_ProfileStats_topperformers = default(global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.PerformerLite>>);
+	    _backing__Eldelin_Broker_Api_ProfileStats_validperiods = default(global::Zalsabex.Broker.Api.DataList<String>);
+	    _backing__Eldelin_Broker_Api_ProfileStats_topperformers = default(global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.PerformerLite>>);
 	    _backing__Eldelin_Broker_Api_ProfileStats_maxperformerplaytimeminutes = default(Int32);
-	    _backing__Eldelin_Broker_Api_ProfileStats_topalbums = default(global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.AlbumLite>>);
+	    _backing__Eldelin_Broker_Api_ProfileStats_topalbums = default(global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.AlbumLite>>);
 	    _backing__Eldelin_Broker_Api_ProfileStats_maxalbumplaytimeminutes = default(Int32);
-	    _backing__Eldelin_Broker_Api_ProfileStats_genres = default(global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.BrowserGenre>>);
+	    _backing__Eldelin_Broker_Api_ProfileStats_genres = default(global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.BrowserGenre>>);
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref Int32 pos) {
@@ -85,11 +88,11 @@ public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker
             		break;
             	case 3:
             		// validperiods
-			        _backing__Eldelin_Broker_Api_ProfileStats_validperiods = (global::Eldelin.Broker.Api.DataList<String>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileStats_validperiods = (global::Zalsabex.Broker.Api.DataList<String>)_cx.GetObject(r, ref pos);
             		break;
             	case 4:
             		// topperformers
-			        _backing__Eldelin_Broker_Api_ProfileStats_topperformers = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.PerformerLite>>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileStats_topperformers = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.PerformerLite>>)_cx.GetObject(r, ref pos);
             		break;
             	case 5:
             		// maxperformerplaytimeminutes
@@ -97,7 +100,7 @@ public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker
             		break;
             	case 6:
             		// topalbums
-			        _backing__Eldelin_Broker_Api_ProfileStats_topalbums = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.AlbumLite>>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileStats_topalbums = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.AlbumLite>>)_cx.GetObject(r, ref pos);
             		break;
             	case 7:
             		// maxalbumplaytimeminutes
@@ -105,7 +108,7 @@ public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker
             		break;
             	case 8:
             		// genres
-			        _backing__Eldelin_Broker_Api_ProfileStats_genres = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.BrowserGenre>>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileStats_genres = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.BrowserGenre>>)_cx.GetObject(r, ref pos);
             		break;
             	// Unknown properties are skipped rather than rejected, so pos stays aligned with
             	// the stream when the server sends fields this proxy does not know.
@@ -128,7 +131,7 @@ public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker
         }
     }
 
-    event Action<global::Eldelin.Broker.Api.ProfileStats> global::Eldelin.Broker.Api.ProfileStats. Changed {
+    event Action<global::Zalsabex.Broker.Api.ProfileStats> global::Zalsabex.Broker.Api.ProfileStats. Changed {
 		add { base.AddHandler(Eldelin_Broker_Api_ProfileStats_ChangedEvent, value); }
 		remove { base.RemoveHandler(Eldelin_Broker_Api_ProfileStats_ChangedEvent, value); }
 	}
@@ -138,33 +141,33 @@ public class Eldelin_Broker_Api_ProfileStats_Proxy : SharedObject<Eldelin_Broker
     /// Posted to the remoting thread; the empty payload is sent with no result callback, so the
     /// caller gets no confirmation or error.
     /// </summary>
-    void global::Eldelin.Broker.Api.ProfileStats. Discard() {
+    void global::Zalsabex.Broker.Api.ProfileStats. Discard() {
         Post((clientcx) => {
             using(var memstrm = new MemoryStream()) {
                 _cx.CallMethod(_oid, 774, memstrm.ToArray());
             }
         });
     }
-    bool global::Eldelin.Broker.Api.ProfileStats. IsProfileEmpty { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_isprofileempty); } }
-    string global::Eldelin.Broker.Api.ProfileStats. Period { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_period); } }
-    global::Eldelin.Broker.Api.DataList<String> global::Eldelin.Broker.Api.ProfileStats. ValidPeriods { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_validperiods); } }
-    global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.PerformerLite>> global::Eldelin.Broker.Api.ProfileStats. TopPerformers { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_topperformers); } }
-    int global::Eldelin.Broker.Api.ProfileStats. MaxPerformerPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_maxperformerplaytimeminutes); } }
-    global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.AlbumLite>> global::Eldelin.Broker.Api.ProfileStats. TopAlbums { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_topalbums); } }
-    int global::Eldelin.Broker.Api.ProfileStats. MaxAlbumPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_maxalbumplaytimeminutes); } }
-    global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.HistogramItem<global::Eldelin.Broker.Api.BrowserGenre>> global::Eldelin.Broker.Api.ProfileStats. Genres { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_genres); } }
+    bool global::Zalsabex.Broker.Api.ProfileStats. IsProfileEmpty { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_isprofileempty); } }
+    string global::Zalsabex.Broker.Api.ProfileStats. Period { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_period); } }
+    global::Zalsabex.Broker.Api.DataList<String> global::Zalsabex.Broker.Api.ProfileStats. ValidPeriods { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_validperiods); } }
+    global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.PerformerLite>> global::Zalsabex.Broker.Api.ProfileStats. TopPerformers { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_topperformers); } }
+    int global::Zalsabex.Broker.Api.ProfileStats. MaxPerformerPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_maxperformerplaytimeminutes); } }
+    global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.AlbumLite>> global::Zalsabex.Broker.Api.ProfileStats. TopAlbums { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_topalbums); } }
+    int global::Zalsabex.Broker.Api.ProfileStats. MaxAlbumPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_maxalbumplaytimeminutes); } }
+    global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.HistogramItem<global::Zalsabex.Broker.Api.BrowserGenre>> global::Zalsabex.Broker.Api.ProfileStats. Genres { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileStats_genres); } }
 }
 /// <summary>
 /// Client-side proxy for a server-held ProfileListening object; same update and read rules as the
 /// ProfileStats proxy.
 /// </summary>
-public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Broker_Api_ProfileListening_Proxy,RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.ProfileListening {
-    private static Event<Action<global::Eldelin.Broker.Api.ProfileListening>> Eldelin_Broker_Api_ProfileListening_ChangedEvent = new Event<Action<global::Eldelin.Broker.Api.ProfileListening>>();
+public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Broker_Api_ProfileListening_Proxy,RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.ProfileListening {
+    private static Event<Action<global::Zalsabex.Broker.Api.ProfileListening>> Eldelin_Broker_Api_ProfileListening_ChangedEvent = new Event<Action<global::Zalsabex.Broker.Api.ProfileListening>>();
     private readonly IRemotingContext _cx;
     private readonly Int64 _oid;
-    private global::Eldelin.Broker.Api.DataList<Int32> _backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes;
-    private global::Eldelin.Broker.Api.DataList<DateTime> _backing__Eldelin_Broker_Api_ProfileListening_dates;
-    private global::Eldelin.Broker.Api.DataList<Int32> _backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes;
+    private global::Zalsabex.Broker.Api.DataList<Int32> _backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes;
+    private global::Zalsabex.Broker.Api.DataList<DateTime> _backing__Eldelin_Broker_Api_ProfileListening_dates;
+    private global::Zalsabex.Broker.Api.DataList<Int32> _backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes;
     private Int32 _backing__Eldelin_Broker_Api_ProfileListening_totalplaytimeminutes;
     private Int32 _backing__Eldelin_Broker_Api_ProfileListening_maxdailyplaytimeminutes;
     private Int32 _backing__Eldelin_Broker_Api_ProfileListening_maxweeklyplaytimeminutes;
@@ -183,9 +186,9 @@ public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Br
     Int64 IReferenceTypeProxy. ObjectId { get { return _oid; } }
 
     internal void Reset() {
-	    _backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes = default(global::Eldelin.Broker.Api.DataList<Int32>);
-	    _backing__Eldelin_Broker_Api_ProfileListening_dates = default(global::Eldelin.Broker.Api.DataList<DateTime>);
-	    _backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes = default(global::Eldelin.Broker.Api.DataList<Int32>);
+	    _backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes = default(global::Zalsabex.Broker.Api.DataList<Int32>);
+	    _backing__Eldelin_Broker_Api_ProfileListening_dates = default(global::Zalsabex.Broker.Api.DataList<DateTime>);
+	    _backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes = default(global::Zalsabex.Broker.Api.DataList<Int32>);
 	    _backing__Eldelin_Broker_Api_ProfileListening_totalplaytimeminutes = default(Int32);
 	    _backing__Eldelin_Broker_Api_ProfileListening_maxdailyplaytimeminutes = default(Int32);
 	    _backing__Eldelin_Broker_Api_ProfileListening_maxweeklyplaytimeminutes = default(Int32);
@@ -206,15 +209,15 @@ public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Br
             switch(m.LocalId) {
             	case 1:
             		// dailyplaytimeminutes
-			        _backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes = (global::Eldelin.Broker.Api.DataList<Int32>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes = (global::Zalsabex.Broker.Api.DataList<Int32>)_cx.GetObject(r, ref pos);
             		break;
             	case 2:
             		// dates
-			        _backing__Eldelin_Broker_Api_ProfileListening_dates = (global::Eldelin.Broker.Api.DataList<DateTime>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileListening_dates = (global::Zalsabex.Broker.Api.DataList<DateTime>)_cx.GetObject(r, ref pos);
             		break;
             	case 3:
             		// weeklyplaytimeminutes
-			        _backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes = (global::Eldelin.Broker.Api.DataList<Int32>)_cx.GetObject(r, ref pos);
+			        _backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes = (global::Zalsabex.Broker.Api.DataList<Int32>)_cx.GetObject(r, ref pos);
             		break;
             	case 4:
             		// totalplaytimeminutes
@@ -246,7 +249,7 @@ public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Br
         }
     }
 
-    event Action<global::Eldelin.Broker.Api.ProfileListening> global::Eldelin.Broker.Api.ProfileListening. Changed {
+    event Action<global::Zalsabex.Broker.Api.ProfileListening> global::Zalsabex.Broker.Api.ProfileListening. Changed {
 		add { base.AddHandler(Eldelin_Broker_Api_ProfileListening_ChangedEvent, value); }
 		remove { base.RemoveHandler(Eldelin_Broker_Api_ProfileListening_ChangedEvent, value); }
 	}
@@ -254,7 +257,7 @@ public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Br
     /// Requests details for a range of day indices. Arguments are written in the order first, last,
     /// and the server reads them positionally, so the order must not change.
     /// </summary>
-    void global::Eldelin.Broker.Api.ProfileListening. GetDetails(Int32 firstdayidx, Int32 lastdayidx, ResultCallback<global::Eldelin.Broker.Api.ProfileListeningDetails> cb_result) {
+    void global::Zalsabex.Broker.Api.ProfileListening. GetDetails(Int32 firstdayidx, Int32 lastdayidx, ResultCallback<global::Zalsabex.Broker.Api.ProfileListeningDetails> cb_result) {
         Post((clientcx) => {
             using(var memstrm = new MemoryStream()) {
                 RemotingUtils.WriteInteger(firstdayidx, memstrm);
@@ -267,14 +270,14 @@ public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Br
 		                	// at offset zero.
 		                	var pos = (Int32)0;
 		                	var r = result.Value;
-		                    var ret = (global::Eldelin.Broker.Api.ProfileListeningDetails)_cx.GetObject(r, ref pos);
+		                    var ret = (global::Zalsabex.Broker.Api.ProfileListeningDetails)_cx.GetObject(r, ref pos);
 			                // A null cb_result is allowed; the call is still made and the reply is
 			                // dropped.
-			                if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.ProfileListeningDetails>(ret)) );
+			                if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.ProfileListeningDetails>(ret)) );
 	                } else {
 		                // On failure the original result is wrapped so its error reaches the
 		                // caller instead of a value.
-		                if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.ProfileListeningDetails>(result)) );
+		                if(cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.ProfileListeningDetails>(result)) );
 	                }
                 });
             }
@@ -283,17 +286,17 @@ public class Eldelin_Broker_Api_ProfileListening_Proxy : SharedObject<Eldelin_Br
     /// <summary>
     /// Fire-and-forget release of the server object; nothing reports whether it succeeded.
     /// </summary>
-    void global::Eldelin.Broker.Api.ProfileListening. Discard() {
+    void global::Zalsabex.Broker.Api.ProfileListening. Discard() {
         Post((clientcx) => {
             using(var memstrm = new MemoryStream()) {
                 _cx.CallMethod(_oid, 773, memstrm.ToArray());
             }
         });
     }
-    global::Eldelin.Broker.Api.DataList<Int32> global::Eldelin.Broker.Api.ProfileListening. DailyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes); } }
-    global::Eldelin.Broker.Api.DataList<DateTime> global::Eldelin.Broker.Api.ProfileListening. Dates { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_dates); } }
-    global::Eldelin.Broker.Api.DataList<Int32> global::Eldelin.Broker.Api.ProfileListening. WeeklyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes); } }
-    int global::Eldelin.Broker.Api.ProfileListening. TotalPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_totalplaytimeminutes); } }
-    int global::Eldelin.Broker.Api.ProfileListening. MaxDailyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_maxdailyplaytimeminutes); } }
-    int global::Eldelin.Broker.Api.ProfileListening. MaxWeeklyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_maxweeklyplaytimeminutes); } }
+    global::Zalsabex.Broker.Api.DataList<Int32> global::Zalsabex.Broker.Api.ProfileListening. DailyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_dailyplaytimeminutes); } }
+    global::Zalsabex.Broker.Api.DataList<DateTime> global::Zalsabex.Broker.Api.ProfileListening. Dates { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_dates); } }
+    global::Zalsabex.Broker.Api.DataList<Int32> global::Zalsabex.Broker.Api.ProfileListening. WeeklyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_weeklyplaytimeminutes); } }
+    int global::Zalsabex.Broker.Api.ProfileListening. TotalPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_totalplaytimeminutes); } }
+    int global::Zalsabex.Broker.Api.ProfileListening. MaxDailyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_maxdailyplaytimeminutes); } }
+    int global::Zalsabex.Broker.Api.ProfileListening. MaxWeeklyPlayTimeMinutes { get { return Read(self => self._backing__Eldelin_Broker_Api_ProfileListening_maxweeklyplaytimeminutes); } }
 }

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /** Provides the adapter for marshalling aspects of instances of *AudioDeviceVolumeControl* in a form suitable for remote
  * calls. Note that there is one adapter but (potentially) multiple proxies. */
@@ -299,7 +299,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Adapter : ITypeAdapter
             // 244 on the AudioDevice adapter, but the numbers are assigned per type.
             case 241: // BeginSetup0
                 {
-                    ((Eldelin.Broker.Api.AudioDevice)h).BeginSetup(delegate(Result<AudioDeviceSetup> result)
+                    ((Zalsabex.Broker.Api.AudioDevice)h).BeginSetup(delegate(Result<AudioDeviceSetup> result)
                     {
                         if (result.IsSuccess)
                         {
@@ -320,7 +320,7 @@ public class Eldelin_Broker_Api_SongcastDirectAudioDevice_Adapter : ITypeAdapter
             case 242: // BeginSetup
                 {
                     BeginSetupParameters a0 = (BeginSetupParameters)_cx.GetObject(r, ref pos);
-                    ((Eldelin.Broker.Api.AudioDevice)h).BeginSetup(
+                    ((Zalsabex.Broker.Api.AudioDevice)h).BeginSetup(
                         a0,
                         delegate(Result<AudioDeviceSetup> result)
                         {

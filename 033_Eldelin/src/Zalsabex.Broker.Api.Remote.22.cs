@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Messages.Control;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_DataList__float___Proxy: SharedObject<Eldelin_Broker_Api_DataList__float___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<float>, IList<float>, ICollection<float>, IEnumerable<float>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__float___Proxy: SharedObject<Eldelin_Broker_Api_DataList__float___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<float>, IList<float>, ICollection<float>, IEnumerable<float>, System.Collections.IEnumerable, System.IDataSource
 {
     private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent =
         new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
@@ -175,14 +174,14 @@ public class Eldelin_Broker_Api_DataList__float___Proxy: SharedObject<Eldelin_Br
         return Read((self)=> { return ((idx < 0 || idx >= self._backing.Count)?null:(object)self._backing[idx]); });
     }
 }
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDVendor>, IList<Eldelin.Broker.Api.OHDVendor>, ICollection<Eldelin.Broker.Api.OHDVendor>, IEnumerable<Eldelin.Broker.Api.OHDVendor>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDVendor>, IList<Zalsabex.Broker.Api.OHDVendor>, ICollection<Zalsabex.Broker.Api.OHDVendor>, IEnumerable<Zalsabex.Broker.Api.OHDVendor>, System.Collections.IEnumerable, System.IDataSource
 {
     private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent =
         new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
     
     private readonly IRemotingContext _cx;
     private readonly long             _oid;
-    private List<Eldelin.Broker.Api.OHDVendor> _backing = new List<Eldelin.Broker.Api.OHDVendor>();
+    private List<Zalsabex.Broker.Api.OHDVendor> _backing = new List<Zalsabex.Broker.Api.OHDVendor>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy( IRemotingContext cx, long oid )
     {
@@ -193,7 +192,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy Copy()
     {
         var n = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.OHDVendor>(_backing); // copy-on-write
+        _backing = new List<Zalsabex.Broker.Api.OHDVendor>(_backing); // copy-on-write
         return n;
     }
 
@@ -221,10 +220,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
     internal void Populate( PropertyMapping[] props, bool initial, byte[] r, ref int pos )
     {
         var count = RemotingUtils.ReadInteger(r, ref pos);
-        List<Eldelin.Broker.Api.OHDVendor> dsx = new List<Eldelin.Broker.Api.OHDVendor>(count);
+        List<Zalsabex.Broker.Api.OHDVendor> dsx = new List<Zalsabex.Broker.Api.OHDVendor>(count);
         for (int i = 0 ; i < count ; i++)
         {
-            var x = (Eldelin.Broker.Api.OHDVendor)_cx.GetObject(r, ref pos);
+            var x = (Zalsabex.Broker.Api.OHDVendor)_cx.GetObject(r, ref pos);
 
             dsx.Add(x);
         }
@@ -257,7 +256,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
     /// <summary>
     /// Read-only mirror of server data. All mutators throw NotSupportedException.
     /// </summary>
-    public void Insert(Int32 index, Eldelin.Broker.Api.OHDVendor item)
+    public void Insert(Int32 index, Zalsabex.Broker.Api.OHDVendor item)
     {
         throw new NotSupportedException();
     }
@@ -265,7 +264,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
     {
         throw new NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.OHDVendor item)
+    public void Add(Zalsabex.Broker.Api.OHDVendor item)
     {
         throw new NotSupportedException();
     }
@@ -273,11 +272,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
     {
         throw new NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.OHDVendor item)
+    public bool Remove(Zalsabex.Broker.Api.OHDVendor item)
     {
         throw new NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.OHDVendor[] array, Int32 arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.OHDVendor[] array, Int32 arrayIndex)
     {
         Read(self => self._backing).CopyTo(array, arrayIndex);
     }
@@ -289,11 +288,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
         }
     }
     public bool IsReadOnly { get { return true; } }
-    public int IndexOf(Eldelin.Broker.Api.OHDVendor item)
+    public int IndexOf(Zalsabex.Broker.Api.OHDVendor item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.OHDVendor this[int index]
+    public Zalsabex.Broker.Api.OHDVendor this[int index]
     {
         get
         {
@@ -305,14 +304,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDVendor___Proxy: 
             throw new NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.OHDVendor item)
+    public bool Contains(Zalsabex.Broker.Api.OHDVendor item)
     {
         return Read(self => self._backing.Contains(item));
     }
     /// <summary>
     /// Enumerates the snapshot taken at this call. Updates replace the list and do not affect it.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.OHDVendor> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.OHDVendor> GetEnumerator()
     {
         return Read(self => self._backing).GetEnumerator();
     }

@@ -2,22 +2,22 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Enum;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Messaging.Common;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Read-only view of the featured decades list. The list is only replaced as a whole in Populate;
 /// every mutator throws NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy, RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedDecade>, global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.FeaturedDecade>, global::System.Collections.Generic.ICollection<global::Eldelin.Broker.Api.FeaturedDecade>, global::System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.FeaturedDecade>, global::System.Collections.IEnumerable, global::System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy, RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedDecade>, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.FeaturedDecade>, global::System.Collections.Generic.ICollection<global::Zalsabex.Broker.Api.FeaturedDecade>, global::System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.FeaturedDecade>, global::System.Collections.IEnumerable, global::System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-    private List<global::Eldelin.Broker.Api.FeaturedDecade> _backing = new List<global::Eldelin.Broker.Api.FeaturedDecade>();
+    private List<global::Zalsabex.Broker.Api.FeaturedDecade> _backing = new List<global::Zalsabex.Broker.Api.FeaturedDecade>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy(IRemotingContext cx, long oid)
     {
@@ -28,7 +28,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy Copy()
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Proxy)MemberwiseClone();
-        _backing = new List<global::Eldelin.Broker.Api.FeaturedDecade>(_backing);
+        _backing = new List<global::Zalsabex.Broker.Api.FeaturedDecade>(_backing);
         return h;
     }
 
@@ -52,10 +52,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
         int c2449 = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled completely before it is swapped in, so a reader never sees a
         // half-read list.
-        var buff2450 = new List<global::Eldelin.Broker.Api.FeaturedDecade>(c2449);
+        var buff2450 = new List<global::Zalsabex.Broker.Api.FeaturedDecade>(c2449);
         for (int i = 0; i < c2449; i++)
         {
-            global::Eldelin.Broker.Api.FeaturedDecade v = (global::Eldelin.Broker.Api.FeaturedDecade)_cx.GetObject(r, ref pos);
+            global::Zalsabex.Broker.Api.FeaturedDecade v = (global::Zalsabex.Broker.Api.FeaturedDecade)_cx.GetObject(r, ref pos);
             buff2450.Add(v);
         }
         // The first fill sends no Changed event. Later refreshes do.
@@ -81,7 +81,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
     /// </summary>
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     event DataSourceChangedDelegate global::System.IDataSource.Changed
@@ -96,7 +96,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
         get { return false; }
     }
 
-    public void Insert(int index, global::Eldelin.Broker.Api.FeaturedDecade item)
+    public void Insert(int index, global::Zalsabex.Broker.Api.FeaturedDecade item)
     {
         throw new NotSupportedException();
     }
@@ -106,7 +106,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
         throw new NotSupportedException();
     }
 
-    public void Add(global::Eldelin.Broker.Api.FeaturedDecade item)
+    public void Add(global::Zalsabex.Broker.Api.FeaturedDecade item)
     {
         throw new NotSupportedException();
     }
@@ -116,7 +116,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
         throw new NotSupportedException();
     }
 
-    public bool Remove(global::Eldelin.Broker.Api.FeaturedDecade item)
+    public bool Remove(global::Zalsabex.Broker.Api.FeaturedDecade item)
     {
         throw new NotSupportedException();
     }
@@ -125,7 +125,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
     /// The list is taken inside Read, but the copy happens outside it. This holds up because a list
     /// is never changed in place, only replaced.
     /// </summary>
-    public void CopyTo(global::Eldelin.Broker.Api.FeaturedDecade[] array, int arrayIndex)
+    public void CopyTo(global::Zalsabex.Broker.Api.FeaturedDecade[] array, int arrayIndex)
     {
         Read((self) => self._backing).CopyTo(array, arrayIndex);
     }
@@ -140,18 +140,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
         get { return true; }
     }
 
-    public int IndexOf(global::Eldelin.Broker.Api.FeaturedDecade item)
+    public int IndexOf(global::Zalsabex.Broker.Api.FeaturedDecade item)
     {
         return Read((self) => self._backing.IndexOf(item));
     }
 
-    public global::Eldelin.Broker.Api.FeaturedDecade this[int index]
+    public global::Zalsabex.Broker.Api.FeaturedDecade this[int index]
     { 
         get { return Read((self) => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(global::Eldelin.Broker.Api.FeaturedDecade item)
+    public bool Contains(global::Zalsabex.Broker.Api.FeaturedDecade item)
     {
         return Read((self) => self._backing.Contains(item));
     }
@@ -207,11 +207,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedDecade___Pr
 /// Read-only view of the featured tracks list. It follows the same rules as the featured decades
 /// proxy: the list is replaced whole and never changed in place.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy, RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedTrack>, global::System.Collections.Generic.IList<global::Eldelin.Broker.Api.FeaturedTrack>, global::System.Collections.Generic.ICollection<global::Eldelin.Broker.Api.FeaturedTrack>, global::System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.FeaturedTrack>, global::System.Collections.IEnumerable, global::System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy, RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedTrack>, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.FeaturedTrack>, global::System.Collections.Generic.ICollection<global::Zalsabex.Broker.Api.FeaturedTrack>, global::System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.FeaturedTrack>, global::System.Collections.IEnumerable, global::System.IDataSource
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
-    private List<global::Eldelin.Broker.Api.FeaturedTrack> _backing = new List<global::Eldelin.Broker.Api.FeaturedTrack>();
+    private List<global::Zalsabex.Broker.Api.FeaturedTrack> _backing = new List<global::Zalsabex.Broker.Api.FeaturedTrack>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy(IRemotingContext cx, long oid)
     {
@@ -222,7 +222,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy Copy()
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Proxy)MemberwiseClone();
-        _backing = new List<global::Eldelin.Broker.Api.FeaturedTrack>(_backing);
+        _backing = new List<global::Zalsabex.Broker.Api.FeaturedTrack>(_backing);
         return h;
     }
 
@@ -243,10 +243,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         int c2451 = RemotingUtils.ReadInteger(r, ref pos);
-        var buff2452 = new List<global::Eldelin.Broker.Api.FeaturedTrack>(c2451);
+        var buff2452 = new List<global::Zalsabex.Broker.Api.FeaturedTrack>(c2451);
         for (int i = 0; i < c2451; i++)
         {
-            global::Eldelin.Broker.Api.FeaturedTrack v = (global::Eldelin.Broker.Api.FeaturedTrack)_cx.GetObject(r, ref pos);
+            global::Zalsabex.Broker.Api.FeaturedTrack v = (global::Zalsabex.Broker.Api.FeaturedTrack)_cx.GetObject(r, ref pos);
             buff2452.Add(v);
         }
         // The first fill is silent. Later refreshes fire Changed after the swap.
@@ -267,7 +267,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
 
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     event DataSourceChangedDelegate global::System.IDataSource.Changed
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
         get { return false; }
     }
 
-    public void Insert(int index, global::Eldelin.Broker.Api.FeaturedTrack item)
+    public void Insert(int index, global::Zalsabex.Broker.Api.FeaturedTrack item)
     {
         throw new NotSupportedException();
     }
@@ -292,7 +292,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
         throw new NotSupportedException();
     }
 
-    public void Add(global::Eldelin.Broker.Api.FeaturedTrack item)
+    public void Add(global::Zalsabex.Broker.Api.FeaturedTrack item)
     {
         throw new NotSupportedException();
     }
@@ -302,7 +302,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
         throw new NotSupportedException();
     }
 
-    public bool Remove(global::Eldelin.Broker.Api.FeaturedTrack item)
+    public bool Remove(global::Zalsabex.Broker.Api.FeaturedTrack item)
     {
         throw new NotSupportedException();
     }
@@ -310,7 +310,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
     /// <summary>
     /// The copy runs outside Read. That is safe only because a list is replaced, never mutated.
     /// </summary>
-    public void CopyTo(global::Eldelin.Broker.Api.FeaturedTrack[] array, int arrayIndex)
+    public void CopyTo(global::Zalsabex.Broker.Api.FeaturedTrack[] array, int arrayIndex)
     {
         Read((self) => self._backing).CopyTo(array, arrayIndex);
     }
@@ -325,18 +325,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedTrack___Pro
         get { return true; }
     }
 
-    public int IndexOf(global::Eldelin.Broker.Api.FeaturedTrack item)
+    public int IndexOf(global::Zalsabex.Broker.Api.FeaturedTrack item)
     {
         return Read((self) => self._backing.IndexOf(item));
     }
 
-    public global::Eldelin.Broker.Api.FeaturedTrack this[int index]
+    public global::Zalsabex.Broker.Api.FeaturedTrack this[int index]
     { 
         get { return Read((self) => self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(global::Eldelin.Broker.Api.FeaturedTrack item)
+    public bool Contains(global::Zalsabex.Broker.Api.FeaturedTrack item)
     {
         return Read((self) => self._backing.Contains(item));
     }

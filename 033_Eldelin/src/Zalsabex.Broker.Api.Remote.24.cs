@@ -4,9 +4,12 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy, RemotingThread>, IReferenceTypeProxy, System.IDataSource, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumBrowserItem>, IList<Eldelin.Broker.Api.AlbumBrowserItem>, ICollection<Eldelin.Broker.Api.AlbumBrowserItem>, IEnumerable<Eldelin.Broker.Api.AlbumBrowserItem> {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy, RemotingThread>, IReferenceTypeProxy, System.IDataSource, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumBrowserItem>, IList<Zalsabex.Broker.Api.AlbumBrowserItem>, ICollection<Zalsabex.Broker.Api.AlbumBrowserItem>, IEnumerable<Zalsabex.Broker.Api.AlbumBrowserItem> {
   internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy(IRemotingContext cx, long oid) {
     _cx=cx;
     _oid=oid;
@@ -14,11 +17,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
 
   readonly IRemotingContext _cx;
   readonly long _oid;
-  List<Eldelin.Broker.Api.AlbumBrowserItem> _backing=new List<Eldelin.Broker.Api.AlbumBrowserItem>();
+  List<Zalsabex.Broker.Api.AlbumBrowserItem> _backing=new List<Zalsabex.Broker.Api.AlbumBrowserItem>();
 
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy Copy() {
     var that=(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___Proxy)this.MemberwiseClone();
-    _backing=new List<Eldelin.Broker.Api.AlbumBrowserItem>(_backing);
+    _backing=new List<Zalsabex.Broker.Api.AlbumBrowserItem>(_backing);
     return that;
   }
 
@@ -42,9 +45,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
     var k=RemotingUtils.ReadInteger(r, ref pos);
     // The new list is filled completely before it replaces _backing. Readers therefore see either
     // the old items or the new ones, never a partly filled list.
-    var t=new List<Eldelin.Broker.Api.AlbumBrowserItem>(k);
+    var t=new List<Zalsabex.Broker.Api.AlbumBrowserItem>(k);
     for (var j=0;j<k;j++) {
-      var v=(Eldelin.Broker.Api.AlbumBrowserItem)_cx.GetObject(r, ref pos);
+      var v=(Zalsabex.Broker.Api.AlbumBrowserItem)_cx.GetObject(r, ref pos);
       t. Add(v);
     }
     // The first load only stores the list. It skips the barrier and raises no Changed event.
@@ -92,23 +95,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
   /// The mirror only changes through Populate. Every mutator throws, which matches IsReadOnly
   /// returning true.
   /// </summary>
-  public void Insert(int index, Eldelin.Broker.Api.AlbumBrowserItem item) {
+  public void Insert(int index, Zalsabex.Broker.Api.AlbumBrowserItem item) {
     throw new System.NotSupportedException();
   }
   public void RemoveAt(int index) {
     throw new System.NotSupportedException();
   }
-  public void Add(Eldelin.Broker.Api.AlbumBrowserItem item) {
+  public void Add(Zalsabex.Broker.Api.AlbumBrowserItem item) {
     throw new System.NotSupportedException();
   }
   public void Clear() {
     throw new System.NotSupportedException();
   }
-  public bool Remove(Eldelin.Broker.Api.AlbumBrowserItem item) {
+  public bool Remove(Zalsabex.Broker.Api.AlbumBrowserItem item) {
     throw new System.NotSupportedException();
   }
 
-  public void CopyTo(Eldelin.Broker.Api.AlbumBrowserItem[] array, int arrayIndex) {
+  public void CopyTo(Zalsabex.Broker.Api.AlbumBrowserItem[] array, int arrayIndex) {
     Read(self=>self._backing).CopyTo(array,arrayIndex);
   }
   public int Count {
@@ -122,10 +125,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
     }
   }
 
-  public int IndexOf(Eldelin.Broker.Api.AlbumBrowserItem item) {
+  public int IndexOf(Zalsabex.Broker.Api.AlbumBrowserItem item) {
     return Read(self=>self._backing.IndexOf(item));
   }
-  public Eldelin.Broker.Api.AlbumBrowserItem this[int index] {
+  public Zalsabex.Broker.Api.AlbumBrowserItem this[int index] {
     get{
       return Read(self=>self._backing[index]);
     }
@@ -133,14 +136,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
       throw new System.NotSupportedException();
     }
   }
-  public bool Contains(Eldelin.Broker.Api.AlbumBrowserItem item) {
+  public bool Contains(Zalsabex.Broker.Api.AlbumBrowserItem item) {
     return Read(self=>self._backing.Contains(item));
   }
   /// <summary>
   /// This enumerates the list that was current when the call was made. Populate replaces _backing
   /// rather than changing it, so a later reload does not disturb an enumeration already running.
   /// </summary>
-  public IEnumerator<Eldelin.Broker.Api.AlbumBrowserItem> GetEnumerator(){
+  public IEnumerator<Zalsabex.Broker.Api.AlbumBrowserItem> GetEnumerator(){
     return Read(self=>self._backing).GetEnumerator();
   }
   IEnumerator IEnumerable.GetEnumerator(){
@@ -177,7 +180,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
 /// This is the same mirror as above, holding performer album groups. The same rules apply to its
 /// reload, its reads and the rejected edits.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy, RemotingThread>, IReferenceTypeProxy, System.IDataSource, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerAlbumsGroup>, IList<Eldelin.Broker.Api.PerformerAlbumsGroup>, ICollection<Eldelin.Broker.Api.PerformerAlbumsGroup>, IEnumerable<Eldelin.Broker.Api.PerformerAlbumsGroup> {
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy, RemotingThread>, IReferenceTypeProxy, System.IDataSource, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerAlbumsGroup>, IList<Zalsabex.Broker.Api.PerformerAlbumsGroup>, ICollection<Zalsabex.Broker.Api.PerformerAlbumsGroup>, IEnumerable<Zalsabex.Broker.Api.PerformerAlbumsGroup> {
   internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy(IRemotingContext cx, long oid) {
     _cx=cx;
     _oid=oid;
@@ -185,11 +188,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
 
   readonly IRemotingContext _cx;
   readonly long _oid;
-  List<Eldelin.Broker.Api.PerformerAlbumsGroup> _backing=new List<Eldelin.Broker.Api.PerformerAlbumsGroup>();
+  List<Zalsabex.Broker.Api.PerformerAlbumsGroup> _backing=new List<Zalsabex.Broker.Api.PerformerAlbumsGroup>();
 
   protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy Copy() {
     var that=(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGroup___Proxy)this.MemberwiseClone();
-    _backing=new List<Eldelin.Broker.Api.PerformerAlbumsGroup>(_backing);
+    _backing=new List<Zalsabex.Broker.Api.PerformerAlbumsGroup>(_backing);
     return that;
   }
 
@@ -210,9 +213,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
   /// </summary>
   internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
     var k=RemotingUtils.ReadInteger(r, ref pos);
-    var t=new List<Eldelin.Broker.Api.PerformerAlbumsGroup>(k);
+    var t=new List<Zalsabex.Broker.Api.PerformerAlbumsGroup>(k);
     for (var j=0;j<k;j++) {
-      var v=(Eldelin.Broker.Api.PerformerAlbumsGroup)_cx.GetObject(r, ref pos);
+      var v=(Zalsabex.Broker.Api.PerformerAlbumsGroup)_cx.GetObject(r, ref pos);
       t. Add(v);
     }
     if (initial) {
@@ -245,23 +248,23 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
       return false;
     }
   }
-  public void Insert(int index, Eldelin.Broker.Api.PerformerAlbumsGroup item) {
+  public void Insert(int index, Zalsabex.Broker.Api.PerformerAlbumsGroup item) {
     throw new System.NotSupportedException();
   }
   public void RemoveAt(int index) {
     throw new System.NotSupportedException();
   }
-  public void Add(Eldelin.Broker.Api.PerformerAlbumsGroup item) {
+  public void Add(Zalsabex.Broker.Api.PerformerAlbumsGroup item) {
     throw new System.NotSupportedException();
   }
   public void Clear() {
     throw new System.NotSupportedException();
   }
-  public bool Remove(Eldelin.Broker.Api.PerformerAlbumsGroup item) {
+  public bool Remove(Zalsabex.Broker.Api.PerformerAlbumsGroup item) {
     throw new System.NotSupportedException();
   }
 
-  public void CopyTo(Eldelin.Broker.Api.PerformerAlbumsGroup[] array, int arrayIndex) {
+  public void CopyTo(Zalsabex.Broker.Api.PerformerAlbumsGroup[] array, int arrayIndex) {
     Read(self=>self._backing).CopyTo(array,arrayIndex);
   }
   public int Count {
@@ -275,10 +278,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
     }
   }
 
-  public int IndexOf(Eldelin.Broker.Api.PerformerAlbumsGroup item) {
+  public int IndexOf(Zalsabex.Broker.Api.PerformerAlbumsGroup item) {
     return Read(self=>self._backing.IndexOf(item));
   }
-  public Eldelin.Broker.Api.PerformerAlbumsGroup this[int index] {
+  public Zalsabex.Broker.Api.PerformerAlbumsGroup this[int index] {
     get{
       return Read(self=>self._backing[index]);
     }
@@ -286,14 +289,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
       throw new System.NotSupportedException();
     }
   }
-  public bool Contains(Eldelin.Broker.Api.PerformerAlbumsGroup item) {
+  public bool Contains(Zalsabex.Broker.Api.PerformerAlbumsGroup item) {
     return Read(self=>self._backing.Contains(item));
   }
   /// <summary>
   /// This enumerates the list that was current at the time of the call. A later reload does not
   /// affect it.
   /// </summary>
-  public IEnumerator<Eldelin.Broker.Api.PerformerAlbumsGroup> GetEnumerator(){
+  public IEnumerator<Zalsabex.Broker.Api.PerformerAlbumsGroup> GetEnumerator(){
     return Read(self=>self._backing).GetEnumerator();
   }
   IEnumerator IEnumerable.GetEnumerator(){

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 #region Proxies
@@ -15,12 +18,12 @@ using Eldelin.Concurrency;
 /// the values cached by Populate and make no server call. GetCriteria and GetImages are the only
 /// members that go to the server.
 /// </summary>
-public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api_SmartTag_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SmartTag, Eldelin.Broker.Api.Tag, Eldelin.Broker.Api.TagLite, Eldelin.Broker.Api.TagBase, Eldelin.Broker.Api.SmartTagLite {
+public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api_SmartTag_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SmartTag, Zalsabex.Broker.Api.Tag, Zalsabex.Broker.Api.TagLite, Zalsabex.Broker.Api.TagBase, Zalsabex.Broker.Api.SmartTagLite {
     private readonly IRemotingContext _cx;
     private readonly long             _oid;
 
-    private static Event<Action<Eldelin.Broker.Api.Tag>>        Eldelin_Broker_Api_Tag_DeletedEvent        = new Event<Action<Eldelin.Broker.Api.Tag>>();
-    private static Event<Action<Eldelin.Broker.Api.TagLite>>    Eldelin_Broker_Api_TagLite_ChangedEvent    = new Event<Action<Eldelin.Broker.Api.TagLite>>();
+    private static Event<Action<Zalsabex.Broker.Api.Tag>>        Eldelin_Broker_Api_Tag_DeletedEvent        = new Event<Action<Zalsabex.Broker.Api.Tag>>();
+    private static Event<Action<Zalsabex.Broker.Api.TagLite>>    Eldelin_Broker_Api_TagLite_ChangedEvent    = new Event<Action<Zalsabex.Broker.Api.TagLite>>();
 
 
     /// <summary>
@@ -45,13 +48,13 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
     long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     string _backing__Eldelin_Broker_Api_SmartTag_criteriatype;
-    Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Tag_image;
+    Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Tag_image;
     string _backing__Eldelin_Broker_Api_Tag_description;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> _backing__Eldelin_Broker_Api_Tag_sampleimages;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> _backing__Eldelin_Broker_Api_Tag_sampleimages;
     string _backing__Eldelin_Broker_Api_TagLite_filterkey;
     string _backing__Eldelin_Broker_Api_TagLite_sortkey;
     string _backing__Eldelin_Broker_Api_TagLite_name;
-    Eldelin.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;
+    Zalsabex.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;
     string _backing__Eldelin_Broker_Api_TagLite_type;
     string _backing__Eldelin_Broker_Api_TagLite_subtype;
     bool _backing__Eldelin_Broker_Api_TagLite_isreadonly;
@@ -59,9 +62,9 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
     bool _backing__Eldelin_Broker_Api_TagLite_isavailable;
     DateTime _backing__Eldelin_Broker_Api_TagLite_createdtime;
     DateTime _backing__Eldelin_Broker_Api_TagLite_modifiedtime;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;
     Sooid _backing__Eldelin_Broker_Api_TagBase_tagid;
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;
 
     /// <summary>
     /// Clears every cached property to its default. Populate calls this before applying an update,
@@ -95,7 +98,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
     /// initial is false this is an update: the cached state is cleared first and Changed fires at
     /// the end. When initial is true no event fires.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         // On an update, WriteBarrier runs before Reset so the clearing and re-filling go through
         // the shared-object write path. Any field missing from the update keeps its Reset default
         // (null, false, or default DateTime) rather than its old value.
@@ -116,7 +119,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                 break;
             }
             case 2: {
-                _backing__Eldelin_Broker_Api_Tag_image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Tag_image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                 break;
             }
             case 3: {
@@ -124,7 +127,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                 break;
             }
             case 4: {
-                _backing__Eldelin_Broker_Api_Tag_sampleimages = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Tag_sampleimages = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 5: {
@@ -140,7 +143,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                 break;
             }
             case 8: {
-                _backing__Eldelin_Broker_Api_TagLite_profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TagLite_profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 break;
             }
             case 9: {
@@ -172,7 +175,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                 break;
             }
             case 16: {
-                _backing__Eldelin_Broker_Api_TagLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TagLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
                 break;
             }
             case 17: {
@@ -180,7 +183,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                 break;
             }
             case 18: {
-                _backing__Eldelin_Broker_Api_TagBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_TagBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                 break;
             }
             // Properties this proxy does not store are still consumed through the mapping, so pos
@@ -194,7 +197,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
         // Changed is raised only after every property is read, so handlers see the complete new
         // state.
         if (!initial) {
-            FireEvent<Action<Eldelin.Broker.Api.TagLite>>(Eldelin_Broker_Api_TagLite_ChangedEvent, (Action<Eldelin.Broker.Api.TagLite> h) => h((Eldelin.Broker.Api.TagLite)this));
+            FireEvent<Action<Zalsabex.Broker.Api.TagLite>>(Eldelin_Broker_Api_TagLite_ChangedEvent, (Action<Zalsabex.Broker.Api.TagLite> h) => h((Zalsabex.Broker.Api.TagLite)this));
         }
     }
     /// <summary>
@@ -204,30 +207,30 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
         switch (eid) {
         case 160: {
-            FireEvent<Action<Eldelin.Broker.Api.Tag>>(Eldelin_Broker_Api_Tag_DeletedEvent, (Action<Eldelin.Broker.Api.Tag> h) => h((Eldelin.Broker.Api.Tag)this));
+            FireEvent<Action<Zalsabex.Broker.Api.Tag>>(Eldelin_Broker_Api_Tag_DeletedEvent, (Action<Zalsabex.Broker.Api.Tag> h) => h((Zalsabex.Broker.Api.Tag)this));
             return;
         }
         }
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
     /// <summary>
     /// Subscriptions are stored in the event object held by this class. The handler receives this
     /// proxy, typed as the tag interface.
     /// </summary>
-    event Action<Eldelin.Broker.Api.Tag> Eldelin.Broker.Api.Tag.Deleted {
-        add { AddHandler<Action<Eldelin.Broker.Api.Tag>>(Eldelin_Broker_Api_Tag_DeletedEvent, value); }
-        remove { RemoveHandler<Action<Eldelin.Broker.Api.Tag>>(Eldelin_Broker_Api_Tag_DeletedEvent, value); }
+    event Action<Zalsabex.Broker.Api.Tag> Zalsabex.Broker.Api.Tag.Deleted {
+        add { AddHandler<Action<Zalsabex.Broker.Api.Tag>>(Eldelin_Broker_Api_Tag_DeletedEvent, value); }
+        remove { RemoveHandler<Action<Zalsabex.Broker.Api.Tag>>(Eldelin_Broker_Api_Tag_DeletedEvent, value); }
     }
-    event Action<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TagLite.Changed {
-        add { AddHandler<Action<Eldelin.Broker.Api.TagLite>>(Eldelin_Broker_Api_TagLite_ChangedEvent, value); }
-        remove { RemoveHandler<Action<Eldelin.Broker.Api.TagLite>>(Eldelin_Broker_Api_TagLite_ChangedEvent, value); }
+    event Action<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TagLite.Changed {
+        add { AddHandler<Action<Zalsabex.Broker.Api.TagLite>>(Eldelin_Broker_Api_TagLite_ChangedEvent, value); }
+        remove { RemoveHandler<Action<Zalsabex.Broker.Api.TagLite>>(Eldelin_Broker_Api_TagLite_ChangedEvent, value); }
     }
     /// <summary>
     /// Asks the server for this tag's criteria as remote method 855, with an empty argument buffer.
     /// The callback is posted back on the client context and is skipped when it is null. A failed
     /// call is passed on as a failed result rather than thrown.
     /// </summary>
-    void Eldelin.Broker.Api.SmartTag.GetCriteria(Base.ResultCallback<Eldelin.Broker.Api.SmartTagCriteria> cb_result) {
+    void Zalsabex.Broker.Api.SmartTag.GetCriteria(Base.ResultCallback<Zalsabex.Broker.Api.SmartTagCriteria> cb_result) {
         Post((ClientContext clientcx) => {
             using (var w = new MemoryStream())
             {
@@ -236,12 +239,12 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                     if (result.IsSuccess) {
                         var r = 0;
                         var b = result.Value;
-                        var ret = (Eldelin.Broker.Api.SmartTagCriteria)_cx.GetObject(b, ref r);
+                        var ret = (Zalsabex.Broker.Api.SmartTagCriteria)_cx.GetObject(b, ref r);
                         // Both outcomes are delivered through clientcx.Post, so cb_result runs on
                         // the client context and never on the remoting thread.
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.SmartTagCriteria>(ret)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.SmartTagCriteria>(ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.SmartTagCriteria>((Base.Result)result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.SmartTagCriteria>((Base.Result)result)));
                     }
                 });
             }
@@ -251,7 +254,7 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
     /// Asks the server for up to max_count sample images as remote method 856. The only argument is
     /// max_count, written as an integer.
     /// </summary>
-    void Eldelin.Broker.Api.Tag.GetImages(int max_count, Base.ResultCallback<IList<Eldelin.Broker.Api.Image>> cb_result) {
+    void Zalsabex.Broker.Api.Tag.GetImages(int max_count, Base.ResultCallback<IList<Zalsabex.Broker.Api.Image>> cb_result) {
         Post((ClientContext clientcx) => {
             using (var w = new MemoryStream())
             {
@@ -265,14 +268,14 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
                         RemotingUtils.ReadInteger(b, ref r);
                         var ret_count = RemotingUtils.ReadInteger(b, ref r);
                         // A count of 0 yields an empty list and still counts as success.
-                        IList<Eldelin.Broker.Api.Image> ret = new List<Eldelin.Broker.Api.Image>(ret_count);
+                        IList<Zalsabex.Broker.Api.Image> ret = new List<Zalsabex.Broker.Api.Image>(ret_count);
                         for (int i = 0; i < ret_count; i++) {
-                            var image = (Eldelin.Broker.Api.Image)_cx.GetObject(b, ref r);
+                            var image = (Zalsabex.Broker.Api.Image)_cx.GetObject(b, ref r);
                             ret.Add(image);
                         }
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Eldelin.Broker.Api.Image>>(ret)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.Image>>(ret)));
                     } else {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Eldelin.Broker.Api.Image>>((Base.Result)result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.Image>>((Base.Result)result)));
                     }
                 });
             }
@@ -282,59 +285,59 @@ public class Eldelin_Broker_Api_SmartTag_Proxy : SharedObject<Eldelin_Broker_Api
     /// Each getter reads through the shared-object Read path, so the value comes from the state
     /// produced by the latest Populate.
     /// </summary>
-    string Eldelin.Broker.Api.SmartTag.CriteriaType { get {
+    string Zalsabex.Broker.Api.SmartTag.CriteriaType { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_SmartTag_criteriatype);
     } }
-    Eldelin.Broker.Api.Image Eldelin.Broker.Api.Tag.Image { get {
-        return Read<Eldelin.Broker.Api.Image>(self => self._backing__Eldelin_Broker_Api_Tag_image);
+    Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.Tag.Image { get {
+        return Read<Zalsabex.Broker.Api.Image>(self => self._backing__Eldelin_Broker_Api_Tag_image);
     } }
-    string Eldelin.Broker.Api.Tag.Description { get {
+    string Zalsabex.Broker.Api.Tag.Description { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_Tag_description);
     } }
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> Eldelin.Broker.Api.Tag.SampleImages { get {
-        return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>>(self => self._backing__Eldelin_Broker_Api_Tag_sampleimages);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> Zalsabex.Broker.Api.Tag.SampleImages { get {
+        return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>(self => self._backing__Eldelin_Broker_Api_Tag_sampleimages);
     } }
-    string Eldelin.Broker.Api.TagLite.FilterKey { get {
+    string Zalsabex.Broker.Api.TagLite.FilterKey { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_TagLite_filterkey);
     } }
-    string Eldelin.Broker.Api.TagLite.SortKey { get {
+    string Zalsabex.Broker.Api.TagLite.SortKey { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_TagLite_sortkey);
     } }
-    string Eldelin.Broker.Api.TagLite.Name { get {
+    string Zalsabex.Broker.Api.TagLite.Name { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_TagLite_name);
     } }
-    Eldelin.Broker.Api.Profile Eldelin.Broker.Api.TagLite.Profile { get {
-        return Read<Eldelin.Broker.Api.Profile>(self => self._backing__Eldelin_Broker_Api_TagLite_profile);
+    Zalsabex.Broker.Api.Profile Zalsabex.Broker.Api.TagLite.Profile { get {
+        return Read<Zalsabex.Broker.Api.Profile>(self => self._backing__Eldelin_Broker_Api_TagLite_profile);
     } }
-    string Eldelin.Broker.Api.TagLite.Type { get {
+    string Zalsabex.Broker.Api.TagLite.Type { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_TagLite_type);
     } }
-    string Eldelin.Broker.Api.TagLite.Subtype { get {
+    string Zalsabex.Broker.Api.TagLite.Subtype { get {
         return Read<string>(self => self._backing__Eldelin_Broker_Api_TagLite_subtype);
     } }
-    bool Eldelin.Broker.Api.TagLite.IsReadOnly { get {
+    bool Zalsabex.Broker.Api.TagLite.IsReadOnly { get {
         return Read<bool>(self => self._backing__Eldelin_Broker_Api_TagLite_isreadonly);
     } }
-    bool Eldelin.Broker.Api.TagLite.IsDeletable { get {
+    bool Zalsabex.Broker.Api.TagLite.IsDeletable { get {
         return Read<bool>(self => self._backing__Eldelin_Broker_Api_TagLite_isdeletable);
     } }
-    bool Eldelin.Broker.Api.TagLite.IsAvailable { get {
+    bool Zalsabex.Broker.Api.TagLite.IsAvailable { get {
         return Read<bool>(self => self._backing__Eldelin_Broker_Api_TagLite_isavailable);
     } }
-    DateTime Eldelin.Broker.Api.TagLite.CreatedTime { get {
+    DateTime Zalsabex.Broker.Api.TagLite.CreatedTime { get {
         return Read<DateTime>(self => self._backing__Eldelin_Broker_Api_TagLite_createdtime);
     } }
-    DateTime Eldelin.Broker.Api.TagLite.ModifiedTime { get {
+    DateTime Zalsabex.Broker.Api.TagLite.ModifiedTime { get {
         return Read<DateTime>(self => self._backing__Eldelin_Broker_Api_TagLite_modifiedtime);
     } }
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TagLite.Tags { get {
-        return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>>(self => self._backing__Eldelin_Broker_Api_TagLite_tags);
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TagLite.Tags { get {
+        return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>>(self => self._backing__Eldelin_Broker_Api_TagLite_tags);
     } }
-    Sooid Eldelin.Broker.Api.TagBase.TagId { get {
+    Sooid Zalsabex.Broker.Api.TagBase.TagId { get {
         return Read<Sooid>(self => self._backing__Eldelin_Broker_Api_TagBase_tagid);
     } }
-    Eldelin.Broker.Api.Broker Eldelin.Broker.Api.TagBase.Broker { get {
-        return Read<Eldelin.Broker.Api.Broker>(self => self._backing__Eldelin_Broker_Api_TagBase_broker);
+    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.TagBase.Broker { get {
+        return Read<Zalsabex.Broker.Api.Broker>(self => self._backing__Eldelin_Broker_Api_TagBase_broker);
     } }
 }
 #endregion

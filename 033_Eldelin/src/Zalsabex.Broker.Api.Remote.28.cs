@@ -1,9 +1,12 @@
 using System;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 /// <summary>
@@ -61,7 +64,7 @@ public class Eldelin_Broker_Api_Mix_Proxy : SharedObject<Eldelin_Broker_Api_Mix_
 	PerformerMixDescription _backing__Eldelin_Broker_Api_Mix_performermixdescription;
 	GenreMixDescription _backing__Eldelin_Broker_Api_Mix_genremixdescription;
 	Sooid _backing__Eldelin_Broker_Api_MixBase_mixid;
-	Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_MixBase_broker;
+	Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_MixBase_broker;
 	internal void Reset() {
 		this._backing__Eldelin_Broker_Api_Mix_descriptiontype= null;
 		this._backing__Eldelin_Broker_Api_Mix_performermixdescription= null;
@@ -87,7 +90,7 @@ this._backing__Eldelin_Broker_Api_Mix_genremixdescription= (GenreMixDescription)
 case 4: 
 this._backing__Eldelin_Broker_Api_MixBase_mixid= RemotingUtils.ReadSooid(r, ref pos); break;
 case 5: 
-this._backing__Eldelin_Broker_Api_MixBase_broker= (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos); break;
+this._backing__Eldelin_Broker_Api_MixBase_broker= (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos); break;
 default: p.Skip(r, ref pos); break;
 			}
 		}
@@ -106,8 +109,8 @@ default: p.Skip(r, ref pos); break;
 	/// The event key is static and shared by all Mix proxies; handlers are stored per instance
 	/// through AddHandler.
 	/// </summary>
-	static Event<Action<Eldelin.Broker.Api.Mix>> Eldelin_Broker_Api_Mix_ChangedEvent = new Event<Action<Eldelin.Broker.Api.Mix>>();
-	event Action<Eldelin.Broker.Api.Mix> Mix.Changed {
+	static Event<Action<Zalsabex.Broker.Api.Mix>> Eldelin_Broker_Api_Mix_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Mix>>();
+	event Action<Zalsabex.Broker.Api.Mix> Mix.Changed {
 		add { AddHandler(Eldelin_Broker_Api_Mix_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_Mix_ChangedEvent, value); }
 	}
@@ -139,19 +142,19 @@ default: p.Skip(r, ref pos); break;
 	PerformerMixDescription Mix.PerformerMixDescription { get { return Read(self => self._backing__Eldelin_Broker_Api_Mix_performermixdescription); } }
 	GenreMixDescription Mix.GenreMixDescription { get { return Read(self => self._backing__Eldelin_Broker_Api_Mix_genremixdescription); } }
 	Sooid MixBase.MixId { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_mixid); } }
-	Eldelin.Broker.Api.Broker MixBase.Broker { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_broker); } }
+	Zalsabex.Broker.Api.Broker MixBase.Broker { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_broker); } }
 }
 /// <summary>
 /// Proxy for a plain MixBase, holding only its id and owning broker.
 /// </summary>
-public class Eldelin_Broker_Api_MixBase_Proxy : SharedObject<Eldelin_Broker_Api_MixBase_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.MixBase {
+public class Eldelin_Broker_Api_MixBase_Proxy : SharedObject<Eldelin_Broker_Api_MixBase_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.MixBase {
 	readonly IRemotingContext _cx; readonly long _oid;
 	internal Eldelin_Broker_Api_MixBase_Proxy(IRemotingContext cx, long oid) { _cx=cx; _oid=oid; }
 	protected override Eldelin_Broker_Api_MixBase_Proxy Copy() { var c=(Eldelin_Broker_Api_MixBase_Proxy)MemberwiseClone(); return c; }
 	IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
 	long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 	Sooid _backing__Eldelin_Broker_Api_MixBase_mixid;
-	Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_MixBase_broker;
+	Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_MixBase_broker;
 	internal void Reset() {
 		this._backing__Eldelin_Broker_Api_MixBase_mixid= default(Sooid);
 		this._backing__Eldelin_Broker_Api_MixBase_broker= null;
@@ -165,7 +168,7 @@ public class Eldelin_Broker_Api_MixBase_Proxy : SharedObject<Eldelin_Broker_Api_
 case 1: 
 this._backing__Eldelin_Broker_Api_MixBase_mixid= RemotingUtils.ReadSooid(r, ref pos); break;
 case 2: 
-this._backing__Eldelin_Broker_Api_MixBase_broker= (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos); break;
+this._backing__Eldelin_Broker_Api_MixBase_broker= (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos); break;
 default: p.Skip(r, ref pos); break;
 			}
 		}
@@ -177,6 +180,6 @@ default: p.Skip(r, ref pos); break;
 		default: throw new MissingEventException("unknown event id: "+eid);
 		}
 	}
-	Sooid Eldelin.Broker.Api.MixBase.MixId { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_mixid); } }
-	Eldelin.Broker.Api.Broker Eldelin.Broker.Api.MixBase.Broker { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_broker); } }
+	Sooid Zalsabex.Broker.Api.MixBase.MixId { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_mixid); } }
+	Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.MixBase.Broker { get { return Read(self => self._backing__Eldelin_Broker_Api_MixBase_broker); } }
 }

@@ -1,8 +1,11 @@
 using Base;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using System.Linq;
@@ -25,9 +28,9 @@ public class Eldelin_Broker_Api_OHDVendor_Proxy : SharedObject<Eldelin_Broker_Ap
 	string _backing__Eldelin_Broker_Api_OHDVendor_name;
 	string _backing__Eldelin_Broker_Api_OHDVendor_officialname;
 	string _backing__Eldelin_Broker_Api_OHDVendor_blurb;
-	Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_OHDVendor_logo;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct> _backing__Eldelin_Broker_Api_OHDVendor_products;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDPreset> _backing__Eldelin_Broker_Api_OHDVendor_allpresets;
+	Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_OHDVendor_logo;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct> _backing__Eldelin_Broker_Api_OHDVendor_products;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDPreset> _backing__Eldelin_Broker_Api_OHDVendor_allpresets;
 	/// <summary>
 	/// Leaves the context and object id intact; only the mirrored properties are cleared.
 	/// </summary>
@@ -67,13 +70,13 @@ public class Eldelin_Broker_Api_OHDVendor_Proxy : SharedObject<Eldelin_Broker_Ap
 					_backing__Eldelin_Broker_Api_OHDVendor_blurb = RemotingUtils.ReadString(r, ref pos);
 					break;
 				case 5:
-					_backing__Eldelin_Broker_Api_OHDVendor_logo = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_OHDVendor_logo = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
 					break;
 				case 6:
-					_backing__Eldelin_Broker_Api_OHDVendor_products = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct>) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_OHDVendor_products = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct>) _cx.GetObject(r, ref pos);
 					break;
 				case 7:
-					_backing__Eldelin_Broker_Api_OHDVendor_allpresets = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDPreset>) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_OHDVendor_allpresets = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDPreset>) _cx.GetObject(r, ref pos);
 					break;
 				default:
 					p.Skip(r, ref pos);
@@ -101,9 +104,9 @@ public class Eldelin_Broker_Api_OHDVendor_Proxy : SharedObject<Eldelin_Broker_Ap
 	string OHDVendor.Name { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_name); } }
 	string OHDVendor.OfficialName { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_officialname); } }
 	string OHDVendor.Blurb { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_blurb); } }
-	Eldelin.Broker.Api.Image OHDVendor.Logo { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_logo); } }
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct> OHDVendor.Products { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_products); } }
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDPreset> OHDVendor.AllPresets { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_allpresets); } }
+	Zalsabex.Broker.Api.Image OHDVendor.Logo { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_logo); } }
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct> OHDVendor.Products { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_products); } }
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDPreset> OHDVendor.AllPresets { get { return Read(t => t._backing__Eldelin_Broker_Api_OHDVendor_allpresets); } }
 }
 
 /// <summary>
@@ -120,10 +123,10 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Proxy : SharedObject<Eldelin_Bro
 	}
 	IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
 	long IReferenceTypeProxy.ObjectId { get { return _oid; } }
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDVendor> _backing__Eldelin_Broker_Api_HeadphoneEqItem_vendors;
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct> _backing__Eldelin_Broker_Api_HeadphoneEqItem_products;
-	Eldelin.Broker.Api.OHDPreset _backing__Eldelin_Broker_Api_HeadphoneEqItem_selectedpreset;
-	Eldelin.Broker.Api.OHDPreset _backing__Eldelin_Broker_Api_HeadphoneEqItem_updatedpreset;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDVendor> _backing__Eldelin_Broker_Api_HeadphoneEqItem_vendors;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct> _backing__Eldelin_Broker_Api_HeadphoneEqItem_products;
+	Zalsabex.Broker.Api.OHDPreset _backing__Eldelin_Broker_Api_HeadphoneEqItem_selectedpreset;
+	Zalsabex.Broker.Api.OHDPreset _backing__Eldelin_Broker_Api_HeadphoneEqItem_updatedpreset;
 	string _backing__Eldelin_Broker_Api_HeadphoneEqItem_baseurl;
 	string _backing__Eldelin_Broker_Api_HeadphoneEqItem_customurl;
 	string _backing__Eldelin_Broker_Api_HeadphoneEqItem_loadstatus;
@@ -150,16 +153,16 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Proxy : SharedObject<Eldelin_Bro
 			PropertyMapping p = props[t];
 			switch(p.LocalId) {
 				case 1:
-					_backing__Eldelin_Broker_Api_HeadphoneEqItem_vendors = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDVendor>) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_HeadphoneEqItem_vendors = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDVendor>) _cx.GetObject(r, ref pos);
 					break;
 				case 2:
-					_backing__Eldelin_Broker_Api_HeadphoneEqItem_products = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct>) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_HeadphoneEqItem_products = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct>) _cx.GetObject(r, ref pos);
 					break;
 				case 3:
-					_backing__Eldelin_Broker_Api_HeadphoneEqItem_selectedpreset = (Eldelin.Broker.Api.OHDPreset) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_HeadphoneEqItem_selectedpreset = (Zalsabex.Broker.Api.OHDPreset) _cx.GetObject(r, ref pos);
 					break;
 				case 4:
-					_backing__Eldelin_Broker_Api_HeadphoneEqItem_updatedpreset = (Eldelin.Broker.Api.OHDPreset) _cx.GetObject(r, ref pos);
+					_backing__Eldelin_Broker_Api_HeadphoneEqItem_updatedpreset = (Zalsabex.Broker.Api.OHDPreset) _cx.GetObject(r, ref pos);
 					break;
 				case 5:
 					_backing__Eldelin_Broker_Api_HeadphoneEqItem_baseurl = RemotingUtils.ReadString(r, ref pos);
@@ -206,7 +209,7 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Proxy : SharedObject<Eldelin_Bro
 	/// The preset is written as an object reference, then sent with method id 432. The call is made
 	/// from the remoting thread and the result is posted back to the caller's context.
 	/// </summary>
-	void HeadphoneEqItem.SetPreset(Eldelin.Broker.Api.OHDPreset preset, ResultCallback cb_result) {
+	void HeadphoneEqItem.SetPreset(Zalsabex.Broker.Api.OHDPreset preset, ResultCallback cb_result) {
 		Post(clientcx => {
 			using(MemoryStream ms = new MemoryStream()) {
 				_cx.PutObject(preset, ms, false);
@@ -272,10 +275,10 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Proxy : SharedObject<Eldelin_Bro
 	/// <summary>
 	/// Any of these may be null until the server has sent that property.
 	/// </summary>
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDVendor> HeadphoneEqItem.Vendors { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_vendors); } }
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct> HeadphoneEqItem.Products { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_products); } }
-	Eldelin.Broker.Api.OHDPreset HeadphoneEqItem.SelectedPreset { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_selectedpreset); } }
-	Eldelin.Broker.Api.OHDPreset HeadphoneEqItem.UpdatedPreset { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_updatedpreset); } }
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDVendor> HeadphoneEqItem.Vendors { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_vendors); } }
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct> HeadphoneEqItem.Products { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_products); } }
+	Zalsabex.Broker.Api.OHDPreset HeadphoneEqItem.SelectedPreset { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_selectedpreset); } }
+	Zalsabex.Broker.Api.OHDPreset HeadphoneEqItem.UpdatedPreset { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_updatedpreset); } }
 	string HeadphoneEqItem.BaseUrl { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_baseurl); } }
 	string HeadphoneEqItem.CustomUrl { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_customurl); } }
 	string HeadphoneEqItem.LoadStatus { get { return Read(t => t._backing__Eldelin_Broker_Api_HeadphoneEqItem_loadstatus); } }

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using IO = System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_DspConfig_Proxy : SharedObject<Eldelin_Broker_Api_DspConfig_Proxy,RemotingThread>, IReferenceTypeProxy, DspConfig {
 	private readonly IRemotingContext _cx;

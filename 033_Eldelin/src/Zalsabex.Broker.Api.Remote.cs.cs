@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-public class Eldelin_Broker_Api_ExplicitTag_Proxy : SharedObject<Eldelin_Broker_Api_ExplicitTag_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.ExplicitTag, Tag, TagLite, TagBase, ExplicitTagLite {//AUTO
+public class Eldelin_Broker_Api_ExplicitTag_Proxy : SharedObject<Eldelin_Broker_Api_ExplicitTag_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.ExplicitTag, Tag, TagLite, TagBase, ExplicitTagLite {//AUTO
 
 /// <summary>
 /// Context used to decode objects, send calls and identify this proxy.
@@ -16,13 +19,13 @@ private readonly IRemotingContext _cx;//AUTO
 /// </summary>
 private readonly long _oid;//AUTO
 private int _backing__Eldelin_Broker_Api_ExplicitTag_itemcount;//AUTO
-private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Tag_image;//AUTO
+private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Tag_image;//AUTO
 private string _backing__Eldelin_Broker_Api_Tag_description;//AUTO
-private DataList<Eldelin.Broker.Api.Image> _backing__Eldelin_Broker_Api_Tag_sampleimages;//AUTO
+private DataList<Zalsabex.Broker.Api.Image> _backing__Eldelin_Broker_Api_Tag_sampleimages;//AUTO
 private string _backing__Eldelin_Broker_Api_TagLite_filterkey;//AUTO
 private string _backing__Eldelin_Broker_Api_TagLite_sortkey;//AUTO
 private string _backing__Eldelin_Broker_Api_TagLite_name;//AUTO
-private Eldelin.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;//AUTO
+private Zalsabex.Broker.Api.Profile _backing__Eldelin_Broker_Api_TagLite_profile;//AUTO
 private string _backing__Eldelin_Broker_Api_TagLite_type;//AUTO
 private string _backing__Eldelin_Broker_Api_TagLite_subtype;//AUTO
 private bool _backing__Eldelin_Broker_Api_TagLite_isreadonly;//AUTO
@@ -32,7 +35,7 @@ private DateTime _backing__Eldelin_Broker_Api_TagLite_createdtime;//AUTO
 private DateTime _backing__Eldelin_Broker_Api_TagLite_modifiedtime;//AUTO
 private DataList<TagLite> _backing__Eldelin_Broker_Api_TagLite_tags;//AUTO
 private Sooid _backing__Eldelin_Broker_Api_TagBase_tagid;//AUTO
-private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;//AUTO
+private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_TagBase_broker;//AUTO
 
 /// <summary>
 /// The proxy starts with all fields at their defaults until Populate fills them.
@@ -104,13 +107,13 @@ internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int 
 		var m = props[fid];//AUTO
 		switch (m.LocalId) {//AUTO
 		case  1: _backing__Eldelin_Broker_Api_ExplicitTag_itemcount = RemotingUtils.ReadInteger(r, ref pos);	break;//AUTO
-		case  2: _backing__Eldelin_Broker_Api_Tag_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);	break;//AUTO
+		case  2: _backing__Eldelin_Broker_Api_Tag_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);	break;//AUTO
 		case  3: _backing__Eldelin_Broker_Api_Tag_description = RemotingUtils.ReadString(r, ref pos);	break;//AUTO
-		case  4: _backing__Eldelin_Broker_Api_Tag_sampleimages = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>) _cx.GetObject(r, ref pos);	break;//AUTO
+		case  4: _backing__Eldelin_Broker_Api_Tag_sampleimages = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) _cx.GetObject(r, ref pos);	break;//AUTO
 		case  5: _backing__Eldelin_Broker_Api_TagLite_filterkey = RemotingUtils.ReadString(r, ref pos);	break;//AUTO
 		case  6: _backing__Eldelin_Broker_Api_TagLite_sortkey = RemotingUtils.ReadString(r, ref pos);	break;//AUTO
 		case  7: _backing__Eldelin_Broker_Api_TagLite_name = RemotingUtils.ReadString(r, ref pos);	break;//AUTO
-		case  8: _backing__Eldelin_Broker_Api_TagLite_profile = (Eldelin.Broker.Api.Profile) _cx.GetObject(r, ref pos);	break;//AUTO
+		case  8: _backing__Eldelin_Broker_Api_TagLite_profile = (Zalsabex.Broker.Api.Profile) _cx.GetObject(r, ref pos);	break;//AUTO
 		case  9: _backing__Eldelin_Broker_Api_TagLite_type = RemotingUtils.ReadString(r, ref pos);	break;//AUTO
 		case 10: _backing__Eldelin_Broker_Api_TagLite_subtype = RemotingUtils.ReadString(r, ref pos);	break;//AUTO
 		case 11: _backing__Eldelin_Broker_Api_TagLite_isreadonly = RemotingUtils.ReadBoolean(r, ref pos);	break;//AUTO
@@ -118,9 +121,9 @@ internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int 
 		case 13: _backing__Eldelin_Broker_Api_TagLite_isavailable = RemotingUtils.ReadBoolean(r, ref pos);	break;//AUTO
 		case 14: _backing__Eldelin_Broker_Api_TagLite_createdtime = RemotingUtils.ReadDateTime(r, ref pos);	break;//AUTO
 		case 15: _backing__Eldelin_Broker_Api_TagLite_modifiedtime = RemotingUtils.ReadDateTime(r, ref pos);	break;//AUTO
-		case 16: _backing__Eldelin_Broker_Api_TagLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>) _cx.GetObject(r, ref pos);	break;//AUTO
+		case 16: _backing__Eldelin_Broker_Api_TagLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>) _cx.GetObject(r, ref pos);	break;//AUTO
 		case 17: _backing__Eldelin_Broker_Api_TagBase_tagid = RemotingUtils.ReadSooid(r, ref pos);	break;//AUTO
-		case 18: _backing__Eldelin_Broker_Api_TagBase_broker = (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos);	break;//AUTO
+		case 18: _backing__Eldelin_Broker_Api_TagBase_broker = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos);	break;//AUTO
 		// Fields this proxy has no slot for are still read past through their mapping, so later
 		// fields keep the right position in r.
 		default: m.Skip(r, ref pos); break;//AUTO
@@ -160,7 +163,7 @@ event Action<TagLite> TagLite.Changed {//AUTO
 /// callback gets the failed result instead of a value. A null callback still sends the request and
 /// drops the reply.
 /// </summary>
-void Eldelin.Broker.Api.ExplicitTag.GetItems(TagItemQueryCriteria criteria, Base.ResultCallback<Query<TagItem>> cb_result) {//AUTO
+void Zalsabex.Broker.Api.ExplicitTag.GetItems(TagItemQueryCriteria criteria, Base.ResultCallback<Query<TagItem>> cb_result) {//AUTO
 	Post(clientcx => {//AUTO
 		using (var rqs = new System.IO.MemoryStream()) {//AUTO
 			_cx.PutObject(criteria, rqs, false);//AUTO
@@ -182,7 +185,7 @@ void Eldelin.Broker.Api.ExplicitTag.GetItems(TagItemQueryCriteria criteria, Base
 /// Asks server method 854 for up to max_count images. The reply is a count n followed by n objects,
 /// so a reply of 3 gives a list of three images read in order. Callback handling matches GetItems.
 /// </summary>
-void Tag.GetImages(int max_count, Base.ResultCallback<IList<Eldelin.Broker.Api.Image>> cb_result) {//AUTO
+void Tag.GetImages(int max_count, Base.ResultCallback<IList<Zalsabex.Broker.Api.Image>> cb_result) {//AUTO
 	Post(clientcx => {//AUTO
 		using (var rqs = new System.IO.MemoryStream()) {//AUTO
 			RemotingUtils.WriteInteger(max_count, rqs);//AUTO
@@ -192,14 +195,14 @@ void Tag.GetImages(int max_count, Base.ResultCallback<IList<Eldelin.Broker.Api.I
 					var tx = result.Value;//AUTO
 					var n = RemotingUtils.ReadInteger(tx, ref tr);//AUTO
 					// n sizes the list up front; a count of zero gives an empty list and no reads.
-					var ret = new List<Eldelin.Broker.Api.Image>(n);//AUTO
+					var ret = new List<Zalsabex.Broker.Api.Image>(n);//AUTO
 					for (int i=0; i<n; i++) {//AUTO
-						var x = (Eldelin.Broker.Api.Image) _cx.GetObject(tx, ref tr);//AUTO
+						var x = (Zalsabex.Broker.Api.Image) _cx.GetObject(tx, ref tr);//AUTO
 						ret.Add(x);//AUTO
 					}//AUTO
-					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Eldelin.Broker.Api.Image>>(ret)));//AUTO
+					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.Image>>(ret)));//AUTO
 				} else {//AUTO
-					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Eldelin.Broker.Api.Image>>(result)));//AUTO
+					if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<IList<Zalsabex.Broker.Api.Image>>(result)));//AUTO
 				}//AUTO
 			});//AUTO
 		}//AUTO
@@ -210,14 +213,14 @@ void Tag.GetImages(int max_count, Base.ResultCallback<IList<Eldelin.Broker.Api.I
 /// Each getter goes through Read and returns whatever the last Populate stored, or the default
 /// after a reset; no getter calls the server.
 /// </summary>
-int Eldelin.Broker.Api.ExplicitTag.ItemCount { get { return Read(self => self._backing__Eldelin_Broker_Api_ExplicitTag_itemcount); } }//AUTO
-Eldelin.Broker.Api.Image Tag.Image { get { return Read(self => self._backing__Eldelin_Broker_Api_Tag_image); } }//AUTO
+int Zalsabex.Broker.Api.ExplicitTag.ItemCount { get { return Read(self => self._backing__Eldelin_Broker_Api_ExplicitTag_itemcount); } }//AUTO
+Zalsabex.Broker.Api.Image Tag.Image { get { return Read(self => self._backing__Eldelin_Broker_Api_Tag_image); } }//AUTO
 string Tag.Description { get { return Read(self => self._backing__Eldelin_Broker_Api_Tag_description); } }//AUTO
-DataList<Eldelin.Broker.Api.Image> Tag.SampleImages { get { return Read(self => self._backing__Eldelin_Broker_Api_Tag_sampleimages); } }//AUTO
+DataList<Zalsabex.Broker.Api.Image> Tag.SampleImages { get { return Read(self => self._backing__Eldelin_Broker_Api_Tag_sampleimages); } }//AUTO
 string TagLite.FilterKey { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_filterkey); } }//AUTO
 string TagLite.SortKey { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_sortkey); } }//AUTO
 string TagLite.Name { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_name); } }//AUTO
-Eldelin.Broker.Api.Profile TagLite.Profile { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_profile); } }//AUTO
+Zalsabex.Broker.Api.Profile TagLite.Profile { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_profile); } }//AUTO
 string TagLite.Type { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_type); } }//AUTO
 string TagLite.Subtype { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_subtype); } }//AUTO
 bool TagLite.IsReadOnly { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_isreadonly); } }//AUTO
@@ -227,5 +230,5 @@ DateTime TagLite.CreatedTime { get { return Read(self => self._backing__Eldelin_
 DateTime TagLite.ModifiedTime { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_modifiedtime); } }//AUTO
 DataList<TagLite> TagLite.Tags { get { return Read(self => self._backing__Eldelin_Broker_Api_TagLite_tags); } }//AUTO
 System.Sooid TagBase.TagId { get { return Read(self => self._backing__Eldelin_Broker_Api_TagBase_tagid); } }//AUTO
-Eldelin.Broker.Api.Broker TagBase.Broker { get { return Read(self => self._backing__Eldelin_Broker_Api_TagBase_broker); } }//AUTO
+Zalsabex.Broker.Api.Broker TagBase.Broker { get { return Read(self => self._backing__Eldelin_Broker_Api_TagBase_broker); } }//AUTO
 }//AUTO

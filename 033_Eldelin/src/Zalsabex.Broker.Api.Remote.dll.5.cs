@@ -1,5 +1,8 @@
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
 using System.Collections.Concurrent;
@@ -14,7 +17,7 @@ using System.Linq.Expressions;
 /// Read-only proxy for a speaker placement element; its only state is the mode string, filled by
 /// Populate.
 /// </summary>
-public class Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SpeakerPlacementSignalPathElement
+public class Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SpeakerPlacementSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -87,13 +90,13 @@ public class Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_Proxy : Shared
     /// Reads go through Read so callers see a consistent snapshot of the field while updates run on
     /// the remoting thread.
     /// </summary>
-    String Eldelin.Broker.Api.SpeakerPlacementSignalPathElement.Mode { get { return Read(self => self._backing__Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_mode); } }
+    String Zalsabex.Broker.Api.SpeakerPlacementSignalPathElement.Mode { get { return Read(self => self._backing__Eldelin_Broker_Api_SpeakerPlacementSignalPathElement_mode); } }
 }
 
 /// <summary>
 /// Read-only proxy for a multi-band EQ element holding an optional value and a preset name.
 /// </summary>
-public class Eldelin_Broker_Api_MultiBandEQSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_MultiBandEQSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.MultiBandEQSignalPathElement
+public class Eldelin_Broker_Api_MultiBandEQSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_MultiBandEQSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.MultiBandEQSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -151,14 +154,14 @@ public class Eldelin_Broker_Api_MultiBandEQSignalPathElement_Proxy : SharedObjec
             throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    Double? Eldelin.Broker.Api.MultiBandEQSignalPathElement.Value { get { return Read(self => self._backing__Eldelin_Broker_Api_MultiBandEQSignalPathElement_value); } }
-    String Eldelin.Broker.Api.MultiBandEQSignalPathElement.PresetName { get { return Read(self => self._backing__Eldelin_Broker_Api_MultiBandEQSignalPathElement_presetname); } }
+    Double? Zalsabex.Broker.Api.MultiBandEQSignalPathElement.Value { get { return Read(self => self._backing__Eldelin_Broker_Api_MultiBandEQSignalPathElement_value); } }
+    String Zalsabex.Broker.Api.MultiBandEQSignalPathElement.PresetName { get { return Read(self => self._backing__Eldelin_Broker_Api_MultiBandEQSignalPathElement_presetname); } }
 }
 
 /// <summary>
 /// Read-only proxy for an EQ element holding a subtype string and an optional gain in dB.
 /// </summary>
-public class Eldelin_Broker_Api_EQSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_EQSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.EQSignalPathElement
+public class Eldelin_Broker_Api_EQSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_EQSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.EQSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -214,14 +217,14 @@ public class Eldelin_Broker_Api_EQSignalPathElement_Proxy : SharedObject<Eldelin
             throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    String Eldelin.Broker.Api.EQSignalPathElement.Subtype { get { return Read(self => self._backing__Eldelin_Broker_Api_EQSignalPathElement_subtype); } }
-    Double? Eldelin.Broker.Api.EQSignalPathElement.GainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EQSignalPathElement_gaindb); } }
+    String Zalsabex.Broker.Api.EQSignalPathElement.Subtype { get { return Read(self => self._backing__Eldelin_Broker_Api_EQSignalPathElement_subtype); } }
+    Double? Zalsabex.Broker.Api.EQSignalPathElement.GainDb { get { return Read(self => self._backing__Eldelin_Broker_Api_EQSignalPathElement_gaindb); } }
 }
 
 /// <summary>
 /// Read-only proxy for a channel distribution element whose only state is the method string.
 /// </summary>
-public class Eldelin_Broker_Api_AudioDistributionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_AudioDistributionSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AudioDistributionSignalPathElement
+public class Eldelin_Broker_Api_AudioDistributionSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_AudioDistributionSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AudioDistributionSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -271,11 +274,11 @@ public class Eldelin_Broker_Api_AudioDistributionSignalPathElement_Proxy : Share
             throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    String Eldelin.Broker.Api.AudioDistributionSignalPathElement.Method { get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDistributionSignalPathElement_method); } }
+    String Zalsabex.Broker.Api.AudioDistributionSignalPathElement.Method { get { return Read(self => self._backing__Eldelin_Broker_Api_AudioDistributionSignalPathElement_method); } }
 }
 
 // DownmixToMono signal path element, with no additional configuration
-public class Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DownmixToMonoSignalPathElement
+public class Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DownmixToMonoSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -326,7 +329,7 @@ public class Eldelin_Broker_Api_DownmixToMonoSignalPathElement_Proxy : SharedObj
 }
 
 // InvertPhase signal path element, with no additional configuration
-public class Eldelin_Broker_Api_InvertPhaseSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_InvertPhaseSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.InvertPhaseSignalPathElement
+public class Eldelin_Broker_Api_InvertPhaseSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_InvertPhaseSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.InvertPhaseSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -377,7 +380,7 @@ public class Eldelin_Broker_Api_InvertPhaseSignalPathElement_Proxy : SharedObjec
 }
 
 // Delay signal path element
-public class Eldelin_Broker_Api_DelaySignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DelaySignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.DelaySignalPathElement
+public class Eldelin_Broker_Api_DelaySignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_DelaySignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.DelaySignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -429,14 +432,14 @@ public class Eldelin_Broker_Api_DelaySignalPathElement_Proxy : SharedObject<Elde
             throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    Double? Eldelin.Broker.Api.DelaySignalPathElement.DelayMs { get { return Read(self => self._backing__Eldelin_Broker_Api_DelaySignalPathElement_delayms); } }
+    Double? Zalsabex.Broker.Api.DelaySignalPathElement.DelayMs { get { return Read(self => self._backing__Eldelin_Broker_Api_DelaySignalPathElement_delayms); } }
 }
 
 /// <summary>
 /// Read-only proxy for a balance element holding a numeric value and a separate string form; each
 /// is set independently, so either can be null while the other is present.
 /// </summary>
-public class Eldelin_Broker_Api_BalanceSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_BalanceSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.BalanceSignalPathElement
+public class Eldelin_Broker_Api_BalanceSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_BalanceSignalPathElement_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BalanceSignalPathElement
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -492,6 +495,6 @@ public class Eldelin_Broker_Api_BalanceSignalPathElement_Proxy : SharedObject<El
             throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    Double? Eldelin.Broker.Api.BalanceSignalPathElement.Value { get { return Read(self => self._backing__Eldelin_Broker_Api_BalanceSignalPathElement_value); } }
-    String Eldelin.Broker.Api.BalanceSignalPathElement.StringValue { get { return Read(self => self._backing__Eldelin_Broker_Api_BalanceSignalPathElement_stringvalue); } }
+    Double? Zalsabex.Broker.Api.BalanceSignalPathElement.Value { get { return Read(self => self._backing__Eldelin_Broker_Api_BalanceSignalPathElement_value); } }
+    String Zalsabex.Broker.Api.BalanceSignalPathElement.StringValue { get { return Read(self => self._backing__Eldelin_Broker_Api_BalanceSignalPathElement_stringvalue); } }
 }

@@ -2,15 +2,14 @@ using System;
 using Eldelin;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using System.Collections.Generic;
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>, System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerWithExtras>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.PerformerWithExtras>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformerWithExtras>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>, System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerWithExtras>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.PerformerWithExtras>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformerWithExtras>, System.Collections.IEnumerable, System.IDataSource
 {
     // constructor
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -18,26 +17,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras
 
 
 	//the remoting context
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
 	//the oid for this object
     readonly long _oid;
 
-    private List<Eldelin.Broker.Api.PerformerWithExtras> _backing = new List<Eldelin.Broker.Api.PerformerWithExtras>();
+    private List<Zalsabex.Broker.Api.PerformerWithExtras> _backing = new List<Zalsabex.Broker.Api.PerformerWithExtras>();
 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy Copy()
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy)this.MemberwiseClone();
 
         // Shallow copy anything that needs it
-        _backing = new List<Eldelin.Broker.Api.PerformerWithExtras>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.PerformerWithExtras>(_backing);
 
         return copy;
     }
 
 	
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
 
 	
@@ -57,12 +56,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras
 
         // Builds a fresh list rather than refilling _backing. A reader then sees either the whole
         // old list or the whole new one, never a half-filled one.
-        List<Eldelin.Broker.Api.PerformerWithExtras> newd = new List<Eldelin.Broker.Api.PerformerWithExtras>(ccount);
+        List<Zalsabex.Broker.Api.PerformerWithExtras> newd = new List<Zalsabex.Broker.Api.PerformerWithExtras>(ccount);
 
 
 
         for (int h=0; h<ccount; h++) {
-            Eldelin.Broker.Api.PerformerWithExtras o = (Eldelin.Broker.Api.PerformerWithExtras)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.PerformerWithExtras o = (Zalsabex.Broker.Api.PerformerWithExtras)_cx.GetObject(r, ref pos);
             newd.Add(o);
         }
 
@@ -90,8 +89,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras
     /// <summary>
     /// This list declares no remote events, so every event id is refused.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     
@@ -106,26 +105,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras
     /// The list mirrors remote state and is read-only: every edit throws NotSupportedException,
     /// matching IsReadOnly.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.PerformerWithExtras item)
+    public void Insert(int index, Zalsabex.Broker.Api.PerformerWithExtras item)
     { throw new System.NotSupportedException(); }
 
     public void RemoveAt(int index)
     { throw new System.NotSupportedException(); }
 
-    public void Add(Eldelin.Broker.Api.PerformerWithExtras item)
+    public void Add(Zalsabex.Broker.Api.PerformerWithExtras item)
     { throw new System.NotSupportedException(); }
 
     public void Clear()
     { throw new System.NotSupportedException(); }
 
-    public bool Remove(Eldelin.Broker.Api.PerformerWithExtras item)
+    public bool Remove(Zalsabex.Broker.Api.PerformerWithExtras item)
     { throw new System.NotSupportedException(); }
 
     /// <summary>
     /// Copies from the list reference taken inside Read. Populate replaces that list rather than
     /// changing it, so the copy is one consistent snapshot.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.PerformerWithExtras[] array,int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.PerformerWithExtras[] array,int arrayIndex)
     { Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy self) { return self._backing; }).CopyTo(array, arrayIndex); }
 
     public int Count {
@@ -136,26 +135,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras
         get { return true; }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.PerformerWithExtras item)
+    public int IndexOf(Zalsabex.Broker.Api.PerformerWithExtras item)
     { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy self) { return self._backing.IndexOf(item); }); }
 
     /// <summary>
     /// An index outside 0..Count-1 throws ArgumentOutOfRangeException. subscript_get returns null
     /// instead.
     /// </summary>
-    public Eldelin.Broker.Api.PerformerWithExtras this[int index] {
+    public Zalsabex.Broker.Api.PerformerWithExtras this[int index] {
         get { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy self) { return self._backing[index]; }); }
         set { throw new System.NotSupportedException(); }
     }
 
-    public bool Contains(Eldelin.Broker.Api.PerformerWithExtras item)
+    public bool Contains(Zalsabex.Broker.Api.PerformerWithExtras item)
     { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy self) { return self._backing.Contains(item); }); }
 
     /// <summary>
     /// Enumerates the list held when the call was made. A later Populate swaps in a new list and
     /// leaves this one untouched, so enumeration does not see the change.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.PerformerWithExtras> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.PerformerWithExtras> GetEnumerator()
     { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras___Proxy self) { return self._backing; }).GetEnumerator(); }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -186,10 +185,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerWithExtras
 }
 
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>, System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumWithExtras>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.AlbumWithExtras>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AlbumWithExtras>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>, System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumWithExtras>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.AlbumWithExtras>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumWithExtras>, System.Collections.IEnumerable, System.IDataSource
 {
     // constructor
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -197,26 +196,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___P
 
 
 	//the remoting context
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
 	//the oid for this object
     readonly long _oid;
 
-    private List<Eldelin.Broker.Api.AlbumWithExtras> _backing = new List<Eldelin.Broker.Api.AlbumWithExtras>();
+    private List<Zalsabex.Broker.Api.AlbumWithExtras> _backing = new List<Zalsabex.Broker.Api.AlbumWithExtras>();
 
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy Copy()
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy)this.MemberwiseClone();
 
         // Shallow copy anything that needs it
-        _backing = new List<Eldelin.Broker.Api.AlbumWithExtras>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.AlbumWithExtras>(_backing);
 
         return copy;
     }
 
 	
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
 
 	
@@ -236,12 +235,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___P
 
         // Builds a fresh list rather than refilling _backing. A reader then sees either the whole
         // old list or the whole new one, never a half-filled one.
-        List<Eldelin.Broker.Api.AlbumWithExtras> newd = new List<Eldelin.Broker.Api.AlbumWithExtras>(ccount);
+        List<Zalsabex.Broker.Api.AlbumWithExtras> newd = new List<Zalsabex.Broker.Api.AlbumWithExtras>(ccount);
 
 
 
         for (int h=0; h<ccount; h++) {
-            Eldelin.Broker.Api.AlbumWithExtras o = (Eldelin.Broker.Api.AlbumWithExtras)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.AlbumWithExtras o = (Zalsabex.Broker.Api.AlbumWithExtras)_cx.GetObject(r, ref pos);
             newd.Add(o);
         }
 
@@ -269,8 +268,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___P
     /// <summary>
     /// This list declares no remote events, so every event id is refused.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     
@@ -285,26 +284,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___P
     /// The list mirrors remote state and is read-only: every edit throws NotSupportedException,
     /// matching IsReadOnly.
     /// </summary>
-    public void Insert(int index, Eldelin.Broker.Api.AlbumWithExtras item)
+    public void Insert(int index, Zalsabex.Broker.Api.AlbumWithExtras item)
     { throw new System.NotSupportedException(); }
 
     public void RemoveAt(int index)
     { throw new System.NotSupportedException(); }
 
-    public void Add(Eldelin.Broker.Api.AlbumWithExtras item)
+    public void Add(Zalsabex.Broker.Api.AlbumWithExtras item)
     { throw new System.NotSupportedException(); }
 
     public void Clear()
     { throw new System.NotSupportedException(); }
 
-    public bool Remove(Eldelin.Broker.Api.AlbumWithExtras item)
+    public bool Remove(Zalsabex.Broker.Api.AlbumWithExtras item)
     { throw new System.NotSupportedException(); }
 
     /// <summary>
     /// Copies from the list reference taken inside Read. Populate replaces that list rather than
     /// changing it, so the copy is one consistent snapshot.
     /// </summary>
-    public void CopyTo(Eldelin.Broker.Api.AlbumWithExtras[] array,int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.AlbumWithExtras[] array,int arrayIndex)
     { Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy self) { return self._backing; }).CopyTo(array, arrayIndex); }
 
     public int Count {
@@ -315,26 +314,26 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___P
         get { return true; }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.AlbumWithExtras item)
+    public int IndexOf(Zalsabex.Broker.Api.AlbumWithExtras item)
     { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy self) { return self._backing.IndexOf(item); }); }
 
     /// <summary>
     /// An index outside 0..Count-1 throws ArgumentOutOfRangeException. subscript_get returns null
     /// instead.
     /// </summary>
-    public Eldelin.Broker.Api.AlbumWithExtras this[int index] {
+    public Zalsabex.Broker.Api.AlbumWithExtras this[int index] {
         get { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy self) { return self._backing[index]; }); }
         set { throw new System.NotSupportedException(); }
     }
 
-    public bool Contains(Eldelin.Broker.Api.AlbumWithExtras item)
+    public bool Contains(Zalsabex.Broker.Api.AlbumWithExtras item)
     { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy self) { return self._backing.Contains(item); }); }
 
     /// <summary>
     /// Enumerates the list held when the call was made. A later Populate swaps in a new list and
     /// leaves this one untouched, so enumeration does not see the change.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.AlbumWithExtras> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.AlbumWithExtras> GetEnumerator()
     { return Read(delegate(Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumWithExtras___Proxy self) { return self._backing; }).GetEnumerator(); }
 
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

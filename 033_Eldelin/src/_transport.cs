@@ -2,9 +2,12 @@ using System;
 using System.Linq;
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 // ==========================================
 //
@@ -19,7 +22,7 @@ public class Eldelin_Broker_Api_TransportItem_Proxy : SharedObject<Eldelin_Broke
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     private long _backing__Eldelin_Broker_Api_TransportItem_transportitemid;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TransportTrack> _backing__Eldelin_Broker_Api_TransportItem_tracks;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TransportTrack> _backing__Eldelin_Broker_Api_TransportItem_tracks;
     private bool _backing__Eldelin_Broker_Api_TransportItem_iscurrent;
     private bool _backing__Eldelin_Broker_Api_TransportItem_isfromswim;
     private bool _backing__Eldelin_Broker_Api_TransportItem_isthumbsup;
@@ -60,7 +63,7 @@ public class Eldelin_Broker_Api_TransportItem_Proxy : SharedObject<Eldelin_Broke
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_TransportItem_transportitemid = default(long);
-        _backing__Eldelin_Broker_Api_TransportItem_tracks        = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TransportTrack>);
+        _backing__Eldelin_Broker_Api_TransportItem_tracks        = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TransportTrack>);
         _backing__Eldelin_Broker_Api_TransportItem_iscurrent     = default(bool);
         _backing__Eldelin_Broker_Api_TransportItem_isfromswim    = default(bool);
         _backing__Eldelin_Broker_Api_TransportItem_isthumbsup    = default(bool);
@@ -96,7 +99,7 @@ public class Eldelin_Broker_Api_TransportItem_Proxy : SharedObject<Eldelin_Broke
                 case 2:
                     // The list arrives as an object reference resolved through the context, not
                     // inline data; a wrong type on the wire fails here with InvalidCastException.
-                    _backing__Eldelin_Broker_Api_TransportItem_tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TransportTrack>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TransportItem_tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TransportTrack>)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
                     _backing__Eldelin_Broker_Api_TransportItem_iscurrent = RemotingUtils.ReadBoolean(r, ref pos);
@@ -147,7 +150,7 @@ public class Eldelin_Broker_Api_TransportItem_Proxy : SharedObject<Eldelin_Broke
         get { return Read(self => self._backing__Eldelin_Broker_Api_TransportItem_transportitemid); }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TransportTrack> TransportItem.Tracks
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TransportTrack> TransportItem.Tracks
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_TransportItem_tracks); }
     }
@@ -187,7 +190,7 @@ public class Eldelin_Broker_Api_TransportTrack_Proxy : SharedObject<Eldelin_Brok
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     private System.Sooid _backing__Eldelin_Broker_Api_TransportTrack_profileid;
-    private Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_TransportTrack_track;
+    private Zalsabex.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_TransportTrack_track;
     private bool _backing__Eldelin_Broker_Api_TransportTrack_iscurrent;
     private System.Nullable<long> _backing__Eldelin_Broker_Api_TransportTrack_playlistitemid;
     private System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_TransportTrack_lastplayed;
@@ -228,7 +231,7 @@ public class Eldelin_Broker_Api_TransportTrack_Proxy : SharedObject<Eldelin_Brok
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_TransportTrack_profileid      = default(System.Sooid);
-        _backing__Eldelin_Broker_Api_TransportTrack_track          = default(Eldelin.Broker.Api.TrackLite);
+        _backing__Eldelin_Broker_Api_TransportTrack_track          = default(Zalsabex.Broker.Api.TrackLite);
         _backing__Eldelin_Broker_Api_TransportTrack_iscurrent      = default(bool);
         _backing__Eldelin_Broker_Api_TransportTrack_playlistitemid = default(System.Nullable<long>);
         _backing__Eldelin_Broker_Api_TransportTrack_lastplayed     = default(System.Nullable<System.DateTime>);
@@ -259,7 +262,7 @@ public class Eldelin_Broker_Api_TransportTrack_Proxy : SharedObject<Eldelin_Brok
                 case 2:
                     // The track is resolved through the context like the item's track list, so it
                     // is a shared reference rather than an owned copy.
-                    _backing__Eldelin_Broker_Api_TransportTrack_track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TransportTrack_track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
                     _backing__Eldelin_Broker_Api_TransportTrack_iscurrent = RemotingUtils.ReadBoolean(r, ref pos);
@@ -311,7 +314,7 @@ public class Eldelin_Broker_Api_TransportTrack_Proxy : SharedObject<Eldelin_Brok
         get { return Read(self => self._backing__Eldelin_Broker_Api_TransportTrack_profileid); }
     }
     
-    Eldelin.Broker.Api.TrackLite TransportTrack.Track
+    Zalsabex.Broker.Api.TrackLite TransportTrack.Track
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_TransportTrack_track); }
     }

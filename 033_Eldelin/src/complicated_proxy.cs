@@ -2,8 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<TopSearchResult>, IList<TopSearchResult>, ICollection<TopSearchResult>, IEnumerable<TopSearchResult>, IEnumerable, IDataSource {

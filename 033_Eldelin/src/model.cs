@@ -1,7 +1,6 @@
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
@@ -40,7 +39,7 @@ public class Eldelin_Broker_Api_MixLink_Adapter : ITypeAdapter
 case  1: o.MixId = RemotingUtils.ReadSooid(r, ref pos); break;
 // The broker is read as a shared object reference through the context rather than inline, so the
 // same broker can be resolved to one local instance.
-case  2: o.Broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
+case  2: o.Broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
 default: map.Skip(r, ref pos); break;
 }
         }
@@ -99,7 +98,7 @@ public class Eldelin_Broker_Api_PlaylistLink_Adapter : ITypeAdapter
             PropertyMapping map = props[propmask];
             switch (map.LocalId) {
 case  1: o.PlaylistId = RemotingUtils.ReadSooid(r, ref pos); break;
-case  2: o.Broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
+case  2: o.Broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
 default: map.Skip(r, ref pos); break;
 }
         }
@@ -154,7 +153,7 @@ public class Eldelin_Broker_Api_PerformerLink_Adapter : ITypeAdapter
             PropertyMapping map = props[propmask];
             switch (map.LocalId) {
 case  1: o.PerformerId = RemotingUtils.ReadLong(r, ref pos); break;
-case  2: o.Broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
+case  2: o.Broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos); break;
 default: map.Skip(r, ref pos); break;
 }
         }

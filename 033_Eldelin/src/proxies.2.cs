@@ -4,23 +4,26 @@ using System.Collections.Generic;
 
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
-#region Eldelin.Broker.Remoting.IReferenceTypeProxy Proxies
+#region Zalsabex.Broker.Remoting.IReferenceTypeProxy Proxies
 
 //------------ Eldelin.Broker.Api.DataList`1[[Eldelin.Broker.Api.MixItem, Zalsabex.Broker.Api, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null]]----------------- 
 
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy, RemotingThread>
-                                                  , DataList<Eldelin.Broker.Api.MixItem>
+                                                  , DataList<Zalsabex.Broker.Api.MixItem>
                                                   , IReferenceTypeProxy
 {
 	#region Fields
 
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private System.Collections.Generic.List<Eldelin.Broker.Api.MixItem> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MixItem>();
+	private System.Collections.Generic.List<Zalsabex.Broker.Api.MixItem> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MixItem>();
 
 	#endregion
 
@@ -39,7 +42,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy Copy()
 	{
 		Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy) MemberwiseClone();
-		_backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MixItem>(_backing);
+		_backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MixItem>(_backing);
 		return copy;
 	}
 
@@ -62,12 +65,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 		int n = RemotingUtils.ReadInteger(r, ref pos);
 		// The new contents go into a fresh list, not the current one. Readers then see either the
 		// old list or the complete new one, never a half-filled list.
-		System.Collections.Generic.List<Eldelin.Broker.Api.MixItem> backing =
-			new System.Collections.Generic.List<Eldelin.Broker.Api.MixItem>(n);
+		System.Collections.Generic.List<Zalsabex.Broker.Api.MixItem> backing =
+			new System.Collections.Generic.List<Zalsabex.Broker.Api.MixItem>(n);
 
 		for (int c = 0; c < n; c++)
 		{
-			Eldelin.Broker.Api.MixItem p = (Eldelin.Broker.Api.MixItem)
+			Zalsabex.Broker.Api.MixItem p = (Zalsabex.Broker.Api.MixItem)
 				_cx.GetObject(r, ref pos);
 			backing.Add(p);
 		}
@@ -109,7 +112,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 	#endregion
 
-	#region Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MixItem> Members
+	#region Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MixItem> Members
 
 	#region Changed
 
@@ -141,7 +144,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 	/// <summary>
 	/// All mutators throw; contents change only through Populate.
 	/// </summary>
-	public void Insert(int index, Eldelin.Broker.Api.MixItem item)
+	public void Insert(int index, Zalsabex.Broker.Api.MixItem item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -151,7 +154,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 		throw new System.NotSupportedException();
 	}
 	
-	public void Add(Eldelin.Broker.Api.MixItem item)
+	public void Add(Zalsabex.Broker.Api.MixItem item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -161,7 +164,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 		throw new System.NotSupportedException();
 	}
 	
-	public bool Remove(Eldelin.Broker.Api.MixItem item)
+	public bool Remove(Zalsabex.Broker.Api.MixItem item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -170,7 +173,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 	#region CopyTo
 
-	public void CopyTo(Eldelin.Broker.Api.MixItem[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.MixItem[] array, int arrayIndex)
 	{
 		// Populate replaces the list and never edits it in place. Copying from the list returned
 		// by Read therefore stays consistent after Read returns.
@@ -196,7 +199,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 	#region IndexOf
 
-	public int IndexOf(Eldelin.Broker.Api.MixItem item)
+	public int IndexOf(Zalsabex.Broker.Api.MixItem item)
 	{
 		return Read(self => self._backing.IndexOf(item));
 	}
@@ -205,7 +208,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 	#region this
 
-	public Eldelin.Broker.Api.MixItem this[int index]
+	public Zalsabex.Broker.Api.MixItem this[int index]
 	{
 		get { return Read(self => self._backing[index]); }
 		set { throw new System.NotSupportedException(); }
@@ -215,7 +218,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 	#region Contains
 	
-	public bool Contains(Eldelin.Broker.Api.MixItem item)
+	public bool Contains(Zalsabex.Broker.Api.MixItem item)
 	{
 		return Read(self => self._backing.Contains(item));
 	}
@@ -224,7 +227,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 	#region GetEnumerator<T>
 
-	public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.MixItem> GetEnumerator()
+	public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.MixItem> GetEnumerator()
 	{
 		// The enumerator walks whichever list was current at this call. A later Populate swaps in
 		// another list, so the enumeration neither sees new items nor fails.
@@ -274,14 +277,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MixItem___Proxy : S
 
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Proxy, RemotingThread>
-                                                  , DataList<Eldelin.Broker.Api.TuneInOutline>
+                                                  , DataList<Zalsabex.Broker.Api.TuneInOutline>
                                                   , IReferenceTypeProxy
 {
 	#region Fields
 
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private System.Collections.Generic.List<Eldelin.Broker.Api.TuneInOutline> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.TuneInOutline>();
+	private System.Collections.Generic.List<Zalsabex.Broker.Api.TuneInOutline> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.TuneInOutline>();
 
 	#endregion
 
@@ -300,7 +303,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Proxy Copy()
 	{
 		Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Proxy copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Proxy) MemberwiseClone();
-		_backing = new System.Collections.Generic.List<Eldelin.Broker.Api.TuneInOutline>(_backing);
+		_backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.TuneInOutline>(_backing);
 		return copy;
 	}
 
@@ -323,12 +326,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 		int n = RemotingUtils.ReadInteger(r, ref pos);
 		// The new contents go into a fresh list, not the current one, so readers never see a
 		// half-filled list.
-		System.Collections.Generic.List<Eldelin.Broker.Api.TuneInOutline> backing =
-			new System.Collections.Generic.List<Eldelin.Broker.Api.TuneInOutline>(n);
+		System.Collections.Generic.List<Zalsabex.Broker.Api.TuneInOutline> backing =
+			new System.Collections.Generic.List<Zalsabex.Broker.Api.TuneInOutline>(n);
 
 		for (int c = 0; c < n; c++)
 		{
-			Eldelin.Broker.Api.TuneInOutline p = (Eldelin.Broker.Api.TuneInOutline)
+			Zalsabex.Broker.Api.TuneInOutline p = (Zalsabex.Broker.Api.TuneInOutline)
 				_cx.GetObject(r, ref pos);
 			backing.Add(p);
 		}
@@ -365,7 +368,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 
 	#endregion
 
-	#region Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TuneInOutline> Members
+	#region Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TuneInOutline> Members
 
 	#region Changed
 
@@ -397,7 +400,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 	/// <summary>
 	/// All mutators throw; contents change only through Populate.
 	/// </summary>
-	public void Insert(int index, Eldelin.Broker.Api.TuneInOutline item)
+	public void Insert(int index, Zalsabex.Broker.Api.TuneInOutline item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -407,7 +410,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 		throw new System.NotSupportedException();
 	}
 	
-	public void Add(Eldelin.Broker.Api.TuneInOutline item)
+	public void Add(Zalsabex.Broker.Api.TuneInOutline item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -417,7 +420,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 		throw new System.NotSupportedException();
 	}
 	
-	public bool Remove(Eldelin.Broker.Api.TuneInOutline item)
+	public bool Remove(Zalsabex.Broker.Api.TuneInOutline item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -426,7 +429,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 
 	#region CopyTo
 
-	public void CopyTo(Eldelin.Broker.Api.TuneInOutline[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.TuneInOutline[] array, int arrayIndex)
 	{
 		Read(self => self._backing).CopyTo(array, arrayIndex);
 	}
@@ -450,7 +453,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 
 	#region IndexOf
 
-	public int IndexOf(Eldelin.Broker.Api.TuneInOutline item)
+	public int IndexOf(Zalsabex.Broker.Api.TuneInOutline item)
 	{
 		return Read(self => self._backing.IndexOf(item));
 	}
@@ -459,7 +462,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 
 	#region this
 
-	public Eldelin.Broker.Api.TuneInOutline this[int index]
+	public Zalsabex.Broker.Api.TuneInOutline this[int index]
 	{
 		get { return Read(self => self._backing[index]); }
 		set { throw new System.NotSupportedException(); }
@@ -469,7 +472,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 
 	#region Contains
 	
-	public bool Contains(Eldelin.Broker.Api.TuneInOutline item)
+	public bool Contains(Zalsabex.Broker.Api.TuneInOutline item)
 	{
 		return Read(self => self._backing.Contains(item));
 	}
@@ -478,7 +481,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TuneInOutline___Pro
 
 	#region GetEnumerator<T>
 
-	public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.TuneInOutline> GetEnumerator()
+	public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.TuneInOutline> GetEnumerator()
 	{
 		// The enumerator walks the list that was current at this call and is unaffected by a later
 		// Populate, which swaps lists rather than editing one.

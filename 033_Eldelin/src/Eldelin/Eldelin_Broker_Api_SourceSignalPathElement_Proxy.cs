@@ -7,14 +7,14 @@ namespace Eldelin
 
     using global::System.Collections.Generic;
     using global::Eldelin.Concurrency;
-    using global::Eldelin.Broker.Remoting;
+    using global::Zalsabex.Broker.Remoting;
     using global::Messaging;
 
     /// <summary>
     /// Client proxy for the source element of a signal path: format, rates, bit depth, channel
     /// count, content source and audio input. Its fields are filled only by Populate.
     /// </summary>
-    public class Eldelin_Broker_Api_SourceSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_SourceSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SourceSignalPathElement
+    public class Eldelin_Broker_Api_SourceSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_SourceSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SourceSignalPathElement
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
@@ -45,8 +45,8 @@ namespace Eldelin
         private bool _backing__Eldelin_Broker_Api_SourceSignalPathElement_isdts;
         private int? _backing__Eldelin_Broker_Api_SourceSignalPathElement_bitrate;
         private int? _backing__Eldelin_Broker_Api_SourceSignalPathElement_mqasamplerate;
-        private Eldelin.Broker.Api.MediaSource? _backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource;
-        private Eldelin.Broker.Api.AudioInputMedia _backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia;
+        private Zalsabex.Broker.Api.MediaSource? _backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource;
+        private Zalsabex.Broker.Api.AudioInputMedia _backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia;
 
         internal void Reset()
         {
@@ -57,8 +57,8 @@ namespace Eldelin
             _backing__Eldelin_Broker_Api_SourceSignalPathElement_isdts = default(bool);
             _backing__Eldelin_Broker_Api_SourceSignalPathElement_bitrate = default(int?);
             _backing__Eldelin_Broker_Api_SourceSignalPathElement_mqasamplerate = default(int?);
-            _backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource = default(Eldelin.Broker.Api.MediaSource?);
-            _backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia = default(Eldelin.Broker.Api.AudioInputMedia);
+            _backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource = default(Zalsabex.Broker.Api.MediaSource?);
+            _backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia = default(Zalsabex.Broker.Api.AudioInputMedia);
         }
 
         #endregion
@@ -110,12 +110,12 @@ namespace Eldelin
                     case 8:
                         // An absent value stays null. Any integer that is present is cast straight
                         // to MediaSource, with no check against the defined members.
-                        _backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource = (Eldelin.Broker.Api.MediaSource?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                        _backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource = (Zalsabex.Broker.Api.MediaSource?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                         break;
                     case 9:
                         // The audio input is a remote object reference resolved through the
                         // context, not a value read inline.
-                        _backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia = (Eldelin.Broker.Api.AudioInputMedia)_cx.GetObject(r, ref pos);
+                        _backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia = (Zalsabex.Broker.Api.AudioInputMedia)_cx.GetObject(r, ref pos);
                         break;
                     default:
                         // Unknown properties are skipped by their mapping so pos stays in step
@@ -128,7 +128,7 @@ namespace Eldelin
             {
                 // Listeners are told of a change only on updates, after every field in the record
                 // is in place.
-                FireEvent<Action<Eldelin.Broker.Api.SourceSignalPathElement>>(_Eldelin_Broker_Api_SourceSignalPathElement_Changed_Event_, h => h(this));
+                FireEvent<Action<Zalsabex.Broker.Api.SourceSignalPathElement>>(_Eldelin_Broker_Api_SourceSignalPathElement_Changed_Event_, h => h(this));
             }
         }
 
@@ -144,9 +144,9 @@ namespace Eldelin
 
         #region events
 
-        private static Event<Action<Eldelin.Broker.Api.SourceSignalPathElement>> _Eldelin_Broker_Api_SourceSignalPathElement_Changed_Event_ = new Event<Action<Eldelin.Broker.Api.SourceSignalPathElement>>();
+        private static Event<Action<Zalsabex.Broker.Api.SourceSignalPathElement>> _Eldelin_Broker_Api_SourceSignalPathElement_Changed_Event_ = new Event<Action<Zalsabex.Broker.Api.SourceSignalPathElement>>();
 
-        event Action<Eldelin.Broker.Api.SourceSignalPathElement> Eldelin.Broker.Api.SourceSignalPathElement.Changed
+        event Action<Zalsabex.Broker.Api.SourceSignalPathElement> Zalsabex.Broker.Api.SourceSignalPathElement.Changed
         {
             add { AddHandler(_Eldelin_Broker_Api_SourceSignalPathElement_Changed_Event_, value); }
             remove { RemoveHandler(_Eldelin_Broker_Api_SourceSignalPathElement_Changed_Event_, value); }
@@ -156,47 +156,47 @@ namespace Eldelin
 
         #region blocking properties
 
-        string Eldelin.Broker.Api.SourceSignalPathElement.Format
+        string Zalsabex.Broker.Api.SourceSignalPathElement.Format
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_format); }
         }
 
-        int? Eldelin.Broker.Api.SourceSignalPathElement.SampleRate
+        int? Zalsabex.Broker.Api.SourceSignalPathElement.SampleRate
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_samplerate); }
         }
 
-        int? Eldelin.Broker.Api.SourceSignalPathElement.BitsPerSample
+        int? Zalsabex.Broker.Api.SourceSignalPathElement.BitsPerSample
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_bitspersample); }
         }
 
-        int? Eldelin.Broker.Api.SourceSignalPathElement.Channels
+        int? Zalsabex.Broker.Api.SourceSignalPathElement.Channels
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_channels); }
         }
 
-        bool Eldelin.Broker.Api.SourceSignalPathElement.IsDts
+        bool Zalsabex.Broker.Api.SourceSignalPathElement.IsDts
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_isdts); }
         }
 
-        int? Eldelin.Broker.Api.SourceSignalPathElement.BitRate
+        int? Zalsabex.Broker.Api.SourceSignalPathElement.BitRate
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_bitrate); }
         }
 
-        int? Eldelin.Broker.Api.SourceSignalPathElement.MQASampleRate
+        int? Zalsabex.Broker.Api.SourceSignalPathElement.MQASampleRate
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_mqasamplerate); }
         }
 
-        Eldelin.Broker.Api.MediaSource? Eldelin.Broker.Api.SourceSignalPathElement.ContentSource
+        Zalsabex.Broker.Api.MediaSource? Zalsabex.Broker.Api.SourceSignalPathElement.ContentSource
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_contentsource); }
         }
 
-        Eldelin.Broker.Api.AudioInputMedia Eldelin.Broker.Api.SourceSignalPathElement.AudioInputMedia
+        Zalsabex.Broker.Api.AudioInputMedia Zalsabex.Broker.Api.SourceSignalPathElement.AudioInputMedia
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SourceSignalPathElement_audioinputmedia); }
         }

@@ -7,13 +7,13 @@ namespace Eldelin
 
     using global::System.Collections.Generic;
     using global::Eldelin.Concurrency;
-    using global::Eldelin.Broker.Remoting;
+    using global::Zalsabex.Broker.Remoting;
     using global::Messaging;
 
     /// <summary>
     /// Client proxy for the volume-normalization stage, holding only its gain in dB.
     /// </summary>
-    public class Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.VolumeNormalizationSignalPathElement
+    public class Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_Proxy : SharedObject<Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.VolumeNormalizationSignalPathElement
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
@@ -90,7 +90,7 @@ namespace Eldelin
 
         #region blocking properties
 
-        double Eldelin.Broker.Api.VolumeNormalizationSignalPathElement.GainDb
+        double Zalsabex.Broker.Api.VolumeNormalizationSignalPathElement.GainDb
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_gaindb); }
         }

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 // * * * * * * * * * * * * * * * * * * * * * * * * * 

@@ -1,12 +1,13 @@
 #nullable enable
 
+using Zalsabex.Broker.Api;
 namespace Eldelin.Broker.Api {
     using System;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Remoting;
 
     // {{{ class Eldelin_Broker_Api_ExtendedTrackInfo_Proxy
 
-    public class Eldelin_Broker_Api_ExtendedTrackInfo_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExtendedTrackInfo_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy,
+    public class Eldelin_Broker_Api_ExtendedTrackInfo_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ExtendedTrackInfo_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy,
 ExtendedTrackInfo {
         /// <summary>
         /// The context that resolves nested object references while decoding. It is also exposed

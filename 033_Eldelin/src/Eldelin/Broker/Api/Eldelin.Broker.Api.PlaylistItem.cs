@@ -6,13 +6,13 @@ namespace Eldelin.Broker.Api
   using global::Base;
   using global::Zalsabex.Broker.Api;
   using global::Zalsabex.Broker.Api.Remote;
-  using global::Eldelin.Broker.Remoting;
+  using global::Zalsabex.Broker.Remoting;
 
   /// <summary>
   /// Adapts VirtualQueryElement&lt;PlaylistItem&gt;, which carries a selection flag and the item
   /// data; it has no events and no remote methods.
   /// </summary>
-  public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Adapter: Eldelin.Broker.Remoting.ITypeAdapter
+  public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Adapter: Zalsabex.Broker.Remoting.ITypeAdapter
   {
     readonly IRemotingContext _cx;
 
@@ -72,7 +72,7 @@ namespace Eldelin.Broker.Api
       switch (methodid) {
 
         default:
-           throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString()+"");
+           throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString()+"");
       }
     }
   }

@@ -1,3 +1,6 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 using System;
 using Eldelin.Concurrency;
 
@@ -11,20 +14,20 @@ namespace Eldelin.Broker.Api {
 
 public class Eldelin_Broker_Api_Product_Proxy :
     SharedObject<Eldelin_Broker_Api_Product_Proxy,
-    RemotingThread>, Remoting.IReferenceTypeProxy, Product
+    RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Product
 {
-    private readonly Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private Eldelin.Broker.Api.Vendor _backing__Eldelin_Broker_Api_Product_vendor;
+    private Zalsabex.Broker.Api.Vendor _backing__Eldelin_Broker_Api_Product_vendor;
     private string _backing__Eldelin_Broker_Api_Product_friendlyname;
     private string _backing__Eldelin_Broker_Api_Product_modelname;
     private bool _backing__Eldelin_Broker_Api_Product_isroonready;
     private bool _backing__Eldelin_Broker_Api_Product_isroontested;
     private string _backing__Eldelin_Broker_Api_Product_manualurl;
-    private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Product_lineartimage;
+    private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Product_lineartimage;
     private string _backing__Eldelin_Broker_Api_Product_lineartimagefilename;
     internal Eldelin_Broker_Api_Product_Proxy(
-        Remoting.IRemotingContext cx, long oid)
+        Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -41,12 +44,12 @@ public class Eldelin_Broker_Api_Product_Proxy :
         return c;
     }
 
-    Remoting.IRemotingContext Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
 
-    long Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -72,7 +75,7 @@ public class Eldelin_Broker_Api_Product_Proxy :
     /// Fills the backing fields from r starting at pos and leaves pos just after the terminating
     /// zero index. With initial true the fields are assumed to still hold their defaults.
     /// </summary>
-    internal void Populate(Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // An update replaces the whole state. After the write barrier every field goes back to its
         // default, so a property missing from the update reads as null or false instead of keeping
@@ -88,34 +91,34 @@ public class Eldelin_Broker_Api_Product_Proxy :
         // Properties arrive as (index, value) pairs ending with a zero index. Each value must be
         // read in full or skipped so that pos lands on the next index, and a misread leaves every
         // later property out of step.
-        while ((id = Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             // The wire index is mapped through props to a LocalId. An index outside props throws
             // IndexOutOfRangeException, so the table must cover every index the server sends.
-            Remoting.PropertyMapping p = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId) {
             case    1:
-                _backing__Eldelin_Broker_Api_Product_vendor = (Eldelin.Broker.Api.Vendor) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_vendor = (Zalsabex.Broker.Api.Vendor) _cx.GetObject(r, ref pos);
                 break;
             case    2:
-                _backing__Eldelin_Broker_Api_Product_friendlyname = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_friendlyname = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    3:
-                _backing__Eldelin_Broker_Api_Product_modelname = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_modelname = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    4:
-                _backing__Eldelin_Broker_Api_Product_isroonready = Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_isroonready = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case    5:
-                _backing__Eldelin_Broker_Api_Product_isroontested = Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_isroontested = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case    6:
-                _backing__Eldelin_Broker_Api_Product_manualurl = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_manualurl = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    7:
-                _backing__Eldelin_Broker_Api_Product_lineartimage = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_lineartimage = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
                 break;
             case    8:
-                _backing__Eldelin_Broker_Api_Product_lineartimagefilename = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Product_lineartimagefilename = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             // Properties with a LocalId not handled here are skipped rather than rejected, so the
             // loop keeps its place when the server sends more than this class reads.
@@ -129,23 +132,23 @@ public class Eldelin_Broker_Api_Product_Proxy :
 	/// <summary>
 	/// Product declares no events, so any event id sent to it throws.
 	/// </summary>
-	void Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid) {
 
         default:
-            throw new Remoting.MissingEventException(
+            throw new Zalsabex.Broker.Remoting.MissingEventException(
                 "unknown event id: " + eid.ToString());
         }
     }
 
-    Eldelin.Broker.Api.Vendor Product.Vendor
+    Zalsabex.Broker.Api.Vendor Product.Vendor
     {
         get
         {
             // The value is read through Read rather than taken from the field, so it comes through
             // the shared-object access path. The other getters follow the same rule.
-            Eldelin.Broker.Api.Vendor ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_vendor);
+            Zalsabex.Broker.Api.Vendor ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_vendor);
             return ret_result;
         }
     }
@@ -195,11 +198,11 @@ public class Eldelin_Broker_Api_Product_Proxy :
         }
     }
 
-    Eldelin.Broker.Api.Image Product.LineArtImage
+    Zalsabex.Broker.Api.Image Product.LineArtImage
     {
         get
         {
-            Eldelin.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_lineartimage);
+            Zalsabex.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Product_lineartimage);
             return ret_result;
         }
     }
@@ -220,16 +223,16 @@ public class Eldelin_Broker_Api_Product_Proxy :
 
 public class Eldelin_Broker_Api_Vendor_Proxy :
     SharedObject<Eldelin_Broker_Api_Vendor_Proxy,
-    RemotingThread>, Remoting.IReferenceTypeProxy, Vendor
+    RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Vendor
 {
-    private readonly Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     private string _backing__Eldelin_Broker_Api_Vendor_name;
     private string _backing__Eldelin_Broker_Api_Vendor_friendlyname;
     private string _backing__Eldelin_Broker_Api_Vendor_websiteurl;
-    private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Vendor_image;
+    private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Vendor_image;
     internal Eldelin_Broker_Api_Vendor_Proxy(
-        Remoting.IRemotingContext cx, long oid)
+        Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -242,12 +245,12 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
         return c;
     }
 
-    Remoting.IRemotingContext Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
 
-    long Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -269,27 +272,27 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
     /// Follows the same wire layout and reset rules as Product.Populate, using vendor LocalIds 1 to
     /// 4.
     /// </summary>
-    internal void Populate(Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!initial) {
             WriteBarrier(false);
             Reset();
         }
         int id;
-        while ((id = Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            Remoting.PropertyMapping p = props[id];
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId) {
             case    1:
-                _backing__Eldelin_Broker_Api_Vendor_name = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Vendor_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    2:
-                _backing__Eldelin_Broker_Api_Vendor_friendlyname = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Vendor_friendlyname = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    3:
-                _backing__Eldelin_Broker_Api_Vendor_websiteurl = Remoting.RemotingUtils.ReadString(r, ref pos);
+                _backing__Eldelin_Broker_Api_Vendor_websiteurl = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 break;
             case    4:
-                _backing__Eldelin_Broker_Api_Vendor_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Vendor_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -298,12 +301,12 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
         }
     }
 
-	void Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid) {
 
         default:
-            throw new Remoting.MissingEventException(
+            throw new Zalsabex.Broker.Remoting.MissingEventException(
                 "unknown event id: " + eid.ToString());
         }
     }
@@ -335,11 +338,11 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
         }
     }
 
-    Eldelin.Broker.Api.Image Vendor.Image
+    Zalsabex.Broker.Api.Image Vendor.Image
     {
         get
         {
-            Eldelin.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Vendor_image);
+            Zalsabex.Broker.Api.Image ret_result = Read(self => self._backing__Eldelin_Broker_Api_Vendor_image);
             return ret_result;
         }
     }
@@ -351,12 +354,12 @@ public class Eldelin_Broker_Api_Vendor_Proxy :
 
 public class Eldelin_Broker_Api_DeviceDb_Proxy :
     SharedObject<Eldelin_Broker_Api_DeviceDb_Proxy,
-    RemotingThread>, Remoting.IReferenceTypeProxy, DeviceDb
+    RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, DeviceDb
 {
-    private readonly Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_DeviceDb_Proxy(
-        Remoting.IRemotingContext cx, long oid)
+        Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -369,12 +372,12 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
         return c;
     }
 
-    Remoting.IRemotingContext Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
 
-    long Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -387,15 +390,15 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
     /// DeviceDb has no local properties. Every property that arrives is skipped, and the loop only
     /// moves pos past them to the terminating zero.
     /// </summary>
-    internal void Populate(Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!initial) {
             WriteBarrier(false);
             Reset();
         }
         int id;
-        while ((id = Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            Remoting.PropertyMapping p = props[id];
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[id];
             switch (p.LocalId) {
             default:
                 p.Skip(r, ref pos);
@@ -404,13 +407,13 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
         }
     }
 
-	void Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid) {
         // Event 36 carries a single Product reference, which is resolved through the context and
         // then passed to every ProductChanged handler with this proxy as the sender.
         case 36: {
-                Eldelin.Broker.Api.Product arg_arg2 = (Eldelin.Broker.Api.Product) _cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.Product arg_arg2 = (Zalsabex.Broker.Api.Product) _cx.GetObject(r, ref pos);
                 FireEvent(Eldelin_Broker_Api_DeviceDb_ProductChangedEvent, h =>
                     h(this, arg_arg2));
             }
@@ -418,7 +421,7 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
 
         // Any other event id is treated as an error rather than ignored.
         default:
-            throw new Remoting.MissingEventException(
+            throw new Zalsabex.Broker.Remoting.MissingEventException(
                 "unknown event id: " + eid.ToString());
         }
     }
@@ -427,9 +430,9 @@ public class Eldelin_Broker_Api_DeviceDb_Proxy :
 /// The event is static and shared by all DeviceDb proxies. AddHandler, RemoveHandler and FireEvent
 /// are given this instance, so handlers are kept apart by that call rather than by this field.
 /// </summary>
-private static Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Product>> Eldelin_Broker_Api_DeviceDb_ProductChangedEvent = new Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Product>>();
+private static Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Product>> Eldelin_Broker_Api_DeviceDb_ProductChangedEvent = new Event<Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Product>>();
 
-    event Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Product> DeviceDb.ProductChanged
+    event Action<Zalsabex.Broker.Api.DeviceDb, Zalsabex.Broker.Api.Product> DeviceDb.ProductChanged
     {
         add { AddHandler(Eldelin_Broker_Api_DeviceDb_ProductChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_DeviceDb_ProductChangedEvent, value); }
@@ -441,7 +444,7 @@ private static Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Prod
     /// request but drops the answer.
     /// </summary>
     void DeviceDb.GetVendors(
-        VendorCriteria criteria, Base.ResultCallback<DataList<Eldelin.Broker.Api.Vendor>> cb_result)
+        VendorCriteria criteria, Base.ResultCallback<DataList<Zalsabex.Broker.Api.Vendor>> cb_result)
     {
         Post(clientcx => {
             using (System.IO.MemoryStream outStream = new System.IO.MemoryStream()) {
@@ -453,15 +456,15 @@ private static Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Prod
                         // The reply buffer holds one serialized object, read from offset zero.
                         int pos = 0;
                         byte[] inBuf = result.Value;
-                        DataList<Eldelin.Broker.Api.Vendor> ret;
+                        DataList<Zalsabex.Broker.Api.Vendor> ret;
                         // The reply is cast without a check, so a reply of another type throws
                         // InvalidCastException inside the callback, and cb_result is not called.
-                        ret = (DataList<Eldelin.Broker.Api.Vendor>) _cx.GetObject(inBuf, ref pos);
+                        ret = (DataList<Zalsabex.Broker.Api.Vendor>) _cx.GetObject(inBuf, ref pos);
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Vendor>>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Vendor>>(ret)));
                     } else {
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Vendor>>(result)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Vendor>>(result)));
                     }
                 });
             }
@@ -472,7 +475,7 @@ private static Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Prod
     /// Same pattern as GetVendors, with method id 107 and a list of products in reply.
     /// </summary>
     void DeviceDb.GetProducts(
-        ProductCriteria criteria, Base.ResultCallback<DataList<Eldelin.Broker.Api.Product>> cb_result)
+        ProductCriteria criteria, Base.ResultCallback<DataList<Zalsabex.Broker.Api.Product>> cb_result)
     {
         Post(clientcx => {
             using (System.IO.MemoryStream outStream = new System.IO.MemoryStream()) {
@@ -481,13 +484,13 @@ private static Event<Action<Eldelin.Broker.Api.DeviceDb, Eldelin.Broker.Api.Prod
                     if (result.IsSuccess) {
                         int pos = 0;
                         byte[] inBuf = result.Value;
-                        DataList<Eldelin.Broker.Api.Product> ret;
-                        ret = (DataList<Eldelin.Broker.Api.Product>) _cx.GetObject(inBuf, ref pos);
+                        DataList<Zalsabex.Broker.Api.Product> ret;
+                        ret = (DataList<Zalsabex.Broker.Api.Product>) _cx.GetObject(inBuf, ref pos);
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Product>>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Product>>(ret)));
                     } else {
                         if (cb_result != null)
-                            clientcx.Post(() => cb_result(new Base.Result<DataList<Eldelin.Broker.Api.Product>>(result)));
+                            clientcx.Post(() => cb_result(new Base.Result<DataList<Zalsabex.Broker.Api.Product>>(result)));
                     }
                 });
             }

@@ -1,24 +1,27 @@
 using System;
 using System.Runtime.CompilerServices;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 namespace Eldelin.Broker.Api {
 	/// <summary>
 	/// Client-side proxy for one album entry; it mirrors sources, album, load state and sort key
 	/// and raises Changed after each server update.
 	/// </summary>
 	public class Eldelin_Broker_Api_AlbumBrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_AlbumBrowserItem_Proxy, RemotingThread>, IReferenceTypeProxy, AlbumBrowserItem, BrowserItem {
-		Eldelin.Broker.Remoting.IRemotingContext _cx;
+		Zalsabex.Broker.Remoting.IRemotingContext _cx;
 		long _oid;
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_AlbumBrowserItem_sources;
-		Eldelin.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_AlbumBrowserItem_album;
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_AlbumBrowserItem_sources;
+		Zalsabex.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_AlbumBrowserItem_album;
 		bool _backing__Eldelin_Broker_Api_BrowserItem_isloaded;
-		Eldelin.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
+		Zalsabex.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
 		string _backing__Eldelin_Broker_Api_BrowserItem_sortkey;
 		static Event<Action<BrowserItem>> _Eldelin_Broker_Api_BrowserItem_ChangedEvent = new Event<Action<BrowserItem>>();
-		internal Eldelin_Broker_Api_AlbumBrowserItem_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+		internal Eldelin_Broker_Api_AlbumBrowserItem_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
 			_cx = cx;
 			_oid = oid;
 		}
@@ -26,7 +29,7 @@ namespace Eldelin.Broker.Api {
 			var nxt = (Eldelin_Broker_Api_AlbumBrowserItem_Proxy)MemberwiseClone();
 			return nxt;
 		}
-		Eldelin.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context => _cx;
+		Zalsabex.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context => _cx;
 		long IReferenceTypeProxy.ObjectId => _oid;
 		/// <summary>
 		/// Resetting to defaults means an update that leaves out Album yields null there, not the
@@ -43,7 +46,7 @@ namespace Eldelin.Broker.Api {
 		/// Populate works as in the show proxy: a zero id ends the list, LocalId selects the field,
 		/// and unknown properties are skipped to keep pos aligned.
 		/// </summary>
-		internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+		internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 			// Barrier, then reset, then decode; this order keeps a partial update from mixing old
 			// and new field values.
 			if (!initial) { WriteBarrier(false); Reset(); }
@@ -83,10 +86,10 @@ namespace Eldelin.Broker.Api {
 			throw new MissingEventException("unknown event id: " + eid);
 		}
 		event Action<BrowserItem> BrowserItem.Changed { add { AddHandler<Action<BrowserItem>>(_Eldelin_Broker_Api_BrowserItem_ChangedEvent, value); } remove { RemoveHandler<Action<BrowserItem>>(_Eldelin_Broker_Api_BrowserItem_ChangedEvent, value); } }
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> AlbumBrowserItem.Sources => Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource>>(self => self._backing__Eldelin_Broker_Api_AlbumBrowserItem_sources);
-		Eldelin.Broker.Api.AlbumLite AlbumBrowserItem.Album => Read<Eldelin.Broker.Api.AlbumLite>(self => self._backing__Eldelin_Broker_Api_AlbumBrowserItem_album);
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> AlbumBrowserItem.Sources => Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource>>(self => self._backing__Eldelin_Broker_Api_AlbumBrowserItem_sources);
+		Zalsabex.Broker.Api.AlbumLite AlbumBrowserItem.Album => Read<Zalsabex.Broker.Api.AlbumLite>(self => self._backing__Eldelin_Broker_Api_AlbumBrowserItem_album);
 		bool BrowserItem.IsLoaded => Read<bool>(self => self._backing__Eldelin_Broker_Api_BrowserItem_isloaded);
-		Eldelin.Broker.Api.BrowserItemLoadState BrowserItem.LoadState => Read<Eldelin.Broker.Api.BrowserItemLoadState>(self => self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
+		Zalsabex.Broker.Api.BrowserItemLoadState BrowserItem.LoadState => Read<Zalsabex.Broker.Api.BrowserItemLoadState>(self => self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
 		string BrowserItem.SortKey => Read<string>(self => self._backing__Eldelin_Broker_Api_BrowserItem_sortkey);
 	}
 }

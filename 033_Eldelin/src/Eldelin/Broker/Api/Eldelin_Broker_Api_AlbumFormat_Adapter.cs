@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
@@ -158,7 +158,7 @@ namespace Eldelin.Broker.Api
 			{
 				default:
 
-					   throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
+					   throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString ());
 			}
 		}
 	}

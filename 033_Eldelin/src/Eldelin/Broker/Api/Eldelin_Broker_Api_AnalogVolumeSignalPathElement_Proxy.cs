@@ -1,3 +1,6 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
     /// <summary>
@@ -5,14 +8,14 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Proxy, RemotingThread >,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy,
-        Eldelin.Broker.Api.AnalogVolumeSignalPathElement
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+        Zalsabex.Broker.Api.AnalogVolumeSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
         private double _backing__Eldelin_Broker_Api_AnalogVolumeSignalPathElement_gaindb;
 
-        internal Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -29,13 +32,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -56,7 +59,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Eldelin.Broker.Remoting.PropertyMapping[] props,
+            Zalsabex.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -71,16 +74,16 @@ namespace Eldelin.Broker.Api
             int h;
 
             // The loop ends at tag zero. Other tags index props, and an out-of-range tag throws.
-            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
                     case 1: // gaindb
 
                         _backing__Eldelin_Broker_Api_AnalogVolumeSignalPathElement_gaindb =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
 
                         break;
 
@@ -97,7 +100,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -108,7 +111,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // This type defines no events, so any id is rejected.
-                    throw new Eldelin.Broker.Remoting.MissingEventException
+                    throw new Zalsabex.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -116,7 +119,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        double Eldelin.Broker.Api.AnalogVolumeSignalPathElement.GainDb
+        double Zalsabex.Broker.Api.AnalogVolumeSignalPathElement.GainDb
         {
             get
             {

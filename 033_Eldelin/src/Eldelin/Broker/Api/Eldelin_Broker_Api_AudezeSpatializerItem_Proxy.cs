@@ -1,17 +1,12 @@
+using Zalsabex.Broker.Api;
 namespace Eldelin.Broker.Api {
   using System;
   using System.IO;
   using System.Linq;
-  using Eldelin.Broker.Remoting;
+  using Zalsabex.Broker.Remoting;
   using Eldelin.Concurrency;
-  using Eldelin.Configuration;
-  using Eldelin.Diagnostics;
-  using Eldelin.Text;
-  using Eldelin.Time;
-  using Eldelin.Network;
-  using Eldelin.Security;
 
-  public class Eldelin_Broker_Api_AudezeSpatializerItem_Proxy : SharedObject<Eldelin_Broker_Api_AudezeSpatializerItem_Proxy, Eldelin.Broker.RemotingThread>,
+  public class Eldelin_Broker_Api_AudezeSpatializerItem_Proxy : SharedObject<Eldelin_Broker_Api_AudezeSpatializerItem_Proxy, Zalsabex.Broker.RemotingThread>,
       IReferenceTypeProxy, AudezeSpatializerItem {
     private readonly IRemotingContext _cx;
     private readonly long _oid;

@@ -1,12 +1,13 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, DataList<Eldelin.Broker.Api.MessageTemplate>, System.Collections.Generic.IList<Eldelin.Broker.Api.MessageTemplate>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.MessageTemplate>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.MessageTemplate>, System.Collections.IEnumerable, System.IDataSource
+    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, DataList<Zalsabex.Broker.Api.MessageTemplate>, System.Collections.Generic.IList<Zalsabex.Broker.Api.MessageTemplate>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.MessageTemplate>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.MessageTemplate>, System.Collections.IEnumerable, System.IDataSource
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
-        private System.Collections.Generic.List<Eldelin.Broker.Api.MessageTemplate> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MessageTemplate>();
+        private System.Collections.Generic.List<Zalsabex.Broker.Api.MessageTemplate> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MessageTemplate>();
 
         /// <summary>
         /// The context and object id are fixed for the proxy's lifetime and identify the
@@ -21,7 +22,7 @@ namespace Eldelin.Broker.Api
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___Proxy Copy()
         {
             var n = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___Proxy)MemberwiseClone();
-            _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.MessageTemplate>(_backing);
+            _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.MessageTemplate>(_backing);
             return n;
         }
 
@@ -44,10 +45,10 @@ namespace Eldelin.Broker.Api
             var count = RemotingUtils.ReadInteger(r, ref pos);
             // Items are collected into a new list first, so _backing is never seen half-filled by
             // a concurrent reader.
-            var list = new System.Collections.Generic.List<Eldelin.Broker.Api.MessageTemplate>(count);
+            var list = new System.Collections.Generic.List<Zalsabex.Broker.Api.MessageTemplate>(count);
             for (var index = 0; index < count; index++)
             {
-                var item = (Eldelin.Broker.Api.MessageTemplate)_cx.GetObject(r, ref pos);
+                var item = (Zalsabex.Broker.Api.MessageTemplate)_cx.GetObject(r, ref pos);
                 list.Add(item);
             }
             // The initial fill happens before any listener could attach, so it skips the barrier
@@ -82,7 +83,7 @@ namespace Eldelin.Broker.Api
         /// <summary>
         /// Mutators always throw NotSupportedException; only Populate changes the contents.
         /// </summary>
-        public void Insert(int index, Eldelin.Broker.Api.MessageTemplate item)
+        public void Insert(int index, Zalsabex.Broker.Api.MessageTemplate item)
         {
             throw new System.NotSupportedException();
         }
@@ -92,7 +93,7 @@ namespace Eldelin.Broker.Api
             throw new System.NotSupportedException();
         }
 
-        public void Add(Eldelin.Broker.Api.MessageTemplate item)
+        public void Add(Zalsabex.Broker.Api.MessageTemplate item)
         {
             throw new System.NotSupportedException();
         }
@@ -102,7 +103,7 @@ namespace Eldelin.Broker.Api
             throw new System.NotSupportedException();
         }
 
-        public bool Remove(Eldelin.Broker.Api.MessageTemplate item)
+        public bool Remove(Zalsabex.Broker.Api.MessageTemplate item)
         {
             throw new System.NotSupportedException();
         }
@@ -111,7 +112,7 @@ namespace Eldelin.Broker.Api
         /// Copies from the list current at the time of the read. Later updates replace that list
         /// instead of modifying it.
         /// </summary>
-        public void CopyTo(Eldelin.Broker.Api.MessageTemplate[] array, int arrayIndex)
+        public void CopyTo(Zalsabex.Broker.Api.MessageTemplate[] array, int arrayIndex)
         {
             Read(self => self._backing).CopyTo(array, arrayIndex);
         }
@@ -126,7 +127,7 @@ namespace Eldelin.Broker.Api
             get { return true; }
         }
 
-        public int IndexOf(Eldelin.Broker.Api.MessageTemplate item)
+        public int IndexOf(Zalsabex.Broker.Api.MessageTemplate item)
         {
             return Read(self => self._backing.IndexOf(item));
         }
@@ -137,12 +138,12 @@ namespace Eldelin.Broker.Api
             set { throw new System.NotSupportedException(); }
         }
 
-        public bool Contains(Eldelin.Broker.Api.MessageTemplate item)
+        public bool Contains(Zalsabex.Broker.Api.MessageTemplate item)
         {
             return Read(self => self._backing.Contains(item));
         }
 
-        public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.MessageTemplate> GetEnumerator()
+        public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.MessageTemplate> GetEnumerator()
         {
             // The enumerator walks the list captured by Read. Replacement by Populate does not
             // disturb an enumeration in progress.

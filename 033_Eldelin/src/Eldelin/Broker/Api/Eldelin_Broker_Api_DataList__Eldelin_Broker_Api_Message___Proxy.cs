@@ -1,12 +1,13 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, DataList<Eldelin.Broker.Api.Message>, System.Collections.Generic.IList<Eldelin.Broker.Api.Message>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.Message>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Message>, System.Collections.IEnumerable, System.IDataSource
+    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, DataList<Zalsabex.Broker.Api.Message>, System.Collections.Generic.IList<Zalsabex.Broker.Api.Message>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.Message>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Message>, System.Collections.IEnumerable, System.IDataSource
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
-        private System.Collections.Generic.List<Eldelin.Broker.Api.Message> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.Message>();
+        private System.Collections.Generic.List<Zalsabex.Broker.Api.Message> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.Message>();
 
         /// <summary>
         /// The context and object id are fixed for the proxy's lifetime and identify the
@@ -21,7 +22,7 @@ namespace Eldelin.Broker.Api
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Proxy Copy()
         {
             var n = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Proxy)MemberwiseClone();
-            _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.Message>(_backing);
+            _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.Message>(_backing);
             return n;
         }
 
@@ -44,10 +45,10 @@ namespace Eldelin.Broker.Api
             var count = RemotingUtils.ReadInteger(r, ref pos);
             // The new contents go into a fresh list rather than into _backing, so a reader holding
             // the old list keeps a consistent view.
-            var list = new System.Collections.Generic.List<Eldelin.Broker.Api.Message>(count);
+            var list = new System.Collections.Generic.List<Zalsabex.Broker.Api.Message>(count);
             for (var index = 0; index < count; index++)
             {
-                var item = (Eldelin.Broker.Api.Message)_cx.GetObject(r, ref pos);
+                var item = (Zalsabex.Broker.Api.Message)_cx.GetObject(r, ref pos);
                 list.Add(item);
             }
             // On the first fill no listener can be attached yet, so the list is assigned without a
@@ -82,7 +83,7 @@ namespace Eldelin.Broker.Api
         /// <summary>
         /// Every mutator throws; the contents change only through Populate from the server.
         /// </summary>
-        public void Insert(int index, Eldelin.Broker.Api.Message item)
+        public void Insert(int index, Zalsabex.Broker.Api.Message item)
         {
             throw new System.NotSupportedException();
         }
@@ -92,7 +93,7 @@ namespace Eldelin.Broker.Api
             throw new System.NotSupportedException();
         }
 
-        public void Add(Eldelin.Broker.Api.Message item)
+        public void Add(Zalsabex.Broker.Api.Message item)
         {
             throw new System.NotSupportedException();
         }
@@ -102,12 +103,12 @@ namespace Eldelin.Broker.Api
             throw new System.NotSupportedException();
         }
 
-        public bool Remove(Eldelin.Broker.Api.Message item)
+        public bool Remove(Zalsabex.Broker.Api.Message item)
         {
             throw new System.NotSupportedException();
         }
 
-        public void CopyTo(Eldelin.Broker.Api.Message[] array, int arrayIndex)
+        public void CopyTo(Zalsabex.Broker.Api.Message[] array, int arrayIndex)
         {
             Read(self => self._backing).CopyTo(array, arrayIndex);
         }
@@ -122,7 +123,7 @@ namespace Eldelin.Broker.Api
             get { return true; }
         }
 
-        public int IndexOf(Eldelin.Broker.Api.Message item)
+        public int IndexOf(Zalsabex.Broker.Api.Message item)
         {
             return Read(self => self._backing.IndexOf(item));
         }
@@ -133,12 +134,12 @@ namespace Eldelin.Broker.Api
             set { throw new System.NotSupportedException(); }
         }
 
-        public bool Contains(Eldelin.Broker.Api.Message item)
+        public bool Contains(Zalsabex.Broker.Api.Message item)
         {
             return Read(self => self._backing.Contains(item));
         }
 
-        public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.Message> GetEnumerator()
+        public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.Message> GetEnumerator()
         {
             // Enumerates the list that was current at the call. A later Populate swaps in a new
             // list and does not alter this one.

@@ -1,9 +1,11 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -14,11 +16,11 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy, RemotingThread>
       , IReferenceTypeProxy
-      , Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>
+      , Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    List<Eldelin.Broker.Api.PerformerLite> _backing = new List<Eldelin.Broker.Api.PerformerLite>();
+    List<Zalsabex.Broker.Api.PerformerLite> _backing = new List<Zalsabex.Broker.Api.PerformerLite>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy(IRemotingContext cx, long oid)
     {
@@ -29,7 +31,7 @@ namespace Eldelin.Broker.Api
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy Copy()
     {
         var copyInstance = ( Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerLite___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.PerformerLite>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.PerformerLite>(_backing);
         return copyInstance;
     }
 
@@ -52,11 +54,11 @@ namespace Eldelin.Broker.Api
         var items_count = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is built completely before it replaces _backing, so readers see either the
         // old contents or the new ones, never a partly filled list.
-        var nitems = new List<Eldelin.Broker.Api.PerformerLite>(items_count);
+        var nitems = new List<Zalsabex.Broker.Api.PerformerLite>(items_count);
         for (int i=0; i<items_count; i++)
         {
-            Eldelin.Broker.Api.PerformerLite item;
-                item = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.PerformerLite item;
+                item = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
             nitems.Add(item);
         }
         
@@ -93,7 +95,7 @@ namespace Eldelin.Broker.Api
 
     #region List<PerformerLite>
     
-    public void Insert(int index, Eldelin.Broker.Api.PerformerLite item)
+    public void Insert(int index, Zalsabex.Broker.Api.PerformerLite item)
     {
         throw new System.NotSupportedException();
     }
@@ -103,7 +105,7 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.PerformerLite item)
+    public void Add(Zalsabex.Broker.Api.PerformerLite item)
     {
         throw new System.NotSupportedException();
     }
@@ -113,12 +115,12 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.PerformerLite item)
+    public bool Remove(Zalsabex.Broker.Api.PerformerLite item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.PerformerLite[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.PerformerLite[] array, int arrayIndex)
     {
         // Read returns the list reference itself. Because Populate swaps in a new list rather than
         // editing the old one, the copy reflects a single consistent state.
@@ -133,18 +135,18 @@ namespace Eldelin.Broker.Api
         get { return true; }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.PerformerLite item)
+    public int IndexOf(Zalsabex.Broker.Api.PerformerLite item)
     {
         return Read(self=>self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.PerformerLite this[int index]
+    public Zalsabex.Broker.Api.PerformerLite this[int index]
     {
         get { return Read(self=>self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(Eldelin.Broker.Api.PerformerLite item)
+    public bool Contains(Zalsabex.Broker.Api.PerformerLite item)
     {
         return Read(self=>self._backing.Contains(item));
     }
@@ -153,7 +155,7 @@ namespace Eldelin.Broker.Api
     /// Enumerates the list current at the time of the call; later updates replace that list and do
     /// not affect this enumeration.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.PerformerLite> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.PerformerLite> GetEnumerator()
     {
         return Read(self=>self._backing).GetEnumerator();
     }

@@ -1,9 +1,11 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -14,11 +16,11 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy, RemotingThread>
       , IReferenceTypeProxy
-      , Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Playlist>
+      , Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Playlist>
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    List<Eldelin.Broker.Api.Playlist> _backing = new List<Eldelin.Broker.Api.Playlist>();
+    List<Zalsabex.Broker.Api.Playlist> _backing = new List<Zalsabex.Broker.Api.Playlist>();
 
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy(IRemotingContext cx, long oid)
     {
@@ -29,7 +31,7 @@ namespace Eldelin.Broker.Api
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy Copy()
     {
         var copyInstance = ( Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Playlist___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.Playlist>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.Playlist>(_backing);
         return copyInstance;
     }
 
@@ -51,11 +53,11 @@ namespace Eldelin.Broker.Api
     {
         var items_count = RemotingUtils.ReadInteger(r, ref pos);
         // The new list is filled before the swap, so readers never observe a partly built list.
-        var nitems = new List<Eldelin.Broker.Api.Playlist>(items_count);
+        var nitems = new List<Zalsabex.Broker.Api.Playlist>(items_count);
         for (int i=0; i<items_count; i++)
         {
-            Eldelin.Broker.Api.Playlist item;
-                item = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.Playlist item;
+                item = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
             nitems.Add(item);
         }
         
@@ -90,7 +92,7 @@ namespace Eldelin.Broker.Api
 
     #region List<Playlist>
     
-    public void Insert(int index, Eldelin.Broker.Api.Playlist item)
+    public void Insert(int index, Zalsabex.Broker.Api.Playlist item)
     {
         throw new System.NotSupportedException();
     }
@@ -100,7 +102,7 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.Playlist item)
+    public void Add(Zalsabex.Broker.Api.Playlist item)
     {
         throw new System.NotSupportedException();
     }
@@ -110,12 +112,12 @@ namespace Eldelin.Broker.Api
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.Playlist item)
+    public bool Remove(Zalsabex.Broker.Api.Playlist item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.Playlist[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.Playlist[] array, int arrayIndex)
     {
         // The list obtained from Read is replaced by updates rather than mutated, so the copy
         // comes from one consistent state.
@@ -130,18 +132,18 @@ namespace Eldelin.Broker.Api
         get { return true; }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.Playlist item)
+    public int IndexOf(Zalsabex.Broker.Api.Playlist item)
     {
         return Read(self=>self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.Playlist this[int index]
+    public Zalsabex.Broker.Api.Playlist this[int index]
     {
         get { return Read(self=>self._backing[index]); }
         set { throw new NotSupportedException(); }
     }
 
-    public bool Contains(Eldelin.Broker.Api.Playlist item)
+    public bool Contains(Zalsabex.Broker.Api.Playlist item)
     {
         return Read(self=>self._backing.Contains(item));
     }
@@ -149,7 +151,7 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Enumerates the list current at the time of the call and is unaffected by later updates.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.Playlist> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.Playlist> GetEnumerator()
     {
         return Read(self=>self._backing).GetEnumerator();
     }

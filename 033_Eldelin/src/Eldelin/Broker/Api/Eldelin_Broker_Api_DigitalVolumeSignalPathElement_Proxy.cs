@@ -1,3 +1,6 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
     /// <summary>
@@ -6,17 +9,17 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy, RemotingThread >,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy,
-        Eldelin.Broker.Api.DigitalVolumeSignalPathElement
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+        Zalsabex.Broker.Api.DigitalVolumeSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
         private double _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_gaindb;
         private string _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_subtype;
         private string _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_value;
         private string _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_displaymode;
 
-        internal Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -33,13 +36,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -63,7 +66,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Eldelin.Broker.Remoting.PropertyMapping[] props,
+            Zalsabex.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -80,9 +83,9 @@ namespace Eldelin.Broker.Api
             int h;
 
             // Tag zero ends the list. A nonzero tag beyond props throws IndexOutOfRangeException.
-            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 // The case numbers are local ids taken from the mapping, not raw wire tags.
                 switch( p.LocalId )
@@ -90,14 +93,14 @@ namespace Eldelin.Broker.Api
                     case 1: // gaindb
 
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_gaindb =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadDouble( r, ref pos );
 
                         break;
 
                     case 2: // subtype
 
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_subtype =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
@@ -106,14 +109,14 @@ namespace Eldelin.Broker.Api
                         // The value field is held as a string, not a number, and is kept exactly
                         // as received.
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_value =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
                     case 4: // displaymode
 
                         _backing__Eldelin_Broker_Api_DigitalVolumeSignalPathElement_displaymode =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
@@ -129,7 +132,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -140,7 +143,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // No events are declared, so all ids are rejected.
-                    throw new Eldelin.Broker.Remoting.MissingEventException
+                    throw new Zalsabex.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -148,7 +151,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        double Eldelin.Broker.Api.DigitalVolumeSignalPathElement.GainDb
+        double Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.GainDb
         {
             get
             {
@@ -165,7 +168,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Eldelin.Broker.Api.DigitalVolumeSignalPathElement.SubType
+        string Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.SubType
         {
             get
             {
@@ -180,7 +183,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Eldelin.Broker.Api.DigitalVolumeSignalPathElement.Value
+        string Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.Value
         {
             get
             {
@@ -195,7 +198,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Eldelin.Broker.Api.DigitalVolumeSignalPathElement.DisplayMode
+        string Zalsabex.Broker.Api.DigitalVolumeSignalPathElement.DisplayMode
         {
             get
             {

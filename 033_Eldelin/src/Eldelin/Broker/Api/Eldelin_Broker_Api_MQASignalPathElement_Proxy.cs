@@ -1,5 +1,7 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api

@@ -1,3 +1,6 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
     /// <summary>
@@ -6,16 +9,16 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_OutputSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_OutputSignalPathElement_Proxy, RemotingThread >,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy,
-        Eldelin.Broker.Api.OutputSignalPathElement
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+        Zalsabex.Broker.Api.OutputSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
-        private Eldelin.Broker.Api.OutputSignalPathElementType _backing__Eldelin_Broker_Api_OutputSignalPathElement_outputtype;
+        private Zalsabex.Broker.Api.OutputSignalPathElementType _backing__Eldelin_Broker_Api_OutputSignalPathElement_outputtype;
         private string _backing__Eldelin_Broker_Api_OutputSignalPathElement_model;
         private string _backing__Eldelin_Broker_Api_OutputSignalPathElement_subtype;
 
-        internal Eldelin_Broker_Api_OutputSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_OutputSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -32,13 +35,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -61,7 +64,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Eldelin.Broker.Remoting.PropertyMapping[] props,
+            Zalsabex.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -78,9 +81,9 @@ namespace Eldelin.Broker.Api
             int h;
 
             // A zero tag terminates. Nonzero tags index props without a bounds check of their own.
-            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
@@ -89,22 +92,22 @@ namespace Eldelin.Broker.Api
                         // The integer is cast to the enum without range checking, so values the
                         // enum does not name pass through unchanged.
                         _backing__Eldelin_Broker_Api_OutputSignalPathElement_outputtype =
-                            ( Eldelin.Broker.Api.OutputSignalPathElementType )
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger( r, ref pos );
+                            ( Zalsabex.Broker.Api.OutputSignalPathElementType )
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger( r, ref pos );
 
                         break;
 
                     case 2: // model
 
                         _backing__Eldelin_Broker_Api_OutputSignalPathElement_model =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
                     case 3: // subtype
 
                         _backing__Eldelin_Broker_Api_OutputSignalPathElement_subtype =
-                            Eldelin.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
+                            Zalsabex.Broker.Remoting.RemotingUtils.ReadString( r, ref pos );
 
                         break;
 
@@ -120,7 +123,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -131,7 +134,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // No events are defined, so any id raises MissingEventException.
-                    throw new Eldelin.Broker.Remoting.MissingEventException
+                    throw new Zalsabex.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -139,13 +142,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Api.OutputSignalPathElementType Eldelin.Broker.Api.OutputSignalPathElement.OutputType
+        Zalsabex.Broker.Api.OutputSignalPathElementType Zalsabex.Broker.Api.OutputSignalPathElement.OutputType
         {
             get
             {
                 // The getter reads under the shared lock, consistent with updates made behind the
                 // write barrier.
-                return Read< Eldelin.Broker.Api.OutputSignalPathElementType >
+                return Read< Zalsabex.Broker.Api.OutputSignalPathElementType >
                     (
                     delegate( Eldelin_Broker_Api_OutputSignalPathElement_Proxy self )
                         {
@@ -156,7 +159,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Eldelin.Broker.Api.OutputSignalPathElement.Model
+        string Zalsabex.Broker.Api.OutputSignalPathElement.Model
         {
             get
             {
@@ -171,7 +174,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        string Eldelin.Broker.Api.OutputSignalPathElement.SubType
+        string Zalsabex.Broker.Api.OutputSignalPathElement.SubType
         {
             get
             {

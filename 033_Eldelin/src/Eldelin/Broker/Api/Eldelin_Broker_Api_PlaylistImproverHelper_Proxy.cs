@@ -1,14 +1,15 @@
 #pragma warning disable 618,612,436,168,219,664
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 namespace Eldelin.Broker.Api {
     using System;
-    using RBase = Eldelin.Broker.RemotingThread;
-    using RProxy = Eldelin.Broker.Remoting.IReferenceTypeProxy;
-    using FlexInt = Eldelin.Broker.Remoting.RemotingUtils;
-    using IBuiltIn = Eldelin.Broker.Remoting.IBuiltInTypeProxy;
-    public class Eldelin_Broker_Api_PlaylistImproverHelper_Proxy : Concurrency.SharedObject<Eldelin_Broker_Api_PlaylistImproverHelper_Proxy,RBase>, RProxy, Eldelin.Broker.Api.PlaylistImproverHelper {
-        readonly Remoting.IRemotingContext _cx;
+    using RBase = Zalsabex.Broker.RemotingThread;
+    using RProxy = Zalsabex.Broker.Remoting.IReferenceTypeProxy;
+    using FlexInt = Zalsabex.Broker.Remoting.RemotingUtils;
+    public class Eldelin_Broker_Api_PlaylistImproverHelper_Proxy : Concurrency.SharedObject<Eldelin_Broker_Api_PlaylistImproverHelper_Proxy,RBase>, RProxy, Zalsabex.Broker.Api.PlaylistImproverHelper {
+        readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         readonly long _oid;
-        internal Eldelin_Broker_Api_PlaylistImproverHelper_Proxy(Remoting.IRemotingContext cx, long oid) {
+        internal Eldelin_Broker_Api_PlaylistImproverHelper_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
             _cx= cx;
             _oid = oid;
         }
@@ -17,7 +18,7 @@ namespace Eldelin.Broker.Api {
         /// addresses the same remote object.
         /// </summary>
         protected override Eldelin_Broker_Api_PlaylistImproverHelper_Proxy Copy() { var h = (Eldelin_Broker_Api_PlaylistImproverHelper_Proxy)MemberwiseClone(); return h; }
-        Remoting.IRemotingContext RProxy.Context { get { return _cx; } }
+        Zalsabex.Broker.Remoting.IRemotingContext RProxy.Context { get { return _cx; } }
         long RProxy.ObjectId { get { return _oid; } }	
         int _backing__Eldelin_Broker_Api_PlaylistImproverHelper_notificationbadgecount;
         PlaylistImprover _backing__Eldelin_Broker_Api_PlaylistImproverHelper_matchunavailable;
@@ -39,22 +40,22 @@ namespace Eldelin.Broker.Api {
             _backing__Eldelin_Broker_Api_PlaylistImproverHelper_isloading = false;
             _backing__Eldelin_Broker_Api_PlaylistImproverHelper_sequencenumber = 0;
         }
-        internal void Populate(Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+        internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
             // On an update rather than the first fill, the barrier comes before Reset so every
             // property the update omits returns to its default rather than keeping a stale value.
             if ( ! initial ) { WriteBarrier( false ); Reset(); }
             // Keys are read until a zero terminator; each nonzero key indexes props, so key 0 can
             // never name a property.
-            int k; while( (k = Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 ) {
+            int k; while( (k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0 ) {
                 var p = props[k];
                 switch( p.LocalId ) {
-                    case  1: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_notificationbadgecount = Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case  1: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_notificationbadgecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
                     case  2: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_matchunavailable = (PlaylistImprover) _cx.GetObject(r, ref pos); break;
                     case  3: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_upgradequality = (PlaylistImprover) _cx.GetObject(r, ref pos); break;
                     case  4: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_removeduplicates = (PlaylistImprover) _cx.GetObject(r, ref pos); break;
                     case  5: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_matchtolibrary = (PlaylistImprover) _cx.GetObject(r, ref pos); break;
-                    case  6: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_isloading = (bool)Remoting.RemotingUtils.ReadBoolean(r, ref pos); break; 
-                    case  7: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_sequencenumber = Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                    case  6: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_isloading = (bool)Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break; 
+                    case  7: _backing__Eldelin_Broker_Api_PlaylistImproverHelper_sequencenumber = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
                     // Unknown property ids still have their value skipped, so the read position
                     // stays aligned for the keys that follow.
                     default: p.Skip(r, ref pos); break;
@@ -68,7 +69,7 @@ namespace Eldelin.Broker.Api {
         /// </summary>
         void RProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
             switch( eid ) {
-                default: throw new Remoting.MissingEventException( "unknown event id: " + eid );
+                default: throw new Zalsabex.Broker.Remoting.MissingEventException( "unknown event id: " + eid );
             }
         }
         
@@ -79,8 +80,8 @@ namespace Eldelin.Broker.Api {
         /// </summary>
         static Concurrency.Event<Action<PlaylistImproverHelper>> Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent = new Concurrency.Event<Action<PlaylistImproverHelper>>();
         event Action<PlaylistImproverHelper> PlaylistImproverHelper.Changed {
-            add { AddHandler<Action<Eldelin.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
-            remove { RemoveHandler<Action<Eldelin.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
+            add { AddHandler<Action<Zalsabex.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
+            remove { RemoveHandler<Action<Zalsabex.Broker.Api.PlaylistImproverHelper>>(Eldelin_Broker_Api_PlaylistImproverHelper_ChangedEvent, value); }
         }
         /// <summary>
         /// The call is posted rather than made inline, so it returns before the request is sent and

@@ -1,3 +1,6 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
     /// <summary>
@@ -6,15 +9,15 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_RaatSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_RaatSignalPathElement_Proxy, RemotingThread >,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy,
-        Eldelin.Broker.Api.RaatSignalPathElement
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+        Zalsabex.Broker.Api.RaatSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
-        private Eldelin.Broker.Api.RaatAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_device;
-        private Eldelin.Broker.Api.RaatServerAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_raatserverdevice;
+        private Zalsabex.Broker.Api.RaatAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_device;
+        private Zalsabex.Broker.Api.RaatServerAudioDevice _backing__Eldelin_Broker_Api_RaatSignalPathElement_raatserverdevice;
 
-        internal Eldelin_Broker_Api_RaatSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_RaatSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -31,13 +34,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -58,7 +61,7 @@ namespace Eldelin.Broker.Api
         /// </summary>
         internal void Populate
             (
-            Eldelin.Broker.Remoting.PropertyMapping[] props,
+            Zalsabex.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -76,11 +79,11 @@ namespace Eldelin.Broker.Api
 
             // Tag zero ends the field list. Any other tag indexes props directly, so a tag outside
             // the array throws.
-            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
                 // The wire tag is mapped to a local id through props, so wire numbering may differ
                 // from the case numbers below.
-                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
@@ -89,7 +92,7 @@ namespace Eldelin.Broker.Api
                         // The object reference is resolved through the context. The cast throws if
                         // the resolved object is not a RaatAudioDevice.
                         _backing__Eldelin_Broker_Api_RaatSignalPathElement_device =
-                            ( Eldelin.Broker.Api.RaatAudioDevice )
+                            ( Zalsabex.Broker.Api.RaatAudioDevice )
                             _cx.GetObject( r, ref pos );
 
                         break;
@@ -97,7 +100,7 @@ namespace Eldelin.Broker.Api
                     case 2: // raatserverdevice
 
                         _backing__Eldelin_Broker_Api_RaatSignalPathElement_raatserverdevice =
-                            ( Eldelin.Broker.Api.RaatServerAudioDevice )
+                            ( Zalsabex.Broker.Api.RaatServerAudioDevice )
                             _cx.GetObject( r, ref pos );
 
                         break;
@@ -115,7 +118,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -126,7 +129,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // This element declares no events, so every event id is rejected.
-                    throw new Eldelin.Broker.Remoting.MissingEventException
+                    throw new Zalsabex.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );
@@ -134,13 +137,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Api.RaatAudioDevice Eldelin.Broker.Api.RaatSignalPathElement.Device
+        Zalsabex.Broker.Api.RaatAudioDevice Zalsabex.Broker.Api.RaatSignalPathElement.Device
         {
             get
             {
                 // Reads run under the shared-object lock, so a getter never sees a value from the
                 // middle of Populate.
-                return Read< Eldelin.Broker.Api.RaatAudioDevice >
+                return Read< Zalsabex.Broker.Api.RaatAudioDevice >
                     (
                     delegate( Eldelin_Broker_Api_RaatSignalPathElement_Proxy self )
                         {
@@ -151,11 +154,11 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Api.RaatServerAudioDevice Eldelin.Broker.Api.RaatSignalPathElement.RaatServerDevice
+        Zalsabex.Broker.Api.RaatServerAudioDevice Zalsabex.Broker.Api.RaatSignalPathElement.RaatServerDevice
         {
             get
             {
-                return Read< Eldelin.Broker.Api.RaatServerAudioDevice >
+                return Read< Zalsabex.Broker.Api.RaatServerAudioDevice >
                     (
                     delegate( Eldelin_Broker_Api_RaatSignalPathElement_Proxy self )
                         {

@@ -1,6 +1,8 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 using System.Linq;

@@ -1,27 +1,30 @@
 using System;
 using System.Runtime.CompilerServices;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 namespace Eldelin.Broker.Api {
 	/// <summary>
 	/// Client-side proxy for one show entry held by the server; every field is filled only from
 	/// server data passed to Populate, and reads go through Read.
 	/// </summary>
 	public class Eldelin_Broker_Api_ShowBrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_ShowBrowserItem_Proxy, RemotingThread>, IReferenceTypeProxy, ShowBrowserItem, BrowserItem {
-		Eldelin.Broker.Remoting.IRemotingContext _cx;
+		Zalsabex.Broker.Remoting.IRemotingContext _cx;
 		long _oid;
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_ShowBrowserItem_sources;
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_ShowBrowserItem_librarysources;
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_ShowBrowserItem_sources;
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_ShowBrowserItem_librarysources;
 		bool _backing__Eldelin_Broker_Api_BrowserItem_isloaded;
-		Eldelin.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
+		Zalsabex.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
 		string _backing__Eldelin_Broker_Api_BrowserItem_sortkey;
 		/// <summary>
 		/// Static, so one Changed event is shared by every instance of this proxy type.
 		/// </summary>
 		static Event<Action<BrowserItem>> _Eldelin_Broker_Api_BrowserItem_ChangedEvent = new Event<Action<BrowserItem>>();
-		internal Eldelin_Broker_Api_ShowBrowserItem_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+		internal Eldelin_Broker_Api_ShowBrowserItem_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
 			_cx = cx;
 			_oid = oid;
 		}
@@ -33,7 +36,7 @@ namespace Eldelin.Broker.Api {
 			var nxt = (Eldelin_Broker_Api_ShowBrowserItem_Proxy)MemberwiseClone();
 			return nxt;
 		}
-		Eldelin.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context => _cx;
+		Zalsabex.Broker.Remoting.IRemotingContext IReferenceTypeProxy.Context => _cx;
 		long IReferenceTypeProxy.ObjectId => _oid;
 		/// <summary>
 		/// Clears every mirrored field so that a property absent from an update reads as its
@@ -50,7 +53,7 @@ namespace Eldelin.Broker.Api {
 		/// Each property is a nonzero id, an index into props, followed by its value; id 0 ends the
 		/// list.
 		/// </summary>
-		internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+		internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
 			// On updates the write barrier must come before Reset, and Reset before decoding, so
 			// fields omitted from this message do not keep old values. The first fill skips both
 			// because the fields are already default.
@@ -95,10 +98,10 @@ namespace Eldelin.Broker.Api {
 			throw new MissingEventException("unknown event id: " + eid);
 		}
 		event Action<BrowserItem> BrowserItem.Changed { add { AddHandler<Action<BrowserItem>>(_Eldelin_Broker_Api_BrowserItem_ChangedEvent, value); } remove { RemoveHandler<Action<BrowserItem>>(_Eldelin_Broker_Api_BrowserItem_ChangedEvent, value); } }
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> ShowBrowserItem.Sources => Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource>>(self => self._backing__Eldelin_Broker_Api_ShowBrowserItem_sources);
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> ShowBrowserItem.LibrarySources => Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource>>(self => self._backing__Eldelin_Broker_Api_ShowBrowserItem_librarysources);
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> ShowBrowserItem.Sources => Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource>>(self => self._backing__Eldelin_Broker_Api_ShowBrowserItem_sources);
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> ShowBrowserItem.LibrarySources => Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource>>(self => self._backing__Eldelin_Broker_Api_ShowBrowserItem_librarysources);
 		bool BrowserItem.IsLoaded => Read<bool>(self => self._backing__Eldelin_Broker_Api_BrowserItem_isloaded);
-		Eldelin.Broker.Api.BrowserItemLoadState BrowserItem.LoadState => Read<Eldelin.Broker.Api.BrowserItemLoadState>(self => self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
+		Zalsabex.Broker.Api.BrowserItemLoadState BrowserItem.LoadState => Read<Zalsabex.Broker.Api.BrowserItemLoadState>(self => self._backing__Eldelin_Broker_Api_BrowserItem_loadstate);
 		string BrowserItem.SortKey => Read<string>(self => self._backing__Eldelin_Broker_Api_BrowserItem_sortkey);
 	}
 }

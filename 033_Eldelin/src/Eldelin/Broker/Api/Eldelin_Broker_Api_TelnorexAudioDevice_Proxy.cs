@@ -1,10 +1,14 @@
 // This file was automatically generated - do not edit
+using Zalsabex.Broker.Api;
 using System.IO;
 using System;
 
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api

@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Base.Sood;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 namespace Eldelin.Broker.Api {

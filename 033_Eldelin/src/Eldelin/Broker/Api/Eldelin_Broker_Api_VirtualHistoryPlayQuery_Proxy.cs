@@ -1,9 +1,11 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -167,7 +169,7 @@ namespace Eldelin.Broker.Api
 			// Changed fires only after an update, never on the first load, and only once the whole
 			// block has been applied. Handlers therefore see a consistent set of counts.
 			if (!initial) {
-				FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___ChangedEvent,(h)=>h((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)this));
+				FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___ChangedEvent,(h)=>h((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)this));
 			}
 		}
 		
@@ -175,7 +177,7 @@ namespace Eldelin.Broker.Api
 		/// Dispatches events the server sends for this object. Any id other than 162 or 164 throws,
 		/// so a server event this side does not know about breaks the dispatch.
 		/// </summary>
-		void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+		void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
 		{
 			switch (eid)
 			{
@@ -195,11 +197,11 @@ namespace Eldelin.Broker.Api
 						var __tmp0=(VirtualQueryElement<HistoryPlay>)_cx.GetObject(r, ref pos);
 						arg_arg3.Add(__tmp0);
 					}
-					FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___PageEvent,(h)=>h((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)this, arg_arg2, arg_arg3));
+					FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___PageEvent,(h)=>h((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)this, arg_arg2, arg_arg3));
 				}
 				break;
 			case 164:// VirtualQuery<HistoryPlay>.DataChanged
-				FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___DataChangedEvent,(h)=>h((Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.HistoryPlay,Eldelin.Broker.Api.HistoryPlayBase>)this));
+				FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_HistoryPlay__Eldelin_Broker_Api_HistoryPlayBase___DataChangedEvent,(h)=>h((Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.HistoryPlay,Zalsabex.Broker.Api.HistoryPlayBase>)this));
 				break;
 			default:
 				throw new MissingEventException("unknown event id: "+eid);
@@ -379,7 +381,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 		
-		void VirtualQuery<HistoryPlay, HistoryPlayBase>.AlphaIndexOf(string value, Eldelin.Broker.Api.AlphaIndexOfMode mode, ResultCallback<int> index)
+		void VirtualQuery<HistoryPlay, HistoryPlayBase>.AlphaIndexOf(string value, Zalsabex.Broker.Api.AlphaIndexOfMode mode, ResultCallback<int> index)
 		{
 			Post(delegate(ClientContext clientcx) {
 				using (var __outs=new System.IO.MemoryStream()) {

@@ -1,10 +1,12 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api {
-	public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Proxy,RemotingThread>, IReferenceTypeProxy ,  VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> {
+	public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Proxy,RemotingThread>, IReferenceTypeProxy ,  VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> {
 	  private readonly IRemotingContext _cx;
 	  private readonly long _oid;
 	  internal Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___Proxy(IRemotingContext cx, long oid) { _cx=cx; _oid=oid; }
@@ -13,7 +15,7 @@ namespace Eldelin.Broker.Api {
 	  }
       IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } } long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 	  bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___isselected;
-	  Eldelin.Broker.Api.PlaylistItem _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___data;
+	  Zalsabex.Broker.Api.PlaylistItem _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___data;
       
       internal void Reset() {
 		_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___isselected=false;
@@ -34,7 +36,7 @@ namespace Eldelin.Broker.Api {
             _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___isselected=RemotingUtils.ReadBoolean(r, ref pos);
             break;
 		  case 2:
-            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___data=(Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+            _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___data=(Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
             break;
 		  // Properties without a local field are still skipped so pos lands on the next key;
 		  // without this the rest of the message would be read out of step.
@@ -54,12 +56,12 @@ namespace Eldelin.Broker.Api {
 		  throw new MissingEventException("unknown event id: "+eid);
 		}
       }
-      static Event<Action<VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>> _ChangedEvent=new Event<Action<VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>>();
-	  event Action<VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>> VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>.Changed {
+      static Event<Action<VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>> _ChangedEvent=new Event<Action<VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>>();
+	  event Action<VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>> VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>.Changed {
 		add { AddHandler(_ChangedEvent, value); }
 		remove { RemoveHandler(_ChangedEvent, value); }
       }
-	  bool VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>.IsSelected { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___isselected); } }
-	  Eldelin.Broker.Api.PlaylistItem VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>.Data { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___data); } }
+	  bool VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>.IsSelected { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___isselected); } }
+	  Zalsabex.Broker.Api.PlaylistItem VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>.Data { get { return Read(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PlaylistItem___data); } }
 	}
 }

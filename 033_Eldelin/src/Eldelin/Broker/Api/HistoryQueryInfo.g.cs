@@ -5,15 +5,18 @@ using System.Linq;
 using Base;
 
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Messaging;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Zalsabex;
 
 namespace Eldelin.Broker.Api
 {
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Remoting;
 
     public class Eldelin_Broker_Api_HistoryQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_HistoryQueryInfo_Proxy,RemotingThread>, IReferenceTypeProxy, HistoryQueryInfo, IDisposable, System.IChanged<HistoryQueryInfo>
     {

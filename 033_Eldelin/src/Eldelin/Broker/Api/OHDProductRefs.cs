@@ -1,3 +1,4 @@
+using Zalsabex.Broker;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -5,10 +6,8 @@ using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Messaging;
 
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Model;
+using Zalsabex.Broker.Api;
 
 
 namespace Eldelin.Broker.Api
@@ -21,12 +20,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy
 :
 SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy, RemotingThread>,
 IReferenceTypeProxy
-,Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDProduct>
+,Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDProduct>
 {
 
 private readonly IRemotingContext _cx;
 private readonly long _oid;
-private List<Eldelin.Broker.Api.OHDProduct> _backing = new List<Eldelin.Broker.Api.OHDProduct>();
+private List<Zalsabex.Broker.Api.OHDProduct> _backing = new List<Zalsabex.Broker.Api.OHDProduct>();
 
 
 
@@ -40,7 +39,7 @@ _oid = oid;
 protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy Copy()
 {
 var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy)MemberwiseClone();
-_backing = new List<Eldelin.Broker.Api.OHDProduct>(_backing);
+_backing = new List<Zalsabex.Broker.Api.OHDProduct>(_backing);
 return copy;
 }
 
@@ -53,10 +52,10 @@ long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 {
 var __Items = RemotingUtils.ReadInteger(r, ref pos);
-var al = new List<Eldelin.Broker.Api.OHDProduct>(__Items);
+var al = new List<Zalsabex.Broker.Api.OHDProduct>(__Items);
 for (int k = 0; k < __Items; ++k)
 {
-var _obj = (Eldelin.Broker.Api.OHDProduct)_cx.GetObject(r, ref pos);
+var _obj = (Zalsabex.Broker.Api.OHDProduct)_cx.GetObject(r, ref pos);
 al.Add(_obj);
 }
 
@@ -97,29 +96,29 @@ public bool IsLoading { get { return false; } }
 
 
 #region IList<OHDProduct> methods
-public void Insert(int index, Eldelin.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
+public void Insert(int index, Zalsabex.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
 public void RemoveAt(int index) { throw new NotSupportedException(); }
-public void Add(Eldelin.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
+public void Add(Zalsabex.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
 public void Clear() { throw new NotSupportedException(); }
-public bool Remove(Eldelin.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
-public void CopyTo(Eldelin.Broker.Api.OHDProduct[] array, int arrayIndex)
+public bool Remove(Zalsabex.Broker.Api.OHDProduct item) { throw new NotSupportedException(); }
+public void CopyTo(Zalsabex.Broker.Api.OHDProduct[] array, int arrayIndex)
 { Read(self=> self._backing).CopyTo(array, arrayIndex);}
 public int Count { get { return Read(self=> self._backing.Count); } }
 public bool IsReadOnly { get { return true; } }
-public int IndexOf(Eldelin.Broker.Api.OHDProduct item)
+public int IndexOf(Zalsabex.Broker.Api.OHDProduct item)
 { return Read(self=> self._backing.IndexOf(item));}
 [System.Runtime.CompilerServices.IndexerName("Item")]
-public Eldelin.Broker.Api.OHDProduct this[int index]
+public Zalsabex.Broker.Api.OHDProduct this[int index]
 {
 get { return Read(self=> self._backing[index]); }
 set { throw new NotSupportedException(); }
 }
-public bool Contains(Eldelin.Broker.Api.OHDProduct item)
+public bool Contains(Zalsabex.Broker.Api.OHDProduct item)
 { return Read(self=> self._backing.Contains(item));}
 #endregion
 
-#region IEnumerable<Eldelin.Broker.Api.OHDProduct> methods
-public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.OHDProduct> GetEnumerator()
+#region IEnumerable<Zalsabex.Broker.Api.OHDProduct> methods
+public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.OHDProduct> GetEnumerator()
 { return Read(self=> self._backing).GetEnumerator(); }
 System.Collections.IEnumerator
 System.Collections.IEnumerable.GetEnumerator()
@@ -152,12 +151,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy
 :
 SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy, RemotingThread>,
 IReferenceTypeProxy
-,Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OHDPreset>
+,Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OHDPreset>
 {
 
 private readonly IRemotingContext _cx;
 private readonly long _oid;
-private List<Eldelin.Broker.Api.OHDPreset> _backing = new List<Eldelin.Broker.Api.OHDPreset>();
+private List<Zalsabex.Broker.Api.OHDPreset> _backing = new List<Zalsabex.Broker.Api.OHDPreset>();
 
 
 
@@ -171,7 +170,7 @@ _oid = oid;
 protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy Copy()
 {
 var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy)MemberwiseClone();
-_backing = new List<Eldelin.Broker.Api.OHDPreset>(_backing);
+_backing = new List<Zalsabex.Broker.Api.OHDPreset>(_backing);
 return copy;
 }
 
@@ -184,10 +183,10 @@ long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 {
 var __Items = RemotingUtils.ReadInteger(r, ref pos);
-var al = new List<Eldelin.Broker.Api.OHDPreset>(__Items);
+var al = new List<Zalsabex.Broker.Api.OHDPreset>(__Items);
 for (int k = 0; k < __Items; ++k)
 {
-var _obj = (Eldelin.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
+var _obj = (Zalsabex.Broker.Api.OHDPreset)_cx.GetObject(r, ref pos);
 al.Add(_obj);
 }
 
@@ -228,29 +227,29 @@ public bool IsLoading { get { return false; } }
 
 
 #region IList<OHDPreset> methods
-public void Insert(int index, Eldelin.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
+public void Insert(int index, Zalsabex.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
 public void RemoveAt(int index) { throw new NotSupportedException(); }
-public void Add(Eldelin.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
+public void Add(Zalsabex.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
 public void Clear() { throw new NotSupportedException(); }
-public bool Remove(Eldelin.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
-public void CopyTo(Eldelin.Broker.Api.OHDPreset[] array, int arrayIndex)
+public bool Remove(Zalsabex.Broker.Api.OHDPreset item) { throw new NotSupportedException(); }
+public void CopyTo(Zalsabex.Broker.Api.OHDPreset[] array, int arrayIndex)
 { Read(self=> self._backing).CopyTo(array, arrayIndex);}
 public int Count { get { return Read(self=> self._backing.Count); } }
 public bool IsReadOnly { get { return true; } }
-public int IndexOf(Eldelin.Broker.Api.OHDPreset item)
+public int IndexOf(Zalsabex.Broker.Api.OHDPreset item)
 { return Read(self=> self._backing.IndexOf(item));}
 [System.Runtime.CompilerServices.IndexerName("Item")]
-public Eldelin.Broker.Api.OHDPreset this[int index]
+public Zalsabex.Broker.Api.OHDPreset this[int index]
 {
 get { return Read(self=> self._backing[index]); }
 set { throw new NotSupportedException(); }
 }
-public bool Contains(Eldelin.Broker.Api.OHDPreset item)
+public bool Contains(Zalsabex.Broker.Api.OHDPreset item)
 { return Read(self=> self._backing.Contains(item));}
 #endregion
 
-#region IEnumerable<Eldelin.Broker.Api.OHDPreset> methods
-public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.OHDPreset> GetEnumerator()
+#region IEnumerable<Zalsabex.Broker.Api.OHDPreset> methods
+public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.OHDPreset> GetEnumerator()
 { return Read(self=> self._backing).GetEnumerator(); }
 System.Collections.IEnumerator
 System.Collections.IEnumerable.GetEnumerator()

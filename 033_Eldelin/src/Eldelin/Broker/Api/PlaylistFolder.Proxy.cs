@@ -1,4 +1,6 @@
 #pragma warning disable 628, 1998, 109, 114
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
 	using global::System;
@@ -7,7 +9,7 @@ namespace Eldelin.Broker.Api
 	using global::System.Threading.Tasks;
 	using global::Eldelin.Concurrency;
 	using global::Eldelin.Broker;
-	using global::Eldelin.Broker.Remoting;
+	using global::Zalsabex.Broker.Remoting;
 
     /// <summary>
     /// Client-side mirror of one server playlist folder, identified by _oid within _cx. Fields are
@@ -23,11 +25,11 @@ namespace Eldelin.Broker.Api
 
 		System.Sooid _backing__Eldelin_Broker_Api_PlaylistFolder_playlistfolderid;
 		System.String _backing__Eldelin_Broker_Api_PlaylistFolder_name;
-		global::Eldelin.Broker.Api.PlaylistFolderType _backing__Eldelin_Broker_Api_PlaylistFolder_foldertype;
+		global::Zalsabex.Broker.Api.PlaylistFolderType _backing__Eldelin_Broker_Api_PlaylistFolder_foldertype;
 		System.Boolean _backing__Eldelin_Broker_Api_PlaylistFolder_isdeleted;
-		global::Eldelin.Broker.Api.PlaylistFolder _backing__Eldelin_Broker_Api_PlaylistFolder_parent;
-		global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.PlaylistFolder> _backing__Eldelin_Broker_Api_PlaylistFolder_children;
-		global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Playlist> _backing__Eldelin_Broker_Api_PlaylistFolder_playlists;
+		global::Zalsabex.Broker.Api.PlaylistFolder _backing__Eldelin_Broker_Api_PlaylistFolder_parent;
+		global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.PlaylistFolder> _backing__Eldelin_Broker_Api_PlaylistFolder_children;
+		global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Playlist> _backing__Eldelin_Broker_Api_PlaylistFolder_playlists;
 		System.Int32 _backing__Eldelin_Broker_Api_PlaylistFolder_totalplaylistcount;
 		System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_PlaylistFolder_modificationtime;
 		System.Boolean _backing__Eldelin_Broker_Api_PlaylistFolder_isroonfolder;
@@ -59,11 +61,11 @@ namespace Eldelin.Broker.Api
 		{
 			_backing__Eldelin_Broker_Api_PlaylistFolder_playlistfolderid =  default(System.Sooid);
 			_backing__Eldelin_Broker_Api_PlaylistFolder_name =  default(System.String);
-			_backing__Eldelin_Broker_Api_PlaylistFolder_foldertype =  default(global::Eldelin.Broker.Api.PlaylistFolderType);
+			_backing__Eldelin_Broker_Api_PlaylistFolder_foldertype =  default(global::Zalsabex.Broker.Api.PlaylistFolderType);
 			_backing__Eldelin_Broker_Api_PlaylistFolder_isdeleted =  default(System.Boolean);
-			_backing__Eldelin_Broker_Api_PlaylistFolder_parent =  default(global::Eldelin.Broker.Api.PlaylistFolder);
-			_backing__Eldelin_Broker_Api_PlaylistFolder_children =  default(global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.PlaylistFolder>);
-			_backing__Eldelin_Broker_Api_PlaylistFolder_playlists =  default(global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Playlist>);
+			_backing__Eldelin_Broker_Api_PlaylistFolder_parent =  default(global::Zalsabex.Broker.Api.PlaylistFolder);
+			_backing__Eldelin_Broker_Api_PlaylistFolder_children =  default(global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.PlaylistFolder>);
+			_backing__Eldelin_Broker_Api_PlaylistFolder_playlists =  default(global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Playlist>);
 			_backing__Eldelin_Broker_Api_PlaylistFolder_totalplaylistcount =  default(System.Int32);
 			_backing__Eldelin_Broker_Api_PlaylistFolder_modificationtime =  default(System.Nullable<System.DateTime>);
 			_backing__Eldelin_Broker_Api_PlaylistFolder_isroonfolder =  default(System.Boolean);
@@ -102,19 +104,19 @@ namespace Eldelin.Broker.Api
 					case 3:
 						// The integer is cast straight to the enum; a value with no named member
 						// is kept as is.
-						_backing__Eldelin_Broker_Api_PlaylistFolder_foldertype = (global::Eldelin.Broker.Api.PlaylistFolderType)RemotingUtils.ReadInteger(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistFolder_foldertype = (global::Zalsabex.Broker.Api.PlaylistFolderType)RemotingUtils.ReadInteger(r, ref pos);
 						break;
 					case 4:
 						_backing__Eldelin_Broker_Api_PlaylistFolder_isdeleted = RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 5:
-						_backing__Eldelin_Broker_Api_PlaylistFolder_parent = (global::Eldelin.Broker.Api.PlaylistFolder) _cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistFolder_parent = (global::Zalsabex.Broker.Api.PlaylistFolder) _cx.GetObject(r, ref pos);
 						break;
 					case 6:
-						_backing__Eldelin_Broker_Api_PlaylistFolder_children = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.PlaylistFolder>) _cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistFolder_children = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.PlaylistFolder>) _cx.GetObject(r, ref pos);
 						break;
 					case 7:
-						_backing__Eldelin_Broker_Api_PlaylistFolder_playlists = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistFolder_playlists = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(r, ref pos);
 						break;
 					case 8:
 						_backing__Eldelin_Broker_Api_PlaylistFolder_totalplaylistcount = RemotingUtils.ReadInteger(r, ref pos);
@@ -177,7 +179,7 @@ namespace Eldelin.Broker.Api
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistFolder_name); }
 		}
 
-		global::Eldelin.Broker.Api.PlaylistFolderType PlaylistFolder.FolderType
+		global::Zalsabex.Broker.Api.PlaylistFolderType PlaylistFolder.FolderType
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistFolder_foldertype); }
 		}
@@ -187,17 +189,17 @@ namespace Eldelin.Broker.Api
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistFolder_isdeleted); }
 		}
 
-		global::Eldelin.Broker.Api.PlaylistFolder PlaylistFolder.Parent
+		global::Zalsabex.Broker.Api.PlaylistFolder PlaylistFolder.Parent
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistFolder_parent); }
 		}
 
-		global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.PlaylistFolder> PlaylistFolder.Children
+		global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.PlaylistFolder> PlaylistFolder.Children
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistFolder_children); }
 		}
 
-		global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.Playlist> PlaylistFolder.Playlists
+		global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.Playlist> PlaylistFolder.Playlists
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistFolder_playlists); }
 		}

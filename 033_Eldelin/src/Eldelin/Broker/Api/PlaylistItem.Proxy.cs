@@ -1,4 +1,6 @@
 #pragma warning disable 628, 1998, 109, 114
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
 	using global::System;
@@ -7,7 +9,7 @@ namespace Eldelin.Broker.Api
 	using global::System.Threading.Tasks;
 	using global::Eldelin.Concurrency;
 	using global::Eldelin.Broker;
-	using global::Eldelin.Broker.Remoting;
+	using global::Zalsabex.Broker.Remoting;
 
     /// <summary>
     /// Client-side mirror of one server playlist entry. It implements both PlaylistItem and
@@ -22,10 +24,10 @@ namespace Eldelin.Broker.Api
 		readonly long _oid;
 
 		System.Int32 _backing__Eldelin_Broker_Api_PlaylistItem_index;
-		global::Eldelin.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_PlaylistItem_track;
+		global::Zalsabex.Broker.Api.TrackLite _backing__Eldelin_Broker_Api_PlaylistItem_track;
 		System.Int64 _backing__Eldelin_Broker_Api_PlaylistItemBase_playlistitemid;
-		global::Eldelin.Broker.Api.TrackBase _backing__Eldelin_Broker_Api_PlaylistItemBase_track;
-		global::Eldelin.Broker.Api.Playlist _backing__Eldelin_Broker_Api_PlaylistItemBase_playlist;
+		global::Zalsabex.Broker.Api.TrackBase _backing__Eldelin_Broker_Api_PlaylistItemBase_track;
+		global::Zalsabex.Broker.Api.Playlist _backing__Eldelin_Broker_Api_PlaylistItemBase_playlist;
 
 		internal Eldelin_Broker_Api_PlaylistItem_Proxy(IRemotingContext cx, long oid)
 		{
@@ -49,10 +51,10 @@ namespace Eldelin.Broker.Api
 		internal void Reset()
 		{
 			_backing__Eldelin_Broker_Api_PlaylistItem_index =  default(System.Int32);
-			_backing__Eldelin_Broker_Api_PlaylistItem_track =  default(global::Eldelin.Broker.Api.TrackLite);
+			_backing__Eldelin_Broker_Api_PlaylistItem_track =  default(global::Zalsabex.Broker.Api.TrackLite);
 			_backing__Eldelin_Broker_Api_PlaylistItemBase_playlistitemid =  default(System.Int64);
-			_backing__Eldelin_Broker_Api_PlaylistItemBase_track =  default(global::Eldelin.Broker.Api.TrackBase);
-			_backing__Eldelin_Broker_Api_PlaylistItemBase_playlist =  default(global::Eldelin.Broker.Api.Playlist);
+			_backing__Eldelin_Broker_Api_PlaylistItemBase_track =  default(global::Zalsabex.Broker.Api.TrackBase);
+			_backing__Eldelin_Broker_Api_PlaylistItemBase_playlist =  default(global::Zalsabex.Broker.Api.Playlist);
 		}
 
 		/// <summary>
@@ -79,17 +81,17 @@ namespace Eldelin.Broker.Api
 					case 2:
 						// This cast throws if the server sends an object that is not a TrackLite.
 						// Id 4 below fills the separate TrackBase field.
-						_backing__Eldelin_Broker_Api_PlaylistItem_track = (global::Eldelin.Broker.Api.TrackLite) _cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistItem_track = (global::Zalsabex.Broker.Api.TrackLite) _cx.GetObject(r, ref pos);
 						break;
 					case 3:
 						// The entry id is read as a 64-bit value, unlike Index, which is 32-bit.
 						_backing__Eldelin_Broker_Api_PlaylistItemBase_playlistitemid = RemotingUtils.ReadLong(r, ref pos);
 						break;
 					case 4:
-						_backing__Eldelin_Broker_Api_PlaylistItemBase_track = (global::Eldelin.Broker.Api.TrackBase) _cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistItemBase_track = (global::Zalsabex.Broker.Api.TrackBase) _cx.GetObject(r, ref pos);
 						break;
 					case 5:
-						_backing__Eldelin_Broker_Api_PlaylistItemBase_playlist = (global::Eldelin.Broker.Api.Playlist) _cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_PlaylistItemBase_playlist = (global::Zalsabex.Broker.Api.Playlist) _cx.GetObject(r, ref pos);
 						break;
 					default:
 						p.Skip(r, ref pos);
@@ -136,7 +138,7 @@ namespace Eldelin.Broker.Api
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistItem_index); }
 		}
 
-		global::Eldelin.Broker.Api.TrackLite PlaylistItem.Track
+		global::Zalsabex.Broker.Api.TrackLite PlaylistItem.Track
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistItem_track); }
 		}
@@ -146,12 +148,12 @@ namespace Eldelin.Broker.Api
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistItemBase_playlistitemid); }
 		}
 
-		global::Eldelin.Broker.Api.TrackBase PlaylistItemBase.Track
+		global::Zalsabex.Broker.Api.TrackBase PlaylistItemBase.Track
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistItemBase_track); }
 		}
 
-		global::Eldelin.Broker.Api.Playlist PlaylistItemBase.Playlist
+		global::Zalsabex.Broker.Api.Playlist PlaylistItemBase.Playlist
 		{
 			get { return Read(self => self._backing__Eldelin_Broker_Api_PlaylistItemBase_playlist); }
 		}

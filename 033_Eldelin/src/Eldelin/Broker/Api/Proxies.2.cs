@@ -1,8 +1,10 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker;
 using System;
 using System.Collections.Generic;
 using System.Collections;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
@@ -12,11 +14,11 @@ namespace Eldelin.Broker.Api
 /// Read-only client view of a server-side list of Mix items. Its contents are replaced only through
 /// Populate, and reads go through Read.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy,RemotingThread>, IReferenceTypeProxy,DataList<Eldelin.Broker.Api.Mix>,IList<Eldelin.Broker.Api.Mix>,ICollection<Eldelin.Broker.Api.Mix>,IEnumerable<Eldelin.Broker.Api.Mix>,System.Collections.IEnumerable,System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy,RemotingThread>, IReferenceTypeProxy,DataList<Zalsabex.Broker.Api.Mix>,IList<Zalsabex.Broker.Api.Mix>,ICollection<Zalsabex.Broker.Api.Mix>,IEnumerable<Zalsabex.Broker.Api.Mix>,System.Collections.IEnumerable,System.IDataSource
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    private List<Eldelin.Broker.Api.Mix> _backing = new List<Eldelin.Broker.Api.Mix>();
+    private List<Zalsabex.Broker.Api.Mix> _backing = new List<Zalsabex.Broker.Api.Mix>();
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy(IRemotingContext cx,long oid)
     {
         _cx = cx;
@@ -26,7 +28,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy result = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy)MemberwiseClone();
         
-        _backing = new List<Eldelin.Broker.Api.Mix>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.Mix>(_backing);
     
         return result;
     }
@@ -38,12 +40,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
         // all of them. A count of zero yields an empty list. A negative count makes the List
         // constructor throw before anything is replaced.
         int len0 = RemotingUtils.ReadInteger(r,ref pos);
-        var tlist = new List<Eldelin.Broker.Api.Mix>(len0);
+        var tlist = new List<Zalsabex.Broker.Api.Mix>(len0);
         for (int idx=0;idx<len0;++idx)
         {
             // Each element must decode to a Mix, or the cast throws and the current list stays as
             // it was.
-            Eldelin.Broker.Api.Mix tmp = (Eldelin.Broker.Api.Mix)_cx.GetObject(r,ref pos);
+            Zalsabex.Broker.Api.Mix tmp = (Zalsabex.Broker.Api.Mix)_cx.GetObject(r,ref pos);
             tlist.Add(tmp);
         }
         if (initial)
@@ -80,7 +82,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
     /// The list mirrors server state and IsReadOnly is true. Every mutator throws
     /// NotSupportedException instead of changing the local copy.
     /// </summary>
-    public void Insert(int index,Eldelin.Broker.Api.Mix item)
+    public void Insert(int index,Zalsabex.Broker.Api.Mix item)
     {
         throw new NotSupportedException();
     }
@@ -88,7 +90,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
     {
         throw new NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.Mix item)
+    public void Add(Zalsabex.Broker.Api.Mix item)
     {
         throw new NotSupportedException();
     }
@@ -96,11 +98,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
     {
         throw new NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.Mix item)
+    public bool Remove(Zalsabex.Broker.Api.Mix item)
     {
         throw new NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.Mix[] array,int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.Mix[] array,int arrayIndex)
     {
         // Copies a snapshot of the current items. The usual CopyTo argument and bounds checks of
         // List apply.
@@ -109,11 +111,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
     public int Count { get { return Read(self=>self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.Mix item)
+    public int IndexOf(Zalsabex.Broker.Api.Mix item)
     {
         return Read(self=>self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.Mix this[int index]
+    public Zalsabex.Broker.Api.Mix this[int index]
     {
         get
         {
@@ -124,11 +126,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
             throw new NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.Mix item)
+    public bool Contains(Zalsabex.Broker.Api.Mix item)
     {
         return Read(self=>self._backing.Contains(item));
     }
-    public IEnumerator<Eldelin.Broker.Api.Mix> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.Mix> GetEnumerator()
     {
         // The enumerator walks the list captured at this moment. A later Populate installs a
         // different list, so an enumeration already under way keeps seeing the old items.
@@ -154,11 +156,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Mix___Proxy : Share
 /// Read-only client view of a server-side list of DailyPicksBox items. It behaves the same as the
 /// Mix list view.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy,RemotingThread>, IReferenceTypeProxy,DataList<Eldelin.Broker.Api.DailyPicksBox>,IList<Eldelin.Broker.Api.DailyPicksBox>,ICollection<Eldelin.Broker.Api.DailyPicksBox>,IEnumerable<Eldelin.Broker.Api.DailyPicksBox>,System.Collections.IEnumerable,System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy,RemotingThread>, IReferenceTypeProxy,DataList<Zalsabex.Broker.Api.DailyPicksBox>,IList<Zalsabex.Broker.Api.DailyPicksBox>,ICollection<Zalsabex.Broker.Api.DailyPicksBox>,IEnumerable<Zalsabex.Broker.Api.DailyPicksBox>,System.Collections.IEnumerable,System.IDataSource
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    private List<Eldelin.Broker.Api.DailyPicksBox> _backing = new List<Eldelin.Broker.Api.DailyPicksBox>();
+    private List<Zalsabex.Broker.Api.DailyPicksBox> _backing = new List<Zalsabex.Broker.Api.DailyPicksBox>();
     internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy(IRemotingContext cx,long oid)
     {
         _cx = cx;
@@ -168,7 +170,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Pro
     {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy result = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Proxy)MemberwiseClone();
         
-        _backing = new List<Eldelin.Broker.Api.DailyPicksBox>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.DailyPicksBox>(_backing);
     
         return result;
     }
@@ -179,10 +181,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Pro
         // Count then encoded objects. Zero gives an empty list, and a negative count throws before
         // the list is replaced.
         int len0 = RemotingUtils.ReadInteger(r,ref pos);
-        var tlist = new List<Eldelin.Broker.Api.DailyPicksBox>(len0);
+        var tlist = new List<Zalsabex.Broker.Api.DailyPicksBox>(len0);
         for (int idx=0;idx<len0;++idx)
         {
-            Eldelin.Broker.Api.DailyPicksBox tmp = (Eldelin.Broker.Api.DailyPicksBox)_cx.GetObject(r,ref pos);
+            Zalsabex.Broker.Api.DailyPicksBox tmp = (Zalsabex.Broker.Api.DailyPicksBox)_cx.GetObject(r,ref pos);
             tlist.Add(tmp);
         }
         if (initial)
@@ -206,7 +208,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Pro
     private static  Event<DataSourceChangedDelegate> ChangedEvent = new Event<DataSourceChangedDelegate>();
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index,Eldelin.Broker.Api.DailyPicksBox item)
+    public void Insert(int index,Zalsabex.Broker.Api.DailyPicksBox item)
     {
         throw new NotSupportedException();
     }
@@ -214,7 +216,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Pro
     {
         throw new NotSupportedException();
     }
-    public void Add(Eldelin.Broker.Api.DailyPicksBox item)
+    public void Add(Zalsabex.Broker.Api.DailyPicksBox item)
     {
         throw new NotSupportedException();
     }
@@ -222,22 +224,22 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Pro
     {
         throw new NotSupportedException();
     }
-    public bool Remove(Eldelin.Broker.Api.DailyPicksBox item)
+    public bool Remove(Zalsabex.Broker.Api.DailyPicksBox item)
     {
         throw new NotSupportedException();
     }
-    public void CopyTo(Eldelin.Broker.Api.DailyPicksBox[] array,int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.DailyPicksBox[] array,int arrayIndex)
     {
         Read(self=>self._backing).CopyTo(array,arrayIndex);
     }
     public int Count { get { return Read(self=>self._backing.Count); } }
     public bool IsReadOnly { get { return true; } }
 
-    public int IndexOf(Eldelin.Broker.Api.DailyPicksBox item)
+    public int IndexOf(Zalsabex.Broker.Api.DailyPicksBox item)
     {
         return Read(self=>self._backing.IndexOf(item));
     }
-    public Eldelin.Broker.Api.DailyPicksBox this[int index]
+    public Zalsabex.Broker.Api.DailyPicksBox this[int index]
     {
         get
         {
@@ -248,11 +250,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DailyPicksBox___Pro
             throw new NotSupportedException();
         }
     }
-    public bool Contains(Eldelin.Broker.Api.DailyPicksBox item)
+    public bool Contains(Zalsabex.Broker.Api.DailyPicksBox item)
     {
         return Read(self=>self._backing.Contains(item));
     }
-    public IEnumerator<Eldelin.Broker.Api.DailyPicksBox> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.DailyPicksBox> GetEnumerator()
     {
         return Read(self=>self._backing).GetEnumerator();
     }

@@ -1,7 +1,11 @@
+using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -10,11 +14,11 @@ namespace Eldelin.Broker.Api
     /// Read-only client copy of a server-held list of LabelLite. Its contents change only through
     /// Populate, and every mutating IList member throws NotSupportedException.
     /// </summary>
-    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy, RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.LabelLite>, System.Collections.Generic.IList<global::Eldelin.Broker.Api.LabelLite>, System.Collections.Generic.ICollection<global::Eldelin.Broker.Api.LabelLite>, System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.LabelLite>, System.Collections.IEnumerable, IDataSource 
+    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy, RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.LabelLite>, System.Collections.Generic.IList<global::Zalsabex.Broker.Api.LabelLite>, System.Collections.Generic.ICollection<global::Zalsabex.Broker.Api.LabelLite>, System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.LabelLite>, System.Collections.IEnumerable, IDataSource 
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
-        private List<global::Eldelin.Broker.Api.LabelLite> _backing = new List<global::Eldelin.Broker.Api.LabelLite>();
+        private List<global::Zalsabex.Broker.Api.LabelLite> _backing = new List<global::Zalsabex.Broker.Api.LabelLite>();
 
         internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy(IRemotingContext cx, long oid)
         {
@@ -25,7 +29,7 @@ namespace Eldelin.Broker.Api
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy Copy()
         {
             var c = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_LabelLite___Proxy)MemberwiseClone();
-            _backing = new List<global::Eldelin.Broker.Api.LabelLite>(_backing);
+            _backing = new List<global::Zalsabex.Broker.Api.LabelLite>(_backing);
             return c;
         }
 
@@ -44,10 +48,10 @@ namespace Eldelin.Broker.Api
             // Items go into a fresh list that is swapped in whole, never into _backing itself. A
             // list already returned by Read, or an enumerator over it, keeps seeing the old
             // contents unchanged.
-            var backing = new List<global::Eldelin.Broker.Api.LabelLite>(l);
+            var backing = new List<global::Zalsabex.Broker.Api.LabelLite>(l);
             for (int i = 0; i < l; i++)
             {
-                var item = (global::Eldelin.Broker.Api.LabelLite) _cx.GetObject(r, ref pos);
+                var item = (global::Zalsabex.Broker.Api.LabelLite) _cx.GetObject(r, ref pos);
                 backing.Add(item);
             }
 
@@ -96,7 +100,7 @@ namespace Eldelin.Broker.Api
         // Ilist methods
         //
 
-        public void Insert(Int32 index, global::Eldelin.Broker.Api.LabelLite item)
+        public void Insert(Int32 index, global::Zalsabex.Broker.Api.LabelLite item)
         {
             throw new NotSupportedException();
         }
@@ -106,7 +110,7 @@ namespace Eldelin.Broker.Api
             throw new NotSupportedException();
         }
 
-        public void Add(global::Eldelin.Broker.Api.LabelLite item)
+        public void Add(global::Zalsabex.Broker.Api.LabelLite item)
         {
             throw new NotSupportedException();
         }
@@ -116,12 +120,12 @@ namespace Eldelin.Broker.Api
             throw new NotSupportedException();
         }
 
-        public bool Remove(global::Eldelin.Broker.Api.LabelLite item)
+        public bool Remove(global::Zalsabex.Broker.Api.LabelLite item)
         {
             throw new NotSupportedException();
         }
 
-        public void CopyTo(global::Eldelin.Broker.Api.LabelLite[] array, Int32 arrayIndex)
+        public void CopyTo(global::Zalsabex.Broker.Api.LabelLite[] array, Int32 arrayIndex)
         {
             // Copies from whichever list is current when Read runs; a later Populate does not
             // affect an array already filled.
@@ -138,12 +142,12 @@ namespace Eldelin.Broker.Api
             get { return true; }
         }
 
-        public Int32 IndexOf(global::Eldelin.Broker.Api.LabelLite item)
+        public Int32 IndexOf(global::Zalsabex.Broker.Api.LabelLite item)
         {
             return Read(self => self._backing.IndexOf(item));
         }
 
-        public global::Eldelin.Broker.Api.LabelLite this[Int32 index]
+        public global::Zalsabex.Broker.Api.LabelLite this[Int32 index]
         {
             // An out-of-range index throws here, while subscript_get returns null for the same
             // index.
@@ -151,16 +155,16 @@ namespace Eldelin.Broker.Api
             set { throw new NotSupportedException(); }
         }
 
-        public bool Contains(global::Eldelin.Broker.Api.LabelLite item)
+        public bool Contains(global::Zalsabex.Broker.Api.LabelLite item)
         {
             return Read(self => self._backing.Contains(item));
         }
 
-        public IEnumerator<global::Eldelin.Broker.Api.LabelLite> GetEnumerator()
+        public IEnumerator<global::Zalsabex.Broker.Api.LabelLite> GetEnumerator()
         {
             // Enumerates the list captured at this moment. Because Populate replaces the list
             // rather than changing it, the enumeration is not invalidated by updates.
-            return (IEnumerator<global::Eldelin.Broker.Api.LabelLite>) Read(self => self._backing).GetEnumerator();
+            return (IEnumerator<global::Zalsabex.Broker.Api.LabelLite>) Read(self => self._backing).GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -207,11 +211,11 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// Same read-only server list proxy as the LabelLite one, with BrowserGenre items.
     /// </summary>
-    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy, RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.BrowserGenre>, System.Collections.Generic.IList<global::Eldelin.Broker.Api.BrowserGenre>, System.Collections.Generic.ICollection<global::Eldelin.Broker.Api.BrowserGenre>, System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.BrowserGenre>, System.Collections.IEnumerable, IDataSource 
+    public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy, RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.BrowserGenre>, System.Collections.Generic.IList<global::Zalsabex.Broker.Api.BrowserGenre>, System.Collections.Generic.ICollection<global::Zalsabex.Broker.Api.BrowserGenre>, System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.BrowserGenre>, System.Collections.IEnumerable, IDataSource 
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
-        private List<global::Eldelin.Broker.Api.BrowserGenre> _backing = new List<global::Eldelin.Broker.Api.BrowserGenre>();
+        private List<global::Zalsabex.Broker.Api.BrowserGenre> _backing = new List<global::Zalsabex.Broker.Api.BrowserGenre>();
 
         internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy(IRemotingContext cx, long oid)
         {
@@ -222,7 +226,7 @@ namespace Eldelin.Broker.Api
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy Copy()
         {
             var c = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BrowserGenre___Proxy)MemberwiseClone();
-            _backing = new List<global::Eldelin.Broker.Api.BrowserGenre>(_backing);
+            _backing = new List<global::Zalsabex.Broker.Api.BrowserGenre>(_backing);
             return c;
         }
 
@@ -239,10 +243,10 @@ namespace Eldelin.Broker.Api
             var l = RemotingUtils.ReadInteger(r, ref pos);
             // The list is built aside and swapped in whole, so readers holding the previous list
             // never see it half-updated.
-            var backing = new List<global::Eldelin.Broker.Api.BrowserGenre>(l);
+            var backing = new List<global::Zalsabex.Broker.Api.BrowserGenre>(l);
             for (int i = 0; i < l; i++)
             {
-                var item = (global::Eldelin.Broker.Api.BrowserGenre) _cx.GetObject(r, ref pos);
+                var item = (global::Zalsabex.Broker.Api.BrowserGenre) _cx.GetObject(r, ref pos);
                 backing.Add(item);
             }
 
@@ -286,7 +290,7 @@ namespace Eldelin.Broker.Api
         // Ilist methods
         //
 
-        public void Insert(Int32 index, global::Eldelin.Broker.Api.BrowserGenre item)
+        public void Insert(Int32 index, global::Zalsabex.Broker.Api.BrowserGenre item)
         {
             throw new NotSupportedException();
         }
@@ -296,7 +300,7 @@ namespace Eldelin.Broker.Api
             throw new NotSupportedException();
         }
 
-        public void Add(global::Eldelin.Broker.Api.BrowserGenre item)
+        public void Add(global::Zalsabex.Broker.Api.BrowserGenre item)
         {
             throw new NotSupportedException();
         }
@@ -306,12 +310,12 @@ namespace Eldelin.Broker.Api
             throw new NotSupportedException();
         }
 
-        public bool Remove(global::Eldelin.Broker.Api.BrowserGenre item)
+        public bool Remove(global::Zalsabex.Broker.Api.BrowserGenre item)
         {
             throw new NotSupportedException();
         }
 
-        public void CopyTo(global::Eldelin.Broker.Api.BrowserGenre[] array, Int32 arrayIndex)
+        public void CopyTo(global::Zalsabex.Broker.Api.BrowserGenre[] array, Int32 arrayIndex)
         {
             Read(self => self._backing).CopyTo(array, arrayIndex);
         }
@@ -326,28 +330,28 @@ namespace Eldelin.Broker.Api
             get { return true; }
         }
 
-        public Int32 IndexOf(global::Eldelin.Broker.Api.BrowserGenre item)
+        public Int32 IndexOf(global::Zalsabex.Broker.Api.BrowserGenre item)
         {
             return Read(self => self._backing.IndexOf(item));
         }
 
-        public global::Eldelin.Broker.Api.BrowserGenre this[Int32 index]
+        public global::Zalsabex.Broker.Api.BrowserGenre this[Int32 index]
         {
             // Throws for an out-of-range index; use subscript_get for a null result instead.
             get { return Read(self => self._backing[index]); }
             set { throw new NotSupportedException(); }
         }
 
-        public bool Contains(global::Eldelin.Broker.Api.BrowserGenre item)
+        public bool Contains(global::Zalsabex.Broker.Api.BrowserGenre item)
         {
             return Read(self => self._backing.Contains(item));
         }
 
-        public IEnumerator<global::Eldelin.Broker.Api.BrowserGenre> GetEnumerator()
+        public IEnumerator<global::Zalsabex.Broker.Api.BrowserGenre> GetEnumerator()
         {
             // The enumeration keeps using the list current at this call, even if Populate later
             // swaps in a new one.
-            return (IEnumerator<global::Eldelin.Broker.Api.BrowserGenre>) Read(self => self._backing).GetEnumerator();
+            return (IEnumerator<global::Zalsabex.Broker.Api.BrowserGenre>) Read(self => self._backing).GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

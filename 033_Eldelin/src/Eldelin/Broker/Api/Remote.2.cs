@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eldelin.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {

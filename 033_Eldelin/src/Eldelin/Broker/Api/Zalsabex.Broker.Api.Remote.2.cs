@@ -1,11 +1,12 @@
+using Zalsabex.Broker;
 namespace Eldelin.Broker.Api
 {
     using global::System;
     using global::System.Security.Principal;
     using global::System.Collections.Generic;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Remoting;
     using Eldelin.Concurrency;
-    using Eldelin.Broker.Api;
+    using Zalsabex.Broker.Api;
 
     /// <summary>
     /// Client-side proxy for a remote PlayInfo identified by the remoting context and object id.

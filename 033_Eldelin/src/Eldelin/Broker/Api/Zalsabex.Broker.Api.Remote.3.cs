@@ -5,15 +5,18 @@ namespace Eldelin.Broker.Api
     using System.Linq;
 
     using Eldelin.Broker;
-    using Eldelin.Broker.Api;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker;
+    using Zalsabex.Broker;
+    using Zalsabex.Broker;
+    using Zalsabex.Broker.Api;
+    using Zalsabex.Broker.Remoting;
     using Eldelin;
     using Eldelin.Concurrency;
 
-    public class Eldelin_Broker_Api_StorageConfig_Proxy : SharedObject<Eldelin_Broker_Api_StorageConfig_Proxy, RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.StorageConfig {
+    public class Eldelin_Broker_Api_StorageConfig_Proxy : SharedObject<Eldelin_Broker_Api_StorageConfig_Proxy, RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.StorageConfig {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
-        private Eldelin.Broker.Api.FileSystemEntry _backing__Eldelin_Broker_Api_StorageConfig_location;
+        private Zalsabex.Broker.Api.FileSystemEntry _backing__Eldelin_Broker_Api_StorageConfig_location;
         private IList<string> _backing__Eldelin_Broker_Api_StorageConfig_ignorepatterns;
         private bool _backing__Eldelin_Broker_Api_StorageConfig_ignoreitunes;
         private bool _backing__Eldelin_Broker_Api_StorageConfig_ignoreplaylists;
@@ -64,7 +67,7 @@ namespace Eldelin.Broker.Api
                 switch(p.LocalId)
                 {
                     case 1:
-                        _backing__Eldelin_Broker_Api_StorageConfig_location = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
+                        _backing__Eldelin_Broker_Api_StorageConfig_location = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
                         break;
                     case 2:
                         // The first integer of the list is read and dropped; the second one is the
@@ -121,7 +124,7 @@ namespace Eldelin.Broker.Api
         /// Each getter reads under the shared object's lock, so it never sees a half-applied
         /// update.
         /// </summary>
-        Eldelin.Broker.Api.FileSystemEntry StorageConfig.Location { get { return Read(me => me._backing__Eldelin_Broker_Api_StorageConfig_location); } }
+        Zalsabex.Broker.Api.FileSystemEntry StorageConfig.Location { get { return Read(me => me._backing__Eldelin_Broker_Api_StorageConfig_location); } }
         /// <summary>
         /// The list itself is handed out as is; later updates replace it with a new list rather
         /// than change it.
@@ -133,7 +136,7 @@ namespace Eldelin.Broker.Api
         bool StorageConfig.RespectBgWorkSchedule { get { return Read(me => me._backing__Eldelin_Broker_Api_StorageConfig_respectbgworkschedule); } }
     }
 
-    public class Eldelin_Broker_Api_ImportLocationInfo_Proxy : SharedObject<Eldelin_Broker_Api_ImportLocationInfo_Proxy, RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.ImportLocationInfo {
+    public class Eldelin_Broker_Api_ImportLocationInfo_Proxy : SharedObject<Eldelin_Broker_Api_ImportLocationInfo_Proxy, RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.ImportLocationInfo {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
         private int _backing__Eldelin_Broker_Api_ImportLocationInfo_totalspacemb;
@@ -187,7 +190,7 @@ namespace Eldelin.Broker.Api
             {
                 // Subscribers get this proxy itself, not a snapshot, and read values through its
                 // getters.
-                FireEvent(Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent, h => h((Eldelin.Broker.Api.ImportLocationInfo)this));
+                FireEvent(Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent, h => h((Zalsabex.Broker.Api.ImportLocationInfo)this));
             }
         }
         void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
@@ -198,19 +201,19 @@ namespace Eldelin.Broker.Api
                     throw new MissingEventException("unknown event id: " + eid);
             }
         }
-        event Action<Eldelin.Broker.Api.ImportLocationInfo> Eldelin.Broker.Api.ImportLocationInfo.Changed { add { AddHandler(Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent, value); } }
-        private void Eldelin_Broker_Api_ImportLocationInfo_OnChanged(Action<Eldelin.Broker.Api.ImportLocationInfo> h) { h((Eldelin.Broker.Api.ImportLocationInfo)this); }
+        event Action<Zalsabex.Broker.Api.ImportLocationInfo> Zalsabex.Broker.Api.ImportLocationInfo.Changed { add { AddHandler(Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent, value); } remove { RemoveHandler(Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent, value); } }
+        private void Eldelin_Broker_Api_ImportLocationInfo_OnChanged(Action<Zalsabex.Broker.Api.ImportLocationInfo> h) { h((Zalsabex.Broker.Api.ImportLocationInfo)this); }
 
         /// <summary>
         /// The event key is static and shared by all instances; handlers are still stored per
         /// object through AddHandler.
         /// </summary>
-        private static Event<Action<Eldelin.Broker.Api.ImportLocationInfo>> Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent = new Event<Action<Eldelin.Broker.Api.ImportLocationInfo>>();
+        private static Event<Action<Zalsabex.Broker.Api.ImportLocationInfo>> Eldelin_Broker_Api_ImportLocationInfo_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.ImportLocationInfo>>();
         /// <summary>
         /// Sizes are whole megabytes in an int; both read 0 until a value arrives.
         /// </summary>
-        int Eldelin.Broker.Api.ImportLocationInfo.TotalSpaceMb { get { return Read(me => me._backing__Eldelin_Broker_Api_ImportLocationInfo_totalspacemb); } }
-        int Eldelin.Broker.Api.ImportLocationInfo.FreeSpaceMb { get { return Read(me => me._backing__Eldelin_Broker_Api_ImportLocationInfo_freespacemb); } }
+        int Zalsabex.Broker.Api.ImportLocationInfo.TotalSpaceMb { get { return Read(me => me._backing__Eldelin_Broker_Api_ImportLocationInfo_totalspacemb); } }
+        int Zalsabex.Broker.Api.ImportLocationInfo.FreeSpaceMb { get { return Read(me => me._backing__Eldelin_Broker_Api_ImportLocationInfo_freespacemb); } }
     }
 
 }

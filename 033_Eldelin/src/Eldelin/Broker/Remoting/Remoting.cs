@@ -1,3 +1,6 @@
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,11 +17,11 @@ namespace Eldelin.Broker.Remoting
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Proxy :
         SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Proxy,RemotingThread>,
 		IReferenceTypeProxy,
-        Api.DataList<Api.FeaturedLabel>
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedLabel>
     {
         readonly IRemotingContext _cx;
         readonly long _oid;
-		private List<Api.FeaturedLabel> _backing = new List<Api.FeaturedLabel>();
+		private List<Zalsabex.Broker.Api.FeaturedLabel> _backing = new List<Zalsabex.Broker.Api.FeaturedLabel>();
 
         internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Proxy(
             IRemotingContext cx, long oid)
@@ -30,7 +33,7 @@ namespace Eldelin.Broker.Remoting
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Proxy Copy()
         {
             var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Proxy)this.MemberwiseClone();
-		    this._backing = new List<Api.FeaturedLabel>(this._backing);
+		    this._backing = new List<Zalsabex.Broker.Api.FeaturedLabel>(this._backing);
             return copy;
         }
 
@@ -53,10 +56,10 @@ namespace Eldelin.Broker.Remoting
             var count = RemotingUtils.ReadInteger(r, ref pos);
             // The new list is built in full before it replaces _backing, so readers see either the
             // old contents or the new ones, never a partial mix.
-            var v1 = new List<Api.FeaturedLabel>(count);
+            var v1 = new List<Zalsabex.Broker.Api.FeaturedLabel>(count);
             for (int i1 = 0; i1 < count; i1++)
             {
-                var v2 = (Api.FeaturedLabel)this._cx.GetObject(r, ref pos);
+                var v2 = (Zalsabex.Broker.Api.FeaturedLabel)this._cx.GetObject(r, ref pos);
                 v1.Add(v2);
             }
             // The first fill only stores the list. It skips the barrier and raises no Changed
@@ -96,7 +99,7 @@ namespace Eldelin.Broker.Remoting
 			}
 		}
 
-        public void Insert(int index, Eldelin.Broker.Api.FeaturedLabel item)
+        public void Insert(int index, Zalsabex.Broker.Api.FeaturedLabel item)
 		{
 			throw new NotSupportedException();
 		}
@@ -106,7 +109,7 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public void Add(Eldelin.Broker.Api.FeaturedLabel item)
+        public void Add(Zalsabex.Broker.Api.FeaturedLabel item)
 		{
 			throw new NotSupportedException();
 		}
@@ -116,12 +119,12 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public bool Remove(Eldelin.Broker.Api.FeaturedLabel item)
+        public bool Remove(Zalsabex.Broker.Api.FeaturedLabel item)
 		{
 			throw new NotSupportedException();
 		}
 
-        public void CopyTo(Eldelin.Broker.Api.FeaturedLabel[] array, int arrayIndex)
+        public void CopyTo(Zalsabex.Broker.Api.FeaturedLabel[] array, int arrayIndex)
 		{
 			// Copies from the list captured inside Read. Bounds and array checks are those of
 			// List.CopyTo.
@@ -140,12 +143,12 @@ namespace Eldelin.Broker.Remoting
             get { return true; }
         }
 
-        public int IndexOf(Eldelin.Broker.Api.FeaturedLabel item)
+        public int IndexOf(Zalsabex.Broker.Api.FeaturedLabel item)
 		{
 			return this.Read(self => self._backing.IndexOf(item));
 		}
 
-        public Eldelin.Broker.Api.FeaturedLabel this[int index]
+        public Zalsabex.Broker.Api.FeaturedLabel this[int index]
         {
 			get {
 				// Out-of-range indexes throw, as the List indexer does. Use subscript_get for a
@@ -157,12 +160,12 @@ namespace Eldelin.Broker.Remoting
 			}
         }
 
-        public bool Contains(Eldelin.Broker.Api.FeaturedLabel item)
+        public bool Contains(Zalsabex.Broker.Api.FeaturedLabel item)
 		{
 			return this.Read(self => self._backing.Contains(item));
 		}
 
-        public IEnumerator<Eldelin.Broker.Api.FeaturedLabel> GetEnumerator()
+        public IEnumerator<Zalsabex.Broker.Api.FeaturedLabel> GetEnumerator()
 		{
 			// Enumerates the list that was current at the time of the call. Populate replaces the
 			// list rather than changing it, so a later update does not disturb an enumeration
@@ -217,11 +220,11 @@ namespace Eldelin.Broker.Remoting
     public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyleDecade___Proxy :
         SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyleDecade___Proxy,RemotingThread>,
 		IReferenceTypeProxy,
-        Api.DataList<Api.FeaturedStyleDecade>
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedStyleDecade>
     {
         readonly IRemotingContext _cx;
         readonly long _oid;
-		private List<Api.FeaturedStyleDecade> _backing = new List<Api.FeaturedStyleDecade>();
+		private List<Zalsabex.Broker.Api.FeaturedStyleDecade> _backing = new List<Zalsabex.Broker.Api.FeaturedStyleDecade>();
 
         internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyleDecade___Proxy(
             IRemotingContext cx, long oid)
@@ -233,7 +236,7 @@ namespace Eldelin.Broker.Remoting
         protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyleDecade___Proxy Copy()
         {
             var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyleDecade___Proxy)this.MemberwiseClone();
-		    this._backing = new List<Api.FeaturedStyleDecade>(this._backing);
+		    this._backing = new List<Zalsabex.Broker.Api.FeaturedStyleDecade>(this._backing);
             return copy;
         }
 
@@ -254,10 +257,10 @@ namespace Eldelin.Broker.Remoting
         internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
         {
             var count = RemotingUtils.ReadInteger(r, ref pos);
-            var v1 = new List<Api.FeaturedStyleDecade>(count);
+            var v1 = new List<Zalsabex.Broker.Api.FeaturedStyleDecade>(count);
             for (int i1 = 0; i1 < count; i1++)
             {
-                var v2 = (Api.FeaturedStyleDecade)this._cx.GetObject(r, ref pos);
+                var v2 = (Zalsabex.Broker.Api.FeaturedStyleDecade)this._cx.GetObject(r, ref pos);
                 v1.Add(v2);
             }
             // The initial fill stores the list without a barrier or a Changed event.
@@ -292,7 +295,7 @@ namespace Eldelin.Broker.Remoting
 			}
 		}
 
-        public void Insert(int index, Eldelin.Broker.Api.FeaturedStyleDecade item)
+        public void Insert(int index, Zalsabex.Broker.Api.FeaturedStyleDecade item)
 		{
 			throw new NotSupportedException();
 		}
@@ -302,7 +305,7 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public void Add(Eldelin.Broker.Api.FeaturedStyleDecade item)
+        public void Add(Zalsabex.Broker.Api.FeaturedStyleDecade item)
 		{
 			throw new NotSupportedException();
 		}
@@ -312,12 +315,12 @@ namespace Eldelin.Broker.Remoting
 			throw new NotSupportedException();
 		}
 
-        public bool Remove(Eldelin.Broker.Api.FeaturedStyleDecade item)
+        public bool Remove(Zalsabex.Broker.Api.FeaturedStyleDecade item)
 		{
 			throw new NotSupportedException();
 		}
 
-        public void CopyTo(Eldelin.Broker.Api.FeaturedStyleDecade[] array, int arrayIndex)
+        public void CopyTo(Zalsabex.Broker.Api.FeaturedStyleDecade[] array, int arrayIndex)
 		{
 			this.Read(self => self._backing).CopyTo(array,arrayIndex);
 		}
@@ -334,12 +337,12 @@ namespace Eldelin.Broker.Remoting
             get { return true; }
         }
 
-        public int IndexOf(Eldelin.Broker.Api.FeaturedStyleDecade item)
+        public int IndexOf(Zalsabex.Broker.Api.FeaturedStyleDecade item)
 		{
 			return this.Read(self => self._backing.IndexOf(item));
 		}
 
-        public Eldelin.Broker.Api.FeaturedStyleDecade this[int index]
+        public Zalsabex.Broker.Api.FeaturedStyleDecade this[int index]
         {
 			get {
 				// Throws for out-of-range indexes. subscript_get returns null instead.
@@ -350,12 +353,12 @@ namespace Eldelin.Broker.Remoting
 			}
         }
 
-        public bool Contains(Eldelin.Broker.Api.FeaturedStyleDecade item)
+        public bool Contains(Zalsabex.Broker.Api.FeaturedStyleDecade item)
 		{
 			return this.Read(self => self._backing.Contains(item));
 		}
 
-        public IEnumerator<Eldelin.Broker.Api.FeaturedStyleDecade> GetEnumerator()
+        public IEnumerator<Zalsabex.Broker.Api.FeaturedStyleDecade> GetEnumerator()
 		{
 			// Enumerates the list captured at the time of the call. Later updates replace that
 			// list rather than modifying it.

@@ -1,4 +1,5 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 
 
@@ -7,9 +8,9 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedPerformer
   
-  public class Eldelin_Broker_Api_FeaturedPerformer_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedPerformer_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedPerformer_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedPerformer_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     /// <summary>
@@ -26,11 +27,11 @@ namespace Eldelin.Broker.Api.Home {
     /// past its value and later fields stay aligned. Fields absent from the stream keep whatever
     /// the object already holds.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
       // Zero is reserved as the end marker, so no field may use key 0. A key past the end of props
       // throws IndexOutOfRangeException before anything else is read.
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -97,9 +98,9 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedAlbum
   
-  public class Eldelin_Broker_Api_FeaturedAlbum_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedAlbum_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedAlbum_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedAlbum_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
@@ -110,9 +111,9 @@ namespace Eldelin.Broker.Api.Home {
     /// Same tag loop as the other adapters. An unknown key is skipped, and a missing key leaves the
     /// field unchanged.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -157,18 +158,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedGenre
   
-  public class Eldelin_Broker_Api_FeaturedGenre_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedGenre_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedGenre_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedGenre_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedGenre();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -213,18 +214,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedTrack
   
-  public class Eldelin_Broker_Api_FeaturedTrack_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedTrack_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedTrack_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedTrack_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedTrack();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -262,18 +263,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedLabelDecade
   
-  public class Eldelin_Broker_Api_FeaturedLabelDecade_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedLabelDecade_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedLabelDecade_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedLabelDecade_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedLabelDecade();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -323,18 +324,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedStyleDecade
   
-  public class Eldelin_Broker_Api_FeaturedStyleDecade_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedStyleDecade_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedStyleDecade_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedStyleDecade_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedStyleDecade();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -384,18 +385,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedLabel
   
-  public class Eldelin_Broker_Api_FeaturedLabel_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedLabel_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedLabel_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedLabel_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedLabel();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -436,18 +437,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedStyle
   
-  public class Eldelin_Broker_Api_FeaturedStyle_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedStyle_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedStyle_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedStyle_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedStyle();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -488,18 +489,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FeaturedDecade
   
-  public class Eldelin_Broker_Api_FeaturedDecade_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FeaturedDecade_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FeaturedDecade_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FeaturedDecade_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FeaturedDecade();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -541,18 +542,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.FromMuchPlayedStyle
   
-  public class Eldelin_Broker_Api_FromMuchPlayedStyle_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_FromMuchPlayedStyle_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_FromMuchPlayedStyle_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_FromMuchPlayedStyle_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new FromMuchPlayedStyle();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -593,18 +594,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.AlbumReleaseInThePast
   
-  public class Eldelin_Broker_Api_AlbumReleaseInThePast_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_AlbumReleaseInThePast_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_AlbumReleaseInThePast_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_AlbumReleaseInThePast_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new AlbumReleaseInThePast();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -649,18 +650,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.TrackCollaboration
   
-  public class Eldelin_Broker_Api_TrackCollaboration_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_TrackCollaboration_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_TrackCollaboration_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_TrackCollaboration_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new TrackCollaboration();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:
@@ -703,18 +704,18 @@ namespace Eldelin.Broker.Api.Home {
   ////////////////////////////////
   // Eldelin.Broker.Api.GetHomeDataParameters
   
-  public class Eldelin_Broker_Api_GetHomeDataParameters_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_GetHomeDataParameters_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+  public class Eldelin_Broker_Api_GetHomeDataParameters_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_GetHomeDataParameters_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
       _cx = cx;
     }
     public object Create(long oid) {
       return new GetHomeDataParameters();
     }
   
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
       int k;
-      while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+      while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
         var mapping = props[k];
         switch (mapping.LocalId) {
           case 1:

@@ -1,7 +1,8 @@
+using Zalsabex.Broker;
 using System;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 namespace Eldelin.Broker.Api.Remote
 {
 	/// <summary>
@@ -37,11 +38,11 @@ namespace Eldelin.Broker.Api.Remote
 			get  { return _oid; }
 		}
 		bool _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___isselected;
-		Eldelin.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data;
+		Zalsabex.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data;
 		internal void Reset()
 		{
 			_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___isselected = default(bool);
-			_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = default(Eldelin.Broker.Api.AlbumLite);
+			_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = default(Zalsabex.Broker.Api.AlbumLite);
 		}
 
 		/// <summary>
@@ -71,7 +72,7 @@ namespace Eldelin.Broker.Api.Remote
 					}
 					case 2:
 					{
-						_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
 						break;
 					}
 					default:
@@ -110,9 +111,9 @@ namespace Eldelin.Broker.Api.Remote
 		{
 			get { return Read<bool>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___isselected); }
 		}
-		Eldelin.Broker.Api.AlbumLite VirtualQueryElement<AlbumLite>.Data
+		Zalsabex.Broker.Api.AlbumLite VirtualQueryElement<AlbumLite>.Data
 		{
-			get { return Read<Eldelin.Broker.Api.AlbumLite>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data); }
+			get { return Read<Zalsabex.Broker.Api.AlbumLite>(self => self._backing__Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___data); }
 		}
 	}
 }
