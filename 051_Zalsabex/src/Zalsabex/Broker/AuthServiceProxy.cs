@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Base;
-using Base.EasyHttp;
+using static Base.EasyHttp;
 using static Base.JSON;
 using Zalsabex.ServiceProxies;
 using System.Threading;

@@ -199,7 +199,7 @@ namespace Zalsabex.Broker
             Dictionary <string, object> features  = null;
             var original_features = headers["Original-Features"];
             if (original_features != null)
-                features = MessagePackSerializer.Deserialize<Dictionary<string, object>>(MessagePackSerializer.FromJson(original_features));
+                features = MessagePackSerializer.Deserialize<Dictionary<string, object>>(MessagePackSerializer.ConvertFromJson(original_features));
 
             DateTime? cache_expiration = null;
             var cache_control = headers["Cache-Control"];

@@ -1,7 +1,6 @@
 using System;
 using Meltelio;
 using Base;
-using Bits;
 using Zalsabex;
 using Messaging;
 using System.Linq;
@@ -17,7 +16,7 @@ namespace Zalsabex.Broker
 		{
 			switch (fmt)
 			{
-				case ImageFormat.Jpg:
+				case ImageFormat.Jpeg:
 					return ".jpg";
 				case ImageFormat.Png:
 					return ".png";
@@ -59,7 +58,7 @@ namespace Zalsabex.Broker
 		{
 			switch (fmt)
 			{
-				case ImageFormat.Jpg:
+				case ImageFormat.Jpeg:
 					return true;
 				case ImageFormat.Png:
 					return true;
@@ -103,7 +102,7 @@ namespace Zalsabex.Broker
                 return null;
             int size = Math.Max( width ?? 0, height ?? 0 );
             if( size < 500 ) return Api.ImageSize.Small;
-            if( size < 1000 ) return Api.ImageSize.Default;
+            if( size < 1000 ) return Api.ImageSize.Medium;
             return Api.ImageSize.Large;
 	    }
 

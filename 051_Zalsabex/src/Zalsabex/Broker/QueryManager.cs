@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Eldelin.Broker;
+using Event = Zalsabex.Analytics.Event;
 
 namespace Zalsabex.Broker
 {

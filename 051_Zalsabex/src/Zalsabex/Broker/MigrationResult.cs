@@ -1,0 +1,11 @@
+namespace Zalsabex.Broker
+{
+    /// <summary>
+    /// How a storage migration ended (see <see cref="MigrationOutcome"/>).
+    /// </summary>
+    public enum MigrationResult
+    {
+	Migrated,
+	Refused,
+    }
+}
