@@ -1,0 +1,42 @@
+using System;
+using Messaging;
+using MusicDb;
+using Xunit;
+
+namespace Zalsabex.Tests.Music
+{
+    public class MusicDbMessageTests
+    {
+        static LocalTrack NewTrack() => new LocalTrack
+        {
+            TrackId = new Sooid(1, "t1"), ModificationTime = 7, FileKey = new Sooid(1, "f1"),
+            StorageBackendId = new Guid("00000000-0000-0000-0000-000000000001"), ClumpingVersion = 2,
+            AlbumId = new Sooid(1, "a1"),
+        };
+
+        [Fact]
+        public void LocalTrack_StoredAndReadBack_KeepsEnumsListsAndNestedMessages()
+        {
+            var track = NewTrack();
+            track.LengthMs = 180000;
+            track.Format = FileFormat.Flac;
+            track.MetadataLookupStatus = MetadataLookupStatus.NotFound;
+            track.Date = new Eldelin.Msg.Common.DateTime { Year = 1999 };
+            track.ImageIds.Add(11);
+            track.ImageIds.Add(12);
+            track.TrackPerformers.Add("Ann");
+
+            var back = track.EncodeBinaryMessage().DecodeBinaryMessage<LocalTrack>();
+
+            Assert.Equal((new Sooid(1, "t1"), 180000, (FileFormat?)FileFormat.Flac, (MetadataLookupStatus?)MetadataLookupStatus.NotFound),
+                (back.TrackId, back.LengthMs, back.Format, back.MetadataLookupStatus));
+            Assert.Equal(new long[] { 11, 12 }, back.ImageIds);
+            Assert.Equal(("Ann", 1999, (int?)null), (back.TrackPerformers[0], back.Date.Year, back.TrackNumber));
+            back.Validate("LocalTrack");
+
+            // A required field never assigned is named, even though its default value was written.
+            var e = Assert.Throws<FormatException>(() => NewTrack().Validate("LocalTrack"));
+            Assert.Contains("LocalTrack/LengthMs", e.Message);
+        }
+    }
+}
