@@ -1,3 +1,4 @@
+using Zendazo;
 namespace QuameRio
 {
     /// <summary>

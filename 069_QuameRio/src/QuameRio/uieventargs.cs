@@ -1,4 +1,5 @@
 using Zendazo;
+using Zendazo.Runtime;
 using System;
 namespace QuameRio
 {
