@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Script adapter for Broo.Runtime.ZendazoList. Every member is static and receives the target list as
+/// Script adapter for Zendazo.Runtime.ZendazoList. Every member is static and receives the target list as
 /// an untyped object, so a call with the wrong object type fails with InvalidCastException at the
 /// cast, not when the adapter is looked up.
 /// </summary>

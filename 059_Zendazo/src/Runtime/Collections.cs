@@ -95,9 +95,10 @@ namespace Zendazo.Runtime
     }
 
     /// <summary>
-    /// A script list.
+    /// A script list. It is also a data source, so a list made by a script can feed a view: the
+    /// view reads the items' host values and is told when the list changes.
     /// </summary>
-    public class ZendazoList : ScriptObject, IEnumerable<Value>
+    public class ZendazoList : ScriptObject, IEnumerable<Value>, IDataSource
     {
         internal readonly List<Value> _imp;
 
@@ -115,6 +116,35 @@ namespace Zendazo.Runtime
 
         public Value this[int index] { get { return _imp[index]; } }
 
+        object IDataSource.this[int index] { get { return _imp[index].GetDynamicValue(); } }
+
+        public event DataSourceChangedDelegate Changed;
+
+        private void OnChanged()
+        {
+            Changed?.Invoke(this);
+        }
+
+        public int property_count { get { return _imp.Count; } }
+
+        /// <summary>
+        /// First and last item; undefined for an empty list. The top is the last item pushed.
+        /// </summary>
+        public Value property_first { get { return _imp.Count > 0 ? _imp[0] : Value.UndefinedValue; } }
+        public Value property_last { get { return _imp.Count > 0 ? _imp[_imp.Count - 1] : Value.UndefinedValue; } }
+        public Value property_top { get { return property_last; } }
+
+        public Value subscript_get(int index)
+        {
+            return _imp[index];
+        }
+
+        public void subscript_set(int index, Value value)
+        {
+            _imp[index] = value ?? Value.UndefinedValue;
+            OnChanged();
+        }
+
         /// <summary>
         /// Appends an item while a list comprehension builds the list.
         /// </summary>
@@ -126,6 +156,7 @@ namespace Zendazo.Runtime
         public void method_push(Value val)
         {
             _imp.Add(val ?? Value.UndefinedValue);
+            OnChanged();
         }
 
         public IEnumerator<Value> GetEnumerator()

@@ -103,6 +103,40 @@ namespace Zalsabex.Tests.ZendazoRuntime
             Assert.Equal(16, eq.GetNumberValue());
         }
 
+        class ListView : IZendazoPropertyHost
+        {
+            public DataSourceZendazoProperty Data = new DataSourceZendazoProperty(null);
+            public void Dirty() { }
+        }
+
+        /// <summary>
+        /// A list made by a script (`["a", x]`) feeds a view's data source property: the view reads
+        /// the items' host values and hears of the list's changes.
+        /// </summary>
+        [Fact]
+        public void ScriptList_FeedsADataSourceProperty()
+        {
+            var b = new Broox();
+            var list = b.Code(s => s.String("a").Load("x").Op(OpCode.MakeList, 2).Op(OpCode.Return));
+            b.Dir("_global", "scope", b.Scope("x"));
+            b.Dir("_global", "code", b.Code(s => { }));
+            var cx = Context(b);
+            cx.GlobalScope.Set("x", 3);
+            var view = new ListView();
+            view.Data.Set(view, new Equation(cx, ((GlobalScope)cx.GlobalScope).Scope, cx.Loader.GetCode(list)));
+            view.Data.IfDirtyDoClean();
+
+            var ds = view.Data.Value;
+            Assert.Equal(2, ds.Count);
+            Assert.Equal("a", ds[0]);
+            Assert.Equal(3.0, ds[1]);
+            int changes = 0;
+            ds.Changed += _ => changes++;
+            ((ZendazoList)ds).method_push(Value.Make(4));
+            Assert.Equal(1, changes);
+            Assert.Equal(3, ds.Count);
+        }
+
         /// <summary>
         /// A change reaches the equations that read the changed equation, once until they are read
         /// again; and an equation follows only what its last evaluation read.
