@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for a list edit of credit entries. It uses the same tag and zero-terminator layout as
@@ -20,13 +20,13 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CreditEdit___Adapte
 
     public object Create(Int64 oid)
     {
-        var obj = new Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CreditEdit>();
+        var obj = new Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CreditEdit>();
         return obj;
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var x = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CreditEdit>)obj;
+        var x = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CreditEdit>)obj;
         int k;
         while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -54,14 +54,14 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CreditEdit___Adapte
                     // a large or negative count from reserving a huge list up front. For example,
                     // a count of 1,000,000 with 40 bytes remaining reserves 40, and a count of -3
                     // reserves 0.
-                    x.AddValues = new List<Eldelin.Broker.Api.CreditEdit>(Math.Max(0, Math.Min(t5, r.Length - pos)));
+                    x.AddValues = new List<Zalsabex.Broker.Api.CreditEdit>(Math.Max(0, Math.Min(t5, r.Length - pos)));
                     // A count of zero or less adds nothing, so the result is an empty but non-null
                     // list.
                     for (int i = 0; i < t5; i++)
                     {
                         // Each element is decoded through the remoting context, which advances pos
                         // past it.
-                        var v = (Eldelin.Broker.Api.CreditEdit)_cx.GetObject(r, ref pos);
+                        var v = (Zalsabex.Broker.Api.CreditEdit)_cx.GetObject(r, ref pos);
                         x.AddValues.Add(v);
                     }
                     break;
@@ -69,10 +69,10 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CreditEdit___Adapte
                     // The length prefix is read and discarded, as in case 5.
                     RemotingUtils.ReadInteger(r, ref pos);
                     int t6 = RemotingUtils.ReadInteger(r, ref pos);
-                    x.RemoveValues = new List<Eldelin.Broker.Api.CreditEdit>(Math.Max(0, Math.Min(t6, r.Length - pos)));
+                    x.RemoveValues = new List<Zalsabex.Broker.Api.CreditEdit>(Math.Max(0, Math.Min(t6, r.Length - pos)));
                     for (int i = 0; i < t6; i++)
                     {
-                        var v = (Eldelin.Broker.Api.CreditEdit)_cx.GetObject(r, ref pos);
+                        var v = (Zalsabex.Broker.Api.CreditEdit)_cx.GetObject(r, ref pos);
                         x.RemoveValues.Add(v);
                     }
                     break;
@@ -86,7 +86,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CreditEdit___Adapte
 
     public void Serialize(object obj, Stream stream)
     {
-        var x = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CreditEdit>)obj;
+        var x = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CreditEdit>)obj;
         if (x.ClearBaseValue.HasValue)
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for the album-type edit info record. The album type travels as its integer value, and
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_AlbumTyp
 
     public object Create(Int64 oid)
     {
-        var obj = new Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.AlbumType>();
+        var obj = new Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.AlbumType>();
         return obj;
     }
 
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_AlbumTyp
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var x = (Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.AlbumType>)obj;
+        var x = (Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.AlbumType>)obj;
         int k;
         while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -39,13 +39,13 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_AlbumTyp
                 case 1:
                     // The integer is cast straight to the enum, so a number with no named
                     // AlbumType member is still stored as is.
-                    x.LocalValue = (Eldelin.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    x.LocalValue = (Zalsabex.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 2:
-                    x.MetadataValue = (Eldelin.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    x.MetadataValue = (Zalsabex.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 3:
-                    x.BaseValue = (Eldelin.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    x.BaseValue = (Zalsabex.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 4:
                     x.ClearBaseValue = RemotingUtils.ReadBoolean(r, ref pos);
@@ -57,10 +57,10 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_AlbumTyp
                     x.PreferLocalValue = RemotingUtils.ReadOptionalBoolean(r, ref pos);
                     break;
                 case 7:
-                    x.EditValue = (Eldelin.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    x.EditValue = (Zalsabex.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 8:
-                    x.Value = (Eldelin.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    x.Value = (Zalsabex.Broker.Api.AlbumType?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 9:
                     x.HasLocalLayer = RemotingUtils.ReadBoolean(r, ref pos);
@@ -86,7 +86,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__Eldelin_Broker_Api_AlbumTyp
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var x = (Eldelin.Broker.Api.EditOptionalValInfo<Eldelin.Broker.Api.AlbumType>)obj;
+        var x = (Zalsabex.Broker.Api.EditOptionalValInfo<Zalsabex.Broker.Api.AlbumType>)obj;
         if (x.LocalValue.HasValue)
         {
             RemotingUtils.WriteFlexInt(1, stream);

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for the integer edit info record. Its tags and field order are the same as in the
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__int___Adapter : ITypeAdapte
 
     public object Create(Int64 oid)
     {
-        var obj = new Eldelin.Broker.Api.EditOptionalValInfo<int>();
+        var obj = new Zalsabex.Broker.Api.EditOptionalValInfo<int>();
         return obj;
     }
 
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__int___Adapter : ITypeAdapte
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var x = (Eldelin.Broker.Api.EditOptionalValInfo<int>)obj;
+        var x = (Zalsabex.Broker.Api.EditOptionalValInfo<int>)obj;
         int k;
         while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -83,7 +83,7 @@ public class Eldelin_Broker_Api_EditOptionalValInfo__int___Adapter : ITypeAdapte
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var x = (Eldelin.Broker.Api.EditOptionalValInfo<int>)obj;
+        var x = (Zalsabex.Broker.Api.EditOptionalValInfo<int>)obj;
         if (x.LocalValue.HasValue)
         {
             RemotingUtils.WriteFlexInt(1, stream);

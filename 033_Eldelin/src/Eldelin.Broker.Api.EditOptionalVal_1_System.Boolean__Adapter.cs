@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for the boolean edit record. Each property is written as a tag followed by its value,
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_EditOptionalVal__bool___Adapter : ITypeAdapter
 
     public object Create(Int64 oid)
     {
-        var obj = new Eldelin.Broker.Api.EditOptionalVal<bool>();
+        var obj = new Zalsabex.Broker.Api.EditOptionalVal<bool>();
         return obj;
     }
 
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_EditOptionalVal__bool___Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var x = (Eldelin.Broker.Api.EditOptionalVal<bool>)obj;
+        var x = (Zalsabex.Broker.Api.EditOptionalVal<bool>)obj;
         int k;
         while ((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -67,7 +67,7 @@ public class Eldelin_Broker_Api_EditOptionalVal__bool___Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var x = (Eldelin.Broker.Api.EditOptionalVal<bool>)obj;
+        var x = (Zalsabex.Broker.Api.EditOptionalVal<bool>)obj;
         if (x.ClearBaseValue.HasValue)
         {
             RemotingUtils.WriteFlexInt(1, stream);

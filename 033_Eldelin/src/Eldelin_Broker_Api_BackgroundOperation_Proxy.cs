@@ -1,20 +1,19 @@
 using System;
 using System.Linq;
 using Eldelin.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Metadata;
-using Eldelin.Messaging;
 using Messaging;
-using Tag = Metadata.Tag;
 
 /// <summary>
 /// Proxy for one remote background operation; the latest server values are kept here and read back
 /// through Read.
 /// </summary>
-public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin_Broker_Api_BackgroundOperation_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.BackgroundOperation
+public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin_Broker_Api_BackgroundOperation_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BackgroundOperation
 {
-    private static Event<Action<Eldelin.Broker.Api.BackgroundOperation>> Eldelin_Broker_Api_BackgroundOperation_ChangedEvent = new Event<Action<Eldelin.Broker.Api.BackgroundOperation>>();
+    private static Event<Action<Zalsabex.Broker.Api.BackgroundOperation>> Eldelin_Broker_Api_BackgroundOperation_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.BackgroundOperation>>();
 
     private readonly IRemotingContext _cx;
     private readonly Int64 _oid;
@@ -40,19 +39,19 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
 
     IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
     Int64 IReferenceTypeProxy.ObjectId { get { return _oid; } }
-    event Action<Eldelin.Broker.Api.BackgroundOperation> Eldelin.Broker.Api.BackgroundOperation.Changed
+    event Action<Zalsabex.Broker.Api.BackgroundOperation> Zalsabex.Broker.Api.BackgroundOperation.Changed
     {
         add 
         {
-            AddHandler<Action<Eldelin.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
+            AddHandler<Action<Zalsabex.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
+            RemoveHandler<Action<Zalsabex.Broker.Api.BackgroundOperation>>(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, value);
         }
     }
 
-    string Eldelin.Broker.Api.BackgroundOperation.KeyName 
+    string Zalsabex.Broker.Api.BackgroundOperation.KeyName 
     {
         get 
         {
@@ -60,7 +59,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
     }
 
-    int? Eldelin.Broker.Api.BackgroundOperation.CompletedItems 
+    int? Zalsabex.Broker.Api.BackgroundOperation.CompletedItems 
     {
         get 
         {
@@ -68,7 +67,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
     }
 
-    int? Eldelin.Broker.Api.BackgroundOperation.TotalItems 
+    int? Zalsabex.Broker.Api.BackgroundOperation.TotalItems 
     {
         get 
         {
@@ -76,7 +75,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
     }
 
-    bool Eldelin.Broker.Api.BackgroundOperation.CanDisplayItemCounts 
+    bool Zalsabex.Broker.Api.BackgroundOperation.CanDisplayItemCounts 
     {
         get 
         {
@@ -132,7 +131,7 @@ public class Eldelin_Broker_Api_BackgroundOperation_Proxy : SharedObject<Eldelin
         }
         if (!initial)
         {
-            FireEvent(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, h => h((Eldelin.Broker.Api.BackgroundOperation)this));
+            FireEvent(Eldelin_Broker_Api_BackgroundOperation_ChangedEvent, h => h((Zalsabex.Broker.Api.BackgroundOperation)this));
         }
     }
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)

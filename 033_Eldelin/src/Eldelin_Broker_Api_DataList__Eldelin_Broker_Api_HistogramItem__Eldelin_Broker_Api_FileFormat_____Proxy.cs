@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker; using Eldelin.Broker.Api; using Eldelin.Broker.Api.Hints; using Eldelin.Broker.Messaging; using Eldelin.Broker.Session; using DalriVik; using Zalsabex.Broker.Api;
+using Eldelin.Broker; using Eldelin.Broker.Api; using Zalsabex.Broker.Api;
 
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>, System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>, System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>, System.Collections.IEnumerable, System.IDataSource
 {
 //---------------- Fields -----------------
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
-    private System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>();
+    private System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>();
 //---------------- Events -----------------
 private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<System.DataSourceChangedDelegate>();
 //---------------- Static -----------------
 //---------------- Constructors -----------------
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -25,31 +25,31 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy Copy()
     {
         var h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy) MemberwiseClone();
-        _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>(_backing);
+        _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>(_backing);
         return h;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context 
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context 
     { 
         get { return _cx; } 
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId 
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId 
     { 
         get { return _oid; } 
     }
 
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // The wire form is an element count followed by that many objects. A negative count makes
         // the List constructor throw.
-        var k = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-        var values = new System.Collections.Generic.List<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>(k);
+        var k = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+        var values = new System.Collections.Generic.List<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>(k);
         // Every element must be read even if unused, so that pos ends just past this list for
         // whatever the caller reads next.
         for(var i = 0; i < k; i++)
         {
-            var value = (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>)_cx.GetObject(r, ref pos);
+            var value = (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>)_cx.GetObject(r, ref pos);
             values.Add(value);
         }
 
@@ -73,9 +73,9 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
     /// <summary>
     /// This proxy has no remote events, so every event id is rejected.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
 
     // System.IDataSource Events:
@@ -96,7 +96,7 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
 
     // System.Collections.Generic.IList Methods:
 
-    public void Insert(int index, Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> item)
+    public void Insert(int index, Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> item)
     {
         throw new System.NotSupportedException();
     }
@@ -108,7 +108,7 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
 
     // System.Collections.Generic.ICollection Methods:
 
-    public void Add(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> item)
+    public void Add(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> item)
     {
         throw new System.NotSupportedException();
     }
@@ -118,12 +118,12 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
         throw new System.NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> item)
+    public bool Remove(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> item)
     {
         throw new System.NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>[] array, int arrayIndex)
     {
         // Copies from the snapshot taken under Read, so a concurrent Populate cannot change the
         // source during the copy.
@@ -142,12 +142,12 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
 
     // System.Collections.Generic.IList Properties:
 
-    public int IndexOf(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> item)
+    public int IndexOf(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> this[int index]
+    public Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> this[int index]
     { 
         // An index outside 0..Count-1 throws ArgumentOutOfRangeException from List.
         get { return Read(self => self._backing[index]); } 
@@ -156,14 +156,14 @@ private static Event<System.DataSourceChangedDelegate> ChangedEvent = new Event<
 
     // System.Collections.Generic.ICollection Methods:
 
-    public bool Contains(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> item)
+    public bool Contains(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> item)
     {
         return Read(self => self._backing.Contains(item));
     }
 
     // System.Collections.Generic.IEnumerable Methods:
 
-    public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>> GetEnumerator()
+    public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>> GetEnumerator()
     {
         return Read(self => self._backing).GetEnumerator();
     }

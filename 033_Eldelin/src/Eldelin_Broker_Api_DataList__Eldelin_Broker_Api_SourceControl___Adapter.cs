@@ -1,14 +1,12 @@
 using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Serialisation;
-using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;
 
 /// <summary>
 /// Adapter for a remote DataList of SourceControl: creates the proxy, populates it from incoming
 /// bytes and writes a local list to a stream.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     readonly IRemotingContext _cx;
 
@@ -33,12 +31,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Ada
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl>)obj;
     
         // The count comes first, then one object per control in enumeration order. An empty list
         // writes 0 alone.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.SourceControl p in h) {
+        foreach (Zalsabex.Broker.Api.SourceControl p in h) {
             _cx.PutObject((object)p, stream, false);
         }
     }
@@ -60,6 +58,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Ada
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // should not happen
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

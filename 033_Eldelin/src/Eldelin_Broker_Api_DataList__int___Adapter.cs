@@ -1,14 +1,12 @@
 using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Serialisation;
-using ListenerProxyBase = Eldelin.Broker.Remoting.ListenerProxyBase;
 
 /// <summary>
 /// Adapter for a remote DataList of int: creates the proxy, fills it from received bytes and writes
 /// the list to a stream.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__int___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__int___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     readonly IRemotingContext _cx;
 
@@ -33,7 +31,7 @@ public class Eldelin_Broker_Api_DataList__int___Adapter : Eldelin.Broker.Remotin
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<System.Int32> h = (Eldelin.Broker.Api.DataList<System.Int32>)obj;
+        Zalsabex.Broker.Api.DataList<System.Int32> h = (Zalsabex.Broker.Api.DataList<System.Int32>)obj;
     
         // The count is written first, then each value as a plain integer rather than an object.
         // For example, [3, 7] writes 2, 3, 7.
@@ -60,6 +58,6 @@ public class Eldelin_Broker_Api_DataList__int___Adapter : Eldelin.Broker.Remotin
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // should not happen
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

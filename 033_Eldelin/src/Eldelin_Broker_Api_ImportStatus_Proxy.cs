@@ -1,25 +1,24 @@
 using System;
 using System.Linq;
 using Eldelin.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Metadata;
-using Eldelin.Messaging;
 using Messaging;
-using Tag = Metadata.Tag;
 
 /// <summary>
 /// Proxy for one remote import-status object; it also serves as its BackgroundStatus, so one server
 /// update drives both interfaces' properties and Changed event.
 /// </summary>
-public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker_Api_ImportStatus_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.ImportStatus, Eldelin.Broker.Api.BackgroundStatus
+public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker_Api_ImportStatus_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.ImportStatus, Zalsabex.Broker.Api.BackgroundStatus
 {
     /// <summary>
     /// Static event stores, shared by every instance; AddHandler and RemoveHandler are given the
     /// registry alongside the proxy.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.ImportStatus, int>> Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent = new Event<Action<Eldelin.Broker.Api.ImportStatus, int>>();
-    private static Event<Action<Eldelin.Broker.Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Event<Action<Eldelin.Broker.Api.BackgroundStatus>>();
+    private static Event<Action<Zalsabex.Broker.Api.ImportStatus, int>> Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent = new Event<Action<Zalsabex.Broker.Api.ImportStatus, int>>();
+    private static Event<Action<Zalsabex.Broker.Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.BackgroundStatus>>();
 
     private readonly IRemotingContext _cx;
     private readonly Int64 _oid;
@@ -42,31 +41,31 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
 
     IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
     Int64 IReferenceTypeProxy.ObjectId { get { return _oid; } }
-    event Action<Eldelin.Broker.Api.ImportStatus, int> Eldelin.Broker.Api.ImportStatus.ImportsCompleted
+    event Action<Zalsabex.Broker.Api.ImportStatus, int> Zalsabex.Broker.Api.ImportStatus.ImportsCompleted
     {
         add 
         {
-            AddHandler<Action<Eldelin.Broker.Api.ImportStatus, int>>(Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent, value);
+            AddHandler<Action<Zalsabex.Broker.Api.ImportStatus, int>>(Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent, value);
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.ImportStatus, int>>(Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent, value);
+            RemoveHandler<Action<Zalsabex.Broker.Api.ImportStatus, int>>(Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent, value);
         }
     }
 
-    event Action<Eldelin.Broker.Api.BackgroundStatus> Eldelin.Broker.Api.BackgroundStatus.Changed
+    event Action<Zalsabex.Broker.Api.BackgroundStatus> Zalsabex.Broker.Api.BackgroundStatus.Changed
     {
         add 
         {
-            AddHandler<Action<Eldelin.Broker.Api.BackgroundStatus>>(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value);
+            AddHandler<Action<Zalsabex.Broker.Api.BackgroundStatus>>(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value);
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.BackgroundStatus>>(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value);
+            RemoveHandler<Action<Zalsabex.Broker.Api.BackgroundStatus>>(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value);
         }
     }
 
-    int Eldelin.Broker.Api.ImportStatus.ImportedItems 
+    int Zalsabex.Broker.Api.ImportStatus.ImportedItems 
     {
         get 
         {
@@ -74,7 +73,7 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
         }
     }
 
-    int Eldelin.Broker.Api.ImportStatus.IdentifiedItems 
+    int Zalsabex.Broker.Api.ImportStatus.IdentifiedItems 
     {
         get 
         {
@@ -82,7 +81,7 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
         }
     }
 
-    int Eldelin.Broker.Api.ImportStatus.TotalItems 
+    int Zalsabex.Broker.Api.ImportStatus.TotalItems 
     {
         get 
         {
@@ -90,7 +89,7 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
         }
     }
 
-    bool Eldelin.Broker.Api.BackgroundStatus.IsInitializing 
+    bool Zalsabex.Broker.Api.BackgroundStatus.IsInitializing 
     {
         get 
         {
@@ -98,7 +97,7 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
         }
     }
 
-    bool Eldelin.Broker.Api.BackgroundStatus.IsWorking 
+    bool Zalsabex.Broker.Api.BackgroundStatus.IsWorking 
     {
         get 
         {
@@ -162,7 +161,7 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
         // once, after all fields are set, so handlers see a complete state.
         if (!initial)
         {
-            FireEvent(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, h => h((Eldelin.Broker.Api.BackgroundStatus)this));
+            FireEvent(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, h => h((Zalsabex.Broker.Api.BackgroundStatus)this));
         }
     }
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
@@ -173,7 +172,7 @@ public class Eldelin_Broker_Api_ImportStatus_Proxy : SharedObject<Eldelin_Broker
             // handlers with this proxy.
             case 13:
                 int arg_arg2 = RemotingUtils.ReadInteger(r, ref pos);
-	            FireEvent(Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent, h => h((Eldelin.Broker.Api.ImportStatus)this, arg_arg2));
+	            FireEvent(Eldelin_Broker_Api_ImportStatus_ImportsCompletedEvent, h => h((Zalsabex.Broker.Api.ImportStatus)this, arg_arg2));
 	            break;
             default:
                 // An event id with no case here throws instead of being skipped, because its

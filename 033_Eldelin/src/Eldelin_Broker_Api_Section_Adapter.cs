@@ -2,21 +2,14 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Base;
-using Messaging.Extensions;
-using MessagingExtensions = Messaging.Extensions.MessagingExtensions;
 using Base;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Eldelin.Broker.Messages.Client;
 using MusicDb;
-using Eldelin.Broker.Metadata.Pages;
-using Eldelin.Broker.Protocol;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Stores;
-using Eldelin.Broker.Testing;
-using static Eldelin.Broker.Remoting.RemotingUtils;
+using Zalsabex.Broker.Remoting;
+using static Zalsabex.Broker.Remoting.RemotingUtils;
 
 
 #pragma warning disable 1591
@@ -90,7 +83,7 @@ public class Eldelin_Broker_Api_Section_Adapter : ITypeAdapter {
       switch( methodid ) {
       }
     }
-    throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+    throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
   }
 }
 

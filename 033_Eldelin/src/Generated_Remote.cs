@@ -1,91 +1,32 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remote;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remote;
 using Eldelin.Concurrency;
-using Eldelin.Source.Deezer;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api.Controls;
-using Eldelin.Broker.Source.Tunein;
-using Eldelin.Broker.Download;
-using Eldelin.Broker.Source.Tidal;
-using Eldelin.Source;
-using Eldelin.Metaqueue;
 using Eldelin.Msg.Metadata;
 using MusicDb;
-using Eldelin.Messaging;
-using Eldelin.Broker.Objects;
-using Eldelin.Broker.Source;
 using Base;
-using Eldelin.Broker.Ai;
-using Eldelin.Broker.Ai.Srs;
-using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Core.Mini.Settings;
-using Eldelin.Broker.Source.Smb;
-using Eldelin.Broker.Source.Nfs;
-using Eldelin.Broker.Source.Ftp;
-using Eldelin.Broker.Ai.Similar;
-using Eldelin.Broker.Ai.Similar.NAlgo;
-using Eldelin.Broker.Core.Stats;
-using Eldelin.Broker.Source.Qobuz;
-using Eldelin.Broker.Source.HighResAudio;
-using Eldelin.Broker.Ai.Srs.Sources;
-using Eldelin.Api;
-using Eldelin.Api.Msg;
-using Eldelin.Api.Radio;
-using Eldelin.Broker.Api.Source;
-using Eldelin.Broker.Output.Opend;
-using Eldelin.Broker.Output;
-using Eldelin.Broker.Messages.Http;
-using Eldelin.Broker.Audio;
+using Zalsabex.Broker.Audio;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Api.Settings;
-using Zalsabex.Broker.Api.Diagnostics;
-using Zalsabex.Broker.Api.Power;
-using Zalsabex.Broker.Api.HEOS;
-using Zalsabex.Broker.Api.Android;
-using Zalsabex.Broker.HCServer;
-using Zalsabex.Broker.HEOS;
-using Zalsabex.Broker.Net;
-using Zalsabex.Broker.Diagnostics;
-using Zalsabex.Broker.HighResAudio;
-using Zalsabex.Broker.NetFilter;
-using Zalsabex.Broker.NetFilter.WinDivert;
-using Zalsabex.Broker.Listeners;
-using Zalsabex.Broker.Nas;
-using Broker.Api.GlobalDaemon;
-using Eldelin.Broker.Objects.Serialization;
-using Eldelin.Broker.Ai.Artwork;
-using Zalsabex.Jsonsonos;
-using Zalsabex.Jsonsonos.Common;
-using Zalsabex.Jsonsonos.Artwork;
-using Zalsabex.Jsonsonos.Browse;
-using Zalsabex.Broker.Api.Nas;
-using Zalsabex.Jsonsonos.Avtransport;
-using Eldelin.Broker.Source.Local;
-using Eldelin.Broker.Source.Radio;
-using Eldelin.Broker.Source.Qobuz.Api;
-using Eldelin.Download;
 using System.Collections;
-using Eldelin.Broker.Core.Mini.Switch;
-using Eldelin.Broker.Core.Mini.Logging;
 
 /// <summary>
 /// Read-only client view of a server-held list of SourceControl items. Contents change only when
 /// the server sends a new list through Populate, and every public mutator throws
 /// NotSupportedException.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl>, System.Collections.Generic.IList<Eldelin.Broker.Api.SourceControl>, System.Collections.Generic.ICollection<Eldelin.Broker.Api.SourceControl>, System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.SourceControl>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl>, System.Collections.Generic.IList<Zalsabex.Broker.Api.SourceControl>, System.Collections.Generic.ICollection<Zalsabex.Broker.Api.SourceControl>, System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.SourceControl>, System.Collections.IEnumerable, System.IDataSource
 {
   private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   private readonly long _oid;
-  private System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl> _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>();
+  private System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl> _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>();
   
-  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
     _oid = oid;
@@ -95,12 +36,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
   {
     Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy result = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Proxy)this.MemberwiseClone();
     
-    _backing = new System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>(_backing);
+    _backing = new System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>(_backing);
     
     return result;
   }
   
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get
     {
@@ -108,7 +49,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
     }
   }
   
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get
     {
@@ -121,17 +62,17 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
   /// example, a count of 3 means three GetObject reads. A negative count makes the List constructor
   /// throw before anything is replaced.
   /// </summary>
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
-    int c = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+    int c = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
     
     // The new list is filled completely before it is assigned, so readers never see a partly
     // decoded list.
-    System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl> value = new System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>(c);
+    System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl> value = new System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>(c);
     
     for (int i = 0; i < c; i++)
     {
-      Eldelin.Broker.Api.SourceControl temp = (Eldelin.Broker.Api.SourceControl) _cx.GetObject(r, ref pos);
+      Zalsabex.Broker.Api.SourceControl temp = (Zalsabex.Broker.Api.SourceControl) _cx.GetObject(r, ref pos);
       
       value.Add(temp);
     }
@@ -158,12 +99,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
   /// <summary>
   /// This list declares no server events, so any event id is rejected as unknown.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
     switch (eid)
     {
       default:
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
   }
   
@@ -190,7 +131,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
     }
   }
   
-  public void Insert(int index, Eldelin.Broker.Api.SourceControl item)
+  public void Insert(int index, Zalsabex.Broker.Api.SourceControl item)
   {
     throw new System.NotSupportedException();
   }
@@ -200,7 +141,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
     throw new System.NotSupportedException();
   }
   
-  public void Add(Eldelin.Broker.Api.SourceControl item)
+  public void Add(Zalsabex.Broker.Api.SourceControl item)
   {
     throw new System.NotSupportedException();
   }
@@ -210,7 +151,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
     throw new System.NotSupportedException();
   }
   
-  public bool Remove(Eldelin.Broker.Api.SourceControl item)
+  public bool Remove(Zalsabex.Broker.Api.SourceControl item)
   {
     throw new System.NotSupportedException();
   }
@@ -219,9 +160,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
   /// Copies from the list that is current at the time of the call. Array bounds are checked by
   /// List.CopyTo.
   /// </summary>
-  public void CopyTo(Eldelin.Broker.Api.SourceControl[] array, int arrayIndex)
+  public void CopyTo(Zalsabex.Broker.Api.SourceControl[] array, int arrayIndex)
   {
-    Read<System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>>((self)=>(self._backing)).CopyTo(array, arrayIndex);
+    Read<System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>>((self)=>(self._backing)).CopyTo(array, arrayIndex);
   }
   
   public int Count
@@ -240,16 +181,16 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
     }
   }
   
-  public int IndexOf(Eldelin.Broker.Api.SourceControl item)
+  public int IndexOf(Zalsabex.Broker.Api.SourceControl item)
   {
     return Read<int>((self)=>(self._backing.IndexOf(item)));
   }
   
-  public Eldelin.Broker.Api.SourceControl this[int index]
+  public Zalsabex.Broker.Api.SourceControl this[int index]
   {
     get
     {
-      return Read<Eldelin.Broker.Api.SourceControl>((self)=>(self._backing[index]));
+      return Read<Zalsabex.Broker.Api.SourceControl>((self)=>(self._backing[index]));
     }
     
     set
@@ -258,7 +199,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
     }
   }
   
-  public bool Contains(Eldelin.Broker.Api.SourceControl item)
+  public bool Contains(Zalsabex.Broker.Api.SourceControl item)
   {
     return Read<bool>((self)=>(self._backing.Contains(item)));
   }
@@ -267,14 +208,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
   /// Populate replaces _backing and never changes the old list in place. An enumeration therefore
   /// walks the list it started with, even if a new one arrives during it.
   /// </summary>
-  public System.Collections.Generic.IEnumerator<Eldelin.Broker.Api.SourceControl> GetEnumerator()
+  public System.Collections.Generic.IEnumerator<Zalsabex.Broker.Api.SourceControl> GetEnumerator()
   {
-    return Read<System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>>((self)=>(self._backing)).GetEnumerator();
+    return Read<System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>>((self)=>(self._backing)).GetEnumerator();
   }
   
   System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
   {
-    return Read<System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>>((self)=>(self._backing)).GetEnumerator();
+    return Read<System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>>((self)=>(self._backing)).GetEnumerator();
   }
   
   /// <summary>
@@ -284,7 +225,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
   {
     get
     {
-      return Read<System.Collections.Generic.List<Eldelin.Broker.Api.SourceControl>>((self)=>(self._backing))[index];
+      return Read<System.Collections.Generic.List<Zalsabex.Broker.Api.SourceControl>>((self)=>(self._backing))[index];
     }
   }
   
@@ -310,14 +251,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_SourceControl___Pro
 /// Read-only client view of a server-held list of ints. It follows the same rules as the
 /// SourceControl list, except that each element is a plain integer read from the message.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__int___Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.DataList<int>, System.Collections.Generic.IList<int>, System.Collections.Generic.ICollection<int>, System.Collections.Generic.IEnumerable<int>, System.Collections.IEnumerable, System.IDataSource
+public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__int___Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<int>, System.Collections.Generic.IList<int>, System.Collections.Generic.ICollection<int>, System.Collections.Generic.IEnumerable<int>, System.Collections.IEnumerable, System.IDataSource
 {
   private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
   private readonly long _oid;
   private System.Collections.Generic.List<int> _backing = new System.Collections.Generic.List<int>();
   
-  internal Eldelin_Broker_Api_DataList__int___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  internal Eldelin_Broker_Api_DataList__int___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
     _oid = oid;
@@ -332,7 +273,7 @@ public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.Shar
     return result;
   }
   
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get
     {
@@ -340,7 +281,7 @@ public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.Shar
     }
   }
   
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get
     {
@@ -353,9 +294,9 @@ public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.Shar
   /// count of 2 means two further ReadInteger calls. A negative count makes the List constructor
   /// throw before _backing is touched.
   /// </summary>
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
-    int c = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+    int c = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
     
     // The new list is built fully before the swap, so readers see either the old list or the new
     // one, never a mix.
@@ -363,7 +304,7 @@ public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.Shar
     
     for (int i = 0; i < c; i++)
     {
-      int temp = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+      int temp = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
       
       value.Add(temp);
     }
@@ -389,12 +330,12 @@ public class Eldelin_Broker_Api_DataList__int___Proxy : Eldelin.Concurrency.Shar
   /// <summary>
   /// No server events exist for this list, so every id ends in MissingEventException.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
     switch (eid)
     {
       default:
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
     }
   }
   

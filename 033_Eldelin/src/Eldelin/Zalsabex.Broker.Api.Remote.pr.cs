@@ -11,8 +11,9 @@ namespace Eldelin
             using System.Collections.Generic;
             using global::Eldelin.Concurrency;
             using global::Eldelin.Broker;
-            using global::Eldelin.Broker.Remoting;
-            public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy, RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.AlbumReleaseInThePast>, IList<global::Eldelin.Broker.Api.AlbumReleaseInThePast>, ICollection<global::Eldelin.Broker.Api.AlbumReleaseInThePast>, IEnumerable<global::Eldelin.Broker.Api.AlbumReleaseInThePast>, global::System.Collections.IEnumerable, global::System.IDataSource
+            using global::Zalsabex.Broker;
+            using global::Zalsabex.Broker.Remoting;
+            public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy, RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>, IList<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>, ICollection<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>, IEnumerable<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>, global::System.Collections.IEnumerable, global::System.IDataSource
             {
                 /// <summary>
                 /// This field is static, so one Event object is shared by every instance of this
@@ -22,7 +23,7 @@ namespace Eldelin
                 private static Event<DataSourceChangedDelegate> ChangedEvent = new Event<DataSourceChangedDelegate>();
                 private readonly IRemotingContext _cx;
                 private readonly long _oid;
-                private List<global::Eldelin.Broker.Api.AlbumReleaseInThePast> _backing = new List<global::Eldelin.Broker.Api.AlbumReleaseInThePast>();
+                private List<global::Zalsabex.Broker.Api.AlbumReleaseInThePast> _backing = new List<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>();
                 internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy(IRemotingContext cx, long oid)
                 {
                     _cx = cx;
@@ -31,7 +32,7 @@ namespace Eldelin
                 protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy Copy()
                 {
                     Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy h = ((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy) (base.MemberwiseClone()));
-                    _backing = new List<global::Eldelin.Broker.Api.AlbumReleaseInThePast>(_backing);
+                    _backing = new List<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>(_backing);
                     return h;
                 }
                 IRemotingContext IReferenceTypeProxy.Context
@@ -56,13 +57,13 @@ namespace Eldelin
                     int count = RemotingUtils.ReadInteger(r, ref pos);
                     // The list is sized to the count read from the wire. A count of zero gives an
                     // empty list that still replaces the old contents.
-                    List<global::Eldelin.Broker.Api.AlbumReleaseInThePast> list = new List<global::Eldelin.Broker.Api.AlbumReleaseInThePast>(count);
+                    List<global::Zalsabex.Broker.Api.AlbumReleaseInThePast> list = new List<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>(count);
                     for (int i = 0; i < count; i++)
                     {
                         // Each element is decoded through the context and then cast. An object of
                         // another type throws InvalidCastException, which leaves _backing
                         // unchanged because the swap comes later.
-                        global::Eldelin.Broker.Api.AlbumReleaseInThePast item = ((global::Eldelin.Broker.Api.AlbumReleaseInThePast) (_cx.GetObject(r, ref pos)));
+                        global::Zalsabex.Broker.Api.AlbumReleaseInThePast item = ((global::Zalsabex.Broker.Api.AlbumReleaseInThePast) (_cx.GetObject(r, ref pos)));
                         list.Add(item);
                     }
                     // The first fill swaps in the list with no barrier and no event. Listeners
@@ -110,7 +111,7 @@ namespace Eldelin
                         return false;
                     }
                 }
-                public void Insert(int index, global::Eldelin.Broker.Api.AlbumReleaseInThePast item)
+                public void Insert(int index, global::Zalsabex.Broker.Api.AlbumReleaseInThePast item)
                 {
                     // The list mirrors server state and rejects every edit. Changes come only
                     // through Populate.
@@ -120,7 +121,7 @@ namespace Eldelin
                 {
                     throw new NotSupportedException();
                 }
-                public void Add(global::Eldelin.Broker.Api.AlbumReleaseInThePast item)
+                public void Add(global::Zalsabex.Broker.Api.AlbumReleaseInThePast item)
                 {
                     throw new NotSupportedException();
                 }
@@ -128,11 +129,11 @@ namespace Eldelin
                 {
                     throw new NotSupportedException();
                 }
-                public bool Remove(global::Eldelin.Broker.Api.AlbumReleaseInThePast item)
+                public bool Remove(global::Zalsabex.Broker.Api.AlbumReleaseInThePast item)
                 {
                     throw new NotSupportedException();
                 }
-                public void CopyTo(global::Eldelin.Broker.Api.AlbumReleaseInThePast[] array, int arrayIndex)
+                public void CopyTo(global::Zalsabex.Broker.Api.AlbumReleaseInThePast[] array, int arrayIndex)
                 {
                     // The copy comes from one snapshot list. A swap that happens during the copy
                     // cannot mix two versions.
@@ -156,11 +157,11 @@ namespace Eldelin
                         return true;
                     }
                 }
-                public int IndexOf(global::Eldelin.Broker.Api.AlbumReleaseInThePast item)
+                public int IndexOf(global::Zalsabex.Broker.Api.AlbumReleaseInThePast item)
                 {
                     return Read(((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy self) => (self._backing.IndexOf(item))));
                 }
-                public global::Eldelin.Broker.Api.AlbumReleaseInThePast this[int index]
+                public global::Zalsabex.Broker.Api.AlbumReleaseInThePast this[int index]
                 {
                     get
                     {
@@ -173,11 +174,11 @@ namespace Eldelin
                         throw new NotSupportedException();
                     }
                 }
-                public bool Contains(global::Eldelin.Broker.Api.AlbumReleaseInThePast item)
+                public bool Contains(global::Zalsabex.Broker.Api.AlbumReleaseInThePast item)
                 {
                     return Read(((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy self) => (self._backing.Contains(item))));
                 }
-                public IEnumerator<global::Eldelin.Broker.Api.AlbumReleaseInThePast> GetEnumerator()
+                public IEnumerator<global::Zalsabex.Broker.Api.AlbumReleaseInThePast> GetEnumerator()
                 {
                     // The enumerator walks whichever list was current when it was made. A later
                     // Populate swaps in a new list and leaves this one alone, so enumeration never
@@ -218,7 +219,7 @@ namespace Eldelin
                     }));
                 }
             }
-            public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy, RemotingThread>, IReferenceTypeProxy, global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedAlbum>, IList<global::Eldelin.Broker.Api.FeaturedAlbum>, ICollection<global::Eldelin.Broker.Api.FeaturedAlbum>, IEnumerable<global::Eldelin.Broker.Api.FeaturedAlbum>, global::System.Collections.IEnumerable, global::System.IDataSource
+            public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy, RemotingThread>, IReferenceTypeProxy, global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedAlbum>, IList<global::Zalsabex.Broker.Api.FeaturedAlbum>, ICollection<global::Zalsabex.Broker.Api.FeaturedAlbum>, IEnumerable<global::Zalsabex.Broker.Api.FeaturedAlbum>, global::System.Collections.IEnumerable, global::System.IDataSource
             {
                 /// <summary>
                 /// This field is static, so one Event object is shared by every FeaturedAlbum list
@@ -227,7 +228,7 @@ namespace Eldelin
                 private static Event<DataSourceChangedDelegate> ChangedEvent = new Event<DataSourceChangedDelegate>();
                 private readonly IRemotingContext _cx;
                 private readonly long _oid;
-                private List<global::Eldelin.Broker.Api.FeaturedAlbum> _backing = new List<global::Eldelin.Broker.Api.FeaturedAlbum>();
+                private List<global::Zalsabex.Broker.Api.FeaturedAlbum> _backing = new List<global::Zalsabex.Broker.Api.FeaturedAlbum>();
                 internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy(IRemotingContext cx, long oid)
                 {
                     _cx = cx;
@@ -236,7 +237,7 @@ namespace Eldelin
                 protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy Copy()
                 {
                     Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy h = ((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy) (base.MemberwiseClone()));
-                    _backing = new List<global::Eldelin.Broker.Api.FeaturedAlbum>(_backing);
+                    _backing = new List<global::Zalsabex.Broker.Api.FeaturedAlbum>(_backing);
                     return h;
                 }
                 IRemotingContext IReferenceTypeProxy.Context
@@ -258,12 +259,12 @@ namespace Eldelin
                     // The count is read first. A count of zero yields an empty list that replaces
                     // the old one.
                     int count = RemotingUtils.ReadInteger(r, ref pos);
-                    List<global::Eldelin.Broker.Api.FeaturedAlbum> list = new List<global::Eldelin.Broker.Api.FeaturedAlbum>(count);
+                    List<global::Zalsabex.Broker.Api.FeaturedAlbum> list = new List<global::Zalsabex.Broker.Api.FeaturedAlbum>(count);
                     for (int i = 0; i < count; i++)
                     {
                         // A decoded object that is not a FeaturedAlbum throws before _backing is
                         // touched.
-                        global::Eldelin.Broker.Api.FeaturedAlbum item = ((global::Eldelin.Broker.Api.FeaturedAlbum) (_cx.GetObject(r, ref pos)));
+                        global::Zalsabex.Broker.Api.FeaturedAlbum item = ((global::Zalsabex.Broker.Api.FeaturedAlbum) (_cx.GetObject(r, ref pos)));
                         list.Add(item);
                     }
                     // The first fill raises no event. Only later versions notify listeners.
@@ -306,7 +307,7 @@ namespace Eldelin
                         return false;
                     }
                 }
-                public void Insert(int index, global::Eldelin.Broker.Api.FeaturedAlbum item)
+                public void Insert(int index, global::Zalsabex.Broker.Api.FeaturedAlbum item)
                 {
                     // The list is read-only, and only Populate changes its contents.
                     throw new NotSupportedException();
@@ -315,7 +316,7 @@ namespace Eldelin
                 {
                     throw new NotSupportedException();
                 }
-                public void Add(global::Eldelin.Broker.Api.FeaturedAlbum item)
+                public void Add(global::Zalsabex.Broker.Api.FeaturedAlbum item)
                 {
                     throw new NotSupportedException();
                 }
@@ -323,11 +324,11 @@ namespace Eldelin
                 {
                     throw new NotSupportedException();
                 }
-                public bool Remove(global::Eldelin.Broker.Api.FeaturedAlbum item)
+                public bool Remove(global::Zalsabex.Broker.Api.FeaturedAlbum item)
                 {
                     throw new NotSupportedException();
                 }
-                public void CopyTo(global::Eldelin.Broker.Api.FeaturedAlbum[] array, int arrayIndex)
+                public void CopyTo(global::Zalsabex.Broker.Api.FeaturedAlbum[] array, int arrayIndex)
                 {
                     // The copy comes from a single snapshot list.
                     Read(((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy self) => (self._backing))).CopyTo(array, arrayIndex);
@@ -346,11 +347,11 @@ namespace Eldelin
                         return true;
                     }
                 }
-                public int IndexOf(global::Eldelin.Broker.Api.FeaturedAlbum item)
+                public int IndexOf(global::Zalsabex.Broker.Api.FeaturedAlbum item)
                 {
                     return Read(((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy self) => (self._backing.IndexOf(item))));
                 }
-                public global::Eldelin.Broker.Api.FeaturedAlbum this[int index]
+                public global::Zalsabex.Broker.Api.FeaturedAlbum this[int index]
                 {
                     get
                     {
@@ -361,11 +362,11 @@ namespace Eldelin
                         throw new NotSupportedException();
                     }
                 }
-                public bool Contains(global::Eldelin.Broker.Api.FeaturedAlbum item)
+                public bool Contains(global::Zalsabex.Broker.Api.FeaturedAlbum item)
                 {
                     return Read(((Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy self) => (self._backing.Contains(item))));
                 }
-                public IEnumerator<global::Eldelin.Broker.Api.FeaturedAlbum> GetEnumerator()
+                public IEnumerator<global::Zalsabex.Broker.Api.FeaturedAlbum> GetEnumerator()
                 {
                     // The enumerator stays bound to the list current at call time, and later swaps
                     // do not affect it.
