@@ -2,11 +2,11 @@
 /// Adapter for lists of histogram items keyed by FileFormat. The wire layout is the same as the
 /// other histogram lists: a count, then each item written through the context.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object is not this adapter's proxy type.
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_FileFormat_____Proxy)obj;
@@ -25,11 +25,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>)obj;
         // The count written here must match the number of items the loop then writes, because the
         // reader trusts it to know how many to expect.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat> p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.FileFormat>>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat> p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.FileFormat>>)h)
         {
             // Items are passed as objects, so the context decides how each HistogramItem is
             // encoded.
@@ -47,6 +47,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Elde
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

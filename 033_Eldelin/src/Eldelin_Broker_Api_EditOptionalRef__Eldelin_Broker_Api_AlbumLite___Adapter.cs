@@ -6,14 +6,14 @@
 using System;
 using System.IO;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-using host = Eldelin.Broker.Api;
+using host = Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_AlbumLite___Adapter : ITypeAdapter {
 	private readonly IRemotingContext _cx;
 
-	public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_AlbumLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+	public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_AlbumLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 	{ _cx = cx; }
 
 	public object Create(long oid)
