@@ -1,6 +1,4 @@
 using System;
-using System.Dispatcher;
-using Zalsabex.Broker.Async;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
