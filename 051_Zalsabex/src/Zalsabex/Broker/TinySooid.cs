@@ -6,6 +6,7 @@ using System.Linq;
 using Base;
 using LevelDb;
 using Zalsabex.Kv;
+using PetitSearch;
 
 namespace Zalsabex.Broker
 {
@@ -24,7 +25,7 @@ public sealed class TinySooidDb : IDisposable
          for(int i = 0; i < 256; ++i)
          {
             byte[] buf = null;
-            if(_ks.TryGetValue("next_" + i, ref buf))
+            if(_ks.TryGetValue("next_" + i, out buf))
             {
                _next[i] = BitConverter.ToUInt64(buf, 0);
             }
