@@ -1,7 +1,7 @@
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         this._cx = cx;
     }
 
@@ -15,28 +15,28 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
     /// <summary>
     /// Delegates to the proxy, which reads the mapped properties from r and advances pos.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy proxy = (Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase> o = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase> o = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>)obj;
         // Each field is written as a FlexInt tag followed by its value. A field equal to its
         // default (0 or null) is not written at all, and tag 0 ends the list.
         if (o.Count != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.Count, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.Count, stream);
         }
         if (o.SelectedCount != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.SelectedCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.SelectedCount, stream);
         }
         if (o.Sections != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(o.Sections, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -44,37 +44,37 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
     /// handlers, or events keep firing after unbind.
     /// </summary>
     public void Bind(object obj) {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase> o = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase> o = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>)obj;
         o.Page += this.ev_Page;
         o.DataChanged += this.ev_DataChanged;
     }
 
     public void Unbind(object obj) {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase> o = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase> o = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>)obj;
         o.Page -= this.ev_Page;
         o.DataChanged -= this.ev_DataChanged;
     }
 
-    public void ev_Page(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase> arg1, int arg2, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>> arg3) {
+    public void ev_Page(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase> arg1, int arg2, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>> arg3) {
         using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg2, ms);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg2, ms);
             // The page number is written before the length prefix, so it is not covered by the
             // prefix. Only the element count and the elements fall inside it.
-            int pos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, ms);
+            int pos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, ms);
             foreach (var elem2 in arg3) {
                 _cx.PutObject(elem2, ms, false);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, pos);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, pos);
             // 242 and 244 are the event ids sent for the Page and DataChanged events. The
             // receiving side tells the two events apart only by this number.
             _cx.NotifyEvent(arg1, 242, ms.ToArray());
         }
     }
 
-    public void ev_DataChanged(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase> obj) {
+    public void ev_DataChanged(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase> obj) {
         // A data change carries no payload, only the event id.
-        _cx.NotifyEvent(obj, 244, Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes);
+        _cx.NotifyEvent(obj, 244, Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes);
     }
 
     /// <summary>
@@ -84,14 +84,14 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
     /// through cb_result.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase> o = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase> o = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>)obj;
         switch(methodid) {
           // Single integer argument, taken as the page to retain. The reply is empty on success.
           case 1237: {
-            int arg0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int arg0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.RetainPage(arg0, (Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -99,10 +99,10 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1238: {
-            int arg0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int arg0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.ReleasePage(arg0, (Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -111,15 +111,15 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
           }
           case 1239: {
             // Reply is length-prefixed: the count of selected items, then each item.
-            o.GetSelected((Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerBase>> result) => {
+            o.GetSelected((Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerBase>> result) => {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        int pos__ = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, ms);
+                        int pos__ = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, ms);
                         foreach (var elem0 in result.Value) {
                             _cx.PutObject(elem0, ms, false);
                         }
-                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, pos__);
+                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, pos__);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -131,7 +131,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
           case 1240: {
             o.SelectAll((Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -141,7 +141,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
           case 1241: {
             o.SelectNone((Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -152,18 +152,18 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             // This integer is read and dropped only to move pos past it. It sits where
             // BeginLengthPrefix puts its prefix on the writing side, before the element count. The
             // count that follows is the number of elements.
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sz0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>> arg0 = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>(BoundedCapacity(sz0, r, pos));
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sz0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>> arg0 = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>(BoundedCapacity(sz0, r, pos));
             for (int i0 = 0; i0 < sz0; i0++) {
-                Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> elem0 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> elem0 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                 arg0.Add(elem0);
             }
             // Select and Deselect (1243) read the same argument layout: a dropped integer, a
             // count, then that many elements.
             o.Select(arg0, (Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -171,16 +171,16 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1243: {
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sz0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>> arg0 = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>(BoundedCapacity(sz0, r, pos));
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sz0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>> arg0 = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>(BoundedCapacity(sz0, r, pos));
             for (int i0 = 0; i0 < sz0; i0++) {
-                Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> elem0 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> elem0 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                 arg0.Add(elem0);
             }
             o.Deselect(arg0, (Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -188,12 +188,12 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1244: {
-            int arg0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int arg0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Reply is the index as one integer with no length prefix.
             o.NumericIndexOf(arg0, (Base.Result<int> result) => {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, ms);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -203,13 +203,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1245: {
-            string arg0 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+            string arg0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
             // A string is followed by an integer, which is cast to AlphaIndexOfMode.
-            Eldelin.Broker.Api.AlphaIndexOfMode arg1 = (Eldelin.Broker.Api.AlphaIndexOfMode)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Api.AlphaIndexOfMode arg1 = (Zalsabex.Broker.Api.AlphaIndexOfMode)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             o.AlphaIndexOf(arg0, arg1, (Base.Result<int> result) => {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, ms);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -219,31 +219,31 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1246: {
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sz0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sz0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Outer list of character lists. Each inner list carries its own dropped leading
             // integer and its own count, read in the nested loop below.
             System.Collections.Generic.List<System.Collections.Generic.IList<char>> arg0 = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>(BoundedCapacity(sz0, r, pos));
             for (int i1 = 0;i1 < sz0; ++i1) {
-                Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int sz1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int sz1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 System.Collections.Generic.List<char> elem1 = new System.Collections.Generic.List<char>(BoundedCapacity(sz1, r, pos));
                 for (int i2 = 0;i2 < sz1; ++i2) {
-                    char elem2 = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                    char elem2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                     elem1.Add(elem2);
                 }
                 arg0.Add(elem1);
             }
-            o.AlphaNavNextChars(arg0, (Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<char>>> result) => {
+            o.AlphaNavNextChars(arg0, (Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<char>>> result) => {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
                         // Reply is length-prefixed: the histogram item count, then each item.
-                        int pos__ = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, ms);
+                        int pos__ = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, ms);
                         foreach (var elem0 in result.Value) {
                             _cx.PutObject(elem0, ms, false);
                         }
-                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, pos__);
+                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, pos__);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -253,17 +253,17 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1247: {
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            int sz0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int sz0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Same nested layout as method 1246. The outer count comes first, then each inner list
             // has its own dropped integer, count and chars.
             System.Collections.Generic.List<System.Collections.Generic.IList<char>> arg0 = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>(BoundedCapacity(sz0, r, pos));
             for (int i1 = 0;i1 < sz0; ++i1) {
-                Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int sz1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int sz1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 System.Collections.Generic.List<char> elem1 = new System.Collections.Generic.List<char>(BoundedCapacity(sz1, r, pos));
                 for (int i2 = 0;i2 < sz1; ++i2) {
-                    char elem2 = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                    char elem2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                     elem1.Add(elem2);
                 }
                 arg0.Add(elem1);
@@ -271,7 +271,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             o.AlphaNavIndexOf(arg0, (Base.Result<int> result) => {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, ms);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -281,12 +281,12 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1248: {
-            Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> arg0 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> arg0 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
             // The element comes first, then the boolean flag.
-            bool arg1 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            bool arg1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SelectToggle(arg0, arg1, (Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -294,13 +294,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
             break;
           }
           case 1249: {
-            Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> arg0 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
-            Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> arg1 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> arg0 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+            Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> arg1 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
             // Two elements, start then end, followed by one boolean.
-            bool arg2 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            bool arg2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             o.SelectRange(arg0, arg1, arg2, (Base.Result result) => {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -314,7 +314,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
           }
           // Any id not listed throws MissingMethodException, and no reply is sent.
           default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 
@@ -332,10 +332,10 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__
         return System.Math.Min(count, System.Math.Max(0, r.Length - pos));
     }
 }
-public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         this._cx = cx;
     }
 
@@ -343,24 +343,24 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_Performe
         return new Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy(this._cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy proxy = (Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_PerformerLite___Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> o = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)obj;
+        Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> o = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)obj;
         // IsSelected is written only when true, so an unselected element sends no tag 1 at all.
         if (o.IsSelected) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(o.IsSelected, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(o.IsSelected, stream);
         }
         if (o.Data != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(o.Data, stream, false);
         }
         // Tag 0 ends the field list.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {
@@ -373,17 +373,17 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_Performe
     /// This type exposes no callable methods, so every id throws.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-        Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite> o = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>)obj;
+        Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite> o = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>)obj;
         switch(methodid) {
           default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         this._cx = cx;
     }
 
@@ -391,7 +391,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter : 
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy(this._cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy proxy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
@@ -400,8 +400,8 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter : 
         // Unlike the tagged layout of the other adapters, this is the count followed directly by
         // each element, with no tags and no terminator. Changing the order or adding fields
         // changes the wire format.
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Vendor> o = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Vendor>)obj;
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(o.Count, stream);
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Vendor> o = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Vendor>)obj;
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(o.Count, stream);
         foreach (var elem2 in o) {
             _cx.PutObject(elem2, stream, false);
         }
@@ -419,7 +419,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Vendor___Adapter : 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
         switch(methodid) {
           default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

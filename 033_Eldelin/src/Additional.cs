@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Custom ITypeAdapter implementations for the three generic Eldelin.Broker.Api types exposed via remoting:
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
     /// </summary>
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite>();
+        return new Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite>();
     }
 
     private static int ReadCount(byte[] r, ref int pos)
@@ -44,7 +44,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite> h = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite>)obj;
+        Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite> h = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite>)obj;
         int prop;
         // Properties arrive as (wire id, value) pairs in any order, and wire id 0 ends the record.
         // Serialize never uses 0 as a property id, so the loop stops exactly at its terminator.
@@ -67,13 +67,13 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
                         // A present list always replaces the old one, even when count is 0. An
                         // empty list is therefore different from an absent one, which leaves the
                         // field as it was.
-                        h.LocalValues = new List<Eldelin.Broker.Api.PerformerLite>(count);
+                        h.LocalValues = new List<Zalsabex.Broker.Api.PerformerLite>(count);
                         for (int i = 0; i < count; i++)
                         {
                             // Each element is decoded through the context, which reads exactly one
                             // object and advances pos past it. The element count alone tells the
                             // loop when to stop.
-                            Eldelin.Broker.Api.PerformerLite e = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                            Zalsabex.Broker.Api.PerformerLite e = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                             h.LocalValues.Add(e);
                         }
                     }
@@ -82,10 +82,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
                     {
                         RemotingUtils.ReadInteger(r, ref pos);
                         int count = ReadCount(r, ref pos);
-                        h.MetadataValues = new List<Eldelin.Broker.Api.PerformerLite>(count);
+                        h.MetadataValues = new List<Zalsabex.Broker.Api.PerformerLite>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            Eldelin.Broker.Api.PerformerLite e = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                            Zalsabex.Broker.Api.PerformerLite e = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                             h.MetadataValues.Add(e);
                         }
                     }
@@ -94,10 +94,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
                     {
                         RemotingUtils.ReadInteger(r, ref pos);
                         int count = ReadCount(r, ref pos);
-                        h.BaseValues = new List<Eldelin.Broker.Api.PerformerLite>(count);
+                        h.BaseValues = new List<Zalsabex.Broker.Api.PerformerLite>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            Eldelin.Broker.Api.PerformerLite e = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                            Zalsabex.Broker.Api.PerformerLite e = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                             h.BaseValues.Add(e);
                         }
                     }
@@ -117,10 +117,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
                     {
                         RemotingUtils.ReadInteger(r, ref pos);
                         int count = ReadCount(r, ref pos);
-                        h.AddValues = new List<Eldelin.Broker.Api.PerformerLite>(count);
+                        h.AddValues = new List<Zalsabex.Broker.Api.PerformerLite>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            Eldelin.Broker.Api.PerformerLite e = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                            Zalsabex.Broker.Api.PerformerLite e = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                             h.AddValues.Add(e);
                         }
                     }
@@ -129,10 +129,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
                     {
                         RemotingUtils.ReadInteger(r, ref pos);
                         int count = ReadCount(r, ref pos);
-                        h.RemoveValues = new List<Eldelin.Broker.Api.PerformerLite>(count);
+                        h.RemoveValues = new List<Zalsabex.Broker.Api.PerformerLite>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            Eldelin.Broker.Api.PerformerLite e = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                            Zalsabex.Broker.Api.PerformerLite e = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                             h.RemoveValues.Add(e);
                         }
                     }
@@ -141,10 +141,10 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
                     {
                         RemotingUtils.ReadInteger(r, ref pos);
                         int count = ReadCount(r, ref pos);
-                        h.Values = new List<Eldelin.Broker.Api.PerformerLite>(count);
+                        h.Values = new List<Zalsabex.Broker.Api.PerformerLite>(count);
                         for (int i = 0; i < count; i++)
                         {
-                            Eldelin.Broker.Api.PerformerLite e = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                            Zalsabex.Broker.Api.PerformerLite e = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                             h.Values.Add(e);
                         }
                     }
@@ -174,7 +174,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite> h = (Eldelin.Broker.Api.EditListInfo<Eldelin.Broker.Api.PerformerLite>)obj;
+        Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite> h = (Zalsabex.Broker.Api.EditListInfo<Zalsabex.Broker.Api.PerformerLite>)obj;
         // A null list is omitted entirely. A non-null list, even an empty one, is written with a
         // count of 0 so the reader recreates it as empty rather than leaving it untouched.
         if (h.LocalValues != null)
@@ -185,7 +185,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
             // property's payload.
             int p = RemotingUtils.BeginLengthPrefix(stream);
             RemotingUtils.WriteInteger(h.LocalValues.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite v in h.LocalValues)
+            foreach (Zalsabex.Broker.Api.PerformerLite v in h.LocalValues)
             {
                 // Elements are written through the context so that each PerformerLite uses its own
                 // registered encoding. The false argument is passed through unchanged.
@@ -198,7 +198,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
             RemotingUtils.WriteFlexInt(2, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
             RemotingUtils.WriteInteger(h.MetadataValues.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite v in h.MetadataValues)
+            foreach (Zalsabex.Broker.Api.PerformerLite v in h.MetadataValues)
             {
                 _cx.PutObject(v, stream, false);
             }
@@ -209,7 +209,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
             RemotingUtils.WriteFlexInt(3, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
             RemotingUtils.WriteInteger(h.BaseValues.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite v in h.BaseValues)
+            foreach (Zalsabex.Broker.Api.PerformerLite v in h.BaseValues)
             {
                 _cx.PutObject(v, stream, false);
             }
@@ -237,7 +237,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
             RemotingUtils.WriteFlexInt(7, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
             RemotingUtils.WriteInteger(h.AddValues.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite v in h.AddValues)
+            foreach (Zalsabex.Broker.Api.PerformerLite v in h.AddValues)
             {
                 _cx.PutObject(v, stream, false);
             }
@@ -248,7 +248,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
             RemotingUtils.WriteFlexInt(8, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
             RemotingUtils.WriteInteger(h.RemoveValues.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite v in h.RemoveValues)
+            foreach (Zalsabex.Broker.Api.PerformerLite v in h.RemoveValues)
             {
                 _cx.PutObject(v, stream, false);
             }
@@ -259,7 +259,7 @@ public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_PerformerLite__
             RemotingUtils.WriteFlexInt(9, stream);
             int p = RemotingUtils.BeginLengthPrefix(stream);
             RemotingUtils.WriteInteger(h.Values.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite v in h.Values)
+            foreach (Zalsabex.Broker.Api.PerformerLite v in h.Values)
             {
                 _cx.PutObject(v, stream, false);
             }
@@ -309,7 +309,7 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__string___Adapter : ITypeAda
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.EditRequiredRefInfo<string>();
+        return new Zalsabex.Broker.Api.EditRequiredRefInfo<string>();
     }
 
     /// <summary>
@@ -318,7 +318,7 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__string___Adapter : ITypeAda
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.EditRequiredRefInfo<string> h = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)obj;
+        Zalsabex.Broker.Api.EditRequiredRefInfo<string> h = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)obj;
         int prop;
         while ((prop = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -364,7 +364,7 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__string___Adapter : ITypeAda
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.EditRequiredRefInfo<string> h = (Eldelin.Broker.Api.EditRequiredRefInfo<string>)obj;
+        Zalsabex.Broker.Api.EditRequiredRefInfo<string> h = (Zalsabex.Broker.Api.EditRequiredRefInfo<string>)obj;
         // Null strings are omitted, so a receiver keeps its old value for them. Empty strings are
         // still sent, because only null is tested.
         if (h.LocalValue != null)

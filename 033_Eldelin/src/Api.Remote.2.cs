@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using MusicDb;
 using System.Linq;

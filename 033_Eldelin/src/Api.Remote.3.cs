@@ -2,27 +2,27 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Client-side proxy for a remote endpoint object, identified by _oid within _cx. Reads go through
 /// Read on the SharedObject base and return the cached copy, and never query the server. Commands
 /// are posted and sent as method calls identified by number, 108 to 120.
 /// </summary>
-public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api_Endpoint_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Endpoint
+public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api_Endpoint_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Endpoint
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
 
     Sooid _backing__Eldelin_Broker_Api_Endpoint_endpointid;
-    Eldelin.Broker.Api.AudioDevice _backing__Eldelin_Broker_Api_Endpoint_device;
-    Eldelin.Broker.Api.SignalPath _backing__Eldelin_Broker_Api_Endpoint_signalpath;
-    Eldelin.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_Endpoint_type;
+    Zalsabex.Broker.Api.AudioDevice _backing__Eldelin_Broker_Api_Endpoint_device;
+    Zalsabex.Broker.Api.SignalPath _backing__Eldelin_Broker_Api_Endpoint_signalpath;
+    Zalsabex.Broker.Api.EndpointType _backing__Eldelin_Broker_Api_Endpoint_type;
     Guid? _backing__Eldelin_Broker_Api_Endpoint_privatetomachineid;
     bool _backing__Eldelin_Broker_Api_Endpoint_isavailable;
-    Eldelin.Broker.Api.Zone _backing__Eldelin_Broker_Api_Endpoint_zone;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Endpoint_linkcandidates;
-    Eldelin.Broker.Api.VolumeControlType _backing__Eldelin_Broker_Api_Endpoint_volumecontroltype;
+    Zalsabex.Broker.Api.Zone _backing__Eldelin_Broker_Api_Endpoint_zone;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Endpoint_linkcandidates;
+    Zalsabex.Broker.Api.VolumeControlType _backing__Eldelin_Broker_Api_Endpoint_volumecontroltype;
     bool _backing__Eldelin_Broker_Api_Endpoint_ismuted;
     bool _backing__Eldelin_Broker_Api_Endpoint_supportsvolumedouble;
     double _backing__Eldelin_Broker_Api_Endpoint_minvolumedouble;
@@ -37,7 +37,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     bool _backing__Eldelin_Broker_Api_Endpoint_supportsautosleep;
     bool _backing__Eldelin_Broker_Api_Endpoint_isautosleepenabled;
     bool _backing__Eldelin_Broker_Api_Endpoint_supportssourcecontrols;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl> _backing__Eldelin_Broker_Api_Endpoint_sourcecontrols;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl> _backing__Eldelin_Broker_Api_Endpoint_sourcecontrols;
     string _backing__Eldelin_Broker_Api_Endpoint_name;
     string _backing__Eldelin_Broker_Api_Endpoint_descriptivename;
     string _backing__Eldelin_Broker_Api_Endpoint_manufacturerkey;
@@ -46,9 +46,9 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     string _backing__Eldelin_Broker_Api_Endpoint_bridgemodelkey;
     string _backing__Eldelin_Broker_Api_Endpoint_transducermanufacturerkey;
     string _backing__Eldelin_Broker_Api_Endpoint_transducermodelkey;
-    Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_Endpoint_product;
-    Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_Endpoint_bridgeproduct;
-    Eldelin.Broker.Api.Product _backing__Eldelin_Broker_Api_Endpoint_transducerproduct;
+    Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_Endpoint_product;
+    Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_Endpoint_bridgeproduct;
+    Zalsabex.Broker.Api.Product _backing__Eldelin_Broker_Api_Endpoint_transducerproduct;
     int _backing__Eldelin_Broker_Api_Endpoint_minvolume;
     int _backing__Eldelin_Broker_Api_Endpoint_maxvolume;
     int _backing__Eldelin_Broker_Api_Endpoint_volume;
@@ -92,12 +92,12 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
         _backing__Eldelin_Broker_Api_Endpoint_endpointid = default(Sooid);
         _backing__Eldelin_Broker_Api_Endpoint_device = null;
         _backing__Eldelin_Broker_Api_Endpoint_signalpath = null;
-        _backing__Eldelin_Broker_Api_Endpoint_type = default(Eldelin.Broker.Api.EndpointType);
+        _backing__Eldelin_Broker_Api_Endpoint_type = default(Zalsabex.Broker.Api.EndpointType);
         _backing__Eldelin_Broker_Api_Endpoint_privatetomachineid = default(Guid?);
         _backing__Eldelin_Broker_Api_Endpoint_isavailable = false;
         _backing__Eldelin_Broker_Api_Endpoint_zone = null;
         _backing__Eldelin_Broker_Api_Endpoint_linkcandidates = null;
-        _backing__Eldelin_Broker_Api_Endpoint_volumecontroltype = default(Eldelin.Broker.Api.VolumeControlType);
+        _backing__Eldelin_Broker_Api_Endpoint_volumecontroltype = default(Zalsabex.Broker.Api.VolumeControlType);
         _backing__Eldelin_Broker_Api_Endpoint_ismuted = false;
         _backing__Eldelin_Broker_Api_Endpoint_supportsvolumedouble = false;
         _backing__Eldelin_Broker_Api_Endpoint_minvolumedouble = 0.0;
@@ -174,19 +174,19 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
                 // Object-valued properties come back through the remoting context and are cast to
                 // the interface type. A reference of another type throws InvalidCastException
                 // here.
-                _backing__Eldelin_Broker_Api_Endpoint_device = (Eldelin.Broker.Api.AudioDevice)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_device = (Zalsabex.Broker.Api.AudioDevice)_cx.GetObject(r, ref pos);
             }
             break;
             case 3:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_signalpath = (Eldelin.Broker.Api.SignalPath)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_signalpath = (Zalsabex.Broker.Api.SignalPath)_cx.GetObject(r, ref pos);
             }
             break;
             case 4:
             {
                 // The enum is taken from the raw integer without a range check, so a value this
                 // client does not know still gets stored as is.
-                _backing__Eldelin_Broker_Api_Endpoint_type = (Eldelin.Broker.Api.EndpointType)RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_type = (Zalsabex.Broker.Api.EndpointType)RemotingUtils.ReadInteger(r, ref pos);
             }
             break;
             case 5:
@@ -201,17 +201,17 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             break;
             case 7:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_zone = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_zone = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
             }
             break;
             case 8:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_linkcandidates = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_linkcandidates = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>)_cx.GetObject(r, ref pos);
             }
             break;
             case 9:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_volumecontroltype = (Eldelin.Broker.Api.VolumeControlType)RemotingUtils.ReadInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_volumecontroltype = (Zalsabex.Broker.Api.VolumeControlType)RemotingUtils.ReadInteger(r, ref pos);
             }
             break;
             case 10:
@@ -286,7 +286,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             break;
             case 24:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_sourcecontrols = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl>)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_sourcecontrols = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl>)_cx.GetObject(r, ref pos);
             }
             break;
             case 25:
@@ -331,17 +331,17 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             break;
             case 33:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_product = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_product = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos);
             }
             break;
             case 34:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_bridgeproduct = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_bridgeproduct = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos);
             }
             break;
             case 35:
             {
-                _backing__Eldelin_Broker_Api_Endpoint_transducerproduct = (Eldelin.Broker.Api.Product)_cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Endpoint_transducerproduct = (Zalsabex.Broker.Api.Product)_cx.GetObject(r, ref pos);
             }
             break;
             case 36:
@@ -414,8 +414,8 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// The event table is static and shared by every instance. AddHandler and RemoveHandler bind
     /// each handler to this instance through the SharedObject base.
     /// </summary>
-    static Event<System.Action<Eldelin.Broker.Api.Endpoint>> Eldelin_Broker_Api_Endpoint_ChangedEvent = new Event<System.Action<Eldelin.Broker.Api.Endpoint>>();
-    event System.Action<Eldelin.Broker.Api.Endpoint> Eldelin.Broker.Api.Endpoint.Changed
+    static Event<System.Action<Zalsabex.Broker.Api.Endpoint>> Eldelin_Broker_Api_Endpoint_ChangedEvent = new Event<System.Action<Zalsabex.Broker.Api.Endpoint>>();
+    event System.Action<Zalsabex.Broker.Api.Endpoint> Zalsabex.Broker.Api.Endpoint.Changed
     {
         add { AddHandler(Eldelin_Broker_Api_Endpoint_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_Endpoint_ChangedEvent, value); }
@@ -425,7 +425,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// result callback, if any, is posted back to the caller's context rather than run on the
     /// remoting thread.
     /// </summary>
-    void Eldelin.Broker.Api.Endpoint.SetVolumeDouble(double volume, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Endpoint.SetVolumeDouble(double volume, Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -441,7 +441,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.IncrementVolumeDouble(double volume_increment, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Endpoint.IncrementVolumeDouble(double volume_increment, Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -460,7 +460,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// This call is fire-and-forget: no result comes back, so a failure on the server is not
     /// reported here.
     /// </summary>
-    void Eldelin.Broker.Api.Endpoint.SetMute(bool mute)
+    void Zalsabex.Broker.Api.Endpoint.SetMute(bool mute)
     {
         Post(clientcx =>
         {
@@ -471,7 +471,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.ToggleMute()
+    void Zalsabex.Broker.Api.Endpoint.ToggleMute()
     {
         Post(clientcx =>
         {
@@ -486,7 +486,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// Each limit is written as an optional double, so null is sent as "not given" and differs from
     /// 0.0. The order hard min, hard max, soft must match the remote side.
     /// </summary>
-    void Eldelin.Broker.Api.Endpoint.SetVolumeLimits(double? hard_limit_min, double? hard_limit_max, double? soft_limit, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Endpoint.SetVolumeLimits(double? hard_limit_min, double? hard_limit_max, double? soft_limit, Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -503,7 +503,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.Standby()
+    void Zalsabex.Broker.Api.Endpoint.Standby()
     {
         Post(clientcx =>
         {
@@ -513,7 +513,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.ConvenienceSwitch(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Endpoint.ConvenienceSwitch(Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -527,7 +527,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.SetName(string name)
+    void Zalsabex.Broker.Api.Endpoint.SetName(string name)
     {
         Post(clientcx =>
         {
@@ -542,7 +542,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// This sends the integer volume, a separate method from SetVolumeDouble. The cached Volume
     /// changes only when the server later sends an update through Populate.
     /// </summary>
-    void Eldelin.Broker.Api.Endpoint.SetVolume(int volume)
+    void Zalsabex.Broker.Api.Endpoint.SetVolume(int volume)
     {
         Post(clientcx =>
         {
@@ -556,7 +556,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// <summary>
     /// The increment is sent as is, with no clamping against MinVolume or MaxVolume on this side.
     /// </summary>
-    void Eldelin.Broker.Api.Endpoint.IncrementVolume(int volume_increment)
+    void Zalsabex.Broker.Api.Endpoint.IncrementVolume(int volume_increment)
     {
         Post(clientcx =>
         {
@@ -567,7 +567,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.ToggleStandby()
+    void Zalsabex.Broker.Api.Endpoint.ToggleStandby()
     {
         Post(clientcx =>
         {
@@ -581,7 +581,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
     /// This overload and the callback overload use different method ids, 119 and 120, so they are
     /// distinct remote methods and not one method with an optional reply.
     /// </summary>
-    void Eldelin.Broker.Api.Endpoint.SelectSource()
+    void Zalsabex.Broker.Api.Endpoint.SelectSource()
     {
         Post(clientcx =>
         {
@@ -591,7 +591,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
             }
         });
     }
-    void Eldelin.Broker.Api.Endpoint.SelectSource(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Endpoint.SelectSource(Base.ResultCallback cb_result)
     {
         Post(clientcx =>
         {
@@ -606,209 +606,209 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
         });
     }
 
-    Sooid Eldelin.Broker.Api.Endpoint.EndpointId
+    Sooid Zalsabex.Broker.Api.Endpoint.EndpointId
     {
         // Values read from the cache can be stale until the next Populate. Right after Reset or
         // before the first fill they read as the defaults.
         get { return (Sooid)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_endpointid); }
     }
 
-    Eldelin.Broker.Api.AudioDevice Eldelin.Broker.Api.Endpoint.Device
+    Zalsabex.Broker.Api.AudioDevice Zalsabex.Broker.Api.Endpoint.Device
     {
-        get { return (Eldelin.Broker.Api.AudioDevice)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_device); }
+        get { return (Zalsabex.Broker.Api.AudioDevice)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_device); }
     }
 
-    Eldelin.Broker.Api.SignalPath Eldelin.Broker.Api.Endpoint.SignalPath
+    Zalsabex.Broker.Api.SignalPath Zalsabex.Broker.Api.Endpoint.SignalPath
     {
-        get { return (Eldelin.Broker.Api.SignalPath)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_signalpath); }
+        get { return (Zalsabex.Broker.Api.SignalPath)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_signalpath); }
     }
 
-    Eldelin.Broker.Api.EndpointType Eldelin.Broker.Api.Endpoint.Type
+    Zalsabex.Broker.Api.EndpointType Zalsabex.Broker.Api.Endpoint.Type
     {
-        get { return (Eldelin.Broker.Api.EndpointType)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_type); }
+        get { return (Zalsabex.Broker.Api.EndpointType)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_type); }
     }
 
-    Nullable<Guid> Eldelin.Broker.Api.Endpoint.PrivateToMachineId
+    Nullable<Guid> Zalsabex.Broker.Api.Endpoint.PrivateToMachineId
     {
         get { return (Nullable<Guid>)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_privatetomachineid); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.IsAvailable
+    bool Zalsabex.Broker.Api.Endpoint.IsAvailable
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_isavailable); }
     }
 
-    Eldelin.Broker.Api.Zone Eldelin.Broker.Api.Endpoint.Zone
+    Zalsabex.Broker.Api.Zone Zalsabex.Broker.Api.Endpoint.Zone
     {
-        get { return (Eldelin.Broker.Api.Zone)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_zone); }
+        get { return (Zalsabex.Broker.Api.Zone)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_zone); }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> Eldelin.Broker.Api.Endpoint.LinkCandidates
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> Zalsabex.Broker.Api.Endpoint.LinkCandidates
     {
-        get { return (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_linkcandidates); }
+        get { return (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_linkcandidates); }
     }
 
-    Eldelin.Broker.Api.VolumeControlType Eldelin.Broker.Api.Endpoint.VolumeControlType
+    Zalsabex.Broker.Api.VolumeControlType Zalsabex.Broker.Api.Endpoint.VolumeControlType
     {
-        get { return (Eldelin.Broker.Api.VolumeControlType)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumecontroltype); }
+        get { return (Zalsabex.Broker.Api.VolumeControlType)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumecontroltype); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.IsMuted
+    bool Zalsabex.Broker.Api.Endpoint.IsMuted
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_ismuted); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.SupportsVolumeDouble
+    bool Zalsabex.Broker.Api.Endpoint.SupportsVolumeDouble
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_supportsvolumedouble); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.MinVolumeDouble
+    double Zalsabex.Broker.Api.Endpoint.MinVolumeDouble
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_minvolumedouble); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.MaxVolumeDouble
+    double Zalsabex.Broker.Api.Endpoint.MaxVolumeDouble
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_maxvolumedouble); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.VolumeDouble
+    double Zalsabex.Broker.Api.Endpoint.VolumeDouble
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumedouble); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.VolumeStepDouble
+    double Zalsabex.Broker.Api.Endpoint.VolumeStepDouble
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumestepdouble); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.IconKey
+    string Zalsabex.Broker.Api.Endpoint.IconKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_iconkey); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.SupportsVolumeLimits
+    bool Zalsabex.Broker.Api.Endpoint.SupportsVolumeLimits
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_supportsvolumelimits); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.VolumeHardLimitMin
+    double Zalsabex.Broker.Api.Endpoint.VolumeHardLimitMin
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumehardlimitmin); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.VolumeHardLimitMax
+    double Zalsabex.Broker.Api.Endpoint.VolumeHardLimitMax
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumehardlimitmax); }
     }
 
-    double Eldelin.Broker.Api.Endpoint.VolumeSoftLimit
+    double Zalsabex.Broker.Api.Endpoint.VolumeSoftLimit
     {
         get { return (double)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volumesoftlimit); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.SupportsAutoSleep
+    bool Zalsabex.Broker.Api.Endpoint.SupportsAutoSleep
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_supportsautosleep); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.IsAutoSleepEnabled
+    bool Zalsabex.Broker.Api.Endpoint.IsAutoSleepEnabled
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_isautosleepenabled); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.SupportsSourceControls
+    bool Zalsabex.Broker.Api.Endpoint.SupportsSourceControls
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_supportssourcecontrols); }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl> Eldelin.Broker.Api.Endpoint.SourceControls
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl> Zalsabex.Broker.Api.Endpoint.SourceControls
     {
-        get { return (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SourceControl>)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_sourcecontrols); }
+        get { return (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SourceControl>)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_sourcecontrols); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.Name
+    string Zalsabex.Broker.Api.Endpoint.Name
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_name); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.DescriptiveName
+    string Zalsabex.Broker.Api.Endpoint.DescriptiveName
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_descriptivename); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.ManufacturerKey
+    string Zalsabex.Broker.Api.Endpoint.ManufacturerKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_manufacturerkey); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.ModelKey
+    string Zalsabex.Broker.Api.Endpoint.ModelKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_modelkey); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.BridgeManufacturerKey
+    string Zalsabex.Broker.Api.Endpoint.BridgeManufacturerKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_bridgemanufacturerkey); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.BridgeModelKey
+    string Zalsabex.Broker.Api.Endpoint.BridgeModelKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_bridgemodelkey); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.TransducerManufacturerKey
+    string Zalsabex.Broker.Api.Endpoint.TransducerManufacturerKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_transducermanufacturerkey); }
     }
 
-    string Eldelin.Broker.Api.Endpoint.TransducerModelKey
+    string Zalsabex.Broker.Api.Endpoint.TransducerModelKey
     {
         get { return (string)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_transducermodelkey); }
     }
 
-    Eldelin.Broker.Api.Product Eldelin.Broker.Api.Endpoint.Product
+    Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.Endpoint.Product
     {
-        get { return (Eldelin.Broker.Api.Product)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_product); }
+        get { return (Zalsabex.Broker.Api.Product)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_product); }
     }
 
-    Eldelin.Broker.Api.Product Eldelin.Broker.Api.Endpoint.BridgeProduct
+    Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.Endpoint.BridgeProduct
     {
-        get { return (Eldelin.Broker.Api.Product)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_bridgeproduct); }
+        get { return (Zalsabex.Broker.Api.Product)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_bridgeproduct); }
     }
 
-    Eldelin.Broker.Api.Product Eldelin.Broker.Api.Endpoint.TransducerProduct
+    Zalsabex.Broker.Api.Product Zalsabex.Broker.Api.Endpoint.TransducerProduct
     {
-        get { return (Eldelin.Broker.Api.Product)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_transducerproduct); }
+        get { return (Zalsabex.Broker.Api.Product)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_transducerproduct); }
     }
 
-    int Eldelin.Broker.Api.Endpoint.MinVolume
+    int Zalsabex.Broker.Api.Endpoint.MinVolume
     {
         get { return (int)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_minvolume); }
     }
 
-    int Eldelin.Broker.Api.Endpoint.MaxVolume
+    int Zalsabex.Broker.Api.Endpoint.MaxVolume
     {
         get { return (int)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_maxvolume); }
     }
 
-    int Eldelin.Broker.Api.Endpoint.Volume
+    int Zalsabex.Broker.Api.Endpoint.Volume
     {
         get { return (int)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_volume); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.SupportsStandby
+    bool Zalsabex.Broker.Api.Endpoint.SupportsStandby
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_supportsstandby); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.IsStandby
+    bool Zalsabex.Broker.Api.Endpoint.IsStandby
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_isstandby); }
     }
 
-    bool Eldelin.Broker.Api.Endpoint.SupportsSourceSelection
+    bool Zalsabex.Broker.Api.Endpoint.SupportsSourceSelection
     {
         get { return (bool)Read(self => self._backing__Eldelin_Broker_Api_Endpoint_supportssourceselection); }
     }

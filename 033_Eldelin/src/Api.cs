@@ -5,8 +5,8 @@ using System.Linq;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_FolderItem__Eldelin_Broker_Api_FolderItem___Adapter : ITypeAdapter
 {
@@ -364,7 +364,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_FolderItem__Eld
 		default:
 			// Unknown ids throw before any callback runs, so the caller never gets a result for
 			// them.
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }
@@ -420,7 +420,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_FolderIt
 		var h = (VirtualQueryElement<FolderItem>) obj;
 		switch (methodid) {
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

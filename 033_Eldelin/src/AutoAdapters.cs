@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Server-side adapter for SqueezeboxAudioDevice. It writes the device's state as tagged fields and
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Eldelin.Broker.Api.SqueezeboxAudioDevice)obj;
+        var o = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)obj;
 
         // Each field is written as a tag from WriteFlexInt followed by its value, and only when it
         // differs from its default (null, 0 or false). An absent tag means the default, so a
@@ -374,14 +374,14 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var o = (Eldelin.Broker.Api.SqueezeboxAudioDevice)obj;
+        var o = (Zalsabex.Broker.Api.SqueezeboxAudioDevice)obj;
 
         switch (methodid)
         {
         // Setter ids take one argument and return nothing through cb_result.
         case 209:
             {
-                var x = (Eldelin.Broker.Api.DsdStrategy)RemotingUtils.ReadInteger(r, ref pos);
+                var x = (Zalsabex.Broker.Api.DsdStrategy)RemotingUtils.ReadInteger(r, ref pos);
                 o.SetDsdStrategy(x);
             }
             break;
@@ -491,7 +491,7 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter
             break;
         case 222:
             {
-                ((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(
+                ((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(
                     (result) =>
                     {
                         if (result.IsSuccess)
@@ -513,8 +513,8 @@ public class Eldelin_Broker_Api_SqueezeboxAudioDevice_Adapter
             {
                 // Id 223 differs from 222 only in reading a BeginSetupParameters object from the
                 // request before the call.
-                var x = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(r, ref pos);
-                ((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(
+                var x = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(r, ref pos);
+                ((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(
                     x,
                     (result) =>
                     {
@@ -575,7 +575,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Eldelin.Broker.Api.HQPlayerAudioDevice)obj;
+        var o = (Zalsabex.Broker.Api.HQPlayerAudioDevice)obj;
 
         // The tags here are independent of the other adapter's. For example, Endpoint is tag 2
         // here but tag 7 there, so tags must not be shared between the two types.
@@ -656,7 +656,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var o = (Eldelin.Broker.Api.HQPlayerAudioDevice)obj;
+        var o = (Zalsabex.Broker.Api.HQPlayerAudioDevice)obj;
 
         switch (methodid)
         {
@@ -679,7 +679,7 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter
             break;
         case 207:
             {
-                ((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(
+                ((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(
                     (result) =>
                     {
                         if (result.IsSuccess)
@@ -701,8 +701,8 @@ public class Eldelin_Broker_Api_HQPlayerAudioDevice_Adapter
             {
                 // The parameters object is read from the request before the call; id 207 is the
                 // same call without them.
-                var x = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject(r, ref pos);
-                ((Eldelin.Broker.Api.AudioDevice)o).BeginSetup(
+                var x = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject(r, ref pos);
+                ((Zalsabex.Broker.Api.AudioDevice)o).BeginSetup(
                     x,
                     (result) =>
                     {

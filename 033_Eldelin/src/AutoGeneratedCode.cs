@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Adapter: ITypeAdapter {
 	/// <summary>
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Adapter
 	/// and must equal the number of items actually written. For an empty list only the count of
 	/// zero is written. Every other DataList adapter in this file keeps the same layout.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	/// <summary>
 	/// Binding and unbinding need no per-object work for a plain list, so both are empty. They are
 	/// still needed to satisfy ITypeAdapter.
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLite___Adapter
 	/// The same count-then-items layout applies to track lists. Each item goes through the
 	/// context's PutObject, so how an item is encoded depends on the context, not on this adapter.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkLite___Adapter:
 	/// The same count-then-items layout applies to work lists. The cast throws InvalidCastException
 	/// if obj is not a DataList of WorkLite.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -75,7 +75,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Tag___Adapter: ITyp
 	/// The same count-then-items layout applies to tag lists. A list of Tag and a list of TagLite
 	/// use separate adapters with separate proxy types.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Tag>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Tag>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -88,7 +88,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___A
 	/// <summary>
 	/// The same count-then-items layout applies to top search result lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TopSearchResult>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TopSearchResult>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -101,7 +101,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLiteVersions__
 	/// <summary>
 	/// The same count-then-items layout applies to album version lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLiteVersions>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLiteVersions>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -114,7 +114,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TrackLiteVersions__
 	/// <summary>
 	/// The same count-then-items layout applies to track version lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLiteVersions>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLiteVersions>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -127,7 +127,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexSong___Adap
 	/// <summary>
 	/// The same count-then-items layout applies to ZenvenexSong lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexSong>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexSong>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -140,7 +140,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexVenue___Ada
 	/// <summary>
 	/// The same count-then-items layout applies to ZenvenexVenue lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexVenue>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexVenue>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -154,7 +154,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TagLite___Adapter: 
 	/// The same count-then-items layout applies to TagLite lists. This must stay distinct from the
 	/// Tag adapter above.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_GenreLite___Adapter
 	/// <summary>
 	/// The same count-then-items layout applies to genre lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GenreLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GenreLite>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -180,7 +180,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Credit___Adapter: I
 	/// <summary>
 	/// The same count-then-items layout applies to credit lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Credit>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Credit>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -193,7 +193,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Image___Adapter: IT
 	/// <summary>
 	/// The same count-then-items layout applies to image lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -206,7 +206,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_CatalogNumber___Ada
 	/// <summary>
 	/// The same count-then-items layout applies to catalogue number lists.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CatalogNumber>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -220,7 +220,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Track___Adapter: IT
 	/// The same count-then-items layout applies to full Track lists, which are kept apart from the
 	/// TrackLite adapter.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Track>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Track>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { _cx.PutObject(item, stream, false); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) { throw new MissingMethodException("unknown method id: " + methodid); }
@@ -243,7 +243,7 @@ public class Eldelin_Broker_Api_DataList__long___Adapter: ITypeAdapter {
 	/// WriteLong, not through PutObject. The reader of this list must read plain longs after the
 	/// count, not object references. Changing either side alone shifts every later read position.
 	/// </summary>
-	public void Serialize(object obj, System.IO.Stream stream) { var h = (Eldelin.Broker.Api.DataList<long>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { RemotingUtils.WriteLong(item, stream); } }
+	public void Serialize(object obj, System.IO.Stream stream) { var h = (Zalsabex.Broker.Api.DataList<long>)obj; RemotingUtils.WriteInteger(h.Count, stream); foreach (var item in h) { RemotingUtils.WriteLong(item, stream); } }
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	/// <summary>

@@ -4,11 +4,11 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.Linq;
 using Base;
 
-using Eldelin.Broker;
+using Zalsabex.Broker;
 public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Proxy, RemotingThread>, IReferenceTypeProxy, VirtualQuery<AlbumLite, AlbumBase>, System.IDisposable
 {
 	private readonly IRemotingContext _cx;
@@ -189,7 +189,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
 		}
 	}
 
-	#region Eldelin.Broker.Api.IVirtualQuery<Eldelin.Broker.Api.AlbumLite,Eldelin.Broker.Api.AlbumBase>
+	#region Zalsabex.Broker.Api.IVirtualQuery<Zalsabex.Broker.Api.AlbumLite,Zalsabex.Broker.Api.AlbumBase>
 	/// <summary>
 	/// Each remote call is posted, then run with a client context. Its result callback is posted
 	/// back onto that context, so cb_result runs there and not on the remoting thread. A null

@@ -6,12 +6,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, System.IDisposable
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, System.IDisposable
 {
     #region Implementations
 
@@ -48,13 +48,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// </summary>
     private int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count;
     private int _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection> _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections;
 
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count = default(int);
         _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount = default(int);
-        _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>);
+        _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>);
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -90,7 +90,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
                 }
                 case 3:
                 {
-                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>)_cx.GetObject(r, ref pos);
                     break;
                 }
                 // Properties this proxy does not map are still consumed through p.Skip, so pos
@@ -126,10 +126,10 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
                 var arg_3_size = r.ReadInteger(ref pos);
                 // The count from the stream is used as the list capacity, so a count of 0 gives an
                 // empty page list and the loop reads no objects.
-                var arg_3 = new List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>(arg_3_size);
+                var arg_3 = new List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>(arg_3_size);
                 for (int i_arg_3 = 0; i_arg_3 < arg_3_size; i_arg_3++)
                 {
-                    var item_arg_3 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject(r, ref pos);
+                    var item_arg_3 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject(r, ref pos);
                     arg_3.Add(item_arg_3);
                 }
                 FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, (h) => h(this, arg_2, arg_3));
@@ -176,23 +176,23 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// Each event table is static and shared by every instance of this proxy type. AddHandler and
     /// RemoveHandler presumably key the handlers per instance.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, int, IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent = new Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, int, IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>>>();
-    private static Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent = new Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>>();
-    private static Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent = new Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>>>();
+    private static Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, int, IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent = new Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, int, IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>>>();
+    private static Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent = new Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>>();
+    private static Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent = new Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>>>();
 
-    event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>, int, IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>>> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Page
+    event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, int, IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>>> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Page
     {
         add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___PageEvent, value); }
     }
 
-    event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Changed
+    event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Changed
     {
         add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___ChangedEvent, value); }
     }
 
-    event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.DataChanged
+    event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.DataChanged
     {
         add { AddHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___DataChangedEvent, value); }
@@ -207,7 +207,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// number. Page contents arrive separately through the Page event (id 226), not through this
     /// callback.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.RetainPage(int pagen, ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.RetainPage(int pagen, ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -224,7 +224,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
         });
     }
 
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.ReleasePage(int pagen, ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.ReleasePage(int pagen, ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -241,7 +241,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
         });
     }
 
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.GetSelected(ResultCallback<IList<Eldelin.Broker.Api.PlaylistItemBase>> cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.GetSelected(ResultCallback<IList<Zalsabex.Broker.Api.PlaylistItemBase>> cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -260,10 +260,10 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
                             var r = result.Value;
                             r.ReadInteger(ref i);
                             var ret_size = r.ReadInteger(ref i);
-                            var ret = new List<Eldelin.Broker.Api.PlaylistItemBase>(ret_size);
+                            var ret = new List<Zalsabex.Broker.Api.PlaylistItemBase>(ret_size);
                             for (int j = 0; j < ret_size; j++)
                             {
-                                var item_ret_0 = (Eldelin.Broker.Api.PlaylistItemBase)_cx.GetObject(r, ref i);
+                                var item_ret_0 = (Zalsabex.Broker.Api.PlaylistItemBase)_cx.GetObject(r, ref i);
                                 ret.Add(item_ret_0);
                             }
                             // Callbacks are reposted to clientcx, so callers receive results on
@@ -271,21 +271,21 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
                             // A null callback means the call is fire-and-forget, but the request
                             // is still sent.
                             if (null != cb_result)
-                                clientcx.Post(delegate() { cb_result(new Result<IList<Eldelin.Broker.Api.PlaylistItemBase>>(ret)); });
+                                clientcx.Post(delegate() { cb_result(new Result<IList<Zalsabex.Broker.Api.PlaylistItemBase>>(ret)); });
                         }
                         else
                         {
                             // On failure the raw Result is wrapped so the error reaches the caller
                             // with an empty value, and no payload is read.
                             if (null != cb_result)
-                                clientcx.Post(delegate() { cb_result(new Result<IList<Eldelin.Broker.Api.PlaylistItemBase>>(result)); });
+                                clientcx.Post(delegate() { cb_result(new Result<IList<Zalsabex.Broker.Api.PlaylistItemBase>>(result)); });
                         }
                     }));
             }
         });
     }
 
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectAll(ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectAll(ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -301,7 +301,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
         });
     }
 
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectNone(ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectNone(ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -317,7 +317,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
         });
     }
 
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Select(IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Select(IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -348,7 +348,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// Mirrors Select with method id 1187. The framing must stay identical, since only the id tells
     /// the two requests apart.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Deselect(IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Deselect(IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>> elements, ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -375,7 +375,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// The reply is a single integer read from offset 0, with no length prefix, unlike the list
     /// replies.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.NumericIndexOf(int value, ResultCallback<int> index)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.NumericIndexOf(int value, ResultCallback<int> index)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -407,7 +407,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// The string is written first and then the mode as an int. The enum's numeric values therefore
     /// form part of the wire format.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.AlphaIndexOf(string value, Eldelin.Broker.Api.AlphaIndexOfMode mode, ResultCallback<int> index)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.AlphaIndexOf(string value, Zalsabex.Broker.Api.AlphaIndexOfMode mode, ResultCallback<int> index)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -441,7 +441,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// inner block holds its own count followed by its chars. For example, [[a,b],[c]] is written
     /// as count 2, then block (2,a,b), then block (1,c).
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.AlphaNavNextChars(IList<IList<char>> prefix, ResultCallback<IList<Eldelin.Broker.Api.HistogramItem<char>>> chars)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.AlphaNavNextChars(IList<IList<char>> prefix, ResultCallback<IList<Zalsabex.Broker.Api.HistogramItem<char>>> chars)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -471,19 +471,19 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
                             var r = result.Value;
                             r.ReadInteger(ref i);
                             var ret_size = r.ReadInteger(ref i);
-                            var ret = new List<Eldelin.Broker.Api.HistogramItem<char>>(ret_size);
+                            var ret = new List<Zalsabex.Broker.Api.HistogramItem<char>>(ret_size);
                             for (int j = 0; j < ret_size; j++)
                             {
-                                var item_ret_0 = (Eldelin.Broker.Api.HistogramItem<char>)_cx.GetObject(r, ref i);
+                                var item_ret_0 = (Zalsabex.Broker.Api.HistogramItem<char>)_cx.GetObject(r, ref i);
                                 ret.Add(item_ret_0);
                             }
                             if (null != chars)
-                                clientcx.Post(delegate() { chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(ret)); });
+                                clientcx.Post(delegate() { chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(ret)); });
                         }
                         else
                         {
                             if (null != chars)
-                                clientcx.Post(delegate() { chars(new Result<IList<Eldelin.Broker.Api.HistogramItem<char>>>(result)); });
+                                clientcx.Post(delegate() { chars(new Result<IList<Zalsabex.Broker.Api.HistogramItem<char>>>(result)); });
                         }
                     }));
             }
@@ -494,7 +494,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// Uses the same nested prefix encoding as AlphaNavNextChars, but the reply is a single
     /// integer.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.AlphaNavIndexOf(IList<IList<char>> prefix, ResultCallback<int> index)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.AlphaNavIndexOf(IList<IList<char>> prefix, ResultCallback<int> index)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -537,7 +537,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// <summary>
     /// isrange is sent after the element, and argument order is the wire order the server reads.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectToggle(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> api_e, bool isrange, ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectToggle(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> api_e, bool isrange, ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -559,7 +559,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// The order is e1, then e2, then the flag. Swapping e1 and e2 changes which element the server
     /// treats as the first end of the range.
     /// </summary>
-    void VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectRange(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> api_e1, Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> api_e2, bool val, ResultCallback cb_result)
+    void VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectRange(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> api_e1, Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> api_e2, bool val, ResultCallback cb_result)
     {
         Post(delegate(ClientContext clientcx)
         {
@@ -586,9 +586,9 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__E
     /// Values reflect the last Populate call. They are 0 or null before the first property stream
     /// arrives and after a reset whose stream omitted them.
     /// </summary>
-    int VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Count { get { return Read<int>(delegate(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy self) { return self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count; }); } }
-    int VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.SelectedCount { get { return Read<int>(delegate(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy self) { return self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount; }); } }
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection> VirtualQuery<Eldelin.Broker.Api.PlaylistItem, Eldelin.Broker.Api.PlaylistItemBase>.Sections { get { return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.VirtualQuerySection>>(delegate(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy self) { return self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections; }); } }
+    int VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Count { get { return Read<int>(delegate(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy self) { return self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___count; }); } }
+    int VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.SelectedCount { get { return Read<int>(delegate(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy self) { return self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___selectedcount; }); } }
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection> VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>.Sections { get { return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.VirtualQuerySection>>(delegate(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy self) { return self._backing__Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___sections; }); } }
 
     #endregion
 }

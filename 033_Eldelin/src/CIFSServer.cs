@@ -4,12 +4,12 @@
 /// different classes.
 /// </summary>
 public class Eldelin_Broker_Api_FileSystemEntry_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_FileSystemEntry_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
     /// misaligned.
     /// </summary>
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_FileSystemEntry_Proxy v =
@@ -41,32 +41,32 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.FileSystemEntry v =
-          (Eldelin.Broker.Api.FileSystemEntry)obj;
+        Zalsabex.Broker.Api.FileSystemEntry v =
+          (Zalsabex.Broker.Api.FileSystemEntry)obj;
         // Drive is written as an object reference through the context, not inline. Passing false
         // as the third argument matches every other PutObject call in these adapters.
         if (v.Drive != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
                 _cx.PutObject(v.Drive, stream, false);
             }
         if (v.DisplayPath != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.DisplayPath, stream);
             }
         if (v.Name != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         3, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.Name, stream);
             }
@@ -74,10 +74,10 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
         // same on the wire.
         if (v.Size != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         4, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteLong(
                         v.Size, stream);
             }
@@ -85,51 +85,51 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
         // The reader still has to consume it to keep its position correct.
         if (v.IsDirectory)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         5, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteBoolean(
                         v.IsDirectory, stream);
             }
         if (v.IsRoot)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         6, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteBoolean(
                         v.IsRoot, stream);
             }
         if (v.IsHidden)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         7, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteBoolean(
                         v.IsHidden, stream);
             }
         if (v.IsReadOnly)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         8, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteBoolean(
                         v.IsReadOnly, stream);
             }
         if (v.IsRestrictedAccess)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         9, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteBoolean(
                         v.IsRestrictedAccess, stream);
             }
         // Tag 0 ends the object. Any new field needs a nonzero tag that has not been used yet.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     /// <summary>
     /// FileSystemEntry has no events to forward, so there is nothing to attach or detach.
@@ -146,8 +146,8 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.FileSystemEntry v =
-          (Eldelin.Broker.Api.FileSystemEntry)obj;
+        Zalsabex.Broker.Api.FileSystemEntry v =
+          (Zalsabex.Broker.Api.FileSystemEntry)obj;
         int temp = methodid;
         switch (temp)
             {
@@ -157,7 +157,7 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
                 {
                     v.GetParent(
                         new
-                            Base.ResultCallback<Eldelin.Broker.Api.FileSystemEntry>(
+                            Base.ResultCallback<Zalsabex.Broker.Api.FileSystemEntry>(
                             result =>
                             {
                                 if (result.IsSuccess)
@@ -196,7 +196,7 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
             // An id this type does not handle throws right away, before cb_result is ever called.
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }
@@ -208,12 +208,12 @@ public class Eldelin_Broker_Api_FileSystemEntry_Adapter
 /// Drive on the server side.
 /// </summary>
 public class Eldelin_Broker_Api_Drive_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_Drive_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -224,7 +224,7 @@ public class Eldelin_Broker_Api_Drive_Adapter
                                            oid);
     }
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_Drive_Proxy v =
@@ -238,24 +238,24 @@ public class Eldelin_Broker_Api_Drive_Adapter
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.Drive v =
-          (Eldelin.Broker.Api.Drive)obj;
+        Zalsabex.Broker.Api.Drive v =
+          (Zalsabex.Broker.Api.Drive)obj;
         if (v.VolumeId != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.VolumeId, stream);
             }
         // An empty Guid is treated as unset and left out.
         if (v.BrokerId != System.Guid.Empty)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteGuid(
                         v.BrokerId, stream);
             }
@@ -263,46 +263,46 @@ public class Eldelin_Broker_Api_Drive_Adapter
         // its int, so the enum numbers have to match on both ends.
         if (v.Type != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         3, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteInteger(
                         (int)v.Type, stream);
             }
         if (v.Title != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         4, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.Title, stream);
             }
         if (v.Subtitle != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         5, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.Subtitle, stream);
             }
         if (v.IsRemovable)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         6, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteBoolean(
                         v.IsRemovable, stream);
             }
         if (v.Error != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         7, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.Error, stream);
             }
@@ -310,19 +310,19 @@ public class Eldelin_Broker_Api_Drive_Adapter
         // rather than copying them here.
         if (v.Default != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         8, stream);
                 _cx.PutObject(v.Default, stream, false);
             }
         if (v.Root != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         9, stream);
                 _cx.PutObject(v.Root, stream, false);
             }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {}
@@ -332,8 +332,8 @@ public class Eldelin_Broker_Api_Drive_Adapter
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.Drive v =
-          (Eldelin.Broker.Api.Drive)obj;
+        Zalsabex.Broker.Api.Drive v =
+          (Zalsabex.Broker.Api.Drive)obj;
         // Unlike the other adapters, this one switches directly on methodid. The behaviour is the
         // same.
         switch (methodid)
@@ -342,18 +342,18 @@ public class Eldelin_Broker_Api_Drive_Adapter
             // would misassign the arguments.
             case 1117:
                 {
-                    Eldelin.Broker.Api.GetEntriesOptions a0 =
-                      (Eldelin.Broker.Api.GetEntriesOptions)
+                    Zalsabex.Broker.Api.GetEntriesOptions a0 =
+                      (Zalsabex.Broker.Api.GetEntriesOptions)
                           _cx.GetObject(r, ref pos);
-                    Eldelin.Broker.Api.FileSystemEntry a1 =
-                      (Eldelin.Broker.Api.FileSystemEntry)
+                    Zalsabex.Broker.Api.FileSystemEntry a1 =
+                      (Zalsabex.Broker.Api.FileSystemEntry)
                           _cx.GetObject(r, ref pos);
                     v.GetEntries(a0, a1,
                                  new
                                      Base.ResultCallback<
                                      System.Collections.Generic
                                          .IList<
-                                         Eldelin.Broker.Api
+                                         Zalsabex.Broker.Api
                                              .FileSystemEntry>>(
                                      result =>
                                      {
@@ -449,15 +449,15 @@ public class Eldelin_Broker_Api_Drive_Adapter
             case 1118:
                 {
                     string a0 =
-                      Eldelin.Broker.Remoting.RemotingUtils
+                      Zalsabex.Broker.Remoting.RemotingUtils
                           .ReadString(r, ref pos);
-                    Eldelin.Broker.Api.FileSystemEntry a1 =
-                      (Eldelin.Broker.Api.FileSystemEntry)
+                    Zalsabex.Broker.Api.FileSystemEntry a1 =
+                      (Zalsabex.Broker.Api.FileSystemEntry)
                           _cx.GetObject(r, ref pos);
                     v.NewFolder(a0, a1,
                                 new
                                     Base.ResultCallback<
-                                    Eldelin.Broker.Api.FileSystemEntry>
+                                    Zalsabex.Broker.Api.FileSystemEntry>
                                     (result =>
                                      {
                                          if (result.IsSuccess)
@@ -506,7 +506,7 @@ public class Eldelin_Broker_Api_Drive_Adapter
                 }
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }
@@ -517,12 +517,12 @@ public class Eldelin_Broker_Api_Drive_Adapter
 /// Adapts Drives, which only holds a drive list and has no callable methods.
 /// </summary>
 public class Eldelin_Broker_Api_Drives_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_Drives_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -533,7 +533,7 @@ public class Eldelin_Broker_Api_Drives_Adapter
                                             oid);
     }
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_Drives_Proxy v =
@@ -543,18 +543,18 @@ public class Eldelin_Broker_Api_Drives_Adapter
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.Drives v =
-          (Eldelin.Broker.Api.Drives)obj;
+        Zalsabex.Broker.Api.Drives v =
+          (Zalsabex.Broker.Api.Drives)obj;
         // The whole list goes out as one object reference. A null list is left out, while an empty
         // list is still sent.
         if (v.DriveList != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
                 _cx.PutObject(v.DriveList, stream, false);
             }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {}
@@ -567,14 +567,14 @@ public class Eldelin_Broker_Api_Drives_Adapter
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.Drives v =
-          (Eldelin.Broker.Api.Drives)obj;
+        Zalsabex.Broker.Api.Drives v =
+          (Zalsabex.Broker.Api.Drives)obj;
         int temp = methodid;
         switch (temp)
             {
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }
@@ -586,12 +586,12 @@ public class Eldelin_Broker_Api_Drives_Adapter
 /// refresh calls.
 /// </summary>
 public class Eldelin_Broker_Api_CIFSServer_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_CIFSServer_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -602,7 +602,7 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
                                                 oid);
     }
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_CIFSServer_Proxy v =
@@ -612,20 +612,20 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.CIFSServer v =
-          (Eldelin.Broker.Api.CIFSServer)obj;
+        Zalsabex.Broker.Api.CIFSServer v =
+          (Zalsabex.Broker.Api.CIFSServer)obj;
         if (v.ServerName != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.ServerName, stream);
             }
         if (v.ShareList != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         2, stream);
                 _cx.PutObject(v.ShareList, stream, false);
@@ -634,23 +634,23 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
         // the enum assigns to 0.
         if (v.LoginStatus != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         3, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteInteger(
                         (int)v.LoginStatus, stream);
             }
         if (v.ListStatus != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         4, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteInteger(
                         (int)v.ListStatus, stream);
             }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {}
@@ -663,8 +663,8 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.CIFSServer v =
-          (Eldelin.Broker.Api.CIFSServer)obj;
+        Zalsabex.Broker.Api.CIFSServer v =
+          (Zalsabex.Broker.Api.CIFSServer)obj;
         switch (methodid)
             {
             // Login reads three strings in parameter order. The callback carries no value, so
@@ -672,13 +672,13 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
             case 1114:
                 {
                     string a0 =
-                      Eldelin.Broker.Remoting.RemotingUtils
+                      Zalsabex.Broker.Remoting.RemotingUtils
                           .ReadString(r, ref pos);
                     string a1 =
-                      Eldelin.Broker.Remoting.RemotingUtils
+                      Zalsabex.Broker.Remoting.RemotingUtils
                           .ReadString(r, ref pos);
                     string a2 =
-                      Eldelin.Broker.Remoting.RemotingUtils
+                      Zalsabex.Broker.Remoting.RemotingUtils
                           .ReadString(r, ref pos);
                     v.Login(a0, a1, a2,
                             new
@@ -713,13 +713,13 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
             // config encoded the same way.
             case 1115:
                 {
-                    Eldelin.Broker.Api.CIFSShare a0 =
-                      (Eldelin.Broker.Api.CIFSShare)
+                    Zalsabex.Broker.Api.CIFSShare a0 =
+                      (Zalsabex.Broker.Api.CIFSShare)
                           _cx.GetObject(r, ref pos);
                     v.GetCIFSConfigForShare(a0,
                                             new
                                                 Base.ResultCallback<
-                                                Eldelin.Broker.Api
+                                                Zalsabex.Broker.Api
                                                     .CIFSConfig>(
                                                 result =>
                                                 {
@@ -809,7 +809,7 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
                 }
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }
@@ -820,12 +820,12 @@ public class Eldelin_Broker_Api_CIFSServer_Adapter
 /// Adapts CIFSWatcher, which has a server collection, a status and a single Scan call.
 /// </summary>
 public class Eldelin_Broker_Api_CIFSWatcher_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_CIFSWatcher_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -836,7 +836,7 @@ public class Eldelin_Broker_Api_CIFSWatcher_Adapter
                                                  oid);
     }
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_CIFSWatcher_Proxy v =
@@ -846,25 +846,25 @@ public class Eldelin_Broker_Api_CIFSWatcher_Adapter
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.CIFSWatcher v =
-          (Eldelin.Broker.Api.CIFSWatcher)obj;
+        Zalsabex.Broker.Api.CIFSWatcher v =
+          (Zalsabex.Broker.Api.CIFSWatcher)obj;
         if (v.Servers != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
                 _cx.PutObject(v.Servers, stream, false);
             }
         if (v.Status != 0)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteInteger(
                         (int)v.Status, stream);
             }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {}
@@ -874,8 +874,8 @@ public class Eldelin_Broker_Api_CIFSWatcher_Adapter
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.CIFSWatcher v =
-          (Eldelin.Broker.Api.CIFSWatcher)obj;
+        Zalsabex.Broker.Api.CIFSWatcher v =
+          (Zalsabex.Broker.Api.CIFSWatcher)obj;
         int temp = methodid;
         switch (temp)
             {
@@ -888,7 +888,7 @@ public class Eldelin_Broker_Api_CIFSWatcher_Adapter
                 }
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }
@@ -899,12 +899,12 @@ public class Eldelin_Broker_Api_CIFSWatcher_Adapter
 /// Adapts FileBrowser, which is the entry point for getting drives and managing share drives.
 /// </summary>
 public class Eldelin_Broker_Api_FileBrowser_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_FileBrowser_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -915,7 +915,7 @@ public class Eldelin_Broker_Api_FileBrowser_Adapter
                                                  oid);
     }
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_FileBrowser_Proxy v =
@@ -925,16 +925,16 @@ public class Eldelin_Broker_Api_FileBrowser_Adapter
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.FileBrowser v =
-          (Eldelin.Broker.Api.FileBrowser)obj;
+        Zalsabex.Broker.Api.FileBrowser v =
+          (Zalsabex.Broker.Api.FileBrowser)obj;
         if (v.CIFSWatcher != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
                 _cx.PutObject(v.CIFSWatcher, stream, false);
             }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     public void Bind(object obj)
     {}
@@ -944,21 +944,21 @@ public class Eldelin_Broker_Api_FileBrowser_Adapter
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.FileBrowser v =
-          (Eldelin.Broker.Api.FileBrowser)obj;
+        Zalsabex.Broker.Api.FileBrowser v =
+          (Zalsabex.Broker.Api.FileBrowser)obj;
         switch (methodid)
             {
             // GetDrives replies with a Drives object reference instead of a list, so no length
             // prefix is needed here.
             case 1110:
                 {
-                    Eldelin.Broker.Api.GetDrivesOptions a0 =
-                      (Eldelin.Broker.Api.GetDrivesOptions)
+                    Zalsabex.Broker.Api.GetDrivesOptions a0 =
+                      (Zalsabex.Broker.Api.GetDrivesOptions)
                           _cx.GetObject(r, ref pos);
                     v.GetDrives(a0,
                                 new
                                     Base.ResultCallback<
-                                    Eldelin.Broker.Api.Drives>
+                                    Zalsabex.Broker.Api.Drives>
                                     (result =>
                                      {
                                          if (result.IsSuccess)
@@ -1009,13 +1009,13 @@ public class Eldelin_Broker_Api_FileBrowser_Adapter
             // replies with the new Drive.
             case 1111:
                 {
-                    Eldelin.Broker.Api.CIFSConfig a0 =
-                      (Eldelin.Broker.Api.CIFSConfig)
+                    Zalsabex.Broker.Api.CIFSConfig a0 =
+                      (Zalsabex.Broker.Api.CIFSConfig)
                           _cx.GetObject(r, ref pos);
                     v.AddShareDrive(a0,
                                     new
                                         Base.ResultCallback<
-                                        Eldelin.Broker.Api.Drive>
+                                        Zalsabex.Broker.Api.Drive>
                                         (result =>
                                          {
                                              if (result.
@@ -1076,15 +1076,15 @@ public class Eldelin_Broker_Api_FileBrowser_Adapter
             // Like Scan, RemoveShareDrive returns right away and never calls cb_result.
             case 1112:
                 {
-                    Eldelin.Broker.Api.Drive a0 =
-                      (Eldelin.Broker.Api.Drive)
+                    Zalsabex.Broker.Api.Drive a0 =
+                      (Zalsabex.Broker.Api.Drive)
                           _cx.GetObject(r, ref pos);
                     v.RemoveShareDrive(a0);
                     break;
                 }
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }
@@ -1097,12 +1097,12 @@ public class Eldelin_Broker_Api_FileBrowser_Adapter
 /// </summary>
 public class
     Eldelin_Broker_Api_OauthTransactionFinisher_Adapter
-    : Eldelin.Broker.Remoting.ITypeAdapter
+    : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext
         _cx;
     public Eldelin_Broker_Api_OauthTransactionFinisher_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -1113,7 +1113,7 @@ public class
             _cx, oid);
     }
     public void Populate(
-        Eldelin.Broker.Remoting.PropertyMapping[] props,
+        Zalsabex.Broker.Remoting.PropertyMapping[] props,
         object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_OauthTransactionFinisher_Proxy v =
@@ -1123,28 +1123,28 @@ public class
     public void Serialize(object obj,
                           System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.OauthTransactionFinisher v =
-          (Eldelin.Broker.Api.OauthTransactionFinisher)obj;
+        Zalsabex.Broker.Api.OauthTransactionFinisher v =
+          (Zalsabex.Broker.Api.OauthTransactionFinisher)obj;
         // LoginUrl and CreateUrl use tags 1 and 2. A null URL is left out.
         if (v.LoginUrl != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         1, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.LoginUrl, stream);
             }
         if (v.CreateUrl != null)
             {
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteFlexInt(
                         2, stream);
-                Eldelin.Broker.Remoting.RemotingUtils.
+                Zalsabex.Broker.Remoting.RemotingUtils.
                     WriteString(
                         v.CreateUrl, stream);
             }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
     /// <summary>
     /// Attaches the adapter's handler so that Done is forwarded to clients. Each Bind needs a
@@ -1152,8 +1152,8 @@ public class
     /// </summary>
     public void Bind(object obj)
     {
-        Eldelin.Broker.Api.OauthTransactionFinisher v =
-          (Eldelin.Broker.Api.OauthTransactionFinisher)obj;
+        Zalsabex.Broker.Api.OauthTransactionFinisher v =
+          (Zalsabex.Broker.Api.OauthTransactionFinisher)obj;
         v.Done +=
           this.ev_Done;
     }
@@ -1163,8 +1163,8 @@ public class
     /// </summary>
     public void Unbind(object obj)
     {
-        Eldelin.Broker.Api.OauthTransactionFinisher v =
-          (Eldelin.Broker.Api.OauthTransactionFinisher)obj;
+        Zalsabex.Broker.Api.OauthTransactionFinisher v =
+          (Zalsabex.Broker.Api.OauthTransactionFinisher)obj;
         v.Done -=
           this.ev_Done;
     }
@@ -1172,14 +1172,14 @@ public class
     /// Sends Done to clients as event 193, with the string argument as its only payload. The sender
     /// object identifies which remote instance gets the notification.
     /// </summary>
-    public void ev_Done(Eldelin.Broker.Api.OauthTransactionFinisher
+    public void ev_Done(Zalsabex.Broker.Api.OauthTransactionFinisher
                             arg1, string arg2)
     {
         using (System.IO.MemoryStream rstream =
                    new
                        System.IO.MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils
+                Zalsabex.Broker.Remoting.RemotingUtils
                     .WriteString(arg2, rstream);
                 _cx.NotifyEvent(
                     arg1, 193, rstream.ToArray());
@@ -1193,14 +1193,14 @@ public class
         object obj, int methodid, byte[] r, ref int pos,
         Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.OauthTransactionFinisher v =
-          (Eldelin.Broker.Api.OauthTransactionFinisher)obj;
+        Zalsabex.Broker.Api.OauthTransactionFinisher v =
+          (Zalsabex.Broker.Api.OauthTransactionFinisher)obj;
         int temp = methodid;
         switch (temp)
             {
             default:
                 throw new
-                    Eldelin.Broker.Remoting.MissingMethodException(
+                    Zalsabex.Broker.Remoting.MissingMethodException(
                     "unknown method id: " +
                     methodid.ToString());
             }

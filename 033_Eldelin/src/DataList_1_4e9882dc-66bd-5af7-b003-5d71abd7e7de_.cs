@@ -2,11 +2,11 @@
 /// Adapter for lists of TidalStreamFormat values. Unlike the object lists, each element is written
 /// as a plain integer.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat__
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object is not this adapter's proxy.
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat___Proxy)obj;
@@ -24,15 +24,15 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat__
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TidalStreamFormat> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TidalStreamFormat>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TidalStreamFormat> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TidalStreamFormat>)obj;
         // The count comes first, then one integer per element. Two formats are written as 2
         // followed by two integers.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.TidalStreamFormat p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TidalStreamFormat>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.TidalStreamFormat p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TidalStreamFormat>)h)
         {
             // The enum is cast to int, so the wire carries its numeric value. Renumbering the enum
             // members changes what the other side reads.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
         }
     }
 
@@ -50,7 +50,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat__
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }
 
@@ -59,11 +59,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TidalStreamFormat__
 /// Adapter for lists of QobuzStreamFormat values, written the same way as the Tidal list: a count,
 /// then each value as an integer.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -72,7 +72,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat__
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object is not this adapter's proxy.
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat___Proxy)obj;
@@ -81,14 +81,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat__
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.QobuzStreamFormat> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.QobuzStreamFormat>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.QobuzStreamFormat> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.QobuzStreamFormat>)obj;
         // The reader expects exactly this many integers after the count.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.QobuzStreamFormat p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.QobuzStreamFormat>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.QobuzStreamFormat p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.QobuzStreamFormat>)h)
         {
             // The enum's numeric value is what goes on the wire, so the member values must match
             // on both sides.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
         }
     }
 
@@ -102,7 +102,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat__
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }
 
@@ -111,11 +111,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_QobuzStreamFormat__
 /// Adapter for lists of KKBoxStreamFormat values. The layout is a count, then each value as an
 /// integer.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -124,7 +124,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object did not come from this adapter's
         // Create.
@@ -134,14 +134,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat>)obj;
         // An empty list writes only this zero.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.KKBoxStreamFormat p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.KKBoxStreamFormat>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.KKBoxStreamFormat p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.KKBoxStreamFormat>)h)
         {
             // The enum is written by its numeric value, so both sides must give its members the
             // same numbers.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
         }
     }
 
@@ -155,7 +155,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }
 
@@ -164,11 +164,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 /// Adapter for lists of ZenvenexStreamFormat values, written as a count followed by each value as an
 /// integer.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -177,7 +177,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamForma
     {
         return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         // The cast throws InvalidCastException if the object is not this adapter's proxy.
         Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Proxy h = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamFormat___Proxy)obj;
@@ -186,14 +186,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamForma
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexStreamFormat> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZenvenexStreamFormat>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexStreamFormat> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZenvenexStreamFormat>)obj;
         // The count tells the reader how many integers follow.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
-        foreach(Eldelin.Broker.Api.ZenvenexStreamFormat p in (System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.ZenvenexStreamFormat>)h)
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Count, stream);
+        foreach(Zalsabex.Broker.Api.ZenvenexStreamFormat p in (System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.ZenvenexStreamFormat>)h)
         {
             // The numeric value of the enum is sent, so renumbering its members would change the
             // data.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)p, stream);
         }
     }
 
@@ -207,6 +207,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamForma
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid.ToString ());
     }
 }

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 using RBase = Base;

@@ -1,7 +1,7 @@
 using System;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
@@ -22,7 +22,7 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
     }
     
     public void Serialize(object obj, Stream stream) {
-		Eldelin.Broker.Api.KKBox api = (Eldelin.Broker.Api.KKBox)obj;
+		Zalsabex.Broker.Api.KKBox api = (Zalsabex.Broker.Api.KKBox)obj;
 		
 		// A property is written only when it differs from its default, so false, zero-valued enums
 		// and null strings are never sent; the reader must treat an absent tag as the default
@@ -36,11 +36,11 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
 			_cx.PutObject(api.AvailableDesiredStreamFormat, stream, false);
 		}
 		// The enum's default member is not sent, so the client sees it only as a missing tag.
-		if (api.DesiredStreamFormat != default(Eldelin.Broker.Api.KKBoxStreamFormat)) {
+		if (api.DesiredStreamFormat != default(Zalsabex.Broker.Api.KKBoxStreamFormat)) {
 			RemotingUtils.WriteFlexInt(3, stream);
 			RemotingUtils.WriteInteger((int)api.DesiredStreamFormat, stream);
 		}
-		if (api.LoginStatus != default(Eldelin.Broker.Api.KKBoxLoginStatus)) {
+		if (api.LoginStatus != default(Zalsabex.Broker.Api.KKBoxLoginStatus)) {
 			RemotingUtils.WriteFlexInt(4, stream);
 			RemotingUtils.WriteInteger((int)api.LoginStatus, stream);
 		}
@@ -66,7 +66,7 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
 	/// pos; reading out of order or skipping a read misaligns every later field.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-		Eldelin.Broker.Api.KKBox api = (Eldelin.Broker.Api.KKBox)obj;
+		Zalsabex.Broker.Api.KKBox api = (Zalsabex.Broker.Api.KKBox)obj;
 		
 		switch (methodid) {
             // method 1
@@ -137,7 +137,7 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
 			case 1072:
 				// The integer is cast to the enum without a range check, so a value outside
 				// KKBoxStreamFormat reaches SetDesiredStreamFormat unchanged.
-				Eldelin.Broker.Api.KKBoxStreamFormat df = (Eldelin.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
+				Zalsabex.Broker.Api.KKBoxStreamFormat df = (Zalsabex.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
 				api.SetDesiredStreamFormat(df, result => {
 					if (result.IsSuccess) {
 						cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -312,7 +312,7 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
 			// An unrecognised id throws instead of answering, so the caller's callback is never
 			// reached for it.
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+				throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 	

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Read-only proxy for a server-side list of KKBoxStreamFormat values. Reads go through Read, and
@@ -10,11 +10,11 @@ using Eldelin.Broker.Remoting;
 /// </summary>
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Proxy :
 	Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Proxy, RemotingThread>,
-	IReferenceTypeProxy, Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat>
+	IReferenceTypeProxy, Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat>
 {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
-	private List<Eldelin.Broker.Api.KKBoxStreamFormat> _backing = new List<Eldelin.Broker.Api.KKBoxStreamFormat>();
+	private List<Zalsabex.Broker.Api.KKBoxStreamFormat> _backing = new List<Zalsabex.Broker.Api.KKBoxStreamFormat>();
 	internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Proxy(IRemotingContext cx, long oid)
 	{
 		_cx = cx;
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 	protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Proxy Copy()
 	{
 		var copyOfThis = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat___Proxy)MemberwiseClone();
-		_backing = new List<Eldelin.Broker.Api.KKBoxStreamFormat>(_backing);
+		_backing = new List<Zalsabex.Broker.Api.KKBoxStreamFormat>(_backing);
 		return copyOfThis;
 	}
 
@@ -39,10 +39,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 		var __n = RemotingUtils.ReadInteger(r, ref pos);
 		// A fresh list is built and swapped in whole, so a list already handed out by Read is
 		// never mutated while a reader uses it.
-		var __n_backing = new List<Eldelin.Broker.Api.KKBoxStreamFormat>(__n);
+		var __n_backing = new List<Zalsabex.Broker.Api.KKBoxStreamFormat>(__n);
 		for(int __i = 0; __i < __n; __i++)
 		{
-			var __o = (Eldelin.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
+			var __o = (Zalsabex.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
 			__n_backing.Add(__o);
 		}
 		// The first fill skips the barrier and the Changed event, so listeners hear only about
@@ -72,7 +72,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 	public bool IsLoading {
 		get { return false; }
 	}
-	public void Insert(int index, Eldelin.Broker.Api.KKBoxStreamFormat item)
+	public void Insert(int index, Zalsabex.Broker.Api.KKBoxStreamFormat item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -80,7 +80,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 	{
 		throw new System.NotSupportedException();
 	}
-	public void Add(Eldelin.Broker.Api.KKBoxStreamFormat item)
+	public void Add(Zalsabex.Broker.Api.KKBoxStreamFormat item)
 	{
 		throw new System.NotSupportedException();
 	}
@@ -88,14 +88,14 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 	{
 		throw new System.NotSupportedException();
 	}
-	public bool Remove(Eldelin.Broker.Api.KKBoxStreamFormat item)
+	public bool Remove(Zalsabex.Broker.Api.KKBoxStreamFormat item)
 	{
 		throw new System.NotSupportedException();
 	}
 	/// <summary>
 	/// The list read here may be replaced by a later Populate. A copy reflects one snapshot.
 	/// </summary>
-	public void CopyTo(Eldelin.Broker.Api.KKBoxStreamFormat[] array, int arrayIndex)
+	public void CopyTo(Zalsabex.Broker.Api.KKBoxStreamFormat[] array, int arrayIndex)
 	{
 		Read(self => self._backing).CopyTo(array, arrayIndex);
 	}
@@ -103,20 +103,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_KKBoxStreamFormat__
 	public bool IsReadOnly {
 		get { return true; }
 	}
-	public int IndexOf(Eldelin.Broker.Api.KKBoxStreamFormat item)
+	public int IndexOf(Zalsabex.Broker.Api.KKBoxStreamFormat item)
 	{
 		return Read(self => self._backing.IndexOf(item));
 	}
-	public Eldelin.Broker.Api.KKBoxStreamFormat this[int index] { get { return Read(self => self._backing[index]); } set { throw new System.NotSupportedException(); } }
-	public bool Contains(Eldelin.Broker.Api.KKBoxStreamFormat item)
+	public Zalsabex.Broker.Api.KKBoxStreamFormat this[int index] { get { return Read(self => self._backing[index]); } set { throw new System.NotSupportedException(); } }
+	public bool Contains(Zalsabex.Broker.Api.KKBoxStreamFormat item)
 	{
 		return Read(self => self._backing.Contains(item));
 	}
-	public IEnumerator<Eldelin.Broker.Api.KKBoxStreamFormat> GetEnumerator()
+	public IEnumerator<Zalsabex.Broker.Api.KKBoxStreamFormat> GetEnumerator()
 	{
 		// The enumerator walks the snapshot taken at this call, so a concurrent Populate does not
 		// invalidate it.
-		return ((IEnumerator<Eldelin.Broker.Api.KKBoxStreamFormat>)Read(self => self._backing).GetEnumerator());
+		return ((IEnumerator<Zalsabex.Broker.Api.KKBoxStreamFormat>)Read(self => self._backing).GetEnumerator());
 	}
 	System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 	{

@@ -1,5 +1,5 @@
 using System;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter {

@@ -6,10 +6,10 @@ using System.IO;
 using System.Collections.Generic;
 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Sooid = System.Sooid;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for Metadata: builds proxies for remote object ids, writes the object's fields
@@ -220,7 +220,7 @@ public class Eldelin_Broker_Api_Metadata_Adapter : ITypeAdapter {
         default:
             // Any method id not handled above throws, so the caller always gets an error for an
             // unknown id rather than a silent no-op.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

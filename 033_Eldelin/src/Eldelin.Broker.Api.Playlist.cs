@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api_Playlist_Proxy,RemotingThread>,IReferenceTypeProxy,Playlist,PlaylistBase
@@ -87,7 +87,7 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
 
     Sooid _backing__Eldelin_Broker_Api_PlaylistBase_playlistid;
 
-    Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_PlaylistBase_broker;
+    Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_PlaylistBase_broker;
 
     MediaSource _backing__Eldelin_Broker_Api_PlaylistBase_source;
 
@@ -326,7 +326,7 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
                     break;
 
                 case 35:
-                    this._backing__Eldelin_Broker_Api_PlaylistBase_broker=(Eldelin.Broker.Api.Broker)this._cx.GetObject(r,ref pos);
+                    this._backing__Eldelin_Broker_Api_PlaylistBase_broker=(Zalsabex.Broker.Api.Broker)this._cx.GetObject(r,ref pos);
                     break;
 
                 case 36:
@@ -594,7 +594,7 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
 
     Sooid PlaylistBase.PlaylistId { get { return this.Read(h => h._backing__Eldelin_Broker_Api_PlaylistBase_playlistid); } }
 
-    Eldelin.Broker.Api.Broker PlaylistBase.Broker { get { return this.Read(h => h._backing__Eldelin_Broker_Api_PlaylistBase_broker); } }
+    Zalsabex.Broker.Api.Broker PlaylistBase.Broker { get { return this.Read(h => h._backing__Eldelin_Broker_Api_PlaylistBase_broker); } }
 
     MediaSource PlaylistBase.Source { get { return this.Read(h => h._backing__Eldelin_Broker_Api_PlaylistBase_source); } }
 }

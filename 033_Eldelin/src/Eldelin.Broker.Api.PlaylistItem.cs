@@ -5,10 +5,10 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Sooid = System.Sooid;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_PlaylistItem_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;
@@ -66,7 +66,7 @@ public class Eldelin_Broker_Api_PlaylistItem_Adapter : ITypeAdapter {
         PlaylistItem x = (PlaylistItem) obj;
         switch (methodid) {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

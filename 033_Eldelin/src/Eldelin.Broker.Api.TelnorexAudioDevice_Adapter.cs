@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Base;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 #pragma warning disable 1591
 
@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_TelnorexAudioDevice_Adapter : ITypeAdapter {
 	/// tag that is absent.
 	/// </summary>
 	public void Serialize(object obj, Stream stream) {
-		Eldelin.Broker.Api.TelnorexAudioDevice o = (Eldelin.Broker.Api.TelnorexAudioDevice) obj;
+		Zalsabex.Broker.Api.TelnorexAudioDevice o = (Zalsabex.Broker.Api.TelnorexAudioDevice) obj;
 
 		 {
 			 {
@@ -194,7 +194,7 @@ public class Eldelin_Broker_Api_TelnorexAudioDevice_Adapter : ITypeAdapter {
 	/// starting at pos.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-		Eldelin.Broker.Api.TelnorexAudioDevice o = (Eldelin.Broker.Api.TelnorexAudioDevice) obj;
+		Zalsabex.Broker.Api.TelnorexAudioDevice o = (Zalsabex.Broker.Api.TelnorexAudioDevice) obj;
 
 		switch (methodid) {
 		case  224: {
@@ -244,7 +244,7 @@ public class Eldelin_Broker_Api_TelnorexAudioDevice_Adapter : ITypeAdapter {
  			}
 			break;
 		case  229: {
-				((Eldelin.Broker.Api.AudioDevice) o).BeginSetup(result => { if (result.IsSuccess) {
+				((Zalsabex.Broker.Api.AudioDevice) o).BeginSetup(result => { if (result.IsSuccess) {
  					using (MemoryStream stream = new MemoryStream()) {
  						_cx.PutObject(result.Value, stream, false);
 						cb_result(new Result<byte[]>(stream.ToArray()));
@@ -258,8 +258,8 @@ public class Eldelin_Broker_Api_TelnorexAudioDevice_Adapter : ITypeAdapter {
 		case  230: {
 				// The parameters are read from r first, which moves pos, and then passed to the
 				// base-type BeginSetup.
-				Eldelin.Broker.Api.BeginSetupParameters inValue = (Eldelin.Broker.Api.BeginSetupParameters) _cx.GetObject(r, ref pos);
-				((Eldelin.Broker.Api.AudioDevice) o).BeginSetup(
+				Zalsabex.Broker.Api.BeginSetupParameters inValue = (Zalsabex.Broker.Api.BeginSetupParameters) _cx.GetObject(r, ref pos);
+				((Zalsabex.Broker.Api.AudioDevice) o).BeginSetup(
 					inValue, result => { if (result.IsSuccess) {
  					using (MemoryStream stream = new MemoryStream()) {
  						_cx.PutObject(result.Value, stream, false);
@@ -272,7 +272,7 @@ public class Eldelin_Broker_Api_TelnorexAudioDevice_Adapter : ITypeAdapter {
 			}
 			break;
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -5,11 +5,11 @@ using System.IO;
 /// Remoting adapter for VirtualQueryElement&lt;AlbumLite&gt;. It forwards no events and exposes no
 /// remote methods.
 /// </summary>
-public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLit
         return new Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Proxy ob = (Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLite___Proxy)obj;
         ob.Populate(props, initial, r, ref pos);
@@ -31,18 +31,18 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLit
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite> ob = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)obj;
+        Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite> ob = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)obj;
         if (ob.IsSelected) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(ob.IsSelected, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(ob.IsSelected, stream);
         }
 
         if (((object)ob.Data) != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject((object)ob.Data, stream, false);
         }
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -61,10 +61,10 @@ public class Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_AlbumLit
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite> nob = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)obj;
+        Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite> nob = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)obj;
         switch (methodid) {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 

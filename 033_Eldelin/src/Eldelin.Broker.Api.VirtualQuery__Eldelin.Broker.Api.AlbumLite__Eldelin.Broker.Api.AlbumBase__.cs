@@ -7,11 +7,11 @@ using System.Collections.Generic;
 /// forwards its Page and DataChanged events to remote clients, and runs incoming remote calls on it
 /// by method id.
 /// </summary>
-public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         return Math.Max(0, Math.Min(count, r.Length - pos));
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Proxy ob = (Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Eldelin_Broker_Api_AlbumBase___Proxy)obj;
         ob.Populate(props, initial, r, ref pos);
@@ -44,26 +44,26 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase> ob = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase> ob = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>)obj;
         // Count 0 is not written, so a reader that sees no tag 1 must take the count as zero.
         if (ob.Count != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(ob.Count, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(ob.Count, stream);
         }
 
         if (ob.SelectedCount != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(ob.SelectedCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(ob.SelectedCount, stream);
         }
 
         if (((object)ob.Sections) != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject((object)ob.Sections, stream, false);
         }
 
         // Tag 0 ends the field list. Without it the reader would run on into whatever follows in
         // the stream.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -72,23 +72,23 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
     /// </summary>
     public void Bind(object obj)
     {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase> ob = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase> ob = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>)obj;
 
-        ob.Page += new System.Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>, int, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>>>(ev_Page);
+        ob.Page += new System.Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>, int, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>>>(ev_Page);
 
-        ob.DataChanged += new System.Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>>(ev_DataChanged);
+        ob.DataChanged += new System.Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>>(ev_DataChanged);
 
     }
 
     public void Unbind(object obj)
     {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase> ob = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase> ob = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>)obj;
 
         // A fresh delegate still removes the handler added in Bind, because delegate equality
         // compares the target and the method.
-        ob.Page -= new System.Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>, int, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>>>(ev_Page);
+        ob.Page -= new System.Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>, int, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>>>(ev_Page);
 
-        ob.DataChanged -= new System.Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>>(ev_DataChanged);
+        ob.DataChanged -= new System.Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>>(ev_DataChanged);
 
     }
 
@@ -96,29 +96,29 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
     /// Payload: the page index as a plain integer, then a length-prefixed block with the element
     /// count and each element. The client must decode it in this order.
     /// </summary>
-    public void ev_Page(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase> arg1, int arg2, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>> arg3)
+    public void ev_Page(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase> arg1, int arg2, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>> arg3)
     {
         using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg2, (System.IO.Stream)ms);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg2, (System.IO.Stream)ms);
             // Only the element block sits inside the length prefix; the page index comes before
             // it.
-            int _change_notifier5 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, (System.IO.Stream)ms);
-            foreach (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite> elem6 in arg3) {
+            int _change_notifier5 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, (System.IO.Stream)ms);
+            foreach (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite> elem6 in arg3) {
                 _cx.PutObject((object)elem6, (System.IO.Stream)ms, false);
             }
 
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, _change_notifier5);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, _change_notifier5);
             // Event code 234 and this byte layout must match what the client expects for the page
             // event.
             _cx.NotifyEvent(arg1, 234, ms.ToArray());
         }
     }
 
-    public void ev_DataChanged(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase> obj)
+    public void ev_DataChanged(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase> obj)
     {
         // This event carries no data, only event code 236 on the query.
-        _cx.NotifyEvent((object)obj, 236, Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes);
+        _cx.NotifyEvent((object)obj, 236, Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes);
     }
 
     /// <summary>
@@ -129,15 +129,15 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase> nob = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.AlbumLite, Eldelin.Broker.Api.AlbumBase>)obj;
+        Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase> nob = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.AlbumLite, Zalsabex.Broker.Api.AlbumBase>)obj;
         switch (methodid) {
         case 1209:
         {
-            int _index0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _index0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // The reply is sent from the callback, so it may come after Call has returned.
             nob.RetainPage(_index0, delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -148,10 +148,10 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         break;
         case 1210:
         {
-            int _index1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _index1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             nob.ReleasePage(_index1, delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -164,16 +164,16 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         {
             // The selected albums go back as a length-prefixed block holding the count and then
             // each album.
-            nob.GetSelected(delegate(Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumBase>> result) {
+            nob.GetSelected(delegate(Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumBase>> result) {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        int _change_notifier3 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, (System.IO.Stream)ms);
-                        foreach (Eldelin.Broker.Api.AlbumBase elem4 in result.Value) {
+                        int _change_notifier3 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, (System.IO.Stream)ms);
+                        foreach (Zalsabex.Broker.Api.AlbumBase elem4 in result.Value) {
                             _cx.PutObject((object)elem4, (System.IO.Stream)ms, false);
                         }
 
-                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, _change_notifier3);
+                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, _change_notifier3);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -188,7 +188,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         {
             nob.SelectAll(delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -201,7 +201,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         {
             nob.SelectNone(delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -214,21 +214,21 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         {
             // The length prefix comes before the count on the wire and is read first so that pos
             // reaches the count.
-            int _change_notifier134 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>> _index2;
-            int _i135 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _change_notifier134 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>> _index2;
+            int _i135 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Elements are read one at a time into the list before Select runs. A count below zero
             // yields an empty selection.
-            System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>> _arg137 = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>>(BoundedCapacity(_i135, r, pos));
+            System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>> _arg137 = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>>(BoundedCapacity(_i135, r, pos));
             for (int _i136 = 0; _i136 < _i135; _i136++) {
-            var elem138 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+            var elem138 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
             _arg137.Add(elem138);
             }
 
             _index2 = _arg137;
             nob.Select(_index2, delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -239,19 +239,19 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         break;
         case 1215:
         {
-            int _change_notifier130 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>> _index3;
-            int _i131 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>> _arg133 = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>>(BoundedCapacity(_i131, r, pos));
+            int _change_notifier130 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>> _index3;
+            int _i131 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>> _arg133 = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>>(BoundedCapacity(_i131, r, pos));
             for (int _i132 = 0; _i132 < _i131; _i132++) {
-            var elem134 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+            var elem134 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
             _arg133.Add(elem134);
             }
 
             _index3 = _arg133;
             nob.Deselect(_index3, delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -262,11 +262,11 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         break;
         case 1216:
         {
-            int _index4 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _index4 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             nob.NumericIndexOf(_index4, delegate(Base.Result<int> result) {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, (System.IO.Stream)ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, (System.IO.Stream)ms);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -279,13 +279,13 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         break;
         case 1217:
         {
-            string _index5 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+            string _index5 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
             // The cast accepts any integer, and AlphaIndexOf receives the value exactly as sent.
-            Eldelin.Broker.Api.AlphaIndexOfMode _index6 = (Eldelin.Broker.Api.AlphaIndexOfMode)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            Zalsabex.Broker.Api.AlphaIndexOfMode _index6 = (Zalsabex.Broker.Api.AlphaIndexOfMode)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             nob.AlphaIndexOf(_index5, _index6, delegate(Base.Result<int> result) {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, (System.IO.Stream)ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, (System.IO.Stream)ms);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -298,36 +298,36 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         break;
         case 1218:
         {
-            int _change_notifier112 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _change_notifier112 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             System.Collections.Generic.IList<System.Collections.Generic.IList<char>> _index7;
-            int _i113 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _i113 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Outer list of character lists. Each inner list has its own length prefix and count,
             // read in that order.
             _index7 = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>(BoundedCapacity(_i113, r, pos));
             for (int _i114 = 0; _i114 < _i113; _i114++) {
                 // The inner length prefix is read so that pos reaches the inner count.
-                int _change_notifier115 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int _change_notifier115 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 System.Collections.Generic.IList<char> _arg116;
-                int _i117 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int _i117 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 _arg116 = new System.Collections.Generic.List<char>(BoundedCapacity(_i117, r, pos));
                 for (int _i118 = 0; _i118 < _i117; _i118++) {
-                char elem119 = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                char elem119 = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                 _arg116.Add(elem119);
                 }
 
                 _index7.Add(_arg116);
             }
 
-            nob.AlphaNavNextChars(_index7, delegate(Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<char>>> result) {
+            nob.AlphaNavNextChars(_index7, delegate(Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<char>>> result) {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        int _change_notifier120 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, (System.IO.Stream)ms);
-                        foreach (Eldelin.Broker.Api.HistogramItem<char> elem121 in result.Value) {
+                        int _change_notifier120 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, (System.IO.Stream)ms);
+                        foreach (Zalsabex.Broker.Api.HistogramItem<char> elem121 in result.Value) {
                             _cx.PutObject((object)elem121, (System.IO.Stream)ms, false);
                         }
 
-                        Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, _change_notifier120);
+                        Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(ms, _change_notifier120);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -340,19 +340,19 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         break;
         case 1219:
         {
-            int _change_notifier122 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _change_notifier122 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             System.Collections.Generic.IList<System.Collections.Generic.IList<char>> _index8;
-            int _i123 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            int _i123 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Same nested layout as the AlphaNavNextChars arguments: an outer count, then for each
             // entry a length prefix, a count and the characters.
             _index8 = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>(BoundedCapacity(_i123, r, pos));
             for (int _i124 = 0; _i124 < _i123; _i124++) {
-                int _change_notifier125 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int _change_notifier125 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 System.Collections.Generic.IList<char> _arg126;
-                int _i127 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int _i127 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 _arg126 = new System.Collections.Generic.List<char>(BoundedCapacity(_i127, r, pos));
                 for (int _i128 = 0; _i128 < _i127; _i128++) {
-                char elem129 = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+                char elem129 = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
                 _arg126.Add(elem129);
                 }
 
@@ -362,7 +362,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
             nob.AlphaNavIndexOf(_index8, delegate(Base.Result<int> result) {
                 if (result.IsSuccess) {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream()) {
-                        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, (System.IO.Stream)ms);
+                        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, (System.IO.Stream)ms);
                         cb_result(new Base.Result<byte[]>(ms.ToArray()));
                     }
                 } else {
@@ -376,11 +376,11 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         case 1220:
         {
             // Wire order is the element, then the boolean.
-            var _index9 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
-            bool _index10 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var _index9 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+            bool _index10 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             nob.SelectToggle(_index9, _index10, delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -393,12 +393,12 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
         {
             // Two elements are read in wire order, then the boolean. Swapping these reads would
             // pass the arguments to SelectRange in the wrong order.
-            var _index11 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
-            var _index12 = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
-            bool _index13 = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+            var _index11 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+            var _index12 = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(r, ref pos);
+            bool _index13 = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
             nob.SelectRange(_index11, _index12, _index13, delegate(Base.Result result) {
                 if (result.IsSuccess) {
-                    cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                    cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                 } else {
                     cb_result(new Base.Result<byte[]>(result));
                 }
@@ -413,7 +413,7 @@ public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_AlbumLite__Elde
             break;
         default:
             // An unknown id throws here at once instead of failing through cb_result.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 

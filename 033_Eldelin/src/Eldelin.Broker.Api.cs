@@ -2,18 +2,18 @@
 /// Adapts ImportStatus for remoting. It serializes the progress counters and flags, forwards the
 /// ImportsCompleted event, and exposes no callable methods.
 /// </summary>
-public class Eldelin_Broker_Api_ImportStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_ImportStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_ImportStatus_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_ImportStatus_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin_Broker_Api_ImportStatus_Proxy(( Eldelin.Broker.Remoting.IRemotingContext)this._cx, oid);
+        return new Eldelin_Broker_Api_ImportStatus_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_ImportStatus_Proxy obj1 = (Eldelin_Broker_Api_ImportStatus_Proxy) obj;
         obj1.Populate(props, initial, r, ref pos);
@@ -25,39 +25,39 @@ public class Eldelin_Broker_Api_ImportStatus_Adapter : Eldelin.Broker.Remoting.I
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.ImportStatus obj1 = (Eldelin.Broker.Api.ImportStatus) obj;
+        Zalsabex.Broker.Api.ImportStatus obj1 = (Zalsabex.Broker.Api.ImportStatus) obj;
         // A count of 0 is never written. For example, 0 imported, 5 identified and 10 total
         // produces only tags 2 and 3, then 0.
         if(0 != obj1.ImportedItems)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ImportedItems, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ImportedItems, ( System.IO.Stream)stream);
         }
         if(0 != obj1.IdentifiedItems)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.IdentifiedItems, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.IdentifiedItems, ( System.IO.Stream)stream);
         }
         if(0 != obj1.TotalItems)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.TotalItems, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.TotalItems, ( System.IO.Stream)stream);
         }
         // These two flags are read through the BackgroundStatus view of the object. Their tags 4
         // and 5 continue the ImportStatus numbering.
-        if(((Eldelin.Broker.Api.BackgroundStatus)obj1).IsInitializing != false)
+        if(((Zalsabex.Broker.Api.BackgroundStatus)obj1).IsInitializing != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(((Eldelin.Broker.Api.BackgroundStatus)obj1).IsInitializing, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(((Zalsabex.Broker.Api.BackgroundStatus)obj1).IsInitializing, ( System.IO.Stream)stream);
         }
-        if(((Eldelin.Broker.Api.BackgroundStatus)obj1).IsWorking != false)
+        if(((Zalsabex.Broker.Api.BackgroundStatus)obj1).IsWorking != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(((Eldelin.Broker.Api.BackgroundStatus)obj1).IsWorking, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(((Zalsabex.Broker.Api.BackgroundStatus)obj1).IsWorking, ( System.IO.Stream)stream);
         }
         // Tag 0 marks the end of the record and is written even when every field was skipped. An
         // object with all defaults therefore serializes to just this terminator.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
     }
     /// <summary>
     /// Bind and Unbind must be called in pairs on the same object. A Bind without its Unbind leaves
@@ -65,23 +65,23 @@ public class Eldelin_Broker_Api_ImportStatus_Adapter : Eldelin.Broker.Remoting.I
     /// </summary>
     public void Bind( object obj)
     {
-        var obj1 = (Eldelin.Broker.Api.ImportStatus)obj;
+        var obj1 = (Zalsabex.Broker.Api.ImportStatus)obj;
         obj1.ImportsCompleted += ev_ImportsCompleted;
     }
     public void Unbind( object obj)
     {
-        var obj1 = (Eldelin.Broker.Api.ImportStatus)obj;
+        var obj1 = (Zalsabex.Broker.Api.ImportStatus)obj;
         obj1.ImportsCompleted -= ev_ImportsCompleted;
     }
     /// <summary>
     /// The event payload holds only the integer argument. The sender travels as the object
     /// reference, and the event id 13 must match what clients expect for ImportsCompleted.
     /// </summary>
-    public void ev_ImportsCompleted( Eldelin.Broker.Api.ImportStatus arg1,  int arg2)
+    public void ev_ImportsCompleted( Zalsabex.Broker.Api.ImportStatus arg1,  int arg2)
     {
         using(var stream = new System.IO.MemoryStream())
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg2, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg2, ( System.IO.Stream)stream);
             this._cx.NotifyEvent(( object)arg1, 13, ( byte[])stream.ToArray());
         }
     }
@@ -90,12 +90,12 @@ public class Eldelin_Broker_Api_ImportStatus_Adapter : Eldelin.Broker.Remoting.I
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.ImportStatus obj1 = (Eldelin.Broker.Api.ImportStatus) obj;
+        Zalsabex.Broker.Api.ImportStatus obj1 = (Zalsabex.Broker.Api.ImportStatus) obj;
         int mc = methodid;
         switch(mc)
         {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }
@@ -103,50 +103,50 @@ public class Eldelin_Broker_Api_ImportStatus_Adapter : Eldelin.Broker.Remoting.I
 /// <summary>
 /// Adapts BackgroundOperation for remoting. It is serialize-only, with no events and no methods.
 /// </summary>
-public class Eldelin_Broker_Api_BackgroundOperation_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_BackgroundOperation_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_BackgroundOperation_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_BackgroundOperation_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin_Broker_Api_BackgroundOperation_Proxy(( Eldelin.Broker.Remoting.IRemotingContext)this._cx, oid);
+        return new Eldelin_Broker_Api_BackgroundOperation_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_BackgroundOperation_Proxy obj1 = (Eldelin_Broker_Api_BackgroundOperation_Proxy) obj;
         obj1.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.BackgroundOperation obj1 = (Eldelin.Broker.Api.BackgroundOperation) obj;
+        Zalsabex.Broker.Api.BackgroundOperation obj1 = (Zalsabex.Broker.Api.BackgroundOperation) obj;
         // A null key name is omitted, while an empty string is still written.
         if(null != (object)(obj1.KeyName))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(obj1.KeyName, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(obj1.KeyName, ( System.IO.Stream)stream);
         }
         // These are nullable counts. Null is skipped, but an explicit 0 is written, so a reader
         // can tell an unknown count from zero.
         if(null != (object)obj1.CompletedItems)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(obj1.CompletedItems, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(obj1.CompletedItems, ( System.IO.Stream)stream);
         }
         if(null != (object)obj1.TotalItems)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(obj1.TotalItems, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(obj1.TotalItems, ( System.IO.Stream)stream);
         }
         if(obj1.CanDisplayItemCounts != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.CanDisplayItemCounts, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.CanDisplayItemCounts, ( System.IO.Stream)stream);
         }
         // Terminator. A reader stops at tag 0, so it must always come last.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
     }
     public void Bind( object obj)
     {
@@ -156,12 +156,12 @@ public class Eldelin_Broker_Api_BackgroundOperation_Adapter : Eldelin.Broker.Rem
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.BackgroundOperation obj1 = (Eldelin.Broker.Api.BackgroundOperation) obj;
+        Zalsabex.Broker.Api.BackgroundOperation obj1 = (Zalsabex.Broker.Api.BackgroundOperation) obj;
         int mc = methodid;
         switch(mc)
         {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
         }
     }
 }
@@ -170,116 +170,116 @@ public class Eldelin_Broker_Api_BackgroundOperation_Adapter : Eldelin.Broker.Rem
 /// Adapts BackgroundWork for remoting. Nested background operations are written as object
 /// references through the context rather than inline.
 /// </summary>
-public class Eldelin_Broker_Api_BackgroundWork_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_BackgroundWork_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_BackgroundWork_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_BackgroundWork_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin_Broker_Api_BackgroundWork_Proxy(( Eldelin.Broker.Remoting.IRemotingContext)this._cx, oid);
+        return new Eldelin_Broker_Api_BackgroundWork_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_BackgroundWork_Proxy obj1 = (Eldelin_Broker_Api_BackgroundWork_Proxy) obj;
         obj1.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.BackgroundWork obj1 = (Eldelin.Broker.Api.BackgroundWork) obj;
+        Zalsabex.Broker.Api.BackgroundWork obj1 = (Zalsabex.Broker.Api.BackgroundWork) obj;
         // Passing false to PutObject applies to each nested object reference. The tags 1 to 11
         // identify which kind of work each reference is.
         if(null != (object)(obj1.Import))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.Import, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.MetadataImprovement))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.MetadataImprovement, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.MetadataUpdate))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.MetadataUpdate, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.AdditionalImageRetrieval))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.AdditionalImageRetrieval, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.AudioAnalysis))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.AudioAnalysis, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.ReTagExtract))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.ReTagExtract, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.ReIdentify))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.ReIdentify, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.TidalLibrarySync))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.TidalLibrarySync, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.QobuzLibrarySync))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.QobuzLibrarySync, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.KKBoxLibrarySync))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.KKBoxLibrarySync, ( System.IO.Stream)stream, ( bool)false);
         }
         if(null != (object)(obj1.BackgroundOperations))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, ( System.IO.Stream)stream);
             this._cx.PutObject(( object)obj1.BackgroundOperations, ( System.IO.Stream)stream, ( bool)false);
         }
         if(obj1.BackgroundWorkSchedulingEnabled != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.BackgroundWorkSchedulingEnabled, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.BackgroundWorkSchedulingEnabled, ( System.IO.Stream)stream);
         }
         if(obj1.IsWithinMaintenanceWindow != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(13, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.IsWithinMaintenanceWindow, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(13, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.IsWithinMaintenanceWindow, ( System.IO.Stream)stream);
         }
         // The local and UTC timestamps use separate tags 14 and 15. Each is written only when it
         // has a value, so a reader may see either one, both or neither.
         if(null != (object)obj1.LastSuccessfulMaintenanceRun)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(14, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(obj1.LastSuccessfulMaintenanceRun, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(14, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(obj1.LastSuccessfulMaintenanceRun, ( System.IO.Stream)stream);
         }
         if(null != (object)obj1.LastSuccessfulMaintenanceRunUtc)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(15, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(obj1.LastSuccessfulMaintenanceRunUtc, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(15, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(obj1.LastSuccessfulMaintenanceRunUtc, ( System.IO.Stream)stream);
         }
         if(obj1.IsAlertSnoozed != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(16, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.IsAlertSnoozed, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(16, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.IsAlertSnoozed, ( System.IO.Stream)stream);
         }
         // A null SnoozeUntil is omitted, even when IsAlertSnoozed is true.
         if(null != (object)obj1.SnoozeUntil)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(17, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(obj1.SnoozeUntil, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(17, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(obj1.SnoozeUntil, ( System.IO.Stream)stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
     }
     public void Bind( object obj)
     {
@@ -292,7 +292,7 @@ public class Eldelin_Broker_Api_BackgroundWork_Adapter : Eldelin.Broker.Remoting
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.BackgroundWork obj1 = (Eldelin.Broker.Api.BackgroundWork) obj;
+        Zalsabex.Broker.Api.BackgroundWork obj1 = (Zalsabex.Broker.Api.BackgroundWork) obj;
         int mc = methodid;
         switch(mc)
         {
@@ -306,7 +306,7 @@ public class Eldelin_Broker_Api_BackgroundWork_Adapter : Eldelin.Broker.Remoting
             
             default:
             {
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
             }
             
         } // end of switch
@@ -317,195 +317,195 @@ public class Eldelin_Broker_Api_BackgroundWork_Adapter : Eldelin.Broker.Remoting
 /// Adapts Settings for remoting. Most settings appear in triples of Supported, Default and current
 /// value, and each has its own setter method id.
 /// </summary>
-public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_Settings_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_Settings_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_Settings_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin_Broker_Api_Settings_Proxy(( Eldelin.Broker.Remoting.IRemotingContext)this._cx, oid);
+        return new Eldelin_Broker_Api_Settings_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_Settings_Proxy obj1 = (Eldelin_Broker_Api_Settings_Proxy) obj;
         obj1.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.Settings obj1 = (Eldelin.Broker.Api.Settings) obj;
+        Zalsabex.Broker.Api.Settings obj1 = (Zalsabex.Broker.Api.Settings) obj;
         if(obj1.EnableValbedorStreamingSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableValbedorStreamingSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableValbedorStreamingSupported, ( System.IO.Stream)stream);
         }
         if(obj1.EnableValbedorStreamingDefault != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableValbedorStreamingDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableValbedorStreamingDefault, ( System.IO.Stream)stream);
         }
         if(obj1.EnableValbedorStreaming != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableValbedorStreaming, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableValbedorStreaming, ( System.IO.Stream)stream);
         }
         if(obj1.EnableSqueezeboxSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableSqueezeboxSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableSqueezeboxSupported, ( System.IO.Stream)stream);
         }
         if(obj1.EnableSqueezeboxDefault != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableSqueezeboxDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableSqueezeboxDefault, ( System.IO.Stream)stream);
         }
         if(obj1.EnableSqueezebox != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableSqueezebox, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableSqueezebox, ( System.IO.Stream)stream);
         }
         if(obj1.NetworkHasSqueezeboxActivity != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.NetworkHasSqueezeboxActivity, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.NetworkHasSqueezeboxActivity, ( System.IO.Stream)stream);
         }
         if(obj1.EnableServerSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableServerSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableServerSupported, ( System.IO.Stream)stream);
         }
         if(obj1.EnableServerDefault != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableServerDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableServerDefault, ( System.IO.Stream)stream);
         }
         if(obj1.EnableServer != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableServer, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.EnableServer, ( System.IO.Stream)stream);
         }
         if(obj1.UpdatesSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(11, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.UpdatesSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(11, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.UpdatesSupported, ( System.IO.Stream)stream);
         }
         // Enum values are sent as their integer value. The enum member equal to 0 is never
         // written, so the reader must map a missing tag back to that member.
         if(0 != (int)obj1.UpdateModeDefault)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(12, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.UpdateModeDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(12, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.UpdateModeDefault, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.UpdateMode)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(13, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.UpdateMode, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(13, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.UpdateMode, ( System.IO.Stream)stream);
         }
         if(obj1.AnalysisSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(14, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.AnalysisSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(14, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.AnalysisSupported, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.AnalysisSpeedDefault)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(15, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.AnalysisSpeedDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(15, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.AnalysisSpeedDefault, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.AnalysisSpeed)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(16, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.AnalysisSpeed, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(16, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.AnalysisSpeed, ( System.IO.Stream)stream);
         }
         if(obj1.OnDemandAnalysisSpeedSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(17, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.OnDemandAnalysisSpeedSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(17, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.OnDemandAnalysisSpeedSupported, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.OnDemandAnalysisSpeedDefault)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(18, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.OnDemandAnalysisSpeedDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(18, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.OnDemandAnalysisSpeedDefault, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.OnDemandAnalysisSpeed)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(19, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.OnDemandAnalysisSpeed, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(19, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.OnDemandAnalysisSpeed, ( System.IO.Stream)stream);
         }
         if(obj1.ParallelAnalysisSupported != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(20, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.ParallelAnalysisSupported, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(20, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.ParallelAnalysisSupported, ( System.IO.Stream)stream);
         }
         // Parallel analysis counts of 0 are omitted like any other integer. A reader restores 0
         // when the tag is absent.
         if(0 != obj1.ParallelAnalysisDefault)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(21, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(21, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisDefault, ( System.IO.Stream)stream);
         }
         if(0 != obj1.ParallelAnalysis)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(22, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysis, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(22, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysis, ( System.IO.Stream)stream);
         }
         if(0 != obj1.ParallelAnalysisEffective)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(23, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisEffective, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(23, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisEffective, ( System.IO.Stream)stream);
         }
         if(0 != obj1.ParallelAnalysisMaxValue)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(24, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisMaxValue, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(24, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.ParallelAnalysisMaxValue, ( System.IO.Stream)stream);
         }
         // Times are given as seconds after midnight. For example, 02:30 is 9000. A start of 0
         // (midnight) is not written and is read back as 0.
         if(0 != obj1.BackgroundWorkScheduledStartSecondsAfterMidnight)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(25, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.BackgroundWorkScheduledStartSecondsAfterMidnight, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(25, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.BackgroundWorkScheduledStartSecondsAfterMidnight, ( System.IO.Stream)stream);
         }
         if(0 != obj1.BackgroundWorkScheduledEndSecondsAfterMidnight)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(26, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj1.BackgroundWorkScheduledEndSecondsAfterMidnight, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(26, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj1.BackgroundWorkScheduledEndSecondsAfterMidnight, ( System.IO.Stream)stream);
         }
         if(obj1.BackgroundWorkSchedulingDisabled != false)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(27, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.BackgroundWorkSchedulingDisabled, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(27, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj1.BackgroundWorkSchedulingDisabled, ( System.IO.Stream)stream);
         }
         // Machine name strings are skipped only when null, so an empty name is still sent.
         if(null != (object)(obj1.MachineName))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(28, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(obj1.MachineName, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(28, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(obj1.MachineName, ( System.IO.Stream)stream);
         }
         if(null != (object)(obj1.MachineNameDefault))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(29, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(obj1.MachineNameDefault, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(29, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(obj1.MachineNameDefault, ( System.IO.Stream)stream);
         }
         if(null != (object)(obj1.MachineNameBase))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(30, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(obj1.MachineNameBase, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(30, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(obj1.MachineNameBase, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.DeviceClass)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(31, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.DeviceClass, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(31, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.DeviceClass, ( System.IO.Stream)stream);
         }
         if(0 != (int)obj1.DeviceType)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(32, ( System.IO.Stream)stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.DeviceType, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(32, ( System.IO.Stream)stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)obj1.DeviceType, ( System.IO.Stream)stream);
         }
         // Terminator for the settings record. New settings must take tags above 32 and come before
         // this line.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
     }
     public void Bind( object obj)
     {
@@ -519,7 +519,7 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.Settings obj1 = (Eldelin.Broker.Api.Settings) obj;
+        Zalsabex.Broker.Api.Settings obj1 = (Zalsabex.Broker.Api.Settings) obj;
         int mc = methodid;
         switch(mc)
         {
@@ -527,21 +527,21 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
             // this code.
             case 21:
             {
-                bool par_enabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                bool par_enabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 obj1.SetEnableValbedorStreaming(par_enabled);
                 break;
             }
             
             case 22:
             {
-                bool par_enabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                bool par_enabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 obj1.SetEnableSqueezebox(par_enabled);
                 break;
             }
             
             case 23:
             {
-                bool par_enabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                bool par_enabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 obj1.SetEnableServer(par_enabled);
                 break;
             }
@@ -550,14 +550,14 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
             {
                 // The integer is cast to UpdateMode without any range check, so an unknown number
                 // reaches SetUpdateMode as is.
-                Eldelin.Broker.Api.UpdateMode par_mode = (Eldelin.Broker.Api.UpdateMode)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Api.UpdateMode par_mode = (Zalsabex.Broker.Api.UpdateMode)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 // This setter reports its outcome asynchronously. Success maps to an empty byte
                 // payload, and failure passes the original result through to the caller.
                 obj1.SetUpdateMode(par_mode,
                     new Base.ResultCallback((Base.Result result) => {
                         if (result.IsSuccess)
                         {
-                            cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         }
                         else
                         {
@@ -569,21 +569,21 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
             
             case 25:
             {
-                Eldelin.Broker.Api.AnalysisSpeed par_preference = (Eldelin.Broker.Api.AnalysisSpeed)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Api.AnalysisSpeed par_preference = (Zalsabex.Broker.Api.AnalysisSpeed)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 obj1.SetAnalysisSpeed(par_preference);
                 break;
             }
             
             case 26:
             {
-                Eldelin.Broker.Api.AnalysisSpeed par_preference = (Eldelin.Broker.Api.AnalysisSpeed)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                Zalsabex.Broker.Api.AnalysisSpeed par_preference = (Zalsabex.Broker.Api.AnalysisSpeed)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 obj1.SetOnDemandAnalysisSpeed(par_preference);
                 break;
             }
             
             case 27:
             {
-                int par_value = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int par_value = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 obj1.SetParallelAnalysis(par_value);
                 break;
             }
@@ -592,15 +592,15 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
             {
                 // Start is read before end. Swapping these two reads would silently swap the
                 // schedule window.
-                int par_startSecondsAfterMidnight = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                int par_endSecondsAfterMidnight = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int par_startSecondsAfterMidnight = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                int par_endSecondsAfterMidnight = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 obj1.SetBackgroundWorkSchedule(par_startSecondsAfterMidnight, par_endSecondsAfterMidnight);
                 break;
             }
             
             case 29:
             {
-                bool par_enabled = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                bool par_enabled = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                 obj1.SetBackgroundWorkSchedulingDisabled(par_enabled);
                 break;
             }
@@ -609,12 +609,12 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
             {
                 // Like SetUpdateMode, this completes through the callback. A success reply carries
                 // no data.
-                string par_name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                string par_name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                 obj1.SetMachineName(par_name,
                     new Base.ResultCallback((Base.Result result) => {
                         if (result.IsSuccess)
                         {
-                            cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         }
                         else
                         {
@@ -626,7 +626,7 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
             
             default:
             {
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
             }
             
         } // end of switch
@@ -637,18 +637,18 @@ public class Eldelin_Broker_Api_Settings_Adapter : Eldelin.Broker.Remoting.IType
 /// Adapts RemoteImport. It has no serialized state and exists for its methods: Begin returns a
 /// token, and AddFile, Commit and Cancel take that token.
 /// </summary>
-public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_RemoteImport_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_RemoteImport_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_RemoteImport_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         this._cx = cx;
     }
     public object Create(long oid)
     {
-        return new Eldelin_Broker_Api_RemoteImport_Proxy(( Eldelin.Broker.Remoting.IRemotingContext)this._cx, oid);
+        return new Eldelin_Broker_Api_RemoteImport_Proxy(( Zalsabex.Broker.Remoting.IRemotingContext)this._cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_RemoteImport_Proxy obj1 = (Eldelin_Broker_Api_RemoteImport_Proxy) obj;
         obj1.Populate(props, initial, r, ref pos);
@@ -658,8 +658,8 @@ public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.I
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.RemoteImport obj1 = (Eldelin.Broker.Api.RemoteImport) obj;
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
+        Zalsabex.Broker.Api.RemoteImport obj1 = (Zalsabex.Broker.Api.RemoteImport) obj;
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, ( System.IO.Stream)stream);
     }
     public void Bind( object obj)
     {
@@ -669,7 +669,7 @@ public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.I
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.RemoteImport obj1 = (Eldelin.Broker.Api.RemoteImport) obj;
+        Zalsabex.Broker.Api.RemoteImport obj1 = (Zalsabex.Broker.Api.RemoteImport) obj;
         int mc = methodid;
         switch(mc)
         {
@@ -677,7 +677,7 @@ public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.I
             // later passed to AddFile, Commit and Cancel.
             case 17:
             {
-                System.Guid par_fullImport = Eldelin.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
+                System.Guid par_fullImport = Zalsabex.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
                 obj1.Begin(par_fullImport,
                     new Base.ResultCallback<System.Guid>((Base.Result<System.Guid> result) => {
                         if (((Base.Result)result).IsSuccess)
@@ -685,7 +685,7 @@ public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.I
                             // On success, the reply payload is exactly the serialized Guid.
                             using (var stream = new System.IO.MemoryStream())
                             { 
-                                Eldelin.Broker.Remoting.RemotingUtils.WriteGuid(result.Value, stream);
+                                Zalsabex.Broker.Remoting.RemotingUtils.WriteGuid(result.Value, stream);
                                 cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
                             }
                         }
@@ -703,22 +703,22 @@ public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.I
             {
                 // The token must be read before the byte array because that is the order the
                 // client wrote them. The file bytes are passed to AddFile as read.
-                System.Guid par_token = Eldelin.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
-                byte[] par_bytes = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(r, ref pos);
+                System.Guid par_token = Zalsabex.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
+                byte[] par_bytes = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(r, ref pos);
                 obj1.AddFile(par_token, par_bytes);
                 break;
             }
             
             case 19:
             {
-                System.Guid par_token = Eldelin.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
+                System.Guid par_token = Zalsabex.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
                 // Commit completes asynchronously. On success the client receives an empty payload
                 // once the server-side call reports back.
                 obj1.Commit(par_token,
                     new Base.ResultCallback((Base.Result result) => {
                         if (result.IsSuccess)
                         {
-                            cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+                            cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
                         }
                         else
                         {
@@ -731,14 +731,14 @@ public class Eldelin_Broker_Api_RemoteImport_Adapter : Eldelin.Broker.Remoting.I
             case 20:
             {
                 // Cancel takes only the token and does not invoke cb_result in this code.
-                System.Guid par_token = Eldelin.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
+                System.Guid par_token = Zalsabex.Broker.Remoting.RemotingUtils.ReadGuid(r, ref pos);
                 obj1.Cancel(par_token);
                 break;
             }
             
             default:
             {
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
             }
             
         } // end of switch

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -27,10 +27,10 @@ public class Eldelin_Broker_Api_Accounts_Adapter : ITypeAdapter
 
         public void Serialize(object obj, System.IO.Stream stream)
         {
-		var target = (Eldelin.Broker.Api.Accounts)obj;
+		var target = (Zalsabex.Broker.Api.Accounts)obj;
                 // Enums are written as their int value and skipped when equal to the enum's
                 // default, so the reader has to map a missing tag 1 or 3 to that default.
-                if (target.AccountStatus != default(Eldelin.Broker.Api.AccountStatus))
+                if (target.AccountStatus != default(Zalsabex.Broker.Api.AccountStatus))
                 {
                         RemotingUtils.WriteFlexInt(1, stream);
                         RemotingUtils.WriteInteger((int)target.AccountStatus, stream);
@@ -40,7 +40,7 @@ public class Eldelin_Broker_Api_Accounts_Adapter : ITypeAdapter
                         RemotingUtils.WriteFlexInt(2, stream);
                         _cx.PutObject(target.Account, stream, false);
                 }
-                if (target.MachineStatus != default(Eldelin.Broker.Api.MachineStatus))
+                if (target.MachineStatus != default(Zalsabex.Broker.Api.MachineStatus))
                 {
                         RemotingUtils.WriteFlexInt(3, stream);
                         RemotingUtils.WriteInteger((int)target.MachineStatus, stream);
@@ -73,7 +73,7 @@ public class Eldelin_Broker_Api_Accounts_Adapter : ITypeAdapter
 
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
         {
-                var target = (Eldelin.Broker.Api.Accounts)obj;
+                var target = (Zalsabex.Broker.Api.Accounts)obj;
                 switch (methodid)
                 {
                         case 51: // Eldelin.Broker.Api.Accounts.Login(System.String,System.String)

@@ -1,18 +1,18 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// The network-stall flag comes first as field 1, which moves the counts to 2 and 3 and the flags
 /// to 4 and 5.
 /// </summary>
-public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -21,7 +21,7 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Adapter : Eldelin
 	/// Values are written only when nonzero or true, followed by the 0 terminator.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.AdditionalImageRetrievalStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.AdditionalImageRetrievalStatus)obj;
 		// The stall flag is written only when true.
 		if (hobj.IsStalledOnNetwork) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -58,8 +58,8 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Adapter : Eldelin
 	/// This type has no callable methods, so every id throws.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.AdditionalImageRetrievalStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.AdditionalImageRetrievalStatus)obj;
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Remoting adapter for AirPlayAudioDevice. Its tag numbers are independent of the GALVELIN adapter's,
@@ -218,7 +218,7 @@ public class Eldelin_Broker_Api_AirPlayAudioDevice_Adapter: ITypeAdapter
 		}
 		default:
 			// An unknown id throws instead of leaving the caller without a reply.
-			throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+			throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
 		}
 	}
 }

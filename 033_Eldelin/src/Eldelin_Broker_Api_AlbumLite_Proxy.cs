@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Eldelin.Concurrency;
-using Eldelin.Broker;
+using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
 
@@ -14,7 +14,7 @@ using THIS_CLASS = Eldelin_Broker_Api_AlbumLite_Proxy;
 /// them through the explicit interface properties, each of which goes through the base class's
 /// Read.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Api_AlbumLite_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AlbumLite 
+public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Api_AlbumLite_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AlbumLite 
 {
    /// <summary>
    /// Remoting context used to resolve nested object references while decoding, and exposed through
@@ -41,27 +41,27 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    private bool _backing__Eldelin_Broker_Api_AlbumLite_isdownloadsupported;
    private bool _backing__Eldelin_Broker_Api_AlbumLite_isidentified;
    private string _backing__Eldelin_Broker_Api_AlbumLite_title;
-   private Eldelin.Broker.Api.LocalizedTextLookup _backing__Eldelin_Broker_Api_AlbumLite_localizedtitle;
+   private Zalsabex.Broker.Api.LocalizedTextLookup _backing__Eldelin_Broker_Api_AlbumLite_localizedtitle;
    private string _backing__Eldelin_Broker_Api_AlbumLite_filterkey;
    private string _backing__Eldelin_Broker_Api_AlbumLite_sortkey;
-   private Eldelin.Broker.Api.AlbumType _backing__Eldelin_Broker_Api_AlbumLite_type;
+   private Zalsabex.Broker.Api.AlbumType _backing__Eldelin_Broker_Api_AlbumLite_type;
    private int? _backing__Eldelin_Broker_Api_AlbumLite_rating;
-   private Eldelin.Broker.Api.ProfileData<int?> _backing__Eldelin_Broker_Api_AlbumLite_profilerating;
-   private Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_AlbumLite_image;
-   private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_AlbumLite_tags;
+   private Zalsabex.Broker.Api.ProfileData<int?> _backing__Eldelin_Broker_Api_AlbumLite_profilerating;
+   private Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_AlbumLite_image;
+   private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_AlbumLite_tags;
    private string _backing__Eldelin_Broker_Api_AlbumLite_performedby;
-   private Eldelin.Broker.Api.LocalizedTextLookup _backing__Eldelin_Broker_Api_AlbumLite_localizedperformedby;
+   private Zalsabex.Broker.Api.LocalizedTextLookup _backing__Eldelin_Broker_Api_AlbumLite_localizedperformedby;
    private string _backing__Eldelin_Broker_Api_AlbumLite_performedbyfilterkey;
    private string _backing__Eldelin_Broker_Api_AlbumLite_performedbysortkey;
    private string _backing__Eldelin_Broker_Api_AlbumLite_lastfirstperformedbysortkey;
    private long? _backing__Eldelin_Broker_Api_AlbumLite_libraryalbumid;
-   private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_AlbumLite_mainperformers;
+   private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_AlbumLite_mainperformers;
    private bool _backing__Eldelin_Broker_Api_AlbumLite_isvariousartists;
    private double? _backing__Eldelin_Broker_Api_AlbumLite_loudnessrange;
    private double? _backing__Eldelin_Broker_Api_AlbumLite_popularity;
-   private Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_AlbumLite_genres;
-   private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GenreLite> _backing__Eldelin_Broker_Api_AlbumLite_genreobjects;
-   private Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_AlbumLite_labels;
+   private Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_AlbumLite_genres;
+   private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GenreLite> _backing__Eldelin_Broker_Api_AlbumLite_genreobjects;
+   private Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_AlbumLite_labels;
    private bool _backing__Eldelin_Broker_Api_AlbumLite_ispick;
    private Zalsabex.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_AlbumLite_isfavorite;
    private Zalsabex.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_AlbumLite_isbanned;
@@ -80,13 +80,13 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    private bool _backing__Eldelin_Broker_Api_AlbumLite_islive;
    private bool _backing__Eldelin_Broker_Api_AlbumLite_iscompilation;
    private bool _backing__Eldelin_Broker_Api_AlbumLite_isbootleg;
-   private Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_AlbumLite_playinfo;
-   private Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated;
-   private Eldelin.Broker.Api.AlbumFormat _backing__Eldelin_Broker_Api_AlbumLite_albumformat;
+   private Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_AlbumLite_playinfo;
+   private Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated;
+   private Zalsabex.Broker.Api.AlbumFormat _backing__Eldelin_Broker_Api_AlbumLite_albumformat;
    private string _backing__Eldelin_Broker_Api_AlbumLite_version;
    private long _backing__Eldelin_Broker_Api_AlbumBase_albumid;
-   private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_AlbumBase_broker;
-   private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AlbumBase_source;
+   private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_AlbumBase_broker;
+   private Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AlbumBase_source;
    /// <summary>
    /// Only fills the identity fields. The album data stays at its defaults until the first Populate
    /// call.
@@ -120,7 +120,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    {
       _backing__Eldelin_Broker_Api_AlbumLite_roonalbumid = default(long?);
       _backing__Eldelin_Broker_Api_AlbumLite_roonreleaseid = default(long?);
-      _backing__Eldelin_Broker_Api_AlbumLite_contentsource = default(Eldelin.Broker.Api.MediaSource);
+      _backing__Eldelin_Broker_Api_AlbumLite_contentsource = default(Zalsabex.Broker.Api.MediaSource);
       _backing__Eldelin_Broker_Api_AlbumLite_showperformancedate = null;
       _backing__Eldelin_Broker_Api_AlbumLite_showvenuename = null;
       _backing__Eldelin_Broker_Api_AlbumLite_showvenuecity = null;
@@ -135,7 +135,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
       _backing__Eldelin_Broker_Api_AlbumLite_localizedtitle = null;
       _backing__Eldelin_Broker_Api_AlbumLite_filterkey = null;
       _backing__Eldelin_Broker_Api_AlbumLite_sortkey = null;
-      _backing__Eldelin_Broker_Api_AlbumLite_type = default(Eldelin.Broker.Api.AlbumType);
+      _backing__Eldelin_Broker_Api_AlbumLite_type = default(Zalsabex.Broker.Api.AlbumType);
       _backing__Eldelin_Broker_Api_AlbumLite_rating = default(int?);
       _backing__Eldelin_Broker_Api_AlbumLite_profilerating = null;
       _backing__Eldelin_Broker_Api_AlbumLite_image = null;
@@ -177,7 +177,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
       _backing__Eldelin_Broker_Api_AlbumLite_version = null;
       _backing__Eldelin_Broker_Api_AlbumBase_albumid = 0L;
       _backing__Eldelin_Broker_Api_AlbumBase_broker = null;
-      _backing__Eldelin_Broker_Api_AlbumBase_source = default(Eldelin.Broker.Api.MediaSource);
+      _backing__Eldelin_Broker_Api_AlbumBase_source = default(Zalsabex.Broker.Api.MediaSource);
    }
 
       /// <summary>
@@ -205,35 +205,35 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
            // differ.
            switch (p.LocalId)
            {
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ZalsabexAlbumId:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ZalsabexAlbumId:
                    _backing__Eldelin_Broker_Api_AlbumLite_roonalbumid = RemotingUtils.ReadOptionalLong(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ZalsabexReleaseId:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ZalsabexReleaseId:
                    _backing__Eldelin_Broker_Api_AlbumLite_roonreleaseid = RemotingUtils.ReadOptionalLong(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ContentSource:
-                   _backing__Eldelin_Broker_Api_AlbumLite_contentsource = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ContentSource:
+                   _backing__Eldelin_Broker_Api_AlbumLite_contentsource = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowPerformanceDate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ShowPerformanceDate:
                    // The integer read here is discarded. It still has to be consumed so that pos
                    // sits at the start of the custom NullDate encoding. The same pattern appears
                    // in every custom-value case below.
                    RemotingUtils.ReadInteger(r, ref pos);
                    _backing__Eldelin_Broker_Api_AlbumLite_showperformancedate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowVenueName:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ShowVenueName:
                    _backing__Eldelin_Broker_Api_AlbumLite_showvenuename = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowVenueCity:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ShowVenueCity:
                    _backing__Eldelin_Broker_Api_AlbumLite_showvenuecity = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowVenueState:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ShowVenueState:
                    _backing__Eldelin_Broker_Api_AlbumLite_showvenuestate = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowVenueCountry:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ShowVenueCountry:
                    _backing__Eldelin_Broker_Api_AlbumLite_showvenuecountry = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ShowNotes:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ShowNotes:
                    // The first integer is discarded to keep the stream aligned. The second integer
                    // is the element count.
                    RemotingUtils.ReadInteger(r, ref pos);
@@ -252,178 +252,178 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
                        _backing__Eldelin_Broker_Api_AlbumLite_shownotes.Add(note);
                    }
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.HasShowData:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.HasShowData:
                    _backing__Eldelin_Broker_Api_AlbumLite_hasshowdata = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.HasVenueData:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.HasVenueData:
                    _backing__Eldelin_Broker_Api_AlbumLite_hasvenuedata = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsDownloadSupported:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsDownloadSupported:
                    _backing__Eldelin_Broker_Api_AlbumLite_isdownloadsupported = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsIdentified:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsIdentified:
                    _backing__Eldelin_Broker_Api_AlbumLite_isidentified = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Title:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Title:
                    _backing__Eldelin_Broker_Api_AlbumLite_title = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.LocalizedTitle:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.LocalizedTitle:
                    // Nested objects are resolved through the context, and the result is cast to
                    // the expected type. An object of a different type throws InvalidCastException.
-                   _backing__Eldelin_Broker_Api_AlbumLite_localizedtitle = (Eldelin.Broker.Api.LocalizedTextLookup)_cx.GetObject(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_localizedtitle = (Zalsabex.Broker.Api.LocalizedTextLookup)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.FilterKey:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.FilterKey:
                    _backing__Eldelin_Broker_Api_AlbumLite_filterkey = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.SortKey:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.SortKey:
                    _backing__Eldelin_Broker_Api_AlbumLite_sortkey = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Type:
-                   _backing__Eldelin_Broker_Api_AlbumLite_type = (Eldelin.Broker.Api.AlbumType)RemotingUtils.ReadInteger(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Type:
+                   _backing__Eldelin_Broker_Api_AlbumLite_type = (Zalsabex.Broker.Api.AlbumType)RemotingUtils.ReadInteger(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Rating:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Rating:
                    _backing__Eldelin_Broker_Api_AlbumLite_rating = RemotingUtils.ReadOptionalInteger(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ProfileRating:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ProfileRating:
                    // As with the dates, the leading integer is read only so that pos lands on the
                    // custom value's own encoding.
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_profilerating = ((ICustomValue<Eldelin.Broker.Api.ProfileData<int?>>)CustomValues.Eldelin_Broker_Api_ProfileData_nullint).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_profilerating = ((ICustomValue<Zalsabex.Broker.Api.ProfileData<int?>>)CustomValues.Eldelin_Broker_Api_ProfileData_nullint).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Image:
-                   _backing__Eldelin_Broker_Api_AlbumLite_image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Image:
+                   _backing__Eldelin_Broker_Api_AlbumLite_image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Tags:
-                   _backing__Eldelin_Broker_Api_AlbumLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Tags:
+                   _backing__Eldelin_Broker_Api_AlbumLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.PerformedBy:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.PerformedBy:
                    _backing__Eldelin_Broker_Api_AlbumLite_performedby = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.LocalizedPerformedBy:
-                   _backing__Eldelin_Broker_Api_AlbumLite_localizedperformedby = (Eldelin.Broker.Api.LocalizedTextLookup)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.LocalizedPerformedBy:
+                   _backing__Eldelin_Broker_Api_AlbumLite_localizedperformedby = (Zalsabex.Broker.Api.LocalizedTextLookup)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.PerformedByFilterKey:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.PerformedByFilterKey:
                    _backing__Eldelin_Broker_Api_AlbumLite_performedbyfilterkey = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.PerformedBySortKey:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.PerformedBySortKey:
                    _backing__Eldelin_Broker_Api_AlbumLite_performedbysortkey = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.LastFirstPerformedBySortKey:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.LastFirstPerformedBySortKey:
                    _backing__Eldelin_Broker_Api_AlbumLite_lastfirstperformedbysortkey = RemotingUtils.ReadString(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.LibraryAlbumId:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.LibraryAlbumId:
                    _backing__Eldelin_Broker_Api_AlbumLite_libraryalbumid = RemotingUtils.ReadOptionalLong(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.MainPerformers:
-                   _backing__Eldelin_Broker_Api_AlbumLite_mainperformers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.MainPerformers:
+                   _backing__Eldelin_Broker_Api_AlbumLite_mainperformers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsVariousArtists:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsVariousArtists:
                    _backing__Eldelin_Broker_Api_AlbumLite_isvariousartists = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.LoudnessRange:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.LoudnessRange:
                    _backing__Eldelin_Broker_Api_AlbumLite_loudnessrange = RemotingUtils.ReadOptionalDouble(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Popularity:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Popularity:
                    _backing__Eldelin_Broker_Api_AlbumLite_popularity = RemotingUtils.ReadOptionalDouble(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Genres:
-                   _backing__Eldelin_Broker_Api_AlbumLite_genres = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Genres:
+                   _backing__Eldelin_Broker_Api_AlbumLite_genres = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.GenreObjects:
-                   _backing__Eldelin_Broker_Api_AlbumLite_genreobjects = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.GenreObjects:
+                   _backing__Eldelin_Broker_Api_AlbumLite_genreobjects = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GenreLite>)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Labels:
-                   _backing__Eldelin_Broker_Api_AlbumLite_labels = (Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Labels:
+                   _backing__Eldelin_Broker_Api_AlbumLite_labels = (Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsPick:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsPick:
                    _backing__Eldelin_Broker_Api_AlbumLite_ispick = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsFavorite:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsFavorite:
                    // Each per-profile flag has the same layout: a discarded integer followed by
                    // the profile-data custom value.
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_isfavorite = ((ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_isfavorite = ((ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsBanned:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsBanned:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_isbanned = ((ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_isbanned = ((ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsListenLater:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsListenLater:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_islistenlater = ((ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_islistenlater = ((ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.OriginalReleaseDate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.OriginalReleaseDate:
                    RemotingUtils.ReadInteger(r, ref pos);
                    _backing__Eldelin_Broker_Api_AlbumLite_originalreleasedate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ReleaseDate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ReleaseDate:
                    RemotingUtils.ReadInteger(r, ref pos);
                    _backing__Eldelin_Broker_Api_AlbumLite_releasedate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.RecordingStartDate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.RecordingStartDate:
                    RemotingUtils.ReadInteger(r, ref pos);
                    _backing__Eldelin_Broker_Api_AlbumLite_recordingstartdate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.RecordingEndDate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.RecordingEndDate:
                    RemotingUtils.ReadInteger(r, ref pos);
                    _backing__Eldelin_Broker_Api_AlbumLite_recordingenddate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ImportDate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ImportDate:
                    _backing__Eldelin_Broker_Api_AlbumLite_importdate = RemotingUtils.ReadOptionalDateTime(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.MaxMediaNumber:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.MaxMediaNumber:
                    _backing__Eldelin_Broker_Api_AlbumLite_maxmedianumber = RemotingUtils.ReadOptionalInteger(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.MediaCount:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.MediaCount:
                    _backing__Eldelin_Broker_Api_AlbumLite_mediacount = RemotingUtils.ReadOptionalInteger(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.ContainsExplicitContent:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.ContainsExplicitContent:
                    _backing__Eldelin_Broker_Api_AlbumLite_containsexplicitcontent = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsExportSupported:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsExportSupported:
                    _backing__Eldelin_Broker_Api_AlbumLite_isexportsupported = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsDuplicate:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsDuplicate:
                    _backing__Eldelin_Broker_Api_AlbumLite_isduplicate = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsHidden:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsHidden:
                    _backing__Eldelin_Broker_Api_AlbumLite_ishidden = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsLive:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsLive:
                    _backing__Eldelin_Broker_Api_AlbumLite_islive = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsCompilation:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsCompilation:
                    _backing__Eldelin_Broker_Api_AlbumLite_iscompilation = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.IsBootleg:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.IsBootleg:
                    _backing__Eldelin_Broker_Api_AlbumLite_isbootleg = RemotingUtils.ReadBoolean(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.PlayInfo:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.PlayInfo:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_playinfo = ((ICustomValue<Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_playinfo = ((ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.PlayInfoAggregated:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.PlayInfoAggregated:
                    RemotingUtils.ReadInteger(r, ref pos);
-                   _backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated = ((ICustomValue<Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
+                   _backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated = ((ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.AlbumFormat:
-                   _backing__Eldelin_Broker_Api_AlbumLite_albumformat = (Eldelin.Broker.Api.AlbumFormat)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.AlbumFormat:
+                   _backing__Eldelin_Broker_Api_AlbumLite_albumformat = (Zalsabex.Broker.Api.AlbumFormat)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumLite.Property.Version:
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Version:
                    _backing__Eldelin_Broker_Api_AlbumLite_version = RemotingUtils.ReadString(r, ref pos);
                    break;
                // The AlbumBase ids share the same switch as the AlbumLite ids. This relies on
                // their LocalId values not overlapping.
-               case (int)Eldelin.Broker.Api.AlbumBase.Property.AlbumId:
+               case (int)Zalsabex.Broker.Api.AlbumBase.Property.AlbumId:
                    // Unlike the optional ids above, this is read as a plain long, and after Reset
                    // it falls back to 0.
                    _backing__Eldelin_Broker_Api_AlbumBase_albumid = RemotingUtils.ReadLong(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumBase.Property.Broker:
-                   _backing__Eldelin_Broker_Api_AlbumBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumBase.Property.Broker:
+                   _backing__Eldelin_Broker_Api_AlbumBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                    break;
-               case (int)Eldelin.Broker.Api.AlbumBase.Property.Source:
-                   _backing__Eldelin_Broker_Api_AlbumBase_source = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+               case (int)Zalsabex.Broker.Api.AlbumBase.Property.Source:
+                   _backing__Eldelin_Broker_Api_AlbumBase_source = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                    break;
                // Properties this proxy does not store are skipped through their mapping, which
                // keeps pos aligned for the ids that follow.
@@ -436,7 +436,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
        // after every field has been assigned.
        if (!initial)
        {
-          FireEvent<Action<Eldelin.Broker.Api.AlbumLite>>(Eldelin_Broker_Api_AlbumLite_ChangedEvent, (h) => h(this));  
+          FireEvent<Action<Zalsabex.Broker.Api.AlbumLite>>(Eldelin_Broker_Api_AlbumLite_ChangedEvent, (h) => h(this));  
        }
    }
 
@@ -457,16 +457,16 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    /// Handlers are registered against the static event key through the base class rather than
    /// through a delegate field on this object.
    /// </summary>
-   event Action<Eldelin.Broker.Api.AlbumLite> Eldelin.Broker.Api.AlbumLite.Changed {
-      add { AddHandler<Action<Eldelin.Broker.Api.AlbumLite>>(Eldelin_Broker_Api_AlbumLite_ChangedEvent,value); }
-      remove { RemoveHandler<Action<Eldelin.Broker.Api.AlbumLite>>(Eldelin_Broker_Api_AlbumLite_ChangedEvent,value); }
+   event Action<Zalsabex.Broker.Api.AlbumLite> Zalsabex.Broker.Api.AlbumLite.Changed {
+      add { AddHandler<Action<Zalsabex.Broker.Api.AlbumLite>>(Eldelin_Broker_Api_AlbumLite_ChangedEvent,value); }
+      remove { RemoveHandler<Action<Zalsabex.Broker.Api.AlbumLite>>(Eldelin_Broker_Api_AlbumLite_ChangedEvent,value); }
    }
 
    /// <summary>
    /// Calls that return values are rejected with a RemotingException every time. Only the
    /// asynchronous form with result callbacks is supported.
    /// </summary>
-   bool Eldelin.Broker.Api.ListenLaterLite.GetIsListenLater(System.Guid profileid)
+   bool Zalsabex.Broker.Api.ListenLaterLite.GetIsListenLater(System.Guid profileid)
    {
      throw new RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
    }
@@ -541,6 +541,6 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    /// The key is static and shared by all instances of this proxy. Handlers are still added and
    /// fired per object through AddHandler and FireEvent.
    /// </summary>
-   static Event<Action< Eldelin.Broker.Api.AlbumLite> > Eldelin_Broker_Api_AlbumLite_ChangedEvent = new Event<Action<Eldelin.Broker.Api.AlbumLite>>();
-   void Eldelin_Broker_Api_AlbumLite_ChangedEvent_Invoker(Action< Eldelin.Broker.Api.AlbumLite> h) { h(this); }
+   static Event<Action< Zalsabex.Broker.Api.AlbumLite> > Eldelin_Broker_Api_AlbumLite_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.AlbumLite>>();
+   void Eldelin_Broker_Api_AlbumLite_ChangedEvent_Invoker(Action< Zalsabex.Broker.Api.AlbumLite> h) { h(this); }
 }

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using Eldelin;
 using Eldelin.Adbg;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
@@ -41,9 +41,9 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     private int _backing__Eldelin_Broker_Api_AlbumQueryInfo_nothaspdfcount;
     private DataList<HistogramItem<double>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_loudnessrange;
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_ratings;
-    private DataList<HistogramItem<Eldelin.Broker.Api.AlbumType>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_types;
-    private DataList<HistogramItem<Eldelin.Broker.Api.Location>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_locations;
-    private DataList<HistogramItem<Eldelin.Broker.Api.ImageSize>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_mainimagesizes;
+    private DataList<HistogramItem<Zalsabex.Broker.Api.AlbumType>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_types;
+    private DataList<HistogramItem<Zalsabex.Broker.Api.Location>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_locations;
+    private DataList<HistogramItem<Zalsabex.Broker.Api.ImageSize>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_mainimagesizes;
     private DataList<HistogramItem<GenreLite>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_allgenres;
     private DataList<HistogramItem<GenreLite>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_toplevelgenres;
     private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_mediacount;
@@ -238,13 +238,13 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_ratings = (DataList<HistogramItem<int>>)_cx.GetObject(r, ref pos);
                     break;
                 case 21:
-                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_types = (DataList<HistogramItem<Eldelin.Broker.Api.AlbumType>>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_types = (DataList<HistogramItem<Zalsabex.Broker.Api.AlbumType>>)_cx.GetObject(r, ref pos);
                     break;
                 case 22:
-                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_locations = (DataList<HistogramItem<Eldelin.Broker.Api.Location>>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_locations = (DataList<HistogramItem<Zalsabex.Broker.Api.Location>>)_cx.GetObject(r, ref pos);
                     break;
                 case 23:
-                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_mainimagesizes = (DataList<HistogramItem<Eldelin.Broker.Api.ImageSize>>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_mainimagesizes = (DataList<HistogramItem<Zalsabex.Broker.Api.ImageSize>>)_cx.GetObject(r, ref pos);
                     break;
                 case 24:
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_allgenres = (DataList<HistogramItem<GenreLite>>)_cx.GetObject(r, ref pos);
@@ -268,7 +268,7 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate = (DataList<HistogramItem<Zalsabex.NullDate>>)_cx.GetObject(r, ref pos);
                     break;
                 case 31:
-                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_fileformat = (DataList<HistogramItem<Eldelin.Broker.Api.FileFormat>>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_fileformat = (DataList<HistogramItem<Zalsabex.Broker.Api.FileFormat>>)_cx.GetObject(r, ref pos);
                     break;
                 case 32:
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_samplerate = (DataList<HistogramItem<int>>)_cx.GetObject(r, ref pos);
@@ -674,15 +674,15 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_ratings); }
     }
-    DataList<HistogramItem<Eldelin.Broker.Api.AlbumType>> AlbumQueryInfo.Types
+    DataList<HistogramItem<Zalsabex.Broker.Api.AlbumType>> AlbumQueryInfo.Types
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_types); }
     }
-    DataList<HistogramItem<Eldelin.Broker.Api.Location>> AlbumQueryInfo.Locations
+    DataList<HistogramItem<Zalsabex.Broker.Api.Location>> AlbumQueryInfo.Locations
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_locations); }
     }
-    DataList<HistogramItem<Eldelin.Broker.Api.ImageSize>> AlbumQueryInfo.MainImageSizes
+    DataList<HistogramItem<Zalsabex.Broker.Api.ImageSize>> AlbumQueryInfo.MainImageSizes
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_mainimagesizes); }
     }
@@ -714,7 +714,7 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_playdate); }
     }
-    DataList<HistogramItem<Eldelin.Broker.Api.FileFormat>> AlbumQueryInfo.FileFormat
+    DataList<HistogramItem<Zalsabex.Broker.Api.FileFormat>> AlbumQueryInfo.FileFormat
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_fileformat); }
     }

@@ -3,11 +3,11 @@ using System.IO;
 using System.Security;
 
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
-using AlbumLite = Eldelin.Broker.Api.AlbumLite;
-using AlbumBase = Eldelin.Broker.Api.AlbumBase;
+using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
+using AlbumBase = Zalsabex.Broker.Api.AlbumBase;
 
 public class Eldelin_Broker_Api_Album_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;
@@ -491,9 +491,9 @@ public class Eldelin_Broker_Api_Album_Adapter : ITypeAdapter {
         switch(methodid) {
         case 780: {
             var a0 = RemotingUtils.ReadSooid(r, ref pos);
-            var a1 = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
-            var a2 = (Eldelin.Broker.Api.GetAlbumsMode)RemotingUtils.ReadInteger(r, ref pos);
-            var a3 = (Eldelin.Broker.Api.PerformerAlbumQueryCriteria)_cx.GetObject(r, ref pos);
+            var a1 = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+            var a2 = (Zalsabex.Broker.Api.GetAlbumsMode)RemotingUtils.ReadInteger(r, ref pos);
+            var a3 = (Zalsabex.Broker.Api.PerformerAlbumQueryCriteria)_cx.GetObject(r, ref pos);
             // The result arrives through a callback and may come later. On success the value is
             // serialized, and on failure the error is passed on unchanged, so cb_result is called
             // exactly once in either case.
@@ -511,7 +511,7 @@ public class Eldelin_Broker_Api_Album_Adapter : ITypeAdapter {
             break;
         }
         case 781: {
-            var a0 = (Eldelin.Broker.Api.GetWorkCountsMode)RemotingUtils.ReadInteger(r, ref pos);
+            var a0 = (Zalsabex.Broker.Api.GetWorkCountsMode)RemotingUtils.ReadInteger(r, ref pos);
             var a1 = RemotingUtils.ReadBoolean(r, ref pos);
             o.GetWorkCounts(a0, a1, result => {
                 if (result.IsSuccess) {
@@ -539,7 +539,7 @@ public class Eldelin_Broker_Api_Album_Adapter : ITypeAdapter {
         default:
             // An id not in this list is reported to the caller as a missing method rather than
             // ignored.
-            throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,17 +1,17 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// The analysis status uses the same four numbered fields as the other progress statuses.
 /// </summary>
-public class Eldelin_Broker_Api_AudioAnalysisStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_AudioAnalysisStatus_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_AudioAnalysisStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_AudioAnalysisStatus_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_AudioAnalysisStatus_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_AudioAnalysisStatus_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -20,7 +20,7 @@ public class Eldelin_Broker_Api_AudioAnalysisStatus_Adapter : Eldelin.Broker.Rem
 	/// Values that equal their defaults are skipped. Changing a field number breaks older readers.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.AudioAnalysisStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.AudioAnalysisStatus)obj;
 		if (hobj.TotalItems != 0) {
 			RemotingUtils.WriteFlexInt(1, stream);
 			RemotingUtils.WriteInteger(hobj.TotalItems, stream);
@@ -51,8 +51,8 @@ public class Eldelin_Broker_Api_AudioAnalysisStatus_Adapter : Eldelin.Broker.Rem
 	/// There are no callable methods, so every method id ends in the exception.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.AudioAnalysisStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.AudioAnalysisStatus)obj;
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

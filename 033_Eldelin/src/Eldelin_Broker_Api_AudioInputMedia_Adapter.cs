@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.AudioInputMedia o = (Eldelin.Broker.Api.AudioInputMedia)obj;
+        Zalsabex.Broker.Api.AudioInputMedia o = (Zalsabex.Broker.Api.AudioInputMedia)obj;
         // Strings are written only when non-null; an empty string is still sent, so only null
         // leaves a tag out.
         if (o.DisplayName != null)
@@ -92,12 +92,12 @@ public class Eldelin_Broker_Api_AudioInputMedia_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.AudioInputMedia o = (Eldelin.Broker.Api.AudioInputMedia)obj;
+        Zalsabex.Broker.Api.AudioInputMedia o = (Zalsabex.Broker.Api.AudioInputMedia)obj;
         switch (methodid)
         {
             default:
                 // This type defines no method ids, so every call is rejected.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.ChannelMedia o = (Eldelin.Broker.Api.ChannelMedia)obj;
+        Zalsabex.Broker.Api.ChannelMedia o = (Zalsabex.Broker.Api.ChannelMedia)obj;
         if (o.Channel != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -48,11 +48,11 @@ public class Eldelin_Broker_Api_ChannelMedia_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.ChannelMedia o = (Eldelin.Broker.Api.ChannelMedia)obj;
+        Zalsabex.Broker.Api.ChannelMedia o = (Zalsabex.Broker.Api.ChannelMedia)obj;
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

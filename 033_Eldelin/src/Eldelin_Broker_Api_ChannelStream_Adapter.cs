@@ -3,8 +3,8 @@ using System.IO;
 using Base;
 using Base;
 using Eldelin;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using MusicDb;
 using Zalsabex.Broker.Remoting;
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_ChannelStream_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var src = (Eldelin.Broker.Api.ChannelStream)obj;
+        var src = (Zalsabex.Broker.Api.ChannelStream)obj;
 
         // A default StreamId, null strings and false flags are left out, so a reader treats
         // missing numbers as those defaults.
@@ -62,12 +62,12 @@ public class Eldelin_Broker_Api_ChannelStream_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var o = (Eldelin.Broker.Api.ChannelStream)obj;
+        var o = (Zalsabex.Broker.Api.ChannelStream)obj;
 
         switch (methodid)
         {
             // no interface methods
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

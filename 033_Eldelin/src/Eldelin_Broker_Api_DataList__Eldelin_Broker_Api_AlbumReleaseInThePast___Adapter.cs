@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of AlbumReleaseInThePast. The wire form is a count and then each release as
 /// a context object, in enumeration order.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePast___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePa
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.AlbumReleaseInThePast> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.AlbumReleaseInThePast>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.AlbumReleaseInThePast> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.AlbumReleaseInThePast>)obj;
         // Putting the count first lets the reader know the list length up front. An empty list
         // writes just a zero.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.AlbumReleaseInThePast sobj in h)
+        foreach (Zalsabex.Broker.Api.AlbumReleaseInThePast sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -32,6 +32,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumReleaseInThePa
     {
         // This list supports no remote methods, so the requested id is reported in the thrown
         // exception.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

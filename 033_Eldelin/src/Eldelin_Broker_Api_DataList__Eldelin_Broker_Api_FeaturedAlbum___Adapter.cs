@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of FeaturedAlbum. Populate fills the proxy from the received bytes, and
 /// Serialize sends a count and then each album.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Ada
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedAlbum> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.FeaturedAlbum>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedAlbum> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.FeaturedAlbum>)obj;
         // Every album written below is counted here, so the two must match for the reader to stay
         // aligned.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.FeaturedAlbum sobj in h)
+        foreach (Zalsabex.Broker.Api.FeaturedAlbum sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -33,6 +33,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedAlbum___Ada
     /// </summary>
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Adapter : ITypeAdapter
 {
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Ada
 
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.FeaturedLabel> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.FeaturedLabel>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedLabel> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedLabel>)obj;
         // The count is written before the items so the reader knows how many to read; an empty
         // list writes only a zero count.
         RemotingUtils.WriteInteger(h.Count, stream);
@@ -52,6 +52,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedLabel___Ada
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
         // This list type exposes no remote methods, so every method id is rejected.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 

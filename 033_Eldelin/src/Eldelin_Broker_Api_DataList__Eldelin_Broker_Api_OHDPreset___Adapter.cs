@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of OHDPreset. Population goes through its proxy, and serialization writes a
 /// count and then each preset.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDPreset> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDPreset>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.OHDPreset> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.OHDPreset>)obj;
         // The number of PutObject writes below must equal this count, or the reader will lose its
         // place in the stream.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.OHDPreset sobj in h)
+        foreach (Zalsabex.Broker.Api.OHDPreset sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -33,6 +33,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDPreset___Adapter
     /// </summary>
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 
@@ -7,10 +7,10 @@ using System.IO;
 /// Adapter for DataList of OHDProduct. It serializes as a count and then the products, one context
 /// object write each.
 /// </summary>
-public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
     private readonly IRemotingContext _cx;
-    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+    public Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
     public Object Create(long oid) { return new Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, Object obj, bool initial, byte[] r, ref int pos)
     {
@@ -19,11 +19,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Adapte
     }
     public void Serialize(Object obj, Stream stream)
     {
-        Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDProduct> h = (Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.OHDProduct>)obj;
+        Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.OHDProduct> h = (Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.OHDProduct>)obj;
         // Writing the count first lets the reader size the list before any product arrives. An
         // empty list writes only zero.
         RemotingUtils.WriteInteger(h.Count, stream);
-        foreach (Eldelin.Broker.Api.OHDProduct sobj in h)
+        foreach (Zalsabex.Broker.Api.OHDProduct sobj in h)
             _cx.PutObject(sobj, stream, false);
     }
     public void Bind(Object obj) { }
@@ -31,6 +31,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_OHDProduct___Adapte
     public void Call(Object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
         // Remote calls are unsupported, and the unknown id is included in the message.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

@@ -2,9 +2,9 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter between DigitalVolumeSignalPathElement and its remoting proxy; it exposes no callable
@@ -72,7 +72,7 @@ public class Eldelin_Broker_Api_DigitalVolumeSignalPathElement_Adapter : ITypeAd
 		{
 		default:
 			// Every method id is rejected because this type has no remote methods.
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapts the cloud-storage sign-in object for remoting: proxies on one side, property
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_Dropbox_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var typedObj = (Eldelin.Broker.Api.Dropbox)obj;
+        var typedObj = (Zalsabex.Broker.Api.Dropbox)obj;
         // Properties are written as tag/value pairs and skipped when at their default (zero
         // status, null strings), so a reader must treat a missing tag as the default.
         if ((Int32)typedObj.LoginStatus != (Int32)0) {
@@ -59,7 +59,7 @@ public class Eldelin_Broker_Api_Dropbox_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var typedObj = (Eldelin.Broker.Api.Dropbox)obj;
+        var typedObj = (Zalsabex.Broker.Api.Dropbox)obj;
         // Method ids are part of the wire format shared with clients; renumbering breaks existing
         // callers.
         switch (methodid) {
@@ -105,7 +105,7 @@ public class Eldelin_Broker_Api_Dropbox_Adapter : ITypeAdapter
             }
             default: {
                 // Unknown ids throw synchronously instead of reporting through cb_result.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
             }
         }
     }

@@ -1,19 +1,19 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 using System.Linq;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Collections;
 
 /// <summary>
 /// Adapter for EditOptionalRefInfo of YearRange: range values are written through a custom value
 /// codec inside a length prefix, and the other fields are plain booleans.
 /// </summary>
-public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -21,13 +21,13 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_YearRange___Adapter
     {
         return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange>();
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange> target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.YearRange>)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
-            Eldelin.Broker.Remoting.PropertyMapping prop = props[id];
+            Zalsabex.Broker.Remoting.PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1:

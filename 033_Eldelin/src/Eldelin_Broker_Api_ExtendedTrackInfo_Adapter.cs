@@ -1,6 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for ExtendedTrackInfo. It serializes up to 22 tagged fields and exposes no remote
@@ -177,7 +177,7 @@ public class Eldelin_Broker_Api_ExtendedTrackInfo_Adapter : ITypeAdapter
     switch(methodid)
     {
       default:
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

@@ -1,15 +1,15 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Adapter that writes a history query to the remote side and serves its remote calls; the only
 /// remotely callable method is Dispose.
 /// </summary>
-public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-  public Eldelin_Broker_Api_HistoryQueryInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+  public Eldelin_Broker_Api_HistoryQueryInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
   {
     _cx = cx;
   }
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : Eldelin.Broker.Remoti
     return new Eldelin_Broker_Api_HistoryQueryInfo_Proxy(_cx, oid);
   }
 
-  public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+  public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
   {
     Eldelin_Broker_Api_HistoryQueryInfo_Proxy instance = (Eldelin_Broker_Api_HistoryQueryInfo_Proxy)obj;
     instance.Populate(props, initial, r, ref pos);
@@ -27,17 +27,17 @@ public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : Eldelin.Broker.Remoti
 
   public void Serialize(object obj, System.IO.Stream stream)
   {
-    Eldelin.Broker.Api.HistoryQueryInfo instance = (Eldelin.Broker.Api.HistoryQueryInfo)obj;
+    Zalsabex.Broker.Api.HistoryQueryInfo instance = (Zalsabex.Broker.Api.HistoryQueryInfo)obj;
     // Each non-null property goes out as its field number followed by the value; null properties
     // are skipped entirely, so the reader must treat a missing field as unset.
     if (instance.PlayDate != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
       _cx.PutObject(instance.PlayDate, stream, false);
     }
     // A zero field number ends the property list, which is why no property may use 0 as its
     // number.
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
   }
 
   public void Bind(object obj)
@@ -52,7 +52,7 @@ public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : Eldelin.Broker.Remoti
   {
     string methodname = methodid.ToString();
 
-    Eldelin.Broker.Api.HistoryQueryInfo proxy = (Eldelin.Broker.Api.HistoryQueryInfo)obj;
+    Zalsabex.Broker.Api.HistoryQueryInfo proxy = (Zalsabex.Broker.Api.HistoryQueryInfo)obj;
 
     switch (methodid)
     {
@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_HistoryQueryInfo_Adapter : Eldelin.Broker.Remoti
       case 983: { ((IDisposable)proxy).Dispose();  return; }
       // Any id other than 983 is rejected here, so an id that is unknown on this side fails
       // instead of being ignored.
-      default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodname);
+      default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodname);
     }
   }
 }

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_ImageFeatures_Adapter : ITypeAdapter
 
         public void Serialize(object obj, System.IO.Stream stream)
         {
-		var target = (Eldelin.Broker.Api.ImageFeatures)obj;
+		var target = (Zalsabex.Broker.Api.ImageFeatures)obj;
                 if (target.Faces != null)
                 {
                         RemotingUtils.WriteFlexInt(1, stream);
@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_ImageFeatures_Adapter : ITypeAdapter
 				// Each Rect gets its own length prefix as well, so one item can be skipped without
 				// knowing the custom value's encoding.
 				int _lp = RemotingUtils.BeginLengthPrefix(stream);
-				{ ((ICustomValue<Eldelin.Broker.Api.Rect>)CustomValues.Eldelin_Broker_Api_Rect_CustomValue).WriteTo(_i, stream); }
+				{ ((ICustomValue<Zalsabex.Broker.Api.Rect>)CustomValues.Eldelin_Broker_Api_Rect_CustomValue).WriteTo(_i, stream); }
 				RemotingUtils.EndLengthPrefix(stream, _lp);
 			}
                         RemotingUtils.EndLengthPrefix(stream, _length_prefix);
@@ -60,7 +60,7 @@ public class Eldelin_Broker_Api_ImageFeatures_Adapter : ITypeAdapter
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
         {
-                var target = (Eldelin.Broker.Api.ImageFeatures)obj;
+                var target = (Zalsabex.Broker.Api.ImageFeatures)obj;
                 switch (methodid)
                 {
                         default:

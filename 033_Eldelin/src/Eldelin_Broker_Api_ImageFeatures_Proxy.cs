@@ -2,20 +2,20 @@ using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 public class Eldelin_Broker_Api_ImageFeatures_Proxy
 :SharedObject<Eldelin_Broker_Api_ImageFeatures_Proxy, RemotingThread>
 ,IReferenceTypeProxy
-,Eldelin.Broker.Api.ImageFeatures
+,Zalsabex.Broker.Api.ImageFeatures
 
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
-    IList<Eldelin.Broker.Api.Rect> _backing__Eldelin_Broker_Api_ImageFeatures_faces;
+    IList<Zalsabex.Broker.Api.Rect> _backing__Eldelin_Broker_Api_ImageFeatures_faces;
 
     internal Eldelin_Broker_Api_ImageFeatures_Proxy (IRemotingContext cx, long oid)
     {
@@ -44,14 +44,14 @@ public class Eldelin_Broker_Api_ImageFeatures_Proxy
 
     internal void Reset ()
     {
-        _backing__Eldelin_Broker_Api_ImageFeatures_faces = default(IList<Eldelin.Broker.Api.Rect>);
+        _backing__Eldelin_Broker_Api_ImageFeatures_faces = default(IList<Zalsabex.Broker.Api.Rect>);
     }
 
     /// <summary>
     /// Same key loop as the other proxies. An update clears faces first, so an update that omits
     /// them leaves null. No change event is raised here.
     /// </summary>
-    internal void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!initial) {
             WriteBarrier (false);
@@ -60,7 +60,7 @@ public class Eldelin_Broker_Api_ImageFeatures_Proxy
 
         int key;
         while ((key = RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
-            Eldelin.Broker.Remoting.PropertyMapping map = props [key];
+            Zalsabex.Broker.Remoting.PropertyMapping map = props [key];
             
             switch (map.LocalId) {
                 // The list is encoded as a version, then a count, then one version-prefixed
@@ -71,12 +71,12 @@ public class Eldelin_Broker_Api_ImageFeatures_Proxy
                     int sz = RemotingUtils.ReadInteger (r, ref pos);
                     // The count is also used as the list's starting capacity. A count of zero
                     // gives an empty list rather than null, and a negative count throws.
-                    _backing__Eldelin_Broker_Api_ImageFeatures_faces = new List<Eldelin.Broker.Api.Rect> (sz);
+                    _backing__Eldelin_Broker_Api_ImageFeatures_faces = new List<Zalsabex.Broker.Api.Rect> (sz);
                     for (int i = 0; i < sz; ++i) {
                         int itemver = RemotingUtils.ReadInteger (r, ref pos);
                         // Each rectangle is decoded by the shared Rect codec, which advances pos
                         // past that item.
-                        var item = ((ICustomValue<Eldelin.Broker.Api.Rect>)CustomValues.Eldelin_Broker_Api_Rect_CustomValue).Read(r, ref pos);
+                        var item = ((ICustomValue<Zalsabex.Broker.Api.Rect>)CustomValues.Eldelin_Broker_Api_Rect_CustomValue).Read(r, ref pos);
                         _backing__Eldelin_Broker_Api_ImageFeatures_faces.Add (item);
                     }
                     break;
@@ -97,7 +97,7 @@ public class Eldelin_Broker_Api_ImageFeatures_Proxy
         }
     }
 
-    IList<Eldelin.Broker.Api.Rect> Eldelin.Broker.Api.ImageFeatures.Faces
+    IList<Zalsabex.Broker.Api.Rect> Zalsabex.Broker.Api.ImageFeatures.Faces
      {
          get { return Read (self => self._backing__Eldelin_Broker_Api_ImageFeatures_faces); }
      }

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -26,7 +26,7 @@ public class Eldelin_Broker_Api_Image_Adapter : ITypeAdapter
 
         public void Serialize(object obj, System.IO.Stream stream)
         {
-		var target = (Eldelin.Broker.Api.Image)obj;
+		var target = (Zalsabex.Broker.Api.Image)obj;
                 if (target.Url != null)
                 {
                         RemotingUtils.WriteFlexInt(1, stream);
@@ -105,7 +105,7 @@ public class Eldelin_Broker_Api_Image_Adapter : ITypeAdapter
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
         {
-                var target = (Eldelin.Broker.Api.Image)obj;
+                var target = (Zalsabex.Broker.Api.Image)obj;
                 switch (methodid)
                 {
                         default:

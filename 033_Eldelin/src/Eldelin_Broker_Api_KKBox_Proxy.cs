@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -10,14 +10,14 @@ using Eldelin.Concurrency;
 /// local copy of the properties and sends each call to the server.
 /// </summary>
 public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KKBox_Proxy, RemotingThread>,
-                                              IReferenceTypeProxy, Eldelin.Broker.Api.KKBox
+                                              IReferenceTypeProxy, Zalsabex.Broker.Api.KKBox
 {
     /// <summary>
     /// Static, so one event registry serves every proxy of this type; AddHandler and RemoveHandler
     /// get it together with this instance.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.KKBox>> Eldelin_Broker_Api_KKBox_ChangedEvent =
-        new Event<Action<Eldelin.Broker.Api.KKBox>>();
+    private static Event<Action<Zalsabex.Broker.Api.KKBox>> Eldelin_Broker_Api_KKBox_ChangedEvent =
+        new Event<Action<Zalsabex.Broker.Api.KKBox>>();
 
     internal Eldelin_Broker_Api_KKBox_Proxy(IRemotingContext cx, long oid)
     {
@@ -42,10 +42,10 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     private bool _backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat>
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat>
         _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat;
-    private Eldelin.Broker.Api.KKBoxStreamFormat _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat;
-    private Eldelin.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_KKBox_loginstatus;
+    private Zalsabex.Broker.Api.KKBoxStreamFormat _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat;
+    private Zalsabex.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_KKBox_loginstatus;
     private string _backing__Eldelin_Broker_Api_KKBox_username;
 
     /// <summary>
@@ -56,8 +56,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     {
         _backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat = false;
         _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat = null;
-        _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat = Eldelin.Broker.Api.KKBoxStreamFormat.k128;
-        _backing__Eldelin_Broker_Api_KKBox_loginstatus = Eldelin.Broker.Api.LoginStatus.Unknown;
+        _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat = Zalsabex.Broker.Api.KKBoxStreamFormat.k128;
+        _backing__Eldelin_Broker_Api_KKBox_loginstatus = Zalsabex.Broker.Api.LoginStatus.Unknown;
         _backing__Eldelin_Broker_Api_KKBox_username = null;
     }
 
@@ -90,17 +90,17 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                     // The list is resolved through the context as an object reference, not decoded
                     // inline like the other fields.
                     _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat =
-                        (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat>)_cx.GetObject(r, ref pos);
+                        (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat>)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
                     // Enum values come over the wire as plain integers and are cast without a
                     // range check, so an unknown number stays as that raw value.
                     _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat =
-                        (Eldelin.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
+                        (Zalsabex.Broker.Api.KKBoxStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 4:
                     _backing__Eldelin_Broker_Api_KKBox_loginstatus =
-                        (Eldelin.Broker.Api.LoginStatus)RemotingUtils.ReadInteger(r, ref pos);
+                        (Zalsabex.Broker.Api.LoginStatus)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 5:
                     _backing__Eldelin_Broker_Api_KKBox_username =
@@ -116,7 +116,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         // Changed is raised only for updates, after every field is read, so handlers never see a
         // half-filled state.
         if (!initial) {
-            FireEvent<Action<Eldelin.Broker.Api.KKBox>>(
+            FireEvent<Action<Zalsabex.Broker.Api.KKBox>>(
                 Eldelin_Broker_Api_KKBox_ChangedEvent,
                 h => h(this));
         }
@@ -130,18 +130,18 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                 throw new MissingEventException("unknown event id: " + eid);
         }
     }
-    event Action<Eldelin.Broker.Api.KKBox> Eldelin.Broker.Api.KKBox.
+    event Action<Zalsabex.Broker.Api.KKBox> Zalsabex.Broker.Api.KKBox.
         Changed
     {
         add
         {
-            AddHandler<Action<Eldelin.Broker.Api.KKBox>>(
+            AddHandler<Action<Zalsabex.Broker.Api.KKBox>>(
                 Eldelin_Broker_Api_KKBox_ChangedEvent,
                 value);
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.KKBox>>(
+            RemoveHandler<Action<Zalsabex.Broker.Api.KKBox>>(
                 Eldelin_Broker_Api_KKBox_ChangedEvent,
                 value);
         }
@@ -151,7 +151,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     /// numbered method is called on the server, and the result is posted back to the caller's
     /// context.
     /// </summary>
-    void Eldelin.Broker.Api.KKBox.SetDisabled(bool disabled, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.KKBox.SetDisabled(bool disabled, Base.ResultCallback cb_result)
     {
         // The call is queued through Post, and clientcx is the caller's context, so callbacks run
         // there and not on the remoting thread.
@@ -173,8 +173,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.StartOauth(string user_language,
-                                             Base.ResultCallback<Eldelin.Broker.Api.OauthTransactionFinisher> cb_result)
+    void Zalsabex.Broker.Api.KKBox.StartOauth(string user_language,
+                                             Base.ResultCallback<Zalsabex.Broker.Api.OauthTransactionFinisher> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -186,11 +186,11 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.OauthTransactionFinisher)_cx.GetObject(v, ref r);
+                            (Zalsabex.Broker.Api.OauthTransactionFinisher)_cx.GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.OauthTransactionFinisher>(
+                                    new Base.Result<Zalsabex.Broker.Api.OauthTransactionFinisher>(
                                         ret));
                             });
                         }
@@ -201,7 +201,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                             clientcx.Post(() => {
                                 cb_result(
                                     new
-                                        Base.Result<Eldelin.Broker.Api.OauthTransactionFinisher
+                                        Base.Result<Zalsabex.Broker.Api.OauthTransactionFinisher
                                     >(result));
                             });
                         }
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.RetryOauth(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.KKBox.RetryOauth(Base.ResultCallback cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -227,7 +227,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.PollOauth()
+    void Zalsabex.Broker.Api.KKBox.PollOauth()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -238,7 +238,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.ClearLogin()
+    void Zalsabex.Broker.Api.KKBox.ClearLogin()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -247,7 +247,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.SyncLibrary()
+    void Zalsabex.Broker.Api.KKBox.SyncLibrary()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -256,7 +256,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.SyncPlaylists()
+    void Zalsabex.Broker.Api.KKBox.SyncPlaylists()
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -265,8 +265,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.SetDesiredStreamFormat(
-        Eldelin.Broker.Api.KKBoxStreamFormat target, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.KKBox.SetDesiredStreamFormat(
+        Zalsabex.Broker.Api.KKBoxStreamFormat target, Base.ResultCallback cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -284,8 +284,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetFavoriteTracks(int offset, int count,
-                                                    Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetFavoriteTracks(int offset, int count,
+                                                    Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -297,12 +297,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>)
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>)
                                 _cx.GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.TrackLite>>(ret));
                             });
                         }
@@ -310,7 +310,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.TrackLite>>(result));
                             });
                         }
@@ -320,8 +320,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetFavoriteAlbums(int offset, int count,
-                                                    Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetFavoriteAlbums(int offset, int count,
+                                                    Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -332,12 +332,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.AlbumLite>>(ret));
                             });
                         }
@@ -345,7 +345,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.AlbumLite>>(result));
                             });
                         }
@@ -355,8 +355,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetCollectedPlaylists(int offset, int count,
-                                                        Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetCollectedPlaylists(int offset, int count,
+                                                        Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -367,12 +367,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -380,7 +380,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -390,8 +390,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetNewHitsPlaylists(int offset, int count,
-                                                      Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetNewHitsPlaylists(int offset, int count,
+                                                      Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -402,12 +402,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -415,7 +415,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -425,8 +425,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetFeaturedPlaylists(int offset, int count,
-                                                       Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetFeaturedPlaylists(int offset, int count,
+                                                       Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -437,12 +437,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -450,7 +450,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -460,8 +460,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetSessionPlaylists(int offset, int count,
-                                                      Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetSessionPlaylists(int offset, int count,
+                                                      Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -472,12 +472,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -485,7 +485,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -495,8 +495,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetRecommendedSeeds(int offset, int count,
-                                                      Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetRecommendedSeeds(int offset, int count,
+                                                      Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -507,12 +507,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -520,7 +520,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -530,8 +530,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetGenres(int offset, int count,
-                                            Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetGenres(int offset, int count,
+                                            Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -542,12 +542,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -555,7 +555,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -565,8 +565,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetMoods(int offset, int count,
-                                           Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetMoods(int offset, int count,
+                                           Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -577,12 +577,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -590,7 +590,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -600,8 +600,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
-    void Eldelin.Broker.Api.KKBox.GetRadioCategories(int offset, int count,
-                                                     Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result)
+    void Zalsabex.Broker.Api.KKBox.GetRadioCategories(int offset, int count,
+                                                     Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result)
     {
         Post(clientcx => {
             using (var ms = new MemoryStream()) {
@@ -612,12 +612,12 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         var r = 0;
                         var v = result.Value;
                         var ret =
-                            (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.
+                            (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.
                                 GetObject(v, ref r);
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(ret));
                             });
                         }
@@ -625,7 +625,7 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
                                         Api.Playlist>>(result));
                             });
                         }
@@ -638,29 +638,29 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     /// <summary>
     /// Property reads go through Read so they see a consistent snapshot with respect to Populate.
     /// </summary>
-    bool Eldelin.Broker.Api.KKBox.SupportsDesiredStreamFormat
+    bool Zalsabex.Broker.Api.KKBox.SupportsDesiredStreamFormat
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat); }
     }
 
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.KKBoxStreamFormat> Eldelin.Broker.Api.KKBox.
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat> Zalsabex.Broker.Api.KKBox.
         AvailableDesiredStreamFormat
     {
         // Null until the server sends the list, and again after any update that leaves it out.
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat); }
     }
 
-    Eldelin.Broker.Api.KKBoxStreamFormat Eldelin.Broker.Api.KKBox.DesiredStreamFormat
+    Zalsabex.Broker.Api.KKBoxStreamFormat Zalsabex.Broker.Api.KKBox.DesiredStreamFormat
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_desiredstreamformat); }
     }
 
-    Eldelin.Broker.Api.LoginStatus Eldelin.Broker.Api.KKBox.LoginStatus
+    Zalsabex.Broker.Api.LoginStatus Zalsabex.Broker.Api.KKBox.LoginStatus
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_loginstatus); }
     }
 
-    string Eldelin.Broker.Api.KKBox.Username
+    string Zalsabex.Broker.Api.KKBox.Username
     {
         // Null until the server sends a user name, and again after any update that leaves it out.
         get { return Read(self => self._backing__Eldelin_Broker_Api_KKBox_username); }

@@ -1,8 +1,7 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Concurrency.Memory;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for LibrarySettingsInfo. Each field travels as a flex-int tag followed by its value, and

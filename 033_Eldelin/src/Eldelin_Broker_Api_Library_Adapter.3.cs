@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter {
     private sealed partial class bg {

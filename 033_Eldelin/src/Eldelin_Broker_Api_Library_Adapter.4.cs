@@ -1,6 +1,6 @@
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        {
 	            // The criteria object is built from the request bytes before the library is
 	            // called. Only the deserialized object is passed on, never request_data itself.
-	            var _in_criteria = _cx.GetObject<Eldelin.Broker.Api.AlbumCriteria>(request_data, false);
+	            var _in_criteria = _cx.GetObject<Zalsabex.Broker.Api.AlbumCriteria>(request_data, false);
 	            _cx.GetLibrary().GetToplevelGenres(_in_criteria, result=>
 	            {
 	                if (result.IsSuccess)
@@ -53,8 +53,8 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "void GetRandomAlbumsFromGenre(Eldelin.Broker.Api.Album[] ByRef, Eldelin.Broker.Api.AlbumCriteria, Eldelin.Broker.Api.Library.Genre)":
 	        {
-	            var _in_criteria = _cx.GetObject<Eldelin.Broker.Api.AlbumCriteria>(request_data, false);
-	            var _in_genre = _cx.GetObject<Eldelin.Broker.Api.Genre>(request_data, false);
+	            var _in_criteria = _cx.GetObject<Zalsabex.Broker.Api.AlbumCriteria>(request_data, false);
+	            var _in_genre = _cx.GetObject<Zalsabex.Broker.Api.Genre>(request_data, false);
 	            _cx.GetLibrary().GetRandomAlbumsFromGenre(_in_criteria, _in_genre, result=>
 	            {
 	                if (result.IsSuccess)
@@ -74,7 +74,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "void GetRandomGenres(Eldelin.Broker.Api.Library.Genre[] ByRef, Eldelin.Broker.Api.AlbumCriteria)":
 	        {
-	            var _in_criteria = _cx.GetObject<Eldelin.Broker.Api.AlbumCriteria>(request_data, false);
+	            var _in_criteria = _cx.GetObject<Zalsabex.Broker.Api.AlbumCriteria>(request_data, false);
 	            _cx.GetLibrary().GetRandomGenres(_in_criteria, result=>
 	            {
 	                if (result.IsSuccess)
@@ -94,7 +94,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.AlbumLite GetAlbumLite(Eldelin.Broker.Api.Library.Album)":
 	        {
-	            var _in_album = _cx.GetObject<Eldelin.Broker.Api.Album>(request_data, false);
+	            var _in_album = _cx.GetObject<Zalsabex.Broker.Api.Album>(request_data, false);
 	            _cx.GetLibrary().GetAlbumLite(_in_album, result=>
 	            {
 	                if (result.IsSuccess)
@@ -117,7 +117,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	            // The track list arrives as one serialized List object. The results of the list
 	            // cases go out item by item after a count instead, so requests and replies use
 	            // different list layouts.
-	            var _in_tracks = _cx.GetObject<List<Eldelin.Broker.Api.Track>>(request_data, false);
+	            var _in_tracks = _cx.GetObject<List<Zalsabex.Broker.Api.Track>>(request_data, false);
 	            _cx.GetLibrary().GetAlbumLiteForTracks(_in_tracks, result=>
 	            {
 	                if (result.IsSuccess)
@@ -137,7 +137,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.AlbumLite[] GetAlbumLitesForAlbums(Eldelin.Broker.Api.Library.Album[])":
 	        {
-	            var _in_albums = _cx.GetObject<List<Eldelin.Broker.Api.Album>>(request_data, false);
+	            var _in_albums = _cx.GetObject<List<Zalsabex.Broker.Api.Album>>(request_data, false);
 	            _cx.GetLibrary().GetAlbumLitesForAlbums(_in_albums, result=>
 	            {
 	                // Only a successful result is serialized. The failure branch below never
@@ -177,7 +177,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.AlbumLite[] GetAlbumLitesForTracks(Eldelin.Broker.Api.Library.Track[])":
 	        {
-	            var _in_tracks = _cx.GetObject<List<Eldelin.Broker.Api.Track>>(request_data, false);
+	            var _in_tracks = _cx.GetObject<List<Zalsabex.Broker.Api.Track>>(request_data, false);
 	            _cx.GetLibrary().GetAlbumLitesForTracks(_in_tracks, result=>
 	            {
 	                if (result.IsSuccess)
@@ -205,7 +205,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.GenreLite[] GetGenreLitesForAlbums(Eldelin.Broker.Api.Library.Album[])":
 	        {
-	            var _in_albums = _cx.GetObject<List<Eldelin.Broker.Api.Album>>(request_data, false);
+	            var _in_albums = _cx.GetObject<List<Zalsabex.Broker.Api.Album>>(request_data, false);
 	            _cx.GetLibrary().GetGenreLitesForAlbums(_in_albums, result=>
 	            {
 	                if (result.IsSuccess)
@@ -231,7 +231,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.TrackLite GetTrackLite(Eldelin.Broker.Api.Library.Track)":
 	        {
-	            var _in_track = _cx.GetObject<Eldelin.Broker.Api.Track>(request_data, false);
+	            var _in_track = _cx.GetObject<Zalsabex.Broker.Api.Track>(request_data, false);
 	            _cx.GetLibrary().GetTrackLite(_in_track, result=>
 	            {
 	                if (result.IsSuccess)
@@ -251,7 +251,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.TrackLite GetTrackLiteForTrackGroup(Eldelin.Broker.Api.Library.TrackGroup)":
 	        {
-	            var _in_group = _cx.GetObject<Eldelin.Broker.Api.TrackGroup>(request_data, false);
+	            var _in_group = _cx.GetObject<Zalsabex.Broker.Api.TrackGroup>(request_data, false);
 	            _cx.GetLibrary().GetTrackLiteForTrackGroup(_in_group, result=>
 	            {
 	                if (result.IsSuccess)
@@ -271,7 +271,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.TrackLite[] GetTrackLitesForAlbum(Eldelin.Broker.Api.Library.Album)":
 	        {
-	            var _in_album = _cx.GetObject<Eldelin.Broker.Api.Album>(request_data, false);
+	            var _in_album = _cx.GetObject<Zalsabex.Broker.Api.Album>(request_data, false);
 	            _cx.GetLibrary().GetTrackLitesForAlbum(_in_album, result=>
 	            {
 	                if (result.IsSuccess)
@@ -299,7 +299,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.TrackLite[] GetTrackLitesForAlbums(Eldelin.Broker.Api.Library.Album[])":
 	        {
-	            var _in_albums = _cx.GetObject<List<Eldelin.Broker.Api.Album>>(request_data, false);
+	            var _in_albums = _cx.GetObject<List<Zalsabex.Broker.Api.Album>>(request_data, false);
 	            _cx.GetLibrary().GetTrackLitesForAlbums(_in_albums, result=>
 	            {
 	                if (result.IsSuccess)
@@ -325,7 +325,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.TrackLite[] GetTrackLitesForTrackGroups(Eldelin.Broker.Api.Library.TrackGroup[])":
 	        {
-	            var _in_groups = _cx.GetObject<List<Eldelin.Broker.Api.TrackGroup>>(request_data, false);
+	            var _in_groups = _cx.GetObject<List<Zalsabex.Broker.Api.TrackGroup>>(request_data, false);
 	            _cx.GetLibrary().GetTrackLitesForTrackGroups(_in_groups, result=>
 	            {
 	                if (result.IsSuccess)
@@ -351,7 +351,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.TrackLite[] GetTrackLitesForTracks(Eldelin.Broker.Api.Library.Track[])":
 	        {
-	            var _in_tracks = _cx.GetObject<List<Eldelin.Broker.Api.Track>>(request_data, false);
+	            var _in_tracks = _cx.GetObject<List<Zalsabex.Broker.Api.Track>>(request_data, false);
 	            _cx.GetLibrary().GetTrackLitesForTracks(_in_tracks, result=>
 	            {
 	                if (result.IsSuccess)
@@ -379,7 +379,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
         // string decides which overload runs.
         case "Eldelin.Broker.Api.Library.Folder[] GetFolders(Eldelin.Broker.Api.Library.Folder)":
 	        {
-	            var _in_parent = _cx.GetObject<Eldelin.Broker.Api.Folder>(request_data, false);
+	            var _in_parent = _cx.GetObject<Zalsabex.Broker.Api.Folder>(request_data, false);
 	            _cx.GetLibrary().GetFolders(_in_parent, result=>
 	            {
 	                if (result.IsSuccess)
@@ -419,7 +419,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.Track[] GetTracks(Eldelin.Broker.Api.Library.Album, bool)":
 	        {
-	            var _in_album = _cx.GetObject<Eldelin.Broker.Api.Album>(request_data, false);
+	            var _in_album = _cx.GetObject<Zalsabex.Broker.Api.Album>(request_data, false);
 	            // Arguments are taken in the order the signature lists them: first the album, then
 	            // the flag.
 	            var _in_allow_multiple_encodings_per_work = RemotingUtils.ReadBoolean(request_data);
@@ -442,7 +442,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.Track[] GetTracksForWork(Eldelin.Broker.Api.Library.Work)":
 	        {
-	            var _in_work = _cx.GetObject<Eldelin.Broker.Api.Work>(request_data, false);
+	            var _in_work = _cx.GetObject<Zalsabex.Broker.Api.Work>(request_data, false);
 	            _cx.GetLibrary().GetTracksForWork(_in_work, result=>
 	            {
 	                if (result.IsSuccess)
@@ -584,7 +584,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.PerformerLite[] GetPerformerLitesForAlbum(Eldelin.Broker.Api.Library.Album)":
 	        {
-	            var _in_album = _cx.GetObject<Eldelin.Broker.Api.Album>(request_data, false);
+	            var _in_album = _cx.GetObject<Zalsabex.Broker.Api.Album>(request_data, false);
 	            _cx.GetLibrary().GetPerformerLitesForAlbum(_in_album, result=>
 	            {
 	                if (result.IsSuccess)
@@ -612,7 +612,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.PerformerLite[] GetPerformerLitesForAlbums(Eldelin.Broker.Api.Library.Album[])":
 	        {
-	            var _in_albums = _cx.GetObject<List<Eldelin.Broker.Api.Album>>(request_data, false);
+	            var _in_albums = _cx.GetObject<List<Zalsabex.Broker.Api.Album>>(request_data, false);
 	            _cx.GetLibrary().GetPerformerLitesForAlbums(_in_albums, result=>
 	            {
 	                if (result.IsSuccess)
@@ -638,7 +638,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.WorkLite GetWorkLite(Eldelin.Broker.Api.Library.Work)":
 	        {
-	            var _in_work = _cx.GetObject<Eldelin.Broker.Api.Work>(request_data, false);
+	            var _in_work = _cx.GetObject<Zalsabex.Broker.Api.Work>(request_data, false);
 	            _cx.GetLibrary().GetWorkLite(_in_work, result=>
 	            {
 	                if (result.IsSuccess)
@@ -658,7 +658,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.WorkLite GetWorkLiteForTrackGroup(Eldelin.Broker.Api.Library.TrackGroup)":
 	        {
-	            var _in_group = _cx.GetObject<Eldelin.Broker.Api.TrackGroup>(request_data, false);
+	            var _in_group = _cx.GetObject<Zalsabex.Broker.Api.TrackGroup>(request_data, false);
 	            _cx.GetLibrary().GetWorkLiteForTrackGroup(_in_group, result=>
 	            {
 	                if (result.IsSuccess)
@@ -678,7 +678,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.WorkLite[] GetWorkLitesForTrackGroups(Eldelin.Broker.Api.Library.TrackGroup[])":
 	        {
-	            var _in_groups = _cx.GetObject<List<Eldelin.Broker.Api.TrackGroup>>(request_data, false);
+	            var _in_groups = _cx.GetObject<List<Zalsabex.Broker.Api.TrackGroup>>(request_data, false);
 	            _cx.GetLibrary().GetWorkLitesForTrackGroups(_in_groups, result=>
 	            {
 	                if (result.IsSuccess)
@@ -704,7 +704,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.WorkLite[] GetWorkLitesForTracks(Eldelin.Broker.Api.Library.Track[])":
 	        {
-	            var _in_tracks = _cx.GetObject<List<Eldelin.Broker.Api.Track>>(request_data, false);
+	            var _in_tracks = _cx.GetObject<List<Zalsabex.Broker.Api.Track>>(request_data, false);
 	            _cx.GetLibrary().GetWorkLitesForTracks(_in_tracks, result=>
 	            {
 	                if (result.IsSuccess)
@@ -732,7 +732,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        {
 	            // The input list is passed to the library as received. The reply is written as one
 	            // object, not with a count.
-	            var _in_input = _cx.GetObject<List<Eldelin.Broker.Api.Album>>(request_data, false);
+	            var _in_input = _cx.GetObject<List<Zalsabex.Broker.Api.Album>>(request_data, false);
 	            _cx.GetLibrary().GetAlbumsWithExtras(_in_input, result=>
 	            {
 	                if (result.IsSuccess)
@@ -752,7 +752,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 	        }
         case "Eldelin.Broker.Api.Library.PerformerWithExtras[] GetPerformersWithExtras(Eldelin.Broker.Api.Library.Performer[])":
 	        {
-	            var _in_input = _cx.GetObject<List<Eldelin.Broker.Api.Performer>>(request_data, false);
+	            var _in_input = _cx.GetObject<List<Zalsabex.Broker.Api.Performer>>(request_data, false);
 	            _cx.GetLibrary().GetPerformersWithExtras(_in_input, result=>
 	            {
 	                if (result.IsSuccess)

@@ -3,9 +3,9 @@ using Zalsabex;
 using Base;
 using Messaging;
 using Zalsabex.Broker.Core.Mini;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Sooid = System.Sooid;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 {

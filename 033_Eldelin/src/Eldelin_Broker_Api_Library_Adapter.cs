@@ -1,5 +1,5 @@
-using Eldelin.Broker.Api.V3.Interface;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api.V3.Interface;
+using Zalsabex.Broker.Remoting;
 
 public partial class Eldelin_Broker_Api_Library_Adapter : ITypeAdapter
 {

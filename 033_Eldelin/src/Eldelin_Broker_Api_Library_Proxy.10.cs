@@ -1,10 +1,10 @@
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
 
 
 public void GetPerformersByFormWithExtras

@@ -2,18 +2,18 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
     /// <summary>
     /// Each method in this proxy follows the same pattern: serialise the arguments, call the remote
     /// object by method number, decode the reply and post success or error to the caller's context.
     /// </summary>
-    void Eldelin.Broker.Api.Library.GetEditorialThemes(string genre, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetEditorialThemes(string genre, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result) {
         // All work runs on the remoting thread; clientcx is the caller's context, captured so
         // results can be posted back to it rather than delivered on the remoting thread.
         RunOnThread((clientcx) => {
@@ -31,23 +31,23 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         // Reading starts at offset 0 because the whole reply buffer holds the
                         // single returned object.
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)_cx.GetObject(result.Value, ref ret_off);
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)_cx.GetObject(result.Value, ref ret_off);
                         // A null callback is allowed: the reply is still decoded, but nothing is
                         // posted back.
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(ret)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(ret)));
                     }
                     else
                     {
                         // On failure the failed result itself is wrapped, so the caller receives
                         // the error instead of a value.
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(result)));
                     }
                 });
             }
         });
     }
 
-    void Eldelin.Broker.Api.Library.GetEditorialThemePerformers(string genre, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetEditorialThemePerformers(string genre, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteString(genre, workarea);
@@ -55,19 +55,19 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 548, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result)));
                     }
                 });
             }
         });
     }
 
-    void Eldelin.Broker.Api.Library.GetEditorialThemePerformersOptimized(string genre, System.Sooid profileid, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetEditorialThemePerformersOptimized(string genre, System.Sooid profileid, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteString(genre, workarea);
@@ -91,19 +91,19 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 549, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result)));
                     }
                 });
             }
         });
     }
 
-    void Eldelin.Broker.Api.Library.ComposerWorksByForm(string genre, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>> cb_result) {
+    void Zalsabex.Broker.Api.Library.ComposerWorksByForm(string genre, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteString(genre, workarea);
@@ -111,12 +111,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 550, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>>(result)));
                     }
                 });
             }
@@ -127,7 +127,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// Here profileid precedes localtime on the wire, the reverse of the genre-first layout of the
     /// theme calls.
     /// </summary>
-    void Eldelin.Broker.Api.Library.GetMixes(System.Sooid profileid, System.DateTime localtime, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetMixes(System.Sooid profileid, System.DateTime localtime, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteSooid(profileid, workarea);
@@ -135,19 +135,19 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 551, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(result)));
                     }
                 });
             }
         });
     }
 
-    void Eldelin.Broker.Api.Library.GetMixesOptimized(System.Sooid profileid, System.DateTime localtime, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetMixesOptimized(System.Sooid profileid, System.DateTime localtime, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteSooid(profileid, workarea);
@@ -164,12 +164,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 552, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(result)));
                     }
                 });
             }
@@ -180,7 +180,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// localtime travels as a string here, unlike GetMixes, where it is written as a DateTime; the
     /// server side must read the matching type.
     /// </summary>
-    void Eldelin.Broker.Api.Library.CreateCustomMix(System.Sooid profileid, string localtime, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>> cb_result) {
+    void Zalsabex.Broker.Api.Library.CreateCustomMix(System.Sooid profileid, string localtime, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteSooid(profileid, workarea);
@@ -188,19 +188,19 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 553, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(result)));
                     }
                 });
             }
         });
     }
 
-    void Eldelin.Broker.Api.Library.CreateCustomMixOptimized(System.Sooid profileid, string localtime, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>> cb_result) {
+    void Zalsabex.Broker.Api.Library.CreateCustomMixOptimized(System.Sooid profileid, string localtime, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteSooid(profileid, workarea);
@@ -215,12 +215,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 554, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(ret)));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Mix>>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Mix>>(result)));
                     }
                 });
             }
@@ -230,26 +230,26 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Only the mix id is sent, and the reply is decoded as a single Mix rather than a DataList.
     /// </summary>
-    void Eldelin.Broker.Api.Library.GetThisMix(System.Sooid mixid, Base.ResultCallback<Eldelin.Broker.Api.Mix> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetThisMix(System.Sooid mixid, Base.ResultCallback<Zalsabex.Broker.Api.Mix> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteSooid(mixid, workarea);
                 _cx.CallMethod(_oid, 555, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.Mix)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Mix>(ret)));
+                        var ret = (Zalsabex.Broker.Api.Mix)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Mix>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Mix>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Mix>(result)));
                     }
                 });
             }
         });
     }
 
-    void Eldelin.Broker.Api.Library.GetThisMixOptimized(System.Sooid mixid, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Eldelin.Broker.Api.Mix> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetThisMixOptimized(System.Sooid mixid, System.Collections.Generic.IList<string> languagePreferences, Base.ResultCallback<Zalsabex.Broker.Api.Mix> cb_result) {
         RunOnThread((clientcx) => {
             using (var workarea = new MemoryStream()) {
                 RemotingUtils.WriteSooid(mixid, workarea);
@@ -265,12 +265,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 _cx.CallMethod(_oid, 556, workarea.ToArray(), (result) => {
                     if (result.IsSuccess) {
                         int ret_off = 0;
-                        var ret = (Eldelin.Broker.Api.Mix)_cx.GetObject(result.Value, ref ret_off);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Mix>(ret)));
+                        var ret = (Zalsabex.Broker.Api.Mix)_cx.GetObject(result.Value, ref ret_off);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Mix>(ret)));
                     }
                     else
                     {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Mix>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Mix>(result)));
                     }
                 });
             }

@@ -5,10 +5,10 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy , Eldelin.Broker.Api.Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy , Zalsabex.Broker.Api.Library {
     private sealed partial class dkq {
         /// <summary>
         /// Decodes a list reply for album edit details. On success it posts the list to the client

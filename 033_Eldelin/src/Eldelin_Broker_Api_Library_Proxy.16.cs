@@ -1,12 +1,12 @@
 using System.Linq;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using System.IO;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>
-, Eldelin.Broker.Remoting.IReferenceTypeProxy
-, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>
+, Zalsabex.Broker.Remoting.IReferenceTypeProxy
+, Zalsabex.Broker.Api.Library
 {
     /// <summary>
     /// Request record for the top-level folder browser. A caller fills profileid, proxy and
@@ -16,7 +16,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.FolderBrowserToplevel> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.FolderBrowserToplevel> cb_result;
         public FolderBrowserToplevelCall()
         {
         }
@@ -37,7 +37,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 // The profile id is the only argument here. The remote side must read exactly one
                 // Sooid for method 674.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 // 674 selects the remote method on the object identified by proxy._oid. It must
                 // match the server's numbering, or a different method runs with this payload.
                 // Completion arrives later through h.OnResult.
@@ -72,18 +72,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 // The object is decoded before the callback check. The reply is therefore parsed
                 // even when no one listens, and a cast failure surfaces here rather than in the
                 // caller.
-                var ret = (Eldelin.Broker.Api.FolderBrowserToplevel)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.FolderBrowserToplevel)this.call.proxy._cx.GetObject(v, ref r);
                 // A null callback is allowed and means the result is dropped. ret is captured by
                 // the posted lambda.
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.FolderBrowserToplevel>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.FolderBrowserToplevel>(ret)));
             }
             else
             {
                 // On failure the untyped result is rewrapped as the typed result. This carries its
                 // failure state on to the caller without decoding any bytes.
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.FolderBrowserToplevel>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.FolderBrowserToplevel>((Base.Result)result)));
             }
         }
     }
@@ -94,8 +94,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     private sealed class TrackFolderCall
     {
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Eldelin.Broker.Api.TrackBase track;
-        public Base.ResultCallback<Eldelin.Broker.Api.Folder> cb_result;
+        public Zalsabex.Broker.Api.TrackBase track;
+        public Base.ResultCallback<Zalsabex.Broker.Api.Folder> cb_result;
         public TrackFolderCall()
         {
         }
@@ -131,14 +131,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.Folder)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.Folder)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.Folder>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.Folder>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.Folder>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.Folder>((Base.Result)result)));
             }
         }
     }
@@ -149,8 +149,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     private sealed class AlbumFolderCall
     {
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Eldelin.Broker.Api.AlbumBase album;
-        public Base.ResultCallback<Eldelin.Broker.Api.Folder> cb_result;
+        public Zalsabex.Broker.Api.AlbumBase album;
+        public Base.ResultCallback<Zalsabex.Broker.Api.Folder> cb_result;
         public AlbumFolderCall()
         {
         }
@@ -181,14 +181,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.Folder)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.Folder)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.Folder>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.Folder>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.Folder>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.Folder>((Base.Result)result)));
             }
         }
     }
@@ -200,7 +200,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result;
         public AlbumListCall()
         {
         }
@@ -211,7 +211,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             h.clientcx = clientcx;
             using (var k = new MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 proxy._cx.CallMethod(proxy._oid, 679, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
         }
@@ -229,14 +229,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>((Base.Result)result)));
             }
         }
     }
@@ -249,7 +249,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         public System.Sooid profileid;
         public string textsources;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result;
         public AlbumListWithTextSourcesCall()
         {
         }
@@ -262,10 +262,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 // Argument order is part of the wire contract: the Sooid first, then the string.
                 // Swapping these lines would make the server misread both values.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 // textsources goes in as-is. Whatever WriteString does with null or empty text
                 // decides what the server receives.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(this.textsources, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(this.textsources, k);
                 // Method 680 expects the two arguments written above, in that order.
                 proxy._cx.CallMethod(proxy._oid, 680, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
@@ -284,14 +284,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>((Base.Result)result)));
             }
         }
     }
@@ -303,7 +303,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer> cb_result;
         public FeaturedCoveredPerformerCall()
         {
         }
@@ -314,7 +314,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             h.clientcx = clientcx;
             using (var k = new MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 proxy._cx.CallMethod(proxy._oid, 681, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
         }
@@ -332,14 +332,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer>((Base.Result)result)));
             }
         }
     }
@@ -347,7 +347,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.OneBox_FeaturedCollaboration> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration> cb_result;
         public FeaturedCollaborationCall()
         {
         }
@@ -358,7 +358,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             h.clientcx = clientcx;
             using (var k = new MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 proxy._cx.CallMethod(proxy._oid, 682, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
         }
@@ -376,14 +376,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.OneBox_FeaturedCollaboration)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.OneBox_FeaturedCollaboration)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCollaboration>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCollaboration>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration>((Base.Result)result)));
             }
         }
     }
@@ -395,7 +395,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>> cb_result;
         public GenresForYouCall()
         {
         }
@@ -406,7 +406,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             h.clientcx = clientcx;
             using (var k = new MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 proxy._cx.CallMethod(proxy._oid, 683, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
         }
@@ -424,14 +424,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>>((Base.Result)result)));
             }
         }
     }
@@ -443,7 +443,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result;
         public PerformerListCall()
         {
         }
@@ -454,7 +454,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             h.clientcx = clientcx;
             using (var k = new MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 proxy._cx.CallMethod(proxy._oid, 684, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
         }
@@ -472,14 +472,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>((Base.Result)result)));
             }
         }
     }
@@ -491,7 +491,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     {
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result;
         public OtherPerformerListCall()
         {
         }
@@ -502,7 +502,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             h.clientcx = clientcx;
             using (var k = new MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(this.profileid, k);
                 proxy._cx.CallMethod(proxy._oid, 685, k.ToArray(), new Base.ResultCallback<byte[]>(h.OnResult));
             }
         }
@@ -520,14 +520,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
                 var r = 0;
                 var v = result.Value ;
-                var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)this.call.proxy._cx.GetObject(v, ref r);
+                var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)this.call.proxy._cx.GetObject(v, ref r);
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(ret)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(ret)));
             }
             else
             {
                 if (call.cb_result != null)
-                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>((Base.Result)result)));
+                    clientcx.Post(() => this.call.cb_result.Invoke(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>((Base.Result)result)));
             }
         }
     }
@@ -539,7 +539,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         /// </summary>
         public System.Sooid profileid;
         public Eldelin_Broker_Api_Library_Proxy proxy;
-        public Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result;
+        public Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result;
         public PerformersWithExtrasCall()
         {
         }

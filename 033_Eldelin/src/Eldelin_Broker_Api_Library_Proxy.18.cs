@@ -3,14 +3,14 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public partial class Eldelin_Broker_Api_Library_Proxy
-    : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Library
+    : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
-    public void GetAlbum(long albumid, ResultCallback<Eldelin.Broker.Api.AlbumLite> cb_result)
+    public void GetAlbum(long albumid, ResultCallback<Zalsabex.Broker.Api.AlbumLite> cb_result)
     {
         // The request is built inside SafePost, and the reply is delivered through clientcx.Post,
         // so cb_result runs on the caller's context and not on the thread that reads the reply.
@@ -27,14 +27,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     // A single-object reply has no length prefix or count; the object starts at
                     // offset 0. rpos is passed by ref so GetObject advances it past what it
                     // consumed.
-                    Eldelin.Broker.Api.AlbumLite ret = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(bytes, ref rpos);
+                    Zalsabex.Broker.Api.AlbumLite ret = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(bytes, ref rpos);
                     // cb_result may be null, which makes the call fire-and-forget. The reply is
                     // still read, but nothing is posted.
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AlbumLite>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AlbumLite>(ret)));
                 } else {
                     // On failure the original result is wrapped so the caller receives its error
                     // and no value. No read from result.Value happens on this path.
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.AlbumLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.AlbumLite>(result)));
                 }
                 });
             }
@@ -44,7 +44,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// The same layout is used by every list call here: a length-prefixed block holding an int
     /// count followed by that many items. The reply is a list of AlbumLite decoded the same way.
     /// </summary>
-    public void AddAlbums(IEnumerable<long> albumids, ResultCallback<IList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    public void AddAlbums(IEnumerable<long> albumids, ResultCallback<IList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -71,16 +71,16 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     int eret = RemotingUtils.ReadInteger(bytes, ref rpos);
                     // eret is used as the initial list capacity and as the loop bound, so the list
                     // ends with exactly eret entries, each decoded in wire order.
-                    IList<Eldelin.Broker.Api.AlbumLite> ret = new List<Eldelin.Broker.Api.AlbumLite>(eret);
+                    IList<Zalsabex.Broker.Api.AlbumLite> ret = new List<Zalsabex.Broker.Api.AlbumLite>(eret);
                     for (int eix = 0; eix < eret; eix++) {
                         // Every GetObject call starts where the previous one stopped, so the
                         // elements must be read strictly in sequence.
-                        Eldelin.Broker.Api.AlbumLite ref1 = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(bytes, ref rpos);
+                        Zalsabex.Broker.Api.AlbumLite ref1 = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(bytes, ref rpos);
                         ret.Add(ref1);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.AlbumLite>>(result)));
                 }
                 });
             }
@@ -90,13 +90,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// Unlike AddAlbums, this writes whole AlbumBase objects through PutObject instead of plain
     /// ids. The reply format is the same.
     /// </summary>
-    public void AddAlbumObjs(IEnumerable<Eldelin.Broker.Api.AlbumBase> albumids, ResultCallback<IList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+    public void AddAlbumObjs(IEnumerable<Zalsabex.Broker.Api.AlbumBase> albumids, ResultCallback<IList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
                 int mp = RemotingUtils.BeginLengthPrefix(flat);
                 RemotingUtils.WriteInteger(albumids.Count(), flat);
-                foreach (Eldelin.Broker.Api.AlbumBase item2 in albumids) {
+                foreach (Zalsabex.Broker.Api.AlbumBase item2 in albumids) {
                     // With refless: false, PutObject writes each object in the form that _cx uses
                     // for references. The per-item encoding is left to _cx, and the count written
                     // before the loop is still what the remote side relies on.
@@ -109,14 +109,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     byte[] bytes = result.Value;
                     RemotingUtils.ReadInteger(bytes, ref rpos);
                     int eret = RemotingUtils.ReadInteger(bytes, ref rpos);
-                    IList<Eldelin.Broker.Api.AlbumLite> ret = new List<Eldelin.Broker.Api.AlbumLite>(eret);
+                    IList<Zalsabex.Broker.Api.AlbumLite> ret = new List<Zalsabex.Broker.Api.AlbumLite>(eret);
                     for (int eix = 0; eix < eret; eix++) {
-                        Eldelin.Broker.Api.AlbumLite ref2 = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(bytes, ref rpos);
+                        Zalsabex.Broker.Api.AlbumLite ref2 = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(bytes, ref rpos);
                         ret.Add(ref2);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.AlbumLite>>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.AlbumLite>>(result)));
                 }
                 });
             }
@@ -126,7 +126,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// The genre names are sent as strings in the counted, length-prefixed block. Each reply
     /// element is decoded as a GenreLite.
     /// </summary>
-    public void GetGenres(IEnumerable<string> genres, ResultCallback<IList<Eldelin.Broker.Api.GenreLite>> cb_result)
+    public void GetGenres(IEnumerable<string> genres, ResultCallback<IList<Zalsabex.Broker.Api.GenreLite>> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -144,20 +144,20 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     byte[] bytes = result.Value;
                     RemotingUtils.ReadInteger(bytes, ref rpos);
                     int eret = RemotingUtils.ReadInteger(bytes, ref rpos);
-                    IList<Eldelin.Broker.Api.GenreLite> ret = new List<Eldelin.Broker.Api.GenreLite>(eret);
+                    IList<Zalsabex.Broker.Api.GenreLite> ret = new List<Zalsabex.Broker.Api.GenreLite>(eret);
                     for (int eix = 0; eix < eret; eix++) {
-                        Eldelin.Broker.Api.GenreLite ref3 = (Eldelin.Broker.Api.GenreLite)_cx.GetObject(bytes, ref rpos);
+                        Zalsabex.Broker.Api.GenreLite ref3 = (Zalsabex.Broker.Api.GenreLite)_cx.GetObject(bytes, ref rpos);
                         ret.Add(ref3);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.GenreLite>>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.GenreLite>>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.GenreLite>>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.GenreLite>>(result)));
                 }
                 });
             }
         });
     }
-    public void GetTrack(long trackid, ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result)
+    public void GetTrack(long trackid, ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -166,10 +166,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                 if (result.IsSuccess) {
                     int rpos = 0;
                     byte[] bytes = result.Value;
-                    Eldelin.Broker.Api.TrackLite ret = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(ret)));
+                    Zalsabex.Broker.Api.TrackLite ret = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(result)));
                 }
                 });
             }
@@ -179,7 +179,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// The single track object is written with no length prefix or count, matching GetTrack's bare
     /// long argument.
     /// </summary>
-    public void GetTrackObj(Eldelin.Broker.Api.TrackBase trackid, ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result)
+    public void GetTrackObj(Zalsabex.Broker.Api.TrackBase trackid, ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -188,10 +188,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                 if (result.IsSuccess) {
                     int rpos = 0;
                     byte[] bytes = result.Value;
-                    Eldelin.Broker.Api.TrackLite ret = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(ret)));
+                    Zalsabex.Broker.Api.TrackLite ret = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(result)));
                 }
                 });
             }
@@ -201,7 +201,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// This has the same layout as AddAlbums, with track ids in the request and TrackLite in the
     /// reply.
     /// </summary>
-    public void GetTracks(IEnumerable<long> trackids, ResultCallback<IList<Eldelin.Broker.Api.TrackLite>> cb_result)
+    public void GetTracks(IEnumerable<long> trackids, ResultCallback<IList<Zalsabex.Broker.Api.TrackLite>> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -219,14 +219,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     byte[] bytes = result.Value;
                     RemotingUtils.ReadInteger(bytes, ref rpos);
                     int eret = RemotingUtils.ReadInteger(bytes, ref rpos);
-                    IList<Eldelin.Broker.Api.TrackLite> ret = new List<Eldelin.Broker.Api.TrackLite>(eret);
+                    IList<Zalsabex.Broker.Api.TrackLite> ret = new List<Zalsabex.Broker.Api.TrackLite>(eret);
                     for (int eix = 0; eix < eret; eix++) {
-                        Eldelin.Broker.Api.TrackLite ref4 = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
+                        Zalsabex.Broker.Api.TrackLite ref4 = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
                         ret.Add(ref4);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.TrackLite>>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.TrackLite>>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(result)));
                 }
                 });
             }
@@ -235,13 +235,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// <summary>
     /// Each TrackBase is written through PutObject inside the counted, length-prefixed block.
     /// </summary>
-    public void GetTrackObjs(IEnumerable<Eldelin.Broker.Api.TrackBase> trackids, ResultCallback<IList<Eldelin.Broker.Api.TrackLite>> cb_result)
+    public void GetTrackObjs(IEnumerable<Zalsabex.Broker.Api.TrackBase> trackids, ResultCallback<IList<Zalsabex.Broker.Api.TrackLite>> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
                 int mp = RemotingUtils.BeginLengthPrefix(flat);
                 RemotingUtils.WriteInteger(trackids.Count(), flat);
-                foreach (Eldelin.Broker.Api.TrackBase item5 in trackids) {
+                foreach (Zalsabex.Broker.Api.TrackBase item5 in trackids) {
                     _cx.PutObject(item5, flat, refless: false);
                 }
                 RemotingUtils.EndLengthPrefix(flat, mp);
@@ -251,14 +251,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     byte[] bytes = result.Value;
                     RemotingUtils.ReadInteger(bytes, ref rpos);
                     int eret = RemotingUtils.ReadInteger(bytes, ref rpos);
-                    IList<Eldelin.Broker.Api.TrackLite> ret = new List<Eldelin.Broker.Api.TrackLite>(eret);
+                    IList<Zalsabex.Broker.Api.TrackLite> ret = new List<Zalsabex.Broker.Api.TrackLite>(eret);
                     for (int eix = 0; eix < eret; eix++) {
-                        Eldelin.Broker.Api.TrackLite ref5 = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
+                        Zalsabex.Broker.Api.TrackLite ref5 = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
                         ret.Add(ref5);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.TrackLite>>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.TrackLite>>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(result)));
                 }
                 });
             }
@@ -268,7 +268,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// Each System.Sooid is written with WriteSooid inside the counted block. The reply is read
     /// exactly as in GetTracks.
     /// </summary>
-    public void GetTracksById(IEnumerable<System.Sooid> trackids, ResultCallback<IList<Eldelin.Broker.Api.TrackLite>> cb_result)
+    public void GetTracksById(IEnumerable<System.Sooid> trackids, ResultCallback<IList<Zalsabex.Broker.Api.TrackLite>> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -285,14 +285,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                     byte[] bytes = result.Value;
                     RemotingUtils.ReadInteger(bytes, ref rpos);
                     int eret = RemotingUtils.ReadInteger(bytes, ref rpos);
-                    IList<Eldelin.Broker.Api.TrackLite> ret = new List<Eldelin.Broker.Api.TrackLite>(eret);
+                    IList<Zalsabex.Broker.Api.TrackLite> ret = new List<Zalsabex.Broker.Api.TrackLite>(eret);
                     for (int eix = 0; eix < eret; eix++) {
-                        Eldelin.Broker.Api.TrackLite ref6 = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
+                        Zalsabex.Broker.Api.TrackLite ref6 = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref rpos);
                         ret.Add(ref6);
                     }
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.TrackLite>>(ret)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.TrackLite>>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(result)));
                 }
                 });
             }
@@ -302,7 +302,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy
     /// This has the same single-value shape as GetAlbum: a bare long in the request and one object
     /// read from offset 0 in the reply.
     /// </summary>
-    public void GetPerformer(long performerid, ResultCallback<Eldelin.Broker.Api.PerformerLite> cb_result)
+    public void GetPerformer(long performerid, ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result)
     {
         SafePost(clientcx => {
             using (MemoryStream flat = new MemoryStream()) {
@@ -311,10 +311,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy
                 if (result.IsSuccess) {
                     int rpos = 0;
                     byte[] bytes = result.Value;
-                    Eldelin.Broker.Api.PerformerLite ret = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref rpos);
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerLite>(ret)));
+                    Zalsabex.Broker.Api.PerformerLite ret = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref rpos);
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerLite>(ret)));
                 } else {
-                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerLite>(result)));
+                    if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerLite>(result)));
                 }
                 });
             }

@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
 #pragma warning disable 108, 1591
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
     /// <summary>
     /// Applies one property update from r, starting at pos and moving pos past everything it reads.
@@ -35,10 +35,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                 // Object-valued properties come from the connection's object table, not from an
                 // inline value. If the object read is of the wrong type, this cast throws and the
                 // rest of this update is not applied.
-                _backing__Eldelin_Broker_Api_Library_broker = (Eldelin.Broker.Api.Broker) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Library_broker = (Zalsabex.Broker.Api.Broker) _cx.GetObject(r, ref pos);
                 break;
             case 2: // playlists
-                _backing__Eldelin_Broker_Api_Library_playlists = (Eldelin.Broker.Api.Playlists) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Library_playlists = (Zalsabex.Broker.Api.Playlists) _cx.GetObject(r, ref pos);
                 break;
             case 3: // firstrun
                 // Every case must read exactly the type the server wrote for that property. A
@@ -102,7 +102,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             case 22: // preferredstreamingservice
                 // An absent value is kept as null here, not turned into a default service. Present
                 // values are cast to MediaSource with no range check.
-                _backing__Eldelin_Broker_Api_Library_preferredstreamingservice = (Eldelin.Broker.Api.MediaSource?)RemotingUtils.ReadOptionalInteger(r, ref pos);
+                _backing__Eldelin_Broker_Api_Library_preferredstreamingservice = (Zalsabex.Broker.Api.MediaSource?)RemotingUtils.ReadOptionalInteger(r, ref pos);
                 break;
             case 23: // prefereditedversions
                 // This is a nullable bool, so "not set" (null) stays separate from false.
@@ -121,13 +121,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     // of 0 gives an empty list, not null. A negative count makes the List
                     // constructor throw.
                     int _element_count = RemotingUtils.ReadInteger(r, ref pos);
-                    System.Collections.Generic.List<Eldelin.Broker.Api.MediaSource> _collection = new System.Collections.Generic.List<Eldelin.Broker.Api.MediaSource>(_element_count);
+                    System.Collections.Generic.List<Zalsabex.Broker.Api.MediaSource> _collection = new System.Collections.Generic.List<Zalsabex.Broker.Api.MediaSource>(_element_count);
                     for (int collidx = 0; collidx < _element_count; ++collidx)
                     {
                         // Each element arrives as a plain integer and is cast to MediaSource
                         // without checking it. A value with no named member still ends up in the
                         // list.
-                        Eldelin.Broker.Api.MediaSource val = (Eldelin.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos);
+                        Zalsabex.Broker.Api.MediaSource val = (Zalsabex.Broker.Api.MediaSource) RemotingUtils.ReadInteger(r, ref pos);
                         _collection.Add(val);
                     }
                     _backing__Eldelin_Broker_Api_Library_loggedinstreamingservices = _collection;
@@ -142,10 +142,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             case 28: // supportedmetadatalanguages
                 // This is the same object-table read as for broker. A wrong type throws an
                 // InvalidCastException partway through the update.
-                _backing__Eldelin_Broker_Api_Library_supportedmetadatalanguages = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MetadataLanguage>) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Library_supportedmetadatalanguages = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MetadataLanguage>) _cx.GetObject(r, ref pos);
                 break;
             case 29: // supportedmetadatacontentsources
-                _backing__Eldelin_Broker_Api_Library_supportedmetadatacontentsources = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MetadataContentSource>) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Library_supportedmetadatacontentsources = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MetadataContentSource>) _cx.GetObject(r, ref pos);
                 break;
             case 30: // supportsgetgenrelites
                 _backing__Eldelin_Broker_Api_Library_supportsgetgenrelites = RemotingUtils.ReadBoolean(r, ref pos);
@@ -240,7 +240,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             case 60: // toplevelgenrenames
                 // The genre name list is read as an object reference like the other lists. It is
                 // not a counted inline collection like loggedinstreamingservices.
-                _backing__Eldelin_Broker_Api_Library_toplevelgenrenames = (Eldelin.Broker.Api.DataList<String>) _cx.GetObject(r, ref pos);
+                _backing__Eldelin_Broker_Api_Library_toplevelgenrenames = (Zalsabex.Broker.Api.DataList<String>) _cx.GetObject(r, ref pos);
                 break;
             case 61: // supportsaddrecentsearch
                 _backing__Eldelin_Broker_Api_Library_supportsaddrecentsearch = RemotingUtils.ReadBoolean(r, ref pos);
@@ -443,7 +443,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // after every property has been read. Handlers therefore see the whole new state, not a
         // partly applied one.
         if (!initial)
-            FireEvent<Action<Eldelin.Broker.Api.Library>>(Eldelin_Broker_Api_Library_ChangedEvent, h => h(this));
+            FireEvent<Action<Zalsabex.Broker.Api.Library>>(Eldelin_Broker_Api_Library_ChangedEvent, h => h(this));
     }
 
     /// <summary>
@@ -460,11 +460,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
 
     // Events.
 
-    event Action<Eldelin.Broker.Api.Library> Eldelin.Broker.Api.Library.Changed { add { AddHandler<Action<Eldelin.Broker.Api.Library>>(Eldelin_Broker_Api_Library_ChangedEvent, value); } remove { RemoveHandler<Action<Eldelin.Broker.Api.Library>>(Eldelin_Broker_Api_Library_ChangedEvent, value); } }
+    event Action<Zalsabex.Broker.Api.Library> Zalsabex.Broker.Api.Library.Changed { add { AddHandler<Action<Zalsabex.Broker.Api.Library>>(Eldelin_Broker_Api_Library_ChangedEvent, value); } remove { RemoveHandler<Action<Zalsabex.Broker.Api.Library>>(Eldelin_Broker_Api_Library_ChangedEvent, value); } }
 
     // Methods.
 
-    void Eldelin.Broker.Api.Library.Edit(Eldelin.Broker.Api.LibraryEdit edit, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Library.Edit(Zalsabex.Broker.Api.LibraryEdit edit, Base.ResultCallback cb_result)
     {
         // The call is queued on the remoting thread through Post. clientcx is the caller's
         // context, captured so the result callback runs back there rather than on the remoting
@@ -487,7 +487,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// Requests the genre mapping edit info from the server. The result is delivered asynchronously
     /// on the caller's context.
     /// </summary>
-    void Eldelin.Broker.Api.Library.GetGenreMappingEditInfo(Base.ResultCallback<Eldelin.Broker.Api.GenreMappingEditInfo> cb_result)
+    void Zalsabex.Broker.Api.Library.GetGenreMappingEditInfo(Base.ResultCallback<Zalsabex.Broker.Api.GenreMappingEditInfo> cb_result)
     {
         Post(clientcx => {
                 // 450 is the server method id for GetGenreMappingEditInfo. This call takes no
@@ -500,8 +500,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                 // The reply is decoded on the remoting thread, inside Continue,
                                 // and only the finished object is posted to the caller's context.
                                 // A reply of another type throws here.
-                                Eldelin.Broker.Api.GenreMappingEditInfo res_obj = (Eldelin.Broker.Api.GenreMappingEditInfo) _cx.GetObject(res_str);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.GenreMappingEditInfo>(res_obj)));
+                                Zalsabex.Broker.Api.GenreMappingEditInfo res_obj = (Zalsabex.Broker.Api.GenreMappingEditInfo) _cx.GetObject(res_str);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.GenreMappingEditInfo>(res_obj)));
                             }
                         } );
                     }
@@ -512,7 +512,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Sends a genre mapping edit and reports only success or failure; no value comes back.
     /// </summary>
-    void Eldelin.Broker.Api.Library.EditGenreMappings(Eldelin.Broker.Api.GenreMappingEdit edit, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Library.EditGenreMappings(Zalsabex.Broker.Api.GenreMappingEdit edit, Base.ResultCallback cb_result)
     {
         // This follows the same pattern as Edit: serialize on the remoting thread, then hand the
         // result back through clientcx.
@@ -530,7 +530,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// Requests the performer mapping edit info from the server. It is delivered the same way as
     /// the genre info.
     /// </summary>
-    void Eldelin.Broker.Api.Library.GetPerformerMappingEditInfo(Base.ResultCallback<Eldelin.Broker.Api.PerformerMappingEditInfo> cb_result)
+    void Zalsabex.Broker.Api.Library.GetPerformerMappingEditInfo(Base.ResultCallback<Zalsabex.Broker.Api.PerformerMappingEditInfo> cb_result)
     {
         Post(clientcx => {
                 // 452 is the server method id for GetPerformerMappingEditInfo. It uses no
@@ -541,8 +541,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                             using (MemoryStream res_str = new MemoryStream(res)) {
                                 // As with the genre info, decoding happens on the remoting thread,
                                 // and a reply of the wrong type throws the cast exception there.
-                                Eldelin.Broker.Api.PerformerMappingEditInfo res_obj = (Eldelin.Broker.Api.PerformerMappingEditInfo) _cx.GetObject(res_str);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerMappingEditInfo>(res_obj)));
+                                Zalsabex.Broker.Api.PerformerMappingEditInfo res_obj = (Zalsabex.Broker.Api.PerformerMappingEditInfo) _cx.GetObject(res_str);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerMappingEditInfo>(res_obj)));
                             }
                         } );
                     }
@@ -553,7 +553,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Sends a performer mapping edit and reports only success or failure.
     /// </summary>
-    void Eldelin.Broker.Api.Library.EditPerformerMappings(Eldelin.Broker.Api.PerformerMappingEdit edit, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Library.EditPerformerMappings(Zalsabex.Broker.Api.PerformerMappingEdit edit, Base.ResultCallback cb_result)
     {
         Post(clientcx => {
                 using (MemoryStream edit_str = new MemoryStream()) {

@@ -1,9 +1,9 @@
 using Base;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Library {
     /// <summary>
     /// Each method of this class has the same shape. The work is handed to Post, so the method
     /// returns before any remote call is made, and the arguments are captured by the delegate
@@ -16,7 +16,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             // The remote method is chosen by this string, not by the C# method name. Renaming the
             // interface member leaves the wire name as it is, and changing the string changes
             // which server method is called.
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "SerializeFolderItemQuery", Args.Create(criteria), Reply<byte[]>.Create(delegate (byte[] a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "SerializeFolderItemQuery", Args.Create(criteria), Reply<byte[]>.Create(delegate (byte[] a0) {
                 // The callback gets the reply value exactly as decoded, with no check or copy
                 // here. Whatever the reply carries, including null, reaches the caller unchanged.
                 cb_result(a0);
@@ -33,7 +33,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.DeserializeFolderItemQuery(byte[] bytes, ResultCallback<FolderItemQueryCriteria> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "DeserializeFolderItemQuery", Args.Create(bytes), Reply<FolderItemQueryCriteria>.Create(delegate (FolderItemQueryCriteria a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "DeserializeFolderItemQuery", Args.Create(bytes), Reply<FolderItemQueryCriteria>.Create(delegate (FolderItemQueryCriteria a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -46,7 +46,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.BrowsePerformerAlbums(Profile profile, PerformerLite performer, AlbumBrowserSpec spec, ResultCallback<PerformerAlbumsBrowser> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerAlbums", Args.Create(profile, performer, spec), Reply<PerformerAlbumsBrowser>.Create(delegate (PerformerAlbumsBrowser a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerAlbums", Args.Create(profile, performer, spec), Reply<PerformerAlbumsBrowser>.Create(delegate (PerformerAlbumsBrowser a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -54,7 +54,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.BrowseWorkAlbums(Profile profile, WorkLite work, AlbumBrowserSpec spec, ResultCallback<WorkAlbumsBrowser> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "BrowseWorkAlbums", Args.Create(profile, work, spec), Reply<WorkAlbumsBrowser>.Create(delegate (WorkAlbumsBrowser a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "BrowseWorkAlbums", Args.Create(profile, work, spec), Reply<WorkAlbumsBrowser>.Create(delegate (WorkAlbumsBrowser a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -62,7 +62,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.BrowsePerformerWorks(Profile profile, PerformerLite performer, WorkBrowserSpec spec, ResultCallback<PerformerWorksBrowser> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerWorks", Args.Create(profile, performer, spec), Reply<PerformerWorksBrowser>.Create(delegate (PerformerWorksBrowser a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerWorks", Args.Create(profile, performer, spec), Reply<PerformerWorksBrowser>.Create(delegate (PerformerWorksBrowser a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -70,7 +70,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.BrowseWorkTracks(Profile profile, WorkLite work, TrackBrowserSpec spec, ResultCallback<WorkTracksBrowser> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "BrowseWorkTracks", Args.Create(profile, work, spec), Reply<WorkTracksBrowser>.Create(delegate (WorkTracksBrowser a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "BrowseWorkTracks", Args.Create(profile, work, spec), Reply<WorkTracksBrowser>.Create(delegate (WorkTracksBrowser a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -78,7 +78,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.BrowsePerformerTracks(Profile profile, PerformerLite performer, TrackBrowserSpec spec, ResultCallback<PerformerTracksBrowser> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerTracks", Args.Create(profile, performer, spec), Reply<PerformerTracksBrowser>.Create(delegate (PerformerTracksBrowser a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerTracks", Args.Create(profile, performer, spec), Reply<PerformerTracksBrowser>.Create(delegate (PerformerTracksBrowser a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -89,7 +89,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.BrowsePerformerShows(Profile profile, PerformerLite performer, ResultCallback<PerformerShowsBrowser> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerShows", Args.Create(profile, performer), Reply<PerformerShowsBrowser>.Create(delegate (PerformerShowsBrowser a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "BrowsePerformerShows", Args.Create(profile, performer), Reply<PerformerShowsBrowser>.Create(delegate (PerformerShowsBrowser a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -101,7 +101,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarPerformers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarPerformers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -113,7 +113,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarPerformers", Args.Create(performer, profileid, languagePreferences), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarPerformers", Args.Create(performer, profileid, languagePreferences), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -121,7 +121,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxSimilarComposers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarComposers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarComposers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -133,7 +133,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumSimilarPerformers", Args.Create(album, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumSimilarPerformers", Args.Create(album, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -141,7 +141,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumSimilarPerformers", Args.Create(album, profileid, languagePreferences), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumSimilarPerformers", Args.Create(album, profileid, languagePreferences), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -149,7 +149,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerNewReleases(PerformerLite performer, Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerNewReleases", Args.Create(performer, profileid), Reply<DataList<AlbumWithExtras>>.Create(delegate (DataList<AlbumWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerNewReleases", Args.Create(performer, profileid), Reply<DataList<AlbumWithExtras>>.Create(delegate (DataList<AlbumWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -157,7 +157,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerRecommendedAlbums(PerformerLite performer, Sooid profileid, ResultCallback<PerformerRecommendedAlbums> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerRecommendedAlbums", Args.Create(performer, profileid), Reply<PerformerRecommendedAlbums>.Create(delegate (PerformerRecommendedAlbums a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerRecommendedAlbums", Args.Create(performer, profileid), Reply<PerformerRecommendedAlbums>.Create(delegate (PerformerRecommendedAlbums a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -165,7 +165,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxComposerTopPerformers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopPerformers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopPerformers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -173,7 +173,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxComposerTopConductors(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopConductors", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopConductors", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -181,7 +181,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxComposerTopEnsembles(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopEnsembles", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopEnsembles", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -189,7 +189,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxComposerTopWorks(PerformerLite performer, Sooid profileid, ResultCallback<DataList<WorkLite>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopWorks", Args.Create(performer, profileid), Reply<DataList<WorkLite>>.Create(delegate (DataList<WorkLite> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopWorks", Args.Create(performer, profileid), Reply<DataList<WorkLite>>.Create(delegate (DataList<WorkLite> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -197,7 +197,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxComposerTopPerformances(PerformerLite performer, Sooid profileid, ResultCallback<DataList<TrackLite>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopPerformances", Args.Create(performer, profileid), Reply<DataList<TrackLite>>.Create(delegate (DataList<TrackLite> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerTopPerformances", Args.Create(performer, profileid), Reply<DataList<TrackLite>>.Create(delegate (DataList<TrackLite> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -205,7 +205,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxComposerWorksByForm(PerformerLite performer, Sooid profileid, ResultCallback<DataList<OneBox_WorksByForm>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerWorksByForm", Args.Create(performer, profileid), Reply<DataList<OneBox_WorksByForm>>.Create(delegate (DataList<OneBox_WorksByForm> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxComposerWorksByForm", Args.Create(performer, profileid), Reply<DataList<OneBox_WorksByForm>>.Create(delegate (DataList<OneBox_WorksByForm> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -213,7 +213,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerAlsoFrom(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_PerformerAlsoFrom> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerAlsoFrom", Args.Create(performer, profileid), Reply<OneBox_PerformerAlsoFrom>.Create(delegate (OneBox_PerformerAlsoFrom a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerAlsoFrom", Args.Create(performer, profileid), Reply<OneBox_PerformerAlsoFrom>.Create(delegate (OneBox_PerformerAlsoFrom a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -225,7 +225,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxPerformerAlsoFromLocalized(PerformerLite performer, Sooid profileid, string textsources, ResultCallback<OneBox_PerformerAlsoFrom> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerAlsoFromLocalized", Args.Create(performer, profileid, textsources), Reply<OneBox_PerformerAlsoFrom>.Create(delegate (OneBox_PerformerAlsoFrom a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerAlsoFromLocalized", Args.Create(performer, profileid, textsources), Reply<OneBox_PerformerAlsoFrom>.Create(delegate (OneBox_PerformerAlsoFrom a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -233,7 +233,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerFeaturedCoveredPerformer(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerFeaturedCoveredPerformer", Args.Create(performer, profileid), Reply<OneBox_FeaturedCoveredPerformer>.Create(delegate (OneBox_FeaturedCoveredPerformer a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerFeaturedCoveredPerformer", Args.Create(performer, profileid), Reply<OneBox_FeaturedCoveredPerformer>.Create(delegate (OneBox_FeaturedCoveredPerformer a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -241,7 +241,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerFeaturedCollaboration(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerFeaturedCollaboration", Args.Create(performer, profileid), Reply<OneBox_FeaturedCollaboration>.Create(delegate (OneBox_FeaturedCollaboration a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerFeaturedCollaboration", Args.Create(performer, profileid), Reply<OneBox_FeaturedCollaboration>.Create(delegate (OneBox_FeaturedCollaboration a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -249,7 +249,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerNotableBandMembers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerNotableBandMembers", Args.Create(performer, profileid), Reply<DataList<PerformerLite>>.Create(delegate (DataList<PerformerLite> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerNotableBandMembers", Args.Create(performer, profileid), Reply<DataList<PerformerLite>>.Create(delegate (DataList<PerformerLite> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -257,7 +257,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxPerformerTopTracks(PerformerLite performer, Sooid profileid, ResultCallback<DataList<TrackLite>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerTopTracks", Args.Create(performer, profileid), Reply<DataList<TrackLite>>.Create(delegate (DataList<TrackLite> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerTopTracks", Args.Create(performer, profileid), Reply<DataList<TrackLite>>.Create(delegate (DataList<TrackLite> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -269,7 +269,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxPerformerTopTracksV2(PerformerLite performer, Sooid profileid, ResultCallback<PerformerTopTracks> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerTopTracksV2", Args.Create(performer, profileid), Reply<PerformerTopTracks>.Create(delegate (PerformerTopTracks a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxPerformerTopTracksV2", Args.Create(performer, profileid), Reply<PerformerTopTracks>.Create(delegate (PerformerTopTracks a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -277,7 +277,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxSimilarAlbums(AlbumLite album, Sooid profileid, ResultCallback<OneBox_SimilarAlbums> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarAlbums", Args.Create(album, profileid), Reply<OneBox_SimilarAlbums>.Create(delegate (OneBox_SimilarAlbums a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxSimilarAlbums", Args.Create(album, profileid), Reply<OneBox_SimilarAlbums>.Create(delegate (OneBox_SimilarAlbums a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -285,7 +285,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxTimelineAlbums(AlbumLite album, Sooid profileid, ResultCallback<TimelineAlbums> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxTimelineAlbums", Args.Create(album, profileid), Reply<TimelineAlbums>.Create(delegate (TimelineAlbums a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxTimelineAlbums", Args.Create(album, profileid), Reply<TimelineAlbums>.Create(delegate (TimelineAlbums a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -293,7 +293,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxAlbumMoreFromArtist(AlbumLite album, Sooid profileid, ResultCallback<AlbumMoreFromArtist> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumMoreFromArtist", Args.Create(album, profileid), Reply<AlbumMoreFromArtist>.Create(delegate (AlbumMoreFromArtist a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumMoreFromArtist", Args.Create(album, profileid), Reply<AlbumMoreFromArtist>.Create(delegate (AlbumMoreFromArtist a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -301,7 +301,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxMoreFromDateRange(AlbumLite album, Sooid profileid, ResultCallback<OneBox_MoreFromDateRange> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxMoreFromDateRange", Args.Create(album, profileid), Reply<OneBox_MoreFromDateRange>.Create(delegate (OneBox_MoreFromDateRange a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxMoreFromDateRange", Args.Create(album, profileid), Reply<OneBox_MoreFromDateRange>.Create(delegate (OneBox_MoreFromDateRange a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -309,7 +309,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxAlbumNewReleases(AlbumLite album, Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumNewReleases", Args.Create(album, profileid), Reply<DataList<AlbumWithExtras>>.Create(delegate (DataList<AlbumWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumNewReleases", Args.Create(album, profileid), Reply<DataList<AlbumWithExtras>>.Create(delegate (DataList<AlbumWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -317,7 +317,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxAlbumMoreFromCollaborators(AlbumLite album, Sooid profileid, ResultCallback<OneBox_MoreFromCollaborators> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumMoreFromCollaborators", Args.Create(album, profileid), Reply<OneBox_MoreFromCollaborators>.Create(delegate (OneBox_MoreFromCollaborators a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumMoreFromCollaborators", Args.Create(album, profileid), Reply<OneBox_MoreFromCollaborators>.Create(delegate (OneBox_MoreFromCollaborators a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -325,7 +325,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxMoreFromGenre(AlbumLite album, Sooid profileid, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxMoreFromGenre", Args.Create(album, profileid), Reply<DataList<OneBox_MoreFromGenre>>.Create(delegate (DataList<OneBox_MoreFromGenre> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxMoreFromGenre", Args.Create(album, profileid), Reply<DataList<OneBox_MoreFromGenre>>.Create(delegate (DataList<OneBox_MoreFromGenre> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -337,7 +337,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumNotableContributors", Args.Create(album, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumNotableContributors", Args.Create(album, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -350,7 +350,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxAlbumNotableContributors(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumNotableContributors", Args.Create(album, profileid, preferredLanguages), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumNotableContributors", Args.Create(album, profileid, preferredLanguages), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -358,7 +358,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     }
     void Library.GetOneBoxAlbumRecommendedForYou(AlbumLite album, Sooid profileid, ResultCallback<DataList<AlbumLite>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumRecommendedForYou", Args.Create(album, profileid), Reply<DataList<AlbumLite>>.Create(delegate (DataList<AlbumLite> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxAlbumRecommendedForYou", Args.Create(album, profileid), Reply<DataList<AlbumLite>>.Create(delegate (DataList<AlbumLite> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -370,7 +370,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxWorkTopConductors(WorkLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxWorkTopConductors", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxWorkTopConductors", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -382,7 +382,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxWorkTopEnsembles(WorkLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxWorkTopEnsembles", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxWorkTopEnsembles", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);
@@ -394,7 +394,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// </summary>
     void Library.GetOneBoxWorkTopPerformers(WorkLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result) {
         Post(delegate {
-            var x_ = Eldelin.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxWorkTopPerformers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
+            var x_ = Zalsabex.Broker.Remoting.Rpc.Instance.Call(this, "GetOneBoxWorkTopPerformers", Args.Create(performer, profileid), Reply<DataList<PerformerWithExtras>>.Create(delegate (DataList<PerformerWithExtras> a0) {
                 cb_result(a0);
             }));
             Reset(x_);

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Broker = Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Broker = Zalsabex.Broker.Api;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>,
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>,
                     IReferenceTypeProxy, Broker.Library
 {
     // Synchronous service for looking up small display records in volume by id
@@ -55,7 +55,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         // Each element arrives wrapped in the method's own result type, and only
                         // its field is kept. Casting to another method's wrapper would fail at run
                         // time.
-                        for (int i_1 = 0; i_1 < ntot_1; ++i_1) array_1[i_1] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetPerformerLites.result)_cx.ReadObject(cx2)).performerlites;
+                        for (int i_1 = 0; i_1 < ntot_1; ++i_1) array_1[i_1] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetPerformerLites.result)_cx.ReadObject(cx2)).performerlites;
 
                         // The array is fully built before the Result is created. The lambda only
                         // hands back the finished array.
@@ -85,7 +85,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.WorkLite worklite_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetWorkLite.result)_cx.ReadObject(cx2)).worklite;
+                        Broker.WorkLite worklite_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetWorkLite.result)_cx.ReadObject(cx2)).worklite;
 
                         cb_result(new Result<Broker.WorkLite>(result, ()=> worklite_1 ));
                     });
@@ -112,7 +112,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.WorkLite worklite_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetWorkLite_2.result)_cx.ReadObject(cx2)).worklite;
+                        Broker.WorkLite worklite_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetWorkLite_2.result)_cx.ReadObject(cx2)).worklite;
 
                         cb_result(new Result<Broker.WorkLite>(result, ()=> worklite_1 ));
                     });
@@ -149,7 +149,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_2 = RemotingUtils.ReadInteger(cx2);
                         Broker.WorkLite[] array_2 = new Broker.WorkLite[ntot_2];
-                        for (int i_2 = 0; i_2 < ntot_2; ++i_2) array_2[i_2] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetWorkLites.result)_cx.ReadObject(cx2)).worklites;
+                        for (int i_2 = 0; i_2 < ntot_2; ++i_2) array_2[i_2] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetWorkLites.result)_cx.ReadObject(cx2)).worklites;
 
                         cb_result(new Result<IList<Broker.WorkLite>>(result, ()=> array_2 ));
                     });
@@ -183,7 +183,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_3 = RemotingUtils.ReadInteger(cx2);
                         Broker.WorkLite[] array_3 = new Broker.WorkLite[ntot_3];
-                        for (int i_3 = 0; i_3 < ntot_3; ++i_3) array_3[i_3] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetWorkLites_2.result)_cx.ReadObject(cx2)).worklites;
+                        for (int i_3 = 0; i_3 < ntot_3; ++i_3) array_3[i_3] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetWorkLites_2.result)_cx.ReadObject(cx2)).worklites;
 
                         cb_result(new Result<IList<Broker.WorkLite>>(result, ()=> array_3 ));
                     });
@@ -252,7 +252,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_5 = RemotingUtils.ReadInteger(cx2);
                         Broker.TrackLite[] array_5 = new Broker.TrackLite[ntot_5];
-                        for (int i_5 = 0; i_5 < ntot_5; ++i_5) array_5[i_5] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetAlbumTrackLites.result)_cx.ReadObject(cx2)).tracklites;
+                        for (int i_5 = 0; i_5 < ntot_5; ++i_5) array_5[i_5] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetAlbumTrackLites.result)_cx.ReadObject(cx2)).tracklites;
 
                         cb_result(new Result<IList<Broker.TrackLite>>(result, ()=> array_5 ));
                     });
@@ -282,7 +282,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_6 = RemotingUtils.ReadInteger(cx2);
                         Broker.TrackLite[] array_6 = new Broker.TrackLite[ntot_6];
-                        for (int i_6 = 0; i_6 < ntot_6; ++i_6) array_6[i_6] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetAlbumTrackLitesIncludingHidden.result)_cx.ReadObject(cx2)).tracklites;
+                        for (int i_6 = 0; i_6 < ntot_6; ++i_6) array_6[i_6] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetAlbumTrackLitesIncludingHidden.result)_cx.ReadObject(cx2)).tracklites;
 
                         cb_result(new Result<IList<Broker.TrackLite>>(result, ()=> array_6 ));
                     });
@@ -310,7 +310,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.UnifiedSearchResults unifiedsearchresults_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.UnifiedSearch.result)_cx.ReadObject(cx2)).unifiedsearchresults;
+                        Broker.UnifiedSearchResults unifiedsearchresults_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.UnifiedSearch.result)_cx.ReadObject(cx2)).unifiedsearchresults;
 
                         cb_result(new Result<Broker.UnifiedSearchResults>(result, ()=> unifiedsearchresults_1 ));
                     });
@@ -338,7 +338,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (callbackResult != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.UnifiedAutocompleteSearchResults unifiedautocompletesearchresults_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.UnifiedAutocomplete.result)_cx.ReadObject(cx2)).unifiedautocompletesearchresults;
+                        Broker.UnifiedAutocompleteSearchResults unifiedautocompletesearchresults_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.UnifiedAutocomplete.result)_cx.ReadObject(cx2)).unifiedautocompletesearchresults;
 
                         callbackResult(new Result<Broker.UnifiedAutocompleteSearchResults>(result, ()=> unifiedautocompletesearchresults_1 ));
                     });
@@ -365,7 +365,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (callbackResult != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.VoiceSearchResults voicesearchresults_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.VoiceSearch.result)_cx.ReadObject(cx2)).voicesearchresults;
+                        Broker.VoiceSearchResults voicesearchresults_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.VoiceSearch.result)_cx.ReadObject(cx2)).voicesearchresults;
 
                         callbackResult(new Result<Broker.VoiceSearchResults>(result, ()=> voicesearchresults_1 ));
                     });
@@ -394,7 +394,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo.result)_cx.ReadObject(cx2)).extendedtrackinfo;
+                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo.result)_cx.ReadObject(cx2)).extendedtrackinfo;
 
                         cb_result(new Result<Broker.ExtendedTrackInfo>(result, ()=> extendedtrackinfo_1 ));
                     });
@@ -421,7 +421,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_2.result)_cx.ReadObject(cx2)).extendedtrackinfo;
+                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_2.result)_cx.ReadObject(cx2)).extendedtrackinfo;
 
                         cb_result(new Result<Broker.ExtendedTrackInfo>(result, ()=> extendedtrackinfo_1 ));
                     });
@@ -458,7 +458,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         Broker.ExtendedTrackInfo[] array_7 = new Broker.ExtendedTrackInfo[ntot_7];
                         // The bulk reply wrappers expose their element as etracks, while the
                         // single forms use extendedtrackinfo.
-                        for (int i_7 = 0; i_7 < ntot_7; ++i_7) array_7[i_7] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_3.result)_cx.ReadObject(cx2)).etracks;
+                        for (int i_7 = 0; i_7 < ntot_7; ++i_7) array_7[i_7] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_3.result)_cx.ReadObject(cx2)).etracks;
 
                         cb_result(new Result<IList<Broker.ExtendedTrackInfo>>(result, ()=> array_7 ));
                     });
@@ -492,7 +492,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_8 = RemotingUtils.ReadInteger(cx2);
                         Broker.ExtendedTrackInfo[] array_8 = new Broker.ExtendedTrackInfo[ntot_8];
-                        for (int i_8 = 0; i_8 < ntot_8; ++i_8) array_8[i_8] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_4.result)_cx.ReadObject(cx2)).etracks;
+                        for (int i_8 = 0; i_8 < ntot_8; ++i_8) array_8[i_8] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_4.result)_cx.ReadObject(cx2)).etracks;
 
                         cb_result(new Result<IList<Broker.ExtendedTrackInfo>>(result, ()=> array_8 ));
                     });
@@ -522,7 +522,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_5.result)_cx.ReadObject(cx2)).extendedtrackinfo;
+                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_5.result)_cx.ReadObject(cx2)).extendedtrackinfo;
 
                         cb_result(new Result<Broker.ExtendedTrackInfo>(result, ()=> extendedtrackinfo_1 ));
                     });
@@ -551,7 +551,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_6.result)_cx.ReadObject(cx2)).extendedtrackinfo;
+                        Broker.ExtendedTrackInfo extendedtrackinfo_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_6.result)_cx.ReadObject(cx2)).extendedtrackinfo;
 
                         cb_result(new Result<Broker.ExtendedTrackInfo>(result, ()=> extendedtrackinfo_1 ));
                     });
@@ -591,7 +591,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_9 = RemotingUtils.ReadInteger(cx2);
                         Broker.ExtendedTrackInfo[] array_9 = new Broker.ExtendedTrackInfo[ntot_9];
-                        for (int i_9 = 0; i_9 < ntot_9; ++i_9) array_9[i_9] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_7.result)_cx.ReadObject(cx2)).etracks;
+                        for (int i_9 = 0; i_9 < ntot_9; ++i_9) array_9[i_9] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_7.result)_cx.ReadObject(cx2)).etracks;
 
                         cb_result(new Result<IList<Broker.ExtendedTrackInfo>>(result, ()=> array_9 ));
                     });
@@ -628,7 +628,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_10 = RemotingUtils.ReadInteger(cx2);
                         Broker.ExtendedTrackInfo[] array_10 = new Broker.ExtendedTrackInfo[ntot_10];
-                        for (int i_10 = 0; i_10 < ntot_10; ++i_10) array_10[i_10] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_8.result)_cx.ReadObject(cx2)).etracks;
+                        for (int i_10 = 0; i_10 < ntot_10; ++i_10) array_10[i_10] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetExtendedTrackInfo_8.result)_cx.ReadObject(cx2)).etracks;
 
                         cb_result(new Result<IList<Broker.ExtendedTrackInfo>>(result, ()=> array_10 ));
                     });
@@ -659,7 +659,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         MemoryStream cx2 = new MemoryStream(result.Value);
                         int ntot_11 = RemotingUtils.ReadInteger(cx2);
                         Broker.PerformerLite[] array_11 = new Broker.PerformerLite[ntot_11];
-                        for (int i_11 = 0; i_11 < ntot_11; ++i_11) array_11[i_11] = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetPerformersByKeyNameMatchRequest.result)_cx.ReadObject(cx2)).performerlites;
+                        for (int i_11 = 0; i_11 < ntot_11; ++i_11) array_11[i_11] = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetPerformersByKeyNameMatchRequest.result)_cx.ReadObject(cx2)).performerlites;
 
                         cb_result(new Result<IList<Broker.PerformerLite>>(result, ()=> array_11 ));
                     });
@@ -955,7 +955,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.DiscoverResult discoverresult_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.GetDiscoverData.result)_cx.ReadObject(cx2)).discoverresult;
+                        Broker.DiscoverResult discoverresult_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.GetDiscoverData.result)_cx.ReadObject(cx2)).discoverresult;
 
                         cb_result(new Result<Broker.DiscoverResult>(result, ()=> discoverresult_1 ));
                     });
@@ -1093,7 +1093,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.DumpToExcel2.result)_cx.ReadObject(cx2)).dumptoexcelresult;
+                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.DumpToExcel2.result)_cx.ReadObject(cx2)).dumptoexcelresult;
 
                         cb_result(new Result<Broker.DumpToExcelResult>(result, ()=> dumptoexcelresult_1 ));
                     });
@@ -1131,7 +1131,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         // The wrapper field here is named tracktransferresult even though the
                         // declared type is DumpToExcelResult. The same holds for the album and
                         // performer forms.
-                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.DumpTracksSoundiiz.result)_cx.ReadObject(cx2)).tracktransferresult;
+                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.DumpTracksSoundiiz.result)_cx.ReadObject(cx2)).tracktransferresult;
 
                         cb_result(new Result<Broker.DumpToExcelResult>(result, ()=> dumptoexcelresult_1 ));
                     });
@@ -1166,7 +1166,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.DumpAlbumsSoundiiz.result)_cx.ReadObject(cx2)).tracktransferresult;
+                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.DumpAlbumsSoundiiz.result)_cx.ReadObject(cx2)).tracktransferresult;
 
                         cb_result(new Result<Broker.DumpToExcelResult>(result, ()=> dumptoexcelresult_1 ));
                     });
@@ -1201,7 +1201,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if (cb_result != null) clientcx.Post(() =>
                     {
                         MemoryStream cx2 = new MemoryStream(result.Value);
-                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Eldelin.Broker.Remoting.Publishers.Api.Library.DumpPerformersSoundiiz.result)_cx.ReadObject(cx2)).tracktransferresult;
+                        Broker.DumpToExcelResult dumptoexcelresult_1 = ((Zalsabex.Broker.Remoting.Publishers.Api.Library.DumpPerformersSoundiiz.result)_cx.ReadObject(cx2)).tracktransferresult;
 
                         cb_result(new Result<Broker.DumpToExcelResult>(result, ()=> dumptoexcelresult_1 ));
                     });

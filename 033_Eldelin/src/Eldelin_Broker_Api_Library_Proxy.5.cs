@@ -1,18 +1,18 @@
 using System.IO;
 using Base;
 using Eldelin;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
     /// <summary>
     /// Sends a genre query to the remote library and reports the answer through cb_result. The call
     /// returns at once; nothing is sent until the posted network action runs, and a null cb_result
     /// still sends the request but drops the answer.
     /// </summary>
-    public void QueryGenres (System.Sooid profileid, Eldelin.Broker.Api.GenreQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<GenreLite>> cb_result)
+    public void QueryGenres (System.Sooid profileid, Zalsabex.Broker.Api.GenreQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<GenreLite>> cb_result)
     {
         // The work runs as a network action tied to _oid, and clientcx is the caller's context,
         // captured here so that every callback is posted back to it rather than run on the thread
@@ -45,18 +45,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                           byte[] __buf = result.Value;
                           // The cast throws if the remote side answers with a different type. That
                           // exception happens in the reply handler and never reaches cb_result.
-                          var __ret = ((Eldelin.Broker.Api.Query<GenreLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<GenreLite>) _cx.GetObject (__buf, ref __i));
                           // Posting through clientcx instead of calling cb_result directly keeps
                           // user code off the network thread.
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<GenreLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<GenreLite>> (__ret)));
                       }
                       else
                       {
                           // On failure no payload is decoded. The failed result is wrapped as a
                           // typed Result, so the caller sees the error without any value.
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<GenreLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<GenreLite>> (result)));
                       }
                   });
             }
@@ -65,7 +65,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Same as QueryGenres with period criteria, sent as method id 457.
     /// </summary>
-    public void QueryPeriods (System.Sooid profileid, Eldelin.Broker.Api.PeriodQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<PeriodLite>> cb_result)
+    public void QueryPeriods (System.Sooid profileid, Zalsabex.Broker.Api.PeriodQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<PeriodLite>> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -83,14 +83,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.Query<PeriodLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<PeriodLite>) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<PeriodLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<PeriodLite>> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<PeriodLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<PeriodLite>> (result)));
                       }
                   });
             }
@@ -99,7 +99,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Same as QueryGenres with form criteria, sent as method id 458.
     /// </summary>
-    public void QueryForms (System.Sooid profileid, Eldelin.Broker.Api.FormQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<FormLite>> cb_result)
+    public void QueryForms (System.Sooid profileid, Zalsabex.Broker.Api.FormQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<FormLite>> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -116,14 +116,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.Query<FormLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<FormLite>) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<FormLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<FormLite>> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<FormLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<FormLite>> (result)));
                       }
                   });
             }
@@ -132,7 +132,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Same as QueryGenres with album criteria, sent as method id 459.
     /// </summary>
-    public void QueryAlbums (System.Sooid profileid, Eldelin.Broker.Api.AlbumQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<AlbumLite>> cb_result)
+    public void QueryAlbums (System.Sooid profileid, Zalsabex.Broker.Api.AlbumQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<AlbumLite>> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -149,14 +149,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.Query<AlbumLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<AlbumLite>) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<AlbumLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<AlbumLite>> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<AlbumLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<AlbumLite>> (result)));
                       }
                   });
             }
@@ -166,7 +166,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// Takes the same album criteria as QueryAlbums but uses method id 460, and the answer is
     /// decoded as an AlbumQueryInfo instead of a query result.
     /// </summary>
-    public void AlbumQueryInfoCreate (System.Sooid profileid, Eldelin.Broker.Api.AlbumQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.AlbumQueryInfo> cb_result)
+    public void AlbumQueryInfoCreate (System.Sooid profileid, Zalsabex.Broker.Api.AlbumQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.AlbumQueryInfo> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -185,14 +185,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                           byte[] __buf = result.Value;
                           // The decoded type must be AlbumQueryInfo, not Query<AlbumLite>. Sharing
                           // criteria with QueryAlbums does not make the replies the same.
-                          var __ret = ((Eldelin.Broker.Api.AlbumQueryInfo) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.AlbumQueryInfo) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.AlbumQueryInfo> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.AlbumQueryInfo> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.AlbumQueryInfo> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.AlbumQueryInfo> (result)));
                       }
                   });
             }
@@ -201,7 +201,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Same as QueryGenres with performer criteria, sent as method id 461.
     /// </summary>
-    public void QueryPerformers (System.Sooid profileid, Eldelin.Broker.Api.PerformerQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<PerformerLite>> cb_result)
+    public void QueryPerformers (System.Sooid profileid, Zalsabex.Broker.Api.PerformerQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<PerformerLite>> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -218,14 +218,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.Query<PerformerLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<PerformerLite>) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<PerformerLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<PerformerLite>> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<PerformerLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<PerformerLite>> (result)));
                       }
                   });
             }
@@ -235,7 +235,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// The performer counterpart of AlbumQueryInfoCreate, sent as method id 462 and decoded as a
     /// PerformerQueryInfo.
     /// </summary>
-    public void PerformerQueryInfoCreate (System.Sooid profileid, Eldelin.Broker.Api.PerformerQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.PerformerQueryInfo> cb_result)
+    public void PerformerQueryInfoCreate (System.Sooid profileid, Zalsabex.Broker.Api.PerformerQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.PerformerQueryInfo> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -252,14 +252,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.PerformerQueryInfo) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.PerformerQueryInfo) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.PerformerQueryInfo> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.PerformerQueryInfo> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.PerformerQueryInfo> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.PerformerQueryInfo> (result)));
                       }
                   });
             }
@@ -268,7 +268,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Same as QueryGenres with track criteria, sent as method id 463.
     /// </summary>
-    public void QueryTracks (System.Sooid profileid, Eldelin.Broker.Api.TrackQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<TrackLite>> cb_result)
+    public void QueryTracks (System.Sooid profileid, Zalsabex.Broker.Api.TrackQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<TrackLite>> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -285,14 +285,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.Query<TrackLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<TrackLite>) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<TrackLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<TrackLite>> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<TrackLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<TrackLite>> (result)));
                       }
                   });
             }
@@ -302,7 +302,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// The track counterpart of AlbumQueryInfoCreate, sent as method id 464 and decoded as a
     /// TrackQueryInfo.
     /// </summary>
-    public void TrackQueryInfoCreate (System.Sooid profileid, Eldelin.Broker.Api.TrackQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.TrackQueryInfo> cb_result)
+    public void TrackQueryInfoCreate (System.Sooid profileid, Zalsabex.Broker.Api.TrackQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.TrackQueryInfo> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -319,14 +319,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.TrackQueryInfo) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.TrackQueryInfo) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.TrackQueryInfo> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.TrackQueryInfo> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.TrackQueryInfo> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.TrackQueryInfo> (result)));
                       }
                   });
             }
@@ -335,7 +335,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Same as QueryGenres with work criteria, sent as method id 465.
     /// </summary>
-    public void QueryWorks (System.Sooid profileid, Eldelin.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<WorkLite>> cb_result)
+    public void QueryWorks (System.Sooid profileid, Zalsabex.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<WorkLite>> cb_result)
     {
         _cx.PostNetworkAction (_oid, clientcx =>
         {
@@ -352,14 +352,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                       {
                           int __i = 0;
                           byte[] __buf = result.Value;
-                          var __ret = ((Eldelin.Broker.Api.Query<WorkLite>) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.Query<WorkLite>) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<WorkLite>> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<WorkLite>> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.Query<WorkLite>> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.Query<WorkLite>> (result)));
                       }
                   });
             }
@@ -369,7 +369,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// The work counterpart of AlbumQueryInfoCreate, sent as method id 466, the highest id used in
     /// this proxy.
     /// </summary>
-    public void WorkQueryInfoCreate (System.Sooid profileid, Eldelin.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.WorkQueryInfo> cb_result)
+    public void WorkQueryInfoCreate (System.Sooid profileid, Zalsabex.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.WorkQueryInfo> cb_result)
     {
         _cx.PostNetworkAction (_oid,      clientcx =>
         {
@@ -388,14 +388,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                           byte[] __buf = result.Value;
                           // As in the other info methods, a reply of any other type makes this
                           // cast throw inside the reply handler, and cb_result is never called.
-                          var __ret = ((Eldelin.Broker.Api.WorkQueryInfo) _cx.GetObject (__buf, ref __i));
+                          var __ret = ((Zalsabex.Broker.Api.WorkQueryInfo) _cx.GetObject (__buf, ref __i));
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.WorkQueryInfo> (__ret)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.WorkQueryInfo> (__ret)));
                       }
                       else
                       {
                           if (cb_result != null)
-                              clientcx.Post (() => cb_result (new Result<Eldelin.Broker.Api.WorkQueryInfo> (result)));
+                              clientcx.Post (() => cb_result (new Result<Zalsabex.Broker.Api.WorkQueryInfo> (result)));
                       }
                   });
             }

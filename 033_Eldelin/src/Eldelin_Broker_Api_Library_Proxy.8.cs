@@ -1,10 +1,10 @@
 using System.IO;
 using Base;
-using Eldelin.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-    public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Library
+    public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Library
     {
         /// <summary>
         /// Each proxy method follows one pattern. It queues the work with Post, writes the
@@ -13,7 +13,7 @@ using Eldelin.Broker.Remoting;
         /// must match what the server reads for that method, or the server will decode the wrong
         /// fields.
         /// </summary>
-        public void GetOneBoxWorksByForm(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>> cb_result)
+        public void GetOneBoxWorksByForm(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -35,23 +35,23 @@ using Eldelin.Broker.Remoting;
                         	byte[] bytes = result.Value;
                             // The cast throws if the server sends another type. The exception is
                             // raised inside this reply handler, and cb_result is not called.
-                            var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>) _cx.GetObject(bytes, ref n);
+                            var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>) _cx.GetObject(bytes, ref n);
                             // The result is posted to clientcx rather than invoked here. This
                             // makes cb_result run on the caller's context instead of the thread
                             // that received the reply.
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>>(ret)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>>(ret)));
                         }
                         else {
                             // On failure the error result is wrapped in the callback's result
                             // type, so the caller sees the error instead of a value.
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_WorksByForm>>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_WorksByForm>>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetOneBoxPerformerAlsoFrom(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_PerformerAlsoFrom> cb_result)
+        public void GetOneBoxPerformerAlsoFrom(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -63,11 +63,11 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.OneBox_PerformerAlsoFrom) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_PerformerAlsoFrom>(ret)));
+                            var ret = (Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_PerformerAlsoFrom>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom>(result)));
                         }
                     });
                 }
@@ -78,7 +78,7 @@ using Eldelin.Broker.Remoting;
         /// The returned type is the same one GetOneBoxPerformerAlsoFrom returns. This method sends
         /// one extra string argument.
         /// </summary>
-        public void OneBox_SearchResults(Eldelin.Broker.Api.PerformerLite performer, string textsources, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_PerformerAlsoFrom> cb_result)
+        public void OneBox_SearchResults(Zalsabex.Broker.Api.PerformerLite performer, string textsources, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -93,18 +93,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.OneBox_PerformerAlsoFrom) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_PerformerAlsoFrom>(ret)));
+                            var ret = (Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_PerformerAlsoFrom>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_PerformerAlsoFrom>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetOneBoxFeaturedCoveredPerformer(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer> cb_result)
+        public void GetOneBoxFeaturedCoveredPerformer(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -114,18 +114,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer>(ret)));
+                            var ret = (Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetOneBoxFeaturedCollaboration(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_FeaturedCollaboration> cb_result)
+        public void GetOneBoxFeaturedCollaboration(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -135,18 +135,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.OneBox_FeaturedCollaboration) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCollaboration>(ret)));
+                            var ret = (Zalsabex.Broker.Api.OneBox_FeaturedCollaboration) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_FeaturedCollaboration>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetPerformerMoreFrom(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>> cb_result)
+        public void GetPerformerMoreFrom(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -156,18 +156,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(ret)));
+                            var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetPerformerTopTracks(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>> cb_result)
+        public void GetPerformerTopTracks(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -177,11 +177,11 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>>(ret)));
+                            var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TrackLite>>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TrackLite>>(result)));
                         }
                     });
                 }
@@ -192,7 +192,7 @@ using Eldelin.Broker.Remoting;
         /// The callback type is PerformerTopTracks, even though the method name says overview. The
         /// decoded reply is cast to that type.
         /// </summary>
-        public void GetPerformerOverview(Eldelin.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.PerformerTopTracks> cb_result)
+        public void GetPerformerOverview(Zalsabex.Broker.Api.PerformerLite performer, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.PerformerTopTracks> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -202,11 +202,11 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.PerformerTopTracks) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerTopTracks>(ret)));
+                            var ret = (Zalsabex.Broker.Api.PerformerTopTracks) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerTopTracks>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerTopTracks>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerTopTracks>(result)));
                         }
                     });
                 }
@@ -217,7 +217,7 @@ using Eldelin.Broker.Remoting;
         /// This method and the three after it take an album instead of a performer. Otherwise they
         /// follow the same request and reply steps.
         /// </summary>
-        public void OneBox_SimilarAlbums(Eldelin.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_SimilarAlbums> cb_result)
+        public void OneBox_SimilarAlbums(Zalsabex.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_SimilarAlbums> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -227,18 +227,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.OneBox_SimilarAlbums) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_SimilarAlbums>(ret)));
+                            var ret = (Zalsabex.Broker.Api.OneBox_SimilarAlbums) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_SimilarAlbums>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_SimilarAlbums>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_SimilarAlbums>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetOneBoxAlbumSoundsLikeToday(Eldelin.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.TimelineAlbums> cb_result)
+        public void GetOneBoxAlbumSoundsLikeToday(Zalsabex.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.TimelineAlbums> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -248,18 +248,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.TimelineAlbums) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TimelineAlbums>(ret)));
+                            var ret = (Zalsabex.Broker.Api.TimelineAlbums) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TimelineAlbums>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TimelineAlbums>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TimelineAlbums>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetOneBoxAlbumMoreFromArtist(Eldelin.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.AlbumMoreFromArtist> cb_result)
+        public void GetOneBoxAlbumMoreFromArtist(Zalsabex.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.AlbumMoreFromArtist> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -269,18 +269,18 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.AlbumMoreFromArtist) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AlbumMoreFromArtist>(ret)));
+                            var ret = (Zalsabex.Broker.Api.AlbumMoreFromArtist) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AlbumMoreFromArtist>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AlbumMoreFromArtist>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AlbumMoreFromArtist>(result)));
                         }
                     });
                 }
             });
         }
     
-        public void GetOneBoxMoreFromDateRange(Eldelin.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_MoreFromDateRange> cb_result)
+        public void GetOneBoxMoreFromDateRange(Zalsabex.Broker.Api.AlbumLite album, Eldelin.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_MoreFromDateRange> cb_result)
         {
             Post(delegate(ClientContext clientcx) {
                 using (var os = new MemoryStream()) {
@@ -292,11 +292,11 @@ using Eldelin.Broker.Remoting;
                         if (result.IsSuccess) {
                             int n = 0;
                         	byte[] bytes = result.Value;
-                            var ret = (Eldelin.Broker.Api.OneBox_MoreFromDateRange) _cx.GetObject(bytes, ref n);
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_MoreFromDateRange>(ret)));
+                            var ret = (Zalsabex.Broker.Api.OneBox_MoreFromDateRange) _cx.GetObject(bytes, ref n);
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_MoreFromDateRange>(ret)));
                         }
                         else {
-                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_MoreFromDateRange>(result)));
+                            if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_MoreFromDateRange>(result)));
                         }
                     });
                 }

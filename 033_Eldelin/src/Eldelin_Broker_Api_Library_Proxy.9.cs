@@ -1,4 +1,4 @@
-using System; using System.IO; using System.Collections.Generic; using Eldelin.Broker; using Eldelin.Concurrency; using Eldelin.Broker.Remoting; using Eldelin.Broker.Api; using Base;
+using System; using System.IO; using System.Collections.Generic; using Eldelin.Broker; using Eldelin.Concurrency; using Zalsabex.Broker.Remoting; using Zalsabex.Broker.Api; using Base;
 public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Library {
     /// <summary>
     /// Asks the server for the OneBox_MoreFromDateRange answer for an album and a profile; a null
@@ -7,7 +7,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdate(
             AlbumLite album,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.OneBox_MoreFromDateRange> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.OneBox_MoreFromDateRange> cb_result)
     {
         // Each call records the current context as a recent one before any work is posted.
         _cx.AddToMostRecentContexts();
@@ -32,15 +32,15 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                         // The whole reply is read as one object from offset 0; if the object is
                         // not of the cast type, the cast throws inside this reply handler and
                         // cb_result is never called.
-                        var ret = (Eldelin.Broker.Api.OneBox_MoreFromDateRange)_cx.GetObject( buffer,ref offset );
+                        var ret = (Zalsabex.Broker.Api.OneBox_MoreFromDateRange)_cx.GetObject( buffer,ref offset );
                         // The callback is posted to clientcx, the context captured when the work
                         // was posted, so the caller gets its answer on its own context and not on
                         // the thread that received the reply.
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.OneBox_MoreFromDateRange>(ret) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.OneBox_MoreFromDateRange>(ret) ));
                     } else {
                         // On failure the failed result is wrapped as a typed Result and posted in
                         // the same way, so the caller sees the failure on its own context.
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.OneBox_MoreFromDateRange>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.OneBox_MoreFromDateRange>(result) ));
                     }
                 } );
             }
@@ -53,7 +53,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdate(
             AlbumLite album,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -65,10 +65,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>(result) ));
                     }
                 } );
             }
@@ -80,7 +80,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdate(
             AlbumLite album,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.OneBox_MoreFromCollaborators> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.OneBox_MoreFromCollaborators> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -92,10 +92,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.OneBox_MoreFromCollaborators)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.OneBox_MoreFromCollaborators>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.OneBox_MoreFromCollaborators)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.OneBox_MoreFromCollaborators>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.OneBox_MoreFromCollaborators>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.OneBox_MoreFromCollaborators>(result) ));
                     }
                 } );
             }
@@ -107,7 +107,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdate(
             AlbumLite album,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_MoreFromGenre>> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_MoreFromGenre>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -119,10 +119,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_MoreFromGenre>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_MoreFromGenre>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_MoreFromGenre>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_MoreFromGenre>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_MoreFromGenre>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_MoreFromGenre>>(result) ));
                     }
                 } );
             }
@@ -131,7 +131,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Same request with method 532, answered with a DataList of PerformerWithExtras.
     /// </summary>
-    void Library.CallApplyUpdate(AlbumLite album,Sooid profileid,ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
+    void Library.CallApplyUpdate(AlbumLite album,Sooid profileid,ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -143,10 +143,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result) ));
                     }
                 } );
             }
@@ -160,7 +160,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             AlbumLite album,
             Sooid profileid,
             IList<string> preferredLanguages,
-            ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -185,10 +185,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result) ));
                     }
                 } );
             }
@@ -200,7 +200,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdate(
             AlbumLite album,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -212,10 +212,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumLite>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumLite>>(result) ));
                     }
                 } );
             }
@@ -228,7 +228,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdate(
             WorkLite performer,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -240,10 +240,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result) ));
                     }
                 } );
             }
@@ -255,7 +255,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     void Library.CallApplyUpdateForWork(
             WorkLite performer,
             Sooid profileid,
-            ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
+            ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -267,10 +267,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result) ));
                     }
                 } );
             }
@@ -279,7 +279,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Same arguments again, sent with method 537.
     /// </summary>
-    void Library.CallApplyUpdateEffectiveProfile(WorkLite performer,Sooid profileid,ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result)
+    void Library.CallApplyUpdateEffectiveProfile(WorkLite performer,Sooid profileid,ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result)
     {
         _cx.AddToMostRecentContexts();
         
@@ -291,10 +291,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                     if(result.IsSuccess) {
                         int offset = 0;
                         byte[] buffer = result.Value;
-                        var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(ret) ));
+                        var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( buffer,ref offset );
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(ret) ));
                     } else {
-                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(result) ));
+                        if (cb_result!=null) clientcx.Post(()=>cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(result) ));
                     }
                 } );
             }

@@ -4,23 +4,23 @@ using System.Collections;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
     /// <summary>
     /// The connection and the object id identify the remote object. They are readonly, so Reset and
     /// Copy never change them, and every copy addresses the same remote object. No null check is
     /// made on the context, so a null one is only noticed when something reads it.
     /// </summary>
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
     /// <summary>
     /// Every field from here to the last one caches one remote property. When you add a field, add
     /// a matching line in Reset, or its value will survive a reset.
     /// </summary>
-    private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_Library_broker;
-    private Eldelin.Broker.Api.Playlists _backing__Eldelin_Broker_Api_Library_playlists;
+    private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_Library_broker;
+    private Zalsabex.Broker.Api.Playlists _backing__Eldelin_Broker_Api_Library_playlists;
     /// <summary>
     /// After Reset this holds DateTime.MinValue, the default for DateTime, and not a real time read
     /// from the server.
@@ -56,7 +56,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// This is nullable, so after Reset it reads null rather than the first MediaSource value. That
     /// keeps "not set" apart from a real choice.
     /// </summary>
-    private System.Nullable<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Library_preferredstreamingservice;
+    private System.Nullable<Zalsabex.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Library_preferredstreamingservice;
     /// <summary>
     /// This is nullable, so after Reset it reads null rather than false. That keeps "no preference"
     /// apart from an explicit false.
@@ -67,11 +67,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// Reset drops this reference without clearing the list. A copy made by Copy still holds the
     /// same list, so changes to its items show in both.
     /// </summary>
-    private System.Collections.Generic.IList<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Library_loggedinstreamingservices;
+    private System.Collections.Generic.IList<Zalsabex.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Library_loggedinstreamingservices;
     private bool _backing__Eldelin_Broker_Api_Library_islocalizednamesenabled;
     private bool _backing__Eldelin_Broker_Api_Library_islocalizedcontentsourcesenabled;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MetadataLanguage> _backing__Eldelin_Broker_Api_Library_supportedmetadatalanguages;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MetadataContentSource> _backing__Eldelin_Broker_Api_Library_supportedmetadatacontentsources;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MetadataLanguage> _backing__Eldelin_Broker_Api_Library_supportedmetadatalanguages;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MetadataContentSource> _backing__Eldelin_Broker_Api_Library_supportedmetadatacontentsources;
     private bool _backing__Eldelin_Broker_Api_Library_supportsgetgenrelites;
     private int _backing__Eldelin_Broker_Api_Library_creditcount;
     private int _backing__Eldelin_Broker_Api_Library_albumswithextendedmetadata;
@@ -102,7 +102,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     private bool _backing__Eldelin_Broker_Api_Library_supportsgetrecentsv2;
     private bool _backing__Eldelin_Broker_Api_Library_supportsgetprofilelistening;
     private bool _backing__Eldelin_Broker_Api_Library_supportsgetprofilestats;
-    private Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_Library_toplevelgenrenames;
+    private Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_Library_toplevelgenrenames;
     private bool _backing__Eldelin_Broker_Api_Library_supportsaddrecentsearch;
     private bool _backing__Eldelin_Broker_Api_Library_isfolderbrowsersupported;
     private bool _backing__Eldelin_Broker_Api_Library_supportsgetnewreleasesforyou;
@@ -171,7 +171,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// context and the id. Nothing is fetched here, so every cached field starts at its type
     /// default, the same state Reset produces.
     /// </summary>
-    internal Eldelin_Broker_Api_Library_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    internal Eldelin_Broker_Api_Library_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         _cx = cx;
         _oid = oid;
     }
@@ -189,7 +189,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// This is an explicit interface implementation. It can only be reached through an
     /// IReferenceTypeProxy reference, not on the class type itself.
     /// </summary>
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get {
             return _cx;
         }
@@ -198,7 +198,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// Explicit implementation as well. The id comes from the constructor and stays the same for
     /// the life of the instance and all of its copies.
     /// </summary>
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get {
             return _oid;
         }
@@ -234,7 +234,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         _backing__Eldelin_Broker_Api_Library_contentpreferencesstring = null;
         // The nullable is cleared to null, not to a MediaSource value, which matches the state of
         // a freshly built proxy.
-        _backing__Eldelin_Broker_Api_Library_preferredstreamingservice = default(System.Nullable<Eldelin.Broker.Api.MediaSource>);
+        _backing__Eldelin_Broker_Api_Library_preferredstreamingservice = default(System.Nullable<Zalsabex.Broker.Api.MediaSource>);
         // The nullable is cleared to null, not false, so "no preference" stays distinct after a
         // reset.
         _backing__Eldelin_Broker_Api_Library_prefereditedversions = default(System.Nullable<bool>);

@@ -1,9 +1,8 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Concurrency.Memory;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for ListenLaterItem. It uses the same tag/value format, ended by a 0 tag. Nested objects

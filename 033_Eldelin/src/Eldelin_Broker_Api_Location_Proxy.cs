@@ -1,10 +1,10 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_Location_Proxy
-    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Location_Proxy, Eldelin.Broker.RemotingThread>, 
+    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Location_Proxy, Zalsabex.Broker.RemotingThread>, 
       IReferenceTypeProxy, Location
 {
     /// <summary>

@@ -2,9 +2,9 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for MQASignalPathElement, writing up to six fields, ids 1 to 6 in order.
@@ -86,7 +86,7 @@ public class Eldelin_Broker_Api_MQASignalPathElement_Adapter : ITypeAdapter
 		switch (methodid)
 		{
 		default:
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,18 +1,18 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Auto-generated Type adapter for remoting class Eldelin.Broker.Api.MatchingEdition
 /// </summary>
-public class Eldelin_Broker_Api_MatchingEdition_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_MatchingEdition_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
     /// <summary>
     /// Initialize with context
     /// </summary>
-    public Eldelin_Broker_Api_MatchingEdition_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_MatchingEdition_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
     
@@ -20,71 +20,71 @@ public class Eldelin_Broker_Api_MatchingEdition_Adapter : Eldelin.Broker.Remotin
     /// Factory method called for each incoming object of this type
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.MatchingEdition();
+        return new Zalsabex.Broker.Api.MatchingEdition();
     }
     
     /// <summary>
     /// Deserialize incoming data into an object instance
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.MatchingEdition hobj = (Eldelin.Broker.Api.MatchingEdition)obj;
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+        Zalsabex.Broker.Api.MatchingEdition hobj = (Zalsabex.Broker.Api.MatchingEdition)obj;
         int key;
         // Reads tagged fields until a zero tag, resolving each tag through props.
-        while ((key = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
-            Eldelin.Broker.Remoting.PropertyMapping p = props[key];
+        while ((key = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[key];
             switch (p.LocalId) {
                 case 1:
-                    hobj.AlbumEditionId = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalLong(r, ref pos);
+                    hobj.AlbumEditionId = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalLong(r, ref pos);
                     break;
                 case 2:
-                    hobj.Album = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
+                    hobj.Album = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
                     // This first integer is the length prefix that Serialize reserves with
                     // BeginLengthPrefix; it is discarded here, and the element count follows it.
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int __l1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int __l1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     // The count from the stream sizes the list, so an empty list reads back as an
                     // empty list, not as null.
-                    hobj.Tracks = new List<Eldelin.Broker.Api.TrackLite>(__l1);
+                    hobj.Tracks = new List<Zalsabex.Broker.Api.TrackLite>(__l1);
                     for (int i=0; i<__l1; i++) {
-                        Eldelin.Broker.Api.TrackLite _elem = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                        Zalsabex.Broker.Api.TrackLite _elem = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                         hobj.Tracks.Add(_elem);
                     }
                     break;
                 case 4:
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int __l2 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    hobj.Performers = new List<Eldelin.Broker.Api.PerformerLite>(__l2);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int __l2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    hobj.Performers = new List<Zalsabex.Broker.Api.PerformerLite>(__l2);
                     for (int i=0; i<__l2; i++) {
-                        Eldelin.Broker.Api.PerformerLite _elem = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
+                        Zalsabex.Broker.Api.PerformerLite _elem = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(r, ref pos);
                         hobj.Performers.Add(_elem);
                     }
                     break;
                 case 5:
-                    hobj.Confidence = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    hobj.Confidence = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 6:
                     // Discards the length prefix written around the custom date value.
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     // The release date is decoded by the custom value type, which must read
                     // exactly what WriteTo wrote.
                     hobj.ReleaseDate = CustomValues.Eldelin_Broker_Api_NullDate_CustomValue.Read(r, ref pos);
                     break;
                 case 7:
-                    hobj.ReleaseMediaFormat = (Eldelin.Broker.Api.ReleaseMediaFormat?)Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    hobj.ReleaseMediaFormat = (Zalsabex.Broker.Api.ReleaseMediaFormat?)Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 8:
-                    hobj.ReleaseTitle = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    hobj.ReleaseTitle = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 9:
                     // Same layout as the other lists: first the length prefix, then the count,
                     // then each string.
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                    int __l3 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int __l3 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     hobj.ReleaseLabels = new List<string>(__l3);
                     for (int i=0; i<__l3; i++) {
-                        string _elem = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        string _elem = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         hobj.ReleaseLabels.Add(_elem);
                     }
                     break;
@@ -100,70 +100,70 @@ public class Eldelin_Broker_Api_MatchingEdition_Adapter : Eldelin.Broker.Remotin
     /// Serialize an object to byte array
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.MatchingEdition hobj = (Eldelin.Broker.Api.MatchingEdition)obj;
+        Zalsabex.Broker.Api.MatchingEdition hobj = (Zalsabex.Broker.Api.MatchingEdition)obj;
         if (hobj.AlbumEditionId!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(hobj.AlbumEditionId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalLong(hobj.AlbumEditionId, stream);
         }
         if (hobj.Album!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(hobj.Album, stream, false);
         }
         if (hobj.Tracks!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             // Reserves the length prefix; EndLengthPrefix fills it in after the body is written,
             // and the body is the count followed by the elements.
-            int _l1 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(hobj.Tracks.Count, stream);
-            foreach (Eldelin.Broker.Api.TrackLite _elem in hobj.Tracks) {
+            int _l1 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(hobj.Tracks.Count, stream);
+            foreach (Zalsabex.Broker.Api.TrackLite _elem in hobj.Tracks) {
                  _cx.PutObject(_elem, stream, false);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l1);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l1);
         }
         if (hobj.Performers!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            int _l2 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(hobj.Performers.Count, stream);
-            foreach (Eldelin.Broker.Api.PerformerLite _elem in hobj.Performers) {
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            int _l2 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(hobj.Performers.Count, stream);
+            foreach (Zalsabex.Broker.Api.PerformerLite _elem in hobj.Performers) {
                  _cx.PutObject(_elem, stream, false);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l2);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l2);
         }
         // A zero confidence is not sent.
         if (hobj.Confidence!=0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(hobj.Confidence, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(hobj.Confidence, stream);
         }
         if (hobj.ReleaseDate!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             // The date is wrapped in a length prefix so the reader can step over it, and Populate
             // discards that prefix.
-            int _l1 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            int _l1 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
             CustomValues.Eldelin_Broker_Api_NullDate_CustomValue.WriteTo(hobj.ReleaseDate, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l1);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l1);
         }
         if (hobj.ReleaseMediaFormat!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             // The null check inside always passes here, because the enclosing if has already
             // tested it.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((hobj.ReleaseMediaFormat != null) ? (int?)((int)hobj.ReleaseMediaFormat) : default(int?)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((hobj.ReleaseMediaFormat != null) ? (int?)((int)hobj.ReleaseMediaFormat) : default(int?)), stream);
         }
         if (hobj.ReleaseTitle!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(hobj.ReleaseTitle, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(hobj.ReleaseTitle, stream);
         }
         if (hobj.ReleaseLabels!=null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
             // This reuses the name _l2 in a separate block; each Begin must pair with its own End.
-            int _l2 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(hobj.ReleaseLabels.Count, stream);
+            int _l2 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(hobj.ReleaseLabels.Count, stream);
             foreach (string _elem in hobj.ReleaseLabels) {
-                 Eldelin.Broker.Remoting.RemotingUtils.WriteString(_elem, stream);
+                 Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_elem, stream);
             }
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l2);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, _l2);
         }
         // The zero tag must close the record after all the fields.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);    
     }
     
     // The following features are not supported on this platform

@@ -1,18 +1,18 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Maps the messaging object to and from the remote stream: proxies on the receiving side, numbered
 /// fields on the sending side, and incoming method ids to real calls.
 /// </summary>
-public class Eldelin_Broker_Api_Messaging_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_Messaging_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_Messaging_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_Messaging_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_Messaging_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_Messaging_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -22,7 +22,7 @@ public class Eldelin_Broker_Api_Messaging_Adapter : Eldelin.Broker.Remoting.ITyp
 	/// object. Field numbers must stay in step with the proxy's Populate.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.Messaging)obj;
+		var hobj = (Zalsabex.Broker.Api.Messaging)obj;
 		// A null Messages is left out entirely, so the reader keeps its default instead of getting
 		// an explicit null.
 		if (hobj.Messages != null) {
@@ -40,7 +40,7 @@ public class Eldelin_Broker_Api_Messaging_Adapter : Eldelin.Broker.Remoting.ITyp
 	/// reads the wrong count or order shifts every later read.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.Messaging)obj;
+		var hobj = (Zalsabex.Broker.Api.Messaging)obj;
 		switch (methodid) {
 			case 37:
 				{
@@ -82,6 +82,6 @@ public class Eldelin_Broker_Api_Messaging_Adapter : Eldelin.Broker.Remoting.ITyp
 		
 		break;
 		// An id this type does not handle throws instead of replying. Ids here are 37 and 38.
-		default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+		default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

@@ -1,17 +1,17 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// State is field 1, and the stall flag, counts and flags follow as fields 2 to 6.
 /// </summary>
-public class Eldelin_Broker_Api_MetadataImprovementStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_MetadataImprovementStatus_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_MetadataImprovementStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_MetadataImprovementStatus_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_MetadataImprovementStatus_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_MetadataImprovementStatus_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -21,7 +21,7 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Adapter : Eldelin.Brok
 	/// exact numbering.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.MetadataImprovementStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.MetadataImprovementStatus)obj;
 		// State is sent as its integer value and skipped when it is 0, so the enum member with
 		// value 0 is never transmitted.
 		if (hobj.State != 0) {
@@ -65,8 +65,8 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Adapter : Eldelin.Brok
 	/// There are no remote methods here. Every method id throws MissingMethodException.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.MetadataImprovementStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.MetadataImprovementStatus)obj;
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

@@ -3,7 +3,7 @@
  ***/
 using Base;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Maps Eldelin.Broker.Api.Mobile to and from the remoting wire format; Create and Populate build
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_Mobile_Adapter : ITypeAdapter
 
 	public void Serialize(object obj, Stream stream)
 	{
-		var o = (Eldelin.Broker.Api.Mobile)obj;
+		var o = (Zalsabex.Broker.Api.Mobile)obj;
 		// Each property is written as a tag number followed by its value, and only when it differs
 		// from its default (false, 0 or null), so a reader must treat an absent tag as that
 		// default.
@@ -117,7 +117,7 @@ public class Eldelin_Broker_Api_Mobile_Adapter : ITypeAdapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
 	{
-		var o = (Eldelin.Broker.Api.Mobile)obj;
+		var o = (Zalsabex.Broker.Api.Mobile)obj;
 		switch (methodid)
 		{
 		case 768: // Eldelin.Broker.Api.Mobile.SetCurrentPort

@@ -1,6 +1,6 @@
 using System.IO;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
 using Zalsabex;

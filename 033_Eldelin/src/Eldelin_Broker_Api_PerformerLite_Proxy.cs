@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using Eldelin;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Zalsabex;
 
@@ -11,7 +11,7 @@ using Zalsabex;
 /// record's properties locally, serves every getter from that cache, and raises Changed when an
 /// update replaces them.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broker_Api_PerformerLite_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, PerformerLite, PerformerBase, FavoriteLite, ListenLaterLite
+public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broker_Api_PerformerLite_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, PerformerLite, PerformerBase, FavoriteLite, ListenLaterLite
 {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
@@ -64,7 +64,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
     private ProfileData<PlayInfo> _playInfo;
     private ProfileData<int> _favoriteCount;
     private long _performerId;
-    private Eldelin.Broker.Api.Broker _broker;
+    private Zalsabex.Broker.Api.Broker _broker;
     private MediaSource _source;
 
     /// <summary>
@@ -334,7 +334,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
                     _performerId = RemotingUtils.ReadLong(r, ref pos);
                     break;
                 case 49:
-                    _broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+                    _broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
                     break;
                 case 50:
                     _source = (MediaSource)RemotingUtils.ReadInteger(r, ref pos);
@@ -462,7 +462,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
 
     long PerformerBase.PerformerId => Read<long>(h => h._performerId);
 
-    Eldelin.Broker.Api.Broker PerformerBase.Broker => Read<Eldelin.Broker.Api.Broker>(h => h._broker);
+    Zalsabex.Broker.Api.Broker PerformerBase.Broker => Read<Zalsabex.Broker.Api.Broker>(h => h._broker);
 
     MediaSource PerformerBase.Source => Read<MediaSource>(h => h._source);
 
@@ -497,6 +497,6 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
     /// </summary>
     bool ListenLaterLite.GetIsListenLater(Guid profileid)
     {
-        throw new Eldelin.Broker.Remoting.RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
+        throw new Zalsabex.Broker.Remoting.RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
     }
 }

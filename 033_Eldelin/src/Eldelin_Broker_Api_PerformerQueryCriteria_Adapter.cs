@@ -1,6 +1,6 @@
 using System;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 using System.IO;
@@ -34,11 +34,11 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
     /// Populate relies on those defaults for every property the sender omitted.
     /// </summary>
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.PerformerQueryCriteria();
+        return new Zalsabex.Broker.Api.PerformerQueryCriteria();
     }
 
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r, ref int pos) {
-        var cvt = (Eldelin.Broker.Api.PerformerQueryCriteria)obj;
+        var cvt = (Zalsabex.Broker.Api.PerformerQueryCriteria)obj;
         int id;
         // Reads tagged properties until it reaches id 0, which Serialize writes as its last step.
         // Each id indexes the wire's property mapping, not the local PropertyIds enum. The
@@ -53,14 +53,14 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
           }
           PropertyMapping p = props[id];
           switch (p.LocalId) {
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.Ordering: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.Ordering: {
               // Nested objects are delegated to the context, which reads the whole object and
               // advances pos past it. The cast assumes the stream holds a PerformerQueryOrdering
               // at this point.
-              cvt.Ordering = (Eldelin.Broker.Api.PerformerQueryOrdering) _cx.GetObject(r,ref pos);
+              cvt.Ordering = (Zalsabex.Broker.Api.PerformerQueryOrdering) _cx.GetObject(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.LanguagePreferences: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.LanguagePreferences: {
 
                 {
                     // Consumes the length prefix that BeginLengthPrefix/EndLengthPrefix place
@@ -85,190 +85,190 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.UiLanguage: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.UiLanguage: {
               cvt.UiLanguage = RemotingUtils.ReadString(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeHidden: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeHidden: {
               cvt.IncludeHidden = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeInterestingComposers: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeInterestingComposers: {
               cvt.IncludeInterestingComposers = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeUninterestingComposers: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeUninterestingComposers: {
               cvt.IncludeUninterestingComposers = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsClassicalComposer: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsClassicalComposer: {
               cvt.RequireIsClassicalComposer = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsClassicalComposer: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsClassicalComposer: {
               cvt.ExcludeIsClassicalComposer = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequiresMissingItems: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequiresMissingItems: {
               cvt.RequiresMissingItems = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.Substring: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.Substring: {
               cvt.Substring = RemotingUtils.ReadString(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.TextFilter: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.TextFilter: {
               cvt.TextFilter = RemotingUtils.ReadString(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsMainPerformer: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsMainPerformer: {
               cvt.RequireIsMainPerformer = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsMainPerformer: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsMainPerformer: {
               cvt.ExcludeIsMainPerformer = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposer: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposer: {
               cvt.RequireIsComposer = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposer: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposer: {
               cvt.ExcludeIsComposer = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsConductor: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsConductor: {
               cvt.RequireIsConductor = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsConductor: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsConductor: {
               cvt.ExcludeIsConductor = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePerformerTags: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePerformerTags: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.RequirePerformerTags=new System.Collections.Generic.List<Eldelin.Broker.Api.TagLite>(Capacity(length,r,pos));
+                    cvt.RequirePerformerTags=new System.Collections.Generic.List<Zalsabex.Broker.Api.TagLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
                         // Each tag is a full nested object read by the context, so the element
                         // count alone does not tell how many bytes the list spans.
-                        Eldelin.Broker.Api.TagLite v = (Eldelin.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.TagLite v = (Zalsabex.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
                         cvt.RequirePerformerTags.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePerformerTags: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePerformerTags: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.ExcludePerformerTags=new System.Collections.Generic.List<Eldelin.Broker.Api.TagLite>(Capacity(length,r,pos));
+                    cvt.ExcludePerformerTags=new System.Collections.Generic.List<Zalsabex.Broker.Api.TagLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.TagLite v = (Eldelin.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.TagLite v = (Zalsabex.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
                         cvt.ExcludePerformerTags.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireComposerTags: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireComposerTags: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.RequireComposerTags=new System.Collections.Generic.List<Eldelin.Broker.Api.TagLite>(Capacity(length,r,pos));
+                    cvt.RequireComposerTags=new System.Collections.Generic.List<Zalsabex.Broker.Api.TagLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.TagLite v = (Eldelin.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.TagLite v = (Zalsabex.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
                         cvt.RequireComposerTags.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeComposerTags: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeComposerTags: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.ExcludeComposerTags=new System.Collections.Generic.List<Eldelin.Broker.Api.TagLite>(Capacity(length,r,pos));
+                    cvt.ExcludeComposerTags=new System.Collections.Generic.List<Zalsabex.Broker.Api.TagLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.TagLite v = (Eldelin.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.TagLite v = (Zalsabex.Broker.Api.TagLite) _cx.GetObject(r,ref pos);
                         cvt.ExcludeComposerTags.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireLocations: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireLocations: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.RequireLocations=new System.Collections.Generic.List<Eldelin.Broker.Api.Location>(Capacity(length,r,pos));
+                    cvt.RequireLocations=new System.Collections.Generic.List<Zalsabex.Broker.Api.Location>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.Location v = (Eldelin.Broker.Api.Location) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.Location v = (Zalsabex.Broker.Api.Location) _cx.GetObject(r,ref pos);
                         cvt.RequireLocations.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeLocations: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeLocations: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.ExcludeLocations=new System.Collections.Generic.List<Eldelin.Broker.Api.Location>(Capacity(length,r,pos));
+                    cvt.ExcludeLocations=new System.Collections.Generic.List<Zalsabex.Broker.Api.Location>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.Location v = (Eldelin.Broker.Api.Location) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.Location v = (Zalsabex.Broker.Api.Location) _cx.GetObject(r,ref pos);
                         cvt.ExcludeLocations.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireTypes: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireTypes: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.RequireTypes=new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerType>(Capacity(length,r,pos));
+                    cvt.RequireTypes=new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerType>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
                         // Enum values are read as plain integers and cast without a range check.
                         // An integer this build does not define still becomes a PerformerType
                         // value.
-                        Eldelin.Broker.Api.PerformerType v = (Eldelin.Broker.Api.PerformerType) RemotingUtils.ReadInteger(r,ref pos);
+                        Zalsabex.Broker.Api.PerformerType v = (Zalsabex.Broker.Api.PerformerType) RemotingUtils.ReadInteger(r,ref pos);
                         cvt.RequireTypes.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeTypes: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeTypes: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.ExcludeTypes=new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerType>(Capacity(length,r,pos));
+                    cvt.ExcludeTypes=new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerType>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.PerformerType v = (Eldelin.Broker.Api.PerformerType) RemotingUtils.ReadInteger(r,ref pos);
+                        Zalsabex.Broker.Api.PerformerType v = (Zalsabex.Broker.Api.PerformerType) RemotingUtils.ReadInteger(r,ref pos);
                         cvt.ExcludeTypes.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.BirthPlacesMode: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.BirthPlacesMode: {
               // The mode arrives as a raw integer. It is present only when the sender's mode was
               // not Disabled, so an absent mode leaves whatever Create's new object holds.
-              cvt.BirthPlacesMode = (Eldelin.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
+              cvt.BirthPlacesMode = (Zalsabex.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireBirthPlaces: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireBirthPlaces: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeBirthPlaces: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeBirthPlaces: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -296,11 +296,11 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.DeathPlacesMode: {
-              cvt.DeathPlacesMode = (Eldelin.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.DeathPlacesMode: {
+              cvt.DeathPlacesMode = (Zalsabex.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireDeathPlaces: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireDeathPlaces: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -314,7 +314,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeDeathPlaces: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeDeathPlaces: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -328,11 +328,11 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.CountriesMode: {
-              cvt.CountriesMode = (Eldelin.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.CountriesMode: {
+              cvt.CountriesMode = (Zalsabex.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireCountries: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireCountries: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -346,7 +346,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeCountries: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeCountries: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -360,11 +360,11 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.PeriodsMode: {
-              cvt.PeriodsMode = (Eldelin.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.PeriodsMode: {
+              cvt.PeriodsMode = (Zalsabex.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePeriods: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePeriods: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -378,7 +378,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePeriods: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePeriods: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -392,11 +392,11 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.GenresMode: {
-              cvt.GenresMode = (Eldelin.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.GenresMode: {
+              cvt.GenresMode = (Zalsabex.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenres: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenres: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -410,7 +410,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenres: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenres: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
@@ -424,108 +424,108 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenreObjects: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenreObjects: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.RequireGenreObjects=new System.Collections.Generic.List<Eldelin.Broker.Api.GenreLite>(Capacity(length,r,pos));
+                    cvt.RequireGenreObjects=new System.Collections.Generic.List<Zalsabex.Broker.Api.GenreLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.GenreLite v = (Eldelin.Broker.Api.GenreLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.GenreLite v = (Zalsabex.Broker.Api.GenreLite) _cx.GetObject(r,ref pos);
                         cvt.RequireGenreObjects.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenreObjects: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenreObjects: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.ExcludeGenreObjects=new System.Collections.Generic.List<Eldelin.Broker.Api.GenreLite>(Capacity(length,r,pos));
+                    cvt.ExcludeGenreObjects=new System.Collections.Generic.List<Zalsabex.Broker.Api.GenreLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.GenreLite v = (Eldelin.Broker.Api.GenreLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.GenreLite v = (Zalsabex.Broker.Api.GenreLite) _cx.GetObject(r,ref pos);
                         cvt.ExcludeGenreObjects.Add(v);
                     }
                 }
 
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsFavorite: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsFavorite: {
               cvt.RequireIsFavorite = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsFavorite: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsFavorite: {
               cvt.ExcludeIsFavorite = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsBanned: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsBanned: {
               cvt.RequireIsBanned = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsBanned: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsBanned: {
               cvt.ExcludeIsBanned = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearAlive: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearAlive: {
               // Read through the optional form because Serialize writes these with
               // WriteOptionalInteger, even though it only writes them when they have a value.
               cvt.MinYearAlive = RemotingUtils.ReadOptionalInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearAlive: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearAlive: {
               cvt.MaxYearAlive = RemotingUtils.ReadOptionalInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearActive: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearActive: {
               cvt.MinYearActive = RemotingUtils.ReadOptionalInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearActive: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearActive: {
               cvt.MaxYearActive = RemotingUtils.ReadOptionalInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireHasGenres: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireHasGenres: {
               cvt.RequireHasGenres = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeHasGenres: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeHasGenres: {
               cvt.ExcludeHasGenres = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MinAlbumCount: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MinAlbumCount: {
               cvt.MinAlbumCount = RemotingUtils.ReadOptionalInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxAlbumCount: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxAlbumCount: {
               cvt.MaxAlbumCount = RemotingUtils.ReadOptionalInteger(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsExportSupported: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsExportSupported: {
               cvt.RequireIsExportSupported = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsExportSupported: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsExportSupported: {
               cvt.ExcludeIsExportSupported = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposerExportSupported: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposerExportSupported: {
               cvt.RequireIsComposerExportSupported = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposerExportSupported: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposerExportSupported: {
               cvt.ExcludeIsComposerExportSupported = RemotingUtils.ReadBoolean(r,ref pos);
               break;
             }
-            case (int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.SimilarToPerformers: {
+            case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.SimilarToPerformers: {
 
                 {
                     RemotingUtils.ReadInteger(r,ref pos);
                     int length = RemotingUtils.ReadInteger(r,ref pos);
-                    cvt.SimilarToPerformers=new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerLite>(Capacity(length,r,pos));
+                    cvt.SimilarToPerformers=new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerLite>(Capacity(length,r,pos));
                     for (int i=0; i < length; i++) {
-                        Eldelin.Broker.Api.PerformerLite v = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r,ref pos);
+                        Zalsabex.Broker.Api.PerformerLite v = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r,ref pos);
                         cvt.SimilarToPerformers.Add(v);
                     }
                 }
@@ -551,10 +551,10 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
     /// default would silently change what an omitted property means.
     /// </summary>
     public void Serialize(object obj,Stream stream) {
-        var cvt = (Eldelin.Broker.Api.PerformerQueryCriteria)obj;
+        var cvt = (Zalsabex.Broker.Api.PerformerQueryCriteria)obj;
 
         if (cvt.Ordering != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.Ordering,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.Ordering,stream);
             // Nested values are written by the context in the same form GetObject reads on the
             // other side.
             _cx.PutObject(cvt.Ordering,stream,false);
@@ -563,7 +563,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         // A non-null empty list is still written, with count 0, so the receiver gets an empty list
         // rather than no value.
         if (cvt.LanguagePreferences != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.LanguagePreferences,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.LanguagePreferences,stream);
 
             {
                 // BeginLengthPrefix returns a position that EndLengthPrefix later uses to fill in
@@ -583,70 +583,70 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.UiLanguage != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.UiLanguage,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.UiLanguage,stream);
             RemotingUtils.WriteString(cvt.UiLanguage,stream);
         }
         // False is the default and is never sent, so a receiver cannot tell an explicit false from
         // an omitted flag.
         if (cvt.IncludeHidden) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeHidden,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeHidden,stream);
             RemotingUtils.WriteBoolean(cvt.IncludeHidden,stream);
         }
         if (cvt.IncludeInterestingComposers) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeInterestingComposers,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeInterestingComposers,stream);
             RemotingUtils.WriteBoolean(cvt.IncludeInterestingComposers,stream);
         }
         if (cvt.IncludeUninterestingComposers) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeUninterestingComposers,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.IncludeUninterestingComposers,stream);
             RemotingUtils.WriteBoolean(cvt.IncludeUninterestingComposers,stream);
         }
         if (cvt.RequireIsClassicalComposer) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsClassicalComposer,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsClassicalComposer,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsClassicalComposer,stream);
         }
         if (cvt.ExcludeIsClassicalComposer) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsClassicalComposer,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsClassicalComposer,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsClassicalComposer,stream);
         }
         if (cvt.RequiresMissingItems) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequiresMissingItems,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequiresMissingItems,stream);
             RemotingUtils.WriteBoolean(cvt.RequiresMissingItems,stream);
         }
         if (cvt.Substring != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.Substring,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.Substring,stream);
             RemotingUtils.WriteString(cvt.Substring,stream);
         }
         if (cvt.TextFilter != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.TextFilter,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.TextFilter,stream);
             RemotingUtils.WriteString(cvt.TextFilter,stream);
         }
         if (cvt.RequireIsMainPerformer) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsMainPerformer,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsMainPerformer,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsMainPerformer,stream);
         }
         if (cvt.ExcludeIsMainPerformer) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsMainPerformer,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsMainPerformer,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsMainPerformer,stream);
         }
         if (cvt.RequireIsComposer) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposer,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposer,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsComposer,stream);
         }
         if (cvt.ExcludeIsComposer) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposer,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposer,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsComposer,stream);
         }
         if (cvt.RequireIsConductor) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsConductor,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsConductor,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsConductor,stream);
         }
         if (cvt.ExcludeIsConductor) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsConductor,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsConductor,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsConductor,stream);
         }
 
         if (cvt.RequirePerformerTags != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePerformerTags,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePerformerTags,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -660,7 +660,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludePerformerTags != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePerformerTags,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePerformerTags,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -674,7 +674,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.RequireComposerTags != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireComposerTags,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireComposerTags,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -688,7 +688,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeComposerTags != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeComposerTags,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeComposerTags,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -702,7 +702,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.RequireLocations != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireLocations,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireLocations,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -716,7 +716,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeLocations != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeLocations,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeLocations,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -730,7 +730,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.RequireTypes != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireTypes,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireTypes,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -746,7 +746,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeTypes != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeTypes,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeTypes,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -760,12 +760,12 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
         // Disabled is the omitted default. Populate leaves the field untouched when the id is
         // absent, so Disabled must remain the value a new object starts with.
-        if (cvt.BirthPlacesMode != Eldelin.Broker.Api.CriteriaMode.Disabled) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.BirthPlacesMode,stream);
+        if (cvt.BirthPlacesMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.BirthPlacesMode,stream);
             RemotingUtils.WriteInteger((int)cvt.BirthPlacesMode,stream);
         }
         if (cvt.RequireBirthPlaces != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireBirthPlaces,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireBirthPlaces,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -779,7 +779,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeBirthPlaces != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeBirthPlaces,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeBirthPlaces,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -791,12 +791,12 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.DeathPlacesMode != Eldelin.Broker.Api.CriteriaMode.Disabled) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.DeathPlacesMode,stream);
+        if (cvt.DeathPlacesMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.DeathPlacesMode,stream);
             RemotingUtils.WriteInteger((int)cvt.DeathPlacesMode,stream);
         }
         if (cvt.RequireDeathPlaces != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireDeathPlaces,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireDeathPlaces,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -810,7 +810,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeDeathPlaces != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeDeathPlaces,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeDeathPlaces,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -822,12 +822,12 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.CountriesMode != Eldelin.Broker.Api.CriteriaMode.Disabled) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.CountriesMode,stream);
+        if (cvt.CountriesMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.CountriesMode,stream);
             RemotingUtils.WriteInteger((int)cvt.CountriesMode,stream);
         }
         if (cvt.RequireCountries != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireCountries,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireCountries,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -841,7 +841,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeCountries != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeCountries,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeCountries,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -853,12 +853,12 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.PeriodsMode != Eldelin.Broker.Api.CriteriaMode.Disabled) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.PeriodsMode,stream);
+        if (cvt.PeriodsMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.PeriodsMode,stream);
             RemotingUtils.WriteInteger((int)cvt.PeriodsMode,stream);
         }
         if (cvt.RequirePeriods != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePeriods,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequirePeriods,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -872,7 +872,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludePeriods != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePeriods,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludePeriods,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -884,12 +884,12 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.GenresMode != Eldelin.Broker.Api.CriteriaMode.Disabled) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.GenresMode,stream);
+        if (cvt.GenresMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.GenresMode,stream);
             RemotingUtils.WriteInteger((int)cvt.GenresMode,stream);
         }
         if (cvt.RequireGenres != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenres,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenres,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -903,7 +903,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeGenres != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenres,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenres,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -917,7 +917,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.RequireGenreObjects != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenreObjects,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireGenreObjects,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -931,7 +931,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
         }
 
         if (cvt.ExcludeGenreObjects != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenreObjects,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeGenreObjects,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);
@@ -944,76 +944,76 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
 
         }
         if (cvt.RequireIsFavorite) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsFavorite,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsFavorite,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsFavorite,stream);
         }
         if (cvt.ExcludeIsFavorite) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsFavorite,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsFavorite,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsFavorite,stream);
         }
         if (cvt.RequireIsBanned) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsBanned,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsBanned,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsBanned,stream);
         }
         if (cvt.ExcludeIsBanned) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsBanned,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsBanned,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsBanned,stream);
         }
         // Comparing against (int?)null writes the bound only when it has a value. A null bound is
         // sent as nothing at all, not as an explicit empty optional.
         if (cvt.MinYearAlive != (int?)null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearAlive,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearAlive,stream);
             RemotingUtils.WriteOptionalInteger(cvt.MinYearAlive,stream);
         }
         if (cvt.MaxYearAlive != (int?)null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearAlive,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearAlive,stream);
             RemotingUtils.WriteOptionalInteger(cvt.MaxYearAlive,stream);
         }
         if (cvt.MinYearActive != (int?)null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearActive,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MinYearActive,stream);
             RemotingUtils.WriteOptionalInteger(cvt.MinYearActive,stream);
         }
         if (cvt.MaxYearActive != (int?)null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearActive,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxYearActive,stream);
             RemotingUtils.WriteOptionalInteger(cvt.MaxYearActive,stream);
         }
         if (cvt.RequireHasGenres) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireHasGenres,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireHasGenres,stream);
             RemotingUtils.WriteBoolean(cvt.RequireHasGenres,stream);
         }
         if (cvt.ExcludeHasGenres) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeHasGenres,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeHasGenres,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeHasGenres,stream);
         }
         if (cvt.MinAlbumCount != (int?)null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MinAlbumCount,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MinAlbumCount,stream);
             RemotingUtils.WriteOptionalInteger(cvt.MinAlbumCount,stream);
         }
         if (cvt.MaxAlbumCount != (int?)null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxAlbumCount,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.MaxAlbumCount,stream);
             RemotingUtils.WriteOptionalInteger(cvt.MaxAlbumCount,stream);
         }
         if (cvt.RequireIsExportSupported) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsExportSupported,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsExportSupported,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsExportSupported,stream);
         }
         if (cvt.ExcludeIsExportSupported) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsExportSupported,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsExportSupported,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsExportSupported,stream);
         }
         if (cvt.RequireIsComposerExportSupported) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposerExportSupported,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.RequireIsComposerExportSupported,stream);
             RemotingUtils.WriteBoolean(cvt.RequireIsComposerExportSupported,stream);
         }
         if (cvt.ExcludeIsComposerExportSupported) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposerExportSupported,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.ExcludeIsComposerExportSupported,stream);
             RemotingUtils.WriteBoolean(cvt.ExcludeIsComposerExportSupported,stream);
         }
 
         // Similar performers are written as nested objects inside a length-prefixed list, in the
         // same layout as the tag and genre object lists.
         if (cvt.SimilarToPerformers != null) {
-            RemotingUtils.WriteFlexInt((int)Eldelin.Broker.Api.PerformerQueryCriteria.PropertyIds.SimilarToPerformers,stream);
+            RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.SimilarToPerformers,stream);
 
             {
                 int prefix = RemotingUtils.BeginLengthPrefix(stream);

@@ -2,8 +2,8 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Server-side adapter for PerformerQueryInfo: Serialize writes the filled fields as tagged
@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
     {
         // The cast requires obj to be a PerformerQueryInfo; any other type throws
         // InvalidCastException.
-        Eldelin.Broker.Api.PerformerQueryInfo p = (Eldelin.Broker.Api.PerformerQueryInfo)obj;
+        Zalsabex.Broker.Api.PerformerQueryInfo p = (Zalsabex.Broker.Api.PerformerQueryInfo)obj;
         // Each field is written only when it is not null, preceded by its field tag, so an absent
         // field costs no bytes and a reader leaves it at its default.
         if (p.Types != null)
@@ -137,7 +137,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.PerformerQueryInfo p = (Eldelin.Broker.Api.PerformerQueryInfo)obj;
+        Zalsabex.Broker.Api.PerformerQueryInfo p = (Zalsabex.Broker.Api.PerformerQueryInfo)obj;
         switch (methodid)
         {
             // Each case reads its arguments from r starting at pos, and in the same order the
@@ -147,7 +147,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                     string query = RemotingUtils.ReadString(r, ref pos);
                     // The reply is sent from the callback, so it may arrive after Call returns;
                     // the break that follows does not wait for it.
-                    p.GetComposerTags(query, new ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>>>(result =>
+                    p.GetComposerTags(query, new ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>>>(result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -161,7 +161,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                                 // follow, for example a count of 3 followed by three encoded
                                 // histogram items; an empty list sends a count of 0 with no items.
                                 RemotingUtils.WriteInteger(result.Value.Count, wri);
-                                foreach (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite> ri in result.Value)
+                                foreach (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite> ri in result.Value)
                                 {
                                     _cx.PutObject(ri, wri, false);
                                 }
@@ -185,7 +185,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
             case 965:
                 {
                     string query = RemotingUtils.ReadString(r, ref pos);
-                    p.GetPerformerTags(query, new ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>>>(result =>
+                    p.GetPerformerTags(query, new ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>>>(result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -193,7 +193,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                             {
                                 int _wri0 = RemotingUtils.BeginLengthPrefix(wri);
                                 RemotingUtils.WriteInteger(result.Value.Count, wri);
-                                foreach (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite> ri in result.Value)
+                                foreach (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite> ri in result.Value)
                                 {
                                     _cx.PutObject(ri, wri, false);
                                 }
@@ -213,7 +213,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
             case 966:
                 {
                     string query = RemotingUtils.ReadString(r, ref pos);
-                    p.GetBirthPlaces(query, new ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<string>>>(result =>
+                    p.GetBirthPlaces(query, new ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<string>>>(result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -221,7 +221,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                             {
                                 int _wri0 = RemotingUtils.BeginLengthPrefix(wri);
                                 RemotingUtils.WriteInteger(result.Value.Count, wri);
-                                foreach (Eldelin.Broker.Api.HistogramItem<string> ri in result.Value)
+                                foreach (Zalsabex.Broker.Api.HistogramItem<string> ri in result.Value)
                                 {
                                     _cx.PutObject(ri, wri, false);
                                 }
@@ -241,7 +241,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
             case 967:
                 {
                     string query = RemotingUtils.ReadString(r, ref pos);
-                    p.GetDeathPlaces(query, new ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<string>>>(result =>
+                    p.GetDeathPlaces(query, new ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<string>>>(result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -249,7 +249,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                             {
                                 int _wri0 = RemotingUtils.BeginLengthPrefix(wri);
                                 RemotingUtils.WriteInteger(result.Value.Count, wri);
-                                foreach (Eldelin.Broker.Api.HistogramItem<string> ri in result.Value)
+                                foreach (Zalsabex.Broker.Api.HistogramItem<string> ri in result.Value)
                                 {
                                     _cx.PutObject(ri, wri, false);
                                 }
@@ -269,7 +269,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
             case 968:
                 {
                     string query = RemotingUtils.ReadString(r, ref pos);
-                    p.GetCountries(query, new ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<string>>>(result =>
+                    p.GetCountries(query, new ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<string>>>(result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -277,7 +277,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                             {
                                 int _wri0 = RemotingUtils.BeginLengthPrefix(wri);
                                 RemotingUtils.WriteInteger(result.Value.Count, wri);
-                                foreach (Eldelin.Broker.Api.HistogramItem<string> ri in result.Value)
+                                foreach (Zalsabex.Broker.Api.HistogramItem<string> ri in result.Value)
                                 {
                                     _cx.PutObject(ri, wri, false);
                                 }
@@ -297,7 +297,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
             case 969:
                 {
                     string query = RemotingUtils.ReadString(r, ref pos);
-                    p.GetGenres(query, new ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>>>(result =>
+                    p.GetGenres(query, new ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>>>(result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -305,7 +305,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
                             {
                                 int _wri0 = RemotingUtils.BeginLengthPrefix(wri);
                                 RemotingUtils.WriteInteger(result.Value.Count, wri);
-                                foreach (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite> ri in result.Value)
+                                foreach (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite> ri in result.Value)
                                 {
                                     _cx.PutObject(ri, wri, false);
                                 }
@@ -331,7 +331,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Adapter : ITypeAdapter
 
             default:
                 // An unknown id throws rather than leaving the caller without a reply.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

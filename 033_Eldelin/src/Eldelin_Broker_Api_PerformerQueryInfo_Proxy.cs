@@ -2,15 +2,15 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Base;
 using Base;
 using Util;
 
-public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_PerformerQueryInfo_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.PerformerQueryInfo, IDisposable, System.IChanged<Eldelin.Broker.Api.PerformerQueryInfo>
+public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_PerformerQueryInfo_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerQueryInfo, IDisposable, System.IChanged<Zalsabex.Broker.Api.PerformerQueryInfo>
 {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
@@ -169,14 +169,14 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	
 	}
 
-	event Action<Eldelin.Broker.Api.PerformerQueryInfo> System.IChanged<Eldelin.Broker.Api.PerformerQueryInfo>.Changed
+	event Action<Zalsabex.Broker.Api.PerformerQueryInfo> System.IChanged<Zalsabex.Broker.Api.PerformerQueryInfo>.Changed
 	{
 		add { AddHandler(System_IChanged__Eldelin_Broker_Api_PerformerQueryInfo___ChangedEvent, value); }
 		remove { RemoveHandler(System_IChanged__Eldelin_Broker_Api_PerformerQueryInfo___ChangedEvent, value); }
 	}
 
 	
-	void Eldelin.Broker.Api.PerformerQueryInfo.GetComposerTags(string textfilter,ResultCallback<IList<HistogramItem<TagLite>>> cb_result)
+	void Zalsabex.Broker.Api.PerformerQueryInfo.GetComposerTags(string textfilter,ResultCallback<IList<HistogramItem<TagLite>>> cb_result)
 	{
 		// The request is built and sent from the posted action, so this method returns before the
 		// call is made and reports back only through cb_result.
@@ -214,7 +214,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	}
 
 	
-	void Eldelin.Broker.Api.PerformerQueryInfo.GetPerformerTags(string textfilter,ResultCallback<IList<HistogramItem<TagLite>>> cb_result)
+	void Zalsabex.Broker.Api.PerformerQueryInfo.GetPerformerTags(string textfilter,ResultCallback<IList<HistogramItem<TagLite>>> cb_result)
 	{
 		Post(clientcx => {
 			using (var ms = new MemoryStream())
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	}
 
 	
-	void Eldelin.Broker.Api.PerformerQueryInfo.GetBirthPlaces(string textfilter,ResultCallback<IList<HistogramItem<string>>> cb_result)
+	void Zalsabex.Broker.Api.PerformerQueryInfo.GetBirthPlaces(string textfilter,ResultCallback<IList<HistogramItem<string>>> cb_result)
 	{
 		Post(clientcx => {
 			using (var ms = new MemoryStream())
@@ -266,7 +266,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	}
 
 	
-	void Eldelin.Broker.Api.PerformerQueryInfo.GetDeathPlaces(string textfilter,ResultCallback<IList<HistogramItem<string>>> cb_result)
+	void Zalsabex.Broker.Api.PerformerQueryInfo.GetDeathPlaces(string textfilter,ResultCallback<IList<HistogramItem<string>>> cb_result)
 	{
 		Post(clientcx => {
 			using (var ms = new MemoryStream())
@@ -292,7 +292,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	}
 
 	
-	void Eldelin.Broker.Api.PerformerQueryInfo.GetCountries(string textfilter,ResultCallback<IList<HistogramItem<string>>> cb_result)
+	void Zalsabex.Broker.Api.PerformerQueryInfo.GetCountries(string textfilter,ResultCallback<IList<HistogramItem<string>>> cb_result)
 	{
 		Post(clientcx => {
 			using (var ms = new MemoryStream())
@@ -318,7 +318,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	}
 
 	
-	void Eldelin.Broker.Api.PerformerQueryInfo.GetGenres(string textfilter,ResultCallback<IList<HistogramItem<GenreLite>>> cb_result)
+	void Zalsabex.Broker.Api.PerformerQueryInfo.GetGenres(string textfilter,ResultCallback<IList<HistogramItem<GenreLite>>> cb_result)
 	{
 		Post(clientcx => {
 			using (var ms = new MemoryStream())
@@ -354,69 +354,69 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 		}});
 	}
 	
-	DataList<HistogramItem<PerformerType>> Eldelin.Broker.Api.PerformerQueryInfo.Types
+	DataList<HistogramItem<PerformerType>> Zalsabex.Broker.Api.PerformerQueryInfo.Types
 	{
 		// Reads go through Read so they see the state the write barrier protects rather than a
 		// partly updated one.
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_types); }
 	}
 
-	DataList<HistogramItem<int>> Eldelin.Broker.Api.PerformerQueryInfo.YearsActive
+	DataList<HistogramItem<int>> Zalsabex.Broker.Api.PerformerQueryInfo.YearsActive
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_yearsactive); }
 	}
 
-	DataList<HistogramItem<int>> Eldelin.Broker.Api.PerformerQueryInfo.YearsAlive
+	DataList<HistogramItem<int>> Zalsabex.Broker.Api.PerformerQueryInfo.YearsAlive
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_yearsalive); }
 	}
 
-	DataList<HistogramItem<int>> Eldelin.Broker.Api.PerformerQueryInfo.AlbumCount
+	DataList<HistogramItem<int>> Zalsabex.Broker.Api.PerformerQueryInfo.AlbumCount
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_albumcount); }
 	}
 
-	DataList<HistogramItem<Location>> Eldelin.Broker.Api.PerformerQueryInfo.Locations
+	DataList<HistogramItem<Location>> Zalsabex.Broker.Api.PerformerQueryInfo.Locations
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_locations); }
 	}
 
-	DataList<HistogramItem<GenreLite>> Eldelin.Broker.Api.PerformerQueryInfo.AllGenres
+	DataList<HistogramItem<GenreLite>> Zalsabex.Broker.Api.PerformerQueryInfo.AllGenres
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_allgenres); }
 	}
 
-	DataList<HistogramItem<GenreLite>> Eldelin.Broker.Api.PerformerQueryInfo.ToplevelGenres
+	DataList<HistogramItem<GenreLite>> Zalsabex.Broker.Api.PerformerQueryInfo.ToplevelGenres
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_toplevelgenres); }
 	}
 
-	DataList<HistogramItem<string>> Eldelin.Broker.Api.PerformerQueryInfo.Periods
+	DataList<HistogramItem<string>> Zalsabex.Broker.Api.PerformerQueryInfo.Periods
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_periods); }
 	}
 
-	DataList<HistogramItem<TagLite>> Eldelin.Broker.Api.PerformerQueryInfo.ComposerTags
+	DataList<HistogramItem<TagLite>> Zalsabex.Broker.Api.PerformerQueryInfo.ComposerTags
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_composertags); }
 	}
 
-	DataList<HistogramItem<TagLite>> Eldelin.Broker.Api.PerformerQueryInfo.PerformerTags
+	DataList<HistogramItem<TagLite>> Zalsabex.Broker.Api.PerformerQueryInfo.PerformerTags
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_performertags); }
 	}
 
-	DataList<HistogramItem<string>> Eldelin.Broker.Api.PerformerQueryInfo.BirthPlaces
+	DataList<HistogramItem<string>> Zalsabex.Broker.Api.PerformerQueryInfo.BirthPlaces
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_birthplaces); }
 	}
 
-	DataList<HistogramItem<string>> Eldelin.Broker.Api.PerformerQueryInfo.DeathPlaces
+	DataList<HistogramItem<string>> Zalsabex.Broker.Api.PerformerQueryInfo.DeathPlaces
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_deathplaces); }
 	}
 
-	DataList<HistogramItem<string>> Eldelin.Broker.Api.PerformerQueryInfo.Countries
+	DataList<HistogramItem<string>> Zalsabex.Broker.Api.PerformerQueryInfo.Countries
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_countries); }
 	}

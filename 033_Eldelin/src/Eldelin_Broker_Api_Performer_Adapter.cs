@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter that lets the remoting layer build proxies for performers, write a performer's
@@ -44,7 +44,7 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
     /// needs a new unused tag.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        var entity = (Eldelin.Broker.Api.Performer)obj;
+        var entity = (Zalsabex.Broker.Api.Performer)obj;
 
         if(entity.AvailableSources != null) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -475,35 +475,35 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
             // The favorite, banned and listen-later flags all go through the same
             // ProfileData<bool> writer, under tags 82, 83 and 84.
             var cb_IsFavorite = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(entity.IsFavorite, stream);
+                    ((ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(entity.IsFavorite, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_IsFavorite);
         }
 
         if(entity.IsBanned != null) {
             RemotingUtils.WriteFlexInt(83, stream);
             var cb_IsBanned = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(entity.IsBanned, stream);
+                    ((ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(entity.IsBanned, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_IsBanned);
         }
 
         if(entity.IsListenLater != null) {
             RemotingUtils.WriteFlexInt(84, stream);
             var cb_IsListenLater = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(entity.IsListenLater, stream);
+                    ((ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(entity.IsListenLater, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_IsListenLater);
         }
 
         if(entity.PlayInfo != null) {
             RemotingUtils.WriteFlexInt(85, stream);
             var cb_PlayInfo = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo(entity.PlayInfo, stream);
+                    ((ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo(entity.PlayInfo, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_PlayInfo);
         }
 
         if(entity.FavoriteCount != null) {
             RemotingUtils.WriteFlexInt(86, stream);
             var cb_FavoriteCount = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Eldelin.Broker.Api.ProfileData<int>>)CustomValues.Eldelin_Broker_Api_ProfileData_int_CustomValue).WriteTo(entity.FavoriteCount, stream);
+                    ((ICustomValue<Zalsabex.Broker.Api.ProfileData<int>>)CustomValues.Eldelin_Broker_Api_ProfileData_int_CustomValue).WriteTo(entity.FavoriteCount, stream);
             RemotingUtils.EndLengthPrefix(stream, cb_FavoriteCount);
         }
 
@@ -535,14 +535,14 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
     /// attached.
     /// </summary>
     public void Bind(object obj) {
-        var entity = (Eldelin.Broker.Api.Performer)obj;
+        var entity = (Zalsabex.Broker.Api.Performer)obj;
 
         entity.Deleted += ev_Deleted;
         entity.AvailableSourcesChanged += ev_AvailableSourcesChanged;
     }
 
     public void Unbind(object obj) {
-        var entity = (Eldelin.Broker.Api.Performer)obj;
+        var entity = (Zalsabex.Broker.Api.Performer)obj;
 
         entity.Deleted -= ev_Deleted;
         entity.AvailableSourcesChanged -= ev_AvailableSourcesChanged;
@@ -552,7 +552,7 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
     /// Event 130 carries the PerformerBase argument as its payload; the sender, arg1, identifies
     /// which object the event is raised on.
     /// </summary>
-    public void ev_Deleted(Eldelin.Broker.Api.Performer arg1, Eldelin.Broker.Api.PerformerBase arg2) {
+    public void ev_Deleted(Zalsabex.Broker.Api.Performer arg1, Zalsabex.Broker.Api.PerformerBase arg2) {
         using (var evt_buffer = new MemoryStream()) {
             _cx.PutObject(arg2, evt_buffer, false);
 
@@ -564,7 +564,7 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
     /// Event 131 has no payload; the remote side only learns that the available sources changed and
     /// has to read them again.
     /// </summary>
-    public void ev_AvailableSourcesChanged(Eldelin.Broker.Api.Performer obj) 
+    public void ev_AvailableSourcesChanged(Zalsabex.Broker.Api.Performer obj) 
     {
         _cx.NotifyEvent(obj, 131, RemotingUtils.EmptyBytes);
     }
@@ -576,19 +576,19 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
     /// id throws.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-        var entity = (Eldelin.Broker.Api.Performer)obj;
+        var entity = (Zalsabex.Broker.Api.Performer)obj;
 
         switch(methodid) {
             // Method 786 reads a sooid, one MediaSource, the album mode and the query criteria, in
             // that order.
             case 786: {
                 var source = RemotingUtils.ReadSooid(r, ref pos);
-                var source2 = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
-                var getAlbumsMode = (Eldelin.Broker.Api.GetAlbumsMode)RemotingUtils.ReadInteger(r, ref pos);
+                var source2 = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+                var getAlbumsMode = (Zalsabex.Broker.Api.GetAlbumsMode)RemotingUtils.ReadInteger(r, ref pos);
                 // The criteria are read as a general object, so the cast throws if the sender put
                 // a different type here.
-                var performerAlbumQueryCriteria = (Eldelin.Broker.Api.PerformerAlbumQueryCriteria)_cx.GetObject(r, ref pos);
-                entity.GetAlbums(source, source2, getAlbumsMode, performerAlbumQueryCriteria, delegate (Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.AlbumLite>> result)
+                var performerAlbumQueryCriteria = (Zalsabex.Broker.Api.PerformerAlbumQueryCriteria)_cx.GetObject(r, ref pos);
+                entity.GetAlbums(source, source2, getAlbumsMode, performerAlbumQueryCriteria, delegate (Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>> result)
                 {
                     if (result.IsSuccess) {
                         using (var stream = new MemoryStream()) {
@@ -619,15 +619,15 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
                 if (capacity < 0 || capacity > r.Length - pos) {
                     throw new InvalidDataException("invalid element count: " + capacity);
                 }
-                List<Eldelin.Broker.Api.MediaSource> list = new List<Eldelin.Broker.Api.MediaSource>(capacity);
+                List<Zalsabex.Broker.Api.MediaSource> list = new List<Zalsabex.Broker.Api.MediaSource>(capacity);
                 for (int i = 0; i < capacity; i++) {
-                    var item = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+                    var item = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                     list.Add(item);
                 }
 
-                var getAlbumsMode2 = (Eldelin.Broker.Api.GetAlbumsMode)RemotingUtils.ReadInteger(r, ref pos);
-                var performerAlbumQueryCriteria2 = (Eldelin.Broker.Api.PerformerAlbumQueryCriteria)_cx.GetObject(r, ref pos);
-                entity.GetAlbums(source3, list, getAlbumsMode2, performerAlbumQueryCriteria2, delegate (Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.AlbumLiteVersions>> result)
+                var getAlbumsMode2 = (Zalsabex.Broker.Api.GetAlbumsMode)RemotingUtils.ReadInteger(r, ref pos);
+                var performerAlbumQueryCriteria2 = (Zalsabex.Broker.Api.PerformerAlbumQueryCriteria)_cx.GetObject(r, ref pos);
+                entity.GetAlbums(source3, list, getAlbumsMode2, performerAlbumQueryCriteria2, delegate (Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLiteVersions>> result)
                 {
                     if (result.IsSuccess) {
                         using (var stream = new MemoryStream()) {
@@ -645,10 +645,10 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
             // Method 788 reads the same layout as 786 but queries works.
             case 788: {
                 var source4 = RemotingUtils.ReadSooid(r, ref pos);
-                var source5 = (Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
-                var getWorksMode = (Eldelin.Broker.Api.GetWorksMode)RemotingUtils.ReadInteger(r, ref pos);
-                var performerWorkQueryCriteria = (Eldelin.Broker.Api.PerformerWorkQueryCriteria)_cx.GetObject(r, ref pos);
-                entity.GetWorks(source4, source5, getWorksMode, performerWorkQueryCriteria, delegate (Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.WorkLite>> result)
+                var source5 = (Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos);
+                var getWorksMode = (Zalsabex.Broker.Api.GetWorksMode)RemotingUtils.ReadInteger(r, ref pos);
+                var performerWorkQueryCriteria = (Zalsabex.Broker.Api.PerformerWorkQueryCriteria)_cx.GetObject(r, ref pos);
+                entity.GetWorks(source4, source5, getWorksMode, performerWorkQueryCriteria, delegate (Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>> result)
                 {
                     if (result.IsSuccess) {
                         using (var stream = new MemoryStream()) {
@@ -673,12 +673,12 @@ public class Eldelin_Broker_Api_Performer_Adapter : ITypeAdapter {
             // or the cast throws.
             case 790: {
                 var accountKey = RemotingUtils.ReadGuid(r, ref pos);
-                ((Eldelin.Broker.Api.ListenLaterLite)entity).GetIsListenLater(accountKey);
+                ((Zalsabex.Broker.Api.ListenLaterLite)entity).GetIsListenLater(accountKey);
                 break;
             }
 
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
             }
         }
     }

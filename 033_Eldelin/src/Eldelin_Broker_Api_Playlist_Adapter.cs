@@ -3,12 +3,12 @@ using System.IO;
 using MusicDb;
 using Base;
 using Eldelin;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Eldelin.Broker.Core.Mini;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Session;
 using System.Linq;
 using Zalsabex;
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
     // Each set property is written as a tag number followed by its value, and a property left at
     // its default (null, false, zero or no value) is left out. The tag numbers are the wire
     // format, so renumbering or reusing one breaks any reader that decodes by tag.
-    var instance = (Eldelin.Broker.Api.Playlist)obj;
+    var instance = (Zalsabex.Broker.Api.Playlist)obj;
 
     if (instance.Name != null) {
 
@@ -210,20 +210,20 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
     }
     // These members are read through PlaylistBase, so the base member is used even if Playlist
     // declares one with the same name. A PlaylistId equal to a default Sooid is treated as unset.
-    if (((Eldelin.Broker.Api.PlaylistBase)instance).PlaylistId != new Sooid()) {
+    if (((Zalsabex.Broker.Api.PlaylistBase)instance).PlaylistId != new Sooid()) {
 
       RemotingUtils.WriteFlexInt(34, stream);
-      RemotingUtils.WriteSooid(((Eldelin.Broker.Api.PlaylistBase)instance).PlaylistId, stream);
+      RemotingUtils.WriteSooid(((Zalsabex.Broker.Api.PlaylistBase)instance).PlaylistId, stream);
     }
-    if (((Eldelin.Broker.Api.PlaylistBase)instance).Broker != null) {
+    if (((Zalsabex.Broker.Api.PlaylistBase)instance).Broker != null) {
 
       RemotingUtils.WriteFlexInt(35, stream);
-      _cx.PutObject(((Eldelin.Broker.Api.PlaylistBase)instance).Broker, stream);
+      _cx.PutObject(((Zalsabex.Broker.Api.PlaylistBase)instance).Broker, stream);
     }
-    if (((Eldelin.Broker.Api.PlaylistBase)instance).Source != 0) {
+    if (((Zalsabex.Broker.Api.PlaylistBase)instance).Source != 0) {
 
       RemotingUtils.WriteFlexInt(36, stream);
-      RemotingUtils.WriteInteger((int)((Eldelin.Broker.Api.PlaylistBase)instance).Source, stream);
+      RemotingUtils.WriteInteger((int)((Zalsabex.Broker.Api.PlaylistBase)instance).Source, stream);
     }
 
     // Tag 0 ends the record and must stay the last write. Tags 1 to 36 must never use 0.
@@ -233,16 +233,16 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
   // event handlers
 
   public void Bind(Object obj) {
-    var instance = (Eldelin.Broker.Api.Playlist)obj;
+    var instance = (Zalsabex.Broker.Api.Playlist)obj;
     instance.Deleted += ev_Deleted;
   }
 
   public void Unbind(Object obj) {
-    var instance = (Eldelin.Broker.Api.Playlist)obj;
+    var instance = (Zalsabex.Broker.Api.Playlist)obj;
     instance.Deleted -= ev_Deleted;
   }
 
-  public void ev_Deleted(Eldelin.Broker.Api.Playlist obj) {
+  public void ev_Deleted(Zalsabex.Broker.Api.Playlist obj) {
     // The delete event has no payload and goes out under event id 146, so only the id tells the
     // client what happened.
     _cx.NotifyEvent(obj, 146, RemotingUtils.EmptyBytes);
@@ -250,15 +250,15 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
 
   // call method
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var instance = (Eldelin.Broker.Api.Playlist)obj;
+    var instance = (Zalsabex.Broker.Api.Playlist)obj;
 
     switch (methodid) {
     case 841:
 {
         // The order here is Sooid, then criteria, then parameters.
         var @id = RemotingUtils.ReadSooid(r, ref pos);
-        var criteria = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)_cx.GetObject(r, ref pos);
-        var parameters = (Eldelin.Broker.Api.VirtualQueryParameters)_cx.GetObject(r, ref pos);
+        var criteria = (Zalsabex.Broker.Api.PlaylistItemQueryCriteria)_cx.GetObject(r, ref pos);
+        var parameters = (Zalsabex.Broker.Api.VirtualQueryParameters)_cx.GetObject(r, ref pos);
 
         // On success the value is serialized into a fresh buffer. On failure the failed result is
         // wrapped into a byte[] result so the error still reaches the caller.
@@ -295,7 +295,7 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
     case 843:
 {
         var @id = RemotingUtils.ReadSooid(r, ref pos);
-        var criteria = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)_cx.GetObject(r, ref pos);
+        var criteria = (Zalsabex.Broker.Api.PlaylistItemQueryCriteria)_cx.GetObject(r, ref pos);
 
         // Same as 841 without the VirtualQueryParameters argument.
         instance.GetItems(id, criteria, result => {
@@ -313,7 +313,7 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
 
     case 844:
 {
-        var item = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+        var item = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
 
         instance.GetItemsForPlayback(item, result => {
           if (result.IsSuccess) {
@@ -340,7 +340,7 @@ public class Eldelin_Broker_Api_Playlist_Adapter : ITypeAdapter
     default:
       // An unknown id throws here at once and cb_result is never called, so the caller has to deal
       // with the exception.
-      throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+      throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 }

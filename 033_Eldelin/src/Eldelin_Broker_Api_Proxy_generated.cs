@@ -1,6 +1,6 @@
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 using System;
 using System.IO;
 using Base;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Base;
 
 /// <summary>
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// <summary>
     /// Proxies carry only the context and object id. Their state arrives later through Populate.
     /// </summary>
-    public object /* <Eldelin.Broker.Api.Qobuz> */ Create(long oid)
+    public object /* <Zalsabex.Broker.Api.Qobuz> */ Create(long oid)
     {
         return new Eldelin_Broker_Api_Qobuz_Proxy(_cx,oid);
     }
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// Reads from r starting at pos and advances pos past what the proxy consumed. The caller keeps
     /// reading from the updated position.
     /// </summary>
-    public void Populate(PropertyMapping[] props, object /* <Eldelin.Broker.Api.Qobuz> */ obj, bool initial, byte[] r, ref int pos)
+    public void Populate(PropertyMapping[] props, object /* <Zalsabex.Broker.Api.Qobuz> */ obj, bool initial, byte[] r, ref int pos)
     {
         var proxy = (Eldelin_Broker_Api_Qobuz_Proxy)obj;
         
@@ -60,9 +60,9 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// to treat a missing tag as that default. The tag numbers 1 to 5 are the wire ids and must not
     /// be renumbered or reused.
     /// </summary>
-    public void Serialize(object /* <Eldelin.Broker.Api.Qobuz> */ obj, Stream stream)
+    public void Serialize(object /* <Zalsabex.Broker.Api.Qobuz> */ obj, Stream stream)
     {
-        var qobuz = (Eldelin.Broker.Api.Qobuz) obj;
+        var qobuz = (Zalsabex.Broker.Api.Qobuz) obj;
         if(qobuz.LoginStatus!=default(QobuzLoginStatus))
         {
             RemotingUtils.WriteFlexInt(1,stream);
@@ -98,11 +98,11 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// <summary>
     /// Nothing is attached on bind or detached on unbind for this type.
     /// </summary>
-    public void Bind(object /* <Eldelin.Broker.Api.Qobuz> */ obj)
+    public void Bind(object /* <Zalsabex.Broker.Api.Qobuz> */ obj)
     {
     }
     
-    public void Unbind(object /* <Eldelin.Broker.Api.Qobuz> */ obj)
+    public void Unbind(object /* <Zalsabex.Broker.Api.Qobuz> */ obj)
     {
     }
     
@@ -112,9 +112,9 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
     /// exactly once. A success with no value returns EmptyBytes. A failure forwards the original
     /// Result so its error reaches the caller unchanged.
     /// </summary>
-    public void Call(object /* <Eldelin.Broker.Api.Qobuz> */ obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
+    public void Call(object /* <Zalsabex.Broker.Api.Qobuz> */ obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var qobuz = (Eldelin.Broker.Api.Qobuz) obj;
+        var qobuz = (Zalsabex.Broker.Api.Qobuz) obj;
         switch(methodid)
         {
             // Calls with no return value reply with an empty byte array on success, so the caller
@@ -168,7 +168,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
             case 1039: {
                         // The integer is cast to the enum without any range check, so values
                         // outside the defined members pass through as they are.
-                        QobuzStreamFormat format = (Eldelin.Broker.Api.QobuzStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
+                        QobuzStreamFormat format = (Zalsabex.Broker.Api.QobuzStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
                 qobuz.SetDesiredStreamFormat(format,delegate(Result result)
                 {
                     if(result.IsSuccess)
@@ -749,7 +749,7 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
             // An id with no case throws before any callback runs, so cb_result is never invoked
             // for an unknown method.
             default : {
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
             }
         }
     }

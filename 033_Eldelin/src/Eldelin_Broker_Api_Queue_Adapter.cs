@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -34,7 +34,7 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        Eldelin.Broker.Api.Queue o = (Eldelin.Broker.Api.Queue)obj;
+        Zalsabex.Broker.Api.Queue o = (Zalsabex.Broker.Api.Queue)obj;
         if (o.Zone != null)
         {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -78,32 +78,32 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.Queue o = (Eldelin.Broker.Api.Queue)obj;
+        Zalsabex.Broker.Api.Queue o = (Zalsabex.Broker.Api.Queue)obj;
         switch (methodid)
         {
             // Ids 156 to 160 each read one argument and return without calling cb_result, unlike
             // the move, query and list cases.
             case 156:
             {
-                Eldelin.Broker.Api.TransportItem arg = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.TransportItem arg = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                 o.Play(arg);
                 break;
             }
             case 157:
             {
-                Eldelin.Broker.Api.TransportTrack arg = (Eldelin.Broker.Api.TransportTrack)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.TransportTrack arg = (Zalsabex.Broker.Api.TransportTrack)_cx.GetObject(r, ref pos);
                 o.Play(arg);
                 break;
             }
             case 158:
             {
-                Eldelin.Broker.Api.TransportItem arg = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.TransportItem arg = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                 o.PlayFromHere(arg);
                 break;
             }
             case 159:
             {
-                Eldelin.Broker.Api.TransportTrack arg = (Eldelin.Broker.Api.TransportTrack)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.TransportTrack arg = (Zalsabex.Broker.Api.TransportTrack)_cx.GetObject(r, ref pos);
                 o.PlayFromHere(arg);
                 break;
             }
@@ -119,15 +119,15 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
                 // on the element count.
                 RemotingUtils.ReadInteger(r, ref pos);
                 int count2 = RemotingUtils.ReadInteger(r, ref pos);
-                List<Eldelin.Broker.Api.TransportItem> list2 = new List<Eldelin.Broker.Api.TransportItem>(InitialCapacity(count2, r, pos));
+                List<Zalsabex.Broker.Api.TransportItem> list2 = new List<Zalsabex.Broker.Api.TransportItem>(InitialCapacity(count2, r, pos));
                 // The loop trusts count2; if it exceeds the objects actually present, GetObject
                 // reads past them.
                 for (int i2 = 0; i2 < count2; i2++)
                 {
-                    Eldelin.Broker.Api.TransportItem w2 = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                    Zalsabex.Broker.Api.TransportItem w2 = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                     list2.Add(w2);
                 }
-                IEnumerable<Eldelin.Broker.Api.TransportItem> items = (IEnumerable<Eldelin.Broker.Api.TransportItem>)list2;
+                IEnumerable<Zalsabex.Broker.Api.TransportItem> items = (IEnumerable<Zalsabex.Broker.Api.TransportItem>)list2;
                 
                 o.RemoveItems(items);
                 break;
@@ -136,18 +136,18 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
             {
                 RemotingUtils.ReadInteger(r, ref pos);
                 int count2 = RemotingUtils.ReadInteger(r, ref pos);
-                List<Eldelin.Broker.Api.TransportItem> list2 = new List<Eldelin.Broker.Api.TransportItem>(InitialCapacity(count2, r, pos));
+                List<Zalsabex.Broker.Api.TransportItem> list2 = new List<Zalsabex.Broker.Api.TransportItem>(InitialCapacity(count2, r, pos));
                 for (int i2 = 0; i2 < count2; i2++)
                 {
-                    Eldelin.Broker.Api.TransportItem w2 = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                    Zalsabex.Broker.Api.TransportItem w2 = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                     list2.Add(w2);
                 }
-                IEnumerable<Eldelin.Broker.Api.TransportItem> items = (IEnumerable<Eldelin.Broker.Api.TransportItem>)list2;
+                IEnumerable<Zalsabex.Broker.Api.TransportItem> items = (IEnumerable<Zalsabex.Broker.Api.TransportItem>)list2;
                 
                 // Argument order on the wire is items, then position, then the reference item;
                 // reading in another order misparses the request.
                 InsertionPoint position = (InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                Eldelin.Broker.Api.TransportItem existing = (Eldelin.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.TransportItem existing = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject(r, ref pos);
                 
                 o.MoveItems(items, position, existing, delegate(Result result)
                 {
@@ -168,7 +168,7 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
             }
             case 163:
             {
-                o.ItemsQuery(delegate(Result<Query<Eldelin.Broker.Api.TransportItem>> result)
+                o.ItemsQuery(delegate(Result<Query<Zalsabex.Broker.Api.TransportItem>> result)
                 {
                     if (result.IsSuccess)
                     {
@@ -190,7 +190,7 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
             }
             case 164:
             {
-                o.GetItems(delegate(Result<IList<Eldelin.Broker.Api.TransportItem>> result)
+                o.GetItems(delegate(Result<IList<Zalsabex.Broker.Api.TransportItem>> result)
                 {
                     if (result.IsSuccess)
                     {
@@ -202,7 +202,7 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
                             // The count goes before the items so the reader knows how many objects
                             // follow.
                             RemotingUtils.WriteInteger(result.Value.Count, ms);
-                            foreach (Eldelin.Broker.Api.TransportItem item in result.Value)
+                            foreach (Zalsabex.Broker.Api.TransportItem item in result.Value)
                             {
                                 _cx.PutObject(item, ms, false);
                             }
@@ -225,7 +225,7 @@ public class Eldelin_Broker_Api_Queue_Adapter : ITypeAdapter
                 break;
             }
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

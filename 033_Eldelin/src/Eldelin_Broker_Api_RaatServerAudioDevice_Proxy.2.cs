@@ -3,11 +3,11 @@
  using System.Linq;
  using Base;
  
- using Eldelin.Broker;
- using Eldelin.Broker.Remoting;
+ using Zalsabex.Broker;
+ using Zalsabex.Broker.Remoting;
  using Eldelin.Concurrency;
  using Eldelin.Concurrency.Monitoring;
- using Eldelin.Broker.Api;
+ using Zalsabex.Broker.Api;
  
  /// <summary>
  /// Generated for Source/RaatServerAudioDevice_proxy.cs

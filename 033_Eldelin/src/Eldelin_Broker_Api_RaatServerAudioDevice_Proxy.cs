@@ -1,10 +1,10 @@
  using System;
  using Base;
  
- using Eldelin.Broker.Remoting;
+ using Zalsabex.Broker.Remoting;
  using Eldelin.Concurrency;
  using Eldelin.Concurrency.Monitoring;
- using Eldelin.Broker.Api;
+ using Zalsabex.Broker.Api;
  
  /// <summary>
  /// Generated for Source/RaatServerAudioDevice.cs
@@ -18,7 +18,7 @@
  	
  	// Properties
  
- 	RaatServer Eldelin.Broker.Api.RaatServerAudioDevice.RaatServer
+ 	RaatServer Zalsabex.Broker.Api.RaatServerAudioDevice.RaatServer
  	{
  		// Every getter goes through Read, so values come from the shared object's current snapshot
  		// rather than straight from the field; a getter reads only the fields Populate last filled
@@ -30,27 +30,27 @@
  	/// Strings read here are whatever the last update sent; after an incremental update, a property
  	/// the server left out is null because Reset runs before the new values are applied.
  	/// </summary>
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.LocalUniqueId
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.LocalUniqueId
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_localuniqueid); }
  	}
  	
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.GlobalUniqueId
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.GlobalUniqueId
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_globaluniqueid); }
  	}
  	
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.InterfaceName
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.InterfaceName
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_interfacename); }
  	}
  	
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.Vendor
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.Vendor
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_vendor); }
  	}
  	
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.Type
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.Type
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_type); }
  	}
@@ -59,27 +59,27 @@
  	/// Booleans that were absent from the latest update read as false, not as their earlier value,
  	/// since Reset clears every field before a non-initial update.
  	/// </summary>
- 	bool Eldelin.Broker.Api.RaatServerAudioDevice.IsSystemOutput
+ 	bool Zalsabex.Broker.Api.RaatServerAudioDevice.IsSystemOutput
  	{
  		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_issystemoutput); }
  	}
  	
- 	bool Eldelin.Broker.Api.RaatServerAudioDevice.IsUsbDevice
+ 	bool Zalsabex.Broker.Api.RaatServerAudioDevice.IsUsbDevice
  	{
  		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_isusbdevice); }
  	}
  	
- 	bool Eldelin.Broker.Api.RaatServerAudioDevice.IsEnabled
+ 	bool Zalsabex.Broker.Api.RaatServerAudioDevice.IsEnabled
  	{
  		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_isenabled); }
  	}
  	
- 	bool Eldelin.Broker.Api.RaatServerAudioDevice.IsConfigured
+ 	bool Zalsabex.Broker.Api.RaatServerAudioDevice.IsConfigured
  	{
  		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_isconfigured); }
  	}
  	
- 	Endpoint Eldelin.Broker.Api.RaatServerAudioDevice.Endpoint
+ 	Endpoint Zalsabex.Broker.Api.RaatServerAudioDevice.Endpoint
  	{
  		get { return Read<Endpoint>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_endpoint); }
  	}
@@ -88,22 +88,22 @@
  	/// Null here can mean the server sent no value or the update left this property out; the proxy
  	/// cannot tell these apart.
  	/// </summary>
- 	Guid? Eldelin.Broker.Api.RaatServerAudioDevice.PrivateToMachineId
+ 	Guid? Zalsabex.Broker.Api.RaatServerAudioDevice.PrivateToMachineId
  	{
  		get { return Read<Guid?>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_privatetomachineid); }
  	}
  	
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.Status
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.Status
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_status); }
  	}
  	
- 	string Eldelin.Broker.Api.RaatServerAudioDevice.ErrorMessage
+ 	string Zalsabex.Broker.Api.RaatServerAudioDevice.ErrorMessage
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_errormessage); }
  	}
  	
- 	bool Eldelin.Broker.Api.RaatServerAudioDevice.IsSecondaryDriver
+ 	bool Zalsabex.Broker.Api.RaatServerAudioDevice.IsSecondaryDriver
  	{
  		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_issecondarydriver); }
  	}
@@ -112,12 +112,12 @@
  	/// Reads 0 when the latest update did not carry a version, so a caller comparing versions
  	/// should not treat 0 as a real config version.
  	/// </summary>
- 	int Eldelin.Broker.Api.RaatServerAudioDevice.ConfigVersion
+ 	int Zalsabex.Broker.Api.RaatServerAudioDevice.ConfigVersion
  	{
  		get { return Read<Int32>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_configversion); }
  	}
  	
- 	AudioDeviceCommonConfig Eldelin.Broker.Api.RaatServerAudioDevice.CommonConfig
+ 	AudioDeviceCommonConfig Zalsabex.Broker.Api.RaatServerAudioDevice.CommonConfig
  	{
  		get { return Read<AudioDeviceCommonConfig>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_commonconfig); }
  	}
@@ -126,32 +126,32 @@
  	/// Properties from here on belong to the AudioDevice interface; the proxy implements both
  	/// interfaces over one set of backing fields.
  	/// </summary>
- 	Product Eldelin.Broker.Api.AudioDevice.Product
+ 	Product Zalsabex.Broker.Api.AudioDevice.Product
  	{
  		get { return Read<Product>(self => self._backing__Eldelin_Broker_Api_AudioDevice_product); }
  	}
  	
- 	string Eldelin.Broker.Api.AudioDevice.ProductState
+ 	string Zalsabex.Broker.Api.AudioDevice.ProductState
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_AudioDevice_productstate); }
  	}
  	
- 	Product Eldelin.Broker.Api.AudioDevice.BridgedProduct
+ 	Product Zalsabex.Broker.Api.AudioDevice.BridgedProduct
  	{
  		get { return Read<Product>(self => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproduct); }
  	}
  	
- 	string Eldelin.Broker.Api.AudioDevice.BridgedProductState
+ 	string Zalsabex.Broker.Api.AudioDevice.BridgedProductState
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_AudioDevice_bridgedproductstate); }
  	}
  	
- 	string Eldelin.Broker.Api.AudioDevice.Name
+ 	string Zalsabex.Broker.Api.AudioDevice.Name
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_AudioDevice_name); }
  	}
  	
- 	string Eldelin.Broker.Api.AudioDevice.BridgedDeviceName
+ 	string Zalsabex.Broker.Api.AudioDevice.BridgedDeviceName
  	{
  		get { return Read<String>(self => self._backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename); }
  	}
@@ -160,7 +160,7 @@
  	/// The raw integer from the wire is cast without range checking, so an unknown value from a
  	/// newer server still reaches the caller.
  	/// </summary>
- 	EndpointType Eldelin.Broker.Api.AudioDevice.EndpointType
+ 	EndpointType Zalsabex.Broker.Api.AudioDevice.EndpointType
  	{
  		get { return Read<EndpointType>(self => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); }
  	}

@@ -1,12 +1,12 @@
 using System;
 using System.IO;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Base;
 
-public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RaatServer_Proxy,Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.RaatServer
+public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RaatServer_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.RaatServer
 {
   readonly IRemotingContext _cx;
   readonly long _oid;
@@ -18,7 +18,7 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
   System.Guid _backing__Eldelin_Broker_Api_RaatServer_machineid;
   int _backing__Eldelin_Broker_Api_RaatServer_configversion;
   string _backing__Eldelin_Broker_Api_RaatServer_raatversion;
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServerAudioDevice> _backing__Eldelin_Broker_Api_RaatServer_devices;
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServerAudioDevice> _backing__Eldelin_Broker_Api_RaatServer_devices;
   
   internal Eldelin_Broker_Api_RaatServer_Proxy(IRemotingContext cx, long oid) { _cx = cx; _oid = oid; }
   
@@ -30,20 +30,20 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
     return copy;
   }
   
-  IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+  IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
   
   /// <summary>
   /// Static, so one handler list object serves every proxy instance. AddHandler and RemoveHandler
   /// receive it together with this instance.
   /// </summary>
-  static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.RaatServer>> Eldelin_Broker_Api_RaatServer_ChangedEvent = new Event<Action<Eldelin.Broker.Api.RaatServer>>();
-  event Action<Eldelin.Broker.Api.RaatServer> Eldelin.Broker.Api.RaatServer.Changed {
+  static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.RaatServer>> Eldelin_Broker_Api_RaatServer_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.RaatServer>>();
+  event Action<Zalsabex.Broker.Api.RaatServer> Zalsabex.Broker.Api.RaatServer.Changed {
     add {
-      AddHandler<Action<Eldelin.Broker.Api.RaatServer>>(Eldelin_Broker_Api_RaatServer_ChangedEvent, value);
+      AddHandler<Action<Zalsabex.Broker.Api.RaatServer>>(Eldelin_Broker_Api_RaatServer_ChangedEvent, value);
     }
     remove {
-      RemoveHandler<Action<Eldelin.Broker.Api.RaatServer>>(Eldelin_Broker_Api_RaatServer_ChangedEvent, value);
+      RemoveHandler<Action<Zalsabex.Broker.Api.RaatServer>>(Eldelin_Broker_Api_RaatServer_ChangedEvent, value);
     }
   }
   
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
     _backing__Eldelin_Broker_Api_RaatServer_machineid = default(System.Guid);
     _backing__Eldelin_Broker_Api_RaatServer_configversion = default(int);
     _backing__Eldelin_Broker_Api_RaatServer_raatversion = default(string);
-    _backing__Eldelin_Broker_Api_RaatServer_devices = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServerAudioDevice>);
+    _backing__Eldelin_Broker_Api_RaatServer_devices = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServerAudioDevice>);
   }
   
   /// <summary>
@@ -104,7 +104,7 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
         _backing__Eldelin_Broker_Api_RaatServer_raatversion = RemotingUtils.ReadString(r, ref pos);
         break;
       case 9:
-        _backing__Eldelin_Broker_Api_RaatServer_devices = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServerAudioDevice>)_cx.GetObject(r, ref pos);
+        _backing__Eldelin_Broker_Api_RaatServer_devices = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServerAudioDevice>)_cx.GetObject(r, ref pos);
         break;
       default:
         // Values of unknown ids still have to be consumed, otherwise pos would land inside the
@@ -116,20 +116,20 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
     // Only later updates raise Changed. The first fill is silent, so subscribers are not notified
     // for the initial state.
     if (!initial) {
-      FireEvent<Action<Eldelin.Broker.Api.RaatServer>>(Eldelin_Broker_Api_RaatServer_ChangedEvent, (h)=>h(this));
+      FireEvent<Action<Zalsabex.Broker.Api.RaatServer>>(Eldelin_Broker_Api_RaatServer_ChangedEvent, (h)=>h(this));
     }
   }
   
   /// <summary>
   /// This type declares no events, so every event id is rejected with an exception.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
     switch(eid) {
     default: throw new MissingEventException("unknown event id: " + eid);
     }
   }
-  void Eldelin.Broker.Api.RaatServer.Refresh(ResultCallback cb_result) {
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RaatServer_Proxy,Eldelin.Broker.RemotingThread>.
+  void Zalsabex.Broker.Api.RaatServer.Refresh(ResultCallback cb_result) {
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RaatServer_Proxy,Zalsabex.Broker.RemotingThread>.
       Post((clientcx)=>
         {
           // The method takes no arguments, so the stream stays empty and an empty payload is sent.
@@ -142,49 +142,49 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
         }
       );
   }
-  string Eldelin.Broker.Api.RaatServer.IPAddress {
+  string Zalsabex.Broker.Api.RaatServer.IPAddress {
     get {
       // Each getter reads its own field through Read, passing a selector for the same field on a
       // source instance.
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_ipaddress, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_ipaddress; });
     }
   }
-  string Eldelin.Broker.Api.RaatServer.MachineName {
+  string Zalsabex.Broker.Api.RaatServer.MachineName {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_machinename, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_machinename; });
     }
   }
-  string Eldelin.Broker.Api.RaatServer.OSVersion {
+  string Zalsabex.Broker.Api.RaatServer.OSVersion {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_osversion, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_osversion; });
     }
   }
-  string Eldelin.Broker.Api.RaatServer.Vendor {
+  string Zalsabex.Broker.Api.RaatServer.Vendor {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_vendor, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_vendor; });
     }
   }
-  string Eldelin.Broker.Api.RaatServer.Model {
+  string Zalsabex.Broker.Api.RaatServer.Model {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_model, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_model; });
     }
   }
-  System.Guid Eldelin.Broker.Api.RaatServer.MachineId {
+  System.Guid Zalsabex.Broker.Api.RaatServer.MachineId {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_machineid, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_machineid; });
     }
   }
-  int Eldelin.Broker.Api.RaatServer.ConfigVersion {
+  int Zalsabex.Broker.Api.RaatServer.ConfigVersion {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_configversion, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_configversion; });
     }
   }
-  string Eldelin.Broker.Api.RaatServer.RaatVersion {
+  string Zalsabex.Broker.Api.RaatServer.RaatVersion {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_raatversion, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_raatversion; });
     }
   }
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServerAudioDevice> Eldelin.Broker.Api.RaatServer.Devices {
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServerAudioDevice> Zalsabex.Broker.Api.RaatServer.Devices {
     get {
       return Read(ref _backing__Eldelin_Broker_Api_RaatServer_devices, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_devices; });
     }

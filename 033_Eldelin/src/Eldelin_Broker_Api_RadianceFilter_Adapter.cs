@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
@@ -35,39 +35,39 @@ public class Eldelin_Broker_Api_RadianceFilter_Adapter : ITypeAdapter {
     /// default again.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.RadianceFilter _this = (Eldelin.Broker.Api.RadianceFilter)obj;
+        Zalsabex.Broker.Api.RadianceFilter _this = (Zalsabex.Broker.Api.RadianceFilter)obj;
 
         if (_this.FilterId != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
         if (_this.FilterId != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.FilterId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.FilterId, stream);
 
         if (_this.MeasureTimestamp != default(DateTime))
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
         if (_this.MeasureTimestamp != default(DateTime))
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDateTime(_this.MeasureTimestamp, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDateTime(_this.MeasureTimestamp, stream);
 
         if (_this.EndpointDisplayName != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
         if (_this.EndpointDisplayName != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.EndpointDisplayName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.EndpointDisplayName, stream);
 
         if (_this.BrokerDisplayName != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
         if (_this.BrokerDisplayName != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.BrokerDisplayName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.BrokerDisplayName, stream);
 
         if (_this.EndpointId != default(System.Sooid))
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
         if (_this.EndpointId != default(System.Sooid))
-            Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(_this.EndpointId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(_this.EndpointId, stream);
 
         if (_this.BrokerId != default(Guid))
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
         if (_this.BrokerId != default(Guid))
-            Eldelin.Broker.Remoting.RemotingUtils.WriteGuid(_this.BrokerId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteGuid(_this.BrokerId, stream);
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
 
@@ -84,10 +84,10 @@ public class Eldelin_Broker_Api_RadianceFilter_Adapter : ITypeAdapter {
     /// throws.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        Eldelin.Broker.Api.RadianceFilter _this = (Eldelin.Broker.Api.RadianceFilter)obj;
+        Zalsabex.Broker.Api.RadianceFilter _this = (Zalsabex.Broker.Api.RadianceFilter)obj;
         switch(methodid) {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
@@ -34,50 +34,50 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter {
     /// terminator reads as unlicensed with every feature unsupported.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.RadianceItem _this = (Eldelin.Broker.Api.RadianceItem)obj;
+        Zalsabex.Broker.Api.RadianceItem _this = (Zalsabex.Broker.Api.RadianceItem)obj;
 
         if (_this.AvailableFilters != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
         if (_this.AvailableFilters != null)
             _cx.PutObject(_this.AvailableFilters, stream, false);
 
         if (_this.IsLicensed)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
         if (_this.IsLicensed)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.IsLicensed, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.IsLicensed, stream);
 
         if (_this.SupportsMix)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
         if (_this.SupportsMix)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsMix, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsMix, stream);
 
         if (_this.Mix != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
         if (_this.Mix != 0)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(_this.Mix, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(_this.Mix, stream);
 
         if (_this.SupportsTargetCurve)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
         if (_this.SupportsTargetCurve)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsTargetCurve, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(_this.SupportsTargetCurve, stream);
 
         if (_this.SupportedTargetCurves != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
         if (_this.SupportedTargetCurves != null)
             _cx.PutObject(_this.SupportedTargetCurves, stream, false);
 
         if (_this.TargetCurve != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
         if (_this.TargetCurve != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(_this.TargetCurve, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(_this.TargetCurve, stream);
 
         // Filter is an object reference, so it goes through the context like the lists do.
         if (_this.Filter != null)
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
         if (_this.Filter != null)
             _cx.PutObject(_this.Filter, stream, false);
 
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
 
@@ -90,7 +90,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter {
 
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        Eldelin.Broker.Api.RadianceItem _this = (Eldelin.Broker.Api.RadianceItem)obj;
+        Zalsabex.Broker.Api.RadianceItem _this = (Zalsabex.Broker.Api.RadianceItem)obj;
         switch(methodid) {
             case 358: {
                 double mix = RemotingUtils.ReadDouble(r, ref pos);
@@ -115,7 +115,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter {
             // The filter argument is resolved by the context from the stream rather than read as a
             // plain value, so its encoding must match what PutObject wrote on the other side.
             case 360: {
-                Eldelin.Broker.Api.RadianceFilter filter = (Eldelin.Broker.Api.RadianceFilter)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.RadianceFilter filter = (Zalsabex.Broker.Api.RadianceFilter)_cx.GetObject(r, ref pos);
                 
                 _this.SetFilter(filter, delegate(Result result) { 
                     if (result.IsSuccess)
@@ -125,7 +125,7 @@ public class Eldelin_Broker_Api_RadianceItem_Adapter : ITypeAdapter {
                 });
             } break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

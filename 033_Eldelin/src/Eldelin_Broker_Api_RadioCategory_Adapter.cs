@@ -3,8 +3,8 @@ using System.IO;
 using Base;
 using Base;
 using Eldelin;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using MusicDb;
 using Zalsabex.Broker.Remoting;
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_RadioCategory_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var src = (Eldelin.Broker.Api.RadioCategory)obj;
+        var src = (Zalsabex.Broker.Api.RadioCategory)obj;
 
         // Only a non-default CategoryId and non-null members are written; a missing number means
         // the default.
@@ -62,12 +62,12 @@ public class Eldelin_Broker_Api_RadioCategory_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var o = (Eldelin.Broker.Api.RadioCategory)obj;
+        var o = (Zalsabex.Broker.Api.RadioCategory)obj;
 
         switch (methodid)
         {
             // no interface methods
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     }
 }

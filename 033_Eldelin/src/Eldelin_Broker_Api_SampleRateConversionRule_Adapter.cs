@@ -1,14 +1,14 @@
 using Eldelin.Broker.Interfaces;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Broker = Eldelin.Broker;
-using IComponent = Eldelin.Broker.Remoting.IComponent;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using IComponent = Zalsabex.Broker.Remoting.IComponent;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for SampleRateConversionRule; it serializes the input rate, the list of allowed output
@@ -36,7 +36,7 @@ public class Eldelin_Broker_Api_SampleRateConversionRule_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        var host = (global::Eldelin.Broker.Api.SampleRateConversionRule) obj;
+        var host = (global::Zalsabex.Broker.Api.SampleRateConversionRule) obj;
         // A zero input rate is not written and cannot be told apart from a missing field, so the
         // reader receives its default for tag 1.
         if( host.InputSampleRate != 0 )
@@ -69,7 +69,7 @@ public class Eldelin_Broker_Api_SampleRateConversionRule_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        var host = (global::Eldelin.Broker.Api.SampleRateConversionRule) obj;
+        var host = (global::Zalsabex.Broker.Api.SampleRateConversionRule) obj;
 
         switch ( methodid )
         {

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Base;
 
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_SampleRateConversionRule_Proxy : SharedObject<El
 
   int _backing__Eldelin_Broker_Api_SampleRateConversionRule_inputsamplerate;
   // DataList
-  Eldelin.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_SampleRateConversionRule_supportedoutputsamplerates;
+  Zalsabex.Broker.Api.DataList<int> _backing__Eldelin_Broker_Api_SampleRateConversionRule_supportedoutputsamplerates;
   int? _backing__Eldelin_Broker_Api_SampleRateConversionRule_outputsamplerate;
 
   internal void Reset ()
@@ -62,7 +62,7 @@ public class Eldelin_Broker_Api_SampleRateConversionRule_Proxy : SharedObject<El
         _backing__Eldelin_Broker_Api_SampleRateConversionRule_inputsamplerate = r.ReadInteger (ref pos);
         break;
       case 2:
-        _backing__Eldelin_Broker_Api_SampleRateConversionRule_supportedoutputsamplerates = (Eldelin.Broker.Api.DataList<int>) _cx.GetObject (r, ref pos);
+        _backing__Eldelin_Broker_Api_SampleRateConversionRule_supportedoutputsamplerates = (Zalsabex.Broker.Api.DataList<int>) _cx.GetObject (r, ref pos);
         break;
       case 3:
         _backing__Eldelin_Broker_Api_SampleRateConversionRule_outputsamplerate = r.ReadOptionalInteger (ref pos);
@@ -129,7 +129,7 @@ public class Eldelin_Broker_Api_SampleRateConversionRule_Proxy : SharedObject<El
   }
 
   // DataList
-  Eldelin.Broker.Api.DataList<int> SampleRateConversionRule.SupportedOutputSampleRates {
+  Zalsabex.Broker.Api.DataList<int> SampleRateConversionRule.SupportedOutputSampleRates {
     get { return Read (self => self._backing__Eldelin_Broker_Api_SampleRateConversionRule_supportedoutputsamplerates); }
   }
 

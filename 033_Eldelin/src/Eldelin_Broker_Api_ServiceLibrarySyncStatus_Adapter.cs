@@ -1,18 +1,18 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// The sync status has no counts. Field 1 is the last sync time, 2 is initializing, and 3 is
 /// working.
 /// </summary>
-public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_ServiceLibrarySyncStatus_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_ServiceLibrarySyncStatus_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -22,7 +22,7 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Adapter : Eldelin.Broke
 	/// 4.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.ServiceLibrarySyncStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.ServiceLibrarySyncStatus)obj;
 		if (hobj.LastSyncTime != null) {
 			RemotingUtils.WriteFlexInt(1, stream);
 			// This write is reached only when LastSyncTime is not null, and the value is written
@@ -49,8 +49,8 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Adapter : Eldelin.Broke
 	/// There are no remote methods, so any id throws.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.ServiceLibrarySyncStatus)obj;
+		var hobj = (Zalsabex.Broker.Api.ServiceLibrarySyncStatus)obj;
 		switch (methodid) {
-			default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+			default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

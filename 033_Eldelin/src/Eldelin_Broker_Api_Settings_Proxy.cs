@@ -2,19 +2,19 @@ using System;
 using System.IO;
 
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 using Util = Base;
 
-using ISettings = Eldelin.Broker.Api.Settings;
-using MessageCodec = Eldelin.Broker.Remoting.RemotingUtils;
+using ISettings = Zalsabex.Broker.Api.Settings;
+using MessageCodec = Zalsabex.Broker.Remoting.RemotingUtils;
 
 /// <summary>
 /// Client copy of the server's settings object; reads come from fields filled by Populate, and
 /// every setter only posts a remote call, so a changed value shows up here only after the server
 /// sends it back.
 /// </summary>
-public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, ISettings { 
+public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, ISettings { 
    readonly IRemotingContext _cx;
    readonly Int64 _oid;
 
@@ -29,14 +29,14 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    private bool _backing__Eldelin_Broker_Api_Settings_enableserverdefault;
    private bool _backing__Eldelin_Broker_Api_Settings_enableserver;
    private bool _backing__Eldelin_Broker_Api_Settings_updatessupported;
-   private Eldelin.Broker.Api.UpdateMode _backing__Eldelin_Broker_Api_Settings_updatemodedefault;
-   private Eldelin.Broker.Api.UpdateMode _backing__Eldelin_Broker_Api_Settings_updatemode;
+   private Zalsabex.Broker.Api.UpdateMode _backing__Eldelin_Broker_Api_Settings_updatemodedefault;
+   private Zalsabex.Broker.Api.UpdateMode _backing__Eldelin_Broker_Api_Settings_updatemode;
    private bool _backing__Eldelin_Broker_Api_Settings_analysissupported;
-   private Eldelin.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_analysisspeeddefault;
-   private Eldelin.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_analysisspeed;
+   private Zalsabex.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_analysisspeeddefault;
+   private Zalsabex.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_analysisspeed;
    private bool _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeedsupported;
-   private Eldelin.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault;
-   private Eldelin.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed;
+   private Zalsabex.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault;
+   private Zalsabex.Broker.Api.AnalysisSpeed _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed;
    private bool _backing__Eldelin_Broker_Api_Settings_parallelanalysissupported;
    private Int32 _backing__Eldelin_Broker_Api_Settings_parallelanalysisdefault;
    private Int32 _backing__Eldelin_Broker_Api_Settings_parallelanalysis;
@@ -48,8 +48,8 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    private String _backing__Eldelin_Broker_Api_Settings_machinename;
    private String _backing__Eldelin_Broker_Api_Settings_machinenamedefault;
    private String _backing__Eldelin_Broker_Api_Settings_machinenamebase;
-   private Eldelin.Broker.Api.DeviceClass _backing__Eldelin_Broker_Api_Settings_deviceclass;
-   private Eldelin.Broker.Api.DeviceType _backing__Eldelin_Broker_Api_Settings_devicetype;
+   private Zalsabex.Broker.Api.DeviceClass _backing__Eldelin_Broker_Api_Settings_deviceclass;
+   private Zalsabex.Broker.Api.DeviceType _backing__Eldelin_Broker_Api_Settings_devicetype;
 
    internal Eldelin_Broker_Api_Settings_Proxy(IRemotingContext cx, Int64 oid) {
       _cx = cx;
@@ -84,14 +84,14 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
       _backing__Eldelin_Broker_Api_Settings_enableserverdefault = default(bool);
       _backing__Eldelin_Broker_Api_Settings_enableserver = default(bool);
       _backing__Eldelin_Broker_Api_Settings_updatessupported = default(bool);
-      _backing__Eldelin_Broker_Api_Settings_updatemodedefault = default(Eldelin.Broker.Api.UpdateMode);
-      _backing__Eldelin_Broker_Api_Settings_updatemode = default(Eldelin.Broker.Api.UpdateMode);
+      _backing__Eldelin_Broker_Api_Settings_updatemodedefault = default(Zalsabex.Broker.Api.UpdateMode);
+      _backing__Eldelin_Broker_Api_Settings_updatemode = default(Zalsabex.Broker.Api.UpdateMode);
       _backing__Eldelin_Broker_Api_Settings_analysissupported = default(bool);
-      _backing__Eldelin_Broker_Api_Settings_analysisspeeddefault = default(Eldelin.Broker.Api.AnalysisSpeed);
-      _backing__Eldelin_Broker_Api_Settings_analysisspeed = default(Eldelin.Broker.Api.AnalysisSpeed);
+      _backing__Eldelin_Broker_Api_Settings_analysisspeeddefault = default(Zalsabex.Broker.Api.AnalysisSpeed);
+      _backing__Eldelin_Broker_Api_Settings_analysisspeed = default(Zalsabex.Broker.Api.AnalysisSpeed);
       _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeedsupported = default(bool);
-      _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault = default(Eldelin.Broker.Api.AnalysisSpeed);
-      _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed = default(Eldelin.Broker.Api.AnalysisSpeed);
+      _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault = default(Zalsabex.Broker.Api.AnalysisSpeed);
+      _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed = default(Zalsabex.Broker.Api.AnalysisSpeed);
       _backing__Eldelin_Broker_Api_Settings_parallelanalysissupported = default(bool);
       _backing__Eldelin_Broker_Api_Settings_parallelanalysisdefault = default(Int32);
       _backing__Eldelin_Broker_Api_Settings_parallelanalysis = default(Int32);
@@ -103,8 +103,8 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
       _backing__Eldelin_Broker_Api_Settings_machinename = default(String);
       _backing__Eldelin_Broker_Api_Settings_machinenamedefault = default(String);
       _backing__Eldelin_Broker_Api_Settings_machinenamebase = default(String);
-      _backing__Eldelin_Broker_Api_Settings_deviceclass = default(Eldelin.Broker.Api.DeviceClass);
-      _backing__Eldelin_Broker_Api_Settings_devicetype = default(Eldelin.Broker.Api.DeviceType);
+      _backing__Eldelin_Broker_Api_Settings_deviceclass = default(Zalsabex.Broker.Api.DeviceClass);
+      _backing__Eldelin_Broker_Api_Settings_devicetype = default(Zalsabex.Broker.Api.DeviceType);
    }
 
    /// <summary>
@@ -164,28 +164,28 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
             _backing__Eldelin_Broker_Api_Settings_updatessupported = MessageCodec.ReadBoolean(r, ref pos);
             break;
          case 12: // UpdateModeDefault
-            _backing__Eldelin_Broker_Api_Settings_updatemodedefault = ((Eldelin.Broker.Api.UpdateMode) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_updatemodedefault = ((Zalsabex.Broker.Api.UpdateMode) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 13: // UpdateMode
-            _backing__Eldelin_Broker_Api_Settings_updatemode = ((Eldelin.Broker.Api.UpdateMode) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_updatemode = ((Zalsabex.Broker.Api.UpdateMode) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 14: // AnalysisSupported
             _backing__Eldelin_Broker_Api_Settings_analysissupported = MessageCodec.ReadBoolean(r, ref pos);
             break;
          case 15: // AnalysisSpeedDefault
-            _backing__Eldelin_Broker_Api_Settings_analysisspeeddefault = ((Eldelin.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_analysisspeeddefault = ((Zalsabex.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 16: // AnalysisSpeed
-            _backing__Eldelin_Broker_Api_Settings_analysisspeed = ((Eldelin.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_analysisspeed = ((Zalsabex.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 17: // OnDemandAnalysisSpeedSupported
             _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeedsupported = MessageCodec.ReadBoolean(r, ref pos);
             break;
          case 18: // OnDemandAnalysisSpeedDefault
-            _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault = ((Eldelin.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault = ((Zalsabex.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 19: // OnDemandAnalysisSpeed
-            _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed = ((Eldelin.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed = ((Zalsabex.Broker.Api.AnalysisSpeed) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 20: // ParallelAnalysisSupported
             _backing__Eldelin_Broker_Api_Settings_parallelanalysissupported = MessageCodec.ReadBoolean(r, ref pos);
@@ -221,10 +221,10 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
             _backing__Eldelin_Broker_Api_Settings_machinenamebase = MessageCodec.ReadString(r, ref pos);
             break;
          case 31: // DeviceClass
-            _backing__Eldelin_Broker_Api_Settings_deviceclass = ((Eldelin.Broker.Api.DeviceClass) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_deviceclass = ((Zalsabex.Broker.Api.DeviceClass) MessageCodec.ReadInteger(r, ref pos));
             break;
          case 32: // DeviceType
-            _backing__Eldelin_Broker_Api_Settings_devicetype = ((Eldelin.Broker.Api.DeviceType) MessageCodec.ReadInteger(r, ref pos));
+            _backing__Eldelin_Broker_Api_Settings_devicetype = ((Zalsabex.Broker.Api.DeviceType) MessageCodec.ReadInteger(r, ref pos));
             break;
          default: 
             p.Skip(r, ref pos);
@@ -244,7 +244,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    /// </summary>
    void IReferenceTypeProxy.NotifyEvent(Int32 eid, Byte[] r, ref Int32 pos) {
       switch ( eid ) {
-      default: throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+      default: throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
       }
    }
 
@@ -268,7 +268,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    /// here.
    /// </summary>
    void ISettings.SetEnableValbedorStreaming(Boolean value) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteBoolean(value, ms);
             _cx.CallMethod(_oid, 21, ms.ToArray());
@@ -277,7 +277,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    }
 
    void ISettings.SetEnableSqueezebox(Boolean value) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteBoolean(value, ms);
             _cx.CallMethod(_oid, 22, ms.ToArray());
@@ -286,7 +286,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    }
 
    void ISettings.SetEnableServer(Boolean value) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteBoolean(value, ms);
             _cx.CallMethod(_oid, 23, ms.ToArray());
@@ -298,8 +298,8 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    /// The server's reply is wrapped in a Result and handed back through clientcx.Post, so the
    /// callback runs on the caller's context; a null callback just drops the reply.
    /// </summary>
-   void ISettings.SetUpdateMode(Eldelin.Broker.Api.UpdateMode mode, Util.ResultCallback cb_result) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+   void ISettings.SetUpdateMode(Zalsabex.Broker.Api.UpdateMode mode, Util.ResultCallback cb_result) {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteInteger(((Int32)mode), ms);
             _cx.CallMethod(_oid, 24, ms.ToArray(), result => {
@@ -309,8 +309,8 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
       });
    }
 
-   void ISettings.SetAnalysisSpeed(Eldelin.Broker.Api.AnalysisSpeed speed) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+   void ISettings.SetAnalysisSpeed(Zalsabex.Broker.Api.AnalysisSpeed speed) {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteInteger(((Int32)speed), ms);
             _cx.CallMethod(_oid, 25, ms.ToArray());
@@ -318,8 +318,8 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
       });
    }
 
-   void ISettings.SetOnDemandAnalysisSpeed(Eldelin.Broker.Api.AnalysisSpeed speed) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+   void ISettings.SetOnDemandAnalysisSpeed(Zalsabex.Broker.Api.AnalysisSpeed speed) {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteInteger(((Int32)speed), ms);
             _cx.CallMethod(_oid, 26, ms.ToArray());
@@ -328,7 +328,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    }
 
    void ISettings.SetParallelAnalysis(Int32 x) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteInteger(x, ms);
             _cx.CallMethod(_oid, 27, ms.ToArray());
@@ -341,7 +341,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    /// midnight, so for example 7200 and 21600 mean 02:00 to 06:00.
    /// </summary>
    void ISettings.SetBackgroundWorkSchedule(Int32 startSecondsAfterMidnight, Int32 endSecondsAfterMidnight) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteInteger(startSecondsAfterMidnight, ms);
             MessageCodec.WriteInteger(endSecondsAfterMidnight, ms);
@@ -351,7 +351,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    }
 
    void ISettings.SetBackgroundWorkSchedulingDisabled(Boolean disabled) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteBoolean(disabled, ms);
             _cx.CallMethod(_oid, 29, ms.ToArray());
@@ -364,7 +364,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    /// nothing is sent back when the callback is null.
    /// </summary>
    void ISettings.SetMachineName(String machinename, Util.ResultCallback cb_result) {
-      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Eldelin.Broker.RemotingThread>.Post(clientcx => {
+      Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Settings_Proxy, Zalsabex.Broker.RemotingThread>.Post(clientcx => {
          using ( var ms = new MemoryStream() ) {
             MessageCodec.WriteString(machinename, ms);
             _cx.CallMethod(_oid, 30, ms.ToArray(), result => {
@@ -410,28 +410,28 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    Boolean ISettings.UpdatesSupported {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_updatessupported); }
    }
-   Eldelin.Broker.Api.UpdateMode ISettings.UpdateModeDefault {
+   Zalsabex.Broker.Api.UpdateMode ISettings.UpdateModeDefault {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_updatemodedefault); }
    }
-   Eldelin.Broker.Api.UpdateMode ISettings.UpdateMode {
+   Zalsabex.Broker.Api.UpdateMode ISettings.UpdateMode {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_updatemode); }
    }
    Boolean ISettings.AnalysisSupported {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_analysissupported); }
    }
-   Eldelin.Broker.Api.AnalysisSpeed ISettings.AnalysisSpeedDefault {
+   Zalsabex.Broker.Api.AnalysisSpeed ISettings.AnalysisSpeedDefault {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_analysisspeeddefault); }
    }
-   Eldelin.Broker.Api.AnalysisSpeed ISettings.AnalysisSpeed {
+   Zalsabex.Broker.Api.AnalysisSpeed ISettings.AnalysisSpeed {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_analysisspeed); }
    }
    Boolean ISettings.OnDemandAnalysisSpeedSupported {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeedsupported); }
    }
-   Eldelin.Broker.Api.AnalysisSpeed ISettings.OnDemandAnalysisSpeedDefault {
+   Zalsabex.Broker.Api.AnalysisSpeed ISettings.OnDemandAnalysisSpeedDefault {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeeddefault); }
    }
-   Eldelin.Broker.Api.AnalysisSpeed ISettings.OnDemandAnalysisSpeed {
+   Zalsabex.Broker.Api.AnalysisSpeed ISettings.OnDemandAnalysisSpeed {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_ondemandanalysisspeed); }
    }
    Boolean ISettings.ParallelAnalysisSupported {
@@ -467,10 +467,10 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    String ISettings.MachineNameBase {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_machinenamebase); }
    }
-   Eldelin.Broker.Api.DeviceClass ISettings.DeviceClass {
+   Zalsabex.Broker.Api.DeviceClass ISettings.DeviceClass {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_deviceclass); }
    }
-   Eldelin.Broker.Api.DeviceType ISettings.DeviceType {
+   Zalsabex.Broker.Api.DeviceType ISettings.DeviceType {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_devicetype); }
    }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapts the concert-listing object for remoting; it exposes no properties, only the artist-events
@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_Songkick_Adapter : ITypeAdapter
 
     public void Serialize(object obj, Stream stream)
     {
-        var typedObj = (Eldelin.Broker.Api.Songkick)obj;
+        var typedObj = (Zalsabex.Broker.Api.Songkick)obj;
         // With no properties to send, only the end tag 0 is written, so readers still find a
         // terminated list.
         RemotingUtils.WriteFlexInt(0, stream);
@@ -46,12 +46,12 @@ public class Eldelin_Broker_Api_Songkick_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var typedObj = (Eldelin.Broker.Api.Songkick)obj;
+        var typedObj = (Zalsabex.Broker.Api.Songkick)obj;
         switch (methodid) {
             case 1028: {
                 // The artist id is read as a 64-bit value, advancing pos past it.
                 var param_uid = (System.Int64)RemotingUtils.ReadLong(r, ref pos);
-                typedObj.GetArtistEvents(param_uid, (Result<Eldelin.Broker.Api.SongkickArtistEvents> result) => {
+                typedObj.GetArtistEvents(param_uid, (Result<Zalsabex.Broker.Api.SongkickArtistEvents> result) => {
                     if (result.IsSuccess) {
                         using (var stream = new MemoryStream()) {
                             // The events object is written through the remoting context, not as a
@@ -68,7 +68,7 @@ public class Eldelin_Broker_Api_Songkick_Adapter : ITypeAdapter
                 break;
             }
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
             }
         }
     }

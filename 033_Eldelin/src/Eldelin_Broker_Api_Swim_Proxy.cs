@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 
 /// <summary>
@@ -17,7 +17,7 @@ using Eldelin.Broker.Api;
 /// </summary>
 public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swim_Proxy,RemotingThread>
                       , IReferenceTypeProxy
-                      , Eldelin.Broker.Api.Swim
+                      , Zalsabex.Broker.Api.Swim
 {
   private readonly IRemotingContext _cx;
   private readonly long _oid;
@@ -26,8 +26,8 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   private string _backing__Eldelin_Broker_Api_Swim_swimstatus;
   private bool _backing__Eldelin_Broker_Api_Swim_isenabled;
   private bool _backing__Eldelin_Broker_Api_Swim_isrecomputing;
-  private Eldelin.Broker.Api.Zone _backing__Eldelin_Broker_Api_Swim_zone;
-  private Eldelin.Broker.Api.SwimDescription _backing__Eldelin_Broker_Api_Swim_description;
+  private Zalsabex.Broker.Api.Zone _backing__Eldelin_Broker_Api_Swim_zone;
+  private Zalsabex.Broker.Api.SwimDescription _backing__Eldelin_Broker_Api_Swim_description;
   private bool _backing__Eldelin_Broker_Api_Swim_supportsfeedback;
   private bool _backing__Eldelin_Broker_Api_Swim_supportsgetlog;
   private bool _backing__Eldelin_Broker_Api_Swim_supportsexplicitfilter;
@@ -135,12 +135,12 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
 
         case 5:                // zone
           _backing__Eldelin_Broker_Api_Swim_zone =
-            (Eldelin.Broker.Api.Zone) _cx.GetObject (r, ref pos);
+            (Zalsabex.Broker.Api.Zone) _cx.GetObject (r, ref pos);
           break;
 
         case 6:                // description
           _backing__Eldelin_Broker_Api_Swim_description =
-            (Eldelin.Broker.Api.SwimDescription) _cx.GetObject (r, ref pos);
+            (Zalsabex.Broker.Api.SwimDescription) _cx.GetObject (r, ref pos);
           break;
 
         case 7:                // supportsfeedback
@@ -190,7 +190,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
     // new state.
     if (!initial)
     {
-      FireEvent<Action<Eldelin.Broker.Api.Swim>> (Eldelin_Broker_Api_Swim_ChangedEvent , self => self(this));
+      FireEvent<Action<Zalsabex.Broker.Api.Swim>> (Eldelin_Broker_Api_Swim_ChangedEvent , self => self(this));
     }
   }
 
@@ -210,22 +210,22 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
     }
   }
 
-  #region Eldelin.Broker.Api.Swim Overrides
+  #region Zalsabex.Broker.Api.Swim Overrides
   /// <summary>
   /// The handler list is static, but handlers are added and removed through this instance's
   /// AddHandler and RemoveHandler.
   /// </summary>
-  private static Event<Action<Eldelin.Broker.Api.Swim>> Eldelin_Broker_Api_Swim_ChangedEvent = new Event<Action<Eldelin.Broker.Api.Swim>>();
-  event Action<Eldelin.Broker.Api.Swim> Eldelin.Broker.Api.Swim.Changed
+  private static Event<Action<Zalsabex.Broker.Api.Swim>> Eldelin_Broker_Api_Swim_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Swim>>();
+  event Action<Zalsabex.Broker.Api.Swim> Zalsabex.Broker.Api.Swim.Changed
   {
-    add    { AddHandler<Action<Eldelin.Broker.Api.Swim>>(Eldelin_Broker_Api_Swim_ChangedEvent, value); }
-    remove { RemoveHandler<Action<Eldelin.Broker.Api.Swim>>(Eldelin_Broker_Api_Swim_ChangedEvent, value); }
+    add    { AddHandler<Action<Zalsabex.Broker.Api.Swim>>(Eldelin_Broker_Api_Swim_ChangedEvent, value); }
+    remove { RemoveHandler<Action<Zalsabex.Broker.Api.Swim>>(Eldelin_Broker_Api_Swim_ChangedEvent, value); }
   }
   /// <summary>
   /// Sends a call with an empty argument payload. The method ids 0xa6 to 0xb1 must match the
   /// server's numbering for Swim.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.Clear ()
+  void Zalsabex.Broker.Api.Swim.Clear ()
   {
     Post(clientcx =>
     {
@@ -236,7 +236,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
     });
   }
 
-  void Eldelin.Broker.Api.Swim.ThumbsUp (Eldelin.Broker.Api.TransportItem item)
+  void Zalsabex.Broker.Api.Swim.ThumbsUp (Zalsabex.Broker.Api.TransportItem item)
   {
     Post(clientcx =>
     {
@@ -254,7 +254,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// has to be written before the items, and it must equal the number written. An empty list sends
   /// a count of 0.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.AddToQueue (IList<Eldelin.Broker.Api.TransportItem> items, ResultCallback cb_result)
+  void Zalsabex.Broker.Api.Swim.AddToQueue (IList<Zalsabex.Broker.Api.TransportItem> items, ResultCallback cb_result)
   {
     Post(clientcx =>
     {
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
     });
   }
 
-  void Eldelin.Broker.Api.Swim.PickAnother (IList<Eldelin.Broker.Api.TransportItem> items, ResultCallback cb_result)
+  void Zalsabex.Broker.Api.Swim.PickAnother (IList<Zalsabex.Broker.Api.TransportItem> items, ResultCallback cb_result)
   {
     Post(clientcx =>
     {
@@ -310,7 +310,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// <summary>
   /// Arguments are the item followed by one boolean, in that order.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.SetThumbsUp (Eldelin.Broker.Api.TransportItem item, bool value)
+  void Zalsabex.Broker.Api.Swim.SetThumbsUp (Zalsabex.Broker.Api.TransportItem item, bool value)
   {
     Post(clientcx =>
     {
@@ -325,7 +325,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
     });
   }
 
-  void Eldelin.Broker.Api.Swim.ThumbsDown (Eldelin.Broker.Api.TransportItem item)
+  void Zalsabex.Broker.Api.Swim.ThumbsDown (Zalsabex.Broker.Api.TransportItem item)
   {
     Post(clientcx =>
     {
@@ -341,7 +341,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// <summary>
   /// Arguments are the item followed by the feedback string, in that order.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.Feedback (Eldelin.Broker.Api.TransportItem item, string feedback)
+  void Zalsabex.Broker.Api.Swim.Feedback (Zalsabex.Broker.Api.TransportItem item, string feedback)
   {
     Post(clientcx =>
     {
@@ -359,7 +359,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// `items` is enumerated twice, once by Count() and once by foreach. It must yield the same items
   /// both times, or the written count will not match the objects that follow it.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.RemoveItems (IEnumerable<Eldelin.Broker.Api.TransportItem> items)
+  void Zalsabex.Broker.Api.Swim.RemoveItems (IEnumerable<Zalsabex.Broker.Api.TransportItem> items)
   {
     Post(clientcx =>
     {
@@ -385,7 +385,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// On success the reply is a single string read from offset 0. On failure the failed result
   /// itself goes to the callback, so the callback sees either the log or the error.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.GetLog (ResultCallback<string> cb_log)
+  void Zalsabex.Broker.Api.Swim.GetLog (ResultCallback<string> cb_log)
   {
     Post(clientcx =>
     {
@@ -415,7 +415,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// The argument is one boolean. The cached ExplicitFilter property changes only when the server
   /// sends a state update, not when this call returns.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.SetExplicitFilter (bool explicit_filter, ResultCallback cb_result)
+  void Zalsabex.Broker.Api.Swim.SetExplicitFilter (bool explicit_filter, ResultCallback cb_result)
   {
     Post(clientcx =>
     {
@@ -434,7 +434,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// <summary>
   /// The cached LibraryOnly property changes only through a later state update from the server.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.SetLibraryOnly (bool library_only, ResultCallback cb_result)
+  void Zalsabex.Broker.Api.Swim.SetLibraryOnly (bool library_only, ResultCallback cb_result)
   {
     Post(clientcx =>
     {
@@ -454,7 +454,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
   /// On success the reply is a single object reference, which `_cx` resolves into the Query proxy.
   /// A failed result is forwarded to the callback unchanged.
   /// </summary>
-  void Eldelin.Broker.Api.Swim.UpcomingItemsQuery (ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TransportItem>> cb_result)
+  void Zalsabex.Broker.Api.Swim.UpcomingItemsQuery (ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>> cb_result)
   {
     Post(clientcx =>
     {
@@ -467,7 +467,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
           var pos = 0;
           var r = result.Value;
           
-          var ret = (Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TransportItem>)_cx.GetObject (r, ref pos);
+          var ret = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>)_cx.GetObject (r, ref pos);
 
           if (cb_result != null) clientcx.Post(() => cb_result (ret));
         }
@@ -480,67 +480,67 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
     });
   }
 
-  string Eldelin.Broker.Api.Swim.SwimType
+  string Zalsabex.Broker.Api.Swim.SwimType
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_swimtype); }
   }
   
-  string Eldelin.Broker.Api.Swim.SwimStatus
+  string Zalsabex.Broker.Api.Swim.SwimStatus
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_swimstatus); }
   }
   
-  bool Eldelin.Broker.Api.Swim.IsEnabled
+  bool Zalsabex.Broker.Api.Swim.IsEnabled
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_isenabled); }
   }
   
-  bool Eldelin.Broker.Api.Swim.IsRecomputing
+  bool Zalsabex.Broker.Api.Swim.IsRecomputing
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_isrecomputing); }
   }
   
-  Eldelin.Broker.Api.Zone Eldelin.Broker.Api.Swim.Zone
+  Zalsabex.Broker.Api.Zone Zalsabex.Broker.Api.Swim.Zone
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_zone); }
   }
   
-  Eldelin.Broker.Api.SwimDescription Eldelin.Broker.Api.Swim.Description
+  Zalsabex.Broker.Api.SwimDescription Zalsabex.Broker.Api.Swim.Description
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_description); }
   }
   
-  bool Eldelin.Broker.Api.Swim.SupportsFeedback
+  bool Zalsabex.Broker.Api.Swim.SupportsFeedback
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_supportsfeedback); }
   }
   
-  bool Eldelin.Broker.Api.Swim.SupportsGetLog
+  bool Zalsabex.Broker.Api.Swim.SupportsGetLog
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_supportsgetlog); }
   }
   
-  bool Eldelin.Broker.Api.Swim.SupportsExplicitFilter
+  bool Zalsabex.Broker.Api.Swim.SupportsExplicitFilter
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_supportsexplicitfilter); }
   }
   
-  bool Eldelin.Broker.Api.Swim.ExplicitFilter
+  bool Zalsabex.Broker.Api.Swim.ExplicitFilter
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_explicitfilter); }
   }
   
-  bool Eldelin.Broker.Api.Swim.SupportsLibraryOnly
+  bool Zalsabex.Broker.Api.Swim.SupportsLibraryOnly
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_supportslibraryonly); }
   }
   
-  bool Eldelin.Broker.Api.Swim.LibraryOnly
+  bool Zalsabex.Broker.Api.Swim.LibraryOnly
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_libraryonly); }
   }
   
-  string Eldelin.Broker.Api.Swim.DebugId
+  string Zalsabex.Broker.Api.Swim.DebugId
   {
     get { return Read (self => self._backing__Eldelin_Broker_Api_Swim_debugid); }
   }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 
 /// <summary>
@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
   /// </summary>
   public void Serialize(Object obj, Stream stream)
   {
-    Eldelin.Broker.Api.Tidal h = (Eldelin.Broker.Api.Tidal)obj;
+    Zalsabex.Broker.Api.Tidal h = (Zalsabex.Broker.Api.Tidal)obj;
 
     // The enum is sent as its int value and left out when it is 0. A status whose value is 0
     // therefore reaches the client only as an absent tag.
@@ -129,7 +129,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
   /// </summary>
   public void Call(Object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
   {
-    Eldelin.Broker.Api.Tidal h = (Eldelin.Broker.Api.Tidal)obj;
+    Zalsabex.Broker.Api.Tidal h = (Zalsabex.Broker.Api.Tidal)obj;
 
     switch (methodid)
     {
@@ -152,7 +152,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
       case 985:
         {
         String protocol = RemotingUtils.ReadString(r, ref pos);
-        h.StartOauth(protocol, delegate(Result<Eldelin.Broker.Api.OauthTransactionFinisher> result){
+        h.StartOauth(protocol, delegate(Result<Zalsabex.Broker.Api.OauthTransactionFinisher> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -218,7 +218,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         // The int is cast to the enum without a range check, so any integer the client sends
         // reaches SetDesiredStreamFormat.
-        Eldelin.Broker.Api.TidalStreamFormat format = (Eldelin.Broker.Api.TidalStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
+        Zalsabex.Broker.Api.TidalStreamFormat format = (Zalsabex.Broker.Api.TidalStreamFormat)RemotingUtils.ReadInteger(r, ref pos);
         h.SetDesiredStreamFormat(format, delegate(Result result){
           if (result.IsSuccess)
           {
@@ -234,7 +234,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         // The 64-bit id is the only argument and is passed through unchanged.
         Int64 cid = RemotingUtils.ReadLong(r, ref pos);
-        h.GetPerformer(cid, delegate(Result<Eldelin.Broker.Api.Performer> result){
+        h.GetPerformer(cid, delegate(Result<Zalsabex.Broker.Api.Performer> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -252,7 +252,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
       case 994:
         {
         Int64 cid = RemotingUtils.ReadLong(r, ref pos);
-        h.GetAlbum(cid, delegate(Result<Eldelin.Broker.Api.Album> result){
+        h.GetAlbum(cid, delegate(Result<Zalsabex.Broker.Api.Album> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -270,7 +270,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
       case 995:
         {
         Int64 cid = RemotingUtils.ReadLong(r, ref pos);
-        h.GetWork(cid, delegate(Result<Eldelin.Broker.Api.Work> result){
+        h.GetWork(cid, delegate(Result<Zalsabex.Broker.Api.Work> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -306,7 +306,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
           }
           IEnumerable<Int64> ids = _temp_1;
         
-        h.GetWorkLites(ids, delegate(Result<IList<Eldelin.Broker.Api.WorkLite>> result){
+        h.GetWorkLites(ids, delegate(Result<IList<Zalsabex.Broker.Api.WorkLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -317,7 +317,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
               // The count is written before the elements, so the reader knows how many objects
               // follow the prefix.
               RemotingUtils.WriteInteger(result.Value.Count, stream);
-              foreach (Eldelin.Broker.Api.WorkLite _elem_5 in result.Value)
+              foreach (Zalsabex.Broker.Api.WorkLite _elem_5 in result.Value)
               {
                 _cx.PutObject(_elem_5, stream, false);
               }
@@ -338,7 +338,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         // method.
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetPromotions(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TidalPromotion>> result){
+        h.GetPromotions(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TidalPromotion>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -357,7 +357,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetNewPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetNewPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -376,7 +376,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetRecommendedPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetRecommendedPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -395,7 +395,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetExclusivePlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetExclusivePlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -414,7 +414,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetMastersPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetMastersPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -433,7 +433,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetPopularPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetPopularPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -452,7 +452,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetEssentialPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetEssentialPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -471,7 +471,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetNewAlbums(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetNewAlbums(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -490,7 +490,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetRecommendedAlbums(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetRecommendedAlbums(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -509,7 +509,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetTopAlbums(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetTopAlbums(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -528,7 +528,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetNewTracks(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> result){
+        h.GetNewTracks(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -547,7 +547,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetRecommendedTracks(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> result){
+        h.GetRecommendedTracks(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -566,7 +566,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetTopTracks(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> result){
+        h.GetTopTracks(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -585,7 +585,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetHiResHeadphoneClassicsPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetHiResHeadphoneClassicsPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -604,7 +604,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetRecentlyUpdatedPlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetRecentlyUpdatedPlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -623,7 +623,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetForgottenFavoritePlaylists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetForgottenFavoritePlaylists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -642,7 +642,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetRisingAlbums(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetRisingAlbums(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -661,7 +661,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetRisingTracks(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> result){
+        h.GetRisingTracks(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -680,7 +680,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetFavoriteAlbums(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetFavoriteAlbums(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -699,7 +699,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetFavoriteArtists(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>> result){
+        h.GetFavoriteArtists(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -718,7 +718,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetFavoriteTracks(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> result){
+        h.GetFavoriteTracks(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -737,7 +737,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetMastersAlbums(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetMastersAlbums(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -756,10 +756,10 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         // Reads the genre object first, then offset and max. This order must match the order in
         // which the client writes the arguments.
-        Eldelin.Broker.Api.TidalGenre genre = (Eldelin.Broker.Api.TidalGenre)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.TidalGenre genre = (Zalsabex.Broker.Api.TidalGenre)_cx.GetObject(r, ref pos);
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetGenrePlaylists(genre, offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetGenrePlaylists(genre, offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -776,7 +776,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
 
       case 1020:
         {
-        h.GetGenres(delegate(Result<IList<Eldelin.Broker.Api.TidalGenre>> result){
+        h.GetGenres(delegate(Result<IList<Zalsabex.Broker.Api.TidalGenre>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -785,7 +785,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
               // An empty list is written as a count of 0 with no elements, still inside the length
               // prefix.
               RemotingUtils.WriteInteger(result.Value.Count, stream);
-              foreach (Eldelin.Broker.Api.TidalGenre _elem_12 in result.Value)
+              foreach (Zalsabex.Broker.Api.TidalGenre _elem_12 in result.Value)
               {
                 _cx.PutObject(_elem_12, stream, false);
               }
@@ -801,10 +801,10 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
 
       case 1021:
         {
-        Eldelin.Broker.Api.TidalGenre genre = (Eldelin.Broker.Api.TidalGenre)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.TidalGenre genre = (Zalsabex.Broker.Api.TidalGenre)_cx.GetObject(r, ref pos);
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetGenreAlbums(genre, offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetGenreAlbums(genre, offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -821,10 +821,10 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
 
       case 1022:
         {
-        Eldelin.Broker.Api.TidalGenre genre = (Eldelin.Broker.Api.TidalGenre)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.TidalGenre genre = (Zalsabex.Broker.Api.TidalGenre)_cx.GetObject(r, ref pos);
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetGenreTracks(genre, offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> result){
+        h.GetGenreTracks(genre, offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -841,14 +841,14 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
 
       case 1023:
         {
-        h.GetMoods(delegate(Result<IList<Eldelin.Broker.Api.TidalMood>> result){
+        h.GetMoods(delegate(Result<IList<Zalsabex.Broker.Api.TidalMood>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
             {
               Int32 _ref_19 = RemotingUtils.BeginLengthPrefix(stream);
               RemotingUtils.WriteInteger(result.Value.Count, stream);
-              foreach (Eldelin.Broker.Api.TidalMood _elem_17 in result.Value)
+              foreach (Zalsabex.Broker.Api.TidalMood _elem_17 in result.Value)
               {
                 _cx.PutObject(_elem_17, stream, false);
               }
@@ -866,10 +866,10 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         // Same argument order as the genre calls: the object reference first, then offset, then
         // max.
-        Eldelin.Broker.Api.TidalMood mood = (Eldelin.Broker.Api.TidalMood)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.TidalMood mood = (Zalsabex.Broker.Api.TidalMood)_cx.GetObject(r, ref pos);
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetMoodPlaylists(mood, offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetMoodPlaylists(mood, offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -888,7 +888,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetDailyMixes(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetDailyMixes(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -907,7 +907,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         {
         Int32 offset = RemotingUtils.ReadInteger(r, ref pos);
         Int32 max = RemotingUtils.ReadInteger(r, ref pos);
-        h.GetHistoryMixes(offset, max, delegate(Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> result){
+        h.GetHistoryMixes(offset, max, delegate(Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
@@ -925,14 +925,14 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
       case 1027:
         {
         Int64 artistId = RemotingUtils.ReadLong(r, ref pos);
-        h.GetPerformerMainAlbumLites(artistId, delegate(Result<IList<Eldelin.Broker.Api.AlbumLite>> result){
+        h.GetPerformerMainAlbumLites(artistId, delegate(Result<IList<Zalsabex.Broker.Api.AlbumLite>> result){
           if (result.IsSuccess)
           {
             using (MemoryStream stream = new MemoryStream())
             {
               Int32 _ref_24 = RemotingUtils.BeginLengthPrefix(stream);
               RemotingUtils.WriteInteger(result.Value.Count, stream);
-              foreach (Eldelin.Broker.Api.AlbumLite _elem_22 in result.Value)
+              foreach (Zalsabex.Broker.Api.AlbumLite _elem_22 in result.Value)
               {
                 _cx.PutObject(_elem_22, stream, false);
               }
@@ -949,7 +949,7 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
       default:
         // Any id outside 984 to 1027 throws at once, before any argument is read, and without
         // calling cb_result.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

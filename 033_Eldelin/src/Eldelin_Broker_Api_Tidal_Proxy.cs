@@ -1,10 +1,10 @@
 using System.Runtime.CompilerServices;
 using System;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System.Collections.Generic;
-using Eldelin.Broker;
+using Zalsabex.Broker;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 using Eldelin.Concurrency;
 using System.Linq;
@@ -14,12 +14,12 @@ using System.Linq;
 /// and turns each interface method into a call on the remoting context. Every call goes through
 /// SharedObject.Post, so no remote work happens on the caller's thread.
 /// </summary>
-public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Tidal_Proxy, global::Eldelin.Broker.RemotingThread>, global::Eldelin.Broker.Remoting.IReferenceTypeProxy, global::Eldelin.Broker.Api.Tidal {
+public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Tidal_Proxy, global::Zalsabex.Broker.RemotingThread>, global::Zalsabex.Broker.Remoting.IReferenceTypeProxy, global::Zalsabex.Broker.Api.Tidal {
     /// <summary>
     /// Remoting context that owns the connection. Every call, object lookup and object write goes
     /// through it.
     /// </summary>
-    global::Eldelin.Broker.Remoting.IRemotingContext _cx;
+    global::Zalsabex.Broker.Remoting.IRemotingContext _cx;
     /// <summary>
     /// Identifies the remote object on the host. Every CallMethod passes it, so it must not change
     /// once the proxy has been created.
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Created only inside this assembly. A proxy is only valid with the context and object id that
     /// the remoting layer gave it.
     /// </summary>
-    internal Eldelin_Broker_Api_Tidal_Proxy(global::Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    internal Eldelin_Broker_Api_Tidal_Proxy(global::Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         this._cx = cx;
         this._oid = oid;
     }
@@ -44,11 +44,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         return h;
     }
     
-    global::Eldelin.Broker.Remoting.IRemotingContext global::Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+    global::Zalsabex.Broker.Remoting.IRemotingContext global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get { return _cx; }
     }
     
-    long global::Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+    long global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get { return _oid; }
     }
     
@@ -57,11 +57,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// These backing fields hold the last property snapshot sent by the host. Getters read them
     /// through Read, and Populate writes them after a write barrier.
     /// </summary>
-    global::Eldelin.Broker.Api.LoginStatus _backing__LoginStatus;
+    global::Zalsabex.Broker.Api.LoginStatus _backing__LoginStatus;
     string _backing__Username;
     bool _backing__SupportsDesiredStreamFormat;
-    global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.TidalStreamFormat> _backing__AvailableDesiredStreamFormat;
-    global::Eldelin.Broker.Api.TidalStreamFormat _backing__DesiredStreamFormat;
+    global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.TidalStreamFormat> _backing__AvailableDesiredStreamFormat;
+    global::Zalsabex.Broker.Api.TidalStreamFormat _backing__DesiredStreamFormat;
     bool _backing__SupportsGetWorkLites;
     bool _backing__SupportsMasters;
     bool _backing__SupportsGenreBrowsing;
@@ -73,11 +73,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// or zero afterwards instead of keeping its old value.
     /// </summary>
     internal void Reset() {
-        _backing__LoginStatus = default(global::Eldelin.Broker.Api.LoginStatus);
+        _backing__LoginStatus = default(global::Zalsabex.Broker.Api.LoginStatus);
         _backing__Username = null;
         _backing__SupportsDesiredStreamFormat = false;
         _backing__AvailableDesiredStreamFormat = null;
-        _backing__DesiredStreamFormat = default(global::Eldelin.Broker.Api.TidalStreamFormat);
+        _backing__DesiredStreamFormat = default(global::Zalsabex.Broker.Api.TidalStreamFormat);
         _backing__SupportsGetWorkLites = false;
         _backing__SupportsMasters = false;
         _backing__SupportsGenreBrowsing = false;
@@ -109,7 +109,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
             case 1:
                 // Enums travel as plain integers. An integer with no matching LoginStatus member
                 // is still stored as it is.
-                this._backing__LoginStatus = (global::Eldelin.Broker.Api.LoginStatus) RemotingUtils.ReadInteger(r, ref pos);
+                this._backing__LoginStatus = (global::Zalsabex.Broker.Api.LoginStatus) RemotingUtils.ReadInteger(r, ref pos);
                 break;
             case 2:
                 this._backing__Username = RemotingUtils.ReadString(r, ref pos);
@@ -121,12 +121,12 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
                 // The list arrives as a remoting object reference, not inline values. GetObject
                 // resolves it and moves pos past it, and the cast fails if the host sends some
                 // other type.
-                this._backing__AvailableDesiredStreamFormat = (global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.TidalStreamFormat>) _cx.GetObject(r, ref pos);
+                this._backing__AvailableDesiredStreamFormat = (global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.TidalStreamFormat>) _cx.GetObject(r, ref pos);
                 break;
             case 5:
                 // Same integer-to-enum rule as LoginStatus. The value written by
                 // SetDesiredStreamFormat comes back here as an int.
-                this._backing__DesiredStreamFormat = (global::Eldelin.Broker.Api.TidalStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
+                this._backing__DesiredStreamFormat = (global::Zalsabex.Broker.Api.TidalStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
                 break;
             case 6:
                 this._backing__SupportsGetWorkLites = RemotingUtils.ReadBoolean(r, ref pos);
@@ -156,7 +156,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Entry point for events pushed by the host. The switch has no cases, so every event id ends
     /// in MissingEventException carrying that id.
     /// </summary>
-    void global::Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    void global::Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
         switch(eid) {
         }
         throw new MissingEventException("unknown event id: " + eid);
@@ -166,44 +166,44 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// A single static Event object serves all proxy instances. AddHandler and RemoveHandler are
     /// called on this, and FireEvent passes this proxy as the argument.
     /// </summary>
-    static global::Eldelin.Concurrency.Event<Action<global::Eldelin.Broker.Api.Tidal>> ChangedEvent = new global::Eldelin.Concurrency.Event<Action<global::Eldelin.Broker.Api.Tidal>>();
+    static global::Eldelin.Concurrency.Event<Action<global::Zalsabex.Broker.Api.Tidal>> ChangedEvent = new global::Eldelin.Concurrency.Event<Action<global::Zalsabex.Broker.Api.Tidal>>();
     /// <summary>
     /// All property getters go through Read, which pairs with the WriteBarrier in Populate. A
     /// getter returns the cached value and never makes a remote call.
     /// </summary>
-    global::Eldelin.Broker.Api.LoginStatus global::Eldelin.Broker.Api.Tidal.LoginStatus { get {
+    global::Zalsabex.Broker.Api.LoginStatus global::Zalsabex.Broker.Api.Tidal.LoginStatus { get {
         return this.Read(self => self._backing__LoginStatus);
     } }
     
-    string global::Eldelin.Broker.Api.Tidal.Username { get {
+    string global::Zalsabex.Broker.Api.Tidal.Username { get {
         return this.Read(self => self._backing__Username);
     } }
     
-    bool global::Eldelin.Broker.Api.Tidal.SupportsDesiredStreamFormat { get {
+    bool global::Zalsabex.Broker.Api.Tidal.SupportsDesiredStreamFormat { get {
         return this.Read(self => self._backing__SupportsDesiredStreamFormat);
     } }
     
-    global::Eldelin.Broker.Api.DataList<global::Eldelin.Broker.Api.TidalStreamFormat> global::Eldelin.Broker.Api.Tidal.AvailableDesiredStreamFormat { get {
+    global::Zalsabex.Broker.Api.DataList<global::Zalsabex.Broker.Api.TidalStreamFormat> global::Zalsabex.Broker.Api.Tidal.AvailableDesiredStreamFormat { get {
         return this.Read(self => self._backing__AvailableDesiredStreamFormat);
     } }
     
-    global::Eldelin.Broker.Api.TidalStreamFormat global::Eldelin.Broker.Api.Tidal.DesiredStreamFormat { get {
+    global::Zalsabex.Broker.Api.TidalStreamFormat global::Zalsabex.Broker.Api.Tidal.DesiredStreamFormat { get {
         return this.Read(self => self._backing__DesiredStreamFormat);
     } }
     
-    bool global::Eldelin.Broker.Api.Tidal.SupportsGetWorkLites { get {
+    bool global::Zalsabex.Broker.Api.Tidal.SupportsGetWorkLites { get {
         return this.Read(self => self._backing__SupportsGetWorkLites);
     } }
     
-    bool global::Eldelin.Broker.Api.Tidal.SupportsMasters { get {
+    bool global::Zalsabex.Broker.Api.Tidal.SupportsMasters { get {
         return this.Read(self => self._backing__SupportsMasters);
     } }
     
-    bool global::Eldelin.Broker.Api.Tidal.SupportsGenreBrowsing { get {
+    bool global::Zalsabex.Broker.Api.Tidal.SupportsGenreBrowsing { get {
         return this.Read(self => self._backing__SupportsGenreBrowsing);
     } }
     
-    bool global::Eldelin.Broker.Api.Tidal.TidalMaxEnabled { get {
+    bool global::Zalsabex.Broker.Api.Tidal.TidalMaxEnabled { get {
         return this.Read(self => self._backing__TidalMaxEnabled);
     } }
     
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// The event's storage is the static ChangedEvent above. Handlers are added and removed through
     /// the instance's AddHandler and RemoveHandler rather than a delegate field.
     /// </summary>
-    event System.Action<global::Eldelin.Broker.Api.Tidal> global::Eldelin.Broker.Api.Tidal.Changed {
+    event System.Action<global::Zalsabex.Broker.Api.Tidal> global::Zalsabex.Broker.Api.Tidal.Changed {
         add {
             this.AddHandler(ChangedEvent, value);
         }
@@ -226,7 +226,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// id that must match the host's numbering. Renumbering or reordering either side silently
     /// calls the wrong method.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.SetDisabled(bool disabled, global::Base.ResultCallback cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.SetDisabled(bool disabled, global::Base.ResultCallback cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteBoolean(disabled, __k_);
@@ -244,7 +244,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// The result is a remote OauthTransactionFinisher reference decoded from the reply bytes. The
     /// failure path forwards the original error result without decoding anything.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.StartOauth(string user_language, global::Base.ResultCallback<global::Eldelin.Broker.Api.OauthTransactionFinisher> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.StartOauth(string user_language, global::Base.ResultCallback<global::Zalsabex.Broker.Api.OauthTransactionFinisher> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteString(user_language, __k_);
@@ -272,7 +272,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Sends an empty argument block. The stream is still created so every method hands CallMethod
     /// a byte array, which here has length 0.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.RetryOauth(global::Base.ResultCallback cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.RetryOauth(global::Base.ResultCallback cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -288,7 +288,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// report. Any change shows up only through a later Populate and the Changed event. The same
     /// applies to ClearLogin, SyncLibrary, SyncPlaylists and ClearUserFeedCache.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.PollOauth() {
+    void global::Zalsabex.Broker.Api.Tidal.PollOauth() {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => {
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -301,7 +301,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Fire-and-forget like PollOauth. The cleared login state reaches the proxy only when the host
     /// pushes new properties.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.ClearLogin() {
+    void global::Zalsabex.Broker.Api.Tidal.ClearLogin() {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => {
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -314,7 +314,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Fire-and-forget. There is no completion signal, so callers can't tell from this call when
     /// the sync has finished.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.SyncLibrary() {
+    void global::Zalsabex.Broker.Api.Tidal.SyncLibrary() {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => {
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -323,7 +323,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.SyncPlaylists() {
+    void global::Zalsabex.Broker.Api.Tidal.SyncPlaylists() {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => {
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -332,7 +332,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.ClearUserFeedCache() {
+    void global::Zalsabex.Broker.Api.Tidal.ClearUserFeedCache() {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => {
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -345,7 +345,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// The format is sent as its integer value. The cached DesiredStreamFormat is not changed here;
     /// it changes only when the host sends a property update.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.SetDesiredStreamFormat(global::Eldelin.Broker.Api.TidalStreamFormat target, global::Base.ResultCallback cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.SetDesiredStreamFormat(global::Zalsabex.Broker.Api.TidalStreamFormat target, global::Base.ResultCallback cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger((int) target, __k_);
@@ -360,7 +360,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Ids are written as 64-bit longs. A reply that decodes to a type other than Performer makes
     /// the cast throw on the remoting thread, and cb_result is then never called.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetPerformer(long performerid, global::Base.ResultCallback<global::Eldelin.Broker.Api.Performer> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetPerformer(long performerid, global::Base.ResultCallback<global::Zalsabex.Broker.Api.Performer> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteLong(performerid, __k_);
@@ -378,7 +378,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetAlbum(long albumid, global::Base.ResultCallback<global::Eldelin.Broker.Api.Album> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetAlbum(long albumid, global::Base.ResultCallback<global::Zalsabex.Broker.Api.Album> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteLong(albumid, __k_);
@@ -396,7 +396,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetWork(long workid, global::Base.ResultCallback<global::Eldelin.Broker.Api.Work> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetWork(long workid, global::Base.ResultCallback<global::Zalsabex.Broker.Api.Work> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteLong(workid, __k_);
@@ -419,7 +419,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// workids is enumerated twice, once by Count and once by foreach, so a lazy sequence must
     /// yield the same items both times or the count and payload disagree.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetWorkLites(IEnumerable<long> workids, global::Base.ResultCallback<IList<global::Eldelin.Broker.Api.WorkLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetWorkLites(IEnumerable<long> workids, global::Base.ResultCallback<IList<global::Zalsabex.Broker.Api.WorkLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	{ int __pos_ = RemotingUtils.BeginLengthPrefix(__k_);
@@ -436,17 +436,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         			int sz = RemotingUtils.ReadInteger(__r_, ref pos);
         			// sz comes from the host. A zero count gives an empty list, and a negative
         			// count throws in the List constructor before the loop runs.
-        			var __ret_ = new List<Eldelin.Broker.Api.WorkLite>(sz);
+        			var __ret_ = new List<Zalsabex.Broker.Api.WorkLite>(sz);
         			// Each element is a remoting object read in sequence. pos must advance exactly
         			// through every GetObject, or later elements are misread.
         			for (int i = 0; i != sz; ++i) {
-        				var ret = (Eldelin.Broker.Api.WorkLite) _cx.GetObject(__r_, ref pos);
+        				var ret = (Zalsabex.Broker.Api.WorkLite) _cx.GetObject(__r_, ref pos);
         				__ret_.Add(ret); }
         			// The callback receives the List built here as an IList.
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.WorkLite>>(__ret_)));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.WorkLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.WorkLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.WorkLite>>(result))); }}));
         }
         }
         });
@@ -457,7 +457,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// The host decides what out-of-range values return, and the PartialList reply is decoded as a
     /// single remoting object.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetPromotions(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TidalPromotion>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetPromotions(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TidalPromotion>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -466,11 +466,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TidalPromotion>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TidalPromotion>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TidalPromotion>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TidalPromotion>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TidalPromotion>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TidalPromotion>>(result))); }}));
         
         }
         });
@@ -481,7 +481,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Get*Playlists, Get*Albums, Get*Tracks and mix methods differ only in method id and element
     /// type.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetNewPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetNewPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -490,17 +490,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetRecommendedPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetRecommendedPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -509,17 +509,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetExclusivePlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetExclusivePlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -528,17 +528,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetMastersPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetMastersPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -547,17 +547,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetPopularPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetPopularPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -566,17 +566,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetEssentialPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetEssentialPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -585,17 +585,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetNewAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetNewAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -604,17 +604,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetRecommendedAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetRecommendedAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -623,17 +623,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetTopAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetTopAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -642,17 +642,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetNewTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetNewTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -661,17 +661,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetRecommendedTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetRecommendedTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -680,17 +680,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetTopTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetTopTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -699,17 +699,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetHiResHeadphoneClassicsPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetHiResHeadphoneClassicsPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -718,17 +718,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetRecentlyUpdatedPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetRecentlyUpdatedPlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -737,17 +737,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetForgottenFavoritePlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetForgottenFavoritePlaylists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -756,17 +756,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetRisingAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetRisingAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -775,17 +775,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetRisingTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetRisingTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -794,17 +794,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetFavoriteAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetFavoriteAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -813,11 +813,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
@@ -827,7 +827,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Returns PerformerLite pages, unlike the other favourites methods, which return album or
     /// track pages.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetFavoriteArtists(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.PerformerLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetFavoriteArtists(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.PerformerLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -836,17 +836,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.PerformerLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.PerformerLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.PerformerLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.PerformerLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.PerformerLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.PerformerLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetFavoriteTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetFavoriteTracks(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -855,17 +855,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetMastersAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetMastersAlbums(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -874,11 +874,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
@@ -888,7 +888,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// The genre is written as an object with PutObject, ahead of offset and count. The host reads
     /// the arguments in exactly this order.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetGenrePlaylists(global::Eldelin.Broker.Api.TidalGenre genre, int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetGenrePlaylists(global::Zalsabex.Broker.Api.TidalGenre genre, int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	// The genre object must come first. Swapping it with the integers would shift every
@@ -900,11 +900,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
@@ -914,7 +914,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Takes no arguments and returns a framed list decoded like GetWorkLites: a discarded prefix
     /// integer, then the count, then the objects.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetGenres(global::Base.ResultCallback<IList<global::Eldelin.Broker.Api.TidalGenre>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetGenres(global::Base.ResultCallback<IList<global::Zalsabex.Broker.Api.TidalGenre>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -926,14 +926,14 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         			// many elements are read.
         			RemotingUtils.ReadInteger(__r_, ref pos);
         			int sz = RemotingUtils.ReadInteger(__r_, ref pos);
-        			var __ret_ = new List<global::Eldelin.Broker.Api.TidalGenre>(sz);
+        			var __ret_ = new List<global::Zalsabex.Broker.Api.TidalGenre>(sz);
         			for (int i = 0; i != sz; ++i) {
-        				var ret = (global::Eldelin.Broker.Api.TidalGenre) _cx.GetObject(__r_, ref pos);
+        				var ret = (global::Zalsabex.Broker.Api.TidalGenre) _cx.GetObject(__r_, ref pos);
         				__ret_.Add(ret); }
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Eldelin.Broker.Api.TidalGenre>>(__ret_)));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.TidalGenre>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Eldelin.Broker.Api.TidalGenre>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.TidalGenre>>(result))); }}));
         
         }
         });
@@ -942,7 +942,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// <summary>
     /// Same argument layout as GetGenrePlaylists: the genre object, then offset, then count.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetGenreAlbums(global::Eldelin.Broker.Api.TidalGenre genre, int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetGenreAlbums(global::Zalsabex.Broker.Api.TidalGenre genre, int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	_cx.PutObject(genre, __k_, false);
@@ -952,17 +952,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetGenreTracks(global::Eldelin.Broker.Api.TidalGenre genre, int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetGenreTracks(global::Zalsabex.Broker.Api.TidalGenre genre, int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	_cx.PutObject(genre, __k_, false);
@@ -972,11 +972,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.TrackLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
         
         }
         });
@@ -985,7 +985,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// <summary>
     /// Decodes the mood list with the same framing as GetGenres.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetMoods(global::Base.ResultCallback<IList<global::Eldelin.Broker.Api.TidalMood>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetMoods(global::Base.ResultCallback<IList<global::Zalsabex.Broker.Api.TidalMood>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	
@@ -995,14 +995,14 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         			byte[] __r_ = result.Value;
         			RemotingUtils.ReadInteger(__r_, ref pos);
         			int sz = RemotingUtils.ReadInteger(__r_, ref pos);
-        			var __ret_ = new List<global::Eldelin.Broker.Api.TidalMood>(sz);
+        			var __ret_ = new List<global::Zalsabex.Broker.Api.TidalMood>(sz);
         			for (int i = 0; i != sz; ++i) {
-        				var ret = (global::Eldelin.Broker.Api.TidalMood) _cx.GetObject(__r_, ref pos);
+        				var ret = (global::Zalsabex.Broker.Api.TidalMood) _cx.GetObject(__r_, ref pos);
         				__ret_.Add(ret); }
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Eldelin.Broker.Api.TidalMood>>(__ret_)));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.TidalMood>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Eldelin.Broker.Api.TidalMood>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.TidalMood>>(result))); }}));
         
         }
         });
@@ -1011,7 +1011,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// <summary>
     /// The mood object is written first, then offset and count, matching the genre methods.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetMoodPlaylists(global::Eldelin.Broker.Api.TidalMood mood, int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetMoodPlaylists(global::Zalsabex.Broker.Api.TidalMood mood, int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	_cx.PutObject(mood, __k_, false);
@@ -1021,11 +1021,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
@@ -1035,7 +1035,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// Mixes come back as playlist pages, so callers treat them like any other PartialList of
     /// Playlist.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetDailyMixes(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetDailyMixes(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -1044,17 +1044,17 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
     }
     
-    void global::Eldelin.Broker.Api.Tidal.GetHistoryMixes(int offset, int count, global::Base.ResultCallback<PartialList<global::Eldelin.Broker.Api.Playlist>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetHistoryMixes(int offset, int count, global::Base.ResultCallback<PartialList<global::Zalsabex.Broker.Api.Playlist>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteInteger(offset, __k_);
@@ -1063,11 +1063,11 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         		if (result.IsSuccess) {
         			int pos = 0;
         			byte[] __r_ = result.Value;
-        			var __ret_ = (global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(__ret_)));
+        			var __ret_ = (global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>) _cx.GetObject(__r_, ref pos);
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Eldelin.Broker.Api.PartialList<global::Eldelin.Broker.Api.Playlist>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<global::Zalsabex.Broker.Api.PartialList<global::Zalsabex.Broker.Api.Playlist>>(result))); }}));
         
         }
         });
@@ -1077,7 +1077,7 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     /// The performer id is written as a long. The reply is a framed list rather than a PartialList,
     /// so every main album arrives in one reply with no paging.
     /// </summary>
-    void global::Eldelin.Broker.Api.Tidal.GetPerformerMainAlbumLites(long performerid, global::Base.ResultCallback<IList<global::Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void global::Zalsabex.Broker.Api.Tidal.GetPerformerMainAlbumLites(long performerid, global::Base.ResultCallback<IList<global::Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
         using(MemoryStream __k_ = new MemoryStream()) {
         	RemotingUtils.WriteLong(performerid, __k_);
@@ -1089,14 +1089,14 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         			// read next sizes the list and drives the loop.
         			RemotingUtils.ReadInteger(__r_, ref pos);
         			int sz = RemotingUtils.ReadInteger(__r_, ref pos);
-        			var __ret_ = new List<global::Eldelin.Broker.Api.AlbumLite>(sz);
+        			var __ret_ = new List<global::Zalsabex.Broker.Api.AlbumLite>(sz);
         			for (int i = 0; i != sz; ++i) {
-        				var ret = (global::Eldelin.Broker.Api.AlbumLite) _cx.GetObject(__r_, ref pos);
+        				var ret = (global::Zalsabex.Broker.Api.AlbumLite) _cx.GetObject(__r_, ref pos);
         				__ret_.Add(ret); }
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Eldelin.Broker.Api.AlbumLite>>(__ret_)));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.AlbumLite>>(__ret_)));
         		}
         		else {
-        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Eldelin.Broker.Api.AlbumLite>>(result))); }}));
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.AlbumLite>>(result))); }}));
         
         }
         });

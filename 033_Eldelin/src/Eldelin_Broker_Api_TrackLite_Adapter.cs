@@ -1,6 +1,6 @@
 using Eldelin;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using Zalsabex;
@@ -379,7 +379,7 @@ public class Eldelin_Broker_Api_TrackLite_Adapter : ITypeAdapter
                 }
             // Any other id raises the remoting MissingMethodException, with the id in the message.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

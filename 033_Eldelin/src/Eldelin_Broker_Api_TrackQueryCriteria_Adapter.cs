@@ -3,9 +3,9 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Eldelin;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Linq;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter that turns a TrackQueryCriteria into a stream of tagged fields and back again. Each
@@ -13,9 +13,9 @@ using Eldelin.Broker.Api;
 /// </summary>
 public class Eldelin_Broker_Api_TrackQueryCriteria_Adapter : ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_TrackQueryCriteria_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_TrackQueryCriteria_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -37,7 +37,7 @@ public class Eldelin_Broker_Api_TrackQueryCriteria_Adapter : ITypeAdapter
     /// </summary>
     public object Create(long oid)
     {
-      return new Eldelin.Broker.Api.TrackQueryCriteria();
+      return new Zalsabex.Broker.Api.TrackQueryCriteria();
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_TrackQueryCriteria_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-      Eldelin.Broker.Api.TrackQueryCriteria vobj = (Eldelin.Broker.Api.TrackQueryCriteria)obj;
+      Zalsabex.Broker.Api.TrackQueryCriteria vobj = (Zalsabex.Broker.Api.TrackQueryCriteria)obj;
       
       int id;
       // Tag 0 is reserved as the end marker, so no real field may use id 0. The loop only stops on
@@ -719,11 +719,11 @@ public class Eldelin_Broker_Api_TrackQueryCriteria_Adapter : ITypeAdapter
           {
             r.ReadInteger(ref pos);
             var xlen = r.ReadInteger( ref pos);
-            vobj.RequireFileFormats = new List<Eldelin.Broker.Api.FileFormat>( ListCapacity( xlen, r, pos));
+            vobj.RequireFileFormats = new List<Zalsabex.Broker.Api.FileFormat>( ListCapacity( xlen, r, pos));
             for (var i = 0; i < xlen; ++i){
               // File formats travel as plain integers and are cast back without validation. Both
               // ends must agree on the FileFormat numbering.
-              var xitem = (Eldelin.Broker.Api.FileFormat)r.ReadInteger(ref pos);
+              var xitem = (Zalsabex.Broker.Api.FileFormat)r.ReadInteger(ref pos);
               vobj.RequireFileFormats.Add( xitem);
             }
             break;
@@ -732,9 +732,9 @@ public class Eldelin_Broker_Api_TrackQueryCriteria_Adapter : ITypeAdapter
           {
             r.ReadInteger(ref pos);
             var xlen = r.ReadInteger( ref pos);
-            vobj.ExcludeFileFormats = new List<Eldelin.Broker.Api.FileFormat>( ListCapacity( xlen, r, pos));
+            vobj.ExcludeFileFormats = new List<Zalsabex.Broker.Api.FileFormat>( ListCapacity( xlen, r, pos));
             for (var i = 0; i < xlen; ++i){
-              var xitem = (Eldelin.Broker.Api.FileFormat)r.ReadInteger(ref pos);
+              var xitem = (Zalsabex.Broker.Api.FileFormat)r.ReadInteger(ref pos);
               vobj.ExcludeFileFormats.Add( xitem);
             }
             break;
@@ -795,7 +795,7 @@ public class Eldelin_Broker_Api_TrackQueryCriteria_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-      Eldelin.Broker.Api.TrackQueryCriteria vobj = (Eldelin.Broker.Api.TrackQueryCriteria)obj;
+      Zalsabex.Broker.Api.TrackQueryCriteria vobj = (Zalsabex.Broker.Api.TrackQueryCriteria)obj;
       
       if (null != vobj.UiLanguage) {
         RemotingUtils.WriteFlexInt( 1, stream); //UiLanguage

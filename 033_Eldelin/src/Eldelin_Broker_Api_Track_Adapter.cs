@@ -7,17 +7,17 @@ using MessagingExtensions = Messaging.Extensions.MessagingExtensions;
 using Base;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Eldelin.Broker.Messages.Client;
 using MusicDb;
 using Eldelin.Broker.Metadata.Pages;
 using Eldelin.Broker.Protocol;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Stores;
 using Eldelin.Broker.Testing;
-using static Eldelin.Broker.Remoting.RemotingUtils;
+using static Zalsabex.Broker.Remoting.RemotingUtils;
 
 
 #pragma warning disable 1591
@@ -372,7 +372,7 @@ public class Eldelin_Broker_Api_Track_Adapter : ITypeAdapter {
       }
     }
     // Any id not matched above falls through to this point and is rejected.
-    throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+    throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
   }
 }
 

@@ -8,16 +8,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side proxy for a remote Transport object, which the remoting context addresses by _oid.
 /// Properties are read-only mirrors refreshed by Populate. Commands are posted and serialized in
 /// argument order, then sent as method calls, and results come back on the caller's context.
 /// </summary>
-public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Api_Transport_Proxy,Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Transport {
+public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Api_Transport_Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Transport {
     
     /// <summary>
     /// The remoting context used to encode arguments, decode replies and send the calls for this
@@ -122,13 +122,13 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                 // forward. The cast must match the type the server sends for that LocalId, or it
                 // throws InvalidCastException and the rest of the update is left unread.
                 case 1:
-                    _backing__Eldelin_Broker_Api_Transport_zones=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_zones=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone>)_cx.GetObject(r,ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_Transport_endpoints=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_endpoints=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>)_cx.GetObject(r,ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_Transport_zonedisplays=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZoneDisplay>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_zonedisplays=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZoneDisplay>)_cx.GetObject(r,ref pos);
                     break;
                 case 4:
                     // Each value reader moves pos past exactly the bytes it consumed. A case that
@@ -140,55 +140,55 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                     _backing__Eldelin_Broker_Api_Transport_lastplaybackactivity=r.ReadOptionalDateTime(ref pos);
                     break;
                 case 6:
-                    _backing__Eldelin_Broker_Api_Transport_externalvolumecontrols=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalVolumeControl>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_externalvolumecontrols=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalVolumeControl>)_cx.GetObject(r,ref pos);
                     break;
                 case 7:
-                    _backing__Eldelin_Broker_Api_Transport_externalsourcecontrols=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalSourceControl>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_externalsourcecontrols=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalSourceControl>)_cx.GetObject(r,ref pos);
                     break;
                 case 8:
-                    _backing__Eldelin_Broker_Api_Transport_valbedoraudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ValbedorAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_valbedoraudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ValbedorAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 9:
-                    _backing__Eldelin_Broker_Api_Transport_sonosaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WelratraAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_sonosaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WelratraAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 10:
-                    _backing__Eldelin_Broker_Api_Transport_kefaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_kefaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 11:
-                    _backing__Eldelin_Broker_Api_Transport_raataudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_raataudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 12:
-                    _backing__Eldelin_Broker_Api_Transport_raatservers=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServer>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_raatservers=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServer>)_cx.GetObject(r,ref pos);
                     break;
                 case 13:
-                    _backing__Eldelin_Broker_Api_Transport_squeezeboxaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SqueezeboxAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_squeezeboxaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SqueezeboxAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 14:
-                    _backing__Eldelin_Broker_Api_Transport_hqplayeraudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HQPlayerAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_hqplayeraudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HQPlayerAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 15:
-                    _backing__Eldelin_Broker_Api_Transport_airplayaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AirPlayAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_airplayaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AirPlayAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 16:
-                    _backing__Eldelin_Broker_Api_Transport_songcastdirectaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SongcastDirectAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_songcastdirectaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SongcastDirectAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 17:
                     _backing__Eldelin_Broker_Api_Transport_supportssongcastdirectsubnet=r.ReadBoolean(ref pos);
                     break;
                 case 18:
-                    _backing__Eldelin_Broker_Api_Transport_songcastdirectsubnets=(Eldelin.Broker.Api.DataList<string>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_songcastdirectsubnets=(Zalsabex.Broker.Api.DataList<string>)_cx.GetObject(r,ref pos);
                     break;
                 case 19:
                     _backing__Eldelin_Broker_Api_Transport_songcastdirectsubnet=r.ReadString(ref pos);
                     break;
                 case 20:
-                    _backing__Eldelin_Broker_Api_Transport_telnorexaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TelnorexAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_telnorexaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TelnorexAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 21:
-                    _backing__Eldelin_Broker_Api_Transport_castaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CastAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_castaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CastAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 22:
-                    _backing__Eldelin_Broker_Api_Transport_jalvonoaudiodevices=(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.JalvonoAudioDevice>)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_jalvonoaudiodevices=(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.JalvonoAudioDevice>)_cx.GetObject(r,ref pos);
                     break;
                 case 23:
                     _backing__Eldelin_Broker_Api_Transport_supportsrefresh=r.ReadBoolean(ref pos);
@@ -197,7 +197,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                     _backing__Eldelin_Broker_Api_Transport_supportsaddhqplayeraudiodevice=r.ReadBoolean(ref pos);
                     break;
                 case 25:
-                    _backing__Eldelin_Broker_Api_Transport_devicedb=(Eldelin.Broker.Api.DeviceDb)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_devicedb=(Zalsabex.Broker.Api.DeviceDb)_cx.GetObject(r,ref pos);
                     break;
                 case 26:
                     _backing__Eldelin_Broker_Api_Transport_supportssqueezeboxsniffer=r.ReadBoolean(ref pos);
@@ -206,7 +206,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                     _backing__Eldelin_Broker_Api_Transport_supportsmlswim=r.ReadBoolean(ref pos);
                     break;
                 case 28:
-                    _backing__Eldelin_Broker_Api_Transport_radiancemeasurement=(Eldelin.Broker.Api.RadianceMeasurement)_cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Transport_radiancemeasurement=(Zalsabex.Broker.Api.RadianceMeasurement)_cx.GetObject(r,ref pos);
                     break;
                 default:
                     // A LocalId this proxy does not know is skipped by its mapping, which keeps
@@ -233,7 +233,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     void IReferenceTypeProxy.NotifyEvent(int eid,byte[] r,ref int pos) {
         switch (eid) {
             default:
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
         }
     }
     
@@ -241,11 +241,11 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// The Event holder is a single static shared by all instances. Handlers are added and removed
     /// through this proxy's AddHandler and RemoveHandler, and FireEvent passes this proxy to them.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.Transport>> Eldelin_Broker_Api_Transport_ChangedEvent=new Event<Action<Eldelin.Broker.Api.Transport>>();
+    private static Event<Action<Zalsabex.Broker.Api.Transport>> Eldelin_Broker_Api_Transport_ChangedEvent=new Event<Action<Zalsabex.Broker.Api.Transport>>();
     /// <summary>
     /// Changed is raised only from Populate when a non-initial update arrives.
     /// </summary>
-    event Action<Eldelin.Broker.Api.Transport> Eldelin.Broker.Api.Transport.Changed {
+    event Action<Zalsabex.Broker.Api.Transport> Zalsabex.Broker.Api.Transport.Changed {
         add {
             AddHandler(Eldelin_Broker_Api_Transport_ChangedEvent,value);
         }
@@ -259,7 +259,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// followed by each endpoint. The server reads the fields in this same order, so they must not
     /// be reordered. Method number 64.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.LinkEndpoints(Eldelin.Broker.Api.Zone zone,IEnumerable<Eldelin.Broker.Api.Endpoint> endpoints,ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Transport.LinkEndpoints(Zalsabex.Broker.Api.Zone zone,IEnumerable<Zalsabex.Broker.Api.Endpoint> endpoints,ResultCallback cb_result) {
         // The work runs through Post. clientcx is the caller's context, and the reply callback is
         // sent back to it.
         Post(clientcx => {
@@ -297,7 +297,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Sends only a length-prefixed list, a count followed by the endpoints, with no zone. Method
     /// number 65. An empty sequence sends a count of 0.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.UnlinkEndpoints(IEnumerable<Eldelin.Broker.Api.Endpoint> endpoints,ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Transport.UnlinkEndpoints(IEnumerable<Zalsabex.Broker.Api.Endpoint> endpoints,ResultCallback cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -320,7 +320,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Sends the from zone and then the to zone. Swapping the two writes would reverse the transfer
     /// on the server. Method number 66.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.Transfer(Eldelin.Broker.Api.Zone from,Eldelin.Broker.Api.Zone to,ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Transport.Transfer(Zalsabex.Broker.Api.Zone from,Zalsabex.Broker.Api.Zone to,ResultCallback cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -338,7 +338,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Fire-and-forget call with an empty body and no result callback, so the caller gets no
     /// indication of success or failure. Method number 67.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.SuspendZones() {
+    void Zalsabex.Broker.Api.Transport.SuspendZones() {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     _cx.CallMethod(_oid,67,bodystm.ToArray());
@@ -349,7 +349,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Fire-and-forget call with an empty body. Method number 68.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.ShutdownZones() {
+    void Zalsabex.Broker.Api.Transport.ShutdownZones() {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     _cx.CallMethod(_oid,68,bodystm.ToArray());
@@ -360,7 +360,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Fire-and-forget call with an empty body. Method number 69.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PauseZones() {
+    void Zalsabex.Broker.Api.Transport.PauseZones() {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     _cx.CallMethod(_oid,69,bodystm.ToArray());
@@ -371,7 +371,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Fire-and-forget call with an empty body. Method number 70.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.UnpauseZones() {
+    void Zalsabex.Broker.Api.Transport.UnpauseZones() {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     _cx.CallMethod(_oid,70,bodystm.ToArray());
@@ -383,7 +383,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Sends a single string. The mirrored SongcastDirectSubnet only changes when a later Populate
     /// arrives, not when this call completes. Method number 71.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.SetSongcastDirectSubnet(string value,ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Transport.SetSongcastDirectSubnet(string value,ResultCallback cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -399,7 +399,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Fire-and-forget call with an empty body. Method number 72.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.Refresh() {
+    void Zalsabex.Broker.Api.Transport.Refresh() {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     _cx.CallMethod(_oid,72,bodystm.ToArray());
@@ -410,7 +410,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the host name as a single string. Method number 73.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.AddHQPlayerAudioDevice(string hostname,ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Transport.AddHQPlayerAudioDevice(string hostname,ResultCallback cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -427,7 +427,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Play calls share one layout: zone, then profile id, then parameters, then the call-specific
     /// arguments. Here those are opt and then the id to play. Method number 74.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlaySooid(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.PlaySooidOptionalParameters opt,System.Sooid sooidtoplay,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlaySooid(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.PlaySooidOptionalParameters opt,System.Sooid sooidtoplay,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -443,16 +443,16 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
                             // The decode runs on the remoting side. Only the ready result is
                             // posted to the caller's context.
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
                             // On failure the original result, with its error, is passed through
                             // and no decode is attempted.
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -462,7 +462,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// The track follows the common zone, profile and parameters prefix. Method number 75.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayTrack(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.TrackBase track,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayTrack(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.TrackBase track,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -475,12 +475,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -491,7 +491,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// The tracks go in one length-prefixed block, a count followed by each track, after the common
     /// prefix. Method number 76.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayTracks(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.TrackBase> tracks,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayTracks(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.TrackBase> tracks,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -512,12 +512,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -528,7 +528,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// After the album come favoritesonly and then includehidden, as two booleans in that order.
     /// Method number 77.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayAlbum(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.AlbumBase album,bool favoritesonly,bool includehidden,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayAlbum(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.AlbumBase album,bool favoritesonly,bool includehidden,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -543,12 +543,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -558,7 +558,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// The booleans come after the length-prefixed album list, outside the frame. Method number 78.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayAlbums(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.AlbumBase> album,bool favoritesonly,bool includehidden,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayAlbums(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.AlbumBase> album,bool favoritesonly,bool includehidden,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -579,12 +579,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -594,7 +594,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the playlist and then the item to start from. Method number 79.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPlaylist(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.Playlist playlist,Eldelin.Broker.Api.PlaylistItem from_playlist_item,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPlaylist(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.Playlist playlist,Zalsabex.Broker.Api.PlaylistItem from_playlist_item,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -608,12 +608,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -623,7 +623,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a length-prefixed list of playlist items. Method number 80.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPlaylistItems(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.PlaylistItem> items,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPlaylistItems(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -642,12 +642,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -657,7 +657,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Same layout as PlayPlaylistItems, but with PlaylistItemBase elements. Method number 81.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPlaylistItemBases(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.PlaylistItemBase> items,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPlaylistItemBases(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.PlaylistItemBase> items,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -676,12 +676,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -691,7 +691,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a length-prefixed list of playlists. Method number 82.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPlaylists(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.Playlist> playlists,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPlaylists(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.Playlist> playlists,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -710,12 +710,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -725,7 +725,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the mix and then from_index as an integer. Method number 83.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayMix(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.Mix mix,int from_index,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayMix(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.Mix mix,int from_index,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -739,12 +739,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -754,7 +754,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a length-prefixed list of mix items. Method number 84.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayMixItems(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.MixItem> items,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayMixItems(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.MixItem> items,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -773,12 +773,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -788,7 +788,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a length-prefixed list of mixes. Method number 85.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayMixes(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.Mix> mixes,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayMixes(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.Mix> mixes,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -807,12 +807,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -822,7 +822,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the performer and then includehidden. Method number 86.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPerformer(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.PerformerBase performer,bool includehidden,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPerformer(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.PerformerBase performer,bool includehidden,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -836,12 +836,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -852,7 +852,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Sends a length-prefixed list of performers and then includehidden, which sits outside the
     /// frame. Method number 87.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPerformers(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.PerformerBase> performers,bool includehidden,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPerformers(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.PerformerBase> performers,bool includehidden,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -872,12 +872,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -887,7 +887,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the work and then includehidden followed by includeallperformances. Method number 88.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayWork(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.WorkBase work,bool includehidden,bool includeallperformances,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayWork(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.WorkBase work,bool includehidden,bool includeallperformances,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -902,12 +902,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -917,7 +917,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a framed list of works followed by the two booleans. Method number 89.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayWorks(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.WorkBase> works,bool includehidden,bool includeallperformances,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayWorks(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.WorkBase> works,bool includehidden,bool includeallperformances,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -938,12 +938,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -953,7 +953,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the performance and then includehidden. Method number 90.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPerformance(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.PerformanceBase performance,bool includehidden,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPerformance(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.PerformanceBase performance,bool includehidden,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -967,12 +967,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -982,7 +982,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a framed list of performances followed by includehidden. Method number 91.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPerformances(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.PerformanceBase> performances,bool includehidden,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPerformances(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.PerformanceBase> performances,bool includehidden,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1002,12 +1002,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1018,7 +1018,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// The composer is sent as a PerformerBase, followed by two booleans in the same order as in
     /// PlayWork. Method number 92.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayComposer(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.PerformerBase composer,bool includehidden,bool includeallperformances,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayComposer(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.PerformerBase composer,bool includehidden,bool includeallperformances,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1033,12 +1033,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1048,7 +1048,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends a framed list of composers followed by the two booleans. Method number 93.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayComposers(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,IEnumerable<Eldelin.Broker.Api.PerformerBase> composers,bool includehidden,bool includeallperformances,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayComposers(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,IEnumerable<Zalsabex.Broker.Api.PerformerBase> composers,bool includehidden,bool includeallperformances,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1069,12 +1069,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1084,7 +1084,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the criteria object after the common prefix. Method number 94.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayAlbumQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.AlbumQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayAlbumQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.AlbumQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1097,12 +1097,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1113,7 +1113,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Method number 95. PlayComposerQuery takes the same criteria type but uses a different method
     /// number.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPerformerQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.PerformerQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPerformerQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.PerformerQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1126,12 +1126,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1141,7 +1141,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Same body as PlayPerformerQuery. Only the method number, 96, selects composer handling.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayComposerQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.PerformerQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayComposerQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.PerformerQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1154,12 +1154,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1169,7 +1169,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Method number 97.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayTrackQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.TrackQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayTrackQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.TrackQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1182,12 +1182,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1197,7 +1197,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Method number 98.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayWorkQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.WorkQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayWorkQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.WorkQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1210,12 +1210,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1225,7 +1225,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the folder and then the criteria. Method number 99.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayFolderItemQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.Folder folder,Eldelin.Broker.Api.FolderItemQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayFolderItemQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.Folder folder,Zalsabex.Broker.Api.FolderItemQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1239,12 +1239,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1254,7 +1254,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Sends the playlist and then the criteria. Method number 100.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayPlaylistItemQuery(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.PlayParameters parameters,Eldelin.Broker.Api.Playlist playlist,Eldelin.Broker.Api.PlaylistItemQueryCriteria criteria,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayPlaylistItemQuery(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.PlayParameters parameters,Zalsabex.Broker.Api.Playlist playlist,Zalsabex.Broker.Api.PlaylistItemQueryCriteria criteria,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1268,12 +1268,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1284,7 +1284,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Takes no PlayParameters. The body is the zone, the profile id and the channel. Method number
     /// 101.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayChannel(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.Channel channel,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayChannel(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.Channel channel,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1296,12 +1296,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1311,7 +1311,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// This overload adds a stream after the channel and uses its own method number, 102.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlayChannel(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.Channel channel,Eldelin.Broker.Api.ChannelStream stream,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlayChannel(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.Channel channel,Zalsabex.Broker.Api.ChannelStream stream,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1324,12 +1324,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1339,7 +1339,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Uses SwimParameters in place of PlayParameters, with nothing after them. Method number 103.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.PlaySwim(Eldelin.Broker.Api.Zone zone,System.Sooid profileid,Eldelin.Broker.Api.SwimParameters parameters,ResultCallback<Eldelin.Broker.Api.PlayFeedback> cb_result) {
+    void Zalsabex.Broker.Api.Transport.PlaySwim(Zalsabex.Broker.Api.Zone zone,System.Sooid profileid,Zalsabex.Broker.Api.SwimParameters parameters,ResultCallback<Zalsabex.Broker.Api.PlayFeedback> cb_result) {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     
@@ -1351,12 +1351,12 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
                         if (result.IsSuccess) {
                             var prd=result.Value;
                             int prdpos=0;
-                            var ret=(Eldelin.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(ret)));
+                            var ret=(Zalsabex.Broker.Api.PlayFeedback)_cx.GetObject(prd,ref prdpos);
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(ret)));
                         } else {
                             
                             
-                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.PlayFeedback>(result)));
+                            if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.PlayFeedback>(result)));
                         }
                     });
                 }
@@ -1366,7 +1366,7 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// Fire-and-forget call with an empty body. Method number 104.
     /// </summary>
-    void Eldelin.Broker.Api.Transport.StartSqueezeboxSniffer() {
+    void Zalsabex.Broker.Api.Transport.StartSqueezeboxSniffer() {
         Post(clientcx => {
                 using (var bodystm=new MemoryStream()) {
                     _cx.CallMethod(_oid,104,bodystm.ToArray());
@@ -1378,28 +1378,28 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Property getters go through Read on the shared object, not straight to the field. Values
     /// reflect the last Populate and can be null before the first one or after a Reset.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone> Eldelin.Broker.Api.Transport.Zones {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone> Zalsabex.Broker.Api.Transport.Zones {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone>>(m => m._backing__Eldelin_Broker_Api_Transport_zones);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone>>(m => m._backing__Eldelin_Broker_Api_Transport_zones);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> Eldelin.Broker.Api.Transport.Endpoints {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> Zalsabex.Broker.Api.Transport.Endpoints {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint>>(m => m._backing__Eldelin_Broker_Api_Transport_endpoints);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint>>(m => m._backing__Eldelin_Broker_Api_Transport_endpoints);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZoneDisplay> Eldelin.Broker.Api.Transport.ZoneDisplays {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZoneDisplay> Zalsabex.Broker.Api.Transport.ZoneDisplays {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZoneDisplay>>(m => m._backing__Eldelin_Broker_Api_Transport_zonedisplays);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZoneDisplay>>(m => m._backing__Eldelin_Broker_Api_Transport_zonedisplays);
         }
     }
     
     /// <summary>
     /// This is false until the server sends the flag, and also after any update that leaves it out.
     /// </summary>
-    bool Eldelin.Broker.Api.Transport.SupportsZoneDisplays {
+    bool Zalsabex.Broker.Api.Transport.SupportsZoneDisplays {
         get {
             return Read<bool>(m => m._backing__Eldelin_Broker_Api_Transport_supportszonedisplays);
         }
@@ -1408,87 +1408,87 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// <summary>
     /// This has no value when the server omits it or sends it as absent.
     /// </summary>
-    DateTime? Eldelin.Broker.Api.Transport.LastPlaybackActivity {
+    DateTime? Zalsabex.Broker.Api.Transport.LastPlaybackActivity {
         get {
             return Read<DateTime?>(m => m._backing__Eldelin_Broker_Api_Transport_lastplaybackactivity);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalVolumeControl> Eldelin.Broker.Api.Transport.ExternalVolumeControls {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalVolumeControl> Zalsabex.Broker.Api.Transport.ExternalVolumeControls {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalVolumeControl>>(m => m._backing__Eldelin_Broker_Api_Transport_externalvolumecontrols);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalVolumeControl>>(m => m._backing__Eldelin_Broker_Api_Transport_externalvolumecontrols);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalSourceControl> Eldelin.Broker.Api.Transport.ExternalSourceControls {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalSourceControl> Zalsabex.Broker.Api.Transport.ExternalSourceControls {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalSourceControl>>(m => m._backing__Eldelin_Broker_Api_Transport_externalsourcecontrols);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalSourceControl>>(m => m._backing__Eldelin_Broker_Api_Transport_externalsourcecontrols);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ValbedorAudioDevice> Eldelin.Broker.Api.Transport.ValbedorAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ValbedorAudioDevice> Zalsabex.Broker.Api.Transport.ValbedorAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ValbedorAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_valbedoraudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ValbedorAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_valbedoraudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WelratraAudioDevice> Eldelin.Broker.Api.Transport.WelratraAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WelratraAudioDevice> Zalsabex.Broker.Api.Transport.WelratraAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WelratraAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_sonosaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WelratraAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_sonosaudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice> Eldelin.Broker.Api.Transport.GalvelinAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice> Zalsabex.Broker.Api.Transport.GalvelinAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_kefaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_kefaudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatAudioDevice> Eldelin.Broker.Api.Transport.RaatAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatAudioDevice> Zalsabex.Broker.Api.Transport.RaatAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_raataudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_raataudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServer> Eldelin.Broker.Api.Transport.RaatServers {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServer> Zalsabex.Broker.Api.Transport.RaatServers {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServer>>(m => m._backing__Eldelin_Broker_Api_Transport_raatservers);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServer>>(m => m._backing__Eldelin_Broker_Api_Transport_raatservers);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SqueezeboxAudioDevice> Eldelin.Broker.Api.Transport.SqueezeboxAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SqueezeboxAudioDevice> Zalsabex.Broker.Api.Transport.SqueezeboxAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SqueezeboxAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_squeezeboxaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SqueezeboxAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_squeezeboxaudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HQPlayerAudioDevice> Eldelin.Broker.Api.Transport.HQPlayerAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HQPlayerAudioDevice> Zalsabex.Broker.Api.Transport.HQPlayerAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HQPlayerAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_hqplayeraudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HQPlayerAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_hqplayeraudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AirPlayAudioDevice> Eldelin.Broker.Api.Transport.AirPlayAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AirPlayAudioDevice> Zalsabex.Broker.Api.Transport.AirPlayAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AirPlayAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_airplayaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AirPlayAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_airplayaudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SongcastDirectAudioDevice> Eldelin.Broker.Api.Transport.SongcastDirectAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SongcastDirectAudioDevice> Zalsabex.Broker.Api.Transport.SongcastDirectAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SongcastDirectAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_songcastdirectaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SongcastDirectAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_songcastdirectaudiodevices);
         }
     }
     
-    bool Eldelin.Broker.Api.Transport.SupportsSongcastDirectSubnet {
+    bool Zalsabex.Broker.Api.Transport.SupportsSongcastDirectSubnet {
         get {
             return Read<bool>(m => m._backing__Eldelin_Broker_Api_Transport_supportssongcastdirectsubnet);
         }
     }
     
-    Eldelin.Broker.Api.DataList<string> Eldelin.Broker.Api.Transport.SongcastDirectSubnets {
+    Zalsabex.Broker.Api.DataList<string> Zalsabex.Broker.Api.Transport.SongcastDirectSubnets {
         get {
-            return Read<Eldelin.Broker.Api.DataList<string>>(m => m._backing__Eldelin_Broker_Api_Transport_songcastdirectsubnets);
+            return Read<Zalsabex.Broker.Api.DataList<string>>(m => m._backing__Eldelin_Broker_Api_Transport_songcastdirectsubnets);
         }
     }
     
@@ -1496,63 +1496,63 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// This mirrors the server value, which SetSongcastDirectSubnet changes only by way of a later
     /// update.
     /// </summary>
-    string Eldelin.Broker.Api.Transport.SongcastDirectSubnet {
+    string Zalsabex.Broker.Api.Transport.SongcastDirectSubnet {
         get {
             return Read<string>(m => m._backing__Eldelin_Broker_Api_Transport_songcastdirectsubnet);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TelnorexAudioDevice> Eldelin.Broker.Api.Transport.TelnorexAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TelnorexAudioDevice> Zalsabex.Broker.Api.Transport.TelnorexAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TelnorexAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_telnorexaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TelnorexAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_telnorexaudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CastAudioDevice> Eldelin.Broker.Api.Transport.CastAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CastAudioDevice> Zalsabex.Broker.Api.Transport.CastAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CastAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_castaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CastAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_castaudiodevices);
         }
     }
     
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.JalvonoAudioDevice> Eldelin.Broker.Api.Transport.JalvonoAudioDevices {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.JalvonoAudioDevice> Zalsabex.Broker.Api.Transport.JalvonoAudioDevices {
         get {
-            return Read<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.JalvonoAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_jalvonoaudiodevices);
+            return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.JalvonoAudioDevice>>(m => m._backing__Eldelin_Broker_Api_Transport_jalvonoaudiodevices);
         }
     }
     
-    bool Eldelin.Broker.Api.Transport.SupportsRefresh {
+    bool Zalsabex.Broker.Api.Transport.SupportsRefresh {
         get {
             return Read<bool>(m => m._backing__Eldelin_Broker_Api_Transport_supportsrefresh);
         }
     }
     
-    bool Eldelin.Broker.Api.Transport.SupportsAddHQPlayerAudioDevice {
+    bool Zalsabex.Broker.Api.Transport.SupportsAddHQPlayerAudioDevice {
         get {
             return Read<bool>(m => m._backing__Eldelin_Broker_Api_Transport_supportsaddhqplayeraudiodevice);
         }
     }
     
-    Eldelin.Broker.Api.DeviceDb Eldelin.Broker.Api.Transport.DeviceDb {
+    Zalsabex.Broker.Api.DeviceDb Zalsabex.Broker.Api.Transport.DeviceDb {
         get {
-            return Read<Eldelin.Broker.Api.DeviceDb>(m => m._backing__Eldelin_Broker_Api_Transport_devicedb);
+            return Read<Zalsabex.Broker.Api.DeviceDb>(m => m._backing__Eldelin_Broker_Api_Transport_devicedb);
         }
     }
     
-    bool Eldelin.Broker.Api.Transport.SupportsSqueezeboxSniffer {
+    bool Zalsabex.Broker.Api.Transport.SupportsSqueezeboxSniffer {
         get {
             return Read<bool>(m => m._backing__Eldelin_Broker_Api_Transport_supportssqueezeboxsniffer);
         }
     }
     
-    bool Eldelin.Broker.Api.Transport.SupportsMLSwim {
+    bool Zalsabex.Broker.Api.Transport.SupportsMLSwim {
         get {
             return Read<bool>(m => m._backing__Eldelin_Broker_Api_Transport_supportsmlswim);
         }
     }
     
-    Eldelin.Broker.Api.RadianceMeasurement Eldelin.Broker.Api.Transport.RadianceMeasurement {
+    Zalsabex.Broker.Api.RadianceMeasurement Zalsabex.Broker.Api.Transport.RadianceMeasurement {
         get {
-            return Read<Eldelin.Broker.Api.RadianceMeasurement>(m => m._backing__Eldelin_Broker_Api_Transport_radiancemeasurement);
+            return Read<Zalsabex.Broker.Api.RadianceMeasurement>(m => m._backing__Eldelin_Broker_Api_Transport_radiancemeasurement);
         }
     }
     
@@ -1560,32 +1560,32 @@ public class Eldelin_Broker_Api_Transport_Proxy : SharedObject<Eldelin_Broker_Ap
     /// Backing fields are written only by Populate and Reset, and are read through Read in the
     /// getters. Every field added here needs a matching case in Populate and a line in Reset.
     /// </summary>
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Zone> _backing__Eldelin_Broker_Api_Transport_zones;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Transport_endpoints;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ZoneDisplay> _backing__Eldelin_Broker_Api_Transport_zonedisplays;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Zone> _backing__Eldelin_Broker_Api_Transport_zones;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Endpoint> _backing__Eldelin_Broker_Api_Transport_endpoints;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ZoneDisplay> _backing__Eldelin_Broker_Api_Transport_zonedisplays;
     bool _backing__Eldelin_Broker_Api_Transport_supportszonedisplays;
     DateTime? _backing__Eldelin_Broker_Api_Transport_lastplaybackactivity;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalVolumeControl> _backing__Eldelin_Broker_Api_Transport_externalvolumecontrols;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ExternalSourceControl> _backing__Eldelin_Broker_Api_Transport_externalsourcecontrols;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ValbedorAudioDevice> _backing__Eldelin_Broker_Api_Transport_valbedoraudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WelratraAudioDevice> _backing__Eldelin_Broker_Api_Transport_sonosaudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.GalvelinAudioDevice> _backing__Eldelin_Broker_Api_Transport_kefaudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatAudioDevice> _backing__Eldelin_Broker_Api_Transport_raataudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.RaatServer> _backing__Eldelin_Broker_Api_Transport_raatservers;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SqueezeboxAudioDevice> _backing__Eldelin_Broker_Api_Transport_squeezeboxaudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HQPlayerAudioDevice> _backing__Eldelin_Broker_Api_Transport_hqplayeraudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AirPlayAudioDevice> _backing__Eldelin_Broker_Api_Transport_airplayaudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SongcastDirectAudioDevice> _backing__Eldelin_Broker_Api_Transport_songcastdirectaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalVolumeControl> _backing__Eldelin_Broker_Api_Transport_externalvolumecontrols;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ExternalSourceControl> _backing__Eldelin_Broker_Api_Transport_externalsourcecontrols;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ValbedorAudioDevice> _backing__Eldelin_Broker_Api_Transport_valbedoraudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WelratraAudioDevice> _backing__Eldelin_Broker_Api_Transport_sonosaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.GalvelinAudioDevice> _backing__Eldelin_Broker_Api_Transport_kefaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatAudioDevice> _backing__Eldelin_Broker_Api_Transport_raataudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServer> _backing__Eldelin_Broker_Api_Transport_raatservers;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SqueezeboxAudioDevice> _backing__Eldelin_Broker_Api_Transport_squeezeboxaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HQPlayerAudioDevice> _backing__Eldelin_Broker_Api_Transport_hqplayeraudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AirPlayAudioDevice> _backing__Eldelin_Broker_Api_Transport_airplayaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SongcastDirectAudioDevice> _backing__Eldelin_Broker_Api_Transport_songcastdirectaudiodevices;
     bool _backing__Eldelin_Broker_Api_Transport_supportssongcastdirectsubnet;
-    Eldelin.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_Transport_songcastdirectsubnets;
+    Zalsabex.Broker.Api.DataList<string> _backing__Eldelin_Broker_Api_Transport_songcastdirectsubnets;
     string _backing__Eldelin_Broker_Api_Transport_songcastdirectsubnet;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TelnorexAudioDevice> _backing__Eldelin_Broker_Api_Transport_telnorexaudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CastAudioDevice> _backing__Eldelin_Broker_Api_Transport_castaudiodevices;
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.JalvonoAudioDevice> _backing__Eldelin_Broker_Api_Transport_jalvonoaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TelnorexAudioDevice> _backing__Eldelin_Broker_Api_Transport_telnorexaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CastAudioDevice> _backing__Eldelin_Broker_Api_Transport_castaudiodevices;
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.JalvonoAudioDevice> _backing__Eldelin_Broker_Api_Transport_jalvonoaudiodevices;
     bool _backing__Eldelin_Broker_Api_Transport_supportsrefresh;
     bool _backing__Eldelin_Broker_Api_Transport_supportsaddhqplayeraudiodevice;
-    Eldelin.Broker.Api.DeviceDb _backing__Eldelin_Broker_Api_Transport_devicedb;
+    Zalsabex.Broker.Api.DeviceDb _backing__Eldelin_Broker_Api_Transport_devicedb;
     bool _backing__Eldelin_Broker_Api_Transport_supportssqueezeboxsniffer;
     bool _backing__Eldelin_Broker_Api_Transport_supportsmlswim;
-    Eldelin.Broker.Api.RadianceMeasurement _backing__Eldelin_Broker_Api_Transport_radiancemeasurement;
+    Zalsabex.Broker.Api.RadianceMeasurement _backing__Eldelin_Broker_Api_Transport_radiancemeasurement;
 }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex;
 using Zalsabex.Broker.Core.Mini;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Sooid = System.Sooid;
 using System.IO;
 using Base;
@@ -164,7 +164,7 @@ public class Eldelin_Broker_Api_TuneIn_Adapter : ITypeAdapter
 
             // An id not listed here throws instead of answering, so a new method on either side
             // needs a matching case.
-            default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -4,23 +4,23 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
 
 
 public class Eldelin_Broker_Api_TuneIn_Proxy
     : SharedObject<Eldelin_Broker_Api_TuneIn_Proxy,RemotingThread>,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy,
-        Eldelin.Broker.Api.TuneIn
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+        Zalsabex.Broker.Api.TuneIn
 {
     //
     // remoting-related bits
     //
     
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
-    internal Eldelin_Broker_Api_TuneIn_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_TuneIn_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -37,10 +37,10 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         return objcopy;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context 
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context 
     { get { return _cx; } }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     { get { return _oid; } }
 
     //
@@ -53,14 +53,14 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
 
     private string _backing__Eldelin_Broker_Api_TuneIn_username;
 
-    private Eldelin.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_TuneIn_loginstatus;
+    private Zalsabex.Broker.Api.LoginStatus _backing__Eldelin_Broker_Api_TuneIn_loginstatus;
 
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_TuneIn_homeurl = null;
         _backing__Eldelin_Broker_Api_TuneIn_trendingstationsurl = null;
         _backing__Eldelin_Broker_Api_TuneIn_username = null;
-        _backing__Eldelin_Broker_Api_TuneIn_loginstatus = (Eldelin.Broker.Api.LoginStatus)0;
+        _backing__Eldelin_Broker_Api_TuneIn_loginstatus = (Zalsabex.Broker.Api.LoginStatus)0;
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -108,7 +108,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         
             case 4: // LoginStatus
 
-                _backing__Eldelin_Broker_Api_TuneIn_loginstatus = (Eldelin.Broker.Api.LoginStatus)RemotingUtils.ReadInteger(r, ref pos)   ; 
+                _backing__Eldelin_Broker_Api_TuneIn_loginstatus = (Zalsabex.Broker.Api.LoginStatus)RemotingUtils.ReadInteger(r, ref pos)   ; 
 
                 break;
 
@@ -125,7 +125,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         // the whole new state; the first fill raises nothing.
         if (!initial)
         {
-            FireEvent<Action<Eldelin.Broker.Api.TuneIn>>(
+            FireEvent<Action<Zalsabex.Broker.Api.TuneIn>>(
               Eldelin_Broker_Api_TuneIn_ChangedEvent,
               h=>h.Invoke(this));
         }
@@ -133,7 +133,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
     }
 
 
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid) 
         {
@@ -150,23 +150,23 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
     // events
     //
 
-    event Action<Eldelin.Broker.Api.TuneIn> Eldelin.Broker.Api.TuneIn.Changed 
+    event Action<Zalsabex.Broker.Api.TuneIn> Zalsabex.Broker.Api.TuneIn.Changed 
     {
-        add{ AddHandler<Action<Eldelin.Broker.Api.TuneIn>>(Eldelin_Broker_Api_TuneIn_ChangedEvent, value);}
-        remove{ RemoveHandler<Action<Eldelin.Broker.Api.TuneIn>>(Eldelin_Broker_Api_TuneIn_ChangedEvent,value);}
+        add{ AddHandler<Action<Zalsabex.Broker.Api.TuneIn>>(Eldelin_Broker_Api_TuneIn_ChangedEvent, value);}
+        remove{ RemoveHandler<Action<Zalsabex.Broker.Api.TuneIn>>(Eldelin_Broker_Api_TuneIn_ChangedEvent,value);}
     }
     /// <summary>
     /// The event key is static and shared by all instances; handlers are stored per instance
     /// through AddHandler.
     /// </summary>
-    private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.TuneIn>> Eldelin_Broker_Api_TuneIn_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.TuneIn>>();
+    private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.TuneIn>> Eldelin_Broker_Api_TuneIn_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.TuneIn>>();
 
     //
     // methods
     //
 
 
-    void Eldelin.Broker.Api.TuneIn.CreateAccount(string username, string password, string email, string postalcode, string city, Eldelin.Broker.Api.TuneInCountry country, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.TuneIn.CreateAccount(string username, string password, string email, string postalcode, string city, Zalsabex.Broker.Api.TuneInCountry country, Base.ResultCallback cb_result)
     {
         // Work is queued on the owning thread; clientcx is the caller's context, used later to
         // deliver the result.
@@ -210,7 +210,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.Browse(string locale, string url, Base.ResultCallback<Eldelin.Broker.Api.TuneInBrowse> cb_result)
+    void Zalsabex.Broker.Api.TuneIn.Browse(string locale, string url, Base.ResultCallback<Zalsabex.Broker.Api.TuneInBrowse> cb_result)
     {
         Post( clientcx => 
         {
@@ -234,7 +234,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
                           
             // The reply holds a single object read from position 0; the cast assumes the server
             // sent a browse result.
-            var ret = (Eldelin.Broker.Api.TuneInBrowse)_cx.GetObject(b, ref pos);
+            var ret = (Zalsabex.Broker.Api.TuneInBrowse)_cx.GetObject(b, ref pos);
 
                           if (null != cb_result)
                             clientcx.Post(() => cb_result(ret));
@@ -252,7 +252,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.Search(string locale, string terms, Base.ResultCallback<Eldelin.Broker.Api.TuneInBrowse> cb_result)
+    void Zalsabex.Broker.Api.TuneIn.Search(string locale, string terms, Base.ResultCallback<Zalsabex.Broker.Api.TuneInBrowse> cb_result)
     {
         Post( clientcx => 
         {
@@ -274,7 +274,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
                           
                           var pos = 0;
                           
-            var ret = (Eldelin.Broker.Api.TuneInBrowse)_cx.GetObject(b, ref pos);
+            var ret = (Zalsabex.Broker.Api.TuneInBrowse)_cx.GetObject(b, ref pos);
 
                           if (null != cb_result)
                             clientcx.Post(() => cb_result(ret));
@@ -290,7 +290,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.Describe(string locale, System.Sooid channelid, Base.ResultCallback<Eldelin.Broker.Api.Channel> cb_result)
+    void Zalsabex.Broker.Api.TuneIn.Describe(string locale, System.Sooid channelid, Base.ResultCallback<Zalsabex.Broker.Api.Channel> cb_result)
     {
         Post( clientcx => 
         {
@@ -312,7 +312,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
                           
                           var pos = 0;
                           
-            var ret = (Eldelin.Broker.Api.Channel)_cx.GetObject(b, ref pos);
+            var ret = (Zalsabex.Broker.Api.Channel)_cx.GetObject(b, ref pos);
 
                           if (null != cb_result)
                             clientcx.Post(() => cb_result(ret));
@@ -328,7 +328,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.GetCountries(Base.ResultCallback<IList<Eldelin.Broker.Api.TuneInCountry>> cb_result)
+    void Zalsabex.Broker.Api.TuneIn.GetCountries(Base.ResultCallback<IList<Zalsabex.Broker.Api.TuneInCountry>> cb_result)
     {
         Post( clientcx => 
         {
@@ -351,11 +351,11 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
             var nret = RemotingUtils.ReadInteger(b, ref pos);
             // A count of 0 yields an empty list, which is still passed to the callback as a
             // success.
-            var ret = new List<Eldelin.Broker.Api.TuneInCountry>(nret);
+            var ret = new List<Zalsabex.Broker.Api.TuneInCountry>(nret);
             for (var i=0; i<nret; i++)
             {
               var op = 
-            (Eldelin.Broker.Api.TuneInCountry)_cx.GetObject(b, ref pos);
+            (Zalsabex.Broker.Api.TuneInCountry)_cx.GetObject(b, ref pos);
               
               ret.Add(op);
             }
@@ -374,7 +374,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.ClearLogin()
+    void Zalsabex.Broker.Api.TuneIn.ClearLogin()
     {
         Post( clientcx => 
         {
@@ -389,7 +389,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.Login(string username, string password, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.TuneIn.Login(string username, string password, Base.ResultCallback cb_result)
     {
         Post( clientcx => 
         {
@@ -413,7 +413,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.RetryLogin(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.TuneIn.RetryLogin(Base.ResultCallback cb_result)
     {
         Post( clientcx => 
         {
@@ -432,7 +432,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         });
     }
 
-    void Eldelin.Broker.Api.TuneIn.SetDisabled(bool disable, Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.TuneIn.SetDisabled(bool disable, Base.ResultCallback cb_result)
     {
         Post( clientcx => 
         {
@@ -459,7 +459,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
     // properties
     //
 
-    string Eldelin.Broker.Api.TuneIn.HomeUrl 
+    string Zalsabex.Broker.Api.TuneIn.HomeUrl 
     {
         get
         {
@@ -471,7 +471,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         }
     }
 
-    string Eldelin.Broker.Api.TuneIn.TrendingStationsUrl 
+    string Zalsabex.Broker.Api.TuneIn.TrendingStationsUrl 
     {
         get
         {
@@ -481,7 +481,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         }
     }
 
-    string Eldelin.Broker.Api.TuneIn.Username 
+    string Zalsabex.Broker.Api.TuneIn.Username 
     {
         get
         {
@@ -491,7 +491,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         }
     }
 
-    Eldelin.Broker.Api.LoginStatus Eldelin.Broker.Api.TuneIn.LoginStatus 
+    Zalsabex.Broker.Api.LoginStatus Zalsabex.Broker.Api.TuneIn.LoginStatus 
     {
         get
         {

@@ -2,9 +2,9 @@ using System;
 
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Messaging;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Adapter for UnknownSignalPathElement, which carries no fields of its own.
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_UnknownSignalPathElement_Adapter : ITypeAdapter
 		{
 		default:
 			// No method id is valid here; any call throws to the caller.
-			throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+			throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -1,18 +1,18 @@
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Same scheme as the other adapters. Fields run from 1 to 8 and 0 ends the object.
 /// </summary>
-public class Eldelin_Broker_Api_Updates_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-	public Eldelin_Broker_Api_Updates_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+public class Eldelin_Broker_Api_Updates_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+	public Eldelin_Broker_Api_Updates_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 		_cx = cx;
 	}
 	public object Create(long oid) {
 		return new Eldelin_Broker_Api_Updates_Proxy(_cx, oid);
 		
 	}
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
 		var hobj = (Eldelin_Broker_Api_Updates_Proxy)obj;
 		hobj.Populate(props, initial, r, ref pos);
 		
@@ -22,7 +22,7 @@ public class Eldelin_Broker_Api_Updates_Adapter : Eldelin.Broker.Remoting.ITypeA
 	/// The reader has to treat a missing field as its default.
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream) {
-		var hobj = (Eldelin.Broker.Api.Updates)obj;
+		var hobj = (Zalsabex.Broker.Api.Updates)obj;
 		// The boolean is written only when it is true, so on the wire its value is always true.
 		if (hobj.IsSupported) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -73,7 +73,7 @@ public class Eldelin_Broker_Api_Updates_Adapter : Eldelin.Broker.Remoting.ITypeA
 	public void Bind(object obj) {}
 	public void Unbind(object obj) {}
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-		var hobj = (Eldelin.Broker.Api.Updates)obj;
+		var hobj = (Zalsabex.Broker.Api.Updates)obj;
 		switch (methodid) {
 			case 32:
 				{
@@ -120,6 +120,6 @@ public class Eldelin_Broker_Api_Updates_Adapter : Eldelin.Broker.Remoting.ITypeA
 		}
 		
 		break;
-		default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+		default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}}
 }

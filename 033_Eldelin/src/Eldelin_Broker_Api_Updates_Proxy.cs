@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Api = Eldelin.Broker.Api;
+using Api = Zalsabex.Broker.Api;
 
 /// <summary>
 /// Client-side mirror of a remote update object, addressed by its object id on the remoting

@@ -1,6 +1,6 @@
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -555,7 +555,7 @@ public class Eldelin_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
             {
                 // An id with no case throws, so a client and server built from different method
                 // tables fail loudly here rather than reading the wrong arguments.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
             }
         }
     }

@@ -1,7 +1,7 @@
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
 using System.Collections.Generic;
@@ -16,9 +16,9 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 	/// These event stores are static, so all instances share them. AddHandler, RemoveHandler and
 	/// FireEvent on the base class decide how each handler is tied to this instance.
 	/// </summary>
-	private static Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>, int, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent = new Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>, int, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>>>();
-	private static Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent = new Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>>>();
-	private static Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent = new Event<Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>>>();
+	private static Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>, int, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent = new Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>, int, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>>>();
+	private static Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent = new Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>>>();
+	private static Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>>> Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent = new Event<Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>>>();
 	private bool _backing__Eldelin_Broker_Api_VirtualPerformerLiteQuery_selectioncontainslibraryitems;
 	private bool _backing__Eldelin_Broker_Api_VirtualPerformerLiteQuery_selectionsupportsexport;
 	private bool _backing__Eldelin_Broker_Api_VirtualPerformerLiteQuery_selectionsupportscomposerexport;
@@ -170,7 +170,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 		// half-applied state, and the first fill raises no event.
 		if (!initial)
 		{
-			FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent, delegate(Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>> h)
+			FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent, delegate(Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>> h)
 			{
 				h(this);
 			});
@@ -200,14 +200,14 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 				arg_arg2.Add(virtualQueryElement);
 			}
 
-			FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent, delegate(Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>, int, IList<VirtualQueryElement<PerformerLite>>> h)
+			FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent, delegate(Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>, int, IList<VirtualQueryElement<PerformerLite>>> h)
 			{
 				h(this, arg_arg, arg_arg2);
 			});
 			break;
 		}
 		case 182:
-			FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent, delegate(Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>> h)
+			FireEvent(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___DataChangedEvent, delegate(Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>> h)
 			{
 				h(this);
 			});
@@ -218,7 +218,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 			throw new MissingEventException("unknown event id: " + eid);
 		}
 	}
-	event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>, int, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PerformerLite>>> VirtualQuery<PerformerLite, PerformerBase>.Page
+	event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>, int, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PerformerLite>>> VirtualQuery<PerformerLite, PerformerBase>.Page
 	{
 		add
 		{
@@ -229,7 +229,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 			RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___PageEvent, value);
 		}
 	}
-	event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>> VirtualQuery<PerformerLite, PerformerBase>.Changed
+	event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>> VirtualQuery<PerformerLite, PerformerBase>.Changed
 	{
 		add
 		{
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 			RemoveHandler(Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___ChangedEvent, value);
 		}
 	}
-	event Action<Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.PerformerLite, Eldelin.Broker.Api.PerformerBase>> VirtualQuery<PerformerLite, PerformerBase>.DataChanged
+	event Action<Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PerformerLite, Zalsabex.Broker.Api.PerformerBase>> VirtualQuery<PerformerLite, PerformerBase>.DataChanged
 	{
 		add
 		{

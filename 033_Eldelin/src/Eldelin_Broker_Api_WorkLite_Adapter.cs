@@ -1,6 +1,6 @@
 using Eldelin;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
 using Zalsabex;
@@ -218,7 +218,7 @@ public class Eldelin_Broker_Api_WorkLite_Adapter : ITypeAdapter
         switch (((uint)methodid))
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

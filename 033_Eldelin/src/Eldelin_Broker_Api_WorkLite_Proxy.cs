@@ -2,15 +2,15 @@ using System;
 using System.Linq;
 
 using Eldelin;
-using Eldelin.Broker;
+using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Zalsabex;
 
-using Callable = Eldelin.Broker.RemotingThread;
+using Callable = Zalsabex.Broker.RemotingThread;
 
 /// <summary>
 /// Client-side view of a remote work object identified by its context and object id. Fields are

@@ -1,15 +1,15 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 /// <summary>
 /// Adapter for work queries: it writes the set criteria and answers remote requests for histogram
 /// counts, plus Dispose.
 /// </summary>
-public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-  public Eldelin_Broker_Api_WorkQueryInfo_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+  public Eldelin_Broker_Api_WorkQueryInfo_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
   {
     _cx = cx;
   }
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
     return new Eldelin_Broker_Api_WorkQueryInfo_Proxy(_cx, oid);
   }
 
-  public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+  public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
   {
     Eldelin_Broker_Api_WorkQueryInfo_Proxy instance = (Eldelin_Broker_Api_WorkQueryInfo_Proxy)obj;
     instance.Populate(props, initial, r, ref pos);
@@ -27,52 +27,52 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
 
   public void Serialize(object obj, System.IO.Stream stream)
   {
-    Eldelin.Broker.Api.WorkQueryInfo instance = (Eldelin.Broker.Api.WorkQueryInfo)obj;
+    Zalsabex.Broker.Api.WorkQueryInfo instance = (Zalsabex.Broker.Api.WorkQueryInfo)obj;
     // Field numbers 1 to 8 fix which property each value belongs to, so renumbering or reusing one
     // breaks readers that expect the current mapping.
     if (instance.Periods != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
       _cx.PutObject(instance.Periods, stream, false);
     }
     if (instance.PerformanceCount != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
       _cx.PutObject(instance.PerformanceCount, stream, false);
     }
     if (instance.CompositionDate != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
       _cx.PutObject(instance.CompositionDate, stream, false);
     }
     if (instance.Locations != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
       _cx.PutObject(instance.Locations, stream, false);
     }
     if (instance.Composers != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
       _cx.PutObject(instance.Composers, stream, false);
     }
     if (instance.Tags != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
       _cx.PutObject(instance.Tags, stream, false);
     }
     if (instance.Forms != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
       _cx.PutObject(instance.Forms, stream, false);
     }
     if (instance.Instrumentations != null)
     {
-      Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+      Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
       _cx.PutObject(instance.Instrumentations, stream, false);
     }
     // The trailing 0 closes the list even when every property is null, giving an empty query just
     // this terminator.
-    Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+    Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
   }
 
   public void Bind(object obj)
@@ -87,7 +87,7 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
   {
     string methodname = methodid.ToString();
 
-    Eldelin.Broker.Api.WorkQueryInfo proxy = (Eldelin.Broker.Api.WorkQueryInfo)obj;
+    Zalsabex.Broker.Api.WorkQueryInfo proxy = (Zalsabex.Broker.Api.WorkQueryInfo)obj;
 
     switch (methodid)
     {
@@ -98,8 +98,8 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
           // The request bytes hold only the title string, read from the current position, and pos
           // is advanced past it.
           String title;
-          title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-          proxy.GetComposers(title, delegate (Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerLite>>> result)
+          title = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          proxy.GetComposers(title, delegate (Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerLite>>> result)
           {
             if (result.IsSuccess)
             {
@@ -110,15 +110,15 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
               {
                 // The slot reserved here is filled in by EndLengthPrefix once the count and items
                 // are written, so both calls must bracket the same stream.
-                int lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
+                int lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
                 // The item count precedes the items so the receiver knows how many objects to
                 // read; an empty list writes a count of 0 and nothing after it.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
-                foreach ( Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.PerformerLite> item in result.Value )
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
+                foreach ( Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.PerformerLite> item in result.Value )
                 {
                 _cx.PutObject(item, memstream, false);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
                 cb_result.Invoke(new Base.Result<byte[]>(memstream.ToArray()));
               }
             }
@@ -137,8 +137,8 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
       case 979:
         {
           String title;
-          title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-          proxy.GetTags(title, delegate (Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>>> result)
+          title = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          proxy.GetTags(title, delegate (Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>>> result)
           {
             if (result.IsSuccess)
             {
@@ -149,13 +149,13 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
               {
                 // Same layout as the composers reply: a length prefix, then the count, then each
                 // tag item.
-                int lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
-                foreach ( Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite> item in result.Value )
+                int lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
+                foreach ( Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite> item in result.Value )
                 {
                 _cx.PutObject(item, memstream, false);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
                 cb_result.Invoke(new Base.Result<byte[]>(memstream.ToArray()));
               }
             }
@@ -171,8 +171,8 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
       case 980:
         {
           String title;
-          title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-          proxy.GetForms(title, delegate (Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<string>>> result)
+          title = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          proxy.GetForms(title, delegate (Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<string>>> result)
           {
             if (result.IsSuccess)
             {
@@ -183,13 +183,13 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
               {
                 // Form items carry plain strings rather than lite objects, but the reply layout is
                 // the same as for composers.
-                int lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
-                foreach ( Eldelin.Broker.Api.HistogramItem<string> item in result.Value )
+                int lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
+                foreach ( Zalsabex.Broker.Api.HistogramItem<string> item in result.Value )
                 {
                 _cx.PutObject(item, memstream, false);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
                 cb_result.Invoke(new Base.Result<byte[]>(memstream.ToArray()));
               }
             }
@@ -205,8 +205,8 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
       case 981:
         {
           String title;
-          title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
-          proxy.GetInstrumentations(title, delegate (Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.HistogramItem<string>>> result)
+          title = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          proxy.GetInstrumentations(title, delegate (Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.HistogramItem<string>>> result)
           {
             if (result.IsSuccess)
             {
@@ -216,13 +216,13 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
               )
               {
                 // Instrumentations follow the same string histogram layout as forms.
-                int lenpos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
-                foreach ( Eldelin.Broker.Api.HistogramItem<string> item in result.Value )
+                int lenpos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memstream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memstream);
+                foreach ( Zalsabex.Broker.Api.HistogramItem<string> item in result.Value )
                 {
                 _cx.PutObject(item, memstream, false);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memstream,lenpos);
                 cb_result.Invoke(new Base.Result<byte[]>(memstream.ToArray()));
               }
             }
@@ -238,7 +238,7 @@ public class Eldelin_Broker_Api_WorkQueryInfo_Adapter : Eldelin.Broker.Remoting.
       case 982: { ((IDisposable)proxy).Dispose();  return; }
       // Ids 978 to 982 are the only accepted ones; anything else throws so the caller learns the
       // method is not served.
-      default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodname);
+      default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodname);
     }
   }
 }

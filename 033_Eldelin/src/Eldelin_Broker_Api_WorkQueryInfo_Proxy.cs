@@ -6,11 +6,11 @@ using Eldelin.Concurrency;
 using INT=System.Int32;
 
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Zalsabex;
 
 /// <summary>

@@ -6,29 +6,29 @@
 /// interfaces, and relays the server's events. The fields change only through Populate. Every
 /// getter goes through Read.
 /// </summary>
-public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Work_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase, Eldelin.Broker.Api.FavoriteLite
+public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Work_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Work, Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase, Zalsabex.Broker.Api.FavoriteLite
 {
-  private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+  private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
   private readonly long _oid;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Work_availablesources;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> _backing__Eldelin_Broker_Api_Work_availablesources;
 
   private bool _backing__Eldelin_Broker_Api_Work_isloading;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part> _backing__Eldelin_Broker_Api_Work_parts;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Part> _backing__Eldelin_Broker_Api_Work_parts;
 
   private bool _backing__Eldelin_Broker_Api_Work_isavailable;
 
-  private Eldelin.Broker.Api.DataList<long> _backing__Eldelin_Broker_Api_Work_sourceworkids;
+  private Zalsabex.Broker.Api.DataList<long> _backing__Eldelin_Broker_Api_Work_sourceworkids;
 
   private System.Nullable<System.Sooid> _backing__Eldelin_Broker_Api_Work_externalworkid;
 
-  private Eldelin.Broker.Api.PersistentWorkId _backing__Eldelin_Broker_Api_Work_persistentworkid;
+  private Zalsabex.Broker.Api.PersistentWorkId _backing__Eldelin_Broker_Api_Work_persistentworkid;
 
   private System.Nullable<long> _backing__Eldelin_Broker_Api_WorkLite_roonworkid;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_WorkLite_composers;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> _backing__Eldelin_Broker_Api_WorkLite_composers;
 
   private string _backing__Eldelin_Broker_Api_WorkLite_title;
 
@@ -42,11 +42,11 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
 
   private Zalsabex.NullDate _backing__Eldelin_Broker_Api_WorkLite_compositionenddate;
 
-  private Eldelin.Broker.Api.Description _backing__Eldelin_Broker_Api_WorkLite_description;
+  private Zalsabex.Broker.Api.Description _backing__Eldelin_Broker_Api_WorkLite_description;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> _backing__Eldelin_Broker_Api_WorkLite_images;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> _backing__Eldelin_Broker_Api_WorkLite_images;
 
-  private Eldelin.Broker.Api.Instrumentation _backing__Eldelin_Broker_Api_WorkLite_instrumentation;
+  private Zalsabex.Broker.Api.Instrumentation _backing__Eldelin_Broker_Api_WorkLite_instrumentation;
 
   private string _backing__Eldelin_Broker_Api_WorkLite_form;
 
@@ -58,17 +58,17 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
 
   private bool _backing__Eldelin_Broker_Api_WorkLite_isworkinteresting;
 
-  private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_isfavorite;
+  private Zalsabex.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_isfavorite;
 
-  private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_isbanned;
+  private Zalsabex.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_isbanned;
 
-  private Eldelin.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_islistenlater;
+  private Zalsabex.Broker.Api.ProfileData<bool> _backing__Eldelin_Broker_Api_WorkLite_islistenlater;
 
   private bool _backing__Eldelin_Broker_Api_WorkLite_isexportsupported;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber> _backing__Eldelin_Broker_Api_WorkLite_catalognumbers;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CatalogNumber> _backing__Eldelin_Broker_Api_WorkLite_catalognumbers;
 
-  private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_WorkLite_tags;
+  private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_WorkLite_tags;
 
   private System.Nullable<int> _backing__Eldelin_Broker_Api_WorkLite_lengthseconds;
 
@@ -78,15 +78,15 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
 
   private long _backing__Eldelin_Broker_Api_WorkBase_workid;
 
-  private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_WorkBase_broker;
+  private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_WorkBase_broker;
 
-  private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_WorkBase_source;
+  private Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_WorkBase_source;
 
   /// <summary>
   /// The context and object id are fixed for the proxy's lifetime. Every remote call and every
   /// object lookup goes through this pair, and Reset never touches them.
   /// </summary>
-  internal Eldelin_Broker_Api_Work_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+  internal Eldelin_Broker_Api_Work_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
     _oid = oid;
@@ -103,7 +103,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     return h;
   }
 
-  Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+  Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
   {
     get
     {
@@ -111,7 +111,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+  long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
   {
     get
     {
@@ -167,7 +167,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// barrier is taken and every field is cleared before reading. Any property the server leaves out
   /// of an update therefore reads as its default afterwards, not as its previous value.
   /// </summary>
-  internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+  internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
   {
     if (!initial)
     {
@@ -181,52 +181,52 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
 
     // The block is a sequence of flex-int keys, each followed by its value, and ends with key 0.
     // Key 0 is never looked up in props, so it cannot name a property.
-    while ((k = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+    while ((k = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
     {
       // Wire keys index the props table, and that table maps them to local ids. The switch works
       // on LocalId, so a server may number its properties differently from the ids used below.
-      Eldelin.Broker.Remoting.PropertyMapping p = props[k];
+      Zalsabex.Broker.Remoting.PropertyMapping p = props[k];
 
       switch (p.LocalId)
       {
         case 1:
-          _backing__Eldelin_Broker_Api_Work_availablesources = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_availablesources = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource>)_cx.GetObject(r, ref pos);
           break;
         case 2:
-          _backing__Eldelin_Broker_Api_Work_isloading = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_isloading = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
           break;
         case 3:
-          _backing__Eldelin_Broker_Api_Work_parts = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_parts = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Part>)_cx.GetObject(r, ref pos);
           break;
         case 4:
-          _backing__Eldelin_Broker_Api_Work_isavailable = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_isavailable = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
           break;
         case 5:
-          _backing__Eldelin_Broker_Api_Work_sourceworkids = (Eldelin.Broker.Api.DataList<long>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_sourceworkids = (Zalsabex.Broker.Api.DataList<long>)_cx.GetObject(r, ref pos);
           break;
         case 6:
-          _backing__Eldelin_Broker_Api_Work_externalworkid = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_externalworkid = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
           break;
         case 7:
-          _backing__Eldelin_Broker_Api_Work_persistentworkid = (Eldelin.Broker.Api.PersistentWorkId)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_Work_persistentworkid = (Zalsabex.Broker.Api.PersistentWorkId)_cx.GetObject(r, ref pos);
           break;
         case 8:
-          _backing__Eldelin_Broker_Api_WorkLite_roonworkid = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalLong(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_roonworkid = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalLong(r, ref pos);
           break;
         case 9:
-          _backing__Eldelin_Broker_Api_WorkLite_composers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_composers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(r, ref pos);
           break;
         case 10:
-          _backing__Eldelin_Broker_Api_WorkLite_title = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_title = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
           break;
         case 11:
-          _backing__Eldelin_Broker_Api_WorkLite_sortkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_sortkey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
           break;
         case 12:
-          _backing__Eldelin_Broker_Api_WorkLite_filterkey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_filterkey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
           break;
         case 13:
-          _backing__Eldelin_Broker_Api_WorkLite_period = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_period = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
           break;
         case 14:
           // The integer read here is discarded, but it must still be consumed so that pos lands on
@@ -239,69 +239,69 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
           _backing__Eldelin_Broker_Api_WorkLite_compositionenddate = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
           break;
         case 16:
-          _backing__Eldelin_Broker_Api_WorkLite_description = (Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_description = (Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos);
           break;
         case 17:
-          _backing__Eldelin_Broker_Api_WorkLite_images = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_images = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>)_cx.GetObject(r, ref pos);
           break;
         case 18:
-          _backing__Eldelin_Broker_Api_WorkLite_instrumentation = (Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_instrumentation = (Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos);
           break;
         case 19:
-          _backing__Eldelin_Broker_Api_WorkLite_form = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_form = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
           break;
         case 20:
-          _backing__Eldelin_Broker_Api_WorkLite_performancecount = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_performancecount = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
           break;
         case 21:
-          _backing__Eldelin_Broker_Api_WorkLite_performancecountincludinghidden = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_performancecountincludinghidden = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
           break;
         case 22:
-          _backing__Eldelin_Broker_Api_WorkLite_hasworklevelmetadata = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_hasworklevelmetadata = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
           break;
         case 23:
-          _backing__Eldelin_Broker_Api_WorkLite_isworkinteresting = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_isworkinteresting = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
           break;
         case 24:
-          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-          _backing__Eldelin_Broker_Api_WorkLite_isfavorite = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+          Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_isfavorite = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
           break;
         case 25:
-          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-          _backing__Eldelin_Broker_Api_WorkLite_isbanned = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+          Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_isbanned = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
           break;
         case 26:
-          Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-          _backing__Eldelin_Broker_Api_WorkLite_islistenlater = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+          Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_islistenlater = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
           break;
         case 27:
-          _backing__Eldelin_Broker_Api_WorkLite_isexportsupported = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_isexportsupported = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
           break;
         case 28:
-          _backing__Eldelin_Broker_Api_WorkLite_catalognumbers = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_catalognumbers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CatalogNumber>)_cx.GetObject(r, ref pos);
           break;
         case 29:
-          _backing__Eldelin_Broker_Api_WorkLite_tags = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_tags = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite>)_cx.GetObject(r, ref pos);
           break;
         case 30:
-          _backing__Eldelin_Broker_Api_WorkLite_lengthseconds = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_lengthseconds = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
           break;
         case 31:
-          _backing__Eldelin_Broker_Api_WorkLite_ishidden = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_ishidden = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
           break;
         case 32:
-          _backing__Eldelin_Broker_Api_WorkLite_popularity = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkLite_popularity = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDouble(r, ref pos);
           break;
         case 33:
-          _backing__Eldelin_Broker_Api_WorkBase_workid = Eldelin.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkBase_workid = Zalsabex.Broker.Remoting.RemotingUtils.ReadLong(r, ref pos);
           break;
         case 34:
-          _backing__Eldelin_Broker_Api_WorkBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject(r, ref pos);
           break;
         case 35:
           // Source travels as a plain integer and is cast straight to MediaSource. No range check
           // is made, so an unexpected number comes through as an undefined enum value.
-          _backing__Eldelin_Broker_Api_WorkBase_source = (Eldelin.Broker.Api.MediaSource)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+          _backing__Eldelin_Broker_Api_WorkBase_source = (Zalsabex.Broker.Api.MediaSource)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
           break;
         default:
           // Properties this proxy has no field for are still consumed through the mapping's Skip.
@@ -315,14 +315,14 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     // Changed fires only for updates, never for the initial fill. It fires once, after the whole
     // block has been read, so handlers see every new value together rather than one at a time.
     if (!initial)
-      FireEvent<System.Action<Eldelin.Broker.Api.WorkLite>>(Eldelin_Broker_Api_WorkLite_ChangedEvent, h => h(this));
+      FireEvent<System.Action<Zalsabex.Broker.Api.WorkLite>>(Eldelin_Broker_Api_WorkLite_ChangedEvent, h => h(this));
   }
 
   /// <summary>
   /// Dispatches a server-raised event by its id. Deleted carries one WorkBase argument read from
   /// the payload. AvailableSourcesChanged carries no payload.
   /// </summary>
-  void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+  void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
   {
     switch (eid)
     {
@@ -330,18 +330,18 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
         {
           // The argument is read before the event fires, so pos is left past the payload even when
           // no handler is attached.
-          Eldelin.Broker.Api.WorkBase arg_arg2 = (Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
-          FireEvent<System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase>>(Eldelin_Broker_Api_Work_DeletedEvent, h => h(this, arg_arg2));
+          Zalsabex.Broker.Api.WorkBase arg_arg2 = (Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
+          FireEvent<System.Action<Zalsabex.Broker.Api.Work, Zalsabex.Broker.Api.WorkBase>>(Eldelin_Broker_Api_Work_DeletedEvent, h => h(this, arg_arg2));
           break;
         }
 
       case 127:
-        FireEvent<System.Action<Eldelin.Broker.Api.Work>>(Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent, h => h(this));
+        FireEvent<System.Action<Zalsabex.Broker.Api.Work>>(Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent, h => h(this));
         break;
       default:
         // An id not handled here throws instead of being skipped, because the payload length of an
         // unknown event is not known.
-        throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+        throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
     }
   }
 
@@ -349,9 +349,9 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// The event key is static and shared by every proxy of this type. AddHandler and RemoveHandler
   /// receive it together with the handler.
   /// </summary>
-  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase>> Eldelin_Broker_Api_Work_DeletedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase>>();
+  private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Work, Zalsabex.Broker.Api.WorkBase>> Eldelin_Broker_Api_Work_DeletedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Work, Zalsabex.Broker.Api.WorkBase>>();
 
-  event System.Action<Eldelin.Broker.Api.Work, Eldelin.Broker.Api.WorkBase> Eldelin.Broker.Api.Work.Deleted
+  event System.Action<Zalsabex.Broker.Api.Work, Zalsabex.Broker.Api.WorkBase> Zalsabex.Broker.Api.Work.Deleted
   {
     add
     {
@@ -366,9 +366,9 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// <summary>
   /// The static key is shared across instances in the same way as Deleted.
   /// </summary>
-  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work>> Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Work>>();
+  private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Work>> Eldelin_Broker_Api_Work_AvailableSourcesChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Work>>();
 
-  event System.Action<Eldelin.Broker.Api.Work> Eldelin.Broker.Api.Work.AvailableSourcesChanged
+  event System.Action<Zalsabex.Broker.Api.Work> Zalsabex.Broker.Api.Work.AvailableSourcesChanged
   {
     add
     {
@@ -383,9 +383,9 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// <summary>
   /// Raised by Populate after an update block, never on the initial fill.
   /// </summary>
-  private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.WorkLite>> Eldelin_Broker_Api_WorkLite_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.WorkLite>>();
+  private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.WorkLite>> Eldelin_Broker_Api_WorkLite_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.WorkLite>>();
 
-  event System.Action<Eldelin.Broker.Api.WorkLite> Eldelin.Broker.Api.WorkLite.Changed
+  event System.Action<Zalsabex.Broker.Api.WorkLite> Zalsabex.Broker.Api.WorkLite.Changed
   {
     add
     {
@@ -402,7 +402,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// inside Post. The result or the failure is handed back on clientcx, so cb_result runs in the
   /// caller's context and not on the remoting callback.
   /// </summary>
-  void Eldelin.Broker.Api.Work.GetPerformances(System.Sooid profileid, Eldelin.Broker.Api.MediaSource source, Eldelin.Broker.Api.GetPerformancesMode mode, Eldelin.Broker.Api.WorkPerformanceQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>> cb_result)
+  void Zalsabex.Broker.Api.Work.GetPerformances(System.Sooid profileid, Zalsabex.Broker.Api.MediaSource source, Zalsabex.Broker.Api.GetPerformancesMode mode, Zalsabex.Broker.Api.WorkPerformanceQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Performance>> cb_result)
   {
     Post(clientcx =>
     {
@@ -411,9 +411,9 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
         // Arguments are written in the fixed order profileid, source, mode, criteria, with both
         // enums sent as ints. Remote method 784 reads them positionally, so the order and the
         // types must stay in step with it.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(profileid, tmp);
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)source, tmp);
-        Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, tmp);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(profileid, tmp);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)source, tmp);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, tmp);
         _cx.PutObject(criteria, tmp, false);
 
         // The request is sent even when cb_result is null. In that case the reply is still
@@ -424,23 +424,23 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
           {
             int pos = 0;
             byte[] tmpr = result.Value;
-            Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance> ret = (Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>)_cx.GetObject(tmpr, ref pos);
+            Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Performance> ret = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Performance>)_cx.GetObject(tmpr, ref pos);
             // The result object is decoded here, inside the remoting callback, before control
             // moves to clientcx. Only the finished wrapper crosses contexts.
             if (cb_result is not null)
-              clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>>(ret)));
+              clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Performance>>(ret)));
           }
           else
           {
             if (cb_result is not null)
-              clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Performance>>(result)));
+              clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Performance>>(result)));
           }
         });
       }
     });
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.MediaSource> Eldelin.Broker.Api.Work.AvailableSources
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.MediaSource> Zalsabex.Broker.Api.Work.AvailableSources
   {
     get
     {
@@ -450,7 +450,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  bool Eldelin.Broker.Api.Work.IsLoading
+  bool Zalsabex.Broker.Api.Work.IsLoading
   {
     get
     {
@@ -458,7 +458,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Part> Eldelin.Broker.Api.Work.Parts
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Part> Zalsabex.Broker.Api.Work.Parts
   {
     get
     {
@@ -466,7 +466,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  bool Eldelin.Broker.Api.Work.IsAvailable
+  bool Zalsabex.Broker.Api.Work.IsAvailable
   {
     get
     {
@@ -474,7 +474,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.DataList<long> Eldelin.Broker.Api.Work.SourceWorkIds
+  Zalsabex.Broker.Api.DataList<long> Zalsabex.Broker.Api.Work.SourceWorkIds
   {
     get
     {
@@ -482,7 +482,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  System.Nullable<System.Sooid> Eldelin.Broker.Api.Work.ExternalWorkId
+  System.Nullable<System.Sooid> Zalsabex.Broker.Api.Work.ExternalWorkId
   {
     get
     {
@@ -490,7 +490,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.PersistentWorkId Eldelin.Broker.Api.Work.PersistentWorkId
+  Zalsabex.Broker.Api.PersistentWorkId Zalsabex.Broker.Api.Work.PersistentWorkId
   {
     get
     {
@@ -501,7 +501,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// <summary>
   /// Backed by the field that key 8 in Populate fills.
   /// </summary>
-  System.Nullable<long> Eldelin.Broker.Api.WorkLite.ZalsabexWorkId
+  System.Nullable<long> Zalsabex.Broker.Api.WorkLite.ZalsabexWorkId
   {
     get
     {
@@ -509,7 +509,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite> Eldelin.Broker.Api.WorkLite.Composers
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite> Zalsabex.Broker.Api.WorkLite.Composers
   {
     get
     {
@@ -517,7 +517,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  string Eldelin.Broker.Api.WorkLite.Title
+  string Zalsabex.Broker.Api.WorkLite.Title
   {
     get
     {
@@ -525,7 +525,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  string Eldelin.Broker.Api.WorkLite.SortKey
+  string Zalsabex.Broker.Api.WorkLite.SortKey
   {
     get
     {
@@ -533,7 +533,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  string Eldelin.Broker.Api.WorkLite.FilterKey
+  string Zalsabex.Broker.Api.WorkLite.FilterKey
   {
     get
     {
@@ -541,7 +541,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  string Eldelin.Broker.Api.WorkLite.Period
+  string Zalsabex.Broker.Api.WorkLite.Period
   {
     get
     {
@@ -565,7 +565,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.Description Eldelin.Broker.Api.WorkLite.Description
+  Zalsabex.Broker.Api.Description Zalsabex.Broker.Api.WorkLite.Description
   {
     get
     {
@@ -573,7 +573,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image> Eldelin.Broker.Api.WorkLite.Images
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> Zalsabex.Broker.Api.WorkLite.Images
   {
     get
     {
@@ -581,7 +581,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.Instrumentation Eldelin.Broker.Api.WorkLite.Instrumentation
+  Zalsabex.Broker.Api.Instrumentation Zalsabex.Broker.Api.WorkLite.Instrumentation
   {
     get
     {
@@ -589,7 +589,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  string Eldelin.Broker.Api.WorkLite.Form
+  string Zalsabex.Broker.Api.WorkLite.Form
   {
     get
     {
@@ -597,7 +597,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  System.Nullable<int> Eldelin.Broker.Api.WorkLite.PerformanceCount
+  System.Nullable<int> Zalsabex.Broker.Api.WorkLite.PerformanceCount
   {
     get
     {
@@ -605,7 +605,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  System.Nullable<int> Eldelin.Broker.Api.WorkLite.PerformanceCountIncludingHidden
+  System.Nullable<int> Zalsabex.Broker.Api.WorkLite.PerformanceCountIncludingHidden
   {
     get
     {
@@ -613,7 +613,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  bool Eldelin.Broker.Api.WorkLite.HasWorkLevelMetadata
+  bool Zalsabex.Broker.Api.WorkLite.HasWorkLevelMetadata
   {
     get
     {
@@ -621,7 +621,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  bool Eldelin.Broker.Api.WorkLite.IsWorkInteresting
+  bool Zalsabex.Broker.Api.WorkLite.IsWorkInteresting
   {
     get
     {
@@ -629,7 +629,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.WorkLite.IsFavorite
+  Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.WorkLite.IsFavorite
   {
     get
     {
@@ -637,7 +637,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.WorkLite.IsBanned
+  Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.WorkLite.IsBanned
   {
     get
     {
@@ -645,7 +645,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.ProfileData<bool> Eldelin.Broker.Api.WorkLite.IsListenLater
+  Zalsabex.Broker.Api.ProfileData<bool> Zalsabex.Broker.Api.WorkLite.IsListenLater
   {
     get
     {
@@ -653,7 +653,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  bool Eldelin.Broker.Api.WorkLite.IsExportSupported
+  bool Zalsabex.Broker.Api.WorkLite.IsExportSupported
   {
     get
     {
@@ -661,7 +661,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.CatalogNumber> Eldelin.Broker.Api.WorkLite.CatalogNumbers
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.CatalogNumber> Zalsabex.Broker.Api.WorkLite.CatalogNumbers
   {
     get
     {
@@ -669,7 +669,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.WorkLite.Tags
+  Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.WorkLite.Tags
   {
     get
     {
@@ -677,7 +677,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  System.Nullable<int> Eldelin.Broker.Api.WorkLite.LengthSeconds
+  System.Nullable<int> Zalsabex.Broker.Api.WorkLite.LengthSeconds
   {
     get
     {
@@ -685,7 +685,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  bool Eldelin.Broker.Api.WorkLite.IsHidden
+  bool Zalsabex.Broker.Api.WorkLite.IsHidden
   {
     get
     {
@@ -693,7 +693,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  System.Nullable<double> Eldelin.Broker.Api.WorkLite.Popularity
+  System.Nullable<double> Zalsabex.Broker.Api.WorkLite.Popularity
   {
     get
     {
@@ -701,7 +701,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  long Eldelin.Broker.Api.WorkBase.WorkId
+  long Zalsabex.Broker.Api.WorkBase.WorkId
   {
     get
     {
@@ -709,7 +709,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
     }
   }
 
-  Eldelin.Broker.Api.Broker Eldelin.Broker.Api.WorkBase.Broker
+  Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.WorkBase.Broker
   {
     get
     {
@@ -721,7 +721,7 @@ public class Eldelin_Broker_Api_Work_Proxy : Eldelin.Concurrency.SharedObject<El
   /// Holds the enum cast from the raw integer in Populate case 35, so it can carry a value outside
   /// the declared MediaSource members.
   /// </summary>
-  Eldelin.Broker.Api.MediaSource Eldelin.Broker.Api.WorkBase.Source
+  Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.WorkBase.Source
   {
     get
     {

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Maps the Zenvenex service object to the remoting wire format. Serialize writes its state as tagged
@@ -32,11 +32,11 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var o = (Eldelin.Broker.Api.Zenvenex) obj;
+        var o = (Zalsabex.Broker.Api.Zenvenex) obj;
 
         // Tag numbers 1 to 9 are the wire identity of each property. Renumbering or reusing a tag
         // breaks any peer that still uses the old numbers. A new property needs a new, unused tag.
-        if (o.LoginStatus != (Eldelin.Broker.Api.ZenvenexLoginStatus) 0) {
+        if (o.LoginStatus != (Zalsabex.Broker.Api.ZenvenexLoginStatus) 0) {
             RemotingUtils.WriteFlexInt(1, stream);
             // The enum travels as its integer value, so reordering or renumbering ZenvenexLoginStatus
             // members changes what peers decode. Value 0 is never written, because the reader
@@ -75,7 +75,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
             _cx.PutObject(o.AvailableDesiredStreamFormat, stream);
         }
         // As with the login status, the enum is sent as an int and 0 is implied by omission.
-        if (o.DesiredStreamFormat != (Eldelin.Broker.Api.ZenvenexStreamFormat) 0) {
+        if (o.DesiredStreamFormat != (Zalsabex.Broker.Api.ZenvenexStreamFormat) 0) {
             RemotingUtils.WriteFlexInt(9, stream);
             RemotingUtils.WriteInteger((int) o.DesiredStreamFormat, stream);
         }
@@ -104,7 +104,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var t = (Eldelin.Broker.Api.Zenvenex) obj;
+        var t = (Zalsabex.Broker.Api.Zenvenex) obj;
 
         // Method ids 1083 to 1109 are part of the wire contract, in the same way as the property
         // tags. An id that is not listed throws MissingMethodException.
@@ -215,7 +215,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
             case 1089: {
                     // The performer argument is decoded as an object through the context before
                     // the two int arguments, matching the caller's write order.
-                    var p1 = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
                     int p2 = RemotingUtils.ReadInteger(r, ref pos);
                     int p3 = RemotingUtils.ReadInteger(r, ref pos);
 
@@ -232,7 +232,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
                 }
                 break;
             case 1090: {
-                    var p1 = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
                     int p2 = RemotingUtils.ReadInteger(r, ref pos);
                     int p3 = RemotingUtils.ReadInteger(r, ref pos);
 
@@ -249,7 +249,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
                 }
                 break;
             case 1091: {
-                    var p1 = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
 
                     t.GetArtistPerformanceYears(p1, result => {
                         if (result.IsSuccess) {
@@ -279,7 +279,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
                 }
                 break;
             case 1092: {
-                    var p1 = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
                     // The year arrives as a string here, not an int, so it matches the string list
                     // returned by call 1091.
                     string p2 = RemotingUtils.ReadString(r, ref pos);
@@ -299,7 +299,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
                 }
                 break;
             case 1093: {
-                    var p1 = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r, ref pos);
                     int p2 = RemotingUtils.ReadInteger(r, ref pos);
                     int p3 = RemotingUtils.ReadInteger(r, ref pos);
 
@@ -478,7 +478,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
                 }
                 break;
             case 1103: {
-                    var p1 = (Eldelin.Broker.Api.AlbumLite) _cx.GetObject(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.AlbumLite) _cx.GetObject(r, ref pos);
                     int p2 = RemotingUtils.ReadInteger(r, ref pos);
                     int p3 = RemotingUtils.ReadInteger(r, ref pos);
 
@@ -550,7 +550,7 @@ public class Eldelin_Broker_Api_Zenvenex_Adapter : ITypeAdapter
             case 1109: {
                     // The format is read as an int and cast to the enum. The cast does not check
                     // that the value is one of the defined ZenvenexStreamFormat members.
-                    var p1 = (Eldelin.Broker.Api.ZenvenexStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
+                    var p1 = (Zalsabex.Broker.Api.ZenvenexStreamFormat) RemotingUtils.ReadInteger(r, ref pos);
 
                     t.SetDesiredStreamFormat(p1, result => {
                         if (result.IsSuccess) {

@@ -1,10 +1,10 @@
 using System;
 using Eldelin.Concurrency;
 using Eldelin.Loader;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 
 public class Eldelin_Broker_Api_FileBrowser_Proxy :
 	SharedObject<Eldelin_Broker_Api_FileBrowser_Proxy, RemotingThread>,
@@ -12,7 +12,7 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
-	Eldelin.Broker.Api.CIFSWatcher _backing__Eldelin_Broker_Api_FileBrowser_cifswatcher;
+	Zalsabex.Broker.Api.CIFSWatcher _backing__Eldelin_Broker_Api_FileBrowser_cifswatcher;
 	internal Eldelin_Broker_Api_FileBrowser_Proxy(IRemotingContext cx, long oid) {
 		_cx = cx;
 		_oid = oid;
@@ -54,7 +54,7 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 		while ((flexId = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
 			PropertyMapping mprop = props[flexId];
 			switch (mprop.LocalId) {
-			case 1: _backing__Eldelin_Broker_Api_FileBrowser_cifswatcher = (Eldelin.Broker.Api.CIFSWatcher)_cx.GetObject (r, ref pos); break;
+			case 1: _backing__Eldelin_Broker_Api_FileBrowser_cifswatcher = (Zalsabex.Broker.Api.CIFSWatcher)_cx.GetObject (r, ref pos); break;
 			// Properties with no local mapping are skipped so that pos stays aligned for the next
 			// id.
 			default: mprop.Skip(r, ref pos); break;
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 
 	#region FileBrowser
 
-	void FileBrowser.GetDrives(GetDrivesOptions options, Base.ResultCallback<Eldelin.Broker.Api.Drives> cb_result) {
+	void FileBrowser.GetDrives(GetDrivesOptions options, Base.ResultCallback<Zalsabex.Broker.Api.Drives> cb_result) {
 		// The request is encoded and sent on the posted work item, and the result is posted back
 		// through clientcx, so cb_result runs on the caller's context, not the remoting thread.
 		Post((ClientContext clientcx) => {
@@ -81,19 +81,19 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 					if (result.IsSuccess) {
 						int pos = 0;
 						byte[] r = result.Value;
-						Eldelin.Broker.Api.Drives ret = (Eldelin.Broker.Api.Drives)_cx.GetObject (r, ref pos);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Drives> (ret)));
+						Zalsabex.Broker.Api.Drives ret = (Zalsabex.Broker.Api.Drives)_cx.GetObject (r, ref pos);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Drives> (ret)));
 					} else {
 						// A failed call passes its error on to cb_result without decoding
 						// anything; a null cb_result drops the outcome in both branches.
-						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Drives>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Drives>(result)));
 					}
 				}));
 			}
 		});
 	}
 	
-	void FileBrowser.AddShareDrive(CIFSConfig config, Base.ResultCallback<Eldelin.Broker.Api.Drive> cb_result) {
+	void FileBrowser.AddShareDrive(CIFSConfig config, Base.ResultCallback<Zalsabex.Broker.Api.Drive> cb_result) {
 		Post((ClientContext clientcx) => {
 			using (var mem = new System.IO.MemoryStream()) {
 				_cx.PutObject(config, mem, false);
@@ -101,10 +101,10 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 					if (result.IsSuccess) {
 						int pos = 0;
 						byte[] r = result.Value;
-						Eldelin.Broker.Api.Drive ret = (Eldelin.Broker.Api.Drive)_cx.GetObject (r, ref pos);
-						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Drive> (ret)));
+						Zalsabex.Broker.Api.Drive ret = (Zalsabex.Broker.Api.Drive)_cx.GetObject (r, ref pos);
+						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Drive> (ret)));
 					} else {
-						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Drive>(result)));
+						if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Drive>(result)));
 					}
 				}));
 			}
@@ -123,7 +123,7 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 		});
 	}
 	
-	Eldelin.Broker.Api.CIFSWatcher FileBrowser.CIFSWatcher {
+	Zalsabex.Broker.Api.CIFSWatcher FileBrowser.CIFSWatcher {
 		get {
 			// Read returns the value as last populated; it is null after a Reset until the next
 			// update sets it.

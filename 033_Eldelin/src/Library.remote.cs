@@ -1,8 +1,8 @@
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
 
     // interface Eldelin.Broker.Api.Library
     // method GetOneBoxFeaturedPerformers
-    void Eldelin.Broker.Api.Library.GetOneBoxFeaturedPerformers(System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedPerformers(System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result) {
         // The whole request is built and sent inside Post, so encoding and CallMethod run on the
         // shared object's thread rather than the caller's. clientcx is the caller's context,
         // captured here so the reply can be posted back to it.
@@ -31,10 +31,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                                 // The cast throws if the reply decodes to a different type. That
                                 // happens here on the remoting side, not in the caller's context,
                                 // so the callback is then never posted.
-                                var deobj = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>) _cx.GetObject(r);
+                                var deobj = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>) _cx.GetObject(r);
                                 // deobj is fully decoded before the stream is disposed, so the
                                 // posted lambda only captures the object, never the stream.
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>(deobj)));
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>(deobj)));
                             }
                         } else {
                             // Failures are also posted to clientcx, so the callback always runs on
@@ -49,7 +49,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetOneBoxRecommendedPerformers
-    void Eldelin.Broker.Api.Library.GetOneBoxRecommendedPerformers(System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetOneBoxRecommendedPerformers(System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result) {
         // This overload has no language list, and it is a separate remote method (684) from the
         // one that takes preferredLanguages (685). The two are not one call with an optional
         // argument.
@@ -64,8 +64,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -78,7 +78,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetOneBoxRecommendedPerformers
-    void Eldelin.Broker.Api.Library.GetOneBoxRecommendedPerformers(System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result, System.Collections.Generic.IList<string> preferredLanguages) {
+    void Zalsabex.Broker.Api.Library.GetOneBoxRecommendedPerformers(System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result, System.Collections.Generic.IList<string> preferredLanguages) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -95,8 +95,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -109,7 +109,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetOneBoxHeydayAlbums
-    void Eldelin.Broker.Api.Library.GetOneBoxHeydayAlbums(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Eldelin.Broker.Api.OneBox_HeydayAlbums> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetOneBoxHeydayAlbums(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_HeydayAlbums> cb_result) {
         // This request carries the performer first and the profile id second, the opposite of the
         // profile-only calls above.
         Post((clientcx) => {
@@ -124,8 +124,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.OneBox_HeydayAlbums) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_HeydayAlbums>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.OneBox_HeydayAlbums) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_HeydayAlbums>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -138,7 +138,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetOneBoxHeydayAlbumsLocalized
-    void Eldelin.Broker.Api.Library.GetOneBoxHeydayAlbumsLocalized(Eldelin.Broker.Api.PerformerLite performer, System.Sooid profileid, string textsources, Base.ResultCallback<Eldelin.Broker.Api.OneBox_HeydayAlbums> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetOneBoxHeydayAlbumsLocalized(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, string textsources, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_HeydayAlbums> cb_result) {
         // Same as the non-localized call, with textsources appended as a third argument under its
         // own method number (687 instead of 686).
         Post((clientcx) => {
@@ -157,8 +157,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.OneBox_HeydayAlbums) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.OneBox_HeydayAlbums>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.OneBox_HeydayAlbums) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.OneBox_HeydayAlbums>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -171,7 +171,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method AddToLibrary
-    void Eldelin.Broker.Api.Library.AddToLibrary(Eldelin.Broker.Api.TrackBase track) {
+    void Zalsabex.Broker.Api.Library.AddToLibrary(Zalsabex.Broker.Api.TrackBase track) {
         // AddToLibrary has no callback and passes no result handler to CallMethod. The caller gets
         // no confirmation, and failures are not reported.
         Post((clientcx) => {
@@ -190,7 +190,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method AddToLibrary
-    void Eldelin.Broker.Api.Library.AddToLibrary(Eldelin.Broker.Api.AlbumBase album) {
+    void Zalsabex.Broker.Api.Library.AddToLibrary(Zalsabex.Broker.Api.AlbumBase album) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -205,13 +205,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method AddToLibrary
-    void Eldelin.Broker.Api.Library.AddToLibrary(long mediaid) {
+    void Zalsabex.Broker.Api.Library.AddToLibrary(long mediaid) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 // A raw id is written as a fixed long through WriteLong rather than PutObject, so
                 // the receiver reads a plain 64-bit value with no type information.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(mediaid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(mediaid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 692, data);
@@ -220,7 +220,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method AddToLibrary
-    void Eldelin.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TrackBase> track) {
+    void Zalsabex.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TrackBase> track) {
         // The batch overloads send everything in one message with a single method number (693),
         // not one call per item.
         Post((clientcx) => {
@@ -229,12 +229,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 // BeginLengthPrefix reserves space for the payload length, and EndLengthPrefix
                 // fills it in once the items are written. Nothing may be written to body after
                 // EndLengthPrefix, or it falls outside the prefixed block.
-                var len = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(body);
+                var len = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(body);
                 // The count is taken by a full pass over the sequence, and the foreach below makes
                 // a second pass. The sequence must yield the same items both times, or the count
                 // will not match the items that follow. An empty sequence writes a count of 0 and
                 // no items. A null sequence throws before anything is sent.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(System.Linq.Enumerable.Count(track), body);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(System.Linq.Enumerable.Count(track), body);
                 foreach (var e in track) {
                     // Each item uses the same false-flag encoding as the single-track
                     // AddToLibrary.
@@ -242,7 +242,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 }
                 // The length is closed only after the last item is written, so it covers the count
                 // and all items.
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(body, len);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(body, len);
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 693, data);
@@ -251,19 +251,19 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method AddToLibrary
-    void Eldelin.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AlbumBase> album) {
+    void Zalsabex.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumBase> album) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                var len = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(body);
+                var len = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(body);
                 // The same two-pass rule applies: Count and foreach each enumerate the albums, so
                 // a sequence that changes between passes produces a mismatched message.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(System.Linq.Enumerable.Count(album), body);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(System.Linq.Enumerable.Count(album), body);
                 foreach (var e in album) {
                     // Albums in a batch use the same encoding as the single-album overload (691).
                     _cx.PutObject(e, body, false);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(body, len);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(body, len);
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 694, data);
@@ -272,21 +272,21 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method AddToLibrary
-    void Eldelin.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<long> mediaid) {
+    void Zalsabex.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<long> mediaid) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                var len = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(body);
+                var len = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(body);
                 // For ids, the count is followed by one fixed long per id. For example, three ids
                 // give a 4-byte-or-more count field and then 3 × 8 bytes, all inside the
                 // length-prefixed block.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(System.Linq.Enumerable.Count(mediaid), body);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(System.Linq.Enumerable.Count(mediaid), body);
                 foreach (var e in mediaid) {
                     // Each id uses WriteLong, matching the single-id overload, so ids in a batch
                     // are not object-encoded.
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteLong(e, body); // long 0
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(e, body); // long 0
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(body, len);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(body, len);
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 695, data);
@@ -295,13 +295,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method SetPreferredStreamingService
-    void Eldelin.Broker.Api.Library.SetPreferredStreamingService(string value, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Library.SetPreferredStreamingService(string value, Base.ResultCallback cb_result) {
         // The setters write a bare string through WriteString, not PutObject, so the preference
         // value travels without object framing.
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(value, body); // string 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(value, body); // string 0
                 data = body.ToArray();
             }
             // The reply payload is never decoded. Only the status is relevant to the caller.
@@ -319,12 +319,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method SetPreferEditedVersions
-    void Eldelin.Broker.Api.Library.SetPreferEditedVersions(bool value, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Library.SetPreferEditedVersions(bool value, Base.ResultCallback cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 // The flag is written with WriteBoolean as a single primitive, not as an object.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(value, body); // bool 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(value, body); // bool 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 697, data, new Base.ResultCallback<byte[]>(
@@ -339,13 +339,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method SetMqaPreference
-    void Eldelin.Broker.Api.Library.SetMqaPreference(string value, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Library.SetMqaPreference(string value, Base.ResultCallback cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 // Like the streaming-service setter, this sends one plain string, but under its
                 // own method number (698).
-                Eldelin.Broker.Remoting.RemotingUtils.WriteString(value, body); // string 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteString(value, body); // string 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 698, data, new Base.ResultCallback<byte[]>(
@@ -360,7 +360,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetLocalizedEntityText
-    void Eldelin.Broker.Api.Library.GetLocalizedEntityText(System.Nullable<System.Sooid> sooid, long selfid, string blobtype, System.Collections.Generic.IList<string> sources, Base.ResultCallback<Eldelin.Broker.Api.LocalizedDescriptionContainer> cb) {
+    void Zalsabex.Broker.Api.Library.GetLocalizedEntityText(System.Nullable<System.Sooid> sooid, long selfid, string blobtype, System.Collections.Generic.IList<string> sources, Base.ResultCallback<Zalsabex.Broker.Api.LocalizedDescriptionContainer> cb) {
         // The two GetLocalizedEntityText overloads differ only by selfid and use different method
         // numbers (699 and 700). Adding or removing selfid therefore changes which remote method
         // is called, not just the argument list.
@@ -372,7 +372,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 _cx.PutObject(sooid, body); // System.Nullable`1[System.Sooid] 0
                 // selfid sits between sooid and blobtype as a fixed long, so the receiver must
                 // read it in exactly that position.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(selfid, body); // long 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(selfid, body); // long 1
                 // blobtype is object-encoded with PutObject, unlike the setters' WriteString, even
                 // though both are strings.
                 _cx.PutObject(blobtype, body); // string 2
@@ -384,8 +384,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.LocalizedDescriptionContainer) _cx.GetObject(r);
-                                clientcx.Post(() => cb(new Base.Result<Eldelin.Broker.Api.LocalizedDescriptionContainer>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.LocalizedDescriptionContainer) _cx.GetObject(r);
+                                clientcx.Post(() => cb(new Base.Result<Zalsabex.Broker.Api.LocalizedDescriptionContainer>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb(new Base.Result(result)));
@@ -398,7 +398,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetLocalizedEntityText
-    void Eldelin.Broker.Api.Library.GetLocalizedEntityText(System.Nullable<System.Sooid> sooid, string blobtype, System.Collections.Generic.IList<string> sources, Base.ResultCallback<Eldelin.Broker.Api.LocalizedDescriptionContainer> cb) {
+    void Zalsabex.Broker.Api.Library.GetLocalizedEntityText(System.Nullable<System.Sooid> sooid, string blobtype, System.Collections.Generic.IList<string> sources, Base.ResultCallback<Zalsabex.Broker.Api.LocalizedDescriptionContainer> cb) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -413,8 +413,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.LocalizedDescriptionContainer) _cx.GetObject(r);
-                                clientcx.Post(() => cb(new Base.Result<Eldelin.Broker.Api.LocalizedDescriptionContainer>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.LocalizedDescriptionContainer) _cx.GetObject(r);
+                                clientcx.Post(() => cb(new Base.Result<Zalsabex.Broker.Api.LocalizedDescriptionContainer>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb(new Base.Result(result)));
@@ -427,7 +427,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbum
-    void Eldelin.Broker.Api.Library.GetAlbum(Eldelin.Broker.Api.AlbumBase album, Base.ResultCallback<Eldelin.Broker.Api.Album> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbum(Zalsabex.Broker.Api.AlbumBase album, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -441,8 +441,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Album) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Album>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Album) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Album>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -455,11 +455,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbum
-    void Eldelin.Broker.Api.Library.GetAlbum(long albumid, Base.ResultCallback<Eldelin.Broker.Api.Album> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbum(long albumid, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 702, data, new Base.ResultCallback<byte[]>(
@@ -467,8 +467,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Album) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Album>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Album) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Album>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -481,14 +481,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbum
-    void Eldelin.Broker.Api.Library.GetAlbum(Eldelin.Broker.Api.AlbumBase album, Eldelin.Broker.Api.GetAlbumMode mode, Base.ResultCallback<Eldelin.Broker.Api.Album> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbum(Zalsabex.Broker.Api.AlbumBase album, Zalsabex.Broker.Api.GetAlbumMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 _cx.PutObject(album, body); // Eldelin.Broker.Api.AlbumBase 0
                 // The mode travels as its integer value. Renumbering GetAlbumMode members changes
                 // what the receiver sees even if the names stay the same.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetAlbumMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetAlbumMode 1
                 data = body.ToArray();
             }
             // The mode-taking overloads are their own methods (703 and 704), not the plain
@@ -498,8 +498,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Album) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Album>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Album) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Album>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -512,14 +512,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbum
-    void Eldelin.Broker.Api.Library.GetAlbum(long albumid, Eldelin.Broker.Api.GetAlbumMode mode, Base.ResultCallback<Eldelin.Broker.Api.Album> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbum(long albumid, Zalsabex.Broker.Api.GetAlbumMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
                 // The id is written before the mode. Swapping them would make the receiver read 8
                 // bytes of id from the wrong offset.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetAlbumMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetAlbumMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 704, data, new Base.ResultCallback<byte[]>(
@@ -527,8 +527,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Album) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Album>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Album) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Album>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -541,7 +541,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformer
-    void Eldelin.Broker.Api.Library.GetPerformer(Eldelin.Broker.Api.PerformerBase performer, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformer(Zalsabex.Broker.Api.PerformerBase performer, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -555,8 +555,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Performer) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Performer>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Performer) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Performer>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -569,11 +569,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformer
-    void Eldelin.Broker.Api.Library.GetPerformer(long performerid, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformer(long performerid, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 706, data, new Base.ResultCallback<byte[]>(
@@ -581,8 +581,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Performer) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Performer>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Performer) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Performer>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -595,14 +595,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformer
-    void Eldelin.Broker.Api.Library.GetPerformer(Eldelin.Broker.Api.PerformerBase performer, Eldelin.Broker.Api.GetPerformerMode mode, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformer(Zalsabex.Broker.Api.PerformerBase performer, Zalsabex.Broker.Api.GetPerformerMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 _cx.PutObject(performer, body); // Eldelin.Broker.Api.PerformerBase 0
                 // The enum is cast to int as it is written, so the wire carries only the numeric
                 // value of GetPerformerMode.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetPerformerMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetPerformerMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 707, data, new Base.ResultCallback<byte[]>(
@@ -610,8 +610,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Performer) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Performer>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Performer) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Performer>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -624,13 +624,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformer
-    void Eldelin.Broker.Api.Library.GetPerformer(long performerid, Eldelin.Broker.Api.GetPerformerMode mode, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformer(long performerid, Zalsabex.Broker.Api.GetPerformerMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
                 // The id comes first and the mode second, as in the album and work overloads.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetPerformerMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetPerformerMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 708, data, new Base.ResultCallback<byte[]>(
@@ -638,8 +638,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Performer) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Performer>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Performer) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Performer>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -652,7 +652,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetWork
-    void Eldelin.Broker.Api.Library.GetWork(Eldelin.Broker.Api.WorkBase work, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetWork(Zalsabex.Broker.Api.WorkBase work, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -665,8 +665,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Work) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Work>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Work) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Work>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -679,11 +679,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetWork
-    void Eldelin.Broker.Api.Library.GetWork(long workid, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetWork(long workid, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(workid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(workid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 710, data, new Base.ResultCallback<byte[]>(
@@ -691,8 +691,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Work) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Work>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Work) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Work>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -705,14 +705,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetWork
-    void Eldelin.Broker.Api.Library.GetWork(Eldelin.Broker.Api.WorkBase work, Eldelin.Broker.Api.GetWorkMode mode, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetWork(Zalsabex.Broker.Api.WorkBase work, Zalsabex.Broker.Api.GetWorkMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 _cx.PutObject(work, body); // Eldelin.Broker.Api.WorkBase 0
                 // GetWorkMode is sent as its integer value, with the same renumbering caveat as
                 // the other modes.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetWorkMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetWorkMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 711, data, new Base.ResultCallback<byte[]>(
@@ -720,8 +720,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Work) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Work>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Work) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Work>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -734,12 +734,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetWork
-    void Eldelin.Broker.Api.Library.GetWork(long workid, Eldelin.Broker.Api.GetWorkMode mode, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetWork(long workid, Zalsabex.Broker.Api.GetWorkMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(workid, body); // long 0
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetWorkMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(workid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetWorkMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 712, data, new Base.ResultCallback<byte[]>(
@@ -747,8 +747,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Work) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Work>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Work) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Work>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -761,7 +761,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetToplevelGenres
-    void Eldelin.Broker.Api.Library.GetToplevelGenres(Eldelin.Broker.Api.GetGenreParameters p, Base.ResultCallback<Eldelin.Broker.Api.ToplevelGenres> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetToplevelGenres(Zalsabex.Broker.Api.GetGenreParameters p, Base.ResultCallback<Zalsabex.Broker.Api.ToplevelGenres> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -771,12 +771,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 if (p != null) {
                     // The flag must come before the object. The receiver decides from it whether
                     // to read p at all.
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(1, body);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(1, body);
                     _cx.PutObject(p, body); // Eldelin.Broker.Api.GetGenreParameters 0
                 } else {
                     // With 0 written, no parameters object follows, so the next bytes on the wire,
                     // if any, belong to the next argument.
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(0, body);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(0, body);
                 }
                 data = body.ToArray();
             }
@@ -785,8 +785,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.ToplevelGenres) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.ToplevelGenres>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.ToplevelGenres) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.ToplevelGenres>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -799,17 +799,17 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetGenre
-    void Eldelin.Broker.Api.Library.GetGenre(Eldelin.Broker.Api.GetGenreParameters p, string genre, Base.ResultCallback<Eldelin.Broker.Api.Genre> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetGenre(Zalsabex.Broker.Api.GetGenreParameters p, string genre, Base.ResultCallback<Zalsabex.Broker.Api.Genre> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 // The same presence flag as GetToplevelGenres. genre is written after it in both
                 // branches, so its position depends on whether p was present.
                 if (p != null) {
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(1, body);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(1, body);
                     _cx.PutObject(p, body); // Eldelin.Broker.Api.GetGenreParameters 0
                 } else {
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(0, body);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(0, body);
                 }
                 // genre is written even when p is null, directly after the 0 flag.
                 _cx.PutObject(genre, body); // string 1
@@ -820,8 +820,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.Genre) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Genre>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.Genre) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Genre>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -834,11 +834,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbumLite
-    void Eldelin.Broker.Api.Library.GetAlbumLite(long albumid, Base.ResultCallback<Eldelin.Broker.Api.AlbumLite> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbumLite(long albumid, Base.ResultCallback<Zalsabex.Broker.Api.AlbumLite> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 715, data, new Base.ResultCallback<byte[]>(
@@ -846,8 +846,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.AlbumLite) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AlbumLite>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.AlbumLite) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AlbumLite>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -860,7 +860,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbumLite
-    void Eldelin.Broker.Api.Library.GetAlbumLite(Eldelin.Broker.Api.AlbumBase albumid, Base.ResultCallback<Eldelin.Broker.Api.AlbumLite> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbumLite(Zalsabex.Broker.Api.AlbumBase albumid, Base.ResultCallback<Zalsabex.Broker.Api.AlbumLite> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -874,8 +874,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.AlbumLite) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AlbumLite>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.AlbumLite) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AlbumLite>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -888,7 +888,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbumLites
-    void Eldelin.Broker.Api.Library.GetAlbumLites(System.Collections.Generic.IEnumerable<long> albumids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbumLites(System.Collections.Generic.IEnumerable<long> albumids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -905,8 +905,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                                 // The reply is cast to IList of AlbumLite. If the remote side
                                 // returns another collection type, the cast fails and the callback
                                 // is not invoked.
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -919,7 +919,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetAlbumLites
-    void Eldelin.Broker.Api.Library.GetAlbumLites(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AlbumBase> albumids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetAlbumLites(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumBase> albumids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -933,8 +933,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -947,7 +947,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetGenreLites
-    void Eldelin.Broker.Api.Library.GetGenreLites(System.Collections.Generic.IEnumerable<string> genres, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.GenreLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetGenreLites(System.Collections.Generic.IEnumerable<string> genres, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.GenreLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -960,8 +960,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.GenreLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.GenreLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.GenreLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.GenreLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -974,11 +974,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetTrackLite
-    void Eldelin.Broker.Api.Library.GetTrackLite(long trackid, Base.ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetTrackLite(long trackid, Base.ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(trackid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(trackid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 720, data, new Base.ResultCallback<byte[]>(
@@ -986,8 +986,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.TrackLite) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TrackLite>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.TrackLite) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TrackLite>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1000,7 +1000,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetTrackLite
-    void Eldelin.Broker.Api.Library.GetTrackLite(Eldelin.Broker.Api.TrackBase trackid, Base.ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetTrackLite(Zalsabex.Broker.Api.TrackBase trackid, Base.ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -1014,8 +1014,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.TrackLite) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TrackLite>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.TrackLite) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TrackLite>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1028,7 +1028,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetTrackLites
-    void Eldelin.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<long> trackids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<long> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -1042,8 +1042,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1056,7 +1056,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetTrackLites
-    void Eldelin.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TrackBase> trackids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TrackBase> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -1068,8 +1068,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1082,7 +1082,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetTrackLites
-    void Eldelin.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<System.Sooid> trackids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<System.Sooid> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -1095,8 +1095,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1109,11 +1109,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformerLite
-    void Eldelin.Broker.Api.Library.GetPerformerLite(long performerid, Base.ResultCallback<Eldelin.Broker.Api.PerformerLite> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformerLite(long performerid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 725, data, new Base.ResultCallback<byte[]>(
@@ -1121,8 +1121,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerLite>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerLite>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1135,7 +1135,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformerLite
-    void Eldelin.Broker.Api.Library.GetPerformerLite(Eldelin.Broker.Api.PerformerBase performerid, Base.ResultCallback<Eldelin.Broker.Api.PerformerLite> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformerLite(Zalsabex.Broker.Api.PerformerBase performerid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -1149,8 +1149,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (Eldelin.Broker.Api.PerformerLite) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PerformerLite>(deobj)));
+                                var deobj = (Zalsabex.Broker.Api.PerformerLite) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerLite>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));
@@ -1163,7 +1163,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
 
     // interface Eldelin.Broker.Api.Library
     // method GetPerformerLites
-    void Eldelin.Broker.Api.Library.GetPerformerLites(System.Collections.Generic.IEnumerable<long> performerids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>> cb_result) {
+    void Zalsabex.Broker.Api.Library.GetPerformerLites(System.Collections.Generic.IEnumerable<long> performerids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
@@ -1177,8 +1177,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     if (cb_result != null) {
                         if (result.Status == Base.ResultStatus.Success) {
                             using (var r = new System.IO.MemoryStream(result.Value)) {
-                                var deobj = (System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>) _cx.GetObject(r);
-                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>>(deobj)));
+                                var deobj = (System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>) _cx.GetObject(r);
+                                clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>>(deobj)));
                             }
                         } else {
                             clientcx.Post(() => cb_result(new Base.Result(result)));

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_Profile_Adapter : ITypeAdapter
 
         public void Serialize(object obj, System.IO.Stream stream)
         {
-		var target = (Eldelin.Broker.Api.Profile)obj;
+		var target = (Zalsabex.Broker.Api.Profile)obj;
                 // Each present field is written as its tag number followed by its value; fields at
                 // their default are skipped, so a reader has to treat any absent tag as the
                 // default.
@@ -90,12 +90,12 @@ public class Eldelin_Broker_Api_Profile_Adapter : ITypeAdapter
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
         {
-                var target = (Eldelin.Broker.Api.Profile)obj;
+                var target = (Zalsabex.Broker.Api.Profile)obj;
                 switch (methodid)
                 {
                         case 62: // Eldelin.Broker.Api.Profile.Edit
                         {
-                                Eldelin.Broker.Api.ProfileEdit _0 = (Eldelin.Broker.Api.ProfileEdit)_cx.GetObject(r, ref pos);
+                                Zalsabex.Broker.Api.ProfileEdit _0 = (Zalsabex.Broker.Api.ProfileEdit)_cx.GetObject(r, ref pos);
                                 // A successful Edit returns no value, so the reply is the shared
                                 // empty byte array; a failure passes the original result through
                                 // so its error reaches the caller.
@@ -143,7 +143,7 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
 
         public void Serialize(object obj, System.IO.Stream stream)
         {
-		var target = (Eldelin.Broker.Api.Account)obj;
+		var target = (Zalsabex.Broker.Api.Account)obj;
                 if (target.UserId != null)
                 {
                         RemotingUtils.WriteFlexInt(1, stream);
@@ -210,13 +210,13 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
         /// </summary>
         public void Bind(object obj)
         {
-                var ev_sender = (Eldelin.Broker.Api.Account)obj;
+                var ev_sender = (Zalsabex.Broker.Api.Account)obj;
                 ev_sender.ProfileDeleted += ev_ProfileDeleted;
         }
 
         public void Unbind(object obj)
         {
-                var ev_sender = (Eldelin.Broker.Api.Account)obj;
+                var ev_sender = (Zalsabex.Broker.Api.Account)obj;
                 ev_sender.ProfileDeleted -= ev_ProfileDeleted;
         }
 
@@ -224,7 +224,7 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
         /// Packs the deleted profile as the event payload and sends it as event 31 with the account
         /// as the sender.
         /// </summary>
-        public void ev_ProfileDeleted(Eldelin.Broker.Api.Account arg1, Eldelin.Broker.Api.Profile arg2)
+        public void ev_ProfileDeleted(Zalsabex.Broker.Api.Account arg1, Zalsabex.Broker.Api.Profile arg2)
         {
 		using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
 		{
@@ -236,12 +236,12 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
 
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
         {
-                var target = (Eldelin.Broker.Api.Account)obj;
+                var target = (Zalsabex.Broker.Api.Account)obj;
                 switch (methodid)
                 {
                         case 60: // Eldelin.Broker.Api.Account.CreateProfile
                         {
-                                Eldelin.Broker.Api.ProfileCreate _0 = (Eldelin.Broker.Api.ProfileCreate)_cx.GetObject(r, ref pos);
+                                Zalsabex.Broker.Api.ProfileCreate _0 = (Zalsabex.Broker.Api.ProfileCreate)_cx.GetObject(r, ref pos);
                                 // The new profile is written into its own stream and returned as
                                 // the reply bytes, unlike Edit, which replies with no bytes.
                                 target.CreateProfile(_0, result => { if (result.IsSuccess) { using (System.IO.MemoryStream stream = new System.IO.MemoryStream()) { _cx.PutObject(result.Value, stream, false); cb_result(new Result<byte[]>(stream.ToArray())); }} else { cb_result(new Result<byte[]>(result)); }});
@@ -249,7 +249,7 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
                         }
                         case 61: // Eldelin.Broker.Api.Account.Edit
                         {
-                                Eldelin.Broker.Api.AccountEdit _0 = (Eldelin.Broker.Api.AccountEdit)_cx.GetObject(r, ref pos);
+                                Zalsabex.Broker.Api.AccountEdit _0 = (Zalsabex.Broker.Api.AccountEdit)_cx.GetObject(r, ref pos);
                                 target.Edit(_0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
                                 break;
                         }

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Wire adapter for an optional performer-type edit. Properties map to field ids 1 to 5, and
@@ -18,11 +18,11 @@ public class Eldelin_Broker_Api_EditOptionalVal__Eldelin_Broker_Api_PerformerTyp
    }
    public object Create(long oid)
    {
-      return new Eldelin.Broker.Api.EditOptionalVal<Eldelin.Broker.Api.PerformerType>();
+      return new Zalsabex.Broker.Api.EditOptionalVal<Zalsabex.Broker.Api.PerformerType>();
    }
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
    {
-      Eldelin.Broker.Api.EditOptionalVal<Eldelin.Broker.Api.PerformerType> h = (Eldelin.Broker.Api.EditOptionalVal<Eldelin.Broker.Api.PerformerType>)obj;
+      Zalsabex.Broker.Api.EditOptionalVal<Zalsabex.Broker.Api.PerformerType> h = (Zalsabex.Broker.Api.EditOptionalVal<Zalsabex.Broker.Api.PerformerType>)obj;
       int i;
       // Field ids come as flex ints until a zero terminator, which is why Serialize always ends
       // with a zero. Ids index the mapping table, and an unknown LocalId is skipped, so fields
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_EditOptionalVal__Eldelin_Broker_Api_PerformerTyp
    }
    public void Serialize(object obj, System.IO.Stream stream)
    {
-      Eldelin.Broker.Api.EditOptionalVal<Eldelin.Broker.Api.PerformerType> h = (Eldelin.Broker.Api.EditOptionalVal<Eldelin.Broker.Api.PerformerType>)obj;
+      Zalsabex.Broker.Api.EditOptionalVal<Zalsabex.Broker.Api.PerformerType> h = (Zalsabex.Broker.Api.EditOptionalVal<Zalsabex.Broker.Api.PerformerType>)obj;
       // A field is written only when it is set: null optionals and false flags are left out, and
       // the reader then keeps whatever the object had. An empty but non-null list is still sent,
       // with count zero.
@@ -217,11 +217,11 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_PerformerRelationsh
    }
    public object Create(long oid)
    {
-      return new Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.PerformerRelationshipEdit>();
+      return new Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.PerformerRelationshipEdit>();
    }
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
    {
-      Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.PerformerRelationshipEdit> h = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.PerformerRelationshipEdit>)obj;
+      Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.PerformerRelationshipEdit> h = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.PerformerRelationshipEdit>)obj;
       int i;
       while((i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
       {
@@ -247,22 +247,22 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_PerformerRelationsh
             int xs = RemotingUtils.ReadInteger(r, ref pos);
             // A new list replaces any earlier one, so the items sent are the whole list and are
             // not merged with existing values.
-            h.AddValues = new List<Eldelin.Broker.Api.PerformerRelationshipEdit>(InitialCapacity(xs, r, pos));
+            h.AddValues = new List<Zalsabex.Broker.Api.PerformerRelationshipEdit>(InitialCapacity(xs, r, pos));
             for(int xi = 0; xi < xs; xi++)
             {
                // Each element is read through the context, which advances pos by however many
                // bytes the object takes.
-               Eldelin.Broker.Api.PerformerRelationshipEdit v = (Eldelin.Broker.Api.PerformerRelationshipEdit)_cx.GetObject(r, ref pos);
+               Zalsabex.Broker.Api.PerformerRelationshipEdit v = (Zalsabex.Broker.Api.PerformerRelationshipEdit)_cx.GetObject(r, ref pos);
                h.AddValues.Add(v);
             }
             break;
          case 6:
             RemotingUtils.ReadInteger(r, ref pos);
             int xs2 = RemotingUtils.ReadInteger(r, ref pos);
-            h.RemoveValues = new List<Eldelin.Broker.Api.PerformerRelationshipEdit>(InitialCapacity(xs2, r, pos));
+            h.RemoveValues = new List<Zalsabex.Broker.Api.PerformerRelationshipEdit>(InitialCapacity(xs2, r, pos));
             for(int xi = 0; xi < xs2; xi++)
             {
-               Eldelin.Broker.Api.PerformerRelationshipEdit v = (Eldelin.Broker.Api.PerformerRelationshipEdit)_cx.GetObject(r, ref pos);
+               Zalsabex.Broker.Api.PerformerRelationshipEdit v = (Zalsabex.Broker.Api.PerformerRelationshipEdit)_cx.GetObject(r, ref pos);
                h.RemoveValues.Add(v);
             }
             break;
@@ -284,7 +284,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_PerformerRelationsh
    }
    public void Serialize(object obj, System.IO.Stream stream)
    {
-      Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.PerformerRelationshipEdit> h = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.PerformerRelationshipEdit>)obj;
+      Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.PerformerRelationshipEdit> h = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.PerformerRelationshipEdit>)obj;
       if (h.ClearBaseValue != null)
       {
         RemotingUtils.WriteFlexInt(1, stream);
@@ -312,7 +312,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_PerformerRelationsh
          // list; Populate reads and drops it before the count.
          int ofs = RemotingUtils.BeginLengthPrefix(stream);
          RemotingUtils.WriteInteger(h.AddValues.Count, stream);
-         foreach(Eldelin.Broker.Api.PerformerRelationshipEdit apkg in h.AddValues)
+         foreach(Zalsabex.Broker.Api.PerformerRelationshipEdit apkg in h.AddValues)
          {
             // Elements go through the context with the last argument false; Populate reads them
             // back in the same order with GetObject.
@@ -325,7 +325,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_PerformerRelationsh
          RemotingUtils.WriteFlexInt(6, stream);
          int ofs = RemotingUtils.BeginLengthPrefix(stream);
          RemotingUtils.WriteInteger(h.RemoveValues.Count, stream);
-         foreach(Eldelin.Broker.Api.PerformerRelationshipEdit apkg in h.RemoveValues)
+         foreach(Zalsabex.Broker.Api.PerformerRelationshipEdit apkg in h.RemoveValues)
          {
             _cx.PutObject(apkg, stream, false);
          }
@@ -359,11 +359,11 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_RelatedUrl___Adapte
    }
    public object Create(long oid)
    {
-      return new Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.RelatedUrl>();
+      return new Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.RelatedUrl>();
    }
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
    {
-      Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.RelatedUrl> h = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.RelatedUrl>)obj;
+      Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.RelatedUrl> h = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.RelatedUrl>)obj;
       int i;
       while((i = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
       {
@@ -385,20 +385,20 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_RelatedUrl___Adapte
          case 5:
             RemotingUtils.ReadInteger(r, ref pos);
             int xs = RemotingUtils.ReadInteger(r, ref pos);
-            h.AddValues = new List<Eldelin.Broker.Api.RelatedUrl>(InitialCapacity(xs, r, pos));
+            h.AddValues = new List<Zalsabex.Broker.Api.RelatedUrl>(InitialCapacity(xs, r, pos));
             for(int xi = 0; xi < xs; xi++)
             {
-               Eldelin.Broker.Api.RelatedUrl v = (Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+               Zalsabex.Broker.Api.RelatedUrl v = (Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                h.AddValues.Add(v);
             }
             break;
          case 6:
             RemotingUtils.ReadInteger(r, ref pos);
             int xs2 = RemotingUtils.ReadInteger(r, ref pos);
-            h.RemoveValues = new List<Eldelin.Broker.Api.RelatedUrl>(InitialCapacity(xs2, r, pos));
+            h.RemoveValues = new List<Zalsabex.Broker.Api.RelatedUrl>(InitialCapacity(xs2, r, pos));
             for(int xi = 0; xi < xs2; xi++)
             {
-               Eldelin.Broker.Api.RelatedUrl v = (Eldelin.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
+               Zalsabex.Broker.Api.RelatedUrl v = (Zalsabex.Broker.Api.RelatedUrl)_cx.GetObject(r, ref pos);
                h.RemoveValues.Add(v);
             }
             break;
@@ -419,7 +419,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_RelatedUrl___Adapte
    }
    public void Serialize(object obj, System.IO.Stream stream)
    {
-      Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.RelatedUrl> h = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.RelatedUrl>)obj;
+      Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.RelatedUrl> h = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.RelatedUrl>)obj;
       if (h.ClearBaseValue != null)
       {
         RemotingUtils.WriteFlexInt(1, stream);
@@ -445,7 +445,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_RelatedUrl___Adapte
          RemotingUtils.WriteFlexInt(5, stream);
          int ofs = RemotingUtils.BeginLengthPrefix(stream);
          RemotingUtils.WriteInteger(h.AddValues.Count, stream);
-         foreach(Eldelin.Broker.Api.RelatedUrl apkg in h.AddValues)
+         foreach(Zalsabex.Broker.Api.RelatedUrl apkg in h.AddValues)
          {
             _cx.PutObject(apkg, stream, false);
          }
@@ -456,7 +456,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_RelatedUrl___Adapte
          RemotingUtils.WriteFlexInt(6, stream);
          int ofs = RemotingUtils.BeginLengthPrefix(stream);
          RemotingUtils.WriteInteger(h.RemoveValues.Count, stream);
-         foreach(Eldelin.Broker.Api.RelatedUrl apkg in h.RemoveValues)
+         foreach(Zalsabex.Broker.Api.RelatedUrl apkg in h.RemoveValues)
          {
             _cx.PutObject(apkg, stream, false);
          }

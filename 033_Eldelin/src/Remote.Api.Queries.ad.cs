@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter that reads and writes FolderItemQueryCriteria field by field over the remoting link; it

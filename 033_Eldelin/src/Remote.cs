@@ -1,9 +1,9 @@
 using System;
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System.IO;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for Broker: the server side writes the real object's set fields and runs remote calls

@@ -4,15 +4,15 @@ using System.IO;
 using Base;
 using Messaging;
 
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Audio;
 using Eldelin.Broker.Diagnostics;
 using Eldelin.Broker.Disk;
 using Eldelin.Broker.Enums;
 using Eldelin.Msg.Metadata;
 using Eldelin.Broker.Object;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Security;
 using Eldelin.Broker.XBoot;
 using Eldelin.Broker.Disk.Partition;
@@ -162,7 +162,7 @@ public class Eldelin_Broker_Api_AlbumBrowserFilterInfo_Adapter : ITypeAdapter {
 
         switch( methodid ) {
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+                throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
             }
         }
     }
@@ -226,7 +226,7 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Adapter : ITypeAdapter {
 
         switch( methodid ) {
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+                throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
             }
         }
     }
@@ -307,7 +307,7 @@ public class Eldelin_Broker_Api_WorkBrowserFilterInfo_Adapter : ITypeAdapter {
 
         switch( methodid ) {
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+                throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
             }
         }
     }
@@ -453,7 +453,7 @@ public class Eldelin_Broker_Api_ImageShare_Adapter : ITypeAdapter {
             // Any id not listed throws instead of replying, so a client with a newer method table
             // gets an error rather than a silent no-op.
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+                throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
             }
         }
     }
@@ -605,7 +605,7 @@ public class Eldelin_Broker_Api_Sharing_Adapter : ITypeAdapter {
                 break;
             }
             default: {
-                throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+                throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
             }
         }
     }

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,Eldelin.Broker.RemotingThread>,Eldelin.Broker.Remoting.IReferenceTypeProxy,Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,Zalsabex.Broker.RemotingThread>,Zalsabex.Broker.Remoting.IReferenceTypeProxy,Zalsabex.Broker.Api.Library
 {
 private sealed partial class TracksDumpCall {
 /// <summary>
@@ -16,14 +16,14 @@ internal void Body__(Eldelin.Concurrency.ClientContext clientcx){ TracksDumpRepl
 using ( System.IO.MemoryStream memory_stream = new System.IO.MemoryStream() ){
 // The length prefix must be opened before any payload byte and closed after the last one, so the
 // total covers the count and every object.
-int length_prefix = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
+int length_prefix = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
 // The count goes ahead of the objects so the receiver knows how many to read; an empty list still
 // sends a count of zero.
-Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count,memory_stream);
-foreach( Eldelin.Broker.Api.TrackBase arg in tracks ){
+Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(tracks.Count,memory_stream);
+foreach( Zalsabex.Broker.Api.TrackBase arg in tracks ){
 xwv._cx.PutObject(arg,memory_stream,false);
 }
-Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream,length_prefix);
+Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream,length_prefix);
 // ToArray is taken inside the using block, while the stream is still open; 765 selects the tracks
 // export on the remote object.
 xwv._cx.CallMethod(xwv._oid,765,memory_stream.ToArray(),h.Body__);
@@ -42,41 +42,41 @@ if( result.IsSuccess ){
 var raw_buffer = result.Value;
 int raw_buffer_offset = 0;
 // Decoding starts at offset 0 because the reply holds a single result object.
-var ret = (Eldelin.Broker.Api.DumpToExcelResult)call.xwv._cx.GetObject(raw_buffer, ref raw_buffer_offset);
-if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Eldelin.Broker.Api.DumpToExcelResult>( ret)));
+var ret = (Zalsabex.Broker.Api.DumpToExcelResult)call.xwv._cx.GetObject(raw_buffer, ref raw_buffer_offset);
+if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Zalsabex.Broker.Api.DumpToExcelResult>( ret)));
 }
 else {
 // The failure is wrapped as a result of the export type, so the callback receives the same type
 // whether the call succeeded or failed.
-if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Eldelin.Broker.Api.DumpToExcelResult>( result)));
+if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Zalsabex.Broker.Api.DumpToExcelResult>( result)));
 }
 }
 }
 private sealed class TracksDumpErrorPost {
 public Base.Result<byte[]> result;
 public TracksDumpReply reply;
-internal void Body__() => reply.call.cb_result(new Base.Result<Eldelin.Broker.Api.DumpToExcelResult>(result));
+internal void Body__() => reply.call.cb_result(new Base.Result<Zalsabex.Broker.Api.DumpToExcelResult>(result));
 }
 private sealed class TracksDumpResultPost {
-public Eldelin.Broker.Api.DumpToExcelResult ret;
+public Zalsabex.Broker.Api.DumpToExcelResult ret;
 public TracksDumpErrorPost errorPost;
-internal void Body__() => errorPost.reply.call.cb_result(new Base.Result<Eldelin.Broker.Api.DumpToExcelResult>(ret));
+internal void Body__() => errorPost.reply.call.cb_result(new Base.Result<Zalsabex.Broker.Api.DumpToExcelResult>(ret));
 }
 private sealed class AlbumsDumpCall {
-public System.Collections.Generic.IList<Eldelin.Broker.Api.AlbumBase> albums;
+public System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumBase> albums;
 public Eldelin_Broker_Api_Library_Proxy proxy;
-public Base.ResultCallback<Eldelin.Broker.Api.DumpToExcelResult> cb_result;
+public Base.ResultCallback<Zalsabex.Broker.Api.DumpToExcelResult> cb_result;
 /// <summary>
 /// Same layout as the tracks call: count, then each album object inside one length prefix.
 /// </summary>
 internal void Body__(Eldelin.Concurrency.ClientContext clientcx){ AlbumsDumpReply h = new AlbumsDumpReply(); h.call = this; h.clientcx = clientcx;
 using ( System.IO.MemoryStream memory_stream = new System.IO.MemoryStream() ){
-int length_prefix = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
-Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count,memory_stream);
-foreach( Eldelin.Broker.Api.AlbumBase arg in albums ){
+int length_prefix = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
+Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(albums.Count,memory_stream);
+foreach( Zalsabex.Broker.Api.AlbumBase arg in albums ){
 proxy._cx.PutObject(arg,memory_stream,false);
 }
-Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream,length_prefix);
+Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream,length_prefix);
 // 766 selects the albums export.
 proxy._cx.CallMethod(proxy._oid,766,memory_stream.ToArray(),h.Body__);
 }
@@ -90,39 +90,39 @@ if( result.IsSuccess ){
 var raw_buffer = result.Value;
 int raw_buffer_offset = 0;
 // The decode goes through the same connection that sent the request.
-var ret = (Eldelin.Broker.Api.DumpToExcelResult)call.proxy._cx.GetObject(raw_buffer, ref raw_buffer_offset);
-if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Eldelin.Broker.Api.DumpToExcelResult>( ret)));
+var ret = (Zalsabex.Broker.Api.DumpToExcelResult)call.proxy._cx.GetObject(raw_buffer, ref raw_buffer_offset);
+if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Zalsabex.Broker.Api.DumpToExcelResult>( ret)));
 }
 else {
-if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Eldelin.Broker.Api.DumpToExcelResult>( result)));
+if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Zalsabex.Broker.Api.DumpToExcelResult>( result)));
 }
 }
 }
 private sealed class AlbumsDumpErrorPost {
 public Base.Result<byte[]> result;
 public AlbumsDumpReply reply;
-internal void Body__() => reply.call.cb_result(new Base.Result<Eldelin.Broker.Api.DumpToExcelResult>(result));
+internal void Body__() => reply.call.cb_result(new Base.Result<Zalsabex.Broker.Api.DumpToExcelResult>(result));
 }
 private sealed class AlbumsDumpResultPost {
-public Eldelin.Broker.Api.DumpToExcelResult ret;
+public Zalsabex.Broker.Api.DumpToExcelResult ret;
 public AlbumsDumpErrorPost errorPost;
-internal void Body__() => errorPost.reply.call.cb_result(new Base.Result<Eldelin.Broker.Api.DumpToExcelResult>(ret));
+internal void Body__() => errorPost.reply.call.cb_result(new Base.Result<Zalsabex.Broker.Api.DumpToExcelResult>(ret));
 }
 private sealed class PerformersDumpCall {
-public System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerBase> performers;
+public System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerBase> performers;
 public Eldelin_Broker_Api_Library_Proxy proxy;
-public Base.ResultCallback<Eldelin.Broker.Api.DumpToExcelResult> cb_result;
+public Base.ResultCallback<Zalsabex.Broker.Api.DumpToExcelResult> cb_result;
 /// <summary>
 /// Same layout again, for performers: count, then each object inside one length prefix.
 /// </summary>
 internal void Body__(Eldelin.Concurrency.ClientContext clientcx){ PerformersDumpReply h = new PerformersDumpReply(); h.call = this; h.clientcx = clientcx;
 using ( System.IO.MemoryStream memory_stream = new System.IO.MemoryStream() ){
-int length_prefix = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
-Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(performers.Count,memory_stream);
-foreach( Eldelin.Broker.Api.PerformerBase arg in performers ){
+int length_prefix = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
+Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(performers.Count,memory_stream);
+foreach( Zalsabex.Broker.Api.PerformerBase arg in performers ){
 proxy._cx.PutObject(arg,memory_stream,false);
 }
-Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream,length_prefix);
+Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream,length_prefix);
 // 767 selects the performers export.
 proxy._cx.CallMethod(proxy._oid,767,memory_stream.ToArray(),h.Body__);
 }
@@ -136,22 +136,22 @@ if( result.IsSuccess ){
 var raw_buffer = result.Value;
 int raw_buffer_offset = 0;
 // The cast assumes the remote side returned an export result for this method.
-var ret = (Eldelin.Broker.Api.DumpToExcelResult)call.proxy._cx.GetObject(raw_buffer, ref raw_buffer_offset);
-if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Eldelin.Broker.Api.DumpToExcelResult>( ret)));
+var ret = (Zalsabex.Broker.Api.DumpToExcelResult)call.proxy._cx.GetObject(raw_buffer, ref raw_buffer_offset);
+if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Zalsabex.Broker.Api.DumpToExcelResult>( ret)));
 }
 else {
-if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Eldelin.Broker.Api.DumpToExcelResult>( result)));
+if( call.cb_result != null ) clientcx.Post( () => call.cb_result( new Result<Zalsabex.Broker.Api.DumpToExcelResult>( result)));
 }
 }
 }
 private sealed class PerformersDumpErrorPost {
 public Base.Result<byte[]> result;
 public PerformersDumpReply reply;
-internal void Body__() => reply.call.cb_result(new Base.Result<Eldelin.Broker.Api.DumpToExcelResult>(result));
+internal void Body__() => reply.call.cb_result(new Base.Result<Zalsabex.Broker.Api.DumpToExcelResult>(result));
 }
 private sealed class PerformersDumpResultPost {
-public Eldelin.Broker.Api.DumpToExcelResult ret;
+public Zalsabex.Broker.Api.DumpToExcelResult ret;
 public PerformersDumpErrorPost errorPost;
-internal void Body__() => errorPost.reply.call.cb_result(new Base.Result<Eldelin.Broker.Api.DumpToExcelResult>(ret));
+internal void Body__() => errorPost.reply.call.cb_result(new Base.Result<Zalsabex.Broker.Api.DumpToExcelResult>(ret));
 }
 }

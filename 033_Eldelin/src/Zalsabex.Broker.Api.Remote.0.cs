@@ -1,26 +1,26 @@
 using System;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 /// <summary>
 /// Read-only client proxy for a remote track. It holds values received through Populate and
 /// implements the track, folder-item and favorite interfaces explicitly.
 /// </summary>
-public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_TrackLite_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.TrackLite, Eldelin.Broker.Api.TrackBase, Eldelin.Broker.Api.FavoriteLite, Eldelin.Broker.Api.FolderItem, Eldelin.Broker.Api.ListenLaterLite
+public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_TrackLite_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.TrackLite, Zalsabex.Broker.Api.TrackBase, Zalsabex.Broker.Api.FavoriteLite, Zalsabex.Broker.Api.FolderItem, Zalsabex.Broker.Api.ListenLaterLite
 {
     private System.Nullable<long> _backing__Eldelin_Broker_Api_TrackLite_roontrackid;
-    private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_TrackLite_contentsource;
+    private Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_TrackLite_contentsource;
     private bool _backing__Eldelin_Broker_Api_TrackLite_isdownloadsupported;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_title;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_filterkey;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_sortkey;
     private bool _backing__Eldelin_Broker_Api_TrackLite_haslyrics;
     private bool _backing__Eldelin_Broker_Api_TrackLite_haslrc;
-    private Eldelin.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_TrackLite_album;
-    private DataList<Eldelin.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TrackLite_tags;
-    private DataList<Eldelin.Broker.Api.Credit> _backing__Eldelin_Broker_Api_TrackLite_credits;
+    private Zalsabex.Broker.Api.AlbumLite _backing__Eldelin_Broker_Api_TrackLite_album;
+    private DataList<Zalsabex.Broker.Api.TagLite> _backing__Eldelin_Broker_Api_TrackLite_tags;
+    private DataList<Zalsabex.Broker.Api.Credit> _backing__Eldelin_Broker_Api_TrackLite_credits;
     private int _backing__Eldelin_Broker_Api_TrackLite_lengthseconds;
     private bool _backing__Eldelin_Broker_Api_TrackLite_ispick;
     private int _backing__Eldelin_Broker_Api_TrackLite_tracknumber;
@@ -50,31 +50,31 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     private System.Nullable<int> _backing__Eldelin_Broker_Api_TrackLite_channels;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_sectionname;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_partname;
-    private Eldelin.Broker.Api.PerformanceLite _backing__Eldelin_Broker_Api_TrackLite_performance;
-    private Eldelin.Broker.Api.ProfileData<System.Boolean> _backing__Eldelin_Broker_Api_TrackLite_isfavorite;
-    private Eldelin.Broker.Api.ProfileData<System.Boolean> _backing__Eldelin_Broker_Api_TrackLite_isbanned;
-    private Eldelin.Broker.Api.ProfileData<System.Boolean> _backing__Eldelin_Broker_Api_TrackLite_islistenlater;
-    private Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_TrackLite_playinfo;
-    private Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated;
+    private Zalsabex.Broker.Api.PerformanceLite _backing__Eldelin_Broker_Api_TrackLite_performance;
+    private Zalsabex.Broker.Api.ProfileData<System.Boolean> _backing__Eldelin_Broker_Api_TrackLite_isfavorite;
+    private Zalsabex.Broker.Api.ProfileData<System.Boolean> _backing__Eldelin_Broker_Api_TrackLite_isbanned;
+    private Zalsabex.Broker.Api.ProfileData<System.Boolean> _backing__Eldelin_Broker_Api_TrackLite_islistenlater;
+    private Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_TrackLite_playinfo;
+    private Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated;
     private System.String _backing__Eldelin_Broker_Api_TrackLite_debugtype;
     /// <summary>
     /// A single static event object serves the whole type. Subscriptions go through AddHandler and
     /// RemoveHandler with this shared instance.
     /// </summary>
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.TrackLite>> Eldelin_Broker_Api_TrackLite_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.TrackLite>>();
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.TrackLite>> Eldelin_Broker_Api_TrackLite_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.TrackLite>>();
     /// <summary>
     /// Passes this proxy as the argument, so handlers receive the updated track itself.
     /// </summary>
-    private void On__Eldelin_Broker_Api_TrackLite_Changed(System.Action<Eldelin.Broker.Api.TrackLite> h) => h.Invoke(this);
+    private void On__Eldelin_Broker_Api_TrackLite_Changed(System.Action<Zalsabex.Broker.Api.TrackLite> h) => h.Invoke(this);
     private long _backing__Eldelin_Broker_Api_TrackBase_trackid;
-    private Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_TrackBase_broker;
-    private Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_TrackBase_source;
+    private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_TrackBase_broker;
+    private Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_TrackBase_source;
     private System.String _backing__Eldelin_Broker_Api_FolderItem_pathname;
     private System.Nullable<long> _backing__Eldelin_Broker_Api_FolderItem_filesize;
     private System.Nullable<int> _backing__Eldelin_Broker_Api_FolderItem_trackcount;
     private System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_FolderItem_modificationtime;
     private System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_FolderItem_addedtime;
-    private Eldelin.Broker.Api.ContentLocation _backing__Eldelin_Broker_Api_FolderItem_contentlocation;
+    private Zalsabex.Broker.Api.ContentLocation _backing__Eldelin_Broker_Api_FolderItem_contentlocation;
     /// <summary>
     /// The context and object id are fixed at construction. Every property starts at its default
     /// until Populate runs.
@@ -115,16 +115,16 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     internal void Reset()
     {
         _backing__Eldelin_Broker_Api_TrackLite_roontrackid = default(System.Nullable<long>);
-        _backing__Eldelin_Broker_Api_TrackLite_contentsource = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_TrackLite_contentsource = default(Zalsabex.Broker.Api.MediaSource);
         _backing__Eldelin_Broker_Api_TrackLite_isdownloadsupported = default(bool);
         _backing__Eldelin_Broker_Api_TrackLite_title = default(System.String);
         _backing__Eldelin_Broker_Api_TrackLite_filterkey = default(System.String);
         _backing__Eldelin_Broker_Api_TrackLite_sortkey = default(System.String);
         _backing__Eldelin_Broker_Api_TrackLite_haslyrics = default(bool);
         _backing__Eldelin_Broker_Api_TrackLite_haslrc = default(bool);
-        _backing__Eldelin_Broker_Api_TrackLite_album = default(Eldelin.Broker.Api.AlbumLite);
-        _backing__Eldelin_Broker_Api_TrackLite_tags = default(DataList<Eldelin.Broker.Api.TagLite>);
-        _backing__Eldelin_Broker_Api_TrackLite_credits = default(DataList<Eldelin.Broker.Api.Credit>);
+        _backing__Eldelin_Broker_Api_TrackLite_album = default(Zalsabex.Broker.Api.AlbumLite);
+        _backing__Eldelin_Broker_Api_TrackLite_tags = default(DataList<Zalsabex.Broker.Api.TagLite>);
+        _backing__Eldelin_Broker_Api_TrackLite_credits = default(DataList<Zalsabex.Broker.Api.Credit>);
         _backing__Eldelin_Broker_Api_TrackLite_lengthseconds = default(int);
         _backing__Eldelin_Broker_Api_TrackLite_ispick = default(bool);
         _backing__Eldelin_Broker_Api_TrackLite_tracknumber = default(int);
@@ -154,22 +154,22 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         _backing__Eldelin_Broker_Api_TrackLite_channels = default(System.Nullable<int>);
         _backing__Eldelin_Broker_Api_TrackLite_sectionname = default(System.String);
         _backing__Eldelin_Broker_Api_TrackLite_partname = default(System.String);
-        _backing__Eldelin_Broker_Api_TrackLite_performance = default(Eldelin.Broker.Api.PerformanceLite);
-        _backing__Eldelin_Broker_Api_TrackLite_isfavorite = default(Eldelin.Broker.Api.ProfileData<System.Boolean>);
-        _backing__Eldelin_Broker_Api_TrackLite_isbanned = default(Eldelin.Broker.Api.ProfileData<System.Boolean>);
-        _backing__Eldelin_Broker_Api_TrackLite_islistenlater = default(Eldelin.Broker.Api.ProfileData<System.Boolean>);
-        _backing__Eldelin_Broker_Api_TrackLite_playinfo = default(Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>);
-        _backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated = default(Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>);
+        _backing__Eldelin_Broker_Api_TrackLite_performance = default(Zalsabex.Broker.Api.PerformanceLite);
+        _backing__Eldelin_Broker_Api_TrackLite_isfavorite = default(Zalsabex.Broker.Api.ProfileData<System.Boolean>);
+        _backing__Eldelin_Broker_Api_TrackLite_isbanned = default(Zalsabex.Broker.Api.ProfileData<System.Boolean>);
+        _backing__Eldelin_Broker_Api_TrackLite_islistenlater = default(Zalsabex.Broker.Api.ProfileData<System.Boolean>);
+        _backing__Eldelin_Broker_Api_TrackLite_playinfo = default(Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>);
+        _backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated = default(Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>);
         _backing__Eldelin_Broker_Api_TrackLite_debugtype = default(System.String);
         _backing__Eldelin_Broker_Api_TrackBase_trackid = default(long);
-        _backing__Eldelin_Broker_Api_TrackBase_broker = default(Eldelin.Broker.Api.Broker);
-        _backing__Eldelin_Broker_Api_TrackBase_source = default(Eldelin.Broker.Api.MediaSource);
+        _backing__Eldelin_Broker_Api_TrackBase_broker = default(Zalsabex.Broker.Api.Broker);
+        _backing__Eldelin_Broker_Api_TrackBase_source = default(Zalsabex.Broker.Api.MediaSource);
         _backing__Eldelin_Broker_Api_FolderItem_pathname = default(System.String);
         _backing__Eldelin_Broker_Api_FolderItem_filesize = default(System.Nullable<long>);
         _backing__Eldelin_Broker_Api_FolderItem_trackcount = default(System.Nullable<int>);
         _backing__Eldelin_Broker_Api_FolderItem_modificationtime = default(System.Nullable<System.DateTime>);
         _backing__Eldelin_Broker_Api_FolderItem_addedtime = default(System.Nullable<System.DateTime>);
-        _backing__Eldelin_Broker_Api_FolderItem_contentlocation = default(Eldelin.Broker.Api.ContentLocation);
+        _backing__Eldelin_Broker_Api_FolderItem_contentlocation = default(Zalsabex.Broker.Api.ContentLocation);
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
                 case 2: // (Eldelin.Broker.Api.TrackLite).ContentSource
                     // The integer is cast to MediaSource without a range check, so a value with no
                     // named member is stored as is.
-                    _backing__Eldelin_Broker_Api_TrackLite_contentsource = ((Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos));
+                    _backing__Eldelin_Broker_Api_TrackLite_contentsource = ((Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos));
                     break;
                 case 3: // (Eldelin.Broker.Api.TrackLite).IsDownloadSupported
                     _backing__Eldelin_Broker_Api_TrackLite_isdownloadsupported = RemotingUtils.ReadBoolean(r, ref pos);
@@ -227,13 +227,13 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
                 case 9:
                     // Object references are resolved through the remoting context, and the result
                     // is cast. A referenced object of another type fails the cast here.
-                    _backing__Eldelin_Broker_Api_TrackLite_album = (Eldelin.Broker.Api.AlbumLite)this._cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_album = (Zalsabex.Broker.Api.AlbumLite)this._cx.GetObject(r, ref pos);
                     break;
                 case 10:
-                    _backing__Eldelin_Broker_Api_TrackLite_tags = (DataList<Eldelin.Broker.Api.TagLite>)this._cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_tags = (DataList<Zalsabex.Broker.Api.TagLite>)this._cx.GetObject(r, ref pos);
                     break;
                 case 11:
-                    _backing__Eldelin_Broker_Api_TrackLite_credits = (DataList<Eldelin.Broker.Api.Credit>)this._cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_credits = (DataList<Zalsabex.Broker.Api.Credit>)this._cx.GetObject(r, ref pos);
                     break;
                 case 12:
                     _backing__Eldelin_Broker_Api_TrackLite_lengthseconds = RemotingUtils.ReadInteger(r, ref pos);
@@ -329,37 +329,37 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
                     _backing__Eldelin_Broker_Api_TrackLite_partname = RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 41:
-                    _backing__Eldelin_Broker_Api_TrackLite_performance = (Eldelin.Broker.Api.PerformanceLite)this._cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_performance = (Zalsabex.Broker.Api.PerformanceLite)this._cx.GetObject(r, ref pos);
                     break;
                 case 42:
                     // The leading integer is consumed and discarded before the custom ProfileData
                     // reader runs. Without this read the following bytes are misparsed.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_isfavorite = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<System.Boolean>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_isfavorite = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<System.Boolean>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
                     break;
                 case 43:
                     // The leading integer is discarded so the custom reader starts at its own
                     // data.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_isbanned = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<System.Boolean>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_isbanned = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<System.Boolean>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
                     break;
                 case 44:
                     // The leading integer is discarded so the custom reader starts at its own
                     // data.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_islistenlater = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<System.Boolean>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_islistenlater = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<System.Boolean>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
                     break;
                 case 45:
                     // The leading integer is discarded so the PlayInfo custom reader starts at its
                     // own data.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_playinfo = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_playinfo = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
                     break;
                 case 46:
                     // The leading integer is discarded so the PlayInfo custom reader starts at its
                     // own data.
                     RemotingUtils.ReadInteger(r, ref pos);
-                    _backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated = ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated = ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).Read(r, ref pos);
                     break;
                 case 47:
                     _backing__Eldelin_Broker_Api_TrackLite_debugtype = RemotingUtils.ReadString(r, ref pos);
@@ -370,12 +370,12 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
                     _backing__Eldelin_Broker_Api_TrackBase_trackid = RemotingUtils.ReadLong(r, ref pos);
                     break;
                 case 49:
-                    _backing__Eldelin_Broker_Api_TrackBase_broker = (Eldelin.Broker.Api.Broker)this._cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_TrackBase_broker = (Zalsabex.Broker.Api.Broker)this._cx.GetObject(r, ref pos);
                     break;
                 case 50:
                     // As with ContentSource, the integer is cast without checking it against the
                     // enum's members.
-                    _backing__Eldelin_Broker_Api_TrackBase_source = ((Eldelin.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos));
+                    _backing__Eldelin_Broker_Api_TrackBase_source = ((Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos));
                     break;
                 case 51:
                     _backing__Eldelin_Broker_Api_FolderItem_pathname = RemotingUtils.ReadString(r, ref pos);
@@ -393,7 +393,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
                     _backing__Eldelin_Broker_Api_FolderItem_addedtime = RemotingUtils.ReadOptionalDateTime(r, ref pos);
                     break;
                 case 56:
-                    _backing__Eldelin_Broker_Api_FolderItem_contentlocation = (Eldelin.Broker.Api.ContentLocation)this._cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_FolderItem_contentlocation = (Zalsabex.Broker.Api.ContentLocation)this._cx.GetObject(r, ref pos);
                     break;
                 default:
                     // Ids with no local case are still skipped by their mapping. This keeps pos
@@ -407,7 +407,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         // Changed fires only for updates, and only after every property has been read. Handlers
         // therefore see the complete new state, never a half-filled one.
         if (!initial)
-            FireEvent<System.Action<Eldelin.Broker.Api.TrackLite>>(Eldelin_Broker_Api_TrackLite_ChangedEvent, On__Eldelin_Broker_Api_TrackLite_Changed);
+            FireEvent<System.Action<Zalsabex.Broker.Api.TrackLite>>(Eldelin_Broker_Api_TrackLite_ChangedEvent, On__Eldelin_Broker_Api_TrackLite_Changed);
     }
 
     void IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
@@ -417,22 +417,22 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         switch (eid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
-    event System.Action<Eldelin.Broker.Api.TrackLite> Eldelin.Broker.Api.TrackLite.Changed
+    event System.Action<Zalsabex.Broker.Api.TrackLite> Zalsabex.Broker.Api.TrackLite.Changed
     {
         add { AddHandler(Eldelin_Broker_Api_TrackLite_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_TrackLite_ChangedEvent, value); }
     }
-    bool Eldelin.Broker.Api.ListenLaterLite.GetIsListenLater(System.Guid profileid)
+    bool Zalsabex.Broker.Api.ListenLaterLite.GetIsListenLater(System.Guid profileid)
     {
         // Always throws, because a synchronous return value would need an immediate reply from the
         // remote side.
         throw new RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ZalsabexTrackId
-    System.Nullable<long> Eldelin.Broker.Api.TrackLite.ZalsabexTrackId
+    System.Nullable<long> Zalsabex.Broker.Api.TrackLite.ZalsabexTrackId
     {
         get
         {
@@ -442,7 +442,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ContentSource
-    Eldelin.Broker.Api.MediaSource Eldelin.Broker.Api.TrackLite.ContentSource
+    Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.TrackLite.ContentSource
     {
         get
         {
@@ -450,7 +450,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsDownloadSupported
-    bool Eldelin.Broker.Api.TrackLite.IsDownloadSupported
+    bool Zalsabex.Broker.Api.TrackLite.IsDownloadSupported
     {
         get
         {
@@ -459,7 +459,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Title
-    System.String Eldelin.Broker.Api.TrackLite.Title
+    System.String Zalsabex.Broker.Api.TrackLite.Title
     {
         get
         {
@@ -468,7 +468,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.FilterKey
-    System.String Eldelin.Broker.Api.TrackLite.FilterKey
+    System.String Zalsabex.Broker.Api.TrackLite.FilterKey
     {
         get
         {
@@ -477,7 +477,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.SortKey
-    System.String Eldelin.Broker.Api.TrackLite.SortKey
+    System.String Zalsabex.Broker.Api.TrackLite.SortKey
     {
         get
         {
@@ -485,7 +485,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.HasLyrics
-    bool Eldelin.Broker.Api.TrackLite.HasLyrics
+    bool Zalsabex.Broker.Api.TrackLite.HasLyrics
     {
         get
         {
@@ -494,7 +494,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.HasLRC
-    bool Eldelin.Broker.Api.TrackLite.HasLRC
+    bool Zalsabex.Broker.Api.TrackLite.HasLRC
     {
         get
         {
@@ -503,7 +503,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Album
-    Eldelin.Broker.Api.AlbumLite Eldelin.Broker.Api.TrackLite.Album
+    Zalsabex.Broker.Api.AlbumLite Zalsabex.Broker.Api.TrackLite.Album
     {
         get
         {
@@ -512,7 +512,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Tags
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.TagLite> Eldelin.Broker.Api.TrackLite.Tags
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TrackLite.Tags
     {
         get
         {
@@ -521,7 +521,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Credits
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Credit> Eldelin.Broker.Api.TrackLite.Credits
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Credit> Zalsabex.Broker.Api.TrackLite.Credits
     {
         get
         {
@@ -529,7 +529,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.LengthSeconds
-    System.Int32 Eldelin.Broker.Api.TrackLite.LengthSeconds
+    System.Int32 Zalsabex.Broker.Api.TrackLite.LengthSeconds
     {
         get
         {
@@ -537,7 +537,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsPick
-    bool Eldelin.Broker.Api.TrackLite.IsPick
+    bool Zalsabex.Broker.Api.TrackLite.IsPick
     {
         get
         {
@@ -545,7 +545,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.TrackNumber
-    System.Int32 Eldelin.Broker.Api.TrackLite.TrackNumber
+    System.Int32 Zalsabex.Broker.Api.TrackLite.TrackNumber
     {
         get
         {
@@ -554,7 +554,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.MediaNumber
-    System.Int32 Eldelin.Broker.Api.TrackLite.MediaNumber
+    System.Int32 Zalsabex.Broker.Api.TrackLite.MediaNumber
     {
         get
         {
@@ -562,7 +562,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Popularity
-    System.Nullable<Double> Eldelin.Broker.Api.TrackLite.Popularity
+    System.Nullable<Double> Zalsabex.Broker.Api.TrackLite.Popularity
     {
         get
         {
@@ -570,7 +570,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsPlayable
-    bool Eldelin.Broker.Api.TrackLite.IsPlayable
+    bool Zalsabex.Broker.Api.TrackLite.IsPlayable
     {
         get
         {
@@ -578,7 +578,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsAvailable
-    bool Eldelin.Broker.Api.TrackLite.IsAvailable
+    bool Zalsabex.Broker.Api.TrackLite.IsAvailable
     {
         get
         {
@@ -586,7 +586,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsIdentified
-    bool Eldelin.Broker.Api.TrackLite.IsIdentified
+    bool Zalsabex.Broker.Api.TrackLite.IsIdentified
     {
         get
         {
@@ -594,7 +594,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsDuplicate
-    bool Eldelin.Broker.Api.TrackLite.IsDuplicate
+    bool Zalsabex.Broker.Api.TrackLite.IsDuplicate
     {
         get
         {
@@ -602,7 +602,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsHidden
-    bool Eldelin.Broker.Api.TrackLite.IsHidden
+    bool Zalsabex.Broker.Api.TrackLite.IsHidden
     {
         get
         {
@@ -610,7 +610,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsDeleted
-    bool Eldelin.Broker.Api.TrackLite.IsDeleted
+    bool Zalsabex.Broker.Api.TrackLite.IsDeleted
     {
         get
         {
@@ -618,7 +618,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ContainsExplicitContent
-    bool Eldelin.Broker.Api.TrackLite.ContainsExplicitContent
+    bool Zalsabex.Broker.Api.TrackLite.ContainsExplicitContent
     {
         get
         {
@@ -626,7 +626,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.LibraryTrackId
-    System.Nullable<long> Eldelin.Broker.Api.TrackLite.LibraryTrackId
+    System.Nullable<long> Zalsabex.Broker.Api.TrackLite.LibraryTrackId
     {
         get
         {
@@ -634,7 +634,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsExportSupported
-    bool Eldelin.Broker.Api.TrackLite.IsExportSupported
+    bool Zalsabex.Broker.Api.TrackLite.IsExportSupported
     {
         get
         {
@@ -642,7 +642,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsCorrupt
-    bool Eldelin.Broker.Api.TrackLite.IsCorrupt
+    bool Zalsabex.Broker.Api.TrackLite.IsCorrupt
     {
         get
         {
@@ -650,7 +650,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsLive
-    bool Eldelin.Broker.Api.TrackLite.IsLive
+    bool Zalsabex.Broker.Api.TrackLite.IsLive
     {
         get
         {
@@ -658,7 +658,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.LoudnessRange
-    System.Nullable<Double> Eldelin.Broker.Api.TrackLite.LoudnessRange
+    System.Nullable<Double> Zalsabex.Broker.Api.TrackLite.LoudnessRange
     {
         get
         {
@@ -666,7 +666,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ImportDate
-    System.Nullable<System.DateTime> Eldelin.Broker.Api.TrackLite.ImportDate
+    System.Nullable<System.DateTime> Zalsabex.Broker.Api.TrackLite.ImportDate
     {
         get
         {
@@ -690,7 +690,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PerformanceLocation
-    System.String Eldelin.Broker.Api.TrackLite.PerformanceLocation
+    System.String Zalsabex.Broker.Api.TrackLite.PerformanceLocation
     {
         get
         {
@@ -698,7 +698,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.RecordingId
-    System.Nullable<long> Eldelin.Broker.Api.TrackLite.RecordingId
+    System.Nullable<long> Zalsabex.Broker.Api.TrackLite.RecordingId
     {
         get
         {
@@ -706,7 +706,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Format
-    System.String Eldelin.Broker.Api.TrackLite.Format
+    System.String Zalsabex.Broker.Api.TrackLite.Format
     {
         get
         {
@@ -714,7 +714,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.FileFormat
-    System.String Eldelin.Broker.Api.TrackLite.FileFormat
+    System.String Zalsabex.Broker.Api.TrackLite.FileFormat
     {
         get
         {
@@ -722,7 +722,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.SampleRate
-    System.Nullable<int> Eldelin.Broker.Api.TrackLite.SampleRate
+    System.Nullable<int> Zalsabex.Broker.Api.TrackLite.SampleRate
     {
         get
         {
@@ -730,7 +730,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.BitDepth
-    System.Nullable<int> Eldelin.Broker.Api.TrackLite.BitDepth
+    System.Nullable<int> Zalsabex.Broker.Api.TrackLite.BitDepth
     {
         get
         {
@@ -738,7 +738,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Channels
-    System.Nullable<int> Eldelin.Broker.Api.TrackLite.Channels
+    System.Nullable<int> Zalsabex.Broker.Api.TrackLite.Channels
     {
         get
         {
@@ -746,7 +746,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.SectionName
-    System.String Eldelin.Broker.Api.TrackLite.SectionName
+    System.String Zalsabex.Broker.Api.TrackLite.SectionName
     {
         get
         {
@@ -754,7 +754,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PartName
-    System.String Eldelin.Broker.Api.TrackLite.PartName
+    System.String Zalsabex.Broker.Api.TrackLite.PartName
     {
         get
         {
@@ -763,7 +763,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Performance
-    Eldelin.Broker.Api.PerformanceLite Eldelin.Broker.Api.TrackLite.Performance
+    Zalsabex.Broker.Api.PerformanceLite Zalsabex.Broker.Api.TrackLite.Performance
     {
         get
         {
@@ -772,7 +772,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsFavorite
-    Eldelin.Broker.Api.ProfileData<System.Boolean> Eldelin.Broker.Api.TrackLite.IsFavorite
+    Zalsabex.Broker.Api.ProfileData<System.Boolean> Zalsabex.Broker.Api.TrackLite.IsFavorite
     {
         get
         {
@@ -781,7 +781,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsBanned
-    Eldelin.Broker.Api.ProfileData<System.Boolean> Eldelin.Broker.Api.TrackLite.IsBanned
+    Zalsabex.Broker.Api.ProfileData<System.Boolean> Zalsabex.Broker.Api.TrackLite.IsBanned
     {
         get
         {
@@ -790,7 +790,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsListenLater
-    Eldelin.Broker.Api.ProfileData<System.Boolean> Eldelin.Broker.Api.TrackLite.IsListenLater
+    Zalsabex.Broker.Api.ProfileData<System.Boolean> Zalsabex.Broker.Api.TrackLite.IsListenLater
     {
         get
         {
@@ -799,7 +799,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PlayInfo
-    Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo> Eldelin.Broker.Api.TrackLite.PlayInfo
+    Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> Zalsabex.Broker.Api.TrackLite.PlayInfo
     {
         get
         {
@@ -808,7 +808,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PlayInfoAggregated
-    Eldelin.Broker.Api.ProfileData<Eldelin.Broker.Api.PlayInfo> Eldelin.Broker.Api.TrackLite.PlayInfoAggregated
+    Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> Zalsabex.Broker.Api.TrackLite.PlayInfoAggregated
     {
         get
         {
@@ -816,7 +816,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.DebugType
-    System.String Eldelin.Broker.Api.TrackLite.DebugType
+    System.String Zalsabex.Broker.Api.TrackLite.DebugType
     {
         get
         {
@@ -825,7 +825,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackBase.TrackId
-    long Eldelin.Broker.Api.TrackBase.TrackId
+    long Zalsabex.Broker.Api.TrackBase.TrackId
     {
         get
         {
@@ -834,7 +834,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
     }
 
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackBase.Broker
-    Eldelin.Broker.Api.Broker Eldelin.Broker.Api.TrackBase.Broker
+    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.TrackBase.Broker
     {
         get
         {
@@ -842,7 +842,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.TrackBase.Source
-    Eldelin.Broker.Api.MediaSource Eldelin.Broker.Api.TrackBase.Source
+    Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.TrackBase.Source
     {
         get
         {
@@ -850,7 +850,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.PathName
-    System.String Eldelin.Broker.Api.FolderItem.PathName
+    System.String Zalsabex.Broker.Api.FolderItem.PathName
     {
         get
         {
@@ -858,7 +858,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.FileSize
-    System.Nullable<long> Eldelin.Broker.Api.FolderItem.FileSize
+    System.Nullable<long> Zalsabex.Broker.Api.FolderItem.FileSize
     {
         get
         {
@@ -866,7 +866,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.TrackCount
-    System.Nullable<int> Eldelin.Broker.Api.FolderItem.TrackCount
+    System.Nullable<int> Zalsabex.Broker.Api.FolderItem.TrackCount
     {
         get
         {
@@ -874,7 +874,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.ModificationTime
-    System.Nullable<System.DateTime> Eldelin.Broker.Api.FolderItem.ModificationTime
+    System.Nullable<System.DateTime> Zalsabex.Broker.Api.FolderItem.ModificationTime
     {
         get
         {
@@ -882,7 +882,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.AddedTime
-    System.Nullable<System.DateTime> Eldelin.Broker.Api.FolderItem.AddedTime
+    System.Nullable<System.DateTime> Zalsabex.Broker.Api.FolderItem.AddedTime
     {
         get
         {
@@ -890,7 +890,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
     // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.ContentLocation
-    Eldelin.Broker.Api.ContentLocation Eldelin.Broker.Api.FolderItem.ContentLocation
+    Zalsabex.Broker.Api.ContentLocation Zalsabex.Broker.Api.FolderItem.ContentLocation
     {
         get
         {

@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Maps the radio service to and from the wire: it encodes the object's state, creates its proxies,
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-    	Eldelin.Broker.Api.Radio cb = (Eldelin.Broker.Api.Radio)obj;
+    	Zalsabex.Broker.Api.Radio cb = (Zalsabex.Broker.Api.Radio)obj;
     	if (cb.CountryCode!=null)
     	{
     		RemotingUtils.WriteFlexInt(1,stream);
@@ -63,11 +63,11 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-    	Eldelin.Broker.Api.Radio rd = (Eldelin.Broker.Api.Radio)obj;
+    	Zalsabex.Broker.Api.Radio rd = (Zalsabex.Broker.Api.Radio)obj;
     	switch(methodid)
     	{
     		case 192: {
-    			Eldelin.Broker.Api.ChannelData cd_data = (Eldelin.Broker.Api.ChannelData) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.ChannelData cd_data = (Zalsabex.Broker.Api.ChannelData) _cx.GetObject(r,ref pos);
     			rd.CreateOrEdit(cd_data,result=>{
     				if (result.IsSuccess)
     				{
@@ -127,7 +127,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     			// The parent id is read before the criteria object, and swapping the two reads
     			// would misparse the payload.
     			System.Sooid cq_parent = RemotingUtils.ReadSooid(r,ref pos);
-    			Eldelin.Broker.Api.ChannelQueryCriteria cq_criteria = (Eldelin.Broker.Api.ChannelQueryCriteria) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.ChannelQueryCriteria cq_criteria = (Zalsabex.Broker.Api.ChannelQueryCriteria) _cx.GetObject(r,ref pos);
     			rd.ChannelQuery(cq_parent,cq_criteria,result=>{
     				if (result.IsSuccess)
     				{
@@ -145,7 +145,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     			break;
     		}
     		case 196: {
-    			Eldelin.Broker.Api.ChannelQueryCriteria scq_criteria = (Eldelin.Broker.Api.ChannelQueryCriteria) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.ChannelQueryCriteria scq_criteria = (Zalsabex.Broker.Api.ChannelQueryCriteria) _cx.GetObject(r,ref pos);
     			rd.SerializeChannelQuery(scq_criteria,result=>{
     				if (result.IsSuccess)
     				{
@@ -185,7 +185,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     		}
     		case 198: {
     			System.Sooid bc_parent = RemotingUtils.ReadSooid(r,ref pos);
-    			Eldelin.Broker.Api.RadioBrowseCriteria bc_criteria = (Eldelin.Broker.Api.RadioBrowseCriteria) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.RadioBrowseCriteria bc_criteria = (Zalsabex.Broker.Api.RadioBrowseCriteria) _cx.GetObject(r,ref pos);
     			rd.BrowseCategories(bc_parent,bc_criteria,result=>{
     				if (result.IsSuccess)
     				{
@@ -204,7 +204,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     		}
     		case 199: {
     			System.Sooid cc_category_id = RemotingUtils.ReadSooid(r,ref pos);
-    			Eldelin.Broker.Api.RadioBrowseCriteria cc_criteria = (Eldelin.Broker.Api.RadioBrowseCriteria) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.RadioBrowseCriteria cc_criteria = (Zalsabex.Broker.Api.RadioBrowseCriteria) _cx.GetObject(r,ref pos);
     			// The maximum is optional; a null value is passed through to the method as is.
     			System.Nullable<int> cc_max_channels = RemotingUtils.ReadOptionalInteger(r,ref pos);
     			rd.BrowseChannels(cc_category_id,cc_criteria,cc_max_channels,result=>{
@@ -225,7 +225,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     		}
     		case 200: {
     			System.Sooid bl_category_id = RemotingUtils.ReadSooid(r,ref pos);
-    			Eldelin.Broker.Api.RadioBrowseCriteria bl_criteria = (Eldelin.Broker.Api.RadioBrowseCriteria) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.RadioBrowseCriteria bl_criteria = (Zalsabex.Broker.Api.RadioBrowseCriteria) _cx.GetObject(r,ref pos);
     			rd.BrowseLanguages(bl_category_id,bl_criteria,result=>{
     				if (result.IsSuccess)
     				{
@@ -280,8 +280,8 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     		}
     		case 203: {
     			// The channel comes before the stream in the payload.
-    			Eldelin.Broker.Api.Channel msd_channel = (Eldelin.Broker.Api.Channel) _cx.GetObject(r,ref pos);
-    			Eldelin.Broker.Api.ChannelStream msd_stream = (Eldelin.Broker.Api.ChannelStream) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.Channel msd_channel = (Zalsabex.Broker.Api.Channel) _cx.GetObject(r,ref pos);
+    			Zalsabex.Broker.Api.ChannelStream msd_stream = (Zalsabex.Broker.Api.ChannelStream) _cx.GetObject(r,ref pos);
     			rd.MakeStreamDefault(msd_channel,msd_stream,result=>{
     				if (result.IsSuccess)
     				{
@@ -306,11 +306,11 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     			// The capacity is capped by the bytes left. A claimed count of 1,000,000 with 40
     			// bytes remaining preallocates only 40 slots, and a count of 0 yields an empty
     			// list.
-    			IList<Eldelin.Broker.Api.Channel> atl_library_channels = new List<Eldelin.Broker.Api.Channel>(Math.Max(0, Math.Min(atl_count, r.Length - pos)));
+    			IList<Zalsabex.Broker.Api.Channel> atl_library_channels = new List<Zalsabex.Broker.Api.Channel>(Math.Max(0, Math.Min(atl_count, r.Length - pos)));
     			for (int atl_library_channels_index=0;atl_library_channels_index<atl_count;atl_library_channels_index++)
     			{
     				// Elements are decoded in order, and each read advances pos for the next one.
-    				Eldelin.Broker.Api.Channel atl_library_channels_item = (Eldelin.Broker.Api.Channel) _cx.GetObject(r,ref pos);
+    				Zalsabex.Broker.Api.Channel atl_library_channels_item = (Zalsabex.Broker.Api.Channel) _cx.GetObject(r,ref pos);
     				atl_library_channels.Add(atl_library_channels_item);
     			}
     			rd.AddToLibrary(atl_library_channels,result=>{
@@ -335,10 +335,10 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     			if (rfl_count < 0) throw new InvalidDataException("invalid element count: " + rfl_count.ToString());
     			// The initial capacity is limited by the remaining input so that an inflated count
     			// cannot force a large allocation.
-    			IList<Eldelin.Broker.Api.Channel> rfl_removed_channels = new List<Eldelin.Broker.Api.Channel>(Math.Max(0, Math.Min(rfl_count, r.Length - pos)));
+    			IList<Zalsabex.Broker.Api.Channel> rfl_removed_channels = new List<Zalsabex.Broker.Api.Channel>(Math.Max(0, Math.Min(rfl_count, r.Length - pos)));
     			for (int rfl_removed_channels_index=0;rfl_removed_channels_index<rfl_count;rfl_removed_channels_index++)
     			{
-    				Eldelin.Broker.Api.Channel rfl_removed_channels_item = (Eldelin.Broker.Api.Channel) _cx.GetObject(r,ref pos);
+    				Zalsabex.Broker.Api.Channel rfl_removed_channels_item = (Zalsabex.Broker.Api.Channel) _cx.GetObject(r,ref pos);
     				rfl_removed_channels.Add(rfl_removed_channels_item);
     			}
     			rd.RemoveFromLibrary(rfl_removed_channels,result=>{
@@ -354,7 +354,7 @@ public class Eldelin_Broker_Api_Radio_Adapter : ITypeAdapter {
     			break;
     		}
     		// An unrecognised id throws synchronously instead of reporting through cb_result.
-    		default:  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+    		default:  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     	}
     }
 }
@@ -378,7 +378,7 @@ public class Eldelin_Broker_Api_BackupDestination_Adapter : ITypeAdapter {
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-    	Eldelin.Broker.Api.BackupDestination cb = (Eldelin.Broker.Api.BackupDestination)obj;
+    	Zalsabex.Broker.Api.BackupDestination cb = (Zalsabex.Broker.Api.BackupDestination)obj;
     	if (cb.Status!=null)
     	{
     		RemotingUtils.WriteFlexInt(1,stream);
@@ -395,10 +395,10 @@ public class Eldelin_Broker_Api_BackupDestination_Adapter : ITypeAdapter {
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
     	// This type exposes no callable methods, so every id ends in the exception.
-    	Eldelin.Broker.Api.BackupDestination bd = (Eldelin.Broker.Api.BackupDestination)obj;
+    	Zalsabex.Broker.Api.BackupDestination bd = (Zalsabex.Broker.Api.BackupDestination)obj;
     	switch(methodid)
     	{
-    		default:  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+    		default:  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     	}
     }
 }
@@ -422,7 +422,7 @@ public class Eldelin_Broker_Api_ImmediateBackupDestination_Adapter : ITypeAdapte
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-    	Eldelin.Broker.Api.ImmediateBackupDestination cb = (Eldelin.Broker.Api.ImmediateBackupDestination)obj;
+    	Zalsabex.Broker.Api.ImmediateBackupDestination cb = (Zalsabex.Broker.Api.ImmediateBackupDestination)obj;
     	if (cb.Location!=null)
     	{
     		RemotingUtils.WriteFlexInt(1,stream);
@@ -444,10 +444,10 @@ public class Eldelin_Broker_Api_ImmediateBackupDestination_Adapter : ITypeAdapte
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
     	// No remote methods exist here, so any call throws.
-    	Eldelin.Broker.Api.ImmediateBackupDestination rbd = (Eldelin.Broker.Api.ImmediateBackupDestination)obj;
+    	Zalsabex.Broker.Api.ImmediateBackupDestination rbd = (Zalsabex.Broker.Api.ImmediateBackupDestination)obj;
     	switch(methodid)
     	{
-    		default:  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+    		default:  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     	}
     }
 }
@@ -472,7 +472,7 @@ public class Eldelin_Broker_Api_AutomaticBackupDestination_Adapter : ITypeAdapte
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-    	Eldelin.Broker.Api.AutomaticBackupDestination cb = (Eldelin.Broker.Api.AutomaticBackupDestination)obj;
+    	Zalsabex.Broker.Api.AutomaticBackupDestination cb = (Zalsabex.Broker.Api.AutomaticBackupDestination)obj;
     	// Each int field goes out only when it differs from zero, the same default-skipping rule
     	// the reference fields use with null.
     	if (cb.SecondsAfterMidnightUtc!=default(int))
@@ -518,10 +518,10 @@ public class Eldelin_Broker_Api_AutomaticBackupDestination_Adapter : ITypeAdapte
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
     	// There are no remote methods, so any id is rejected.
-    	Eldelin.Broker.Api.AutomaticBackupDestination dbd = (Eldelin.Broker.Api.AutomaticBackupDestination)obj;
+    	Zalsabex.Broker.Api.AutomaticBackupDestination dbd = (Zalsabex.Broker.Api.AutomaticBackupDestination)obj;
     	switch(methodid)
     	{
-    		default:  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+    		default:  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     	}
     }
 }
@@ -549,7 +549,7 @@ public class Eldelin_Broker_Api_RestoreStatus_Adapter : ITypeAdapter {
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-    	Eldelin.Broker.Api.RestoreStatus cb = (Eldelin.Broker.Api.RestoreStatus)obj;
+    	Zalsabex.Broker.Api.RestoreStatus cb = (Zalsabex.Broker.Api.RestoreStatus)obj;
     	if (cb.ProgressState!=null)
     	{
     		RemotingUtils.WriteFlexInt(1,stream);
@@ -579,7 +579,7 @@ public class Eldelin_Broker_Api_RestoreStatus_Adapter : ITypeAdapter {
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-    	Eldelin.Broker.Api.RestoreStatus crs = (Eldelin.Broker.Api.RestoreStatus)obj;
+    	Zalsabex.Broker.Api.RestoreStatus crs = (Zalsabex.Broker.Api.RestoreStatus)obj;
     	switch(methodid)
     	{
     		// Cancel takes no arguments, so nothing is read from r.
@@ -592,7 +592,7 @@ public class Eldelin_Broker_Api_RestoreStatus_Adapter : ITypeAdapter {
     			crs.BreakDelay();
     			break;
     		}
-    		default:  throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+    		default:  throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
     	}
     }
 }

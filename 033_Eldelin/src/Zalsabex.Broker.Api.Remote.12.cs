@@ -2,24 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Linq; 
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
-using Eldelin.Broker;
-using P = Eldelin.Broker.Remoting.PropertyMapping;
-using I = Eldelin.Broker.Remoting.RemotingUtils;
-using V = System.Collections.Generic.IList<Eldelin.Broker.Api.RestoreItem>;
-using R = Eldelin.Broker.Api.RestoreItem;
+using Zalsabex.Broker;
+using P = Zalsabex.Broker.Remoting.PropertyMapping;
+using I = Zalsabex.Broker.Remoting.RemotingUtils;
+using V = System.Collections.Generic.IList<Zalsabex.Broker.Api.RestoreItem>;
+using R = Zalsabex.Broker.Api.RestoreItem;
 
 /// <summary>
 /// Adapter for BackupStatus: writes its set fields as tagged values, forwards Done events, and
 /// dispatches Cancel and BreakDelay calls by method id.
 /// </summary>
 public class
-Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+Eldelin_Broker_Api_BackupStatus_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	
-	public Eldelin_Broker_Api_BackupStatus_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx )
+	public Eldelin_Broker_Api_BackupStatus_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx )
 	{
 		_cx = cx;
 	}
@@ -29,7 +29,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 		return new Eldelin_Broker_Api_BackupStatus_Proxy( _cx, oid );
 	}
 	
-	public void Populate( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) 
+	public void Populate( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) 
 	{
 		var t = (Eldelin_Broker_Api_BackupStatus_Proxy)obj;
 		t.Populate(props, initial, r, ref pos );
@@ -43,7 +43,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	public void
 	Serialize(object obj, Stream stream) 
 	{
-		var d = (Eldelin.Broker.Api.BackupStatus)obj;
+		var d = (Zalsabex.Broker.Api.BackupStatus)obj;
 		if( d.ProgressState != null )
 		{
 			RemotingUtils.WriteFlexInt( 1, stream );
@@ -96,7 +96,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
     
 	public void Bind( object obj ) 
 	{
-		var b = (Eldelin.Broker.Api.BackupStatus)obj;
+		var b = (Zalsabex.Broker.Api.BackupStatus)obj;
 		// Bind and Unbind must subscribe and unsubscribe the same handler. If Unbind is skipped,
 		// the status object keeps a reference to this adapter and its events keep being sent.
 		b.Done += ev_Done;
@@ -104,7 +104,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	
 	public void Unbind( object obj )
 	{
-		var b = (Eldelin.Broker.Api.BackupStatus)obj;
+		var b = (Zalsabex.Broker.Api.BackupStatus)obj;
 		b.Done -= ev_Done;
 	}
 	
@@ -112,7 +112,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	/// The event payload is just the string argument. The BackupStatus sender is passed separately
 	/// so the context can tell which remote object raised event 48.
 	/// </summary>
-	public void ev_Done( Eldelin.Broker.Api.BackupStatus arg1, string arg2 )
+	public void ev_Done( Zalsabex.Broker.Api.BackupStatus arg1, string arg2 )
 	{
 		using( var stream = new MemoryStream() )
 		{
@@ -127,7 +127,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	/// </summary>
 	public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result ) 
 	{
-		var d = (Eldelin.Broker.Api.BackupStatus)obj;
+		var d = (Zalsabex.Broker.Api.BackupStatus)obj;
 		switch( methodid )
 		{
 			// Cancel and BreakDelay read no arguments and never invoke cb_result.
@@ -144,7 +144,7 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
                 break;
 			}
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+				throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
 		}
 	}
 }
@@ -154,11 +154,11 @@ Eldelin_Broker_Api_BackupStatus_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 /// calls reply asynchronously through cb_result.
 /// </summary>
 public class
-Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+Eldelin_Broker_Api_Backups_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	
-	public Eldelin_Broker_Api_Backups_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx )
+	public Eldelin_Broker_Api_Backups_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx )
 	{
 		_cx = cx;
 	}
@@ -168,7 +168,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 		return new Eldelin_Broker_Api_Backups_Proxy( _cx, oid );
 	}
 	
-	public void Populate( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) 
+	public void Populate( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) 
 	{
 		var t = (Eldelin_Broker_Api_Backups_Proxy)obj;
 		t.Populate(props, initial, r, ref pos );
@@ -177,7 +177,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	public void
 	Serialize(object obj, Stream stream) 
 	{
-		var d = (Eldelin.Broker.Api.Backups)obj;
+		var d = (Zalsabex.Broker.Api.Backups)obj;
 		// Child objects go through the context with PutObject rather than being inlined, so the
 		// remote side receives references it can populate separately.
 		if( d.AutomaticBackups != null )
@@ -222,13 +222,13 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	/// </summary>
 	public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result ) 
 	{
-		var d = (Eldelin.Broker.Api.Backups)obj;
+		var d = (Zalsabex.Broker.Api.Backups)obj;
 		switch( methodid )
 		{
 			case 178:
 			{
 				// AddAutomaticBackupDestination
-        		var config = (Eldelin.Broker.Api.AutomaticBackupDestinationConfig)_cx.GetObject( r, ref pos );
+        		var config = (Zalsabex.Broker.Api.AutomaticBackupDestinationConfig)_cx.GetObject( r, ref pos );
                 // On success the result object is written with PutObject. On failure the failed
                 // result is passed on as is, so its error is carried to the caller.
                 d.AddAutomaticBackupDestination(config, result =>
@@ -248,7 +248,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 179:
 			{
 				// RemoveAutomaticBackupDestination
-        		var destination = (Eldelin.Broker.Api.AutomaticBackupDestination)_cx.GetObject( r, ref pos );
+        		var destination = (Zalsabex.Broker.Api.AutomaticBackupDestination)_cx.GetObject( r, ref pos );
                 // Operations with no return value answer success with EmptyBytes, so the caller
                 // still receives a completion.
                 d.RemoveAutomaticBackupDestination(destination, result =>
@@ -261,8 +261,8 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 180:
 			{
 				// EditAutomaticBackupDestination
-        		var destination = (Eldelin.Broker.Api.AutomaticBackupDestination)_cx.GetObject( r, ref pos );
-        		var config = (Eldelin.Broker.Api.AutomaticBackupDestinationEditConfig)_cx.GetObject( r, ref pos );
+        		var destination = (Zalsabex.Broker.Api.AutomaticBackupDestination)_cx.GetObject( r, ref pos );
+        		var config = (Zalsabex.Broker.Api.AutomaticBackupDestinationEditConfig)_cx.GetObject( r, ref pos );
                 d.EditAutomaticBackupDestination(destination, config, result =>
                 {
                 	if( result.IsSuccess )  cb_result.Invoke(new Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -273,7 +273,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 181:
 			{
 				// StartAutomaticBackupNow
-        		var destination = (Eldelin.Broker.Api.AutomaticBackupDestination)_cx.GetObject( r, ref pos );
+        		var destination = (Zalsabex.Broker.Api.AutomaticBackupDestination)_cx.GetObject( r, ref pos );
                 // StartAutomaticBackupNow and StartImmediateBackupNow send no reply. Only progress
                 // seen through the serialized state tells the caller what happened.
                 d.StartAutomaticBackupNow(destination);
@@ -282,14 +282,14 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 182:
 			{
 				// StartImmediateBackupNow
-        		var folder = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
+        		var folder = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
                 d.StartImmediateBackupNow(folder);
                 break;
 			}
 			case 183:
 			{
 				// GetRestoreItems
-        		var destination = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
+        		var destination = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
                 d.GetRestoreItems(destination, result =>
                 {
                 	if( result.IsSuccess )
@@ -317,7 +317,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 184:
 			{
 				// RestoreBackup
-        		var source = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
+        		var source = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
 				var downloadPath = RemotingUtils.ReadString(r, ref pos);
 				var restoreDate = RemotingUtils.ReadString(r, ref pos);
                 d.RestoreBackup(source, downloadPath, restoreDate, result =>
@@ -339,7 +339,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 185:
 			{
 				// RestoreBackup2
-        		var source = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
+        		var source = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
 				var downloadPath = RemotingUtils.ReadString(r, ref pos);
 				var restoreDate = RemotingUtils.ReadString(r, ref pos);
                 d.RestoreBackup2(source, downloadPath, restoreDate);
@@ -354,7 +354,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 187:
 			{
 				// RemoveBackup
-        		var destination = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
+        		var destination = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject( r, ref pos );
 				var downloadPath = RemotingUtils.ReadString(r, ref pos);
 				var restoreDate = RemotingUtils.ReadString(r, ref pos);
                 d.RemoveBackup(destination, downloadPath, restoreDate, result =>
@@ -372,7 +372,7 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
                 break;
 			}
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+				throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
 		}
 	}
 }
@@ -382,11 +382,11 @@ Eldelin_Broker_Api_Backups_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 /// steer it.
 /// </summary>
 public class
-Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+Eldelin_Broker_Api_Swim_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	
-	public Eldelin_Broker_Api_Swim_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx )
+	public Eldelin_Broker_Api_Swim_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx )
 	{
 		_cx = cx;
 	}
@@ -396,7 +396,7 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 		return new Eldelin_Broker_Api_Swim_Proxy( _cx, oid );
 	}
 	
-	public void Populate( Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) 
+	public void Populate( Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos ) 
 	{
 		var t = (Eldelin_Broker_Api_Swim_Proxy)obj;
 		t.Populate(props, initial, r, ref pos );
@@ -405,7 +405,7 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	public void
 	Serialize(object obj, Stream stream) 
 	{
-		var d = (Eldelin.Broker.Api.Swim)obj;
+		var d = (Zalsabex.Broker.Api.Swim)obj;
 		if( d.SwimType != null )
 		{
 			RemotingUtils.WriteFlexInt( 1, stream );
@@ -488,7 +488,7 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 	/// </summary>
 	public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result ) 
 	{
-		var d = (Eldelin.Broker.Api.Swim)obj;
+		var d = (Zalsabex.Broker.Api.Swim)obj;
 		switch( methodid )
 		{
 			// Calls that take no callback, such as Clear, ThumbsUp, SetThumbsUp, ThumbsDown,
@@ -502,7 +502,7 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 167:
 			{
 				// ThumbsUp
-        		var item = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+        		var item = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
                 d.ThumbsUp(item);
                 break;
 			}
@@ -510,19 +510,19 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			{
 				// AddToQueue
 				RemotingUtils.ReadInteger(r, ref pos);
-				IList<Eldelin.Broker.Api.TransportItem> items;
+				IList<Zalsabex.Broker.Api.TransportItem> items;
 				{
 					var count = RemotingUtils.ReadInteger(r, ref pos);
 					// The initial capacity is limited by the bytes left in r, so a large or
 					// negative count cannot preallocate a huge list. For example, with count
 					// 1000000 and 20 bytes left, the capacity is 20. The loop still runs count
 					// times.
-					items = new List<Eldelin.Broker.Api.TransportItem>( Math.Max( 0, Math.Min( count, r.Length - pos ) ) );
+					items = new List<Zalsabex.Broker.Api.TransportItem>( Math.Max( 0, Math.Min( count, r.Length - pos ) ) );
 					// A negative count leaves the loop without reading anything and produces an
 					// empty list.
 					for( int i = 0; i < count; i++ )
 					{
-					var element = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+					var element = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
 					items.Add( element );
 					}
 				}
@@ -537,13 +537,13 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			{
 				// PickAnother
 				RemotingUtils.ReadInteger(r, ref pos);
-				IList<Eldelin.Broker.Api.TransportItem> items;
+				IList<Zalsabex.Broker.Api.TransportItem> items;
 				{
 					var count = RemotingUtils.ReadInteger(r, ref pos);
-					items = new List<Eldelin.Broker.Api.TransportItem>( Math.Max( 0, Math.Min( count, r.Length - pos ) ) );
+					items = new List<Zalsabex.Broker.Api.TransportItem>( Math.Max( 0, Math.Min( count, r.Length - pos ) ) );
 					for( int i = 0; i < count; i++ )
 					{
-					var element = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+					var element = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
 					items.Add( element );
 					}
 				}
@@ -557,7 +557,7 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 170:
 			{
 				// SetThumbsUp
-        		var item = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+        		var item = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
 				var thumbsUp = RemotingUtils.ReadBoolean(r, ref pos);
                 d.SetThumbsUp(item, thumbsUp);
                 break;
@@ -565,14 +565,14 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			case 171:
 			{
 				// ThumbsDown
-        		var item = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+        		var item = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
                 d.ThumbsDown(item);
                 break;
 			}
 			case 172:
 			{
 				// Feedback
-        		var item = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+        		var item = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
 				var comment = RemotingUtils.ReadString(r, ref pos);
                 d.Feedback(item, comment);
                 break;
@@ -581,13 +581,13 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
 			{
 				// RemoveItems
 				RemotingUtils.ReadInteger(r, ref pos);
-				IEnumerable<Eldelin.Broker.Api.TransportItem> items;
+				IEnumerable<Zalsabex.Broker.Api.TransportItem> items;
 				{
 					var count = RemotingUtils.ReadInteger(r, ref pos);
-					var list = new List<Eldelin.Broker.Api.TransportItem>( Math.Max( 0, Math.Min( count, r.Length - pos ) ) );
+					var list = new List<Zalsabex.Broker.Api.TransportItem>( Math.Max( 0, Math.Min( count, r.Length - pos ) ) );
 					for( int i = 0; i < count; i++ )
 					{
-					var element = (Eldelin.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
+					var element = (Zalsabex.Broker.Api.TransportItem)_cx.GetObject( r, ref pos );
 					list.Add( element );
 					}
 					// The list is exposed only as IEnumerable because RemoveItems accepts that
@@ -658,7 +658,7 @@ Eldelin_Broker_Api_Swim_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
                 break;
 			}
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
+				throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid );
 		}
 	}
 }

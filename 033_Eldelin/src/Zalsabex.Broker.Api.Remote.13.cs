@@ -2,15 +2,15 @@ using System;
 using Base;
 using Base;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting.BrokerMessages;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting.BrokerMessages;
 
 /// <summary>
 /// Adapter between Endpoint objects and the remote wire format: creates client proxies, writes the
 /// property set, and dispatches incoming calls by method id.
 /// </summary>
-public class Eldelin_Broker_Api_Endpoint_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_Endpoint_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
 	public object Create(long oid)
 	{
@@ -24,7 +24,7 @@ public class Eldelin_Broker_Api_Endpoint_Adapter : Eldelin.Broker.Remoting.IType
 		_cx = cx;
 	}
 
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_Endpoint_Proxy) obj;
@@ -408,7 +408,7 @@ public class Eldelin_Broker_Api_Endpoint_Adapter : Eldelin.Broker.Remoting.IType
 				}
 			// An id not listed here throws, so any method added to Endpoint needs a matching case.
 			default:
-	   	                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+	   	                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 
@@ -420,7 +420,7 @@ public class Eldelin_Broker_Api_Endpoint_Adapter : Eldelin.Broker.Remoting.IType
 /// <summary>
 /// Adapter for Product, which exposes properties only. Every incoming call id is rejected.
 /// </summary>
-public class Eldelin_Broker_Api_Product_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_Product_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
 	public object Create(long oid)
 	{
@@ -434,7 +434,7 @@ public class Eldelin_Broker_Api_Product_Adapter : Eldelin.Broker.Remoting.ITypeA
 		_cx = cx;
 	}
 
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_Product_Proxy) obj;
@@ -502,7 +502,7 @@ public class Eldelin_Broker_Api_Product_Adapter : Eldelin.Broker.Remoting.ITypeA
 		switch (methodid)
 		{
 			default:
-	   	                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+	   	                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 
@@ -514,7 +514,7 @@ public class Eldelin_Broker_Api_Product_Adapter : Eldelin.Broker.Remoting.ITypeA
 /// <summary>
 /// Adapter for Vendor, which exposes properties only, with tags 1 to 4.
 /// </summary>
-public class Eldelin_Broker_Api_Vendor_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_Vendor_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
 	public object Create(long oid)
 	{
@@ -528,7 +528,7 @@ public class Eldelin_Broker_Api_Vendor_Adapter : Eldelin.Broker.Remoting.ITypeAd
 		_cx = cx;
 	}
 
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_Vendor_Proxy) obj;
@@ -571,7 +571,7 @@ public class Eldelin_Broker_Api_Vendor_Adapter : Eldelin.Broker.Remoting.ITypeAd
 		switch (methodid)
 		{
 			default:
-	   	                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+	   	                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 
@@ -584,7 +584,7 @@ public class Eldelin_Broker_Api_Vendor_Adapter : Eldelin.Broker.Remoting.ITypeAd
 /// Adapter for DeviceDb. It carries no serialized properties, exposes two search methods, and
 /// forwards ProductChanged to remote listeners.
 /// </summary>
-public class Eldelin_Broker_Api_DeviceDb_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_DeviceDb_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
 	public object Create(long oid)
 	{
@@ -598,7 +598,7 @@ public class Eldelin_Broker_Api_DeviceDb_Adapter : Eldelin.Broker.Remoting.IType
 		_cx = cx;
 	}
 
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_DeviceDb_Proxy) obj;
@@ -677,7 +677,7 @@ public class Eldelin_Broker_Api_DeviceDb_Adapter : Eldelin.Broker.Remoting.IType
 					break;
 				}
 			default:
-	   	                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+	   	                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 
@@ -702,7 +702,7 @@ public class Eldelin_Broker_Api_DeviceDb_Adapter : Eldelin.Broker.Remoting.IType
 /// Adapter for RadianceMeasurement. It writes the measured endpoint and its state, and supports
 /// cancellation.
 /// </summary>
-public class Eldelin_Broker_Api_RadianceMeasurement_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_RadianceMeasurement_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
 	public object Create(long oid)
 	{
@@ -716,7 +716,7 @@ public class Eldelin_Broker_Api_RadianceMeasurement_Adapter : Eldelin.Broker.Rem
 		_cx = cx;
 	}
 
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_RadianceMeasurement_Proxy) obj;
@@ -767,7 +767,7 @@ public class Eldelin_Broker_Api_RadianceMeasurement_Adapter : Eldelin.Broker.Rem
 					break;
 				}
 			default:
-	   	                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+	   	                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
-using MissingMethodException = Eldelin.Broker.Remoting.MissingMethodException;
+using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter {
   private readonly IRemotingContext _cx;
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter {
   /// numbers are part of the wire format and must not be reused or renumbered.
   /// </summary>
   public void Serialize(object obj, Stream stream) {
-    Eldelin.Broker.Api.Images images = (Eldelin.Broker.Api.Images)obj;
+    Zalsabex.Broker.Api.Images images = (Zalsabex.Broker.Api.Images)obj;
   
     if(images.BaseLocalPath != null) {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -53,7 +53,7 @@ public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter {
   /// renumbering a case breaks callers that still send the old id. Only AddImage is handled here.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-    Eldelin.Broker.Api.Images ims = (Eldelin.Broker.Api.Images)obj;
+    Zalsabex.Broker.Api.Images ims = (Zalsabex.Broker.Api.Images)obj;
 
     switch(methodid) {
       case 50: { // AddImage
@@ -102,7 +102,7 @@ public class Eldelin_Broker_Api_StorageConfig_Adapter : ITypeAdapter {
   /// for an absent tag.
   /// </summary>
   public void Serialize(object obj, Stream stream) {
-    Eldelin.Broker.Api.StorageConfig config = (Eldelin.Broker.Api.StorageConfig)obj;
+    Zalsabex.Broker.Api.StorageConfig config = (Zalsabex.Broker.Api.StorageConfig)obj;
   
     if(config.Location != null) {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -157,7 +157,7 @@ public class Eldelin_Broker_Api_StorageConfig_Adapter : ITypeAdapter {
   /// This type exposes no remote methods, so every id throws MissingMethodException.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-    Eldelin.Broker.Api.StorageConfig config = (Eldelin.Broker.Api.StorageConfig)obj;
+    Zalsabex.Broker.Api.StorageConfig config = (Zalsabex.Broker.Api.StorageConfig)obj;
 
     switch(methodid) {
       default:
@@ -187,7 +187,7 @@ public class Eldelin_Broker_Api_ImportLocationInfo_Adapter : ITypeAdapter {
   /// indistinguishable on the wire from one that never set the field.
   /// </summary>
   public void Serialize(object obj, Stream stream) {
-    Eldelin.Broker.Api.ImportLocationInfo info = (Eldelin.Broker.Api.ImportLocationInfo)obj;
+    Zalsabex.Broker.Api.ImportLocationInfo info = (Zalsabex.Broker.Api.ImportLocationInfo)obj;
   
     if(info.TotalSpaceMb != 0) {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -209,7 +209,7 @@ public class Eldelin_Broker_Api_ImportLocationInfo_Adapter : ITypeAdapter {
   }
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-    Eldelin.Broker.Api.ImportLocationInfo info = (Eldelin.Broker.Api.ImportLocationInfo)obj;
+    Zalsabex.Broker.Api.ImportLocationInfo info = (Zalsabex.Broker.Api.ImportLocationInfo)obj;
 
     switch(methodid) {
       default:
@@ -240,19 +240,19 @@ public class Eldelin_Broker_Api_Location_Adapter : ITypeAdapter {
   /// numeric enum values are part of the wire format.
   /// </summary>
   public void Serialize(object obj, Stream stream) {
-    Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)obj;
+    Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)obj;
   
     if(location.LocationId != default(Guid)) {
       RemotingUtils.WriteFlexInt(1, stream);
       RemotingUtils.WriteGuid(location.LocationId, stream);
     }
 
-    if(location.Category != default(Eldelin.Broker.Api.LocationCategory)) {
+    if(location.Category != default(Zalsabex.Broker.Api.LocationCategory)) {
       RemotingUtils.WriteFlexInt(2, stream);
       RemotingUtils.WriteInteger((int)location.Category, stream);
     }
 
-    if(location.Type != default(Eldelin.Broker.Api.LocationType)) {
+    if(location.Type != default(Zalsabex.Broker.Api.LocationType)) {
       RemotingUtils.WriteFlexInt(3, stream);
       RemotingUtils.WriteInteger((int)location.Type, stream);
     }
@@ -361,7 +361,7 @@ public class Eldelin_Broker_Api_Location_Adapter : ITypeAdapter {
   }
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-    Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)obj;
+    Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)obj;
 
     switch(methodid) {
       default:
@@ -391,7 +391,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
   }
 
   public void Serialize(object obj, Stream stream) {
-    Eldelin.Broker.Api.Locations locations = (Eldelin.Broker.Api.Locations)obj;
+    Zalsabex.Broker.Api.Locations locations = (Zalsabex.Broker.Api.Locations)obj;
   
     if(locations.Locations != null) {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -438,7 +438,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
   /// unbound object keeps notifying through this context.
   /// </summary>
   public void Bind(object obj) {
-    Eldelin.Broker.Api.Locations locations = (Eldelin.Broker.Api.Locations)obj;
+    Zalsabex.Broker.Api.Locations locations = (Zalsabex.Broker.Api.Locations)obj;
     locations.LocationAdded += ev_LocationAdded;
     locations.LocationRemoved += ev_LocationRemoved;
   }
@@ -448,7 +448,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
   /// equal.
   /// </summary>
   public void Unbind(object obj) {
-    Eldelin.Broker.Api.Locations locations = (Eldelin.Broker.Api.Locations)obj;
+    Zalsabex.Broker.Api.Locations locations = (Zalsabex.Broker.Api.Locations)obj;
     locations.LocationAdded -= ev_LocationAdded;
     locations.LocationRemoved -= ev_LocationRemoved;
   }
@@ -457,14 +457,14 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
   /// Sends the added location to clients as event id 26 on the owning Locations object. The id must
   /// match what the client proxy listens for.
   /// </summary>
-  public void ev_LocationAdded(Eldelin.Broker.Api.Locations arg1, Eldelin.Broker.Api.Location arg2) {
+  public void ev_LocationAdded(Zalsabex.Broker.Api.Locations arg1, Zalsabex.Broker.Api.Location arg2) {
     using (MemoryStream stream = new MemoryStream()) {
       _cx.PutObject(arg2, stream, false);
       _cx.NotifyEvent(arg1, 26, stream.ToArray());
     }
   }
 
-  public void ev_LocationRemoved(Eldelin.Broker.Api.Locations arg1, Eldelin.Broker.Api.Location arg2) {
+  public void ev_LocationRemoved(Zalsabex.Broker.Api.Locations arg1, Zalsabex.Broker.Api.Location arg2) {
     using (MemoryStream stream = new MemoryStream()) {
       _cx.PutObject(arg2, stream, false);
       // Event id 27 marks a removal. The removed location is still encoded in full so the client
@@ -474,7 +474,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
   }
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-    Eldelin.Broker.Api.Locations locations = (Eldelin.Broker.Api.Locations)obj;
+    Zalsabex.Broker.Api.Locations locations = (Zalsabex.Broker.Api.Locations)obj;
 
     switch(methodid) {
       // Nothing is sent through cb_result for this call, so the caller gets no success or failure
@@ -482,12 +482,12 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
       case 42: { // SetImportLocation
         // The argument is read from the request buffer at pos as an object reference and cast. A
         // different object type makes the cast throw.
-        Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
         locations.SetImportLocation(location);
         break;
       }
       case 43: { // GetStorage
-        Eldelin.Broker.Api.FileSystemEntry entry = (Eldelin.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.FileSystemEntry entry = (Zalsabex.Broker.Api.FileSystemEntry)_cx.GetObject(r, ref pos);
         locations.GetStorage(entry, result => {
           if(result.IsSuccess) {
             using(MemoryStream stream = new MemoryStream()) {
@@ -501,7 +501,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
         break;
       }
       case 44: { // AddOrUpdateStorage
-        Eldelin.Broker.Api.StorageCreate create = (Eldelin.Broker.Api.StorageCreate)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.StorageCreate create = (Zalsabex.Broker.Api.StorageCreate)_cx.GetObject(r, ref pos);
         locations.AddOrUpdateStorage(create, result => {
           if(result.IsSuccess) {
             using(MemoryStream stream = new MemoryStream()) {
@@ -517,7 +517,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
       // EditStorage and the calls that follow have no return value. Success replies with an empty
       // byte payload, and failure forwards the error result.
       case 45: { // EditStorage
-        Eldelin.Broker.Api.StorageEdit edit = (Eldelin.Broker.Api.StorageEdit)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.StorageEdit edit = (Zalsabex.Broker.Api.StorageEdit)_cx.GetObject(r, ref pos);
         locations.EditStorage(edit, result => {
           if(result.IsSuccess) {
             cb_result.Invoke(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -528,7 +528,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
         break;
       }
       case 46: { // RemoveStorage
-        Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
         locations.RemoveStorage(location, result => {
           if(result.IsSuccess) {
             cb_result.Invoke(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -539,7 +539,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
         break;
       }
       case 47: { // DisableStorage
-        Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
         locations.DisableStorage(location, result => {
           if(result.IsSuccess) {
             cb_result.Invoke(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -550,7 +550,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
         break;
       }
       case 48: { // EnableStorage
-        Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
         locations.EnableStorage(location, result => {
           if(result.IsSuccess) {
             cb_result.Invoke(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -561,7 +561,7 @@ public class Eldelin_Broker_Api_Locations_Adapter : ITypeAdapter {
         break;
       }
       case 49: { // ForceScan
-        Eldelin.Broker.Api.Location location = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
+        Zalsabex.Broker.Api.Location location = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
         locations.ForceScan(location, result => {
           if(result.IsSuccess) {
             cb_result.Invoke(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -597,7 +597,7 @@ public class Eldelin_Broker_Api_Message_Adapter : ITypeAdapter {
   }
 
   public void Serialize(object obj, Stream stream) {
-    Eldelin.Broker.Api.Message message = (Eldelin.Broker.Api.Message)obj;
+    Zalsabex.Broker.Api.Message message = (Zalsabex.Broker.Api.Message)obj;
   
     if(message.Templates != null) {
       RemotingUtils.WriteFlexInt(1, stream);
@@ -629,7 +629,7 @@ public class Eldelin_Broker_Api_Message_Adapter : ITypeAdapter {
       RemotingUtils.WriteOptionalDateTime(message.CreatedAt, stream);
     }
 
-    if(message.Status != default(Eldelin.Broker.Api.MessageStatus)) {
+    if(message.Status != default(Zalsabex.Broker.Api.MessageStatus)) {
       RemotingUtils.WriteFlexInt(7, stream);
       RemotingUtils.WriteInteger((int)message.Status, stream);
     }
@@ -644,7 +644,7 @@ public class Eldelin_Broker_Api_Message_Adapter : ITypeAdapter {
   }
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result) {
-    Eldelin.Broker.Api.Message message = (Eldelin.Broker.Api.Message)obj;
+    Zalsabex.Broker.Api.Message message = (Zalsabex.Broker.Api.Message)obj;
 
     switch(methodid) {
       // NotifySeen, NotifyEngaged and Dismiss run synchronously and never invoke cb_result.

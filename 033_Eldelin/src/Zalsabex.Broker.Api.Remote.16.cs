@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 /// <summary>
@@ -18,7 +18,7 @@ public class Eldelin_Broker_Api_EditRequiredRef__string___Adapter
     /// </summary>
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditRequiredRef<System.String>();
+        var o = new Zalsabex.Broker.Api.EditRequiredRef<System.String>();
         return o;
     }
     /// <summary>
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_EditRequiredRef__string___Adapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditRequiredRef<System.String>)obj;
+        var s = (Zalsabex.Broker.Api.EditRequiredRef<System.String>)obj;
         int k;
         // Tag 0 ends the record, which is why Serialize always writes a final 0 and why no
         // property may use tag 0.
@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_EditRequiredRef__string___Adapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditRequiredRef<System.String>)obj;
+        var s = (Zalsabex.Broker.Api.EditRequiredRef<System.String>)obj;
         // ClearEdits : bool
         if (s.ClearEdits != default(bool)) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -213,12 +213,12 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Description_
     public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Description___Adapter(IRemotingContext cx) { _cx = cx; }
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Description>();
+        var o = new Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Description>();
         return o;
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Description>)obj;
+        var s = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Description>)obj;
         int k;
         while((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Description_
             case 5:
                 // The description is read as an object through the remoting context, not inline,
                 // so it must match what PutObject writes in Serialize for tag 5.
-                s.EditValue = (Eldelin.Broker.Api.Description)_cx.GetObject(r, ref pos);
+                s.EditValue = (Zalsabex.Broker.Api.Description)_cx.GetObject(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -250,7 +250,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Description_
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Description>)obj;
+        var s = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Description>)obj;
         // ClearBaseValue : bool?
         if (s.ClearBaseValue.HasValue) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -302,12 +302,12 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CatalogNumber___Ada
     public Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CatalogNumber___Adapter(IRemotingContext cx) { _cx = cx; }
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CatalogNumber>();
+        var o = new Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CatalogNumber>();
         return o;
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CatalogNumber>)obj;
+        var s = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CatalogNumber>)obj;
         int k;
         while((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -331,12 +331,12 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CatalogNumber___Ada
                 // the loop, so a list written with Count 0 reads back as an empty list, not null.
                 RemotingUtils.ReadInteger(r, ref pos);
                 int n5 = RemotingUtils.ReadInteger(r, ref pos);
-                s.AddValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(n5);
+                s.AddValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(n5);
                 for (int i5 = 0; i5 < n5; ++i5) {
                     // Each element is read through the context and cast. A wire object of another
                     // type throws InvalidCastException partway through, leaving AddValues holding
                     // only the elements read so far.
-                    var i5_0 = (Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos);
+                    var i5_0 = (Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos);
                     s.AddValues.Add(i5_0);
                 }
                 break;
@@ -346,9 +346,9 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CatalogNumber___Ada
                 // never written and stays unset.
                 RemotingUtils.ReadInteger(r, ref pos);
                 int n6 = RemotingUtils.ReadInteger(r, ref pos);
-                s.RemoveValues = new System.Collections.Generic.List<Eldelin.Broker.Api.CatalogNumber>(n6);
+                s.RemoveValues = new System.Collections.Generic.List<Zalsabex.Broker.Api.CatalogNumber>(n6);
                 for (int i6 = 0; i6 < n6; ++i6) {
-                    var i6_0 = (Eldelin.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos);
+                    var i6_0 = (Zalsabex.Broker.Api.CatalogNumber)_cx.GetObject(r, ref pos);
                     s.RemoveValues.Add(i6_0);
                 }
                 break;
@@ -360,7 +360,7 @@ public class Eldelin_Broker_Api_EditList__Eldelin_Broker_Api_CatalogNumber___Ada
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditList<Eldelin.Broker.Api.CatalogNumber>)obj;
+        var s = (Zalsabex.Broker.Api.EditList<Zalsabex.Broker.Api.CatalogNumber>)obj;
         // ClearBaseValue : bool?
         if (s.ClearBaseValue.HasValue) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -428,12 +428,12 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Instrumentat
     public Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Instrumentation___Adapter(IRemotingContext cx) { _cx = cx; }
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Instrumentation>();
+        var o = new Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Instrumentation>();
         return o;
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Instrumentation>)obj;
+        var s = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Instrumentation>)obj;
         int k;
         while((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -453,7 +453,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Instrumentat
                 s.ClearPreferLocalValue = RemotingUtils.ReadBoolean(r, ref pos);
                 break;
             case 5:
-                s.EditValue = (Eldelin.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos);
+                s.EditValue = (Zalsabex.Broker.Api.Instrumentation)_cx.GetObject(r, ref pos);
                 break;
             default:
                 p.Skip(r, ref pos);
@@ -463,7 +463,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Instrumentat
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Instrumentation>)obj;
+        var s = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Instrumentation>)obj;
         // ClearBaseValue : bool?
         if (s.ClearBaseValue.HasValue) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -517,12 +517,12 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite
     public Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite___Adapter(IRemotingContext cx) { _cx = cx; }
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditRequiredRefInfo<Eldelin.Broker.Api.WorkLite>();
+        var o = new Zalsabex.Broker.Api.EditRequiredRefInfo<Zalsabex.Broker.Api.WorkLite>();
         return o;
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditRequiredRefInfo<Eldelin.Broker.Api.WorkLite>)obj;
+        var s = (Zalsabex.Broker.Api.EditRequiredRefInfo<Zalsabex.Broker.Api.WorkLite>)obj;
         int k;
         while((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -530,13 +530,13 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite
             switch(p.LocalId)
             {
             case 1:
-                s.LocalValue = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                s.LocalValue = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                 break;
             case 2:
-                s.MetadataValue = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                s.MetadataValue = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                 break;
             case 3:
-                s.BaseValue = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                s.BaseValue = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                 break;
             case 4:
                 s.BasePreferLocalValue = RemotingUtils.ReadBoolean(r, ref pos);
@@ -545,12 +545,12 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite
                 s.PreferLocalValue = RemotingUtils.ReadOptionalBoolean(r, ref pos);
                 break;
             case 6:
-                s.EditValue = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                s.EditValue = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                 break;
             case 7:
                 // Value is read as its own tag and is not derived here from the other layers, so
                 // the sender decides it.
-                s.Value = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
+                s.Value = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(r, ref pos);
                 break;
             case 8:
                 s.HasLocalLayer = RemotingUtils.ReadBoolean(r, ref pos);
@@ -569,7 +569,7 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditRequiredRefInfo<Eldelin.Broker.Api.WorkLite>)obj;
+        var s = (Zalsabex.Broker.Api.EditRequiredRefInfo<Zalsabex.Broker.Api.WorkLite>)obj;
         // LocalValue : Eldelin.Broker.Api.WorkLite
         if (s.LocalValue != null) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -648,12 +648,12 @@ public class Eldelin_Broker_Api_EditRequiredVal__long___Adapter
     public Eldelin_Broker_Api_EditRequiredVal__long___Adapter(IRemotingContext cx) { _cx = cx; }
     public object Create(long oid)
     {
-        var o = new Eldelin.Broker.Api.EditRequiredVal<System.Int64>();
+        var o = new Zalsabex.Broker.Api.EditRequiredVal<System.Int64>();
         return o;
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var s = (Eldelin.Broker.Api.EditRequiredVal<System.Int64>)obj;
+        var s = (Zalsabex.Broker.Api.EditRequiredVal<System.Int64>)obj;
         int k;
         while((k = RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
@@ -682,7 +682,7 @@ public class Eldelin_Broker_Api_EditRequiredVal__long___Adapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var s = (Eldelin.Broker.Api.EditRequiredVal<System.Int64>)obj;
+        var s = (Zalsabex.Broker.Api.EditRequiredVal<System.Int64>)obj;
         // ClearEdits : bool
         if (s.ClearEdits != default(bool)) {
             RemotingUtils.WriteFlexInt(1, stream);

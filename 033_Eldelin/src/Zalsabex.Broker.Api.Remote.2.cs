@@ -2,10 +2,10 @@
 /// Bridges BrowserItem to remote clients. It builds proxies, writes the object's non-default state
 /// as tagged fields, and exposes no callable methods.
 /// </summary>
-public class Eldelin_Broker_Api_BrowserItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_BrowserItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_BrowserItem_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_BrowserItem_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -20,14 +20,14 @@ public class Eldelin_Broker_Api_BrowserItem_Adapter : Eldelin.Broker.Remoting.IT
     /// Hands decoding to the proxy, which advances pos past the fields it reads. The cast throws if
     /// obj was not created by this adapter's Create.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_BrowserItem_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.BrowserItem)obj;
+        var p = (Zalsabex.Broker.Api.BrowserItem)obj;
         // A property is written only when it differs from its default: IsLoaded only when true,
         // LoadState only when nonzero, SortKey only when non-null. An absent tag therefore means
         // the receiver keeps its default value.
@@ -36,24 +36,24 @@ public class Eldelin_Broker_Api_BrowserItem_Adapter : Eldelin.Broker.Remoting.IT
             // Each field is a flex-int tag followed by its value. Tags 1, 2 and 3 identify
             // IsLoaded, LoadState and SortKey, so renumbering or reusing a tag breaks clients that
             // decode by these numbers.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(p.IsLoaded, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(p.IsLoaded, stream);
         }
         if  (p.LoadState != 0)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
             // LoadState is sent as a plain integer cast from its value, so its underlying numbers
             // are part of the wire format.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int)p.LoadState, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)p.LoadState, stream);
         }
         if  (p.SortKey != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(p.SortKey, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(p.SortKey, stream);
         }
         // Field tag 0 ends the record, so it must be written last and no property may use tag 0.
         // The same rule holds in every Serialize of these adapters.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     /// <summary>
     /// Bind and Unbind do nothing for this type, so there is no per-client setup or teardown to
@@ -70,11 +70,11 @@ public class Eldelin_Broker_Api_BrowserItem_Adapter : Eldelin.Broker.Remoting.IT
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.BrowserItem)obj;
+        var p = (Zalsabex.Broker.Api.BrowserItem)obj;
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_BrowserItem_Adapter
@@ -82,10 +82,10 @@ public class Eldelin_Broker_Api_BrowserItem_Adapter : Eldelin.Broker.Remoting.IT
 /// Adapter for PerformerShowsBrowser. It sends Groups under tag 1 and supports only Discard, id
 /// 1152. Pages are loaded on each group.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_PerformerShowsBrowser_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_PerformerShowsBrowser_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -93,22 +93,22 @@ public class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter : Eldelin.Broker.R
     {
         return new Eldelin_Broker_Api_PerformerShowsBrowser_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_PerformerShowsBrowser_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.PerformerShowsBrowser)obj;
+        var p = (Zalsabex.Broker.Api.PerformerShowsBrowser)obj;
         if  (p.Groups != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
             // Nested objects are written through the remoting context rather than inline. The
             // false argument is passed the same way for every nested object in these adapters.
             _cx.PutObject (p.Groups, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -118,7 +118,7 @@ public class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter : Eldelin.Broker.R
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.PerformerShowsBrowser)obj;
+        var p = (Zalsabex.Broker.Api.PerformerShowsBrowser)obj;
         switch (methodid)
         {
             // Method ids are unique across all adapters: 1140 to 1152 are each used once here. A
@@ -129,7 +129,7 @@ public class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter : Eldelin.Broker.R
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter
@@ -137,10 +137,10 @@ public class Eldelin_Broker_Api_PerformerShowsBrowser_Adapter : Eldelin.Broker.R
 /// Adapter for PerformerShowsGroup. It sends Year under tag 1 and Items under tag 2, uses 1150 to
 /// load a page, and uses 1151 to discard.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerShowsGroup_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PerformerShowsGroup_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_PerformerShowsGroup_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_PerformerShowsGroup_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -148,27 +148,27 @@ public class Eldelin_Broker_Api_PerformerShowsGroup_Adapter : Eldelin.Broker.Rem
     {
         return new Eldelin_Broker_Api_PerformerShowsGroup_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_PerformerShowsGroup_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.PerformerShowsGroup)obj;
+        var p = (Zalsabex.Broker.Api.PerformerShowsGroup)obj;
         // Year is checked against null and written as an optional integer, so a null Year is
         // omitted entirely.
         if  (p.Year != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(p.Year, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(p.Year, stream);
         }
         if  (p.Items != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
             _cx.PutObject (p.Items, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -178,20 +178,20 @@ public class Eldelin_Broker_Api_PerformerShowsGroup_Adapter : Eldelin.Broker.Rem
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.PerformerShowsGroup)obj;
+        var p = (Zalsabex.Broker.Api.PerformerShowsGroup)obj;
         switch (methodid)
         {
             case (1150):
             {
                 // The arguments are read in order, skip first and then take, each advancing pos.
                 // Swapping the reads would swap their meaning for the client.
-                var skip = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                var take = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var skip = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var take = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                 // Load finishes asynchronously. On success the reply carries no payload, only the
                 // shared empty byte array, so the loaded rows reach the client through later state
                 // updates and not through the return value. On failure the original result is
                 // wrapped so its error passes through unchanged.
-                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
+                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
                 break;
             }
             case (1151):
@@ -200,7 +200,7 @@ public class Eldelin_Broker_Api_PerformerShowsGroup_Adapter : Eldelin.Broker.Rem
             default:
                 // An id not listed here, including one belonging to another type, is rejected
                 // rather than ignored.
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_PerformerShowsGroup_Adapter
@@ -208,10 +208,10 @@ public class Eldelin_Broker_Api_PerformerShowsGroup_Adapter : Eldelin.Broker.Rem
 /// Adapter for WorkHistogramBrowser. It sends Items under tag 1, uses 1148 to load a page, and uses
 /// 1149 to discard.
 /// </summary>
-public class Eldelin_Broker_Api_WorkHistogramBrowser_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_WorkHistogramBrowser_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_WorkHistogramBrowser_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_WorkHistogramBrowser_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -219,20 +219,20 @@ public class Eldelin_Broker_Api_WorkHistogramBrowser_Adapter : Eldelin.Broker.Re
     {
         return new Eldelin_Broker_Api_WorkHistogramBrowser_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_WorkHistogramBrowser_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.WorkHistogramBrowser)obj;
+        var p = (Zalsabex.Broker.Api.WorkHistogramBrowser)obj;
         if  (p.Items != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
             _cx.PutObject (p.Items, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -242,21 +242,21 @@ public class Eldelin_Broker_Api_WorkHistogramBrowser_Adapter : Eldelin.Broker.Re
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.WorkHistogramBrowser)obj;
+        var p = (Zalsabex.Broker.Api.WorkHistogramBrowser)obj;
         switch (methodid)
         {
             case (1148):
             {
-                var skip = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                var take = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
+                var skip = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var take = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
                 break;
             }
             case (1149):
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_WorkHistogramBrowser_Adapter
@@ -264,10 +264,10 @@ public class Eldelin_Broker_Api_WorkHistogramBrowser_Adapter : Eldelin.Broker.Re
 /// Adapter for PerformerHistogramBrowser. It sends Items under tag 1, uses 1146 to load a page, and
 /// uses 1147 to discard.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -275,20 +275,20 @@ public class Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter : Eldelin.Brok
     {
         return new Eldelin_Broker_Api_PerformerHistogramBrowser_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_PerformerHistogramBrowser_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.PerformerHistogramBrowser)obj;
+        var p = (Zalsabex.Broker.Api.PerformerHistogramBrowser)obj;
         if  (p.Items != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
             _cx.PutObject (p.Items, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -298,21 +298,21 @@ public class Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter : Eldelin.Brok
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.PerformerHistogramBrowser)obj;
+        var p = (Zalsabex.Broker.Api.PerformerHistogramBrowser)obj;
         switch (methodid)
         {
             case (1146):
             {
-                var skip = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                var take = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
+                var skip = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var take = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
                 break;
             }
             case (1147):
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter
@@ -320,10 +320,10 @@ public class Eldelin_Broker_Api_PerformerHistogramBrowser_Adapter : Eldelin.Brok
 /// Adapter for PerformerAlbumsBrowser. It sends FilterInfo under tag 1 and Groups under tag 2. Its
 /// only method is 1145, which discards; paging happens on the groups.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -331,25 +331,25 @@ public class Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter : Eldelin.Broker.
     {
         return new Eldelin_Broker_Api_PerformerAlbumsBrowser_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_PerformerAlbumsBrowser_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.PerformerAlbumsBrowser)obj;
+        var p = (Zalsabex.Broker.Api.PerformerAlbumsBrowser)obj;
         if  (p.FilterInfo != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
             _cx.PutObject (p.FilterInfo, stream, false);
         }
         if  (p.Groups != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
             _cx.PutObject (p.Groups, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -359,14 +359,14 @@ public class Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter : Eldelin.Broker.
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.PerformerAlbumsBrowser)obj;
+        var p = (Zalsabex.Broker.Api.PerformerAlbumsBrowser)obj;
         switch (methodid)
         {
             case (1145):
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter
@@ -374,10 +374,10 @@ public class Eldelin_Broker_Api_PerformerAlbumsBrowser_Adapter : Eldelin.Broker.
 /// Adapter for PerformerAlbumsGroup. It sends Type, CollaboratorName and Items under tags 1 to 3,
 /// uses 1143 to load a page, and uses 1144 to discard.
 /// </summary>
-public class Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -385,30 +385,30 @@ public class Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter : Eldelin.Broker.Re
     {
         return new Eldelin_Broker_Api_PerformerAlbumsGroup_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_PerformerAlbumsGroup_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.PerformerAlbumsGroup)obj;
+        var p = (Zalsabex.Broker.Api.PerformerAlbumsGroup)obj;
         if  (p.Type != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(p.Type, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(p.Type, stream);
         }
         if  (p.CollaboratorName != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(p.CollaboratorName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(p.CollaboratorName, stream);
         }
         if  (p.Items != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (3, stream);
             _cx.PutObject (p.Items, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -418,21 +418,21 @@ public class Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter : Eldelin.Broker.Re
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.PerformerAlbumsGroup)obj;
+        var p = (Zalsabex.Broker.Api.PerformerAlbumsGroup)obj;
         switch (methodid)
         {
             case (1143):
             {
-                var skip = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                var take = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
+                var skip = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var take = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
                 break;
             }
             case (1144):
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter
@@ -440,10 +440,10 @@ public class Eldelin_Broker_Api_PerformerAlbumsGroup_Adapter : Eldelin.Broker.Re
 /// Adapter for WorkAlbumsBrowser. It sends FilterInfo under tag 1 and Items under tag 2, uses 1141
 /// to load a page, and uses 1142 to discard.
 /// </summary>
-public class Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -451,25 +451,25 @@ public class Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter : Eldelin.Broker.Remot
     {
         return new Eldelin_Broker_Api_WorkAlbumsBrowser_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_WorkAlbumsBrowser_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.WorkAlbumsBrowser)obj;
+        var p = (Zalsabex.Broker.Api.WorkAlbumsBrowser)obj;
         if  (p.FilterInfo != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
             _cx.PutObject (p.FilterInfo, stream, false);
         }
         if  (p.Items != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
             _cx.PutObject (p.Items, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -479,21 +479,21 @@ public class Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter : Eldelin.Broker.Remot
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.WorkAlbumsBrowser)obj;
+        var p = (Zalsabex.Broker.Api.WorkAlbumsBrowser)obj;
         switch (methodid)
         {
             case (1141):
             {
-                var skip = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                var take = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
+                var skip = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                var take = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                p.Load(skip, take, (Base.Result result) => { if (result.IsSuccess) { cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes)); } else { cb_result(new Base.Result<byte[]>(result)); } } );
                 break;
             }
             case (1142):
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter
@@ -501,10 +501,10 @@ public class Eldelin_Broker_Api_WorkAlbumsBrowser_Adapter : Eldelin.Broker.Remot
 /// Adapter for WorkTracksBrowser. It sends FilterInfo under tag 1 and Groups under tag 2. Its only
 /// method is 1140, which discards.
 /// </summary>
-public class Eldelin_Broker_Api_WorkTracksBrowser_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_WorkTracksBrowser_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-    public Eldelin_Broker_Api_WorkTracksBrowser_Adapter( Eldelin.Broker.Remoting.IRemotingContext cx)
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+    public Eldelin_Broker_Api_WorkTracksBrowser_Adapter( Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx=cx;
     }
@@ -512,25 +512,25 @@ public class Eldelin_Broker_Api_WorkTracksBrowser_Adapter : Eldelin.Broker.Remot
     {
         return new Eldelin_Broker_Api_WorkTracksBrowser_Proxy(_cx, oid);
     }
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         var p = (Eldelin_Broker_Api_WorkTracksBrowser_Proxy)obj;
         p.Populate( props, initial, r, ref pos);
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        var p = (Eldelin.Broker.Api.WorkTracksBrowser)obj;
+        var p = (Zalsabex.Broker.Api.WorkTracksBrowser)obj;
         if  (p.FilterInfo != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (1, stream);
             _cx.PutObject (p.FilterInfo, stream, false);
         }
         if  (p.Groups != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (2, stream);
             _cx.PutObject (p.Groups, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt (0, stream);
     }
     public void Bind(object obj)
     {
@@ -540,14 +540,14 @@ public class Eldelin_Broker_Api_WorkTracksBrowser_Adapter : Eldelin.Broker.Remot
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var p = (Eldelin.Broker.Api.WorkTracksBrowser)obj;
+        var p = (Zalsabex.Broker.Api.WorkTracksBrowser)obj;
         switch (methodid)
         {
             case (1140):
                 p.Discard ();
                 break;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException ("unknown method id: " + methodid);
         }
     }
 } // class Eldelin_Broker_Api_WorkTracksBrowser_Adapter

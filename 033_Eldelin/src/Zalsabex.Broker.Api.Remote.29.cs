@@ -1,21 +1,21 @@
 using System;
 using System.Linq;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Proxy for one server-side performance object, identified by the context and object id it was
 /// created with.
 /// </summary>
-public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_Api_Performance_Proxy,Eldelin.Broker.RemotingThread> , IReferenceTypeProxy, Performance, PerformanceLite, PerformanceBase, FavoriteLite
+public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_Api_Performance_Proxy,Zalsabex.Broker.RemotingThread> , IReferenceTypeProxy, Performance, PerformanceLite, PerformanceBase, FavoriteLite
 {
 	readonly IRemotingContext _cx;
 	readonly long _oid;
 
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Track> _backing__Eldelin_Broker_Api_Performance_tracks;
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Track> _backing__Eldelin_Broker_Api_Performance_tracks;
 	double? _backing__Eldelin_Broker_Api_Performance_popularity;
-	Eldelin.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_PerformanceLite_work;
+	Zalsabex.Broker.Api.WorkLite _backing__Eldelin_Broker_Api_PerformanceLite_work;
 	int? _backing__Eldelin_Broker_Api_PerformanceLite_lengthseconds;
 	bool _backing__Eldelin_Broker_Api_PerformanceLite_isexportsupported;
 	int _backing__Eldelin_Broker_Api_PerformanceLite_trackcount;
@@ -27,8 +27,8 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 	Zalsabex.NullDate _backing__Eldelin_Broker_Api_PerformanceLite_enddate;
 	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Credit> _backing__Eldelin_Broker_Api_PerformanceLite_credits;
 	long _backing__Eldelin_Broker_Api_PerformanceBase_performanceid;
-	Eldelin.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
-	Eldelin.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_PerformanceBase_source;
+	Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
+	Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_PerformanceBase_source;
 
 	internal Eldelin_Broker_Api_Performance_Proxy( IRemotingContext cx, long oid ) { _cx = cx; _oid = oid; }
 
@@ -96,9 +96,9 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 			// numbering may differ from the ids used here.
 			switch( p.LocalId )
 			{
-				case 1: _backing__Eldelin_Broker_Api_Performance_tracks = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Track>)_cx.GetObject( r, ref pos ); break;
+				case 1: _backing__Eldelin_Broker_Api_Performance_tracks = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Track>)_cx.GetObject( r, ref pos ); break;
 				case 2: _backing__Eldelin_Broker_Api_Performance_popularity = RemotingUtils.ReadOptionalDouble( r, ref pos ); break;
-				case 3: _backing__Eldelin_Broker_Api_PerformanceLite_work = (Eldelin.Broker.Api.WorkLite)_cx.GetObject( r, ref pos ); break;
+				case 3: _backing__Eldelin_Broker_Api_PerformanceLite_work = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject( r, ref pos ); break;
 				case 4: _backing__Eldelin_Broker_Api_PerformanceLite_lengthseconds = RemotingUtils.ReadOptionalInteger( r, ref pos ); break;
 				case 5: _backing__Eldelin_Broker_Api_PerformanceLite_isexportsupported = RemotingUtils.ReadBoolean( r, ref pos ); break;
 				case 6: _backing__Eldelin_Broker_Api_PerformanceLite_trackcount = RemotingUtils.ReadInteger( r, ref pos ); break;
@@ -112,7 +112,7 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 				case 12: RemotingUtils.ReadInteger( r, ref pos ); _backing__Eldelin_Broker_Api_PerformanceLite_enddate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos ); break;
 				case 13: _backing__Eldelin_Broker_Api_PerformanceLite_credits = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Credit>)_cx.GetObject( r, ref pos ); break;
 				case 14: _backing__Eldelin_Broker_Api_PerformanceBase_performanceid = RemotingUtils.ReadLong( r, ref pos ); break;
-				case 15: _backing__Eldelin_Broker_Api_PerformanceBase_broker = (Eldelin.Broker.Api.Broker)_cx.GetObject( r, ref pos ); break;
+				case 15: _backing__Eldelin_Broker_Api_PerformanceBase_broker = (Zalsabex.Broker.Api.Broker)_cx.GetObject( r, ref pos ); break;
 				// The enum is read as a plain integer and cast without range checking, so values
 				// the enum does not define are kept as they are.
 				case 16: _backing__Eldelin_Broker_Api_PerformanceBase_source = (MediaSource)RemotingUtils.ReadInteger( r, ref pos ); break;
@@ -136,7 +136,7 @@ public class Eldelin_Broker_Api_Performance_Proxy : SharedObject<Eldelin_Broker_
 	/// given this instance, which the handlers are presumably scoped by.
 	/// </summary>
 	static Eldelin.Concurrency.Event<Action<PerformanceLite>> Eldelin_Broker_Api_PerformanceLite_ChangedEvent = new Eldelin.Concurrency.Event<Action<PerformanceLite>>();
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent( int eid, byte[] r, ref int pos )
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent( int eid, byte[] r, ref int pos )
 	{
 		// No server events are defined for this type, so every event id is reported as an error.
 		switch( eid )

@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using System;
 using System.IO;
 
@@ -7,11 +7,11 @@ using System.IO;
 /// Adapter between remote Folder objects and their proxies. Create builds a proxy for an object id,
 /// Populate fills it from received bytes, and Serialize writes a local Folder as tagged fields.
 /// </summary>
-public class Eldelin_Broker_Api_Folder_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_Folder_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_Folder_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_Folder_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -25,7 +25,7 @@ public class Eldelin_Broker_Api_Folder_Adapter : Eldelin.Broker.Remoting.ITypeAd
     /// The cast assumes obj came from Create on this adapter. Any other type throws
     /// InvalidCastException. pos advances past whatever the proxy reads.
     /// </summary>
-    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_Folder_Proxy x = (Eldelin_Broker_Api_Folder_Proxy) obj;
         x.Populate(props, initial, r, ref pos);
@@ -33,88 +33,88 @@ public class Eldelin_Broker_Api_Folder_Adapter : Eldelin.Broker.Remoting.ITypeAd
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.Folder x = (Eldelin.Broker.Api.Folder) obj;
+        Zalsabex.Broker.Api.Folder x = (Zalsabex.Broker.Api.Folder) obj;
         // Tags are fixed per position: Parent is 1, then each field in order up to ContentLocation
         // at 12. Fields inherited from FolderBase and FolderItem are renumbered here and do not
         // keep the numbers used in their own adapters, so reordering or inserting a field changes
         // the wire format for this type.
         if ((x.Parent != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
             // Object references go through the context instead of being written inline, so the
             // context decides how the referenced object is encoded.
             _cx.PutObject(x.Parent, stream, false);
         }
         if ((x.IsFavorite != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
             // The ProfileData value is wrapped in a length prefix opened here and closed after
             // WriteTo, so a reader that does not know this custom value can skip exactly that many
             // bytes. Begin and End must stay paired around the single write.
-            int __m__len__ = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsFavorite, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, __m__len__);
+            int __m__len__ = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsFavorite, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, __m__len__);
         }
         if ((x.IsBanned != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
-            int __m__len__1 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-            ((Eldelin.Broker.Remoting.ICustomValue<Eldelin.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsBanned, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, __m__len__1);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            int __m__len__1 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsBanned, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, __m__len__1);
         }
         if ((x.Image != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
             _cx.PutObject(x.Image, stream, false);
         }
-        if ((((Eldelin.Broker.Api.FolderBase)(x)).Broker != null))
+        if ((((Zalsabex.Broker.Api.FolderBase)(x)).Broker != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
-            _cx.PutObject(((Eldelin.Broker.Api.FolderBase)(x)).Broker, stream, false);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
+            _cx.PutObject(((Zalsabex.Broker.Api.FolderBase)(x)).Broker, stream, false);
         }
         // Source is written only when its integer value is non-zero, so the zero value is never
         // put on the wire and a reader that sees no tag 6 must treat Source as zero.
-        if ((((int)(((Eldelin.Broker.Api.FolderBase)(x)).Source)) != 0u))
+        if ((((int)(((Zalsabex.Broker.Api.FolderBase)(x)).Source)) != 0u))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(((Eldelin.Broker.Api.FolderBase)(x)).Source)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(((int)(((Zalsabex.Broker.Api.FolderBase)(x)).Source)), stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).PathName != null))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).PathName != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(((Eldelin.Broker.Api.FolderItem)(x)).PathName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(((Zalsabex.Broker.Api.FolderItem)(x)).PathName, stream);
         }
         // Nullable fields are written only when HasValue is true. A value of zero is still
         // written, unlike Source, because only absence is skipped.
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).FileSize.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).FileSize.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(8)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Eldelin.Broker.Api.FolderItem)(x)).FileSize, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(8)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Zalsabex.Broker.Api.FolderItem)(x)).FileSize, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(9)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Eldelin.Broker.Api.FolderItem)(x)).TrackCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(9)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Zalsabex.Broker.Api.FolderItem)(x)).TrackCount, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(10)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(10)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Zalsabex.Broker.Api.FolderItem)(x)).ModificationTime, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(11)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).AddedTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(11)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Zalsabex.Broker.Api.FolderItem)(x)).AddedTime, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation != null))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).ContentLocation != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(12)), stream);
-            _cx.PutObject(((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(12)), stream);
+            _cx.PutObject(((Zalsabex.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
         }
         // Tag 0 ends the field list. Every set field is written as its tag followed by its value,
         // so a reader loops over tags until it reads 0. Dropping this line makes the reader run
         // into the bytes that follow.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
     }
 
     /// <summary>
@@ -135,12 +135,12 @@ public class Eldelin_Broker_Api_Folder_Adapter : Eldelin.Broker.Remoting.ITypeAd
     /// </summary>
     public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.Folder x = (Eldelin.Broker.Api.Folder) obj;
+        Zalsabex.Broker.Api.Folder x = (Zalsabex.Broker.Api.Folder) obj;
 
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -150,11 +150,11 @@ public class Eldelin_Broker_Api_Folder_Adapter : Eldelin.Broker.Remoting.ITypeAd
 /// Adapter for SkippedFileFolderItem. Reason is tag 1, and the FolderItem fields follow as tags 2
 /// to 7, ending with tag 0.
 /// </summary>
-public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_SkippedFileFolderItem_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_SkippedFileFolderItem_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -164,7 +164,7 @@ public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Eldelin.Broker.R
         return new Eldelin_Broker_Api_SkippedFileFolderItem_Proxy(_cx, oid);
     }
 
-    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_SkippedFileFolderItem_Proxy x = (Eldelin_Broker_Api_SkippedFileFolderItem_Proxy) obj;
         x.Populate(props, initial, r, ref pos);
@@ -174,43 +174,43 @@ public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Eldelin.Broker.R
     {
         // Field tags here start at Reason = 1. The same FolderItem fields carry different numbers
         // in the Folder and AuxFile adapters, so each type is decoded with its own tag table.
-        Eldelin.Broker.Api.SkippedFileFolderItem x = (Eldelin.Broker.Api.SkippedFileFolderItem) obj;
+        Zalsabex.Broker.Api.SkippedFileFolderItem x = (Zalsabex.Broker.Api.SkippedFileFolderItem) obj;
         if ((x.Reason != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Reason, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(x.Reason, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).PathName != null))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).PathName != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(((Eldelin.Broker.Api.FolderItem)(x)).PathName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(((Zalsabex.Broker.Api.FolderItem)(x)).PathName, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).FileSize.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).FileSize.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Eldelin.Broker.Api.FolderItem)(x)).FileSize, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Zalsabex.Broker.Api.FolderItem)(x)).FileSize, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Eldelin.Broker.Api.FolderItem)(x)).TrackCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Zalsabex.Broker.Api.FolderItem)(x)).TrackCount, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Zalsabex.Broker.Api.FolderItem)(x)).ModificationTime, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).AddedTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Zalsabex.Broker.Api.FolderItem)(x)).AddedTime, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation != null))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).ContentLocation != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
-            _cx.PutObject(((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
+            _cx.PutObject(((Zalsabex.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
     }
 
     public void Bind (object obj)
@@ -223,12 +223,12 @@ public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Eldelin.Broker.R
 
     public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.SkippedFileFolderItem x = (Eldelin.Broker.Api.SkippedFileFolderItem) obj;
+        Zalsabex.Broker.Api.SkippedFileFolderItem x = (Zalsabex.Broker.Api.SkippedFileFolderItem) obj;
 
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -238,11 +238,11 @@ public class Eldelin_Broker_Api_SkippedFileFolderItem_Adapter : Eldelin.Broker.R
 /// Adapter for FolderBase on its own: Broker is tag 1 and Source is tag 2. In the Folder adapter
 /// these same fields are tags 5 and 6.
 /// </summary>
-public class Eldelin_Broker_Api_FolderBase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_FolderBase_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_FolderBase_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_FolderBase_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -252,7 +252,7 @@ public class Eldelin_Broker_Api_FolderBase_Adapter : Eldelin.Broker.Remoting.ITy
         return new Eldelin_Broker_Api_FolderBase_Proxy(_cx, oid);
     }
 
-    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_FolderBase_Proxy x = (Eldelin_Broker_Api_FolderBase_Proxy) obj;
         x.Populate(props, initial, r, ref pos);
@@ -260,20 +260,20 @@ public class Eldelin_Broker_Api_FolderBase_Adapter : Eldelin.Broker.Remoting.ITy
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.FolderBase x = (Eldelin.Broker.Api.FolderBase) obj;
+        Zalsabex.Broker.Api.FolderBase x = (Zalsabex.Broker.Api.FolderBase) obj;
         if ((x.Broker != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
             _cx.PutObject(x.Broker, stream, false);
         }
         // A zero Source is omitted, as in the Folder adapter. The enum is cast to int before
         // comparing, so the check is on its numeric value.
         if ((((int)(x.Source)) != 0u))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(x.Source)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(((int)(x.Source)), stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
     }
 
     public void Bind (object obj)
@@ -286,12 +286,12 @@ public class Eldelin_Broker_Api_FolderBase_Adapter : Eldelin.Broker.Remoting.ITy
 
     public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.FolderBase x = (Eldelin.Broker.Api.FolderBase) obj;
+        Zalsabex.Broker.Api.FolderBase x = (Zalsabex.Broker.Api.FolderBase) obj;
 
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -301,11 +301,11 @@ public class Eldelin_Broker_Api_FolderBase_Adapter : Eldelin.Broker.Remoting.ITy
 /// Adapter for AuxFile, the largest tag table here. Its own fields are tags 1 to 8, the AuxFileBase
 /// fields 9 to 11, the FolderItem fields 12 to 17, and then tag 0.
 /// </summary>
-public class Eldelin_Broker_Api_AuxFile_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_AuxFile_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_AuxFile_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_AuxFile_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -315,7 +315,7 @@ public class Eldelin_Broker_Api_AuxFile_Adapter : Eldelin.Broker.Remoting.ITypeA
         return new Eldelin_Broker_Api_AuxFile_Proxy(_cx, oid);
     }
 
-    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_AuxFile_Proxy x = (Eldelin_Broker_Api_AuxFile_Proxy) obj;
         x.Populate(props, initial, r, ref pos);
@@ -323,95 +323,95 @@ public class Eldelin_Broker_Api_AuxFile_Adapter : Eldelin.Broker.Remoting.ITypeA
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.AuxFile x = (Eldelin.Broker.Api.AuxFile) obj;
+        Zalsabex.Broker.Api.AuxFile x = (Zalsabex.Broker.Api.AuxFile) obj;
         if ((x.Type != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Type, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(x.Type, stream);
         }
         if ((x.FileKey.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(x.FileKey, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalLong(x.FileKey, stream);
         }
         if ((x.CreationTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(x.CreationTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(x.CreationTime, stream);
         }
         if ((x.ImageProperties != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(4)), stream);
             _cx.PutObject(x.ImageProperties, stream, false);
         }
         if ((x.DocumentProperties != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(5)), stream);
             _cx.PutObject(x.DocumentProperties, stream, false);
         }
         if ((x.Url != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Url, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(6)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(x.Url, stream);
         }
         if ((x.Title != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Title, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(7)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(x.Title, stream);
         }
         if ((x.Subtitle != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(8)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(x.Subtitle, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(8)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(x.Subtitle, stream);
         }
         // AuxFileId is a plain long, so zero counts as unset and is never written. A reader that
         // finds no tag 9 must assume the id is 0.
-        if ((((Eldelin.Broker.Api.AuxFileBase)(x)).AuxFileId != 0L))
+        if ((((Zalsabex.Broker.Api.AuxFileBase)(x)).AuxFileId != 0L))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(9)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteLong(((Eldelin.Broker.Api.AuxFileBase)(x)).AuxFileId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(9)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(((Zalsabex.Broker.Api.AuxFileBase)(x)).AuxFileId, stream);
         }
-        if ((((Eldelin.Broker.Api.AuxFileBase)(x)).Broker != null))
+        if ((((Zalsabex.Broker.Api.AuxFileBase)(x)).Broker != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(10)), stream);
-            _cx.PutObject(((Eldelin.Broker.Api.AuxFileBase)(x)).Broker, stream, false);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(10)), stream);
+            _cx.PutObject(((Zalsabex.Broker.Api.AuxFileBase)(x)).Broker, stream, false);
         }
-        if ((((int)(((Eldelin.Broker.Api.AuxFileBase)(x)).Source)) != 0u))
+        if ((((int)(((Zalsabex.Broker.Api.AuxFileBase)(x)).Source)) != 0u))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(11)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(((Eldelin.Broker.Api.AuxFileBase)(x)).Source)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(11)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(((int)(((Zalsabex.Broker.Api.AuxFileBase)(x)).Source)), stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).PathName != null))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).PathName != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(12)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(((Eldelin.Broker.Api.FolderItem)(x)).PathName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(12)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(((Zalsabex.Broker.Api.FolderItem)(x)).PathName, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).FileSize.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).FileSize.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(13)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Eldelin.Broker.Api.FolderItem)(x)).FileSize, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(13)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalLong(((Zalsabex.Broker.Api.FolderItem)(x)).FileSize, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).TrackCount.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(14)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Eldelin.Broker.Api.FolderItem)(x)).TrackCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(14)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger(((Zalsabex.Broker.Api.FolderItem)(x)).TrackCount, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).ModificationTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(15)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).ModificationTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(15)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Zalsabex.Broker.Api.FolderItem)(x)).ModificationTime, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).AddedTime.HasValue))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(16)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Eldelin.Broker.Api.FolderItem)(x)).AddedTime, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(16)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalDateTime(((Zalsabex.Broker.Api.FolderItem)(x)).AddedTime, stream);
         }
-        if ((((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation != null))
+        if ((((Zalsabex.Broker.Api.FolderItem)(x)).ContentLocation != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(17)), stream);
-            _cx.PutObject(((Eldelin.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(17)), stream);
+            _cx.PutObject(((Zalsabex.Broker.Api.FolderItem)(x)).ContentLocation, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
     }
 
     public void Bind (object obj)
@@ -424,12 +424,12 @@ public class Eldelin_Broker_Api_AuxFile_Adapter : Eldelin.Broker.Remoting.ITypeA
 
     public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.AuxFile x = (Eldelin.Broker.Api.AuxFile) obj;
+        Zalsabex.Broker.Api.AuxFile x = (Zalsabex.Broker.Api.AuxFile) obj;
 
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -439,11 +439,11 @@ public class Eldelin_Broker_Api_AuxFile_Adapter : Eldelin.Broker.Remoting.ITypeA
 /// Adapter for AuxFileBase on its own: AuxFileId is 1, Broker is 2 and Source is 3. In the AuxFile
 /// adapter these fields are 9 to 11.
 /// </summary>
-public class Eldelin_Broker_Api_AuxFileBase_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_AuxFileBase_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_AuxFileBase_Adapter (Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_AuxFileBase_Adapter (Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -453,7 +453,7 @@ public class Eldelin_Broker_Api_AuxFileBase_Adapter : Eldelin.Broker.Remoting.IT
         return new Eldelin_Broker_Api_AuxFileBase_Proxy(_cx, oid);
     }
 
-    public void Populate (Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate (Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
         Eldelin_Broker_Api_AuxFileBase_Proxy x = (Eldelin_Broker_Api_AuxFileBase_Proxy) obj;
         x.Populate(props, initial, r, ref pos);
@@ -461,23 +461,23 @@ public class Eldelin_Broker_Api_AuxFileBase_Adapter : Eldelin.Broker.Remoting.IT
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.AuxFileBase x = (Eldelin.Broker.Api.AuxFileBase) obj;
+        Zalsabex.Broker.Api.AuxFileBase x = (Zalsabex.Broker.Api.AuxFileBase) obj;
         if ((x.AuxFileId != 0L))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteLong(x.AuxFileId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(1)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(x.AuxFileId, stream);
         }
         if ((x.Broker != null))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(2)), stream);
             _cx.PutObject(x.Broker, stream, false);
         }
         if ((((int)(x.Source)) != 0u))
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(((int)(x.Source)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(3)), stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(((int)(x.Source)), stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(((int)(0)), stream);
     }
 
     public void Bind (object obj)
@@ -490,12 +490,12 @@ public class Eldelin_Broker_Api_AuxFileBase_Adapter : Eldelin.Broker.Remoting.IT
 
     public void Call (object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.AuxFileBase x = (Eldelin.Broker.Api.AuxFileBase) obj;
+        Zalsabex.Broker.Api.AuxFileBase x = (Zalsabex.Broker.Api.AuxFileBase) obj;
 
         switch (methodid)
         {
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

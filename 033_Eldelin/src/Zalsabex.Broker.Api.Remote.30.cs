@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using Base;
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Library {
-  /***** Method(0): Library.GetTrack(Eldelin.Broker.Api.PersistentTrackId): Base.Result<Eldelin.Broker.Api.TrackLite> */
-  public void GetTrack(Eldelin.Broker.Api.PersistentTrackId trackid, Base.ResultCallback<Eldelin.Broker.Api.TrackLite> cb_result)
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
+  /***** Method(0): Library.GetTrack(Zalsabex.Broker.Api.PersistentTrackId): Base.Result<Zalsabex.Broker.Api.TrackLite> */
+  public void GetTrack(Zalsabex.Broker.Api.PersistentTrackId trackid, Base.ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result)
   {
     // Only the first privileged client is used: the break after CallMethod ends the loop, so the
     // call is sent once and its answer is posted to that client's context. With no privileged
@@ -26,13 +26,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Eldelin.Broker.Api.TrackLite ret = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
+            Zalsabex.Broker.Api.TrackLite ret = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.TrackLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.TrackLite>(result)));
           }
         });
         break;
@@ -40,8 +40,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(1): Library.GetTracks(IEnumerable<Eldelin.Broker.Api.PersistentTrackId>): Base.Result<IList<Eldelin.Broker.Api.TrackLite>> */
-  public void GetTracks(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentTrackId> trackids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>> cb_result)
+  /***** Method(1): Library.GetTracks(IEnumerable<Zalsabex.Broker.Api.PersistentTrackId>): Base.Result<IList<Zalsabex.Broker.Api.TrackLite>> */
+  public void GetTracks(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentTrackId> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result)
   {
     // Only the first privileged client is used, because of the break after CallMethod. With no
     // privileged clients the request is never sent and cb_result is never invoked.
@@ -55,8 +55,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // The count is written before the items, so trackids is enumerated twice, once by Count
         // and once by the foreach. A sequence that yields a different number of items the second
         // time would make the count disagree with the ids written.
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentTrackId>(trackids), __send);
-        foreach (Eldelin.Broker.Api.PersistentTrackId obj0 in trackids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentTrackId>(trackids), __send);
+        foreach (Zalsabex.Broker.Api.PersistentTrackId obj0 in trackids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -72,11 +72,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
             // count0 is used as the list capacity and as the loop bound. A count of zero gives an
             // empty list, which is still passed on as a success.
-            IList<Eldelin.Broker.Api.TrackLite> ret = new List<Eldelin.Broker.Api.TrackLite>(count0);
+            IList<Zalsabex.Broker.Api.TrackLite> ret = new List<Zalsabex.Broker.Api.TrackLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
               // Each item is read at the running offset, so the items must be read in order and
               // each read must consume exactly one serialized object.
-              Eldelin.Broker.Api.TrackLite obj0 = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
+              Zalsabex.Broker.Api.TrackLite obj0 = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
@@ -85,12 +85,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // thread that delivered the reply. A null cb_result makes the call fire-and-forget,
             // though the request is still sent.
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(ret)));
           } else {
             // A failed call is rewrapped into the typed Result from the failed result, so the
             // error reaches the caller without any payload being parsed.
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TrackLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(result)));
           }
         });
         break;
@@ -98,8 +98,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(2): Library.GetPerformer(Eldelin.Broker.Api.PersistentPerformerId): Base.Result<Eldelin.Broker.Api.PerformerLite> */
-  public void GetPerformer(Eldelin.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Eldelin.Broker.Api.PerformerLite> cb_result)
+  /***** Method(2): Library.GetPerformer(Zalsabex.Broker.Api.PersistentPerformerId): Base.Result<Zalsabex.Broker.Api.PerformerLite> */
+  public void GetPerformer(Zalsabex.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -111,13 +111,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Eldelin.Broker.Api.PerformerLite ret = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
+            Zalsabex.Broker.Api.PerformerLite ret = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformerLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformerLite>(result)));
           }
         });
         break;
@@ -125,8 +125,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(3): Library.GetPerformers(IEnumerable<Eldelin.Broker.Api.PersistentPerformerId>): Base.Result<IList<Eldelin.Broker.Api.PerformerLite>> */
-  public void GetPerformers(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentPerformerId> performerids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>> cb_result)
+  /***** Method(3): Library.GetPerformers(IEnumerable<Zalsabex.Broker.Api.PersistentPerformerId>): Base.Result<IList<Zalsabex.Broker.Api.PerformerLite>> */
+  public void GetPerformers(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentPerformerId> performerids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -134,8 +134,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // count and ids. performerids is enumerated twice, by Count and then by the foreach.
         int __off1 = RemotingUtils.BeginLengthPrefix(__send);
 
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentPerformerId>(performerids), __send);
-        foreach (Eldelin.Broker.Api.PersistentPerformerId obj0 in performerids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentPerformerId>(performerids), __send);
+        foreach (Zalsabex.Broker.Api.PersistentPerformerId obj0 in performerids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -148,18 +148,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // The leading length prefix is skipped before the element count is read.
             RemotingUtils.ReadInteger(bytes, ref __off);
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
-            IList<Eldelin.Broker.Api.PerformerLite> ret = new List<Eldelin.Broker.Api.PerformerLite>(count0);
+            IList<Zalsabex.Broker.Api.PerformerLite> ret = new List<Zalsabex.Broker.Api.PerformerLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
-              Eldelin.Broker.Api.PerformerLite obj0 = (Eldelin.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
+              Zalsabex.Broker.Api.PerformerLite obj0 = (Zalsabex.Broker.Api.PerformerLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformerLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>>(result)));
           }
         });
         break;
@@ -167,8 +167,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(4): Library.GetPerformerFull(Eldelin.Broker.Api.PersistentPerformerId): Base.Result<Eldelin.Broker.Api.Performer> */
-  public void GetPerformerFull(Eldelin.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result)
+  /***** Method(4): Library.GetPerformerFull(Zalsabex.Broker.Api.PersistentPerformerId): Base.Result<Zalsabex.Broker.Api.Performer> */
+  public void GetPerformerFull(Zalsabex.Broker.Api.PersistentPerformerId performerid, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -185,13 +185,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Eldelin.Broker.Api.Performer ret = (Eldelin.Broker.Api.Performer)_cx.GetObject(bytes, ref __off);
+            Zalsabex.Broker.Api.Performer ret = (Zalsabex.Broker.Api.Performer)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Performer>(ret)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Performer>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Performer>(result)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Performer>(result)));
           }
         });
         break;
@@ -199,8 +199,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(5): Library.GetWork(Eldelin.Broker.Api.PersistentWorkId): Base.Result<Eldelin.Broker.Api.WorkLite> */
-  public void GetWork(Eldelin.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Eldelin.Broker.Api.WorkLite> cb_result)
+  /***** Method(5): Library.GetWork(Zalsabex.Broker.Api.PersistentWorkId): Base.Result<Zalsabex.Broker.Api.WorkLite> */
+  public void GetWork(Zalsabex.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Zalsabex.Broker.Api.WorkLite> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -212,13 +212,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Eldelin.Broker.Api.WorkLite ret = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
+            Zalsabex.Broker.Api.WorkLite ret = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.WorkLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.WorkLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.WorkLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.WorkLite>(result)));
           }
         });
         break;
@@ -226,8 +226,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(6): Library.GetWorks(IEnumerable<Eldelin.Broker.Api.PersistentWorkId>): Base.Result<IList<Eldelin.Broker.Api.WorkLite>> */
-  public void GetWorks(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentWorkId> workids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite>> cb_result)
+  /***** Method(6): Library.GetWorks(IEnumerable<Zalsabex.Broker.Api.PersistentWorkId>): Base.Result<IList<Zalsabex.Broker.Api.WorkLite>> */
+  public void GetWorks(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentWorkId> workids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite>> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -235,8 +235,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // for writing.
         int __off1 = RemotingUtils.BeginLengthPrefix(__send);
 
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentWorkId>(workids), __send);
-        foreach (Eldelin.Broker.Api.PersistentWorkId obj0 in workids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentWorkId>(workids), __send);
+        foreach (Zalsabex.Broker.Api.PersistentWorkId obj0 in workids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -249,18 +249,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // The leading length prefix is skipped before the element count is read.
             RemotingUtils.ReadInteger(bytes, ref __off);
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
-            IList<Eldelin.Broker.Api.WorkLite> ret = new List<Eldelin.Broker.Api.WorkLite>(count0);
+            IList<Zalsabex.Broker.Api.WorkLite> ret = new List<Zalsabex.Broker.Api.WorkLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
-              Eldelin.Broker.Api.WorkLite obj0 = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
+              Zalsabex.Broker.Api.WorkLite obj0 = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite>>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite>>(result)));
           }
         });
         break;
@@ -268,8 +268,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(7): Library.GetWorkFull(Eldelin.Broker.Api.PersistentWorkId): Base.Result<Eldelin.Broker.Api.Work> */
-  public void GetWorkFull(Eldelin.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result)
+  /***** Method(7): Library.GetWorkFull(Zalsabex.Broker.Api.PersistentWorkId): Base.Result<Zalsabex.Broker.Api.Work> */
+  public void GetWorkFull(Zalsabex.Broker.Api.PersistentWorkId workid, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -283,13 +283,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Eldelin.Broker.Api.Work ret = (Eldelin.Broker.Api.Work)_cx.GetObject(bytes, ref __off);
+            Zalsabex.Broker.Api.Work ret = (Zalsabex.Broker.Api.Work)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Work>(ret)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Work>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Work>(result)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Work>(result)));
           }
         });
         break;
@@ -297,8 +297,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(8): Library.GetPerformance(Eldelin.Broker.Api.PersistentPerformanceId): Base.Result<Eldelin.Broker.Api.PerformanceLite> */
-  public void GetPerformance(Eldelin.Broker.Api.PersistentPerformanceId performanceid, Base.ResultCallback<Eldelin.Broker.Api.PerformanceLite> cb_result)
+  /***** Method(8): Library.GetPerformance(Zalsabex.Broker.Api.PersistentPerformanceId): Base.Result<Zalsabex.Broker.Api.PerformanceLite> */
+  public void GetPerformance(Zalsabex.Broker.Api.PersistentPerformanceId performanceid, Base.ResultCallback<Zalsabex.Broker.Api.PerformanceLite> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -310,13 +310,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             int __off = 0;
             byte[] bytes = result.Value;
 
-            Eldelin.Broker.Api.PerformanceLite ret = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
+            Zalsabex.Broker.Api.PerformanceLite ret = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformanceLite>(ret)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformanceLite>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PerformanceLite>(result)));
+              clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PerformanceLite>(result)));
           }
         });
         break;
@@ -324,8 +324,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
   }
 
-  /***** Method(9): Library.GetPerformances(IEnumerable<Eldelin.Broker.Api.PersistentPerformanceId>): Base.Result<IList<Eldelin.Broker.Api.PerformanceLite>> */
-  public void GetPerformances(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PersistentPerformanceId> performanceids, Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformanceLite>> cb_result)
+  /***** Method(9): Library.GetPerformances(IEnumerable<Zalsabex.Broker.Api.PersistentPerformanceId>): Base.Result<IList<Zalsabex.Broker.Api.PerformanceLite>> */
+  public void GetPerformances(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PersistentPerformanceId> performanceids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceLite>> cb_result)
   {
     foreach (ClientContext clientcx in _cx.PrivilegedClients) {
       using (MemoryStream __send = new MemoryStream()) {
@@ -333,8 +333,8 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         // and once for writing.
         int __off1 = RemotingUtils.BeginLengthPrefix(__send);
 
-        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Eldelin.Broker.Api.PersistentPerformanceId>(performanceids), __send);
-        foreach (Eldelin.Broker.Api.PersistentPerformanceId obj0 in performanceids) {
+        RemotingUtils.WriteInteger(System.Linq.Enumerable.Count<Zalsabex.Broker.Api.PersistentPerformanceId>(performanceids), __send);
+        foreach (Zalsabex.Broker.Api.PersistentPerformanceId obj0 in performanceids) {
           _cx.PutObject(obj0, __send, false);
         }
         RemotingUtils.EndLengthPrefix(__send, __off1);
@@ -347,18 +347,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
             // The leading length prefix is skipped before the element count is read.
             RemotingUtils.ReadInteger(bytes, ref __off);
             int count0 = RemotingUtils.ReadInteger(bytes, ref __off);
-            IList<Eldelin.Broker.Api.PerformanceLite> ret = new List<Eldelin.Broker.Api.PerformanceLite>(count0);
+            IList<Zalsabex.Broker.Api.PerformanceLite> ret = new List<Zalsabex.Broker.Api.PerformanceLite>(count0);
             for (int n0 = 0; n0 < count0; ++n0) {
-              Eldelin.Broker.Api.PerformanceLite obj0 = (Eldelin.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
+              Zalsabex.Broker.Api.PerformanceLite obj0 = (Zalsabex.Broker.Api.PerformanceLite)_cx.GetObject(bytes, ref __off);
 
               ret.Add(obj0);
             }
 
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformanceLite>>(ret)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceLite>>(ret)));
           } else {
             if (cb_result != null)
-              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Eldelin.Broker.Api.PerformanceLite>>(result)));
+              clientcx.Post(() => cb_result(new Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformanceLite>>(result)));
           }
         });
         break;

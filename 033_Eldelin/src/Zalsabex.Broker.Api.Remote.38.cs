@@ -1,20 +1,20 @@
 using System;
 // Eldelin.Broker.Api.AudioInputMedia
-public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_AudioInputMedia_Proxy,Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.AudioInputMedia
+public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_AudioInputMedia_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.AudioInputMedia
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
     
     // Backing fields
     string _backing__Eldelin_Broker_Api_AudioInputMedia_displayname;
-    Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_AudioInputMedia_icon;
+    Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_AudioInputMedia_icon;
     string _backing__Eldelin_Broker_Api_AudioInputMedia_oneline1;
     string _backing__Eldelin_Broker_Api_AudioInputMedia_twoline1;
     string _backing__Eldelin_Broker_Api_AudioInputMedia_twoline2;
     string _backing__Eldelin_Broker_Api_AudioInputMedia_threeline1;
     string _backing__Eldelin_Broker_Api_AudioInputMedia_threeline2;
     string _backing__Eldelin_Broker_Api_AudioInputMedia_threeline3;
-    Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_AudioInputMedia_image;
+    Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_AudioInputMedia_image;
     System.Nullable<System.Int32> _backing__Eldelin_Broker_Api_AudioInputMedia_lengthseconds;
 
     
@@ -22,7 +22,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
     /// The context and object id are fixed for the proxy's life; they identify the remote object
     /// and are handed back through IReferenceTypeProxy.
     /// </summary>
-    internal Eldelin_Broker_Api_AudioInputMedia_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_AudioInputMedia_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         return (Eldelin_Broker_Api_AudioInputMedia_Proxy)this.MemberwiseClone();
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get
         {
@@ -46,7 +46,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get
         {
@@ -72,7 +72,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
     }
 
     // Fills in 'this' from the data read from the buffer r, starting at pos.
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // A non-initial Populate is a full replacement, not a merge: every cached field is cleared
         // before reading, so a property absent from this update reads as null afterwards rather
@@ -87,7 +87,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         int n;
         // Property indexes arrive as flex ints until a zero terminator; index 0 is therefore never
         // looked up in props, and a buffer without the terminator runs the loop past its data.
-        while ((n = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((n = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             // The wire index selects a mapping, and the mapping's LocalId selects the field, so
             // the server's numbering can differ from the case labels below without changing this
@@ -96,37 +96,37 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
             switch (prop.LocalId)
             {
                 case 1:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_displayname = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_displayname = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 2:
                     // Image values are read through the context as object references, so the same
                     // remote object maps to whatever GetObject returns for that id.
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_icon = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_icon = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_oneline1 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_oneline1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_twoline1 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_twoline1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 5:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_twoline2 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_twoline2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 6:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_threeline1 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_threeline1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 7:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_threeline2 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_threeline2 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 8:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_threeline3 = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_threeline3 = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 9:
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_image = (Eldelin.Broker.Api.Image)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_image = (Zalsabex.Broker.Api.Image)_cx.GetObject(r, ref pos);
                     break;
                 case 10:
                     // Null when the server sends no length, as distinct from a length of zero.
-                    _backing__Eldelin_Broker_Api_AudioInputMedia_lengthseconds = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AudioInputMedia_lengthseconds = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 // Unknown properties are consumed via Skip so pos stays aligned for the next
                 // index; dropping this would misread every following property.
@@ -139,38 +139,38 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         // fields are read, so a handler always sees a complete snapshot.
         if (!initial)
         {
-            this.FireEvent<Action<Eldelin.Broker.Api.AudioInputMedia>>(_ChangedEvent, h => h(this));
+            this.FireEvent<Action<Zalsabex.Broker.Api.AudioInputMedia>>(_ChangedEvent, h => h(this));
         }
     }
 
     // Dispatches remote events; this type declares none
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid)
         {
             default:
                 // Any event id reaching this proxy is unexpected, so it fails loudly instead of
                 // leaving the rest of the buffer unread at pos.
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
         }
     }
 
     // Eldelin.Broker.Api.AudioInputMedia
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.AudioInputMedia>> _ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.AudioInputMedia>>();
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.AudioInputMedia>> _ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.AudioInputMedia>>();
 
-    event Action<Eldelin.Broker.Api.AudioInputMedia> Eldelin.Broker.Api.AudioInputMedia.Changed
+    event Action<Zalsabex.Broker.Api.AudioInputMedia> Zalsabex.Broker.Api.AudioInputMedia.Changed
     {
         add
         {
-            this.AddHandler<Action<Eldelin.Broker.Api.AudioInputMedia>>(_ChangedEvent, value);
+            this.AddHandler<Action<Zalsabex.Broker.Api.AudioInputMedia>>(_ChangedEvent, value);
         }
         remove
         {
-            this.RemoveHandler<Action<Eldelin.Broker.Api.AudioInputMedia>>(_ChangedEvent, value);
+            this.RemoveHandler<Action<Zalsabex.Broker.Api.AudioInputMedia>>(_ChangedEvent, value);
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.DisplayName
+    string Zalsabex.Broker.Api.AudioInputMedia.DisplayName
     {
         get
         {
@@ -180,7 +180,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    Eldelin.Broker.Api.Image Eldelin.Broker.Api.AudioInputMedia.Icon
+    Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.AudioInputMedia.Icon
     {
         get
         {
@@ -188,7 +188,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.OneLine1
+    string Zalsabex.Broker.Api.AudioInputMedia.OneLine1
     {
         get
         {
@@ -196,7 +196,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.TwoLine1
+    string Zalsabex.Broker.Api.AudioInputMedia.TwoLine1
     {
         get
         {
@@ -204,7 +204,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.TwoLine2
+    string Zalsabex.Broker.Api.AudioInputMedia.TwoLine2
     {
         get
         {
@@ -212,7 +212,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.ThreeLine1
+    string Zalsabex.Broker.Api.AudioInputMedia.ThreeLine1
     {
         get
         {
@@ -220,7 +220,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.ThreeLine2
+    string Zalsabex.Broker.Api.AudioInputMedia.ThreeLine2
     {
         get
         {
@@ -228,7 +228,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    string Eldelin.Broker.Api.AudioInputMedia.ThreeLine3
+    string Zalsabex.Broker.Api.AudioInputMedia.ThreeLine3
     {
         get
         {
@@ -236,7 +236,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    Eldelin.Broker.Api.Image Eldelin.Broker.Api.AudioInputMedia.Image
+    Zalsabex.Broker.Api.Image Zalsabex.Broker.Api.AudioInputMedia.Image
     {
         get
         {
@@ -244,7 +244,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
     
-    System.Nullable<System.Int32> Eldelin.Broker.Api.AudioInputMedia.LengthSeconds
+    System.Nullable<System.Int32> Zalsabex.Broker.Api.AudioInputMedia.LengthSeconds
     {
         get
         {
@@ -253,17 +253,17 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
     }
 }
 // Eldelin.Broker.Api.ChannelMedia
-public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ChannelMedia_Proxy,Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.ChannelMedia
+public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ChannelMedia_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.ChannelMedia
 {
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
     
     // Backing fields
-    Eldelin.Broker.Api.Channel _backing__Eldelin_Broker_Api_ChannelMedia_channel;
-    Eldelin.Broker.Api.ChannelNowPlaying _backing__Eldelin_Broker_Api_ChannelMedia_nowplaying;
+    Zalsabex.Broker.Api.Channel _backing__Eldelin_Broker_Api_ChannelMedia_channel;
+    Zalsabex.Broker.Api.ChannelNowPlaying _backing__Eldelin_Broker_Api_ChannelMedia_nowplaying;
 
     
-    internal Eldelin_Broker_Api_ChannelMedia_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_ChannelMedia_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -274,7 +274,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         return (Eldelin_Broker_Api_ChannelMedia_Proxy)this.MemberwiseClone();
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get
         {
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         }
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get
         {
@@ -298,7 +298,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
     }
 
     // Fills in 'this' from the data read from the buffer r, starting at pos.
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         // Same replace-all rule as the audio input proxy: fields are cleared first, so an update
         // missing the channel or now-playing entry leaves it null.
@@ -312,16 +312,16 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         int n;
         // The loop ends at a zero index; each non-zero index must be followed by that property's
         // encoded value.
-        while ((n = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((n = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             var prop = props[n];
             switch (prop.LocalId)
             {
                 case 1:
-                    _backing__Eldelin_Broker_Api_ChannelMedia_channel = (Eldelin.Broker.Api.Channel)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ChannelMedia_channel = (Zalsabex.Broker.Api.Channel)_cx.GetObject(r, ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_ChannelMedia_nowplaying = (Eldelin.Broker.Api.ChannelNowPlaying)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_ChannelMedia_nowplaying = (Zalsabex.Broker.Api.ChannelNowPlaying)_cx.GetObject(r, ref pos);
                     break;
                 // Skipping keeps the buffer position in step when the server sends properties this
                 // client does not map.
@@ -333,37 +333,37 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         // The change notice follows the whole read and is not raised on the initial fill.
         if (!initial)
         {
-            this.FireEvent<Action<Eldelin.Broker.Api.ChannelMedia>>(_ChangedEvent, h => h(this));
+            this.FireEvent<Action<Zalsabex.Broker.Api.ChannelMedia>>(_ChangedEvent, h => h(this));
         }
     }
 
     // Dispatches remote events; this type declares none
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch (eid)
         {
             default:
                 // This type declares no events, so every id is rejected.
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid.ToString());
         }
     }
 
     // Eldelin.Broker.Api.ChannelMedia
-    static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.ChannelMedia>> _ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.ChannelMedia>>();
+    static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.ChannelMedia>> _ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.ChannelMedia>>();
 
-    event Action<Eldelin.Broker.Api.ChannelMedia> Eldelin.Broker.Api.ChannelMedia.Changed
+    event Action<Zalsabex.Broker.Api.ChannelMedia> Zalsabex.Broker.Api.ChannelMedia.Changed
     {
         add
         {
-            this.AddHandler<Action<Eldelin.Broker.Api.ChannelMedia>>(_ChangedEvent, value);
+            this.AddHandler<Action<Zalsabex.Broker.Api.ChannelMedia>>(_ChangedEvent, value);
         }
         remove
         {
-            this.RemoveHandler<Action<Eldelin.Broker.Api.ChannelMedia>>(_ChangedEvent, value);
+            this.RemoveHandler<Action<Zalsabex.Broker.Api.ChannelMedia>>(_ChangedEvent, value);
         }
     }
     
-    Eldelin.Broker.Api.Channel Eldelin.Broker.Api.ChannelMedia.Channel
+    Zalsabex.Broker.Api.Channel Zalsabex.Broker.Api.ChannelMedia.Channel
     {
         get
         {
@@ -371,7 +371,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         }
     }
     
-    Eldelin.Broker.Api.ChannelNowPlaying Eldelin.Broker.Api.ChannelMedia.NowPlaying
+    Zalsabex.Broker.Api.ChannelNowPlaying Zalsabex.Broker.Api.ChannelMedia.NowPlaying
     {
         get
         {

@@ -1,8 +1,8 @@
-public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Locations_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Locations {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Locations_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Locations {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
 
-    internal Eldelin_Broker_Api_Locations_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+    internal Eldelin_Broker_Api_Locations_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
         _cx = cx;
         _oid = oid;
     }
@@ -18,13 +18,13 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
 
     #region gen
     #region proxy-internal
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
         get {
             return _cx;
         }
     }
 
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
         get {
             return _oid;
         }
@@ -43,7 +43,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         _backing__Eldelin_Broker_Api_Locations_defaultignorepatterns = null;
     }
 
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
         // The initial fill happens on a fresh proxy, so nothing needs clearing and no Changed
         // event is raised for it.
         if (!initial) {
@@ -59,48 +59,48 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         int loop_id;
         // The payload is a run of (property id, value) pairs ended by a zero id. An id of 0
         // therefore can never name a property.
-        while ((loop_id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while ((loop_id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             // The wire id indexes the server's mapping table. LocalId is what ties it to a field
             // here, so the case numbers below must match the local ids, not the wire ids.
-            Eldelin.Broker.Remoting.PropertyMapping p = props[loop_id];
+            Zalsabex.Broker.Remoting.PropertyMapping p = props[loop_id];
             switch (p.LocalId) {
             case 1:
                 {
-                    _backing__Eldelin_Broker_Api_Locations_locations = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Location>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Locations_locations = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Location>)_cx.GetObject(r, ref pos);
                     break;
                 }
             case 2:
                 {
-                    _backing__Eldelin_Broker_Api_Locations_importlocations = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Location>)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Locations_importlocations = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Location>)_cx.GetObject(r, ref pos);
                     break;
                 }
             case 3:
                 {
-                    _backing__Eldelin_Broker_Api_Locations_isitunessupported = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Locations_isitunessupported = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 }
             case 4:
                 {
-                    _backing__Eldelin_Broker_Api_Locations_itunesdefaultlibrarypath = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Locations_itunesdefaultlibrarypath = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 }
             case 5:
                 {
-                    _backing__Eldelin_Broker_Api_Locations_importlocation = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Locations_importlocation = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
                     break;
                 }
             case 6:
                 {
                     // The first integer of the list header is read and discarded. It must still be
                     // read so the length that follows is taken from the right place.
-                    Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     // A length of 0 yields an empty list, which differs from the null left by
                     // Reset when the property is absent.
-                    int LENGTH = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    int LENGTH = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     _backing__Eldelin_Broker_Api_Locations_defaultignorepatterns = new System.Collections.Generic.List<string>(LENGTH);
                     for (int loop_index = 0; loop_index < LENGTH; ++loop_index) {
                         string item;
-                        item = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                        item = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                         ((System.Collections.Generic.ICollection<string>)_backing__Eldelin_Broker_Api_Locations_defaultignorepatterns).Add(item);
                     }
                     break;
@@ -116,35 +116,35 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         // Changed is raised only after the whole payload is applied, so handlers never see a
         // half-updated proxy.
         if (!initial) {
-            FireEvent<System.Action<Eldelin.Broker.Api.Locations>>(Eldelin_Broker_Api_Locations_ChangedEvent, h => h(this));
+            FireEvent<System.Action<Zalsabex.Broker.Api.Locations>>(Eldelin_Broker_Api_Locations_ChangedEvent, h => h(this));
         }
     }
 
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
         switch (eid) {
         // Event ids 26 and 27 carry a single Location, which is passed along with this proxy to
         // the handlers.
         case 26:
             {
-                Eldelin.Broker.Api.Location arg2 = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
-                FireEvent<System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location>>(Eldelin_Broker_Api_Locations_LocationAddedEvent, h => h(this, arg2));
+                Zalsabex.Broker.Api.Location arg2 = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
+                FireEvent<System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location>>(Eldelin_Broker_Api_Locations_LocationAddedEvent, h => h(this, arg2));
                 break;
             }
         case 27:
             {
-                Eldelin.Broker.Api.Location arg2 = (Eldelin.Broker.Api.Location)_cx.GetObject(r, ref pos);
-                FireEvent<System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location>>(Eldelin_Broker_Api_Locations_LocationRemovedEvent, h => h(this, arg2));
+                Zalsabex.Broker.Api.Location arg2 = (Zalsabex.Broker.Api.Location)_cx.GetObject(r, ref pos);
+                FireEvent<System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location>>(Eldelin_Broker_Api_Locations_LocationRemovedEvent, h => h(this, arg2));
                 break;
             }
         default:
             // An unknown id throws before anything is read, so the event body is left unconsumed
             // in r.
-            throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: " + eid);
+            throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
     #endregion proxy-internal
 
-    event System.Action<Eldelin.Broker.Api.Locations> Eldelin.Broker.Api.Locations.Changed {
+    event System.Action<Zalsabex.Broker.Api.Locations> Zalsabex.Broker.Api.Locations.Changed {
         add {
             AddHandler(Eldelin_Broker_Api_Locations_ChangedEvent, value);
         }
@@ -152,7 +152,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             RemoveHandler(Eldelin_Broker_Api_Locations_ChangedEvent, value);
         }
     }
-    event System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location> Eldelin.Broker.Api.Locations.LocationAdded {
+    event System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location> Zalsabex.Broker.Api.Locations.LocationAdded {
         add {
             AddHandler(Eldelin_Broker_Api_Locations_LocationAddedEvent, value);
         }
@@ -160,7 +160,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             RemoveHandler(Eldelin_Broker_Api_Locations_LocationAddedEvent, value);
         }
     }
-    event System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location> Eldelin.Broker.Api.Locations.LocationRemoved {
+    event System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location> Zalsabex.Broker.Api.Locations.LocationRemoved {
         add {
             AddHandler(Eldelin_Broker_Api_Locations_LocationRemovedEvent, value);
         }
@@ -168,7 +168,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             RemoveHandler(Eldelin_Broker_Api_Locations_LocationRemovedEvent, value);
         }
     }
-    void Eldelin.Broker.Api.Locations.SetImportLocation(Eldelin.Broker.Api.Location location) {
+    void Zalsabex.Broker.Api.Locations.SetImportLocation(Zalsabex.Broker.Api.Location location) {
         // The request is built and sent inside Post rather than on the caller's thread. This
         // method has no callback, so the caller never learns whether the call succeeded.
         Post(clientcx => {
@@ -180,7 +180,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.GetStorage(Eldelin.Broker.Api.FileSystemEntry location, Base.ResultCallback<Eldelin.Broker.Api.Location> cb_result) {
+    void Zalsabex.Broker.Api.Locations.GetStorage(Zalsabex.Broker.Api.FileSystemEntry location, Base.ResultCallback<Zalsabex.Broker.Api.Location> cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
@@ -190,20 +190,20 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
                     if (result.IsSuccess) {
                         int pos = 0;
                         byte[] snack = result.Value;
-                        Eldelin.Broker.Api.Location ret = (Eldelin.Broker.Api.Location)_cx.GetObject(snack, ref pos);
+                        Zalsabex.Broker.Api.Location ret = (Zalsabex.Broker.Api.Location)_cx.GetObject(snack, ref pos);
                         // The callback is posted back to clientcx, so callers get it on their own
                         // context and not on the one that received the reply. A null callback
                         // still sends the request and just drops the outcome.
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Location>(ret)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Location>(ret)));
                     }
                     else {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Location>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Location>(result)));
                     }
                 });
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.AddOrUpdateStorage(Eldelin.Broker.Api.StorageCreate spec, Base.ResultCallback<Eldelin.Broker.Api.Location> cb_result) {
+    void Zalsabex.Broker.Api.Locations.AddOrUpdateStorage(Zalsabex.Broker.Api.StorageCreate spec, Base.ResultCallback<Zalsabex.Broker.Api.Location> cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(spec, w, false);
@@ -211,17 +211,17 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
                     if (result.IsSuccess) {
                         int pos = 0;
                         byte[] snack = result.Value;
-                        Eldelin.Broker.Api.Location ret = (Eldelin.Broker.Api.Location)_cx.GetObject(snack, ref pos);
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Location>(ret)));
+                        Zalsabex.Broker.Api.Location ret = (Zalsabex.Broker.Api.Location)_cx.GetObject(snack, ref pos);
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Location>(ret)));
                     }
                     else {
-                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Location>(result)));
+                        if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Location>(result)));
                     }
                 });
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.EditStorage(Eldelin.Broker.Api.StorageEdit spec, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Locations.EditStorage(Zalsabex.Broker.Api.StorageEdit spec, Base.ResultCallback cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(spec, w, false);
@@ -232,7 +232,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.RemoveStorage(Eldelin.Broker.Api.Location location, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Locations.RemoveStorage(Zalsabex.Broker.Api.Location location, Base.ResultCallback cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
@@ -242,7 +242,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.DisableStorage(Eldelin.Broker.Api.Location location, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Locations.DisableStorage(Zalsabex.Broker.Api.Location location, Base.ResultCallback cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
@@ -252,7 +252,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.EnableStorage(Eldelin.Broker.Api.Location location, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Locations.EnableStorage(Zalsabex.Broker.Api.Location location, Base.ResultCallback cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
@@ -262,7 +262,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             }
         });
     }
-    void Eldelin.Broker.Api.Locations.ForceScan(Eldelin.Broker.Api.Location location, Base.ResultCallback cb_result) {
+    void Zalsabex.Broker.Api.Locations.ForceScan(Zalsabex.Broker.Api.Location location, Base.ResultCallback cb_result) {
         Post(clientcx => {
             using (System.IO.MemoryStream w = new System.IO.MemoryStream()) {
                 _cx.PutObject(location, w, false);
@@ -272,34 +272,34 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
             }
         });
     }
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Location> Eldelin.Broker.Api.Locations.Locations {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Location> Zalsabex.Broker.Api.Locations.Locations {
         get {
             // Properties are read through Read. Each one returns whatever the last Populate left,
             // which is null until the server has sent that property.
             return Read(p => p._backing__Eldelin_Broker_Api_Locations_locations);
         }
     }
-    Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Location> Eldelin.Broker.Api.Locations.ImportLocations {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Location> Zalsabex.Broker.Api.Locations.ImportLocations {
         get {
             return Read(p => p._backing__Eldelin_Broker_Api_Locations_importlocations);
         }
     }
-    bool Eldelin.Broker.Api.Locations.IsITunesSupported {
+    bool Zalsabex.Broker.Api.Locations.IsITunesSupported {
         get {
             return Read(p => p._backing__Eldelin_Broker_Api_Locations_isitunessupported);
         }
     }
-    string Eldelin.Broker.Api.Locations.ITunesDefaultLibraryPath {
+    string Zalsabex.Broker.Api.Locations.ITunesDefaultLibraryPath {
         get {
             return Read(p => p._backing__Eldelin_Broker_Api_Locations_itunesdefaultlibrarypath);
         }
     }
-    Eldelin.Broker.Api.Location Eldelin.Broker.Api.Locations.ImportLocation {
+    Zalsabex.Broker.Api.Location Zalsabex.Broker.Api.Locations.ImportLocation {
         get {
             return Read(p => p._backing__Eldelin_Broker_Api_Locations_importlocation);
         }
     }
-    System.Collections.Generic.IList<string> Eldelin.Broker.Api.Locations.DefaultIgnorePatterns {
+    System.Collections.Generic.IList<string> Zalsabex.Broker.Api.Locations.DefaultIgnorePatterns {
         get {
             return Read(p => p._backing__Eldelin_Broker_Api_Locations_defaultignorepatterns);
         }
@@ -310,15 +310,15 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
     /// The event keys are static, so all proxies of this type share them. Handlers are stored per
     /// instance by AddHandler.
     /// </summary>
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Locations>> Eldelin_Broker_Api_Locations_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Locations>>();
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location>> Eldelin_Broker_Api_Locations_LocationAddedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location>>();
-    private static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location>> Eldelin_Broker_Api_Locations_LocationRemovedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Locations, Eldelin.Broker.Api.Location>>();
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Locations>> Eldelin_Broker_Api_Locations_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Locations>>();
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location>> Eldelin_Broker_Api_Locations_LocationAddedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location>>();
+    private static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location>> Eldelin_Broker_Api_Locations_LocationRemovedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Locations, Zalsabex.Broker.Api.Location>>();
 
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Location> _backing__Eldelin_Broker_Api_Locations_locations;
-    private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Location> _backing__Eldelin_Broker_Api_Locations_importlocations;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Location> _backing__Eldelin_Broker_Api_Locations_locations;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Location> _backing__Eldelin_Broker_Api_Locations_importlocations;
     private bool _backing__Eldelin_Broker_Api_Locations_isitunessupported;
     private string _backing__Eldelin_Broker_Api_Locations_itunesdefaultlibrarypath;
-    private Eldelin.Broker.Api.Location _backing__Eldelin_Broker_Api_Locations_importlocation;
+    private Zalsabex.Broker.Api.Location _backing__Eldelin_Broker_Api_Locations_importlocation;
     private System.Collections.Generic.IList<string> _backing__Eldelin_Broker_Api_Locations_defaultignorepatterns;
     #endregion gen-properties
 

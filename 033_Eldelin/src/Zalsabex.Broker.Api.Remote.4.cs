@@ -5,20 +5,20 @@ using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Eldelin;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Serves AlbumLite over the remoting layer. Each non-default field is written as a numeric tag
 /// followed by its value, and a zero tag ends the record. The tag numbers are the wire contract, so
 /// renumbering or reusing one breaks peers that read the stream.
 /// </summary>
-public class Eldelin_Broker_Api_AlbumLite_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_AlbumLite_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-	readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-	public Eldelin_Broker_Api_AlbumLite_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+	public Eldelin_Broker_Api_AlbumLite_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
 
 	/// <summary>
 	/// Returns a client-side proxy tied to this context and the given object id. It does not fetch
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_AlbumLite_Adapter : Eldelin.Broker.Remoting.ITyp
 	/// obj must be the proxy built by Create. Any other type throws InvalidCastException before any
 	/// bytes are read, so pos is left unchanged.
 	/// </summary>
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_AlbumLite_Proxy)obj;
 		proxy.Populate(props, initial, r, ref pos);
@@ -46,7 +46,7 @@ public class Eldelin_Broker_Api_AlbumLite_Adapter : Eldelin.Broker.Remoting.ITyp
 	/// </summary>
 	public void Serialize(object obj, System.IO.Stream stream)
 	{
-		var item = (Eldelin.Broker.Api.AlbumLite)obj;
+		var item = (Zalsabex.Broker.Api.AlbumLite)obj;
 
 		if (item.ZalsabexAlbumId.HasValue) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -373,7 +373,7 @@ public class Eldelin_Broker_Api_AlbumLite_Adapter : Eldelin.Broker.Remoting.ITyp
 
 		// Fields declared on AlbumBase come next and continue the numbering at 58. A new AlbumLite
 		// field therefore cannot take 58 to 60 without clashing with these.
-		var album = (Eldelin.Broker.Api.AlbumBase)item;
+		var album = (Zalsabex.Broker.Api.AlbumBase)item;
 
 		// An AlbumId of 0 is omitted like any other default, so a reader sees id 0 for an album
 		// that has none.
@@ -411,19 +411,19 @@ public class Eldelin_Broker_Api_AlbumLite_Adapter : Eldelin.Broker.Remoting.ITyp
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		var item = (Eldelin.Broker.Api.AlbumLite)obj;
+		var item = (Zalsabex.Broker.Api.AlbumLite)obj;
 		switch (methodid) {
 				// Method 777 takes one Guid argument, read from the request buffer.
 				case 777: {
 				var id = RemotingUtils.ReadGuid(r, ref pos);
-				((Eldelin.Broker.Api.ListenLaterLite)item).GetIsListenLater(id);
+				((Zalsabex.Broker.Api.ListenLaterLite)item).GetIsListenLater(id);
 				return;
 				}
 			}
 
 		// Any id without a case here throws, so adding a remote method means adding a case here as
 		// well.
-		throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+		throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}
 }
 
@@ -431,18 +431,18 @@ public class Eldelin_Broker_Api_AlbumLite_Adapter : Eldelin.Broker.Remoting.ITyp
 /// Serves HistoryPlay using the same tag, value and zero-terminator layout as the album adapter.
 /// Its tags run from 1 to 9.
 /// </summary>
-public class Eldelin_Broker_Api_HistoryPlay_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_HistoryPlay_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-	readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+	readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-	public Eldelin_Broker_Api_HistoryPlay_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
+	public Eldelin_Broker_Api_HistoryPlay_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) { _cx = cx; }
 
 	public object Create(long oid)
 	{
 		return new Eldelin_Broker_Api_HistoryPlay_Proxy(_cx, oid);
 	}
 
-	public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		var proxy = (Eldelin_Broker_Api_HistoryPlay_Proxy)obj;
 		proxy.Populate(props, initial, r, ref pos);
@@ -450,7 +450,7 @@ public class Eldelin_Broker_Api_HistoryPlay_Adapter : Eldelin.Broker.Remoting.IT
 
 	public void Serialize(object obj, System.IO.Stream stream)
 	{
-		var item = (Eldelin.Broker.Api.HistoryPlay)obj;
+		var item = (Zalsabex.Broker.Api.HistoryPlay)obj;
 
 		if (item.Track != null) {
 			RemotingUtils.WriteFlexInt(1, stream);
@@ -481,7 +481,7 @@ public class Eldelin_Broker_Api_HistoryPlay_Adapter : Eldelin.Broker.Remoting.IT
 		}
 
 		// HistoryPlayBase fields continue the numbering at 6, after the five HistoryPlay tags.
-		var play = (Eldelin.Broker.Api.HistoryPlayBase)item;
+		var play = (Zalsabex.Broker.Api.HistoryPlayBase)item;
 
 		// An empty Guid is treated as unset and is not written.
 		if (play.BrokerId != default(System.Guid)) {
@@ -520,8 +520,8 @@ public class Eldelin_Broker_Api_HistoryPlay_Adapter : Eldelin.Broker.Remoting.IT
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		var item = (Eldelin.Broker.Api.HistoryPlay)obj;
+		var item = (Zalsabex.Broker.Api.HistoryPlay)obj;
 
-		throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+		throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
 	}
 }

@@ -1,15 +1,15 @@
 using System;
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 
 
 /// <summary>
 /// Client proxy for Eldelin.Broker.Api.Broker
 /// </summary>
 #pragma warning disable 0067, 0109
-public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_Broker_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Broker
+public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_Broker_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Broker
 {
     /// <summary>
     /// The context and object id are fixed for the proxy's lifetime. Every outgoing call and every
@@ -18,7 +18,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
-    private Eldelin.Broker.Api.Settings _backing__Eldelin_Broker_Api_Broker_settings;
+    private Zalsabex.Broker.Api.Settings _backing__Eldelin_Broker_Api_Broker_settings;
     private bool _backing__Eldelin_Broker_Api_Broker_isroonessentials;
     private System.Guid _backing__Eldelin_Broker_Api_Broker_machineid;
     private string _backing__Eldelin_Broker_Api_Broker_platform;
@@ -32,32 +32,32 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     private string _backing__Eldelin_Broker_Api_Broker_hardwaremodel;
     private string _backing__Eldelin_Broker_Api_Broker_name;
     private bool _backing__Eldelin_Broker_Api_Broker_ismissingcodecs;
-    private Eldelin.Broker.Api.NetworkStatus _backing__Eldelin_Broker_Api_Broker_networkstatus;
-    private Eldelin.Broker.Api.Locations _backing__Eldelin_Broker_Api_Broker_locations;
-    private Eldelin.Broker.Api.Transport _backing__Eldelin_Broker_Api_Broker_transport;
-    private Eldelin.Broker.Api.Mobile _backing__Eldelin_Broker_Api_Broker_mobile;
-    private Eldelin.Broker.Api.Library _backing__Eldelin_Broker_Api_Broker_library;
-    private Eldelin.Broker.Api.Images _backing__Eldelin_Broker_Api_Broker_images;
-    private Eldelin.Broker.Api.Accounts _backing__Eldelin_Broker_Api_Broker_accounts;
-    private Eldelin.Broker.Api.Tidal _backing__Eldelin_Broker_Api_Broker_tidal;
-    private Eldelin.Broker.Api.Qobuz _backing__Eldelin_Broker_Api_Broker_qobuz;
-    private Eldelin.Broker.Api.KKBox _backing__Eldelin_Broker_Api_Broker_kkbox;
-    private Eldelin.Broker.Api.Zenvenex _backing__Eldelin_Broker_Api_Broker_zenvenex;
-    private Eldelin.Broker.Api.Dropbox _backing__Eldelin_Broker_Api_Broker_dropbox;
-    private Eldelin.Broker.Api.Radio _backing__Eldelin_Broker_Api_Broker_radio;
-    private Eldelin.Broker.Api.RemoteImport _backing__Eldelin_Broker_Api_Broker_remoteimport;
-    private Eldelin.Broker.Api.Metadata _backing__Eldelin_Broker_Api_Broker_metadata;
-    private Eldelin.Broker.Api.Songkick _backing__Eldelin_Broker_Api_Broker_songkick;
-    private Eldelin.Broker.Api.BackgroundWork _backing__Eldelin_Broker_Api_Broker_backgroundwork;
-    private Eldelin.Broker.Api.LoadStatus _backing__Eldelin_Broker_Api_Broker_loadstatus;
-    private Eldelin.Broker.Api.ClientData _backing__Eldelin_Broker_Api_Broker_clientdata;
-    private Eldelin.Broker.Api.Backups _backing__Eldelin_Broker_Api_Broker_backups;
-    private Eldelin.Broker.Api.FileBrowser _backing__Eldelin_Broker_Api_Broker_filebrowser;
-    private Eldelin.Broker.Api.Messaging _backing__Eldelin_Broker_Api_Broker_messaging;
-    private Eldelin.Broker.Api.Sharing _backing__Eldelin_Broker_Api_Broker_sharing;
-    private Eldelin.Broker.Api.ZalsabexApi _backing__Eldelin_Broker_Api_Broker_roonapi;
-    private Eldelin.Broker.Api.Updates _backing__Eldelin_Broker_Api_Broker_updates;
-    private Eldelin.Broker.Api.AppType _backing__Eldelin_Broker_Api_Broker_apptype;
+    private Zalsabex.Broker.Api.NetworkStatus _backing__Eldelin_Broker_Api_Broker_networkstatus;
+    private Zalsabex.Broker.Api.Locations _backing__Eldelin_Broker_Api_Broker_locations;
+    private Zalsabex.Broker.Api.Transport _backing__Eldelin_Broker_Api_Broker_transport;
+    private Zalsabex.Broker.Api.Mobile _backing__Eldelin_Broker_Api_Broker_mobile;
+    private Zalsabex.Broker.Api.Library _backing__Eldelin_Broker_Api_Broker_library;
+    private Zalsabex.Broker.Api.Images _backing__Eldelin_Broker_Api_Broker_images;
+    private Zalsabex.Broker.Api.Accounts _backing__Eldelin_Broker_Api_Broker_accounts;
+    private Zalsabex.Broker.Api.Tidal _backing__Eldelin_Broker_Api_Broker_tidal;
+    private Zalsabex.Broker.Api.Qobuz _backing__Eldelin_Broker_Api_Broker_qobuz;
+    private Zalsabex.Broker.Api.KKBox _backing__Eldelin_Broker_Api_Broker_kkbox;
+    private Zalsabex.Broker.Api.Zenvenex _backing__Eldelin_Broker_Api_Broker_zenvenex;
+    private Zalsabex.Broker.Api.Dropbox _backing__Eldelin_Broker_Api_Broker_dropbox;
+    private Zalsabex.Broker.Api.Radio _backing__Eldelin_Broker_Api_Broker_radio;
+    private Zalsabex.Broker.Api.RemoteImport _backing__Eldelin_Broker_Api_Broker_remoteimport;
+    private Zalsabex.Broker.Api.Metadata _backing__Eldelin_Broker_Api_Broker_metadata;
+    private Zalsabex.Broker.Api.Songkick _backing__Eldelin_Broker_Api_Broker_songkick;
+    private Zalsabex.Broker.Api.BackgroundWork _backing__Eldelin_Broker_Api_Broker_backgroundwork;
+    private Zalsabex.Broker.Api.LoadStatus _backing__Eldelin_Broker_Api_Broker_loadstatus;
+    private Zalsabex.Broker.Api.ClientData _backing__Eldelin_Broker_Api_Broker_clientdata;
+    private Zalsabex.Broker.Api.Backups _backing__Eldelin_Broker_Api_Broker_backups;
+    private Zalsabex.Broker.Api.FileBrowser _backing__Eldelin_Broker_Api_Broker_filebrowser;
+    private Zalsabex.Broker.Api.Messaging _backing__Eldelin_Broker_Api_Broker_messaging;
+    private Zalsabex.Broker.Api.Sharing _backing__Eldelin_Broker_Api_Broker_sharing;
+    private Zalsabex.Broker.Api.ZalsabexApi _backing__Eldelin_Broker_Api_Broker_roonapi;
+    private Zalsabex.Broker.Api.Updates _backing__Eldelin_Broker_Api_Broker_updates;
+    private Zalsabex.Broker.Api.AppType _backing__Eldelin_Broker_Api_Broker_apptype;
     private System.Boolean _backing__Eldelin_Broker_Api_Broker_remotelocaltimezonesupported;
     private System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_Broker_remotelocaldatetime;
 
@@ -101,7 +101,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// </summary>
     internal void Reset()
     {
-        _backing__Eldelin_Broker_Api_Broker_settings = default(Eldelin.Broker.Api.Settings);
+        _backing__Eldelin_Broker_Api_Broker_settings = default(Zalsabex.Broker.Api.Settings);
         _backing__Eldelin_Broker_Api_Broker_isroonessentials = default(bool);
         _backing__Eldelin_Broker_Api_Broker_machineid = default(System.Guid);
         _backing__Eldelin_Broker_Api_Broker_platform = default(string);
@@ -115,32 +115,32 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         _backing__Eldelin_Broker_Api_Broker_hardwaremodel = default(string);
         _backing__Eldelin_Broker_Api_Broker_name = default(string);
         _backing__Eldelin_Broker_Api_Broker_ismissingcodecs = default(bool);
-        _backing__Eldelin_Broker_Api_Broker_networkstatus = default(Eldelin.Broker.Api.NetworkStatus);
-        _backing__Eldelin_Broker_Api_Broker_locations = default(Eldelin.Broker.Api.Locations);
-        _backing__Eldelin_Broker_Api_Broker_transport = default(Eldelin.Broker.Api.Transport);
-        _backing__Eldelin_Broker_Api_Broker_mobile = default(Eldelin.Broker.Api.Mobile);
-        _backing__Eldelin_Broker_Api_Broker_library = default(Eldelin.Broker.Api.Library);
-        _backing__Eldelin_Broker_Api_Broker_images = default(Eldelin.Broker.Api.Images);
-        _backing__Eldelin_Broker_Api_Broker_accounts = default(Eldelin.Broker.Api.Accounts);
-        _backing__Eldelin_Broker_Api_Broker_tidal = default(Eldelin.Broker.Api.Tidal);
-        _backing__Eldelin_Broker_Api_Broker_qobuz = default(Eldelin.Broker.Api.Qobuz);
-        _backing__Eldelin_Broker_Api_Broker_kkbox = default(Eldelin.Broker.Api.KKBox);
-        _backing__Eldelin_Broker_Api_Broker_zenvenex = default(Eldelin.Broker.Api.Zenvenex);
-        _backing__Eldelin_Broker_Api_Broker_dropbox = default(Eldelin.Broker.Api.Dropbox);
-        _backing__Eldelin_Broker_Api_Broker_radio = default(Eldelin.Broker.Api.Radio);
-        _backing__Eldelin_Broker_Api_Broker_remoteimport = default(Eldelin.Broker.Api.RemoteImport);
-        _backing__Eldelin_Broker_Api_Broker_metadata = default(Eldelin.Broker.Api.Metadata);
-        _backing__Eldelin_Broker_Api_Broker_songkick = default(Eldelin.Broker.Api.Songkick);
-        _backing__Eldelin_Broker_Api_Broker_backgroundwork = default(Eldelin.Broker.Api.BackgroundWork);
-        _backing__Eldelin_Broker_Api_Broker_loadstatus = default(Eldelin.Broker.Api.LoadStatus);
-        _backing__Eldelin_Broker_Api_Broker_clientdata = default(Eldelin.Broker.Api.ClientData);
-        _backing__Eldelin_Broker_Api_Broker_backups = default(Eldelin.Broker.Api.Backups);
-        _backing__Eldelin_Broker_Api_Broker_filebrowser = default(Eldelin.Broker.Api.FileBrowser);
-        _backing__Eldelin_Broker_Api_Broker_messaging = default(Eldelin.Broker.Api.Messaging);
-        _backing__Eldelin_Broker_Api_Broker_sharing = default(Eldelin.Broker.Api.Sharing);
-        _backing__Eldelin_Broker_Api_Broker_roonapi = default(Eldelin.Broker.Api.ZalsabexApi);
-        _backing__Eldelin_Broker_Api_Broker_updates = default(Eldelin.Broker.Api.Updates);
-        _backing__Eldelin_Broker_Api_Broker_apptype = default(Eldelin.Broker.Api.AppType);
+        _backing__Eldelin_Broker_Api_Broker_networkstatus = default(Zalsabex.Broker.Api.NetworkStatus);
+        _backing__Eldelin_Broker_Api_Broker_locations = default(Zalsabex.Broker.Api.Locations);
+        _backing__Eldelin_Broker_Api_Broker_transport = default(Zalsabex.Broker.Api.Transport);
+        _backing__Eldelin_Broker_Api_Broker_mobile = default(Zalsabex.Broker.Api.Mobile);
+        _backing__Eldelin_Broker_Api_Broker_library = default(Zalsabex.Broker.Api.Library);
+        _backing__Eldelin_Broker_Api_Broker_images = default(Zalsabex.Broker.Api.Images);
+        _backing__Eldelin_Broker_Api_Broker_accounts = default(Zalsabex.Broker.Api.Accounts);
+        _backing__Eldelin_Broker_Api_Broker_tidal = default(Zalsabex.Broker.Api.Tidal);
+        _backing__Eldelin_Broker_Api_Broker_qobuz = default(Zalsabex.Broker.Api.Qobuz);
+        _backing__Eldelin_Broker_Api_Broker_kkbox = default(Zalsabex.Broker.Api.KKBox);
+        _backing__Eldelin_Broker_Api_Broker_zenvenex = default(Zalsabex.Broker.Api.Zenvenex);
+        _backing__Eldelin_Broker_Api_Broker_dropbox = default(Zalsabex.Broker.Api.Dropbox);
+        _backing__Eldelin_Broker_Api_Broker_radio = default(Zalsabex.Broker.Api.Radio);
+        _backing__Eldelin_Broker_Api_Broker_remoteimport = default(Zalsabex.Broker.Api.RemoteImport);
+        _backing__Eldelin_Broker_Api_Broker_metadata = default(Zalsabex.Broker.Api.Metadata);
+        _backing__Eldelin_Broker_Api_Broker_songkick = default(Zalsabex.Broker.Api.Songkick);
+        _backing__Eldelin_Broker_Api_Broker_backgroundwork = default(Zalsabex.Broker.Api.BackgroundWork);
+        _backing__Eldelin_Broker_Api_Broker_loadstatus = default(Zalsabex.Broker.Api.LoadStatus);
+        _backing__Eldelin_Broker_Api_Broker_clientdata = default(Zalsabex.Broker.Api.ClientData);
+        _backing__Eldelin_Broker_Api_Broker_backups = default(Zalsabex.Broker.Api.Backups);
+        _backing__Eldelin_Broker_Api_Broker_filebrowser = default(Zalsabex.Broker.Api.FileBrowser);
+        _backing__Eldelin_Broker_Api_Broker_messaging = default(Zalsabex.Broker.Api.Messaging);
+        _backing__Eldelin_Broker_Api_Broker_sharing = default(Zalsabex.Broker.Api.Sharing);
+        _backing__Eldelin_Broker_Api_Broker_roonapi = default(Zalsabex.Broker.Api.ZalsabexApi);
+        _backing__Eldelin_Broker_Api_Broker_updates = default(Zalsabex.Broker.Api.Updates);
+        _backing__Eldelin_Broker_Api_Broker_apptype = default(Zalsabex.Broker.Api.AppType);
         _backing__Eldelin_Broker_Api_Broker_remotelocaltimezonesupported = default(System.Boolean);
         _backing__Eldelin_Broker_Api_Broker_remotelocaldatetime = default(System.Nullable<System.DateTime>);
     }
@@ -176,7 +176,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
                     // Object-typed properties are resolved through the context, so the field holds
                     // a shared proxy for that object. A value of the wrong type fails at this
                     // cast, not later.
-                    _backing__Eldelin_Broker_Api_Broker_settings = (Eldelin.Broker.Api.Settings) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_settings = (Zalsabex.Broker.Api.Settings) _cx.GetObject(r, ref pos);
                     break;
                 case 2 :
                     _backing__Eldelin_Broker_Api_Broker_isroonessentials = (bool) RemotingUtils.ReadBoolean(r, ref pos);
@@ -220,82 +220,82 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
                     _backing__Eldelin_Broker_Api_Broker_ismissingcodecs = (bool) RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 15 :
-                    _backing__Eldelin_Broker_Api_Broker_networkstatus = (Eldelin.Broker.Api.NetworkStatus) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_networkstatus = (Zalsabex.Broker.Api.NetworkStatus) _cx.GetObject(r, ref pos);
                     break;
                 case 16 :
-                    _backing__Eldelin_Broker_Api_Broker_locations = (Eldelin.Broker.Api.Locations) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_locations = (Zalsabex.Broker.Api.Locations) _cx.GetObject(r, ref pos);
                     break;
                 case 17 :
-                    _backing__Eldelin_Broker_Api_Broker_transport = (Eldelin.Broker.Api.Transport) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_transport = (Zalsabex.Broker.Api.Transport) _cx.GetObject(r, ref pos);
                     break;
                 case 18 :
-                    _backing__Eldelin_Broker_Api_Broker_mobile = (Eldelin.Broker.Api.Mobile) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_mobile = (Zalsabex.Broker.Api.Mobile) _cx.GetObject(r, ref pos);
                     break;
                 case 19 :
-                    _backing__Eldelin_Broker_Api_Broker_library = (Eldelin.Broker.Api.Library) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_library = (Zalsabex.Broker.Api.Library) _cx.GetObject(r, ref pos);
                     break;
                 case 20 :
-                    _backing__Eldelin_Broker_Api_Broker_images = (Eldelin.Broker.Api.Images) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_images = (Zalsabex.Broker.Api.Images) _cx.GetObject(r, ref pos);
                     break;
                 case 21 :
-                    _backing__Eldelin_Broker_Api_Broker_accounts = (Eldelin.Broker.Api.Accounts) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_accounts = (Zalsabex.Broker.Api.Accounts) _cx.GetObject(r, ref pos);
                     break;
                 case 22 :
-                    _backing__Eldelin_Broker_Api_Broker_tidal = (Eldelin.Broker.Api.Tidal) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_tidal = (Zalsabex.Broker.Api.Tidal) _cx.GetObject(r, ref pos);
                     break;
                 case 23 :
-                    _backing__Eldelin_Broker_Api_Broker_qobuz = (Eldelin.Broker.Api.Qobuz) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_qobuz = (Zalsabex.Broker.Api.Qobuz) _cx.GetObject(r, ref pos);
                     break;
                 case 24 :
-                    _backing__Eldelin_Broker_Api_Broker_kkbox = (Eldelin.Broker.Api.KKBox) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_kkbox = (Zalsabex.Broker.Api.KKBox) _cx.GetObject(r, ref pos);
                     break;
                 case 25 :
-                    _backing__Eldelin_Broker_Api_Broker_zenvenex = (Eldelin.Broker.Api.Zenvenex) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_zenvenex = (Zalsabex.Broker.Api.Zenvenex) _cx.GetObject(r, ref pos);
                     break;
                 case 26 :
-                    _backing__Eldelin_Broker_Api_Broker_dropbox = (Eldelin.Broker.Api.Dropbox) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_dropbox = (Zalsabex.Broker.Api.Dropbox) _cx.GetObject(r, ref pos);
                     break;
                 case 27 :
-                    _backing__Eldelin_Broker_Api_Broker_radio = (Eldelin.Broker.Api.Radio) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_radio = (Zalsabex.Broker.Api.Radio) _cx.GetObject(r, ref pos);
                     break;
                 case 28 :
-                    _backing__Eldelin_Broker_Api_Broker_remoteimport = (Eldelin.Broker.Api.RemoteImport) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_remoteimport = (Zalsabex.Broker.Api.RemoteImport) _cx.GetObject(r, ref pos);
                     break;
                 case 29 :
-                    _backing__Eldelin_Broker_Api_Broker_metadata = (Eldelin.Broker.Api.Metadata) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_metadata = (Zalsabex.Broker.Api.Metadata) _cx.GetObject(r, ref pos);
                     break;
                 case 30 :
-                    _backing__Eldelin_Broker_Api_Broker_songkick = (Eldelin.Broker.Api.Songkick) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_songkick = (Zalsabex.Broker.Api.Songkick) _cx.GetObject(r, ref pos);
                     break;
                 case 31 :
-                    _backing__Eldelin_Broker_Api_Broker_backgroundwork = (Eldelin.Broker.Api.BackgroundWork) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_backgroundwork = (Zalsabex.Broker.Api.BackgroundWork) _cx.GetObject(r, ref pos);
                     break;
                 case 32 :
-                    _backing__Eldelin_Broker_Api_Broker_loadstatus = (Eldelin.Broker.Api.LoadStatus) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_loadstatus = (Zalsabex.Broker.Api.LoadStatus) _cx.GetObject(r, ref pos);
                     break;
                 case 33 :
-                    _backing__Eldelin_Broker_Api_Broker_clientdata = (Eldelin.Broker.Api.ClientData) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_clientdata = (Zalsabex.Broker.Api.ClientData) _cx.GetObject(r, ref pos);
                     break;
                 case 34 :
-                    _backing__Eldelin_Broker_Api_Broker_backups = (Eldelin.Broker.Api.Backups) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_backups = (Zalsabex.Broker.Api.Backups) _cx.GetObject(r, ref pos);
                     break;
                 case 35 :
-                    _backing__Eldelin_Broker_Api_Broker_filebrowser = (Eldelin.Broker.Api.FileBrowser) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_filebrowser = (Zalsabex.Broker.Api.FileBrowser) _cx.GetObject(r, ref pos);
                     break;
                 case 36 :
-                    _backing__Eldelin_Broker_Api_Broker_messaging = (Eldelin.Broker.Api.Messaging) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_messaging = (Zalsabex.Broker.Api.Messaging) _cx.GetObject(r, ref pos);
                     break;
                 case 37 :
-                    _backing__Eldelin_Broker_Api_Broker_sharing = (Eldelin.Broker.Api.Sharing) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_sharing = (Zalsabex.Broker.Api.Sharing) _cx.GetObject(r, ref pos);
                     break;
                 case 38 :
-                    _backing__Eldelin_Broker_Api_Broker_roonapi = (Eldelin.Broker.Api.ZalsabexApi) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_roonapi = (Zalsabex.Broker.Api.ZalsabexApi) _cx.GetObject(r, ref pos);
                     break;
                 case 39 :
-                    _backing__Eldelin_Broker_Api_Broker_updates = (Eldelin.Broker.Api.Updates) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_updates = (Zalsabex.Broker.Api.Updates) _cx.GetObject(r, ref pos);
                     break;
                 case 40 :
-                    _backing__Eldelin_Broker_Api_Broker_apptype = (Eldelin.Broker.Api.AppType) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Broker_apptype = (Zalsabex.Broker.Api.AppType) _cx.GetObject(r, ref pos);
                     break;
                 case 41 :
                     // Whether the remote end supports local time zones arrives as its own flag. It
@@ -318,9 +318,9 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         // Changed fires only after the whole record has been applied, so handlers never see a
         // partly updated object. The initial fill raises no event.
         if (!initial) {
-            FireEvent<Action<Eldelin.Broker.Api.Broker>>(
+            FireEvent<Action<Zalsabex.Broker.Api.Broker>>(
                 Eldelin_Broker_Api_Broker_ChangedEvent,
-                h => h((Eldelin.Broker.Api.Broker) this)
+                h => h((Zalsabex.Broker.Api.Broker) this)
             );
         }
     }
@@ -334,10 +334,10 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         switch (eid) {
             // Id 4 is the only event this proxy understands; it carries one Alert object.
             case 4 :
-                var arg_arg2 = (Eldelin.Broker.Api.Alert) _cx.GetObject(r, ref pos);
-                FireEvent<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>(
+                var arg_arg2 = (Zalsabex.Broker.Api.Alert) _cx.GetObject(r, ref pos);
+                FireEvent<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>(
                     Eldelin_Broker_Api_Broker_AlertIssuedEvent,
-                    h => h((Eldelin.Broker.Api.Broker) this, arg_arg2)
+                    h => h((Zalsabex.Broker.Api.Broker) this, arg_arg2)
                 );
                 break;
             // Any other id throws instead of skipping, because the payload layout of an unknown
@@ -353,18 +353,18 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// Subscriptions are stored through the shared-object handler table under a static key, not in
     /// a plain delegate field, so add and remove must use that same key.
     /// </summary>
-    event Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert> Eldelin.Broker.Api.Broker.AlertIssued
+    event Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert> Zalsabex.Broker.Api.Broker.AlertIssued
     {
         add
         {
-            AddHandler<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>(
+            AddHandler<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>(
                 Eldelin_Broker_Api_Broker_AlertIssuedEvent,
                 value
             );
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>(
+            RemoveHandler<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>(
                 Eldelin_Broker_Api_Broker_AlertIssuedEvent,
                 value
             );
@@ -375,26 +375,26 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// The key is static, one per event per type. The per-instance handler lists are kept by
     /// AddHandler and RemoveHandler under this key.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>
+    private static Event<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>
         Eldelin_Broker_Api_Broker_AlertIssuedEvent =
-            new Event<Action<Eldelin.Broker.Api.Broker, Eldelin.Broker.Api.Alert>>();
+            new Event<Action<Zalsabex.Broker.Api.Broker, Zalsabex.Broker.Api.Alert>>();
 
     /// <summary>
     /// Changed is raised from Populate after each non-initial update, with this proxy as the
     /// sender.
     /// </summary>
-    event Action<Eldelin.Broker.Api.Broker> Eldelin.Broker.Api.Broker.Changed
+    event Action<Zalsabex.Broker.Api.Broker> Zalsabex.Broker.Api.Broker.Changed
     {
         add
         {
-            AddHandler<Action<Eldelin.Broker.Api.Broker>>(
+            AddHandler<Action<Zalsabex.Broker.Api.Broker>>(
                 Eldelin_Broker_Api_Broker_ChangedEvent,
                 value
             );
         }
         remove
         {
-            RemoveHandler<Action<Eldelin.Broker.Api.Broker>>(
+            RemoveHandler<Action<Zalsabex.Broker.Api.Broker>>(
                 Eldelin_Broker_Api_Broker_ChangedEvent,
                 value
             );
@@ -405,15 +405,15 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// This static key is also what Populate passes to FireEvent, so both sides must name the same
     /// field.
     /// </summary>
-    private static Event<Action<Eldelin.Broker.Api.Broker>>
+    private static Event<Action<Zalsabex.Broker.Api.Broker>>
         Eldelin_Broker_Api_Broker_ChangedEvent =
-            new Event<Action<Eldelin.Broker.Api.Broker>>();
+            new Event<Action<Zalsabex.Broker.Api.Broker>>();
 
     /// <summary>
     /// Commands are posted rather than sent inline, so the call returns before the request goes
     /// out. These commands have no result, and any failure is not reported back to the caller.
     /// </summary>
-    void Eldelin.Broker.Api.Broker.Relaunch()
+    void Zalsabex.Broker.Api.Broker.Relaunch()
     {
         Post(
             clientcx =>
@@ -427,7 +427,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         );
     }
 
-    void Eldelin.Broker.Api.Broker.Exit()
+    void Zalsabex.Broker.Api.Broker.Exit()
     {
         Post(
             clientcx =>
@@ -446,7 +446,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// The alert object is captured in the lambda and serialised only when the posted work runs, so
     /// changes made to it between the call and that moment are included.
     /// </summary>
-    void Eldelin.Broker.Api.Broker.Alert(Eldelin.Broker.Api.Alert alert)
+    void Zalsabex.Broker.Api.Broker.Alert(Zalsabex.Broker.Api.Alert alert)
     {
         Post(
             clientcx =>
@@ -466,7 +466,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// This is the only command here that returns a result. The raw byte reply is wrapped in a
     /// Result and handed back on the caller's context.
     /// </summary>
-    void Eldelin.Broker.Api.Broker.NetworkPing(Base.ResultCallback cb_result)
+    void Zalsabex.Broker.Api.Broker.NetworkPing(Base.ResultCallback cb_result)
     {
         Post(
             clientcx =>
@@ -498,7 +498,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// Method 7 has an empty body and no reply, so nothing tells the caller when the collection has
     /// happened.
     /// </summary>
-    void Eldelin.Broker.Api.Broker.GCCollect()
+    void Zalsabex.Broker.Api.Broker.GCCollect()
     {
         Post(
             clientcx =>
@@ -515,7 +515,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// The offset is in minutes and may be fractional, because it is sent as a double. For example,
     /// 330.0 stands for an offset of five and a half hours.
     /// </summary>
-    void Eldelin.Broker.Api.Broker.SetRemoteLocalTimeZone(System.String iso_time, System.Double utc_offset_minutes)
+    void Zalsabex.Broker.Api.Broker.SetRemoteLocalTimeZone(System.String iso_time, System.Double utc_offset_minutes)
     {
         Post(
             clientcx =>
@@ -536,18 +536,18 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// Every getter reads the mirrored field through Read, not directly. So the value is whatever
     /// the last Populate left, and null or default until the first one.
     /// </summary>
-    Eldelin.Broker.Api.Settings Eldelin.Broker.Api.Broker.Settings
+    Zalsabex.Broker.Api.Settings Zalsabex.Broker.Api.Broker.Settings
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Settings>(
+                Read<Zalsabex.Broker.Api.Settings>(
                     self => self._backing__Eldelin_Broker_Api_Broker_settings
                 );
         }
     }
 
-    Boolean Eldelin.Broker.Api.Broker.IsZalsabexEssentials
+    Boolean Zalsabex.Broker.Api.Broker.IsZalsabexEssentials
     {
         get
         {
@@ -558,7 +558,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.Guid Eldelin.Broker.Api.Broker.MachineId
+    System.Guid Zalsabex.Broker.Api.Broker.MachineId
     {
         get
         {
@@ -569,7 +569,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.Platform
+    System.String Zalsabex.Broker.Api.Broker.Platform
     {
         get
         {
@@ -580,7 +580,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    Boolean Eldelin.Broker.Api.Broker.Is64Bit
+    Boolean Zalsabex.Broker.Api.Broker.Is64Bit
     {
         get
         {
@@ -591,7 +591,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.Guid Eldelin.Broker.Api.Broker.BrokerId
+    System.Guid Zalsabex.Broker.Api.Broker.BrokerId
     {
         get
         {
@@ -602,7 +602,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.FirmwareDisplayVersion
+    System.String Zalsabex.Broker.Api.Broker.FirmwareDisplayVersion
     {
         get
         {
@@ -613,7 +613,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.ZalsabexOSDisplayVersion
+    System.String Zalsabex.Broker.Api.Broker.ZalsabexOSDisplayVersion
     {
         get
         {
@@ -624,7 +624,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.VendorSoftwareDisplayVersion
+    System.String Zalsabex.Broker.Api.Broker.VendorSoftwareDisplayVersion
     {
         get
         {
@@ -635,7 +635,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.HardwareSerialNumber
+    System.String Zalsabex.Broker.Api.Broker.HardwareSerialNumber
     {
         get
         {
@@ -646,7 +646,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.HardwareVendor
+    System.String Zalsabex.Broker.Api.Broker.HardwareVendor
     {
         get
         {
@@ -657,7 +657,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.HardwareModel
+    System.String Zalsabex.Broker.Api.Broker.HardwareModel
     {
         get
         {
@@ -668,7 +668,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    System.String Eldelin.Broker.Api.Broker.Name
+    System.String Zalsabex.Broker.Api.Broker.Name
     {
         get
         {
@@ -679,7 +679,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    Boolean Eldelin.Broker.Api.Broker.IsMissingCodecs
+    Boolean Zalsabex.Broker.Api.Broker.IsMissingCodecs
     {
         get
         {
@@ -690,293 +690,293 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    Eldelin.Broker.Api.NetworkStatus Eldelin.Broker.Api.Broker.NetworkStatus
+    Zalsabex.Broker.Api.NetworkStatus Zalsabex.Broker.Api.Broker.NetworkStatus
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.NetworkStatus>(
+                Read<Zalsabex.Broker.Api.NetworkStatus>(
                     self => self._backing__Eldelin_Broker_Api_Broker_networkstatus
                 );
         }
     }
 
-    Eldelin.Broker.Api.Locations Eldelin.Broker.Api.Broker.Locations
+    Zalsabex.Broker.Api.Locations Zalsabex.Broker.Api.Broker.Locations
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Locations>(
+                Read<Zalsabex.Broker.Api.Locations>(
                     self => self._backing__Eldelin_Broker_Api_Broker_locations
                 );
         }
     }
 
-    Eldelin.Broker.Api.Transport Eldelin.Broker.Api.Broker.Transport
+    Zalsabex.Broker.Api.Transport Zalsabex.Broker.Api.Broker.Transport
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Transport>(
+                Read<Zalsabex.Broker.Api.Transport>(
                     self => self._backing__Eldelin_Broker_Api_Broker_transport
                 );
         }
     }
 
-    Eldelin.Broker.Api.Mobile Eldelin.Broker.Api.Broker.Mobile
+    Zalsabex.Broker.Api.Mobile Zalsabex.Broker.Api.Broker.Mobile
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Mobile>(
+                Read<Zalsabex.Broker.Api.Mobile>(
                     self => self._backing__Eldelin_Broker_Api_Broker_mobile
                 );
         }
     }
 
-    Eldelin.Broker.Api.Library Eldelin.Broker.Api.Broker.Library
+    Zalsabex.Broker.Api.Library Zalsabex.Broker.Api.Broker.Library
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Library>(
+                Read<Zalsabex.Broker.Api.Library>(
                     self => self._backing__Eldelin_Broker_Api_Broker_library
                 );
         }
     }
 
-    Eldelin.Broker.Api.Images Eldelin.Broker.Api.Broker.Images
+    Zalsabex.Broker.Api.Images Zalsabex.Broker.Api.Broker.Images
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Images>(
+                Read<Zalsabex.Broker.Api.Images>(
                     self => self._backing__Eldelin_Broker_Api_Broker_images
                 );
         }
     }
 
-    Eldelin.Broker.Api.Accounts Eldelin.Broker.Api.Broker.Accounts
+    Zalsabex.Broker.Api.Accounts Zalsabex.Broker.Api.Broker.Accounts
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Accounts>(
+                Read<Zalsabex.Broker.Api.Accounts>(
                     self => self._backing__Eldelin_Broker_Api_Broker_accounts
                 );
         }
     }
 
-    Eldelin.Broker.Api.Tidal Eldelin.Broker.Api.Broker.Tidal
+    Zalsabex.Broker.Api.Tidal Zalsabex.Broker.Api.Broker.Tidal
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Tidal>(
+                Read<Zalsabex.Broker.Api.Tidal>(
                     self => self._backing__Eldelin_Broker_Api_Broker_tidal
                 );
         }
     }
 
-    Eldelin.Broker.Api.Qobuz Eldelin.Broker.Api.Broker.Qobuz
+    Zalsabex.Broker.Api.Qobuz Zalsabex.Broker.Api.Broker.Qobuz
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Qobuz>(
+                Read<Zalsabex.Broker.Api.Qobuz>(
                     self => self._backing__Eldelin_Broker_Api_Broker_qobuz
                 );
         }
     }
 
-    Eldelin.Broker.Api.KKBox Eldelin.Broker.Api.Broker.KKBox
+    Zalsabex.Broker.Api.KKBox Zalsabex.Broker.Api.Broker.KKBox
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.KKBox>(
+                Read<Zalsabex.Broker.Api.KKBox>(
                     self => self._backing__Eldelin_Broker_Api_Broker_kkbox
                 );
         }
     }
 
-    Eldelin.Broker.Api.Zenvenex Eldelin.Broker.Api.Broker.Zenvenex
+    Zalsabex.Broker.Api.Zenvenex Zalsabex.Broker.Api.Broker.Zenvenex
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Zenvenex>(
+                Read<Zalsabex.Broker.Api.Zenvenex>(
                     self => self._backing__Eldelin_Broker_Api_Broker_zenvenex
                 );
         }
     }
 
-    Eldelin.Broker.Api.Dropbox Eldelin.Broker.Api.Broker.Dropbox
+    Zalsabex.Broker.Api.Dropbox Zalsabex.Broker.Api.Broker.Dropbox
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Dropbox>(
+                Read<Zalsabex.Broker.Api.Dropbox>(
                     self => self._backing__Eldelin_Broker_Api_Broker_dropbox
                 );
         }
     }
 
-    Eldelin.Broker.Api.Radio Eldelin.Broker.Api.Broker.Radio
+    Zalsabex.Broker.Api.Radio Zalsabex.Broker.Api.Broker.Radio
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Radio>(
+                Read<Zalsabex.Broker.Api.Radio>(
                     self => self._backing__Eldelin_Broker_Api_Broker_radio
                 );
         }
     }
 
-    Eldelin.Broker.Api.RemoteImport Eldelin.Broker.Api.Broker.RemoteImport
+    Zalsabex.Broker.Api.RemoteImport Zalsabex.Broker.Api.Broker.RemoteImport
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.RemoteImport>(
+                Read<Zalsabex.Broker.Api.RemoteImport>(
                     self => self._backing__Eldelin_Broker_Api_Broker_remoteimport
                 );
         }
     }
 
-    Eldelin.Broker.Api.Metadata Eldelin.Broker.Api.Broker.Metadata
+    Zalsabex.Broker.Api.Metadata Zalsabex.Broker.Api.Broker.Metadata
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Metadata>(
+                Read<Zalsabex.Broker.Api.Metadata>(
                     self => self._backing__Eldelin_Broker_Api_Broker_metadata
                 );
         }
     }
 
-    Eldelin.Broker.Api.Songkick Eldelin.Broker.Api.Broker.Songkick
+    Zalsabex.Broker.Api.Songkick Zalsabex.Broker.Api.Broker.Songkick
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Songkick>(
+                Read<Zalsabex.Broker.Api.Songkick>(
                     self => self._backing__Eldelin_Broker_Api_Broker_songkick
                 );
         }
     }
 
-    Eldelin.Broker.Api.BackgroundWork Eldelin.Broker.Api.Broker.BackgroundWork
+    Zalsabex.Broker.Api.BackgroundWork Zalsabex.Broker.Api.Broker.BackgroundWork
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.BackgroundWork>(
+                Read<Zalsabex.Broker.Api.BackgroundWork>(
                     self => self._backing__Eldelin_Broker_Api_Broker_backgroundwork
                 );
         }
     }
 
-    Eldelin.Broker.Api.LoadStatus Eldelin.Broker.Api.Broker.LoadStatus
+    Zalsabex.Broker.Api.LoadStatus Zalsabex.Broker.Api.Broker.LoadStatus
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.LoadStatus>(
+                Read<Zalsabex.Broker.Api.LoadStatus>(
                     self => self._backing__Eldelin_Broker_Api_Broker_loadstatus
                 );
         }
     }
 
-    Eldelin.Broker.Api.ClientData Eldelin.Broker.Api.Broker.ClientData
+    Zalsabex.Broker.Api.ClientData Zalsabex.Broker.Api.Broker.ClientData
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.ClientData>(
+                Read<Zalsabex.Broker.Api.ClientData>(
                     self => self._backing__Eldelin_Broker_Api_Broker_clientdata
                 );
         }
     }
 
-    Eldelin.Broker.Api.Backups Eldelin.Broker.Api.Broker.Backups
+    Zalsabex.Broker.Api.Backups Zalsabex.Broker.Api.Broker.Backups
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Backups>(
+                Read<Zalsabex.Broker.Api.Backups>(
                     self => self._backing__Eldelin_Broker_Api_Broker_backups
                 );
         }
     }
 
-    Eldelin.Broker.Api.FileBrowser Eldelin.Broker.Api.Broker.FileBrowser
+    Zalsabex.Broker.Api.FileBrowser Zalsabex.Broker.Api.Broker.FileBrowser
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.FileBrowser>(
+                Read<Zalsabex.Broker.Api.FileBrowser>(
                     self => self._backing__Eldelin_Broker_Api_Broker_filebrowser
                 );
         }
     }
 
-    Eldelin.Broker.Api.Messaging Eldelin.Broker.Api.Broker.Messaging
+    Zalsabex.Broker.Api.Messaging Zalsabex.Broker.Api.Broker.Messaging
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Messaging>(
+                Read<Zalsabex.Broker.Api.Messaging>(
                     self => self._backing__Eldelin_Broker_Api_Broker_messaging
                 );
         }
     }
 
-    Eldelin.Broker.Api.Sharing Eldelin.Broker.Api.Broker.Sharing
+    Zalsabex.Broker.Api.Sharing Zalsabex.Broker.Api.Broker.Sharing
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Sharing>(
+                Read<Zalsabex.Broker.Api.Sharing>(
                     self => self._backing__Eldelin_Broker_Api_Broker_sharing
                 );
         }
     }
 
-    Eldelin.Broker.Api.ZalsabexApi Eldelin.Broker.Api.Broker.ZalsabexApi
+    Zalsabex.Broker.Api.ZalsabexApi Zalsabex.Broker.Api.Broker.ZalsabexApi
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.ZalsabexApi>(
+                Read<Zalsabex.Broker.Api.ZalsabexApi>(
                     self => self._backing__Eldelin_Broker_Api_Broker_roonapi
                 );
         }
     }
 
-    Eldelin.Broker.Api.Updates Eldelin.Broker.Api.Broker.Updates
+    Zalsabex.Broker.Api.Updates Zalsabex.Broker.Api.Broker.Updates
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.Updates>(
+                Read<Zalsabex.Broker.Api.Updates>(
                     self => self._backing__Eldelin_Broker_Api_Broker_updates
                 );
         }
     }
 
-    Eldelin.Broker.Api.AppType Eldelin.Broker.Api.Broker.AppType
+    Zalsabex.Broker.Api.AppType Zalsabex.Broker.Api.Broker.AppType
     {
         get
         {
             return
-                Read<Eldelin.Broker.Api.AppType>(
+                Read<Zalsabex.Broker.Api.AppType>(
                     self => self._backing__Eldelin_Broker_Api_Broker_apptype
                 );
         }
     }
 
-    Boolean Eldelin.Broker.Api.Broker.RemoteLocalTimeZoneSupported
+    Boolean Zalsabex.Broker.Api.Broker.RemoteLocalTimeZoneSupported
     {
         get
         {
@@ -991,7 +991,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
     /// This is null both before any update and whenever the latest update omitted the date or sent
     /// no value for it.
     /// </summary>
-    System.Nullable<System.DateTime> Eldelin.Broker.Api.Broker.RemoteLocalDateTime
+    System.Nullable<System.DateTime> Zalsabex.Broker.Api.Broker.RemoteLocalDateTime
     {
         get
         {

@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 
 public class Eldelin_Broker_Api_ClientData_Proxy : SharedObject<Eldelin_Broker_Api_ClientData_Proxy, RemotingThread>,

@@ -1,4 +1,4 @@
-public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public partial class Eldelin_Broker_Api_Library_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
   private sealed partial class ResultForwarder
   {
@@ -31,7 +31,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       // The receiver always gets a non-null payload on success.
       if (result.IsSuccess)
       {
-        cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
       }
       else
       {
@@ -45,7 +45,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// this method and cb_result is never invoked. The using block still disposes the stream on
     /// that path.
     /// </summary>
-    internal void OnGenreMappingEditInfo(Base.Result<Eldelin.Broker.Api.GenreMappingEditInfo> result)
+    internal void OnGenreMappingEditInfo(Base.Result<Zalsabex.Broker.Api.GenreMappingEditInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -76,7 +76,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     {
       if (result.IsSuccess)
       {
-        cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
       }
       else
       {
@@ -88,7 +88,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// Same serialize-or-forward pattern as OnGenreMappingEditInfo, applied to performer mapping
     /// edits.
     /// </summary>
-    internal void OnPerformerMappingEditInfo(Base.Result<Eldelin.Broker.Api.PerformerMappingEditInfo> result)
+    internal void OnPerformerMappingEditInfo(Base.Result<Zalsabex.Broker.Api.PerformerMappingEditInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -111,7 +111,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     {
       if (result.IsSuccess)
       {
-        cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
       }
       else
       {
@@ -122,7 +122,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreMappingEditInfo, applied to work mapping edits.
     /// </summary>
-    internal void OnWorkMappingEditInfo(Base.Result<Eldelin.Broker.Api.WorkMappingEditInfo> result)
+    internal void OnWorkMappingEditInfo(Base.Result<Zalsabex.Broker.Api.WorkMappingEditInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -145,7 +145,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     {
       if (result.IsSuccess)
       {
-        cb_result.Invoke(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+        cb_result.Invoke(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
       }
       else
       {
@@ -157,7 +157,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// The whole genre query object is serialized in one PutObject call; its items are not written
     /// one by one here.
     /// </summary>
-    internal void OnGenreQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.GenreLite>> result)
+    internal void OnGenreQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.GenreLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -176,7 +176,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for period queries.
     /// </summary>
-    internal void OnPeriodQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.PeriodLite>> result)
+    internal void OnPeriodQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.PeriodLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -195,7 +195,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for form queries.
     /// </summary>
-    internal void OnFormQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FormLite>> result)
+    internal void OnFormQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FormLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -214,7 +214,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for album queries.
     /// </summary>
-    internal void OnAlbumQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.AlbumLite>> result)
+    internal void OnAlbumQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.AlbumLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -233,7 +233,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Serializes the album query info object as a whole, in the same way as the queries above.
     /// </summary>
-    internal void OnAlbumQueryInfo(Base.Result<Eldelin.Broker.Api.AlbumQueryInfo> result)
+    internal void OnAlbumQueryInfo(Base.Result<Zalsabex.Broker.Api.AlbumQueryInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -252,7 +252,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for performer queries.
     /// </summary>
-    internal void OnPerformerQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.PerformerLite>> result)
+    internal void OnPerformerQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.PerformerLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -271,7 +271,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnAlbumQueryInfo for performer query info.
     /// </summary>
-    internal void OnPerformerQueryInfo(Base.Result<Eldelin.Broker.Api.PerformerQueryInfo> result)
+    internal void OnPerformerQueryInfo(Base.Result<Zalsabex.Broker.Api.PerformerQueryInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -290,7 +290,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for track queries.
     /// </summary>
-    internal void OnTrackQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TrackLite>> result)
+    internal void OnTrackQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TrackLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -309,7 +309,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnAlbumQueryInfo for track query info.
     /// </summary>
-    internal void OnTrackQueryInfo(Base.Result<Eldelin.Broker.Api.TrackQueryInfo> result)
+    internal void OnTrackQueryInfo(Base.Result<Zalsabex.Broker.Api.TrackQueryInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -328,7 +328,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for work queries.
     /// </summary>
-    internal void OnWorkQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.WorkLite>> result)
+    internal void OnWorkQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.WorkLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -347,7 +347,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnAlbumQueryInfo for work query info.
     /// </summary>
-    internal void OnWorkQueryInfo(Base.Result<Eldelin.Broker.Api.WorkQueryInfo> result)
+    internal void OnWorkQueryInfo(Base.Result<Zalsabex.Broker.Api.WorkQueryInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -366,7 +366,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery, with HistoryPlay items in place of a lite type.
     /// </summary>
-    internal void OnHistoryQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.HistoryPlay>> result)
+    internal void OnHistoryQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>> result)
     {
       if (result.IsSuccess)
       {
@@ -385,7 +385,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnAlbumQueryInfo for history query info.
     /// </summary>
-    internal void OnHistoryQueryInfo(Base.Result<Eldelin.Broker.Api.HistoryQueryInfo> result)
+    internal void OnHistoryQueryInfo(Base.Result<Zalsabex.Broker.Api.HistoryQueryInfo> result)
     {
       if (result.IsSuccess)
       {
@@ -404,7 +404,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for country queries.
     /// </summary>
-    internal void OnCountryQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.CountryLite>> result)
+    internal void OnCountryQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -423,7 +423,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for place queries.
     /// </summary>
-    internal void OnPlaceQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.PlaceLite>> result)
+    internal void OnPlaceQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -442,7 +442,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for label queries.
     /// </summary>
-    internal void OnLabelQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.LabelLite>> result)
+    internal void OnLabelQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -461,7 +461,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery for credit role queries.
     /// </summary>
-    internal void OnCreditRoleQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.CreditRoleLite>> result)
+    internal void OnCreditRoleQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>> result)
     {
       if (result.IsSuccess)
       {
@@ -480,7 +480,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery, with Tag items in place of a lite type.
     /// </summary>
-    internal void OnTagQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.Tag>> result)
+    internal void OnTagQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Tag>> result)
     {
       if (result.IsSuccess)
       {
@@ -500,7 +500,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// Serializes the VirtualAlbumLiteQuery type directly rather than a generic Query, so its wire
     /// form comes from that type.
     /// </summary>
-    internal void OnVirtualAlbumQuery(Base.Result<Eldelin.Broker.Api.VirtualAlbumLiteQuery> result)
+    internal void OnVirtualAlbumQuery(Base.Result<Zalsabex.Broker.Api.VirtualAlbumLiteQuery> result)
     {
       if (result.IsSuccess)
       {
@@ -519,7 +519,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnVirtualAlbumQuery for virtual work queries.
     /// </summary>
-    internal void OnVirtualWorkQuery(Base.Result<Eldelin.Broker.Api.VirtualWorkLiteQuery> result)
+    internal void OnVirtualWorkQuery(Base.Result<Zalsabex.Broker.Api.VirtualWorkLiteQuery> result)
     {
       if (result.IsSuccess)
       {
@@ -538,7 +538,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnVirtualAlbumQuery for virtual performer queries.
     /// </summary>
-    internal void OnVirtualPerformerQuery(Base.Result<Eldelin.Broker.Api.VirtualPerformerLiteQuery> result)
+    internal void OnVirtualPerformerQuery(Base.Result<Zalsabex.Broker.Api.VirtualPerformerLiteQuery> result)
     {
       if (result.IsSuccess)
       {
@@ -557,7 +557,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnVirtualAlbumQuery for virtual track queries.
     /// </summary>
-    internal void OnVirtualTrackQuery(Base.Result<Eldelin.Broker.Api.VirtualTrackLiteQuery> result)
+    internal void OnVirtualTrackQuery(Base.Result<Zalsabex.Broker.Api.VirtualTrackLiteQuery> result)
     {
       if (result.IsSuccess)
       {
@@ -576,7 +576,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnVirtualAlbumQuery for virtual history play queries.
     /// </summary>
-    internal void OnVirtualHistoryQuery(Base.Result<Eldelin.Broker.Api.VirtualHistoryPlayQuery> result)
+    internal void OnVirtualHistoryQuery(Base.Result<Zalsabex.Broker.Api.VirtualHistoryPlayQuery> result)
     {
       if (result.IsSuccess)
       {
@@ -595,7 +595,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnGenreQuery, with FolderItem items.
     /// </summary>
-    internal void OnFolderItemQuery(Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem>> result)
+    internal void OnFolderItemQuery(Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>> result)
     {
       if (result.IsSuccess)
       {
@@ -614,7 +614,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnVirtualAlbumQuery for virtual folder item queries.
     /// </summary>
-    internal void OnVirtualFolderItemQuery(Base.Result<Eldelin.Broker.Api.VirtualFolderItemQuery> result)
+    internal void OnVirtualFolderItemQuery(Base.Result<Zalsabex.Broker.Api.VirtualFolderItemQuery> result)
     {
       if (result.IsSuccess)
       {
@@ -641,7 +641,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -654,7 +654,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Tag query criteria are serialized whole, through the same _cx used for the query results.
     /// </summary>
-    internal void OnTagQueryCriteria(Base.Result<Eldelin.Broker.Api.TagQueryCriteria> result)
+    internal void OnTagQueryCriteria(Base.Result<Zalsabex.Broker.Api.TagQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -680,7 +680,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -693,7 +693,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for tag item criteria.
     /// </summary>
-    internal void OnTagItemQueryCriteria(Base.Result<Eldelin.Broker.Api.TagItemQueryCriteria> result)
+    internal void OnTagItemQueryCriteria(Base.Result<Zalsabex.Broker.Api.TagItemQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -718,7 +718,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -731,7 +731,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for playlist item criteria.
     /// </summary>
-    internal void OnPlaylistItemQueryCriteria(Base.Result<Eldelin.Broker.Api.PlaylistItemQueryCriteria> result)
+    internal void OnPlaylistItemQueryCriteria(Base.Result<Zalsabex.Broker.Api.PlaylistItemQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -756,7 +756,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -769,7 +769,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for album criteria.
     /// </summary>
-    internal void OnAlbumQueryCriteria(Base.Result<Eldelin.Broker.Api.AlbumQueryCriteria> result)
+    internal void OnAlbumQueryCriteria(Base.Result<Zalsabex.Broker.Api.AlbumQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -794,7 +794,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -807,7 +807,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for track criteria.
     /// </summary>
-    internal void OnTrackQueryCriteria(Base.Result<Eldelin.Broker.Api.TrackQueryCriteria> result)
+    internal void OnTrackQueryCriteria(Base.Result<Zalsabex.Broker.Api.TrackQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -832,7 +832,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -845,7 +845,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for performer criteria.
     /// </summary>
-    internal void OnPerformerQueryCriteria(Base.Result<Eldelin.Broker.Api.PerformerQueryCriteria> result)
+    internal void OnPerformerQueryCriteria(Base.Result<Zalsabex.Broker.Api.PerformerQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -870,7 +870,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -883,7 +883,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for work criteria.
     /// </summary>
-    internal void OnWorkQueryCriteria(Base.Result<Eldelin.Broker.Api.WorkQueryCriteria> result)
+    internal void OnWorkQueryCriteria(Base.Result<Zalsabex.Broker.Api.WorkQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -908,7 +908,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -921,7 +921,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for history criteria.
     /// </summary>
-    internal void OnHistoryQueryCriteria(Base.Result<Eldelin.Broker.Api.HistoryQueryCriteria> result)
+    internal void OnHistoryQueryCriteria(Base.Result<Zalsabex.Broker.Api.HistoryQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -946,7 +946,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
       {
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
+          Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(result.Value, stream);
           cb_result.Invoke(new Base.Result<byte[]>(stream.ToArray()));
         }
       }
@@ -959,7 +959,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnTagQueryCriteria for folder item criteria.
     /// </summary>
-    internal void OnFolderItemQueryCriteria(Base.Result<Eldelin.Broker.Api.FolderItemQueryCriteria> result)
+    internal void OnFolderItemQueryCriteria(Base.Result<Zalsabex.Broker.Api.FolderItemQueryCriteria> result)
     {
       if (result.IsSuccess)
       {
@@ -978,7 +978,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// The browser object is serialized whole with _cx; a failure forwards only its status.
     /// </summary>
-    internal void OnPerformerAlbumsBrowser(Base.Result<Eldelin.Broker.Api.PerformerAlbumsBrowser> result)
+    internal void OnPerformerAlbumsBrowser(Base.Result<Zalsabex.Broker.Api.PerformerAlbumsBrowser> result)
     {
       if (result.IsSuccess)
       {
@@ -997,7 +997,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnPerformerAlbumsBrowser for work albums.
     /// </summary>
-    internal void OnWorkAlbumsBrowser(Base.Result<Eldelin.Broker.Api.WorkAlbumsBrowser> result)
+    internal void OnWorkAlbumsBrowser(Base.Result<Zalsabex.Broker.Api.WorkAlbumsBrowser> result)
     {
       if (result.IsSuccess)
       {
@@ -1016,7 +1016,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnPerformerAlbumsBrowser for performer works.
     /// </summary>
-    internal void OnPerformerWorksBrowser(Base.Result<Eldelin.Broker.Api.PerformerWorksBrowser> result)
+    internal void OnPerformerWorksBrowser(Base.Result<Zalsabex.Broker.Api.PerformerWorksBrowser> result)
     {
       if (result.IsSuccess)
       {
@@ -1035,7 +1035,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnPerformerAlbumsBrowser for work tracks.
     /// </summary>
-    internal void OnWorkTracksBrowser(Base.Result<Eldelin.Broker.Api.WorkTracksBrowser> result)
+    internal void OnWorkTracksBrowser(Base.Result<Zalsabex.Broker.Api.WorkTracksBrowser> result)
     {
       if (result.IsSuccess)
       {
@@ -1054,7 +1054,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnPerformerAlbumsBrowser for performer tracks.
     /// </summary>
-    internal void OnPerformerTracksBrowser(Base.Result<Eldelin.Broker.Api.PerformerTracksBrowser> result)
+    internal void OnPerformerTracksBrowser(Base.Result<Zalsabex.Broker.Api.PerformerTracksBrowser> result)
     {
       if (result.IsSuccess)
       {
@@ -1073,7 +1073,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnPerformerAlbumsBrowser for performer shows.
     /// </summary>
-    internal void OnPerformerShowsBrowser(Base.Result<Eldelin.Broker.Api.PerformerShowsBrowser> result)
+    internal void OnPerformerShowsBrowser(Base.Result<Zalsabex.Broker.Api.PerformerShowsBrowser> result)
     {
       if (result.IsSuccess)
       {
@@ -1092,7 +1092,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// The whole DataList of performers is serialized in one PutObject call.
     /// </summary>
-    internal void OnPerformerList1(Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> result)
+    internal void OnPerformerList1(Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> result)
     {
       if (result.IsSuccess)
       {
@@ -1112,7 +1112,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// Same body and value type as OnPerformerList1; the numbered variants are separate methods, so
     /// each must be changed on its own.
     /// </summary>
-    internal void OnPerformerList2(Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> result)
+    internal void OnPerformerList2(Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> result)
     {
       if (result.IsSuccess)
       {
@@ -1131,7 +1131,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same body as OnPerformerList1.
     /// </summary>
-    internal void OnPerformerList3(Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> result)
+    internal void OnPerformerList3(Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> result)
     {
       if (result.IsSuccess)
       {
@@ -1150,7 +1150,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same body as OnPerformerList1.
     /// </summary>
-    internal void OnPerformerList4(Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> result)
+    internal void OnPerformerList4(Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> result)
     {
       if (result.IsSuccess)
       {
@@ -1169,7 +1169,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same body as OnPerformerList1.
     /// </summary>
-    internal void OnPerformerList5(Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> result)
+    internal void OnPerformerList5(Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> result)
     {
       if (result.IsSuccess)
       {
@@ -1188,7 +1188,7 @@ public partial class Eldelin_Broker_Api_Library_Adapter : Eldelin.Broker.Remotin
     /// <summary>
     /// Same pattern as OnPerformerList1, with album items in the DataList.
     /// </summary>
-    internal void OnAlbumList(Base.Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> result)
+    internal void OnAlbumList(Base.Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> result)
     {
       if (result.IsSuccess)
       {

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 /// <summary>
 /// Marshalling adapter for type Eldelin.Broker.Api.JalvonoAudioDevice.
@@ -39,7 +39,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        Eldelin.Broker.Api.JalvonoAudioDevice value = (Eldelin.Broker.Api.JalvonoAudioDevice) obj;
+        Zalsabex.Broker.Api.JalvonoAudioDevice value = (Zalsabex.Broker.Api.JalvonoAudioDevice) obj;
         // Each field is written only when it differs from its type default, as a FlexInt field
         // number followed by the value. A null string, a false boolean or a null reference is left
         // out entirely, so the reader has to treat any missing number as the default.
@@ -48,7 +48,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 1, stream );
             RemotingUtils.WriteString( value.Description, stream );
         }
-        if (value.Endpoint != default(Eldelin.Broker.Api.Endpoint))
+        if (value.Endpoint != default(Zalsabex.Broker.Api.Endpoint))
         {
             RemotingUtils.WriteFlexInt( 2, stream );
             _cx.PutObject( value.Endpoint, stream );
@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 3, stream );
             RemotingUtils.WriteBoolean( value.IsEnabled, stream );
         }
-        if (value.CommonConfig != default(Eldelin.Broker.Api.CommonAudioDeviceConfig))
+        if (value.CommonConfig != default(Zalsabex.Broker.Api.CommonAudioDeviceConfig))
         {
             RemotingUtils.WriteFlexInt( 4, stream );
             _cx.PutObject( value.CommonConfig, stream );
@@ -66,44 +66,44 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
         // Fields 5 to 11 are read through the AudioDevice view of the object. The cast makes the
         // base-type members the ones encoded even if JalvonoAudioDevice declares members with the
         // same names.
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).Product != default(Eldelin.Broker.Api.AudioDeviceProduct))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).Product != default(Zalsabex.Broker.Api.AudioDeviceProduct))
         {
             RemotingUtils.WriteFlexInt( 5, stream );
-            _cx.PutObject( ((Eldelin.Broker.Api.AudioDevice)value).Product, stream );
+            _cx.PutObject( ((Zalsabex.Broker.Api.AudioDevice)value).Product, stream );
         }
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).ProductState != default(System.String))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).ProductState != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 6, stream );
-            RemotingUtils.WriteString( ((Eldelin.Broker.Api.AudioDevice)value).ProductState, stream );
+            RemotingUtils.WriteString( ((Zalsabex.Broker.Api.AudioDevice)value).ProductState, stream );
         }
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).BridgedProduct != default(Eldelin.Broker.Api.AudioDeviceProduct))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProduct != default(Zalsabex.Broker.Api.AudioDeviceProduct))
         {
             RemotingUtils.WriteFlexInt( 7, stream );
-            _cx.PutObject( ((Eldelin.Broker.Api.AudioDevice)value).BridgedProduct, stream );
+            _cx.PutObject( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProduct, stream );
         }
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).BridgedProductState != default(System.String))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProductState != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 8, stream );
-            RemotingUtils.WriteString( ((Eldelin.Broker.Api.AudioDevice)value).BridgedProductState, stream );
+            RemotingUtils.WriteString( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedProductState, stream );
         }
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).Name != default(System.String))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).Name != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 9, stream );
-            RemotingUtils.WriteString( ((Eldelin.Broker.Api.AudioDevice)value).Name, stream );
+            RemotingUtils.WriteString( ((Zalsabex.Broker.Api.AudioDevice)value).Name, stream );
         }
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).BridgedDeviceName != default(System.String))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedDeviceName != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 10, stream );
-            RemotingUtils.WriteString( ((Eldelin.Broker.Api.AudioDevice)value).BridgedDeviceName, stream );
+            RemotingUtils.WriteString( ((Zalsabex.Broker.Api.AudioDevice)value).BridgedDeviceName, stream );
         }
         // An EndpointType equal to its default value is never written. Whatever that member stands
         // for, it arrives as an absent field.
-        if ( ((Eldelin.Broker.Api.AudioDevice)value).EndpointType != default(Eldelin.Broker.Api.EndpointType))
+        if ( ((Zalsabex.Broker.Api.AudioDevice)value).EndpointType != default(Zalsabex.Broker.Api.EndpointType))
         {
             RemotingUtils.WriteFlexInt( 11, stream );
             // The enum is written as its Int32 value. Renumbering EndpointType members changes
             // what is on the wire without changing this line.
-            RemotingUtils.WriteInteger( (System.Int32)((Eldelin.Broker.Api.AudioDevice)value).EndpointType, stream );
+            RemotingUtils.WriteInteger( (System.Int32)((Zalsabex.Broker.Api.AudioDevice)value).EndpointType, stream );
         }
         // Field number 0 ends the record. It is written even when every field was skipped, so an
         // object with all default values still encodes as this single terminator.
@@ -128,7 +128,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
     /// </summary>
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        Eldelin.Broker.Api.JalvonoAudioDevice value = (Eldelin.Broker.Api.JalvonoAudioDevice) obj;
+        Zalsabex.Broker.Api.JalvonoAudioDevice value = (Zalsabex.Broker.Api.JalvonoAudioDevice) obj;
         // Each case hands the outcome to cb_result asynchronously from the delegate. The method
         // returns before the callback runs, and the callback is the only way the result reaches
         // the caller.
@@ -171,7 +171,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
 
         case 438:
             {
-                ((Eldelin.Broker.Api.AudioDevice)value).BeginSetup( delegate( Result<AudioDeviceSetup> result )
+                ((Zalsabex.Broker.Api.AudioDevice)value).BeginSetup( delegate( Result<AudioDeviceSetup> result )
                 {
                     if (result.IsSuccess)
                     {
@@ -191,8 +191,8 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
             {
                 // Arguments are read from r at pos in declaration order. pos is advanced past each
                 // one, so the read order must match the order in which the caller wrote them.
-                var arg0 = (Eldelin.Broker.Api.BeginSetupParameters)_cx.GetObject( r, ref pos );
-                ((Eldelin.Broker.Api.AudioDevice)value).BeginSetup( arg0, delegate( Result<AudioDeviceSetup> result )
+                var arg0 = (Zalsabex.Broker.Api.BeginSetupParameters)_cx.GetObject( r, ref pos );
+                ((Zalsabex.Broker.Api.AudioDevice)value).BeginSetup( arg0, delegate( Result<AudioDeviceSetup> result )
                 {
                     if (result.IsSuccess)
                     {
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
         default:
             // An unknown id throws synchronously instead of reporting through cb_result. The
             // caller gets an exception and no callback.
-            throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+            throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
         }
     }
 
@@ -249,7 +249,7 @@ public class Eldelin_Broker_Api_OHDPreset_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize( object obj, Stream stream )
     {
-        Eldelin.Broker.Api.OHDPreset value = (Eldelin.Broker.Api.OHDPreset) obj;
+        Zalsabex.Broker.Api.OHDPreset value = (Zalsabex.Broker.Api.OHDPreset) obj;
         if (value.PresetType != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 1, stream );
@@ -282,17 +282,17 @@ public class Eldelin_Broker_Api_OHDPreset_Adapter : ITypeAdapter
         }
         // Nested objects such as the product and both preset kinds go through the context's
         // PutObject, not inline writes. The context decides how the referenced object is encoded.
-        if (value.Product != default(Eldelin.Broker.Api.OHDProduct))
+        if (value.Product != default(Zalsabex.Broker.Api.OHDProduct))
         {
             RemotingUtils.WriteFlexInt( 7, stream );
             _cx.PutObject( value.Product, stream );
         }
-        if (value.Convolution != default(Eldelin.Broker.Api.ConvolutionPreset))
+        if (value.Convolution != default(Zalsabex.Broker.Api.ConvolutionPreset))
         {
             RemotingUtils.WriteFlexInt( 8, stream );
             _cx.PutObject( value.Convolution, stream );
         }
-        if (value.ParametricEqualizer != default(Eldelin.Broker.Api.ParametricEqualizerPreset))
+        if (value.ParametricEqualizer != default(Zalsabex.Broker.Api.ParametricEqualizerPreset))
         {
             RemotingUtils.WriteFlexInt( 9, stream );
             _cx.PutObject( value.ParametricEqualizer, stream );
@@ -310,12 +310,12 @@ public class Eldelin_Broker_Api_OHDPreset_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        Eldelin.Broker.Api.OHDPreset value = (Eldelin.Broker.Api.OHDPreset) obj;
+        Zalsabex.Broker.Api.OHDPreset value = (Zalsabex.Broker.Api.OHDPreset) obj;
         // This type exposes no remote methods. Every call ends in the default branch and throws.
         switch( methodid )
         {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+            throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
         }
     }
 
@@ -349,7 +349,7 @@ public class Eldelin_Broker_Api_OHDProduct_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        Eldelin.Broker.Api.OHDProduct value = (Eldelin.Broker.Api.OHDProduct) obj;
+        Zalsabex.Broker.Api.OHDProduct value = (Zalsabex.Broker.Api.OHDProduct) obj;
         if (value.ProductId != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 1, stream );
@@ -390,14 +390,14 @@ public class Eldelin_Broker_Api_OHDProduct_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt( 8, stream );
             _cx.PutObject( value.LineArtPng, stream );
         }
-        if (value.Vendor != default(Eldelin.Broker.Api.OHDVendor))
+        if (value.Vendor != default(Zalsabex.Broker.Api.OHDVendor))
         {
             RemotingUtils.WriteFlexInt( 9, stream );
             _cx.PutObject( value.Vendor, stream );
         }
         // Presets is compared with null, not with an empty sequence. An empty collection is still
         // written as field 10, and only a null one is left out.
-        if (value.Presets != default(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.OHDPreset>))
+        if (value.Presets != default(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.OHDPreset>))
         {
             RemotingUtils.WriteFlexInt( 10, stream );
             _cx.PutObject( value.Presets, stream );
@@ -415,12 +415,12 @@ public class Eldelin_Broker_Api_OHDProduct_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        Eldelin.Broker.Api.OHDProduct value = (Eldelin.Broker.Api.OHDProduct) obj;
+        Zalsabex.Broker.Api.OHDProduct value = (Zalsabex.Broker.Api.OHDProduct) obj;
         // OHDProduct has no callable methods, so any id is rejected.
         switch( methodid )
         {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+            throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
         }
     }
 
@@ -454,7 +454,7 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        Eldelin.Broker.Api.OHDVendor value = (Eldelin.Broker.Api.OHDVendor) obj;
+        Zalsabex.Broker.Api.OHDVendor value = (Zalsabex.Broker.Api.OHDVendor) obj;
         if (value.VendorId != default(System.String))
         {
             RemotingUtils.WriteFlexInt( 1, stream );
@@ -482,12 +482,12 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : ITypeAdapter
         }
         // Products and AllPresets are marshalled as whole sequences through PutObject. An empty
         // but non-null sequence is still sent.
-        if (value.Products != default(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.OHDProduct>))
+        if (value.Products != default(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.OHDProduct>))
         {
             RemotingUtils.WriteFlexInt( 6, stream );
             _cx.PutObject( value.Products, stream );
         }
-        if (value.AllPresets != default(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.OHDPreset>))
+        if (value.AllPresets != default(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.OHDPreset>))
         {
             RemotingUtils.WriteFlexInt( 7, stream );
             _cx.PutObject( value.AllPresets, stream );
@@ -505,12 +505,12 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        Eldelin.Broker.Api.OHDVendor value = (Eldelin.Broker.Api.OHDVendor) obj;
+        Zalsabex.Broker.Api.OHDVendor value = (Zalsabex.Broker.Api.OHDVendor) obj;
         // Vendors expose data only, so every method id is rejected here.
         switch( methodid )
         {
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+            throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
         }
     }
 
@@ -544,26 +544,26 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : ITypeAdapter
 
     public void Serialize( object obj, Stream stream )
     {
-        Eldelin.Broker.Api.HeadphoneEqItem value = (Eldelin.Broker.Api.HeadphoneEqItem) obj;
+        Zalsabex.Broker.Api.HeadphoneEqItem value = (Zalsabex.Broker.Api.HeadphoneEqItem) obj;
         // Vendors and Products are sent as sequences, and the selected and updated presets as
         // single objects. Any of them that are null are left out, and the reader sees them as
         // missing.
-        if (value.Vendors != default(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.OHDVendor>))
+        if (value.Vendors != default(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.OHDVendor>))
         {
             RemotingUtils.WriteFlexInt( 1, stream );
             _cx.PutObject( value.Vendors, stream );
         }
-        if (value.Products != default(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.OHDProduct>))
+        if (value.Products != default(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.OHDProduct>))
         {
             RemotingUtils.WriteFlexInt( 2, stream );
             _cx.PutObject( value.Products, stream );
         }
-        if (value.SelectedPreset != default(Eldelin.Broker.Api.OHDPreset))
+        if (value.SelectedPreset != default(Zalsabex.Broker.Api.OHDPreset))
         {
             RemotingUtils.WriteFlexInt( 3, stream );
             _cx.PutObject( value.SelectedPreset, stream );
         }
-        if (value.UpdatedPreset != default(Eldelin.Broker.Api.OHDPreset))
+        if (value.UpdatedPreset != default(Zalsabex.Broker.Api.OHDPreset))
         {
             RemotingUtils.WriteFlexInt( 4, stream );
             _cx.PutObject( value.UpdatedPreset, stream );
@@ -598,14 +598,14 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : ITypeAdapter
 
     public void Call( object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result )
     {
-        Eldelin.Broker.Api.HeadphoneEqItem value = (Eldelin.Broker.Api.HeadphoneEqItem) obj;
+        Zalsabex.Broker.Api.HeadphoneEqItem value = (Zalsabex.Broker.Api.HeadphoneEqItem) obj;
         switch( methodid )
         {
         // 432 reads an OHDPreset object argument, while 433 and 435 each read a single string with
         // ReadString. Load, id 434, reads nothing from r.
         case 432:
             {
-                var arg0 = (Eldelin.Broker.Api.OHDPreset)_cx.GetObject( r, ref pos );
+                var arg0 = (Zalsabex.Broker.Api.OHDPreset)_cx.GetObject( r, ref pos );
                 // Every operation here returns no value. Success always maps to an empty byte
                 // array, and failure passes the Result through.
                 value.SetPreset( arg0, delegate( Result result )
@@ -659,7 +659,7 @@ public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : ITypeAdapter
             break;
 
         default:
-            throw new Eldelin.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
+            throw new Zalsabex.Broker.Remoting.MissingMethodException( "unknown method id: " + methodid.ToString() );
         }
     }
 

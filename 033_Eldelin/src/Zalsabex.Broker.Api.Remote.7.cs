@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for ParametricEqualizerPresets. It creates proxies, fills them from received bytes,
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerPresets_Adapter : ITypeAdapte
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.ParametricEqualizerPresets)obj;
+        var obj2 = (Zalsabex.Broker.Api.ParametricEqualizerPresets)obj;
         // A null Presets is skipped, so the reader sees only the 0 terminator.
         if (obj2.Presets != null) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -54,30 +54,30 @@ public class Eldelin_Broker_Api_ParametricEqualizerPresets_Adapter : ITypeAdapte
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.ParametricEqualizerPresets)obj;
+        var obj2 = (Zalsabex.Broker.Api.ParametricEqualizerPresets)obj;
         switch(methodid) { 
         // Delete(preset). On success the reply is an empty byte array. On failure the failed
         // result is wrapped and passed on instead of a payload.
         case 337:
-            var param0 = (Eldelin.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
+            var param0 = (Zalsabex.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
             obj2.Delete(param0, result=> { if(result.IsSuccess) cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); else cb_result(new Result<byte[]>(result)); });
             break;
         // Rename(preset, newName). The preset object is read before the string, matching the
         // caller's order.
         case 338:
-            var param3 = (Eldelin.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
+            var param3 = (Zalsabex.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
             var param4 = RemotingUtils.ReadString(r, ref pos);
             obj2.Rename(param3, param4, result=> { if(result.IsSuccess) cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); else cb_result(new Result<byte[]>(result)); });
             break;
         // Save(config, name). The first argument is a ParametricEqualizerConfig, not a preset.
         case 339:
-            var param6 = (Eldelin.Broker.Api.ParametricEqualizerConfig)_cx.GetObject(r, ref pos);
+            var param6 = (Zalsabex.Broker.Api.ParametricEqualizerConfig)_cx.GetObject(r, ref pos);
             var param7 = RemotingUtils.ReadString(r, ref pos);
             obj2.Save(param6, param7, result=> { if(result.IsSuccess) cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); else cb_result(new Result<byte[]>(result)); });
             break;
         // An id with no case here throws instead of calling cb_result, so the caller never gets a
         // callback for it.
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -97,7 +97,7 @@ public class Eldelin_Broker_Api_DspPreset_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.DspPreset)obj;
+        var obj2 = (Zalsabex.Broker.Api.DspPreset)obj;
         // A null Name is left out. An empty string is still written, because only null is tested.
         if (obj2.Name != null) {
             RemotingUtils.WriteFlexInt(1, stream);
@@ -109,9 +109,9 @@ public class Eldelin_Broker_Api_DspPreset_Adapter : ITypeAdapter
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.DspPreset)obj;
+        var obj2 = (Zalsabex.Broker.Api.DspPreset)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -131,7 +131,7 @@ public class Eldelin_Broker_Api_DspPresets_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.DspPresets)obj;
+        var obj2 = (Zalsabex.Broker.Api.DspPresets)obj;
         if (obj2.Presets != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(obj2.Presets, stream, false);
@@ -142,27 +142,27 @@ public class Eldelin_Broker_Api_DspPresets_Adapter : ITypeAdapter
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.DspPresets)obj;
+        var obj2 = (Zalsabex.Broker.Api.DspPresets)obj;
         switch(methodid) { 
         // Delete(preset). Success maps to an empty reply, and failure passes the original result
         // on.
         case 334:
-            var param0 = (Eldelin.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
+            var param0 = (Zalsabex.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
             obj2.Delete(param0, result=> { if(result.IsSuccess) cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); else cb_result(new Result<byte[]>(result)); });
             break;
         // Rename(preset, newName). The object argument comes first, then the string.
         case 335:
-            var param3 = (Eldelin.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
+            var param3 = (Zalsabex.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
             var param4 = RemotingUtils.ReadString(r, ref pos);
             obj2.Rename(param3, param4, result=> { if(result.IsSuccess) cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); else cb_result(new Result<byte[]>(result)); });
             break;
         // Save(config, name). The config is read as a DspConfig.
         case 336:
-            var param6 = (Eldelin.Broker.Api.DspConfig)_cx.GetObject(r, ref pos);
+            var param6 = (Zalsabex.Broker.Api.DspConfig)_cx.GetObject(r, ref pos);
             var param7 = RemotingUtils.ReadString(r, ref pos);
             obj2.Save(param6, param7, result=> { if(result.IsSuccess) cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); else cb_result(new Result<byte[]>(result)); });
             break;
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -181,10 +181,10 @@ public class Eldelin_Broker_Api_SignalPath_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.SignalPath)obj;
+        var obj2 = (Zalsabex.Broker.Api.SignalPath)obj;
         // An enum at its default value (numerically 0) is never sent, so the reader must map a
         // missing tag 1 to that same default.
-        if (obj2.Quality != default(Eldelin.Broker.Api.EndToEndAudioQuality)) {
+        if (obj2.Quality != default(Zalsabex.Broker.Api.EndToEndAudioQuality)) {
             RemotingUtils.WriteFlexInt(1, stream);
             // The enum goes on the wire as its int value. Changing the enum's underlying numbers
             // changes what peers decode.
@@ -211,9 +211,9 @@ public class Eldelin_Broker_Api_SignalPath_Adapter : ITypeAdapter
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.SignalPath)obj;
+        var obj2 = (Zalsabex.Broker.Api.SignalPath)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -233,7 +233,7 @@ public class Eldelin_Broker_Api_SourceSignalPathElement_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.SourceSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.SourceSignalPathElement)obj;
         if (obj2.Format != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteString(obj2.Format, stream);
@@ -283,9 +283,9 @@ public class Eldelin_Broker_Api_SourceSignalPathElement_Adapter : ITypeAdapter
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.SourceSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.SourceSignalPathElement)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -304,7 +304,7 @@ public class Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_Adapter : I
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.VolumeNormalizationSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.VolumeNormalizationSignalPathElement)obj;
         // A gain of 0.0 is omitted and so is -0.0, since it compares equal to 0. NaN is not equal
         // to 0, so a NaN gain is written. For example, a gain of -3.5 writes tag 1 followed by
         // -3.5, then the 0 terminator.
@@ -318,9 +318,9 @@ public class Eldelin_Broker_Api_VolumeNormalizationSignalPathElement_Adapter : I
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.VolumeNormalizationSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.VolumeNormalizationSignalPathElement)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -340,7 +340,7 @@ public class Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_Adapter : IType
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.UpgradeBitDepthSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.UpgradeBitDepthSignalPathElement)obj;
         // Each depth is omitted when it is 0, so an upgrade from 16 to 24 writes tag 1 with 16,
         // tag 2 with 24, then 0.
         if (obj2.FromBitsPerSample != 0) {
@@ -357,9 +357,9 @@ public class Eldelin_Broker_Api_UpgradeBitDepthSignalPathElement_Adapter : IType
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.UpgradeBitDepthSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.UpgradeBitDepthSignalPathElement)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -378,7 +378,7 @@ public class Eldelin_Broker_Api_CrossFadeSignalPathElement_Adapter : ITypeAdapte
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.CrossFadeSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.CrossFadeSignalPathElement)obj;
         // A zero-length crossfade sends nothing but the terminator, and the reader must read that
         // as 0.
         if (obj2.Milliseconds != 0) {
@@ -391,9 +391,9 @@ public class Eldelin_Broker_Api_CrossFadeSignalPathElement_Adapter : ITypeAdapte
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.CrossFadeSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.CrossFadeSignalPathElement)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -413,7 +413,7 @@ public class Eldelin_Broker_Api_AmplifierSignalPathElement_Adapter : ITypeAdapte
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.AmplifierSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.AmplifierSignalPathElement)obj;
         if (obj2.Method != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteString(obj2.Method, stream);
@@ -428,9 +428,9 @@ public class Eldelin_Broker_Api_AmplifierSignalPathElement_Adapter : ITypeAdapte
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.AmplifierSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.AmplifierSignalPathElement)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -450,7 +450,7 @@ public class Eldelin_Broker_Api_DspSignalPathElement_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var obj2 = (Eldelin.Broker.Api.DspSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.DspSignalPathElement)obj;
         if (obj2.SubType != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteString(obj2.SubType, stream);
@@ -499,9 +499,9 @@ public class Eldelin_Broker_Api_DspSignalPathElement_Adapter : ITypeAdapter
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj2 = (Eldelin.Broker.Api.DspSignalPathElement)obj;
+        var obj2 = (Zalsabex.Broker.Api.DspSignalPathElement)obj;
         switch(methodid) { 
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

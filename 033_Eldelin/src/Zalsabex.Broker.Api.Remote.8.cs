@@ -2,7 +2,7 @@ using System;
 using DalriVik = global::Base;
 using global::System.Linq;
 
-using global::Eldelin.Broker.Remoting;
+using global::Zalsabex.Broker.Remoting;
 
 // adapter class for (api) WiredTransmissionSignalPathElement
 // this can be constructed from another .NET assembly to create a new instance over the wire
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_WiredTransmissionSignalPathElement_Adapter : ITy
 	/// </summary>
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.WiredTransmissionSignalPathElement x=(global::Eldelin.Broker.Api.WiredTransmissionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.WiredTransmissionSignalPathElement x=(global::Zalsabex.Broker.Api.WiredTransmissionSignalPathElement)obj;
 		// A field is written only when it differs from its default, so a SampleRate of 0 never
 		// reaches the stream and the reader must treat a missing tag 1 as 0. For example, 44100 Hz
 		// with 16 bits writes tags 1 and 2 and then 0, but no tag 3.
@@ -62,13 +62,13 @@ public class Eldelin_Broker_Api_WiredTransmissionSignalPathElement_Adapter : ITy
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
 		// No method ids are handled, so every remote call on this type ends in the default branch.
-		global::Eldelin.Broker.Api.WiredTransmissionSignalPathElement x=(global::Eldelin.Broker.Api.WiredTransmissionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.WiredTransmissionSignalPathElement x=(global::Zalsabex.Broker.Api.WiredTransmissionSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
 				// Any method id, including 0 and negative ones, raises MissingMethodException, and
 				// cb_result is never invoked.
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -92,7 +92,7 @@ public class Eldelin_Broker_Api_WirelessTransmissionSignalPathElement_Adapter : 
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.WirelessTransmissionSignalPathElement x=(global::Eldelin.Broker.Api.WirelessTransmissionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.WirelessTransmissionSignalPathElement x=(global::Zalsabex.Broker.Api.WirelessTransmissionSignalPathElement)obj;
 		// Tag numbers 1 to 3 match the wired element's layout, but they only have meaning per
 		// type; the reader must pick this adapter by type before it can decode the tags.
 		if(x.SampleRate!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.SampleRate,stream); }
@@ -108,11 +108,11 @@ public class Eldelin_Broker_Api_WirelessTransmissionSignalPathElement_Adapter : 
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.WirelessTransmissionSignalPathElement x=(global::Eldelin.Broker.Api.WirelessTransmissionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.WirelessTransmissionSignalPathElement x=(global::Zalsabex.Broker.Api.WirelessTransmissionSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -136,7 +136,7 @@ public class Eldelin_Broker_Api_WisaSignalPathElement_Adapter : ITypeAdapter
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.WisaSignalPathElement x=(global::Eldelin.Broker.Api.WisaSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.WisaSignalPathElement x=(global::Zalsabex.Broker.Api.WisaSignalPathElement)obj;
 		// Only null is skipped. An empty SubType is not null, so it is still written under tag 1.
 		if(x.SubType!=null) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteString(x.SubType,stream); }
 		// A null WisaDeviceName is left out, so on the wire a null name cannot be told apart from
@@ -151,11 +151,11 @@ public class Eldelin_Broker_Api_WisaSignalPathElement_Adapter : ITypeAdapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.WisaSignalPathElement x=(global::Eldelin.Broker.Api.WisaSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.WisaSignalPathElement x=(global::Zalsabex.Broker.Api.WisaSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -179,7 +179,7 @@ public class Eldelin_Broker_Api_MonoToStereoSignalPathElement_Adapter : ITypeAda
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.MonoToStereoSignalPathElement x=(global::Eldelin.Broker.Api.MonoToStereoSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.MonoToStereoSignalPathElement x=(global::Zalsabex.Broker.Api.MonoToStereoSignalPathElement)obj;
 		// This type has no fields, so its serialized form is only the terminating tag 0.
 		RemotingUtils.WriteFlexInt(0, stream); 
 	}
@@ -189,11 +189,11 @@ public class Eldelin_Broker_Api_MonoToStereoSignalPathElement_Adapter : ITypeAda
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.MonoToStereoSignalPathElement x=(global::Eldelin.Broker.Api.MonoToStereoSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.MonoToStereoSignalPathElement x=(global::Zalsabex.Broker.Api.MonoToStereoSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -217,7 +217,7 @@ public class Eldelin_Broker_Api_DsdToPcmSignalPathElement_Adapter : ITypeAdapter
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.DsdToPcmSignalPathElement x=(global::Eldelin.Broker.Api.DsdToPcmSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.DsdToPcmSignalPathElement x=(global::Zalsabex.Broker.Api.DsdToPcmSignalPathElement)obj;
 		// A rate of 0 is indistinguishable from an unset rate, because both omit tag 1.
 		if(x.FromSampleRate!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.FromSampleRate,stream); }
 		// Tag 2 is independent of tag 1, so a record may carry only the target rate.
@@ -230,11 +230,11 @@ public class Eldelin_Broker_Api_DsdToPcmSignalPathElement_Adapter : ITypeAdapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.DsdToPcmSignalPathElement x=(global::Eldelin.Broker.Api.DsdToPcmSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.DsdToPcmSignalPathElement x=(global::Zalsabex.Broker.Api.DsdToPcmSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -258,7 +258,7 @@ public class Eldelin_Broker_Api_PcmToDsdSignalPathElement_Adapter : ITypeAdapter
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.PcmToDsdSignalPathElement x=(global::Eldelin.Broker.Api.PcmToDsdSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.PcmToDsdSignalPathElement x=(global::Zalsabex.Broker.Api.PcmToDsdSignalPathElement)obj;
 		// The two rates use the same tag numbers as the DSD-to-PCM element, but they are decoded
 		// in this type's context.
 		if(x.FromSampleRate!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.FromSampleRate,stream); }
@@ -274,11 +274,11 @@ public class Eldelin_Broker_Api_PcmToDsdSignalPathElement_Adapter : ITypeAdapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.PcmToDsdSignalPathElement x=(global::Eldelin.Broker.Api.PcmToDsdSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.PcmToDsdSignalPathElement x=(global::Zalsabex.Broker.Api.PcmToDsdSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -302,7 +302,7 @@ public class Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Adapter : ITypeA
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.DsdEncapsulateSignalPathElement x=(global::Eldelin.Broker.Api.DsdEncapsulateSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.DsdEncapsulateSignalPathElement x=(global::Zalsabex.Broker.Api.DsdEncapsulateSignalPathElement)obj;
 		// The enum is sent as its int value. The member whose value is 0 is never written, so the
 		// reader must fall back to that member when tag 1 is absent.
 		if(x.Method!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger((int)x.Method,stream); }
@@ -314,11 +314,11 @@ public class Eldelin_Broker_Api_DsdEncapsulateSignalPathElement_Adapter : ITypeA
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.DsdEncapsulateSignalPathElement x=(global::Eldelin.Broker.Api.DsdEncapsulateSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.DsdEncapsulateSignalPathElement x=(global::Zalsabex.Broker.Api.DsdEncapsulateSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -342,7 +342,7 @@ public class Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Adapter : 
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.SampleRateConversionSignalPathElement x=(global::Eldelin.Broker.Api.SampleRateConversionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.SampleRateConversionSignalPathElement x=(global::Zalsabex.Broker.Api.SampleRateConversionSignalPathElement)obj;
 		// Tags 1 and 2 carry the source and target rates, for example 44100 to 96000. Either one
 		// is dropped when it is 0.
 		if(x.FromSampleRate!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.FromSampleRate,stream); }
@@ -361,11 +361,11 @@ public class Eldelin_Broker_Api_SampleRateConversionSignalPathElement_Adapter : 
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.SampleRateConversionSignalPathElement x=(global::Eldelin.Broker.Api.SampleRateConversionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.SampleRateConversionSignalPathElement x=(global::Zalsabex.Broker.Api.SampleRateConversionSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -389,7 +389,7 @@ public class Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Adapter
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement x=(global::Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement x=(global::Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement)obj;
 		// The DSD rates follow the same rule of leaving out zero values that the PCM conversion
 		// element uses.
 		if(x.FromSampleRate!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.FromSampleRate,stream); }
@@ -402,11 +402,11 @@ public class Eldelin_Broker_Api_DsdSampleRateConversionSignalPathElement_Adapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement x=(global::Eldelin.Broker.Api.DsdSampleRateConversionSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement x=(global::Zalsabex.Broker.Api.DsdSampleRateConversionSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -430,7 +430,7 @@ public class Eldelin_Broker_Api_MQBRestoreSignalPathElement_Adapter : ITypeAdapt
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.MQBRestoreSignalPathElement x=(global::Eldelin.Broker.Api.MQBRestoreSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.MQBRestoreSignalPathElement x=(global::Zalsabex.Broker.Api.MQBRestoreSignalPathElement)obj;
 		// A bit depth of 0 is omitted. A change from 16 to 24 bits writes tags 1 and 2; a record
 		// with only the target set writes tag 2 alone.
 		if(x.FromBitsPerSample!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.FromBitsPerSample,stream); }
@@ -443,11 +443,11 @@ public class Eldelin_Broker_Api_MQBRestoreSignalPathElement_Adapter : ITypeAdapt
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.MQBRestoreSignalPathElement x=(global::Eldelin.Broker.Api.MQBRestoreSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.MQBRestoreSignalPathElement x=(global::Zalsabex.Broker.Api.MQBRestoreSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -471,7 +471,7 @@ public class Eldelin_Broker_Api_MQBPreserveSignalPathElement_Adapter : ITypeAdap
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.MQBPreserveSignalPathElement x=(global::Eldelin.Broker.Api.MQBPreserveSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.MQBPreserveSignalPathElement x=(global::Zalsabex.Broker.Api.MQBPreserveSignalPathElement)obj;
 		// No fields are defined here, so only the terminator is written.
 		RemotingUtils.WriteFlexInt(0, stream); 
 	}
@@ -481,11 +481,11 @@ public class Eldelin_Broker_Api_MQBPreserveSignalPathElement_Adapter : ITypeAdap
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.MQBPreserveSignalPathElement x=(global::Eldelin.Broker.Api.MQBPreserveSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.MQBPreserveSignalPathElement x=(global::Zalsabex.Broker.Api.MQBPreserveSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -509,7 +509,7 @@ public class Eldelin_Broker_Api_TruncateSignalPathElement_Adapter : ITypeAdapter
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.TruncateSignalPathElement x=(global::Eldelin.Broker.Api.TruncateSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.TruncateSignalPathElement x=(global::Zalsabex.Broker.Api.TruncateSignalPathElement)obj;
 		// Both bit depths are independent optional fields; a depth of 0 disappears from the
 		// stream.
 		if(x.FromBitsPerSample!=0) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteInteger(x.FromBitsPerSample,stream); }
@@ -522,11 +522,11 @@ public class Eldelin_Broker_Api_TruncateSignalPathElement_Adapter : ITypeAdapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.TruncateSignalPathElement x=(global::Eldelin.Broker.Api.TruncateSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.TruncateSignalPathElement x=(global::Zalsabex.Broker.Api.TruncateSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -550,7 +550,7 @@ public class Eldelin_Broker_Api_CrossfeedSignalPathElement_Adapter : ITypeAdapte
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.CrossfeedSignalPathElement x=(global::Eldelin.Broker.Api.CrossfeedSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.CrossfeedSignalPathElement x=(global::Zalsabex.Broker.Api.CrossfeedSignalPathElement)obj;
 		// Description is the only field. When it is null, the whole record is just tag 0.
 		if(x.Description!=null) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteString(x.Description,stream); }
 		RemotingUtils.WriteFlexInt(0, stream); 
@@ -561,11 +561,11 @@ public class Eldelin_Broker_Api_CrossfeedSignalPathElement_Adapter : ITypeAdapte
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.CrossfeedSignalPathElement x=(global::Eldelin.Broker.Api.CrossfeedSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.CrossfeedSignalPathElement x=(global::Zalsabex.Broker.Api.CrossfeedSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }
@@ -589,7 +589,7 @@ public class Eldelin_Broker_Api_ChannelMixingSignalPathElement_Adapter : ITypeAd
 
 	public void Serialize(Object obj, System.IO.Stream stream)
 	{
-		global::Eldelin.Broker.Api.ChannelMixingSignalPathElement x=(global::Eldelin.Broker.Api.ChannelMixingSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.ChannelMixingSignalPathElement x=(global::Zalsabex.Broker.Api.ChannelMixingSignalPathElement)obj;
 		// The layout matches the crossfeed element, with tag 1 for the description, but each type
 		// is decoded by its own adapter.
 		if(x.Description!=null) { RemotingUtils.WriteFlexInt(1,stream); RemotingUtils.WriteString(x.Description,stream); }
@@ -601,11 +601,11 @@ public class Eldelin_Broker_Api_ChannelMixingSignalPathElement_Adapter : ITypeAd
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		global::Eldelin.Broker.Api.ChannelMixingSignalPathElement x=(global::Eldelin.Broker.Api.ChannelMixingSignalPathElement)obj;
+		global::Zalsabex.Broker.Api.ChannelMixingSignalPathElement x=(global::Zalsabex.Broker.Api.ChannelMixingSignalPathElement)obj;
 
 		switch(methodid) {
 			default:
-				throw new global::Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
+				throw new global::Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString());
 		}
 	}
 }

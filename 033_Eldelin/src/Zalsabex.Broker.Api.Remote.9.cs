@@ -1,5 +1,5 @@
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 
 /// <summary>
@@ -19,7 +19,7 @@ public class Eldelin_Broker_Api_ChannelMappingSignalPathElement_Adapter : ITypeA
     /// InvalidCastException before any bytes are read, and pos is then left unchanged.
     /// </summary>
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.ChannelMappingSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.ChannelMappingSignalPathElement)obj;
         if(h.Description!=null){
         // Each present field is written as its field number followed by its value. A field left at
         // its default (here null) is skipped entirely, so a reader must treat a missing number as
@@ -41,7 +41,7 @@ public class Eldelin_Broker_Api_ChannelMappingSignalPathElement_Adapter : ITypeA
     /// reaches the caller only as the thrown exception.
     /// </summary>
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.ChannelMappingSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.ChannelMappingSignalPathElement)obj;
         switch(methodid){
         // This element exposes no remote methods, so every method id, including 0, ends here. The
         // cast above still runs first, so an object of the wrong type fails with
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Adapter : ITypeAda
     public Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.SpeakerSetupSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.SpeakerSetupSignalPathElement)obj;
         // Each flag is written only when true, so false and absent are the same on the wire.
         // WriteBoolean therefore always writes true here.
         if(h.HasDistanceAdjustment){
@@ -77,7 +77,7 @@ public class Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Adapter : ITypeAda
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.SpeakerSetupSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.SpeakerSetupSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -89,7 +89,7 @@ public class Eldelin_Broker_Api_ProceduralEQSignalPathElement_Adapter : ITypeAda
     public Eldelin_Broker_Api_ProceduralEQSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.ProceduralEQSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.ProceduralEQSignalPathElement)obj;
         // A count of zero is omitted, so the reader cannot tell zero from not sent. A negative
         // count is not zero and is written.
         if(h.FilterCount!=0){
@@ -100,7 +100,7 @@ public class Eldelin_Broker_Api_ProceduralEQSignalPathElement_Adapter : ITypeAda
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.ProceduralEQSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.ProceduralEQSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -112,7 +112,7 @@ public class Eldelin_Broker_Api_UpmixingSignalPathElement_Adapter : ITypeAdapter
     public Eldelin_Broker_Api_UpmixingSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.UpmixingSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.UpmixingSignalPathElement)obj;
         if(h.Mode!=null){
         RemotingUtils.WriteFlexInt(1,stream);
         RemotingUtils.WriteString(h.Mode,stream);
@@ -121,7 +121,7 @@ public class Eldelin_Broker_Api_UpmixingSignalPathElement_Adapter : ITypeAdapter
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.UpmixingSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.UpmixingSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -133,7 +133,7 @@ public class Eldelin_Broker_Api_LoudnessSignalPathElement_Adapter : ITypeAdapter
     public Eldelin_Broker_Api_LoudnessSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.LoudnessSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.LoudnessSignalPathElement)obj;
         if(h.Value!=null){
         RemotingUtils.WriteFlexInt(1,stream);
         RemotingUtils.WriteString(h.Value,stream);
@@ -142,7 +142,7 @@ public class Eldelin_Broker_Api_LoudnessSignalPathElement_Adapter : ITypeAdapter
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.LoudnessSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.LoudnessSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -154,7 +154,7 @@ public class Eldelin_Broker_Api_OHDSignalPathElement_Adapter : ITypeAdapter {
     public Eldelin_Broker_Api_OHDSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_OHDSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_OHDSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.OHDSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.OHDSignalPathElement)obj;
         // Preset, Vendor and Product are nested objects. They are handed to the context's
         // PutObject, not written inline by this adapter.
         if(h.Preset!=null){
@@ -175,7 +175,7 @@ public class Eldelin_Broker_Api_OHDSignalPathElement_Adapter : ITypeAdapter {
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.OHDSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.OHDSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -184,7 +184,7 @@ public class Eldelin_Broker_Api_ParametricEQSignalPathElement_Adapter : ITypeAda
     public Eldelin_Broker_Api_ParametricEQSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_ParametricEQSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.ParametricEQSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.ParametricEQSignalPathElement)obj;
         // Field 1 follows the zero-means-absent rule and field 2 the null-means-absent rule. With
         // FilterCount 0 and a preset name, only 2, the name, 0 is written.
         if(h.FilterCount!=0){
@@ -199,7 +199,7 @@ public class Eldelin_Broker_Api_ParametricEQSignalPathElement_Adapter : ITypeAda
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.ParametricEQSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.ParametricEQSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_ConvolutionSignalPathElement_Adapter : ITypeAdap
     public Eldelin_Broker_Api_ConvolutionSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_ConvolutionSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.ConvolutionSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.ConvolutionSignalPathElement)obj;
         // PathCount and TapCount are each dropped when zero. For example, PathCount 2 and TapCount
         // 0 give 1, 2, 0.
         if(h.PathCount!=0){
@@ -226,7 +226,7 @@ public class Eldelin_Broker_Api_ConvolutionSignalPathElement_Adapter : ITypeAdap
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.ConvolutionSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.ConvolutionSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -235,7 +235,7 @@ public class Eldelin_Broker_Api_DitherSignalPathElement_Adapter : ITypeAdapter {
     public Eldelin_Broker_Api_DitherSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_DitherSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_DitherSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.DitherSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.DitherSignalPathElement)obj;
         // A SignificantBits value of zero is indistinguishable from absent on the wire.
         if(h.SignificantBits!=0){
         RemotingUtils.WriteFlexInt(1,stream);
@@ -245,7 +245,7 @@ public class Eldelin_Broker_Api_DitherSignalPathElement_Adapter : ITypeAdapter {
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.DitherSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.DitherSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -257,7 +257,7 @@ public class Eldelin_Broker_Api_HQPlayerSignalPathElement_Adapter : ITypeAdapter
     public Eldelin_Broker_Api_HQPlayerSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_HQPlayerSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.HQPlayerSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.HQPlayerSignalPathElement)obj;
         // The four fields are tested separately. Any mix of null strings and an unset Rate is
         // allowed, and an empty string is not null, so it is written.
         if(h.Filter!=null){
@@ -284,7 +284,7 @@ public class Eldelin_Broker_Api_HQPlayerSignalPathElement_Adapter : ITypeAdapter
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.HQPlayerSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.HQPlayerSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -293,7 +293,7 @@ public class Eldelin_Broker_Api_TelnorexAirSignalPathElement_Adapter : ITypeAdap
     public Eldelin_Broker_Api_TelnorexAirSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_TelnorexAirSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.TelnorexAirSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.TelnorexAirSignalPathElement)obj;
         if(h.NetworkMode!=null){
         RemotingUtils.WriteFlexInt(1,stream);
         RemotingUtils.WriteString(h.NetworkMode,stream);
@@ -302,7 +302,7 @@ public class Eldelin_Broker_Api_TelnorexAirSignalPathElement_Adapter : ITypeAdap
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.TelnorexAirSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.TelnorexAirSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -311,7 +311,7 @@ public class Eldelin_Broker_Api_RaatSignalPathElement_Adapter : ITypeAdapter {
     public Eldelin_Broker_Api_RaatSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_RaatSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_RaatSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.RaatSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.RaatSignalPathElement)obj;
         // Device and RaatServerDevice are nested objects written through the context, each present
         // only when non-null.
         if(h.Device!=null){
@@ -326,7 +326,7 @@ public class Eldelin_Broker_Api_RaatSignalPathElement_Adapter : ITypeAdapter {
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.RaatSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.RaatSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -338,7 +338,7 @@ public class Eldelin_Broker_Api_OutputSignalPathElement_Adapter : ITypeAdapter {
     public Eldelin_Broker_Api_OutputSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_OutputSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_OutputSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.OutputSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.OutputSignalPathElement)obj;
         // The enum member with underlying value 0 is never sent, so the reader must map absent
         // field 1 to that member. Other members go out as their int value.
         if(h.OutputType!=0){
@@ -359,7 +359,7 @@ public class Eldelin_Broker_Api_OutputSignalPathElement_Adapter : ITypeAdapter {
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.OutputSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.OutputSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -368,7 +368,7 @@ public class Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Adapter : ITypeAda
     public Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.AnalogVolumeSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.AnalogVolumeSignalPathElement)obj;
         // A gain of exactly 0 dB is omitted. Negative zero compares equal to 0d and is also
         // omitted, while NaN compares unequal and is written.
         if(h.GainDb!=0d){
@@ -380,7 +380,7 @@ public class Eldelin_Broker_Api_AnalogVolumeSignalPathElement_Adapter : ITypeAda
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.AnalogVolumeSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.AnalogVolumeSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }
@@ -389,7 +389,7 @@ public class Eldelin_Broker_Api_HeadroomGainSignalPathElement_Adapter : ITypeAda
     public Eldelin_Broker_Api_HeadroomGainSignalPathElement_Adapter(IRemotingContext cx){_cx=cx;}
     public object Create(long oid){return new Eldelin_Broker_Api_HeadroomGainSignalPathElement_Proxy(_cx,oid);}
     public void Populate(PropertyMapping[] props,object obj,bool initial,byte[] r,ref int pos){var h=(Eldelin_Broker_Api_HeadroomGainSignalPathElement_Proxy)obj;h.Populate(props,initial,r,ref pos);}
-    public void Serialize(object obj,Stream stream){var h=(Eldelin.Broker.Api.HeadroomGainSignalPathElement)obj;
+    public void Serialize(object obj,Stream stream){var h=(Zalsabex.Broker.Api.HeadroomGainSignalPathElement)obj;
         // Same rule as the analog volume gain. Absent field 1 means 0 dB, and NaN is still
         // written.
         if(h.GainDb!=0d){
@@ -400,7 +400,7 @@ public class Eldelin_Broker_Api_HeadroomGainSignalPathElement_Adapter : ITypeAda
     public void Bind(object obj){}
     public void Unbind(object obj){}
     public void Call(object obj,int methodid,byte[] r,ref int pos,ResultCallback<byte[]> cb_result){
-        var h=(Eldelin.Broker.Api.HeadroomGainSignalPathElement)obj;
+        var h=(Zalsabex.Broker.Api.HeadroomGainSignalPathElement)obj;
         switch(methodid){
         default:throw new MissingMethodException("unknown method id: "+methodid);} }
 }

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using System.IO;
 
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 using Base;
 
@@ -95,7 +95,7 @@ public class Eldelin_Broker_Api_DataDictionary__string__string___Adapter : IType
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -141,7 +141,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiExtensio
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -173,7 +173,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZalsabexApiAuthoriz
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -207,7 +207,7 @@ public class Eldelin_Broker_Api_DataList__string___Adapter : ITypeAdapter
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -239,7 +239,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BackgroundOperation
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -271,7 +271,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Message___Adapter :
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -303,7 +303,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_MessageTemplate___A
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -335,7 +335,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Location___Adapter 
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -367,7 +367,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_BumpMachine___Adapt
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -399,7 +399,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Profile___Adapter :
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -431,7 +431,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Zone___Adapter : IT
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -463,7 +463,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_Endpoint___Adapter 
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -495,7 +495,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZoneDisplay___Adapt
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -527,7 +527,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ExternalVolumeContr
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 /// <summary>
@@ -559,6 +559,6 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ExternalSourceContr
     }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -2,16 +2,16 @@ using System.Linq;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Base;
 using Eldelin.Messaging;
 using MusicDb;
 using Zalsabex.Broker.Core.Mini;
 using Zalsabex.Broker;
-using Eldelin.Broker.Api.Fluid;
-using Eldelin.Broker.Api.Device;
-using Eldelin.Broker.Api.Events;
+using Zalsabex.Broker.Api.Fluid;
+using Zalsabex.Broker.Api.Device;
+using Zalsabex.Broker.Api.Events;
 using Zalsabex.Broker.Api.Edit;
 using Zalsabex.Broker.Api.Edit.StreamingApi;
 using Zalsabex.Broker.Api.MetadataProvider;
@@ -43,13 +43,13 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkTracksGroup___A
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkTracksGroup> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.WorkTracksGroup>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkTracksGroup> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkTracksGroup>)obj;
         // The element count comes first and has no terminator, so the reader depends on it to know
         // how many objects follow. An empty list writes only the count 0.
         RemotingUtils.WriteInteger( h.Count, stream );
         // The elements are written in enumeration order, so order on the receiving side follows
         // this loop.
-        foreach ( Eldelin.Broker.Api.WorkTracksGroup p in h )
+        foreach ( Zalsabex.Broker.Api.WorkTracksGroup p in h )
             _cx.PutObject( p, stream, false );
     }
 
@@ -85,9 +85,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumBrowserItem> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumBrowserItem>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumBrowserItem> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumBrowserItem>)obj;
         RemotingUtils.WriteInteger( h.Count, stream );
-        foreach ( Eldelin.Broker.Api.AlbumBrowserItem p in h )
+        foreach ( Zalsabex.Broker.Api.AlbumBrowserItem p in h )
             _cx.PutObject( p, stream, false );
     }
 
@@ -117,9 +117,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerAlbumsGroup> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerAlbumsGroup>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerAlbumsGroup> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerAlbumsGroup>)obj;
         RemotingUtils.WriteInteger( h.Count, stream );
-        foreach ( Eldelin.Broker.Api.PerformerAlbumsGroup p in h )
+        foreach ( Zalsabex.Broker.Api.PerformerAlbumsGroup p in h )
             _cx.PutObject( p, stream, false );
     }
 
@@ -150,11 +150,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>>)obj;
         // The count must match the number of elements written below, since the reader relies on
         // it.
         RemotingUtils.WriteInteger( h.Count, stream );
-        foreach ( Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite> p in h )
+        foreach ( Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite> p in h )
             _cx.PutObject( p, stream, false );
     }
 
@@ -185,7 +185,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite> h = (Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>)obj;
+        Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite> h = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>)obj;
         // Each field is written as a tag followed by its value, and only when it differs from its
         // default: Value not null, Count not 0, IsLoaded true, LoadState not eNotLoaded, SortKey
         // not null. A reader must treat a missing tag as that default. For example, an item with a
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
     {
         // This cast runs before the switch, so an object of the wrong type fails with
         // InvalidCastException rather than MissingMethodException.
-        Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite> h = (Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.PerformerLite>)obj;
+        Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite> h = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>)obj;
         switch (methodid)
         {
             // This type has no callable methods. Every method id ends here and throws.
@@ -235,11 +235,11 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite>> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite>>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite>> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite>>)obj;
         // The count must equal the number of elements the loop writes, or the reader falls out of
         // step with the stream.
         RemotingUtils.WriteInteger( h.Count, stream );
-        foreach ( Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite> p in h )
+        foreach ( Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite> p in h )
             _cx.PutObject( p, stream, false );
     }
 
@@ -270,7 +270,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_WorkLit
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite> h = (Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite>)obj;
+        Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite> h = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite>)obj;
         // The layout matches the PerformerLite item adapter: each field is written only when it is
         // not at its default, preceded by tags 1 to 5, and tag 0 ends the record. A reader treats
         // any missing tag as that field's default.
@@ -287,7 +287,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_WorkLit
     public void Unbind(object obj) { }
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite> h = (Eldelin.Broker.Api.HistogramBrowserItem<Eldelin.Broker.Api.WorkLite>)obj;
+        Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite> h = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite>)obj;
         switch (methodid)
         {
             default: throw new MissingMethodException("unknown method id: " + methodid);
@@ -310,9 +310,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___A
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem>)obj;
         RemotingUtils.WriteInteger( h.Count, stream );
-        foreach ( Eldelin.Broker.Api.ShowBrowserItem p in h )
+        foreach ( Zalsabex.Broker.Api.ShowBrowserItem p in h )
             _cx.PutObject( p, stream, false );
     }
 
@@ -342,9 +342,9 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
     }
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup> h = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup>)obj;
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup> h = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup>)obj;
         RemotingUtils.WriteInteger( h.Count, stream );
-        foreach ( Eldelin.Broker.Api.PerformerShowsGroup p in h )
+        foreach ( Zalsabex.Broker.Api.PerformerShowsGroup p in h )
             _cx.PutObject( p, stream, false );
     }
 

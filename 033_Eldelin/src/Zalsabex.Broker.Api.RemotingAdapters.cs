@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;

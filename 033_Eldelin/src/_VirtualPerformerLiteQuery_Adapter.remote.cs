@@ -1,6 +1,6 @@
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
-using Eldelin.Broker;
+using Zalsabex.Broker;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using System;
@@ -516,7 +516,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Adapter
       {
         // An id outside 943 to 956 means client and server disagree on the method table, so it is
         // reported rather than ignored.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
       }
     }
   }

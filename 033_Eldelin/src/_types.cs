@@ -5,7 +5,7 @@ using DalriVik = global::DalriVik;
 
 using LockfreeCollections;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Broker.Helpers;
 using Eldelin.Broker.Helpers.Private;
 
@@ -13,11 +13,11 @@ using Eldelin.Broker.Helpers.Private;
 /// This adapter maps MetadataContentSource to four string fields, numbered 1 to 4, which Populate
 /// and Serialize must agree on.
 /// </summary>
-public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_MetadataContentSource_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_MetadataContentSource_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -27,21 +27,21 @@ public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.R
     /// </summary>
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.MetadataContentSource();
+        return new Zalsabex.Broker.Api.MetadataContentSource();
     }
 
     /// <summary>
     /// This method reads fields until the 0 terminator, advancing pos past everything it consumes.
     /// The initial flag is not used, so each call just overwrites the fields it finds.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.MetadataContentSource h = (Eldelin.Broker.Api.MetadataContentSource)obj;
+        Zalsabex.Broker.Api.MetadataContentSource h = (Zalsabex.Broker.Api.MetadataContentSource)obj;
 
         int id;
         // The stream is a sequence of (field id, value) pairs ended by id 0. This matches the
         // final WriteFlexInt(0) in Serialize, so id 0 can never name a field.
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             // The wire id is mapped through props to this side's LocalId. The two ends can
             // therefore number fields differently, as long as props covers every id that arrives.
@@ -49,16 +49,16 @@ public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.R
             switch (prop.LocalId)
             {
                 case 1: // sourceName
-                    h.SourceName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.SourceName = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 2: // languageName
-                    h.LanguageName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.LanguageName = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 3: // languageTag
-                    h.LanguageTag = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.LanguageTag = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4: // displayName
-                    h.DisplayName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.DisplayName = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 default:
                     // Unknown or newer fields are consumed rather than rejected, so that pos stays
@@ -74,7 +74,7 @@ public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.R
     /// </summary>
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.MetadataContentSource h = (Eldelin.Broker.Api.MetadataContentSource)obj;
+        Zalsabex.Broker.Api.MetadataContentSource h = (Zalsabex.Broker.Api.MetadataContentSource)obj;
 
         
         // Null fields are left out entirely. The reader then keeps whatever the freshly created
@@ -83,31 +83,31 @@ public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.R
         {
             // These numbers must equal the LocalId cases in Populate, because the two methods form
             // one format.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.SourceName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.SourceName, stream);
         }
         
         if (h.LanguageName != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.LanguageName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.LanguageName, stream);
         }
         
         if (h.LanguageTag != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.LanguageTag, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.LanguageTag, stream);
         }
         
         if (h.DisplayName != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.DisplayName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.DisplayName, stream);
         }
         
         // The 0 terminator ends the loop in Populate. Without it, the reader would run into the
         // bytes that follow.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -135,43 +135,43 @@ public class Eldelin_Broker_Api_MetadataContentSource_Adapter : Eldelin.Broker.R
 /// This adapter maps MetadataLanguage, including the list of scripts that travels under a length
 /// prefix.
 /// </summary>
-public class Eldelin_Broker_Api_MetadataLanguage_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_MetadataLanguage_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_MetadataLanguage_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_MetadataLanguage_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.MetadataLanguage();
+        return new Zalsabex.Broker.Api.MetadataLanguage();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.MetadataLanguage h = (Eldelin.Broker.Api.MetadataLanguage)obj;
+        Zalsabex.Broker.Api.MetadataLanguage h = (Zalsabex.Broker.Api.MetadataLanguage)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1: // name
-                    h.Name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 2: // native
-                    h.Native = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Native = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 3: // tag
-                    h.Tag = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Tag = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4: // scripts
                     {
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                         // The first integer is read and dropped because Serialize writes a length
                         // prefix ahead of the count. The capacity is clamped to the bytes left, so
                         // a large or corrupt count cannot reserve a huge list up front, and a
@@ -183,7 +183,7 @@ public class Eldelin_Broker_Api_MetadataLanguage_Adapter : Eldelin.Broker.Remoti
                         // unchanged on the writing side.
                         for (int i = 0; i < count; i++)
                         {
-                            var el = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                            var el = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                             h.Scripts.Add(el);
                         }
                     }
@@ -197,45 +197,45 @@ public class Eldelin_Broker_Api_MetadataLanguage_Adapter : Eldelin.Broker.Remoti
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.MetadataLanguage h = (Eldelin.Broker.Api.MetadataLanguage)obj;
+        Zalsabex.Broker.Api.MetadataLanguage h = (Zalsabex.Broker.Api.MetadataLanguage)obj;
 
         
         if (h.Name != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
         }
         
         if (h.Native != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Native, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Native, stream);
         }
         
         if (h.Tag != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Tag, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Tag, stream);
         }
         
         if (h.Scripts != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
             {
                 // The prefix spans the count and every string, so a reader that does not know
                 // field 4 can skip the whole list with prop.Skip. Populate reads this prefix and
                 // drops it.
-                var pos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.Scripts.Count, stream);
+                var pos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.Scripts.Count, stream);
                 foreach (var el in h.Scripts)
                 {
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(el, stream);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(el, stream);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, pos);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, pos);
             }
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -255,26 +255,26 @@ public class Eldelin_Broker_Api_MetadataLanguage_Adapter : Eldelin.Broker.Remoti
 /// <summary>
 /// This adapter carries a nested playlist and a count. A count of zero is not written.
 /// </summary>
-public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult();
+        return new Zalsabex.Broker.Api.MoveIfTranslatableOrCopyResult();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult h = (Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult)obj;
+        Zalsabex.Broker.Api.MoveIfTranslatableOrCopyResult h = (Zalsabex.Broker.Api.MoveIfTranslatableOrCopyResult)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
@@ -283,10 +283,10 @@ public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Eldelin
                     // The nested playlist goes through the context rather than being read in
                     // place. The context chooses its adapter, and the cast fails if the stored
                     // object is of another type.
-                    h.Playlist = (Eldelin.Broker.Api.Playlist) _cx.GetObject(r, ref pos);
+                    h.Playlist = (Zalsabex.Broker.Api.Playlist) _cx.GetObject(r, ref pos);
                     break;
                 case 2: // untranslatedTracksCount
-                    h.UntranslatedTracksCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.UntranslatedTracksCount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);
@@ -297,12 +297,12 @@ public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Eldelin
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult h = (Eldelin.Broker.Api.MoveIfTranslatableOrCopyResult)obj;
+        Zalsabex.Broker.Api.MoveIfTranslatableOrCopyResult h = (Zalsabex.Broker.Api.MoveIfTranslatableOrCopyResult)obj;
 
         
         if (h.Playlist != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             // The nested object is written by the context. Its own fields and terminator are
             // nested inside this record.
             _cx.PutObject(h.Playlist, stream, false);
@@ -312,11 +312,11 @@ public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Eldelin
         // reader's initial value rather than as an explicit 0.
         if (h.UntranslatedTracksCount != 0) // 0 for integral
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.UntranslatedTracksCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.UntranslatedTracksCount, stream);
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -336,35 +336,35 @@ public class Eldelin_Broker_Api_MoveIfTranslatableOrCopyResult_Adapter : Eldelin
 /// <summary>
 /// Both counts are omitted when zero, so an empty result is encoded as the terminator alone.
 /// </summary>
-public class Eldelin_Broker_Api_PlaylistInsertionResult_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PlaylistInsertionResult_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PlaylistInsertionResult_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PlaylistInsertionResult_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.PlaylistInsertionResult();
+        return new Zalsabex.Broker.Api.PlaylistInsertionResult();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.PlaylistInsertionResult h = (Eldelin.Broker.Api.PlaylistInsertionResult)obj;
+        Zalsabex.Broker.Api.PlaylistInsertionResult h = (Zalsabex.Broker.Api.PlaylistInsertionResult)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1: // totalTrackCount
-                    h.TotalTrackCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.TotalTrackCount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 2: // untranslatedTrackCount
-                    h.UntranslatedTrackCount = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.UntranslatedTrackCount = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);
@@ -375,24 +375,24 @@ public class Eldelin_Broker_Api_PlaylistInsertionResult_Adapter : Eldelin.Broker
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.PlaylistInsertionResult h = (Eldelin.Broker.Api.PlaylistInsertionResult)obj;
+        Zalsabex.Broker.Api.PlaylistInsertionResult h = (Zalsabex.Broker.Api.PlaylistInsertionResult)obj;
 
         
         // An omitted value reads back as 0 only if the created object starts at 0. Here that holds
         // for a plain int field.
         if (h.TotalTrackCount != 0) // 0 for integral
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.TotalTrackCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.TotalTrackCount, stream);
         }
         
         if (h.UntranslatedTrackCount != 0) // 0 for integral
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.UntranslatedTrackCount, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.UntranslatedTrackCount, stream);
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -413,26 +413,26 @@ public class Eldelin_Broker_Api_PlaylistInsertionResult_Adapter : Eldelin.Broker
 /// This adapter maps PlaylistParameters. Its optional ids, profile and criteria each travel only
 /// when set.
 /// </summary>
-public class Eldelin_Broker_Api_PlaylistParameters_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PlaylistParameters_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PlaylistParameters_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PlaylistParameters_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.PlaylistParameters();
+        return new Zalsabex.Broker.Api.PlaylistParameters();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.PlaylistParameters h = (Eldelin.Broker.Api.PlaylistParameters)obj;
+        Zalsabex.Broker.Api.PlaylistParameters h = (Zalsabex.Broker.Api.PlaylistParameters)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
@@ -440,25 +440,25 @@ public class Eldelin_Broker_Api_PlaylistParameters_Adapter : Eldelin.Broker.Remo
                 case 1: // playlistId
                     // An optional sooid is read; the field is only present when Serialize found
                     // PlaylistId non-null.
-                    h.PlaylistId = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
+                    h.PlaylistId = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
                     break;
                 case 2: // profile
-                    h.Profile = (Eldelin.Broker.Api.Profile) _cx.GetObject(r, ref pos);
+                    h.Profile = (Zalsabex.Broker.Api.Profile) _cx.GetObject(r, ref pos);
                     break;
                 case 3: // name
-                    h.Name = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Name = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4: // description
-                    h.Description = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.Description = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 5: // playlistFolderId
-                    h.PlaylistFolderId = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
+                    h.PlaylistFolderId = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalSooid(r, ref pos);
                     break;
                 case 6: // albumCriteria
-                    h.AlbumCriteria = (Eldelin.Broker.Api.AlbumQueryCriteria) _cx.GetObject(r, ref pos);
+                    h.AlbumCriteria = (Zalsabex.Broker.Api.AlbumQueryCriteria) _cx.GetObject(r, ref pos);
                     break;
                 case 7: // trackCriteria
-                    h.TrackCriteria = (Eldelin.Broker.Api.TrackQueryCriteria) _cx.GetObject(r, ref pos);
+                    h.TrackCriteria = (Zalsabex.Broker.Api.TrackQueryCriteria) _cx.GetObject(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);
@@ -469,54 +469,54 @@ public class Eldelin_Broker_Api_PlaylistParameters_Adapter : Eldelin.Broker.Remo
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.PlaylistParameters h = (Eldelin.Broker.Api.PlaylistParameters)obj;
+        Zalsabex.Broker.Api.PlaylistParameters h = (Zalsabex.Broker.Api.PlaylistParameters)obj;
 
         
         if (h.PlaylistId != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             // The optional form is used even though null is filtered out above, which keeps the
             // encoding the same as in Populate.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalSooid(h.PlaylistId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalSooid(h.PlaylistId, stream);
         }
         
         if (h.Profile != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Profile, stream, false);
         }
         
         if (h.Name != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Name, stream);
         }
         
         if (h.Description != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.Description, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.Description, stream);
         }
         
         if (h.PlaylistFolderId != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalSooid(h.PlaylistFolderId, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalSooid(h.PlaylistFolderId, stream);
         }
         
         if (h.AlbumCriteria != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(h.AlbumCriteria, stream, false);
         }
         
         if (h.TrackCriteria != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(h.TrackCriteria, stream, false);
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -537,61 +537,61 @@ public class Eldelin_Broker_Api_PlaylistParameters_Adapter : Eldelin.Broker.Remo
 /// This adapter maps the search criteria for playlist items: text filters, a duplicates flag and
 /// language preferences.
 /// </summary>
-public class Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.PlaylistItemQueryCriteria();
+        return new Zalsabex.Broker.Api.PlaylistItemQueryCriteria();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.PlaylistItemQueryCriteria h = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)obj;
+        Zalsabex.Broker.Api.PlaylistItemQueryCriteria h = (Zalsabex.Broker.Api.PlaylistItemQueryCriteria)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1: // uiLanguage
-                    h.UiLanguage = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.UiLanguage = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 2: // ordering
-                    h.Ordering = (Eldelin.Broker.Api.PlaylistItemQueryOrdering) _cx.GetObject(r, ref pos);
+                    h.Ordering = (Zalsabex.Broker.Api.PlaylistItemQueryOrdering) _cx.GetObject(r, ref pos);
                     break;
                 case 3: // trackTitleTextFilter
-                    h.TrackTitleTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.TrackTitleTextFilter = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 4: // albumTitleTextFilter
-                    h.AlbumTitleTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.AlbumTitleTextFilter = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 5: // albumPerformedByTextFilter
-                    h.AlbumPerformedByTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.AlbumPerformedByTextFilter = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 6: // trackMainPerformerTextFilter
-                    h.TrackMainPerformerTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.TrackMainPerformerTextFilter = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 7: // trackComposerTextFilter
-                    h.TrackComposerTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.TrackComposerTextFilter = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 8: // pathTextFilter
-                    h.PathTextFilter = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.PathTextFilter = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 9: // requireDuplicates
-                    h.RequireDuplicates = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    h.RequireDuplicates = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 10: // languagePreferences
                     {
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-                        int count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                        int count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                         // The discarded integer is the length prefix that Serialize writes.
                         // Capacity is bounded by the remaining bytes: a count of 500 with 120
                         // bytes left reserves 120. A negative count yields capacity 0 and no
@@ -599,7 +599,7 @@ public class Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter : Eldelin.Brok
                         h.LanguagePreferences = new System.Collections.Generic.List<string>(Math.Max(0, Math.Min(count, r.Length - pos)));
                         for (int i = 0; i < count; i++)
                         {
-                            var el = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                            var el = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                             h.LanguagePreferences.Add(el);
                         }
                     }
@@ -613,82 +613,82 @@ public class Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter : Eldelin.Brok
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.PlaylistItemQueryCriteria h = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)obj;
+        Zalsabex.Broker.Api.PlaylistItemQueryCriteria h = (Zalsabex.Broker.Api.PlaylistItemQueryCriteria)obj;
 
         
         if (h.UiLanguage != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.UiLanguage, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.UiLanguage, stream);
         }
         
         if (h.Ordering != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(h.Ordering, stream, false);
         }
         
         if (h.TrackTitleTextFilter != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.TrackTitleTextFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.TrackTitleTextFilter, stream);
         }
         
         if (h.AlbumTitleTextFilter != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.AlbumTitleTextFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.AlbumTitleTextFilter, stream);
         }
         
         if (h.AlbumPerformedByTextFilter != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.AlbumPerformedByTextFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.AlbumPerformedByTextFilter, stream);
         }
         
         if (h.TrackMainPerformerTextFilter != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.TrackMainPerformerTextFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.TrackMainPerformerTextFilter, stream);
         }
         
         if (h.TrackComposerTextFilter != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.TrackComposerTextFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.TrackComposerTextFilter, stream);
         }
         
         if (h.PathTextFilter != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.PathTextFilter, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.PathTextFilter, stream);
         }
         
         // Only true is written. A missing field 9 therefore means false on the reading side.
         if (h.RequireDuplicates) // false for booleans
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.RequireDuplicates, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.RequireDuplicates, stream);
         }
         
         if (h.LanguagePreferences != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
             {
                 // The count and all strings are wrapped in one length prefix so the field can be
                 // skipped as a unit. EndLengthPrefix must run after the last string, or the
                 // recorded length will not cover the data.
-                var pos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(h.LanguagePreferences.Count, stream);
+                var pos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(h.LanguagePreferences.Count, stream);
                 foreach (var el in h.LanguagePreferences)
                 {
-                    Eldelin.Broker.Remoting.RemotingUtils.WriteString(el, stream);
+                    Zalsabex.Broker.Remoting.RemotingUtils.WriteString(el, stream);
                 }
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, pos);
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(stream, pos);
             }
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -709,26 +709,26 @@ public class Eldelin_Broker_Api_PlaylistItemQueryCriteria_Adapter : Eldelin.Brok
 /// In this adapter, enums travel as integers and are omitted at value 0, and booleans are omitted
 /// when false.
 /// </summary>
-public class Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.PlaylistItemQueryOrdering();
+        return new Zalsabex.Broker.Api.PlaylistItemQueryOrdering();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.PlaylistItemQueryOrdering h = (Eldelin.Broker.Api.PlaylistItemQueryOrdering)obj;
+        Zalsabex.Broker.Api.PlaylistItemQueryOrdering h = (Zalsabex.Broker.Api.PlaylistItemQueryOrdering)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
@@ -736,27 +736,27 @@ public class Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter : Eldelin.Brok
                 case 1: // ordering
                     // The integer is cast straight to the enum without a range check, so an
                     // unknown number becomes an unnamed enum value rather than an error.
-                    h.Ordering = (Eldelin.Broker.Api.PlaylistItemOrdering) Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.Ordering = (Zalsabex.Broker.Api.PlaylistItemOrdering) Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 2: // trackOrdering
                     // This is a nullable enum read as an optional integer. The field is written
                     // only when TrackOrdering has a value.
-                    h.TrackOrdering = (Eldelin.Broker.Api.TrackOrdering?) Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
+                    h.TrackOrdering = (Zalsabex.Broker.Api.TrackOrdering?) Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger(r, ref pos);
                     break;
                 case 3: // direction
-                    h.Direction = (Eldelin.Broker.Api.OrderingDirection) Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.Direction = (Zalsabex.Broker.Api.OrderingDirection) Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 4: // orderByLastFirstName
-                    h.OrderByLastFirstName = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    h.OrderByLastFirstName = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 5: // orderComposersByLastFirstName
-                    h.OrderComposersByLastFirstName = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+                    h.OrderComposersByLastFirstName = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 6: // albumDatePreference
-                    h.AlbumDatePreference = (Eldelin.Broker.Api.AlbumDatePreference) Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+                    h.AlbumDatePreference = (Zalsabex.Broker.Api.AlbumDatePreference) Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 case 7: // variousArtistsSortKey
-                    h.VariousArtistsSortKey = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.VariousArtistsSortKey = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);
@@ -767,57 +767,57 @@ public class Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter : Eldelin.Brok
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.PlaylistItemQueryOrdering h = (Eldelin.Broker.Api.PlaylistItemQueryOrdering)obj;
+        Zalsabex.Broker.Api.PlaylistItemQueryOrdering h = (Zalsabex.Broker.Api.PlaylistItemQueryOrdering)obj;
 
         
         // The enum's zero member is never sent. It reaches the reader only as the default of a new
         // object.
         if (h.Ordering != 0) // 0 for enums
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int) h.Ordering, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int) h.Ordering, stream);
         }
         
         if (h.TrackOrdering != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             // The cast to int? keeps null distinct from 0, matching ReadOptionalInteger on the
             // reading side.
-            Eldelin.Broker.Remoting.RemotingUtils.WriteOptionalInteger((int?) h.TrackOrdering, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteOptionalInteger((int?) h.TrackOrdering, stream);
         }
         
         if (h.Direction != 0) // 0 for enums
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int) h.Direction, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int) h.Direction, stream);
         }
         
         // False is the default and is omitted, so only true travels.
         if (h.OrderByLastFirstName) // false for booleans
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderByLastFirstName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderByLastFirstName, stream);
         }
         
         if (h.OrderComposersByLastFirstName) // false for booleans
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderComposersByLastFirstName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(h.OrderComposersByLastFirstName, stream);
         }
         
         if (h.AlbumDatePreference != 0) // 0 for enums
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteInteger((int) h.AlbumDatePreference, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int) h.AlbumDatePreference, stream);
         }
         
         if (h.VariousArtistsSortKey != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.VariousArtistsSortKey, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.VariousArtistsSortKey, stream);
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)
@@ -837,41 +837,41 @@ public class Eldelin_Broker_Api_PlaylistItemQueryOrdering_Adapter : Eldelin.Brok
 /// <summary>
 /// This adapter maps a genre mix description. Its two lists are nested context objects.
 /// </summary>
-public class Eldelin_Broker_Api_GenreMixDescription_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+public class Eldelin_Broker_Api_GenreMixDescription_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_GenreMixDescription_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+    public Eldelin_Broker_Api_GenreMixDescription_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
 
     public object Create(long oid)
     {
-        return new Eldelin.Broker.Api.GenreMixDescription();
+        return new Zalsabex.Broker.Api.GenreMixDescription();
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Eldelin.Broker.Api.GenreMixDescription h = (Eldelin.Broker.Api.GenreMixDescription)obj;
+        Zalsabex.Broker.Api.GenreMixDescription h = (Zalsabex.Broker.Api.GenreMixDescription)obj;
 
         int id;
-        while ((id = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
+        while ((id = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0)
         {
             PropertyMapping prop = props[id];
             switch (prop.LocalId)
             {
                 case 1: // genreName
-                    h.GenreName = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+                    h.GenreName = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
                     break;
                 case 2: // images
                     // The image list is a context-managed object, not an inline list. It is
                     // written with PutObject, so it is read back with GetObject.
-                    h.Images = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.Image>) _cx.GetObject(r, ref pos);
+                    h.Images = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) _cx.GetObject(r, ref pos);
                     break;
                 case 3: // touchstones
                     // Touchstones are a context-held list of strings and are not read inline.
-                    h.Touchstones = (Eldelin.Broker.Api.DataList<string>) _cx.GetObject(r, ref pos);
+                    h.Touchstones = (Zalsabex.Broker.Api.DataList<string>) _cx.GetObject(r, ref pos);
                     break;
                 default:
                     prop.Skip(r, ref pos);
@@ -882,18 +882,18 @@ public class Eldelin_Broker_Api_GenreMixDescription_Adapter : Eldelin.Broker.Rem
 
     public void Serialize(object obj, System.IO.Stream stream)
     {
-        Eldelin.Broker.Api.GenreMixDescription h = (Eldelin.Broker.Api.GenreMixDescription)obj;
+        Zalsabex.Broker.Api.GenreMixDescription h = (Zalsabex.Broker.Api.GenreMixDescription)obj;
 
         
         if (h.GenreName != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteString(h.GenreName, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteString(h.GenreName, stream);
         }
         
         if (h.Images != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             // This list is handed to the context like any nested object. Its elements are encoded
             // by that object's adapter.
             _cx.PutObject(h.Images, stream, false);
@@ -901,11 +901,11 @@ public class Eldelin_Broker_Api_GenreMixDescription_Adapter : Eldelin.Broker.Rem
         
         if (h.Touchstones != null)
         {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(h.Touchstones, stream, false);
         }
         
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj)

@@ -3,25 +3,25 @@ using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
 using Eldelin.Messaging;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
-    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy, Eldelin.Broker.RemotingThread>,
-      Eldelin.Broker.Remoting.IReferenceTypeProxy,
-      Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.DspPreset>,
-      IList<Eldelin.Broker.Api.DspPreset>,
-      ICollection<Eldelin.Broker.Api.DspPreset>,
-      IEnumerable<Eldelin.Broker.Api.DspPreset>,
+    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy, Zalsabex.Broker.RemotingThread>,
+      Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+      Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.DspPreset>,
+      IList<Zalsabex.Broker.Api.DspPreset>,
+      ICollection<Zalsabex.Broker.Api.DspPreset>,
+      IEnumerable<Zalsabex.Broker.Api.DspPreset>,
       IEnumerable,
       System.IDataSource
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.DspPreset> _backing = new List<Eldelin.Broker.Api.DspPreset>();
+    private List<Zalsabex.Broker.Api.DspPreset> _backing = new List<Zalsabex.Broker.Api.DspPreset>();
 
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -30,12 +30,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy Copy()
     {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.DspPreset>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.DspPreset>(_backing);
         return copy;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     /// <summary>
     /// Reads an element count and then that many objects from r, advancing pos past them. A count
@@ -46,10 +46,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         var count = RemotingUtils.ReadInteger(r, ref pos);
-        var nb = new List<Eldelin.Broker.Api.DspPreset>(count);
+        var nb = new List<Zalsabex.Broker.Api.DspPreset>(count);
         for (int ix = 0; ix < count; ++ix)
         {
-            var el = (Eldelin.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
+            var el = (Zalsabex.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
             nb.Add(el);
         }
         // The first load skips the write barrier and the Changed event. Only later updates notify
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
     /// <summary>
     /// This type declares no remote events, so every event id is rejected.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         throw new MissingEventException("unknown event id: " + eid.ToString());
     }
@@ -89,7 +89,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
     private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index, Eldelin.Broker.Api.DspPreset item)
+    public void Insert(int index, Zalsabex.Broker.Api.DspPreset item)
     {
         throw new NotSupportedException();
     }
@@ -99,7 +99,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
         throw new NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.DspPreset item)
+    public void Add(Zalsabex.Broker.Api.DspPreset item)
     {
         throw new NotSupportedException();
     }
@@ -109,12 +109,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
         throw new NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.DspPreset item)
+    public bool Remove(Zalsabex.Broker.Api.DspPreset item)
     {
         throw new NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.DspPreset[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.DspPreset[] array, int arrayIndex)
     {
         Read(self => self._backing).CopyTo(array, arrayIndex);
     }
@@ -135,18 +135,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
         }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.DspPreset item)
+    public int IndexOf(Zalsabex.Broker.Api.DspPreset item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.DspPreset this[int index]
+    public Zalsabex.Broker.Api.DspPreset this[int index]
     {
         get{return Read(self => self._backing[index]);}
         set{throw new NotSupportedException();}
     }
 
-    public bool Contains(Eldelin.Broker.Api.DspPreset item)
+    public bool Contains(Zalsabex.Broker.Api.DspPreset item)
     {
         return Read(self => self._backing.Contains(item));
     }
@@ -156,7 +156,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
     /// because Populate swaps in a new list rather than changing the current one. An enumerator
     /// keeps walking the snapshot it started on.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.DspPreset> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.DspPreset> GetEnumerator()
     {
         return Read(self => self._backing).GetEnumerator();
     }
@@ -184,20 +184,20 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
 }
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy
-    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy, Eldelin.Broker.RemotingThread>,
-      Eldelin.Broker.Remoting.IReferenceTypeProxy,
-      Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ParametricEqualizerPreset>,
-      IList<Eldelin.Broker.Api.ParametricEqualizerPreset>,
-      ICollection<Eldelin.Broker.Api.ParametricEqualizerPreset>,
-      IEnumerable<Eldelin.Broker.Api.ParametricEqualizerPreset>,
+    : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy, Zalsabex.Broker.RemotingThread>,
+      Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+      Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ParametricEqualizerPreset>,
+      IList<Zalsabex.Broker.Api.ParametricEqualizerPreset>,
+      ICollection<Zalsabex.Broker.Api.ParametricEqualizerPreset>,
+      IEnumerable<Zalsabex.Broker.Api.ParametricEqualizerPreset>,
       IEnumerable,
       System.IDataSource
 {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private List<Eldelin.Broker.Api.ParametricEqualizerPreset> _backing = new List<Eldelin.Broker.Api.ParametricEqualizerPreset>();
+    private List<Zalsabex.Broker.Api.ParametricEqualizerPreset> _backing = new List<Zalsabex.Broker.Api.ParametricEqualizerPreset>();
 
-    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -206,12 +206,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
     protected override Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy Copy()
     {
         var copy = (Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizerPreset___Proxy)MemberwiseClone();
-        _backing = new List<Eldelin.Broker.Api.ParametricEqualizerPreset>(_backing);
+        _backing = new List<Zalsabex.Broker.Api.ParametricEqualizerPreset>(_backing);
         return copy;
     }
 
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
     /// <summary>
     /// Same as the DspPreset list: the replacement list is built completely before it is swapped
@@ -220,10 +220,10 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         var count = RemotingUtils.ReadInteger(r, ref pos);
-        var nb = new List<Eldelin.Broker.Api.ParametricEqualizerPreset>(count);
+        var nb = new List<Zalsabex.Broker.Api.ParametricEqualizerPreset>(count);
         for (int ix = 0; ix < count; ++ix)
         {
-            var el = (Eldelin.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
+            var el = (Zalsabex.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
             nb.Add(el);
         }
         // The initial population is silent. Later populations raise Changed.
@@ -244,7 +244,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
     /// <summary>
     /// No event ids are defined for this list, so any notification throws.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         throw new MissingEventException("unknown event id: " + eid.ToString());
     }
@@ -261,7 +261,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
     private static Eldelin.Concurrency.Event<System.DataSourceChangedDelegate> ChangedEvent = new Eldelin.Concurrency.Event<System.DataSourceChangedDelegate>();
     public bool IsLoading { get { return false; } }
 
-    public void Insert(int index, Eldelin.Broker.Api.ParametricEqualizerPreset item)
+    public void Insert(int index, Zalsabex.Broker.Api.ParametricEqualizerPreset item)
     {
         throw new NotSupportedException();
     }
@@ -271,7 +271,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
         throw new NotSupportedException();
     }
 
-    public void Add(Eldelin.Broker.Api.ParametricEqualizerPreset item)
+    public void Add(Zalsabex.Broker.Api.ParametricEqualizerPreset item)
     {
         throw new NotSupportedException();
     }
@@ -281,12 +281,12 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
         throw new NotSupportedException();
     }
 
-    public bool Remove(Eldelin.Broker.Api.ParametricEqualizerPreset item)
+    public bool Remove(Zalsabex.Broker.Api.ParametricEqualizerPreset item)
     {
         throw new NotSupportedException();
     }
 
-    public void CopyTo(Eldelin.Broker.Api.ParametricEqualizerPreset[] array, int arrayIndex)
+    public void CopyTo(Zalsabex.Broker.Api.ParametricEqualizerPreset[] array, int arrayIndex)
     {
         Read(self => self._backing).CopyTo(array, arrayIndex);
     }
@@ -307,18 +307,18 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
         }
     }
 
-    public int IndexOf(Eldelin.Broker.Api.ParametricEqualizerPreset item)
+    public int IndexOf(Zalsabex.Broker.Api.ParametricEqualizerPreset item)
     {
         return Read(self => self._backing.IndexOf(item));
     }
 
-    public Eldelin.Broker.Api.ParametricEqualizerPreset this[int index]
+    public Zalsabex.Broker.Api.ParametricEqualizerPreset this[int index]
     {
         get{return Read(self => self._backing[index]);}
         set{throw new NotSupportedException();}
     }
 
-    public bool Contains(Eldelin.Broker.Api.ParametricEqualizerPreset item)
+    public bool Contains(Zalsabex.Broker.Api.ParametricEqualizerPreset item)
     {
         return Read(self => self._backing.Contains(item));
     }
@@ -327,7 +327,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
     /// The enumerator runs over the list reference captured at call time. A concurrent Populate
     /// replaces that reference but does not touch the captured list.
     /// </summary>
-    public IEnumerator<Eldelin.Broker.Api.ParametricEqualizerPreset> GetEnumerator()
+    public IEnumerator<Zalsabex.Broker.Api.ParametricEqualizerPreset> GetEnumerator()
     {
         return Read(self => self._backing).GetEnumerator();
     }

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.IO;
 
 using Base;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Drive_Proxy, RemotingThread>, IReferenceTypeProxy, Drive
 {
@@ -18,7 +18,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
 
     private String _backing__Eldelin_Broker_Api_Drive_volumeid = null;
     private Guid _backing__Eldelin_Broker_Api_Drive_brokerid = default(System.Guid);
-    private DriveType _backing__Eldelin_Broker_Api_Drive_type = default(Eldelin.Broker.Api.DriveType);
+    private DriveType _backing__Eldelin_Broker_Api_Drive_type = default(Zalsabex.Broker.Api.DriveType);
     private String _backing__Eldelin_Broker_Api_Drive_title = null;
     private String _backing__Eldelin_Broker_Api_Drive_subtitle = null;
     private Boolean _backing__Eldelin_Broker_Api_Drive_isremovable = default(System.Boolean);
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
     {
         _backing__Eldelin_Broker_Api_Drive_volumeid = null;
         _backing__Eldelin_Broker_Api_Drive_brokerid = default(System.Guid);
-        _backing__Eldelin_Broker_Api_Drive_type = default(Eldelin.Broker.Api.DriveType);
+        _backing__Eldelin_Broker_Api_Drive_type = default(Zalsabex.Broker.Api.DriveType);
         _backing__Eldelin_Broker_Api_Drive_title = null;
         _backing__Eldelin_Broker_Api_Drive_subtitle = null;
         _backing__Eldelin_Broker_Api_Drive_isremovable = default(System.Boolean);

@@ -4,14 +4,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 public partial class
-Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
-	void Eldelin.Broker.Api.Library.ReAnalyze(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReAnalyze(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
 	{
 		// The call is built and sent on the shared object's thread; clientcx is the caller's
 		// context, kept so that the reply can be posted back there.
@@ -44,7 +44,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.ReScan(IEnumerable<AlbumBase> albums, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReScan(IEnumerable<AlbumBase> albums, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -66,7 +66,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.ReScan(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReScan(IEnumerable<TrackBase> tracks, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -88,7 +88,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetMaintenanceInfo(ResultCallback<LibraryMaintenanceInfo> cb_result)
+	void Zalsabex.Broker.Api.Library.GetMaintenanceInfo(ResultCallback<LibraryMaintenanceInfo> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -102,7 +102,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 				});
 		});
 	}
-	void Eldelin.Broker.Api.Library.PerformMaintenance(LibraryMaintenance maintenance, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.PerformMaintenance(LibraryMaintenance maintenance, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -119,7 +119,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetSettingsInfo(ResultCallback<LibrarySettingsInfo> cb_result)
+	void Zalsabex.Broker.Api.Library.GetSettingsInfo(ResultCallback<LibrarySettingsInfo> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -131,7 +131,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 				});
 		});
 	}
-	void Eldelin.Broker.Api.Library.EditSettings(LibrarySettingsEdit edit, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.EditSettings(LibrarySettingsEdit edit, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -147,7 +147,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetSkippedFiles(ResultCallback<IList<SkippedFile>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetSkippedFiles(ResultCallback<IList<SkippedFile>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -159,7 +159,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 				});
 		});
 	}
-	void Eldelin.Broker.Api.Library.SetMainImage(AlbumBase album, AuxFileBase auxfile, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.SetMainImage(AlbumBase album, AuxFileBase auxfile, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -178,7 +178,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetRecents(Profile profile, string mode, ResultCallback<DataList<RecentItem>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetRecents(Profile profile, string mode, ResultCallback<DataList<RecentItem>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -196,7 +196,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, ResultCallback<DataList<RecentItem>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetRecentsv2(Profile profile, string mode, IList<string> languageSettings, ResultCallback<DataList<RecentItem>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -227,7 +227,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetProfileListening(Profile profile, DateTime nowtime, ResultCallback<ProfileListening> cb_result)
+	void Zalsabex.Broker.Api.Library.GetProfileListening(Profile profile, DateTime nowtime, ResultCallback<ProfileListening> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -246,7 +246,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetProfileStats(Profile profile, string period, ResultCallback<ProfileStats> cb_result)
+	void Zalsabex.Broker.Api.Library.GetProfileStats(Profile profile, string period, ResultCallback<ProfileStats> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -263,7 +263,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.NotifyLongNav(System.Sooid profileid, string type, System.Sooid id)
+	void Zalsabex.Broker.Api.Library.NotifyLongNav(System.Sooid profileid, string type, System.Sooid id)
 	{
 		Post(clientcx =>
 		{
@@ -278,7 +278,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -302,7 +302,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, string text)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, string text)
 	{
 		Post(clientcx =>
 		{
@@ -314,7 +314,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, AlbumBase album)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, AlbumBase album)
 	{
 		Post(clientcx =>
 		{
@@ -326,7 +326,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, TrackBase track)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, TrackBase track)
 	{
 		Post(clientcx =>
 		{
@@ -338,7 +338,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, PerformerBase performer)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, PerformerBase performer)
 	{
 		Post(clientcx =>
 		{
@@ -350,7 +350,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, WorkBase work)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, WorkBase work)
 	{
 		Post(clientcx =>
 		{
@@ -362,7 +362,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, TagBase tag)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, TagBase tag)
 	{
 		Post(clientcx =>
 		{
@@ -374,7 +374,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, PlaylistBase playlist)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, PlaylistBase playlist)
 	{
 		Post(clientcx =>
 		{
@@ -386,7 +386,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, Channel channel)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, Channel channel)
 	{
 		Post(clientcx =>
 		{
@@ -398,7 +398,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, BrowserGenre genre)
+	void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, BrowserGenre genre)
 	{
 		Post(clientcx =>
 		{
@@ -410,7 +410,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.RemoveRecent(Eldelin.Broker.Api.RecentItem item)
+	void Zalsabex.Broker.Api.Library.RemoveRecent(Zalsabex.Broker.Api.RecentItem item)
 	{
 		Post(clientcx =>
 		{
@@ -421,7 +421,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.SimulateCorruptDatabase()
+	void Zalsabex.Broker.Api.Library.SimulateCorruptDatabase()
 	{
 		Post(clientcx =>
 		{
@@ -432,7 +432,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolder(Guid locationid, string relativepath, ResultCallback<Folder> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolder(Guid locationid, string relativepath, ResultCallback<Folder> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -451,7 +451,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolderBrowserToplevel(System.Sooid profileid, ResultCallback<FolderBrowserToplevel> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolderBrowserToplevel(System.Sooid profileid, ResultCallback<FolderBrowserToplevel> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -467,7 +467,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -485,7 +485,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, ResultCallback cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -514,7 +514,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolder(TrackBase track, ResultCallback<Folder> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolder(TrackBase track, ResultCallback<Folder> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -530,7 +530,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetFolder(AlbumBase album, ResultCallback<Folder> cb_result)
+	void Zalsabex.Broker.Api.Library.GetFolder(AlbumBase album, ResultCallback<Folder> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -546,7 +546,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetNewReleasesForYou(System.Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetNewReleasesForYou(System.Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -562,7 +562,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetNewReleasesForYouLocalized(System.Sooid profileid, string textsources, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetNewReleasesForYouLocalized(System.Sooid profileid, string textsources, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -579,7 +579,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxFeaturedCoveredPerformer(System.Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedCoveredPerformer(System.Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -595,7 +595,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxFeaturedCollaboration(System.Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedCollaboration(System.Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -611,7 +611,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxGenresForYou(System.Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxGenresForYou(System.Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
 	{
 		Post(clientcx =>
 		{
@@ -627,7 +627,7 @@ Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Brok
 			}
 		});
 	}
-	void Eldelin.Broker.Api.Library.GetOneBoxTopPerformers(System.Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+	void Zalsabex.Broker.Api.Library.GetOneBoxTopPerformers(System.Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
 	{
 		Post(clientcx =>
 		{

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System;
 using Base;
 
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
     public void Serialize(object obj, System.IO.Stream stream)
     {
         // obj must be the concrete local type; the cast throws for a proxy or any other type.
-        var local = (Eldelin.Broker.Api.TrackQueryInfo)obj;
+        var local = (Zalsabex.Broker.Api.TrackQueryInfo)obj;
         // Each field goes out as its numeric id followed by its value. A null reference field is
         // left out entirely, so the reader keeps its own default for it. The ids 1 to 27 are the
         // wire contract and must not be renumbered or reused.
@@ -78,7 +78,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
     public void Call(Object obj, int methodid, byte[] r,
                         ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var obj_cast = (Eldelin.Broker.Api.TrackQueryInfo)obj;
+        var obj_cast = (Zalsabex.Broker.Api.TrackQueryInfo)obj;
       switch (methodid)
       {
         // Method ids 971 to 977 are fixed by the remote side. Each sorted-list request reads one
@@ -230,7 +230,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
         case 977: ((IDisposable)obj_cast).Dispose(); break;
         // Unrecognised ids throw at once instead of being skipped, because their arguments cannot
         // be read and pos would be left inside an unknown payload.
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
       }
     }
 }

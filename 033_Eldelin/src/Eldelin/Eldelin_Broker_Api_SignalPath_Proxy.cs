@@ -7,7 +7,7 @@ namespace Eldelin
 
     using global::System.Collections.Generic;
     using global::Eldelin.Concurrency;
-    using global::Eldelin.Broker.Remoting;
+    using global::Zalsabex.Broker.Remoting;
     using global::Messaging;
 
     /// <summary>
@@ -15,7 +15,7 @@ namespace Eldelin
     /// with. Fields change only through Populate, and the getters read them through Read on the
     /// shared object.
     /// </summary>
-    public class Eldelin_Broker_Api_SignalPath_Proxy : SharedObject<Eldelin_Broker_Api_SignalPath_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.SignalPath
+    public class Eldelin_Broker_Api_SignalPath_Proxy : SharedObject<Eldelin_Broker_Api_SignalPath_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.SignalPath
     {
         private readonly IRemotingContext _cx;
         private readonly long _oid;
@@ -39,15 +39,15 @@ namespace Eldelin
 
         #region _backing
 
-        private Eldelin.Broker.Api.SignalPathQuality _backing__Eldelin_Broker_Api_SignalPath_quality;
-        private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SignalPathElement> _backing__Eldelin_Broker_Api_SignalPath_elements;
+        private Zalsabex.Broker.Api.SignalPathQuality _backing__Eldelin_Broker_Api_SignalPath_quality;
+        private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SignalPathElement> _backing__Eldelin_Broker_Api_SignalPath_elements;
         private double? _backing__Eldelin_Broker_Api_SignalPath_processingspeed;
         private bool _backing__Eldelin_Broker_Api_SignalPath_isclipping;
 
         internal void Reset()
         {
-            _backing__Eldelin_Broker_Api_SignalPath_quality = default(Eldelin.Broker.Api.SignalPathQuality);
-            _backing__Eldelin_Broker_Api_SignalPath_elements = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SignalPathElement>);
+            _backing__Eldelin_Broker_Api_SignalPath_quality = default(Zalsabex.Broker.Api.SignalPathQuality);
+            _backing__Eldelin_Broker_Api_SignalPath_elements = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SignalPathElement>);
             _backing__Eldelin_Broker_Api_SignalPath_processingspeed = default(double?);
             _backing__Eldelin_Broker_Api_SignalPath_isclipping = default(bool);
         }
@@ -78,12 +78,12 @@ namespace Eldelin
                 switch (pm.LocalId)
                 {
                     case 1:
-                        _backing__Eldelin_Broker_Api_SignalPath_quality = (Eldelin.Broker.Api.SignalPathQuality)RemotingUtils.ReadInteger(r, ref pos);
+                        _backing__Eldelin_Broker_Api_SignalPath_quality = (Zalsabex.Broker.Api.SignalPathQuality)RemotingUtils.ReadInteger(r, ref pos);
                         break;
                     case 2:
                         // Elements is resolved through the context as a remote object, not read
                         // inline, so the list may be another proxy shared with other holders.
-                        _backing__Eldelin_Broker_Api_SignalPath_elements = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SignalPathElement>)_cx.GetObject(r, ref pos);
+                        _backing__Eldelin_Broker_Api_SignalPath_elements = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SignalPathElement>)_cx.GetObject(r, ref pos);
                         break;
                     case 3:
                         _backing__Eldelin_Broker_Api_SignalPath_processingspeed = RemotingUtils.ReadOptionalDouble(r, ref pos);
@@ -102,7 +102,7 @@ namespace Eldelin
             {
                 // Changed fires only for updates, never for the first fill, and only after the
                 // whole record has been read.
-                FireEvent<Action<Eldelin.Broker.Api.SignalPath>>(_Eldelin_Broker_Api_SignalPath_Changed_Event_, h => h(this));
+                FireEvent<Action<Zalsabex.Broker.Api.SignalPath>>(_Eldelin_Broker_Api_SignalPath_Changed_Event_, h => h(this));
             }
         }
 
@@ -122,9 +122,9 @@ namespace Eldelin
         /// The event object is static and shared by all instances. AddHandler and RemoveHandler are
         /// what tie a handler to this instance.
         /// </summary>
-        private static Event<Action<Eldelin.Broker.Api.SignalPath>> _Eldelin_Broker_Api_SignalPath_Changed_Event_ = new Event<Action<Eldelin.Broker.Api.SignalPath>>();
+        private static Event<Action<Zalsabex.Broker.Api.SignalPath>> _Eldelin_Broker_Api_SignalPath_Changed_Event_ = new Event<Action<Zalsabex.Broker.Api.SignalPath>>();
 
-        event Action<Eldelin.Broker.Api.SignalPath> Eldelin.Broker.Api.SignalPath.Changed
+        event Action<Zalsabex.Broker.Api.SignalPath> Zalsabex.Broker.Api.SignalPath.Changed
         {
             add { AddHandler(_Eldelin_Broker_Api_SignalPath_Changed_Event_, value); }
             remove { RemoveHandler(_Eldelin_Broker_Api_SignalPath_Changed_Event_, value); }
@@ -134,22 +134,22 @@ namespace Eldelin
 
         #region blocking properties
 
-        Eldelin.Broker.Api.SignalPathQuality Eldelin.Broker.Api.SignalPath.Quality
+        Zalsabex.Broker.Api.SignalPathQuality Zalsabex.Broker.Api.SignalPath.Quality
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_quality); }
         }
 
-        Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.SignalPathElement> Eldelin.Broker.Api.SignalPath.Elements
+        Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SignalPathElement> Zalsabex.Broker.Api.SignalPath.Elements
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_elements); }
         }
 
-        double? Eldelin.Broker.Api.SignalPath.ProcessingSpeed
+        double? Zalsabex.Broker.Api.SignalPath.ProcessingSpeed
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_processingspeed); }
         }
 
-        bool Eldelin.Broker.Api.SignalPath.IsClipping
+        bool Zalsabex.Broker.Api.SignalPath.IsClipping
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_isclipping); }
         }

@@ -1,13 +1,13 @@
 using System.IO;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker
 {
-    public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread> , Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+    public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread> , Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
     {
-      #region Eldelin.Broker.Api.Library
-        void Eldelin.Broker.Api.Library.GetVirtualPerformerLiteQuery(System.Sooid profileid, Eldelin.Broker.Api.PerformerQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Eldelin.Broker.Api.VirtualPerformerLiteQuery > cb_result)
+      #region Zalsabex.Broker.Api.Library
+        void Zalsabex.Broker.Api.Library.GetVirtualPerformerLiteQuery(System.Sooid profileid, Zalsabex.Broker.Api.PerformerQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualPerformerLiteQuery > cb_result)
         {
             // The request is built and sent inside PostCalls, so this method returns before any
             // bytes go out. The result only ever arrives through cb_result. The lambda's cx is the
@@ -41,15 +41,15 @@ namespace Eldelin.Broker
             var opcopy = result.Value;
             // The cast assumes the remote side answered with this exact type. Any other type
             // throws InvalidCastException here, on the remoting thread.
-            var ret = (Eldelin.Broker.Api.VirtualPerformerLiteQuery )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.VirtualPerformerLiteQuery )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualPerformerLiteQuery >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualPerformerLiteQuery >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualPerformerLiteQuery >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualPerformerLiteQuery >(result)));
                                     }
                                 });
 
@@ -62,7 +62,7 @@ namespace Eldelin.Broker
         /// <summary>
         /// Same shape as the performer query, using track criteria and method 477.
         /// </summary>
-        void Eldelin.Broker.Api.Library.GetVirtualTrackLiteQuery(System.Sooid profileid, Eldelin.Broker.Api.TrackQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Eldelin.Broker.Api.VirtualTrackLiteQuery > cb_result)
+        void Zalsabex.Broker.Api.Library.GetVirtualTrackLiteQuery(System.Sooid profileid, Zalsabex.Broker.Api.TrackQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualTrackLiteQuery > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -77,15 +77,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.VirtualTrackLiteQuery )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.VirtualTrackLiteQuery )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualTrackLiteQuery >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualTrackLiteQuery >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualTrackLiteQuery >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualTrackLiteQuery >(result)));
                                     }
                                 });
 
@@ -98,7 +98,7 @@ namespace Eldelin.Broker
         /// <summary>
         /// Same shape as the performer query, using history criteria and method 478.
         /// </summary>
-        void Eldelin.Broker.Api.Library.GetVirtualHistoryPlayQuery(System.Sooid profileid, Eldelin.Broker.Api.HistoryQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Eldelin.Broker.Api.VirtualHistoryPlayQuery > cb_result)
+        void Zalsabex.Broker.Api.Library.GetVirtualHistoryPlayQuery(System.Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualHistoryPlayQuery > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -113,15 +113,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.VirtualHistoryPlayQuery )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.VirtualHistoryPlayQuery )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualHistoryPlayQuery >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualHistoryPlayQuery >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualHistoryPlayQuery >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualHistoryPlayQuery >(result)));
                                     }
                                 });
 
@@ -135,7 +135,7 @@ namespace Eldelin.Broker
         /// This call sends a folder in place of query parameters, and its reply is a plain Query of
         /// FolderItem. Method 479.
         /// </summary>
-        void Eldelin.Broker.Api.Library.Query(System.Sooid profileid, Eldelin.Broker.Api.Folder folder, Eldelin.Broker.Api.FolderItemQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem> > cb_result)
+        void Zalsabex.Broker.Api.Library.Query(System.Sooid profileid, Zalsabex.Broker.Api.Folder folder, Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem> > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -152,15 +152,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem> )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem> )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem> >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem> >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem> >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem> >(result)));
                                     }
                                 });
 
@@ -174,7 +174,7 @@ namespace Eldelin.Broker
         /// This is the only call here that writes four fields: profile id, folder, criteria and
         /// query parameters. Method 480 expects all four in this order.
         /// </summary>
-        void Eldelin.Broker.Api.Library.GetVirtualFolderItemQuery(System.Sooid profileid, Eldelin.Broker.Api.Folder folder, Eldelin.Broker.Api.FolderItemQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Eldelin.Broker.Api.VirtualFolderItemQuery > cb_result)
+        void Zalsabex.Broker.Api.Library.GetVirtualFolderItemQuery(System.Sooid profileid, Zalsabex.Broker.Api.Folder folder, Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualFolderItemQuery > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -190,15 +190,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.VirtualFolderItemQuery )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.VirtualFolderItemQuery )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualFolderItemQuery >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualFolderItemQuery >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.VirtualFolderItemQuery >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.VirtualFolderItemQuery >(result)));
                                     }
                                 });
 
@@ -212,7 +212,7 @@ namespace Eldelin.Broker
         /// There is no profile id, and the criteria object is the whole request. The reply is raw
         /// bytes rather than a typed object, read with ReadByteArray. Method 481.
         /// </summary>
-        void Eldelin.Broker.Api.Library.ResolveTagQuery(Eldelin.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback< byte[] > cb_result)
+        void Zalsabex.Broker.Api.Library.ResolveTagQuery(Zalsabex.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback< byte[] > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -249,7 +249,7 @@ namespace Eldelin.Broker
         /// The request is a single byte array written with WriteByteArray. The reply is decoded as
         /// TagQueryCriteria through GetObject. Method 482.
         /// </summary>
-        void Eldelin.Broker.Api.Library.DeserializeTagQueryCriteria(byte[] bytes, Base.ResultCallback< Eldelin.Broker.Api.TagQueryCriteria > cb_result)
+        void Zalsabex.Broker.Api.Library.DeserializeTagQueryCriteria(byte[] bytes, Base.ResultCallback< Zalsabex.Broker.Api.TagQueryCriteria > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -264,15 +264,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.TagQueryCriteria )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.TagQueryCriteria )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.TagQueryCriteria >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.TagQueryCriteria >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.TagQueryCriteria >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.TagQueryCriteria >(result)));
                                     }
                                 });
 
@@ -286,7 +286,7 @@ namespace Eldelin.Broker
         /// This follows the same bytes-out pattern as ResolveTagQuery, using TagItemQueryCriteria
         /// and method 483.
         /// </summary>
-        void Eldelin.Broker.Api.Library.ResolveTagItemQuery(Eldelin.Broker.Api.TagItemQueryCriteria criteria, Base.ResultCallback< byte[] > cb_result)
+        void Zalsabex.Broker.Api.Library.ResolveTagItemQuery(Zalsabex.Broker.Api.TagItemQueryCriteria criteria, Base.ResultCallback< byte[] > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -321,7 +321,7 @@ namespace Eldelin.Broker
         /// This follows the same bytes-in pattern as DeserializeTagQueryCriteria, returning
         /// TagItemQueryCriteria via method 484.
         /// </summary>
-        void Eldelin.Broker.Api.Library.DeserializeTagItemQueryCriteria(byte[] bytes, Base.ResultCallback< Eldelin.Broker.Api.TagItemQueryCriteria > cb_result)
+        void Zalsabex.Broker.Api.Library.DeserializeTagItemQueryCriteria(byte[] bytes, Base.ResultCallback< Zalsabex.Broker.Api.TagItemQueryCriteria > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -334,15 +334,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.TagItemQueryCriteria )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.TagItemQueryCriteria )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.TagItemQueryCriteria >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.TagItemQueryCriteria >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.TagItemQueryCriteria >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.TagItemQueryCriteria >(result)));
                                     }
                                 });
 
@@ -356,7 +356,7 @@ namespace Eldelin.Broker
         /// This follows the same bytes-out pattern as ResolveTagQuery, using
         /// PlaylistItemQueryCriteria and method 485.
         /// </summary>
-        void Eldelin.Broker.Api.Library.ResolvePlaylistItemQuery(Eldelin.Broker.Api.PlaylistItemQueryCriteria criteria, Base.ResultCallback< byte[] > cb_result)
+        void Zalsabex.Broker.Api.Library.ResolvePlaylistItemQuery(Zalsabex.Broker.Api.PlaylistItemQueryCriteria criteria, Base.ResultCallback< byte[] > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -391,7 +391,7 @@ namespace Eldelin.Broker
         /// This follows the same bytes-in pattern as DeserializeTagQueryCriteria, returning
         /// PlaylistItemQueryCriteria via method 486.
         /// </summary>
-        void Eldelin.Broker.Api.Library.DeserializePlaylistItemQueryCriteria(byte[] bytes, Base.ResultCallback< Eldelin.Broker.Api.PlaylistItemQueryCriteria > cb_result)
+        void Zalsabex.Broker.Api.Library.DeserializePlaylistItemQueryCriteria(byte[] bytes, Base.ResultCallback< Zalsabex.Broker.Api.PlaylistItemQueryCriteria > cb_result)
         {
             _cx.PostCalls( cx =>
             {
@@ -404,15 +404,15 @@ namespace Eldelin.Broker
                                     {
                                         int offset = 0;
             var opcopy = result.Value;
-            var ret = (Eldelin.Broker.Api.PlaylistItemQueryCriteria )_cx.GetObject(opcopy, ref offset);
+            var ret = (Zalsabex.Broker.Api.PlaylistItemQueryCriteria )_cx.GetObject(opcopy, ref offset);
             
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.PlaylistItemQueryCriteria >(ret)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.PlaylistItemQueryCriteria >(ret)));
                                     }
                                     else
                                     {
                                         if (cb_result != null)
-                                            cx.Post( () => cb_result( new Base.Result< Eldelin.Broker.Api.PlaylistItemQueryCriteria >(result)));
+                                            cx.Post( () => cb_result( new Base.Result< Zalsabex.Broker.Api.PlaylistItemQueryCriteria >(result)));
                                     }
                                 });
 

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 namespace Eldelin.Broker.Api
 {
-	public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+	public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 	{
 		// Properties
-		Eldelin.Broker.Api.Playlists Library.Playlists
+		Zalsabex.Broker.Api.Playlists Library.Playlists
 		{
 			get
 			{

@@ -4,19 +4,19 @@ namespace Eldelin.Broker.Api
     using System;
     using Base;
     using Eldelin.Concurrency;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker.Remoting;
     using System.IO;
     /// <summary>
     /// Client-side mirror of a remote object identified by the context and object id; reads go
     /// through Read and updates arrive through Populate.
     /// </summary>
-    public class Eldelin_Broker_Api_Mobile_Proxy : SharedObject<Eldelin_Broker_Api_Mobile_Proxy,RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Mobile
+    public class Eldelin_Broker_Api_Mobile_Proxy : SharedObject<Eldelin_Broker_Api_Mobile_Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Mobile
     {
         readonly IRemotingContext _cx;
         readonly long _oid;
         bool _backing__Eldelin_Broker_Api_Mobile_issupported;
-        Eldelin.Broker.Api.RemoteAccessStatus _backing__Eldelin_Broker_Api_Mobile_remoteaccessstatus;
-        Eldelin.Broker.Api.PortSelectMode _backing__Eldelin_Broker_Api_Mobile_portselectmode;
+        Zalsabex.Broker.Api.RemoteAccessStatus _backing__Eldelin_Broker_Api_Mobile_remoteaccessstatus;
+        Zalsabex.Broker.Api.PortSelectMode _backing__Eldelin_Broker_Api_Mobile_portselectmode;
         string _backing__Eldelin_Broker_Api_Mobile_localipaddress;
         string _backing__Eldelin_Broker_Api_Mobile_physicaladdress;
         string _backing__Eldelin_Broker_Api_Mobile_externalipaddress;
@@ -42,14 +42,14 @@ namespace Eldelin.Broker.Api
             
             return h;
         }
-        IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get
             {
                 return _cx;
             }
         }
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get
             {
@@ -103,10 +103,10 @@ namespace Eldelin.Broker.Api
                     _backing__Eldelin_Broker_Api_Mobile_issupported = RemotingUtils.ReadBoolean(r,ref pos);
                     break;
                 case 2:
-                    _backing__Eldelin_Broker_Api_Mobile_remoteaccessstatus = (Eldelin.Broker.Api.RemoteAccessStatus) RemotingUtils.ReadInteger(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Mobile_remoteaccessstatus = (Zalsabex.Broker.Api.RemoteAccessStatus) RemotingUtils.ReadInteger(r,ref pos);
                     break;
                 case 3:
-                    _backing__Eldelin_Broker_Api_Mobile_portselectmode = (Eldelin.Broker.Api.PortSelectMode) RemotingUtils.ReadInteger(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Mobile_portselectmode = (Zalsabex.Broker.Api.PortSelectMode) RemotingUtils.ReadInteger(r,ref pos);
                     break;
                 case 4:
                     _backing__Eldelin_Broker_Api_Mobile_localipaddress = RemotingUtils.ReadString(r,ref pos);
@@ -153,7 +153,7 @@ namespace Eldelin.Broker.Api
             }
         }
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
         {
             // This proxy declares no remote events, so any event id that arrives is rejected with
             // an exception.
@@ -163,7 +163,7 @@ namespace Eldelin.Broker.Api
                 throw new MissingEventException("unknown event id: " + eid);
             }
         }
-        event Action<Eldelin.Broker.Api.Mobile> Eldelin.Broker.Api.Mobile.Changed
+        event Action<Zalsabex.Broker.Api.Mobile> Zalsabex.Broker.Api.Mobile.Changed
         {
             add
             {
@@ -177,7 +177,7 @@ namespace Eldelin.Broker.Api
         /// <summary>
         /// Passing null as value sends an empty optional, which differs from sending port 0.
         /// </summary>
-        void Eldelin.Broker.Api.Mobile.SetCurrentPort(int? value, ResultCallback cb_result)
+        void Zalsabex.Broker.Api.Mobile.SetCurrentPort(int? value, ResultCallback cb_result)
         {
             // The request is built and sent inside Post, so it runs on this object's thread, and
             // the callback is posted back to the caller's context.
@@ -197,7 +197,7 @@ namespace Eldelin.Broker.Api
                 }
             });
         }
-        void Eldelin.Broker.Api.Mobile.VerifyPortForward(ResultCallback cb_result)
+        void Zalsabex.Broker.Api.Mobile.VerifyPortForward(ResultCallback cb_result)
         {
             Post((ClientContext clientcx) =>
             {
@@ -212,7 +212,7 @@ namespace Eldelin.Broker.Api
                 }
             });
         }
-        bool Eldelin.Broker.Api.Mobile.IsSupported
+        bool Zalsabex.Broker.Api.Mobile.IsSupported
         {
             get
             {
@@ -221,84 +221,84 @@ namespace Eldelin.Broker.Api
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_issupported);
             }
         }
-        Eldelin.Broker.Api.RemoteAccessStatus Eldelin.Broker.Api.Mobile.RemoteAccessStatus
+        Zalsabex.Broker.Api.RemoteAccessStatus Zalsabex.Broker.Api.Mobile.RemoteAccessStatus
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_remoteaccessstatus);
             }
         }
-        Eldelin.Broker.Api.PortSelectMode Eldelin.Broker.Api.Mobile.PortSelectMode
+        Zalsabex.Broker.Api.PortSelectMode Zalsabex.Broker.Api.Mobile.PortSelectMode
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_portselectmode);
             }
         }
-        string Eldelin.Broker.Api.Mobile.LocalIPAddress
+        string Zalsabex.Broker.Api.Mobile.LocalIPAddress
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_localipaddress);
             }
         }
-        string Eldelin.Broker.Api.Mobile.PhysicalAddress
+        string Zalsabex.Broker.Api.Mobile.PhysicalAddress
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_physicaladdress);
             }
         }
-        string Eldelin.Broker.Api.Mobile.ExternalIPAddress
+        string Zalsabex.Broker.Api.Mobile.ExternalIPAddress
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_externalipaddress);
             }
         }
-        string Eldelin.Broker.Api.Mobile.ExternalIPv6Address
+        string Zalsabex.Broker.Api.Mobile.ExternalIPv6Address
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_externalipv6address);
             }
         }
-        string Eldelin.Broker.Api.Mobile.RouterExternalIPAddress
+        string Zalsabex.Broker.Api.Mobile.RouterExternalIPAddress
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_routerexternalipaddress);
             }
         }
-        string Eldelin.Broker.Api.Mobile.ReasonForNotReady
+        string Zalsabex.Broker.Api.Mobile.ReasonForNotReady
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_reasonfornotready);
             }
         }
-        bool Eldelin.Broker.Api.Mobile.RouterSupportsUPnP
+        bool Zalsabex.Broker.Api.Mobile.RouterSupportsUPnP
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_routersupportsupnp);
             }
         }
-        bool Eldelin.Broker.Api.Mobile.RouterSupportsNatPmp
+        bool Zalsabex.Broker.Api.Mobile.RouterSupportsNatPmp
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_routersupportsnatpmp);
             }
         }
-        bool Eldelin.Broker.Api.Mobile.RouterSupportsPCP
+        bool Zalsabex.Broker.Api.Mobile.RouterSupportsPCP
         {
             get
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_routersupportspcp);
             }
         }
-        int? Eldelin.Broker.Api.Mobile.CurrentPort
+        int? Zalsabex.Broker.Api.Mobile.CurrentPort
         {
             get
             {
@@ -309,7 +309,7 @@ namespace Eldelin.Broker.Api
         /// The event key is static and shared by all instances; handlers are kept per instance
         /// through AddHandler and RemoveHandler.
         /// </summary>
-        static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Mobile>> Eldelin_Broker_Api_Mobile_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Mobile>>();
+        static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Mobile>> Eldelin_Broker_Api_Mobile_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Mobile>>();
     }
 }
 #pragma warning restore 436,1684

@@ -6,13 +6,13 @@ namespace Eldelin.Broker.Api
   using global::Base;
   using global::Zalsabex.Broker.Api;
   using global::Zalsabex.Broker.Api.Remote;
-  using global::Eldelin.Broker.Remoting;
+  using global::Zalsabex.Broker.Remoting;
 
   /// <summary>
   /// Adapts VirtualQuery&lt;PlaylistItem, PlaylistItemBase&gt; for remoting: builds client proxies,
   /// writes its properties, relays its events and dispatches incoming method ids to the target.
   /// </summary>
-  public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Adapter: Eldelin.Broker.Remoting.ITypeAdapter
+  public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Adapter: Zalsabex.Broker.Remoting.ITypeAdapter
   {
     readonly IRemotingContext _cx;
 
@@ -90,7 +90,7 @@ namespace Eldelin.Broker.Api
         // length once everything is written.
         int lengthPos = RemotingUtils.BeginLengthPrefix(args);
         RemotingUtils.WriteInteger (arg3.Count, args);
-        foreach (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> arg in arg3){
+        foreach (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> arg in arg3){
            _cx.PutObject(arg, args, false);
         }
         RemotingUtils.EndLengthPrefix (args, lengthPos);
@@ -207,7 +207,7 @@ namespace Eldelin.Broker.Api
               // past the data rather than the list growing quietly.
               var list = new List<VirtualQueryElement<PlaylistItem>>(InitialCapacity(length, r, pos));
               for (int i = 0; i < length; ++i) {
-                Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> element = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject (r, ref pos);
+                Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> element = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject (r, ref pos);
                 list.Add(element);
               }
               elements = list;
@@ -231,7 +231,7 @@ namespace Eldelin.Broker.Api
               int length = RemotingUtils.ReadInteger(r, ref pos);
               var list = new List<VirtualQueryElement<PlaylistItem>>(InitialCapacity(length, r, pos));
               for (int i = 0; i < length; ++i) {
-                Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem> element = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject (r, ref pos);
+                Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem> element = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject (r, ref pos);
                 list.Add(element);
               }
               elements = list;
@@ -268,7 +268,7 @@ namespace Eldelin.Broker.Api
             string item = RemotingUtils.ReadString (r, ref pos);
             // The integer is cast to the enum without a range check, so values outside the defined
             // members still reach AlphaIndexOf.
-            Eldelin.Broker.Api.AlphaIndexOfMode mode=(Eldelin.Broker.Api.AlphaIndexOfMode)RemotingUtils.ReadInteger(r,ref pos);
+            Zalsabex.Broker.Api.AlphaIndexOfMode mode=(Zalsabex.Broker.Api.AlphaIndexOfMode)RemotingUtils.ReadInteger(r,ref pos);
 
             target.AlphaIndexOf (item, mode, delegate(Result<int> result) {
                 if (result.IsSuccess) {
@@ -313,7 +313,7 @@ namespace Eldelin.Broker.Api
                     // prefix, then the count, then each item.
                     int lengthPos = RemotingUtils.BeginLengthPrefix(__args);
                     RemotingUtils.WriteInteger(result.Value.Count, __args);
-                    foreach (Eldelin.Broker.Api.HistogramItem<char> arg in result.Value){
+                    foreach (Zalsabex.Broker.Api.HistogramItem<char> arg in result.Value){
                                           _cx.PutObject(arg, __args, false);
                     }
                     RemotingUtils.EndLengthPrefix(__args, lengthPos);cb_result(new Result<byte[]>(__args.ToArray()));
@@ -361,7 +361,7 @@ namespace Eldelin.Broker.Api
 
           case 1192: {
             VirtualQueryElement<PlaylistItem> element;
-            element=(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject(r,ref pos);
+            element=(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject(r,ref pos);
             bool select = RemotingUtils.ReadBoolean (r, ref pos);
 
             target.SelectToggle (element, select, delegate(Result result) {
@@ -379,8 +379,8 @@ namespace Eldelin.Broker.Api
             VirtualQueryElement<PlaylistItem> start;
             VirtualQueryElement<PlaylistItem> end;
             // Start and end must be read in this order, matching the order the client wrote them.
-            start=(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject(r,ref pos);
-            end=(Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.PlaylistItem>)_cx.GetObject(r,ref pos);
+            start=(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject(r,ref pos);
+            end=(Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.PlaylistItem>)_cx.GetObject(r,ref pos);
             bool select = RemotingUtils.ReadBoolean (r, ref pos);
 
             target.SelectRange (start, end, select, delegate(Result result) {
@@ -403,7 +403,7 @@ namespace Eldelin.Broker.Api
         // Ids outside 1181 to 1194 are rejected, so a client built against a different method
         // table fails at once rather than misreading arguments.
         default:
-           throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString()+"");
+           throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid.ToString()+"");
       }
     }
   }

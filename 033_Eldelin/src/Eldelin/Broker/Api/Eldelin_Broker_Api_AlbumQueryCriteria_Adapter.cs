@@ -10,9 +10,9 @@ namespace Eldelin.Broker.Api
     using Eldelin.Broker.Core.Mini;
     using Eldelin.Broker.Reflection;
     using Eldelin;
-    using Eldelin.Broker;
-    using Eldelin.Broker.Api;
-    using Eldelin.Broker.Remoting;
+    using Zalsabex.Broker;
+    using Zalsabex.Broker.Api;
+    using Zalsabex.Broker.Remoting;
 
     /// <summary>
     /// Adapter that moves AlbumQueryCriteria to and from the tagged binary form used by the

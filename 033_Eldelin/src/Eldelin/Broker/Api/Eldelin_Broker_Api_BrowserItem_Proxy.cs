@@ -1,16 +1,16 @@
 using System;
 using Eldelin.Concurrency;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-	public class Eldelin_Broker_Api_BrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_BrowserItem_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.BrowserItem
+	public class Eldelin_Broker_Api_BrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_BrowserItem_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BrowserItem
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;
 		bool _backing__Eldelin_Broker_Api_BrowserItem_isloaded;
-		Eldelin.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
+		Zalsabex.Broker.Api.BrowserItemLoadState _backing__Eldelin_Broker_Api_BrowserItem_loadstate;
 		string _backing__Eldelin_Broker_Api_BrowserItem_sortkey;
 
 		internal Eldelin_Broker_Api_BrowserItem_Proxy(IRemotingContext cx, long oid)
@@ -41,7 +41,7 @@ namespace Eldelin.Broker.Api
 		internal void Reset()
 		{
 			_backing__Eldelin_Broker_Api_BrowserItem_isloaded = default(System.Boolean);
-			_backing__Eldelin_Broker_Api_BrowserItem_loadstate = default(Eldelin.Broker.Api.BrowserItemLoadState);
+			_backing__Eldelin_Broker_Api_BrowserItem_loadstate = default(Zalsabex.Broker.Api.BrowserItemLoadState);
 			_backing__Eldelin_Broker_Api_BrowserItem_sortkey = default(string);
 		}
 
@@ -67,7 +67,7 @@ namespace Eldelin.Broker.Api
 						_backing__Eldelin_Broker_Api_BrowserItem_isloaded = RemotingUtils.ReadBoolean(r, ref pos);
 						break;
 					case 2 :
-						_backing__Eldelin_Broker_Api_BrowserItem_loadstate = (Eldelin.Broker.Api.BrowserItemLoadState)RemotingUtils.ReadInteger(r, ref pos);
+						_backing__Eldelin_Broker_Api_BrowserItem_loadstate = (Zalsabex.Broker.Api.BrowserItemLoadState)RemotingUtils.ReadInteger(r, ref pos);
 						break;
 					case 3 :
 						_backing__Eldelin_Broker_Api_BrowserItem_sortkey = RemotingUtils.ReadString(r, ref pos);
@@ -101,9 +101,9 @@ namespace Eldelin.Broker.Api
 		/// Static, so one event object serves all instances; handlers are tied to each instance
 		/// through AddHandler.
 		/// </summary>
-		static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.BrowserItem>> Eldelin_Broker_Api_BrowserItem_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.BrowserItem>>();
+		static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.BrowserItem>> Eldelin_Broker_Api_BrowserItem_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.BrowserItem>>();
 
-		event System.Action<Eldelin.Broker.Api.BrowserItem> Eldelin.Broker.Api.BrowserItem.Changed
+		event System.Action<Zalsabex.Broker.Api.BrowserItem> Zalsabex.Broker.Api.BrowserItem.Changed
 		{
 			add
 			{
@@ -115,7 +115,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		bool Eldelin.Broker.Api.BrowserItem.IsLoaded
+		bool Zalsabex.Broker.Api.BrowserItem.IsLoaded
 		{
 			get
 			{
@@ -123,7 +123,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		Eldelin.Broker.Api.BrowserItemLoadState Eldelin.Broker.Api.BrowserItem.LoadState
+		Zalsabex.Broker.Api.BrowserItemLoadState Zalsabex.Broker.Api.BrowserItem.LoadState
 		{
 			get
 			{
@@ -131,7 +131,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		string Eldelin.Broker.Api.BrowserItem.SortKey
+		string Zalsabex.Broker.Api.BrowserItem.SortKey
 		{
 			get
 			{

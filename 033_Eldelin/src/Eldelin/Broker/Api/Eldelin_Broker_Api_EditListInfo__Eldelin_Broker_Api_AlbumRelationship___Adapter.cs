@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
@@ -13,8 +13,8 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditListInfo__Eld
 		/// Remoting context that resolves nested objects on read and writes them on write; all
 		/// element reads and writes go through it.
 		/// </summary>
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-		public Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_AlbumRelationship___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+		public Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_AlbumRelationship___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 			_cx = cx;
 		}
 		/// <summary>
@@ -41,7 +41,7 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditListInfo__Eld
 		/// LocalId, not the raw tag, picks the field, so sender and receiver may number properties
 		/// differently.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		    object obj, bool initial,
 		    byte[] r, ref int pos) {
 			EditListInfo<AlbumRelationship> h = (EditListInfo<AlbumRelationship>) obj;

@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
@@ -11,8 +11,8 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefIn
 		/// <summary>
 		/// Remoting context used to read and write the AlbumLite references.
 		/// </summary>
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_AlbumLite___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_AlbumLite___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 			_cx = cx;
 		}
 		/// <summary>
@@ -25,7 +25,7 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefIn
 		/// Reads tagged properties until a zero tag, mapping each tag through props to a LocalId. A
 		/// tag outside props throws before the try, so that error carries no property name.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		    object obj, bool initial,
 		    byte[] r, ref int pos) {
 			EditOptionalRefInfo<AlbumLite> h = (EditOptionalRefInfo<AlbumLite>) obj;

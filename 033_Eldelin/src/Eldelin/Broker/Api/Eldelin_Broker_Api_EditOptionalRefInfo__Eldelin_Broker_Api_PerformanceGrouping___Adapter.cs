@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
@@ -11,8 +11,8 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefIn
 		/// <summary>
 		/// Remoting context that resolves the PerformanceGrouping references on read and write.
 		/// </summary>
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceGrouping___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+		public Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceGrouping___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 			_cx = cx;
 		}
 		/// <summary>
@@ -26,7 +26,7 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefIn
 		/// LocalId, so wire numbering and local numbering may differ. A tag outside props throws
 		/// before the try and is not wrapped.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		    object obj, bool initial,
 		    byte[] r, ref int pos) {
 			EditOptionalRefInfo<PerformanceGrouping> h = (EditOptionalRefInfo<PerformanceGrouping>) obj;

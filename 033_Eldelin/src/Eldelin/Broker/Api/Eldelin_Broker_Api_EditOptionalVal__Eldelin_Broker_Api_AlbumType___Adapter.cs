@@ -1,6 +1,6 @@
 using System.IO;
 using Base;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Msg.Metadata;
@@ -12,8 +12,8 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalVal__
 		/// Kept for the adapter contract; this adapter reads and writes only primitives and never
 		/// uses it.
 		/// </summary>
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-		public Eldelin_Broker_Api_EditOptionalVal__Eldelin_Broker_Api_AlbumType___Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+		public Eldelin_Broker_Api_EditOptionalVal__Eldelin_Broker_Api_AlbumType___Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
 			_cx = cx;
 		}
 		/// <summary>
@@ -26,7 +26,7 @@ namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalVal__
 		/// Unlike the reference editors, both clear flags here are tri-state and plain flags are
 		/// mixed in, so the tag numbers differ from those adapters.
 		/// </summary>
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props,
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props,
 		    object obj, bool initial,
 		    byte[] r, ref int pos) {
 			EditOptionalVal<AlbumType> h = (EditOptionalVal<AlbumType>) obj;

@@ -1,11 +1,11 @@
 namespace Eldelin.Broker.Api {
 	using System.IO;
-	using Eldelin.Broker;
-	using Eldelin.Broker.Remoting;
+	using Zalsabex.Broker;
+	using Zalsabex.Broker.Remoting;
 	using Eldelin.Concurrency;
 	using Base = global::Base;
 
-	public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Library {
+	public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy,RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Library {
 		/// <summary>
 		/// Sends the album criteria to the server and hands back the server's byte form of them.
 		/// The request payload is the object written by PutObject; the reply payload is one byte
@@ -26,7 +26,7 @@ namespace Eldelin.Broker.Api {
 						// past whatever ReadByteArray consumes.
 						int offset= 0;
 						byte[] data = result.Value;
-						byte[] ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
+						byte[] ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
 						// The callback is posted to the caller's context rather than run on the
 						// thread that received the reply. A null callback makes the call
 						// fire-and-forget, and the result is dropped.
@@ -48,7 +48,7 @@ namespace Eldelin.Broker.Api {
 		/// </summary>
 		void CallSetAlbumCriteria(ClientContext clientcx, byte[] bytes, Base::ResultCallback<AlbumQueryCriteria> cb_result) {
 			using (MemoryStream w = new MemoryStream()) {
-				global::Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
+				global::Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
 				_cx.CallMethod(_oid,488, w.ToArray(), (result => {
 					if (result.IsSuccess) {
 						int offset= 0;
@@ -76,7 +76,7 @@ namespace Eldelin.Broker.Api {
 					if (result.IsSuccess) {
 						int offset= 0;
 						byte[] data = result.Value;
-						byte[] ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
+						byte[] ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
 						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
 					}
 					else {
@@ -92,7 +92,7 @@ namespace Eldelin.Broker.Api {
 		/// </summary>
 		void CallSetMusicCriteria(ClientContext clientcx, byte[] bytes, Base::ResultCallback<TrackQueryCriteria> cb_result) {
 			using (MemoryStream w = new MemoryStream()) {
-				global::Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
+				global::Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
 				_cx.CallMethod(_oid,490, w.ToArray(), (result => {
 					if (result.IsSuccess) {
 						int offset= 0;
@@ -118,7 +118,7 @@ namespace Eldelin.Broker.Api {
 					if (result.IsSuccess) {
 						int offset= 0;
 						byte[] data = result.Value;
-						byte[] ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
+						byte[] ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
 						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
 					}
 					else {
@@ -130,7 +130,7 @@ namespace Eldelin.Broker.Api {
 
 		void CallSetPerformerCriteria(ClientContext clientcx, byte[] bytes, Base::ResultCallback<PerformerQueryCriteria> cb_result) {
 			using (MemoryStream w = new MemoryStream()) {
-				global::Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
+				global::Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
 				_cx.CallMethod(_oid,492, w.ToArray(), (result => {
 					if (result.IsSuccess) {
 						int offset= 0;
@@ -155,7 +155,7 @@ namespace Eldelin.Broker.Api {
 					if (result.IsSuccess) {
 						int offset= 0;
 						byte[] data = result.Value;
-						byte[] ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
+						byte[] ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
 						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
 					}
 					else {
@@ -167,7 +167,7 @@ namespace Eldelin.Broker.Api {
 
 		void CallSetWorkCriteria(ClientContext clientcx, byte[] bytes, Base::ResultCallback<WorkQueryCriteria> cb_result) {
 			using (MemoryStream w = new MemoryStream()) {
-				global::Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
+				global::Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
 				_cx.CallMethod(_oid,494, w.ToArray(), (result => {
 					if (result.IsSuccess) {
 						int offset= 0;
@@ -192,7 +192,7 @@ namespace Eldelin.Broker.Api {
 					if (result.IsSuccess) {
 						int offset= 0;
 						byte[] data = result.Value;
-						byte[] ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
+						byte[] ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
 						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
 					}
 					else {
@@ -204,7 +204,7 @@ namespace Eldelin.Broker.Api {
 
 		void CallSetHistoryCriteria(ClientContext clientcx, byte[] bytes, Base::ResultCallback<HistoryQueryCriteria> cb_result) {
 			using (MemoryStream w = new MemoryStream()) {
-				global::Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
+				global::Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
 				_cx.CallMethod(_oid,496, w.ToArray(), (result => {
 					if (result.IsSuccess) {
 						int offset= 0;
@@ -230,7 +230,7 @@ namespace Eldelin.Broker.Api {
 					if (result.IsSuccess) {
 						int offset= 0;
 						byte[] data = result.Value;
-						byte[] ret = global::Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
+						byte[] ret = global::Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(data, ref offset);
 						if (cb_result != null) clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
 					}
 					else {
@@ -242,7 +242,7 @@ namespace Eldelin.Broker.Api {
 
 		void CallSetFolderCriteria(ClientContext clientcx, byte[] bytes, Base::ResultCallback<FolderItemQueryCriteria> cb_result) {
 			using (MemoryStream w = new MemoryStream()) {
-				global::Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
+				global::Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, w);
 				_cx.CallMethod(_oid,498, w.ToArray(), (result => {
 					if (result.IsSuccess) {
 						int offset= 0;

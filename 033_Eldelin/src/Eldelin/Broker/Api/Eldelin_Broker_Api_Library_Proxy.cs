@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using RemotingBase = Eldelin.Broker.Remoting;
+using RemotingBase = Zalsabex.Broker.Remoting;
 using Concurrency = Eldelin.Concurrency;
 using Broker = Eldelin.Broker;
 namespace Eldelin.Broker.Api {
@@ -72,18 +72,18 @@ namespace Eldelin.Broker.Api {
         /// The event is static, so every proxy instance shares one handler list. Each raise passes
         /// in the instance that changed.
         /// </summary>
-        static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Library>> Eldelin_Broker_Api_Library_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Library>>();
+        static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Library>> Eldelin_Broker_Api_Library_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Library>>();
 
         /// <summary>
         /// This hands a handler this proxy, typed as the Library interface, so handlers depend only
         /// on the interface and not on the proxy class.
         /// </summary>
-        private void Eldelin_Broker_Api_Library_ChangedEventFunc(Action<Eldelin.Broker.Api.Library> h)
+        private void Eldelin_Broker_Api_Library_ChangedEventFunc(Action<Zalsabex.Broker.Api.Library> h)
         {
-            h((Eldelin.Broker.Api.Library) this);
+            h((Zalsabex.Broker.Api.Library) this);
         }
 
-        public void GetGenreMappingEditInfo(RemotingBase.RequestContext _request_context, System.Guid source, System.Guid genreid, Base.ResultCallback<Eldelin.Broker.Api.GenreMappingEditInfo> cb_result)
+        public void GetGenreMappingEditInfo(RemotingBase.RequestContext _request_context, System.Guid source, System.Guid genreid, Base.ResultCallback<Zalsabex.Broker.Api.GenreMappingEditInfo> cb_result)
         {
             {
                 // The callback is copied into a local before the lambdas capture it, and each
@@ -108,17 +108,17 @@ namespace Eldelin.Broker.Api {
                                 // This cast assumes the reply decodes to GenreMappingEditInfo. Any
                                 // other type throws InvalidCastException inside the completion
                                 // callback, and the caller is never called back.
-                                var ret = (Eldelin.Broker.Api.GenreMappingEditInfo) _cx.GetObject(bufArr, ref ofs);
+                                var ret = (Zalsabex.Broker.Api.GenreMappingEditInfo) _cx.GetObject(bufArr, ref ofs);
                                 // A null callback is allowed. The reply is still decoded, but
                                 // nothing is posted.
                                 if(cb_result0 != null)
-                                    clientcx.Post(() => cb_result0(new Base.Result<Eldelin.Broker.Api.GenreMappingEditInfo>(ret)));
+                                    clientcx.Post(() => cb_result0(new Base.Result<Zalsabex.Broker.Api.GenreMappingEditInfo>(ret)));
                             }
                             else {
                                 // On failure the original result is wrapped as it is, so the
                                 // caller sees the remote error and not a decoded value.
                                 if(cb_result0 != null)
-                                    clientcx.Post(()=> cb_result0(new Base.Result<Eldelin.Broker.Api.GenreMappingEditInfo>(result)));
+                                    clientcx.Post(()=> cb_result0(new Base.Result<Zalsabex.Broker.Api.GenreMappingEditInfo>(result)));
                             }
                         }));
                     }
@@ -130,7 +130,7 @@ namespace Eldelin.Broker.Api {
         /// PerformerMappingEditInfo. The result is posted to the caller's context, and a null
         /// callback is skipped.
         /// </summary>
-        public void GetPerformerMappingEditInfo(RemotingBase.RequestContext _request_context, System.Guid source, System.Guid performerid, bool include_collaborations, Base.ResultCallback<Eldelin.Broker.Api.PerformerMappingEditInfo> cb_result)
+        public void GetPerformerMappingEditInfo(RemotingBase.RequestContext _request_context, System.Guid source, System.Guid performerid, bool include_collaborations, Base.ResultCallback<Zalsabex.Broker.Api.PerformerMappingEditInfo> cb_result)
         {
             {
                 var cb_result0 = cb_result;
@@ -145,13 +145,13 @@ namespace Eldelin.Broker.Api {
                                 // This cast assumes the reply decodes to PerformerMappingEditInfo.
                                 // A mismatch throws inside the completion callback, and the caller
                                 // is never called back.
-                                var ret = (Eldelin.Broker.Api.PerformerMappingEditInfo) _cx.GetObject(bufArr, ref ofs);
+                                var ret = (Zalsabex.Broker.Api.PerformerMappingEditInfo) _cx.GetObject(bufArr, ref ofs);
                                 if(cb_result0 != null)
-                                    clientcx.Post(() => cb_result0(new Base.Result<Eldelin.Broker.Api.PerformerMappingEditInfo>(ret)));
+                                    clientcx.Post(() => cb_result0(new Base.Result<Zalsabex.Broker.Api.PerformerMappingEditInfo>(ret)));
                             }
                             else {
                                 if(cb_result0 != null)
-                                    clientcx.Post(()=> cb_result0(new Base.Result<Eldelin.Broker.Api.PerformerMappingEditInfo>(result)));
+                                    clientcx.Post(()=> cb_result0(new Base.Result<Zalsabex.Broker.Api.PerformerMappingEditInfo>(result)));
                             }
                         }));
                     }
@@ -163,7 +163,7 @@ namespace Eldelin.Broker.Api {
         /// WorkMappingEditInfo. The result is posted to the caller's context, and a null callback
         /// is skipped.
         /// </summary>
-        public void GetWorkMappingEditInfo(RemotingBase.RequestContext _request_context, System.Guid source, System.Guid workid, Base.ResultCallback<Eldelin.Broker.Api.WorkMappingEditInfo> cb_result)
+        public void GetWorkMappingEditInfo(RemotingBase.RequestContext _request_context, System.Guid source, System.Guid workid, Base.ResultCallback<Zalsabex.Broker.Api.WorkMappingEditInfo> cb_result)
         {
             {
                 var cb_result0 = cb_result;
@@ -178,13 +178,13 @@ namespace Eldelin.Broker.Api {
                                 // This cast assumes the reply decodes to WorkMappingEditInfo. A
                                 // mismatch throws inside the completion callback, and the caller
                                 // is never called back.
-                                var ret = (Eldelin.Broker.Api.WorkMappingEditInfo) _cx.GetObject(bufArr, ref ofs);
+                                var ret = (Zalsabex.Broker.Api.WorkMappingEditInfo) _cx.GetObject(bufArr, ref ofs);
                                 if(cb_result0 != null)
-                                    clientcx.Post(() => cb_result0(new Base.Result<Eldelin.Broker.Api.WorkMappingEditInfo>(ret)));
+                                    clientcx.Post(() => cb_result0(new Base.Result<Zalsabex.Broker.Api.WorkMappingEditInfo>(ret)));
                             }
                             else {
                                 if(cb_result0 != null)
-                                    clientcx.Post(()=> cb_result0(new Base.Result<Eldelin.Broker.Api.WorkMappingEditInfo>(result)));
+                                    clientcx.Post(()=> cb_result0(new Base.Result<Zalsabex.Broker.Api.WorkMappingEditInfo>(result)));
                             }
                         }));
                     }

@@ -2,15 +2,15 @@ using System;
 using System.IO;
 using Eldelin.Concurrency;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-	public class Eldelin_Broker_Api_PerformerShowsBrowser_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsBrowser_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.PerformerShowsBrowser, Eldelin.Broker.Api.GroupedBrowser<Eldelin.Broker.Api.PerformerShowsBrowser, Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>
+	public class Eldelin_Broker_Api_PerformerShowsBrowser_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsBrowser_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.GroupedBrowser<Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup> _backing__Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___groups;
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup> _backing__Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___groups;
 
 		internal Eldelin_Broker_Api_PerformerShowsBrowser_Proxy(IRemotingContext cx, long oid)
 		{
@@ -39,7 +39,7 @@ namespace Eldelin.Broker.Api
 
 		internal void Reset()
 		{
-			_backing__Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___groups = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup>);
+			_backing__Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___groups = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup>);
 		}
 
 		internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -59,7 +59,7 @@ namespace Eldelin.Broker.Api
 					case 1 :
 						// The groups list is resolved through the context as another remote
 						// object, not read inline.
-						_backing__Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___groups = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup>)_cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___groups = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup>)_cx.GetObject(r, ref pos);
 						break;
 					default :
 						p.Skip(r, ref pos);
@@ -84,9 +84,9 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PerformerShowsBrowser>> Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PerformerShowsBrowser>>();
+		static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PerformerShowsBrowser>> Eldelin_Broker_Api_GroupedBrowser__Eldelin_Broker_Api_PerformerShowsBrowser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PerformerShowsBrowser>>();
 
-		event System.Action<Eldelin.Broker.Api.PerformerShowsBrowser> Eldelin.Broker.Api.GroupedBrowser<Eldelin.Broker.Api.PerformerShowsBrowser, Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Changed
+		event System.Action<Zalsabex.Broker.Api.PerformerShowsBrowser> Zalsabex.Broker.Api.GroupedBrowser<Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Changed
 		{
 			add
 			{
@@ -98,7 +98,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		void Eldelin.Broker.Api.GroupedBrowser<Eldelin.Broker.Api.PerformerShowsBrowser, Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Discard()
+		void Zalsabex.Broker.Api.GroupedBrowser<Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Discard()
 		{
 			// The release request is posted and sent without a result callback, so the caller
 			// cannot tell when or whether it succeeded.
@@ -114,7 +114,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerShowsGroup> Eldelin.Broker.Api.GroupedBrowser<Eldelin.Broker.Api.PerformerShowsBrowser, Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Groups
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerShowsGroup> Zalsabex.Broker.Api.GroupedBrowser<Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Groups
 		{
 			get
 			{

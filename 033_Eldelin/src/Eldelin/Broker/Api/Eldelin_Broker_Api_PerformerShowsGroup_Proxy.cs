@@ -2,16 +2,16 @@ using System;
 using System.IO;
 using Eldelin.Concurrency;
 using Base;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-	public class Eldelin_Broker_Api_PerformerShowsGroup_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsGroup_Proxy, RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>
+	public class Eldelin_Broker_Api_PerformerShowsGroup_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsGroup_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;
 		System.Nullable<System.Int32> _backing__Eldelin_Broker_Api_PerformerShowsGroup_year;
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem> _backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___items;
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem> _backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___items;
 
 		internal Eldelin_Broker_Api_PerformerShowsGroup_Proxy(IRemotingContext cx, long oid)
 		{
@@ -41,7 +41,7 @@ namespace Eldelin.Broker.Api
 		internal void Reset()
 		{
 			_backing__Eldelin_Broker_Api_PerformerShowsGroup_year = default(System.Nullable<System.Int32>);
-			_backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___items = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem>);
+			_backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___items = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem>);
 		}
 
 		internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -64,7 +64,7 @@ namespace Eldelin.Broker.Api
 						break;
 					case 2 :
 						// Items come back as a remote list object looked up through the context.
-						_backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___items = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem>)_cx.GetObject(r, ref pos);
+						_backing__Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___items = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem>)_cx.GetObject(r, ref pos);
 						break;
 					default :
 						p.Skip(r, ref pos);
@@ -88,9 +88,9 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PerformerShowsGroup>> Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.PerformerShowsGroup>>();
+		static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PerformerShowsGroup>> Eldelin_Broker_Api_Browser__Eldelin_Broker_Api_PerformerShowsGroup__Eldelin_Broker_Api_ShowBrowserItem___ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.PerformerShowsGroup>>();
 
-		event System.Action<Eldelin.Broker.Api.PerformerShowsGroup> Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Changed
+		event System.Action<Zalsabex.Broker.Api.PerformerShowsGroup> Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Changed
 		{
 			add
 			{
@@ -102,7 +102,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		void Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Load(int offset, int count, ResultCallback cb_result)
+		void Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Load(int offset, int count, ResultCallback cb_result)
 		{
 			// The request is built and sent from the posted callback, not on the caller's thread.
 			Post(clientcx => {
@@ -126,7 +126,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 
-		void Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Discard()
+		void Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Discard()
 		{
 			Post(clientcx => {
 				using(var w = new MemoryStream()) {
@@ -139,7 +139,7 @@ namespace Eldelin.Broker.Api
 			});
 		}
 
-		System.Nullable<System.Int32> Eldelin.Broker.Api.PerformerShowsGroup.Year
+		System.Nullable<System.Int32> Zalsabex.Broker.Api.PerformerShowsGroup.Year
 		{
 			get
 			{
@@ -147,7 +147,7 @@ namespace Eldelin.Broker.Api
 			}
 		}
 
-		Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.ShowBrowserItem> Eldelin.Broker.Api.Browser<Eldelin.Broker.Api.PerformerShowsGroup, Eldelin.Broker.Api.ShowBrowserItem>.Items
+		Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.ShowBrowserItem> Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>.Items
 		{
 			get
 			{

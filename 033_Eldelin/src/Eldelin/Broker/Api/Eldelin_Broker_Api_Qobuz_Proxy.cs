@@ -4,16 +4,16 @@ using System.CodeDom.Compiler;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 #pragma warning disable 1591
 
 namespace Eldelin.Broker.Api {
-public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qobuz_Proxy,Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Qobuz {
-	private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qobuz_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Qobuz {
+	private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 	private readonly long _oid;
 	// Remote property: loginstatus
 	private LoginStatus _backing__Eldelin_Broker_Api_Qobuz_loginstatus;
@@ -22,10 +22,10 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 	// Remote property: supportsdesiredstreamformat
 	private bool _backing__Eldelin_Broker_Api_Qobuz_supportsdesiredstreamformat;
 	// Remote property: availabledesiredstreamformat
-	private Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.QobuzStreamFormat> _backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat;
+	private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.QobuzStreamFormat> _backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat;
 	// Remote property: desiredstreamformat
 	private QobuzStreamFormat _backing__Eldelin_Broker_Api_Qobuz_desiredstreamformat;
-	internal Eldelin_Broker_Api_Qobuz_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid) {
+	internal Eldelin_Broker_Api_Qobuz_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid) {
 		_cx = cx;
 		_oid = oid;
 	}
@@ -35,18 +35,18 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		Eldelin_Broker_Api_Qobuz_Proxy h = (Eldelin_Broker_Api_Qobuz_Proxy)(MemberwiseClone());
 		return h;
 	}
-	Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context {
+	Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context {
 		get {
 			return _cx;
 		}
 	}
-	long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId {
+	long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId {
 		get {
 			return _oid;
 		}
 	}
 	// Remote property: LoginStatus
-	LoginStatus Eldelin.Broker.Api.Qobuz.LoginStatus {
+	LoginStatus Zalsabex.Broker.Api.Qobuz.LoginStatus {
 		get {
 			// Reads go through Read on the shared object rather than touching the field directly.
 			// This returns the value last written by Populate or Reset.
@@ -54,25 +54,25 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		}
 	}
 	// Remote property: Username
-	string Eldelin.Broker.Api.Qobuz.Username {
+	string Zalsabex.Broker.Api.Qobuz.Username {
 		get {
 			return Read(self => self._backing__Eldelin_Broker_Api_Qobuz_username);
 		}
 	}
 	// Remote property: SupportsDesiredStreamFormat
-	bool Eldelin.Broker.Api.Qobuz.SupportsDesiredStreamFormat {
+	bool Zalsabex.Broker.Api.Qobuz.SupportsDesiredStreamFormat {
 		get {
 			return Read(self => self._backing__Eldelin_Broker_Api_Qobuz_supportsdesiredstreamformat);
 		}
 	}
 	// Remote property: AvailableDesiredStreamFormat
-	Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.QobuzStreamFormat> Eldelin.Broker.Api.Qobuz.AvailableDesiredStreamFormat {
+	Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.QobuzStreamFormat> Zalsabex.Broker.Api.Qobuz.AvailableDesiredStreamFormat {
 		get {
 			return Read(self => self._backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat);
 		}
 	}
 	// Remote property: DesiredStreamFormat
-	QobuzStreamFormat Eldelin.Broker.Api.Qobuz.DesiredStreamFormat {
+	QobuzStreamFormat Zalsabex.Broker.Api.Qobuz.DesiredStreamFormat {
 		get {
 			return Read(self => self._backing__Eldelin_Broker_Api_Qobuz_desiredstreamformat);
 		}
@@ -90,7 +90,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		// SupportsDesiredStreamFormat
 		_backing__Eldelin_Broker_Api_Qobuz_supportsdesiredstreamformat = default(bool);
 		// AvailableDesiredStreamFormat
-		_backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat = default(Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.QobuzStreamFormat>);
+		_backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.QobuzStreamFormat>);
 		// DesiredStreamFormat
 		_backing__Eldelin_Broker_Api_Qobuz_desiredstreamformat = default(QobuzStreamFormat);
 	}
@@ -126,7 +126,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				break;
 			case 4:
 				// AvailableDesiredStreamFormat
-				_backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.QobuzStreamFormat>)_cx.GetObject(r, ref pos);
+				_backing__Eldelin_Broker_Api_Qobuz_availabledesiredstreamformat = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.QobuzStreamFormat>)_cx.GetObject(r, ref pos);
 				break;
 			case 5:
 				// DesiredStreamFormat
@@ -149,18 +149,18 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 	/// This event field is static, so one Event instance is shared by every proxy of this type.
 	/// Handlers are added and removed through AddHandler and RemoveHandler on the instance.
 	/// </summary>
-	private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Qobuz>> Eldelin_Broker_Api_Qobuz_ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.Qobuz>>();
+	private static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Qobuz>> Eldelin_Broker_Api_Qobuz_ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.Qobuz>>();
 	/// <summary>
 	/// No remote events are declared for this type, so every event id is rejected with
 	/// MissingEventException.
 	/// </summary>
-	void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
+	void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos) {
 		switch (eid) {
 		default:
 			throw new MissingEventException("unknown event id: " + eid);
 		}
 	}
-	event Action<Eldelin.Broker.Api.Qobuz> Eldelin.Broker.Api.Qobuz.Changed {
+	event Action<Zalsabex.Broker.Api.Qobuz> Zalsabex.Broker.Api.Qobuz.Changed {
 		add {
 			AddHandler(Eldelin_Broker_Api_Qobuz_ChangedEvent, value);
 		}
@@ -169,7 +169,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		}
 	}
 	// RetryLogin
-	void Eldelin.Broker.Api.Qobuz.RetryLogin(ResultCallback cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.RetryLogin(ResultCallback cb_result) {
 		// The call is queued with Post, and the lambda captures the arguments by reference. The
 		// request is built later, when the posted body runs.
 		Post(clientcx => {
@@ -186,7 +186,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// SetDisabled
-	void Eldelin.Broker.Api.Qobuz.SetDisabled(bool disabled, ResultCallback cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.SetDisabled(bool disabled, ResultCallback cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// Arguments are written in declaration order, and the server must read them in the
@@ -199,7 +199,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// Login
-	void Eldelin.Broker.Api.Qobuz.Login(string username, string password, ResultCallback cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.Login(string username, string password, ResultCallback cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteString(username, mem);
@@ -213,7 +213,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// ClearLogin
-	void Eldelin.Broker.Api.Qobuz.ClearLogin() {
+	void Zalsabex.Broker.Api.Qobuz.ClearLogin() {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// This overload takes no result callback, so there is no way to learn whether the call
@@ -223,7 +223,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// SyncLibrary
-	void Eldelin.Broker.Api.Qobuz.SyncLibrary() {
+	void Zalsabex.Broker.Api.Qobuz.SyncLibrary() {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// Fire-and-forget call: no callback and no result, and the call returns before the
@@ -233,7 +233,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// SyncPlaylists
-	void Eldelin.Broker.Api.Qobuz.SyncPlaylists() {
+	void Zalsabex.Broker.Api.Qobuz.SyncPlaylists() {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			_cx.CallMethod(_oid, 1038, mem.ToArray());
@@ -241,7 +241,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// SetDesiredStreamFormat
-	void Eldelin.Broker.Api.Qobuz.SetDesiredStreamFormat(Eldelin.Broker.Api.QobuzStreamFormat target, ResultCallback cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.SetDesiredStreamFormat(Zalsabex.Broker.Api.QobuzStreamFormat target, ResultCallback cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// The enum is sent as its underlying int. A value with no named member is sent
@@ -254,7 +254,7 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		});
 	}
 	// GetPerformer
-	void Eldelin.Broker.Api.Qobuz.GetPerformer(long performerid, Base.ResultCallback<Eldelin.Broker.Api.Performer> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetPerformer(long performerid, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteLong(performerid, mem);
@@ -265,22 +265,22 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.Performer ret;
+					Zalsabex.Broker.Api.Performer ret;
 					// The cast throws if the server returns an object of another type. That
 					// exception is raised inside the result handler, and the callback is never
 					// invoked.
-					ret = (Eldelin.Broker.Api.Performer)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Performer>(ret)));
+					ret = (Zalsabex.Broker.Api.Performer)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Performer>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Performer>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Performer>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetAlbum
-	void Eldelin.Broker.Api.Qobuz.GetAlbum(long albumid, Base.ResultCallback<Eldelin.Broker.Api.Album> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetAlbum(long albumid, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteLong(albumid, mem);
@@ -288,19 +288,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.Album ret;
-					ret = (Eldelin.Broker.Api.Album)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Album>(ret)));
+					Zalsabex.Broker.Api.Album ret;
+					ret = (Zalsabex.Broker.Api.Album)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Album>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Album>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Album>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetWork
-	void Eldelin.Broker.Api.Qobuz.GetWork(long workid, Base.ResultCallback<Eldelin.Broker.Api.Work> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetWork(long workid, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteLong(workid, mem);
@@ -308,19 +308,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.Work ret;
-					ret = (Eldelin.Broker.Api.Work)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Work>(ret)));
+					Zalsabex.Broker.Api.Work ret;
+					ret = (Zalsabex.Broker.Api.Work)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Work>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.Work>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.Work>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetGenres
-	void Eldelin.Broker.Api.Qobuz.GetGenres(string parentGenreId, Base.ResultCallback<IList<Eldelin.Broker.Api.QobuzGenre>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetGenres(string parentGenreId, Base.ResultCallback<IList<Zalsabex.Broker.Api.QobuzGenre>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteString(parentGenreId, mem);
@@ -328,30 +328,30 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					System.Collections.Generic.IList<Eldelin.Broker.Api.QobuzGenre> ret;
+					System.Collections.Generic.IList<Zalsabex.Broker.Api.QobuzGenre> ret;
 					// The first integer is read only to move pos past it and is not used. The
 					// element count comes next.
 					RemotingUtils.ReadInteger(arr, ref pos);
 					// retc gives the number of objects that follow. For example, retc = 3 means
 					// exactly three GetObject reads, and an empty list is sent as retc = 0.
 					int retc = RemotingUtils.ReadInteger(arr, ref pos);
-					ret = new System.Collections.Generic.List<Eldelin.Broker.Api.QobuzGenre>(retc);
+					ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.QobuzGenre>(retc);
 					for (int retd = 0; retd < retc; retd++) {
-						Eldelin.Broker.Api.QobuzGenre reta;
-						reta = (Eldelin.Broker.Api.QobuzGenre)_cx.GetObject(arr, ref pos);
+						Zalsabex.Broker.Api.QobuzGenre reta;
+						reta = (Zalsabex.Broker.Api.QobuzGenre)_cx.GetObject(arr, ref pos);
 						ret.Add(reta);
 					}
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.QobuzGenre>>(ret)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.QobuzGenre>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.QobuzGenre>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.QobuzGenre>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetWorkLites
-	void Eldelin.Broker.Api.Qobuz.GetWorkLites(IEnumerable<long> workids, Base.ResultCallback<IList<Eldelin.Broker.Api.WorkLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetWorkLites(IEnumerable<long> workids, Base.ResultCallback<IList<Zalsabex.Broker.Api.WorkLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// The list goes inside a length-prefixed block. BeginLengthPrefix returns a marker
@@ -369,26 +369,26 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					System.Collections.Generic.IList<Eldelin.Broker.Api.WorkLite> ret;
+					System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite> ret;
 					RemotingUtils.ReadInteger(arr, ref pos);
 					int retc = RemotingUtils.ReadInteger(arr, ref pos);
-					ret = new System.Collections.Generic.List<Eldelin.Broker.Api.WorkLite>(retc);
+					ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.WorkLite>(retc);
 					for (int retd = 0; retd < retc; retd++) {
-						Eldelin.Broker.Api.WorkLite reta;
-						reta = (Eldelin.Broker.Api.WorkLite)_cx.GetObject(arr, ref pos);
+						Zalsabex.Broker.Api.WorkLite reta;
+						reta = (Zalsabex.Broker.Api.WorkLite)_cx.GetObject(arr, ref pos);
 						ret.Add(reta);
 					}
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.WorkLite>>(ret)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.WorkLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.WorkLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.WorkLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetNewAlbums
-	void Eldelin.Broker.Api.Qobuz.GetNewAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetNewAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// Offset and count are written ahead of the genre block, in that order, for every
@@ -410,21 +410,21 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
 					// The paged result comes back as one remoted PartialList object rather than an
 					// inline count and items.
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetStillTrendingAlbums
-	void Eldelin.Broker.Api.Qobuz.GetStillTrendingAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetStillTrendingAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -439,19 +439,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetPressAwardsAlbums
-	void Eldelin.Broker.Api.Qobuz.GetPressAwardsAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetPressAwardsAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -466,19 +466,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetTopAlbums
-	void Eldelin.Broker.Api.Qobuz.GetTopAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetTopAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -493,19 +493,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetAllEditorPickPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetAllEditorPickPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetAllEditorPickPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -520,19 +520,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetNewPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetNewPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetNewPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -547,19 +547,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetFocusPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetFocusPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetFocusPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -574,19 +574,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetListeningWithPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetListeningWithPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetListeningWithPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -601,19 +601,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetLabelStoriesPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetLabelStoriesPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetLabelStoriesPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -628,19 +628,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetMoodPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetMoodPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetMoodPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -655,19 +655,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetArtistPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetArtistPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetArtistPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -682,19 +682,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetEventPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetEventPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetEventPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -709,19 +709,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetHiFiAudioPartnerPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetHiFiAudioPartnerPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetHiFiAudioPartnerPlaylists(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -736,19 +736,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetQobuzissimesAlbums
-	void Eldelin.Broker.Api.Qobuz.GetQobuzissimesAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetQobuzissimesAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -763,19 +763,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetIdealDiscographyAlbums
-	void Eldelin.Broker.Api.Qobuz.GetIdealDiscographyAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetIdealDiscographyAlbums(int offset, int count, IList<string> filter_genre_ids, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -790,19 +790,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetMyPlaylists
-	void Eldelin.Broker.Api.Qobuz.GetMyPlaylists(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetMyPlaylists(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			// Personal lists take only offset and count, with no genre block, so their payload is
@@ -813,19 +813,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.Playlist>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetFavoriteArtists
-	void Eldelin.Broker.Api.Qobuz.GetFavoriteArtists(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetFavoriteArtists(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -834,19 +834,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.PerformerLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.PerformerLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetFavoriteAlbums
-	void Eldelin.Broker.Api.Qobuz.GetFavoriteAlbums(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetFavoriteAlbums(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -855,19 +855,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetFavoriteTracks
-	void Eldelin.Broker.Api.Qobuz.GetFavoriteTracks(int offset, int count, Base.ResultCallback<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetFavoriteTracks(int offset, int count, Base.ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteInteger(offset, mem);
@@ -876,19 +876,19 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite> ret;
-					ret = (Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>)_cx.GetObject(arr, ref pos);
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>>(ret)));
+					Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite> ret;
+					ret = (Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>)_cx.GetObject(arr, ref pos);
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Eldelin.Broker.Api.PartialList<Eldelin.Broker.Api.TrackLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>>(result)));
 				}
 			});
 		}
 		});
 	}
 	// GetPerformerMainAlbumLites
-	void Eldelin.Broker.Api.Qobuz.GetPerformerMainAlbumLites(long performerid, Base.ResultCallback<IList<Eldelin.Broker.Api.AlbumLite>> cb_result) {
+	void Zalsabex.Broker.Api.Qobuz.GetPerformerMainAlbumLites(long performerid, Base.ResultCallback<IList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
 		Post(clientcx => {
 		using (MemoryStream mem = new MemoryStream()) {
 			RemotingUtils.WriteLong(performerid, mem);
@@ -896,21 +896,21 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 				if (result.IsSuccess) {
 					int pos = 0;
 					byte[] arr = result.Value;
-					IList<Eldelin.Broker.Api.AlbumLite> ret;
+					IList<Zalsabex.Broker.Api.AlbumLite> ret;
 					// As in GetGenres, a leading integer is skipped before the element count,
 					// which is then followed by that many remoted objects.
 					RemotingUtils.ReadInteger(arr, ref pos);
 					int retc = RemotingUtils.ReadInteger(arr, ref pos);
-					ret = new System.Collections.Generic.List<Eldelin.Broker.Api.AlbumLite>(retc);
+					ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.AlbumLite>(retc);
 					for (int retd = 0; retd < retc; retd++) {
-						Eldelin.Broker.Api.AlbumLite reta;
-						reta = (Eldelin.Broker.Api.AlbumLite)_cx.GetObject(arr, ref pos);
+						Zalsabex.Broker.Api.AlbumLite reta;
+						reta = (Zalsabex.Broker.Api.AlbumLite)_cx.GetObject(arr, ref pos);
 						ret.Add(reta);
 					}
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.AlbumLite>>(ret)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.AlbumLite>>(ret)));
 				}
 				else {
-					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Eldelin.Broker.Api.AlbumLite>>(result)));
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.AlbumLite>>(result)));
 				}
 			});
 		}

@@ -2,21 +2,21 @@
 namespace Eldelin.Broker.Api 
 {
 public class Eldelin_Broker_Api_Queue_Proxy :
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Queue_Proxy, Eldelin.Broker.RemotingThread>,
-    Eldelin.Broker.Remoting.IReferenceTypeProxy,
-    Eldelin.Broker.Api.Queue
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Queue_Proxy, Zalsabex.Broker.RemotingThread>,
+    Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+    Zalsabex.Broker.Api.Queue
 {
-    static Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Queue>> Eldelin_Broker_Api_Queue_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Eldelin.Broker.Api.Queue>>();
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    static Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Queue>> Eldelin_Broker_Api_Queue_ChangedEvent = new Eldelin.Concurrency.Event<System.Action<Zalsabex.Broker.Api.Queue>>();
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long _oid;
-    private Eldelin.Broker.Api.Zone _backing__Eldelin_Broker_Api_Queue_zone;
+    private Zalsabex.Broker.Api.Zone _backing__Eldelin_Broker_Api_Queue_zone;
     private System.Nullable<int> _backing__Eldelin_Broker_Api_Queue_currentitemindex;
     private int _backing__Eldelin_Broker_Api_Queue_lengthseconds;
     private int _backing__Eldelin_Broker_Api_Queue_count;
     private int _backing__Eldelin_Broker_Api_Queue_lengthsecondsremaining;
     private int _backing__Eldelin_Broker_Api_Queue_trackcountremaining;
     
-    internal Eldelin_Broker_Api_Queue_Proxy(Eldelin.Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_Queue_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -28,8 +28,8 @@ public class Eldelin_Broker_Api_Queue_Proxy :
         return ret;
     }
     
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context { get { return _cx; } }
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId { get { return _oid; } }
     
     internal void Reset() 
     {
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /// property missing from this update reads as null, zero or no index rather than keeping its
     /// old value.
     /// </summary>
-    internal void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if (!initial) 
         {
@@ -60,7 +60,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
         int pid;
         // Property ids arrive as flex integers, and a zero id ends the list. An id beyond the
         // bounds of props throws, and the buffer is left partly consumed.
-        while((pid=Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
+        while((pid=Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r,ref pos))!=0)
         {
             // The wire id is mapped through props to a local id, so the sender's numbering may
             // differ from the case labels below.
@@ -68,27 +68,27 @@ public class Eldelin_Broker_Api_Queue_Proxy :
             switch (p.LocalId)
             {
                 case 1:
-                    _backing__Eldelin_Broker_Api_Queue_zone = (Eldelin.Broker.Api.Zone) _cx.GetObject(r,ref pos);
+                    _backing__Eldelin_Broker_Api_Queue_zone = (Zalsabex.Broker.Api.Zone) _cx.GetObject(r,ref pos);
                     break;
                 
                 case 2:
-                    _backing__Eldelin_Broker_Api_Queue_currentitemindex = Eldelin.Broker.Remoting.RemotingUtils.ReadOptionalInteger (r,ref pos);
+                    _backing__Eldelin_Broker_Api_Queue_currentitemindex = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalInteger (r,ref pos);
                     break;
                 
                 case 3:
-                    _backing__Eldelin_Broker_Api_Queue_lengthseconds = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
+                    _backing__Eldelin_Broker_Api_Queue_lengthseconds = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
                     break;
                 
                 case 4:
-                    _backing__Eldelin_Broker_Api_Queue_count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
+                    _backing__Eldelin_Broker_Api_Queue_count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
                     break;
                 
                 case 5:
-                    _backing__Eldelin_Broker_Api_Queue_lengthsecondsremaining = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
+                    _backing__Eldelin_Broker_Api_Queue_lengthsecondsremaining = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
                     break;
                 
                 case 6:
-                    _backing__Eldelin_Broker_Api_Queue_trackcountremaining = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
+                    _backing__Eldelin_Broker_Api_Queue_trackcountremaining = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger (r,ref pos);
                     break;
                 
 
@@ -102,24 +102,24 @@ public class Eldelin_Broker_Api_Queue_Proxy :
         
         // Changed is raised only for updates after the first, and only once all of their
         // properties are read, so handlers see a complete snapshot.
-        if (!initial) FireEvent<System.Action<Eldelin.Broker.Api.Queue>>(Eldelin_Broker_Api_Queue_ChangedEvent, h => h( this ));
+        if (!initial) FireEvent<System.Action<Zalsabex.Broker.Api.Queue>>(Eldelin_Broker_Api_Queue_ChangedEvent, h => h( this ));
     }
     
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent( int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent( int eid, byte[] r, ref int pos)
     {
         switch(eid)
         {
 
             // This proxy declares no remote events, so any event id is an error.
             default:
-                throw new Eldelin.Broker.Remoting.MissingEventException("unknown event id: "+eid);
+                throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: "+eid);
         }
     }
     
     /**
     * Signalled when there is a change
     */
-    event System.Action<Eldelin.Broker.Api.Queue> Eldelin.Broker.Api.Queue.Changed {
+    event System.Action<Zalsabex.Broker.Api.Queue> Zalsabex.Broker.Api.Queue.Changed {
         add { base.AddHandler(Eldelin_Broker_Api_Queue_ChangedEvent,value);}
         remove { base.RemoveHandler(Eldelin_Broker_Api_Queue_ChangedEvent,value);}
     }
@@ -127,7 +127,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * Play a particular item on the queue
     */
-    void Eldelin.Broker.Api.Queue.Play(Eldelin.Broker.Api.TransportItem item)
+    void Zalsabex.Broker.Api.Queue.Play(Zalsabex.Broker.Api.TransportItem item)
     {
         // Every command is posted and returns at once. Serialization and the remote call run
         // later, so argument values are read when the post runs, not at call time.
@@ -146,7 +146,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * Play a particular track on the queue. 
     */
-    void Eldelin.Broker.Api.Queue.Play(Eldelin.Broker.Api.TransportTrack item)
+    void Zalsabex.Broker.Api.Queue.Play(Zalsabex.Broker.Api.TransportTrack item)
     {
         base.Post((clientcx) => 
         {
@@ -161,7 +161,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     * Play a particular item on the queue, and continue to play from there to the end of the
     * queue.
     */
-    void Eldelin.Broker.Api.Queue.PlayFromHere(Eldelin.Broker.Api.TransportItem item)
+    void Zalsabex.Broker.Api.Queue.PlayFromHere(Zalsabex.Broker.Api.TransportItem item)
     {
         base.Post((clientcx) => 
         {
@@ -176,7 +176,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     * Play a particular track on the queue, and continue to play from there to the end of the
     * queue.
     */
-    void Eldelin.Broker.Api.Queue.PlayFromHere(Eldelin.Broker.Api.TransportTrack item)
+    void Zalsabex.Broker.Api.Queue.PlayFromHere(Zalsabex.Broker.Api.TransportTrack item)
     {
         base.Post((clientcx) => 
         {
@@ -191,13 +191,13 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     * Play a particular item (identified by its transport item id) on the queue, and continue
     * to play from there to the end of the queue.
     */
-    void Eldelin.Broker.Api.Queue.PlayFromHere(long transpor_item_id)
+    void Zalsabex.Broker.Api.Queue.PlayFromHere(long transpor_item_id)
     {
         base.Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteLong ( transpor_item_id , mo );
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteLong ( transpor_item_id , mo );
                 _cx.CallMethod(_oid,160,mo.ToArray());
             }           
         });
@@ -205,7 +205,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * Remove a set of items from the queue
     */
-    void Eldelin.Broker.Api.Queue.RemoveItems(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TransportItem> items)
+    void Zalsabex.Broker.Api.Queue.RemoveItems(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TransportItem> items)
     {
         base.Post((clientcx) => 
         {
@@ -214,8 +214,8 @@ public class Eldelin_Broker_Api_Queue_Proxy :
                 // The list is written with a length prefix, then its count, then each item. items
                 // is enumerated twice, once by Count and once by foreach, so a lazy sequence must
                 // yield the same elements both times.
-                int len_items = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix ( mo );
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger ( System.Linq.Enumerable.Count ( items ), mo );
+                int len_items = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix ( mo );
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger ( System.Linq.Enumerable.Count ( items ), mo );
                 foreach (var item in items)
                 {
                     _cx.PutObject(item,mo,false);
@@ -223,7 +223,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
 
                 // The prefix reserved earlier is back-filled here. It has to close before any
                 // later field is written, or that field would be counted inside the list.
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix ( mo , len_items );
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix ( mo , len_items );
                 _cx.CallMethod(_oid,161,mo.ToArray());
             }           
         });
@@ -232,23 +232,23 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     * Move a set of items within the queue. Pending the underlying changes to the remoting 
     * transport, cb_done will currently return a bytearray; the value passed should be ignored
     */
-    void Eldelin.Broker.Api.Queue.MoveItems(System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TransportItem> items,Eldelin.Broker.Api.InsertionPoint insertionpoint,Eldelin.Broker.Api.TransportItem relative_to_item,Base.ResultCallback cb_done)
+    void Zalsabex.Broker.Api.Queue.MoveItems(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TransportItem> items,Zalsabex.Broker.Api.InsertionPoint insertionpoint,Zalsabex.Broker.Api.TransportItem relative_to_item,Base.ResultCallback cb_done)
     {
         base.Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
-                int len_items = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix ( mo );
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger ( System.Linq.Enumerable.Count ( items ), mo );
+                int len_items = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix ( mo );
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger ( System.Linq.Enumerable.Count ( items ), mo );
                 foreach (var item in items)
                 {
                     _cx.PutObject(item,mo,false);
                 }
 
-                Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix ( mo , len_items );
+                Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix ( mo , len_items );
                 // The insertion point is sent as its integer enum value, so the remote side
                 // depends on the ordering of the enum members.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteInteger ( (int)insertionpoint , mo );
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger ( (int)insertionpoint , mo );
                 _cx.PutObject(relative_to_item,mo,false);
                 
                 // The result bytes are passed on as they are, and are not decoded. cb_done is
@@ -257,7 +257,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
            }        
         });
     }
-    void Eldelin.Broker.Api.Queue.ItemsQuery(Base.ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TransportItem>> cb_result)
+    void Zalsabex.Broker.Api.Queue.ItemsQuery(Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>> cb_result)
     {
         base.Post((clientcx) => 
         {
@@ -271,20 +271,20 @@ public class Eldelin_Broker_Api_Queue_Proxy :
                     {
                         int pos=0;
                         var x = result.Value;
-                        var ret = (Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TransportItem>) _cx.GetObject(x,ref pos);
-                        if(cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TransportItem>>(ret))); 
+                        var ret = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>) _cx.GetObject(x,ref pos);
+                        if(cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>>(ret))); 
                     }
                     else 
                     { 
                         // On failure, the failed result is wrapped so that callers get the error
                         // through the same callback type. A null callback drops it silently.
-                        if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.TransportItem>>(result)));    
+                        if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>>(result)));    
                     }
                 }));
            }        
         });
     }
-    void Eldelin.Broker.Api.Queue.GetItems(Base.ResultCallback<System.Collections.Generic.IList<Eldelin.Broker.Api.TransportItem>> cb_result)
+    void Zalsabex.Broker.Api.Queue.GetItems(Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TransportItem>> cb_result)
     {
         base.Post((clientcx) => 
         {
@@ -298,25 +298,25 @@ public class Eldelin_Broker_Api_Queue_Proxy :
                         var x = result.Value;
                         // The first integer is the list's length prefix. It is read only to move
                         // pos past it, and the value is not used.
-                        Eldelin.Broker.Remoting.RemotingUtils.ReadInteger ( x , ref pos );
-                        var count = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger ( x , ref pos );
+                        Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger ( x , ref pos );
+                        var count = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger ( x , ref pos );
                         // count comes straight from the reply. A negative count makes the List
                         // constructor throw inside the callback, and the callback is then never
                         // invoked.
-                        System.Collections.Generic.IList<Eldelin.Broker.Api.TransportItem> ret = new System.Collections.Generic.List<Eldelin.Broker.Api.TransportItem>(count);
+                        System.Collections.Generic.IList<Zalsabex.Broker.Api.TransportItem> ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.TransportItem>(count);
                         for (int i = 0; i < count; i++)
                         {
                             // Items are decoded in sequence from the shared position. Any decode
                             // that consumes the wrong number of bytes shifts every item after it.
-                            var item = (Eldelin.Broker.Api.TransportItem) _cx.GetObject(x,ref pos);
+                            var item = (Zalsabex.Broker.Api.TransportItem) _cx.GetObject(x,ref pos);
                             ret.Add(item);
                         }
 
-                        if(cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TransportItem>>(ret))); 
+                        if(cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TransportItem>>(ret))); 
                     }
                     else 
                     { 
-                        if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<System.Collections.Generic.IList<Eldelin.Broker.Api.TransportItem>>(result)));    
+                        if (cb_result!=null) clientcx.Post(()=>cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TransportItem>>(result)));    
                     }
                 }));
            }        
@@ -325,7 +325,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * Clears the entire queue
     */
-    void Eldelin.Broker.Api.Queue.RemoveAll()
+    void Zalsabex.Broker.Api.Queue.RemoveAll()
     {
         base.Post((clientcx) => 
         {
@@ -338,7 +338,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * The zone that this queue corresponds to.
     */
-    Eldelin.Broker.Api.Zone Eldelin.Broker.Api.Queue.Zone { 
+    Zalsabex.Broker.Api.Zone Zalsabex.Broker.Api.Queue.Zone { 
         // Reads go through the shared-object accessor, so each getter sees the values from one
         // committed update and not a Populate that is half written.
         get {return base.Read(_ => _._backing__Eldelin_Broker_Api_Queue_zone);}
@@ -347,7 +347,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * The index of the item being played.
     */
-    System.Nullable<int> Eldelin.Broker.Api.Queue.CurrentItemIndex { 
+    System.Nullable<int> Zalsabex.Broker.Api.Queue.CurrentItemIndex { 
         // This is null when no item is current, and also after any update that omits it.
         get {return base.Read(_ => _._backing__Eldelin_Broker_Api_Queue_currentitemindex);}
     }
@@ -355,14 +355,14 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     /**
     * The total number of seconds of music in the queue
     */
-    int Eldelin.Broker.Api.Queue.LengthSeconds { 
+    int Zalsabex.Broker.Api.Queue.LengthSeconds { 
         get {return base.Read(_ => _._backing__Eldelin_Broker_Api_Queue_lengthseconds);}
     }
     
     /**
     * The total number of items in the queue
     */
-    int Eldelin.Broker.Api.Queue.Count { 
+    int Zalsabex.Broker.Api.Queue.Count { 
         get {return base.Read(_ => _._backing__Eldelin_Broker_Api_Queue_count);}
     }
     
@@ -370,7 +370,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     * The total number of seconds of music remaining in the queue (i.e. from the first
     * item not yet played). This excludes the time for the currently playing track.
     */
-    int Eldelin.Broker.Api.Queue.LengthSecondsRemaining { 
+    int Zalsabex.Broker.Api.Queue.LengthSecondsRemaining { 
         get {return base.Read(_ => _._backing__Eldelin_Broker_Api_Queue_lengthsecondsremaining);}
     }
     
@@ -378,7 +378,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     * The total number of tracks remaining in the queue (i.e. from the first item not
     * yet played). This excludes the currently playing track.
     */
-    int Eldelin.Broker.Api.Queue.TrackCountRemaining { 
+    int Zalsabex.Broker.Api.Queue.TrackCountRemaining { 
         get {return base.Read(_ => _._backing__Eldelin_Broker_Api_Queue_trackcountremaining);}
     }
 }

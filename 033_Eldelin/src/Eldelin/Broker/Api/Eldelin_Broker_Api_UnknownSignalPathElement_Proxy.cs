@@ -6,13 +6,13 @@ namespace Eldelin.Broker.Api
     /// </summary>
     public class Eldelin_Broker_Api_UnknownSignalPathElement_Proxy :
         Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_UnknownSignalPathElement_Proxy, RemotingThread >,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy,
-        Eldelin.Broker.Api.UnknownSignalPathElement
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy,
+        Zalsabex.Broker.Api.UnknownSignalPathElement
     {
-        private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+        private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
         private readonly long _oid;
 
-        internal Eldelin_Broker_Api_UnknownSignalPathElement_Proxy( Eldelin.Broker.Remoting.IRemotingContext cx, long oid )
+        internal Eldelin_Broker_Api_UnknownSignalPathElement_Proxy( Zalsabex.Broker.Remoting.IRemotingContext cx, long oid )
         {
             _cx = cx;
             _oid = oid;
@@ -29,13 +29,13 @@ namespace Eldelin.Broker.Api
         }
 
 
-        Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+        Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
         {
             get { return _cx; }
         }
 
 
-        long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+        long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
         {
             get { return _oid; }
         }
@@ -53,7 +53,7 @@ namespace Eldelin.Broker.Api
 
         internal void Populate
             (
-            Eldelin.Broker.Remoting.PropertyMapping[] props,
+            Zalsabex.Broker.Remoting.PropertyMapping[] props,
             bool initial,
             byte[] r,
             ref int pos
@@ -70,9 +70,9 @@ namespace Eldelin.Broker.Api
 
             // The stream must still be walked to its zero tag so that pos ends past this element's
             // data.
-            while( ( h = Eldelin.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
+            while( ( h = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt( r, ref pos ) ) != 0 )
             {
-                Eldelin.Broker.Remoting.PropertyMapping p = props[ h ];
+                Zalsabex.Broker.Remoting.PropertyMapping p = props[ h ];
 
                 switch( p.LocalId )
                 {
@@ -88,7 +88,7 @@ namespace Eldelin.Broker.Api
         }
 
 
-        void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
+        void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent
             (
             int eid,
             byte[] r,
@@ -99,7 +99,7 @@ namespace Eldelin.Broker.Api
             {
                 default:
                     // No events are defined for this element, so any id throws.
-                    throw new Eldelin.Broker.Remoting.MissingEventException
+                    throw new Zalsabex.Broker.Remoting.MissingEventException
                         (
                         "unknown event id: " + eid
                         );

@@ -4,10 +4,10 @@ namespace Eldelin.Broker.Api
 {
 	#pragma warning disable 0109
 
-	public class Eldelin_Broker_Api_VirtualWorkLiteQuery_Adapter : Eldelin.Broker.Remoting.ITypeAdapter
+	public class Eldelin_Broker_Api_VirtualWorkLiteQuery_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter
 	{
-		private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
-		public Eldelin_Broker_Api_VirtualWorkLiteQuery_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx)
+		private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
+		public Eldelin_Broker_Api_VirtualWorkLiteQuery_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx)
 		{
 			_cx = cx;
 		}
@@ -17,15 +17,15 @@ namespace Eldelin.Broker.Api
 			return new Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy(_cx, oid);
 		}
 
-		public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
+		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 		{
-			global::Eldelin.Broker.Api.Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy obj2 = (global::Eldelin.Broker.Api.Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy)obj;
+			global::Zalsabex.Broker.Api.Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy obj2 = (global::Zalsabex.Broker.Api.Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy)obj;
 			obj2.Populate(props, initial, r, ref pos);
 		}
 
 		public void Serialize(object obj, System.IO.Stream stream)
 		{
-			global::Eldelin.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Eldelin.Broker.Api.VirtualWorkLiteQuery)obj;
+			global::Zalsabex.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Zalsabex.Broker.Api.VirtualWorkLiteQuery)obj;
 
 			// Each property is written as a tag number followed by its value, and only when it
 			// differs from its default (false, 0 or null). A reader must treat an absent tag as
@@ -33,43 +33,43 @@ namespace Eldelin.Broker.Api
 			// 9.
 			if (obj2.SelectionContainsLibraryItems != false)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj2.SelectionContainsLibraryItems, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj2.SelectionContainsLibraryItems, stream);
 			}
 
 			if (obj2.SelectionSupportsExport != false)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(obj2.SelectionSupportsExport, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(obj2.SelectionSupportsExport, stream);
 			}
 
 			if (obj2.SelectionEditableCount != 0)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionEditableCount, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionEditableCount, stream);
 			}
 
 			if (obj2.SelectionExportableCount != 0)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionExportableCount, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionExportableCount, stream);
 			}
 
 			if (obj2.SelectionIsFavoriteCount != 0)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionIsFavoriteCount, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionIsFavoriteCount, stream);
 			}
 
 			if (obj2.SelectionIsBannedCount != 0)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionIsBannedCount, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectionIsBannedCount, stream);
 			}
 
 			if (obj2.SelectionTags != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(7, stream);
 				// The last argument to PutObject is false here and for every nested object in this
 				// adapter; keep it consistent with what the reading side expects.
 				_cx.PutObject(obj2.SelectionTags, stream, false);
@@ -77,30 +77,30 @@ namespace Eldelin.Broker.Api
 
 			if (obj2.Count != 0)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj2.Count, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(8, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj2.Count, stream);
 			}
 
 			if (obj2.SelectedCount != 0)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
-				Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectedCount, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(9, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(obj2.SelectedCount, stream);
 			}
 
 			if (obj2.Sections != null)
 			{
-				Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
+				Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(10, stream);
 				_cx.PutObject(obj2.Sections, stream, false);
 			}
 
 			// Tag 0 ends the property list, so no property may use tag 0 and this write must stay
 			// last.
-			Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+			Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
 		}
 
 		public void Bind(object obj)
 		{
-			global::Eldelin.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Eldelin.Broker.Api.VirtualWorkLiteQuery)obj;
+			global::Zalsabex.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Zalsabex.Broker.Api.VirtualWorkLiteQuery)obj;
 			// Bind and Unbind must add and remove the same handlers, otherwise a released query
 			// keeps raising notices through this adapter.
 			obj2.Page += ev_Page;
@@ -109,34 +109,34 @@ namespace Eldelin.Broker.Api
 
 		public void Unbind(object obj)
 		{
-			global::Eldelin.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Eldelin.Broker.Api.VirtualWorkLiteQuery)obj;
+			global::Zalsabex.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Zalsabex.Broker.Api.VirtualWorkLiteQuery)obj;
 			obj2.Page -= ev_Page;
 			obj2.DataChanged -= ev_DataChanged;
 		}
 
-		public void ev_Page(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> arg1, int arg2, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>> arg3)
+		public void ev_Page(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> arg1, int arg2, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>> arg3)
 		{
 			using (System.IO.MemoryStream memory_stream = new System.IO.MemoryStream())
 			{
-					Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg2, memory_stream);
+					Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg2, memory_stream);
 					// The element list is wrapped in a length prefix so the receiver can skip or
 					// bound it; the page index written above sits outside that prefix.
-					int pos = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
-							Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, memory_stream);
+					int pos = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
+							Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(arg3.Count, memory_stream);
 							foreach(var value in arg3)
 							{
 								_cx.PutObject(value, memory_stream, false);
 							}
-						Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream, pos);
+						Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream, pos);
 				// Event id 177 identifies the page notice to clients and must match the id they
 				// listen for.
 				_cx.NotifyEvent(arg1, 177, memory_stream.ToArray());
 			}
 		}
-		public void ev_DataChanged(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> obj)
+		public void ev_DataChanged(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> obj)
 		{
 			// Data-changed carries no payload; clients are expected to re-fetch pages after it.
-			_cx.NotifyEvent(obj, 179, Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes);
+			_cx.NotifyEvent(obj, 179, Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes);
 		}
 
 
@@ -148,19 +148,19 @@ namespace Eldelin.Broker.Api
 		/// </summary>
 		public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 		{
-			global::Eldelin.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Eldelin.Broker.Api.VirtualWorkLiteQuery)obj;
+			global::Zalsabex.Broker.Api.VirtualWorkLiteQuery obj2 = (global::Zalsabex.Broker.Api.VirtualWorkLiteQuery)obj;
 			switch(methodid)
 			{
 				case 929:
 				{
-					int pageIndex = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					int pageIndex = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 					// The reply is sent from the callback, so the call may complete after Call has
 					// returned.
 					obj2.RetainPage(pageIndex, result =>
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -171,12 +171,12 @@ namespace Eldelin.Broker.Api
 				}
 				case 930:
 				{
-					int pageIndex = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					int pageIndex = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 					obj2.ReleasePage(pageIndex, result =>
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -195,13 +195,13 @@ namespace Eldelin.Broker.Api
 							{
 									// The result list is length-prefixed, the same framing as the
 									// page event.
-									int pos2 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
-									Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memory_stream);
+									int pos2 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
+									Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memory_stream);
 									foreach(var value in result.Value)
 									{
 										_cx.PutObject(value, memory_stream, false);
 									}
-								Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream, pos2);
+								Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream, pos2);
 								cb_result(new Base.Result<byte[]>(memory_stream.ToArray()));
 							}
 						}
@@ -218,7 +218,7 @@ namespace Eldelin.Broker.Api
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -233,7 +233,7 @@ namespace Eldelin.Broker.Api
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -246,25 +246,25 @@ namespace Eldelin.Broker.Api
 				{
 					// The page index is consumed to keep the read position aligned but is not
 					// passed to Select.
-					int pageIndex = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-					System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>> items;
+					int pageIndex = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>> items;
 						// A count of zero or less yields an empty list and no reads of elements.
-						int len0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
-						items = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>();
+						int len0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+						items = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>();
 						for(var z0 = 0; z0 < len0; z0++)
 						{
-			global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> item;
+			global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> item;
 								// Each element is resolved through the remoting context from the
 								// bytes that follow; they must decode as VirtualQueryElement of
 								// WorkLite or the cast throws.
-								item = (global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
-							items.Add((global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)item);
+								item = (global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+							items.Add((global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)item);
 						}
 					obj2.Select(items, result =>
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -277,21 +277,21 @@ namespace Eldelin.Broker.Api
 				{
 					// The page index is read only to advance the cursor; Deselect receives just
 					// the items, so the page number has no effect on the call.
-					int pageIndex = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-					System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>> items;
-						int len0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
-						items = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>();
+					int pageIndex = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>> items;
+						int len0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+						items = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>();
 						for(var z0 = 0; z0 < len0; z0++)
 						{
-			global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> item;
-								item = (global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
-							items.Add((global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)item);
+			global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> item;
+								item = (global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+							items.Add((global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)item);
 						}
 					obj2.Deselect(items, result =>
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -302,14 +302,14 @@ namespace Eldelin.Broker.Api
 				}
 				case 936:
 				{
-					int wordIndex = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					int wordIndex = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 					obj2.NumericIndexOf(wordIndex, result =>
 					{
 						if (result.IsSuccess)
 						{
 							using (System.IO.MemoryStream memory_stream = new System.IO.MemoryStream()) 
 							{
-								Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, memory_stream);
+								Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, memory_stream);
 								cb_result(new Base.Result<byte[]>(memory_stream.ToArray()));
 							}
 						}
@@ -322,17 +322,17 @@ namespace Eldelin.Broker.Api
 				}
 				case 937:
 				{
-					string text = Eldelin.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
+					string text = Zalsabex.Broker.Remoting.RemotingUtils.ReadString(r, ref pos);
 						// The mode travels as an integer and is cast without a range check, so any
 						// value the enum does not define reaches AlphaIndexOf unchanged.
-						global::Eldelin.Broker.Api.AlphaIndexOfMode mode = (global::Eldelin.Broker.Api.AlphaIndexOfMode)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+						global::Zalsabex.Broker.Api.AlphaIndexOfMode mode = (global::Zalsabex.Broker.Api.AlphaIndexOfMode)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 					obj2.AlphaIndexOf(text, mode, result =>
 					{
 						if (result.IsSuccess)
 						{
 							using (System.IO.MemoryStream memory_stream = new System.IO.MemoryStream()) 
 							{
-								Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, memory_stream);
+								Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, memory_stream);
 								cb_result(new Base.Result<byte[]>(memory_stream.ToArray()));
 							}
 						}
@@ -347,23 +347,23 @@ namespace Eldelin.Broker.Api
 				{
 					// The leading integer is read and discarded so the cursor lands on the list
 					// count that follows; removing this read would misalign every later value.
-					Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 					System.Collections.Generic.IList<System.Collections.Generic.IList<char>> charSets;
-						int len0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+						int len0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
 						charSets = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>();
 						for(var z0 = 0; z0 < len0; z0++)
 						{
 								// Each inner list carries its own leading integer ahead of its
 								// length, skipped here for the same reason; the payload is
 								// therefore two integers per inner list before its characters.
-								Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+								Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			System.Collections.Generic.IList<char> item;
-								int len1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+								int len1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
 								item = new System.Collections.Generic.List<char>();
 								for(var z1 = 0; z1 < len1; z1++)
 								{
 				char currTerm;
-								currTerm = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+								currTerm = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
 									item.Add(currTerm);
 								}
 							charSets.Add((System.Collections.Generic.IList<char>)item);
@@ -374,13 +374,13 @@ namespace Eldelin.Broker.Api
 						{
 							using (System.IO.MemoryStream memory_stream = new System.IO.MemoryStream()) 
 							{
-									int pos2 = Eldelin.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
-									Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memory_stream);
+									int pos2 = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix(memory_stream);
+									Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value.Count, memory_stream);
 									foreach(var value in result.Value)
 									{
 										_cx.PutObject(value, memory_stream, false);
 									}
-								Eldelin.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream, pos2);
+								Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix(memory_stream, pos2);
 								cb_result(new Base.Result<byte[]>(memory_stream.ToArray()));
 							}
 						}
@@ -396,20 +396,20 @@ namespace Eldelin.Broker.Api
 					// Same framing as the char-set call: one discarded leading integer before the
 					// outer count and one before each inner count, so reads must keep this exact
 					// order.
-					Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+					Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 					System.Collections.Generic.IList<System.Collections.Generic.IList<char>> phoneticCharSets;
-						int len0 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+						int len0 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
 						phoneticCharSets = new System.Collections.Generic.List<System.Collections.Generic.IList<char>>();
 						for(var z0 = 0; z0 < len0; z0++)
 						{
-								Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+								Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
 			System.Collections.Generic.IList<char> item;
-								int len1 = Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
+								int len1 = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); 
 								item = new System.Collections.Generic.List<char>();
 								for(var z1 = 0; z1 < len1; z1++)
 								{
 				char currTerm;
-								currTerm = Eldelin.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
+								currTerm = Zalsabex.Broker.Remoting.RemotingUtils.ReadChar(r, ref pos);
 									item.Add(currTerm);
 								}
 							phoneticCharSets.Add((System.Collections.Generic.IList<char>)item);
@@ -420,7 +420,7 @@ namespace Eldelin.Broker.Api
 						{
 							using (System.IO.MemoryStream memory_stream = new System.IO.MemoryStream()) 
 							{
-								Eldelin.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, memory_stream);
+								Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(result.Value, memory_stream);
 								cb_result(new Base.Result<byte[]>(memory_stream.ToArray()));
 							}
 						}
@@ -433,15 +433,15 @@ namespace Eldelin.Broker.Api
 				}
 				case 940:
 				{
-					global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> item;
-						item = (global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+					global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> item;
+						item = (global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
 					// The flag is read after the item, matching the order the caller writes them.
-					bool value = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+					bool value = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 					obj2.SelectToggle(item, value, result =>
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -452,18 +452,18 @@ namespace Eldelin.Broker.Api
 				}
 				case 941:
 				{
-					global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> start;
-						start = (global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
-					global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> end;
-						end = (global::Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+					global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> start;
+						start = (global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+					global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> end;
+						end = (global::Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
 					// Start and end are read in that order, then the flag; swapping the reads
 					// would pass the range reversed.
-					bool value = Eldelin.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+					bool value = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
 					obj2.SelectRange(start, end, value, result =>
 					{
 						if (result.IsSuccess)
 						{
-							cb_result(new Base.Result<byte[]>(Eldelin.Broker.Remoting.RemotingUtils.EmptyBytes));
+							cb_result(new Base.Result<byte[]>(Zalsabex.Broker.Remoting.RemotingUtils.EmptyBytes));
 						}
 						else
 						{
@@ -482,7 +482,7 @@ namespace Eldelin.Broker.Api
 				{
 					// Unknown ids throw instead of replying, so the caller learns of a mismatched
 					// method table right away.
-					throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+					throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 				}
 			}
 		}

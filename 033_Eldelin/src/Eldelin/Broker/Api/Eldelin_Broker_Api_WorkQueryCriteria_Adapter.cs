@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Base;
-using Eldelin.Broker.Remoting;
-using Shared = Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Shared = Zalsabex.Broker.Api;
 namespace Eldelin.Broker.Api {
 /// <summary>
 /// Maps WorkQueryCriteria to and from the remoting wire format as an ordered list of tagged fields.

@@ -1,5 +1,5 @@
-using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api
@@ -10,7 +10,7 @@ namespace Eldelin.Broker.Api
         /// Every value read from TypeToChanko falls to the default branch, so this always returns a
         /// proxy for object id 1.
         /// </summary>
-        public static Eldelin.Broker.Api.CoreApi GetProxy(Eldelin.Broker.Remoting.IRemotingContext cx)
+        public static Zalsabex.Broker.Api.CoreApi GetProxy(Zalsabex.Broker.Remoting.IRemotingContext cx)
         {
             int f = cx.TypeToChanko[typeof(CoreApi)];
             switch (f)
@@ -25,7 +25,7 @@ namespace Eldelin.Broker.Api
 
     public partial class RootApi
     {
-        public static Eldelin.Broker.Api.RootApi GetProxy(Eldelin.Broker.Remoting.IRemotingContext cx)
+        public static Zalsabex.Broker.Api.RootApi GetProxy(Zalsabex.Broker.Remoting.IRemotingContext cx)
         {
             // As with CoreApi, only the default branch exists, so the RootApi proxy is always
             // bound to object id 3.

@@ -8,7 +8,7 @@
 
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api

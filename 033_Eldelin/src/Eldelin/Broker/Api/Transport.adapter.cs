@@ -2,7 +2,7 @@ using Base;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 namespace Eldelin.Broker.Api
 {
    /// <summary>
@@ -10,7 +10,7 @@ namespace Eldelin.Broker.Api
    /// stream, fills in proxies on the receiving side, and turns method calls from the wire into
    /// calls on a Transport instance.
    /// </summary>
-   public class Eldelin_Broker_Api_Transport_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+   public class Eldelin_Broker_Api_Transport_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
        readonly IRemotingContext _cx;
 
 #pragma warning disable 1591
@@ -43,7 +43,7 @@ namespace Eldelin.Broker.Api
        ///<inheritdoc/>
        public void Serialize(object obj, Stream stream) {
          // obj must be a Transport or the cast throws InvalidCastException.
-         Eldelin.Broker.Api.Transport  obj_as = (Eldelin.Broker.Api.Transport)obj;
+         Zalsabex.Broker.Api.Transport  obj_as = (Zalsabex.Broker.Api.Transport)obj;
 
          // Tag numbers identify fields in the stream, so each number must stay tied to its field.
          // Renumbering or reusing a tag changes what a reader of this stream takes each value to
@@ -205,21 +205,21 @@ namespace Eldelin.Broker.Api
        {
          // obj must be a Transport or the cast throws InvalidCastException before any argument is
          // read.
-         Eldelin.Broker.Api.Transport obj_as = (Eldelin.Broker.Api.Transport) obj;
+         Zalsabex.Broker.Api.Transport obj_as = (Zalsabex.Broker.Api.Transport) obj;
          switch (methodid) {
            // Each case reads exactly its own parameters. Adding, removing or reordering a read
            // moves pos, and every later value in the buffer is then read from the wrong bytes.
            case 64: { // Transport.LinkEndpoints
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               // This integer comes before the element count and must be read so that pos moves
               // past it. Its value plays no part in the rest of this case.
               int token177 = RemotingUtils.ReadInteger(r, ref pos);
               int count178 = RemotingUtils.ReadInteger(r, ref pos);
               // The element count comes straight from the buffer, so the list capacity is clamped
               // and the elements are added one at a time.
-              List<Eldelin.Broker.Api.Endpoint> p1 = new List<Eldelin.Broker.Api.Endpoint>(ListCapacity(count178, r, pos));
+              List<Zalsabex.Broker.Api.Endpoint> p1 = new List<Zalsabex.Broker.Api.Endpoint>(ListCapacity(count178, r, pos));
               for (int iter178 = 0; iter178 < count178; iter178++) {
-                Eldelin.Broker.Api.Endpoint elem178 = (Eldelin.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.Endpoint elem178 = (Zalsabex.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
                 p1.Add(elem178);
               }
               // Success carries no value back, so an empty byte array is sent. A failure is
@@ -236,9 +236,9 @@ namespace Eldelin.Broker.Api
            case 65: { // Transport.UnlinkEndpoints
               int token179 = RemotingUtils.ReadInteger(r, ref pos);
               int count180 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.Endpoint> p0 = new List<Eldelin.Broker.Api.Endpoint>(ListCapacity(count180, r, pos));
+              List<Zalsabex.Broker.Api.Endpoint> p0 = new List<Zalsabex.Broker.Api.Endpoint>(ListCapacity(count180, r, pos));
               for (int iter180 = 0; iter180 < count180; iter180++) {
-                Eldelin.Broker.Api.Endpoint elem180 = (Eldelin.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.Endpoint elem180 = (Zalsabex.Broker.Api.Endpoint)_cx.GetObject(r, ref pos);
                 p0.Add(elem180);
               }
               obj_as.UnlinkEndpoints(p0, Result =>  {
@@ -253,8 +253,8 @@ namespace Eldelin.Broker.Api
            case 66: { // Transport.Transfer
               // The first zone is read before the second, and the call keeps that order. Swapping
               // the reads would swap the two zones' roles in Transfer.
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
-              var p1 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p1 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               obj_as.Transfer(p0, p1, Result =>  {
                 if (Result.IsSuccess) {
                    cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -317,10 +317,10 @@ namespace Eldelin.Broker.Api
            // Two Sooid values are read, one in second place and one last, with three objects read
            // in between. Each must keep its place in the buffer.
            case 74: { // Transport.PlaySooid
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.PlaySooidOptionalParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.PlaySooidOptionalParameters)_cx.GetObject(r, ref pos);
               var p4 = RemotingUtils.ReadSooid(r, ref pos);
               // Returned values are serialized into a new MemoryStream and sent as its bytes.
               // Disposing the stream does not affect the array already handed to cb_result.
@@ -335,10 +335,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 75: { // Transport.PlayTrack
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
               obj_as.PlayTrack(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
                                                               using(MemoryStream ms = new MemoryStream()) {
                                                                 _cx.PutObject(Result.Value, ms, false);
@@ -350,16 +350,16 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 76: { // Transport.PlayTracks
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               // Same layout as the other list arguments: an integer, then the count, then one
               // object per element.
               int token181 = RemotingUtils.ReadInteger(r, ref pos);
               int count182 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.TrackBase> p3 = new List<Eldelin.Broker.Api.TrackBase>(ListCapacity(count182, r, pos));
+              List<Zalsabex.Broker.Api.TrackBase> p3 = new List<Zalsabex.Broker.Api.TrackBase>(ListCapacity(count182, r, pos));
               for (int iter182 = 0; iter182 < count182; iter182++) {
-                Eldelin.Broker.Api.TrackBase elem182 = (Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.TrackBase elem182 = (Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem182);
               }
               obj_as.PlayTracks(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -373,10 +373,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 77: { // Transport.PlayAlbum
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
               // The two flags follow the album in the buffer and are passed on in that order, so
               // swapping these reads swaps their meaning.
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
@@ -392,14 +392,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 78: { // Transport.PlayAlbums
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token183 = RemotingUtils.ReadInteger(r, ref pos);
               int count184 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.AlbumBase> p3 = new List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(count184, r, pos));
+              List<Zalsabex.Broker.Api.AlbumBase> p3 = new List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(count184, r, pos));
               for (int iter184 = 0; iter184 < count184; iter184++) {
-                Eldelin.Broker.Api.AlbumBase elem184 = (Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.AlbumBase elem184 = (Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem184);
               }
               // For the list form, the two flags come after every list element, not before the
@@ -417,11 +417,11 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 79: { // Transport.PlayPlaylist
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-              var p4 = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+              var p4 = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
               obj_as.PlayPlaylist(p0, p1, p2, p3, p4, Result =>  { if (Result.IsSuccess) {
                                                                      using(MemoryStream ms = new MemoryStream()) {
                                                                        _cx.PutObject(Result.Value, ms, false);
@@ -433,14 +433,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 80: { // Transport.PlayPlaylistItems
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token185 = RemotingUtils.ReadInteger(r, ref pos);
               int count186 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.PlaylistItem> p3 = new List<Eldelin.Broker.Api.PlaylistItem>(ListCapacity(count186, r, pos));
+              List<Zalsabex.Broker.Api.PlaylistItem> p3 = new List<Zalsabex.Broker.Api.PlaylistItem>(ListCapacity(count186, r, pos));
               for (int iter186 = 0; iter186 < count186; iter186++) {
-                Eldelin.Broker.Api.PlaylistItem elem186 = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.PlaylistItem elem186 = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 p3.Add(elem186);
               }
               obj_as.PlayPlaylistItems(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -454,14 +454,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 81: { // Transport.PlayPlaylistItemBases
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token187 = RemotingUtils.ReadInteger(r, ref pos);
               int count188 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.PlaylistItemBase> p3 = new List<Eldelin.Broker.Api.PlaylistItemBase>(ListCapacity(count188, r, pos));
+              List<Zalsabex.Broker.Api.PlaylistItemBase> p3 = new List<Zalsabex.Broker.Api.PlaylistItemBase>(ListCapacity(count188, r, pos));
               for (int iter188 = 0; iter188 < count188; iter188++) {
-                Eldelin.Broker.Api.PlaylistItemBase elem188 = (Eldelin.Broker.Api.PlaylistItemBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.PlaylistItemBase elem188 = (Zalsabex.Broker.Api.PlaylistItemBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem188);
               }
               obj_as.PlayPlaylistItemBases(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -475,14 +475,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 82: { // Transport.PlayPlaylists
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token189 = RemotingUtils.ReadInteger(r, ref pos);
               int count190 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.Playlist> p3 = new List<Eldelin.Broker.Api.Playlist>(ListCapacity(count190, r, pos));
+              List<Zalsabex.Broker.Api.Playlist> p3 = new List<Zalsabex.Broker.Api.Playlist>(ListCapacity(count190, r, pos));
               for (int iter190 = 0; iter190 < count190; iter190++) {
-                Eldelin.Broker.Api.Playlist elem190 = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.Playlist elem190 = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 p3.Add(elem190);
               }
               obj_as.PlayPlaylists(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -496,10 +496,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 83: { // Transport.PlayMix
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.Mix)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.Mix)_cx.GetObject(r, ref pos);
               // The final argument is a plain integer read after the mix object.
               var p4 = RemotingUtils.ReadInteger(r, ref pos);
               obj_as.PlayMix(p0, p1, p2, p3, p4, Result =>  { if (Result.IsSuccess) {
@@ -513,14 +513,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 84: { // Transport.PlayMixItems
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token191 = RemotingUtils.ReadInteger(r, ref pos);
               int count192 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.MixItem> p3 = new List<Eldelin.Broker.Api.MixItem>(ListCapacity(count192, r, pos));
+              List<Zalsabex.Broker.Api.MixItem> p3 = new List<Zalsabex.Broker.Api.MixItem>(ListCapacity(count192, r, pos));
               for (int iter192 = 0; iter192 < count192; iter192++) {
-                Eldelin.Broker.Api.MixItem elem192 = (Eldelin.Broker.Api.MixItem)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.MixItem elem192 = (Zalsabex.Broker.Api.MixItem)_cx.GetObject(r, ref pos);
                 p3.Add(elem192);
               }
               obj_as.PlayMixItems(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -534,14 +534,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 85: { // Transport.PlayMixes
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token193 = RemotingUtils.ReadInteger(r, ref pos);
               int count194 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.Mix> p3 = new List<Eldelin.Broker.Api.Mix>(ListCapacity(count194, r, pos));
+              List<Zalsabex.Broker.Api.Mix> p3 = new List<Zalsabex.Broker.Api.Mix>(ListCapacity(count194, r, pos));
               for (int iter194 = 0; iter194 < count194; iter194++) {
-                Eldelin.Broker.Api.Mix elem194 = (Eldelin.Broker.Api.Mix)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.Mix elem194 = (Zalsabex.Broker.Api.Mix)_cx.GetObject(r, ref pos);
                 p3.Add(elem194);
               }
               obj_as.PlayMixes(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -555,10 +555,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 86: { // Transport.PlayPerformer
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
               obj_as.PlayPerformer(p0, p1, p2, p3, p4, Result =>  { if (Result.IsSuccess) {
                                                                       using(MemoryStream ms = new MemoryStream()) {
@@ -571,14 +571,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 87: { // Transport.PlayPerformers
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token195 = RemotingUtils.ReadInteger(r, ref pos);
               int count196 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.PerformerBase> p3 = new List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(count196, r, pos));
+              List<Zalsabex.Broker.Api.PerformerBase> p3 = new List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(count196, r, pos));
               for (int iter196 = 0; iter196 < count196; iter196++) {
-                Eldelin.Broker.Api.PerformerBase elem196 = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.PerformerBase elem196 = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem196);
               }
               // The flag comes after the whole performer list.
@@ -594,10 +594,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 88: { // Transport.PlayWork
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
               var p5 = RemotingUtils.ReadBoolean(r, ref pos);
               obj_as.PlayWork(p0, p1, p2, p3, p4, p5, Result =>  { if (Result.IsSuccess) {
@@ -611,14 +611,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 89: { // Transport.PlayWorks
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token197 = RemotingUtils.ReadInteger(r, ref pos);
               int count198 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.WorkBase> p3 = new List<Eldelin.Broker.Api.WorkBase>(ListCapacity(count198, r, pos));
+              List<Zalsabex.Broker.Api.WorkBase> p3 = new List<Zalsabex.Broker.Api.WorkBase>(ListCapacity(count198, r, pos));
               for (int iter198 = 0; iter198 < count198; iter198++) {
-                Eldelin.Broker.Api.WorkBase elem198 = (Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.WorkBase elem198 = (Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem198);
               }
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
@@ -634,10 +634,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 90: { // Transport.PlayPerformance
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos);
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
               obj_as.PlayPerformance(p0, p1, p2, p3, p4, Result =>  { if (Result.IsSuccess) {
                                                                         using(MemoryStream ms = new MemoryStream()) {
@@ -650,14 +650,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 91: { // Transport.PlayPerformances
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token199 = RemotingUtils.ReadInteger(r, ref pos);
               int count200 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.PerformanceBase> p3 = new List<Eldelin.Broker.Api.PerformanceBase>(ListCapacity(count200, r, pos));
+              List<Zalsabex.Broker.Api.PerformanceBase> p3 = new List<Zalsabex.Broker.Api.PerformanceBase>(ListCapacity(count200, r, pos));
               for (int iter200 = 0; iter200 < count200; iter200++) {
-                Eldelin.Broker.Api.PerformanceBase elem200 = (Eldelin.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.PerformanceBase elem200 = (Zalsabex.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem200);
               }
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
@@ -672,12 +672,12 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 92: { // Transport.PlayComposer
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               // Composers are read as PerformerBase, the same type used for performers. Only the
               // method called differs.
-              var p3 = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
               var p5 = RemotingUtils.ReadBoolean(r, ref pos);
               obj_as.PlayComposer(p0, p1, p2, p3, p4, p5, Result =>  { if (Result.IsSuccess) {
@@ -691,14 +691,14 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 93: { // Transport.PlayComposers
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               int token201 = RemotingUtils.ReadInteger(r, ref pos);
               int count202 = RemotingUtils.ReadInteger(r, ref pos);
-              List<Eldelin.Broker.Api.PerformerBase> p3 = new List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(count202, r, pos));
+              List<Zalsabex.Broker.Api.PerformerBase> p3 = new List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(count202, r, pos));
               for (int iter202 = 0; iter202 < count202; iter202++) {
-                Eldelin.Broker.Api.PerformerBase elem202 = (Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
+                Zalsabex.Broker.Api.PerformerBase elem202 = (Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos);
                 p3.Add(elem202);
               }
               var p4 = RemotingUtils.ReadBoolean(r, ref pos);
@@ -714,10 +714,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 94: { // Transport.PlayAlbumQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.AlbumQueryCriteria)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.AlbumQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayAlbumQuery(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
                                                                    using(MemoryStream ms = new MemoryStream()) {
                                                                      _cx.PutObject(Result.Value, ms, false);
@@ -729,10 +729,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 95: { // Transport.PlayPerformerQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayPerformerQuery(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
                                                                        using(MemoryStream ms = new MemoryStream()) {
                                                                          _cx.PutObject(Result.Value, ms, false);
@@ -744,11 +744,11 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 96: { // Transport.PlayComposerQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               // Composer queries use the same criteria type as performer queries.
-              var p3 = (Eldelin.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.PerformerQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayComposerQuery(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
                                                                       using(MemoryStream ms = new MemoryStream()) {
                                                                         _cx.PutObject(Result.Value, ms, false);
@@ -760,10 +760,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 97: { // Transport.PlayTrackQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.TrackQueryCriteria)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.TrackQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayTrackQuery(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
                                                                    using(MemoryStream ms = new MemoryStream()) {
                                                                      _cx.PutObject(Result.Value, ms, false);
@@ -775,10 +775,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 98: { // Transport.PlayWorkQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.WorkQueryCriteria)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.WorkQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayWorkQuery(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
                                                                   using(MemoryStream ms = new MemoryStream()) {
                                                                     _cx.PutObject(Result.Value, ms, false);
@@ -790,12 +790,12 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 99: { // Transport.PlayFolderItemQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
               // The folder is read before the criteria, and both must stay in that order.
-              var p3 = (Eldelin.Broker.Api.Folder)_cx.GetObject(r, ref pos);
-              var p4 = (Eldelin.Broker.Api.FolderItemQueryCriteria)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.Folder)_cx.GetObject(r, ref pos);
+              var p4 = (Zalsabex.Broker.Api.FolderItemQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayFolderItemQuery(p0, p1, p2, p3, p4, Result =>  { if (Result.IsSuccess) {
                                                                             using(MemoryStream ms = new MemoryStream()) {
                                                                               _cx.PutObject(Result.Value, ms, false);
@@ -807,11 +807,11 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 100: { // Transport.PlayPlaylistItemQuery
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-              var p4 = (Eldelin.Broker.Api.PlaylistItemQueryCriteria)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.PlayParameters)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+              var p4 = (Zalsabex.Broker.Api.PlaylistItemQueryCriteria)_cx.GetObject(r, ref pos);
               obj_as.PlayPlaylistItemQuery(p0, p1, p2, p3, p4, Result =>  { if (Result.IsSuccess) {
                                                                               using(MemoryStream ms = new MemoryStream()) {
                                                                                 _cx.PutObject(Result.Value, ms, false);
@@ -823,9 +823,9 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 101: { // Transport.PlayChannel
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.Channel)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.Channel)_cx.GetObject(r, ref pos);
               obj_as.PlayChannel(p0, p1, p2, Result =>  { if (Result.IsSuccess) {
                                                             using(MemoryStream ms = new MemoryStream()) {
                                                               _cx.PutObject(Result.Value, ms, false);
@@ -837,10 +837,10 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 102: { // Transport.PlayChannelStream
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.Channel)_cx.GetObject(r, ref pos);
-              var p3 = (Eldelin.Broker.Api.ChannelStream)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.Channel)_cx.GetObject(r, ref pos);
+              var p3 = (Zalsabex.Broker.Api.ChannelStream)_cx.GetObject(r, ref pos);
               // This id calls the PlayChannel overload that also takes a stream, which is read
               // after the channel.
               obj_as.PlayChannel(p0, p1, p2, p3, Result =>  { if (Result.IsSuccess) {
@@ -854,9 +854,9 @@ namespace Eldelin.Broker.Api
               break;
            }
            case 103: { // Transport.PlaySwim
-              var p0 = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+              var p0 = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
               var p1 = RemotingUtils.ReadSooid(r, ref pos);
-              var p2 = (Eldelin.Broker.Api.SwimParameters)_cx.GetObject(r, ref pos);
+              var p2 = (Zalsabex.Broker.Api.SwimParameters)_cx.GetObject(r, ref pos);
               obj_as.PlaySwim(p0, p1, p2, Result =>  { if (Result.IsSuccess) {
                                                          using(MemoryStream ms = new MemoryStream()) {
                                                            _cx.PutObject(Result.Value, ms, false);
@@ -876,7 +876,7 @@ namespace Eldelin.Broker.Api
            // An id with no case throws instead of replying, so the caller gets no result through
            // cb_result for it.
            default: {
-             throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " +  methodid.ToString());
+             throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " +  methodid.ToString());
            }
          }
        }

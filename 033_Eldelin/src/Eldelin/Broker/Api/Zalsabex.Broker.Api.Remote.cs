@@ -1,8 +1,8 @@
 using System;
 using Eldelin;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using Zalsabex;
 
@@ -50,7 +50,7 @@ namespace Eldelin.Broker.Api
       return clone;
     }
     
-    Eldelin.Broker.Remoting.IRemotingContext Eldelin.Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
       get 
       {
@@ -58,7 +58,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    long Eldelin.Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
       get 
       {
@@ -186,7 +186,7 @@ namespace Eldelin.Broker.Api
     /// <summary>
     /// This type declares no server events, so any event id throws MissingEventException.
     /// </summary>
-    void Eldelin.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
       switch (eid)
       {
@@ -195,7 +195,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    event Action<PerformanceLite> Eldelin.Broker.Api.PerformanceLite.Changed
+    event Action<PerformanceLite> Zalsabex.Broker.Api.PerformanceLite.Changed
     {
       add 
       {
@@ -211,7 +211,7 @@ namespace Eldelin.Broker.Api
     /// Each getter reads its field through base.Read, not directly, so that access follows the
     /// concurrency rules of the SharedObject base.
     /// </summary>
-    WorkLite Eldelin.Broker.Api.PerformanceLite.Work
+    WorkLite Zalsabex.Broker.Api.PerformanceLite.Work
     {
       get 
       {
@@ -222,7 +222,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    int? Eldelin.Broker.Api.PerformanceLite.LengthSeconds
+    int? Zalsabex.Broker.Api.PerformanceLite.LengthSeconds
     {
       get 
       {
@@ -233,7 +233,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool Eldelin.Broker.Api.PerformanceLite.IsExportSupported
+    bool Zalsabex.Broker.Api.PerformanceLite.IsExportSupported
     {
       get 
       {
@@ -244,7 +244,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    int Eldelin.Broker.Api.PerformanceLite.TrackCount
+    int Zalsabex.Broker.Api.PerformanceLite.TrackCount
     {
       get 
       {
@@ -255,7 +255,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool Eldelin.Broker.Api.PerformanceLite.IsHidden
+    bool Zalsabex.Broker.Api.PerformanceLite.IsHidden
     {
       get 
       {
@@ -266,7 +266,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool? Eldelin.Broker.Api.PerformanceLite.IsComplete
+    bool? Zalsabex.Broker.Api.PerformanceLite.IsComplete
     {
       get 
       {
@@ -277,7 +277,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    bool Eldelin.Broker.Api.PerformanceLite.IsPick
+    bool Zalsabex.Broker.Api.PerformanceLite.IsPick
     {
       get 
       {
@@ -288,7 +288,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    string Eldelin.Broker.Api.PerformanceLite.Location
+    string Zalsabex.Broker.Api.PerformanceLite.Location
     {
       get 
       {
@@ -299,7 +299,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    NullDate Eldelin.Broker.Api.PerformanceLite.StartDate
+    NullDate Zalsabex.Broker.Api.PerformanceLite.StartDate
     {
       get 
       {
@@ -310,7 +310,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    NullDate Eldelin.Broker.Api.PerformanceLite.EndDate
+    NullDate Zalsabex.Broker.Api.PerformanceLite.EndDate
     {
       get 
       {
@@ -321,7 +321,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    DataList<Credit> Eldelin.Broker.Api.PerformanceLite.Credits
+    DataList<Credit> Zalsabex.Broker.Api.PerformanceLite.Credits
     {
       get 
       {
@@ -332,7 +332,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    long Eldelin.Broker.Api.PerformanceBase.PerformanceId
+    long Zalsabex.Broker.Api.PerformanceBase.PerformanceId
     {
       get 
       {
@@ -343,7 +343,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    Broker Eldelin.Broker.Api.PerformanceBase.Broker
+    Broker Zalsabex.Broker.Api.PerformanceBase.Broker
     {
       get 
       {
@@ -354,7 +354,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    MediaSource Eldelin.Broker.Api.PerformanceBase.Source
+    MediaSource Zalsabex.Broker.Api.PerformanceBase.Source
     {
       get 
       {

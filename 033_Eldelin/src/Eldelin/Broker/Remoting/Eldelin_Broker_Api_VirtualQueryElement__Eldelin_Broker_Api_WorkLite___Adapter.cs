@@ -23,7 +23,7 @@ namespace Eldelin.Broker.Remoting {
             Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy p = (Eldelin_Broker_Api_VirtualQueryElement__Eldelin_Broker_Api_WorkLite___Proxy)obj;
             p.Populate(props, initial, r, ref pos); }
         public void Serialize(object obj, Stream stream) {
-            Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> p = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)obj;
+            Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> p = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)obj;
             // False is the default, so an unselected element writes no IsSelected tag and the
             // reader must treat a missing tag as false. Null Data is left out the same way, and
             // tag 0 always ends the list.
@@ -38,7 +38,7 @@ namespace Eldelin.Broker.Remoting {
         public void Bind(object obj) { }
         public void Unbind(object obj) { }
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-            Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite> p = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)obj;
+            Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite> p = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)obj;
             // No method ids exist for this type, so any id throws MissingMethodException.
             switch (methodid) {
                 default:

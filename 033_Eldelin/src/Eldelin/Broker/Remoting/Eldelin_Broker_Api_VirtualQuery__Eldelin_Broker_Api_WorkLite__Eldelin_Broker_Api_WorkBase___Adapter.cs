@@ -25,7 +25,7 @@ namespace Eldelin.Broker.Remoting {
             Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldelin_Broker_Api_WorkBase___Proxy p = (Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_WorkLite__Eldelin_Broker_Api_WorkBase___Proxy)obj;
             p.Populate(props, initial, r, ref pos); }
         public void Serialize(object obj, Stream stream) {
-            Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> p = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase>)obj;
+            Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> p = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase>)obj;
             // Each field is written as a tag followed by its value, and only when it differs from
             // its default. A Count of zero, a SelectedCount of zero or null Sections are left out
             // entirely, so the reader must treat a missing tag as the default.
@@ -38,19 +38,19 @@ namespace Eldelin.Broker.Remoting {
             // Tag 0 ends the field list and must always be written last, even when every field was
             // skipped.
             RemotingUtils.WriteFlexInt(0, stream); }
-        public void Bind(object obj) { Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> q = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase>)obj;
+        public void Bind(object obj) { Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> q = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase>)obj;
             // Every handler attached here must be detached in Unbind with the same delegates. If
             // one is left attached, events keep reaching the context after the object is unbound.
             q.Page += ev_Page;
             q.DataChanged += ev_DataChanged; }
-        public void Unbind(object obj) { Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> q = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase>)obj;
+        public void Unbind(object obj) { Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> q = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase>)obj;
             q.Page -= ev_Page;
             q.DataChanged -= ev_DataChanged; }
         /// <summary>
         /// Event 238 carries the page number and then a length-prefixed list of elements, each
         /// written as an object reference.
         /// </summary>
-        public void ev_Page(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> arg1, System.Int32 arg2, System.Collections.Generic.IList<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>> arg3) {
+        public void ev_Page(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> arg1, System.Int32 arg2, System.Collections.Generic.IList<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>> arg3) {
             using (var msh = new MemoryStream()) {
                 RemotingUtils.WriteInteger(arg2, msh);
                 // The length prefix is opened before the count is written and closed after the
@@ -59,12 +59,12 @@ namespace Eldelin.Broker.Remoting {
                 // The list is cast to ICollection to read its Count, so the argument must
                 // implement ICollection of the same element type. A plain IList without it throws
                 // InvalidCastException here.
-                RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>)(arg3)).Count, msh);
+                RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>)(arg3)).Count, msh);
                 foreach (var ele in arg3) {
                     _cx.PutObject(ele, msh, false); }
                 RemotingUtils.EndLengthPrefix(msh, lph);
                 _cx.NotifyEvent(arg1, 238, msh.ToArray()); } }
-        public void ev_DataChanged(Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> obj) {
+        public void ev_DataChanged(Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> obj) {
             // Event 240 has no payload and only tells the client that the data changed.
             _cx.NotifyEvent(obj, 240, RemotingUtils.EmptyBytes); }
         /// <summary>
@@ -90,7 +90,7 @@ namespace Eldelin.Broker.Remoting {
         /// on as it is.
         /// </summary>
         public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-            Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase> p = (Eldelin.Broker.Api.VirtualQuery<Eldelin.Broker.Api.WorkLite, Eldelin.Broker.Api.WorkBase>)obj;
+            Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase> p = (Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.WorkLite, Zalsabex.Broker.Api.WorkBase>)obj;
             switch (methodid) {
             case 1223: {
                 var pageNumber = RemotingUtils.ReadInteger(r, ref pos);
@@ -113,7 +113,7 @@ namespace Eldelin.Broker.Remoting {
                     if (result.IsSuccess) {
                         using (var msh = new MemoryStream()) {
                             var lph = RemotingUtils.BeginLengthPrefix(msh);
-                            RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Eldelin.Broker.Api.WorkBase>)(result.Value)).Count, msh);
+                            RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Zalsabex.Broker.Api.WorkBase>)(result.Value)).Count, msh);
                             foreach (var ele in result.Value) {
                                 _cx.PutObject(ele, msh, false); }
                             RemotingUtils.EndLengthPrefix(msh, lph);
@@ -136,14 +136,14 @@ namespace Eldelin.Broker.Remoting {
                         cb_result(new Result<byte[]>(result)); } });
                 break; }
             case 1228: {
-                var uniqueIds = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>();
+                var uniqueIds = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>();
                 // This integer is the length prefix in front of the list. It is read and discarded
                 // because the count that follows drives the loop.
                 RemotingUtils.ReadInteger(r, ref pos);
                 var __n = ReadCount(r, ref pos);
-                uniqueIds = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>(InitialCapacity(__n, r, pos));
+                uniqueIds = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>(InitialCapacity(__n, r, pos));
                 for (int __i = 0; __i < __n; ++__i) {
-                    var ele = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                    var ele = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                     uniqueIds.Add(ele); }
                 p.Select(uniqueIds, result => {
                     if (result.IsSuccess) {
@@ -152,12 +152,12 @@ namespace Eldelin.Broker.Remoting {
                         cb_result(new Result<byte[]>(result)); } });
                 break; }
             case 1229: {
-                var uniqueIds = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>();
+                var uniqueIds = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>();
                 RemotingUtils.ReadInteger(r, ref pos);
                 var __n = ReadCount(r, ref pos);
-                uniqueIds = new System.Collections.Generic.List<Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>>(InitialCapacity(__n, r, pos));
+                uniqueIds = new System.Collections.Generic.List<Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>>(InitialCapacity(__n, r, pos));
                 for (int __i = 0; __i < __n; ++__i) {
-                    var ele = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                    var ele = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                     uniqueIds.Add(ele); }
                 p.Deselect(uniqueIds, result => {
                     if (result.IsSuccess) {
@@ -179,7 +179,7 @@ namespace Eldelin.Broker.Remoting {
                 var sortKey = RemotingUtils.ReadString(r, ref pos);
                 // The mode comes in as a raw integer and is cast without a range check, so a value
                 // outside the enum reaches AlphaIndexOf unchanged.
-                var matchMode = (Eldelin.Broker.Api.AlphaIndexOfMode)RemotingUtils.ReadInteger(r, ref pos);
+                var matchMode = (Zalsabex.Broker.Api.AlphaIndexOfMode)RemotingUtils.ReadInteger(r, ref pos);
                 p.AlphaIndexOf(sortKey, matchMode, result => {
                     if (result.IsSuccess) {
                         using (var msh = new MemoryStream()) {
@@ -210,7 +210,7 @@ namespace Eldelin.Broker.Remoting {
                             var lph = RemotingUtils.BeginLengthPrefix(msh);
                             // As in the Page event, the result is cast to ICollection for its
                             // count and written inside a length prefix.
-                            RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Eldelin.Broker.Api.HistogramItem<System.Char>>)(result.Value)).Count, msh);
+                            RemotingUtils.WriteInteger(((System.Collections.Generic.ICollection<Zalsabex.Broker.Api.HistogramItem<System.Char>>)(result.Value)).Count, msh);
                             foreach (var ele in result.Value) {
                                 _cx.PutObject(ele, msh, false); }
                             RemotingUtils.EndLengthPrefix(msh, lph);
@@ -244,7 +244,7 @@ namespace Eldelin.Broker.Remoting {
                 // Element references are resolved through the context from the ids the client
                 // sent, and each is cast to the element type. An object of another type throws
                 // InvalidCastException.
-                var uniqueId = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                var uniqueId = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                 var isSelected = RemotingUtils.ReadBoolean(r, ref pos);
                 p.SelectToggle(uniqueId, isSelected, result => {
                     if (result.IsSuccess) {
@@ -253,8 +253,8 @@ namespace Eldelin.Broker.Remoting {
                         cb_result(new Result<byte[]>(result)); } });
                 break; }
             case 1235: {
-                var startId = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
-                var endId = (Eldelin.Broker.Api.VirtualQueryElement<Eldelin.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                var startId = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
+                var endId = (Zalsabex.Broker.Api.VirtualQueryElement<Zalsabex.Broker.Api.WorkLite>)_cx.GetObject(r, ref pos);
                 var isSelected = RemotingUtils.ReadBoolean(r, ref pos);
                 p.SelectRange(startId, endId, isSelected, result => {
                     if (result.IsSuccess) {

@@ -12,7 +12,7 @@ namespace Zalsabex.Broker.Remoting
 		/// <summary>Write the length-prefixed content of a closure and go back to patch the prefix.
 		/// Uses an inline byte (value 0) initially; EndLengthPrefix shifts content right only
 		/// when the closure exceeds 127 bytes.</summary>
-		public static int BeginLengthPrefix(Stream s)
+		public static int BeginLengthPrefix(this Stream s)
 		{
 			s.WriteByte(0); // placeholder (single byte)
 			return (int)s.Position;
@@ -20,7 +20,7 @@ namespace Zalsabex.Broker.Remoting
 
 		[ThreadStatic] private static byte[] __lengthprefix_tmpbuf;
 
-		public static void EndLengthPrefix(Stream s, int mark)
+		public static void EndLengthPrefix(this Stream s, int mark)
 		{
 			int end = (int)s.Position;
 			int length = end - mark;
@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Remoting
 			}
 		}
 
-		public static void WriteFlexInt(int i, Stream s)
+		public static void WriteFlexInt(this int i, Stream s)
 		{
 			uint u = (uint)i;
 			if (u <= 0x7F)
@@ -117,7 +117,7 @@ namespace Zalsabex.Broker.Remoting
 			}
 		}
 
-		public static int ReadFlexInt(byte[] buf, ref int pos)
+		public static int ReadFlexInt(this byte[] buf, ref int pos)
 		{
 			uint result = 0;
 			uint b;
@@ -369,7 +369,7 @@ namespace Zalsabex.Broker.Remoting
 		}
 
 		// helpers
-		public static Sooid ReadSooid(byte[] arr, ref int pos)
+		public static Sooid ReadSooid(this byte[] arr, ref int pos)
 		{
 			int len = ReadInteger(arr, ref pos);
 			EnsureAvailable(arr, pos, len);
@@ -378,7 +378,7 @@ namespace Zalsabex.Broker.Remoting
 			return so;
 		}
 
-		public static string ReadString(byte[] arr, ref int pos)
+		public static string ReadString(this byte[] arr, ref int pos)
 		{
 			int len = ReadInteger(arr, ref pos);
 			if (len < 0)
@@ -394,12 +394,12 @@ namespace Zalsabex.Broker.Remoting
 			return str;
 		}
 
-		public static bool ReadBoolean(byte[] arr, ref int pos)
+		public static bool ReadBoolean(this byte[] arr, ref int pos)
 		{
 			return arr[pos++] != 0;
 		}
 
-		public static int ReadInteger(byte[] arr, ref int pos)
+		public static int ReadInteger(this byte[] arr, ref int pos)
 		{
 			return ReadFlexInt(arr, ref pos);
 		}
@@ -409,7 +409,7 @@ namespace Zalsabex.Broker.Remoting
 			return (ulong)ReadFlexLong(arr, ref pos);
 		}
 
-		public static long ReadLong(byte[] arr, ref int pos)
+		public static long ReadLong(this byte[] arr, ref int pos)
 		{
 			return ReadFlexLong(arr, ref pos);
 		}
@@ -428,14 +428,14 @@ namespace Zalsabex.Broker.Remoting
 			return result;
 		}
 
-		public static void WriteSooid(Sooid sooid, Stream ms)
+		public static void WriteSooid(this Sooid sooid, Stream ms)
 		{
 			byte[] bytes = sooid.ToByteArray();
 			WriteInteger(bytes.Length, ms);
 			ms.Write(bytes, 0, bytes.Length);
 		}
 
-		public static void WriteString(string p, Stream ms)
+		public static void WriteString(this string p, Stream ms)
 		{
 			if (p == null)
 			{
@@ -447,12 +447,12 @@ namespace Zalsabex.Broker.Remoting
 			ms.Write(bytes, 0, bytes.Length);
 		}
 
-		public static void WriteBoolean(bool p, Stream ms)
+		public static void WriteBoolean(this bool p, Stream ms)
 		{
 			ms.WriteByte((byte)((p) ? 1 : 0));
 		}
 
-		public static void WriteInteger(int p, Stream ms)
+		public static void WriteInteger(this int p, Stream ms)
 		{
 			WriteFlexInt(p, ms);
 		}
@@ -462,7 +462,7 @@ namespace Zalsabex.Broker.Remoting
 			WriteFlexLong((long)p, ms);
 		}
 
-		public static void WriteLong(long p, Stream ms)
+		public static void WriteLong(this long p, Stream ms)
 		{
 			WriteFlexLong(p, ms);
 		}
@@ -871,12 +871,12 @@ namespace Zalsabex.Broker.Remoting
 			return ret;
 		}
 
-		public static DateTime ReadDateTime(byte[] arr, ref int pos)
+		public static DateTime ReadDateTime(this byte[] arr, ref int pos)
 		{
 			return DateTime.FromBinary(ReadLong(arr, ref pos));
 		}
 
-		public static void WriteDateTime(DateTime dt, Stream s)
+		public static void WriteDateTime(this DateTime dt, Stream s)
 		{
 			WriteLong(dt.ToBinary(), s);
 		}
@@ -901,7 +901,7 @@ namespace Zalsabex.Broker.Remoting
 			return unchecked((long)res);
 		}
 
-		public static DateTime? ReadOptionalDateTime(byte[] arr, ref int pos)
+		public static DateTime? ReadOptionalDateTime(this byte[] arr, ref int pos)
 		{
 			long? ms = ReadOptionalLong(arr, ref pos);
 			if (ms == null)

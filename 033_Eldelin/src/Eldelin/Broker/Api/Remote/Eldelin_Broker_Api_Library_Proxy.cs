@@ -3,9 +3,9 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api.Remote {

@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 namespace Zalsabex.Broker.Api.Remote {
   #pragma warning disable 1591
   
   public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Library {
   
-    public void GetExtendedTokenRadio(global::Eldelin.Broker.Api.AlbumBase album, global::Base.ResultCallback<System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackLite>> cb_result) {
+    public void GetExtendedTokenRadio(global::Zalsabex.Broker.Api.AlbumBase album, global::Base.ResultCallback<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
       // Serializing and the remote call both run through _cx.Post, while the result is handed back
       // through clientcx.Post so that the callback runs on the caller's context and not on the
       // remoting thread.
@@ -32,19 +32,19 @@ namespace Zalsabex.Broker.Api.Remote {
               Int32 count = RemotingUtils.ReadInteger(bytes, ref ro);
               // The capacity comes from the count read off the wire; a count of zero gives an
               // empty list, which is still reported as a success.
-              System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackLite> ret = new List<global::Eldelin.Broker.Api.TrackLite>(count);
+              System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackLite> ret = new List<global::Zalsabex.Broker.Api.TrackLite>(count);
               for (int i=0; i<count; i++) {
                 // Each element is read starting at the shared offset ro, which GetObject moves
                 // past that element, so elements are decoded strictly in order.
-                var e = (global::Eldelin.Broker.Api.TrackLite)_cx.GetObject(bytes, ref ro);
-                ((ICollection<global::Eldelin.Broker.Api.TrackLite>)ret).Add(e);
+                var e = (global::Zalsabex.Broker.Api.TrackLite)_cx.GetObject(bytes, ref ro);
+                ((ICollection<global::Zalsabex.Broker.Api.TrackLite>)ret).Add(e);
               }
               // A null callback is allowed; the reply is still decoded but then discarded.
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackLite>>(ret)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackLite>>(ret)));
             } else {
               // On failure the error result is wrapped into a typed Result and passed to the
               // callback without reading any bytes.
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Eldelin.Broker.Api.TrackLite>>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackLite>>(result)));
             }
           });
         }
@@ -55,7 +55,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// Method id 736. The parameters are serialized as one object, and the reply is a single
     /// UnifiedSearchResults.
     /// </summary>
-    public void UnifiedSearch(global::Eldelin.Broker.Api.SearchParameters p, global::Base.ResultCallback<global::Eldelin.Broker.Api.UnifiedSearchResults> cb_result) {
+    public void UnifiedSearch(global::Zalsabex.Broker.Api.SearchParameters p, global::Base.ResultCallback<global::Zalsabex.Broker.Api.UnifiedSearchResults> cb_result) {
       _cx.Post(clientcx => {  // 736
         using (MemoryStream os = new MemoryStream()) {
           _cx.PutObject(p, os, false);
@@ -65,10 +65,10 @@ namespace Zalsabex.Broker.Api.Remote {
               var bytes = result.Value;
               // The reply holds a single serialized object starting at offset 0, with no length
               // prefix and no count.
-              global::Eldelin.Broker.Api.UnifiedSearchResults ret = (global::Eldelin.Broker.Api.UnifiedSearchResults)_cx.GetObject(bytes, ref ro);
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.UnifiedSearchResults>(ret)));
+              global::Zalsabex.Broker.Api.UnifiedSearchResults ret = (global::Zalsabex.Broker.Api.UnifiedSearchResults)_cx.GetObject(bytes, ref ro);
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.UnifiedSearchResults>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.UnifiedSearchResults>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.UnifiedSearchResults>(result)));
             }
           });
         }
@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// <summary>
     /// Method id 737, with the same request and reply shape as UnifiedSearch.
     /// </summary>
-    public void UnifiedAutocompleteSearch(global::Eldelin.Broker.Api.AutocompleteParameters p, global::Base.ResultCallback<global::Eldelin.Broker.Api.UnifiedAutocompleteSearchResults> callbackResult) {
+    public void UnifiedAutocompleteSearch(global::Zalsabex.Broker.Api.AutocompleteParameters p, global::Base.ResultCallback<global::Zalsabex.Broker.Api.UnifiedAutocompleteSearchResults> callbackResult) {
       _cx.Post(clientcx => {  // 737
         using (MemoryStream os = new MemoryStream()) {
           _cx.PutObject(p, os, false);
@@ -86,10 +86,10 @@ namespace Zalsabex.Broker.Api.Remote {
             if (result.IsSuccess) {
               Int32 ro = 0;
               var bytes = result.Value;
-              global::Eldelin.Broker.Api.UnifiedAutocompleteSearchResults ret = (global::Eldelin.Broker.Api.UnifiedAutocompleteSearchResults)_cx.GetObject(bytes, ref ro);
-              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Eldelin.Broker.Api.UnifiedAutocompleteSearchResults>(ret)));
+              global::Zalsabex.Broker.Api.UnifiedAutocompleteSearchResults ret = (global::Zalsabex.Broker.Api.UnifiedAutocompleteSearchResults)_cx.GetObject(bytes, ref ro);
+              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Zalsabex.Broker.Api.UnifiedAutocompleteSearchResults>(ret)));
             } else {
-              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Eldelin.Broker.Api.UnifiedAutocompleteSearchResults>(result)));
+              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Zalsabex.Broker.Api.UnifiedAutocompleteSearchResults>(result)));
             }
           });
         }
@@ -99,7 +99,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// <summary>
     /// Method id 738, with the same request and reply shape as UnifiedSearch.
     /// </summary>
-    public void VoiceSearch(global::Eldelin.Broker.Api.VoiceSearchParameters p, global::Base.ResultCallback<global::Eldelin.Broker.Api.VoiceSearchResults> callbackResult) {
+    public void VoiceSearch(global::Zalsabex.Broker.Api.VoiceSearchParameters p, global::Base.ResultCallback<global::Zalsabex.Broker.Api.VoiceSearchResults> callbackResult) {
       _cx.Post(clientcx => {  // 738
         using (MemoryStream os = new MemoryStream()) {
           _cx.PutObject(p, os, false);
@@ -107,10 +107,10 @@ namespace Zalsabex.Broker.Api.Remote {
             if (result.IsSuccess) {
               Int32 ro = 0;
               var bytes = result.Value;
-              global::Eldelin.Broker.Api.VoiceSearchResults ret = (global::Eldelin.Broker.Api.VoiceSearchResults)_cx.GetObject(bytes, ref ro);
-              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Eldelin.Broker.Api.VoiceSearchResults>(ret)));
+              global::Zalsabex.Broker.Api.VoiceSearchResults ret = (global::Zalsabex.Broker.Api.VoiceSearchResults)_cx.GetObject(bytes, ref ro);
+              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Zalsabex.Broker.Api.VoiceSearchResults>(ret)));
             } else {
-              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Eldelin.Broker.Api.VoiceSearchResults>(result)));
+              if (callbackResult != null) clientcx.Post(() => callbackResult(new global::Base.Result<global::Zalsabex.Broker.Api.VoiceSearchResults>(result)));
             }
           });
         }
@@ -121,7 +121,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// Method id 739. The track is sent as a serialized object and the reply is one
     /// ExtendedTrackInfo.
     /// </summary>
-    public void GetExtendedTrackInfo(global::Eldelin.Broker.Api.TrackBase track, global::Base.ResultCallback<global::Eldelin.Broker.Api.ExtendedTrackInfo> cb_result) {
+    public void GetExtendedTrackInfo(global::Zalsabex.Broker.Api.TrackBase track, global::Base.ResultCallback<global::Zalsabex.Broker.Api.ExtendedTrackInfo> cb_result) {
       _cx.Post(clientcx => {  // 739
         using (MemoryStream os = new MemoryStream()) {
           _cx.PutObject(track, os, false);
@@ -129,17 +129,17 @@ namespace Zalsabex.Broker.Api.Remote {
             if (result.IsSuccess) {
               Int32 ro = 0;
               var bytes = result.Value;
-              global::Eldelin.Broker.Api.ExtendedTrackInfo ret = (global::Eldelin.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.ExtendedTrackInfo>(ret)));
+              global::Zalsabex.Broker.Api.ExtendedTrackInfo ret = (global::Zalsabex.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.ExtendedTrackInfo>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(result)));
             }
           });
         }
       });
     }
   
-    public void GetExtendedTrackInfo(Int64 trackid, global::Base.ResultCallback<global::Eldelin.Broker.Api.ExtendedTrackInfo> cb_result) {
+    public void GetExtendedTrackInfo(Int64 trackid, global::Base.ResultCallback<global::Zalsabex.Broker.Api.ExtendedTrackInfo> cb_result) {
       _cx.Post(clientcx => {  // 740
         using (MemoryStream os = new MemoryStream()) {
           // This overload sends only the raw 64-bit id rather than a serialized object, and it is
@@ -149,10 +149,10 @@ namespace Zalsabex.Broker.Api.Remote {
             if (result.IsSuccess) {
               Int32 ro = 0;
               var bytes = result.Value;
-              global::Eldelin.Broker.Api.ExtendedTrackInfo ret = (global::Eldelin.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.ExtendedTrackInfo>(ret)));
+              global::Zalsabex.Broker.Api.ExtendedTrackInfo ret = (global::Zalsabex.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.ExtendedTrackInfo>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(result)));
             }
           });
         }
@@ -162,7 +162,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// <summary>
     /// Method id 741. Results come back as a list whose elements are decoded in wire order.
     /// </summary>
-    public void BulkGetExtendedTrackInfo(System.Collections.Generic.IEnumerable<global::Eldelin.Broker.Api.TrackBase> tracks, global::Base.ResultCallback<System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo>> cb_result) {
+    public void BulkGetExtendedTrackInfo(System.Collections.Generic.IEnumerable<global::Zalsabex.Broker.Api.TrackBase> tracks, global::Base.ResultCallback<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo>> cb_result) {
       _cx.Post(clientcx => {  // 741
         using (MemoryStream os = new MemoryStream()) {
           var p2 = RemotingUtils.BeginLengthPrefix(os);
@@ -186,14 +186,14 @@ namespace Zalsabex.Broker.Api.Remote {
               // this order.
               RemotingUtils.ReadInteger(bytes, ref ro);
               Int32 count = RemotingUtils.ReadInteger(bytes, ref ro);
-              System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo> ret = new List<global::Eldelin.Broker.Api.ExtendedTrackInfo>(count);
+              System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo> ret = new List<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(count);
               for (int i=0; i<count; i++) {
-                var e = (global::Eldelin.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
-                ((ICollection<global::Eldelin.Broker.Api.ExtendedTrackInfo>)ret).Add(e);
+                var e = (global::Zalsabex.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
+                ((ICollection<global::Zalsabex.Broker.Api.ExtendedTrackInfo>)ret).Add(e);
               }
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo>>(ret)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo>>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo>>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo>>(result)));
             }
           });
         }
@@ -204,7 +204,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// Method id 742. Same reply layout as BulkGetExtendedTrackInfo, but the request carries ids
     /// instead of objects.
     /// </summary>
-    public void BulkGetExtendedTrackInfoById(System.Collections.Generic.IEnumerable<Int64> trackids, global::Base.ResultCallback<System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo>> cb_result) {
+    public void BulkGetExtendedTrackInfoById(System.Collections.Generic.IEnumerable<Int64> trackids, global::Base.ResultCallback<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo>> cb_result) {
       _cx.Post(clientcx => {  // 742
         using (MemoryStream os = new MemoryStream()) {
           var p2 = RemotingUtils.BeginLengthPrefix(os);
@@ -223,14 +223,14 @@ namespace Zalsabex.Broker.Api.Remote {
               // then count objects read back to back from the same offset.
               RemotingUtils.ReadInteger(bytes, ref ro);
               Int32 count = RemotingUtils.ReadInteger(bytes, ref ro);
-              System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo> ret = new List<global::Eldelin.Broker.Api.ExtendedTrackInfo>(count);
+              System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo> ret = new List<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(count);
               for (int i=0; i<count; i++) {
-                var e = (global::Eldelin.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
-                ((ICollection<global::Eldelin.Broker.Api.ExtendedTrackInfo>)ret).Add(e);
+                var e = (global::Zalsabex.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
+                ((ICollection<global::Zalsabex.Broker.Api.ExtendedTrackInfo>)ret).Add(e);
               }
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo>>(ret)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo>>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Eldelin.Broker.Api.ExtendedTrackInfo>>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<System.Collections.Generic.IList<global::Zalsabex.Broker.Api.ExtendedTrackInfo>>(result)));
             }
           });
         }
@@ -240,7 +240,7 @@ namespace Zalsabex.Broker.Api.Remote {
     /// <summary>
     /// Method id 743. The payload is the track followed by the intent.
     /// </summary>
-    public void GetExtendedTrackInfoForMediaSession(global::Eldelin.Broker.Api.TrackBase track, global::Eldelin.Broker.Api.ExtendedTrackInfoIntent intent, global::Base.ResultCallback<global::Eldelin.Broker.Api.ExtendedTrackInfo> cb_result) {
+    public void GetExtendedTrackInfoForMediaSession(global::Zalsabex.Broker.Api.TrackBase track, global::Zalsabex.Broker.Api.ExtendedTrackInfoIntent intent, global::Base.ResultCallback<global::Zalsabex.Broker.Api.ExtendedTrackInfo> cb_result) {
       _cx.Post(clientcx => {  // 743
         using (MemoryStream os = new MemoryStream()) {
           _cx.PutObject(track, os, false);
@@ -251,10 +251,10 @@ namespace Zalsabex.Broker.Api.Remote {
             if (result.IsSuccess) {
               Int32 ro = 0;
               var bytes = result.Value;
-              global::Eldelin.Broker.Api.ExtendedTrackInfo ret = (global::Eldelin.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.ExtendedTrackInfo>(ret)));
+              global::Zalsabex.Broker.Api.ExtendedTrackInfo ret = (global::Zalsabex.Broker.Api.ExtendedTrackInfo)_cx.GetObject(bytes, ref ro);
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(ret)));
             } else {
-              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Eldelin.Broker.Api.ExtendedTrackInfo>(result)));
+              if (cb_result != null) clientcx.Post(() => cb_result(new global::Base.Result<global::Zalsabex.Broker.Api.ExtendedTrackInfo>(result)));
             }
           });
         }

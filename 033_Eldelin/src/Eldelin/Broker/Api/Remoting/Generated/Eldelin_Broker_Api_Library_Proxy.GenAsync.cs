@@ -4,16 +4,16 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Eldelin.Concurrency;
-using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 using Base;
 
 namespace Eldelin.Broker.Api.Remoting.Generated {
     public partial class Eldelin_Broker_Api_Library_Proxy :
-        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>,
-        Eldelin.Broker.Remoting.IReferenceTypeProxy, Library
+        Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>,
+        Zalsabex.Broker.Remoting.IReferenceTypeProxy, Library
     {
     	
     	/// <summary>
