@@ -63,11 +63,11 @@ public class Eldelin_Broker_Api_AudezePreset_Proxy : Eldelin.Concurrency.SharedO
         int tag;
         // A tag of 0 ends the property list. Tags are mapped to local ids through props, not used
         // directly.
-        while ((tag = ReadFlexInt (r, ref pos)) != 0) {
+        while ((tag = RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             var p = props[tag];
             switch (p.LocalId) {
             case 1: {
-                _backing__Eldelin_Broker_Api_AudezePreset_presetkey = ReadString (r, ref pos);
+                _backing__Eldelin_Broker_Api_AudezePreset_presetkey = RemotingUtils.ReadString (r, ref pos);
             } break;
             // Unknown properties are skipped so that pos stays aligned for the next tag.
             default: p.Skip (r, ref pos); break;

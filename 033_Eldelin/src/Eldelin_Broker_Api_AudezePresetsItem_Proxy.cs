@@ -77,11 +77,11 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Proxy : Eldelin.Concurrency.Sh
         int tag;
         // Each property is a tag followed by its value, and a tag of 0 ends the list. The tag
         // indexes props, which maps it to this type's local id.
-        while ((tag = ReadFlexInt (r, ref pos)) != 0) {
+        while ((tag = RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             var p = props[tag];
             switch (p.LocalId) {
             case 1: {
-                _backing__Eldelin_Broker_Api_AudezePresetsItem_supportspreset = ReadBoolean (r, ref pos);
+                _backing__Eldelin_Broker_Api_AudezePresetsItem_supportspreset = RemotingUtils.ReadBoolean (r, ref pos);
             } break;
             case 2: {
                 _backing__Eldelin_Broker_Api_AudezePresetsItem_supportedpresets = (DataList<AudezePreset>)_cx.GetObject ((byte[])r, ref pos);
@@ -90,16 +90,16 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Proxy : Eldelin.Concurrency.Sh
                 _backing__Eldelin_Broker_Api_AudezePresetsItem_preset = (AudezePreset)_cx.GetObject ((byte[])r, ref pos);
             } break;
             case 4: {
-                _backing__Eldelin_Broker_Api_AudezePresetsItem_supportsmix = ReadBoolean (r, ref pos);
+                _backing__Eldelin_Broker_Api_AudezePresetsItem_supportsmix = RemotingUtils.ReadBoolean (r, ref pos);
             } break;
             case 5: {
                 _backing__Eldelin_Broker_Api_AudezePresetsItem_mix = ReadDouble (r, ref pos);
             } break;
             case 6: {
-                _backing__Eldelin_Broker_Api_AudezePresetsItem_supportsfiltertype = ReadBoolean (r, ref pos);
+                _backing__Eldelin_Broker_Api_AudezePresetsItem_supportsfiltertype = RemotingUtils.ReadBoolean (r, ref pos);
             } break;
             case 7: {
-                _backing__Eldelin_Broker_Api_AudezePresetsItem_filtertype = ReadString (r, ref pos);
+                _backing__Eldelin_Broker_Api_AudezePresetsItem_filtertype = RemotingUtils.ReadString (r, ref pos);
             } break;
             // Unknown ids must still be skipped, or pos would be left inside the value and the
             // next tag would be misread.
@@ -146,7 +146,7 @@ public class Eldelin_Broker_Api_AudezePresetsItem_Proxy : Eldelin.Concurrency.Sh
     {
         Post (clientcx => {
             using (var os = new MemoryStream ()) {
-                WriteString (value, os);
+                RemotingUtils.WriteString (value, os);
                 _cx.CallMethod (_oid, 413, os.ToArray (), (result) => { if (cb_result != null) clientcx.Post (() => cb_result (new Result (result))); });
             }
         });

@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_PEQInvertPhase_Proxy : Eldelin.Concurrency.Share
         }
         int tag;
         // Reading stops at tag 0. Each other tag is mapped through props to a local id.
-        while ((tag = ReadFlexInt (r, ref pos)) != 0) {
+        while ((tag = RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             var p = props[tag];
             switch (p.LocalId) {
             case 1: {

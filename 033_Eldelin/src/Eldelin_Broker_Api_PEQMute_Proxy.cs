@@ -62,7 +62,7 @@ public class Eldelin_Broker_Api_PEQMute_Proxy : Eldelin.Concurrency.SharedObject
         int tag;
         // The loop reads tag and value pairs until it reaches tag 0. props translates each wire
         // tag to a local id.
-        while ((tag = ReadFlexInt (r, ref pos)) != 0) {
+        while ((tag = RemotingUtils.ReadFlexInt (r, ref pos)) != 0) {
             var p = props[tag];
             switch (p.LocalId) {
             case 1: {

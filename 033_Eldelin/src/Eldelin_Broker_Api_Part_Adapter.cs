@@ -42,40 +42,40 @@ public class Eldelin_Broker_Api_Part_Adapter : ITypeAdapter {
   public void Serialize( object obj, System.IO.Stream stream ) {
     Part h = (Part)obj;
     if( h.PartId != 0L ) {
-      WriteFlexInt( 1, stream );
-      WriteLong( h.PartId, stream );
+      RemotingUtils.WriteFlexInt( 1, stream );
+      RemotingUtils.WriteLong( h.PartId, stream );
     }
     if( h.Section != null ) {
-      WriteFlexInt( 2, stream );
+      RemotingUtils.WriteFlexInt( 2, stream );
       _cx.PutObject( h.Section, stream, false );
     }
     // A SequenceNumber of 0 is omitted, so the reader cannot distinguish it from an unset value.
     if( h.SequenceNumber != 0 ) {
-      WriteFlexInt( 3, stream );
-      WriteInteger( h.SequenceNumber, stream );
+      RemotingUtils.WriteFlexInt( 3, stream );
+      RemotingUtils.WriteInteger( h.SequenceNumber, stream );
     }
     if( h.Title != null ) {
-      WriteFlexInt( 4, stream );
-      WriteString( h.Title, stream );
+      RemotingUtils.WriteFlexInt( 4, stream );
+      RemotingUtils.WriteString( h.Title, stream );
     }
     // IsAlternate is only written when true.
     if( h.IsAlternate ) {
-      WriteFlexInt( 5, stream );
-      WriteBoolean( h.IsAlternate, stream );
+      RemotingUtils.WriteFlexInt( 5, stream );
+      RemotingUtils.WriteBoolean( h.IsAlternate, stream );
     }
     if( h.FirstLine != null ) {
-      WriteFlexInt( 6, stream );
-      WriteString( h.FirstLine, stream );
+      RemotingUtils.WriteFlexInt( 6, stream );
+      RemotingUtils.WriteString( h.FirstLine, stream );
     }
     if( h.Role != null ) {
-      WriteFlexInt( 7, stream );
-      WriteString( h.Role, stream );
+      RemotingUtils.WriteFlexInt( 7, stream );
+      RemotingUtils.WriteString( h.Role, stream );
     }
     if( h.Importance.HasValue ) {
-      WriteFlexInt( 8, stream );
+      RemotingUtils.WriteFlexInt( 8, stream );
       WriteOptionalInteger( h.Importance, stream );
     }
-    WriteFlexInt( 0, stream );
+    RemotingUtils.WriteFlexInt( 0, stream );
   }
 
   public void Bind( object obj ) {

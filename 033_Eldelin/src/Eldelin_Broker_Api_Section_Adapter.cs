@@ -41,31 +41,31 @@ public class Eldelin_Broker_Api_Section_Adapter : ITypeAdapter {
   public void Serialize( object obj, System.IO.Stream stream ) {
     Section h = (Section)obj;
     if( h.SectionId != 0L ) {
-      WriteFlexInt( 1, stream );
-      WriteLong( h.SectionId, stream );
+      RemotingUtils.WriteFlexInt( 1, stream );
+      RemotingUtils.WriteLong( h.SectionId, stream );
     }
     // Unlike Part, SequenceNumber here is nullable, so an explicit 0 is still sent.
     if( h.SequenceNumber.HasValue ) {
-      WriteFlexInt( 2, stream );
+      RemotingUtils.WriteFlexInt( 2, stream );
       WriteOptionalInteger( h.SequenceNumber, stream );
     }
     if( h.Title != null ) {
-      WriteFlexInt( 3, stream );
-      WriteString( h.Title, stream );
+      RemotingUtils.WriteFlexInt( 3, stream );
+      RemotingUtils.WriteString( h.Title, stream );
     }
     if( h.FirstLine != null ) {
-      WriteFlexInt( 4, stream );
-      WriteString( h.FirstLine, stream );
+      RemotingUtils.WriteFlexInt( 4, stream );
+      RemotingUtils.WriteString( h.FirstLine, stream );
     }
     if( h.Role != null ) {
-      WriteFlexInt( 5, stream );
-      WriteString( h.Role, stream );
+      RemotingUtils.WriteFlexInt( 5, stream );
+      RemotingUtils.WriteString( h.Role, stream );
     }
     if( h.Importance.HasValue ) {
-      WriteFlexInt( 6, stream );
+      RemotingUtils.WriteFlexInt( 6, stream );
       WriteOptionalInteger( h.Importance, stream );
     }
-    WriteFlexInt( 0, stream );
+    RemotingUtils.WriteFlexInt( 0, stream );
   }
 
   public void Bind( object obj ) {

@@ -60,290 +60,290 @@ public class Eldelin_Broker_Api_Track_Adapter : ITypeAdapter {
   public void Serialize( object obj, System.IO.Stream stream ) {
     Track h = (Track)obj;
     if( h.MediaTitle != null ) {
-      WriteFlexInt( 1, stream );
-      WriteString( h.MediaTitle, stream );
+      RemotingUtils.WriteFlexInt( 1, stream );
+      RemotingUtils.WriteString( h.MediaTitle, stream );
     }
     if( h.Playlists != null ) {
-      WriteFlexInt( 2, stream );
+      RemotingUtils.WriteFlexInt( 2, stream );
       _cx.PutObject( h.Playlists, stream, false );
     }
     if( h.SourceTrackIds != null ) {
-      WriteFlexInt( 3, stream );
+      RemotingUtils.WriteFlexInt( 3, stream );
       _cx.PutObject( h.SourceTrackIds, stream, false );
     }
     if( h.PerformanceDetails != null ) {
-      WriteFlexInt( 4, stream );
+      RemotingUtils.WriteFlexInt( 4, stream );
       _cx.PutObject( h.PerformanceDetails, stream, false );
     }
     // Nullable fields are tested with HasValue, so an explicit zero is still sent, while an unset
     // value is omitted.
     if( h.MQASampleRate.HasValue ) {
-      WriteFlexInt( 5, stream );
+      RemotingUtils.WriteFlexInt( 5, stream );
       WriteOptionalInteger( h.MQASampleRate, stream );
     }
     if( h.LossyBitRate.HasValue ) {
-      WriteFlexInt( 6, stream );
+      RemotingUtils.WriteFlexInt( 6, stream );
       WriteOptionalInteger( h.LossyBitRate, stream );
     }
     // False booleans are never written, so only the value true ever appears on the wire for tags
     // like 7.
     if( h.IsTrackHidden ) {
-      WriteFlexInt( 7, stream );
-      WriteBoolean( h.IsTrackHidden, stream );
+      RemotingUtils.WriteFlexInt( 7, stream );
+      RemotingUtils.WriteBoolean( h.IsTrackHidden, stream );
     }
     if( h.PersistentTrackId != null ) {
-      WriteFlexInt( 8, stream );
+      RemotingUtils.WriteFlexInt( 8, stream );
       _cx.PutObject( h.PersistentTrackId, stream, false );
     }
     if( h.ZalsabexTrackId.HasValue ) {
-      WriteFlexInt( 9, stream );
+      RemotingUtils.WriteFlexInt( 9, stream );
       WriteOptionalLong( h.ZalsabexTrackId, stream );
     }
     // Enum values are compared against their zero member, and that member is never sent; a reader
     // has to default to it.
     if( (int)h.ContentSource != 0U ) {
-      WriteFlexInt( 10, stream );
-      WriteInteger( (int)h.ContentSource, stream );
+      RemotingUtils.WriteFlexInt( 10, stream );
+      RemotingUtils.WriteInteger( (int)h.ContentSource, stream );
     }
     if( h.IsDownloadSupported ) {
-      WriteFlexInt( 11, stream );
-      WriteBoolean( h.IsDownloadSupported, stream );
+      RemotingUtils.WriteFlexInt( 11, stream );
+      RemotingUtils.WriteBoolean( h.IsDownloadSupported, stream );
     }
     if( h.Title != null ) {
-      WriteFlexInt( 12, stream );
-      WriteString( h.Title, stream );
+      RemotingUtils.WriteFlexInt( 12, stream );
+      RemotingUtils.WriteString( h.Title, stream );
     }
     if( h.FilterKey != null ) {
-      WriteFlexInt( 13, stream );
-      WriteString( h.FilterKey, stream );
+      RemotingUtils.WriteFlexInt( 13, stream );
+      RemotingUtils.WriteString( h.FilterKey, stream );
     }
     if( h.SortKey != null ) {
-      WriteFlexInt( 14, stream );
-      WriteString( h.SortKey, stream );
+      RemotingUtils.WriteFlexInt( 14, stream );
+      RemotingUtils.WriteString( h.SortKey, stream );
     }
     if( h.HasLyrics ) {
-      WriteFlexInt( 15, stream );
-      WriteBoolean( h.HasLyrics, stream );
+      RemotingUtils.WriteFlexInt( 15, stream );
+      RemotingUtils.WriteBoolean( h.HasLyrics, stream );
     }
     if( h.HasLRC ) {
-      WriteFlexInt( 16, stream );
-      WriteBoolean( h.HasLRC, stream );
+      RemotingUtils.WriteFlexInt( 16, stream );
+      RemotingUtils.WriteBoolean( h.HasLRC, stream );
     }
     if( h.Album != null ) {
-      WriteFlexInt( 17, stream );
+      RemotingUtils.WriteFlexInt( 17, stream );
       _cx.PutObject( h.Album, stream, false );
     }
     if( h.Tags != null ) {
-      WriteFlexInt( 18, stream );
+      RemotingUtils.WriteFlexInt( 18, stream );
       _cx.PutObject( h.Tags, stream, false );
     }
     if( h.Credits != null ) {
-      WriteFlexInt( 19, stream );
+      RemotingUtils.WriteFlexInt( 19, stream );
       _cx.PutObject( h.Credits, stream, false );
     }
     // A zero length cannot be told apart from an absent one on the receiving side.
     if( h.LengthSeconds != 0 ) {
-      WriteFlexInt( 20, stream );
-      WriteInteger( h.LengthSeconds, stream );
+      RemotingUtils.WriteFlexInt( 20, stream );
+      RemotingUtils.WriteInteger( h.LengthSeconds, stream );
     }
     if( h.IsPick ) {
-      WriteFlexInt( 21, stream );
-      WriteBoolean( h.IsPick, stream );
+      RemotingUtils.WriteFlexInt( 21, stream );
+      RemotingUtils.WriteBoolean( h.IsPick, stream );
     }
     if( h.TrackNumber != 0 ) {
-      WriteFlexInt( 22, stream );
-      WriteInteger( h.TrackNumber, stream );
+      RemotingUtils.WriteFlexInt( 22, stream );
+      RemotingUtils.WriteInteger( h.TrackNumber, stream );
     }
     if( h.MediaNumber != 0 ) {
-      WriteFlexInt( 23, stream );
-      WriteInteger( h.MediaNumber, stream );
+      RemotingUtils.WriteFlexInt( 23, stream );
+      RemotingUtils.WriteInteger( h.MediaNumber, stream );
     }
     if( h.Popularity.HasValue ) {
-      WriteFlexInt( 24, stream );
+      RemotingUtils.WriteFlexInt( 24, stream );
       WriteOptionalDouble( h.Popularity, stream );
     }
     if( h.IsPlayable ) {
-      WriteFlexInt( 25, stream );
-      WriteBoolean( h.IsPlayable, stream );
+      RemotingUtils.WriteFlexInt( 25, stream );
+      RemotingUtils.WriteBoolean( h.IsPlayable, stream );
     }
     if( h.IsAvailable ) {
-      WriteFlexInt( 26, stream );
-      WriteBoolean( h.IsAvailable, stream );
+      RemotingUtils.WriteFlexInt( 26, stream );
+      RemotingUtils.WriteBoolean( h.IsAvailable, stream );
     }
     if( h.IsIdentified ) {
-      WriteFlexInt( 27, stream );
-      WriteBoolean( h.IsIdentified, stream );
+      RemotingUtils.WriteFlexInt( 27, stream );
+      RemotingUtils.WriteBoolean( h.IsIdentified, stream );
     }
     if( h.IsDuplicate ) {
-      WriteFlexInt( 28, stream );
-      WriteBoolean( h.IsDuplicate, stream );
+      RemotingUtils.WriteFlexInt( 28, stream );
+      RemotingUtils.WriteBoolean( h.IsDuplicate, stream );
     }
     if( h.IsHidden ) {
-      WriteFlexInt( 29, stream );
-      WriteBoolean( h.IsHidden, stream );
+      RemotingUtils.WriteFlexInt( 29, stream );
+      RemotingUtils.WriteBoolean( h.IsHidden, stream );
     }
     if( h.IsDeleted ) {
-      WriteFlexInt( 30, stream );
-      WriteBoolean( h.IsDeleted, stream );
+      RemotingUtils.WriteFlexInt( 30, stream );
+      RemotingUtils.WriteBoolean( h.IsDeleted, stream );
     }
     if( h.ContainsExplicitContent ) {
-      WriteFlexInt( 31, stream );
-      WriteBoolean( h.ContainsExplicitContent, stream );
+      RemotingUtils.WriteFlexInt( 31, stream );
+      RemotingUtils.WriteBoolean( h.ContainsExplicitContent, stream );
     }
     if( h.LibraryTrackId.HasValue ) {
-      WriteFlexInt( 32, stream );
+      RemotingUtils.WriteFlexInt( 32, stream );
       WriteOptionalLong( h.LibraryTrackId, stream );
     }
     if( h.IsExportSupported ) {
-      WriteFlexInt( 33, stream );
-      WriteBoolean( h.IsExportSupported, stream );
+      RemotingUtils.WriteFlexInt( 33, stream );
+      RemotingUtils.WriteBoolean( h.IsExportSupported, stream );
     }
     if( h.IsCorrupt ) {
-      WriteFlexInt( 34, stream );
-      WriteBoolean( h.IsCorrupt, stream );
+      RemotingUtils.WriteFlexInt( 34, stream );
+      RemotingUtils.WriteBoolean( h.IsCorrupt, stream );
     }
     if( h.IsLive ) {
-      WriteFlexInt( 35, stream );
-      WriteBoolean( h.IsLive, stream );
+      RemotingUtils.WriteFlexInt( 35, stream );
+      RemotingUtils.WriteBoolean( h.IsLive, stream );
     }
     if( h.LoudnessRange.HasValue ) {
-      WriteFlexInt( 36, stream );
+      RemotingUtils.WriteFlexInt( 36, stream );
       WriteOptionalDouble( h.LoudnessRange, stream );
     }
     if( h.ImportDate.HasValue ) {
-      WriteFlexInt( 37, stream );
+      RemotingUtils.WriteFlexInt( 37, stream );
       WriteOptionalDateTime( h.ImportDate, stream );
     }
     // Custom-valued fields are wrapped in a length prefix, so a reader can skip tag 38 without
     // knowing the NullDate encoding. The prefix is opened before the write and patched by
     // EndLengthPrefix afterwards.
     if( h.PerformanceStartDate != (NullDate)null ) {
-      WriteFlexInt( 38, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 38, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue ).WriteTo( h.PerformanceStartDate, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.PerformanceEndDate != (NullDate)null ) {
-      WriteFlexInt( 39, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 39, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue ).WriteTo( h.PerformanceEndDate, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.PerformanceLocation != null ) {
-      WriteFlexInt( 40, stream );
-      WriteString( h.PerformanceLocation, stream );
+      RemotingUtils.WriteFlexInt( 40, stream );
+      RemotingUtils.WriteString( h.PerformanceLocation, stream );
     }
     if( h.RecordingId.HasValue ) {
-      WriteFlexInt( 41, stream );
+      RemotingUtils.WriteFlexInt( 41, stream );
       WriteOptionalLong( h.RecordingId, stream );
     }
     if( h.Format != null ) {
-      WriteFlexInt( 42, stream );
-      WriteString( h.Format, stream );
+      RemotingUtils.WriteFlexInt( 42, stream );
+      RemotingUtils.WriteString( h.Format, stream );
     }
     if( h.FileFormat != null ) {
-      WriteFlexInt( 43, stream );
-      WriteString( h.FileFormat, stream );
+      RemotingUtils.WriteFlexInt( 43, stream );
+      RemotingUtils.WriteString( h.FileFormat, stream );
     }
     if( h.SampleRate.HasValue ) {
-      WriteFlexInt( 44, stream );
+      RemotingUtils.WriteFlexInt( 44, stream );
       WriteOptionalInteger( h.SampleRate, stream );
     }
     if( h.BitDepth.HasValue ) {
-      WriteFlexInt( 45, stream );
+      RemotingUtils.WriteFlexInt( 45, stream );
       WriteOptionalInteger( h.BitDepth, stream );
     }
     if( h.Channels.HasValue ) {
-      WriteFlexInt( 46, stream );
+      RemotingUtils.WriteFlexInt( 46, stream );
       WriteOptionalInteger( h.Channels, stream );
     }
     if( h.SectionName != null ) {
-      WriteFlexInt( 47, stream );
-      WriteString( h.SectionName, stream );
+      RemotingUtils.WriteFlexInt( 47, stream );
+      RemotingUtils.WriteString( h.SectionName, stream );
     }
     if( h.PartName != null ) {
-      WriteFlexInt( 48, stream );
-      WriteString( h.PartName, stream );
+      RemotingUtils.WriteFlexInt( 48, stream );
+      RemotingUtils.WriteString( h.PartName, stream );
     }
     if( h.Performance != null ) {
-      WriteFlexInt( 49, stream );
+      RemotingUtils.WriteFlexInt( 49, stream );
       _cx.PutObject( h.Performance, stream, false );
     }
     // ProfileData fields (tags 50 to 54) use the same length-prefixed wrapping and are skipped
     // entirely when null.
     if( h.IsFavorite != null ) {
-      WriteFlexInt( 50, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 50, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue ).WriteTo( h.IsFavorite, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.IsBanned != null ) {
-      WriteFlexInt( 51, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 51, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue ).WriteTo( h.IsBanned, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.IsListenLater != null ) {
-      WriteFlexInt( 52, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 52, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue ).WriteTo( h.IsListenLater, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.PlayInfo != null ) {
-      WriteFlexInt( 53, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 53, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<ProfileData<PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue ).WriteTo( h.PlayInfo, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.PlayInfoAggregated != null ) {
-      WriteFlexInt( 54, stream );
-      int __sz_pos = BeginLengthPrefix( stream );
+      RemotingUtils.WriteFlexInt( 54, stream );
+      int __sz_pos = RemotingUtils.BeginLengthPrefix( stream );
       ( (ICustomValue<ProfileData<PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue ).WriteTo( h.PlayInfoAggregated, stream );
-      EndLengthPrefix( stream, __sz_pos );
+      RemotingUtils.EndLengthPrefix( stream, __sz_pos );
     }
     if( h.DebugType != null ) {
-      WriteFlexInt( 55, stream );
-      WriteString( h.DebugType, stream );
+      RemotingUtils.WriteFlexInt( 55, stream );
+      RemotingUtils.WriteString( h.DebugType, stream );
     }
     // TrackId is a plain long, so an id of 0 is not transmitted.
     if( h.TrackId != 0L ) {
-      WriteFlexInt( 56, stream );
-      WriteLong( h.TrackId, stream );
+      RemotingUtils.WriteFlexInt( 56, stream );
+      RemotingUtils.WriteLong( h.TrackId, stream );
     }
     if( h.Broker != null ) {
-      WriteFlexInt( 57, stream );
+      RemotingUtils.WriteFlexInt( 57, stream );
       _cx.PutObject( h.Broker, stream, false );
     }
     if( (int)h.Source != 0U ) {
-      WriteFlexInt( 58, stream );
-      WriteInteger( (int)h.Source, stream );
+      RemotingUtils.WriteFlexInt( 58, stream );
+      RemotingUtils.WriteInteger( (int)h.Source, stream );
     }
     if( h.PathName != null ) {
-      WriteFlexInt( 59, stream );
-      WriteString( h.PathName, stream );
+      RemotingUtils.WriteFlexInt( 59, stream );
+      RemotingUtils.WriteString( h.PathName, stream );
     }
     if( h.FileSize.HasValue ) {
-      WriteFlexInt( 60, stream );
+      RemotingUtils.WriteFlexInt( 60, stream );
       WriteOptionalLong( h.FileSize, stream );
     }
     if( h.TrackCount.HasValue ) {
-      WriteFlexInt( 61, stream );
+      RemotingUtils.WriteFlexInt( 61, stream );
       WriteOptionalInteger( h.TrackCount, stream );
     }
     if( h.ModificationTime.HasValue ) {
-      WriteFlexInt( 62, stream );
+      RemotingUtils.WriteFlexInt( 62, stream );
       WriteOptionalDateTime( h.ModificationTime, stream );
     }
     if( h.AddedTime.HasValue ) {
-      WriteFlexInt( 63, stream );
+      RemotingUtils.WriteFlexInt( 63, stream );
       WriteOptionalDateTime( h.AddedTime, stream );
     }
     if( h.ContentLocation != null ) {
-      WriteFlexInt( 64, stream );
+      RemotingUtils.WriteFlexInt( 64, stream );
       _cx.PutObject( h.ContentLocation, stream, false );
     }
     // Tag 0 terminates the record, so no real field may use tag 0.
-    WriteFlexInt( 0, stream );
+    RemotingUtils.WriteFlexInt( 0, stream );
   }
 
   /// <summary>
