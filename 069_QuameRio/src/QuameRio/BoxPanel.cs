@@ -93,7 +93,7 @@ namespace QuameRio {
     public class ChildProps : IWidgetChildPropertiesLifetime {
       public LayoutSizeZendazoProperty SizeProp;
       public PaddingZendazoProperty MarginProp;
-      public GravityZendazoProperty GravityProp;
+      public StringZendazoProperty GravityProp;
       public DoubleZendazoProperty PegProp;
       internal BoxPanelFlexWeightProperty GrowProp;
       internal BoxPanelFlexWeightProperty ShrinkProp;

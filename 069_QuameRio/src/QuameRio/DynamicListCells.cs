@@ -19,7 +19,7 @@ namespace QuameRio
             SizeFZendazoProperty _gridcellspacingprop;
             PaddingZendazoProperty _paddingprop;
             DoubleZendazoProperty _maxwidthprop;
-            GravityZendazoProperty _gravityprop;
+            StringZendazoProperty _gravityprop;
             IntZendazoProperty _pegprop;
             public float HeightEstimate;
             double _measuredsum;
@@ -402,7 +402,7 @@ namespace QuameRio
         {
             DynamicList _parent;
             public LayoutSizeZendazoProperty SizeProp;
-            public GravityZendazoProperty GravityProp;
+            public StringZendazoProperty GravityProp;
             public PaddingZendazoProperty MarginProp;
             object _margin;
             object _gravity;

@@ -95,7 +95,7 @@ namespace QuameRio
             DynamicList _parent;
             public int Index;
             public LayoutSizeZendazoProperty SizeProp;
-            public GravityZendazoProperty GravityProp;
+            public StringZendazoProperty GravityProp;
             public PaddingZendazoProperty MarginProp;
             object _margin;
             object _gravity;

@@ -119,7 +119,7 @@ namespace QuameRio
 		public class ChildProps : IWidgetChildPropertiesLifetime
 		{
 			public LayoutSizeZendazoProperty		SizeProp;
-			public GravityZendazoProperty			GravityProp;
+			public StringZendazoProperty			GravityProp;
 			public PaddingZendazoProperty			MarginProp;
 			
 			public ChildProps()

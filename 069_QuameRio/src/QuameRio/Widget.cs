@@ -985,7 +985,7 @@ namespace QuameRio
 
 		public string property_class { get { return _widgettype; } }
 
-		VisibilityZendazoProperty _visibilityprop;
+		BoolZendazoProperty _visibilityprop;
 		bool _statedirty = false;
 
 		[ZendazoProperty("visibility", Type = typeof(bool))]
@@ -2199,7 +2199,7 @@ namespace QuameRio
 				Nodes.Self.HitTestBounds = RectangleF.Empty;
 				Nodes.Self.MarkDirty();
 			}
-			if (change != HitTestChange.Unchanged)
+			if (change != HitTestChange.None)
 				RequestLayout();
 		}
 
