@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zalsabex.UI;
 
 namespace Zendazo.Api
 {
