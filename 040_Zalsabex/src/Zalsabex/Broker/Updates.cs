@@ -166,9 +166,9 @@ public class Updates : SharedObject<Updates,MiscThread>, Zalsabex.Broker.Api.Upd
 /// </summary>
 public class RemoteUpdates : SharedObject<RemoteUpdates,MiscThread>, Zalsabex.Broker.Api.Updates
 {
-    readonly Messaging.IMessageClient _client;
+    readonly global::Messaging.IMessageClient _client;
 
-    public RemoteUpdates(Messaging.IMessageClient client)
+    public RemoteUpdates(global::Messaging.IMessageClient client)
     {
         _client = client;
     }

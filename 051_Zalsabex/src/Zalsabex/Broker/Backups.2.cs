@@ -12,6 +12,7 @@ using Base.IO;
 using Microsoft.Data.Sqlite;
 
 using Sqlite.Kv;
+using Sqlite.KvMigration;
 
 using Eldelin;
 
@@ -380,7 +381,7 @@ namespace Zalsabex.Broker {
                                         // For SQLite, only the pin is taken while paused. The
                                         // copy, check and gzip run after the threads resume, which
                                         // keeps the pause short.
-                                        sqlite_plan = PrepareSqliteBackup(dirtobackup, store.SqlitePath, _tempdir, filesinmanifest, SqliteMigration._AvailableBytes(_tempdir));
+                                        sqlite_plan = PrepareSqliteBackup(dirtobackup, store.SqlitePath, _tempdir, filesinmanifest, StoreMigration._AvailableBytes(_tempdir));
                                     }
                                     else {
                                         store.PreBackup();
@@ -485,7 +486,7 @@ namespace Zalsabex.Broker {
                 fullpath.Substring(dirtobackup.Length).TrimStart(Path.DirectorySeparatorChar).ToLowerInvariant();
             var dbdir = Path.GetDirectoryName(store.MainFile) ?? dirtobackup;
             var extraexclude = new HashSet<string> {
-                Rel(SqliteMigration.FrozenLevelDbPath(dbdir))
+                Rel(StoreMigration.FrozenLevelDbPath(dbdir))
             };
             foreach (var f in store.Files)
                 extraexclude.Add(Rel(f));

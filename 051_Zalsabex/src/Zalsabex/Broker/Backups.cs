@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Sqlite.KvMigration;
 
 namespace Zalsabex.Broker
 {
@@ -885,7 +886,7 @@ namespace Zalsabex.Broker
 				var need = _SqliteGzUncompressedLength (gz);
 				// Checked before a byte is written.  -1 (the check itself could not be made) is
 				// not refused.
-				long free = (availablebytes ?? SqliteMigration._AvailableBytes) (System.IO.Path.GetDirectoryName (db));
+				long free = (availablebytes ?? StoreMigration._AvailableBytes) (System.IO.Path.GetDirectoryName (db));
 				// A negative free-space figure means the probe failed, and the restore then
 				// proceeds rather than being blocked.
 				if (free >= 0 && free < need)

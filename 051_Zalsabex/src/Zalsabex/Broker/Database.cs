@@ -186,11 +186,11 @@ namespace Zalsabex.Broker
                     Directory.CreateDirectory(_datadir);
 
                 var brokerdbdir = Path.Combine(_datadir, $"broker_{CURRENT_DATABASE_VERSION}.db");
-                var sqlitepath  = SqliteMigration.SqlitePath(_datadir);
+                var sqlitepath  = StoreMigration.SqlitePath(_datadir);
 
                 if (IsSqlite)
                 {
-                    SchemaDefinition[] chain = SqliteMigration.StorageChain();
+                    SchemaDefinition[] chain = StoreMigration.StorageChain();
                     try
                     {
                         // An existing SQLite file must pass the conversion gate and the rows check
@@ -596,7 +596,7 @@ namespace Zalsabex.Broker
 
                 // Leftovers of an interrupted vacuum or migration go too;
                 // a purge that left them would make the next boot refuse.
-                foreach(var leftover in new[]{ file + ".prev", file + ".tmp", SqliteMigration.FrozenLevelDbPath(datadir) })
+                foreach(var leftover in new[]{ file + ".prev", file + ".tmp", StoreMigration.FrozenLevelDbPath(datadir) })
                 {
                     Base.Log.WriteInfo("Deleting {0}", leftover);
                     if(!_DeleteTreeWithRetry(leftover))
@@ -613,7 +613,7 @@ namespace Zalsabex.Broker
                     Directory.Delete(images, recursive: true);
 
                 // The SQLite store's files; any one still present after the delete refuses.
-                var sqlitePath = SqliteMigration.SqlitePath(datadir);
+                var sqlitePath = StoreMigration.SqlitePath(datadir);
                 // The store's files are deleted one by one, each checked afterwards, because any
                 // file left behind would let the next -sqlitestorage boot open the purged library.
                 foreach(var p in sqlitePath.Files)
@@ -655,8 +655,8 @@ namespace Zalsabex.Broker
             string found = string.Join(", ", userids.Select(u => "music_" + u));
             // A converted store is either a SQLite file or a frozen LevelDB tree.
             var sqlitestores = userids.Select(u => Path.Combine(dbdir, u))
-                .Where(d => SqliteMigration.SqlitePath(d).Exists
-                    || Directory.Exists(SqliteMigration.FrozenLevelDbPath(d)))
+                .Where(d => StoreMigration.SqlitePath(d).Exists
+                    || Directory.Exists(StoreMigration.FrozenLevelDbPath(d)))
                 .ToList();
             if(sqlitestores.Count > 0)
             {

@@ -177,26 +177,26 @@ namespace Zalsabex.Broker
         /// <summary>
         /// Logging hooks default to no-ops, so subclasses override only the events they record.
         /// </summary>
-        public virtual void NotifyPlaybackInterrupted(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public virtual void NotifyPlaybackInterrupted(Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
         }
 
-        public virtual void NotifyPlaybackResumed(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public virtual void NotifyPlaybackResumed(Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
         }
 
-        public virtual void NotifyPlaybackStarted(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public virtual void NotifyPlaybackStarted(Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
         }
 
         /// <summary>
         /// The two accounting values are passed through untouched; the base gives them no meaning.
         /// </summary>
-        public virtual void NotifyPlaybackEnded(Zone zone, IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
+        public virtual void NotifyPlaybackEnded(Transport.Zone zone, IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
         {
         }
 
-        public virtual void NotifyPlaybackSeek(Zone zone, IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
+        public virtual void NotifyPlaybackSeek(Transport.Zone zone, IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
         {
         }
 
@@ -209,18 +209,18 @@ namespace Zalsabex.Broker
 		/// <returns>
 		/// should we stop playback?  there was some misgiving OR we put something else on the zone
 		/// </returns>
-		public virtual bool NotifyCorruptMedia(Zone zone, IPlayable media, AudioPlaybackInfo info)
+		public virtual bool NotifyCorruptMedia(Transport.Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
 			// False means the caller keeps playback going; an override returns true when it wants
 			// playback stopped, for example after it has put other media on the zone.
 			return false;
 		}
 
-        public virtual void NotifyLoggedOut(Zone zone, IPlayable media, AudioPlaybackInfo info)
+        public virtual void NotifyLoggedOut(Transport.Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
         }
 
-        public virtual void NotifyMediaTooSlow(Zone zone, IPlayable media, AudioPlaybackInfo info)
+        public virtual void NotifyMediaTooSlow(Transport.Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
         }
 

@@ -58,6 +58,7 @@ using Zalsabex.Storage;
 using Eldelin;
 using Eldelin.SOOD;
 using Eldelin.Broker;
+using Sqlite.KvMigration;
 
 namespace Zalsabex.Broker
 {
@@ -836,30 +837,30 @@ namespace Zalsabex.Broker
                 return;
 
             case StorageDecision.StorageUnavailable:
-                Log.WriteError("[broker] database storage is full or not writable, did not open {0}", SqliteMigration.SqlitePath(dbdir).MainFile);
+                Log.WriteError("[broker] database storage is full or not writable, did not open {0}", StoreMigration.SqlitePath(dbdir).MainFile);
                 LoadStatus.NotifyIsDatabaseStorageUnavailable(true);
                 InitializeDatabase(null);
                 UpdateInternetDiscovery();
                 return;
 
             case StorageDecision.EngineUnavailable:
-                Log.WriteError("[broker] the SQLite engine did not load, so {0} was not opened and was not changed. Reinstall Zalsabex. An error above gives the reason", SqliteMigration.SqlitePath(dbdir).MainFile);
+                Log.WriteError("[broker] the SQLite engine did not load, so {0} was not opened and was not changed. Reinstall Zalsabex. An error above gives the reason", StoreMigration.SqlitePath(dbdir).MainFile);
                 LoadStatus.NotifyIsDatabaseStorageUnavailable(true);
                 InitializeDatabase(null);
                 UpdateInternetDiscovery();
                 return;
 
             case StorageDecision.Broken:
-                if (Directory.Exists(SqliteMigration.FrozenLevelDbPath(dbdir)))
+                if (Directory.Exists(StoreMigration.FrozenLevelDbPath(dbdir)))
                 {
                     FailUserDatabase("this install has migrated, but {0} is missing or will not open (a warning above gives the reason). Refusing to open {1}, which stopped at the migration. If a newer build ran here, run it again; otherwise restore from a backup",
-                                     SqliteMigration.SqlitePath(dbdir).MainFile,
-                                     SqliteMigration.FrozenLevelDbPath(dbdir));
+                                     StoreMigration.SqlitePath(dbdir).MainFile,
+                                     StoreMigration.FrozenLevelDbPath(dbdir));
                     return;
                 }
 
                 FailUserDatabase("{0} is present but will not open (a warning above gives the reason). Refusing to convert or open anything over it. If a newer build ran here, run it again; otherwise move it aside, or restore from a backup",
-                                 SqliteMigration.SqlitePath(dbdir).MainFile);
+                                 StoreMigration.SqlitePath(dbdir).MainFile);
                 return;
 
             case StorageDecision.MigrateThenSqlite:
@@ -875,7 +876,7 @@ namespace Zalsabex.Broker
                 // Opening SQLite freezes any LevelDB left behind, so it is not opened or migrated
                 // again later.
                 if (decision == StorageDecision.Sqlite)
-                    SqliteMigration.FreezeStaleLevelDb(dbdir);
+                    StoreMigration.FreezeStaleLevelDb(dbdir);
 
                 if (decision == StorageDecision.LevelDb)
                     _sqlitemigrationoffer.PublishFrom(dbdir, () => SqliteMigration.Offer(dbdir, sqliteswitch, _purgeallpending, null, null));
@@ -928,7 +929,7 @@ namespace Zalsabex.Broker
                     {
                         // Only a SQLite file that is actually present is opened. A reported
                         // success with no file fails rather than creating an empty library.
-                        if (SqliteMigration.SqlitePath(dbdir).Exists)
+                        if (StoreMigration.SqlitePath(dbdir).Exists)
                         {
                             VacuumAndOpen(dbdir, Zalsabex.Broker.Database.StorageEngine.Sqlite, vacuum, cont, vacnow);
                             return;
@@ -936,13 +937,13 @@ namespace Zalsabex.Broker
 
                         FailUserDatabase("migration reported success ({0}), but {1} is missing; not creating it",
                                          outcome.Message,
-                                         SqliteMigration.SqlitePath(dbdir).MainFile);
+                                         StoreMigration.SqlitePath(dbdir).MainFile);
                         return;
                     }
 
                     // A migration that did not complete falls back to the LevelDB, if it is still
                     // there, and offers the migration again.
-                    if (Directory.Exists(SqliteMigration.LevelDbPath(dbdir)))
+                    if (Directory.Exists(StoreMigration.LevelDbPath(dbdir)))
                     {
                         Log.WriteWarning("[broker] migration did not complete ({0}); continuing on LevelDB", outcome.Message);
                         _sqlitemigrationoffer.PublishFrom(dbdir, () => SqliteMigration.OfferAfterRun(dbdir, Zalsabex.Broker.Database.SqliteStorageEnabled, _purgeallpending, null, null));

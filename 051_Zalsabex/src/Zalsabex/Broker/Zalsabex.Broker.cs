@@ -110,42 +110,42 @@ namespace Zalsabex.Broker
             _GetManager(mediaid).CreateChannel(profileid, mediaid, cb_result);
         }
 
-        public override void NotifyMediaTooSlow(Zone zone, IPlayable media, AudioPlaybackInfo info)
+        public override void NotifyMediaTooSlow(Transport.Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyMediaTooSlow(zone, media, info);
         }
 
-        public override void NotifyPlaybackStarted(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public override void NotifyPlaybackStarted(Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyPlaybackStarted(zone, media, profileid, info);
         }
 
-        public override void NotifyPlaybackEnded(Zone zone, IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
+        public override void NotifyPlaybackEnded(Transport.Zone zone, IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyPlaybackEnded(zone, media, profileid, accountingseconds, accountingmaxpos, info);
         }
 
-        public override void NotifyPlaybackSeek(Zone zone, IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
+        public override void NotifyPlaybackSeek(Transport.Zone zone, IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyPlaybackSeek(zone, media, profileid, fromPosition, toPosition, info);
         }
 
-        public override void NotifyPlaybackInterrupted(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public override void NotifyPlaybackInterrupted(Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyPlaybackInterrupted(zone, media, profileid, info);
         }
 
-        public override void NotifyPlaybackResumed(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public override void NotifyPlaybackResumed(Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyPlaybackResumed(zone, media, profileid, info);
         }
 
-        public override bool NotifyCorruptMedia(Zone zone, IPlayable media, AudioPlaybackInfo info)
+        public override bool NotifyCorruptMedia(Transport.Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
             return _GetManager(info.PlaybackMediaId).NotifyCorruptMedia(zone, media, info);
         }
 
-        public override void NotifyLoggedOut(Zone zone, IPlayable media, AudioPlaybackInfo info)
+        public override void NotifyLoggedOut(Transport.Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
             _GetManager(info.PlaybackMediaId).NotifyLoggedOut(zone, media, info);
         }

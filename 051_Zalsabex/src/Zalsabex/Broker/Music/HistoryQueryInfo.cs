@@ -125,7 +125,7 @@ public static class HistoryQueryCriteriaSerializer
 {
 	public static HistoryQueryCriteria Deserialize(Library library, byte[] bytes)
 	{
-		var m = (MusicQuery.HistoryCriteria) Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(bytes);
+		var m = (MusicQuery.HistoryCriteria) global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(bytes);
 		// Only version 1 is understood; any other version is rejected instead of being read with
 		// the wrong layout.
 		if (m.Version != 1) throw new FormatException("unsupported version for history query: " + m.Version);
@@ -149,7 +149,7 @@ public static class HistoryQueryCriteriaSerializer
 		m.MinPlayDate = criteria.MinPlayDate.ToQueryDate();
 		m.MaxPlayDate = criteria.MaxPlayDate.ToQueryDate();
 		m.InvertPlayDateRange = criteria.InvertPlayDateRange.ToQueryBoolean();
-		return Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
+		return global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
 	}
 }
 public class VirtualHistoryPlayQuery

@@ -245,7 +245,7 @@ namespace Zalsabex.Broker.Music
                         time.ToString("o").Replace("-", "").Replace(":", ""),
                         Debug.UserId ?? "unknown_user"));
                     zip.PutNextEntry(entry);
-                    Messaging.PELRAVIAMessageHelper.EncodeBinaryMessageToStream(collection, zip);
+                    global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessageToStream(collection, zip);
                 }
 
                 using (var fs = File.OpenRead(zipfile))

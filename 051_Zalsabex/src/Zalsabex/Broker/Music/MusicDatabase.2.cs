@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Messaging;
+using Sqlite.KvMigration;
 
 namespace Zalsabex.Broker.Music;
 
@@ -479,7 +480,7 @@ public partial class MusicDatabase : System.IDisposable
 		{
 			return;
 		}
-		var chain = SqliteMigration.StorageChain();
+		var chain = StoreMigration.StorageChain();
 		var definition = chain[^1];
 		foreach (var recordtype in PromotedAccessors.PromotedRecordTypes)
 		{

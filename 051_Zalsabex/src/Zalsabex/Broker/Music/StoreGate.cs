@@ -193,7 +193,7 @@ internal static class StoreGate
 		IMessage? msg;
 		try
 		{
-			msg = Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(blob);
+			msg = global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(blob);
 		}
 		catch (Exception e)
 		{

@@ -1,7 +1,7 @@
 namespace Zalsabex.Broker.Music
 {
 	using Base;
-	using Messaging;
+	using global::Messaging;
 	using Base;
 	using Zalsabex.Broker.Api;
 	using Zalsabex;

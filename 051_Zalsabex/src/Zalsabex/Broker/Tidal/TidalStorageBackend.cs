@@ -2633,7 +2633,7 @@ namespace Zalsabex.Broker.Tidal
 
             if (media.streamingRights != null)
             {
-                musictags.TrackRights = Messaging.PELRAVIAMessageHelper.EncodeCompactTextMessage(
+                musictags.TrackRights = global::Messaging.PELRAVIAMessageHelper.EncodeCompactTextMessage(
                     new Eldelin.Msg.Metadata.TidalTrackCopyright
                     {
                         AllowStreaming = media.streamingRights.allowStreaming,

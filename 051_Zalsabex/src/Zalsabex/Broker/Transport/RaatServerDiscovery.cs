@@ -18,7 +18,7 @@ namespace Zalsabex.Broker.Transport
 	using Zalsabex;
 	using Zalsabex.FileSystem;
 	using Zalsabex.JSONExtensions;
-	using Messaging;
+	using global::Messaging;
 
 	public class RaatServerDiscovery : IDisposable
     {

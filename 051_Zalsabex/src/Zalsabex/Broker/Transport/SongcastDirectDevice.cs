@@ -13,7 +13,7 @@ namespace Zalsabex.Broker.Transport
   using Audio;
   using Base;
   using Concurrency;
-  using Messaging;
+  using global::Messaging;
   using Broker.Api;
   using Api = Zalsabex.Broker.Api;
   using OpenHome.Net.ControlPoint;

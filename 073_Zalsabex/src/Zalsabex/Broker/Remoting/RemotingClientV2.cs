@@ -15,7 +15,7 @@ using Messaging;
 
 namespace Zalsabex.Broker.Remoting
 {
-	public class RemotingClientV2 : RemotingBaseProtocolV2, Messaging.IMessageClient, IRemotingContext
+	public class RemotingClientV2 : RemotingBaseProtocolV2, global::Messaging.IMessageClient, IRemotingContext
 	{
 		/// <summary>
 		/// One shared instance handed to SweepExpiredRequests, so IsReapedTerminal can recognise a
@@ -676,16 +676,16 @@ namespace Zalsabex.Broker.Remoting
 		{
 			// send the request, dont expect any kind of response. fire and forget.
 			Log.WriteTrace("SENT REQUEST " + m.ToString());
-			var encoded = Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
+			var encoded = global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
 			_cx.Post(() => {
 				SendRequest((int)ServerCmd.MESSAGE, encoded);
 			});
 		}
 
-		public void SendRequest(IMessage m, Messaging.MessageResponseCallback cb)
+		public void SendRequest(IMessage m, global::Messaging.MessageResponseCallback cb)
 		{
 			var cx = CallingThread.Current;
-			var encoded = Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
+			var encoded = global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
 			Log.WriteTrace("SENT REQUEST " + m.ToString());
 			_cx.Post(() => {
 				bool failed = false;
@@ -701,7 +701,7 @@ namespace Zalsabex.Broker.Remoting
 								failed = true;
 								cx.Post(() => cb(new NotConnectedErrorResponse(), isfinal));
 							} else {
-								var response = Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(responsebytes);
+								var response = global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(responsebytes);
 								if (isfinal)
 									Log.WriteTrace("GOT FINAL    " + response.ToString());
 								else

@@ -696,7 +696,7 @@ namespace Zalsabex.Broker.Remoting
 				WriteInteger(0, ms);
 				return;
 			}
-			byte[] buf = Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
+			byte[] buf = global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(m);
 			WriteInteger(buf.Length, ms);
 			ms.Write(buf, 0, buf.Length);
 		}
@@ -712,7 +712,7 @@ namespace Zalsabex.Broker.Remoting
 			byte[] buf = new byte[len];
 			Buffer.BlockCopy(r, pos, buf, 0, len);
 			pos = pos + len;
-			return Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(buf);
+			return global::Messaging.PELRAVIAMessageHelper.DecodeBinaryMessage(buf);
 		}
 
 		public static void WriteByteArray(byte[] p, Stream ms)

@@ -170,7 +170,7 @@ namespace Zalsabex.Broker.Transport.Radio
 
 		public override byte[] ExtraData
 		{
-			get { return Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(Channel.ToBasicMetadata(_orig_id)); }
+			get { return global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(Channel.ToBasicMetadata(_orig_id)); }
 		}
 
 		/// <summary>
