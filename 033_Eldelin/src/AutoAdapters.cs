@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 using Zalsabex.Broker.Api;
 

@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Adapter: ITypeAdapter {
 	/// <summary>

@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 using Base;
 
 /// <summary>

@@ -4,6 +4,7 @@
 using Base;
 using System.IO;
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Maps Eldelin.Broker.Api.Mobile to and from the remoting wire format; Create and Populate build

@@ -1,5 +1,6 @@
 using System.IO;
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;

@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Maps the Zenvenex service object to the remoting wire format. Serialize writes its state as tagged

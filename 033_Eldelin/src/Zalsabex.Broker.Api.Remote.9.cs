@@ -1,5 +1,6 @@
 using Base;
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 using System.IO;
 
 /// <summary>

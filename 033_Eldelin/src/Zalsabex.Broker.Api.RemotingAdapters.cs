@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
 /// Adapter for WorkTracksGroup: writes its fields as tag/value pairs ended by tag 0, and dispatches

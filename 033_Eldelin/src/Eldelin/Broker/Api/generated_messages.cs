@@ -1,6 +1,7 @@
 using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
+using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 namespace Eldelin.Broker.Api {
    /// <summary>
