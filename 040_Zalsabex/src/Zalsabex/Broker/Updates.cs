@@ -10,33 +10,6 @@ using Messaging;
 namespace Zalsabex.Broker;
 
 /// <summary>
-/// Maps version types between the message, core and API layers; null maps to null.
-/// </summary>
-public static class ExtensionsBase 
-{
-    public static Zalsabex.Broker.Api.Version ToApi(this Eldelin.Msg.DistributedBroker.Version version)
-    {
-        if(version==null) return null;
-        
-        return new Zalsabex.Broker.Api.Version() { MachineValue=version.MachineValue, Branch=version.Branch, DisplayValue=version.DisplayValue };
-    }
-
-    public static Eldelin.Msg.DistributedBroker.Version ToMSG(this Eldelin.Version version)
-    {
-        if(version==null) return null;
-
-        return new Eldelin.Msg.DistributedBroker.Version() { MachineValue=version.MachineValue, Branch=version.Branch, DisplayValue=version.DisplayValue };
-    }
-
-    public static Zalsabex.Broker.Api.Version ToApi(this Eldelin.Version version)
-    {
-        if(version==null) return null;
-
-        return new Zalsabex.Broker.Api.Version() { MachineValue=version.MachineValue, Branch=version.Branch, DisplayValue=version.DisplayValue };
-    }
-}
-
-/// <summary>
 /// Local update state, mirrored from Zalsabex.Updates onto the MiscThread shared object.
 /// </summary>
 public class Updates : SharedObject<Updates,MiscThread>, Zalsabex.Broker.Api.Updates {
