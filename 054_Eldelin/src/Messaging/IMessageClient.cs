@@ -8,6 +8,11 @@ namespace Messaging
     public delegate void MessageResponseCallback(IMessage m, bool isfinal);
 
     /// <summary>
+    /// Handles one incoming request; the responses go back through cx.
+    /// </summary>
+    public delegate void MessageDispatchCallback(IRequestContext cx, IMessage m);
+
+    /// <summary>
     /// Sends requests to the other end of a connection (or in process) and hands their responses
     /// to the given callback.
     /// </summary>

@@ -7,8 +7,7 @@ using Zalsabex.Concurrency;
 namespace Zalsabex.Broker;
 
 /// <summary>
-/// API root for this edition; most services return null and most operations are no-ops or report
-/// NotSupported.
+/// Root of the API that connected apps see; the services pass through to State.
 /// </summary>
 public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
 {
@@ -30,7 +29,8 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
     {
         _state = state;
         _networkstatus = new ApiNetworkStatus(_state);
-        _name = Environment.MachineName;
+        _name = state.Settings.MachineName;
+        _state.Settings.MachineNameChanged += ev_machinenamechanged;
 
         // A stored offset that can't be read is logged, forgotten and deleted, so later starts
         // don't fail on it again.
@@ -49,6 +49,13 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
             _remote_local_utc_offset_minutes = null;
             _reg_local_time_offset_from_utc.Delete();
         }
+    }
+
+    void ev_machinenamechanged(Settings settings)
+    {
+        WriteBarrier();
+        _name = _state.Settings.MachineName;
+        FireEvent(ChangedEvent, (action) => action(this));
     }
 
     protected override ApiRoot Copy()
@@ -74,13 +81,13 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
     // serialized
     public void AcceptSqliteMigration(Base.ResultCallback cb_result)
     {
-        cb_result(Base.Status.NotSupported);
+        cb_result(_state.AcceptSqliteMigration());
     }
 
     // serialized
     public void DeclineSqliteMigration(Base.ResultCallback cb_result)
     {
-        cb_result(Base.Status.NotSupported);
+        cb_result(_state.DeclineSqliteMigration());
     }
 
     // serialized
@@ -155,45 +162,46 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
     public bool Is64Bit => Environment.Is64BitProcess;
     public string Platform => AppEnvironment.Platform;
     public string Name => _name;
-    public Library Library => null;
-    public Images Images => null;
+    public Library Library => _state.Music.LocalLibrary;
+    public Images Images => _state.Images;
     public Api.Settings Settings => _state.Settings;
-    public Locations Locations => null;
+    public Api.Locations Locations => _state.Locations;
     public Api.Updates Updates => _state.Updates;
-    public BackgroundWork BackgroundWork => null;
+    public Api.BackgroundWork BackgroundWork => _state.BackgroundWork;
     public Api.LoadStatus LoadStatus => _state.LoadStatus;
-    public ClientData ClientData => null;
-    public Backups Backups => null;
+    public Api.ClientData ClientData => _state.ClientData;
+    public Api.Backups Backups => _state.Backups;
     public Api.DistributedBroker DistributedBroker => _state.DistributedBroker;
-    public Transport Transport => null;
-    public Mobile Mobile => null;
-    public Accounts Accounts => null;
-    public LocalLibrary LocalLibrary => null;
-    public Radio Radio => null;
+    public Api.Transport Transport => _state.Transport;
+    public Api.Mobile Mobile => _state.Mobile;
+    public Api.Accounts Accounts => _state.Accounts;
+    public LocalLibrary LocalLibrary => _state.Music.LocalLibrary;
+    public Api.Radio Radio => _state.Radio;
     public string FirmwareDisplayVersion => _state.Config.FirmwareDisplayVersion;
     public string ZalsabexOSDisplayVersion => _state.Config.ZalsabexOSDisplayVersion;
     public string HardwareSerialNumber => _state.Config.DisplayHardwareSerialNumber;
     public string HardwareVendor => _state.Config.HardwareVendor;
     public string HardwareModel => _state.Config.HardwareModel;
     public bool IsMissingCodecs => false;
-    public Tidal Tidal => null;
-    public Qobuz Qobuz => null;
-    public KKBox KKBox => null;
-    public Zenvenex Zenvenex => null;
-    public Dropbox Dropbox => null;
+    public Api.Tidal Tidal => _state.Tidal;
+    public Api.Qobuz Qobuz => _state.Qobuz;
+    public Api.KKBox KKBox => _state.KKBox;
+    public Api.Zenvenex Zenvenex => _state.Zenvenex;
+    public Api.Dropbox Dropbox => _state.Dropbox;
     public Api.FileBrowser FileBrowser => _state.FileBrowser;
-    public Api.Messaging Messaging => null;
-    public Sharing Sharing => null;
+    public Api.Messaging Messaging => _state.Messaging;
+    public Api.Sharing Sharing => _state.Sharing;
     public AppType AppType => _state.Config.AppType;
-    public RemoteImport RemoteImport => null;
-    public Metadata Metadata => null;
-    public Songkick Songkick => null;
+    public Api.RemoteImport RemoteImport => _state.RemoteImport;
+    public Api.Metadata Metadata => _state.Metadata;
+    public Api.Songkick Songkick => _state.Songkick;
     public NetworkStatus NetworkStatus => _networkstatus;
-    public ZalsabexApi ZalsabexApi => null;
-    public string LocalBaseUrl => null;
+    public Api.ZalsabexApi ZalsabexApi => _state.ZalsabexApi;
+    public string LocalBaseUrl => _state.LocalBaseUrl;
 
     public void TestRemoteCoreConnection(string cmd)
     {
+        Post(() => _state.TestRemoteCoreConnection(cmd));
     }
 
     static Event<Action<Api.Broker>> ChangedEvent = new();
@@ -263,11 +271,12 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
 
     public string GetLocalStoragePath(Guid storagebackendid, long filekey)
     {
-        return null;
+        return _state.GetLocalStoragePath(storagebackendid, filekey);
     }
 
     public void NotifyShutdown()
     {
+        _state.NotifyShutdown();
     }
 
     public void ResolveTinySooidsAsync(IList<long> tinySooidValues, Base.ResultCallback<IList<string>> cb)

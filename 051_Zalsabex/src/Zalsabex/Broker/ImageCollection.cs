@@ -10,9 +10,9 @@ using Base.IO;
 using MusicDb;
 using Meltelio;
 using Zalsabex.Broker.Api;
-using Zalsabex.Media.Backup;
 using System.Text;
 using Eldelin.Broker;
+using ImageFormat = Meltelio.ImageFormat;
 
 namespace Zalsabex.Broker
 {

@@ -59,6 +59,8 @@ using Eldelin;
 using Eldelin.SOOD;
 using Eldelin.Broker;
 using Sqlite.KvMigration;
+using RemoteImport = Zalsabex.Broker.Distributed.RemoteImport;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker
 {
