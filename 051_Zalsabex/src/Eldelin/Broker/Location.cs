@@ -7,7 +7,7 @@ namespace Eldelin.Broker {
 /// Storage location with control over scanning and enabled state; a null file count clears the
 /// count.
 /// </summary>
-public interface Location : Api.Location
+public interface Location : Zalsabex.Broker.Api.Location
 {
     void SetMusicFileCount(int? count);
     void ForceScan();

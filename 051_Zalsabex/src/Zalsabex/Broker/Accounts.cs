@@ -13,7 +13,6 @@ using Eldelin;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.Media;
-using Zalsabex.ServiceProxies.AuthService;
 using Zalsabex.ServiceProxies.SSOLoginServer;
 using AccountStatus = Zalsabex.Broker.Api.AccountStatus;
 using MachineStatus = Zalsabex.Broker.Api.MachineStatus;

@@ -3,8 +3,6 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
-using Zalsabex.FileImport;
-using Messages = Broker.Messages.Core;
 
 namespace Zalsabex.Broker
 {

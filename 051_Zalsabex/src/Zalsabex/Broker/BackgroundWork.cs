@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Zalsabex.Analytics;
-using PribeNia.BackupAndRestore.Api;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Metadata.Messaging;
 using Zalsabex.Storage;
 using Eldelin;
 using Event = Zalsabex.Analytics.Event; // because of ambiguity with Zalsabex.Concurrency.Event

@@ -1,9 +1,7 @@
 using System;
-using Zalsabex.SimpleIoc;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Modules.Core;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Broker

@@ -31,7 +31,7 @@ namespace Zalsabex.Broker
         {
             _cb_get = cb_get;
         }
-        public T this[Profile profile]
+        public T this[Api.Profile profile]
         {
             get
             {
@@ -63,7 +63,7 @@ namespace Zalsabex.Broker
         {
         }
 
-        public PlayInfo this[Profile profile] { get { return EmptyPlayInfo.Instance; } }
+        public PlayInfo this[Api.Profile profile] { get { return EmptyPlayInfo.Instance; } }
 
         public IEnumerator<Tuple<Sooid, PlayInfo>> GetEnumerator() { yield break; }
 

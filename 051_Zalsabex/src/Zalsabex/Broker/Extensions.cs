@@ -13,7 +13,6 @@ using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Music;
 using Zalsabex.Kv;
 using Zalsabex.Http;
-using Zalsabex.Http.Servlets;
 using Zalsabex;
 using METAMSG = Eldelin.Msg.Metadata;
 using Base;

@@ -7,7 +7,6 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using MessagePack;
-using ohNet;
 using Meltelio;
 using TimeSpan = System.TimeSpan;
 using ImageFormat = Meltelio.ImageFormat;

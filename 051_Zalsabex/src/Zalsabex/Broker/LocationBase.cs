@@ -1,5 +1,4 @@
 using System;
-using Zalsabex.SimpleIoc;
 using System.Text;
 using Zalsabex.Concurrency;
 using Eldelin;
@@ -7,6 +6,7 @@ using Zalsabex.Storage;
 using Zalsabex.Broker.FileBrowser;
 using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
+using Location = Eldelin.Broker.Location;
 
 namespace Zalsabex.Broker
 {

@@ -20,8 +20,6 @@ using ICSharpCode.SharpZipLib.GZip;
 
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
-using Zalsabex.Storage.ITunes;
-using Zalsabex.Storage.CollectionDump;
 
 using PribeNia;
 using Zalsabex.JSONExtensions;
@@ -88,7 +86,7 @@ namespace Zalsabex.Broker
 
         Location _importlocation;
 
-        Zalsabex.DirectoryWatcher _dmfwatcher;
+        Zalsabex.Storage.DirectoryWatcher _dmfwatcher;
 
         const int CurrentAppFolderDefaultsVersion = 4;
 
@@ -146,7 +144,7 @@ namespace Zalsabex.Broker
                 var watchfolder = Environment.GetEnvironmentVariable("ZALSABEX_DEFAULT_MUSIC_FOLDER_WATCH_PATH");
                 if(watchfolder!=null)
                 {
-                    _dmfwatcher = new Zalsabex.DirectoryWatcher(watchfolder,false);
+                    _dmfwatcher = new Zalsabex.Storage.DirectoryWatcher(watchfolder,false);
                     _dmfwatcher.AvailabilityChanged += ev_dmf_watch_availability_changed;
                 }
             }

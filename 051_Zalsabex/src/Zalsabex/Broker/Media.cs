@@ -4,8 +4,8 @@ using Zalsabex.Concurrency;
 using Messaging;
 using Base;
 using MessagePack;
-using Zalsabex.Broker.Library;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
 
 #pragma warning disable 0067 // event never used
 

@@ -493,7 +493,7 @@ namespace Zalsabex.Broker {
         /// <summary>
         /// Gets the profile photo.
         /// </summary>
-        public Image Image { get { return _image; } }
+        public Api.Image Image { get { return _image; } }
 
         /// <summary>
         /// Gets the profile birth date.

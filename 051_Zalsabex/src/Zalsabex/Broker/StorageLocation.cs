@@ -1,5 +1,4 @@
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Modules.Core;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using Zalsabex.Logging;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Zalsabex.SimpleIoc;
 using System.Linq;
 using System.Text;
 using Eldelin;
 using Zalsabex.Storage;
-using Zalsabex.Broker.Modules.Core;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.FileBrowser;
 using Zalsabex.Broker.Api;

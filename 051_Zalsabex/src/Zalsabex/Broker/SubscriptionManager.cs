@@ -7,6 +7,7 @@ using Eldelin.Msg;
 using Eldelin.Msg.Common;
 using Eldelin;
 using Zalsabex.Broker;
+using Messaging;
 
 namespace Zalsabex.Broker
 {

@@ -7,6 +7,8 @@ using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex;
 using Eldelin.Broker;
+using AlbumLiteVersions = Zalsabex.Broker.Api.AlbumLiteVersions;
+using TrackLiteVersions = Zalsabex.Broker.Api.TrackLiteVersions;
 
 namespace Zalsabex.Broker
 {

@@ -9,6 +9,7 @@ using System.Threading;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Distributed;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
 
 namespace Zalsabex.Broker
 {

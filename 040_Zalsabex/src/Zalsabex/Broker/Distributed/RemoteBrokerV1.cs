@@ -11,7 +11,6 @@ using System.Net.Sockets;
 
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Messages;
 using Zalsabex;
 using Zalsabex.BitsManagement;
 using System;
@@ -85,7 +84,7 @@ public class RemoteBrokerV1 :
     /// <summary>
     /// Connect this broker to updates processing.
     /// </summary>
-    public Updates? Updates => Read(self => self._remoteupdates);
+    public Api.Updates? Updates => Read(self => self._remoteupdates);
 
     /// <summary>
     /// Base URL for this broker for using with the restful APIs.

@@ -8,7 +8,6 @@ using Zalsabex;
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
 using Eldelin;
-using Eldelin.Server;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,7 +40,7 @@ namespace Zalsabex.Broker.Distributed
 		public bool IsConnected => Read(self => self._client != null && self._broker != null);
 		public IMessageClient Message => Read(self => self._client);
 		public Zalsabex.Broker.Api.Broker Broker => Read(self => self._broker);
-		public Updates Updates => Read(self => self._remoteupdates);
+		public Api.Updates Updates => Read(self => self._remoteupdates);
 		public InvalidVersionReason InvalidVersionReason { get; private set; }
 		public string BaseUrl => "http://" + AddressString + ":" + HttpPort;
 		public bool IsResumingConnection => Read(self => self._frozenClient != null && self._client == null);
@@ -69,7 +68,7 @@ namespace Zalsabex.Broker.Distributed
 		List<BrokerDiscoveryData> _data = new List<BrokerDiscoveryData>();
 
 		DateTime _last_seen = DateTime.UtcNow;
-		DiscoveryPayloads<Zalsabex.Broker.Api.BrokerDiscoveryData, IBrokerConnectionData> _payloads;
+		DiscoveryPayloads<BrokerDiscoveryData, IBrokerConnectionData> _payloads;
 
 		bool _disable_resume_on_next_disconnect;
 

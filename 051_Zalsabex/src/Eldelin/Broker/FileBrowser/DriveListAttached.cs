@@ -3,8 +3,9 @@ using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Eldelin.Broker.Api;
-using Eldelin.ExitCodes;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.FileBrowser;
 
 namespace Eldelin.Broker.FileBrowser
 {

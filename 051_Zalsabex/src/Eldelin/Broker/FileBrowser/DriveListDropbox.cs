@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Zalsabex.FileSystem;
-using Eldelin.Broker.Api;
-using Eldelin.JSONExtensions;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.FileBrowser;
 using Zalsabex.JSONExtensions;
 using Base;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Base;
+using Zalsabex.Logging;
 
 namespace Eldelin.Broker.FileBrowser
 {
@@ -13,7 +14,7 @@ namespace Eldelin.Broker.FileBrowser
     public static class NasShareMaker
     {
         private static string     _watchdir;
-        private static Zalsabex.DirectoryWatcher  _dirwatcher;
+        private static Zalsabex.Storage.DirectoryWatcher  _dirwatcher;
         private static object     _lock     = new object();
 
         private static long       _seq              = 0;
@@ -36,7 +37,7 @@ namespace Eldelin.Broker.FileBrowser
                 else
                     return;
 
-                _dirwatcher = new Zalsabex.DirectoryWatcher( _watchdir, false );
+                _dirwatcher = new Zalsabex.Storage.DirectoryWatcher( _watchdir, false );
                 _dirwatcher.DirectoryChanged += ev_subdir_changed;
             }
             catch( Exception ex )

@@ -3,15 +3,10 @@ using System.IO;
 
 using Base;
 
-using Zalsabex.Application;
 using Zalsabex.Broker;
-using Zalsabex.Devices;
 using Zalsabex.FileSystem;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Zalsabex.Streams;
 
-using Eldelin.Application;
-using Eldelin.ExceptionExtensions;
 using System.Net;
 
 namespace Eldelin.Broker.FileBrowser

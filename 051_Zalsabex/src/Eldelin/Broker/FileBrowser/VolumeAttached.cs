@@ -1,13 +1,12 @@
 using Base;
 using Meltelio;
-using ohNet;
 using Zalsabex;
 using PribeNia;
 using Zalsabex.FileSystem;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Platform;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.FileBrowser;
 using Zalsabex.JSONExtensions;
-using Eldelin.MainBroker;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin;
-using Zalsabex.Network.OS;
+using Zalsabex.Logging;
 using System.Linq;
 
 namespace Zalsabex.Broker.FileBrowser

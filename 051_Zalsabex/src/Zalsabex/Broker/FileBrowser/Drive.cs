@@ -5,6 +5,7 @@ using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
 using Zalsabex.Broker.Api;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Zalsabex.Broker.FileBrowser
 {

@@ -3,7 +3,7 @@ using System.Text;
 using Zalsabex.Concurrency;
 using PribeNia;
 using Zalsabex.FileSystem;
-using Zalsabex.AppEnvironmentAccess;
+using static Zalsabex.AppEnvironmentAccess;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 

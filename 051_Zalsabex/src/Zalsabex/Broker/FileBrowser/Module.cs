@@ -12,6 +12,7 @@ using Zalsabex.Http;
 using Zalsabex.JSONExtensions;
 using Base;
 using BrokerApi = Zalsabex.Broker.Api;
+using Eldelin.Broker.FileBrowser;
 
 namespace Zalsabex.Broker.FileBrowser
 {
@@ -31,6 +32,12 @@ namespace Zalsabex.Broker.FileBrowser
 			_dl_attached = new DriveListAttached(_state);
 			_dl_dropbox = new DriveListDropbox(_state);
 			_dl_shares = new DriveListShares(_state);
+		}
+
+		public override void Init()
+		{
+			// The returned task is not awaited, so Init returns before attached volumes are set up.
+			VolumeAttached.InitOnce().Forget();
 		}
 
 		public void GetDrives(BrokerApi.GetDrivesOptions options, Base.ResultCallback<BrokerApi.Drives> cb_result)
