@@ -26,6 +26,19 @@ namespace Eldelin {
 			}
 		}
 
+		/// <summary>Items still waiting.</summary>
+		public int Count {
+			get { lock(_lock) return _high.Count + _normal.Count; }
+		}
+
+		/// <summary>Drops every item still waiting.</summary>
+		public void Clear() {
+			lock(_lock) {
+				_high.Clear();
+				_normal.Clear();
+			}
+		}
+
 		/// <summary>Takes the next item, waiting until there is one.</summary>
 		public void Dequeue(out T item) {
 			lock(_lock) {

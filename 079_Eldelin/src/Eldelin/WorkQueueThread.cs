@@ -11,11 +11,10 @@ namespace Eldelin {
 	/// </summary>
 	public class WorkQueueThread<T> {
 		readonly object _lock = new object();
-		readonly Queue<Action> _high = new Queue<Action>();
-		readonly Queue<Action> _normal = new Queue<Action>();
+		readonly WorkQueue<Action> _queue = new WorkQueue<Action>();
 		readonly string _name;
 		Thread _thread;
-		bool _stopped;
+		volatile bool _stopped;
 
 		public event Action<T> ProcessRequest;
 
@@ -27,7 +26,7 @@ namespace Eldelin {
 
 		/// <summary>Requests still waiting, not counting the one in hand.</summary>
 		public int Count {
-			get { lock(_lock) return _high.Count + _normal.Count; }
+			get { return _queue.Count; }
 		}
 
 		public void Start() {
@@ -40,51 +39,34 @@ namespace Eldelin {
 		}
 
 		public void QueueRequest(T request) {
-			_Enqueue(_normal, () => ProcessRequest?.Invoke(request));
+			if(!_stopped) _queue.Enqueue(() => ProcessRequest?.Invoke(request));
 		}
 
 		public void QueueRequestHigh(T request) {
-			_Enqueue(_high, () => ProcessRequest?.Invoke(request));
+			if(!_stopped) _queue.EnqueueHigh(() => ProcessRequest?.Invoke(request));
 		}
 
 		public void Post(SendOrPostCallback cb) {
-			_Enqueue(_normal, () => cb(null));
+			if(!_stopped) _queue.Enqueue(() => cb(null));
 		}
 
 		public void Flush() {
-			lock(_lock) {
-				_high.Clear();
-				_normal.Clear();
-			}
+			_queue.Clear();
 		}
 
 		public void Stop() {
 			lock(_lock) {
 				_stopped = true;
-				_high.Clear();
-				_normal.Clear();
+				_queue.Clear();
 				_thread = null;
-				Monitor.PulseAll(_lock);
-			}
-		}
-
-		void _Enqueue(Queue<Action> q, Action work) {
-			lock(_lock) {
-				if(_stopped) return;
-				q.Enqueue(work);
-				Monitor.Pulse(_lock);
+				_queue.EnqueueHigh(() => { }); // wakes the thread so it sees the stop
 			}
 		}
 
 		void _Run() {
 			while(true) {
-				Action work;
-				lock(_lock) {
-					while(!_stopped && _high.Count == 0 && _normal.Count == 0)
-						Monitor.Wait(_lock);
-					if(_stopped) return;
-					work = _high.Count != 0 ? _high.Dequeue() : _normal.Dequeue();
-				}
+				_queue.Dequeue(out Action work);
+				if(_stopped) return;
 				try {
 					work();
 				}
