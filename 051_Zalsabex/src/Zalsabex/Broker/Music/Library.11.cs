@@ -6,10 +6,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Core;
 using Zalsabex.Logging;
 using Zalsabex.ServiceProxies.MelveTro;
-using Zalsabex.StorageApi;
-using Zalsabex.WaveformContracts;
 using Base;
-using Base.Collections;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using System;
@@ -20,17 +17,15 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Collections;
-using EmptySpaceDict = System.Collections.Generic.Dictionary<System.Type, NodeStorage.EmptySpace>;
 using System.Net.Sockets;
 using System.Threading.Channels;
 
 using Zalsabex.Metadata;
-using Zalsabex.Broker.Metadata.Messages;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Buffer = Base.Buffer;
-using TrackStructure = Zalsabex.Broker.Metadata.MetadataStore.TrackStructure;
 
 namespace Zalsabex.Broker.Music;
+using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
+using FileFormat = Zalsabex.Broker.Api.FileFormat;
 
 public class LibraryTrackExtendedInfo : ExtendedTrackInfo
 {

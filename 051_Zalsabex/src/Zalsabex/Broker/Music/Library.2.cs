@@ -1,13 +1,7 @@
 using Eldelin.Msg.Common;
 using Zalsabex.Broker.Music;
-using Messages;
-using Zalsabex.Broker.Core.Model;
-using Sf2.Enumerations;
-using Zalsabex.Broker.Core.Services;
 using MessagePack;
 using Zalsabex.Kv;
-using Message = Eldelin.Msg.MessageBase;
-using LevelDb.Database;
 using f = MessagePack.MessagePackSerializer;
 using Eldelin.Msg;
 using Zalsabex.BitsManagement;

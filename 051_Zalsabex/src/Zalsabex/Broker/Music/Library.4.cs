@@ -4,31 +4,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin;
-using Eldelin.Broker.Messaging;
-using Eldelin.Broker.MessagingScheduler;
-using Eldelin.Broker.Service;
-using Eldelin.Broker.Local;
-using Eldelin.Broker.Storage.CollectionDump;
-using Eldelin.Broker.Storage;
 using Msg = Eldelin.Msg;
-using Eldelin.InternetResource;
-using Eldelin.InternetResource.Credentials;
-using Eldelin.System;
-using Eldelin.Msg.Audio;
-using Eldelin.Backup;
-using Eldelin.Msg.Settings;
-using Eldelin.Broker.Audio;
 
-using ImageKind = Eldelin.Msg.Metadata.ImageKind;
-using Volume = Eldelin.Msg.Storage.Volume;
-using Eldelin.Msg.Storage;
-using Eldelin.Broker.Local.MetadataMessages;
-using Eldelin.Image;
-using Eldelin.Broker.Storage.iTunes;
-using ohNetDemo;
-using Eldelin.Broker.Job;
-using Eldelin.Caliper.Database;
-using Eldelin.Caliper.Access;
 
 namespace Zalsabex.Broker.Music
 {

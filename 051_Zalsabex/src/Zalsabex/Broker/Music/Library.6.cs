@@ -5,22 +5,16 @@ using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using MusicDb;
-using Zalsabex.Broker.Backup;
-using Zalsabex.Broker.Control;
 using Base;
-using Zalsabex.Threading.Messages;
 using Messaging;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker.Radio;
-using Zalsabex.Broker.Stats;
 using Zalsabex.Metadata;
-using CalriRio.PlatformTools;
-using Zalsabex.Broker.Storage.ITunes;
 using CalriRio;
-using Zalsabex.Broker.Music.StatsUtil;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
     using LibraryShardDict = Dictionary<long, (LibraryAlbum Album, LibraryTrack Track, LibraryPerformer Performer, LibraryWork Work)>;
 
     public partial class Library

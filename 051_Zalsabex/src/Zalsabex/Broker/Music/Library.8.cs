@@ -5,7 +5,6 @@ using Base;
 using MusicDb;
 using Zalsabex.Broker.Api;
 using Eldelin;
-using Eldelin.Msg.Metadata;
 
 namespace Zalsabex.Broker.Music
 {

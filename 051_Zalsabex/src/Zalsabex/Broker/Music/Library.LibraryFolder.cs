@@ -8,6 +8,8 @@ using Zalsabex.Concurrency;
 
 namespace Zalsabex.Broker.Music
 {
+  using Image = Zalsabex.Broker.Api.Image;
+  using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
   public class LibraryFolder : LibraryObject<LibraryFolder>, global::Zalsabex.Broker.Api.Folder
   {
     private string _relativepath;

@@ -4,37 +4,18 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Base;
-using Zalsabex.Threading;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Concurrency;
-using Zalsabex.Broker.Modules.Core;
-using Zalsabex.Broker.Core.Storage;
 using Eldelin;
 using Zalsabex.Storage;
-using Zalsabex.Storage.Iteration;
 using Base;
 using Zalsabex;
-using Zalsabex.MelveTro;
 using CalriRio;
 using Zalsabex.Metadata;
-using Zalsabex.MetadataService2;
-using Zalsabex.Audio.HLS;
-using Zalsabex.Audio.Playback;
-using Zalsabex.Audio.Plugin;
-using Zalsabex.ZalsabexIo;
-using Zalsabex.Audio.Queueing;
-using Zalsabex.Audio.Management;
 using Zalsabex.Audio;
-using Zalsabex.Destinations;
 using VelneNia;
-using Zalsabex.UPnP.Service;
-using Geniefy;
-using Housekeeping;
-using Lib384.ITunes;
-using ZalsabexPhysical;
-using ZalsabexPhysical.Graph;
 
 namespace Zalsabex.Broker.Music
 {

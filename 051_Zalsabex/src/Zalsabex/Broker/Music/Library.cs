@@ -5,12 +5,8 @@ using System.Diagnostics;
 using System.Runtime;
 using System.Runtime.Versioning;
 using System.Text;
-using Eldelin.Msg;
-using Eldelin.Msg.Common;
-using Eldelin.Msg.Metadata;
 using Base;
 using Zalsabex.FileSystem;
-using Zalsabex.ZalsabexFileSystem;
 using Zalsabex.Metadata;
 using Zalsabex.BitsManagement;
 using Eldelin;
@@ -18,14 +14,9 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Transport.Music;
-using Zalsabex.Broker.Core.Model;
-using Sf2.Enumerations;
 using g=Zalsabex.Broker.Music;
-using Zalsabex.Broker.Core.Services;
 using MessagePack;
 using Zalsabex.Kv;
-using LevelDb.Database;
-using Zalsabex.Broker.MetadataManagement;
 using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
@@ -476,7 +467,7 @@ namespace Zalsabex.Broker.Music
         private HashSet<long> _visited_mapping_works = new HashSet<long>();
         #endregion
 
-        private readonly Dictionary<ClumpingPerformerKey, Eldelin.Msg.System.Sooid> _clumping_performer_cache = new Dictionary<ClumpingPerformerKey, Eldelin.Msg.System.Sooid>();
+        private readonly Dictionary<ClumpingPerformerKey, Sooid> _clumping_performer_cache = new Dictionary<ClumpingPerformerKey, Sooid>();
 
         public LibraryApi LibraryApi
         {
@@ -521,7 +512,7 @@ namespace Zalsabex.Broker.Music
                 foreach (var a in GetAlbumsByImageId(imageid))
                 {
                     bool clearedImageData = false;
-                    Eldelin.Msg.System.Sooid ssid = TinySooid.Get(a.AlbumId);
+                    Sooid ssid = TinySooid.Get(a.AlbumId);
                     MusicDb.LocalAlbum localalbum;
                     // Albums with no local row or no metadata album id are skipped and logged as
                     // not cleared.

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Eldelin;
-using Eldelin.Database;
-using Eldelin.Msg.Metadata;
 using Debug = Eldelin.Debug;
 
 namespace Zalsabex.Broker.Music

@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using Base;
 using MusicDb;
 using Eldelin;
-using Eldelin.Msg.Metadata;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 using D = Zalsabex.Broker.Api.Disc;
-using Zalsabex.Broker.Data;
 using Zalsabex.Broker.Metadata;
 using A = Zalsabex.Broker.Api.AlbumLite;
 

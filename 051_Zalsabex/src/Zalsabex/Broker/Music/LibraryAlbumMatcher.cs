@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
-using Eldelin.Msg.Metadata;
 using RRD1354 = Zalsabex.BitsManagement.Bits;
 using Zalsabex.Audio;
 

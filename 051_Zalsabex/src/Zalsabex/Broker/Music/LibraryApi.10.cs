@@ -8,7 +8,6 @@ using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin.Broker.Music;
-using Eldelin.Broker.Objects;
 
 namespace Zalsabex.Broker.Music {
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library {

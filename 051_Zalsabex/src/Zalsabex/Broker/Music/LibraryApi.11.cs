@@ -9,24 +9,14 @@ using Zalsabex.Http;
 using Zalsabex.Logging;
 using Zalsabex.Metadata;
 using Zalsabex;
-using Metadata.Messages;
-using Zalsabex.Audio.TimeUtils;
-using Zalsabex.Broker.Storage;
 using Zalsabex.BitsManagement;
-using Zalsabex.Broker.Eventing;
-using Zalsabex.Remoting;
 using Zalsabex.Storage;
-using Zalsabex.CollectionDump;
-using ProfileApi = Zalsabex.Broker.Api.ProfileApi;
 using Base;
 using Zalsabex.Kv;
 using Zalsabex.Media;
 
 using LevelDbDatabase = LevelDb.Database;
-using Zalsabex.Storage.Core;
 using static Zalsabex.IO.File;
-using Metadata.Messages.Proto.Cc;
-using Zalsabex.Broker.Extensions;
 
 namespace Zalsabex.Broker.Music;
 

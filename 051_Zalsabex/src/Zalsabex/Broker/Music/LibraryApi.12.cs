@@ -13,10 +13,7 @@ using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Eldelin;
-using Zalsabex.Storage.CollectionDump;
-using Zalsabex.Storage.Core;
 using Zalsabex;
-using CalriRio.PlatformTools;
 using Base;
 using static Zalsabex.Broker.Music.ContentSettings;
 

@@ -1,18 +1,13 @@
 using Messaging;
-using Broker.Core;
 using MusicDb;
-using Metadata.Core;
-using Metadata.Api;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
-using Zalsabex.ConfigService;
 using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Eldelin;
 using Zalsabex.Http;
-using Zalsabex.Kv.Api;
 using Sqlite.Schema;
 using Sqlite.Kv;
 using System;
@@ -20,12 +15,13 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Xml;
 using System.Globalization;
 using System.Text.Json;
 
 namespace Zalsabex.Broker.Music
 {
+    using PerformerWithExtras = Zalsabex.Broker.Api.PerformerWithExtras;
+    using DailyPicksBox = Zalsabex.Broker.Api.DailyPicksBox;
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary
     {
         public void GetOneBoxFeaturedCoveredPerformer(Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)

@@ -9,53 +9,32 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Databases;
-using Zalsabex.Notifications;
-using Zalsabex.Services.Radio;
-using Zalsabex.Sql;
-using Zalsabex.SqliteMedia;
 using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Exceptions;
 
 using Zalsabex.Media;
 
-using Zalsabex.ServiceProxies.MediaBits;
 
-using Eldelin.Extensions;
 
 
 using SharedResult = System.UInt32;
-using DevelopmentAndTests;
 using Zalsabex.Metadata;
-using Zalsabex.Metadata.Messages;
-using Zalsabex.Storage.Backup;
-using Zalsabex.Metadata.Work;
 
-using Zalsabex.Settings.DataStore;
 using Meltelio;
 
 using Zalsabex.Http;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Zalsabex.ServiceProxies.DiscoveryService;
-using Zalsabex.ServiceProxies.DoubletalkService;
-using Zalsabex.ServiceProxies.ZalsabexMetadataService;
 using Zalsabex.Broker.Music;
 using Zalsabex.Extensions.Retry;
 
 
 using ZoneChangeResult = System.Sooid;
-using Zalsabex.Services.Superservice;
-using Zalsabex.Http.MelveTro;
 using Result = Base.Result;
 using UserId = System.Sooid;
 using Zalsabex.Kv;
-using Zalsabex.Kv.FrodoPlus;
-using Zalsabex.Core.Media.ExtraMetadata;
-using Zalsabex.Storage.Media;
-using Zalsabex.Common.Media;
-using Zalsabex.PlatformTools;
 #pragma warning disable 0168 // variable declared but not used.
 
 namespace Zalsabex.Broker.Music

@@ -9,8 +9,6 @@ using Zalsabex.Concurrency;
 using Base;
 using Base.IO;
 using Meltelio;
-using LibraryAlbum = Zalsabex.Broker.Music.Album;
-using LibraryTrack = Zalsabex.Broker.Music.Track;
 using MusicDb;
 using Zalsabex.Storage;
 using Sqlite.Kv;

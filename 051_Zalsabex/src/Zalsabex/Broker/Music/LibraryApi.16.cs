@@ -5,9 +5,9 @@ using Zalsabex.Broker.Api;
 using Messaging = Zalsabex.Broker.Api.Messaging;
 using System.Linq;
 using Zalsabex.Broker.Metadata;
-using obj = Zalsabex.Broker.Api.obj;
 
 namespace Zalsabex.Broker.Music {
+  using Profile = Zalsabex.Broker.Api.Profile;
   public partial class LibraryApi : Zalsabex.Concurrency.SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library {
 
     /// <summary>

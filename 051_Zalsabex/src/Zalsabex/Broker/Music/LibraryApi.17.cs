@@ -4,22 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Zalsabex;
-using Zalsabex.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using Zalsabex.Broker.Playback;
 using Zalsabex.Broker.Radio;
-using Zalsabex.Broker.Browse;
 using Zalsabex.Storage;
 using Zalsabex.Media;
 using Zalsabex;
-using Zalsabex.Net;
 using Base;
-using Zalsabex.ObjectGraph;
-using Zalsabex.Build;
-using Zalsabex.Xact;
 using Eldelin;
 using Zalsabex.BitsManagement;
 using LevelDb;
@@ -33,6 +26,7 @@ using System.Collections.Concurrent;
 using System.Collections;
 
 namespace Zalsabex.Broker.Music {
+    using Profile = Zalsabex.Broker.Api.Profile;
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library {
         internal void ReportRecent(Sooid profileid, string type,
                                    Zalsabex.Broker.Api.Channel channel = null, AlbumBase album = null, TrackBase track = null, PerformerBase performer = null, PerformanceBase performance = null, WorkBase work = null, TagBase tag = null, PlaylistBase playlist = null, MixBase mix = null,

@@ -6,77 +6,37 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Base;
-using Concurrency;
 using Meltelio;
 using MessagePack;
-using Zalsabex.Api.Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.Broker.Music.Queues;
-using Zalsabex.HttpClient;
 using System.Net.Http;
 using Zalsabex.Http;
-using Zalsabex.IO.UPnP;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
-using Zalsabex.MenuService;
 using Zalsabex.Metadata;
-using Zalsabex.Networking;
 using System;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.MelveTro;
 using Eldelin;
-using Zalsabex.Storage.CollectionDump;
-using Zalsabex.Storage.Directory;
-using Zalsabex.Storage.ITunes;
-using Zalsabex.Storage.UPnP;
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Concurrency;
 using Zalsabex.Concurrency;
-using Eldelin.Content;
-using Eldelin.Conversion;
-using Eldelin.Database;
 using Eldelin.Metadata;
-using Eldelin.Msg.Broker;
 using Eldelin.Msg.Metadata;
-using Eldelin.Msg.Search;
-using Eldelin.Msg.UPNP;
-using Color = Eldelin.Msg.Metadata.Color;
-using Device = Zalsabex.Broker.Api.Device;
-using Image = Eldelin.Broker.Image;
 using MetadataTrack = Eldelin.Msg.Metadata.Track;
 using Rectangle = System.Drawing.Rectangle;
-using Eldelin.Stubs;
 using Eldelin.Storage;
-using Eldelin.FileSystem;
 using Eldelin.Audio;
-using Eldelin.Audio.ALSA;
-using Eldelin.Audio.BASS;
-using Eldelin.Audio.Bluetooth;
-using Eldelin.Audio.Conversion;
-using Eldelin.Audio.Database;
-using Eldelin.Audio.PortAudio;
-using Eldelin.Audio.Session;
-using Eldelin.Audio.Squeezebox;
-using Eldelin.Audio.Stream;
-using ohNet.net;
-using Zalsabex.Broker.Music.Queues.Players;
 using Zalsabex.ServiceProxies;
-using Zalsabex.ServiceProxy.MetadataService;
 using Zalsabex.Audio;
-using Zalsabex.Storage.Backups;
-using Zalsabex.IO.Bonjour.Microsoft;
-using Zalsabex.Broker.Music.Queues.Sources;
-using DebugFlags=Eldelin.Broker.DebugFlags;
-using Zeroconf=Zalsabex.IO.Bonjour.Zeroconf;
 using Debug=Eldelin.Debug;
 using Messaging;
 
 namespace Zalsabex.Broker.Music
 {
-    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library {
+    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library {
         public partial class EditState {
             /// <summary>
             /// Any performer type other than Person or Group maps to null.

@@ -1,21 +1,13 @@
 using Base;
-using CalriRio.Identity;
 
 using MusicDb;
 using Zalsabex.Analytics;
-using Zalsabex.Broker.Comparisons;
 using Zalsabex.Concurrency;
 using Eldelin;
-using CalriRio.Catalog;
 using Zalsabex.Http;
-using Zalsabex.Search.Genres;
 using System.Collections.Immutable;
 
-using LibraryInfo = Zalsabex.Broker.Api.LibraryInfo;
-using LibraryApi = Zalsabex.Broker.Api.LibraryApi;
-using LibraryApi2 = Zalsabex.Broker.Api.LibraryApi2;
 using ApiTrack = Zalsabex.Broker.Api.Track;
-using ApiTracklet = Zalsabex.Broker.Api.Tracklet;
 using ApiWork = Zalsabex.Broker.Api.Work;
 using ApiGenre = Zalsabex.Broker.Api.Genre;
 using ApiTrackEditInfo = Zalsabex.Broker.Api.TrackEditInfo;
@@ -33,16 +25,9 @@ using ApiAlbumEditInfo = Zalsabex.Broker.Api.AlbumEditInfo;
 using ApiAlbumEditInfoParameters = Zalsabex.Broker.Api.AlbumEditInfoParameters;
 using ApiTrackBase = Zalsabex.Broker.Api.TrackBase;
 using ApiWorkBase = Zalsabex.Broker.Api.WorkBase;
-using ApiWorkUserDisplayText = Zalsabex.Broker.Api.WorkUserDisplayText;
 using ApiPerformanceBase = Zalsabex.Broker.Api.PerformanceBase;
 using ApiPerformerBase = Zalsabex.Broker.Api.PerformerBase;
-using ApiTrackLocationList = Zalsabex.Broker.Api.TrackLocationList;
-using ApiTrackInfo = Zalsabex.Broker.Api.TrackInfo;
-using ApiLyricsInfo = Zalsabex.Broker.Api.LyricsInfo;
-using ApiMusicMountSettings = Zalsabex.Broker.Api.MusicMountSettings;
 
-using ApiPortSettings = Zalsabex.Broker.Api.PortSettings;
-using ApiPortSettingsEdit = Zalsabex.Broker.Api.PortSettingsEdit;
 using Playlist = Zalsabex.Broker.Api.Playlist;
 using PlaylistType = Zalsabex.Broker.Api.PlaylistType;
 using ApiPlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
@@ -50,18 +35,14 @@ using Result = Base.Result;
 using Debug = Eldelin.Debug;
 using ApiGenreMappingEditInfo = Zalsabex.Broker.Api.GenreMappingEditInfo;
 using ApiGenreMapping = Zalsabex.Broker.Api.GenreMapping;
-using Zalsabex.RingBuffer;
 using Zalsabex.Broker.Api;
 
-using IPetitSearchHit = PetitSearch.IHit;
-using RescorePlaylistHit = PetitSearch.Hit<RescorePlaylistDocument>;
-using RescorePlaylistResults = System.Collections.Generic.List<PetitSearch.Hit<RescorePlaylistDocument>>;
-using Zalsabex.Broker.Admin;
+using RescorePlaylistResults = System.Collections.Generic.List<PetitSearch.Hit<Zalsabex.Broker.Music.RescorePlaylistDocument>>;
 using Zalsabex.Search;
-using LanguagePreference = Zalsabex.Language.LanguagePreference;
 
 namespace Zalsabex.Broker.Music
 {
+	using Event = Zalsabex.Analytics.Event;
 	/// <summary>
 	/// The main API the Broker uses for handling user requests.
 	/// </summary>

@@ -6,27 +6,17 @@ using System.Linq;
 
 using Zalsabex;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Api.ZalsabexCore;
 using Zalsabex.Concurrency;
-using Zalsabex.Extensions;
 using Zalsabex.FileSystem;
 using Zalsabex.Http;
 
-using XmlObject = Zalsabex.XmlObject;
-using Version = Zalsabex.Version;
-using VersionInfo = Zalsabex.VersionInfo;
-using ILogger = Zalsabex.ILogger;
 
 using Eldelin;
 using Eldelin.Broker;
-using Eldelin.Broker.Extensions;
-using Eldelin.Broker.Interfaces;
 using Eldelin.Msg;
-using Eldelin.Msg.Metadata;
 using Eldelin.Metadata;
 
 using static Zalsabex.ServiceManager;
-using Path = Zalsabex.FileSystem.Path;
 
 using static Zalsabex.Broker.Music.Utils;
 

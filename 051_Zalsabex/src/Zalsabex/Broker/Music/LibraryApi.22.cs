@@ -10,6 +10,7 @@ using Zalsabex.Concurrency;
 using Zalsabex;
 
 namespace Zalsabex.Broker.Music;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library {
     public partial class EditState {

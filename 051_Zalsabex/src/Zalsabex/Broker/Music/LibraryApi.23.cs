@@ -9,6 +9,7 @@ using System.Linq;
 
 namespace Zalsabex.Broker.Music
 {
+	using Profile = Zalsabex.Broker.Api.Profile;
 	public partial class LibraryApi
 		:	SharedObject<LibraryApi, MediaThread>
 		,	LocalLibrary

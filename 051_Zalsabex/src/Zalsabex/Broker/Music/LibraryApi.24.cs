@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using Base;
 using Zalsabex;
-using Zalsabex.Http.Client;
 using Zalsabex.Concurrency;
 using Zalsabex.Audio;
 using CalriRio;
@@ -18,10 +17,7 @@ using Zalsabex.ServiceProxies.DropsDiscovery;
 using Zalsabex.ServiceProxies.MetadataTextService;
 using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Media;
 using static Base.StatusMessages;
-using Zalsabex.Broker.Musicbrowser;
-using Zalsabex.Broker.DropsHelpers;
 
 namespace Zalsabex.Broker.Music
 {

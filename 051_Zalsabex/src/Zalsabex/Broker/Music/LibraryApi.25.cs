@@ -1,21 +1,15 @@
 using Base;
-using DropsHelpers;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.HeavyWork;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies.DropsDiscovery;
 using Zalsabex.ServiceProxies.MelveTro;
 using Eldelin;
-using Zalsabex.Storage.ITunes;
-using Zalsabex.KeyName;
 using Zalsabex.Kv;
-using Zalsabex.LibraryStorage2;
 using CalriRio;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Zalsabex.FileSystem.Directory;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
@@ -23,7 +17,7 @@ using System.Threading;
 
 namespace Zalsabex.Broker.Music
 {
-    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
     {
         // Serves the track from the local library when it is there, otherwise resolves it
         // through the streaming collections. cb_result runs exactly once, on clientcx.

@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Messaging.Core;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
-using Zalsabex.Storage.Core;
-using PribeNia.Client;
 using MusicDb;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music
 {
-	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
 	{
 		void LocalLibrary.ExportTracks(IEnumerable<TrackBase> tracks, string target_prefix, Service<BrokerService> service, ResultCallback<IList<TrackExportInfo>> cb_result)
 		{

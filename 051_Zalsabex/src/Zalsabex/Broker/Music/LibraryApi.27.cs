@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music;
-    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
     {
         private void GetLocalPerformerPerformances(ClientContext clientcx, IEnumerable<PerformanceBase> performances, ResultCallback<IList<PersistentPerformanceId>> cb_result)
         {

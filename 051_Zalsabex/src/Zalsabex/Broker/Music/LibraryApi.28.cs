@@ -8,20 +8,14 @@ using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.MelveTro;
 
 using Base;
-using Zalsabex.Config;
-using Zalsabex.TextSearch;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
 using PribeNia;
-using Zalsabex.Notify;
 
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.Broker.Settings;
 using Zalsabex.Storage;
 
-using Zalsabex.Broker.Music.MetadataService;
-using Zalsabex.Broker.Music.Recommendations;
 
 namespace Zalsabex.Broker.Music
 {

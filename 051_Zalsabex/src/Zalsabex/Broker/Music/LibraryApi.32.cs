@@ -4,17 +4,12 @@ using System.Linq;
 
 using Base;
 
-using Html;
-using Http;
 
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Media;
 using Zalsabex.Metadata;
-using Base.Zalsabex.Metadata;
-using Zalsabex.CalriRio;
-using Zalsabex.CalriRio.DynamicRules;
 
 
 namespace Zalsabex.Broker.Music

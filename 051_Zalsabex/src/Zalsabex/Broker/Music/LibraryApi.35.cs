@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using Zalsabex.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
 using Zalsabex.Broker.Transport;
@@ -14,7 +13,7 @@ using TidalTrack = Zalsabex.Tidal.Track;
 
 namespace Zalsabex.Broker.Music
 {
-	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
 	{
 		async void GetSuggestedMix(Sooid mixid, string languagePreferences, ResultCallback<Zalsabex.Broker.Api.Mix> cb_result, Zalsabex.Concurrency.ClientContext clientcx)
 		{

@@ -4,18 +4,9 @@ using System.Web;
 
 using Meltelio;
 
-using LibNSpotify;
-using LibNSpotify.Protocol;
-using LibNSpotify.Tunables;
-using LibNSpotify.Utils;
-using LibNSpotify.Utils.Compression;
 
 using LevelDb;
 
-using LibProtocol;
-using LibProtocol.Util;
-using LibProtocol.WebAPI;
-using LibProtocol.WebAPI.Storage;
 
 using MessagePack;
 
@@ -24,22 +15,11 @@ using Msp = MessagePack.MessagePackSerializer;
 using Zalsabex;
 using Zalsabex.Audio;
 using Base;
-using DalriVik.Library;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
-using Zalsabex.HttpClient;
 
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Concurrency.Coalescence;
-using Zalsabex.Broker.FileSystem;
 using Zalsabex.Broker.Metadata;
-using Zalsabex.Broker.Metadata.Messages;
-using Zalsabex.Broker.Music.Storage.Directory;
-using Zalsabex.Broker.Music.Storage.ITunes;
-using Zalsabex.Broker.Music.Storage.Zalsabex;
-using Zalsabex.Broker.MelveTro;
-using Zalsabex.Broker.Settings;
-using Zalsabex.Broker.PlatformTools;
 
 using Zalsabex.ServiceProxies.BrowseService;
 
@@ -47,7 +27,8 @@ using SP = Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music
 {
-    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+    using Profile = Zalsabex.Broker.Api.Profile;
+    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
     {
         public void GetRecentlyAdded (ResultCallback<SP.DataList<SP.RecentItem>> cb_result, Profile profile, Ooid zone_or_output_id)
         {

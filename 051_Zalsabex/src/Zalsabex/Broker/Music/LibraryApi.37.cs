@@ -11,6 +11,7 @@ using Zalsabex.Concurrency;
 using BROWSE = Zalsabex.ServiceProxies.BrowseService;
 
 namespace Zalsabex.Broker.Music {
+	using Profile = Zalsabex.Broker.Api.Profile;
 	public partial class LibraryApi : SharedObject<LibraryApi,MediaThread>, Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
 	{
 		/// <summary>

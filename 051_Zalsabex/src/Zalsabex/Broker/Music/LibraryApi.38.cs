@@ -19,7 +19,7 @@ namespace Zalsabex.Broker.Music
     public partial class LibraryApi :
         SharedObject<LibraryApi, MediaThread>, Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
     {
-        async void Zalsabex.Broker.Api.LocalLibrary.GetPerformerShowsBrowser (Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.PerformerShowsBrowser> cb_result, BrowseHint hint)
+        async void Zalsabex.Broker.Api.LocalLibrary.GetPerformerShowsBrowser (Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.PerformerShowsBrowser> cb_result, Zalsabex.Broker.Api.BrowseHint hint)
         {
             if (!EnsureLoaded(clientcx, cb_result))
                 return;

@@ -13,7 +13,7 @@ using Zalsabex;
 
 namespace Zalsabex.Broker.Music;
 
-public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
 {
     private interface IRecommendationList
     {

@@ -4,14 +4,10 @@ using System.Linq;
 
 using Zalsabex.Concurrency;
 using Zalsabex.Core;
-using Zalsabex.Core.Concurrency;
-using Zalsabex.Library;
 using Zalsabex.Logging;
-using Zalsabex.PlatformTools;
 using Eldelin;
 
 using Zalsabex.Metadata;
-using Zalsabex.Storage.CollectionDump;
 using Zalsabex;
 using Base;
 using PribeNia;

@@ -10,6 +10,7 @@ using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library
     {
         public void GetPerformerLite(long performerid, ResultCallback<PerformerLite> cb_result)

@@ -7,10 +7,10 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 
-using Eldelin.Primitives;
 
 namespace Zalsabex.Broker.Music
 {
+  using Profile = Zalsabex.Broker.Api.Profile;
   public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library
   {
     #region LocalLibrary client

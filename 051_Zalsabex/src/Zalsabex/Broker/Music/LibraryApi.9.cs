@@ -12,7 +12,6 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
 using Zalsabex.Kv;
 using System;
-using Zalsabex.Storage.Directory;
 using Zalsabex.Storage;
 using Zalsabex;
 using Zalsabex.Broker;

@@ -4,11 +4,9 @@ using System.Linq;
 
 using Base;
 
-using Http;
 
 using Zalsabex.Concurrency;
 using Zalsabex.Metadata;
-using Zalsabex.CalriRio;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using Base;
-using Broker.Api;
-using Concurrency;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Base;
-using Concurrency;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Base;
-using Broker.Api;
-using Concurrency;
-using LibraryDB.Sqlite;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 

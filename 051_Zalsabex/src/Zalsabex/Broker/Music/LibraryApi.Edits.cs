@@ -2,29 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Analytics;
-using Zalsabex.Analytics.History;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Detection;
-using Zalsabex.DiscDetection;
-using Zalsabex.Extensions;
-using Zalsabex.FrontEnd;
-using Zalsabex.KeyValueStore;
-using Zalsabex.Listone;
 using Zalsabex.Media;
 using Zalsabex.Metadata;
 using System;
-using Zalsabex.ServerMessage;
-using Zalsabex.Streaming.Service;
 using Zalsabex.Tidal;
-using Zalsabex.Tracks;
-using Zalsabex.Analytics.Anomaly;
-using Eldelin.Extensions;
 using Eldelin.Msg.Common;
-using Eldelin.Msg.Database;
-using Eldelin.Msg.Metadata;
-using Zalsabex.Core.Analytics;
 
 namespace Zalsabex.Broker.Music
 {

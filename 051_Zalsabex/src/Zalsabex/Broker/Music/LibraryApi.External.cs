@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Base;
 using Messaging;
-using Metadata.Messages;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Html;
 
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;

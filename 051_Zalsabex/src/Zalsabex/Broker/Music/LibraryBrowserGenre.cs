@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 
 namespace Zalsabex.Broker.Music;
+using Image = Zalsabex.Broker.Api.Image;
 
 #pragma clang diagnostic push
 #pragma ide diagnostic ignored "OCUnusedGlobalDeclarationInspection"

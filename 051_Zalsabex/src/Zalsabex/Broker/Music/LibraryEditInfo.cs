@@ -4,7 +4,6 @@ using System.Linq;
 using Zalsabex.Broker.Api;
 using Base;
 using Zalsabex;
-using Eldelin.Msg.Metadata;
 using MusicDb;
 
 namespace Zalsabex.Broker.Music {

@@ -4,6 +4,7 @@ using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
     public class LibraryExplicitTagDetails : LibraryTagDetails<LibraryExplicitTagDetails>, Broker.Api.ExplicitTag
     {
         private readonly LibraryExplicitTag _tag;

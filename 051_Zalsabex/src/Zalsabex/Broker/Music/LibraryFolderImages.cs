@@ -5,8 +5,6 @@ using Base;
 using Zalsabex.Audio;
 using Zalsabex; // RetryBudget, CallingThreadWatchdog, MetadataBatchGate
 using Zalsabex.Storage; // StorageManagerStorageBackendDelegate
-using Eldelin.Broker.Library;
-using Eldelin.MusicDb;
 
 namespace Zalsabex.Broker.Music {
     /// <summary>

@@ -4,13 +4,12 @@ using System.Linq;
 using System.Linq.Expressions;
 using Base;
 using MusicDb;
-using Foundations.Kv;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Hsn;
 using Zalsabex.Kv;
 
 namespace Zalsabex.Broker.Music;
+using Image = Zalsabex.Broker.Api.Image;
 
 /// <summary>
 /// Scoring and selection helpers that build a genre's detail view from the library index; all state

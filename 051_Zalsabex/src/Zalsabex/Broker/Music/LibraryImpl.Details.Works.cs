@@ -12,6 +12,8 @@ using Broker_Performance = Zalsabex.Broker.Api.Performance;
 
 namespace Zalsabex.Broker.Music
 {
+    using Image = Zalsabex.Broker.Api.Image;
+    using Instrumentation = Zalsabex.Broker.Api.Instrumentation;
     public class LibraryWorkDetails
         : SharedObject
           <

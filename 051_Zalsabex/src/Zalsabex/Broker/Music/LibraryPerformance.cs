@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TransportDb;
 using Base;
 using Zalsabex;
 using Zalsabex.Concurrency;

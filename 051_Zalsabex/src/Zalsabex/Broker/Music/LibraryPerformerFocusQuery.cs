@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Eldelin.Msg.Metadata;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
 

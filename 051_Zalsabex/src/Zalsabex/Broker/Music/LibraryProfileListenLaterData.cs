@@ -1,4 +1,3 @@
-using Zalsabex.Broker.Api.Storage;
 using System;
 
 namespace Zalsabex.Broker.Music

@@ -12,7 +12,6 @@ using PetitSearch;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Search.Managed.CandidateCounts;
 using Zalsabex.Search.Utils;
 using Eldelin;
 

@@ -5,7 +5,6 @@ using MusicDb;
 using Zalsabex;
 using Base;
 using Zalsabex.JSONExtensions;
-using Broker.Api;
 using Eldelin;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;

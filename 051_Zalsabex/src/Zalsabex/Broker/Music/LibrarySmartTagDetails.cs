@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
     public class LibrarySmartTagDetails : LibraryTagDetails<LibrarySmartTagDetails>, Broker.Api.SmartTag
     {
         private readonly LibrarySmartTag _tag;

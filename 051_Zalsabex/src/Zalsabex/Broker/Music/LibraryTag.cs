@@ -13,6 +13,9 @@ using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {
+    using Tag = MusicDb.Tag;
+    using TagItem = MusicDb.TagItem;
+    using Profile = Zalsabex.Broker.Api.Profile;
     /// <summary>
     /// Shared base for user tags. It handles loading from Tag data, dirty propagation to associated
     /// tags, per-profile details, ordering and search scoring.

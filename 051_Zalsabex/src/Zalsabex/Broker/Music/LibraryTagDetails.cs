@@ -8,6 +8,7 @@ using Base;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
     public class LibraryTagDetails<SELFTYPE> : SharedObject<SELFTYPE, MediaThread>, Music.LibraryTagDetails
         where SELFTYPE : LibraryTagDetails<SELFTYPE>
     {

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using MusicDb=Zalsabex.MusicDb;
 using Base=DalriVik;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
+    using Image = Zalsabex.Broker.Api.Image;
+    using Playlist = Zalsabex.Broker.Api.Playlist;
     /// <summary>
     /// Base for a tag's entries. Each entry holds the tag that owns it, a process-wide creation
     /// ordinal and the added time, and resolves its target through Refresh.

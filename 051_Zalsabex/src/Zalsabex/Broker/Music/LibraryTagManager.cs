@@ -4,7 +4,6 @@
  using Zalsabex.Broker.Api;
  using Zalsabex.Storage;
  using Base;
- using Zalsabex.Storage.Util;
  using Zalsabex.Analytics;
  using Eldelin;
  namespace Zalsabex.Broker.Music

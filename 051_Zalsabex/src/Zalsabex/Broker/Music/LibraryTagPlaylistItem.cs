@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 using MusicDb;
-using Zalsabex.Broker.Music.Api;
 
 namespace Zalsabex.Broker.Music
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 
 using MusicDb;
-using Zalsabex.Broker.Music.Api;
 using Base;
 
 namespace Zalsabex.Broker.Music

@@ -16,6 +16,7 @@ using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
     public class LibraryTrack : LibraryObject<LibraryTrack>
         , TrackLite
         , TrackBase

@@ -6,6 +6,8 @@ using ProfileId = System.Guid;
 
 namespace Zalsabex.Broker.Music
 {
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
+    using Playlist = Zalsabex.Broker.Api.Playlist;
     /// <summary>
     /// Read-through wrapper over one LibraryTrack and its performance. Most getters forward
     /// straight to the wrapped track; only the ones going through Read take the SharedObject read

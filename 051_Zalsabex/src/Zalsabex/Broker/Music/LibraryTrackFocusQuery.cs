@@ -6,7 +6,6 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Core.OrderedCache;
-using Zalsabex.Broker.Diagnostics;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
 

@@ -7,8 +7,6 @@ using Zalsabex.Audio;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
-using Zalsabex.NullCheck;
-using Zalsabex.Storage.Core;
 
 namespace Zalsabex.Broker.Music;
 

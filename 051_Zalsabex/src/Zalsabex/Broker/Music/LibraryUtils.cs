@@ -8,12 +8,7 @@ using System.Runtime.InteropServices;
 using Base;
 using Eldelin;
 using Eldelin.Msg.Common;
-using Eldelin.Msg.Storage;
-using Eldelin.Msg.Radio;
-using Eldelin.Properties;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Eldelin.Msg.PPC;
-using Zalsabex.Kv.Msg.Transaction;
 using Zalsabex.Broker.Api;
 using Messaging;
 
