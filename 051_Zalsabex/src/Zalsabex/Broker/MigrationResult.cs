@@ -7,5 +7,6 @@ namespace Zalsabex.Broker
     {
 	Migrated,
 	Refused,
+	Failed,
     }
 }
