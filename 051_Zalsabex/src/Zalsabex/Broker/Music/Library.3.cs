@@ -49,7 +49,7 @@ public partial class Library
     /// databases of the previous load are torn down first and all in-memory state is cleared. A
     /// null db still resets the state, but nothing is loaded.
     /// </summary>
-    public void Init(Zalsabex.Kv.Database db)
+    public void Init(Database db)
     {
         // A non-null _brokerdb means an earlier Init ran, so its state has to be released before
         // anything new is built.

@@ -15,7 +15,6 @@ using Zalsabex;
 using CalriRio;
 using Zalsabex.Metadata;
 using Zalsabex.Audio;
-using VelneNia;
 
 namespace Zalsabex.Broker.Music
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Extensions.Music;
 using Zalsabex.Core.OrderedCache;
 using Zalsabex.Broker;
 using Eldelin.Broker;

@@ -16,7 +16,6 @@ using Zalsabex.Kv;
 using Zalsabex.Media;
 
 using LevelDbDatabase = LevelDb.Database;
-using static Zalsabex.IO.File;
 
 namespace Zalsabex.Broker.Music;
 

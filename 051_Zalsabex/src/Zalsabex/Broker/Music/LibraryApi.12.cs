@@ -15,7 +15,6 @@ using Zalsabex.Logging;
 using Eldelin;
 using Zalsabex;
 using Base;
-using static Zalsabex.Broker.Music.ContentSettings;
 
 namespace Zalsabex.Broker.Music
 {

@@ -28,7 +28,6 @@ using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.DiscoverService;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.Broker.Music;
-using Zalsabex.Extensions.Retry;
 
 
 using ZoneChangeResult = System.Sooid;

@@ -18,7 +18,6 @@ using Zalsabex.BitsManagement;
 using LevelDb;
 using Zalsabex.Kv;
 using Zalsabex.FileSystem;
-using static Zalsabex.Broker.Bot.Session;
 using System.Buffers;
 using Base;
 

@@ -18,7 +18,6 @@ using Eldelin.Metadata;
 
 using static Zalsabex.ServiceManager;
 
-using static Zalsabex.Broker.Music.Utils;
 
 namespace Zalsabex.Broker.Music
 {

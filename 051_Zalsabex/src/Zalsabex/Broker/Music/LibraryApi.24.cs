@@ -17,7 +17,6 @@ using Zalsabex.ServiceProxies.DropsDiscovery;
 using Zalsabex.ServiceProxies.MetadataTextService;
 using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.Broker.Api;
-using static Base.StatusMessages;
 
 namespace Zalsabex.Broker.Music
 {

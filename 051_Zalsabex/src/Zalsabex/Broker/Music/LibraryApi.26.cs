@@ -81,7 +81,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
+		void Api.Library.GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -279,7 +279,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetEditInfoForAlbum(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
+		void Api.Library.GetEditInfoForAlbum(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -315,7 +315,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
+		void Api.Library.GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -354,7 +354,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentAlbumIds(IEnumerable<AlbumBase> albums, ResultCallback<IList<PersistentAlbumId>> cb_result)
+		void Api.Library.GetPersistentAlbumIds(IEnumerable<AlbumBase> albums, ResultCallback<IList<PersistentAlbumId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -376,7 +376,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentTrackIds(IEnumerable<TrackBase> tracks, ResultCallback<IList<PersistentTrackId>> cb_result)
+		void Api.Library.GetPersistentTrackIds(IEnumerable<TrackBase> tracks, ResultCallback<IList<PersistentTrackId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -396,7 +396,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentPerformerIds(IEnumerable<PerformerBase> performers, ResultCallback<IList<PersistentPerformerId>> cb_result)
+		void Api.Library.GetPersistentPerformerIds(IEnumerable<PerformerBase> performers, ResultCallback<IList<PersistentPerformerId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -416,7 +416,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentWorkIds(IEnumerable<WorkBase> works, ResultCallback<IList<PersistentWorkId>> cb_result)
+		void Api.Library.GetPersistentWorkIds(IEnumerable<WorkBase> works, ResultCallback<IList<PersistentWorkId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -436,7 +436,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, ResultCallback<IList<PersistentPerformanceId>> cb_result)
+		void Api.Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, ResultCallback<IList<PersistentPerformanceId>> cb_result)
 		{
 			Tasks.Run(delegate(ClientContext clientcx)
 			{

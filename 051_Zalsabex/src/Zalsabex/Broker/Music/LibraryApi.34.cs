@@ -10,7 +10,7 @@ using DiscoverService = Zalsabex.ServiceProxies.DiscoverService;
 
 namespace Zalsabex.Broker.Music;
 
-public partial class LibraryApi : SharedObject<LibraryApi, Zalsabex.Concurrency.MediaThread>,
+public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>,
     Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
 {
     #region Discover / Curated Content

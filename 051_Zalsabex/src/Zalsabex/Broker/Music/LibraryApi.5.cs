@@ -262,7 +262,7 @@ namespace Zalsabex.Broker.Music
         /// The first-run time is kept in the registry. An unparsable stored value is replaced with
         /// the current UTC time rather than failing construction.
         /// </summary>
-        public LibraryApi(Zalsabex.Broker.Music.State state)
+        public LibraryApi(Zalsabex.Broker.State state)
         {
             _state = state;
             // The value is written with the default DateTime.ToString and read back with

@@ -7,7 +7,6 @@ using Base;
 
 namespace Zalsabex.Broker.Music
 {
-    using static LibraryExtensions;
     public partial class LibraryApi
     {
         /// <summary>

@@ -13,7 +13,6 @@ using Broker_Performance = Zalsabex.Broker.Api.Performance;
 namespace Zalsabex.Broker.Music
 {
     using Image = Zalsabex.Broker.Api.Image;
-    using Instrumentation = Zalsabex.Broker.Api.Instrumentation;
     public class LibraryWorkDetails
         : SharedObject
           <
@@ -553,7 +552,7 @@ namespace Zalsabex.Broker.Music
             get { return _worklite.Period; }
         }
 
-        public Instrumentation Instrumentation
+        public Api.Instrumentation Instrumentation
         {
             get { return _worklite.Instrumentation; }
         }

@@ -9,7 +9,6 @@ namespace Zalsabex.Broker.Music
 {
     using Profile = Zalsabex.Broker.Api.Profile;
     using Image = Zalsabex.Broker.Api.Image;
-    using Playlist = Zalsabex.Broker.Api.Playlist;
     /// <summary>
     /// Base for a tag's entries. Each entry holds the tag that owns it, a process-wide creation
     /// ordinal and the added time, and resolves its target through Refresh.
@@ -72,7 +71,7 @@ namespace Zalsabex.Broker.Music
         {
             get{return null;}
         }
-        public virtual Playlist Playlist
+        public virtual Api.Playlist Playlist
         {
             get{return null;}
         }

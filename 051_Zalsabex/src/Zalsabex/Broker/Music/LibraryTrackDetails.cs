@@ -7,7 +7,6 @@ using ProfileId = System.Guid;
 namespace Zalsabex.Broker.Music
 {
     using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
-    using Playlist = Zalsabex.Broker.Api.Playlist;
     /// <summary>
     /// Read-through wrapper over one LibraryTrack and its performance. Most getters forward
     /// straight to the wrapped track; only the ones going through Read take the SharedObject read
@@ -270,7 +269,7 @@ namespace Zalsabex.Broker.Music
             get { return _librarytrack.SafePlaylistIds; }
         }
 
-        public DataList<Playlist> Playlists
+        public DataList<Api.Playlist> Playlists
         {
             get { return _librarytrack.SafePlaylists; }
         }

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Base;
-using IMessage2 = global::IMessage2;
 using Zalsabex.Audio;
 using Zalsabex.BitsManagement;
 using Meltelio;
@@ -94,7 +93,7 @@ namespace Zalsabex.Broker.Music
   /// <summary>
   /// Compute and ComputeSearch2 both take a token, so a search can be dropped partway.
   /// </summary>
-  public interface IUnifiedSearchResults : UnifiedSearchResults, IDisposable
+  public interface IUnifiedSearchResults : Api.UnifiedSearchResults, IDisposable
   {
     Task<Result> Compute(CancellationToken cancellationToken);
     Task<Result> ComputeSearch2(CancellationToken cancellationToken);
