@@ -806,8 +806,8 @@ public class DiscLink : IMessage, ICloneable , IReportsUnknownFields
     public void Clear()
     {
         _AlbumId = default(Sooid);
-        // Clear puts Source back to IndexContainment.
-        _Source = DiscLinkSource.IndexContainment;
+        // Clear puts Source back to None.
+        _Source = DiscLinkSource.None;
         _Confidence = null;
     }
     internal class Singleton

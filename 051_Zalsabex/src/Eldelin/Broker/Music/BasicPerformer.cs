@@ -1,4 +1,3 @@
-using OpenHome.Os;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Modules;
 using Eldelin.Concurrency;
@@ -6,7 +5,6 @@ using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
 using System;
 using System.Linq;
-using Eldelin.Msg.Library;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
 using Zalsabex.Concurrency;

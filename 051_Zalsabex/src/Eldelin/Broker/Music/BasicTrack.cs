@@ -4,7 +4,6 @@ using Eldelin.Broker.Api;
 using Eldelin.Concurrency;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Data.Storage.Api;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;

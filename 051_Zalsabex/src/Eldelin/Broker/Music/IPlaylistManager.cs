@@ -7,7 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker;
 
-namespace Eldelin.Broker.Music {
+namespace Zalsabex.Broker.Music {
 
     /// <summary>
     /// Playlist store that also mirrors playlist files kept on storage backends.

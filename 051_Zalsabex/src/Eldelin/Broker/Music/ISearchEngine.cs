@@ -38,8 +38,13 @@ namespace Eldelin.Broker.Music {
         Task<LibraryVoiceSearchResults> VoiceSearch(string query, int size, CancellationToken cancellationToken);
 
         /// <summary>
-        /// Called after pending index writes are flushed.
+        /// Called after pending index writes are flushed, with the number of documents they changed.
         /// </summary>
-        void OnFlushCompleted();
+        void OnFlushCompleted(int changedDocs);
+
+        /// <summary>
+        /// True when the engine reclaims space itself after a large change.
+        /// </summary>
+        bool ReclaimsAfterLargeChange { get; }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LevelDb;
 
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Misc;
 using Zalsabex;
 
 using M=Eldelin.Broker.Music;
@@ -11,7 +10,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 
-namespace Eldelin.Broker.Music {
+namespace Zalsabex.Broker.Music {
     /// <summary>
     /// Album view used for sorting and filtering; methods taking SortEnv return keys or counts that
     /// depend on the environment, such as language or profile.

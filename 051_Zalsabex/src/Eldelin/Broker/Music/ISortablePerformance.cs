@@ -1,11 +1,10 @@
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Misc;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 
-namespace Eldelin.Broker.Music {
+namespace Zalsabex.Broker.Music {
     /// <summary>
     /// Sort view of a performance; each key getter depends on the sort environment.
     /// </summary>

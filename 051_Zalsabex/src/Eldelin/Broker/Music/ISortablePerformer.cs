@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LevelDb;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Misc;
 using Zalsabex;
 
 using M=Eldelin.Broker.Music;
@@ -9,7 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 
-namespace Eldelin.Broker.Music {
+namespace Zalsabex.Broker.Music {
     /// <summary>
     /// Sort view of a person who can be a performer or a composer, each role with its own
     /// popularity and sort key.

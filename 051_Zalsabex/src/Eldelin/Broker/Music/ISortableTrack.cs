@@ -1,12 +1,11 @@
 using System;
 using LevelDb;
-using Eldelin.Broker.Misc;
 
 using M=Eldelin.Broker.Music;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 
-namespace Eldelin.Broker.Music {
+namespace Zalsabex.Broker.Music {
     /// <summary>
     /// Sort view of a track; TrackNumber and MediaNumber order tracks within the album's discs.
     /// </summary>

@@ -1,6 +1,5 @@
 using System;
 using Base;
-using Eldelin.Broker.Misc;
 using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using ZalsabexStorage;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 

@@ -5,10 +5,7 @@ using Base;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 using Zalsabex.Kv;
-using Zalsabex.CalriRio;
 using Eldelin;
-using Gridkey = Zalsabex.Broker.Api.Gridkey;
-using LibraryKV = global::Broker.LibraryKV;
 
 namespace Zalsabex.Broker.Music
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PetitSearch;
 using Zalsabex.Broker.Api;
-using PribeNia.Collection;
 using Zalsabex.Search;
 
 namespace Zalsabex.Broker.Music

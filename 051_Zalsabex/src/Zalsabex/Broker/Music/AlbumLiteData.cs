@@ -5,6 +5,8 @@ using Base;
 using MusicDb;
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
+using AlbumType = Zalsabex.Broker.Api.AlbumType;
+using Album = Eldelin.Msg.Metadata.Album;
 
 namespace Zalsabex.Broker.Music;
 

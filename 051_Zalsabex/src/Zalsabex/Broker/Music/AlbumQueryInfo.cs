@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Concurrency;
-using Zalsabex.Storage.Core;
 using Zalsabex;
 using BrokerApiProxy = Zalsabex.Broker.Api;
 

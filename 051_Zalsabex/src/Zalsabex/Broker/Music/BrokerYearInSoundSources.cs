@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Broker.Messages.Music;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Music

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using Base;
 using MsgMetadata = Eldelin.Msg.Metadata;
 using Zalsabex.Broker.Api;
-using Zalsabex.Metadata.Messages;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Broker.Music

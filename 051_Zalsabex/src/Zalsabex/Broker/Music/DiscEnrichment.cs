@@ -13,6 +13,8 @@ using Zalsabex.Logging;
 using System;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Msg.Metadata;
+using AlbumRelationship = Zalsabex.ServiceProxies.MetadataService2.AlbumRelationship;
+using Track = Eldelin.Msg.Metadata.Track;
 using Zalsabex;
 
 namespace Zalsabex.Broker.Music

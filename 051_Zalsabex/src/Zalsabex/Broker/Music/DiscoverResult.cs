@@ -11,13 +11,9 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
-using Zalsabex.Images;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
-using Zalsabex.ObjectStore;
 using Eldelin;
-using Zalsabex.ThreadPool;
-using Zalsabex.WebRadios;
 using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Music

@@ -8,7 +8,6 @@ using Base;
 using ClosedXML.Excel;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
-using Zalsabex.Broker.Media;
 using Eldelin;
 
 namespace Zalsabex.Broker.Music;

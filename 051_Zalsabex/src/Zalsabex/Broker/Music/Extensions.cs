@@ -7,6 +7,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
 using Eldelin.Broker.Music;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 
 namespace Zalsabex.Broker.Music
 {
@@ -172,7 +173,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in album.Credits)
 			{
-				if (credit.Type == CreditType.PRODUCER && CreditUtil.IsNotableProductionRole(credit.Role.Name) && !credit.Performer.IsNameOnly)
+				if (credit.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(credit.Role.Name) && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -181,7 +182,7 @@ namespace Zalsabex.Broker.Music
 			{
 				foreach (LibraryCredit credit2 in track.Credits)
 				{
-					if (credit2.Type == CreditType.PRODUCER && CreditUtil.IsNotableProductionRole(credit2.Role.Name) && !credit2.Performer.IsNameOnly)
+					if (credit2.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(credit2.Role.Name) && !credit2.Performer.IsNameOnly)
 					{
 						set.Add(credit2.Performer);
 					}
@@ -198,7 +199,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in album.Credits)
 			{
-				if ((credit.Type == CreditType.CONDUCTOR || credit.Type == CreditType.PERFORMER || credit.Type == CreditType.SOLOIST || credit.Type == CreditType.ENSEMBLE) && !credit.Performer.IsNameOnly)
+				if ((credit.Type == CreditType.Conductor || credit.Type == CreditType.Performer || credit.Type == CreditType.MainPerformer || credit.Type == CreditType.Ensemble) && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -207,7 +208,7 @@ namespace Zalsabex.Broker.Music
 			{
 				foreach (LibraryCredit credit2 in track.Credits)
 				{
-					if ((credit2.Type == CreditType.CONDUCTOR || credit2.Type == CreditType.PERFORMER || credit2.Type == CreditType.SOLOIST || credit2.Type == CreditType.ENSEMBLE) && !credit2.Performer.IsNameOnly)
+					if ((credit2.Type == CreditType.Conductor || credit2.Type == CreditType.Performer || credit2.Type == CreditType.MainPerformer || credit2.Type == CreditType.Ensemble) && !credit2.Performer.IsNameOnly)
 					{
 						set.Add(credit2.Performer);
 					}
@@ -221,7 +222,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in album.Credits)
 			{
-				if (credit.Type == CreditType.CONDUCTOR && !credit.Performer.IsNameOnly)
+				if (credit.Type == CreditType.Conductor && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -230,7 +231,7 @@ namespace Zalsabex.Broker.Music
 			{
 				foreach (LibraryCredit credit2 in track.Credits)
 				{
-					if (credit2.Type == CreditType.CONDUCTOR && !credit2.Performer.IsNameOnly)
+					if (credit2.Type == CreditType.Conductor && !credit2.Performer.IsNameOnly)
 					{
 						set.Add(credit2.Performer);
 					}
@@ -248,7 +249,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in album.Credits)
 			{
-				if (credit.Type == CreditType.COMPOSER && !credit.Performer.IsNameOnly)
+				if (credit.Type == CreditType.Composer && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -257,7 +258,7 @@ namespace Zalsabex.Broker.Music
 			{
 				foreach (LibraryCredit credit2 in track.Credits)
 				{
-					if (credit2.Type == CreditType.COMPOSER && !credit2.Performer.IsNameOnly)
+					if (credit2.Type == CreditType.Composer && !credit2.Performer.IsNameOnly)
 					{
 						set.Add(credit2.Performer);
 					}
@@ -281,7 +282,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in track.Credits)
 			{
-				if (credit.Type == CreditType.PRODUCER && CreditUtil.IsNotableProductionRole(credit.Role.Name) && !credit.Performer.IsNameOnly)
+				if (credit.Type == CreditType.Production && CreditUtil.IsNotableProductionRole(credit.Role.Name) && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -298,7 +299,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in track.Credits)
 			{
-				if ((credit.Type == CreditType.CONDUCTOR || credit.Type == CreditType.PERFORMER || credit.Type == CreditType.SOLOIST || credit.Type == CreditType.ENSEMBLE) && !credit.Performer.IsNameOnly)
+				if ((credit.Type == CreditType.Conductor || credit.Type == CreditType.Performer || credit.Type == CreditType.MainPerformer || credit.Type == CreditType.Ensemble) && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -315,7 +316,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in track.Credits)
 			{
-				if (credit.Type == CreditType.CONDUCTOR && !credit.Performer.IsNameOnly)
+				if (credit.Type == CreditType.Conductor && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -328,7 +329,7 @@ namespace Zalsabex.Broker.Music
 			HashSet<LibraryPerformer> set = new HashSet<LibraryPerformer>();
 			foreach (LibraryCredit credit in track.Credits)
 			{
-				if (credit.Type == CreditType.COMPOSER && !credit.Performer.IsNameOnly)
+				if (credit.Type == CreditType.Composer && !credit.Performer.IsNameOnly)
 				{
 					set.Add(credit.Performer);
 				}
@@ -791,7 +792,7 @@ namespace Zalsabex.Broker.Music
 					// Composers of the performed work count as synthetic COMPOSER credits with a
 					// shared role, so pred sees them like real credits. These credits carry no
 					// track reference and have a zero id.
-					if (pred(new LibraryCredit(null, _composerCreditRole, 0L, comp, CreditType.COMPOSER)))
+					if (pred(new LibraryCredit(null, _composerCreditRole, 0L, comp, CreditType.Composer)))
 					{
 						return true;
 					}
@@ -1074,6 +1075,6 @@ namespace Zalsabex.Broker.Music
 
 		private static readonly string[] _credittypenames = MakeCreditTypeNames();
 
-		private static readonly LibraryCreditRole _composerCreditRole = new LibraryCreditRole("Composer", CreditType.COMPOSER);
+		private static readonly LibraryCreditRole _composerCreditRole = new LibraryCreditRole("Composer", CreditType.Composer);
 	}
 }

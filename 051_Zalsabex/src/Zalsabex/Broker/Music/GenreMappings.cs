@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Base.Http;
 using Base.IO;
 using Messaging;
 using Eldelin;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Media;
 using Zalsabex.Concurrency;
 
 namespace Zalsabex.Broker.Music;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using Base;
 using Zalsabex.Broker.Api;
 using IMessage = global::Messaging.IMessage;

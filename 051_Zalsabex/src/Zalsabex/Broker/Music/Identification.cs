@@ -15,6 +15,10 @@ using Zalsabex.Metadata.Identifier;
 using Exception = System.Exception;
 using Guid = System.Guid;
 using Messaging;
+using Performer = Eldelin.Msg.Metadata.Performer;
+using Work = Eldelin.Msg.Metadata.Work;
+using Performance = Eldelin.Msg.Metadata.Performance;
+using Lyrics = Eldelin.Msg.Metadata.Lyrics;
 
 namespace Zalsabex.Broker.Music
 {

@@ -46,7 +46,7 @@ namespace Zalsabex.Broker.Music
       return InstrumentationMunge.GetElementSortKey(name, count != 1);
     }
     /// <summary>
-    /// Builds one key per summary element and joins them with spaces, e.g. a Singular "piano" then
+    /// Builds one key per summary element and joins them with spaces, e.g. an Instrument "piano" then
     /// an Ensemble "string" of 4 gives roughly "Piano String Quartet" after munging.
     /// </summary>
     public string GetLocalizedSortKey(string language) {
@@ -87,7 +87,7 @@ namespace Zalsabex.Broker.Music
               key = GetElementSortKey(name, 1, is_custom) + " Ensemble";
             }
           }
-        } else if (type == Api.InstrumentationElementType.Singular) {
+        } else if (type == Api.InstrumentationElementType.Instrument) {
           key = GetElementSortKey(name, 1, is_custom);
         }
         // Elements of any other type produce no key and are dropped rather than leaving an empty
@@ -143,12 +143,12 @@ namespace Zalsabex.Broker.Music
       };
     }
     /// <summary>
-    /// Throws for any element type other than Ensemble or Singular.
+    /// Throws for any element type other than Ensemble or Instrument.
     /// </summary>
     internal static Zalsabex.Metadata.InstrumentationElementType ToMetadataType(Api.InstrumentationElementType t) {
       switch (t) {
         case Api.InstrumentationElementType.Ensemble: return Zalsabex.Metadata.InstrumentationElementType.Ensemble;
-        case Api.InstrumentationElementType.Singular: return Zalsabex.Metadata.InstrumentationElementType.Singular;
+        case Api.InstrumentationElementType.Instrument: return Zalsabex.Metadata.InstrumentationElementType.Instrument;
         default: throw new InvalidOperationException();
       }
     }
@@ -175,17 +175,16 @@ namespace Zalsabex.Broker.Music
       if (x == null) {
         return null;
       }
-      // Both lists are built from the parsed summary.
       return new MusicDb.Instrumentation {
         Summary = x.Summary.Select(x => ToMusicDbElement(x)).ToList(),
-        Details = x.Summary.Select(x => ToMusicDbElement(x)).ToList(),
+        Details = x.Details.Select(x => ToMusicDbElement(x)).ToList(),
       };
     }
     // copy of Instrumentation.ToMetadataType
-    internal static MusicDb.InstrumentationElementType ToMusicDbType(Zalsabex.Metadata.InstrumentationElementType t) {
+    internal static Api.InstrumentationElementType ToMusicDbType(Zalsabex.Metadata.InstrumentationElementType t) {
       switch (t) {
-        case Zalsabex.Metadata.InstrumentationElementType.Ensemble: return MusicDb.InstrumentationElementType.Ensemble;
-        case Zalsabex.Metadata.InstrumentationElementType.Singular: return MusicDb.InstrumentationElementType.Singular;
+        case Zalsabex.Metadata.InstrumentationElementType.Ensemble: return Api.InstrumentationElementType.Ensemble;
+        case Zalsabex.Metadata.InstrumentationElementType.Instrument: return Api.InstrumentationElementType.Instrument;
         default: throw new InvalidOperationException();
       }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using MsgMetadata = Eldelin.Msg.Metadata;
 using Zalsabex.Broker.Api;
-using Zalsabex.Metadata.Messages;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Broker.Music

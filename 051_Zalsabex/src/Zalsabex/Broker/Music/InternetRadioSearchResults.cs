@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Base;
-using Metadata.Messages;
 using PetitSearch;
 using Base;
 using Zalsabex.BitsManagement;

@@ -2,20 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Collections;
+using System.Diagnostics.CodeAnalysis;
 
 using Base;
 using Zalsabex.Concurrency;
 using HttpClient = System.Net.Http.HttpClient;
-using ResponseMessage = Zalsabex.Http.ResponseMessage;
 using Thread = System.Threading.Thread;
 using Logger = Zalsabex.Logging.Logger;
 using Event = Zalsabex.Analytics.Event;
 
-using Primitives;
-using Broker.Api;
-using Broker;
-using MessageHandlerContext = Zalsabex.Broker.Remoting.MessageHandlerContext;
-using Zalsabex.CalriRio;
+using Zalsabex.Broker.Api;
 
 using PlatformTools;
 

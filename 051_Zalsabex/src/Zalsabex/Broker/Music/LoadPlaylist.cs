@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 
-using Zalsabex.Storage.Core;
 using Zalsabex;
 using Zalsabex.Kv;
 

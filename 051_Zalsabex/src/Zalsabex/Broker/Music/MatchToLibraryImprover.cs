@@ -7,13 +7,9 @@ namespace Zalsabex.Broker.Music {
     using Zalsabex;
     using Zalsabex.Metadata;
     using Zalsabex.Broker.Api;
-	using Zalsabex.Broker.Local;
 	using Zalsabex.Concurrency;
-    using Zalsabex.MelveTro;
     using Zalsabex.Logging;
-	using ohNet;
 	
-	using CalriRio.StatusProtocol;
 	
 	//-----------------------------------------------------------------------------------
     public class MatchToLibraryImprover : PlaylistImprover

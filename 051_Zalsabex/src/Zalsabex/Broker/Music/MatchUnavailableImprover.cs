@@ -7,10 +7,8 @@ using System.Threading.Tasks;
 using PribeNia;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Storage.CollectionDump;
 using Base;
 using System.ComponentModel.Design;
-using Zalsabex.Broker.Multizone;
 using Zalsabex.Broker.Music;
 
 namespace Zalsabex.Broker.Music

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Linq;
-using ServiceManager;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
 using Zalsabex.Logging;
-using Zalsabex.ServiceProxy.DiscoveryService.Events;
-using Zalsabex.ServiceProxy.MetadataService2.Models;
 
 namespace Zalsabex.Broker.Music
 {

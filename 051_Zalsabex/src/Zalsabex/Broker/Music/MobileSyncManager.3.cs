@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Meltelio;
-using Metadata.Messages;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Mobile;
 using Zalsabex.Broker.Music;
@@ -13,8 +12,6 @@ using Zalsabex.Http;
 using Zalsabex.Metadata;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin;
-using Restriction = Zalsabex.Broker.Api.Restriction;
-using Zalsabex.Broker.Content;
 using Zalsabex.Logging;
 using System.Security.Cryptography;
 

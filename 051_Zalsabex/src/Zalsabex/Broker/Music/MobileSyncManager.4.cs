@@ -2,33 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Core;
-using Zalsabex.CoreUtils;
 using System.Threading.Tasks;
-using Zalsabex.Utils;
-using Zalsabex.RxOperators;
-using Zalsabex.Api;
-using Zalsabex.Api.Je;
-using Zalsabex.AudioUtils;
-using Zalsabex.JsonFormatter;
 using Zalsabex.Logging;
 using System.Collections.Concurrent;
 using Zalsabex.Broker;
-using Zalsabex.Core.Storage.Metadata;
 using Zalsabex.Broker.Mobile;
-using Zalsabex.Broker.Router;
-using Zalsabex.Broker.Router.Music;
-using Zalsabex.ServiceProxy.APAllPlaylists;
 using Zalsabex.Broker.Api;
-using Zalsabex.Database;
 using Zalsabex.Metadata;
 using Zalsabex.Storage;
-using Zalsabex.Zone;
 using Eldelin;
-using Zalsabex.Networking;
 using Zalsabex.Kv;
 using Sqlite.Kv;
-using Zalsabex.Broker.Logging;
-using Zalsabex.Storage.Core;
 
 
 namespace Zalsabex.Broker.Music

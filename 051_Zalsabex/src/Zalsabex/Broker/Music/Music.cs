@@ -18,15 +18,7 @@ namespace Zalsabex.Broker.Music
     using Base.IO;
     using BitsManagement;
     using Concurrency;
-    using Crypto;
-    using Database;
-    using HTTP;
-    using Playback;
-    using Localization;
-    using Metadata.Api;
     using Metadata;
-    using Persistence.Api;
-    using Discovery;
 
     // A number of different things wind up here that don't fit neatly into a
     // service or anything clear

@@ -1,5 +1,4 @@
 using Base;
-using Broker.Messages.Inprocess;
 using Messaging;
 using MessagePack;
 using Zalsabex.Broker.Music;

@@ -1,8 +1,6 @@
 using Base;
-using Broker.Music;
 using Messaging;
 using MusicDb;
-using MusicDb.Interfaces;
 using Eldelin.Msg.Metadata;
 using Sqlite.Kv;
 
@@ -43,8 +41,8 @@ namespace Zalsabex.Broker.Music
                 local.Timestamp = TimestampUtil.Get();
             }
 
-            IList<sooid> oldsources = Array.Empty<sooid>();
-            IList<sooid> newsources = Array.Empty<sooid>();
+            IList<Sooid> oldsources = Array.Empty<Sooid>();
+            IList<Sooid> newsources = Array.Empty<Sooid>();
             if (metadata != null)
             {
                 Work olddirectory = null;
@@ -58,7 +56,7 @@ namespace Zalsabex.Broker.Music
                 newsources = metadata.SourceWorkIds;
                 // Source links are updated as a set difference: for example old sources {A, B} and
                 // new {B, C} delete A's link and add C's, leaving B untouched.
-                foreach (sooid oldsource in oldsources.Except(newsources))
+                foreach (Sooid oldsource in oldsources.Except(newsources))
                 {
                     // A work listed as its own source gets no index entry, so the self id is
                     // skipped both when removing and when adding.
@@ -70,7 +68,7 @@ namespace Zalsabex.Broker.Music
                     _Delete(KEY((byte)103, oldsource, metadata.WorkId));
                 }
 
-                foreach (sooid newsource in newsources.Except(oldsources))
+                foreach (Sooid newsource in newsources.Except(oldsources))
                 {
                     if (newsource == metadata.WorkId)
                     {
@@ -89,8 +87,8 @@ namespace Zalsabex.Broker.Music
             {
                 WorkOverlay existing = null;
                 TryGetValue(overlay.WorkId, out existing);
-                sooid? oldmapping = null;
-                sooid? newmapping = null;
+                Sooid? oldmapping = null;
+                Sooid? newmapping = null;
                 if (existing != null)
                 {
                     oldmapping = existing.WorkMapping;
@@ -177,14 +175,14 @@ namespace Zalsabex.Broker.Music
         /// the ids whose summaries were rebuilt. With all arguments null it returns an empty
         /// collection and writes nothing.
         /// </summary>
-        public ICollection<sooid> PutPerformance(
+        public ICollection<Sooid> PutPerformance(
             LocalPerformance local = null,
             Performance metadata = null,
             PerformanceOverlay overlay = null)
         {
             if (local == null && metadata == null && overlay == null)
             {
-                return Array.Empty<sooid>();
+                return Array.Empty<Sooid>();
             }
 
             if (_trace)
@@ -196,15 +194,15 @@ namespace Zalsabex.Broker.Music
                     overlay == null ? "(none)" : overlay.PerformanceId.ToString());
             }
 
-            var invalidatedids = new HashSet<sooid>();
+            var invalidatedids = new HashSet<Sooid>();
             if (local != null)
             {
                 // Here the timestamp is set before the record is cached, unlike the work path.
                 local.Timestamp = TimestampUtil.Get();
                 LocalPerformance olddirectory = null;
                 TryGetValue(local.PerformanceId, out olddirectory);
-                sooid? oldsource = null;
-                sooid? newsource = null;
+                Sooid? oldsource = null;
+                Sooid? newsource = null;
                 if (olddirectory != null)
                 {
                     oldsource = olddirectory.MetadataPerformanceId;
@@ -242,8 +240,8 @@ namespace Zalsabex.Broker.Music
             {
                 Performance olddirectory = null;
                 TryGetValue(metadata.PerformanceId, out olddirectory);
-                IList<sooid> oldsources = Array.Empty<sooid>();
-                IList<sooid> newsources = Array.Empty<sooid>();
+                IList<Sooid> oldsources = Array.Empty<Sooid>();
+                IList<Sooid> newsources = Array.Empty<Sooid>();
                 if (olddirectory != null)
                 {
                     oldsources = olddirectory.SourcePerformanceIds;
@@ -252,7 +250,7 @@ namespace Zalsabex.Broker.Music
                 _performancecache.Put(metadata.PerformanceId, metadata);
                 newsources = metadata.SourcePerformanceIds;
 
-                foreach (sooid oldsource in oldsources.Except(newsources))
+                foreach (Sooid oldsource in oldsources.Except(newsources))
                 {
                     if (oldsource == metadata.PerformanceId)
                     {
@@ -266,7 +264,7 @@ namespace Zalsabex.Broker.Music
                             metadata.PerformanceId));
                 }
 
-                foreach (sooid newsource in newsources.Except(oldsources))
+                foreach (Sooid newsource in newsources.Except(oldsources))
                 {
                     if (newsource == metadata.PerformanceId)
                     {
@@ -318,14 +316,14 @@ namespace Zalsabex.Broker.Music
         /// Stores a local aux file, moves its file-key and signature index entries when either
         /// changes, and rebuilds its summary. A null argument throws.
         /// </summary>
-        public ICollection<sooid> PutAuxFile(LocalAuxFile local)
+        public ICollection<Sooid> PutAuxFile(LocalAuxFile local)
         {
             if (local == null)
             {
                 throw new ArgumentNullException("local");
             }
 
-            var invalidatedids = new HashSet<sooid>();
+            var invalidatedids = new HashSet<Sooid>();
             if (_trace)
             {
                 Eldelin.Debug.WriteTrace(
@@ -409,14 +407,14 @@ namespace Zalsabex.Broker.Music
         /// Stores lyrics records and rebuilds the summary for each affected id. Unlike works and
         /// performances, no index is kept for lyrics.
         /// </summary>
-        public ICollection<sooid> PutLyrics(
+        public ICollection<Sooid> PutLyrics(
             LocalLyrics local = null,
             Lyrics metadata = null,
             LyricsOverlay overlay = null)
         {
             if (local == null && metadata == null && overlay == null)
             {
-                return Array.Empty<sooid>();
+                return Array.Empty<Sooid>();
             }
 
             if (_trace)
@@ -428,7 +426,7 @@ namespace Zalsabex.Broker.Music
                     overlay == null ? "(none)" : overlay.LyricsId.ToString());
             }
 
-            var invalidatedids = new HashSet<sooid>();
+            var invalidatedids = new HashSet<Sooid>();
             if (local != null)
             {
                 _lyricscache.Put(local.LyricsId, local);
@@ -475,7 +473,7 @@ namespace Zalsabex.Broker.Music
         /// <summary>
         /// The tags argument is not used; every tag of the track is removed.
         /// </summary>
-        public void DeleteTags(sooid trackid, IDictionary<string, string> tags)
+        public void DeleteTags(Sooid trackid, IDictionary<string, string> tags)
         {
             _DeleteTagsOf(trackid);
         }
@@ -485,7 +483,7 @@ namespace Zalsabex.Broker.Music
         /// records and its summary. The index deletes need the stored records, so they run before
         /// the records themselves are deleted.
         /// </summary>
-        public void DeleteTrack(sooid tracksooid)
+        public void DeleteTrack(Sooid tracksooid)
         {
             if (_trace)
             {
@@ -551,7 +549,7 @@ namespace Zalsabex.Broker.Music
         /// Removes an aux file's file key, signature index entry, summary and stored record. The
         /// stored record is read first because it holds the keys to remove.
         /// </summary>
-        public void DeleteAuxFile(sooid auxfilesooid)
+        public void DeleteAuxFile(Sooid auxfilesooid)
         {
             if (_trace)
             {
@@ -581,100 +579,100 @@ namespace Zalsabex.Broker.Music
             _Delete(KEY((byte)27, tinyid));
         }
 
-        public bool TryGetValue(sooid trackid, out Track msg, bool cache = true)
+        public bool TryGetValue(Sooid trackid, out Track msg, bool cache = true)
         {
             return _trackcache.TryGetValue(trackid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid trackid, out TrackOverlay msg, bool cache = true)
+        public bool TryGetValue(Sooid trackid, out TrackOverlay msg, bool cache = true)
         {
             return _trackcache.TryGetValue(trackid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid trackid, out LocalTrack msg, bool cache = true)
+        public bool TryGetValue(Sooid trackid, out LocalTrack msg, bool cache = true)
         {
             return _trackcache.TryGetValue(trackid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid albumid, out Album msg, bool cache = true)
+        public bool TryGetValue(Sooid albumid, out Album msg, bool cache = true)
         {
             return _albumcache.TryGetValue(albumid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid albumid, out AlbumOverlay msg, bool cache = true)
+        public bool TryGetValue(Sooid albumid, out AlbumOverlay msg, bool cache = true)
         {
             return _albumcache.TryGetValue(albumid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid albumid, out LocalAlbum msg, bool cache = true)
+        public bool TryGetValue(Sooid albumid, out LocalAlbum msg, bool cache = true)
         {
             return _albumcache.TryGetValue(albumid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid performerid, out Performer msg, bool cache = true)
+        public bool TryGetValue(Sooid performerid, out Performer msg, bool cache = true)
         {
             return _performercache.TryGetValue(performerid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid performerid, out PerformerOverlay msg, bool cache = true)
+        public bool TryGetValue(Sooid performerid, out PerformerOverlay msg, bool cache = true)
         {
             return _performercache.TryGetValue(performerid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid performerid, out LocalPerformer msg, bool cache = true)
+        public bool TryGetValue(Sooid performerid, out LocalPerformer msg, bool cache = true)
         {
             return _performercache.TryGetValue(performerid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid workid, out Work msg, bool cache = true)
+        public bool TryGetValue(Sooid workid, out Work msg, bool cache = true)
         {
             return _workcache.TryGetValue(workid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid workid, out WorkOverlay msg, bool cache = true)
+        public bool TryGetValue(Sooid workid, out WorkOverlay msg, bool cache = true)
         {
             return _workcache.TryGetValue(workid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid workid, out LocalWork msg, bool cache = true)
+        public bool TryGetValue(Sooid workid, out LocalWork msg, bool cache = true)
         {
             return _workcache.TryGetValue(workid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid performanceid, out Performance msg, bool cache = true)
+        public bool TryGetValue(Sooid performanceid, out Performance msg, bool cache = true)
         {
             return _performancecache.TryGetValue(performanceid, out msg, cache);
         }
 
         public bool TryGetValue(
-            sooid performanceid,
+            Sooid performanceid,
             out PerformanceOverlay msg,
             bool cache = true)
         {
             return _performancecache.TryGetValue(performanceid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid performanceid, out LocalPerformance msg, bool cache = true)
+        public bool TryGetValue(Sooid performanceid, out LocalPerformance msg, bool cache = true)
         {
             return _performancecache.TryGetValue(performanceid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid lyricsid, out Lyrics msg, bool cache = true)
+        public bool TryGetValue(Sooid lyricsid, out Lyrics msg, bool cache = true)
         {
             return _lyricscache.TryGetValue(lyricsid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid lyricsid, out LyricsOverlay msg, bool cache = true)
+        public bool TryGetValue(Sooid lyricsid, out LyricsOverlay msg, bool cache = true)
         {
             return _lyricscache.TryGetValue(lyricsid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid lyricsid, out LocalLyrics msg, bool cache = true)
+        public bool TryGetValue(Sooid lyricsid, out LocalLyrics msg, bool cache = true)
         {
             return _lyricscache.TryGetValue(lyricsid, out msg, cache);
         }
 
-        public bool TryGetValue(sooid auxfileid, out LocalAuxFile msg, bool cache = true)
+        public bool TryGetValue(Sooid auxfileid, out LocalAuxFile msg, bool cache = true)
         {
             return _TryGetValue(auxfileid, KEY((byte)27, auxfileid), out msg);
         }
@@ -1128,7 +1126,7 @@ namespace Zalsabex.Broker.Music
                 string.Format("missing performer {0} ({1})", performerid, TinySooid.Get(performerid)));
         }
 
-        public bool TryGetValue(sooid tagid, out Tag tag)
+        public bool TryGetValue(Sooid tagid, out Tag tag)
         {
             return _TryGetValue(tagid, KEY((byte)51, tagid), out tag);
         }

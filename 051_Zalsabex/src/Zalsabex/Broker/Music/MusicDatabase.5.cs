@@ -3,17 +3,8 @@ using PELRAVIA;
 using Meltelio;
 using Messaging;
 using Zalsabex.Analytics;
-using Zalsabex.Content;
-using Zalsabex.Identity;
 using Zalsabex.Kv;
-using Zalsabex.Music.ExtraFiles;
-using Zalsabex.Music.Lyrics;
-using Zalsabex.Music.Tivo;
-using Zalsabex.Music.Tivo.DTO;
-using Zalsabex.Storage.Music;
 using Sqlite.Kv;
-using Sqlite.Kv.Backup;
-using MusicDb = Zalsabex.MusicDb;
 using Eldelin;
 using System;
 using System.Collections.Concurrent;
@@ -25,7 +16,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
-using StoreGate;
 using Debug = Eldelin.Debug;
 
 namespace Zalsabex.Broker.Music;
@@ -728,7 +718,7 @@ public partial class MusicDatabase : IDisposable
     /// <summary>
     /// The counters a rows step reports for itself, as result properties.
     /// </summary>
-    internal static IReadOnlyDictionary<string, PropertyValue> RowsMigrationProperties(int from, int to, RowsStepCounts counts, (Counts Counts, TimeSpan Across)? gate)
+    internal static IReadOnlyDictionary<string, PropertyValue> RowsMigrationProperties(int from, int to, RowsStepCounts counts, (StoreGate.Counts Counts, TimeSpan Across)? gate)
     {
         var properties = new Dictionary<string, PropertyValue>
         {

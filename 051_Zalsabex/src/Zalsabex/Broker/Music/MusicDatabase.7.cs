@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Base.Metadata;
 using MusicDb;
 
 #nullable enable

@@ -11,7 +11,7 @@ public partial class MusicDatabase
 {
     #region data -> records DB Migration Code
 
-    internal readonly partial struct RowsStepCounts : IEquatable<RowsStepCounts>
+    internal readonly partial record struct RowsStepCounts : IEquatable<RowsStepCounts>
     {
         public override string ToString()
         {
@@ -42,12 +42,6 @@ public partial class MusicDatabase
             return true;
         }
 
-        /// <summary>
-        /// Inequality is defined through == so the two operators can never disagree.
-        /// </summary>
-        public static bool operator !=(RowsStepCounts left, RowsStepCounts right) => !(left == right);
-        public static bool operator ==(RowsStepCounts left, RowsStepCounts right) => left.Equals(right);
-
         public override int GetHashCode()
         {
             // The multiplications are meant to overflow. Unchecked keeps them wrapping instead of
@@ -56,24 +50,22 @@ public partial class MusicDatabase
             {
                 // This must hash exactly the six values that Equals compares, so that equal values
                 // always get equal hash codes.
-                int hash = tzv.GetHashCode();
-                hash = hash * -1521134295 + tzw.GetHashCode();
-                hash = hash * -1521134295 + tzx.GetHashCode();
-                hash = hash * -1521134295 + tzy.GetHashCode();
-                hash = hash * -1521134295 + tzz.GetHashCode();
-                hash = hash * -1521134295 + uaa.GetHashCode();
+                int hash = Records.GetHashCode();
+                hash = hash * -1521134295 + BlobsDeleted.GetHashCode();
+                hash = hash * -1521134295 + BlobsKept.GetHashCode();
+                hash = hash * -1521134295 + DoneBefore.GetHashCode();
+                hash = hash * -1521134295 + Copy.GetHashCode();
+                hash = hash * -1521134295 + Check.GetHashCode();
                 return hash;
             }
         }
-
-        public override bool Equals(object obj) => obj is RowsStepCounts other && Equals(other);
 
         /// <summary>
         /// Equality is by value over all six stored values. Two results with the same counts and
         /// timings compare equal even if they came from different runs.
         /// </summary>
         public bool Equals(RowsStepCounts other) =>
-            tzv == other.tzv && tzw == other.tzw && tzx == other.tzx && tzy == other.tzy && tzz == other.tzz && uaa == other.uaa;
+            Records == other.Records && BlobsDeleted == other.BlobsDeleted && BlobsKept == other.BlobsKept && DoneBefore == other.DoneBefore && Copy == other.Copy && Check == other.Check;
 
         /// <summary>
         /// The order of the out parameters is the positional order that callers deconstruct into.

@@ -1,7 +1,6 @@
 using Zalsabex.Kv;
 using Base;
 using Eldelin;
-using ohNet;
 using System;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
@@ -11,12 +10,8 @@ using System.Text;
 using System.IO;
 
 using Eldelin;
-using Eldelin.Msg.MusicDatabase;
 using MessagePack;
-using Base.Progress;
-using Msg.MusicDatabase;
 using Eldelin.Msg.Metadata;
-using Zalsabex.Extensions;
 
 
 using MessageBroker = Zalsabex.Broker.Api.Broker;

@@ -3,7 +3,6 @@ using Base;
 using Eldelin;
 using Messaging;
 using LevelDb;
-using Substrate;
 
 namespace Zalsabex.Broker.Music
 {

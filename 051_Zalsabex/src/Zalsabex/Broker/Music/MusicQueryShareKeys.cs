@@ -5,12 +5,7 @@ using System.Reflection;
 using MusicDb;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.BrokerBackground;
-using Zalsabex.ProfileSettings;
-using Zalsabex.Storage.Backup;
 using Eldelin;
-using Eldelin.akashic;
-using X;
 
 namespace Zalsabex.Broker.Music {
     /// <summary>

@@ -2,24 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Eldelin.Broker.Data;
-using Eldelin.Msg.Broker;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
 
 using Base;
 
 using Zalsabex;
-using Zalsabex.Assetmanager.TrackIdServiceProxy;
 using Base;
 using Zalsabex.Broker;
 
 using Zalsabex.Metadata;
 using Zalsabex.Storage;
 using Zalsabex;
-using Mina.Scheduling;
 
-using SysKvMigration = Sqlite.KvMigration.KvMigration;
 
 namespace Zalsabex.Broker.Music
 {

@@ -1,4 +1,3 @@
-using Zalsabex.Metadata.Library.DataModel;
 using Zalsabex.Search.PetitSearch;
 using Eldelin.Broker.Music;
 

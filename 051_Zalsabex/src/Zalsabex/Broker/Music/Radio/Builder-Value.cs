@@ -1,4 +1,3 @@
-using Zalsabex.Time;
 namespace Zalsabex.Broker.Music.Radio
 {
     /// <summary>

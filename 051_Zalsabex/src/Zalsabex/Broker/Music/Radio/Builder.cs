@@ -1,6 +1,5 @@
 using System;
 using Zalsabex;
-using Zalsabex.Time;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music.Radio

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex;
-using Zalsabex.Time;
 
 namespace Zalsabex.Broker.Music.Radio
 {

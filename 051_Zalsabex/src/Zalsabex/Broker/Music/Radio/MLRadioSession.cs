@@ -1,5 +1,4 @@
 using Zalsabex.Concurrency;
-using Zalsabex.CallingThread;
 using MessagePack;
 using Base;
 using Zalsabex.JSONExtensions;
@@ -8,7 +7,6 @@ using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Http;
-using Zalsabex.Eldelin;
 using Zalsabex.Broker.Tidal;
 using Zalsabex.Broker.Qobuz;
 using Zalsabex.Broker.KKBox;
@@ -47,7 +45,7 @@ namespace Zalsabex.Broker.Music.Radio
         private SwimProxy _proxy;
         private string _session_id;
         private DateTime? _session_expiration_utc;
-        private readonly TimerOwner _pingTimer = new TimerOwner();
+        private readonly CallingThread.TimerOwner _pingTimer = new CallingThread.TimerOwner();
 
         private bool _isdisposed;
         private string _swim_type;

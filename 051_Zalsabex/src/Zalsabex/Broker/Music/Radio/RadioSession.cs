@@ -10,7 +10,6 @@ using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
-using Random = Eldelin.Utils.Random;
 using Messaging;
 
 namespace Zalsabex.Broker.Music.Radio {
@@ -503,7 +502,7 @@ namespace Zalsabex.Broker.Music.Radio {
                 // spin forever. _i is pre-incremented, so the warning below fires only when the
                 // limit was reached.
                 while (_itemretries.Count < need && ++_i < need * 100) {
-                    var excitement = Random.NextDouble();
+                    var excitement = Eldelin.Utils.Random.NextDouble();
                     // The cutoff is a random fraction of the total score weight, scaled by the
                     // randomness bit (0.5 when it is unset). With a total weight of 20, an
                     // excitement of 0.6 and the default 0.5, the cutoff is 6, so the walk skips
@@ -612,7 +611,7 @@ namespace Zalsabex.Broker.Music.Radio {
                 return false;
             // The look-back window is random within [L, 2L). With L = 8, each check looks at the
             // last 8–15 picks for the same work, album or title.
-            var toconsider_n = Random.Next(LongDerepeatInterval) + LongDerepeatInterval;
+            var toconsider_n = Eldelin.Utils.Random.Next(LongDerepeatInterval) + LongDerepeatInterval;
             for (int i = Math.Max(0, _picked.Count - toconsider_n); i < _picked.Count; i++) {
                 var p = _picked[i];
                 if (p.Performance != null && track.Performance != null && track.Performance.Work == p.Performance.Work)
@@ -624,7 +623,7 @@ namespace Zalsabex.Broker.Music.Radio {
             }
             // The artist and composer window is shorter, [S, 2S), so sharing a performer is
             // allowed again sooner than repeating an album or title.
-            toconsider_n = Random.Next(ShortDerepeatInterval) + ShortDerepeatInterval;
+            toconsider_n = Eldelin.Utils.Random.Next(ShortDerepeatInterval) + ShortDerepeatInterval;
             for (int i = Math.Max(0, _picked.Count - toconsider_n); i < _picked.Count; i++) {
                 var p = _picked[i];
                 if (GetMainArtists(p).Intersect(GetMainArtists(track)).Any())

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using Zalsabex.Concurrency;
-using TransportDb;
 using Zalsabex.Logging;
 using Zalsabex.BitsManagement;
 using Base;

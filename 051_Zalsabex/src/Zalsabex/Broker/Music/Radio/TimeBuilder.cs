@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zalsabex;
-using Zalsabex.Time;
 
 namespace Zalsabex.Broker.Music.Radio
 {

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Messaging;
+using DateTime = Eldelin.Msg.Common.DateTime;
+
+namespace MusicDb
+{
+  public enum DiscLinkSource
+  {
+    None,
+    User,
+    Searched,
+    CD,
+    Override,
+    MergedFrom,
+    Containment
+  }
+}

@@ -1,0 +1,8 @@
+namespace Zalsabex.Broker.Music
+{
+    public enum DropsLicensingReportKind
+    {
+        Start,
+        End
+    }
+}
