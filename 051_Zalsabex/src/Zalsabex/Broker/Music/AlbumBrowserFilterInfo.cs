@@ -551,13 +551,13 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
 
     public DataList<HistogramItem<string>> Labels { get; private set; }
 
-    public PerformerHistogramBrowser Composers { get; private set; }
+    public Zalsabex.Broker.Api.PerformerHistogramBrowser Composers { get; private set; }
 
-    public PerformerHistogramBrowser Conductors { get; private set; }
+    public Zalsabex.Broker.Api.PerformerHistogramBrowser Conductors { get; private set; }
 
-    public PerformerHistogramBrowser Producers { get; private set; }
+    public Zalsabex.Broker.Api.PerformerHistogramBrowser Producers { get; private set; }
 
-    public PerformerHistogramBrowser Ensembles { get; private set; }
+    public Zalsabex.Broker.Api.PerformerHistogramBrowser Ensembles { get; private set; }
 
-    public PerformerHistogramBrowser Performers { get; private set; }
+    public Zalsabex.Broker.Api.PerformerHistogramBrowser Performers { get; private set; }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.ServiceProxies.BrowseService;
+using AlbumBrowserSpec = Zalsabex.Broker.Api.AlbumBrowserSpec;
 
 namespace Zalsabex.Broker.Music
 {

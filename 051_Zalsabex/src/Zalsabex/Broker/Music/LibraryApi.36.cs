@@ -42,6 +42,8 @@ using Zalsabex.Broker.Settings;
 using Zalsabex.Broker.PlatformTools;
 
 using Zalsabex.ServiceProxies.BrowseService;
+using AlbumBrowserSpec = Zalsabex.Broker.Api.AlbumBrowserSpec;
+using WorkBrowserSpec = Zalsabex.Broker.Api.WorkBrowserSpec;
 
 using SP = Zalsabex.Broker.Api;
 

@@ -518,7 +518,7 @@ public partial class MobileSyncManager : IDisposable
         }
     }
 
-    private static void AddToMobileSyncListenLaterItems(string objectType, string objectId, long timestamp, DateTime sincewhen, MobileSyncResponseMetadata response)
+    private static void AddToMobileSyncListenLaterItems(string objectType, string objectId, long timestamp, DateTime sincewhen, MobileSyncResponse response)
     {
         // Only items strictly newer than the cutoff are reported; a timestamp equal to the cutoff
         // ticks is skipped.
@@ -588,7 +588,7 @@ public partial class MobileSyncManager : IDisposable
         }
     }
 
-    internal static Zalsabex.Broker.Api.ObjectId ObjectForObject(object o)
+    internal static ObjectId ObjectForObject(object o)
     {
         if (o is LibraryAlbum album)
         {
@@ -604,7 +604,7 @@ public partial class MobileSyncManager : IDisposable
         }
     }
 
-    internal static string ObjectIdentity(Zalsabex.Broker.Api.ObjectId x)
+    internal static string ObjectIdentity(ObjectId x)
     {
         return x.objectId + "/" + x.objectType;
     }

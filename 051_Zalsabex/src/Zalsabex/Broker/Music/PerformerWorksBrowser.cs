@@ -5,6 +5,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.BrowseService;
+using WorkBrowserSpec = Zalsabex.Broker.Api.WorkBrowserSpec;
 using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music;

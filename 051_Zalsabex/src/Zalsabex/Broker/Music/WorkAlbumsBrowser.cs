@@ -4,6 +4,7 @@ using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.BrowseService;
+using AlbumBrowserSpec = Zalsabex.Broker.Api.AlbumBrowserSpec;
 using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music;
