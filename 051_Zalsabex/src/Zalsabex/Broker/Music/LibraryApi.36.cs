@@ -22,6 +22,8 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 
 using Zalsabex.ServiceProxies.BrowseService;
+using AlbumBrowserSpec = Zalsabex.Broker.Api.AlbumBrowserSpec;
+using WorkBrowserSpec = Zalsabex.Broker.Api.WorkBrowserSpec;
 
 using SP = Zalsabex.Broker.Api;
 
