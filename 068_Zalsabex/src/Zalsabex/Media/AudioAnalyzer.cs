@@ -27,7 +27,9 @@ public enum FileFormat
     Wma,
     Dsf,
     Dff,
-    OggFlac
+    OggFlac,
+    Smvl,
+    Mkv
 }
 
 /// <summary>

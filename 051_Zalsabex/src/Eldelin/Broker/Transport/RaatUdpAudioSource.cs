@@ -8,6 +8,7 @@ using System.Text;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Audio;
+using Zalsabex.Broker.Transport;
 
 namespace Eldelin.Broker.Transport {
     /// <summary>

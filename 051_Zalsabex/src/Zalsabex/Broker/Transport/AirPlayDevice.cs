@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Audio;
 
-public class AirPlayDevice : SharedObject<AirPlayDevice, TransportThread>, AirPlayAudioDevice
+public class AirPlayDevice : SharedObject<AirPlayDevice, TransportThread>, AirPlayAudioDevice, IAudioDevice
 {
 	private Boolean _isdisposed; 
 	private AirPlayDeviceData _data;

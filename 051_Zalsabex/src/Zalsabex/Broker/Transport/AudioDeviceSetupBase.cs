@@ -26,7 +26,7 @@ namespace Zalsabex.Broker.Transport
 		Endpoint _endpoint;
 
 		SharedList<Api.AudioDeviceVolumeControl, TransportThread> _supported_volume_controls = new ();
-		SharedList<ExternalSourceControl, TransportThread> _commonconfig_sourcecontrols = new ();
+		SharedList<Api.ExternalSourceControl, TransportThread> _commonconfig_sourcecontrols = new ();
 
 		bool _is_done;
 		bool _dirty;
@@ -426,7 +426,7 @@ namespace Zalsabex.Broker.Transport
 		/// <summary>
 		/// Compares in order, so the same controls in a different order count as a change.
 		/// </summary>
-		bool SourceControlsEqual( SharedList<ExternalSourceControl,TransportThread> a, IList<ExternalSourceControl> b )
+		bool SourceControlsEqual( SharedList<Api.ExternalSourceControl,TransportThread> a, IList<Api.ExternalSourceControl> b )
 		{
 			if( a.Count != b.Count )
 				return false;
@@ -442,12 +442,12 @@ namespace Zalsabex.Broker.Transport
 
 
 		public bool              SupportsExternalSourceControls => _commonconfig_info.SupportsExternalSourceControl;
-		public DataList<ExternalSourceControl> ExternalSourceControls => _commonconfig_sourcecontrols;
+		public DataList<Api.ExternalSourceControl> ExternalSourceControls => _commonconfig_sourcecontrols;
 
 		/// <summary>
 		/// The value is not validated. Commit clears every saved source control and adds this list.
 		/// </summary>
-		public void SetExternalSourceControls( IList<ExternalSourceControl> value, ResultCallback cb_result )
+		public void SetExternalSourceControls( IList<Api.ExternalSourceControl> value, ResultCallback cb_result )
 		{
 			Post(clientcx=>
 			{

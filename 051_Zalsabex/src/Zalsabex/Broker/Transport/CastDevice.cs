@@ -15,7 +15,7 @@ using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {
-	public class CastDevice : SharedObject<CastDevice, TransportThread>, CastAudioDevice, IZoneDisplay, ICastDisplayDevice, IDisposable
+	public class CastDevice : SharedObject<CastDevice, TransportThread>, CastAudioDevice, IZoneDisplay, ICastDisplayDevice, IDisposable, IAudioDevice
 	{
 		private readonly Cast _cast;
 		private readonly State _state;

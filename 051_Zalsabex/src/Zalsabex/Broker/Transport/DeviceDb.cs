@@ -19,6 +19,7 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Eldelin;
 using Zalsabex.Broker.Audio;
+using Jint;
 
 namespace Zalsabex.Broker.Transport
 {

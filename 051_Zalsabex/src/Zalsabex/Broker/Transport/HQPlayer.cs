@@ -7,10 +7,10 @@ using Base;
 using Eldelin;
 using Zalsabex.Concurrency;
 using Zalsabex.Audio.HQPlayer;
-using Client = Zalsabex.Audio.HQPlayer.Client;
 
 namespace Zalsabex.Broker.Transport
 {
+   using Client = Zalsabex.Audio.HQPlayer.Client;
    /// <summary>
    /// Owns the configured HQPlayer devices keyed by Guid and publishes a snapshot list of them to
    /// API readers.

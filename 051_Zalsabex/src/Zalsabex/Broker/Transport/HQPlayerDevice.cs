@@ -8,11 +8,11 @@ using Base;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using Zalsabex.Audio.HQPlayer;
-using Client = Zalsabex.Audio.HQPlayer.Client;
 using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {
+   using Client = Zalsabex.Audio.HQPlayer.Client;
    /// <summary>
    /// One networked HQPlayer output: wraps its client connection, endpoint link, announcement to
    /// remote clients and the per-device volume and resync settings.

@@ -4,9 +4,9 @@ using Zalsabex.Audio;
 using Zalsabex.Audio.HQPlayer;
 using Zalsabex.Broker.Api;
 using System;
-using Client = Zalsabex.Audio.HQPlayer.Client;
 
 namespace Zalsabex.Broker.Transport;
+using Client = Zalsabex.Audio.HQPlayer.Client;
 
 public sealed class HQPlayerEndpointIntegration : EndpointIntegration, IDisposable
 {

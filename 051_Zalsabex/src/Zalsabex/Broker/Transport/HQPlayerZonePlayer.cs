@@ -10,9 +10,9 @@ using Zalsabex.Http;
 using HttpMethod = Zalsabex.Http.HttpMethod;
 using System;
 using Eldelin;
-using Client = Zalsabex.Audio.HQPlayer.Client;
 
 namespace Zalsabex.Broker.Transport;
+using Client = Zalsabex.Audio.HQPlayer.Client;
 
 public sealed class HQPlayerZonePlayer : ZonePlayerBase
 {

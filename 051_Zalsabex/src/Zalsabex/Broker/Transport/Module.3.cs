@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using MusicSource = Zalsabex.Broker.Api.MusicSource;
 using Zalsabex.Concurrency;
 using BaseFoundation = global::Base;
 
@@ -784,98 +783,6 @@ namespace Zalsabex.Broker.Transport
       /// source.
       /// </summary>
       protected override Module Copy() => (Module)MemberwiseClone();
-
-      public void PlaySooid(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, PlaySooidOptionalParameters opt, System.Sooid sooidtoplay, ResultCallback<PlayFeedback> cb_result)
-      {
-         // Attribution is recorded synchronously on the caller's thread, before the play request
-         // is queued.
-         HoldClickAttribution(zone.ZoneId, parameters);
-
-         Post(clientcx =>
-         {
-            MusicSource tracksource;
-            Indexer.Sooid indexersooidtoplay;
-
-            TrackChannel tracksooidtoplay;
-            // For types that need a library source, a miss leaves tracksource null. For Album,
-            // Performance, Performer and Work, that case then does nothing and invokes no
-            // callback.
-            _state.Library.Library.MusicSourceMap.TryGet(sooidtoplay, out tracksource);
-
-            if (sooidtoplay.SooidType == SooidType.Track && tracksource != null)
-            {
-               tracksooidtoplay = (TrackChannel)tracksource;
-               var data = new Play.PlayLocalTracks(zone as Zone, profileid, parameters.Playnext, tracksooidtoplay as TrackChannel, cb_result);
-               data.Start();
-            }
-            else if (sooidtoplay.SooidType == SooidType.Toneburst)
-            {
-               var data = new Play.PlayToneburst(zone as Zone, profileid, parameters.Playnext, cb_result);
-               data.Start();
-            }
-            else if (sooidtoplay.SooidType == SooidType.Sporecore && tracksource != null)
-            {
-               // This path only constructs the player object. Unlike the track and toneburst
-               // paths, no Start call follows here.
-               var data = new Play.PlaySporecore(_state, zone as Zone, profileid, parameters.Playnext,
-                           clientcx, cb_result, opt, tracksource.AsSporecore);
-            }
-            else if (sooidtoplay.SooidType == SooidType.Album)
-            {
-               if (tracksource != null)
-               {
-                  indexersooidtoplay = (Indexer.Sooid)tracksource;
-                  var linker = new Play.PlaySooidLinker(_state, zone, profileid, clientcx, parameters, opt, indexersooidtoplay, cb_result);
-                  linker.Go();
-               }
-            }
-            else if (sooidtoplay.SooidType == SooidType.Performance)
-            {
-               if (tracksource != null)
-               {
-                  indexersooidtoplay = (Indexer.Sooid)tracksource;
-                  var linker = new Play.PlaySooidLinker(_state, zone, profileid, clientcx, parameters, opt, indexersooidtoplay, cb_result);
-                  linker.Go();
-               }
-            }
-            else if (sooidtoplay.SooidType == SooidType.Performer)
-            {
-               if (tracksource != null)
-               {
-                  indexersooidtoplay = (Indexer.Sooid)tracksource;
-                  var linker = new Play.PlaySooidLinker(_state, zone, profileid, clientcx, parameters, opt, indexersooidtoplay, cb_result);
-                  linker.Go();
-               }
-            }
-            else if (sooidtoplay.SooidType == SooidType.Work)
-            {
-               if (tracksource != null)
-               {
-                  indexersooidtoplay = (Indexer.Sooid)tracksource;
-                  var linker = new Play.PlaySooidLinker(_state, zone, profileid, clientcx, parameters, opt, indexersooidtoplay, cb_result);
-                  linker.Go();
-               }
-            }
-            else if ( sooidtoplay.SooidType == SooidType.Channel )
-            {
-               // A channel id that maps to a toneburst subchannel plays locally. Any other channel
-               // is treated as internet radio.
-               var subchannel = _state.Library.Library.GetToneburstSubchannelSafe( sooidtoplay );
-
-               if ( subchannel != null )
-                  clientcx.Post( () => new Play.PlayToneburstChannel( zone as Zone, profileid, parameters.Playnext, subchannel, cb_result ) );
-               else
-                  _state.Metadata.PlayInternetRadioChannel2(_state, zone as Zone, profileid, clientcx, sooidtoplay, parameters.Playnext, cb_result);
-            }
-            else
-            {
-               // Unhandled sooid types report UnrecognizedParameter, but only when a callback was
-               // supplied.
-               if (cb_result != null)
-                  clientcx.Post(() => cb_result(new BaseFoundation.Result(Status.UnrecognizedParameter)));
-            }
-         });
-      }
 
       public void PlayTrack(Api.Zone zone, System.Sooid profileid, Api.PlayParameters parameters, TrackBase track,
                             ResultCallback<PlayFeedback> cb_result = null)

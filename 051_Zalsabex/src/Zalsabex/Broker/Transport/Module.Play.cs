@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Transport
         public void PlayPlaylistItemQuery( Api.Zone zone,
                                            Sooid profileid,
                                            Api.PlayParameters parameters,
-                                           Playlist playlist,
+                                           Api.Playlist playlist,
                                            PlaylistItemQueryCriteria criteria,
                                            ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -177,7 +177,7 @@ namespace Zalsabex.Broker.Transport
         public void PlayPlaylists( Api.Zone zone,
                                    Sooid profileid,
                                    Api.PlayParameters parameters,
-                                   IEnumerable<Playlist> playlists,
+                                   IEnumerable<Api.Playlist> playlists,
                                    ResultCallback<PlayFeedback> cb_result = null )
         {
             // The click attribution is taken before any asynchronous fetch and passed to
@@ -239,7 +239,7 @@ namespace Zalsabex.Broker.Transport
         public void PlayMix( Api.Zone zone,
                              Sooid profileid,
                              Api.PlayParameters parameters,
-                             Mix mix,
+                             Api.Mix mix,
                              int from_index,
                              ResultCallback<PlayFeedback> cb_result = null )
         {
@@ -277,7 +277,7 @@ namespace Zalsabex.Broker.Transport
         public void PlayMixes( Api.Zone zone,
                                Sooid profileid,
                                Api.PlayParameters parameters,
-                               IEnumerable<Mix> mixes,
+                               IEnumerable<Api.Mix> mixes,
                                ResultCallback<PlayFeedback> cb_result = null)
         {
             var clickPlaySource = TakeClickAttribution(zone.ZoneId, parameters);
@@ -322,7 +322,7 @@ namespace Zalsabex.Broker.Transport
         public void PlayMixItems( Api.Zone zone,
                                   Sooid profileid,
                                   Api.PlayParameters parameters,
-                                  IEnumerable<MixItem> items,
+                                  IEnumerable<Api.MixItem> items,
                                   ResultCallback<PlayFeedback> cb_result = null )
         {
             // Only report recent when at the beginning of playback

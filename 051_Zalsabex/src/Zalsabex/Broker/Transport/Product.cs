@@ -19,7 +19,7 @@ namespace Zalsabex.Broker.Transport
     private readonly bool _is_zalsabex_ready;
     private readonly bool _is_zalsabex_tested;
     private readonly string _manual_url;
-    private readonly Image _line_art_image;
+    private readonly Api.Image _line_art_image;
     private readonly string _line_art_image_file_name;
     private readonly JDictionary _jd;
 
@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Transport
       get { return _manual_url; }
     }
 
-    public Image LineArtImage
+    public Api.Image LineArtImage
     {
       get { return _line_art_image; }
     }

@@ -931,7 +931,7 @@ namespace Zalsabex.Broker.Transport
             _commonconfig.DspConfig.NotifySupportedFormatsChanged();
         }
 
-        private void ev_statechanged(Client client, ClientState state)
+        private void ev_statechanged(Zalsabex.Audio.Raat.Client client, ClientState state)
         {
             Debug.WriteTrace("[raat] [{0}] => {1}", _data.Summary, state);
             if (_isdisposed)

@@ -9,11 +9,8 @@ namespace Zalsabex.Broker.Transport
 	using System.Security.Cryptography.X509Certificates;
 	using System.Collections;
 	using System.Collections.Generic;
-	using ohNet;
-	using ohNetProxy;
 	using Base;
 	using Eldelin;
-	using Eldelin.RAAT;
 	using Eldelin.SOOD;
 	using Zalsabex;
 	using Zalsabex.FileSystem;

@@ -545,7 +545,7 @@ namespace Zalsabex.Broker.Transport
         object _lock = new object();
         Thread _thread;
 
-        public RaatZonePlayer(Broker.Transport.State state, IEnumerable<Broker.Transport.Endpoint> realeps, IEnumerable<RaatEndpointIntegration> endpoints)
+        public RaatZonePlayer(Broker.State state, IEnumerable<Broker.Transport.Endpoint> realeps, IEnumerable<RaatEndpointIntegration> endpoints)
             : base(state, realeps)
         {
             int i = 0;

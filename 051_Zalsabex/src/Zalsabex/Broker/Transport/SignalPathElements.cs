@@ -58,7 +58,7 @@ namespace Zalsabex.Broker.Transport
         /// Dithering always rates HIGH whatever the bit count, so equality rests on SignificantBits
         /// alone.
         /// </summary>
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.HIGH; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.HighQuality; } }
         public override String ToString() { return String.Format("Dither SignificantBits={0} Quality={1}", SignificantBits, Quality); }
         public override int GetHashCode() { return Quality.GetHashCode() ^ SignificantBits.GetHashCode(); }
         public override bool Equals(object o)
@@ -85,7 +85,7 @@ namespace Zalsabex.Broker.Transport
         {
             get
             {
-                return (FromBitsPerSample == 64 && ToBitsPerSample >= 24) ? Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS : Zalsabex.Broker.Api.SignalPathQuality.HIGH;
+                return (FromBitsPerSample == 64 && ToBitsPerSample >= 24) ? Zalsabex.Broker.Api.SignalPathQuality.Lossless : Zalsabex.Broker.Api.SignalPathQuality.HighQuality;
             }
         }
         public override String ToString() { return String.Format("Truncate FromBitsPerSample={0} ToBitsPerSample={1} Quality={2}", FromBitsPerSample, ToBitsPerSample, Quality); }
@@ -106,7 +106,7 @@ namespace Zalsabex.Broker.Transport
         /// <summary>
         /// This step has no fields, so every instance is equal and shares one hash.
         /// </summary>
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Lossless; } }
         public override String ToString() { return String.Format("MQBPreserve Quality={0}", Quality); }
         public override int GetHashCode() { return Quality.GetHashCode();  }
         public override bool Equals(object o)
@@ -132,7 +132,7 @@ namespace Zalsabex.Broker.Transport
         /// <summary>
         /// Rated LOSSLESS whatever the bit depths, unlike TruncateSignalPathElement.
         /// </summary>
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Lossless; } }
         public override String ToString() { return String.Format("MQBRestore FromBitsPerSample={0} ToBitsPerSample={1} Quality={2}", FromBitsPerSample, ToBitsPerSample, Quality); }
         public override int GetHashCode() { return Quality.GetHashCode() ^ FromBitsPerSample.GetHashCode() ^ ToBitsPerSample.GetHashCode(); }
         public override bool Equals(object o)
@@ -153,7 +153,7 @@ namespace Zalsabex.Broker.Transport
 
         public DsdEncapsulateMethod Method { get; private set; }
 
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Lossless; } }
         public override String ToString() { return String.Format("DsdToPcm Method={0} Quality={1}", Method, Quality); }
         public override int GetHashCode() { return Quality.GetHashCode() ^ Method.GetHashCode(); }
         public override bool Equals(object o)
@@ -170,9 +170,9 @@ namespace Zalsabex.Broker.Transport
         readonly Zalsabex.Broker.Api.SignalPathQuality _quality;
 
         /// <summary>
-        /// Callers that pass no quality get HIGH.
+        /// Callers that pass no quality get HighQuality.
         /// </summary>
-        public DsdToPcmSignalPathElement(int fromsamplerate, int tosamplerate, Zalsabex.Broker.Api.SignalPathQuality quality = Zalsabex.Broker.Api.SignalPathQuality.HIGH)
+        public DsdToPcmSignalPathElement(int fromsamplerate, int tosamplerate, Zalsabex.Broker.Api.SignalPathQuality quality = Zalsabex.Broker.Api.SignalPathQuality.HighQuality)
         {
             FromSampleRate = fromsamplerate;
             ToSampleRate = tosamplerate;
@@ -205,7 +205,7 @@ namespace Zalsabex.Broker.Transport
             Modulator = modulator;
             // PCM-to-DSD always rates ENHANCED. The modulator name does not affect quality,
             // equality or the hash.
-            _quality = Zalsabex.Broker.Api.SignalPathQuality.ENHANCED;
+            _quality = Zalsabex.Broker.Api.SignalPathQuality.Enhanced;
         }
 
         public int FromSampleRate { get; private set; }
@@ -268,11 +268,11 @@ namespace Zalsabex.Broker.Transport
 
             switch (Algorithm)
             {
-                case SampleRateConversionAlgorithm.NONE: _quality = Zalsabex.Broker.Api.SignalPathQuality.LOW; break;
+                case SampleRateConversionAlgorithm.NONE: _quality = Zalsabex.Broker.Api.SignalPathQuality.LowQuality; break;
                 // SoX downsampling rates HIGH, while upsampling or an equal rate rates ENHANCED.
                 // For example, 96000→44100 gives HIGH and 44100→96000 gives ENHANCED.
-                case SampleRateConversionAlgorithm.SOXR: _quality = tosamplerate < fromsamplerate ? Zalsabex.Broker.Api.SignalPathQuality.HIGH : Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; break;
-                default: _quality = Zalsabex.Broker.Api.SignalPathQuality.HIGH; break;
+                case SampleRateConversionAlgorithm.SOXR: _quality = tosamplerate < fromsamplerate ? Zalsabex.Broker.Api.SignalPathQuality.HighQuality : Zalsabex.Broker.Api.SignalPathQuality.Enhanced; break;
+                default: _quality = Zalsabex.Broker.Api.SignalPathQuality.HighQuality; break;
             }
 
             // An explicit quality always wins over the value derived from the algorithm. It is
@@ -306,7 +306,7 @@ namespace Zalsabex.Broker.Transport
     {
         public DownmixToMonoSignalPathElement() { }
         
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Enhanced; } }
         public override String ToString() { return String.Format("DownmixToMono Quality={0}", Quality); }
         public override int GetHashCode() { return Quality.GetHashCode(); }
 
@@ -323,7 +323,7 @@ namespace Zalsabex.Broker.Transport
     {
         public MonoToStereoSignalPathElement() { }
         
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Lossless; } }
         public override String ToString() { return String.Format("MonoToStereo Quality={0}", Quality); }
         public override int GetHashCode() { return Quality.GetHashCode(); }
 
@@ -344,7 +344,7 @@ namespace Zalsabex.Broker.Transport
         }
 
         public int Milliseconds { get; private set; }
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality {get { return Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality {get { return Zalsabex.Broker.Api.SignalPathQuality.Enhanced; } }
         public override String ToString() { return String.Format("CrossFade Milliseconds={0} Quality={1}", Milliseconds, Quality); }
         public override int GetHashCode() { return Quality.GetHashCode() ^ Milliseconds.GetHashCode(); }
 
@@ -368,7 +368,7 @@ namespace Zalsabex.Broker.Transport
         public int FromBitsPerSample { get; private set; }
         public int ToBitsPerSample { get; private set; }
 
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Lossless; } }
         public override String ToString() { return String.Format("UpgradeBitDepth FromBitsPerSample={0} ToBitsPerSample={1} Quality={2}", FromBitsPerSample, ToBitsPerSample, Quality); }
         public override int GetHashCode() { return Quality.GetHashCode() ^ FromBitsPerSample.GetHashCode() ^ ToBitsPerSample.GetHashCode(); }
 
@@ -391,7 +391,7 @@ namespace Zalsabex.Broker.Transport
             _gaindb = gaindb;
             // Only an exact 0.0 dB gain counts as LOSSLESS. Because 0.0 == -0.0 in floating point,
             // -0.0 also qualifies. Any other gain, even 0.01 dB, rates ENHANCED.
-            _quality = gaindb == 0.0 ? Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS : Zalsabex.Broker.Api.SignalPathQuality.ENHANCED;
+            _quality = gaindb == 0.0 ? Zalsabex.Broker.Api.SignalPathQuality.Lossless : Zalsabex.Broker.Api.SignalPathQuality.Enhanced;
         }
 
         public double GainDb { get { return _gaindb; } }
@@ -448,9 +448,9 @@ namespace Zalsabex.Broker.Transport
                     case "Alac":
                     case "Wav":
                     case "Aiff":
-                        return Zalsabex.Broker.Api.SignalPathQuality.LOSSLESS;
+                        return Zalsabex.Broker.Api.SignalPathQuality.Lossless;
                     default:
-                        return Zalsabex.Broker.Api.SignalPathQuality.LOW;
+                        return Zalsabex.Broker.Api.SignalPathQuality.LowQuality;
                 }
             }
         }
@@ -566,7 +566,7 @@ namespace Zalsabex.Broker.Transport
             TapCount = tapcount;
         }
 
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Enhanced; } }
         /// <summary>
         /// Path and tap counts are not printed, compared or hashed, so all convolution steps are
         /// equal and share the constant hash 123.
@@ -596,7 +596,7 @@ namespace Zalsabex.Broker.Transport
 
         public int FilterCount { get { return _filter_count; } }
 
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Enhanced; } }
         public override String ToString() { return String.Format("ProceduralEQ"); }
         /// <summary>
         /// The hash uses only the filter count, matching Equals.
@@ -626,7 +626,7 @@ namespace Zalsabex.Broker.Transport
         public int FilterCount { get { return _filter_count; } }
         public string PresetName { get { return _preset_name; } }
               
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Enhanced; } }
         public override String ToString() { return String.Format("ParametricEQ"); }
         /// <summary>
         /// A null preset name hashes like an empty string, but Equals still tells null from "", so
@@ -663,8 +663,11 @@ namespace Zalsabex.Broker.Transport
         public OHDPreset Preset { get { return _preset; } }
         public OHDVendor Vendor { get { return _vendor; } }
         public OHDProduct Product { get { return _product; } }
+        Zalsabex.Broker.Api.OHDPreset Zalsabex.Broker.Api.OHDSignalPathElement.Preset { get { return _preset; } }
+        Zalsabex.Broker.Api.OHDVendor Zalsabex.Broker.Api.OHDSignalPathElement.Vendor { get { return _vendor; } }
+        Zalsabex.Broker.Api.OHDProduct Zalsabex.Broker.Api.OHDSignalPathElement.Product { get { return _product; } }
 
-        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.ENHANCED; } }
+        public override Zalsabex.Broker.Api.SignalPathQuality Quality { get { return Zalsabex.Broker.Api.SignalPathQuality.Enhanced; } }
         public override String ToString() { return String.Format("OpenHeadphones"); }
         /// <summary>
         /// The preset, vendor name and product name must all be non-null, or hashing throws.

@@ -9,8 +9,7 @@ namespace Zalsabex.Broker.Transport
   using Zalsabex.Http;
   using Eldelin;
   using Zalsabex.Logging;
-  using Zalsabex.Broker.ServiceProxy;
-  using Audio;
+  using Zalsabex.Audio;
   using Base;
   using Concurrency;
   using global::Messaging;
@@ -23,7 +22,7 @@ namespace Zalsabex.Broker.Transport
   /// Device-side model of one OpenHome player reached as a Songcast Direct endpoint. It is a
   /// SharedObject, so state changes happen on posted work and readers go through Read.
   /// </summary>
-  public class SongcastDirectDevice : SharedObject<SongcastDirectDevice,TransportThread>, SongcastDirectAudioDevice
+  public class SongcastDirectDevice : SharedObject<SongcastDirectDevice,TransportThread>, SongcastDirectAudioDevice, IAudioDevice
   {
     internal Logger Log;
     private readonly SongcastDirect _songcast;
@@ -819,7 +818,7 @@ namespace Zalsabex.Broker.Transport
       return _descriptive_name;
     }
 
-    public Api.MQACapabilities? MQACapabilities
+    public MQACapabilities? MQACapabilities
     {
       get { return null; }
     }
@@ -841,7 +840,12 @@ namespace Zalsabex.Broker.Transport
       get { return _descriptive_name ?? _udn; }
     }
 
-    public Api.Endpoint Endpoint
+    public Endpoint Endpoint
+    {
+      get { return _endpoint; }
+    }
+
+    Api.Endpoint SongcastDirectAudioDevice.Endpoint
     {
       get { return _endpoint; }
     }

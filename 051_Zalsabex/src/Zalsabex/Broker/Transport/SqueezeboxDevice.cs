@@ -15,7 +15,7 @@ using Zalsabex.Broker.Audio;
 namespace Zalsabex.Broker.Transport;
 
 public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
-    SqueezeboxAudioDevice
+    SqueezeboxAudioDevice, IAudioDevice
   {
     readonly Squeezebox          _squeezebox;
     readonly SqueezeboxClient    _client;

@@ -14,7 +14,7 @@ using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport
 {
-    public class TelnorexDevice : SharedObject<TelnorexDevice, TransportThread>, TelnorexAudioDevice, IDisposable
+    public class TelnorexDevice : SharedObject<TelnorexDevice, TransportThread>, TelnorexAudioDevice, IDisposable, IAudioDevice
 	{
 		private static Event<Action<TelnorexAudioDevice>> ChangedEvent = new Event<Action<TelnorexAudioDevice>>();
 
@@ -469,10 +469,10 @@ namespace Zalsabex.Broker.Transport
 		public int?         SignalStrengthBars     => Read(self => self._device.Data.IsWifi ? self._device.Data.SignalStrengthBars : default(int?));
 		public string       NetworkMode            => Read(self => self._device.Data.IsWifi ? "wifi" : "ethernet");
 		public bool         IsEnabled              => Read(self => self._isenabled);
-		Endpoint TelnorexAudioDevice.Endpoint  => Read(self => self._endpoint);
+		Zalsabex.Broker.Api.Endpoint TelnorexAudioDevice.Endpoint  => Read(self => self._endpoint);
 
 		public AudioDeviceCommonConfig CommonConfig => _commonconfig;
-		AudioDeviceCommonConfig TelnorexAudioDevice.CommonConfig => _commonconfig;
+		Zalsabex.Broker.Api.AudioDeviceCommonConfig TelnorexAudioDevice.CommonConfig => _commonconfig;
 
 		internal TelnorexAudio.Device InternalDevice => _device;
 
@@ -480,7 +480,7 @@ namespace Zalsabex.Broker.Transport
 
 		public MQACapabilities? MQACapabilities => Zalsabex.Broker.Transport.MQACapabilities.None;
 
-		public void Enable( ResultCallback<Endpoint> cb_result )
+		public void Enable( ResultCallback<Zalsabex.Broker.Api.Endpoint> cb_result )
 		{
 			Post(delegate(ClientContext clientcx)
 			{

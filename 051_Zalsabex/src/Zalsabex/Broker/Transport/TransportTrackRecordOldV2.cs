@@ -1,5 +1,6 @@
 using System;
 using Base;
+using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Transport;
 

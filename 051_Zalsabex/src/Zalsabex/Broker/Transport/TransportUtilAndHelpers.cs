@@ -237,14 +237,14 @@ namespace Zalsabex.Broker.Transport
         /// Only these container formats are wrapped in a FormatDetectAudioSignal; every other
         /// format returns false.
         /// </summary>
-        internal static bool FileFormatAllowsDetector(FileFormat format)
+        internal static bool FileFormatAllowsDetector(Zalsabex.Media.FileFormat format)
         {
 			switch (format)
 			{
-				case FileFormat.Smvl:
-				case FileFormat.OggFlac:
-				case FileFormat.Mkv:
-				case FileFormat.Wma:
+				case Zalsabex.Media.FileFormat.Smvl:
+				case Zalsabex.Media.FileFormat.OggFlac:
+				case Zalsabex.Media.FileFormat.Mkv:
+				case Zalsabex.Media.FileFormat.Wma:
 					return true;
 			}
 			return false;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using Zalsabex.Audio.UPnP;
 using Zalsabex.Logging;
+using Action = System.Action;
 
 namespace Zalsabex.Broker.Transport
 {

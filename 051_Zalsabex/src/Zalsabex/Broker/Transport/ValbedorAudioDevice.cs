@@ -13,9 +13,10 @@ using Zalsabex;
 using Zalsabex;
 using Eldelin;
 using Zalsabex.Broker.Audio;
+using Eldelin.IPNP;
 
 namespace Zalsabex.Broker.Transport {
-	public class ValbedorAudioDevice : SharedObject<ValbedorAudioDevice,TransportThread>, Broker.Api.ValbedorAudioDevice, IDisposable, IComparable<ValbedorAudioDevice> {
+	public class ValbedorAudioDevice : SharedObject<ValbedorAudioDevice,TransportThread>, Broker.Api.ValbedorAudioDevice, IDisposable, IAudioDevice, IComparable<ValbedorAudioDevice> {
 		#region Common to endpoint and device
 		private readonly Module _module;
 		private readonly Device _devid;

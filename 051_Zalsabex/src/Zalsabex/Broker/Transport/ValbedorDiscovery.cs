@@ -1,4 +1,3 @@
-using Network = Eldelin.IPNP;
 using System;
 using System.Net;
 using System.Collections.Generic;
@@ -9,6 +8,8 @@ using Zalsabex.Audio.Valbedor;
 
 namespace Zalsabex.Broker.Transport
 {
+    using Network = Eldelin.IPNP;
+
     /// <summary>
     /// Discovers audio endpoints from network broadcasts while the streaming setting is on, and
     /// keeps one connection per device id, plus connected and unassigned lists built from those

@@ -15,7 +15,7 @@ namespace Zalsabex.Broker.Transport
     private readonly string _friendlyname;
     private readonly string _name;
     private readonly string _website_url;
-    private readonly Image _image;
+    private readonly Api.Image _image;
     private readonly JDictionary _jd;
 
     internal Vendor(DeviceDb devicedb, JDictionary jvendor)
@@ -76,7 +76,7 @@ namespace Zalsabex.Broker.Transport
       get { return _website_url; }
     }
 
-    public Image Image
+    public Api.Image Image
     {
       get { return _image; }
     }

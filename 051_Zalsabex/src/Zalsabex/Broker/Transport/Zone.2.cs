@@ -114,7 +114,7 @@ namespace Zalsabex.Broker.Transport
         /// Builds the radio spec from the item's first track; the item must have at least one track
         /// or First() throws. A null mode counts as Track.
         /// </summary>
-        private Music.SwimMediaSpec GetAutoSwimSpec(TransportItem item)
+        private Broker.Music.SwimMediaSpec GetAutoSwimSpec(TransportItem item)
         {
             TrackLite track = item.Tracks.First().Track;
             TransportAutoSwimMode autoswimMode = item.AutoSwimMode ?? TransportAutoSwimMode.Track;
@@ -123,7 +123,7 @@ namespace Zalsabex.Broker.Transport
                 case TransportAutoSwimMode.Album:
                 {
                     Log.WriteInfo("Album Auto-Swim");
-                    Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                    Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                     spec.AlbumIds.Add(track.Album.AlbumId);
                     spec.IncludeHidden = false;
                     spec.IsAutoSwim = true;
@@ -144,7 +144,7 @@ namespace Zalsabex.Broker.Transport
                     if (performerIds.Count > 0)
                     {
                         Log.WriteInfo("Artist Auto-Swim");
-                        Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                        Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                         foreach (long performerId in performerIds)
                         {
                             spec.PerformerIds.Add(performerId);
@@ -158,7 +158,7 @@ namespace Zalsabex.Broker.Transport
                     // to the track.
                     Log.WriteInfo("Album Auto-Swim (fallback from artist)");
                     {
-                        Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                        Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                         spec.AlbumIds.Add(track.Album.AlbumId);
                         spec.IncludeHidden = false;
                         spec.IsAutoSwim = true;
@@ -169,7 +169,7 @@ namespace Zalsabex.Broker.Transport
                 case TransportAutoSwimMode.Genre:
                 {
                     Log.WriteInfo("Track Auto-Swim (fallback from genre)");
-                    Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                    Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                     spec.TrackIds.Add(track.TrackId);
                     spec.IncludeHidden = false;
                     spec.IsAutoSwim = true;
@@ -186,7 +186,7 @@ namespace Zalsabex.Broker.Transport
                     if (composerIds.Count > 0)
                     {
                         Log.WriteInfo("Composer Auto-Swim");
-                        Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                        Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                         foreach (long composerId in composerIds)
                         {
                             spec.ComposerIds.Add(composerId);
@@ -200,7 +200,7 @@ namespace Zalsabex.Broker.Transport
                     // track-based radio.
                     Log.WriteInfo("Track Auto-Swim (fallback from composer)");
                     {
-                        Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                        Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                         spec.TrackIds.Add(track.TrackId);
                         spec.IncludeHidden = false;
                         spec.IsAutoSwim = true;
@@ -213,7 +213,7 @@ namespace Zalsabex.Broker.Transport
                     if (track.Performance != null)
                     {
                         Log.WriteInfo("Work Auto-Swim");
-                        Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                        Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                         spec.WorkIds.Add(track.Performance.Work.WorkId);
                         spec.IncludeHidden = false;
                         spec.IsAutoSwim = true;
@@ -221,7 +221,7 @@ namespace Zalsabex.Broker.Transport
                     }
                     Log.WriteInfo("Track Auto-Swim (fallback from work)");
                     {
-                        Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                        Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                         spec.TrackIds.Add(track.TrackId);
                         spec.IncludeHidden = false;
                         spec.IsAutoSwim = true;
@@ -231,7 +231,7 @@ namespace Zalsabex.Broker.Transport
                 case TransportAutoSwimMode.Track:
                 {
                     Log.WriteInfo("Track Auto-Swim");
-                    Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                    Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                     spec.TrackIds.Add(track.TrackId);
                     spec.IncludeHidden = false;
                     spec.IsAutoSwim = true;
@@ -240,7 +240,7 @@ namespace Zalsabex.Broker.Transport
                 default:
                 {
                     Log.WriteInfo("Track Auto-Swim (default)");
-                    Music.SwimMediaSpec spec = new Music.SwimMediaSpec();
+                    Broker.Music.SwimMediaSpec spec = new Broker.Music.SwimMediaSpec();
                     spec.TrackIds.Add(track.TrackId);
                     spec.IncludeHidden = false;
                     spec.IsAutoSwim = true;
@@ -268,7 +268,7 @@ namespace Zalsabex.Broker.Transport
                 // The profile is captured now because by the time the callback runs the current
                 // item may have changed.
                 Sooid profileid = _queue.CurrentItem.CurrentTrack.ProfileId;
-                Music.SwimMediaSpec spec = GetAutoSwimSpec(_queue.CurrentItem);
+                Broker.Music.SwimMediaSpec spec = GetAutoSwimSpec(_queue.CurrentItem);
                 _autoswim_in_progress = true;
                 // The loading mark is always released in the finally below, so a failed result or
                 // an exception from PlaySwim cannot leave the radio stuck loading.

@@ -239,7 +239,7 @@ namespace Zalsabex.Broker.Transport
 
 		// -------------------
 
-		internal void _PlayTracks( Sooid profileid , T.PlayParameters parameters , IEnumerable<TrackMedia> eitems , T.TransportAutoSwimMode? autoswimmode , Dictionary<string, string> analyticsprops )
+		internal void _PlayTracks( Sooid profileid , T.PlayParameters parameters , IEnumerable<TrackMedia> eitems , TransportAutoSwimMode? autoswimmode , Dictionary<string, string> analyticsprops )
 		{
 			var items = _MakeTransportItems( profileid , eitems , autoswimmode , analyticsprops , parameters );
 

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker;
 using Tuple = System.Tuple;
 
 namespace Zalsabex.Broker.Transport

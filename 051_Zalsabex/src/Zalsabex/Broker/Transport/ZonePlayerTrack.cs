@@ -83,8 +83,8 @@ public class ZonePlayerTrack
     /// </summary>
     static readonly int[] ValidBitsPerSample = new int[] { 1, 16, 24, 32 };
 
-    public ZonePlayerTrack(String tag, Zalsabex.Audio.AudioEnv env, Zalsabex.Broker.Transport.State state, Zalsabex.Audio.IAudioSignal backing,
-        string format, int? bitrate, Zalsabex.Broker.Api.PlayParameters playparams, Zalsabex.Broker.Api.IPlayable p, string usertrackid,
+    public ZonePlayerTrack(String tag, Zalsabex.Audio.AudioEnv env, Zalsabex.Broker.State state, Zalsabex.Audio.IAudioSignal backing,
+        string format, int? bitrate, Zalsabex.Broker.Api.PlayParameters playparams, Eldelin.Broker.IPlayable p, string usertrackid,
         System.Action<Zalsabex.Audio.PlayFeedback> cb_playfeedback, string subtitle, bool startbuffering = false)
     {
         _cb_playfeedback = cb_playfeedback;

@@ -16,7 +16,7 @@ using Zalsabex.Broker.Audio;
 
 namespace Zalsabex.Broker.Transport.LegacyAirPlay
 {
-    public class AirPlayDevice : Zalsabex.Concurrency.SharedObject<AirPlayDevice, TransportThread>, Api.AirPlayAudioDevice, IDisposable
+    public class AirPlayDevice : Zalsabex.Concurrency.SharedObject<AirPlayDevice, TransportThread>, Api.AirPlayAudioDevice, IDisposable, IAudioDevice
     {
         bool _isdisposed;
 
