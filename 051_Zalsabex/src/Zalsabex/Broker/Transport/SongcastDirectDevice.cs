@@ -845,11 +845,6 @@ namespace Zalsabex.Broker.Transport
       get { return _endpoint; }
     }
 
-    Api.Endpoint SongcastDirectAudioDevice.Endpoint
-    {
-      get { return _endpoint; }
-    }
-
     public AudioDeviceCommonConfig CommonConfig
     {
       get { return _commonconfig; }
