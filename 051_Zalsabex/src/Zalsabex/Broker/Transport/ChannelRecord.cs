@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Base;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -1,4 +1,5 @@
 using Base;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -1,3 +1,5 @@
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
+
 namespace Zalsabex.Broker.Transport;
 
 /// <summary>

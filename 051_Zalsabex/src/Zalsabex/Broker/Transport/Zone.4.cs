@@ -13,6 +13,7 @@ using T = Zalsabex.Broker.Api;
 
 using Log = Base.Log;
 using Endpoint = Zalsabex.Broker.Transport.Endpoint;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
 
 namespace Zalsabex.Broker.Transport
 {

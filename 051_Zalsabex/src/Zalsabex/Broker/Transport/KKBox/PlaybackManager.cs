@@ -8,6 +8,8 @@ using Zalsabex.KKBox;
 using System;
 using Eldelin;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 #nullable disable
 

@@ -7,6 +7,8 @@ using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Storage;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 namespace Zalsabex.Broker.Transport.Qobuz
 {

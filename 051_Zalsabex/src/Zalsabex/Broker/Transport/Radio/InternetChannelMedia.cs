@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Eldelin.Broker;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 namespace Zalsabex.Broker.Transport.Radio
 {

@@ -5,6 +5,8 @@ using Zalsabex.Broker.Radio;
 using Zalsabex.ServiceProxies.InternetRadioService;
 using System;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 namespace Zalsabex.Broker.Transport.Radio
 {

@@ -7,6 +7,8 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Media;
 using Zalsabex.Storage;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 namespace Zalsabex.Broker.Transport.Tidal
 {

@@ -5,6 +5,8 @@ using Base;
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
+using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
 
 #nullable disable
 
