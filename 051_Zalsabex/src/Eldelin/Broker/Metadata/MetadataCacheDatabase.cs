@@ -6,6 +6,8 @@ using Messaging;
 using Eldelin.Broker.Api;
 using Eldelin.Msg.Metadata;
 using DateTime = Eldelin.Msg.Common.DateTime;
+using Module = Zalsabex.Broker.Metadata.Module;
+using Context = Zalsabex.Broker.Metadata.Context;
 
 namespace Eldelin.Broker.Metadata
 {

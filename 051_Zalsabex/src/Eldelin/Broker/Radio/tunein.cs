@@ -216,7 +216,7 @@ public static class TuneIn
     /// <summary>
     /// Calls cb once per object outline in the body; if none are present cb is never called.
     /// </summary>
-    public static void DescribeStationOrShow(string stationid, ResultCallback<Eldelin.Broker.Api.ChannelData> cb)
+    public static void DescribeStationOrShow(string stationid, ResultCallback<Zalsabex.Broker.Api.ChannelData> cb)
     {
         // The station id goes into the query unescaped, so it must already be URL-safe.
         string url = $"http://opml.radiotime.com/Describe.ashx?id={stationid}&formats=mp3,aac";
@@ -230,7 +230,7 @@ public static class TuneIn
 
             try
             { 
-                var cd = new Eldelin.Broker.Api.ChannelData();
+                var cd = new Zalsabex.Broker.Api.ChannelData();
 
                 foreach (XmlNode xnode in response.BodyNodes)
                 {

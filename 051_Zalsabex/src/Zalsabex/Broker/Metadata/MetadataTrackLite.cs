@@ -6,7 +6,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Zalsabex.Broker.Modules.Core;
+using static Zalsabex.Broker.Modules.Core;
 using Credit = Zalsabex.Broker.Api.Credit;
 
 namespace Zalsabex.Broker.Metadata

@@ -18,43 +18,6 @@ namespace Zalsabex.Broker.Metadata
 {
     public partial class Module : SharedObject<Module, MediaThread>, Api.Metadata
     {
-        public void GetPerformer(
-            Sooid performerid, GetPerformerMode mode, Context metacx, ResultCallback<Performer> cb_result)
-        {
-            Post(clientcx =>
-            {
-                metacx = metacx ?? GenericContext;
-
-                // Only performer and various-artists ids are resolved. Any other type fails with
-                // Status.Error.
-                switch (performerid.Type)
-                {
-                    case ObjectType.Performer:
-                    case ObjectType.VariousArtists:
-                        {
-                            var request = new GetPerformerRequest(performerid, mode);
-                            GetPerformerInternal(request, metacx, performerobj =>
-                            {
-                                // UNLOCKED RESULT!
-                                clientcx.Post(() =>
-                                {
-                                    cb_result(performerobj);
-                                });
-                            });
-                            break;
-                        }
-                    default:
-                        {
-                            Log.WriteError("cannot get performer for nonperformer object {0}", performerid);
-                            // The error is reported straight from the module thread, not posted to
-                            // clientcx like the success path.
-                            cb_result(Status.Error);
-                            break;
-                        }
-                }
-            });
-        }
-
         public void GetPerformerLite(Sooid performerid, Context metacx, ResultCallback<PerformerLite> cb_result)
         {
             GetPerformerLites(new[] { performerid }, metacx, result =>

@@ -65,41 +65,6 @@ namespace Zalsabex.Broker.Metadata
                  }).ToDataList());
         }
 
-        /// <summary>
-        /// async void: exceptions thrown after the await are not observed by the caller; results
-        /// and failures arrive only through cb_result.
-        /// </summary>
-        public async void ResolveSharedAlbumLink(string query, string contentPreferences, ResultCallback<ResolveSharedAlbumLinkResponse> cb_result) {
-            var result = await ResolveShareLink_Album(query, contentPreferences, StreamingContext);
-            if(!result.IsSuccess) {
-                // On failure only the status is forwarded; the callback gets no response object.
-                cb_result((Result)result);
-                return;
-            }
-
-            cb_result(new ResolveSharedAlbumLinkResponse(result.GetValueOrDefault()));
-        }
-
-        public async void ResolveSharedTrackLink(string query, string contentPreferences, ResultCallback<ResolveSharedTrackLinkResponse> cb_result) {
-            var result = await ResolveShareLink_Track(query, contentPreferences, StreamingContext);
-            if(!result.IsSuccess) {
-                cb_result((Result)result);
-                return;
-            }
-
-            cb_result(new ResolveSharedTrackLinkResponse(result.GetValueOrDefault()));
-        }
-
-        public async void ResolveSharedArtistLink(string query, ResultCallback<ResolveSharedArtistLinkResponse> cb_result) {
-            var result = await ResolveShareLink_Artist(query, StreamingContext);
-            if(!result.IsSuccess) {
-                cb_result((Result)result);
-                return;
-            }
-
-            cb_result(new ResolveSharedArtistLinkResponse(result.GetValueOrDefault()));
-        }
-
         private async Task GetTranslatedTrackObjectsInternal(ClientContext clientcx, Context metacx, IEnumerable<Sooid> trackids, TranslateMode mode, CancellationToken ctok, ResultCallback<IList<Track>> cb_result, string contentPreferences, int maxConcurrency, Action<double,int> perfComplete, Action<double,double> perfBatch)
         {
             var wall_sw = Stopwatch.StartNew();

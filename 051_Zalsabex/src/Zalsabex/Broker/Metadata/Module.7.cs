@@ -13,6 +13,7 @@ using System;
 using Base;
 using Sqlite.KvMigration;
 using DependencyMode = Zalsabex.ServiceProxies.MetadataService2.DependencyMode;
+using TrackLite = Zalsabex.Broker.Api.TrackLite;
 
 namespace Zalsabex.Broker.Metadata
 {
@@ -71,7 +72,7 @@ namespace Zalsabex.Broker.Metadata
 		/// Same flow as ResolveSharedArtistLink, but it also passes content preferences to the
 		/// service.
 		/// </summary>
-		async void ResolveSharedAlbumLink(string query, string contentPreferences, Base.ResultCallback<ResolveSharedAlbumLinkResponse> cb_result)
+		public async void ResolveSharedAlbumLink(string query, string contentPreferences, Base.ResultCallback<ResolveSharedAlbumLinkResponse> cb_result)
 		{
 			ResolveSharedAlbumLinkResponse value;
 
@@ -140,7 +141,7 @@ namespace Zalsabex.Broker.Metadata
 		}
 
         #region GetPerformer
-		void GetPerformer(Sooid performerid, Zalsabex.Broker.Api.GetPerformerMode mode, Context metacx, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result)
+		public void GetPerformer(Sooid performerid, Zalsabex.Broker.Api.GetPerformerMode mode, Context metacx, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result)
         {
 			// The work runs on the client context, and each callback is posted back through
 			// clientcx, so callers always receive results there.
@@ -205,7 +206,7 @@ namespace Zalsabex.Broker.Metadata
 
         #region GetWork
 
-        void GetWork(Sooid workid, Zalsabex.Broker.Api.GetWorkMode mode, Context metacx, Base.ResultCallback<Api.Work> cb_result)
+        public void GetWork(Sooid workid, Zalsabex.Broker.Api.GetWorkMode mode, Context metacx, Base.ResultCallback<Api.Work> cb_result)
         {
 			this.ClientContext.Post(async delegate (ClientContext clientcx)
 			{

@@ -484,53 +484,6 @@ namespace Zalsabex.Broker.Metadata
             return metacx.GetOrCreateWorkLites(data);
         }
 
-        public void GetAlbum(Sooid albumid, GetAlbumMode mode, Context metacx, ResultCallback<Album> cb_result)
-        {
-            Post(clientcx =>
-            {
-                const MSP.DependencyMode deps = MSP.DependencyMode.None;
-                const MSP.ExplicitContent excon = MSP.ExplicitContent.Omit;
-
-                // metacx is replaced on the module thread, so the callers' null always means
-                // GenericContext.
-                metacx = metacx ?? GenericContext;
-
-                Base.Result<MSP.AlbumContainer> result = null;
-                // Only the MDS bits of the mode pick the call; a value outside the four cases
-                // leaves result null, and the IsSuccess check below then throws.
-                switch (mode & GetAlbumMode.MDSMask)
-                {
-                    case GetAlbumMode.NoMDS:
-                        // .Result blocks this module thread until the service answers; the other
-                        // album and work paths await instead.
-                        result = _proxy.GetAlbum(albumid.ToString(), excon, deps, metacx.Collections).Result;
-                        break;
-                    case GetAlbumMode.DefaultMDS:
-                        result = _proxy.TranslateAlbum(albumid.ToString(), MSP.ExplicitContent.Omit, deps, metacx.Collections).Result;
-                        break;
-                    case GetAlbumMode.VerifyMDS:
-                        result = _proxy.TranslateAlbum(albumid.ToString(), MSP.ExplicitContent.Omit, deps, metacx.Collections, verifyMerges: true).Result;
-                        break;
-                    case GetAlbumMode.ForceMDS:    
-                        result = _proxy.TranslateAlbum(albumid.ToString(), MSP.ExplicitContent.Omit, deps, metacx.Collections, forceUpdate: true, verifyMerges: true).Result;
-                        break;
-                }
-
-                if (result.IsSuccess)
-                {
-                    var track = metacx.GetOrCreateAlbum(result.Value.album,null);
-
-                    // Result callbacks are posted back to the caller's context, never run on the
-                    // module thread.
-                    clientcx.Post(() => cb_result(new Result<Album>(track)));
-                }
-                else
-                {
-                    clientcx.Post(() => cb_result(new Result<Album>(result)));
-                }
-            });
-        }
-
         public void GetAlbumLite(Sooid albumid, Context metacx, string contentPreferences, ResultCallback<AlbumLite> cb_result)
         {
             // An empty result, such as an ArtistCredit id that gets filtered out, is reported as
@@ -666,44 +619,6 @@ namespace Zalsabex.Broker.Metadata
             );
 
             return await tcs.Task;
-        }
-
-        public void GetWork(Sooid workid, GetWorkMode mode, Context metacx, ResultCallback<Work> cb_result)
-        {
-            Post(clientcx =>
-            {
-                metacx = metacx ?? GenericContext;
-
-                const MSP.ExplicitContent excon = MSP.ExplicitContent.Omit;
-                const MSP.DependencyMode deps = MSP.DependencyMode.None;
-
-                Base.Result<MSP.WorkContainer> result = null;
-                // A mode outside these three leaves result null, and the IsSuccess check below
-                // then throws.
-                switch (mode)
-                {
-                    case GetWorkMode.GetOnly:
-                        result = _proxy.GetWork(workid.ToString(), excon, deps, metacx.Collections).Result;
-                        break;
-                    case GetWorkMode.Translate:
-                        result = _proxy.TranslateWork(workid.ToString(), excon, deps, metacx.Collections).Result;
-                        break;
-                    case GetWorkMode.ForceTranslate:
-                        result = _proxy.TranslateWork(workid.ToString(), excon, deps, metacx.Collections, forceUpdate: true).Result;
-                        break;
-                }
-
-                if (result.IsSuccess)
-                {
-                    var work = metacx.GetOrCreateWork(result.Value.work, null);
-
-                    clientcx.Post(() => cb_result(new Result<Work>(work)));
-                }
-                else
-                {
-                    clientcx.Post(() => cb_result(new Result<Work>(result)));
-                }
-            });
         }
 
         public void GetWorkLite(Sooid workid, Context metacx, ResultCallback<WorkLite> cb_result)

@@ -20,6 +20,12 @@ using CreditSummary = Zalsabex.Client.Models.CreditSummary;
 namespace Zalsabex.Broker.Mobile
 {
     using DocumentFormat = Zalsabex.Broker.Api.DocumentFormat;
+    using Mix = Zalsabex.Broker.Api.Mix;
+    using MixItem = Zalsabex.Broker.Api.MixItem;
+    using Playlist = Zalsabex.Broker.Api.Playlist;
+    using PlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
+    using AuxFileImageProperties = Zalsabex.Broker.Api.AuxFileImageProperties;
+    using AuxFileDocumentProperties = Zalsabex.Broker.Api.AuxFileDocumentProperties;
     internal static class MobileApiHelperExtensions
     {
         static readonly Zalsabex.Logging.Logger Log = new Zalsabex.Logging.Logger(

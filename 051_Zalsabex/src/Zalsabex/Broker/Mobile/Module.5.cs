@@ -15,9 +15,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {
+    using TrackBrowserItem = Zalsabex.Broker.Api.TrackBrowserItem;
+    using AlbumBrowserItem = Zalsabex.Broker.Api.AlbumBrowserItem;
+    using WorkBrowserItem = Zalsabex.Broker.Api.WorkBrowserItem;
     public partial class Module : SharedObject<Module, MobileThread>, Zalsabex.Broker.Api.Mobile
     {
         private Task<bool> API_shows_by_venue(HttpTransaction tx, KeypairResponse kp, JDictionary body, string venueid)

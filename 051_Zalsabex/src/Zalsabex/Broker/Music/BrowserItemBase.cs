@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Music
    /// loaded or in flight.
    /// </summary>
    public abstract class BrowserItemBase<TSelf, TValue> : SharedObject<TSelf, MediaThread>, IBrowserItem<TValue>,
-                                                          Mobile.IZalsabexMobileBrowserItem where TSelf : BrowserItemBase<TSelf, TValue> where TValue : class
+                                                          Eldelin.Broker.Mobile.IZalsabexMobileBrowserItem where TSelf : BrowserItemBase<TSelf, TValue> where TValue : class
    {
       /// <summary>
       /// Static, so a single event registry serves all instances of one closed generic type;
@@ -60,7 +60,7 @@ namespace Zalsabex.Broker.Music
          }
       }
 
-      string IZalsabexMobileBrowserItem.ItemIdForZalsabexMobileFastpath
+      string Eldelin.Broker.Mobile.IZalsabexMobileBrowserItem.ItemIdForZalsabexMobileFastpath
       {
          get
          {

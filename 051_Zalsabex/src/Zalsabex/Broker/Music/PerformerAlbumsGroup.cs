@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Base.Generic;
 using Zalsabex.Audio;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
-using Zalsabex.Broker.Metadata.Messages;
 
 namespace Zalsabex.Broker.Music
 {

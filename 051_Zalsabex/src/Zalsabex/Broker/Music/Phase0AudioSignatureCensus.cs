@@ -6,15 +6,9 @@ using System.Threading.Tasks;
 using MusicDb;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.BrokerBackground;
-using Zalsabex.HttpClient;
 using Zalsabex.Logging;
 using System;
-using Zalsabex.ProfileSettings;
-using Zalsabex.Storage.Backup;
 using Eldelin;
-using Eldelin.net;
-using X;
 
 namespace Zalsabex.Broker.Music {
     internal static class Phase0FormatBuckets {

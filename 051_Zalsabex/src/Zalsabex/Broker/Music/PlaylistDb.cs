@@ -9,7 +9,6 @@ using Messaging;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Kv;
-using Zalsabex.Storage.Core;
 using Eldelin;
 using Debug = Eldelin.Debug;
 

@@ -6,11 +6,7 @@ using Zalsabex.Analytics;
 using Zalsabex.Concurrency;
 using Zalsabex;
 using Zalsabex.Broker.Metadata;
-using Zalsabex.Music;
-using Zalsabex.Music.Policy;
-using Zalsabex.Sqlite.KvMigration;
 using Zalsabex.Broker.Api;
-using Zalsabex.Storage.Core;
 
 namespace Zalsabex.Broker.Music;
 

@@ -1,10 +1,9 @@
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Extensions;
+using static Zalsabex.Broker.Extensions;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
 using Zalsabex.ServiceProxies.MetadataService2;
-using EldelinCore;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.PlaylistImprovers;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Broker.Music

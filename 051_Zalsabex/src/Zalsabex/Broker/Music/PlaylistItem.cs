@@ -4,8 +4,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Eldelin.CalriRio;
-using Eldelin.Storage.Core;
 using api = Zalsabex.Broker.Api;
 namespace Zalsabex.Broker.Music
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using Zalsabex.Broker.Api;
 using System.Linq;
-using Zalsabex.Storage.Core;
 using Zalsabex;
 using Zalsabex;
 using Zalsabex.Logging;

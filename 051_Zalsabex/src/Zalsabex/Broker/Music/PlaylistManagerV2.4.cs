@@ -7,17 +7,14 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Zalsabex.ServiceProxies.MelveTro;
-using Zalsabex.Broker.Music.Metadata;
 
 using Base;
-using Metadata.Messages;
 
 using WebHeaderCollection = System.Net.WebHeaderCollection;
 
 using MessagePack;
 
 using Zalsabex;
-using Zalsabex.Broker.ServiceProxy.MetadataService2;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin.Broker.Music;
 

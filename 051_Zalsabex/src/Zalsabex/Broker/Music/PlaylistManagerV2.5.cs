@@ -4,24 +4,17 @@ using System.Linq;
 using Base;
 using Zalsabex.Analytics;
 using Base;
-using Zalsabex.Config;
-using Zalsabex.Data;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.Json;
 using Zalsabex.Logging;
 using Zalsabex.Media;
 using Zalsabex.Platform;
 using Zalsabex.Storage;
-using Zalsabex.Plugin;
 using Zalsabex;
 using Zalsabex.Concurrency;
 using SortOrder = Zalsabex.Broker.Api.SortOrder;
 using Zalsabex.FileSystem;
-using Zalsabex.Broker.Upgrade;
-using Zalsabex.Broker.SocialMusic;
-using Zalsabex.Broker.BrowseContext;
 using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music

@@ -2,13 +2,11 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Base;
 using PribeNia;
-using Zalsabex.Storage.CollectionDump;
 using System.ComponentModel.Design;
 using System.Collections.Generic;
 using System.Threading;
 using System;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Multizone;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music

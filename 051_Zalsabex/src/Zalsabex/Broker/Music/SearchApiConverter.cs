@@ -3,7 +3,6 @@ using Base;
 using PetitSearch;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.SearchIndexing;
 using Zalsabex.ServiceProxies.SearchService;
 using Eldelin;
 using static PetitSearch.Query;

@@ -7,7 +7,7 @@ namespace Zalsabex.Broker.Music {
 	/// Wraps an AlbumLite that is already fully loaded, so the load state is fixed, loading calls
 	/// do nothing and no change events are raised.
 	/// </summary>
-	public class ShowBrowserItem : Api.ShowBrowserItem, Api.BrowserItem, IBrowserItem<Api.AlbumLite>, Mobile.IZalsabexMobileBrowserItem {
+	public class ShowBrowserItem : Api.ShowBrowserItem, Api.BrowserItem, IBrowserItem<Api.AlbumLite>, Eldelin.Broker.Mobile.IZalsabexMobileBrowserItem {
 		private readonly Api.AlbumLite _show;
 
 		public ShowBrowserItem(Api.AlbumLite show) {

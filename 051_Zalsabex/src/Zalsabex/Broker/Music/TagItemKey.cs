@@ -1,5 +1,4 @@
 using System;
-using MusicDb=Zalsabex.MusicDb;
 
 namespace Zalsabex.Broker.Music
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
-using MusicDb=Zalsabex.MusicDb;
 using Base;
 using Eldelin.Broker;
 

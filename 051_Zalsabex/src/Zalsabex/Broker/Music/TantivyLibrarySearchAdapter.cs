@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Base;
 using Zalsabex.BitsManagement;
-using Zalsabex.Metadata.Library.DataModel;
 using Zalsabex.Search.PetitSearch;
 using Zalsabex.Search.PetitSearch.SpellingCorrection;
 using Zalsabex.Search.Tantivy;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Raatis;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;

@@ -1,52 +1,19 @@
 using Microsoft.Data.Sqlite;
 
-using PribeNia.Interfaces;
-using Zalsabex.Broker.ITunes;
-using Zalsabex.Broker.ITunes.Interfaces;
-using Zalsabex.Broker.Music.LocalMetadata;
-using Zalsabex.Broker.Music.Metadata;
-using Zalsabex.Broker.Music.Normalization;
-using Zalsabex.Broker.Music.Smartmix.Interfaces;
-using Zalsabex.Clojure.Broker.Core;
-using ohNet.net.Interfaces;
 
-using Zalsabex.HttpClient;
-using Zalsabex.HttpClient.Interfaces;
 
 using Zalsabex.Logging;
 using Zalsabex;
 using Eldelin;
-using Zalsabex.Storage.Core.Auth;
 
 using Eldelin.Broker.Api;
-using Eldelin.Broker.App;
 using Zalsabex.Broker;
-using Eldelin.Broker.Implementations;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Musicdb;
-using Eldelin.Broker.Musicdb.Clouds;
-using Eldelin.Broker.Musicdb.Interfaces;
-using Eldelin.Broker.Musicdb.Network;
-using Eldelin.Broker.Musicdb.Profile;
 using Eldelin.Msg;
-using Eldelin.Msg.Base;
-using Eldelin.Msg.Clouds;
-using Eldelin.Msg.General;
 using Eldelin.Msg.Metadata;
-using Eldelin.Msg.Network;
-using Eldelin.Msg.Profile;
-using Eldelin.Network;
-using Eldelin.Store;
-using Eldelin.Store.Kv;
-using Eldelin.Threading;
-using Eldelin.Musicdb;
 
-using Zalsabex.Storage.Core;
 using Zalsabex.Broker.Music;
 using System;
-using Zalsabex.Storage.Directory;
-using Zalsabex.Storage.Core.Interfaces;
-using Zalsabex.Containers;
 using Zalsabex.Media;
 using System.Collections.Concurrent;
 using LockObj = System.Object;

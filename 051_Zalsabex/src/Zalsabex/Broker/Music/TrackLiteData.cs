@@ -8,7 +8,7 @@ using Zalsabex;
 using Zalsabex.Audio;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Modules.Core;
+using static Zalsabex.Broker.Modules.Core;
 using Zalsabex.Broker.Transport;
 
 namespace Zalsabex.Broker.Music {

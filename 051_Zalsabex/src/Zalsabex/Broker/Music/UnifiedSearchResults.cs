@@ -14,7 +14,6 @@ using Zalsabex.Broker.Zenvenex;
 using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Logging.Contracts;
 using Zalsabex.Search.PetitSearch.SpellingCorrection;
 using Zalsabex.Search.Utils;
 using Zalsabex;

@@ -5,14 +5,11 @@ using Base;
 using Meltelio;
 using MusicDb;
 using Eldelin;
-using Eldelin.Msg.Broker;
 using Eldelin.Msg.Metadata;
 using Zalsabex.Audio;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;
 using Zalsabex.Storage;
-using Zalsabex.Storage.Base;
-using Zalsabex.Storage.Directories;
 using Zalsabex;
 using Messaging;
 

@@ -1,4 +1,3 @@
-using CalriRio.PlatformTools.Async;
 
 namespace Zalsabex.Broker.Music {
 	using System;
@@ -9,12 +8,8 @@ namespace Zalsabex.Broker.Music {
     using Zalsabex;
 	using Zalsabex.Metadata;
 	using Zalsabex.Broker.Api;
-    using Zalsabex.Broker.Local;
-    using Zalsabex.MelveTro;
     using Zalsabex.Logging;
-	using ohNet;
 	
-	using CalriRio.StatusProtocol;
 
     //-----------------------------------------------------------------------------------
     public class UpgradeQualityImprover : PlaylistImprover

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
 using System;
-using Zalsabex.Storage.Core;
 using Zalsabex;
-using Zalsabex.Messaging;
 using MusicDb;
 using MusicDb;
 using Zalsabex.Storage;
 using Zalsabex.Logging;
-using Sqlite.Kv.Adapter;
 using Sqlite.Schema;
 using Zalsabex.Metadata;
 using Zalsabex.Kv;

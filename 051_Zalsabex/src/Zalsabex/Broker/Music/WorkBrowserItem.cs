@@ -1,6 +1,5 @@
 using System;
 using Base;
-using Base.Xml.Linq;
 using Zalsabex;
 using PribeNia;
 using Zalsabex.Broker.Api;

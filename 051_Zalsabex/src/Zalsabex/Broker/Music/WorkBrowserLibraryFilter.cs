@@ -2,16 +2,13 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Base;
-using Base.Xml.Linq;
 using Zalsabex;
 using PribeNia;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using Zalsabex.Data;
 using Zalsabex.Kv;
 using Zalsabex.Metadata;
 using Zalsabex;
-using Zalsabex.Library.Collections;
 using Zalsabex.Audio;
 
 namespace Zalsabex.Broker.Music

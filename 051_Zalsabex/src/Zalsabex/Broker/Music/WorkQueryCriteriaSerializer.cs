@@ -1,5 +1,4 @@
 using Messaging;
-using MusicQuery;
 using Zalsabex.Broker.Api;
 using System;
 

@@ -85,7 +85,7 @@ namespace Zalsabex.Broker.Zenvenex
         /// task polls for completion; each call bumps a sequence number so that a newer attempt
         /// silences any older poll loop and its five-minute expiry timer.
         /// </summary>
-        public void OauthAndContinue(string lang, ResultCallback<OauthTransactionFinisher> cb_result)
+        public void StartOauth(string lang, ResultCallback<Api.OauthTransactionFinisher> cb_result)
         {
             Post(clientcx =>
             {
@@ -107,7 +107,7 @@ namespace Zalsabex.Broker.Zenvenex
                 var transaction_finisher = _transaction_finisher;
 
                 // This answers before polling begins, using the same finisher captured above.
-                clientcx.Post(() => cb_result(new Base.Result<OauthTransactionFinisher>(_transaction_finisher)));
+                clientcx.Post(() => cb_result(new Base.Result<Api.OauthTransactionFinisher>(_transaction_finisher)));
 
                 Task.Run(async () =>
                 {

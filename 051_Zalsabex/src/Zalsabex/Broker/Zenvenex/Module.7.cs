@@ -18,7 +18,7 @@ namespace Zalsabex.Broker.Zenvenex
     public void GetFavoriteArtists( int offset, int count
       , ResultCallback<Broker.Api.PartialList<ZenvenexArtist>> cb_result )
     {
-      _Enqueue( async clientcx =>
+      Post( async clientcx =>
       {
         var result = await _HandleZenvenexArtistRequest(
           () => _zenvenex_proxy.GetFavoriteArtists( offset, count )
@@ -31,26 +31,11 @@ namespace Zalsabex.Broker.Zenvenex
       );
     }
 
-    public void GetFavoriteReleases( int offset, int count
-      , ResultCallback<Broker.Api.PartialList<AlbumLite>> cb_result )
-    {
-      _Enqueue( async clientcx =>
-      {
-        // Releases come back as AlbumLite lists; the helper converts each Release, and the label
-        // text only names the request type.
-        var result = await _HandleZenvenexReleaseRequest<Release>(
-          () => _zenvenex_proxy.GetFavoriteReleases( offset, count )
-          , "favorite releases" );
-
-        clientcx.Post( () => cb_result( result ) );
-      }
-      );
-    }
 
     public void GetReleasesByVenues( IList<int> venueIds,  int offset, int count
       , ResultCallback<Broker.Api.PartialList<AlbumLite>> cb_result )
     {
-      _Enqueue( async clientcx =>
+      Post( async clientcx =>
       {
         var result = await _HandleZenvenexReleaseRequest<Release>(
           () => _zenvenex_proxy.GetReleasesByVenues( venueIds, offset, count )
@@ -64,7 +49,7 @@ namespace Zalsabex.Broker.Zenvenex
     public void GetFavoriteArtistRecentReleases( int offset, int count
       , ResultCallback<Broker.Api.PartialList<AlbumLite>> cb_result )
     {
-      _Enqueue( async clientcx =>
+      Post( async clientcx =>
       {
         var result = await _HandleZenvenexReleaseRequest<Release>(
           () => _zenvenex_proxy.GetFavoriteArtistRecentReleases( offset, count )

@@ -344,47 +344,6 @@ namespace Zalsabex.Broker.Zenvenex {
             return (Module)MemberwiseClone();
         }
 
-        // The client is asking us to start a new session, if one is not already in progress.
-        public void StartOauth(string lang, ResultCallback<OauthTransactionFinisher?> cb_result) {
-            Post((clientcx) => {
-                if (_transaction_finisher != null) {
-                    //already in oauth process. need to cancel the other one first
-                    _CancelOauth(null, "InProgress");
-                }
-
-                WriteBarrier();
-
-                var zenvenex_region = "us";
-
-                //Prod use this
-                if (Utilities.IsProductionEnv()) {
-                    //save the transaction id for later poll
-                    _oauth_start_seq = ++OauthInfo.GlobalSeq;
-                    _roonoauthproxy.ZenvenexGetAuthInfo(lang, zenvenex_region, new ResultCallback<OauthInfo>((result) => {
-                        if (result.IsSuccess) {
-                            _oauth_transaction_id = result.Value.TransactionId;
-                            clientcx.Post(()=>{
-                                cb_result.Invoke(new OauthTransactionFinisher(clientcx, result.Value.AuthUrl, this.IsOurFinisher, cb_result));
-                            });
-                        } else {
-                            _transaction_finisher = null;
-                            _oauth_transaction_id = null;
-                            // Failures are posted through the current thread, not through clientcx
-                            // as on success.
-                            CallingThread.Current.Post(()=>{
-                                cb_result.Invoke(result.Status);
-                            });
-                           
-                        }
-                    }));
-                } else {
-                    clientcx.Post(()=>{
-                        cb_result.Invoke(Status.NotSupported);
-                    });
-                    
-                }
-            });
-        }
         // Called from within the Post call wrapping FinishOauth.
         async Task<Result<ServiceProxies.OauthcbService.OauthTokenInfo>> _poll_oauth() {
             if (_transaction_finisher == null) {
