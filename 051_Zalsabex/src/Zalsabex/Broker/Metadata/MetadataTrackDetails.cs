@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Zalsabex.Concurrency;
-using MediaThread = Zalsabex.Broker.Media.MediaThread;
 using Zalsabex.Broker.Music;
 
 using Zalsabex.Broker.Api;

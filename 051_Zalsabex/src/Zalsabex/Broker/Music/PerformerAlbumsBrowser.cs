@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Eldelin.Broker;
+using Zalsabex.Concurrency;
 
 namespace Zalsabex.Broker.Music;
 

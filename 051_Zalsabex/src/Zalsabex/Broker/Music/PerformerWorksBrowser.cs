@@ -180,7 +180,7 @@ public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaTh
 
 
 
-    public WorkBrowserFilterInfo FilterInfo
+    public Api.WorkBrowserFilterInfo FilterInfo
     {
         get { return _filterinfo; }
     }

@@ -9,6 +9,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
 using System;
 using Eldelin;
+using FileFormat = MusicDb.FileFormat;
 
 namespace Zalsabex.Broker.Music {
     internal static class Phase0FormatBuckets {

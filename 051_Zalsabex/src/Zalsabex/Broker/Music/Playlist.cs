@@ -17,6 +17,7 @@ using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
     /// <summary>
     /// A library playlist that holds either an explicit item list or, for smart playlists, a live
     /// track query built from album or track criteria. Derived statistics are recomputed in

@@ -49,60 +49,6 @@ namespace Zalsabex.Broker.Music
         yield return new PlaylistItem(_library.Env, storagebackendid, TinySooid.Get(sooid), null);
     }
 
-    public async Task<List<PlaylistItem>> GetStreamingItemsAsync(IEnumerable<Sooid> tracksooids, IList<PlaylistItem>? existing_items = null, Guid? storagebackendid = null)
-    {
-      var res = new List<PlaylistItem>();
-
-      // Each existing item is keyed by TrackId, or by FileKey when there is no TrackId.
-      // ToDictionary throws on a duplicate key, so existing_items must not hold the same track
-      // twice.
-      var existing_dictionary = existing_items?.ToDictionary(x => (x.TrackId ?? x.FileKey)!.Value);
-
-      List<Sooid>? needdetails = null;
-      foreach (var sooid in tracksooids)
-      {
-        var sooidl = TinySooid.Get(sooid);
-        // A track that is already in the playlist keeps its existing item object. Only new tracks
-        // get a fresh item.
-        if (existing_dictionary != null && existing_dictionary.TryGetValue(sooidl, out var item))
-        {
-          res.Add(item);
-        }
-        else
-        {
-          res.Add(new PlaylistItem(_library.Env, storagebackendid ?? _state.Tidal.TidalBackendId, sooidl, null));
-          // Tracks whose album details are not cached yet are gathered so they can be fetched in
-          // one batch call instead of one call per track.
-          if (_library.Env.GetTrackAlbumDetailsOrNull(sooidl) == null)
-          {
-            needdetails ??= [];
-            needdetails.Add(sooid);
-          }
-        }
-      }
-
-      // needdetails stays null unless at least one track lacks details, so the batch request and
-      // the await are skipped entirely in that case.
-      if (needdetails != null)
-      {
-        var cres = new TaskCompletionSource<Result<TrackDetailsBatch[]>>();
-
-        // When Mediasource_State is null, the callback never runs and the await below never
-        // completes.
-        _library.Mediasource_State?.GetTrackDetailsWithDefaultParamsBatch(needdetails, (cres.SetResult), ClientContext.NoRenewal);
-
-        var details = await cres.Task;
-
-        if (details.IsSuccess)
-        {
-          // A failed batch is ignored. The items are still returned, only without their details.
-          foreach (var detail in details.Data) _library.Env.UpdateTrackAlbumDetails(detail.PerTrackDetails.Select(x => (x.Key, x.Value.TrackDetails, x.Value.AlbumDetails)));
-        }
-      }
-
-      return res;
-    }
-
     /// <summary>
     /// This is async void, so callers cannot await it, and an exception thrown after an await is
     /// not passed back to them.

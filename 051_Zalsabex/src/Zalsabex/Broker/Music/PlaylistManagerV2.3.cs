@@ -11,8 +11,6 @@ using Zalsabex.Concurrency;
 using Zalsabex;
 using PribeNia;
 using Zalsabex.Storage;
-using Kv = Zalsabex.Kv.Kv;
-using LibraryMessages = Zalsabex.Broker.Music.Messages;
 using Meta = Zalsabex.Broker.Metadata;
 using ServiceProxies = Zalsabex.ServiceProxies;
 using Eldelin.Broker.Music;

@@ -13,7 +13,6 @@ using Zalsabex.Platform;
 using Zalsabex.Storage;
 using Zalsabex;
 using Zalsabex.Concurrency;
-using SortOrder = Zalsabex.Broker.Api.SortOrder;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Music;
 

@@ -14,7 +14,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Storage;
 using ThreadState = System.Threading.ThreadState;
 
-using Base; using FileSystem; using Imaging; using Kv; using Parsing; using Storage; using CalriRio.PlatformTools; using Media; using Media.Models;
+using Base;
 using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music {

@@ -79,90 +79,12 @@ public partial class PlaylistManagerV2
     }
 
     /// <summary>
-    /// Creates the playlist file at the streaming service that matches the folder type, then
-    /// registers a local playlist record that points at that file. The record is created with no
-    /// tracks.
-    /// </summary>
-    public void CreateStreamingServicePlaylist(PlaylistParameters parameters, ResultCallback<Zalsabex.Broker.Api.Playlist> cb_result)
-    {
-        var playlist_type = FolderIdToPlaylistType(parameters.PlaylistFolderId);
-        if (playlist_type == PlaylistType.TidalServicePlaylist)
-        {
-            var tidal_session_or_null = _state.Tidal.MediaToolbox.GetTidalSession();
-            if (tidal_session_or_null is null)
-            {
-                // Without a Tidal session the call reports an error to the user and no service
-                // file is created.
-                cb_result(new Result<Zalsabex.Broker.Api.Playlist>(ResultCode.Error, StringUtilities.LiteralAsMultiline(
-                    UserInfo.BEGIN,
-                    "Failed to create Tidal playlist:",
-                    "",
-                    "You are not a logged in Tidal user.",
-                    UserInfo.END
-                )));
-                return;
-            }
-            _state.Tidal.CreatePlaylistFile(null, metadata_is_in_db: false, parameters.Name, user_notes: parameters.Description, current_items: [], tidal_api_playlist_response: null, options: null, callback: result =>
-            {
-                if (result.IsSuccess)
-                {
-                    var file = result.Value;
-                    // The record keeps the service's storage backend id and the file's key and
-                    // times, which tie it to the file just created at the service.
-                    var playlist = CreatePlaylist(profile: null, PlaylistType.TidalServicePlaylist, parameters.Name, parameters.Description, new List<PlaylistItem>(), storagebackendid: _state.Tidal.StorageBackendId, filekey: new long?(TinySooid.Get(file.Key)), creationtime: file.CreationTime, modtime: file.ModificationTime, user_modtimeOrNull: GetUserModificationTime(file), syncdata: null, playlist_id: parameters.PlaylistId, playlist_folder_id: parameters.PlaylistFolderId, auto_create_playlist: false);
-                    cb_result(playlist);
-                }
-                else
-                {
-                    // A failure from the service is passed on as a playlist result, and no local
-                    // record is created.
-                    cb_result(new Result<Zalsabex.Broker.Api.Playlist>(result));
-                }
-            });
-            return;
-        }
-        if (playlist_type == PlaylistType.QobuzServicePlaylist)
-        {
-            _state.Qobuz.CreatePlaylistFile(null, metadata_is_in_db: false, parameters.Name, user_notes: parameters.Description, current_items: [], qobuz_api_playlist_response: null, options: null, callback: result =>
-            {
-                if (result.IsSuccess)
-                {
-                    var file = result.Value;
-                    var playlist = CreatePlaylist(profile: null, PlaylistType.QobuzServicePlaylist, parameters.Name, parameters.Description, new List<PlaylistItem>(), storagebackendid: _state.Qobuz.StorageBackendId, filekey: new long?(TinySooid.Get(file.Key)), creationtime: file.CreationTime, modtime: file.ModificationTime, user_modtimeOrNull: GetUserModificationTime(file), syncdata: null, playlist_id: parameters.PlaylistId, playlist_folder_id: parameters.PlaylistFolderId, auto_create_playlist: false);
-                    cb_result(playlist);
-                }
-                else
-                {
-                    cb_result(new Result<Zalsabex.Broker.Api.Playlist>(result));
-                }
-            });
-            return;
-        }
-        if (playlist_type == PlaylistType.KKBOXServicePlaylist)
-        {
-            _state.KKBox.CreatePlaylistFile(null, metadata_is_in_db: false, parameters.Name, user_notes: parameters.Description, current_items: [], kkbox_update_playlist_response: null, options: null, callback: result =>
-            {
-                if (result.IsSuccess)
-                {
-                    var file = result.Value;
-                    var playlist = CreatePlaylist(profile: null, PlaylistType.KKBOXServicePlaylist, parameters.Name, parameters.Description, new List<PlaylistItem>(), storagebackendid: _state.KKBox.StorageBackendId, filekey: new long?(TinySooid.Get(file.Key)), creationtime: file.CreationTime, modtime: file.ModificationTime, user_modtimeOrNull: GetUserModificationTime(file), syncdata: null, playlist_id: parameters.PlaylistId, playlist_folder_id: parameters.PlaylistFolderId, auto_create_playlist: false);
-                    cb_result(playlist);
-                }
-                else
-                {
-                    cb_result(new Result<Zalsabex.Broker.Api.Playlist>(result));
-                }
-            });
-        }
-    }
-
-    /// <summary>
     /// Builds playlist entries in the same order as the given track ids. It fetches missing track
     /// details first, reuses entry ids from existing_items, and removes each reused entry from that
     /// list, so the caller's list is changed. Null existing_items means every entry gets a new id.
     /// </summary>
-    public async Task<List<PlaylistItem>> GetStreamingItemsAsync(IEnumerable<Sooid> tracksooids, IList<PlaylistItem> existing_items 
-        /* if we already know the list of items (like in a refresh scenario */, Guid? storagebackendid)
+    public async Task<List<PlaylistItem>> GetStreamingItemsAsync(IEnumerable<Sooid> tracksooids, IList<PlaylistItem> existing_items = null
+        /* if we already know the list of items (like in a refresh scenario */, Guid? storagebackendid = null)
     {
         var refoftrackids = new List<long>();
         var dict_id_track = new Dictionary<Sooid, TrackLite>();

@@ -9,6 +9,7 @@ using Zalsabex.Broker;
 
 namespace Zalsabex.Broker.Music
 {
+	using Profile = Zalsabex.Broker.Api.Profile;
 	// All of the structs are wrappers around an array of the associated type,
 	// with a custom indexer for searching for the value based on profile 
 	// guid.

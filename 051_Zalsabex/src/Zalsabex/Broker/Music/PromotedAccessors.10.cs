@@ -21,13 +21,6 @@ namespace Zalsabex.Broker.Music {
         /// </summary>
         public static readonly System.Collections.Generic.IReadOnlyList<byte> StoredRecordTypes = Array.AsReadOnly(new byte[] { 101, 25 });
 
-        /// <summary>An enum column written with a name the generated enum does
-        /// not have.</summary>
-        public sealed class UnknownEnumNameException : System.InvalidOperationException
-        {
-            public UnknownEnumNameException(string message) : base(message) { }
-        }
-
         /// <summary>
         /// Parent-row columns plus per-child-table column rows.
         /// </summary>

@@ -9,7 +9,7 @@ namespace Zalsabex.Broker.Music;
 /// A column an older record lacks is filled with its intended default value
 /// (a local track without IsDeleted reads as not deleted).
 /// </summary>
-internal static class PromotedAccessors
+internal static partial class PromotedAccessors
 {
 	public static void ApplyDefaults(byte recordtype, IMessage msg)
 	{

@@ -119,7 +119,7 @@ namespace Zalsabex.Broker.Music
         /// marked for removal.
         /// </summary>
         public override void CommitImprovements(
-            IList<ImprovedItem> replaced_items,
+            IList<Api.ImprovedItem> replaced_items,
             ResultCallback cb_done)
         {
             Post(delegate (ClientContext clientcx)

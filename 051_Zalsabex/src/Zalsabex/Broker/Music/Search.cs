@@ -8,6 +8,8 @@ using Zalsabex.Metadata;
 
 namespace Zalsabex.Broker.Music
 {
+    using Label = Zalsabex.Broker.Music.LibraryLabel;
+    using Tag = Zalsabex.Broker.Music.LibraryTag;
 	public class LibraryPerformerDocument
 	{
 		public string PerformerId { get; set; }

@@ -5,7 +5,6 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.ServiceProxies.SearchService;
 using Eldelin;
-using static PetitSearch.Query;
 using SearchQuery = Zalsabex.ServiceProxies.SearchService.SearchQuery;
 
 namespace Zalsabex.Broker.Music;
@@ -347,7 +346,7 @@ public static class SearchApiConverter
     /// Turns hits into candidates, keeping each hit's document id and score. A null SearchQueries
     /// on a hit stays null on the candidate.
     /// </summary>
-    private static List<Candidate> ToCandidates<TDocument>(this IEnumerable<Hit<TDocument>> source) where TDocument:IDocument
+    private static List<Candidate> ToCandidates<TDocument>(this IEnumerable<Hit<TDocument>> source)
     {
         return source
             .Select(candidateHit => new Candidate

@@ -4,6 +4,7 @@ using Zalsabex.Storage;
 
 namespace Zalsabex.Broker.Music
 {
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
   public class SkippedFile : SkippedFileFolderItem, FolderItem
   {
     private LibraryFolder _folder;

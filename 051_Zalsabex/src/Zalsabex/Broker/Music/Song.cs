@@ -1,4 +1,3 @@
-using IMessage2 = global::IMessage2;
 using System;
 using Zalsabex.Audio;
 using Meltelio;

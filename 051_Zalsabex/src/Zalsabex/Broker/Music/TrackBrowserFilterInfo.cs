@@ -501,6 +501,18 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
 
     public WorkHistogramBrowser Works { get; private set; }
 
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Composers => Composers;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Conductors => Conductors;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Producers => Producers;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Ensembles => Ensembles;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Performers => Performers;
+
+    Api.WorkHistogramBrowser Api.TrackBrowserFilterInfo.Works => Works;
+
     public DataList<HistogramItem<string>> Periods { get; private set; }
 
     public DataList<HistogramItem<string>> Instrumentations { get; private set; }

@@ -48,7 +48,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
     private readonly SharedList<LabelLite>     _labels      = new SharedList<LabelLite>();
     private readonly SharedList<Tag>           _tags        = new SharedList<Tag>();
     private readonly SharedList<BrowserGenre>  _genres      = new SharedList<BrowserGenre>();
-    private readonly SharedList<Playlist>      _playlists   = new SharedList<Playlist>();
+    private readonly SharedList<Api.Playlist>      _playlists   = new SharedList<Api.Playlist>();
     // metadata results
 
     private readonly List<AlbumLite>     _meta_albums     = new List<AlbumLite>();
@@ -278,7 +278,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
         };
     }
 
-    private static SearchResultEventItem ToSearchResultEventItem(Playlist playlist)
+    private static SearchResultEventItem ToSearchResultEventItem(Api.Playlist playlist)
     {
         return new SearchResultEventItem
         {
@@ -860,7 +860,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
     public DataList<LabelLite>    Labels      => _labels;
     public DataList<Tag>          Tags        => _tags;
     public DataList<BrowserGenre> Genres      => _genres;
-    public DataList<Playlist>     Playlists   => _playlists;
+    public DataList<Api.Playlist>     Playlists   => _playlists;
 
     public DataList<TopSearchResult> TopSearchResults => _top_results;
 
@@ -881,6 +881,20 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
     public SearchResultState SearchResultState { get; set; }
 
     public UnifiedSearchEvent SearchPageEvent => Read(self => self._unified_search_event);
+
+    /// <summary>
+    /// Called after each batch of library changes. The results are computed again only when the
+    /// live storage backends or the logged-in services changed since the last compute, which is
+    /// what ResetCachingState records.
+    /// </summary>
+    public void EndMutation()
+    {
+        if (_isdisposed) return;
+        if (_last_storage_backend_set_seq == _library.StorageManager.LiveStorageBackendSetSeq
+            && _last_logged_in_services.SetEquals(LibraryUtils.GetLoggedInMediaSources(_library)))
+            return;
+        _ = Compute(CancellationToken.None);
+    }
 
     public void Dispose()
     {

@@ -18,7 +18,7 @@ namespace Zalsabex.Broker.Music
     /// totals are rebuilt in OnComputeSelection and read through Read.
     /// </summary>
     internal class VirtualPlaylistItemQuery :
-        VirtualQuery<VirtualPlaylistItemQuery, PlaylistItem, PlaylistItemBase, MediaThread>,
+        VirtualQuery<VirtualPlaylistItemQuery, Api.PlaylistItem, PlaylistItemBase, MediaThread>,
         Api.VirtualPlaylistItemQuery
     {
         private readonly PlaylistItemQueryCriteria _criteria;
@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Music
         public VirtualPlaylistItemQuery(
             Sooid profileid,
             PlaylistItemQueryCriteria criteria,
-            Query<PlaylistItem> query, 
+            Query<Api.PlaylistItem> query, 
             VirtualQueryParameters parameters = null
         ) : base(query, parameters)
         {
@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Music
         public Boolean SelectionIsAllQobuz => Read((self) => self._selection_is_all_qobuz);
         public Boolean SelectionIsAllKKBox => Read((self) => self._selection_is_all_kkbox);
 
-        protected override PlaylistItemLink GetBaseItem(PlaylistItem item)
+        protected override PlaylistItemLink GetBaseItem(Api.PlaylistItem item)
         {
             return new PlaylistItemLink(item);
         }

@@ -296,7 +296,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
         }
     }
 
-    public AlbumBrowserFilterInfo FilterInfo => _filterinfo;
+    public Api.AlbumBrowserFilterInfo FilterInfo => _filterinfo;
 
     private bool Accepts(LibraryAlbum album)
     {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Zalsabex.Concurrency;
-using Zalsabex.Extensions.Music;
 using Zalsabex.Platform;
 using Zalsabex;
 using Zalsabex.Broker;

@@ -12,13 +12,13 @@ using Zalsabex;
 
 namespace Zalsabex.Broker.Music
 {
-	public sealed class ZalsabexEditorialPlaylist : SharedObject<ZalsabexEditorialPlaylist, MediaThread>, Playlist, IComparable<ZalsabexEditorialPlaylist>
+	public sealed class ZalsabexEditorialPlaylist : SharedObject<ZalsabexEditorialPlaylist, MediaThread>, Api.Playlist, IComparable<ZalsabexEditorialPlaylist>
 	{
 		/// <summary>
 		/// The event is static, so handlers are keyed per instance through AddHandler and
 		/// RemoveHandler on the shared object.
 		/// </summary>
-		static Event<Action<Playlist>> ChangedEvent = new Event<Action<Playlist>>();
+		static Event<Action<Api.Playlist>> ChangedEvent = new Event<Action<Api.Playlist>>();
 
 		private readonly Library _library;
 		private Sooid _playlistid;
@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Music
 
 		internal void OnChanged()
 		{
-			FireEvent<Action<Playlist>>(ChangedEvent, h =>
+			FireEvent<Action<Api.Playlist>>(ChangedEvent, h =>
 			{
 				h(this);
 			});
@@ -103,7 +103,7 @@ namespace Zalsabex.Broker.Music
 
         #region Event hookups
 
-        event Action<Playlist>  Playlist.Changed
+        event Action<Api.Playlist>  Api.Playlist.Changed
         {
 			add    { AddHandler   (ChangedEvent, value);              }
 			remove { RemoveHandler(ChangedEvent, value);              }
@@ -160,12 +160,12 @@ namespace Zalsabex.Broker.Music
         public bool                       SupportsVirtualItemsQueryV2  { get { return false; } }
         public void VirtualItemsQuery(Sooid profileid, PlaylistItemQueryCriteria criteria,
                                       VirtualQueryParameters queryparams,
-                                      ResultCallback<VirtualPlaylistItemQuery> cb_result)
+                                      ResultCallback<Api.VirtualPlaylistItemQuery> cb_result)
         {
         }
 
         public void GetItems(Sooid profileid, PlaylistItemQueryCriteria criteria,
-                             ResultCallback<Query<PlaylistItem>> cb_result)
+                             ResultCallback<Query<Api.PlaylistItem>> cb_result)
         {
             Post(clientcx =>
             {
@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Music
                     {
                         // Both the error and the result are posted back to the caller's context,
                         // never run on the media thread.
-                        clientcx.Post(()=>cb_result(new Result<Query<PlaylistItem>>(result)));
+                        clientcx.Post(()=>cb_result(new Result<Query<Api.PlaylistItem>>(result)));
                     }
                     else
                     {
@@ -191,7 +191,7 @@ namespace Zalsabex.Broker.Music
 
                         var criteriaV1 = new ZalsabexEditorialPlaylistItemsQuery(this, items, profileid, criteria);
 
-                        var query1 = new Query<ZalsabexEditorialPlaylistItem, PlaylistItem, MediaThread>(criteriaV1,
+                        var query1 = new Query<ZalsabexEditorialPlaylistItem, Api.PlaylistItem, MediaThread>(criteriaV1,
                             clientcx.OwnerToken);
 
                         // The count from the service can differ from the real track list. When it
@@ -215,7 +215,7 @@ namespace Zalsabex.Broker.Music
             });
         }
 
-        public void GetItems(ResultCallback<Query<PlaylistItem>> cb_result)
+        public void GetItems(ResultCallback<Query<Api.PlaylistItem>> cb_result)
         {
             Post(clientcx =>
             {
@@ -226,14 +226,14 @@ namespace Zalsabex.Broker.Music
                 {
                     if (!result.IsSuccess)
                     {
-                        clientcx.Post(()=>cb_result(new Result<Query<PlaylistItem>>(result)));
+                        clientcx.Post(()=>cb_result(new Result<Query<Api.PlaylistItem>>(result)));
                     }
                     else
                     {
                         var items = result.Value.Select((x, index) => new ZalsabexEditorialPlaylistItem(this, index, x));
                         // This overload builds the query without a profile or criteria.
                         var criteriaV1 = new ZalsabexEditorialPlaylistItemsQuery(this, items);
-                        var query1 = new Query<ZalsabexEditorialPlaylistItem, PlaylistItem, MediaThread>(criteriaV1,
+                        var query1 = new Query<ZalsabexEditorialPlaylistItem, Api.PlaylistItem, MediaThread>(criteriaV1,
                             clientcx.OwnerToken);
 
                         if (_itemcount != query1.Count)
@@ -255,14 +255,14 @@ namespace Zalsabex.Broker.Music
         /// Unlike GetItems, this path never goes through the Once cache, so each call fetches the
         /// track list again from the service.
         /// </summary>
-        public void GetItemsForPlayback(PlaylistItem from_item, ResultCallback<IList<PlaylistItem>> cb_result)
+        public void GetItemsForPlayback(Api.PlaylistItem from_item, ResultCallback<IList<Api.PlaylistItem>> cb_result)
         {
             Post(clientcx =>
             {
                 _library.LibraryApi.GetZalsabexEditorialPlaylistTracks(_playlistid, result =>
                 {
                     if (!result.IsSuccess)
-                        clientcx.Post(()=>cb_result(new Result<IList<PlaylistItem>>(result)));
+                        clientcx.Post(()=>cb_result(new Result<IList<Api.PlaylistItem>>(result)));
                     else
                     {
                         var ret = result.Value.Select((x, index) => new ZalsabexEditorialPlaylistItem(this, index, x));
@@ -272,7 +272,7 @@ namespace Zalsabex.Broker.Music
                         if (from_item != null)
                             ret = ret.SkipWhile(x => from_item.Track.TrackId != x.Track.TrackId);
 
-                        var list = ret.Select(x => (PlaylistItem) x).ToList();
+                        var list = ret.Select(x => (Api.PlaylistItem) x).ToList();
 
                         clientcx.Post(() => cb_result(list));
                     }
@@ -290,7 +290,7 @@ namespace Zalsabex.Broker.Music
             return ret !=0 ?  ret : other.PlaylistId.CompareTo(PlaylistId);
         }
 
-        public int CompareTo(Playlist other)
+        public int CompareTo(Api.Playlist other)
         {
             // This overload reads through the public SortKey property, while the one above reads
             // the field directly.
@@ -300,12 +300,12 @@ namespace Zalsabex.Broker.Music
         #endregion
         #region Following members exists for compatibility only
 
-        event Action<Playlist> Playlist.Deleted { add{/*noop*/} remove{/*noop*/} }
+        event Action<Api.Playlist> Api.Playlist.Deleted { add{/*noop*/} remove{/*noop*/} }
 
         #endregion
     }
 
-    public class ZalsabexEditorialPlaylistItem : PlaylistItem
+    public class ZalsabexEditorialPlaylistItem : Api.PlaylistItem
     {
         public long PlaylistItemId { get; private set; }
 
@@ -317,8 +317,8 @@ namespace Zalsabex.Broker.Music
         #region PlaylistItemBase Members
 
         TrackBase PlaylistItemBase.Track { get { return Track; } }
-        int PlaylistItem.Index { get { return this.Index; } }
-        Playlist PlaylistItemBase.Playlist { get { return Playlist; } }
+        int Api.PlaylistItem.Index { get { return this.Index; } }
+        Api.Playlist PlaylistItemBase.Playlist { get { return Playlist; } }
 
         #endregion
 
@@ -338,7 +338,7 @@ namespace Zalsabex.Broker.Music
         #endregion
         #region Following members exists for compatibility only
 
-        public event Action<PlaylistItem> Changed		{ add{/*noop*/} remove{/*noop*/} }
+        public event Action<Api.PlaylistItem> Changed		{ add{/*noop*/} remove{/*noop*/} }
 
         #endregion
     }

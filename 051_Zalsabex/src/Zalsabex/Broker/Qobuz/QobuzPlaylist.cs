@@ -8,7 +8,6 @@ using Zalsabex.Broker.Modules;
 using Zalsabex.Concurrency;
 using Zalsabex.Qobuz;
 using Playlist = Zalsabex.Broker.Api.Playlist;
-using Eldelin.Media;
 using Eldelin;
 using static Zalsabex.Broker.Modules.Core;
 
