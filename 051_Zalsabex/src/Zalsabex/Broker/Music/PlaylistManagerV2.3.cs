@@ -178,13 +178,13 @@ namespace Zalsabex.Broker.Music {
    }
   }
   public void InsertAlbums (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<AlbumBase> ealbums,
-   InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+   InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertAlbums (apiplaylist, ealbums, insertionpoint, relative_to_item, null);
   }
   ///This is supplied for C# Clients that want to get feedback on untranslated tracks.  In another add an extension
   ///method to IPlaylistManager.
   public void InsertAlbums (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<AlbumBase> ealbums,
-   InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+   InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    // The sequence is copied on the caller's thread before posting, so a lazy or changing source is
    // read only once, and before the work runs on the media thread.
    var albums = new List<AlbumBase>(ealbums);
@@ -199,11 +199,11 @@ namespace Zalsabex.Broker.Music {
   }
 
   public void InsertTracks (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<TrackBase> etracks,
-   InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+   InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertTracks (apiplaylist, etracks, insertionpoint, relative_to_item, null);
   }
   public void InsertTracks (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<TrackBase> etracks,
-   InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+   InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    var tracks = new List<TrackBase>(etracks);
    Post (clientcx => {
     _GetPlaylistItems (tracks, items => {
@@ -215,10 +215,10 @@ namespace Zalsabex.Broker.Music {
    });
   }
 
-  public void InsertWorks (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<WorkBase> eworks, InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+  public void InsertWorks (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<WorkBase> eworks, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertWorks (apiplaylist, eworks, insertionpoint, relative_to_item, null);
   }
-  public void InsertWorks (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<WorkBase> eworks, InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+  public void InsertWorks (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<WorkBase> eworks, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    var works = new List<WorkBase> (eworks);
    Post (clientcx => {
     _GetPlaylistItems (works, items => {
@@ -230,11 +230,11 @@ namespace Zalsabex.Broker.Music {
    });
   }
 
-  public void InsertPerformances (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<PerformanceBase> eperformances, InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+  public void InsertPerformances (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<PerformanceBase> eperformances, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertPerformances (apiplaylist, eperformances, insertionpoint, relative_to_item, null);
   }
   public void InsertPerformances (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<PerformanceBase> eperformances,
-        InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+        InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    var performances = new List<PerformanceBase> (eperformances);
    Post (clientcx => {
     _GetPlaylistItems (performances, items => {
@@ -247,11 +247,11 @@ namespace Zalsabex.Broker.Music {
   }
 
   public void InsertPerformers (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<PerformerBase> eperformers,
-        InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+        InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertPerformers (apiplaylist, eperformers, insertionpoint, relative_to_item, null);
   }
   public void InsertPerformers (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<PerformerBase> eperformers,
-        InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+        InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    var performers = new List<PerformerBase> (eperformers);
    Post (clientcx => {
     _GetPlaylistItems (performers, items => {
@@ -267,7 +267,7 @@ namespace Zalsabex.Broker.Music {
    Zalsabex.Broker.Api.Playlist apiplaylist,
    IEnumerable<Zalsabex.Broker.Api.Playlist> eplaylists,
    InsertionPoint insertionpoint,
-   PlaylistItem relative_to_item) {
+   Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertPlaylists (null, apiplaylist, eplaylists, insertionpoint, relative_to_item, null);
   }
 
@@ -276,7 +276,7 @@ namespace Zalsabex.Broker.Music {
    Zalsabex.Broker.Api.Playlist apiplaylist,
    IEnumerable<Zalsabex.Broker.Api.Playlist> eplaylists,
    InsertionPoint insertionpoint,
-   PlaylistItem relative_to_item,
+   Zalsabex.Broker.Api.PlaylistItem relative_to_item,
    ResultCallback<PlaylistInsertionResult> cb_result) {
 
    var playlists = new List<Zalsabex.Broker.Api.Playlist> ();
@@ -310,14 +310,14 @@ namespace Zalsabex.Broker.Music {
    Zalsabex.Broker.Api.Playlist apiplaylist,
    IEnumerable<PerformerBase> ecomposers,
    InsertionPoint insertionpoint,
-   PlaylistItem relative_to_item) {
+   Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertComposers (apiplaylist, ecomposers, insertionpoint, relative_to_item, null);
   }
   public void InsertComposers (
    Zalsabex.Broker.Api.Playlist apiplaylist,
    IEnumerable<PerformerBase> ecomposers,
    InsertionPoint insertionpoint,
-   PlaylistItem relative_to_item,
+   Zalsabex.Broker.Api.PlaylistItem relative_to_item,
    ResultCallback<PlaylistInsertionResult> cb_result) {
    var composers = new List<PerformerBase> (ecomposers);
    Post (clientcx => {
@@ -331,11 +331,11 @@ namespace Zalsabex.Broker.Music {
   }
 
   public void InsertMedia (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<long> emediaids,
-        InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+        InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    InsertMedia (apiplaylist, emediaids, insertionpoint, relative_to_item, null);
   }
   public void InsertMedia (Zalsabex.Broker.Api.Playlist apiplaylist, IEnumerable<long> emediaids,
-        InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+        InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    var mediaids = new List<long> (emediaids);
    Post (clientcx => {
     _GetPlaylistItems (mediaids, items => {
@@ -347,7 +347,7 @@ namespace Zalsabex.Broker.Music {
    });
   }
 
-  public void MoveItemsFromPlaylist (Zalsabex.Broker.Api.Playlist from_playlist, Zalsabex.Broker.Api.Playlist to_playlist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items, InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+  public void MoveItemsFromPlaylist (Zalsabex.Broker.Api.Playlist from_playlist, Zalsabex.Broker.Api.Playlist to_playlist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    // Moves into or out of RecentlyPlayed are silently ignored, and there is no callback to report
    // it.
    if (from_playlist.Type == PlaylistType.RecentlyPlayed ||
@@ -378,10 +378,10 @@ namespace Zalsabex.Broker.Music {
    });
   }
 
-  public void CopyItemsFromPlaylist (Zalsabex.Broker.Api.Playlist from_playlist, Zalsabex.Broker.Api.Playlist to_playlist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items, InsertionPoint insertionpoint, PlaylistItem relative_to_item) {
+  public void CopyItemsFromPlaylist (Zalsabex.Broker.Api.Playlist from_playlist, Zalsabex.Broker.Api.Playlist to_playlist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item) {
    CopyItemsFromPlaylist (from_playlist, to_playlist, items, insertionpoint, relative_to_item, null);
   }
-  public void CopyItemsFromPlaylist (Zalsabex.Broker.Api.Playlist from_playlist, Zalsabex.Broker.Api.Playlist to_playlist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items, InsertionPoint insertionpoint, PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
+  public void CopyItemsFromPlaylist (Zalsabex.Broker.Api.Playlist from_playlist, Zalsabex.Broker.Api.Playlist to_playlist, IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, ResultCallback<PlaylistInsertionResult> cb_result) {
    if (from_playlist.Type == PlaylistType.RecentlyPlayed ||
     to_playlist.Type == PlaylistType.RecentlyPlayed) {
     // Unlike a move, a copy reports InvalidOperation to the caller for RecentlyPlayed. This status

@@ -25,7 +25,7 @@ namespace Zalsabex.Broker.Music
 	{
 		#region service/playlist
 
-		public void MoveItem(Zalsabex.Broker.Api.Playlist apiplaylist, PlaylistItem item, InsertionPoint insertionpoint, PlaylistItem relative_to_item, Base.ResultCallback cb_done)
+		public void MoveItem(Zalsabex.Broker.Api.Playlist apiplaylist, Zalsabex.Broker.Api.PlaylistItem item, InsertionPoint insertionpoint, Zalsabex.Broker.Api.PlaylistItem relative_to_item, Base.ResultCallback cb_done)
 		{
 			// Checked before posting, so the refusal reaches cb_done on the calling thread rather
 			// than through clientcx like the other results.
@@ -253,7 +253,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		public void SetProfile(Zalsabex.Broker.Api.Playlist apiplaylist, Profile profile, Base.ResultCallback cb_result)
+		public void SetProfile(Zalsabex.Broker.Api.Playlist apiplaylist, Zalsabex.Broker.Api.Profile profile, Base.ResultCallback cb_result)
 		{
 			Post(clientcx =>
 			{

@@ -37,6 +37,23 @@ public partial class PlaylistManagerV2 : SharedObject<PlaylistManagerV2, MediaTh
 
 	private readonly SharedList<API::Playlist> _localplaylists = new SharedList<API::Playlist>();
 
+	// The folder ids and folder tables, as the older PlaylistManagerV2.6.cs (kept out) declares
+	// them.
+	private static readonly char[] _newline_separators = new char[] { '\n' };
+
+	public static readonly Sooid RootFolderId = new Sooid((byte) 10, new Guid("2fbd43db-3328-4514-91b5-3303e447c95c"));
+	public static readonly Sooid TidalFolderId = new Sooid((byte) 10, new Guid("18fc3727-46a8-40ec-928b-6583e3ca8a0d"));
+	public static readonly Sooid QobuzFolderId = new Sooid((byte) 10, new Guid("34f1b154-adc4-4257-8a11-406ce6b80a9a"));
+	public static readonly Sooid KKBoxFolderId = new Sooid((byte) 10, new Guid("31ea0fa4-dda3-426a-94f1-1cea2b3ae73a"));
+	public static readonly Sooid ITunesFolderId = new Sooid((byte) 10, new Guid("81b052ec-44f1-47b7-a78d-dcfdfe2c9428"));
+	public static readonly Sooid ImportedFolderId = new Sooid((byte) 10, new Guid("7dd5ebeb-7ab7-439d-8d77-32b8efd0a68b"));
+
+	private static readonly Dictionary<Sooid, PlaylistFolder> _playlistfolders = new Dictionary<Sooid, PlaylistFolder>();
+
+	private static readonly SharedList<API::PlaylistFolder> _allplaylistfolders = new SharedList<API::PlaylistFolder>();
+
+	private static Event<Action<API::Playlists>> ChangedEvent = new Event<Action<API::Playlists>>();
+
 	public int DatabaseMigrationVersion => 2;
 
 	internal void OnChanged()

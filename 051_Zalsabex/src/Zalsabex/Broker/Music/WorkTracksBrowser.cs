@@ -100,7 +100,7 @@ namespace Zalsabex.Broker.Music
                     var items_by_track = new Dictionary<ServiceProxies.BrowseService.TrackBrowserItem, LibraryTrack>();
                     var streaming_ids = new Dictionary<ServiceProxies.BrowseService.TrackBrowserItem, long>();
                     int items_with_local_tracks = 0;
-                    foreach (var item in wg.items)
+                    foreach (ServiceProxies.BrowseService.TrackBrowserItem item in wg.items)
                     {
                         long local_id = TinySooid.Get(new Sooid(item.trackId));
                         streaming_ids[item] = local_id;
@@ -114,7 +114,7 @@ namespace Zalsabex.Broker.Music
                     }
                     // A missing data dictionary or a missing key counts as not complete.
                     bool iscompleteperformance = data != null && data.TryGetValue("isCompletePerformance", out var _icp) && (bool)_icp;
-                    foreach (var item in wg.items)
+                    foreach (ServiceProxies.BrowseService.TrackBrowserItem item in wg.items)
                     {
                         LibraryTrack track = null;
                         // Local tracks are attached only when every item in the streaming group

@@ -12,6 +12,8 @@ using Zalsabex;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
+    using Image = Zalsabex.Broker.Api.Image;
 	public sealed class ZalsabexEditorialPlaylist : SharedObject<ZalsabexEditorialPlaylist, MediaThread>, Api.Playlist, IComparable<ZalsabexEditorialPlaylist>
 	{
 		/// <summary>
@@ -151,7 +153,7 @@ namespace Zalsabex.Broker.Music
         public bool                       IsPlayable                { get {  return Read(self => self._isavailable); } }
         public Sooid?                     PlaylistFolderId          { get {  return null; } }
         public bool                       HasUnplayableItems        { get {  return false; } }
-        public PlaylistImproverHelper     ImproverHelper            { get { return null; } }
+        public Api.PlaylistImproverHelper ImproverHelper            { get { return null; } }
         public bool                       IsImproverActive          { get { return false; } }
         public AlbumQueryCriteria         AlbumCriteria             { get { return null; } }
         public TrackQueryCriteria         TrackCriteria             { get { return null; } }
