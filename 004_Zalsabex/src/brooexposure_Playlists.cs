@@ -6,6 +6,7 @@ using Zendazo;
 using Zalsabex;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
+using Playlists = Zalsabex.Client.Models.Playlists;
 
 /// <summary>
 /// Maps script-side names to members of Playlists. The static methods below follow the

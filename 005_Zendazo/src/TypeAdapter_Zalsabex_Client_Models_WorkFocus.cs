@@ -22,7 +22,6 @@ using Single = System.Single;
 using StringComparer = System.StringComparer;
 using System.Reflection;
 using BindingFlags = System.Reflection.BindingFlags;
-using Void = System.Void;
 
 /// <summary>
 /// Static adapter table that lets the scripting runtime read and write WorkFocus members. Every

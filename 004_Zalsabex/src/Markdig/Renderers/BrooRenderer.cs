@@ -4,7 +4,7 @@ using System.Text;
 using Markdig.Renderers.Broo;
 using Markdig.Syntax;
 using Markdig.Syntax.Inlines;
-using Zalsabex.Client.Models.MarkdownConverter;
+using static Zalsabex.Client.Models.MarkdownConverter;
 
 
 namespace Markdig.Renderers;

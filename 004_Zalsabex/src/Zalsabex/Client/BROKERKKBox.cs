@@ -5,6 +5,7 @@ using Base;
 
 namespace Zalsabex.Client
 {
+    using KKBox = Zalsabex.Broker.Api.KKBox;
     [Zendazo.Extension(typeof(KKBox))]
     [ExposeProperty("login_status", nameof(KKBox.LoginStatus))]
     [ExposeProperty("username", nameof(KKBox.Username))]

@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 
 namespace Zalsabex.Client
 {
+    using KKBox = Zalsabex.Broker.Api.KKBox;
     /// <summary>
     /// Each method forwards to KKBox and passes the result status through. The list is null unless
     /// the call succeeded, so callers must check the status before using it.

@@ -19,11 +19,11 @@ namespace Zalsabex.Client
         {
             JDictionary news = new JDictionary();
 
-            foreach (BrooKeyValuePair kv in m)
+            foreach (ZendazoKeyValuePair kv in m)
             {
                 object xval = kv.property_val.GetDynamicValue();
 
-                if (xval is ZendazoMap) xval = Convert((ZendazoMap)xval); else if (xval is BrooList) xval = Convert((BrooList)xval);
+                if (xval is ZendazoMap) xval = Convert((ZendazoMap)xval); else if (xval is ZendazoList) xval = Convert((ZendazoList)xval);
 
                 // Keys are turned into strings, so keys that stringify alike overwrite each other
                 // and the last one wins.
@@ -33,7 +33,7 @@ namespace Zalsabex.Client
             return news;
         }
 
-        public static JList Convert(BrooList l)
+        public static JList Convert(ZendazoList l)
         {
             JList jl = new JList();
             
@@ -41,7 +41,7 @@ namespace Zalsabex.Client
             {
                 object xv = ((Zendazo.Runtime.Value) xo).GetDynamicValue();
 
-                if (xv is ZendazoMap)  xv = Convert((ZendazoMap)xv); else if(xv is BrooList) xv = Convert((BrooList)xv);
+                if (xv is ZendazoMap)  xv = Convert((ZendazoMap)xv); else if(xv is ZendazoList) xv = Convert((ZendazoList)xv);
                 jl.Add(xv);
             }
 
@@ -75,7 +75,7 @@ namespace Zalsabex.Client
             return new ZendazoMap(keys.ToArray(), vals.ToArray());
         }
 
-        public static BrooList Convert(JList l)
+        public static ZendazoList Convert(JList l)
         {
             List<Zendazo.Runtime.Value> vals = new List<Value>();
 
@@ -93,7 +93,7 @@ namespace Zalsabex.Client
                     vals.Add(Value.MakeDynamic(o));
             }
 
-            return new BrooList(vals.ToArray());
+            return new ZendazoList(vals.ToArray());
         }
     }
 }

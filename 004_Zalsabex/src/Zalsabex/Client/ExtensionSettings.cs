@@ -69,8 +69,8 @@ namespace Zalsabex.Client
           d [x.Key] = x.Value;
         else if (x.Value.GetType () == typeof(ZendazoMap))
           d [x.Key] = BrooJSON.Convert ((ZendazoMap)x.Value);
-        else if (x.Value.GetType () == typeof(BrooList))
-          d [x.Key] = BrooJSON.Convert ((BrooList)x.Value);
+        else if (x.Value.GetType () == typeof(ZendazoList))
+          d [x.Key] = BrooJSON.Convert ((ZendazoList)x.Value);
         else
           d [x.Key] = x.Value;
       }
@@ -127,7 +127,7 @@ namespace Zalsabex.Client
     /// The layout is decoded again from the current JSON on every read, so it always reflects the
     /// latest settings text.
     /// </summary>
-    public BrooList property_layout {
+    public ZendazoList property_layout {
       get {
         var l = Base.JSON.JsonDecode (_api.SettingsJson).
             GetList("layout");
@@ -183,7 +183,7 @@ namespace Zalsabex.Client
             GetObject("values");
       return new ExtensionSettings(l.ToJDictionary());
     }
-    public static BrooList property_get_layout(Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult o) {
+    public static ZendazoList property_get_layout(Zalsabex.Broker.Api.ZalsabexApiSettingsSaveResult o) {
       var l = Base.JSON.JsonDecode (o.SettingsJson).
             GetList("layout");
       return BrooJSON.Convert(new Base.JList(BrooZalsabexApiSettings.flatten(l)));
@@ -200,7 +200,7 @@ namespace Zalsabex.Client
             GetObject("values");
       return new ExtensionSettings(l.ToJDictionary());
     }
-    public static BrooList property_get_layout(Zalsabex.Broker.Api.ZalsabexApiSettingsButtonPressResult o) {
+    public static ZendazoList property_get_layout(Zalsabex.Broker.Api.ZalsabexApiSettingsButtonPressResult o) {
       var l = Base.JSON.JsonDecode (o.SettingsJson).
             GetList("layout");
       return BrooJSON.Convert(new Base.JList(BrooZalsabexApiSettings.flatten(l)));

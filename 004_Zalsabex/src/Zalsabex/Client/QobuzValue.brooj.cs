@@ -10,6 +10,7 @@ using Zalsabex;
 
 namespace Zalsabex.Client
 {
+    using Qobuz = Zalsabex.Broker.Api.Qobuz;
 /// <summary>
 /// Binds script-facing names to Qobuz members: the listed properties and methods are exposed under
 /// the snake_case names, and the method_ and property_get_ functions below add script calls that

@@ -9,14 +9,12 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Base;
-using BRISA;
 using Zendazo;
 using QuameRio;
 using Meltelio;
 using Zalsabex.Client.Models;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Api.Editable;
 using Zalsabex.Client;
 namespace Zalsabex.Client {
     public abstract partial class RootBase {

@@ -103,7 +103,7 @@ namespace Zalsabex.Client
             return Guid.NewGuid().ToString();
         }
 
-        public string constmethod_serialize_array(BrooList s)
+        public string constmethod_serialize_array(ZendazoList s)
         {
             return BrooJSON.Convert(s).ToOneLine();
         }
@@ -111,7 +111,7 @@ namespace Zalsabex.Client
         /// <summary>
         /// Null, empty or malformed JSON gives null; a parse failure is logged rather than thrown.
         /// </summary>
-        public BrooList constmethod_deserialize_array(string s)
+        public ZendazoList constmethod_deserialize_array(string s)
         {
             try
             {

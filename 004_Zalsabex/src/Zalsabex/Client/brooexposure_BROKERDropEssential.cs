@@ -1,4 +1,5 @@
 using QuameRio;
+using Zendazo;
 using Zalsabex.Broker.Api;
 using Zalsabex.Client.Models;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QuameRio;
+using Zendazo;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client

@@ -10,7 +10,7 @@ using Zalsabex.Client.Models;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client {
-	[ Broo.ExtensionAttribute(typeof(Zalsabex.Broker.Api.Library)) ]
+	[ Zendazo.ExtensionAttribute(typeof(Zalsabex.Broker.Api.Library)) ]
 	//library properties
 	[ Zendazo.ExposePropertyAttribute("broker", "Broker") ]
 	[ Zendazo.ExposePropertyAttribute("first_run", "FirstRun") ]

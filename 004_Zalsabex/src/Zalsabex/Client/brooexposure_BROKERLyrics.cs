@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using QuameRio;
+using Zendazo;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client

@@ -6,6 +6,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Client;
 
 namespace Zalsabex.Client {
+	using Tidal = Zalsabex.Broker.Api.Tidal;
 	/// <summary>
 	/// Script-facing extension of Tidal: each attribute pairs a script name with a member of Tidal,
 	/// and each method_ or property_get_ method takes the Tidal instance as its first argument.

@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client
 {
+    using Zenvenex = Zalsabex.Broker.Api.Zenvenex;
 	/// <summary>
 	/// Each ExposeProperty or ExposeMethod pair maps a script-side name to the member of Zenvenex with
 	/// that name. Renaming either side breaks the script binding.

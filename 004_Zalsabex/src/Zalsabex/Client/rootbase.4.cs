@@ -17,6 +17,8 @@ using Zalsabex.Client.Models;
 using Zalsabex.Client.Models.FileBrowser;
 using Zalsabex.Client;
 using Zalsabex.FileSystem;
+using FileBrowser = Zalsabex.Client.Models.FileBrowser.FileBrowser;
+using PlaylistImprover = Zalsabex.Client.Models.PlaylistImprover;
 #pragma warning disable 1574
 
 namespace Zalsabex.Client {

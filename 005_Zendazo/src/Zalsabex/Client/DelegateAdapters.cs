@@ -9,7 +9,6 @@ namespace Zalsabex.Client
     using Zalsabex.Client.Models;
     using Zalsabex.Client.Models.FileBrowser;
     using Base;
-    using RootBase = Zalsabex.Client.RootBase;
 
     /// <summary>
     /// Each adapter takes a waiting script callback and the typed result for it. It wraps every
@@ -190,7 +189,7 @@ namespace Zalsabex.Client
             return;
         }
 
-        public static void Handle14(in Function func, in BrooDocument @arg1)
+        public static void Handle14(in Function func, in MarkdownConverter.BrooDocument @arg1)
         {
             ArgList args;
             Binding b = func._cx.Binding;
@@ -364,7 +363,7 @@ namespace Zalsabex.Client
             return;
         }
 
-        public static void Handle28(in Function func, in Alert @arg1)
+        public static void Handle28(in Function func, in Zalsabex.Client.Models.Alert @arg1)
         {
             ArgList args;
             Binding b = func._cx.Binding;

@@ -3,6 +3,7 @@ using Zendazo;
 using QuameRio;
 using QuameRio.Rules;
 using Zendazo.Runtime;
+using Scope = Zendazo.Runtime.Scope;
 using Zalsabex.Analytics;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
@@ -737,7 +738,7 @@ namespace Zalsabex.Client.Models
             // Non-string-list inputs, including null, yield an empty array rather than null.
             if (x is IEnumerable<string> e)
                 return new PropertyValue(e.Select(y => y?.ToString()));
-            if (x is BrooList b)
+            if (x is ZendazoList b)
             {
                 var items = new List<string>();
                 foreach (object o in b) items.Add(o is string s ? s : o?.ToString());

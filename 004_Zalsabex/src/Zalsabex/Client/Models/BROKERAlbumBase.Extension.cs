@@ -13,7 +13,7 @@ namespace Zalsabex.Client.Models
     /// Static adapter that exposes album members to the UI; each method takes the album as its
     /// first argument and reports through a callback rather than a return value.
     /// </summary>
-    [Extension(typeof(Broker.Api.AlbumBase))]
+    [Extension(typeof(global::Zalsabex.Broker.Api.AlbumBase))]
     [ExposeProperty("album_id", "AlbumId")]
     [ExposeProperty("broker", "Broker")]
     [ExposeProperty("source", "Source")]
@@ -156,7 +156,7 @@ namespace Zalsabex.Client.Models
             RootBase.Instance.Broker.Library.Edit(r, (res2) => { cb(res2.Status); });
         }
 
-        public static void method_edit_set_main_image(AlbumBase o, Broker.Api.Image img, Action<string> cb)
+        public static void method_edit_set_main_image(AlbumBase o, global::Zalsabex.Broker.Api.Image img, Action<string> cb)
         {
             var r = new LibraryEdit();
             var e = new AlbumEdit { AlbumId = o.AlbumId };

@@ -114,12 +114,12 @@ namespace Zalsabex.Client.Models
             return null;
         }
 
-        public static int constmethod_get_favorite_count(PerformerLite o, Broker.Api.Profile profile)
+        public static int constmethod_get_favorite_count(PerformerLite o, global::Zalsabex.Broker.Api.Profile profile)
         {
             return o.FavoriteCount[profile];
         }
 
-        public static int constmethod_get_play_count(PerformerLite o, Broker.Api.Profile profile)
+        public static int constmethod_get_play_count(PerformerLite o, global::Zalsabex.Broker.Api.Profile profile)
         {
             return o.PlayInfo[profile].PlayCount;
         }
@@ -301,7 +301,7 @@ namespace Zalsabex.Client.Models
 
         // Holds, per performer and per profile, the state requested but not yet confirmed, tagged
         // with a sequence number.
-        static AttachedProperty<PerformerLite, Dictionary<Broker.Api.Profile, Tuple<FavoriteBanState, int>>> FavoriteOrBanOverlayProperty = new AttachedProperty<PerformerLite, Dictionary<Broker.Api.Profile, Tuple<FavoriteBanState, int>>>(p => new Dictionary<Broker.Api.Profile, Tuple<FavoriteBanState, int>>());
+        static AttachedProperty<PerformerLite, Dictionary<global::Zalsabex.Broker.Api.Profile, Tuple<FavoriteBanState, int>>> FavoriteOrBanOverlayProperty = new AttachedProperty<PerformerLite, Dictionary<global::Zalsabex.Broker.Api.Profile, Tuple<FavoriteBanState, int>>>(p => new Dictionary<global::Zalsabex.Broker.Api.Profile, Tuple<FavoriteBanState, int>>());
 
         // A counter shared by every performer and by both the favourite and ban setters, so each
         // request gets a number greater than any before it.

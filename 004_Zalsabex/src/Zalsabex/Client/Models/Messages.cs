@@ -6,6 +6,7 @@ using Zalsabex.Client;
 using Zalsabex.Logging;
 
 namespace Zalsabex.Client.Models;
+using Broker = Zalsabex.Broker.Api.Broker;
 
 /// <summary>
 /// Data source of broker messages that pass their targeting rules; rebuilt whenever the broker or

@@ -1,4 +1,4 @@
-using Base.Tasks;
+using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using Zalsabex.AppEnvironment;
+using static Zalsabex.AppEnvironment;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using Base = global::Base;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zalsabex.Broker.Api;
 using Zalsabex.FileSystem;
-using Zalsabex.Broo.Extensions;
-using Zalsabex.Client.Extensions;
+using static Zendazo.Runtime.Extensions;
+using static Zalsabex.Client.Extensions;
 using System.Windows.Forms;
 using QuameRio;
 using Base;
@@ -13,6 +13,7 @@ using Eldelin;
 
 namespace Zalsabex.Client.Models
 {
+    using Broker = Zalsabex.Broker.Api.Broker;
     /// <summary>
     /// Tracks the selected playback zone of the current broker, remembers it per broker id, and
     /// publishes now-playing data to the platform media controls. When the Essentials player owns

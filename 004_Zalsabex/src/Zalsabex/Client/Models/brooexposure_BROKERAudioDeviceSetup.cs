@@ -4,7 +4,7 @@ namespace Zalsabex.Client.Models;
 
 using System;
 using System.Collections.Generic;
-using ServiceManager;
+using static ServiceManager;
 using Zalsabex.Broker.Api;
 
 /// <summary>

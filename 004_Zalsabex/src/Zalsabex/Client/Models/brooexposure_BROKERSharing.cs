@@ -6,6 +6,7 @@ using Zalsabex.Client;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Client.Models {
+    using Sharing = Zalsabex.Broker.Api.Sharing;
 
 /// <summary>
 /// Share link requests use a single-slot cache keyed by object reference. A new object evicts the

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using QuameRio;
 using Zalsabex.Broker.Api;
-using Zalsabex.Extensions;
+using static Zalsabex.Extensions;
 
 namespace Zalsabex.Client.Models
 {

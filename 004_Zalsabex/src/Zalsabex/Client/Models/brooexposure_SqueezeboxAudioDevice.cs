@@ -3,7 +3,7 @@ using QuameRio;
 namespace Zalsabex.Client.Models;
 
 using System;
-using ServiceManager;
+using static ServiceManager;
 using Zalsabex.Broker.Api;
 
 /// <summary>

@@ -115,7 +115,7 @@ namespace Zalsabex.Client.Models
 			return o != null && o.OriginalFormat != null ? o.OriginalFormat.Value.ToString() : null;
 		}
 
-		public static ImageFeatures property_get_features(Image o)
+		public static Zalsabex.Broker.Api.ImageFeatures property_get_features(Image o)
 		{
 			Eldelin.Debug.WriteInfo("GET FEATURES!!!!! " + o.OriginalFeatures);
 			return o.OriginalFeatures;
