@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 using DalriVik = Base;
 
@@ -8,10 +8,10 @@ using DalriVik = Base;
 /// Adapter for PEQDelayRule: creates proxies for remote object ids, writes set fields as tagged
 /// values and dispatches method id 413.
 /// </summary>
-public class Eldelin_Broker_Api_PEQDelayRule_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQDelayRule_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQDelayRule_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQDelayRule_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -23,32 +23,32 @@ public class Eldelin_Broker_Api_PEQDelayRule_Adapter : Eldelin.Broker.Remoting.I
     /// Reading an incoming property update is left to the proxy; obj must be the proxy that Create
     /// returned, or the cast throws.
     /// </summary>
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQDelayRule_Proxy proxy = (Eldelin_Broker_Api_PEQDelayRule_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQDelayRule)obj;
+        var v = (Zalsabex.Broker.Api.PEQDelayRule)obj;
         // Each field is written as a numeric tag followed by its value, and only when it differs
         // from its default (null, false or 0); a reader must treat an absent tag as that default.
         if (v.Channel != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(v.Channel, stream, false);
         }
         if (v.IsHidden != false) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(v.IsHidden, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(v.IsHidden, stream);
         }
         // A DelayMs of exactly 0 is never written, so the receiver sees a zero delay only through
         // the missing tag 3.
         if (v.DelayMs != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.DelayMs, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.DelayMs, stream);
         }
         // Tag 0 ends the field list, so field tags start at 1. Writing it is required even when no
         // field was written, and an empty object is then the single byte sequence for 0.
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     /// <summary>
@@ -82,17 +82,17 @@ public class Eldelin_Broker_Api_PEQDelayRule_Adapter : Eldelin.Broker.Remoting.I
         }
         // Ids with no matching branch throw here instead of sending a reply, so the callback is
         // never invoked for them.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
 /// <summary>
 /// Adapter for PEQDelay, whose only written field is Rules.
 /// </summary>
-public class Eldelin_Broker_Api_PEQDelay_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQDelay_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQDelay_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQDelay_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -100,18 +100,18 @@ public class Eldelin_Broker_Api_PEQDelay_Adapter : Eldelin.Broker.Remoting.IType
         return new Eldelin_Broker_Api_PEQDelay_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQDelay_Proxy proxy = (Eldelin_Broker_Api_PEQDelay_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQDelay)obj;
+        var v = (Zalsabex.Broker.Api.PEQDelay)obj;
         if (v.Rules != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(v.Rules, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {}
@@ -124,17 +124,17 @@ public class Eldelin_Broker_Api_PEQDelay_Adapter : Eldelin.Broker.Remoting.IType
         int _cnt__switch_value = methodid;
         cnt__switch = _cnt__switch_value;
         // This type exposes no remotely callable methods; every id ends up here.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
 /// <summary>
 /// Adapter for PEQParametricEqualizer; its calls go through the ParametricEqualizerConfig members.
 /// </summary>
-public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQParametricEqualizer_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQParametricEqualizer_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -142,24 +142,24 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
         return new Eldelin_Broker_Api_PEQParametricEqualizer_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQParametricEqualizer_Proxy proxy = (Eldelin_Broker_Api_PEQParametricEqualizer_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQParametricEqualizer)obj;
+        var v = (Zalsabex.Broker.Api.PEQParametricEqualizer)obj;
         if (v.Channels != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(v.Channels, stream, false);
         }
         // Spec belongs to ParametricEqualizerConfig and is reached through a cast, so this type
         // must keep deriving from or converting to it, or the cast fails during serialization.
-        if (((Eldelin.Broker.Api.ParametricEqualizerConfig)v).Spec != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            _cx.PutObject(((Eldelin.Broker.Api.ParametricEqualizerConfig)v).Spec, stream, false);
+        if (((Zalsabex.Broker.Api.ParametricEqualizerConfig)v).Spec != null) {
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            _cx.PutObject(((Zalsabex.Broker.Api.ParametricEqualizerConfig)v).Spec, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {}
@@ -175,7 +175,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
         case 410:
             // The spec is read before the notify flag; the order must match how the caller writes
             // them, since both come from the same position in turn.
-            var __method_value = (Eldelin.Broker.Api.ParametricEqualizerSpec)(_cx.GetObject(r, ref pos));
+            var __method_value = (Zalsabex.Broker.Api.ParametricEqualizerSpec)(_cx.GetObject(r, ref pos));
             var callNotify = (bool)(RemotingUtils.ReadBoolean(r, ref pos));
             ((Zalsabex.Broker.Api.ParametricEqualizerConfig)v).SetSpec(__method_value, callNotify, delegate (Base.Result result) {
             if ((result.IsSuccess)) {
@@ -210,7 +210,7 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
             return;
         }
         // Reached for every id other than 410, 411 and 412, because each case returns.
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
@@ -218,10 +218,10 @@ public class Eldelin_Broker_Api_PEQParametricEqualizer_Adapter : Eldelin.Broker.
 /// Adapter for PEQRemixRule; ids 406 to 409 set input channel, output channel, gain and phase
 /// inversion.
 /// </summary>
-public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQRemixRule_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQRemixRule_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -229,33 +229,33 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Eldelin.Broker.Remoting.I
         return new Eldelin_Broker_Api_PEQRemixRule_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQRemixRule_Proxy proxy = (Eldelin_Broker_Api_PEQRemixRule_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQRemixRule)obj;
+        var v = (Zalsabex.Broker.Api.PEQRemixRule)obj;
         if (v.InputChannel != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(v.InputChannel, stream, false);
         }
         if (v.OutputChannel != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(v.OutputChannel, stream, false);
         }
         // GainDb at 0 and InvertPhase at false are left out, so a rule with neither gain nor
         // inversion is written with its channels only.
         if (v.GainDb != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.GainDb, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.GainDb, stream);
         }
         // Tag 4 is written only when phase inversion is on.
         if (v.InvertPhase != false) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(v.InvertPhase, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(v.InvertPhase, stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {}
@@ -312,7 +312,7 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Eldelin.Broker.Remoting.I
             });
             return;
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
@@ -320,10 +320,10 @@ public class Eldelin_Broker_Api_PEQRemixRule_Adapter : Eldelin.Broker.Remoting.I
 /// Adapter for PEQRemix; id 404 removes a list of rules and id 405 creates one from a
 /// PEQRemixRuleCreate.
 /// </summary>
-public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQRemix_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQRemix_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQRemix_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -331,22 +331,22 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.IType
         return new Eldelin_Broker_Api_PEQRemix_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQRemix_Proxy proxy = (Eldelin_Broker_Api_PEQRemix_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQRemix)obj;
+        var v = (Zalsabex.Broker.Api.PEQRemix)obj;
         if (v.Rules != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(v.Rules, stream, false);
         }
         if (v.Channels != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(v.Channels, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {}
@@ -363,11 +363,11 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.IType
             // This integer is read and discarded only to advance pos past it; removing the read
             // would make the next read take this value as the array size and shift every following
             // field.
-            Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
-            List<Eldelin.Broker.Api.PEQRemixRule> method_value;
+            Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            List<Zalsabex.Broker.Api.PEQRemixRule> method_value;
             // The element count follows the skipped integer. Example: with r.Length 100 and pos 40
             // after this read, counts from 0 to 60 pass the check below and 61 fails.
-            var __array_size = (int)Eldelin.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
+            var __array_size = (int)Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos);
             // Rejects a negative count, and any count larger than the bytes left after pos,
             // because every element needs at least one byte; a forged length therefore fails here
             // instead of sizing the list from it.
@@ -378,12 +378,12 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.IType
                 var __seq = (int) __array_size;
                 // The list is presized from a count already bounded by the remaining bytes, so the
                 // capacity cannot exceed the size of the message.
-                method_value = new System.Collections.Generic.List<Eldelin.Broker.Api.PEQRemixRule>(__seq);
+                method_value = new System.Collections.Generic.List<Zalsabex.Broker.Api.PEQRemixRule>(__seq);
                 for (var __i__seq = 0; __i__seq < __seq; __i__seq++) {
                     // Elements are read one after another from the same position, so a malformed
                     // element throws partway through and RemoveRules is never called with a
                     // partial list.
-                    var __el__seq = (Eldelin.Broker.Api.PEQRemixRule)(_cx.GetObject(r, ref pos));
+                    var __el__seq = (Zalsabex.Broker.Api.PEQRemixRule)(_cx.GetObject(r, ref pos));
                     method_value.Add(__el__seq);
                 }
             }
@@ -409,17 +409,17 @@ public class Eldelin_Broker_Api_PEQRemix_Adapter : Eldelin.Broker.Remoting.IType
             });
             return;
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
 /// <summary>
 /// Adapter for PEQSOS, exposing the A1, A2, B0, B1 and B2 values and Channels.
 /// </summary>
-public class Eldelin_Broker_Api_PEQSOS_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQSOS_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQSOS_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQSOS_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -427,40 +427,40 @@ public class Eldelin_Broker_Api_PEQSOS_Adapter : Eldelin.Broker.Remoting.ITypeAd
         return new Eldelin_Broker_Api_PEQSOS_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQSOS_Proxy proxy = (Eldelin_Broker_Api_PEQSOS_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQSOS)obj;
+        var v = (Zalsabex.Broker.Api.PEQSOS)obj;
         // The five coefficients take tags 1 to 5 and Channels tag 6; a coefficient that is exactly
         // 0 is omitted and must be read back as 0.
         if (v.A1 != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.A1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.A1, stream);
         }
         if (v.A2 != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.A2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.A2, stream);
         }
         if (v.B0 != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.B0, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.B0, stream);
         }
         if (v.B1 != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.B1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(4, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.B1, stream);
         }
         if (v.B2 != 0) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteDouble(v.B2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(5, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteDouble(v.B2, stream);
         }
         if (v.Channels != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(v.Channels, stream, false);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {}
@@ -530,17 +530,17 @@ public class Eldelin_Broker_Api_PEQSOS_Adapter : Eldelin.Broker.Remoting.ITypeAd
             });
             return;
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
 /// <summary>
 /// Adapter for PEQChannel; only the enabled state can be changed remotely.
 /// </summary>
-public class Eldelin_Broker_Api_PEQChannel_Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
-    private readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+public class Eldelin_Broker_Api_PEQChannel_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
+    private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 
-    public Eldelin_Broker_Api_PEQChannel_Adapter(Eldelin.Broker.Remoting.IRemotingContext cx) {
+    public Eldelin_Broker_Api_PEQChannel_Adapter(Zalsabex.Broker.Remoting.IRemotingContext cx) {
         _cx = cx;
     }
 
@@ -548,28 +548,28 @@ public class Eldelin_Broker_Api_PEQChannel_Adapter : Eldelin.Broker.Remoting.ITy
         return new Eldelin_Broker_Api_PEQChannel_Proxy(_cx, oid);
     }
 
-    public void Populate(Eldelin.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
+    public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
         Eldelin_Broker_Api_PEQChannel_Proxy proxy = (Eldelin_Broker_Api_PEQChannel_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
     public void Serialize(object obj, System.IO.Stream stream) {
-        var v = (Eldelin.Broker.Api.PEQChannel)obj;
+        var v = (Zalsabex.Broker.Api.PEQChannel)obj;
         if (v.Channel != null) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(v.Channel, stream, false);
         }
         // IsEnabled and IsHidden are written only when true, so a disabled, visible channel is
         // written with tag 1 alone, or with just the terminator if Channel is also null.
         if (v.IsEnabled != false) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(v.IsEnabled, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(2, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(v.IsEnabled, stream);
         }
         if (v.IsHidden != false) {
-            Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
-            Eldelin.Broker.Remoting.RemotingUtils.WriteBoolean(v.IsHidden, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(3, stream);
+            Zalsabex.Broker.Remoting.RemotingUtils.WriteBoolean(v.IsHidden, stream);
         }
-        Eldelin.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
+        Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt(0, stream);
     }
 
     public void Bind(object obj) {}
@@ -593,6 +593,6 @@ public class Eldelin_Broker_Api_PEQChannel_Adapter : Eldelin.Broker.Remoting.ITy
             });
             return;
         }
-        throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }

@@ -1,8 +1,8 @@
 using System.IO;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.Library {
+public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
     
     /// <summary>
     /// Sends the criteria to the service as method 758 and answers with an opaque byte array. That
@@ -10,7 +10,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// criteria again; each Update/Fetch pair below follows the same scheme with its own
     /// consecutive ids.
     /// </summary>
-    public void UpdateTrackQueryCriteria (Eldelin.Broker.Api.TrackQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
+    public void UpdateTrackQueryCriteria (Zalsabex.Broker.Api.TrackQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
         // All work is queued through PostRequest, so the public method returns at once; cb_result
         // may be null, and then the call still goes out but the answer is dropped.
         _cx.PostRequest(delegate(ClientContext clientcx) {
@@ -29,7 +29,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                         // The reply is read from offset 0 and only its first field
                                         // is taken; pos is advanced past it but nothing reads
                                         // further.
-                                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
+                                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
                                         // Success and failure are both posted to clientcx, the
                                         // context captured when the request was queued, so
                                         // cb_result always runs there and never on the remoting
@@ -51,10 +51,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// ReadByteArray takes apart in the Update methods, so a value returned by
     /// UpdateTrackQueryCriteria can be passed in unchanged.
     /// </summary>
-    public void FetchTrackQueryCriteria (byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.TrackQueryCriteria> cb_result) {
+    public void FetchTrackQueryCriteria (byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.TrackQueryCriteria> cb_result) {
         _cx.PostRequest(delegate(Eldelin.Concurrency.ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
                 _cx.CallMethod(_oid, 759, stream.ToArray(), delegate(Base.Result<byte[]> result) {
                                     if (result.IsSuccess) {
                                         int pos = 0;
@@ -63,10 +63,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                         // type; a reply of another type throws
                                         // InvalidCastException inside the reply handler, before
                                         // any Post, so cb_result is then never called.
-                                        Eldelin.Broker.Api.TrackQueryCriteria ret = (Eldelin.Broker.Api.TrackQueryCriteria)_cx.GetObject(bytes0, ref pos);
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.TrackQueryCriteria>(ret)); });
+                                        Zalsabex.Broker.Api.TrackQueryCriteria ret = (Zalsabex.Broker.Api.TrackQueryCriteria)_cx.GetObject(bytes0, ref pos);
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.TrackQueryCriteria>(ret)); });
                                     } else  {
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.TrackQueryCriteria>(result)); });
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.TrackQueryCriteria>(result)); });
                                     }
                 });
             }
@@ -77,7 +77,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// Same round trip as the track methods, with ids 760 and 761. The ids must stay in step with
     /// the service side; swapping them would send criteria to the fetch handler.
     /// </summary>
-    public void UpdatePerformerQueryCriteria (Eldelin.Broker.Api.PerformerQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
+    public void UpdatePerformerQueryCriteria (Zalsabex.Broker.Api.PerformerQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
         _cx.PostRequest(delegate(ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
                 _cx.PutObject(criteria, stream, false);
@@ -85,7 +85,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes = result.Value;
-                                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
+                                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(ret)); });
                                     } else  {
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(result)); });
@@ -95,18 +95,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         });
   	}
     
-    public void FetchPerformerQueryCriteria (byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.PerformerQueryCriteria> cb_result) {
+    public void FetchPerformerQueryCriteria (byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.PerformerQueryCriteria> cb_result) {
         _cx.PostRequest(delegate(Eldelin.Concurrency.ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
                 _cx.CallMethod(_oid, 761, stream.ToArray(), delegate(Base.Result<byte[]> result) {
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes0 = result.Value;
-                                        Eldelin.Broker.Api.PerformerQueryCriteria ret = (Eldelin.Broker.Api.PerformerQueryCriteria)_cx.GetObject(bytes0, ref pos);
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.PerformerQueryCriteria>(ret)); });
+                                        Zalsabex.Broker.Api.PerformerQueryCriteria ret = (Zalsabex.Broker.Api.PerformerQueryCriteria)_cx.GetObject(bytes0, ref pos);
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerQueryCriteria>(ret)); });
                                     } else  {
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.PerformerQueryCriteria>(result)); });
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerQueryCriteria>(result)); });
                                     }
                 });
             }
@@ -116,7 +116,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Work criteria use ids 762 and 763.
     /// </summary>
-    public void UpdateWorkQueryCriteria (Eldelin.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
+    public void UpdateWorkQueryCriteria (Zalsabex.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
         _cx.PostRequest(delegate(ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
                 _cx.PutObject(criteria, stream, false);
@@ -124,7 +124,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes = result.Value;
-                                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
+                                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(ret)); });
                                     } else  {
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(result)); });
@@ -134,18 +134,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         });
   	}
     
-    public void FetchWorkQueryCriteria (byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.WorkQueryCriteria> cb_result) {
+    public void FetchWorkQueryCriteria (byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.WorkQueryCriteria> cb_result) {
         _cx.PostRequest(delegate(Eldelin.Concurrency.ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
                 _cx.CallMethod(_oid, 763, stream.ToArray(), delegate(Base.Result<byte[]> result) {
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes0 = result.Value;
-                                        Eldelin.Broker.Api.WorkQueryCriteria ret = (Eldelin.Broker.Api.WorkQueryCriteria)_cx.GetObject(bytes0, ref pos);
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.WorkQueryCriteria>(ret)); });
+                                        Zalsabex.Broker.Api.WorkQueryCriteria ret = (Zalsabex.Broker.Api.WorkQueryCriteria)_cx.GetObject(bytes0, ref pos);
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.WorkQueryCriteria>(ret)); });
                                     } else  {
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.WorkQueryCriteria>(result)); });
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.WorkQueryCriteria>(result)); });
                                     }
                 });
             }
@@ -155,7 +155,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// History criteria use ids 764 and 765.
     /// </summary>
-    public void UpdateHistoryQueryCriteria (Eldelin.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
+    public void UpdateHistoryQueryCriteria (Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
         _cx.PostRequest(delegate(ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
                 _cx.PutObject(criteria, stream, false);
@@ -163,7 +163,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes = result.Value;
-                                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
+                                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(ret)); });
                                     } else  {
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(result)); });
@@ -173,18 +173,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         });
   	}
     
-    public void FetchHistoryQueryCriteria (byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.HistoryQueryCriteria> cb_result) {
+    public void FetchHistoryQueryCriteria (byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.HistoryQueryCriteria> cb_result) {
         _cx.PostRequest(delegate(Eldelin.Concurrency.ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
                 _cx.CallMethod(_oid, 765, stream.ToArray(), delegate(Base.Result<byte[]> result) {
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes0 = result.Value;
-                                        Eldelin.Broker.Api.HistoryQueryCriteria ret = (Eldelin.Broker.Api.HistoryQueryCriteria)_cx.GetObject(bytes0, ref pos);
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.HistoryQueryCriteria>(ret)); });
+                                        Zalsabex.Broker.Api.HistoryQueryCriteria ret = (Zalsabex.Broker.Api.HistoryQueryCriteria)_cx.GetObject(bytes0, ref pos);
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.HistoryQueryCriteria>(ret)); });
                                     } else  {
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.HistoryQueryCriteria>(result)); });
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.HistoryQueryCriteria>(result)); });
                                     }
                 });
             }
@@ -194,7 +194,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// <summary>
     /// Folder item criteria use ids 766 and 767.
     /// </summary>
-    public void UpdateFolderItemQueryCriteria (Eldelin.Broker.Api.FolderItemQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
+    public void UpdateFolderItemQueryCriteria (Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result) {
         _cx.PostRequest(delegate(ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
                 _cx.PutObject(criteria, stream, false);
@@ -202,7 +202,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes = result.Value;
-                                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
+                                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(bytes, ref pos);
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(ret)); });
                                     } else  {
                                         if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<byte[]>(result)); });
@@ -212,18 +212,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
         });
   	}
     
-    public void FetchFolderItemQueryCriteria (byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.FolderItemQueryCriteria> cb_result) {
+    public void FetchFolderItemQueryCriteria (byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.FolderItemQueryCriteria> cb_result) {
         _cx.PostRequest(delegate(Eldelin.Concurrency.ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, stream);
                 _cx.CallMethod(_oid, 767, stream.ToArray(), delegate(Base.Result<byte[]> result) {
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes0 = result.Value;
-                                        Eldelin.Broker.Api.FolderItemQueryCriteria ret = (Eldelin.Broker.Api.FolderItemQueryCriteria)_cx.GetObject(bytes0, ref pos);
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.FolderItemQueryCriteria>(ret)); });
+                                        Zalsabex.Broker.Api.FolderItemQueryCriteria ret = (Zalsabex.Broker.Api.FolderItemQueryCriteria)_cx.GetObject(bytes0, ref pos);
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.FolderItemQueryCriteria>(ret)); });
                                     } else  {
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.FolderItemQueryCriteria>(result)); });
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.FolderItemQueryCriteria>(result)); });
                                     }
                 });
             }
@@ -234,7 +234,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     /// Three objects go into one payload in a fixed order: profile, then performer, then spec. The
     /// service reads them back in that order, so it must not be changed on one side alone.
     /// </summary>
-    public void PerformerAlbumsBrowser_Fetch (Eldelin.Broker.Api.Profile profile, Eldelin.Broker.Api.PerformerLite performer, Eldelin.Broker.Api.AlbumBrowserSpec spec, Base.ResultCallback<Eldelin.Broker.Api.PerformerAlbumsBrowser> cb_result) {
+    public void PerformerAlbumsBrowser_Fetch (Zalsabex.Broker.Api.Profile profile, Zalsabex.Broker.Api.PerformerLite performer, Zalsabex.Broker.Api.AlbumBrowserSpec spec, Base.ResultCallback<Zalsabex.Broker.Api.PerformerAlbumsBrowser> cb_result) {
         _cx.PostRequest(delegate(ClientContext clientcx) {
             using (MemoryStream stream = new System.IO.MemoryStream()) {
                 _cx.PutObject(profile, stream, false);
@@ -246,10 +246,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
                                     if (result.IsSuccess) {
                                         int pos = 0;
                                         byte[] bytes = result.Value;
-                                        Eldelin.Broker.Api.PerformerAlbumsBrowser ret = (Eldelin.Broker.Api.PerformerAlbumsBrowser)_cx.GetObject(bytes, ref pos);
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.PerformerAlbumsBrowser>(ret)); });
+                                        Zalsabex.Broker.Api.PerformerAlbumsBrowser ret = (Zalsabex.Broker.Api.PerformerAlbumsBrowser)_cx.GetObject(bytes, ref pos);
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerAlbumsBrowser>(ret)); });
                                     } else  {
-                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.PerformerAlbumsBrowser>(result)); });
+                                        if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.PerformerAlbumsBrowser>(result)); });
                                     }
                 });
             }
@@ -260,7 +260,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
 	/// Same as PerformerAlbumsBrowser_Fetch but with a work in place of the performer and method id
 	/// 769; the order profile, work, spec is part of the wire format.
 	/// </summary>
-	public void WorkAlbumsBrowser_Fetch (Eldelin.Broker.Api.Profile profile, Eldelin.Broker.Api.WorkLite work, Eldelin.Broker.Api.AlbumBrowserSpec spec, Base.ResultCallback<Eldelin.Broker.Api.WorkAlbumsBrowser> cb_result) {
+	public void WorkAlbumsBrowser_Fetch (Zalsabex.Broker.Api.Profile profile, Zalsabex.Broker.Api.WorkLite work, Zalsabex.Broker.Api.AlbumBrowserSpec spec, Base.ResultCallback<Zalsabex.Broker.Api.WorkAlbumsBrowser> cb_result) {
 		_cx.PostRequest(delegate(ClientContext clientcx) {
 			using (MemoryStream stream = new System.IO.MemoryStream()) {
 				_cx.PutObject(profile, stream, false);
@@ -270,10 +270,10 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
 					if (result.IsSuccess) {
 						int pos = 0;
 						byte[] bytes = result.Value;
-						Eldelin.Broker.Api.WorkAlbumsBrowser ret = (Eldelin.Broker.Api.WorkAlbumsBrowser)_cx.GetObject(bytes, ref pos);
-						if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.WorkAlbumsBrowser>(ret)); });
+						Zalsabex.Broker.Api.WorkAlbumsBrowser ret = (Zalsabex.Broker.Api.WorkAlbumsBrowser)_cx.GetObject(bytes, ref pos);
+						if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.WorkAlbumsBrowser>(ret)); });
 					} else  {
-						if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Eldelin.Broker.Api.WorkAlbumsBrowser>(result)); });
+						if (cb_result != null) clientcx.Post(delegate() { cb_result(new Base.Result<Zalsabex.Broker.Api.WorkAlbumsBrowser>(result)); });
 					}
 				});
 			}

@@ -1,8 +1,8 @@
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_Broker_Api_AssociatedDocument_Proxy,Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AssociatedDocument {
+public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_Broker_Api_AssociatedDocument_Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AssociatedDocument {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_
         get { return _oid; }
     }
 
-    private Eldelin.Broker.Api.AuxFile _backing__Eldelin_Broker_Api_AssociatedDocument_auxfile;
+    private Zalsabex.Broker.Api.AuxFile _backing__Eldelin_Broker_Api_AssociatedDocument_auxfile;
 
     internal void Reset() {
         _backing__Eldelin_Broker_Api_AssociatedDocument_auxfile = null;
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_
             PropertyMapping mapping = props[id];
             switch (mapping.LocalId) {
                 case 1: {
-                    _backing__Eldelin_Broker_Api_AssociatedDocument_auxfile = (Eldelin.Broker.Api.AuxFile)_cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_AssociatedDocument_auxfile = (Zalsabex.Broker.Api.AuxFile)_cx.GetObject(r, ref pos);
                     break;
                 }
                 default: {
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_
         throw new MissingEventException("unknown event id: " + eid);
     }
 
-    Eldelin.Broker.Api.AuxFile Eldelin.Broker.Api.AssociatedDocument.AuxFile {
+    Zalsabex.Broker.Api.AuxFile Zalsabex.Broker.Api.AssociatedDocument.AuxFile {
         get { return this.Read(self => self._backing__Eldelin_Broker_Api_AssociatedDocument_auxfile); }
     }
 }

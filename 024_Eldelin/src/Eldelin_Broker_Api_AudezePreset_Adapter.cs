@@ -16,7 +16,7 @@ using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;
 using ResultCallback = Base.ResultCallback;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapts the broker's preset type for the remoting channel: builds proxies by object id, fills
@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_AudezePreset_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.AudezePreset)obj;
+        var h = (Zalsabex.Broker.Api.AudezePreset)obj;
         // A null key is left out entirely rather than written as an empty string.
         if (h.PresetKey != null) { RemotingUtils.WriteFlexInt(1, stream); RemotingUtils.WriteString(h.PresetKey, stream); }
         RemotingUtils.WriteFlexInt(0, stream);
@@ -48,12 +48,12 @@ public class Eldelin_Broker_Api_AudezePreset_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var m = (Eldelin.Broker.Api.AudezePreset)obj;
+        var m = (Zalsabex.Broker.Api.AudezePreset)obj;
         switch (methodid)
         {
             // This type exposes no remote methods, so every method id is rejected.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

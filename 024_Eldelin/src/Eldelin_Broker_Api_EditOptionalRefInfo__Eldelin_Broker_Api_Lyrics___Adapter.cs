@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for EditOptionalRefInfo over Lyrics. Create ignores the object id, so each decoded
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Lyrics__
     }
 
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Lyrics>();
+        return new Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Lyrics>();
     }
 
     /// <summary>
@@ -23,22 +23,22 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Lyrics__
     /// id, so peers may number properties differently.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Lyrics> target = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Lyrics>)obj;
+        Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Lyrics> target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Lyrics>)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             // A tag outside the bounds of props throws here; there is no range check.
             PropertyMapping mapping = props[id];
             switch (mapping.LocalId) {
                 case 1: {
-                    target.LocalValue = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.LocalValue = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 2: {
-                    target.MetadataValue = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.MetadataValue = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 3: {
-                    target.BaseValue = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.BaseValue = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 4: {
@@ -54,11 +54,11 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Lyrics__
                     break;
                 }
                 case 7: {
-                    target.EditValue = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.EditValue = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 8: {
-                    target.Value = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.Value = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 9: {
@@ -88,7 +88,7 @@ public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_Lyrics__
     /// optionals are left out entirely, so a reader keeps whatever default the new object has.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Lyrics> target = (Eldelin.Broker.Api.EditOptionalRefInfo<Eldelin.Broker.Api.Lyrics>)obj;
+        Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Lyrics> target = (Zalsabex.Broker.Api.EditOptionalRefInfo<Zalsabex.Broker.Api.Lyrics>)obj;
         if (target.LocalValue != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(target.LocalValue, stream, false);

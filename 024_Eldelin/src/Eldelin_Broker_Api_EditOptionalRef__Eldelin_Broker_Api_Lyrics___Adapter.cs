@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for EditOptionalRef over Lyrics. Create ignores the object id and returns a new value
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Lyrics___Ada
     }
 
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Lyrics>();
+        return new Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Lyrics>();
     }
 
     /// <summary>
@@ -23,7 +23,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Lyrics___Ada
     /// and the loop ends at tag 0.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Lyrics> target = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Lyrics>)obj;
+        Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Lyrics> target = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Lyrics>)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             PropertyMapping mapping = props[id];
@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Lyrics___Ada
                     break;
                 }
                 case 5: {
-                    target.EditValue = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.EditValue = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 default: {
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Lyrics___Ada
     /// written because HasValue is true, so false and unset remain distinct.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Lyrics> target = (Eldelin.Broker.Api.EditOptionalRef<Eldelin.Broker.Api.Lyrics>)obj;
+        Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Lyrics> target = (Zalsabex.Broker.Api.EditOptionalRef<Zalsabex.Broker.Api.Lyrics>)obj;
         if (target.ClearBaseValue.HasValue) {
             RemotingUtils.WriteFlexInt(1, stream);
             RemotingUtils.WriteOptionalBoolean(target.ClearBaseValue, stream);

@@ -1,18 +1,18 @@
 using System;
 using Zalsabex.Broker;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
-void Eldelin.Broker.Api.Library.ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
+void Zalsabex.Broker.Api.Library.ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
 {
 // The body runs later, inside Post, not on the caller's stack. A null albums list therefore fails
 // there, not at this call, and the caller gets no exception.
@@ -50,7 +50,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, String text)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, String text)
 {
 Post((clientcx) =>
 {
@@ -68,7 +68,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, AlbumBase album)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, AlbumBase album)
 {
 Post((clientcx) =>
 {
@@ -82,7 +82,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, TrackBase track)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, TrackBase track)
 {
 Post((clientcx) =>
 {
@@ -96,7 +96,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, PerformerBase performer)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, PerformerBase performer)
 {
 Post((clientcx) =>
 {
@@ -110,7 +110,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, WorkBase work)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, WorkBase work)
 {
 Post((clientcx) =>
 {
@@ -124,7 +124,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, TagBase tag)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, TagBase tag)
 {
 Post((clientcx) =>
 {
@@ -138,7 +138,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, PlaylistBase playlist)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, PlaylistBase playlist)
 {
 Post((clientcx) =>
 {
@@ -152,7 +152,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, Channel channel)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, Channel channel)
 {
 Post((clientcx) =>
 {
@@ -166,7 +166,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.AddRecentSearch(Profile profile, BrowserGenre genre)
+void Zalsabex.Broker.Api.Library.AddRecentSearch(Profile profile, BrowserGenre genre)
 {
 Post((clientcx) =>
 {
@@ -180,7 +180,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.RemoveRecent(RecentItem item)
+void Zalsabex.Broker.Api.Library.RemoveRecent(RecentItem item)
 {
 Post((clientcx) =>
 {
@@ -193,7 +193,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.SimulateCorruptDatabase()
+void Zalsabex.Broker.Api.Library.SimulateCorruptDatabase()
 {
 Post((clientcx) =>
 {
@@ -206,7 +206,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetFolder(Guid locationid, string relativepath, ResultCallback<Folder> cb_result)
+void Zalsabex.Broker.Api.Library.GetFolder(Guid locationid, string relativepath, ResultCallback<Folder> cb_result)
 {
 Post((clientcx) =>
 {
@@ -229,7 +229,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetFolderBrowserToplevel(Sooid profileid, ResultCallback<FolderBrowserToplevel> cb_result)
+void Zalsabex.Broker.Api.Library.GetFolderBrowserToplevel(Sooid profileid, ResultCallback<FolderBrowserToplevel> cb_result)
 {
 Post((clientcx) =>
 {
@@ -249,7 +249,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, ResultCallback cb_result)
+void Zalsabex.Broker.Api.Library.FavoriteOrBan(Sooid profileid, Folder folder, FavoriteBanState state, ResultCallback cb_result)
 {
 Post((clientcx) =>
 {
@@ -270,7 +270,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, ResultCallback cb_result)
+void Zalsabex.Broker.Api.Library.FavoriteOrBan(Sooid profileid, IEnumerable<Folder> folders, FavoriteBanState state, ResultCallback cb_result)
 {
 Post((clientcx) =>
 {
@@ -299,7 +299,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetFolder(TrackBase track, ResultCallback<Folder> cb_result)
+void Zalsabex.Broker.Api.Library.GetFolder(TrackBase track, ResultCallback<Folder> cb_result)
 {
 Post((clientcx) =>
 {
@@ -318,7 +318,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetFolder(AlbumBase album, ResultCallback<Folder> cb_result)
+void Zalsabex.Broker.Api.Library.GetFolder(AlbumBase album, ResultCallback<Folder> cb_result)
 {
 Post((clientcx) =>
 {
@@ -335,7 +335,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetNewReleasesForYou(Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetNewReleasesForYou(Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -354,7 +354,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetNewReleasesForYouLocalized(Sooid profileid, string textsources, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetNewReleasesForYouLocalized(Sooid profileid, string textsources, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -373,7 +373,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxFeaturedCoveredPerformer(Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedCoveredPerformer(Sooid profileid, ResultCallback<OneBox_FeaturedCoveredPerformer> cb_result)
 {
 Post((clientcx) =>
 {
@@ -390,7 +390,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxFeaturedCollaboration(Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedCollaboration(Sooid profileid, ResultCallback<OneBox_FeaturedCollaboration> cb_result)
 {
 Post((clientcx) =>
 {
@@ -407,7 +407,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxGenresForYou(Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxGenresForYou(Sooid profileid, ResultCallback<DataList<OneBox_GenreForYou>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -424,7 +424,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxTopPerformers(Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxTopPerformers(Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -441,7 +441,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxFeaturedPerformers(Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedPerformers(Sooid profileid, ResultCallback<DataList<PerformerLite>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -458,7 +458,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxRecommendedPerformers(Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxRecommendedPerformers(Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -479,7 +479,7 @@ Post((clientcx) =>
 /// The callback comes before the language list here but after it in the other list-taking
 /// overloads. Match the interface signature, not the neighbouring methods.
 /// </summary>
-void Eldelin.Broker.Api.Library.GetOneBoxRecommendedPerformers(Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages)
+void Zalsabex.Broker.Api.Library.GetOneBoxRecommendedPerformers(Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result, IList<string> preferredLanguages)
 {
 Post((clientcx) =>
 {
@@ -506,7 +506,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxHeydayAlbums(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_HeydayAlbums> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxHeydayAlbums(PerformerLite performer, Sooid profileid, ResultCallback<OneBox_HeydayAlbums> cb_result)
 {
 Post((clientcx) =>
 {
@@ -526,7 +526,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxHeydayAlbumsLocalized(PerformerLite performer, Sooid profileid, string textsources, ResultCallback<OneBox_HeydayAlbums> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxHeydayAlbumsLocalized(PerformerLite performer, Sooid profileid, string textsources, ResultCallback<OneBox_HeydayAlbums> cb_result)
 {
 Post((clientcx) =>
 {
@@ -547,7 +547,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -565,7 +565,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxSimilarPerformers(PerformerLite performer, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -592,7 +592,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxSimilarComposers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxSimilarComposers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -610,7 +610,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -628,7 +628,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxAlbumSimilarPerformers(AlbumLite album, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -653,7 +653,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxPerformerNewReleases(PerformerLite performer, Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxPerformerNewReleases(PerformerLite performer, Sooid profileid, ResultCallback<DataList<AlbumWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -671,7 +671,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxPerformerRecommendedAlbums(PerformerLite performer, Sooid profileid, ResultCallback<PerformerRecommendedAlbums> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxPerformerRecommendedAlbums(PerformerLite performer, Sooid profileid, ResultCallback<PerformerRecommendedAlbums> cb_result)
 {
 Post((clientcx) =>
 {
@@ -689,7 +689,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxComposerTopPerformers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxComposerTopPerformers(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -707,7 +707,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxComposerTopConductors(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxComposerTopConductors(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -725,7 +725,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxComposerTopEnsembles(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxComposerTopEnsembles(PerformerLite performer, Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 {
 Post((clientcx) =>
 {
@@ -743,7 +743,7 @@ Post((clientcx) =>
 });
 }
 
-void Eldelin.Broker.Api.Library.GetOneBoxComposerTopWorks(PerformerLite performer, Sooid profileid, ResultCallback<DataList<WorkLite>> cb_result)
+void Zalsabex.Broker.Api.Library.GetOneBoxComposerTopWorks(PerformerLite performer, Sooid profileid, ResultCallback<DataList<WorkLite>> cb_result)
 {
 Post((clientcx) =>
 {

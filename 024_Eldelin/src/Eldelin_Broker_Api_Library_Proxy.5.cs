@@ -1,9 +1,9 @@
 using System.IO;
 using System.Linq;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Base;
 
 public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Library

@@ -1,6 +1,6 @@
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
-    public void VirtualHistoryPlay(System.Sooid profileid, Eldelin.Broker.Api.HistoryQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Eldelin.Broker.Api.VirtualHistoryPlayQuery> cb_result)
+    public void VirtualHistoryPlay(System.Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualHistoryPlayQuery> cb_result)
     {
         // Work runs inside the remoting context; the caller's context is captured as clientcx so
         // the callback is later posted back to it rather than invoked on the remoting thread.
@@ -10,7 +10,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 // Argument order in the buffer is the wire contract for method 747: profile id,
                 // then criteria, then query parameters. Reordering these writes desynchronises the
                 // reader on the other side.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(((System.Sooid)(profileid)), k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(((System.Sooid)(profileid)), k);
                 _cx.PutObject(criteria, k, false);
                 _cx.PutObject(queryparams, k, false);
                 // Method ids are fixed numbers tied to the server's dispatch table; this file uses
@@ -26,12 +26,12 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                         // The cast assumes the server replies with this exact type; any other
                         // object in the reply throws here, inside the reply handler, and no
                         // callback is posted.
-                        Eldelin.Broker.Api.VirtualHistoryPlayQuery ret = ((Eldelin.Broker.Api.VirtualHistoryPlayQuery)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.VirtualHistoryPlayQuery ret = ((Zalsabex.Broker.Api.VirtualHistoryPlayQuery)(_cx.GetObject(v, ref r)));
                         // A null callback makes the call fire-and-forget: the request is still
                         // sent and the reply still decoded, but nothing is reported.
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.VirtualHistoryPlayQuery>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.VirtualHistoryPlayQuery>(ret)));
                         }
                     }
                     else
@@ -41,7 +41,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                             // On failure the untyped Result is wrapped into the typed one so the
                             // caller still gets its error through the same callback signature,
                             // with no value.
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.VirtualHistoryPlayQuery>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.VirtualHistoryPlayQuery>(((Base.Result)(result)))));
                         }
                     }
                 }));
@@ -52,13 +52,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// Same shape as VirtualHistoryPlay under method 748, but sends a folder instead of query
     /// parameters and gets back a plain Query of FolderItem.
     /// </summary>
-    public void VirtualPlay(System.Sooid profileid, Eldelin.Broker.Api.Folder folder, Eldelin.Broker.Api.FolderItemQueryCriteria criteria, Base.ResultCallback<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem>> cb_result)
+    public void VirtualPlay(System.Sooid profileid, Zalsabex.Broker.Api.Folder folder, Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
             {
                 // Wire order for 748 is profile id, folder, criteria.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(((System.Sooid)(profileid)), k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(((System.Sooid)(profileid)), k);
                 _cx.PutObject(folder, k, false);
                 _cx.PutObject(criteria, k, false);
                 _cx.CallMethod(_oid, 748, k.ToArray(), ((Base.Result<byte[]> result) => {
@@ -66,17 +66,17 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem> ret = ((Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem>)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem> ret = ((Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>)(_cx.GetObject(v, ref r)));
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem>>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>>(ret)));
                         }
                     }
                     else
                     {
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.Query<Eldelin.Broker.Api.FolderItem>>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>>(((Base.Result)(result)))));
                         }
                     }
                 }));
@@ -86,14 +86,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Combines the two calls above: folder and criteria plus query parameters, under method 749.
     /// </summary>
-    public void VirtualFolderItemPlay(System.Sooid profileid, Eldelin.Broker.Api.Folder folder, Eldelin.Broker.Api.FolderItemQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Eldelin.Broker.Api.VirtualFolderItemQuery> cb_result)
+    public void VirtualFolderItemPlay(System.Sooid profileid, Zalsabex.Broker.Api.Folder folder, Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualFolderItemQuery> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
             {
                 // Wire order for 749 is profile id, folder, criteria, query parameters; it has one
                 // more field than 748 and the two must not be confused.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteSooid(((System.Sooid)(profileid)), k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteSooid(((System.Sooid)(profileid)), k);
                 _cx.PutObject(folder, k, false);
                 _cx.PutObject(criteria, k, false);
                 _cx.PutObject(queryparams, k, false);
@@ -102,17 +102,17 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        Eldelin.Broker.Api.VirtualFolderItemQuery ret = ((Eldelin.Broker.Api.VirtualFolderItemQuery)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.VirtualFolderItemQuery ret = ((Zalsabex.Broker.Api.VirtualFolderItemQuery)(_cx.GetObject(v, ref r)));
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.VirtualFolderItemQuery>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.VirtualFolderItemQuery>(ret)));
                         }
                     }
                     else
                     {
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.VirtualFolderItemQuery>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.VirtualFolderItemQuery>(((Base.Result)(result)))));
                         }
                     }
                 }));
@@ -124,7 +124,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// SerializeTagQueryCriteria. The names stand as the server defines them, so keep the id
     /// pairing (750 here, 751 for the reverse) rather than going by the name.
     /// </summary>
-    public void DeserializeTagQueryCriteria(Eldelin.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
+    public void DeserializeTagQueryCriteria(Zalsabex.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
@@ -139,7 +139,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                         byte[] v = result.Value;
                         // The reply is a length-framed byte array read with ReadByteArray, not a
                         // remoting object, so GetObject would misread it.
-                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
+                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
                         if (((object)(cb_result) != null))
                         {
                             clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
@@ -159,30 +159,30 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Inverse of method 750: raw bytes go out under 751 and a TagQueryCriteria comes back.
     /// </summary>
-    public void SerializeTagQueryCriteria(byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.TagQueryCriteria> cb_result)
+    public void SerializeTagQueryCriteria(byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.TagQueryCriteria> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
             {
                 // WriteByteArray frames the bytes so the server can tell where the array ends;
                 // sending the raw array unframed would break that.
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
                 _cx.CallMethod(_oid, 751, k.ToArray(), ((Base.Result<byte[]> result) => {
                     if (((Base.Result)(result)).IsSuccess)
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        Eldelin.Broker.Api.TagQueryCriteria ret = ((Eldelin.Broker.Api.TagQueryCriteria)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.TagQueryCriteria ret = ((Zalsabex.Broker.Api.TagQueryCriteria)(_cx.GetObject(v, ref r)));
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TagQueryCriteria>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TagQueryCriteria>(ret)));
                         }
                     }
                     else
                     {
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TagQueryCriteria>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TagQueryCriteria>(((Base.Result)(result)))));
                         }
                     }
                 }));
@@ -192,7 +192,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Tag item criteria to bytes under method 752; same direction and framing as method 750.
     /// </summary>
-    public void DeserializeTagItemQueryCriteria(Eldelin.Broker.Api.TagItemQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
+    public void DeserializeTagItemQueryCriteria(Zalsabex.Broker.Api.TagItemQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
@@ -203,7 +203,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
+                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
                         if (((object)(cb_result) != null))
                         {
                             clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
@@ -223,28 +223,28 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Bytes to tag item criteria under method 753, the inverse of method 752.
     /// </summary>
-    public void SerializeTagItemQueryCriteria(byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.TagItemQueryCriteria> cb_result)
+    public void SerializeTagItemQueryCriteria(byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.TagItemQueryCriteria> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
                 _cx.CallMethod(_oid, 753, k.ToArray(), ((Base.Result<byte[]> result) => {
                     if (((Base.Result)(result)).IsSuccess)
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        Eldelin.Broker.Api.TagItemQueryCriteria ret = ((Eldelin.Broker.Api.TagItemQueryCriteria)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.TagItemQueryCriteria ret = ((Zalsabex.Broker.Api.TagItemQueryCriteria)(_cx.GetObject(v, ref r)));
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TagItemQueryCriteria>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TagItemQueryCriteria>(ret)));
                         }
                     }
                     else
                     {
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.TagItemQueryCriteria>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TagItemQueryCriteria>(((Base.Result)(result)))));
                         }
                     }
                 }));
@@ -254,7 +254,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Playlist item criteria to bytes under method 754.
     /// </summary>
-    public void DeserializePlaylistItemQueryCriteria(Eldelin.Broker.Api.PlaylistItemQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
+    public void DeserializePlaylistItemQueryCriteria(Zalsabex.Broker.Api.PlaylistItemQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
@@ -265,7 +265,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
+                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
                         if (((object)(cb_result) != null))
                         {
                             clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
@@ -285,28 +285,28 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Bytes to playlist item criteria under method 755, the inverse of method 754.
     /// </summary>
-    public void SerializePlaylistItemQueryCriteria(byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.PlaylistItemQueryCriteria> cb_result)
+    public void SerializePlaylistItemQueryCriteria(byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.PlaylistItemQueryCriteria> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
                 _cx.CallMethod(_oid, 755, k.ToArray(), ((Base.Result<byte[]> result) => {
                     if (((Base.Result)(result)).IsSuccess)
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        Eldelin.Broker.Api.PlaylistItemQueryCriteria ret = ((Eldelin.Broker.Api.PlaylistItemQueryCriteria)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.PlaylistItemQueryCriteria ret = ((Zalsabex.Broker.Api.PlaylistItemQueryCriteria)(_cx.GetObject(v, ref r)));
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PlaylistItemQueryCriteria>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PlaylistItemQueryCriteria>(ret)));
                         }
                     }
                     else
                     {
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.PlaylistItemQueryCriteria>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PlaylistItemQueryCriteria>(((Base.Result)(result)))));
                         }
                     }
                 }));
@@ -316,7 +316,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Album criteria to bytes under method 756.
     /// </summary>
-    public void DeserializeAlbumQueryCriteria(Eldelin.Broker.Api.AlbumQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
+    public void DeserializeAlbumQueryCriteria(Zalsabex.Broker.Api.AlbumQueryCriteria criteria, Base.ResultCallback<byte[]> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
@@ -327,7 +327,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        byte[] ret = Eldelin.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
+                        byte[] ret = Zalsabex.Broker.Remoting.RemotingUtils.ReadByteArray(v, ref r);
                         if (((object)(cb_result) != null))
                         {
                             clientcx.Post(() => cb_result(new Base.Result<byte[]>(ret)));
@@ -347,28 +347,28 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
     /// <summary>
     /// Bytes to album criteria under method 757, the inverse of method 756.
     /// </summary>
-    public void SerializeAlbumQueryCriteria(byte[] bytes, Base.ResultCallback<Eldelin.Broker.Api.AlbumQueryCriteria> cb_result)
+    public void SerializeAlbumQueryCriteria(byte[] bytes, Base.ResultCallback<Zalsabex.Broker.Api.AlbumQueryCriteria> cb_result)
     {
         _cx.Post(((Eldelin.Concurrency.ClientContext clientcx) => {
             using (System.IO.MemoryStream k = new System.IO.MemoryStream())
             {
-                Eldelin.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteByteArray(bytes, k);
                 _cx.CallMethod(_oid, 757, k.ToArray(), ((Base.Result<byte[]> result) => {
                     if (((Base.Result)(result)).IsSuccess)
                     {
                         int r = 0;
                         byte[] v = result.Value;
-                        Eldelin.Broker.Api.AlbumQueryCriteria ret = ((Eldelin.Broker.Api.AlbumQueryCriteria)(_cx.GetObject(v, ref r)));
+                        Zalsabex.Broker.Api.AlbumQueryCriteria ret = ((Zalsabex.Broker.Api.AlbumQueryCriteria)(_cx.GetObject(v, ref r)));
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AlbumQueryCriteria>(ret)));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AlbumQueryCriteria>(ret)));
                         }
                     }
                     else
                     {
                         if (((object)(cb_result) != null))
                         {
-                            clientcx.Post(() => cb_result(new Base.Result<Eldelin.Broker.Api.AlbumQueryCriteria>(((Base.Result)(result)))));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.AlbumQueryCriteria>(((Base.Result)(result)))));
                         }
                     }
                 }));

@@ -4,15 +4,15 @@ using System;
 using System.IO;
 using Base;
 using Eldelin;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
 public partial class Eldelin_Broker_Api_Library_Proxy
   : SharedObject<Eldelin_Broker_Api_Library_Proxy,RemotingThread>
   , IReferenceTypeProxy
-  , Eldelin.Broker.Api.Library
+  , Zalsabex.Broker.Api.Library
 {
   void Library.GetLyrics(TrackBase track, ResultCallback<Lyrics> cb_result)
   {

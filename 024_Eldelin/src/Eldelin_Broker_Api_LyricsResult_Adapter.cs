@@ -1,7 +1,7 @@
 using System.IO;
 using Base;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for LyricsResult. Both match fields are optional integers, and an absent one stays null
@@ -15,7 +15,7 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
     }
 
     public object Create(long oid) {
-        return new Eldelin.Broker.Api.LyricsResult();
+        return new Zalsabex.Broker.Api.LyricsResult();
     }
 
     /// <summary>
@@ -23,17 +23,17 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
     /// newer peer are tolerated.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Eldelin.Broker.Api.LyricsResult target = (Eldelin.Broker.Api.LyricsResult)obj;
+        Zalsabex.Broker.Api.LyricsResult target = (Zalsabex.Broker.Api.LyricsResult)obj;
         int id;
         while ((id = RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             PropertyMapping mapping = props[id];
             switch (mapping.LocalId) {
                 case 1: {
-                    target.Track = (Eldelin.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
+                    target.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 2: {
-                    target.Lyrics = (Eldelin.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
+                    target.Lyrics = (Zalsabex.Broker.Api.Lyrics)_cx.GetObject(r, ref pos);
                     break;
                 }
                 case 3: {
@@ -57,7 +57,7 @@ public class Eldelin_Broker_Api_LyricsResult_Adapter : ITypeAdapter {
     /// closes the record.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        Eldelin.Broker.Api.LyricsResult target = (Eldelin.Broker.Api.LyricsResult)obj;
+        Zalsabex.Broker.Api.LyricsResult target = (Zalsabex.Broker.Api.LyricsResult)obj;
         if (target.Track != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(target.Track, stream, false);

@@ -16,7 +16,7 @@ using Base.RemoteCall;
 using Base.Security;
 using Handshake = Base.RemoteCall.Handshake;
 using ResultCallback = Base.ResultCallback;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapts a mute item, whose only serialized field is its channel set under tag 1.
@@ -33,7 +33,7 @@ public class Eldelin_Broker_Api_PEQMute_Adapter : ITypeAdapter
     }
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.PEQMute)obj;
+        var h = (Zalsabex.Broker.Api.PEQMute)obj;
         // When channels is null the record is just the 0 terminator.
         if (h.Channels != null) { RemotingUtils.WriteFlexInt(1, stream); _cx.PutObject(h.Channels, stream, false); }
         RemotingUtils.WriteFlexInt(0, stream);
@@ -43,12 +43,12 @@ public class Eldelin_Broker_Api_PEQMute_Adapter : ITypeAdapter
 
     public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
     {
-        var m = (Eldelin.Broker.Api.PEQMute)obj;
+        var m = (Zalsabex.Broker.Api.PEQMute)obj;
         switch (methodid)
         {
             // Every call is rejected because this type has no callable setters.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter between the remoting layer and a RaatServerAudioDevice: it builds client proxies, writes
@@ -411,7 +411,7 @@ public class Eldelin_Broker_Api_RaatServerAudioDevice_Adapter : ITypeAdapter
             // An unknown id throws straight away and never reaches cb_result, so the caller has to
             // handle the exception itself.
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

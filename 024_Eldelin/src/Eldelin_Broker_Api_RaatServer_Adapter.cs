@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for RaatServer: it serialises the server's fields and dispatches the single remote
@@ -138,7 +138,7 @@ public class Eldelin_Broker_Api_RaatServer_Adapter : ITypeAdapter
                 }
             default:
                 // Every id other than 308 throws instead of calling cb_result.
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

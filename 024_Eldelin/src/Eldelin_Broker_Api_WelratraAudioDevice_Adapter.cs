@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter for WelratraAudioDevice: it serialises the speaker's fields and dispatches enable, disable,
@@ -256,7 +256,7 @@ public class Eldelin_Broker_Api_WelratraAudioDevice_Adapter : ITypeAdapter
                     break;
                 }
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

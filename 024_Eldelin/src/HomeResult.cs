@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 
-using Eldelin.Broker.Remoting;
-using Api = Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Api = Zalsabex.Broker.Api;
 using Concurrency = Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_HomeResult_Adapter : ITypeAdapter {
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_HomeResult_Adapter : ITypeAdapter {
                 ((IDisposable)h).Dispose();
                 return;
             default:
-                throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -343,7 +343,7 @@ public class Eldelin_Broker_Api_DeleteTrackPreview_Adapter : ITypeAdapter {
     public void Call(object obj, int methodid, byte[] args, ref int pos, Base.ResultCallback<byte[]> cb_result) { cb_result(Base.Status.NotSupported); }
 }
 
-public class Eldelin_Broker_Api_HomeResult_Proxy : Concurrency.SharedObject<Eldelin_Broker_Api_HomeResult_Proxy, Eldelin.Broker.RemotingThread>, IReferenceTypeProxy, Api.HomeResult, IDisposable {
+public class Eldelin_Broker_Api_HomeResult_Proxy : Concurrency.SharedObject<Eldelin_Broker_Api_HomeResult_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Api.HomeResult, IDisposable {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
     internal Eldelin_Broker_Api_HomeResult_Proxy(IRemotingContext cx, long oid) {

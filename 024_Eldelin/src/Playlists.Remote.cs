@@ -2,7 +2,7 @@ using System;
 using Base;
 
 using System.IO;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Adapter between the remoting layer and the playlist service. Serialize sends the service state
@@ -15,9 +15,9 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
     /// Remoting context that decodes object references from requests and encodes results into
     /// replies.
     /// </summary>
-    readonly Eldelin.Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     public Eldelin_Broker_Api_Playlists_Adapter(
-        Eldelin.Broker.Remoting.IRemotingContext cx)
+        Zalsabex.Broker.Remoting.IRemotingContext cx)
     {
         _cx = cx;
     }
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
     /// </summary>
     public void Serialize(object obj, Stream stream)
     {
-        var h = (Eldelin.Broker.Api.Playlists)obj;
+        var h = (Zalsabex.Broker.Api.Playlists)obj;
         // Objects are written with PutObject by reference, with the false flag, just like the
         // results in Call.
         if (h.AllPlaylists != null) {
@@ -119,12 +119,12 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
                      ResultCallback<byte[]> cb_result)
     {
         // The object must be the service instance itself, not a proxy.
-        var h = (Eldelin.Broker.Api.Playlists)obj;
+        var h = (Zalsabex.Broker.Api.Playlists)obj;
         switch (methodid) {
             case 800: {
                 // 800 and 801 fetch the same playlist, either from an object reference or from an
                 // id.
-                var playlistbase = (Eldelin.Broker.Api.PlaylistBase)_cx.GetObject(r, ref pos);
+                var playlistbase = (Zalsabex.Broker.Api.PlaylistBase)_cx.GetObject(r, ref pos);
                 h.GetPlaylist(playlistbase, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -175,7 +175,7 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
             }
             case 803: {
                 // The reply to 803 is the created playlist, encoded as an object reference.
-                var parameters = (Eldelin.Broker.Api.PlaylistParameters)_cx.GetObject(r, ref pos);
+                var parameters = (Zalsabex.Broker.Api.PlaylistParameters)_cx.GetObject(r, ref pos);
                 h.CreatePlaylistFromParameters(parameters, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -193,8 +193,8 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
             // Operations with no value to return answer with EmptyBytes on success, so an empty
             // reply means the call succeeded.
             case 804: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var parameters = (Eldelin.Broker.Api.PlaylistParameters)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var parameters = (Zalsabex.Broker.Api.PlaylistParameters)_cx.GetObject(r, ref pos);
                 h.UpdatePlaylist(playlist, parameters, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -211,7 +211,7 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
             // Cases 805 to 808 share the leading fields profile, name, description and hidden.
             // Each then adds its own source: none, a zone, a list of media ids or a seed playlist.
             case 805: {
-                var profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                var profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 var name = RemotingUtils.ReadString(r, ref pos);
                 var description = RemotingUtils.ReadString(r, ref pos);
                 var hidden = RemotingUtils.ReadBoolean(r, ref pos);
@@ -230,11 +230,11 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
                 break;
             }
             case 806: {
-                var profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                var profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 var name = RemotingUtils.ReadString(r, ref pos);
                 var description = RemotingUtils.ReadString(r, ref pos);
                 var hidden = RemotingUtils.ReadBoolean(r, ref pos);
-                var zone = (Eldelin.Broker.Api.Zone)_cx.GetObject(r, ref pos);
+                var zone = (Zalsabex.Broker.Api.Zone)_cx.GetObject(r, ref pos);
                 h.CreatePlaylistFromZone(profile, name, description, hidden, zone, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -250,7 +250,7 @@ public class Eldelin_Broker_Api_Playlists_Adapter : ITypeAdapter
                 break;
             }
             case 807: {
-                var profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                var profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 var name = RemotingUtils.ReadString(r, ref pos);
                 var description = RemotingUtils.ReadString(r, ref pos);
                 var hidden = RemotingUtils.ReadBoolean(r, ref pos);
@@ -281,11 +281,11 @@ ids = __t;
                 break;
             }
             case 808: {
-                var profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                var profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 var name = RemotingUtils.ReadString(r, ref pos);
                 var description = RemotingUtils.ReadString(r, ref pos);
                 var hidden = RemotingUtils.ReadBoolean(r, ref pos);
-                var seed = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var seed = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 h.CreatePlaylistFromPlaylist(profile, name, description, hidden, seed, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -303,13 +303,13 @@ ids = __t;
             // 809 sends no reply, and any error from RemoveItems would surface only as an
             // exception thrown from Call.
             case 809: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PlaylistItem> items;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
 items = __t;
                 h.RemoveItems(playlist, items);
                 break;
@@ -319,7 +319,7 @@ items = __t;
             // replies with the encoded result. Both members of a pair read the same fields in the
             // same order.
             case 810: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
                 System.Collections.Generic.IEnumerable<long> ids;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
@@ -329,15 +329,15 @@ items = __t;
 ids = __t;
                 // The insertion point is sent as an integer and cast to InsertionPoint. No range
                 // check is made, so an out-of-range value reaches the service unchanged.
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
                 // The reference item for the insertion point is read after the point itself. It
                 // may be whatever GetObject returns for an empty reference.
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertMedia(playlist, ids, insertionPoint, nextItem);
                 break;
             }
             case 811: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
                 System.Collections.Generic.IEnumerable<long> ids;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
@@ -345,8 +345,8 @@ ids = __t;
                 for (var __j = 0; __j < __i; __j++)
                     __t.Add(RemotingUtils.ReadLong(r, ref pos));
 ids = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertMedia(playlist, ids, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -362,32 +362,32 @@ ids = __t;
                 break;
             }
             case 812: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AlbumBase> albums;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumBase> albums;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos));
 albums = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertAlbums(playlist, albums, insertionPoint, nextItem);
                 break;
             }
             case 813: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.AlbumBase> albums;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumBase> albums;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.AlbumBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.AlbumBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.AlbumBase)_cx.GetObject(r, ref pos));
 albums = __t;
                 // Albums are read as AlbumBase references, and a reference of another type fails
                 // the cast.
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertAlbums(playlist, albums, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -403,30 +403,30 @@ albums = __t;
                 break;
             }
             case 814: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TrackBase> tracks;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TrackBase> tracks;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.TrackBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.TrackBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos));
 tracks = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertTracks(playlist, tracks, insertionPoint, nextItem);
                 break;
             }
             case 815: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.TrackBase> tracks;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TrackBase> tracks;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.TrackBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.TrackBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.TrackBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.TrackBase)_cx.GetObject(r, ref pos));
 tracks = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertTracks(playlist, tracks, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -442,32 +442,32 @@ tracks = __t;
                 break;
             }
             case 816: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
                 // Works follow the same layout as albums and tracks: playlist, list, insertion
                 // point, then next item.
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.WorkBase> works;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.WorkBase> works;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.WorkBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.WorkBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos));
 works = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertWorks(playlist, works, insertionPoint, nextItem);
                 break;
             }
             case 817: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.WorkBase> works;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.WorkBase> works;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.WorkBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.WorkBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.WorkBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.WorkBase)_cx.GetObject(r, ref pos));
 works = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertWorks(playlist, works, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -483,30 +483,30 @@ works = __t;
                 break;
             }
             case 818: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformanceBase> performances;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformanceBase> performances;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformanceBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformanceBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos));
 performances = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertPerformances(playlist, performances, insertionPoint, nextItem);
                 break;
             }
             case 819: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformanceBase> performances;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformanceBase> performances;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformanceBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformanceBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PerformanceBase)_cx.GetObject(r, ref pos));
 performances = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertPerformances(playlist, performances, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -522,30 +522,30 @@ performances = __t;
                 break;
             }
             case 820: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformerBase> performers;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformerBase> performers;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
 performers = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertPerformers(playlist, performers, insertionPoint, nextItem);
                 break;
             }
             case 821: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformerBase> performers;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformerBase> performers;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
 performers = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertPerformers(playlist, performers, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -563,30 +563,30 @@ performers = __t;
             // Composers are sent as PerformerBase references, the same type used for performers in
             // 820 and 821.
             case 822: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformerBase> composers;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformerBase> composers;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
 composers = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertComposers(playlist, composers, insertionPoint, nextItem);
                 break;
             }
             case 823: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PerformerBase> composers;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PerformerBase> composers;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PerformerBase>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PerformerBase)_cx.GetObject(r, ref pos));
 composers = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertComposers(playlist, composers, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -604,33 +604,33 @@ composers = __t;
             // 824 has no reply. Its callback counterpart 825 also takes a profile as its first
             // field, so the two do not share an identical layout.
             case 824: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Playlist> playlists;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Playlist> playlists;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.Playlist>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.Playlist>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos));
 playlists = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertPlaylists(playlist, playlists, insertionPoint, nextItem);
                 break;
             }
             // The profile comes before the target playlist, unlike 824. A client must write the
             // fields in this order.
             case 825: {
-                var profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.Playlist> playlists;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.Playlist> playlists;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.Playlist>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.Playlist>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos));
 playlists = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.InsertPlaylists(profile, playlist, playlists, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -648,7 +648,7 @@ playlists = __t;
             // 826 replies with whatever the service returns for the duplicate check, encoded as an
             // object.
             case 826: {
-                var parameters = (Eldelin.Broker.Api.PlaylistDuplicateCheckParameters)_cx.GetObject(r, ref pos);
+                var parameters = (Zalsabex.Broker.Api.PlaylistDuplicateCheckParameters)_cx.GetObject(r, ref pos);
                 h.CheckDuplicate(parameters, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -666,8 +666,8 @@ playlists = __t;
             // A single parameters object carries the whole insertion request, in place of the
             // separate list, insertion point and next item fields.
             case 827: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var parameters = (Eldelin.Broker.Api.PlaylistInsertionParameters)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var parameters = (Zalsabex.Broker.Api.PlaylistInsertionParameters)_cx.GetObject(r, ref pos);
                 h.InsertMediaUnified(playlist, parameters, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -684,48 +684,48 @@ playlists = __t;
             }
             // 828 moves items from sourcePlaylist into playlist, and sends no reply.
             case 828: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var sourcePlaylist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var sourcePlaylist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PlaylistItem> items;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
 items = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.MoveItemsFromPlaylist(playlist, sourcePlaylist, items, insertionPoint, nextItem);
                 break;
             }
             // 829 and 830 share one layout. Only 830 replies.
             case 829: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var sourcePlaylist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var sourcePlaylist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PlaylistItem> items;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
 items = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.CopyItemsFromPlaylist(playlist, sourcePlaylist, items, insertionPoint, nextItem);
                 break;
             }
             case 830: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var sourcePlaylist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var sourcePlaylist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PlaylistItem> items;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
 items = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.CopyItemsFromPlaylist(playlist, sourcePlaylist, items, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -743,16 +743,16 @@ items = __t;
             // 831 replies with EmptyBytes on success, while the inserts reply with an encoded
             // result.
             case 831: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var __count = RemotingUtils.ReadInteger(r, ref pos);
-                System.Collections.Generic.IEnumerable<Eldelin.Broker.Api.PlaylistItem> items;
+                System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.PlaylistItem> items;
                 var __i = RemotingUtils.ReadInteger(r, ref pos);
-                var __t = new System.Collections.Generic.List<Eldelin.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
+                var __t = new System.Collections.Generic.List<Zalsabex.Broker.Api.PlaylistItem>(ListCapacity(__i, r, pos));
                 for (var __j = 0; __j < __i; __j++)
-                    __t.Add((Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
+                    __t.Add((Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos));
 items = __t;
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.MoveItems(playlist, items, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -766,10 +766,10 @@ items = __t;
             }
             // A single item is passed by reference, with no count prefix.
             case 832: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var item = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
-                var insertionPoint = (Eldelin.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
-                var nextItem = (Eldelin.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var item = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
+                var insertionPoint = (Zalsabex.Broker.Api.InsertionPoint)RemotingUtils.ReadInteger(r, ref pos);
+                var nextItem = (Zalsabex.Broker.Api.PlaylistItem)_cx.GetObject(r, ref pos);
                 h.MoveItem(playlist, item, insertionPoint, nextItem, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -782,8 +782,8 @@ items = __t;
                 break;
             }
             case 833: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
-                var profile = (Eldelin.Broker.Api.Profile)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var profile = (Zalsabex.Broker.Api.Profile)_cx.GetObject(r, ref pos);
                 h.SetProfile(playlist, profile, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -796,7 +796,7 @@ items = __t;
                 break;
             }
             case 834: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 h.Delete(playlist, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -811,7 +811,7 @@ items = __t;
             // 835 and 836 both rename. 835 also reads a boolean after the name, so a client must
             // pick the id that matches the fields it writes.
             case 835: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var newName = RemotingUtils.ReadString(r, ref pos);
                 var toggleMp3 = RemotingUtils.ReadBoolean(r, ref pos);
                 h.Rename(playlist, newName, toggleMp3, (result) =>
@@ -826,7 +826,7 @@ items = __t;
                 break;
             }
             case 836: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var newName = RemotingUtils.ReadString(r, ref pos);
                 h.Rename(playlist, newName, (result) =>
                         {
@@ -840,7 +840,7 @@ items = __t;
                 break;
             }
             case 837: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var description = RemotingUtils.ReadString(r, ref pos);
                 h.SetDescription(playlist, description, (result) =>
                         {
@@ -986,7 +986,7 @@ items = __t;
             }
             // The playlist is passed by reference, and the position is given as a folder sooid.
             case 846: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 var belowFolderId = RemotingUtils.ReadSooid(r, ref pos);
                 h.MovePlaylist(playlist, belowFolderId, (result) =>
                         {
@@ -1004,7 +1004,7 @@ items = __t;
             }
             // 847 and 848 reply with EmptyBytes on success.
             case 847: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 h.GeneratePlaylistImprover(playlist, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -1017,7 +1017,7 @@ items = __t;
                 break;
             }
             case 848: {
-                var playlist = (Eldelin.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
+                var playlist = (Zalsabex.Broker.Api.Playlist)_cx.GetObject(r, ref pos);
                 h.ReleasePlaylistImprover(playlist, (result) =>
                         {
                             if (result.IsSuccess) {
@@ -1033,7 +1033,7 @@ items = __t;
             // exception to answer the client.
             default:
                 throw new
-                    global::Eldelin.Broker.Remoting.MissingMethodException
+                    global::Zalsabex.Broker.Remoting.MissingMethodException
                     ("unknown method id: "+methodid.ToString());
         }
     }

@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 using System;
 using System.IO;
@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter:ITypeAdapter {
     /// Only non-default values get a tag, and the stream always ends with tag 0.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        var src=(Eldelin.Broker.Api.SourceControl)obj;
+        var src=(Zalsabex.Broker.Api.SourceControl)obj;
         if(src.Status!=default) {
             RemotingUtils.WriteFlexInt( 1, stream);
             RemotingUtils.WriteString(src.Status,stream);
@@ -56,7 +56,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter:ITypeAdapter {
     /// return without invoking it.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        var proxy=(Eldelin.Broker.Api.SourceControl)obj;
+        var proxy=(Zalsabex.Broker.Api.SourceControl)obj;
         switch(methodid) {
             case( 125) : {
                 proxy.Standby();
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_SourceControl_Adapter:ITypeAdapter {
                 break;
             }
             // Ids outside 125 to 127 throw.
-            default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
         }
     }
 }

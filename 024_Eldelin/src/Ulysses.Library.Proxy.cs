@@ -2,13 +2,13 @@ using System;
 
 using Base;
 using Eldelin.Broker;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 
-public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Eldelin.Broker.RemotingThread>, Eldelin.Broker.Remoting.IReferenceTypeProxy, Eldelin.Broker.Api.Library
+public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
-  public void GetFolderForTrack( Eldelin.Broker.Api.TrackBase track, ResultCallback<Eldelin.Broker.Api.Folder> cb_result )
+  public void GetFolderForTrack( Zalsabex.Broker.Api.TrackBase track, ResultCallback<Zalsabex.Broker.Api.Folder> cb_result )
   {
     // All request work runs inside _cx.Post, not on the caller's thread. clientcx is the caller's
     // context, which is captured so every reply can be sent back to it.
@@ -37,23 +37,23 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
               var data = result.Value;
               // The cast assumes the server sends back a Folder. Any other type throws here, on
               // the reply thread, and the callback is never invoked.
-              var ret = (Eldelin.Broker.Api.Folder)_cx.GetObject( data, ref offset );
+              var ret = (Zalsabex.Broker.Api.Folder)_cx.GetObject( data, ref offset );
               // The callback is optional, so a null cb_result makes this a fire-and-forget call.
               // The result is posted to clientcx so the caller gets it on its own context.
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.Folder>( ret ) ) );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.Folder>( ret ) ) );
               // Return here so that success does not also fall through to the failure post.
               return;
             }
             // On failure, the Result<byte[]> is wrapped into the typed Result. Only its error
             // state is passed on, never a value.
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.Folder>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.Folder>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFolderForAlbum( Eldelin.Broker.Api.AlbumBase album, ResultCallback<Eldelin.Broker.Api.Folder> cb_result )
+  public void GetFolderForAlbum( Zalsabex.Broker.Api.AlbumBase album, ResultCallback<Zalsabex.Broker.Api.Folder> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -68,18 +68,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.Folder)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.Folder>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.Folder)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.Folder>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.Folder>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.Folder>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFeaturedAlbums( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result )
+  public void GetFeaturedAlbums( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -95,18 +95,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFeaturedAlbumsFromSources( System.Sooid profileid, string textsources, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>> cb_result )
+  public void GetFeaturedAlbumsFromSources( System.Sooid profileid, string textsources, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -124,18 +124,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.AlbumWithExtras>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.AlbumWithExtras>>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFeaturedCoveredPerformer( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer> cb_result )
+  public void GetFeaturedCoveredPerformer( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -150,18 +150,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.OneBox_FeaturedCoveredPerformer>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.OneBox_FeaturedCoveredPerformer>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFeaturedCollaboration( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.OneBox_FeaturedCollaboration> cb_result )
+  public void GetFeaturedCollaboration( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -176,18 +176,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.OneBox_FeaturedCollaboration)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.OneBox_FeaturedCollaboration>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.OneBox_FeaturedCollaboration)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.OneBox_FeaturedCollaboration>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.OneBox_FeaturedCollaboration>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetGenresForYou( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>> cb_result )
+  public void GetGenresForYou( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -202,18 +202,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.OneBox_GenreForYou>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.OneBox_GenreForYou>>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFeaturedPerformers( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>> cb_result )
+  public void GetFeaturedPerformers( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -228,18 +228,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetRecommendedPerformers( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>> cb_result )
+  public void GetRecommendedPerformers( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -254,18 +254,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerLite>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetPerformersWithExtras( System.Sooid profileid, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result )
+  public void GetPerformersWithExtras( System.Sooid profileid, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -280,18 +280,18 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             {
               int offset = 0;
               var data = result.Value;
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>( result ) ) );
           } );
         }
       }
     } );
   }
 
-  public void GetFeaturedArtists( System.Sooid profileid, System.Collections.Generic.IList<string> preferredLanguages, ResultCallback<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>> cb_result )
+  public void GetFeaturedArtists( System.Sooid profileid, System.Collections.Generic.IList<string> preferredLanguages, ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result )
   {
     _cx.Post( delegate ( ClientContext clientcx )
     {
@@ -327,11 +327,11 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
               var data = result.Value;
               // Featured artists come back as the same list type as GetPerformersWithExtras (631),
               // so the cast type must match what the server sends for 632.
-              var ret = (Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>)_cx.GetObject( data, ref offset );
-              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>( ret ) ) );
+              var ret = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>)_cx.GetObject( data, ref offset );
+              if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>( ret ) ) );
               return;
             }
-            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Eldelin.Broker.Api.DataList<Eldelin.Broker.Api.PerformerWithExtras>>( result ) ) );
+            if ( cb_result != null ) clientcx.Post(() => cb_result( new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>>( result ) ) );
           } );
         }
       }

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -16,7 +16,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
     readonly long _oid;
     Sooid _backing__Eldelin_Broker_Api_Profile_profileid;
     string _backing__Eldelin_Broker_Api_Profile_name;
-    Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Profile_image;
+    Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Profile_image;
     string _backing__Eldelin_Broker_Api_Profile_birthdate;
     string _backing__Eldelin_Broker_Api_Profile_scrobblertoken;
     string _backing__Eldelin_Broker_Api_Profile_listenbrainztoken;
@@ -58,7 +58,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
     {
         _backing__Eldelin_Broker_Api_Profile_profileid = default(Sooid);
         _backing__Eldelin_Broker_Api_Profile_name = default(string);
-        _backing__Eldelin_Broker_Api_Profile_image = default(Eldelin.Broker.Api.Image);
+        _backing__Eldelin_Broker_Api_Profile_image = default(Zalsabex.Broker.Api.Image);
         _backing__Eldelin_Broker_Api_Profile_birthdate = default(string);
         _backing__Eldelin_Broker_Api_Profile_scrobblertoken = default(string);
         _backing__Eldelin_Broker_Api_Profile_listenbrainztoken = default(string);
@@ -105,7 +105,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
                     // The image comes through the remoting context as an object reference rather
                     // than inline data, so it resolves to another proxy shared through the same
                     // context.
-                    _backing__Eldelin_Broker_Api_Profile_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Profile_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
                     break;
                 case 4:
                     _backing__Eldelin_Broker_Api_Profile_birthdate = RemotingUtils.ReadString(r, ref pos);
@@ -346,7 +346,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    Eldelin.Broker.Api.Image Profile.Image
+    Zalsabex.Broker.Api.Image Profile.Image
     {
         get
         {

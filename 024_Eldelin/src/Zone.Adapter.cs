@@ -1,4 +1,4 @@
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 using System;
 using System.Collections.Generic;
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_Zone_Adapter:ITypeAdapter {
     /// never sent.
     /// </summary>
     public void Serialize(object obj, Stream stream) {
-        var src=(Eldelin.Broker.Api.Zone)obj;
+        var src=(Zalsabex.Broker.Api.Zone)obj;
         // Tags are fixed wire identifiers. Renumbering or reusing one breaks clients that decode
         // by tag, so new properties need new numbers.
         if(src.ZoneId!=default) {
@@ -204,7 +204,7 @@ public class Eldelin_Broker_Api_Zone_Adapter:ITypeAdapter {
     /// match the client's write order.
     /// </summary>
     public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-        var proxy=(Eldelin.Broker.Api.Zone)obj;
+        var proxy=(Zalsabex.Broker.Api.Zone)obj;
         switch(methodid) {
             // Cases without a callback argument never invoke cb_result here. Only the methods that
             // take a Result callback report completion through it.
@@ -220,7 +220,7 @@ public class Eldelin_Broker_Api_Zone_Adapter:ITypeAdapter {
             case( 137) : {
                 // The integer is cast to the enum without a range check, so an out-of-range value
                 // reaches SetLoop unchanged.
-                var p0=(Eldelin.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r,ref pos);
+                var p0=(Zalsabex.Broker.Api.LoopMode)RemotingUtils.ReadInteger(r,ref pos);
                 proxy.SetLoop(p0);
                 break;
             }
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_Zone_Adapter:ITypeAdapter {
                 break;
             }
             case( 141) : {
-                var p0=(Eldelin.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r,ref pos);
+                var p0=(Zalsabex.Broker.Api.VolumeLeveling)RemotingUtils.ReadInteger(r,ref pos);
                 proxy.SetVolumeLeveling(p0);
                 break;
             }
@@ -329,7 +329,7 @@ public class Eldelin_Broker_Api_Zone_Adapter:ITypeAdapter {
                 break;
             }
             // An unrecognised id throws, and no callback is invoked.
-            default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
         }
     }
 }

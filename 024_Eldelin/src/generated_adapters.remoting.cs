@@ -5,8 +5,8 @@
 //
 
 using Base;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
@@ -35,7 +35,7 @@ public class Eldelin_Broker_Api_BS2BItem_Adapter : ITypeAdapter {
 
 	public void Serialize(object obj, System.IO.Stream stream)
 	{
-		Eldelin.Broker.Api.BS2BItem actual = (Eldelin.Broker.Api.BS2BItem)obj;
+		Zalsabex.Broker.Api.BS2BItem actual = (Zalsabex.Broker.Api.BS2BItem)obj;
 		// Fields equal to their type's default are omitted from the stream, so the reader must
 		// treat a missing tag as false, zero or null. A CutFrequency of 0 is therefore
 		// indistinguishable from "not sent".
@@ -106,7 +106,7 @@ public class Eldelin_Broker_Api_BS2BItem_Adapter : ITypeAdapter {
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		Eldelin.Broker.Api.BS2BItem actual = (Eldelin.Broker.Api.BS2BItem)obj;
+		Zalsabex.Broker.Api.BS2BItem actual = (Zalsabex.Broker.Api.BS2BItem)obj;
 
 		// Method ids are shared with the calling side and must stay in step with it; an id not
 		// listed here throws rather than replying through cb_result.
@@ -144,7 +144,7 @@ public class Eldelin_Broker_Api_BS2BItem_Adapter : ITypeAdapter {
 		      break;
 			}
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+				throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }
@@ -169,7 +169,7 @@ public class Eldelin_Broker_Api_DspConfigItem_Adapter : ITypeAdapter {
 
 	public void Serialize(object obj, System.IO.Stream stream)
 	{
-		Eldelin.Broker.Api.DspConfigItem actual = (Eldelin.Broker.Api.DspConfigItem)obj;
+		Zalsabex.Broker.Api.DspConfigItem actual = (Zalsabex.Broker.Api.DspConfigItem)obj;
 		// Tags are positional field numbers within this type; reordering or renumbering them
 		// changes the wire format for existing peers.
 		if ( actual.SupportsRemove != (default(bool)) ) {
@@ -243,7 +243,7 @@ public class Eldelin_Broker_Api_DspConfigItem_Adapter : ITypeAdapter {
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		Eldelin.Broker.Api.DspConfigItem actual = (Eldelin.Broker.Api.DspConfigItem)obj;
+		Zalsabex.Broker.Api.DspConfigItem actual = (Zalsabex.Broker.Api.DspConfigItem)obj;
 
 		switch (methodid) {
 		    // This type exposes only SetEnabled remotely; the nested stage objects are dispatched
@@ -259,7 +259,7 @@ public class Eldelin_Broker_Api_DspConfigItem_Adapter : ITypeAdapter {
 		      break;
 			}
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+				throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }
@@ -284,7 +284,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 
 	public void Serialize(object obj, System.IO.Stream stream)
 	{
-		Eldelin.Broker.Api.DspConfig actual = (Eldelin.Broker.Api.DspConfig)obj;
+		Zalsabex.Broker.Api.DspConfig actual = (Zalsabex.Broker.Api.DspConfig)obj;
 		// DspPresets through AfterItems are collections or objects handed to the context, while
 		// the flags below are written inline as booleans.
 		if (null != actual.DspPresets) {
@@ -362,7 +362,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		Eldelin.Broker.Api.DspConfig actual = (Eldelin.Broker.Api.DspConfig)obj;
+		Zalsabex.Broker.Api.DspConfig actual = (Zalsabex.Broker.Api.DspConfig)obj;
 
 		switch (methodid) {
 		    // Each parameter is read from r in declaration order, advancing pos; the read order
@@ -370,7 +370,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 		    case 344 /* LoadPreset */: {
 				// The preset arrives as an object reference resolved by the context, not as inline
 				// data.
-				Eldelin.Broker.Api.DspPreset preset = (Eldelin.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
+				Zalsabex.Broker.Api.DspPreset preset = (Zalsabex.Broker.Api.DspPreset)_cx.GetObject(r, ref pos);
 				actual.LoadPreset(preset, delegate (Base.Result result) {
 					if (result.IsSuccess)
 						cb_result(new Base.Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -420,14 +420,14 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 				// The leading integer is read only to advance pos past it and is never used;
 				// removing this read would misalign the count and every item that follows.
 				int dummy0 = (int)RemotingUtils.ReadInteger(r, ref pos);
-				IList<Eldelin.Broker.Api.DspConfigItem> items;
+				IList<Zalsabex.Broker.Api.DspConfigItem> items;
 				// The count comes straight from the message and sizes the list before any item is
 				// read, so a negative count makes the List constructor throw and a large one
 				// allocates up front.
 				int count0 = (int)RemotingUtils.ReadInteger(r, ref pos);
-				items = new List<Eldelin.Broker.Api.DspConfigItem>(count0);
+				items = new List<Zalsabex.Broker.Api.DspConfigItem>(count0);
 				for ( int i = 0 ; i < count0 ; ++i ) {
-					Eldelin.Broker.Api.DspConfigItem item = (Eldelin.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
+					Zalsabex.Broker.Api.DspConfigItem item = (Zalsabex.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
 					items.Add(item);
 				}
 				actual.ReorderItems(items, delegate (Base.Result result) {
@@ -442,11 +442,11 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 				// As in ReorderItems, this leading integer is consumed only to keep pos aligned
 				// with the count that follows.
 				int dummy0 = (int)RemotingUtils.ReadInteger(r, ref pos);
-				IList<Eldelin.Broker.Api.DspConfigItem> items;
+				IList<Zalsabex.Broker.Api.DspConfigItem> items;
 				int count0 = (int)RemotingUtils.ReadInteger(r, ref pos);
-				items = new List<Eldelin.Broker.Api.DspConfigItem>(count0);
+				items = new List<Zalsabex.Broker.Api.DspConfigItem>(count0);
 				for ( int i = 0 ; i < count0 ; ++i ) {
-					Eldelin.Broker.Api.DspConfigItem item = (Eldelin.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
+					Zalsabex.Broker.Api.DspConfigItem item = (Zalsabex.Broker.Api.DspConfigItem)_cx.GetObject(r, ref pos);
 					items.Add(item);
 				}
 				actual.RemoveItems(items, delegate (Base.Result result) {
@@ -461,7 +461,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 				string type = (string)RemotingUtils.ReadString(r, ref pos);
 				// Unlike the other calls, AddItem returns a value: the new item is written into a
 				// fresh buffer through the context and that byte array becomes the reply.
-				actual.AddItem(type, delegate (Base.Result<Eldelin.Broker.Api.DspConfigItem> result) {
+				actual.AddItem(type, delegate (Base.Result<Zalsabex.Broker.Api.DspConfigItem> result) {
 					if (result.IsSuccess) {
 						using (MemoryStream writeStream = new MemoryStream()) {
 							_cx.PutObject(result.Value, writeStream, false);
@@ -507,7 +507,7 @@ public class Eldelin_Broker_Api_DspConfig_Adapter : ITypeAdapter {
 		      break;
 			}
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+				throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }
@@ -532,7 +532,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerPreset_Adapter : ITypeAdapter
 
 	public void Serialize(object obj, System.IO.Stream stream)
 	{
-		Eldelin.Broker.Api.ParametricEqualizerPreset actual = (Eldelin.Broker.Api.ParametricEqualizerPreset)obj;
+		Zalsabex.Broker.Api.ParametricEqualizerPreset actual = (Zalsabex.Broker.Api.ParametricEqualizerPreset)obj;
 		// A null Name is omitted and an empty string is written, so the two remain distinguishable
 		// on the wire.
 		if (null != actual.Name) {
@@ -550,12 +550,12 @@ public class Eldelin_Broker_Api_ParametricEqualizerPreset_Adapter : ITypeAdapter
 
 	public void Call(object obj, int methodid, byte[] r, ref int pos, Base.ResultCallback<byte[]> cb_result)
 	{
-		Eldelin.Broker.Api.ParametricEqualizerPreset actual = (Eldelin.Broker.Api.ParametricEqualizerPreset)obj;
+		Zalsabex.Broker.Api.ParametricEqualizerPreset actual = (Zalsabex.Broker.Api.ParametricEqualizerPreset)obj;
 
 		// No remote methods are exposed for this type; any call id throws.
 		switch (methodid) {
 			default:
-				throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+				throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
 		}
 	}
 }

@@ -10,12 +10,12 @@ using System.IO;
 using System.Linq;
 
 /// <summary>
-/// Proxy for Eldelin.Broker.Api.Library
+/// Proxy for Zalsabex.Broker.Api.Library
 /// </summary>
 public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library
 {
     /// <summary>
-    ///  (void) QueryWorkAsync(System.Sooid profileid, Eldelin.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.WorkQueryInfo &gt; result)
+    ///  (void) QueryWorkAsync(System.Sooid profileid, Zalsabex.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.WorkQueryInfo &gt; result)
     /// </summary>
     public void QueryWorkAsync(System.Sooid profileid, Zalsabex.Broker.Api.WorkQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.WorkQueryInfo> cb_result)
     {
@@ -62,7 +62,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryHistoryAsync(System.Sooid profileid, Eldelin.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.Query&lt; Eldelin.Broker.Api.HistoryPlay &gt; &gt; result)
+    ///  (void) QueryHistoryAsync(System.Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.Query&lt; Zalsabex.Broker.Api.HistoryPlay &gt; &gt; result)
     /// </summary>
     public void QueryHistoryAsync(System.Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>> cb_result)
     {
@@ -89,7 +89,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryHistoryIndexAsync(System.Sooid profileid, Eldelin.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.HistoryQueryInfo &gt; result)
+    ///  (void) QueryHistoryIndexAsync(System.Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.HistoryQueryInfo &gt; result)
     /// </summary>
     public void QueryHistoryIndexAsync(System.Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.HistoryQueryInfo> cb_result)
     {
@@ -114,7 +114,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryCountryLiteAsync(System.Sooid profileid, Eldelin.Broker.Api.CountryQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.Query&lt; Eldelin.Broker.Api.CountryLite &gt; &gt; result)
+    ///  (void) QueryCountryLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.CountryQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.Query&lt; Zalsabex.Broker.Api.CountryLite &gt; &gt; result)
     /// </summary>
     public void QueryCountryLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.CountryQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.CountryLite>> cb_result)
     {
@@ -139,7 +139,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryPlaceLiteAsync(System.Sooid profileid, Eldelin.Broker.Api.PlaceQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.Query&lt; Eldelin.Broker.Api.PlaceLite &gt; &gt; result)
+    ///  (void) QueryPlaceLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.PlaceQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.Query&lt; Zalsabex.Broker.Api.PlaceLite &gt; &gt; result)
     /// </summary>
     public void QueryPlaceLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.PlaceQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.PlaceLite>> cb_result)
     {
@@ -164,7 +164,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryLabelLiteAsync(System.Sooid profileid, Eldelin.Broker.Api.LabelQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.Query&lt; Eldelin.Broker.Api.LabelLite &gt; &gt; result)
+    ///  (void) QueryLabelLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.LabelQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.Query&lt; Zalsabex.Broker.Api.LabelLite &gt; &gt; result)
     /// </summary>
     public void QueryLabelLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.LabelQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.LabelLite>> cb_result)
     {
@@ -189,7 +189,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryCreditRoleLiteAsync(System.Sooid profileid, Eldelin.Broker.Api.CreditRoleQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.Query&lt; Eldelin.Broker.Api.CreditRoleLite &gt; &gt; result)
+    ///  (void) QueryCreditRoleLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.CreditRoleQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.Query&lt; Zalsabex.Broker.Api.CreditRoleLite &gt; &gt; result)
     /// </summary>
     public void QueryCreditRoleLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.CreditRoleQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.CreditRoleLite>> cb_result)
     {
@@ -214,7 +214,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryTagAsync(System.Sooid profileid, Eldelin.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback&lt; Eldelin.Broker.Api.Query&lt; Eldelin.Broker.Api.Tag &gt; &gt; result)
+    ///  (void) QueryTagAsync(System.Sooid profileid, Zalsabex.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback&lt; Zalsabex.Broker.Api.Query&lt; Zalsabex.Broker.Api.Tag &gt; &gt; result)
     /// </summary>
     public void QueryTagAsync(System.Sooid profileid, Zalsabex.Broker.Api.TagQueryCriteria criteria, Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.Tag>> cb_result)
     {
@@ -239,7 +239,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryVirtualAlbumLiteAsync(System.Sooid profileid, Eldelin.Broker.Api.AlbumQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback&lt; Eldelin.Broker.Api.VirtualAlbumLiteQuery &gt; result)
+    ///  (void) QueryVirtualAlbumLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.AlbumQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback&lt; Zalsabex.Broker.Api.VirtualAlbumLiteQuery &gt; result)
     /// </summary>
     public void QueryVirtualAlbumLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.AlbumQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualAlbumLiteQuery> cb_result)
     {
@@ -267,7 +267,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Bro
     }
 
     /// <summary>
-    ///  (void) QueryVirtualWorkLiteAsync(System.Sooid profileid, Eldelin.Broker.Api.WorkQueryCriteria criteria, Eldelin.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback&lt; Eldelin.Broker.Api.VirtualWorkLiteQuery &gt; result)
+    ///  (void) QueryVirtualWorkLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.WorkQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback&lt; Zalsabex.Broker.Api.VirtualWorkLiteQuery &gt; result)
     /// </summary>
     public void QueryVirtualWorkLiteAsync(System.Sooid profileid, Zalsabex.Broker.Api.WorkQueryCriteria criteria, Zalsabex.Broker.Api.VirtualQueryParameters queryparams, Base.ResultCallback<Zalsabex.Broker.Api.VirtualWorkLiteQuery> cb_result)
     {

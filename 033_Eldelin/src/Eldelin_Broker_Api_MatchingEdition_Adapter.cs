@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Zalsabex.Broker.Api;
 
 /// <summary>
-/// Auto-generated Type adapter for remoting class Eldelin.Broker.Api.MatchingEdition
+/// Auto-generated Type adapter for remoting class Zalsabex.Broker.Api.MatchingEdition
 /// </summary>
 public class Eldelin_Broker_Api_MatchingEdition_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
     private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;

@@ -7,7 +7,7 @@ using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>
-/// Maps Eldelin.Broker.Api.Mobile to and from the remoting wire format; Create and Populate build
+/// Maps Zalsabex.Broker.Api.Mobile to and from the remoting wire format; Create and Populate build
 /// client-side proxies, while Serialize and Call act on the real object.
 /// </summary>
 public class Eldelin_Broker_Api_Mobile_Adapter : ITypeAdapter
@@ -121,7 +121,7 @@ public class Eldelin_Broker_Api_Mobile_Adapter : ITypeAdapter
 		var o = (Zalsabex.Broker.Api.Mobile)obj;
 		switch (methodid)
 		{
-		case 768: // Eldelin.Broker.Api.Mobile.SetCurrentPort
+		case 768: // Zalsabex.Broker.Api.Mobile.SetCurrentPort
 		{
 			// The port is read from the request bytes at pos; pos is advanced past it.
 			var p_port = RemotingUtils.ReadOptionalInteger(r, ref pos);
@@ -137,7 +137,7 @@ public class Eldelin_Broker_Api_Mobile_Adapter : ITypeAdapter
 					});
 			break;
 		}
-		case 769: // Eldelin.Broker.Api.Mobile.VerifyPortForward
+		case 769: // Zalsabex.Broker.Api.Mobile.VerifyPortForward
 		{
 			o.VerifyPortForward(
 				result =>

@@ -1,6 +1,6 @@
 public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.Library {
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetOneBoxFeaturedPerformers
     void Zalsabex.Broker.Api.Library.GetOneBoxFeaturedPerformers(System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerLite>> cb_result) {
         // The whole request is built and sent inside Post, so encoding and CallMethod run on the
@@ -47,7 +47,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetOneBoxRecommendedPerformers
     void Zalsabex.Broker.Api.Library.GetOneBoxRecommendedPerformers(System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result) {
         // This overload has no language list, and it is a separate remote method (684) from the
@@ -76,7 +76,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetOneBoxRecommendedPerformers
     void Zalsabex.Broker.Api.Library.GetOneBoxRecommendedPerformers(System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.PerformerWithExtras>> cb_result, System.Collections.Generic.IList<string> preferredLanguages) {
         Post((clientcx) => {
@@ -107,7 +107,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetOneBoxHeydayAlbums
     void Zalsabex.Broker.Api.Library.GetOneBoxHeydayAlbums(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_HeydayAlbums> cb_result) {
         // This request carries the performer first and the profile id second, the opposite of the
@@ -115,7 +115,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                _cx.PutObject(performer, body); // Eldelin.Broker.Api.PerformerLite 0
+                _cx.PutObject(performer, body); // Zalsabex.Broker.Api.PerformerLite 0
                 _cx.PutObject(profileid, body); // sooid 1
                 data = body.ToArray();
             }
@@ -136,7 +136,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetOneBoxHeydayAlbumsLocalized
     void Zalsabex.Broker.Api.Library.GetOneBoxHeydayAlbumsLocalized(Zalsabex.Broker.Api.PerformerLite performer, System.Sooid profileid, string textsources, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_HeydayAlbums> cb_result) {
         // Same as the non-localized call, with textsources appended as a third argument under its
@@ -144,7 +144,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                _cx.PutObject(performer, body); // Eldelin.Broker.Api.PerformerLite 0
+                _cx.PutObject(performer, body); // Zalsabex.Broker.Api.PerformerLite 0
                 _cx.PutObject(profileid, body); // sooid 1
                 // textsources is written through PutObject, not WriteString, so it uses the
                 // general object encoding. The two encodings are not interchangeable on the
@@ -169,7 +169,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method AddToLibrary
     void Zalsabex.Broker.Api.Library.AddToLibrary(Zalsabex.Broker.Api.TrackBase track) {
         // AddToLibrary has no callback and passes no result handler to CallMethod. The caller gets
@@ -180,7 +180,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 // The third argument false differs from the lookups, which use the two-argument
                 // PutObject. The item is encoded differently when it is added than when it is
                 // looked up.
-                _cx.PutObject(track, body, false); // Eldelin.Broker.Api.TrackBase 0
+                _cx.PutObject(track, body, false); // Zalsabex.Broker.Api.TrackBase 0
                 data = body.ToArray();
             }
             // There is no reply handler, so nothing is ever posted back to clientcx for this call.
@@ -188,7 +188,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method AddToLibrary
     void Zalsabex.Broker.Api.Library.AddToLibrary(Zalsabex.Broker.Api.AlbumBase album) {
         Post((clientcx) => {
@@ -196,14 +196,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // Albums are added under 691, separate from tracks (690). Passing an album through
                 // the track overload would not compile, so the number follows the overload chosen.
-                _cx.PutObject(album, body, false); // Eldelin.Broker.Api.AlbumBase 0
+                _cx.PutObject(album, body, false); // Zalsabex.Broker.Api.AlbumBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 691, data);
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method AddToLibrary
     void Zalsabex.Broker.Api.Library.AddToLibrary(long mediaid) {
         Post((clientcx) => {
@@ -218,7 +218,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method AddToLibrary
     void Zalsabex.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TrackBase> track) {
         // The batch overloads send everything in one message with a single method number (693),
@@ -249,7 +249,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method AddToLibrary
     void Zalsabex.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumBase> album) {
         Post((clientcx) => {
@@ -270,7 +270,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method AddToLibrary
     void Zalsabex.Broker.Api.Library.AddToLibrary(System.Collections.Generic.IEnumerable<long> mediaid) {
         Post((clientcx) => {
@@ -293,7 +293,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method SetPreferredStreamingService
     void Zalsabex.Broker.Api.Library.SetPreferredStreamingService(string value, Base.ResultCallback cb_result) {
         // The setters write a bare string through WriteString, not PutObject, so the preference
@@ -317,7 +317,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method SetPreferEditedVersions
     void Zalsabex.Broker.Api.Library.SetPreferEditedVersions(bool value, Base.ResultCallback cb_result) {
         Post((clientcx) => {
@@ -337,7 +337,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method SetMqaPreference
     void Zalsabex.Broker.Api.Library.SetMqaPreference(string value, Base.ResultCallback cb_result) {
         Post((clientcx) => {
@@ -358,7 +358,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetLocalizedEntityText
     void Zalsabex.Broker.Api.Library.GetLocalizedEntityText(System.Nullable<System.Sooid> sooid, long selfid, string blobtype, System.Collections.Generic.IList<string> sources, Base.ResultCallback<Zalsabex.Broker.Api.LocalizedDescriptionContainer> cb) {
         // The two GetLocalizedEntityText overloads differ only by selfid and use different method
@@ -396,7 +396,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetLocalizedEntityText
     void Zalsabex.Broker.Api.Library.GetLocalizedEntityText(System.Nullable<System.Sooid> sooid, string blobtype, System.Collections.Generic.IList<string> sources, Base.ResultCallback<Zalsabex.Broker.Api.LocalizedDescriptionContainer> cb) {
         Post((clientcx) => {
@@ -425,7 +425,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbum
     void Zalsabex.Broker.Api.Library.GetAlbum(Zalsabex.Broker.Api.AlbumBase album, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
@@ -433,7 +433,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // The AlbumBase overload object-encodes the album, while the long overload below
                 // sends only a fixed id. These are distinct remote methods (701 and 702).
-                _cx.PutObject(album, body); // Eldelin.Broker.Api.AlbumBase 0
+                _cx.PutObject(album, body); // Zalsabex.Broker.Api.AlbumBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 701, data, new Base.ResultCallback<byte[]>(
@@ -453,7 +453,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbum
     void Zalsabex.Broker.Api.Library.GetAlbum(long albumid, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
@@ -479,16 +479,16 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbum
     void Zalsabex.Broker.Api.Library.GetAlbum(Zalsabex.Broker.Api.AlbumBase album, Zalsabex.Broker.Api.GetAlbumMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                _cx.PutObject(album, body); // Eldelin.Broker.Api.AlbumBase 0
+                _cx.PutObject(album, body); // Zalsabex.Broker.Api.AlbumBase 0
                 // The mode travels as its integer value. Renumbering GetAlbumMode members changes
                 // what the receiver sees even if the names stay the same.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetAlbumMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Zalsabex.Broker.Api.GetAlbumMode 1
                 data = body.ToArray();
             }
             // The mode-taking overloads are their own methods (703 and 704), not the plain
@@ -510,7 +510,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbum
     void Zalsabex.Broker.Api.Library.GetAlbum(long albumid, Zalsabex.Broker.Api.GetAlbumMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
         Post((clientcx) => {
@@ -519,7 +519,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(albumid, body); // long 0
                 // The id is written before the mode. Swapping them would make the receiver read 8
                 // bytes of id from the wrong offset.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetAlbumMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Zalsabex.Broker.Api.GetAlbumMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 704, data, new Base.ResultCallback<byte[]>(
@@ -539,7 +539,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformer
     void Zalsabex.Broker.Api.Library.GetPerformer(Zalsabex.Broker.Api.PerformerBase performer, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
@@ -547,7 +547,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // Performer lookups mirror the album ones: object, id, object+mode and id+mode, as
                 // 705 to 708.
-                _cx.PutObject(performer, body); // Eldelin.Broker.Api.PerformerBase 0
+                _cx.PutObject(performer, body); // Zalsabex.Broker.Api.PerformerBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 705, data, new Base.ResultCallback<byte[]>(
@@ -567,7 +567,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformer
     void Zalsabex.Broker.Api.Library.GetPerformer(long performerid, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
@@ -593,16 +593,16 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformer
     void Zalsabex.Broker.Api.Library.GetPerformer(Zalsabex.Broker.Api.PerformerBase performer, Zalsabex.Broker.Api.GetPerformerMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                _cx.PutObject(performer, body); // Eldelin.Broker.Api.PerformerBase 0
+                _cx.PutObject(performer, body); // Zalsabex.Broker.Api.PerformerBase 0
                 // The enum is cast to int as it is written, so the wire carries only the numeric
                 // value of GetPerformerMode.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetPerformerMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Zalsabex.Broker.Api.GetPerformerMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 707, data, new Base.ResultCallback<byte[]>(
@@ -622,7 +622,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformer
     void Zalsabex.Broker.Api.Library.GetPerformer(long performerid, Zalsabex.Broker.Api.GetPerformerMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
         Post((clientcx) => {
@@ -630,7 +630,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(performerid, body); // long 0
                 // The id comes first and the mode second, as in the album and work overloads.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetPerformerMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Zalsabex.Broker.Api.GetPerformerMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 708, data, new Base.ResultCallback<byte[]>(
@@ -650,14 +650,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetWork
     void Zalsabex.Broker.Api.Library.GetWork(Zalsabex.Broker.Api.WorkBase work, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 // Work lookups follow the same four-overload pattern, as 709 to 712.
-                _cx.PutObject(work, body); // Eldelin.Broker.Api.WorkBase 0
+                _cx.PutObject(work, body); // Zalsabex.Broker.Api.WorkBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 709, data, new Base.ResultCallback<byte[]>(
@@ -677,7 +677,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetWork
     void Zalsabex.Broker.Api.Library.GetWork(long workid, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
@@ -703,16 +703,16 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetWork
     void Zalsabex.Broker.Api.Library.GetWork(Zalsabex.Broker.Api.WorkBase work, Zalsabex.Broker.Api.GetWorkMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                _cx.PutObject(work, body); // Eldelin.Broker.Api.WorkBase 0
+                _cx.PutObject(work, body); // Zalsabex.Broker.Api.WorkBase 0
                 // GetWorkMode is sent as its integer value, with the same renumbering caveat as
                 // the other modes.
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetWorkMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Zalsabex.Broker.Api.GetWorkMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 711, data, new Base.ResultCallback<byte[]>(
@@ -732,14 +732,14 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetWork
     void Zalsabex.Broker.Api.Library.GetWork(long workid, Zalsabex.Broker.Api.GetWorkMode mode, Base.ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
                 Zalsabex.Broker.Remoting.RemotingUtils.WriteLong(workid, body); // long 0
-                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Eldelin.Broker.Api.GetWorkMode 1
+                Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger((int)mode, body); // Zalsabex.Broker.Api.GetWorkMode 1
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 712, data, new Base.ResultCallback<byte[]>(
@@ -759,7 +759,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetToplevelGenres
     void Zalsabex.Broker.Api.Library.GetToplevelGenres(Zalsabex.Broker.Api.GetGenreParameters p, Base.ResultCallback<Zalsabex.Broker.Api.ToplevelGenres> cb_result) {
         Post((clientcx) => {
@@ -772,7 +772,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                     // The flag must come before the object. The receiver decides from it whether
                     // to read p at all.
                     Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(1, body);
-                    _cx.PutObject(p, body); // Eldelin.Broker.Api.GetGenreParameters 0
+                    _cx.PutObject(p, body); // Zalsabex.Broker.Api.GetGenreParameters 0
                 } else {
                     // With 0 written, no parameters object follows, so the next bytes on the wire,
                     // if any, belong to the next argument.
@@ -797,7 +797,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetGenre
     void Zalsabex.Broker.Api.Library.GetGenre(Zalsabex.Broker.Api.GetGenreParameters p, string genre, Base.ResultCallback<Zalsabex.Broker.Api.Genre> cb_result) {
         Post((clientcx) => {
@@ -807,7 +807,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
                 // branches, so its position depends on whether p was present.
                 if (p != null) {
                     Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(1, body);
-                    _cx.PutObject(p, body); // Eldelin.Broker.Api.GetGenreParameters 0
+                    _cx.PutObject(p, body); // Zalsabex.Broker.Api.GetGenreParameters 0
                 } else {
                     Zalsabex.Broker.Remoting.RemotingUtils.WriteInteger(0, body);
                 }
@@ -832,7 +832,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbumLite
     void Zalsabex.Broker.Api.Library.GetAlbumLite(long albumid, Base.ResultCallback<Zalsabex.Broker.Api.AlbumLite> cb_result) {
         Post((clientcx) => {
@@ -858,7 +858,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbumLite
     void Zalsabex.Broker.Api.Library.GetAlbumLite(Zalsabex.Broker.Api.AlbumBase albumid, Base.ResultCallback<Zalsabex.Broker.Api.AlbumLite> cb_result) {
         Post((clientcx) => {
@@ -866,7 +866,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // The parameter is named albumid but is an AlbumBase, and it is object-encoded,
                 // unlike the long overload (715).
-                _cx.PutObject(albumid, body); // Eldelin.Broker.Api.AlbumBase 0
+                _cx.PutObject(albumid, body); // Zalsabex.Broker.Api.AlbumBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 716, data, new Base.ResultCallback<byte[]>(
@@ -886,7 +886,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbumLites
     void Zalsabex.Broker.Api.Library.GetAlbumLites(System.Collections.Generic.IEnumerable<long> albumids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         Post((clientcx) => {
@@ -917,7 +917,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetAlbumLites
     void Zalsabex.Broker.Api.Library.GetAlbumLites(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.AlbumBase> albumids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.AlbumLite>> cb_result) {
         Post((clientcx) => {
@@ -925,7 +925,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // This is the AlbumBase sequence, sent as one object under 718, distinct from the
                 // id list under 717.
-                _cx.PutObject(albumids, body); // System.Collections.Generic.IEnumerable`1[Eldelin.Broker.Api.AlbumBase] 0
+                _cx.PutObject(albumids, body); // System.Collections.Generic.IEnumerable`1[Zalsabex.Broker.Api.AlbumBase] 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 718, data, new Base.ResultCallback<byte[]>(
@@ -945,7 +945,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetGenreLites
     void Zalsabex.Broker.Api.Library.GetGenreLites(System.Collections.Generic.IEnumerable<string> genres, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.GenreLite>> cb_result) {
         Post((clientcx) => {
@@ -972,7 +972,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetTrackLite
     void Zalsabex.Broker.Api.Library.GetTrackLite(long trackid, Base.ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result) {
         Post((clientcx) => {
@@ -998,7 +998,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetTrackLite
     void Zalsabex.Broker.Api.Library.GetTrackLite(Zalsabex.Broker.Api.TrackBase trackid, Base.ResultCallback<Zalsabex.Broker.Api.TrackLite> cb_result) {
         Post((clientcx) => {
@@ -1006,7 +1006,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // trackid is a TrackBase here despite its name, object-encoded under 721, not the
                 // long id of 720.
-                _cx.PutObject(trackid, body); // Eldelin.Broker.Api.TrackBase 0
+                _cx.PutObject(trackid, body); // Zalsabex.Broker.Api.TrackBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 721, data, new Base.ResultCallback<byte[]>(
@@ -1026,7 +1026,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetTrackLites
     void Zalsabex.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<long> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
         Post((clientcx) => {
@@ -1054,13 +1054,13 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetTrackLites
     void Zalsabex.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TrackBase> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
         Post((clientcx) => {
             byte[] data;
             using (var body = new System.IO.MemoryStream()) {
-                _cx.PutObject(trackids, body); // System.Collections.Generic.IEnumerable`1[Eldelin.Broker.Api.TrackBase] 0
+                _cx.PutObject(trackids, body); // System.Collections.Generic.IEnumerable`1[Zalsabex.Broker.Api.TrackBase] 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 723, data, new Base.ResultCallback<byte[]>(
@@ -1080,7 +1080,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetTrackLites
     void Zalsabex.Broker.Api.Library.GetTrackLites(System.Collections.Generic.IEnumerable<System.Sooid> trackids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
         Post((clientcx) => {
@@ -1107,7 +1107,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformerLite
     void Zalsabex.Broker.Api.Library.GetPerformerLite(long performerid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result) {
         Post((clientcx) => {
@@ -1133,7 +1133,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformerLite
     void Zalsabex.Broker.Api.Library.GetPerformerLite(Zalsabex.Broker.Api.PerformerBase performerid, Base.ResultCallback<Zalsabex.Broker.Api.PerformerLite> cb_result) {
         Post((clientcx) => {
@@ -1141,7 +1141,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
             using (var body = new System.IO.MemoryStream()) {
                 // performerid is a PerformerBase here and is object-encoded, unlike the long
                 // overload (725).
-                _cx.PutObject(performerid, body); // Eldelin.Broker.Api.PerformerBase 0
+                _cx.PutObject(performerid, body); // Zalsabex.Broker.Api.PerformerBase 0
                 data = body.ToArray();
             }
             _cx.CallMethod(_oid, 726, data, new Base.ResultCallback<byte[]>(
@@ -1161,7 +1161,7 @@ public partial class Eldelin_Broker_Api_Library_Proxy : Eldelin.Concurrency.Shar
         });
     }
 
-    // interface Eldelin.Broker.Api.Library
+    // interface Zalsabex.Broker.Api.Library
     // method GetPerformerLites
     void Zalsabex.Broker.Api.Library.GetPerformerLites(System.Collections.Generic.IEnumerable<long> performerids, Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.PerformerLite>> cb_result) {
         Post((clientcx) => {

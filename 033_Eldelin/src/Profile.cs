@@ -94,7 +94,7 @@ public class Eldelin_Broker_Api_Profile_Adapter : ITypeAdapter
                 var target = (Zalsabex.Broker.Api.Profile)obj;
                 switch (methodid)
                 {
-                        case 62: // Eldelin.Broker.Api.Profile.Edit
+                        case 62: // Zalsabex.Broker.Api.Profile.Edit
                         {
                                 Zalsabex.Broker.Api.ProfileEdit _0 = (Zalsabex.Broker.Api.ProfileEdit)_cx.GetObject(r, ref pos);
                                 // A successful Edit returns no value, so the reply is the shared
@@ -103,7 +103,7 @@ public class Eldelin_Broker_Api_Profile_Adapter : ITypeAdapter
                                 target.Edit(_0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
                                 break;
                         }
-                        case 63: // Eldelin.Broker.Api.Profile.Delete
+                        case 63: // Zalsabex.Broker.Api.Profile.Delete
                         {
                                 target.Delete(result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
                                 break;
@@ -240,7 +240,7 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
                 var target = (Zalsabex.Broker.Api.Account)obj;
                 switch (methodid)
                 {
-                        case 60: // Eldelin.Broker.Api.Account.CreateProfile
+                        case 60: // Zalsabex.Broker.Api.Account.CreateProfile
                         {
                                 Zalsabex.Broker.Api.ProfileCreate _0 = (Zalsabex.Broker.Api.ProfileCreate)_cx.GetObject(r, ref pos);
                                 // The new profile is written into its own stream and returned as
@@ -248,7 +248,7 @@ public class Eldelin_Broker_Api_Account_Adapter : ITypeAdapter
                                 target.CreateProfile(_0, result => { if (result.IsSuccess) { using (System.IO.MemoryStream stream = new System.IO.MemoryStream()) { _cx.PutObject(result.Value, stream, false); cb_result(new Result<byte[]>(stream.ToArray())); }} else { cb_result(new Result<byte[]>(result)); }});
                                 break;
                         }
-                        case 61: // Eldelin.Broker.Api.Account.Edit
+                        case 61: // Zalsabex.Broker.Api.Account.Edit
                         {
                                 Zalsabex.Broker.Api.AccountEdit _0 = (Zalsabex.Broker.Api.AccountEdit)_cx.GetObject(r, ref pos);
                                 target.Edit(_0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });

@@ -198,30 +198,30 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             // numbering can therefore differ from the local case numbers.
             switch (flexMap.LocalId)
             {
-                case 1: // (Eldelin.Broker.Api.TrackLite).ZalsabexTrackId
+                case 1: // (Zalsabex.Broker.Api.TrackLite).ZalsabexTrackId
                     _backing__Eldelin_Broker_Api_TrackLite_roontrackid = RemotingUtils.ReadOptionalLong(r, ref pos);
                     break;
-                case 2: // (Eldelin.Broker.Api.TrackLite).ContentSource
+                case 2: // (Zalsabex.Broker.Api.TrackLite).ContentSource
                     // The integer is cast to MediaSource without a range check, so a value with no
                     // named member is stored as is.
                     _backing__Eldelin_Broker_Api_TrackLite_contentsource = ((Zalsabex.Broker.Api.MediaSource)RemotingUtils.ReadInteger(r, ref pos));
                     break;
-                case 3: // (Eldelin.Broker.Api.TrackLite).IsDownloadSupported
+                case 3: // (Zalsabex.Broker.Api.TrackLite).IsDownloadSupported
                     _backing__Eldelin_Broker_Api_TrackLite_isdownloadsupported = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
-                case 4: // (Eldelin.Broker.Api.TrackLite).Title
+                case 4: // (Zalsabex.Broker.Api.TrackLite).Title
                     _backing__Eldelin_Broker_Api_TrackLite_title = RemotingUtils.ReadString(r, ref pos);
                     break;
-                case 5: // (Eldelin.Broker.Api.TrackLite).FilterKey
+                case 5: // (Zalsabex.Broker.Api.TrackLite).FilterKey
                     _backing__Eldelin_Broker_Api_TrackLite_filterkey = RemotingUtils.ReadString(r, ref pos);
                     break;
-                case 6: // (Eldelin.Broker.Api.TrackLite).SortKey
+                case 6: // (Zalsabex.Broker.Api.TrackLite).SortKey
                     _backing__Eldelin_Broker_Api_TrackLite_sortkey = RemotingUtils.ReadString(r, ref pos);
                     break;
-                case 7: // (Eldelin.Broker.Api.TrackLite).HasLyrics
+                case 7: // (Zalsabex.Broker.Api.TrackLite).HasLyrics
                     _backing__Eldelin_Broker_Api_TrackLite_haslyrics = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
-                case 8: // (Eldelin.Broker.Api.TrackLite).HasLRC
+                case 8: // (Zalsabex.Broker.Api.TrackLite).HasLRC
                     _backing__Eldelin_Broker_Api_TrackLite_haslrc = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 case 9:
@@ -431,7 +431,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         // remote side.
         throw new RemotingException("Not Supported.  Methods that return values are not allowed, this API must be asynchronous using result callbacks");
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ZalsabexTrackId
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.ZalsabexTrackId
     System.Nullable<long> Zalsabex.Broker.Api.TrackLite.ZalsabexTrackId
     {
         get
@@ -441,7 +441,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_roontrackid);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ContentSource
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.ContentSource
     Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.TrackLite.ContentSource
     {
         get
@@ -449,7 +449,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_contentsource);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsDownloadSupported
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsDownloadSupported
     bool Zalsabex.Broker.Api.TrackLite.IsDownloadSupported
     {
         get
@@ -458,7 +458,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Title
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Title
     System.String Zalsabex.Broker.Api.TrackLite.Title
     {
         get
@@ -467,7 +467,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.FilterKey
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.FilterKey
     System.String Zalsabex.Broker.Api.TrackLite.FilterKey
     {
         get
@@ -476,7 +476,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.SortKey
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.SortKey
     System.String Zalsabex.Broker.Api.TrackLite.SortKey
     {
         get
@@ -484,7 +484,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_sortkey);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.HasLyrics
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.HasLyrics
     bool Zalsabex.Broker.Api.TrackLite.HasLyrics
     {
         get
@@ -493,7 +493,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.HasLRC
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.HasLRC
     bool Zalsabex.Broker.Api.TrackLite.HasLRC
     {
         get
@@ -502,7 +502,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Album
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Album
     Zalsabex.Broker.Api.AlbumLite Zalsabex.Broker.Api.TrackLite.Album
     {
         get
@@ -511,7 +511,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Tags
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Tags
     Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.TagLite> Zalsabex.Broker.Api.TrackLite.Tags
     {
         get
@@ -520,7 +520,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Credits
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Credits
     Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Credit> Zalsabex.Broker.Api.TrackLite.Credits
     {
         get
@@ -528,7 +528,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_credits);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.LengthSeconds
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.LengthSeconds
     System.Int32 Zalsabex.Broker.Api.TrackLite.LengthSeconds
     {
         get
@@ -536,7 +536,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_lengthseconds);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsPick
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsPick
     bool Zalsabex.Broker.Api.TrackLite.IsPick
     {
         get
@@ -544,7 +544,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_ispick);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.TrackNumber
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.TrackNumber
     System.Int32 Zalsabex.Broker.Api.TrackLite.TrackNumber
     {
         get
@@ -553,7 +553,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.MediaNumber
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.MediaNumber
     System.Int32 Zalsabex.Broker.Api.TrackLite.MediaNumber
     {
         get
@@ -561,7 +561,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_medianumber);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Popularity
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Popularity
     System.Nullable<Double> Zalsabex.Broker.Api.TrackLite.Popularity
     {
         get
@@ -569,7 +569,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_popularity);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsPlayable
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsPlayable
     bool Zalsabex.Broker.Api.TrackLite.IsPlayable
     {
         get
@@ -577,7 +577,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_isplayable);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsAvailable
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsAvailable
     bool Zalsabex.Broker.Api.TrackLite.IsAvailable
     {
         get
@@ -585,7 +585,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_isavailable);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsIdentified
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsIdentified
     bool Zalsabex.Broker.Api.TrackLite.IsIdentified
     {
         get
@@ -593,7 +593,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_isidentified);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsDuplicate
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsDuplicate
     bool Zalsabex.Broker.Api.TrackLite.IsDuplicate
     {
         get
@@ -601,7 +601,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_isduplicate);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsHidden
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsHidden
     bool Zalsabex.Broker.Api.TrackLite.IsHidden
     {
         get
@@ -609,7 +609,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_ishidden);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsDeleted
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsDeleted
     bool Zalsabex.Broker.Api.TrackLite.IsDeleted
     {
         get
@@ -617,7 +617,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_isdeleted);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ContainsExplicitContent
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.ContainsExplicitContent
     bool Zalsabex.Broker.Api.TrackLite.ContainsExplicitContent
     {
         get
@@ -625,7 +625,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_containsexplicitcontent);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.LibraryTrackId
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.LibraryTrackId
     System.Nullable<long> Zalsabex.Broker.Api.TrackLite.LibraryTrackId
     {
         get
@@ -633,7 +633,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_librarytrackid);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsExportSupported
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsExportSupported
     bool Zalsabex.Broker.Api.TrackLite.IsExportSupported
     {
         get
@@ -641,7 +641,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_isexportsupported);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsCorrupt
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsCorrupt
     bool Zalsabex.Broker.Api.TrackLite.IsCorrupt
     {
         get
@@ -649,7 +649,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_iscorrupt);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsLive
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsLive
     bool Zalsabex.Broker.Api.TrackLite.IsLive
     {
         get
@@ -657,7 +657,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_islive);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.LoudnessRange
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.LoudnessRange
     System.Nullable<Double> Zalsabex.Broker.Api.TrackLite.LoudnessRange
     {
         get
@@ -665,7 +665,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_loudnessrange);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.ImportDate
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.ImportDate
     System.Nullable<System.DateTime> Zalsabex.Broker.Api.TrackLite.ImportDate
     {
         get
@@ -673,7 +673,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_importdate);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PerformanceStartDate
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.PerformanceStartDate
     Zalsabex.NullDate Zalsabex.Broker.Api.TrackLite.PerformanceStartDate
     {
         get
@@ -681,7 +681,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_performancestartdate);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PerformanceEndDate
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.PerformanceEndDate
     Zalsabex.NullDate Zalsabex.Broker.Api.TrackLite.PerformanceEndDate
     {
         get
@@ -689,7 +689,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_performanceenddate);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PerformanceLocation
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.PerformanceLocation
     System.String Zalsabex.Broker.Api.TrackLite.PerformanceLocation
     {
         get
@@ -697,7 +697,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_performancelocation);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.RecordingId
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.RecordingId
     System.Nullable<long> Zalsabex.Broker.Api.TrackLite.RecordingId
     {
         get
@@ -705,7 +705,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_recordingid);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Format
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Format
     System.String Zalsabex.Broker.Api.TrackLite.Format
     {
         get
@@ -713,7 +713,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_format);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.FileFormat
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.FileFormat
     System.String Zalsabex.Broker.Api.TrackLite.FileFormat
     {
         get
@@ -721,7 +721,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_fileformat);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.SampleRate
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.SampleRate
     System.Nullable<int> Zalsabex.Broker.Api.TrackLite.SampleRate
     {
         get
@@ -729,7 +729,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_samplerate);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.BitDepth
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.BitDepth
     System.Nullable<int> Zalsabex.Broker.Api.TrackLite.BitDepth
     {
         get
@@ -737,7 +737,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_bitdepth);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Channels
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Channels
     System.Nullable<int> Zalsabex.Broker.Api.TrackLite.Channels
     {
         get
@@ -745,7 +745,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_channels);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.SectionName
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.SectionName
     System.String Zalsabex.Broker.Api.TrackLite.SectionName
     {
         get
@@ -753,7 +753,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_sectionname);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PartName
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.PartName
     System.String Zalsabex.Broker.Api.TrackLite.PartName
     {
         get
@@ -762,7 +762,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.Performance
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.Performance
     Zalsabex.Broker.Api.PerformanceLite Zalsabex.Broker.Api.TrackLite.Performance
     {
         get
@@ -771,7 +771,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsFavorite
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsFavorite
     Zalsabex.Broker.Api.ProfileData<System.Boolean> Zalsabex.Broker.Api.TrackLite.IsFavorite
     {
         get
@@ -780,7 +780,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsBanned
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsBanned
     Zalsabex.Broker.Api.ProfileData<System.Boolean> Zalsabex.Broker.Api.TrackLite.IsBanned
     {
         get
@@ -789,7 +789,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.IsListenLater
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.IsListenLater
     Zalsabex.Broker.Api.ProfileData<System.Boolean> Zalsabex.Broker.Api.TrackLite.IsListenLater
     {
         get
@@ -798,7 +798,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PlayInfo
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.PlayInfo
     Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> Zalsabex.Broker.Api.TrackLite.PlayInfo
     {
         get
@@ -807,7 +807,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.PlayInfoAggregated
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.PlayInfoAggregated
     Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> Zalsabex.Broker.Api.TrackLite.PlayInfoAggregated
     {
         get
@@ -815,7 +815,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_playinfoaggregated);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackLite.DebugType
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackLite.DebugType
     System.String Zalsabex.Broker.Api.TrackLite.DebugType
     {
         get
@@ -824,7 +824,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackLite_debugtype);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackBase.TrackId
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackBase.TrackId
     long Zalsabex.Broker.Api.TrackBase.TrackId
     {
         get
@@ -833,7 +833,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackBase.Broker
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackBase.Broker
     Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.TrackBase.Broker
     {
         get
@@ -841,7 +841,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackBase_broker);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.TrackBase.Source
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.TrackBase.Source
     Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.TrackBase.Source
     {
         get
@@ -849,7 +849,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_TrackBase_source);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.PathName
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.FolderItem.PathName
     System.String Zalsabex.Broker.Api.FolderItem.PathName
     {
         get
@@ -857,7 +857,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_FolderItem_pathname);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.FileSize
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.FolderItem.FileSize
     System.Nullable<long> Zalsabex.Broker.Api.FolderItem.FileSize
     {
         get
@@ -865,7 +865,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_FolderItem_filesize);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.TrackCount
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.FolderItem.TrackCount
     System.Nullable<int> Zalsabex.Broker.Api.FolderItem.TrackCount
     {
         get
@@ -873,7 +873,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_FolderItem_trackcount);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.ModificationTime
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.FolderItem.ModificationTime
     System.Nullable<System.DateTime> Zalsabex.Broker.Api.FolderItem.ModificationTime
     {
         get
@@ -881,7 +881,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_FolderItem_modificationtime);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.AddedTime
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.FolderItem.AddedTime
     System.Nullable<System.DateTime> Zalsabex.Broker.Api.FolderItem.AddedTime
     {
         get
@@ -889,7 +889,7 @@ public class Eldelin_Broker_Api_TrackLite_Proxy : Eldelin.Concurrency.SharedObje
             return Read(i => i._backing__Eldelin_Broker_Api_FolderItem_addedtime);
         }
     }
-    // explicit properties to avoid hiding Eldelin.Broker.Api.FolderItem.ContentLocation
+    // explicit properties to avoid hiding Zalsabex.Broker.Api.FolderItem.ContentLocation
     Zalsabex.Broker.Api.ContentLocation Zalsabex.Broker.Api.FolderItem.ContentLocation
     {
         get

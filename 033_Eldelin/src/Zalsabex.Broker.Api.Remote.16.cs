@@ -271,7 +271,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Description_
             RemotingUtils.WriteFlexInt(4, stream);
             RemotingUtils.WriteBoolean(s.ClearPreferLocalValue, stream);
         }
-        // EditValue : Eldelin.Broker.Api.Description
+        // EditValue : Zalsabex.Broker.Api.Description
         if (s.EditValue != null) {
             RemotingUtils.WriteFlexInt(5, stream);
             // The false argument passed to PutObject here must agree with how GetObject reads tag
@@ -484,7 +484,7 @@ public class Eldelin_Broker_Api_EditOptionalRef__Eldelin_Broker_Api_Instrumentat
             RemotingUtils.WriteFlexInt(4, stream);
             RemotingUtils.WriteBoolean(s.ClearPreferLocalValue, stream);
         }
-        // EditValue : Eldelin.Broker.Api.Instrumentation
+        // EditValue : Zalsabex.Broker.Api.Instrumentation
         if (s.EditValue != null) {
             RemotingUtils.WriteFlexInt(5, stream);
             _cx.PutObject(s.EditValue, stream, false);
@@ -570,17 +570,17 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite
     public void Serialize(object obj, Stream stream)
     {
         var s = (Zalsabex.Broker.Api.EditRequiredRefInfo<Zalsabex.Broker.Api.WorkLite>)obj;
-        // LocalValue : Eldelin.Broker.Api.WorkLite
+        // LocalValue : Zalsabex.Broker.Api.WorkLite
         if (s.LocalValue != null) {
             RemotingUtils.WriteFlexInt(1, stream);
             _cx.PutObject(s.LocalValue, stream, false);
         }
-        // MetadataValue : Eldelin.Broker.Api.WorkLite
+        // MetadataValue : Zalsabex.Broker.Api.WorkLite
         if (s.MetadataValue != null) {
             RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(s.MetadataValue, stream, false);
         }
-        // BaseValue : Eldelin.Broker.Api.WorkLite
+        // BaseValue : Zalsabex.Broker.Api.WorkLite
         if (s.BaseValue != null) {
             RemotingUtils.WriteFlexInt(3, stream);
             _cx.PutObject(s.BaseValue, stream, false);
@@ -595,12 +595,12 @@ public class Eldelin_Broker_Api_EditRequiredRefInfo__Eldelin_Broker_Api_WorkLite
             RemotingUtils.WriteFlexInt(5, stream);
             RemotingUtils.WriteOptionalBoolean(s.PreferLocalValue, stream);
         }
-        // EditValue : Eldelin.Broker.Api.WorkLite
+        // EditValue : Zalsabex.Broker.Api.WorkLite
         if (s.EditValue != null) {
             RemotingUtils.WriteFlexInt(6, stream);
             _cx.PutObject(s.EditValue, stream, false);
         }
-        // Value : Eldelin.Broker.Api.WorkLite
+        // Value : Zalsabex.Broker.Api.WorkLite
         if (s.Value != null) {
             RemotingUtils.WriteFlexInt(7, stream);
             _cx.PutObject(s.Value, stream, false);

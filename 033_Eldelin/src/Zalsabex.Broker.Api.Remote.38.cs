@@ -1,5 +1,5 @@
 using System;
-// Eldelin.Broker.Api.AudioInputMedia
+// Zalsabex.Broker.Api.AudioInputMedia
 public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_AudioInputMedia_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.AudioInputMedia
 {
     readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
@@ -155,7 +155,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
 
-    // Eldelin.Broker.Api.AudioInputMedia
+    // Zalsabex.Broker.Api.AudioInputMedia
     static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.AudioInputMedia>> _ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.AudioInputMedia>>();
 
     event Action<Zalsabex.Broker.Api.AudioInputMedia> Zalsabex.Broker.Api.AudioInputMedia.Changed
@@ -252,7 +252,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         }
     }
 }
-// Eldelin.Broker.Api.ChannelMedia
+// Zalsabex.Broker.Api.ChannelMedia
 public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_ChannelMedia_Proxy,Zalsabex.Broker.RemotingThread>, Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.ChannelMedia
 {
     readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
@@ -348,7 +348,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         }
     }
 
-    // Eldelin.Broker.Api.ChannelMedia
+    // Zalsabex.Broker.Api.ChannelMedia
     static Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.ChannelMedia>> _ChangedEvent = new Eldelin.Concurrency.Event<Action<Zalsabex.Broker.Api.ChannelMedia>>();
 
     event Action<Zalsabex.Broker.Api.ChannelMedia> Zalsabex.Broker.Api.ChannelMedia.Changed

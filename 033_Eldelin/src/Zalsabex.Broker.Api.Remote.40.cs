@@ -6,7 +6,7 @@ using Zalsabex.Broker.Remoting;
 
 
 /// <summary>
-/// Client proxy for Eldelin.Broker.Api.Broker
+/// Client proxy for Zalsabex.Broker.Api.Broker
 /// </summary>
 #pragma warning disable 0067, 0109
 public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_Broker_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Broker

@@ -5,7 +5,7 @@ using Base;
 using Zalsabex.Broker.Api;
 
 /// <summary>
-/// Marshalling adapter for type Eldelin.Broker.Api.JalvonoAudioDevice.
+/// Marshalling adapter for type Zalsabex.Broker.Api.JalvonoAudioDevice.
 /// </summary>
 public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
 {
@@ -219,7 +219,7 @@ public class Eldelin_Broker_Api_JalvonoAudioDevice_Adapter : ITypeAdapter
 }
 
 /// <summary>
-/// Marshalling adapter for type Eldelin.Broker.Api.OHDPreset.
+/// Marshalling adapter for type Zalsabex.Broker.Api.OHDPreset.
 /// </summary>
 public class Eldelin_Broker_Api_OHDPreset_Adapter : ITypeAdapter
 {
@@ -323,7 +323,7 @@ public class Eldelin_Broker_Api_OHDPreset_Adapter : ITypeAdapter
 }
 
 /// <summary>
-/// Marshalling adapter for type Eldelin.Broker.Api.OHDProduct.
+/// Marshalling adapter for type Zalsabex.Broker.Api.OHDProduct.
 /// </summary>
 public class Eldelin_Broker_Api_OHDProduct_Adapter : ITypeAdapter
 {
@@ -428,7 +428,7 @@ public class Eldelin_Broker_Api_OHDProduct_Adapter : ITypeAdapter
 }
 
 /// <summary>
-/// Marshalling adapter for type Eldelin.Broker.Api.OHDVendor.
+/// Marshalling adapter for type Zalsabex.Broker.Api.OHDVendor.
 /// </summary>
 public class Eldelin_Broker_Api_OHDVendor_Adapter : ITypeAdapter
 {
@@ -518,7 +518,7 @@ public class Eldelin_Broker_Api_OHDVendor_Adapter : ITypeAdapter
 }
 
 /// <summary>
-/// Marshalling adapter for type Eldelin.Broker.Api.HeadphoneEqItem.
+/// Marshalling adapter for type Zalsabex.Broker.Api.HeadphoneEqItem.
 /// </summary>
 public class Eldelin_Broker_Api_HeadphoneEqItem_Adapter : ITypeAdapter
 {

@@ -69,39 +69,39 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
             switch (prop.LocalId)
             {
 
-            case 1: // Eldelin.Broker.Api.Drive.VolumeId
+            case 1: // Zalsabex.Broker.Api.Drive.VolumeId
               _backing__Eldelin_Broker_Api_Drive_volumeid = RemotingUtils.ReadString(r, ref pos);
               break;
 
-            case 2: // Eldelin.Broker.Api.Drive.BrokerId
+            case 2: // Zalsabex.Broker.Api.Drive.BrokerId
               _backing__Eldelin_Broker_Api_Drive_brokerid = RemotingUtils.ReadGuid(r, ref pos);
               break;
 
-            case 3: // Eldelin.Broker.Api.Drive.Type
+            case 3: // Zalsabex.Broker.Api.Drive.Type
               _backing__Eldelin_Broker_Api_Drive_type = (DriveType)RemotingUtils.ReadInteger(r, ref pos);
               break;
 
-            case 4: // Eldelin.Broker.Api.Drive.Title
+            case 4: // Zalsabex.Broker.Api.Drive.Title
               _backing__Eldelin_Broker_Api_Drive_title = RemotingUtils.ReadString(r, ref pos);
               break;
 
-            case 5: // Eldelin.Broker.Api.Drive.Subtitle
+            case 5: // Zalsabex.Broker.Api.Drive.Subtitle
               _backing__Eldelin_Broker_Api_Drive_subtitle = RemotingUtils.ReadString(r, ref pos);
               break;
 
-            case 6: // Eldelin.Broker.Api.Drive.IsRemovable
+            case 6: // Zalsabex.Broker.Api.Drive.IsRemovable
               _backing__Eldelin_Broker_Api_Drive_isremovable = RemotingUtils.ReadBoolean(r, ref pos);
               break;
 
-            case 7: // Eldelin.Broker.Api.Drive.Error
+            case 7: // Zalsabex.Broker.Api.Drive.Error
               _backing__Eldelin_Broker_Api_Drive_error = RemotingUtils.ReadString(r, ref pos);
               break;
 
-            case 8: // Eldelin.Broker.Api.Drive.Default
+            case 8: // Zalsabex.Broker.Api.Drive.Default
               _backing__Eldelin_Broker_Api_Drive_default = (FileSystemEntry)_cx.GetObject(r, ref pos);
               break;
 
-            case 9: // Eldelin.Broker.Api.Drive.Root
+            case 9: // Zalsabex.Broker.Api.Drive.Root
               _backing__Eldelin_Broker_Api_Drive_root = (FileSystemEntry)_cx.GetObject(r, ref pos);
               break;
 
@@ -251,7 +251,7 @@ public class Eldelin_Broker_Api_Drives_Proxy : SharedObject<Eldelin_Broker_Api_D
             switch (prop.LocalId)
             {
 
-            case 1: // Eldelin.Broker.Api.Drives.DriveList
+            case 1: // Zalsabex.Broker.Api.Drives.DriveList
               _backing__Eldelin_Broker_Api_Drives_drivelist = (DataList<Drive>)_cx.GetObject(r, ref pos);
               break;
 

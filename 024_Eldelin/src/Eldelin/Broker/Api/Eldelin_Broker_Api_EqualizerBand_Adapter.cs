@@ -4,7 +4,7 @@ using System.IO;
 
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 namespace Eldelin.Broker.Api
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_EqualizerBand_Adapter : ITypeAdapter {
   /// just the terminating 0.
   /// </summary>
   public void Serialize(object obj, System.IO.Stream stream) {
-    var o = (Eldelin.Broker.Api.EqualizerBand)obj;
+    var o = (Zalsabex.Broker.Api.EqualizerBand)obj;
     if (o.Frequency != 0) {
         RemotingUtils.WriteFlexInt(1, stream);
         RemotingUtils.WriteDouble(o.Frequency, stream);
@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_EqualizerBand_Adapter : ITypeAdapter {
   /// Only GainDb can be changed remotely, through id 389; frequency and limits have no call here.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var o = (Eldelin.Broker.Api.EqualizerBand)obj;
+    var o = (Zalsabex.Broker.Api.EqualizerBand)obj;
 switch (methodid) {
         // SetGainDb
         case 389: {
@@ -69,7 +69,7 @@ switch (methodid) {
           o.SetGainDb(__a0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
         }
         break;
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

@@ -4,7 +4,7 @@ using System.IO;
 
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 namespace Eldelin.Broker.Api
@@ -31,7 +31,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : ITypeAdapter {
   /// when exactly zero.
   /// </summary>
   public void Serialize(object obj, System.IO.Stream stream) {
-    var o = (Eldelin.Broker.Api.EqualizerItem)obj;
+    var o = (Zalsabex.Broker.Api.EqualizerItem)obj;
     if (o.Bands != null) {
         RemotingUtils.WriteFlexInt(1, stream);
         _cx.PutObject(o.Bands, stream,false);
@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_EqualizerItem_Adapter : ITypeAdapter {
   /// SetPreampGainDb reads one double; ResetAll reads no arguments and leaves pos unchanged.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var o = (Eldelin.Broker.Api.EqualizerItem)obj;
+    var o = (Zalsabex.Broker.Api.EqualizerItem)obj;
 switch (methodid) {
         // SetPreampGainDb
         case 387: {
@@ -74,7 +74,7 @@ switch (methodid) {
           o.ResetAll(result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
         }
         break;
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

@@ -4,7 +4,7 @@ using System.IO;
 
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 namespace Eldelin.Broker.Api
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_PEQFilter_Adapter : ITypeAdapter {
   /// from the default (false or null), so a reader must treat absent fields as default.
   /// </summary>
   public void Serialize(object obj, System.IO.Stream stream) {
-    var o = (Eldelin.Broker.Api.PEQFilter)obj;
+    var o = (Zalsabex.Broker.Api.PEQFilter)obj;
     if (o.IsEnabled) {
         RemotingUtils.WriteFlexInt(1, stream);
         RemotingUtils.WriteBoolean(o.IsEnabled, stream);
@@ -80,7 +80,7 @@ public class Eldelin_Broker_Api_PEQFilter_Adapter : ITypeAdapter {
   /// answers with empty bytes on success and passes the failure result through otherwise.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var o = (Eldelin.Broker.Api.PEQFilter)obj;
+    var o = (Zalsabex.Broker.Api.PEQFilter)obj;
 switch (methodid) {
         // SetEnabled
         case 397: {
@@ -90,7 +90,7 @@ switch (methodid) {
         break;
         // Any id not listed here, including ids belonging to other adapters, fails immediately
         // without calling the callback.
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 namespace Eldelin.Broker.Api
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : ITypeAdapter {
   /// Fields 1 to 3 are written only when non-null or true; a terminating 0 closes the list.
   /// </summary>
   public void Serialize(object obj, System.IO.Stream stream) {
-    var o = (Eldelin.Broker.Api.PEQItem)obj;
+    var o = (Zalsabex.Broker.Api.PEQItem)obj;
     if (o.Filters != null) {
         RemotingUtils.WriteFlexInt(1, stream);
         _cx.PutObject(o.Filters, stream,false);
@@ -55,7 +55,7 @@ public class Eldelin_Broker_Api_PEQItem_Adapter : ITypeAdapter {
   }
 
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var o = (Eldelin.Broker.Api.PEQItem)obj;
+    var o = (Zalsabex.Broker.Api.PEQItem)obj;
 switch (methodid) {
         // ReorderFilters
         case 393: {
@@ -65,9 +65,9 @@ switch (methodid) {
           var array_length = RemotingUtils.ReadInteger(r, ref pos);
           // The capacity is capped by the bytes left so a large claimed length cannot preallocate
           // a huge list; the loop still reads array_length items.
-          var __a0 = new List<Eldelin.Broker.Api.PEQFilter>(ListCapacity(array_length, r, pos));
+          var __a0 = new List<Zalsabex.Broker.Api.PEQFilter>(ListCapacity(array_length, r, pos));
           for (var i0 = 0; i0 < array_length; ++i0) {
-            var __a0item = (Eldelin.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
+            var __a0item = (Zalsabex.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
             __a0.Add(__a0item);
           }
           o.ReorderFilters(__a0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
@@ -77,9 +77,9 @@ switch (methodid) {
         case 394: {
           RemotingUtils.ReadInteger(r, ref pos);
           var array_length = RemotingUtils.ReadInteger(r, ref pos);
-          var __a0 = new List<Eldelin.Broker.Api.PEQFilter>(ListCapacity(array_length, r, pos));
+          var __a0 = new List<Zalsabex.Broker.Api.PEQFilter>(ListCapacity(array_length, r, pos));
           for (var i0 = 0; i0 < array_length; ++i0) {
-            var __a0item = (Eldelin.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
+            var __a0item = (Zalsabex.Broker.Api.PEQFilter)_cx.GetObject(r, ref pos);
             __a0.Add(__a0item);
           }
           o.RemoveFilters(__a0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
@@ -99,7 +99,7 @@ switch (methodid) {
           o.AddFilter(__a0, result => { if (result.IsSuccess) { using (var __s = new MemoryStream()) { _cx.PutObject(result.Value, __s, false);cb_result(new Result<byte[]>(__s.ToArray())); } } else { cb_result(new Result<byte[]>(result)); } });
         }
         break;
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

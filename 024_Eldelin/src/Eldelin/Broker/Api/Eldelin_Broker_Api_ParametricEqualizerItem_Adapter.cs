@@ -4,7 +4,7 @@ using System.IO;
 
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 namespace Eldelin.Broker.Api
@@ -30,7 +30,7 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : ITypeAdapter {
   /// A null Spec produces only the terminating 0 in the stream.
   /// </summary>
   public void Serialize(object obj, System.IO.Stream stream) {
-    var o = (Eldelin.Broker.Api.ParametricEqualizerItem)obj;
+    var o = (Zalsabex.Broker.Api.ParametricEqualizerItem)obj;
     if (o.Spec != null) {
         RemotingUtils.WriteFlexInt(1, stream);
         _cx.PutObject(o.Spec, stream,false);
@@ -48,13 +48,13 @@ public class Eldelin_Broker_Api_ParametricEqualizerItem_Adapter : ITypeAdapter {
   /// Method ids 384 to 386 belong to this type; unknown ids throw.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var o = (Eldelin.Broker.Api.ParametricEqualizerItem)obj;
+    var o = (Zalsabex.Broker.Api.ParametricEqualizerItem)obj;
 switch (methodid) {
         // SetSpec
         case 384: {
           // The spec object is decoded before the boolean, matching the order the sender writes
           // them; swapping them would misread the buffer.
-          var __a0 = (Eldelin.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
+          var __a0 = (Zalsabex.Broker.Api.ParametricEqualizerSpec)_cx.GetObject(r, ref pos);
           var __a1 = RemotingUtils.ReadBoolean(r, ref pos);
           o.SetSpec(__a0, __a1, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
         }
@@ -63,7 +63,7 @@ switch (methodid) {
         case 385: {
           // The preset arrives as an object reference decoded by the context, then cast; a
           // different type makes the cast throw.
-          var __a0 = (Eldelin.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
+          var __a0 = (Zalsabex.Broker.Api.ParametricEqualizerPreset)_cx.GetObject(r, ref pos);
           o.LoadPreset(__a0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
         }
         break;
@@ -72,7 +72,7 @@ switch (methodid) {
           o.ResetToDefault(result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
         }
         break;
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

@@ -4,7 +4,7 @@ using System.IO;
 
 using Messaging;
 
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Base;
 
 namespace Eldelin.Broker.Api
@@ -32,7 +32,7 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : ITypeAdapter {
   /// default.
   /// </summary>
   public void Serialize(object obj, System.IO.Stream stream) {
-    var o = (Eldelin.Broker.Api.SpeakerSetupRule)obj;
+    var o = (Zalsabex.Broker.Api.SpeakerSetupRule)obj;
     if (o.Channel != null) {
         RemotingUtils.WriteFlexInt(1, stream);
         _cx.PutObject(o.Channel, stream,false);
@@ -69,7 +69,7 @@ public class Eldelin_Broker_Api_SpeakerSetupRule_Adapter : ITypeAdapter {
   /// replies with empty bytes on success.
   /// </summary>
   public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result) {
-    var o = (Eldelin.Broker.Api.SpeakerSetupRule)obj;
+    var o = (Zalsabex.Broker.Api.SpeakerSetupRule)obj;
 switch (methodid) {
         // SetGainDb
         case 390: {
@@ -89,7 +89,7 @@ switch (methodid) {
           o.SetInvertPhase(__a0, result => { if (result.IsSuccess) { cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes)); } else { cb_result(new Result<byte[]>(result)); } });
         }
         break;
-        default: throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
   }
 

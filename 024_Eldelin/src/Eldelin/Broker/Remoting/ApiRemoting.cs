@@ -2,14 +2,14 @@ using Base;
 using System;
 using System.Linq;
 using System.IO;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Eldelin.Broker.Objects;
-using Eldelin.Broker.Remoting;
+using Zalsabex.Broker.Remoting;
 using Objects = Eldelin.Broker.Objects;
 using Eldelin.Broker.Messaging;
-using Session = Eldelin.Broker.Remoting.Session;
+using Session = Zalsabex.Broker.Remoting.Session;
 
 namespace Eldelin.Broker.Remoting
 {
@@ -38,7 +38,7 @@ namespace Eldelin.Broker.Remoting
     h.Populate(props,initial,r,ref pos);
     }
     public void Serialize ( object obj, Stream stream ) {
-      Eldelin.Broker.Api.ParametricEqualizerConfig h = (Eldelin.Broker.Api.ParametricEqualizerConfig) obj;
+      Zalsabex.Broker.Api.ParametricEqualizerConfig h = (Zalsabex.Broker.Api.ParametricEqualizerConfig) obj;
       // Tagged fields are written only when they differ from the default (null here), so a missing
       // tag means the reader keeps the default value.
       if ( h.Spec != null ) { RemotingUtils.WriteFlexInt ( 1, stream ); _cx.PutObject (h.Spec, stream,false);  }
@@ -59,10 +59,10 @@ namespace Eldelin.Broker.Remoting
     /// </summary>
     public void Call(object obj, int methodid, byte[] r,ref int pos, ResultCallback<byte[]> cb_result )
     {
-      Eldelin.Broker.Api.ParametricEqualizerConfig h = (Eldelin.Broker.Api.ParametricEqualizerConfig) obj;
+      Zalsabex.Broker.Api.ParametricEqualizerConfig h = (Zalsabex.Broker.Api.ParametricEqualizerConfig) obj;
       switch(methodid) {
         case 381: {
-          Eldelin.Broker.Api.ParametricEqualizerSpec p_0 = (Eldelin.Broker.Api.ParametricEqualizerSpec) _cx.GetObject(r,ref pos) ;
+          Zalsabex.Broker.Api.ParametricEqualizerSpec p_0 = (Zalsabex.Broker.Api.ParametricEqualizerSpec) _cx.GetObject(r,ref pos) ;
           bool p_1 = RemotingUtils.ReadBoolean(r,ref pos) ;
           // Methods without a return value answer success with an empty byte array; failures pass
           // the original result on so the error reaches the caller.
@@ -76,7 +76,7 @@ namespace Eldelin.Broker.Remoting
           break;
         }
         case 382: {
-          Eldelin.Broker.Api.ParametricEqualizerPreset p_0 = (Eldelin.Broker.Api.ParametricEqualizerPreset) _cx.GetObject(r,ref pos) ;
+          Zalsabex.Broker.Api.ParametricEqualizerPreset p_0 = (Zalsabex.Broker.Api.ParametricEqualizerPreset) _cx.GetObject(r,ref pos) ;
           h.LoadPreset (p_0,new ResultCallback(result => {
             if (result.IsSuccess) { 
               cb_result(new Result<byte[]>(RemotingUtils.EmptyBytes));
@@ -119,7 +119,7 @@ namespace Eldelin.Broker.Remoting
     h.Populate(props,initial,r,ref pos);
     }
     public void Serialize ( object obj, Stream stream ) {
-      Eldelin.Broker.Api.ConvolutionItem h = (Eldelin.Broker.Api.ConvolutionItem) obj;
+      Zalsabex.Broker.Api.ConvolutionItem h = (Zalsabex.Broker.Api.ConvolutionItem) obj;
       if ( h.FilterName != null ) { RemotingUtils.WriteFlexInt ( 1, stream ); RemotingUtils.WriteString(h.FilterName,stream);  }
       // False is the default and is left out, so only a true value puts tag 2 and its boolean on
       // the stream.
@@ -132,7 +132,7 @@ namespace Eldelin.Broker.Remoting
     }
     public void Call(object obj, int methodid, byte[] r,ref int pos, ResultCallback<byte[]> cb_result )
     {
-      Eldelin.Broker.Api.ConvolutionItem h = (Eldelin.Broker.Api.ConvolutionItem) obj;
+      Zalsabex.Broker.Api.ConvolutionItem h = (Zalsabex.Broker.Api.ConvolutionItem) obj;
       switch(methodid) {
         case 376: {
           string p_0 = RemotingUtils.ReadString(r,ref pos) ;
@@ -204,7 +204,7 @@ namespace Eldelin.Broker.Remoting
     h.Populate(props,initial,r,ref pos);
     }
     public void Serialize ( object obj, Stream stream ) {
-      Eldelin.Broker.Api.SpeakerSetupItem h = (Eldelin.Broker.Api.SpeakerSetupItem) obj;
+      Zalsabex.Broker.Api.SpeakerSetupItem h = (Zalsabex.Broker.Api.SpeakerSetupItem) obj;
       if ( h.Speakers != null ) { RemotingUtils.WriteFlexInt ( 1, stream ); _cx.PutObject (h.Speakers, stream,false);  }
       if ( h.SupportsInvertPhase != false ) { RemotingUtils.WriteFlexInt ( 2, stream ); RemotingUtils.WriteBoolean(h.SupportsInvertPhase,stream);  }
       if ( h.InvertPhase != false ) { RemotingUtils.WriteFlexInt ( 3, stream ); RemotingUtils.WriteBoolean(h.InvertPhase,stream);  }
@@ -216,7 +216,7 @@ namespace Eldelin.Broker.Remoting
     }
     public void Call(object obj, int methodid, byte[] r,ref int pos, ResultCallback<byte[]> cb_result )
     {
-      Eldelin.Broker.Api.SpeakerSetupItem h = (Eldelin.Broker.Api.SpeakerSetupItem) obj;
+      Zalsabex.Broker.Api.SpeakerSetupItem h = (Zalsabex.Broker.Api.SpeakerSetupItem) obj;
       switch(methodid) {
         case 375: {
           bool p_0 = RemotingUtils.ReadBoolean(r,ref pos) ;
@@ -251,7 +251,7 @@ namespace Eldelin.Broker.Remoting
     h.Populate(props,initial,r,ref pos);
     }
     public void Serialize ( object obj, Stream stream ) {
-      Eldelin.Broker.Api.SampleRateConversionRule h = (Eldelin.Broker.Api.SampleRateConversionRule) obj;
+      Zalsabex.Broker.Api.SampleRateConversionRule h = (Zalsabex.Broker.Api.SampleRateConversionRule) obj;
       // A rate of 0 is treated as unset and not written; a rule with InputSampleRate 44100 writes
       // tag 1 then the integer.
       if ( h.InputSampleRate != 0 ) { RemotingUtils.WriteFlexInt ( 1, stream ); RemotingUtils.WriteInteger(h.InputSampleRate,stream);  }
@@ -267,7 +267,7 @@ namespace Eldelin.Broker.Remoting
     }
     public void Call(object obj, int methodid, byte[] r,ref int pos, ResultCallback<byte[]> cb_result )
     {
-      Eldelin.Broker.Api.SampleRateConversionRule h = (Eldelin.Broker.Api.SampleRateConversionRule) obj;
+      Zalsabex.Broker.Api.SampleRateConversionRule h = (Zalsabex.Broker.Api.SampleRateConversionRule) obj;
       // The method ids are shared with the client proxies; renumbering a case breaks callers that
       // still send the old id.
       switch(methodid) {

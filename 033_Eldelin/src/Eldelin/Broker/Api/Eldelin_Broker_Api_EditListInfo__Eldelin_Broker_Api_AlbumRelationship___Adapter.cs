@@ -8,7 +8,7 @@ using Zalsabex.Broker;
 using Zalsabex;
 using System.Collections.Generic;
 using System.Linq;
-namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_AlbumRelationship___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_AlbumRelationship___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 		/// <summary>
 		/// Remoting context that resolves nested objects on read and writes them on write; all
 		/// element reads and writes go through it.

@@ -7,7 +7,7 @@ using Eldelin.Msg.Metadata;
 using Zalsabex.Broker;
 using Zalsabex;
 using System.Linq;
-namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceGrouping___Adapter : Eldelin.Broker.Remoting.ITypeAdapter {
+namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_PerformanceGrouping___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 		/// <summary>
 		/// Remoting context that resolves the PerformanceGrouping references on read and write.
 		/// </summary>

@@ -43,15 +43,15 @@ namespace Eldelin.Broker.Api
                 {
                     case 1: // Value
                         o.Value = (TagLite) _cx.GetObject(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>).Value  [<Eldelin.Broker.Api.TagLite>]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>).Value  [<Zalsabex.Broker.Api.TagLite>]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>).IsPriority  [System.Boolean]
                         continue;
                     // Fields this side does not know are stepped over with Skip, so a peer with
                     // more fields can still be read; leaving this out would misread every
@@ -69,9 +69,9 @@ namespace Eldelin.Broker.Api
             // Only non-default fields are written: a null Value, a zero Count and a false
             // IsPriority send nothing, and the reader's Create defaults bring them back. An item
             // with all three at default is sent as the 0 terminator alone.
-            if (o.Value != null) // [Eldelin.Broker.Api.TagLite]
+            if (o.Value != null) // [Zalsabex.Broker.Api.TagLite]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>.Value
                 // The Value is written through the context as a nested object, so it takes the
                 // context's own object encoding and is read back with GetObject, not with a plain
                 // value read.
@@ -79,12 +79,12 @@ namespace Eldelin.Broker.Api
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.TagLite>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.TagLite>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             // The 0 terminator must always be written, even when no field was written, because
@@ -136,15 +136,15 @@ namespace Eldelin.Broker.Api
                 {
                     case 1: // Value
                         o.Value = RemotingUtils.ReadDouble(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Value  [System.Double]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Value  [System.Double]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -160,17 +160,17 @@ namespace Eldelin.Broker.Api
             // comes back as 0.0. NaN is not equal to 0.0, so it is written.
             if (o.Value != 0.0) // [System.Double]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<T>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Value
                 RemotingUtils.WriteDouble(o.Value, stream);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<T>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<T>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<T>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -218,15 +218,15 @@ namespace Eldelin.Broker.Api
                 {
                     case 1: // Value
                         o.Value = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Value  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Value  [System.Int32]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -242,17 +242,17 @@ namespace Eldelin.Broker.Api
             // apart from a missing Value.
             if (o.Value != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<T>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Value
                 RemotingUtils.WriteInteger(o.Value, stream);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<T>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<T>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<T>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -302,15 +302,15 @@ namespace Eldelin.Broker.Api
                         // The integer is cast without any check, so a number this side has no
                         // AlbumType member for is kept as is and not rejected.
                         o.Value = (AlbumType) RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Value  [Eldelin.Broker.Api.AlbumType]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Value  [Zalsabex.Broker.Api.AlbumType]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -324,19 +324,19 @@ namespace Eldelin.Broker.Api
             var o = (HistogramItem<AlbumType>) obj;
             // The enum member whose value is 0 is never written; the reader gets it back as the
             // default.
-            if ((int) o.Value != 0) // [Eldelin.Broker.Api.AlbumType]
+            if ((int) o.Value != 0) // [Zalsabex.Broker.Api.AlbumType]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<T>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Value
                 RemotingUtils.WriteInteger((int) o.Value, stream);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<T>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<T>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<T>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -385,15 +385,15 @@ namespace Eldelin.Broker.Api
                 {
                     case 1: // Value
                         o.Value = (Location) _cx.GetObject(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>).Value  [<Eldelin.Broker.Api.Location>]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>).Value  [<Zalsabex.Broker.Api.Location>]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -405,19 +405,19 @@ namespace Eldelin.Broker.Api
         public void Serialize(object obj, Stream stream)
         {
             var o = (HistogramItem<Location>) obj;
-            if (o.Value != null) // [Eldelin.Broker.Api.Location]
+            if (o.Value != null) // [Zalsabex.Broker.Api.Location]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>.Value
                 _cx.PutObject(o.Value, stream, false);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.Location>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.Location>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -468,15 +468,15 @@ namespace Eldelin.Broker.Api
                         // The integer is cast straight to ImageSize, so an undefined number goes
                         // through without a check.
                         o.Value = (ImageSize) RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Value  [Eldelin.Broker.Api.ImageSize]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Value  [Zalsabex.Broker.Api.ImageSize]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -489,19 +489,19 @@ namespace Eldelin.Broker.Api
         {
             var o = (HistogramItem<ImageSize>) obj;
             // An ImageSize equal to 0 is left out and comes back as the default.
-            if ((int) o.Value != 0) // [Eldelin.Broker.Api.ImageSize]
+            if ((int) o.Value != 0) // [Zalsabex.Broker.Api.ImageSize]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<T>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Value
                 RemotingUtils.WriteInteger((int) o.Value, stream);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<T>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<T>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<T>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -550,15 +550,15 @@ namespace Eldelin.Broker.Api
                 {
                     case 1: // Value
                         o.Value = (GenreLite) _cx.GetObject(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>).Value  [<Eldelin.Broker.Api.GenreLite>]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>).Value  [<Zalsabex.Broker.Api.GenreLite>]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -570,19 +570,19 @@ namespace Eldelin.Broker.Api
         public void Serialize(object obj, Stream stream)
         {
             var o = (HistogramItem<GenreLite>) obj;
-            if (o.Value != null) // [Eldelin.Broker.Api.GenreLite]
+            if (o.Value != null) // [Zalsabex.Broker.Api.GenreLite]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>.Value
                 _cx.PutObject(o.Value, stream, false);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<Eldelin.Broker.Api.GenreLite>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.Broker.Api.GenreLite>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -637,15 +637,15 @@ namespace Eldelin.Broker.Api
                         // The same codec instance is used by WriteTo in Serialize, so the read and
                         // write formats have to change together.
                         o.Value = ((ICustomValue<NullDate>) CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>).Value  [<Zalsabex.NullDate>]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>).Value  [<Zalsabex.NullDate>]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -660,7 +660,7 @@ namespace Eldelin.Broker.Api
             // A null NullDate is not written and stays at the default from Create.
             if (o.Value != null) // [Zalsabex.NullDate]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>.Value
                 // The value is wrapped in a length prefix so a reader that does not map key 1 to
                 // Value can still skip the whole value; BeginLengthPrefix returns a marker that
                 // EndLengthPrefix needs to fill in the length.
@@ -670,12 +670,12 @@ namespace Eldelin.Broker.Api
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<Zalsabex.NullDate>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<Zalsabex.NullDate>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -725,15 +725,15 @@ namespace Eldelin.Broker.Api
                         // The integer is cast with no range check, so values unknown here are kept
                         // as they are.
                         o.Value = (FileFormat) RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Value  [Eldelin.Broker.Api.FileFormat]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Value  [Zalsabex.Broker.Api.FileFormat]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -746,19 +746,19 @@ namespace Eldelin.Broker.Api
         {
             var o = (HistogramItem<FileFormat>) obj;
             // The FileFormat whose value is 0 is left out of the stream.
-            if ((int) o.Value != 0) // [Eldelin.Broker.Api.FileFormat]
+            if ((int) o.Value != 0) // [Zalsabex.Broker.Api.FileFormat]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<T>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Value
                 RemotingUtils.WriteInteger((int) o.Value, stream);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<T>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<T>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<T>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);
@@ -806,15 +806,15 @@ namespace Eldelin.Broker.Api
                 {
                     case 1: // Value
                         o.Value = RemotingUtils.ReadString(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Value  [System.String]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Value  [System.String]
                         continue;
                     case 2: // Count
                         o.Count = RemotingUtils.ReadInteger(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).Count  [System.Int32]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).Count  [System.Int32]
                         continue;
                     case 3: // IsPriority
                         o.IsPriority = RemotingUtils.ReadBoolean(r, ref pos);
-                        // (Eldelin.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
+                        // (Zalsabex.Broker.Api.HistogramItem<T>).IsPriority  [System.Boolean]
                         continue;
                     default:
                         p.Skip(r, ref pos);
@@ -830,17 +830,17 @@ namespace Eldelin.Broker.Api
             // and so is written. The two stay distinct on the wire.
             if (o.Value != null) // [System.String]
             {
-                RemotingUtils.WriteFlexInt(1, stream); // Eldelin.Broker.Api.HistogramItem<T>.Value
+                RemotingUtils.WriteFlexInt(1, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Value
                 RemotingUtils.WriteString(o.Value, stream);
             }
             if (o.Count != 0) // [System.Int32]
             {
-                RemotingUtils.WriteFlexInt(2, stream); // Eldelin.Broker.Api.HistogramItem<T>.Count
+                RemotingUtils.WriteFlexInt(2, stream); // Zalsabex.Broker.Api.HistogramItem<T>.Count
                 RemotingUtils.WriteInteger(o.Count, stream);
             }
             if (!!o.IsPriority) // [System.Boolean]
             {
-                RemotingUtils.WriteFlexInt(3, stream); // Eldelin.Broker.Api.HistogramItem<T>.IsPriority
+                RemotingUtils.WriteFlexInt(3, stream); // Zalsabex.Broker.Api.HistogramItem<T>.IsPriority
                 RemotingUtils.WriteBoolean(o.IsPriority, stream);
             }
             RemotingUtils.WriteFlexInt(0, stream);

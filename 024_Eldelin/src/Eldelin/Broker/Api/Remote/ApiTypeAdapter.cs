@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Base;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 
-namespace Eldelin.Broker.Api.Remote
+namespace Zalsabex.Broker.Api.Remote
 {
     // BackupStatus
     public class Eldelin_Broker_Api_BackupStatus_Adapter : ITypeAdapter
@@ -148,7 +148,7 @@ namespace Eldelin.Broker.Api.Remote
                 {
                     // An unknown id is reported as an exception rather than a failed result, and
                     // no callback is made.
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
@@ -395,7 +395,7 @@ namespace Eldelin.Broker.Api.Remote
                 }
                 default:
                 {
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
@@ -715,10 +715,10 @@ namespace Eldelin.Broker.Api.Remote
                 }
                 default:
                 {
-                    throw new Eldelin.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid.ToString());
                 }
             }
         }
 
     } // Swim
-} // Eldelin.Broker.Api.Remote
+} // Zalsabex.Broker.Api.Remote

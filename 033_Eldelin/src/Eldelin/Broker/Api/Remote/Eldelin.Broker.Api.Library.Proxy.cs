@@ -1,4 +1,4 @@
-namespace Eldelin.Broker.Api.Remote {
+namespace Zalsabex.Broker.Api.Remote {
   using System;
   using System.IO;
 

@@ -8,7 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 
-namespace Eldelin.Broker.Api.Remote {
+namespace Zalsabex.Broker.Api.Remote {
 using Base;
 
 public partial class Eldelin_Broker_Api_Library_Proxy : SharedObject<Eldelin_Broker_Api_Library_Proxy, RemotingThread>, IReferenceTypeProxy, Library {

@@ -10,7 +10,7 @@ using Zalsabex.Broker.Remoting;
 
 using Base;
 
-namespace Eldelin.Broker.Api.Remoting.Generated {
+namespace Zalsabex.Broker.Api.Remoting.Generated {
     public partial class Eldelin_Broker_Api_Library_Proxy :
         Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_Library_Proxy, Zalsabex.Broker.RemotingThread>,
         Zalsabex.Broker.Remoting.IReferenceTypeProxy, Library
