@@ -12,6 +12,7 @@ using Broker_Performance = Zalsabex.Broker.Api.Performance;
 
 namespace Zalsabex.Broker.Music
 {
+    using Image = Zalsabex.Broker.Api.Image;
     public class LibraryWorkDetails
         : SharedObject
           <
@@ -551,7 +552,7 @@ namespace Zalsabex.Broker.Music
             get { return _worklite.Period; }
         }
 
-        public Instrumentation Instrumentation
+        public Api.Instrumentation Instrumentation
         {
             get { return _worklite.Instrumentation; }
         }

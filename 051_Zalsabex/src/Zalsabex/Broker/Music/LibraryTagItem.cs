@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
-using MusicDb=Zalsabex.MusicDb;
 using Base=DalriVik;
 
 namespace Zalsabex.Broker.Music
 {
+    using Profile = Zalsabex.Broker.Api.Profile;
+    using Image = Zalsabex.Broker.Api.Image;
     /// <summary>
     /// Base for a tag's entries. Each entry holds the tag that owns it, a process-wide creation
     /// ordinal and the added time, and resolves its target through Refresh.
@@ -70,7 +71,7 @@ namespace Zalsabex.Broker.Music
         {
             get{return null;}
         }
-        public virtual Playlist Playlist
+        public virtual Api.Playlist Playlist
         {
             get{return null;}
         }

@@ -3,16 +3,13 @@ using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using LevelDb.Database;
 using Microsoft.Data.Sqlite;
 using Base;
-using IMessage2 = global::IMessage2;
 using Zalsabex.Audio;
 using Zalsabex.BitsManagement;
 using Meltelio;
 using Zalsabex.Core;
 using Zalsabex.Core.OrderedCache;
-using Zalsabex.Lalafu;
 using Zalsabex.Logging;
 using Zalsabex.Moo;
 using Zalsabex.Http;
@@ -23,7 +20,6 @@ using System;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Zalsabex.Broker.Migration;
 using Zalsabex.Broker.Radio;
 using Zalsabex.Broker.ZalsabexApi;
 using Zalsabex.Broker.Remoting;
@@ -33,47 +29,13 @@ using Zalsabex.ServiceProxies;
 using Zalsabex.ServiceProxies.MelveTro;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Zalsabex.Services.DiscoveryService;
-using Zalsabex.Services.MetadataService2;
 using CalriRio;
 using Eldelin;
-using Zalsabex.Settings.Migrator;
-using Zalsabex.Storage.Core;
-using Zalsabex.Storage.Directory;
-using Zalsabex.Storage.ITunes;
-using Zalsabex.Storage.CollectionDump;
 using Zalsabex.ServiceProxies;
-using Zalsabex.Storage.Interface;
-using CalriRio.PlatformTools;
-using CalriRio.PlatformTools.Messages;
-using CalriRio.Services.Broker;
-using CalriRio.Services.Broker.Messages;
-using CalriRio.Services.SiriRemote;
-using CalriRio.Services.Settings;
-using CalriRio.Transport;
-using CalriRio.Transport.Messages;
 using Sqlite.Kv;
 using Sqlite.KvMigration;
 using Sqlite.Schema;
-using ServiceManager;
-using new_TagRelationships = Sqlite.Schema.new_TagRelationships;
-using Tagging.Messages.Swim;
-using new_Credits = Sqlite.Schema.new_Credits;
 using IMessage = global::Messaging.IMessage;
-using new_Works = Sqlite.Schema.new_Works;
-using new_TrackList = Sqlite.Schema.new_TrackList;
-using new_SynchronizedTrackLists = Sqlite.Schema.new_SynchronizedTrackLists;
-using new_Composers = Sqlite.Schema.new_Composers;
-using new_Performances = Sqlite.Schema.new_Performances;
-using new_performancelocations = Sqlite.Schema.new_performancelocations;
-using new_Albums = Sqlite.Schema.new_Albums;
-using new_Tags_fts = Sqlite.Schema.new_Tags_fts;
-using new_Tags = Sqlite.Schema.new_Tags;
-using new_MainPerformers = Sqlite.Schema.new_MainPerformers;
-using new_Tracks = Sqlite.Schema.new_Tracks;
-using new_Performers_fts = Sqlite.Schema.new_Performers_fts;
-using new_Performers = Sqlite.Schema.new_Performers;
-using new_ComposerItems = Sqlite.Schema.new_ComposerItems;
 using Zalsabex.Broker.Music;
 
 namespace Zalsabex.Broker.Music
@@ -131,7 +93,7 @@ namespace Zalsabex.Broker.Music
   /// <summary>
   /// Compute and ComputeSearch2 both take a token, so a search can be dropped partway.
   /// </summary>
-  public interface IUnifiedSearchResults : UnifiedSearchResults, IDisposable
+  public interface IUnifiedSearchResults : Api.UnifiedSearchResults, IDisposable
   {
     Task<Result> Compute(CancellationToken cancellationToken);
     Task<Result> ComputeSearch2(CancellationToken cancellationToken);
