@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Eldelin.Broker.Api;
-using Base.Threading;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 
 namespace Eldelin.Broker
 {
-	public class AlbumLiteVersions : Api.AlbumLiteVersions
+	public class AlbumLiteVersions : Zalsabex.Broker.Api.AlbumLiteVersions
 	{
 		/// <summary>
 		/// Both Albums properties return this same list instance, not copies.
@@ -29,7 +27,7 @@ namespace Eldelin.Broker
 		{
 			get { return _albums; }
 		}
-		DataList<AlbumLite> Api.AlbumLiteVersions.Albums
+		DataList<AlbumLite> Zalsabex.Broker.Api.AlbumLiteVersions.Albums
 		{
 			get { return _albums; }
 		}
@@ -46,7 +44,7 @@ namespace Eldelin.Broker
 	/// <summary>
 	/// Mirrors AlbumLiteVersions for tracks.
 	/// </summary>
-	public class TrackLiteVersions : Api.TrackLiteVersions
+	public class TrackLiteVersions : Zalsabex.Broker.Api.TrackLiteVersions
 	{
 		readonly SharedList<TrackLite, MediaThread> _tracks = new SharedList<TrackLite, MediaThread>();
 
@@ -63,7 +61,7 @@ namespace Eldelin.Broker
 		{
 			get { return _tracks; }
 		}
-		DataList<TrackLite> Api.TrackLiteVersions.Tracks
+		DataList<TrackLite> Zalsabex.Broker.Api.TrackLiteVersions.Tracks
 		{
 			get { return _tracks; }
 		}

@@ -5,18 +5,15 @@ using System.Text;
 using Base;
 using Eldelin.Msg.Metadata;
 using Eldelin.Metadata;
-using Eldelin.Reporting;
-using Eldelin.Web;
 
 
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex;
 using Zalsabex.Metadata;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker;
+using YearRange = Eldelin.Msg.Metadata.YearRange;
 
 
 

@@ -3,7 +3,6 @@ using System;
 using Base;
 using Meltelio;
 using LevelDb;
-using Eldelin.Msg.Core;
 using Zalsabex.Broker;
 
 namespace Eldelin.Broker

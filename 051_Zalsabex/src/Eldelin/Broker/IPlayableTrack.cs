@@ -1,6 +1,4 @@
-using Eldelin.Broker.Api;
 using LevelDb;
-using Eldelin.Broker.Misc;
 
 using M=Eldelin.Broker.Music;
 using Zalsabex.Broker.Api;

@@ -1,6 +1,6 @@
-using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
+using Base;
 
 namespace Eldelin.Broker
 {

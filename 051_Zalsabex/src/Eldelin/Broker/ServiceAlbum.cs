@@ -1,9 +1,6 @@
 using Base;
 using Broker.Db;
-using Eldelin.Broker.Api;
 using Eldelin.Broker.Metadata;
-using Eldelin.Broker.Music;
-using Eldelin.Concurrency;
 using Eldelin.Schema;
 using Zalsabex;
 using Exception = System.Exception;

@@ -1,9 +1,6 @@
 using System;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Music;
-using Eldelin.Concurrency;
 using Zalsabex;
-using ILib = Eldelin.Broker.Api;
+using ILib = Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;
@@ -128,13 +125,13 @@ namespace Eldelin.Broker
             _isdisposed = true;
         }
 
-        public Broker.Api.MediaSource Source { get { return Utils.GetMediaSource(this.PerformerId); } }
+        public Zalsabex.Broker.Api.MediaSource Source { get { return Utils.GetMediaSource(this.PerformerId); } }
         public bool IsLoaded { get { return true; } }
 
         /// <summary>
         /// The first entry of Images, or null when the list is empty.
         /// </summary>
-        public Broker.Api.Image Image
+        public Zalsabex.Broker.Api.Image Image
         {
             get
             {
@@ -151,7 +148,7 @@ namespace Eldelin.Broker
             get { return Read(self => self._isavailable); }
         }
 
-        public DataList<Broker.Api.MediaSource> AvailableSources
+        public DataList<Zalsabex.Broker.Api.MediaSource> AvailableSources
         {
             // Always exactly one source, derived from PerformerId.
             get { return new MediaSource[] { Source }.ToDataList(); }
@@ -253,7 +250,7 @@ namespace Eldelin.Broker
         /// <summary>
         /// Default: the callback is invoked at once, with an empty list.
         /// </summary>
-        public virtual void GetBestTracks(System.Sooid profileid, Broker.Api.MediaSource source,
+        public virtual void GetBestTracks(System.Sooid profileid, Zalsabex.Broker.Api.MediaSource source,
                                           GetBestTracksMode mode, Base.ResultCallback<DataList<ILib.TrackLite>> cb_result)
         {
             cb_result.Invoke(EmptyDataList<ILib.TrackLite>.Instance);
@@ -262,13 +259,13 @@ namespace Eldelin.Broker
         /// <summary>
         /// Default: the callback is invoked at once, with an empty query.
         /// </summary>
-        public virtual void GetWorks(System.Sooid profileid, Broker.Api.MediaSource source, GetWorksMode mode,
+        public virtual void GetWorks(System.Sooid profileid, Zalsabex.Broker.Api.MediaSource source, GetWorksMode mode,
                                      ILib.PerformerWorkQueryCriteria criteria, Base.ResultCallback<Query<ILib.WorkLite>> cb_result)
         {
             cb_result.Invoke(new EmptyQuery<ILib.WorkLite>());
         }
 
-        public abstract void GetAlbums(System.Sooid profileid, Broker.Api.MediaSource source, GetAlbumsMode mode,
+        public abstract void GetAlbums(System.Sooid profileid, Zalsabex.Broker.Api.MediaSource source, GetAlbumsMode mode,
                                        PerformerAlbumQueryCriteria criteria, Base.ResultCallback<Query<AlbumLite>> cb_result);
 
         #endregion

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Eldelin.Broker.Api;
-using Eldelin.Broker.Music;
-using Eldelin.Concurrency;
 using Eldelin.Metadata;
 using Eldelin.Metadata.WorkPartMunger;
 using Zalsabex;
-using ILib = Eldelin.Broker.Api;
+using ILib = Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Concurrency;

@@ -1,5 +1,4 @@
 using System;
-using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker;
@@ -8,12 +7,12 @@ namespace Eldelin.Broker
 {
     public static class ServiceUtils
     {
-        public static DataList<Broker.Api.Image> GetImageList(string imageurl)
+        public static DataList<Zalsabex.Broker.Api.Image> GetImageList(string imageurl)
         {
             // A null URL gives the shared empty list. Any other string gives a list of one image.
-            if (imageurl == null) return EmptyDataList<Broker.Api.Image>.Instance;
+            if (imageurl == null) return EmptyDataList<Zalsabex.Broker.Api.Image>.Instance;
 
-            return new ImmutableDataList<Broker.Api.Image>(new Broker.Api.Image[] { ImageCollection.GetApiImageFromUrl(imageurl) });
+            return new ImmutableDataList<Zalsabex.Broker.Api.Image>(new Zalsabex.Broker.Api.Image[] { ImageCollection.GetApiImageFromUrl(imageurl) });
         }
 
         public static NullDate GetNullDate(int? release_year)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Base;
 using LevelDb;
 using Zalsabex.Broker;
+using Database = LevelDb.Database;
 
 namespace Eldelin.Broker
 {

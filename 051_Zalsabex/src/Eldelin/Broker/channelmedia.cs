@@ -1,11 +1,11 @@
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin.Broker.Mobile;
 
 namespace Eldelin.Broker {
 /// <summary>
 /// Channel media that can be played and also carries opaque extra bytes.
 /// </summary>
-public interface ChannelMedia : Api.ChannelMedia, IPlayableChannel
+public interface ChannelMedia : Zalsabex.Broker.Api.ChannelMedia, IPlayableChannel
 {
     byte[] ExtraData { get; }
 
