@@ -7,6 +7,8 @@ using Eldelin.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
+using Library = Zalsabex.Broker.Music.Library;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 namespace Eldelin.Broker.Music;
 
