@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Html;
 
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
@@ -8,7 +7,6 @@ using Base;
 
 namespace Zalsabex.Broker.Music
 {
-    using static LibraryExtensions;
     public partial class LibraryApi
     {
         /// <summary>

@@ -3,10 +3,8 @@ using Base;
 using PetitSearch;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.SearchIndexing;
 using Zalsabex.ServiceProxies.SearchService;
 using Eldelin;
-using static PetitSearch.Query;
 using SearchQuery = Zalsabex.ServiceProxies.SearchService.SearchQuery;
 
 namespace Zalsabex.Broker.Music;
@@ -348,7 +346,7 @@ public static class SearchApiConverter
     /// Turns hits into candidates, keeping each hit's document id and score. A null SearchQueries
     /// on a hit stays null on the candidate.
     /// </summary>
-    private static List<Candidate> ToCandidates<TDocument>(this IEnumerable<Hit<TDocument>> source) where TDocument:IDocument
+    private static List<Candidate> ToCandidates<TDocument>(this IEnumerable<Hit<TDocument>> source)
     {
         return source
             .Select(candidateHit => new Candidate

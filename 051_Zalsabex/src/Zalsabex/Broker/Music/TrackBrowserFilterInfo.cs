@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Raatis;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
@@ -501,6 +500,18 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
     public PerformerHistogramBrowser Performers { get; private set; }
 
     public WorkHistogramBrowser Works { get; private set; }
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Composers => Composers;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Conductors => Conductors;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Producers => Producers;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Ensembles => Ensembles;
+
+    Api.PerformerHistogramBrowser Api.TrackBrowserFilterInfo.Performers => Performers;
+
+    Api.WorkHistogramBrowser Api.TrackBrowserFilterInfo.Works => Works;
 
     public DataList<HistogramItem<string>> Periods { get; private set; }
 

@@ -13,6 +13,7 @@ using T = Zalsabex.Broker.Api;
 
 using Log = Base.Log;
 using Endpoint = Zalsabex.Broker.Transport.Endpoint;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -239,7 +240,7 @@ namespace Zalsabex.Broker.Transport
 
 		// -------------------
 
-		internal void _PlayTracks( Sooid profileid , T.PlayParameters parameters , IEnumerable<TrackMedia> eitems , T.TransportAutoSwimMode? autoswimmode , Dictionary<string, string> analyticsprops )
+		internal void _PlayTracks( Sooid profileid , T.PlayParameters parameters , IEnumerable<TrackMedia> eitems , TransportAutoSwimMode? autoswimmode , Dictionary<string, string> analyticsprops )
 		{
 			var items = _MakeTransportItems( profileid , eitems , autoswimmode , analyticsprops , parameters );
 
