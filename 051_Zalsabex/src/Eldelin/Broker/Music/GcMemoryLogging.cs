@@ -22,6 +22,21 @@ internal readonly struct GcSnapshot
 	public readonly long FragmentedBytes;        // free space inside held segments
 	public readonly GenInfo[] Generations;       // per-generation size before/after and fragmentation after
 
+	public GcSnapshot(in GCMemoryInfo info, long skipped)
+	{
+		Index = info.Index;
+		Skipped = skipped;
+		PauseTimePercentage = info.PauseTimePercentage;
+		TotalPauseMs = (long)GC.GetTotalPauseDuration().TotalMilliseconds;
+		HeapSizeBytes = info.HeapSizeBytes;
+		TotalCommittedBytes = info.TotalCommittedBytes;
+		FragmentedBytes = info.FragmentedBytes;
+		var gens = info.GenerationInfo;
+		Generations = new GenInfo[gens.Length];
+		for (int i = 0; i < gens.Length; i++)
+			Generations[i] = new GenInfo(gens[i].SizeBeforeBytes, gens[i].SizeAfterBytes, gens[i].FragmentationAfterBytes);
+	}
+
 	public readonly struct GenInfo
 	{
 		public readonly long SizeBeforeBytes;        // generation size at GC start

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.Tracing;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Eldelin.Broker.Music;
 
 namespace Zalsabex.Broker.Music {
     /// <summary>

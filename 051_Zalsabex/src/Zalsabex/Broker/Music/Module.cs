@@ -5,7 +5,6 @@ using Eldelin.Broker.Api;
 using Eldelin.Broker.Metadata;
 using Eldelin.Broker.Remoting;
 using Eldelin.Broker.Transport;
-using Eldelin.Broker.Transport.Radio;
 using Eldelin.Msg;
 using Eldelin.Msg.Music;
 using System;

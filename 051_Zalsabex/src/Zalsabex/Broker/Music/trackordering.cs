@@ -1,6 +1,7 @@
 using System;
 using Zalsabex;
 using Zalsabex.ServiceProxies.BrowseService;
+using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
 using System.Collections.Generic;
 using CalriRio;
 using Zalsabex.Broker.Api;
