@@ -17,6 +17,7 @@ using Zalsabex.Logging;
 using System.Runtime.CompilerServices;
 using Eldelin.Broker;
 using VolumeLeveling = Zalsabex.Broker.Api.VolumeLeveling;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
 
 namespace Zalsabex.Broker.Transport {
 	public sealed partial class Zone : SharedObject<Zalsabex.Broker.Transport.Zone,TransportThread>, Broker.Api.Zone, IDisposable {

@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Eldelin.Broker;
 using PlayFeedback = Zalsabex.Audio.PlayFeedback;
+using ChannelMedia = Eldelin.Broker.ChannelMedia;
 
 namespace Zalsabex.Broker.Transport
 {
