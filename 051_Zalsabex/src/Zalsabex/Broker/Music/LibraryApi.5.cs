@@ -5,53 +5,23 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using Zalsabex.Analytics;
-using Zalsabex.SLogging;
-using NGCFeature = Zalsabex.Core.Feature<Zalsabex.SLogging.NoisyGarbageCollection>;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Base;
 using Zalsabex.Concurrency;
-using Zalsabex.LibraryFilters;
-using Zalsabex.QobuzExplorer;
-using Zalsabex.GlobalRadio;
 using Zalsabex.Kv;
-using Zalsabex.PlatformTools;
-using CalriRio.Fairy;
-using Zalsabex.Playback;
 using Zalsabex.ServiceProxies.DiscoveryService;
 using Zalsabex.ServiceProxies.MetadataService2;
-using Zalsabex.ServiceProxies.UpnpDiscoveryService;
 using Eldelin;
-using Zalsabex.Storage.CollectionDump;
-using Zalsabex.Upnp;
-using Zalsabex.Utility;
-using SLogging;
 using Sqlite.Kv;
-using AA = Zalsabex.Broker.Music.LibraryApi.MenuApi.Action;
 using static System.FormattableString;
-using Zalsabex.Image;
-using Zalsabex.Images;
 using Zalsabex.BitsManagement;
 using Zalsabex.Storage;
-using Zalsabex.Broker.Music.OverridesPicker;
-using MH = Zalsabex.Broker.Music.LibraryApi.MenuApi.Action.Helper;
-using Zalsabex.ConsoleUpnpServer;
-using Zalsabex.HttpClient;
-using ZalsabexLabs.LibraryEditor.Player;
-using ZalsabexLabs.Metadata.Models;
 using Zalsabex.Concurrency;
-using Zalsabex.Participation;
-using Zalsabex.QobuzExplorer;
 using Zalsabex.ServiceProxies.BrowseService;
 using Eldelin;
-using Zalsabex.StorageCache;
-using Eldelin.EldelinRealtime;
-using ZalsabexLabs.Metadata;
 using Zalsabex.Metadata;
 using Zalsabex.JSONExtensions;
-using Eldelin.EldelinRealtime.Director;
-using ZalsabexLabs.Fairy;
-using ZalsabexLabs.Fairy.Models;
 
 namespace Zalsabex.Broker.Music
 {
@@ -292,7 +262,7 @@ namespace Zalsabex.Broker.Music
         /// The first-run time is kept in the registry. An unparsable stored value is replaced with
         /// the current UTC time rather than failing construction.
         /// </summary>
-        public LibraryApi(Zalsabex.Broker.Music.State state)
+        public LibraryApi(Zalsabex.Broker.State state)
         {
             _state = state;
             // The value is written with the default DateTime.ToString and read back with

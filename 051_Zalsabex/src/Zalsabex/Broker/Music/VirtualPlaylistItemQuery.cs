@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
 using System;
-using Zalsabex.Storage.Core;
 using Zalsabex;
-using Zalsabex.Messaging;
 using MusicDb;
 using MusicDb;
 using Zalsabex.Storage;
 using Zalsabex.Logging;
-using Sqlite.Kv.Adapter;
 using Sqlite.Schema;
 using Zalsabex.Metadata;
 using Zalsabex.Kv;
@@ -21,7 +18,7 @@ namespace Zalsabex.Broker.Music
     /// totals are rebuilt in OnComputeSelection and read through Read.
     /// </summary>
     internal class VirtualPlaylistItemQuery :
-        VirtualQuery<VirtualPlaylistItemQuery, PlaylistItem, PlaylistItemBase, MediaThread>,
+        VirtualQuery<VirtualPlaylistItemQuery, Api.PlaylistItem, PlaylistItemBase, MediaThread>,
         Api.VirtualPlaylistItemQuery
     {
         private readonly PlaylistItemQueryCriteria _criteria;
@@ -51,7 +48,7 @@ namespace Zalsabex.Broker.Music
         public VirtualPlaylistItemQuery(
             Sooid profileid,
             PlaylistItemQueryCriteria criteria,
-            Query<PlaylistItem> query, 
+            Query<Api.PlaylistItem> query, 
             VirtualQueryParameters parameters = null
         ) : base(query, parameters)
         {
@@ -81,7 +78,7 @@ namespace Zalsabex.Broker.Music
         public Boolean SelectionIsAllQobuz => Read((self) => self._selection_is_all_qobuz);
         public Boolean SelectionIsAllKKBox => Read((self) => self._selection_is_all_kkbox);
 
-        protected override PlaylistItemLink GetBaseItem(PlaylistItem item)
+        protected override PlaylistItemLink GetBaseItem(Api.PlaylistItem item)
         {
             return new PlaylistItemLink(item);
         }
