@@ -56,7 +56,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_RaatServer {
     /// subscribing twice makes Handler1 run twice per Changed event.
     /// </summary>
     public static void subscribe(Binding binding, object obj) {
-        (((Zalsabex.Broker.Api.RaatServer)obj).Changed += (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.RaatServer>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.RaatServer>));
+        ((Zalsabex.Broker.Api.RaatServer)obj).Changed += (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.RaatServer>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.RaatServer>);
     }
     /// <summary>
     /// This builds a fresh delegate instead of reusing the one from subscribe. The -= still finds
@@ -65,7 +65,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_RaatServer {
     /// calls one for one. Removing from a binding that never subscribed does nothing.
     /// </summary>
     public static void unsubscribe(Binding binding, object obj) {
-        (((Zalsabex.Broker.Api.RaatServer)obj).Changed -= (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.RaatServer>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.RaatServer>));
+        ((Zalsabex.Broker.Api.RaatServer)obj).Changed -= (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.RaatServer>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.RaatServer>);
     }
 }
 /// <summary>
@@ -180,14 +180,14 @@ public static class TypeAdapter_Zalsabex_Broker_Api_SourceSignalPathElement {
     /// the element keeps a reference to the binding until unsubscribe runs with that same binding.
     /// </summary>
     public static void subscribe(Binding binding, object obj) {
-        (((Zalsabex.Broker.Api.SourceSignalPathElement)obj).Changed += (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.SourceSignalPathElement>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.SourceSignalPathElement>));
+        ((Zalsabex.Broker.Api.SourceSignalPathElement)obj).Changed += (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.SourceSignalPathElement>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.SourceSignalPathElement>);
     }
     /// <summary>
     /// Must receive the same binding instance that was passed to subscribe. A different binding
     /// builds a delegate that matches nothing, and the original handler stays attached.
     /// </summary>
     public static void unsubscribe(Binding binding, object obj) {
-        (((Zalsabex.Broker.Api.SourceSignalPathElement)obj).Changed -= (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.SourceSignalPathElement>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.SourceSignalPathElement>));
+        ((Zalsabex.Broker.Api.SourceSignalPathElement)obj).Changed -= (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.SourceSignalPathElement>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.SourceSignalPathElement>);
     }
 }
 public static class TypeAdapter_Zalsabex_Broker_Api_PcmToDsdSignalPathElement {
@@ -274,14 +274,14 @@ public static class TypeAdapter_Zalsabex_Broker_Api_OHDPreset {
     /// preset reaches Handler1 with the preset as its object argument.
     /// </summary>
     public static void subscribe(Binding binding, object obj) {
-        (((Zalsabex.Broker.Api.OHDPreset)obj).Changed += (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.OHDPreset>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.OHDPreset>));
+        ((Zalsabex.Broker.Api.OHDPreset)obj).Changed += (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.OHDPreset>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.OHDPreset>);
     }
     /// <summary>
     /// Removal relies on delegate equality of target and method. The binding must be the one used
     /// in subscribe.
     /// </summary>
     public static void unsubscribe(Binding binding, object obj) {
-        (((Zalsabex.Broker.Api.OHDPreset)obj).Changed -= (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.OHDPreset>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.OHDPreset>));
+        ((Zalsabex.Broker.Api.OHDPreset)obj).Changed -= (Delegate.CreateDelegate(typeof(Action<Zalsabex.Broker.Api.OHDPreset>), binding, (typeof(Binding)).GetMethod("Handler1", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { typeof(object) }, null)) as Action<Zalsabex.Broker.Api.OHDPreset>);
     }
 }
 public static class TypeAdapter_Zalsabex_Broker_Api_OHDProduct {
@@ -433,19 +433,19 @@ public static class TypeAdapter_Zalsabex_Broker_Api_RaatServerAudioDeviceConfigI
     /// this field.
     /// </summary>
     public static void property_set_device_info(Binding binding, object obj, Value value) {
-        (((Zalsabex.Broker.Api.RaatServerAudioDeviceConfigInfo)obj).DeviceInfo = ((string)(binding.CoerceValue(value, (typeof(string))))));
+        ((Zalsabex.Broker.Api.RaatServerAudioDeviceConfigInfo)obj).DeviceInfo = ((string)(binding.CoerceValue(value, (typeof(string)))));
     }
     /// <summary>
     /// Same string coercion as DeviceInfo: a null result is stored as null.
     /// </summary>
     public static void property_set_config_info(Binding binding, object obj, Value value) {
-        (((Zalsabex.Broker.Api.RaatServerAudioDeviceConfigInfo)obj).ConfigInfo = ((string)(binding.CoerceValue(value, (typeof(string))))));
+        ((Zalsabex.Broker.Api.RaatServerAudioDeviceConfigInfo)obj).ConfigInfo = ((string)(binding.CoerceValue(value, (typeof(string)))));
     }
     /// <summary>
     /// Same string coercion as DeviceInfo: a null result is stored as null.
     /// </summary>
     public static void property_set_config(Binding binding, object obj, Value value) {
-        (((Zalsabex.Broker.Api.RaatServerAudioDeviceConfigInfo)obj).Config = ((string)(binding.CoerceValue(value, (typeof(string))))));
+        ((Zalsabex.Broker.Api.RaatServerAudioDeviceConfigInfo)obj).Config = ((string)(binding.CoerceValue(value, (typeof(string)))));
     }
 }
 /// <summary>
@@ -466,21 +466,21 @@ public static class TypeAdapter_Zalsabex_Broker_Api_PlaylistDuplicateCheckResult
     /// value of any type other than int, such as a long or a double.
     /// </summary>
     public static void property_set_total_track_count(Binding binding, object obj, Value value) {
-        (((Zalsabex.Broker.Api.PlaylistDuplicateCheckResult)obj).TotalTrackCount = ((int)(binding.CoerceValue(value, (typeof(int))))));
+        ((Zalsabex.Broker.Api.PlaylistDuplicateCheckResult)obj).TotalTrackCount = ((int)(binding.CoerceValue(value, (typeof(int)))));
     }
     /// <summary>
     /// Same unboxing rule as the total count setter. This setter does not check that the duplicate
     /// count stays at or below the total count.
     /// </summary>
     public static void property_set_duplicate_track_count(Binding binding, object obj, Value value) {
-        (((Zalsabex.Broker.Api.PlaylistDuplicateCheckResult)obj).DuplicateTrackCount = ((int)(binding.CoerceValue(value, (typeof(int))))));
+        ((Zalsabex.Broker.Api.PlaylistDuplicateCheckResult)obj).DuplicateTrackCount = ((int)(binding.CoerceValue(value, (typeof(int)))));
     }
     /// <summary>
     /// Unboxing to the DuplicateSource enum succeeds only for a boxed DuplicateSource or a boxed
     /// value of its underlying integer type. Null or any other type throws.
     /// </summary>
     public static void property_set_duplicate_source(Binding binding, object obj, Value value) {
-        (((Zalsabex.Broker.Api.PlaylistDuplicateCheckResult)obj).DuplicateSource = ((Zalsabex.Broker.Api.DuplicateSource)(binding.CoerceValue(value, (typeof(Zalsabex.Broker.Api.DuplicateSource))))));
+        ((Zalsabex.Broker.Api.PlaylistDuplicateCheckResult)obj).DuplicateSource = ((Zalsabex.Broker.Api.DuplicateSource)(binding.CoerceValue(value, (typeof(Zalsabex.Broker.Api.DuplicateSource)))));
     }
 }
 /// <summary>

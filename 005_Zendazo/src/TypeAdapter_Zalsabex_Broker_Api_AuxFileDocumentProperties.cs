@@ -15,6 +15,6 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AuxFileDocumentProperties
     /// </summary>
     public static void property_set_format(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.AuxFileDocumentProperties)arg0 ).Format = (Zalsabex.Broker.Api.DocumentFormat)binding.CoerceValue(arg1, typeof(Zalsabex.Broker.Api.DocumentFormat)) );
+            ( (Zalsabex.Broker.Api.AuxFileDocumentProperties)arg0 ).Format = (Zalsabex.Broker.Api.DocumentFormat)binding.CoerceValue(arg1, typeof(Zalsabex.Broker.Api.DocumentFormat));
     }
 }

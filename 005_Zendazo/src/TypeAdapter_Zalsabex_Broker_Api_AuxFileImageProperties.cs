@@ -16,7 +16,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AuxFileImageProperties
     /// </summary>
     public static void property_set_width(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Width = (int)binding.CoerceValue(arg1, typeof(int)) );
+            ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Width = (int)binding.CoerceValue(arg1, typeof(int));
     }
     public static Value property_get_type(Binding binding, object arg0)
     {
@@ -24,7 +24,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AuxFileImageProperties
     }
     public static void property_set_type(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Type = (string)binding.CoerceValue(arg1, typeof(string)) );
+            ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Type = (string)binding.CoerceValue(arg1, typeof(string));
     }
     public static Value property_get_height(Binding binding, object arg0)
     {
@@ -32,7 +32,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AuxFileImageProperties
     }
     public static void property_set_height(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Height = (int)binding.CoerceValue(arg1, typeof(int)) );
+            ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Height = (int)binding.CoerceValue(arg1, typeof(int));
     }
     public static Value property_get_format(Binding binding, object arg0)
     {
@@ -40,7 +40,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AuxFileImageProperties
     }
     public static void property_set_format(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Format = (Zalsabex.Broker.Api.ImageFormat)binding.CoerceValue(arg1, typeof(Zalsabex.Broker.Api.ImageFormat)) );
+            ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Format = (Zalsabex.Broker.Api.ImageFormat)binding.CoerceValue(arg1, typeof(Zalsabex.Broker.Api.ImageFormat));
     }
     public static Value property_get_bpp(Binding binding, object arg0)
     {
@@ -48,7 +48,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_AuxFileImageProperties
     }
     public static void property_set_bpp(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Bpp = (int)binding.CoerceValue(arg1, typeof(int)) );
+            ( (Zalsabex.Broker.Api.AuxFileImageProperties)arg0 ).Bpp = (int)binding.CoerceValue(arg1, typeof(int));
     }
     /// <summary>
     /// Computed by the model helper from this object, so it reflects Width and Height as currently

@@ -13,7 +13,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_ContentLocation
     }
     public static void property_set_relative_path(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.ContentLocation)arg0 ).RelativePath = (string)binding.CoerceValue(arg1, typeof(string)) );
+            ( (Zalsabex.Broker.Api.ContentLocation)arg0 ).RelativePath = (string)binding.CoerceValue(arg1, typeof(string));
     }
     public static Value property_get_location(Binding binding, object arg0)
     {
@@ -29,6 +29,6 @@ public static class TypeAdapter_Zalsabex_Broker_Api_ContentLocation
     /// </summary>
     public static void property_set_location_id(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.ContentLocation)arg0 ).LocationId = (Guid)binding.CoerceValue(arg1, typeof(Guid)) );
+            ( (Zalsabex.Broker.Api.ContentLocation)arg0 ).LocationId = (Guid)binding.CoerceValue(arg1, typeof(Guid));
     }
 }

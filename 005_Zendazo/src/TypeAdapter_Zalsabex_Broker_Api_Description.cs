@@ -14,7 +14,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_Description
     /// </summary>
     public static void property_set_text(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.Description)arg0 ).Text = (string)binding.CoerceValue(arg1, typeof(string)) );
+            ( (Zalsabex.Broker.Api.Description)arg0 ).Text = (string)binding.CoerceValue(arg1, typeof(string));
     }
     public static Value property_get_author(Binding binding, object arg0)
     {
@@ -22,6 +22,6 @@ public static class TypeAdapter_Zalsabex_Broker_Api_Description
     }
     public static void property_set_author(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.Description)arg0 ).Author = (string)binding.CoerceValue(arg1, typeof(string)) );
+            ( (Zalsabex.Broker.Api.Description)arg0 ).Author = (string)binding.CoerceValue(arg1, typeof(string));
     }
 }

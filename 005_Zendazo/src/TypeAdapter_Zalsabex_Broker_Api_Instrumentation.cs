@@ -20,10 +20,10 @@ public static class TypeAdapter_Zalsabex_Broker_Api_Instrumentation
     /// </summary>
     public static void property_set_summary(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.Instrumentation)arg0 ).Summary = (IList<Zalsabex.Broker.Api.InstrumentationElement>)binding.CoerceValue(arg1, typeof(IList<Zalsabex.Broker.Api.InstrumentationElement>)) );
+            ( (Zalsabex.Broker.Api.Instrumentation)arg0 ).Summary = (IList<Zalsabex.Broker.Api.InstrumentationElement>)binding.CoerceValue(arg1, typeof(IList<Zalsabex.Broker.Api.InstrumentationElement>));
     }
     public static void property_set_details(Binding binding, object arg0, Value arg1)
     {
-            ( ( (Zalsabex.Broker.Api.Instrumentation)arg0 ).Details = (IList<Zalsabex.Broker.Api.InstrumentationElement>)binding.CoerceValue(arg1, typeof(IList<Zalsabex.Broker.Api.InstrumentationElement>)) );
+            ( (Zalsabex.Broker.Api.Instrumentation)arg0 ).Details = (IList<Zalsabex.Broker.Api.InstrumentationElement>)binding.CoerceValue(arg1, typeof(IList<Zalsabex.Broker.Api.InstrumentationElement>));
     }
 }
