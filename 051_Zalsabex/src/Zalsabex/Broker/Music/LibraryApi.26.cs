@@ -81,7 +81,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Api.Library.GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
+		void GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -279,7 +279,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Api.Library.GetEditInfoForAlbum(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
+		void Api.Library.GetTrackEditInfo(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -315,7 +315,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Api.Library.GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
+		void GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{

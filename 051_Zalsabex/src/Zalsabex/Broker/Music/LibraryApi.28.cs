@@ -24,7 +24,7 @@ namespace Zalsabex.Broker.Music
 
     public void FindAlternateAlbumVersions(IEnumerable<AlbumBase> ealbums, ResultCallback<IList<AlternateAlbumVersion>> cb_result)
     {
-      CallInContext((clientcx) =>
+      Post((clientcx) =>
       {
         if (!EnsureLoaded(clientcx, cb_result))
           return;
@@ -84,7 +84,7 @@ namespace Zalsabex.Broker.Music
       // value gives 100. For example, 5000 gives 1000 and 0 gives 100.
       int count = ps.MaximumResults > 0 ? Math.Min(ps.MaximumResults, 1000) : 100;
 
-      CallInContext((clientcx) =>
+      Post((clientcx) =>
       {
         if (!EnsureLoaded(clientcx, cb_result))
           return;
@@ -189,9 +189,9 @@ namespace Zalsabex.Broker.Music
       });
     }
 
-    public void GetMissingFiles(ResultCallback<IList<Api.SkippedFile>> cb_result)
+    public void GetSkippedFiles(ResultCallback<IList<Api.SkippedFile>> cb_result)
     {
-      CallInContext((clientcx) =>
+      Post((clientcx) =>
       {
         if (!EnsureLoaded(clientcx, cb_result))
           return;
@@ -212,9 +212,9 @@ namespace Zalsabex.Broker.Music
       });
     }
 
-    public void SetAuxItemImage(AuxFileBase apiauxfile, AlbumBase album, ResultCallback cb_result)
+    public void SetMainImage(AlbumBase album, AuxFileBase apiauxfile, ResultCallback cb_result)
     {
-      CallInContext((clientcx) =>
+      Post((clientcx) =>
       {
         if (!EnsureLoaded(clientcx, cb_result))
           return;
@@ -315,9 +315,9 @@ namespace Zalsabex.Broker.Music
       });
     }
 
-    void ReportMissingContent(IList<AlbumBase> albums, ResultCallback cb_result)
+    public void ReportJunkContent(IList<AlbumBase> albums, ResultCallback cb_result)
     {
-      CallInContext((clientcx) =>
+      Post((clientcx) =>
       {
         Sooid? JunkContentId(AlbumBase albumbase)
         {
@@ -363,7 +363,7 @@ namespace Zalsabex.Broker.Music
 
     public void GetDiscoverData(GetDiscoverDataParameters p, ResultCallback<Api.DiscoverResult> cb_result)
     {
-      CallInContext(async (clientcx) =>
+      Post(async (clientcx) =>
       {
         var res = new DiscoverResult(_library, p);
         await res.Init();
@@ -376,7 +376,7 @@ namespace Zalsabex.Broker.Music
 
     public void GetEditInfo(AlbumEditInfoParameters p, ResultCallback<IList<AlbumEditInfo>> cb_result)
     {
-      CallInContext((clientcx) =>
+      Post((clientcx) =>
       {
         if (!EnsureLoaded(clientcx, cb_result))
           return;
@@ -407,7 +407,7 @@ namespace Zalsabex.Broker.Music
 
     public void Search(AlbumLite album, Sooid profileid, ResultCallback<DataList<AlbumLite>> cb_result)
     {
-      CallInContext(async (clientcx) =>
+      Post(async (clientcx) =>
       {
         var ci_result = await MetadataClient.GetSimilarAlbums(album, SimilarMetadataLimit);
         if (!ci_result.IsSuccess)

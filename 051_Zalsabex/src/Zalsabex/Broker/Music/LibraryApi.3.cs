@@ -617,7 +617,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		public void GetAlbumQueryInfo(Sooid profileid, AlbumQueryCriteria criteria, ResultCallback<AlbumQueryInfo> cb_result)
+		public void GetAlbumQueryInfo(Sooid profileid, AlbumQueryCriteria criteria, ResultCallback<Api.AlbumQueryInfo> cb_result)
 		{
 			Post(delegate(C clientcx) {
 				if (!EnsureLoaded(clientcx, cb_result))
@@ -644,7 +644,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		public void GetPerformerQueryInfo(Sooid profileid, PerformerQueryCriteria criteria, ResultCallback<PerformerQueryInfo> cb_result)
+		public void GetPerformerQueryInfo(Sooid profileid, PerformerQueryCriteria criteria, ResultCallback<Api.PerformerQueryInfo> cb_result)
 		{
 			Post(delegate(C clientcx) {
 				if (!EnsureLoaded(clientcx, cb_result))
@@ -683,7 +683,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		public void GetTrackQueryInfo(Sooid profileid, TrackQueryCriteria criteria, ResultCallback<TrackQueryInfo> cb_result)
+		public void GetTrackQueryInfo(Sooid profileid, TrackQueryCriteria criteria, ResultCallback<Api.TrackQueryInfo> cb_result)
 		{
 			Post(delegate(C clientcx) {
 				if (!EnsureLoaded(clientcx, cb_result))

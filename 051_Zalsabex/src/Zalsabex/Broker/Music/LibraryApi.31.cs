@@ -12,7 +12,7 @@ namespace Zalsabex.Broker.Music
         /// The method returns as soon as the work is queued. Every path inside the queued lambda
         /// posts exactly one callback through the client context.
         /// </summary>
-        public async void DiscoverThings(Sooid profileid, Zalsabex.Broker.Api.WorkLite work, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_WorksByForm> cb_result, object request_context, Base.CancelToken cancel = default(Base.CancelToken))
+        public async void DiscoverThings(Sooid profileid, Zalsabex.Broker.Api.WorkLite work, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_WorksByForm> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
             _queue.Enqueue(async clientcx =>
             {
@@ -89,7 +89,7 @@ namespace Zalsabex.Broker.Music
             });
         }
 
-        public async void DiscoverTopPerformers(Sooid profileid, string genre, Base.ResultCallback<DataList<PerformerLite>> cb_result, object request_context, Base.CancelToken cancel = default(Base.CancelToken))
+        public async void DiscoverTopPerformers(Sooid profileid, string genre, Base.ResultCallback<DataList<PerformerLite>> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
             _queue.Enqueue(async (clientcx) =>
             {
@@ -127,7 +127,7 @@ namespace Zalsabex.Broker.Music
             });
         }
 
-        public async void DiscoverTopAlbums(Sooid profileid, string genre, Base.ResultCallback<DataList<AlbumLite>> cb_result, object request_context, Base.CancelToken cancel = default(Base.CancelToken))
+        public async void DiscoverTopAlbums(Sooid profileid, string genre, Base.ResultCallback<DataList<AlbumLite>> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
             _queue.Enqueue(async (clientcx) =>
             {
@@ -162,7 +162,7 @@ namespace Zalsabex.Broker.Music
             });
         }
 
-        public async void DiscoverTopTracks(Sooid profileid, string genre, Base.ResultCallback<DataList<TrackLite>> cb_result, object request_context, Base.CancelToken cancel = default(Base.CancelToken))
+        public async void DiscoverTopTracks(Sooid profileid, string genre, Base.ResultCallback<DataList<TrackLite>> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
             _queue.Enqueue(async (clientcx) =>
             {

@@ -161,7 +161,7 @@ namespace Zalsabex.Broker.Music
 		    });
 		}
 
-		public void NowPlayingResponseExtraData(ZalsabexApi.TrackRef roontrackref, TranscodeManager transcodeManager, Quality quality, ResultCallback<JDictionary> cb_result, Zalsabex.Concurrency.ClientContext clientcx)
+		internal void NowPlayingResponseExtraData(ZalsabexApi.TrackRef roontrackref, TranscodeManager transcodeManager, Quality quality, ResultCallback<JDictionary> cb_result, Zalsabex.Concurrency.ClientContext clientcx)
 		{
 			roontrackref.DecodeBasicUnchecked(async res =>
 			{

@@ -55,7 +55,7 @@ namespace Zalsabex.Broker.Music
 
             clientcx.Post(() => cb_result(browser));
         }
-        void Zalsabex.Broker.Api.Library.GetFolder (FolderKey key, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Folder> cb_result)
+        void GetFolder (FolderKey key, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Folder> cb_result)
         {
             clientcx.Post(() => 
             {
@@ -199,7 +199,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (info));
 			});
 		}
-		void Zalsabex.Broker.Api.Library.GetFolderItemQuery (Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Zalsabex.Broker.Api.Folder folder, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>> cb_result)
+		void GetFolderItemQuery (Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Zalsabex.Broker.Api.Folder folder, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>> cb_result)
 		{
 			clientcx.Post (() => {
 				if (!EnsureLoaded (clientcx, cb_result))
@@ -218,7 +218,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (query));
 			});
 		}
-		void Zalsabex.Broker.Api.Library.GetHistoryQueryInfo (Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.HistoryQueryInfo> cb_result)
+		void GetHistoryQueryInfo (Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.HistoryQueryInfo> cb_result)
 		{
 			clientcx.Post (() => {
 				if (!EnsureLoaded (clientcx, cb_result))

@@ -251,6 +251,7 @@ namespace Zalsabex.Broker.Music
         }
 
         private Zalsabex.Broker.Api.DataList<string> _toplevelgenrenames = Zalsabex.Broker.EmptyDataList<string>.Instance;
+        public Zalsabex.Broker.Api.DataList<string> ToplevelGenreNames => _toplevelgenrenames;
 
         private object _instantSearchLock = new object();
         private readonly Dictionary<string, CancellationTokenSource> _autocompleteCancellation = new Dictionary<string, CancellationTokenSource>();

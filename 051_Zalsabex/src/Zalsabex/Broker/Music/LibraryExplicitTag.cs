@@ -131,7 +131,7 @@ namespace Zalsabex.Broker.Music
                 item.AccumulateSwimTracks(library, ps, tracks, visited);
         }
 
-        public override void AccumulateImages(Library library, Profile profile, HashSet<Image> images, HashSet<LibraryTag> visited)
+        public override void AccumulateImages(Library library, Profile profile, HashSet<Api.Image> images, HashSet<LibraryTag> visited)
         {
             if (!visited.Add(this))
                 return;

@@ -112,7 +112,7 @@ namespace Zalsabex.Broker.Music
             }
         }
 
-        public override void AccumulateImages(Library library, Profile profile, HashSet<Image> images, HashSet<LibraryTag> visited)
+        public override void AccumulateImages(Library library, Profile profile, HashSet<Api.Image> images, HashSet<LibraryTag> visited)
         {
             if (_criteria == null || !visited.Add(this))
                 return;
@@ -122,18 +122,18 @@ namespace Zalsabex.Broker.Music
             {
                 foreach (var album in new LibraryAlbumFocusQuery(library, profileid, _criteria.AlbumCriteria).Perform())
                     if (album.MainImage != null)
-                        images.Add((Image)album.MainImage);
+                        images.Add((Api.Image)album.MainImage);
             }
             else if (_criteria.TrackCriteria != null)
             {
                 foreach (var track in new LibraryTrackFocusQuery(library, profileid, _criteria.TrackCriteria).Perform())
                     if (track.Album?.MainImage != null)
-                        images.Add((Image)track.Album.MainImage);
+                        images.Add((Api.Image)track.Album.MainImage);
             }
             else if (_criteria.WorkCriteria != null)
             {
                 foreach (var work in new LibraryWorkFocusQuery(library, profileid, _criteria.WorkCriteria).Perform())
-                    foreach (Image image in work.Images)
+                    foreach (Api.Image image in work.Images)
                         images.Add(image);
             }
             else if (_criteria.PerformerCriteria != null)
