@@ -14,6 +14,7 @@ using Zalsabex.Storage;
 using Sqlite.Kv;
 
 namespace Zalsabex.Broker.Music;
+using Quality = Eldelin.Broker.Mobile.Quality;
 
 public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
 {

@@ -13,6 +13,7 @@ using TidalTrack = Zalsabex.Tidal.Track;
 
 namespace Zalsabex.Broker.Music
 {
+	using Quality = Eldelin.Broker.Mobile.Quality;
 	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
 	{
 		async void GetSuggestedMix(Sooid mixid, string languagePreferences, ResultCallback<Zalsabex.Broker.Api.Mix> cb_result, Zalsabex.Concurrency.ClientContext clientcx)

@@ -230,7 +230,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (info));
 			});
 		}
-		public async Task<long> GetEstimatedDownloadSizeBytes (LibraryAlbum a, Zalsabex.Broker.Mobile.Quality quality)
+		public async Task<long> GetEstimatedDownloadSizeBytes (LibraryAlbum a, Eldelin.Broker.Mobile.Quality quality)
 		{
 			// Only tracks that support download are included in the estimate.
 			var downloadsize = await GetEstimatedDownloadSizeBytes (a.Tracks.Where (x => x.IsDownloadSupported).ToList (), quality);

@@ -17,6 +17,7 @@ using Eldelin;
 
 namespace Zalsabex.Broker.Music
 {
+    using ISearchEngine = Eldelin.Broker.Music.ISearchEngine;
     public class LibrarySearch : IDisposable
     {
         static readonly Logger Log = new Logger("music/searchindex", "searchdebug", Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.music.search.debug"));

@@ -2,6 +2,7 @@ using PetitSearch;
 using Zalsabex.Search.PetitSearch.SpellingCorrection;
 
 namespace Zalsabex.Broker.Music;
+using ISearchEngine = Eldelin.Broker.Music.ISearchEngine;
 
 /// <summary>
 /// Holds one index per document type; subclasses must assign every index field before any add,
