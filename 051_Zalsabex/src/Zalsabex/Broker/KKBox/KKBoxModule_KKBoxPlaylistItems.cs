@@ -154,7 +154,7 @@ namespace Zalsabex.Broker.KKBox
     /// Filters and sorts the items of one playlist. Each text filter left null imposes no
     /// condition.
     /// </summary>
-    class KKBoxPlaylistItemsQuery : IQueryCriteria<KKBoxPlaylistItem>
+    class KKBoxPlaylistItemsQuery : Eldelin.Broker.IQueryCriteria<KKBoxPlaylistItem>
     {
         private readonly List<KKBoxPlaylistItem> _items;
         private readonly KKBoxPlaylist _playlist;

@@ -13,7 +13,7 @@ namespace Zalsabex.Broker.Metadata
     /// set, ordered best first, and the sets are sorted by their best album. The result is rebuilt
     /// on every Perform.
     /// </summary>
-    sealed class AlbumLiteVersionsQuery : IQueryCriteria<AlbumLiteVersions>
+    sealed class AlbumLiteVersionsQuery : Eldelin.Broker.IQueryCriteria<AlbumLiteVersions>
     {
         #region Fields
 
@@ -130,7 +130,7 @@ namespace Zalsabex.Broker.Metadata
         #endregion
     }
 
-    sealed class PassThroughAlbumLiteVersionsQuery : IQueryCriteria<AlbumLiteVersions>
+    sealed class PassThroughAlbumLiteVersionsQuery : Eldelin.Broker.IQueryCriteria<AlbumLiteVersions>
     {
         #region Fields
 

@@ -13,7 +13,7 @@ namespace Zalsabex.Broker.Metadata
     /// versions that share a source album id to the best one, then sorts by the requested ordering.
     /// All the work happens in the constructor.
     /// </summary>
-    sealed class MetadataAlbumLiteQuery : IQueryCriteria<MetadataAlbumLite>
+    sealed class MetadataAlbumLiteQuery : Eldelin.Broker.IQueryCriteria<MetadataAlbumLite>
     {
         #region Fields
         readonly GetAlbumsMode _mode;
@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.Metadata
         }
         #endregion
 
-        #region IQueryCriteria<MetadataAlbumLite> Members
+        #region Eldelin.Broker.IQueryCriteria<MetadataAlbumLite> Members
 
         public IComparer<MetadataAlbumLite> Ordering
         {

@@ -9,7 +9,7 @@ using Library = Zalsabex.Broker.Music.Library;
 
 namespace Zalsabex.Broker.Metadata
 {
-    internal sealed class MetadataWorkLiteQuery : IQueryCriteria<MetadataWorkLite>
+    internal sealed class MetadataWorkLiteQuery : Eldelin.Broker.IQueryCriteria<MetadataWorkLite>
     {
         /// <summary>
         /// Keeps only the works that are MetadataWorkLite; a null or any other WorkLite subtype is

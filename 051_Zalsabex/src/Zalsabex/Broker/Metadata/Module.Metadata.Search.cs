@@ -7,7 +7,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Http;
 using Eldelin;
 using Eldelin.Broker.Api;
-using Eldelin.Broker.Modules;
+using Zalsabex.Broker.Modules;
 using Eldelin.Msg.Metadata;
 using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
 using TrackLite = Zalsabex.Broker.Api.TrackLite;

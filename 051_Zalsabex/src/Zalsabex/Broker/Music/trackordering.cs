@@ -4,6 +4,7 @@ using Zalsabex.ServiceProxies.BrowseService;
 using System.Collections.Generic;
 using CalriRio;
 using Zalsabex.Broker.Api;
+using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
 
 namespace Zalsabex.Broker.Music
 {

@@ -2308,7 +2308,7 @@ namespace Zalsabex.Broker.Qobuz
             });
         }
 
-        public void NotifyPlaybackStarted(System.Sooid zone_id, IPlayable media, System.Sooid? profileid, AudioPlaybackInfo info)
+        public void NotifyPlaybackStarted(System.Sooid zone_id, Eldelin.Broker.IPlayable media, System.Sooid? profileid, AudioPlaybackInfo info)
         {
             if (_accountdata?.LoginResult?.User != null)
             {
@@ -2342,7 +2342,7 @@ namespace Zalsabex.Broker.Qobuz
             }
         }
 
-        public void NotifyPlaybackEnded(System.Sooid zone_id, IPlayable media, System.Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
+        public void NotifyPlaybackEnded(System.Sooid zone_id, Eldelin.Broker.IPlayable media, System.Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
         {
             // find matching start event
             if (_streamevents.TryGetValue(zone_id ,out StreamEvent se))

@@ -7,7 +7,7 @@ using Music=Zalsabex.Broker.Music;
 
 namespace Zalsabex.Broker.Qobuz
 {
-    internal class QobuzPlaylistItemsQuery : IQueryCriteria<QobuzPlaylistItem>
+    internal class QobuzPlaylistItemsQuery : Eldelin.Broker.IQueryCriteria<QobuzPlaylistItem>
     {
         private readonly QobuzPlaylist _playlist;
         private readonly Api.PlaylistItemQueryCriteria _criteria;

@@ -11,7 +11,7 @@ using Zalsabex.Broker.Music;
 
 namespace Zalsabex.Broker.Radio
 {
-    public interface Channel : Zalsabex.Broker.Api.Channel, ITextSearchNode<object>
+    public interface Channel : Zalsabex.Broker.Api.Channel, Eldelin.Broker.ITextSearchNode<object>
     {
         /// <summary>
         /// One channel can carry several source ids.

@@ -108,12 +108,12 @@ namespace Zalsabex.Broker.Radio
     }
 
     #region TextSearchNode
-    Double ITextSearchNode<Object>.Score(Object cx, TextQuery query)
+    Double Eldelin.Broker.ITextSearchNode<Object>.Score(Object cx, TextQuery query)
     {
       return query.Score(SortKey);
     }
 
-    Double ITextSearchNode<Object>.InstantScore(Object cx, TextQuery query)
+    Double Eldelin.Broker.ITextSearchNode<Object>.InstantScore(Object cx, TextQuery query)
     {
       return query.Score(SortKey);
     }

@@ -563,7 +563,7 @@ namespace Zalsabex.Broker.Radio
     /// Library browse query. It filters all channels by deleted state, text, library membership and
     /// play history for one profile, then sorts them.
     /// </summary>
-    internal sealed class LibraryChannelFocusQuery : IQueryCriteria<Channel>
+    internal sealed class LibraryChannelFocusQuery : Eldelin.Broker.IQueryCriteria<Channel>
     {
         readonly ChannelFocusOrdering _ordering;
         readonly Library              _library;

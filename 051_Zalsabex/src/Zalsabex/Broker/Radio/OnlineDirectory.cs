@@ -157,12 +157,12 @@ namespace Zalsabex.Broker.Radio
     }
 
     #region TextSearchNode
-    Double ITextSearchNode<Object>.Score(Object cx, TextQuery query)
+    Double Eldelin.Broker.ITextSearchNode<Object>.Score(Object cx, TextQuery query)
     {
       return 0.0;
     }
 
-    Double ITextSearchNode<Object>.InstantScore(Object cx, TextQuery query)
+    Double Eldelin.Broker.ITextSearchNode<Object>.InstantScore(Object cx, TextQuery query)
     {
       return 0.0;
     }

@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Tidal
     /// Implements an IQueryCriteria that filters a list of playlist items
     /// based on the criteria provided.
     /// </summary>
-    internal class TidalPlaylistItemsQuery : IQueryCriteria<TidalPlaylistItem>
+    internal class TidalPlaylistItemsQuery : Eldelin.Broker.IQueryCriteria<TidalPlaylistItem>
     {
         /// <summary>
         /// No profile and default criteria: nothing is filtered and items keep their mix order.

@@ -404,7 +404,7 @@ namespace Zalsabex.Broker.Zenvenex
             });
         }
 
-        public void NotifyPlaybackStarted(Broker.Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public void NotifyPlaybackStarted(Broker.Transport.Zone zone, Eldelin.Broker.IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
             // No event is started without a user id, so seek and end calls for this zone find
             // nothing and do nothing.
@@ -440,7 +440,7 @@ namespace Zalsabex.Broker.Zenvenex
             }
         }
 
-        public void NotifyPlaybackSeek(Broker.Transport.Zone zone, IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
+        public void NotifyPlaybackSeek(Broker.Transport.Zone zone, Eldelin.Broker.IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
         {
             var zoneId = zone.ZoneId;
             if (_telemetry_events.TryGetValue(zoneId, out var telemetryEvent))
@@ -463,7 +463,7 @@ namespace Zalsabex.Broker.Zenvenex
             }
         }
 
-        public void NotifyPlaybackEnded(Broker.Transport.Zone zone, IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
+        public void NotifyPlaybackEnded(Broker.Transport.Zone zone, Eldelin.Broker.IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
         {
             var zoneId = zone.ZoneId;
             if (_telemetry_events.TryGetValue(zoneId, out var telemetryEvent))
