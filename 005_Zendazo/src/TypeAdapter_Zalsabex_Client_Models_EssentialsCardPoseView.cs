@@ -12,36 +12,36 @@ public static class TypeAdapter_Zalsabex_Client_Models_EssentialsCardPoseView
     /// </summary>
     public static Value property_get_z (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_z);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).z);
     }
 
     public static Value property_get_opacity (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_opacity);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).opacity);
     }
 
     public static Value property_get_brightness (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_brightness);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).brightness);
     }
 
     public static Value property_get_height (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_height);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).height);
     }
 
     public static Value property_get_width (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_width);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).width);
     }
 
     public static Value property_get_top (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_top);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).top);
     }
 
     public static Value property_get_left (Binding binding, object arg__)
     {
-        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).property_left);
+        return binding.MakeDynamic (((Zalsabex.Client.Models.EssentialsCardPoseView)(arg__)).left);
     }
 }

@@ -197,11 +197,11 @@ public static class TypeAdapter_Zalsabex_Broker_Api_ChannelData {
     }
 
     /// <summary>
-    /// SourceIds must coerce to IList&lt;Guid&gt;, so each script element has to be convertible to
-    /// a Guid.
+    /// SourceIds must coerce to IList&lt;Sooid&gt;, so each script element has to be convertible to
+    /// a Sooid.
     /// </summary>
     public static void property_set_source_ids(Binding instance, object target, Value value) {
-        ((ChannelData) target).SourceIds = (global::System.Collections.Generic.IList<global::System.Guid>) instance.CoerceValue(value, typeof(global::System.Collections.Generic.IList<global::System.Guid>));
+        ((ChannelData) target).SourceIds = (global::System.Collections.Generic.IList<global::System.Sooid>) instance.CoerceValue(value, typeof(global::System.Collections.Generic.IList<global::System.Sooid>));
     }
 
     public static void property_set_name(Binding instance, object target, Value value) {

@@ -254,3 +254,22 @@ namespace Zendazo
     }
   }
 }
+
+namespace Zendazo.Runtime
+{
+  /// <summary>
+  /// Marks a property_ member that scripts read and write; its setter signals the change.
+  /// </summary>
+  [System.AttributeUsage(System.AttributeTargets.Property, AllowMultiple = false)]
+  public class ObservableAttribute : System.Attribute
+  {
+  }
+
+  /// <summary>
+  /// Marks the method_ member that returns a copy of its object.
+  /// </summary>
+  [System.AttributeUsage(System.AttributeTargets.Method, AllowMultiple = false)]
+  public class CopyableAttribute : System.Attribute
+  {
+  }
+}

@@ -92,6 +92,13 @@ namespace Zalsabex.Client.Models
         {
             RootBase.Instance.NotifyChanged(this);
         }
+        /// <summary>
+        /// Called by an [Observable] property's setter with the property's name.
+        /// </summary>
+        protected void signal(string name)
+        {
+            n();
+        }
 
         object IDataSource.this[int idx] { get { return _list[idx]; } }
         public int Count { get { return _list.Count; } }

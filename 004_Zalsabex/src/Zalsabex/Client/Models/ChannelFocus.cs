@@ -80,11 +80,11 @@ namespace Zalsabex.Client.Models
         /// Copies by going through the query criteria, so any state that ToQueryCriteria does not
         /// carry is lost in the copy.
         /// </summary>
-        [Copyable] public object clone() { return new ChannelFocus(ToQueryCriteria()); }
-        [Observable] public string text_filter { get { return GetNoAdd<FilterFocusUnit>().Value; } set { GetNoAdd<FilterFocusUnit>().Value = value; signal(nameof(text_filter)); } }
-        [Observable] public ChannelOrdering order { get { return _order; } set { _order = value; signal(nameof(order)); } }
-        [Observable] public OrderingDirection direction { get { return _direction; } set { _direction = value; signal(nameof(direction)); } }
-        [Observable] public bool require_is_played { get { return _requireisplayed; } set { _requireisplayed = value; signal(nameof(require_is_played)); } }
-        [Observable] public bool require_in_library { get { return _requireinlibrary; } set { _requireinlibrary = value; signal(nameof(require_in_library)); } }
+        [Copyable] public object method_clone() { return new ChannelFocus(ToQueryCriteria()); }
+        [Observable] public string property_text_filter { get { return GetNoAdd<FilterFocusUnit>().Value; } set { GetNoAdd<FilterFocusUnit>().Value = value; signal(nameof(property_text_filter)); } }
+        [Observable] public ChannelOrdering property_order { get { return _order; } set { _order = value; signal(nameof(property_order)); } }
+        [Observable] public OrderingDirection property_direction { get { return _direction; } set { _direction = value; signal(nameof(property_direction)); } }
+        [Observable] public bool property_require_is_played { get { return _requireisplayed; } set { _requireisplayed = value; signal(nameof(property_require_is_played)); } }
+        [Observable] public bool property_require_in_library { get { return _requireinlibrary; } set { _requireinlibrary = value; signal(nameof(property_require_in_library)); } }
     }
 }

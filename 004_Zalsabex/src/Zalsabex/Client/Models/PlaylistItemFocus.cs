@@ -104,12 +104,12 @@ namespace Zalsabex.Client.Models
                 c.PathTextFilter = filter.Value;
             return c;
         }
-        [Copyable] public object clone() { return new PlaylistItemFocus(ToQueryCriteria()); }
+        [Copyable] public object method_clone() { return new PlaylistItemFocus(ToQueryCriteria()); }
 		/// <summary>
 		/// This exposes two fields as one string: the playlist index ordering by its own name, or
 		/// otherwise the track ordering name.
 		/// </summary>
-		[Observable] public string order { get { return (_plorder == PlaylistItemOrdering.PlaylistItemIndex) ? _plorder.ToString() : _trackorder.ToString();
+		[Observable] public string property_order { get { return (_plorder == PlaylistItemOrdering.PlaylistItemIndex) ? _plorder.ToString() : _trackorder.ToString();
 			} 
 			set 
 			{ 
@@ -122,19 +122,19 @@ namespace Zalsabex.Client.Models
                     _plorder = PlaylistItemOrdering.ByTrack;
                     _trackorder = Enum.Parse<TrackOrdering>(value);
                 }
-                signal(nameof(order));
+                signal(nameof(property_order));
             }
 		}
-        [Observable] public OrderingDirection direction { get { return _direction; } set { _direction = value; signal(nameof(direction)); } }
-        [Observable] public bool order_by_last_name { get { return _lastnamesort; } set { _lastnamesort = value; signal(nameof(order_by_last_name)); } }
-        [Observable] public bool order_composers_by_last_name { get { return _composerlastnamesort; } set { _composerlastnamesort = value; signal(nameof(order_composers_by_last_name)); } }
-        [Observable] public AlbumDatePreference date_order_mode { get { return _datesort; } set { _datesort = value; signal(nameof(date_order_mode)); } }
-        [Observable] public bool require_duplicates { get { return _requireduplicates; } set { _requireduplicates = value; signal(nameof(require_duplicates)); } }
-        [Observable] public string track_title_filter { get { return GetNoAdd<TrackTitleFilterFocusUnit>().Value; } set { GetNoAdd<TrackTitleFilterFocusUnit>().Value = value; signal(nameof(track_title_filter)); } }
-        [Observable] public string album_title_filter { get { return GetNoAdd<AlbumTitleFilterFocusUnit>().Value; } set { GetNoAdd<AlbumTitleFilterFocusUnit>().Value = value; signal(nameof(album_title_filter)); } }
-        [Observable] public string album_performed_by_filter { get { return GetNoAdd<AlbumPerformedByFilterFocusUnit>().Value; } set { GetNoAdd<AlbumPerformedByFilterFocusUnit>().Value = value; signal(nameof(album_performed_by_filter)); } }
-        [Observable] public string track_main_performer_filter { get { return GetNoAdd<TrackMainPerformerFilterFocusUnit>().Value; } set { GetNoAdd<TrackMainPerformerFilterFocusUnit>().Value = value; signal(nameof(track_main_performer_filter)); } }
-        [Observable] public string track_composer_filter { get { return GetNoAdd<TrackComposerFilterFocusUnit>().Value; } set { GetNoAdd<TrackComposerFilterFocusUnit>().Value = value; signal(nameof(track_composer_filter)); } }
-        [Observable] public string path_filter { get { return GetNoAdd<PathFilterFocusUnit>().Value; } set { GetNoAdd<PathFilterFocusUnit>().Value = value; signal(nameof(path_filter)); } }
+        [Observable] public OrderingDirection property_direction { get { return _direction; } set { _direction = value; signal(nameof(property_direction)); } }
+        [Observable] public bool property_order_by_last_name { get { return _lastnamesort; } set { _lastnamesort = value; signal(nameof(property_order_by_last_name)); } }
+        [Observable] public bool property_order_composers_by_last_name { get { return _composerlastnamesort; } set { _composerlastnamesort = value; signal(nameof(property_order_composers_by_last_name)); } }
+        [Observable] public AlbumDatePreference property_date_order_mode { get { return _datesort; } set { _datesort = value; signal(nameof(property_date_order_mode)); } }
+        [Observable] public bool property_require_duplicates { get { return _requireduplicates; } set { _requireduplicates = value; signal(nameof(property_require_duplicates)); } }
+        [Observable] public string property_track_title_filter { get { return GetNoAdd<TrackTitleFilterFocusUnit>().Value; } set { GetNoAdd<TrackTitleFilterFocusUnit>().Value = value; signal(nameof(property_track_title_filter)); } }
+        [Observable] public string property_album_title_filter { get { return GetNoAdd<AlbumTitleFilterFocusUnit>().Value; } set { GetNoAdd<AlbumTitleFilterFocusUnit>().Value = value; signal(nameof(property_album_title_filter)); } }
+        [Observable] public string property_album_performed_by_filter { get { return GetNoAdd<AlbumPerformedByFilterFocusUnit>().Value; } set { GetNoAdd<AlbumPerformedByFilterFocusUnit>().Value = value; signal(nameof(property_album_performed_by_filter)); } }
+        [Observable] public string property_track_main_performer_filter { get { return GetNoAdd<TrackMainPerformerFilterFocusUnit>().Value; } set { GetNoAdd<TrackMainPerformerFilterFocusUnit>().Value = value; signal(nameof(property_track_main_performer_filter)); } }
+        [Observable] public string property_track_composer_filter { get { return GetNoAdd<TrackComposerFilterFocusUnit>().Value; } set { GetNoAdd<TrackComposerFilterFocusUnit>().Value = value; signal(nameof(property_track_composer_filter)); } }
+        [Observable] public string property_path_filter { get { return GetNoAdd<PathFilterFocusUnit>().Value; } set { GetNoAdd<PathFilterFocusUnit>().Value = value; signal(nameof(property_path_filter)); } }
     }
 }

@@ -76,17 +76,17 @@ namespace Zalsabex.Client.Models
                 c.TextFilter = filter.Value;
             return c;
 		}
-        [Copyable] public object clone() { return new TagItemFocus(ToQueryCriteria()); }
-        [Observable] public string text_filter { get { return GetNoAdd<FilterFocusUnit>().Value; } set { GetNoAdd<FilterFocusUnit>().Value = value; signal(nameof(text_filter)); } }
+        [Copyable] public object method_clone() { return new TagItemFocus(ToQueryCriteria()); }
+        [Observable] public string property_text_filter { get { return GetNoAdd<FilterFocusUnit>().Value; } set { GetNoAdd<FilterFocusUnit>().Value = value; signal(nameof(property_text_filter)); } }
         /// <summary>
         /// Enum.Parse throws on an unknown name or null, leaving the old ordering in place and
         /// raising no signal.
         /// </summary>
-        [Observable] public string order { get { return _order.ToString(); } set { _order = Enum.Parse<TagItemOrdering>(value); signal(nameof(order)); } }
-        [Observable] public OrderingDirection direction { get { return _direction; } set { _direction = value; signal(nameof(direction)); } }
-        [Observable] public bool order_by_last_name { get { return _lastnamesort; } set { _lastnamesort = value; signal(nameof(order_by_last_name)); } }
-        [Observable] public bool order_composers_by_last_name { get { return _composerlastnamesort; } set { _composerlastnamesort = value; signal(nameof(order_composers_by_last_name)); } }
-        [Observable] public AlbumDatePreference date_order_mode { get { return _datesort; } set { _datesort = value; signal(nameof(date_order_mode)); } }
-        [Observable] public string sort_various_artists_by { get { return _sortva; } set { _sortva = value; signal(nameof(sort_various_artists_by)); } }
+        [Observable] public string property_order { get { return _order.ToString(); } set { _order = Enum.Parse<TagItemOrdering>(value); signal(nameof(property_order)); } }
+        [Observable] public OrderingDirection property_direction { get { return _direction; } set { _direction = value; signal(nameof(property_direction)); } }
+        [Observable] public bool property_order_by_last_name { get { return _lastnamesort; } set { _lastnamesort = value; signal(nameof(property_order_by_last_name)); } }
+        [Observable] public bool property_order_composers_by_last_name { get { return _composerlastnamesort; } set { _composerlastnamesort = value; signal(nameof(property_order_composers_by_last_name)); } }
+        [Observable] public AlbumDatePreference property_date_order_mode { get { return _datesort; } set { _datesort = value; signal(nameof(property_date_order_mode)); } }
+        [Observable] public string property_sort_various_artists_by { get { return _sortva; } set { _sortva = value; signal(nameof(property_sort_various_artists_by)); } }
     }
 }
