@@ -74,6 +74,17 @@ namespace Zalsabex.Broker.Api
     [ByRef]
     public interface AlbumBase
     {
+        /// <summary>
+        /// The property numbers a remoting proxy reads; AlbumLite's continue after these, so the two
+        /// never overlap in one proxy's switch.
+        /// </summary>
+        public enum Property
+        {
+            AlbumId = 1,
+            Broker = 2,
+            Source = 3,
+        }
+
         long AlbumId { get; }
         Broker Broker { get; }
         MediaSource Source { get; }

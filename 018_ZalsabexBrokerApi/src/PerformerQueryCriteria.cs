@@ -11,6 +11,72 @@ namespace Zalsabex.Broker.Api;
 [ByVal]
 public sealed class PerformerQueryCriteria
 {
+	/// <summary>
+	/// The property numbers the remoting adapter writes and reads; 0 ends a record, so they start at 1.
+	/// </summary>
+	public enum PropertyIds
+	{
+		Ordering = 1,
+		LanguagePreferences = 2,
+		UiLanguage = 3,
+		IncludeHidden = 4,
+		IncludeInterestingComposers = 5,
+		IncludeUninterestingComposers = 6,
+		RequireIsClassicalComposer = 7,
+		ExcludeIsClassicalComposer = 8,
+		RequiresMissingItems = 9,
+		Substring = 10,
+		TextFilter = 11,
+		RequireIsMainPerformer = 12,
+		ExcludeIsMainPerformer = 13,
+		RequireIsComposer = 14,
+		ExcludeIsComposer = 15,
+		RequireIsConductor = 16,
+		ExcludeIsConductor = 17,
+		RequirePerformerTags = 18,
+		ExcludePerformerTags = 19,
+		RequireComposerTags = 20,
+		ExcludeComposerTags = 21,
+		RequireLocations = 22,
+		ExcludeLocations = 23,
+		RequireTypes = 24,
+		ExcludeTypes = 25,
+		BirthPlacesMode = 26,
+		RequireBirthPlaces = 27,
+		ExcludeBirthPlaces = 28,
+		DeathPlacesMode = 29,
+		RequireDeathPlaces = 30,
+		ExcludeDeathPlaces = 31,
+		CountriesMode = 32,
+		RequireCountries = 33,
+		ExcludeCountries = 34,
+		PeriodsMode = 35,
+		RequirePeriods = 36,
+		ExcludePeriods = 37,
+		GenresMode = 38,
+		RequireGenres = 39,
+		ExcludeGenres = 40,
+		RequireGenreObjects = 41,
+		ExcludeGenreObjects = 42,
+		RequireIsFavorite = 43,
+		ExcludeIsFavorite = 44,
+		RequireIsBanned = 45,
+		ExcludeIsBanned = 46,
+		MinYearAlive = 47,
+		MaxYearAlive = 48,
+		MinYearActive = 49,
+		MaxYearActive = 50,
+		RequireHasGenres = 51,
+		ExcludeHasGenres = 52,
+		MinAlbumCount = 53,
+		MaxAlbumCount = 54,
+		RequireIsExportSupported = 55,
+		ExcludeIsExportSupported = 56,
+		RequireIsComposerExportSupported = 57,
+		ExcludeIsComposerExportSupported = 58,
+		SimilarToPerformers = 59,
+	}
+
 	public PerformerQueryOrdering Ordering { get; set; }
 	public IList<string> LanguagePreferences { get; set; }
 	public string UiLanguage { get; set; }

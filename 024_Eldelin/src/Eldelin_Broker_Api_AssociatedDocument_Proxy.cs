@@ -2,7 +2,7 @@ using Base;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 
-public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_Broker_Api_AssociatedDocument_Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.AssociatedDocument {
+public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_Broker_Api_AssociatedDocument_Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Eldelin.Broker.Api.AssociatedDocument {
     private readonly IRemotingContext _cx;
     private readonly long _oid;
 
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_AssociatedDocument_Proxy : SharedObject<Eldelin_
         throw new MissingEventException("unknown event id: " + eid);
     }
 
-    Zalsabex.Broker.Api.AuxFile Zalsabex.Broker.Api.AssociatedDocument.AuxFile {
+    Zalsabex.Broker.Api.AuxFile Eldelin.Broker.Api.AssociatedDocument.AuxFile {
         get { return this.Read(self => self._backing__Eldelin_Broker_Api_AssociatedDocument_auxfile); }
     }
 }

@@ -20,6 +20,7 @@ public class Eldelin_Broker_Api_Playlists_Proxy : Eldelin.Concurrency.SharedObje
   private bool _backing__Eldelin_Broker_Api_Playlists_supportssmartplaylists;
   private bool _backing__Eldelin_Broker_Api_Playlists_supportssmartplaylistsv2;
   private bool _backing__Eldelin_Broker_Api_Playlists_supportsplaylistinsertionparameters;
+  private bool _backing__Eldelin_Broker_Api_Playlists_supportsplaylistcoverimages;
   internal Eldelin_Broker_Api_Playlists_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
   {
     _cx = cx;
@@ -63,6 +64,7 @@ public class Eldelin_Broker_Api_Playlists_Proxy : Eldelin.Concurrency.SharedObje
     _backing__Eldelin_Broker_Api_Playlists_supportssmartplaylists = false;
     _backing__Eldelin_Broker_Api_Playlists_supportssmartplaylistsv2 = false;
     _backing__Eldelin_Broker_Api_Playlists_supportsplaylistinsertionparameters = false;
+    _backing__Eldelin_Broker_Api_Playlists_supportsplaylistcoverimages = default;
   }
   /// <summary>
   /// Applies a property stream from the server. The stream is a sequence of (index, value) pairs
@@ -119,6 +121,9 @@ public class Eldelin_Broker_Api_Playlists_Proxy : Eldelin.Concurrency.SharedObje
         break;
         case 9:
         _backing__Eldelin_Broker_Api_Playlists_supportsplaylistinsertionparameters = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos);
+        break;
+        case 10:
+        _backing__Eldelin_Broker_Api_Playlists_supportsplaylistcoverimages = RemotingUtils.ReadBoolean(r, ref pos);
         break;
         // An id this proxy does not know is skipped by the mapping itself. This keeps pos aligned
         // so the properties after it still decode. Without the Skip, every following read would
@@ -497,5 +502,10 @@ public class Eldelin_Broker_Api_Playlists_Proxy : Eldelin.Concurrency.SharedObje
     {
       return Read(h => h._backing__Eldelin_Broker_Api_Playlists_supportsplaylistinsertionparameters);
     }
+  }
+
+  bool Zalsabex.Broker.Api.Playlists.SupportsPlaylistCoverImages
+  {
+    get { return Read(h => h._backing__Eldelin_Broker_Api_Playlists_supportsplaylistcoverimages); }
   }
 }

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Zalsabex.Broker.Remoting;
-using Api = Zalsabex.Broker.Api;
+using Api = Eldelin.Broker.Api;
 using Concurrency = Eldelin.Concurrency;
 
 public class Eldelin_Broker_Api_HomeResult_Adapter : ITypeAdapter {
@@ -224,7 +224,7 @@ public class Eldelin_Broker_Api_DeleteTrackPreview_Adapter : ITypeAdapter {
             PropertyMapping p = props[tid];
             switch(p.LocalId) {
                 case 1: tmp.Action = (Api.DeleteAction)RemotingUtils.ReadInteger(r, ref pos); break;
-                case 2: tmp.Track = (Api.TrackLite)_cx.GetObject(r, ref pos); break;
+                case 2: tmp.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos); break;
                 case 3: tmp.Format = RemotingUtils.ReadString(r, ref pos); break;
                 case 4: tmp.UserVisiblePath = RemotingUtils.ReadString(r, ref pos); break;
                 case 5: {
@@ -362,10 +362,10 @@ public class Eldelin_Broker_Api_HomeResult_Proxy : Concurrency.SharedObject<Elde
     IRemotingContext IReferenceTypeProxy.Context { get { return _cx; } }
     long IReferenceTypeProxy.ObjectId { get { return _oid; } }
 
-    private Api.DataList<Api.FeaturedPerformer> _backing__Eldelin_Broker_Api_HomeResult_composers;
-    private Api.DataList<Api.FeaturedPerformer> _backing__Eldelin_Broker_Api_HomeResult_mainperformers;
-    private Api.DataList<Api.FeaturedAlbum> _backing__Eldelin_Broker_Api_HomeResult_recentlyimportedalbums;
-    private Api.DataList<Api.FeaturedStyle> _backing__Eldelin_Broker_Api_HomeResult_styles;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer> _backing__Eldelin_Broker_Api_HomeResult_composers;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer> _backing__Eldelin_Broker_Api_HomeResult_mainperformers;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedAlbum> _backing__Eldelin_Broker_Api_HomeResult_recentlyimportedalbums;
+    private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedStyle> _backing__Eldelin_Broker_Api_HomeResult_styles;
 
     internal void Reset() {
         _backing__Eldelin_Broker_Api_HomeResult_composers = null;
@@ -389,10 +389,10 @@ public class Eldelin_Broker_Api_HomeResult_Proxy : Concurrency.SharedObject<Elde
         while((tid=RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             PropertyMapping p = props[tid];
             switch(p.LocalId) {
-                case 1: _backing__Eldelin_Broker_Api_HomeResult_composers = (Api.DataList<Api.FeaturedPerformer>)_cx.GetObject(r, ref pos); break;
-                case 2: _backing__Eldelin_Broker_Api_HomeResult_mainperformers = (Api.DataList<Api.FeaturedPerformer>)_cx.GetObject(r, ref pos); break;
-                case 3: _backing__Eldelin_Broker_Api_HomeResult_recentlyimportedalbums = (Api.DataList<Api.FeaturedAlbum>)_cx.GetObject(r, ref pos); break;
-                case 4: _backing__Eldelin_Broker_Api_HomeResult_styles = (Api.DataList<Api.FeaturedStyle>)_cx.GetObject(r, ref pos); break;
+                case 1: _backing__Eldelin_Broker_Api_HomeResult_composers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer>)_cx.GetObject(r, ref pos); break;
+                case 2: _backing__Eldelin_Broker_Api_HomeResult_mainperformers = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer>)_cx.GetObject(r, ref pos); break;
+                case 3: _backing__Eldelin_Broker_Api_HomeResult_recentlyimportedalbums = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedAlbum>)_cx.GetObject(r, ref pos); break;
+                case 4: _backing__Eldelin_Broker_Api_HomeResult_styles = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedStyle>)_cx.GetObject(r, ref pos); break;
                 default: p.Skip(r, ref pos); break;
             }
         }
@@ -434,16 +434,16 @@ public class Eldelin_Broker_Api_HomeResult_Proxy : Concurrency.SharedObject<Elde
         );
     }
 
-    Api.DataList<Api.FeaturedPerformer> Api.HomeResult.Composers {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer> Api.HomeResult.Composers {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HomeResult_composers); }
     }
-    Api.DataList<Api.FeaturedPerformer> Api.HomeResult.MainPerformers {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedPerformer> Api.HomeResult.MainPerformers {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HomeResult_mainperformers); }
     }
-    Api.DataList<Api.FeaturedAlbum> Api.HomeResult.RecentlyImportedAlbums {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedAlbum> Api.HomeResult.RecentlyImportedAlbums {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HomeResult_recentlyimportedalbums); }
     }
-    Api.DataList<Api.FeaturedStyle> Api.HomeResult.Styles {
+    Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.FeaturedStyle> Api.HomeResult.Styles {
         get { return Read(self => self._backing__Eldelin_Broker_Api_HomeResult_styles); }
     }
 }

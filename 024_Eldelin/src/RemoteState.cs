@@ -29,9 +29,9 @@ public class Eldelin_Broker_Api_RemoteState_Adapter : Zalsabex.Broker.Remoting.I
 }
 
 public class Eldelin_Broker_Api_RemoteState_Proxy :
-    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RemoteState_Proxy, RemotingThread>,
+    Eldelin.Concurrency.SharedObject<Eldelin_Broker_Api_RemoteState_Proxy, Zalsabex.Broker.RemotingThread>,
     Zalsabex.Broker.Remoting.IReferenceTypeProxy,
-    RemoteState
+    Zalsabex.Broker.Api.RemoteState
 {
     private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     private readonly long        _oid;

@@ -3,7 +3,6 @@ using System.IO;
 using Base;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
-using IExecutor=Zalsabex.Broker.Concurrency.IExecutor;
 
 #pragma warning disable 108
 

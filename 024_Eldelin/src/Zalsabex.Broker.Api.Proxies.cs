@@ -10,7 +10,7 @@ using Eldelin.Concurrency;
 /// object id; the fields are written only by Populate and Reset and read through the SharedObject
 /// snapshot.
 /// </summary>
-public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_Profile_Proxy, RemotingThread>, IReferenceTypeProxy, Profile
+public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_Profile_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Profile
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
@@ -30,6 +30,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
     string _backing__Eldelin_Broker_Api_Profile_listenbrainzusername;
     string _backing__Eldelin_Broker_Api_Profile_lastfmimageurl;
     string _backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl;
+    bool _backing__Eldelin_Broker_Api_Profile_dropscreationoffered;
 
     internal Eldelin_Broker_Api_Profile_Proxy(IRemotingContext cx, long oid)
     {
@@ -72,6 +73,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
         _backing__Eldelin_Broker_Api_Profile_listenbrainzusername = default(string);
         _backing__Eldelin_Broker_Api_Profile_lastfmimageurl = default(string);
         _backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl = default(string);
+        _backing__Eldelin_Broker_Api_Profile_dropscreationoffered = default;
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -147,6 +149,9 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
                     break;
                 case 16:
                     _backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl = RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 17:
+                    _backing__Eldelin_Broker_Api_Profile_dropscreationoffered = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 // Properties this client has no field for are skipped by their own mapping so that
                 // pos stays aligned with the next tag; dropping this would misread the rest of the
@@ -456,6 +461,11 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
         {
             return Read(s => s._backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl);
         }
+    }
+
+    bool Profile.DropsCreationOffered
+    {
+        get { return Read(s => s._backing__Eldelin_Broker_Api_Profile_dropscreationoffered); }
     }
 
     /// <summary>

@@ -7,7 +7,6 @@ using Zalsabex.Broker.Remoting;
 using Base;
 using Zalsabex.Broker.Api;
 using System;
-using RBC = Zalsabex.Broker.Core;
 
 [assembly: BoundInterface (typeof (Zalsabex_Broker_Api_BackupStatus_Adapter), typeof (BackupStatus))]
 [assembly: BoundInterface (typeof (Zalsabex_Broker_Api_Backups_Adapter), typeof (Backups))]

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Base;
-using Zalsabex.Broker.Primitives;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 

@@ -3,7 +3,6 @@ using System.Buffers.Binary;
 using System.IO;
 using System;
 using Zalsabex;
-using Zalsabex.Broker.Messaging;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using Base;
-using Zalsabex.Broker.Messaging;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;

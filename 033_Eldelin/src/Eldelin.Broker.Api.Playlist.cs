@@ -90,6 +90,7 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
     Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_PlaylistBase_broker;
 
     MediaSource _backing__Eldelin_Broker_Api_PlaylistBase_source;
+    Image _backing__Eldelin_Broker_Api_Playlist_coverimage;
 
     internal Eldelin_Broker_Api_Playlist_Proxy(IRemotingContext cx,long oid)
     {
@@ -158,6 +159,7 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
         this._backing__Eldelin_Broker_Api_PlaylistBase_playlistid=default(Sooid); 
         this._backing__Eldelin_Broker_Api_PlaylistBase_broker=null; 
         this._backing__Eldelin_Broker_Api_PlaylistBase_source=default(MediaSource); 
+        this._backing__Eldelin_Broker_Api_Playlist_coverimage = null;
     }
 
     internal void Populate(PropertyMapping[] props,bool initial,byte[] r,ref int pos)
@@ -333,6 +335,9 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
                     this._backing__Eldelin_Broker_Api_PlaylistBase_source=(MediaSource)RemotingUtils.ReadInteger(r,ref pos);
                     break;
 
+                case 37:
+                    this._backing__Eldelin_Broker_Api_Playlist_coverimage = (Image)_cx.GetObject(r, ref pos);
+                    break;
                 // Properties this proxy does not know are still consumed through the mapping's
                 // Skip. Without that, pos would stop inside the unknown value and every later
                 // property would be read wrongly.
@@ -597,4 +602,5 @@ public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api
     Zalsabex.Broker.Api.Broker PlaylistBase.Broker { get { return this.Read(h => h._backing__Eldelin_Broker_Api_PlaylistBase_broker); } }
 
     MediaSource PlaylistBase.Source { get { return this.Read(h => h._backing__Eldelin_Broker_Api_PlaylistBase_source); } }
+    Image Playlist.CoverImage { get { return Read(h => h._backing__Eldelin_Broker_Api_Playlist_coverimage); } }
 }

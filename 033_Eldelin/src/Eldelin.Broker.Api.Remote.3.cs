@@ -5,7 +5,6 @@ using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 using St = System.Threading;
-using Eldelin.Broker.Core.Mini;
 /// <summary>
 /// Client-side proxy for one track object held by another process and identified by _oid within
 /// _cx. It caches the track's properties from binary updates and serves them through the Track,

@@ -84,6 +84,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    private Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> _backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated;
    private Zalsabex.Broker.Api.AlbumFormat _backing__Eldelin_Broker_Api_AlbumLite_albumformat;
    private string _backing__Eldelin_Broker_Api_AlbumLite_version;
+   private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc> _backing__Eldelin_Broker_Api_AlbumLite_discs;
    private long _backing__Eldelin_Broker_Api_AlbumBase_albumid;
    private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_AlbumBase_broker;
    private Zalsabex.Broker.Api.MediaSource _backing__Eldelin_Broker_Api_AlbumBase_source;
@@ -175,6 +176,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
       _backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated = null;
       _backing__Eldelin_Broker_Api_AlbumLite_albumformat = null;
       _backing__Eldelin_Broker_Api_AlbumLite_version = null;
+      _backing__Eldelin_Broker_Api_AlbumLite_discs = null;
       _backing__Eldelin_Broker_Api_AlbumBase_albumid = 0L;
       _backing__Eldelin_Broker_Api_AlbumBase_broker = null;
       _backing__Eldelin_Broker_Api_AlbumBase_source = default(Zalsabex.Broker.Api.MediaSource);
@@ -412,6 +414,9 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
                case (int)Zalsabex.Broker.Api.AlbumLite.Property.Version:
                    _backing__Eldelin_Broker_Api_AlbumLite_version = RemotingUtils.ReadString(r, ref pos);
                    break;
+               case (int)Zalsabex.Broker.Api.AlbumLite.Property.Discs:
+                   _backing__Eldelin_Broker_Api_AlbumLite_discs = (Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc>)_cx.GetObject(r, ref pos);
+                   break;
                // The AlbumBase ids share the same switch as the AlbumLite ids. This relies on
                // their LocalId values not overlapping.
                case (int)Zalsabex.Broker.Api.AlbumBase.Property.AlbumId:
@@ -532,6 +537,7 @@ public class Eldelin_Broker_Api_AlbumLite_Proxy : SharedObject<Eldelin_Broker_Ap
    Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo> Zalsabex.Broker.Api.AlbumLite.PlayInfoAggregated { get { return Read<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_playinfoaggregated); } } 
    Zalsabex.Broker.Api.AlbumFormat Zalsabex.Broker.Api.AlbumLite.AlbumFormat { get { return Read<Zalsabex.Broker.Api.AlbumFormat>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_albumformat); } } 
    string Zalsabex.Broker.Api.AlbumLite.Version { get { return Read<string>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_version); } } 
+   Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc> Zalsabex.Broker.Api.AlbumLite.Discs { get { return Read<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Disc>>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumLite_discs); } } 
    long Zalsabex.Broker.Api.AlbumBase.AlbumId { get { return Read<long>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumBase_albumid); } } 
    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.AlbumBase.Broker { get { return Read<Zalsabex.Broker.Api.Broker>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumBase_broker); } } 
    Zalsabex.Broker.Api.MediaSource Zalsabex.Broker.Api.AlbumBase.Source { get { return Read<Zalsabex.Broker.Api.MediaSource>((THIS_CLASS s)=>s._backing__Eldelin_Broker_Api_AlbumBase_source); } } 

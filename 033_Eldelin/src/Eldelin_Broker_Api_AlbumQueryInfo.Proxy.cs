@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using Eldelin;
-using Eldelin.Adbg;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
@@ -61,6 +60,7 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     private DataList<HistogramItem<PerformerLite>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_production;
     private DataList<HistogramItem<TagLite>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_tags;
     private DataList<HistogramItem<string>> _backing__Eldelin_Broker_Api_AlbumQueryInfo_labels;
+    private int _backing__Eldelin_Broker_Api_AlbumQueryInfo_filteredtotalcount;
     /// <summary>
     /// Internal so that only the remoting layer creates proxies. The oid is sent as the target of
     /// every CallMethod below, so it must name a live object on the server behind cx.
@@ -140,6 +140,7 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
         _backing__Eldelin_Broker_Api_AlbumQueryInfo_production = null;
         _backing__Eldelin_Broker_Api_AlbumQueryInfo_tags = null;
         _backing__Eldelin_Broker_Api_AlbumQueryInfo_labels = null;
+        _backing__Eldelin_Broker_Api_AlbumQueryInfo_filteredtotalcount = default;
     }
 
     /// <summary>
@@ -298,6 +299,9 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
                     _backing__Eldelin_Broker_Api_AlbumQueryInfo_labels = (DataList<HistogramItem<string>>)_cx.GetObject(r, ref pos);
                     break;
 
+                case 41:
+                    _backing__Eldelin_Broker_Api_AlbumQueryInfo_filteredtotalcount = RemotingUtils.ReadInteger(r, ref pos);
+                    break;
                 // A property this proxy does not know is still consumed by its mapping's Skip.
                 // Without that, pos would stay at the start of the unread value, and the next
                 // flex-int read would decode value bytes as an index.
@@ -753,5 +757,10 @@ public class Eldelin_Broker_Api_AlbumQueryInfo_Proxy : SharedObject<Eldelin_Brok
     DataList<HistogramItem<string>> AlbumQueryInfo.Labels
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_labels); }
+    }
+
+    int AlbumQueryInfo.FilteredTotalCount
+    {
+        get { return Read(self => self._backing__Eldelin_Broker_Api_AlbumQueryInfo_filteredtotalcount); }
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using Base;
 using MusicDb;
 using Zalsabex;
-using Zalsabex.Broker.Core.Mini;
 using String = System.String;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using Eldelin;
 using Zalsabex.Broker.Api;
-using Eldelin.Collections;
 
 /// <summary>
 /// Adapter for EditOptionalRefInfo of YearRange: range values are written through a custom value

@@ -37,6 +37,7 @@ public class Eldelin_Broker_Api_Location_Proxy
     private int? _backing__Eldelin_Broker_Api_Location_musicfilecount;
     private ImportLocationInfo _backing__Eldelin_Broker_Api_Location_importinfo;
     private StorageConfig _backing__Eldelin_Broker_Api_Location_config;
+    private string _backing__Eldelin_Broker_Api_Location_focusdisplayname;
 
     internal Eldelin_Broker_Api_Location_Proxy(IRemotingContext cx, long oid)
     {
@@ -85,6 +86,7 @@ public class Eldelin_Broker_Api_Location_Proxy
         _backing__Eldelin_Broker_Api_Location_musicfilecount = default;
         _backing__Eldelin_Broker_Api_Location_importinfo = null;
         _backing__Eldelin_Broker_Api_Location_config = null;
+        _backing__Eldelin_Broker_Api_Location_focusdisplayname = null;
     }
 
     /// <summary>
@@ -180,6 +182,9 @@ public class Eldelin_Broker_Api_Location_Proxy
                 break;
             case 21:
                 _backing__Eldelin_Broker_Api_Location_config = (StorageConfig)_cx.GetObject(r, ref pos);
+                break;
+            case 22:
+                _backing__Eldelin_Broker_Api_Location_focusdisplayname = RemotingUtils.ReadString(r, ref pos);
                 break;
             // Properties this side does not know are still consumed through Skip, which keeps pos
             // aligned for the entries after them. Without it the next index would be read from
@@ -326,5 +331,10 @@ public class Eldelin_Broker_Api_Location_Proxy
     StorageConfig Location.Config
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_Location_config); }
+    }
+
+    string Location.FocusDisplayName
+    {
+        get { return Read(self => self._backing__Eldelin_Broker_Api_Location_focusdisplayname); }
     }
 }

@@ -3,7 +3,6 @@ using System;
 using Base;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Messaging;
 using Zalsabex.Broker.Api;
 
 /// <summary>

@@ -61,6 +61,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
     private ProfileData<bool> _isFavorite;
     private ProfileData<bool> _isBanned;
     private ProfileData<bool> _isListenLater;
+    private ProfileData<bool> _isDiscoveryStripHidden;
     private ProfileData<PlayInfo> _playInfo;
     private ProfileData<int> _favoriteCount;
     private long _performerId;
@@ -141,6 +142,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
         _isFavorite = null;
         _isBanned = null;
         _isListenLater = null;
+        _isDiscoveryStripHidden = null;
         _playInfo = null;
         _favoriteCount = null;
         _performerId = 0L;
@@ -339,6 +341,10 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
                 case 50:
                     _source = (MediaSource)RemotingUtils.ReadInteger(r, ref pos);
                     break;
+                case 51:
+                    RemotingUtils.ReadInteger(r, ref pos);
+                    _isDiscoveryStripHidden = ((ICustomValue<ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).Read(r, ref pos);
+                    break;
                 default:
                     // An unknown LocalId is not ignored: Skip still advances pos past its value,
                     // which keeps the rest of the stream aligned.
@@ -372,7 +378,7 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
 
     LocalizedTextLookup PerformerLite.LocalizedName => Read<LocalizedTextLookup>(h => h._localizedName);
 
-    string PerformerLite.Description => Read<string>(h => h._description);
+    public string Description => Read<string>(h => h._description);
 
     PerformerType PerformerLite.Type => Read<PerformerType>(h => h._type);
 
@@ -455,6 +461,8 @@ public class Eldelin_Broker_Api_PerformerLite_Proxy : SharedObject<Eldelin_Broke
     ProfileData<bool> PerformerLite.IsBanned => Read<ProfileData<bool>>(h => h._isBanned);
 
     ProfileData<bool> PerformerLite.IsListenLater => Read<ProfileData<bool>>(h => h._isListenLater);
+
+    ProfileData<bool> PerformerLite.IsDiscoveryStripHidden => Read<ProfileData<bool>>(h => h._isDiscoveryStripHidden);
 
     ProfileData<PlayInfo> PerformerLite.PlayInfo => Read<ProfileData<PlayInfo>>(h => h._playInfo);
 

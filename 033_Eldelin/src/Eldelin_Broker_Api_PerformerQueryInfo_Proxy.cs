@@ -8,7 +8,6 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Base;
 using Base;
-using Util;
 
 public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_Broker_Api_PerformerQueryInfo_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerQueryInfo, IDisposable, System.IChanged<Zalsabex.Broker.Api.PerformerQueryInfo>
 {
@@ -54,6 +53,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	DataList<HistogramItem<string>> _backing__Eldelin_Broker_Api_PerformerQueryInfo_birthplaces;
 	DataList<HistogramItem<string>> _backing__Eldelin_Broker_Api_PerformerQueryInfo_deathplaces;
 	DataList<HistogramItem<string>> _backing__Eldelin_Broker_Api_PerformerQueryInfo_countries;
+	int _backing__Eldelin_Broker_Api_PerformerQueryInfo_filteredtotalcount;
 
 	/// <summary>
 	/// Clears every cached summary; any getter then returns null until the next Populate supplies
@@ -74,6 +74,7 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 		_backing__Eldelin_Broker_Api_PerformerQueryInfo_birthplaces = null;
 		_backing__Eldelin_Broker_Api_PerformerQueryInfo_deathplaces = null;
 		_backing__Eldelin_Broker_Api_PerformerQueryInfo_countries = null;
+		_backing__Eldelin_Broker_Api_PerformerQueryInfo_filteredtotalcount = default;
 	}
 	internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
 	{
@@ -134,6 +135,9 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 				break;
 			case 13:
 				_backing__Eldelin_Broker_Api_PerformerQueryInfo_countries = (DataList<HistogramItem<string>>) _cx.GetObject(r, ref pos);
+				break;
+			case 14:
+				_backing__Eldelin_Broker_Api_PerformerQueryInfo_filteredtotalcount = RemotingUtils.ReadInteger(r, ref pos);
 				break;
 			// Ids this proxy does not know are skipped by their mapping so the read position stays
 			// aligned with the following properties.
@@ -419,5 +423,10 @@ public class Eldelin_Broker_Api_PerformerQueryInfo_Proxy : SharedObject<Eldelin_
 	DataList<HistogramItem<string>> Zalsabex.Broker.Api.PerformerQueryInfo.Countries
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_countries); }
+	}
+
+	int PerformerQueryInfo.FilteredTotalCount
+	{
+		get { return Read(self => self._backing__Eldelin_Broker_Api_PerformerQueryInfo_filteredtotalcount); }
 	}
 }

@@ -7,9 +7,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
-using Eldelin.Broker.Core.Mini;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Session;
 using System.Linq;
 using Zalsabex;
 

@@ -215,7 +215,7 @@ public class Eldelin_Broker_Api_Message_Proxy : SharedObject<Eldelin_Broker_Api_
 }
 #endregion
 #region Messaging proxy
-public class Eldelin_Broker_Api_Messaging_Proxy : SharedObject<Eldelin_Broker_Api_Messaging_Proxy, RemotingThread>, IReferenceTypeProxy, Messaging
+public class Eldelin_Broker_Api_Messaging_Proxy : SharedObject<Eldelin_Broker_Api_Messaging_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Messaging
 {
 	private readonly IRemotingContext _cx;
 	private readonly long _oid;
@@ -291,21 +291,21 @@ public class Eldelin_Broker_Api_Messaging_Proxy : SharedObject<Eldelin_Broker_Ap
 	#endregion
 
 	#region Event Messaging.Changed
-	private static Event<Action<Messaging>> Eldelin_Broker_Api_Messaging_ChangedEvent = new Event<Action<Messaging>>();
+	private static Event<Action<Zalsabex.Broker.Api.Messaging>> Eldelin_Broker_Api_Messaging_ChangedEvent = new Event<Action<Zalsabex.Broker.Api.Messaging>>();
 
-	event Action<Messaging> Messaging.Changed
+	event Action<Zalsabex.Broker.Api.Messaging> Zalsabex.Broker.Api.Messaging.Changed
 	{
 		add { AddHandler(Eldelin_Broker_Api_Messaging_ChangedEvent, value); }
 		remove { RemoveHandler(Eldelin_Broker_Api_Messaging_ChangedEvent, value); }
 	}
 	#endregion
 
-	#region Method Messaging.RegisterDevice
+	#region Method Zalsabex.Broker.Api.Messaging.RegisterDevice
 	/// <summary>
 	/// All seven strings are written in this fixed order and must match what method 37 expects to
 	/// read; reordering them would shift every argument.
 	/// </summary>
-	void Messaging.RegisterDevice(string id, string token, string userid, string platform, string version, string product, string language, ResultCallback cb_result)
+	void Zalsabex.Broker.Api.Messaging.RegisterDevice(string id, string token, string userid, string platform, string version, string product, string language, ResultCallback cb_result)
 	{
 		Post(clientcx => {
 			using (var output = new MemoryStream())
@@ -328,8 +328,8 @@ public class Eldelin_Broker_Api_Messaging_Proxy : SharedObject<Eldelin_Broker_Ap
 	}
 	#endregion
 
-	#region Method Messaging.GetMessages
-	void Messaging.GetMessages(ResultCallback cb_result)
+	#region Method Zalsabex.Broker.Api.Messaging.GetMessages
+	void Zalsabex.Broker.Api.Messaging.GetMessages(ResultCallback cb_result)
 	{
 		Post(clientcx => {
 			using (var output = new MemoryStream())
@@ -343,8 +343,8 @@ public class Eldelin_Broker_Api_Messaging_Proxy : SharedObject<Eldelin_Broker_Ap
 	}
 	#endregion
 
-	#region Property Messaging.Messages
-	DataList<Message> Messaging.Messages { get { return Read(self => self._backing__Eldelin_Broker_Api_Messaging_messages); } }
+	#region Property Zalsabex.Broker.Api.Messaging.Messages
+	DataList<Message> Zalsabex.Broker.Api.Messaging.Messages { get { return Read(self => self._backing__Eldelin_Broker_Api_Messaging_messages); } }
 	#endregion
 
 	#region Property backing fields

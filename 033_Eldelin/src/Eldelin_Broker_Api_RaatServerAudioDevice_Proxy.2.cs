@@ -6,7 +6,6 @@
  using Zalsabex.Broker;
  using Zalsabex.Broker.Remoting;
  using Eldelin.Concurrency;
- using Eldelin.Concurrency.Monitoring;
  using Zalsabex.Broker.Api;
  
  /// <summary>
@@ -79,6 +78,10 @@
   	String _backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename;
   	
   	EndpointType _backing__Eldelin_Broker_Api_AudioDevice_endpointtype;
+  	
+  	Boolean _backing__Eldelin_Broker_Api_RaatServerAudioDevice_issinkconnected;
+  	
+  	Boolean _backing__Eldelin_Broker_Api_RaatServerAudioDevice_ishdmiport;
   	#region "Remoting plumbing"
  
  	/// <summary>
@@ -143,6 +146,8 @@
   		_backing__Eldelin_Broker_Api_AudioDevice_name = default(String);
   		_backing__Eldelin_Broker_Api_AudioDevice_bridgeddevicename = default(String);
   		_backing__Eldelin_Broker_Api_AudioDevice_endpointtype = default(EndpointType);
+  		_backing__Eldelin_Broker_Api_RaatServerAudioDevice_issinkconnected = default(Boolean);
+  		_backing__Eldelin_Broker_Api_RaatServerAudioDevice_ishdmiport = default(Boolean);
   	}
  
  	/// <summary>
@@ -222,6 +227,10 @@
   			
    			// Sent as an integer and cast without a check.
    			case 24: _backing__Eldelin_Broker_Api_AudioDevice_endpointtype = (EndpointType)RemotingUtils.ReadInteger(r, ref pos); break;
+  			
+   			case 25: _backing__Eldelin_Broker_Api_RaatServerAudioDevice_issinkconnected = RemotingUtils.ReadBoolean(r, ref pos); break;
+  			
+   			case 26: _backing__Eldelin_Broker_Api_RaatServerAudioDevice_ishdmiport = RemotingUtils.ReadBoolean(r, ref pos); break;
   			
 			default:
 				// Properties this proxy does not know are skipped using the mapping's own length

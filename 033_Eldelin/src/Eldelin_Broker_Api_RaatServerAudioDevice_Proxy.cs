@@ -3,7 +3,6 @@
  
  using Zalsabex.Broker.Remoting;
  using Eldelin.Concurrency;
- using Eldelin.Concurrency.Monitoring;
  using Zalsabex.Broker.Api;
  
  /// <summary>
@@ -163,5 +162,15 @@
  	EndpointType Zalsabex.Broker.Api.AudioDevice.EndpointType
  	{
  		get { return Read<EndpointType>(self => self._backing__Eldelin_Broker_Api_AudioDevice_endpointtype); }
+ 	}
+ 	
+ 	Boolean Zalsabex.Broker.Api.RaatServerAudioDevice.IsSinkConnected
+ 	{
+ 		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_issinkconnected); }
+ 	}
+ 	
+ 	Boolean Zalsabex.Broker.Api.RaatServerAudioDevice.IsHdmiPort
+ 	{
+ 		get { return Read<Boolean>(self => self._backing__Eldelin_Broker_Api_RaatServerAudioDevice_ishdmiport); }
  	}
  }

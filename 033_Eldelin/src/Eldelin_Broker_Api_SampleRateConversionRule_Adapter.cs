@@ -1,4 +1,3 @@
-using Eldelin.Broker.Interfaces;
 using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
@@ -7,7 +6,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
 using Broker = Eldelin.Broker;
-using IComponent = Zalsabex.Broker.Remoting.IComponent;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 /// <summary>

@@ -42,7 +42,7 @@ public class Eldelin_Broker_Api_SampleRateConversionRule_Proxy : SharedObject<El
     _backing__Eldelin_Broker_Api_SampleRateConversionRule_outputsamplerate = null;
   }
 
-  internal void Populate (SS.Broker.Remoting.PropertyMapping [] props, bool initial,
+  internal void Populate (PropertyMapping [] props, bool initial,
     byte [] r, ref int pos)
   {
     // A non-initial update replaces the whole state: the barrier and Reset run first, so any

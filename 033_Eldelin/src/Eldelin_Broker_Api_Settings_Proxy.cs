@@ -50,6 +50,9 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    private String _backing__Eldelin_Broker_Api_Settings_machinenamebase;
    private Zalsabex.Broker.Api.DeviceClass _backing__Eldelin_Broker_Api_Settings_deviceclass;
    private Zalsabex.Broker.Api.DeviceType _backing__Eldelin_Broker_Api_Settings_devicetype;
+   private bool _backing__Eldelin_Broker_Api_Settings_bitseditorallowed;
+   private bool _backing__Eldelin_Broker_Api_Settings_bitseditorenabled;
+   private int _backing__Eldelin_Broker_Api_Settings_bitsoverridecount;
 
    internal Eldelin_Broker_Api_Settings_Proxy(IRemotingContext cx, Int64 oid) {
       _cx = cx;
@@ -105,6 +108,9 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
       _backing__Eldelin_Broker_Api_Settings_machinenamebase = default(String);
       _backing__Eldelin_Broker_Api_Settings_deviceclass = default(Zalsabex.Broker.Api.DeviceClass);
       _backing__Eldelin_Broker_Api_Settings_devicetype = default(Zalsabex.Broker.Api.DeviceType);
+      _backing__Eldelin_Broker_Api_Settings_bitseditorallowed = default;
+      _backing__Eldelin_Broker_Api_Settings_bitseditorenabled = default;
+      _backing__Eldelin_Broker_Api_Settings_bitsoverridecount = default;
    }
 
    /// <summary>
@@ -225,6 +231,15 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
             break;
          case 32: // DeviceType
             _backing__Eldelin_Broker_Api_Settings_devicetype = ((Zalsabex.Broker.Api.DeviceType) MessageCodec.ReadInteger(r, ref pos));
+            break;
+         case 33:
+            _backing__Eldelin_Broker_Api_Settings_bitseditorallowed = RemotingUtils.ReadBoolean(r, ref pos);
+            break;
+         case 34:
+            _backing__Eldelin_Broker_Api_Settings_bitseditorenabled = RemotingUtils.ReadBoolean(r, ref pos);
+            break;
+         case 35:
+            _backing__Eldelin_Broker_Api_Settings_bitsoverridecount = RemotingUtils.ReadInteger(r, ref pos);
             break;
          default: 
             p.Skip(r, ref pos);
@@ -443,7 +458,7 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    Int32 ISettings.ParallelAnalysis {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_parallelanalysis); }
    }
-   Int32 ISettings.ParallelAnalysisEffective {
+   public Int32 ParallelAnalysisEffective {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_parallelanalysiseffective); }
    }
    Int32 ISettings.ParallelAnalysisMaxValue {
@@ -472,5 +487,20 @@ public class Eldelin_Broker_Api_Settings_Proxy : SharedObject<Eldelin_Broker_Api
    }
    Zalsabex.Broker.Api.DeviceType ISettings.DeviceType {
       get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_devicetype); }
+   }
+
+   bool Zalsabex.Broker.Api.Settings.BitsEditorAllowed
+   {
+      get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_bitseditorallowed); }
+   }
+
+   bool Zalsabex.Broker.Api.Settings.BitsEditorEnabled
+   {
+      get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_bitseditorenabled); }
+   }
+
+   int Zalsabex.Broker.Api.Settings.BitsOverrideCount
+   {
+      get { return Read(v => v._backing__Eldelin_Broker_Api_Settings_bitsoverridecount); }
    }
 }

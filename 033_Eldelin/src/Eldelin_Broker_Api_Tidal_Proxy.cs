@@ -66,6 +66,8 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     bool _backing__SupportsMasters;
     bool _backing__SupportsGenreBrowsing;
     bool _backing__TidalMaxEnabled;
+    int _backing__FavoritesLimitBump;
+    TidalFavoriteItemType _backing__FavoritesLimitItemType;
     
     /// <summary>
     /// Puts every cached property back to its type default. Populate calls this before a
@@ -82,6 +84,8 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
         _backing__SupportsMasters = false;
         _backing__SupportsGenreBrowsing = false;
         _backing__TidalMaxEnabled = false;
+        _backing__FavoritesLimitBump = 0;
+        _backing__FavoritesLimitItemType = default;
     }
     
     /// <summary>
@@ -139,6 +143,12 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
                 break;
             case 9:
                 this._backing__TidalMaxEnabled = RemotingUtils.ReadBoolean(r, ref pos);
+                break;
+            case 10:
+                this._backing__FavoritesLimitBump = RemotingUtils.ReadInteger(r, ref pos);
+                break;
+            case 11:
+                this._backing__FavoritesLimitItemType = (TidalFavoriteItemType)RemotingUtils.ReadInteger(r, ref pos);
                 break;
             // Properties this proxy does not know are skipped using the mapping's own size
             // information. This keeps pos aligned, so newer host properties do not break decoding.
@@ -205,6 +215,14 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     
     bool global::Zalsabex.Broker.Api.Tidal.TidalMaxEnabled { get {
         return this.Read(self => self._backing__TidalMaxEnabled);
+    } }
+    
+    int global::Zalsabex.Broker.Api.Tidal.FavoritesLimitBump { get {
+        return this.Read(self => self._backing__FavoritesLimitBump);
+    } }
+    
+    global::Zalsabex.Broker.Api.TidalFavoriteItemType global::Zalsabex.Broker.Api.Tidal.FavoritesLimitItemType { get {
+        return this.Read(self => self._backing__FavoritesLimitItemType);
     } }
     
     /// <summary>

@@ -52,6 +52,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Proxy : SharedObject<Eldelin_Brok
 	private int _backing__Eldelin_Broker_Api_TrackQueryInfo_haslyricscount;
 	private int _backing__Eldelin_Broker_Api_TrackQueryInfo_nothaslyricscount;
 	private DataList<HistogramItem<int>> _backing__Eldelin_Broker_Api_TrackQueryInfo_playcounts;
+	private int _backing__Eldelin_Broker_Api_TrackQueryInfo_filteredtotalcount;
 
 	internal Eldelin_Broker_Api_TrackQueryInfo_Proxy(IRemotingContext cx, long oid)
 	{
@@ -111,6 +112,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Proxy : SharedObject<Eldelin_Brok
 		_backing__Eldelin_Broker_Api_TrackQueryInfo_haslyricscount = 0;
 		_backing__Eldelin_Broker_Api_TrackQueryInfo_nothaslyricscount = 0;
 		_backing__Eldelin_Broker_Api_TrackQueryInfo_playcounts = null;
+		_backing__Eldelin_Broker_Api_TrackQueryInfo_filteredtotalcount = default;
 	}
 
 	/// <summary>
@@ -220,6 +222,9 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Proxy : SharedObject<Eldelin_Brok
 					break;
 				case 27:
 					_backing__Eldelin_Broker_Api_TrackQueryInfo_playcounts = (DataList<HistogramItem<int>>)_cx.GetObject(r, ref pos);
+					break;
+				case 28:
+					_backing__Eldelin_Broker_Api_TrackQueryInfo_filteredtotalcount = RemotingUtils.ReadInteger(r, ref pos);
 					break;
 				// Properties this client has no field for are skipped through their mapping so pos
 				// stays aligned with the next record; without this the remaining properties would
@@ -606,5 +611,10 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Proxy : SharedObject<Eldelin_Brok
 	DataList<HistogramItem<int>> TrackQueryInfo.PlayCounts
 	{
 		get { return Read(self => self._backing__Eldelin_Broker_Api_TrackQueryInfo_playcounts); }
+	}
+
+	int TrackQueryInfo.FilteredTotalCount
+	{
+		get { return Read(self => self._backing__Eldelin_Broker_Api_TrackQueryInfo_filteredtotalcount); }
 	}
 }

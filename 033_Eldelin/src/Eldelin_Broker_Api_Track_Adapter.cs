@@ -2,21 +2,14 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Base;
-using Messaging.Extensions;
-using MessagingExtensions = Messaging.Extensions.MessagingExtensions;
 using Base;
 using Base;
 using Eldelin;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Eldelin.Broker.Messages.Client;
 using MusicDb;
-using Eldelin.Broker.Metadata.Pages;
-using Eldelin.Broker.Protocol;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Stores;
-using Eldelin.Broker.Testing;
 using static Zalsabex.Broker.Remoting.RemotingUtils;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalsabex;
-using Zalsabex.Broker.Core.Mini;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
 using Sooid = System.Sooid;

@@ -28,6 +28,7 @@ DataList<HistogramItem<PerformerLite>> _backing__Eldelin_Broker_Api_WorkQueryInf
 DataList<HistogramItem<TagLite>> _backing__Eldelin_Broker_Api_WorkQueryInfo_tags;
 DataList<HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkQueryInfo_forms;
 DataList<HistogramItem<string>> _backing__Eldelin_Broker_Api_WorkQueryInfo_instrumentations;
+int _backing__Eldelin_Broker_Api_WorkQueryInfo_filteredtotalcount;
 internal Eldelin_Broker_Api_WorkQueryInfo_Proxy( IRemotingContext cx , long oid ) { _cx = cx; _oid = oid; }
 /// <summary>
 /// A shallow copy: the clone shares the same DataList instances, context and object id.
@@ -52,6 +53,7 @@ _backing__Eldelin_Broker_Api_WorkQueryInfo_composers=null;
 _backing__Eldelin_Broker_Api_WorkQueryInfo_tags=null;
 _backing__Eldelin_Broker_Api_WorkQueryInfo_forms=null;
 _backing__Eldelin_Broker_Api_WorkQueryInfo_instrumentations=null;
+_backing__Eldelin_Broker_Api_WorkQueryInfo_filteredtotalcount = default;
 }
 internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref INT pos) {
 // On an update (not the first fill), WriteBarrier runs before Reset so the fields are cleared and
@@ -91,6 +93,9 @@ _backing__Eldelin_Broker_Api_WorkQueryInfo_forms =  (DataList<HistogramItem<stri
 break;
 case 8: //WorkQueryInfo_instrumentations
 _backing__Eldelin_Broker_Api_WorkQueryInfo_instrumentations =  (DataList<HistogramItem<string>>)_cx.GetObject(r , ref pos);
+break;
+case 9:
+_backing__Eldelin_Broker_Api_WorkQueryInfo_filteredtotalcount = RemotingUtils.ReadInteger(r, ref pos);
 break;
 default:
 p.Skip(r, ref pos);
@@ -237,4 +242,5 @@ DataList<HistogramItem<PerformerLite>> WorkQueryInfo.Composers { get { return Re
 DataList<HistogramItem<TagLite>> WorkQueryInfo.Tags { get { return Read(self => self._backing__Eldelin_Broker_Api_WorkQueryInfo_tags); }}
 DataList<HistogramItem<string>> WorkQueryInfo.Forms { get { return Read(self => self._backing__Eldelin_Broker_Api_WorkQueryInfo_forms); }}
 DataList<HistogramItem<string>> WorkQueryInfo.Instrumentations { get { return Read(self => self._backing__Eldelin_Broker_Api_WorkQueryInfo_instrumentations); }}
+int WorkQueryInfo.FilteredTotalCount { get { return Read(self => self._backing__Eldelin_Broker_Api_WorkQueryInfo_filteredtotalcount); } }
 }

@@ -1,7 +1,6 @@
 using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Messages.Api;
 using MusicDb;
 using System;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using Eldelin.Concurrency;
-using Eldelin.Loader;
 using Zalsabex.Broker.Remoting;
 using Base;
 using Zalsabex.Broker;
@@ -123,7 +122,7 @@ public class Eldelin_Broker_Api_FileBrowser_Proxy :
 		});
 	}
 	
-	Zalsabex.Broker.Api.CIFSWatcher FileBrowser.CIFSWatcher {
+	public Zalsabex.Broker.Api.CIFSWatcher CIFSWatcher {
 		get {
 			// Read returns the value as last populated; it is null after a Reset until the next
 			// update sets it.

@@ -6,16 +6,8 @@ using Messaging;
 
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
-using Eldelin.Broker.Audio;
-using Eldelin.Broker.Diagnostics;
-using Eldelin.Broker.Disk;
-using Eldelin.Broker.Enums;
 using Eldelin.Msg.Metadata;
-using Eldelin.Broker.Object;
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Security;
-using Eldelin.Broker.XBoot;
-using Eldelin.Broker.Disk.Partition;
 	
 public class Eldelin_Broker_Api_AlbumBrowserFilterInfo_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;    

@@ -4,7 +4,6 @@ using Base;
 using System.IO;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Remoting.BrokerMessages;
 
 /// <summary>
 /// Adapter between Endpoint objects and the remote wire format: creates client proxies, writes the

@@ -41,6 +41,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         _backing__Eldelin_Broker_Api_Locations_itunesdefaultlibrarypath = null;
         _backing__Eldelin_Broker_Api_Locations_importlocation = null;
         _backing__Eldelin_Broker_Api_Locations_defaultignorepatterns = null;
+        _backing__Eldelin_Broker_Api_Locations_storageissues = null;
     }
 
     internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
@@ -105,6 +106,9 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
                     }
                     break;
                 }
+            case 7:
+                _backing__Eldelin_Broker_Api_Locations_storageissues = (System.Collections.Generic.IList<Zalsabex.Broker.Api.StorageIssue>)_cx.GetObject(r, ref pos);
+                break;
             default:
                 // Properties this proxy doesn't know are still consumed, so pos stays aligned for
                 // the pairs that follow.
@@ -305,6 +309,11 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
         }
     }
 
+    System.Collections.Generic.IList<Zalsabex.Broker.Api.StorageIssue> Zalsabex.Broker.Api.Locations.StorageIssues
+    {
+        get { return Read(p => p._backing__Eldelin_Broker_Api_Locations_storageissues); }
+    }
+
     #region gen-properties
     /// <summary>
     /// The event keys are static, so all proxies of this type share them. Handlers are stored per
@@ -320,6 +329,7 @@ public class Eldelin_Broker_Api_Locations_Proxy : Eldelin.Concurrency.SharedObje
     private string _backing__Eldelin_Broker_Api_Locations_itunesdefaultlibrarypath;
     private Zalsabex.Broker.Api.Location _backing__Eldelin_Broker_Api_Locations_importlocation;
     private System.Collections.Generic.IList<string> _backing__Eldelin_Broker_Api_Locations_defaultignorepatterns;
+    private System.Collections.Generic.IList<Zalsabex.Broker.Api.StorageIssue> _backing__Eldelin_Broker_Api_Locations_storageissues;
     #endregion gen-properties
 
     #endregion gen

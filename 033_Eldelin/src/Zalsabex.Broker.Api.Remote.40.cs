@@ -547,7 +547,7 @@ public class Eldelin_Broker_Api_Broker_Proxy : SharedObject<Eldelin_Broker_Api_B
         }
     }
 
-    Boolean Zalsabex.Broker.Api.Broker.IsZalsabexEssentials
+    public Boolean IsZalsabexEssentials
     {
         get
         {

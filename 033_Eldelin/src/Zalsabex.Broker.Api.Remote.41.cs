@@ -5,6 +5,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
+using LoadStatus = Zalsabex.Broker.Api.LoadStatus;
 
 
 public class Eldelin_Broker_Api_ClientData_Proxy : SharedObject<Eldelin_Broker_Api_ClientData_Proxy, RemotingThread>,

@@ -5,19 +5,9 @@ using System.IO.Compression;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Base;
-using Eldelin.Messaging;
 using MusicDb;
-using Zalsabex.Broker.Core.Mini;
 using Zalsabex.Broker;
-using Zalsabex.Broker.Api.Fluid;
-using Zalsabex.Broker.Api.Device;
-using Zalsabex.Broker.Api.Events;
-using Zalsabex.Broker.Api.Edit;
-using Zalsabex.Broker.Api.Edit.StreamingApi;
-using Zalsabex.Broker.Api.MetadataProvider;
-using Zalsabex.Broker.Api.Settings;
 using Base;
-using DalriVik.LoudnessAnalyzer;
 
 #pragma warning disable 612, 618
 /// <summary>

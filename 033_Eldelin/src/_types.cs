@@ -1,13 +1,9 @@
 using System;
 
-using Base = global::Eldelin.Cloudcore.Base;
 using DalriVik = global::DalriVik;
 
-using LockfreeCollections;
 
 using Zalsabex.Broker.Remoting;
-using Eldelin.Broker.Helpers;
-using Eldelin.Broker.Helpers.Private;
 
 /// <summary>
 /// This adapter maps MetadataContentSource to four string fields, numbered 1 to 4, which Populate

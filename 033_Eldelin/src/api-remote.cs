@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Eldelin.Concurrency;
-using Eldelin.Messaging;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;

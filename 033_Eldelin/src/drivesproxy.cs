@@ -18,7 +18,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
 
     private String _backing__Eldelin_Broker_Api_Drive_volumeid = null;
     private Guid _backing__Eldelin_Broker_Api_Drive_brokerid = default(System.Guid);
-    private DriveType _backing__Eldelin_Broker_Api_Drive_type = default(Zalsabex.Broker.Api.DriveType);
+    private Zalsabex.Broker.Api.DriveType _backing__Eldelin_Broker_Api_Drive_type = default(Zalsabex.Broker.Api.DriveType);
     private String _backing__Eldelin_Broker_Api_Drive_title = null;
     private String _backing__Eldelin_Broker_Api_Drive_subtitle = null;
     private Boolean _backing__Eldelin_Broker_Api_Drive_isremovable = default(System.Boolean);
@@ -78,7 +78,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
               break;
 
             case 3: // Zalsabex.Broker.Api.Drive.Type
-              _backing__Eldelin_Broker_Api_Drive_type = (DriveType)RemotingUtils.ReadInteger(r, ref pos);
+              _backing__Eldelin_Broker_Api_Drive_type = (Zalsabex.Broker.Api.DriveType)RemotingUtils.ReadInteger(r, ref pos);
               break;
 
             case 4: // Zalsabex.Broker.Api.Drive.Title
@@ -200,7 +200,7 @@ public class Eldelin_Broker_Api_Drive_Proxy : SharedObject<Eldelin_Broker_Api_Dr
 
     String Drive.VolumeId { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_volumeid); } }
     Guid Drive.BrokerId { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_brokerid); } }
-    DriveType Drive.Type { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_type); } }
+    Zalsabex.Broker.Api.DriveType Drive.Type { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_type); } }
     String Drive.Title { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_title); } }
     String Drive.Subtitle { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_subtitle); } }
     Boolean Drive.IsRemovable { get { return Read ((self) => self._backing__Eldelin_Broker_Api_Drive_isremovable); } }

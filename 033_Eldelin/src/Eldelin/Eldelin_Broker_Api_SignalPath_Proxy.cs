@@ -43,6 +43,8 @@ namespace Eldelin
         private Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SignalPathElement> _backing__Eldelin_Broker_Api_SignalPath_elements;
         private double? _backing__Eldelin_Broker_Api_SignalPath_processingspeed;
         private bool _backing__Eldelin_Broker_Api_SignalPath_isclipping;
+        private int _backing__Eldelin_Broker_Api_SignalPath_dropoutcount;
+        private double _backing__Eldelin_Broker_Api_SignalPath_dropoutseconds;
 
         internal void Reset()
         {
@@ -50,6 +52,8 @@ namespace Eldelin
             _backing__Eldelin_Broker_Api_SignalPath_elements = default(Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.SignalPathElement>);
             _backing__Eldelin_Broker_Api_SignalPath_processingspeed = default(double?);
             _backing__Eldelin_Broker_Api_SignalPath_isclipping = default(bool);
+            _backing__Eldelin_Broker_Api_SignalPath_dropoutcount = default;
+            _backing__Eldelin_Broker_Api_SignalPath_dropoutseconds = default;
         }
 
         #endregion
@@ -90,6 +94,12 @@ namespace Eldelin
                         break;
                     case 4:
                         _backing__Eldelin_Broker_Api_SignalPath_isclipping = RemotingUtils.ReadBoolean(r, ref pos);
+                        break;
+                    case 5:
+                        _backing__Eldelin_Broker_Api_SignalPath_dropoutcount = RemotingUtils.ReadInteger(r, ref pos);
+                        break;
+                    case 6:
+                        _backing__Eldelin_Broker_Api_SignalPath_dropoutseconds = RemotingUtils.ReadDouble(r, ref pos);
                         break;
                     default:
                         // Properties this client does not know are skipped using their mapping,
@@ -152,6 +162,16 @@ namespace Eldelin
         bool Zalsabex.Broker.Api.SignalPath.IsClipping
         {
             get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_isclipping); }
+        }
+
+        int Zalsabex.Broker.Api.SignalPath.DropoutCount
+        {
+            get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_dropoutcount); }
+        }
+
+        double Zalsabex.Broker.Api.SignalPath.DropoutSeconds
+        {
+            get { return Read(self => self._backing__Eldelin_Broker_Api_SignalPath_dropoutseconds); }
         }
 
         #endregion

@@ -5,11 +5,7 @@ using System.IO;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using Zalsabex;
-using Eldelin.Broker.Objects;
 using Zalsabex.Broker.Remoting;
-using Objects = Eldelin.Broker.Objects;
-using Eldelin.Broker.Messaging;
-using Session = Zalsabex.Broker.Remoting.Session;
 
 namespace Eldelin.Broker.Remoting
 {

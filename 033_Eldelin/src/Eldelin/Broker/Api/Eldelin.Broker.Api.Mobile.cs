@@ -10,7 +10,7 @@ namespace Eldelin.Broker.Api
     /// Client-side mirror of a remote object identified by the context and object id; reads go
     /// through Read and updates arrive through Populate.
     /// </summary>
-    public class Eldelin_Broker_Api_Mobile_Proxy : SharedObject<Eldelin_Broker_Api_Mobile_Proxy,RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Mobile
+    public class Eldelin_Broker_Api_Mobile_Proxy : SharedObject<Eldelin_Broker_Api_Mobile_Proxy,Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.Mobile
     {
         readonly IRemotingContext _cx;
         readonly long _oid;
@@ -27,6 +27,7 @@ namespace Eldelin.Broker.Api
         bool _backing__Eldelin_Broker_Api_Mobile_routersupportsnatpmp;
         bool _backing__Eldelin_Broker_Api_Mobile_routersupportspcp;
         int? _backing__Eldelin_Broker_Api_Mobile_currentport;
+        Zalsabex.Broker.Api.TailscaleStatus _backing__Eldelin_Broker_Api_Mobile_tailscalestatus;
         internal Eldelin_Broker_Api_Mobile_Proxy(IRemotingContext cx, long oid)
         {
             _cx = cx;
@@ -76,6 +77,7 @@ namespace Eldelin.Broker.Api
             _backing__Eldelin_Broker_Api_Mobile_routersupportspcp = false;
             // A null CurrentPort means no port is set, which differs from port 0.
             _backing__Eldelin_Broker_Api_Mobile_currentport = default(int?);
+            _backing__Eldelin_Broker_Api_Mobile_tailscalestatus = default;
         }
         internal void Populate(PropertyMapping[] props, Boolean initial, Byte[] r, ref int pos)
         {
@@ -137,6 +139,9 @@ namespace Eldelin.Broker.Api
                     break;
                 case 13:
                     _backing__Eldelin_Broker_Api_Mobile_currentport = RemotingUtils.ReadOptionalInteger(r,ref pos);
+                    break;
+                case 14:
+                    _backing__Eldelin_Broker_Api_Mobile_tailscalestatus = (Zalsabex.Broker.Api.TailscaleStatus)RemotingUtils.ReadInteger(r, ref pos);
                     break;
                 default:
                     // Unknown properties must still be consumed through Skip; otherwise pos would
@@ -304,6 +309,11 @@ namespace Eldelin.Broker.Api
             {
                 return Read(self => self._backing__Eldelin_Broker_Api_Mobile_currentport);
             }
+        }
+
+        Zalsabex.Broker.Api.TailscaleStatus Zalsabex.Broker.Api.Mobile.TailscaleStatus
+        {
+            get { return Read(self => self._backing__Eldelin_Broker_Api_Mobile_tailscalestatus); }
         }
         /// <summary>
         /// The event key is static and shared by all instances; handlers are kept per instance

@@ -7,8 +7,6 @@ namespace Eldelin.Broker.Api
     using System.IO;
     using System.Linq;
     using System.Linq.Expressions;
-    using Eldelin.Broker.Core.Mini;
-    using Eldelin.Broker.Reflection;
     using Eldelin;
     using Zalsabex.Broker;
     using Zalsabex.Broker.Api;

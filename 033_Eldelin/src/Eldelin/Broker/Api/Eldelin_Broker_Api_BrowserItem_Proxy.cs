@@ -5,7 +5,7 @@ using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-	public class Eldelin_Broker_Api_BrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_BrowserItem_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BrowserItem
+	public class Eldelin_Broker_Api_BrowserItem_Proxy : SharedObject<Eldelin_Broker_Api_BrowserItem_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.BrowserItem
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;

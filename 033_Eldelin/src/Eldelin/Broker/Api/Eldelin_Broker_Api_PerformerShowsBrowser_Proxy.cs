@@ -6,7 +6,7 @@ using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-	public class Eldelin_Broker_Api_PerformerShowsBrowser_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsBrowser_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.GroupedBrowser<Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>
+	public class Eldelin_Broker_Api_PerformerShowsBrowser_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsBrowser_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.GroupedBrowser<Zalsabex.Broker.Api.PerformerShowsBrowser, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;

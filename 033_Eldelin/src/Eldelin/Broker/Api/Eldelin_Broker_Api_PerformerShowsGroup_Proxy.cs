@@ -6,7 +6,7 @@ using Zalsabex.Broker.Remoting;
 
 namespace Eldelin.Broker.Api
 {
-	public class Eldelin_Broker_Api_PerformerShowsGroup_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsGroup_Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>
+	public class Eldelin_Broker_Api_PerformerShowsGroup_Proxy : SharedObject<Eldelin_Broker_Api_PerformerShowsGroup_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.Browser<Zalsabex.Broker.Api.PerformerShowsGroup, Zalsabex.Broker.Api.ShowBrowserItem>
 	{
 		readonly IRemotingContext _cx;
 		readonly long _oid;

@@ -5,7 +5,7 @@ namespace Eldelin.Broker.Api
     /// identity is kept.
     /// </summary>
     public class Eldelin_Broker_Api_UnknownSignalPathElement_Proxy :
-        Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_UnknownSignalPathElement_Proxy, RemotingThread >,
+        Eldelin.Concurrency.SharedObject< Eldelin_Broker_Api_UnknownSignalPathElement_Proxy, Zalsabex.Broker.RemotingThread >,
         Zalsabex.Broker.Remoting.IReferenceTypeProxy,
         Zalsabex.Broker.Api.UnknownSignalPathElement
     {

@@ -9,6 +9,8 @@
 using System;
 using System.IO;
 using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api

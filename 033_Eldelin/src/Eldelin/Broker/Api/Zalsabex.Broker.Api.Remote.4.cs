@@ -8,16 +8,16 @@ namespace Eldelin.Broker.Api {
 /// replaced as a whole by Populate.
 /// </summary>
 public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
-: Concurrency.SharedObject<Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy, Broker.RemotingThread>,
-  Broker.Remoting.IReferenceTypeProxy, Api.ServiceLibrarySyncStatus, Api.BackgroundStatus
+: Concurrency.SharedObject<Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy, Zalsabex.Broker.RemotingThread>,
+  Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.ServiceLibrarySyncStatus, Zalsabex.Broker.Api.BackgroundStatus
 {
-    readonly Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
     DateTime? _backing__Eldelin_Broker_Api_ServiceLibrarySyncStatus_lastsynctime;
     bool _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing;
     bool _backing__Eldelin_Broker_Api_BackgroundStatus_isworking;
     
-    internal Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy(Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -33,12 +33,12 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
         return target;
     }
     
-    Broker.Remoting.IRemotingContext Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
     
-    long Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
@@ -46,17 +46,17 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
     /// The event object is static and shared by every instance of this class. Handlers are kept per
     /// instance by AddHandler and RemoveHandler, which take this event as the key.
     /// </summary>
-    static Concurrency.Event<Action<Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Concurrency.Event<Action<Api.BackgroundStatus>>();
+    static Concurrency.Event<Action<Zalsabex.Broker.Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Concurrency.Event<Action<Zalsabex.Broker.Api.BackgroundStatus>>();
     
     /// <summary>
     /// No remote events are declared for this type, so every event id is rejected. The bytes after
     /// pos are left unread.
     /// </summary>
-    void Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch(eid) {
             default:
-             throw new Broker.Remoting.MissingEventException("unknown event id: " + eid);
+             throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
     
@@ -71,7 +71,7 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
         _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = false;
     }
     
-    internal void Populate(Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if(!initial) {
             // Later updates go through the write barrier first so readers keep seeing the old
@@ -85,14 +85,14 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
         // Fields arrive as (id, value) pairs until a zero id ends the list. Each id indexes the
         // props table sent with the update, so an id outside that table throws before anything is
         // read past it.
-        while((fieldId = Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while((fieldId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var fmap = props[fieldId];
             // The switch is on the mapped LocalId, not on the wire id. The remote side may number
             // its fields differently, and props translates them into this class's own numbering.
             switch(fmap.LocalId) {
-                case 1: _backing__Eldelin_Broker_Api_ServiceLibrarySyncStatus_lastsynctime = Broker.Remoting.RemotingUtils.ReadOptionalDateTime(r, ref pos); break;
-                case 2: _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                case 3: _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 1: _backing__Eldelin_Broker_Api_ServiceLibrarySyncStatus_lastsynctime = Zalsabex.Broker.Remoting.RemotingUtils.ReadOptionalDateTime(r, ref pos); break;
+                case 2: _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 3: _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
                 // Fields this class does not know are still read past through their mapping.
                 // Without that, pos would stay on the unknown value and the next id would be
                 // parsed from the wrong bytes.
@@ -107,7 +107,7 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
         }
     }
     
-    event Action<Api.BackgroundStatus> BackgroundStatus.Changed {
+    event Action<Zalsabex.Broker.Api.BackgroundStatus> BackgroundStatus.Changed {
         add { AddHandler(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value); }
     }
@@ -136,10 +136,10 @@ public class Eldelin_Broker_Api_ServiceLibrarySyncStatus_Proxy
 /// to the basic background status.
 /// </summary>
 public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
-: Concurrency.SharedObject<Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy, Broker.RemotingThread>,
-  Broker.Remoting.IReferenceTypeProxy, Api.AdditionalImageRetrievalStatus, Api.BackgroundStatusWithProgress, Api.BackgroundStatus
+: Concurrency.SharedObject<Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy, Zalsabex.Broker.RemotingThread>,
+  Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.AdditionalImageRetrievalStatus, Zalsabex.Broker.Api.BackgroundStatusWithProgress, Zalsabex.Broker.Api.BackgroundStatus
 {
-    readonly Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
     bool _backing__Eldelin_Broker_Api_AdditionalImageRetrievalStatus_isstalledonnetwork;
     int _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems;
@@ -147,7 +147,7 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
     bool _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing;
     bool _backing__Eldelin_Broker_Api_BackgroundStatus_isworking;
     
-    internal Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy(Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -159,22 +159,22 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
         return target;
     }
     
-    Broker.Remoting.IRemotingContext Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
     
-    long Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
-    static Concurrency.Event<Action<Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Concurrency.Event<Action<Api.BackgroundStatus>>();
+    static Concurrency.Event<Action<Zalsabex.Broker.Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Concurrency.Event<Action<Zalsabex.Broker.Api.BackgroundStatus>>();
     
-    void Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch(eid) {
             default:
-             throw new Broker.Remoting.MissingEventException("unknown event id: " + eid);
+             throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
     
@@ -187,7 +187,7 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
         _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = false;
     }
     
-    internal void Populate(Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if(!initial) {
             // The barrier and a full Reset come before parsing, so partial updates never mix with
@@ -199,16 +199,16 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
         int fieldId;
         // Same terminated (id, value) loop as the sync status. Here the local ids run from 1 to 5,
         // in field order.
-        while((fieldId = Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while((fieldId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var fmap = props[fieldId];
             switch(fmap.LocalId) {
-                case 1: _backing__Eldelin_Broker_Api_AdditionalImageRetrievalStatus_isstalledonnetwork = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 1: _backing__Eldelin_Broker_Api_AdditionalImageRetrievalStatus_isstalledonnetwork = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
                 // The counts come straight from the remote side with no check. CompletedItems is
                 // not checked against TotalItems here, and a zero TotalItems is passed on as is.
-                case 2: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems = Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                case 3: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_completeditems = Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                case 4: _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                case 5: _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 2: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                case 3: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_completeditems = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                case 4: _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 5: _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
                 default: fmap.Skip(r, ref pos); break;
             }
         }
@@ -218,7 +218,7 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
         }
     }
     
-    event Action<Api.BackgroundStatus> BackgroundStatus.Changed {
+    event Action<Zalsabex.Broker.Api.BackgroundStatus> BackgroundStatus.Changed {
         add { AddHandler(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value); }
     }
@@ -255,19 +255,19 @@ public class Eldelin_Broker_Api_AdditionalImageRetrievalStatus_Proxy
 /// progress reporting.
 /// </summary>
 public class Eldelin_Broker_Api_MetadataImprovementStatus_Proxy
-: Concurrency.SharedObject<Eldelin_Broker_Api_MetadataImprovementStatus_Proxy, Broker.RemotingThread>,
-  Broker.Remoting.IReferenceTypeProxy, Api.MetadataImprovementStatus, Api.BackgroundStatusWithProgress, Api.BackgroundStatus
+: Concurrency.SharedObject<Eldelin_Broker_Api_MetadataImprovementStatus_Proxy, Zalsabex.Broker.RemotingThread>,
+  Zalsabex.Broker.Remoting.IReferenceTypeProxy, Zalsabex.Broker.Api.MetadataImprovementStatus, Zalsabex.Broker.Api.BackgroundStatusWithProgress, Zalsabex.Broker.Api.BackgroundStatus
 {
-    readonly Broker.Remoting.IRemotingContext _cx;
+    readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
     readonly long _oid;
-    Api.MetadataImprovementState _backing__Eldelin_Broker_Api_MetadataImprovementStatus_state;
+    Zalsabex.Broker.Api.MetadataImprovementState _backing__Eldelin_Broker_Api_MetadataImprovementStatus_state;
     bool _backing__Eldelin_Broker_Api_MetadataImprovementStatus_isstalledonnetwork;
     int _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems;
     int _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_completeditems;
     bool _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing;
     bool _backing__Eldelin_Broker_Api_BackgroundStatus_isworking;
     
-    internal Eldelin_Broker_Api_MetadataImprovementStatus_Proxy(Broker.Remoting.IRemotingContext cx, long oid)
+    internal Eldelin_Broker_Api_MetadataImprovementStatus_Proxy(Zalsabex.Broker.Remoting.IRemotingContext cx, long oid)
     {
         _cx = cx;
         _oid = oid;
@@ -279,22 +279,22 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Proxy
         return target;
     }
     
-    Broker.Remoting.IRemotingContext Broker.Remoting.IReferenceTypeProxy.Context
+    Zalsabex.Broker.Remoting.IRemotingContext Zalsabex.Broker.Remoting.IReferenceTypeProxy.Context
     {
         get { return _cx; }
     }
     
-    long Broker.Remoting.IReferenceTypeProxy.ObjectId
+    long Zalsabex.Broker.Remoting.IReferenceTypeProxy.ObjectId
     {
         get { return _oid; }
     }
-    static Concurrency.Event<Action<Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Concurrency.Event<Action<Api.BackgroundStatus>>();
+    static Concurrency.Event<Action<Zalsabex.Broker.Api.BackgroundStatus>> Eldelin_Broker_Api_BackgroundStatus_ChangedEvent = new Concurrency.Event<Action<Zalsabex.Broker.Api.BackgroundStatus>>();
     
-    void Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
+    void Zalsabex.Broker.Remoting.IReferenceTypeProxy.NotifyEvent(int eid, byte[] r, ref int pos)
     {
         switch(eid) {
             default:
-             throw new Broker.Remoting.MissingEventException("unknown event id: " + eid);
+             throw new Zalsabex.Broker.Remoting.MissingEventException("unknown event id: " + eid);
         }
     }
     
@@ -302,7 +302,7 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Proxy
     {
         // The default enum value is the one whose numeric value is 0, whether or not
         // MetadataImprovementState names it.
-        _backing__Eldelin_Broker_Api_MetadataImprovementStatus_state = default(Api.MetadataImprovementState);
+        _backing__Eldelin_Broker_Api_MetadataImprovementStatus_state = default(Zalsabex.Broker.Api.MetadataImprovementState);
         _backing__Eldelin_Broker_Api_MetadataImprovementStatus_isstalledonnetwork = false;
         _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems = 0;
         _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_completeditems = 0;
@@ -310,7 +310,7 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Proxy
         _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = false;
     }
     
-    internal void Populate(Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
+    internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos)
     {
         if(!initial) {
             // Same order as the other proxies: the write barrier, then a full Reset, then parsing,
@@ -320,17 +320,17 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Proxy
         }
         
         int fieldId;
-        while((fieldId = Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
+        while((fieldId = Zalsabex.Broker.Remoting.RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             var fmap = props[fieldId];
             switch(fmap.LocalId) {
                 // The integer is cast to the enum without a range check. A value the enum does not
                 // define is stored and returned unchanged.
-                case 1: _backing__Eldelin_Broker_Api_MetadataImprovementStatus_state = (Api.MetadataImprovementState) Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                case 2: _backing__Eldelin_Broker_Api_MetadataImprovementStatus_isstalledonnetwork = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                case 3: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems = Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                case 4: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_completeditems = Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
-                case 5: _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
-                case 6: _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 1: _backing__Eldelin_Broker_Api_MetadataImprovementStatus_state = (Zalsabex.Broker.Api.MetadataImprovementState) Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                case 2: _backing__Eldelin_Broker_Api_MetadataImprovementStatus_isstalledonnetwork = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 3: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_totalitems = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                case 4: _backing__Eldelin_Broker_Api_BackgroundStatusWithProgress_completeditems = Zalsabex.Broker.Remoting.RemotingUtils.ReadInteger(r, ref pos); break;
+                case 5: _backing__Eldelin_Broker_Api_BackgroundStatus_isinitializing = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
+                case 6: _backing__Eldelin_Broker_Api_BackgroundStatus_isworking = Zalsabex.Broker.Remoting.RemotingUtils.ReadBoolean(r, ref pos); break;
                 default: fmap.Skip(r, ref pos); break;
             }
         }
@@ -342,12 +342,12 @@ public class Eldelin_Broker_Api_MetadataImprovementStatus_Proxy
         }
     }
     
-    event Action<Api.BackgroundStatus> BackgroundStatus.Changed {
+    event Action<Zalsabex.Broker.Api.BackgroundStatus> BackgroundStatus.Changed {
         add { AddHandler(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value); }
         remove { RemoveHandler(Eldelin_Broker_Api_BackgroundStatus_ChangedEvent, value); }
     }
     
-    Api.MetadataImprovementState MetadataImprovementStatus.State
+    Zalsabex.Broker.Api.MetadataImprovementState MetadataImprovementStatus.State
     {
         get { return Read(self => self._backing__Eldelin_Broker_Api_MetadataImprovementStatus_state); }
     }

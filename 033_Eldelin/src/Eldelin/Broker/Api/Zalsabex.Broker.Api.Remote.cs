@@ -28,7 +28,7 @@ namespace Eldelin.Broker.Api
     private NullDate _backing__Eldelin_Broker_Api_PerformanceLite_enddate;
     private DataList<Credit> _backing__Eldelin_Broker_Api_PerformanceLite_credits;
     private long _backing__Eldelin_Broker_Api_PerformanceBase_performanceid;
-    private Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
+    private Zalsabex.Broker.Api.Broker _backing__Eldelin_Broker_Api_PerformanceBase_broker;
     private MediaSource _backing__Eldelin_Broker_Api_PerformanceBase_source;
     
     /// <summary>
@@ -343,7 +343,7 @@ namespace Eldelin.Broker.Api
       }
     }
     
-    Broker Zalsabex.Broker.Api.PerformanceBase.Broker
+    Zalsabex.Broker.Api.Broker Zalsabex.Broker.Api.PerformanceBase.Broker
     {
       get 
       {

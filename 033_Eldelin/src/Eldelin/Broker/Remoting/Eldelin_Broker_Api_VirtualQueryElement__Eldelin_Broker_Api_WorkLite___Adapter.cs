@@ -1,14 +1,9 @@
 using System;
 using System.IO;
+using Base;
+using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Remoting;
 
-using Eldelin.Base;
-using Eldelin.Messaging;
-using Eldelin.Nilla.Model.Music.Ontology;
-using Eldelin.Nilla.Model.Music.Pipeline;
-using Eldelin.Nilla.Engine.Analysis;
-using Eldelin.Nilla.Engine.Database;
-using Eldelin.Nilla.Engine.Preferences;
-using Eldelin.Nilla.Metadata;
 namespace Eldelin.Broker.Remoting {
     #region Adapters
     /// <summary>
