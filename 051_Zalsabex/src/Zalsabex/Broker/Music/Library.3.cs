@@ -2,24 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
-using ohNet;
 using PribeNia;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Music.Dedupe;
-using Zalsabex.Broker.Music.Hyve;
-using Zalsabex.Broker.Music.Messages.Client;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Kv;
 using Zalsabex.Logging;
 using Zalsabex.Metadata;
 using System;
-using Zalsabex.Primitives.TrackAnalysis;
-using Zalsabex.Primitives.WorkPerformance;
-using Zalsabex.ServiceProxy.TopicMapping;
 using Zalsabex;
-using Zalsabex.Threading.NotInReallyIdle;
 using CalriRio;
-using CalriRio.Settings;
 using Eldelin;
 
 namespace Zalsabex.Broker.Music;
@@ -58,7 +49,7 @@ public partial class Library
     /// databases of the previous load are torn down first and all in-memory state is cleared. A
     /// null db still resets the state, but nothing is loaded.
     /// </summary>
-    public void Init(Zalsabex.Kv.Database db)
+    public void Init(Database db)
     {
         // A non-null _brokerdb means an earlier Init ran, so its state has to be released before
         // anything new is built.
