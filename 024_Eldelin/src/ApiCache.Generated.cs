@@ -12,6 +12,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex.Concurrency;
 using System;
 using Base;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 public class Zalsabex_Broker_Api_Playlists_Proxy : SharedObject<Zalsabex_Broker_Api_Playlists_Proxy, RemotingThread>, IReferenceTypeProxy, Playlists {
 

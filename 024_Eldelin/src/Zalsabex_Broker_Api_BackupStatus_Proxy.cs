@@ -6,6 +6,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
+using BackupStatus = Zalsabex.Broker.Api.BackupStatus;
 
 /// <summary>
 /// Client proxy for a server-side BackupStatus identified by the remoting context and object id;

@@ -9,6 +9,8 @@ using Zalsabex.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
+using AlbumLiteVersions = Zalsabex.Broker.Api.AlbumLiteVersions;
+using TrackLiteVersions = Zalsabex.Broker.Api.TrackLiteVersions;
 
 public class Eldelin_Broker_Api_PlaceLite_Proxy : SharedObject<Eldelin_Broker_Api_PlaceLite_Proxy, RemotingThread>, IReferenceTypeProxy, PlaceLite {
     private readonly IRemotingContext _cx;

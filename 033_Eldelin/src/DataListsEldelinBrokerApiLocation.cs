@@ -7,6 +7,7 @@ using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
 using System.Collections.Generic;
+using Location = Zalsabex.Broker.Api.Location;
 /// <summary>
 /// Client-side read-only view of a remote list of BumpMachine, identified by the context and object
 /// id. Its contents change only through Populate, by replacing the whole list.

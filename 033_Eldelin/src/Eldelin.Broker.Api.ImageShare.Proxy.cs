@@ -9,6 +9,7 @@ using Eldelin.Concurrency;
 using Base;
 using Eldelin;
 using Zalsabex.Broker.Api;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 /// <summary>
 /// Client-side proxy for a remote ImageShare object; calls are posted to the remoting thread and

@@ -6,6 +6,8 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Image = Zalsabex.Broker.Api.Image;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 public class Eldelin_Broker_Api_Playlist_Proxy : SharedObject<Eldelin_Broker_Api_Playlist_Proxy,RemotingThread>,IReferenceTypeProxy,Playlist,PlaylistBase
 {

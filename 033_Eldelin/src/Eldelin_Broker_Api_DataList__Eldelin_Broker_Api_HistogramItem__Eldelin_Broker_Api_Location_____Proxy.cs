@@ -8,6 +8,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Location = Zalsabex.Broker.Api.Location;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_Location_____Proxy : 
     SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramItem__Eldelin_Broker_Api_Location_____Proxy, RemotingThread>, 

@@ -6,6 +6,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using ReIdentifyStatus = Zalsabex.Broker.Api.ReIdentifyStatus;
 
 /// <summary>
 /// Client-side mirror of a remote re-identification job, exposed through the background-status

@@ -5,6 +5,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Updates = Zalsabex.Broker.Api.Updates;
 using Api = Zalsabex.Broker.Api;
 
 /// <summary>

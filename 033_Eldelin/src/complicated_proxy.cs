@@ -8,6 +8,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using AlbumLiteVersions = Zalsabex.Broker.Api.AlbumLiteVersions;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___Proxy : SharedObject<Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_TopSearchResult___Proxy, RemotingThread>, IReferenceTypeProxy, DataList<TopSearchResult>, IList<TopSearchResult>, ICollection<TopSearchResult>, IEnumerable<TopSearchResult>, IEnumerable, IDataSource {
   private readonly IRemotingContext _cx;

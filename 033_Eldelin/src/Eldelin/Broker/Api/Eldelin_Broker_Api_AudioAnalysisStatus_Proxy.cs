@@ -3,6 +3,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
+using AudioAnalysisStatus = Zalsabex.Broker.Api.AudioAnalysisStatus;
 
 namespace Eldelin.Broker.Api
 {

@@ -3,6 +3,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
+using MetadataUpdateStatus = Zalsabex.Broker.Api.MetadataUpdateStatus;
 
 namespace Eldelin.Broker.Api
 {

@@ -5,6 +5,7 @@ namespace Eldelin.Broker.Api
     using Zalsabex.Broker;
     using Zalsabex.Broker;
     using Zalsabex.Broker.Api;
+    using Image = Zalsabex.Broker.Api.Image;
     using Zalsabex.Broker.Remoting;
     using Eldelin.Concurrency;
 

@@ -3,6 +3,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
 using System;
+using ReTagExtractStatus = Zalsabex.Broker.Api.ReTagExtractStatus;
 
 namespace Eldelin.Broker.Api
 {
