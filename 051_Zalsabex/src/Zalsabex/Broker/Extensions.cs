@@ -351,14 +351,14 @@ namespace Zalsabex.Broker
                 Genre = self.Genre
             };
         }
-        public static MusicDb.InstrumentationElementType ToMusicDb( this Api.InstrumentationElementType type )
+        public static Api.InstrumentationElementType ToMusicDb( this Api.InstrumentationElementType type )
         {
             switch( type )
             {
                 case Api.InstrumentationElementType.Instrument:
-                    return MusicDb.InstrumentationElementType.Instrument;
-                case Api.InstrumentationElementType.Voice:
-                    return MusicDb.InstrumentationElementType.Voice;
+                    return Api.InstrumentationElementType.Instrument;
+                case Api.InstrumentationElementType.Ensemble:
+                    return Api.InstrumentationElementType.Ensemble;
                 default:
                     throw new System.InvalidOperationException( "unknown instrumentationelementtype: " + type.ToString() );
             }

@@ -6,6 +6,8 @@ using System.Linq;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.FileBrowser;
+using Drive = Zalsabex.Broker.FileBrowser.Drive;
+using Drives = Zalsabex.Broker.FileBrowser.Drives;
 
 namespace Eldelin.Broker.FileBrowser
 {

@@ -4,6 +4,8 @@ using Zalsabex.FileSystem;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.FileBrowser;
+using Drive = Zalsabex.Broker.FileBrowser.Drive;
+using Drives = Zalsabex.Broker.FileBrowser.Drives;
 using Zalsabex.JSONExtensions;
 using Base;
 
@@ -52,7 +54,7 @@ namespace Eldelin.Broker.FileBrowser
             return null;
         }
 
-        private void ev_dropboxchanged(Eldelin.Broker.Api.Dropbox db)
+        private void ev_dropboxchanged(Zalsabex.Broker.Api.Dropbox db)
         {
             try
             {

@@ -6,6 +6,8 @@ using Zalsabex.FileSystem;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.FileBrowser;
+using Drive = Zalsabex.Broker.FileBrowser.Drive;
+using Drives = Zalsabex.Broker.FileBrowser.Drives;
 using Zalsabex.JSONExtensions;
 using System;
 using System.Collections.Generic;

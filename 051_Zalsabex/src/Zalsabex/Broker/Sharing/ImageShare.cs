@@ -426,17 +426,17 @@ namespace Zalsabex.Broker.Sharing
         }
 
 
-        public void SendToFacebook(Profile profile, ResultCallback cb_result)
+        public void SendToFacebook(Api.Profile profile, ResultCallback cb_result)
         {
 
         }
 
-        public void SendToTwitter(Profile profile, ResultCallback cb_result)
+        public void SendToTwitter(Api.Profile profile, ResultCallback cb_result)
         {
 
         }
 
-        public void SendToImgur(Profile profile, ResultCallback cb_result)
+        public void SendToImgur(Api.Profile profile, ResultCallback cb_result)
         {
 
         }
@@ -445,7 +445,7 @@ namespace Zalsabex.Broker.Sharing
         /// Records a "share" in recent activity for whichever item the last Generate call set.
         /// Nothing is reported if no card was generated or the last album was null.
         /// </summary>
-        public void NotifyShared(Profile profile)
+        public void NotifyShared(Api.Profile profile)
         {
             Post(() =>
             {
