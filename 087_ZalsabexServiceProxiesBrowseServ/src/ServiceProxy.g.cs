@@ -61,8 +61,73 @@ namespace Zalsabex.ServiceProxies.BrowseService
         BrowserGroup[] groups { get; }
     }
 
-    // The browsers the service returns: groups of items of one kind (BrowserItems.cs) and the
-    // filter counts over all of them.
+    // The browsers the service returns: groups of items of one kind, and the filter counts over
+    // all of them (name -> count; isLive / isCompletePerformance by flag).
+    [MessagePack.MessagePackObject(true)] public class AlbumBrowserItem
+    {
+        public string albumId;
+        public string sortKey;
+        public string[] sources;
+        public string[] qualities;
+    }
+
+    [MessagePack.MessagePackObject(true)] public class TrackBrowserItem
+    {
+        public string trackId;
+        public string sortKey;
+        public string[] sources;
+    }
+
+    [MessagePack.MessagePackObject(true)] public class WorkBrowserItem
+    {
+        public string workId;
+        public string sortKey;
+    }
+
+    [MessagePack.MessagePackObject(true)] public class AlbumFilterInfo
+    {
+        public Dictionary<bool, int> isLive = new Dictionary<bool, int>();
+        public Dictionary<string, int> qualities = new Dictionary<string, int>();
+        public Dictionary<string, int> sources = new Dictionary<string, int>();
+        public Dictionary<string, int> genres = new Dictionary<string, int>();
+        public Dictionary<string, int> roles = new Dictionary<string, int>();
+        public Dictionary<string, int> labels = new Dictionary<string, int>();
+        public Dictionary<string, int> groups = new Dictionary<string, int>();
+        public Dictionary<string, int> composerIds = new Dictionary<string, int>();
+        public Dictionary<string, int> conductorIds = new Dictionary<string, int>();
+        public Dictionary<string, int> producerIds = new Dictionary<string, int>();
+        public Dictionary<string, int> ensembleIds = new Dictionary<string, int>();
+        public Dictionary<string, int> performerIds = new Dictionary<string, int>();
+    }
+
+    [MessagePack.MessagePackObject(true)] public class TrackFilterInfo
+    {
+        public Dictionary<bool, int> isLive = new Dictionary<bool, int>();
+        public Dictionary<bool, int> isCompletePerformance = new Dictionary<bool, int>();
+        public Dictionary<string, int> qualities = new Dictionary<string, int>();
+        public Dictionary<string, int> sources = new Dictionary<string, int>();
+        public Dictionary<string, int> genres = new Dictionary<string, int>();
+        public Dictionary<string, int> roles = new Dictionary<string, int>();
+        public Dictionary<string, int> labels = new Dictionary<string, int>();
+        public Dictionary<string, int> composerIds = new Dictionary<string, int>();
+        public Dictionary<string, int> conductorIds = new Dictionary<string, int>();
+        public Dictionary<string, int> producerIds = new Dictionary<string, int>();
+        public Dictionary<string, int> ensembleIds = new Dictionary<string, int>();
+        public Dictionary<string, int> performerIds = new Dictionary<string, int>();
+        public Dictionary<string, int> workIds = new Dictionary<string, int>();
+        public Dictionary<string, int> periods = new Dictionary<string, int>();
+        public Dictionary<string, int> forms = new Dictionary<string, int>();
+        public Dictionary<string, int> instrumentations = new Dictionary<string, int>();
+    }
+
+    [MessagePack.MessagePackObject(true)] public class WorkFilterInfo
+    {
+        public Dictionary<string, int> periods = new Dictionary<string, int>();
+        public Dictionary<string, int> forms = new Dictionary<string, int>();
+        public Dictionary<string, int> instrumentations = new Dictionary<string, int>();
+        public Dictionary<string, int> catalogNumberingSystems;
+    }
+
     [MessagePack.MessagePackObject(true)] public class AlbumBrowserGroup : BrowserGroup
     {
         public string type;
