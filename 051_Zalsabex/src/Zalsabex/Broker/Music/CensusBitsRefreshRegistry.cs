@@ -51,6 +51,15 @@ namespace Zalsabex.Broker.Music
         void Refresh(System.Action done);
     }
 
+    // A census the shared refresher re-evaluates when its bits change: Name labels its log lines,
+    // Decision is read before and after ReEvaluate to log a change.
+    internal interface ICensusBitsRefreshTarget
+    {
+        string Name { get; }
+        string Decision { get; }
+        void ReEvaluate();
+    }
+
     // Updates Bits in the background, then posts done back onto cx.
     internal sealed class GlobalCensusBitsUpdater : ICensusBitsUpdater
     {
