@@ -5,7 +5,6 @@ using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
 using System.Collections.Generic;
 using CalriRio;
 using Zalsabex.Broker.Api;
-using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
 
 namespace Zalsabex.Broker.Music
 {
