@@ -55,7 +55,7 @@ namespace Zalsabex.Broker.Music
 
             clientcx.Post(() => cb_result(browser));
         }
-        void Zalsabex.Broker.Api.Library.GetFolder (FolderKey key, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Folder> cb_result)
+        void GetFolder (FolderKey key, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Folder> cb_result)
         {
             clientcx.Post(() => 
             {
@@ -199,7 +199,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (info));
 			});
 		}
-		void Zalsabex.Broker.Api.Library.GetFolderItemQuery (Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Zalsabex.Broker.Api.Folder folder, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>> cb_result)
+		void GetFolderItemQuery (Zalsabex.Broker.Api.FolderItemQueryCriteria criteria, Zalsabex.Broker.Api.Folder folder, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>> cb_result)
 		{
 			clientcx.Post (() => {
 				if (!EnsureLoaded (clientcx, cb_result))
@@ -218,7 +218,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (query));
 			});
 		}
-		void Zalsabex.Broker.Api.Library.GetHistoryQueryInfo (Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.HistoryQueryInfo> cb_result)
+		void GetHistoryQueryInfo (Zalsabex.Broker.Api.HistoryQueryCriteria criteria, Sooid profileid, ClientContext clientcx, ResultCallback<Zalsabex.Broker.Api.HistoryQueryInfo> cb_result)
 		{
 			clientcx.Post (() => {
 				if (!EnsureLoaded (clientcx, cb_result))
@@ -230,7 +230,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (info));
 			});
 		}
-		public async Task<long> GetEstimatedDownloadSizeBytes (LibraryAlbum a, Zalsabex.Broker.Mobile.Quality quality)
+		public async Task<long> GetEstimatedDownloadSizeBytes (LibraryAlbum a, Eldelin.Broker.Mobile.Quality quality)
 		{
 			// Only tracks that support download are included in the estimate.
 			var downloadsize = await GetEstimatedDownloadSizeBytes (a.Tracks.Where (x => x.IsDownloadSupported).ToList (), quality);
