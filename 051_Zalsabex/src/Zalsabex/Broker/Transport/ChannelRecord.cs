@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Base;
 using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -1,5 +1,6 @@
 using Base;
 using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Transport;
 

@@ -1,3 +1,5 @@
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
+
 namespace Zalsabex.Broker.Transport
 {
     using System;

@@ -738,18 +738,18 @@ namespace Zalsabex.Broker.Transport
 			get
 			{
 				return new StreamFormat[] {
-					new StreamFormat(2, 16, 44100, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 24, 44100, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 16, 48000, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 24, 48000, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 16, 88200, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 24, 88200, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 16, 96000, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 24, 96000, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 16, 176400, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 24, 176400, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 16, 192000, StreamChannelLayout.Default, false),
-					new StreamFormat(2, 24, 192000, StreamChannelLayout.Default, false)
+					new StreamFormat(2, 16, 44100, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 24, 44100, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 16, 48000, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 24, 48000, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 16, 88200, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 24, 88200, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 16, 96000, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 24, 96000, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 16, 176400, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 24, 176400, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 16, 192000, StreamChannelLayout.Unknown, false),
+					new StreamFormat(2, 24, 192000, StreamChannelLayout.Unknown, false)
 				};
 			}
 		}

@@ -15,7 +15,7 @@ public sealed class GalvelinZonePlayer: UPNPZonePlayerBase {
 
   protected override OutputSignalPathElementType OutputSignalPathElementType {
     get {
-      return OutputSignalPathElementType.GALVELIN;
+      return OutputSignalPathElementType.Galvelin;
     }
   }
 

@@ -1206,7 +1206,7 @@ namespace Zalsabex.Broker.Transport
                     var bits = info.GetInt("bits_per_sample");
                     var channels = info.GetInt("channels");
                     
-                    list.Add(new StreamFormat(channels, bits, rate, StreamChannelLayout.Default, false));
+                    list.Add(new StreamFormat(channels, bits, rate, StreamChannelLayout.Unknown, false));
 
                     // With DoP, each 24-bit PCM rate of 176.4, 352.8 or 705.6 kHz also offers the
                     // matching DSD rate at 1 bit.
@@ -1214,17 +1214,17 @@ namespace Zalsabex.Broker.Transport
                     {
                         if (rate == 176400 && bits >= 24) // 24 bit 176.4K -> DSD64 (2822400)
                         {
-                            list.Add(new StreamFormat(channels, 1, 2822400, StreamChannelLayout.Default, false));
+                            list.Add(new StreamFormat(channels, 1, 2822400, StreamChannelLayout.Unknown, false));
                         }
 
                         if (rate == 352800 && bits >= 24) // 24 bit 352.8 -> DSD128 (5644800)
                         {
-                            list.Add(new StreamFormat(channels, 1, 5644800, StreamChannelLayout.Default, false));
+                            list.Add(new StreamFormat(channels, 1, 5644800, StreamChannelLayout.Unknown, false));
                         }
 
                         if (rate == 705600 && bits >= 24) // 24 bit 705.6 -> DSD256 (11289600)
                         {
-                            list.Add(new StreamFormat(channels, 1, 11289600, StreamChannelLayout.Default, false));
+                            list.Add(new StreamFormat(channels, 1, 11289600, StreamChannelLayout.Unknown, false));
                         }
                     }
                 }

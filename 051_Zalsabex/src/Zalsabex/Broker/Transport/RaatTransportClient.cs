@@ -16,6 +16,7 @@ using Zalsabex.Audio;
 using Zalsabex;
 using Zalsabex.BitsManagement;
 using Zalsabex.JSONExtensions;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Transport
 {

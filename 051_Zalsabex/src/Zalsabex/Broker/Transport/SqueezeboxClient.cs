@@ -178,7 +178,7 @@ namespace Zalsabex.Broker.Transport
 				int r = Array.IndexOf(_pcmrates, format.SampleRate);
 				if (r < 0)
 				{
-					cb_result(new Result<HttpTransaction>(Status.UnrecognizedParameter));
+					cb_result(new Result<HttpTransaction>(Status.NotSupported));
 					return;
 				}
 				fmt = 'p';

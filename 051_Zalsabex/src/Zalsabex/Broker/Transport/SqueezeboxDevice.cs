@@ -215,38 +215,38 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
 
       if (maxsamplerate >= 44100)
       {
-        formats.Add(new StreamFormat(2, 16, 44100, StreamChannelLayout.StandardStereo, false));
-        formats.Add(new StreamFormat(2, 24, 44100, StreamChannelLayout.StandardStereo, false));
+        formats.Add(new StreamFormat(2, 16, 44100, StreamChannelLayout.Stereo, false));
+        formats.Add(new StreamFormat(2, 24, 44100, StreamChannelLayout.Stereo, false));
       }
 
       if (maxsamplerate >= 48000)
       {
-        formats.Add(new StreamFormat(2, 16, 48000, StreamChannelLayout.StandardStereo, false));
-        formats.Add(new StreamFormat(2, 24, 48000, StreamChannelLayout.StandardStereo, false));
+        formats.Add(new StreamFormat(2, 16, 48000, StreamChannelLayout.Stereo, false));
+        formats.Add(new StreamFormat(2, 24, 48000, StreamChannelLayout.Stereo, false));
       }
 
       if (maxsamplerate >= 88200)
       {
-        formats.Add(new StreamFormat(2, 16, 88200, StreamChannelLayout.StandardStereo, false));
-        formats.Add(new StreamFormat(2, 24, 88200, StreamChannelLayout.StandardStereo, false));
+        formats.Add(new StreamFormat(2, 16, 88200, StreamChannelLayout.Stereo, false));
+        formats.Add(new StreamFormat(2, 24, 88200, StreamChannelLayout.Stereo, false));
       }
             
       if (maxsamplerate >= 96000)
       {
-        formats.Add(new StreamFormat(2, 16, 96000, StreamChannelLayout.StandardStereo, false));
-        formats.Add(new StreamFormat(2, 24, 96000, StreamChannelLayout.StandardStereo, false));
+        formats.Add(new StreamFormat(2, 16, 96000, StreamChannelLayout.Stereo, false));
+        formats.Add(new StreamFormat(2, 24, 96000, StreamChannelLayout.Stereo, false));
       }
       
       if (maxsamplerate >= 176400)
       {
-        formats.Add(new StreamFormat(2, 16, 176400, StreamChannelLayout.StandardStereo, false));
-        formats.Add(new StreamFormat(2, 24, 176400, StreamChannelLayout.StandardStereo, false));
+        formats.Add(new StreamFormat(2, 16, 176400, StreamChannelLayout.Stereo, false));
+        formats.Add(new StreamFormat(2, 24, 176400, StreamChannelLayout.Stereo, false));
       }
 
       if (maxsamplerate >= 192000)
       {
-        formats.Add(new StreamFormat(2, 16, 192000, StreamChannelLayout.StandardStereo, false));
-        formats.Add(new StreamFormat(2, 24, 192000, StreamChannelLayout.StandardStereo, false));
+        formats.Add(new StreamFormat(2, 16, 192000, StreamChannelLayout.Stereo, false));
+        formats.Add(new StreamFormat(2, 24, 192000, StreamChannelLayout.Stereo, false));
       }
   
       // DSD is gated on the device's raw maximum rate, not the multiplier-capped one, so a capped
@@ -256,7 +256,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
         // Auto never adds DSD here; only the two explicit strategies put the 2822400 one-bit
         // format into the list.
         if (_dsdstrategy == DsdStrategy.DopIfAvailable || _dsdstrategy == DsdStrategy.DsdOverPcm)
-          formats.Add(new StreamFormat(2, 1, 2822400, StreamChannelLayout.StandardStereo, false)); // DSD 64       
+          formats.Add(new StreamFormat(2, 1, 2822400, StreamChannelLayout.Stereo, false)); // DSD 64       
       }
 
 

@@ -3,6 +3,7 @@ using System.IO;
 using Base;
 using IMessage = global::Messaging.IMessage;
 using PELRAVIAMessageHelper = global::Messaging.PELRAVIAMessageHelper;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Transport;
 

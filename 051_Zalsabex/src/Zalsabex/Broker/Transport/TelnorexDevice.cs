@@ -572,37 +572,37 @@ namespace Zalsabex.Broker.Transport
 			{
 				List<StreamFormat> formats = new List<StreamFormat>();
 
-				formats.Add(new StreamFormat(2, 16,  44100, StreamChannelLayout.Unspecified));
-				formats.Add(new StreamFormat(2, 16,  48000, StreamChannelLayout.Unspecified));
+				formats.Add(new StreamFormat(2, 16,  44100, StreamChannelLayout.Unknown));
+				formats.Add(new StreamFormat(2, 16,  48000, StreamChannelLayout.Unknown));
 
-				formats.Add(new StreamFormat(2, 24,  44100, StreamChannelLayout.Unspecified));
-				formats.Add(new StreamFormat(2, 24,  48000, StreamChannelLayout.Unspecified));
+				formats.Add(new StreamFormat(2, 24,  44100, StreamChannelLayout.Unknown));
+				formats.Add(new StreamFormat(2, 24,  48000, StreamChannelLayout.Unknown));
 
 				// With no multiplier set, all rates are offered. For example, a multiplier of 1
 				// leaves only 44100 and 48000 Hz, 2 adds 88200 and 96000 Hz, and 4 adds 176400 and
 				// 192000 Hz.
 				if (!_maxsampleratemultiplier.HasValue || _maxsampleratemultiplier.Value >= 2)
 				{
-					formats.Add(new StreamFormat(2, 16,  88200, StreamChannelLayout.Unspecified));
-					formats.Add(new StreamFormat(2, 16,  96000, StreamChannelLayout.Unspecified));
+					formats.Add(new StreamFormat(2, 16,  88200, StreamChannelLayout.Unknown));
+					formats.Add(new StreamFormat(2, 16,  96000, StreamChannelLayout.Unknown));
 
-					formats.Add(new StreamFormat(2, 24,  88200, StreamChannelLayout.Unspecified));
-					formats.Add(new StreamFormat(2, 24,  96000, StreamChannelLayout.Unspecified));
+					formats.Add(new StreamFormat(2, 24,  88200, StreamChannelLayout.Unknown));
+					formats.Add(new StreamFormat(2, 24,  96000, StreamChannelLayout.Unknown));
 				}
 
 				if (!_maxsampleratemultiplier.HasValue || _maxsampleratemultiplier.Value >= 4)
 				{
-					formats.Add(new StreamFormat(2, 16, 176400, StreamChannelLayout.Unspecified));
-					formats.Add(new StreamFormat(2, 16, 192000, StreamChannelLayout.Unspecified));
+					formats.Add(new StreamFormat(2, 16, 176400, StreamChannelLayout.Unknown));
+					formats.Add(new StreamFormat(2, 16, 192000, StreamChannelLayout.Unknown));
 
-					formats.Add(new StreamFormat(2, 24, 176400, StreamChannelLayout.Unspecified));
-					formats.Add(new StreamFormat(2, 24, 192000, StreamChannelLayout.Unspecified));
+					formats.Add(new StreamFormat(2, 24, 176400, StreamChannelLayout.Unknown));
+					formats.Add(new StreamFormat(2, 24, 192000, StreamChannelLayout.Unknown));
 				}
 
 				// The 2822400 Hz 1-bit format is offered only on wired connections.
 				if (!_device.Data.IsWifi)
 				{
-					formats.Add(new StreamFormat(2, 1, 2822400, StreamChannelLayout.Unspecified));
+					formats.Add(new StreamFormat(2, 1, 2822400, StreamChannelLayout.Unknown));
 				}
 
 				return formats;

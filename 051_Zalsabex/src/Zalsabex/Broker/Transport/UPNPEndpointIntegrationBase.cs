@@ -37,6 +37,27 @@ namespace Zalsabex.Broker.Transport
 
         private readonly CallingThread _cx;
 
+        /// <summary>
+        /// Hooks the device client's status events and polls the way Dispose unhooks them, asks the
+        /// device for its event subscriptions and reads the current volume state.
+        /// </summary>
+        protected UPNPEndpointIntegrationBase(State state, Module module, UPNPDevice device, UPNPQuirks quirks)
+        {
+            _module = module;
+            _device = device;
+            _quirks = quirks;
+            _cx = CallingThread.Current;
+            _logger = new Logger("upnp/" + UPnPFlavorTag);
+
+            _device.Client.VolumeUpdate += ev_volume;
+            _device.Client.MuteUpdate += ev_mute;
+            _device.Client.RenderStatus += ev_render_status;
+            _device.Client.ZoneStatus += ev_zoneupdate;
+            _device.Client.Subscribe();
+            _device.Client.StartTimers();
+            _ = _updatevolumeinfo();
+        }
+
         // set by the controller after successful stream creation to the coordinator with which we are starting the stream
         public void SetStreamPending()
         {

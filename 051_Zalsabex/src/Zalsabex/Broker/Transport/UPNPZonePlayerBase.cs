@@ -163,11 +163,11 @@ namespace Zalsabex.Broker.Transport
                         {
                             case FrozenPositionOutcome.EndOfStream:
                                 _Transition(_State.Stopped);
-                                OnStreamEnded(PlayFeedbackType.EndOfStream);
+                                OnStreamEnded(PlayFeedbackType.StoppedNaturally);
                                 break;
                             case FrozenPositionOutcome.EndpointLost:
                                 _Transition(_State.Stopped);
-                                OnStreamEnded(PlayFeedbackType.EndpointFail);
+                                OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
                                 break;
                         }
                     }
@@ -190,7 +190,7 @@ namespace Zalsabex.Broker.Transport
                     if (_zpstate == _State.Playing || _zpstate == _State.WaitForFirstTimeChange)
                     {
                         _Transition(_State.Stopped);
-                        OnStreamEnded(_did_stream_end ? PlayFeedbackType.EndOfStream : PlayFeedbackType.EndpointFail);
+                        OnStreamEnded(_did_stream_end ? PlayFeedbackType.StoppedNaturally : PlayFeedbackType.StoppedLostEndpoint);
                     }
                 }
             });
@@ -322,7 +322,7 @@ namespace Zalsabex.Broker.Transport
                         if (start_seq != _start_seq)
                             return;
                         _Transition(_State.Stopped);
-                        OnStreamEnded(PlayFeedbackType.EndpointFail, res.FailureMessage);
+                        OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint, res.FailureMessage);
                     });
                 }
             });

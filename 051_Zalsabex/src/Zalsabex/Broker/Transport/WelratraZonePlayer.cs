@@ -14,7 +14,7 @@ public sealed class WelratraZonePlayer: UPNPZonePlayerBase {
 
   protected override OutputSignalPathElementType OutputSignalPathElementType {
     get {
-      return OutputSignalPathElementType.WELRATRA;
+      return OutputSignalPathElementType.Welratra;
     }
   }
 

@@ -8,9 +8,13 @@ using System.Text;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker;
 using Tuple = System.Tuple;
+using Utils = Base.Utils;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Transport
 {
+    using Database = LevelDb.Database;
+
     public class ZoneDb : IDisposable
     {
         readonly string _dbpath;

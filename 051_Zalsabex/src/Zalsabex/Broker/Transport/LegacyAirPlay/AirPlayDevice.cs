@@ -805,7 +805,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
             {
                 // Only 16-bit, 44.1 kHz stereo is offered, which is why the setup always uses
                 // exclusive mode.
-                StreamFormat format = new StreamFormat(StreamFormat.NumberOfChannels.Stereo, 16, 44100, StreamChannelLayout.Default, false);
+                StreamFormat format = new StreamFormat(StreamFormat.NumberOfChannels.Stereo, 16, 44100, StreamChannelLayout.Unknown, false);
                 return new[] { format };
             }
         }
