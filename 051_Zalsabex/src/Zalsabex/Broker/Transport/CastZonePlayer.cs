@@ -13,6 +13,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Http;
 using Zalsabex.Logging;
 using Eldelin;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -12,6 +12,7 @@ namespace Zalsabex.Broker.Transport
     using Eldelin;
     using Zalsabex.Broker.Api;
     using Zalsabex.Concurrency;
+    using Utils = Base.Utils;
 
     public class HeadroomAdjustmentItem : DspConfigItemImpBase<HeadroomAdjustmentItem>
         , Zalsabex.Broker.Api.HeadroomAdjustmentItem

@@ -13,6 +13,7 @@ using Eldelin;
 
 namespace Zalsabex.Broker.Transport;
 using Client = Zalsabex.Audio.HQPlayer.Client;
+using Utils = Base.Utils;
 
 public sealed class HQPlayerZonePlayer : ZonePlayerBase
 {
@@ -176,7 +177,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                 else
                 {
                     WriteTrace("Lost endpoint (1)");
-                    OnStreamEnded(PlayFeedbackType.EndpointFail);
+                    OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
                     _device.Client.Disconnect();
                 }
             }
@@ -192,7 +193,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
             if (_IsPlaying)
             {
                 WriteTrace("Lost endpoint (2)");
-                OnStreamEnded(PlayFeedbackType.EndpointFail);
+                OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
             }
             _device.Client.Disconnect();
         }
@@ -549,7 +550,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                     return;
                 }
                 _Transition(_State.Stopped);
-                OnStreamEnded(PlayFeedbackType.EndOfStream);
+                OnStreamEnded(PlayFeedbackType.StoppedNaturally);
             });
     }
 

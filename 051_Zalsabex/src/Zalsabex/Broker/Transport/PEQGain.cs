@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -11,6 +11,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.JSONExtensions;
 using Eldelin;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Broker.Transport
 {

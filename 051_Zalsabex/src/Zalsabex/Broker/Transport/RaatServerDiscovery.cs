@@ -16,6 +16,7 @@ namespace Zalsabex.Broker.Transport
 	using Zalsabex.FileSystem;
 	using Zalsabex.JSONExtensions;
 	using global::Messaging;
+	using Utils = Base.Utils;
 
 	public class RaatServerDiscovery : IDisposable
     {

@@ -15,6 +15,7 @@ using OpenHome.Net.ControlPoint;
 using OpenHome.Net.ControlPoint.Proxies;
 using OpenHome.Net.Core;
 using Library = OpenHome.Net.Core.Library;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Transport
 {

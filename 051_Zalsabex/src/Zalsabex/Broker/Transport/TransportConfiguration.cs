@@ -4,6 +4,7 @@ using System.Linq;
 using Eldelin;
 using Zalsabex.Broker.Api;
 using Base;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Broker.Transport
 {

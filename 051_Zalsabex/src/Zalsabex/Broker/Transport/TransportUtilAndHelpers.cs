@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 using Zalsabex.Audio;
 using Base;
 using Debug = Eldelin.Debug;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Transport
 {

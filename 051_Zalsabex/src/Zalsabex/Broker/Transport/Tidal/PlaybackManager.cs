@@ -9,6 +9,7 @@ using Zalsabex.Storage;
 using Eldelin.Broker;
 using ChannelMedia = Eldelin.Broker.ChannelMedia;
 using ChannelMediaData = Eldelin.Broker.ChannelMediaData;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Transport.Tidal
 {
