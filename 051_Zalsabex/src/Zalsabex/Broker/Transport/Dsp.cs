@@ -1,3 +1,5 @@
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
+
 namespace Zalsabex.Broker.Transport
 {
     using System;
@@ -10,6 +12,7 @@ namespace Zalsabex.Broker.Transport
     using Eldelin;
     using Zalsabex.Broker.Api;
     using Zalsabex.Concurrency;
+    using Utils = Base.Utils;
 
     public class HeadroomAdjustmentItem : DspConfigItemImpBase<HeadroomAdjustmentItem>
         , Zalsabex.Broker.Api.HeadroomAdjustmentItem
