@@ -7,48 +7,48 @@ public static class TypeAdapter_System_Collections_Generic_Language
 {
     public static Value property_get_tag( Binding arg0, object arg1 )
     {
-        return arg0.MakeDynamic( ( ( global::System.Collections.Generic.Language) arg1 ).Tag );
+        return arg0.MakeDynamic( ( ( global::Zalsabex.Language) arg1 ).Tag );
     }
     public static Value property_get_key_name( Binding arg0, object arg1 )
     {
-        return arg0.MakeDynamic( ( ( global::System.Collections.Generic.Language) arg1 ).KeyName );
+        return arg0.MakeDynamic( ( ( global::Zalsabex.Language) arg1 ).KeyName );
     }
     public static Value property_get_display_native_name( Binding arg0, object arg1 )
     {
-        return arg0.MakeDynamic( ( ( global::System.Collections.Generic.Language) arg1 ).DisplayNativeName );
+        return arg0.MakeDynamic( ( ( global::Zalsabex.Language) arg1 ).DisplayNativeName );
     }
     public static Value property_get_display_name( Binding arg0, object arg1 )
     {
-        return arg0.MakeDynamic( ( ( global::System.Collections.Generic.Language) arg1 ).DisplayName );
+        return arg0.MakeDynamic( ( ( global::Zalsabex.Language) arg1 ).DisplayName );
     }
     public static Value property_get_beta( Binding arg0, object arg1 )
     {
-        return arg0.MakeDynamic( ( ( global::System.Collections.Generic.Language) arg1 ).Beta );
+        return arg0.MakeDynamic( ( ( global::Zalsabex.Language) arg1 ).Beta );
     }
     /// <summary>
     /// String setters cast the coerced value to string, so a coerced null passes through as null.
     /// </summary>
     public static void property_set_tag( Binding arg0, object arg1, Value arg2 )
     {
-        ( ( global::System.Collections.Generic.Language) arg1 ).Tag = (string)arg0.CoerceValue( arg2, typeof(string) );
+        ( ( global::Zalsabex.Language) arg1 ).Tag = (string)arg0.CoerceValue( arg2, typeof(string) );
     }
     public static void property_set_key_name( Binding arg0, object arg1, Value arg2 )
     {
-        ( ( global::System.Collections.Generic.Language) arg1 ).KeyName = (string)arg0.CoerceValue( arg2, typeof(string) );
+        ( ( global::Zalsabex.Language) arg1 ).KeyName = (string)arg0.CoerceValue( arg2, typeof(string) );
     }
     public static void property_set_display_native_name( Binding arg0, object arg1, Value arg2 )
     {
-        ( ( global::System.Collections.Generic.Language) arg1 ).DisplayNativeName = (string)arg0.CoerceValue( arg2, typeof(string) );
+        ( ( global::Zalsabex.Language) arg1 ).DisplayNativeName = (string)arg0.CoerceValue( arg2, typeof(string) );
     }
     public static void property_set_display_name( Binding arg0, object arg1, Value arg2 )
     {
-        ( ( global::System.Collections.Generic.Language) arg1 ).DisplayName = (string)arg0.CoerceValue( arg2, typeof(string) );
+        ( ( global::Zalsabex.Language) arg1 ).DisplayName = (string)arg0.CoerceValue( arg2, typeof(string) );
     }
     /// <summary>
     /// Beta is unboxed to Boolean; a null or non-boolean coerced value makes the cast throw.
     /// </summary>
     public static void property_set_beta( Binding arg0, object arg1, Value arg2 )
     {
-        ( ( global::System.Collections.Generic.Language) arg1 ).Beta = (System.Boolean)arg0.CoerceValue( arg2, typeof(System.Boolean) );
+        ( ( global::Zalsabex.Language) arg1 ).Beta = (System.Boolean)arg0.CoerceValue( arg2, typeof(System.Boolean) );
     }
 }
