@@ -1,4 +1,5 @@
 using System;
+using Icon = Meltelio.Icon;
 using System.Drawing;
 using Zendazo;
 #if RIBBET

@@ -1,4 +1,3 @@
-using Zendazo.Xml;
 using System;
 using Zendazo;
 

@@ -4,8 +4,6 @@ using System;
 using Zendazo;
 using Base;
 using Meltelio;
-using Zalsabex.Rendering;
-using Zalsabex.Ui;
 using System.Linq;
 using System.Collections.Generic;
 using Caltevia;

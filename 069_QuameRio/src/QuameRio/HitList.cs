@@ -15,6 +15,15 @@ namespace QuameRio
 					return true;
 			return false;
 		}
+
+		/// <summary>The hit of that widget, or null when the point missed it.</summary>
+		public Hit GetHit(Widget w)
+		{
+			foreach (var hit in this)
+				if (hit.Widget == w)
+					return hit;
+			return null;
+		}
 	}
 
 	[Flags]

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Zendazo;
+using Zendazo.Runtime;
 
 namespace QuameRio {
 	public abstract class InputWidget : RawContainer {

@@ -15,7 +15,7 @@ namespace QuameRio
       : base(loadcontext)
     {
     }
-    protected override System.Drawing.SizeF _IntrinsicSize
+    protected override SizeF _IntrinsicSize
     {
       get
       {
@@ -27,7 +27,7 @@ namespace QuameRio
           maxwidth = Math.Max(d.IntrinsicSize.Width, maxwidth);
           maxheight = Math.Max(d.IntrinsicSize.Height, maxheight);
         }
-        return new System.Drawing.SizeF(
+        return new SizeF(
           _margin.TotalWidth + maxwidth,
           _margin.TotalHeight + maxheight);
       }

@@ -1,5 +1,4 @@
 using Zendazo;
-using Zalsabex.Framework;
 using System;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System;
+using Icon = Meltelio.Icon;
 
 namespace QuameRio
 {

@@ -399,6 +399,37 @@ namespace QuameRio
             return TransformedAabb.Of(bounds,transform);
         }
 
+        /// <summary>
+        /// Walks a node and its visible subtree, handing each node that holds vertexes to collect
+        /// with its draw key (its params under the state composed from the root). A node that asks
+        /// for a layer is drawn into its offscreen layer and stands in the walk as one composite
+        /// quad; inside a layer the nodes compose against the layer's flat state.
+        /// </summary>
+        static void VisitNodes(RenNode node,DrawState parentState,Action<RenNode,DrawKey> collect)
+        {
+            DrawState state = _inLayer
+                ? ComposeState(ref node.ComposedStateInLayer,node,parentState)
+                : ComposeState(ref node.ComposedState,node,parentState);
+
+            if(node.LayerRequested && !_inLayer && _layerTarget != null && node.Widget != null)
+            {
+                CompositeLayer(node,state,collect);
+                return;
+            }
+
+            if(node.VertexBufferAllocations != null)
+                collect(node,new DrawKey(node.RenderParams,state));
+
+            if(node.Children != null)
+            {
+                foreach(RenNode child in node.Children)
+                {
+                    if(child.Widget == null || child.Widget.ReallyVisible)
+                        VisitNodes(child,state,collect);
+                }
+            }
+        }
+
         static DrawState ComposeState(ref RenNode.StateCache cache,RenNode node,DrawState parentState)
         {
             // A node that declares nothing shares its parent's state.

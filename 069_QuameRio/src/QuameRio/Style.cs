@@ -2,6 +2,7 @@ using System;
 using Zendazo;
 using System.Collections.Generic;
 using Meltelio;
+using System.Drawing;
 
 namespace QuameRio
 {
@@ -1048,7 +1049,7 @@ namespace QuameRio
         public string? __state
         {
             // Write-only: the text is parsed into State with allowSkip set.
-            set { State.Set(value, allowSkip: true); }
+            set { State.Set(value, support_negative: true); }
         }
     }
 
@@ -1131,7 +1132,7 @@ namespace QuameRio
                 // when="mouseover" applies hot's plain values only under that state.
                 StyleWhen newwhen = new StyleWhen(_loadcontext);
                 s.CopyTo(newwhen);
-                newwhen.State.Set(inc.When, allowSkip: true);
+                newwhen.State.Set(inc.When, support_negative: true);
                 Whens.Add(newwhen);
             }
         }
@@ -1166,15 +1167,15 @@ namespace QuameRio
                     {
                         // ContainsPlus is checked for each state separately, so a when naming any
                         // one of the three is enough.
-                        if (w.State.ContainsPlus(WidgetState.MouseOver))
+                        if (w.State.ContainsPlus(WidgetState.Hover))
                         {
                             return true;
                         }
-                        if (w.State.ContainsPlus(WidgetState.MouseDown))
+                        if (w.State.ContainsPlus(WidgetState.Pressed))
                         {
                             return true;
                         }
-                        if (w.State.ContainsPlus(WidgetState.TouchActive))
+                        if (w.State.ContainsPlus(WidgetState.LongPressed))
                         {
                             return true;
                         }

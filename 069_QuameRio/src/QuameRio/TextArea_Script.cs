@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Zalsabex.Data;
 using Caltevia;
 using System;
 using Zendazo;

@@ -1,4 +1,5 @@
 using System;
+using Icon = Meltelio.Icon;
 using System.Collections.Generic;
 using Zendazo;
 
@@ -49,7 +50,7 @@ namespace QuameRio
       get { return _m; }
       set { _m = value; }
     }
-    protected override System.Drawing.SizeF _IntrinsicSize
+    protected override SizeF _IntrinsicSize
     {
       get
       {
@@ -65,7 +66,7 @@ namespace QuameRio
         {
           reqheight = reqheight + _b.Size.Height;
         }
-        return new System.Drawing.SizeF(
+        return new SizeF(
           reqwidth + Math.Max(
             Math.Max(_t == null ? 0 : _t.Size.Width, _b == null ? 0 : _b.Size.Width),
             _m == null ? 0 : _m.Size.Width),

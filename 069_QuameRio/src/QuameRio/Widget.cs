@@ -75,6 +75,7 @@ namespace QuameRio
 			public const int Floated = 0x40000;
 			public const int Mapped = 0x80000;
 			public const int Pegged = 0x100000;
+			public const int BackGroundShadow = 0x200000;
 		}
 
 		public WidgetState State;

@@ -42,7 +42,7 @@ namespace QuameRio
 			: base(engine, loadcontext, widgettype)
 		{
 			// Windows never draw the background shadow, whatever the base class enables.
-			_flags &= ~(WidgetFlags.BackGroundShadow);
+			_flags &= ~(Flags.BackGroundShadow);
 			IsEventRoot = true;
 			// The window's self node is the engine's root render node rather than a new node.
 			Nodes.Self = _engine.RootRenNode;
@@ -206,7 +206,7 @@ namespace QuameRio
 			Engine engine = this.Engine;
 			engine.StartLayoutPass();
 			var flags = this._flags;
-			if ((flags & WidgetFlags.LayoutRequired) != 0) {
+			if ((flags & Flags.LayoutRequired) != 0) {
 				this._Measure();
 				// The tail is cleared first so only gravities that anchor to _near set it again.
 				this._tailpos = default(float?);

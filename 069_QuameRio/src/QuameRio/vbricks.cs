@@ -1,3 +1,4 @@
+using System.Drawing;
 using Zendazo;
 
 namespace QuameRio;

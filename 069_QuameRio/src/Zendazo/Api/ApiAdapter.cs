@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Base;
 using QuameRio;
-using QuameRio.Api;
 using Zalsabex;
 using Zalsabex.BitsManagement;
 using Zalsabex.Logging;

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Text;
 using QuameRio;
-using QuameRio.HyperLink;
 using QuameRio.WebView;
 using QuameRio.WebView.Automation;
 using Newtonsoft.Json;

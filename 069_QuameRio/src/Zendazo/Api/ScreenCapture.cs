@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using QuameRio;
-using QuameRio.ImageCache;
 using Meltelio;
 
 namespace Zendazo.Api

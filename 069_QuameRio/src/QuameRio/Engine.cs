@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using Base;
+using Zendazo;
+using Zendazo.Runtime;
+
+namespace QuameRio
+{
+	/// <summary>
+	/// The UI engine: owns the device target and the window, the render tree's root, the timers and
+	/// the queues of dirty objects, dirty widgets and top-level windows to lay out. One Update pass
+	/// brings bound objects and widgets up to date and lays out the windows that asked for it.
+	/// </summary>
+	public class Engine
+	{
+		readonly DeviceTarget _dt;
+		readonly Window _window;
+		readonly List<IUpdatable> _dirtyobjects = new List<IUpdatable>();
+		readonly List<Widget> _dirtywidgets = new List<Widget>();
+		readonly List<WindowWidget> _dirtytopwidgets = new List<WindowWidget>();
+		readonly List<WindowWidget> _toplevels = new List<WindowWidget>();
+		readonly HashSet<Widget> _seenactionwidgets = new HashSet<Widget>();
+
+		public Engine(DeviceTarget dt, Window window)
+		{
+			_dt = dt;
+			_window = window;
+			Timers = new Timers();
+			RootRenNode = new RenNode(null);
+		}
+
+		public DeviceTarget DeviceTarget { get { return _dt; } }
+		public Window Window { get { return _window; } }
+		public Timers Timers { get; }
+		public RenNode RootRenNode { get; }
+		public BrooContext ScriptContext { get; set; }
+		public bool RenderTrace { get; set; }
+
+		/// <summary>Set when the render tree changed in a way that needs a new frame.</summary>
+		public bool ForceUpdate { get; set; }
+
+		public bool TooltipsEnabledGlobally { get; set; } = true;
+
+		/// <summary>Whether a shift key is held, as the window's input last reported.</summary>
+		public bool IsShiftPressed { get; set; }
+
+		/// <summary>The pointer's position in engine units, null while it is outside the window.</summary>
+		public PointF? CurrentMousePosition { get; set; }
+
+		/// <summary>Raised after the window's scale factor changed; text and lists lay out again.</summary>
+		public event Action ScaleFactorChanged;
+
+		public void OnScaleFactorChanged()
+		{
+			LastGlobalRelayoutMs = Environment.TickCount64;
+			ScaleFactorChanged?.Invoke();
+			foreach (var w in _toplevels.ToArray())
+				w.RequestLayout();
+		}
+
+		/// <summary>Whether a popup window is showing.</summary>
+		public bool IsPopupShown()
+		{
+			foreach (var w in _toplevels)
+				if (w is PopupWidget && w.ReallyVisible)
+					return true;
+			return false;
+		}
+
+		/// <summary>Counts layout passes; a pass starts with each window's DoLayout.</summary>
+		public long LayoutPass { get; private set; }
+
+		/// <summary>Tick time (ms) of the last relayout of every window, e.g. after a scale change.</summary>
+		public long LastGlobalRelayoutMs { get; private set; }
+
+		public void StartLayoutPass()
+		{
+			LayoutPass++;
+		}
+
+		/// <summary>Device pixels per engine unit, from the window.</summary>
+		public float ScaleFactor { get { return _window != null ? _window.ScaleFactor : 1f; } }
+
+		public float GridFitClosest(float v)
+		{
+			var sf = ScaleFactor;
+			return (float)Math.Round(v * sf, MidpointRounding.AwayFromZero) / sf;
+		}
+
+		public float GridFitDown(float v)
+		{
+			var sf = ScaleFactor;
+			return (float)Math.Floor(v * sf) / sf;
+		}
+
+		public float GridFitUp(float v)
+		{
+			var sf = ScaleFactor;
+			return (float)Math.Ceiling(v * sf) / sf;
+		}
+
+		/// <summary>Engine units to whole device pixels (rounded).</summary>
+		public int ConvertToPixels(float v)
+		{
+			return (int)Math.Round(v * ScaleFactor, MidpointRounding.AwayFromZero);
+		}
+
+		/// <summary>Compares two values on the device pixel grid: -1, 0 or 1.</summary>
+		public int GridCompare(float a, float b)
+		{
+			return ConvertToPixels(a).CompareTo(ConvertToPixels(b));
+		}
+
+		public float ConvertFromPixels(float v)
+		{
+			return v / ScaleFactor;
+		}
+
+		public void AddDirtyObject(IUpdatable o)
+		{
+			_dirtyobjects.Add(o);
+		}
+
+		public void AddDirtyWidget(Widget w)
+		{
+			_dirtywidgets.Add(w);
+		}
+
+		public void AddDirtyTopWidget(WindowWidget w)
+		{
+			if (!_dirtytopwidgets.Contains(w))
+				_dirtytopwidgets.Add(w);
+		}
+
+		/// <summary>Puts the window at the top of the top-level list (last is topmost).</summary>
+		public void AddTopLevel(WindowWidget w)
+		{
+			_toplevels.Remove(w);
+			_toplevels.Add(w);
+			ForceUpdate = true;
+		}
+
+		public void RemoveTopLevel(WindowWidget w)
+		{
+			if (_toplevels.Remove(w))
+				ForceUpdate = true;
+		}
+
+		public IEnumerable<WindowWidget> GetAllToplevelWidgets()
+		{
+			return _toplevels.ToArray();
+		}
+
+		public void AddSeenActionWidget(Widget w)
+		{
+			_seenactionwidgets.Add(w);
+		}
+
+		public void RemoveSeenActionWidget(Widget w)
+		{
+			_seenactionwidgets.Remove(w);
+		}
+
+		/// <summary>
+		/// One engine pass: due timers, then the dirty objects and widgets (whose updates may queue
+		/// more), then the layout of every window that asked for one. Returns whether anything
+		/// changed, so the caller knows a frame is needed.
+		/// </summary>
+		public bool Update()
+		{
+			var changed = Timers.Run();
+			while (_dirtyobjects.Count > 0 || _dirtywidgets.Count > 0) {
+				var objs = _dirtyobjects.ToArray();
+				_dirtyobjects.Clear();
+				foreach (var o in objs)
+					changed |= o.Update();
+				var widgets = _dirtywidgets.ToArray();
+				_dirtywidgets.Clear();
+				foreach (var w in widgets)
+					changed |= w.Update();
+			}
+			if (_dirtytopwidgets.Count > 0) {
+				var tops = _dirtytopwidgets.ToArray();
+				_dirtytopwidgets.Clear();
+				foreach (var w in tops)
+					w.DoLayout();
+				changed = true;
+			}
+			if (ForceUpdate) {
+				ForceUpdate = false;
+				changed = true;
+			}
+			return changed;
+		}
+	}
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Threading.Tasks;
+using Zendazo;
+
+namespace QuameRio
+{
+	/// <summary>
+	/// What the UI markup is loaded into: the engine, the script context, and the registries of
+	/// named things (colors, strings, drawables, styles, default styles, keyframes, components).
+	/// A child context looks names up in itself first, then in its parent.
+	/// </summary>
+	public class LoadContext
+	{
+		readonly Dictionary<string, string> _colors = new Dictionary<string, string>();
+		readonly Dictionary<string, Str> _strs = new Dictionary<string, Str>();
+		readonly Dictionary<string, Drawable> _drawables = new Dictionary<string, Drawable>();
+
+		public LoadContext(Engine engine, LoadContext parent, BrooContext brooContext)
+		{
+			Engine = engine;
+			Parent = parent;
+			BrooContext = brooContext ?? parent?.BrooContext;
+		}
+
+		public Engine Engine { get; }
+		public LoadContext Parent { get; }
+		public BrooContext BrooContext { get; set; }
+
+		public Dictionary<string, StyleRoot> StyleRootCache { get; } = new Dictionary<string, StyleRoot>();
+		public Dictionary<string, string> DefaultStyleCache { get; } = new Dictionary<string, string>();
+		public Dictionary<string, KeyframeDefinition> KeyframeCache { get; } = new Dictionary<string, KeyframeDefinition>();
+		public Dictionary<string, ComponentFactory> ComponentCache { get; } = new Dictionary<string, ComponentFactory>();
+
+		public void AddColorDefinition(string name, string value)
+		{
+			_colors[name] = value;
+		}
+
+		/// <summary>
+		/// "#rrggbb" or "#aarrggbb"; with names allowed, a name defined by a color entry here or in
+		/// a parent context (its value is parsed in turn). Anything else throws.
+		/// </summary>
+		public Color ParseColor(string s, bool allownames)
+		{
+			if (string.IsNullOrEmpty(s))
+				throw new FormatException("empty color");
+			if (s[0] == '#') {
+				var hex = s.Substring(1);
+				if ((hex.Length == 6 || hex.Length == 8) && uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
+					return Color.FromArgb((int)(hex.Length == 6 ? 0xFF000000u | v : v));
+				throw new FormatException("invalid color: " + s);
+			}
+			if (allownames) {
+				for (var lc = this; lc != null; lc = lc.Parent)
+					if (lc._colors.TryGetValue(s, out var value))
+						return lc.ParseColor(value, true);
+			}
+			throw new FormatException("unknown color: " + s);
+		}
+
+		public void SetStr(string name, Str str)
+		{
+			if (name == null)
+				return;
+			if (str == null)
+				_strs.Remove(name);
+			else
+				_strs[name] = str;
+		}
+
+		public Str GetStr(string name)
+		{
+			for (var lc = this; lc != null; lc = lc.Parent)
+				if (lc._strs.TryGetValue(name, out var s))
+					return s;
+			return null;
+		}
+
+		public void SetDrawable(string name, Drawable d)
+		{
+			if (name == null)
+				return;
+			if (d == null)
+				_drawables.Remove(name);
+			else
+				_drawables[name] = d;
+		}
+
+		public Drawable GetDrawable(string name)
+		{
+			for (var lc = this; lc != null; lc = lc.Parent)
+				if (lc._drawables.TryGetValue(name, out var d))
+					return d;
+			return null;
+		}
+	}
+}
