@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using Eldelin.Broker;
-using Eldelin.Broker.Remoting;
-using Eldelin.Broker.Api;
+using Zalsabex.Broker.Remoting;
+using Zalsabex.Broker.Api;
 using Eldelin.Concurrency;
 
 /// <summary>
@@ -10,13 +10,13 @@ using Eldelin.Concurrency;
 /// object id; the fields are written only by Populate and Reset and read through the SharedObject
 /// snapshot.
 /// </summary>
-public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_Profile_Proxy, RemotingThread>, IReferenceTypeProxy, Profile
+public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_Profile_Proxy, Zalsabex.Broker.RemotingThread>, IReferenceTypeProxy, Profile
 {
     readonly IRemotingContext _cx;
     readonly long _oid;
     Sooid _backing__Eldelin_Broker_Api_Profile_profileid;
     string _backing__Eldelin_Broker_Api_Profile_name;
-    Eldelin.Broker.Api.Image _backing__Eldelin_Broker_Api_Profile_image;
+    Zalsabex.Broker.Api.Image _backing__Eldelin_Broker_Api_Profile_image;
     string _backing__Eldelin_Broker_Api_Profile_birthdate;
     string _backing__Eldelin_Broker_Api_Profile_scrobblertoken;
     string _backing__Eldelin_Broker_Api_Profile_listenbrainztoken;
@@ -30,6 +30,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
     string _backing__Eldelin_Broker_Api_Profile_listenbrainzusername;
     string _backing__Eldelin_Broker_Api_Profile_lastfmimageurl;
     string _backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl;
+    bool _backing__Eldelin_Broker_Api_Profile_dropscreationoffered;
 
     internal Eldelin_Broker_Api_Profile_Proxy(IRemotingContext cx, long oid)
     {
@@ -58,7 +59,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
     {
         _backing__Eldelin_Broker_Api_Profile_profileid = default(Sooid);
         _backing__Eldelin_Broker_Api_Profile_name = default(string);
-        _backing__Eldelin_Broker_Api_Profile_image = default(Eldelin.Broker.Api.Image);
+        _backing__Eldelin_Broker_Api_Profile_image = default(Zalsabex.Broker.Api.Image);
         _backing__Eldelin_Broker_Api_Profile_birthdate = default(string);
         _backing__Eldelin_Broker_Api_Profile_scrobblertoken = default(string);
         _backing__Eldelin_Broker_Api_Profile_listenbrainztoken = default(string);
@@ -72,6 +73,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
         _backing__Eldelin_Broker_Api_Profile_listenbrainzusername = default(string);
         _backing__Eldelin_Broker_Api_Profile_lastfmimageurl = default(string);
         _backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl = default(string);
+        _backing__Eldelin_Broker_Api_Profile_dropscreationoffered = default;
     }
 
     internal void Populate(PropertyMapping[] props, bool initial, byte[] r, ref int pos)
@@ -105,7 +107,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
                     // The image comes through the remoting context as an object reference rather
                     // than inline data, so it resolves to another proxy shared through the same
                     // context.
-                    _backing__Eldelin_Broker_Api_Profile_image = (Eldelin.Broker.Api.Image) _cx.GetObject(r, ref pos);
+                    _backing__Eldelin_Broker_Api_Profile_image = (Zalsabex.Broker.Api.Image) _cx.GetObject(r, ref pos);
                     break;
                 case 4:
                     _backing__Eldelin_Broker_Api_Profile_birthdate = RemotingUtils.ReadString(r, ref pos);
@@ -147,6 +149,9 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
                     break;
                 case 16:
                     _backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl = RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 17:
+                    _backing__Eldelin_Broker_Api_Profile_dropscreationoffered = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 // Properties this client has no field for are skipped by their own mapping so that
                 // pos stays aligned with the next tag; dropping this would misread the rest of the
@@ -346,7 +351,7 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
         }
     }
 
-    Eldelin.Broker.Api.Image Profile.Image
+    Zalsabex.Broker.Api.Image Profile.Image
     {
         get
         {
@@ -456,6 +461,11 @@ public class Eldelin_Broker_Api_Profile_Proxy : SharedObject<Eldelin_Broker_Api_
         {
             return Read(s => s._backing__Eldelin_Broker_Api_Profile_listenbrainzimageurl);
         }
+    }
+
+    bool Profile.DropsCreationOffered
+    {
+        get { return Read(s => s._backing__Eldelin_Broker_Api_Profile_dropscreationoffered); }
     }
 
     /// <summary>

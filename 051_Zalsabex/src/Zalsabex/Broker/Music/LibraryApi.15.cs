@@ -9,13 +9,12 @@ using Zalsabex.Concurrency;
 using Base;
 using Base.IO;
 using Meltelio;
-using LibraryAlbum = Zalsabex.Broker.Music.Album;
-using LibraryTrack = Zalsabex.Broker.Music.Track;
 using MusicDb;
 using Zalsabex.Storage;
 using Sqlite.Kv;
 
 namespace Zalsabex.Broker.Music;
+using Quality = Eldelin.Broker.Mobile.Quality;
 
 public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library
 {

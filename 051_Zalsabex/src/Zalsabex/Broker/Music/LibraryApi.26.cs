@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Api;
-using Zalsabex.Broker.Messaging.Core;
 using Zalsabex.Concurrency;
 using Zalsabex.Storage;
-using Zalsabex.Storage.Core;
-using PribeNia.Client;
 using MusicDb;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music
 {
-	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Library
+	public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Api.Library
 	{
 		void LocalLibrary.ExportTracks(IEnumerable<TrackBase> tracks, string target_prefix, Service<BrokerService> service, ResultCallback<IList<TrackExportInfo>> cb_result)
 		{
@@ -84,7 +81,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
+		void GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -282,7 +279,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetEditInfoForAlbum(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
+		void Api.Library.GetTrackEditInfo(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -318,7 +315,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
+		void GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -357,7 +354,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentAlbumIds(IEnumerable<AlbumBase> albums, ResultCallback<IList<PersistentAlbumId>> cb_result)
+		void Api.Library.GetPersistentAlbumIds(IEnumerable<AlbumBase> albums, ResultCallback<IList<PersistentAlbumId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -379,7 +376,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentTrackIds(IEnumerable<TrackBase> tracks, ResultCallback<IList<PersistentTrackId>> cb_result)
+		void Api.Library.GetPersistentTrackIds(IEnumerable<TrackBase> tracks, ResultCallback<IList<PersistentTrackId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -399,7 +396,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentPerformerIds(IEnumerable<PerformerBase> performers, ResultCallback<IList<PersistentPerformerId>> cb_result)
+		void Api.Library.GetPersistentPerformerIds(IEnumerable<PerformerBase> performers, ResultCallback<IList<PersistentPerformerId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -419,7 +416,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentWorkIds(IEnumerable<WorkBase> works, ResultCallback<IList<PersistentWorkId>> cb_result)
+		void Api.Library.GetPersistentWorkIds(IEnumerable<WorkBase> works, ResultCallback<IList<PersistentWorkId>> cb_result)
 		{
 			this.Tasks.Run(delegate(ClientContext clientcx)
 			{
@@ -439,7 +436,7 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
-		void Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, ResultCallback<IList<PersistentPerformanceId>> cb_result)
+		void Api.Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, ResultCallback<IList<PersistentPerformanceId>> cb_result)
 		{
 			Tasks.Run(delegate(ClientContext clientcx)
 			{

@@ -12,12 +12,12 @@ using PetitSearch;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using Zalsabex.Search.Managed.CandidateCounts;
 using Zalsabex.Search.Utils;
 using Eldelin;
 
 namespace Zalsabex.Broker.Music
 {
+    using ISearchEngine = Eldelin.Broker.Music.ISearchEngine;
     public class LibrarySearch : IDisposable
     {
         static readonly Logger Log = new Logger("music/searchindex", "searchdebug", Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.music.search.debug"));

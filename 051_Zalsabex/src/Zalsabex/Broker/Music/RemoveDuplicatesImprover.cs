@@ -2,13 +2,11 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Base;
 using PribeNia;
-using Zalsabex.Storage.CollectionDump;
 using System.ComponentModel.Design;
 using System.Collections.Generic;
 using System.Threading;
 using System;
 using Zalsabex.Broker.Music;
-using Zalsabex.Broker.Multizone;
 using System.Linq;
 
 namespace Zalsabex.Broker.Music
@@ -121,7 +119,7 @@ namespace Zalsabex.Broker.Music
         /// marked for removal.
         /// </summary>
         public override void CommitImprovements(
-            IList<ImprovedItem> replaced_items,
+            IList<Api.ImprovedItem> replaced_items,
             ResultCallback cb_done)
         {
             Post(delegate (ClientContext clientcx)

@@ -4,6 +4,7 @@ using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.ServiceProxies.BrowseService;
+using AlbumBrowserSpec = Zalsabex.Broker.Api.AlbumBrowserSpec;
 using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music;
@@ -296,7 +297,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
         }
     }
 
-    public AlbumBrowserFilterInfo FilterInfo => _filterinfo;
+    public Api.AlbumBrowserFilterInfo FilterInfo => _filterinfo;
 
     private bool Accepts(LibraryAlbum album)
     {

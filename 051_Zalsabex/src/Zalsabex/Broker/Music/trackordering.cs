@@ -1,9 +1,11 @@
 using System;
 using Zalsabex;
 using Zalsabex.ServiceProxies.BrowseService;
+using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
 using System.Collections.Generic;
 using CalriRio;
 using Zalsabex.Broker.Api;
+using TrackBrowserSpec = Zalsabex.Broker.Api.TrackBrowserSpec;
 
 namespace Zalsabex.Broker.Music
 {

@@ -137,112 +137,6 @@ namespace Zalsabex.Broker.Zenvenex
             });
         }
 
-        public void GetReleasesByVenues(
-            IList<int> venueIds,
-            int offset,
-            int count,
-            ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
-        {
-            Post(async clientcx =>
-            {
-                var containerResult = await _zenvenex_proxy.GetContainersByVenues(venueIds, offset, count);
-                
-                if (!containerResult.IsSuccess)
-                {
-                    clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(containerResult.Status, containerResult.ErrorText)));
-                    return;
-                }
-                
-                var containers = containerResult.Value;
-                var albumSooids = containers.Select(container => new Sooid(Sooids.Domains.mediaZenvenexRelease, container.ReleaseId.ToString())).ToList();
-                
-                var albumLitesResult = await this._state.Metadata.GetAlbumLitesAsync(albumSooids, _state.Metadata.ZenvenexContext, _state.Music.Library.LibraryApi.ContentPreferencesString);
-                
-                if (albumLitesResult.IsSuccess)
-                {
-                    clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>
-                    {
-                        Items = albumLitesResult.Value,
-                        Offset = offset,
-                        TotalCount = containers.Count
-                    })));
-                }
-                else
-                {
-                    clientcx.Post(() => cb_result(albumLitesResult.Status));
-                }
-            });
-        }
-
-        public void GetFavoriteArtists(
-            int offset,
-            int count,
-            ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>> cb_result)
-        {
-            Post(async clientcx =>
-            {
-                var favResult = await _zenvenex_proxy.GetFavoriteArtists(offset, count);
-                if (!favResult.IsSuccess)
-                {
-                    clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(favResult.Status, favResult.ErrorText)));
-                    return;
-                }
-                var fav = favResult.Value;
-                var favoriteArtists = fav.Items.Select(a => new Zalsabex.Broker.Api.ZenvenexArtist { Id = a.ContainerId, Title = a.Title, ImageUrl = "", ReleaseCount = a.ContainerCount }).ToList();
-                var zenvenexArtistIds = fav.Items.Select(a => a.ContainerId.ToString()).ToList();
-                
-                var performerSooids = zenvenexArtistIds.Select(id => new Sooid(Zalsabex.Broker.Api.Utils.METADATA_DOMAIN_PERFORMER, id)).ToList();
-                
-                var performerResult = await this._state.Metadata.GetPerformerLitesAsync(performerSooids, _state.Metadata.StreamingContext);
-                // If the performer lookup fails, the favourites are still returned, just without
-                // images.
-                if (performerResult.IsSuccess)
-                {
-                    var performers = performerResult.Value;
-                    // ToDictionary throws on duplicate keys, so the metadata result must not
-                    // contain the same performer id twice.
-                    var performersById = performers.ToDictionary(
-                        p => p.Id,
-                        p => Extensions.GetSourceIds(p).FirstOrDefault(id => Zalsabex.Broker.Api.Utils.GetMediaSource(id) == Zalsabex.Broker.Api.MediaSources.mediaThridPartyZenvenex)
-                    );
-                    
-                    foreach (var artist in favoriteArtists)
-                    {
-                        // Each favourite artist is matched to a performer whose streaming-service
-                        // source id holds the same container id as a string. Artists with no match
-                        // keep an empty image URL.
-                        var performerId = performerSooids.FirstOrDefault(id => performersById.TryGetValue(id, out var zenvenexId) && TinySooid.Get(zenvenexId).StringData == artist.Id.ToString());
-                        if (performerId != default(Sooid) && performers.Any(p => p.Id == performerId))
-                        {
-                            var performer = performers.First(p => p.Id == performerId);
-                            artist.ImageUrl = performer.ImageFormat?.UrlPath ?? "";
-                        }
-                    }
-                }
-                
-                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist>>(new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.ZenvenexArtist> { Items = favoriteArtists, Offset = fav.Offset, TotalCount = fav.TotalCount })));
-            });
-        }
-
-        public void GetFavoriteArtistRecentReleases(
-            int offset,
-            int count,
-            ResultCallback<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>> cb_result)
-        {
-            Post(async clientcx =>
-            {
-                var favResult = await _zenvenex_proxy.GetFavoriteArtists(offset, count);
-                if (!favResult.IsSuccess)
-                {
-                    clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(favResult.Status, favResult.ErrorText)));
-                    return;
-                }
-                var fav = favResult.Value;
-                var artistIds = fav.Items.Select(a => a.ContainerId).ToList();
-                clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>())));
-            });
-        }
-
         private async Task<Base.Result<List<string>>> GetZenvenexArtistIdsAsync(Sooid performerId)
         {
             Log.WriteInfo($"Checking if performer ID {performerId} has Zenvenex source IDs");
@@ -510,7 +404,7 @@ namespace Zalsabex.Broker.Zenvenex
             });
         }
 
-        public void NotifyPlaybackStarted(Broker.Transport.Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
+        public void NotifyPlaybackStarted(Broker.Transport.Zone zone, Eldelin.Broker.IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
         {
             // No event is started without a user id, so seek and end calls for this zone find
             // nothing and do nothing.
@@ -546,7 +440,7 @@ namespace Zalsabex.Broker.Zenvenex
             }
         }
 
-        public void NotifyPlaybackSeek(Broker.Transport.Zone zone, IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
+        public void NotifyPlaybackSeek(Broker.Transport.Zone zone, Eldelin.Broker.IPlayable media, Sooid? profileid, int fromPosition, int toPosition, AudioPlaybackInfo info)
         {
             var zoneId = zone.ZoneId;
             if (_telemetry_events.TryGetValue(zoneId, out var telemetryEvent))
@@ -569,7 +463,7 @@ namespace Zalsabex.Broker.Zenvenex
             }
         }
 
-        public void NotifyPlaybackEnded(Broker.Transport.Zone zone, IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
+        public void NotifyPlaybackEnded(Broker.Transport.Zone zone, Eldelin.Broker.IPlayable media, Sooid? profileid, int accountingseconds, int accountingmaxpos, AudioPlaybackInfo info)
         {
             var zoneId = zone.ZoneId;
             if (_telemetry_events.TryGetValue(zoneId, out var telemetryEvent))
