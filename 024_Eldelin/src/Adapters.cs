@@ -277,7 +277,7 @@ public class Zalsabex_Broker_Api_Locations_Adapter : ITypeAdapter
             // An id not listed here throws instead of being ignored, so a client that sends a
             // wrong id gets an error and is not left waiting.
             default:
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -295,12 +295,12 @@ public class Zalsabex_Broker_Api_Message_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_Message_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Message_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_Message_Proxy proxy = (Zalsabex_Broker_Api_Message_Proxy) obj;
+        Eldelin_Broker_Api_Message_Proxy proxy = (Eldelin_Broker_Api_Message_Proxy) obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
@@ -381,7 +381,7 @@ public class Zalsabex_Broker_Api_Message_Adapter : ITypeAdapter
                 break;
             }
             default:
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -399,12 +399,12 @@ public class Zalsabex_Broker_Api_Messaging_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_Messaging_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Messaging_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_Messaging_Proxy proxy = (Zalsabex_Broker_Api_Messaging_Proxy) obj;
+        Eldelin_Broker_Api_Messaging_Proxy proxy = (Eldelin_Broker_Api_Messaging_Proxy) obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
@@ -474,7 +474,7 @@ public class Zalsabex_Broker_Api_Messaging_Adapter : ITypeAdapter
                 break;
             }
             default:
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -493,12 +493,12 @@ public class Zalsabex_Broker_Api_Updates_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_Updates_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Updates_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_Updates_Proxy proxy = (Zalsabex_Broker_Api_Updates_Proxy) obj;
+        Eldelin_Broker_Api_Updates_Proxy proxy = (Eldelin_Broker_Api_Updates_Proxy) obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
@@ -604,7 +604,7 @@ public class Zalsabex_Broker_Api_Updates_Adapter : ITypeAdapter
                 break;
             }
             default:
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -623,12 +623,12 @@ public class Zalsabex_Broker_Api_ReIdentifyStatus_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ReIdentifyStatus_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ReIdentifyStatus_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_ReIdentifyStatus_Proxy proxy = (Zalsabex_Broker_Api_ReIdentifyStatus_Proxy) obj;
+        Eldelin_Broker_Api_ReIdentifyStatus_Proxy proxy = (Eldelin_Broker_Api_ReIdentifyStatus_Proxy) obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
@@ -676,7 +676,7 @@ public class Zalsabex_Broker_Api_ReIdentifyStatus_Adapter : ITypeAdapter
         switch (methodid)
         {
             default:
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -695,12 +695,12 @@ public class Zalsabex_Broker_Api_ReTagExtractStatus_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ReTagExtractStatus_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ReTagExtractStatus_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_ReTagExtractStatus_Proxy proxy = (Zalsabex_Broker_Api_ReTagExtractStatus_Proxy) obj;
+        Eldelin_Broker_Api_ReTagExtractStatus_Proxy proxy = (Eldelin_Broker_Api_ReTagExtractStatus_Proxy) obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 
@@ -744,7 +744,7 @@ public class Zalsabex_Broker_Api_ReTagExtractStatus_Adapter : ITypeAdapter
         switch (methodid)
         {
             default:
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

@@ -149,7 +149,7 @@ public class Zalsabex_Broker_Api_Disc_Adapter : Zalsabex.Broker.Remoting.ITypeAd
 						// ReleaseDate is length-prefixed on the wire. The prefix is dropped here,
 						// and the custom value reader consumes the rest.
 						RemotingUtils.ReadInteger(r,ref pos);
-						h.ReleaseDate = CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue.Read(r,ref pos);
+						h.ReleaseDate = CustomValues.Eldelin_Broker_Api_NullDate_CustomValue.Read(r,ref pos);
 						break; }
 				default:
 					p.Skip(r,ref pos); break;
@@ -212,7 +212,7 @@ public class Zalsabex_Broker_Api_Disc_Adapter : Zalsabex.Broker.Remoting.ITypeAd
 			// The prefix must match the ReadInteger skip in Populate. Removing one side shifts
 			// every later field.
 			var length = RemotingUtils.BeginLengthPrefix(stream);
-			CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue.WriteTo(h.ReleaseDate,stream);
+			CustomValues.Eldelin_Broker_Api_NullDate_CustomValue.WriteTo(h.ReleaseDate,stream);
 			RemotingUtils.EndLengthPrefix(stream,length);
 		}
 		RemotingUtils.WriteFlexInt(0,stream);

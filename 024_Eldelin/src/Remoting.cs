@@ -20,7 +20,7 @@ public class Zalsabex_Broker_Api_Profile_Adapter : ITypeAdapter
     /// </summary>
     public object Create(long oid) 
     {
-        return new Zalsabex_Broker_Api_Profile_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Profile_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -28,7 +28,7 @@ public class Zalsabex_Broker_Api_Profile_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_Profile_Proxy)obj;
+        var h = (Eldelin_Broker_Api_Profile_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -167,12 +167,12 @@ public class Zalsabex_Broker_Api_Account_Adapter : ITypeAdapter
 
     public object Create(long oid) 
     {
-        return new Zalsabex_Broker_Api_Account_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Account_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_Account_Proxy)obj;
+        var h = (Eldelin_Broker_Api_Account_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -278,12 +278,12 @@ public class Zalsabex_Broker_Api_Accounts_Adapter : ITypeAdapter
 
     public object Create(long oid) 
     {
-        return new Zalsabex_Broker_Api_Accounts_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Accounts_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_Accounts_Proxy)obj;
+        var h = (Eldelin_Broker_Api_Accounts_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -398,12 +398,12 @@ public class Zalsabex_Broker_Api_ImageFeatures_Adapter : ITypeAdapter
 
     public object Create(long oid) 
     {
-        return new Zalsabex_Broker_Api_ImageFeatures_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ImageFeatures_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_ImageFeatures_Proxy)obj;
+        var h = (Eldelin_Broker_Api_ImageFeatures_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -423,7 +423,7 @@ public class Zalsabex_Broker_Api_ImageFeatures_Adapter : ITypeAdapter
                     // Each rectangle gets its own length prefix, so the rectangle encoding can
                     // grow without breaking readers that skip unknown trailing bytes.
                     var __at2 = RemotingUtils.BeginLengthPrefix(stream);
-                    ((ICustomValue<Zalsabex.Broker.Api.Rect>)CustomValues.Zalsabex_Broker_Api_Rect_CustomValue).WriteTo(item, stream);
+                    ((ICustomValue<Zalsabex.Broker.Api.Rect>)CustomValues.Eldelin_Broker_Api_Rect_CustomValue).WriteTo(item, stream);
                     RemotingUtils.EndLengthPrefix(stream, __at2);
                 }
                 RemotingUtils.EndLengthPrefix(stream, __at);

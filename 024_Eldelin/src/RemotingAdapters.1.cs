@@ -21,7 +21,7 @@ public class Zalsabex_Broker_Api_ZalsabexApiAuthorization_Adapter : ITypeAdapter
 
     public object Create (long oid) 
     {
-        return new Zalsabex_Broker_Api_ZalsabexApiAuthorization_Proxy (_cx, oid);
+        return new Eldelin_Broker_Api_ZalsabexApiAuthorization_Proxy (_cx, oid);
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ public class Zalsabex_Broker_Api_ZalsabexApiAuthorization_Adapter : ITypeAdapter
     /// </summary>
     public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_ZalsabexApiAuthorization_Proxy) obj;
+        var h = (Eldelin_Broker_Api_ZalsabexApiAuthorization_Proxy) obj;
         h.Populate( props, initial, r, ref pos);
     }
     
@@ -90,12 +90,12 @@ public class Zalsabex_Broker_Api_ZalsabexApi_Adapter : ITypeAdapter
 
     public object Create (long oid) 
     {
-        return new Zalsabex_Broker_Api_ZalsabexApi_Proxy (_cx, oid);
+        return new Eldelin_Broker_Api_ZalsabexApi_Proxy (_cx, oid);
     }
 
     public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_ZalsabexApi_Proxy) obj;
+        var h = (Eldelin_Broker_Api_ZalsabexApi_Proxy) obj;
         h.Populate( props, initial, r, ref pos);
     }
     
@@ -282,12 +282,12 @@ public class Zalsabex_Broker_Api_ClientData_Adapter : ITypeAdapter
     /// </summary>
     public object Create (long oid) 
     {
-        return new Zalsabex_Broker_Api_ClientData_Proxy (_cx, oid);
+        return new Eldelin_Broker_Api_ClientData_Proxy (_cx, oid);
     }
 
     public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_ClientData_Proxy) obj;
+        var h = (Eldelin_Broker_Api_ClientData_Proxy) obj;
         h.Populate( props, initial, r, ref pos);
     }
     

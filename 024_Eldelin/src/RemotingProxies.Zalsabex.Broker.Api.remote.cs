@@ -15,7 +15,7 @@ public class Zalsabex_Broker_Api_ExternalSourceControl_Adapter : Zalsabex.Broker
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ExternalSourceControl_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ExternalSourceControl_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -24,7 +24,7 @@ public class Zalsabex_Broker_Api_ExternalSourceControl_Adapter : Zalsabex.Broker
     /// </summary>
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var p = (Zalsabex_Broker_Api_ExternalSourceControl_Proxy)obj;
+        var p = (Eldelin_Broker_Api_ExternalSourceControl_Proxy)obj;
         p.Populate(props, initial, r, ref pos);
     }
 
@@ -89,12 +89,12 @@ public class Zalsabex_Broker_Api_ExternalVolumeControl_Adapter : Zalsabex.Broker
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ExternalVolumeControl_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ExternalVolumeControl_Proxy(_cx, oid);
     }
 
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var p = (Zalsabex_Broker_Api_ExternalVolumeControl_Proxy)obj;
+        var p = (Eldelin_Broker_Api_ExternalVolumeControl_Proxy)obj;
         p.Populate(props, initial, r, ref pos);
     }
 
@@ -153,12 +153,12 @@ public class Zalsabex_Broker_Api_AudioDeviceCommonConfig_Adapter : Zalsabex.Brok
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_AudioDeviceCommonConfig_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy(_cx, oid);
     }
 
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var p = (Zalsabex_Broker_Api_AudioDeviceCommonConfig_Proxy)obj;
+        var p = (Eldelin_Broker_Api_AudioDeviceCommonConfig_Proxy)obj;
         p.Populate(props, initial, r, ref pos);
     }
 
@@ -256,12 +256,12 @@ public class Zalsabex_Broker_Api_ValbedorAudioDevice_Adapter : Zalsabex.Broker.R
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ValbedorAudioDevice_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ValbedorAudioDevice_Proxy(_cx, oid);
     }
 
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var p = (Zalsabex_Broker_Api_ValbedorAudioDevice_Proxy)obj;
+        var p = (Eldelin_Broker_Api_ValbedorAudioDevice_Proxy)obj;
         p.Populate(props, initial, r, ref pos);
     }
 

@@ -126,11 +126,11 @@ public class Zalsabex_Broker_Api_Backups_Adapter : ITypeAdapter {
 	public Zalsabex_Broker_Api_Backups_Adapter (IRemotingContext cx) { _cx = cx; }
 
 	public object Create (Int64 oid) {
-		return new Zalsabex_Broker_Api_Backups_Proxy (_cx, oid);
+		return new Eldelin_Broker_Api_Backups_Proxy (_cx, oid);
 	}
 	public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		Zalsabex_Broker_Api_Backups_Proxy h = (Zalsabex_Broker_Api_Backups_Proxy)obj;
-		((Zalsabex_Broker_Api_Backups_Proxy)h).Populate (props, initial, r, ref pos);
+		Eldelin_Broker_Api_Backups_Proxy h = (Eldelin_Broker_Api_Backups_Proxy)obj;
+		((Eldelin_Broker_Api_Backups_Proxy)h).Populate (props, initial, r, ref pos);
 	}
 	/// <summary>
 	/// Object-valued properties go through PutObject so the client receives a reference it can
@@ -316,11 +316,11 @@ public class Zalsabex_Broker_Api_Swim_Adapter : ITypeAdapter {
 	public Zalsabex_Broker_Api_Swim_Adapter (IRemotingContext cx) { _cx = cx; }
 
 	public object Create (Int64 oid) {
-		return new Zalsabex_Broker_Api_Swim_Proxy (_cx, oid);
+		return new Eldelin_Broker_Api_Swim_Proxy (_cx, oid);
 	}
 	public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		Zalsabex_Broker_Api_Swim_Proxy h = (Zalsabex_Broker_Api_Swim_Proxy)obj;
-		((Zalsabex_Broker_Api_Swim_Proxy)h).Populate (props, initial, r, ref pos);
+		Eldelin_Broker_Api_Swim_Proxy h = (Eldelin_Broker_Api_Swim_Proxy)obj;
+		((Eldelin_Broker_Api_Swim_Proxy)h).Populate (props, initial, r, ref pos);
 	}
 	/// <summary>
 	/// Same tag scheme: false and null properties are omitted, and tag 0 closes the list.

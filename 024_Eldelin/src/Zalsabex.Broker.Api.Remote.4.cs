@@ -19,12 +19,12 @@ public class Zalsabex_Broker_Api_ParametricEqualizerConfig_Adapter : ITypeAdapte
     /// The proxy keeps the context and object id so that later calls on it can be routed back to
     /// the remote object.
     /// </summary>
-    public object Create(Int64 oid){ return new Zalsabex_Broker_Api_ParametricEqualizerConfig_Proxy(_cx, oid); }
+    public object Create(Int64 oid){ return new Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, Byte[] r, ref int pos)
     {
         // Populate is only ever given proxies made by Create, so the cast assumes obj came from
         // this adapter.
-        Zalsabex_Broker_Api_ParametricEqualizerConfig_Proxy h = (Zalsabex_Broker_Api_ParametricEqualizerConfig_Proxy)obj;
+        Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy h = (Eldelin_Broker_Api_ParametricEqualizerConfig_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, Stream stream)
@@ -84,10 +84,10 @@ public class Zalsabex_Broker_Api_ConvolutionItem_Adapter : ITypeAdapter
 {
     private readonly IRemotingContext _cx;
     public Zalsabex_Broker_Api_ConvolutionItem_Adapter(IRemotingContext cx) { _cx = cx; }
-    public object Create(Int64 oid){ return new Zalsabex_Broker_Api_ConvolutionItem_Proxy(_cx, oid); }
+    public object Create(Int64 oid){ return new Eldelin_Broker_Api_ConvolutionItem_Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, Byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_ConvolutionItem_Proxy h = (Zalsabex_Broker_Api_ConvolutionItem_Proxy)obj;
+        Eldelin_Broker_Api_ConvolutionItem_Proxy h = (Eldelin_Broker_Api_ConvolutionItem_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, Stream stream)
@@ -158,10 +158,10 @@ public class Zalsabex_Broker_Api_SpeakerSetupItem_Adapter : ITypeAdapter
 {
     private readonly IRemotingContext _cx;
     public Zalsabex_Broker_Api_SpeakerSetupItem_Adapter(IRemotingContext cx) { _cx = cx; }
-    public object Create(Int64 oid){ return new Zalsabex_Broker_Api_SpeakerSetupItem_Proxy(_cx, oid); }
+    public object Create(Int64 oid){ return new Eldelin_Broker_Api_SpeakerSetupItem_Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, Byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_SpeakerSetupItem_Proxy h = (Zalsabex_Broker_Api_SpeakerSetupItem_Proxy)obj;
+        Eldelin_Broker_Api_SpeakerSetupItem_Proxy h = (Eldelin_Broker_Api_SpeakerSetupItem_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, Stream stream)
@@ -197,10 +197,10 @@ public class Zalsabex_Broker_Api_SampleRateConversionRule_Adapter : ITypeAdapter
 {
     private readonly IRemotingContext _cx;
     public Zalsabex_Broker_Api_SampleRateConversionRule_Adapter(IRemotingContext cx) { _cx = cx; }
-    public object Create(Int64 oid){ return new Zalsabex_Broker_Api_SampleRateConversionRule_Proxy(_cx, oid); }
+    public object Create(Int64 oid){ return new Eldelin_Broker_Api_SampleRateConversionRule_Proxy(_cx, oid); }
     public void Populate(PropertyMapping[] props, object obj, bool initial, Byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_SampleRateConversionRule_Proxy h = (Zalsabex_Broker_Api_SampleRateConversionRule_Proxy)obj;
+        Eldelin_Broker_Api_SampleRateConversionRule_Proxy h = (Eldelin_Broker_Api_SampleRateConversionRule_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
     public void Serialize(object obj, Stream stream)

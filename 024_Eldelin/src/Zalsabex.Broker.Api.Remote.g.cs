@@ -17,12 +17,12 @@ public class Zalsabex_Broker_Api_TransportItem_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_TransportItem_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_TransportItem_Proxy(_cx, oid);
     }
     
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_TransportItem_Proxy proxy = (Zalsabex_Broker_Api_TransportItem_Proxy)obj;
+        Eldelin_Broker_Api_TransportItem_Proxy proxy = (Eldelin_Broker_Api_TransportItem_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
     
@@ -65,7 +65,7 @@ public class Zalsabex_Broker_Api_TransportItem_Adapter : ITypeAdapter
         Zalsabex.Broker.Api.TransportItem o = (Zalsabex.Broker.Api.TransportItem)obj;
         switch ((Zalsabex_Broker_Api_TransportItem_Remoting)methodid) {
         }
-        throw new MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
@@ -83,12 +83,12 @@ public class Zalsabex_Broker_Api_TransportTrack_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_TransportTrack_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_TransportTrack_Proxy(_cx, oid);
     }
     
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_TransportTrack_Proxy proxy = (Zalsabex_Broker_Api_TransportTrack_Proxy)obj;
+        Eldelin_Broker_Api_TransportTrack_Proxy proxy = (Eldelin_Broker_Api_TransportTrack_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
     
@@ -135,7 +135,7 @@ public class Zalsabex_Broker_Api_TransportTrack_Adapter : ITypeAdapter
         Zalsabex.Broker.Api.TransportTrack o = (Zalsabex.Broker.Api.TransportTrack)obj;
         switch ((Zalsabex_Broker_Api_TransportTrack_Remoting)methodid) {
         }
-        throw new MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
@@ -153,12 +153,12 @@ public class Zalsabex_Broker_Api_Queue_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_Queue_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Queue_Proxy(_cx, oid);
     }
     
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_Queue_Proxy proxy = (Zalsabex_Broker_Api_Queue_Proxy)obj;
+        Eldelin_Broker_Api_Queue_Proxy proxy = (Eldelin_Broker_Api_Queue_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
     
@@ -282,7 +282,7 @@ public class Zalsabex_Broker_Api_Queue_Adapter : ITypeAdapter
                 break;
             }
         default:
-            throw new MissingMethodException("unknown method id: " + methodid);
+            throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -311,12 +311,12 @@ public class Zalsabex_Broker_Api_AudioInputMedia_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_AudioInputMedia_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_AudioInputMedia_Proxy(_cx, oid);
     }
     
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_AudioInputMedia_Proxy proxy = (Zalsabex_Broker_Api_AudioInputMedia_Proxy)obj;
+        Eldelin_Broker_Api_AudioInputMedia_Proxy proxy = (Eldelin_Broker_Api_AudioInputMedia_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
     
@@ -379,7 +379,7 @@ public class Zalsabex_Broker_Api_AudioInputMedia_Adapter : ITypeAdapter
         Zalsabex.Broker.Api.AudioInputMedia o = (Zalsabex.Broker.Api.AudioInputMedia)obj;
         switch ((Zalsabex_Broker_Api_AudioInputMedia_Remoting)methodid) {
         }
-        throw new MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 
@@ -397,12 +397,12 @@ public class Zalsabex_Broker_Api_ChannelMedia_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ChannelMedia_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ChannelMedia_Proxy(_cx, oid);
     }
     
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_ChannelMedia_Proxy proxy = (Zalsabex_Broker_Api_ChannelMedia_Proxy)obj;
+        Eldelin_Broker_Api_ChannelMedia_Proxy proxy = (Eldelin_Broker_Api_ChannelMedia_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
     
@@ -433,7 +433,7 @@ public class Zalsabex_Broker_Api_ChannelMedia_Adapter : ITypeAdapter
         Zalsabex.Broker.Api.ChannelMedia o = (Zalsabex.Broker.Api.ChannelMedia)obj;
         switch ((Zalsabex_Broker_Api_ChannelMedia_Remoting)methodid) {
         }
-        throw new MissingMethodException("unknown method id: " + methodid);
+        throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }
 }
 

@@ -27,10 +27,10 @@ public class Zalsabex_Broker_Api_VirtualPerformerLiteQuery_Adapter : ITypeAdapte
         return count;
     }
     public object Create(long oid) {
-        return new Zalsabex_Broker_Api_VirtualPerformerLiteQuery_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy(_cx, oid);
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex_Broker_Api_VirtualPerformerLiteQuery_Proxy obj_ = (Zalsabex_Broker_Api_VirtualPerformerLiteQuery_Proxy)obj;
+        Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy obj_ = (Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy)obj;
         obj_.Populate(props, initial, r, ref pos);
     }
     /// <summary>

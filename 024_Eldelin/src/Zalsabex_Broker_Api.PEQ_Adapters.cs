@@ -23,7 +23,7 @@ public class Zalsabex_Broker_Api_PEQDelayRule_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQDelayRule_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQDelayRule_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ public class Zalsabex_Broker_Api_PEQDelayRule_Adapter : ITypeAdapter
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQDelayRule_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQDelayRule_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -118,13 +118,13 @@ public class Zalsabex_Broker_Api_PEQDelay_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQDelay_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQDelay_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQDelay_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQDelay_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -172,13 +172,13 @@ public class Zalsabex_Broker_Api_PEQParametricEqualizer_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQParametricEqualizer_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQParametricEqualizer_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQParametricEqualizer_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQParametricEqualizer_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -268,13 +268,13 @@ public class Zalsabex_Broker_Api_PEQRemixRule_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQRemixRule_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQRemixRule_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQRemixRule_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQRemixRule_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -384,13 +384,13 @@ public class Zalsabex_Broker_Api_PEQRemix_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQRemix_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQRemix_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQRemix_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQRemix_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -485,13 +485,13 @@ public class Zalsabex_Broker_Api_PEQSOS_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQSOS_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQSOS_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQSOS_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQSOS_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 
@@ -620,13 +620,13 @@ public class Zalsabex_Broker_Api_PEQChannel_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_PEQChannel_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_PEQChannel_Proxy(_cx, oid);
     }
 
     public void Populate(PropertyMapping[] props, object obj, bool initial,
         byte[] r, ref int pos)
     {
-        var h = (Zalsabex_Broker_Api_PEQChannel_Proxy)obj;
+        var h = (Eldelin_Broker_Api_PEQChannel_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 

@@ -17,7 +17,7 @@ public class Zalsabex_Broker_Api_AirPlayAudioDevice_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_AirPlayAudioDevice_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_AirPlayAudioDevice_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -25,7 +25,7 @@ public class Zalsabex_Broker_Api_AirPlayAudioDevice_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        Zalsabex_Broker_Api_AirPlayAudioDevice_Proxy proxy = (Zalsabex_Broker_Api_AirPlayAudioDevice_Proxy)obj;
+        Eldelin_Broker_Api_AirPlayAudioDevice_Proxy proxy = (Eldelin_Broker_Api_AirPlayAudioDevice_Proxy)obj;
         proxy.Populate(props, initial, r, ref pos);
     }
 

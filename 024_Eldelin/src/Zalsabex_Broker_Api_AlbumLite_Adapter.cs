@@ -18,14 +18,14 @@ public class Zalsabex_Broker_Api_AlbumLite_Adapter : ITypeAdapter {
     /// earlier proxy for the same oid.
     /// </summary>
     public object Create(long oid) {
-        return new Zalsabex_Broker_Api_AlbumLite_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_AlbumLite_Proxy(_cx, oid);
     }
     /// <summary>
     /// The cast throws InvalidCastException when obj is not an AlbumLite proxy. pos is advanced by
     /// the proxy as it reads.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex_Broker_Api_AlbumLite_Proxy x = (Zalsabex_Broker_Api_AlbumLite_Proxy) obj;
+        Eldelin_Broker_Api_AlbumLite_Proxy x = (Eldelin_Broker_Api_AlbumLite_Proxy) obj;
         x.Populate(props, initial, r, ref pos);
     }
     /// <summary>
@@ -60,7 +60,7 @@ public class Zalsabex_Broker_Api_AlbumLite_Adapter : ITypeAdapter {
             // BeginLengthPrefix returns a marker that the matching EndLengthPrefix needs to fill
             // in the length.
             int f = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo(x.ShowPerformanceDate, stream);
+            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(x.ShowPerformanceDate, stream);
             RemotingUtils.EndLengthPrefix(stream, f);
         }
         if (x.ShowVenueName != null) {
@@ -214,43 +214,43 @@ public class Zalsabex_Broker_Api_AlbumLite_Adapter : ITypeAdapter {
         if (x.IsFavorite != null) {
             RemotingUtils.WriteFlexInt(38, stream);
             int ad = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Zalsabex_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsFavorite, stream);
+            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsFavorite, stream);
             RemotingUtils.EndLengthPrefix(stream, ad);
         }
         if (x.IsBanned != null) {
             RemotingUtils.WriteFlexInt(39, stream);
             int ac = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Zalsabex_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsBanned, stream);
+            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsBanned, stream);
             RemotingUtils.EndLengthPrefix(stream, ac);
         }
         if (x.IsListenLater != null) {
             RemotingUtils.WriteFlexInt(40, stream);
             int ab = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Zalsabex_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsListenLater, stream);
+            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo(x.IsListenLater, stream);
             RemotingUtils.EndLengthPrefix(stream, ab);
         }
         if (x.OriginalReleaseDate != null) {
             RemotingUtils.WriteFlexInt(41, stream);
             int aa = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo(x.OriginalReleaseDate, stream);
+            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(x.OriginalReleaseDate, stream);
             RemotingUtils.EndLengthPrefix(stream, aa);
         }
         if (x.ReleaseDate != null) {
             RemotingUtils.WriteFlexInt(42, stream);
             int z = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo(x.ReleaseDate, stream);
+            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(x.ReleaseDate, stream);
             RemotingUtils.EndLengthPrefix(stream, z);
         }
         if (x.RecordingStartDate != null) {
             RemotingUtils.WriteFlexInt(43, stream);
             int y = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo(x.RecordingStartDate, stream);
+            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(x.RecordingStartDate, stream);
             RemotingUtils.EndLengthPrefix(stream, y);
         }
         if (x.RecordingEndDate != null) {
             RemotingUtils.WriteFlexInt(44, stream);
             int n = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo(x.RecordingEndDate, stream);
+            ((ICustomValue<global::Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo(x.RecordingEndDate, stream);
             RemotingUtils.EndLengthPrefix(stream, n);
         }
         if (x.ImportDate != null) {
@@ -296,13 +296,13 @@ public class Zalsabex_Broker_Api_AlbumLite_Adapter : ITypeAdapter {
         if (x.PlayInfo != null) {
             RemotingUtils.WriteFlexInt(55, stream);
             int x1 = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<global::Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Zalsabex_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo(x.PlayInfo, stream);
+            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<global::Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo(x.PlayInfo, stream);
             RemotingUtils.EndLengthPrefix(stream, x1);
         }
         if (x.PlayInfoAggregated != null) {
             RemotingUtils.WriteFlexInt(56, stream);
             int w = RemotingUtils.BeginLengthPrefix(stream);
-            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<global::Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Zalsabex_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo(x.PlayInfoAggregated, stream);
+            ((ICustomValue<global::Zalsabex.Broker.Api.ProfileData<global::Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo(x.PlayInfoAggregated, stream);
             RemotingUtils.EndLengthPrefix(stream, w);
         }
         if (x.AlbumFormat != null) {

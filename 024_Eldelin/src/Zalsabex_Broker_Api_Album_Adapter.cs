@@ -243,7 +243,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 37, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo( inst.ShowPerformanceDate, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( inst.ShowPerformanceDate, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -451,7 +451,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 70, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Zalsabex_Broker_Api_ProfileData_bool_CustomValue).WriteTo( inst.IsFavorite, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo( inst.IsFavorite, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -459,7 +459,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 71, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Zalsabex_Broker_Api_ProfileData_bool_CustomValue).WriteTo( inst.IsBanned, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo( inst.IsBanned, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -467,7 +467,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 72, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Zalsabex_Broker_Api_ProfileData_bool_CustomValue).WriteTo( inst.IsListenLater, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<bool>>)CustomValues.Eldelin_Broker_Api_ProfileData_bool_CustomValue).WriteTo( inst.IsListenLater, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -475,7 +475,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 73, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo( inst.OriginalReleaseDate, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( inst.OriginalReleaseDate, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -483,7 +483,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 74, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo( inst.ReleaseDate, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( inst.ReleaseDate, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -491,7 +491,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 75, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo( inst.RecordingStartDate, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( inst.RecordingStartDate, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -499,7 +499,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 76, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo( inst.RecordingEndDate, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( inst.RecordingEndDate, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -567,7 +567,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 87, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Zalsabex_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo( inst.PlayInfo, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo( inst.PlayInfo, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         
@@ -575,7 +575,7 @@ public class Zalsabex_Broker_Api_Album_Adapter : Zalsabex.Broker.Remoting.ITypeA
         {
             Zalsabex.Broker.Remoting.RemotingUtils.WriteFlexInt( 88, stream );
             int bsstart = Zalsabex.Broker.Remoting.RemotingUtils.BeginLengthPrefix( stream );
-            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Zalsabex_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo( inst.PlayInfoAggregated, stream );
+            ((Zalsabex.Broker.Remoting.ICustomValue<Zalsabex.Broker.Api.ProfileData<Zalsabex.Broker.Api.PlayInfo>>)CustomValues.Eldelin_Broker_Api_ProfileData_PlayInfo_CustomValue).WriteTo( inst.PlayInfoAggregated, stream );
             Zalsabex.Broker.Remoting.RemotingUtils.EndLengthPrefix( stream, bsstart );
         }
         

@@ -18,13 +18,13 @@ public class Zalsabex_Broker_Api_AudioDeviceSetup_Adapter : ITypeAdapter {
 	/// Populate fills it in later.
 	/// </summary>
 	public object Create(long oid) {
-		return new Zalsabex_Broker_Api_AudioDeviceSetup_Proxy(_cx, oid);
+		return new Eldelin_Broker_Api_AudioDeviceSetup_Proxy(_cx, oid);
 	}
 	/// <summary>
 	/// Hands decoding to the proxy, which moves pos past the fields it consumes.
 	/// </summary>
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		var h = (Zalsabex_Broker_Api_AudioDeviceSetup_Proxy)obj;
+		var h = (Eldelin_Broker_Api_AudioDeviceSetup_Proxy)obj;
 		h.Populate(props, initial, r, ref pos);
 	}
 	/// <summary>

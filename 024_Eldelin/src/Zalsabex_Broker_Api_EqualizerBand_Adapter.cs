@@ -16,11 +16,11 @@ public class Zalsabex_Broker_Api_EqualizerBand_Adapter : ITypeAdapter {
 	}
 
 	public object Create(long oid) {
-		return new Zalsabex_Broker_Api_EqualizerBand_Proxy(_cx, oid);
+		return new Eldelin_Broker_Api_EqualizerBand_Proxy(_cx, oid);
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		Zalsabex_Broker_Api_EqualizerBand_Proxy proxy = (Zalsabex_Broker_Api_EqualizerBand_Proxy)obj;
+		Eldelin_Broker_Api_EqualizerBand_Proxy proxy = (Eldelin_Broker_Api_EqualizerBand_Proxy)obj;
 		proxy.Populate(props, initial, r, ref pos);
 	}
 

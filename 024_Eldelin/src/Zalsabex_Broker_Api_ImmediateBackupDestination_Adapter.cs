@@ -15,12 +15,12 @@ public class Zalsabex_Broker_Api_ImmediateBackupDestination_Adapter : Zalsabex.B
     
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_ImmediateBackupDestination_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ImmediateBackupDestination_Proxy(_cx, oid);
     }
     
     public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var impl = (Zalsabex_Broker_Api_ImmediateBackupDestination_Proxy)obj;
+        var impl = (Eldelin_Broker_Api_ImmediateBackupDestination_Proxy)obj;
         impl.Populate(props, initial, r, ref pos);
     }
     

@@ -78,7 +78,7 @@ case 6:
   // ReleaseDate has a length prefix like the lists. It is skipped here, and the NullDate custom
   // value reads the body.
   var nx_5 = RemotingUtils.ReadInteger( r, ref pos );
-  o.ReleaseDate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).Read( r, ref pos );
+  o.ReleaseDate = ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).Read( r, ref pos );
   break;
 }
 case 7:
@@ -155,7 +155,7 @@ if (o.ReleaseDate != null)
 {
   RemotingUtils.WriteFlexInt( (int)6, stream  );
 int nosc_5 = RemotingUtils.BeginLengthPrefix( stream );
-      ((ICustomValue<Zalsabex.NullDate>)CustomValues.Zalsabex_Broker_Api_NullDate_CustomValue).WriteTo( o.ReleaseDate, stream );
+      ((ICustomValue<Zalsabex.NullDate>)CustomValues.Eldelin_Broker_Api_NullDate_CustomValue).WriteTo( o.ReleaseDate, stream );
 RemotingUtils.EndLengthPrefix( stream, nosc_5 );
 } 
 if (o.ReleaseMediaFormat != null)

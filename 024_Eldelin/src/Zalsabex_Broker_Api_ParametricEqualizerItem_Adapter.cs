@@ -15,11 +15,11 @@ public class Zalsabex_Broker_Api_ParametricEqualizerItem_Adapter : ITypeAdapter 
 	}
 
 	public object Create(long oid) {
-		return new Zalsabex_Broker_Api_ParametricEqualizerItem_Proxy(_cx, oid);
+		return new Eldelin_Broker_Api_ParametricEqualizerItem_Proxy(_cx, oid);
 	}
 
 	public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		Zalsabex_Broker_Api_ParametricEqualizerItem_Proxy proxy = (Zalsabex_Broker_Api_ParametricEqualizerItem_Proxy)obj;
+		Eldelin_Broker_Api_ParametricEqualizerItem_Proxy proxy = (Eldelin_Broker_Api_ParametricEqualizerItem_Proxy)obj;
 		proxy.Populate(props, initial, r, ref pos);
 	}
 

@@ -23,7 +23,7 @@ public class Zalsabex_Broker_Api_RaatAudioDevice_Adapter : ITypeAdapter
 
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_RaatAudioDevice_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_RaatAudioDevice_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ public class Zalsabex_Broker_Api_RaatAudioDevice_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex_Broker_Api_RaatAudioDevice_Proxy)obj;
+        var o = (Eldelin_Broker_Api_RaatAudioDevice_Proxy)obj;
         o.Populate(props, initial, r, ref pos);
     }
 
@@ -415,7 +415,7 @@ public class Zalsabex_Broker_Api_RaatAudioDevice_Adapter : ITypeAdapter
             default:
                 // An unrecognized id throws instead of doing nothing, so a client built against a
                 // different method table fails visibly.
-                throw new MissingMethodException("unknown method id: " + methodid);
+                throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

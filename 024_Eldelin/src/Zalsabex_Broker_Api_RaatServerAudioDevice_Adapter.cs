@@ -17,14 +17,14 @@ public class Zalsabex_Broker_Api_RaatServerAudioDevice_Adapter : Zalsabex.Broker
 	/// The oid identifies the remote object; the proxy forwards calls through the context using it.
 	/// </summary>
 	public object Create(long oid) {
-		return new Zalsabex_Broker_Api_RaatServerAudioDevice_Proxy(_cx, oid);
+		return new Eldelin_Broker_Api_RaatServerAudioDevice_Proxy(_cx, oid);
 	}
 
 	/// <summary>
 	/// Delegates to the proxy, so obj must be a proxy this adapter created, or the cast throws.
 	/// </summary>
 	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		var h = (Zalsabex_Broker_Api_RaatServerAudioDevice_Proxy) obj;
+		var h = (Eldelin_Broker_Api_RaatServerAudioDevice_Proxy) obj;
 		h.Populate(props, initial, r, ref pos);
 	}
 

@@ -14,11 +14,11 @@ public class Zalsabex_Broker_Api_RaatServer_Adapter : Zalsabex.Broker.Remoting.I
 	}
 
 	public object Create(long oid) {
-		return new Zalsabex_Broker_Api_RaatServer_Proxy(_cx, oid);
+		return new Eldelin_Broker_Api_RaatServer_Proxy(_cx, oid);
 	}
 
 	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		var h = (Zalsabex_Broker_Api_RaatServer_Proxy) obj;
+		var h = (Eldelin_Broker_Api_RaatServer_Proxy) obj;
 		h.Populate(props, initial, r, ref pos);
 	}
 

@@ -25,12 +25,12 @@ public class Zalsabex_Broker_Api_SonarworksSRItem_Adapter : ITypeAdapter
 
 		public object Create( long oid )
 		{
-			return new Zalsabex_Broker_Api_SonarworksSRItem_Proxy( _cx, oid );
+			return new Eldelin_Broker_Api_SonarworksSRItem_Proxy( _cx, oid );
 		}
 
 		public void Populate( PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos )
 		{
-			var h = (Zalsabex_Broker_Api_SonarworksSRItem_Proxy) obj;
+			var h = (Eldelin_Broker_Api_SonarworksSRItem_Proxy) obj;
 			h.Populate( props, initial, r, ref pos );
 		}
 

@@ -14,11 +14,11 @@ public class Zalsabex_Broker_Api_SourceControl_Adapter : ITypeAdapter {
    }
 
    public object Create(long oid) {
-      return new Zalsabex_Broker_Api_SourceControl_Proxy(this._cx, oid);
+      return new Eldelin_Broker_Api_SourceControl_Proxy(this._cx, oid);
    }
 
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-      var pobj = (Zalsabex_Broker_Api_SourceControl_Proxy)obj;
+      var pobj = (Eldelin_Broker_Api_SourceControl_Proxy)obj;
       pobj.Populate(props, initial, r, ref pos);
    }
 

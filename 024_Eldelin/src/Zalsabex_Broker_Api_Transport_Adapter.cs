@@ -25,7 +25,7 @@ public class Zalsabex_Broker_Api_Transport_Adapter : ITypeAdapter
     /// </summary>
     public object Create(long oid)
     {
-        return new Zalsabex_Broker_Api_Transport_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_Transport_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ public class Zalsabex_Broker_Api_Transport_Adapter : ITypeAdapter
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
     {
-        var o = (Zalsabex_Broker_Api_Transport_Proxy)obj;
+        var o = (Eldelin_Broker_Api_Transport_Proxy)obj;
         o.Populate(props, initial, r, ref pos);
     }
 

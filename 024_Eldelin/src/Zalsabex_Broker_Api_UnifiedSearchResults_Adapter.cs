@@ -13,10 +13,10 @@ public class Zalsabex_Broker_Api_UnifiedSearchResults_Adapter : ITypeAdapter {
         _cx = cx;
     }
     public object Create(long oid) {
-        return new Zalsabex_Broker_Api_UnifiedSearchResults_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_UnifiedSearchResults_Proxy(_cx, oid);
     }
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex_Broker_Api_UnifiedSearchResults_Proxy x = (Zalsabex_Broker_Api_UnifiedSearchResults_Proxy)obj;
+        Eldelin_Broker_Api_UnifiedSearchResults_Proxy x = (Eldelin_Broker_Api_UnifiedSearchResults_Proxy)obj;
         x.Populate(props, initial, r, ref pos);
     }
     /// <summary>

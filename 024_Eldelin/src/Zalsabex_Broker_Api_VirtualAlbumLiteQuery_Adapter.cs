@@ -20,11 +20,11 @@ public class Zalsabex_Broker_Api_VirtualAlbumLiteQuery_Adapter : ITypeAdapter
   }
   public object Create (long oid)
   {
-    return new Zalsabex_Broker_Api_VirtualAlbumLiteQuery_Proxy(_cx,oid);
+    return new Eldelin_Broker_Api_VirtualAlbumLiteQuery_Proxy(_cx,oid);
   }
   public void Populate (PropertyMapping[]props,object obj,bool initial,byte[]r,ref int pos)
   {
-    var h = (Zalsabex_Broker_Api_VirtualAlbumLiteQuery_Proxy)obj;
+    var h = (Eldelin_Broker_Api_VirtualAlbumLiteQuery_Proxy)obj;
     h.Populate(props,initial,r,ref pos);
   }
   /// <summary>

@@ -21,7 +21,7 @@ public class Zalsabex_Broker_Api_VirtualFolderItemQuery_Adapter : ITypeAdapter
 
   public object Create(long oid)
   {
-    return new Zalsabex_Broker_Api_VirtualFolderItemQuery_Proxy(_cx, oid);
+    return new Eldelin_Broker_Api_VirtualFolderItemQuery_Proxy(_cx, oid);
   }
 
   /// <summary>
@@ -40,7 +40,7 @@ public class Zalsabex_Broker_Api_VirtualFolderItemQuery_Adapter : ITypeAdapter
   /// </summary>
   public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
   {
-    var proxy = (Zalsabex_Broker_Api_VirtualFolderItemQuery_Proxy)obj;
+    var proxy = (Eldelin_Broker_Api_VirtualFolderItemQuery_Proxy)obj;
 
     proxy.Populate(props, initial, r, ref pos);
   }

@@ -29,13 +29,13 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 
 	public object Create (Int64 oid)
 	{
-		return new Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Proxy (_cx, oid);
+		return new Eldelin_Broker_Api_VirtualHistoryPlayQuery_Proxy (_cx, oid);
 	}		
 
 	public void Populate (PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos)
 	{
 		// Only a proxy object can be filled here; any other type makes this cast throw.
-		var helper = (Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Proxy)obj;
+		var helper = (Eldelin_Broker_Api_VirtualHistoryPlayQuery_Proxy)obj;
 		helper.Populate (props, initial, r, ref pos);
 	}		
 

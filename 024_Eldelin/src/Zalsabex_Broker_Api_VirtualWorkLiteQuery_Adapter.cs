@@ -12,7 +12,7 @@ public class Zalsabex_Broker_Api_VirtualWorkLiteQuery_Adapter : ITypeAdapter {
     }
 
     public object Create(long oid) {
-        return new Zalsabex_Broker_Api_VirtualWorkLiteQuery_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy(_cx, oid);
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ public class Zalsabex_Broker_Api_VirtualWorkLiteQuery_Adapter : ITypeAdapter {
     /// past this object's data.
     /// </summary>
     public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        var h = (Zalsabex_Broker_Api_VirtualWorkLiteQuery_Proxy)obj;
+        var h = (Eldelin_Broker_Api_VirtualWorkLiteQuery_Proxy)obj;
         h.Populate(props, initial, r, ref pos);
     }
 

@@ -14,11 +14,11 @@ public class Zalsabex_Broker_Api_WelratraAudioDevice_Adapter : Zalsabex.Broker.R
 	}
 
 	public object Create(long oid) {
-		return new Zalsabex_Broker_Api_WelratraAudioDevice_Proxy(_cx, oid);
+		return new Eldelin_Broker_Api_WelratraAudioDevice_Proxy(_cx, oid);
 	}
 
 	public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-		var h = (Zalsabex_Broker_Api_WelratraAudioDevice_Proxy) obj;
+		var h = (Eldelin_Broker_Api_WelratraAudioDevice_Proxy) obj;
 		h.Populate(props, initial, r, ref pos);
 	}
 

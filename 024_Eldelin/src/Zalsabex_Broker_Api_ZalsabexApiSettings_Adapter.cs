@@ -12,11 +12,11 @@ Zalsabex_Broker_Api_ZalsabexApiSettings_Adapter(Zalsabex.Broker.Remoting.IRemoti
                                 _cx = cx;
                     }
         public object Create(long oid) {
-        return new Zalsabex_Broker_Api_ZalsabexApiSettings_Proxy(_cx, oid);
+        return new Eldelin_Broker_Api_ZalsabexApiSettings_Proxy(_cx, oid);
         }
 
         public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-        Zalsabex_Broker_Api_ZalsabexApiSettings_Proxy p = (Zalsabex_Broker_Api_ZalsabexApiSettings_Proxy)obj;
+        Eldelin_Broker_Api_ZalsabexApiSettings_Proxy p = (Eldelin_Broker_Api_ZalsabexApiSettings_Proxy)obj;
         p.Populate(props, initial, r, ref pos);
 }
 

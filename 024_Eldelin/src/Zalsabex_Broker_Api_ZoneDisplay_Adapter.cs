@@ -15,11 +15,11 @@ public class Zalsabex_Broker_Api_ZoneDisplay_Adapter : ITypeAdapter {
    }
 
    public object Create(long oid) {
-      return new Zalsabex_Broker_Api_ZoneDisplay_Proxy(this._cx, oid);
+      return new Eldelin_Broker_Api_ZoneDisplay_Proxy(this._cx, oid);
    }
 
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-      var pobj = (Zalsabex_Broker_Api_ZoneDisplay_Proxy)obj;
+      var pobj = (Eldelin_Broker_Api_ZoneDisplay_Proxy)obj;
       pobj.Populate(props, initial, r, ref pos);
    }
 

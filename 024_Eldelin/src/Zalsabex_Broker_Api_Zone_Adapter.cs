@@ -19,7 +19,7 @@ public class Zalsabex_Broker_Api_Zone_Adapter : ITypeAdapter {
    /// id it was given.
    /// </summary>
    public object Create(long oid) {
-      return new Zalsabex_Broker_Api_Zone_Proxy(this._cx, oid);
+      return new Eldelin_Broker_Api_Zone_Proxy(this._cx, oid);
    }
 
    /// <summary>
@@ -27,7 +27,7 @@ public class Zalsabex_Broker_Api_Zone_Adapter : ITypeAdapter {
    /// caller must hand back an object made by Create.
    /// </summary>
    public void Populate(PropertyMapping[] props, object obj, bool initial, byte[] r, ref int pos) {
-      var pobj = (Zalsabex_Broker_Api_Zone_Proxy)obj;
+      var pobj = (Eldelin_Broker_Api_Zone_Proxy)obj;
       pobj.Populate(props, initial, r, ref pos);
    }
 

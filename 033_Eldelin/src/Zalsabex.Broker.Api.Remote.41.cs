@@ -153,6 +153,9 @@ public class Eldelin_Broker_Api_LoadStatus_Proxy : SharedObject<Eldelin_Broker_A
 	private bool _backing__Eldelin_Broker_Api_LoadStatus_islibraryloadincompatible;
 	private bool _backing__Eldelin_Broker_Api_LoadStatus_isbackupinprogress;
 	private bool _backing__Eldelin_Broker_Api_LoadStatus_isdatabasecorrupt;
+	private LibraryLoadIncompatibleReason _backing__Eldelin_Broker_Api_LoadStatus_libraryloadincompatiblereason;
+	private bool _backing__Eldelin_Broker_Api_LoadStatus_isdatabasestorageunavailable;
+	private SqliteMigrationOffer _backing__Eldelin_Broker_Api_LoadStatus_sqlitemigrationoffer;
 
 	internal Eldelin_Broker_Api_LoadStatus_Proxy(IRemotingContext cx, long oid) {
 		_cx = cx;
@@ -182,6 +185,9 @@ public class Eldelin_Broker_Api_LoadStatus_Proxy : SharedObject<Eldelin_Broker_A
 		_backing__Eldelin_Broker_Api_LoadStatus_islibraryloadincompatible = default(bool);
 		_backing__Eldelin_Broker_Api_LoadStatus_isbackupinprogress = default(bool);
 		_backing__Eldelin_Broker_Api_LoadStatus_isdatabasecorrupt = default(bool);
+		_backing__Eldelin_Broker_Api_LoadStatus_libraryloadincompatiblereason = default(LibraryLoadIncompatibleReason);
+		_backing__Eldelin_Broker_Api_LoadStatus_isdatabasestorageunavailable = default(bool);
+		_backing__Eldelin_Broker_Api_LoadStatus_sqlitemigrationoffer = null;
 	}
 
 	/// <summary>
@@ -228,6 +234,15 @@ public class Eldelin_Broker_Api_LoadStatus_Proxy : SharedObject<Eldelin_Broker_A
 					break;
 				case 9:
 					_backing__Eldelin_Broker_Api_LoadStatus_isdatabasecorrupt = RemotingUtils.ReadBoolean(r, ref pos);
+					break;
+				case 10:
+					_backing__Eldelin_Broker_Api_LoadStatus_libraryloadincompatiblereason = (LibraryLoadIncompatibleReason)RemotingUtils.ReadInteger(r, ref pos);
+					break;
+				case 11:
+					_backing__Eldelin_Broker_Api_LoadStatus_isdatabasestorageunavailable = RemotingUtils.ReadBoolean(r, ref pos);
+					break;
+				case 12:
+					_backing__Eldelin_Broker_Api_LoadStatus_sqlitemigrationoffer = (SqliteMigrationOffer)_cx.GetObject(r, ref pos);
 					break;
 
 				default:
@@ -291,6 +306,18 @@ public class Eldelin_Broker_Api_LoadStatus_Proxy : SharedObject<Eldelin_Broker_A
 
 	bool LoadStatus.IsDatabaseCorrupt {
 		get { return Read<bool>(self => self._backing__Eldelin_Broker_Api_LoadStatus_isdatabasecorrupt); }
+	}
+
+	LibraryLoadIncompatibleReason LoadStatus.LibraryLoadIncompatibleReason {
+		get { return Read<LibraryLoadIncompatibleReason>(self => self._backing__Eldelin_Broker_Api_LoadStatus_libraryloadincompatiblereason); }
+	}
+
+	bool LoadStatus.IsDatabaseStorageUnavailable {
+		get { return Read<bool>(self => self._backing__Eldelin_Broker_Api_LoadStatus_isdatabasestorageunavailable); }
+	}
+
+	SqliteMigrationOffer LoadStatus.SqliteMigrationOffer {
+		get { return Read<SqliteMigrationOffer>(self => self._backing__Eldelin_Broker_Api_LoadStatus_sqlitemigrationoffer); }
 	}
 
 	private static Event<Action<LoadStatus>> Eldelin_Broker_Api_LoadStatus_ChangedEvent = new Event<Action<LoadStatus>>();

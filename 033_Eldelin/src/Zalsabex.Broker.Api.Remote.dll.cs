@@ -54,7 +54,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_WorkTracksGroup___A
         {
             // A list has no callable methods, so every id, including ones a newer client might
             // send, throws MissingMethodException.
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -87,7 +87,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumBrowserItem___
     {
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -119,7 +119,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerAlbumsGrou
     {
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -154,7 +154,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
     {
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -205,7 +205,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
         switch (methodid)
         {
             // This type has no callable methods. Every method id ends here and throws.
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -239,7 +239,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_HistogramBrowserIte
     {
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -280,7 +280,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_WorkLit
         Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite> h = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.WorkLite>)obj;
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -312,7 +312,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ShowBrowserItem___A
     {
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }
@@ -344,7 +344,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_PerformerShowsGroup
     {
         switch (methodid)
         {
-            default: throw new MissingMethodException("unknown method id: " + methodid);
+            default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
         }
     }
 }

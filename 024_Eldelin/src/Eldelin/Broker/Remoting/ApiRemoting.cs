@@ -94,7 +94,7 @@ namespace Eldelin.Broker.Remoting
         }
         // An id not listed for this type fails the call instead of being ignored, so a mismatched
         // client gets an error.
-        default: throw new MissingMethodException("unknown method id: "+methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
       }
     }
   }
@@ -179,7 +179,7 @@ namespace Eldelin.Broker.Remoting
           }));
           break;
         }
-        default: throw new MissingMethodException("unknown method id: "+methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
       }
     }
   }
@@ -225,7 +225,7 @@ namespace Eldelin.Broker.Remoting
           }));
           break;
         }
-        default: throw new MissingMethodException("unknown method id: "+methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
       }
     }
   }
@@ -279,7 +279,7 @@ namespace Eldelin.Broker.Remoting
           }));
           break;
         }
-        default: throw new MissingMethodException("unknown method id: "+methodid);
+        default: throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: "+methodid);
       }
     }
   }

@@ -24,7 +24,7 @@ namespace Zalsabex.Broker.Api
 		/// </summary>
 		public object Create(long oid)
 		{
-			return new Zalsabex_Broker_Api_BS2BItem_Proxy(_cx, oid);
+			return new Eldelin_Broker_Api_BS2BItem_Proxy(_cx, oid);
 		}
 		/// <summary>
 		/// The proxy reads its own properties from r starting at pos and moves pos forward; initial
@@ -33,7 +33,7 @@ namespace Zalsabex.Broker.Api
 		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r,
 			ref int pos)
 		{
-			Zalsabex_Broker_Api_BS2BItem_Proxy proxy = (Zalsabex_Broker_Api_BS2BItem_Proxy)obj;
+			Eldelin_Broker_Api_BS2BItem_Proxy proxy = (Eldelin_Broker_Api_BS2BItem_Proxy)obj;
 			proxy.Populate(props, initial, r, ref pos);
 		}
 		/// <summary>
@@ -163,12 +163,12 @@ namespace Zalsabex.Broker.Api
 		}
 		public object Create(long oid)
 		{
-			return new Zalsabex_Broker_Api_DspConfigItem_Proxy(_cx, oid);
+			return new Eldelin_Broker_Api_DspConfigItem_Proxy(_cx, oid);
 		}
 		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r,
 			ref int pos)
 		{
-			Zalsabex_Broker_Api_DspConfigItem_Proxy proxy = (Zalsabex_Broker_Api_DspConfigItem_Proxy)obj;
+			Eldelin_Broker_Api_DspConfigItem_Proxy proxy = (Eldelin_Broker_Api_DspConfigItem_Proxy)obj;
 			proxy.Populate(props, initial, r, ref pos);
 		}
 		/// <summary>
@@ -274,12 +274,12 @@ namespace Zalsabex.Broker.Api
 		}
 		public object Create(long oid)
 		{
-			return new Zalsabex_Broker_Api_DspConfig_Proxy(_cx, oid);
+			return new Eldelin_Broker_Api_DspConfig_Proxy(_cx, oid);
 		}
 		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r,
 			ref int pos)
 		{
-			Zalsabex_Broker_Api_DspConfig_Proxy proxy = (Zalsabex_Broker_Api_DspConfig_Proxy)obj;
+			Eldelin_Broker_Api_DspConfig_Proxy proxy = (Eldelin_Broker_Api_DspConfig_Proxy)obj;
 			proxy.Populate(props, initial, r, ref pos);
 		}
 		/// <summary>
@@ -524,12 +524,12 @@ namespace Zalsabex.Broker.Api
 		}
 		public object Create(long oid)
 		{
-			return new Zalsabex_Broker_Api_ParametricEqualizerPreset_Proxy(_cx, oid);
+			return new Eldelin_Broker_Api_ParametricEqualizerPreset_Proxy(_cx, oid);
 		}
 		public void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, object obj, bool initial, byte[] r,
 			ref int pos)
 		{
-			Zalsabex_Broker_Api_ParametricEqualizerPreset_Proxy proxy = (Zalsabex_Broker_Api_ParametricEqualizerPreset_Proxy)obj;
+			Eldelin_Broker_Api_ParametricEqualizerPreset_Proxy proxy = (Eldelin_Broker_Api_ParametricEqualizerPreset_Proxy)obj;
 			proxy.Populate(props, initial, r, ref pos);
 		}
 		public void Serialize(object obj, Stream stream)

@@ -8,6 +8,7 @@ using Zalsabex.Broker;
 using Zalsabex;
 using System.Collections.Generic;
 using System.Linq;
+using AlbumRelationship = Zalsabex.Broker.Api.AlbumRelationship;
 namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditListInfo__Eldelin_Broker_Api_AlbumRelationship___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 		/// <summary>
 		/// Remoting context that resolves nested objects on read and writes them on write; all

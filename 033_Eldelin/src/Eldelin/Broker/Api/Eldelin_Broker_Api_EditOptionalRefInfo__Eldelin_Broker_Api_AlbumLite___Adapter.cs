@@ -7,6 +7,7 @@ using Eldelin.Msg.Metadata;
 using Zalsabex.Broker;
 using Zalsabex;
 using System.Linq;
+using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
 namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalRefInfo__Eldelin_Broker_Api_AlbumLite___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 		/// <summary>
 		/// Remoting context used to read and write the AlbumLite references.

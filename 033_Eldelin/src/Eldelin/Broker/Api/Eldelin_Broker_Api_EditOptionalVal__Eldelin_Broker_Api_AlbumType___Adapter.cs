@@ -7,6 +7,7 @@ using Eldelin.Msg.Metadata;
 using Zalsabex.Broker;
 using Zalsabex;
 using System.Linq;
+using AlbumType = Zalsabex.Broker.Api.AlbumType;
 namespace Eldelin.Broker.Api {	public class Eldelin_Broker_Api_EditOptionalVal__Eldelin_Broker_Api_AlbumType___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
 		/// <summary>
 		/// Kept for the adapter contract; this adapter reads and writes only primitives and never

@@ -168,6 +168,7 @@ public class Eldelin_Broker_Api_BackupStatus_Proxy : SharedObject<Eldelin_Broker
     System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_BackupStatus_lastsuccessfulautobackuptimeutc;
     System.Nullable<System.DateTime> _backing__Eldelin_Broker_Api_BackupStatus_lastfailedbackuptimeutc;
     string _backing__Eldelin_Broker_Api_BackupStatus_lastfailedbackuperror;
+    bool _backing__Eldelin_Broker_Api_BackupStatus_retentionstalled;
 
     internal Eldelin_Broker_Api_BackupStatus_Proxy(IRemotingContext cx,long oid)
     {
@@ -198,6 +199,7 @@ public class Eldelin_Broker_Api_BackupStatus_Proxy : SharedObject<Eldelin_Broker
         _backing__Eldelin_Broker_Api_BackupStatus_lastsuccessfulautobackuptimeutc = default(System.Nullable<System.DateTime>);
         _backing__Eldelin_Broker_Api_BackupStatus_lastfailedbackuptimeutc = default(System.Nullable<System.DateTime>);
         _backing__Eldelin_Broker_Api_BackupStatus_lastfailedbackuperror = default(string);
+        _backing__Eldelin_Broker_Api_BackupStatus_retentionstalled = default(bool);
     }
 
     internal void Populate( PropertyMapping[] props, Boolean initial, Byte[] r, ref Int32 pos)
@@ -237,6 +239,9 @@ public class Eldelin_Broker_Api_BackupStatus_Proxy : SharedObject<Eldelin_Broker
                     break;
                 case 9:
                     _backing__Eldelin_Broker_Api_BackupStatus_lastfailedbackuperror = RemotingUtils.ReadString(r, ref pos);
+                    break;
+                case 10:
+                    _backing__Eldelin_Broker_Api_BackupStatus_retentionstalled = RemotingUtils.ReadBoolean(r, ref pos);
                     break;
                 default:
                     p.Skip(r, ref pos);
@@ -365,6 +370,13 @@ public class Eldelin_Broker_Api_BackupStatus_Proxy : SharedObject<Eldelin_Broker
     {
         get {
             return Read(_=>_._backing__Eldelin_Broker_Api_BackupStatus_lastfailedbackuperror);
+        }
+    }
+
+    Boolean BackupStatus.RetentionStalled
+    {
+        get {
+            return Read(_=>_._backing__Eldelin_Broker_Api_BackupStatus_retentionstalled);
         }
     }
 

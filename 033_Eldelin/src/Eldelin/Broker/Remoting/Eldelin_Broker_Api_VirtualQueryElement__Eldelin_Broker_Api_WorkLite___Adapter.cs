@@ -37,7 +37,7 @@ namespace Eldelin.Broker.Remoting {
             // No method ids exist for this type, so any id throws MissingMethodException.
             switch (methodid) {
                 default:
-                    throw new MissingMethodException("unknown method id: " + methodid); } }
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid); } }
     }
     #endregion
 }

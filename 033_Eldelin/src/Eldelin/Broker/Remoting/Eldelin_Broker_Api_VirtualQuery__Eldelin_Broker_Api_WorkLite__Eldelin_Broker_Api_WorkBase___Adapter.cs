@@ -264,7 +264,7 @@ namespace Eldelin.Broker.Remoting {
                 default:
                     // An id with no matching case throws MissingMethodException and never reaches
                     // cb_result.
-                    throw new MissingMethodException("unknown method id: " + methodid); } }
+                    throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid); } }
     }
     #endregion
 }
