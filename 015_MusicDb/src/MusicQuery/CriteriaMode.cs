@@ -3,12 +3,12 @@ using System;
 namespace MusicQuery
 {
   /// <summary>
-  /// Whether a stored query criterion keeps (Include) or drops (Exclude) the items it matches;
+  /// How a stored query combines the items of one criterion: all of them (And) or any of them (Or);
   /// the library's query extensions map the broker's CriteriaMode onto it and back.
   /// </summary>
   public enum CriteriaMode
   {
-    Include,
-    Exclude,
+    And,
+    Or,
   }
 }

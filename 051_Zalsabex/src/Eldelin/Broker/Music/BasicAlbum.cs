@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Eldelin.Concurrency;
 using Eldelin.Broker;
 using Zalsabex.FileSystem;
 using Eldelin.Msg;
@@ -14,6 +13,13 @@ using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {
+    using Api = Zalsabex.Broker.Api;
+    using Modules = Zalsabex.Broker.Modules;
+    using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
+    using PerformerLite = Zalsabex.Broker.Api.PerformerLite;
+    using AlbumType = Zalsabex.Broker.Api.AlbumType;
+    using AlbumFormat = Zalsabex.Broker.Api.AlbumFormat;
+    using Image = Zalsabex.Broker.Api.Image;
 #pragma warning disable 660, 661
     /// <summary>
     /// A transient album built either from basic metadata, where it always takes the shared unknown
@@ -139,7 +145,7 @@ namespace Eldelin.Broker.Music
 
         #region Explicit AlbumLite implementation
         long AlbumBase.AlbumId { get { return _albumid; } }
-        Broker.Api.Broker AlbumBase.Broker { get { return Modules.Core.Api; } }
+        Api.Broker AlbumBase.Broker { get { return Modules.Core.Api; } }
         MediaSource AlbumBase.Source { get { return TinySooid.GetType(_albumid).GetMediaSource(); } }
         MediaSource AlbumLite.ContentSource { get { return TinySooid.GetType(_albumid).GetMediaSource(); } }
 

@@ -90,6 +90,13 @@ namespace Eldelin.Broker.Music
 
         public IComparer<BasicAlbum> Ordering { get { return AlbumDateOrdering.Instance; } }
 
+        /// <summary>
+        /// The albums are selected once in the constructor, so their count is known.
+        /// </summary>
+        public int? EstimatedMaximumCount { get { return _albums.Count; } }
+
+        public void NotifyEndUpdates() { }
+
         sealed class AlbumDateOrdering : IComparer<BasicAlbum>
         {
             public static readonly AlbumDateOrdering Instance = new AlbumDateOrdering();

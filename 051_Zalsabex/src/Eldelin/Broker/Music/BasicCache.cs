@@ -8,6 +8,10 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
+    using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
+    using TrackLite = Zalsabex.Broker.Api.TrackLite;
+    using PerformerLite = Zalsabex.Broker.Api.PerformerLite;
+    using Library = Zalsabex.Broker.Music.Library;
 
     /// <summary>
     /// In-memory cache of albums, performers and tracks over BasicDb, keyed by id. Entries are weak
@@ -101,7 +105,7 @@ namespace Eldelin.Broker.Music {
         /// An album that is already cached is rewritten only with forceupdate. Otherwise the stored
         /// and cached data stay as they are and the new metadata is ignored.
         /// </summary>
-        public BasicAlbum GetOrCreateBasicAlbum(MusicDb.BasicAlbumMetadata metadata, bool forceupdate = false)
+        public BasicAlbum GetOrCreateBasicAlbum(Eldelin.Msg.Metadata.BasicAlbumMetadata metadata, bool forceupdate = false)
         {
             var cache_album = GetBasicAlbum(metadata.AlbumId);
             if (cache_album != null) {
@@ -152,7 +156,7 @@ namespace Eldelin.Broker.Music {
             return performer;
         }
 
-        public BasicPerformer GetOrCreateBasicPerformer(MusicDb.BasicPerformerMetadata metadata, bool forceupdate = false)
+        public BasicPerformer GetOrCreateBasicPerformer(Eldelin.Msg.Metadata.BasicPerformerMetadata metadata, bool forceupdate = false)
         {
             var cache_performer = GetBasicPerformer(metadata.PerformerId);
             if (cache_performer != null) {
@@ -198,7 +202,7 @@ namespace Eldelin.Broker.Music {
             return track;
         }
 
-        public BasicTrack GetOrCreateBasicTrack(MusicDb.BasicTrackMetadata metadata, bool forceupdate = false)
+        public BasicTrack GetOrCreateBasicTrack(Eldelin.Msg.Metadata.BasicTrackMetadata metadata, bool forceupdate = false)
         {
             var cache_track = GetBasicTrack(metadata.TrackId);
             if (cache_track != null) {

@@ -6,6 +6,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music {
+    using Database = Zalsabex.Broker.Database;
 
     /// <summary>
     /// Stores each album, performer and track under two keys in one key space: a compact record
@@ -87,11 +88,11 @@ namespace Eldelin.Broker.Music {
             }
         }
 
-        public bool TryGetValue(long albumid, out MusicDb.BasicAlbumMetadata full)
+        public bool TryGetValue(long albumid, out Eldelin.Msg.Metadata.BasicAlbumMetadata full)
         {
             byte[] buffer;
             if (_ks.TryGetValue(_MakeFullKey(albumid), out buffer)) {
-                full = (MusicDb.BasicAlbumMetadata)PELRAVIAMessageHelper.DecodeBinaryMessage(buffer);
+                full = (Eldelin.Msg.Metadata.BasicAlbumMetadata)PELRAVIAMessageHelper.DecodeBinaryMessage(buffer);
                 return true;
             }
             full = null;
@@ -112,7 +113,7 @@ namespace Eldelin.Broker.Music {
                     load = new LoadBasicAlbum(buffer);
                     return true;
                 } catch (Base.InvalidVersionException) {
-                    MusicDb.BasicAlbumMetadata old_load;
+                    Eldelin.Msg.Metadata.BasicAlbumMetadata old_load;
                     if (TryGetValue(albumid, out old_load)) {
                         load = new LoadBasicAlbum(old_load);
                         // This write goes outside any batch. A rebuild that races with Put can
@@ -132,7 +133,7 @@ namespace Eldelin.Broker.Music {
         /// Writes the compact and full forms in one batch so the two never disagree. The key comes
         /// from the compact form, which copies the id from the metadata.
         /// </summary>
-        public LoadBasicAlbum Put(MusicDb.BasicAlbumMetadata album)
+        public LoadBasicAlbum Put(Eldelin.Msg.Metadata.BasicAlbumMetadata album)
         {
             using (var wb = _ks.CreateWriteBatch()) {
 
@@ -147,11 +148,11 @@ namespace Eldelin.Broker.Music {
             }
         }
 
-        public bool TryGetValue(long performerid, out MusicDb.BasicPerformerMetadata full)
+        public bool TryGetValue(long performerid, out Eldelin.Msg.Metadata.BasicPerformerMetadata full)
         {
             byte[] buffer;
             if (_ks.TryGetValue(_MakeFullKey(performerid), out buffer)) {
-                full = (MusicDb.BasicPerformerMetadata)PELRAVIAMessageHelper.DecodeBinaryMessage(buffer);
+                full = (Eldelin.Msg.Metadata.BasicPerformerMetadata)PELRAVIAMessageHelper.DecodeBinaryMessage(buffer);
                 return true;
             }
             full = null;
@@ -170,7 +171,7 @@ namespace Eldelin.Broker.Music {
                     load = new LoadBasicPerformer(buffer);
                     return true;
                 } catch (Base.InvalidVersionException) {
-                    MusicDb.BasicPerformerMetadata old_load;
+                    Eldelin.Msg.Metadata.BasicPerformerMetadata old_load;
                     if (TryGetValue(performerid, out old_load)) {
                         load = new LoadBasicPerformer(old_load);
                         _ks.Put(_MakeLoadKey(performerid), load.ToByteBuffer());
@@ -184,7 +185,7 @@ namespace Eldelin.Broker.Music {
             return false;
         }
 
-        public LoadBasicPerformer Put(MusicDb.BasicPerformerMetadata performer)
+        public LoadBasicPerformer Put(Eldelin.Msg.Metadata.BasicPerformerMetadata performer)
         {
             using (var wb = _ks.CreateWriteBatch()) {
 
@@ -199,11 +200,11 @@ namespace Eldelin.Broker.Music {
             }
         }
 
-        public bool TryGetValue(long trackid, out MusicDb.BasicTrackMetadata full)
+        public bool TryGetValue(long trackid, out Eldelin.Msg.Metadata.BasicTrackMetadata full)
         {
             byte[] buffer;
             if (_ks.TryGetValue(_MakeFullKey(trackid), out buffer)) {
-                full = (MusicDb.BasicTrackMetadata)PELRAVIAMessageHelper.DecodeBinaryMessage(buffer);
+                full = (Eldelin.Msg.Metadata.BasicTrackMetadata)PELRAVIAMessageHelper.DecodeBinaryMessage(buffer);
                 return true;
             }
             full = null;
@@ -222,7 +223,7 @@ namespace Eldelin.Broker.Music {
                     load = new LoadBasicTrack(buffer);
                     return true;
                 } catch (Base.InvalidVersionException) {
-                    MusicDb.BasicTrackMetadata old_load;
+                    Eldelin.Msg.Metadata.BasicTrackMetadata old_load;
                     if (TryGetValue(trackid, out old_load)) {
                         load = new LoadBasicTrack(old_load);
                         _ks.Put(_MakeLoadKey(trackid), load.ToByteBuffer());
@@ -236,7 +237,7 @@ namespace Eldelin.Broker.Music {
             return false;
         }
 
-        public LoadBasicTrack Put(MusicDb.BasicTrackMetadata track)
+        public LoadBasicTrack Put(Eldelin.Msg.Metadata.BasicTrackMetadata track)
         {
             using (var wb = _ks.CreateWriteBatch()) {
 

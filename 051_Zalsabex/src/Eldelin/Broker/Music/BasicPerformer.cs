@@ -1,6 +1,5 @@
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Modules;
-using Eldelin.Concurrency;
 using Eldelin.Msg.Common;
 using Eldelin.Msg.Metadata;
 using System;
@@ -13,6 +12,9 @@ using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {
+    using Api = Zalsabex.Broker.Api;
+    using Modules = Zalsabex.Broker.Modules;
+    using PerformerLite = Zalsabex.Broker.Api.PerformerLite;
     /// <summary>
     /// Artist entry built from basic metadata. Reads through the PerformerLite interface go through
     /// Read; Load mutates after a write barrier and then raises Changed.

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Eldelin.Broker.Api;
-using Eldelin.Concurrency;
 using Eldelin.Msg;
 using Eldelin.Msg.Metadata;
 using Zalsabex;
@@ -12,6 +11,15 @@ using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {
+    using Api = Zalsabex.Broker.Api;
+    using Modules = Zalsabex.Broker.Modules;
+    using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
+    using TrackLite = Zalsabex.Broker.Api.TrackLite;
+    using PerformerLite = Zalsabex.Broker.Api.PerformerLite;
+    using PerformanceLite = Zalsabex.Broker.Api.PerformanceLite;
+    using FileFormat = Zalsabex.Broker.Api.FileFormat;
+    using Credit = Zalsabex.Broker.Api.Credit;
+    using Image = Zalsabex.Broker.Api.Image;
     /// <summary>
     /// For a EwTrack, we want this to contain the following:
     ///     TrackId
@@ -203,7 +211,7 @@ namespace Eldelin.Broker.Music
 
         #region Explicit TrackLite implementation
         long TrackBase.TrackId { get { return _trackid; } }
-        Broker.Api.Broker TrackBase.Broker { get { return Modules.Core.Api; } }
+        Api.Broker TrackBase.Broker { get { return Modules.Core.Api; } }
         MediaSource TrackBase.Source { get { return TinySooid.GetType(_trackid).GetMediaSource(); } }
 
         string TrackLite.Title { get { return Read(self => self.Title); } }

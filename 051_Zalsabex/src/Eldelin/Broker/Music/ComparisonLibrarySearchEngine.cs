@@ -195,5 +195,22 @@ namespace Eldelin.Broker.Music
 
             return r1;
         }
+
+        public void OnFlushCompleted(int changedDocs)
+        {
+            _reference_engine.OnFlushCompleted(changedDocs);
+            _test_engine.OnFlushCompleted(changedDocs);
+        }
+
+        /// <summary>
+        /// The library reclaims space itself unless both engines do it on their own.
+        /// </summary>
+        public bool ReclaimsAfterLargeChange { get { return _reference_engine.ReclaimsAfterLargeChange && _test_engine.ReclaimsAfterLargeChange; } }
+
+        public void Dispose()
+        {
+            _reference_engine.Dispose();
+            _test_engine.Dispose();
+        }
     }
 }

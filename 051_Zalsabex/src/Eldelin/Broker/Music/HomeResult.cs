@@ -1,19 +1,18 @@
-using Eldelin.Concurrency;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Api = Eldelin.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
 
 namespace Eldelin.Broker.Music
 {
+    using Api = Zalsabex.Broker.Api;
     /// <summary>
     /// Home screen data that is pruned in place by EndMutation and cleared on disposal. Changed
     /// fires whenever any list was altered.
     /// </summary>
-    public class HomeResult : SharedObject<HomeResult, MediaThread> , Api.HomeResult, IDisposable
+    public class HomeResult : SharedObject<HomeResult, MediaThread> , Eldelin.Broker.Api.HomeResult, IDisposable
     {
         public void EndMutation()
         {
@@ -219,13 +218,13 @@ namespace Eldelin.Broker.Music
             FireEvent(ChangedEvent, h => h(this));
         }
 
-        public event Action<Api.HomeResult> Changed
+        public event Action<Eldelin.Broker.Api.HomeResult> Changed
         {
             add { AddHandler(ChangedEvent, value); }
             remove { RemoveHandler(ChangedEvent, value); }
         }
 
-        private static readonly Event<Action<Api.HomeResult>> ChangedEvent = new Event<Action<Api.HomeResult>>();
+        private static readonly Event<Action<Eldelin.Broker.Api.HomeResult>> ChangedEvent = new Event<Action<Eldelin.Broker.Api.HomeResult>>();
 
     }
 }

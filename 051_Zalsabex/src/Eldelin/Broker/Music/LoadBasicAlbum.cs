@@ -59,7 +59,7 @@ namespace Eldelin.Broker.Music {
             Type = (AlbumType)BinaryHelper.ReadByte(r, ref off);
         }
 
-        public LoadBasicAlbum(MusicDb.BasicAlbumMetadata full)
+        public LoadBasicAlbum(Eldelin.Msg.Metadata.BasicAlbumMetadata full)
         {
             AlbumId = full.AlbumId;
             // Copied so that later changes to the metadata list do not reach this record.

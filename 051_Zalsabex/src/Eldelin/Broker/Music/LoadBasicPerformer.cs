@@ -52,7 +52,7 @@ namespace Eldelin.Broker.Music {
             IsUnknownComposer = BinaryHelper.ReadBoolean(r, ref off);
         }
 
-        public LoadBasicPerformer(MusicDb.BasicPerformerMetadata full)
+        public LoadBasicPerformer(Eldelin.Msg.Metadata.BasicPerformerMetadata full)
         {
             PerformerId = full.PerformerId;
 

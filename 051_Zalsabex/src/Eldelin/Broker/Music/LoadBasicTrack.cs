@@ -65,7 +65,7 @@ namespace Eldelin.Broker.Music {
             Popularity = BinaryHelper.ReadOptionalDouble(r, ref off);
         }
 
-        public LoadBasicTrack(MusicDb.BasicTrackMetadata full)
+        public LoadBasicTrack(Eldelin.Msg.Metadata.BasicTrackMetadata full)
         {
             TrackId = full.TrackId;
 

@@ -36,7 +36,7 @@ namespace Zalsabex.Broker.Music
 			// The default only applies where a mode field comes back as null. Version 1 messages
 			// were written when an absent mode meant Any, so reading them as All would narrow old
 			// saved searches. Every later version defaults to All.
-			var defaultModeForVersion = msg.Version == 1 ? CriteriaMode.Any : CriteriaMode.All;
+			var defaultModeForVersion = msg.Version == 1 ? CriteriaMode.Or : CriteriaMode.And;
 
 			// Only the Require lists for tags, performers, production, composers, conductors and
 			// locations can set this flag. An excluded item that is missing from the library does

@@ -1,5 +1,6 @@
 using System;
 using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music.QueryExtensions;
 
 namespace Zalsabex.Broker.Music
 {
@@ -15,7 +16,7 @@ namespace Zalsabex.Broker.Music
 
     public static byte[] Serialize(Library library, FolderItemQueryCriteria criteria)
     {
-      return global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(new MusicQuery.FolderItemCriteria { Version = 1, Ordering = criteria.Ordering.Ordering.ToQueryEnum(), Direction = criteria.Ordering.Direction.ToQueryEnum(), TextFilter = criteria.TextFilter });
+      return global::Messaging.PELRAVIAMessageHelper.EncodeBinaryMessage(new MusicQuery.FolderItemCriteria { Version = 1, Ordering = ((int)criteria.Ordering.Ordering).ToQueryEnum(), Direction = ((int)criteria.Ordering.Direction).ToQueryEnum(), TextFilter = criteria.TextFilter });
     }
   }
 }

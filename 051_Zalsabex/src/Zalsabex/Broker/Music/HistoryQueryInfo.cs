@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
+using Zalsabex.Broker.Music.QueryExtensions;
 
 namespace Zalsabex.Broker.Music;
 

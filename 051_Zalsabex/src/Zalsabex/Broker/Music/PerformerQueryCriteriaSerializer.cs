@@ -1,5 +1,6 @@
 using Messaging;
 using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music.QueryExtensions;
 using System;
 using System.Linq;
 
@@ -14,7 +15,7 @@ namespace Zalsabex.Broker.Music{
 			}
 			//the back versioning rules go here
 			//For version 1 of query criteria, all required/excluded booleans should be combined using "or" instead of "and"
-			var mode=(msg.Version==1)?CriteriaMode.CombineWithOr:CriteriaMode.CombineWithAnd;
+			var mode=(msg.Version==1)?CriteriaMode.Or:CriteriaMode.And;
 			//we don't actually do anything with this boolean yet, but will pass it to the performers query.
 			var requiresMissingItems=false;
 			//give it back

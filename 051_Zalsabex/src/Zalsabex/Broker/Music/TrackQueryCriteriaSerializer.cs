@@ -4,6 +4,7 @@ using MusicDb;
 using MessagePack;
 using Messaging;
 using Zalsabex.Broker.Api;
+using Zalsabex.Broker.Music.QueryExtensions;
 
 namespace Zalsabex.Broker.Music
 {

@@ -1,9 +1,12 @@
 using Messaging;
 using Zalsabex.Broker.Api;
 using System;
+using Zalsabex.Broker.Music.QueryExtensions;
 
 namespace Zalsabex.Broker.Music
 {
+    using WorkCriteria = global::MusicQuery.WorkCriteria;
+
     /// <summary>
     /// Converts work query criteria to and from WorkCriteria binary messages for saved filters.
     /// Modes, booleans, dates and list fields go through QueryExtensions helpers in both
@@ -44,7 +47,7 @@ namespace Zalsabex.Broker.Music
                     Direction = (OrderingDirection)wc.Direction.GetValueOrDefault()
                 },
                 
-                IncludeUninterestingWorks = QueryExtensions.FromQueryBoolean(wc.IncludeUninterestingWorks),
+                IncludeUninterestingWorks = QueryExtensions.E.FromQueryBoolean(wc.IncludeUninterestingWorks),
                 
                 TextFilter = wc.TextFilter,
                 WorkTitleTextFilter = wc.WorkTitleTextFilter,
@@ -53,46 +56,46 @@ namespace Zalsabex.Broker.Music
                 WorkFormTextFilter = wc.WorkFormTextFilter,
                 WorkInstrumentationTextFilter = wc.WorkInstrumentationTextFilter,
 
-                ComposersMode = QueryExtensions.FromQuery(wc.ComposersMode).GetValueOrDefault(defaultMode),   
-                RequireComposers = QueryExtensions.FromQueryPerformerList(wc.RequireComposers, library, ref missing),
-                ExcludeComposers = QueryExtensions.FromQueryPerformerList(wc.ExcludeComposers, library),
+                ComposersMode = QueryExtensions.E.FromQuery(wc.ComposersMode).GetValueOrDefault(defaultMode),   
+                RequireComposers = QueryExtensions.E.FromQueryPerformerList(wc.RequireComposers, library, ref missing),
+                ExcludeComposers = QueryExtensions.E.FromQueryPerformerList(wc.ExcludeComposers, library),
 
-                PeriodsMode = QueryExtensions.FromQuery(wc.PeriodsMode).GetValueOrDefault(defaultMode),
+                PeriodsMode = QueryExtensions.E.FromQuery(wc.PeriodsMode).GetValueOrDefault(defaultMode),
                 RequirePeriods = wc.RequirePeriods,
                 ExcludePeriods = wc.ExcludePeriods,
 
-                RequireLocations = QueryExtensions.FromQueryLocationList(wc.RequireLocations, library, ref missing),
-                ExcludeLocations = QueryExtensions.FromQueryLocationList(wc.ExcludeLocations, library),
+                RequireLocations = QueryExtensions.E.FromQueryLocationList(wc.RequireLocations, library, ref missing),
+                ExcludeLocations = QueryExtensions.E.FromQueryLocationList(wc.ExcludeLocations, library),
 
-                FormsMode = QueryExtensions.FromQuery(wc.FormsMode).GetValueOrDefault(defaultMode),
+                FormsMode = QueryExtensions.E.FromQuery(wc.FormsMode).GetValueOrDefault(defaultMode),
                 RequireForms = wc.RequireForms,
                 ExcludeForms = wc.ExcludeForms,
 
-                InstrumentationsMode = QueryExtensions.FromQuery(wc.InstrumentationsMode).GetValueOrDefault(defaultMode),
+                InstrumentationsMode = QueryExtensions.E.FromQuery(wc.InstrumentationsMode).GetValueOrDefault(defaultMode),
                 RequireInstrumentations = wc.RequireInstrumentations,
                 ExcludeInstrumentations = wc.ExcludeInstrumentations,
 
-                RequireTags = QueryExtensions.FromQueryTagList(wc.RequireTagIds, library, wc.RequireTags, ref missing),
-                ExcludeTags = QueryExtensions.FromQueryTagList(wc.ExcludeTagIds, library, wc.ExcludeTags, ref missing),
+                RequireTags = QueryExtensions.E.FromQueryTagList(wc.RequireTagIds, library, wc.RequireTags, ref missing),
+                ExcludeTags = QueryExtensions.E.FromQueryTagList(wc.ExcludeTagIds, library, wc.ExcludeTags, ref missing),
 
-                RequireIsFavorite = QueryExtensions.FromQueryBoolean(wc.RequireIsFavorite),
-                ExcludeIsFavorite = QueryExtensions.FromQueryBoolean(wc.ExcludeIsFavorite),
+                RequireIsFavorite = QueryExtensions.E.FromQueryBoolean(wc.RequireIsFavorite),
+                ExcludeIsFavorite = QueryExtensions.E.FromQueryBoolean(wc.ExcludeIsFavorite),
 
-                RequireIsBanned = QueryExtensions.FromQueryBoolean(wc.RequireIsBanned),
-                ExcludeIsBanned = QueryExtensions.FromQueryBoolean(wc.ExcludeIsBanned),
+                RequireIsBanned = QueryExtensions.E.FromQueryBoolean(wc.RequireIsBanned),
+                ExcludeIsBanned = QueryExtensions.E.FromQueryBoolean(wc.ExcludeIsBanned),
                 
                 MinPerformanceCount = wc.MinPerformanceCount,
                 MaxPerformanceCount = wc.MaxPerformanceCount,
 
-                MinCompositionDate = QueryExtensions.FromQueryDate(wc.MinCompositionDate),
-                MaxCompositionDate = QueryExtensions.FromQueryDate(wc.MaxCompositionDate),
-                InvertCompositionDateRange = QueryExtensions.FromQueryBoolean(wc.InvertCompositionDateRange),
+                MinCompositionDate = QueryExtensions.E.FromQueryDate(wc.MinCompositionDate),
+                MaxCompositionDate = QueryExtensions.E.FromQueryDate(wc.MaxCompositionDate),
+                InvertCompositionDateRange = QueryExtensions.E.FromQueryBoolean(wc.InvertCompositionDateRange),
 
-                RequireHasClassicalComposer = QueryExtensions.FromQueryBoolean(wc.RequireHasClassicalComposer),
-                ExcludeHasClassicalComposer = QueryExtensions.FromQueryBoolean(wc.ExcludeHasClassicalComposer),
+                RequireHasClassicalComposer = QueryExtensions.E.FromQueryBoolean(wc.RequireHasClassicalComposer),
+                ExcludeHasClassicalComposer = QueryExtensions.E.FromQueryBoolean(wc.ExcludeHasClassicalComposer),
 
-                IncludeHidden = QueryExtensions.FromQueryBoolean(wc.IncludeHidden),
-                RequireHidden = QueryExtensions.FromQueryBoolean(wc.RequireHidden),
+                IncludeHidden = QueryExtensions.E.FromQueryBoolean(wc.IncludeHidden),
+                RequireHidden = QueryExtensions.E.FromQueryBoolean(wc.RequireHidden),
 
                 RequiresMissingItems = missing
             };

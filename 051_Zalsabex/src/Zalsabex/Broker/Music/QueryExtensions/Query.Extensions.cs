@@ -254,17 +254,17 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 		}
 
 		/// <summary>
-		/// Only Include and Exclude map across. Any other value throws, rather than being stored as
+		/// Only And and Or map across. Any other value throws, rather than being stored as
 		/// null.
 		/// </summary>
 		public static MusicQuery.CriteriaMode? ToQuery(this CriteriaMode mode)
 		{
 			switch (mode)
 			{
-				case CriteriaMode.Include:
-					return MusicQuery.CriteriaMode.Include;
-				case CriteriaMode.Exclude:
-					return MusicQuery.CriteriaMode.Exclude;
+				case CriteriaMode.And:
+					return MusicQuery.CriteriaMode.And;
+				case CriteriaMode.Or:
+					return MusicQuery.CriteriaMode.Or;
 				default:
 					throw new System.InvalidOperationException();
 			}
@@ -279,9 +279,9 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 
 			switch (mode)
 			{
-				case MusicQuery.CriteriaMode.Include:
+				case MusicQuery.CriteriaMode.And:
 					return CriteriaMode.Include;
-				case MusicQuery.CriteriaMode.Exclude:
+				case MusicQuery.CriteriaMode.Or:
 					return CriteriaMode.Exclude;
 				default:
 					throw new System.InvalidOperationException();
