@@ -95,20 +95,20 @@ namespace Zalsabex.Broker.Music
             if (this._tags_query == query)
                 tags_helper = _Ensure(ref tags_helper);
 
-            // In Include mode the values the user already required or excluded are seeded as
+            // In And mode the values the user already required or excluded are seeded as
             // priority items. This keeps them in the panel even when the current results no longer
             // contain them.
             if (this._periods_query == query)
-                periods_helper = _Ensure(ref periods_helper,_criteria.PeriodsMode == CriteriaMode.Include ? _criteria.RequirePeriods.Concat(_criteria.ExcludePeriods) : null);
+                periods_helper = _Ensure(ref periods_helper,_criteria.PeriodsMode == CriteriaMode.And ? _criteria.RequirePeriods.Concat(_criteria.ExcludePeriods) : null);
 
             if (this._forms_query == query)
-                forms_helper = _Ensure(ref forms_helper,_criteria.FormsMode == CriteriaMode.Include ? _criteria.RequireForms.Concat(_criteria.ExcludeForms) : null);
+                forms_helper = _Ensure(ref forms_helper,_criteria.FormsMode == CriteriaMode.And ? _criteria.RequireForms.Concat(_criteria.ExcludeForms) : null);
 
             if (this._instrumentations_query == query)
-                instrumentations_helper = _Ensure(ref instrumentations_helper,_criteria.InstrumentationsMode == CriteriaMode.Include ? _criteria.RequireInstrumentations.Concat(_criteria.ExcludeInstrumentations) : null);
+                instrumentations_helper = _Ensure(ref instrumentations_helper,_criteria.InstrumentationsMode == CriteriaMode.And ? _criteria.RequireInstrumentations.Concat(_criteria.ExcludeInstrumentations) : null);
 
             if (this._composers_query == query)
-                composers_helper = _Ensure(ref composers_helper,_criteria.ComposersMode == CriteriaMode.Include ? _criteria.RequireComposers.Concat(_criteria.ExcludeComposers) : null);
+                composers_helper = _Ensure(ref composers_helper,_criteria.ComposersMode == CriteriaMode.And ? _criteria.RequireComposers.Concat(_criteria.ExcludeComposers) : null);
                 
 
 
@@ -249,11 +249,11 @@ namespace Zalsabex.Broker.Music
             _client_query = _Query(criteria);
 
             // The Instrumentations, Forms, Composers and Periods panels get their own query only
-            // when a filter is set in Exclude mode. That query clears the filter so that excluded
-            // values still show their counts. In Include mode, or with no filter, the panel shares
+            // when a filter is set in Or mode. That query clears the filter so that excluded
+            // values still show their counts. In And mode, or with no filter, the panel shares
             // the client results, and the seeded priority items keep the chosen values visible.
             if ((criteria.RequireInstrumentations.Count > 0 || criteria.ExcludeInstrumentations.Count > 0)
-                && criteria.InstrumentationsMode == CriteriaMode.Exclude)
+                && criteria.InstrumentationsMode == CriteriaMode.Or)
             {
                 var c = criteria.Clone();
                 c.RequireInstrumentations.Clear();
@@ -264,7 +264,7 @@ namespace Zalsabex.Broker.Music
                 _instrumentations_query = _client_query;
 
             if ((criteria.RequireForms.Count > 0 || criteria.ExcludeForms.Count > 0)
-                && criteria.FormsMode == CriteriaMode.Exclude)
+                && criteria.FormsMode == CriteriaMode.Or)
             {
                 var c = criteria.Clone();
                 c.RequireForms.Clear();
@@ -275,7 +275,7 @@ namespace Zalsabex.Broker.Music
                 _forms_query = _client_query;
 
             if ((criteria.RequireComposers.Count > 0 || criteria.ExcludeComposers.Count > 0)
-                && criteria.ComposersMode == CriteriaMode.Exclude)
+                && criteria.ComposersMode == CriteriaMode.Or)
             {
                 var c = criteria.Clone();
                 c.RequireComposers.Clear();
@@ -286,7 +286,7 @@ namespace Zalsabex.Broker.Music
                 _composers_query = _client_query;
 
             if ((criteria.RequirePeriods.Count > 0 || criteria.ExcludePeriods.Count > 0)
-                && criteria.PeriodsMode == CriteriaMode.Exclude)
+                && criteria.PeriodsMode == CriteriaMode.Or)
             {
                 var c = criteria.Clone();
                 c.RequirePeriods.Clear();
@@ -390,7 +390,7 @@ namespace Zalsabex.Broker.Music
         {
             Post(clientcx => {
                 List<LibraryWork> query;
-                if (_criteria.ComposersMode == CriteriaMode.Include)
+                if (_criteria.ComposersMode == CriteriaMode.And)
                     query = _OneShotQuery(_criteria);
                 else
                 {
@@ -399,7 +399,7 @@ namespace Zalsabex.Broker.Music
                     c.ExcludeComposers.Clear();
                     query = _OneShotQuery(c);
                 }
-                var histogram = new HistogramHelper<Zalsabex.Broker.Api.PerformerLite>(_criteria.ComposersMode == CriteriaMode.Include
+                var histogram = new HistogramHelper<Zalsabex.Broker.Api.PerformerLite>(_criteria.ComposersMode == CriteriaMode.And
                                                                                        ? _criteria.RequireComposers.Concat(_criteria.ExcludeComposers) : null);
                 foreach (var work in query)
                     foreach (var composer in work.Composers)

@@ -121,7 +121,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
             AlbumBrowserLibraryFilter? sourcesfilter = null, qualitiesfilter = null;
             // A clone is made only in Any mode. In any other mode the facet keeps topfilter, so
             // its counts reflect its own selected values as well.
-            if (topfilter.Spec.Filter.RequireGenres.Count + topfilter.Spec.Filter.ExcludeGenres.Count > 0 && topfilter.Spec.Filter.GenresMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireGenres.Count + topfilter.Spec.Filter.ExcludeGenres.Count > 0 && topfilter.Spec.Filter.GenresMode == CriteriaMode.Or)
             {
                 filters.Add(genrefilter = topfilter.CloneWith(f =>
                 {
@@ -130,7 +130,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequireRoles.Count + topfilter.Spec.Filter.ExcludeRoles.Count > 0 && topfilter.Spec.Filter.RolesMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireRoles.Count + topfilter.Spec.Filter.ExcludeRoles.Count > 0 && topfilter.Spec.Filter.RolesMode == CriteriaMode.Or)
             {
                 filters.Add(rolesfilter = topfilter.CloneWith(f =>
                 {
@@ -139,7 +139,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequireLabels.Count + topfilter.Spec.Filter.ExcludeLabels.Count > 0 && topfilter.Spec.Filter.LabelsMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireLabels.Count + topfilter.Spec.Filter.ExcludeLabels.Count > 0 && topfilter.Spec.Filter.LabelsMode == CriteriaMode.Or)
             {
                 filters.Add(labelfilter = topfilter.CloneWith(f =>
                 {
@@ -148,7 +148,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequireComposers.Count + topfilter.Spec.Filter.ExcludeComposers.Count > 0 && topfilter.Spec.Filter.ComposersMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireComposers.Count + topfilter.Spec.Filter.ExcludeComposers.Count > 0 && topfilter.Spec.Filter.ComposersMode == CriteriaMode.Or)
             {
                 filters.Add(composersfilter = topfilter.CloneWith(f =>
                 {
@@ -157,7 +157,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequireConductors.Count + topfilter.Spec.Filter.ExcludeConductors.Count > 0 && topfilter.Spec.Filter.ConductorsMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireConductors.Count + topfilter.Spec.Filter.ExcludeConductors.Count > 0 && topfilter.Spec.Filter.ConductorsMode == CriteriaMode.Or)
             {
                 filters.Add(conductorsfilter = topfilter.CloneWith(f =>
                 {
@@ -166,7 +166,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequireProducers.Count + topfilter.Spec.Filter.ExcludeProducers.Count > 0 && topfilter.Spec.Filter.ProducersMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireProducers.Count + topfilter.Spec.Filter.ExcludeProducers.Count > 0 && topfilter.Spec.Filter.ProducersMode == CriteriaMode.Or)
             {
                 filters.Add(producersfilter = topfilter.CloneWith(f =>
                 {
@@ -175,7 +175,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequireEnsembles.Count + topfilter.Spec.Filter.ExcludeEnsembles.Count > 0 && topfilter.Spec.Filter.EnsemblesMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequireEnsembles.Count + topfilter.Spec.Filter.ExcludeEnsembles.Count > 0 && topfilter.Spec.Filter.EnsemblesMode == CriteriaMode.Or)
             {
                 filters.Add(ensemblesfilter = topfilter.CloneWith(f =>
                 {
@@ -184,7 +184,7 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 }));
             }
 
-            if (topfilter.Spec.Filter.RequirePerformers.Count + topfilter.Spec.Filter.ExcludePerformers.Count > 0 && topfilter.Spec.Filter.PerformersMode == CriteriaMode.Any)
+            if (topfilter.Spec.Filter.RequirePerformers.Count + topfilter.Spec.Filter.ExcludePerformers.Count > 0 && topfilter.Spec.Filter.PerformersMode == CriteriaMode.Or)
             {
                 filters.Add(performersfilter = topfilter.CloneWith(f =>
                 {

@@ -130,7 +130,7 @@ namespace Zalsabex.Broker.Music {
 
 			// In "and" mode every required genre must be present; otherwise one is enough.
 			// Exclusions reject on any single match in both modes. Genres are compared by name.
-			if(filter.GenresMode==CriteriaMode.and) {
+			if(filter.GenresMode==CriteriaMode.And) {
 				if(filter.RequireGenres.Count>0 && !filter.RequireGenres.All(x => album.Genres.Any(y => y.Name==x.Name)) ) return false;
 				if(filter.ExcludeGenres.Count>0 &&  filter.ExcludeGenres.Any(x => album.Genres.Any(y => y.Name==x.Name)) ) return false;
 			} else {
@@ -138,7 +138,7 @@ namespace Zalsabex.Broker.Music {
 				if(filter.ExcludeGenres.Count>0 &&  filter.ExcludeGenres.Any(x => album.Genres.Any(y => y.Name==x.Name)) ) return false;
 			}
 
-			if(filter.LabelsMode==CriteriaMode.and) {
+			if(filter.LabelsMode==CriteriaMode.And) {
 				if(filter.RequireLabels.Count>0 && !filter.RequireLabels.All(x => album.Labels.Any(y => y.Name==x)) ) return false;
 				if(filter.ExcludeLabels.Count>0 &&  filter.ExcludeLabels.Any(x => album.Labels.Any(y => y.Name==x)) ) return false;
 			} else {
@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.Music {
 				if(filter.ExcludeLabels.Count>0 &&  filter.ExcludeLabels.Any(x => album.Labels.Any(y => y.Name==x)) ) return false;
 			}
 
-			if(filter.RolesMode==CriteriaMode.and) {
+			if(filter.RolesMode==CriteriaMode.And) {
 				// A role only counts when it is credited to the scoped performer and its role name
 				// equals the listed name.
 				if(filter.RequireRoles.Count>0 && !filter.RequireRoles.All(role => album.AnyCredit(cred => cred.Role.Name==role && cred.Performer==_performer)) ) return false;
@@ -156,7 +156,7 @@ namespace Zalsabex.Broker.Music {
 				if(filter.ExcludeRoles.Count>0 &&  filter.ExcludeRoles.Any(role => album.AnyCredit(cred => cred.Role.Name==role && cred.Performer==_performer)) ) return false;
 			}
 
-			if(filter.ComposersMode==CriteriaMode.and) {
+			if(filter.ComposersMode==CriteriaMode.And) {
 				// Composer, conductor and ensemble criteria match by credit type and by the
 				// resolved performer object.
 				if(_requirecomposers.Length>0 && !_requirecomposers.All(p => album.AnyCredit(cred => cred.Type==CreditType.composer && cred.Performer==p)) ) return false;
@@ -166,7 +166,7 @@ namespace Zalsabex.Broker.Music {
 				if(_excludecomposers.Length>0 &&  _excludecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.composer && cred.Performer==p)) ) return false;
 			}
 
-			if(filter.ConductorsMode==CriteriaMode.and) {
+			if(filter.ConductorsMode==CriteriaMode.And) {
 				if(_requireconductors.Length>0 && !_requireconductors.All(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
 				if(_excludeconductors.Length>0 &&  _excludeconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
 			} else {
@@ -174,7 +174,7 @@ namespace Zalsabex.Broker.Music {
 				if(_excludeconductors.Length>0 &&  _excludeconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
 			}
 
-			if(filter.EnsemblesMode==CriteriaMode.and) {
+			if(filter.EnsemblesMode==CriteriaMode.And) {
 				if(_requireensembles.Length>0 && !_requireensembles.All(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
 				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
 			} else {
@@ -182,7 +182,7 @@ namespace Zalsabex.Broker.Music {
 				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
 			}
 
-			if(filter.EnsemblesMode==CriteriaMode.and) {
+			if(filter.EnsemblesMode==CriteriaMode.And) {
 				// Guest and performance credits both count as a performer credit.
 				if(_requireperformers.Length>0 && !_requireperformers.All(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
 				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
@@ -191,7 +191,7 @@ namespace Zalsabex.Broker.Music {
 				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
 			}
 
-			if(filter.ProducersMode==CriteriaMode.and) {
+			if(filter.ProducersMode==CriteriaMode.And) {
 				// Only production credits whose role CreditUtil treats as notable count toward
 				// producer criteria.
 				if(_requireproducers.Length>0 && !_requireproducers.All(p => album.AnyCredit(cred => cred.Type==CreditType.production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;

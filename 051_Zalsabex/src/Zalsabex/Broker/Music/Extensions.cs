@@ -457,7 +457,7 @@ namespace Zalsabex.Broker.Music
 			// The sort is stable, so equal keys keep their input order when no itemComparer is
 			// given.
 			IOrderedEnumerable<KeyValuePair<TItem, int>> order = from x in items
-				orderby priorityitems_set != null && mode == CriteriaMode.INCLUDE && priorityitems_set.Contains(x.Key) descending, x.Value descending
+				orderby priorityitems_set != null && mode == CriteriaMode.And && priorityitems_set.Contains(x.Key) descending, x.Value descending
 				select x;
 			if (itemComparer != null)
 			{

@@ -96,7 +96,7 @@ namespace Zalsabex.Broker.Music
             // The tag row is built once and serves both storage forms.
             var row = TrackTags.FromMultiDictionary(tags, trackid);
             if (TagsAreInTables) _PutTagRows(row);
-            else _Put(KEY(PrefixType.ByteBufferTrackTags, trackid), row.ToStoredValue());
+            else _Put(KEY(LOCAL_TRACK_TAGS, trackid), row.ToStoredValue());
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Zalsabex.Broker.Music
                 tags = row?.ToMultiDictionary();
                 return found;
             }
-            if (!_TryGetValue(KEY(PrefixType.ByteBufferTrackTags, trackid), out var buffer)) { tags = null; return false; }
+            if (!_TryGetValue(KEY(LOCAL_TRACK_TAGS, trackid), out var buffer)) { tags = null; return false; }
             try { tags = TrackTags.ReadMultiDictionary(buffer); return true; }
             catch (Exception ex)
             {
@@ -135,7 +135,7 @@ namespace Zalsabex.Broker.Music
         {
             // This is an unordered scan over the whole file key prefix, and only values are
             // decoded, never keys.
-            foreach (var pair in _LoadPrefixedByUnordered(KEY(PrefixType.FileKey)))
+            foreach (var pair in _LoadPrefixedByUnordered(KEY(FILEKEY_DATA)))
                 yield return DecodeBinaryMessage<FileKeyData>(pair.Value);
         }
 
@@ -148,7 +148,7 @@ namespace Zalsabex.Broker.Music
         private IEnumerable<FileKeyData> _LoadFromKv(Guid storagebackendid)
         {
             // The prefix includes the backend id, so only that backend's file keys come back.
-            var pair = _LoadPrefixed(KEY(PrefixType.FileKey, storagebackendid));
+            var pair = _LoadPrefixed(KEY(FILEKEY_DATA, storagebackendid));
 
             while (pair.MoveNext(out var kvp))
             {
@@ -165,7 +165,7 @@ namespace Zalsabex.Broker.Music
 
         private IEnumerable<FileKeyData> _GetFileKeyDataFromKv(SHA1Hash sig)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.ByteBufferFileKeySignature7, sig));
+            var pair = _LoadPrefixed(KEY(SIGNATURE_FILEKEY, sig));
 
             while (pair.MoveNext(out var kvp))
             {
@@ -191,7 +191,7 @@ namespace Zalsabex.Broker.Music
 
         private IEnumerable<TrackLiteData> _LoadTracksFromKv(SHA1Hash sig)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.ByteBufferFileKeySignature7, sig));
+            var pair = _LoadPrefixed(KEY(SIGNATURE_FILEKEY, sig));
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1; // skip the 'f' prefix
@@ -207,7 +207,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public IEnumerable<AuxFileLiteData> LoadAuxFiles(SHA1Hash sig)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.FileKeyByAuxFileSignatureData, sig));
+            var pair = _LoadPrefixed(KEY(SIGNATURE_FILEKEY, sig));
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
@@ -282,7 +282,7 @@ namespace Zalsabex.Broker.Music
 
             // The key layout is prefix byte, primary sooid, secondary sooid. The primary id is
             // read only to move the cursor past it.
-            foreach (var kvp in _LoadPrefixedByUnordered(KEY(PrefixType.SecondarySooidIndex, sooid)))
+            foreach (var kvp in _LoadPrefixedByUnordered(KEY(INVALIDATION_LINK, sooid)))
             {
                 var index = 1;
                 BinaryHelper.ReadSooid(kvp.Key, ref index);
@@ -295,21 +295,21 @@ namespace Zalsabex.Broker.Music
         public void PutGenre(MusicDb.GenreOverlay overlay)
         {
             // Name-keyed by the normalized form, so a differently-cased spelling still finds it.
-            _Put(KEY(PrefixType.GenreOverlay, overlay.Genre.ToLowerInvariant()), overlay.ToByteBuffer());
+            _Put(KEY(OVERLAY_GENRE, overlay.Genre.ToLowerInvariant()), overlay.ToByteBuffer());
         }
 
         /// <summary>
         /// Looks up a genre overlay by its case-insensitive name.
         /// </summary>
         public bool TryGetValue(string genre, out MusicDb.GenreOverlay overlay)
-            => _TryGetValue(genre, KEY(PrefixType.GenreOverlay, genre.ToLowerInvariant()), out overlay);
+            => _TryGetValue(genre, KEY(OVERLAY_GENRE, genre.ToLowerInvariant()), out overlay);
 
         /// <summary>
         /// Every genre overlay that was written.
         /// </summary>
         public IEnumerable<MusicDb.GenreOverlay> LoadGenreOverlays()
         {
-            foreach (var kvp in _LoadPrefixedByUnordered(KEY(PrefixType.GenreOverlay)))
+            foreach (var kvp in _LoadPrefixedByUnordered(KEY(OVERLAY_GENRE)))
                 yield return DecodeBinaryMessage<MusicDb.GenreOverlay>(kvp.Value);
         }
 
@@ -360,9 +360,9 @@ namespace Zalsabex.Broker.Music
                 if (oldmetadata != newmetadata)
                 {
                     if (oldmetadata.HasValue)
-                        _Delete(KEY(PrefixType.SecondarySooidIndex, oldmetadata.Value, local.TrackId));
+                        _Delete(KEY(INVALIDATION_LINK, oldmetadata.Value, local.TrackId));
                     if (newmetadata.HasValue)
-                        _Put(KEY(PrefixType.SecondarySooidIndex, newmetadata.Value, local.TrackId), ByteBuffer.Empty);
+                        _Put(KEY(INVALIDATION_LINK, newmetadata.Value, local.TrackId), ByteBuffer.Empty);
                 }
 
                 // The file key and signature entries are rebuilt when either one differs. The old
@@ -374,7 +374,7 @@ namespace Zalsabex.Broker.Music
                     if (oldlocal != null)
                     {
                         if (!IsIndexed && oldsig != null)
-                            _Delete(KEY(PrefixType.ByteBufferFileKeySignature7, oldsig.Value, oldlocal.StorageBackendId, oldlocal.FileKey));
+                            _Delete(KEY(SIGNATURE_FILEKEY, oldsig.Value, oldlocal.StorageBackendId, oldlocal.FileKey));
                         _DeleteFileKey(oldlocal.StorageBackendId, oldlocal.FileKey);
                     }
 
@@ -384,7 +384,7 @@ namespace Zalsabex.Broker.Music
                     _PutFileKey(newfilekey);
                     // Without the index, the signature entry is the path back to a file by its fingerprint.
                     if (!IsIndexed && newsig != null)
-                        _Put(KEY(PrefixType.ByteBufferFileKeySignature7, newsig.Value, local.StorageBackendId, local.FileKey), ByteBuffer.Empty);
+                        _Put(KEY(SIGNATURE_FILEKEY, newsig.Value, local.StorageBackendId, local.FileKey), ByteBuffer.Empty);
                 }
 
                 changed.Add(local.TrackId);
@@ -415,12 +415,12 @@ namespace Zalsabex.Broker.Music
                     {
                         if (overlay.MetadataTrackId != null || overlay.ClearBaseMetadataTrackId == true)
                         {
-                            _Delete(KEY(PrefixType.SecondarySooidIndex, oldtrack.MetadataTrackId.Value, overlay.TrackId));
+                            _Delete(KEY(INVALIDATION_LINK, oldtrack.MetadataTrackId.Value, overlay.TrackId));
                         }
                     }
                     if (overlay.MetadataTrackId != null)
                     {
-                        _Put(KEY(PrefixType.SecondarySooidIndex, overlay.MetadataTrackId.Value, overlay.TrackId), ByteBuffer.Empty);
+                        _Put(KEY(INVALIDATION_LINK, overlay.MetadataTrackId.Value, overlay.TrackId), ByteBuffer.Empty);
                     }
                 }
             }
@@ -448,7 +448,7 @@ namespace Zalsabex.Broker.Music
                         }
 
                         var buffer = track.ToByteBuffer();
-                        _Put(KEY(PrefixType.TrackDataTrack, track.TrackId), buffer);
+                        _Put(KEY(LOAD_TRACK, track.TrackId), buffer);
                         buffer.Release();
 
                         // Deleted tracks and tracks without an album get no membership entry. A
@@ -462,11 +462,11 @@ namespace Zalsabex.Broker.Music
                         {
                             if (olda != null)
                             {
-                                _Delete(KEY(PrefixType.SecondarySooidIndexAlbum, olda.Value, track.TrackId));
+                                _Delete(KEY(ALBUM_TRACK, olda.Value, track.TrackId));
                             }
                             if (nova != null)
                             {
-                                _Put(KEY(PrefixType.SecondarySooidIndexAlbum, nova.Value, track.TrackId), ByteBuffer.Empty);
+                                _Put(KEY(ALBUM_TRACK, nova.Value, track.TrackId), ByteBuffer.Empty);
                             }
                         }
                     }
@@ -514,9 +514,9 @@ namespace Zalsabex.Broker.Music
                 if (oldrefer != newrefer)
                 {
                     if (oldrefer != null)
-                        _Delete(KEY(PrefixType.SecondarySooidIndex, oldrefer.Value, local.AlbumId));
+                        _Delete(KEY(INVALIDATION_LINK, oldrefer.Value, local.AlbumId));
                     if (newrefer != null)
-                        _Put(KEY(PrefixType.SecondarySooidIndex, newrefer.Value, local.AlbumId), ByteBuffer.Empty);
+                        _Put(KEY(INVALIDATION_LINK, newrefer.Value, local.AlbumId), ByteBuffer.Empty);
                 }
             }
             if (metadata != null)
@@ -537,12 +537,12 @@ namespace Zalsabex.Broker.Music
                 {
                     if (overlay.MetadataAlbumId != null || overlay.ClearBaseMetadataAlbumId == true)
                     {
-                        _Delete(KEY(PrefixType.SecondarySooidIndex, oldalbum.MetadataAlbumId.Value, overlay.AlbumId));
+                        _Delete(KEY(INVALIDATION_LINK, oldalbum.MetadataAlbumId.Value, overlay.AlbumId));
                     }
                 }
                 if (overlay.MetadataAlbumId != null)
                 {
-                    _Put(KEY(PrefixType.SecondarySooidIndex, overlay.MetadataAlbumId.Value, overlay.AlbumId), ByteBuffer.Empty);
+                    _Put(KEY(INVALIDATION_LINK, overlay.MetadataAlbumId.Value, overlay.AlbumId), ByteBuffer.Empty);
                 }
             }
 
@@ -555,7 +555,7 @@ namespace Zalsabex.Broker.Music
                 var album = _GenerateAlbum(TinySooid.Get(id), false);
 
                 var buffer = album.ToByteBuffer();
-                _Put(KEY(PrefixType.AlbumDataAlbum, album.AlbumId), buffer);
+                _Put(KEY(LOAD_ALBUM, album.AlbumId), buffer);
                 buffer.Release();
             }
             return changed;
@@ -568,9 +568,9 @@ namespace Zalsabex.Broker.Music
             // need to pass through default mergekey stage since performer names can't be changed at the persistent level
             // We always include our name & lastfirstname reversed, because exact text mappings are essentially
             //  extra "also known as"s which have been usermade but inheritable
-            pids.Add(TinySooid.Get(new Sooid((byte)PrefixType.ExactTextPerformerName, KeyNameHelper.DefaultMergeKey(perf.Name, null))));
+            pids.Add(TinySooid.Get(new Sooid(SooidType.BrokerPerformer, KeyNameHelper.DefaultMergeKey(perf.Name, null))));
             if (perf.LastFirstName != null)
-                pids.Add(TinySooid.Get(new Sooid((byte)PrefixType.ExactTextPerformerName, KeyNameHelper.DefaultMergeKey(perf.LastFirstName, null))));
+                pids.Add(TinySooid.Get(new Sooid(SooidType.BrokerPerformer, KeyNameHelper.DefaultMergeKey(perf.LastFirstName, null))));
             return pids;
         }
 
@@ -582,7 +582,7 @@ namespace Zalsabex.Broker.Music
 
             // need to pass through default mergekey stage since performer names can't be changed at the persistent level
             pids.AddAll(perf.AlsoKnownAs.Select((x) => KeyNameHelper.DefaultMergeKey(x, null)));
-            return pids.Select((x) => TinySooid.Get(new Sooid((byte)PrefixType.ExactTextPerformerName, x))).ToList();
+            return pids.Select((x) => TinySooid.Get(new Sooid(SooidType.BrokerPerformer, x))).ToList();
         }
 
         public PutPerformerResult PutPerformer(MusicDb.LocalPerformer local = null, Performer metadata = null, MusicDb.PerformerOverlay overlay = null, bool force_mappings = false)
@@ -651,12 +651,12 @@ namespace Zalsabex.Broker.Music
                 foreach (var sourceperformerid in oldsourceperformerids.Except(newsourceperformerids))
                 {
                     if (sourceperformerid == metadata.PerformerId) continue;
-                    _Delete(KEY(PrefixType.SecondarySooidIndex, sourceperformerid, metadata.PerformerId));
+                    _Delete(KEY(INVALIDATION_LINK, sourceperformerid, metadata.PerformerId));
                 }
                 foreach (var sourceperformerid in newsourceperformerids.Except(oldsourceperformerids))
                 {
                     if (sourceperformerid == metadata.PerformerId) continue;
-                    _Put(KEY(PrefixType.SecondarySooidIndex, sourceperformerid, metadata.PerformerId), ByteBuffer.Empty);
+                    _Put(KEY(INVALIDATION_LINK, sourceperformerid, metadata.PerformerId), ByteBuffer.Empty);
                 }
 
                 // The merge id is computed once and only when a mapping actually changes. If
@@ -666,14 +666,14 @@ namespace Zalsabex.Broker.Music
                 foreach (var aka in oldinexacttextids.Except(newinexacttextids))
                 {
                     if (merge_sooid == null) merge_sooid = TinySooid.Get(metadata.PerformerId);
-                    _Delete(KEY(PrefixType.PerformerMapping, aka, merge_sooid.Value, PerformerMappingType.ImplicitInexact));
+                    _Delete(KEY(PERFORMER_MAPPING, aka, merge_sooid.Value, PerformerMappingType.ImplicitInexact));
                     result.MappingsRemoved.Add(new PerformerMapping(aka, merge_sooid.Value, PerformerMappingType.ImplicitInexact));
                     
                 }
                 foreach (var aka in newinexacttextids.Except(oldinexacttextids))
                 {
                     if (merge_sooid == null) merge_sooid = TinySooid.Get(metadata.PerformerId);
-                    _Put(KEY(PrefixType.PerformerMapping, aka, merge_sooid.Value, PerformerMappingType.ImplicitInexact), ByteBuffer.Empty);
+                    _Put(KEY(PERFORMER_MAPPING, aka, merge_sooid.Value, PerformerMappingType.ImplicitInexact), ByteBuffer.Empty);
                     result.MappingsAdded.Add(new PerformerMapping(aka, merge_sooid.Value, PerformerMappingType.ImplicitInexact));
                 }
 
@@ -684,13 +684,13 @@ namespace Zalsabex.Broker.Music
                 foreach (var aka in oldexacttextids.Except(newexacttextids))
                 {
                     if (merge_sooid == null) merge_sooid = TinySooid.Get(metadata.PerformerId);
-                    _Delete(KEY(PrefixType.PerformerMapping, aka, merge_sooid.Value, PerformerMappingType.ImplicitExact));
+                    _Delete(KEY(PERFORMER_MAPPING, aka, merge_sooid.Value, PerformerMappingType.ImplicitExact));
                     result.MappingsRemoved.Add(new PerformerMapping(aka, merge_sooid.Value, PerformerMappingType.ImplicitExact));
                 }
                 foreach (var aka in newexacttextids.Except(oldexacttextids))
                 {
                     if (merge_sooid == null) merge_sooid = TinySooid.Get(metadata.PerformerId);
-                    _Put(KEY(PrefixType.PerformerMapping, aka, merge_sooid.Value, PerformerMappingType.ImplicitExact), ByteBuffer.Empty);
+                    _Put(KEY(PERFORMER_MAPPING, aka, merge_sooid.Value, PerformerMappingType.ImplicitExact), ByteBuffer.Empty);
                     result.MappingsAdded.Add(new PerformerMapping(aka, merge_sooid.Value, PerformerMappingType.ImplicitExact));
                 }
 
@@ -728,7 +728,7 @@ namespace Zalsabex.Broker.Music
                     {
                         var from = TinySooid.Get(overlay.PerformerId);
                         var targetter = TinySooid.Get(old_pmapping.Value);
-                        _Delete(KEY(PrefixType.PerformerMapping, from, targetter, PerformerMappingType.Explicit));
+                        _Delete(KEY(PERFORMER_MAPPING, from, targetter, PerformerMappingType.Explicit));
 
                         result.MappingsRemoved.Add(new PerformerMapping(from, targetter, PerformerMappingType.Explicit));
                         result.InvalidatedPerformerIds.Add(old_pmapping.Value);
@@ -738,7 +738,7 @@ namespace Zalsabex.Broker.Music
                         var from = TinySooid.Get(overlay.PerformerId);
                         var targetter = TinySooid.Get(new_pmapping.Value);
 
-                        _Put(KEY(PrefixType.PerformerMapping, from, targetter, PerformerMappingType.Explicit), ByteBuffer.Empty);
+                        _Put(KEY(PERFORMER_MAPPING, from, targetter, PerformerMappingType.Explicit), ByteBuffer.Empty);
                         result.MappingsAdded.Add(new PerformerMapping(from, targetter, PerformerMappingType.Explicit));
                         result.InvalidatedPerformerIds.Add(new_pmapping.Value);
                     }
@@ -755,7 +755,7 @@ namespace Zalsabex.Broker.Music
                 PerformerData performer = _GeneratePerformer(TinySooid.Get(id), true);
 
                 var buffer = performer.ToByteBuffer();
-                _Put(KEY(PrefixType.PerformerDataPerformer, performer.PerformerId), buffer);
+                _Put(KEY(LOAD_PERFORMER, performer.PerformerId), buffer);
                 buffer.Release();
             }
 
@@ -771,7 +771,7 @@ namespace Zalsabex.Broker.Music
 
         private IEnumerable<long> _GetTrackIdsByAlbumIdFromKv(long albumid)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.SecondarySooidIndexAlbum, albumid));
+            var pair = _LoadPrefixed(KEY(ALBUM_TRACK, albumid));
             while (pair.MoveNext(out var kvp))
             {
                 // The key is the prefix byte, then the album id, then the track id, and only the
@@ -784,7 +784,7 @@ namespace Zalsabex.Broker.Music
 
         public IEnumerable<WorkMapping> GetWorkMappings(long workid)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.WorkMapping, workid));
+            var pair = _LoadPrefixed(KEY(WORK_MAPPING, workid));
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
@@ -798,7 +798,7 @@ namespace Zalsabex.Broker.Music
 
         public IEnumerable<WorkMapping> LoadAllWorkMappings()
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.WorkMapping));
+            var pair = _LoadPrefixed(KEY(WORK_MAPPING));
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
@@ -811,7 +811,7 @@ namespace Zalsabex.Broker.Music
 
         public IEnumerable<PerformerMapping> GetPerformerMappings(long performerid)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.PerformerMapping));
+            var pair = _LoadPrefixed(KEY(PERFORMER_MAPPING));
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1; //read entry prefix
@@ -829,7 +829,7 @@ namespace Zalsabex.Broker.Music
 
         public IEnumerable<PerformerMapping> LoadAllPerformerMappings()
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.PerformerMapping));
+            var pair = _LoadPrefixed(KEY(PERFORMER_MAPPING));
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
@@ -842,7 +842,7 @@ namespace Zalsabex.Broker.Music
 
         public IEnumerable<Sooid> GetWorkIdsByMergeKey(string mergekey)
         {
-            var pair = _LoadPrefixed(KEY(PrefixType.MergedWorkName, mergekey));
+            var pair = _LoadPrefixed(KEY(WORK_BY_MERGEKEY, mergekey));
             while (pair.MoveNext(out var kvp))
             {
                 // Reading starts at offset 2 rather than 1, past two leading bytes before the work

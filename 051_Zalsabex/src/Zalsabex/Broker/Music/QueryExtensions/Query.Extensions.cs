@@ -280,9 +280,9 @@ namespace Zalsabex.Broker.Music.QueryExtensions
 			switch (mode)
 			{
 				case MusicQuery.CriteriaMode.And:
-					return CriteriaMode.Include;
+					return CriteriaMode.And;
 				case MusicQuery.CriteriaMode.Or:
-					return CriteriaMode.Exclude;
+					return CriteriaMode.Or;
 				default:
 					throw new System.InvalidOperationException();
 			}
