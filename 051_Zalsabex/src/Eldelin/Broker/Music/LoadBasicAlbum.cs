@@ -1,4 +1,5 @@
 using System;
+using Base;
 using System.IO;
 using System.Linq;
 using Eldelin.Broker.Api;

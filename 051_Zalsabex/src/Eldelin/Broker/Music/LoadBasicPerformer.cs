@@ -1,4 +1,5 @@
 using System;
+using Base;
 using System.IO;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;

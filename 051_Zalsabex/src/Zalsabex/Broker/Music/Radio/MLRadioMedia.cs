@@ -29,6 +29,6 @@ public sealed class MLRadioMedia
 
     public static MLRadioMedia FromJson(JDictionary json)
     {
-        return new MLRadioMedia {_json = json, TrackId = json.GetString(name: "track_id"), Collection = json.GetString(name: "collection")};
+        return new MLRadioMedia {_json = json, TrackId = json.GetString(key: "track_id"), Collection = json.GetString(key: "collection")};
     }
 }

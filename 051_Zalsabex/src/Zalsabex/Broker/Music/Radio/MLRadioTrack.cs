@@ -33,11 +33,11 @@ public sealed class MLRadioTrack
         return new MLRadioTrack
                {
                    _json = json,
-                   TrackId = json.GetString(name: "track_id"),
-                   RecordingId = json.GetOptString(name: "recording_id"),
-                   Media = json.GetList(name: "media").Select(x => MLRadioMedia.FromJson(json: (JDictionary)x)).ToList(),
-                   Audit = (JDictionary)json.GetOptObject(name: "audit"),
-                   Metadata = (JDictionary)json.GetOptObject(name: "metadata")
+                   TrackId = json.GetString(key: "track_id"),
+                   RecordingId = json.GetOptString(key: "recording_id"),
+                   Media = json.GetList(key: "media").Select(x => MLRadioMedia.FromJson(json: (JDictionary)x)).ToList(),
+                   Audit = (JDictionary)json.GetOptObject(key: "audit"),
+                   Metadata = (JDictionary)json.GetOptObject(key: "metadata")
                };
     }
 }
