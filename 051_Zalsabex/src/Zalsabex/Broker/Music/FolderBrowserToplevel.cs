@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
+using TitleStringComparer = Eldelin.Broker.Music.TitleStringComparer;
 
 namespace Zalsabex.Broker.Music
 {

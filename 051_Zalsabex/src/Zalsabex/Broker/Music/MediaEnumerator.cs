@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Music
 				PerformerName = playlist.Name,
 				Avatar = playlist.CoverImage ?? playlist.Images?.FirstOrDefault(),
 				Photo = playlist.CoverImage ?? playlist.Images?.FirstOrDefault(),
-				Touchstones = playlist.SampleArtistNames?.ToDataList<string>() ?? global::Zalsabex.Broker.Music.EmptyDataList<string>.Instance
+				Touchstones = playlist.SampleArtistNames?.ToDataList<string>() ?? global::Zalsabex.Broker.Api.EmptyDataList<string>.Instance
 			};
 		}
 

@@ -4,6 +4,7 @@ using System.Linq;
 
 using Base;
 using Zalsabex.Storage;
+using Debug = Eldelin.Debug;
 
 namespace Zalsabex.Broker.Music
 {

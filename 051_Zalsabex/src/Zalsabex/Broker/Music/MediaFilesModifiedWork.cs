@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Base;
+using Debug = Eldelin.Debug;
 
 namespace Zalsabex.Broker.Music
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Base;
+using Debug = Eldelin.Debug;
 
 namespace Zalsabex.Broker.Music
 {

@@ -3,6 +3,7 @@ using Messaging;
 using MusicDb;
 using Eldelin.Msg.Metadata;
 using Sqlite.Kv;
+using TimestampUtil = Eldelin.Broker.TimestampUtil;
 
 namespace Zalsabex.Broker.Music
 {

@@ -16,6 +16,7 @@ using Eldelin.Msg.Metadata;
 
 using MessageBroker = Zalsabex.Broker.Api.Broker;
 using Messaging;
+using TimestampUtil = Eldelin.Broker.TimestampUtil;
 
 namespace Zalsabex.Broker.Music
 {

@@ -52,7 +52,7 @@ namespace Zalsabex.Broker.Music
     {
         public TrackMostPlayedOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
-                .For<LibraryTrack>(track => track.GetPlayCount(env), desc: !asc)
+                .For<LibraryTrack>(track => track.GetPlayCount(env), descending: !asc)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -63,7 +63,7 @@ namespace Zalsabex.Broker.Music
         public TrackAlbumPerformedByOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenByNested(track => track.Album, env.BuildAlbumFallback(desc: !asc))
+                .ThenByNested(track => track.Album, env.BuildAlbumFallback(descending: !asc))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -74,7 +74,7 @@ namespace Zalsabex.Broker.Music
     {
         public TrackFormatOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
-                .For<LibraryTrack>(track => track.GetQuality(hires: false, explicitRate: false), desc: !asc)
+                .For<LibraryTrack>(track => track.GetQuality(hires: false, explicitRate: false), descending: !asc)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -86,7 +86,7 @@ namespace Zalsabex.Broker.Music
         public TrackImportDateOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenBy(track => track.ImportDate, desc: !asc, emptyLast: true)
+                .ThenBy(track => track.ImportDate, descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -97,7 +97,7 @@ namespace Zalsabex.Broker.Music
         public TrackTitleOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenByString(track => track.SortKey, env.LanguageTitleStringCompare, desc: !asc, emptyLast: true)
+                .ThenByString(track => track.SortKey, env.LanguageTitleStringCompare, descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -107,7 +107,7 @@ namespace Zalsabex.Broker.Music
     {
         public TrackLengthOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
-                .For<LibraryTrack>(track => track.LengthMs, desc: !asc)
+                .For<LibraryTrack>(track => track.LengthMs, descending: !asc)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -118,7 +118,7 @@ namespace Zalsabex.Broker.Music
         public TrackLastPlayOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenBy(track => track.GetLastPlay(env), desc: !asc, emptyLast: true)
+                .ThenBy(track => track.GetLastPlay(env), descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -129,7 +129,7 @@ namespace Zalsabex.Broker.Music
         public TrackLoudnessRangeOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenBy(track => track.LoudnessRange, desc: !asc, emptyLast: true)
+                .ThenBy(track => track.LoudnessRange, descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.Music
         public TrackPathOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenByString(track => track.GetPathSortKey(env), env.LanguageStringCompare, desc: !asc, emptyLast: true)
+                .ThenByString(track => track.GetPathSortKey(env), env.LanguageStringCompare, descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -151,7 +151,7 @@ namespace Zalsabex.Broker.Music
     {
         public TrackNumberOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
-                .For<LibraryTrack>(track => track.MediaNumber * 1000000 + track.TrackNumber, desc: !asc)
+                .For<LibraryTrack>(track => track.MediaNumber * 1000000 + track.TrackNumber, descending: !asc)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -163,8 +163,8 @@ namespace Zalsabex.Broker.Music
         public TrackMainPerformerOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenByString(track => track.GetPartialMainPerformersSortKey(env), env.LanguageStringCompare, desc: !asc, emptyLast: true)
-                .ThenByString(track => track.GetMainPerformersSortKey(env), env.LanguageStringCompare, desc: !asc, emptyLast: true)
+                .ThenByString(track => track.GetPartialMainPerformersSortKey(env), env.LanguageStringCompare, descending: !asc, nullLast: true)
+                .ThenByString(track => track.GetMainPerformersSortKey(env), env.LanguageStringCompare, descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -176,8 +176,8 @@ namespace Zalsabex.Broker.Music
         public TrackComposerOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
                 .For<LibraryTrack>()
-                .ThenByString(track => track.GetPartialComposersSortKey(env), env.LanguageStringCompare, desc: !asc, emptyLast: true)
-                .ThenByString(track => track.GetComposersSortKey(env), env.LanguageStringCompare, desc: !asc, emptyLast: true)
+                .ThenByString(track => track.GetPartialComposersSortKey(env), env.LanguageStringCompare, descending: !asc, nullLast: true)
+                .ThenByString(track => track.GetComposersSortKey(env), env.LanguageStringCompare, descending: !asc, nullLast: true)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {
@@ -198,9 +198,9 @@ namespace Zalsabex.Broker.Music
                 .Nest<ISortableAlbum>(
                     track => track.Album,
                     ab => ab
-                        .ThenByString(a => a.GetPerformedBySortKey(env), env.LanguageStringCompare, desc: desc, emptyLast: true)
-                        .ThenBy(a => a.GetDate(env).HasValue ? a.GetDate(env).Year : (int?)null,  desc: desc, emptyLast: !desc))
-                .ThenByNested(track => track.Album, env.BuildAlbumFallback(desc: desc))
+                        .ThenByString(a => a.GetPerformedBySortKey(env), env.LanguageStringCompare, descending: desc, nullLast: true)
+                        .ThenBy(a => a.GetDate(env).HasValue ? a.GetDate(env).Year : (int?)null,  descending: desc, nullLast: !desc))
+                .ThenByNested(track => track.Album, env.BuildAlbumFallback(descending: desc))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile();
         }
@@ -218,8 +218,8 @@ namespace Zalsabex.Broker.Music
                 .For<LibraryTrack>()
                 .Nest<ISortableAlbum>(
                     track => track.Album,
-                    ab => ab.ThenBy(a => a.ImportDate, desc: desc, emptyLast: !desc))
-                .ThenByNested(track => track.Album, env.BuildAlbumFallback(desc: desc))
+                    ab => ab.ThenBy(a => a.ImportDate, descending: desc, nullLast: !desc))
+                .ThenByNested(track => track.Album, env.BuildAlbumFallback(descending: desc))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile();
         }
@@ -238,8 +238,8 @@ namespace Zalsabex.Broker.Music
                 .For<LibraryTrack>()
                 .Nest<ISortableAlbum>(
                     track => track.Album,
-                    ab => ab.ThenBy(a => a.GetDate(env).HasValue ? SortEnv.NullDateToInt(a.GetDate(env)) : (int?)null, desc: desc, emptyLast: !desc))
-                .ThenByNested(track => track.Album, env.BuildAlbumFallback(desc: desc))
+                    ab => ab.ThenBy(a => a.GetDate(env).HasValue ? SortEnv.NullDateToInt(a.GetDate(env)) : (int?)null, descending: desc, nullLast: !desc))
+                .ThenByNested(track => track.Album, env.BuildAlbumFallback(descending: desc))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile();
         }
@@ -258,8 +258,8 @@ namespace Zalsabex.Broker.Music
                 .For<LibraryTrack>()
                 .Nest<ISortableAlbum>(
                     track => track.Album,
-                    ab => ab.ThenBy(a => a.GetPlayCount(env), desc: desc))
-                .ThenByNested(track => track.Album, env.BuildAlbumFallback(desc: desc))
+                    ab => ab.ThenBy(a => a.GetPlayCount(env), descending: desc))
+                .ThenByNested(track => track.Album, env.BuildAlbumFallback(descending: desc))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile();
         }
@@ -278,7 +278,7 @@ namespace Zalsabex.Broker.Music
                 .For<LibraryTrack>()
                 .Nest<ISortableAlbum>(
                     track => track.Album,
-                    ab => ab.ThenByString(a => a.GetLocalizedSortKey(env), env.LanguageTitleStringCompare, desc: desc, emptyLast: true))
+                    ab => ab.ThenByString(a => a.GetLocalizedSortKey(env), env.LanguageTitleStringCompare, descending: desc, nullLast: true))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile();
         }
@@ -297,8 +297,8 @@ namespace Zalsabex.Broker.Music
                 .For<LibraryTrack>()
                 .Nest<ISortableAlbum>(
                     track => track.Album,
-                    ab => ab.ThenBy(a => a.Popularity ?? 0d, desc: desc))
-                .ThenByNested(track => track.Album, env.BuildAlbumFallback(desc: desc))
+                    ab => ab.ThenBy(a => a.Popularity ?? 0d, descending: desc))
+                .ThenByNested(track => track.Album, env.BuildAlbumFallback(descending: desc))
                 .Fallback(env.TrackFallbackComparer)
                 .Compile();
         }
@@ -308,7 +308,7 @@ namespace Zalsabex.Broker.Music
     {
         public PerformerWorkCountOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformer>
-                .For<LibraryPerformer>(p => p.GetWorkCount(env) ?? 0, desc: !asc)
+                .For<LibraryPerformer>(p => p.GetWorkCount(env) ?? 0, descending: !asc)
                 .Fallback(env.PerformerFallbackComparer)
                 .Compile()) {}
     }
@@ -317,7 +317,7 @@ namespace Zalsabex.Broker.Music
     {
         public PerformerMainAlbumCountOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformer>
-                .For<LibraryPerformer>(p => p.GetMainPerformerAlbumCount(env) ?? 0, desc: !asc)
+                .For<LibraryPerformer>(p => p.GetMainPerformerAlbumCount(env) ?? 0, descending: !asc)
                 .Fallback(env.PerformerFallbackComparer)
                 .Compile()) {}
     }
@@ -336,9 +336,9 @@ namespace Zalsabex.Broker.Music
             // requested direction, ends the chain.
             return ComparerBuilderFactory<ISortablePerformer>
                 .For<LibraryPerformer>()
-                .ThenByString(p => p.GetPerformerSortKey(env), env.LanguageStringCompare, desc: desc, emptyLast: true)
-                .ThenByString(p => p.GetPerformerSortKey(env), env.LanguageTitleStringCompare, desc: desc, emptyLast: true)
-                .ThenBy(p => p.PerformerId, desc: desc)
+                .ThenByString(p => p.GetPerformerSortKey(env), env.LanguageStringCompare, descending: desc, nullLast: true)
+                .ThenByString(p => p.GetPerformerSortKey(env), env.LanguageTitleStringCompare, descending: desc, nullLast: true)
+                .ThenBy(p => p.PerformerId, descending: desc)
                 .Compile();
         }
     }
@@ -346,7 +346,7 @@ namespace Zalsabex.Broker.Music
     {
         public PerformerMostPopularOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformer>
-                .For<LibraryPerformer>(p => p.PerformerPopularity ?? 0d, desc: !asc)
+                .For<LibraryPerformer>(p => p.PerformerPopularity ?? 0d, descending: !asc)
                 .Fallback(env.PerformerFallbackComparer)
                 .Compile()) {}
     }
@@ -354,7 +354,7 @@ namespace Zalsabex.Broker.Music
     {
         public PerformerMostPlayedOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformer>
-                .For<LibraryPerformer>(p => p.GetSecondsPlayed(env), desc: !asc)
+                .For<LibraryPerformer>(p => p.GetSecondsPlayed(env), descending: !asc)
                 .Fallback(env.PerformerFallbackComparer)
                 .Compile()) {}
     }
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Music
     {
         public ComposerMostPopularOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformer>
-                .For<LibraryPerformer>(p => p.ComposerPopularity ?? 0d, desc: !asc)
+                .For<LibraryPerformer>(p => p.ComposerPopularity ?? 0d, descending: !asc)
                 .Fallback(env.ComposerFallbackComparer)
                 .Compile()) {}
     }
@@ -370,7 +370,7 @@ namespace Zalsabex.Broker.Music
     {
         public ComposerMostPlayedOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformer>
-                .For<LibraryPerformer>(p => p.GetComposerSecondsPlayed(env), desc: !asc)
+                .For<LibraryPerformer>(p => p.GetComposerSecondsPlayed(env), descending: !asc)
                 .Fallback(env.ComposerFallbackComparer)
                 .Compile()) {}
     }
@@ -378,7 +378,7 @@ namespace Zalsabex.Broker.Music
     {
         public PerformanceMostPopularOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortablePerformance>
-                .For<LibraryPerformance>(p => p.Popularity ?? 0d, desc: !asc)
+                .For<LibraryPerformance>(p => p.Popularity ?? 0d, descending: !asc)
                 .Fallback(env.PerformanceFallbackComparer)
                 .Compile()) {}
     }
@@ -386,7 +386,7 @@ namespace Zalsabex.Broker.Music
     {
         public WorkMostPopularOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableWork>
-                .For<LibraryWork>(w => w.Popularity ?? 0d, desc: !asc)
+                .For<LibraryWork>(w => w.Popularity ?? 0d, descending: !asc)
                 .Fallback(env.WorkFallbackComparer)
                 .Compile()) {}
     }
@@ -395,7 +395,7 @@ namespace Zalsabex.Broker.Music
         public WorkTitleOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableWork>
                 .For<LibraryWork>()
-                .ThenByString(w => w.SortKey, env.LanguageTitleStringCompare, desc: !asc, emptyLast: true)
+                .ThenByString(w => w.SortKey, env.LanguageTitleStringCompare, descending: !asc, nullLast: true)
                 .Fallback(env.WorkFallbackComparer)
                 .Compile()) {}
     }
@@ -410,10 +410,10 @@ namespace Zalsabex.Broker.Music
 
             return ComparerBuilderFactory<ISortableWork>
                 .For<LibraryWork>()
-                .ThenByString(w => w.GetComposersSortKey(env), env.LanguageTitleStringCompare, desc: desc, emptyLast: true)
-                .ThenByString(w => w.SortKey, env.LanguageTitleStringCompare, desc: desc, emptyLast: true)
-                .ThenBy(w => w.GetPerformanceCount(env) ?? 0, desc: !desc)
-                .ThenBy(w => w.WorkId, desc: desc)
+                .ThenByString(w => w.GetComposersSortKey(env), env.LanguageTitleStringCompare, descending: desc, nullLast: true)
+                .ThenByString(w => w.SortKey, env.LanguageTitleStringCompare, descending: desc, nullLast: true)
+                .ThenBy(w => w.GetPerformanceCount(env) ?? 0, descending: !desc)
+                .ThenBy(w => w.WorkId, descending: desc)
                 .Compile();
         }
     }
