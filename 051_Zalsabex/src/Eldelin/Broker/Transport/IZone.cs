@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
 using Eldelin.Broker.Music;
+using Zalsabex.Broker;
+using Zalsabex.Broker.Transport;
+using Zalsabex.Broker.Music;
+using ZoneState = Zalsabex.Broker.Api.ZoneState;
+using ZoneMode = Zalsabex.Broker.Api.ZoneMode;
+using SwimPriority = Zalsabex.Broker.Api.SwimPriority;
 
 namespace Eldelin.Broker.Transport
 {
@@ -9,7 +15,7 @@ namespace Eldelin.Broker.Transport
    /// Implementers must also satisfy Zone and IDisposable, so every zone can be disposed through
    /// this interface.
    /// </summary>
-   public interface IZone : Zone, IDisposable
+   public interface IZone : Zalsabex.Broker.Api.Zone, IDisposable
    {
       Sooid ZoneId { get; }
       IList<Endpoint> Endpoints { get; }

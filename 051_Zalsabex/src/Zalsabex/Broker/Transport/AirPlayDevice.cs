@@ -918,7 +918,7 @@ public class AirPlayDevice : SharedObject<AirPlayDevice, TransportThread>, AirPl
 
 	public static Alert BuildUnauthorizedAlert(String ipaddress, String zonename, Boolean restrictsSenders)
 	{
-		var alert = new Alert(AlertType.Warning, "AirPlay", "airplay_unauthorized");
+		var alert = new Alert(AlertType.Error, "AirPlay", "airplay_unauthorized");
 		alert.TextParameters["ip_address"] = ipaddress;
 		alert.TextParameters["zone_name"] = zonename;
 
@@ -931,7 +931,7 @@ public class AirPlayDevice : SharedObject<AirPlayDevice, TransportThread>, AirPl
 
 	public static Alert BuildCannotPlayAlert(Status status, String ipaddress, String zonename)
 	{
-		var alert = new Alert(AlertType.Warning, "AirPlay",
+		var alert = new Alert(AlertType.Error, "AirPlay",
 			status == AirPlayStatus.NotAccepted ? "airplay_not_accepted" : "airplay_refuses_zalsabex");
 		alert.TextParameters["ip_address"] = ipaddress;
 		alert.TextParameters["zone_name"] = zonename;

@@ -125,7 +125,7 @@ namespace Zalsabex.Broker.Transport
             List<AirPlayDevice> rest;
             MemberStop decided;
 
-            lock (jya)
+            lock (_lock)
             {
                 devices = ep.Device.Devices.ToList();
 
@@ -174,7 +174,7 @@ namespace Zalsabex.Broker.Transport
 
         void ev_playbackallowed(AirPlayEndpointIntegration ep)
         {
-            lock (jya)
+            lock (_lock)
             {
                 // Playback is allowed again.
                 _kept_out.Allow(ep);
@@ -222,7 +222,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void StartStream(StartStreamParameters ps)
         {
-            lock (jya)
+            lock (_lock)
             {
                 // The source rate is kept so stream time can be scaled from the fixed 44100 Hz
                 // output back to the source's timeline.
@@ -236,7 +236,7 @@ namespace Zalsabex.Broker.Transport
                 _stream = GetDefaultEndpointStream(ps, _devices.Select(x => (IAudioDevice)x).ToList(), signal_path);
                 _Prepare(devices =>
                 {
-                    lock (jya)
+                    lock (_lock)
                     {
                         // Frame counting restarts only for a fresh start; an unpause carries on
                         // from the frame already reached.
@@ -279,7 +279,7 @@ namespace Zalsabex.Broker.Transport
 
                 members =>
                 {
-                    lock (jya)
+                    lock (_lock)
                     {
                         // Members prepared early, while the start was still open, join this stream too.
                         var contributors = members.Concat(early.Where(m => !members.Contains(m))).ToList();
@@ -298,7 +298,7 @@ namespace Zalsabex.Broker.Transport
                             if (startables.Count == 0)
                             {
                                 Log.WriteWarning("[airplay] every prepared member dropped before the stream started");
-                                OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.ProblemStartingPlayback);
+                                OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedOpenFailed);
                                 return;
                             }
 
@@ -318,7 +318,7 @@ namespace Zalsabex.Broker.Transport
 
                 alerted =>
                 {
-                    lock (jya)
+                    lock (_lock)
                     {
                         // A failed round reports only while its start is current, so a superseded
                         // round's failure does not end a newer stream.
@@ -328,14 +328,14 @@ namespace Zalsabex.Broker.Transport
 
                     // A round that already alerted the user is not reported a second time.
                     if (!alerted)
-                        OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.ProblemConnecting);
+                        OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedLostEndpoint);
                 },
 
                 graceOver => cx.Post(() => cx.AddOneShotTimer(PrepareGraceMs, graceOver)),
 
                 member =>
                 {
-                    lock (jya)
+                    lock (_lock)
                     {
                         // A member's confirmation is judged against the start it came from; the
                         // round's stream number stays -1 until the start has begun.
@@ -569,7 +569,7 @@ namespace Zalsabex.Broker.Transport
 
             Post(() => CallingThread.Current.AddOneShotTimer(ReleaseDelayMs, () =>
             {
-                lock (jya)
+                lock (_lock)
                 {
                     foreach (var member in releasing)
                     {
@@ -596,7 +596,7 @@ namespace Zalsabex.Broker.Transport
         // The member says it leaves a session.
         void ev_member_goodbye(AirPlayDevice device)
         {
-            lock (jya)
+            lock (_lock)
             {
                 var member = _eps.FirstOrDefault(e => e.Device.Devices.Contains(device));
                 if (member != null) _kept_out.Gone(member, DateTime.UtcNow);
@@ -608,7 +608,7 @@ namespace Zalsabex.Broker.Transport
             int stream_seq;
             (AirPlayDevice, AirPlayEndpointIntegration) member;
 
-            lock (jya)
+            lock (_lock)
             {
                 var ep = _eps.FirstOrDefault(e => e.Device.Devices.Contains(device));
                 if (ep == null) return;
@@ -639,14 +639,14 @@ namespace Zalsabex.Broker.Transport
             // A round that does not reach it is given a while before it is tried again.
             CallingThread.Current.AddOneShotTimer(RejoinRetryMs, () =>
             {
-                lock (jya) _rejoining.Remove(device);
+                lock (_lock) _rejoining.Remove(device);
             });
 
             AirPlayPrepareRound<(AirPlayDevice Device, AirPlayEndpointIntegration Ep)>.Ask(
                 new[] { member },
                 (round, asked) => AskMember(round, asked),
 
-                _ => { lock (jya) Locked_Act(Locked_WhenPrepared(stream_seq == _stream_seq, false, stream_seq, device), member); },
+                _ => { lock (_lock) Locked_Act(Locked_WhenPrepared(stream_seq == _stream_seq, false, stream_seq, device), member); },
 
                 _ => { },
 
@@ -657,7 +657,7 @@ namespace Zalsabex.Broker.Transport
 
         void JoinStream(AirPlayDevice device)
         {
-            lock (jya)
+            lock (_lock)
             {
                 // A device already in the stream, or disconnected meanwhile, is not added twice or
                 // added dead.
@@ -725,13 +725,13 @@ namespace Zalsabex.Broker.Transport
                                 IAirPlayClient[] clients;
                                 // The client list is copied under the lock so members can join or
                                 // leave while the packets are written.
-                                lock (jya) clients = _current_devices.Select(dev => dev.Client).ToArray();
+                                lock (_lock) clients = _current_devices.Select(dev => dev.Client).ToArray();
 
                                 // When no member took the packet, the stream is ended, unless the
                                 // loss is of a kind not reported.
                                 if (!WriteToMembers(clients, buf_trans))
                                 {
-                                    _EndFromStreamThread(cx, stream_seq, PlayFeedbackType.ProblemStartingPlayback);
+                                    _EndFromStreamThread(cx, stream_seq, PlayFeedbackType.StoppedOpenFailed);
                                     return;
                                 }
 
@@ -758,7 +758,7 @@ namespace Zalsabex.Broker.Transport
                                         // ignored.
                                         if (stream_seq != _stream_seq) return;
 
-                                        lock (jya)
+                                        lock (_lock)
                                         {
                                             OnStreamEnded();
 
@@ -768,7 +768,7 @@ namespace Zalsabex.Broker.Transport
                                             // has taken them over.
                                             cx.AddOneShotTimer(ReleaseDelayMs, () =>
                                             {
-                                                lock (jya) { try { Locked_TeardownDue(_current_devices.ToList(), start_seq); } catch { } }
+                                                lock (_lock) { try { Locked_TeardownDue(_current_devices.ToList(), start_seq); } catch { } }
                                             });
                                         }
                                     });
@@ -785,7 +785,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     Log.WriteError("[zoneplayer/airplay] Error during streaming: " + e);
 
-                    _EndFromStreamThread(cx, stream_seq, PlayFeedbackType.SeriousProblem);
+                    _EndFromStreamThread(cx, stream_seq, PlayFeedbackType.StoppedError);
                 }
             })
             { IsBackground = true }.Start();
@@ -838,12 +838,12 @@ namespace Zalsabex.Broker.Transport
         {
             cx.Post(() =>
             {
-                lock (jya)
+                lock (_lock)
                 {
                     // A report from a stream that has since been replaced is dropped.
                     if (stream_seq != _stream_seq) return;
 
-                    if (type == PlayFeedbackType.ProblemStartingPlayback && !NeedsLostEndpointReport(_devices.Select(d => (d.DeviceData.IsPublicGroupLeader, d.IsConnected, _current_devices.Contains(d)))))
+                    if (type == PlayFeedbackType.StoppedOpenFailed && !NeedsLostEndpointReport(_devices.Select(d => (d.DeviceData.IsPublicGroupLeader, d.IsConnected, _current_devices.Contains(d)))))
                         return;
 
                     OnStreamEnded(type);
@@ -856,7 +856,7 @@ namespace Zalsabex.Broker.Transport
             List<AirPlayDevice> devices_to_teardown;
             int start_seq;
 
-            lock (jya)
+            lock (_lock)
             {
                 // Drop any queued audio on each member's session before ending it.
                 foreach (var device in _current_devices)
@@ -867,7 +867,7 @@ namespace Zalsabex.Broker.Transport
 
                 CallingThread.Current.AddOneShotTimer(ReleaseDelayMs, () =>
                 {
-                    lock (jya) Locked_TeardownDue(devices_to_teardown, start_seq);
+                    lock (_lock) Locked_TeardownDue(devices_to_teardown, start_seq);
                 });
             }
         }
@@ -899,7 +899,7 @@ namespace Zalsabex.Broker.Transport
             int beat;
             // Each beat started for a device gets a higher number, so only its newest heartbeat
             // keeps ticking.
-            lock (jya) beat = _beats[device] = (_beats.TryGetValue(device, out var latest) ? latest : 0) + 1;
+            lock (_lock) beat = _beats[device] = (_beats.TryGetValue(device, out var latest) ? latest : 0) + 1;
 
             _Beat(device, stream_seq, beat, failing: false);
         }
@@ -907,7 +907,7 @@ namespace Zalsabex.Broker.Transport
         void _Beat(AirPlayDevice device, int stream_seq, int beat, bool failing)
         {
             IAirPlayClient client;
-            lock (jya)
+            lock (_lock)
             {
                 client = device.Client;
                 // The heartbeat stops with no client, when a newer beat exists, when its stream no
@@ -942,7 +942,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void EndStream()
         {
-            lock (jya)
+            lock (_lock)
             {
                 // A start still waiting for confirmations is closed first.
                 _gate.Stop();
@@ -982,7 +982,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void PauseStream()
         {
-            lock (jya)
+            lock (_lock)
             {
                 // A start still waiting for confirmations is closed first.
                 _gate.Pause();
@@ -1006,7 +1006,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void UnpauseStream()
         {
-            lock (jya)
+            lock (_lock)
             {
                 // The gate decides whether an unpause starts a new round; if not, nothing is
                 // resumed here.
@@ -1017,7 +1017,7 @@ namespace Zalsabex.Broker.Transport
                 // A fresh start over the connections left from the pause.
                 _Prepare(devices =>
                 {
-                    lock (jya) return _Locked_StartStream(devices);
+                    lock (_lock) return _Locked_StartStream(devices);
                 });
             }
         }
@@ -1037,7 +1037,7 @@ namespace Zalsabex.Broker.Transport
                 d.Goodbye -= ev_member_goodbye;
             }
 
-            lock (jya)
+            lock (_lock)
             {
                 var leftover = _held.ToList();
                 _held.Clear();

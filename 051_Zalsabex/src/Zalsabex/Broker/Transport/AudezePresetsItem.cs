@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Transport
         public double Mix { get { return Read(self => self._mix); } }
         public void SetMix(double value, Base.ResultCallback cb_result)
         {
-            SharedObject.Post(clientcx =>
+            Post(clientcx =>
             {
                 // An unchanged value skips Update, so the stream is not rebuilt needlessly.
                 if (_mix == value)
@@ -136,7 +136,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetFilterType(string filter_type, Base.ResultCallback cb_result)
         {
-            SharedObject.Post(clientcx =>
+            Post(clientcx =>
             {
                 // The equality check runs before validation, so repeating the current style always
                 // succeeds.
@@ -201,7 +201,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetPreset(Api.AudezePreset apipreset, Base.ResultCallback cb_result)
         {
-            SharedObject.Post(clientcx =>
+            Post(clientcx =>
             {
                 var preset = (AudezePreset)apipreset;
                 Debug.WriteTrace("[audeze_presets] setting preset to {0}", preset==null ? "(null)" : preset.PresetKey);

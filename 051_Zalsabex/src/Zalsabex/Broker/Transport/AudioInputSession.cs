@@ -145,7 +145,7 @@ namespace Zalsabex.Broker.Transport {
 		{
 			CallingThread cx = CallingThread.Current;
 			var tcs = new TaskCompletionSource<bool>();
-			Post(delegate
+			Post(delegate ()
 			{
 				try { body(); }
 				finally { tcs.SetResult(true); }
@@ -561,7 +561,7 @@ namespace Zalsabex.Broker.Transport {
 		{
 			CallingThread cx = CallingThread.Current;
 			var tcs = new TaskCompletionSource<bool>();
-			Post(delegate
+			Post(delegate ()
 			{
 				try { body(); }
 				finally { tcs.SetResult(true); }

@@ -36,7 +36,7 @@ namespace Zalsabex.Broker.Transport
         public string Preset => Read((BS2BItem self) => self._preset);
 
         public void SetPreset(string preset, Base.ResultCallback cb_result)
-            => SharedObject.Post((ClientContext clientcx) =>
+            => Post((ClientContext clientcx) =>
                 {
                     if (!_supported_presets.Contains(preset))
                     {
@@ -80,7 +80,7 @@ namespace Zalsabex.Broker.Transport
         int Zalsabex.Broker.Api.BS2BItem.CutFrequency => Read((BS2BItem self) => self._cut_frequency);
 
         public void SetCutFrequency(int value, Base.ResultCallback cb_result)
-            => SharedObject.Post((ClientContext clientcx) =>
+            => Post((ClientContext clientcx) =>
                 {
                     if (value > MaxCutFrequency)
                     {
@@ -115,7 +115,7 @@ namespace Zalsabex.Broker.Transport
         double Zalsabex.Broker.Api.BS2BItem.FeedLevelDb => Read((BS2BItem self) => self._feed_level_db);
 
         public void SetFeedLevelDb(double value, Base.ResultCallback cb_result)
-            => SharedObject.Post((ClientContext clientcx) =>
+            => Post((ClientContext clientcx) =>
                 {
                     if (value > MaxFeedLevelDb)
                     {

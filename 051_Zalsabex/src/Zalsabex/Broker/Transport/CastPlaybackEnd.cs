@@ -17,9 +17,9 @@ internal static class CastPlaybackEnd
         => reason switch
         {
             CastCalriRiolicationChannel.PlaybackEndedReason.Completed =>
-                PlayFeedbackType.StreamEnd,
+                PlayFeedbackType.StoppedNaturally,
             CastCalriRiolicationChannel.PlaybackEndedReason.RemotelyStopped =>
-                PlayFeedbackType.Stopped,
+                PlayFeedbackType.StoppedUser,
             _ => null,
         };
 }

@@ -134,7 +134,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void StartStream(StartStreamParameters ps)
         {
-            lock (jya)
+            lock (_lock)
             {
                 _original_samplerate = ps.Stream.Format.SampleRate;
 
@@ -177,7 +177,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void EndStream()
         {
-            lock (jya)
+            lock (_lock)
             {
                 foreach (var endpoint in _endpoints)
                     endpoint.Device.Stop();
@@ -188,7 +188,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void PauseStream()
         {
-            lock (jya) {
+            lock (_lock) {
                 foreach (var endpoint in _endpoints)
                     endpoint.Device.Pause();
             }
@@ -196,7 +196,7 @@ namespace Zalsabex.Broker.Transport
 
         protected override void UnpauseStream()
         {
-            lock (jya) {
+            lock (_lock) {
                 foreach (var endpoint in _endpoints)
                     endpoint.Device.Unpause();
             }
@@ -205,7 +205,7 @@ namespace Zalsabex.Broker.Transport
         void ev_http_request(HttpTransaction tx)
         {
             CastHttpResponder responder, previous;
-            lock (jya)
+            lock (_lock)
             {
                 // While a retry has the new responder in flight (hello preamble not yet done),
                 // hand a racing data GET to it rather than answering from the old corpse. Once
@@ -230,7 +230,7 @@ namespace Zalsabex.Broker.Transport
             // a transport command.
             if (control == "deselected"){
                 Log.WriteWarning("[cast] deselected, lost endpoint");
-                OnStreamEnded(PlayFeedbackType.EndpointLost);
+                OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
             } else {
                 OnTransportControl(control);
             }
@@ -264,7 +264,7 @@ namespace Zalsabex.Broker.Transport
             // time in allowable (to devices) samplerate
             var dst_samples = (long)(time * _stream.Format.SampleRate);
 
-            lock (jya) {
+            lock (_lock) {
                 if (_httpResponder!=null)
                     _httpResponder.StreamPlaybackSamplePosition = dst_samples;
             }
@@ -279,7 +279,7 @@ namespace Zalsabex.Broker.Transport
                 Log.WriteDebug($"Playback ended with {playbackEndedReason} reason — no stream end reported");
                 return;
             }
-            if (feedbackType == PlayFeedbackType.Error)
+            if (feedbackType == PlayFeedbackType.StoppedError)
                 Log.WriteWarning("[cast] playback ended: error");
             else
                 Log.WriteInfo("[cast] playback ended: end of stream");
@@ -291,7 +291,7 @@ namespace Zalsabex.Broker.Transport
             if (disposing) {
                 // Done under the player lock so it cannot run alongside StartStream swapping
                 // responders.
-                lock (jya) {
+                lock (_lock) {
                     CastResponderLifecycle.DisposePair(ref _httpResponder, ref _previousHttpResponder);
                     _http.Dispose();
                     var device = _endpoints.First().Device;

@@ -11,7 +11,7 @@ namespace Zalsabex.Broker.Transport
 			_description = description;
 		}
 		public string Description { get { return _description; } }
-		public override Api.SignalPathQuality Quality { get { return Api.SignalPathQuality.High; } }
+		public override Api.SignalPathQuality Quality { get { return Api.SignalPathQuality.HighQuality; } }
 		public override string ToString ()
 		{
 			return $"ChannelMixing {_description}";

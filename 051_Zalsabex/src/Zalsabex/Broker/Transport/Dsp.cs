@@ -40,7 +40,7 @@ namespace Zalsabex.Broker.Transport
         double Zalsabex.Broker.Api.HeadroomAdjustmentItem.GainDb => Read((HeadroomAdjustmentItem self) => self._gain_db);
 
         public void SetGainDb(double value, ResultCallback cb_result)
-            => SharedObject.Post((ClientContext clientcx) =>
+            => Post((ClientContext clientcx) =>
             {
                 if (!double.IsFinite(value))
                 {
@@ -79,7 +79,7 @@ namespace Zalsabex.Broker.Transport
         bool Zalsabex.Broker.Api.HeadroomAdjustmentItem.ClippingIndicator => Read((HeadroomAdjustmentItem self) => self._enable_clipping_indicator);
 
         public void SetClippingIndicator(bool value, ResultCallback cb_result)
-            => SharedObject.Post((ClientContext clientcx) =>
+            => Post((ClientContext clientcx) =>
             {
                 if (_enable_clipping_indicator != value)
                 {

@@ -1050,7 +1050,7 @@ namespace Zalsabex.Broker.Transport
 
                     signal_path.Add(new SampleRateConversionSignalPathElement(
                         oldsrc?.FromSampleRate ?? stream.Format.SampleRate, plan.SDMFormat.SampleRate,
-                        SampleRateConversionAlgorithm.FixedPolyphase, null, plan.SRCFilterType));
+                        SampleRateConversionAlgorithm.HighQuality, null, plan.SRCFilterType));
 
                     stream = new Zalsabex.Audio.AutoPolyphaseResamplerStream(env, stream, plan.SDMFormat.SampleRate, plan.SRCFilterType);
                 }
@@ -1100,7 +1100,7 @@ namespace Zalsabex.Broker.Transport
                 stream = new Zalsabex.Audio.AutoPolyphaseResamplerStream(env, stream, outfmt.SampleRate, plan.SRCFilterType);
                 signal_path.Add(new SampleRateConversionSignalPathElement(
                     from_rate, stream.Format.SampleRate,
-                    SampleRateConversionAlgorithm.FixedPolyphase, plan.IsCompatibilitySRC ? SignalPathQuality.MQA : null, plan.SRCFilterType));
+                    SampleRateConversionAlgorithm.HighQuality, plan.IsCompatibilitySRC ? SignalPathQuality.MQA : null, plan.SRCFilterType));
             }
 
             return stream;

@@ -19,17 +19,17 @@ internal static class EndpointLostReason
     /// </summary>
     internal static bool IsRelease(string reason) => reason != null && ReleaseReasons.Contains(reason);
 
-    /// Play's stop-feedback logic (#16028020) branches on Format feedback
+    /// Play's stop-feedback logic (#16028020) branches on StoppedLostEndpoint feedback
     /// to decide the stream-end reason. A silent room-switch release
-    /// reclassifies Format to Standby, which that logic maps to
+    /// reclassifies StoppedLostEndpoint to StoppedEndpointReleased, which that logic maps to
     /// EndReason::Standby — wrong for a room switch, which must stay
     /// Completed so Up-Next advances. Only a confirmed release
     /// (`Lost`/`EndLoss` with a release reason) is reclassified; a genuine
-    /// `EndFailure("endpoint_error", ...)` keeps its Format feedback.
+    /// `EndFailure("endpoint_error", ...)` keeps its StoppedLostEndpoint feedback.
     internal static PlayFeedbackType Reclassify(PlayFeedbackType type, string reason)
     {
-        if (type == PlayFeedbackType.Format && IsRelease(reason))
-            return PlayFeedbackType.Standby;
+        if (type == PlayFeedbackType.StoppedLostEndpoint && IsRelease(reason))
+            return PlayFeedbackType.StoppedEndpointReleased;
 
         return type;
     }

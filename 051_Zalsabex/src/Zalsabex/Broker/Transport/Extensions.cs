@@ -10,6 +10,18 @@ namespace Zalsabex.Broker.Transport
 	public static class Extensions
 	{
 		/// <summary>
+		/// Makes the collection hold exactly the given items. The items are read first, so they may
+		/// be computed from the collection itself.
+		/// </summary>
+		public static void Replace<T>(this ICollection<T> collection, IEnumerable<T> items)
+		{
+			var list = items.ToList();
+			collection.Clear();
+			foreach (var item in list)
+				collection.Add(item);
+		}
+
+		/// <summary>
 		/// True for feedback after which no more feedback for the same play is expected, such as a
 		/// stop, an end, moving on to the next item, a lost zone, a media error or a clear.
 		/// </summary>

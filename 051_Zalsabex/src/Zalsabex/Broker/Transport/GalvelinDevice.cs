@@ -135,7 +135,7 @@ namespace Zalsabex.Broker.Transport
 
 			public override void SetMaxSampleRateMultiplier(int? value, ResultCallback cb_result)
 			{
-				Post(delegate
+				Post(delegate ()
 				{
 					Dirty();
 					_edited_maxsampleratemultiplier = true;
@@ -171,7 +171,7 @@ namespace Zalsabex.Broker.Transport
 
 			public override void SetMaxBitsPerSample(int? value, ResultCallback cb_result)
 			{
-				Post(delegate
+				Post(delegate ()
 				{
 					Dirty();
 					_edited_maxbitspersample = true;
@@ -572,7 +572,7 @@ namespace Zalsabex.Broker.Transport
 
 		public void SetMaxBitsPerSample(int? rate)
 		{
-			Post(delegate
+			Post(delegate ()
 			{
 				// The setters return early when the device is disposed, when the option is
 				// unsupported, or when the value is unchanged. Only a real change is saved and
@@ -609,7 +609,7 @@ namespace Zalsabex.Broker.Transport
 
 		public void SetMaxSampleRateMultiplier(int? rate)
 		{
-			Post(delegate
+			Post(delegate ()
 			{
 				if (_isdisposed)
 					return;
@@ -644,7 +644,7 @@ namespace Zalsabex.Broker.Transport
 
 		public void SetDisableVolume(bool enabled)
 		{
-			Post(delegate
+			Post(delegate ()
 			{
 				if (_isdisposed)
 					return;

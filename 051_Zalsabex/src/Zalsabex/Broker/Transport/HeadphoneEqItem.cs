@@ -222,7 +222,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
 
     public void SetPreset(Zalsabex.Broker.Api.OHDPreset? apipreset, Base.ResultCallback cb_result)
     {
-        _SelfSync.Post(clientcx =>
+        Post(clientcx =>
         {
             OHDPreset? preset = (OHDPreset?)apipreset;
             Log.WriteDebug("[ohd_presets] setting preset to {0}", preset == null ? "(null)" : preset);
@@ -307,7 +307,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
 
     public void ExportToParametricEQ(string name, Base.ResultCallback cb_result)
     {
-        _SelfSync.Post(clientcx =>
+        Post(clientcx =>
         {
             // Only presets with a parametric equalizer can be exported. Any other preset gets
             // InvalidOperation.
@@ -578,7 +578,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
 
     public void SetCustomUrl(string value, Base.ResultCallback cb_result)
     {
-        _SelfSync.Post(clientcx =>
+        Post(clientcx =>
         {
             WriteBarrier();
 
@@ -646,7 +646,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
 	/// </summary>
 	public void Load(Base.ResultCallback cb_result)
 	{
-		_SelfSync.Post(clientcx =>
+		Post(clientcx =>
 		{
             _Load(res =>
             {

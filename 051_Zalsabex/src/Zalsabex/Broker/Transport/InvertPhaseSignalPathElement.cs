@@ -8,7 +8,7 @@ namespace Zalsabex.Broker.Transport
 		public InvertPhaseSignalPathElement()
 		{
 		}
-		public override Api.SignalPathQuality Quality { get { return Api.SignalPathQuality.Good; } }
+		public override Api.SignalPathQuality Quality { get { return Api.SignalPathQuality.Lossless; } }
 		public override string ToString ()
 		{
 			return $"InvertPhase";

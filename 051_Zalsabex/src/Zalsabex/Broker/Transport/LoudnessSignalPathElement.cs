@@ -11,7 +11,7 @@ namespace Zalsabex.Broker.Transport
 			_value = value;
 		}
 		public string Value { get { return _value; } }
-		public override Api.SignalPathQuality Quality { get { return Api.SignalPathQuality.High; } }
+		public override Api.SignalPathQuality Quality { get { return Api.SignalPathQuality.HighQuality; } }
 		public override string ToString ()
 		{
 			return $"Loudness";

@@ -20,16 +20,16 @@ namespace Zalsabex.Broker.Transport
 			switch (subtype)
 			{
 				case "core_decoder":
-					_quality = Api.SignalPathQuality.Good;
+					_quality = Api.SignalPathQuality.Lossless;
 					break;
 				case "core_decoder_and_renderer":
-					_quality = Api.SignalPathQuality.High;
+					_quality = Api.SignalPathQuality.HighQuality;
 					break;
 				case "renderer":
-					_quality = Api.SignalPathQuality.High;
+					_quality = Api.SignalPathQuality.HighQuality;
 					break;
 				default:
-					_quality = Api.SignalPathQuality.Good;
+					_quality = Api.SignalPathQuality.Lossless;
 					break;
 			}
 			_light_state = light_state;

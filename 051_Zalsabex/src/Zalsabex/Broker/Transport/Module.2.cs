@@ -458,7 +458,7 @@ public partial class Module
                 _upnp_devicetracker.Start();
                 if (upnp_retained && !_upnp_devicetracker.ListeningToMulticast)
                 {
-                    _state.Alert(new Alert(AlertType.Warning, "Transport", "upnp_multicast_listen_failed",null));
+                    _state.Alert(new Alert(AlertType.Error, "Transport", "upnp_multicast_listen_failed",null));
                 }
             }
 

@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Concurrency;
 using BaseFoundation = global::Base;
+using Utils = Eldelin.Utils;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -303,7 +304,7 @@ namespace Zalsabex.Broker.Transport
 
          // Removing from _endpoints inside the foreach is permitted only because the method
          // returns right after, before the enumerator advances again.
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -350,7 +351,7 @@ namespace Zalsabex.Broker.Transport
 
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -386,7 +387,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -422,7 +423,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -471,7 +472,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == endpointid)
             {
@@ -496,7 +497,7 @@ namespace Zalsabex.Broker.Transport
 
          Debug.WriteInfo("[transport] creating endpoint for songcast_direct device " + dev.EndpointId);
 
-         Endpoint endpoint = GetOrCreateEndpoint(dev.EndpointId, EndpointType.Scd, dev.DescriptiveName, dev,
+         Endpoint endpoint = GetOrCreateEndpoint(dev.EndpointId, EndpointType.Linn, dev.DescriptiveName, dev,
             new SongcastDirectEndpointIntegration(_state, this, dev));
 
          dev.SetEndpoint(endpoint);
@@ -537,7 +538,7 @@ namespace Zalsabex.Broker.Transport
 
          Debug.WriteInfo("[transport] creating endpoint for cast device " + dev.EndpointId);
 
-         Endpoint endpoint = GetOrCreateEndpoint(dev.EndpointId, EndpointType.ChromeCast, dev.DescriptiveName, dev,
+         Endpoint endpoint = GetOrCreateEndpoint(dev.EndpointId, EndpointType.Cast, dev.DescriptiveName, dev,
             new CastEndpointIntegration(_state, this, dev));
 
          dev.SetEndpoint(endpoint);
@@ -548,7 +549,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -584,7 +585,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -618,7 +619,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {
@@ -654,7 +655,7 @@ namespace Zalsabex.Broker.Transport
       {
          Dirty();
 
-         foreach (Api.Endpoint ep in _endpoints)
+         foreach (Endpoint ep in _endpoints)
          {
             if (ep.EndpointId == dev.EndpointId)
             {

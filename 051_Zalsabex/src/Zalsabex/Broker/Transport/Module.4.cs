@@ -16,6 +16,7 @@ using Zalsabex.FileSystem;
 using Zalsabex.Http;
 using Zalsabex.Logging;
 using Sooid = System.Sooid;
+using Event = Zalsabex.Analytics.Event;
 namespace Zalsabex.Broker.Transport
 {
 	public partial class Module : SharedObject<Module, TransportThread>, Api.Transport

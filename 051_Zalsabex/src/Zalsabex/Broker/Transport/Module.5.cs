@@ -22,6 +22,8 @@ using Zalsabex.Storage;
 using PribeNia;
 using MessagePack;
 using Zalsabex.Broker.Api;
+using Status = Base.Status;
+using PlayFeedback = Zalsabex.Broker.Api.PlayFeedback;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -47,11 +49,11 @@ namespace Zalsabex.Broker.Transport
             // The attribution is taken synchronously, before the asynchronous item fetch. It is
             // then carried into the callback, so a later reuse of the same parameters cannot pick
             // it up a second time.
-            var clickPlaySource = this.TakeClickAttribution(zone.ZoneId, parameters);
+            var clickPlaySource = TakeClickAttribution(zone.ZoneId, parameters);
 
-            // Only normal-priority plays go to the profile's recent list. ReportPlay below runs
+            // Only immediate (Now) plays go to the profile's recent list. ReportPlay below runs
             // for every priority.
-            if (parameters.Priority == PlayPriority.Normal)
+            if (parameters.Priority == PlayPriority.Now)
             {
                 _state.Music.Library.LibraryApi.ReportRecent(
                     profileid,
@@ -124,10 +126,10 @@ namespace Zalsabex.Broker.Transport
                                                               channel.Type == ChannelType.Serial? "serial"   :
                                                                 "XXX" }};
 
-                    if (ZoneTool.StartMusicStreaming (_state, zone, profileid, channel, stream, PlayMode.Immediate, 0, analyticsprops)) {
-                        // The report always uses a fresh normal-priority PlayParameters, because
+                    if (ZoneTool.StartMusicStreaming (_state, zone, profileid, channel, stream, PlayMode.Play, 0, analyticsprops)) {
+                        // The report always uses a fresh Now-priority PlayParameters, because
                         // this overload takes no parameters from the caller.
-                        ReportPlay (zone, profileid, "channel", new Api.PlayParameters { Priority = PlayPriority.Normal }, 1, null,
+                        ReportPlay (zone, profileid, "channel", new Api.PlayParameters { Priority = PlayPriority.Now }, 1, null,
                                     null, null, null, channel);
 
                         TraceEvents.RadiancePlayChannel (channel);

@@ -22,12 +22,12 @@ namespace Zalsabex.Broker.Transport
                                   ResultCallback<PlayFeedback> cb_result = null )
         {
             // Only report recent for single tracks when at the beginning of playback
-            if( performances.Count() == 1 && parameters.Priority == PlayPriority.Normal )
+            if( performances.Count() == 1 && parameters.Priority == PlayPriority.Now )
                 _state.Music.Library.LibraryApi.ReportRecent( profileid, ReportActions.Play, null, null, null, null, performances.First() );
 
             // The hidden-item flag is passed on to analytics and to every spec, so the reported
             // count and the playable set are based on the same rule.
-            ReportPlay( zone, profileid, AnalyticsIds.Performance, parameters, performances.Count(), includehidden: includehidden);
+            ReportPlay( zone, profileid, AnalyticsIds.Performance, parameters, performances.Count(), is_include_hidden: includehidden);
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Performance } };
             // One dictionary instance is shared by all specs, so a change to AnalyticsProps on one
@@ -64,7 +64,7 @@ namespace Zalsabex.Broker.Transport
         {
             // Recent items are reported only for normal-priority requests, not for queued or
             // appended plays. Unlike performances, any number of tracks is reported.
-            if( parameters.Priority == PlayPriority.Normal )
+            if( parameters.Priority == PlayPriority.Now )
                 ReportRecent(profileid, tracks);
 
             ReportPlay( zone, profileid, AnalyticsIds.Track, parameters, tracks.Count() );
@@ -83,7 +83,7 @@ namespace Zalsabex.Broker.Transport
                                     AlbumQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
-            ReportPlay( zone, profileid, AnalyticsIds.Album, parameters, isquery: true );
+            ReportPlay( zone, profileid, AnalyticsIds.Album, parameters, null );
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Album } };
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
@@ -96,7 +96,7 @@ namespace Zalsabex.Broker.Transport
                                          FolderItemQueryCriteria criteria,
                                          ResultCallback<PlayFeedback> cb_result = null )
         {
-            ReportPlay( zone, profileid, AnalyticsIds.FolderItem, parameters, isquery: true );
+            ReportPlay( zone, profileid, AnalyticsIds.FolderItem, parameters, null );
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.FolderItem } };
             var specs = new[]{new TrackPlaybackSpec(folder, criteria){ AnalyticsProps = analyticsprops } };
@@ -110,10 +110,10 @@ namespace Zalsabex.Broker.Transport
                                            ResultCallback<PlayFeedback> cb_result = null )
         {
             // Only report recent for single playlist when at the beginning of playback
-            if( parameters.Priority == PlayPriority.Normal )
+            if( parameters.Priority == PlayPriority.Now )
                 _state.Music.Library.LibraryApi.ReportRecent( profileid, ReportActions.Play, null, null, null, null, null, null, null, playlist );
 
-            ReportPlay( zone, profileid, AnalyticsIds.Playlist, parameters, isquery: true, playlist: playlist );
+            ReportPlay( zone, profileid, AnalyticsIds.Playlist, parameters, null, playlist: playlist );
 
             // The playlist type is recorded so that analytics can tell playlist kinds apart. A
             // null playlist would throw here.
@@ -127,7 +127,7 @@ namespace Zalsabex.Broker.Transport
                                     TrackQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
-            ReportPlay( zone, profileid, AnalyticsIds.Track, parameters, isquery: true );
+            ReportPlay( zone, profileid, AnalyticsIds.Track, parameters, null );
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Track } };
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
@@ -139,7 +139,7 @@ namespace Zalsabex.Broker.Transport
                                     PerformerQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
-            ReportPlay( zone, profileid, AnalyticsIds.Performer, parameters, isquery: true );
+            ReportPlay( zone, profileid, AnalyticsIds.Performer, parameters, null );
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Performer } };
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
@@ -156,7 +156,7 @@ namespace Zalsabex.Broker.Transport
                                     PerformerQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
-            ReportPlay( zone, profileid, AnalyticsIds.Composer, parameters, isquery: true );
+            ReportPlay( zone, profileid, AnalyticsIds.Composer, parameters, null );
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Performer } };
             var specs = new[]{new TrackPlaybackSpec(criteria){ IsComposer = true, AnalyticsProps = analyticsprops } };
@@ -168,7 +168,7 @@ namespace Zalsabex.Broker.Transport
                                     WorkQueryCriteria criteria,
                                     ResultCallback<PlayFeedback> cb_result = null )
         {
-            ReportPlay( zone, profileid, AnalyticsIds.Work, parameters, isquery: true );
+            ReportPlay( zone, profileid, AnalyticsIds.Work, parameters, null );
 
             Dictionary<string, string> analyticsprops = new Dictionary<string, string>( ) { { ViewProps.ItemType, AnalyticsIds.Work } };
             var specs = new[]{new TrackPlaybackSpec(criteria){ AnalyticsProps = analyticsprops } };
@@ -191,7 +191,7 @@ namespace Zalsabex.Broker.Transport
                 ReportPlay( zone, profileid, AnalyticsIds.Playlist, parameters, 1, playlist: p );
 
             // Only report recent for single playlist when at the beginning of playback
-            if( playlists.Count() == 1 && parameters.Priority == PlayPriority.Normal )
+            if( playlists.Count() == 1 && parameters.Priority == PlayPriority.Now )
                 _state.Music.Library.LibraryApi.ReportRecent( profileid, ReportActions.Play, null, null, null, null, null, null, null, playlists.First() );
 
             List<TrackPlaybackSpec> specs = new List<TrackPlaybackSpec>( );
@@ -247,7 +247,7 @@ namespace Zalsabex.Broker.Transport
             // inside the GetItems callback.
             var clickPlaySource = TakeClickAttribution(zone.ZoneId, parameters);
             // Only report recent for single mix when at the beginning of playback
-            if( parameters.Priority == PlayPriority.Normal )
+            if( parameters.Priority == PlayPriority.Now )
                 _state.Music.Library.LibraryApi.ReportRecent( profileid, ReportActions.Play, null, null, null, null, null, null, null, null, mix );
 
             ReportPlay( zone, profileid, AnalyticsIds.Mix, parameters, 1, mix: mix );
@@ -287,7 +287,7 @@ namespace Zalsabex.Broker.Transport
                 ReportPlay( zone, profileid, AnalyticsIds.Mix, parameters, 1, mix: m );
 
             // Only report recent for single mix when at the beginning of playback
-            if( mixes.Count() == 1 && parameters.Priority == PlayPriority.Normal )
+            if( mixes.Count() == 1 && parameters.Priority == PlayPriority.Now )
                 _state.Music.Library.LibraryApi.ReportRecent( profileid, ReportActions.Play, null, null, null, null, null, null, null, null, mixes.First() );
 
             List<TrackPlaybackSpec> specs = new List<TrackPlaybackSpec>( );
@@ -326,7 +326,7 @@ namespace Zalsabex.Broker.Transport
                                   ResultCallback<PlayFeedback> cb_result = null )
         {
             // Only report recent when at the beginning of playback
-            if( parameters.Priority == PlayPriority.Normal )
+            if( parameters.Priority == PlayPriority.Now )
                 ReportRecent(profileid, items.SelectMany(x => x.Tracks));
 
             // The count reported is the number of mix items, not the number of tracks they expand

@@ -703,7 +703,7 @@ namespace Zalsabex.Broker.Transport
                         // passes through them again.
                         if (CurrentItem != null
                             && item != CurrentItem
-                            && _zone._loop == LoopMode.Playlist)
+                            && _zone._loop == LoopMode.Loop)
                         {
                             var loopstartindex = Items.IndexOf(CurrentItem);
                             var loopendindex = Items.IndexOf(item);

@@ -405,7 +405,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetMaxDsdSampleRateMultiplier(int? rate)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (_isdisposed) return;
                 if (!SupportsMaxDsdSampleRateMultiplier) return;
@@ -453,7 +453,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetMaxBitsPerSample(int? rate)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (_isdisposed) return;
                 if (!SupportsMaxBitsPerSample) return;
@@ -501,7 +501,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetMaxSampleRateMultiplier(int? rate)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (_isdisposed) return;
                 if (!SupportsMaxSampleRateMultiplier) return;
@@ -538,7 +538,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetDisableVolume(bool enabled)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (_isdisposed) return;
                 if (!SupportsDisableVolume) return;
@@ -575,7 +575,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetResyncDelay(double delay)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (_isdisposed)
                     return;
@@ -615,7 +615,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetSyncAdjustment(double adjustment)
         {
-            Post(delegate
+            Post(delegate ()
                  {
                      if (_isdisposed)
                          return;
@@ -655,7 +655,7 @@ namespace Zalsabex.Broker.Transport
 
         public void SetClockMasterPriority(int? rate)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (_isdisposed)
                     return;
@@ -705,7 +705,7 @@ namespace Zalsabex.Broker.Transport
                 CallingThread.Current.AddOneShotTimer(50, delegate
                 {
                     if (_isenabled)
-                        _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.RaatAudioDevice);
+                        _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.Raat);
                 });
             }
         }
@@ -741,7 +741,7 @@ namespace Zalsabex.Broker.Transport
                 _module.Config.SaveRaatIsEnabled(EndpointId, _isenabled);
                 _isenabled_exists = true;
 
-                _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.RaatAudioDevice);
+                _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.Raat);
 
                 OnChanged();
             });
@@ -843,7 +843,7 @@ namespace Zalsabex.Broker.Transport
 
         public void Reconnect(RaatTransportClient stale)
         {
-            _module._state.TransportThread.Post(delegate
+            _module._state.TransportThread.Post(delegate ()
             {
                 if (!RaatReconnectGuard.ShouldReconnect(_isdisposed,
                         _client, stale)) return;
@@ -997,7 +997,7 @@ namespace Zalsabex.Broker.Transport
                         OnConnected();
 
                         if (_isenabled)
-                            _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.RaatAudioDevice);
+                            _module._AddRaatEndpoint(this, Zalsabex.Broker.Api.EndpointType.Raat);
 
                         OnChanged();
                         break;
@@ -1178,7 +1178,7 @@ namespace Zalsabex.Broker.Transport
 
         public EndpointType EndpointType
         {
-            get { return EndpointType.RaatAudioDevice; }
+            get { return EndpointType.Raat; }
         }
 
         public string Name
@@ -1567,7 +1567,7 @@ namespace Zalsabex.Broker.Transport
 
             protected override void SetVolumeControl(Zalsabex.Broker.Api.AudioDeviceVolumeControl value)
             {
-                Post(delegate
+                Post(delegate ()
                 {
                     Dirty();
                     _new_disablevolume = value.Type == "fixed";
@@ -1615,7 +1615,7 @@ namespace Zalsabex.Broker.Transport
 
             public override void SetMaxSampleRateMultiplier(int? value, ResultCallback cb_result)
             {
-                Post(delegate
+                Post(delegate ()
                 {
                     Dirty();
                     _edited_maxsampleratemultiplier = true;
@@ -1645,7 +1645,7 @@ namespace Zalsabex.Broker.Transport
 
             public override void SetMaxDsdSampleRateMultiplier(int? value, ResultCallback cb_result)
             {
-                Post(delegate
+                Post(delegate ()
                 {
                     Dirty();
                     _edited_maxdsdsampleratemultiplier = true;
@@ -1675,7 +1675,7 @@ namespace Zalsabex.Broker.Transport
 
             public override void SetMaxBitsPerSample(int? value, ResultCallback cb_result)
             {
-                Post(delegate
+                Post(delegate ()
                 {
                     Dirty();
                     _edited_maxbitspersample = true;
@@ -1700,7 +1700,7 @@ namespace Zalsabex.Broker.Transport
 
             public override void RAAT_SetClockMasterPriority(int? value, ResultCallback cb_result)
             {
-                Post(delegate
+                Post(delegate ()
                 {
                     Dirty();
                     _edited_clockmasterpriority = true;
@@ -1720,7 +1720,7 @@ namespace Zalsabex.Broker.Transport
 
             public override void RAAT_SetSyncAdjustment(double? value, ResultCallback cb_result)
             {
-                Post(delegate
+                Post(delegate ()
                 {
                     Dirty();
                     _new_syncadjustment = value;

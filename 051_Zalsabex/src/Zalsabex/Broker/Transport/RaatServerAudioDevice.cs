@@ -1210,7 +1210,7 @@ namespace Zalsabex.Broker.Transport
 
                     // With DoP, each 24-bit PCM rate of 176.4, 352.8 or 705.6 kHz also offers the
                     // matching DSD rate at 1 bit.
-                    if (DsdStrategy == Api.DsdStrategy.DSP)
+                    if (DsdStrategy == Api.DsdStrategy.EncapsulateDop)
                     {
                         if (rate == 176400 && bits >= 24) // 24 bit 176.4K -> DSD64 (2822400)
                         {
@@ -1639,12 +1639,12 @@ namespace Zalsabex.Broker.Transport
                         {
                             switch (self._config.GetOptObject("output").GetOptString("dsd_mode"))
                             {
-                                // "dop" maps to DSP and "dcs" to DoC. Any missing or unknown mode
-                                // reads as PCM.
-                                case "dop":    return Api.DsdStrategy.DSP;
-                                case "dcs":    return Api.DsdStrategy.DoC;
+                                // "dop" maps to EncapsulateDop and "dcs" to EncapsulateDcs. Any missing or unknown mode
+                                // reads as ConvertToPcm.
+                                case "dop":    return Api.DsdStrategy.EncapsulateDop;
+                                case "dcs":    return Api.DsdStrategy.EncapsulateDcs;
                                 case "native": return Api.DsdStrategy.Native;
-                                default:       return Api.DsdStrategy.PCM;
+                                default:       return Api.DsdStrategy.ConvertToPcm;
                             }
                         }
                     );
@@ -1658,16 +1658,16 @@ namespace Zalsabex.Broker.Transport
                     Dirty();
                     switch (value)
                     {
-                        case Api.DsdStrategy.DSP:
+                        case Api.DsdStrategy.EncapsulateDop:
                             _config.EnsureJDictionary("output")["dsd_mode"] = "dop";
                             break;
-                        case Api.DsdStrategy.DoC:
+                        case Api.DsdStrategy.EncapsulateDcs:
                             _config.EnsureJDictionary("output")["dsd_mode"] = "dcs";
                             break;
                         case Api.DsdStrategy.Native:
                             _config.EnsureJDictionary("output")["dsd_mode"] = "native";
                             break;
-                        default: // DsdStrategy.PCM
+                        default: // DsdStrategy.ConvertToPcm
                             _config.EnsureJDictionary("output")["dsd_mode"] = "none";
                             break;
                     }
@@ -2383,7 +2383,7 @@ namespace Zalsabex.Broker.Transport
             {
                 if (_endpoint == null)
                 {
-                    _module._AddRaatEndpoint(this, Api.EndpointType.Renderer);
+                    _module._AddRaatEndpoint(this, Api.EndpointType.Raat);
                 }
             }
             else
@@ -2686,7 +2686,7 @@ namespace Zalsabex.Broker.Transport
             }
         }
 
-        public Api.EndpointType EndpointType { get { return Api.EndpointType.Renderer; } }
+        public Api.EndpointType EndpointType { get { return Api.EndpointType.Raat; } }
 
         private object _ExternalConfig { get { return (_config != null) ? _config.GetOptObject("external_config") : null; } }
         public int? MaxDsdSampleRateMultiplier { get { return _ExternalConfig?.GetOptInt("max_dsd_sample_rate_multiplier"); } }

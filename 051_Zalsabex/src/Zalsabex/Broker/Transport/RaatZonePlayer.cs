@@ -601,7 +601,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     // This stays Low if the element throws before ConvertQuality runs, so the
                     // Unknown entry added in the catch then carries Low.
-                    SignalPathQuality quality = SignalPathQuality.Low;
+                    SignalPathQuality quality = SignalPathQuality.LowQuality;
                     // The local function reads quality when called, so it sees the value
                     // ConvertQuality set. Downsampling (to < from) reports None. When either rate
                     // is missing or the rate is kept or raised, it falls back to the element's
@@ -1528,11 +1528,11 @@ namespace Zalsabex.Broker.Transport
                 case "enhanced":
                     return SignalPathQuality.Enhanced;
                 case "high":
-                    return SignalPathQuality.High;
+                    return SignalPathQuality.HighQuality;
                 case "lossless":
                     return SignalPathQuality.Lossless;
                 case "low":
-                    return SignalPathQuality.Low;
+                    return SignalPathQuality.LowQuality;
                 case "none":
                     return SignalPathQuality.None;
                 default:
@@ -1666,7 +1666,7 @@ namespace Zalsabex.Broker.Transport
                             // killing the zoneplayer is overkill here
                             WriteWarning("failed to setup any endpoints..giving up");
                             EndStream();
-                            OnStreamEnded(PlayFeedbackType.UnknownError, null); // UnknownError so we don't switch to the next track
+                            OnStreamEnded(PlayFeedbackType.StoppedError, null); // StoppedError so we don't switch to the next track
                         }
                         else
                         {
@@ -1751,7 +1751,7 @@ namespace Zalsabex.Broker.Transport
                             // too eagerly
                             WriteWarning("failed to sync clocks with any endpoints..giving up");
                             EndStream();
-                            OnStreamEnded(PlayFeedbackType.UnknownError, null); // UnknownError so we don't switch to the next track
+                            OnStreamEnded(PlayFeedbackType.StoppedError, null); // StoppedError so we don't switch to the next track
                         }
                         else
                         {
@@ -1843,7 +1843,7 @@ namespace Zalsabex.Broker.Transport
                         {
                             WriteWarning("failed to start a stream on any endpoints..giving up");
                             EndStream();
-                            OnStreamEnded(PlayFeedbackType.UnknownError, null); // UnknownError so we don't switch to the next track
+                            OnStreamEnded(PlayFeedbackType.StoppedError, null); // StoppedError so we don't switch to the next track
                         }
                         else
                         {
@@ -1882,28 +1882,28 @@ namespace Zalsabex.Broker.Transport
         private void ev_device_init_failed(Endpoint endpoint)
         {
             WriteWarning($"device init failed ({endpoint.Device}). stopping stream");
-            OnStreamEnded(PlayFeedbackType.DeviceInitFailed);
+            OnStreamEnded(PlayFeedbackType.StoppedDeviceInitFailed);
             EndStream();
         }
 
         private void ev_device_open_failed(Endpoint endpoint)
         {
             WriteWarning($"device open failed ({endpoint.Device}). stopping stream");
-            OnStreamEnded(PlayFeedbackType.DeviceOpenFailed);
+            OnStreamEnded(PlayFeedbackType.StoppedDeviceOpenFailed);
             EndStream();
         }
 
         private void ev_device_in_use(Endpoint endpoint)
         {
             WriteWarning($"device in use ({endpoint.Device}). stopping stream");
-            OnStreamEnded(PlayFeedbackType.DeviceInUse);
+            OnStreamEnded(PlayFeedbackType.StoppedDeviceInUse);
             EndStream();
         }
 
         private void ev_too_many_dropouts(Endpoint endpoint)
         {
             WriteWarning($"too many dropouts ({endpoint.Device}). stopping stream");
-            OnStreamEnded(PlayFeedbackType.TooManyDropouts);
+            OnStreamEnded(PlayFeedbackType.StoppedUnderrun);
             // Too many dropouts stops playback instead of ending the stream.
             Stop(false);
         }
@@ -1915,13 +1915,13 @@ namespace Zalsabex.Broker.Transport
                 WriteWarning($"lost endpoint ({endpoint.Device}), resumable, reason={reason}. resuming stream");
                 // A resumable loss reports a separate feedback type, so the caller can restart the
                 // stream.
-                OnStreamEnded(PlayFeedbackType.ResumableLostEndpoint);
+                OnStreamEnded(PlayFeedbackType.ResumeRequired);
                 EndStream();
             }
             else
             {
                 WriteWarning($"lost endpoint ({endpoint.Device}), reason={reason}. stopping stream");
-                OnStreamEnded(PlayFeedbackType.LostEndpoint, reason);
+                OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint, reason);
                 EndStream();
             }
         }
@@ -2436,7 +2436,7 @@ namespace Zalsabex.Broker.Transport
                     // Any exception here ends the stream with UnknownError. The finally block then
                     // marks the thread dead so the position reporter stops.
                     Eldelin.Debug.WriteWarning("[zoneplayer/raat] Error during streaming: " + e);
-                    OnStreamEnded(PlayFeedbackType.UnknownError);
+                    OnStreamEnded(PlayFeedbackType.StoppedError);
                 }
                 finally
                 {

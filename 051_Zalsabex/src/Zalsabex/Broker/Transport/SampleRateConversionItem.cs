@@ -11,7 +11,7 @@ using Zalsabex.JSONExtensions;
 namespace Zalsabex.Broker.Transport
 {
     /// <summary>
-    /// Holds one output's sample-rate conversion settings, persisted in _data, and builds the
+    /// Holds one output's sample-rate conversion settings, persisted in kdc, and builds the
     /// SRCPlan that says how a stream is resampled, modulated to DSD or MQA-decoded before it
     /// reaches the device.
     /// </summary>
@@ -62,7 +62,7 @@ namespace Zalsabex.Broker.Transport
         }
 
         /// <summary>
-        /// Rebuilds everything from the device formats and _data. Each stored value that is missing
+        /// Rebuilds everything from the device formats and kdc. Each stored value that is missing
         /// or not in its allowed list falls back to a default, so bad saved settings never survive
         /// a load.
         /// </summary>
@@ -111,13 +111,13 @@ namespace Zalsabex.Broker.Transport
                 _src_rules.Add(new SampleRateConversionRule(this, inputSampleRate, _supported_sample_rates));
             }
 
-            _src_filter_type = _data.GetOptString("src_filter_type") ?? "minimum_phase";
+            _src_filter_type = kdc.GetOptString("src_filter_type") ?? "minimum_phase";
             if (!SupportedSRCFilterType.Contains(_src_filter_type))
             {
                 _src_filter_type = "minimum_phase";
             }
 
-            _dsd_modulator = _data.GetOptString("dsd_modulator") ?? "clans_order5";
+            _dsd_modulator = kdc.GetOptString("dsd_modulator") ?? "clans_order5";
             if (!SupportedDSDModulator.Contains(_dsd_modulator))
             {
                 _dsd_modulator = "order5";
@@ -125,11 +125,11 @@ namespace Zalsabex.Broker.Transport
 
             bool supportsDsd = _config.Device.SupportedFormats.Any((StreamFormat x) => x.BitsPerSample == 1);
             _supports_parallel_dsd_modulator = Environment.ProcessorCount > 2 && supportsDsd;
-            _parallel_dsd_modulator = _data.GetOptBool("parallel_dsd_modulator") ?? true;
+            _parallel_dsd_modulator = kdc.GetOptBool("parallel_dsd_modulator") ?? true;
             _supports_allow_dsd_processing = supportsDsd;
-            _allow_dsd_processing = _data.GetOptBool("allow_dsd_processing") ?? true;
+            _allow_dsd_processing = kdc.GetOptBool("allow_dsd_processing") ?? true;
             // A stored mode that the current device no longer offers falls back to "none".
-            _sample_rate_conversion_mode = _data.GetOptString("sample_rate_conversion_mode") ?? _supported_sample_rate_conversion_modes.First();
+            _sample_rate_conversion_mode = kdc.GetOptString("sample_rate_conversion_mode") ?? _supported_sample_rate_conversion_modes.First();
             if (!_supported_sample_rate_conversion_modes.Contains(_sample_rate_conversion_mode))
             {
                 _sample_rate_conversion_mode = _supported_sample_rate_conversion_modes.First();
@@ -137,17 +137,17 @@ namespace Zalsabex.Broker.Transport
 
             // The DSD output rate must be one of the device's supported rates, or it resets to
             // 2822400.
-            _dsd_output_rate = _data.GetOptInt("dsd_output_rate") ?? 2822400;
+            _dsd_output_rate = kdc.GetOptInt("dsd_output_rate") ?? 2822400;
             if (!_supported_sample_rates.Contains(_dsd_output_rate))
             {
                 _dsd_output_rate = 2822400;
             }
 
-            _dsd_output_gain_adjustment = _data.GetOptInt("dsd_output_gain_adjustment") ?? 0;
+            _dsd_output_gain_adjustment = kdc.GetOptInt("dsd_output_gain_adjustment") ?? 0;
             // Saved custom rules are matched by input rate. Entries for rates not in
             // ValidSampleRates are ignored. An output rate the device cannot play becomes null,
             // which means no custom conversion for that input.
-            foreach (object item in _data.GetOptList("sample_rate_custom_rules") ?? new JList())
+            foreach (object item in kdc.GetOptList("sample_rate_custom_rules") ?? new JList())
             {
                 foreach (SampleRateConversionRule rule in _src_rules)
                 {
@@ -167,14 +167,14 @@ namespace Zalsabex.Broker.Transport
             }
 
             string defaultFilter = "lowpass_30khz";
-            _dsd_to_pcm_filter = _data.GetOptString("dsd_to_pcm_filter") ?? defaultFilter;
+            _dsd_to_pcm_filter = kdc.GetOptString("dsd_to_pcm_filter") ?? defaultFilter;
             if (!SupportedDsdToPcmFilterValues.Contains(_dsd_to_pcm_filter))
             {
                 _dsd_to_pcm_filter = defaultFilter;
             }
 
             // The DSD-to-PCM gain is clamped to the range 0 to 6; the default is the upper bound.
-            _dsd_to_pcm_gain = _data.GetOptDouble("dsd_to_pcm_gain") ?? 6.0;
+            _dsd_to_pcm_gain = kdc.GetOptDouble("dsd_to_pcm_gain") ?? 6.0;
             if (_dsd_to_pcm_gain < 0.0)
             {
                 _dsd_to_pcm_gain = 0.0;
@@ -782,7 +782,7 @@ namespace Zalsabex.Broker.Transport
         /// </summary>
         internal void UpdateSampleRateRule(int input_rate, int? output_rate)
         {
-            JList optList = _data.GetOptList("sample_rate_custom_rules") ?? new JList();
+            JList optList = kdc.GetOptList("sample_rate_custom_rules") ?? new JList();
             bool flag = false;
             foreach (JDictionary item in optList)
             {
@@ -799,7 +799,7 @@ namespace Zalsabex.Broker.Transport
                 optList.Add(new JDictionary("input_rate", input_rate, "output_rate", output_rate));
             }
 
-            _data["sample_rate_custom_rules"] = optList;
+            kdc["sample_rate_custom_rules"] = optList;
             Update();
         }
 
@@ -828,10 +828,10 @@ namespace Zalsabex.Broker.Transport
                 else
                 {
                     // The write barrier comes before any field changes; the value goes to both the
-                    // field and _data so a later _Load sees it.
+                    // field and kdc so a later _Load sees it.
                     WriteBarrier(false);
                     _allow_dsd_processing = enable;
-                    _data["allow_dsd_processing"] = enable;
+                    kdc["allow_dsd_processing"] = enable;
                     Update(apply: true, force_apply: true);
                     clientcx.Post(delegate
                     {
@@ -860,7 +860,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     WriteBarrier(false);
                     _parallel_dsd_modulator = enable;
-                    _data["parallel_dsd_modulator"] = enable;
+                    kdc["parallel_dsd_modulator"] = enable;
                     Update(apply: true, force_apply: true);
                     clientcx.Post(delegate
                     {
@@ -893,7 +893,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     WriteBarrier(false);
                     _dsd_modulator = modulator_type;
-                    _data["dsd_modulator"] = modulator_type;
+                    kdc["dsd_modulator"] = modulator_type;
                     Update(apply: true, force_apply: true);
                     clientcx.Post(delegate
                     {
@@ -926,7 +926,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     WriteBarrier(false);
                     _src_filter_type = filter_type;
-                    _data["src_filter_type"] = filter_type;
+                    kdc["src_filter_type"] = filter_type;
                     Update(apply: true, force_apply: true);
                     clientcx.Post(delegate
                     {
@@ -957,7 +957,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     WriteBarrier(false);
                     _sample_rate_conversion_mode = mode;
-                    _data["sample_rate_conversion_mode"] = mode;
+                    kdc["sample_rate_conversion_mode"] = mode;
                     // Unlike most setters here, the mode and DSD-rate setters call Update with
                     // default apply arguments.
                     Update();
@@ -999,7 +999,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     WriteBarrier(false);
                     _dsd_output_rate = rate;
-                    _data["dsd_output_rate"] = rate;
+                    kdc["dsd_output_rate"] = rate;
                     Update();
                     clientcx.Post(delegate
                     {
@@ -1033,7 +1033,7 @@ namespace Zalsabex.Broker.Transport
                 {
                     WriteBarrier(false);
                     _dsd_output_gain_adjustment = db;
-                    _data["dsd_output_gain_adjustment"] = db;
+                    kdc["dsd_output_gain_adjustment"] = db;
                     Update(apply: true, force_apply: true);
                     clientcx.Post(delegate
                     {
@@ -1059,7 +1059,7 @@ namespace Zalsabex.Broker.Transport
             {
                 WriteBarrier(false);
                 _dsd_to_pcm_filter = filter;
-                _data["dsd_to_pcm_filter"] = filter;
+                kdc["dsd_to_pcm_filter"] = filter;
                 Update(apply: true, force_apply: true);
                 clientcx.Post(delegate
                 {
@@ -1080,7 +1080,7 @@ namespace Zalsabex.Broker.Transport
             {
                 WriteBarrier(false);
                 _dsd_to_pcm_gain = gain;
-                _data["dsd_to_pcm_gain"] = gain;
+                kdc["dsd_to_pcm_gain"] = gain;
                 Update(apply: true, force_apply: true);
                 clientcx.Post(delegate
                 {

@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Transport
 
         public void ClearClipping()
         {
-            Post(delegate
+            Post(delegate ()
             {
                 _last_samples_clipped_event = DateTime.MinValue;
                 _UpdateIsClipping();
@@ -57,7 +57,7 @@ namespace Zalsabex.Broker.Transport
         /// </summary>
         public void NotifySamplesClipped(int nsamples)
         {
-            Post(delegate
+            Post(delegate ()
             {
                 if (nsamples != 0)
                 {
@@ -121,7 +121,7 @@ namespace Zalsabex.Broker.Transport
         {
             TransportLogger.UpdateProcessingSpeed(_endpointid, speed);
 
-            Post(delegate
+            Post(delegate ()
             {
                 var now = DateTime.UtcNow;
                 WriteBarrier();
@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.Transport
 
         public void NotifyProcessingSpeedStarted()
         {
-            Post(delegate
+            Post(delegate ()
             {
                 // Starting a session resets the dropout totals, so the counts shown always belong
                 // to the current session.
@@ -169,7 +169,7 @@ namespace Zalsabex.Broker.Transport
 
             // Converts frames to seconds, for example 4410 frames at 44100 Hz gives 0.1 s.
             double seconds = frames / (double)sample_rate;
-            Post(delegate
+            Post(delegate ()
             {
                 WriteBarrier();
 
@@ -185,7 +185,7 @@ namespace Zalsabex.Broker.Transport
 
         public void NotifyProcessingSpeedResumed()
         {
-            Post(delegate
+            Post(delegate ()
             {
                 _processing_speed_session.Resume(DateTime.UtcNow);
             });
@@ -269,7 +269,7 @@ namespace Zalsabex.Broker.Transport
             _elements.Replace(newelements);
             if (_elements.Count == 0)
             {
-                _quality = SignalPathQuality.Unknown;
+                _quality = SignalPathQuality.None;
             }
             else
             {

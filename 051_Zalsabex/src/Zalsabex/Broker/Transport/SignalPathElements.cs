@@ -262,16 +262,16 @@ namespace Zalsabex.Broker.Transport
         {
             FromSampleRate = fromsamplerate;
             ToSampleRate = tosamplerate;
-            // A null algorithm becomes DEFAULT before the switch, so the quality is derived from
-            // DEFAULT rather than left unset.
-            Algorithm = algorithm ?? SampleRateConversionAlgorithm.DEFAULT;
+            // A null algorithm becomes Other before the switch, so the quality is derived from
+            // Other rather than left unset.
+            Algorithm = algorithm ?? SampleRateConversionAlgorithm.Other;
 
             switch (Algorithm)
             {
-                case SampleRateConversionAlgorithm.NONE: _quality = Zalsabex.Broker.Api.SignalPathQuality.LowQuality; break;
-                // SoX downsampling rates HIGH, while upsampling or an equal rate rates ENHANCED.
+                case SampleRateConversionAlgorithm.BestEffort: _quality = Zalsabex.Broker.Api.SignalPathQuality.LowQuality; break;
+                // HighQuality (SoX) downsampling rates HIGH, while upsampling or an equal rate rates ENHANCED.
                 // For example, 96000→44100 gives HIGH and 44100→96000 gives ENHANCED.
-                case SampleRateConversionAlgorithm.SOXR: _quality = tosamplerate < fromsamplerate ? Zalsabex.Broker.Api.SignalPathQuality.HighQuality : Zalsabex.Broker.Api.SignalPathQuality.Enhanced; break;
+                case SampleRateConversionAlgorithm.HighQuality: _quality = tosamplerate < fromsamplerate ? Zalsabex.Broker.Api.SignalPathQuality.HighQuality : Zalsabex.Broker.Api.SignalPathQuality.Enhanced; break;
                 default: _quality = Zalsabex.Broker.Api.SignalPathQuality.HighQuality; break;
             }
 

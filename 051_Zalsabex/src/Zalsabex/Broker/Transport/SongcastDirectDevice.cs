@@ -146,7 +146,7 @@ namespace Zalsabex.Broker.Transport
 
     public EndpointType EndpointType
     {
-      get { return EndpointType.SongcastDirect; }
+      get { return EndpointType.Linn; }
     }
 
     public string Name

@@ -67,7 +67,7 @@ namespace Zalsabex.Broker.Transport
 			{
 				Log.WriteTrace("lost control of "
 					+ (is_master ? "master" : "slave") + " device: " + reason);
-				OnStreamEnded(PlayFeedbackType.PhysicalDeviceChanged, reason);
+				OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint, reason);
 				EndStream(stop: false);
 			}
 		}
@@ -431,7 +431,7 @@ namespace Zalsabex.Broker.Transport
 				Thread.Sleep(1000);
 				if (IsMyUriStillActive())
 				{
-					OnStreamEnded(PlayFeedbackType.ConnectionLost);
+					OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
 				}
 				else
 				{
@@ -439,7 +439,7 @@ namespace Zalsabex.Broker.Transport
 					{
 						_Locked_TransitionToIdle();
 					}
-					OnStreamEnded(PlayFeedbackType.PhysicalDeviceChanged);
+					OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
 				}
 			}
 		}
@@ -581,7 +581,7 @@ namespace Zalsabex.Broker.Transport
 				var outputsignalpath = _endpoints.Select(ep =>
 						new OutputSignalPathElement(
 							OutputSignalPathElementType.Renderer,
-							SignalPathQuality.LossyCompression,
+							SignalPathQuality.LowQuality,
 							ep.Device.DescriptiveName, null))
 						.ToList();
 
@@ -614,7 +614,7 @@ namespace Zalsabex.Broker.Transport
 					Thread.Sleep(20);
 				}
 				Log.WriteDebug("connection timed out after 10s. reporting error");
-				OnStreamEnded(PlayFeedbackType.ConnectionLost);
+				OnStreamEnded(PlayFeedbackType.StoppedLostEndpoint);
 			}
 			);
 		}
@@ -896,7 +896,7 @@ namespace Zalsabex.Broker.Transport
 				{
 					using (var mre = new ManualResetEvent(false))
 					{
-						TransportThread.Post(() =>
+						SharedState<TransportThread>.Post(() =>
 						{
 							try
 							{
@@ -950,7 +950,7 @@ namespace Zalsabex.Broker.Transport
 				{
 					using (var mre = new ManualResetEvent(false))
 					{
-						TransportThread.Post(() =>
+						SharedState<TransportThread>.Post(() =>
 						{
 							var chm = (ChannelMedia)media;
 							var now_playing = chm.NowPlaying ?? new ChannelNowPlaying();

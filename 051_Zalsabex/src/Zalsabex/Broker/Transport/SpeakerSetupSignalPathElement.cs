@@ -21,7 +21,7 @@ namespace Zalsabex.Broker.Transport
 		/// Only the gain flag decides quality: gain adjustment gives High, otherwise Good, whatever
 		/// distance and phase say.
 		/// </summary>
-		public override Api.SignalPathQuality Quality { get { return _has_gain_adjustment ? Api.SignalPathQuality.High : Api.SignalPathQuality.Good; } }
+		public override Api.SignalPathQuality Quality { get { return _has_gain_adjustment ? Api.SignalPathQuality.HighQuality : Api.SignalPathQuality.Lossless; } }
 		public override string ToString ()
 		{
 			return $"SpeakerSetup HasDistanceAdjustment={_has_distance_adjustment} HasGainAdjustment={_has_gain_adjustment} HasPhaseAdjustment={_has_phase_adjustment}";

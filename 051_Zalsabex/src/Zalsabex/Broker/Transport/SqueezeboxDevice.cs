@@ -94,7 +94,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
         }
       catch
         {
-        _dsdstrategy  = DsdStrategy.Auto;    
+        _dsdstrategy  = DsdStrategy.ConvertToPcm;    
         }
 
 
@@ -255,7 +255,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
       { 
         // Auto never adds DSD here; only the two explicit strategies put the 2822400 one-bit
         // format into the list.
-        if (_dsdstrategy == DsdStrategy.DopIfAvailable || _dsdstrategy == DsdStrategy.DsdOverPcm)
+        if (_dsdstrategy == DsdStrategy.EncapsulateDop || _dsdstrategy == DsdStrategy.EncapsulateDcs)
           formats.Add(new StreamFormat(2, 1, 2822400, StreamChannelLayout.Stereo, false)); // DSD 64       
       }
 
@@ -316,7 +316,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
 
     if (SupportsDsdStrategy)
     {
-      if (_dsdstrategy != DsdStrategy.Auto)
+      if (_dsdstrategy != DsdStrategy.ConvertToPcm)
         _setting_output_dsdstrategy.String = _dsdstrategy.ToString();
       else
         _setting_output_dsdstrategy.Delete();
@@ -436,7 +436,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
       // Below 176400 the stored strategy is ignored and Auto is reported, even if a stored value
       // says otherwise.
       if (_maxsamplerate < 176400) 
-        return DsdStrategy.Auto;
+        return DsdStrategy.ConvertToPcm;
 
       return _dsdstrategy; 
       }
@@ -532,7 +532,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
 
   public bool                     SupportsDsdStrategy         => _supports_dsdstrategy;
 
-  public IList<DsdStrategy>       SupportedDsdStrategies      => !SupportsDsdStrategy ? [] : [DsdStrategy.Auto, DsdStrategy.DopIfAvailable, DsdStrategy.DsdOverPcm];
+  public IList<DsdStrategy>       SupportedDsdStrategies      => !SupportsDsdStrategy ? [] : [DsdStrategy.ConvertToPcm, DsdStrategy.EncapsulateDop, DsdStrategy.EncapsulateDcs];
   public DsdStrategy              DsdStrategy                 => Read(self => self._dsdstrategy);
   public void SetDsdStrategy(DsdStrategy strategy)
   {
@@ -945,7 +945,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
             });
 
         public override bool SupportsDsdStrategy => _device._supports_dsdstrategy;
-        public override DataList<DsdStrategy> SupportedDsdStrategies => SupportsDsdStrategy ? new[] { DsdStrategy.Auto, DsdStrategy.DopIfAvailable, DsdStrategy.DsdOverPcm }.ToDataList() : EmptyDataList<DsdStrategy>.Instance;
+        public override DataList<DsdStrategy> SupportedDsdStrategies => SupportsDsdStrategy ? new[] { DsdStrategy.ConvertToPcm, DsdStrategy.EncapsulateDop, DsdStrategy.EncapsulateDcs }.ToDataList() : EmptyDataList<DsdStrategy>.Instance;
         public override DsdStrategy DsdStrategy => Read(self => self._new_dsdstrategy ?? self._orig_dsdstrategy);
         public override void SetDsdStrategy(DsdStrategy value, ResultCallback cb_result)
           => Post(() =>
@@ -1054,7 +1054,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
             _new_resyncdelay = null;
             _edited_maxsampleratemultiplier = true;
             _new_maxsampleratemultiplier = null;
-            _new_dsdstrategy = DsdStrategy.Auto;
+            _new_dsdstrategy = DsdStrategy.ConvertToPcm;
 
             _edited_nowplayingdisplay = true;
             _new_nowplayingdisplay = "elapsed";

@@ -165,7 +165,7 @@ namespace Zalsabex.Broker.Transport
                     if (_is_playing) // is False if the user told us to stop the stream!
                     {
                         WriteInfo("reporitng natural end due to STMu");
-                        OnStreamEnded(PlayFeedbackType.NaturalFinish, null);
+                        OnStreamEnded(PlayFeedbackType.StoppedNaturally, null);
                         _is_playing = false;
                     }
                     break;
@@ -257,7 +257,7 @@ namespace Zalsabex.Broker.Transport
         {
             _original_samplerate = ps.Stream.Format.SampleRate;
 
-            var signalPath = _devices.Select(device => new OutputSignalPathElement(OutputSignalPathElementType.Sink, SignalPathQuality.Unknown, device.Client.DeviceData!.Model, null)).ToList();
+            var signalPath = _devices.Select(device => new OutputSignalPathElement(OutputSignalPathElementType.Sink, SignalPathQuality.None, device.Client.DeviceData!.Model, null)).ToList();
             _stream = GetDefaultEndpointStream(ps, _devices.Select(x => (IAudioDevice)x).ToList(), signalPath);
             var destination_format = _stream.Format;
 
@@ -269,21 +269,21 @@ namespace Zalsabex.Broker.Transport
 
             if (destination_format.BitsPerSample == 1)
             {
-                if (destination_format.SampleRate == 2822400 && _devices.Any(x => x.DsdStrategyInternal == DsdStrategy.Dop))
+                if (destination_format.SampleRate == 2822400 && _devices.Any(x => x.DsdStrategyInternal == DsdStrategy.EncapsulateDop))
                 {
                     _ReadFrames = new ZonePlayerDopEncapsulation(destination_format, _ReadFrames).ReadFrames;
                     // DoP carries 16 DSD bits per channel in each 24-bit PCM frame, so 2822400 /
                     // 16 gives 176400 Hz PCM. Only DSD64 is accepted here.
                     destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Autodetect, false);
                     postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.Dop));
-                    target_dsd_strategy = DsdStrategy.Dop;
+                    target_dsd_strategy = DsdStrategy.EncapsulateDop;
                 }
-                else if (destination_format.SampleRate == 2822400 && _devices.Any(x => x.DsdStrategyInternal == DsdStrategy.Dcs))
+                else if (destination_format.SampleRate == 2822400 && _devices.Any(x => x.DsdStrategyInternal == DsdStrategy.EncapsulateDcs))
                 {
                     _ReadFrames = new ZonePlayerDcsEncapsulation(destination_format, _ReadFrames).ReadFrames;
                     destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Autodetect, false);
                     postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.Dsd));
-                    target_dsd_strategy = DsdStrategy.Dcs;
+                    target_dsd_strategy = DsdStrategy.EncapsulateDcs;
                 }
                 else
                     throw new InvalidOperationException();
@@ -316,7 +316,7 @@ namespace Zalsabex.Broker.Transport
                     // Some DAC chips frame out DoP data live the instant it is no longer valid (no nybble 0x05 or 0xFA).
                     // Sadly there is nothing we can cheaply encode in a 24/176.4 PCM data stream that will pass as valid DoP to such a DAC.
                     // So instead we'll just send valid DSD silence.
-                    if (target_dsd_strategy == DsdStrategy.Dop)
+                    if (target_dsd_strategy == DsdStrategy.EncapsulateDop)
                     {
                         // Fills one 50 ms block of 24-bit stereo DoP, 6 bytes per frame: two 0x69
                         // silence bytes under a marker byte, alternating 0xFA and 0x05 per frame.
@@ -330,7 +330,7 @@ namespace Zalsabex.Broker.Transport
                             preroll_buf[i * 6 + 5] = i % 2 == 1 ? (byte)0x05 : (byte) 0xFA;
                         }
                     }
-                    else if (target_dsd_strategy == DsdStrategy.Dcs)
+                    else if (target_dsd_strategy == DsdStrategy.EncapsulateDcs)
                     {
                         // DCS preroll uses the same 6-byte frame layout with a fixed 0xAA third
                         // byte in each channel, so the whole block is one constant pattern.
@@ -432,7 +432,7 @@ namespace Zalsabex.Broker.Transport
                             // The sequence check stops a failed connection from an older stream
                             // from ending the current one.
                             if (my_seq == _seq)
-                                OnStreamEnded(PlayFeedbackType.TransportError, null);
+                                OnStreamEnded(PlayFeedbackType.StoppedError, null);
                             return;
                         }
 
@@ -554,7 +554,7 @@ namespace Zalsabex.Broker.Transport
                         if (!result.IsSuccess)
                         {
                             if (my_seq == _seq)
-                                OnStreamEnded(PlayFeedbackType.TransportError, null);
+                                OnStreamEnded(PlayFeedbackType.StoppedError, null);
                             return;
                         }
 

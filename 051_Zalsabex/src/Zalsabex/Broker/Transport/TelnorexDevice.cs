@@ -173,7 +173,7 @@ namespace Zalsabex.Broker.Transport
 		{
 			// The change runs on the transport thread. A device disposed before the posted work
 			// runs ignores the call.
-			Post(delegate
+			Post(delegate ()
 			{
 				if (_isdisposed)
 					return;
@@ -202,7 +202,7 @@ namespace Zalsabex.Broker.Transport
 		public DataList<int> SupportedMaxSampleRateMultipliers => _supported_maxsampleratemultipliers;
 		public void SetMaxSampleRateMultiplier( int? rate )
 		{
-			Post(delegate
+			Post(delegate ()
 			{
 				if (_isdisposed)
 					return;
@@ -226,7 +226,7 @@ namespace Zalsabex.Broker.Transport
 		public bool DisableVolume => Read(self => self._isdisablevolume && self._isdisablevolume);
 		public void SetDisableVolume( bool enabled )
 		{
-			Post(delegate
+			Post(delegate ()
 			{
 				if (_isdisposed)
 					return;
@@ -372,7 +372,7 @@ namespace Zalsabex.Broker.Transport
 					self._new_disablevolume ?? self._orig_disablevolume ? new AudioDeviceVolumeControl("fixed", null, null, null) : new AudioDeviceVolumeControl("device", null, null, null));
 
 			protected override void SetVolumeControl(Api.AudioDeviceVolumeControl value)
-				=> Post(delegate
+				=> Post(delegate ()
 				{
 					this.Dirty();
 					_new_disablevolume = value.Type == "fixed";
@@ -383,7 +383,7 @@ namespace Zalsabex.Broker.Transport
 			public override int? Telnorex_BufferSize => Read(self => self._new_buffersize ?? self._orig_buffersize);
 			public override void Telnorex_SetBufferSize(int? value, ResultCallback cb_result)
 			{
-				Post(delegate
+				Post(delegate ()
 				{
 					this.Dirty();
 					_edited_buffersize = true;
@@ -399,7 +399,7 @@ namespace Zalsabex.Broker.Transport
 			public override int? MaxSampleRateMultiplier => Read(self => _edited_maxsampleratemultiplier ? (self._new_maxsampleratemultiplier ?? 4) : self._orig_maxsampleratemultiplier);
 			public override void SetMaxSampleRateMultiplier(int? value, ResultCallback cb_result)
 			{
-				Post(delegate
+				Post(delegate ()
 				{
 					this.Dirty();
 					_edited_maxsampleratemultiplier = true;

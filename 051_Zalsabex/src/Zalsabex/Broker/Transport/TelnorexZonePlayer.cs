@@ -83,7 +83,7 @@ namespace Zalsabex.Broker.Transport {
 
 		private void _UpdateSignalPath() {
 			var signalpath = new List<SignalPathElement>();
-			signalpath.Add(new TelnorexAirSignalPathElement(IsLossless ? Broker.Api.SignalPathQuality.Lossless : Broker.Api.SignalPathQuality.Lossy,
+			signalpath.Add(new TelnorexAirSignalPathElement(IsLossless ? Broker.Api.SignalPathQuality.Lossless : Broker.Api.SignalPathQuality.LowQuality,
 				IsLossless ? "bitperfect" : "fixed"));
 			if (_last_treble != 0) {
 				signalpath.Add(new EQSignalPathElement(Broker.Api.SignalPathQuality.Dangerous, "treble", _last_treble));
@@ -394,14 +394,14 @@ namespace Zalsabex.Broker.Transport {
 					// owner holds the device, so the stream is refused.
 					if (devdev.Data.OwnerId != 0 && devdev.Data.OwnerId != _owner_id) {
 						Debug.WriteTrace("[telnorex] device in use (wrong owner id)");
-						OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.DeviceError);
+						OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedError);
 						return;
 					}
 
 					{
 						if (!devdev.TryBeginPlayback(_owner_id)) {
 							Debug.WriteTrace("[telnorex] device in use (try begin playback failed");
-							OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.DeviceError);
+							OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedError);
 							return;
 						}
 						devdev.Feedback +=ev_feedback;
@@ -578,7 +578,7 @@ namespace Zalsabex.Broker.Transport {
 							// device is taken as not responding.
 							if ((_streamframe >= _buffer_size-SAMPLES_PER_PACKET) && !_got_feedback) {
 								Debug.WriteTrace("[telnorex] device in use (feedback timeout)");
-								OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.DeviceError);
+								OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedError);
 								return;
 							}
 							bool buffer_filled = (_highest_playable_frame >= (_buffer_size-SAMPLES_PER_PACKET));
@@ -642,18 +642,18 @@ namespace Zalsabex.Broker.Transport {
 						// player's input.
 						if (correct_source != -1 && devdev.Data.CurrentSource != correct_source) {
 							Debug.WriteInfo("expected source {1}, got source {0}", devdev.Data.CurrentSource, correct_source);
-							OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.NotSelected, "source_deselected");
+							OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedLostEndpoint, "source_deselected");
 							break;
 						}
 						if (!devdev.Data.PowerOn) {
-							OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.NotSelected, "standby");
+							OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedLostEndpoint, "standby");
 						}
 					}
 
 				}
 				catch (Exception ex) {
 					Debug.WriteWarning("[telnorex] while writing to device: "+ex);
-					OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StreamError);
+					OnStreamEnded(Zalsabex.Audio.PlayFeedbackType.StoppedError);
 				}
 				finally {
 					// Shutdown drops queued sends, detaches feedback and sends a stop under a

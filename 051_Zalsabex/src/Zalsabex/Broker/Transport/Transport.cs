@@ -11,6 +11,7 @@ using Zalsabex.Audio;
 using Zalsabex.JSONExtensions;
 using Base;
 using Eldelin.Broker;
+using VolumeLeveling = Zalsabex.Broker.Api.VolumeLeveling;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -99,13 +100,13 @@ namespace Zalsabex.Broker.Transport
             // endpoint's normal processing without level changes.
             var pp = playabin.GetPlayParameters(disable_dsp: false, leveling: VolumeLeveling.Off);
 
-            _zoneplayer.Play(PlayMode.DirectPlay, pp, PlayableMeasurementSignal.Instance, null, url, delegate (Zalsabex.Audio.PlayFeedback feedback)
+            _zoneplayer.Play(PlayMode.Play, pp, PlayableMeasurementSignal.Instance, null, url, delegate (Zalsabex.Audio.PlayFeedback feedback)
             {
                 switch (feedback.FeedbackType)
                 {
-                    // EndingNaturally is reported as "Loading" and is not final. Playback is still
+                    // Loading is reported as "Loading" and is not final. Playback is still
                     // treated as running here.
-                    case PlayFeedbackType.EndingNaturally:
+                    case PlayFeedbackType.Loading:
                         SetPlaying(true);
                         cb_nonfinal(new Base.Status("Loading"));
                         break;
@@ -113,7 +114,7 @@ namespace Zalsabex.Broker.Transport
                         SetPlaying(true);
                         cb_nonfinal(new Base.Status("Playing"));
                         break;
-                    case PlayFeedbackType.RunningSeek:
+                    case PlayFeedbackType.Time:
                         SetPlaying(true);
                         cb_time(feedback.SeekMilliseconds);
                         break;
@@ -121,7 +122,7 @@ namespace Zalsabex.Broker.Transport
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedUser"));
                         break;
-                    case PlayFeedbackType.EndedNaturally:
+                    case PlayFeedbackType.StoppedNaturally:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedNatural"));
                         break;
@@ -133,36 +134,36 @@ namespace Zalsabex.Broker.Transport
                         cb_final(new Base.Status("StoppedLostEndpoint"));
                         break;
 
-                    // Cleared and StoppedEndpoint are both reported as a user stop.
+                    // Cleared and StoppedEndpointReleased are both reported as a user stop.
                     case PlayFeedbackType.Cleared:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedUser"));
                         break;
-                    case PlayFeedbackType.StoppedIdle:
+                    case PlayFeedbackType.StoppedUnderrun:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedUnderrun"));
                         break;
-                    case PlayFeedbackType.ErrorCodec:
+                    case PlayFeedbackType.StoppedCorruptMedia:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedError"));
                         break;
-                    case PlayFeedbackType.ErrorNoCodec:
+                    case PlayFeedbackType.StoppedMissingCodec:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedMissingCodec"));
                         break;
-                    case PlayFeedbackType.ErrorSlow:
+                    case PlayFeedbackType.StoppedMediaTooSlow:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedMediaTooSlow"));
                         break;
-                    case PlayFeedbackType.ErrorStopped:
+                    case PlayFeedbackType.StoppedError:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedError"));
                         break;
-                    case PlayFeedbackType.ErrorDevice:
+                    case PlayFeedbackType.StoppedOpenFailed:
                         SetPlaying(false);
                         cb_final(new Base.Status("FailedOpenFailed"));
                         break;
-                    case PlayFeedbackType.StoppedEndpoint:
+                    case PlayFeedbackType.StoppedEndpointReleased:
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedUser"));
                         break;
@@ -171,15 +172,15 @@ namespace Zalsabex.Broker.Transport
                         SetPlaying(false);
                         cb_final(new Base.Status("StoppedLostEndpoint"));
                         break;
-                    case PlayFeedbackType.ErrorDeviceOpenFailed:
+                    case PlayFeedbackType.StoppedDeviceOpenFailed:
                         SetPlaying(false);
                         cb_final(new Base.Status("FailedDeviceOpenFailed"));
                         break;
-                    case PlayFeedbackType.ErrorDeviceInUse:
+                    case PlayFeedbackType.StoppedDeviceInUse:
                         SetPlaying(false);
                         cb_final(new Base.Status("FailedDeviceInUse"));
                         break;
-                    case PlayFeedbackType.ErrorDeviceProblem:
+                    case PlayFeedbackType.StoppedDeviceInitFailed:
                         SetPlaying(false);
                         cb_final(new Base.Status("FailedDeviceInitFailed"));
                         break;

@@ -176,7 +176,7 @@ namespace Zalsabex.Broker.Transport {
       int streamid;
       List<ValbedorZonePlayerEndpointStreamingClient> endpoints;
 
-      System.Object obj = jya;
+      System.Object obj = _lock;
       lock (obj) {
         if (!_stopped) {
           throw new InvalidOperationException();
@@ -480,7 +480,7 @@ namespace Zalsabex.Broker.Transport {
 
     protected override void EndStream() {
       // 仅在当前流已经启动时执行下列代码
-      lock (jya) {
+      lock (_lock) {
         if (_stopped) {
           return;
         }
@@ -566,7 +566,7 @@ namespace Zalsabex.Broker.Transport {
       _endpoints[0].PullData -= OnPull;
       _endpoints[0].ReportDropout -= OnReportDropout;
 
-      OnStreamEnded(PlayFeedbackType.EndpointFailure);
+      OnStreamEnded(PlayFeedbackType.StoppedError);
     }
 
     /// <summary>
@@ -580,7 +580,7 @@ namespace Zalsabex.Broker.Transport {
 
       _endpoints[0].PullData -= OnPull;
       _endpoints[0].ReportDropout -= OnReportDropout;
-      OnStreamEnded(PlayFeedbackType.Done);
+      OnStreamEnded(PlayFeedbackType.StoppedNaturally);
     }
 
     private void OnEndpointFeedback(EndpointFeedback fb) {

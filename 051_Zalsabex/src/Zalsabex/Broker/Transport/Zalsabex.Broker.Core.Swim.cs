@@ -732,7 +732,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void SetLibraryOnly( bool library_only, ResultCallback cb_result )
 		{
-			this.Post(clientcx =>
+			Post(clientcx =>
 			{
 				if (library_only != this._library_only)
 				{
@@ -789,7 +789,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void SetExplicitFilter( bool explicit_filter, ResultCallback cb_result )
 		{
-			this.Post(clientcx =>
+			Post(clientcx =>
 			{
 				if (explicit_filter != this._explicit_filter)
 				{
@@ -849,7 +849,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void AddToQueue( IList<Api.TransportItem> items, ResultCallback cb_result )
 		{
-			this.Post((ClientContext clientcx) =>
+			Post((ClientContext clientcx) =>
 			{
 				if (this._zone.IsDisposed)
 				{
@@ -891,7 +891,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void PickAnother( IList<Api.TransportItem> items, ResultCallback cb_result )
 		{
-			this.Post((ClientContext clientcx) =>
+			Post((ClientContext clientcx) =>
 			{
 				if (this._zone.IsDisposed)
 				{
@@ -929,7 +929,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void SetThumbsUp(Api.TransportItem item, bool value)
 		{
-			this.Post((ClientContext clientcx) =>
+			Post((ClientContext clientcx) =>
 			{
 				if (item.IsThumbsUp == value)
 				{
@@ -945,7 +945,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void ThumbsUp(Api.TransportItem item)
 		{
-			this.Post((ClientContext clientcx) =>
+			Post((ClientContext clientcx) =>
 			{
 				if (this._zone.IsDisposed)
 				{
@@ -966,7 +966,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void Feedback( Api.TransportItem item, string feedback )
 		{
-			this.Post((clientcx) =>
+			Post((clientcx) =>
 			{
 				if (this._session != null && this._session.SupportsFeedback)
 				{
@@ -987,7 +987,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void ThumbsDown(Api.TransportItem item)
 		{
-			this.Post((ClientContext clientcx) =>
+			Post((ClientContext clientcx) =>
 			{
 				if (this._zone.IsDisposed)
 				{
@@ -1199,7 +1199,7 @@ namespace Zalsabex.Broker.Transport
 		
 		public void GetLog( ResultCallback<string> cb_result )
 		{
-			this.Post(clientcx =>
+			Post(clientcx =>
 			{
 				if (this._session == null || !this._session.SupportsGetLog)
 				{
@@ -1233,9 +1233,9 @@ namespace Zalsabex.Broker.Transport
 			}
 		}
 
-		void Api.Swim.Clear() { this.Post((ClientContext clientcx) => { this.ClearSession(); }); }
+		void Api.Swim.Clear() { Post((ClientContext clientcx) => { this.ClearSession(); }); }
 
-		void Api.Swim.RemoveItems(IEnumerable<Api.TransportItem> items) { this.Post(delegate( ClientContext clientcx )
+		void Api.Swim.RemoveItems(IEnumerable<Api.TransportItem> items) { Post(delegate( ClientContext clientcx )
         {
             this._RemoveItems(items);
         }); }
@@ -1243,7 +1243,7 @@ namespace Zalsabex.Broker.Transport
 		void Api.Swim.UpcomingItemsQuery(ResultCallback<Api.Query<Api.TransportItem>> cb_result)
 		{
 			var conn = ConnectionIdentity.Current;
-			this.Post(clientcx =>
+			Post(clientcx =>
 			{
 				var criteria = new UpcomingSwimItemsQuery(this);
 				var query = new Query<TransportItem, Api.TransportItem, TransportThread>(criteria, conn, null, null, null);

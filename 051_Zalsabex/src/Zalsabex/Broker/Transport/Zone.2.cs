@@ -21,7 +21,7 @@ namespace Zalsabex.Broker.Transport
             {
                 // Track indices only exist when the zone plays locally; in any other mode there is
                 // no queue-based current or next track.
-                if (_zonemode != ZoneMode.Local)
+                if (_zonemode != ZoneMode.Track)
                 {
                     return null;
                 }
@@ -34,7 +34,7 @@ namespace Zalsabex.Broker.Transport
         {
             get
             {
-                if (_zonemode != ZoneMode.Local)
+                if (_zonemode != ZoneMode.Track)
                 {
                     return null;
                 }
@@ -43,7 +43,7 @@ namespace Zalsabex.Broker.Transport
                 // single track, so multi-track items play through before the queue advances.
                 if (_queue.CurrentItem != null)
                 {
-                    if (_loop == LoopMode.Track)
+                    if (_loop == LoopMode.LoopOne)
                     {
                         return _queue.CurrentItem;
                     }
@@ -53,7 +53,7 @@ namespace Zalsabex.Broker.Transport
                     }
                 }
                 
-                if (_loop == LoopMode.Queue)
+                if (_loop == LoopMode.Loop)
                 {
                     // With queue looping and no later item, playback wraps to the current item, so
                     // a one-item queue repeats itself.
@@ -72,14 +72,14 @@ namespace Zalsabex.Broker.Transport
         {
             get
             {
-                if (_zonemode != ZoneMode.Local)
+                if (_zonemode != ZoneMode.Track)
                 {
                     return null;
                 }
                 
                 if (_queue.CurrentItem != null)
                 {
-                    if (_loop == LoopMode.Track)
+                    if (_loop == LoopMode.LoopOne)
                     {
                         return _queue.CurrentItem.CurrentTrack;
                     }
@@ -89,7 +89,7 @@ namespace Zalsabex.Broker.Transport
                     }
                 }
                 
-                if (_loop == LoopMode.Queue)
+                if (_loop == LoopMode.Loop)
                 {
                     // Must agree with _NextItem: the first track of whichever item that property
                     // would return.
@@ -281,7 +281,7 @@ namespace Zalsabex.Broker.Transport
                         _autoswim_in_progress = false;
                         if (result.IsSuccess)
                         {
-                            PlaySwim(profileid, SwimPriority.Normal, spec, result.Value, true);
+                            PlaySwim(profileid, SwimPriority.AutoSwim, spec, result.Value, true);
                         }
                         else
                         {
@@ -373,7 +373,7 @@ namespace Zalsabex.Broker.Transport
                 // Auto-swim near the end of the last track
                 //
                 if (_queue.CurrentItem != null && _autoswim && _swim.Session == null && _queue.NextItem == null
-                    && _queue.CurrentItem.NextTrack == null && _zonestate == ZoneState.Playing && _loop != LoopMode.Queue)
+                    && _queue.CurrentItem.NextTrack == null && _zonestate == ZoneState.Playing && _loop != LoopMode.Loop)
                 {
                     TrackLite autoswim_track = _queue.CurrentItem.CurrentTrack.Track;
                     // Starts in the last 30 seconds, for example past 210 s of a 240 s track. A
@@ -473,7 +473,7 @@ namespace Zalsabex.Broker.Transport
                     //
                     // HACK: disable loop for a mo
                     //
-                    bool reenable_loop = _loop == LoopMode.Track;
+                    bool reenable_loop = _loop == LoopMode.LoopOne;
                     if (reenable_loop)
                     {
                         // Track looping is switched off while the permissions are computed, so
@@ -497,7 +497,7 @@ namespace Zalsabex.Broker.Transport
 
                     if (reenable_loop)
                     {
-                        _loop = LoopMode.Track;
+                        _loop = LoopMode.LoopOne;
                     }
                 }
 
@@ -509,7 +509,7 @@ namespace Zalsabex.Broker.Transport
                     // -1 means there is no position to save: stopped, not in local mode, or
                     // nothing current.
                     int saveseek = -1;
-                    if (_zonemode == ZoneMode.Local && _seekposition.HasValue && _queue.CurrentItem != null)
+                    if (_zonemode == ZoneMode.Track && _seekposition.HasValue && _queue.CurrentItem != null)
                     {
                         if (IsPlaying || IsPaused)
                         {
@@ -527,7 +527,7 @@ namespace Zalsabex.Broker.Transport
                     if (saveseek != _lastsavedseek)
                     {
                         _lastsavedseek = saveseek;
-                        if (_zonemode == ZoneMode.Local)
+                        if (_zonemode == ZoneMode.Track)
                         {
                             _db.SavedSeekPosition = saveseek;
                         }
@@ -585,7 +585,7 @@ namespace Zalsabex.Broker.Transport
                 //
                 if (_tracks_skipped > 0)
                 {
-                    Alert alert = new Alert(AlertType.Warning, "Transport", "skipped_unavailable_tracks", null, _zoneid, false);
+                    Alert alert = new Alert(AlertType.Info, "Transport", "skipped_unavailable_tracks", null, _zoneid, false);
                     alert.TextParameters["count"] = _tracks_skipped.ToString();
                     _state.Alert(alert);
                     _tracks_skipped = 0;

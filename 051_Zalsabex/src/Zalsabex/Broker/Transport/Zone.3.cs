@@ -134,7 +134,7 @@ namespace Zalsabex.Broker.Transport
 					}
 					else if (++_failcount >= 5)
 					{
-						_state.Alert(new Api.Alert(AlertType.Warning, "Transport", "stopping_too_many_failures", zone_id: _zoneid));
+						_state.Alert(new Api.Alert(AlertType.Error, "Transport", "stopping_too_many_failures", zone_id: _zoneid));
 						_failcount = 0;
 						_Stop();
 					}
@@ -248,7 +248,7 @@ namespace Zalsabex.Broker.Transport
 			Dirty();
 
 			//Delayed Play From Saved Ad
-			if (_zonemode == ZoneMode.Broker && _is_delay_play && _savedseekposition != null)
+			if (_zonemode == ZoneMode.Track && _is_delay_play && _savedseekposition != null)
 			{
 				// Captured before selecting the source in case _savedseekposition is cleared
 				// before the callback runs.
@@ -373,7 +373,7 @@ namespace Zalsabex.Broker.Transport
 
 		void _Reverse()
 		{
-			if (_zonemode == ZoneMode.Broker)
+			if (_zonemode == ZoneMode.Track)
 			{
 				if (_history.IsEmpty)
 					return;
@@ -445,7 +445,7 @@ namespace Zalsabex.Broker.Transport
 		/// </summary>
 		internal void _Advance(bool natural = false, bool killtrack = false, bool next = false, int? overrideSeek = null, int? overrideLastObservedSeek = null, bool completionSignal = true, bool overrideLastObservedSeekCaptured = false)
 		{
-			if (_zonemode == ZoneMode.Broker)
+			if (_zonemode == ZoneMode.Track)
 			{
 				Log.WriteDebug("_Advance (Track)");
 				// Captured before anything moves, so completion accounting describes the track
@@ -486,7 +486,7 @@ namespace Zalsabex.Broker.Transport
 
 						// Loop-all re-appends a fresh copy of the finished item with a new id, so
 						// the queue never runs dry.
-						if (_loop == LoopMode.All && _IsAvailable(_queue.CurrentItem))
+						if (_loop == LoopMode.Loop && _IsAvailable(_queue.CurrentItem))
 						{
 							var new_item = _queue.CurrentItem.WithItemId(GetNextItemId());
 							new_item.Reset();
@@ -563,7 +563,7 @@ namespace Zalsabex.Broker.Transport
 
 							// Radio only feeds the queue when looping is off; unavailable radio
 							// items are dropped and the loop asks for another.
-							TransportItem newTrack = _swim.Session != null && _swim.NextItem != null && this._loop == LoopMode.None ? _swim.Advance() : null;
+							TransportItem newTrack = _swim.Session != null && _swim.NextItem != null && this._loop == LoopMode.Disabled ? _swim.Advance() : null;
 							if (newTrack != null)
 							{
 								if (_IsAvailable(newTrack))
@@ -630,7 +630,7 @@ namespace Zalsabex.Broker.Transport
 
 			// Only a user stop of a playing or paused queue track emits a non-natural completion,
 			// before the positions below are cleared.
-			if (user && _zonemode == ZoneMode.Broker)
+			if (user && _zonemode == ZoneMode.Track)
 			{
 				if (IsPlaying || IsPaused)
 				{
@@ -687,9 +687,9 @@ namespace Zalsabex.Broker.Transport
 
 			// Repeat-one is lifted during the advance so Next really moves on, then restored
 			// afterwards.
-			bool wasrepeating = _loop == LoopMode.One;
+			bool wasrepeating = _loop == LoopMode.LoopOne;
 			if (wasrepeating)
-				_loop = LoopMode.None;
+				_loop = LoopMode.Disabled;
 
 
 			// Positions saved before _Stop clears them, so the skipped track is still accounted
@@ -717,16 +717,16 @@ namespace Zalsabex.Broker.Transport
 					});
 
 				if (wasrepeating)
-					_loop = LoopMode.One;
+					_loop = LoopMode.LoopOne;
 			}
 			else
 			{
 				// At the queue end with auto-radio on, Next starts radio from the current item;
 				// loop-all instead wraps around below.
-				if (_autoswim && _queue.CurrentItem != null && _loop != LoopMode.All)
+				if (_autoswim && _queue.CurrentItem != null && _loop != LoopMode.Loop)
 				{
 					if (wasrepeating)
-						_loop = LoopMode.One;
+						_loop = LoopMode.LoopOne;
 
 					var track = _queue.CurrentItem.CurrentTrack.Track;
 					var profileid = _queue.CurrentItem.CurrentTrack.ProfileId;
@@ -774,7 +774,7 @@ namespace Zalsabex.Broker.Transport
 						catch { }
 					});
 				}
-				else if (_loop == LoopMode.All && _queue.CurrentItem != null)
+				else if (_loop == LoopMode.Loop && _queue.CurrentItem != null)
 				{
 					_Advance(true, next: true, overrideLastObservedSeek: _lastObservedSeekPosition, overrideLastObservedSeekCaptured: true);
 					if (wasplaying)
@@ -788,7 +788,7 @@ namespace Zalsabex.Broker.Transport
 				}
 				else if (wasrepeating)
 				{
-					_loop = LoopMode.One;
+					_loop = LoopMode.LoopOne;
 				}
 			}
 		}
@@ -806,7 +806,7 @@ namespace Zalsabex.Broker.Transport
 
 		void _Previous()
 		{
-			if (_zonemode == ZoneMode.Broker)
+			if (_zonemode == ZoneMode.Track)
 			{
 				Log.WriteTrace("Previous (Track)");
 				Dirty();
@@ -875,8 +875,8 @@ namespace Zalsabex.Broker.Transport
 		{
 			Dirty();
 			Log.WriteTrace("Playing Swim");
-			// Only Immediate stops playback right away, after a snapshot for undo.
-			if (priority == SwimPriority.Immediate)
+			// Only Now stops playback right away, after a snapshot for undo.
+			if (priority == SwimPriority.Now)
 			{
 				_SnapshotForUndo();
 				_Stop();
@@ -892,10 +892,10 @@ namespace Zalsabex.Broker.Transport
 				{
 					switch (priority)
 					{
-					case SwimPriority.ImmediateWithoutChangingModes:
+					case SwimPriority.Change:
 						break;
-					case SwimPriority.ImmediateAndStartPlaying:
-						_SetMode(ZoneMode.Broker);
+					case SwimPriority.AutoSwim:
+						_SetMode(ZoneMode.Track);
 						if (_swim.Session != null)
 						{
 							var track = _swim.Advance();
@@ -903,15 +903,15 @@ namespace Zalsabex.Broker.Transport
 							_PlayNow(track, 0);
 						}
 						break;
-					case SwimPriority.Immediate:
+					case SwimPriority.Now:
 						_SelectSource((Base.Result selectresult) =>
 						{
 							if (!selectresult.IsSuccess) return;
 
 							_Stop();
 							_SetShuffle(false);
-							_SetMode(ZoneMode.Broker);
-							_SetLoop(LoopMode.None);
+							_SetMode(ZoneMode.Track);
+							_SetLoop(LoopMode.Disabled);
 
 							if (_swim.Session != null)
 							{

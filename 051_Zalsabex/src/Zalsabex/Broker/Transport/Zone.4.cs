@@ -49,7 +49,7 @@ namespace Zalsabex.Broker.Transport
 
 			// While a delayed start is pending, only the stored position changes; the position is
 			// applied when playback actually begins, so no low-level seek is issued here.
-			if ( _is_delay_play && _zonestate == T.ZoneState.Play)
+			if ( _is_delay_play && _zonestate == T.ZoneState.Playing)
 			{
 				Dirty();
 				_savedseekposition = seconds;
@@ -60,7 +60,7 @@ namespace Zalsabex.Broker.Transport
 			else if ( _zonestate == T.ZoneState.Paused )
 			{
 				_is_delay_play = true;
-				_zonestate = T.ZoneState.Play;
+				_zonestate = T.ZoneState.Playing;
 				_savedseekposition = seconds;
 				_seekposition = seconds;
 				cb_done( Base.Status.Success );
@@ -194,12 +194,12 @@ namespace Zalsabex.Broker.Transport
 								_ => "source_select_failed_hqplayer",
 							};
 
-							_state.Alert( new T.Alert( T.AlertType.Warning , "Transport" , message_key , zoneid: _zoneid ) );
+							_state.Alert( new T.Alert( T.AlertType.Error , "Transport" , message_key , zoneid: _zoneid ) );
 						}
 					}
 					else
 					{
-						_state.Alert( new T.Alert( T.AlertType.Warning , "Transport" , "source_select_failed" , zoneid: _zoneid ) );
+						_state.Alert( new T.Alert( T.AlertType.Error , "Transport" , "source_select_failed" , zoneid: _zoneid ) );
 					}
 
 					cb_result( result );
@@ -216,7 +216,7 @@ namespace Zalsabex.Broker.Transport
 			Dirty();
 			_Stop(false);
 			_channel = null;
-			_zonemode = T.ZoneMode.Auto;
+			_zonemode = T.ZoneMode.Track;
 
 			if (_queue.CurrentItem != null)
 			{
@@ -255,7 +255,7 @@ namespace Zalsabex.Broker.Transport
 
 			switch ( parameters.Priority )
 			{
-				case T.PlayPriority.PriorityOverride:
+				case T.PlayPriority.Now:
 					_SelectSource( result =>
 					{
 						if ( result.IsSuccess == false ) return;
@@ -266,7 +266,7 @@ namespace Zalsabex.Broker.Transport
 					} );
 					break;
 
-				case T.PlayPriority.PriorityAfterEnd:
+				case T.PlayPriority.Interrupt:
 					_SelectSource( result =>
 					{
 						if ( result.IsSuccess == false ) return;
@@ -274,7 +274,7 @@ namespace Zalsabex.Broker.Transport
 					} );
 					break;
 
-				case T.PlayPriority.PrioritySelectionOnly:
+				case T.PlayPriority.PlayBefore:
 					_SelectSource( result =>
 					{
 						if ( result.IsSuccess == false ) return;
@@ -284,12 +284,12 @@ namespace Zalsabex.Broker.Transport
 				// The insert priorities only change the queue and never select a source, so they
 				// work even when the endpoints are unavailable; undo is cleared because the queue
 				// changed.
-				case T.PlayPriority.PriorityInsertNext:
+				case T.PlayPriority.Next:
 					_ClearUndoState();
 					_queue.InsertFront( items , false );
 					break;
 
-				case T.PlayPriority.PriorityInsertEnd:
+				case T.PlayPriority.Queue:
 					_ClearUndoState();
 					_queue.InsertEnd( items , false );
 					break;
@@ -304,7 +304,7 @@ namespace Zalsabex.Broker.Transport
 		{
 			// The playing track is kept out of "future" only in auto mode, where it is part of the
 			// queue.
-			bool playing_or_loading = ( IsPlaying || IsLoading ) && ( _zonemode == T.ZoneMode.Auto );
+			bool playing_or_loading = ( IsPlaying || IsLoading ) && ( _zonemode == T.ZoneMode.Track );
 
 			switch ( mode )
 			{

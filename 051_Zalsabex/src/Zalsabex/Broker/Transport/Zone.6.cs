@@ -15,6 +15,7 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using Eldelin.Broker;
 using PlayFeedback = Zalsabex.Audio.PlayFeedback;
+using Event = Zalsabex.Analytics.Event;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -79,7 +80,7 @@ namespace Zalsabex.Broker.Transport
             // The generation counter for this mode is bumped before the null check and type
             // dispatch. Any still-pending request of the same mode becomes stale even when p is
             // null or its type is unsupported.
-            int lastidx = mode == Audio.PlayMode.Play ? ++_ll_lastplayidx : ++_ll_lastaddidx;
+            int lastidx = mode == Zalsabex.Audio.PlayMode.Play ? ++_ll_lastplayidx : ++_ll_lastaddidx;
             if(p == null)
             {
                 LL_ClearNext();
@@ -118,16 +119,16 @@ namespace Zalsabex.Broker.Transport
                 // the current one. A later Play, or a later Add, makes this answer a no-op, so
                 // only the newest request of each mode starts playback.
                 GetPlaybackInfo(_zoneid, p, p.MediaId,
-                                delegate { return lastidx == (mode == Audio.PlayMode.Play ? _ll_lastplayidx : _ll_lastaddidx); },
+                                delegate { return lastidx == (mode == Zalsabex.Audio.PlayMode.Play ? _ll_lastplayidx : _ll_lastaddidx); },
                                 delegate(Base.Result<AudioPlaybackInfo> r)
                 {
-                    if(lastidx == (mode == Audio.PlayMode.Play ? _ll_lastplayidx : _ll_lastaddidx))
+                    if(lastidx == (mode == Zalsabex.Audio.PlayMode.Play ? _ll_lastplayidx : _ll_lastaddidx))
                     {
                         if(r.IsSuccess)
                         {
                             LL_PlayHelper(mode, profileid, r.Value, p, ischannelmedia, analyticsprops, overrideparams);
                         }
-                        else if(mode == Audio.PlayMode.Play)
+                        else if(mode == Zalsabex.Audio.PlayMode.Play)
                         {
                             // Only a failed Play reports an unnatural stop; a failed Add is
                             // dropped without feedback. The report is posted, so it runs after the
@@ -162,7 +163,7 @@ namespace Zalsabex.Broker.Transport
             string trackid = "T" + (++_ll_trackidgen).ToString();
 
             LL_Media state;
-            if(mode == Audio.PlayMode.Play)
+            if(mode == Zalsabex.Audio.PlayMode.Play)
             {
                 if(_ll_current != null)
                 {
@@ -185,7 +186,7 @@ namespace Zalsabex.Broker.Transport
                     LL_MaybeAnalyzeStreamingWaveform(state);
                 }
             }
-            else if(mode == Audio.PlayMode.Insert)
+            else if(mode == Zalsabex.Audio.PlayMode.Queue)
             {
                 // Inserting the media that is already queued as next does nothing, so it is not
                 // restarted with a fresh track id.
@@ -313,10 +314,10 @@ namespace Zalsabex.Broker.Transport
 
             // The load stopwatch survives only startup-related feedback. Any other event discards
             // it, so a later Started never reports a time measured across an interruption.
-            if( fb.FeedbackType != PlayFeedbackType.Starting &&
-                fb.FeedbackType != PlayFeedbackType.Started &&
+            if( fb.FeedbackType != PlayFeedbackType.Loading &&
+                fb.FeedbackType != PlayFeedbackType.Playing &&
                 fb.FeedbackType != PlayFeedbackType.Length &&
-                fb.FeedbackType != PlayFeedbackType.Seek &&
+                fb.FeedbackType != PlayFeedbackType.Time &&
                 fb.FeedbackType != PlayFeedbackType.Info
               )
             {
@@ -326,13 +327,13 @@ namespace Zalsabex.Broker.Transport
             switch(fb.FeedbackType)
             {
 
-                case PlayFeedbackType.Starting:
+                case PlayFeedbackType.Loading:
                     _current_track_loading_stopwatch = Stopwatch.StartNew();
                     break;
-                case PlayFeedbackType.Starting2:
+                case PlayFeedbackType.StartPaused:
                     OnPlayFeedback(LL_PlayFeedback.StartingToNotifyClient);
                     break;
-                case PlayFeedbackType.Started:
+                case PlayFeedbackType.Playing:
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Played");
                     if(_current_track_loading_stopwatch != null)
                     {
@@ -348,7 +349,7 @@ namespace Zalsabex.Broker.Transport
                     OnLength(length_seconds, false);
                     break;
 
-                case PlayFeedbackType.Seek:
+                case PlayFeedbackType.Time:
                     // The second argument is true only while the stream is still stamped with the
                     // newest Play generation.
                     LL_OnSeek(fb.SeekMilliseconds / 1000, _ll_stream.IsStampedWith(_ll_lastplayidx));
@@ -358,13 +359,13 @@ namespace Zalsabex.Broker.Transport
                     if(_ll_channelplayer != null) _ll_channelplayer.ProcessInfo(fb.Name, BrokerUtils.StripTags(fb.Value));
                     break;
 
-                case PlayFeedbackType.StoppedEOM:
+                case PlayFeedbackType.StoppedUnderrun:
                     LL_PlaybackEnded(false, false);
                     LL_DelaySuspend();
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaNatural);
                     break;
 
-                case PlayFeedbackType.StoppedNatural:
+                case PlayFeedbackType.StoppedNaturally:
                     LL_PlaybackEnded(false, true);
                     // The last seek position is captured before the reset to 0 so it can still be
                     // passed with the stop feedback.
@@ -375,7 +376,7 @@ namespace Zalsabex.Broker.Transport
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaNatural, false, seek, true);
                     break;
 
-                case PlayFeedbackType.RepeatingTrack:
+                case PlayFeedbackType.OnToNext:
                     LL_PlaybackEnded(false, true);
                     // The next item becomes current under the newest Play generation. _ll_next may
                     // be null here, which is why _ll_current is checked below.
@@ -387,10 +388,10 @@ namespace Zalsabex.Broker.Transport
                     }
                     OnPlayFeedback(LL_PlayFeedback.AutoAdvancedToNext);
                     break;
-                case PlayFeedbackType.Suspended:
+                case PlayFeedbackType.RequestSuspend:
                     _Suspend(false);
                     break;
-                case PlayFeedbackType.Overrun:
+                case PlayFeedbackType.StoppedMediaTooSlow:
                     Log.WriteWarning("Track Stopped Due to Slow Media");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Slow Media");
                     if(_ll_current.Media != null) _state.PlaybackManager.NotifyMediaTooSlow(this, _ll_current.Media, _ll_current.PlaybackInfo);
@@ -400,7 +401,7 @@ namespace Zalsabex.Broker.Transport
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaUnnatural);
                     break;
 
-                case PlayFeedbackType.StoppedError:
+                case PlayFeedbackType.StoppedCorruptMedia:
                     Log.WriteWarning("Track Stopped Due to Bad Media");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Bad Media");
                     // When the playback manager accepts the corrupt-media notice, automatic retry
@@ -412,7 +413,7 @@ namespace Zalsabex.Broker.Transport
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaUnnatural);
                     break;
 
-                case PlayFeedbackType.MissingCodec:
+                case PlayFeedbackType.StoppedMissingCodec:
                     Log.WriteWarning("Track Stopped Due to Missing Codec");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Missing Codec");
                     LL_PlaybackEnded(true, false);
@@ -426,7 +427,7 @@ namespace Zalsabex.Broker.Transport
                     OnPlayFeedback(LL_PlayFeedback.SuspendedFromMemoryPressure);
                     break;
 
-                case PlayFeedbackType.LostEndpoint:
+                case PlayFeedbackType.StoppedLostEndpoint:
                     Log.WriteWarning("Track Stopped Due to LostEndpoint");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To LostEndpoint");
                     LL_PlaybackEnded(true, false);
@@ -436,7 +437,7 @@ namespace Zalsabex.Broker.Transport
                     _state.Alert(new Alert(AlertType.Error, "Transport", EndpointLostReason.AlertTextKey(fb.Reason), null, _zoneid, false));
                     break;
 
-                case PlayFeedbackType.EndpointReleased:
+                case PlayFeedbackType.StoppedEndpointReleased:
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Endpoint Released");
                     _state.Alert(new Alert(AlertType.Info, "Transport", EndpointLostReason.AlertTextKey(fb.Reason), null, _zoneid, false));
                     // With a channel playing, a released endpoint ends the channel as a natural
@@ -459,7 +460,7 @@ namespace Zalsabex.Broker.Transport
                     }
                     break;
 
-                case PlayFeedbackType.DeviceInitFailed:
+                case PlayFeedbackType.StoppedDeviceInitFailed:
                     Log.WriteWarning("Track Stopped Due to DeviceInitFailed");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To DeviceInitFailed");
                     LL_PlaybackEnded(true, false);
@@ -469,7 +470,7 @@ namespace Zalsabex.Broker.Transport
                     _state.Alert(new Alert(AlertType.Error, "Transport", "playback_error_endpoint_device_init_failed", null, _zoneid, false));
                     break;
 
-                case PlayFeedbackType.DeviceOpenFailed:
+                case PlayFeedbackType.StoppedDeviceOpenFailed:
                     Log.WriteWarning("Track Stopped Due to DeviceOpenFailed");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To DeviceOpenFailed");
                     LL_PlaybackEnded(true, false);
@@ -479,7 +480,7 @@ namespace Zalsabex.Broker.Transport
                     _state.Alert(new Alert(AlertType.Error, "Transport", "playback_error_endpoint_device_open_failed", null, _zoneid, false));
                     break;
 
-                case PlayFeedbackType.DeviceInUse:
+                case PlayFeedbackType.StoppedDeviceInUse:
                     Log.WriteWarning("Track Stopped Due to DeviceInUse");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To DeviceInUse");
                     LL_PlaybackEnded(true, false);
@@ -489,7 +490,7 @@ namespace Zalsabex.Broker.Transport
                     _state.Alert(new Alert(AlertType.Error, "Transport", "playback_error_endpoint_device_in_use", null, _zoneid, false));
                     break;
 
-                case PlayFeedbackType.StoppedError2:
+                case PlayFeedbackType.StoppedOpenFailed:
                     Log.WriteWarning("Track Stopped Due to Error");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Error");
                     LL_PlaybackEnded(true, false);
@@ -499,7 +500,7 @@ namespace Zalsabex.Broker.Transport
                     _state.Alert(new Alert(AlertType.Error, "Transport", "playback_error_track_start_failed", null, _zoneid, false));
                     break;
 
-                case PlayFeedbackType.StoppedError3:
+                case PlayFeedbackType.StoppedError:
                     Log.WriteWarning("Track Stopped Due to Error");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Error");
                     LL_PlaybackEnded(true, false);
@@ -508,7 +509,7 @@ namespace Zalsabex.Broker.Transport
                     OnPlayFeedback(LL_PlayFeedback.StoppedEndOfMediaUnnatural);
                     break;
 
-                case PlayFeedbackType.Logout:
+                case PlayFeedbackType.StoppedLoggedOut:
                     Log.WriteWarning("Track Stopped Due to logout");
                     Eldelin.Stats.ReportEvent("AudioDevice", "Tracks Stopped Due To Logout");
                     if(_ll_current != null) _state.PlaybackManager.NotifyLoggedOut(this, _ll_current.Media, _ll_current.PlaybackInfo);
@@ -552,15 +553,15 @@ namespace Zalsabex.Broker.Transport
             // event; all others return without reporting.
             var feedbackType2string = new Dictionary<PlayFeedbackType, string>
             {
-                {PlayFeedbackType.Overrun,                              "media_loading_slowly"},
-                {PlayFeedbackType.MissingCodec,                         "missing_codec"},
-                {PlayFeedbackType.StoppedError,                         "media_corrupt"},
-                {PlayFeedbackType.StoppedError2,                        "open_failed"},
-                {PlayFeedbackType.StoppedError3,                        "other_error"},
-                {PlayFeedbackType.Logout,                               "logged_out"},
-                {PlayFeedbackType.DeviceOpenFailed,                     "device_open_failed"},
-                {PlayFeedbackType.DeviceInUse,                          "device_in_use"},
-                {PlayFeedbackType.DeviceInitFailed,                     "device_init_failed"},
+                {PlayFeedbackType.StoppedMediaTooSlow,                              "media_loading_slowly"},
+                {PlayFeedbackType.StoppedMissingCodec,                         "missing_codec"},
+                {PlayFeedbackType.StoppedCorruptMedia,                         "media_corrupt"},
+                {PlayFeedbackType.StoppedOpenFailed,                        "open_failed"},
+                {PlayFeedbackType.StoppedError,                        "other_error"},
+                {PlayFeedbackType.StoppedLoggedOut,                               "logged_out"},
+                {PlayFeedbackType.StoppedDeviceOpenFailed,                     "device_open_failed"},
+                {PlayFeedbackType.StoppedDeviceInUse,                          "device_in_use"},
+                {PlayFeedbackType.StoppedDeviceInitFailed,                     "device_init_failed"},
             };
 
             string playback_failure_type;

@@ -665,18 +665,18 @@ namespace Zalsabex.Broker.Transport
 			{
 				_ll_delay_suspend_seq++;
 			}
-			_ll_zoneplayer.Pause(paused ? PauseMode.Pause : PauseMode.Resume, ps =>
+			_ll_zoneplayer.Pause(paused ? PauseMode.Pause : PauseMode.Unpause, ps =>
 			{
 				switch (ps)
 				{
-					case PauseStatus.Paused:
+					case PauseStatus.Pause:
 						if (_ll_current != null)
 						{
 							_state.PlaybackManager.NotifyPlaybackInterrupted(this, _ll_current.Media, _ll_current.ProfileId, _ll_current.PlaybackInfo);
 						}
 						OnPlayFeedback(LL_PlayFeedback.Paused);
 						break;
-					case PauseStatus.Playing:
+					case PauseStatus.Unpause:
 						if (_ll_current != null)
 						{
 							_state.PlaybackManager.NotifyPlaybackResumed(this, _ll_current.Media, _ll_current.ProfileId, _ll_current.PlaybackInfo);
@@ -751,7 +751,7 @@ namespace Zalsabex.Broker.Transport
 				return;
 			}
 
-			LL_PlayOrAdd(profileid, PlayMode.Add, p, overrideparams, (channelplayer != null), analyticsprops);
+			LL_PlayOrAdd(profileid, PlayMode.Queue, p, overrideparams, (channelplayer != null), analyticsprops);
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Transport
         internal bool _shuffle;
         string _iconkey;
         internal TransportItem _apinowplaying;
-        ZoneMode _zonemode = ZoneMode.Queue;
+        ZoneMode _zonemode = ZoneMode.Track;
         ZoneState _zonestate = ZoneState.Stopped;
         int? _seekposition;
         int? _lastObservedSeekPosition;
@@ -299,7 +299,7 @@ namespace Zalsabex.Broker.Transport
                                     // item and no channel, leaving the zone paused at that
                                     // position so the next play resumes there rather than from the
                                     // start.
-                                    if (_zonemode == ZoneMode.Queue && _lastsavedseek != -1 && _queue.CurrentItem != null && _channel == null) {
+                                    if (_zonemode == ZoneMode.Track && _lastsavedseek != -1 && _queue.CurrentItem != null && _channel == null) {
                                         _savedseekposition = _lastsavedseek;
                                         _is_delay_play = true;
                                         _zonestate = ZoneState.Paused;
@@ -653,13 +653,13 @@ namespace Zalsabex.Broker.Transport
         bool _HasPreviousItem {
             get {
                 switch (_zonemode) {
-                    case ZoneMode.Queue:
+                    case ZoneMode.Track:
                         return !_history.IsEmpty;
-                    case ZoneMode.AudioInput:
+                    case ZoneMode.AudioInputTrack:
                         // Assumes an active audio input session in these modes; a null session
                         // here would throw.
                         return _audioinput_active_session.IsPreviousAllowed;
-                    case ZoneMode.ExternalSource:
+                    case ZoneMode.AudioInputChannel:
                         return _audioinput_active_session.IsPreviousAllowed;
                     default:
                         return false;
@@ -750,7 +750,7 @@ namespace Zalsabex.Broker.Transport
             if (_zonestate == ZoneState.Stopped)
                 return;
             _failcount = 0;
-            if (_zonemode == ZoneMode.Queue) {
+            if (_zonemode == ZoneMode.Track) {
                 if (_queue.CurrentItem == null)
                     return;
                 _PublishSeek(seek_seconds, publish);

@@ -99,7 +99,7 @@ namespace Zalsabex.Broker.Transport {
                 return;
             
             WriteTrace("Track timed out in Read");
-            OnStreamEnded(PlayFeedbackType.Failed, null);          
+            OnStreamEnded(PlayFeedbackType.StoppedError, null);          
         }
 
         void _ResetReadTimeout() {
@@ -437,7 +437,7 @@ namespace Zalsabex.Broker.Transport {
                             ev(this, new PlaybackFailure{Exception=x});
                     });
 
-                    OnStreamEnded(PlayFeedbackType.Failed);
+                    OnStreamEnded(PlayFeedbackType.StoppedError);
                 }
             }
         }
@@ -538,7 +538,7 @@ namespace Zalsabex.Broker.Transport {
                 var pending_events=new List<ZonePlayerPendingEvent>(_pending_events);
                 _pending_events.Clear();
 
-                if(type==PlayFeedbackType.TrackChanged) {
+                if(type==PlayFeedbackType.StoppedNaturally) {
                     //flush all these pending events. this is a natural track end
                     foreach(var ev in pending_events)
                         _DispatchPendingEvent(ev);
@@ -557,7 +557,7 @@ namespace Zalsabex.Broker.Transport {
         }
 
         protected void OnStreamEnded() {
-            OnStreamEnded(NextTrack==null ? PlayFeedbackType.TrackChanged : PlayFeedbackType.TrackChangedGapless);
+            OnStreamEnded(NextTrack==null ? PlayFeedbackType.StoppedNaturally : PlayFeedbackType.OnToNext);
         }
 
         void _EnsurePrepared(ZonePlayerTrack track) {
@@ -568,27 +568,27 @@ namespace Zalsabex.Broker.Transport {
                 if(stream.Format.SampleRate==8000) {
                     Eldelin.Debug.WriteTrace("[zoneplayer/signal] resampling low-quality audio from {0} to {1}", stream.Format.SampleRate, stream.Format.SampleRate*6);
                     //present at all lower sample rates supported by the device
-                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, 48000, SampleRateConversionAlgorithm.High));
+                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, 48000, SampleRateConversionAlgorithm.HighQuality));
                     stream=new Zalsabex.Audio.AutoPolyphaseResamplerStream(_env, stream, 48000, "minimum_phase");                    
                 } else if(stream.Format.SampleRate==11025 || stream.Format.SampleRate==12000) {
                     Eldelin.Debug.WriteTrace("[zoneplayer/signal] resampling low-quality audio from {0} to {1}", stream.Format.SampleRate, stream.Format.SampleRate*4);
                     //present at 44100 and 48000-family lower sample rates
-                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, stream.Format.SampleRate*4, SampleRateConversionAlgorithm.High));
+                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, stream.Format.SampleRate*4, SampleRateConversionAlgorithm.HighQuality));
                     stream=new Zalsabex.Audio.AutoPolyphaseResamplerStream(_env, stream, stream.Format.SampleRate*4, "minimum_phase");
                 } else if(stream.Format.SampleRate==22050 || stream.Format.SampleRate==24000) {
                     Eldelin.Debug.WriteTrace("[zoneplayer/signal] resampling low-quality audio from {0} to {1}", stream.Format.SampleRate, stream.Format.SampleRate*2);
                     //present at 88200 and 96000-family lower sample rates
-                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, stream.Format.SampleRate*2, SampleRateConversionAlgorithm.High));
+                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, stream.Format.SampleRate*2, SampleRateConversionAlgorithm.HighQuality));
                     stream=new Zalsabex.Audio.AutoPolyphaseResamplerStream(_env, stream, stream.Format.SampleRate*2, "minimum_phase");
                 } else if(stream.Format.SampleRate==16000) {
                     Eldelin.Debug.WriteTrace("[zoneplayer/signal] resampling low-quality audio from {0} to {1}", stream.Format.SampleRate, stream.Format.SampleRate*3);
                     //present at 48000-family lower sample rates only
-                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, 48000, SampleRateConversionAlgorithm.High));
+                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, 48000, SampleRateConversionAlgorithm.HighQuality));
                     stream=new Zalsabex.Audio.AutoPolyphaseResamplerStream(_env, stream, 48000, "minimum_phase");
                 } else if(stream.Format.SampleRate==32000) {
                     Eldelin.Debug.WriteTrace("[zoneplayer/signal] resampling low-quality audio from {0} to {1}", stream.Format.SampleRate, stream.Format.SampleRate*3/2);
                     //present at 96000-family lower sample rates only
-                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, 48000, SampleRateConversionAlgorithm.High));
+                    track.SignalPathElements.Add(new SampleRateConversionSignalPathElement(stream.Format.SampleRate, 48000, SampleRateConversionAlgorithm.HighQuality));
                     stream=new Zalsabex.Audio.AutoPolyphaseResamplerStream(_env, stream, 48000, "minimum_phase");
                 } else {
                     throw new ArgumentException();
@@ -903,34 +903,34 @@ namespace Zalsabex.Broker.Transport {
             }
             catch (LoggedOutException) {
                 WriteTrace("Track ended because we were logged out");
-                OnStreamEnded(PlayFeedbackType.LoggedOut);
+                OnStreamEnded(PlayFeedbackType.StoppedLoggedOut);
                 read_this_track=0;
             }
             catch (CorruptMediaException x) {
                 WriteTrace("Track ended due to corrupt media: {0}", x.Message);
-                OnStreamEnded(PlayFeedbackType.CorruptMedia);
+                OnStreamEnded(PlayFeedbackType.StoppedCorruptMedia);
                 read_this_track=0;
             }
             catch (BufferedReadException x) {
                 if (x.InnerException is MissingCodecException) {
                     WriteTrace("Track ended unexpectedly: Missing Codecs");
-                    OnStreamEnded(PlayFeedbackType.MissingCodecs);
+                    OnStreamEnded(PlayFeedbackType.StoppedMissingCodec);
                     return 0;
                 }
 
                 WriteTrace("Track ended unexpectedly: "+x);
-                OnStreamEnded(PlayFeedbackType.Failed);
+                OnStreamEnded(PlayFeedbackType.StoppedError);
                 return 0;
             }
             catch (Exception x) {
                 WriteTrace("Track ended unexpectedly: "+x);
-                OnStreamEnded(PlayFeedbackType.Failed);
+                OnStreamEnded(PlayFeedbackType.StoppedError);
                 return 0;
             }
 
             if(read_this_track<0) {
                 WriteTrace("Track ended unexpectedly: rc={0}", read_this_track);
-                OnStreamEnded(PlayFeedbackType.Failed);
+                OnStreamEnded(PlayFeedbackType.StoppedError);
                 read_this_track=0;
             }
 
@@ -968,7 +968,7 @@ namespace Zalsabex.Broker.Transport {
                 //if we didn't change BufferingTrack (because our NextTrack was null)
                 if (old_buffering_track==BufferingTrack) {
                     WriteTrace("advance didn't change the track. returning short read");
-                    OnStreamEnded(PlayFeedbackType.TrackChanged);
+                    OnStreamEnded(PlayFeedbackType.StoppedNaturally);
                     _stream_time+=read_this_track;
                     AudioBuffer.Copy(buf, _buf);
                     return read_this_track;
@@ -1009,7 +1009,7 @@ namespace Zalsabex.Broker.Transport {
 
                             OnDisplayTimeBuffered(final_ms);                            
                             _pending_events.Add(new ZonePlayerPendingEvent(_stream_time, bufferingtrack,
-                                new PlayFeedback(PlayFeedbackType.Position, null, null, null, (int)(final_ms))
+                                new PlayFeedback(PlayFeedbackType.Time, null, null, null, (int)(final_ms))
                             ));
                         } else {
                             //grab the feedback time from each frame linearly between the last feedback bound and now
@@ -1024,7 +1024,7 @@ namespace Zalsabex.Broker.Transport {
 
                                 OnDisplayTimeBuffered(final_ms);                            
                                 _pending_events.Add(new ZonePlayerPendingEvent(stream_time, bufferingtrack,
-                                    new PlayFeedback(PlayFeedbackType.Position, null, null, null, (int)(final_ms))
+                                    new PlayFeedback(PlayFeedbackType.Time, null, null, null, (int)(final_ms))
                                 ));
 
                                 stream_time+=sample_interval;
@@ -1079,7 +1079,7 @@ namespace Zalsabex.Broker.Transport {
                 if (_stop_on_next_track_transition) {
                     WriteTrace("Ending stream because of post-buffering queue");
                     stop_this_track=true;
-                    PlayingTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.TrackChanged));
+                    PlayingTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.StoppedNaturally));
 
                 } else {
                     var old_playing_track=PlayingTrack;
@@ -1090,7 +1090,7 @@ namespace Zalsabex.Broker.Transport {
                     try {
                         PlayingTrack=NextTrack;
                         NextTrack=null;
-                        old_playing_track.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.TrackChangedGapless));
+                        old_playing_track.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.OnToNext));
 
                         if(PlayingTrack!=null)
                             PlayingTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.Playing));
@@ -1111,16 +1111,16 @@ namespace Zalsabex.Broker.Transport {
         public void Pause(PauseMode how, Action<PauseStatus> pausestatus) {
             Post(delegate(Zalsabex.CallingThread clientcx) {                
                 if (PlayingTrack==null) {
-                    if (PlayOnUnpauseTrack==null || how!=PauseMode.Play) {
+                    if (PlayOnUnpauseTrack==null || how!=PauseMode.Unpause) {
                         
                         _pause_pending=true;
-                        clientcx.Post(()=>pausestatus(PauseStatus.Paused));
+                        clientcx.Post(()=>pausestatus(PauseStatus.Pause));
                         return;
                     }
                 }
 
-                if (_ispaused && how==PauseMode.Pause || !_ispaused && how==PauseMode.Play) {
-                    clientcx.Post(()=>pausestatus(_ispaused ? PauseStatus.Paused : PauseStatus.Playing));
+                if (_ispaused && how==PauseMode.Pause || !_ispaused && how==PauseMode.Unpause) {
+                    clientcx.Post(()=>pausestatus(_ispaused ? PauseStatus.Pause : PauseStatus.Unpause));
                     return;
                 }
 
@@ -1157,7 +1157,7 @@ namespace Zalsabex.Broker.Transport {
                     SignalPath.ClearClipping();
                 }
                 
-                clientcx.Post(()=>pausestatus(_ispaused ? PauseStatus.Paused : PauseStatus.Playing));
+                clientcx.Post(()=>pausestatus(_ispaused ? PauseStatus.Pause : PauseStatus.Unpause));
             });
         }
 
@@ -1195,7 +1195,7 @@ namespace Zalsabex.Broker.Transport {
             }
         }
         
-        public void Stop(bool hard=false) { Post(delegate { _Stop(hard); }); }
+        public void Stop(bool hard=false) { Post(delegate () { _Stop(hard); }); }
         void _Stop(bool hard=false) {
             Eldelin.Debug.WriteTrace("[zoneplayer] stopped");
             
@@ -1206,7 +1206,7 @@ namespace Zalsabex.Broker.Transport {
                 _lastadd++;
 
                 if (PlayingTrack!=null)
-                    PlayingTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.Stopped));
+                    PlayingTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.StoppedUser));
 
                 NextTrack=null;
                 BufferingTrack=null;
@@ -1262,7 +1262,7 @@ namespace Zalsabex.Broker.Transport {
 
                     //if we're paused now, this must change our relative clock
                     //so update the display.
-                    track.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.Position, null, null, null, (int)seek_ms));
+                    track.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.Time, null, null, null, (int)seek_ms));
                 } else {
                     //first, terminate the current stream
                     _EndStream();
@@ -1288,7 +1288,7 @@ namespace Zalsabex.Broker.Transport {
             }
         }
         public void ClearQueuedMedia() {
-            Post(delegate {
+            Post(delegate () {
                 if (NextTrack==BufferingTrack) {
                     WriteTrace("BufferingTrack == NextTrack during ClearQueuedMedia, setting _stop_on_next_track_transition");
 
@@ -1328,7 +1328,7 @@ namespace Zalsabex.Broker.Transport {
 
             int play=++_lastplay;
 
-            cb_playfeedback(new PlayFeedback(PlayFeedbackType.Started)); //could be invoked on any thread
+            cb_playfeedback(new PlayFeedback(PlayFeedbackType.Loading)); //could be invoked on any thread
 
             _Open(url, playparams, p, usertrackid, cb_playfeedback, true, delegate(Result<ZonePlayerTrack> result) {
                 WriteTrace("    Open Result (Playing):" + result);
@@ -1337,7 +1337,7 @@ namespace Zalsabex.Broker.Transport {
                     if (_lastplay!=play) { //abort -- we queued something after this play and cancelled it
                         result.Value.Dispose();
                         WriteTrace("Aborting play because track changed");
-                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.Stopped));
+                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedUser));
                         return;
                     }
 
@@ -1355,7 +1355,7 @@ namespace Zalsabex.Broker.Transport {
 
                             _pause_pending=false;
 
-                            cb_playfeedback(new PlayFeedback(PlayFeedbackType.Paused));
+                            cb_playfeedback(new PlayFeedback(PlayFeedbackType.StartPaused));
                             _ispaused=true;
 
                             result.Value.IncRef();
@@ -1378,7 +1378,7 @@ namespace Zalsabex.Broker.Transport {
                 } else {
                     //something bad happened or we were cancelled
                     if (_lastplay!=play) { //we were cancelled
-                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.Stopped));
+                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedUser));
                         return;
                     }
 
@@ -1387,12 +1387,12 @@ namespace Zalsabex.Broker.Transport {
 
                     if (result.Status==AudioSignalStatus.CorruptMedia) {
                         Eldelin.Debug.WriteWarning("[zoneplayer] couldn't play URL {0}: corrupt media", url);
-                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.CorruptMedia));
+                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedCorruptMedia));
                         return;
                     }
 
                     Eldelin.Debug.WriteWarning("[zoneplayer] couldn't play URL {0}: other error", url);
-                    cb_playfeedback(new PlayFeedback(PlayFeedbackType.OpenFailed));
+                    cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedOpenFailed));
                 }
             });
         }
@@ -1403,7 +1403,7 @@ namespace Zalsabex.Broker.Transport {
             ResultCallback<AudioSignalCreateResult> cb=(Result<AudioSignalCreateResult> result) => {
                 if (result.IsSuccess) {
                     if (playparams.Info.ContentSooid != null) {
-                        MediaThread.Post(()=>
+                        SharedState<MediaThread>.Post(()=>
                             _state.Music.Library.Slurp.PushContentFormat(playparams.Info.ContentSooid.Value, result.Value.Format, result.Value.Signal.Format));
                     }
 
@@ -1426,7 +1426,7 @@ namespace Zalsabex.Broker.Transport {
                 //NOTE: this is a MATE optimization. Since we don't currently support multiple queued tracks, there's no reason to ever give
                 //the state2 code a chance to queue up a track while the previous NextTrack wasn't consumed. Could be a bad choice in the future.
                 if (NextTrack != null) {
-                    NextTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.Stopped));
+                    NextTrack.NotifyPlayFeedback(new PlayFeedback(PlayFeedbackType.StoppedUser));
 
                     NextTrack=null;
                 }
@@ -1446,21 +1446,21 @@ namespace Zalsabex.Broker.Transport {
 
                 if (result.IsSuccess) {
                     if (_lastadd!=add || _lastclearqueuedmedia!=clearqueuedmedia) { //abort -- we queued something after this one or wiped it
-                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.Stopped));
+                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedUser));
                         result.Value.Dispose();
                     } else {
                         NextTrack=result.Value;
                     }
                 } else {
                     if (_lastadd!=add || _lastclearqueuedmedia!=clearqueuedmedia) {
-                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.Stopped)); 
+                        cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedUser)); 
                     } else {
                         if (result.Status==AudioSignalStatus.CorruptMedia) {
                             Eldelin.Debug.WriteWarning("[zoneplayer] couldn't queue URL {0}: corrupt media", url);
-                            cb_playfeedback(new PlayFeedback(PlayFeedbackType.CorruptMedia));
+                            cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedCorruptMedia));
                         } else {
                             Eldelin.Debug.WriteWarning("[zoneplayer] couldn't queue URL {0}: other error", url);
-                            cb_playfeedback(new PlayFeedback(PlayFeedbackType.Failed));
+                            cb_playfeedback(new PlayFeedback(PlayFeedbackType.StoppedError));
                         }
                     }
                 }
@@ -1485,7 +1485,7 @@ namespace Zalsabex.Broker.Transport {
             });    
         }
         public void SetCrossFade(int fade_ms) {
-            Post(delegate {
+            Post(delegate () {
                 _crossfade_ms=fade_ms;
 
                 if(_crossfade_ms!=0) {
@@ -1504,7 +1504,7 @@ namespace Zalsabex.Broker.Transport {
             });        
         }
         public void SetVolumeLeveling(bool enabled) {
-            Post(delegate {
+            Post(delegate () {
                 _volume_leveling=enabled;
             });        
         }

@@ -21,7 +21,7 @@ namespace Zalsabex.Broker.Transport
 
             // Each branch casts every integration to the type's class, so a mismatched integration
             // throws InvalidCastException when the sequence is enumerated.
-            if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.SongcastDirect)) { return new SongcastDirectZonePlayer(state, endpoints, endpoints.Select((x) => ((SongcastDirectEndpointIntegration)x.EndpointIntegration).Device)); }
+            if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Linn)) { return new SongcastDirectZonePlayer(state, endpoints, endpoints.Select((x) => ((SongcastDirectEndpointIntegration)x.EndpointIntegration).Device)); }
             // Must stay before the general AirPlay branch: legacy integrations are picked only
             // when every endpoint uses one, and a mix falls through to the next branch.
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.AirPlay) && endpoints.All((x) => x.EndpointIntegration is LegacyAirPlay.AirPlayEndpointIntegration)) { return new LegacyAirPlay.AirPlayZonePlayer(state, endpoints, endpoints.Select((x) => (LegacyAirPlay.AirPlayEndpointIntegration)x.EndpointIntegration)); }
@@ -30,7 +30,7 @@ namespace Zalsabex.Broker.Transport
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Galvelin)) { return new GalvelinZonePlayer(state, endpoints, endpoints.Select((x) => (GalvelinEndpointIntegration)x.EndpointIntegration)); }
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Squeezebox)) { return new SqueezeboxZonePlayer(state, endpoints, endpoints.Select((x) => (SqueezeboxEndpointIntegration)x.EndpointIntegration)); }
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.HQPlayer)) { return new HQPlayerZonePlayer(state, endpoints, endpoints.Select((x) => (HQPlayerEndpointIntegration)x.EndpointIntegration)); }
-            if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.RAAT)) { return new RaatZonePlayer(state, endpoints, endpoints.Select((x) => (RaatEndpointIntegration)x.EndpointIntegration)); }
+            if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Raat)) { return new RaatZonePlayer(state, endpoints, endpoints.Select((x) => (RaatEndpointIntegration)x.EndpointIntegration)); }
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Valbedor)) { return new ValbedorZonePlayer(state, endpoints, endpoints.Select((x) => (ValbedorEndpointIntegration)x.EndpointIntegration)); }
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Telnorex)) { return new TelnorexZonePlayer(state, endpoints, endpoints.Select((x) => (TelnorexEndpointIntegration)x.EndpointIntegration)); }
             if(endpoints.All((x) => x.Type==Zalsabex.Broker.Api.EndpointType.Cast)) { return new CastZonePlayer(state, endpoints, endpoints.Select((x) => (CastEndpointIntegration)x.EndpointIntegration)); }
@@ -50,10 +50,10 @@ namespace Zalsabex.Broker.Transport
         public static bool CanLink(Endpoint a, Endpoint b) {
             if(a.PrivateToMachineId!=null || b.PrivateToMachineId!=null) { return false; }
             if(a.Type==Zalsabex.Broker.Api.EndpointType.Welratra && b.Type==Zalsabex.Broker.Api.EndpointType.Welratra) { return true; }
-            if(a.Type==Zalsabex.Broker.Api.EndpointType.RAAT && b.Type==Zalsabex.Broker.Api.EndpointType.RAAT) { return true; }
+            if(a.Type==Zalsabex.Broker.Api.EndpointType.Raat && b.Type==Zalsabex.Broker.Api.EndpointType.Raat) { return true; }
             if(a.Type==Zalsabex.Broker.Api.EndpointType.Squeezebox && b.Type==Zalsabex.Broker.Api.EndpointType.Squeezebox) { return true; }
             if(a.Type==Zalsabex.Broker.Api.EndpointType.Valbedor && b.Type==Zalsabex.Broker.Api.EndpointType.Valbedor) { return true; }
-            if(a.Type==Zalsabex.Broker.Api.EndpointType.SongcastDirect && b.Type==Zalsabex.Broker.Api.EndpointType.SongcastDirect) { return true; }
+            if(a.Type==Zalsabex.Broker.Api.EndpointType.Linn && b.Type==Zalsabex.Broker.Api.EndpointType.Linn) { return true; }
             if(a.Type==Zalsabex.Broker.Api.EndpointType.AirPlay && b.Type==Zalsabex.Broker.Api.EndpointType.AirPlay) { return true; }
             return false;
         }

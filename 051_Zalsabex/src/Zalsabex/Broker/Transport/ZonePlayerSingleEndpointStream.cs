@@ -126,7 +126,7 @@ public class ZonePlayerSingleEndpointStream : Zalsabex.Audio.ProxyStream, IZoneP
             stream = decoder;
 
             SignalPathElements.Add(new MQASignalPathElement(
-                Zalsabex.Broker.Api.SignalPathQuality.LosslessPlus,
+                Zalsabex.Broker.Api.SignalPathQuality.Enhanced,
                 "zalsabex_core_decoder",
                 null, // cc_format,
                 null, // cc_hash,

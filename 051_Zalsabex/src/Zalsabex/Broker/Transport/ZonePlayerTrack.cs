@@ -139,9 +139,9 @@ public class ZonePlayerTrack
 
         // notify people of the title and resolution of the media 
         if (subtitle != null)
-            _cb_playfeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.ExtendedInfo, "subtitle", subtitle));
+            _cb_playfeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.Info, "subtitle", subtitle));
         // Duration is sent only when the backing knows its frame count; otherwise it is null.
-        _cb_playfeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.Started, null, null, null, 0, _backing.FrameCount.HasValue ? _backing.Format.SamplesToMs(_backing.FrameCount.Value) : (int?)null));
+        _cb_playfeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.Length, null, null, null, 0, _backing.FrameCount.HasValue ? _backing.Format.SamplesToMs(_backing.FrameCount.Value) : (int?)null));
 
         _env = env;
         Stream = new _Stream(_env, this);
@@ -166,7 +166,7 @@ public class ZonePlayerTrack
         }
         else
         {
-            _cb_playfeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.ExtendedInfo, name, value));
+            _cb_playfeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.Info, name, value));
         }
     }
 
@@ -408,22 +408,22 @@ public class ZonePlayerTrack
 
         switch (fb.FeedbackType)
         {
-            case Zalsabex.Audio.PlayFeedbackType.MediaFinished:
-            case Zalsabex.Audio.PlayFeedbackType.Finished:
-            case Zalsabex.Audio.PlayFeedbackType.Stopped:
-            case Zalsabex.Audio.PlayFeedbackType.Cancelled:
-            case Zalsabex.Audio.PlayFeedbackType.Error:
-            case Zalsabex.Audio.PlayFeedbackType.AudioDeviceNotFound:
-            case Zalsabex.Audio.PlayFeedbackType.FormatNotSupported:
-            case Zalsabex.Audio.PlayFeedbackType.AudioDeviceDisconnected:
-            case Zalsabex.Audio.PlayFeedbackType.ListenFailed:
-            case Zalsabex.Audio.PlayFeedbackType.ListenFinished:
-            case Zalsabex.Audio.PlayFeedbackType.BalancedSpeed:
-            case Zalsabex.Audio.PlayFeedbackType.LowEfficiency:
-            case Zalsabex.Audio.PlayFeedbackType.ProcessingStopped:
-            case Zalsabex.Audio.PlayFeedbackType.AudioDeviceBufferUnderflow:
-            // Every type listed here ends the track's feedback, including performance warnings.
-            case Zalsabex.Audio.PlayFeedbackType.DeviceUnderrun:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedUser:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedNaturally:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedUnderrun:
+            case Zalsabex.Audio.PlayFeedbackType.OnToNext:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedCorruptMedia:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedMissingCodec:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedMediaTooSlow:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedError:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedOpenFailed:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedLoggedOut:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedLostEndpoint:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedEndpointReleased:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedDeviceOpenFailed:
+            case Zalsabex.Audio.PlayFeedbackType.StoppedDeviceInUse:
+            // Every type listed here ends the track's feedback.
+            case Zalsabex.Audio.PlayFeedbackType.StoppedDeviceInitFailed:
                 _isdone = true;
                 break; // means the track has finished
         }
@@ -480,7 +480,7 @@ public class ZonePlayerTrack
         }
 
         // Reports Stopped before teardown; if a terminal event was already seen, this is dropped.
-        NotifyPlayFeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.Stopped));
+        NotifyPlayFeedback(new PlayFeedback(Zalsabex.Audio.PlayFeedbackType.StoppedUser));
 
         // whatever thread calls DecRef shouldn't have to wait until the backing finishes closing, so:
         ThreadUtil.QueueUserWorkItem(_ =>

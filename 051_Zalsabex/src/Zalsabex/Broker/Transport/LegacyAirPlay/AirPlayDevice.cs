@@ -766,7 +766,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 
         public static Alert BuildUnauthorizedAlert(String ipaddress, String zonename, Sooid? zoneid)
         {
-            var alert = new Alert(AlertType.Warning, "AirPlay", "airplay_unauthorized", zoneId: zoneid);
+            var alert = new Alert(AlertType.Error, "AirPlay", "airplay_unauthorized", zoneId: zoneid);
             alert.TextParameters["ip_address"] = ipaddress;
             alert.TextParameters["zone_name"] = zonename;
             return alert;

@@ -9,6 +9,9 @@ using Base;
 using MusicDb;
 using Zalsabex.Broker;
 using Eldelin.Broker;
+using Status = Base.Status;
+using Utils = Zalsabex.Broker.Api.Utils;
+using FileFormat = MusicDb.FileFormat;
 
 namespace Zalsabex.Broker.Transport.Music
 {
@@ -50,7 +53,7 @@ namespace Zalsabex.Broker.Transport.Music
         /// </summary>
         public override void GetPlaybackInfo(Sooid zoneid, IPlayable media, long mediaid, ResultCallback<AudioPlaybackInfo> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 LibraryTrack track = _state.Music.Library.GetTrackById(mediaid);
                 if (track == null)
@@ -153,7 +156,7 @@ namespace Zalsabex.Broker.Transport.Music
         /// </summary>
         public override void CreateComposer(Sooid profileid, long mediaid, bool includehidden, bool includeallperformances, ResultCallback<IList<TrackMedia>> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 LibraryPerformer performer = _state.Music.Library.GetPerformerById(mediaid, false);
                 if (performer != null)
@@ -177,7 +180,7 @@ namespace Zalsabex.Broker.Transport.Music
 
         public override void CreateWork(Sooid profileid, long mediaid, bool includehidden, bool includeallperformances, ResultCallback<IList<TrackMedia>> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 LibraryWork work = _state.Music.Library.GetWorkById(mediaid, false);
                 if (work != null)
@@ -201,7 +204,7 @@ namespace Zalsabex.Broker.Transport.Music
 
         public override void CreatePerformance(Sooid profileid, MediaSource? source_hint, long mediaid, bool includehidden, ResultCallback<IList<TrackMedia>> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 LibraryPerformance performance = _state.Music.Library.GetPerformanceById(mediaid, false);
                 if(performance != null)
@@ -300,7 +303,7 @@ namespace Zalsabex.Broker.Transport.Music
 
         public override void CreateAlbum(Sooid profileid, long mediaid, bool favoritesonly, bool includehidden, ResultCallback<IList<TrackMedia>> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 // Banned tracks are always excluded for this profile. Favourites and hidden
                 // filters are optional, and the album's track order is kept.
@@ -324,7 +327,7 @@ namespace Zalsabex.Broker.Transport.Music
 
         public override void CreatePerformer(Sooid profileid, long mediaid, bool includehidden, ResultCallback<IList<TrackMedia>> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 LibraryPerformer performer = _state.Music.Library.GetPerformerById(mediaid, false, false);
                 if (performer != null)
@@ -344,7 +347,7 @@ namespace Zalsabex.Broker.Transport.Music
 
         public override void CreateTrack(Sooid profileid, long mediaid, long? playlistitemid, ResultCallback<IList<TrackMedia>> cb_result)
         {
-            MediaThread.Post(clientcx =>
+            SharedState<MediaThread>.Post(clientcx =>
             {
                 LibraryTrack track = _state.Music.Library.GetTrackById(mediaid);
                 if (track != null)

@@ -154,7 +154,7 @@ namespace Zalsabex.Broker.Transport.Qobuz
 			{
 				Eldelin.Debug.WriteWarning("[qobuz] account error");
 			}
-			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.kError, "qobuz", msg, null, zoneid, false));
+			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.Error, "qobuz", msg, null, zoneid, false));
 		}
 
 		public override bool NotifyCorruptMedia(Zone zone, IPlayable media, AudioPlaybackInfo info)
@@ -165,7 +165,7 @@ namespace Zalsabex.Broker.Transport.Qobuz
 
 		public override void NotifyMediaTooSlow(Zone zone, IPlayable media, AudioPlaybackInfo info)
 		{
-			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.kError, "qobuz", "qobuz_media_slow", null, zone.ZoneId, false));
+			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.Error, "qobuz", "qobuz_media_slow", null, zone.ZoneId, false));
 		}
 
 		public override void NotifyPlaybackStarted(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)

@@ -166,7 +166,7 @@ namespace Zalsabex.Broker.Transport.Radio
                 // A null URL means no address is left to try; alert the zone and end the channel.
                 if (url == null)
                 {
-                    _state.Alert(new Alert(AlertType.Deck, "Radio", "radio_network_error", null, _zone.ZoneId));
+                    _state.Alert(new Alert(AlertType.Error, "Radio", "radio_network_error", null, _zone.ZoneId));
                     Log.WriteTrace("Channel Playback Ended");
                     if (Ended != null) Ended(this);
                 }

@@ -55,7 +55,7 @@ namespace Zalsabex.Broker.Transport.Radio
 
         public override void NotifyMediaTooSlow(Zone zone, IPlayable media, AudioPlaybackInfo info)
         {
-            _state.Alert(new Alert(AlertType.Warning, "Radio", "radio_network_error", null, zone.ZoneId));
+            _state.Alert(new Alert(AlertType.Error, "Radio", "radio_network_error", null, zone.ZoneId));
         }
 
         public override ChannelMedia DeserializeChannel(ChannelMediaData media)

@@ -149,7 +149,7 @@ namespace Zalsabex.Broker.Transport.Tidal
 			var isSubscriptionError = (loginStatus == LoginStatus.kSubscriptionNotAvailable);
 			EventManager.Instance.Report(new Event { Type = "core.tidal.account_error" });
 			Eldelin.Debug.WriteWarning(isSubscriptionError ? "[tidal] subscription error" : "[tidal] account error");
-			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.kError, "TIDAL", isSubscriptionError ? "tidal_subscription_error" : "tidal_account_error", null, zoneid, false));
+			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.Error, "TIDAL", isSubscriptionError ? "tidal_subscription_error" : "tidal_account_error", null, zoneid, false));
 		}
 
 		public override bool NotifyCorruptMedia(Zone zone, IPlayable media, AudioPlaybackInfo info)
@@ -160,7 +160,7 @@ namespace Zalsabex.Broker.Transport.Tidal
 
 		public override void NotifyMediaTooSlow(Zone zone, IPlayable media, AudioPlaybackInfo info)
 		{
-			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.kError, "TIDAL", "tidal_media_slow", null, zone.ZoneId, false));
+			_state.Alert(new Zalsabex.Broker.Api.Alert(AlertType.Error, "TIDAL", "tidal_media_slow", null, zone.ZoneId, false));
 		}
 
 		public override void NotifyPlaybackStarted(Zone zone, IPlayable media, Sooid? profileid, AudioPlaybackInfo info)
