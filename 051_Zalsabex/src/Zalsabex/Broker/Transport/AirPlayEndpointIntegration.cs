@@ -88,7 +88,7 @@ namespace Zalsabex.Broker.Transport
 			{
 				if (_device.DisableVolume)
 				{
-					return VolumeControlType.NoVolumeControl;
+					return VolumeControlType.None;
 				}
 				return VolumeControlType.Virtual;
 			}

@@ -95,7 +95,7 @@ public sealed class HQPlayerEndpointIntegration : EndpointIntegration, IDisposab
     public VolumeControlType VolumeControlType =>
         _device.DisableVolumeInternal ? VolumeControlType.disabled :
         _device.IsConnected && !_is_bitstream ? VolumeControlType.physical :
-        (_device.IsConnected && _is_bitstream) ? VolumeControlType.disabled : VolumeControlType.none;
+        (_device.IsConnected && _is_bitstream) ? VolumeControlType.disabled : VolumeControlType.None;
 
     public string AutoName => null;
     public int MinVolume => _min_volume;

@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Transport
         /// channels are shown. Example: if filters use at most 6 channels, channels 0 to 7 stay
         /// visible and 8 and above are hidden.
         /// </summary>
-        protected void UpdatePEQChannels(DataList<PEQChannel> channels)
+        protected void UpdatePEQChannels(DataList<Api.PEQChannel> channels)
         {
             foreach (PEQChannel channel in channels)
             {
@@ -115,7 +115,7 @@ namespace Zalsabex.Broker.Transport
                     channel.SetIsHidden(channel.Channel.Channel >= Math.Max(8, _item.MaxChannelCount));
             }
         }
-        protected DataList<PEQChannel> GetPEQChannels(out PEQChannel[] channels_threadsafe)
+        protected DataList<Api.PEQChannel> GetPEQChannels(out PEQChannel[] channels_threadsafe)
         {
             // Default channel selection follows the output layout the first time, and is saved
             // into _data so it is not worked out again. Any other layout throws.

@@ -138,11 +138,11 @@ namespace Zalsabex.Broker.Transport
             Guid uuid;
             if (Guid.TryParse(_data.UniqueId, out uuid))
             {
-                _endpointid = new Sooid((byte) Sooid.PrefixCode.RaatAudioDevice, uuid);
+                _endpointid = new Sooid(23, uuid);
             }
             else
             {
-                _endpointid = new Sooid((byte) Sooid.PrefixCode.RaatAudioDevice,
+                _endpointid = new Sooid(23,
                     StringHash.StringToGuid(_data.UniqueId));
             }
 
@@ -215,6 +215,11 @@ namespace Zalsabex.Broker.Transport
                     : self._bridged_product_candidates.Count > 0 ? "candidate_match"
                     : "none");
             }
+        }
+
+        public string UniqueId
+        {
+            get { return _data.UniqueId; }
         }
 
         public string PushDeviceId

@@ -111,7 +111,7 @@ namespace Zalsabex.Broker.Transport
 				if (controls.VolumeType != RaatVolumeType.None) {
 					switch (controls.VolumeType) {
 						case RaatVolumeType.Db:
-							_volume_control_type= VolumeControlType.DecibelLinear;
+							_volume_control_type= VolumeControlType.DigitalAttenuationDb;
 							break;
 						case RaatVolumeType.Incremental:
 							_volume_control_type= VolumeControlType.Incremental;

@@ -82,7 +82,7 @@ public sealed class TelnorexEndpointIntegration : EndpointIntegration, IDisposab
     {
         get
         {
-            if (_isstandby) return Zalsabex.Broker.Api.VolumeControlType.ReadOnly;
+            if (_isstandby) return Zalsabex.Broker.Api.VolumeControlType.TemporarilyUnavailable;
             if (_device.DisableVolume) return Zalsabex.Broker.Api.VolumeControlType.Fixed;
             return Zalsabex.Broker.Api.VolumeControlType.Integer;
         }

@@ -117,7 +117,7 @@ namespace Zalsabex.Broker.Transport
                             if (new_endpointids.Count < 2)
                             {
                                 foreach (var e in group.EndpointIds)
-                                    yield return Tuple.Create(group.ZoneId, new Sooid((byte)Sooid.Kind.ROOM, e.GuidData));
+                                    yield return Tuple.Create(group.ZoneId, new Sooid(22, e.GuidData));
                                 DeleteEndpointGroup(group);
                             }
                             else
@@ -170,7 +170,7 @@ namespace Zalsabex.Broker.Transport
                     return group.ZoneId;
             // An ungrouped endpoint's zone is the room id that shares the endpoint's guid. This is
             // the same mapping used when a group is dissolved.
-            return new Sooid((byte)Sooid.Kind.ROOM, endpointid.GuidData);
+            return new Sooid(22, endpointid.GuidData);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Zalsabex.Broker.Transport
                     return group.EndpointIds;
             // This is the reverse of GetZoneId's fallback: a zone with no group maps to the single
             // endpoint with the same guid.
-            return new List<Sooid> { new Sooid((byte)Sooid.Kind.ENDPOINT, zoneid.GuidData) };
+            return new List<Sooid> { new Sooid(23, zoneid.GuidData) };
         }
         
         /// <summary>

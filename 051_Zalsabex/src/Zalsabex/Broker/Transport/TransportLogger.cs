@@ -96,7 +96,7 @@ namespace Zalsabex.Broker.Transport
                     if (s.ContentSource.HasValue)
                     {
                         // An unknown content source is left out rather than printed as "UNKNOWN".
-                        if (s.ContentSource.Value != MediaSource.unknown)
+                        if (s.ContentSource.Value != MediaSource.None)
                         {
                             _sourceformat += " " + s.ContentSource.ToString()!.ToUpper();
                         }

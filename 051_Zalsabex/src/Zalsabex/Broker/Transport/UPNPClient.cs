@@ -341,6 +341,9 @@ namespace Zalsabex.Broker.Transport
             // doesn't sit blocked on the HTTP round-trip. OnPosition re-schedules
             // its own poll via AddOneShotTimer.
             Task.Run(() => OnPosition( RunGuardedRequest( PositionInfo, _LogDeviceRequestException ) ));
+            // Volume and mute start their own loops the same way.
+            Task.Run(() => OnVolume( RunGuardedRequest( VolumeInfo, _LogDeviceRequestException ) ));
+            Task.Run(() => OnMute( RunGuardedRequest( MuteInfo, _LogDeviceRequestException ) ));
 
             _last_activity = DateTime.UtcNow;
           }

@@ -60,7 +60,7 @@ namespace Zalsabex.Broker.Transport {
 		}
 
 		public Sooid ZoneId {
-			get { return new Sooid ((byte)Sooid.Type.ValbedorZone, _devid.ToGuid ()); }
+			get { return new Sooid (22, _devid.ToGuid ()); }
 		}
 
 		public string InternalModel {
@@ -337,7 +337,7 @@ namespace Zalsabex.Broker.Transport {
 
 		public Sooid EndpointId {
 			get {
-				return new Sooid ((byte)Sooid.Type.ValbedorEndpoint, this.ValbedorEndpointId);
+				return new Sooid (23, this.ValbedorEndpointId);
 			}
 		}
 

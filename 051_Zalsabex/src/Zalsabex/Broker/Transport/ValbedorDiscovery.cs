@@ -250,7 +250,7 @@ namespace Zalsabex.Broker.Transport
             if (!shouldbepaired && ispaired)
             {
                 // Going from paired to unpaired
-                _module.UnlinkEndpoints(new[] { new Sooid((byte)Sooid.Type.TransportEndpoint, conn.ValbedorEndpointId) });
+                _module.UnlinkEndpoints(new[] { new Sooid(23, conn.ValbedorEndpointId) });
                 _module._RemoveValbedorEndpoint(conn);
                 conn.DisconnectStreaming();
             }

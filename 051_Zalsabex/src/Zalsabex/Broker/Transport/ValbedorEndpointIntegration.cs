@@ -149,13 +149,13 @@ namespace Zalsabex.Broker.Transport
         {
             // Disabled volume overrides the reported type; the properties below then report 0 and
             // not muted.
-            if (_device.DisableVolume) return Api.VolumeControlType.NoVolumeControl;
+            if (_device.DisableVolume) return Api.VolumeControlType.None;
             switch (vt)
             {
-                case VolumeType.fixed_: return Api.VolumeControlType.FixedVolume;
-                case VolumeType.range: return Api.VolumeControlType.RangeVolume;
-                case VolumeType.variable: return Api.VolumeControlType.VariableVolume;
-                case VolumeType.unknown: return Api.VolumeControlType.Unknown;
+                case VolumeType.fixed_: return Api.VolumeControlType.Fixed;
+                case VolumeType.range: return Api.VolumeControlType.Valbedor;
+                case VolumeType.variable: return Api.VolumeControlType.Valbedor;
+                case VolumeType.unknown: return Api.VolumeControlType.None;
                 default: throw new ArgumentException();
             }
         }

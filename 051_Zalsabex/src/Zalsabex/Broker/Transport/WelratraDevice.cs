@@ -391,7 +391,7 @@ namespace Zalsabex.Broker.Transport
         /// Derived from a hash of the UDN, so the same speaker gets the same id across runs. It
         /// keys the enabled flag and both stored settings.
         /// </summary>
-        public Sooid EndpointId => new Sooid(Sooid.Type.Welratra, StringHash.StringToGuid(_deviceid));
+        public Sooid EndpointId => new Sooid(23, StringHash.StringToGuid(_deviceid));
         public Endpoint Endpoint => _endpoint;
         public string InternalModel => _model;
         public string DescriptiveName => _displayname;

@@ -134,7 +134,7 @@ namespace Zalsabex.Broker.Transport
 					}
 					else if (++_failcount >= 5)
 					{
-						_state.Alert(new Api.Alert(AlertType.Error, "Transport", "stopping_too_many_failures", zone_id: _zoneid));
+						_state.Alert(new Api.Alert(AlertType.Error, "Transport", "stopping_too_many_failures", zoneid: _zoneid));
 						_failcount = 0;
 						_Stop();
 					}
@@ -928,7 +928,7 @@ namespace Zalsabex.Broker.Transport
 				else
 				{
 					Log.WriteWarning("Swim failed to start ({0}). bailing", result);
-					_state.Alert(new Api.Alert(AlertType.Info, "Radio", "played_empty_swim", zone_id: ZoneId));
+					_state.Alert(new Api.Alert(AlertType.Info, "Radio", "played_empty_swim", zoneid: ZoneId));
 					_swim.ClearSession();
 					// A failed auto-radio does not stop the zone, so what was playing can go on.
 					if (!is_autoswim)

@@ -236,7 +236,7 @@ namespace Zalsabex.Broker.Transport {
 		void OnChanged()
 		{
 			// The barrier precedes firing so handlers observe committed state.
-			WriteBarrier(fair: false);
+			WriteBarrier();
 			FireEvent(ChangedEvent, h => h(this));
 		}
 
@@ -249,7 +249,7 @@ namespace Zalsabex.Broker.Transport {
 				return;
 
 			// Remove immediately to avoid Changed events
-			WriteBarrier(fair: false);
+			WriteBarrier();
 			_isdisposed = true;
 
 			// Stop failures are swallowed so the rest of teardown always runs.
@@ -371,7 +371,7 @@ namespace Zalsabex.Broker.Transport {
 			case Zalsabex.Broker.Api.MediaSource.Local:		return "local_library";
 			case Zalsabex.Broker.Api.MediaSource.Tidal:		return "tidal";
 			case Zalsabex.Broker.Api.MediaSource.Qobuz:		return "qobuz";
-			case Zalsabex.Broker.Api.MediaSource.KKBOX:		return "kkbox";
+			case Zalsabex.Broker.Api.MediaSource.KKBox:		return "kkbox";
 			case Zalsabex.Broker.Api.MediaSource.InternetRadio:
 			case Zalsabex.Broker.Api.MediaSource.InternetRadioZalsabex:
 								return "radio_stream";

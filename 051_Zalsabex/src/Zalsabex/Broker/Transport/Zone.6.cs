@@ -204,11 +204,11 @@ namespace Zalsabex.Broker.Transport
 
             var leveling_mode = _volumeleveling;
 
-            // PlayArtist resolves per item, to Album when album gain is preferred and to Track
+            // Auto resolves per item, to Album when album gain is preferred and to Track
             // otherwise.
-            if(leveling_mode == Broker.Api.VolumeLeveling.PlayArtist)
+            if(leveling_mode == Broker.Api.VolumeLeveling.Auto)
             {
-                leveling_mode = state.PreferAlbumGain ? VolumeLeveling.Album : VolumeLeveling.Track;
+                leveling_mode = state.PreferAlbumGain ? Broker.Api.VolumeLeveling.Album : Broker.Api.VolumeLeveling.Track;
             }
 
             // A per-item opt-out of volume leveling overrides whatever the zone mode resolved to.

@@ -795,7 +795,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
             get
             {
                 var guid = StringHash.StringToGuid(_data.DeviceId);
-                return new Sooid((byte)SooidType.AirPlay, guid);
+                return new Sooid(23, guid);
             }
         }
 

@@ -93,7 +93,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			{
 				if (!_device.DisableVolume)
 					return VolumeControlType.AirPlay;
-				return VolumeControlType.VolumeNone;
+				return VolumeControlType.None;
 			}
 		}
 		/// <summary>
