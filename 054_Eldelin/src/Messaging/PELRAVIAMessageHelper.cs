@@ -42,7 +42,7 @@ namespace Messaging
             if (data == null || data.Length == 0) throw new FormatException("Empty message");
             byte form = data[pos++];
             if (form == BinaryForm) return BinaryMessageUtils.ReadMessage(data, ref pos);
-            if (form != FieldForm) throw new FormatException("Unknown message form " + form);
+            if (form != FieldForm) throw new InvalidDocumentVersionException("Unknown message form " + form);
             IMessage m = CreateByName(BinaryMessageUtils.ReadString(data, ref pos));
             BinaryFieldWriter.ReadFields(m, data, ref pos);
             return m;

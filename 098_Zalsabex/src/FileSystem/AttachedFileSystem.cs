@@ -164,6 +164,11 @@ public class AttachedFileSystem : IFileSystemService
 
     public void Dispose()
     {
+        Dispose(true);
+    }
+
+    protected virtual void Dispose(bool disposing)
+    {
     }
 
     static string PathOf(IFileSystemDir dir)

@@ -74,7 +74,7 @@ namespace Zalsabex.Tests.Messaging
             byte[] bytes = PELRAVIAMessageHelper.EncodeBinaryMessage(new MusicDb.TrackSyncData { TrackId = 1 });
 
             Assert.Throws<FormatException>(() => PELRAVIAMessageHelper.DecodeBinaryMessage(bytes.AsSpan(0, bytes.Length - 3).ToArray()));
-            Assert.Throws<FormatException>(() => PELRAVIAMessageHelper.DecodeBinaryMessage(new byte[] { 9 }));
+            Assert.Throws<InvalidDocumentVersionException>(() => PELRAVIAMessageHelper.DecodeBinaryMessage(new byte[] { 9 }));
         }
 
         [Fact]

@@ -375,6 +375,7 @@ namespace Zalsabex.Storage
 
     public delegate void StorageManagerStorageBackendDelegate(IStorageBackend backend);
 
+    [Flags]
     public enum StorageScanTrigger
     {
         Manual,
@@ -386,7 +387,16 @@ namespace Zalsabex.Storage
         DirectoryWatcher,
         SettingsEdit,
         AvailabilityReattached,
-        EmptyDirectoryRecovery
+        EmptyDirectoryRecovery,
+        StorageStateChanged,
+        ExternalRequest,
+        LocationDirectoryNowAvailable,
+        LocationBackendNowAvailable,
+        NotificationThatNowInOpenWindow,
+        NotificationThatWindowOpenedAfterMissingRescan,
+        PeriodicRescanRequest,
+        Full = 0x100,
+        Import = 0x200
     }
 
     public delegate void WorkDelegate(IWorkArgs args);

@@ -14,6 +14,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker;
 using YearRange = Eldelin.Msg.Metadata.YearRange;
+using FileFormat = Zalsabex.Broker.Api.FileFormat;
 
 
 

@@ -8,14 +8,14 @@ namespace Eldelin.FiveAccountServer;
 public sealed class Slot
 {
     public int Count { get; set; }
-    public SlotMachine Machine { get; set; }
+    public Machine Machine { get; set; }
 
     public static Slot FromJSON(object jobj)
     {
         return new Slot
         {
             Count = jobj.GetInt("count"),
-            Machine = jobj.GetObject("machine", SlotMachine.FromJSON)
+            Machine = jobj.GetObject("machine", Machine.FromJSON)
         };
     }
 }

@@ -72,7 +72,7 @@ namespace Zalsabex.Broker
 
         public override void ForceScan()
         {
-            ForceScan(StorageScanTrigger.manual);
+            ForceScan(StorageScanTrigger.Manual);
         }
 
         protected virtual void ForceScan(StorageScanTrigger trigger)

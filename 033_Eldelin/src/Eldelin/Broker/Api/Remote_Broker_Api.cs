@@ -11,6 +11,8 @@ using System.IO;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
+using BackupStatus = Zalsabex.Broker.Api.BackupStatus;
+using RestoreStatus = Zalsabex.Broker.Api.RestoreStatus;
 using Eldelin.Concurrency;
 
 namespace Eldelin.Broker.Api

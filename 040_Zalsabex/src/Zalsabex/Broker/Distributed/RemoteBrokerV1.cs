@@ -2,6 +2,7 @@ using Base;
 using Eldelin;
 using Eldelin.Broker;
 using Zalsabex.Broker.Api;
+using DeviceClass = Zalsabex.Broker.Api.DeviceClass;
 using Zalsabex.Broker.Remoting;
 using Messaging;
 using Eldelin.Msg.DistributedBroker;

@@ -7,6 +7,7 @@ using System;
 using Zalsabex;
 using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
+using DeviceClass = Zalsabex.Broker.Api.DeviceClass;
 using Eldelin;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Zalsabex.Broker.Cifs;
 using Zalsabex.FileSystem;
 using Zalsabex.Http;
 using Base;

@@ -1,4 +1,5 @@
 using System;
+using Zalsabex.ServiceProxies.MessagingService;
 
 using System.Collections.Generic;
 using System.Linq;
