@@ -4261,7 +4261,7 @@ get { return Read(self => self._performerid); }
 
 
 #line 6506
-Broker PerformerBase.Broker
+Zalsabex.Broker.Api.Broker PerformerBase.Broker
 {
   
 #line 6508
@@ -4397,7 +4397,7 @@ get { return Read(self => self.WorkCount); }
 
 
 #line 6581
-Image PerformerLite.Avatar
+Zalsabex.Broker.Api.Image PerformerLite.Avatar
 {
   
 #line 6583
@@ -4415,7 +4415,7 @@ get { return Read(self => self._avatarCount); }
 
 
 #line 6591
-Image PerformerLite.Photo
+Zalsabex.Broker.Api.Image PerformerLite.Photo
 {
   
 #line 6593

@@ -230,12 +230,6 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post (() => cb_result (info));
 			});
 		}
-		public async Task<long> GetEstimatedDownloadSizeBytes (LibraryAlbum a, Eldelin.Broker.Mobile.Quality quality)
-		{
-			// Only tracks that support download are included in the estimate.
-			var downloadsize = await GetEstimatedDownloadSizeBytes (a.Tracks.Where (x => x.IsDownloadSupported).ToList (), quality);
-			return downloadsize;
-		}
 		public async Task<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.WorkCounts>> GetWorkCounts (System.Collections.Generic.IList<Zalsabex.Broker.Api.WorkLite> works, Zalsabex.Broker.Api.GetWorkCountsMode mode)
 		{
 			var result = new Zalsabex.Broker.Api.WorkCounts [works.Count];

@@ -382,9 +382,9 @@ namespace Zalsabex.Broker.Music
             }
         }
 
-        internal PerformanceMetadata ToTransportMetadata()
+        internal TransportDb.PerformanceMetadata ToTransportMetadata()
         {
-            return new PerformanceMetadata
+            return new TransportDb.PerformanceMetadata
             {
                 PerformanceId = PerformanceId,
                 Work = _work.ToTransportMetadata()

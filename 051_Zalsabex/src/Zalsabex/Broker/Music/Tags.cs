@@ -12,6 +12,8 @@ using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {
+  using Profile = Zalsabex.Broker.Api.Profile;
+
   internal interface LibraryTagItem : RealizedLibraryTagItem
   {
     TagItemKey Key { get; }
