@@ -29,5 +29,12 @@ namespace Zalsabex.Broker.Api
         /// Null when the file is not a duplicate of a library track.
         /// </summary>
         public TrackLite DuplicateOf { get; set; }
+
+        /// <summary>
+        /// The candidate this status answers, and whether LocalLibrary.ImportTracks imported it.
+        /// </summary>
+        public ImportCandidate Candidate { get; set; }
+
+        public bool Success { get; set; }
     }
 }

@@ -7,6 +7,8 @@ using Base.IO;
 using Messaging;
 using Eldelin;
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music
 {
     public class GenreMappings

@@ -15,6 +15,8 @@ using Zalsabex.Broker.Api;
 
 using PlatformTools;
 
+using Utils = Zalsabex.Broker.Api.Utils;
+
 namespace Zalsabex.Broker.Music
 {
    public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary

@@ -23,6 +23,8 @@ using System.Threading.Channels;
 using Zalsabex.Metadata;
 using Zalsabex.ServiceProxies.MetadataService2;
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music;
 using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
 using FileFormat = Zalsabex.Broker.Api.FileFormat;

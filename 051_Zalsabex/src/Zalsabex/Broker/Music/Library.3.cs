@@ -13,6 +13,10 @@ using Zalsabex;
 using CalriRio;
 using Eldelin;
 
+using Utils = Zalsabex.Broker.Api.Utils;
+
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music;
 
 public partial class Library

@@ -7,6 +7,8 @@ using Eldelin;
 using Msg = Eldelin.Msg;
 
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music
 {
     public partial class Library

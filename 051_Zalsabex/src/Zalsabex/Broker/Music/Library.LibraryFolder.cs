@@ -6,6 +6,8 @@ using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music
 {
   using Image = Zalsabex.Broker.Api.Image;

@@ -16,6 +16,8 @@ using CalriRio;
 using Zalsabex.Metadata;
 using Zalsabex.Audio;
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music
 {
 #line 3803 "Backstage/Broker/Core/Music/Library.Performer.cs"

@@ -13,6 +13,8 @@ using Eldelin;
 using Zalsabex.Broker.Api;
 using Eldelin.Broker.Music;
 
+using LocalizationPicker = Zalsabex.Broker.Api.LocalizationPicker;
+
 namespace Zalsabex.Broker.Music
 {
     /// <summary>
@@ -129,7 +131,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public LibraryAlbum(LibraryMutationEnv env, long albumid)
         {
-            env.Dirty(this, force: true);
+            env.Dirty(this, isnew: true);
             _albumid = albumid;
             env.Library.InsertAlbumById(_albumid, this);
         }
@@ -140,7 +142,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public LibraryAlbum(LibraryMutationEnv env, AlbumLiteData album)
         {
-            env.Dirty(this, force: true);
+            env.Dirty(this, isnew: true);
             _albumid = album.AlbumId;
             _Load(env, album);
             env.Library.InsertAlbumById(_albumid, this);
@@ -583,7 +585,7 @@ namespace Zalsabex.Broker.Music
             if (changed)
             {
                 // Query_Discrete marks the change for queries without asking for a full recompute.
-                env.Dirty(this, flag: DirtyFlag.Query_Discrete);
+                env.Dirty(this, flags: DirtyFlag.Query_Discrete);
                 if (HasReferences)
                 {
                     OnDead(env);
@@ -606,7 +608,7 @@ namespace Zalsabex.Broker.Music
         {
             foreach (LibraryPerformer user in _mainperformers)
             {
-                env.Dirty(user, flag: DirtyFlag.Compute);
+                env.Dirty(user, flags: DirtyFlag.Compute);
                 env.Retain(user);
                 user.AddMainAlbum(this);
             }
@@ -616,19 +618,19 @@ namespace Zalsabex.Broker.Music
             }
             foreach (LibraryGenre genre in _localgenres)
             {
-                env.Dirty(genre, flag: DirtyFlag.Compute);
+                env.Dirty(genre, flags: DirtyFlag.Compute);
                 env.Retain(genre);
                 genre.AddAlbum(this, GenreAssociationType.Local);
             }
             foreach (LibraryGenre genre in _metagenres)
             {
-                env.Dirty(genre, flag: DirtyFlag.Compute);
+                env.Dirty(genre, flags: DirtyFlag.Compute);
                 env.Retain(genre);
                 genre.AddAlbum(this, GenreAssociationType.Metadata);
             }
             foreach (LibraryGenre genre in _editgenres)
             {
-                env.Dirty(genre, flag: DirtyFlag.Compute);
+                env.Dirty(genre, flags: DirtyFlag.Compute);
                 env.Retain(genre);
                 genre.AddAlbum(this, GenreAssociationType.Edit);
             }
@@ -642,7 +644,7 @@ namespace Zalsabex.Broker.Music
             }
             foreach (var tag in _tags)
             {
-                env.Dirty(tag, flag: DirtyFlag.Compute);
+                env.Dirty(tag, flags: DirtyFlag.Compute);
             }
 
             // Liveness changes are reported to the service index as well as to album listeners.
@@ -658,7 +660,7 @@ namespace Zalsabex.Broker.Music
         {
             foreach (LibraryPerformer user in _mainperformers)
             {
-                env.Dirty(user, flag: DirtyFlag.Compute);
+                env.Dirty(user, flags: DirtyFlag.Compute);
                 env.Release(user);
                 user.RemoveMainAlbum(this);
             }
@@ -668,19 +670,19 @@ namespace Zalsabex.Broker.Music
             }
             foreach (LibraryGenre genre in _localgenres)
             {
-                env.Dirty(genre, flag: DirtyFlag.Compute);
+                env.Dirty(genre, flags: DirtyFlag.Compute);
                 env.Release(genre);
                 genre.RemoveAlbum(this, GenreAssociationType.Local);
             }
             foreach (LibraryGenre genre in _metagenres)
             {
-                env.Dirty(genre, flag: DirtyFlag.Compute);
+                env.Dirty(genre, flags: DirtyFlag.Compute);
                 env.Release(genre);
                 genre.RemoveAlbum(this, GenreAssociationType.Metadata);
             }
             foreach (LibraryGenre genre in _editgenres)
             {
-                env.Dirty(genre, flag: DirtyFlag.Compute);
+                env.Dirty(genre, flags: DirtyFlag.Compute);
                 env.Release(genre);
                 genre.RemoveAlbum(this, GenreAssociationType.Edit);
             }
@@ -692,7 +694,7 @@ namespace Zalsabex.Broker.Music
             }
             foreach (var tag in _tags)
             {
-                env.Dirty(tag, flag: DirtyFlag.Compute);
+                env.Dirty(tag, flags: DirtyFlag.Compute);
             }
 
             env.Library.OnServiceAlbumLivenessChanged(this);
@@ -1478,7 +1480,7 @@ namespace Zalsabex.Broker.Music
             }
 
             WriteBarrier();
-            env.Dirty(this, flag: DirtyFlag.Query_Discrete);
+            env.Dirty(this, flags: DirtyFlag.Query_Discrete);
             _mobileserviceid = serviceid;
         }
 

@@ -11,6 +11,8 @@ using D = Zalsabex.Broker.Api.Disc;
 using Zalsabex.Broker.Metadata;
 using A = Zalsabex.Broker.Api.AlbumLite;
 
+using AuxFileImageType = Eldelin.Broker.Music.AuxFileImageType;
+
 namespace Zalsabex.Broker.Music
 {
 	// Represents an album

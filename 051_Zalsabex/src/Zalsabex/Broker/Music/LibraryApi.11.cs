@@ -16,6 +16,7 @@ using Zalsabex.Kv;
 using Zalsabex.Media;
 
 using LevelDbDatabase = LevelDb.Database;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Music;
 

@@ -32,6 +32,7 @@ using Zalsabex.Broker.Music;
 
 using ZoneChangeResult = System.Sooid;
 using Result = Base.Result;
+using Status = Base.Status;
 using UserId = System.Sooid;
 using Zalsabex.Kv;
 #pragma warning disable 0168 // variable declared but not used.

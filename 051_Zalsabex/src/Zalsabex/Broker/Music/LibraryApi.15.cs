@@ -13,6 +13,8 @@ using MusicDb;
 using Zalsabex.Storage;
 using Sqlite.Kv;
 
+using FileFormat = MusicDb.FileFormat;
+
 namespace Zalsabex.Broker.Music;
 using Quality = Eldelin.Broker.Mobile.Quality;
 

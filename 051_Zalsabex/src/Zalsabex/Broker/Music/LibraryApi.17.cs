@@ -26,6 +26,7 @@ using System.Collections;
 
 namespace Zalsabex.Broker.Music {
     using Profile = Zalsabex.Broker.Api.Profile;
+    using Status = Base.Status;
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library {
         internal void ReportRecent(Sooid profileid, string type,
                                    Zalsabex.Broker.Api.Channel channel = null, AlbumBase album = null, TrackBase track = null, PerformerBase performer = null, PerformanceBase performance = null, WorkBase work = null, TagBase tag = null, PlaylistBase playlist = null, MixBase mix = null,

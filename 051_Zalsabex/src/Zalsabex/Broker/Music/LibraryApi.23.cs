@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
+using Utils = Zalsabex.Broker.Api.Utils;
+
 namespace Zalsabex.Broker.Music
 {
 	using Profile = Zalsabex.Broker.Api.Profile;

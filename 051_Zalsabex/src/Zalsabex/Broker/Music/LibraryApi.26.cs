@@ -13,7 +13,7 @@ namespace Zalsabex.Broker.Music
 	{
 		void LocalLibrary.ExportTracks(IEnumerable<TrackBase> tracks, string target_prefix, Service<BrokerService> service, ResultCallback<IList<TrackExportInfo>> cb_result)
 		{
-			Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -64,7 +64,7 @@ namespace Zalsabex.Broker.Music
 		{
 			// This always reports failure for every candidate, in input order, without checking
 			// that the library is loaded.
-			Tasks.Run(delegate(CallingThread rcx)
+			Post(delegate(ClientContext rcx)
 			{
 				List<ImportCandidateStatus> ret = new List<ImportCandidateStatus>();
 				foreach (ImportCandidate candidate in tracks)
@@ -83,7 +83,7 @@ namespace Zalsabex.Broker.Music
 
 		void GetExtendedTrack(Int64 trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -147,7 +147,7 @@ namespace Zalsabex.Broker.Music
 
 		void LocalLibrary.GetExtendedTracks(Int64[] trackids, ExtendedTrackInfoIntent intent, ResultCallback<IList<ExtendedTrackInfo>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -226,7 +226,7 @@ namespace Zalsabex.Broker.Music
 
 		void LocalLibrary.GetTracksForAlbum(AlbumBase albumid, ResultCallback<IList<TrackLite>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -254,7 +254,7 @@ namespace Zalsabex.Broker.Music
 
 		void LocalLibrary.GetTracksForAlbumFull(AlbumBase albumid, ResultCallback<IList<TrackLite>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -281,7 +281,7 @@ namespace Zalsabex.Broker.Music
 
 		void Api.Library.GetTrackEditInfo(AlbumBase albumid, ResultCallback<IList<TrackEditInfo>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -317,7 +317,7 @@ namespace Zalsabex.Broker.Music
 
 		void GetGenres(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -356,7 +356,7 @@ namespace Zalsabex.Broker.Music
 
 		void Api.Library.GetPersistentAlbumIds(IEnumerable<AlbumBase> albums, ResultCallback<IList<PersistentAlbumId>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -378,7 +378,7 @@ namespace Zalsabex.Broker.Music
 
 		void Api.Library.GetPersistentTrackIds(IEnumerable<TrackBase> tracks, ResultCallback<IList<PersistentTrackId>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -398,7 +398,7 @@ namespace Zalsabex.Broker.Music
 
 		void Api.Library.GetPersistentPerformerIds(IEnumerable<PerformerBase> performers, ResultCallback<IList<PersistentPerformerId>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -418,7 +418,7 @@ namespace Zalsabex.Broker.Music
 
 		void Api.Library.GetPersistentWorkIds(IEnumerable<WorkBase> works, ResultCallback<IList<PersistentWorkId>> cb_result)
 		{
-			this.Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;
@@ -438,7 +438,7 @@ namespace Zalsabex.Broker.Music
 
 		void Api.Library.GetPersistentPerformanceIds(IEnumerable<PerformanceBase> performances, ResultCallback<IList<PersistentPerformanceId>> cb_result)
 		{
-			Tasks.Run(delegate(ClientContext clientcx)
+			Post(delegate(ClientContext clientcx)
 			{
 				if (!this.EnsureLoaded(clientcx, cb_result))
 					return;

@@ -23,6 +23,8 @@ using Eldelin;
 using Zalsabex.Metadata;
 using Zalsabex.JSONExtensions;
 
+using LocalizationPicker = Zalsabex.Broker.Api.LocalizationPicker;
+
 namespace Zalsabex.Broker.Music
 {
     public partial class LibraryApi : Zalsabex.Concurrency.SharedObject<LibraryApi, MediaThread>, Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library

@@ -8,6 +8,8 @@ using Zalsabex.Analytics;
 using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 
+using Utils = Zalsabex.Broker.Api.Utils;
+
 namespace Zalsabex.Broker.Music
 {
     using Profile = Zalsabex.Broker.Api.Profile;

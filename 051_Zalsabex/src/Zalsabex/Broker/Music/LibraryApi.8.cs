@@ -25,6 +25,8 @@ using CreditType = Zalsabex.Broker.Api.CreditType;
 using MetadataLookupStatus = Eldelin.Msg.Music.Dump.MetadataLookupStatus;
 using SelectableTrack = Eldelin.Broker.Core.Library.SelectableTrack;
 using SelectableTrackGroup = Eldelin.Broker.Core.Library.SelectableTrackGroup;
+using FileFormat = Zalsabex.Broker.Api.FileFormat;
+using Status = Base.Status;
 using Utils = Base.Utils;
 using Works = Eldelin.Msg.Music.HighResAudio.Works;
 
@@ -452,13 +454,13 @@ namespace Zalsabex.Broker.Music
                 Ensembles = (from x in track.Credits where x.Type == Zalsabex.Broker.Api.CreditType.Ensemble select x.Performer.Name).Distinct().ToList(),
                 IsCompilation = track.Album.IsCompilation ? true : (bool?)null,
                 IsSingle = track.Album.Type == AlbumType.Single ? true : (bool?)null,
-                IsExtendedPlay = track.Album.Type == AlbumType.Epp ? true : (bool?)null,
+                IsExtendedPlay = track.Album.Type == AlbumType.ExtendedPlay ? true : (bool?)null,
                 IsSoundtrack = track.Album.Type == AlbumType.Soundtrack ? true : (bool?)null,
                 Genres = (from x in track.Album.Genres select x.Name).Distinct().ToList(),
                 ZalsabexAlbumTags = (from x in track.Album.Tags select x.Name).Distinct().ToList(),
                 ZalsabexTrackTags = (from x in track.Tags select x.Name).Distinct().ToList(),
-                ReleaseDate = (track.Album != null && track.Album.Date != null) ? track.Album.Date : null,
-                OriginalReleaseDate = (track.Album != null && track.Album.OriginalReleaseDate != null) ? track.Album.OriginalReleaseDate : null
+                ReleaseDate = track.Album != null ? track.Album.Date : NullDateValue.Empty,
+                OriginalReleaseDate = track.Album != null ? track.Album.OriginalReleaseDate : NullDateValue.Empty
             };
         }
 

@@ -16,6 +16,8 @@ using Zalsabex.Storage;
 using Zalsabex;
 using Zalsabex.Broker;
 
+using Utils = Zalsabex.Broker.Api.Utils;
+
 namespace Zalsabex.Broker.Music
 {
     public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabex.Broker.Api.LocalLibrary, Zalsabex.Broker.Api.Library

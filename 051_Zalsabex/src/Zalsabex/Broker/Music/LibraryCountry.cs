@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using Base;
+using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
@@ -14,12 +15,12 @@ namespace Zalsabex.Broker.Music
     {
         public LibraryCountry(LibraryMutationEnv env, string name) : base(env, name)
         {
-            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: true, flags: DirtyFlag.Load);
         }
 
         public override void Dirty(LibraryMutationEnv env)
         {
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         public event Action<CountryLite> Changed

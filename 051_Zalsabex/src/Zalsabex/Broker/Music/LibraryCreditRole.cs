@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex.Broker.Api;
 
@@ -28,7 +29,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public LibraryCreditRole(LibraryMutationEnv env, string name, CreditType type) : base(env, name)
         {
-            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: true, flags: DirtyFlag.Load);
             _type = type;
         }
 
@@ -39,7 +40,7 @@ namespace Zalsabex.Broker.Music
 
         public override void Dirty(LibraryMutationEnv env)
         {
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         public event Action<CreditRoleLite> Changed

@@ -6,6 +6,8 @@ using Zalsabex.Audio;
 using Zalsabex; // RetryBudget, CallingThreadWatchdog, MetadataBatchGate
 using Zalsabex.Storage; // StorageManagerStorageBackendDelegate
 
+using AuxFileImageType = Eldelin.Broker.Music.AuxFileImageType;
+
 namespace Zalsabex.Broker.Music {
     /// <summary>
     /// Picks and imports each album's folder image: the largest roughly square

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex.Broker.Api;
 
@@ -12,12 +13,12 @@ namespace Zalsabex.Broker.Music
     {
         public LibraryForm(LibraryMutationEnv env, string name) : base(env, name, "form")
         {
-            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: true, flags: DirtyFlag.Load);
         }
 
         public override void Dirty(LibraryMutationEnv env)
         {
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         public event Action<FormLite> Changed

@@ -1,3 +1,4 @@
+using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex.Broker.Api;
 
@@ -10,12 +11,12 @@ namespace Zalsabex.Broker.Music
     {
         public LibraryLabel(LibraryMutationEnv env, string name) : base(env, name)
         {
-            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: true, flags: DirtyFlag.Load);
         }
 
         public override void Dirty(LibraryMutationEnv env)
         {
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         public event System.Action<LabelLite> Changed

@@ -36,22 +36,22 @@ namespace Zalsabex.Broker.Music
 
         public LibraryPerformance(LibraryMutationEnv env, PerformanceLiteData performance)
         {
-            // A new object is marked dirty with dirty: true, while reloads pass false, so the
+            // A new object is marked dirty with isnew: true, while reloads pass false, so the
             // environment can tell a first load from a later one.
-            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: true, flags: DirtyFlag.Load);
             _Load(env, performance);
         }
 
         public void Load(LibraryMutationEnv env, PerformanceLiteData performance)
         {
             WriteBarrier();
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
             _Load(env, performance);
         }
 
         public override void Dirty(LibraryMutationEnv env)
         {
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Zalsabex.Broker.Music
                 env.DirtyWorkMerge(key);
             }
 
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Zalsabex.Broker.Music
                 OnDead(env);
             }
 
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
 
             env.Library.RemovePerformanceByWork(this, _work);
             _work = work;
@@ -185,7 +185,7 @@ namespace Zalsabex.Broker.Music
                 OnDead(env);
             }
 
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
 
             if (HasReferences)
             {
@@ -201,7 +201,7 @@ namespace Zalsabex.Broker.Music
                 OnDead(env);
             }
 
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
 
             // The work is looked up again from the stored id. If that id no longer resolves, _work
             // becomes null, and OnAlive/OnDead then skip it.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using Eldelin.Broker.Music;
 using MusicDb;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Modules;
@@ -13,12 +14,12 @@ namespace Zalsabex.Broker.Music
     {
         public LibraryPeriod(LibraryMutationEnv env, string name) : base(env, name, "period")
         {
-            env.Dirty(this, dirty: true, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: true, flags: DirtyFlag.Load);
         }
 
         public override void Dirty(LibraryMutationEnv env)
         {
-            env.Dirty(this, dirty: false, flag: DirtyFlag.Load);
+            env.Dirty(this, isnew: false, flags: DirtyFlag.Load);
         }
 
         public event Action<PeriodLite> Changed

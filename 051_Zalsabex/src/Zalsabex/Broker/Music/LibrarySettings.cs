@@ -9,6 +9,8 @@ using Eldelin;
 using Zalsabex.Broker.Music;
 using Zalsabex.Broker.Api;
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music
 {
     /// <summary>

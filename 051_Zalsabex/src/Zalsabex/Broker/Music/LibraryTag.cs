@@ -11,6 +11,8 @@ using Base;
 using System.Globalization;
 using Eldelin.Broker;
 
+using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
+
 namespace Zalsabex.Broker.Music
 {
     using Tag = MusicDb.Tag;

@@ -5,6 +5,8 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Base=DalriVik;
 
+using TimestampUtil = Eldelin.Broker.TimestampUtil;
+
 namespace Zalsabex.Broker.Music
 {
     using Profile = Zalsabex.Broker.Api.Profile;

@@ -6,6 +6,7 @@
  using Base;
  using Zalsabex.Analytics;
  using Eldelin;
+using TimestampUtil = Eldelin.Broker.TimestampUtil;
  namespace Zalsabex.Broker.Music
 {
     public class LibraryTagManager

@@ -41,20 +41,20 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
   double? _popularity;
   public LibraryWork(LibraryMutationEnv env, WorkLiteData work)
   {
-    // A new work is dirtied with load: true. Reloads and Dirty use load: false.
-    env.Dirty(this, load: true, DirtyFlag.Load);
+    // A new work is dirtied with isnew: true. Reloads and Dirty use isnew: false.
+    env.Dirty(this, isnew: true, DirtyFlag.Load);
     _Load(env, work);
   }
 
   public override void Dirty(LibraryMutationEnv env)
   {
-    env.Dirty(this, load: false, DirtyFlag.Load);
+    env.Dirty(this, isnew: false, DirtyFlag.Load);
   }
 
   public void Load(LibraryMutationEnv env, WorkLiteData work)
   {
     WriteBarrier();
-    env.Dirty(this, load: false, DirtyFlag.Load);
+    env.Dirty(this, isnew: false, DirtyFlag.Load);
     _Load(env, work);
   }
 
@@ -188,7 +188,7 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
     if (HasReferences)
       OnDead(env);
     var keys1 = MergeKeys.ToSet();
-    env.Dirty(this, load: false, DirtyFlag.Load);
+    env.Dirty(this, isnew: false, DirtyFlag.Load);
     _LoadComposers(env);
     var keys2 = MergeKeys.ToSet();
     foreach (var remove in keys1.Except(keys2))
@@ -207,7 +207,7 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
   {
     foreach (var performer in _composers)
     {
-      env.Dirty(performer, load: false, DirtyFlag.Query_Discrete);
+      env.Dirty(performer, isnew: false, DirtyFlag.Query_Discrete);
       env.Retain(performer);
       performer.AddWork(this);
     }
@@ -216,14 +216,14 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
     if (_form != null)
       env.Retain(_form);
     foreach (var tag in _tags)
-      env.Dirty(tag, load: false, DirtyFlag.Compute);
+      env.Dirty(tag, isnew: false, DirtyFlag.Compute);
   }
 
   public override void OnDead(LibraryMutationEnv env)
   {
     foreach (var performer in _composers)
     {
-      env.Dirty(performer, load: false, DirtyFlag.Query_Discrete);
+      env.Dirty(performer, isnew: false, DirtyFlag.Query_Discrete);
       env.Release(performer);
       performer.RemoveWork(this);
     }
@@ -232,7 +232,7 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
     if (_form != null)
       env.Release(_form);
     foreach (var tag in _tags)
-      env.Dirty(tag, load: false, DirtyFlag.Compute);
+      env.Dirty(tag, isnew: false, DirtyFlag.Compute);
   }
 
   protected override LibraryWork Copy() => (LibraryWork)MemberwiseClone();
@@ -463,7 +463,7 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
     // nothing changes. Disassociate does the same for a tag that is absent.
     if (_tags.Contains(tag)) return;
     WriteBarrier();
-    env.Dirty(this, load: false, DirtyFlag.Query_Discrete);
+    env.Dirty(this, isnew: false, DirtyFlag.Query_Discrete);
     _tags.Add(tag);
   }
 
@@ -471,7 +471,7 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
   {
     if (!_tags.Contains(tag)) return;
     WriteBarrier();
-    env.Dirty(this, load: false, DirtyFlag.Query_Discrete);
+    env.Dirty(this, isnew: false, DirtyFlag.Query_Discrete);
     _tags.Remove(tag);
   }
 

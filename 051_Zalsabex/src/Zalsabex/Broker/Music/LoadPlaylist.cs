@@ -11,6 +11,7 @@ using M = MusicDb;
 
 using Base;
 using Base;
+using TimestampUtil = Eldelin.Broker.TimestampUtil;
 
 namespace Zalsabex.Broker.Music
 {
