@@ -9,7 +9,7 @@ namespace Zalsabex.ServiceProxies.MetadataService2
     /// <summary>
     /// Client of metadata service 2, over <see cref="BaseProxy"/>'s request helpers. The service's
     /// own routes are not in the first commit: the paths below are read from the request and
-    /// container classes they carry, and a setting (OverrideBaseUrl) points the client elsewhere.
+    /// container classes they carry and from the callers' names, and a setting (OverrideBaseUrl) points the client elsewhere.
     /// </summary>
     public class Proxy : BaseProxy
     {
@@ -31,6 +31,72 @@ namespace Zalsabex.ServiceProxies.MetadataService2
         public Task<Result<MediaContainer>> GetAlbumMedia(string albumid, IList<string> collections, CancellationToken ctok)
         {
             return Get<MediaContainer>($"albums/{Uri.EscapeDataString(albumid)}/media", collections, ctok);
+        }
+
+        public Task<Result<AlbumContainer>> GetAlbum(string albumid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<AlbumContainer>($"albums/{Uri.EscapeDataString(albumid)}", collections, ctok);
+        }
+
+        public Task<Result<AlbumRelationshipsContainer>> GetAlbumRelationships(string albumid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<AlbumRelationshipsContainer>($"albums/{Uri.EscapeDataString(albumid)}/relationships", collections, ctok);
+        }
+
+        public Task<Result<TracksContainer>> GetAlbumTracks(string albumid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<TracksContainer>($"albums/{Uri.EscapeDataString(albumid)}/tracks", collections, ctok);
+        }
+
+        public Task<Result<TracksContainer>> GetPerformanceTracks(string performanceid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<TracksContainer>($"performances/{Uri.EscapeDataString(performanceid)}/tracks", collections, ctok);
+        }
+
+        public Task<Result<PerformerRelationshipsContainer>> GetPerformerRelationships(string performerid, IList<string> collections = null, DependencyMode deps = DependencyMode.Full, CancellationToken ctok = default)
+        {
+            return Get<PerformerRelationshipsContainer>($"performers/{Uri.EscapeDataString(performerid)}/relationships", collections, ctok, deps: deps);
+        }
+
+        public Task<Result<TracksContainer>> GetPerformerTopTracks(string performerid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<TracksContainer>($"performers/{Uri.EscapeDataString(performerid)}/toptracks", collections, ctok);
+        }
+
+        public Task<Result<WorksContainer>> GetPerformerWorks(string performerid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<WorksContainer>($"performers/{Uri.EscapeDataString(performerid)}/works", collections, ctok);
+        }
+
+        // The performer's albums by the part the performer has on them.
+        public Task<Result<AlbumsContainer>> GetPerformerMainAlbums(string performerid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<AlbumsContainer>($"performers/{Uri.EscapeDataString(performerid)}/albums/main", collections, ctok);
+        }
+
+        public Task<Result<AlbumsContainer>> GetPerformerNonMainAlbums(string performerid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<AlbumsContainer>($"performers/{Uri.EscapeDataString(performerid)}/albums/nonmain", collections, ctok);
+        }
+
+        public Task<Result<AlbumsContainer>> GetPerformerAppearsOnAlbums(string performerid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<AlbumsContainer>($"performers/{Uri.EscapeDataString(performerid)}/albums/appearson", collections, ctok);
+        }
+
+        public Task<Result<AlbumsContainer>> GetPerformerProducedByAlbums(string performerid, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Get<AlbumsContainer>($"performers/{Uri.EscapeDataString(performerid)}/albums/producedby", collections, ctok);
+        }
+
+        public Task<Result<WorksContainer>> TranslateWorks(IList<string> workids, DependencyMode dependency_mode = DependencyMode.Full, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Post<WorksContainer>("works/translate", new TranslateWorksRequest { workIds = workids }, collections, ctok, deps: dependency_mode);
+        }
+
+        public Task<Result<PerformersContainer>> TranslatePerformers(IList<string> performerids, DependencyMode dependency_mode = DependencyMode.Full, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            return Post<PerformersContainer>("performers/translate", new TranslatePerformersRequest { performerIds = performerids }, collections, ctok, deps: dependency_mode);
         }
 
         public Task<Result<LyricsContainer>> GetTrackLyrics(string trackid, IList<string> collections = null, CancellationToken ctok = default)

@@ -323,11 +323,11 @@ namespace Zalsabex.Broker.Api
 
 namespace Zalsabex.Broker.Api {
 	public static class Utils {
-		public static MediaSource GetMediaSource(long s) {
+		public static MediaSource GetMediaSource(this long s) {
 			return GetMediaSource(GetSooidType(s));
 		}
 
-		public static MediaSource GetMediaSource(System.Sooid s) {
+		public static MediaSource GetMediaSource(this System.Sooid s) {
 			return GetMediaSource(s.Type);
 		}
 
@@ -336,7 +336,7 @@ namespace Zalsabex.Broker.Api {
 		/// result, the byte, long and Sooid overloads are true only for Tidal, Qobuz, KKBox and
 		/// Zenvenex kinds.
 		/// </summary>
-		public static bool IsServiceMedia(MediaSource source) {
+		public static bool IsServiceMedia(this MediaSource source) {
 			switch(source) {
 				case MediaSource.Tidal:
 				case MediaSource.Qobuz:
@@ -350,15 +350,15 @@ namespace Zalsabex.Broker.Api {
 			}
 		}
 
-		public static bool IsServiceMedia(long s) {
+		public static bool IsServiceMedia(this long s) {
 			return IsServiceMedia(GetSooidType(s));
 		}
 
-		public static bool IsServiceMedia(System.Sooid s) {
+		public static bool IsServiceMedia(this System.Sooid s) {
 			return IsServiceMedia(s.Type);
 		}
 
-		public static bool IsServiceMedia(byte sooidtype) {
+		public static bool IsServiceMedia(this byte sooidtype) {
 			return IsServiceMedia(GetMediaSource(sooidtype));
 		}
 
@@ -367,7 +367,7 @@ namespace Zalsabex.Broker.Api {
 		/// treated as Local, including unknown values, so a new service kind must be added here or
 		/// it will be reported as local media.
 		/// </summary>
-		public static MediaSource GetMediaSource(byte sooidtype)
+		public static MediaSource GetMediaSource(this byte sooidtype)
 		{
 			switch(sooidtype) {
 				case 0xa7:
@@ -428,7 +428,7 @@ namespace Zalsabex.Broker.Api {
 		/// album and a broker kind, 0x28 is both a playlist and a broker kind, and 0x35 is both a
 		/// tag and a broker kind. The checks are independent tests, not one classification.
 		/// </summary>
-		public static bool IsPerformerId(byte sooidtype)
+		public static bool IsPerformerId(this byte sooidtype)
 		{
 			switch(sooidtype) {
 				case 0xbf:
@@ -453,7 +453,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsTagId(byte sooidtype) {
+		public static bool IsTagId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0x35:
 							return true;
@@ -461,7 +461,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsMixId(byte sooidtype) {
+		public static bool IsMixId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 4:
 							return true;
@@ -469,7 +469,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsLyricsId(byte sooidtype) {
+		public static bool IsLyricsId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0x82:
 					case 0x40:
@@ -479,7 +479,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsPerformanceId(byte sooidtype) {
+		public static bool IsPerformanceId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0xc2:
 					case 0x75:
@@ -491,7 +491,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsWorkId(byte sooidtype) {
+		public static bool IsWorkId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0xc1:
 					case 0x74:
@@ -503,7 +503,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsAlbumId(byte sooidtype) {
+		public static bool IsAlbumId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0xc3:
 					case 0xa6:
@@ -519,7 +519,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsTrackId(byte sooidtype) {
+		public static bool IsTrackId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0xc0:
 					case 0xa8:
@@ -535,7 +535,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsPlaylistId(byte sooidtype) {
+		public static bool IsPlaylistId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0x83:
 					case 0xa9:
@@ -549,7 +549,7 @@ namespace Zalsabex.Broker.Api {
 			return false;
 		}
 
-		public static bool IsChannelId(byte sooidtype) {
+		public static bool IsChannelId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0x2b:
 					case 0x2a:
@@ -565,7 +565,7 @@ namespace Zalsabex.Broker.Api {
 		/// These bytes are tested only for membership, and several of them also appear in the
 		/// album, track, playlist, tag, lyrics, work and performance checks.
 		/// </summary>
-		public static bool IsBrokerId(byte sooidtype) {
+		public static bool IsBrokerId(this byte sooidtype) {
 			switch(sooidtype) {
 					case 0x2f:
 					case 0x31:
@@ -597,79 +597,79 @@ namespace Zalsabex.Broker.Api {
 		/// maps to Tidal in GetMediaSource and counts as a performer in IsPerformerId. The higher
 		/// bytes play no part in any of the kind checks.
 		/// </summary>
-		public static byte GetSooidType(long s) {
+		public static byte GetSooidType(this long s) {
 			return (byte)(s & 0xff);
 		}
 
-		public static bool IsBrokerId(System.Sooid s) {
+		public static bool IsBrokerId(this System.Sooid s) {
 			return IsBrokerId(s.Type);
 		}
 
-		public static bool IsPerformerId(System.Sooid s) {
+		public static bool IsPerformerId(this System.Sooid s) {
 			return IsPerformerId(s.Type);
 		}
 
-		public static bool IsAlbumId(System.Sooid s) {
+		public static bool IsAlbumId(this System.Sooid s) {
 			return IsAlbumId(s.Type);
 		}
 
-		public static bool IsTrackId(System.Sooid s) {
+		public static bool IsTrackId(this System.Sooid s) {
 			return IsTrackId(s.Type);
 		}
 
-		public static bool IsWorkId(System.Sooid s) {
+		public static bool IsWorkId(this System.Sooid s) {
 			return IsWorkId(s.Type);
 		}
 
-		public static bool IsPerformanceId(System.Sooid s) {
+		public static bool IsPerformanceId(this System.Sooid s) {
 			return IsPerformanceId(s.Type);
 		}
 
-		public static bool IsLyricsId(System.Sooid s) {
+		public static bool IsLyricsId(this System.Sooid s) {
 			return IsLyricsId(s.Type);
 		}
 
-		public static bool IsChannelId(System.Sooid s) {
+		public static bool IsChannelId(this System.Sooid s) {
 			return IsChannelId(s.Type);
 		}
 
-		public static bool IsPlaylistId(System.Sooid s) {
+		public static bool IsPlaylistId(this System.Sooid s) {
 			return IsPlaylistId(s.Type);
 		}
 
-		public static bool IsBrokerId(long s) {
+		public static bool IsBrokerId(this long s) {
 			return IsBrokerId(GetSooidType(s));
 		}
 
-		public static bool IsPerformerId(long s) {
+		public static bool IsPerformerId(this long s) {
 			return IsPerformerId(GetSooidType(s));
 		}
 
-		public static bool IsAlbumId(long s) {
+		public static bool IsAlbumId(this long s) {
 			return IsAlbumId(GetSooidType(s));
 		}
 
-		public static bool IsTrackId(long s) {
+		public static bool IsTrackId(this long s) {
 			return IsTrackId(GetSooidType(s));
 		}
 
-		public static bool IsWorkId(long s) {
+		public static bool IsWorkId(this long s) {
 			return IsWorkId(GetSooidType(s));
 		}
 
-		public static bool IsPerformanceId(long s) {
+		public static bool IsPerformanceId(this long s) {
 			return IsPerformanceId(GetSooidType(s));
 		}
 
-		public static bool IsChannelId(long s) {
+		public static bool IsChannelId(this long s) {
 			return IsChannelId(GetSooidType(s));
 		}
 
-		public static bool IsPlaylistId(long s) {
+		public static bool IsPlaylistId(this long s) {
 			return IsPlaylistId(GetSooidType(s));
 		}
 
-		public static bool IsLyricsId(long s) {
+		public static bool IsLyricsId(this long s) {
 			return IsLyricsId(GetSooidType(s));
 		}
 

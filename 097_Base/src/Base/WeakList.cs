@@ -19,6 +19,21 @@ public class WeakList<T> : IEnumerable<T> where T : class
             _items.Add(new WeakReference<T>(item));
     }
 
+    /// <summary>
+    /// Removes the first entry that holds the item; false when none does.
+    /// </summary>
+    public bool Remove(T item)
+    {
+        lock (_items)
+        {
+            int i = _items.FindIndex(w => w.TryGetTarget(out var t) && EqualityComparer<T>.Default.Equals(t, item));
+            if (i < 0)
+                return false;
+            _items.RemoveAt(i);
+            return true;
+        }
+    }
+
     public void Clear()
     {
         lock (_items)

@@ -51,6 +51,12 @@ public class WeakValueDictionary<K, V> where V : class
         }
     }
 
+    public bool Remove(K key)
+    {
+        lock (_dict)
+            return _dict.Remove(key);
+    }
+
     public void Clear()
     {
         lock (_dict)

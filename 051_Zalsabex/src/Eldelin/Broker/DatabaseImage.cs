@@ -4,6 +4,7 @@ using Base;
 using Meltelio;
 using LevelDb;
 using Zalsabex.Broker;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker
 {

@@ -5,6 +5,7 @@ using Base;
 using LevelDb;
 using Zalsabex.Broker;
 using Database = LevelDb.Database;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker
 {

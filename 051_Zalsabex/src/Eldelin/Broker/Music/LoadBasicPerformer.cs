@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker.Music {
 

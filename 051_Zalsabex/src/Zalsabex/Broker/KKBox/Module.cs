@@ -2157,7 +2157,7 @@ namespace Zalsabex.Broker.KKBox
         {
             var kkseedsooid = KKBoxUtils.ToKKBoxPlaylistSooid(seed_track.TrackId, playlist_category);
 
-            Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> images = EmptyDataList<Zalsabex.Broker.Api.Image>.Instance;
+            Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image> images = Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance;
             GetImageForSeed(seed_track.TrackId, result =>
             {
                 images = result.Value;
@@ -2272,7 +2272,7 @@ namespace Zalsabex.Broker.KKBox
             var usableImages = albumImages?.Where(img => img != null && !string.IsNullOrWhiteSpace(img.Url))?.ToList();
             if (usableImages == null || usableImages.Count == 0)
             {
-                return EmptyDataList<Zalsabex.Broker.Api.Image>.Instance;
+                return Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance;
             }
 
             // Prefer a smaller tile image when KKBOX gives us a medium/small option.
@@ -2309,13 +2309,13 @@ namespace Zalsabex.Broker.KKBox
                         }
                         else
                         {
-                            cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                            cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                         }
                     }
                     else
                     {
                         // There's no point in returning an error here since this is a BG operation
-                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                     }
                 });
             }
@@ -2333,13 +2333,13 @@ namespace Zalsabex.Broker.KKBox
                         }
                         else
                         {
-                            cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                            cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                         }
                     }
                     else
                     {
                         // There's no point in returning an error here since this is a BG operation
-                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                     }
                 });
             }
@@ -2365,13 +2365,13 @@ namespace Zalsabex.Broker.KKBox
                     }
                     else
                     {
-                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                     }
                 }
                 else
                 {
                     // There's no point in returning an error here since this is a BG operation
-                    cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                    cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                 }
             });
         }
@@ -2394,13 +2394,13 @@ namespace Zalsabex.Broker.KKBox
                     }
                     else
                     {
-                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                        cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                     }
                 }
                 else
                 {
                     // There's no point in returning an error here since this is a BG operation
-                    cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
+                    cb(new Result<Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>>((Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.Image>) Api.EmptyDataList<Zalsabex.Broker.Api.Image>.Instance));
                 }
             }, null);
         }

@@ -16,6 +16,7 @@ using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
 using Work = Zalsabex.ServiceProxies.MetadataService2.Work;
 using Performer = Zalsabex.ServiceProxies.MetadataService2.Performer;
 using Performance = Zalsabex.ServiceProxies.MetadataService2.Performance;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Metadata
 {
@@ -98,7 +99,7 @@ namespace Zalsabex.Broker.Metadata
                     ref migrated, ref skipped);
                 RetireLegacyRecords(ks, MetadataObject_V1, performMigration,
                     ref migrated, ref skipped);
-            } catch (Exception e) when (!performMigration) {
+            } catch (System.Exception e) when (!performMigration) {
                 // Never let cleaning up leftover records stop the broker.
                 Log.WriteWarning("[metadata] could not remove leftover metadata cache records: " +
                     e.GetType().Name + ": " + e.Message);
@@ -166,7 +167,7 @@ namespace Zalsabex.Broker.Metadata
                                 try {
                                     converted = ConvertToV2(tag, kv.Value);
                                 }
-                                catch (Exception e) {
+                                catch (System.Exception e) {
                                     // One undecodable record must not keep the
                                     // rest of the cache behind it. Drop what we
                                     // cannot convert; the rest still migrates
@@ -410,7 +411,7 @@ namespace Zalsabex.Broker.Metadata
         {
             try {
                 return convert(context, rec, timestamp);
-            } catch (Exception e) {
+            } catch (System.Exception e) {
                 if (ShouldWarnUnusable(id))
                     Log.WriteWarning($"[metadata] could not build {typeof(T).Name} from cache record {id}, reading it as a miss: {e.GetType().Name}: {e.Message}");
                 return null;
@@ -461,7 +462,7 @@ namespace Zalsabex.Broker.Metadata
                     throw new InvalidOperationException("record decoded to null");
 
                 return true;
-            } catch (Exception e) {
+            } catch (System.Exception e) {
                 // On failure every out value is reset and the payload buffer released, so callers
                 // only release msgpackbb after a true return.
                 msgpackbb?.Release();
@@ -522,12 +523,12 @@ namespace Zalsabex.Broker.Metadata
             var performers = new List<Sooid>();
 
             foreach (var id in roots) {
-                if (Utils.IsAlbumId(id)) albums.Add(id);
-                else if (Utils.IsTrackId(id)) tracks.Add(id);
-                else if (Utils.IsWorkId(id)) works.Add(id);
-                else if (Utils.IsPerformanceId(id)) performances.Add(id);
-                else if (Utils.IsPerformerId(id)) performers.Add(id);
-                else if (!Utils.IsChannelId(id) && !Utils.IsBrokerId(id) && !Utils.IsPlaylistId(id)) {
+                if (Zalsabex.Broker.Api.Utils.IsAlbumId(id)) albums.Add(id);
+                else if (Zalsabex.Broker.Api.Utils.IsTrackId(id)) tracks.Add(id);
+                else if (Zalsabex.Broker.Api.Utils.IsWorkId(id)) works.Add(id);
+                else if (Zalsabex.Broker.Api.Utils.IsPerformanceId(id)) performances.Add(id);
+                else if (Zalsabex.Broker.Api.Utils.IsPerformerId(id)) performers.Add(id);
+                else if (!Zalsabex.Broker.Api.Utils.IsChannelId(id) && !Zalsabex.Broker.Api.Utils.IsBrokerId(id) && !Zalsabex.Broker.Api.Utils.IsPlaylistId(id)) {
                     // Fail safe for an unknown id type: keep everything.
                     VacuumOperation.Log.WriteWarning($"Aborting metadata walk because of unknown sooidtype from: {id}");
                     int count = 0;
@@ -614,7 +615,7 @@ namespace Zalsabex.Broker.Metadata
                         // its children may be lost.
                         try {
                             walkdeps(metaobj);
-                        } catch (Exception e) {
+                        } catch (System.Exception e) {
                             VacuumOperation.Log.WriteWarning($"[metadata] could not walk the dependencies of {typeof(TSchemaObj).Name} record {id}: {e.Message}");
                         }
 

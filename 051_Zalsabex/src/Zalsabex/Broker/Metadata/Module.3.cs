@@ -674,7 +674,7 @@ namespace Zalsabex.Broker.Metadata
             // The RequestId is generated per log entry and appears only in the logged JSON; it is
             // not passed to the search proxy. Collections is copied to a new list when present and
             // left null otherwise.
-            string content = MessagePackSerializer.ToJson(new Search2RequestBrokerParam()
+            string content = MessagePackSerializer.SerializeToJson(new Search2RequestBrokerParam()
             {
                 Query = terms,
                 Count = count,

@@ -35,7 +35,7 @@ namespace Zalsabex.Broker.Mobile
 						// the suggestion boxes use default priority.
 						var columns = new PageItem[] {
 							work.Composers.ToApiMetadataObjects(cx, settings, Priority.First),
-							new Json("object.composition", work.WorkLiteToApi(cx, settings), control_key: work.WorkId.TinySooidToApi(), start_priority: Priority.First),
+							new Json("object.composition", work.WorkLiteToApi(cx, settings), id: work.WorkId.TinySooidToApi(), priority: Priority.First),
 							new Json("page.composition.info", new JDictionary()
 							{
 								{ "compositionId", work.WorkId.TinySooidToApi() },
@@ -49,9 +49,9 @@ namespace Zalsabex.Broker.Mobile
 									{ "tagId", tag.TagId.ToString() },
 									{ "name", tag.Name.ToString() }
 								}).AsJList() }
-							}, control_key: null, start_priority: Priority.First),
-							work.Description == null ? new Empty("page.composition.description") : new Json("page.composition.description", control_key: null, data: work.Description.DescriptionToApi(), start_priority: Priority.First), // PageControl for compatibility with pre V2.0
-							work.Parts.Count > 0 ? new Json("page.composition.parts", work.Parts.WorkPartsToApi(), start_priority: Priority.First) : new Empty("page.composition.parts"),
+							}, id: null, priority: Priority.First),
+							work.Description == null ? new Empty("page.composition.description") : new Json("page.composition.description", id: null, data: work.Description.DescriptionToApi(), priority: Priority.First), // PageControl for compatibility with pre V2.0
+							work.Parts.Count > 0 ? new Json("page.composition.parts", work.Parts.WorkPartsToApi(), priority: Priority.First) : new Empty("page.composition.parts"),
 
 							new Builder(async (IReadOnlyList<Link> _chain2, PagingParams paging2) => {
 								// No sources chosen means no request is made and the whole
@@ -84,7 +84,7 @@ namespace Zalsabex.Broker.Mobile
 												// starts at first priority, whatever the user's
 												// source order; the fragment key still follows the
 												// lowercased requested source.
-												descriptions.Add(new Json("page.composition.descriptionv2." + source.ToLower(), item.LocalizedDescriptionTextToApi(), null, start_priority: localized_description_result.Value.Blobs.IndexOf(item) == 0 ? Priority.First : Priority.Default ));
+												descriptions.Add(new Json("page.composition.descriptionv2." + source.ToLower(), item.LocalizedDescriptionTextToApi(), null, priority: localized_description_result.Value.Blobs.IndexOf(item) == 0 ? Priority.First : Priority.Default ));
 											}
 											else
 											{
@@ -120,10 +120,10 @@ namespace Zalsabex.Broker.Mobile
 						{
 							// A missing work gives a not-found page; any other failure becomes an
 							// error fragment carrying the full result for details.
-							return new NotFound("page.not_found", control_key: workid.TinySooidToApi());
+							return new NotFound("page.not_found", key: workid.TinySooidToApi());
 						}
 
-						return new ErrorFragment("page.unexpected_error", control_key: workid.TinySooidToApi(), error_details: work_result);
+						return new ErrorFragment("page.unexpected_error", key: workid.TinySooidToApi(), result: work_result);
 					}
 
 				})

@@ -85,7 +85,7 @@ namespace Zalsabex.Broker.Mobile
             }
             if (p[1] == "9")
             {
-                return TinySooid.Get(Utils.ParseLong(p[2]));
+                return TinySooid.Get(Base.Utils.ParseLong(p[2]));
             }
             return new Sooid(id);
         }
@@ -103,7 +103,7 @@ namespace Zalsabex.Broker.Mobile
             }
             if (p[1] == "9")
             {
-                return Utils.ParseLong(p[2]);
+                return Base.Utils.ParseLong(p[2]);
             }
             return TinySooid.Get(new Sooid(id));
         }
@@ -116,7 +116,7 @@ namespace Zalsabex.Broker.Mobile
             }
             var ret = new JDictionary();
             ret.Add("text", LibraryUtils.TransformLinks(biography.Text,
-                                                        link => TinySooidToApi(Utils.ParseLong(link))));
+                                                        link => TinySooidToApi(Base.Utils.ParseLong(link))));
             ret.Add("author", biography.Author);
 
             return ret;
@@ -132,7 +132,7 @@ namespace Zalsabex.Broker.Mobile
             // Wikipedia text carries Markdown links and goes through the Markdown transform,
             // keeping only its text (Item1). Other sources use the plain link transform. In both
             // cases, link targets are parsed as longs and rewritten to API tiny ids.
-            var text = ldt.Source == "Wikipedia" ? LibraryUtils.TransformMarkdownLinks(ldt.Text, link => TinySooidToApi(Utils.ParseLong(link))).Item1 : LibraryUtils.TransformLinks(ldt.Text, link => TinySooidToApi(Utils.ParseLong(link)));
+            var text = ldt.Source == "Wikipedia" ? LibraryUtils.TransformMarkdownLinks(ldt.Text, link => TinySooidToApi(Base.Utils.ParseLong(link))).Item1 : LibraryUtils.TransformLinks(ldt.Text, link => TinySooidToApi(Base.Utils.ParseLong(link)));
 
             var ret = new JDictionary();
             ret.Add("text", text);
@@ -155,7 +155,7 @@ namespace Zalsabex.Broker.Mobile
             }
             var ret = new JDictionary();
             ret.Add("text", LibraryUtils.TransformLinks(description.Text,
-                                                        link => TinySooidToApi(Utils.ParseLong(link))));
+                                                        link => TinySooidToApi(Base.Utils.ParseLong(link))));
             ret.Add("author", description.Author);
 
             return ret;
@@ -185,13 +185,13 @@ namespace Zalsabex.Broker.Mobile
             }
             var ret = new JDictionary();
             ret.Add("text", LibraryUtils.TransformLinks(review.Text,
-                                                        link => TinySooidToApi(Utils.ParseLong(link))));
+                                                        link => TinySooidToApi(Base.Utils.ParseLong(link))));
             ret.Add("author", review.Author);
 
             return ret;
         }
 
-        public static string ImageToApi(this Image image)
+        public static string ImageToApi(this Api.Image image)
         {
             if (image == null || image.Url == null)
             {
@@ -1360,7 +1360,7 @@ namespace Zalsabex.Broker.Mobile
             return GetLocalizedTextForMobile(album.LocalizedPerformedBy, cx, settings) is
                 { } text
                 ? withLinks ? LibraryUtils.TransformLinks(text,
-                                                          link => TinySooidToApi(Utils.ParseLong(link))).Replace(@"\[", "[").Replace(@"\]", "]") : LibraryUtils.StripLinks(text)
+                                                          link => TinySooidToApi(Base.Utils.ParseLong(link))).Replace(@"\[", "[").Replace(@"\]", "]") : LibraryUtils.StripLinks(text)
                 : withLinks ? album.PerformedBy : LibraryUtils.StripLinks(album.PerformedBy);
         }
 

@@ -451,7 +451,7 @@ namespace Zalsabex.Broker.Mobile
                     ConnectivityLog.WriteTrace("Processing results...");
                     var res = multinat_task.Result;
 
-                    EventManager.Instance.Report(new Event()
+                    EventManager.Instance.Report(new Zalsabex.Analytics.Event()
                     {
                         Type = "core.roonmobile.connectivity_multinat",
                         Properties = {

@@ -336,7 +336,7 @@ namespace Zalsabex.Broker.Mobile
                     Log.WriteWarning("qobuz: Genres: GetGenres threw: " + ex.Message);
                     // A synchronous throw from GetGenres is turned into an Empty that carries an
                     // UnexpectedError result, so the other rows still render.
-                    return new Empty("page.qobuzlanding.genres", res: new Result<IList<QobuzGenre>>(Status.UnexpectedError, ex.ToString()));
+                    return new Empty("page.qobuzlanding.genres", result: new Result<IList<QobuzGenre>>(Status.UnexpectedError, ex.ToString()));
                 }
 
                 // A callback that never fires would leave the builder waiting forever, so the wait
@@ -354,7 +354,7 @@ namespace Zalsabex.Broker.Mobile
                 if (!result.IsSuccess)
                 {
                     Log.WriteWarning($"qobuz: Genres: request failed status={result.Status}");
-                    return new Empty("page.qobuzlanding.genres", res: result);
+                    return new Empty("page.qobuzlanding.genres", result: result);
                 }
 
                 // Genres without a name are dropped. A genre list that is null, or that holds only
@@ -363,7 +363,7 @@ namespace Zalsabex.Broker.Mobile
                 if (genres == null || genres.Count == 0)
                 {
                     Log.WriteWarning("qobuz: Genres: no genres returned");
-                    return new Empty("page.qobuzlanding.genres", res: result);
+                    return new Empty("page.qobuzlanding.genres", result: result);
                 }
 
                 // Each genre is sent as {name, id}. The id is what the client sends back in
@@ -565,7 +565,7 @@ namespace Zalsabex.Broker.Mobile
                             if (!result.IsSuccess)
                             {
                                 Log.WriteWarning($"{logPrefix} fragment-build-exception status={result.Status} error={result.ErrorText}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var playlists = result.Value?.Items;
@@ -574,7 +574,7 @@ namespace Zalsabex.Broker.Mobile
                             if (playlists == null)
                             {
                                 Log.WriteWarning(logPrefix + " request returned null items despite success");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var usable = playlists.Where(p => p != null).ToList();
@@ -677,7 +677,7 @@ namespace Zalsabex.Broker.Mobile
                                 catch (Exception ex)
                                 {
                                     Log.WriteWarning($"{logPrefix} failed while building explicit-empty payload: {ex}");
-                                    return new Empty(fragmentType, res: result);
+                                    return new Empty(fragmentType, result: result);
                                 }
                             }
                             
@@ -703,7 +703,7 @@ namespace Zalsabex.Broker.Mobile
                             catch (Exception ex)
                             {
                                 Log.WriteWarning($"{logPrefix} failed while building payload: {ex}: {ex.Message}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
                         }
                         catch (Exception ex)
@@ -1073,14 +1073,14 @@ namespace Zalsabex.Broker.Mobile
                             if (!result.IsSuccess)
                             {
                                 Log.WriteWarning($"{logPrefix} request failed with status={result.Status}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var performers = result.Value?.Items;
                             if (performers == null)
                             {
                                 Log.WriteWarning(logPrefix + " request returned null items despite success");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var usable = performers.Where(p => p != null).ToList();
@@ -1104,7 +1104,7 @@ namespace Zalsabex.Broker.Mobile
                                 catch (Exception ex)
                                 {
                                     Log.WriteWarning($"{logPrefix} failed while building empty payload: {ex}");
-                                    return new Empty(fragmentType, res: result);
+                                    return new Empty(fragmentType, result: result);
                                 }
                             }
 
@@ -1123,7 +1123,7 @@ namespace Zalsabex.Broker.Mobile
                             catch (Exception ex)
                             {
                                 Log.WriteWarning($"{logPrefix} failed while building payload: {ex}: {ex.Message}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
                         }
                         catch (Exception ex)
@@ -1201,14 +1201,14 @@ namespace Zalsabex.Broker.Mobile
                             if (!result.IsSuccess)
                             {
                                 Log.WriteWarning($"{logPrefix} request failed with status={result.Status}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var albums = result.Value?.Items;
                             if (albums == null)
                             {
                                 Log.WriteWarning(logPrefix + " request returned null items despite success");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var usable = albums.Where(a => a != null).ToList();
@@ -1234,7 +1234,7 @@ namespace Zalsabex.Broker.Mobile
                                 catch (Exception ex)
                                 {
                                     Log.WriteWarning($"{logPrefix} failed while building explicit-empty albums payload: {ex}");
-                                    return new Empty(fragmentType, res: result);
+                                    return new Empty(fragmentType, result: result);
                                 }
                             }
 
@@ -1256,7 +1256,7 @@ namespace Zalsabex.Broker.Mobile
                             catch (Exception ex)
                             {
                                 Log.WriteWarning($"{logPrefix} failed while building payload: {ex}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
                         }
                         catch (Exception ex)
@@ -1293,14 +1293,14 @@ namespace Zalsabex.Broker.Mobile
                             if (!result.IsSuccess)
                             {
                                 Log.WriteWarning($"{logPrefix} request failed with status={result.Status}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var tracks = result.Value?.Items;
                             if (tracks == null)
                             {
                                 Log.WriteWarning(logPrefix + " request returned null items despite success");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
 
                             var usable = tracks.Where(t => t != null).ToList();
@@ -1345,7 +1345,7 @@ namespace Zalsabex.Broker.Mobile
                                 catch (Exception ex)
                                 {
                                     Log.WriteWarning($"{logPrefix} failed while building explicit-empty tracks payload: {ex}");
-                                    return new Empty(fragmentType, res: result);
+                                    return new Empty(fragmentType, result: result);
                                 }
                             }
 
@@ -1367,7 +1367,7 @@ namespace Zalsabex.Broker.Mobile
                             catch (Exception ex)
                             {
                                 Log.WriteWarning($"{logPrefix} failed while building payload: {ex}");
-                                return new Empty(fragmentType, res: result);
+                                return new Empty(fragmentType, result: result);
                             }
                         }
                         catch (Exception ex)

@@ -304,10 +304,56 @@ namespace Zalsabex.Broker.Mobile {
 		}
 	}
 
-	public class Json : Fragment {
+	public class Json : Fragment, System.Collections.IEnumerable {
+
+		private JDictionary _json;
 
 		public Json (string type, JDictionary data, IDictionary<string, string> headers = null, string id = null, Priority? priority = null) :
 			base (type, data.ToOneLine(), headers.WithJsonHeader (), id, priority) {
+			_json = data;
+		}
+
+		// Built with a collection initializer: each Add goes into the body.
+		public Json (string type) : this (type, new JDictionary ()) {
+		}
+
+		public void Add (string key, object value)
+		{
+			_json.Add (key, value);
+			_data = _json.ToOneLine ();
+		}
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator ()
+		{
+			return ((System.Collections.IEnumerable)_json).GetEnumerator ();
+		}
+
+	}
+
+	// Empty - a section with nothing to show. The part goes out with no body under its own type,
+	// so the client still gets the section's key; the result that left it empty is logged.
+	public class Empty : Fragment {
+
+		public Empty (string type, string profile = null, string label = null, Priority? priority = null, Result result = null) :
+			base (type, new byte[0], null, null, priority, new JDictionary { { "result", result?.Status.ToString () } }) {
+		}
+
+	}
+
+	// NotFound and ErrorFragment - the page's object is missing, or it failed to load. The id
+	// of the object asked for travels in the fragment id; the status in the body.
+	public class NotFound : Json {
+
+		public NotFound (string type, string profile = null, string featuredid = null, string key = null, Result result = null) :
+			base (type, new JDictionary { { "status", (result?.Status ?? Status.NotFound).ToString () } }, null, featuredid ?? key) {
+		}
+
+	}
+
+	public class ErrorFragment : Json {
+
+		public ErrorFragment (string type, string profile = null, string featuredid = null, string key = null, Result result = null) :
+			base (type, new JDictionary { { "status", result?.Status.ToString () }, { "errorText", result?.ErrorText } }, null, featuredid ?? key) {
 		}
 
 	}

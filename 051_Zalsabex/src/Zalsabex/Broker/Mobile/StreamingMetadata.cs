@@ -37,7 +37,7 @@ namespace Zalsabex.Broker.Mobile {
 			try {
 				foreach (var strObjectId in objectIds) {
 					var objectId = MobileApiHelperExtensions.TinySooidFromApi (strObjectId);
-					if (Utils.IsAlbumId (TinySooid.GetType (objectId))) {
+					if (Zalsabex.Broker.Api.Utils.IsAlbumId (TinySooid.GetType (objectId))) {
 						if (TinySooid.Exists (objectId)) {
 							var result = await state.ApiRoot.Library.GetAlbumLite (objectId);
 							if (result.IsSuccess)
@@ -51,7 +51,7 @@ namespace Zalsabex.Broker.Mobile {
 							}
 						} else
 							sink.Send (EmptyHeaders ("object.album", strObjectId), new byte[0], null);
-					} else if (Utils.IsTrackId (TinySooid.GetType (objectId))) {
+					} else if (Zalsabex.Broker.Api.Utils.IsTrackId (TinySooid.GetType (objectId))) {
 						if (TinySooid.Exists (objectId)) {
 							var result = await state.Music.Library.LibraryApi.GetLibraryOrCachedTrackLite (objectId);
 							if (result.IsSuccess)
@@ -63,7 +63,7 @@ namespace Zalsabex.Broker.Mobile {
 							}
 						} else
 							sink.Send (EmptyHeaders ("object.track", strObjectId), new byte[0], null);
-					} else if (Utils.IsPerformerId (TinySooid.GetType (objectId))) {
+					} else if (Zalsabex.Broker.Api.Utils.IsPerformerId (TinySooid.GetType (objectId))) {
 						if (TinySooid.Exists (objectId)) {
 							var result = await state.ApiRoot.Library.GetPerformerLite (objectId);
 							if (result.IsSuccess)
@@ -75,7 +75,7 @@ namespace Zalsabex.Broker.Mobile {
 							}
 						} else
 							sink.Send (EmptyHeaders ("object.artist", strObjectId), new byte[0], null);
-					} else if (Utils.IsWorkId (TinySooid.GetType (objectId))) {
+					} else if (Zalsabex.Broker.Api.Utils.IsWorkId (TinySooid.GetType (objectId))) {
 						if (TinySooid.Exists (objectId)) {
 							var result = await state.ApiRoot.Library.GetWorkLite (objectId);
 							if (result.IsSuccess)

@@ -80,7 +80,7 @@ namespace Zalsabex.Broker.Mobile
                 // Empty keeps the same page key as the success path and carries the returned
                 // result, so the reason the section is missing travels with it.
                 return new Empty(
-                    "page.home.daily_picks", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.daily_picks", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -103,7 +103,7 @@ namespace Zalsabex.Broker.Mobile
                         );
                 }
                 return new Empty(
-                    "page.home.your_daily_mixes", profile: null, label: null, priority: null, returnedresult: mixes
+                    "page.home.your_daily_mixes", profile: null, label: null, priority: null, result: mixes
                 );
             }
 
@@ -125,7 +125,7 @@ namespace Zalsabex.Broker.Mobile
                         );
                 }
                 return new Empty(
-                    "page.home.zalsabex_editorial_playlists", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.zalsabex_editorial_playlists", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -165,7 +165,7 @@ namespace Zalsabex.Broker.Mobile
                 }
 
                 return new Empty(
-                    "page.home.recent_listening", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.recent_listening", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -205,7 +205,7 @@ namespace Zalsabex.Broker.Mobile
                     }
                 }
                 return new Empty(
-                    "page.home.what_youve_been_listening_to", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.what_youve_been_listening_to", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -235,7 +235,7 @@ namespace Zalsabex.Broker.Mobile
                 }
 
                 return new Empty(
-                    "page.home.genres_for_you", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.genres_for_you", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -259,7 +259,7 @@ namespace Zalsabex.Broker.Mobile
                 }
 
                 return new Empty(
-                    "page.home.your_recent_artists", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.your_recent_artists", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -286,7 +286,7 @@ namespace Zalsabex.Broker.Mobile
                 }
 
                 return new Empty(
-                    "page.home.local_stations", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.local_stations", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -320,7 +320,7 @@ namespace Zalsabex.Broker.Mobile
                 }
 
                 return new Empty(
-                    "page.home.recently_played_stations", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.recently_played_stations", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -344,7 +344,7 @@ namespace Zalsabex.Broker.Mobile
                 }
 
                 return new Empty(
-                    "page.home.new_releases_for_you", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.new_releases_for_you", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -369,7 +369,7 @@ namespace Zalsabex.Broker.Mobile
                         );
                 }
                 return new Empty(
-                    "page.home.performing_the_music_of", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.performing_the_music_of", profile: null, label: null, priority: null, result: result
                 );
             }
 
@@ -394,7 +394,7 @@ namespace Zalsabex.Broker.Mobile
                         );
                 }
                 return new Empty(
-                    "page.home.collaborators", profile: null, label: null, priority: null, returnedresult: result
+                    "page.home.collaborators", profile: null, label: null, priority: null, result: result
                 );
             }
 

@@ -64,8 +64,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.followed_artists")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.followed_artists")
                     });
                 }),
             new Builder(
@@ -92,8 +92,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.recently_added_shows"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.recently_added_shows"),
                     }, priority: null);
                 }),
             new Builder(
@@ -116,8 +116,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.most_popular_releases"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.most_popular_releases"),
                     }, priority: null);
                 }),
             new Builder(
@@ -144,8 +144,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.artists_you_might_like")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.artists_you_might_like")
                     });
                 }),
             new Builder(
@@ -169,8 +169,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.recommended_shows"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.recommended_shows"),
                     }, priority: null);
                 }),
             new Builder(
@@ -197,8 +197,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.featured_artists")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.featured_artists")
                     });
                 }),
             new Builder(
@@ -231,8 +231,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.browse_artists")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.browse_artists")
                     });
                 }),
             new Builder(
@@ -257,8 +257,8 @@ public static class ZenvenexLandingPage
                     // This section returns bare JSON with no metadata group, because decades are
                     // not browse objects with their own metadata.
                     return new Json(
-                        value: new JDictionary { { "decades", decades } },
-                        id: "page.nugslanding.browse_years");
+                        data: new JDictionary { { "decades", decades } },
+                        type: "page.nugslanding.browse_years");
                 }),
             new Builder(
                 async () =>
@@ -285,8 +285,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.my_shows"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.my_shows"),
                     }, priority: null);
                 })
         });

@@ -1,4 +1,5 @@
 using Eldelin.Broker.Music;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 namespace Zalsabex.Broker.Music
 {
     #region

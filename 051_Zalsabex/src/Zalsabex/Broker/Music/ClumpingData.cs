@@ -1,3 +1,4 @@
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 namespace Zalsabex.Broker.Music
 {
     #region

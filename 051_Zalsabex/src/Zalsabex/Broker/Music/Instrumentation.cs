@@ -5,6 +5,7 @@ using Base;
 using MsgMetadata = Eldelin.Msg.Metadata;
 using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

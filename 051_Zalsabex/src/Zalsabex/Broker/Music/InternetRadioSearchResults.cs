@@ -210,7 +210,7 @@ namespace Zalsabex.Broker.Music
             Title = titles;
             AlbumTitle = tracksResultWithPerformance.Album.Title;
 
-            var composers = tracksResultWithPerformance.Credits.Where(x => x.Type == CreditType.CMP)
+            var composers = tracksResultWithPerformance.Credits.Where(x => x.Type == CreditType.Composer)
                 .Select(x => x.Performer).Where(x => x.IsClassicalComposer).ToList();
 
             if (composers.Count > 0)
@@ -235,9 +235,9 @@ namespace Zalsabex.Broker.Music
             MainPerformer = tracksResultWithPerformance.Album.PerformedBy;
             SecondaryPerformers = tracksResultWithPerformance.Credits
                 .Where(x =>
-                       x.Type == CreditType.AT ||
-                       x.Type == CreditType.PRF ||
-                       x.Type == CreditType.CND)
+                       x.Type == CreditType.MainPerformer ||
+                       x.Type == CreditType.Performer ||
+                       x.Type == CreditType.Conductor)
                 .Select(x => x.Performer.Name)
                 .Concat(tracksResultWithPerformance.Album.MainPerformers.Select(x => x.Name))
                 .Distinct()

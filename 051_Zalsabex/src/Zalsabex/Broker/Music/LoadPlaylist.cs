@@ -11,6 +11,7 @@ using M = MusicDb;
 
 using Base;
 using Base;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

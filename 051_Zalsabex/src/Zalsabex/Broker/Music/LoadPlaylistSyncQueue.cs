@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using MusicDb;
 using Base;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

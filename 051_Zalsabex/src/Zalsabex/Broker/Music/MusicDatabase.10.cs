@@ -19,6 +19,7 @@ using Zalsabex.Metadata;
 using Sqlite.Kv;
 using Sqlite.Schema;
 using Microsoft.Data.Sqlite;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -9,6 +9,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -173,7 +174,7 @@ namespace Zalsabex.Broker.Music
                 // Guid, then a file key sooid. Reading starts at 1 to skip the prefix byte, and
                 // the signature is read only to advance the cursor.
                 var index = 1;
-                BinaryHelper.ReadSHA1Hash(kvp.Key, ref index);
+                MusicBinaryHelper.ReadSHA1Hash(kvp.Key, ref index);
                 var storagebackendid = BinaryHelper.ReadGuid(kvp.Key, ref index);
                 var filekey = BinaryHelper.ReadSooid(kvp.Key, ref index);
                 // An index entry whose file key record is gone is skipped instead of yielding
@@ -195,7 +196,7 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1; // skip the 'f' prefix
-                BinaryHelper.ReadSHA1Hash(kvp.Key, ref index);
+                MusicBinaryHelper.ReadSHA1Hash(kvp.Key, ref index);
                 var storagebackendid = BinaryHelper.ReadGuid(kvp.Key, ref index);
                 if (TryGetValue(storagebackendid, BinaryHelper.ReadSooid(kvp.Key, ref index), out TrackLiteData track))
                     yield return track;
@@ -211,7 +212,7 @@ namespace Zalsabex.Broker.Music
             while (pair.MoveNext(out var kvp))
             {
                 var index = 1;
-                BinaryHelper.ReadSHA1Hash(kvp.Key, ref index);
+                MusicBinaryHelper.ReadSHA1Hash(kvp.Key, ref index);
                 var storagebackendid = BinaryHelper.ReadGuid(kvp.Key, ref index);
                 var filekey = BinaryHelper.ReadSooid(kvp.Key, ref index);
                 if (TryGetValue(storagebackendid, filekey, out AuxFileLiteData aux))

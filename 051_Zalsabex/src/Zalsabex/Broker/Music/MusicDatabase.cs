@@ -16,6 +16,7 @@ using Eldelin.Msg.Metadata;
 
 using MessageBroker = Zalsabex.Broker.Api.Broker;
 using Messaging;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

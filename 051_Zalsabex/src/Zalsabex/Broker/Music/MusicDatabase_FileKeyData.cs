@@ -3,6 +3,7 @@ using Base;
 using Eldelin;
 using Messaging;
 using LevelDb;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -1,5 +1,6 @@
 using Base;
 using System;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -14,6 +14,7 @@ using Zalsabex.Storage;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -179,7 +180,7 @@ namespace Zalsabex.Broker.Music
             _dups_cache = new HashSet<PlaylistItem>();
 
             // Bail out early if we're a SPL. We won't ever have dups since we're just an expression of enumerated tracks.
-            if (_type == PlaylistType.SmartPlaylist)
+            if (_type == PlaylistType.Smart)
                 return _dups_cache;
 
             // Items without a resolved track are never counted as duplicates. Each group with two
@@ -283,7 +284,7 @@ namespace Zalsabex.Broker.Music
 
                 // Passing any criteria turns the playlist into a smart playlist regardless of the
                 // type argument; SetQueryCriteria rejects every type except SmartPlaylist.
-                _type = PlaylistType.SmartPlaylist;
+                _type = PlaylistType.Smart;
                 SetQueryCriteria(albumcriteria, trackcriteria);
             }
             else if (items != null)
@@ -733,7 +734,7 @@ namespace Zalsabex.Broker.Music
             }
 
             // Don't allow changing query criteria for non-smart playlists
-            if (_type != PlaylistType.SmartPlaylist)
+            if (_type != PlaylistType.Smart)
             {
                 Log.WriteWarning("attempting to update query criteria for a non-smart playlist that is of type {0}, aborting", _type);
                 cb_result?.Invoke(Status.InvalidOperation);
@@ -841,7 +842,7 @@ namespace Zalsabex.Broker.Music
                 Log.WriteDebug("track criteria: {0}", TrackQueryCriteriaSerializer.Stringify(_library, _trackcriteria));
 
             // Don't allow changing query criteria for non-smart playlists
-            if (_type != PlaylistType.SmartPlaylist)
+            if (_type != PlaylistType.Smart)
             {
                 Log.WriteWarning("attempting to generate smart playlist query for a non-smart playlist that is of type {0}, aborting", _type);
                 cb_result?.Invoke(Status.InvalidOperation);
@@ -1008,7 +1009,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public void RemoveAll(LibraryMutationEnv env)
         {
-            if (_type == PlaylistType.SmartPlaylist)
+            if (_type == PlaylistType.Smart)
                 return;
 
             WriteBarrier();
@@ -1028,7 +1029,7 @@ namespace Zalsabex.Broker.Music
 
         public void SetItems(LibraryMutationEnv env, IEnumerable<PlaylistItem> items)
         {
-            if (_type == PlaylistType.SmartPlaylist)
+            if (_type == PlaylistType.Smart)
                 return;
 
             WriteBarrier();
@@ -1055,7 +1056,7 @@ namespace Zalsabex.Broker.Music
 
         public IList<PlaylistItem> RemoveItems(LibraryMutationEnv env, IEnumerable<long> itemids)
         {
-            if (_type == PlaylistType.SmartPlaylist)
+            if (_type == PlaylistType.Smart)
                 return new List<PlaylistItem>();
 
             WriteBarrier();
@@ -1134,7 +1135,7 @@ namespace Zalsabex.Broker.Music
 
             // A smart playlist accepts inserts only while it is empty; once its list has items,
             // nothing is inserted and 0 is returned.
-            if (_type == PlaylistType.SmartPlaylist && _items.Count > 0)
+            if (_type == PlaylistType.Smart && _items.Count > 0)
                 return 0;
 
             WriteBarrier();
@@ -1251,10 +1252,10 @@ namespace Zalsabex.Broker.Music
         public DataList<string> Genres => EmptyDataList<string>.Instance;
         
         public PlaylistType Type => Read(self => self._type);
-        public bool IsReadOnly => Read(self => self._type == PlaylistType.SmartPlaylist || self._isreadonly);
+        public bool IsReadOnly => Read(self => self._type == PlaylistType.Smart || self._isreadonly);
         public bool IsDeletable => Read(self =>
             self._type == PlaylistType.Local || self._type == PlaylistType.Tidal || self._type == PlaylistType.Qobuz || self._type == PlaylistType.KKBox
-            || self._type == PlaylistType.Extension || self._type == PlaylistType.SmartPlaylist);
+            || self._type == PlaylistType.Extension || self._type == PlaylistType.Smart);
         public int? ItemCount => Read(self => self._liveitemcount);
 
         public Guid? LocationId => Read(self => self._storagebackend_id);
@@ -1447,7 +1448,7 @@ namespace Zalsabex.Broker.Music
         {
             var appended_local_tracks = false;
 
-            if (_type != PlaylistType.SmartPlaylist)
+            if (_type != PlaylistType.Smart)
             {
                 if (_missing_fk_items > 0 && (mutated || env.DidImport))
                 {
@@ -1467,7 +1468,7 @@ namespace Zalsabex.Broker.Music
                     }
                 }
             }
-            else if (_type == PlaylistType.SmartPlaylist) 
+            else if (_type == PlaylistType.Smart) 
             {
                 if (mutated || env.DidImport)
                 {
@@ -1651,7 +1652,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public void RemoveSyncQueue()
         {
-            if (_type == PlaylistType.SmartPlaylist)
+            if (_type == PlaylistType.Smart)
                 return;
 
             WriteBarrier();
@@ -1670,7 +1671,7 @@ namespace Zalsabex.Broker.Music
         public bool SupportsVirtualItemsQuery => false;
 
         public bool SupportsVirtualItemsQueryV2
-             => _library.PlaylistManager.SupportsSmartPlaylistsV2 && _type == PlaylistType.SmartPlaylist;
+             => _library.PlaylistManager.SupportsSmartPlaylistsV2 && _type == PlaylistType.Smart;
 
         public void VirtualItemsQuery(Sooid profileid, PlaylistItemQueryCriteria criteria, VirtualQueryParameters queryparams, ResultCallback<Api.VirtualPlaylistItemQuery> cb_result)
         {
@@ -1691,7 +1692,7 @@ namespace Zalsabex.Broker.Music
                 
                 // A smart playlist whose query is not built yet holds its reply until
                 // GenerateSmartPlaylistQueryIfNeeded finishes.
-                if (_type == PlaylistType.SmartPlaylist && _trackquery == null)
+                if (_type == PlaylistType.Smart && _trackquery == null)
                 {
                     _pending_virtual_query_results.Add((clientcx, cb_result, virtquery));
                 }
@@ -1706,7 +1707,7 @@ namespace Zalsabex.Broker.Music
         {
             Post(clientcx =>
             {
-                if (_type == PlaylistType.SmartPlaylist)
+                if (_type == PlaylistType.Smart)
                 {
                     clientcx.Post(() => cb_result(Status.InvalidOperation));
                     return;
@@ -1731,7 +1732,7 @@ namespace Zalsabex.Broker.Music
         {
             Post(clientcx =>
             {
-                if (_type == PlaylistType.SmartPlaylist)
+                if (_type == PlaylistType.Smart)
                 {
                     clientcx.Post(() => cb_result(Status.InvalidOperation));
                     return;
@@ -1756,7 +1757,7 @@ namespace Zalsabex.Broker.Music
             Post(clientcx =>
             {
 
-                if (_type == PlaylistType.SmartPlaylist)
+                if (_type == PlaylistType.Smart)
                 {
                     if (_trackquery != null)
                     {
@@ -1782,7 +1783,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         internal void ApplyPendingSmartPlaylistChanges()
         {
-            if (_type != PlaylistType.SmartPlaylist || _trackquery is not IQueryResortStats stats || stats.PendingResortCount == 0)
+            if (_type != PlaylistType.Smart || _trackquery is not IQueryResortStats stats || stats.PendingResortCount == 0)
                 return;
 
             Log.WriteTrace("update smart playlist before mobile sync");
@@ -1839,7 +1840,7 @@ namespace Zalsabex.Broker.Music
             var owner = CurrentOwnerToken;
             Post(() =>
             {
-                if (_type == PlaylistType.SmartPlaylist)
+                if (_type == PlaylistType.Smart)
                 {
                     cb_result(Status.InvalidOperation);
                     return;
@@ -1875,7 +1876,7 @@ namespace Zalsabex.Broker.Music
             var owner = CurrentOwnerToken;
             Post(() =>
             {
-                if (_type == PlaylistType.SmartPlaylist)
+                if (_type == PlaylistType.Smart)
                 {
                     cb_result(Status.InvalidOperation);
                     return;
@@ -1935,7 +1936,7 @@ namespace Zalsabex.Broker.Music
 
         public void RefreshPlaylistImprover(ResultCallback cb_result)
         {
-            if (!_library.PlaylistManager.SupportsPlaylistImprover || !_improverState.Active || _type == PlaylistType.SmartPlaylist)
+            if (!_library.PlaylistManager.SupportsPlaylistImprover || !_improverState.Active || _type == PlaylistType.Smart)
             {
                 cb_result(Status.InvalidOperation);
                 return;
@@ -1945,7 +1946,7 @@ namespace Zalsabex.Broker.Music
 
         private void OnImproverItemsChanged()
         {
-            if (!_library.PlaylistManager.SupportsPlaylistImprover || _type == PlaylistType.SmartPlaylist)
+            if (!_library.PlaylistManager.SupportsPlaylistImprover || _type == PlaylistType.Smart)
                 return;
             ApplyImproverDecision(_improverState.ItemsChanged(), _ => { });
         }

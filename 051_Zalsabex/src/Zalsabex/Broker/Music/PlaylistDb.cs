@@ -11,6 +11,7 @@ using Zalsabex;
 using Zalsabex.Kv;
 using Eldelin;
 using Debug = Eldelin.Debug;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -151,7 +152,7 @@ namespace Zalsabex.Broker.Music
                         var newPlFolder = new MusicDb.PlaylistFolder
                         {
                             PlaylistFolderId = new Sooid((byte) 10, profileId.Value.GuidData),
-                            PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.UserPlaylistFolder),
+                            PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.UserPlaylistFolder),
                             Name = profile.Name,
                             ParentId = PlaylistManagerV2.RootFolderId,
                         };
@@ -184,10 +185,10 @@ namespace Zalsabex.Broker.Music
                     playlist.UserModificationTime = playlist.Timestamp;
                 }
 
-                playlist.Timestamp = TimestampUtil.Get();
+                playlist.Timestamp = Eldelin.Broker.TimestampUtil.Get();
                 // Types not listed here keep whatever PlaylistFolderId they already had, but are
                 // still rewritten with the new timestamps.
-                switch (Utils.Parse<PlaylistType>( playlist.Type ))
+                switch (Base.Utils.Parse<PlaylistType>( playlist.Type ))
                 {
                     case PlaylistType.Tidal:
                         playlist.PlaylistFolderId = PlaylistManagerV2.TidalFolderId;
@@ -259,7 +260,7 @@ namespace Zalsabex.Broker.Music
                 var sharedPl = new MusicDb.PlaylistFolder
                 {
                     PlaylistFolderId = sharedFolderId,
-                    PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.SharedPlaylistFolder),
+                    PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(PlaylistFolderType.SharedPlaylistFolder),
                     Name = "Shared Playlists",
                     ParentId = PlaylistManagerV2.RootFolderId,
                 };
@@ -461,7 +462,7 @@ namespace Zalsabex.Broker.Music
                         continue;
                     }
                 }
-                catch ( Exception x )
+                catch ( System.Exception x )
                 {
                     Log.WriteException("[playlistdb] error loading load playlist", x);
                     continue;
@@ -524,7 +525,7 @@ namespace Zalsabex.Broker.Music
                         continue;
                     }
                 }
-                catch ( Exception x )
+                catch ( System.Exception x )
                 {
                     Log.WriteException("[playlistdb] error loading load playlist folder", x);
                     continue;
@@ -570,7 +571,7 @@ namespace Zalsabex.Broker.Music
                 {
                     pl = (MusicDb.Playlist) PELRAVIAMessageHelper.DecodeBinaryMessage(kvp.Value.Data);
                 }
-                catch ( Exception x )
+                catch ( System.Exception x )
                 {
                     Log.WriteException("[playlistdb] error loading playlist", x);
                     continue;
@@ -597,7 +598,7 @@ namespace Zalsabex.Broker.Music
                     playlist = (MusicDb.Playlist) PELRAVIAMessageHelper.DecodeBinaryMessage(k);
                     return true;
                 }
-                catch ( Exception x )
+                catch ( System.Exception x )
                 {
                     Log.WriteException("[playlistdb] error loading playlist", x);
                 }
@@ -617,7 +618,7 @@ namespace Zalsabex.Broker.Music
                     folder = (MusicDb.PlaylistFolder) PELRAVIAMessageHelper.DecodeBinaryMessage(k);
                     return true;
                 }
-                catch (Exception x)
+                catch (System.Exception x)
                 {
                     Log.WriteException("[playlistdb] error loading playlist folder", x);
                 }

@@ -44,7 +44,7 @@ public class PlaylistFolder :
             parent.SetTimestamp();
         }
         _foldertype = foldertype;
-        _timestamp = TimestampUtil.Get();
+        _timestamp = Eldelin.Broker.TimestampUtil.Get();
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ public class PlaylistFolder :
         return new MusicDb.PlaylistFolder
         {
             PlaylistFolderId = _playlistfolderid,
-            PlaylistFolderType = Utils.Parse<MusicDb.PlaylistFolderType>(_foldertype),
+            PlaylistFolderType = Base.Utils.Parse<MusicDb.PlaylistFolderType>(_foldertype),
             Name = _name,
             ParentId = _parent?.PlaylistFolderId,
             ModificationTime = _timestamp,
@@ -114,7 +114,7 @@ public class PlaylistFolder :
         }
         else
         {
-            _timestamp = TimestampUtil.Get();
+            _timestamp = Eldelin.Broker.TimestampUtil.Get();
         }
 
         if (propagate && _parent is not null)

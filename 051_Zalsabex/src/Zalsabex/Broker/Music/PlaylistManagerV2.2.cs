@@ -475,7 +475,7 @@ namespace Zalsabex.Broker.Music
         if (playlisttype != null)
         {
           var events = EventManager.Instance;
-          events.Report(new Event()
+          events.Report(new Zalsabex.Analytics.Event()
           {
             Type = "core.library.playlist.tracks_removed",
             Properties =

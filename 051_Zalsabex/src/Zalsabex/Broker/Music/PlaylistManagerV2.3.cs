@@ -77,7 +77,7 @@ namespace Zalsabex.Broker.Music {
    var type_for_analytics = LibraryUtils.PlaylistTypeToAnalytics (playlist.Type);
    if (type_for_analytics != null) {
     EventManager.Instance.Report (
-     new Event {
+     new Zalsabex.Analytics.Event {
       Type = "core.library.playlist.tracks_added",
       Properties = {
        { "playlist_name", playlist.Name },
@@ -284,7 +284,7 @@ namespace Zalsabex.Broker.Music {
     // Copy events are reported only for editorial playlists, and only when a profile is given. The
     // two-argument overload passes no profile, so it never reports them.
     if (playlist is ZalsabexEditorialPlaylist && profile != null) {
-     EventManager.Instance.Report (new Event {
+     EventManager.Instance.Report (new Zalsabex.Analytics.Event {
       Type = "core.music.zalsabex_playlist_copied_to_library",
       Properties = {
        { "profile_id", profile.ProfileId.GuidData.ToString () },

@@ -79,7 +79,7 @@ namespace Zalsabex.Broker.Music
 
 				var event_type = LibraryUtils.PlaylistTypeToAnalytics(localplaylist.Type);
 				if(event_type != null)
-					EventManager.Instance.Report(new Event[] { new Event
+					EventManager.Instance.Report(new Zalsabex.Analytics.Event[] { new Zalsabex.Analytics.Event
 							{
 								Type = "core.library.playlist.tracks_reordered",
 								Properties =
@@ -149,7 +149,7 @@ namespace Zalsabex.Broker.Music
 				var event_type = LibraryUtils.PlaylistTypeToAnalytics(apiplaylist.Type);
 				if(event_type != null)
 				{
-					EventManager.Instance.Report(new Event[] { new Event
+					EventManager.Instance.Report(new Zalsabex.Analytics.Event[] { new Zalsabex.Analytics.Event
 					{
 						Type = "core.library.playlist.deleted",
 						Properties =
@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Music
 					return;
 				}
 
-				localplaylist.UpdateDescription(_library.Env, new_description, TimestampUtil.Get());
+				localplaylist.UpdateDescription(_library.Env, new_description, Eldelin.Broker.TimestampUtil.Get());
 				localplaylist.SetTimestamp();
 				clientcx.Post(() => { cb_result.Invoke(Base.Status.Success); });
 			});
@@ -232,14 +232,14 @@ namespace Zalsabex.Broker.Music
 					return;
 				}
 
-				localplaylist.SetCoverImageId(_library.Env, imageid, TimestampUtil.Get());
+				localplaylist.SetCoverImageId(_library.Env, imageid, Eldelin.Broker.TimestampUtil.Get());
 				localplaylist.SetTimestamp();
 				clientcx.Post(() => { cb_result.Invoke(Base.Status.Success); });
 
 				var event_type = LibraryUtils.PlaylistTypeToAnalytics(localplaylist.Type);
 				if(event_type != null)
 				{
-					EventManager.Instance.Report(new Event[] { new Event
+					EventManager.Instance.Report(new Zalsabex.Analytics.Event[] { new Zalsabex.Analytics.Event
 					{
 						Type = imageid != null ? "core.library.playlist.cover_image_set" : "core.library.playlist.cover_image_cleared",
 						Properties =
@@ -306,13 +306,13 @@ namespace Zalsabex.Broker.Music
 					return;
 				}
 
-				localplaylist.UpdateName(_library.Env, name, TimestampUtil.Get());
+				localplaylist.UpdateName(_library.Env, name, Eldelin.Broker.TimestampUtil.Get());
 				localplaylist.SetTimestamp();
 				clientcx.Post(() => { cb_result.Invoke(Base.Status.Success); });
 
 				var event_type = LibraryUtils.PlaylistTypeToAnalytics(localplaylist.Type);
 				if(event_type != null)
-					EventManager.Instance.Report(new Event[] { new Event
+					EventManager.Instance.Report(new Zalsabex.Analytics.Event[] { new Zalsabex.Analytics.Event
 					{
 						Type = "core.library.playlist.renamed",
 						Properties =
@@ -439,7 +439,7 @@ namespace Zalsabex.Broker.Music
 					clientcx.Post(() => cb_result.Invoke(new Result<Zalsabex.Broker.Api.PlaylistFolder>(folder)));
 					_library.PlaylistDb.Put(folder.ToDataMessage());
 
-					EventManager.Instance.Report(new Event[] { new Event
+					EventManager.Instance.Report(new Zalsabex.Analytics.Event[] { new Zalsabex.Analytics.Event
 					{
 						Type = "core.library.playlist.folder_created",
 						Properties =
@@ -549,7 +549,7 @@ namespace Zalsabex.Broker.Music
 
 					var event_type = LibraryUtils.PlaylistTypeToAnalytics(playlist.Type);
 					if(event_type != null)
-						EventManager.Instance.Report(new Event[] { new Event
+						EventManager.Instance.Report(new Zalsabex.Analytics.Event[] { new Zalsabex.Analytics.Event
 							{
 								Type = "core.library.playlist.moved",
 								Properties =

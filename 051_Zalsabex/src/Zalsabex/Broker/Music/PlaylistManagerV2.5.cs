@@ -256,7 +256,7 @@ namespace Zalsabex.Broker.Music
         {
             // Smart playlists are checked before posting, and the rejection callback runs on the
             // calling thread.
-            if (apiplaylist.Type == PlaylistType.SmartPlaylist)
+            if (apiplaylist.Type == PlaylistType.Smart)
             {
                 cb_done(Status.InvalidOperation);
                 return;
@@ -395,7 +395,7 @@ namespace Zalsabex.Broker.Music
                     // passes 10, and genre-pair playlists once it passes 30.
                     if (i++ <= 10)
                     {
-                        playlist_list.Add(CreatePlaylist(profile, PlaylistType.SmartPlaylist, genre.Name, null, null, null, null, null, null, null, null, null, null, false, null, criteria));
+                        playlist_list.Add(CreatePlaylist(profile, PlaylistType.Smart, genre.Name, null, null, null, null, null, null, null, null, null, null, false, null, criteria));
                     }
 
                     foreach (var genre2 in genres.Genres)
@@ -408,7 +408,7 @@ namespace Zalsabex.Broker.Music
 
                         if (i++ <= 30)
                         {
-                            playlist_list.Add(CreatePlaylist(profile, PlaylistType.SmartPlaylist, genre.Name + "-" + genre2.Name, null, null, null, null, null, null, null, null, null, null, false, null, criteria2));
+                            playlist_list.Add(CreatePlaylist(profile, PlaylistType.Smart, genre.Name + "-" + genre2.Name, null, null, null, null, null, null, null, null, null, null, false, null, criteria2));
                         }
                     }
                 }
@@ -419,7 +419,7 @@ namespace Zalsabex.Broker.Music
                     {
                         ExcludePlayedInLastNDays = 1,
                     };
-                playlist_list.Add(CreatePlaylist(profile, PlaylistType.SmartPlaylist, "excludeplayed", null, null, null, null, null, null, null, null, null, null, false, null, criteria));
+                playlist_list.Add(CreatePlaylist(profile, PlaylistType.Smart, "excludeplayed", null, null, null, null, null, null, null, null, null, null, false, null, criteria));
             }
                 
             // Playlists are loaded only after all of them have been created.

@@ -166,7 +166,7 @@ namespace Zalsabex.Broker.Music
                     // missing list.
                     children[4] = new List<KeyValuePair<string, object>[]>();
                     if (v.LocalMetadata != null)
-                        foreach (Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Credit nested in v.LocalMetadata.Credits)
+                        foreach (Eldelin.Msg.Metadata.Credit nested in v.LocalMetadata.Credits)
                         {
                             if (nested == null)
                                 throw Unwritable(recordtype, "LocalMetadata.Credits");
@@ -203,9 +203,9 @@ namespace Zalsabex.Broker.Music
                     // columns first, then the flattened columns in the order they were added.
                     return new RowSet { Parent = parentValues.ToArray(), Children = children };
                 }
-                case 1: // Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Track
+                case 1: // Eldelin.Msg.Metadata.Track
                 {
-                    Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Track v = (Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Track)msg;
+                    Eldelin.Msg.Metadata.Track v = (Eldelin.Msg.Metadata.Track)msg;
                     var parentValues = new List<KeyValuePair<string, object>>();
                     var parentColumns = Columns(recordtype);
                     for (int ci = 0; ci < parentColumns.Length; ci++)
@@ -255,7 +255,7 @@ namespace Zalsabex.Broker.Music
                     foreach (Zalsabex.System.Sooid nested in v.SourceTrackIds)
                         children[0].Add(new KeyValuePair<string, object>[] { new KeyValuePair<string, object>("value", ToScalarValue(nested)) });
                     children[1] = new List<KeyValuePair<string, object>[]>();
-                    foreach (Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Credit nested in v.Credits)
+                    foreach (Eldelin.Msg.Metadata.Credit nested in v.Credits)
                     {
                         if (nested == null)
                             throw Unwritable(recordtype, "Credits");
@@ -276,7 +276,7 @@ namespace Zalsabex.Broker.Music
                         // languages en and fr, and B with language de. Title rows A and B are
                         // written, and the language rows are (0, en), (0, fr) and (1, de).
                         int lti = 0;
-                        foreach (Zalsabex.Broker.Music.Eldelin.Msg.Metadata.LocalizedText nested in v.LocalizedTitle)
+                        foreach (Eldelin.Msg.Metadata.LocalizedText nested in v.LocalizedTitle)
                         {
                             if (nested == null)
                                 throw Unwritable(recordtype, "LocalizedTitle");
@@ -303,7 +303,7 @@ namespace Zalsabex.Broker.Music
                     // six-column row, Year to Second.
                     children[5] = new List<KeyValuePair<string, object>[]>();
                     if (v.PerformanceDates != null)
-                        foreach (Zalsabex.Broker.Music.Eldelin.Msg.Common.DateTime nested in v.PerformanceDates.Dates)
+                        foreach (Eldelin.Msg.Common.DateTime nested in v.PerformanceDates.Dates)
                         {
                             if (nested == null)
                                 throw Unwritable(recordtype, "PerformanceDates.Dates");
@@ -351,7 +351,7 @@ namespace Zalsabex.Broker.Music
                     children[1] = new List<KeyValuePair<string, object>[]>();
                     // Added credits use the same row shape and rules as the other credit lists:
                     // PerformerId, a required Role, and Type as an enum name or null.
-                    foreach (Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Credit nested in v.AddCredits)
+                    foreach (Eldelin.Msg.Metadata.Credit nested in v.AddCredits)
                     {
                         if (nested == null)
                             throw Unwritable(recordtype, "AddCredits");
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Music
                     children[2] = new List<KeyValuePair<string, object>[]>();
                     // Removed credits keep their own list index, 2, so the add and remove lists
                     // never mix.
-                    foreach (Zalsabex.Broker.Music.Eldelin.Msg.Metadata.Credit nested in v.RemoveCredits)
+                    foreach (Eldelin.Msg.Metadata.Credit nested in v.RemoveCredits)
                     {
                         if (nested == null)
                             throw Unwritable(recordtype, "RemoveCredits");

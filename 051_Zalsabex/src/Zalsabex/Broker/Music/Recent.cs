@@ -1,6 +1,7 @@
 using System;
 
 using Base;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

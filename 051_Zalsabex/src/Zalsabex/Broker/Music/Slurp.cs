@@ -1221,7 +1221,7 @@ namespace Zalsabex.Broker.Music
                 {
                     // A timestamp that can't be converted is logged and the playlist is skipped,
                     // so one bad playlist doesn't stop the rest.
-                    utc_timestamp = TimestampUtil.ToUtcDateTime(playlist.Timestamp);
+                    utc_timestamp = Eldelin.Broker.TimestampUtil.ToUtcDateTime(playlist.Timestamp);
                 }
                 catch
                 {

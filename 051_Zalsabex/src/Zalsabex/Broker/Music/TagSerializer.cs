@@ -1,5 +1,6 @@
 using Eldelin;
 using Base;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -170,7 +170,7 @@ namespace Zalsabex.Broker.Qobuz {
 
     internal RegistryFullResyncRetryStore(string userid) {
       // The user id is hashed into the key, giving each user separate counters.
-      string key = Utils.StringMD5 (userid);
+      string key = Base.Utils.StringMD5 (userid);
       _failures = new EldelinRegistry("Core", "Qobuz_full_resync_verify_failures_" + key);
       _lastattempt = new EldelinRegistry("Core", "Qobuz_full_resync_last_attempt_" + key);
     }

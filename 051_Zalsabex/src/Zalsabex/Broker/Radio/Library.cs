@@ -524,7 +524,7 @@ namespace Zalsabex.Broker.Radio
                 MediaUrls   = data.MediaUrls.ToList(),
                 SourceIds   = data.SourceIds.ToList(),
                 ImportDate  = Eldelin.Msg.Common.DateTime.FromUtcDateTime(System.DateTime.UtcNow),
-                Timestamp   = TimestampUtil.Get(),
+                Timestamp   = Eldelin.Broker.TimestampUtil.Get(),
             };
             _db.Put(record);
             var channel = new CustomChannel(this, record);
@@ -550,7 +550,7 @@ namespace Zalsabex.Broker.Radio
                 SourceIds   = data.SourceIds.ToList(),
 
                 ImportDate = Eldelin.Msg.Common.DateTime.FromUtcDateTime(data.ImportDate),
-                Timestamp   = TimestampUtil.Get(),
+                Timestamp   = Eldelin.Broker.TimestampUtil.Get(),
             };
             _db.Put(record);
             channel.Load(this, record);

@@ -1712,7 +1712,7 @@ namespace Zalsabex.Broker.Tidal
 
             // The per-user directory name is an MD5 of the user id, which keeps the raw id out of
             // the path.
-            _cache_dir = System.IO.Path.Combine(state.Config.CacheLocation, "tidal", Utils.StringMD5(_proxy.UserId));
+            _cache_dir = System.IO.Path.Combine(state.Config.CacheLocation, "tidal", Base.Utils.StringMD5(_proxy.UserId));
             _cachedlibrary = _cache.GetLibrary(_proxy.UserId);
             if (_cachedlibrary == null)
             {
@@ -1720,7 +1720,7 @@ namespace Zalsabex.Broker.Tidal
             }
 
             // The registry key is also per user, so each account tracks its own sync version.
-            _reg_sync_version = new DurableRegistryKey("Core", "tidal_storage_sync_version_" + Utils.StringMD5(_proxy.UserId),
+            _reg_sync_version = new DurableRegistryKey("Core", "tidal_storage_sync_version_" + Base.Utils.StringMD5(_proxy.UserId),
                                                         "[tidal/storage] could not record sync_version; a full sync will be forced again on the next launch",
                                                         Base.Log.WriteWarning);
 

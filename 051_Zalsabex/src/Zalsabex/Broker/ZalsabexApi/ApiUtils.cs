@@ -38,7 +38,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			if (request == null) throw new JSONException("This request must have a JSON object as its content and a Content-Type of 'application/json'");
 		}
 
-		public static string ToApiImageKey(this Image image)
+		public static string ToApiImageKey(this Api.Image image)
 		{
 			if (image == null) return null;
 			// An image id takes precedence over a URL. The "id:" and "url:" prefixes let a decoded

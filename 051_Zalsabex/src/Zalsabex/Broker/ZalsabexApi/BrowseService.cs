@@ -182,9 +182,9 @@ namespace Zalsabex.Broker.ZalsabexApi
                     return null;
                 string list_id_str = item_key.Substring(0, pos);
                 string item_idx_str = item_key.Substring(pos+1);
-                if (!Utils.TryParseLong(list_id_str, out long list_id))
+                if (!Base.Utils.TryParseLong(list_id_str, out long list_id))
                     return null;
-                if (!Utils.TryParseInt(item_idx_str, out int item_idx))
+                if (!Base.Utils.TryParseInt(item_idx_str, out int item_idx))
                     return null;
 
                 // Lookup is by list id, not level, so a key from a list that has since been popped

@@ -327,8 +327,8 @@ public class BrowseService_2 : ApiService
             var a = item_key.Substring(0, c);
             var b = item_key.Substring(c+1);
 
-            if(!Utils.TryParseLong(a, out long _list_session_id)) return null;
-            if(!Utils.TryParseInt(b, out int _item_idx)) return null;
+            if(!Base.Utils.TryParseLong(a, out long _list_session_id)) return null;
+            if(!Base.Utils.TryParseInt(b, out int _item_idx)) return null;
 
             // Only the lists still on the stack are searched. The level returned is the owning
             // list's level, which PopTo later uses to discard everything above it.

@@ -85,11 +85,11 @@ public class ImageService : ApiService {
             int? maxHeight = null;
     
             int tmpWidth;
-            if (Utils.TryParseInt(tx.Request.Data.Get("constrain_width"), out tmpWidth)) {
+            if (Base.Utils.TryParseInt(tx.Request.Data.Get("constrain_width"), out tmpWidth)) {
                 maxWidth = tmpWidth;
             }
             int tmpHeight;
-            if (Utils.TryParseInt(tx.Request.Data.Get("constrain_height"), out tmpHeight)) {
+            if (Base.Utils.TryParseInt(tx.Request.Data.Get("constrain_height"), out tmpHeight)) {
                 maxHeight = tmpHeight;
             }
     
@@ -99,8 +99,8 @@ public class ImageService : ApiService {
             if (scalemode != ImageScaleMode.None) {
                 var width = tx.Request.Data.Get("width");
                 var height = tx.Request.Data.Get("height");
-                var width_ok = Utils.TryParseInt(width, out var width_);
-                var height_ok = Utils.TryParseInt(height, out var height_);
+                var width_ok = Base.Utils.TryParseInt(width, out var width_);
+                var height_ok = Base.Utils.TryParseInt(height, out var height_);
     
                 if (width == null || height == null || !width_ok || !height_ok) {
                     if (maxWidth == null && maxHeight == null) {
@@ -118,9 +118,9 @@ public class ImageService : ApiService {
             }
     
             int blur = 0;
-            Utils.TryParseInt(tx.Request.Data.Get("blur"), out blur);
+            Base.Utils.TryParseInt(tx.Request.Data.Get("blur"), out blur);
     
-            args_etag = Utils.StringMD5($"{fmt}:{scalemode}:{destWidth}:{destHeight}:{maxWidth ?? 0}:{maxHeight ?? 0}:{blur}");
+            args_etag = Base.Utils.StringMD5($"{fmt}:{scalemode}:{destWidth}:{destHeight}:{maxWidth ?? 0}:{maxHeight ?? 0}:{blur}");
 
             var srcetag = (string)null;
             if (tx.Request.Headers.TryGetValue("If-None-Match", out var etag)) {

@@ -553,9 +553,9 @@ namespace Zalsabex.Broker.Zenvenex
                 return new Api.ZenvenexSearchResult
                 {
                     Query = query,
-                    Albums = EmptyDataList<Api.AlbumLite>.Instance,
-                    Songs = EmptyDataList<Api.ZenvenexSong>.Instance,
-                    Venues = EmptyDataList<Zalsabex.Broker.Api.ZenvenexVenue>.Instance
+                    Albums = Api.EmptyDataList<Api.AlbumLite>.Instance,
+                    Songs = Api.EmptyDataList<Api.ZenvenexSong>.Instance,
+                    Venues = Api.EmptyDataList<Zalsabex.Broker.Api.ZenvenexVenue>.Instance
                 };
             }
 
@@ -605,8 +605,8 @@ namespace Zalsabex.Broker.Zenvenex
                     return new Api.ZenvenexSearchResult
                     {
                         Query = query,
-                        Albums = EmptyDataList<Api.AlbumLite>.Instance,
-                        Songs = EmptyDataList<Api.ZenvenexSong>.Instance,
+                        Albums = Api.EmptyDataList<Api.AlbumLite>.Instance,
+                        Songs = Api.EmptyDataList<Api.ZenvenexSong>.Instance,
                         Venues = new ImmutableDataList<Zalsabex.Broker.Api.ZenvenexVenue>(venues)
                     };
                 }
@@ -616,9 +616,9 @@ namespace Zalsabex.Broker.Zenvenex
             return new Api.ZenvenexSearchResult
             {
                 Query = query,
-                Albums = EmptyDataList<Api.AlbumLite>.Instance,
-                Songs = EmptyDataList<Api.ZenvenexSong>.Instance,
-                Venues = EmptyDataList<Zalsabex.Broker.Api.ZenvenexVenue>.Instance
+                Albums = Api.EmptyDataList<Api.AlbumLite>.Instance,
+                Songs = Api.EmptyDataList<Api.ZenvenexSong>.Instance,
+                Venues = Api.EmptyDataList<Zalsabex.Broker.Api.ZenvenexVenue>.Instance
             };
         }
     }

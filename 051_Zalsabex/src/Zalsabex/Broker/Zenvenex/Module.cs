@@ -289,7 +289,7 @@ namespace Zalsabex.Broker.Zenvenex {
                                   _cached_subscription?.Plan?.ServiceLevel ?? "Unknown",
                                   _desired_stream_format);
                     acctdata_parsed = true;
-                } catch (Exception ex) {
+                } catch (System.Exception ex) {
                     // Our account data was invalid for some reason.
                     Log.WriteException(" Failed to load saved account data", ex);
                     // When decryption or parsing fails, _accountdata may still be null, and it is
@@ -734,7 +734,7 @@ namespace Zalsabex.Broker.Zenvenex {
                         });
                     }
                 }));
-            } catch (Exception ex) {
+            } catch (System.Exception ex) {
                 Log.WriteException(" Exception getting subscription info", ex);
 
                 Post(() => {
