@@ -9,6 +9,7 @@ using Zalsabex.Broker.Modules;
 using Zalsabex.Broker.Music;
 using Eldelin;
 using Module = Zalsabex.Broker.Modules.Core;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Metadata {
     using Image = Zalsabex.Broker.Api.Image;

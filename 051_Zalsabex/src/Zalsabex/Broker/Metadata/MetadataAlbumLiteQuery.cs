@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Eldelin;
 using System.Collections.Generic;
 using System.Linq;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -9,6 +9,7 @@ using Zalsabex.Concurrency;
 using Eldelin;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -8,6 +8,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using CreditSummary = Zalsabex.Client.Models.CreditSummary;
+using static Zalsabex.Broker.Transport.Extensions;
 
 //
 // Usage:

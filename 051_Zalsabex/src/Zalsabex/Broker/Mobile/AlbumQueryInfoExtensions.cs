@@ -23,19 +23,19 @@ public static class AlbumQueryInfoExtensions
     jdictionary.Add((object) "totalCount", (object) albumQueryInfo.FilteredTotalCount);
     // Genres take only the UI language, while performer-like histograms below also need the
     // context and browse settings.
-    jdictionary.Add((object) "genres", (object) albumQueryInfo.AllGenres.ToJsonList<HistogramItem<GenreLite>>(settings.UiLanguage));
-    jdictionary.Add((object) "performers", (object) albumQueryInfo.Performers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "composers", (object) albumQueryInfo.Composers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "production", (object) albumQueryInfo.Production.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "rating", (object) albumQueryInfo.Ratings.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "albumType", (object) albumQueryInfo.Types.ToJsonList<HistogramItem<AlbumType>>());
-    jdictionary.Add((object) "labels", (object) albumQueryInfo.Labels.ToJsonList<HistogramItem<string>>());
-    jdictionary.Add((object) "storageLocations", (object) albumQueryInfo.Locations.ToJsonList<HistogramItem<Location>>());
-    jdictionary.Add((object) "format", (object) albumQueryInfo.FileFormat.ToJsonList<HistogramItem<FileFormat>>());
-    jdictionary.Add((object) "sampleRate", (object) albumQueryInfo.SampleRate.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "lossyBitRate", (object) albumQueryInfo.LossyBitRate.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "bitDepth", (object) albumQueryInfo.BitsPerSample.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "channelLayout", (object) albumQueryInfo.ChannelLayout.ToJsonList<HistogramItem<string>>());
+    jdictionary.Add((object) "genres", (object) albumQueryInfo.AllGenres.ToJsonList(settings.UiLanguage));
+    jdictionary.Add((object) "performers", (object) albumQueryInfo.Performers.ToJsonList(cx, settings));
+    jdictionary.Add((object) "composers", (object) albumQueryInfo.Composers.ToJsonList(cx, settings));
+    jdictionary.Add((object) "production", (object) albumQueryInfo.Production.ToJsonList(cx, settings));
+    jdictionary.Add((object) "rating", (object) albumQueryInfo.Ratings.ToJsonList());
+    jdictionary.Add((object) "albumType", (object) albumQueryInfo.Types.ToJsonList());
+    jdictionary.Add((object) "labels", (object) albumQueryInfo.Labels.ToJsonList());
+    jdictionary.Add((object) "storageLocations", (object) albumQueryInfo.Locations.ToJsonList());
+    jdictionary.Add((object) "format", (object) albumQueryInfo.FileFormat.ToJsonList());
+    jdictionary.Add((object) "sampleRate", (object) albumQueryInfo.SampleRate.ToJsonList());
+    jdictionary.Add((object) "lossyBitRate", (object) albumQueryInfo.LossyBitRate.ToJsonList());
+    jdictionary.Add((object) "bitDepth", (object) albumQueryInfo.BitsPerSample.ToJsonList());
+    jdictionary.Add((object) "channelLayout", (object) albumQueryInfo.ChannelLayout.ToJsonList());
     // The flag counts are plain integers, not histograms, so the client reads them as single
     // numbers.
     jdictionary.Add((object) "isPickCount", (object) albumQueryInfo.IsPickCount);
@@ -48,10 +48,10 @@ public static class AlbumQueryInfoExtensions
     jdictionary.Add((object) "hasLinerNotesCount", (object) albumQueryInfo.HasLinerNotesCount);
     jdictionary.Add((object) "hasPdfCount", (object) albumQueryInfo.HasPdfCount);
     // Dictionary Add is used throughout, so each key must appear only once in this method.
-    jdictionary.Add((object) "mainImageSizes", (object) albumQueryInfo.MainImageSizes.ToJsonList<HistogramItem<ImageSize>>());
-    jdictionary.Add((object) "trackCount", (object) albumQueryInfo.TrackCount.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "mediaCount", (object) albumQueryInfo.MediaCount.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "years", (object) albumQueryInfo.Years.ToJsonList<HistogramItem<int>>());
+    jdictionary.Add((object) "mainImageSizes", (object) albumQueryInfo.MainImageSizes.ToJsonList());
+    jdictionary.Add((object) "trackCount", (object) albumQueryInfo.TrackCount.ToJsonList());
+    jdictionary.Add((object) "mediaCount", (object) albumQueryInfo.MediaCount.ToJsonList());
+    jdictionary.Add((object) "years", (object) albumQueryInfo.Years.ToJsonList());
     Log.WriteInfo("Serializing AlbumQueryInfo end");
     return jdictionary;
   }

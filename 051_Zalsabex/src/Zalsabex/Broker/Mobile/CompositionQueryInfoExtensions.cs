@@ -18,14 +18,14 @@ public static class CompositionQueryInfoExtensions
     Log.WriteInfo("Serializing WorkQueryInfo start");
     Base.JDictionary jdictionary = new Base.JDictionary();
     jdictionary.Add((object) "totalCount", (object) queryInfo.FilteredTotalCount);
-    jdictionary.Add((object) "instrumentations", (object) queryInfo.Instrumentations.ToJsonList<HistogramItem<string>>());
-    jdictionary.Add((object) "forms", (object) queryInfo.Forms.ToJsonList<HistogramItem<string>>());
-    jdictionary.Add((object) "periods", (object) queryInfo.Periods.ToJsonList<HistogramItem<string>>());
+    jdictionary.Add((object) "instrumentations", (object) queryInfo.Instrumentations.ToJsonList());
+    jdictionary.Add((object) "forms", (object) queryInfo.Forms.ToJsonList());
+    jdictionary.Add((object) "periods", (object) queryInfo.Periods.ToJsonList());
     // Composers are the only histogram here that needs context and settings, because PerformerLite
     // entries are built with them.
-    jdictionary.Add((object) "composers", (object) queryInfo.Composers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "locations", (object) queryInfo.Locations.ToJsonList<HistogramItem<Location>>());
-    jdictionary.Add((object) "performanceCount", (object) queryInfo.PerformanceCount.ToJsonList<HistogramItem<int>>());
+    jdictionary.Add((object) "composers", (object) queryInfo.Composers.ToJsonList(cx, settings));
+    jdictionary.Add((object) "locations", (object) queryInfo.Locations.ToJsonList());
+    jdictionary.Add((object) "performanceCount", (object) queryInfo.PerformanceCount.ToJsonList());
     Log.WriteInfo("Serialization complete");
     return jdictionary;
   }

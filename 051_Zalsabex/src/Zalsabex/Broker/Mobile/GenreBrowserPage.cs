@@ -1,3 +1,5 @@
+using Base;
+using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Api;
 
 namespace Zalsabex.Broker.Mobile

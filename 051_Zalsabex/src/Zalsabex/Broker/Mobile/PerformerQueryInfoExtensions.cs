@@ -20,10 +20,10 @@ public static class PerformerQueryInfoExtensions
     Log.WriteInfo("Serializing PerformerQueryInfo for " + (isComposer ? "Composer" : "Artist") + " browser");
     Base.JDictionary jdictionary = new Base.JDictionary();
     jdictionary.Add((object) "totalCount", (object) queryInfo.FilteredTotalCount);
-    jdictionary.Add((object) "countries", (object) queryInfo.Countries.ToJsonList<HistogramItem<string>>());
-    jdictionary.Add((object) "allGenres", (object) queryInfo.AllGenres.ToJsonList<HistogramItem<GenreLite>>(settings.UiLanguage));
-    jdictionary.Add((object) "toplevelGenres", (object) queryInfo.ToplevelGenres.ToJsonList<HistogramItem<GenreLite>>(settings.UiLanguage));
-    jdictionary.Add((object) "locations", (object) queryInfo.Locations.ToJsonList<HistogramItem<Location>>());
+    jdictionary.Add((object) "countries", (object) queryInfo.Countries.ToJsonList());
+    jdictionary.Add((object) "allGenres", (object) queryInfo.AllGenres.ToJsonList(settings.UiLanguage));
+    jdictionary.Add((object) "toplevelGenres", (object) queryInfo.ToplevelGenres.ToJsonList(settings.UiLanguage));
+    jdictionary.Add((object) "locations", (object) queryInfo.Locations.ToJsonList());
     // Later keys are set through the indexer, which replaces a value rather than throwing on a
     // duplicate key.
     Base.JDictionary table = jdictionary;
@@ -31,14 +31,14 @@ public static class PerformerQueryInfoExtensions
     // album counts instead. A client must not expect both sets.
     if (isComposer)
     {
-      table[(object) "periods"] = (object) queryInfo.Periods.ToJsonList<HistogramItem<string>>();
-      table[(object) "birthPlaces"] = (object) queryInfo.BirthPlaces.ToJsonList<HistogramItem<string>>();
-      table[(object) "deathPlaces"] = (object) queryInfo.DeathPlaces.ToJsonList<HistogramItem<string>>();
+      table[(object) "periods"] = (object) queryInfo.Periods.ToJsonList();
+      table[(object) "birthPlaces"] = (object) queryInfo.BirthPlaces.ToJsonList();
+      table[(object) "deathPlaces"] = (object) queryInfo.DeathPlaces.ToJsonList();
     }
     else
     {
-      table[(object) "types"] = (object) queryInfo.Types.ToJsonList<HistogramItem<PerformerType>>();
-      table[(object) "albumCount"] = (object) queryInfo.AlbumCount.ToJsonList<HistogramItem<int>>();
+      table[(object) "types"] = (object) queryInfo.Types.ToJsonList();
+      table[(object) "albumCount"] = (object) queryInfo.AlbumCount.ToJsonList();
     }
     Log.WriteInfo("Serialization complete");
     return table;

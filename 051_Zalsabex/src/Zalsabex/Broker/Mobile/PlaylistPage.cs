@@ -1,3 +1,5 @@
+using Base;
+using Zalsabex.JSONExtensions;
 using System.Linq;
 using Eldelin.Broker.Mobile;
 

@@ -21,17 +21,17 @@ public static class TrackQueryInfoExtensions
     jdictionary.Add((object) "totalCount", (object) trackQueryInfo.FilteredTotalCount);
     // Performer, composer and production lists all use the PerformerLite path, with the same
     // context and settings.
-    jdictionary.Add((object) "performers", (object) trackQueryInfo.Performers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "composers", (object) trackQueryInfo.Composers.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "production", (object) trackQueryInfo.Production.ToJsonList<HistogramItem<PerformerLite>>(cx, settings));
-    jdictionary.Add((object) "allGenres", (object) trackQueryInfo.AllGenres.ToJsonList<HistogramItem<GenreLite>>(settings.UiLanguage));
-    jdictionary.Add((object) "years", (object) trackQueryInfo.Years.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "locations", (object) trackQueryInfo.Locations.ToJsonList<HistogramItem<Location>>());
-    jdictionary.Add((object) "fileFormat", (object) trackQueryInfo.FileFormat.ToJsonList<HistogramItem<FileFormat>>());
-    jdictionary.Add((object) "sampleRate", (object) trackQueryInfo.SampleRate.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "lossyBitRate", (object) trackQueryInfo.LossyBitRate.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "bitsPerSample", (object) trackQueryInfo.BitsPerSample.ToJsonList<HistogramItem<int>>());
-    jdictionary.Add((object) "channelLayout", (object) trackQueryInfo.ChannelLayout.ToJsonList<HistogramItem<string>>());
+    jdictionary.Add((object) "performers", (object) trackQueryInfo.Performers.ToJsonList(cx, settings));
+    jdictionary.Add((object) "composers", (object) trackQueryInfo.Composers.ToJsonList(cx, settings));
+    jdictionary.Add((object) "production", (object) trackQueryInfo.Production.ToJsonList(cx, settings));
+    jdictionary.Add((object) "allGenres", (object) trackQueryInfo.AllGenres.ToJsonList(settings.UiLanguage));
+    jdictionary.Add((object) "years", (object) trackQueryInfo.Years.ToJsonList());
+    jdictionary.Add((object) "locations", (object) trackQueryInfo.Locations.ToJsonList());
+    jdictionary.Add((object) "fileFormat", (object) trackQueryInfo.FileFormat.ToJsonList());
+    jdictionary.Add((object) "sampleRate", (object) trackQueryInfo.SampleRate.ToJsonList());
+    jdictionary.Add((object) "lossyBitRate", (object) trackQueryInfo.LossyBitRate.ToJsonList());
+    jdictionary.Add((object) "bitsPerSample", (object) trackQueryInfo.BitsPerSample.ToJsonList());
+    jdictionary.Add((object) "channelLayout", (object) trackQueryInfo.ChannelLayout.ToJsonList());
     // Each flag is sent with its negated count. The pair can differ from totalCount if a track
     // lacks the underlying data, so the client should not derive one from the other.
     jdictionary.Add((object) "isMqaCount", (object) trackQueryInfo.IsMQACount);

@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Streaming
     using Media = Zalsabex.ServiceProxies.MetadataService2.Media;
 	public class StreamingCache : IDisposable
 	{
-		private Database _db;
+		private LevelDb.Database _db;
 		private string _dbpath;
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace Zalsabex.Broker.Streaming
 
 		public StreamingCache(string cachedbpath)
 		{
-			_db = new Database(cachedbpath);
+			_db = new LevelDb.Database(cachedbpath);
 			_dbpath = cachedbpath;
 			_db.Error += ev_db_error;
 		}
@@ -153,7 +153,7 @@ namespace Zalsabex.Broker.Streaming
 		/// Raised by the database on failure; only when the gate decides on a rebuild is the whole
 		/// directory discarded and reopened empty, losing every cached entry.
 		/// </summary>
-		private void ev_db_error(Database db, System.Exception e)
+		private void ev_db_error(LevelDb.Database db, System.Exception e)
 		{
 			if (_rebuildgate.Decide(db, _db, e) != FaultResponse.RebuildCache)
 				return;
@@ -165,7 +165,7 @@ namespace Zalsabex.Broker.Streaming
 				// database needs the handler attached again so later errors are still handled.
 				_db.Dispose();
 				Directory.Delete(_dbpath, recursive: true);
-				_db = new Database(_dbpath);
+				_db = new LevelDb.Database(_dbpath);
 				_db.Error += ev_db_error;
 			}
 			catch (System.Exception ex)

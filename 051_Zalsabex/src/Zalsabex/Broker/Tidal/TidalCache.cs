@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Tidal
 	/// </summary>
 	internal class TidalCache : IDisposable
 	{
-		Database _db;
+		LevelDb.Database _db;
 		string _dbpath;
 		/// <summary>
 		/// These values become the leading key byte and must stay distinct and within 0..255.
@@ -34,7 +34,7 @@ namespace Zalsabex.Broker.Tidal
 
 		public TidalCache(string cachedbpath)
 		{
-			this._db = new Database(cachedbpath);
+			this._db = new LevelDb.Database(cachedbpath);
 			this._dbpath = cachedbpath;
 			this._db.Error += this.ev_db_error;
 		}
@@ -186,7 +186,7 @@ namespace Zalsabex.Broker.Tidal
 		}
 
 		// Only a rebuild decision clears the cache directory and reopens the database.
-		private void ev_db_error( Database db, System.Exception e )
+		private void ev_db_error( LevelDb.Database db, System.Exception e )
 		{
 			if( this._rebuildgate.Decide( db, this._db, e ) != FaultResponse.Rebuild )
 				return;
@@ -195,7 +195,7 @@ namespace Zalsabex.Broker.Tidal
 				// The store must be closed before its directory can be deleted.
 				this._db.Dispose();
 				System.IO.Directory.Delete( this._dbpath, true );
-				this._db = new Database( this._dbpath );
+				this._db = new LevelDb.Database( this._dbpath );
 				this._db.Error += this.ev_db_error;
 			}
 			catch( System.Exception ex )

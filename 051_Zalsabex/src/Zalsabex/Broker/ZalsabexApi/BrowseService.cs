@@ -268,7 +268,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                 // hint -- remote knows what remote should do
                 if (_ulist.Hint != null) {
                     switch (_ulist.Hint.Value) {
-                        case UListHint.ActionList:
+                        case Eldelin.Broker.UListHint.ActionList:
                             result["hint"] = "action_list";
                             break;
                         default:
@@ -301,14 +301,14 @@ namespace Zalsabex.Broker.ZalsabexApi
                 // hint -- remote knows what remote should use for this item
                 if (item.Hint != null) {
                     switch (item.Hint.Value) {
-                        case UItemHint.ActionList:
+                        case Eldelin.Broker.UItemHint.ActionList:
                             result["hint"] = "action_list";
                             break;
-                        case UItemHint.Action:
+                        case Eldelin.Broker.UItemHint.Action:
                             result["hint"] = "action"; break;
-                        case UItemHint.List:
+                        case Eldelin.Broker.UItemHint.List:
                             result["hint"] = "list"; break;
-                        case UItemHint.Header:
+                        case Eldelin.Broker.UItemHint.Header:
                             result["hint"] = "header"; break;
                         default:
                             // An unmapped item hint fails the request rather than being sent
@@ -507,7 +507,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                         uargs.InputText = session.Current.LoadArgs.InputText;
                     _state.Universe.Load(session.Context, session.Current.LoadItem, uargs, result => {
                         if (result.IsSuccess) {
-                            if (result.Value.Type == ULoadType.List) {
+                            if (result.Value.Type == Eldelin.Broker.ULoadType.List) {
                                 // Replaces the top list with a freshly loaded one at the same
                                 // level, which gets a new list id.
                                 session.Pop(1);
@@ -540,7 +540,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             Action load_root = () => {
                 _state.Universe.LoadHierarchy(session.Context, session.Hierarchy, uargs, result => {
                     if (result.IsSuccess) {
-                        if (result.Value.Type == ULoadType.List) {
+                        if (result.Value.Type == Eldelin.Broker.ULoadType.List) {
                             session.Begin(result.Value.List, uargs);
                             rcx.Complete("Success", new JDictionary  {
                                 {"action", "list" },
@@ -629,13 +629,13 @@ namespace Zalsabex.Broker.ZalsabexApi
                 if(result.Status == Status.Success) {
                     var uresult = result.Value;
                     switch (uresult.Type) {
-                        case ULoadType.None:
+                        case Eldelin.Broker.ULoadType.None:
                             rcx.Complete("Success", new JDictionary { 
                                 {"action", "none"},
                                 {"list", session.Current.ToJson()}
                             });
                             break;
-                        case ULoadType.Pop:
+                        case Eldelin.Broker.ULoadType.Pop:
                             // Pop after PopTo removes the selected item's own list unless it is
                             // the root, where Pop returns false and nothing changes.
                             session.Pop(1);
@@ -644,28 +644,28 @@ namespace Zalsabex.Broker.ZalsabexApi
                                 {"list", session.Current.ToJson()}
                             });
                             break;
-                        case ULoadType.List:
+                        case Eldelin.Broker.ULoadType.List:
                             session.Push(item, uresult.List, uargs);
                             rcx.Complete("Success", new JDictionary {
                                 {"action", "list"},
                                 {"list", session.Current.ToJson() }
                             });
                             break;
-                        case ULoadType.PopReload:
+                        case Eldelin.Broker.ULoadType.PopReload:
                             session.Pop(1);
                             refresh();
                             break;
-                        case ULoadType.Reload:
+                        case Eldelin.Broker.ULoadType.Reload:
                             refresh();
                             break;
-                        case ULoadType.Error:
+                        case Eldelin.Broker.ULoadType.Error:
                             rcx.Complete("Success", new JDictionary {
                                 {"action", "message"},
                                 {"is_error", true },
                                 {"message", uresult.Text }
                             });
                             break;
-                        case ULoadType.Message:
+                        case Eldelin.Broker.ULoadType.Message:
                             rcx.Complete("Success", new JDictionary {
                                 {"action", "message"},
                                 {"is_error", false },

@@ -98,7 +98,7 @@ public class BrowseService_2 : ApiService
 
             if(_ulist.Hint != null) {
                 switch(_ulist.Hint.Value) {
-                case UListHint.ActionList:  rv["hint"] = "action_list"; break;
+                case Eldelin.Broker.UListHint.ActionList:  rv["hint"] = "action_list"; break;
                 default: throw new InvalidOperationException();
                 }
             }
@@ -128,10 +128,10 @@ public class BrowseService_2 : ApiService
 
             if(item.Hint != null) {
                 switch(item.Hint.Value) {
-                case UItemHint.ActionList:  rv["hint"] = "action_list"; break;
-                case UItemHint.Action:      rv["hint"] = "action"; break;
-                case UItemHint.List:        rv["hint"] = "list"; break;
-                case UItemHint.Header:      rv["hint"] = "header"; break;
+                case Eldelin.Broker.UItemHint.ActionList:  rv["hint"] = "action_list"; break;
+                case Eldelin.Broker.UItemHint.Action:      rv["hint"] = "action"; break;
+                case Eldelin.Broker.UItemHint.List:        rv["hint"] = "list"; break;
+                case Eldelin.Broker.UItemHint.Header:      rv["hint"] = "header"; break;
                 default:
                     throw new InvalidOperationException();
                 }
@@ -474,7 +474,7 @@ public class BrowseService_2 : ApiService
             // list is on top at that moment.
             _state.Universe.Load(session.Context, session.Current.LoadItem, uargs, result => {
                 if(result.IsSuccess) {
-                    if(result.Value.Type == ULoadType.List) {
+                    if(result.Value.Type == Eldelin.Broker.ULoadType.List) {
                         // Pop(1) returns false without popping when only one list exists. The
                         // following Push would then add a second copy instead of replacing. A top
                         // list with a non-null LoadItem was pushed by the item path, so at least
@@ -503,7 +503,7 @@ public class BrowseService_2 : ApiService
         Action resetSessionAndReloadFromHierarchy = () => {
             _state.Universe.LoadHierarchy(session.Context, session.Hierarchy, uargs, result => {
                 if(result.IsSuccess) {
-                    if(result.Value.Type == ULoadType.List) {
+                    if(result.Value.Type == Eldelin.Broker.ULoadType.List) {
                         // Replaces the whole stack with the hierarchy's root list.
                         session.Begin(result.Value.List, uargs);
                         rcx.Complete("Success", new JDictionary
@@ -602,14 +602,14 @@ public class BrowseService_2 : ApiService
                 var action = result.Value;
                 // An action type not listed here never completes the request.
                 switch(action.Type) {
-                case ULoadType.None:            // nothing to load
+                case Eldelin.Broker.ULoadType.None:            // nothing to load
                     rcx.Complete("Success", new JDictionary
                     {
                         { "action", "none" },
                         { "list",   session.Current.ToJson() },
                     });
                     break;
-                case ULoadType.Pop:             // pop the browse stack
+                case Eldelin.Broker.ULoadType.Pop:             // pop the browse stack
                     session.Pop(1);
                     rcx.Complete("Success", new JDictionary
                     {
@@ -617,7 +617,7 @@ public class BrowseService_2 : ApiService
                         { "list",   session.Current.ToJson() },
                     });
                     break;
-                case ULoadType.List:            // got a new list
+                case Eldelin.Broker.ULoadType.List:            // got a new list
                     // The new list gets level Count, one above the list that owned the item.
                     session.Push(item, action.List, uargs);
                     rcx.Complete("Success", new JDictionary
@@ -626,16 +626,16 @@ public class BrowseService_2 : ApiService
                         { "list",   session.Current.ToJson() },
                     });
                     break;
-                case ULoadType.PopReload:       // reload previous list
+                case Eldelin.Broker.ULoadType.PopReload:       // reload previous list
                     // For a stack of one list, Pop(1) returns false and leaves the list in place,
                     // so refresh reloads the same list instead.
                     session.Pop(1);
                     refresh();                  // refresh the new this
                     break;
-                case ULoadType.Reload:          // reload in place
+                case Eldelin.Broker.ULoadType.Reload:          // reload in place
                     refresh();
                     break;
-                case ULoadType.Error:           // error message
+                case Eldelin.Broker.ULoadType.Error:           // error message
                     rcx.Complete("Success", new JDictionary
                     {
                         { "action",     "message" },
@@ -643,7 +643,7 @@ public class BrowseService_2 : ApiService
                         { "message",    action.Text }
                     });
                     break;
-                case ULoadType.Message:         // informative message
+                case Eldelin.Broker.ULoadType.Message:         // informative message
                     rcx.Complete("Success", new JDictionary
                     {
                         { "action",     "message" },

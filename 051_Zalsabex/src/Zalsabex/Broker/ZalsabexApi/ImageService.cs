@@ -69,12 +69,12 @@ public class ImageService : ApiService {
                 }
             }
     
-            var scalemode = ImageScaleMode.None;
+            var scalemode = Eldelin.Broker.ImageScaleMode.None;
             switch (scale) {
-            case "fit":     scalemode = ImageScaleMode.Fit; break;
-            case "fill":    scalemode = ImageScaleMode.Fill; break;
-            case "stretch": scalemode = ImageScaleMode.Stretch; break;
-            case null:      scalemode = ImageScaleMode.None; break;
+            case "fit":     scalemode = Eldelin.Broker.ImageScaleMode.Fit; break;
+            case "fill":    scalemode = Eldelin.Broker.ImageScaleMode.Fill; break;
+            case "stretch": scalemode = Eldelin.Broker.ImageScaleMode.Stretch; break;
+            case null:      scalemode = Eldelin.Broker.ImageScaleMode.None; break;
             default:
                 tx.Response.Headers.ContentType = "text/plain";
                 tx.Response.Respond(HttpStatusCode.BadRequest, "Invalid Scale: " + scale);
@@ -96,7 +96,7 @@ public class ImageService : ApiService {
             var destWidth = (int?)null;
             var destHeight = (int?)null;
     
-            if (scalemode != ImageScaleMode.None) {
+            if (scalemode != Eldelin.Broker.ImageScaleMode.None) {
                 var width = tx.Request.Data.Get("width");
                 var height = tx.Request.Data.Get("height");
                 var width_ok = Base.Utils.TryParseInt(width, out var width_);
@@ -241,12 +241,12 @@ public class ImageService : ApiService {
             }
         }
     
-        var scalemode = ImageScaleMode.None;
+        var scalemode = Eldelin.Broker.ImageScaleMode.None;
         switch (scale) {
-        case "fit":     scalemode = ImageScaleMode.Fit; break;
-        case "fill":    scalemode = ImageScaleMode.Fill; break;
-        case "stretch": scalemode = ImageScaleMode.Stretch; break;
-        case null:      scalemode = ImageScaleMode.None; break;
+        case "fit":     scalemode = Eldelin.Broker.ImageScaleMode.Fit; break;
+        case "fill":    scalemode = Eldelin.Broker.ImageScaleMode.Fill; break;
+        case "stretch": scalemode = Eldelin.Broker.ImageScaleMode.Stretch; break;
+        case null:      scalemode = Eldelin.Broker.ImageScaleMode.None; break;
         default:
             rcx.Complete("InvalidScale");
             return;
@@ -255,7 +255,7 @@ public class ImageService : ApiService {
         int? destWidth = null;
         int? destHeight = null;
     
-        if (scalemode != ImageScaleMode.None) {
+        if (scalemode != Eldelin.Broker.ImageScaleMode.None) {
             // NOTE: required when scale is specified:
             destWidth = request.GetInt("width");
             destHeight = request.GetInt("height");

@@ -7,6 +7,7 @@ using Base;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Eldelin;
+using static Zalsabex.Broker.Transport.Extensions;
 
 
 namespace Zalsabex.Broker.ZalsabexApi {

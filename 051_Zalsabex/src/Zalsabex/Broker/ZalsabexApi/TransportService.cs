@@ -9,6 +9,7 @@ using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Transport;
 using Eldelin;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {

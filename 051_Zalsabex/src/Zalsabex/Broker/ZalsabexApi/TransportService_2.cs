@@ -8,6 +8,7 @@ using Zalsabex.Analytics;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
 using Eldelin;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {

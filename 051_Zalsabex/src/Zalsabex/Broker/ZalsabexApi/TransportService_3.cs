@@ -16,6 +16,7 @@ using Base;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Broker.Mobile;
 using Eldelin;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.ZalsabexApi
 {
