@@ -446,8 +446,8 @@ namespace Zalsabex.Broker.Metadata
 
             // Various artists is true when either performer string says so, or, only when there is
             // no performedBy at all, when some main performer is marked as various artists.
-            _isvariousartists = (((album.performedBy != null) && album.performedBy.IsVariousArtistsString())
-                                 || ((anyperfby != null) && anyperfby.Text.IsVariousArtistsString())
+            _isvariousartists = (((album.performedBy != null) && Munge.IsVariousArtistsString(album.performedBy))
+                                 || ((anyperfby != null) && Munge.IsVariousArtistsString(anyperfby.Text))
                                  || ((album.performedBy == null) && _mainperformers.Any(x => x.IsVariousArtists)));
 
             // With a localized performer the last-first key is rebuilt from its sort key and the

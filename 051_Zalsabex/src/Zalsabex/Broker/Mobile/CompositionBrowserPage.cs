@@ -367,11 +367,11 @@ namespace Zalsabex.Broker.Mobile
             // primary text alone decides the position.
             primary_unsorted.Sort((x, y) =>
             {
-                return TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
+                return Eldelin.Broker.Music.TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
             });
             fallback_unsorted.Sort((x, y) =>
             {
-                return TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
+                return Eldelin.Broker.Music.TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
             });
             fragments.Add(new Json(fragmentType,
                 new JDictionary
@@ -412,11 +412,11 @@ namespace Zalsabex.Broker.Mobile
             }
             primary_unsorted.Sort((x, y) =>
             {
-                return TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
+                return Eldelin.Broker.Music.TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
             });
             fallback_unsorted.Sort((x, y) =>
             {
-                return TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
+                return Eldelin.Broker.Music.TitleStringComparer.Instance.Compare(x.Item2, y.Item2);
             });
             fragments.Add(new Json(fragmentType,
                 new JDictionary

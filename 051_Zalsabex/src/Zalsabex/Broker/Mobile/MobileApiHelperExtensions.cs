@@ -437,7 +437,7 @@ namespace Zalsabex.Broker.Mobile
         /// differs from the album cover. Otherwise the client shows the album image. When no disc
         /// matches the media number, the result is null.
         /// </summary>
-        internal static Image DiscCoverFor(IList<Disc> discs, Image albumimage, int medianumber)
+        internal static Api.Image DiscCoverFor(IList<Disc> discs, Api.Image albumimage, int medianumber)
         {
             if (discs == null || discs.Count < 2) { return null; }
             var disc = discs.FirstOrDefault(d => d.MediaNumber == medianumber);
@@ -449,7 +449,7 @@ namespace Zalsabex.Broker.Mobile
         /// When either image has an ImageId, only the ids are compared. Otherwise the Urls must be
         /// equal and not null. A null b counts as different.
         /// </summary>
-        static bool _SameImage(Image a, Image b)
+        static bool _SameImage(Api.Image a, Api.Image b)
         {
             if (b == null) { return false; }
             if (a.ImageId.HasValue || b.ImageId.HasValue) { return a.ImageId == b.ImageId; }
@@ -827,7 +827,7 @@ namespace Zalsabex.Broker.Mobile
             ret.Add("type", PlaylistTypeToApi(playlist.Type));
             ret.Add("curatedBy", playlist.CuratedBy);
             // At most four images are sent. A null list gives an empty list.
-            ret.Add("imageUris", (playlist.Images ?? Enumerable.Empty<Image>()).Take(4).Select(x => x.ImageToApi()).AsJList());
+            ret.Add("imageUris", (playlist.Images ?? Enumerable.Empty<Api.Image>()).Take(4).Select(x => x.ImageToApi()).AsJList());
             ret.Add("coverImageUri", playlist.CoverImage.ImageToApi());
             ret.Add("isDownloadSupported", playlist.IsDownloadSupported);
             ret.Add("lengthSeconds", playlist.LengthSeconds);

@@ -379,6 +379,10 @@ namespace Zalsabex.Broker.Mobile {
 			_items = new List<PageItem> (items);
 		}
 
+		public Group (params PageItem[] items) : this ((IList<PageItem>) items)
+		{
+		}
+
 		public override PageItem Step (StepContext stepcx)
 		{
 			var newitems = new List<PageItem> ();
@@ -465,6 +469,10 @@ namespace Zalsabex.Broker.Mobile {
 
 			_item = new Group (items);
 			_onDone = onDone;
+		}
+
+		public Page (string pageTitle, params PageItem[] items) : this (pageTitle, (IList<PageItem>) items)
+		{
 		}
 
 		#region StepContext

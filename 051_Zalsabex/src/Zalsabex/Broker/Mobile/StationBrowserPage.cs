@@ -60,7 +60,7 @@ namespace Zalsabex.Broker.Mobile {
         /// shorter name comes before a longer one that starts with it.
         /// </summary>
         static string NameSortKey(Context cx, BrowseSettings settings, Zalsabex.Broker.Api.Channel channel) {
-            return $"{channel.Name.DefaultSortKey()}\n{channel.ChannelId}";
+            return $"{KeyNameHelper.DefaultSortKey(channel.Name)}\n{channel.ChannelId}";
         }
 
         /// <summary>
@@ -70,9 +70,9 @@ namespace Zalsabex.Broker.Mobile {
         /// </summary>
         static string[] TextFilterKeys(Zalsabex.Broker.Api.Channel channel) {
             return new string[] {
-                channel.Name.DefaultSortKey(),
-                channel.Location != null ? channel.Location.DefaultSortKey() : null,
-                (channel.Frequency != null && channel.Band != null) ? (channel.Frequency + " " + channel.Band).DefaultSortKey() : null
+                KeyNameHelper.DefaultSortKey(channel.Name),
+                channel.Location != null ? KeyNameHelper.DefaultSortKey(channel.Location) : null,
+                (channel.Frequency != null && channel.Band != null) ? KeyNameHelper.DefaultSortKey(channel.Frequency + " " + channel.Band) : null
             }.Where(x => x != null).ToArray();
         }
 

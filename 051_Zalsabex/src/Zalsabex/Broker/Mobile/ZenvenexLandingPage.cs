@@ -39,7 +39,7 @@ public static class ZenvenexLandingPage
                     // turns it into an awaitable task. SetResult throws if the callback fires
                     // twice, so the API must invoke it exactly once.
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetFavoriteArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetFavoriteArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -75,7 +75,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.recently_added_shows");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
-                    ((Broker)cx.Api).Zenvenex.GetRecentReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetRecentReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -103,7 +103,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.most_popular_releases");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
-                    ((Broker)cx.Api).Zenvenex.GetPopularReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetPopularReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -127,7 +127,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.artists_you_might_like");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetRecommendedArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetRecommendedArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -155,7 +155,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.recommended_shows");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
-                    ((Broker)cx.Api).Zenvenex.GetRecommendedReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetRecommendedReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -180,7 +180,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.featured_artists");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetFeaturedArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetFeaturedArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -208,7 +208,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.browse_artists");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetAllArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetAllArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -244,7 +244,7 @@ public static class ZenvenexLandingPage
                     // Years come back already grouped by decade, and this call takes no offset or
                     // count, unlike the other sections.
                     var tcs = new TaskCompletionSource<Result<IList<ZenvenexDecade>>>();
-                    ((Broker)cx.Api).Zenvenex.GetAllPerformanceYears(
+                    ((Api.Broker)cx.Api).Zenvenex.GetAllPerformanceYears(
                         result => tcs.SetResult(result));
 
                     var result = await tcs.Task;
@@ -271,7 +271,7 @@ public static class ZenvenexLandingPage
                     // list.
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
 
-                    ((Broker)cx.Api).Zenvenex.GetFavoriteReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetFavoriteReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));

@@ -79,7 +79,7 @@ namespace Zalsabex.Broker.Qobuz
             _playlistid = playlist.PlaylistId.ToQobuzPlaylistSooid();
             _name = playlist.Name;
             _filterkey = playlist.Name.DefaultFilterKey(true);
-            _sortkey = playlist.Name.DefaultSortKey(false);
+            _sortkey = KeyNameHelper.DefaultSortKey(playlist.Name, false);
             _itemcount = playlist.TrackCount;
             _reportedtrackcount = playlist.TrackCount;
             _updatedat = playlist.UpdatedAt;
