@@ -1,3 +1,4 @@
+using Eldelin.Broker.Api;
 public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PerformerLite__Eldelin_Broker_Api_PerformerBase___Adapter : Zalsabex.Broker.Remoting.ITypeAdapter {
     private readonly Zalsabex.Broker.Remoting.IRemotingContext _cx;
 

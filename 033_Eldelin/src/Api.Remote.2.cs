@@ -282,13 +282,20 @@ public class Eldelin_Broker_Api_AirPlayAudioDevice_Proxy : SharedObject<Eldelin_
     }
 
     /// <summary>
-    /// Fire-and-forget with an empty payload. Any PIN exchange that follows is not handled by this
-    /// method.
+    /// Sends an empty payload; the reply carries one boolean, read from position 0.
     /// </summary>
-    void AirPlayAudioDevice.StartPin(  ) {
+    void AirPlayAudioDevice.StartPin( ResultCallback<bool> cb_result ) {
         Post((_loc_clientcx) => {
                     using ( var _loc_m = new System.IO.MemoryStream()) {
-                        _cx.CallMethod( _oid, 289,  _loc_m.ToArray());
+                        _cx.CallMethod( _oid, 289,  _loc_m.ToArray(), (_loc_result) => {
+                                if (_loc_result.IsSuccess) {
+                                    int _loc_resultPos = 0;
+                                    bool _loc_ret = RemotingUtils.ReadBoolean(_loc_result.Value, ref _loc_resultPos);
+                                    if (cb_result != null) _loc_clientcx.Post( () => cb_result( new Result<bool>(  _loc_ret)) );
+                                } else {
+                                    if (cb_result != null) _loc_clientcx.Post( () => cb_result( new Result<bool>(  _loc_result)) );
+                                }
+                            } );
                     }
                 });
     }

@@ -147,7 +147,7 @@ public class Eldelin_Broker_Api_Endpoint_Proxy : SharedObject<Eldelin_Broker_Api
         {
             // The barrier has to come before any field is overwritten; moving it after Reset or
             // after the loop would change the state it sees.
-            this.WriteBarrier(initial: false);
+            this.WriteBarrier(false);
 
             this.Reset();
         }

@@ -5,6 +5,7 @@ using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Server-side adapter for SqueezeboxAudioDevice. It writes the device's state as tagged fields and

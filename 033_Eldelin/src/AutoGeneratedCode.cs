@@ -1,5 +1,6 @@
 using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_AlbumLite___Adapter: ITypeAdapter {
 	/// <summary>

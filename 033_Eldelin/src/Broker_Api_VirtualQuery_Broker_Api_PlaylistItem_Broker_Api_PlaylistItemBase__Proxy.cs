@@ -10,6 +10,7 @@ using Zalsabex.Broker;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin.Concurrency;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy : SharedObject<Eldelin_Broker_Api_VirtualQuery__Eldelin_Broker_Api_PlaylistItem__Eldelin_Broker_Api_PlaylistItemBase___Proxy, RemotingThread>, IReferenceTypeProxy, Zalsabex.Broker.Api.VirtualQuery<Zalsabex.Broker.Api.PlaylistItem, Zalsabex.Broker.Api.PlaylistItemBase>, System.IDisposable
 {

@@ -1,3 +1,4 @@
+using Eldelin.Broker.Api;
 /// <summary>
 /// Adapter for lists of TidalStreamFormat values. Unlike the object lists, each element is written
 /// as a plain integer.

@@ -38,7 +38,7 @@ public class Eldelin_Broker_Api_Dropbox_Proxy: SharedObject<Eldelin_Broker_Api_D
     {
         if (!initial)
         {
-            WriteBarrier(clean: false);
+            WriteBarrier(false);
             Reset();
         }
         int pid;

@@ -3,6 +3,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using System.IO;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
     readonly IRemotingContext _cx;
@@ -301,6 +302,25 @@ public class Eldelin_Broker_Api_KKBox_Adapter : ITypeAdapter {
 					if (result.IsSuccess) {
 						using (var ms = new MemoryStream()) {
 							_cx.PutObject(result.Value, ms, false);
+							cb_result(new Result<byte[]>(ms.ToArray()));
+						}
+					} else {
+						cb_result(new Result<byte[]>(result));
+					}
+				});
+				break;
+			
+			// The whole playlist in one list: a length prefix, the count, then the tracks.
+			case 1083:
+				Sooid plPlaylistId = RemotingUtils.ReadSooid(r, ref pos);
+				api.GetPlaylistTrackLites(plPlaylistId, result => {
+					if (result.IsSuccess) {
+						using (var ms = new MemoryStream()) {
+							int mark = RemotingUtils.BeginLengthPrefix(ms);
+							RemotingUtils.WriteInteger(result.Value.Count, ms);
+							foreach (var item in result.Value)
+								_cx.PutObject(item, ms, false);
+							RemotingUtils.EndLengthPrefix(ms, mark);
 							cb_result(new Result<byte[]>(ms.ToArray()));
 						}
 					} else {

@@ -10,6 +10,7 @@ using Zalsabex.Broker.Remoting;
 using Sooid = System.Sooid;
 
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for Metadata: builds proxies for remote object ids, writes the object's fields

@@ -9,6 +9,7 @@ using Zalsabex.Broker.Remoting;
 using Sooid = System.Sooid;
 
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_PlaylistItem_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;

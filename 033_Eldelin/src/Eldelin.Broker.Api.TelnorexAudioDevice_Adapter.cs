@@ -4,6 +4,7 @@ using Base;
 using System.IO;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 #pragma warning disable 1591
 

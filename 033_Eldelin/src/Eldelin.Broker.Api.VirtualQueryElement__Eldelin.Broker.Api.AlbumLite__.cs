@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for VirtualQueryElement&lt;AlbumLite&gt;. It forwards no events and exposes no

@@ -128,5 +128,5 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ZenvenexStreamForma
     /// <summary>
     /// Unlike the indexer, an out-of-range index gives null instead of throwing.
     /// </summary>
-    public object subscript_get(int idx) { return Read(self => { if(idx < 0 || idx >= self._backing.Count) return null; return self._backing[idx]; }); }
+    public object subscript_get(int idx) { return Read<object>(self => { if(idx < 0 || idx >= self._backing.Count) return null; return self._backing[idx]; }); }
 }

@@ -1,3 +1,4 @@
+using Eldelin.Broker.Api;
 /// <summary>
 /// Adapts ImportStatus for remoting. It serializes the progress counters and flags, forwards the
 /// ImportsCompleted event, and exposes no callable methods.

@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// The network-stall flag comes first as field 1, which moves the counts to 2 and 3 and the flags
 /// to 4 and 5.

@@ -4,6 +4,7 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Remoting adapter for AirPlayAudioDevice. Its tag numbers are independent of the GALVELIN adapter's,
@@ -130,8 +131,8 @@ public class Eldelin_Broker_Api_AirPlayAudioDevice_Adapter: ITypeAdapter
 	}
 
 	/// <summary>
-	/// The method ids 286-291 must match the client proxy. StartPin and SetDisableVolume do not
-	/// answer through cb_result.
+	/// The method ids 286-291 must match the client proxy. SetDisableVolume does not answer
+	/// through cb_result.
 	/// </summary>
 	public void Call(object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
 	{
@@ -178,8 +179,19 @@ public class Eldelin_Broker_Api_AirPlayAudioDevice_Adapter: ITypeAdapter
 			break;
 		}
 		case 289: {
-			// This takes no arguments and sends no reply.
-			k.StartPin();
+			// This takes no arguments; the reply is the boolean written directly.
+			k.StartPin( result => {
+				if (result.IsSuccess) {
+					using (var v = new MemoryStream()) {
+						RemotingUtils.WriteBoolean( result.Value, v );
+
+						cb_result( new Result<byte[]>( v.ToArray() ) );
+					}
+				}
+				else {
+					cb_result( new Result<byte[]>( result ) );
+				}
+			} );
 			break;
 		}
 		case 290: {

@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_AlbumLiteVersions_Adapter : ITypeAdapter
     }
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (AlbumLiteVersions)obj;
+        var h = (Zalsabex.Broker.Api.AlbumLiteVersions)obj;
         // A null Albums is omitted; otherwise tag 1 is followed by the collection written through
         // the remoting context.
         if (h.Albums != null) {
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_AlbumLiteVersions_Adapter : ITypeAdapter
     }
     public void Call(Object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var h = (AlbumLiteVersions)obj;
+        var h = (Zalsabex.Broker.Api.AlbumLiteVersions)obj;
         switch (methodid) {
           default:
             // AlbumLiteVersions exposes no remote methods, so every method id lands here.

@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 
 using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
 using AlbumBase = Zalsabex.Broker.Api.AlbumBase;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_Album_Adapter : ITypeAdapter {
     private readonly IRemotingContext _cx;

@@ -1,3 +1,4 @@
+using Eldelin.Broker.Api;
 /// <summary>
 /// Adapts AudezeSpatializerItem for remoting: builds client proxies, writes its state as tagged
 /// fields, and routes the setter calls sent from the remote side.

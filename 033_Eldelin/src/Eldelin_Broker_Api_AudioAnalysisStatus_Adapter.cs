@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// The analysis status uses the same four numbered fields as the other progress statuses.
 /// </summary>

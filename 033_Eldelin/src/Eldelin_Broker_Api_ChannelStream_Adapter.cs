@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using MusicDb;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Type adapter for ChannelStream: creates its client proxy, fills it from received data, and

@@ -2,6 +2,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for DataList of AlbumReleaseInThePast. The wire form is a count and then each release as

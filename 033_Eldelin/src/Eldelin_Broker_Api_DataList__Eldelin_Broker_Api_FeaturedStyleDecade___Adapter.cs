@@ -3,6 +3,7 @@ using System.IO;
 using Zalsabex.Broker.Remoting;
 using Base;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_FeaturedStyleDecade___Adapter : ITypeAdapter
 {

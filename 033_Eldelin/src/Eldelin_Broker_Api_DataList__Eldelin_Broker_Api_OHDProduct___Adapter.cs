@@ -2,6 +2,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using System;
 using System.IO;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for DataList of OHDProduct. It serializes as a count and then the products, one context

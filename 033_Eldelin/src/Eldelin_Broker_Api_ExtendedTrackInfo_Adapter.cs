@@ -1,6 +1,7 @@
 using System;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for ExtendedTrackInfo. It serializes up to 22 tagged fields and exposes no remote

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// Adapter that writes a history query to the remote side and serves its remote calls; the only
 /// remotely callable method is Dispose.

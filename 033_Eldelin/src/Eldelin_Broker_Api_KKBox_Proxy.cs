@@ -635,6 +635,38 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
         });
     }
 
+    void Zalsabex.Broker.Api.KKBox.GetPlaylistTrackLites(Sooid playlistid,
+                                                        Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>> cb_result)
+    {
+        Post(clientcx => {
+            using (var ms = new MemoryStream()) {
+                RemotingUtils.WriteSooid(playlistid, ms);
+                _cx.CallMethod(_oid, 1083, ms.ToArray(), result => {
+                    if (result.IsSuccess) {
+                        var r = 0;
+                        var v = result.Value;
+                        RemotingUtils.ReadInteger(v, ref r);
+                        int n = RemotingUtils.ReadInteger(v, ref r);
+                        var ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.TrackLite>(n);
+                        for (int i = 0; i < n; i++)
+                            ret.Add((Zalsabex.Broker.Api.TrackLite)_cx.GetObject(v, ref r));
+                        if (cb_result != null) {
+                            clientcx.Post(() => {
+                                cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(ret));
+                            });
+                        }
+                    } else {
+                        if (cb_result != null) {
+                            clientcx.Post(() => {
+                                cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TrackLite>>(result));
+                            });
+                        }
+                    }
+                });
+            }
+        });
+    }
+
     /// <summary>
     /// Property reads go through Read so they see a consistent snapshot with respect to Populate.
     /// </summary>

@@ -4,6 +4,7 @@ using Base;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for MQASignalPathElement, writing up to six fields, ids 1 to 6 in order.

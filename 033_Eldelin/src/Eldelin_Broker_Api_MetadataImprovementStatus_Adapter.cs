@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// State is field 1, and the stall flag, counts and flags follow as fields 2 to 6.
 /// </summary>

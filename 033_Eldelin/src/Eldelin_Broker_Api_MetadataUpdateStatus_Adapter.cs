@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// The metadata update status uses fields 1 to 4, in the same order as the other progress statuses.
 /// </summary>

@@ -5,6 +5,7 @@ using Base;
 using System.IO;
 using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Maps Zalsabex.Broker.Api.Mobile to and from the remoting wire format; Create and Populate build

@@ -41,8 +41,8 @@ public class Eldelin_Broker_Api_PerformanceBase_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt(2, stream);
             _cx.PutObject(b.Broker, stream, false);
         }
-        // The Source enum is sent as an integer, and only when it is not Unspecified.
-        if (b.Source != Balance.Unspecified)
+        // The Source enum is sent as an integer, and only when it is not zero (no source).
+        if (b.Source != default(MediaSource))
         {
             RemotingUtils.WriteFlexInt(3, stream);
             RemotingUtils.WriteInteger((int) b.Source, stream);

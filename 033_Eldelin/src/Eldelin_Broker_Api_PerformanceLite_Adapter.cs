@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
 using Zalsabex;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for PerformanceLite. Its tags 1 to 14 are the base layout that the Performance adapter

@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
 using Zalsabex;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for Performance. Its field layout is PerformanceLite's with two extra fields placed in

@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Eldelin;
 using Base;
 using Zalsabex;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter between PerformerLite and the remoting layer. It makes proxies for incoming objects,

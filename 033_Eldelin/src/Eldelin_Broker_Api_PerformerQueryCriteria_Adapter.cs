@@ -264,7 +264,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
             case (int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.BirthPlacesMode: {
               // The mode arrives as a raw integer. It is present only when the sender's mode was
-              // not Disabled, so an absent mode leaves whatever Create's new object holds.
+              // not the zero mode, so an absent mode leaves whatever Create's new object holds.
               cvt.BirthPlacesMode = (Zalsabex.Broker.Api.CriteriaMode) RemotingUtils.ReadInteger(r,ref pos);
               break;
             }
@@ -546,7 +546,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
     /// <summary>
     /// Writes each property as its id followed by its value, and ends with id 0. A property is
     /// written only when it differs from its default: bools only when true, references and nullable
-    /// ints only when not null, and modes only when not Disabled. The reader therefore sees nothing
+    /// ints only when not null, and modes only when not the zero mode. The reader therefore sees nothing
     /// for defaults, and the fields keep the values of a freshly created object. Changing a type's
     /// default would silently change what an omitted property means.
     /// </summary>
@@ -758,9 +758,9 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        // Disabled is the omitted default. Populate leaves the field untouched when the id is
-        // absent, so Disabled must remain the value a new object starts with.
-        if (cvt.BirthPlacesMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+        // The zero mode is the omitted default. Populate leaves the field untouched when the id is
+        // absent, so the zero mode must remain the value a new object starts with.
+        if (cvt.BirthPlacesMode != default(Zalsabex.Broker.Api.CriteriaMode)) {
             RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.BirthPlacesMode,stream);
             RemotingUtils.WriteInteger((int)cvt.BirthPlacesMode,stream);
         }
@@ -791,7 +791,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.DeathPlacesMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+        if (cvt.DeathPlacesMode != default(Zalsabex.Broker.Api.CriteriaMode)) {
             RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.DeathPlacesMode,stream);
             RemotingUtils.WriteInteger((int)cvt.DeathPlacesMode,stream);
         }
@@ -822,7 +822,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.CountriesMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+        if (cvt.CountriesMode != default(Zalsabex.Broker.Api.CriteriaMode)) {
             RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.CountriesMode,stream);
             RemotingUtils.WriteInteger((int)cvt.CountriesMode,stream);
         }
@@ -853,7 +853,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.PeriodsMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+        if (cvt.PeriodsMode != default(Zalsabex.Broker.Api.CriteriaMode)) {
             RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.PeriodsMode,stream);
             RemotingUtils.WriteInteger((int)cvt.PeriodsMode,stream);
         }
@@ -884,7 +884,7 @@ public class Eldelin_Broker_Api_PerformerQueryCriteria_Adapter : ITypeAdapter {
             }
 
         }
-        if (cvt.GenresMode != Zalsabex.Broker.Api.CriteriaMode.Disabled) {
+        if (cvt.GenresMode != default(Zalsabex.Broker.Api.CriteriaMode)) {
             RemotingUtils.WriteFlexInt((int)Zalsabex.Broker.Api.PerformerQueryCriteria.PropertyIds.GenresMode,stream);
             RemotingUtils.WriteInteger((int)cvt.GenresMode,stream);
         }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter that lets the remoting layer build proxies for performers, write a performer's

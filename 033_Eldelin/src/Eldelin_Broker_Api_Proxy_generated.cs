@@ -273,7 +273,7 @@ public class Eldelin_Broker_Api_Messaging_Proxy : SharedObject<Eldelin_Broker_Ap
 
 		if (!initial)
 		{
-			FireEvent(Eldelin_Broker_Api_Messaging_ChangedEvent, h => h((Messaging)this));
+			FireEvent(Eldelin_Broker_Api_Messaging_ChangedEvent, h => h((Zalsabex.Broker.Api.Messaging)this));
 		}
 	}
 	#endregion

@@ -5,6 +5,7 @@ using System.IO;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
 using Base;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapts the account object to the remoting layer. It builds proxies, fills them from incoming
@@ -726,6 +727,29 @@ public class Eldelin_Broker_Api_Qobuz_Adapter : ITypeAdapter
             case 1064: {
                         long artistid = RemotingUtils.ReadLong(r, ref pos);
                 qobuz.GetPerformerMainAlbumLites(artistid,delegate(Result<IList<AlbumLite>> result)
+                {
+                    if(result.IsSuccess)
+                    {
+                        using(var outstream = new MemoryStream())
+                        {
+                            int mark = RemotingUtils.BeginLengthPrefix(outstream);
+                            RemotingUtils.WriteInteger(result.Value.Count,outstream);
+                            foreach(var item in result.Value)
+                            {
+                                _cx.PutObject(item,outstream,false);
+                            }
+                            RemotingUtils.EndLengthPrefix(outstream,mark);
+                            cb_result.Invoke(new Result<byte[]>(outstream.ToArray()));
+                        }
+                    }
+                    else
+                        cb_result.Invoke(new Result<byte[]>(result));
+                });
+                break;
+            }
+            case 1065: {
+                Sooid playlistid = RemotingUtils.ReadSooid(r, ref pos);
+                qobuz.GetPlaylistTrackLites(playlistid,delegate(Result<IList<TrackLite>> result)
                 {
                     if(result.IsSuccess)
                     {

@@ -4,6 +4,7 @@ using System.IO;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Base;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for Queue: serializes queue summary fields and dispatches remote queue commands by

@@ -146,47 +146,47 @@ public class Eldelin_Broker_Api_RaatServer_Proxy : Eldelin.Concurrency.SharedObj
     get {
       // Each getter reads its own field through Read, passing a selector for the same field on a
       // source instance.
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_ipaddress, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_ipaddress; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_ipaddress; });
     }
   }
   string Zalsabex.Broker.Api.RaatServer.MachineName {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_machinename, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_machinename; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_machinename; });
     }
   }
   string Zalsabex.Broker.Api.RaatServer.OSVersion {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_osversion, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_osversion; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_osversion; });
     }
   }
   string Zalsabex.Broker.Api.RaatServer.Vendor {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_vendor, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_vendor; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_vendor; });
     }
   }
   string Zalsabex.Broker.Api.RaatServer.Model {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_model, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_model; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_model; });
     }
   }
   System.Guid Zalsabex.Broker.Api.RaatServer.MachineId {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_machineid, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_machineid; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_machineid; });
     }
   }
   int Zalsabex.Broker.Api.RaatServer.ConfigVersion {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_configversion, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_configversion; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_configversion; });
     }
   }
   string Zalsabex.Broker.Api.RaatServer.RaatVersion {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_raatversion, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_raatversion; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_raatversion; });
     }
   }
   Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.RaatServerAudioDevice> Zalsabex.Broker.Api.RaatServer.Devices {
     get {
-      return Read(ref _backing__Eldelin_Broker_Api_RaatServer_devices, (src) => { return src._backing__Eldelin_Broker_Api_RaatServer_devices; });
+      return Read((src) => { return src._backing__Eldelin_Broker_Api_RaatServer_devices; });
     }
   }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 
 /// <summary>

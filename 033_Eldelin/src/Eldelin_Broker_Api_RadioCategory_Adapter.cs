@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
 using MusicDb;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Type adapter for RadioCategory: creates its client proxy, fills it from received data, and

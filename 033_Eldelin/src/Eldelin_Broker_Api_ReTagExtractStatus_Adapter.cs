@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// Same layout as the re-identify status: field 1 is the total, 2 is completed, 3 is initializing,
 /// 4 is working.

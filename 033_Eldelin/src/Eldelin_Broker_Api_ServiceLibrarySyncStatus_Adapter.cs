@@ -1,4 +1,5 @@
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 /// <summary>
 /// The sync status has no counts. Field 1 is the last sync time, 2 is initializing, and 3 is
 /// working.

@@ -404,7 +404,7 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
         }
         else
         {
-          if (cb_log != null) clientcx.Post(() => cb_log (result));
+          if (cb_log != null) clientcx.Post(() => cb_log (new Base.Result<string>(result)));
         }
       });
       }
@@ -469,11 +469,11 @@ public class Eldelin_Broker_Api_Swim_Proxy : SharedObject<Eldelin_Broker_Api_Swi
           
           var ret = (Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>)_cx.GetObject (r, ref pos);
 
-          if (cb_result != null) clientcx.Post(() => cb_result (ret));
+          if (cb_result != null) clientcx.Post(() => cb_result (new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>>(ret)));
         }
         else
         {
-          if (cb_result != null) clientcx.Post(() => cb_result (result));
+          if (cb_result != null) clientcx.Post(() => cb_result (new Base.Result<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>>(result)));
         }
       });
       }

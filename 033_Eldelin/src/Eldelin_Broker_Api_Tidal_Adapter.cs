@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using Base;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 
 /// <summary>
@@ -945,9 +946,32 @@ public class Eldelin_Broker_Api_Tidal_Adapter : ITypeAdapter
         });
         break;
       }
+      case 1028:
+        {
+        Sooid playlistid = RemotingUtils.ReadSooid(r, ref pos);
+        h.GetPlaylistTrackLites(playlistid, delegate(Result<IList<Zalsabex.Broker.Api.TrackLite>> result){
+          if (result.IsSuccess)
+          {
+            using (MemoryStream stream = new MemoryStream())
+            {
+              Int32 _ref_25 = RemotingUtils.BeginLengthPrefix(stream);
+              RemotingUtils.WriteInteger(result.Value.Count, stream);
+              foreach (Zalsabex.Broker.Api.TrackLite _elem_23 in result.Value)
+              {
+                _cx.PutObject(_elem_23, stream, false);
+              }
+              RemotingUtils.EndLengthPrefix(stream, _ref_25);
+              cb_result(new Result<byte[]>(stream.ToArray()));
+            }
+          }
+          else
+            cb_result(new Result<byte[]>(result));
+        });
+        break;
+      }
 
       default:
-        // Any id outside 984 to 1027 throws at once, before any argument is read, and without
+        // Any id outside 984 to 1028 throws at once, before any argument is read, and without
         // calling cb_result.
         throw new Zalsabex.Broker.Remoting.MissingMethodException("unknown method id: " + methodid);
     }

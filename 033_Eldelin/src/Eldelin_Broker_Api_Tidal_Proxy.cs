@@ -1121,4 +1121,31 @@ public class Eldelin_Broker_Api_Tidal_Proxy : global::Eldelin.Concurrency.Shared
     }
     
     
+    /// <summary>
+    /// The playlist id is written as a Sooid. The reply is a framed list of every track, with no
+    /// paging, read like GetPerformerMainAlbumLites's.
+    /// </summary>
+    void global::Zalsabex.Broker.Api.Tidal.GetPlaylistTrackLites(Sooid playlistid, global::Base.ResultCallback<IList<global::Zalsabex.Broker.Api.TrackLite>> cb_result) {
+        SharedObject<Eldelin_Broker_Api_Tidal_Proxy, RemotingThread>.Post(clientcx => { 
+        using(MemoryStream __k_ = new MemoryStream()) {
+        	RemotingUtils.WriteSooid(playlistid, __k_);
+        	_cx.CallMethod(_oid, 1028, __k_.ToArray(), new Base.ResultCallback<byte[]>(result => {
+        		if (result.IsSuccess) {
+        			int pos = 0;
+        			byte[] __r_ = result.Value;
+        			RemotingUtils.ReadInteger(__r_, ref pos);
+        			int sz = RemotingUtils.ReadInteger(__r_, ref pos);
+        			var __ret_ = new List<global::Zalsabex.Broker.Api.TrackLite>(sz);
+        			for (int i = 0; i != sz; ++i) {
+        				var ret = (global::Zalsabex.Broker.Api.TrackLite) _cx.GetObject(__r_, ref pos);
+        				__ret_.Add(ret); }
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.TrackLite>>(__ret_)));
+        		}
+        		else {
+        			if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<global::Zalsabex.Broker.Api.TrackLite>>(result))); }}));
+        
+        }
+        });
+    }
+
 }

@@ -27,7 +27,7 @@ public class Eldelin_Broker_Api_TrackLiteVersions_Adapter : ITypeAdapter
     }
     public void Serialize(Object obj, Stream stream)
     {
-        var h = (TrackLiteVersions)obj;
+        var h = (Zalsabex.Broker.Api.TrackLiteVersions)obj;
         // A null Tracks is omitted; otherwise tag 1 is followed by the collection written through
         // the remoting context.
         if (h.Tracks != null) {
@@ -45,7 +45,7 @@ public class Eldelin_Broker_Api_TrackLiteVersions_Adapter : ITypeAdapter
     }
     public void Call(Object obj, int methodid, byte[] r, ref int pos, ResultCallback<byte[]> cb_result)
     {
-        var h = (TrackLiteVersions)obj;
+        var h = (Zalsabex.Broker.Api.TrackLiteVersions)obj;
         switch (methodid) {
           default:
             // TrackLiteVersions exposes no remote methods, so every method id lands here.

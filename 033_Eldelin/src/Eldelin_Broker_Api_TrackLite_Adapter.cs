@@ -40,7 +40,7 @@ public class Eldelin_Broker_Api_TrackLite_Adapter : ITypeAdapter
             RemotingUtils.WriteOptionalLong(b.ZalsabexTrackId, stream);
         }
         // ContentSource is sent as its enum integer, so its numbering is part of the wire format.
-        if (b.ContentSource != ContentSource.Unspecified)
+        if (b.ContentSource != default(MediaSource))
         {
             RemotingUtils.WriteFlexInt(2, stream);
             RemotingUtils.WriteInteger((int) b.ContentSource, stream);
@@ -310,7 +310,7 @@ public class Eldelin_Broker_Api_TrackLite_Adapter : ITypeAdapter
             _cx.PutObject(b.Broker, stream, false);
         }
         // Decimal 50 is tag 0x32; tags continue without a gap.
-        if (b.Source != Balance.Unspecified)
+        if (b.Source != default(MediaSource))
         {
             RemotingUtils.WriteFlexInt(50, stream);
             RemotingUtils.WriteInteger((int) b.Source, stream);

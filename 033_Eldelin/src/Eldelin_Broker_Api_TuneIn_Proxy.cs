@@ -69,7 +69,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
         // update reads as null or status 0 afterwards rather than keeping its old value.
         if (!initial)
         {
-            WriteBarrier(concurrent:false);
+            WriteBarrier(false);
             Reset();
         }
 
@@ -244,7 +244,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
                           // On failure the original result is passed on unchanged, so the caller
                           // sees the server's error rather than a value.
                           if (null != cb_result)
-                            clientcx.Post(() => cb_result(result));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TuneInBrowse>(result)));
                         }
                       });
             }
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
                         else
                         {
                           if (null != cb_result)
-                            clientcx.Post(() => cb_result(result));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.TuneInBrowse>(result)));
                         }
                       });
             }
@@ -315,12 +315,12 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
             var ret = (Zalsabex.Broker.Api.Channel)_cx.GetObject(b, ref pos);
 
                           if (null != cb_result)
-                            clientcx.Post(() => cb_result(ret));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Channel>(ret)));
                         }
                         else
                         {
                           if (null != cb_result)
-                            clientcx.Post(() => cb_result(result));
+                            clientcx.Post(() => cb_result(new Base.Result<Zalsabex.Broker.Api.Channel>(result)));
                         }
                       });
             }
@@ -366,7 +366,7 @@ public class Eldelin_Broker_Api_TuneIn_Proxy
                         else
                         {
                           if (null != cb_result)
-                            clientcx.Post(() => cb_result(result));
+                            clientcx.Post(() => cb_result(new Base.Result<System.Collections.Generic.IList<Zalsabex.Broker.Api.TuneInCountry>>(result)));
                         }
                       });
             }

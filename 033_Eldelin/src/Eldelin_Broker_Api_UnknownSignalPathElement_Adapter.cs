@@ -4,6 +4,7 @@ using Base;
 using Eldelin.Concurrency;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for UnknownSignalPathElement, which carries no fields of its own.

@@ -4,6 +4,7 @@ using Zalsabex.Broker.Remoting;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 {

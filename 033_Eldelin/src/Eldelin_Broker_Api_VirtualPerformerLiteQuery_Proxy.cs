@@ -98,7 +98,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 		{
 			// The barrier comes before Reset, so the fields are not cleared while the previous
 			// state may still be in use. Do not swap the order of these two calls.
-			WriteBarrier(check: false);
+			WriteBarrier(false);
 			Reset();
 		}
 		int num;
@@ -402,9 +402,9 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 				RemotingUtils.WriteInteger(elements.Count(), memoryStream);
 				foreach (VirtualQueryElement<PerformerLite> item in elements)
 				{
-					// With check_duplicate set to false, each element is written in full even if
-					// it repeats.
-					_cx.PutObject(item, memoryStream, check_duplicate: false);
+					// Not inline: each element goes by its type's strategy (a value in full, a reference by
+					// its object id).
+					_cx.PutObject(item, memoryStream, false);
 				}
 
 				RemotingUtils.EndLengthPrefix(memoryStream, outer_pos);
@@ -434,7 +434,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 				RemotingUtils.WriteInteger(elements.Count(), memoryStream);
 				foreach (VirtualQueryElement<PerformerLite> item in elements)
 				{
-					_cx.PutObject(item, memoryStream, check_duplicate: false);
+					_cx.PutObject(item, memoryStream, false);
 				}
 
 				RemotingUtils.EndLengthPrefix(memoryStream, outer_pos);
@@ -652,7 +652,7 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 		{
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				_cx.PutObject(api_e, memoryStream, check_duplicate: false);
+				_cx.PutObject(api_e, memoryStream, false);
 				RemotingUtils.WriteBoolean(isrange, memoryStream);
 				_cx.CallMethod(_oid, 954, memoryStream.ToArray(), delegate(Result<byte[]> result)
 				{
@@ -677,8 +677,8 @@ public class Eldelin_Broker_Api_VirtualPerformerLiteQuery_Proxy : SharedObject<E
 		{
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				_cx.PutObject(api_e1, memoryStream, check_duplicate: false);
-				_cx.PutObject(api_e2, memoryStream, check_duplicate: false);
+				_cx.PutObject(api_e1, memoryStream, false);
+				_cx.PutObject(api_e2, memoryStream, false);
 				RemotingUtils.WriteBoolean(val, memoryStream);
 				_cx.CallMethod(_oid, 955, memoryStream.ToArray(), delegate(Result<byte[]> result)
 				{

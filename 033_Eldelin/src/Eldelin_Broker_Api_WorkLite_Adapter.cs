@@ -189,9 +189,9 @@ public class Eldelin_Broker_Api_WorkLite_Adapter : ITypeAdapter
             RemotingUtils.WriteFlexInt(0x1b, stream);
             _cx.PutObject(b.Broker, stream, false);
         }
-        // Unspecified is the default and is omitted; any other value goes out as its integer, so
+        // Zero (no source) is the default and is omitted; any other value goes out as its integer, so
         // reordering the enum would change the wire values.
-        if (b.Source != Balance.Unspecified)
+        if (b.Source != default(MediaSource))
         {
             RemotingUtils.WriteFlexInt(0x1c, stream);
             RemotingUtils.WriteInteger((int) b.Source, stream);

@@ -48,7 +48,7 @@ public class Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy : Eldelin.Concu
       // On an update the barrier is raised before any field is touched, and Reset clears every
       // field, so a property missing from this block reads as its default rather than keeping the
       // previous value.
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -73,7 +73,7 @@ public class Eldelin_Broker_Api_CrossfeedSignalPathElement_Proxy : Eldelin.Concu
     // The barrier is lowered only after the whole block is read, so readers never see a
     // half-applied update.
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 
@@ -127,7 +127,7 @@ public class Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy : Eldelin.C
     if (!initial) { 
       // Raise the barrier and clear fields before reading, so properties absent from an update
       // fall back to their defaults.
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -145,7 +145,7 @@ public class Eldelin_Broker_Api_ChannelMixingSignalPathElement_Proxy : Eldelin.C
       }
     }
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 
@@ -189,7 +189,7 @@ public class Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy : Eldelin.
 
   internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
     if (!initial) { 
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -207,7 +207,7 @@ public class Eldelin_Broker_Api_ChannelMappingSignalPathElement_Proxy : Eldelin.
       }
     }
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 
@@ -257,7 +257,7 @@ public class Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy : Eldelin.Co
 
   internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
     if (!initial) { 
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -282,7 +282,7 @@ public class Eldelin_Broker_Api_SpeakerSetupSignalPathElement_Proxy : Eldelin.Co
       }
     }
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 
@@ -330,7 +330,7 @@ public class Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy : Eldelin.Co
 
   internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
     if (!initial) { 
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -347,7 +347,7 @@ public class Eldelin_Broker_Api_ProceduralEQSignalPathElement_Proxy : Eldelin.Co
       }
     }
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 
@@ -391,7 +391,7 @@ public class Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy : Eldelin.Concur
 
   internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
     if (!initial) { 
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -408,7 +408,7 @@ public class Eldelin_Broker_Api_UpmixingSignalPathElement_Proxy : Eldelin.Concur
       }
     }
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 
@@ -452,7 +452,7 @@ public class Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy : Eldelin.Concur
 
   internal void Populate(Zalsabex.Broker.Remoting.PropertyMapping[] props, bool initial, byte[] r, ref int pos) {
     if (!initial) { 
-      WriteBarrier(initialize: false);
+      WriteBarrier(false);
       Reset();
     }
     int marker;
@@ -469,7 +469,7 @@ public class Eldelin_Broker_Api_LoudnessSignalPathElement_Proxy : Eldelin.Concur
       }
     }
     if (!initial) {
-      WriteBarrier(initialize: true);
+      WriteBarrier(true);
     }
   }
 

@@ -193,9 +193,9 @@ public class Eldelin_Broker_Api_WorkBrowserItem_Adapter : ITypeAdapter {
             RemotingUtils.WriteFlexInt( (int)2, stream );
             RemotingUtils.WriteBoolean( (bool)ce.IsLoaded, stream );
         }
-        // LoadState is sent as its int value only when it differs from NotLoaded, so NotLoaded is
+        // LoadState is sent as its int value only when it differs from Unloaded, so Unloaded is
         // the value the reader must fall back to.
-        if( ce.LoadState != LoadState.NotLoaded) {
+        if( ce.LoadState != BrowserItemLoadState.Unloaded) {
             RemotingUtils.WriteFlexInt( (int)3, stream );
             RemotingUtils.WriteInteger( (int)ce.LoadState, stream );
         }

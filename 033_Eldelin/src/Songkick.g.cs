@@ -29,7 +29,7 @@ public class Eldelin_Broker_Api_Songkick_Proxy: SharedObject<Eldelin_Broker_Api_
     {
         if (!initial)
         {
-            WriteBarrier(clean: false);
+            WriteBarrier(false);
             Reset();
         }
         int pid;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Maps the radio service to and from the wire: it encodes the object's state, creates its proxies,

@@ -9,6 +9,7 @@ using P = Zalsabex.Broker.Remoting.PropertyMapping;
 using I = Zalsabex.Broker.Remoting.RemotingUtils;
 using V = System.Collections.Generic.IList<Zalsabex.Broker.Api.RestoreItem>;
 using R = Zalsabex.Broker.Api.RestoreItem;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for BackupStatus: writes its set fields as tagged values, forwards Done events, and

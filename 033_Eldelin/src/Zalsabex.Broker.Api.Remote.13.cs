@@ -4,6 +4,7 @@ using Base;
 using System.IO;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter between Endpoint objects and the remote wire format: creates client proxies, writes the

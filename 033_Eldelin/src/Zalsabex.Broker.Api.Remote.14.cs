@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_Images_Adapter : ITypeAdapter {
   private readonly IRemotingContext _cx;

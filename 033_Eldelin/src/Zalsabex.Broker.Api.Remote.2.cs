@@ -1,3 +1,4 @@
+using Eldelin.Broker.Api;
 /// <summary>
 /// Bridges BrowserItem to remote clients. It builds proxies, writes the object's non-default state
 /// as tagged fields, and exposes no callable methods.

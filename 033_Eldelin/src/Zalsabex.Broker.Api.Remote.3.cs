@@ -2,6 +2,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using System;
 using System.IO;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter between remote Folder objects and their proxies. Create builds a proxy for an object id,

@@ -80,7 +80,7 @@ public class Eldelin_Broker_Api_AudioInputMedia_Proxy : Eldelin.Concurrency.Shar
         if (!initial)
         {
             // Don't set resetNeeded as the fields are reset right here
-            this.WriteBarrier(resetNeeded: false);
+            this.WriteBarrier(false);
             Reset();
         }
 
@@ -305,7 +305,7 @@ public class Eldelin_Broker_Api_ChannelMedia_Proxy : Eldelin.Concurrency.SharedO
         if (!initial)
         {
             // Don't set resetNeeded as the fields are reset right here
-            this.WriteBarrier(resetNeeded: false);
+            this.WriteBarrier(false);
             Reset();
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Base;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for ParametricEqualizerPresets. It creates proxies, fills them from received bytes,

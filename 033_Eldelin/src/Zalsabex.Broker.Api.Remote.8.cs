@@ -3,6 +3,7 @@ using DalriVik = global::Base;
 using global::System.Linq;
 
 using global::Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 // adapter class for (api) WiredTransmissionSignalPathElement
 // this can be constructed from another .NET assembly to create a new instance over the wire

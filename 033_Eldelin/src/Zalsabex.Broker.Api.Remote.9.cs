@@ -2,6 +2,7 @@ using Base;
 using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 using System.IO;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter between the channel-mapping element and its remote proxy. It writes only a description

@@ -6,6 +6,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 
 using Base;
+using Eldelin.Broker.Api;
 
 public static class BrokerApiRemoting
 {

@@ -177,7 +177,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
     {
         Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite> h = (Zalsabex.Broker.Api.HistogramBrowserItem<Zalsabex.Broker.Api.PerformerLite>)obj;
         // Each field is written as a tag followed by its value, and only when it differs from its
-        // default: Value not null, Count not 0, IsLoaded true, LoadState not eNotLoaded, SortKey
+        // default: Value not null, Count not 0, IsLoaded true, LoadState not Unloaded, SortKey
         // not null. A reader must treat a missing tag as that default. For example, an item with a
         // Value and Count 12, where every other field is at its default, is written as tag 1, the
         // value, tag 2, 12, then tag 0. The tag numbers 1 to 5 identify the fields, so changing
@@ -186,9 +186,9 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_Perform
         if( h.Count != 0) { RemotingUtils.WriteFlexInt( 2, stream ); RemotingUtils.WriteInteger( h.Count, stream ); }
         // This is written only when IsLoaded is true, so the boolean after tag 3 is always true.
         if( h.IsLoaded) { RemotingUtils.WriteFlexInt( 3, stream ); RemotingUtils.WriteBoolean( h.IsLoaded, stream ); }
-        // The enum is sent as its int value. Reordering or renumbering ECursorLoadState changes
+        // The enum is sent as its int value. Reordering or renumbering BrowserItemLoadState changes
         // what the other side decodes.
-        if( h.LoadState != ECursorLoadState.eNotLoaded) { RemotingUtils.WriteFlexInt( 4, stream ); RemotingUtils.WriteInteger( (int) h.LoadState, stream ); }
+        if( h.LoadState != BrowserItemLoadState.Unloaded) { RemotingUtils.WriteFlexInt( 4, stream ); RemotingUtils.WriteInteger( (int) h.LoadState, stream ); }
         if( h.SortKey != null) { RemotingUtils.WriteFlexInt( 5, stream ); RemotingUtils.WriteString( h.SortKey, stream ); }
         // Tag 0 closes the record. A reader keeps consuming tagged fields until it sees this 0, so
         // it must stay last, after every optional field.
@@ -267,7 +267,7 @@ public class Eldelin_Broker_Api_HistogramBrowserItem__Eldelin_Broker_Api_WorkLit
         if( h.Value != null) { RemotingUtils.WriteFlexInt( 1, stream ); _cx.PutObject( h.Value, stream, false ); }
         if( h.Count != 0) { RemotingUtils.WriteFlexInt( 2, stream ); RemotingUtils.WriteInteger( h.Count, stream ); }
         if( h.IsLoaded) { RemotingUtils.WriteFlexInt( 3, stream ); RemotingUtils.WriteBoolean( h.IsLoaded, stream ); }
-        if( h.LoadState != ECursorLoadState.eNotLoaded) { RemotingUtils.WriteFlexInt( 4, stream ); RemotingUtils.WriteInteger( (int) h.LoadState, stream ); }
+        if( h.LoadState != BrowserItemLoadState.Unloaded) { RemotingUtils.WriteFlexInt( 4, stream ); RemotingUtils.WriteInteger( (int) h.LoadState, stream ); }
         if( h.SortKey != null) { RemotingUtils.WriteFlexInt( 5, stream ); RemotingUtils.WriteString( h.SortKey, stream ); }
         // Tag 0 closes the record and must stay after every optional field.
         RemotingUtils.WriteFlexInt( 0, stream );

@@ -5,6 +5,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for WorkTracksGroup: writes its fields as tag/value pairs ended by tag 0, and dispatches

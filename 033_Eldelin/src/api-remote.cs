@@ -61,7 +61,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_DspPreset___Proxy
         {
             // The barrier is called before the new list is published, and the event fires only
             // after _backing points at it. Handlers therefore read the new contents.
-            UpdateThread.WriteBarrier(false);
+            WriteBarrier(false);
             _backing = nb;
             FireEvent(ChangedEvent, h => h(this));
         }
@@ -234,7 +234,7 @@ public class Eldelin_Broker_Api_DataList__Eldelin_Broker_Api_ParametricEqualizer
         {
             // The barrier comes before the assignment, and the event comes after it. Listeners
             // observe the new list.
-            UpdateThread.WriteBarrier(false);
+            WriteBarrier(false);
             _backing = nb;
             FireEvent(ChangedEvent, h => h(this));
         }

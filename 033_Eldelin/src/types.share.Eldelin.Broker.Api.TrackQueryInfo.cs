@@ -55,14 +55,14 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
         if (local.ChannelLayout != null) { RemotingUtils.WriteFlexInt(18, stream); _cx.PutObject(local.ChannelLayout,stream,false); }
         // Count fields are sent only when nonzero, so a zero count never reaches the stream and
         // the reader must treat an absent id 19 to 26 as zero.
-        if (local.IsMQACount != 0) { RemotingUtils.WriteFlexInt(19, stream); RemotingUtils.WriteInteger((long)local.IsMQACount, stream); }
-        if (local.NotIsMQACount != 0) { RemotingUtils.WriteFlexInt(20, stream); RemotingUtils.WriteInteger((long)local.NotIsMQACount, stream); }
-        if (local.IsPickCount != 0) { RemotingUtils.WriteFlexInt(21, stream); RemotingUtils.WriteInteger((long)local.IsPickCount, stream); }
-        if (local.NotIsPickCount != 0) { RemotingUtils.WriteFlexInt(22, stream); RemotingUtils.WriteInteger((long)local.NotIsPickCount, stream); }
-        if (local.IsLiveCount != 0) { RemotingUtils.WriteFlexInt(23, stream); RemotingUtils.WriteInteger((long)local.IsLiveCount, stream); }
-        if (local.NotIsLiveCount != 0) { RemotingUtils.WriteFlexInt(24, stream); RemotingUtils.WriteInteger((long)local.NotIsLiveCount, stream); }
-        if (local.HasLyricsCount != 0) { RemotingUtils.WriteFlexInt(25, stream); RemotingUtils.WriteInteger((long)local.HasLyricsCount, stream); }
-        if (local.NotHasLyricsCount != 0) { RemotingUtils.WriteFlexInt(26, stream); RemotingUtils.WriteInteger((long)local.NotHasLyricsCount, stream); }
+        if (local.IsMQACount != 0) { RemotingUtils.WriteFlexInt(19, stream); RemotingUtils.WriteInteger(local.IsMQACount, stream); }
+        if (local.NotIsMQACount != 0) { RemotingUtils.WriteFlexInt(20, stream); RemotingUtils.WriteInteger(local.NotIsMQACount, stream); }
+        if (local.IsPickCount != 0) { RemotingUtils.WriteFlexInt(21, stream); RemotingUtils.WriteInteger(local.IsPickCount, stream); }
+        if (local.NotIsPickCount != 0) { RemotingUtils.WriteFlexInt(22, stream); RemotingUtils.WriteInteger(local.NotIsPickCount, stream); }
+        if (local.IsLiveCount != 0) { RemotingUtils.WriteFlexInt(23, stream); RemotingUtils.WriteInteger(local.IsLiveCount, stream); }
+        if (local.NotIsLiveCount != 0) { RemotingUtils.WriteFlexInt(24, stream); RemotingUtils.WriteInteger(local.NotIsLiveCount, stream); }
+        if (local.HasLyricsCount != 0) { RemotingUtils.WriteFlexInt(25, stream); RemotingUtils.WriteInteger(local.HasLyricsCount, stream); }
+        if (local.NotHasLyricsCount != 0) { RemotingUtils.WriteFlexInt(26, stream); RemotingUtils.WriteInteger(local.NotHasLyricsCount, stream); }
         if (local.PlayCounts != null) { RemotingUtils.WriteFlexInt(27, stream); _cx.PutObject(local.PlayCounts,stream,false); }
         // Field 0 ends the record; a reader stops at the first 0, so no field id may ever be 0,
         // and this must be written last.
@@ -98,7 +98,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
                               // items are written. The count comes first so the reader knows how
                               // many objects follow.
                               var lenpos = RemotingUtils.BeginLengthPrefix(stream);
-                              RemotingUtils.WriteInteger((long)result.Value.Count, stream);
+                              RemotingUtils.WriteInteger(result.Value.Count, stream);
                               foreach (var item in result.Value)
                               {
                                   // Items are written one after another with no separators, in the
@@ -125,7 +125,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
                           using (var stream = new System.IO.MemoryStream())
                           {
                               var lenpos = RemotingUtils.BeginLengthPrefix(stream);
-                              RemotingUtils.WriteInteger((long)result.Value.Count, stream);
+                              RemotingUtils.WriteInteger(result.Value.Count, stream);
                               foreach (var item in result.Value)
                               {
                                   _cx.PutObject(item, stream,false);
@@ -147,7 +147,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
                           using (var stream = new System.IO.MemoryStream())
                           {
                               var lenpos = RemotingUtils.BeginLengthPrefix(stream);
-                              RemotingUtils.WriteInteger((long)result.Value.Count, stream);
+                              RemotingUtils.WriteInteger(result.Value.Count, stream);
                               foreach (var item in result.Value)
                               {
                                   _cx.PutObject(item, stream,false);
@@ -169,7 +169,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
                           using (var stream = new System.IO.MemoryStream())
                           {
                               var lenpos = RemotingUtils.BeginLengthPrefix(stream);
-                              RemotingUtils.WriteInteger((long)result.Value.Count, stream);
+                              RemotingUtils.WriteInteger(result.Value.Count, stream);
                               foreach (var item in result.Value)
                               {
                                   _cx.PutObject(item, stream,false);
@@ -191,7 +191,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
                           using (var stream = new System.IO.MemoryStream())
                           {
                               var lenpos = RemotingUtils.BeginLengthPrefix(stream);
-                              RemotingUtils.WriteInteger((long)result.Value.Count, stream);
+                              RemotingUtils.WriteInteger(result.Value.Count, stream);
                               foreach (var item in result.Value)
                               {
                                   _cx.PutObject(item, stream,false);
@@ -213,7 +213,7 @@ public class Eldelin_Broker_Api_TrackQueryInfo_Adapter : ITypeAdapter
                           using (var stream = new System.IO.MemoryStream())
                           {
                               var lenpos = RemotingUtils.BeginLengthPrefix(stream);
-                              RemotingUtils.WriteInteger((long)result.Value.Count, stream);
+                              RemotingUtils.WriteInteger(result.Value.Count, stream);
                               foreach (var item in result.Value)
                               {
                                   _cx.PutObject(item, stream,false);

@@ -50,7 +50,7 @@ namespace Eldelin.Broker.Api
 			// On an update, take the write barrier before Reset so readers never see cleared or
 			// half-filled fields; the first fill skips both.
 			if(!initial) {
-				WriteBarrier(locked: false);
+				WriteBarrier(false);
 				// An update replaces the whole state: a property missing from the message falls
 				// back to its default, not its old value.
 				Reset();

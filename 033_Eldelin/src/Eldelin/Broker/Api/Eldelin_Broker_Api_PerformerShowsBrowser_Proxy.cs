@@ -47,7 +47,7 @@ namespace Eldelin.Broker.Api
 			// Take the barrier and clear before reading, so the groups list becomes null when an
 			// update leaves it out.
 			if(!initial) {
-				WriteBarrier(locked: false);
+				WriteBarrier(false);
 				Reset();
 			}
 

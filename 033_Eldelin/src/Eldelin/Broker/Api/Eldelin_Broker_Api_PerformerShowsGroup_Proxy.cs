@@ -49,7 +49,7 @@ namespace Eldelin.Broker.Api
 			// Updates replace all fields: take the barrier, then reset, so a missing year becomes
 			// null and missing items become null.
 			if(!initial) {
-				WriteBarrier(locked: false);
+				WriteBarrier(false);
 				Reset();
 			}
 

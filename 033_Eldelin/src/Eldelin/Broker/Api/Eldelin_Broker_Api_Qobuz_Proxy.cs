@@ -916,5 +916,30 @@ public class Eldelin_Broker_Api_Qobuz_Proxy: SharedObject<Eldelin_Broker_Api_Qob
 		}
 		});
 	}
+	// GetPlaylistTrackLites: the whole playlist in one list, read like GetPerformerMainAlbumLites.
+	void Zalsabex.Broker.Api.Qobuz.GetPlaylistTrackLites(Sooid playlistid, Base.ResultCallback<IList<Zalsabex.Broker.Api.TrackLite>> cb_result) {
+		Post(clientcx => {
+		using (MemoryStream mem = new MemoryStream()) {
+			RemotingUtils.WriteSooid(playlistid, mem);
+			_cx.CallMethod(_oid, 1065, mem.ToArray(), result => {
+				if (result.IsSuccess) {
+					int pos = 0;
+					byte[] arr = result.Value;
+					IList<Zalsabex.Broker.Api.TrackLite> ret;
+					RemotingUtils.ReadInteger(arr, ref pos);
+					int retc = RemotingUtils.ReadInteger(arr, ref pos);
+					ret = new System.Collections.Generic.List<Zalsabex.Broker.Api.TrackLite>(retc);
+					for (int retd = 0; retd < retc; retd++) {
+						ret.Add((Zalsabex.Broker.Api.TrackLite)_cx.GetObject(arr, ref pos));
+					}
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(ret)));
+				}
+				else {
+					if (cb_result != null) clientcx.Post(() => cb_result(new Result<IList<Zalsabex.Broker.Api.TrackLite>>(result)));
+				}
+			});
+		}
+		});
+	}
 }
 }

@@ -131,7 +131,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     {
         // Every command is posted and returns at once. Serialization and the remote call run
         // later, so argument values are read when the post runs, not at call time.
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -148,7 +148,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.Play(Zalsabex.Broker.Api.TransportTrack item)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -163,7 +163,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.PlayFromHere(Zalsabex.Broker.Api.TransportItem item)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -178,7 +178,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.PlayFromHere(Zalsabex.Broker.Api.TransportTrack item)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -193,7 +193,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.PlayFromHere(long transpor_item_id)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -207,7 +207,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.RemoveItems(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TransportItem> items)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -234,7 +234,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.MoveItems(System.Collections.Generic.IEnumerable<Zalsabex.Broker.Api.TransportItem> items,Zalsabex.Broker.Api.InsertionPoint insertionpoint,Zalsabex.Broker.Api.TransportItem relative_to_item,Base.ResultCallback cb_done)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -259,7 +259,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     }
     void Zalsabex.Broker.Api.Queue.ItemsQuery(Base.ResultCallback<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.TransportItem>> cb_result)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -286,7 +286,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     }
     void Zalsabex.Broker.Api.Queue.GetItems(Base.ResultCallback<System.Collections.Generic.IList<Zalsabex.Broker.Api.TransportItem>> cb_result)
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {
@@ -327,7 +327,7 @@ public class Eldelin_Broker_Api_Queue_Proxy :
     */
     void Zalsabex.Broker.Api.Queue.RemoveAll()
     {
-        base.Post((clientcx) => 
+        Post((clientcx) => 
         {
             using(var mo = new System.IO.MemoryStream())
             {

@@ -3,6 +3,7 @@ namespace Eldelin.Broker.Api
 {
     using Base;
     using Zalsabex;
+    using Zalsabex.Broker.Api;
     using Zalsabex.Broker.Remoting;
     using System;
     using System.IO;

@@ -84,7 +84,7 @@ namespace Eldelin.Broker.Api
       _backing__Eldelin_Broker_Api_PerformanceLite_enddate = default(NullDate);
       _backing__Eldelin_Broker_Api_PerformanceLite_credits = default(DataList<Credit>);
       _backing__Eldelin_Broker_Api_PerformanceBase_performanceid = default(long);
-      _backing__Eldelin_Broker_Api_PerformanceBase_broker = default(Broker);
+      _backing__Eldelin_Broker_Api_PerformanceBase_broker = default(Zalsabex.Broker.Api.Broker);
       _backing__Eldelin_Broker_Api_PerformanceBase_source = default(MediaSource);
     }
     
@@ -157,7 +157,7 @@ namespace Eldelin.Broker.Api
             _backing__Eldelin_Broker_Api_PerformanceBase_performanceid = RemotingUtils.ReadLong(r, ref pos);
             break;
           case 13:
-            _backing__Eldelin_Broker_Api_PerformanceBase_broker = ((Broker)(_cx.GetObject(r, ref pos)));
+            _backing__Eldelin_Broker_Api_PerformanceBase_broker = ((Zalsabex.Broker.Api.Broker)(_cx.GetObject(r, ref pos)));
             break;
           case 14:
             // MediaSource is cast straight from the integer on the wire, so a value with no named
@@ -347,7 +347,7 @@ namespace Eldelin.Broker.Api
     {
       get 
       {
-        return base.Read<Broker>(delegate (Eldelin_Broker_Api_PerformanceLite_Proxy self)
+        return base.Read<Zalsabex.Broker.Api.Broker>(delegate (Eldelin_Broker_Api_PerformanceLite_Proxy self)
         {
           return self._backing__Eldelin_Broker_Api_PerformanceBase_broker;
         });

@@ -1,5 +1,6 @@
 using System.IO;
 using Base;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
 

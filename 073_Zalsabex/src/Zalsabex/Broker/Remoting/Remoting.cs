@@ -110,11 +110,14 @@ namespace Zalsabex.Broker.Remoting
 	{
 		public readonly int          LocalId;
 		public readonly PropertyType Type;
+		// The property's name as the peer sent it: adapters name it when a value fails to read.
+		public readonly string       ClrName;
 
-		public PropertyMapping(int localid, PropertyType type)
+		public PropertyMapping(int localid, PropertyType type, string clrname = null)
 		{
 			LocalId = localid;
 			Type    = type;
+			ClrName = clrname;
 		}
 
 		public void Skip(byte[] r, ref int pos)
@@ -226,7 +229,7 @@ namespace Zalsabex.Broker.Remoting
 				{
 					if (propname == pdesc.Name || normalizedprop == pdesc.Name)
 					{
-						props[i + 1] = new PropertyMapping(pdesc.Id, proptype);
+						props[i + 1] = new PropertyMapping(pdesc.Id, proptype, pdesc.Name);
 						foundprop = true;
 						break;
 					}
@@ -238,7 +241,7 @@ namespace Zalsabex.Broker.Remoting
 					                   , propname
 					                   , typename
 					                  );
-					props[i + 1] = new PropertyMapping(-1, proptype);
+					props[i + 1] = new PropertyMapping(-1, proptype, propname);
 				}
 			}
 

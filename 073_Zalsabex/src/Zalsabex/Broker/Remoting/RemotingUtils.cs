@@ -523,7 +523,7 @@ namespace Zalsabex.Broker.Remoting
 			ms.WriteByte(2);
 		}
 
-		public static void WriteOptionalInteger(int? nullable, Stream ms)
+		public static void WriteOptionalInteger(this int? nullable, Stream ms)
 		{
 			if (nullable.HasValue)
 			{
@@ -611,7 +611,7 @@ namespace Zalsabex.Broker.Remoting
 			return null;
 		}
 
-		public static int? ReadOptionalInteger(byte[] arr, ref int pos)
+		public static int? ReadOptionalInteger(this byte[] arr, ref int pos)
 		{
 			if (ReadBoolean(arr, ref pos))
 			{
