@@ -2,6 +2,7 @@
 using Base;
 using Zalsabex.Broker.Remoting;
 using System.IO;
+using Eldelin.Broker.Api;
 
 public class Zalsabex_Broker_Api_Locations_Adapter : ITypeAdapter
 {

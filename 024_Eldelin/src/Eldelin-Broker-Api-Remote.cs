@@ -3,6 +3,7 @@ using System.IO;
 using Zalsabex.Broker.Remoting;
 using System.Collections.Generic;
 using DalriVik = Base;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for PEQDelayRule: creates proxies for remote object ids, writes set fields as tagged

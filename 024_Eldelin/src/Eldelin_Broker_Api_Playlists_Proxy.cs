@@ -1,4 +1,5 @@
 using System.Linq;
+using Zalsabex.Broker.Remoting;
 
 /// <summary>
 /// Client-side proxy for the server's playlist service object. Read-only state arrives through

@@ -92,7 +92,7 @@ public class Eldelin_Broker_Api_DeleteTrackResult_Adapter : ITypeAdapter {
             PropertyMapping p = props[tid];
             switch(p.LocalId) {
                 case 1: tmp.PreviewTrack = (Api.DeleteTrackPreview)_cx.GetObject(r, ref pos); break;
-                case 2: tmp.Status = (Api.DeleteStatus)RemotingUtils.ReadInteger(r, ref pos); break;
+                case 2: tmp.Status = (Zalsabex.Broker.Api.DeleteStatus)RemotingUtils.ReadInteger(r, ref pos); break;
                 default: p.Skip(r, ref pos); break;
             }
         }
@@ -223,7 +223,7 @@ public class Eldelin_Broker_Api_DeleteTrackPreview_Adapter : ITypeAdapter {
         while((tid=RemotingUtils.ReadFlexInt(r, ref pos)) != 0) {
             PropertyMapping p = props[tid];
             switch(p.LocalId) {
-                case 1: tmp.Action = (Api.DeleteAction)RemotingUtils.ReadInteger(r, ref pos); break;
+                case 1: tmp.Action = (Zalsabex.Broker.Api.DeleteAction)RemotingUtils.ReadInteger(r, ref pos); break;
                 case 2: tmp.Track = (Zalsabex.Broker.Api.TrackLite)_cx.GetObject(r, ref pos); break;
                 case 3: tmp.Format = RemotingUtils.ReadString(r, ref pos); break;
                 case 4: tmp.UserVisiblePath = RemotingUtils.ReadString(r, ref pos); break;

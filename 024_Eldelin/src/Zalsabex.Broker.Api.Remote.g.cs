@@ -5,6 +5,7 @@ using System.Collections;
 using Zalsabex.Broker.Api;
 using Base;
 using Zalsabex.Broker.Remoting;
+using Eldelin.Broker.Api;
 
 public class Zalsabex_Broker_Api_TransportItem_Adapter : ITypeAdapter
 {

@@ -7,6 +7,7 @@ using Zalsabex.Broker.Remoting;
 using Zalsabex;
 using Zalsabex_Broker_Api = Zalsabex.Broker.Api;
 using MissingMethodException = Zalsabex.Broker.Remoting.MissingMethodException;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for PEQDelayRule. It serializes the channel, the hidden flag and the delay, and

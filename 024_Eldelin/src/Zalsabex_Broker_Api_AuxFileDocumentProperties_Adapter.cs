@@ -36,7 +36,7 @@ switch (p.LocalId)
 case 1:
   // The integer is cast to the enum without a range check, so a value this side does not define is
   // stored as is.
-  o.Format = (DocumentFormat)RemotingUtils.ReadInteger( r, ref pos );
+  o.Format = (Zalsabex.Broker.Api.DocumentFormat)RemotingUtils.ReadInteger( r, ref pos );
   break;
 default:
   p.Skip( r, ref pos );
@@ -50,7 +50,7 @@ default:
     var o = (NativeType)obj;
 // Format is omitted when it equals the enum default (the 0 value). The reader then keeps the
 // default, which gives the same result.
-if (o.Format != default(DocumentFormat))
+if (o.Format != default(Zalsabex.Broker.Api.DocumentFormat))
 {
   RemotingUtils.WriteFlexInt( (int)1, stream  );
   RemotingUtils.WriteInteger( (int)o.Format, stream );

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Eldelin.Broker.Api;
 
 /// <summary>
 /// Adapter for restore status. It handles only cancel and break-delay calls.

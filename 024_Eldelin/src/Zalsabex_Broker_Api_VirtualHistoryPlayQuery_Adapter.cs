@@ -7,6 +7,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Remoting;
 using Zalsabex;
+using Eldelin.Broker.Api;
 
 public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 {
@@ -185,9 +186,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 				var p_index = RemotingUtils.ReadInteger (r, ref pos);
 				h.RetainPage (p_index, (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -197,9 +198,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 				var p_index = RemotingUtils.ReadInteger (r, ref pos);
 				h.ReleasePage (p_index, (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -215,10 +216,10 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 								_cx.PutObject (x, stream1, false);
 							}
 							RemotingUtils.EndLengthPrefix (stream1, pos1);
-							cb_result (Result<byte[]>.From (stream1.ToArray ()));
+							cb_result (new Result<byte[]> (stream1.ToArray ()));
 						}
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -227,9 +228,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 			{
 				h.SelectAll ( (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -238,9 +239,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 			{
 				h.SelectNone ( (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -260,9 +261,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 				}
 				h.Select (p_items1, (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -280,9 +281,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 				}
 				h.Deselect (p_items1, (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -294,10 +295,10 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 					if (result.IsSuccess) {
 						using (var stream1 = new MemoryStream ()) {
 							RemotingUtils.WriteInteger (result.Value, stream1);
-							cb_result (Result<byte[]>.From (stream1.ToArray ()));
+							cb_result (new Result<byte[]> (stream1.ToArray ()));
 						}
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -312,10 +313,10 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 					if (result.IsSuccess) {
 						using (var stream1 = new MemoryStream ()) {
 							RemotingUtils.WriteInteger (result.Value, stream1);
-							cb_result (Result<byte[]>.From (stream1.ToArray ()));
+							cb_result (new Result<byte[]> (stream1.ToArray ()));
 						}
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -356,10 +357,10 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 								_cx.PutObject (x1, stream1, false);
 							}
 							RemotingUtils.EndLengthPrefix (stream1, pos2);
-							cb_result (Result<byte[]>.From (stream1.ToArray ()));
+							cb_result (new Result<byte[]> (stream1.ToArray ()));
 						}
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -392,10 +393,10 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 					if (result.IsSuccess) {
 						using (var stream1 = new MemoryStream ()) {
 							RemotingUtils.WriteInteger (result.Value, stream1);
-							cb_result (Result<byte[]>.From (stream1.ToArray ()));
+							cb_result (new Result<byte[]> (stream1.ToArray ()));
 						}
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -408,9 +409,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 				var p_extendSelection = RemotingUtils.ReadBoolean (r, ref pos);
 				h.SelectToggle (p_item, p_extendSelection, (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;
@@ -423,9 +424,9 @@ public class Zalsabex_Broker_Api_VirtualHistoryPlayQuery_Adapter : ITypeAdapter
 				var p_addToSelection = RemotingUtils.ReadBoolean (r, ref pos);
 				h.SelectRange (p_rangeStart, p_rangeEnd, p_addToSelection, (Result result) => {
 					if (result.IsSuccess) {
-						cb_result (Result<byte[]>.From (RemotingUtils.EmptyBytes));
+						cb_result (new Result<byte[]> (RemotingUtils.EmptyBytes));
 					} else {
-						cb_result (Result<byte[]>.From (result));
+						cb_result (new Result<byte[]> (result));
 					}
 				});
 				break;

@@ -12,6 +12,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using Eldelin.Broker.Api;
 
 public class Eldelin_Broker_Api_BS2BItem_Adapter : ITypeAdapter {
 	private readonly IRemotingContext _cx;

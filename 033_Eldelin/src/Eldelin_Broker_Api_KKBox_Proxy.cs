@@ -302,16 +302,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.TrackLite>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.TrackLite>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.TrackLite>>(result));
                             });
                         }
                     }
@@ -337,16 +335,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.AlbumLite>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.AlbumLite>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.AlbumLite>>(result));
                             });
                         }
                     }
@@ -372,16 +368,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -407,16 +401,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -442,16 +434,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -477,16 +467,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -512,16 +500,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -547,16 +533,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -582,16 +566,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }
@@ -617,16 +599,14 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(ret));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(ret));
                             });
                         }
                     } else {
                         if (cb_result != null) {
                             clientcx.Post(() => {
                                 cb_result(
-                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Eldelin.Broker.
-                                        Api.Playlist>>(result));
+                                    new Base.Result<Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>>(result));
                             });
                         }
                     }

@@ -73,7 +73,7 @@ public class Eldelin_Broker_Api_Part_Adapter : ITypeAdapter {
     }
     if( h.Importance.HasValue ) {
       RemotingUtils.WriteFlexInt( 8, stream );
-      WriteOptionalInteger( h.Importance, stream );
+      RemotingUtils.WriteOptionalInteger( h.Importance, stream );
     }
     RemotingUtils.WriteFlexInt( 0, stream );
   }

@@ -47,7 +47,7 @@ public class Eldelin_Broker_Api_Section_Adapter : ITypeAdapter {
     // Unlike Part, SequenceNumber here is nullable, so an explicit 0 is still sent.
     if( h.SequenceNumber.HasValue ) {
       RemotingUtils.WriteFlexInt( 2, stream );
-      WriteOptionalInteger( h.SequenceNumber, stream );
+      RemotingUtils.WriteOptionalInteger( h.SequenceNumber, stream );
     }
     if( h.Title != null ) {
       RemotingUtils.WriteFlexInt( 3, stream );
@@ -63,7 +63,7 @@ public class Eldelin_Broker_Api_Section_Adapter : ITypeAdapter {
     }
     if( h.Importance.HasValue ) {
       RemotingUtils.WriteFlexInt( 6, stream );
-      WriteOptionalInteger( h.Importance, stream );
+      RemotingUtils.WriteOptionalInteger( h.Importance, stream );
     }
     RemotingUtils.WriteFlexInt( 0, stream );
   }

@@ -72,11 +72,11 @@ public class Eldelin_Broker_Api_Track_Adapter : ITypeAdapter {
     // value is omitted.
     if( h.MQASampleRate.HasValue ) {
       RemotingUtils.WriteFlexInt( 5, stream );
-      WriteOptionalInteger( h.MQASampleRate, stream );
+      RemotingUtils.WriteOptionalInteger( h.MQASampleRate, stream );
     }
     if( h.LossyBitRate.HasValue ) {
       RemotingUtils.WriteFlexInt( 6, stream );
-      WriteOptionalInteger( h.LossyBitRate, stream );
+      RemotingUtils.WriteOptionalInteger( h.LossyBitRate, stream );
     }
     // False booleans are never written, so only the value true ever appears on the wire for tags
     // like 7.
@@ -240,15 +240,15 @@ public class Eldelin_Broker_Api_Track_Adapter : ITypeAdapter {
     }
     if( h.SampleRate.HasValue ) {
       RemotingUtils.WriteFlexInt( 44, stream );
-      WriteOptionalInteger( h.SampleRate, stream );
+      RemotingUtils.WriteOptionalInteger( h.SampleRate, stream );
     }
     if( h.BitDepth.HasValue ) {
       RemotingUtils.WriteFlexInt( 45, stream );
-      WriteOptionalInteger( h.BitDepth, stream );
+      RemotingUtils.WriteOptionalInteger( h.BitDepth, stream );
     }
     if( h.Channels.HasValue ) {
       RemotingUtils.WriteFlexInt( 46, stream );
-      WriteOptionalInteger( h.Channels, stream );
+      RemotingUtils.WriteOptionalInteger( h.Channels, stream );
     }
     if( h.SectionName != null ) {
       RemotingUtils.WriteFlexInt( 47, stream );
@@ -321,7 +321,7 @@ public class Eldelin_Broker_Api_Track_Adapter : ITypeAdapter {
     }
     if( h.TrackCount.HasValue ) {
       RemotingUtils.WriteFlexInt( 61, stream );
-      WriteOptionalInteger( h.TrackCount, stream );
+      RemotingUtils.WriteOptionalInteger( h.TrackCount, stream );
     }
     if( h.ModificationTime.HasValue ) {
       RemotingUtils.WriteFlexInt( 62, stream );

@@ -5,6 +5,7 @@ using System.IO;
 using Base;
 using Zalsabex.Broker;
 using Zalsabex.Broker;
+using Eldelin.Broker.Api;
 namespace Zalsabex.Broker.Api
 {
 	public class Zalsabex_Broker_Api_BS2BItem_Adapter : Zalsabex.Broker.Remoting.ITypeAdapter

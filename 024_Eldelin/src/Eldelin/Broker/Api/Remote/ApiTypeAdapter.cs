@@ -5,6 +5,7 @@ using System.Linq;
 using Base;
 using Zalsabex.Broker.Remoting;
 using Zalsabex.Broker.Api;
+using Eldelin.Broker.Api;
 
 namespace Zalsabex.Broker.Api.Remote
 {
