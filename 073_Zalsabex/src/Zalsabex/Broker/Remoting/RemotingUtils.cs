@@ -523,7 +523,7 @@ namespace Zalsabex.Broker.Remoting
 			ms.WriteByte(2);
 		}
 
-		public static void WriteOptionalInteger(int? nullable, Stream ms)
+		public static void WriteOptionalInteger(this int? nullable, Stream ms)
 		{
 			if (nullable.HasValue)
 			{
