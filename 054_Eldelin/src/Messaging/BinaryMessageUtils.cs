@@ -99,6 +99,9 @@ namespace Messaging
         public static void WriteOptionalSooid(Sooid? v, Stream s) { _WritePresence(v.HasValue, s); if (v.HasValue) WriteSooid(v.Value, s); }
         public static Sooid? ReadOptionalSooid(byte[] r, ref int pos) { return _ReadPresence(r, ref pos) ? ReadSooid(r, ref pos) : (Sooid?)null; }
 
+        public static void WriteOptionalDateTime(DateTime? v, Stream s) { _WritePresence(v.HasValue, s); if (v.HasValue) WriteLong(v.Value.ToBinary(), s); }
+        public static DateTime? ReadOptionalDateTime(byte[] r, ref int pos) { return _ReadPresence(r, ref pos) ? DateTime.FromBinary(ReadLong(r, ref pos)) : (DateTime?)null; }
+
         public static void WriteOptionalString(string v, Stream s) { _WritePresence(v != null, s); if (v != null) WriteString(v, s); }
         public static string ReadOptionalString(byte[] r, ref int pos) { return _ReadPresence(r, ref pos) ? ReadString(r, ref pos) : null; }
 

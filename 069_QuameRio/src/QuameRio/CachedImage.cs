@@ -22,19 +22,19 @@ namespace QuameRio
         {
             using (var bufferStream = new ByteBufferStream())
             {
-                Zendazo.Runtime.BinaryHelper.WriteLong(Size, bufferStream);
-                Zendazo.Runtime.BinaryHelper.WriteString(Key, bufferStream);
-                Zendazo.Runtime.BinaryHelper.WriteOptionalString(ETag, bufferStream);
-                Zendazo.Runtime.BinaryHelper.WriteOptionalDateTime(Expiration, bufferStream);
-                Zendazo.Runtime.BinaryHelper.WriteOptionalInteger(OriginalWidth, bufferStream);
-                Zendazo.Runtime.BinaryHelper.WriteOptionalInteger(OriginalHeight, bufferStream);
-                Zendazo.Runtime.BinaryHelper.WriteLong(LastUsed, bufferStream);
+                Messaging.BinaryMessageUtils.WriteLong(Size, bufferStream);
+                Messaging.BinaryMessageUtils.WriteString(Key, bufferStream);
+                Messaging.BinaryMessageUtils.WriteOptionalString(ETag, bufferStream);
+                Messaging.BinaryMessageUtils.WriteOptionalDateTime(Expiration, bufferStream);
+                Messaging.BinaryMessageUtils.WriteOptionalInteger(OriginalWidth, bufferStream);
+                Messaging.BinaryMessageUtils.WriteOptionalInteger(OriginalHeight, bufferStream);
+                Messaging.BinaryMessageUtils.WriteLong(LastUsed, bufferStream);
                 // Features are stored as an optional JSON string, so a null OriginalFeatures is
                 // written as an absent string rather than as empty JSON.
                 if (OriginalFeatures != null)
-                    Zendazo.Runtime.BinaryHelper.WriteOptionalString(JSON.JsonEncode(OriginalFeatures.ToJson(), false, false), bufferStream);
+                    Messaging.BinaryMessageUtils.WriteOptionalString(JSON.JsonEncode(OriginalFeatures.ToJson(), false, false), bufferStream);
                 else
-                    Zendazo.Runtime.BinaryHelper.WriteOptionalString(null, bufferStream);
+                    Messaging.BinaryMessageUtils.WriteOptionalString(null, bufferStream);
 
                 // Returns a retained buffer, so it stays valid after the stream is disposed.
                 return bufferStream.Buffer.Retain();
@@ -51,14 +51,14 @@ namespace QuameRio
         {
             int pos = 0;
             var buffer = bb.Data;
-            Size = Zendazo.Runtime.BinaryHelper.ReadLong(buffer, ref pos);
-            Key = Zendazo.Runtime.BinaryHelper.ReadString(buffer, ref pos);
-            ETag = Zendazo.Runtime.BinaryHelper.ReadOptionalString(buffer, ref pos);
-            Expiration = Zendazo.Runtime.BinaryHelper.ReadOptionalDateTime(buffer, ref pos);
-            OriginalWidth = Zendazo.Runtime.BinaryHelper.ReadOptionalInteger(buffer, ref pos);
-            OriginalHeight = Zendazo.Runtime.BinaryHelper.ReadOptionalInteger(buffer, ref pos);
-            LastUsed = Zendazo.Runtime.BinaryHelper.ReadLong(buffer, ref pos);
-            var featurestring = Zendazo.Runtime.BinaryHelper.ReadOptionalString(buffer, ref pos);
+            Size = Messaging.BinaryMessageUtils.ReadLong(buffer, ref pos);
+            Key = Messaging.BinaryMessageUtils.ReadString(buffer, ref pos);
+            ETag = Messaging.BinaryMessageUtils.ReadOptionalString(buffer, ref pos);
+            Expiration = Messaging.BinaryMessageUtils.ReadOptionalDateTime(buffer, ref pos);
+            OriginalWidth = Messaging.BinaryMessageUtils.ReadOptionalInteger(buffer, ref pos);
+            OriginalHeight = Messaging.BinaryMessageUtils.ReadOptionalInteger(buffer, ref pos);
+            LastUsed = Messaging.BinaryMessageUtils.ReadLong(buffer, ref pos);
+            var featurestring = Messaging.BinaryMessageUtils.ReadOptionalString(buffer, ref pos);
             // An absent features string leaves OriginalFeatures null. Decoded JSON that is not an
             // object also gives null, since FromJson returns null for null input.
             if (featurestring != null)

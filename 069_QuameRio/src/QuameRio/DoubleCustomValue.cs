@@ -16,7 +16,7 @@ namespace QuameRio
 			if (Zendazo.Runtime.Utils.TryParseDouble(text, out double d))
 			{
 				var ms = new System.IO.MemoryStream();
-				BinaryHelper.WriteDouble(d, ms);
+				Messaging.BinaryMessageUtils.WriteDouble(d, ms);
 				bs = ms.ToArray();
 				return true;
 			}
@@ -27,12 +27,12 @@ namespace QuameRio
 		public object Instantiate(byte[] bs, int off, int count)
 		{
 			// Count is unused. The byte length is decided by the reader.
-			return BinaryHelper.ReadDouble(bs, ref off);
+			return Messaging.BinaryMessageUtils.ReadDouble(bs, ref off);
 		}
 		
 		public string PrettyPrint(byte[] bs, int off, int count)
 		{
-			var d = BinaryHelper.ReadDouble(bs, ref off);
+			var d = Messaging.BinaryMessageUtils.ReadDouble(bs, ref off);
 			// Formatted with the current culture, so the decimal separator varies by culture.
 			return $"{d}";
 		}

@@ -29,7 +29,7 @@ public class DropDownDataItemCtx : Zendazo.ScriptObject
         {
             // Assigning equal data sends no notification, which avoids extra refreshes when a
             // resync keeps the same row.
-            if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value) == true)
+            if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value) == true)
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using System;
+using Base;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;

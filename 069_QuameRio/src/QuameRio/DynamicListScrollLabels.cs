@@ -79,7 +79,7 @@ namespace QuameRio
                 {
                     // Avoids a change notification when the same object or equal primitive is
                     // assigned again.
-                    if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value))
+                    if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value))
                     {
                         return;
                     }

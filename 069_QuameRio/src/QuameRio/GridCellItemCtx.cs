@@ -46,7 +46,7 @@ public class GridCellItemCtx : Zendazo.ScriptObject
         set
         {
             // Assigning equal data sends no notification.
-            if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value) == true)
+            if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value) == true)
             {
                 return;
             }

@@ -9,3 +9,18 @@ namespace QuameRio
 		void Dirty();
 	}
 }
+
+namespace QuameRio
+{
+	/// <summary>
+	/// A host that ignores Dirty: a property set against it changes without dirtying its widget.
+	/// </summary>
+	public sealed class NullZendazoPropertyHost : IZendazoPropertyHost
+	{
+		public static readonly NullZendazoPropertyHost Instance = new NullZendazoPropertyHost();
+
+		public void Dirty()
+		{
+		}
+	}
+}

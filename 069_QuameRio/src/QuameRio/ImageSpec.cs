@@ -24,6 +24,12 @@ namespace QuameRio
 		public int? OriginalHeight { get; set; }
 		public ImageFeatures OriginalFeatures { get; set; }
 
+		/// <summary>
+		/// Whether the loader keeps the loaded image for reuse once nothing references it; a one-off
+		/// image (a web view snapshot) is disposed at once.
+		/// </summary>
+		public bool Cacheable { get; set; } = true;
+
 		public abstract Stream GetImageStream (ImageLoadOptions opts = null);
 
 		/// <summary>

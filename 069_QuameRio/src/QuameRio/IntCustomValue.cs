@@ -16,7 +16,7 @@ namespace QuameRio
 			if (Zendazo.Runtime.Utils.TryParseInt(text, out int i))
 			{
 				var ms = new System.IO.MemoryStream();
-				BinaryHelper.WriteInteger(i, ms);
+				Messaging.BinaryMessageUtils.WriteInteger(i, ms);
 				bs = ms.ToArray();
 				return true;
 			}
@@ -28,12 +28,12 @@ namespace QuameRio
 		{
 			// Count is unused. The read starts at off and takes whatever length the reader
 			// consumes.
-			return BinaryHelper.ReadInteger(bs, ref off);
+			return Messaging.BinaryMessageUtils.ReadInteger(bs, ref off);
 		}
 		
 		public string PrettyPrint(byte[] bs, int off, int count)
 		{
-			var i = BinaryHelper.ReadInteger(bs, ref off);
+			var i = Messaging.BinaryMessageUtils.ReadInteger(bs, ref off);
 			return $"{i}";
 		}
 	}

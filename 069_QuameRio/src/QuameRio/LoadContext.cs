@@ -32,7 +32,7 @@ namespace QuameRio
 		public Dictionary<string, StyleRoot> StyleRootCache { get; } = new Dictionary<string, StyleRoot>();
 		public Dictionary<string, string> DefaultStyleCache { get; } = new Dictionary<string, string>();
 		public Dictionary<string, KeyframeDefinition> KeyframeCache { get; } = new Dictionary<string, KeyframeDefinition>();
-		public Dictionary<string, ComponentFactory> ComponentCache { get; } = new Dictionary<string, ComponentFactory>();
+		public Dictionary<string, Component> ComponentCache { get; } = new Dictionary<string, Component>();
 
 		public void AddColorDefinition(string name, string value)
 		{

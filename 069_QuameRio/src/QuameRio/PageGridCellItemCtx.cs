@@ -42,7 +42,7 @@ namespace QuameRio
             {
                 // Equal references or equal primitive values count as unchanged, so nothing is
                 // notified.
-                if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value))
+                if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value))
                     return;
                 _data = value;
                 _sc.NotifyChanged(this);

@@ -1,3 +1,4 @@
+using Base;
 using System.Diagnostics;
 using System.Text;
 

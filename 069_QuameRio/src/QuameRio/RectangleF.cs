@@ -7,7 +7,7 @@ namespace QuameRio
 	/// A rectangle in logical units. <see cref="All"/> stands for "no bound" (an unclipped scissor):
 	/// intersecting it with a rectangle gives that rectangle.
 	/// </summary>
-	public struct RectangleF : IEquatable<RectangleF>
+	public struct RectangleF : IEquatable<RectangleF>, IComparable<RectangleF>
 	{
 		public float X;
 
@@ -58,6 +58,18 @@ namespace QuameRio
 		public bool IsEmpty => Width <= 0 || Height <= 0;
 
 		public bool IsAll => this == All;
+
+		/// <summary>A total order by X, Y, Width, Height, so draw states sort stably by scissor and clip.</summary>
+		public int CompareTo(RectangleF o)
+		{
+			int c = X.CompareTo(o.X);
+			if (c != 0) return c;
+			c = Y.CompareTo(o.Y);
+			if (c != 0) return c;
+			c = Width.CompareTo(o.Width);
+			if (c != 0) return c;
+			return Height.CompareTo(o.Height);
+		}
 
 		public bool Contains(float x, float y) => x >= X && x < Right && y >= Y && y < Bottom;
 

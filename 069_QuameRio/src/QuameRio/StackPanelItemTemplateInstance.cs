@@ -67,7 +67,7 @@ namespace QuameRio
 			set {
 				// Equal references or equal primitives count as no change and raise no
 				// notification.
-				if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value)) {
+				if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value)) {
 					return;
 				}
 				_data = value;

@@ -70,7 +70,7 @@ namespace QuameRio
 			set {
 				// Data is compared by reference or primitive value, so assigning an equal
 				// primitive raises no change notification.
-				if (!BrooDataObject.ReferenceOrPrimitiveEquals(_data, value))
+				if (!ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value))
 				{
 					_data = value;
 					_sc.NotifyChanged(this);

@@ -61,7 +61,7 @@ public class VBricksCellItemCtx : ScriptObject
 		{
 			// Same-value assignments are skipped so reused cells showing the same item do not
 			// trigger script updates.
-			if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value))
+			if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value))
 				return;
 			_data = value;
 			_sc.NotifyChanged(this);

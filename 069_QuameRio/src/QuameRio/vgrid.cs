@@ -53,7 +53,7 @@ public class VGridCellItemCtx : ScriptObject
 		get => _data;
 		set
 		{
-			if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value))
+			if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value))
 				return;
 			_data = value;
 			_sc.NotifyChanged(this);

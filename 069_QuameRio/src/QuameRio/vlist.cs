@@ -55,7 +55,7 @@ public class VListRowItemCtx : ScriptObject
 		{
 			// Rebinding the same item is skipped so reused rows do not trigger needless script
 			// updates.
-			if (BrooDataObject.ReferenceOrPrimitiveEquals(_data, value))
+			if (ZendazoDataObject.ReferenceOrPrimitiveEquals(_data, value))
 				return;
 			_data = value;
 			_sc.NotifyChanged(this);
