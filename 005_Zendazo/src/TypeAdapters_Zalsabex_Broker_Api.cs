@@ -408,7 +408,7 @@ public static class TypeAdapter_Zalsabex_Broker_Api_ZenvenexArtist
 {
     public static Value property_get_name(Binding binding, object self) {
         ZenvenexArtist dotnetSelf = (ZenvenexArtist)self;
-        return binding.MakeDynamic(dotnetSelf.Name);
+        return binding.MakeDynamic(Zalsabex.Client.brooexposure_BROKERZenvenexArtist.property_get_name(dotnetSelf));
     }
     /// <summary>
     /// Photo and avatar have no setter in this adapter, so a script assignment to them is left to
@@ -416,11 +416,11 @@ public static class TypeAdapter_Zalsabex_Broker_Api_ZenvenexArtist
     /// </summary>
     public static Value property_get_photo(Binding binding, object self) {
         ZenvenexArtist dotnetSelf = (ZenvenexArtist)self;
-        return binding.MakeDynamic(dotnetSelf.Photo);
+        return binding.MakeDynamic(Zalsabex.Client.brooexposure_BROKERZenvenexArtist.property_get_photo(dotnetSelf));
     }
     public static Value property_get_avatar(Binding binding, object self) {
         ZenvenexArtist dotnetSelf = (ZenvenexArtist)self;
-        return binding.MakeDynamic(dotnetSelf.Avatar);
+        return binding.MakeDynamic(Zalsabex.Client.brooexposure_BROKERZenvenexArtist.property_get_avatar(dotnetSelf));
     }
     public static Value property_get_num_shows(Binding binding, object self) {
         ZenvenexArtist dotnetSelf = (ZenvenexArtist)self;

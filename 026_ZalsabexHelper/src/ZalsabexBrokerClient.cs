@@ -6,6 +6,7 @@ using Messaging;
 using Zalsabex;
 using Zalsabex;
 using Zalsabex.Broker;
+using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Remoting;
 using Eldelin;
 using Eldelin.Broker;

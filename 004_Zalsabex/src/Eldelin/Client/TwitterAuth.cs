@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Base;
 using QuameRio;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using Eldelin;
 using Zalsabex.Twitter;
 

@@ -1,5 +1,6 @@
 using Zendazo;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client
 {

@@ -1,6 +1,7 @@
 using System;
 using Zendazo;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Zendazo;
 using Zendazo.Runtime;
-using CalriRio.PlatformTools;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;

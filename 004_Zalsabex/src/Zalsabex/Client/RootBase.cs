@@ -7,7 +7,6 @@ using System.Text.Json;
 using System.IO;
 using Zendazo;
 using QuameRio;
-using QuameRio.Rules;
 using Zalsabex.Broker.Api;
 using Zalsabex.BitsManagement;
 using Zalsabex.Client.Models;

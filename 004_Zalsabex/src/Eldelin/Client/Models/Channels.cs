@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {

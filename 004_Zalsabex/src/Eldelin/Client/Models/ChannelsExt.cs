@@ -2,6 +2,7 @@ using System;
 using Zendazo;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {

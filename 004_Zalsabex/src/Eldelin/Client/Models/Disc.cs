@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {

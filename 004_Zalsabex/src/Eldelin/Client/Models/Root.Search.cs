@@ -1,5 +1,6 @@
 using System;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 using QuameRio;
 
 namespace Eldelin.Client.Models

@@ -1,5 +1,6 @@
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {

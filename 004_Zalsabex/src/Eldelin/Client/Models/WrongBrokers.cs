@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using Base;
 using Eldelin.Broker.Api;
+using Zalsabex.Broker.Api;
 
 namespace Eldelin.Client.Models
 {

@@ -1,7 +1,6 @@
 using Base;
 using Zendazo;
 using QuameRio;
-using QuameRio.Rules;
 using Zendazo.Runtime;
 using Scope = Zendazo.Runtime.Scope;
 using Zalsabex.Analytics;

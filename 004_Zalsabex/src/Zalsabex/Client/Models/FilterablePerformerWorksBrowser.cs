@@ -2,12 +2,8 @@ using System;
 using System.Linq;
 using Base;
 using QuameRio;
-using QuameRio.JsonRpc;
-using MsgPack.Serialization;
 using Zalsabex.Client;
 using Zalsabex.Client.Models;
-using Zalsabex.JsonRpc;
-using broobind_db5b2ee58edd4aae81eebc27900f5689.Rules;
 
 namespace Zalsabex.Client.Models {
 	/// <summary>

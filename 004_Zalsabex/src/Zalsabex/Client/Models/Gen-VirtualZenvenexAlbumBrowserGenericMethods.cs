@@ -1,5 +1,4 @@
 namespace Zalsabex.Client.Models
 {
     using QuameRio;
-    using Zalsabex.IO;
 }

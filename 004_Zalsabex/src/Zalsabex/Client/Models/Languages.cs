@@ -12,7 +12,7 @@ namespace Zalsabex.Client.Models
 	/// Data source over the engine's language list, exposing the current language and raising
 	/// Changed on selection.
 	/// </summary>
-	public class Languages : QuameRio.IDataSource
+	public class Languages : System.IDataSource
 	{
 		readonly RootBase _root;
 
@@ -33,7 +33,7 @@ namespace Zalsabex.Client.Models
 
 		public event DataSourceChangedDelegate Changed;
 
-		object QuameRio.IDataSource.this[int idx] { get { return _root.Broo.Languages[idx]; } }
+		object System.IDataSource.this[int idx] { get { return _root.Broo.Languages[idx]; } }
 
 		public Zalsabex.Language this[int idx]
 		{

@@ -138,7 +138,7 @@ namespace Zalsabex.Client.Models
         }
     }
 
-    public class Themes : QuameRio.IDataSource
+    public class Themes : System.IDataSource
     {
         readonly EldelinSettings prop_theme = new Eldelin.EldelinSettings("theme");
         readonly List<Theme> _list = new List<Theme>();
@@ -209,7 +209,7 @@ namespace Zalsabex.Client.Models
 
         public event DataSourceChangedDelegate Changed;
 
-        object QuameRio.IDataSource.this[int idx] { get { return _list[idx]; } }
+        object System.IDataSource.this[int idx] { get { return _list[idx]; } }
 
         public Theme this[int idx]
         {

@@ -1,5 +1,4 @@
 using QuameRio;
-using QuameRio.Rules;
 
 namespace Zalsabex.Client.Models
 {

@@ -3,7 +3,6 @@ namespace Zalsabex.Client.Models
 {
     using Zendazo;
     using QuameRio;
-    using Zalsabex.IO;
     using System;
     using System.Collections.Generic;
     using System.Linq;
