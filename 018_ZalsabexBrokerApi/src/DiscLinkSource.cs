@@ -8,5 +8,7 @@ namespace Zalsabex.Broker.Api
         IndexContainment = 0,
         LocalMerge = 1,
         UserIdentified = 2,
+        None = 3,
+        Searched = 4,
     }
 }

@@ -812,23 +812,26 @@ namespace Zalsabex.Broker
 				Log.WriteInfo ("[broker/backups] converted restored {0}: exit {1} {2}", dir, (int) r.Exit, r.Message);
 				switch (r.Exit)
 				{
-				case Sqlite.KvMigration.MigrateExit.Converted:
-				case Sqlite.KvMigration.MigrateExit.NoStore:
+				case Sqlite.KvMigration.MigrateExit.Migrated:
+				case Sqlite.KvMigration.MigrateExit.NothingToConvert:
 					break;
 				// These outcomes are not fatal: the restored store is kept on LevelDB and the
 				// restore continues.
-				case Sqlite.KvMigration.MigrateExit.TooFewGroups:
-				case Sqlite.KvMigration.MigrateExit.TooFewRows:
-				case Sqlite.KvMigration.MigrateExit.ReportWriteFailed:
-				case Sqlite.KvMigration.MigrateExit.FailureMarker:
-				case Sqlite.KvMigration.MigrateExit.ClearFailed:
+				case Sqlite.KvMigration.MigrateExit.PathTooLong:
+				case Sqlite.KvMigration.MigrateExit.InterruptedVacuum:
+				case Sqlite.KvMigration.MigrateExit.Locked:
+				case Sqlite.KvMigration.MigrateExit.Broken:
+				case Sqlite.KvMigration.MigrateExit.NewerVersion:
+				case Sqlite.KvMigration.MigrateExit.SourceFault:
+				case Sqlite.KvMigration.MigrateExit.Other:
 					Log.WriteWarning ("[broker/backups] installing restored {0} on LevelDB", dir);
-					// Only FailureMarker records a failure for the directory.
-					if (r.Exit == Sqlite.KvMigration.MigrateExit.FailureMarker)
+					// Only a failed conversion (as the login-time conversion counts one) records a
+					// failure for the directory.
+					if (r.Exit == Sqlite.KvMigration.MigrateExit.SourceFault || r.Exit == Sqlite.KvMigration.MigrateExit.Other)
 						SqliteMigration._RecordFailure (dir, null);
 					break;
 				// Lack of space or an unknown outcome aborts the whole restore.
-				case Sqlite.KvMigration.MigrateExit.AtCapacity:
+				case Sqlite.KvMigration.MigrateExit.TooLittleSpace:
 					return new Base.Result (Status.QuotaExceeded, "Not enough free disk space to convert the restored database");
 				default:
 					return new Base.Result (Status.UnexpectedError, "Error converting the restored database");

@@ -193,7 +193,7 @@ namespace Zalsabex.Broker
                 case MusicDb.DiscLinkSource.None:
                     return DiscLinkSource.None;
                 case MusicDb.DiscLinkSource.User:
-                    return DiscLinkSource.User;
+                    return DiscLinkSource.UserIdentified;
                 case MusicDb.DiscLinkSource.Searched:
                     return DiscLinkSource.Searched;
                 default:
@@ -321,8 +321,8 @@ namespace Zalsabex.Broker
             {
                 case Api.InstrumentationElementType.Instrument:
                     return Zalsabex.Metadata.InstrumentationElementType.Instrument;
-                case Api.InstrumentationElementType.Voice:
-                    return Zalsabex.Metadata.InstrumentationElementType.Voice;
+                case Api.InstrumentationElementType.Ensemble:
+                    return Zalsabex.Metadata.InstrumentationElementType.Ensemble;
             }
             throw new System.InvalidOperationException();
         }
