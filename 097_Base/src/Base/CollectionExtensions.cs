@@ -44,6 +44,14 @@ public static class CollectionExtensions
     }
 
     /// <summary>
+    /// The items joined into one string with separator between them.
+    /// </summary>
+    public static string Join(this IEnumerable<string> items, string separator)
+    {
+        return string.Join(separator, items);
+    }
+
+    /// <summary>
     /// The values try_get finds, in order; items it finds nothing for are left out.
     /// </summary>
     public static IEnumerable<TOut> TryGetValues<TIn, TOut>(this IEnumerable<TIn> items, TryGetter<TIn, TOut> try_get)

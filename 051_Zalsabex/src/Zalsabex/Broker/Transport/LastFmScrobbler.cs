@@ -234,7 +234,7 @@ namespace Zalsabex.Broker.Transport
                                                     return list;
                                                 },
                                                 list => list.ToArray());
-                var xml = await lfm.Request("track.updateNowPlaying", args_array, post: true);
+                var xml = await lfm.Request("track.updateNowPlaying", args_array, usepost: true);
                 if (xml == null)
                     return;
                 if (!ResponseIsOk(xml))
@@ -283,7 +283,7 @@ namespace Zalsabex.Broker.Transport
                                                     return list;
                                                 },
                                                 list => list.ToArray());
-                var xml = await lfm.Request("track.scrobble", args_array, post: true);
+                var xml = await lfm.Request("track.scrobble", args_array, usepost: true);
                 if (xml == null)
                 {
                     return false;
@@ -388,7 +388,7 @@ namespace Zalsabex.Broker.Transport
                             return list;
                         },
                         list => list.ToArray());
-                    var xml = await lfm.Request("track.scrobble", args_array, post:true);
+                    var xml = await lfm.Request("track.scrobble", args_array, usepost: true);
                     // A null reply ends the whole send, so later batches and later accounts in
                     // this list are not sent.
                     if (xml == null)

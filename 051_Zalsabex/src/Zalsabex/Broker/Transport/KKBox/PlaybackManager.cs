@@ -163,13 +163,13 @@ namespace Zalsabex.Broker.Transport.KKBox
                                 // Gain is already in decibels, while peak is linear and converted,
                                 // so a peak of 0.5 is about -6 dB.
                                 if ( track2.trackGain.HasValue ) info.TrackGainDb = track2.trackGain.Value;
-                                if ( track2.trackPeak.HasValue ) info.TrackPeakDb = Zalsabex.Broker.TransportUtil.LinearGainToDbGain( track2.trackPeak.Value );
+                                if ( track2.trackPeak.HasValue ) info.TrackPeakDb = Zalsabex.Broker.Transport.TransportUtil.LinearGainToDbGain( track2.trackPeak.Value );
 
                                 var album = _state.Metadata.GetCachedAlbumLite(track.Album.AlbumId, out var album2);
                                 if ( album != null )
                                 {
                                     if ( album2.albumGain.HasValue ) info.AlbumGainDb = album2.albumGain.Value;
-                                    if ( album2.albumPeak.HasValue ) info.AlbumPeakDb = Zalsabex.Broker.TransportUtil.LinearGainToDbGain( album2.albumPeak.Value );
+                                    if ( album2.albumPeak.HasValue ) info.AlbumPeakDb = Zalsabex.Broker.Transport.TransportUtil.LinearGainToDbGain( album2.albumPeak.Value );
                                 }
                             }
 

@@ -167,7 +167,7 @@ namespace Zalsabex.Broker.Transport.Zenvenex
                                 // Gain is taken as decibels, while peak is stored linear and
                                 // converted, so a peak of 1.0 becomes 0 dB.
                                 if ( track2.trackGain.HasValue ) info.TrackGainDb = track2.trackGain.Value;
-                                if ( track2.trackPeak.HasValue ) info.TrackPeakDb = Zalsabex.Broker.TransportUtil.LinearGainToDbGain( track2.trackPeak.Value );
+                                if ( track2.trackPeak.HasValue ) info.TrackPeakDb = Zalsabex.Broker.Transport.TransportUtil.LinearGainToDbGain( track2.trackPeak.Value );
 
                                 // Album gain is looked up only when the track itself is cached,
                                 // because the album id comes from the track.
@@ -175,7 +175,7 @@ namespace Zalsabex.Broker.Transport.Zenvenex
                                 if ( album != null )
                                 {
                                     if ( album2.albumGain.HasValue ) info.AlbumGainDb = album2.albumGain.Value;
-                                    if ( album2.albumPeak.HasValue ) info.AlbumPeakDb = Zalsabex.Broker.TransportUtil.LinearGainToDbGain( album2.albumPeak.Value );
+                                    if ( album2.albumPeak.HasValue ) info.AlbumPeakDb = Zalsabex.Broker.Transport.TransportUtil.LinearGainToDbGain( album2.albumPeak.Value );
                                 }
                             }
 
