@@ -158,7 +158,7 @@ namespace Zalsabex.Broker.Transport
 
 		public AudioDeviceBranding BridgeBranding => null;
 
-		public AudioDeviceBranding Branding => AudioDeviceMunge.GetBranding(AudioDeviceMungeType.AirPlay, null, _device.DeviceData.Model, _device.DeviceData.DisplayName);
+		public AudioDeviceBranding Branding => AudioDeviceMunge.GetBranding(AudioDeviceMungeType.AirPlay, null, _device.DeviceData.Model, _device.DeviceData.DisplayName, null);
 
 		internal AirPlayDevice Device => _device;
 

@@ -228,7 +228,7 @@ namespace Zalsabex.Broker.Transport
                 // output back to the source's timeline.
                 _original_samplerate = ps.Stream.Format.SampleRate;
                 var signal_path = _devices.Select(device => new OutputSignalPathElement(
-                    Zalsabex.Broker.Api.OutputSignalPathElementType.Dac,
+                    Zalsabex.Broker.Api.OutputSignalPathElementType.AirPlay,
                     Zalsabex.Broker.Api.SignalPathQuality.Lossless,
                     device.InternalModel,
                     device.DeviceData.AirPlayVersion > 0 ? device.DeviceData.AirPlayVersion.ToString() : null)

@@ -295,7 +295,7 @@ namespace Zalsabex.Broker.Transport
             if (_lazyspecs==null) return stream;
 
             stream = _config.EnsureFloatStream(env, stream, signal_path);
-            signal_path.Add(new DspSignalPathElement(SignalPathQuality.Discard, "audeze_preset", _preset.PresetKey, null, null, null, null, null, null, null, null));
+            signal_path.Add(new DspSignalPathElement(SignalPathQuality.HighQuality, "audeze_preset", _preset.PresetKey, null, null, null, null, null, null, null, null));
 
             // Above 99% the filter runs fully wet; e.g. a mix of 99.5 becomes 0.995 and is rounded
             // up to 1.0.

@@ -106,7 +106,7 @@ namespace Zalsabex.Broker.Transport
         /// <summary>
         /// Branding is derived from the model and the descriptive name, not the friendly name.
         /// </summary>
-        public AudioDeviceBranding Branding => AudioDeviceMunge.GetBranding(AudioDeviceMungeType.Cast, "Cast", _device.Model, DescriptiveName);
+        public AudioDeviceBranding Branding => AudioDeviceMunge.GetBranding(AudioDeviceMungeType.Cast, "Cast", _device.Model, DescriptiveName, null);
         #endregion
 
         /// <summary>

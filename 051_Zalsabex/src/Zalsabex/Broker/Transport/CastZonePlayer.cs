@@ -14,6 +14,7 @@ using Zalsabex.Http;
 using Zalsabex.Logging;
 using Eldelin;
 using Utils = Base.Utils;
+using Action = System.Action;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -106,10 +107,10 @@ namespace Zalsabex.Broker.Transport
             // A shelf with zero gain adds no element to the signal path; only non-zero gain is
             // reported.
             if (eqStatus?.LowShelf?.GainDb != null && eqStatus.LowShelf.GainDb != 0d)
-                output.Add(new EQSignalPathElement(SignalPathQuality.PotentialPathChange, "bass", eqStatus.LowShelf.GainDb ));
+                output.Add(new EQSignalPathElement(SignalPathQuality.HighQuality, "bass", eqStatus.LowShelf.GainDb ));
 
             if (eqStatus?.HighShelf?.GainDb != null && eqStatus.HighShelf.GainDb != 0d)
-                output.Add(new EQSignalPathElement(SignalPathQuality.PotentialPathChange, "treble", eqStatus.HighShelf.GainDb ));
+                output.Add(new EQSignalPathElement(SignalPathQuality.HighQuality, "treble", eqStatus.HighShelf.GainDb ));
 
             if (eqStatus?.PeakingEQs?.Count>0)
                 output.Add(new ParametricEQSignalPathElement(eqStatus.PeakingEQs.Count, null));
@@ -124,7 +125,7 @@ namespace Zalsabex.Broker.Transport
                     output.Add(new DigitalVolumeSignalPathElement(SignalPathQuality.Lossless, 0d, "passthrough", "db", null));
             }
 
-            output.Add(new OutputSignalPathElement(OutputSignalPathElementType.Other, SignalPathQuality.Lossless, null, null));
+            output.Add(new OutputSignalPathElement(OutputSignalPathElementType.Local_Other, SignalPathQuality.Lossless, null, null));
 
             UpdatePostOutputSignalPath(_endpoints.First().Device, output);
         }

@@ -113,7 +113,7 @@ namespace Zalsabex.Broker.Transport
             {
                 stream = _config.EnsureFloatStream(env, stream, signal_path);
                 stream = new GainStream(env, stream, AudioStreamUtil.DbGainToLinearGain(_gain_db));
-                signal_path.Add(new HeadroomGainSignalPathElement(SignalPathQuality.Dsp, _gain_db));
+                signal_path.Add(new HeadroomGainSignalPathElement(SignalPathQuality.HighQuality, _gain_db));
             }
 
             return stream;

@@ -13,6 +13,7 @@ using Zalsabex.Audio.UPnP;
 using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
+using Action = System.Action;
 
 namespace Zalsabex.Broker.Transport
 {

@@ -261,15 +261,15 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                 {
                     switch (_format.ChannelLayout)
                     {
-                        case StreamChannelLayout.L2_R2: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "2.1"); break;
-                        case StreamChannelLayout.FL_FR_FC: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "3.0"); break;
-                        case StreamChannelLayout.FL_FR_FC_LFE: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "3.1"); break;
-                        case StreamChannelLayout.FL_FR_SL_SR:
-                        case StreamChannelLayout.Q_FL_FR_BL_BR: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "4.0"); break;
-                        case StreamChannelLayout.FL_FR_SL_SR_LFE: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "4.1"); break;
-                        case StreamChannelLayout.FL_FR_FC_SL_SR: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "5.0"); break;
-                        case StreamChannelLayout.FL_FR_FC_SL_SR_LFE: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "5.1"); break;
-                        case StreamChannelLayout.FL_FR_FC_SL_SR_BL_BR_LFE: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "7.1"); break;
+                        case StreamChannelLayout.CH_2_1: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "2.1"); break;
+                        case StreamChannelLayout.CH_3_0: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "3.0"); break;
+                        case StreamChannelLayout.CH_3_1: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "3.1"); break;
+                        case StreamChannelLayout.CH_4_0:
+                        case StreamChannelLayout.CH_QUAD: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "4.0"); break;
+                        case StreamChannelLayout.CH_4_1: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "4.1"); break;
+                        case StreamChannelLayout.CH_5_0: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "5.0"); break;
+                        case StreamChannelLayout.CH_5_1: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "5.1"); break;
+                        case StreamChannelLayout.CH_7_1: tx.Response.Headers.SetNormalizedHeader("X-HQPlayer-Raw-ChannelMapping", "7.1"); break;
                     }
                 }
 

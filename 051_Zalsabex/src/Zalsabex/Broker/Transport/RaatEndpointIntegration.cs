@@ -84,11 +84,11 @@ namespace Zalsabex.Broker.Transport
 			// branding (used to munge device name)
 			if (_device is RaatAudioDevice) {
 				var raat_device= _device as RaatAudioDevice;
-				_branding= AudioDeviceMunge.GetBranding(AudioDeviceMungeType.None, raat_device.Vendor, raat_device.Model, DescriptiveName);
+				_branding= AudioDeviceMunge.GetBranding(AudioDeviceMungeType.None, raat_device.Vendor, raat_device.Model, DescriptiveName, null);
 			} else if (_device is RaatServerAudioDevice) {
 				var local_device= _device as RaatServerAudioDevice;
 				if (local_device.Vendor != null && local_device.Model != null) {
-					_branding= AudioDeviceMunge.GetBranding(AudioDeviceMungeType.None, local_device.Vendor, local_device.Model, local_device.InterfaceName);
+					_branding= AudioDeviceMunge.GetBranding(AudioDeviceMungeType.None, local_device.Vendor, local_device.Model, local_device.InterfaceName, local_device.UsbId);
 				} else {
 					_branding= AudioDeviceMunge.GetBranding(AudioDeviceMungeType.Local, local_device.Vendor, local_device.Model ?? local_device.Name, local_device.InterfaceName, local_device.UsbId);
 				}

@@ -474,7 +474,7 @@ namespace Zalsabex.Broker.Transport
         {
             // The counter is pre-incremented under the lock, so ids start at 2 and stay unique
             // among senders.
-            lock (L)
+            lock (SyncRoot)
                 return ++_ridgen;
         }
 
@@ -484,7 +484,7 @@ namespace Zalsabex.Broker.Transport
 
         void SendRequest(object json, JsonResponseCallback callback = null)
         {
-            lock (L)
+            lock (SyncRoot)
             {
                 // After disposal, requests are dropped without calling their callback.
                 if (IsDisposed)
@@ -533,7 +533,7 @@ namespace Zalsabex.Broker.Transport
 
         void HandleResponse(int rid, bool is_final, byte[] body, int len)
         {
-            lock (L)
+            lock (SyncRoot)
             {
                 // Once disposed, incoming replies are ignored and no callback runs.
                 if (IsDisposed)
@@ -921,7 +921,7 @@ namespace Zalsabex.Broker.Transport
                 case StreamSubtype.MQA:
                     jdf["sample_subtype"] = "mqa";
                     break;
-                case StreamSubtype.MQACore:
+                case StreamSubtype.MQA_Core:
                     jdf["sample_subtype"] = "mqa_core";
                     break;
                 default:

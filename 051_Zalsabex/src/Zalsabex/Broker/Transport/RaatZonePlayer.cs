@@ -224,11 +224,11 @@ namespace Zalsabex.Broker.Transport
                     {
                         // OnReply returning false marks a stale or superseded reply, which is
                         // dropped without touching state or cb_prepared.
-                        if (!_setup.OnReply(setup, response == RaatSetupResponse.OK && !done, response == RaatSetupResponse.Teardown, format))
+                        if (!_setup.OnReply(setup, response == RaatSetupResponse.Success && !done, response == RaatSetupResponse.Teardown, format))
                         {
                             return;
                         }
-                        if (response == RaatSetupResponse.OK)
+                        if (response == RaatSetupResponse.Success)
                         {
                             if (!done)
                             {
@@ -660,15 +660,15 @@ namespace Zalsabex.Broker.Transport
                             switch (elt.GetString("method"))
                             {
                                 case "dop":
-                                    method = DsdEncapsulateMethod.Dop;
+                                    method = DsdEncapsulateMethod.EncapsulateDop;
                                     break;
                                 case "dcs":
-                                    method = DsdEncapsulateMethod.Dcs;
+                                    method = DsdEncapsulateMethod.EncapsulateDcs;
                                     break;
                                 // Unrecognized methods map to Unknown instead of throwing, so the
                                 // element is still listed.
                                 default:
-                                    method = DsdEncapsulateMethod.Unknown;
+                                    method = DsdEncapsulateMethod.EncapsulateUnknown;
                                     break;
                             }
 
@@ -1415,80 +1415,80 @@ namespace Zalsabex.Broker.Transport
                             switch (elt.GetString("method"))
                             {
                                 case "usb":
-                                    method = OutputSignalPathElementType.USB;
+                                    method = OutputSignalPathElementType.Local_Usb;
                                     break;
                                 case "digital":
-                                    method = OutputSignalPathElementType.Digital;
+                                    method = OutputSignalPathElementType.Local_Digital;
                                     break;
                                 case "analog_digital":
-                                    method = OutputSignalPathElementType.AnalogDigital;
+                                    method = OutputSignalPathElementType.Local_Analog_Digital;
                                     break;
                                 case "msb_proisl":
-                                    method = OutputSignalPathElementType.MSBProISL;
+                                    method = OutputSignalPathElementType.Local_MSB_ProISL;
                                     break;
                                 case "i2s":
-                                    method = OutputSignalPathElementType.I2S;
+                                    method = OutputSignalPathElementType.Local_I2S;
                                     break;
                                 case "ravenna":
-                                    method = OutputSignalPathElementType.Ravenna;
+                                    method = OutputSignalPathElementType.Local_Ravenna;
                                     break;
                                 case "aes":
-                                    method = OutputSignalPathElementType.AES;
+                                    method = OutputSignalPathElementType.Local_AES;
                                     break;
                                 case "analog":
-                                    method = OutputSignalPathElementType.Analog;
+                                    method = OutputSignalPathElementType.Local_Analog;
                                     break;
                                 case "bluetooth":
                                     method = OutputSignalPathElementType.Bluetooth;
                                     break;
                                 case "speakers":
-                                    method = OutputSignalPathElementType.Speakers;
+                                    method = OutputSignalPathElementType.Local_Speakers;
                                     break;
                                 case "headphones":
-                                    method = OutputSignalPathElementType.Headphones;
+                                    method = OutputSignalPathElementType.Local_Headphones;
                                     break;
                                 case "alsa":
-                                    method = OutputSignalPathElementType.ALSA;
+                                    method = OutputSignalPathElementType.Local_Alsa;
                                     break;
                                 case "coreaudio_exclusive":
-                                    method = OutputSignalPathElementType.CoreAudioExclusive;
+                                    method = OutputSignalPathElementType.Local_ExclusiveMode_CoreAudio;
                                     break;
                                 case "coreaudio_ios":
-                                    method = OutputSignalPathElementType.CoreAudioios;
+                                    method = OutputSignalPathElementType.Local_CoreAudio_iOS;
                                     break;
                                 case "wasapi_exclusive":
-                                    method = OutputSignalPathElementType.WasapiExclusive;
+                                    method = OutputSignalPathElementType.Local_ExclusiveMode_Wasapi;
                                     break;
                                 case "android_exclusive":
-                                    method = OutputSignalPathElementType.AndroidExclusive;
+                                    method = OutputSignalPathElementType.Local_ExclusiveMode_Android;
                                     break;
                                 case "coreaudio_shared":
-                                    method = OutputSignalPathElementType.CoreAudioShared;
+                                    method = OutputSignalPathElementType.Local_SharedMode_CoreAudio;
                                     break;
                                 case "wasapi_shared":
-                                    method = OutputSignalPathElementType.WasapiShared;
+                                    method = OutputSignalPathElementType.Local_SharedMode_Wasapi;
                                     break;
                                 case "android_shared":
-                                    method = OutputSignalPathElementType.AndroidShared;
+                                    method = OutputSignalPathElementType.Local_SharedMode_Android;
                                     break;
                                 case "asio":
-                                    method = OutputSignalPathElementType.ASIO;
+                                    method = OutputSignalPathElementType.Local_Asio;
                                     break;
                                 case "other":
-                                    method = OutputSignalPathElementType.Other;
+                                    method = OutputSignalPathElementType.Local_Other;
                                     break;
                                 case "bluos":
-                                    method = OutputSignalPathElementType.Bluos;
+                                    method = OutputSignalPathElementType.Local_BluOS;
                                     break;
                                 case "android_exclusive_aa":
-                                    method = OutputSignalPathElementType.AndroidExclusiveAA;
+                                    method = OutputSignalPathElementType.Local_ExclusiveMode_Android_AA;
                                     break;
                                 case "android_shared_aa":
-                                    method = OutputSignalPathElementType.AndroidSharedAA;
+                                    method = OutputSignalPathElementType.Local_SharedMode_Android_AA;
                                     break;
                                 // Unrecognized methods are shown as Other.
                                 default:
-                                    method = OutputSignalPathElementType.Other;
+                                    method = OutputSignalPathElementType.Local_Other;
                                     break;
                             }
 

@@ -312,7 +312,7 @@ namespace Zalsabex.Broker.Transport
             };
             if (DspConfig.MQACoreDecoderSupported && !ignoremqa)
             {
-                bool flag = format.Subtype == StreamSubtype.PCM;
+                bool flag = format.Subtype == null;
                 bool flag2 = format.Subtype == StreamSubtype.MQA;
                 int coreDecodeOutputRate = AudioFileStreamWrapper.CoreDecodeOutputRate(format.SampleRate);
                 // Core decoding needs an accepted input rate, a device format at the decoded rate
@@ -361,7 +361,7 @@ namespace Zalsabex.Broker.Transport
                     format = sRCPlan.InitialSRCFormat;
                 }
 
-                if (format.Subtype == StreamSubtype.MQA || (format.Subtype == StreamSubtype.PCM && flag3))
+                if (format.Subtype == StreamSubtype.MQA || (format.Subtype == null && flag3))
                 {
                     sRCPlan.MQAEmbedMQB = flag7;
                 }

@@ -275,7 +275,7 @@ namespace Zalsabex.Broker.Transport
             {
                 // Overall quality is the lowest element quality. MQASource ranks as the value 3,
                 // and the result is cast back to the quality enum.
-                _quality = (Broker.Api.SignalPathQuality)(_elements.Min(new Func<Broker.Api.SignalPathElement, int>(x => (x.Quality == SignalPathQuality.MQASource ? 3 : (int)x.Quality))));
+                _quality = (Broker.Api.SignalPathQuality)(_elements.Min(new Func<Broker.Api.SignalPathElement, int>(x => (x.Quality == SignalPathQuality.Lossless ? 3 : (int)x.Quality))));
                 // A lossless chain with any Enhanced element is reported as Enhanced.
                 if (_quality == SignalPathQuality.Lossless && _elements.Any(new Func<Broker.Api.SignalPathElement, bool>(x => x.Quality == SignalPathQuality.Enhanced)))
                 {

@@ -580,7 +580,7 @@ namespace Zalsabex.Broker.Transport
 				// variables for our service
 				var outputsignalpath = _endpoints.Select(ep =>
 						new OutputSignalPathElement(
-							OutputSignalPathElementType.Renderer,
+							OutputSignalPathElementType.SongcastDirect,
 							SignalPathQuality.LowQuality,
 							ep.Device.DescriptiveName, null))
 						.ToList();

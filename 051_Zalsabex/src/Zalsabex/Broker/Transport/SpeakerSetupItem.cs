@@ -100,9 +100,9 @@ namespace Zalsabex.Broker.Transport
             // Only 2.0, 5.1 and 7.1 layouts are supported; any other value throws.
             switch( _config.Device.CommonConfig.OutputChannels )
             {
-                case "2.0": channels = StreamChannelLayout.kChannels_2_0; break;
-                case "5.1": channels = StreamChannelLayout.kChannels_5_1; break;
-                case "7.1": channels = StreamChannelLayout.kChannels_7_1; break;
+                case "2.0": channels = StreamChannelLayout.CH_2_0; break;
+                case "5.1": channels = StreamChannelLayout.CH_5_1; break;
+                case "7.1": channels = StreamChannelLayout.CH_7_1; break;
                 default: throw new InvalidOperationException();
             }
 
@@ -177,9 +177,9 @@ namespace Zalsabex.Broker.Transport
             StreamChannelLayout channels;
             switch( _config.Device.CommonConfig.OutputChannels )
             {
-                case "2.0": channels = StreamChannelLayout.kChannels_2_0; break;
-                case "5.1": channels = StreamChannelLayout.kChannels_5_1; break;
-                case "7.1": channels = StreamChannelLayout.kChannels_7_1; break;
+                case "2.0": channels = StreamChannelLayout.CH_2_0; break;
+                case "5.1": channels = StreamChannelLayout.CH_5_1; break;
+                case "7.1": channels = StreamChannelLayout.CH_7_1; break;
                 default: throw new InvalidOperationException();
             }
 

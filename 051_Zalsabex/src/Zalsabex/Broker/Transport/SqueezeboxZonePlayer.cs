@@ -257,7 +257,7 @@ namespace Zalsabex.Broker.Transport
         {
             _original_samplerate = ps.Stream.Format.SampleRate;
 
-            var signalPath = _devices.Select(device => new OutputSignalPathElement(OutputSignalPathElementType.Sink, SignalPathQuality.None, device.Client.DeviceData!.Model, null)).ToList();
+            var signalPath = _devices.Select(device => new OutputSignalPathElement(OutputSignalPathElementType.Squeezebox, SignalPathQuality.None, device.Client.DeviceData!.Model, null)).ToList();
             _stream = GetDefaultEndpointStream(ps, _devices.Select(x => (IAudioDevice)x).ToList(), signalPath);
             var destination_format = _stream.Format;
 
@@ -275,14 +275,14 @@ namespace Zalsabex.Broker.Transport
                     // DoP carries 16 DSD bits per channel in each 24-bit PCM frame, so 2822400 /
                     // 16 gives 176400 Hz PCM. Only DSD64 is accepted here.
                     destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Autodetect, false);
-                    postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.Dop));
+                    postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.EncapsulateDop));
                     target_dsd_strategy = DsdStrategy.EncapsulateDop;
                 }
                 else if (destination_format.SampleRate == 2822400 && _devices.Any(x => x.DsdStrategyInternal == DsdStrategy.EncapsulateDcs))
                 {
                     _ReadFrames = new ZonePlayerDcsEncapsulation(destination_format, _ReadFrames).ReadFrames;
                     destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Autodetect, false);
-                    postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.Dsd));
+                    postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.EncapsulateDcs));
                     target_dsd_strategy = DsdStrategy.EncapsulateDcs;
                 }
                 else

@@ -86,18 +86,18 @@ namespace Zalsabex.Broker.Transport {
 			signalpath.Add(new TelnorexAirSignalPathElement(IsLossless ? Broker.Api.SignalPathQuality.Lossless : Broker.Api.SignalPathQuality.LowQuality,
 				IsLossless ? "bitperfect" : "fixed"));
 			if (_last_treble != 0) {
-				signalpath.Add(new EQSignalPathElement(Broker.Api.SignalPathQuality.Dangerous, "treble", _last_treble));
+				signalpath.Add(new EQSignalPathElement(Broker.Api.SignalPathQuality.HighQuality, "treble", _last_treble));
 			}
 			if (_last_bass != 0) {
-				signalpath.Add(new EQSignalPathElement(Broker.Api.SignalPathQuality.Dangerous, "bass", _last_bass));
+				signalpath.Add(new EQSignalPathElement(Broker.Api.SignalPathQuality.HighQuality, "bass", _last_bass));
 			}
 			if (_last_balance != 0) {
-				signalpath.Add(new BalanceSignalPathElement(Broker.Api.SignalPathQuality.Dangerous, (object)_last_balance));
+				signalpath.Add(new BalanceSignalPathElement(Broker.Api.SignalPathQuality.HighQuality, (object)_last_balance));
 			}
 			if (_last_invertphase) {
 				signalpath.Add(new InvertPhaseSignalPathElement());
 			}
-			signalpath.Add(new OutputSignalPathElement(Broker.Api.OutputSignalPathElementType.Dac, Broker.Api.SignalPathQuality.Lossless));
+			signalpath.Add(new OutputSignalPathElement(Broker.Api.OutputSignalPathElementType.Telnorex, Broker.Api.SignalPathQuality.Lossless));
 			UpdatePostOutputSignalPath(_devices.First(), signalpath);
 		}
 

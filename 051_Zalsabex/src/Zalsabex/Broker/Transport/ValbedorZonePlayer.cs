@@ -164,7 +164,7 @@ namespace Zalsabex.Broker.Transport {
         _mode = EndpointTransmitMode.Unicast;
       }
       else {
-        _mode = EndpointTransmitMode.MulticastMaster;
+        _mode = EndpointTransmitMode.Multicast;
       }
       WriteDebug("ValbedorZonePlayer setting mode to " + _mode);
     }
@@ -183,7 +183,7 @@ namespace Zalsabex.Broker.Transport {
         }
         _original_samplerate = (int)ps.Stream.Format.SampleRate;
         List<OutputSignalPathElement> paths = _endpoints.Select(ep =>
-            new OutputSignalPathElement(OutputSignalPathElementType.Endpoint,
+            new OutputSignalPathElement(OutputSignalPathElementType.Valbedor,
               SignalPathQuality.Minor, ep.Device.InternalModel, null)).ToList();
         // 2. 创建音频流和格式
         _stream = GetDefaultEndpointStream(ps, _endpoints.Select(x => x.Device).ToList<IAudioDevice>(), paths);
@@ -191,7 +191,7 @@ namespace Zalsabex.Broker.Transport {
         _stopped = false;
 
         // 3. 设置流参数PCM格式
-        _ep_params = new EndpointStreamingParams(EndpointStreamingFormat.PCM, _format.SampleRate,
+        _ep_params = new EndpointStreamingParams(EndpointStreamingFormat.Pcm, _format.SampleRate,
           _format.BitsPerSample, _format.Channels, false, _format.IsDts);
 
         // 4. 生成流ID
@@ -277,7 +277,7 @@ namespace Zalsabex.Broker.Transport {
         transmitter = new EndpointDataTransmitter(_mode, _streamid, bytesPerFrame, sampleRate);
         transmitter.InitUnicast();
       }
-      else if (_mode == EndpointTransmitMode.MulticastMaster) {// 多播模式
+      else if (_mode == EndpointTransmitMode.Multicast) {// 多播模式
         int bytesPerFrame = _ep_params.BytesPerFrame;
         int sampleRate = _ep_params.SampleRate;
         transmitter = new EndpointDataTransmitter(_mode, _streamid, bytesPerFrame, sampleRate);
@@ -420,7 +420,7 @@ namespace Zalsabex.Broker.Transport {
                     // 2. 接收从端点确认
                     if (fb.FeedbackType == EndpointFeedbackType.StreamPrepared) {
                       // 3. 完成多播从端点端初始化
-                      if (_mode == EndpointTransmitMode.MulticastMaster) {
+                      if (_mode == EndpointTransmitMode.Multicast) {
                         WriteDebug("finish initializing stream on stlave");
                         _transmitter.FinishInitMulticast(new IPEndPoint(ep.RemoteEndPoint.Address, fb.Port));
                       }
@@ -605,7 +605,7 @@ namespace Zalsabex.Broker.Transport {
         // in step.
         case EndpointFeedbackType.StartMulticastTimeSync: {
             // 多播模式下通知从端点按主端点的开始时间播放
-            if (_mode == EndpointTransmitMode.MulticastMaster) {
+            if (_mode == EndpointTransmitMode.Multicast) {
               for (int x = 1; x < _endpoints.Count; x++) {
                 _endpoints[x].StartMulticastSlaveStream(fb.StartTime);
               }

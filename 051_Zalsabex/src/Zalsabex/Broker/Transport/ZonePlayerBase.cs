@@ -595,7 +595,7 @@ namespace Zalsabex.Broker.Transport {
                 }
             }
 
-            if(stream.Format.Subtype == StreamSubtype.Flac_MQA && DspConfig.MQACoreDecoderSupported) {
+            if(stream.Format.Subtype == StreamSubtype.MQA && DspConfig.MQACoreDecoderSupported) {
                 var plans=_endpoints.Select(x=>x.Device.CommonConfig.DspConfig.SampleRateConversion.GetSRCPlan(stream.Format, (_crossfade_ms!=0 || _volume_leveling))).ToList();
 
                 if(plans.Any(x=>x.MQACoreDecode)) { //at least one device wants decode
@@ -662,7 +662,7 @@ namespace Zalsabex.Broker.Transport {
                         var cfg=_endpoints[0].Device.CommonConfig.DspConfig;
                         stream=new DsdToDxdStream(_env, stream, cfg.SampleRateConversion.InternalDsdToPcmFilter, cfg.SampleRateConversion.InternalDsdToPcmGain);
 
-                        track.SignalPathElements.Add(new DsdToPcmSignalPathElement(original_sample_rate, stream.Format.SampleRate, SignalPathQuality.NotBitPerfect));
+                        track.SignalPathElements.Add(new DsdToPcmSignalPathElement(original_sample_rate, stream.Format.SampleRate, SignalPathQuality.HighQuality));
                     }
                 }
 
