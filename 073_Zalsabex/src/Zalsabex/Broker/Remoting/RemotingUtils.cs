@@ -635,7 +635,7 @@ namespace Zalsabex.Broker.Remoting
 			return v == 0 ? null : v - 1;
 		}
 
-		public static int? ReadOptionalInteger(byte[] arr, ref int pos)
+		public static int? ReadOptionalInteger(this byte[] arr, ref int pos)
 		{
 			if (ReadBoolean(arr, ref pos))
 			{
