@@ -12,5 +12,14 @@ namespace Zalsabex.Broker.Api
         Performer = 4,
         Ensemble = 5,
         Production = 6,
+        Publisher = 7,
+        Lyricist = 8,
+        Contributor = 9,
+        Supervisor = 10,
+        Speaker = 11,
+        Writer = 12,
+        Engineer = 13,
+        Producer = 14,
+        Other = 15,
     }
 }

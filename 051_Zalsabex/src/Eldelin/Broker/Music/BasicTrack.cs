@@ -225,7 +225,7 @@ namespace Eldelin.Broker.Music
         /// <summary>
         /// Every performer is reported as a primary main-performer credit; no other roles are kept.
         /// </summary>
-        DataList<Credit> TrackLite.Credits { get { return Read(self => self._performers.Select(x => new Credit(x, "MainPerformer", CreditType.Primary)).ToDataList()); } }
+        DataList<Credit> TrackLite.Credits { get { return Read(self => self._performers.Select(x => new Credit(x, "MainPerformer", Zalsabex.Broker.Api.CreditType.MainPerformer)).ToDataList()); } }
         double? TrackLite.LoudnessRange { get { return null; } }
         bool TrackLite.IsPick { get { return false; } }
         bool TrackLite.IsLive { get { return false; } }

@@ -292,13 +292,13 @@ namespace Eldelin.Broker.Music
                 {
                     Summary =
                     {
-                        new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "orchestra" },
-                        new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Name = "instrument", Count = 1 },
+                        new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "orchestra" },
+                        new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Name = "instrument", Count = 1 },
                     },
                     Details =
                     {
-                        new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "orchestra" },
-                        new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Name = "instrument", Count = 1 },
+                        new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "orchestra" },
+                        new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Name = "instrument", Count = 1 },
                     }
                 };
             }
@@ -308,88 +308,88 @@ namespace Eldelin.Broker.Music
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "wind ensemble" }, },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "wind ensemble" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "wind ensemble" }, },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "wind ensemble" }, }
                 };
             }
             if (keyname.ContainsWords("string ensemble") || keyname.ContainsWords("string orchestra"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "string ensemble" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "string ensemble" },  }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "string ensemble" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "string ensemble" },  }
                 };
             }
             if (keyname.ContainsWords("chamber orchestra") || keyname.ContainsWords("chamber symphony") || keyname.ContainsWords("chamber philharmonic"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "small orchestra" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "small orchestra" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "small orchestra" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "small orchestra" }, }
                 };
             }
             if (keyname.ContainsWords("symphony") || keyname.ContainsWords("philharmonic") || keyname.ContainsWords("orchestral") || keyname.ContainsWords("orchestra"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "orchestra" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "orchestra" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "orchestra" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "orchestra" }, }
                 };
             }
             if (keyname.ContainsWords("concert band") || keyname.ContainsWords("military band"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "band" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "band" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "band" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "band" }, }
                 };
             }
             if (keyname.ContainsWords("film score") || keyname.ContainsWords("film scene") || keyname.ContainsWords("the film"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "film score" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "film score" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "film score" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "film score" }, }
                 };
             }
             if (keyname.ContainsWords("opera"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "opera" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "opera" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "opera" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "opera" }, }
                 };
             }
             if (keyname.ContainsWords("choir") || keyname.ContainsWords("chorus"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "choir" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "choir" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "choir" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "choir" }, }
                 };
             }
             if (keyname.ContainsWords("spoken word") || keyname.ContainsWords("interview"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "spoken word" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "spoken word" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "spoken word" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "spoken word" }, }
                 };
             }
             if (keyname.ContainsWords("musical"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "musical theater" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "musical theater" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "musical theater" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "musical theater" }, }
                 };
             }
             if (keyname.ContainsWords("concert overture"))
             {
                 return new MusicDb.Instrumentation
                 {
-                    Summary = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "orchestra" },  },
-                    Details = { new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.ensemble, Name = "orchestra" }, }
+                    Summary = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "orchestra" },  },
+                    Details = { new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Ensemble, Name = "orchestra" }, }
                 };
             }
         
@@ -514,7 +514,7 @@ namespace Eldelin.Broker.Music
 
                 instruments.Add(i.Key);
                 // The element name is the instrument's key form, not its display name.
-                result.Details.Add(new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Count = i.Value, Name = i.Key.KeyName });
+                result.Details.Add(new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Count = i.Value, Name = i.Key.KeyName });
             }
             if (count == 0)
             {
@@ -533,24 +533,24 @@ namespace Eldelin.Broker.Music
                 {
                     if (count == 1)
                     {
-                        result.Summary.Add(new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Count = 1, Name = "voice" });
+                        result.Summary.Add(new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Count = 1, Name = "voice" });
                         return result;
                     }
-                    result.Summary.Add(new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Name = "voice" });
+                    result.Summary.Add(new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Name = "voice" });
                 }
                 else if (inst_class.KeyName == "percussion")
                 {
                     if (count == 1)
                     {
-                        result.Summary.Add(new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Count = 1, Name = "percussion" });
+                        result.Summary.Add(new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Count = 1, Name = "percussion" });
                         return result;
                     }
-                    result.Summary.Add(new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Name = "percussion" });
+                    result.Summary.Add(new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Name = "percussion" });
                 }
                 else
                 {
                     // Here the count is passed through as it stands. It may be null.
-                    result.Summary.Add(new MusicDb.InstrumentationElement { Type = MusicDb.InstrumentationElementType.instrument, Count = count, Name = inst_class.KeyName });
+                    result.Summary.Add(new MusicDb.InstrumentationElement { Type = Zalsabex.Broker.Api.InstrumentationElementType.Instrument, Count = count, Name = inst_class.KeyName });
                 }
 
                 return result;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 
 namespace Zalsabex.Broker.Music {
 	/// <summary>

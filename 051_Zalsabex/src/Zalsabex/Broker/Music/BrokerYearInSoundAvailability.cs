@@ -46,13 +46,13 @@ namespace Zalsabex.Broker.Music
             {
                 // The lambdas read the backend id and login status each time they are called, not
                 // once here.
-                accounts.Add(new YearInSoundStreamingAccount(MediaSource.TIDAL, () => tidal.StorageBackendId,
+                accounts.Add(new YearInSoundStreamingAccount(MediaSource.Tidal, () => tidal.StorageBackendId,
                     () => tidal.LoginStatus));
             }
             var qobuz = state.Qobuz;
             if (qobuz != null)
             {
-                accounts.Add(new YearInSoundStreamingAccount(MediaSource.QOBUZ, () => qobuz.StorageBackendId,
+                accounts.Add(new YearInSoundStreamingAccount(MediaSource.Qobuz, () => qobuz.StorageBackendId,
                     () => qobuz.LoginStatus));
             }
             return new YearInSoundAvailability(accounts,

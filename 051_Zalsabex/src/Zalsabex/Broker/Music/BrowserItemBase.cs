@@ -56,7 +56,7 @@ namespace Zalsabex.Broker.Music
             if (_isloadfailed)
                return BrowserItemLoadState.Failed;
 
-            return BrowserItemLoadState.NotLoaded;
+            return BrowserItemLoadState.Unloaded;
          }
       }
 
