@@ -4,7 +4,6 @@ using Base;
 using Meltelio;
 using LevelDb;
 using Zalsabex.Broker;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker
 {

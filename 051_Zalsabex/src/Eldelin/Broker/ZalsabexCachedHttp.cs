@@ -5,7 +5,6 @@ using Base;
 using LevelDb;
 using Zalsabex.Broker;
 using Database = LevelDb.Database;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker
 {

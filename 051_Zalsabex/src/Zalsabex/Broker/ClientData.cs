@@ -5,7 +5,6 @@ using Base;
 using LevelDb;
 using Zalsabex.Concurrency;
 using Zalsabex.Logging;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker;
 

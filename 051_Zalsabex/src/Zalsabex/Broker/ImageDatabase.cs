@@ -10,7 +10,6 @@ using MessagePack;
 using Meltelio;
 using TimeSpan = System.TimeSpan;
 using ImageFormat = Meltelio.ImageFormat;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker
 {

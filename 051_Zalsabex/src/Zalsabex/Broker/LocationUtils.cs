@@ -3,7 +3,6 @@ using System.IO;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.JSONExtensions;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker
 {

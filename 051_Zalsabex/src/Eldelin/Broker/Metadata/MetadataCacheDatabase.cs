@@ -8,7 +8,6 @@ using Eldelin.Msg.Metadata;
 using DateTime = Eldelin.Msg.Common.DateTime;
 using Module = Zalsabex.Broker.Metadata.Module;
 using Context = Zalsabex.Broker.Metadata.Context;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker.Metadata
 {

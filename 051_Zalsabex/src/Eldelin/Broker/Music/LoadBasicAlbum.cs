@@ -7,7 +7,6 @@ using Zalsabex.Broker.Api;
 using Zalsabex;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker.Music {
 
@@ -47,7 +46,7 @@ namespace Eldelin.Broker.Music {
             }
 
             AlbumId = BinaryHelper.ReadLong(r, ref off);
-            MainPerformerIds = BinaryHelper.ReadLongList(r, ref off);
+            MainPerformerIds = BinaryHelper.ReadLongArray(r, ref off);
 
             BrokerId = BinaryHelper.ReadOptionalGuid(r, ref off);
 
@@ -88,7 +87,7 @@ namespace Eldelin.Broker.Music {
             BinaryHelper.WriteByte(BinaryFormatVersion, ms);
 
             BinaryHelper.WriteLong(AlbumId, ms);
-            BinaryHelper.WriteLongList(MainPerformerIds, ms);
+            BinaryHelper.WriteLongArray(MainPerformerIds, ms);
 
             BinaryHelper.WriteOptionalGuid(BrokerId, ms);
 

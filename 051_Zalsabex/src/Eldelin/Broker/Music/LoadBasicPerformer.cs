@@ -3,7 +3,6 @@ using Base;
 using System.IO;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker.Music {
 

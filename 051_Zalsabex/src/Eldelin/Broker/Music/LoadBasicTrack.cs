@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker.Music {
 
@@ -51,7 +50,7 @@ namespace Eldelin.Broker.Music {
 
             BrokerId = BinaryHelper.ReadOptionalGuid(r, ref off);
 
-            PerformerIds = BinaryHelper.ReadLongList(r, ref off);
+            PerformerIds = BinaryHelper.ReadLongArray(r, ref off);
 
             // LocationId is required and fixed-size, unlike the optional BrokerId before it.
             LocationId = BinaryHelper.ReadGuid(r, ref off);
@@ -98,7 +97,7 @@ namespace Eldelin.Broker.Music {
 
             BinaryHelper.WriteOptionalGuid(BrokerId, ms);
 
-            BinaryHelper.WriteLongList(PerformerIds, ms);
+            BinaryHelper.WriteLongArray(PerformerIds, ms);
 
             BinaryHelper.WriteGuid(LocationId, ms);
             BinaryHelper.WriteLong(AlbumId, ms);

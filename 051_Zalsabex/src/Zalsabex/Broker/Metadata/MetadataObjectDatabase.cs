@@ -16,7 +16,6 @@ using Track = Zalsabex.ServiceProxies.MetadataService2.Track;
 using Work = Zalsabex.ServiceProxies.MetadataService2.Work;
 using Performer = Zalsabex.ServiceProxies.MetadataService2.Performer;
 using Performance = Zalsabex.ServiceProxies.MetadataService2.Performance;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Metadata
 {

@@ -7,7 +7,6 @@ using Zalsabex.Broker.Api;
 using Eldelin.Msg.Metadata;
 using AlbumType = Zalsabex.Broker.Api.AlbumType;
 using Album = Eldelin.Msg.Metadata.Album;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music;
 
@@ -593,8 +592,8 @@ public class AlbumLiteData
 		AlbumId = BinaryHelper.ReadLong(data, ref pos);
 		ZalsabexAlbumId = BinaryHelper.ReadOptionalLong(data, ref pos);
 		ClumpId = BinaryHelper.ReadGuid(data, ref pos);
-		MainPerformerIds = BinaryHelper.ReadLongList(data, ref pos);
-		RemoveMainPerformerIds = BinaryHelper.ReadLongList(data, ref pos);
+		MainPerformerIds = BinaryHelper.ReadLongArray(data, ref pos);
+		RemoveMainPerformerIds = BinaryHelper.ReadLongArray(data, ref pos);
 		ContainsExplicitContent = BinaryHelper.ReadBoolean(data, ref pos);
 		Title = BinaryHelper.ReadString(data, ref pos);
 		MergeKey = BinaryHelper.ReadString(data, ref pos);
@@ -607,8 +606,8 @@ public class AlbumLiteData
 		ReleaseDate = MusicBinaryHelper.ReadNullDateValue(data, ref pos);
 		RecordingStartDate = MusicBinaryHelper.ReadNullDateValue(data, ref pos);
 		RecordingEndDate = MusicBinaryHelper.ReadNullDateValue(data, ref pos);
-		ImageIds = BinaryHelper.ReadLongList(data, ref pos);
-		RemoveImageIds = BinaryHelper.ReadLongList(data, ref pos);
+		ImageIds = BinaryHelper.ReadLongArray(data, ref pos);
+		RemoveImageIds = BinaryHelper.ReadLongArray(data, ref pos);
 		ClearBaseMainImageId = BinaryHelper.ReadBoolean(data, ref pos);
 		MainImageId = BinaryHelper.ReadOptionalLong(data, ref pos);
 		PreferLocalMainImage = BinaryHelper.ReadOptionalBoolean(data, ref pos);
@@ -621,7 +620,7 @@ public class AlbumLiteData
 		RemoveCredits = MusicBinaryHelper.ReadCreditList(data, ref pos);
 		AdditionalImagesRemaining = BinaryHelper.ReadInteger(data, ref pos);
 		Type = (AlbumType)BinaryHelper.ReadByte(data, ref pos);
-		SourceAlbumIds = BinaryHelper.ReadLongList(data, ref pos);
+		SourceAlbumIds = BinaryHelper.ReadLongArray(data, ref pos);
 		ZalsabexAlbumId = BinaryHelper.ReadOptionalLong(data, ref pos);
 		Timestamp = BinaryHelper.ReadLong(data, ref pos);
 		IsUserHidden = BinaryHelper.ReadBoolean(data, ref pos);
@@ -634,7 +633,7 @@ public class AlbumLiteData
 		ClearBaseLastFirstPerformedBySortKey = BinaryHelper.ReadBoolean(data, ref pos);
 		MetadataContentHash = BinaryHelper.ReadLong(data, ref pos);
 		AlbumSettingsSeq = BinaryHelper.ReadInteger(data, ref pos);
-		AuxFileIds = BinaryHelper.ReadLongList(data, ref pos);
+		AuxFileIds = BinaryHelper.ReadLongArray(data, ref pos);
 		BestFolderImageId = BinaryHelper.ReadOptionalLong(data, ref pos);
 		IsPrimaryVersion = BinaryHelper.ReadBoolean(data, ref pos);
 		PreferLocalPerformanceGrouping = BinaryHelper.ReadOptionalBoolean(data, ref pos);
@@ -712,8 +711,8 @@ public class AlbumLiteData
 			BinaryHelper.WriteLong(AlbumId, bs);
 			BinaryHelper.WriteOptionalLong(ZalsabexAlbumId, bs);
 			BinaryHelper.WriteGuid(ClumpId, bs);
-			BinaryHelper.WriteLongList(MainPerformerIds, bs);
-			BinaryHelper.WriteLongList(RemoveMainPerformerIds, bs);
+			BinaryHelper.WriteLongArray(MainPerformerIds, bs);
+			BinaryHelper.WriteLongArray(RemoveMainPerformerIds, bs);
 			BinaryHelper.WriteBoolean(ContainsExplicitContent, bs);
 			BinaryHelper.WriteString(Title, bs);
 			BinaryHelper.WriteString(MergeKey, bs);
@@ -726,8 +725,8 @@ public class AlbumLiteData
 			MusicBinaryHelper.WriteNullDateValue(ReleaseDate, bs);
 			MusicBinaryHelper.WriteNullDateValue(RecordingStartDate, bs);
 			MusicBinaryHelper.WriteNullDateValue(RecordingEndDate, bs);
-			BinaryHelper.WriteLongList(ImageIds, bs);
-			BinaryHelper.WriteLongList(RemoveImageIds, bs);
+			BinaryHelper.WriteLongArray(ImageIds, bs);
+			BinaryHelper.WriteLongArray(RemoveImageIds, bs);
 			BinaryHelper.WriteBoolean(ClearBaseMainImageId, bs);
 			BinaryHelper.WriteOptionalLong(MainImageId, bs);
 			BinaryHelper.WriteOptionalBoolean(PreferLocalMainImage, bs);
@@ -740,7 +739,7 @@ public class AlbumLiteData
 			MusicBinaryHelper.WriteCreditList(RemoveCredits, bs);
 			BinaryHelper.WriteInteger(AdditionalImagesRemaining, bs);
 			BinaryHelper.WriteByte((byte)Type, bs);
-			BinaryHelper.WriteLongList(SourceAlbumIds, bs);
+			BinaryHelper.WriteLongArray(SourceAlbumIds, bs);
 			BinaryHelper.WriteOptionalLong(ZalsabexAlbumId, bs);
 			BinaryHelper.WriteLong(Timestamp, bs);
 			BinaryHelper.WriteBoolean(IsUserHidden, bs);
@@ -753,7 +752,7 @@ public class AlbumLiteData
 			BinaryHelper.WriteBoolean(ClearBaseLastFirstPerformedBySortKey, bs);
 			BinaryHelper.WriteLong(MetadataContentHash, bs);
 			BinaryHelper.WriteInteger(AlbumSettingsSeq, bs);
-			BinaryHelper.WriteLongList(AuxFileIds, bs);
+			BinaryHelper.WriteLongArray(AuxFileIds, bs);
 			BinaryHelper.WriteOptionalLong(BestFolderImageId, bs);
 			BinaryHelper.WriteBoolean(IsPrimaryVersion, bs);
 			BinaryHelper.WriteOptionalBoolean(PreferLocalPerformanceGrouping, bs);

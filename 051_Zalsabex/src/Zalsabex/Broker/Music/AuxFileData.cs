@@ -1,5 +1,4 @@
 using Eldelin.Broker.Music;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 namespace Zalsabex.Broker.Music
 {
     #region

@@ -19,7 +19,6 @@ using Performer = Eldelin.Msg.Metadata.Performer;
 using Work = Eldelin.Msg.Metadata.Work;
 using Performance = Eldelin.Msg.Metadata.Performance;
 using Lyrics = Eldelin.Msg.Metadata.Lyrics;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

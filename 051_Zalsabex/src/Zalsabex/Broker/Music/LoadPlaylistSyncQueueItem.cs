@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Zalsabex.Broker.Api;
 using Base;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

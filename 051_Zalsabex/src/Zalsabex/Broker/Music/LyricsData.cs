@@ -1,4 +1,3 @@
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 namespace Zalsabex.Broker.Music
 {
     using System;

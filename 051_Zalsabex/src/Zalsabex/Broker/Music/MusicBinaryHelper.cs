@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Base;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -138,7 +137,7 @@ namespace Zalsabex.Broker.Music
             return new DiscOverlayData
                    {
                            MediaNumber = BinaryHelper.ReadInteger(r, ref pos),
-                           AnchorTrackIds = BinaryHelper.ReadLongList(r, ref pos),
+                           AnchorTrackIds = BinaryHelper.ReadLongArray(r, ref pos),
                            ClearBaseTitle = BinaryHelper.ReadBoolean(r, ref pos),
                            PreferLocalTitle = BinaryHelper.ReadOptionalBoolean(r, ref pos),
                            Title = BinaryHelper.ReadOptionalString(r, ref pos),
@@ -160,7 +159,7 @@ namespace Zalsabex.Broker.Music
         static void WriteDiscOverlay(DiscOverlayData disc, Stream ms)
         {
             BinaryHelper.WriteInteger(disc.MediaNumber, ms);
-            BinaryHelper.WriteLongList(disc.AnchorTrackIds, ms);
+            BinaryHelper.WriteLongArray(disc.AnchorTrackIds, ms);
             BinaryHelper.WriteBoolean(disc.ClearBaseTitle, ms);
             BinaryHelper.WriteOptionalBoolean(disc.PreferLocalTitle, ms);
             BinaryHelper.WriteOptionalString(disc.Title, ms);

@@ -19,7 +19,6 @@ using Zalsabex.Metadata;
 using Sqlite.Kv;
 using Sqlite.Schema;
 using Microsoft.Data.Sqlite;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

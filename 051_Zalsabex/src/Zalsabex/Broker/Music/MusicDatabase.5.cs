@@ -17,7 +17,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using Debug = Eldelin.Debug;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 using RecordType = Zalsabex.Broker.Music.MusicDatabase;
 
 namespace Zalsabex.Broker.Music;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Base;
 using Debug = Eldelin.Debug;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -3,7 +3,6 @@ using Base;
 using Eldelin;
 using Messaging;
 using LevelDb;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

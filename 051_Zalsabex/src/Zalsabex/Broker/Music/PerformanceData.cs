@@ -3,7 +3,6 @@ using System.Linq;
 using Base;
 using MusicDb;
 using Eldelin.Msg.Metadata;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -100,7 +99,7 @@ namespace Zalsabex.Broker.Music
 			Timestamp = BinaryHelper.ReadLong(data, ref offset);
 			WorkId = BinaryHelper.ReadLong(data, ref offset);
 			MetadataContentHash = BinaryHelper.ReadLong(data, ref offset);
-			SourcePerformanceIds = BinaryHelper.ReadLongList(data, ref offset);
+			SourcePerformanceIds = BinaryHelper.ReadLongArray(data, ref offset);
 			LengthSeconds = BinaryHelper.ReadOptionalPositiveInteger(data, ref offset);
 			IsIdentified = BinaryHelper.ReadBoolean(data, ref offset);
 			IsComplete = BinaryHelper.ReadOptionalBoolean(data, ref offset);
@@ -143,7 +142,7 @@ namespace Zalsabex.Broker.Music
 				BinaryHelper.WriteLong(Timestamp, bbs);
 				BinaryHelper.WriteLong(WorkId, bbs);
 				BinaryHelper.WriteLong(MetadataContentHash, bbs);
-				BinaryHelper.WriteLongList(SourcePerformanceIds, bbs);
+				BinaryHelper.WriteLongArray(SourcePerformanceIds, bbs);
 				// Length is written as a positive optional integer, and it must be read back with
 				// the matching positive reader.
 				BinaryHelper.WriteOptionalPositiveInteger(LengthSeconds, bbs);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using Base;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -400,7 +399,7 @@ namespace Zalsabex.Broker.Music
             PerformerId = BinaryHelper.ReadLong(data, ref o);
             ZalsabexPerformerId = BinaryHelper.ReadOptionalLong(data, ref o);
             Timestamp = BinaryHelper.ReadLong(data, ref o);
-            SourcePerformerIds = BinaryHelper.ReadLongList(data, ref o);
+            SourcePerformerIds = BinaryHelper.ReadLongArray(data, ref o);
             Name = BinaryHelper.ReadString(data, ref o);
             // Consumes the always-null slot the writer keeps at this position. The read must stay
             // here even though the value is discarded.
@@ -416,18 +415,18 @@ namespace Zalsabex.Broker.Music
             BirthPlace = BinaryHelper.ReadOptionalString(data, ref o);
             DeathPlace = BinaryHelper.ReadOptionalString(data, ref o);
             Country = BinaryHelper.ReadOptionalString(data, ref o);
-            AvatarImageIds = BinaryHelper.ReadLongList(data, ref o);
+            AvatarImageIds = BinaryHelper.ReadLongArray(data, ref o);
             AvatarCount = BinaryHelper.ReadOptionalInteger(data, ref o);
-            PhotoImageIds = BinaryHelper.ReadLongList(data, ref o);
+            PhotoImageIds = BinaryHelper.ReadLongArray(data, ref o);
             PhotoCount = BinaryHelper.ReadOptionalInteger(data, ref o);
             HasLegacyImage = BinaryHelper.ReadBoolean(data, ref o);
             ClearBaseMainImageId = BinaryHelper.ReadBoolean(data, ref o);
             MainImageId = BinaryHelper.ReadOptionalLong(data, ref o);
             HasClassicalBiography = BinaryHelper.ReadBoolean(data, ref o);
-            MemberOf = BinaryHelper.ReadLongList(data, ref o);
-            Founded = BinaryHelper.ReadLongList(data, ref o);
-            AlsoPerformedAs = BinaryHelper.ReadLongList(data, ref o);
-            Conducted = BinaryHelper.ReadLongList(data, ref o);
+            MemberOf = BinaryHelper.ReadLongArray(data, ref o);
+            Founded = BinaryHelper.ReadLongArray(data, ref o);
+            AlsoPerformedAs = BinaryHelper.ReadLongArray(data, ref o);
+            Conducted = BinaryHelper.ReadLongArray(data, ref o);
             IsVariousArtists = BinaryHelper.ReadBoolean(data, ref o);
             IsUnknownComposer = BinaryHelper.ReadBoolean(data, ref o);
             IsNameOnly = BinaryHelper.ReadBoolean(data, ref o);
@@ -558,7 +557,7 @@ namespace Zalsabex.Broker.Music
                 BinaryHelper.WriteLong(PerformerId, stream);
                 BinaryHelper.WriteOptionalLong(ZalsabexPerformerId, stream);
                 BinaryHelper.WriteLong(Timestamp, stream);
-                BinaryHelper.WriteLongList(SourcePerformerIds, stream);
+                BinaryHelper.WriteLongArray(SourcePerformerIds, stream);
                 BinaryHelper.WriteString(Name, stream);
                 BinaryHelper.WriteOptionalString(null, stream); // unused
                 BinaryHelper.WriteStringList(AlsoKnownAs, stream);
@@ -572,18 +571,18 @@ namespace Zalsabex.Broker.Music
                 BinaryHelper.WriteOptionalString(BirthPlace, stream);
                 BinaryHelper.WriteOptionalString(DeathPlace, stream);
                 BinaryHelper.WriteOptionalString(Country, stream);
-                BinaryHelper.WriteLongList(AvatarImageIds, stream);
+                BinaryHelper.WriteLongArray(AvatarImageIds, stream);
                 BinaryHelper.WriteOptionalInteger(AvatarCount, stream);
-                BinaryHelper.WriteLongList(PhotoImageIds, stream);
+                BinaryHelper.WriteLongArray(PhotoImageIds, stream);
                 BinaryHelper.WriteOptionalInteger(PhotoCount, stream);
                 BinaryHelper.WriteBoolean(HasLegacyImage, stream);
                 BinaryHelper.WriteBoolean(ClearBaseMainImageId, stream);
                 BinaryHelper.WriteOptionalLong(MainImageId, stream);
                 BinaryHelper.WriteBoolean(HasClassicalBiography, stream);
-                BinaryHelper.WriteLongList(MemberOf, stream);
-                BinaryHelper.WriteLongList(Founded, stream);
-                BinaryHelper.WriteLongList(AlsoPerformedAs, stream);
-                BinaryHelper.WriteLongList(Conducted, stream);
+                BinaryHelper.WriteLongArray(MemberOf, stream);
+                BinaryHelper.WriteLongArray(Founded, stream);
+                BinaryHelper.WriteLongArray(AlsoPerformedAs, stream);
+                BinaryHelper.WriteLongArray(Conducted, stream);
                 BinaryHelper.WriteBoolean(IsVariousArtists, stream);
                 BinaryHelper.WriteBoolean(IsUnknownComposer, stream);
                 BinaryHelper.WriteBoolean(IsNameOnly, stream);

@@ -1,6 +1,5 @@
 using Base;
 using System;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

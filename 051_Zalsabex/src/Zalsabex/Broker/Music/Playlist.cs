@@ -14,7 +14,6 @@ using Zalsabex.Storage;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -11,7 +11,6 @@ using Zalsabex;
 using Zalsabex.Kv;
 using Eldelin;
 using Debug = Eldelin.Debug;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

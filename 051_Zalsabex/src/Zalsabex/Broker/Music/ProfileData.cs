@@ -2,7 +2,6 @@ using System;
 
 using Base;
 using Zalsabex.Broker.Api;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -7,7 +7,6 @@ using Zalsabex.Broker.Api;
 using Base;
 using LevelDb;
 using Eldelin;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 namespace Zalsabex.Broker.Music
 {
     public class ProfileDb : IDisposable

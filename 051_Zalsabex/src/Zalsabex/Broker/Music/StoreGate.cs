@@ -8,7 +8,6 @@ using System.Text;
 using Microsoft.Data.Sqlite;
 using Sqlite.Kv;
 using Messaging;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music;
 

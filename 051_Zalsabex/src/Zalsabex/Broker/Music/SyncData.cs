@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Base;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -1,6 +1,5 @@
 using Eldelin;
 using Base;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {

@@ -10,7 +10,6 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Broker.Api;
 using static Zalsabex.Broker.Modules.Core;
 using Zalsabex.Broker.Transport;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music {
 
@@ -608,7 +607,7 @@ namespace Zalsabex.Broker.Music {
       ZalsabexTrackId = BinaryHelper.ReadOptionalLong(r, ref o);
       Timestamp = BinaryHelper.ReadLong(r, ref o);
       InternalCreateTimestamp = BinaryHelper.ReadLong(r, ref o);
-      SourceTrackIds = BinaryHelper.ReadLongList(r, ref o);
+      SourceTrackIds = BinaryHelper.ReadLongArray(r, ref o);
       ZalsabexTrackId = BinaryHelper.ReadOptionalLong(r, ref o);
       StorageBackendId = BinaryHelper.ReadGuid(r, ref o);
       FileKey = BinaryHelper.ReadLong(r, ref o);
@@ -694,7 +693,7 @@ namespace Zalsabex.Broker.Music {
       LengthMs = BinaryHelper.ReadInteger(r, ref o);
       ServiceId = BinaryHelper.ReadOptionalLong(r, ref o);
       AlbumServiceId = BinaryHelper.ReadOptionalLong(r, ref o);
-      ImageIds = BinaryHelper.ReadLongList(r, ref o);
+      ImageIds = BinaryHelper.ReadLongArray(r, ref o);
       IsUserHidden = BinaryHelper.ReadBoolean(r, ref o);
       MQASampleRate = BinaryHelper.ReadOptionalPositiveInteger(r, ref o);
       PrimaryClumpingInvalidationKeys = MusicBinaryHelper.ReadSHA1HashList(r, ref o);
@@ -738,7 +737,7 @@ namespace Zalsabex.Broker.Music {
         BinaryHelper.WriteOptionalLong(ZalsabexTrackId, bb);
         BinaryHelper.WriteLong(Timestamp, bb);
         BinaryHelper.WriteLong(InternalCreateTimestamp, bb);
-        BinaryHelper.WriteLongList(SourceTrackIds, bb);
+        BinaryHelper.WriteLongArray(SourceTrackIds, bb);
         BinaryHelper.WriteOptionalLong(ZalsabexTrackId, bb);
         BinaryHelper.WriteGuid(StorageBackendId, bb);
         BinaryHelper.WriteLong(FileKey, bb);
@@ -813,7 +812,7 @@ namespace Zalsabex.Broker.Music {
         BinaryHelper.WriteInteger(LengthMs, bb);
         BinaryHelper.WriteOptionalLong(ServiceId, bb);
         BinaryHelper.WriteOptionalLong(AlbumServiceId, bb);
-        BinaryHelper.WriteLongList(ImageIds, bb);
+        BinaryHelper.WriteLongArray(ImageIds, bb);
         BinaryHelper.WriteBoolean(IsUserHidden, bb);
         BinaryHelper.WriteOptionalPositiveInteger(MQASampleRate, bb);
         MusicBinaryHelper.WriteSHA1HashList(PrimaryClumpingInvalidationKeys, bb);

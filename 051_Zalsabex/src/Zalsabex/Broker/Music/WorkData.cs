@@ -4,7 +4,6 @@ using System.Linq;
 using Base;
 using MusicDb;
 using Eldelin.Msg.Metadata;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Music
 {
@@ -218,9 +217,9 @@ namespace Zalsabex.Broker.Music
 			WorkId = BinaryHelper.ReadLong(data, ref offset);
 			ZalsabexWorkId = BinaryHelper.ReadOptionalLong(data, ref offset);
 			Timestamp = BinaryHelper.ReadLong(data, ref offset);
-			SourceWorkIds = BinaryHelper.ReadLongList(data, ref offset);
-			ComposerIds = BinaryHelper.ReadLongList(data, ref offset);
-			RemoveComposerIds = BinaryHelper.ReadLongList(data, ref offset);
+			SourceWorkIds = BinaryHelper.ReadLongArray(data, ref offset);
+			ComposerIds = BinaryHelper.ReadLongArray(data, ref offset);
+			RemoveComposerIds = BinaryHelper.ReadLongArray(data, ref offset);
 			Title = BinaryHelper.ReadString(data, ref offset);
 			Tags = BinaryHelper.ReadStringList(data, ref offset);
 			IsGloballyInteresting = BinaryHelper.ReadBoolean(data, ref offset);
@@ -310,9 +309,9 @@ namespace Zalsabex.Broker.Music
 				BinaryHelper.WriteLong(WorkId, bbs);
 				BinaryHelper.WriteOptionalLong(ZalsabexWorkId, bbs);
 				BinaryHelper.WriteLong(Timestamp, bbs);
-				BinaryHelper.WriteLongList(SourceWorkIds, bbs);
-				BinaryHelper.WriteLongList(ComposerIds, bbs);
-				BinaryHelper.WriteLongList(RemoveComposerIds, bbs);
+				BinaryHelper.WriteLongArray(SourceWorkIds, bbs);
+				BinaryHelper.WriteLongArray(ComposerIds, bbs);
+				BinaryHelper.WriteLongArray(RemoveComposerIds, bbs);
 				BinaryHelper.WriteString(Title, bbs);
 				BinaryHelper.WriteStringList(Tags, bbs);
 				BinaryHelper.WriteBoolean(IsGloballyInteresting, bbs);

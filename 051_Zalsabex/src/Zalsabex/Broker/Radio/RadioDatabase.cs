@@ -11,7 +11,6 @@ using Zalsabex.Broker.Radio.RadioDb;
 using Eldelin;
 using Debug = Eldelin.Debug;
 using Stream = System.IO.Stream;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Radio;
 

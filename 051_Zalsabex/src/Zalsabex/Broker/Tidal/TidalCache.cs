@@ -3,7 +3,6 @@ using System.Linq;
 using Base;
 using LevelDb;
 using Zalsabex.ServiceProxies.MetadataService2;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Tidal
 {

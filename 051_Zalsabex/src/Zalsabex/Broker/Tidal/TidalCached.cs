@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using Base;
 using LevelDb;
-using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Zalsabex.Broker.Tidal
 {

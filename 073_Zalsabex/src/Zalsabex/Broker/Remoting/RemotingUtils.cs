@@ -611,30 +611,6 @@ namespace Zalsabex.Broker.Remoting
 			return null;
 		}
 
-		// The positive forms spend no presence byte: a missing value is stored as 0 and a present
-		// one as value + 1, so values from 0 up round-trip.
-		public static void WriteOptionalPositiveInteger(int? nullable, Stream ms)
-		{
-			WriteFlexInt(nullable.HasValue ? nullable.Value + 1 : 0, ms);
-		}
-
-		public static int? ReadOptionalPositiveInteger(byte[] arr, ref int pos)
-		{
-			int v = ReadFlexInt(arr, ref pos);
-			return v == 0 ? null : v - 1;
-		}
-
-		public static void WriteOptionalPositiveLong(long? nullable, Stream ms)
-		{
-			WriteFlexLong(nullable.HasValue ? nullable.Value + 1 : 0, ms);
-		}
-
-		public static long? ReadOptionalPositiveLong(byte[] arr, ref int pos)
-		{
-			long v = ReadFlexLong(arr, ref pos);
-			return v == 0 ? null : v - 1;
-		}
-
 		public static int? ReadOptionalInteger(this byte[] arr, ref int pos)
 		{
 			if (ReadBoolean(arr, ref pos))
