@@ -56,8 +56,8 @@ public class Eldelin_Broker_Api_KKBox_Proxy : SharedObject<Eldelin_Broker_Api_KK
     {
         _backing__Eldelin_Broker_Api_KKBox_supportsdesiredstreamformat = false;
         _backing__Eldelin_Broker_Api_KKBox_availabledesiredstreamformat = null;
-        _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat = Zalsabex.Broker.Api.KKBoxStreamFormat.k128;
-        _backing__Eldelin_Broker_Api_KKBox_loginstatus = Zalsabex.Broker.Api.LoginStatus.Unknown;
+        _backing__Eldelin_Broker_Api_KKBox_desiredstreamformat = default(Zalsabex.Broker.Api.KKBoxStreamFormat);
+        _backing__Eldelin_Broker_Api_KKBox_loginstatus = default(Zalsabex.Broker.Api.LoginStatus);
         _backing__Eldelin_Broker_Api_KKBox_username = null;
     }
 
