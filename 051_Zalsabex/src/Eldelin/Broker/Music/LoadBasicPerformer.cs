@@ -1,7 +1,9 @@
 using System;
+using Base;
 using System.IO;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
+using BinaryHelper = Zalsabex.Broker.Remoting.RemotingUtils;
 
 namespace Eldelin.Broker.Music {
 
