@@ -37,6 +37,11 @@ namespace Zalsabex
     public interface ILocalAudioDecoder
     {
         bool IsSupported { get; }
+
+        /// <summary>
+        /// Decodes a whole audio file held in memory; the format tells the rate and channel count.
+        /// </summary>
+        float[] Decode(byte[] data, out LocalAudioFormat format);
     }
 
     /// <summary>

@@ -8,6 +8,11 @@ namespace Zalsabex.LocalAudio.Platform.Windows
     public sealed class MediaFoundationLocalAudioDecoder : ILocalAudioDecoder
     {
         public bool IsSupported => false;
+
+        public float[] Decode(byte[] data, out LocalAudioFormat format)
+        {
+            throw new NotSupportedException("no Media Foundation decoder on this host");
+        }
     }
 
     public sealed class WasapiLocalAudioOutput : ILocalAudioOutput
