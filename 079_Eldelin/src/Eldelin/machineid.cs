@@ -18,13 +18,13 @@ namespace Eldelin {
             return addr.IsIPv4MappedToIPv6 ? addr.MapToIPv4() : addr;
         }
 
-        public static bool IsLoopback(IPAddress addr) {
+        public static bool IsLoopback(this IPAddress addr) {
             return addr != null && IPAddress.IsLoopback(Normalize(addr));
         }
 
         // RFC1918 (v4) + ULA fc00::/7 (v6). Do NOT use IPAddress.IsSiteLocal — that
         // method is deprecated and returns false for fc00::/7 (https://github.com/dotnet/runtime/issues/28885).
-        public static bool IsPrivateLan(IPAddress addr) {
+        public static bool IsPrivateLan(this IPAddress addr) {
             if (addr == null) return false;
             var n = Normalize(addr);
             byte[] b = n.GetAddressBytes();
@@ -42,7 +42,7 @@ namespace Eldelin {
             return false;
         }
 
-        public static bool IsIPv4LinkLocal(IPAddress addr) {
+        public static bool IsIPv4LinkLocal(this IPAddress addr) {
             if (addr == null) return false;
             var n = Normalize(addr);
             if (n.AddressFamily != AddressFamily.InterNetwork) return false;
