@@ -1057,13 +1057,13 @@ namespace Zalsabex.Broker.Transport
 
                 var from_rate = stream.Format.SampleRate;
 
-                var algo = Zalsabex.Audio.SDMAlgorithm.DelSigOrder5;
+                var algo = Zalsabex.Audio.SDMAlgorithm.Order5;
                 switch (plan.DSDModulator)
                 {
-                    case "order5": algo = Zalsabex.Audio.SDMAlgorithm.DelSigOrder5; break;
-                    case "order7": algo = Zalsabex.Audio.SDMAlgorithm.DelSigOrder7; break;
-                    case "clans_order5": algo = Zalsabex.Audio.SDMAlgorithm.PhaseLoopOrder5; break;
-                    case "clans_order7": algo = Zalsabex.Audio.SDMAlgorithm.PhaseLoopOrder7; break;
+                    case "order5": algo = Zalsabex.Audio.SDMAlgorithm.Order5; break;
+                    case "order7": algo = Zalsabex.Audio.SDMAlgorithm.Order7; break;
+                    case "clans_order5": algo = Zalsabex.Audio.SDMAlgorithm.ClansOrder5; break;
+                    case "clans_order7": algo = Zalsabex.Audio.SDMAlgorithm.ClansOrder7; break;
                 }
                 stream = new Zalsabex.Audio.SDMStream(env, stream, algo, Zalsabex.Audio.AudioStreamUtil.DbGainToLinearGain(plan.DSDOutputGainAdjustment), plan.ParallelDSDModulator);
 

@@ -126,7 +126,7 @@ namespace Zalsabex.Broker.Transport
       _module.Config.SaveEndpointData(_endpointid, _type, _descriptivename);
       _module.Config.TryLoadEndpointName(_endpointid, out _custom_name);
       _module.Config.TryLoadCachedEndpointName(_endpointid, out _cached_name);
-      _module.Config.TryLoadZoneIconKey(new Sooid(NamespaceKind.Group, _endpointid.GuidData),
+      _module.Config.TryLoadZoneIconKey(new Sooid(22, _endpointid.GuidData),
           out _iconkey);
 
       _dirty = true;
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Transport
             .Where(x => ZonePlayerFactory.CanLink(this, x))
             .OrderBy(x => x.EndpointId)
             .ToList();
-        if (!linkcandidates.IsEqualTo(_linkcandidates))
+        if (!linkcandidates.SequenceEqual(_linkcandidates))
         {
           _linkcandidates.Replace(linkcandidates);
         }
@@ -478,7 +478,7 @@ namespace Zalsabex.Broker.Transport
           }
           else
           {
-            _volumecontroltype = VolumeControlType.Invalid;
+            _volumecontroltype = VolumeControlType.None;
             _minvolume = 0.0;
             _maxvolume = 0.0;
             _volume = 0.0;
@@ -523,7 +523,7 @@ namespace Zalsabex.Broker.Transport
         }
         else
         {
-          _volumecontroltype = VolumeControlType.Invalid;
+          _volumecontroltype = VolumeControlType.None;
           _minvolume = 0.0;
           _maxvolume = 0.0;
           _volume = 0.0;
@@ -540,7 +540,7 @@ namespace Zalsabex.Broker.Transport
         // Limits are validated only for absolute volume types. Incremental or invalid controls
         // have no meaningful range.
         if (VolumeControlType == VolumeControlType.Level
-            || VolumeControlType == VolumeControlType.Db
+            || VolumeControlType == VolumeControlType.DigitalAttenuationDb
             || VolumeControlType == VolumeControlType.Stepped)
         {
           // Equal hard min and max leave no usable range, so all limits are dropped in memory. The

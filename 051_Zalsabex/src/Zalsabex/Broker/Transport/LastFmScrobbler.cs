@@ -26,7 +26,7 @@ namespace Zalsabex.Broker.Transport
             internal string AlbumTitle { get; }
             internal string DurationSeconds { get; }
 
-            public TrackScrobbleInfo(Profile profile, TrackLite track, DateTime timestamp)
+            public TrackScrobbleInfo(Api.Profile profile, TrackLite track, DateTime timestamp)
             {
                 ScrobblerToken = profile.ScrobblerToken;
                 TrackTitle = track.Title;
@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Transport
                                                              ?? x.Performer.Name));
         }
 
-        public static void NotifyMediaStartedPlaying(State state, IPlayable media, Profile profile)
+        public static void NotifyMediaStartedPlaying(State state, IPlayable media, Api.Profile profile)
         {
             if (!(media is TransportTrack))
                 return;
@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.Transport
         /// </summary>
         private static readonly Task<bool> _not_submitted = Task.FromResult(false);
 
-        public static Task<bool> NotifyMediaDonePlaying(State state, IPlayable media, Profile profile, int secondsplayed)
+        public static Task<bool> NotifyMediaDonePlaying(State state, IPlayable media, Api.Profile profile, int secondsplayed)
         {
             if (!(media is TransportTrack))
                 return _not_submitted;
@@ -172,7 +172,7 @@ namespace Zalsabex.Broker.Transport
         }
 
         public static void NotifyChannelMediaStartedPlaying(State state, string title, string artist, string album, int? lengthSeconds,
-            Profile profile)
+            Api.Profile profile)
         {
             var token = profile.ScrobblerToken;
             if (string.IsNullOrEmpty(token))
@@ -188,7 +188,7 @@ namespace Zalsabex.Broker.Transport
         }
 
         public static Task<bool> NotifyChannelMediaDonePlaying(State state, string title, string artist, string album, int? lengthSeconds,
-            Profile profile, int secondsplayed)
+            Api.Profile profile, int secondsplayed)
         {
             var token = profile.ScrobblerToken;
             if (!ScrobbleGates.WouldSubmitChannelDonePlaying(lengthSeconds, secondsplayed, token, title, artist))

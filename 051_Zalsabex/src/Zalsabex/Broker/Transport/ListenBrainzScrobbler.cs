@@ -161,7 +161,7 @@ namespace Zalsabex.Broker.Transport
             return string.Join(", ", t.Credits.Where(x => x.Type == CreditType.Performer).Select(x => GetNativeTextForScrobble(x.Performer.LocalizedName) ?? x.Performer.Name));
         }
 
-        public static void NotifyMediaStartedPlaying(State state, IPlayable media, Profile profile)
+        public static void NotifyMediaStartedPlaying(State state, IPlayable media, Api.Profile profile)
         {
             if (!(media is TransportTrack))
                 return;
@@ -187,7 +187,7 @@ namespace Zalsabex.Broker.Transport
             _ScrobbleNowPlaying(token, title, artist, album_title, length_seconds, null, artist_mbids, release_mbid);
         }
 
-        public static Task<bool> NotifyMediaDonePlaying(State state, IPlayable media, Profile profile, int secondsplayed)
+        public static Task<bool> NotifyMediaDonePlaying(State state, IPlayable media, Api.Profile profile, int secondsplayed)
         {
             if (!(media is TransportTrack))
                 return _not_submitted;
@@ -210,7 +210,7 @@ namespace Zalsabex.Broker.Transport
             return _ScrobbleDonePlaying(token, title, artist, album_title, ts, length_seconds, null, artist_mbids, release_mbid);
         }
 
-        public static void NotifyChannelMediaStartedPlaying(State state, string title, string artist, string album, int? lengthSeconds, Profile profile)
+        public static void NotifyChannelMediaStartedPlaying(State state, string title, string artist, string album, int? lengthSeconds, Api.Profile profile)
         {
             string token = profile.ListenBrainzToken;
             if (string.IsNullOrEmpty(token))
@@ -221,7 +221,7 @@ namespace Zalsabex.Broker.Transport
             _ScrobbleNowPlaying(token, title, artist, album, lengthSeconds, null);
         }
 
-        public static Task<bool> NotifyChannelMediaDonePlaying(State state, string title, string artist, string album, int? lengthSeconds, Profile profile, int secondsplayed)
+        public static Task<bool> NotifyChannelMediaDonePlaying(State state, string title, string artist, string album, int? lengthSeconds, Api.Profile profile, int secondsplayed)
         {
             string token = profile.ListenBrainzToken;
             if (!ScrobbleGates.WouldSubmitChannelDonePlaying(lengthSeconds, secondsplayed, token, title, artist))
@@ -283,7 +283,7 @@ namespace Zalsabex.Broker.Transport
         const int MaxTracksPerScrobble = 50;
         static readonly TimeSpan DebounceInterval = TimeSpan.FromSeconds(10);
 
-        public static ScrobbleEnqueueResult Enqueue((Profile profile, TrackLite track, DateTime timestamp) scrobble)
+        public static ScrobbleEnqueueResult Enqueue((Api.Profile profile, TrackLite track, DateTime timestamp) scrobble)
         {
             // This token check happens before TrackScrobbleInfo is built, so profiles without a
             // token never pay for id extraction.
@@ -329,7 +329,7 @@ namespace Zalsabex.Broker.Transport
 
         private class TrackScrobbleInfo
         {
-            public TrackScrobbleInfo(Profile profile, TrackLite track, DateTime timestamp)
+            public TrackScrobbleInfo(Api.Profile profile, TrackLite track, DateTime timestamp)
             {
                 ListenBrainzToken = profile.ListenBrainzToken;
                 TrackTitle = track.Title;

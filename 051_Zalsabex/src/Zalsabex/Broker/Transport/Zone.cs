@@ -461,7 +461,7 @@ namespace Zalsabex.Broker.Transport
             _state.MediaThread.Post(() => {
                 TransportChannel ret = null;
                 try {
-                    ChannelMedia media = _state.PlaybackManager.DeserializeChannel(rec);
+                    Eldelin.Broker.ChannelMedia media = _state.PlaybackManager.DeserializeChannel(rec);
                     if (media != null)
                         ret = new TransportChannel(rec, media);
                     else

@@ -247,7 +247,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 		{
 			foreach (var y in _device.Devices)
 			{
-				if (y.Client != null && y.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Position))
+				if (y.Client != null && y.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Progress))
 					y.Client.UpdatePosition(_last_length, _last_seek);
 			}
 		}
@@ -321,7 +321,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 				}
 			}
 
-			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Image) && !_ImagesSame(_last_image, image))
+			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Artwork) && !_ImagesSame(_last_image, image))
 			{
 				// Any newer image request or teardown makes this load's result be dropped.
 				var img_seq = ++_imgload_seq;
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 				_last_image = image;
 			}
 
-			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Position))
+			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Progress))
 			{
 				if (_last_length != length || _last_seek != seek)
 				{
