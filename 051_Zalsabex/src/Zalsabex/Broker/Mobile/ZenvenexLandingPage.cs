@@ -39,7 +39,7 @@ public static class ZenvenexLandingPage
                     // turns it into an awaitable task. SetResult throws if the callback fires
                     // twice, so the API must invoke it exactly once.
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetFavoriteArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetFavoriteArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -64,8 +64,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.followed_artists")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.followed_artists")
                     });
                 }),
             new Builder(
@@ -75,7 +75,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.recently_added_shows");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
-                    ((Broker)cx.Api).Zenvenex.GetRecentReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetRecentReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -92,8 +92,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.recently_added_shows"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.recently_added_shows"),
                     }, priority: null);
                 }),
             new Builder(
@@ -103,7 +103,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.most_popular_releases");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
-                    ((Broker)cx.Api).Zenvenex.GetPopularReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetPopularReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -116,8 +116,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.most_popular_releases"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.most_popular_releases"),
                     }, priority: null);
                 }),
             new Builder(
@@ -127,7 +127,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.artists_you_might_like");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetRecommendedArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetRecommendedArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -144,8 +144,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.artists_you_might_like")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.artists_you_might_like")
                     });
                 }),
             new Builder(
@@ -155,7 +155,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.recommended_shows");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
-                    ((Broker)cx.Api).Zenvenex.GetRecommendedReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetRecommendedReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -169,8 +169,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.recommended_shows"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.recommended_shows"),
                     }, priority: null);
                 }),
             new Builder(
@@ -180,7 +180,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.featured_artists");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetFeaturedArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetFeaturedArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -197,8 +197,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.featured_artists")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.featured_artists")
                     });
                 }),
             new Builder(
@@ -208,7 +208,7 @@ public static class ZenvenexLandingPage
                         return new Empty("page.nugslanding.browse_artists");
 
                     var tcs = new TaskCompletionSource<Result<PartialList<ZenvenexArtist>>>();
-                    ((Broker)cx.Api).Zenvenex.GetAllArtists(
+                    ((Api.Broker)cx.Api).Zenvenex.GetAllArtists(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -231,8 +231,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         artistRefs.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "artists", artists } },
-                            id: "page.nugslanding.browse_artists")
+                            data: new JDictionary { { "artists", artists } },
+                            type: "page.nugslanding.browse_artists")
                     });
                 }),
             new Builder(
@@ -244,7 +244,7 @@ public static class ZenvenexLandingPage
                     // Years come back already grouped by decade, and this call takes no offset or
                     // count, unlike the other sections.
                     var tcs = new TaskCompletionSource<Result<IList<ZenvenexDecade>>>();
-                    ((Broker)cx.Api).Zenvenex.GetAllPerformanceYears(
+                    ((Api.Broker)cx.Api).Zenvenex.GetAllPerformanceYears(
                         result => tcs.SetResult(result));
 
                     var result = await tcs.Task;
@@ -257,8 +257,8 @@ public static class ZenvenexLandingPage
                     // This section returns bare JSON with no metadata group, because decades are
                     // not browse objects with their own metadata.
                     return new Json(
-                        value: new JDictionary { { "decades", decades } },
-                        id: "page.nugslanding.browse_years");
+                        data: new JDictionary { { "decades", decades } },
+                        type: "page.nugslanding.browse_years");
                 }),
             new Builder(
                 async () =>
@@ -271,7 +271,7 @@ public static class ZenvenexLandingPage
                     // list.
                     var tcs = new TaskCompletionSource<Result<PartialList<AlbumLite>>>();
 
-                    ((Broker)cx.Api).Zenvenex.GetFavoriteReleases(
+                    ((Api.Broker)cx.Api).Zenvenex.GetFavoriteReleases(
                         0,
                         100,
                         result => tcs.SetResult(result));
@@ -285,8 +285,8 @@ public static class ZenvenexLandingPage
                     return new Group(new PageItem[] {
                         albums.ToApiMetadataObjects(cx, settings, Priority.Default),
                         new Json(
-                            value: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
-                            id: "page.nugslanding.my_shows"),
+                            data: new JDictionary { { "shows", result.Value.Items.Select((Func<AlbumLite, JDictionary>)(x => x.AlbumIdToApi())).AsJList<JDictionary>() } },
+                            type: "page.nugslanding.my_shows"),
                     }, priority: null);
                 })
         });

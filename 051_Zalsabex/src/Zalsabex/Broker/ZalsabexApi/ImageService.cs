@@ -69,12 +69,12 @@ public class ImageService : ApiService {
                 }
             }
     
-            var scalemode = ImageScaleMode.None;
+            var scalemode = Eldelin.Broker.ImageScaleMode.None;
             switch (scale) {
-            case "fit":     scalemode = ImageScaleMode.Fit; break;
-            case "fill":    scalemode = ImageScaleMode.Fill; break;
-            case "stretch": scalemode = ImageScaleMode.Stretch; break;
-            case null:      scalemode = ImageScaleMode.None; break;
+            case "fit":     scalemode = Eldelin.Broker.ImageScaleMode.Fit; break;
+            case "fill":    scalemode = Eldelin.Broker.ImageScaleMode.Fill; break;
+            case "stretch": scalemode = Eldelin.Broker.ImageScaleMode.Stretch; break;
+            case null:      scalemode = Eldelin.Broker.ImageScaleMode.None; break;
             default:
                 tx.Response.Headers.ContentType = "text/plain";
                 tx.Response.Respond(HttpStatusCode.BadRequest, "Invalid Scale: " + scale);
@@ -85,22 +85,22 @@ public class ImageService : ApiService {
             int? maxHeight = null;
     
             int tmpWidth;
-            if (Utils.TryParseInt(tx.Request.Data.Get("constrain_width"), out tmpWidth)) {
+            if (Base.Utils.TryParseInt(tx.Request.Data.Get("constrain_width"), out tmpWidth)) {
                 maxWidth = tmpWidth;
             }
             int tmpHeight;
-            if (Utils.TryParseInt(tx.Request.Data.Get("constrain_height"), out tmpHeight)) {
+            if (Base.Utils.TryParseInt(tx.Request.Data.Get("constrain_height"), out tmpHeight)) {
                 maxHeight = tmpHeight;
             }
     
             var destWidth = (int?)null;
             var destHeight = (int?)null;
     
-            if (scalemode != ImageScaleMode.None) {
+            if (scalemode != Eldelin.Broker.ImageScaleMode.None) {
                 var width = tx.Request.Data.Get("width");
                 var height = tx.Request.Data.Get("height");
-                var width_ok = Utils.TryParseInt(width, out var width_);
-                var height_ok = Utils.TryParseInt(height, out var height_);
+                var width_ok = Base.Utils.TryParseInt(width, out var width_);
+                var height_ok = Base.Utils.TryParseInt(height, out var height_);
     
                 if (width == null || height == null || !width_ok || !height_ok) {
                     if (maxWidth == null && maxHeight == null) {
@@ -118,9 +118,9 @@ public class ImageService : ApiService {
             }
     
             int blur = 0;
-            Utils.TryParseInt(tx.Request.Data.Get("blur"), out blur);
+            Base.Utils.TryParseInt(tx.Request.Data.Get("blur"), out blur);
     
-            args_etag = Utils.StringMD5($"{fmt}:{scalemode}:{destWidth}:{destHeight}:{maxWidth ?? 0}:{maxHeight ?? 0}:{blur}");
+            args_etag = Base.Utils.StringMD5($"{fmt}:{scalemode}:{destWidth}:{destHeight}:{maxWidth ?? 0}:{maxHeight ?? 0}:{blur}");
 
             var srcetag = (string)null;
             if (tx.Request.Headers.TryGetValue("If-None-Match", out var etag)) {
@@ -241,12 +241,12 @@ public class ImageService : ApiService {
             }
         }
     
-        var scalemode = ImageScaleMode.None;
+        var scalemode = Eldelin.Broker.ImageScaleMode.None;
         switch (scale) {
-        case "fit":     scalemode = ImageScaleMode.Fit; break;
-        case "fill":    scalemode = ImageScaleMode.Fill; break;
-        case "stretch": scalemode = ImageScaleMode.Stretch; break;
-        case null:      scalemode = ImageScaleMode.None; break;
+        case "fit":     scalemode = Eldelin.Broker.ImageScaleMode.Fit; break;
+        case "fill":    scalemode = Eldelin.Broker.ImageScaleMode.Fill; break;
+        case "stretch": scalemode = Eldelin.Broker.ImageScaleMode.Stretch; break;
+        case null:      scalemode = Eldelin.Broker.ImageScaleMode.None; break;
         default:
             rcx.Complete("InvalidScale");
             return;
@@ -255,7 +255,7 @@ public class ImageService : ApiService {
         int? destWidth = null;
         int? destHeight = null;
     
-        if (scalemode != ImageScaleMode.None) {
+        if (scalemode != Eldelin.Broker.ImageScaleMode.None) {
             // NOTE: required when scale is specified:
             destWidth = request.GetInt("width");
             destHeight = request.GetInt("height");
