@@ -238,7 +238,7 @@ public enum AlbumReleaseInThePastPeriod {
 /// <summary>
 /// Each member has an explicit value, so the order of declaration does not decide the number.
 /// Compilation is listed last but is 2, between Single and Other. Keep the existing numbers when
-/// adding a member, and take an unused one such as 8.
+/// adding a member, and take an unused one such as 15.
 /// </summary>
 public enum AlbumType {
 	Main = 0,
@@ -248,7 +248,14 @@ public enum AlbumType {
 	ExtendedPlay = 5,
 	Soundtrack = 6,
 	Show = 7,
-	Compilation = 2
+	Compilation = 2,
+	Live = 8,
+	Bootleg = 9,
+	Production = 10,
+	Radio = 11,
+	Classical = 12,
+	TvSeason = 13,
+	Streaming = 14
 }
 public enum AlertType {
 	Info = 0,

@@ -21,5 +21,6 @@ namespace Zalsabex.Broker.Api
         Engineer = 13,
         Producer = 14,
         Other = 15,
+        Arranger = 16,
     }
 }

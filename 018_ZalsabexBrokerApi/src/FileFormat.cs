@@ -19,5 +19,7 @@ namespace Zalsabex.Broker.Api
         Dff = 14,
         Qobuz = 15,
         KKBox = 17,
+        Mp4 = 18,
+        AdaptiveMp4 = 19,
     }
 }

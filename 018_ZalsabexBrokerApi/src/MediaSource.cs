@@ -24,6 +24,7 @@ namespace Zalsabex.Broker.Api
 		Hiro = 1 << 10,
 		KKBox = 1 << 11,
 		Zenvenex = 1 << 12,
+		BROWSER = 1 << 13,
 	}
 	#endregion
 }

@@ -12,6 +12,13 @@ namespace Zalsabex.Broker.Api
 		ITunes,
 		Tidal,
 		Qobuz,
-		KKBox
+		KKBox,
+		Legacy,
+		ZalsabexWorkView,
+		ZalsabexArtistView,
+		AllAlbums,
+		AllTracks,
+		Radios,
+		Mixes
 	}
 }

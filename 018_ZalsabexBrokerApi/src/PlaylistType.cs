@@ -19,6 +19,10 @@ namespace Zalsabex.Broker.Api
 		Qobuz     = 12,
 		ZalsabexEditorial = 13,
 		KKBox     = 14,
-		Smart     = 15
+		Smart     = 15,
+		Extension = 16,
+		RecentlyPlayed = 17,
+		LibraryFolder = 18,
+		Favorites = 19
 	}
 }

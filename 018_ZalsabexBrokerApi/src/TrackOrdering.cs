@@ -73,6 +73,22 @@ namespace Zalsabex.Broker.Api
         /// <summary>
         /// Random is 16.
         /// </summary>
-        Random
+        Random,
+        /// <summary>
+        /// Sorts by year.
+        /// </summary>
+        Year,
+        /// <summary>
+        /// Sorts by the highest bitrate.
+        /// </summary>
+        HighestBitrate,
+        /// <summary>
+        /// Sorts by the lowest rating.
+        /// </summary>
+        MinRating,
+        /// <summary>
+        /// Sorts by composers, then main performers.
+        /// </summary>
+        ComposersAndMainPerformers
     }
 }

@@ -172,37 +172,33 @@ namespace Eldelin.Broker
 
 			switch (format.Value)
 			{
-			case FileFormat.FLAC:
+			case FileFormat.Flac:
 				return ".flac";
 
-			case FileFormat.M4A_ALAC:
-			case FileFormat.M4A_AAC:
+			case FileFormat.Alac:
+			case FileFormat.Aac:
 				return ".m4a";
 
-			case FileFormat.MP3:
+			case FileFormat.Mp3:
 				return ".mp3";
 
-			case FileFormat.WAV:
+			case FileFormat.Wav:
 				return ".wav";
 
-			case FileFormat.OGG:
+			case FileFormat.Ogg:
 				return ".ogg";
 
-			case FileFormat.AIFF:
+			case FileFormat.Aiff:
 				return ".aiff";
 
-			case FileFormat.WMA:
+			case FileFormat.Wma:
 				return ".wma";
 
-			case FileFormat.DSD_DSF:
+			case FileFormat.Dsf:
 				return ".dsf";
 
-			case FileFormat.DSD_DFF:
+			case FileFormat.Dff:
 				return ".dff";
-
-			case FileFormat.FLAC_MQA:
-			case FileFormat.FLAC_MQA_STUDIO:
-				return ".flac";
 
 			default:
 				return ".unknown";

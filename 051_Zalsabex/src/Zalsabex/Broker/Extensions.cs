@@ -144,28 +144,28 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case METAMSG.PerformerRelationshipType.conductor: return PerformerRelationshipType.conductor;
-                case METAMSG.PerformerRelationshipType.orchestra: return PerformerRelationshipType.orchestra;
-                case METAMSG.PerformerRelationshipType.guest_conductor: return PerformerRelationshipType.guest_conductor;
-                case METAMSG.PerformerRelationshipType.choir: return PerformerRelationshipType.choir;
-                case METAMSG.PerformerRelationshipType.chorus_master: return PerformerRelationshipType.chorus_master;
-                case METAMSG.PerformerRelationshipType.choir_master: return PerformerRelationshipType.choir_master;
-                case METAMSG.PerformerRelationshipType.chorus_director: return PerformerRelationshipType.chorus_director;
-                case METAMSG.PerformerRelationshipType.ensemble: return PerformerRelationshipType.ensemble;
-                case METAMSG.PerformerRelationshipType.artistic_director: return PerformerRelationshipType.artistic_director;
-                case METAMSG.PerformerRelationshipType.ensemble_director: return PerformerRelationshipType.ensemble_director;
-                case METAMSG.PerformerRelationshipType.soloist: return PerformerRelationshipType.soloist;
-                case METAMSG.PerformerRelationshipType.assistant: return PerformerRelationshipType.assistant;
-                case METAMSG.PerformerRelationshipType.composer: return PerformerRelationshipType.composer;
-                case METAMSG.PerformerRelationshipType.arranger: return PerformerRelationshipType.arranger;
-                case METAMSG.PerformerRelationshipType.lyricist: return PerformerRelationshipType.lyricist;
-                case METAMSG.PerformerRelationshipType.librettist: return PerformerRelationshipType.librettist;
-                case METAMSG.PerformerRelationshipType.text_author: return PerformerRelationshipType.text_author;
-                case METAMSG.PerformerRelationshipType.performer: return PerformerRelationshipType.performer;
-                case METAMSG.PerformerRelationshipType.primary_performer: return PerformerRelationshipType.primary_performer;
-                case METAMSG.PerformerRelationshipType.quartet: return PerformerRelationshipType.quartet;
-                case METAMSG.PerformerRelationshipType.trio: return PerformerRelationshipType.trio;
-                case METAMSG.PerformerRelationshipType.duo: return PerformerRelationshipType.duo;
+                case METAMSG.PerformerRelationshipType.ArtistSimilarTo: return PerformerRelationshipType.ArtistSimilarTo;
+                case METAMSG.PerformerRelationshipType.ComposerSimiliarTo: return PerformerRelationshipType.ComposerSimiliarTo;
+                case METAMSG.PerformerRelationshipType.SoundsSimilar: return PerformerRelationshipType.SoundsSimilar;
+                case METAMSG.PerformerRelationshipType.MemberOf: return PerformerRelationshipType.MemberOf;
+                case METAMSG.PerformerRelationshipType.Founder: return PerformerRelationshipType.Founder;
+                case METAMSG.PerformerRelationshipType.Influenced: return PerformerRelationshipType.Influenced;
+                case METAMSG.PerformerRelationshipType.Followed: return PerformerRelationshipType.Followed;
+                case METAMSG.PerformerRelationshipType.CollaboratorWith: return PerformerRelationshipType.CollaboratorWith;
+                case METAMSG.PerformerRelationshipType.IsAssociatedWith: return PerformerRelationshipType.IsAssociatedWith;
+                case METAMSG.PerformerRelationshipType.Conducted: return PerformerRelationshipType.Conducted;
+                case METAMSG.PerformerRelationshipType.StudiedWith: return PerformerRelationshipType.StudiedWith;
+                case METAMSG.PerformerRelationshipType.ArtistPerformedWorksBy: return PerformerRelationshipType.ArtistPerformedWorksBy;
+                case METAMSG.PerformerRelationshipType.ArtistHasPerformedSongsBy: return PerformerRelationshipType.ArtistHasPerformedSongsBy;
+                case METAMSG.PerformerRelationshipType.ArtistWorksPerformedBy: return PerformerRelationshipType.ArtistWorksPerformedBy;
+                case METAMSG.PerformerRelationshipType.AlsoPerformedAs: return PerformerRelationshipType.AlsoPerformedAs;
+                case METAMSG.PerformerRelationshipType.RelativeOf: return PerformerRelationshipType.RelativeOf;
+                case METAMSG.PerformerRelationshipType.SiblingOf: return PerformerRelationshipType.SiblingOf;
+                case METAMSG.PerformerRelationshipType.ChildOf: return PerformerRelationshipType.ChildOf;
+                case METAMSG.PerformerRelationshipType.ParentOf: return PerformerRelationshipType.ParentOf;
+                case METAMSG.PerformerRelationshipType.GrandchildOf: return PerformerRelationshipType.GrandchildOf;
+                case METAMSG.PerformerRelationshipType.GrandparentOf: return PerformerRelationshipType.GrandparentOf;
+                case METAMSG.PerformerRelationshipType.MarriedTo: return PerformerRelationshipType.MarriedTo;
                 default:
                     throw new System.InvalidOperationException( "unknown performerrelationshiptype: " + type.ToString() );
             }
@@ -174,13 +174,13 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case METAMSG.AlbumRelationshipType.album_lead_performer:
-                case METAMSG.AlbumRelationshipType.album_performer:
-                case METAMSG.AlbumRelationshipType.album_principal_conductor:
-                case METAMSG.AlbumRelationshipType.album_guest_conductor:
-                case METAMSG.AlbumRelationshipType.album_primo_performer:
-                case METAMSG.AlbumRelationshipType.album_principal_performer:
-                case METAMSG.AlbumRelationshipType.album_guest_performer:
+                case METAMSG.AlbumRelationshipType.SeeAlso:
+                case METAMSG.AlbumRelationshipType.SimilarAlbum:
+                case METAMSG.AlbumRelationshipType.WasInfluencedby:
+                case METAMSG.AlbumRelationshipType.SoundsSimilar:
+                case METAMSG.AlbumRelationshipType.WasInspiredBy:
+                case METAMSG.AlbumRelationshipType.IsSequelTo:
+                case METAMSG.AlbumRelationshipType.IsParodyOf:
                     return true;
                 default:
                     return false;
@@ -204,13 +204,13 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case METAMSG.AlbumRelationshipType.album_lead_performer: return AlbumRelationshipType.album_lead_performer;
-                case METAMSG.AlbumRelationshipType.album_performer: return AlbumRelationshipType.album_performer;
-                case METAMSG.AlbumRelationshipType.album_principal_conductor: return AlbumRelationshipType.album_principal_conductor;
-                case METAMSG.AlbumRelationshipType.album_guest_conductor: return AlbumRelationshipType.album_guest_conductor;
-                case METAMSG.AlbumRelationshipType.album_primo_performer: return AlbumRelationshipType.album_primo_performer;
-                case METAMSG.AlbumRelationshipType.album_principal_performer: return AlbumRelationshipType.album_principal_performer;
-                case METAMSG.AlbumRelationshipType.album_guest_performer: return AlbumRelationshipType.album_guest_performer;
+                case METAMSG.AlbumRelationshipType.SeeAlso: return AlbumRelationshipType.SeeAlso;
+                case METAMSG.AlbumRelationshipType.SimilarAlbum: return AlbumRelationshipType.SimilarAlbum;
+                case METAMSG.AlbumRelationshipType.WasInfluencedby: return AlbumRelationshipType.WasInfluencedby;
+                case METAMSG.AlbumRelationshipType.SoundsSimilar: return AlbumRelationshipType.SoundsSimilar;
+                case METAMSG.AlbumRelationshipType.WasInspiredBy: return AlbumRelationshipType.WasInspiredBy;
+                case METAMSG.AlbumRelationshipType.IsSequelTo: return AlbumRelationshipType.IsSequelTo;
+                case METAMSG.AlbumRelationshipType.IsParodyOf: return AlbumRelationshipType.IsParodyOf;
                 default:
                     throw new System.InvalidOperationException( "unknown albumrelationshiptype: " + type.ToString() );
             }
@@ -239,7 +239,7 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case METAMSG.AlbumType.Studio: return AlbumType.Studio;
+                case METAMSG.AlbumType.Studio: return AlbumType.Main;
                 case METAMSG.AlbumType.Live: return AlbumType.Live;
                 case METAMSG.AlbumType.Soundtrack: return AlbumType.Soundtrack;
                 case METAMSG.AlbumType.Compilation: return AlbumType.Compilation;
@@ -391,28 +391,28 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case Api.PerformerRelationshipType.conductor: return METAMSG.PerformerRelationshipType.conductor;
-                case Api.PerformerRelationshipType.orchestra: return METAMSG.PerformerRelationshipType.orchestra;
-                case Api.PerformerRelationshipType.guest_conductor: return METAMSG.PerformerRelationshipType.guest_conductor;
-                case Api.PerformerRelationshipType.choir: return METAMSG.PerformerRelationshipType.choir;
-                case Api.PerformerRelationshipType.chorus_master: return METAMSG.PerformerRelationshipType.chorus_master;
-                case Api.PerformerRelationshipType.choir_master: return METAMSG.PerformerRelationshipType.choir_master;
-                case Api.PerformerRelationshipType.chorus_director: return METAMSG.PerformerRelationshipType.chorus_director;
-                case Api.PerformerRelationshipType.ensemble: return METAMSG.PerformerRelationshipType.ensemble;
-                case Api.PerformerRelationshipType.artistic_director: return METAMSG.PerformerRelationshipType.artistic_director;
-                case Api.PerformerRelationshipType.ensemble_director: return METAMSG.PerformerRelationshipType.ensemble_director;
-                case Api.PerformerRelationshipType.soloist: return METAMSG.PerformerRelationshipType.soloist;
-                case Api.PerformerRelationshipType.assistant: return METAMSG.PerformerRelationshipType.assistant;
-                case Api.PerformerRelationshipType.composer: return METAMSG.PerformerRelationshipType.composer;
-                case Api.PerformerRelationshipType.arranger: return METAMSG.PerformerRelationshipType.arranger;
-                case Api.PerformerRelationshipType.lyricist: return METAMSG.PerformerRelationshipType.lyricist;
-                case Api.PerformerRelationshipType.librettist: return METAMSG.PerformerRelationshipType.librettist;
-                case Api.PerformerRelationshipType.text_author: return METAMSG.PerformerRelationshipType.text_author;
-                case Api.PerformerRelationshipType.performer: return METAMSG.PerformerRelationshipType.performer;
-                case Api.PerformerRelationshipType.primary_performer: return METAMSG.PerformerRelationshipType.primary_performer;
-                case Api.PerformerRelationshipType.quartet: return METAMSG.PerformerRelationshipType.quartet;
-                case Api.PerformerRelationshipType.trio: return METAMSG.PerformerRelationshipType.trio;
-                case Api.PerformerRelationshipType.duo: return METAMSG.PerformerRelationshipType.duo;
+                case Api.PerformerRelationshipType.ArtistSimilarTo: return METAMSG.PerformerRelationshipType.ArtistSimilarTo;
+                case Api.PerformerRelationshipType.ComposerSimiliarTo: return METAMSG.PerformerRelationshipType.ComposerSimiliarTo;
+                case Api.PerformerRelationshipType.SoundsSimilar: return METAMSG.PerformerRelationshipType.SoundsSimilar;
+                case Api.PerformerRelationshipType.MemberOf: return METAMSG.PerformerRelationshipType.MemberOf;
+                case Api.PerformerRelationshipType.Founder: return METAMSG.PerformerRelationshipType.Founder;
+                case Api.PerformerRelationshipType.Influenced: return METAMSG.PerformerRelationshipType.Influenced;
+                case Api.PerformerRelationshipType.Followed: return METAMSG.PerformerRelationshipType.Followed;
+                case Api.PerformerRelationshipType.CollaboratorWith: return METAMSG.PerformerRelationshipType.CollaboratorWith;
+                case Api.PerformerRelationshipType.IsAssociatedWith: return METAMSG.PerformerRelationshipType.IsAssociatedWith;
+                case Api.PerformerRelationshipType.Conducted: return METAMSG.PerformerRelationshipType.Conducted;
+                case Api.PerformerRelationshipType.StudiedWith: return METAMSG.PerformerRelationshipType.StudiedWith;
+                case Api.PerformerRelationshipType.ArtistPerformedWorksBy: return METAMSG.PerformerRelationshipType.ArtistPerformedWorksBy;
+                case Api.PerformerRelationshipType.ArtistHasPerformedSongsBy: return METAMSG.PerformerRelationshipType.ArtistHasPerformedSongsBy;
+                case Api.PerformerRelationshipType.ArtistWorksPerformedBy: return METAMSG.PerformerRelationshipType.ArtistWorksPerformedBy;
+                case Api.PerformerRelationshipType.AlsoPerformedAs: return METAMSG.PerformerRelationshipType.AlsoPerformedAs;
+                case Api.PerformerRelationshipType.RelativeOf: return METAMSG.PerformerRelationshipType.RelativeOf;
+                case Api.PerformerRelationshipType.SiblingOf: return METAMSG.PerformerRelationshipType.SiblingOf;
+                case Api.PerformerRelationshipType.ChildOf: return METAMSG.PerformerRelationshipType.ChildOf;
+                case Api.PerformerRelationshipType.ParentOf: return METAMSG.PerformerRelationshipType.ParentOf;
+                case Api.PerformerRelationshipType.GrandchildOf: return METAMSG.PerformerRelationshipType.GrandchildOf;
+                case Api.PerformerRelationshipType.GrandparentOf: return METAMSG.PerformerRelationshipType.GrandparentOf;
+                case Api.PerformerRelationshipType.MarriedTo: return METAMSG.PerformerRelationshipType.MarriedTo;
                 default:
                     throw new System.InvalidOperationException( "unknown performerrelationshiptype: " + type.ToString() );
             }
@@ -421,57 +421,59 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case METAMSG.UrlType.FacebookUrl: return RelatedUrlType.FacebookUrl;
-                case METAMSG.UrlType.YoutubeUrl: return RelatedUrlType.YoutubeUrl;
-                case METAMSG.UrlType.GooglePlusUrl: return RelatedUrlType.GooglePlusUrl;
-                case METAMSG.UrlType.WikipediaUrl: return RelatedUrlType.WikipediaUrl;
-                case METAMSG.UrlType.MetalArchivesUrl: return RelatedUrlType.MetalArchivesUrl;
-                case METAMSG.UrlType.HomepageUrl: return RelatedUrlType.HomepageUrl;
-                case METAMSG.UrlType.InstagramUrl: return RelatedUrlType.InstagramUrl;
-                case METAMSG.UrlType.ITunesUrl: return RelatedUrlType.ITunesUrl;
-                case METAMSG.UrlType.RateYourMusicUrl: return RelatedUrlType.RateYourMusicUrl;
-                case METAMSG.UrlType.SpotifyUrl: return RelatedUrlType.SpotifyUrl;
-                case METAMSG.UrlType.DiscogsUrl: return RelatedUrlType.DiscogsUrl;
-                case METAMSG.UrlType.TwitterUrl: return RelatedUrlType.TwitterUrl;
-                case METAMSG.UrlType.AmazonUrl: return RelatedUrlType.AmazonUrl;
-                case METAMSG.UrlType.allmusicUrl: return RelatedUrlType.allmusicUrl;
-                case METAMSG.UrlType.tumblrUrl: return RelatedUrlType.tumblrUrl;
-                case METAMSG.UrlType.secondhandsongsUrl: return RelatedUrlType.secondhandsongsUrl;
-                case METAMSG.UrlType.beatportUrl: return RelatedUrlType.beatportUrl;
-                case METAMSG.UrlType.genius: return RelatedUrlType.genius;
-                case METAMSG.UrlType.snapchatUrl: return RelatedUrlType.snapchatUrl;
-                case METAMSG.UrlType.tiktokUrl: return RelatedUrlType.tiktokUrl;
-                case METAMSG.UrlType.bandcampUrl: return RelatedUrlType.bandcampUrl;
-                case METAMSG.UrlType.soundcloudUrl: return RelatedUrlType.soundcloudUrl;
-                default: return RelatedUrlType.other;
+                case METAMSG.UrlType.AllMusic: return RelatedUrlType.AllMusic;
+                case METAMSG.UrlType.Bandcamp: return RelatedUrlType.Bandcamp;
+                case METAMSG.UrlType.BBCMusic: return RelatedUrlType.BBCMusic;
+                case METAMSG.UrlType.Deezer: return RelatedUrlType.Deezer;
+                case METAMSG.UrlType.Discogs: return RelatedUrlType.Discogs;
+                case METAMSG.UrlType.Facebook: return RelatedUrlType.Facebook;
+                case METAMSG.UrlType.Flickr: return RelatedUrlType.Flickr;
+                case METAMSG.UrlType.Google: return RelatedUrlType.Google;
+                case METAMSG.UrlType.Grooveshark: return RelatedUrlType.Grooveshark;
+                case METAMSG.UrlType.IMDb: return RelatedUrlType.IMDb;
+                case METAMSG.UrlType.Instagram: return RelatedUrlType.Instagram;
+                case METAMSG.UrlType.LastFm: return RelatedUrlType.LastFm;
+                case METAMSG.UrlType.Myspace: return RelatedUrlType.Myspace;
+                case METAMSG.UrlType.OfficialWebsite: return RelatedUrlType.OfficialWebsite;
+                case METAMSG.UrlType.Orkut: return RelatedUrlType.Orkut;
+                case METAMSG.UrlType.Qobuz: return RelatedUrlType.Qobuz;
+                case METAMSG.UrlType.Songkick: return RelatedUrlType.Songkick;
+                case METAMSG.UrlType.SoundCloud: return RelatedUrlType.SoundCloud;
+                case METAMSG.UrlType.Tidal: return RelatedUrlType.Tidal;
+                case METAMSG.UrlType.Twitter: return RelatedUrlType.Twitter;
+                case METAMSG.UrlType.Vimeo: return RelatedUrlType.Vimeo;
+                case METAMSG.UrlType.Wikipedia: return RelatedUrlType.Wikipedia;
+                case METAMSG.UrlType.YouTube: return RelatedUrlType.YouTube;
+                default: return RelatedUrlType.Unknown;
             }
         }
         public static METAMSG.UrlType ToMETAMSG( this Api.RelatedUrlType type )
         {
             switch( type )
             {
-                case RelatedUrlType.FacebookUrl: return METAMSG.UrlType.FacebookUrl;
-                case RelatedUrlType.YoutubeUrl: return METAMSG.UrlType.YoutubeUrl;
-                case RelatedUrlType.GooglePlusUrl: return METAMSG.UrlType.GooglePlusUrl;
-                case RelatedUrlType.WikipediaUrl: return METAMSG.UrlType.WikipediaUrl;
-                case RelatedUrlType.MetalArchivesUrl: return METAMSG.UrlType.MetalArchivesUrl;
-                case RelatedUrlType.HomepageUrl: return METAMSG.UrlType.HomepageUrl;
-                case RelatedUrlType.InstagramUrl: return METAMSG.UrlType.InstagramUrl;
-                case RelatedUrlType.ITunesUrl: return METAMSG.UrlType.ITunesUrl;
-                case RelatedUrlType.RateYourMusicUrl: return METAMSG.UrlType.RateYourMusicUrl;
-                case RelatedUrlType.SpotifyUrl: return METAMSG.UrlType.SpotifyUrl;
-                case RelatedUrlType.DiscogsUrl: return METAMSG.UrlType.DiscogsUrl;
-                case RelatedUrlType.TwitterUrl: return METAMSG.UrlType.TwitterUrl;
-                case RelatedUrlType.AmazonUrl: return METAMSG.UrlType.AmazonUrl;
-                case RelatedUrlType.allmusicUrl: return METAMSG.UrlType.allmusicUrl;
-                case RelatedUrlType.tumblrUrl: return METAMSG.UrlType.tumblrUrl;
-                case RelatedUrlType.secondhandsongsUrl: return METAMSG.UrlType.secondhandsongsUrl;
-                case RelatedUrlType.beatportUrl: return METAMSG.UrlType.beatportUrl;
-                case RelatedUrlType.genius: return METAMSG.UrlType.genius;
-                case RelatedUrlType.snapchatUrl: return METAMSG.UrlType.snapchatUrl;
-                case RelatedUrlType.tiktokUrl: return METAMSG.UrlType.tiktokUrl;
-                case RelatedUrlType.bandcampUrl: return METAMSG.UrlType.bandcampUrl;
-                case RelatedUrlType.soundcloudUrl: return METAMSG.UrlType.soundcloudUrl;
+                case RelatedUrlType.AllMusic: return METAMSG.UrlType.AllMusic;
+                case RelatedUrlType.Bandcamp: return METAMSG.UrlType.Bandcamp;
+                case RelatedUrlType.BBCMusic: return METAMSG.UrlType.BBCMusic;
+                case RelatedUrlType.Deezer: return METAMSG.UrlType.Deezer;
+                case RelatedUrlType.Discogs: return METAMSG.UrlType.Discogs;
+                case RelatedUrlType.Facebook: return METAMSG.UrlType.Facebook;
+                case RelatedUrlType.Flickr: return METAMSG.UrlType.Flickr;
+                case RelatedUrlType.Google: return METAMSG.UrlType.Google;
+                case RelatedUrlType.Grooveshark: return METAMSG.UrlType.Grooveshark;
+                case RelatedUrlType.IMDb: return METAMSG.UrlType.IMDb;
+                case RelatedUrlType.Instagram: return METAMSG.UrlType.Instagram;
+                case RelatedUrlType.LastFm: return METAMSG.UrlType.LastFm;
+                case RelatedUrlType.Myspace: return METAMSG.UrlType.Myspace;
+                case RelatedUrlType.OfficialWebsite: return METAMSG.UrlType.OfficialWebsite;
+                case RelatedUrlType.Orkut: return METAMSG.UrlType.Orkut;
+                case RelatedUrlType.Qobuz: return METAMSG.UrlType.Qobuz;
+                case RelatedUrlType.Songkick: return METAMSG.UrlType.Songkick;
+                case RelatedUrlType.SoundCloud: return METAMSG.UrlType.SoundCloud;
+                case RelatedUrlType.Tidal: return METAMSG.UrlType.Tidal;
+                case RelatedUrlType.Twitter: return METAMSG.UrlType.Twitter;
+                case RelatedUrlType.Vimeo: return METAMSG.UrlType.Vimeo;
+                case RelatedUrlType.Wikipedia: return METAMSG.UrlType.Wikipedia;
+                case RelatedUrlType.YouTube: return METAMSG.UrlType.YouTube;
                 default:
                     throw new System.InvalidOperationException( "unknown urltype: " + type.ToString() );
             }
@@ -485,13 +487,13 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case Api.AlbumRelationshipType.album_lead_performer: return METAMSG.AlbumRelationshipType.album_lead_performer;
-                case Api.AlbumRelationshipType.album_performer: return METAMSG.AlbumRelationshipType.album_performer;
-                case Api.AlbumRelationshipType.album_principal_conductor: return METAMSG.AlbumRelationshipType.album_principal_conductor;
-                case Api.AlbumRelationshipType.album_guest_conductor: return METAMSG.AlbumRelationshipType.album_guest_conductor;
-                case Api.AlbumRelationshipType.album_primo_performer: return METAMSG.AlbumRelationshipType.album_primo_performer;
-                case Api.AlbumRelationshipType.album_principal_performer: return METAMSG.AlbumRelationshipType.album_principal_performer;
-                case Api.AlbumRelationshipType.album_guest_performer: return METAMSG.AlbumRelationshipType.album_guest_performer;
+                case Api.AlbumRelationshipType.SeeAlso: return METAMSG.AlbumRelationshipType.SeeAlso;
+                case Api.AlbumRelationshipType.SimilarAlbum: return METAMSG.AlbumRelationshipType.SimilarAlbum;
+                case Api.AlbumRelationshipType.WasInfluencedby: return METAMSG.AlbumRelationshipType.WasInfluencedby;
+                case Api.AlbumRelationshipType.SoundsSimilar: return METAMSG.AlbumRelationshipType.SoundsSimilar;
+                case Api.AlbumRelationshipType.WasInspiredBy: return METAMSG.AlbumRelationshipType.WasInspiredBy;
+                case Api.AlbumRelationshipType.IsSequelTo: return METAMSG.AlbumRelationshipType.IsSequelTo;
+                case Api.AlbumRelationshipType.IsParodyOf: return METAMSG.AlbumRelationshipType.IsParodyOf;
                 default:
                     throw new System.InvalidOperationException( "unknown albumrelationshiptype: " + type.ToString() );
             }
@@ -520,7 +522,7 @@ namespace Zalsabex.Broker
         {
             switch( type )
             {
-                case Api.AlbumType.Studio: return METAMSG.AlbumType.Studio;
+                case Api.AlbumType.Main: return METAMSG.AlbumType.Studio;
                 case Api.AlbumType.Live: return METAMSG.AlbumType.Live;
                 case Api.AlbumType.Soundtrack: return METAMSG.AlbumType.Soundtrack;
                 case Api.AlbumType.Compilation: return METAMSG.AlbumType.Compilation;

@@ -1808,7 +1808,7 @@ namespace Zalsabex.Broker
 		{
 			return new TrackQueryCriteria {
 				Ordering = new TrackQueryOrdering {
-					Ordering = TrackOrdering.Alphabetical,
+					Ordering = TrackOrdering.TrackTitle,
 					OrderByLastFirstName = cx.ArtistsSortByLastFirst
 				}
 			};
@@ -1818,7 +1818,7 @@ namespace Zalsabex.Broker
 		{
 			return new AlbumQueryCriteria {
 				Ordering = new AlbumQueryOrdering {
-					Ordering = AlbumOrdering.Alphabetical,
+					Ordering = AlbumOrdering.Title,
 					OrderByLastFirstName = cx.ArtistsSortByLastFirst
 				}
 			};
@@ -1893,7 +1893,7 @@ namespace Zalsabex.Broker
 			var names = new List<string>();
 
 			foreach (var track in performance.Tracks) {
-				foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Soloist || x.Type == CreditType.MainArtist || x.Type == CreditType.Conductor)) {
+				foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Performer || x.Type == CreditType.MainPerformer || x.Type == CreditType.Conductor)) {
 					if (credit.Performer.IsVariousArtists)
 						continue;
 					if (credit.Performer.IsUnknownComposer)
@@ -2005,7 +2005,7 @@ namespace Zalsabex.Broker
 			var performers = new HashSet<string>();
 			var names = new List<string>();
 
-			foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Soloist || x.Type == CreditType.MainArtist || x.Type == CreditType.Conductor)) {
+			foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Performer || x.Type == CreditType.MainPerformer || x.Type == CreditType.Conductor)) {
 				if (credit.Performer.IsVariousArtists)
 					continue;
 				if (credit.Performer.IsUnknownComposer)

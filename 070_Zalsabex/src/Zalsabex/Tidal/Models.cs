@@ -240,7 +240,7 @@ public class MixImage
 }
 
 /// <summary>
-/// None is 0 and therefore the default value. The remaining members take 1 to 5 in declared order,
+/// None is 0 and therefore the default value. The remaining members take 1 to 7 in declared order,
 /// so inserting a member renumbers every one after it.
 /// </summary>
 public enum SoundQuality
@@ -251,6 +251,8 @@ public enum SoundQuality
     Lossless,
     HiRes,
     HiResLossless,
+    AchievableLossless,
+    BasicLossless,
 }
 
 public class Track

@@ -15,12 +15,11 @@ namespace Zalsabex.Broker.KKBox
         {
             switch (kkbox_quality)
             {
-                case SoundQuality.High: return KKBoxStreamFormat.High;
-                case SoundQuality.Normal: return KKBoxStreamFormat.Normal;
-                case SoundQuality.Low: return KKBoxStreamFormat.Low;
-                // The service's Default corresponds to Auto, letting the service choose the
-                // quality.
-                case SoundQuality.Default: return KKBoxStreamFormat.Auto;
+                case SoundQuality.LOSSLESS: return KKBoxStreamFormat.FLAC_24_PLAIN;
+                case SoundQuality.CD: return KKBoxStreamFormat.FLAC_16_PLAIN;
+                case SoundQuality.HIGH: return KKBoxStreamFormat.AAC_320_PLAIN;
+                // The service's NONE corresponds to NONE, the default format.
+                case SoundQuality.NONE: return KKBoxStreamFormat.NONE;
                 // Any value outside the four named ones, such as a cast integer, throws rather
                 // than picking a fallback quality.
                 default: throw new ArgumentException("kkbox_quality");
@@ -31,10 +30,10 @@ namespace Zalsabex.Broker.KKBox
         {
             switch (kkbox_quality)
             {
-                case KKBoxStreamFormat.High: return SoundQuality.High;
-                case KKBoxStreamFormat.Normal: return SoundQuality.Normal;
-                case KKBoxStreamFormat.Low: return SoundQuality.Low;
-                case KKBoxStreamFormat.Auto: return SoundQuality.Default;
+                case KKBoxStreamFormat.FLAC_24_PLAIN: return SoundQuality.LOSSLESS;
+                case KKBoxStreamFormat.FLAC_16_PLAIN: return SoundQuality.CD;
+                case KKBoxStreamFormat.AAC_320_PLAIN: return SoundQuality.HIGH;
+                case KKBoxStreamFormat.NONE: return SoundQuality.NONE;
                 default: throw new ArgumentException("kkbox_quality");
             }
         }

@@ -177,7 +177,7 @@ public class KKBoxPlaylist : SharedObject<KKBoxPlaylist, MediaThread>, Playlist,
 
     public string SortKey => Read(static (self) => self._sortkey);
 
-    public PlaylistType Type => PlaylistType.OnlineCurated;
+    public PlaylistType Type => PlaylistType.KKBox;
 
     public bool IsReadOnly => true;
 

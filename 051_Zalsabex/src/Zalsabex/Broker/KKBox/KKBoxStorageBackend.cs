@@ -323,7 +323,7 @@ namespace Zalsabex.Broker.KKBox
             tags.KKBoxTrackId = new Sooid( media.trackId );
             tags.KKBoxAlbumId = new Sooid( media.albumId );
             tags.KKBoxImportDate = new DateTime( item.CreationTime, DateTimeKind.Utc );
-            return new MediaFile( item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1, MediaFileType.KKBox_Track, tags.ToCleanTags() );
+            return new MediaFile( item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1, MediaFileType.Audio_KKBox, tags.ToCleanTags() );
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Zalsabex.Broker.KKBox
             if ( null != mtime )
                 tags.Replace( "playlistmtime", mtime.Value.ToUniversalTime().ToString( "o" ) );
 
-            return new MediaFile( item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1, MediaFileType.KKBox_Playlist, tags );
+            return new MediaFile( item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1, MediaFileType.Playlist_KKBox, tags );
         }
 
         protected override async Task<Result> FavoriteAlbumsAsync( IEnumerable<Sooid> albumIds, CancellationToken cancelToken )

@@ -1158,9 +1158,9 @@ namespace Zalsabex.Broker.KKBox
         {
             switch (quality)
             {
-                case Zalsabex.Broker.Api.KKBoxStreamFormat.LOSSLESS: return "24bit Hi-Res Quality";
-                case Zalsabex.Broker.Api.KKBoxStreamFormat.CD: return "16bit CD Quality";
-                case Zalsabex.Broker.Api.KKBoxStreamFormat.HIGH: return "320k";
+                case Zalsabex.Broker.Api.KKBoxStreamFormat.FLAC_24_PLAIN: return "24bit Hi-Res Quality";
+                case Zalsabex.Broker.Api.KKBoxStreamFormat.FLAC_16_PLAIN: return "16bit CD Quality";
+                case Zalsabex.Broker.Api.KKBoxStreamFormat.AAC_320_PLAIN: return "320k";
                 case Zalsabex.Broker.Api.KKBoxStreamFormat.NONE: return "NONE";
                 default: throw new ArgumentException("quality");
             }

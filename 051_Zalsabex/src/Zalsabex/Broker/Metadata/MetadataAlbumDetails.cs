@@ -67,7 +67,7 @@ namespace Zalsabex.Broker.Metadata {
                     : metadataalbumlite.MD2Album.albumType == "Single"
                         ? AlbumType.Single
                         : metadataalbumlite.MD2Album.albumType == "ExtendedPlay"
-                            ? AlbumType.EP
+                            ? AlbumType.ExtendedPlay
                             : metadataalbumlite.MD2Album.albumType == "Soundtrack"
                                 ? AlbumType.Soundtrack
                                 : metadataalbumlite.MD2Album.albumType == "Show"

@@ -129,7 +129,7 @@ namespace Zalsabex.Broker.Metadata
                 return false;
 
             var matchesperformer = _performerids.Count == 0 || album.MainPerformers.Any(x => _performerids.Contains(x.PerformerId));
-            var isalbum = album.Type == AlbumType.Unknown || album.Type == AlbumType.Album;
+            var isalbum = album.Type == AlbumType.Unknown || album.Type == AlbumType.Main;
 
             switch (_mode)
             {

@@ -376,7 +376,7 @@ namespace Zalsabex.Broker.Metadata
 
         string Music.ISortablePerformance.GetMainPerformersSortKey(Music.SortEnv env)
         {
-            return GetCreditsSortKey(env, CreditType.Instrument);
+            return GetCreditsSortKey(env, CreditType.Performer);
         }
 
         string Music.ISortablePerformance.GetLocationSortKey(Music.SortEnv env)

@@ -244,7 +244,7 @@ namespace Zalsabex.Broker.Metadata
         public long PerformerId            { get { return Read(self => self._metadataperformerlite.PerformerId); } }
         public long? ZalsabexPerformerId       { get { return Read(self => self._metadataperformerlite.ZalsabexPerformerId); } }
         public Zalsabex.Broker.Api.Broker Broker               { get { return Modules.Core.Api; } }
-        public MediaSource Source          { get { return MediaSource.Zalsabex; } }
+        public MediaSource Source          { get { return MediaSource.MetadataService; } }
         public string Name                 { get { return Read(self => self._metadataperformerlite.Name); } }
         public string LastFirstName        { get { return Read(self => self._metadataperformerlite.LastFirstName); } }
         public string LastFirstSortKey    { get { return Read(self => self._metadataperformerlite.LastFirstSortKey); } }

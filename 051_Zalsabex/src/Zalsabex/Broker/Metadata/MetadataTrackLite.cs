@@ -370,8 +370,8 @@ namespace Zalsabex.Broker.Metadata
 		public int? BitDepth => Read(self => self._bitspersample);
 		public int? Channels => Read(self => self._channels);
 		internal bool IsTidal => ContentSource == MediaSource.Tidal;
-		internal bool IsQobuz => ContentSource == MediaSource.QobuzStreaming;
-		internal bool IsKKBox => ContentSource == MediaSource.KKBoxStreaming;
+		internal bool IsQobuz => ContentSource == MediaSource.Qobuz;
+		internal bool IsKKBox => ContentSource == MediaSource.KKBox;
 
 		internal ulong GetQuality(bool ignoreContentSource, bool verbose = false)
 		{
@@ -385,7 +385,7 @@ namespace Zalsabex.Broker.Metadata
 				Bitrate = 0,
 				IsMQA = _mqarate.HasValue,
 				IsLibrary = _librarytrackid.HasValue,
-				IsService = IsTidal || IsQobuz || IsKKBox || ContentSource.HasFlag(MediaSource.ZalsabexLabs)
+				IsService = IsTidal || IsQobuz || IsKKBox || ContentSource.HasFlag(MediaSource.Streaming)
 			}, ignoreContentSource, verbose);
 		}
 

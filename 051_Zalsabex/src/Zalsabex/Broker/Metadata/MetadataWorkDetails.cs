@@ -35,7 +35,7 @@ namespace Zalsabex.Broker.Metadata {
             // list is never rebuilt afterwards, and AvailableSourcesChanged is never raised by
             // this class.
             if (metacx.Library.GetLoggedInMediaSources().Count != 0)
-                sources.Add(MediaSource.Rovi);
+                sources.Add(MediaSource.MetadataService);
             _availablesources = sources.ToDataList();
 
             _sourceworkids = _metadataworklite.MD2Work.sourceWorkIds.Select(x=>TinySooid.Get(new Sooid(x))).ToDataList();

@@ -89,7 +89,7 @@ namespace Zalsabex.Broker.Metadata
 
                 // GenericContext is the default for null contexts, unknown key names and
                 // unrecognised collections, so it must exist before any lookup runs.
-                GenericContext = new Context(this, "generic", _state.Music.Library, null, MediaSource.Unknown, MediaSource.File, Locations.MetadataService);
+                GenericContext = new Context(this, "generic", _state.Music.Library, null, MediaSource.None, MediaSource.Local, Locations.MetadataService);
                 StreamingContext = new Context(
                     this,
                     "streaming",

@@ -123,7 +123,7 @@ namespace Zalsabex.Broker.Mobile
                 switch (credit.Type)
 
                     {
-                case CreditType.MainPerformers:
+                case CreditType.MainPerformer:
                     entry.PerformanceRoles.Add(credit.Role);
                     break;
 
@@ -131,19 +131,19 @@ namespace Zalsabex.Broker.Mobile
                     entry.ProductionRoles.Add(credit.Role);
                     break;
 
-                case CreditType.MemberOfAttributedArtist:
+                case CreditType.Ensemble:
                     entry.PerformanceRoles.Add(credit.Role);
                     break;
 
-                case CreditType.Composers:
+                case CreditType.Composer:
                     entry.ComposerRoles.Add(credit.Role);
                     break;
 
-                case CreditType.Performers:
+                case CreditType.Performer:
                     entry.PerformanceRoles.Add(credit.Role);
                     break;
 
-                case CreditType.Conductors:
+                case CreditType.Conductor:
                     entry.PerformanceRoles.Add(credit.Role);
                     break;
                     }
@@ -284,7 +284,7 @@ namespace Zalsabex.Broker.Mobile
                 foreach (var performer in _album.MainPerformers)
                     {
                     if (!performer.IsNameOnly && !performer.IsVariousArtists)
-                        Accumulate(CreditedOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformers }); // Primary Artist
+                        Accumulate(CreditedOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformer }); // Primary Artist
                     }
 
                 // Sorting here fixes the order of the primary artists only. Later accumulations
@@ -295,7 +295,7 @@ namespace Zalsabex.Broker.Mobile
 
                 // Accumulate featured artists from main performers.
 
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
                     {
                     // Featured roles go first so featured artists precede the other main
                     // performers in CreditedOn.
@@ -304,13 +304,13 @@ namespace Zalsabex.Broker.Mobile
                     }
 
                 // Accumulate remainder of main performers
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
                     {
                     Accumulate(CreditedOn, credit, track);
                     }
 
                 // Accumulate performers > notability threshold
-                foreach (var (credit, track) in GetCredits(CreditType.Performers))
+                foreach (var (credit, track) in GetCredits(CreditType.Performer))
                     {
                     if (PerformerPowerRank(credit.Performer) >= NotabilityThreshold)
                         Accumulate(CreditedOn, credit, track);
@@ -334,27 +334,27 @@ namespace Zalsabex.Broker.Mobile
                 WriteDebug("[client/albumcredits] computing credited-on for Classical Album");
 
                 // Accumulate composers
-                foreach (var (credit, track) in GetCredits(CreditType.Composers))
+                foreach (var (credit, track) in GetCredits(CreditType.Composer))
                     {
                     Accumulate(CreditedOn, credit, track);
                     creditedon_composers.Add(credit.Performer);
                     }
 
                 // Accumulate conductors
-                foreach (var (credit, track) in GetCredits(CreditType.Conductors))
+                foreach (var (credit, track) in GetCredits(CreditType.Conductor))
                     {
                     Accumulate(CreditedOn, credit, track);
                     }
 
                 // Accumulate members of attributed artists
-                foreach (var (credit, track) in GetCredits(CreditType.MemberOfAttributedArtist))
+                foreach (var (credit, track) in GetCredits(CreditType.Ensemble))
                     {
                     Accumulate(CreditedOn, credit, track);
                     }
 
 
                 // Accumulate main performers
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
                     {
                     Accumulate(CreditedOn, credit, track);
                     }
@@ -362,7 +362,7 @@ namespace Zalsabex.Broker.Mobile
 
                 // Accumulate performers with high notability
 
-                foreach (var (credit, track) in GetCredits(CreditType.Performers))
+                foreach (var (credit, track) in GetCredits(CreditType.Performer))
                     {
                     if (PerformerPowerRank(credit.Performer) >= HighNotabilityThreshold)
                         Accumulate(CreditedOn, credit, track);
@@ -385,7 +385,7 @@ namespace Zalsabex.Broker.Mobile
                 WriteDebug("[client/albumcredits] computing credited-on for Compilation");
 
                 // Accumulate Main Performers of tracks
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
                     {
                     // Only track-level main performers count, so album-level credits on a
                     // compilation are not listed here.
@@ -414,11 +414,11 @@ namespace Zalsabex.Broker.Mobile
                     // Groups are skipped so CreditedOn lists the individual people rather than the
                     // band.
                     if (!performer.IsNameOnly && !performer.IsVariousArtists && !groups.Contains(performer))
-                        Accumulate(CreditedOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformers }); // Primary Artist
+                        Accumulate(CreditedOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformer }); // Primary Artist
                     }
 
                 // Accumulate Main Performers + Performers roles with "Member of" or "Primary"
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers, CreditType.Performers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer, CreditType.Performer))
                     {
                     if (!groups.Contains(credit.Performer))
                         {
@@ -432,7 +432,7 @@ namespace Zalsabex.Broker.Mobile
                 CreditedOn.Sort(CreditSortOrderWithImages);
 
                 // Accumulate Performers + Main Performers with PowerRank >= notability or a member
-                foreach (var (credit, track) in GetCredits(CreditType.Performers, CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.Performer, CreditType.MainPerformer))
                     {
                     if (!groups.Contains(credit.Performer))
                         {
@@ -463,11 +463,11 @@ namespace Zalsabex.Broker.Mobile
                 foreach (var performer in _album.MainPerformers)
                     {
                     if (!performer.IsNameOnly && !performer.IsVariousArtists)
-                        Accumulate(CreditedOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformers }); // Primary Artist
+                        Accumulate(CreditedOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformer }); // Primary Artist
                     }
 
                 // Accumulate main performers with popularity >= notability
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
                     {
                     if (PerformerPowerRank(credit.Performer) >= NotabilityThreshold)
                         Accumulate(CreditedOn, credit, track);
@@ -476,7 +476,7 @@ namespace Zalsabex.Broker.Mobile
                 CreditedOn.Sort(CreditSortOrderWithImages);
 
                 // Accumulate any performers with popularity >= notability
-                foreach (var (credit, track) in GetCredits(CreditType.Performers))
+                foreach (var (credit, track) in GetCredits(CreditType.Performer))
                     {
                     if (PerformerPowerRank(credit.Performer) >= NotabilityThreshold)
                         Accumulate(CreditedOn, credit, track);
@@ -500,12 +500,12 @@ namespace Zalsabex.Broker.Mobile
                 foreach (var performer in _album.MainPerformers)
                     {
                     if (!performer.IsNameOnly && !performer.IsVariousArtists && groups.Contains(performer))
-                        Accumulate(AlsoPerformsOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformers }); // Primary Artist
+                        Accumulate(AlsoPerformsOn, new Credit() { Performer = performer, Role = "Primary Artist", Type = CreditType.MainPerformer }); // Primary Artist
                     }
 
                 // Collects the groups' own track credits so their roles and tracks appear in
                 // AlsoPerformsOn.
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer))
                     {
                     if (groups.Contains(credit.Performer))
                         Accumulate(AlsoPerformsOn, credit, track);
@@ -519,7 +519,7 @@ namespace Zalsabex.Broker.Mobile
             void ComputeAlsoPerformsOn()
                 {
                 WriteDebug("[client/albumcredits] computing also-performs-on");
-                foreach (var (credit, track) in GetCredits(CreditType.MainPerformers, CreditType.MemberOfAttributedArtist, CreditType.Conductors, CreditType.Performers))
+                foreach (var (credit, track) in GetCredits(CreditType.MainPerformer, CreditType.Ensemble, CreditType.Conductor, CreditType.Performer))
                     {
                     if (CreditedOn.Any(x => x.Performer == credit.Performer))
                         Accumulate(CreditedOn, credit, track);
@@ -537,7 +537,7 @@ namespace Zalsabex.Broker.Mobile
 
                 // Set when any composer ranks below the notability threshold.
                 bool details_missing = false;
-                foreach (var (credit, track) in GetCredits(CreditType.Composers))
+                foreach (var (credit, track) in GetCredits(CreditType.Composer))
                     {
                     if (ComposerPowerRank(credit.Performer) < NotabilityThreshold)
                         details_missing = true;
@@ -554,7 +554,7 @@ namespace Zalsabex.Broker.Mobile
             void ComputeComposers()
                 {
                 WriteDebug("[client/albumcredits] computing composers for non-Classical album");
-                foreach (var (credit, track) in GetCredits(CreditType.Composers))
+                foreach (var (credit, track) in GetCredits(CreditType.Composer))
                     Accumulate(Composers, credit, track);
                 }
             #endregion

@@ -392,9 +392,9 @@ namespace Zalsabex.Broker.Mobile
                      }).AsJList() } });
             ret.Add("lengthSeconds", track.LengthSeconds);
             ret.Add("credits", track.Credits.Where(x => x.Type == CreditType.Production ||
-                                                      x.Type == CreditType.Engineering ||
-                                                      x.Type == CreditType.Mastering ||
-                                                      x.Type == CreditType.Performance).Select(x =>
+                                                      x.Type == CreditType.Engineer ||
+                                                      x.Type == CreditType.Engineer ||
+                                                      x.Type == CreditType.Performer).Select(x =>
             {
                 var credit = new JDictionary();
 
@@ -476,7 +476,7 @@ namespace Zalsabex.Broker.Mobile
 
             ret.Add("albumId", AlbumIdForMobile(album).TinySooidToApi());
             // Placeholder albums send a null type instead of "Placeholder".
-            ret.Add("albumType", album.Type == AlbumType.Placeholder ? null : album.Type.ToString());
+            ret.Add("albumType", album.Type == AlbumType.Unknown ? null : album.Type.ToString());
             ret.Add("source", album.Source.ToString());
             ret.Add("contentSource", album.ContentSource.ToString());
             ret.Add("title", AlbumTitleForMobile(album, cx, settings));
@@ -540,7 +540,7 @@ namespace Zalsabex.Broker.Mobile
             {
                 return Locations.Tidal.ToString();
             }
-            if (album.ContentSource == MediaSource.QM2)
+            if (album.ContentSource == MediaSource.Qobuz)
             {
                 return Locations.Qobuz.ToString();
             }
@@ -570,7 +570,7 @@ namespace Zalsabex.Broker.Mobile
             {
                 return Locations.Tidal.ToString();
             }
-            if (track.ContentSource == MediaSource.QM2)
+            if (track.ContentSource == MediaSource.Qobuz)
             {
                 return Locations.Qobuz.ToString();
             }
@@ -781,19 +781,19 @@ namespace Zalsabex.Broker.Mobile
         {
             switch (type)
             {
-                case PlaylistFolderType.ProfilePlaylists:
+                case PlaylistFolderType.Profile:
                     return "profile";
-                case PlaylistFolderType.SharedPlaylists:
+                case PlaylistFolderType.Shared:
                     return "shared";
-                case PlaylistFolderType.ItunesMusic:
+                case PlaylistFolderType.ITunes:
                     return "itunes";
-                case PlaylistFolderType.ImportedPlaylists:
+                case PlaylistFolderType.Imported:
                     return "imported";
-                case PlaylistFolderType.TidalAccount:
+                case PlaylistFolderType.Tidal:
                     return "tidal";
-                case PlaylistFolderType.QobuzAccount:
+                case PlaylistFolderType.Qobuz:
                     return "qobuz";
-                case PlaylistFolderType.KKBoxAccount:
+                case PlaylistFolderType.KKBox:
                     return "kkbox";
             }
             return "custom";
@@ -803,7 +803,7 @@ namespace Zalsabex.Broker.Mobile
         {
             switch (type)
             {
-                case PlaylistType.Itunes:
+                case PlaylistType.ITunes:
                     return "itunes";
                 case PlaylistType.Tidal:
                     return "tidal";
@@ -908,7 +908,7 @@ namespace Zalsabex.Broker.Mobile
         {
             switch (type)
             {
-                case PlaylistType.Itunes:
+                case PlaylistType.ITunes:
                     return "itunes";
                 case PlaylistType.Tidal:
                     return "tidal";
@@ -1086,7 +1086,7 @@ namespace Zalsabex.Broker.Mobile
         {
             var ret = new JDictionary();
             ret.Add("profileId", recent.ProfileId == default(Sooid) ? null : recent.ProfileId.GuidData.ToString());
-            ret.Add("recentId", recent.ZalsabexMobileRecentId ?? new Sooid(SooidType.TinySooid, recent.RecentId).ToString());
+            ret.Add("recentId", recent.ZalsabexMobileRecentId ?? new Sooid(SooidType.Recent, recent.RecentId).ToString());
             ret.Add("time", recent.Time.ToString("o"));
             ret.Add("count", recent.Count);
             ret.Add("type", recent.Type);

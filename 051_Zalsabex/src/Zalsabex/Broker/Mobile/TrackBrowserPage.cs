@@ -126,7 +126,7 @@ namespace Zalsabex.Broker.Mobile
 
                     try {
                         var albumArtistCritera = criteria.Clone();
-                        albumArtistCritera.Ordering.Ordering = TrackOrdering.AlbumPerformerAlbumTitle;
+                        albumArtistCritera.Ordering.Ordering = TrackOrdering.AlbumPerformedBy;
                         var albumArtistTask = ((Broker.Api.Broker)cx.Api).Library.TrackQuery( cx.Profile.ProfileId, albumArtistCritera );
 
                         var albumTitleCriteria = criteria.Clone();
@@ -138,7 +138,7 @@ namespace Zalsabex.Broker.Mobile
                         var trackTitleTask = ((Broker.Api.Broker)cx.Api).Library.TrackQuery( cx.Profile.ProfileId, trackTitleCriteria );
 
                         var mostPlayedCriteria = criteria.Clone();
-                        mostPlayedCriteria.Ordering.Ordering = TrackOrdering.MostPlayed;
+                        mostPlayedCriteria.Ordering.Ordering = TrackOrdering.PlayCount;
                         var mostPlayedTask = ((Broker.Api.Broker)cx.Api).Library.TrackQuery( cx.Profile.ProfileId, mostPlayedCriteria );
 
                         // The four queries run concurrently. The Result reads below come after
@@ -268,7 +268,7 @@ namespace Zalsabex.Broker.Mobile
 
                     try {
                         var albumArtistCriteria = baseCriteria.Clone();
-                        albumArtistCriteria.Ordering.Ordering = TrackOrdering.AlbumPerformerAlbumTitle;
+                        albumArtistCriteria.Ordering.Ordering = TrackOrdering.AlbumPerformedBy;
                         var albumArtistTask = ((Broker.Api.Broker)cx.Api).Library.TrackQuery( cx.Profile.ProfileId, albumArtistCriteria );
 
                         var albumTitleCriteria = baseCriteria.Clone();
@@ -280,7 +280,7 @@ namespace Zalsabex.Broker.Mobile
                         var trackTitleTask = ((Broker.Api.Broker)cx.Api).Library.TrackQuery( cx.Profile.ProfileId, trackTitleCriteria );
 
                         var mostPlayedCriteria = baseCriteria.Clone();
-                        mostPlayedCriteria.Ordering.Ordering = TrackOrdering.MostPlayed;
+                        mostPlayedCriteria.Ordering.Ordering = TrackOrdering.PlayCount;
                         var mostPlayedTask = ((Broker.Api.Broker)cx.Api).Library.TrackQuery( cx.Profile.ProfileId, mostPlayedCriteria );
 
                         // The info query uses the focused criteria with no ordering set.

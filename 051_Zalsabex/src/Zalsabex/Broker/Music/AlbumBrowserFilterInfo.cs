@@ -258,11 +258,11 @@ public class AlbumBrowserFilterInfo : SharedObject<AlbumBrowserFilterInfo, Media
                 {
                     producerset.Add(credit.Performer);
                 }
-                else if (credit.Type == CreditType.Orchestra)
+                else if (credit.Type == CreditType.Ensemble)
                 {
                     ensembleset.Add(credit.Performer);
                 }
-                else if (credit.Type == CreditType.Soloist || credit.Type == CreditType.Ensemble)
+                else if (credit.Type == CreditType.Performer || credit.Type == CreditType.Ensemble)
                 {
                     performerset.Add(credit.Performer);
                 }

@@ -160,46 +160,46 @@ namespace Zalsabex.Broker.Music {
 			if(filter.ComposersMode==CriteriaMode.And) {
 				// Composer, conductor and ensemble criteria match by credit type and by the
 				// resolved performer object.
-				if(_requirecomposers.Length>0 && !_requirecomposers.All(p => album.AnyCredit(cred => cred.Type==CreditType.composer && cred.Performer==p)) ) return false;
-				if(_excludecomposers.Length>0 &&  _excludecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.composer && cred.Performer==p)) ) return false;
+				if(_requirecomposers.Length>0 && !_requirecomposers.All(p => album.AnyCredit(cred => cred.Type==CreditType.Composer && cred.Performer==p)) ) return false;
+				if(_excludecomposers.Length>0 &&  _excludecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Composer && cred.Performer==p)) ) return false;
 			} else {
-				if(_requirecomposers.Length>0 && !_requirecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.composer && cred.Performer==p)) ) return false;
-				if(_excludecomposers.Length>0 &&  _excludecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.composer && cred.Performer==p)) ) return false;
+				if(_requirecomposers.Length>0 && !_requirecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Composer && cred.Performer==p)) ) return false;
+				if(_excludecomposers.Length>0 &&  _excludecomposers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Composer && cred.Performer==p)) ) return false;
 			}
 
 			if(filter.ConductorsMode==CriteriaMode.And) {
-				if(_requireconductors.Length>0 && !_requireconductors.All(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
-				if(_excludeconductors.Length>0 &&  _excludeconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
+				if(_requireconductors.Length>0 && !_requireconductors.All(p => album.AnyCredit(cred => cred.Type==CreditType.Conductor && cred.Performer==p)) ) return false;
+				if(_excludeconductors.Length>0 &&  _excludeconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Conductor && cred.Performer==p)) ) return false;
 			} else {
-				if(_requireconductors.Length>0 && !_requireconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
-				if(_excludeconductors.Length>0 &&  _excludeconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.conductor && cred.Performer==p)) ) return false;
+				if(_requireconductors.Length>0 && !_requireconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Conductor && cred.Performer==p)) ) return false;
+				if(_excludeconductors.Length>0 &&  _excludeconductors.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Conductor && cred.Performer==p)) ) return false;
 			}
 
 			if(filter.EnsemblesMode==CriteriaMode.And) {
-				if(_requireensembles.Length>0 && !_requireensembles.All(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
-				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
+				if(_requireensembles.Length>0 && !_requireensembles.All(p => album.AnyCredit(cred => cred.Type==CreditType.Ensemble && cred.Performer==p)) ) return false;
+				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Ensemble && cred.Performer==p)) ) return false;
 			} else {
-				if(_requireensembles.Length>0 && !_requireensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
-				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.ensemble && cred.Performer==p)) ) return false;
+				if(_requireensembles.Length>0 && !_requireensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Ensemble && cred.Performer==p)) ) return false;
+				if(_excludeensembles.Length>0 &&  _excludeensembles.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Ensemble && cred.Performer==p)) ) return false;
 			}
 
 			if(filter.EnsemblesMode==CriteriaMode.And) {
 				// Guest and performance credits both count as a performer credit.
-				if(_requireperformers.Length>0 && !_requireperformers.All(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
-				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
+				if(_requireperformers.Length>0 && !_requireperformers.All(p => album.AnyCredit(cred => (cred.Type==CreditType.Performer || cred.Type==CreditType.Performer) && cred.Performer==p)) ) return false;
+				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.Performer || cred.Type==CreditType.Performer) && cred.Performer==p)) ) return false;
 			} else {
-				if(_requireperformers.Length>0 && !_requireperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
-				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.guest || cred.Type==CreditType.performance) && cred.Performer==p)) ) return false;
+				if(_requireperformers.Length>0 && !_requireperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.Performer || cred.Type==CreditType.Performer) && cred.Performer==p)) ) return false;
+				if(_excludeperformers.Length>0 &&  _excludeperformers.Any(p => album.AnyCredit(cred => (cred.Type==CreditType.Performer || cred.Type==CreditType.Performer) && cred.Performer==p)) ) return false;
 			}
 
 			if(filter.ProducersMode==CriteriaMode.And) {
 				// Only production credits whose role CreditUtil treats as notable count toward
 				// producer criteria.
-				if(_requireproducers.Length>0 && !_requireproducers.All(p => album.AnyCredit(cred => cred.Type==CreditType.production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
-				if(_excludeproducers.Length>0 &&  _excludeproducers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
+				if(_requireproducers.Length>0 && !_requireproducers.All(p => album.AnyCredit(cred => cred.Type==CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
+				if(_excludeproducers.Length>0 &&  _excludeproducers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
 			} else {
-				if(_requireproducers.Length>0 && !_requireproducers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
-				if(_excludeproducers.Length>0 &&  _excludeproducers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
+				if(_requireproducers.Length>0 && !_requireproducers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
+				if(_excludeproducers.Length>0 &&  _excludeproducers.Any(p => album.AnyCredit(cred => cred.Type==CreditType.Production && CreditUtil.IsNotableProductionRole(cred.Role.Name) && cred.Performer==p)) ) return false;
 			}
 
 			// Nothing rejected the album, so it is shown.

@@ -160,9 +160,9 @@ public class AlbumQueryInfo : SharedObject<AlbumQueryInfo,MediaThread>, BrokerAp
             }
             var histo = new HistogramHelper<BrokerApiProxy.PerformerLite>(_criteria.PerformersMode == BrokerApiProxy.CriteriaMode.Or ? _criteria.RequirePerformers.Concat(_criteria.ExcludePerformers) : null);
             foreach (var a in rs) {
-                var ps = a.Credits.Where(x => x.Type == BrokerApiProxy.CreditType.Artist || x.Type == BrokerApiProxy.CreditType.Conductor || x.Type == BrokerApiProxy.CreditType.Ensemble || x.Type == BrokerApiProxy.CreditType.Other)
+                var ps = a.Credits.Where(x => x.Type == BrokerApiProxy.CreditType.MainPerformer || x.Type == BrokerApiProxy.CreditType.Conductor || x.Type == BrokerApiProxy.CreditType.Ensemble || x.Type == BrokerApiProxy.CreditType.Other)
                   .Select(x => x.Performer)
-                  .Concat(a.Tracks.SelectMany(x => x.Credits.Where(y => y.Type == BrokerApiProxy.CreditType.Artist || y.Type == BrokerApiProxy.CreditType.Conductor || y.Type == BrokerApiProxy.CreditType.Ensemble || y.Type == BrokerApiProxy.CreditType.Other)
+                  .Concat(a.Tracks.SelectMany(x => x.Credits.Where(y => y.Type == BrokerApiProxy.CreditType.MainPerformer || y.Type == BrokerApiProxy.CreditType.Conductor || y.Type == BrokerApiProxy.CreditType.Ensemble || y.Type == BrokerApiProxy.CreditType.Other)
                   .Select(z => z.Performer))).Concat(a.MainPerformers);
                 foreach (var p in ps.Where(x => !x.IsNameOnly).Distinct()) {
                                histo.Add(p);

@@ -197,15 +197,15 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.AlbumOrdering.Title:
                     result = new AlbumTitleOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.AlbumOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.AlbumOrdering.MainPerformerName:
                     result = new AlbumMainPerformerOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.AlbumOrdering.MostPopular:
                     result = new AlbumMostPopularOrdering(env, isAscending);
                     break;
-                // HashCode has no case of its own in GetAlbumComparerIsAscending and takes the
+                // Random has no case of its own in GetAlbumComparerIsAscending and takes the
                 // default branch there, where any non-Descending direction is ascending.
-                case Zalsabex.Broker.Api.AlbumOrdering.HashCode:
+                case Zalsabex.Broker.Api.AlbumOrdering.Random:
                     result = new AlbumHashCodeOrdering(env, isAscending);
                     break;
                 default:
@@ -216,7 +216,7 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// Unknown orderings, including HashCode, fall to the default branch. That branch treats
+        /// Unknown orderings, including Random, fall to the default branch. That branch treats
         /// any non-Descending direction as ascending instead of throwing.
         /// </summary>
         public static bool GetAlbumComparerIsAscending(Zalsabex.Broker.Api.AlbumOrdering ordering, Zalsabex.Broker.Api.OrderingDirection direction)
@@ -240,7 +240,7 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.AlbumOrdering.Title:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.AlbumOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.AlbumOrdering.MainPerformerName:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 default:
@@ -325,7 +325,7 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// Unknown orderings, including HashCode, fall to the default branch, which treats any
+        /// Unknown orderings, including Random, fall to the default branch, which treats any
         /// non-Descending direction as ascending. Recency, play count, loudness range, format and
         /// popularity default to descending.
         /// </summary>
@@ -340,7 +340,7 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.TrackOrdering.Date:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.MostPlayed:
+                case Zalsabex.Broker.Api.TrackOrdering.PlayCount:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.LastPlayed:
@@ -352,10 +352,10 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.TrackOrdering.AlbumTitle:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Title:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackTitle:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Length:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackLength:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.Path:
@@ -364,10 +364,10 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.TrackOrdering.LoudnessRange:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackMainPerformer:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Composer:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackComposer:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.Format:
@@ -375,7 +375,7 @@ namespace Zalsabex.Broker.Music
                     // below defaults to ascending.
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Number:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackNumber:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.MostPopular:
@@ -410,13 +410,13 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.TrackOrdering.AlbumTitle:
                     result = new TrackAlbumTitleOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Title:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackTitle:
                     result = new TrackTitleOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Length:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackLength:
                     result = new TrackLengthOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.MostPlayed:
+                case Zalsabex.Broker.Api.TrackOrdering.PlayCount:
                     result = new TrackMostPlayedOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.LastPlayed:
@@ -431,19 +431,19 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.TrackOrdering.Format:
                     result = new TrackFormatOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackMainPerformer:
                     result = new TrackMainPerformerOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Composer:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackComposer:
                     result = new TrackComposerOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.Number:
+                case Zalsabex.Broker.Api.TrackOrdering.TrackNumber:
                     result = new TrackNumberOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.MostPopular:
                     result = new TrackMostPopularOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.TrackOrdering.HashCode:
+                case Zalsabex.Broker.Api.TrackOrdering.Random:
                     result = new TrackHashCodeOrdering(env, isAscending);
                     break;
                 default:
@@ -463,7 +463,7 @@ namespace Zalsabex.Broker.Music
             Zalsabex.Core.OrderedCache.IMutationAwareComparerProvider<ISortableTrack> result;
             switch (ordering)
             {
-                case Zalsabex.Broker.Api.AlbumOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.AlbumOrdering.MainPerformerName:
                     result = new TrackAlbumMainPerformerOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.AlbumOrdering.ImportDate:
@@ -481,9 +481,9 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.AlbumOrdering.MostPopular:
                     result = new TrackAlbumMostPopularOrdering(env, isAscending);
                     break;
-                // HashCode reuses the plain track hash-code ordering, since it has no album field
+                // Random reuses the plain track hash-code ordering, since it has no album field
                 // to order by.
-                case Zalsabex.Broker.Api.AlbumOrdering.HashCode:
+                case Zalsabex.Broker.Api.AlbumOrdering.Random:
                     result = new TrackHashCodeOrdering(env, isAscending);
                     break;
                 default:

@@ -45,11 +45,11 @@ namespace Zalsabex.Broker.Music
             {
                 case CreditType.Performer:        return Eldelin.Msg.Metadata.CreditType.Performer;
                 case CreditType.Composer:         return Eldelin.Msg.Metadata.CreditType.Composer;
-                case CreditType.Writer:           return Eldelin.Msg.Metadata.CreditType.Writer;
+                case CreditType.MainPerformer:           return Eldelin.Msg.Metadata.CreditType.MainPerformer;
                 case CreditType.Conductor:        return Eldelin.Msg.Metadata.CreditType.Conductor;
-                case CreditType.Engineer:         return Eldelin.Msg.Metadata.CreditType.Engineer;
-                case CreditType.Producer:         return Eldelin.Msg.Metadata.CreditType.Producer;
-                case CreditType.Other:            return Eldelin.Msg.Metadata.CreditType.Other;
+                case CreditType.Ensemble:         return Eldelin.Msg.Metadata.CreditType.Ensemble;
+                case CreditType.Production:         return Eldelin.Msg.Metadata.CreditType.Production;
+                case CreditType.Unknown:            return Eldelin.Msg.Metadata.CreditType.Unknown;
 
                 default:
                     throw new InvalidOperationException();
@@ -61,11 +61,11 @@ namespace Zalsabex.Broker.Music
             {
                 case CreditType.Performer: return Zalsabex.Broker.Api.CreditType.Performer;
                 case CreditType.Composer: return Zalsabex.Broker.Api.CreditType.Composer;
-                case CreditType.Writer: return Zalsabex.Broker.Api.CreditType.Writer;
+                case CreditType.MainPerformer: return Zalsabex.Broker.Api.CreditType.MainPerformer;
                 case CreditType.Conductor: return Zalsabex.Broker.Api.CreditType.Conductor;
-                case CreditType.Engineer: return Zalsabex.Broker.Api.CreditType.Engineer;
-                case CreditType.Producer: return Zalsabex.Broker.Api.CreditType.Producer;
-                case CreditType.Other: return Zalsabex.Broker.Api.CreditType.Other;
+                case CreditType.Ensemble: return Zalsabex.Broker.Api.CreditType.Ensemble;
+                case CreditType.Production: return Zalsabex.Broker.Api.CreditType.Production;
+                case CreditType.Unknown: return Zalsabex.Broker.Api.CreditType.Unknown;
 
                 default:
                     throw new InvalidOperationException();

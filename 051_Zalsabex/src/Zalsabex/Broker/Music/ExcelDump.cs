@@ -378,13 +378,13 @@ public static class ExcelDump
         // When order is kept, rows follow the spec order, including any duplicates it holds.
         if (!spec.PreserveOrder)
         {
-            var track_comparer = ComparerFactory.CreateTrackComparer(env, (TrackOrdering.TitleArtistLength), OrderingDirection.Ascending);
+            var track_comparer = ComparerFactory.CreateTrackComparer(env, (TrackOrdering.TrackTitle), OrderingDirection.Ascending);
             tracks.Sort(track_comparer);
 
             var works_comparer = ComparerFactory.CreateWorkComparer(env, WorkOrdering.Composer, OrderingDirection.Ascending);
             works.Sort(works_comparer);
 
-            var album_comparer = ComparerFactory.CreateAlbumComparer(env, AlbumOrdering.Default, OrderingDirection.Ascending);
+            var album_comparer = ComparerFactory.CreateAlbumComparer(env, AlbumOrdering.MainPerformerName, OrderingDirection.Ascending);
             albums.Sort(album_comparer);
 
             var performer_comparer = ComparerFactory.CreatePerformerComparer(env, PerformerOrdering.Default, OrderingDirection.Ascending);

@@ -40,7 +40,7 @@ namespace Zalsabex.Broker.Music
         {
             // The folder identity is derived only from the location and the relative path, so the
             // same path in the same location always yields the same id.
-            return new Sooid((Byte)SooidType.Folder, $"{locationid}::{relpath}");
+            return new Sooid((Byte)SooidType.BrokerFolder, $"{locationid}::{relpath}");
         }
     }
 

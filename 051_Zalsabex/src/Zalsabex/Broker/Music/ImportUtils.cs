@@ -67,7 +67,7 @@ namespace Zalsabex.Broker.Music
             {
                 switch(file.Type)
                 {
-                    case MediaFileType.Pdf:
+                    case MediaFileType.Document_Pdf:
                         return new MusicDb.AuxFileDocumentProperties{
                             Format = "Pdf"
                         };
@@ -120,19 +120,14 @@ namespace Zalsabex.Broker.Music
 
         public static bool IsTagFileType(MediaFileType type)
         {
-            return (type == MediaFileType.GenericTags);
+            return (type == MediaFileType.Tag_FileKeyList);
         }
         public static bool IsPlaylistFileType(MediaFileType type)
         {
             switch (type)
             {
-                case MediaFileType.M3u: return true;
-                case MediaFileType.Pls: return true;
-                case MediaFileType.Wpl: return true;
-                case MediaFileType.Xspf: return true;
-                case MediaFileType.StaticM3u: return true;
-                case MediaFileType.MusicAppPlaylist: return true;
-                case MediaFileType.TidalPlaylist: return true;
+                case MediaFileType.Playlist_FileKeyList: return true;
+                case MediaFileType.Playlist_Tidal: return true;
                 default: return false;
             }
         }
@@ -140,18 +135,15 @@ namespace Zalsabex.Broker.Music
         {
             switch (type)
             {
-                case MediaFileType.Flac: return true;
-                case MediaFileType.Mp3: return true;
-                case MediaFileType.Aac: return true;
-                case MediaFileType.Alac: return true;
-                case MediaFileType.Wav: return true;
-                case MediaFileType.Ogg: return true;
-                case MediaFileType.Aiff: return true;
-                case MediaFileType.Dsf: return true;
-                case MediaFileType.Wma: return true;
-                case MediaFileType.Mqa: return true;
-                case MediaFileType.UnofficialMqa: return true;
-                case MediaFileType.Dff: return true;
+                case MediaFileType.Audio_Flac: return true;
+                case MediaFileType.Audio_MP3: return true;
+                case MediaFileType.Audio_MP4: return true;
+                case MediaFileType.Audio_Wav: return true;
+                case MediaFileType.Audio_Ogg: return true;
+                case MediaFileType.Audio_Aiff: return true;
+                case MediaFileType.Audio_Dsf: return true;
+                case MediaFileType.Audio_Wma: return true;
+                case MediaFileType.Audio_Dff: return true;
                 default: return false;
             }
         }
@@ -163,17 +155,17 @@ namespace Zalsabex.Broker.Music
         {
             switch (type)
             {
-                case MediaFileType.Jpeg: return true;
-                case MediaFileType.Png: return true;
-                case MediaFileType.Bmp: return true;
-                case MediaFileType.Gif: return true;
-                case MediaFileType.Tiff: return true;
+                case MediaFileType.Image_Jpeg: return true;
+                case MediaFileType.Image_Png: return true;
+                case MediaFileType.Image_Bmp: return true;
+                case MediaFileType.Image_Gif: return true;
+                case MediaFileType.Image_Tiff: return true;
                 default: return false;
             }
         }
         public static bool IsDocumentFileType(MediaFileType type)
         {
-            return (type == MediaFileType.Pdf);
+            return (type == MediaFileType.Document_Pdf);
         }
         /// <summary>
         /// Reads the file on a thread-pool thread and always answers through cx.Post, so the

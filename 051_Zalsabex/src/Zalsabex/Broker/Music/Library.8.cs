@@ -335,92 +335,92 @@ namespace Zalsabex.Broker.Music
 
                 foreach (var track_performer in tags.Performers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(track_performer), Role = "Primary Artist", Type = CreditType.PerformerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(track_performer), Role = "Primary Artist", Type = CreditType.Performer });
                 }
 
                 foreach (var featuring in tags.Featuring)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(featuring), Role = "Featured Artist", Type = CreditType.PerformerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(featuring), Role = "Featured Artist", Type = CreditType.Performer });
                 }
 
                 foreach (var composer in tags.Composers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(composer), Role = "Composer", Type = CreditType.ComposerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(composer), Role = "Composer", Type = CreditType.Composer });
                 }
 
                 foreach (var soloist in tags.Soloists)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(soloist), Role = "Soloist", Type = CreditType.PerformerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(soloist), Role = "Soloist", Type = CreditType.Performer });
                 }
 
                 foreach (var conductor in tags.Conductors)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(conductor), Role = "Conductor", Type = CreditType.ConductorCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(conductor), Role = "Conductor", Type = CreditType.Conductor });
                 }
 
                 foreach (var producer in tags.Producers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(producer), Role = "Producer", Type = CreditType.ProducerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(producer), Role = "Producer", Type = CreditType.Producer });
                 }
 
                 foreach (var lyricist in tags.Lyricists)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(lyricist), Role = "Lyricist", Type = CreditType.ComposerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(lyricist), Role = "Lyricist", Type = CreditType.Composer });
                 }
 
                 foreach (var librettist in tags.Librettists)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(librettist), Role = "Librettist", Type = CreditType.ComposerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(librettist), Role = "Librettist", Type = CreditType.Composer });
                 }
 
                 foreach (var vocalist in tags.Vocalists)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(vocalist), Role = "Vocals", Type = CreditType.SupportingPerformerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(vocalist), Role = "Vocals", Type = CreditType.Performer });
                 }
 
                 foreach (var remixer in tags.RemixedBy)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(remixer), Role = "Remixing", Type = CreditType.ProducerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(remixer), Role = "Remixing", Type = CreditType.Producer });
                 }
 
                 foreach (var dj in tags.DjMixers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(dj), Role = "DJ", Type = CreditType.SupportingPerformerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(dj), Role = "DJ", Type = CreditType.Performer });
                 }
 
                 foreach (var engineer in tags.Mixers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(engineer), Role = "Mixing", Type = CreditType.ProducerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(engineer), Role = "Mixing", Type = CreditType.Producer });
                 }
 
                 foreach (var engineer in tags.Engineers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(engineer), Role = "Engineer", Type = CreditType.ProducerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(engineer), Role = "Engineer", Type = CreditType.Producer });
                 }
 
                 foreach (var arranger in tags.Arrangers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(arranger), Role = "Arranger", Type = CreditType.ComposerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(arranger), Role = "Arranger", Type = CreditType.Composer });
                 }
 
                 foreach (var o in tags.Ensembles)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Ensemble", Type = CreditType.OrganizationCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Ensemble", Type = CreditType.Ensemble });
                 }
 
                 foreach (var o in tags.Orchestras)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Orchestra", Type = CreditType.OrganizationCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Orchestra", Type = CreditType.Ensemble });
                 }
 
                 foreach (var o in tags.Authors)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Author", Type = CreditType.ComposerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Author", Type = CreditType.Composer });
                 }
 
                 foreach (var o in tags.Writers)
                 {
-                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Writer", Type = CreditType.ComposerCredit });
+                    credits.Add(new Eldelin.Msg.Metadata.Credit { PerformerId = _GetPerformerId(o), Role = "Writer", Type = CreditType.Composer });
                 }
 
                 foreach (var tuple in tags.Personnel)

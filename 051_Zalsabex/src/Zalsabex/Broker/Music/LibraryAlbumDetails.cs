@@ -351,13 +351,13 @@ namespace Zalsabex.Broker.Music
 
 			_images = _libraryalbum.Images.Select(x => (Broker.Api.Image)x).ToDataList();
 
-			_seealso.Replace(_GetRelationships(AlbumRelationshipType.See_Also));
-			_similaralbums.Replace(_GetRelationships(AlbumRelationshipType.Similar));
-			_wasinfluencedby.Replace(_GetRelationships(AlbumRelationshipType.Influenced_By));
-			_soundssimilar.Replace(_GetRelationships(AlbumRelationshipType.Sounds_Similar));
-			_wasinspiredby.Replace(_GetRelationships(AlbumRelationshipType.Inspired_By));
-			_issequelto.Replace(_GetRelationships(AlbumRelationshipType.Sequel));
-			_isparodyof.Replace(_GetRelationships(AlbumRelationshipType.Parody_Of));
+			_seealso.Replace(_GetRelationships(AlbumRelationshipType.SeeAlso));
+			_similaralbums.Replace(_GetRelationships(AlbumRelationshipType.SimilarAlbum));
+			_wasinfluencedby.Replace(_GetRelationships(AlbumRelationshipType.WasInfluencedby));
+			_soundssimilar.Replace(_GetRelationships(AlbumRelationshipType.SoundsSimilar));
+			_wasinspiredby.Replace(_GetRelationships(AlbumRelationshipType.WasInspiredBy));
+			_issequelto.Replace(_GetRelationships(AlbumRelationshipType.IsSequelTo));
+			_isparodyof.Replace(_GetRelationships(AlbumRelationshipType.IsParodyOf));
 
 			// The image already used as the album cover is left out so it is not shown twice.
 			var auxfiles = _libraryalbum.AuxFiles.Where(x => x.Type == AuxFileType.Image && !_IsSameAsMainImage(x)).ToList();
@@ -475,7 +475,7 @@ namespace Zalsabex.Broker.Music
 		public long AlbumId => _albumlite.AlbumId;
 
 		public Broker.Api.Broker Broker => Zalsabex.Broker.Modules.Core.Api;
-		public MediaSource Source => MediaSource.Zalsabex;
+		public MediaSource Source => MediaSource.Library;
 		public MediaSource ContentSource => _albumlite.ContentSource;
 
 		internal LibraryAlbum LibraryAlbum => _libraryalbum;
@@ -618,7 +618,7 @@ namespace Zalsabex.Broker.Music
 				return;
 			}
 
-			if (source == MediaSource.Zalsabex) {
+			if (source == MediaSource.Library) {
 
 				var albumquery = new AlbumQueryCriteria {
 					Ordering = criteria.Ordering,
@@ -634,9 +634,9 @@ namespace Zalsabex.Broker.Music
 					if (albumquery.RequireMainPerformers.Count == 0) {
 						albumquery.RequiresMissingItems = true;
 					}
-					albumquery.RequireTypes.Add(AlbumType.Album);
-					albumquery.RequireTypes.Add(AlbumType.Performance);
-					albumquery.RequireTypes.Add(AlbumType.Set);
+					albumquery.RequireTypes.Add(AlbumType.Main);
+					albumquery.RequireTypes.Add(AlbumType.Show);
+					albumquery.RequireTypes.Add(AlbumType.Show);
 					albumquery.RequireTypes.Add(AlbumType.Radio);
 					break;
 				case GetAlbumsMode.OtherAlbumsByPerformer:
@@ -644,9 +644,9 @@ namespace Zalsabex.Broker.Music
 					if (albumquery.RequireMainPerformers.Count == 0) {
 						albumquery.RequiresMissingItems = true;
 					}
-					albumquery.ExcludeTypes.Add(AlbumType.Album);
-					albumquery.ExcludeTypes.Add(AlbumType.Performance);
-					albumquery.ExcludeTypes.Add(AlbumType.Set);
+					albumquery.ExcludeTypes.Add(AlbumType.Main);
+					albumquery.ExcludeTypes.Add(AlbumType.Show);
+					albumquery.ExcludeTypes.Add(AlbumType.Show);
 					albumquery.ExcludeTypes.Add(AlbumType.Radio);
 					break;
 				case GetAlbumsMode.Features:

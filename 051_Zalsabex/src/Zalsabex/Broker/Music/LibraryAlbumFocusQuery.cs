@@ -94,16 +94,16 @@ namespace Zalsabex.Broker.Music
 		{
 			switch (_ordering)
 			{
-			case AlbumOrdering.DateAdded:
+			case AlbumOrdering.ImportDate:
 				return null;
 			case AlbumOrdering.Date:
 				return null;
-			case AlbumOrdering.Popularity:
+			case AlbumOrdering.MostPlayed:
 				// _asc is passed so the helper searches in the same direction the list is sorted.
 				return new int?(FocusUtil.NumericIndexOfHelper(albums, value, _asc, (LibraryAlbum album) => album.GetNormalizedPlayCount(_profileid, false)));
 			case AlbumOrdering.Title:
 				return null;
-			case AlbumOrdering.Artist:
+			case AlbumOrdering.MainPerformerName:
 				return null;
 			default:
 				throw new InvalidOperationException();
@@ -118,15 +118,15 @@ namespace Zalsabex.Broker.Music
 		{
 			switch (_ordering)
 			{
-			case AlbumOrdering.DateAdded:
+			case AlbumOrdering.ImportDate:
 				return FocusUtil.AlphaNavNextCharsHelper(albums, prefix, (LibraryAlbum album) => FocusUtil.DateToStringForIndexOf(new DateTime?(album.ImportDate)));
 			case AlbumOrdering.Date:
 				return FocusUtil.AlphaNavNextCharsHelper(albums, prefix, (LibraryAlbum album) => FocusUtil.DateToStringForIndexOf(album.GetDate(_criteria.Ordering.AlbumDatePreference)));
-			case AlbumOrdering.Popularity:
+			case AlbumOrdering.MostPlayed:
 				return null;
 			case AlbumOrdering.Title:
 				return FocusUtil.AlphaNavNextCharsHelper(albums, prefix, (LibraryAlbum album) => album.GetLocalizedSortKey(_env));
-			case AlbumOrdering.Artist:
+			case AlbumOrdering.MainPerformerName:
 				// The various-artists sort key and last-first naming come from the criteria, so
 				// these keys match what the Artist comparer sorts on.
 				return FocusUtil.AlphaNavNextCharsHelper(albums, prefix, (LibraryAlbum album) => LibraryAlbumMainPerformerSortKeyHelper.GetSortKey(album, KeyNameHelper.DefaultSortKey(_criteria.Ordering.VariousArtistsSortKey, false), _criteria.Ordering.OrderByLastFirstName, _env));
@@ -143,15 +143,15 @@ namespace Zalsabex.Broker.Music
 		{
 			switch (_ordering)
 			{
-			case AlbumOrdering.DateAdded:
+			case AlbumOrdering.ImportDate:
 				return new int?(FocusUtil.AlphaNavIndexOfHelper(albums, value, _asc, (LibraryAlbum album) => FocusUtil.DateToStringForIndexOf(new DateTime?(album.ImportDate))));
 			case AlbumOrdering.Date:
 				return new int?(FocusUtil.AlphaNavIndexOfHelper(albums, value, _asc, (LibraryAlbum album) => FocusUtil.DateToStringForIndexOf(album.GetDate(_criteria.Ordering.AlbumDatePreference))));
-			case AlbumOrdering.Popularity:
+			case AlbumOrdering.MostPlayed:
 				return null;
 			case AlbumOrdering.Title:
 				return new int?(FocusUtil.AlphaNavIndexOfHelper(albums, value, _asc, (LibraryAlbum album) => album.GetLocalizedSortKey(_env)));
-			case AlbumOrdering.Artist:
+			case AlbumOrdering.MainPerformerName:
 				return new int?(FocusUtil.AlphaNavIndexOfHelper(albums, value, _asc, (LibraryAlbum album) => LibraryAlbumMainPerformerSortKeyHelper.GetSortKey(album, KeyNameHelper.DefaultSortKey(_criteria.Ordering.VariousArtistsSortKey, false), _criteria.Ordering.OrderByLastFirstName, _env)));
 			default:
 				throw new InvalidOperationException();
@@ -162,15 +162,15 @@ namespace Zalsabex.Broker.Music
 		{
 			switch (_ordering)
 			{
-			case AlbumOrdering.DateAdded:
+			case AlbumOrdering.ImportDate:
 				return new int?(FocusUtil.AlphaIndexOfHelper(albums, value, _asc, mode, (LibraryAlbum album) => FocusUtil.DateToStringForIndexOf(new DateTime?(album.ImportDate))));
 			case AlbumOrdering.Date:
 				return new int?(FocusUtil.AlphaIndexOfHelper(albums, value, _asc, mode, (LibraryAlbum album) => FocusUtil.DateToStringForIndexOf(album.GetDate(_criteria.Ordering.AlbumDatePreference))));
-			case AlbumOrdering.Popularity:
+			case AlbumOrdering.MostPlayed:
 				return null;
 			case AlbumOrdering.Title:
 				return new int?(FocusUtil.AlphaIndexOfHelper(albums, value, _asc, mode, (LibraryAlbum album) => album.GetLocalizedSortKey(_env)));
-			case AlbumOrdering.Artist:
+			case AlbumOrdering.MainPerformerName:
 				return new int?(FocusUtil.AlphaIndexOfHelper(albums, value, _asc, mode, (LibraryAlbum album) => LibraryAlbumMainPerformerSortKeyHelper.GetSortKey(album, KeyNameHelper.DefaultSortKey(_criteria.Ordering.VariousArtistsSortKey, false), _criteria.Ordering.OrderByLastFirstName, _env)));
 			default:
 				throw new InvalidOperationException();

@@ -35,17 +35,12 @@ public struct LibraryAlbumFormat: Zalsabex.Broker.Api.AlbumFormat
 				// AAC variants fall through to false; any format not listed here, including a null
 				// format, is also reported as not lossless.
 				case Zalsabex.Broker.Api.FileFormat.Aac:
-				case Zalsabex.Broker.Api.FileFormat.M4A_AAC:
-				case Zalsabex.Broker.Api.FileFormat.M4A_HEAAC:
 					break;
 
 				case Zalsabex.Broker.Api.FileFormat.Aiff:
 				case Zalsabex.Broker.Api.FileFormat.Flac:
-				case Zalsabex.Broker.Api.FileFormat.M4A_ALAC:
-				case Zalsabex.Broker.Api.FileFormat.M4A_PCM:
-				case Zalsabex.Broker.Api.FileFormat.M4A_ALAC_MQA:
-				// M4V_AAC is counted as lossless here although the AAC entries above are not.
-				case Zalsabex.Broker.Api.FileFormat.M4V_AAC:
+				case Zalsabex.Broker.Api.FileFormat.Alac:
+				case Zalsabex.Broker.Api.FileFormat.Wav:
 					return true;
 				}
 			}

@@ -172,7 +172,7 @@ namespace Zalsabex.Broker.Music {
                   AlbumData adal;
                   if (_library.Database.TryGetValue(ralbum.AlbumId, out adal)) {
                      foreach (AlbumRelationshipData era in adal.Relationships) {
-                        if (era.RelationshipType == AlbumRelationshipType.Similar) {
+                        if (era.RelationshipType == AlbumRelationshipType.SimilarAlbum) {
                            LibraryAlbum res = _library.GetAlbumById(era.AlbumId);
                            // Only albums that still have references count as similar candidates.
                            if (res != null && res.HasReferences)

@@ -380,7 +380,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
                     var bitDepth = t.BitsPerSample ?? 16;
                     // DSF and DFF with no stated bit depth are sized as 1-bit streams instead of
                     // the 16-bit fallback.
-                    if (!t.BitsPerSample.HasValue && (format == FileFormat.DSF || format == FileFormat.DFF))
+                    if (!t.BitsPerSample.HasValue && (format == FileFormat.Dsf || format == FileFormat.Dff))
                     {
                         bitDepth = 1;
                     }
@@ -392,22 +392,22 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
                     long byteSize = (long)t.LengthSeconds * (channels * sampleRate * bitDepth) / 8;
                     switch (format)
                     {
-                        case FileFormat.AIFF:
-                        case FileFormat.APE:
+                        case FileFormat.Aiff:
+                        case FileFormat.Ape:
                         default:
                             actualSize += (long)(byteSize * 0.9);
                             break;
-                        case FileFormat.FLAC:
-                        case FileFormat.WAV:
+                        case FileFormat.Flac:
+                        case FileFormat.Wav:
                             actualSize += (long)(byteSize * 0.65);
                             break;
-                        case FileFormat.ALAC:
+                        case FileFormat.Alac:
                             actualSize += (long)(byteSize * 0.55);
                             break;
                         case FileFormat.WavPack:
-                        case FileFormat.WMA:
-                        case FileFormat.DSF:
-                        case FileFormat.DFF:
+                        case FileFormat.Wma:
+                        case FileFormat.Dsf:
+                        case FileFormat.Dff:
                             // WavPack doesn't seem to actually compress
                             actualSize += byteSize;
                             break;

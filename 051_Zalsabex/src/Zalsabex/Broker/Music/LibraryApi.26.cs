@@ -101,7 +101,7 @@ namespace Zalsabex.Broker.Music
 						{
 							// Tags are cleaned for display only when the track is file-sourced and
 							// its tags were found; otherwise the result carries null tags.
-							if (librarytrack.ContentSource == MediaSource.File && _library.Database.TryGetTags(TinySooid.Get(librarytrack.TrackId), out tags))
+							if (librarytrack.ContentSource == MediaSource.Local && _library.Database.TryGetTags(TinySooid.Get(librarytrack.TrackId), out tags))
 								tags = Zalsabex.Extensions.CleanFileTagsForDisplay(tags);
 							else
 								tags = null;
@@ -180,7 +180,7 @@ namespace Zalsabex.Broker.Music
 							MultiDictionary<string, string> tags = null;
 							if (intent == ExtendedTrackInfoIntent.Default)
 							{
-								if (librarytrack.ContentSource == MediaSource.File && _library.Database.TryGetTags(TinySooid.Get(librarytrack.TrackId), out tags))
+								if (librarytrack.ContentSource == MediaSource.Local && _library.Database.TryGetTags(TinySooid.Get(librarytrack.TrackId), out tags))
 									tags = Zalsabex.Extensions.CleanFileTagsForDisplay(tags);
 								else
 									tags = new MultiDictionary<string, string>();

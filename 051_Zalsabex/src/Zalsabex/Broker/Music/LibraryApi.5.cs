@@ -467,7 +467,7 @@ namespace Zalsabex.Broker.Music
                         { "data_directory_size_mb", _state.Database.DataDirectorySizeMb },
                         { "broker_db_size_mb", _state.Database.BrokerDatabaseSizeMb },
                         { "playlist_count", _library.PlaylistManager.AllPlaylists.Count },
-                        { "smart_playlist_count", _library.PlaylistManager.AllPlaylists.Where(x => x.Type == PlaylistType.SMART).Count() },
+                        { "smart_playlist_count", _library.PlaylistManager.AllPlaylists.Where(x => x.Type == PlaylistType.Smart).Count() },
                         { "library_radio_stations_total", totalChannels },
                         { "library_radio_stations_custom", customChannels },
                         { "library_radio_stations_directory", directoryChannels }
@@ -785,7 +785,7 @@ namespace Zalsabex.Broker.Music
                 // NONE is returned directly, so the mapping is never asked about it.
                 return Read<MediaSource>(self => self._contentPreferences.PreferredStreamingService != StreamingServicePreference.NONE ?
                     LibraryUtils.StringToMediaSource(self._contentPreferences.PreferredStreamingService.ToString()) :
-                    MediaSource.NONE);
+                    MediaSource.None);
             }
         }
 

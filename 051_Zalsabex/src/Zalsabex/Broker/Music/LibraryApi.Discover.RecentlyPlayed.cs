@@ -127,7 +127,7 @@ namespace Zalsabex.Broker.Music
                         // Only artist, composer and performer credits count; other credit types
                         // add nothing.
                         foreach (var mapped_performer in play.Track.Credits
-                            .Where(x => x.Type == CreditType.Artist || x.Type == CreditType.Composer || x.Type == CreditType.Performer)
+                            .Where(x => x.Type == CreditType.MainPerformer || x.Type == CreditType.Composer || x.Type == CreditType.Performer)
                             .Select(x => _library.MapToLibrary(x.Performer)))
                         {
                             if (performers.Add(mapped_performer))

@@ -92,7 +92,7 @@ namespace Zalsabex.Broker.Music
 
             // A new instance starts with local-only sources until ActivateFull checks streaming
             // availability.
-            _availablesources = new[] { MediaSource.Zalsabex }
+            _availablesources = new[] { MediaSource.Library }
                                .ToDataList();
         }
 
@@ -163,11 +163,11 @@ namespace Zalsabex.Broker.Music
                             // source; any failure falls back to the local library alone.
                             if (result.IsSuccess)
                             {
-                                _availablesources = new[] { MediaSource.Zalsabex, MediaSource.Alex }.ToDataList();
+                                _availablesources = new[] { MediaSource.Library, MediaSource.MetadataService }.ToDataList();
                             }
                             else
                             {
-                                _availablesources = new[] { MediaSource.Zalsabex }.ToDataList();
+                                _availablesources = new[] { MediaSource.Library }.ToDataList();
                             }
 
                             FireEvent(
@@ -188,7 +188,7 @@ namespace Zalsabex.Broker.Music
             }
             else
             {
-                _availablesources = new[] { MediaSource.Zalsabex }.ToDataList();
+                _availablesources = new[] { MediaSource.Library }.ToDataList();
 
                 FireEvent(
                     AvailableSourcesChangedEvent,
@@ -380,7 +380,7 @@ namespace Zalsabex.Broker.Music
             Post(
                 clientcx =>
                     {
-                        if (source == MediaSource.Zalsabex)
+                        if (source == MediaSource.Library)
                         {
                             var query = new Query<LibraryPerformanceDetails, Performance, MediaThread>(
                                 new WorkPerformancesQuery(
@@ -403,7 +403,7 @@ namespace Zalsabex.Broker.Music
                                     cb_result(query)
                                 );
                         }
-                        else if (source == MediaSource.Alex)
+                        else if (source == MediaSource.MetadataService)
                         {
                             ResultCallback_ workcb =
                                 workresult =>
@@ -414,7 +414,7 @@ namespace Zalsabex.Broker.Music
                                             Debug.WriteInfo("workresult.Value " + workresult.Value);
                                             workresult.Value.GetPerformances(
                                                 profileid,
-                                                MediaSource.Alex,
+                                                MediaSource.MetadataService,
                                                 mode,
                                                 criteria,
                                                 result =>
@@ -524,7 +524,7 @@ namespace Zalsabex.Broker.Music
 
         public MediaSource Source
         {
-            get { return MediaSource.Zalsabex; }
+            get { return MediaSource.Library; }
         }
 
         public DataList<PerformerLite> Composers

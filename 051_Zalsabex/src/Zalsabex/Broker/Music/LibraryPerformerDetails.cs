@@ -373,8 +373,8 @@ namespace Zalsabex.Broker.Music
             // come from the library (the earlier streaming merge) are carried over. ToList is
             // needed because the merge is lazy and the list is replaced while it is read.
             _memberof.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.MemberOf), _memberof.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
-            _similarto.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.SimilarTo), _similarto.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
-            _composersimilarto.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.ComposerSimilarTo), _composersimilarto.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
+            _similarto.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.ArtistSimilarTo), _similarto.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
+            _composersimilarto.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.ComposerSimiliarTo), _composersimilarto.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
             _influenced.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.Influenced), _influenced.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
             _followed.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.Followed), _followed.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
             _collaboratorwith.Replace( _MergePerformerList( _GetRelationships(PerformerRelationshipType.CollaboratorWith), _collaboratorwith.Where(x=>x.Source != Api.MediaSource.Library).ToList() ) );
@@ -463,7 +463,7 @@ namespace Zalsabex.Broker.Music
                     if(track.Credits.Count == 0)
                         continue;
 
-                    if(!track.Credits.Any(x=>x.Performer==_libraryperformer && x.Type is Api.CreditType.User or Api.CreditType.Main))
+                    if(!track.Credits.Any(x=>x.Performer==_libraryperformer && x.Type is Api.CreditType.Other or Api.CreditType.MainPerformer))
                         continue;
                     
                     score += 0;
@@ -677,10 +677,10 @@ namespace Zalsabex.Broker.Music
 
                 switch(mode)
                 {
-                    case Api.GetAlbumsMode.MainPerformed        : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.RequireTypes.Add(Api.AlbumType.Album); critLibrary.RequireTypes.Add(Api.AlbumType.Ep_Single); critLibrary.RequireTypes.Add(Api.AlbumType.Compilation); critLibrary.RequireTypes.Add(Api.AlbumType.Production); break; //Exclude: AlbumType.Classical, AlbumType.Opera are not included
+                    case Api.GetAlbumsMode.MainPerformed        : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.RequireTypes.Add(Api.AlbumType.Main); critLibrary.RequireTypes.Add(Api.AlbumType.Single); critLibrary.RequireTypes.Add(Api.AlbumType.Compilation); critLibrary.RequireTypes.Add(Api.AlbumType.Production); break; //Exclude: AlbumType.Classical, AlbumType.Opera are not included
                     // MainProduced excludes exactly the four types that MainPerformed requires, so
                     // for this performer's main albums the two modes never overlap.
-                    case Api.GetAlbumsMode.MainProduced         : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.ExcludeTypes.Add(Api.AlbumType.Album);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Ep_Single);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Compilation);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Production); break; //Include: Album, Ep, Single, Compilation, ProductionAlbum otherwise albums can be clumped in 'other' sections.
+                    case Api.GetAlbumsMode.MainProduced         : critLibrary.RequireMainPerformers.Add(_performerlite); critLibrary.ExcludeTypes.Add(Api.AlbumType.Main);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Single);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Compilation);    critLibrary.ExcludeTypes.Add(Api.AlbumType.Production); break; //Include: Album, Ep, Single, Compilation, ProductionAlbum otherwise albums can be clumped in 'other' sections.
                     case Api.GetAlbumsMode.Performed            : critLibrary.RequirePerformers.Add(_performerlite); critLibrary.ExcludeMainPerformers.Add(_performerlite); break;
                     case Api.GetAlbumsMode.Produced             : critLibrary.RequireProduction.Add(_performerlite); critLibrary.ExcludeMainPerformers.Add(_performerlite); break;
 

@@ -202,14 +202,14 @@ namespace Zalsabex.Broker.Music
                           {
                             foreach (var rel in pdata.Relationships)
                               {
-                                // Only principal conductor, host and member relationships count as
+                                // Only conducted, associated-with and member-of relationships count as
                                 // similar. Related performers with no references are skipped
                                 // because Accepts would reject them anyway.
                                 switch (rel.RelationshipType)
                                   {
-                                    case PerformerRelationshipType.PrincipalConductor:
-                                    case PerformerRelationshipType.PrincipalHost:
-                                    case PerformerRelationshipType.PrincipalMember:
+                                    case PerformerRelationshipType.Conducted:
+                                    case PerformerRelationshipType.IsAssociatedWith:
+                                    case PerformerRelationshipType.MemberOf:
                                       var relp = _library.GetPerformerById(rel.PerformerId, false, false);
                                       if (relp != null && relp.HasReferences)
                                         similarperformers.Add(relp);

@@ -305,9 +305,7 @@ namespace Zalsabex.Broker.Music
                 {
                     switch(c.Type)
                     {
-                    case CreditType.Main:
-                    case CreditType.Album:
-                    case CreditType.MainInAlbum:
+                    case CreditType.MainPerformer:
                         return true;
                     }
                 }
@@ -320,9 +318,7 @@ namespace Zalsabex.Broker.Music
                     {
                         switch(c.Type)
                         {
-                        case CreditType.Main:
-                        case CreditType.Album:
-                        case CreditType.MainInAlbum:
+                        case CreditType.MainPerformer:
                             return true;
                         }
                     }
@@ -527,9 +523,7 @@ namespace Zalsabex.Broker.Music
                 {
                     switch(c.Type)
                     {
-                    case CreditType.Album:
-                    case CreditType.MainInAlbum:
-                    case CreditType.Main:
+                    case CreditType.MainPerformer:
                         return true;
                     }
                 }

@@ -169,7 +169,7 @@ namespace Zalsabex.Broker.Music
             if (credit.Performer == performer)
             {
               if (credit.Type == Broker.Api.CreditType.Performer ||
-                credit.Type == Broker.Api.CreditType.Soloist ||
+                credit.Type == Broker.Api.CreditType.Performer ||
                 credit.Type == Broker.Api.CreditType.Conductor ||
                 credit.Type == Broker.Api.CreditType.Ensemble)
               {
@@ -303,7 +303,7 @@ namespace Zalsabex.Broker.Music
             if (credit.Performer == _performer)
             {
               if (credit.Type == Broker.Api.CreditType.Performer ||
-                credit.Type == Broker.Api.CreditType.Soloist ||
+                credit.Type == Broker.Api.CreditType.Performer ||
                 credit.Type == Broker.Api.CreditType.Conductor ||
                 credit.Type == Broker.Api.CreditType.Ensemble)
               {
@@ -324,7 +324,7 @@ namespace Zalsabex.Broker.Music
         if (credit.Performer == _performer)
         {
           if (credit.Type == Broker.Api.CreditType.Performer ||
-            credit.Type == Broker.Api.CreditType.Soloist ||
+            credit.Type == Broker.Api.CreditType.Performer ||
             credit.Type == Broker.Api.CreditType.Conductor ||
             credit.Type == Broker.Api.CreditType.Ensemble)
           {
@@ -350,7 +350,7 @@ namespace Zalsabex.Broker.Music
         if (credit.Performer == _performer)
         {
           if (credit.Type == Broker.Api.CreditType.Performer ||
-            credit.Type == Broker.Api.CreditType.Soloist ||
+            credit.Type == Broker.Api.CreditType.Performer ||
             credit.Type == Broker.Api.CreditType.Conductor)
           {
             return true;
@@ -365,7 +365,7 @@ namespace Zalsabex.Broker.Music
           if (credit.Performer == _performer)
           {
             if (credit.Type == Broker.Api.CreditType.Performer ||
-              credit.Type == Broker.Api.CreditType.Soloist ||
+              credit.Type == Broker.Api.CreditType.Performer ||
               credit.Type == Broker.Api.CreditType.Conductor)
             {
               return true;
@@ -650,7 +650,7 @@ namespace Zalsabex.Broker.Music
               if (credit.Performer == performer)
               {
                 if (credit.Type == Broker.Api.CreditType.Performer ||
-                  credit.Type == Broker.Api.CreditType.Soloist ||
+                  credit.Type == Broker.Api.CreditType.Performer ||
                   credit.Type == Broker.Api.CreditType.Conductor ||
                   credit.Type == Broker.Api.CreditType.Ensemble)
                 {

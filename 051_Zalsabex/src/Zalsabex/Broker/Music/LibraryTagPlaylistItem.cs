@@ -141,7 +141,7 @@ namespace Zalsabex.Broker.Music
                             if (credit.Type == Zalsabex.Broker.Api.CreditType.Performer ||
                                 credit.Type == Zalsabex.Broker.Api.CreditType.Conductor ||
                                 credit.Type == Zalsabex.Broker.Api.CreditType.Ensemble ||
-                                credit.Type == Zalsabex.Broker.Api.CreditType.Soloist)
+                                credit.Type == Zalsabex.Broker.Api.CreditType.Performer)
                                 return true;
             
 

@@ -987,10 +987,10 @@ namespace Zalsabex.Broker.Music
         public bool IsSyncSupported => IsLocal && !IsCorrupt;
 
         internal DateTime? MetadataLookupStatusTimestamp => _metadataupdatestatustimestamp == 0 ? (DateTime?)null : new DateTime(_metadataupdatestatustimestamp, DateTimeKind.Utc);
-        internal IEnumerable<LibraryPerformer> MainPerformers => _credits.Where(x => x.Type == CreditType.Main).Select(x => x.Performer);
+        internal IEnumerable<LibraryPerformer> MainPerformers => _credits.Where(x => x.Type == CreditType.MainPerformer).Select(x => x.Performer);
         internal IEnumerable<LibraryPerformer> Composers => _credits.Where(x => x.Type == CreditType.Composer).Select(x => x.Performer);
         internal IEnumerable<LibraryPerformer> Conductors => _credits.Where(x => x.Type == CreditType.Conductor).Select(x => x.Performer);
-        internal IEnumerable<LibraryPerformer> Performers => _credits.Where(x => x.Type == CreditType.Main || x.Type == CreditType.Ensemble).Select(x => x.Performer);
+        internal IEnumerable<LibraryPerformer> Performers => _credits.Where(x => x.Type == CreditType.MainPerformer || x.Type == CreditType.Ensemble).Select(x => x.Performer);
         public string ClumpingPath => _clumpingpath;
         public string ClumpingDirectory => ClumpingUtils.GetClumpingDirectory(_clumpingpath, false);
 
@@ -1025,7 +1025,7 @@ namespace Zalsabex.Broker.Music
                 var set = new HashSet<LibraryPerformer>(_album.MainPerformers);
                 foreach(var x in _credits)
                 {
-                    if(x.Type == CreditType.Main || x.Type == CreditType.Conductor || x.Type == CreditType.ConductorOptional)
+                    if(x.Type == CreditType.MainPerformer || x.Type == CreditType.Conductor || x.Type == CreditType.Conductor)
                         set.Add(x.Performer);
                 }
                 return set;
@@ -1063,7 +1063,7 @@ namespace Zalsabex.Broker.Music
                     Bitrate = _bitrate,
                     IsMQA = MQASampleRate.HasValue,
                     IsLibrary = true,
-                    IsService = IsTidal || IsQobuz || IsKKBox || ContentSource.HasFlag(MediaSource.Zalsabex)
+                    IsService = IsTidal || IsQobuz || IsKKBox || ContentSource.HasFlag(MediaSource.Streaming)
                 }, ignoreContentSource, verbose);
         }
 
@@ -1603,7 +1603,7 @@ namespace Zalsabex.Broker.Music
         {
             foreach(var x in _credits)
             {
-                if(x.Type == CreditType.Main)
+                if(x.Type == CreditType.MainPerformer)
                     return ((ISortablePerformer)x.Performer).GetPerformerSortKey(env);
             }
 
@@ -1620,7 +1620,7 @@ namespace Zalsabex.Broker.Music
 
             foreach(var x in _credits)
             {
-                if(x.Type == CreditType.Main && !performers.Contains(x.Performer))
+                if(x.Type == CreditType.MainPerformer && !performers.Contains(x.Performer))
                     performers.Add(x.Performer);
             }
 
@@ -1643,7 +1643,7 @@ namespace Zalsabex.Broker.Music
 
             foreach(var x in _credits)
             {
-                if(x.Type == CreditType.Main && !performers.Contains(x.Performer))
+                if(x.Type == CreditType.MainPerformer && !performers.Contains(x.Performer))
                     performers.Add(x.Performer);
             }
 

@@ -139,7 +139,7 @@ namespace Zalsabex.Broker.Music
         public MediaSource Source
         {
             // Fixed at LOCAL_LIBRARY, unlike ContentSource, which comes from the track.
-            get { return MediaSource.LOCAL_LIBRARY; }
+            get { return MediaSource.Library; }
         }
 
         public string Title {

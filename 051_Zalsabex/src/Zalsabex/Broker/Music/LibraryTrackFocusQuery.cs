@@ -261,19 +261,19 @@ namespace Zalsabex.Broker.Music
             {
                 case TrackOrdering.ImportDate:
                     return null;
-                case TrackOrdering.AlbumDate:
+                case TrackOrdering.Date:
                     return null;
                 case TrackOrdering.PlayCount:
                     return FocusUtil.NumericIndexOfHelper<LibraryTrack>(nodes, value, _asc, track => track.GetPlayCount(_profileid));
-                case TrackOrdering.RecentlyPlayed:
+                case TrackOrdering.LastPlayed:
                     return null;
-                case TrackOrdering.AlbumArtist:
+                case TrackOrdering.AlbumPerformedBy:
                     return null;
                 case TrackOrdering.AlbumTitle:
                     return null;
-                case TrackOrdering.Title:
+                case TrackOrdering.TrackTitle:
                     return null;
-                case TrackOrdering.Length:
+                case TrackOrdering.TrackLength:
                     // Length is compared in whole seconds by integer division. For example, 185999
                     // ms becomes 185.
                     return FocusUtil.NumericIndexOfHelper<LibraryTrack>(nodes, value, _asc, track => track.LengthMs/1000);
@@ -292,21 +292,21 @@ namespace Zalsabex.Broker.Music
             {
                 case TrackOrdering.ImportDate:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => FocusUtil.DateToStringForIndexOf(track.ImportDate));
-                case TrackOrdering.AlbumDate:
+                case TrackOrdering.Date:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => FocusUtil.DateToStringForIndexOf(track.Album.GetDate(_criteria.Ordering.AlbumDatePreference)));
                 case TrackOrdering.PlayCount:
                     return null;
-                case TrackOrdering.RecentlyPlayed:
+                case TrackOrdering.LastPlayed:
                     return null;
-                case TrackOrdering.AlbumArtist:
+                case TrackOrdering.AlbumPerformedBy:
                     // Albums without main performers get an empty key, so every such track shares
                     // the same navigation key.
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.Album.MainPerformers.Count > 0 ? track.Album.MainPerformers.First.GetLocalizedSortKey(_env) : "");
                 case TrackOrdering.AlbumTitle:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.Album.GetLocalizedSortKey(_env));
-                case TrackOrdering.Title:
+                case TrackOrdering.TrackTitle:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.SortKey);
-                case TrackOrdering.Length:
+                case TrackOrdering.TrackLength:
                     return null;
                 case TrackOrdering.Year:
                     return null;
@@ -314,9 +314,9 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.MainPerformers:
+                case TrackOrdering.TrackMainPerformer:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.GetMainPerformersSortKey(_env));
-                case TrackOrdering.Composers:
+                case TrackOrdering.TrackComposer:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
@@ -336,19 +336,19 @@ namespace Zalsabex.Broker.Music
             {
                 case TrackOrdering.ImportDate:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => FocusUtil.DateToStringForIndexOf(track.ImportDate));
-                case TrackOrdering.AlbumDate:
+                case TrackOrdering.Date:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => FocusUtil.DateToStringForIndexOf(track.Album.GetDate(_criteria.Ordering.AlbumDatePreference)));
                 case TrackOrdering.PlayCount:
                     return null;
-                case TrackOrdering.RecentlyPlayed:
+                case TrackOrdering.LastPlayed:
                     return null;
-                case TrackOrdering.AlbumArtist:
+                case TrackOrdering.AlbumPerformedBy:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.Album.MainPerformers.Count > 0 ? track.Album.MainPerformers.First.GetLocalizedSortKey(_env) : "");
                 case TrackOrdering.AlbumTitle:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.Album.GetLocalizedSortKey(_env));
-                case TrackOrdering.Title:
+                case TrackOrdering.TrackTitle:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.SortKey);
-                case TrackOrdering.Length:
+                case TrackOrdering.TrackLength:
                     return null;
                 case TrackOrdering.Year:
                     return null;
@@ -356,9 +356,9 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.MainPerformers:
+                case TrackOrdering.TrackMainPerformer:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.GetMainPerformersSortKey(_env));
-                case TrackOrdering.Composers:
+                case TrackOrdering.TrackComposer:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
@@ -378,19 +378,19 @@ namespace Zalsabex.Broker.Music
             {
                 case TrackOrdering.ImportDate:
                     return FocusUtil.AlphaNavNextCharsHelper<LibraryTrack>(nodes, prefix, track => FocusUtil.DateToStringForIndexOf(track.ImportDate));
-                case TrackOrdering.AlbumDate:
+                case TrackOrdering.Date:
                     return FocusUtil.AlphaNavNextCharsHelper<LibraryTrack>(nodes, prefix, track => FocusUtil.DateToStringForIndexOf(track.Album.GetDate(_criteria.Ordering.AlbumDatePreference)));
                 case TrackOrdering.PlayCount:
                     return null;
-                case TrackOrdering.RecentlyPlayed:
+                case TrackOrdering.LastPlayed:
                     return null;
-                case TrackOrdering.AlbumArtist:
+                case TrackOrdering.AlbumPerformedBy:
                     return FocusUtil.AlphaNavNextCharsHelper<LibraryTrack>(nodes, prefix, track => track.Album.MainPerformers.Count > 0 ? track.Album.MainPerformers.First.GetLocalizedSortKey(_env) : "");
                 case TrackOrdering.AlbumTitle:
                     return FocusUtil.AlphaNavNextCharsHelper<LibraryTrack>(nodes, prefix, track => track.Album.GetLocalizedSortKey(_env));
-                case TrackOrdering.Title:
+                case TrackOrdering.TrackTitle:
                     return FocusUtil.AlphaNavNextCharsHelper<LibraryTrack>(nodes, prefix, track => track.SortKey);
-                case TrackOrdering.Length:
+                case TrackOrdering.TrackLength:
                     return null;
                 case TrackOrdering.Year:
                     return null;
@@ -398,9 +398,9 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.MainPerformers:
+                case TrackOrdering.TrackMainPerformer:
                     return null;
-                case TrackOrdering.Composers:
+                case TrackOrdering.TrackComposer:
                     return null;
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;

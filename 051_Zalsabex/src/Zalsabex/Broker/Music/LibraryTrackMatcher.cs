@@ -397,7 +397,7 @@ internal class LibraryTrackMatcher
             {
                 // In All mode every required main performer must be on the album. In any other
                 // mode one is enough. Exclusion rejects on any single match in both modes.
-                if (_criteria.MainPerformersMode == CriteriaMode.All)
+                if (_criteria.MainPerformersMode == CriteriaMode.And)
                 {
                     if (_requiremainperformers.Length != 0 && !_requiremainperformers.All(x => track.Album.MainPerformers.Contains(x)))
                     {
@@ -430,7 +430,7 @@ internal class LibraryTrackMatcher
 
             if (_requiregenres.Length != 0 || _excludegenres.Length != 0)
             {
-                if (_criteria.GenresMode == CriteriaMode.All)
+                if (_criteria.GenresMode == CriteriaMode.And)
                 {
                     // Required genres are compared against the album's genres together with their
                     // ancestry, not only the genres set directly on the album.
@@ -465,7 +465,7 @@ internal class LibraryTrackMatcher
 
             if (_requirelabels.Length != 0 || _excludelabels.Length != 0)
             {
-                if (_criteria.LabelsMode == CriteriaMode.All)
+                if (_criteria.LabelsMode == CriteriaMode.And)
                 {
                     if (_requirelabels.Length != 0 && !_requirelabels.All(x => track.Album.Labels.Contains(x)))
                     {
@@ -633,7 +633,7 @@ internal class LibraryTrackMatcher
             // Track-level credits are fetched once and reused by both the require and exclude
             // tests.
             var performers = track.GetPerformers();
-            if (_criteria.PerformersMode == CriteriaMode.All)
+            if (_criteria.PerformersMode == CriteriaMode.And)
             {
                 if (_requireperformers.Length != 0 && !_requireperformers.All(x => performers.Contains(x)))
                 {
@@ -660,7 +660,7 @@ internal class LibraryTrackMatcher
         if (_requireproduction.Length != 0 || _excludeproduction.Length != 0)
         {
             var production = track.GetProduction();
-            if (_criteria.ProductionMode == CriteriaMode.All)
+            if (_criteria.ProductionMode == CriteriaMode.And)
             {
                 if (_requireproduction.Length != 0 && !_requireproduction.All(x => production.Contains(x)))
                 {
@@ -687,7 +687,7 @@ internal class LibraryTrackMatcher
         if (_requirecomposers.Length != 0 || _excludecomposers.Length != 0)
         {
             var composers = track.GetComposers();
-            if (_criteria.ComposersMode == CriteriaMode.All)
+            if (_criteria.ComposersMode == CriteriaMode.And)
             {
                 if (_requirecomposers.Length != 0 && !_requirecomposers.All(x => composers.Contains(x)))
                 {
@@ -714,7 +714,7 @@ internal class LibraryTrackMatcher
         if (_requireconductors.Length != 0 || _excludeconductors.Length != 0)
         {
             var conductors = track.GetConductors();
-            if (_criteria.ConductorsMode == CriteriaMode.All)
+            if (_criteria.ConductorsMode == CriteriaMode.And)
             {
                 if (_requireconductors.Length != 0 && !_requireconductors.All(x => conductors.Contains(x)))
                 {
@@ -1015,7 +1015,7 @@ internal class LibraryTrackMatcher
         // list.
         if (_criteria.RequireFileFormats.Count > 0 && _Contains(_criteria.RequireFileFormats, track.ApiFileFormat) == false)
         {
-            if (!track.ContentSource.IsServiceMedia() || !_criteria.RequireFileFormats.Contains(track.ContentSource.StreamingSourceToFileFormat()))
+            if (!track.ContentSource.IsServiceMedia() || !_criteria.RequireFileFormats.Contains(Eldelin.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource)))
             {
                 return false;
             }
@@ -1025,7 +1025,7 @@ internal class LibraryTrackMatcher
         // mapped from its streaming source.
         if (_criteria.ExcludeFileFormats.Count > 0)
         {
-            if (_Contains(_criteria.ExcludeFileFormats, track.ApiFileFormat) || (track.ContentSource.IsServiceMedia() && _criteria.ExcludeFileFormats.Contains(track.ContentSource.StreamingSourceToFileFormat())))
+            if (_Contains(_criteria.ExcludeFileFormats, track.ApiFileFormat) || (track.ContentSource.IsServiceMedia() && _criteria.ExcludeFileFormats.Contains(Eldelin.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource))))
             {
                 return false;
             }

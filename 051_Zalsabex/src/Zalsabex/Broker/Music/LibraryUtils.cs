@@ -322,7 +322,7 @@ namespace Zalsabex.Broker.Music {
 				foreach (LibraryCredit ac in track.Credits) {
 					// Only credits of the performer kinds are searched. Other credit types, such
 					// as composer credits, do not make a track match here.
-					if (ac.Type == CreditType.OtherPerformers || ac.Type == CreditType.Performer) {
+					if (ac.Type == CreditType.Performer || ac.Type == CreditType.Performer) {
 						if (MatchKeyTextFilterFast(keytextfilter, ac.Performer.GetFilterKey(env))) {
 							return true;
 						}
@@ -1316,13 +1316,10 @@ namespace Zalsabex.Broker.Music {
 		 public static bool IsLossless(this FileFormat? fileformat) {
 			 if (fileformat != null) {
 				switch (fileformat) {
-					 case FileFormat.FLAC:
-					 case FileFormat.WAV:
-					 case FileFormat.RAW:
-					 case FileFormat.AU:
-					 case FileFormat.AIFF:
-					 case FileFormat.ALAC:
-					 case FileFormat.ALAC_WEBRADIO:
+					 case FileFormat.Flac:
+					 case FileFormat.Wav:
+					 case FileFormat.Aiff:
+					 case FileFormat.Alac:
 						 return true;
 					 default:
 						 return false;
@@ -1498,14 +1495,14 @@ namespace Zalsabex.Broker.Music {
 
 		public static string PlaylistTypeToAnalytics(this PlaylistType type) {
 			switch (type) {
-				case PlaylistType.UserCreated:			return "user";
-				case PlaylistType.iTunes:				return "itunes";
+				case PlaylistType.Eldelin:			return "user";
+				case PlaylistType.ITunes:				return "itunes";
 				case PlaylistType.Tidal:				return "tidal";
 				case PlaylistType.KKBox:				return "kkbox";
 				case PlaylistType.Qobuz:				return "qobuz";
-				case PlaylistType.M3U:					return "file";
+				case PlaylistType.File:					return "file";
 				case PlaylistType.Smart:				return "smart";
-				case PlaylistType.UserCreatedEditorial:	return "zalsabex_editorial";
+				case PlaylistType.ZalsabexEditorial:	return "zalsabex_editorial";
 				default:
 					return null;
 			}

@@ -422,7 +422,7 @@ public class LibraryWork : LibraryObject<LibraryWork>, WorkLite, IComparable<Lib
 
   long WorkBase.WorkId => _workid;
   Api.Broker WorkBase.Broker => Modules.Core.Api;
-  MediaSource WorkBase.Source => MediaSource.Music;
+  MediaSource WorkBase.Source => MediaSource.Library;
   /// <summary>
   /// Interface members read through Read(...) to get a consistent snapshot. Members that return
   /// fields directly skip it.

@@ -211,7 +211,7 @@ namespace Zalsabex.Broker.Music
             }
             catch
             {
-                Type = Api.RelatedUrlType.Misc;
+                Type = Api.RelatedUrlType.Unknown;
             }
             Url = rel.url;
         }

@@ -169,7 +169,7 @@ namespace Zalsabex.Broker.Music
                                     if (oldtrack.IsDeleted)
                                     {
                                         Debug.WriteDebug("[music/storage] undeleting deleted track with the same file key");
-                                        _backend.Library.Database.TryGetValue(TinySooid.Get(oldtrack.TrackId), out track, autoFix: true);
+                                        _backend.Library.Database.TryGetValue(TinySooid.Get(oldtrack.TrackId), out track, cache: true);
                                     }
                                     else
                                     {
@@ -226,7 +226,7 @@ namespace Zalsabex.Broker.Music
                                     if (match != null)
                                     {
                                         var trackid = TinySooid.Get(match.TrackId);
-                                        if (_backend.Library.Database.TryGetValue(trackid, out track, autoFix: true))
+                                        if (_backend.Library.Database.TryGetValue(trackid, out track, cache: true))
                                         {
                                             Debug.WriteDebug("[music/storage]     stealing existing track {0}: {1}", match.TrackId,
                                                 TinySooid.Get(match.FileKey));
@@ -303,7 +303,7 @@ namespace Zalsabex.Broker.Music
                                     if (oldaux.IsDeleted)
                                     {
                                         Debug.WriteDebug("[music/storage] undeleting deleted auxfile with the same filekey");
-                                        _backend.Library.Database.TryGetValue(TinySooid.Get(oldaux.AuxFileId), out aux, autoFix: true);
+                                        _backend.Library.Database.TryGetValue(TinySooid.Get(oldaux.AuxFileId), out aux, cache: true);
                                     }
                                     else
                                     {
@@ -342,7 +342,7 @@ namespace Zalsabex.Broker.Music
                                     if (match != null)
                                     {
                                         var auxfileid = TinySooid.Get(match.AuxFileId);
-                                        if (_backend.Library.Database.TryGetValue(auxfileid, out aux, autoFix: true))
+                                        if (_backend.Library.Database.TryGetValue(auxfileid, out aux, cache: true))
                                         {
                                             Debug.WriteDebug("[music/storage]     stealing existing auxfile {0}: {1}", match.AuxFileId,
                                                 TinySooid.Get(match.FileKey));

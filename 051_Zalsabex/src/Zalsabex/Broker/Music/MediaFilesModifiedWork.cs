@@ -66,7 +66,7 @@ namespace Zalsabex.Broker.Music
                 MusicDb.LocalTrack track;
                 // The object id may refer to a track or an aux file; both lookups are tried and
                 // whichever one exists gets the new creation time.
-                if (_backend.Library.Database.TryGetValue(TinySooid.Get(filekeydata.ObjectId), out track, autoFix: true))
+                if (_backend.Library.Database.TryGetValue(TinySooid.Get(filekeydata.ObjectId), out track, cache: true))
                 {
                     track = (MusicDb.LocalTrack)track.Clone();
 
@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Music
                 }
 
                 MusicDb.LocalAuxFile aux;
-                if (_backend.Library.Database.TryGetValue(TinySooid.Get(filekeydata.ObjectId), out aux, autoFix: true))
+                if (_backend.Library.Database.TryGetValue(TinySooid.Get(filekeydata.ObjectId), out aux, cache: true))
                 {
                     aux = (MusicDb.LocalAuxFile)aux.Clone();
 
@@ -103,9 +103,9 @@ namespace Zalsabex.Broker.Music
                 {
                     foreach (var file in files)
                     {
-                        // Redirect files are reported as skipped rather than extracted, yet all
+                        // Skipped files are reported as skipped rather than extracted, yet all
                         // reloaded files still go to UpdateMediaFiles.
-                        if (file.Type == Zalsabex.Storage.MediaFileType.HtmlRedirect)
+                        if (file.Type == Zalsabex.Storage.MediaFileType.Skipped_File)
                         {
                             _backend.Library.NotifySkippedFile(_backend, file);
                         }

@@ -53,7 +53,7 @@ namespace Zalsabex.Broker.Music
                             {
                                 Debug.WriteDebug("[music/storage] processing simple delete for {0} from {1}", file, _backend.StorageBackend.DisplayName);
                                 MusicDb.LocalTrack track;
-                                if (_backend.Library.Database.TryGetValue(TinySooid.Get(trackdata.TrackId), out track, autoFix: true))
+                                if (_backend.Library.Database.TryGetValue(TinySooid.Get(trackdata.TrackId), out track, cache: true))
                                 {
                                     track = (MusicDb.LocalTrack)track.Clone();
                                     track.IsDeleted = true;
@@ -74,7 +74,7 @@ namespace Zalsabex.Broker.Music
                                 Debug.WriteDebug("[music/storage]     alternate_deleted_track ctime {0} analysis version {1} import date {2}", alternatetrackdata.InternalCreateTimestamp, alternatetrackdata.AnalysisVersion, alternatetrackdata.ImportDate);
 
                                 MusicDb.LocalTrack track1, track2;
-                                if (_backend.Library.Database.TryGetValue(TinySooid.Get(alternatetrackdata.TrackId), out track2, autoFix: true) && _backend.Library.Database.TryGetValue(TinySooid.Get(trackdata.TrackId), out track1, autoFix: true))
+                                if (_backend.Library.Database.TryGetValue(TinySooid.Get(alternatetrackdata.TrackId), out track2, cache: true) && _backend.Library.Database.TryGetValue(TinySooid.Get(trackdata.TrackId), out track1, cache: true))
                                 {
                                     var deletetrack = (MusicDb.LocalTrack)track2.Clone();
                                     deletetrack.IsDeleted = true;
@@ -138,7 +138,7 @@ namespace Zalsabex.Broker.Music
                                 {
                                     Debug.WriteDebug("[music/storage] processing simple delete for auxfile {0} from {1}", file, _backend.StorageBackend.DisplayName);
                                     MusicDb.LocalAuxFile aux;
-                                    if (_backend.Library.Database.TryGetValue(TinySooid.Get(auxdata.AuxFileId), out aux, autoFix:true))
+                                    if (_backend.Library.Database.TryGetValue(TinySooid.Get(auxdata.AuxFileId), out aux, cache: true))
                                     {
                                         aux = (MusicDb.LocalAuxFile)aux.Clone();
                                         aux.IsDeleted = true;
@@ -155,7 +155,7 @@ namespace Zalsabex.Broker.Music
                                     Debug.WriteDebug("[music/storage] processing reshuffle and delete for auxfile {0} from {1}", file, _backend.StorageBackend.DisplayName);
 
                                     MusicDb.LocalAuxFile aux1, aux2;
-                                    if (_backend.Library.Database.TryGetValue(TinySooid.Get(alternateauxdata.AuxFileId), out aux2, autoFix: true) && _backend.Library.Database.TryGetValue(TinySooid.Get(auxdata.AuxFileId), out aux1, autoFix: true))
+                                    if (_backend.Library.Database.TryGetValue(TinySooid.Get(alternateauxdata.AuxFileId), out aux2, cache: true) && _backend.Library.Database.TryGetValue(TinySooid.Get(auxdata.AuxFileId), out aux1, cache: true))
                                     {
                                         var deleteaux = (MusicDb.LocalAuxFile)aux2.Clone();
                                         deleteaux.IsDeleted = true;

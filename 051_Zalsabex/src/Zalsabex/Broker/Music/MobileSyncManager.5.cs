@@ -388,13 +388,13 @@ public partial class MobileSyncManager : IDisposable
             canEdit = playlist_folder.IsZalsabexFolder,
             canDelete = playlist_folder.IsZalsabexFolder,
             allowSubFolders = playlist_folder.IsZalsabexFolder,
-            canAddContent = !(playlist_folder.FolderType == PlaylistFolderType.TidalFavorites || playlist_folder.FolderType == PlaylistFolderType.TidalPlaylistFolder),
+            canAddContent = !(playlist_folder.FolderType == PlaylistFolderType.Tidal || playlist_folder.FolderType == PlaylistFolderType.Tidal),
             isVisible = (playlist_folder.IsZalsabexFolder ||
-                    (playlist_folder.FolderType == PlaylistFolderType.TidalFavorites && playlist_folder.Playlists.Count > 0) ||
-                    (playlist_folder.FolderType == PlaylistFolderType.TidalPlaylistFolder && playlist_folder.Playlists.Count > 0) ||
-                    (playlist_folder.FolderType == PlaylistFolderType.QobuzPlaylistFolder && _state.Tidal.IsLoggedIn) ||
-                    (playlist_folder.FolderType == PlaylistFolderType.QobuzFavorites && _state.Qobuz.IsLoggedIn) ||
-                    (playlist_folder.FolderType == PlaylistFolderType.KKBoxFavorites && _state.KKBox.IsLoggedIn)),
+                    (playlist_folder.FolderType == PlaylistFolderType.Tidal && playlist_folder.Playlists.Count > 0) ||
+                    (playlist_folder.FolderType == PlaylistFolderType.Tidal && playlist_folder.Playlists.Count > 0) ||
+                    (playlist_folder.FolderType == PlaylistFolderType.Qobuz && _state.Tidal.IsLoggedIn) ||
+                    (playlist_folder.FolderType == PlaylistFolderType.Qobuz && _state.Qobuz.IsLoggedIn) ||
+                    (playlist_folder.FolderType == PlaylistFolderType.KKBox && _state.KKBox.IsLoggedIn)),
         };
     }
 

@@ -770,7 +770,7 @@ namespace Zalsabex.Broker.Music
                                                 {
                                                     return true;
                                                 }
-                                                if (t.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Conductor || x.Type == CreditType.MusicalGroup).Select(x => x.Performer).Any(mp => mp.GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)) || mp.GetAlsoKnownAsSortKeys().Any(aka => IsFuzzyMatch(aka, seg))))
+                                                if (t.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Conductor || x.Type == CreditType.Ensemble).Select(x => x.Performer).Any(mp => mp.GetAllSortKeys().Any(sk => IsFuzzyMatch(sk, seg)) || mp.GetAlsoKnownAsSortKeys().Any(aka => IsFuzzyMatch(aka, seg))))
                                                 {
                                                     return true;
                                                 }

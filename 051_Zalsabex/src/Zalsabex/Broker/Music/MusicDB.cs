@@ -209,7 +209,7 @@ namespace Zalsabex.Broker.Music
 
                 foreach (var name in ba.Names)
                 {
-                    var creator_id = new Sooid(SooidType.Creator, KeyNameHelper.DefaultMergeKey(name));
+                    var creator_id = new Sooid(SooidType.PerformerName, KeyNameHelper.DefaultMergeKey(name));
                     _known_composers[creator_id] = ba;
                 }
             }

@@ -222,7 +222,7 @@ namespace Zalsabex.Broker.Music
         public bool BeginUpdate(Album newmetadata, out Album existing)
         {
             existing = null;
-            if (TryGetValue(newmetadata.AlbumId, out existing, forUpdate: true))
+            if (TryGetValue(newmetadata.AlbumId, out existing, cache: true))
             {
                 // An update proceeds only when the incoming timestamp is strictly newer. It also
                 // proceeds when the stored record has no timestamp. Incoming metadata without a
@@ -241,7 +241,7 @@ namespace Zalsabex.Broker.Music
         public bool BeginUpdate(Performer newmetadata, out Performer existing)
         {
             existing = null;
-            if (TryGetValue(newmetadata.PerformerId, out existing, forUpdate: true))
+            if (TryGetValue(newmetadata.PerformerId, out existing, cache: true))
             {
                 if (newmetadata.Timestamp != null && (existing.Timestamp == null || newmetadata.Timestamp > existing.Timestamp))
                     return true;
@@ -331,7 +331,7 @@ namespace Zalsabex.Broker.Music
 
                 // Drop any stale index entries from the previous value of this key.
                 MusicDb.LocalTrack oldlocal = null;
-                TryGetValue(local.TrackId, out oldlocal, forUpdate: true);
+                TryGetValue(local.TrackId, out oldlocal, cache: true);
 
                 Sooid? oldmetadata = null, newmetadata = null;
                 FileKeyData oldfilekey = null, newfilekey = null;
@@ -403,7 +403,7 @@ namespace Zalsabex.Broker.Music
                 MusicDb.LocalTrack oldtrack = null;
                 // An overlay is applied only when a local track exists for it. Without one,
                 // nothing is written and nothing is regenerated.
-                if (TryGetValue(overlay.TrackId, out oldtrack, forUpdate: true))
+                if (TryGetValue(overlay.TrackId, out oldtrack, cache: true))
                 {
                     _trackcache.Put(overlay.TrackId, overlay);
 
@@ -432,7 +432,7 @@ namespace Zalsabex.Broker.Music
                 TrackData track;
                 // During repair, an id whose local track no longer exists is skipped rather than
                 // regenerated. Outside repair every changed id is rebuilt.
-                if (for_repair == false || TryGetValue(id, out MusicDb.LocalTrack _, forUpdate: true))
+                if (for_repair == false || TryGetValue(id, out MusicDb.LocalTrack _, cache: true))
                 {
                     track = _GenerateTrack(TinySooid.Get(id), true);
     
@@ -498,7 +498,7 @@ namespace Zalsabex.Broker.Music
             if (local != null)
             {
                 MusicDb.LocalAlbum oldlocal = null;
-                TryGetValue(local.AlbumId, out oldlocal, forUpdate: true);
+                TryGetValue(local.AlbumId, out oldlocal, cache: true);
                 if (oldlocal != null)
                 {
                     oldrefer = oldlocal.MetadataAlbumId;
@@ -528,7 +528,7 @@ namespace Zalsabex.Broker.Music
             if (overlay != null)
             {
                 MusicDb.LocalAlbum oldalbum = null;
-                TryGetValue(overlay.AlbumId, out oldalbum, forUpdate: true);
+                TryGetValue(overlay.AlbumId, out oldalbum, cache: true);
 
                 _albumcache.Put(overlay.AlbumId, overlay);
                 changed.Add(overlay.AlbumId);
@@ -617,7 +617,7 @@ namespace Zalsabex.Broker.Music
             if (metadata != null)
             {
                 Performer oldmetadata = null;
-                TryGetValue(metadata.PerformerId, out oldmetadata, forUpdate: true);
+                TryGetValue(metadata.PerformerId, out oldmetadata, cache: true);
 
                 if (oldmetadata != null)
                 {
@@ -700,7 +700,7 @@ namespace Zalsabex.Broker.Music
             if (overlay != null)
             {
                 MusicDb.PerformerOverlay oldoverlay = null;
-                TryGetValue(overlay.PerformerId, out oldoverlay, forUpdate: true);
+                TryGetValue(overlay.PerformerId, out oldoverlay, cache: true);
 
                 Sooid? old_pmapping = null;
                 Sooid? new_pmapping = null;

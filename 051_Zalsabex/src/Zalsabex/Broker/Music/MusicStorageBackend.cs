@@ -334,7 +334,7 @@ namespace Zalsabex.Broker.Music {
                     _auxfiles.Add(medium);
                 // Every file, even one that falls in no list, is reported once, as either skipped
                 // or extracted.
-                if (medium.Type == MediaFileType.Unsupported)
+                if (medium.Type == MediaFileType.Unknown_File)
                     _backend.Library.NotifySkippedFile(_backend, medium);
                 else
                     _backend.Library.NotifyExtractedFile(_backend, medium);

@@ -208,7 +208,7 @@ namespace Zalsabex.Broker.Music
         {
             // Images over 16 MiB (16 * 1024 * 1024 = 16,777,216 bytes) are only logged here; the
             // file is still recorded.
-            if( file.Type.IsImageFileType() && file.Size > 16 * 1024 * 1024 )
+            if( ImportUtils.IsImageFileType(file.Type) && file.Size > 16 * 1024 * 1024 )
             {
                 Log.WriteInfo( "[music/storage] {0} is too large to be a cover: {1} bytes", file.ClumpingPath, file.Size );
             }

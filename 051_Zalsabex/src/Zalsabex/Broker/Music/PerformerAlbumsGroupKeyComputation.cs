@@ -325,5 +325,5 @@ public class PerformerAlbumsGroupKeyComputation
     /// <summary>
     /// Album, Live, EP and Single count as main releases; every other type is filed as other.
     /// </summary>
-    private static readonly AlbumType[] MainAlbumTypes = new AlbumType[] { AlbumType.Album, AlbumType.Live, AlbumType.EP, AlbumType.Single };
+    private static readonly AlbumType[] MainAlbumTypes = new AlbumType[] { AlbumType.Main, AlbumType.Live, AlbumType.ExtendedPlay, AlbumType.Single };
 }

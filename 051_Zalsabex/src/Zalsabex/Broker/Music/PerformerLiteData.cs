@@ -74,7 +74,7 @@ namespace Zalsabex.Broker.Music
                 HasLegacyImage = metadata.Images.Count > 0;
                 HasClassicalBiography = metadata.ClassicalBiography != null;
                 MemberOf = metadata.Relationships.Where(x => x.RelationshipType == Eldelin.Msg.Metadata.PerformerRelationshipType.MemberOf).Select(x => TinySooid.Get(x.PerformerId)).ToArray();
-                Founded = metadata.Relationships.Where(x => x.RelationshipType == Eldelin.Msg.Metadata.PerformerRelationshipType.Founded).Select(x => TinySooid.Get(x.PerformerId)).ToArray();
+                Founded = metadata.Relationships.Where(x => x.RelationshipType == Eldelin.Msg.Metadata.PerformerRelationshipType.Founder).Select(x => TinySooid.Get(x.PerformerId)).ToArray();
                 AlsoPerformedAs = metadata.Relationships.Where(x => x.RelationshipType == Eldelin.Msg.Metadata.PerformerRelationshipType.AlsoPerformedAs).Select(x => TinySooid.Get(x.PerformerId)).ToArray();
                 Conducted = metadata.Relationships.Where(x => x.RelationshipType == Eldelin.Msg.Metadata.PerformerRelationshipType.Conducted).Select(x => TinySooid.Get(x.PerformerId)).ToArray();
                 IsIdentified = true;

@@ -124,7 +124,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 		// Genres, countries, birth places, death places and periods only get their own query in
 		// Exclusive mode; in Inclusive mode they share the client query and instead pass the
 		// selected values to the histogram as priority items.
-		if((criteria.RequireGenres.Count > 0 || criteria.ExcludeGenres.Count > 0) && criteria.GenresMode == Api.CriteriaMode.Exclusive) {
+		if((criteria.RequireGenres.Count > 0 || criteria.ExcludeGenres.Count > 0) && criteria.GenresMode == Api.CriteriaMode.And) {
 			var	c = criteria.Clone();
 			c.RequireGenres.Clear();
 			c.ExcludeGenres.Clear();
@@ -133,7 +133,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			_genres_query = _client_query;
 		}
 
-		if((criteria.RequireCountries.Count > 0 || criteria.ExcludeCountries.Count > 0) && criteria.CountriesMode == Api.CriteriaMode.Exclusive) {
+		if((criteria.RequireCountries.Count > 0 || criteria.ExcludeCountries.Count > 0) && criteria.CountriesMode == Api.CriteriaMode.And) {
 			var	c = criteria.Clone();
 			c.RequireCountries.Clear();
 			c.ExcludeCountries.Clear();
@@ -142,7 +142,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			_countries_query = _client_query;
 		}
 
-		if((criteria.RequireBirthPlaces.Count > 0 || criteria.ExcludeBirthPlaces.Count > 0) && criteria.BirthPlacesMode == Api.CriteriaMode.Exclusive) {
+		if((criteria.RequireBirthPlaces.Count > 0 || criteria.ExcludeBirthPlaces.Count > 0) && criteria.BirthPlacesMode == Api.CriteriaMode.And) {
 			var	c = criteria.Clone();
 			c.RequireBirthPlaces.Clear();
 			c.ExcludeBirthPlaces.Clear();
@@ -151,7 +151,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			_birthplaces_query = _client_query;
 		}
 
-		if((criteria.RequireDeathPlaces.Count > 0 || criteria.ExcludeDeathPlaces.Count > 0) && criteria.DeathPlacesMode == Api.CriteriaMode.Exclusive) {
+		if((criteria.RequireDeathPlaces.Count > 0 || criteria.ExcludeDeathPlaces.Count > 0) && criteria.DeathPlacesMode == Api.CriteriaMode.And) {
 			var	c = criteria.Clone();
 			c.RequireDeathPlaces.Clear();
 			c.ExcludeDeathPlaces.Clear();
@@ -160,7 +160,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			_deathplaces_query = _client_query;
 		}
 
-		if((criteria.RequirePeriods.Count > 0 || criteria.ExcludePeriods.Count > 0) && criteria.PeriodsMode == Api.CriteriaMode.Exclusive) {
+		if((criteria.RequirePeriods.Count > 0 || criteria.ExcludePeriods.Count > 0) && criteria.PeriodsMode == Api.CriteriaMode.And) {
 			var	c = criteria.Clone();
 			c.RequirePeriods.Clear();
 			c.ExcludePeriods.Clear();
@@ -275,7 +275,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			// In Inclusive mode the current criteria are queried unchanged and the selected places
 			// are added as priority items; in Exclusive mode the place filter is cleared so every
 			// place is counted.
-			if(_criteria.BirthPlacesMode == Api.CriteriaMode.Inclusive) {
+			if(_criteria.BirthPlacesMode == Api.CriteriaMode.Or) {
 				perffs = _criteria;
 			} else {
 				perffs = _criteria.Clone();
@@ -286,7 +286,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			var	perfs = _OneShotQuery(perffs);
 
 			// IMPRTANT!!! the britplaces are different for the exclusive %places criteria, so we need to requery a subset to compute the correct histogram
-			var	h = new HistogramHelper<string>(_criteria.BirthPlacesMode == Api.CriteriaMode.Inclusive ? _criteria.RequireBirthPlaces.Concat(_criteria.ExcludeBirthPlaces) : null);
+			var	h = new HistogramHelper<string>(_criteria.BirthPlacesMode == Api.CriteriaMode.Or ? _criteria.RequireBirthPlaces.Concat(_criteria.ExcludeBirthPlaces) : null);
 			foreach(var p in perfs)
 				if(p.BirthPlace is not null)
 					h.Add(p.BirthPlace.Name);
@@ -303,7 +303,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 	public void	GetDeathPlaces(string? textfilter, Base.ResultCallback<System.Collections.Generic.IList<Api.HistogramItem<string>>> cb_result) {
 		Post(clientcx => {
 			Api.PerformerQueryCriteria	perffs;
-			if(_criteria.DeathPlacesMode == Api.CriteriaMode.Inclusive) {
+			if(_criteria.DeathPlacesMode == Api.CriteriaMode.Or) {
 				perffs = _criteria;
 			} else {
 				perffs = _criteria.Clone();
@@ -314,7 +314,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			var	perfs = _OneShotQuery(perffs);
 
 			// IMPRTANT!!! the britplaces are different for the exclusive %places criteria, so we need to requery a subset to compute the correct histogram
-			var	h = new HistogramHelper<string>(_criteria.DeathPlacesMode == Api.CriteriaMode.Inclusive ? _criteria.RequireDeathPlaces.Concat(_criteria.ExcludeDeathPlaces) : null);
+			var	h = new HistogramHelper<string>(_criteria.DeathPlacesMode == Api.CriteriaMode.Or ? _criteria.RequireDeathPlaces.Concat(_criteria.ExcludeDeathPlaces) : null);
 			foreach(var p in perfs)
 				if(p.DeathPlace is not null)
 					h.Add(p.DeathPlace.Name);
@@ -331,7 +331,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 	public void	GetCountries(string? textfilter, Base.ResultCallback<System.Collections.Generic.IList<Api.HistogramItem<string>>> cb_result) {
 		Post(clientcx => {
 			Api.PerformerQueryCriteria	perffs;
-			if(_criteria.CountriesMode == Api.CriteriaMode.Inclusive) {
+			if(_criteria.CountriesMode == Api.CriteriaMode.Or) {
 				perffs = _criteria;
 			} else {
 				perffs = _criteria.Clone();
@@ -342,7 +342,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			var	perfs = _OneShotQuery(perffs);
 
 			// IMPRTANT!!! the britplaces are different for the exclusive %places criteria, so we need to requery a subset to compute the correct histogram
-			var	h = new HistogramHelper<string>(_criteria.CountriesMode == Api.CriteriaMode.Inclusive ? _criteria.RequireCountries.Concat(_criteria.ExcludeCountries) : null);
+			var	h = new HistogramHelper<string>(_criteria.CountriesMode == Api.CriteriaMode.Or ? _criteria.RequireCountries.Concat(_criteria.ExcludeCountries) : null);
 			foreach(var p in perfs)
 				if(p.Country is not null)
 					h.Add(p.Country.Name);
@@ -360,7 +360,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 	public void	GetGenres(string? textfilter, Base.ResultCallback<System.Collections.Generic.IList<Api.HistogramItem<Api.GenreLite>>> cb_result) {
 		Post(clientcx => {
 			Api.PerformerQueryCriteria	perffs;
-			if(_criteria.GenresMode == Api.CriteriaMode.Inclusive) {
+			if(_criteria.GenresMode == Api.CriteriaMode.Or) {
 				perffs = _criteria;
 			} else {
 				perffs = _criteria.Clone();
@@ -371,7 +371,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			var	perfs = _OneShotQuery(perffs);
 
 			// IMPRTANT!!! the genres are different for the exclusive genres criteria, so we need to requery a subset to compute the correct histogram
-			var	h = new HistogramHelper<Api.GenreLite>(_criteria.GenresMode == Api.CriteriaMode.Inclusive ? _criteria.RequireGenres.Concat(_criteria.ExcludeGenres).Select(x=>_library.GetGenre(x)) : null);
+			var	h = new HistogramHelper<Api.GenreLite>(_criteria.GenresMode == Api.CriteriaMode.Or ? _criteria.RequireGenres.Concat(_criteria.ExcludeGenres).Select(x=>_library.GetGenre(x)) : null);
 			foreach(var p in perfs)
 				foreach(var g in p.Genres.WithAncestry())
 					h.Add(g);
@@ -447,13 +447,13 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 			_Ensure(ref allgenres, _GenPrioItems());
 		}
 		HistogramHelper<string> periods = null!;
-		if(_periods_query == query) _Ensure(ref periods, _criteria.PeriodsMode == Api.CriteriaMode.Inclusive ? _criteria.RequirePeriods.Concat(_criteria.ExcludePeriods) : null);
+		if(_periods_query == query) _Ensure(ref periods, _criteria.PeriodsMode == Api.CriteriaMode.Or ? _criteria.RequirePeriods.Concat(_criteria.ExcludePeriods) : null);
 		HistogramHelper<string> firstbirthplaces = null!;
-		if(_birthplaces_query == query) _Ensure(ref firstbirthplaces, _criteria.BirthPlacesMode == Api.CriteriaMode.Inclusive ? _criteria.RequireBirthPlaces.Concat(_criteria.ExcludeBirthPlaces) : null);
+		if(_birthplaces_query == query) _Ensure(ref firstbirthplaces, _criteria.BirthPlacesMode == Api.CriteriaMode.Or ? _criteria.RequireBirthPlaces.Concat(_criteria.ExcludeBirthPlaces) : null);
 		HistogramHelper<string> firstdeathplaces = null!;
-		if(_deathplaces_query == query) _Ensure(ref firstdeathplaces, _criteria.DeathPlacesMode == Api.CriteriaMode.Inclusive ? _criteria.RequireDeathPlaces.Concat(_criteria.ExcludeDeathPlaces) : null);
+		if(_deathplaces_query == query) _Ensure(ref firstdeathplaces, _criteria.DeathPlacesMode == Api.CriteriaMode.Or ? _criteria.RequireDeathPlaces.Concat(_criteria.ExcludeDeathPlaces) : null);
 		HistogramHelper<string> firstcountries = null!;
-		if(_countries_query == query) _Ensure(ref firstcountries, _criteria.CountriesMode == Api.CriteriaMode.Inclusive ? _criteria.RequireCountries.Concat(_criteria.ExcludeCountries) : null);
+		if(_countries_query == query) _Ensure(ref firstcountries, _criteria.CountriesMode == Api.CriteriaMode.Or ? _criteria.RequireCountries.Concat(_criteria.ExcludeCountries) : null);
 		HistogramHelper<Api.TagLite> composertags = null!;
 		if(_composertags_query == query) _Ensure(ref composertags);
 		HistogramHelper<Api.TagLite> performertags = null!;
@@ -543,7 +543,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 	/// histogram in Inclusive mode even when nothing matches it.
 	/// </summary>
 	private IEnumerable<LibraryGenre>?	_GenPrioItems()
-		=> _criteria.GenresMode == Api.CriteriaMode.Inclusive ? _library.GetGenres(_criteria.RequireGenreObjects.Concat(_criteria.ExcludeGenreObjects).Select(x=>x.Name).Concat(_criteria.RequireGenres).Concat(_criteria.ExcludeGenres)) : null;
+		=> _criteria.GenresMode == Api.CriteriaMode.Or ? _library.GetGenres(_criteria.RequireGenreObjects.Concat(_criteria.ExcludeGenreObjects).Select(x=>x.Name).Concat(_criteria.RequireGenres).Concat(_criteria.ExcludeGenres)) : null;
 
 	// events
 	public event Action<Api.PerformerQueryInfo>	Changed { add => AddHandler(ChangedEvent, value); remove => RemoveHandler(ChangedEvent, value); }

@@ -1253,7 +1253,7 @@ namespace Zalsabex.Broker.Music
         public PlaylistType Type => Read(self => self._type);
         public bool IsReadOnly => Read(self => self._type == PlaylistType.Smart || self._isreadonly);
         public bool IsDeletable => Read(self =>
-            self._type == PlaylistType.Local || self._type == PlaylistType.Tidal || self._type == PlaylistType.Qobuz || self._type == PlaylistType.KKBox
+            self._type == PlaylistType.Eldelin || self._type == PlaylistType.Tidal || self._type == PlaylistType.Qobuz || self._type == PlaylistType.KKBox
             || self._type == PlaylistType.Extension || self._type == PlaylistType.Smart);
         public int? ItemCount => Read(self => self._liveitemcount);
 

@@ -70,7 +70,7 @@ namespace Zalsabex.Broker.Music
       Log.WriteDebug("[music/playlist/api] Updating playlist " + playlist.Name + " from " + backend.DisplayName);
 
       string name, description;
-      if (file.Type == MediaFileType.TidalPlaylist)
+      if (file.Type == MediaFileType.Playlist_Tidal)
       {
         var tplaylist = Zalsabex.Tidal.Playlist.Parse(Base.JSON.JsonDecode(file.Tags.First("playlist")));
 
@@ -87,7 +87,7 @@ namespace Zalsabex.Broker.Music
         readonly_override = tplaylist.GetIsReadOnly(_state.Tidal.UserId);
         tracks = tplaylist.NumberOfTracks;
       }
-      else if (file.Type == MediaFileType.QobuzPlaylist)
+      else if (file.Type == MediaFileType.Playlist_Qobuz)
       {
         var tplaylist = Zalsabex.Qobuz.Playlist.Parse(Base.JSON.JsonDecode(file.Tags.First("playlist")));
 
@@ -102,7 +102,7 @@ namespace Zalsabex.Broker.Music
         readonly_override = tplaylist.GetIsReadOnly(_state.Qobuz.UserId);
         tracks = tplaylist.TrackCount;
       }
-      else if (file.Type == MediaFileType.KKBoxPlaylist)
+      else if (file.Type == MediaFileType.Playlist_KKBox)
       {
         var tplaylist = KKBox.Playlist.Parse(Base.JSON.JsonDecode(file.Tags.First("playlist")));
 
@@ -117,7 +117,7 @@ namespace Zalsabex.Broker.Music
         readonly_override = tplaylist.GetIsReadOnly(_state.KKBox.UserId);
         tracks = tplaylist.NumberOfTracks;
       }
-      else if (file.Type == MediaFileType.FileKeyListPlaylist)
+      else if (file.Type == MediaFileType.Playlist_FileKeyList)
       {
         var tags = PlaylistTagUtils.ReadFileKeyListTags(file, out var error);
         if (tags == null)
@@ -259,7 +259,7 @@ namespace Zalsabex.Broker.Music
       string name, description;
       Sooid playlistfolderid;
 
-      if (file.Type == MediaFileType.TidalPlaylist)
+      if (file.Type == MediaFileType.Playlist_Tidal)
       {
         try
         {
@@ -287,7 +287,7 @@ namespace Zalsabex.Broker.Music
           Log.WriteWarning("[playlistcollection] Failed to create tidal playlist: " + e);
         }
       }
-      else if (file.Type == MediaFileType.QobuzPlaylist)
+      else if (file.Type == MediaFileType.Playlist_Qobuz)
       {
         try
         {
@@ -313,7 +313,7 @@ namespace Zalsabex.Broker.Music
           Log.WriteWarning("[playlistcollection] Failed to create qobuz playlist: " + e);
         }
       }
-      else if(file.Type == MediaFileType.KKBoxPlaylist)
+      else if(file.Type == MediaFileType.Playlist_KKBox)
       {
         try
         {
@@ -339,7 +339,7 @@ namespace Zalsabex.Broker.Music
           Log.WriteWarning("[playlistcollection] Failed to create kkbox playlist: " + e);
         }
       }
-      else if(file.Type == MediaFileType.FileKeyListPlaylist)
+      else if(file.Type == MediaFileType.Playlist_FileKeyList)
       {
         var tags = PlaylistTagUtils.ReadFileKeyListTags(file, out var errortag);
         if (tags == null)

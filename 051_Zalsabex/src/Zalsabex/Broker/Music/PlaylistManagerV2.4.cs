@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Music
 		{
 			// Checked before posting, so the refusal reaches cb_done on the calling thread rather
 			// than through clientcx like the other results.
-			if(apiplaylist.Type == PlaylistType.ZalsabexReadonly)
+			if(apiplaylist.Type == PlaylistType.EldelinReadOnly)
 			{
 				cb_done.Invoke(Base.Status.InvalidOperation);
 				return;
@@ -104,7 +104,7 @@ namespace Zalsabex.Broker.Music
 
 				switch(playlist.Type)
 				{
-					case PlaylistType.Manual:
+					case PlaylistType.Eldelin:
 					{
 						// Casting to ManualPlaylistParameters assumes that callers pass manual
 						// parameters for a manual playlist, and that the default for a Manual type
@@ -203,7 +203,7 @@ namespace Zalsabex.Broker.Music
 
 				// Only Manual and ZalsabexReadonly playlists take cover images; every other type is
 				// refused for both set and clear.
-				if(localplaylist.Type != PlaylistType.Manual && localplaylist.Type != PlaylistType.ZalsabexReadonly)
+				if(localplaylist.Type != PlaylistType.Eldelin && localplaylist.Type != PlaylistType.EldelinReadOnly)
 				{
 					Log.WriteWarning("[library/playlist] reject cover image: unsupported playlist type {0} playlist={1}",
 						localplaylist.Type,
@@ -214,7 +214,7 @@ namespace Zalsabex.Broker.Music
 
 				// ZalsabexReadonly playlists accept a cover image even though they are read-only;
 				// other read-only playlists may only be cleared.
-				if(imageid != null && localplaylist.IsReadOnly && localplaylist.Type != PlaylistType.ZalsabexReadonly)
+				if(imageid != null && localplaylist.IsReadOnly && localplaylist.Type != PlaylistType.EldelinReadOnly)
 				{
 					Log.WriteWarning("[library/playlist] reject cover image: read-only playlist {0}",
 						localplaylist.PlaylistId);
@@ -582,7 +582,7 @@ namespace Zalsabex.Broker.Music
 					// After a rename, the folder no longer counts as an AllAlbums or AllTracks
 					// folder.
 					if(tochange.FolderType == PlaylistFolderType.AllAlbums || tochange.FolderType == PlaylistFolderType.AllTracks)
-						tochange.SetFolderType(PlaylistFolderType.Generic);
+						tochange.SetFolderType(PlaylistFolderType.Custom);
 				}
 
 				clientcx.Post(() => cb_result.Invoke(new Result<Zalsabex.Broker.Api.PlaylistFolder>(tochange)));

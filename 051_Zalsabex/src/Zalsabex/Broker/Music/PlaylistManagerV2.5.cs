@@ -382,11 +382,11 @@ namespace Zalsabex.Broker.Music
                     // both.
                     if ((i % 2) == 0)
                     {
-                        criteria.GenresMode = Api.CriteriaMode.MatchEither;
+                        criteria.GenresMode = Api.CriteriaMode.Or;
                     }
                     else
                     {
-                        criteria.GenresMode = Api.CriteriaMode.MatchBoth;
+                        criteria.GenresMode = Api.CriteriaMode.And;
                     }
 
                     // The counter i is incremented both here and in the inner loop, so it counts

@@ -212,7 +212,7 @@ namespace Zalsabex.Broker.Music
                         // Performer and orchestra credits count only when the album carries the
                         // "Classical" genre; otherwise only artist credits and main album
                         // performers count.
-                        if (c.Type == CreditType.Artist || (isclassical && (c.Type == CreditType.Performer || c.Type == CreditType.Orchestra)))
+                        if (c.Type == CreditType.MainPerformer || (isclassical && (c.Type == CreditType.Performer || c.Type == CreditType.Ensemble)))
                             performers_for_track.Add(GetPerformerById(c.Performer.PerformerId) ?? c.Performer);
                     }
 

@@ -80,7 +80,7 @@ namespace Zalsabex.Broker.Music
 							TrackQueryCriteria criteria_temp = new TrackQueryCriteria()
 							{
 								RequireGenreObjects = genres,
-								GenresMode = CriteriaMode.All
+								GenresMode = CriteriaMode.And
 							};
 
 							// Each trial query is disposed right after reading its count so only
@@ -122,7 +122,7 @@ namespace Zalsabex.Broker.Music
 				TrackQueryCriteria genre_criteria = new TrackQueryCriteria()
 				{
 					RequireGenreObjects = genres,
-					GenresMode = CriteriaMode.All
+					GenresMode = CriteriaMode.And
 				};
 
 				_focusquery = new LibraryTrackFocusQuery( _library, _profileid.Value, genre_criteria, this );

@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Music
 				var pb = LibraryUtils.StripLinks(track.Album.PerformedBy);
 				if (track.Album.IsVariousArtists || Zalsabex.Munge.IsPerformerNameSoundtrack(pb))
 				{
-					var credits = string.Join(", ", track.Credits.Where(x => x.Type == CreditType.TrackArtist).Select(x => x.Performer.Name));
+					var credits = string.Join(", ", track.Credits.Where(x => x.Type == CreditType.MainPerformer).Select(x => x.Performer.Name));
 					if (!string.IsNullOrWhiteSpace(credits))
 					{
 						pb = credits;

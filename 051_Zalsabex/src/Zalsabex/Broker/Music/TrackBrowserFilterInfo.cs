@@ -121,51 +121,51 @@ public class TrackBrowserFilterInfo : SharedObject<TrackBrowserFilterInfo, Media
                 topfilters.Add(isplayedfilter = topfilter.CloneWith((f) => { f.Filter.RequireIsCompletePerformance = false; f.Filter.ExcludeIsCompletePerformance = false; }));
             }
             TrackBrowserLibraryFilter genrefilter = topfilter;
-            if (topfilter.Spec.Filter.RequireGenres.Count + topfilter.Spec.Filter.ExcludeGenres.Count > 0 && topfilter.Spec.Filter.GenresMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireGenres.Count + topfilter.Spec.Filter.ExcludeGenres.Count > 0 && topfilter.Spec.Filter.GenresMode == CriteriaMode.Or) {
                 topfilters.Add(genrefilter = topfilter.CloneWith((f) => { f.Filter.RequireGenres.Clear(); f.Filter.ExcludeGenres.Clear(); }));
             }
             TrackBrowserLibraryFilter labelfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireLabels.Count + topfilter.Spec.Filter.ExcludeLabels.Count > 0 && topfilter.Spec.Filter.LabelsMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireLabels.Count + topfilter.Spec.Filter.ExcludeLabels.Count > 0 && topfilter.Spec.Filter.LabelsMode == CriteriaMode.Or) {
                 topfilters.Add(labelfilter = topfilter.CloneWith((f) => { f.Filter.RequireLabels.Clear(); f.Filter.ExcludeLabels.Clear(); }));
             }
             TrackBrowserLibraryFilter rolefilter = topfilter;
-            if (topfilter.Spec.Filter.RequireRoles.Count + topfilter.Spec.Filter.ExcludeRoles.Count > 0 && topfilter.Spec.Filter.RolesMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireRoles.Count + topfilter.Spec.Filter.ExcludeRoles.Count > 0 && topfilter.Spec.Filter.RolesMode == CriteriaMode.Or) {
                 topfilters.Add(rolefilter = topfilter.CloneWith((f) => { f.Filter.RequireRoles.Clear(); f.Filter.ExcludeRoles.Clear(); }));
             }
             TrackBrowserLibraryFilter composerfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireComposers.Count + topfilter.Spec.Filter.ExcludeComposers.Count > 0 && topfilter.Spec.Filter.ComposersMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireComposers.Count + topfilter.Spec.Filter.ExcludeComposers.Count > 0 && topfilter.Spec.Filter.ComposersMode == CriteriaMode.Or) {
                 topfilters.Add(composerfilter = topfilter.CloneWith((f) => { f.Filter.RequireComposers.Clear(); f.Filter.ExcludeComposers.Clear(); }));
             }
             TrackBrowserLibraryFilter conductorfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireConductors.Count + topfilter.Spec.Filter.ExcludeConductors.Count > 0 && topfilter.Spec.Filter.ConductorsMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireConductors.Count + topfilter.Spec.Filter.ExcludeConductors.Count > 0 && topfilter.Spec.Filter.ConductorsMode == CriteriaMode.Or) {
                 topfilters.Add(conductorfilter = topfilter.CloneWith((f) => { f.Filter.RequireConductors.Clear(); f.Filter.ExcludeConductors.Clear(); }));
             }
             TrackBrowserLibraryFilter producerfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireProducers.Count + topfilter.Spec.Filter.ExcludeProducers.Count > 0 && topfilter.Spec.Filter.ProducersMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireProducers.Count + topfilter.Spec.Filter.ExcludeProducers.Count > 0 && topfilter.Spec.Filter.ProducersMode == CriteriaMode.Or) {
                 topfilters.Add(producerfilter = topfilter.CloneWith((f) => { f.Filter.RequireProducers.Clear(); f.Filter.ExcludeProducers.Clear(); }));
             }
             TrackBrowserLibraryFilter ensemblefilter = topfilter;
-            if (topfilter.Spec.Filter.RequireEnsembles.Count + topfilter.Spec.Filter.ExcludeEnsembles.Count > 0 && topfilter.Spec.Filter.EnsemblesMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireEnsembles.Count + topfilter.Spec.Filter.ExcludeEnsembles.Count > 0 && topfilter.Spec.Filter.EnsemblesMode == CriteriaMode.Or) {
                 topfilters.Add(ensemblefilter = topfilter.CloneWith((f) => { f.Filter.RequireEnsembles.Clear(); f.Filter.ExcludeEnsembles.Clear(); }));
             }
             TrackBrowserLibraryFilter performerfilter = topfilter;
-            if (topfilter.Spec.Filter.RequirePerformers.Count + topfilter.Spec.Filter.ExcludePerformers.Count > 0 && topfilter.Spec.Filter.PerformersMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequirePerformers.Count + topfilter.Spec.Filter.ExcludePerformers.Count > 0 && topfilter.Spec.Filter.PerformersMode == CriteriaMode.Or) {
                 topfilters.Add(performerfilter = topfilter.CloneWith((f) => { f.Filter.RequirePerformers.Clear(); f.Filter.ExcludePerformers.Clear(); }));
             }
             TrackBrowserLibraryFilter workfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireWorks.Count + topfilter.Spec.Filter.ExcludeWorks.Count > 0 && topfilter.Spec.Filter.WorksMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireWorks.Count + topfilter.Spec.Filter.ExcludeWorks.Count > 0 && topfilter.Spec.Filter.WorksMode == CriteriaMode.Or) {
                 topfilters.Add(workfilter = topfilter.CloneWith((f) => { f.Filter.RequireWorks.Clear(); f.Filter.ExcludeWorks.Clear(); }));
             }
             TrackBrowserLibraryFilter periodfilter = topfilter;
-            if (topfilter.Spec.Filter.RequirePeriods.Count + topfilter.Spec.Filter.ExcludePeriods.Count > 0 && topfilter.Spec.Filter.PeriodsMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequirePeriods.Count + topfilter.Spec.Filter.ExcludePeriods.Count > 0 && topfilter.Spec.Filter.PeriodsMode == CriteriaMode.Or) {
                 topfilters.Add(periodfilter = topfilter.CloneWith((f) => { f.Filter.RequirePeriods.Clear(); f.Filter.ExcludePeriods.Clear(); }));
             }
             TrackBrowserLibraryFilter formfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireForms.Count + topfilter.Spec.Filter.ExcludeForms.Count > 0 && topfilter.Spec.Filter.FormsMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireForms.Count + topfilter.Spec.Filter.ExcludeForms.Count > 0 && topfilter.Spec.Filter.FormsMode == CriteriaMode.Or) {
                 topfilters.Add(formfilter = topfilter.CloneWith((f) => { f.Filter.RequireForms.Clear(); f.Filter.ExcludeForms.Clear(); }));
             }
             TrackBrowserLibraryFilter instrumentationfilter = topfilter;
-            if (topfilter.Spec.Filter.RequireInstrumentations.Count + topfilter.Spec.Filter.ExcludeInstrumentations.Count > 0 && topfilter.Spec.Filter.InstrumentationsMode == CriteriaMode.Preferred) {
+            if (topfilter.Spec.Filter.RequireInstrumentations.Count + topfilter.Spec.Filter.ExcludeInstrumentations.Count > 0 && topfilter.Spec.Filter.InstrumentationsMode == CriteriaMode.Or) {
                 topfilters.Add(instrumentationfilter = topfilter.CloneWith((f) => { f.Filter.RequireInstrumentations.Clear(); f.Filter.ExcludeInstrumentations.Clear(); }));
             }
 

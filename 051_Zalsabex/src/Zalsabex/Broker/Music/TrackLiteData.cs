@@ -313,12 +313,12 @@ namespace Zalsabex.Broker.Music {
         {
         // Credits of type None are dropped before grouping by type; credit types not listed here
         // are also discarded.
-        var creditsRaw = metadata.Credits.Select(x => new CreditData(x)).Where(x => x.Type != CreditType.None).ToList();
+        var creditsRaw = metadata.Credits.Select(x => new CreditData(x)).Where(x => x.Type != CreditType.Unknown).ToList();
         md_composer  = creditsRaw.Where(x => x.Type == CreditType.Composer).ToList();
-        md_leaddancer  = creditsRaw.Where(x => x.Type == CreditType.LeadDancer).ToList();
+        md_leaddancer  = creditsRaw.Where(x => x.Type == CreditType.Performer).ToList();
         md_conductor = creditsRaw.Where(x => x.Type == CreditType.Conductor).ToList();
         md_performer = creditsRaw.Where(x => x.Type == CreditType.Performer).ToList();
-        md_production = creditsRaw.Where(x => x.Type == CreditType.ProductionCredit).ToList();
+        md_production = creditsRaw.Where(x => x.Type == CreditType.Production).ToList();
         md_ensemble = creditsRaw.Where(x => x.Type == CreditType.Ensemble).ToList();
         }
 
@@ -331,13 +331,13 @@ namespace Zalsabex.Broker.Music {
 
       if (local.LocalMetadata != null)
         {
-        var creditsRaw = local.LocalMetadata.Credits.Select(x => new CreditData(x)).Where(x => x.Type != CreditType.None).ToList();
+        var creditsRaw = local.LocalMetadata.Credits.Select(x => new CreditData(x)).Where(x => x.Type != CreditType.Unknown).ToList();
 
         l_composer = creditsRaw.Where(x => x.Type == CreditType.Composer).ToList();
-        l_leaddancer = creditsRaw.Where(x => x.Type == CreditType.LeadDancer).ToList();
+        l_leaddancer = creditsRaw.Where(x => x.Type == CreditType.Performer).ToList();
         l_conductor = creditsRaw.Where(x => x.Type == CreditType.Conductor).ToList();
         l_performer = creditsRaw.Where(x => x.Type == CreditType.Performer).ToList();
-        l_production = creditsRaw.Where(x => x.Type == CreditType.ProductionCredit).ToList();
+        l_production = creditsRaw.Where(x => x.Type == CreditType.Production).ToList();
         l_ensemble = creditsRaw.Where(x => x.Type == CreditType.Ensemble).ToList();
         }
 

@@ -833,7 +833,7 @@ namespace Zalsabex.Broker.Music
 					if (track.FileFormat.HasValue && !track.ContentSource.IsServiceMedia())
 						fileformathisto.Add (track.ApiFileFormat.Value);
 					if (track.ContentSource.IsServiceMedia())
-						fileformathisto.Add (track.ContentSource.StreamingSourceToFileFormat());
+						fileformathisto.Add (Eldelin.Broker.Api.Utils.StreamingSourceToFileFormat(track.ContentSource));
 				}
 				if (_genres_query == query)
 				{

@@ -704,7 +704,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
 
         var versions = new List<AlbumLiteVersions>();
 
-        if (preferredStreamingService == MediaSource.PrivateStreaming)
+        if (preferredStreamingService == MediaSource.Streaming)
         {
             // Show all versions
             foreach (var metadataAlbumLiteList in dedupedByZalsabexId)
@@ -764,7 +764,7 @@ public class UnifiedSearchResults : SharedObject<UnifiedSearchResults, MediaThre
 
         var versions = new List<TrackLiteVersions>();
 
-        if (_library.LibraryApi.PreferredStreamingService == MediaSource.PrivateStreaming)
+        if (_library.LibraryApi.PreferredStreamingService == MediaSource.Streaming)
         {
             // Show all versions
             foreach (var metadataTrackList in dedupedByZalsabexId)

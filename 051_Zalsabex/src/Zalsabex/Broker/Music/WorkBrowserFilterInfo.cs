@@ -38,19 +38,19 @@ namespace Zalsabex.Broker.Music
 				// In Multi mode, counting with the criterion's own filter would hide the other
 				// choices, so a copy without that criterion is used to count it.
 				if (topfilter.Spec.Filter.RequirePeriods.Count + topfilter.Spec.Filter.ExcludePeriods.Count > 0) {
-					if (topfilter.Spec.Filter.PeriodsMode == CriteriaMode.Multi) {
+					if (topfilter.Spec.Filter.PeriodsMode == CriteriaMode.Or) {
 						topfilters.Add(periodsfilter = topfilter.CloneWith(f => { f.Filter.RequirePeriods.Clear(); f.Filter.ExcludePeriods.Clear(); }));
 					}
 				}
 				var formsfilter = topfilter;
 				if (topfilter.Spec.Filter.RequireForms.Count + topfilter.Spec.Filter.ExcludeForms.Count > 0) {
-					if (topfilter.Spec.Filter.FormsMode == CriteriaMode.Multi) {
+					if (topfilter.Spec.Filter.FormsMode == CriteriaMode.Or) {
 						topfilters.Add(formsfilter = topfilter.CloneWith(f => { f.Filter.RequireForms.Clear(); f.Filter.ExcludeForms.Clear(); }));
 					}
 				}
 				var instrumentationsfilter = topfilter;
 				if (topfilter.Spec.Filter.RequireInstrumentations.Count + topfilter.Spec.Filter.ExcludeInstrumentations.Count > 0) {
-					if (topfilter.Spec.Filter.InstrumentationsMode == CriteriaMode.Multi) {
+					if (topfilter.Spec.Filter.InstrumentationsMode == CriteriaMode.Or) {
 						topfilters.Add(instrumentationsfilter = topfilter.CloneWith(f => { f.Filter.RequireInstrumentations.Clear(); f.Filter.ExcludeInstrumentations.Clear(); }));
 					}
 				}

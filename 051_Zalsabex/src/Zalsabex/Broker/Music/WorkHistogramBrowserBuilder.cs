@@ -137,7 +137,7 @@ namespace Zalsabex.Broker.Music
 			// keeps it once. Descending order on a bool puts true first, so on equal counts the
 			// chosen works lead, but only in Anyof mode.
 			return new WorkHistogramBrowser(_library, _libraryworks.Values.Concat(_browseworks.Values).Distinct().OrderByDescending(x => x.Count).ThenByDescending(x => {
-				if (priorityitems_set != null && mode == CriteriaMode.Anyof)
+				if (priorityitems_set != null && mode == CriteriaMode.Or)
 					return priorityitems_set.Contains(x.Item);
 				else
 					return false;

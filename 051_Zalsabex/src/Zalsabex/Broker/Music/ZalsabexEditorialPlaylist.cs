@@ -117,11 +117,11 @@ namespace Zalsabex.Broker.Music
 
         public Sooid PlaylistId                { get { return _playlistid; } }
         public Api.Broker  Broker              { get { return Modules.Core.Api; } }
-        public MediaSource  Source             { get { return MediaSource.Editorial; } }
+        public MediaSource  Source             { get { return MediaSource.MetadataService; } }
 
         public string Name                                          { get { return Read(self => self._name    ); } }
         public string SortKey                                       { get { return Read(self => self._sortkey); } }
-        public PlaylistType  Type              { get { return PlaylistType.EditorialPlaylist; } }
+        public PlaylistType  Type              { get { return PlaylistType.ZalsabexEditorial; } }
         public bool IsReadOnly                 { get { return true; } }
         public bool IsDeletable                { get { return false; } }
         

@@ -60,7 +60,7 @@ namespace Zalsabex.Broker.Music
             {
                 _ordering = new ZalsabexEditorialPlaylistItemComparerAdapter(
                     ComparerFactory.CreateTrackComparer(_sortenv,
-                      criteria.Ordering.TrackOrdering ?? TrackOrdering.TrackNumberToConductorToProviderAlbumOrder,
+                      criteria.Ordering.TrackOrdering ?? TrackOrdering.TrackNumber,
                       criteria.Ordering.Direction));
             }
 

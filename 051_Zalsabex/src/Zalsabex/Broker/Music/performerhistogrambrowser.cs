@@ -203,7 +203,7 @@ namespace Zalsabex.Broker.Music
 			// priority items first only in Include mode.
 			return new PerformerHistogramBrowser(_library, _libraryperformers.Values.Concat(_browseperformers.Values).Distinct()
 				.OrderByDescending   (x => x.Count)
-				.ThenByDescending    (x => mode == A.CriteriaMode.Include && priorityitems_set != null ? priorityitems_set.Contains(x.Item) : false));
+				.ThenByDescending    (x => mode == A.CriteriaMode.Or && priorityitems_set != null ? priorityitems_set.Contains(x.Item) : false));
 		}
 	}
 }

@@ -137,9 +137,9 @@ public class ProfileListening : SharedObject<ProfileListening, MediaThread>, A.P
 
                     foreach (var c in prev.Track.Credits)
 					{
-						if(c.Type == A.CreditType.Artist || (isclassical && (
-                               c.Type == A.CreditType.Choir 
-                            || c.Type == A.CreditType.Orchestra)))
+						if(c.Type == A.CreditType.MainPerformer || (isclassical && (
+                               c.Type == A.CreditType.Ensemble 
+                            || c.Type == A.CreditType.Ensemble)))
 						{
 							tarpers.Add(_library.GetPerformerById(c.Performer.PerformerId, shallow: true) ?? c.Performer);
 						}

@@ -1709,7 +1709,7 @@ namespace Zalsabex.Broker.Qobuz
             {
                 if (result.IsSuccess)
                 {
-                    result.Value.GetPerformances(profileid, MediaSource.QobuzTrack, mode, criteria, cb_result);
+                    result.Value.GetPerformances(profileid, MediaSource.Qobuz, mode, criteria, cb_result);
                 }
                 else
                 {
@@ -2486,7 +2486,7 @@ namespace Zalsabex.Broker.Qobuz
             {
                 get
                 {
-                    return MediaSource.QobuzTrack;
+                    return MediaSource.Qobuz;
                 }
             }
 

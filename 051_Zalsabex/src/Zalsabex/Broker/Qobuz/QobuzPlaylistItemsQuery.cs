@@ -48,9 +48,9 @@ namespace Zalsabex.Broker.Qobuz
                     (IComparer<QobuzPlaylistItem>)_Ordering.Instance;
             }
             else {
-                // A missing TrackOrdering falls back to Api.TrackOrdering.Default, and the chosen
+                // A missing TrackOrdering falls back to Api.TrackOrdering.AlbumPerformedBy, and the chosen
                 // direction is passed into the comparer factory rather than reversed here.
-                _ordering = new QobuzPlaylistItemComparerAdapter(Music.ComparerFactory.CreateTrackComparer(_sortenv, criteria.Ordering.TrackOrdering??Api.TrackOrdering.Default, criteria.Ordering.Direction));
+                _ordering = new QobuzPlaylistItemComparerAdapter(Music.ComparerFactory.CreateTrackComparer(_sortenv, criteria.Ordering.TrackOrdering??Api.TrackOrdering.AlbumPerformedBy, criteria.Ordering.Direction));
             }
 
             // An empty or null filter text leaves its regex null, and Accepts then skips that

@@ -586,7 +586,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
         tags.QobuzAlbumId = new Sooid(media.albumId);
         // CreationTime is used as ticks and labeled UTC.
         tags.QobuzImportDate = new DateTime(item.CreationTime, DateTimeKind.Utc);
-        return new MediaFile(item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1L, MediaFileType.QobuzTrack, tags.ToCleanTags());
+        return new MediaFile(item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1L, MediaFileType.Audio_Qobuz, tags.ToCleanTags());
     }
 
     internal void CreateNewPlaylistMediaFile(PlaylistParameters parameters, ResultCallback<MediaFile> cb_result)
@@ -639,7 +639,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
         {
             dict.Replace("playlistmtime", mtime.Value.ToUniversalTime().ToString("o"));
         }
-        return new MediaFile(item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1L, MediaFileType.QobuzPlaylist, dict);
+        return new MediaFile(item.ItemId, null, null, null, item.CreationTime, item.ModificationTime, null, -1L, MediaFileType.Playlist_Qobuz, dict);
     }
 
     protected override bool _IsCachedPlaylistPoisoned(CachedPlaylist cached, StreamingStorageBackend.PlaylistSyncItem sync_item)

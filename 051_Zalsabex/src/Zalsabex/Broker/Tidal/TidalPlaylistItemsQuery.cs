@@ -75,7 +75,7 @@ namespace Zalsabex.Broker.Tidal
                 LanguagePreferences = criteria.LanguagePreferences
             };
             // Default ordering sorts by mix position, reversed for Descending. Any other ordering
-            // uses a track comparer built from the sort environment, with TrackOrdering.Default
+            // uses a track comparer built from the sort environment, with TrackOrdering.AlbumPerformedBy
             // when no track ordering is given.
             if (criteria.Ordering.Ordering == PlaylistItemOrdering.Default)
             {
@@ -83,7 +83,7 @@ namespace Zalsabex.Broker.Tidal
             }
             else
             {
-                _ordering = new TidalPlaylistItemComparerAdapter(ComparerFactory.CreateTrackComparer(_sortenv, (TrackOrdering)(criteria.Ordering.TrackOrdering ?? TrackOrdering.Default), criteria.Ordering.Direction));
+                _ordering = new TidalPlaylistItemComparerAdapter(ComparerFactory.CreateTrackComparer(_sortenv, (TrackOrdering)(criteria.Ordering.TrackOrdering ?? TrackOrdering.AlbumPerformedBy), criteria.Ordering.Direction));
             }
 
             // Setup filters

@@ -2645,7 +2645,7 @@ namespace Zalsabex.Broker.Tidal
             }
 
             return new Zalsabex.Storage.MediaFile(item.ItemId, null, null, null, item.CreationTime, item.ModificationTime,
-                                       null, -1, Zalsabex.Storage.MediaFileType.TidalPlaylistItem, musictags.ToCleanTags());
+                                       null, -1, Zalsabex.Storage.MediaFileType.Audio_Tidal, musictags.ToCleanTags());
         }
 
         internal void CreateNewPlaylistMediaFile(Zalsabex.Broker.Api.PlaylistParameters parameters, Base.ResultCallback<Zalsabex.Storage.MediaFile> cb_result)
@@ -2711,7 +2711,7 @@ namespace Zalsabex.Broker.Tidal
                 tags.Replace("playlistmtime", playlist.LastUpdated.Value.ToUniversalTime().ToString("o"));
             }
             return new Zalsabex.Storage.MediaFile(item.ItemId, null, null, null, item.CreationTime, item.ModificationTime,
-                null, -1, Zalsabex.Storage.MediaFileType.TidalPlaylist, tags);
+                null, -1, Zalsabex.Storage.MediaFileType.Playlist_Tidal, tags);
         }
 
         Zalsabex.Storage.MediaFile _Locked_GetMediaFile(System.Sooid itemid)

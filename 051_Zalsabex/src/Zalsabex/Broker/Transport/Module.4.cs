@@ -604,7 +604,7 @@ namespace Zalsabex.Broker.Transport
 			}
 			// Playlist ids and names are reported only for playlists of the Zalsabex type. Other
 			// playlist types send only their type.
-			if (playlist != null && playlist.Type == PlaylistType.Zalsabex)
+			if (playlist != null && playlist.Type == PlaylistType.Eldelin)
 			{
 				analyticsZoneProperties["zalsabex_playlist_id"] = playlist.PlaylistId.ToString();
 				analyticsZoneProperties["zalsabex_playlist_name"] = playlist.Name;

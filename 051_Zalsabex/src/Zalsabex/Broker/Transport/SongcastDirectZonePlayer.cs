@@ -910,7 +910,7 @@ namespace Zalsabex.Broker.Transport
 									string aaurl = $"http://{ipaddr}:{listenport}/api/image" + $"/{key}?scale=fit&width=512&height=512&format=image%2Fpng";
 									ret.Add("albumArtwork", aaurl);
 								}
-								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.PerformedBy || x.Type == CreditType.Soloist))
+								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Performer || x.Type == CreditType.Performer))
 								{
 									ret.Add("artist", credit.Performer.Name);
 								}
@@ -920,7 +920,7 @@ namespace Zalsabex.Broker.Transport
 									ret.Add("genre", genre);
 								}
 								ret.Add("albumTitle", track.Album.Title);
-								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.ConductedBy))
+								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Conductor))
 								{
 									ret.Add("conductor", credit.Performer.Name);
 								}

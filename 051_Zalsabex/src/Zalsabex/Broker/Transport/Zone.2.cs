@@ -136,7 +136,7 @@ namespace Zalsabex.Broker.Transport
                     // and duplicates removed.
                     System.Collections.Generic.List<long> performerIds =
                         track.Credits
-                            .Where(x => x.Type == CreditType.MusicPerformer || x.Type == CreditType.Soloist ||
+                            .Where(x => x.Type == CreditType.Performer || x.Type == CreditType.Performer ||
                                         x.Type == CreditType.Conductor)
                             .Select(x => x.Performer).Concat(track.Album.MainPerformers)
                             .Where(x => !x.IsUnknownComposer && !x.IsVariousArtists).Select(x => x.PerformerId)
@@ -649,7 +649,7 @@ namespace Zalsabex.Broker.Transport
                         }
                     }
                     
-                    foreach (Credit credit in _CurrentTrack.Track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Arranger || x.Type == CreditType.Conductor || x.Type == CreditType.Soloist || x.Type == CreditType.MusicPerformer || x.Type == CreditType.Writer))
+                    foreach (Credit credit in _CurrentTrack.Track.Credits.Where(x => x.Type == CreditType.Composer || x.Type == CreditType.Arranger || x.Type == CreditType.Conductor || x.Type == CreditType.Performer || x.Type == CreditType.Performer || x.Type == CreditType.Writer))
                     {
                         string name = credit.Performer.LocalizedName.PickNullableLocalization(extradata_langs)?.Text ?? credit.Performer.Name;
                         if (!names.Contains(credit.Performer.Name))

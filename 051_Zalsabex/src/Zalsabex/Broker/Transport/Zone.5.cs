@@ -372,7 +372,7 @@ namespace Zalsabex.Broker.Transport {
 			case Zalsabex.Broker.Api.MediaSource.Tidal:		return "tidal";
 			case Zalsabex.Broker.Api.MediaSource.Qobuz:		return "qobuz";
 			case Zalsabex.Broker.Api.MediaSource.KKBox:		return "kkbox";
-			case Zalsabex.Broker.Api.MediaSource.InternetRadio:
+			case Zalsabex.Broker.Api.MediaSource.IHeartRadio:
 			case Zalsabex.Broker.Api.MediaSource.InternetRadioZalsabex:
 								return "radio_stream";
 			default:		return null;

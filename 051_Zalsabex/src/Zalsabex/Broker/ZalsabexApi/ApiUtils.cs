@@ -295,7 +295,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             switch (playlist_type)
             {
                 case PlaylistType.Invalid: return "Invalid";
-                case PlaylistType.Zalsabex: return "Zalsabex";
+                case PlaylistType.Eldelin: return "Zalsabex";
                 case PlaylistType.ITunes: return "ITunes";
                 case PlaylistType.File: return "File";
                 case PlaylistType.Tidal: return "Tidal";

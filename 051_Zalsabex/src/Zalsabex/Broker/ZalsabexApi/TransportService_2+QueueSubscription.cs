@@ -129,7 +129,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 							list.Add(mainPerformer.Name);
 						}
 					}
-					foreach (Credit item2 in ti.Tracks[0].Track.Credits.Where((Credit x) => x.Type == CreditType.Artist || x.Type == CreditType.Featured || x.Type == CreditType.GuestArtist))
+					foreach (Credit item2 in ti.Tracks[0].Track.Credits.Where((Credit x) => x.Type == CreditType.MainPerformer || x.Type == CreditType.Performer || x.Type == CreditType.Performer))
 					{
 						if (!list.Contains(item2.Performer.Name))
 						{

@@ -1711,7 +1711,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                     {
                         if (!performers.Contains(performer.Name)) performers.Add(performer.Name);
                     }
-                    foreach (var credit in track.Track.Credits.Where(x => x.Type == CreditType.Performer || x.Type == CreditType.MusicGroupMember || x.Type == CreditType.BandLeader))
+                    foreach (var credit in track.Track.Credits.Where(x => x.Type == CreditType.Performer || x.Type == CreditType.Performer || x.Type == CreditType.Performer))
                     {
                         if (!performers.Contains(credit.Performer.Name)) performers.Add(credit.Performer.Name);
                         if (!credits.Contains(credit.Performer.Name)) credits.Add(credit.Performer.Name);

@@ -588,7 +588,7 @@ namespace Zalsabex.Broker.Music.Radio {
 
         IEnumerable<LibraryPerformer> GetMainArtists(LibraryTrack track) {
             foreach (var x in track.Credits)
-                if (x.Type == CreditType.Artist || x.Type == CreditType.FeaturedArtist)
+                if (x.Type == CreditType.MainPerformer || x.Type == CreditType.Performer)
                     if (!x.Performer.IsVariousArtists && !x.Performer.IsUnknownComposer)
                         yield return x.Performer;
             foreach (var p in track.Album.MainPerformers)
@@ -718,7 +718,7 @@ namespace Zalsabex.Broker.Music.Radio {
 
         void WalkCredits(Builder b, IEnumerable<LibraryCredit> credits, double weight, bool main_only = false) {
             foreach (var x in credits) {
-                if (x.Type == CreditType.Artist || x.Type == CreditType.Compilation || x.Type == CreditType.FeaturedArtist)
+                if (x.Type == CreditType.MainPerformer || x.Type == CreditType.Contributor || x.Type == CreditType.Performer)
                     WalkMainPerformer(b, x.Performer, weight * CreditsMainPerformerWeight);
                 else if (x.Type == CreditType.Composer) {
                     if (!main_only)
