@@ -223,7 +223,7 @@ namespace Zalsabex.Broker.Music
             _library.QueryManager.Manage(query);
             _queries.Add(query);
 
-            query.Changed += (q) =>
+            ((Query<WorkLite>)query).Changed += (q) =>
             {
                 this.WriteBarrier(false);
                 _Compute(query);

@@ -38,7 +38,7 @@ namespace Zalsabex.Broker.Music {
 
 			// The text filter is turned into a regex once here instead of once per album.
 			if(spec.Filter.TextFilter!=null) {
-				_keytextfilter = spec.Filter.TextFilter.GenerateKeyTextFilter(true);
+				_keytextfilter = TextFilterHelper.GenerateKeyTextFilter(spec.Filter.TextFilter, true);
 			}
 
 			// People criteria are resolved against the library once, at construction; the flag
@@ -97,7 +97,7 @@ namespace Zalsabex.Broker.Music {
 
 			// The text matches if either the performed-by key or the album's own filter key
 			// matches; both are built with the sort environment.
-			if(_keytextfilter!=null && !_keytextfilter.MatchKeyTextFilterFast(album.GetPerformedByFilterKey(_sortEnv)) && !_keytextfilter.MatchKeyTextFilterFast(album.GetFilterKey(_sortEnv))) return false;
+			if(_keytextfilter!=null && !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, album.GetPerformedByFilterKey(_sortEnv)) && !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, album.GetFilterKey(_sortEnv))) return false;
 
 			if(filter.RequireIsFavorite && !album.GetIsFavorite(_profileidguid)) return false;
 			if(filter.ExcludeIsFavorite &&  album.GetIsFavorite(_profileidguid)) return false;

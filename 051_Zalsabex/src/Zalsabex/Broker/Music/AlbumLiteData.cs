@@ -228,7 +228,7 @@ public class AlbumLiteData
 
 			Credits = metadata.Credits
 				.Select(x => new CreditData(x))
-				.Where(x => x.Type != CreditRoleType.PrimaryArtist)
+				.Where(x => x.Type != Zalsabex.Broker.Api.CreditType.MainPerformer)
 				.ToArray();
 
 			// AdditionalImagesRemaining comes only from metadata and stays 0 without it.
@@ -255,7 +255,7 @@ public class AlbumLiteData
 			Popularity = metadata.Popularity;
 
 			LocalizedTitle = LibraryUtils.ConvertLocalizedTextToApi(metadata.LocalizedTitle, "albumTitle");
-			LocalizedPerformedBy = LibraryUtils.ConvertLocalizedTextToApi(metadata.LocalizedAlbumArtist, "albumArtist", doNameParsing: true);
+			LocalizedPerformedBy = LibraryUtils.ConvertLocalizedTextToApi(metadata.LocalizedAlbumArtist, "albumArtist");
 
 			metaProductCode = metadata.ReleaseProductCode;
 			metaGenres.AddAll(metadata.Genres);

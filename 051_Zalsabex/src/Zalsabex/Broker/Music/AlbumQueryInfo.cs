@@ -531,7 +531,7 @@ public class AlbumQueryInfo : SharedObject<AlbumQueryInfo,MediaThread>, BrokerAp
             if (_client_query == query) {
                 var d = row.ImportDate;
                 if (d != null) {
-                    importdate_histogram.Add(d.ToNullDate());
+                    importdate_histogram.Add(new NullDate(d.Value));
                 }
             }
             if (_client_query == query) {
@@ -744,7 +744,7 @@ public class AlbumQueryInfo : SharedObject<AlbumQueryInfo,MediaThread>, BrokerAp
         var query = new Query<LibraryAlbum, BrokerApiProxy.AlbumLite, MediaThread>(qc, SharedState<MediaThread>.CurrentOwnerToken);
         _library.QueryManager.Manage(query);
         _queries.Add(query);
-        query.Changed += b => {
+        ((BrokerApiProxy.Query<BrokerApiProxy.AlbumLite>)query).Changed += b => {
             WriteBarrier(false);
             _Compute(query);
             OnChanged();

@@ -31,7 +31,7 @@ namespace Zalsabex.Broker.Music
             MusicDb.AuxFileImageProperties dbprops,
             string clumping_path)
         {
-            Format = dbprops.Format.Parse<Api.ImageFormat>();
+            Format = Base.Utils.Parse<Api.ImageFormat>(dbprops.Format);
             Width = dbprops.Width;
             Height = dbprops.Height;
             Bpp = dbprops.Bpp;
@@ -76,7 +76,7 @@ namespace Zalsabex.Broker.Music
 
         public AuxFileDocumentProperties(MusicDb.AuxFileDocumentProperties dbprops)
         {
-            Format = dbprops.Format.Parse<Api.DocumentFormat>();
+            Format = Base.Utils.Parse<Api.DocumentFormat>(dbprops.Format);
         }
 
         public AuxFileDocumentProperties(byte[] r, ref int pos)

@@ -115,7 +115,7 @@ namespace Zalsabex.Broker.Music
             global::System.Collections.Generic.IComparer<ISortablePerformance> comparer;
             switch (ordering)
             {
-                case Zalsabex.Broker.Api.PerformanceOrdering.PerformanceDate:
+                case Zalsabex.Broker.Api.PerformanceOrdering.Date:
                     comparer = new PerformanceDateOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.PerformanceOrdering.Album:
@@ -150,7 +150,7 @@ namespace Zalsabex.Broker.Music
             bool isAscending;
             switch (ordering)
             {
-                case Zalsabex.Broker.Api.PerformanceOrdering.PerformanceDate:
+                case Zalsabex.Broker.Api.PerformanceOrdering.Date:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 case Zalsabex.Broker.Api.PerformanceOrdering.Album:
@@ -265,13 +265,13 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.PerformerOrdering.MainAlbumCount:
                     comparer = new PerformerMainAlbumCountOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.PerformerOrdering.WorkCount:
+                case Zalsabex.Broker.Api.PerformerOrdering.InterestingWorkCount:
                     comparer = new PerformerWorkCountOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.PerformerOrdering.MostPlayed:
                     comparer = new PerformerMostPlayedOrdering(env, isAscending);
                     break;
-                case Zalsabex.Broker.Api.PerformerOrdering.MostPopular:
+                case Zalsabex.Broker.Api.PerformerOrdering.PerformerMostPopular:
                     comparer = new PerformerMostPopularOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.PerformerOrdering.ComposerMostPlayed:
@@ -303,13 +303,13 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.PerformerOrdering.MainAlbumCount:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
-                case Zalsabex.Broker.Api.PerformerOrdering.WorkCount:
+                case Zalsabex.Broker.Api.PerformerOrdering.InterestingWorkCount:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
                 case Zalsabex.Broker.Api.PerformerOrdering.MostPlayed:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
-                case Zalsabex.Broker.Api.PerformerOrdering.MostPopular:
+                case Zalsabex.Broker.Api.PerformerOrdering.PerformerMostPopular:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
                 case Zalsabex.Broker.Api.PerformerOrdering.ComposerMostPlayed:
@@ -402,7 +402,7 @@ namespace Zalsabex.Broker.Music
                     result = new TrackImportDateOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.Date:
-                    result = new TrackDateOrdering(env, isAscending);
+                    result = new TrackAlbumDateOrdering(env, isAscending);
                     break;
                 case Zalsabex.Broker.Api.TrackOrdering.AlbumPerformedBy:
                     result = new TrackAlbumPerformedByOrdering(env, isAscending);
@@ -506,10 +506,10 @@ namespace Zalsabex.Broker.Music
             bool isAscending;
             switch (ordering)
             {
-                case Zalsabex.Broker.Api.FolderItemOrdering.PathName:
+                case Zalsabex.Broker.Api.FolderItemOrdering.Name:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.Length:
+                case Zalsabex.Broker.Api.FolderItemOrdering.TrackLength:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 case Zalsabex.Broker.Api.FolderItemOrdering.AlbumPerformedBy:
@@ -521,7 +521,7 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.FolderItemOrdering.Format:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.AlbumReleaseDate:
+                case Zalsabex.Broker.Api.FolderItemOrdering.Date:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
                 case Zalsabex.Broker.Api.FolderItemOrdering.DateAdded:
@@ -530,19 +530,19 @@ namespace Zalsabex.Broker.Music
                 case Zalsabex.Broker.Api.FolderItemOrdering.DateModified:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.FolderItemOrdering.TrackMainPerformer:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.Composer:
+                case Zalsabex.Broker.Api.FolderItemOrdering.TrackComposer:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.FilePlayTime:
+                case Zalsabex.Broker.Api.FolderItemOrdering.LastPlayed:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.FileSize:
+                case Zalsabex.Broker.Api.FolderItemOrdering.Size:
                     isAscending = direction != Zalsabex.Broker.Api.OrderingDirection.Descending;
                     break;
-                case Zalsabex.Broker.Api.FolderItemOrdering.MostPlayed:
+                case Zalsabex.Broker.Api.FolderItemOrdering.PlayCount:
                     isAscending = direction == Zalsabex.Broker.Api.OrderingDirection.Ascending;
                     break;
                 case Zalsabex.Broker.Api.FolderItemOrdering.TrackNumber:
@@ -566,7 +566,7 @@ namespace Zalsabex.Broker.Music
             bool isAscending = GetFolderItemComparerIsAscending(ordering, direction);
             switch (ordering)
             {
-                case Zalsabex.Broker.Api.FolderItemOrdering.PathName:
+                case Zalsabex.Broker.Api.FolderItemOrdering.Name:
                     return new FolderItemPathNameOrdering(env, isAscending);
                 case Zalsabex.Broker.Api.FolderItemOrdering.AlbumPerformedBy:
                     // The direction is carried by the inner track comparer, so the adapter's own
@@ -576,25 +576,25 @@ namespace Zalsabex.Broker.Music
                     return new FolderItemTrackOrderingAdapter(env, new TrackAlbumTitleOrdering(env, isAscending), true);
                 case Zalsabex.Broker.Api.FolderItemOrdering.Format:
                     return new FolderItemTrackOrderingAdapter(env, new TrackFormatOrdering(env, isAscending), true);
-                case Zalsabex.Broker.Api.FolderItemOrdering.AlbumReleaseDate:
+                case Zalsabex.Broker.Api.FolderItemOrdering.Date:
                     // AlbumReleaseDate is served by the track date ordering.
-                    return new FolderItemTrackOrderingAdapter(env, new TrackDateOrdering(env, isAscending), true);
+                    return new FolderItemTrackOrderingAdapter(env, new TrackAlbumDateOrdering(env, isAscending), true);
                 case Zalsabex.Broker.Api.FolderItemOrdering.DateAdded:
                     return new FolderItemDateAddedOrdering(env, isAscending);
                 case Zalsabex.Broker.Api.FolderItemOrdering.DateModified:
                     return new FolderItemDateModifiedOrdering(env, isAscending);
-                case Zalsabex.Broker.Api.FolderItemOrdering.Length:
+                case Zalsabex.Broker.Api.FolderItemOrdering.TrackLength:
                     return new FolderItemTrackOrderingAdapter(env, new TrackLengthOrdering(env, isAscending), true);
-                case Zalsabex.Broker.Api.FolderItemOrdering.FilePlayTime:
+                case Zalsabex.Broker.Api.FolderItemOrdering.LastPlayed:
                     // FilePlayTime is served by the track last-play ordering.
                     return new FolderItemTrackOrderingAdapter(env, new TrackLastPlayOrdering(env, isAscending), true);
-                case Zalsabex.Broker.Api.FolderItemOrdering.FileSize:
+                case Zalsabex.Broker.Api.FolderItemOrdering.Size:
                     return new FolderItemFileSizeOrdering(env, isAscending);
-                case Zalsabex.Broker.Api.FolderItemOrdering.MainPerformer:
+                case Zalsabex.Broker.Api.FolderItemOrdering.TrackMainPerformer:
                     return new FolderItemTrackOrderingAdapter(env, new TrackMainPerformerOrdering(env, isAscending), true);
-                case Zalsabex.Broker.Api.FolderItemOrdering.Composer:
+                case Zalsabex.Broker.Api.FolderItemOrdering.TrackComposer:
                     return new FolderItemTrackOrderingAdapter(env, new TrackComposerOrdering(env, isAscending), true);
-                case Zalsabex.Broker.Api.FolderItemOrdering.MostPlayed:
+                case Zalsabex.Broker.Api.FolderItemOrdering.PlayCount:
                     return new FolderItemTrackOrderingAdapter(env, new TrackMostPlayedOrdering(env, isAscending), true);
                 case Zalsabex.Broker.Api.FolderItemOrdering.TrackNumber:
                     return new FolderItemTrackOrderingAdapter(env, new TrackNumberOrdering(env, isAscending), true);
@@ -691,7 +691,7 @@ namespace Zalsabex.Broker.Music
 
             // Both items are in the same group here. The fallback comparer for this direction
             // decides the order.
-            FolderItemFallbackOrdering fallbackComp =_env.GetFolderItemFallbackOrdering(_asc);
+            System.Collections.Generic.IComparer<Zalsabex.Broker.Api.FolderItem> fallbackComp =_env.GetFolderItemFallbackOrdering(_asc);
             return fallbackComp.Compare(x, y);
         }
     }
@@ -754,7 +754,7 @@ namespace Zalsabex.Broker.Music
                 return 1;
             }
             // Neither item has a size, so only the name fallback can order them.
-            FolderItemFallbackOrdering fallbackComp = _env.GetFolderItemFallbackOrdering(_asc);
+            System.Collections.Generic.IComparer<Zalsabex.Broker.Api.FolderItem> fallbackComp = _env.GetFolderItemFallbackOrdering(_asc);
             return fallbackComp.Compare(x, y);
         }
     }
@@ -812,7 +812,7 @@ namespace Zalsabex.Broker.Music
             {
                 return 1;
             }
-            FolderItemFallbackOrdering fallbackComp = _env.GetFolderItemFallbackOrdering(_asc);
+            System.Collections.Generic.IComparer<Zalsabex.Broker.Api.FolderItem> fallbackComp = _env.GetFolderItemFallbackOrdering(_asc);
             return fallbackComp.Compare(x, y);
         }
     }
@@ -860,7 +860,7 @@ namespace Zalsabex.Broker.Music
             // This step is reached when both items are folders or both are non-track files, and
             // also when at least one item is not IsTrack. Such pairs are ordered by name using the
             // ascending fallback, whatever the direction of the wrapped comparer.
-            FolderItemFallbackOrdering fallbackComp = _env.GetFolderItemFallbackOrdering(true);
+            System.Collections.Generic.IComparer<Zalsabex.Broker.Api.FolderItem> fallbackComp = _env.GetFolderItemFallbackOrdering(true);
             return fallbackComp.Compare(x, y);
         }
 
@@ -937,7 +937,7 @@ namespace Zalsabex.Broker.Music
             {
                 return 1;
             }
-            FolderItemFallbackOrdering fallbackComp = _env.GetFolderItemFallbackOrdering(_asc);
+            System.Collections.Generic.IComparer<Zalsabex.Broker.Api.FolderItem> fallbackComp = _env.GetFolderItemFallbackOrdering(_asc);
             return fallbackComp.Compare(x, y);
         }
     }

@@ -16,6 +16,10 @@ using Eldelin.Msg.Metadata;
 using AlbumRelationship = Zalsabex.ServiceProxies.MetadataService2.AlbumRelationship;
 using Track = Eldelin.Msg.Metadata.Track;
 using Zalsabex;
+using Module = Zalsabex.Broker.Metadata.Module;
+using Album = Zalsabex.ServiceProxies.MetadataService2.Album;
+using Disc = Zalsabex.ServiceProxies.MetadataService2.Disc;
+using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
 
 namespace Zalsabex.Broker.Music
 {

@@ -13,18 +13,12 @@ namespace Zalsabex.Broker.Music
         public static Result<PopularDropsResponse> From(
             Status lookup, bool hasPerformerId, Result<PopularDropsResponse> populars)
         {
-            switch (lookup)
-            {
-                case Status.Success:
-                case Status.NotFound:
-                    // Any lookup status other than Success or NotFound fails the answer, so a
-                    // lookup error is never shown as an empty cards list.
-                    break;   // NotFound = the artist has no indexed name —
-                             //   "no drops" is the honest answer there
-                default:
-                    return new Result<PopularDropsResponse>(lookup,
-                        "the performer lookup failed");
-            }
+            // Any lookup status other than Success or NotFound fails the answer, so a
+            // lookup error is never shown as an empty cards list.
+            // NotFound = the artist has no indexed name — "no drops" is the honest answer there
+            if (lookup != Status.Success && lookup != Status.NotFound)
+                return new Result<PopularDropsResponse>(lookup,
+                    "the performer lookup failed");
             // Checked after the lookup status, so a failed lookup fails even without a performer
             // id.
             if (!hasPerformerId)

@@ -208,7 +208,7 @@ namespace Zalsabex.Broker.Music
         {
             try
             {
-                var info = new FileInfo(_file);
+                var info = new System.IO.FileInfo(_file);
                 if (info.Exists)
                 {
                     // If we've got a cached copy, load it before we even get online so that 

@@ -6,6 +6,7 @@ using Base;
 using Base.IO;
 using Messaging;
 using Eldelin;
+using static Zalsabex.Broker.Transport.Extensions;
 
 using DirtyFlag = Eldelin.Broker.Music.DirtyFlag;
 

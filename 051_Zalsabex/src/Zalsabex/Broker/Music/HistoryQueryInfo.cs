@@ -28,7 +28,7 @@ public class HistoryQueryInfo
 	}
 	private void _Compute(Query<HistoryPlay> query)
 	{
-		this.WriteBarrier(writelock: false);
+		this.WriteBarrier(false);
 		HistogramHelper<NullDate>? playdate = null;
 
 		foreach (LibraryPlay play in query)  {
@@ -51,12 +51,12 @@ public class HistoryQueryInfo
 	{
 		var history = _library.GetHistory(_profileid);
 		var focus = new LibraryHistoryFocusQuery(_library, history, _profileid, criteria);
-		var query = new Query<LibraryPlay, HistoryPlay, MediaThread>(focus, CurrentOwnerToken, null, null, null);
+		var query = new Query<LibraryPlay, HistoryPlay, MediaThread>(focus, SharedState<MediaThread>.CurrentOwnerToken, null, null, null);
 		_library.QueryManager.Manage(query);
 		_queries.Add(query);
 		// Any change to a query recomputes the histogram from that query's current contents.
-		query.Changed += (a) => { 
-			this.WriteBarrier(writelock: false);
+		((Query<HistoryPlay>)query).Changed += (a) => { 
+			this.WriteBarrier(false);
 			_Compute(query); 
 			OnChanged(); 
 		};

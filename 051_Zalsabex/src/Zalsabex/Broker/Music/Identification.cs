@@ -245,7 +245,7 @@ namespace Zalsabex.Broker.Music
             });
         }
 
-        private void ev_accountstatus_changed(Accounts accounts, bool value)
+        private void ev_accountstatus_changed(Zalsabex.Broker.Api.Accounts accounts, bool value)
         {
             _cx.Post(() =>
             {
@@ -493,15 +493,15 @@ namespace Zalsabex.Broker.Music
             MetadataImprovementState state;
             if (_halted)
             {
-                state = MetadataImprovementState.NotAvailable;
+                state = MetadataImprovementState.HaltedUpdateNeeded;
             }
             else if (_progress.Total > 0)
             {
-                state = MetadataImprovementState.Running;
+                state = MetadataImprovementState.IdentifyingAlbum;
             }
             else
             {
-                state = MetadataImprovementState.NothingToDo;
+                state = MetadataImprovementState.Idle;
             }
 
             _state.BackgroundWork.MetadataImprovement.Update(
@@ -809,7 +809,7 @@ namespace Zalsabex.Broker.Music
 
                     switch (result.Status)
                     {
-                        case IdentifyStatus.Ok:
+                        case IdentifyStatus.Identified:
                             _ResetBackoff();
                             _ProcessResult(album, before_hash, result, res =>
                                 {
@@ -848,7 +848,7 @@ namespace Zalsabex.Broker.Music
                                 });
                             break;
 
-                        case IdentifyStatus.CouldntIdentify:
+                        case IdentifyStatus.CouldNotIdentify:
                             _ResetBackoff();
 
                             SHA1Hash dummy;
@@ -891,14 +891,14 @@ namespace Zalsabex.Broker.Music
 
                             break;
 
-                        case IdentifyStatus.TempError:
+                        case IdentifyStatus.TemporaryFailure:
                             Log.WriteWarning("[identification] requeueing album that failed in a temporary manner");
                             _firsttime_queue[album.AlbumId] = album;
                             _OnTempFailureResponse();
                             _FinishedIdentification();
                             break;
 
-                        case IdentifyStatus.NetworkError:
+                        case IdentifyStatus.NetworkFailure:
                             Log.WriteWarning("[identification] requeueing album that failed due to network (identifyalbum)");
                             _firsttime_queue[album.AlbumId] = album;
                             _OnTempFailureResponse();

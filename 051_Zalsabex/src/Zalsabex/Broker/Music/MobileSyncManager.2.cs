@@ -341,7 +341,7 @@ namespace Zalsabex.Broker.Music
 					} else {
 						playlist.SetItems(_library.Env, newItems);
 					}
-					playlist.UpdateUserModificationTime(_library.Env, TimestampUtil.Get(), null);
+					playlist.UpdateUserModificationTime(_library.Env, Eldelin.Broker.TimestampUtil.Get(), null);
 					hasChange = true;
 				}
 				// A change of parent is applied only when the capability flag is set; otherwise it

@@ -122,7 +122,7 @@ namespace Zalsabex.Broker.Music
                 if(_isdisposed) return true;
                 DateTime when = DateTime.UtcNow-TimeSpan.FromMinutes(30);
                 foreach(KeyValuePair<string, (MobileSyncToken, MobileSyncClientState)> kv in _clientstatecache.ToList()) {
-                    if(TimestampUtil.ToUtcDateTime(kv.Value.Item2.timestamp) < when) {
+                    if(Eldelin.Broker.TimestampUtil.ToUtcDateTime(kv.Value.Item2.timestamp) < when) {
                         _clientstatecache.Remove(kv.Key);
                     }
                 }
@@ -155,7 +155,7 @@ namespace Zalsabex.Broker.Music
                         try {
                             Log.WriteTrace("    found "+file);
                             MobileSyncClientState state=MessagePackSerializer.Deserialize<MobileSyncClientState>(ObscureHelper.Unobscure(File.ReadAllBytes(file)));
-                            DateTime when=TimestampUtil.ToUtcDateTime(state.timestamp);
+                            DateTime when=Eldelin.Broker.TimestampUtil.ToUtcDateTime(state.timestamp);
                             Log.WriteTrace($"    deserialized, timestamp={when}");
                             if(when < whenToDelete)
                             {
@@ -422,7 +422,7 @@ namespace Zalsabex.Broker.Music
                     clientstate=new MobileSyncClientState();
                     when=DateTime.MinValue;
                 } else {
-                    when=TimestampUtil.ToUtcDateTime(clientstate.timestamp);
+                    when=Eldelin.Broker.TimestampUtil.ToUtcDateTime(clientstate.timestamp);
                 }
 
                 // Set on every sync where covers can be delivered, including the one that was just
@@ -436,7 +436,7 @@ namespace Zalsabex.Broker.Music
                 // Taken after `when` has been read from the old timestamp. Reversing the order
                 // would make the incremental sync compare against the current time and miss
                 // changes.
-                clientstate.timestamp = TimestampUtil.Get();
+                clientstate.timestamp = Eldelin.Broker.TimestampUtil.Get();
 
                 string uiLanguage = req.uiLanguage;
                 // A null language on both sides counts as unchanged. The first sync after a reset

@@ -35,6 +35,7 @@ using Zalsabex.Storage;
 using CalriRio;
 using Debug = Eldelin.Debug;
 using Eldelin.Broker.Music;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Music 
 {
@@ -420,17 +421,17 @@ namespace Zalsabex.Broker.Music
                             // Alerts are shown only for user-initiated requests, so background
                             // refreshes do not notify the zone.
                             if (is_user_initiated)
-                            _state.Alert(new Alert(AlertType.Message, AppEnvironment.AppTitle, "swim_offline_network_error", null, zoneid));
+                            _state.Alert(new Alert(AlertType.Info, AppEnvironment.AppTitle, "swim_offline_network_error", null, zoneid));
                             break;
                         case MLRadioSession.InitStatus.FailedSeedNotFound:
                             offlinereason = "offline_seed_not_found";
                             if (is_user_initiated)
-                            _state.Alert(new Alert(AlertType.Message, AppEnvironment.AppTitle, "swim_offline_seed_not_found", null, zoneid));
+                            _state.Alert(new Alert(AlertType.Info, AppEnvironment.AppTitle, "swim_offline_seed_not_found", null, zoneid));
                             break;
                         case MLRadioSession.InitStatus.FailedUnexpectedError:
                             offlinereason = "offline_unexpected_error";
                             if (is_user_initiated)
-                            _state.Alert(new Alert(AlertType.Message, AppEnvironment.AppTitle, "swim_offline_unexpected_error", null, zoneid));
+                            _state.Alert(new Alert(AlertType.Info, AppEnvironment.AppTitle, "swim_offline_unexpected_error", null, zoneid));
                             break;
                         default:
                             throw new System.InvalidOperationException();

@@ -35,7 +35,7 @@ namespace Zalsabex.Broker.Music
             var cts = new CancellationTokenSource();
             // A configured URL replaces the bundled CSV outright. If that download fails, nothing
             // falls back to the bundled copy.
-            var url = Bits.Get("zalsabex.broker.radio_v2.genre_rules_csv_url").GetString();
+            var url = Bits.Get("zalsabex.broker.radio_v2.genre_rules_csv_url").GetString(null);
             if (url != null)
             {
                 Eldelin.Debug.WriteTrace($"[radio/genrerules] loading genre rules from {url}");
@@ -85,7 +85,7 @@ namespace Zalsabex.Broker.Music
             {
                 // The first row is the header. Columns are name, then an unread column, then
                 // broad, holiday, stratified and direct-only flags.
-                var rulescsv = CSVParser.Parse(sr);
+                var rulescsv = Base.CSVParser.Parse(sr);
                 int nlines = 0;
                 foreach (var line in rulescsv)
                 {
@@ -319,7 +319,7 @@ namespace Zalsabex.Broker.Music
             public VersionElement(string text)
             {
                 this.Text = text;
-                this.KeyName = KeyNameHelper.DefaultSortKey(text, normalize: false);
+                this.KeyName = KeyNameHelper.DefaultSortKey(text, literal: true);
             }
 
             public readonly string KeyName;
@@ -406,7 +406,7 @@ namespace Zalsabex.Broker.Music
                     {
                         foreach (var localized in performer.LocalizedName.List)
                         {
-                            var localized_sortkey = KeyNameHelper.DefaultSortKey(localized.Text, normalize: false);
+                            var localized_sortkey = KeyNameHelper.DefaultSortKey(localized.Text, literal: true);
                             // Localized names are tried before the default name, so a matching
                             // localization wins over a plain-name match.
                             if (performed_by_sortkey.StartsWith(localized_sortkey, StringComparison.Ordinal))
@@ -414,7 +414,7 @@ namespace Zalsabex.Broker.Music
                                 // The combined string is keyed again because the spliced pieces
                                 // come from different sources and may not form a normalized key
                                 // together.
-                                return KeyNameHelper.DefaultSortKey(string.Concat(KeyNameHelper.DefaultSortKey(localized.SortKey, normalize: false).AsSpan(), performed_by_sortkey.AsSpan(localized_sortkey.Length)), normalize: false);
+                                return KeyNameHelper.DefaultSortKey(string.Concat(KeyNameHelper.DefaultSortKey(localized.SortKey, literal: true).AsSpan(), performed_by_sortkey.AsSpan(localized_sortkey.Length)), literal: true);
                             }
                         }
                     }

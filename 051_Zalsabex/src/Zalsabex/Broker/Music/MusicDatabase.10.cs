@@ -33,7 +33,7 @@ namespace Zalsabex.Broker.Music
 		public IEnumerable<FileKeyData> _LoadPersistedFileKeyDatas()
 		{
 			int count = 0;
-			foreach( var kv in _LoadPrefixedByUnordered( KEY( DbTypes.BackendMusicArchiveFileKeyData )))
+			foreach( var kv in _LoadPrefixedByUnordered( KEY( FILEKEY_DATA )))
 			{
 				// Skips the leading type byte; the key then holds the backend guid followed by the
 				// file key.
@@ -56,7 +56,7 @@ namespace Zalsabex.Broker.Music
 		public IEnumerable<FileKeyData> _LoadPersistedFileKeyDatasFor( Guid storagebackendid )
 		{
 			int count = 0;
-			foreach( var kv in _LoadPrefixedByUnordered( KEY( DbTypes.BackendMusicArchiveFileKeyData, storagebackendid )))
+			foreach( var kv in _LoadPrefixedByUnordered( KEY( FILEKEY_DATA, storagebackendid )))
 			{
 				int pos = 1;
 				Guid backendid = BinaryHelper.ReadGuid( kv.Key, ref pos );

@@ -986,4 +986,33 @@ public partial class MusicDatabase : System.IDisposable
 		_RejectPromotedEnumeration(prefix, "_LoadPrefixedByCommitted");
 		return _store.LoadPrefixedByCommitted(prefix);
 	}
+
+	/// <summary>
+	/// A prefix scan read one entry at a time: each MoveNext hands out the next key and value.
+	/// </summary>
+	private PrefixCursor _LoadPrefixed(byte[] prefix)
+	{
+		return new PrefixCursor(_LoadPrefixedByUnordered(prefix).GetEnumerator());
+	}
+
+	private sealed class PrefixCursor
+	{
+		private readonly System.Collections.Generic.IEnumerator<System.Collections.Generic.KeyValuePair<byte[], Base.ByteBuffer>> _entries;
+
+		public PrefixCursor(System.Collections.Generic.IEnumerator<System.Collections.Generic.KeyValuePair<byte[], Base.ByteBuffer>> entries)
+		{
+			_entries = entries;
+		}
+
+		public bool MoveNext(out System.Collections.Generic.KeyValuePair<byte[], Base.ByteBuffer> kvp)
+		{
+			if (_entries.MoveNext())
+			{
+				kvp = _entries.Current;
+				return true;
+			}
+			kvp = default;
+			return false;
+		}
+	}
 }

@@ -327,7 +327,7 @@ namespace Zalsabex.Broker.Music
             if (local != null)
             {
                 // Only the local part is stamped, and the caller's object is changed in place.
-                local.Timestamp = TimestampUtil.Get();
+                local.Timestamp = Eldelin.Broker.TimestampUtil.Get();
 
                 // Drop any stale index entries from the previous value of this key.
                 MusicDb.LocalTrack oldlocal = null;
@@ -485,7 +485,7 @@ namespace Zalsabex.Broker.Music
             if (local != null)
             {
                 // The stamp goes on the caller's local album before anything is stored.
-                local.Timestamp = TimestampUtil.Get();
+                local.Timestamp = Eldelin.Broker.TimestampUtil.Get();
             }
 
             if (_trace) Debug.WriteTrace("[music/db] PutAlbum [local: {0}] [metadata: {1}] [overlay: {2}]", local == null ? "(none)" : local.AlbumId.ToString(), metadata == null ? "(none)" : metadata.AlbumId.ToString(), overlay == null ? "(none)" : overlay.AlbumId.ToString());
@@ -598,7 +598,7 @@ namespace Zalsabex.Broker.Music
             {
                 // The local performer only needs its own record regenerated, and no indexes change
                 // here.
-                local.Timestamp = TimestampUtil.Get();
+                local.Timestamp = Eldelin.Broker.TimestampUtil.Get();
 
                 _performercache.Put(local.PerformerId, local);
 

@@ -173,7 +173,7 @@ namespace Zalsabex.Broker.Music
 							FileKeyData fileKeyDatum;
 							try
 							{
-								fileKeyDatum = FileKeyData.FromStored(this._KeyTail(numArray), byteBuffer);
+								fileKeyDatum = FileKeyData.FromStored(MusicDatabase._KeyTail(numArray), byteBuffer);
 							}
 							catch (Exception exception) when (exception is Base.InvalidVersionException || exception is IndexOutOfRangeException)
 							{
@@ -210,7 +210,7 @@ namespace Zalsabex.Broker.Music
 					// Reads the committed row back and re-encodes it. A key is reported as moved
 					// only when the bytes match exactly. A missing row or any difference leaves
 					// the KV record in place.
-					List<object[]> objArrays = this._TypedTx.QueryRowsCommitted(MusicDatabase.FileKeySelect, this._KeyTail(nums1[i]), MusicDatabase.FileKeyColumns.Length);
+					List<object[]> objArrays = this._TypedTx.QueryRowsCommitted(MusicDatabase.FileKeySelect, MusicDatabase._KeyTail(nums1[i]), MusicDatabase.FileKeyColumns.Length);
 					ByteBuffer byteBuffer1 = objArrays.Count == 0 ? null : MusicDatabase._FileKeyOfRow(objArrays[0]).ToStoredValue();
 					try
 					{
@@ -300,7 +300,7 @@ namespace Zalsabex.Broker.Music
 							// is deleted below still moves the cursor forward and is not read
 							// again.
 							emptyArray = numArray;
-							if (!this.IsCloudCache(recordtype))
+							if (!MusicDatabase.IsCloudCache(recordtype))
 							{
 								global::Messaging.IMessage mlocalaux = MusicDatabase._DecodeOrCorrupt(numArray2, ByteBuffer.Get(numArray1), PromotedAccessors.MessageTypeName(recordtype), step);
 								this._PutSideBlobRecord(recordtype, mlocalaux, numArray, SideBlob.Keep(str2, str1, "Blob"));
@@ -451,7 +451,7 @@ namespace Zalsabex.Broker.Music
 					byte[] numArray3 = new byte[(int)numArray2.Length + 1];
 					numArray3[0] = 20;
 					Array.Copy(numArray2, 0, numArray3, 1, (int)numArray2.Length);
-					RecordRows recordRow = _typedTx.QueryRecordCommitted(PromotedAccessors.RowsSelect(20), PromotedAccessors.RowsColumnCount(20), this._ChildQueries(20), numArray2);
+					RecordRows recordRow = _typedTx.QueryRecordCommitted(PromotedAccessors.RowsSelect(20), PromotedAccessors.RowsColumnCount(20), MusicDatabase._ChildQueries(20), numArray2);
 					if (recordRow is null)
 					{
 						throw new StoredRecordCorruptException($"[music/db] {str}: the {str1} row {System.Convert.ToHexStringLower(numArray2)} has no {tableName} row", null);
@@ -470,7 +470,7 @@ namespace Zalsabex.Broker.Music
 							// The rebuild may throw InvalidOperationException. In that case the
 							// rebuilt message stays null and the blob is kept, with the reason
 							// logged.
-							mLocalAux1 = this.FromRows(20, recordRow.Parent, recordRow.Children);
+							mLocalAux1 = MusicDatabase.FromRows(20, recordRow.Parent, recordRow.Children);
 							if (MusicDatabase.ReadBackFault != null)
 							{
 								mLocalAux1 = MusicDatabase.ReadBackFault(20, mLocalAux1);
@@ -483,7 +483,7 @@ namespace Zalsabex.Broker.Music
 							exceptionMessage = invalidOperationException.Message;
 						}
 						num += (long)1;
-						MusicDatabase.BlobVerdict blobVerdict = this._DeleteIfRebuilt(20, numArray2, mLocalAux, this.Encode(mLocalAux), mLocalAux1);
+						MusicDatabase.BlobVerdict blobVerdict = this._DeleteIfRebuilt(20, numArray2, mLocalAux, MusicDatabase.Encode(mLocalAux), mLocalAux1);
 						if (blobVerdict == MusicDatabase.BlobVerdict.Deleted)
 						{
 							num1 += (long)1;

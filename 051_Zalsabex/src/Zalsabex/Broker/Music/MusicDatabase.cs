@@ -153,12 +153,12 @@ namespace Zalsabex.Broker.Music
 
                 // This command-line switch makes even a compatible database be refused. The value
                 // "cannotopen" picks the CannotOpen reason, and any other value picks
-                // VersionMismatch.
+                // NewerBuild.
                 var forceincompat = Zalsabex.CommandLine.Get("forceincompatibledb");
                 if (forceincompat != null) {
                     throw new MusicDatabaseIncompatibleException(
                         string.Equals(forceincompat, "cannotopen", StringComparison.OrdinalIgnoreCase)
-                            ? DatabaseRefusal.CannotOpen : DatabaseRefusal.VersionMismatch,
+                            ? DatabaseRefusal.CannotOpen : DatabaseRefusal.NewerBuild,
                         "[music/db] -forceincompatibledb=" + forceincompat);
                 }
             } catch {
@@ -385,7 +385,7 @@ namespace Zalsabex.Broker.Music
         /// <summary>
         /// The current in-flight step's `(from, to)` pair, or `null` while no step is running.
         /// </summary>
-        (int, int)? _step;
+        (int From, int To)? _step;
 
         internal static bool BoxedMergedRead;
 
@@ -764,7 +764,7 @@ namespace Zalsabex.Broker.Music
                 // merge old-style collections into tags
                 foreach (var kv in _LoadPrefixedByCommitted(KEY(MusicDatabase.TAG))) {
                     _MaybeNotifyUpgrading();
-                    var value = MusicDatabase.DecodeBinaryMessage(kv.Value);
+                    var value = DecodeBinaryMessage(kv.Value);
                     // Only rows under TAG that still decode as Collection are rewritten. The tag
                     // keeps the collection's id, so PutTag replaces it in place.
                     if (value is MusicDb.Collection) {

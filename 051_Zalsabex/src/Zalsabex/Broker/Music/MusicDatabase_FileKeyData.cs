@@ -40,8 +40,8 @@ namespace Zalsabex.Broker.Music
 			}
 		}
 
-		public bool IsTrack { get { return TinySooid.GetType( ObjectId ) == TinySooidType.Track; } }
-		public bool IsAuxFile { get { return TinySooid.GetType( ObjectId ) == TinySooidType.AuxFile; } }
+		public bool IsTrack { get { return TinySooid.GetType( ObjectId ) == SooidType.BrokerTrack; } }
+		public bool IsAuxFile { get { return TinySooid.GetType( ObjectId ) == SooidType.BrokerAuxFile; } }
 		public long ObjectId { get; set; }
 		public bool IsDeleted { get; set; }
 		public long ModificationTime { get; set; }
@@ -70,7 +70,7 @@ namespace Zalsabex.Broker.Music
 		{
 			// Drops the type byte from the full key so KeyTail matches the layout the properties
 			// read.
-			KeyTail = MusicDatabase.KEY( DbTypes.BackendMusicArchiveFileKeyData, storagebackendid, filekey )[1..];
+			KeyTail = MusicDatabase.KEY( MusicDatabase.FILEKEY_DATA, storagebackendid, filekey )[1..];
 		}
 
 		public FileKeyData( MusicDb.LocalAuxFile auxfile ) : this( auxfile.StorageBackendId, auxfile.FileKey )

@@ -118,7 +118,7 @@ namespace Zalsabex.Broker.Music {
                     FileKeyData data;
                     if (Library.Database.TryGetValue(UniqueId, key, out data)) {
                         MusicDb.LocalTrack track;
-                        if (Library.Database.TryGetValue(data.ObjectId.Get(), out track, Library.Database.TrackLockType.kRead)) {
+                        if (Library.Database.TryGetValue(TinySooid.Get(data.ObjectId), out track, true)) {
                             // The stored track is cloned before it is flagged, so the read-locked
                             // database copy is never mutated in place. The change goes through
                             // UpdateTrack instead.

@@ -224,7 +224,7 @@ namespace Zalsabex.Broker.Music
             MusicDb.LocalAuxFile localauxfile = new MusicDb.LocalAuxFile()
             {
                 AuxFileId          = new Sooid( 24, Guid.NewGuid() ),
-                InternalCreateTimestamp = TimestampUtil.Get(),
+                InternalCreateTimestamp = Eldelin.Broker.TimestampUtil.Get(),
                 StorageBackendId   = helper.UniqueId,
                 FileKey            = file.Key,
                 ModificationTime   = file.ModificationTime,

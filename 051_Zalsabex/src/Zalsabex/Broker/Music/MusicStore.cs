@@ -172,8 +172,8 @@ namespace Zalsabex.Broker.Music
       /// </summary>
       internal static readonly IReadOnlyDictionary<DatabaseRefusal, Status> ForReason = new Dictionary<DatabaseRefusal, Status>
       {
-         [DatabaseRefusal.Newer] = StoredStateNewer,
-         [DatabaseRefusal.Unsafe] = StoredStateRefused,
+         [DatabaseRefusal.NewerBuild] = StoredStateNewer,
+         [DatabaseRefusal.CannotOpen] = StoredStateRefused,
       };
    }
 
@@ -207,12 +207,12 @@ namespace Zalsabex.Broker.Music
 
          // A number this build has not reached: out of reach whatever it says about schema or promotion.
          if (baseline > topVersion)
-            return _Refuse(DatabaseRefusal.Newer, $"the store is at music version {baseline}, and this build knows versions up to {topVersion}; a newer build wrote it");
+            return _Refuse(DatabaseRefusal.NewerBuild, $"the store is at music version {baseline}, and this build knows versions up to {topVersion}; a newer build wrote it");
 
          // A storage version below 4 alongside a music version of 9 or more is refused. An absent
          // user version skips this check.
          if (userVersion is { } uv && uv < 4 && baseline >= 9)
-            return _Refuse(DatabaseRefusal.Unsafe,
+            return _Refuse(DatabaseRefusal.CannotOpen,
                $"the store is at music version {baseline} but storage version {userVersion}, and no build writes that pair");
 
          // Below version 8 there is no promoted set, so any recorded digest is an inconsistent
@@ -220,7 +220,7 @@ namespace Zalsabex.Broker.Music
          if (baseline < 8)
          {
             if (!hasDigest) return Status.Success;
-            return _Refuse(DatabaseRefusal.Unsafe,
+            return _Refuse(DatabaseRefusal.CannotOpen,
                $"the store is at music version {baseline} and carries a promoted-set digest, and no build writes that pair");
          }
 
@@ -230,11 +230,11 @@ namespace Zalsabex.Broker.Music
          {
             if (!hasDigest) return Status.Success;
             if (topVersion < 9)
-               return _Refuse(DatabaseRefusal.Newer,
+               return _Refuse(DatabaseRefusal.NewerBuild,
                   "interrupted promotion: an 8->9 move started, and this build has no typed tables to finish it or to read the rows it moved");
             var expected = PromotedSetFingerprint.ForVersion(9);
             if (digest == expected) return Status.Success;
-            return _Refuse(DatabaseRefusal.Unsafe,
+            return _Refuse(DatabaseRefusal.CannotOpen,
                "interrupted promotion: an 8->9 move was started by a build declaring set '" + digest + "', and this build's version-9 set is '" + expected
                + "'. The records already moved carry the first set's columns. Finish the move with the build that started it, or restore the database from backup.");
          }
@@ -242,7 +242,7 @@ namespace Zalsabex.Broker.Music
          // From version 9 onward a digest is required, because it is the only record of which
          // columns the rows hold.
          if (!hasDigest)
-            return _Refuse(DatabaseRefusal.Unsafe,
+            return _Refuse(DatabaseRefusal.CannotOpen,
                $"the store is at music version {baseline} but carries no promoted-set digest; nothing can say which columns its rows hold. "
                + "A LevelDB ladder step after version 8 would write this state. " + LevelDbStepAdvice);
 
@@ -254,7 +254,7 @@ namespace Zalsabex.Broker.Music
 
          var current = PromotedSetFingerprint.ForVersion(baseline);
          if (digest != current)
-            return _Refuse(DatabaseRefusal.Unsafe,
+            return _Refuse(DatabaseRefusal.CannotOpen,
                $"promoted-set mismatch: the store is at music version {baseline} with set '{digest}', and this build's set for that "
                + $"version is '{current}'. The rows on disk do not carry the columns this build reads for them.");
 

@@ -74,7 +74,7 @@ namespace Zalsabex.Broker.Music
     {
         public TrackFormatOrdering(SortEnv env, bool asc)
             : base(env, asc, ComparerBuilderFactory<ISortableTrack>
-                .For<LibraryTrack>(track => track.GetQuality(hires: false, explicitRate: false), descending: !asc)
+                .For<LibraryTrack>(track => track.GetQuality(false, false), descending: !asc)
                 .Fallback(env.TrackFallbackComparer)
                 .Compile())
         {

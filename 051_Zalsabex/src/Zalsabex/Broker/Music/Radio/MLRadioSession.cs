@@ -253,7 +253,7 @@ namespace Zalsabex.Broker.Music.Radio
                 if (performance != null)
                 {
                     var workId = performance.Work.WorkId;
-                    if (TinySooid.GetType(workId) == Work.Id)
+                    if (TinySooid.GetType(workId) == SooidType.BrokerWork)
                         return (InitStatus.Success, new JDictionary() { { "type", "work" }, { "work_ids", new JList() { TinySooid.Get(workId).ToString() } }, { "filter_explicit", _spec.FilterExplicit }, { "is_user_initiated", _is_user_initiated }, { "radio_start_type", start_type } });
                     else
                         throw new Exception("Local work not supported");
@@ -275,7 +275,7 @@ namespace Zalsabex.Broker.Music.Radio
                 // the seed falls back to the album's main performers, then to the performers of
                 // its tracks. Various-artists and unknown-composer entries are skipped, as are
                 // performers without a source id.
-                if (albumId.Type == AlbumBase.Id)
+                if (albumId.Type == SooidType.BrokerAlbum)
                 {
                     // We can end up in here when Favorites generates a swim containing an album
                     // We want to use the Service ID for the album, and optionally use the performer ids
@@ -316,7 +316,7 @@ namespace Zalsabex.Broker.Music.Radio
                 // A local track id resolves in this order: the track's service source id, then its
                 // main performers, then its album's source id, then album performers, then
                 // performers across the album's tracks.
-                if (trackId.Type == TrackBase.Id)
+                if (trackId.Type == SooidType.BrokerTrack)
                 {
                     // We can end up in here when Favorites generates a swim containing a track
                     // We want to use the Service ID for the track, and optionally use the performer ids
@@ -832,9 +832,9 @@ namespace Zalsabex.Broker.Music.Radio
                         var re = _library.State.Tidal;
                         var q = _library.State.Qobuz;
                         var k = _library.State.KKBox;
-                        if (!(re != null && re.LoginStatus == LoginStatus.Success) &&
-                            !(q != null && q.LoginStatus == LoginStatus.Success) &&
-                            !(k != null && k.LoginStatus == LoginStatus.Success))
+                        if (!(re != null && re.LoginStatus == LoginStatus.LoginSucceeded) &&
+                            !(q != null && q.LoginStatus == LoginStatus.LoginSucceeded) &&
+                            !(k != null && k.LoginStatus == LoginStatus.LoginSucceeded))
                             break;
 
                         await Task.Delay(500);
@@ -955,7 +955,7 @@ namespace Zalsabex.Broker.Music.Radio
                 var session_id = _session_id;
                 _pingTimer.TrySetTimer(() =>
                 {
-                    return Current.AddPeriodicTimer(pingcheck_period, () =>
+                    return CallingThread.Current.AddPeriodicTimer(pingcheck_period, () =>
                     {
                         // stop timer if our session changed
                         if (_session_id != session_id || _isdisposed)
@@ -1427,6 +1427,18 @@ namespace Zalsabex.Broker.Music.Radio
             }
             // CleanupSession runs on every Dispose call, not just the first.
             CleanupSession();
+        }
+
+        /// <summary>
+        /// Ends the current session on the radio service without waiting for the answer, and
+        /// forgets it here, so the next service call begins a new one.
+        /// </summary>
+        void CleanupSession()
+        {
+            var session_id = _session_id;
+            _session_id = null;
+            if (session_id != null)
+                _ = _proxy.End(session_id);
         }
 
         public MLRadioSession(

@@ -101,7 +101,7 @@ namespace Zalsabex.Broker.Music.Radio {
         /// 8 and the short one is 4.
         /// </summary>
         void ComputeDerepeatIntervals() {
-            int n = _library.Index.Stats[(int)LibraryStatType.Track];
+            int n = _library.Index.Stats[1];
             double a = 6.70373479;
             double b = 1.665695457e-4;
             double c = -2.966562393e-10;
@@ -775,7 +775,7 @@ namespace Zalsabex.Broker.Music.Radio {
 
             // The decrement happens before the test, so a quota of 50 allows 49 lookups.
             if (--_related_quota_remaining > 0) {
-                if (_library.Database.TryGetValue(album.AlbumId, out var data, true)) {
+                if (_library.Database.TryGetValue(album.AlbumId, out AlbumData data, true)) {
                     foreach (var xalbum in data.Relationships)
                         if (RadioUtils.IsRelevantAlbumRelationship(xalbum))
                             if (_library.GetAlbumById(xalbum.AlbumId, true, false) is LibraryAlbum xx)
@@ -808,7 +808,7 @@ namespace Zalsabex.Broker.Music.Radio {
                 b.AddPerformerCountry(performer.Country);
 
             if (--_related_quota_remaining > 0) {
-                if (_library.Database.TryGetValue(performer.PerformerId, out var data, true)) {
+                if (_library.Database.TryGetValue(performer.PerformerId, out PerformerData data, true)) {
                     foreach (var xperformer in data.Relationships)
                         if (RadioUtils.IsMajorPerformerRelationship(xperformer) || RadioUtils.IsMinorPerformerRelationship(xperformer))
                             if (_library.GetPerformerById(xperformer.PerformerId, true, false) is LibraryPerformer xx)
@@ -866,7 +866,7 @@ namespace Zalsabex.Broker.Music.Radio {
                 b.AddPerformerCountry(performer.Country);
 
             if (--_related_quota_remaining > 0) {
-                if (_library.Database.TryGetValue(performer.PerformerId, out var data, true)) {
+                if (_library.Database.TryGetValue(performer.PerformerId, out PerformerData data, true)) {
                     foreach (var xperformer in data.Relationships)
                         if (RadioUtils.IsMajorPerformerRelationship(xperformer) || RadioUtils.IsMinorPerformerRelationship(xperformer))
                             if (_library.GetPerformerById(xperformer.PerformerId, true, false) is LibraryPerformer xx)
@@ -916,7 +916,7 @@ namespace Zalsabex.Broker.Music.Radio {
                 WalkWork(b, x, weight * ComposerWorkWeight);
 
             if (--_related_quota_remaining > 0) {
-                if (_library.Database.TryGetValue(composer.PerformerId, out var data, true)) {
+                if (_library.Database.TryGetValue(composer.PerformerId, out PerformerData data, true)) {
                     foreach (var xperformer in data.Relationships)
                         if (RadioUtils.IsMajorPerformerRelationship(xperformer) || RadioUtils.IsMinorPerformerRelationship(xperformer))
                             if (_library.GetPerformerById(xperformer.PerformerId, true, false) is LibraryPerformer xx)

@@ -41,7 +41,7 @@ public class SwimProxy
             {
                 // The URL is left unchanged in this case, so requests still go to the host without
                 // the suffix.
-                Log.WriteWarning(message: "[music_mlradio_proxy] Failed to create url for Environment {Environment}: '.radio-service.example' not found in base url");
+                Log.WriteWarning("[music_mlradio_proxy] Failed to create url for Environment {Environment}: '.radio-service.example' not found in base url");
             }
 
         return baseUrl;
@@ -85,12 +85,12 @@ public class SwimProxy
                                                                                                 string contentPreferences = null, bool verbose = false)
     {
         // Copied from the seed to the top level of the body. Null when the seed lacks it.
-        var radioStartType = seed.GetOptString(name: "radio_start_type");
+        var radioStartType = seed.GetOptString("radio_start_type");
         var request = new Params
                       {
                           Url = _baseurl + "/session/begin",
                           TimeOut = _timeout,
-                          Content = ContentFromJSON(json: new JDictionary
+                          Content = ContentFromJSON(new JDictionary
                                                           {
                                                               ["profile_id"] = profile_id,
                                                               ["user_id"] = user_id,
@@ -107,7 +107,7 @@ public class SwimProxy
                                                           })
                       };
         request.Url = AddDefaultParams(url: request.Url);
-        using var res = await PostAsync(@params: request);
+        using var res = await PostAsync(request);
 
         // A gateway timeout gets its own message so callers can tell it apart from other failures.
         if (res.StatusCode == 504) throw new Exception(message: "NetworkTimeout");
@@ -136,13 +136,13 @@ public class SwimProxy
                       {
                           Url = _baseurl + "/session/" + UrlEncoding.Encode(s: session_id) + "/return",
                           TimeOut = _timeout,
-                          Content = ContentFromJSON(json: new JDictionary
+                          Content = ContentFromJSON(new JDictionary
                                                           {
                                                               ["items"] = new JList(tracks.Select(x => x.ToJson()))
                                                           })
                       };
         request.Url = AddDefaultParams(url: request.Url);
-        using var res = await PostAsync(@params: request);
+        using var res = await PostAsync(request);
 
         // Checked before 200 so an expired session is not logged as a warning.
         if (res.StatusCode == 404) return (Success: false, Ttl: (int?)null);
@@ -163,13 +163,13 @@ public class SwimProxy
                       {
                           Url = _baseurl + "/session/" + UrlEncoding.Encode(s: session_id) + "/continue",
                           TimeOut = _timeout,
-                          Content = ContentFromJSON(json: new JDictionary
+                          Content = ContentFromJSON(new JDictionary
                                                           {
                                                               ["n_items"] = n_items
                                                           })
                       };
         request.Url = AddDefaultParams(url: request.Url);
-        using var res = await PostAsync(@params: request);
+        using var res = await PostAsync(request);
 
         if (res.StatusCode == 404) return (Success: false, Tracks: null, Ttl: (int?)null);
 
@@ -196,11 +196,11 @@ public class SwimProxy
                       {
                           Url = _baseurl + "/session/" + UrlEncoding.Encode(s: session_id) + "/end",
                           TimeOut = _timeout,
-                          Content = ContentFromJSON(json: new JDictionary())
+                          Content = ContentFromJSON(new JDictionary())
                       };
         request.Url = AddDefaultParams(url: request.Url);
 
-        using var res = await PostAsync(@params: request);
+        using var res = await PostAsync(request);
 
         if (res.StatusCode == 404) return false;
 
@@ -221,9 +221,9 @@ public class SwimProxy
                       {
                           Url = _baseurl + "/session/" + UrlEncoding.Encode(s: session_id) + "/ping",
                           TimeOut = _timeout,
-                          Content = ContentFromJSON(json: new JDictionary())
+                          Content = ContentFromJSON(new JDictionary())
                       };
-        using var res = await PostAsync(@params: request);
+        using var res = await PostAsync(request);
         if (res.StatusCode == 404) return (Success: false, Ttl: (int?)null);
 
         if (res.StatusCode == 200)
@@ -249,7 +249,7 @@ public class SwimProxy
                       {
                           Url = _baseurl + "/session/" + UrlEncoding.Encode(s: session_id) + "/feedback",
                           TimeOut = _timeout,
-                          Content = ContentFromJSON(json: new JDictionary
+                          Content = ContentFromJSON(new JDictionary
                                                           {
                                                               ["items"] = new JList(items.Select((
                                                                                                      Func<(string Feedback, MLRadioItem Track), JDictionary>)
@@ -272,7 +272,7 @@ public class SwimProxy
                                                           })
                       };
 
-        using var res = await PostAsync(@params: request);
+        using var res = await PostAsync(request);
 
         if (res.StatusCode == 404) return (Success: false, Ttl: (int?)null);
 
@@ -298,7 +298,7 @@ public class SwimProxy
                           TimeOut = _timeout
                       };
 
-        using var res = await GetAsync(@params: request);
+        using var res = await GetAsync(request);
 
         if (res.StatusCode == 404) return (Success: false, Info: null);
 
