@@ -44,6 +44,7 @@ namespace Zalsabex.ServiceProxies.MetadataService2
         public int? trackCount;
         public double? popularity;
         public double? weight;
+        public IList<Disc> discs;
     }
 
     [MessagePackObject(true)]

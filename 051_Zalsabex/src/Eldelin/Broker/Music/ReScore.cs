@@ -9,6 +9,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Broker;
 using Zalsabex.Broker.Music;
+using CatalogNumberParser = Zalsabex.Broker.Music.CatalogNumberParser;
 
 namespace Eldelin.Broker.Music
 {
@@ -51,11 +52,11 @@ namespace Eldelin.Broker.Music
                     ClassicalComposers = authorNames;
 
                     var credits = first2.Tracks
-                        .SelectMany (t => t.Credits.Where (x => x.Type == CreditType.arranger || x.Type == CreditType.producer)
+                        .SelectMany (t => t.Credits.Where (x => x.Type == CreditType.Arranger || x.Type == CreditType.Producer)
                             .Select (c => c.Performer.Name));
                     // Arranger and producer names from the album and from every track are merged
                     // without duplicates.
-                    Credits = first2.Credits.Where (x => x.Type == CreditType.arranger || x.Type == CreditType.producer)
+                    Credits = first2.Credits.Where (x => x.Type == CreditType.Arranger || x.Type == CreditType.Producer)
                         .Select (x => x.Performer.Name)
                         .Union (credits)
                         .Distinct ()

@@ -25,13 +25,12 @@ public static class CSVDump
         try {
             switch (sooid.Type)
             {
-                case TinySooidTypes.roviAlbumId  : return "rovi:" + sooid.StringData;
-                case TinySooidTypes.roviArtistId : return "rovi:" + sooid.StringData;
-                case TinySooidTypes.roviTrackId  : return "rovi:" + sooid.StringData;
+                case SooidType.RoviAlbum  : return "rovi:" + sooid.StringData;
+                case SooidType.RoviPerformer : return "rovi:" + sooid.StringData;
+                case SooidType.RoviTrack  : return "rovi:" + sooid.StringData;
                 // Guids are written in "N" form, which is 32 hex digits with no dashes or braces.
-                case TinySooidTypes.mbArtistId   : return "mb:" + sooid.GuidData.ToString("N");
-                case TinySooidTypes.mbGenreId    : return "mb:" + sooid.StringData;
-                case TinySooidTypes.mbReleaseGroup : return "mb:" + sooid.GuidData.ToString("N");
+                case SooidType.MusicBrainzPerformer   : return "mb:" + sooid.GuidData.ToString("N");
+                case SooidType.MusicBrainzReleaseGroup : return "mb:" + sooid.GuidData.ToString("N");
             }
         } catch { return ""; };
         return "";

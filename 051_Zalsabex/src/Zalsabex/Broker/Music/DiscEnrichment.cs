@@ -16,7 +16,6 @@ using Eldelin.Msg.Metadata;
 using AlbumRelationship = Zalsabex.ServiceProxies.MetadataService2.AlbumRelationship;
 using Track = Eldelin.Msg.Metadata.Track;
 using Zalsabex;
-using Module = Zalsabex.Broker.Metadata.Module;
 using Album = Zalsabex.ServiceProxies.MetadataService2.Album;
 using Disc = Zalsabex.ServiceProxies.MetadataService2.Disc;
 using AlbumLite = Zalsabex.Broker.Api.AlbumLite;
@@ -165,7 +164,7 @@ namespace Zalsabex.Broker.Music
         /// <summary>
         /// After a save, fills disc names onto the tracks that were just written.
         /// </summary>
-        public static async Task<ISet<Sooid>> EnrichDiscTitlesAsync(Module metadata, IList<Track> tracks)
+        public static async Task<ISet<Sooid>> EnrichDiscTitlesAsync(Zalsabex.Broker.Metadata.Module metadata, IList<Track> tracks)
         {
             HashSet<Sooid> failed = new HashSet<Sooid>();
             if (metadata == null || tracks == null || tracks.Count == 0)
@@ -257,7 +256,7 @@ namespace Zalsabex.Broker.Music
         /// (<see cref="_DeriveAndResolveAsync"/>).
         /// </summary>
         public static async Task EnrichLibraryAlbumAsync(
-            Module metadata, Library library, LibraryAlbum album,
+            Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album,
             IList<(long LibraryTrackId, Sooid TrackId)> identified)
         {
             // never let an exception escape to the caller
@@ -274,7 +273,7 @@ namespace Zalsabex.Broker.Music
         }
 
         private static async Task _EnrichLibraryAlbumAsync(
-            Module metadata, Library library, LibraryAlbum album,
+            Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album,
             IList<(long LibraryTrackId, Sooid TrackId)> identified)
         {
             if (metadata == null || library == null || identified == null)
@@ -345,7 +344,7 @@ namespace Zalsabex.Broker.Music
         /// has.
         /// </summary>
         private static async Task _DeriveAndResolveAsync(
-            Module metadata, Library library, LibraryAlbum album, IList<Track> msgs,
+            Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album, IList<Track> msgs,
             Dictionary<long, List<long>> byedition = null)
         {
             // Derivation runs first so the union below includes any member just placed. Resolving
@@ -379,7 +378,7 @@ namespace Zalsabex.Broker.Music
         /// Repairs a multi-disc album's member albums when its page opens: derives them once per
         /// session, and otherwise only resolves the ones already on the disc list.
         /// </summary>
-        public static async Task EnsureDiscMembersAsync(Module metadata, Library library, LibraryAlbum album)
+        public static async Task EnsureDiscMembersAsync(Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album)
         {
             try
             {
@@ -391,7 +390,7 @@ namespace Zalsabex.Broker.Music
             }
         }
 
-        private static async Task _EnsureDiscMembersAsync(Module metadata, Library library, LibraryAlbum album)
+        private static async Task _EnsureDiscMembersAsync(Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album)
         {
             if (metadata == null || library == null || album == null)
             {
@@ -446,7 +445,7 @@ namespace Zalsabex.Broker.Music
         /// The member album ids placed on discs (TinySooid-normalised).
         /// </returns>
         private static async Task<HashSet<long>> _EnrichMemberAlbumsAsync(
-            Module metadata, Library library, LibraryAlbum album, IList<Track> msgs,
+            Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album, IList<Track> msgs,
             Dictionary<long, List<long>> byedition)
         {
             HashSet<long> membersoutofband = new HashSet<long>();
@@ -614,7 +613,7 @@ namespace Zalsabex.Broker.Music
         /// Resolves the member albums on the album's disc list. Use this when you have the album
         /// object; use <see cref="ResolveDiscMemberIdsAsync"/> when you have the ids.
         /// </summary>
-        public static Task ResolveDiscMembersAsync(Module metadata, Library library, LibraryAlbum album)
+        public static Task ResolveDiscMembersAsync(Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album)
         {
             // A null album resolves nothing and returns a completed task.
             return album == null ? Task.CompletedTask : ResolveDiscMemberIdsAsync(metadata, library, album, album.DistinctDiscMemberAlbumIds());
@@ -626,7 +625,7 @@ namespace Zalsabex.Broker.Music
         /// and applies them to the album.
         /// </summary>
         public static async Task ResolveDiscMemberIdsAsync(
-            Module metadata, Library library, LibraryAlbum album, IEnumerable<long> ids)
+            Zalsabex.Broker.Metadata.Module metadata, Library library, LibraryAlbum album, IEnumerable<long> ids)
         {
             if (metadata == null || library == null || album == null || ids == null)
             {

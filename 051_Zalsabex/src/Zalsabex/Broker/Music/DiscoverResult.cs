@@ -135,7 +135,7 @@ namespace Zalsabex.Broker.Music
         {
             // Clearing is posted rather than done inline. _isdisposed is set inside the same
             // delegate, so a later EndMutation sees the flag and the emptied lists together.
-            Post(delegate
+            Post((Action)delegate
             {
                 _isdisposed = true;
                 _works.Clear();

@@ -68,7 +68,7 @@ public static class ExcelDump
     /// kind that has rows, and passes the workbook bytes to the callback. The callback receives
     /// null when there are no rows.
     /// </summary>
-    public static async void DumpToExcel(Library library, Module metadata, DumpToExcelSpec spec, Base.Callback<byte[]?> cb)
+    public static async void DumpToExcel(Library library, Zalsabex.Broker.Metadata.Module metadata, DumpToExcelSpec spec, Base.Callback<byte[]?> cb)
     {
         var timer = Stopwatch.StartNew();
 

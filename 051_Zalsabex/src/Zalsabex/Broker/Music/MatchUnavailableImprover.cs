@@ -19,12 +19,12 @@ namespace Zalsabex.Broker.Music
     /// </summary>
     public class MatchUnavailableImprover : PlaylistImprover
     {
-        public MatchUnavailableImprover(State state, Playlist playlist) : base(playlist, PlaylistImproverType.MatchInvalidets)
+        public MatchUnavailableImprover(State state, Playlist playlist) : base(playlist, PlaylistImproverType.MatchUnavailable)
         {
             _state = state;
             _library = _state.Music.Library;
             _playlist = playlist;
-            _improverType = PlaylistImproverType.MatchInvalidets;
+            _improverType = PlaylistImproverType.MatchUnavailable;
             _improveCount = 0;
             _improvedItems = new List<ImprovedItem>();
         }
@@ -125,8 +125,8 @@ namespace Zalsabex.Broker.Music
                     mixed_candidates,
                     x => x.PlaylistItemId,
                     ctok,
-                    chunkSize: 256,
-                    onChunkCompleted: ms => stats.ObserveStretch(ms, "candidate list grouping"));
+                    itemsPerSlice: 256,
+                    observeStretch: ms => stats.ObserveStretch(ms, "candidate list grouping"));
 
                 // A null grouping means the grouping was cancelled partway.
                 if (grouped_candidates == null)

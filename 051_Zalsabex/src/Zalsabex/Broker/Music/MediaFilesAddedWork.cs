@@ -28,7 +28,7 @@ namespace Zalsabex.Broker.Music
             // raised.
             _items_in_status = lazygroup.FileCount;
 
-            _backend.Library.Env.UpdateImportStatus(importing_count: _items_in_status);
+            _backend.Library.Env.UpdateImportStatus(addeditems: _items_in_status);
         }
 
         public int ItemsInStatus
@@ -101,7 +101,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public override void Abort()
         {
-            _backend.Library.Env.UpdateImportStatus(imported_count: _items_in_status);
+            _backend.Library.Env.UpdateImportStatus(importeditems: _items_in_status);
             _items_in_status = 0;
         }
 
@@ -121,7 +121,7 @@ namespace Zalsabex.Broker.Music
                 // the counter and completes the work.
                 if (group.Count == 0)
                 {
-                    _backend.Library.Env.UpdateImportStatus(imported_count: _items_in_status);
+                    _backend.Library.Env.UpdateImportStatus(importeditems: _items_in_status);
                     _items_in_status = 0;
                     cb_done();
                     return;
@@ -240,7 +240,7 @@ namespace Zalsabex.Broker.Music
                                 if (track == null)
                                     track = MusicStorageUtils.CreateLocalTrack(helper, file);
                                 else
-                                    track = MusicStorageUtils.UpdateLocalTrack(helper, file, track, updateanalysis:false);
+                                    track = MusicStorageUtils.UpdateLocalTrack(helper, file, track, reanalyze: false);
 
                                 // Clearing the organized and clumping state makes a reused track
                                 // be handled again as if newly placed.
@@ -386,7 +386,7 @@ namespace Zalsabex.Broker.Music
                     }
                     finally
                     {
-                        _backend.Library.Env.UpdateImportStatus(imported_count: _items_in_status);
+                        _backend.Library.Env.UpdateImportStatus(importeditems: _items_in_status);
                         _items_in_status = 0;
 
                         cb_done();
@@ -402,7 +402,7 @@ namespace Zalsabex.Broker.Music
         public override void Cancel()
         {
             _iscanceled = true;
-            _backend.Library.Env.UpdateImportStatus(imported_count: _items_in_status);
+            _backend.Library.Env.UpdateImportStatus(importeditems: _items_in_status);
             _items_in_status = 0;
         }
     }

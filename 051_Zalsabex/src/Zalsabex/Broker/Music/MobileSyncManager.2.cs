@@ -284,7 +284,7 @@ namespace Zalsabex.Broker.Music
 						// the mutation are ignored for them.
 						if (playlist.Type != PlaylistType.LibraryFolder) {
 							Log.WriteDebug("playlist created successfully, adding {0} items", itemids.Count());
-							_library.PlaylistManager.InsertMedia(playlist, itemids, InsertionPoint.BeforeBeginning, null, _ => {
+							_library.PlaylistManager.InsertMedia(playlist, itemids, InsertionPoint.Beginning, null, _ => {
 								tcs.SetResult(true);
 							});
 						} else {

@@ -21,11 +21,11 @@ public partial class MobileSyncManager : IDisposable
 {
     void SyncListenLaterItemMutation(ListenLaterMutation mutation)
     {
-        // Any mutation type other than "addListenLaterItem" maps to ListenLaterState.Unknown, and
+        // Any mutation type other than "addListenLaterItem" maps to ListenLaterState.None, and
         // that state is still applied.
         var valuetouse = mutation.mutationType == "addListenLaterItem"
-            ? ListenLaterState.Added
-            : ListenLaterState.Unknown;
+            ? ListenLaterState.Pending
+            : ListenLaterState.None;
         // A null timestamp stays null and is passed through. Any other value has to parse as a
         // date, or this throws before the profile is looked up.
         var timestamp = mutation.timestamp is null

@@ -455,15 +455,15 @@ public partial class MobileSyncManager : IDisposable
     {
         if (item.Track != null)
         {
-            return new MobileSyncListenLaterItem { timestamp = item.Timestamp.ToString("o"), status = item.State == ListenLaterState.WantsToHear ? "listenLater" : "played", objectId = MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.TrackIdForMobile(item.Track)), objectType = "track", profileId = item.ProfileId.GuidData.ToString() };
+            return new MobileSyncListenLaterItem { timestamp = item.Timestamp.ToString("o"), status = item.State == ListenLaterState.Pending ? "listenLater" : "played", objectId = MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.TrackIdForMobile(item.Track)), objectType = "track", profileId = item.ProfileId.GuidData.ToString() };
         }
         else if (item.Album != null)
         {
-            return new MobileSyncListenLaterItem { timestamp = item.Timestamp.ToString("o"), status = item.State == ListenLaterState.WantsToHear ? "listenLater" : "played", objectId = MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.AlbumIdForMobile(item.Album)), objectType = "album", profileId = item.ProfileId.GuidData.ToString() };
+            return new MobileSyncListenLaterItem { timestamp = item.Timestamp.ToString("o"), status = item.State == ListenLaterState.Pending ? "listenLater" : "played", objectId = MobileApiHelperExtensions.TinySooidToApi(MobileApiHelperExtensions.AlbumIdForMobile(item.Album)), objectType = "album", profileId = item.ProfileId.GuidData.ToString() };
         }
         else if (item.Performer != null)
         {
-            return new MobileSyncListenLaterItem { timestamp = item.Timestamp.ToString("o"), status = item.State == ListenLaterState.WantsToHear ? "listenLater" : "played", objectId = MobileApiHelperExtensions.TinySooidToApi(item.Performer.PerformerId), objectType = "artist", profileId = item.ProfileId.GuidData.ToString() };
+            return new MobileSyncListenLaterItem { timestamp = item.Timestamp.ToString("o"), status = item.State == ListenLaterState.Pending ? "listenLater" : "played", objectId = MobileApiHelperExtensions.TinySooidToApi(item.Performer.PerformerId), objectType = "artist", profileId = item.ProfileId.GuidData.ToString() };
         }
         else // Other listen later items are not accepted by mobile clients, so we should not send them over wifi sync either
         {

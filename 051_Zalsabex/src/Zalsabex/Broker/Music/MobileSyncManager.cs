@@ -341,7 +341,7 @@ namespace Zalsabex.Broker.Music
         public async Task<MobileSyncResponse> Sync(MobileSyncRequest req)
         {
             try {
-                if(Log.IsDebugEnabled) Log.WriteDebug("sync request from ARC: "+MessagePackSerializer.ToJson<MobileSyncRequest>(req));
+                if(Log.IsDebugEnabled) Log.WriteDebug("sync request from ARC: "+MessagePackSerializer.SerializeToJson<MobileSyncRequest>(req));
 
                 Stopwatch sw=Stopwatch.StartNew();
                 Log.WriteTrace($"sync, request token={req.token}, apiversion={req.syncApiVersion}, thread={Environment.CurrentManagedThreadId}");
@@ -525,9 +525,9 @@ namespace Zalsabex.Broker.Music
                 SaveClientState(newToken, clientstate);
                 response.token=newToken.ToString();
 
-                Log.WriteTrace($"    sync completed in {sw.ElapsedMilliseconds}ms, response is {MessagePackSerializer.ToJson<MobileSyncResponse>(response).Length} bytes");
+                Log.WriteTrace($"    sync completed in {sw.ElapsedMilliseconds}ms, response is {MessagePackSerializer.SerializeToJson<MobileSyncResponse>(response).Length} bytes");
 
-                if(Log.IsDebugEnabled) Log.WriteDebug("sync response to ARC: "+MessagePackSerializer.ToJson<MobileSyncResponse>(response));
+                if(Log.IsDebugEnabled) Log.WriteDebug("sync response to ARC: "+MessagePackSerializer.SerializeToJson<MobileSyncResponse>(response));
                 return response;
             }
             catch(Exception ex)
@@ -582,81 +582,81 @@ namespace Zalsabex.Broker.Music
                 switch(mt as string)
                 {
                 case "addMarker":
-                    await SyncMarkerMutation(jfb<MarkerMutation>(mutDict), MobileSyncManager.MarkerOperation.Add);
+                    await SyncMarkerMutation(MobileSyncMessagePackAdapterDeserialize<MarkerMutation>(mutDict), MobileSyncManager.MarkerOperation.Add);
                     break;
 
                 case "removeMarker":
-                    await SyncMarkerMutation(jfb<MarkerMutation>(mutDict), MobileSyncManager.MarkerOperation.Remove);
+                    await SyncMarkerMutation(MobileSyncMessagePackAdapterDeserialize<MarkerMutation>(mutDict), MobileSyncManager.MarkerOperation.Remove);
                     break;
 
                 case "albumRating":
-                    SyncAlbumRatingMutation(jfb<AlbumRatingMutation>(mutDict));
+                    SyncAlbumRatingMutation(MobileSyncMessagePackAdapterDeserialize<AlbumRatingMutation>(mutDict));
                     break;
 
                 case "createPlaylist":
-                    await SyncCreatePlaylistMutation(jfb<CreatePlaylistMutation>(mutDict));
+                    await SyncCreatePlaylistMutation(MobileSyncMessagePackAdapterDeserialize<CreatePlaylistMutation>(mutDict));
                     break;
 
                 case "editPlaylist":
-                    await SyncEditPlaylistMutation(jfb<EditPlaylistMutation>(mutDict));
+                    await SyncEditPlaylistMutation(MobileSyncMessagePackAdapterDeserialize<EditPlaylistMutation>(mutDict));
                     break;
 
                 case "deletePlaylist":
-                    SyncDeletePlaylistMutation(jfb<DeletePlaylistMutation>(mutDict));
+                    SyncDeletePlaylistMutation(MobileSyncMessagePackAdapterDeserialize<DeletePlaylistMutation>(mutDict));
                     break;
 
                 case "createPlaylistFolder":
-                    SyncCreatePlaylistFolderMutation(jfb<CreatePlaylistFolderMutation>(mutDict));
+                    SyncCreatePlaylistFolderMutation(MobileSyncMessagePackAdapterDeserialize<CreatePlaylistFolderMutation>(mutDict));
                     break;
 
                 case "editPlaylistFolder":
-                    SyncEditPlaylistFolderMutation(jfb<EditPlaylistFolderMutation>(mutDict));
+                    SyncEditPlaylistFolderMutation(MobileSyncMessagePackAdapterDeserialize<EditPlaylistFolderMutation>(mutDict));
                     break;
 
                 case "deletePlaylistFolder":
-                    SyncDeletePlaylistFolderMutation(jfb<DeletePlaylistFolderMutation>(mutDict));
+                    SyncDeletePlaylistFolderMutation(MobileSyncMessagePackAdapterDeserialize<DeletePlaylistFolderMutation>(mutDict));
                     break;
 
                 case "favoriteFolder":
-                    SyncFavoriteFolderMutation(jfb<FavoriteFolderMutation>(mutDict));
+                    SyncFavoriteFolderMutation(MobileSyncMessagePackAdapterDeserialize<FavoriteFolderMutation>(mutDict));
                     break;
 
                 case "banFolder":
-                    SyncBanFolderMutation(jfb<BanFolderMutation>(mutDict));
+                    SyncBanFolderMutation(MobileSyncMessagePackAdapterDeserialize<BanFolderMutation>(mutDict));
                     break;
 
                 case "createTag":
-                    SyncCreateTagMutation(jfb<CreateTagMutation>(mutDict));
+                    SyncCreateTagMutation(MobileSyncMessagePackAdapterDeserialize<CreateTagMutation>(mutDict));
                     break;
 
                 case "editTag":
-                    SyncEditTagMutation(jfb<EditTagMutation>(mutDict));
+                    SyncEditTagMutation(MobileSyncMessagePackAdapterDeserialize<EditTagMutation>(mutDict));
                     break;
 
                 case "deleteTag":
-                    SyncDeleteTagMutation(jfb<DeleteTagMutation>(mutDict));
+                    SyncDeleteTagMutation(MobileSyncMessagePackAdapterDeserialize<DeleteTagMutation>(mutDict));
                     break;
 
                 case "recent":
-                    SyncRecentMutation(jfb<RecentMutation>(mutDict));
+                    SyncRecentMutation(MobileSyncMessagePackAdapterDeserialize<RecentMutation>(mutDict));
                     break;
 
                 case "deleteRecent":
-                    SyncDeleteRecentMutation(jfb<DeleteRecentMutation>(mutDict));
+                    SyncDeleteRecentMutation(MobileSyncMessagePackAdapterDeserialize<DeleteRecentMutation>(mutDict));
                     break;
 
                 case "playHistory":
-                    SyncPlayHistoryMutation(jfb<PlayHistoryMutation>(mutDict));
+                    SyncPlayHistoryMutation(MobileSyncMessagePackAdapterDeserialize<PlayHistoryMutation>(mutDict));
                     break;
 
                 case "addListenLaterItem":
-                    SyncListenLaterItemMutation(jfb<ListenLaterMutation>(mutDict));
+                    SyncListenLaterItemMutation(MobileSyncMessagePackAdapterDeserialize<ListenLaterMutation>(mutDict));
                     break;
 
                 // Add and remove share one handler, so the operation must be carried inside the
                 // mutation itself.
                 case "removeListenLaterItem":
-                    SyncListenLaterItemMutation(jfb<ListenLaterMutation>(mutDict));
+                    SyncListenLaterItemMutation(MobileSyncMessagePackAdapterDeserialize<ListenLaterMutation>(mutDict));
                     break;
 
                 case "downloadRemoved":
@@ -664,7 +664,7 @@ namespace Zalsabex.Broker.Music
                     // propagates and ends the Sync with unexpectedError, skipping the mutations
                     // after it.
                     try{
-                        SyncDownloadRemovedMutation(token, jfb<DownloadRemovedMutation>(mutDict));
+                        SyncDownloadRemovedMutation(token, MobileSyncMessagePackAdapterDeserialize<DownloadRemovedMutation>(mutDict));
                     } catch(Exception ex) {
                         Log.WriteError($"  skipping {mt} mutation after error: {ex}");
                     }
@@ -672,7 +672,7 @@ namespace Zalsabex.Broker.Music
 
                 case "downloadCompleted":
                     try{
-                        SyncDownloadCompletedMutation(token, jfb<DownloadCompletedMutation>(mutDict));
+                        SyncDownloadCompletedMutation(token, MobileSyncMessagePackAdapterDeserialize<DownloadCompletedMutation>(mutDict));
                     } catch(Exception ex) {
                         Log.WriteError($"  skipping {mt} mutation after error: {ex}");
                     }

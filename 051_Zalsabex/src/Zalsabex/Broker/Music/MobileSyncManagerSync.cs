@@ -259,7 +259,7 @@ public partial class MobileSyncManager : IDisposable
                     // cover choice only; they are still synced below.
                     if (item.Image == null) continue;
 
-                    if (item.State == ListenLaterState.Unplayed)
+                    if (item.State == ListenLaterState.Pending)
                     {
                         if ((string)item.DataType != "performer")
                         {

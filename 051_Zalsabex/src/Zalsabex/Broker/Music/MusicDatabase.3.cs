@@ -70,7 +70,7 @@ namespace Zalsabex.Broker.Music
                 return _TryGetMerged(traceid, tx, key[0], _KeyTail(key), out msg);
             }
 
-            if (_TryGetValue(key, out var binary))
+            if (_TryGetValue(key, out Base.ByteBuffer? binary))
             {
                 // A value that decodes to another message type comes back as null through the
                 // cast, so the call reports false.
@@ -111,7 +111,7 @@ namespace Zalsabex.Broker.Music
                 tags = row?.ToMultiDictionary();
                 return found;
             }
-            if (!_TryGetValue(KEY(LOCAL_TRACK_TAGS, trackid), out var buffer)) { tags = null; return false; }
+            if (!_TryGetValue(KEY(LOCAL_TRACK_TAGS, trackid), out Base.ByteBuffer? buffer)) { tags = null; return false; }
             try { tags = TrackTags.ReadMultiDictionary(buffer); return true; }
             catch (Exception ex)
             {
@@ -568,9 +568,9 @@ namespace Zalsabex.Broker.Music
             // need to pass through default mergekey stage since performer names can't be changed at the persistent level
             // We always include our name & lastfirstname reversed, because exact text mappings are essentially
             //  extra "also known as"s which have been usermade but inheritable
-            pids.Add(TinySooid.Get(new Sooid(SooidType.BrokerPerformer, KeyNameHelper.DefaultMergeKey(perf.Name, null))));
+            pids.Add(TinySooid.Get(new Sooid(SooidType.BrokerPerformer, KeyNameHelper.DefaultMergeKey(perf.Name))));
             if (perf.LastFirstName != null)
-                pids.Add(TinySooid.Get(new Sooid(SooidType.BrokerPerformer, KeyNameHelper.DefaultMergeKey(perf.LastFirstName, null))));
+                pids.Add(TinySooid.Get(new Sooid(SooidType.BrokerPerformer, KeyNameHelper.DefaultMergeKey(perf.LastFirstName))));
             return pids;
         }
 
@@ -581,7 +581,7 @@ namespace Zalsabex.Broker.Music
             var pids = new HashSet<string>();
 
             // need to pass through default mergekey stage since performer names can't be changed at the persistent level
-            pids.AddAll(perf.AlsoKnownAs.Select((x) => KeyNameHelper.DefaultMergeKey(x, null)));
+            pids.AddAll(perf.AlsoKnownAs.Select((x) => KeyNameHelper.DefaultMergeKey(x)));
             return pids.Select((x) => TinySooid.Get(new Sooid(SooidType.BrokerPerformer, x))).ToList();
         }
 

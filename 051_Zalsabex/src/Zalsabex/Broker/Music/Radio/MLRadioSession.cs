@@ -965,7 +965,7 @@ namespace Zalsabex.Broker.Music.Radio
                         // While no TTL has been received, the comparison with a null expiry is
                         // false, so no ping is sent.
                         if (DateTime.UtcNow + pingcheck_period > _session_expiration_utc)
-                            Current.Post(Ping);
+                            CallingThread.Current.Post(Ping);
 
                         return false;
                     });

@@ -117,11 +117,11 @@ public class SwimProxy
         // The reply must contain session_id, ttl, items and preplay; only description may be
         // absent.
         var r = await res.GetJDictionaryAsync();
-        var sessionId = r.GetString(name: "session_id");
-        var ttl = r.GetInt(name: "ttl");
-        var items = r.GetList(name: "items").Select(x => MLRadioItem.FromJson(json: x)).ToList();
-        var preplay = r.GetList(name: "preplay").Select(x => MLRadioItem.FromJson(json: x)).ToList();
-        var description = r.GetOptObject(name: "description") as JDictionary;
+        var sessionId = r.GetString("session_id");
+        var ttl = r.GetInt("ttl");
+        var items = r.GetList("items").Select(x => MLRadioItem.FromJson(json: x)).ToList();
+        var preplay = r.GetList("preplay").Select(x => MLRadioItem.FromJson(json: x)).ToList();
+        var description = r.GetOptObject("description") as JDictionary;
         return (sessionId, items, preplay, description, ttl);
     }
 
@@ -147,9 +147,9 @@ public class SwimProxy
         // Checked before 200 so an expired session is not logged as a warning.
         if (res.StatusCode == 404) return (Success: false, Ttl: (int?)null);
 
-        if (res.StatusCode == 200) return (Success: true, Ttl: (await res.GetJDictionaryAsync()).GetInt(name: "ttl"));
+        if (res.StatusCode == 200) return (Success: true, Ttl: (await res.GetJDictionaryAsync()).GetInt("ttl"));
 
-        Log.WriteWarning(message: $"/session/return failed: {res.StatusCode}");
+        Log.WriteWarning($"/session/return failed: {res.StatusCode}");
         return (Success: false, Ttl: (int?)null);
     }
 
@@ -176,12 +176,12 @@ public class SwimProxy
         if (res.StatusCode == 200)
         {
             var json = await res.GetJDictionaryAsync();
-            var ttl = json.GetInt(name: "ttl");
-            var trks = json.GetList(name: "items").Select(x => MLRadioItem.FromJson(json: x)).ToList();
+            var ttl = json.GetInt("ttl");
+            var trks = json.GetList("items").Select(x => MLRadioItem.FromJson(json: x)).ToList();
             return (Success: true, Tracks: trks, ttl);
         }
 
-        Log.WriteWarning(message: $"/session/continue failed: {res.StatusCode}");
+        Log.WriteWarning($"/session/continue failed: {res.StatusCode}");
         return (Success: false, Tracks: null, Ttl: (int?)null);
     }
 
@@ -206,7 +206,7 @@ public class SwimProxy
 
         if (res.StatusCode == 200) return true;
 
-        Log.WriteWarning(message: $"/session/end failed: {res.StatusCode}");
+        Log.WriteWarning($"/session/end failed: {res.StatusCode}");
         return false;
     }
 
@@ -229,10 +229,10 @@ public class SwimProxy
         if (res.StatusCode == 200)
         {
             var json = await res.GetJDictionaryAsync();
-            var ttl = json.GetInt(name: "ttl");
+            var ttl = json.GetInt("ttl");
             return (Success: true, Ttl: ttl);
         }
-        Log.WriteWarning(message: $"/session/ping failed: {res.StatusCode}");
+        Log.WriteWarning($"/session/ping failed: {res.StatusCode}");
         return (Success: false, Ttl: (int?)null);
     }
 
@@ -279,10 +279,10 @@ public class SwimProxy
         if (res.StatusCode == 200)
         {
             var json = await res.GetJDictionaryAsync();
-            var ttl = json.GetInt(name: "ttl");
+            var ttl = json.GetInt("ttl");
             return (Success: true, Ttl: ttl);
         }
-        Log.WriteWarning(message: $"/session/feedback failed: {res.StatusCode}");
+        Log.WriteWarning($"/session/feedback failed: {res.StatusCode}");
         return (Success: false, Ttl: (int?)null);
     }
 
@@ -307,7 +307,7 @@ public class SwimProxy
             var json = await res.GetJDictionaryAsync();
             return (Success: true, Info: json);
         }
-        Log.WriteWarning(message: $"/session/info failed: {res.StatusCode}");
+        Log.WriteWarning($"/session/info failed: {res.StatusCode}");
         return (Success: false, Info: null);
     }
 
