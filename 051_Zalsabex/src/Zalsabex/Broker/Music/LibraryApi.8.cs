@@ -23,12 +23,9 @@ using Eldelin;
 using Eldelin.Msg;
 using CreditType = Zalsabex.Broker.Api.CreditType;
 using MetadataLookupStatus = Eldelin.Msg.Music.Dump.MetadataLookupStatus;
-using SelectableTrack = Eldelin.Broker.Core.Library.SelectableTrack;
-using SelectableTrackGroup = Eldelin.Broker.Core.Library.SelectableTrackGroup;
 using FileFormat = Zalsabex.Broker.Api.FileFormat;
 using Status = Base.Status;
 using Utils = Base.Utils;
-using Works = Eldelin.Msg.Music.HighResAudio.Works;
 
 namespace Zalsabex.Broker.Music
 {
@@ -148,161 +145,7 @@ namespace Zalsabex.Broker.Music
         {
             Post(delegate (ClientContext clientcx)
             {
-                IAnalysisReferenceExtractorConfig _analysisconfig = new AnalysisReferenceExtractorConfig
-                {
-                    ExtractFromTags = new Dictionary<string, List<string>> {
-                        {"loudness.version", new List<string> { Loudness.AlsoLoudnessVersion, Loudness.BobLoudnessVersion } },
-                    }
-                };
-
-                if (!EnsureLoaded(clientcx, cb_result))
-                    return;
-
-                var ret = new List<ImportCandidateStatus>();
-
-                foreach (var candidate in candidates)
-                {
-                    var status = new ImportCandidateStatus
-                    {
-                        File = candidate.File,
-                        Track = candidate.Track,
-                        MediaOnlyAlternates = new List<SelectableTrack>(),
-                        FidelityAlternates = new List<SelectableTrackGroup>()
-                    };
-                    ret.Add(status);
-
-                    // Only the first media file and the first recording of each candidate are
-                    // compared; a candidate with none of either throws here.
-                    var file = candidate.Track.Media.First();
-                    int bitsper = file.NominalBitsPerSample;
-                    int sampleRates = file.NominalSampleRate;
-                    int hardwareRates = file.HardwareSampleRate;
-
-                    IList<MediaFile> otherfiles;
-                    IList<MediaFile> otherhiresfiles;
-
-                    var telemetry = GetRecordingTelemetry(clientcx, candidate.Track.Recordings.First());
-
-                    var trackid = _library.GetTrackId(file.FileKey);
-                    // A file not yet in the library is matched by signature and by hi-res audio
-                    // matches only.
-                    if (trackid == null)
-                    {
-                        _library.GetSignatureMatches(file.FileKey, out otherfiles);
-                        _library.GetHighResAudioMatches(file.FileKey, out otherhiresfiles);
-                    }
-                    else
-                    {
-                        AlbumLite library_album;
-
-                        // Determine if there's an alternative track with only media differences.
-                        IList<MediaFile> othermediafiles;
-                        // trackid cannot be null in this branch, so the outcome depends only on
-                        // whether the album lookup succeeds; when it fails, at most four signature
-                        // matches are offered.
-                        if (trackid == null || _library.Index.TryGet(trackid.Value, out library_album) == null)
-                        {
-                            _library.GetSignatureMatches(file.FileKey, out otherfiles);
-                            status.MediaOnlyAlternates.AddRange(
-                                from f in otherfiles.Take(4) select _CreateSelectableTrack(_library.GetTrackEditableTags(f), f, file.FileKey, candidate.Track));
-                        }
-                        else
-                        {
-                            _library.GetDifferentMediaMatches(file.FileKey, out othermediafiles);
-                            status.MediaOnlyAlternates.AddRange(
-                                from f in othermediafiles select _CreateSelectableTrack(library_album, f, file.FileKey, candidate.Track));
-                        }
-
-                        // Determine if there's a hires audio alternative.
-                        {
-                            IList<long> track_ids;
-                            // When no unified hi-res group is stored, or it is empty, hi-res
-                            // matches are searched for instead; otherwise the media of every other
-                            // track in the group is used.
-                            if (!_library.Database.TryGetHrUnifiedStyle(trackid.Value, out track_ids) || track_ids.Count == 0)
-                                _library.GetHighResAudioMatches(file.FileKey, out otherhiresfiles);
-                            else
-                            {
-                                var ids = from id in track_ids where id != trackid.Value select id;
-                                otherhiresfiles = new List<MediaFile>();
-                                foreach (long id in ids)
-                                {
-                                    LibraryTrack track;
-                                    if (_library.Index.TryGet(id, out track) != null)
-                                        ((List<MediaFile>)otherhiresfiles).AddRange(track.Media);
-                                }
-                            }
-                        }
-                    }
-
-                    var groups = new Dictionary<string, SelectableTrackGroup>();
-                    foreach (var mf in otherhiresfiles)
-                    {
-                        AlbumLite album;
-                        var track = _library.GetTrackByMediaFileKey(mf.FileKey, out album);
-
-                        // Skip any duplicate tracks that are also in the selection the user
-                        // is importing now.
-                        if (candidates.Any(x => x.Track == track))
-                            continue;
-
-                        string key;
-
-                        // A file with the same title, bit depth, sample rate and hardware rate as
-                        // the candidate lands in the shared "_" group; any other file is grouped
-                        // by its fidelity key.
-                        if (track.EditableTags.Title == candidate.Track.EditableTags.Title &&
-                            mf.NominalBitsPerSample == bitsper &&
-                            mf.NominalSampleRate == sampleRates &&
-                            mf.HardwareSampleRate == hardwareRates)
-                            key = "_";
-                        else
-                            key = _GetFidelityKey(mf);
-
-                        SelectableTrackGroup group;
-                        if (!groups.TryGetValue(key, out group))
-                        {
-                            // A group is marked selected only when its first file has the same Key
-                            // as the candidate's file.
-                            group = new SelectableTrackGroup { Telemetry = telemetry, Selected = file.Key == mf.Key, Tracks = new List<SelectableTrack>() };
-                            groups.Add(key, group);
-                        }
-
-                        group.Tracks.Add(_CreateSelectableTrack(album, mf, file.FileKey, candidate.Track));
-                    }
-
-                    // A candidate with no fidelity groups needs no analysis, so its status stays
-                    // without alternates.
-                    if (groups.Count == 0)
-                        continue;
-
-                    // The callback below fires once for each candidate that has groups, each time
-                    // with the whole list, and it reports an error status for each failed
-                    // analysis. A batch where no candidate has groups never gets a callback.
-                    _GetProcessingAndReferenceAnalysisData(clientcx, TinySooid.Get(candidate.Track.TrackId), _analysisconfig, delegate (Result<FileAnalysisData> analysis)
-                    {
-                        if (analysis.Status != Status.Ok)
-                        {
-                            cb_result(analysis.Status);
-                            return;
-                        }
-                        foreach (var group in groups.Values)
-                        {
-                            foreach (var track in group.Tracks)
-                            {
-                                // Both reference and now-playing analysis in every alternate point
-                                // at the candidate's own analyzed file and its update time.
-                                track.Processing.ReferenceAnalysis.AnalyzedFileKey = analysis.Data.File.Key;
-                                track.Processing.ReferenceAnalysis.AnalyzedFileUpdateTime = analysis.Data.File.UpdateTime;
-
-                                track.Processing.NowPlayingAnalysis.AnalyzedFileKey = analysis.Data.File.Key;
-                                track.Processing.NowPlayingAnalysis.AnalyzedFileUpdateTime = analysis.Data.File.UpdateTime;
-                            }
-                        }
-                        status.FidelityAlternates.AddRange(groups.Values);
-                        clientcx.Post(delegate { cb_result((Result<IList<ImportCandidateStatus>>)ret); });
-                    });
-                }
+                GetImportCandidateStatus(clientcx, cb_result, candidates);
             });
         }
 
