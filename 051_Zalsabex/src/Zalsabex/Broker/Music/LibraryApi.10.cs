@@ -66,9 +66,9 @@ namespace Zalsabex.Broker.Music {
         public void GetAlbumLite(PersistentAlbumId albumid, ResultCallback<AlbumLite> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var album = _library.GetAlbumById(albumid);
+                var album = _library.GetAlbumByPersistentId(albumid);
                 if (album != null) {
-                    var lite = (AlbumLite)new AlbumLiteImp(album);
+                    var lite = album;
                     clientcx.Post(() => cb_result(lite));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
@@ -84,9 +84,9 @@ namespace Zalsabex.Broker.Music {
                 // check or null-element filtering. The enumeration happens on the media thread,
                 // not the caller's thread.
                 foreach (var albumid in albumids) {
-                    var album = _library.GetAlbumById(albumid);
+                    var album = _library.GetAlbumByPersistentId(albumid);
                     if (album != null) {
-                        var lite = (AlbumLite)new AlbumLiteImp(album);
+                        var lite = album;
                         ret.Add(lite);
                     }
                 }
@@ -97,10 +97,9 @@ namespace Zalsabex.Broker.Music {
         public void GetAlbum(PersistentAlbumId albumid, ResultCallback<Album> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var album = _library.GetAlbumById(albumid);
-                if (album != null) {
-                    var lite = (Album)new AlbumImp(album);
-                    clientcx.Post(() => cb_result(lite));
+                var album = _library.GetAlbumByPersistentId(albumid);
+                if (album != null && _library.Index.TryGetAlbumDetails(album.AlbumId, clientcx.OwnerToken, out var details)) {
+                    clientcx.Post(() => cb_result(details));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
                 }
@@ -110,9 +109,9 @@ namespace Zalsabex.Broker.Music {
         public void GetTrackLite(PersistentTrackId trackid, ResultCallback<TrackLite> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var track = _library.GetTrackById(trackid);
+                var track = _library.GetTrackByPersistentId(trackid);
                 if (track != null) {
-                    var lite = (TrackLite)new TrackLiteImp(track);
+                    var lite = track;
                     clientcx.Post(() => cb_result(lite));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
@@ -125,9 +124,9 @@ namespace Zalsabex.Broker.Music {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
                 var ret = new List<TrackLite>();
                 foreach (var trackid in trackids) {
-                    var track = _library.GetTrackById(trackid);
+                    var track = _library.GetTrackByPersistentId(trackid);
                     if (track != null) {
-                        var lite = (TrackLite)new TrackLiteImp(track);
+                        var lite = track;
                         ret.Add(lite);
                     }
                 }
@@ -138,9 +137,9 @@ namespace Zalsabex.Broker.Music {
         public void GetWorkLite(PersistentWorkId workid, ResultCallback<WorkLite> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var work = _library.GetWorkById(workid);
+                var work = _library.GetWorkByPersistentId(workid);
                 if (work != null) {
-                    var lite = (WorkLite)new WorkLiteImp(work);
+                    var lite = work;
                     clientcx.Post(() => cb_result(lite));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
@@ -153,9 +152,9 @@ namespace Zalsabex.Broker.Music {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
                 var ret = new List<WorkLite>();
                 foreach (var workid in workids) {
-                    var work = _library.GetWorkById(workid);
+                    var work = _library.GetWorkByPersistentId(workid);
                     if (work != null) {
-                        var lite = (WorkLite)new WorkLiteImp(work);
+                        var lite = work;
                         ret.Add(lite);
                     }
                 }
@@ -166,10 +165,9 @@ namespace Zalsabex.Broker.Music {
         public void GetWork(PersistentWorkId workid, ResultCallback<Work> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var work = _library.GetWorkById(workid);
-                if (work != null) {
-                    var lite = (Work)new WorkImp(work);
-                    clientcx.Post(() => cb_result(lite));
+                var work = _library.GetWorkByPersistentId(workid);
+                if (work != null && _library.Index.TryGetWorkDetails(work.WorkId, out var details)) {
+                    clientcx.Post(() => cb_result(details));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
                 }
@@ -179,9 +177,9 @@ namespace Zalsabex.Broker.Music {
         public void GetPerformerLite(PersistentPerformerId performerid, ResultCallback<PerformerLite> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var performer = _library.GetPerformerById(performerid);
+                var performer = _library.GetPerformerByPersistentId(performerid);
                 if (performer != null) {
-                    var lite = (PerformerLite)new PerformerLiteImp(performer);
+                    var lite = performer;
                     clientcx.Post(() => cb_result(lite));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
@@ -194,9 +192,9 @@ namespace Zalsabex.Broker.Music {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
                 var ret = new List<PerformerLite>();
                 foreach (var performerid in performerids) {
-                    var performer = _library.GetPerformerById(performerid);
+                    var performer = _library.GetPerformerByPersistentId(performerid);
                     if (performer != null) {
-                        var lite = (PerformerLite)new PerformerLiteImp(performer);
+                        var lite = performer;
                         ret.Add(lite);
                     }
                 }
@@ -207,10 +205,9 @@ namespace Zalsabex.Broker.Music {
         public void GetPerformer(PersistentPerformerId performerid, ResultCallback<Performer> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var performer = _library.GetPerformerById(performerid);
-                if (performer != null) {
-                    var lite = (Performer)new PerformerImp(performer);
-                    clientcx.Post(() => cb_result(lite));
+                var performer = _library.GetPerformerByPersistentId(performerid);
+                if (performer != null && _library.Index.TryGetPerformerDetails(performer.PerformerId, clientcx.OwnerToken, out var details)) {
+                    clientcx.Post(() => cb_result(details));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
                 }
@@ -220,9 +217,9 @@ namespace Zalsabex.Broker.Music {
         public void GetPerformanceLite(PersistentPerformanceId performanceid, ResultCallback<PerformanceLite> cb_result) {
             Post(clientcx => {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                var performance = _library.GetPerformanceById(performanceid);
+                var performance = _library.GetPerformanceByPersistentId(performanceid);
                 if (performance != null) {
-                    var lite = (PerformanceLite)new PerformanceLiteImp(performance);
+                    var lite = performance;
                     clientcx.Post(() => cb_result(lite));
                 } else {
                     clientcx.Post(() => cb_result(Status.NotFound));
@@ -235,9 +232,9 @@ namespace Zalsabex.Broker.Music {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
                 var ret = new List<PerformanceLite>();
                 foreach (var performanceid in performanceids) {
-                    var performance = _library.GetPerformanceById(performanceid);
+                    var performance = _library.GetPerformanceByPersistentId(performanceid);
                     if (performance != null) {
-                        var lite = (PerformanceLite)new PerformanceLiteImp(performance);
+                        var lite = performance;
                         ret.Add(lite);
                     }
                 }
@@ -291,7 +288,7 @@ namespace Zalsabex.Broker.Music {
         private DateTime? _GetModifiedTime(long trackid) {
             // A missing record yields null rather than a default time. ModificationTime is read as
             // ticks in UTC.
-            if (!_library.Database.TryGetValue(trackid, out var metadata)) return null;
+            if (!_library.Database.TryGetValue(trackid, out TrackLiteData metadata)) return null;
             return new DateTime(metadata.ModificationTime, DateTimeKind.Utc);
         }
 
@@ -339,11 +336,11 @@ namespace Zalsabex.Broker.Music {
                     // partway through a group. Writes done before the throw are kept.
                     try {
                         foreach (var album in group) {
-                            if (_library.Database.TryGetValue(TinySooid.Get(album.AlbumId), out var localalbum, true)) {
+                            if (_library.Database.TryGetValue(TinySooid.Get(album.AlbumId), out MusicDb.LocalAlbum localalbum, true)) {
                                 var metadataalbumid = localalbum.MetadataAlbumId;
                                 // A local album with no metadata link skips the cover reset but is
                                 // still unlinked and has its tracks reset.
-                                if (metadataalbumid != null && _library.Database.TryGetValue(metadataalbumid.Value, out var metadataalbum, true)) {
+                                if (metadataalbumid != null && _library.Database.TryGetValue(metadataalbumid.Value, out Eldelin.Msg.Metadata.Album metadataalbum, true)) {
                                     var data = metadataalbum.UserData as MetadataAlbumUserData ?? new MetadataAlbumUserData();
                                     data.CoverId = null;
                                     data.CoverFailureTimestamp = null;
@@ -354,7 +351,7 @@ namespace Zalsabex.Broker.Music {
                                 localalbum.MetadataAlbumId = null;
                                 _library.UpdateAlbum(localalbum, null, null);
                                 foreach (var track in album.Tracks) {
-                                    if (_library.Database.TryGetValue(TinySooid.Get(track.TrackId), out var localtrack, true)) {
+                                    if (_library.Database.TryGetValue(TinySooid.Get(track.TrackId), out MusicDb.LocalTrack localtrack, true)) {
                                         Identification.ClearIdentificationLookupState(localtrack);
                                         // ClumpingVersion 0 together with the cleared lookup state
                                         // is what makes the identification pass treat the track as
@@ -411,7 +408,7 @@ namespace Zalsabex.Broker.Music {
                     EnqueueEdit(cb_done => {
                         try {
                             foreach (var track in group) {
-                                if (_library.Database.TryGetValue(TinySooid.Get(track.TrackId), out var localtrack, true)) {
+                                if (_library.Database.TryGetValue(TinySooid.Get(track.TrackId), out MusicDb.LocalTrack localtrack, true)) {
                                     // Clearing AnalysisVersion is what makes the background pass
                                     // pick the track up again; the corrupt flag is handled
                                     // separately below.
@@ -479,7 +476,7 @@ namespace Zalsabex.Broker.Music {
                     // Any open failure that is not a corrupt status, or a missing decoder, counts
                     // as not rejected. The flag is then cleared and the track is retried, not
                     // kept.
-                    if (decoderstatus != Zalsabex.Media.Status.Ok || decoder == null) {
+                    if (decoderstatus != Zalsabex.Media.Status.Success || decoder == null) {
                         return false;
                     }
                     if (!Zalsabex.Media.Support.IsStreamValid(decoder.AudioFileInfo)) {
@@ -649,7 +646,7 @@ namespace Zalsabex.Broker.Music {
                 EnqueueEdit(cb_done => {
                     try {
                         foreach (var trackbase in group) {
-                            if (_library.Database.TryGetValue(TinySooid.Get(trackbase.TrackId), out var localtrack, true)) {
+                            if (_library.Database.TryGetValue(TinySooid.Get(trackbase.TrackId), out MusicDb.LocalTrack localtrack, true)) {
                                 localtrack.TagExtractVersion = null;
                                 _library.UpdateTrack(localtrack, null, null);
                             }
@@ -690,11 +687,11 @@ namespace Zalsabex.Broker.Music {
                             // logged out. When logged in they are not counted in any bucket other
                             // than the total.
                             if (filekeydata.FileKey.Type == 168 && _state.Tidal.StorageBackendId == filekeydata.StorageBackendId) {
-                                if (_state.Tidal.LoginStatus == LoginStatus.LoggedOut) {
+                                if (_state.Tidal.LoginStatus != LoginStatus.LoginSucceeded) {
                                     ret.DisabledStorageTrackCount++;
                                 }
                             } else if (filekeydata.FileKey.Type == 202 && _state.Qobuz.StorageBackendId == filekeydata.StorageBackendId) {
-                                if (_state.Qobuz.LoginStatus == LoginStatus.LoggedOut) {
+                                if (_state.Qobuz.LoginStatus != LoginStatus.LoginSucceeded) {
                                     ret.DisabledStorageTrackCount++;
                                 }
                             } else {

@@ -115,11 +115,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
                     // LibraryPerformer are kept, so performers missing from the local library are
                     // dropped; with collections, every mapped result is returned.
                     var ret = _library.State.Metadata.RecommendationContext.Collections.Count > 0 ? _library.MapToLibrary(result.Value) : _library.MapToLibrary(result.Value).Where(x=>x.Performer is LibraryPerformer).ToDataList();
-                    clientcx.Post(()=> cb_result(ret));
+                    clientcx.Post(()=> cb_result(new (ret)));
                 }
                 else
                 {
-                    clientcx.Post(()=> cb_result(result));
+                    clientcx.Post(()=> cb_result(new (result)));
                 }
             }
             else
@@ -171,11 +171,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
                     // Same filtering rule as the top performers panel: without recommendation
                     // collections only entries whose Performer is a LibraryPerformer survive.
                     var ret = _library.State.Metadata.RecommendationContext.Collections.Count > 0 ? _library.MapToLibrary(result.Value) : _library.MapToLibrary(result.Value).Where(x=>x.Performer is LibraryPerformer).ToDataList();
-                    clientcx.Post(()=> cb_result(ret));
+                    clientcx.Post(()=> cb_result(new (ret)));
                 }
                 else
                 {
-                    clientcx.Post(()=> cb_result(result));
+                    clientcx.Post(()=> cb_result(new (result)));
                 }
             }
             else
@@ -226,11 +226,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
                     // Same filtering rule as the top performers panel: without recommendation
                     // collections only entries whose Performer is a LibraryPerformer survive.
                     var ret = _library.State.Metadata.RecommendationContext.Collections.Count > 0 ? _library.MapToLibrary(result.Value) : _library.MapToLibrary(result.Value).Where(x=>x.Performer is LibraryPerformer).ToDataList();
-                    clientcx.Post(()=> cb_result(ret));
+                    clientcx.Post(()=> cb_result(new (ret)));
                 }
                 else
                 {
-                    clientcx.Post(()=> cb_result(result));
+                    clientcx.Post(()=> cb_result(new (result)));
                 }
             }
             else
@@ -270,11 +270,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
                 if (result.IsSuccess)
                 {
                     var ret = _library.MapToLibrary(result.Value).ToDataList();
-                    clientcx.Post(()=> cb_result(ret));
+                    clientcx.Post(()=> cb_result(new (ret)));
                 }
                 else
                 {
-                    clientcx.Post(()=> cb_result(result));
+                    clientcx.Post(()=> cb_result(new (result)));
                 }
             }
             else

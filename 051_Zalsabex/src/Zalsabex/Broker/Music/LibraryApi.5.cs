@@ -24,6 +24,7 @@ using Zalsabex.Metadata;
 using Zalsabex.JSONExtensions;
 
 using LocalizationPicker = Zalsabex.Broker.Api.LocalizationPicker;
+using Event = Zalsabex.Analytics.Event;
 
 namespace Zalsabex.Broker.Music
 {

@@ -9,6 +9,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 
 using Utils = Zalsabex.Broker.Api.Utils;
+using Event = Zalsabex.Analytics.Event;
 
 namespace Zalsabex.Broker.Music
 {
@@ -642,5 +643,65 @@ namespace Zalsabex.Broker.Music
 
         #endregion // permissions
 
+        // Library hits first, then whatever metadata finds for the remaining ids; runs on the
+        // media thread and answers through cb_result.
+        private void _processGetPerformerLites(List<long> performerids, ResultCallback<IList<PerformerLite>> cb_result)
+        {
+            var result = new List<PerformerLite>();
+            var ids = new List<long>();
+            foreach (long id in performerids)
+            {
+                var performer = _library.GetPerformerLite(id);
+                if (performer != null)
+                    result.Add(performer);
+                else
+                    ids.Add(id);
+            }
+
+            if (ids.Count == 0)
+            {
+                cb_result(new Result<IList<PerformerLite>>(result));
+                return;
+            }
+
+            _state.Metadata.GetPerformerLites(ids, _state.Metadata.StreamingContext, performerResult =>
+            {
+                result.AddRange(performerResult.Value);
+                cb_result(new Result<IList<PerformerLite>>(result));
+            });
+        }
+
+        private void _getWorkLites(long[] workids, ResultCallback<IList<WorkLite>> cb_result)
+        {
+            var works = new List<WorkLite>();
+            var ids = new List<long>();
+            foreach (long id in workids)
+            {
+                var work = _library.GetWorkLite(id);
+                if (work != null)
+                    works.Add(work);
+                else
+                    ids.Add(id);
+            }
+
+            if (ids.Count == 0)
+            {
+                cb_result(new Result<IList<WorkLite>>(works));
+                return;
+            }
+
+            _state.Metadata.GetWorkLites(ids, _state.Metadata.StreamingContext, workResult =>
+            {
+                works.AddRange(workResult.Value);
+                cb_result(new Result<IList<WorkLite>>(works));
+            });
+        }
+
+        // A library album found through the streaming id map is filed under the id the caller
+        // asked for, so the answer can be put back in the caller's order.
+        private static long _getOriginalId(AlbumLite album, long requestedid)
+        {
+            return requestedid;
+        }
     }
 }

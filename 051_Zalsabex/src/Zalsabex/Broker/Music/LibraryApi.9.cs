@@ -284,19 +284,19 @@ namespace Zalsabex.Broker.Music
         }
 
         public void GetExtendedTrackInfo(IEnumerable<TrackBase> tracks, ResultCallback<IList<ExtendedTrackInfo>> cb_result) {
-            GetExtendedTrackInfo(tracks, ExtendedTrackInfoIntent.None, cb_result);
+            GetExtendedTrackInfo(tracks, ExtendedTrackInfoIntent.Display, cb_result);
         }
 
         public void GetExtendedTrackInfo(IEnumerable<long> etrackids, ResultCallback<IList<ExtendedTrackInfo>> cb_result) {
-            GetExtendedTrackInfo(etrackids, ExtendedTrackInfoIntent.None, cb_result);
+            GetExtendedTrackInfo(etrackids, ExtendedTrackInfoIntent.Display, cb_result);
         }
 
         public void GetExtendedTrackInfo(long trackid, ResultCallback<ExtendedTrackInfo> cb_result) {
-            GetExtendedTrackInfo(trackid, ExtendedTrackInfoIntent.None, cb_result);
+            GetExtendedTrackInfo(trackid, ExtendedTrackInfoIntent.Display, cb_result);
         }
 
         public void GetExtendedTrackInfo(TrackBase track, ResultCallback<ExtendedTrackInfo> cb_result) {
-            GetExtendedTrackInfo(track, ExtendedTrackInfoIntent.None, cb_result);
+            GetExtendedTrackInfo(track, ExtendedTrackInfoIntent.Display, cb_result);
         }
 
         public void GetExtendedTrackInfo(TrackBase track, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result) {
@@ -308,105 +308,7 @@ namespace Zalsabex.Broker.Music
         }
 
         public void GetExtendedTrackInfo(long trackid, ExtendedTrackInfoIntent intent, ResultCallback<ExtendedTrackInfo> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result))
-	                return;
-
-	            LibraryTrack track = _library.GetTrackById(TinySooid.Get(trackid), true, false); 
-	            if (track == null) {
-		            _OnMutationError(cb_result, Status.NotFound);
-		            return;
-	            }
-
-	            // Optionally filter by intent
-                if (intent == ExtendedTrackInfoIntent.CastTracks &&
-                    Utils.IsConnectedMediaDeviceId(track.StorageBackendId) == true) {
-                    _OnMutationError(cb_result, Status.NotSupported);
-                    return;
-                }
-                if (intent == ExtendedTrackInfoIntent.RoutingTrackWithContent &&
-                    track.ContentId == 0 && _state.Config.RoutingContentRequired == true) {
-                    _OnMutationError(cb_result, Status.NotSupported);
-                    return;
-                }
-
-	            // The indexer is read here so the result initializer can use the record. The
-	            // TryGetValue below re-reads the same key and decides between NotFound and a
-	            // reply.
-	            var record = _library.Database[trackid];
-	            // Routing content intents skip all three duplicate scans, which walk the whole
-	            // database or container; each HasOther flag then stays false.
-	            bool suppress_duplicate_checks = intent.IsRoutingContentDevice();
-
-	            // Determine whether this track has another match.
-	            const int cMinExtraMarketMatches = 2;
-	            var result = new ExtendedTrackInfo() {
-                    Track = track,
-		            LibraryId = track.EId,
-		            MetadataId = track.MasterEId,
-		            ContentId = track.ContentId,
-                    HasOtherMarketMatches = ((track.ContentId != 0) && !suppress_duplicate_checks) ? _library.EnumerateTracksInContainer(track.ContainerId, LibraryApi.EnumerateFlags.WithUnavailable | LibraryApi.EnumerateFlags.WithOutOfMarket | LibraryApi.EnumerateFlags.OnlyTopLevels, track.EId, track.StorageBackendId).Skip(cMinExtraMarketMatches - 1).Any() : false,
-			        HasOtherServiceMatches = (track.MasterEId != 0) && !suppress_duplicate_checks && _library.Database.Values.Except(new[] {record}).Any(x => x.MasterEId == track.MasterEId),
-			        HasOtherLibraryMatches = (track.MasterEId != 0) && !suppress_duplicate_checks && _library.ContentDb.Values.Any(y => y.MasterEId == track.MasterEId),
-			        HasOtherDeviceMatches = false,
-		            Bitfield = track.Bitfield,
-                    BitRate = (track.BitsPerSecond == 0) ? (uint?)null : track.BitsPerSecond,
-		            BitDepth = (track.BitsPerSample == 0) ? (byte?)null : track.BitsPerSample,
-		            SampleRate = (record.SampleRate == 0) ? (uint?)null : record.SampleRate,
-		            Channels = track.TotalAudioChannels,
-		            DNLAFormatFlags = track.DNLAFormatFlags,
-		            HasCoverArt = (track.FrontCoverArtId != 0) || (track.FrontCoverArtId == 0 && ((record.CoverArtId != 0) || track.ExtractedArtValid)),
-		            Creators = track.Creators,
-		            TrackArtists = track.TrackArtists,
-		            ALPHsPerSecond = (track.BitsPerSecond != 0) || (intent.IsDownloadDevice()) ? (uint)track.ALPHsPerSecond : 0,
-		            AudibleDurationMs = (track.ExtraBits & 1) == 0 ? (int?)(track.DurationInMs - track.SilenceInMs) : null
-	            };
-
-	            if (!_library.Database.TryGetValue(trackid, out record))
-		            _OnMutationError(cb_result, Status.NotFound);
-	            else {
-                    // Upload intents read the file path straight from the backend's public
-                    // location rather than going through _GetPath. A missing backend and a
-                    // location without a "file_path" value both report StorageBackendError.
-                    if (intent.IsUploadDevice()) {
-                        if (!_library.StorageBackends.TryGetValue(track.StorageBackendId, out var dbackend)) {
-                            _OnMutationError(cb_result, Status.StorageBackendError);
-                        }
-                        else if (!dbackend.StorageBackEnd.GetPublicLocation(TinySooid.Get(track.FileKey)).TryGetNonstandardValue("file_path", out string file_path)) {
-                            _OnMutationError(cb_result, Status.StorageBackendError);
-                        } else {
-                            result.RemoteFilePath = file_path;
-                            clientcx.Post(() => cb_result(Status.Success.As(result)));
-                        }
-                    } else {
-                        _GetPath(track, (display_path, local_path) => {
-                            result.LocalPath = local_path;
-                            if (intent.RequiresFilePath())
-                                result.FilePath = display_path;
-
-                            // Local name fields are copied only for local tracks, and only when
-                            // cover art exists or no structured creators are available.
-                            if ((result.HasCoverArt || result.Creators == null || result.Creators.Count == 0) && track.IsLocal) {
-                                result.ArtistsName = track.ArtistsName;
-                                result.ComposersName = track.ComposersName;
-                                result.PerformersName = track.PerformersName;
-                            }
-                            // Date is never set in the initializer above, so this branch always
-                            // runs and fills it from TryGetDate. DateTime.MinValue is taken as "no
-                            // date" and becomes null.
-                            if (result.Date == null) {
-                                var d = TryGetDate(track.Date, track.FileKey, track.Title);
-                                result.Date = d != DateTime.MinValue ? (DateTime?) d : null;
-                            }
-                            if (record.Metadata != null) {
-                               result.VideoAspectRatio = ParseAspectRatio(record.Metadata.Aspects);
-                            }
-
-                            clientcx.Post(() => cb_result(Status.Success.As(result)));
-                        });
-                    }
-                }
-            });
+            GetExtendedTrack(trackid, intent, cb_result);
         }
 
         public void GetExtendedTrackInfo(IEnumerable<TrackBase> tracks, ExtendedTrackInfoIntent intent, ResultCallback<IList<ExtendedTrackInfo>> cb_result) {
@@ -418,98 +320,7 @@ namespace Zalsabex.Broker.Music
         }
 
         public void GetExtendedTrackInfo(IEnumerable<long> etrackids, ExtendedTrackInfoIntent intent, ResultCallback<IList<ExtendedTrackInfo>> cb_result) {
-            var trackids = etrackids.ToArray();
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result))
-	                return;
-
-                // Get the requested tracks and start a path query on all of them
-                var ret = new List<ExtendedTrackInfo>(trackids.Length);
-                // The record enumerator is walked in step with trackids: it is advanced exactly
-                // once per id, including the skip branch, so the Current record always matches the
-                // id being processed. Adding a continue that bypasses MoveNext would shift every
-                // later record onto the wrong id.
-                var record_enumerator = _library.Database.GetEnumerator(trackids);
-                // The first MoveNext positions the enumerator on the record for trackids[0];
-                // without it Current would not belong to any id. With an empty id list the loop
-                // body never runs and the enumerator is disposed straight away.
-                record_enumerator.MoveNext();
-                foreach (var trackid in trackids) {
-                    var record = record_enumerator.Current;
-                    // A missing record or a zero storage backend yields a null slot rather than
-                    // dropping the entry, keeping the result list aligned with the requested ids
-                    // until the final WhereNotNull.
-                    if (record == null || record.StorageBackendId == 0) {
-                        ret.Add(null);
-                        record_enumerator.MoveNext();
-                        continue;
-                    }
-	                LibraryTrack track = record.LibraryTrack;
-		            bool suppress_duplicate_checks = intent.IsRoutingContentDevice();
-
-		            // Determine whether this track has another match.
-		            const int MinContentMatchesForHasOtherMarketMatches = 3;
-		            var info = new ExtendedTrackInfo
-		            {
-			            HasOtherMarketMatches = (track.ContentId != 0) && !suppress_duplicate_checks && _library.EnumerateTracksInContainer(track.ContainerId, LibraryApi.EnumerateFlags.WithUnavailable | LibraryApi.EnumerateFlags.WithOutOfMarket | LibraryApi.EnumerateFlags.OnlyTopLevels, track.EId, track.StorageBackendId).Skip(MinContentMatchesForHasOtherMarketMatches - 1).Any(),
-			            HasOtherServiceMatches = (track.MasterEId != 0) && !suppress_duplicate_checks && _library.Database.Values.Except(new[] {record}).Any(x => x.MasterEId == track.MasterEId),
-			            HasOtherLibraryMatches = (track.MasterEId != 0) && !suppress_duplicate_checks && _library.ContentDb.Values.Any(y => y.MasterEId == track.MasterEId),
-			            HasOtherDeviceMatches = false,
-			            LibraryId = track.EId,
-			            MetadataId = track.MasterEId,
-			            ContentId = track.ContentId,
-			            Bitfield = track.Bitfield,
-                        BitRate = (track.BitsPerSecond == 0) ? (uint?)null : track.BitsPerSecond,
-			            BitDepth = (track.BitsPerSample == 0) ? (byte?)null : track.BitsPerSample,
-			            SampleRate = (record.SampleRate == 0) ? (uint?)null : record.SampleRate,
-			            Channels = track.TotalAudioChannels,
-			            DNLAFormatFlags = track.DNLAFormatFlags,
-			            HasCoverArt = (track.FrontCoverArtId != 0) || (track.FrontCoverArtId == 0 && ((record.CoverArtId != 0) || track.ExtractedArtValid)),
-			            ArtistsName = (track.FrontCoverArtId != 0) || !track.IsLocal ? null : track.ArtistsName,
-			            ComposersName = (track.FrontCoverArtId != 0) || !track.IsLocal ? null : track.ComposersName,
-			            PerformersName = (track.FrontCoverArtId != 0) || !track.IsLocal ? null : track.PerformersName,
-			            ALPHsPerSecond = (track.BitsPerSecond != 0) || (intent.IsDownloadDevice()) ? (uint)track.ALPHsPerSecond : 0,
-			            AudibleDurationMs = (track.ExtraBits & 1) == 0 ? (int?)(track.DurationInMs - track.SilenceInMs) : null,
-			            Date = TryGetDate(track.Date, track.FileKey, track.Title),
-                        VideoAspectRatio = record.Metadata != null ? ParseAspectRatio(record.Metadata.Aspects) : (int?)null
-		            };
-                    if (intent.IsUploadDevice()) {
-                        if (_library.StorageBackends.TryGetValue(track.StorageBackendId, out var dbackend) &&
-                            dbackend.StorageBackEnd.GetPublicLocation(TinySooid.Get(track.FileKey)).TryGetNonstandardValue("file_path", out string file_path)
-                            ){
-                            info.RemoteFilePath = file_path;
-                        }
-                        ret.Add(info);
-                    }
-                    else {
-		                // The path callback may fire later, but info is added now, so ret's count
-		                // check below depends on the null placeholders rather than on these
-		                // entries.
-		                _GetPath(track, (display_path, local_path) => {
-			                info.LocalPath = local_path;
-                            if(intent.RequiresFilePath())
-                                info.FilePath = display_path;
-		                });
-                        ret.Add(info);
-                    }
-                    record_enumerator.MoveNext();
-                }
-                record_enumerator.Dispose();
-
-                // The per-track path queries started above fill their results asynchronously, so
-                // this loop polls until every slot is non-null or 2500 ms pass on the alarm; on
-                // timeout the caller gets TimeoutError and nothing else is posted. Tracks with no
-                // record or a zero storage backend were added as null, so they also count as
-                // pending here.
-                while (ret.Count(r => r != null) < ret.Count) {
-                    if (Alarm.Poll(2500)) {
-                        clientcx.Post(() => cb_result(Status.TimeoutError));
-                        Log.Warning(string.Format("File Path query timed out: only {0} of {1} returned after {2} ms ({3} pending)", ret.Count(r => r != null), ret.Count, 2500, ret.Count(r => r == null)));
-                        return;
-                    }
-                }
-                clientcx.Post(() => cb_result(Status.Success.As(ret.WhereNotNull().ToList())));
-            });
+            ((LocalLibrary)this).GetExtendedTracks(etrackids.ToArray(), intent, cb_result);
         }
         #endregion
 

@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Music
             Base.Log.WriteError("[search] error computing search results: " + searchRes.ErrorText);
             return new UnifiedSearchResults(_library, p, trace)
             {
-                SearchResultState = Broker.Api.SearchResultState.SearchBad
+                SearchResultState = Broker.Api.SearchResultState.Error
             };
         }
 
@@ -114,7 +114,7 @@ namespace Zalsabex.Broker.Music
             Base.Log.WriteTrace("search for " + p.Terms + " cancelled");
             return new UnifiedSearchResults(_library, p, trace)
             {
-                SearchResultState = Broker.Api.SearchResultState.SearchCancelled
+                SearchResultState = Broker.Api.SearchResultState.Cancelled
             };
         }
 
