@@ -287,7 +287,7 @@ namespace Zalsabex.Broker.Music
                     var result = await _library.State.Metadata.Discover_GenresForYou(_library.State.Metadata.RecommendationContext, profileid);
                     if (result.IsSuccess)
                     {
-                        DataList<OneBox_GenreForYou> ret = new DataList<OneBox_GenreForYou>(result.Value);
+                        DataList<OneBox_GenreForYou> ret = result.Value.ToDataList();
                         clientcx.Post(() => cb_result(new Result<DataList<OneBox_GenreForYou>>(ret)));
                         return;
                     }
@@ -462,7 +462,7 @@ namespace Zalsabex.Broker.Music
                     var result = await _library.State.Metadata.Discover_PerformerTopTracks(_library.State.Metadata.RecommendationContext, performerId, profileid, ContentPreferencesString, null);
                     if (result.IsSuccess)
                     {
-                        clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(result.Value)));
+                        clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(new PerformerTopTracks { Popular = result.Value.ToDataList() })));
                     }
                     else
                         clientcx.Post(() => cb_result(new Result<PerformerTopTracks>(result)));
@@ -478,37 +478,7 @@ namespace Zalsabex.Broker.Music
 
         public void GetOneBoxAlbumMoreFromArtist(AlbumLite album, Sooid profileid, ResultCallback<AlbumMoreFromArtist> cb_result)
         {
-            Post(async clientcx =>
-            {
-                if (!_library.State.Config.DiscoveryFeaturesSupported)
-                {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                    return;
-                }
-
-                long albumId = album.GetSourceIds().FirstOrDefault();
-
-                if (_library.State.Metadata.RecommendationContext.Collections.Count>0 && albumId > 0)
-                {
-                    var result = await _library.State.Metadata.Discover_AlbumMoreFromArtist(_library.State.Metadata.RecommendationContext, albumId, profileid, ContentPreferencesString);
-                    if (result.IsSuccess)
-                    {
-                        AlbumMoreFromArtist ret = new AlbumMoreFromArtist
-                        {
-                            Albums = _library.MapToLibrary(result.Value.Albums),
-                            Performer = _library.MapToLibrary(result.Value.Performer) as PerformerBase
-                        };
-                        clientcx.Post(() => cb_result(new Result<AlbumMoreFromArtist>(ret)));
-                    }
-                    else
-                        clientcx.Post(() => cb_result(new Result<AlbumMoreFromArtist>(result)));
-                }
-                else
-                {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-                return;
-            });
+            AlbumMoreFromArtist(album, profileid, cb_result);
         }
 
         public bool SupportsDailyPicks => _supports_daily_picks;
@@ -582,212 +552,7 @@ namespace Zalsabex.Broker.Music
 
         public void GetDailyPicks(Sooid profileid, DailyPicksParameters parameters, ResultCallback<DataList<DailyPicksBox>> cb_result)
         {
-            Post(clientcx =>
-            {
-                Guid profileGuid = profileid.GuidData;
-
-                DateTime now = DateTime.Now;
-                // The key combines the profile, today's local date and the content built from the
-                // parameters. The same profile asking for different content on the same day
-                // therefore gets a separate cached row.
-                string rowKey = DailyPicksRowCache.Key(profileGuid, now.Date, DailyPicksContent.Build(parameters));
-
-                EldelinRegistry cacheRegistry = new EldelinRegistry("Core", rowKey);
-                // A readable cached row for today is replayed and nothing is fetched. A row that
-                // fails to deserialize is only logged, and the call falls through to a remote
-                // fetch.
-                if (cacheRegistry.Exists)
-                {
-                    try
-                    {
-                        DailyPicksBoxesContainer cachedRow = ProtoSerializer.Deserialize<DailyPicksBoxesContainer>(cacheRegistry.MultiLineString);
-                        if (TryReplayDailyPicksRow(cachedRow, profileid, profileGuid, rowKey, clientcx, cb_result))
-                        {
-                            return;
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.WriteWarning($"[dailypicks] failed to read the row from local cache: key={rowKey} err={ex.Message}");
-                    }
-                }
-                else if (DateTime.TryParseExact(parameters.LocalDate, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime jumpTo) && jumpTo.Date != now.Date)
-                {
-                    Log.WriteInfo($"[dailypicks] forcing remote lookup as local date is different to today: localDate={parameters.LocalDate} today={now.Date}");
-                }
-                else
-                {
-                    Log.WriteInfo($"[dailypicks] local cache miss: key={rowKey}");
-                }
-
-                // The ticket is taken here, before the remote fetch is queued, so that a call made
-                // later always holds a later ticket than this one.
-                long reshuffleTicket = IssueReshuffleTicket(profileGuid);
-
-                // The server is given the local midnight of today, not the current time, so every
-                // call on the same day sends the same value. At 18:30 on a given day the value is
-                // the ticks of 00:00 that day, and dateHint is that same day written as
-                // yyyy-MM-dd.
-                long dayStartTicks = now.Date.Ticks;
-                string dateHint = now.Date.ToString("yyyy-MM-dd");
-
-                Post(async context =>
-                {
-
-                bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
-                if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
-                {
-                    // This assumes the profile already has an entry in the exclusion map, from the
-                    // load path or from an earlier fetch.
-                    Dictionary<long, DateOnly> blacklist = _homeRecommendationBlacklists[profileGuid];
-
-                    Log.WriteTrace($"[dailypicks] exclusions uploaded at box build time = {blacklist.Count}");
-
-                    int fetchSlots = HOME_CARDS.RESPONSE_SLOTS;
-
-                    int dailyPicksMacroCap = DAILY_PICKS_MACRO_CAP;
-
-                    DailyPicksOverwrites typedOverwrites = null;
-                    // The overwrites are copied field by field only when they have this exact
-                    // type. Any other type, or null, sends no overwrites at all.
-                    if (parameters.Overwrites is EldelinPodModel.DailyPicksOverwrites overwrites)
-                    {
-                        typedOverwrites = new DailyPicksOverwrites
-                        {
-                            Guidance = overwrites.Guidance,
-                            AlbumSource = overwrites.AlbumSource,
-                            AlbumComposers = overwrites.AlbumComposers,
-                            AlbumWorkTypeBias = overwrites.AlbumWorkTypeBias,
-                            Scheduling = overwrites.Scheduling,
-                            Genre = overwrites.Genre,
-                            ProfileIds = overwrites.ProfileIds,
-                            ExcludedLabels = overwrites.ExcludedLabels,
-                            ExcludedArtistsWorks = overwrites.ExcludedArtistsWorks,
-                            ExcludedRecordings = overwrites.ExcludedRecordings,
-                            ExcludedTracks = overwrites.ExcludedTracks,
-                            ExcludedAlbums = overwrites.ExcludedAlbums,
-                            Exclusions = overwrites.Exclusions,
-                            RecentlyPlayed = overwrites.RecentlyPlayed,
-                            Popularity = overwrites.Popularity,
-                            AlbumVariety = overwrites.AlbumVariety,
-                            CoverageMode = overwrites.CoverageMode,
-                        };
-                    }
-
-                    FetchResult<DailyPicksBoxesContainer> fetchResult = await _library.State.Metadata.DailyPicks_GetBoxesForProfile
-                    (
-                        _library.State.Metadata.RecommendationContext
-                        , profileid
-                        , dayStartTicks
-                        , parameters.Show
-                        , parameters.BoximageWidth
-                        , parameters.BoximageHeight
-                        , ContentPreferencesString
-                        , blacklist
-                        , fetchSlots
-                        , dailyPicksMacroCap
-                        , dateHint
-                        , languagePreferences: parameters.LanguagePreferences
-                        , labels: parameters.Labels
-                        , ensembleIds: parameters.EnsembleIds
-                        , venueIds: parameters.VenueIds
-                        , trackId: parameters.TrackId
-                        , eventId: parameters.EventId
-                        , performanceId: parameters.PerformanceId
-                        , weather: parameters.Weather
-                        , weatherDate: parameters.WeatherDate
-                        , overwrites: typedOverwrites
-                        , sitUpSetId: parameters.SitUpSetId
-                        , sitUpTunings: parameters.SitUpTunings
-                        , gratitudeGiven: parameters.GratitudeGiven
-                        , localDate: parameters.LocalDate
-                        , fetchInteractions: parameters.GetInteractions
-                    );
-                    var result = fetchResult.Result.MapToNetworkError();
-                    if (result.IsSuccess)
-                    {
-                        DailyPicksBoxesContainer container = fetchResult.Result.Value;
-
-                        // A newer reshuffle for the same profile makes this response stale. It is
-                        // reported as canceled rather than delivered, so an older fetch finishing
-                        // late cannot overwrite the newer row on screen.
-                        if (IsStaleReshuffle(profileGuid, reshuffleTicket, container.Reshuffled))
-                        {
-                            Log.WriteInfo($"[dailypicks] stale reshuffle response dropped client side: profile={profileGuid} ticket={reshuffleTicket}");
-                            clientcx.Post(() => cb_result(Status.CanceledByUser));
-                            return;
-                        }
-
-                        // A null box list is answered with an empty list. It returns before the
-                        // exclusions are updated and before anything is cached, so the next call
-                        // fetches again.
-                        if (container.Boxes == null)
-                        {
-                            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(new DataList<DailyPicksBox>())));
-                            return;
-                        }
-
-                        if (container.Exclusions != null)
-                        {
-                            DailyPicksBlacklist exclusions = DailyPicksBlacklist.FromContainer(container.Exclusions, DateOnly.FromDateTime(DateTime.Now));
-                            // The exclusions the server returns replace the in-memory set first.
-                            // If writing them to the registry fails, only a warning is logged, and
-                            // the in-memory set stays updated for the rest of the run.
-                            _homeRecommendationBlacklists[profileGuid] = exclusions.ExcludeUntil;
-
-                            try
-                            {
-                                EldelinRegistry exclusionsRegistry = new EldelinRegistry("Core", $"home_daily_picks_blacklist_{profileGuid}");
-
-                                exclusionsRegistry.String = DailyPicksExclusions.Encode(
-                                    exclusions.ExcludeUntil,
-                                    exclusions.ExcludedManualWorks,
-                                    exclusions.ExcludedManualRecordings,
-                                    exclusions.ExcludedManualTracks,
-                                    exclusions.ExcludedManualAlbums,
-                                    exclusions.ExcludedManualLabels,
-                                    exclusions.ExcludedManualArtistWorks,
-                                    exclusions.ExcludedRecenceWorks,
-                                    exclusions.ExcludedRecenceRecordings,
-                                    exclusions.ExcludedRecenceTracks,
-                                    exclusions.ExcludedRecenceAlbums,
-                                    exclusions.ExcludedRecenceLabels,
-                                    exclusions.ExcludedRecenceArtistWorks
-                                );
-                            }
-                            catch (Exception ex3)
-                            {
-                                Log.WriteWarning($"[dailypicks] failed to persist blacklist: profile={profileGuid} err={ex3.Message}");
-                            }
-                        }
-
-                    // The row is stored before it is replayed, so the next call with the same key
-                    // today is served from the cache.
-                    SaveDailyPicksRow(rowKey, container);
-
-                        if (ReplayDailyPicksRow(container, profileid, profileGuid) is { } boxes)
-                        {
-                            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(boxes)));
-                        }
-                        else
-                        {
-                            // A failed replay here is reported as an empty list, not as an error.
-                            // The log line is skipped when the status is NotFound.
-                            if (result.Status != Status.NotFound) // Don't warn for not found
-                            {
-                                Log.WriteInfo($"[dailypicks] Discover_DailyPicksBoxes : {result.Status} [empty boxes result for profile:{profileGuid}, library empty:?]");
-                            }
-                            clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(new DataList<DailyPicksBox>())));
-                        }
-                    }
-                    else
-                        clientcx.Post(() => cb_result(new Result<DataList<DailyPicksBox>>(result)));
-                }
-                else
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                return;
-                }); // Post
-            }); // Post
+            Post(clientcx => GetDailyPicks(clientcx, profileid, parameters, cb_result));
         }
 
         // Removes every cached daily-picks row that belongs to the profile and

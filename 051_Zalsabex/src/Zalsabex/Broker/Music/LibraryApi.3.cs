@@ -31,7 +31,7 @@ namespace Zalsabex.Broker.Music
 				if (!EnsureLoaded(clientcx, cb_result))
 					return;
 				clientcx.Post(delegate() {
-					cb_result(Result.Success(_library.GetMultiAlbumEditInfo(clientcx.Profile, p)));
+					cb_result(new Result<IList<AlbumEditInfo>>(p.Albums.Select(x => _library.GetAlbumById(x, false, false)).Where(x => x != null).Select(x => LibraryEditInfo.Compute(_library, x, p.LanguagePreferences)).ToList()));
 				});
 			});
 		}
@@ -47,12 +47,12 @@ namespace Zalsabex.Broker.Music
 					// input. It keeps the input order otherwise.
 					foreach (var trackid in trackids)
 					{
-						var t = _library.LookupTrack(trackid.ZalsabexId);
+						var t = _library.GetTrackById(trackid, false, false);
 						if (t == null)
 							continue;
-						trackedits.Add(TrackEditInfo.FromLibraryTrack(t));
+						trackedits.Add(LibraryEditInfo.Compute(_library, t));
 					}
-					cb_result(Result.Success<IList<TrackEditInfo>>(trackedits));
+					cb_result(new Result<IList<TrackEditInfo>>(trackedits));
 				});
 			});
 		}
@@ -66,12 +66,12 @@ namespace Zalsabex.Broker.Music
 					var workedits = new List<WorkEditInfo>();
 					foreach (var workid in workids)
 					{
-						var w = _library.LookupWork(workid.ZalsabexId);
+						var w = _library.GetWorkById(workid, false, false);
 						if (w == null)
 							continue;
-						workedits.Add(WorkEditInfo.FromLibraryWork(w));
+						workedits.Add(LibraryEditInfo.Compute(_library, w));
 					}
-					cb_result(Result.Success<IList<WorkEditInfo>>(workedits));
+					cb_result(new Result<IList<WorkEditInfo>>(workedits));
 				});
 			});
 		}
@@ -85,12 +85,12 @@ namespace Zalsabex.Broker.Music
 					var performanceedits = new List<PerformanceEditInfo>();
 					foreach (var performanceid in performanceids)
 					{
-						var p = _library.LookupPerformance(performanceid.ZalsabexId);
+						var p = _library.GetPerformanceById(performanceid, false);
 						if (p == null)
 							continue;
-						performanceedits.Add(PerformanceEditInfo.FromLibraryPerformance(p));
+						performanceedits.Add(LibraryEditInfo.Compute(_library, p));
 					}
-					cb_result(Result.Success<IList<PerformanceEditInfo>>(performanceedits));
+					cb_result(new Result<IList<PerformanceEditInfo>>(performanceedits));
 				});
 			});
 		}
@@ -110,8 +110,8 @@ namespace Zalsabex.Broker.Music
 				if (!EnsureLoaded(clientcx, cb_result))
 					return;
 				clientcx.Post(() => {
-                    var performeredits = _library.GetMultiPerformerEditInfo(clientcx.Profile, p);
-				    cb_result(Result.Success(performeredits));
+                    var performeredits = p.Performers.Select(x => _library.GetPerformerById(x, false, false)).Where(x => x != null).Select(x => LibraryEditInfo.Compute(_library, x, p.LanguagePreferences)).ToList();
+				    cb_result(new Result<IList<PerformerEditInfo>>(performeredits));
 
                 });
 			});
@@ -128,12 +128,12 @@ namespace Zalsabex.Broker.Music
 					{
 						// Genres are looked up by name. Unknown names are skipped rather than
 						// reported.
-						var p = _library.LookupGenreByName(genreid);
+						var p = _library.GetGenre(genreid);
 						if (p == null)
 							continue;
-						genreedits.Add(GenreEditInfo.FromLibraryGenre(p));
+						genreedits.Add(LibraryEditInfo.Compute(_library, p));
 					}
-					cb_result(Result.Success<IList<GenreEditInfo>>(genreedits));
+					cb_result(new Result<IList<GenreEditInfo>>(genreedits));
 				});
 			});
 		}
@@ -398,22 +398,13 @@ namespace Zalsabex.Broker.Music
 			// The factory runs only on a cache miss. Criteria objects are therefore never built
 			// for a shared hit.
 			Query<CONCRETEDATATYPE, DATATYPE, M> query = _SharedOrNew(sharekey, clientcx.OwnerToken, delegate {
-				var criteria = makecriteria();
-				var ret = new Query<CONCRETEDATATYPE, DATATYPE, M>(criteria);
-				if (null != eq)
-					ret.Comparer = new CollectionAssignmentAwareEqualityComparer<CONCRETEDATATYPE>(criteria.StableId, eq);
-				return ret;
+				// The query computes its contents when it is constructed; eq, when given, decides
+				// which items count as the same on later updates.
+				return new Query<CONCRETEDATATYPE, DATATYPE, M>(makecriteria(), clientcx.OwnerToken, eq);
 			});
 
 			clientcx.Post(delegate() {
-				// Shared and new queries alike are executed again for this client's profile. A
-				// false return reports an error instead of the query.
-				if (!query.ExecuteQuery(_library, clientcx.Profile)) {
-					cb_result(Result.Error<Query<DATATYPE>>());
-					return;
-				}
-
-				cb_result(Result.Success(query));
+				cb_result(query);
 			});
 		}
 
@@ -627,7 +618,7 @@ namespace Zalsabex.Broker.Music
 
 				// Unlike the queries above, this callback is invoked directly on the media thread
 				// rather than posted to the client context.
-				cb_result(Result.Success(new AlbumQueryInfo(_library.EvaluateAlbumQueryInfo(profileid, criteria))));
+				cb_result(new Result<Api.AlbumQueryInfo>(new AlbumQueryInfo(_library, profileid, criteria)));
 			});
 		}
 
@@ -653,7 +644,7 @@ namespace Zalsabex.Broker.Music
 				Log.WriteTrace("[music/query] performing performerqueryinfo query");
 
 				// Invoked directly on the media thread, the same as GetAlbumQueryInfo.
-				cb_result(Result.Success(new PerformerQueryInfo(_library.EvaluatePerformerQueryInfo(profileid, criteria))));
+				cb_result(new Result<Api.PerformerQueryInfo>(new PerformerQueryInfo(_library, profileid, criteria)));
 			});
 		}
 
@@ -692,7 +683,7 @@ namespace Zalsabex.Broker.Music
 				Log.WriteTrace("[music/query] performing trackqueryinfo query");
 
 				// Invoked directly on the media thread, the same as GetAlbumQueryInfo.
-				cb_result(Result.Success(new TrackQueryInfo(_library.EvaluateTrackQueryInfo(profileid, criteria))));
+				cb_result(new Result<Api.TrackQueryInfo>(new TrackQueryInfo(_library, profileid, criteria)));
 			});
 		}
 		#endregion

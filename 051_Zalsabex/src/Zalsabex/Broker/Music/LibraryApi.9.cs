@@ -181,7 +181,7 @@ namespace Zalsabex.Broker.Music
         #region LibraryApi
 
         public void GetAlbum(AlbumBase album, ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
-            GetAlbum(album, GetAlbumMode.None, cb_result);
+            GetAlbum(album, GetAlbumMode.Full, cb_result);
         }
 
         public void GetAlbum(AlbumBase album, GetAlbumMode mode, ResultCallback<Zalsabex.Broker.Api.Album> cb_result) {
@@ -192,7 +192,7 @@ namespace Zalsabex.Broker.Music
             // Service media albums are resolved by the metadata service on the media thread;
             // everything else goes to the id-based overload.
             if (album.AlbumId.GetSooidType().GetMediaSource().IsServiceMedia()) {
-                this.Post(clientcx => {
+                Post(clientcx => {
                     _state.Metadata.GetAlbum(album.AlbumId, mode, _state.Metadata.StreamingContext,
                         result => clientcx.Post(() => cb_result.Invoke(result))
                     );
@@ -207,7 +207,7 @@ namespace Zalsabex.Broker.Music
                 cb_result.Invoke(new Result<Zalsabex.Broker.Api.Album>(Status.InvalidArgument, "got null album parameter in GetAlbumForZalsabexMobile"));
                 return;
             }
-            this.Post(clientcx => {
+            Post(clientcx => {
                 // The mobile key is mapped to an album id on the media thread, and the media
                 // source is decided from the mapped id, not the key.
                 var album_id = this._library.GetAlbumIdForZalsabexMobileKey(album.AlbumId);
@@ -222,7 +222,7 @@ namespace Zalsabex.Broker.Music
         }
 
         public void GetPerformer(PerformerBase performer, ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
-            GetPerformer(performer, GetPerformerMode.None, cb_result);
+            GetPerformer(performer, GetPerformerMode.Full, cb_result);
         }
 
         public void GetPerformer(PerformerBase performer, GetPerformerMode mode, ResultCallback<Zalsabex.Broker.Api.Performer> cb_result) {
@@ -244,7 +244,7 @@ namespace Zalsabex.Broker.Music
         }
 
         public void GetWork(WorkBase work, ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
-            GetWork(work, GetWorkMode.None, cb_result);
+            GetWork(work, GetWorkMode.Full, cb_result);
         }
 
         public void GetWork(WorkBase work, GetWorkMode mode, ResultCallback<Zalsabex.Broker.Api.Work> cb_result) {
@@ -423,6 +423,12 @@ namespace Zalsabex.Broker.Music
         public void GetGenreLites(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
         {
             Post(clientcx => this._GetGenreLites(genres, cb_result));
+        }
+
+        private void _GetGenreLites(IEnumerable<string> genres, ResultCallback<IList<GenreLite>> cb_result)
+        {
+            // Unknown genre names are left out of the answer.
+            cb_result(new Result<IList<GenreLite>>(_library.GetGenreLites(genres).ToList()));
         }
 
         public void GetTrackLites(IEnumerable<TrackBase> trackids, ResultCallback<IList<TrackLite>> cb_result)
