@@ -13,6 +13,12 @@ public static class CollectionExtensions
             c.Add(x);
     }
 
+    public static void RemoveAll<T>(this ICollection<T> c, IEnumerable<T> items)
+    {
+        foreach (var x in items)
+            c.Remove(x);
+    }
+
     /// <summary>
     /// The items in order, in lists of size items; the last list holds what is left.
     /// </summary>

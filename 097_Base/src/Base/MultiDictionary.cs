@@ -58,6 +58,24 @@ public class MultiDictionary<K, V> : IEnumerable<IGrouping<K, V>>
 
     public bool ContainsKey(K key) => _dict.ContainsKey(key);
 
+    public void Clear()
+    {
+        _dict.Clear();
+        _order.Clear();
+    }
+
+    /// <summary>
+    /// Gives back spare capacity once under 90% of it is in use.
+    /// </summary>
+    public void TrimExcessIfNeeded()
+    {
+        if (_dict.Count < 0.9 * _dict.EnsureCapacity(0))
+        {
+            _dict.TrimExcess();
+            _order.TrimExcess();
+        }
+    }
+
     public IList<V> GetValues(K key) => _dict.TryGetValue(key, out var g) ? g.Values : NoValues;
 
     /// <summary>

@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Eldelin;
+using PetitSearch;
 using Msg = Eldelin.Msg;
 
 

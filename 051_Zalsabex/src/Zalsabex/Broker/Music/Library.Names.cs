@@ -66,6 +66,20 @@ namespace Zalsabex.Broker.Music
 
         public LibraryForm GetForm(string name) => _GetOrCreate(_forms, name, x => new LibraryForm(_env, x));
 
+        public IEnumerable<LibraryGenre> AllGenres { get { return _genres.Values.Distinct(); } }
+        public IReadOnlyDictionary<string, LibraryLabel> Labels => _labels;
+        public IReadOnlyDictionary<string, LibraryCountry> Countries => _countries;
+        public IReadOnlyDictionary<string, LibraryPlace> Places => _places;
+        public IReadOnlyDictionary<string, LibraryPeriod> Periods => _periods;
+        public IReadOnlyDictionary<string, LibraryForm> Forms => _forms;
+        public IReadOnlyDictionary<string, LibraryCreditRole> CreditRoles => _creditroles;
+
+        public LibraryLabel[] GetLabels(IEnumerable<string> labels) => labels.Select(x => GetLabel(x)).Where(x => x != null).ToArray();
+
+        public LibraryPeriod[] GetPeriods(IEnumerable<string> periods) => periods.Select(x => GetPeriod(x)).Where(x => x != null).ToArray();
+
+        public LibraryForm[] GetForms(IEnumerable<string> forms) => forms.Select(x => GetForm(x)).Where(x => x != null).ToArray();
+
         static T _GetOrCreate<T>(Dictionary<string, T> dict, string name, Func<string, T> create) where T : class
         {
             if (string.IsNullOrEmpty(name))

@@ -444,7 +444,7 @@ namespace Zalsabex.Broker.Music
 					return;
 
 				var ret = SkipNullBatchElements(performances)
-					.Select(x => _library.GetPerformance(x.PerformanceId))
+					.Select(x => _library.GetPerformanceById(x.PerformanceId, true))
 					.Where(x => x != null)
 					.Select(x => this._GetPersistentPerformanceId(x))
 					.Where(x => x != null)

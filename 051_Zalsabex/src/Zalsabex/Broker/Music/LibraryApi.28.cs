@@ -197,13 +197,7 @@ namespace Zalsabex.Broker.Music
           return;
 
         // Ordered by location and then path, so the list is the same from one call to the next.
-        var ret = _library.SkippedFiles.OrderBy(x => x.LocationId).ThenBy(x => x.Path).Select(x => new Api.SkippedFile()
-        {
-          AbsolutePath = x.Path,
-          StoragePath = new ZalsabexUri(x.LocationId, x.VirtualDirectory),
-          NiceName = x.Path.Name,
-          Status = (ZalsabexMissingStatus)x.ExistenceStatus,
-        }).ToList();
+        var ret = _library.SkippedFiles.OrderBy(x => x.ContentLocation.LocationId).ThenBy(x => x.ContentLocation.RelativePath).Select(x => x.ToApiSkippedFile()).ToList();
 
         clientcx.Post(() =>
         {

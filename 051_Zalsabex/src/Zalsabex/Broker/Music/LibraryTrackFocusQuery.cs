@@ -315,9 +315,9 @@ namespace Zalsabex.Broker.Music
                 case TrackOrdering.MinRating:
                     return null;
                 case TrackOrdering.MainPerformers:
-                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.GetMainPerformersSortKey(_env));
+                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => ((ISortableTrack)track).GetMainPerformersSortKey(_env));
                 case TrackOrdering.Composers:
-                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.GetComposersSortKey(_env));
+                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => ((ISortableTrack)track).GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
                 default:
@@ -357,9 +357,9 @@ namespace Zalsabex.Broker.Music
                 case TrackOrdering.MinRating:
                     return null;
                 case TrackOrdering.MainPerformers:
-                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.GetMainPerformersSortKey(_env));
+                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => ((ISortableTrack)track).GetMainPerformersSortKey(_env));
                 case TrackOrdering.Composers:
-                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.GetComposersSortKey(_env));
+                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => ((ISortableTrack)track).GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
                 default:
