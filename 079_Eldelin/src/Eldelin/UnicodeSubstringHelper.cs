@@ -30,7 +30,7 @@ namespace Eldelin
             return p;
         }
 
-        public static bool ContainsInnerStringMustBeLowercase(string outerstring, string innerstring)
+        public static bool ContainsInnerStringMustBeLowercase(this string outerstring, string innerstring)
         {
             return _Contains(outerstring, innerstring);
         }

@@ -161,7 +161,7 @@ public partial class Library
         // only while this load is running.
         _legacymdproxy = new Proxy(_state.HttpCache);
         _brokerdb = db;
-        _state.LoadStatus.NotifyIsLibraryLoading(isloading: true);
+        _state.LoadStatus.NotifyIsLibraryLoading(value: true);
         Debug.WriteInfo("[library] loading started");
         _is_initial_load = true;
         _load_failed = false;
@@ -247,7 +247,7 @@ public partial class Library
                 // reports false until a later Init succeeds.
                 Log.WriteException("Library.Init", ex);
                 _load_failed = true;
-                _state.LoadStatus.NotifyIsLibraryLoadFailed(isfailed: true);
+                _state.LoadStatus.NotifyIsLibraryLoadFailed(value: true);
                 // An incompatible database is reported separately, with its refusal reason, in
                 // addition to the general failure flag.
                 if (ex is MusicDatabaseIncompatibleException ex2)
@@ -290,7 +290,7 @@ public partial class Library
         {
             Debug.WriteInfo("Is Upgrading @ " + Environment.StackTrace);
             _upgrading = true;
-            _state.LoadStatus.NotifyIsLibraryUpgradingDatabase(isupgrading: true);
+            _state.LoadStatus.NotifyIsLibraryUpgradingDatabase(value: true);
         }
     }
 
@@ -393,7 +393,7 @@ public partial class Library
     /// </summary>
     public void UpdatePlaySeconds(Sooid zoneid, long playId, int seconds)
     {
-        if (!_profiledb.TryGetValue(_state.BrokerId, playId, out var play))
+        if (!_profiledb.TryGetValue(_state.BrokerId, playId, out Play play))
         {
             Debug.WriteWarning($"[library] UpdatePlaySeconds: play not found for playId={playId}");
             return;
@@ -439,17 +439,17 @@ public partial class Library
             // The set drops a content id that equals the media id, so each id is looked up only
             // once.
             HashSet<long> hashSet = new HashSet<long>();
-            if (play.MediaId.HasValue && TinySooid.GetType(play.MediaId.Value) != ConnectionType.SIMULATIONS_PER_GROUP)
+            if (play.MediaId.HasValue && TinySooid.GetType(play.MediaId.Value) != SooidType.BrokerTrack)
             {
                 hashSet.Add(play.MediaId.Value);
             }
-            if (play.ContentId.HasValue && TinySooid.GetType(play.ContentId.Value) != ConnectionType.SIMULATIONS_PER_GROUP)
+            if (play.ContentId.HasValue && TinySooid.GetType(play.ContentId.Value) != SooidType.BrokerTrack)
             {
                 hashSet.Add(play.ContentId.Value);
             }
             foreach (long serviceid in hashSet)
             {
-                trackLite = GetTrackByServiceId(serviceid, includelisting: false);
+                trackLite = GetTrackByServiceId(serviceid, require_has_references: false);
                 if (trackLite != null)
                 {
                     break;
@@ -463,7 +463,7 @@ public partial class Library
                 {
                     if (cache == null || !cache.TryGetValue(serviceid2, out trackLite))
                     {
-                        if (TinySooid.GetType(serviceid2) == ConnectionType.SIMULATIONS_PER_GROUP)
+                        if (TinySooid.GetType(serviceid2) == SooidType.BrokerTrack)
                         {
                             continue;
                         }
@@ -584,7 +584,7 @@ public partial class Library
     }
 
     /// <summary>
-    /// Hiding a discovery item does not change sort order, so items are dirtied with affectssorting
+    /// Hiding a discovery item does not change sort order, so items are dirtied with propogate
     /// false.
     /// </summary>
     private void _NotifyDiscoveryStripDirty(long mediaid, bool bulkload)
@@ -592,7 +592,7 @@ public partial class Library
         _mobilesyncmanager?.NotifyMutatedLibrary();
         if (!bulkload)
         {
-            _DirtyForProfileChanges(mediaid, affectssorting: false);
+            _DirtyForProfileChanges(mediaid, propogate: false);
         }
     }
 
@@ -871,30 +871,30 @@ public partial class Library
     {
         foreach (LibraryTrack value in _tracks.Values)
         {
-            _env.Dirty(value, affectsrelated: false, DirtyFlag.Load);
+            _env.Dirty(value, isnew: false, DirtyFlag.Load);
         }
         foreach (LibraryAlbum value2 in _albums.Values)
         {
-            _env.Dirty(value2, affectsrelated: false, DirtyFlag.Load);
+            _env.Dirty(value2, isnew: false, DirtyFlag.Load);
         }
         foreach (LibraryPerformer value3 in _performers.Values)
         {
-            _env.Dirty(value3, affectsrelated: false, DirtyFlag.Load);
+            _env.Dirty(value3, isnew: false, DirtyFlag.Load);
         }
         foreach (LibraryWork value4 in _works.Values)
         {
-            _env.Dirty(value4, affectsrelated: false, DirtyFlag.Load);
+            _env.Dirty(value4, isnew: false, DirtyFlag.Load);
         }
         foreach (LibraryPerformance value5 in _performances.Values)
         {
-            _env.Dirty(value5, affectsrelated: false, DirtyFlag.Load);
+            _env.Dirty(value5, isnew: false, DirtyFlag.Load);
         }
     }
 
     /// <summary>
     /// One entry per profile per media id. An existing entry is overwritten; otherwise a new array
     /// is built with the new profile at index 0. Favourites and bans change sort order, so
-    /// affectssorting is true.
+    /// propogate is true.
     /// </summary>
     public void NotifyFavoriteBanDataChanged(ProfileFavoriteBanData data, bool bulkload = false)
     {
@@ -943,7 +943,7 @@ public partial class Library
         _mobilesyncmanager?.NotifyMutatedLibrary();
         if (!bulkload)
         {
-            _DirtyForProfileChanges(data.MediaId, affectssorting: true);
+            _DirtyForProfileChanges(data.MediaId, propogate: true);
         }
     }
 
@@ -997,7 +997,7 @@ public partial class Library
         _mobilesyncmanager?.NotifyMutatedLibrary();
         if (!bulkload)
         {
-            _DirtyForProfileChanges(data.MediaId, affectssorting: false);
+            _DirtyForProfileChanges(data.MediaId, propogate: false);
         }
     }
 
@@ -1051,7 +1051,7 @@ public partial class Library
         }
         if (!bulkload)
         {
-            _DirtyForProfileChanges(data.MediaId, affectssorting: true);
+            _DirtyForProfileChanges(data.MediaId, propogate: true);
         }
     }
 }

@@ -178,8 +178,8 @@ namespace Zalsabex.Broker.Music
 				{
 					var bitsname = "zalsabex.broker.core.use_compute_flag_for_plays";
 					// With the bit unset or true (the default), plays dirty only Compute. Setting
-					// it false also dirties Metadata.
-					var flag = Zalsabex.BitsManagement.Bits.Get(bitsname).GetBool(true) ? DirtyFlag.Compute : (DirtyFlag.Compute | DirtyFlag.Metadata);
+					// it false also reloads the track (Load).
+					var flag = Zalsabex.BitsManagement.Bits.Get(bitsname).GetBool(true) ? DirtyFlag.Compute : (DirtyFlag.Compute | DirtyFlag.Load);
 					_env.Dirty(track, false, flag);
 					_env.Dirty(track.Album, false, flag);
 					// Duplicate albums and the album this one duplicates are dirtied too, so play
@@ -824,7 +824,7 @@ namespace Zalsabex.Broker.Music
 			yield return perfid;
 
             // if it's zalsabex$ prefixed, don't check dupes - that's how you can distinguish exact artists
-			if (TinySooid.GetType(perfid) == TinySooid.Type.Zalsabex)
+			if (TinySooid.GetType(perfid) == SooidType.ZalsabexPerformer)
 				yield break;
 
             var found = _GetPerformerByIdUnmapped(perfid, true);

@@ -88,7 +88,7 @@ namespace Zalsabex.Broker.Music
                     case "channel":
                         // Takes the first non-null of library, metadata and content id.
                         var channel_id = recent.LibraryId ?? recent.MetadataId ?? recent.ContentId ?? 0;
-                        if (_state.Radio.Library.TryGetChannel(channel_id.Get(), out var realized_channel))
+                        if (_state.Radio.Library.TryGetChannel(TinySooid.Get(channel_id), out var realized_channel))
                             realized_recent.Channel = realized_channel;
                         else
                             return null;
@@ -96,13 +96,13 @@ namespace Zalsabex.Broker.Music
                     case "playlist":
                         // Playlists and tags need LibraryId; a null LibraryId throws and the catch
                         // reports the entry as null.
-                        if (PlaylistManager.TryGetPlaylist(recent.LibraryId!.Value.Get(), out var realized_playlist))
+                        if (PlaylistManager.TryGetPlaylist(TinySooid.Get(recent.LibraryId!.Value), out var realized_playlist))
                             realized_recent.Playlist = realized_playlist;
                         else
                             return null;
                         break;
                     case "tag":
-                        if (TagManager.TryGetTag(recent.LibraryId!.Value.Get(), out var tag))
+                        if (TagManager.TryGetTag(TinySooid.Get(recent.LibraryId!.Value), out var tag))
                             realized_recent.Tag = tag.GetDetails(this, profile);
                         else
                             return null;

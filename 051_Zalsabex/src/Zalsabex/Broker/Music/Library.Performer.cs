@@ -2737,6 +2737,9 @@ return _photo;
 }
 
 
+// The image a performer is shown with: its avatar, else its photo (both start from the main image).
+public Image MainImage => Avatar ?? Photo;
+
 #line 5696
 public int? PhotoCount
 {

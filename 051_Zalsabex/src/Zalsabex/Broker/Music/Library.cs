@@ -421,7 +421,7 @@ namespace Zalsabex.Broker.Music
         private readonly Dictionary<string, LibraryPeriod> _periods = new Dictionary<string,LibraryPeriod>();
         private readonly Dictionary<string, LibraryForm> _forms = new Dictionary<string,LibraryForm>();
         private readonly Dictionary<string, LibraryCreditRole> _creditroles = new Dictionary<string,LibraryCreditRole>();
-        private readonly QueryManager _querymanager = new QueryManager(sorting:true, querysimulations:true);
+        private readonly QueryManager _querymanager = new QueryManager(true, true);
         private readonly SharedQueryCache _sharedqueries = new SharedQueryCache();
         private readonly Dictionary<Guid, LibraryProfileHistory> _historycache = new Dictionary<Guid, LibraryProfileHistory>();
         internal readonly Dictionary<long, LibraryAuxFile> _auxfiles = new Dictionary<long, LibraryAuxFile>();
@@ -483,7 +483,7 @@ namespace Zalsabex.Broker.Music
 
         private bool _all_credit_roles_loaded = false;
 
-        public Library(State state, ImageCollection images, PlaybackManager playbackmanager, LibraryApi api, IPlaylistManager playlistapi)
+        public Library(State state, ImageCollection images, Zalsabex.Broker.Transport.Music.PlaybackManager playbackmanager, LibraryApi api, IPlaylistManager playlistapi)
         {
             _state = state;
             _images = images;
@@ -516,12 +516,12 @@ namespace Zalsabex.Broker.Music
                     MusicDb.LocalAlbum localalbum;
                     // Albums with no local row or no metadata album id are skipped and logged as
                     // not cleared.
-                    if (_db.TryGetValue<MusicDb.LocalAlbum>(ssid, out localalbum, true))
+                    if (_db.TryGetValue(ssid, out localalbum, true))
                     {
                         if (localalbum.MetadataAlbumId != null)
                         {
-                            Album msg;
-                            if (_db.TryGetValue<Album>(localalbum.MetadataAlbumId.Value, out msg, true))
+                            Eldelin.Msg.Metadata.Album msg;
+                            if (_db.TryGetValue(localalbum.MetadataAlbumId.Value, out msg, true))
                             {
                                 // clear
                                 msg.UserData = null;
@@ -561,7 +561,7 @@ namespace Zalsabex.Broker.Music
         {
             get { return _playbackmanager; }
         }
-        private readonly PlaybackManager _playbackmanager;
+        private readonly Zalsabex.Broker.Transport.Music.PlaybackManager _playbackmanager;
 
         private readonly ImageCollection _images;
 

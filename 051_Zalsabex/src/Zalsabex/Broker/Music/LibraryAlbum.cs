@@ -781,7 +781,7 @@ namespace Zalsabex.Broker.Music
             var mediamemberalbums = new Dictionary<int, DiscLinkInfo>();
             // Lazy, so the database is read at most once, and only if some track carries a link
             // that has to be checked against this album.
-            var ownmetadataalbumid = new Lazy<long?>(() => env.Library.Database.TryGetValue(_albumid, out var record, readonlytx: true) ? record.MetadataAlbumId : (long?)null);
+            var ownmetadataalbumid = new Lazy<long?>(() => env.Library.Database.TryGetValue(_albumid, out AlbumData record, true) ? record.MetadataAlbumId : (long?)null);
             // Discs whose tracks carry an album link that points back at this album.
             HashSet<int> nolinkdiscs = new HashSet<int>();
             // Holds the anchor track id to disc mapping. It is only allocated when overlays with
@@ -906,7 +906,7 @@ namespace Zalsabex.Broker.Music
                     && track.ReleaseDateTag.ToNullDate() is NullDate trackdate
                     && trackdate.Year > 0)
                 {
-                    filereleaseyears[track.MediaNumber] = trackdate.Year;
+                    filereleaseyears[track.MediaNumber] = trackdate.Year.Value;
                 }
 
                 if (discanchors != null && _discanchorids.Contains(track.TrackId))
@@ -2916,8 +2916,8 @@ namespace Zalsabex.Broker.Music
             return new PersistentAlbumId()
             {
                 BrokerId = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
-                LibraryAlbumId = TinyMelrerix.Get(_albumid),
-                ExternalAlbumIds = _sourceids.Select(x => TinyMelrerix.Get(x)).ToList(),
+                LibraryAlbumId = TinySooid.Get(_albumid),
+                ExternalAlbumIds = _sourceids.Select(x => TinySooid.Get(x)).ToList(),
             };
         }
 

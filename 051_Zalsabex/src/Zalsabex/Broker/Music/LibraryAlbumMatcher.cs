@@ -518,13 +518,13 @@ namespace Zalsabex.Broker.Music {
          if (_criteria.RequireInTheMostPlayedN.HasValue) {
             // The most-played ranking depends on the profile and on raw mode. The membership test
             // is done against that ranking, not against the album's own play count.
-            var mostplayed = _library.Index.GetAlbumsByMostPlayed(_profileid, rawmode: rtd);
+            var mostplayed = _library.Index.GetAlbumsByMostPlayed(_profileid, rtd);
             if (!mostplayed.IsInTopN(album, _criteria.RequireInTheMostPlayedN.Value))
                return false;
          }
 
          if (_criteria.ExcludeInTheMostPlayedN.HasValue) {
-            var mostplayed = _library.Index.GetAlbumsByMostPlayed(_profileid, rawmode: rtd);
+            var mostplayed = _library.Index.GetAlbumsByMostPlayed(_profileid, rtd);
             if (mostplayed.IsInTopN(album, _criteria.ExcludeInTheMostPlayedN.Value))
                return false;
          }
@@ -726,8 +726,8 @@ namespace Zalsabex.Broker.Music {
          if (_criteria.RequireHasMainImage && album.MainImage == null) return false;
          if (_criteria.ExcludeHasMainImage && album.MainImage != null) return false;
          // The contiguity check uses the same raw mode as the visibility rules above.
-         if (_criteria.RequireContiguousTracks && !album.AreTracksContiguous(rawmode: rtd)) return false;
-         if (_criteria.ExcludeContiguousTracks && album.AreTracksContiguous(rawmode: rtd)) return false;
+         if (_criteria.RequireContiguousTracks && !album.AreTracksContiguous(rtd)) return false;
+         if (_criteria.ExcludeContiguousTracks && album.AreTracksContiguous(rtd)) return false;
          if (_requiremainimagesizes.Length != 0) {
             // An album without a main image, or with an image of unknown size, fails both the
             // required and the excluded size filter.

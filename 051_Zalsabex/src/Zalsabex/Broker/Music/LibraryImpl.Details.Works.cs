@@ -308,8 +308,7 @@ namespace Zalsabex.Broker.Music
         {
             if (!_library.Database.TryGetValue(
                      _librarywork.WorkId,
-                     out _data,
-                     writeable: true
+                     out _data
                      )
                 )
             {
@@ -339,7 +338,7 @@ namespace Zalsabex.Broker.Music
 
             var performances = _librarywork
                                 .Performances
-                                .Select(x => new LibraryPerformanceDetails(_library, x, full: true))
+                                .Select(x => new LibraryPerformanceDetails(_library, x, build_tracks: true))
                                 .ToList();
 
             // The performance list is updated by difference rather than replaced, so entries that

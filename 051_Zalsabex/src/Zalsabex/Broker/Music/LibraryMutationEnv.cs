@@ -989,7 +989,7 @@ namespace Zalsabex.Broker.Music
                 var account = Library.State.Accounts.Account;
                 if (account == null)
                     return null;
-                return account.Profiles.FirstOrDefault( x => x.ProfileId == profileid.Value );
+                return (Profile)account.Profiles.FirstOrDefault( x => x.ProfileId == profileid.Value );
             }
             return null;
         }
@@ -1526,9 +1526,9 @@ namespace Zalsabex.Broker.Music
                         }
                         else if (Zalsabex.Broker.Api.Utils.IsPerformerId(item))
                         {
-                            // Performers are looked up unmapped with create disabled, so this
-                            // lookup never creates a performer.
-                            var perfitem = Library._GetPerformerByIdUnmapped(item, create: false);
+                            // Performers are looked up unmapped and quietly; the unmapped lookup
+                            // never creates a performer.
+                            var perfitem = Library._GetPerformerByIdUnmapped(item, quiet: true);
                             if (perfitem != null)
                                 perfitem.UpdatePerformerMappings(this);
                         }

@@ -146,7 +146,7 @@ public class LibraryProfileHistory
     }
 
     public Task EnsurePlaysLoaded(Dictionary<long, TrackLite>? cache = null)
-        => _loadbrake.Get(have: _plays is not null, load: () => EnsurePlaysLoadedInternal(cache));
+        => _loadbrake.Get(loaded: _plays is not null, start: () => EnsurePlaysLoadedInternal(cache));
 
     internal static bool ShouldAbandonLoad(int skipped, int count)
         => skipped > 0 && skipped * 2 > count;

@@ -191,8 +191,8 @@ namespace Zalsabex.Broker.Music
             _sortkey = KeyNameHelper.DefaultSortKey(_name, false);
             // Null when the tag has no profile id.
             _profile = data.ProfileId.HasValue ? env.Library.State.Accounts.GetProfile(data.ProfileId.Value) : null;
-            _createdtime = TimestampUtil.ToUtcDateTime(data.CreateTimestamp);
-            _modifiedtime = TimestampUtil.ToUtcDateTime(data.Timestamp);
+            _createdtime = TimestampUtil.ToUtcDateTime(data.CreateTimestamp.GetValueOrDefault());
+            _modifiedtime = TimestampUtil.ToUtcDateTime(data.Timestamp.GetValueOrDefault());
 			
             if (data.ImageId != null)
             {
@@ -213,7 +213,7 @@ namespace Zalsabex.Broker.Music
             _filekey = data.FileKey;
             _wasmigrated = data.WasMigrated;
             _isshowwhenempty = data.IsShowWhenEmpty;
-            _timestamp = data.Timestamp;
+            _timestamp = data.Timestamp.GetValueOrDefault();
             _analytics_state = data.AnalyticsState;
 
             // Type-specific loading runs after the common fields are set, so subclasses can read

@@ -27,7 +27,7 @@ namespace Zalsabex.Broker.Music
          _profileid = profileid;
          // The profile is looked up once here, and Accepts compares tags to this instance by
          // reference.
-         _profile = library.State.Accounts.GetProfile(profileid);
+         _profile = (Profile)library.State.Accounts.GetProfile(profileid);
          _library = library;
          _criteria = criteria;
          _textfilter = _Normalize(_criteria.TextFilter);

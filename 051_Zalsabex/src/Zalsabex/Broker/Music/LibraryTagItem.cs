@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Music
         protected LibraryTagItem(LibraryMutationEnv env,LibraryTag owner,MusicDb.TagItem item)
         {
             _owner=owner;
-            _timestamp=TimestampUtil.ToUtcDateTime(item.Timestamp);
+            _timestamp=TimestampUtil.ToUtcDateTime(item.Timestamp.GetValueOrDefault());
             _type=item.Type;
             // This is a plain increment of a static, not an Interlocked one, so ordinals are
             // unique only while items are created on one thread at a time.

@@ -349,7 +349,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
          var name = NormalizeName( ps.Name );
          LibraryTag duplicated_tag;
          // On a clash the call succeeds but creates nothing. Callers have to check DuplicatedTag.
-         if( !ps.AllowDuplicateName && IsDuplicateName( ps.Profile, name, out duplicated_tag ) )
+         if( !ps.AllowDuplicateName && IsDuplicateName( (Profile)ps.Profile, name, out duplicated_tag ) )
             return new CreateTagResult() { DuplicatedTag = duplicated_tag };
 
          var now = TimestampUtil.Get();
@@ -504,7 +504,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
          {
             // Only a clash with a different tag counts as a duplicate. Re-saving a tag under its
             // own name is allowed.
-            if( !ps.AllowDuplicateName && IsDuplicateName( ps.Profile, name, out var duplicated ) && duplicated != mtag )
+            if( !ps.AllowDuplicateName && IsDuplicateName( (Profile)ps.Profile, name, out var duplicated ) && duplicated != mtag )
                return new EditTagResult() { DuplicatedTag = duplicated };
          }
 
@@ -677,7 +677,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
                // The HashSet removes repeats when the requested id also appears among the source
                // ids.
                var ids = new HashSet<long> { performer.PerformerId };
-               var mperf = _library.GetPerformerById( performer.PerformerId, create_if_not_found:true );
+               var mperf = _library.GetPerformerById( performer.PerformerId, quiet:true );
                if( mperf != null ) ids.AddAll( mperf.SourceIds );
 
                foreach( var id in ids )
@@ -713,7 +713,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
             foreach( var composer in explicit_params.RemoveComposers )
             {
                var ids = new HashSet<long> { composer.PerformerId };
-               var mcomp = _library.GetPerformerById( composer.PerformerId, create_if_not_found:true );
+               var mcomp = _library.GetPerformerById( composer.PerformerId, quiet:true );
                if( mcomp != null ) ids.AddAll( mcomp.SourceIds );
 
                foreach( var id in ids )

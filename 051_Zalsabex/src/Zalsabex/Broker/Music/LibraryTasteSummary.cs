@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Base;
 
 namespace Zalsabex.Broker.Music
 {
@@ -17,6 +18,16 @@ namespace Zalsabex.Broker.Music
 
         public LibraryTasteSummary(State state, Library library)
         {
+        }
+
+        /// <summary>The library is shutting down: what was marked stale is dropped.</summary>
+        public void Dispose()
+        {
+            lock (_lock)
+            {
+                _dirtyprofiles.Clear();
+                _librarymutated = false;
+            }
         }
 
         /// <summary>A mutation of the library changes every profile's summary.</summary>

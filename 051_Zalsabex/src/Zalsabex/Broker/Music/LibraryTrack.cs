@@ -13,6 +13,7 @@ using Zalsabex.Audio;
 using Zalsabex.Concurrency;
 using FileFormat = MusicDb.FileFormat;
 using Eldelin.Broker.Music;
+using BrokerUtils = Eldelin.Broker.BrokerUtils;
 
 namespace Zalsabex.Broker.Music
 {

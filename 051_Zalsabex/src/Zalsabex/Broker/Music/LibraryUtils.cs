@@ -11,6 +11,7 @@ using Eldelin.Msg.Common;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Broker.Api;
 using Messaging;
+using BrokerUtils = Eldelin.Broker.BrokerUtils;
 
 namespace Zalsabex.Broker.Music {
 	/*
@@ -237,7 +238,7 @@ namespace Zalsabex.Broker.Music {
 		}
 
 		// Matches any keyed string against the given key textfilter
-		public static bool MatchKeyTextFilterFast(Regex keytextfilter, string filter_key) {
+		public static bool MatchKeyTextFilterFast(this Regex keytextfilter, string filter_key) {
 			if (filter_key == null) return false;
 			return TextFilterHelper.MatchKeyTextFilterFast(keytextfilter, filter_key);
 		}
@@ -352,7 +353,7 @@ namespace Zalsabex.Broker.Music {
 
 			using (var stream = new ByteBufferStream()) {
 				foreach (Sooid x in trackSooids_sortedLikeServer)
-					x.WriteSooid(stream);
+					BinaryHelper.WriteSooid(x, stream);
 				return Eldelin.Utils.BytesToGuid(stream.Buffer.Data, 0, stream.Buffer.Length);
 			}
 		}
@@ -367,7 +368,7 @@ namespace Zalsabex.Broker.Music {
 
 			using (var stream = new ByteBufferStream()) {
 				foreach (Sooid x in trackSooids_sortedLikeServer)
-					x.WriteSooid(stream);
+					BinaryHelper.WriteSooid(x, stream);
 
 				return new System.Sooid((byte)MusicDb.SooidType.LibraryPerformance, Eldelin.Utils.BytesToGuid(stream.Buffer.Data, 0, stream.Buffer.Length));
 			}

@@ -38,6 +38,13 @@ namespace Zalsabex.Broker.Music
             return _values.TryGetValue(key, out var list) ? list : (IEnumerable<TValue>)System.Array.Empty<TValue>();
         }
 
+        /// <summary>One list of values per key, as the library walks all its mappings.</summary>
+        public IEnumerator<IReadOnlyList<TValue>> GetEnumerator()
+        {
+            foreach (var list in _values.Values)
+                yield return list;
+        }
+
         public void Clear()
         {
             _values.Clear();
