@@ -170,7 +170,7 @@ namespace Zalsabex.Broker.Music
             if (credit.Performer == performer)
             {
               if (credit.Type == Broker.Api.CreditType.Performer ||
-                credit.Type == Broker.Api.CreditType.Soloist ||
+                credit.Type == Broker.Api.CreditType.Performer ||
                 credit.Type == Broker.Api.CreditType.Conductor ||
                 credit.Type == Broker.Api.CreditType.Ensemble)
               {
@@ -304,7 +304,7 @@ namespace Zalsabex.Broker.Music
             if (credit.Performer == _performer)
             {
               if (credit.Type == Broker.Api.CreditType.Performer ||
-                credit.Type == Broker.Api.CreditType.Soloist ||
+                credit.Type == Broker.Api.CreditType.Performer ||
                 credit.Type == Broker.Api.CreditType.Conductor ||
                 credit.Type == Broker.Api.CreditType.Ensemble)
               {
@@ -325,7 +325,7 @@ namespace Zalsabex.Broker.Music
         if (credit.Performer == _performer)
         {
           if (credit.Type == Broker.Api.CreditType.Performer ||
-            credit.Type == Broker.Api.CreditType.Soloist ||
+            credit.Type == Broker.Api.CreditType.Performer ||
             credit.Type == Broker.Api.CreditType.Conductor ||
             credit.Type == Broker.Api.CreditType.Ensemble)
           {
@@ -351,7 +351,7 @@ namespace Zalsabex.Broker.Music
         if (credit.Performer == _performer)
         {
           if (credit.Type == Broker.Api.CreditType.Performer ||
-            credit.Type == Broker.Api.CreditType.Soloist ||
+            credit.Type == Broker.Api.CreditType.Performer ||
             credit.Type == Broker.Api.CreditType.Conductor)
           {
             return true;
@@ -366,7 +366,7 @@ namespace Zalsabex.Broker.Music
           if (credit.Performer == _performer)
           {
             if (credit.Type == Broker.Api.CreditType.Performer ||
-              credit.Type == Broker.Api.CreditType.Soloist ||
+              credit.Type == Broker.Api.CreditType.Performer ||
               credit.Type == Broker.Api.CreditType.Conductor)
             {
               return true;
@@ -651,7 +651,7 @@ namespace Zalsabex.Broker.Music
               if (credit.Performer == performer)
               {
                 if (credit.Type == Broker.Api.CreditType.Performer ||
-                  credit.Type == Broker.Api.CreditType.Soloist ||
+                  credit.Type == Broker.Api.CreditType.Performer ||
                   credit.Type == Broker.Api.CreditType.Conductor ||
                   credit.Type == Broker.Api.CreditType.Ensemble)
                 {
