@@ -10,5 +10,12 @@ public enum DependencyMode
   /// or sent values mean.
   /// </summary>
   Full,
-  None
+  None,
+
+  /// <summary>
+  /// The dependency modes the broker's Metadata module requests, sent by name like the others.
+  /// </summary>
+  Optional,
+  Strict,
+  WithTransientDependencies
 }

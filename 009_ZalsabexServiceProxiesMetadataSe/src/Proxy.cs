@@ -99,6 +99,45 @@ namespace Zalsabex.ServiceProxies.MetadataService2
             return Post<PerformersContainer>("performers/translate", new TranslatePerformersRequest { performerIds = performerids }, collections, ctok, deps: dependency_mode);
         }
 
+        public Task<Result<TracksContainer>> TranslateTracks(IList<string> trackids, TranslateMode mode, ExplicitContent explicitContent, DependencyMode deps, bool rightsfilter, bool freeonly, bool fullfilter, string content_preferences = null, IList<string> languages = null, IList<string> collections = null, IList<string> extras = null, string tidalTier = null, int? requestTimeoutMs = null, CancellationToken ctok = default)
+        {
+            return Post<TracksContainer>("tracks/translate", TracksRequest(trackids, mode, explicitContent, rightsfilter, freeonly, fullfilter), collections, extras, ctok, deps: deps, contentPreferences: content_preferences, languages: languages, tidalTier: tidalTier, requestTimeoutMs: requestTimeoutMs);
+        }
+
+        /// <summary>
+        /// TranslateTracks with an If-None-Match ETag; the answer's ETag comes back beside the result.
+        /// </summary>
+        public Task<(Result<TracksContainer> Result, string Etag)> TranslateTracksConditional(IList<string> trackids, string ifNoneMatch, TranslateMode mode, ExplicitContent explicitContent, DependencyMode deps, bool rightsfilter, bool freeonly, bool fullfilter, string contentPreferences = null, IList<string> languages = null, IList<string> collections = null, IList<string> extras = null, string tidalTier = null, int? requestTimeoutMs = null, CancellationToken ctok = default)
+        {
+            return PostConditional<TracksContainer>("tracks/translate", TracksRequest(trackids, mode, explicitContent, rightsfilter, freeonly, fullfilter), ifNoneMatch, collections, extras, ctok, deps: deps, contentPreferences: contentPreferences, languages: languages, tidalTier: tidalTier, requestTimeoutMs: requestTimeoutMs);
+        }
+
+        public Task<Result<AlbumsContainer>> TranslateAlbums(IList<string> albumids, TranslateMode mode, ExplicitContent explicitContent, DependencyMode deps, bool rightsfilter, bool freeonly, bool fullfilter, string contentPreferences = null, IList<string> languages = null, IList<string> collections = null, CancellationToken ctok = default)
+        {
+            var body = new TranslateAlbumsRequest { albumIds = albumids, mode = mode.ToString(), explicitContent = explicitContent.ToString(), rightsFilter = rightsfilter, freeOnly = freeonly, fullFilter = fullfilter };
+            return Post<AlbumsContainer>("albums/translate", body, collections, null, ctok, deps: deps, contentPreferences: contentPreferences, languages: languages);
+        }
+
+        public Task<Result<ResolveSharedArtistLinkResponse>> ResolveSharedArtistLink(ArtistLinkData linkData, DependencyMode deps, string resolveMode, IList<string> collections, CancellationToken ctok = default)
+        {
+            return Post<ResolveSharedArtistLinkResponse>("links/artist/resolve", new ResolveSharedArtistLinkRequest { linkData = linkData, resolveMode = resolveMode }, collections, ctok, deps: deps);
+        }
+
+        public Task<Result<ResolveSharedAlbumLinkResponse>> ResolveSharedAlbumLink(AlbumLinkData linkData, DependencyMode deps, string contentPreferences, string resolveMode, IList<string> collections, CancellationToken ctok = default)
+        {
+            return Post<ResolveSharedAlbumLinkResponse>("links/album/resolve", new ResolveSharedAlbumLinkRequest { linkData = linkData, resolveMode = resolveMode, contentPreferences = contentPreferences }, collections, ctok, deps: deps);
+        }
+
+        public Task<Result<ResolveSharedTrackLinkResponse>> ResolveSharedTrackLink(TrackLinkData linkData, DependencyMode deps, string contentPreferences, string resolveMode, IList<string> collections, CancellationToken ctok = default)
+        {
+            return Post<ResolveSharedTrackLinkResponse>("links/track/resolve", new ResolveSharedTrackLinkRequest { linkData = linkData, resolveMode = resolveMode, contentPreferences = contentPreferences }, collections, ctok, deps: deps);
+        }
+
+        static TranslateTracksRequest TracksRequest(IList<string> trackids, TranslateMode mode, ExplicitContent explicitContent, bool rightsfilter, bool freeonly, bool fullfilter)
+        {
+            return new TranslateTracksRequest { trackIds = trackids, mode = mode.ToString(), explicitContent = explicitContent.ToString(), rightsFilter = rightsfilter, freeOnly = freeonly, fullFilter = fullfilter };
+        }
+
         public Task<Result<LyricsContainer>> GetTrackLyrics(string trackid, IList<string> collections = null, CancellationToken ctok = default)
         {
             return Get<LyricsContainer>($"tracks/{Uri.EscapeDataString(trackid)}/lyrics", collections, ctok);

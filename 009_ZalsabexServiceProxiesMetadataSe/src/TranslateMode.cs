@@ -49,5 +49,23 @@ public enum TranslateMode
   /// of the artist whose recording of the track you want (as opposed to some
   /// other artist).
   /// </summary>
-  BestEffortTrack
+  BestEffortTrack,
+
+  /// <summary>
+  /// The modes the broker's Metadata module and its callers request, sent by name like the
+  /// others. Optional is the module's default for track translation; Core_metadata,
+  /// Extended_metadata, Name and Name_and_art are the cacheable ones.
+  /// </summary>
+  Optional,
+  TranslateNothing,
+  TranslatePublisher,
+  TranslatePerformance,
+  Search,
+  IncludeCompanions,
+  Full,
+  ById,
+  Core_metadata,
+  Extended_metadata,
+  Name,
+  Name_and_art
 }

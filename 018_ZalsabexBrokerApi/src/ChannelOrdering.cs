@@ -9,5 +9,6 @@ namespace Zalsabex.Broker.Api
         MostPlayed = 1,
         ImportDate = 2,
         LastPlayed = 3,
+        None = 4,
     }
 }

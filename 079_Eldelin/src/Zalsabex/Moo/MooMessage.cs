@@ -78,6 +78,16 @@ namespace Zalsabex.Moo
 
 		public	string AsString() => Encoding.UTF8.GetString( _data, _offset, _length );
 
+		/// <summary>
+		/// The body decoded with the given encoding; null means UTF-8.
+		/// </summary>
+		public	string AsString( Encoding encoding ) => ( encoding ?? Encoding.UTF8 ).GetString( _data, _offset, _length );
+
+		/// <summary>
+		/// A copy of the body in a ByteBuffer of its own, so the buffer outlives the message.
+		/// </summary>
+		public	Base.ByteBuffer AsByteBuffer() => Base.ByteBuffer.Get( Span.ToArray() );
+
 		internal	ReadOnlySpan<byte> Span => new ReadOnlySpan<byte>( _data, _offset, _length );
 	}
 

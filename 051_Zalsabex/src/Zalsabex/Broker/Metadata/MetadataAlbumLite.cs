@@ -392,7 +392,7 @@ namespace Zalsabex.Broker.Metadata
             // public date is either release or original release of an album
             // depending on album date preference, but defaulting to the other
             // date value if the preferred choice is not set.
-            return (pref == AlbumDatePreference.OriginalRelease)
+            return (pref == AlbumDatePreference.OriginalReleaseDate)
                 ? (_originalreleasedate.HasValue ? _originalreleasedate : _releasedate)
                 : (_releasedate.HasValue ? _releasedate : _originalreleasedate);
         }

@@ -83,12 +83,12 @@ namespace Zalsabex.Broker.Metadata
 
             var data = performer.MD2Performer;
             // Only the exact strings "Individual" and "Group" are recognised. Any other value,
-            // including a different letter case, maps to PerformerType.None.
+            // including a different letter case, maps to PerformerType.Unknown.
             switch (data.performerType)
             {
                 case "Individual": _performertype = PerformerType.Individual; break;
                 case "Group":      _performertype = PerformerType.Group; break;
-                default:           _performertype = PerformerType.None; break;
+                default:           _performertype = PerformerType.Unknown; break;
             }
 
             _sourceperformerids   = data.sourcePerformerIds.Select(x => TinySooid.Get(new Sooid(x))).ToDataList();

@@ -269,7 +269,7 @@ namespace Zalsabex.Broker.Metadata
             // including null, becomes Unknown.
             switch (performer.performerType)
             {
-                case "Individual": _performertype = PerformerType.Person; break;
+                case "Individual": _performertype = PerformerType.Individual; break;
                 case "Group": _performertype = PerformerType.Group; break;
                 default: _performertype = PerformerType.Unknown; break;
             }

@@ -161,7 +161,7 @@ namespace Zalsabex.Broker.Metadata
             // Sentence-block ids are dropped before the request. The result can therefore be
             // shorter than the input, and its positions do not line up with trackids.
             var request = _proxy.TranslateTracks(trackids.Where(x => x.Type != ObjectType.SentenceBlock).Select(x => x.ToString()).ToList(), mode,
-                ExplicitContent.ExplicitIncluded, DependencyMode.Optional, false, false, true,
+                ExplicitContent.Prefer, DependencyMode.Optional, false, false, true,
                 content_preferences: contentPreferences,
                 collections: metacx.Collections);
 
@@ -235,7 +235,7 @@ namespace Zalsabex.Broker.Metadata
                             try
                             {
                                 var batchsw = System.Diagnostics.Stopwatch.StartNew();
-                                var res = await _proxy.TranslateTracks(part, mode, ExplicitContent.ExplicitIncluded,
+                                var res = await _proxy.TranslateTracks(part, mode, ExplicitContent.Prefer,
                                     DependencyMode.Optional, false, false, true, contentPreferences, null,
                                     metacx.Collections, null, null, null, ctok);
                                 if (res.IsSuccess)
@@ -328,7 +328,7 @@ namespace Zalsabex.Broker.Metadata
                 TranslateScope.Create(mode, contentPreferences, collections),
                 requestids,
                 (ids, ifNoneMatch) => _proxy.TranslateTracksConditional(
-                    ids, ifNoneMatch, mode, ServiceProxies.MetadataService2.ExplicitContent.ExplicitIncluded,
+                    ids, ifNoneMatch, mode, ServiceProxies.MetadataService2.ExplicitContent.Prefer,
                     ServiceProxies.MetadataService2.DependencyMode.Optional, false, false, true,
                     contentPreferences, null, collections, null, null, null, ctok),
                 fetch,
@@ -336,7 +336,7 @@ namespace Zalsabex.Broker.Metadata
                 {
                     // This serves cached tracks from _metadb. A miss returns null, which tells the
                     // cache to fetch or verify that id.
-                    return _metadb.TryGetValue(new Sooid(tid), out _, out var obj, out _) ? obj : null;
+                    return _metadb.TryGetValue(new Sooid(tid), out _, out ServiceProxies.MetadataService2.Track obj, out _) ? obj : null;
                 },
                 container =>
                 {

@@ -19,7 +19,7 @@ public partial class Module : SharedObject<Module, MediaThread>, Api.Metadata
         var scope = StreamingContext;
         // Artist links send no content preferences. Only the collections of the current streaming
         // scope are passed.
-        var res = await _proxy.ResolveSharedArtistLink(query2, Zalsabex.ServiceProxies.MetadataService2.DependencyMode.All, null, scope.Collections);
+        var res = await _proxy.ResolveSharedArtistLink(query2, Zalsabex.ServiceProxies.MetadataService2.DependencyMode.Full, null, scope.Collections);
         if (res.IsSuccess)
         {
             var data = new ResolveSharedArtistLinkResponse();
@@ -49,7 +49,7 @@ public partial class Module : SharedObject<Module, MediaThread>, Api.Metadata
         var scope = StreamingContext;
         // The caller's content preferences may change which track is returned, so they are passed
         // along with the collections.
-        var res = await _proxy.ResolveSharedTrackLink(query2, Zalsabex.ServiceProxies.MetadataService2.DependencyMode.All, contentPreferences,null, scope.Collections);
+        var res = await _proxy.ResolveSharedTrackLink(query2, Zalsabex.ServiceProxies.MetadataService2.DependencyMode.Full, contentPreferences,null, scope.Collections);
         if (res.IsSuccess)
         {
             var data = new ResolveSharedTrackLinkResponse();

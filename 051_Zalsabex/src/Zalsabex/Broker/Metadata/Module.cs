@@ -514,14 +514,14 @@ namespace Zalsabex.Broker.Metadata
             {
                 metacx = metacx ?? GenericContext;
 
-                const MSP.ExplicitContent excon = MSP.ExplicitContent.Omit;
+                const MSP.ExplicitContent excon = MSP.ExplicitContent.Exclude;
                 const MSP.DependencyMode deps = MSP.DependencyMode.None;
  
                 // ArtistCredit ids are dropped before the request, so the returned list can be
                 // shorter than albumids and is not matched to it by position.
                 var result = await _proxy.TranslateAlbums(
                     albumids.Where(x => x.Type != SooidType.ArtistCredit).Select(x => x.ToString()).ToList(),
-                    MSP.TranslateMode.DoNothing, 
+                    MSP.TranslateMode.TranslateNothing, 
                     excon,
                     deps, 
                     false,

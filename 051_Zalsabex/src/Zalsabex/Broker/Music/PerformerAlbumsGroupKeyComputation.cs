@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 
 namespace Zalsabex.Broker.Music;
 

@@ -148,7 +148,7 @@ namespace Zalsabex.Broker.Music
                 // alone leaves None.
                 if (overlay.ClearBaseType ?? false)
                 {
-                    Type = Zalsabex.Broker.Api.PerformerType.None;
+                    Type = Zalsabex.Broker.Api.PerformerType.Unknown;
                 }
 
                 if (overlay.Type != null)

@@ -523,9 +523,9 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 		if(locations is not null) _locations.Replace(locations.OrderByDescending(x=>x.Count).ThenBy(x=>x.Value.Name));
 		if(toplevelgenres is not null) _toplevelgenres.Replace(toplevelgenres.OrderByDescending(x=>x.Count).ThenBy(x=>x.Value.Name));
 		if(allgenres is not null) _allgenres.Replace(allgenres.OrderByDescending(x=>x.Count).ThenBy(x=>x.Value.Name));
-		// PerformerType.None is dropped so performers without a type do not show up as a
+		// PerformerType.Unknown is dropped so performers without a type do not show up as a
 		// selectable value.
-		if(types is not null) _types.Replace(types.Where(x=>x.Value != Api.PerformerType.None).OrderByDescending(x=>x.Count).ThenBy(x=>x.Value));
+		if(types is not null) _types.Replace(types.Where(x=>x.Value != Api.PerformerType.Unknown).OrderByDescending(x=>x.Count).ThenBy(x=>x.Value));
 		if(periods is not null) _periods.Replace(periods.OrderByDescending(x=>x.Count).ThenBy(x=>x.Value));
 		// Zero counts are removed, and only the 20 largest entries are kept, with ties ordered by
 		// name; priority items can carry a zero count, and the Where removes them.

@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Music {
 				Generation = Generation + 1
 			};
 			return new PlaylistImproverRetentionDecision(next, HelperExists
-				? PlaylistImproverRetentionAction.ExpireHelper
+				? PlaylistImproverRetentionAction.StartRetentionTimer
 				: PlaylistImproverRetentionAction.Nothing);
 		}
 

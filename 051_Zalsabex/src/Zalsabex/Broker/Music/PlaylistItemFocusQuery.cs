@@ -72,15 +72,15 @@ namespace Zalsabex.Broker.Music
             // An empty or null filter leaves its field null, and Accepts treats null as "no
             // constraint" for that field.
             if (!String.IsNullOrEmpty(_criteria.TrackTitleTextFilter))
-                _keytextfilter_tracktitle = TextFilterHelper.GenerateKeyTextFilter(_criteria.TrackTitleTextFilter, fuzzy: true);
+                _keytextfilter_tracktitle = TextFilterHelper.GenerateKeyTextFilter(_criteria.TrackTitleTextFilter);
             if (!String.IsNullOrEmpty(_criteria.AlbumTitleTextFilter))
-                _keytextfilter_albumtitle = TextFilterHelper.GenerateKeyTextFilter(_criteria.AlbumTitleTextFilter, fuzzy: true);
+                _keytextfilter_albumtitle = TextFilterHelper.GenerateKeyTextFilter(_criteria.AlbumTitleTextFilter);
             if (!String.IsNullOrEmpty(_criteria.AlbumPerformedByTextFilter))
-                _keytextfilter_albumperformedby = TextFilterHelper.GenerateKeyTextFilter(_criteria.AlbumPerformedByTextFilter, fuzzy: true);
+                _keytextfilter_albumperformedby = TextFilterHelper.GenerateKeyTextFilter(_criteria.AlbumPerformedByTextFilter);
             if (!String.IsNullOrEmpty(_criteria.TrackMainPerformerTextFilter))
-                _keytextfilter_trackmainperformer = TextFilterHelper.GenerateKeyTextFilter(_criteria.TrackMainPerformerTextFilter, fuzzy: true);
+                _keytextfilter_trackmainperformer = TextFilterHelper.GenerateKeyTextFilter(_criteria.TrackMainPerformerTextFilter);
             if (!String.IsNullOrEmpty(_criteria.TrackComposerTextFilter))
-                _keytextfilter_trackcomposer = TextFilterHelper.GenerateKeyTextFilter(_criteria.TrackComposerTextFilter, fuzzy: true);
+                _keytextfilter_trackcomposer = TextFilterHelper.GenerateKeyTextFilter(_criteria.TrackComposerTextFilter);
             // The path filter is kept as a plain sort key rather than a regex because it is
             // matched exactly, not fuzzily.
             if (!String.IsNullOrEmpty(_criteria.PathTextFilter))

@@ -408,7 +408,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public void UpdatePlaySeconds(Guid broker_id, long play_id, int seconds)
         {
-            if (TryGetValue(broker_id, play_id, out var play))
+            if (TryGetValue(broker_id, play_id, out Play play))
             {
                 play.Seconds = seconds;
                 play.UpdateTimestamp = RealTime.UtcNow;
@@ -817,7 +817,7 @@ namespace Zalsabex.Broker.Music
             {
                 foreach (var id in playids)
                 {
-                    if (TryGetValue(id.Item1, id.Item2, out var play))
+                    if (TryGetValue(id.Item1, id.Item2, out Play play))
                     {
                         play.Deleted = true;
                         play.Synced = false;
@@ -841,7 +841,7 @@ namespace Zalsabex.Broker.Music
             {
                 foreach (var id in playids)
                 {
-                    if (TryGetValue(id.Item1, id.Item2, out var play))
+                    if (TryGetValue(id.Item1, id.Item2, out Play play))
                     {
                         play.Deleted = false;
                         play.Synced = false;

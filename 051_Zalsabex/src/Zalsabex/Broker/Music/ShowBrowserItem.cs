@@ -28,7 +28,7 @@ namespace Zalsabex.Broker.Music {
 			get {
 				// Only library items report a library source; anything else gets an empty list
 				// rather than null.
-				if(_show.Source!=Api.MediaSource.library) return Array.Empty<Api.MediaSource>().ToDataList();
+				if(_show.Source!=Api.MediaSource.Library) return Array.Empty<Api.MediaSource>().ToDataList();
 				return new Api.MediaSource[] { _show.ContentSource }.ToDataList();
 			}
 		}
@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Music {
 		public void EndLoad(Api.AlbumLite item) {
 		}
 
-		public Api.BrowserItemLoadState LoadState => Api.BrowserItemLoadState.loaded;
+		public Api.BrowserItemLoadState LoadState => Api.BrowserItemLoadState.Loaded;
 
 		/// <summary>
 		/// Handlers are discarded because this item never changes after construction.

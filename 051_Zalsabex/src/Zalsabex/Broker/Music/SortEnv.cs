@@ -281,9 +281,9 @@ namespace Zalsabex.Broker.Music
         {
             var env = this;
             return Zalsabex.Core.OrderedCache.ComparerBuilderFactory<ISortableAlbum>.For<LibraryAlbum>()
-                .ThenByString(album => album.GetPerformedBySortKey(env), env.LanguageTitleStringCompare, descending: descending, nullsLast: true)
+                .ThenByString(album => album.GetPerformedBySortKey(env), env.LanguageTitleStringCompare, descending: descending, nullLast: true)
                 .ThenBy(album => album.GetDate(env).HasValue ? (int?)album.GetDate(env).Year : (int?)null, descending, !descending)
-                .ThenByString(album => album.GetLocalizedSortKey(env), env.LanguageStringCompare, descending: descending, nullsLast: true)
+                .ThenByString(album => album.GetLocalizedSortKey(env), env.LanguageStringCompare, descending: descending, nullLast: true)
                 .ThenBy<long>(album => album.AlbumId, descending: descending)
                 .Compile();
         }
@@ -321,18 +321,18 @@ namespace Zalsabex.Broker.Music
                 .Compile();
 
             var performerComp = Zalsabex.Core.OrderedCache.ComparerBuilderFactory<ISortablePerformer>.For<LibraryPerformer>()
-                .ThenByString(p => p.GetPerformerSortKey(performerEnv), performerEnv.LanguageTitleStringCompare, nullsLast: true)
+                .ThenByString(p => p.GetPerformerSortKey(performerEnv), performerEnv.LanguageTitleStringCompare, nullLast: true)
                 .ThenBy<long>(p => p.PerformerId)
                 .Compile();
 
             var composerComp = Zalsabex.Core.OrderedCache.ComparerBuilderFactory<ISortablePerformer>.For<LibraryPerformer>()
-                .ThenByString(p => p.GetComposerSortKey(composerEnv), composerEnv.LanguageTitleStringCompare, nullsLast: true)
+                .ThenByString(p => p.GetComposerSortKey(composerEnv), composerEnv.LanguageTitleStringCompare, nullLast: true)
                 .ThenBy<long>(p => p.PerformerId)
                 .Compile();
 
             var workComp = Zalsabex.Core.OrderedCache.ComparerBuilderFactory<ISortableWork>.For<LibraryWork>()
-                .ThenByString(w => w.GetComposersSortKey(workEnv), workEnv.LanguageTitleStringCompare, nullsLast: true)
-                .ThenByString(w => w.SortKey, workEnv.LanguageTitleStringCompare, nullsLast: true)
+                .ThenByString(w => w.GetComposersSortKey(workEnv), workEnv.LanguageTitleStringCompare, nullLast: true)
+                .ThenByString(w => w.SortKey, workEnv.LanguageTitleStringCompare, nullLast: true)
                 .ThenBy(w => w.GetPerformanceCount(workEnv) ?? 0, descending: true)
                 .ThenBy<long>(w => w.WorkId)
                 .Compile();

@@ -59,7 +59,7 @@ namespace Zalsabex.Broker.Music
 				string isrc = null;
 				if (track is LibraryTrack libraryTrack)
 				{
-					if (library.Database.TryGetValue(track.TrackId, out var soundiizTrack))
+					if (library.Database.TryGetValue(track.TrackId, out TrackLiteData soundiizTrack))
 					{
 						isrc = soundiizTrack.Isrc;
 					}
@@ -102,7 +102,7 @@ namespace Zalsabex.Broker.Music
 				string upc = null;
 				if (album is LibraryAlbum libraryAlbum)
 				{
-					if (library.Database.TryGetValue(libraryAlbum.AlbumId, out var soundiizAlbum))
+					if (library.Database.TryGetValue(libraryAlbum.AlbumId, out AlbumLiteData soundiizAlbum))
 					{
 						upc = soundiizAlbum.ProductCode;
 					}

@@ -40,17 +40,17 @@ namespace Zalsabex.Broker.Music
                 AlbumDatePreference=_criteria.Ordering.AlbumDatePreference
             };
             // Any ordering other than Added falls back to ordering by kind.
-            if(_criteria.Ordering.Ordering==TagItemOrdering.Added)
+            if(_criteria.Ordering.Ordering==TagItemOrdering.AddedTimestamp)
             {
                 // Added order is ascending only when Asc is requested explicitly. Kind order below
                 // is ascending unless Desc is requested. The two differ when the direction is
                 // neither of these.
-                var asc=_criteria.Ordering.Direction==OrderingDirection.Asc;
+                var asc=_criteria.Ordering.Direction==OrderingDirection.Ascending;
                 _ordering=new TagItemAddedTimestampOrdering(_sortenv,asc);
             }
             else
             {
-                var asc=_criteria.Ordering.Direction!=OrderingDirection.Desc;
+                var asc=_criteria.Ordering.Direction!=OrderingDirection.Descending;
                 _ordering=new TagItemTypeOrdering(_sortenv,asc);
             }
             // With a null or empty filter, _keytextfilter stays null and _Accepts skips the text

@@ -97,13 +97,13 @@ public class TantivyLibrarySearchAdapter : LibrarySearchEngineAdapter
         // before the exception propagates.
         try
         {
-            _albumIndex = new TantivySearchEngine<LibraryAlbumDocument>(createNew: true, Path.Combine(indexBasePath, "albums"), spellingCorrector);
-            _trackIndex = new TantivySearchEngine<LibraryTrackDocument>(createNew: true, Path.Combine(indexBasePath, "tracks"), spellingCorrector);
-            _workIndex = new TantivySearchEngine<LibraryWorkDocument>(createNew: true, Path.Combine(indexBasePath, "works"), spellingCorrector);
-            _performerIndex = new TantivySearchEngine<LibraryPerformerDocument>(createNew: true, Path.Combine(indexBasePath, "performers"), spellingCorrector);
-            _genreIndex = new TantivySearchEngine<LibraryGenreDocument>(createNew: true, Path.Combine(indexBasePath, "genres"), spellingCorrector);
-            _labelIndex = new TantivySearchEngine<LibraryLabelDocument>(createNew: true, Path.Combine(indexBasePath, "labels"), spellingCorrector);
-            _tagIndex = new TantivySearchEngine<LibraryTagDocument>(createNew: true, Path.Combine(indexBasePath, "tags"), spellingCorrector);
+            _albumIndex = new TantivySearchEngine<LibraryAlbumDocument>(useMmap: true, Path.Combine(indexBasePath, "albums"), spellingCorrector);
+            _trackIndex = new TantivySearchEngine<LibraryTrackDocument>(useMmap: true, Path.Combine(indexBasePath, "tracks"), spellingCorrector);
+            _workIndex = new TantivySearchEngine<LibraryWorkDocument>(useMmap: true, Path.Combine(indexBasePath, "works"), spellingCorrector);
+            _performerIndex = new TantivySearchEngine<LibraryPerformerDocument>(useMmap: true, Path.Combine(indexBasePath, "performers"), spellingCorrector);
+            _genreIndex = new TantivySearchEngine<LibraryGenreDocument>(useMmap: true, Path.Combine(indexBasePath, "genres"), spellingCorrector);
+            _labelIndex = new TantivySearchEngine<LibraryLabelDocument>(useMmap: true, Path.Combine(indexBasePath, "labels"), spellingCorrector);
+            _tagIndex = new TantivySearchEngine<LibraryTagDocument>(useMmap: true, Path.Combine(indexBasePath, "tags"), spellingCorrector);
 
             if (spellingCorrector != null)
             {

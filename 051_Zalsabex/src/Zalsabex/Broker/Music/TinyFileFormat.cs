@@ -23,7 +23,7 @@ namespace Zalsabex.Broker.Music
 					chanText = "MONO";
 				} else if (_channels == 2) {
 					chanText = "";
-				} else if (layout != StreamChannelLayout.None) {
+				} else if (layout != StreamChannelLayout.Unknown) {
 					chanText = StreamChannelLayoutUtils.ToDisplayString(layout);
 				} else {
 					chanText = $"{_channels}ch";

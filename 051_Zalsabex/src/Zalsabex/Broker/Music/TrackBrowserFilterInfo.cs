@@ -5,6 +5,7 @@ using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
 using Zalsabex.Metadata.Credits;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 using Zalsabex.ServiceProxies.BrowseService;
 
 namespace Zalsabex.Broker.Music;

@@ -2,6 +2,7 @@ using Base;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -139,9 +140,9 @@ namespace Zalsabex.Broker.Music
             // key, the album key, the track key or a performer credit. The track is rejected only
             // when all of them fail.
             if ((_keytextfilter != null) &&
-                !_keytextfilter.MatchKeyTextFilterFast(track.Album.GetPerformedByFilterKey(_env)) &&
-                !_keytextfilter.MatchKeyTextFilterFast(track.Album.GetFilterKey(_env)) &&
-                !_keytextfilter.MatchKeyTextFilterFast(track.FilterKey) &&
+                !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, track.Album.GetPerformedByFilterKey(_env)) &&
+                !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, track.Album.GetFilterKey(_env)) &&
+                !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, track.FilterKey) &&
 
                 !MatchesAnyCredit(track))
             {
@@ -200,7 +201,7 @@ namespace Zalsabex.Broker.Music
             // required genre; with OR, at least one. For example, with required {Opera, Baroque}
             // and an album holding only Opera, AND rejects the track and OR accepts it. Exclusion
             // works the same in both modes: one matching genre rejects the track.
-            if (filter.GenresMode == CriteriaMode.AND)
+            if (filter.GenresMode == CriteriaMode.And)
             {
                 // Genres are matched by Name, so two genre objects with the same name count as the
                 // same genre.
@@ -221,7 +222,7 @@ namespace Zalsabex.Broker.Music
 
             // The mode affects only the required list. Any one excluded label rejects the track in
             // either mode.
-            if (filter.LabelsMode == CriteriaMode.AND)
+            if (filter.LabelsMode == CriteriaMode.And)
             {
                 if (filter.RequireLabels.Count > 0 && !filter.RequireLabels.All(x => track.Album.Labels.Any(y => y.Name == x)))
                     return false;
@@ -240,7 +241,7 @@ namespace Zalsabex.Broker.Music
 
             // Roles are matched only on credits whose performer is _performer, so they restrict
             // what that one performer did on the track.
-            if (filter.RolesMode == CriteriaMode.AND)
+            if (filter.RolesMode == CriteriaMode.And)
             {
                 if (filter.RequireRoles.Count > 0 && !filter.RequireRoles.All(role => track.AnyCredit(cred => cred.Role.Name == role && cred.Performer == _performer)))
                     return false;
@@ -260,7 +261,7 @@ namespace Zalsabex.Broker.Music
             // Composer, conductor, ensemble, performer and producer lists use the resolved arrays
             // from the constructor and compare performers by ==. The same AND/OR rule applies: AND
             // needs a matching credit for every listed person, OR needs one.
-            if (filter.ComposersMode == CriteriaMode.AND)
+            if (filter.ComposersMode == CriteriaMode.And)
             {
                 if (_requirecomposers.Length > 0 && !_requirecomposers.All(p => track.AnyCredit(cred => cred.Type == CreditType.Composer && cred.Performer == p)))
                     return false;
@@ -277,7 +278,7 @@ namespace Zalsabex.Broker.Music
                     return false;
             }
 
-            if (filter.ConductorsMode == CriteriaMode.AND)
+            if (filter.ConductorsMode == CriteriaMode.And)
             {
                 if (_requireconductors.Length > 0 && !_requireconductors.All(p => track.AnyCredit(cred => cred.Type == CreditType.Conductor && cred.Performer == p)))
                     return false;
@@ -294,7 +295,7 @@ namespace Zalsabex.Broker.Music
                     return false;
             }
 
-            if (filter.EnsemblesMode == CriteriaMode.AND)
+            if (filter.EnsemblesMode == CriteriaMode.And)
             {
                 if (_requireensembles.Length > 0 && !_requireensembles.All(p => track.AnyCredit(cred => cred.Type == CreditType.Ensemble && cred.Performer == p)))
                     return false;
@@ -311,7 +312,7 @@ namespace Zalsabex.Broker.Music
                     return false;
             }
 
-            if (filter.PerformersMode == CriteriaMode.AND)
+            if (filter.PerformersMode == CriteriaMode.And)
             {
                 // Soloist and Performer credits both count as a performer here.
                 if (_requireperformers.Length > 0 && !_requireperformers.All(p => track.AnyCredit(cred => (cred.Type == CreditType.Soloist || cred.Type == CreditType.Performer) && cred.Performer == p)))
@@ -329,7 +330,7 @@ namespace Zalsabex.Broker.Music
                     return false;
             }
 
-            if (filter.ProducersMode == CriteriaMode.AND)
+            if (filter.ProducersMode == CriteriaMode.And)
             {
                 // Only production staff whose role name CreditUtil.IsNotableProductionRole accepts
                 // are considered, so other production credits never satisfy or exclude.
@@ -351,7 +352,7 @@ namespace Zalsabex.Broker.Music
             // A work has a single period, so AND with two different required periods rejects every
             // track. A track without a performance gives null here and so matches no non-null
             // period name.
-            if (filter.PeriodsMode == CriteriaMode.AND)
+            if (filter.PeriodsMode == CriteriaMode.And)
             {
                 if (filter.RequirePeriods.Count > 0 && !filter.RequirePeriods.All(x => track.Performance?.Work.Period?.Name == x))
                     return false;
@@ -370,7 +371,7 @@ namespace Zalsabex.Broker.Music
 
             // Forms follow the same single-value rule as periods: AND with several distinct forms
             // matches nothing.
-            if (filter.FormsMode == CriteriaMode.AND)
+            if (filter.FormsMode == CriteriaMode.And)
             {
                 if (filter.RequireForms.Count > 0 && !filter.RequireForms.All(x => track.Performance?.Work.Form?.Name == x))
                     return false;
@@ -389,7 +390,7 @@ namespace Zalsabex.Broker.Music
 
             // Instrumentation is compared as its display string, so required and excluded values
             // must be given in that exact form.
-            if (filter.InstrumentationsMode == CriteriaMode.AND)
+            if (filter.InstrumentationsMode == CriteriaMode.And)
             {
                 if (filter.RequireInstrumentations.Count > 0 && !filter.RequireInstrumentations.All(x => track.Performance?.Work.Instrumentation?.ToDisplayString() == x))
                     return false;
@@ -408,7 +409,7 @@ namespace Zalsabex.Broker.Music
 
             // Works are compared by WorkId, and a track with no performance gives null, which
             // matches no work id that has a value.
-            if (filter.WorksMode == CriteriaMode.AND)
+            if (filter.WorksMode == CriteriaMode.And)
             {
                 if (filter.RequireWorks.Count > 0 && !filter.RequireWorks.All(x => track.Performance?.Work.WorkId == x.WorkId))
                     return false;
@@ -462,7 +463,7 @@ namespace Zalsabex.Broker.Music
             {
                 if (credit.Type == CreditType.Ensemble || credit.Type == CreditType.Conductor || credit.Type == CreditType.Soloist || credit.Type == CreditType.Performer)
                 {
-                    if (_keytextfilter.MatchKeyTextFilterFast(credit.Performer.GetFilterKey(_env)))
+                    if (TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, credit.Performer.GetFilterKey(_env)))
                         return true;
                 }
             }

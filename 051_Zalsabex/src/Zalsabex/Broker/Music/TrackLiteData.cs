@@ -92,7 +92,7 @@ namespace Zalsabex.Broker.Music {
         }
       else if (local.R128Data != null)
         {
-        VolumeNormalizationDataSource = VolumeNormalizationDataSource.R128Tags;
+        VolumeNormalizationDataSource = VolumeNormalizationDataSource.ZalsabexR128;
         // The gain needed to bring measured loudness to -23 LUFS. For example, a loudness of -14
         // gives a gain of -9 dB.
         TrackGain = (-23 - local.R128Data.Loudness);
@@ -101,7 +101,7 @@ namespace Zalsabex.Broker.Music {
         }
       else if (local.Gain != null)
         {
-        VolumeNormalizationDataSource = VolumeNormalizationDataSource.ComputedR128;
+        VolumeNormalizationDataSource = VolumeNormalizationDataSource.ZalsabexReplayGain;
         // Computed gain is shifted by the same -5 used for tags with the default -18 LUFS
         // reference, so the two sources line up. For example, a computed 2 dB becomes -3 dB.
         TrackGain = (local.Gain - 5);
@@ -109,7 +109,7 @@ namespace Zalsabex.Broker.Music {
         }
       else
         {
-        VolumeNormalizationDataSource = VolumeNormalizationDataSource.NoSource;
+        VolumeNormalizationDataSource = VolumeNormalizationDataSource.None;
         }
 
       // Loudness range is taken from R128 data whichever source supplied the gain.
@@ -379,7 +379,7 @@ namespace Zalsabex.Broker.Music {
           {
           MetadataTrackId = TinySooid.Get(overlay.MetadataTrackId.Value);
           // Must have a track id for it to be matched
-          MetadataLookupStatus = MusicDb.MetadataLookupStatus.Matched;
+          MetadataLookupStatus = MusicDb.MetadataLookupStatus.Success;
           }
 
         if (overlay.SourceMetadataAlbumId != null)
@@ -673,9 +673,9 @@ namespace Zalsabex.Broker.Music {
       // to 0.
       switch (BinaryHelper.ReadByte(r, ref o))
       {
-        case 0x01: MetadataLookupStatus = MusicDb.MetadataLookupStatus.Failed; break;
-        case 0x02: MetadataLookupStatus = MusicDb.MetadataLookupStatus.Inconclusive; break;
-        case 0x03: MetadataLookupStatus = MusicDb.MetadataLookupStatus.Matched; break;
+        case 0x01: MetadataLookupStatus = MusicDb.MetadataLookupStatus.Failure; break;
+        case 0x02: MetadataLookupStatus = MusicDb.MetadataLookupStatus.NotFound; break;
+        case 0x03: MetadataLookupStatus = MusicDb.MetadataLookupStatus.Success; break;
       }
       MetadataLookupStatusTimestamp = BinaryHelper.ReadOptionalLong(r, ref o);
       MetadataUpdateTimestamp = BinaryHelper.ReadOptionalLong(r, ref o);
@@ -792,9 +792,9 @@ namespace Zalsabex.Broker.Music {
         switch (MetadataLookupStatus)
         {
           case null: BinaryHelper.WriteByte(0x00, bb); break;
-          case MusicDb.MetadataLookupStatus.Failed: BinaryHelper.WriteByte(0x01, bb); break;
-          case MusicDb.MetadataLookupStatus.Inconclusive: BinaryHelper.WriteByte(0x02, bb); break;
-          case MusicDb.MetadataLookupStatus.Matched: BinaryHelper.WriteByte(0x03, bb); break;
+          case MusicDb.MetadataLookupStatus.Failure: BinaryHelper.WriteByte(0x01, bb); break;
+          case MusicDb.MetadataLookupStatus.NotFound: BinaryHelper.WriteByte(0x02, bb); break;
+          case MusicDb.MetadataLookupStatus.Success: BinaryHelper.WriteByte(0x03, bb); break;
           default: throw new ArgumentException();
         }
         BinaryHelper.WriteOptionalLong(MetadataLookupStatusTimestamp, bb);

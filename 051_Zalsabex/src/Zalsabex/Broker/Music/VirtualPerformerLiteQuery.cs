@@ -161,7 +161,7 @@ namespace Zalsabex.Broker.Music{
 				LanguagePreferences=_criteria.LanguagePreferences
 			};
 			//the performer sections are per letter every other ordering just displays the count in each section.
-			if(_criteria.Ordering.Ordering==PerformerOrdering.Performer){
+			if(_criteria.Ordering.Ordering==PerformerOrdering.Name){
 				// Each section key is the first character of the sort key, upper-cased. An empty
 				// sort key gives an empty key instead of throwing. For example, "beatles" files
 				// under "B".

@@ -4,6 +4,7 @@ using System.Linq;
 using Zalsabex.Broker.Metadata;
 using Zalsabex.Core.OrderedCache;
 using Eldelin.Broker.Music;
+using CatalogNumberUtils = Eldelin.Broker.CatalogNumberUtils;
 
 namespace Zalsabex.Broker.Music
 {

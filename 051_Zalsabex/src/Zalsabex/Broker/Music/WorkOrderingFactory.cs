@@ -56,7 +56,7 @@ namespace Zalsabex.Broker.Music
 				} else {
 					var value = work.LibraryWork;
 					var catalognumber = SortCatalogNumber(value);
-					catalognumber = CatalogNumberMunge.NormalizeCatalogNumberForSorting(catalognumber);
+					catalognumber = Zalsabex.Metadata.CatalogNumberMunge.NormalizeCatalogNumberForSorting(catalognumber);
 					// Inside one catalogue number the stored value is 1000 minus the scaled
 					// popularity, so more popular works sort first; for example 0.9 gives "0100".
 					return $"{catalognumber}\n{(int)(1000 - (value.Popularity ?? 0) * 1000),4:D4}\t{value.SortKey}\t{value.WorkId}";

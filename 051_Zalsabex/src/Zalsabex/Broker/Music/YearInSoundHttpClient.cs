@@ -88,7 +88,7 @@ internal sealed class YearInSoundHttpClient
             {
                 case 429:
                 case 503:
-                    outcome = YearInSoundHttpOutcome.RetryAfter;
+                    outcome = YearInSoundHttpOutcome.Throttled;
                     break;
 
                 case 200:
@@ -101,7 +101,7 @@ internal sealed class YearInSoundHttpClient
                     // 408 is a plain timeout: transient.
                     outcome = (response.StatusCode < 400 || response.StatusCode >= 500 || response.StatusCode == 408)
                         ? YearInSoundHttpOutcome.Transient
-                        : YearInSoundHttpOutcome.Abandon;
+                        : YearInSoundHttpOutcome.Rejected;
                     break;
             }
             return new YearInSoundHttpResult(outcome, response.StatusCode, Phase2RetryAfter.Parse(response.RetryAfter, this._utc_now()), response.Body);

@@ -124,9 +124,9 @@ namespace Zalsabex.Broker.Music
                 if (!go)
                     return null;
                 var result = await Task.Run(send);
-                // Sent and Rejected both end the loop at once, so a hard refusal is never retried;
+                // Accepted and Rejected both end the loop at once, so a hard refusal is never retried;
                 // only the other outcomes lead to a wait and another attempt.
-                if (result.Outcome == YearInSoundHttpOutcome.Sent ||
+                if (result.Outcome == YearInSoundHttpOutcome.Accepted ||
                     result.Outcome == YearInSoundHttpOutcome.Rejected)
                 {
                     return result;
@@ -360,7 +360,7 @@ namespace Zalsabex.Broker.Music
                 () => http.Start(token, prepared.Core, prepared.Target), gated: true);
             if (started == null)
                 return _Stopped();
-            if (started.Value.Outcome != YearInSoundHttpOutcome.Sent)
+            if (started.Value.Outcome != YearInSoundHttpOutcome.Accepted)
                 return _Failed("start", started.Value);
             var start_doc = _Decode(started.Value);
             string? upload_id = _String(start_doc, "upload_id");
@@ -438,7 +438,7 @@ namespace Zalsabex.Broker.Music
                     () => http.Chunk(token, upload_id!, chunk), gated: true);
                 if (response == null)
                     return _Stopped();
-                if (response.Value.Outcome != YearInSoundHttpOutcome.Sent)
+                if (response.Value.Outcome != YearInSoundHttpOutcome.Accepted)
                     return _Failed("chunk " + chunk.Index, response.Value);
             }
             // The per kind row totals are added up across all chunks with ordinal keys and sent
@@ -454,7 +454,7 @@ namespace Zalsabex.Broker.Music
                 () => http.Complete(token, upload_id!, chunks.Count, totals), gated: false);
             if (done == null)
                 return _Stopped();
-            if (done.Value.Outcome != YearInSoundHttpOutcome.Sent)
+            if (done.Value.Outcome != YearInSoundHttpOutcome.Accepted)
                 return _Failed("complete", done.Value);
             var done_doc = _Decode(done.Value);
             var next_sync_after = _Time(done_doc, "next_sync_after");
@@ -597,7 +597,7 @@ namespace Zalsabex.Broker.Music
             // scheduled check-in.
             var answer = await Task.Run(() =>
                 http.Checkin(prepared.Identity.Token!, body.ToOneLine()));
-            if (answer.Outcome != YearInSoundHttpOutcome.Sent)
+            if (answer.Outcome != YearInSoundHttpOutcome.Accepted)
             {
                 _log.Warning("[yearinsound] check-in failed with status " + answer.StatusCode +
                     ", trying again later");

@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Music
 
             // Playlist-index ordering compares item positions directly and ignores TrackOrdering.
             // Every other ordering compares the tracks through the adapter.
-            if (criteria.Ordering.Ordering == PlaylistItemOrdering.PlaylistIndex)
+            if (criteria.Ordering.Ordering == PlaylistItemOrdering.PlaylistItemIndex)
             {
                 bool reverse = criteria.Ordering.Direction ==
                   OrderingDirection.Descending;

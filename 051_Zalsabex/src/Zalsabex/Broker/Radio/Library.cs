@@ -580,7 +580,7 @@ namespace Zalsabex.Broker.Radio
             var direction = _criteria.Ordering.Direction;
             // Only an unspecified direction gets a default. Name, import date and last play
             // default to descending, and anything else to ascending.
-            if (direction == Api.OrderingDirection.None)
+            if (direction == Api.OrderingDirection.Default)
             {
                 direction = ordering == Api.ChannelOrdering.None
                           ? Api.OrderingDirection.Ascending
@@ -588,7 +588,7 @@ namespace Zalsabex.Broker.Radio
                           ? Api.OrderingDirection.Descending
                           : ordering == Api.ChannelOrdering.Name
                           ? Api.OrderingDirection.Descending
-                          : ordering == Api.ChannelOrdering.LastPlay
+                          : ordering == Api.ChannelOrdering.LastPlayed
                           ? Api.OrderingDirection.Descending
                           : Api.OrderingDirection.Ascending
                           ;
@@ -599,7 +599,7 @@ namespace Zalsabex.Broker.Radio
                 if (ordering != Api.ChannelOrdering.None
                  && ordering != Api.ChannelOrdering.ImportDate
                  && ordering != Api.ChannelOrdering.Name
-                 && ordering != Api.ChannelOrdering.LastPlay)
+                 && ordering != Api.ChannelOrdering.LastPlayed)
                 {
                     ordering = Api.ChannelOrdering.None;
                 }
@@ -699,7 +699,7 @@ namespace Zalsabex.Broker.Radio
                     if (!_asc)
                         ret = -ret;
                 }
-                else if (_ordering == Api.ChannelOrdering.LastPlay)
+                else if (_ordering == Api.ChannelOrdering.LastPlayed)
                 {
                     var xdt = x.GetLastPlay(_profileid.GuidData) ?? DateTime.MinValue;
                     var ydt = y.GetLastPlay(_profileid.GuidData) ?? DateTime.MinValue;

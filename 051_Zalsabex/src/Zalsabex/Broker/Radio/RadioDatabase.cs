@@ -104,7 +104,7 @@ public class RadioDatabase : IDisposable
     private bool _TryGetValue<T>(object traceid, byte[] key, out T msg)
         where T : class, IMessage
     {
-        if (TX.TryGetValue(key, out var buffer))
+        if (TX.TryGetValue(key, out ByteBuffer buffer))
         {
             // A stored message of a different type makes the cast return null, and the method then
             // returns false as if nothing was found. The trace call below would then throw on
@@ -149,7 +149,7 @@ public class RadioDatabase : IDisposable
 
     public bool TryGetDirectoryChannel(Sooid channelid, out Station channel)
     {
-        if (TX.TryGetValue(KEY(CACHED_DIRECTORY_CHANNEL, channelid), out var buffer))
+        if (TX.TryGetValue(KEY(CACHED_DIRECTORY_CHANNEL, channelid), out ByteBuffer buffer))
         {
             channel = MessagePackSerializer.Deserialize<Station>(buffer.Data);
             buffer.Release();
@@ -215,7 +215,7 @@ public class RadioDatabase : IDisposable
     {
         byte[] key = KEY(DEFAULT_STREAM, channelid);
 
-        if (TX.TryGetValue(key, out var buffer))
+        if (TX.TryGetValue(key, out ByteBuffer buffer))
         {
             var data = new Sooid(buffer.Data, 0, buffer.Length);
             buffer.Release();

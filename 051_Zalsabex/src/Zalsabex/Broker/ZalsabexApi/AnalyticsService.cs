@@ -107,8 +107,8 @@ namespace Zalsabex.Broker.ZalsabexApi
 						// JSON numbers arrive as double. Whole values are stored as long, so 5.0
 						// becomes 5L while 5.25 stays a double.
 						converted[key] = _isWholeNumber(d)
-							? new PropertyValue(PropertyValueType.Long, (long)d)
-							: new PropertyValue(PropertyValueType.Double, d);
+							? new PropertyValue(PropertyValueType.INTEGER, (long)d)
+							: new PropertyValue(PropertyValueType.FLOAT, d);
 						break;
 					case bool b:
 						converted[key] = b;

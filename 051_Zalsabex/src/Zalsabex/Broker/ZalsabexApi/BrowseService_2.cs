@@ -754,7 +754,7 @@ public class BrowseService_2 : ApiService
             var profile = _state.Accounts.Account.Profiles.FirstOrDefault(x => x.ProfileId == profile_id);
             var rv = await _state.ApiRoot.Radio.BrowseChannels(profile_id, new RadioBrowseCriteria
             {
-                Ordering = RadioBrowseOrdering.PopularFirst,
+                Ordering = RadioBrowseOrdering.Popular,
             }, 100);
 
             if (rv.IsSuccess)

@@ -137,7 +137,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             if (wsm.Type != WebSocketMessageType.Binary)
                 throw new InvalidOperationException("moo only uses binary messages");
             MooMessage msg = null;
-            if (!_parser.TryParse(wsm.Buffer, wsm.Offset, wsm.Count, ref msg)) msg = null;
+            if (!_parser.TryParse(wsm.Buffer, wsm.Offset, wsm.Count, out msg)) msg = null;
             // The frame is released before the parse result is checked, so it is returned even on
             // failure.
             wsm.Complete();

@@ -185,7 +185,7 @@ public class ProfilesService_1: ApiService {
     /// refreshed.
     /// </summary>
     bool _ActuallyChanged(Profile profile) {
-        var json = ProfileToJson(profile).JsonEncode(pretty: true);
+        var json = JSON.JsonEncode(ProfileToJson(profile), indent: true);
         if (_last_profile_data.TryGetValue(profile, out var last_json) && last_json != json) {
             _last_profile_data[profile] = json;
             return true;

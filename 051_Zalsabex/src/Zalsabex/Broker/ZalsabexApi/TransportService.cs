@@ -411,7 +411,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                 && ep.VolumeControlType != VolumeControlType.Network)
             {
                 var vol = new JDictionary();
-                vol["type"] = ep.VolumeControlType == VolumeControlType.Db ? "db" : "number";
+                vol["type"] = ep.VolumeControlType == VolumeControlType.DigitalAttenuationDb ? "db" : "number";
                 vol["min"] = ep.MinVolumeDouble;
                 vol["max"] = ep.MaxVolumeDouble;
                 vol["value"] = ep.VolumeDouble;

@@ -101,7 +101,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 						}
 					});
 				}
-				Cx.Continue("Changed", jDictionary, respond: true);
+				Cx.Continue("Changed", jDictionary, log: true);
 				_last_items = items.ToList();
 			}
 
@@ -214,7 +214,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 								{
 									"items",
 									list.Select((TransportItem x) => MakeQueueItem(x))
-								} }, respond: true);
+								} }, log: true);
 							}
 							else
 							{

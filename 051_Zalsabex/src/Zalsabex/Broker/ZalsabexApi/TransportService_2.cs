@@ -218,7 +218,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			bool result = false;
 			// The flag defaults to true. When it reads false, lists are only diffed while at least
 			// one zone subscriber exists.
-			if (Zalsabex.BitsManagement.Bits.Get("zalsabex.broker.core.roonapi_disable_update_transport_subscriptions_if_subscribed").GetBool(def: true) || _zone_subscriptions.IsSubscribed)
+			if (Zalsabex.BitsManagement.Bits.Get("zalsabex.broker.core.roonapi_disable_update_transport_subscriptions_if_subscribed").GetBool(default_value: true) || _zone_subscriptions.IsSubscribed)
 			{
 				if (_lists_dirty || _dirty_endpoints.Count > 0 || _dirty_zones.Count > 0)
 				{
@@ -313,7 +313,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 							if (subscriber2.Client.Entitlements.Contains("display_zone"))
 							{
 								result = true;
-								subscriber2.Continue("WaveformChanged", jDictionary, respond: true);
+								subscriber2.Continue("WaveformChanged", jDictionary, log: true);
 							}
 						}
 					}
@@ -342,7 +342,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 						result = true;
 						foreach (ApiRequestContext subscriber3 in _output_subscriptions.Subscribers)
 						{
-							subscriber3.Continue("Changed", outputChanges, respond: true);
+							subscriber3.Continue("Changed", outputChanges, log: true);
 						}
 					}
 					// Handler moves happen after sending, and list and list2 no longer hold zones
@@ -414,7 +414,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 								JDictionary jDictionary = new JDictionary();
 								jDictionary.Add("zone_id", Sooid.Encode(zone.ZoneId));
 								jDictionary.Add("lrc", null);
-								obj.Continue(name, jDictionary, respond: true);
+								obj.Continue(name, jDictionary, log: true);
 							}
 						}
 						return;
@@ -437,7 +437,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 							jDictionary2.Add("zone_id", Sooid.Encode(zone.ZoneId));
 							jDictionary2.Add("key", key);
 							jDictionary2.Add("lrc", lRC);
-							obj2.Continue(name2, jDictionary2, respond: true);
+							obj2.Continue(name2, jDictionary2, log: true);
 						}
 					}
 				});
@@ -836,7 +836,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private Zone FindZone(string zone_or_endpoint_id)
 		{
 			Sooid sooid = default;
-			if (!Sooid.TryDecode(zone_or_endpoint_id, ref sooid))
+			if (!Sooid.TryDecode(zone_or_endpoint_id, out sooid))
 			{
 				return null;
 			}
@@ -854,7 +854,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 		private Endpoint FindEndpoint(string endpoint_id)
 		{
 			Sooid endpoint_sooid = default;
-			if (!Sooid.TryDecode(endpoint_id, ref endpoint_sooid))
+			if (!Sooid.TryDecode(endpoint_id, out endpoint_sooid))
 			{
 				return null;
 			}
@@ -882,7 +882,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			{
 				"zones",
 				GetZonesList()
-			} }, respond: true);
+			} }, log: true);
 			// Entitled clients get every zone's waveform and a forced lyrics send, since the
 			// lyrics cache only reports track changes.
 			if (rcx.Client.Entitlements.Contains("display_zone"))
@@ -891,7 +891,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 					foreach (Zone item in _broker.Transport.Zones)
 					{
 						JDictionary jDictionary = ZoneWaveformToJson(item);
-						rcx.Continue("WaveformChanged", jDictionary, respond: true);
+						rcx.Continue("WaveformChanged", jDictionary, log: true);
 						UpdateLyrics(item, new ApiRequestContext[1] { rcx }, force: true);
 					}
 					return;
@@ -922,7 +922,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			{
 				"outputs",
 				GetOutputsList()
-			} }, respond: true);
+			} }, log: true);
 		}
 
 		private void req_unsubscribe_outputs(ApiRequestContext rcx, JDictionary request)
@@ -1210,7 +1210,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 				{
 					if (endpoint.IsAvailable)
 					{
-						endpoint.SetMute(value: true);
+						endpoint.SetMute(mute: true);
 					}
 				}
 				Delay(delegate
@@ -1223,7 +1223,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 				{
 					if (endpoint2.IsAvailable)
 					{
-						endpoint2.SetMute(value: false);
+						endpoint2.SetMute(mute: false);
 					}
 				}
 				rcx.Complete("Success");
@@ -1249,7 +1249,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			{
 				if (text == "unmute")
 				{
-					endpoint.SetMute(value: false);
+					endpoint.SetMute(mute: false);
 					Delay(delegate
 					{
 						rcx.Complete("Success");
@@ -1268,7 +1268,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			}
 			else
 			{
-				endpoint.SetMute(value: true);
+				endpoint.SetMute(mute: true);
 				Delay(delegate
 				{
 					rcx.Complete("Success");
@@ -1291,7 +1291,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 			}
 			string @string = request.GetString("zone_or_output_id");
 			Sooid item = default;
-			if (Sooid.TryDecode(@string, ref item))
+			if (Sooid.TryDecode(@string, out item))
 			{
 				if (item.Type == 22)
 				{

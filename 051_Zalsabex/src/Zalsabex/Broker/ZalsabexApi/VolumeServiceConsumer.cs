@@ -39,7 +39,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             _type = VolumeControlType.Number; break;
 
           case "db":
-            _type = VolumeControlType.Db; break;
+            _type = VolumeControlType.DigitalAttenuationDb; break;
 
           case "incremental":
             _type = VolumeControlType.Incremental; break;
