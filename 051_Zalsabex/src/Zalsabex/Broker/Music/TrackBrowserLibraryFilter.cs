@@ -2,6 +2,7 @@ using Base;
 using Zalsabex;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -139,9 +140,9 @@ namespace Zalsabex.Broker.Music
             // key, the album key, the track key or a performer credit. The track is rejected only
             // when all of them fail.
             if ((_keytextfilter != null) &&
-                !_keytextfilter.MatchKeyTextFilterFast(track.Album.GetPerformedByFilterKey(_env)) &&
-                !_keytextfilter.MatchKeyTextFilterFast(track.Album.GetFilterKey(_env)) &&
-                !_keytextfilter.MatchKeyTextFilterFast(track.FilterKey) &&
+                !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, track.Album.GetPerformedByFilterKey(_env)) &&
+                !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, track.Album.GetFilterKey(_env)) &&
+                !TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, track.FilterKey) &&
 
                 !MatchesAnyCredit(track))
             {
@@ -462,7 +463,7 @@ namespace Zalsabex.Broker.Music
             {
                 if (credit.Type == CreditType.Ensemble || credit.Type == CreditType.Conductor || credit.Type == CreditType.Soloist || credit.Type == CreditType.Performer)
                 {
-                    if (_keytextfilter.MatchKeyTextFilterFast(credit.Performer.GetFilterKey(_env)))
+                    if (TextFilterHelper.MatchKeyTextFilterFast(_keytextfilter, credit.Performer.GetFilterKey(_env)))
                         return true;
                 }
             }
