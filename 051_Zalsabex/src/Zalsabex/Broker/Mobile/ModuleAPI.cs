@@ -31,6 +31,7 @@ namespace Zalsabex.Broker.Mobile
       // Routing below matches on the path without its query string, so query parameters never
       // affect which handler is chosen.
       var path = tx.Request.Path;
+      var scope = new RequestScope(this, tx, path);
 
       // This check comes before any logging or routing, so while the module is not connectible
       // every request, known or unknown, gets the same reply and reaches no handler.
@@ -73,222 +74,222 @@ namespace Zalsabex.Broker.Mobile
         {
           // The handler is passed to Authorize rather than called directly, so it runs only if the
           // request passes authorization.
-          await Authorize(tx, Hello);
+          await Authorize(tx, scope.Hello);
         }
         else if (path == "/profiles" && tx.Request.Method == HttpMethod.Get)
         {
           // Only GET is accepted here. A POST to "/profiles" matches no route and falls through to
           // NotFound, not MethodNotAllowed.
-          await Authorize(tx, Profiles);
+          await Authorize(tx, scope.Profiles);
         }
 
         else if (path == "/pages/album" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Albums);
+          await Authorize(tx, scope.Albums);
         else if (path == "/pages/show" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Show);
+          await Authorize(tx, scope.Show);
         else if (path == "/pages/artist" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Artist);
+          await Authorize(tx, scope.Artist);
         else if (path == "/pages/search" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Search);
+          await Authorize(tx, scope.Search);
         else if (path == "/pages/searchlanding" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, SearchLanding);
+          await Authorize(tx, scope.SearchLanding);
         else if (path == "/pages/instantsearch" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, InstantSearch);
+          await Authorize(tx, scope.InstantSearch);
         else if (path == "/pages/mix" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Mix);
+          await Authorize(tx, scope.Mix);
         else if (path == "/pages/playlist" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Playlist);
+          await Authorize(tx, scope.Playlist);
         else if (path == "/pages/folderbrowser" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, FolderBrowser);
+          await Authorize(tx, scope.FolderBrowser);
         else if (path == "/pages/folderdetails" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, FolderItems);
+          await Authorize(tx, scope.FolderItems);
         else if (path == "/pages/station" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Station);
+          await Authorize(tx, scope.Station);
         else if (path == "/pages/genre" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Genre);
+          await Authorize(tx, scope.Genre);
         else if (path == "/pages/landing-page/qobuz" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QobuzLandingPage);
+          await Authorize(tx, scope.QobuzLandingPage);
         else if (path == "/pages/landing-page/tidal" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalLandingPage);
+          await Authorize(tx, scope.TidalLandingPage);
         else if (path == "/pages/landing-page/tidal/genre" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalLandingPageGenreBrowser);
+          await Authorize(tx, scope.TidalLandingPageGenreBrowser);
         else if (path == "/pages/landing-page/tidal/mood" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalLandingPageMoodBrowser);
+          await Authorize(tx, scope.TidalLandingPageMoodBrowser);
         else if (path.StartsWith("/tidal/mixes/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetMixes);
+          await Authorize(tx, scope.TidalGetMixes);
         else if (path.StartsWith("/tidal/playlists/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetPlaylist);
+          await Authorize(tx, scope.TidalGetPlaylist);
         else if (path.StartsWith("/tidal/albums/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetAlbum);
+          await Authorize(tx, scope.TidalGetAlbum);
         else if (path.StartsWith("/tidal/tracks/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetTracks);
+          await Authorize(tx, scope.TidalGetTracks);
         else if (path.StartsWith("/tidal/genre/playlists/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetGenrePlaylists);
+          await Authorize(tx, scope.TidalGetGenrePlaylists);
         else if (path.StartsWith("/tidal/genre/albums/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetGenreAlbums);
+          await Authorize(tx, scope.TidalGetGenreAlbums);
         else if (path.StartsWith("/tidal/genre/tracks/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TidalGetGenreTracks);
+          await Authorize(tx, scope.TidalGetGenreTracks);
         else if (path == "/pages/landing-page/kkbox" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, KkboxLandingPage);
+          await Authorize(tx, scope.KkboxLandingPage);
         else if (path.StartsWith("/kkbox/playlists/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, KkboxGetPlaylist);
+          await Authorize(tx, scope.KkboxGetPlaylist);
         else if (path.StartsWith("/kkbox/albums/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, KkboxGetAlbum);
+          await Authorize(tx, scope.KkboxGetAlbum);
         else if (path.StartsWith("/kkbox/tracks/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, KkboxGetTracks);
+          await Authorize(tx, scope.KkboxGetTracks);
 
         else if (path.StartsWith("/qobuz/albums/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QobuzGetAlbum);
+          await Authorize(tx, scope.QobuzGetAlbum);
         else if (path.StartsWith("/qobuz/playlists/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QobuzGetPlaylist);
+          await Authorize(tx, scope.QobuzGetPlaylist);
         else if (path.StartsWith("/qobuz/artists/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QobuzGetArtist);
+          await Authorize(tx, scope.QobuzGetArtist);
         else if (path.StartsWith("/qobuz/tracks/") && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QobuzGetTracks);
+          await Authorize(tx, scope.QobuzGetTracks);
         else if (path == "/pages/landing-page/zenvenex" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, ZenvenexLandingPage);
+          await Authorize(tx, scope.ZenvenexLandingPage);
 
         else if (path == "/pages/home" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Home);
+          await Authorize(tx, scope.Home);
         else if (path == "/pages/composition" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Composition);
+          await Authorize(tx, scope.Composition);
         else if (path == "/pages/genrebrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, GenreBrowser);
+          await this.Authorize(tx, scope.GenreBrowser);
         else if (path == "/pages/stationbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, StationBrowser);
+          await this.Authorize(tx, scope.StationBrowser);
         else if (path == "/pages/liveradio" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, LiveRadioBrowse);
+          await Authorize(tx, scope.LiveRadioBrowse);
         else if (path == "/pages/albumbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, AlbumBrowser);
+          await this.Authorize(tx, scope.AlbumBrowser);
         else if (path == "/pages/trackbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, TrackBrowser);
+          await this.Authorize(tx, scope.TrackBrowser);
         else if (path == "/pages/artistbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, ArtistBrowser);
+          await this.Authorize(tx, scope.ArtistBrowser);
         else if (path == "/pages/composerbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, ComposerBrowser);
+          await this.Authorize(tx, scope.ComposerBrowser);
         else if (path == "/pages/compositionbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, CompositionBrowser);
+          await this.Authorize(tx, scope.CompositionBrowser);
 
         else if (path == "/focus/albumbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, AlbumBrowser);
+          await this.Authorize(tx, scope.FocusAlbumBrowser);
 
         else if (path == "/focus/albumbrowser/artists" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, AlbumBrowserArtistFacets);
+          await Authorize(tx, scope.FocusAlbumBrowserArtists);
 
         else if (path == "/focus/albumbrowser/labels" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, AlbumBrowserLabelFacets);
+          await Authorize(tx, scope.FocusAlbumBrowserLabels);
 
         else if (path == "/focus/trackbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, TrackBrowser);
+          await this.Authorize(tx, scope.FocusTrackBrowser);
 
         else if (path == "/focus/trackbrowser/artists" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, TrackBrowserArtistFacets);
+          await Authorize(tx, scope.FocusTrackBrowserArtists);
 
         else if (path == "/focus/artistbrowser" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, ArtistBrowser);
+          await this.Authorize(tx, scope.FocusArtistBrowser);
 
         else if (path == "/focus/artistbrowser/countries" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, ArtistBrowserCountryFacets);
+          await Authorize(tx, scope.FocusArtistBrowserCountries);
 
         else if (path == "/focus/composerbrowser" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, ComposerBrowser);
+          await Authorize(tx, scope.FocusComposerBrowser);
 
         else if (path == "/focus/composerbrowser/countries" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, ComposerBrowserCountryFacets);
+          await Authorize(tx, scope.FocusComposerBrowserCountries);
         else if (path == "/focus/composerbrowser/birthplaces" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, ComposerBrowserBirthplaceFacets);
+          await Authorize(tx, scope.FocusComposerBrowserBirthplaces);
         else if (path == "/focus/composerbrowser/deathplaces" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, ComposerBrowserDeathplaceFacets);
+          await Authorize(tx, scope.FocusComposerBrowserDeathplaces);
 
         else if (path == "/focus/compositionbrowser" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, CompositionBrowser);
+          await Authorize(tx, scope.FocusCompositionBrowser);
         else if (path == "/focus/compositionbrowser/instrumentations" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, CompositionBrowserInstrumentationsFacets);
+          await Authorize(tx, scope.FocusCompositionBrowserInstrumentations);
         else if (path == "/focus/compositionbrowser/forms" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, CompositionBrowserFormsFacets);
+          await Authorize(tx, scope.FocusCompositionBrowserForms);
         else if (path == "/focus/compositionbrowser/composers" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, CompositionBrowserComposerFacets);
+          await Authorize(tx, scope.FocusCompositionBrowserComposers);
 
         else if (path == "/browse/artist/albums" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, AlbumsForArtistSubsearch);
+          await this.Authorize(tx, scope.BrowseArtistAlbums);
         else if (path == "/browse/artist/shows" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, ShowsForArtistSubsearch);
+          await this.Authorize(tx, scope.BrowseArtistShows);
         else if (path == "/browse/artist/recordings" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, RecordingsForArtistSubsearch);
+          await this.Authorize(tx, scope.BrowseArtistRecordings);
         else if (path == "/browse/artist/compositions" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, CompositionsForArtistBrowse);
+          await this.Authorize(tx, scope.BrowseArtistCompositions);
         else if (path == "/browse/composition/albums" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, AlbumsForCompositionSubsearch);
+          await this.Authorize(tx, scope.BrowseCompositionAlbums);
         else if (path == "/browse/composition/recordings" && tx.Request.Method == HttpMethod.Post)
-          await this.Authorize(tx, RecordingsForCompositionSubsearch);
+          await this.Authorize(tx, scope.BrowseCompositionRecordings);
         else if (path == "/sync" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Sync);
+          await Authorize(tx, scope.Sync);
         else if (path == "/download/smart" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, SmartDownload);
+          await Authorize(tx, scope.DownloadSmart);
         else if (path == "/metadata" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, Metadata);
+          await Authorize(tx, scope.Metadata);
         else if (path == "/tracks/match" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, MatchTrack);
+          await Authorize(tx, scope.TracksMatch);
         else if (path == "/search/voice" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, VoiceSearch);
+          await Authorize(tx, scope.VoiceSearch);
         else if (path == "/link/resolve" && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, LinkResolve);
+          await Authorize(tx, scope.LinkResolve);
         else if (path.StartsWith("/mixes/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetMixArt);
+          await Authorize(tx, scope.ObjectMix);
         else if (path.StartsWith("/mixes/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QueryMixInfo);
+          await Authorize(tx, scope.ObjectMixV2);
         else if (path.StartsWith("/playlists/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetPlaylistArt);
+          await Authorize(tx, scope.ObjectPlaylist);
         else if (path.StartsWith("/playlists/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QueryPlaylistInfo);
+          await Authorize(tx, scope.ObjectPlaylistV2);
         else if (path.StartsWith("/albums/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetAlbumArt);
+          await Authorize(tx, scope.ObjectAlbum);
         else if (path.StartsWith("/albums/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QueryAlbumInfo);
+          await Authorize(tx, scope.ObjectAlbumV2);
         else if (path.StartsWith("/tracks/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, QueryTracksArtwork);
+          await Authorize(tx, scope.ObjectTrack);
         else if (path.StartsWith("/tracks/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QueryTrackInfo);
+          await Authorize(tx, scope.ObjectTrackV2);
         else if (path.StartsWith("/tracks", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, GetTrackArt);
+          await Authorize(tx, scope.ObjectTracksPost);
         else if (path.StartsWith("/compositions/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, QueryCompositionInfo);
+          await Authorize(tx, scope.ObjectComposition);
         else if (path.StartsWith("/artists/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, QueryArtistInfo);
+          await Authorize(tx, scope.ObjectArtist);
         else if (path.StartsWith("/artists/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, QueryArtistInfo);
+          await Authorize(tx, scope.ObjectArtistV2);
         else if (path.StartsWith("/stations/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, QueryStationInfo);
+          await Authorize(tx, scope.ObjectStation);
         else if (path.StartsWith("/genres/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetGenreImage);
+          await Authorize(tx, scope.ObjectGenre);
         else if (path.StartsWith("/folder", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, GetFolderArt);
+          await Authorize(tx, scope.ObjectFolderV2);
         else if (path.StartsWith("/contentlocation", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetContentLocationArt);
+          await Authorize(tx, scope.ObjectContentLocation);
         else if (path.StartsWith("/files", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetFilesArt);
+          await Authorize(tx, scope.ObjectFiles);
         else if (path.StartsWith("/portverify/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
           await this.API_portverify(tx, path.Substring("/portverify/".Length));
         else if (path.StartsWith("/playback/info/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, PlaybackInfo);
+          await Authorize(tx, scope.PlaybackInfo);
         else if (path.StartsWith("/playback/", StringComparison.Ordinal) && (tx.Request.Method == HttpMethod.Get || tx.Request.Method == HttpMethod.Head))
           await this.API_playback(tx, path.Substring("/playback/".Length));
         else if (path.StartsWith("/download/", StringComparison.Ordinal) && (tx.Request.Method == HttpMethod.Get || tx.Request.Method == HttpMethod.Post))
-          await Authorize(tx, GetDownload);
+          await Authorize(tx, scope.Download);
         else if (path.StartsWith("/radio/session/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, RadioPlayback);
+          await Authorize(tx, scope.Radio);
         else if (path.StartsWith("/coreupdate", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, CoreUpdateHandler);
+          await Authorize(tx, scope.CoreUpdate);
         else if (path.StartsWith("/link/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Post)
-          await Authorize(tx, GetLinkUrl);
+          await Authorize(tx, scope.LinkGenerate);
         else if (path.StartsWith("/shows/venue/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetVenueArt);
+          await Authorize(tx, scope.ShowsByVenue);
         else if (path.StartsWith("/shows/song/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetShowArt);
+          await Authorize(tx, scope.ShowsBySong);
         else if (path.StartsWith("/shows/artists/by_year/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetArtistsByYearArt);
+          await Authorize(tx, scope.ArtistsShowsByYear);
         else if (path.StartsWith("/shows/by_artist/", StringComparison.Ordinal) && tx.Request.Method == HttpMethod.Get)
-          await Authorize(tx, GetArtistShowsArt);
+          await Authorize(tx, scope.ShowsByArtist);
         else
         {
           // Any path or method pair not matched above ends here, including a known path sent with
