@@ -17,5 +17,9 @@ namespace Zalsabex.Broker.Api
         Galvelin = 12,
         Linn = 13,
         Cast = 14,
+        NowPlaying = 15,
+        CalriRioMobile = 16,
+        Analog = 17,
+        SoundMatic = 18,
     }
 }

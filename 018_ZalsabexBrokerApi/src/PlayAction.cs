@@ -16,6 +16,7 @@ namespace Zalsabex.Broker.Api
 		PlayedPreviewUrls,
 		PlayedLocalFiles,
 		SwimStarted,
-		FailedInMeasurementMode
+		FailedInMeasurementMode,
+		ChannelCannotPlay
 	}
 }

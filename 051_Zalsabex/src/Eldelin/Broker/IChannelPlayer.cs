@@ -21,6 +21,10 @@ public interface IChannelPlayer
 
     bool CanSkip { get; }
     /// <summary>
+    /// True while the player is recovering its stream; the zone neither suspends nor stops for it.
+    /// </summary>
+    bool IsRecovering { get; }
+    /// <summary>
     /// The callback reports whether a skip really happened; check CanSkip first.
     /// </summary>
     void Skip(Callback<bool> cb_didskip);

@@ -88,6 +88,14 @@ namespace Zalsabex.Audio
 		StoppedDeviceInitFailed,
 		/// <summary>Request device sleep.</summary>
 		RequestSuspend,
+		/// <summary>Track was suspended to relieve memory pressure.</summary>
+		SuspendedDueMemoryPressure,
+		/// <summary>Track was cleared from the player.</summary>
+		Cleared,
+		/// <summary>Track stopped from the control side of the endpoint.</summary>
+		StoppedControl,
+		/// <summary>A seek could not be carried out.</summary>
+		SeekError,
 	}
 
 	/// <summary>

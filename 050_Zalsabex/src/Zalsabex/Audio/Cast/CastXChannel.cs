@@ -407,7 +407,7 @@ public class CastReceiverChannel : CastChannel
         public bool?        IsMuted              { get; }
         public double?      StepInterval         { get; }
 
-        public enum ControlType { Attenuation, Fixed, Master, Unknown }
+        public enum ControlType { Attenuation, Fixed, Master, Unknown, Fader }
 
         public CastVolumeStatus(JDictionary json)
         {

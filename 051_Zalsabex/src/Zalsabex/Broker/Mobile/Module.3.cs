@@ -239,6 +239,24 @@ namespace Zalsabex.Broker.Mobile
                 _TransitionTailscaleStatus(result.Surface.Value);
         }
 
+        // A poll has ended: a request that came in while it ran starts the next one now.
+        void FinishPoll(TailscaleHealth.PollGate start)
+        {
+            var done = TailscaleHealth.OnPollCompleted(
+                _tailscale_poll_requeue,
+                _tailscale_requeue_immediate);
+            _tailscale_poll_inflight = done.Inflight;
+            _tailscale_poll_requeue = done.Requeue;
+            _tailscale_requeue_immediate = done.RequeueImmediate;
+            if (done.Start)
+                _ = PollTailscaleOnce(done.StartImmediate);
+        }
+
+        void RequestTailscaleStatusRefresh()
+        {
+            _ = PollTailscaleOnce(true);
+        }
+
         static void ObserveFault(Task t)
         {
             t.ContinueWith(x => { var e = x.Exception; },

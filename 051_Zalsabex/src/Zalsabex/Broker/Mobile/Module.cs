@@ -56,7 +56,7 @@ namespace Zalsabex.Broker.Mobile
         /// Connections are only attempted when all three states agree: account Connected, machine
         /// Active and broker load Ready.
         /// </summary>
-        private bool _isConnectible => _accountStatus == AccountStatus.Connected && _machineStatus == MachineStatus.Active && _brokerLoadStatus == BrokerLoadStatus.Ready;
+        private bool _isConnectible => _accountStatus == AccountStatus.LoggedIn && _machineStatus == MachineStatus.Licensed && _brokerLoadStatus == BrokerLoadStatus.Ready;
         private Dictionary<IPAddress, RootDevice> _upnp_rootdevice_by_ip = new();
         private Dictionary<IPAddress, (EventSubscription, EventPropertyValueDelegate)> _upnp_eventsubscription_by_ip = new();
         /// <summary>
@@ -85,6 +85,8 @@ namespace Zalsabex.Broker.Mobile
 
         private int _upnp_pinhole_seq;
         private int _natpmp_mapping_seq;
+        private bool _natpmp_lock;
+        private bool _natpmp_restart_lock;
 
         // MultiNAT Verification
         private bool _multinat_enabled;

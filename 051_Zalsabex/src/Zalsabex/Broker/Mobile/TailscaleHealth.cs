@@ -16,9 +16,9 @@ namespace Zalsabex.Broker.Mobile
         /// Consecutive genuine abnormal readings required before an
         /// unhealthy state is surfaced. A flaky LocalAPI or a transient
         /// downstate must recover on the next poll rather than flipping
-        /// the UI (Connected → Failed → Connected). Applies only to the
-        /// <see cref="TailscaleStatus.Failed"/> /
-        /// <see cref="TailscaleStatus.NotConnected"/> transitions; connected
+        /// the UI (Ok → Unhealthy → Ok). Applies only to the
+        /// <see cref="TailscaleStatus.Unhealthy"/> /
+        /// <see cref="TailscaleStatus.Down"/> transitions; connected
         /// or needs-login readings surface immediately and reset the streak.
         /// </summary>
         public const int UnhealthyDebounce = 2;
@@ -26,8 +26,8 @@ namespace Zalsabex.Broker.Mobile
         /// <summary>
         /// Maps BackendState + Health → coarse VPN status. BackendState is
         /// the authoritative signal; Health (actionable warnings) can only
-        /// demote Running → Failed, never promote a down state. Running
-        /// with only benign Health noise stays Connected.
+        /// demote Running → Unhealthy, never promote a down state. Running
+        /// with only benign Health noise stays Ok.
         /// </summary>
         public static TailscaleStatus Classify(string backendState, IReadOnlyList<string> health, bool hasProfile)
         {
@@ -39,15 +39,15 @@ namespace Zalsabex.Broker.Mobile
             switch (backendState)
             {
                 case "Running":
-                    // With a null or all-benign health list a Running client counts as Connected.
-                    return HasActionableHealthWarning(health) ? TailscaleStatus.Failed : TailscaleStatus.Connected;
+                    // With a null or all-benign health list a Running client counts as Ok.
+                    return HasActionableHealthWarning(health) ? TailscaleStatus.Unhealthy : TailscaleStatus.Ok;
                 case "NeedsLogin":
                     // Without a state-store profile, show it as unknown
                     // rather than "Needs sign in".
                     return hasProfile ? TailscaleStatus.NeedsLogin : TailscaleStatus.Unknown;
                 case "Stopped":
                 case "NoState":
-                    return TailscaleStatus.NotConnected;
+                    return TailscaleStatus.Down;
                 // Anything not matched here maps to Unknown, which Debounce treats as transient
                 // and does not surface.
                 default: // Starting, NeedsMachineAuth, unknown future states
@@ -64,7 +64,7 @@ namespace Zalsabex.Broker.Mobile
 
             foreach (string warning in health)
             {
-                // One non-benign entry is enough to report Running as Failed.
+                // One non-benign entry is enough to report Running as Unhealthy.
                 if (!IsBenignHealthWarning(warning))
                 {
                     return true;
@@ -197,7 +197,7 @@ namespace Zalsabex.Broker.Mobile
         /// <summary>
         /// Classifies a <c>tailscale status --json</c> polling exec. A
         /// timeout is Unknown (retry), a parseable blob is classified, and
-        /// anything else is NotConnected.
+        /// anything else is Down.
         /// </summary>
         public static TailscaleStatus ClassifyExec(bool timedOut, string stdout, bool hasProfile = true)
         {
@@ -209,9 +209,9 @@ namespace Zalsabex.Broker.Mobile
             {
                 return Classify(backendState, health, hasProfile);
             }
-            // Output that cannot be parsed after a completed exec counts as NotConnected, not
+            // Output that cannot be parsed after a completed exec counts as Down, not
             // Unknown.
-            return TailscaleStatus.NotConnected;
+            return TailscaleStatus.Down;
         }
 
         /// <summary>
@@ -281,9 +281,9 @@ namespace Zalsabex.Broker.Mobile
         /// <summary>
         /// Folds one classification into the debounce state. Pure so it is
         /// unit-testable. Transient readings (<see cref="TailscaleStatus.Unknown"/>)
-        /// hold the surfaced status and keep the streak. Connected and
+        /// hold the surfaced status and keep the streak. Ok and
         /// NeedsLogin readings surface immediately and reset the streak. A
-        /// genuine abnormal reading (Failed / NotConnected) surfaces only
+        /// genuine abnormal reading (Unhealthy / Down) surfaces only
         /// once it has repeated <see cref="UnhealthyDebounce"/> times in a row,
         /// except when <paramref name="immediate"/> bypasses the hold.
         /// </summary>
@@ -293,11 +293,11 @@ namespace Zalsabex.Broker.Mobile
             {
                 return new DebounceResult(prevStreak, null);
             }
-            if (reading == TailscaleStatus.Connected || reading == TailscaleStatus.NeedsLogin)
+            if (reading == TailscaleStatus.Ok || reading == TailscaleStatus.NeedsLogin)
             {
                 return new DebounceResult(0, reading);
             }
-            // With UnhealthyDebounce 2: a first Failed reading gives streak 1 and nothing
+            // With UnhealthyDebounce 2: a first Unhealthy reading gives streak 1 and nothing
             // surfaces; a second gives streak 2 and surfaces.
             int streak = prevStreak + 1;
             return new DebounceResult(streak, (immediate || streak >= UnhealthyDebounce) ? (TailscaleStatus?)reading : null);

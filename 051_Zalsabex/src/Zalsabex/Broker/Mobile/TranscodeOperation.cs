@@ -173,7 +173,7 @@ namespace Zalsabex.Broker.Mobile
 
 			if (stream.Format.Channels > 2)
 			{
-				if (stream.Format.ChannelLayout == StreamChannelLayout.Layout51)
+				if (stream.Format.ChannelLayout == StreamChannelLayout.CH_5_0)
 				{
 					var recipe = new List<RemixSpec>();
 					// Each output channel gets the matching front channel, the center at -3 dB
@@ -192,7 +192,7 @@ namespace Zalsabex.Broker.Mobile
 					stream = new RemixStream(env, stream, 2, recipe.ToArray());
 					signalPath.Add(new JDictionary { ["type"] = "channel_mixing", ["quality"] = "enhanced", ["description"] = "5.0 → 2.0" });
 				}
-				else if (stream.Format.ChannelLayout == StreamChannelLayout.Layout51BackSurround)
+				else if (stream.Format.ChannelLayout == StreamChannelLayout.CH_5_1)
 				{
 					var recipe = new List<RemixSpec>();
 					var dbPad = -6.0;
@@ -206,7 +206,7 @@ namespace Zalsabex.Broker.Mobile
 					stream = new RemixStream(env, stream, 2, recipe.ToArray());
 					signalPath.Add(new JDictionary { ["type"] = "channel_mixing", ["quality"] = "enhanced", ["description"] = "5.1 → 2.0" });
 				}
-				else if (stream.Format.ChannelLayout == StreamChannelLayout.Layout71)
+				else if (stream.Format.ChannelLayout == StreamChannelLayout.CH_7_1)
 				{
 					var recipe = new List<RemixSpec>();
 					// A larger pad than the 5.x layouts because each output channel sums four

@@ -287,12 +287,12 @@ namespace Zalsabex.Broker.Transport
                     _client = null;
                     _isconnected = false;
                     // The reason is decided under the lock together with clearing _ended, so a
-                    // client that EndSession marked always reads as Requested, even if the
+                    // client that EndSession marked always reads as Ended, even if the
                     // receiver closed it too.
                     reason = ReferenceEquals(_ended, client)
-                        ? AirPlayDisconnect.Requested
+                        ? AirPlayDisconnect.Ended
                         : client.ClosedByReceiver
-                            ? AirPlayDisconnect.Unreachable
+                            ? AirPlayDisconnect.Closed
                             : AirPlayDisconnect.Lost;
                     _ended = null;
                 }

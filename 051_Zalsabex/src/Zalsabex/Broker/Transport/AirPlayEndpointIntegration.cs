@@ -90,7 +90,7 @@ namespace Zalsabex.Broker.Transport
 				{
 					return VolumeControlType.None;
 				}
-				return VolumeControlType.Virtual;
+				return VolumeControlType.Other;
 			}
 		}
 

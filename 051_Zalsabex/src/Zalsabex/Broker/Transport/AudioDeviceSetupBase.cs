@@ -38,7 +38,7 @@ namespace Zalsabex.Broker.Transport
 		/// </summary>
 		public AudioDeviceSetupBase( Module module, DEVICETYPE dev )
 		{
-			Log = new Logger( args: ["audiodevice/setup", dev.Name] );
+			Log = new Logger( prefixes: ["audiodevice/setup", dev.Name] );
 			_module = module;
 			_device = dev;
 

@@ -595,7 +595,7 @@ namespace Zalsabex.Broker.Transport {
 				feedback = fb => cx.Post(() => { feedback_orig(fb); });
 
 				var track = new AudioInputTrack(this, track_id, type, media_url, media_start_ms, media_end_ms, seek_position_ms, info, feedback);
-				if (slot == AudioInputSlot.Default)
+				if (slot == AudioInputSlot.Play)
 				{
 					Dirty();
 					Log.WriteTrace($"replacing play slot with {track}");

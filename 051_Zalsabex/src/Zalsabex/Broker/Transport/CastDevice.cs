@@ -789,7 +789,7 @@ namespace Zalsabex.Broker.Transport
 
 		private void _UpdatePushNeighborhood()
 		{
-			DeviceMap.Instance.ChangeNeighborhood(devices: null, discovered_devices: null, push_system_id: null,
+			DeviceMap.Instance.ChangeNeighborhood(additem:
 				new DeviceMap.Device
 				{
 					Type = "castendpoint",

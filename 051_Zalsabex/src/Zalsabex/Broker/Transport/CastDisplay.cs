@@ -50,7 +50,7 @@ namespace Zalsabex.Broker.Transport
                 if (result.IsSuccess)
                 {
                     var readiness = _activation.OnReady(activation);
-                    if (readiness == ZoneDisplay.DisplayActivation.Ready.Answered)
+                    if (readiness == ZoneDisplay.DisplayActivation.Ready.Proceed)
                     {
                         _device.SetActiveDisplayZone(zone_id, settings, new Base.ResultCallback(clientResult =>
                         {

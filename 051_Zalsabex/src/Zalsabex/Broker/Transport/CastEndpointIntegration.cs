@@ -70,7 +70,7 @@ namespace Zalsabex.Broker.Transport
                 case CastVolumeStatus.ControlType.Fader:
                     return VolumeControlType.None;
                 default:
-                    return VolumeControlType.Variable;
+                    return VolumeControlType.Other;
                 }
             }
         }

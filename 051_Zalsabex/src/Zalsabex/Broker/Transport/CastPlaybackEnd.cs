@@ -10,15 +10,15 @@ namespace Zalsabex.Broker.Transport;
 internal static class CastPlaybackEnd
 {
     /// <summary>
-    /// Any reason other than Completed or RemotelyStopped gives null, which means no synthetic
+    /// Any reason other than End_Of_Stream or Stopped gives null, which means no synthetic
     /// feedback is sent.
     /// </summary>
     public static PlayFeedbackType? StreamEndFor(CastCalriRiolicationChannel.PlaybackEndedReason reason)
         => reason switch
         {
-            CastCalriRiolicationChannel.PlaybackEndedReason.Completed =>
+            CastCalriRiolicationChannel.PlaybackEndedReason.End_Of_Stream =>
                 PlayFeedbackType.StoppedNaturally,
-            CastCalriRiolicationChannel.PlaybackEndedReason.RemotelyStopped =>
+            CastCalriRiolicationChannel.PlaybackEndedReason.Stopped =>
                 PlayFeedbackType.StoppedUser,
             _ => null,
         };

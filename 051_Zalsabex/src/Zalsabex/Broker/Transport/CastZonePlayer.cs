@@ -60,10 +60,9 @@ namespace Zalsabex.Broker.Transport
             : base(state, realeps)
         {
             Log = new Logger(
-                logName: null,
-                category: "castdebug",
+                debugflag: "castdebug",
                 gate: Bits.Gate(new[] { "zalsabex.broker.transport.cast_debug" }),
-                tags: new[] { "cast", string.Join(" + ", endpoints.Select(x => x.ToString())) }
+                prefixes: new[] { "cast", string.Join(" + ", endpoints.Select(x => x.ToString())) }
             );
 
             // Endpoints and integrations are paired by position, and the longer sequence is
@@ -168,8 +167,8 @@ namespace Zalsabex.Broker.Transport
                     Log.WriteTrace("URL: {0}", LogRedaction.UrlForLog(url));
 
                     endpoint.Device.StartStream(
-                        contentUrl: url,
-                        contentType: "audio/flac",
+                        url: url,
+                        mimeType: "audio/flac",
                         streamType: CastMediaChannel.StreamType.Live /* wait for eof so play can finish and report the proper last position upon ended */
                         );
                 }

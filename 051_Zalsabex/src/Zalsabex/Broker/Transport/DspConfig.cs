@@ -679,7 +679,7 @@ namespace Zalsabex.Broker.Transport
                 } else {
                     var from_rate = stream.Format.SampleRate;
                     stream = new Zalsabex.Audio.DsdToDxdStream(env, stream, SampleRateConversion.InternalDsdToPcmFilter, SampleRateConversion.InternalDsdToPcmGain);
-                    signal_path.Add(new DsdToPcmSignalPathElement(from_rate, stream.Format.SampleRate, SignalPathQuality.MQA));
+                    signal_path.Add(new DsdToPcmSignalPathElement(from_rate, stream.Format.SampleRate, SignalPathQuality.HighQuality));
                 }
             }
 
@@ -1100,7 +1100,7 @@ namespace Zalsabex.Broker.Transport
                 stream = new Zalsabex.Audio.AutoPolyphaseResamplerStream(env, stream, outfmt.SampleRate, plan.SRCFilterType);
                 signal_path.Add(new SampleRateConversionSignalPathElement(
                     from_rate, stream.Format.SampleRate,
-                    SampleRateConversionAlgorithm.HighQuality, plan.IsCompatibilitySRC ? SignalPathQuality.MQA : null, plan.SRCFilterType));
+                    SampleRateConversionAlgorithm.HighQuality, plan.IsCompatibilitySRC ? SignalPathQuality.HighQuality : null, plan.SRCFilterType));
             }
 
             return stream;
@@ -1586,13 +1586,13 @@ namespace Zalsabex.Broker.Transport
             switch (output_channels)
             {
             case "2.0":
-                output_channel_layout = Zalsabex.Audio.StreamChannelLayout.StereoDecoded;
+                output_channel_layout = Zalsabex.Audio.StreamChannelLayout.Stereo;
                 break;
             case "5.1":
-                output_channel_layout = Zalsabex.Audio.StreamChannelLayout.ChannelLSWSSSRSWSFC;
+                output_channel_layout = Zalsabex.Audio.StreamChannelLayout.CH_5_1;
                 break;
             case "7.1":
-                output_channel_layout = Zalsabex.Audio.StreamChannelLayout.ChannelLSBSSSRSBSFC;
+                output_channel_layout = Zalsabex.Audio.StreamChannelLayout.CH_7_1;
                 break;
             default: throw new InvalidOperationException();
             }
@@ -1633,7 +1633,7 @@ namespace Zalsabex.Broker.Transport
                 signal_path.Add(new ChannelMappingSignalPathElement(to));
             }
 
-            if( output_channel_layout == Zalsabex.Audio.StreamChannelLayout.ChannelLSBSSSRSBSFC && swap_rear_and_surround_channels ) {
+            if( output_channel_layout == Zalsabex.Audio.StreamChannelLayout.CH_7_1 && swap_rear_and_surround_channels ) {
                 // Swaps channels 4,5 with 6,7, the back and surround pairs in the 7.1 order listed
                 // below.
                 var swap_map = new int?[] { 0, 1, 2, 3, 6, 7, 4, 5 };

@@ -539,9 +539,9 @@ namespace Zalsabex.Broker.Transport
 
         // Limits are validated only for absolute volume types. Incremental or invalid controls
         // have no meaningful range.
-        if (VolumeControlType == VolumeControlType.Level
+        if (VolumeControlType == VolumeControlType.Other
             || VolumeControlType == VolumeControlType.DigitalAttenuationDb
-            || VolumeControlType == VolumeControlType.Stepped)
+            || VolumeControlType == VolumeControlType.HiddenNumber)
         {
           // Equal hard min and max leave no usable range, so all limits are dropped in memory. The
           // stored settings are kept and will be read again on the next construction.

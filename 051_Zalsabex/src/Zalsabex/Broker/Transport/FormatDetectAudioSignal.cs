@@ -58,7 +58,7 @@ namespace Zalsabex.Broker.Transport
                     {
                         // Marks the stream as carrying the format and records the original rate
                         // the detector reported.
-                        _format.Subtype = StreamSubtype.Uncapable;
+                        _format.Subtype = StreamSubtype.MQA;
                         _format.MQASampleRate = orfs;
                     }
                 }

@@ -685,7 +685,7 @@ namespace Zalsabex.Broker.Transport
 			return string.Format(CultureInfo.InvariantCulture, "GalvelinDevice[DeviceId={0}, Name={1}, IPEndPoint={2}]", _deviceid, _displayname, _remoteip);
 		}
 
-		public EndpointType EndpointType { get { return EndpointType.GalvelinOutput; } }
+		public EndpointType EndpointType { get { return EndpointType.Galvelin; } }
 		public string Name { get { return Read(delegate (GalvelinDevice self) { return self.DescriptiveName; }); } }
 		public string GalvelinDeviceId { get { return Read(delegate (GalvelinDevice self) { return self._deviceid; }); } }
 		public string IPAddress { get { return Read(delegate (GalvelinDevice self) { return self._remoteip.ToString(); }); } }

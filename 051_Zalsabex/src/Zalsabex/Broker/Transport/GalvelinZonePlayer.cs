@@ -174,7 +174,7 @@ public sealed class GalvelinEndpointIntegration: UPNPEndpointIntegrationBase {
 
   public override VolumeControlType VolumeControlType {
     get {
-      return _is_standby ? Api.VolumeControlType.TemporarilyUnavailable : Api.VolumeControlType.Linear;
+      return _is_standby ? Api.VolumeControlType.TemporarilyUnavailable : Api.VolumeControlType.Other;
     }
   }
 

@@ -93,9 +93,9 @@ public sealed class HQPlayerEndpointIntegration : EndpointIntegration, IDisposab
     /// physical when connected and none when disconnected.
     /// </summary>
     public VolumeControlType VolumeControlType =>
-        _device.DisableVolumeInternal ? VolumeControlType.disabled :
-        _device.IsConnected && !_is_bitstream ? VolumeControlType.physical :
-        (_device.IsConnected && _is_bitstream) ? VolumeControlType.disabled : VolumeControlType.None;
+        _device.DisableVolumeInternal ? VolumeControlType.Fixed :
+        _device.IsConnected && !_is_bitstream ? VolumeControlType.DigitalAttenuationDb :
+        (_device.IsConnected && _is_bitstream) ? VolumeControlType.Fixed : VolumeControlType.None;
 
     public string AutoName => null;
     public int MinVolume => _min_volume;

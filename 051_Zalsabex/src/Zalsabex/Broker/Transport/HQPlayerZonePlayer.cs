@@ -152,7 +152,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                     result =>
                     {
                         _UpdateSignalPath(result.Value);
-                    }, debug: false);
+                    }, abbreviate: false);
             }
         }
 
@@ -441,7 +441,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
         // start or a stop has advanced it.
         var start_seq = ++_start_seq;
         _stream_time = 0;
-        _stream = GetDefaultEndpointStream(ps, [_device],  [new OutputSignalPathElement(OutputSignalPathElementType.HQPlayer, SignalPathQuality.used, null)]);
+        _stream = GetDefaultEndpointStream(ps, [_device],  [new OutputSignalPathElement(OutputSignalPathElementType.HQPlayer, SignalPathQuality.Lossless, null)]);
         _origformat = ps.Stream.Format;
         _format = _stream.Format;
         _buffer = new AudioBuffer(ps.Env);
@@ -478,7 +478,7 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                 // before ending outdated requests.
                 _current_stream_pending = true;
                 _current_stream_path = "/" + Guid.NewGuid().ToString("n") + "/stream.raw";
-                _device.Client.PlaylistAdd("http://" + localaddr + ":" + _http.BoundPort + _current_stream_path, debug: false,
+                _device.Client.PlaylistAdd("http://" + localaddr + ":" + _http.BoundPort + _current_stream_path, queued: false,
                 result =>
                 {
                     if (start_seq != _start_seq)

@@ -599,7 +599,7 @@ public sealed class HeadphoneEqItem : DspConfigItemImpBase<HeadphoneEqItem>, Zal
             {
                 // The configuration is updated without serializing after every load, whatever its
                 // result.
-                _config.Update(serialize: false);
+                _config.Update(init: true);
                 OnChanged();
 				clientcx.Post(() => cb_result.Invoke(res));
             });

@@ -120,7 +120,7 @@ namespace Zalsabex.Broker.Transport
 							_volume_control_type= VolumeControlType.HiddenNumber;
 							break;
 						default:
-							_volume_control_type= VolumeControlType.Number;
+							_volume_control_type= VolumeControlType.Other;
 							break;
 					}
 					_min_volume= controls.MinVolume;
@@ -523,8 +523,8 @@ namespace Zalsabex.Broker.Transport
 			RaatRequestDeadline.Run<Base.Result>(
 				(ms, action) => cx.AddOneShotTimer(ms, action),
 				RequestSourceTimeoutMs,
-				timeout: Base.Status.NetworkTimeout,
-				onExpire: () => Log.WriteWarning("Raat device {0} never answered request_source in {1}ms; failing source select", DescriptiveName, RequestSourceTimeoutMs),
+				timedout: Base.Status.NetworkTimeout,
+				on_timeout: () => Log.WriteWarning("Raat device {0} never answered request_source in {1}ms; failing source select", DescriptiveName, RequestSourceTimeoutMs),
 				send: finish => client.RequestSource(source_info, result => {
 					if (result == RaatRequestSourceResponse.Allowed) {
 						finish(Base.Status.Success);
@@ -532,7 +532,7 @@ namespace Zalsabex.Broker.Transport
 						finish(Base.Status.UnexpectedError);
 					}
 				}),
-				deliver: r => cb_result(r));
+				cb_result: r => cb_result(r));
 		}
 
 		void OnTransportSeek(int seconds, SeekMode mode) {

@@ -100,7 +100,7 @@ public class RaatServer: SharedObject <RaatServer, TransportThread>, Zalsabex.Br
 
             OnConnected ();
             break;
-        case Eldelin.RnetJsonClient.State.Failed:
+        case Eldelin.RnetJsonClient.State.ConnectionFailed:
             ClearDevices ();
 
             // Attempts are counted from 1, so with MaxConnectIter at 6 there are five attempts

@@ -2508,7 +2508,7 @@ namespace Zalsabex.Broker.Transport
 
             switch (state)
             {
-                case ClientState.Initializing:
+                case ClientState.Connecting:
                     break;
 
                 case ClientState.Connected:
@@ -2519,7 +2519,7 @@ namespace Zalsabex.Broker.Transport
                     OnChanged();
                     break;
 
-                case ClientState.CannotConnect:
+                case ClientState.ConnectionFailed:
                     // _connectiter starts at 1 and grows on each CannotConnect, so the client
                     // gives up after 11 failed attempts in a row. After giving up, the client is
                     // torn down and Update() is what opens a new connection later.

@@ -1625,7 +1625,7 @@ namespace Zalsabex.Broker.Transport
                         if (ep != master)
                         {
                             // other endpoints are passed through float at their original bit depth
-                            if (format.Subtype == StreamSubtype.Integral || format.Subtype == StreamSubtype.Physical)
+                            if (format.Subtype == StreamSubtype.MQA || format.Subtype == StreamSubtype.MQA_Core)
                             {
                                 ep.Stream = new PCMToFloatStream(ep.Env, ep.Stream);
                                 ep.Stream = new ConvertBitDepthStream(ep.Env, ep.Stream, format.BitsPerSample, Dither.None);

@@ -324,7 +324,7 @@ namespace Zalsabex.Broker.Transport
                 MQACapabilities effectiveMQACapabilities = _config.Device.CommonConfig.EffectiveMQACapabilities;
                 // With declared capabilities other than Renderer, core decoding is dropped unless
                 // volume leveling, crossfade or MQA-compatible DSP is present.
-                if (effectiveMQACapabilities != MQACapabilities.NotSpecified && effectiveMQACapabilities != MQACapabilities.Renderer && !flag4)
+                if (effectiveMQACapabilities != MQACapabilities.None && effectiveMQACapabilities != MQACapabilities.Renderer && !flag4)
                 {
                     flag3 = false;
                 }
@@ -665,22 +665,22 @@ namespace Zalsabex.Broker.Transport
             {
                 if (_config.Device.CommonConfig.OutputChannels == "2.0")
                 {
-                    if (format.ChannelLayout == ChannelLayout._5point0)
+                    if (format.ChannelLayout == StreamChannelLayout.CH_5_0)
                     {
                         return true;
                     }
 
-                    if (format.ChannelLayout == ChannelLayout._5point1)
+                    if (format.ChannelLayout == StreamChannelLayout.CH_5_1)
                     {
                         return true;
                     }
 
-                    if (format.ChannelLayout == ChannelLayout._7point1_a)
+                    if (format.ChannelLayout == StreamChannelLayout.CH_7_1)
                     {
                         return true;
                     }
                 }
-                else if (_config.Device.CommonConfig.OutputChannels == "5.1" && format.ChannelLayout == ChannelLayout._7point1_a)
+                else if (_config.Device.CommonConfig.OutputChannels == "5.1" && format.ChannelLayout == StreamChannelLayout.CH_7_1)
                 {
                     return true;
                 }
@@ -698,7 +698,7 @@ namespace Zalsabex.Broker.Transport
             {
                 if (_config.Device.CommonConfig.OutputChannels == "2.0")
                 {
-                    if (stream.Format.ChannelLayout == ChannelLayout._5point0)
+                    if (stream.Format.ChannelLayout == StreamChannelLayout.CH_5_0)
                     {
                         // Fronts and surrounds go at -6 dB to their side (about 0.50 linear). The
                         // center goes to both sides at -9 dB (about 0.35). Input channel 3 is
@@ -717,7 +717,7 @@ namespace Zalsabex.Broker.Transport
                         stream = new RemixStream(env, stream, 2, list.ToArray());
                         signal_path.Add(new ChannelMixingSignalPathElement("5.0 to 2.0"));
                     }
-                    else if (stream.Format.ChannelLayout == ChannelLayout._5point1)
+                    else if (stream.Format.ChannelLayout == StreamChannelLayout.CH_5_1)
                     {
                         // Channel 3 gets no spec, so it is dropped; surrounds are read from 4 and
                         // 5.
@@ -733,7 +733,7 @@ namespace Zalsabex.Broker.Transport
                         stream = new RemixStream(env, stream, 2, list2.ToArray());
                         signal_path.Add(new ChannelMixingSignalPathElement("5.1 to 2.0"));
                     }
-                    else if (stream.Format.ChannelLayout == ChannelLayout._7point1_a)
+                    else if (stream.Format.ChannelLayout == StreamChannelLayout.CH_7_1)
                     {
                         List<RemixSpec> list3 = new List<RemixSpec>();
                         // Same layout as 5.1 plus the rear pair 6 and 7, with the base gain
@@ -752,7 +752,7 @@ namespace Zalsabex.Broker.Transport
                         signal_path.Add(new ChannelMixingSignalPathElement("7.1 to 2.0"));
                     }
                 }
-                else if (_config.Device.CommonConfig.OutputChannels == "5.1" && stream.Format.ChannelLayout == ChannelLayout._7point1_a)
+                else if (_config.Device.CommonConfig.OutputChannels == "5.1" && stream.Format.ChannelLayout == StreamChannelLayout.CH_7_1)
                 {
                     // Keeps the six 5.1 channels and folds 6 and 7 into 4 and 5, all at -3.2 dB
                     // (about 0.69 linear).

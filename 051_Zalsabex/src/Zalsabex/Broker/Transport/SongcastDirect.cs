@@ -125,9 +125,9 @@ namespace Zalsabex.Broker.Transport
                 if (_device.DisableVolumeInternal)
                     return VolumeControlType.None;
                 else if (!_supports_volume)
-                    return VolumeControlType.Indeterminate;
+                    return VolumeControlType.TemporarilyUnavailable;
                 else
-                    return VolumeControlType.Volume;
+                    return VolumeControlType.Other;
             }
         }
 

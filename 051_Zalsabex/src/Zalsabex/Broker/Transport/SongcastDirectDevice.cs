@@ -335,7 +335,7 @@ namespace Zalsabex.Broker.Transport
 
                                                 // The logger is rebuilt here so its traces carry the
                                                 // descriptive name that has just been resolved.
-                                                Log = new Logger( loggername: "scddebug", gate: Zalsabex.BitsManagement.Bits.Gate( new[] { "zalsabex.broker.transport.songcast_direct_debug" } ), traces: new[] { "songcastdirect", _descriptive_name } );
+                                                Log = new Logger( debugflag: "scddebug", gate: Zalsabex.BitsManagement.Bits.Gate( new[] { "zalsabex.broker.transport.songcast_direct_debug" } ), prefixes: new[] { "songcastdirect", _descriptive_name } );
 
                                                 bool supports_fragment = attrs.Contains( "Transport" );
                                                 Log.WriteDebug( "device udn=" + _udn );
@@ -783,7 +783,7 @@ namespace Zalsabex.Broker.Transport
     /// </summary>
     void _UpdatePushNeighborhood()
     {
-      DeviceMap.Instance.ChangeNeighborhood( device: new DeviceMap.Device
+      DeviceMap.Instance.ChangeNeighborhood( additem: new DeviceMap.Device
       {
         Type = "songcastdirectendpoint",
         Id = _udn,

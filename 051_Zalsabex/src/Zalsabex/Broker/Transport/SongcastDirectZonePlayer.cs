@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Transport
 		public SongcastDirectZonePlayer(State state, IEnumerable<Endpoint> realeps, IEnumerable<SongcastDirectDevice> endpoints)
 			: base(state, realeps)
 		{
-			this.Log = new Logger(context: null, prefix: "scddebug", gate: Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.transport.songcast_direct_debug"), initial_props: new[] { "songcastdirect", string.Join(" + ", endpoints.Select(x => x.ToString()))});
+			this.Log = new Logger(debugflag: "scddebug", gate: Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.transport.songcast_direct_debug"), prefixes: new[] { "songcastdirect", string.Join(" + ", endpoints.Select(x => x.ToString()))});
 			_endpoints = realeps.Zip(endpoints, (x, y) => new ScdEndpoint(this, x, y, realeps.Count() > 1)).ToList();
 			_listener = new TcpListener(new LenientIPEndPoint(IPAddress.Any, 0));
 			_listener.Start();

@@ -55,8 +55,8 @@ namespace Zalsabex.Broker.Transport
 			get
 			{
 				return _device.DisableVolumeInternal
-					? Zalsabex.Broker.Api.VolumeControlType.VariableReencode
-					: Zalsabex.Broker.Api.VolumeControlType.VariableHost;
+					? Zalsabex.Broker.Api.VolumeControlType.Other
+					: Zalsabex.Broker.Api.VolumeControlType.Other;
 			}
 		}
 

@@ -274,14 +274,14 @@ namespace Zalsabex.Broker.Transport
                     _ReadFrames = new ZonePlayerDopEncapsulation(destination_format, _ReadFrames).ReadFrames;
                     // DoP carries 16 DSD bits per channel in each 24-bit PCM frame, so 2822400 /
                     // 16 gives 176400 Hz PCM. Only DSD64 is accepted here.
-                    destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Autodetect, false);
+                    destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Unknown, false);
                     postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.EncapsulateDop));
                     target_dsd_strategy = DsdStrategy.EncapsulateDop;
                 }
                 else if (destination_format.SampleRate == 2822400 && _devices.Any(x => x.DsdStrategyInternal == DsdStrategy.EncapsulateDcs))
                 {
                     _ReadFrames = new ZonePlayerDcsEncapsulation(destination_format, _ReadFrames).ReadFrames;
-                    destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Autodetect, false);
+                    destination_format = new StreamFormat(destination_format.Channels, 24, destination_format.SampleRate / 16, StreamChannelLayout.Unknown, false);
                     postdsp_elements.Add(new DsdEncapsulateSignalPathElement(DsdEncapsulateMethod.EncapsulateDcs));
                     target_dsd_strategy = DsdStrategy.EncapsulateDcs;
                 }

@@ -84,7 +84,7 @@ public sealed class TelnorexEndpointIntegration : EndpointIntegration, IDisposab
         {
             if (_isstandby) return Zalsabex.Broker.Api.VolumeControlType.TemporarilyUnavailable;
             if (_device.DisableVolume) return Zalsabex.Broker.Api.VolumeControlType.Fixed;
-            return Zalsabex.Broker.Api.VolumeControlType.Integer;
+            return Zalsabex.Broker.Api.VolumeControlType.Other;
         }
     }
     /// <summary>

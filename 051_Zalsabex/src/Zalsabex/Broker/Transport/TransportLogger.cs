@@ -121,8 +121,8 @@ namespace Zalsabex.Broker.Transport
                 // at most once every 5 seconds.
                 if (_last_state == _status.State)
                 {
-                    if (_last_state == ZoneState.playing) { return; }
-                    if (_last_state == ZoneState.loading) { return; }
+                    if (_last_state == ZoneState.Playing) { return; }
+                    if (_last_state == ZoneState.Loading) { return; }
                 }
                 else
                 {

@@ -182,7 +182,7 @@ namespace Zalsabex.Broker.Transport
                 }
                 else
                 {
-                    return VolumeControlType.IntegratedDevice;
+                    return VolumeControlType.Other;
                 }
             }
         }

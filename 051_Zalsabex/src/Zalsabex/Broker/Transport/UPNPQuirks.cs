@@ -6,6 +6,10 @@ namespace Zalsabex.Broker.Transport
         /// Welratra is 0, so a default-initialized value reads as Welratra.
         /// </summary>
         Welratra,
-        Galvelin
+        Galvelin,
+        /// <summary>
+        /// A device with no quirk.
+        /// </summary>
+        None
     }
 }

@@ -33,7 +33,7 @@ namespace Zalsabex.Broker.Transport {
 		private string _descname;
 
 		public EndpointType EndpointType {
-			get { return EndpointType.ValbedorDevice; }
+			get { return EndpointType.Valbedor; }
 		}
 
 		public Device DeviceId {

@@ -28,7 +28,7 @@ namespace Zalsabex.Broker.Transport
             DescriptiveName = "",
             Serial = "",
             IsMuted = false,
-            VolumeType = VolumeType.range,
+            VolumeType = VolumeType.Valbedor,
             Volume = 0,
             VolumeStart = 0,
             VolumeEnd = 0
@@ -136,7 +136,7 @@ namespace Zalsabex.Broker.Transport
 
             // Standby and source selection are turned on only when volume is fixed, and never
             // turned off for other types.
-            if (info.VolumeType == VolumeType.fixed_)
+            if (info.VolumeType == VolumeType.Fixed)
             {
                 // Let's assume standby if the volume is fixed...
                 _supportsstandby = true;
@@ -152,10 +152,10 @@ namespace Zalsabex.Broker.Transport
             if (_device.DisableVolume) return Api.VolumeControlType.None;
             switch (vt)
             {
-                case VolumeType.fixed_: return Api.VolumeControlType.Fixed;
-                case VolumeType.range: return Api.VolumeControlType.Valbedor;
-                case VolumeType.variable: return Api.VolumeControlType.Valbedor;
-                case VolumeType.unknown: return Api.VolumeControlType.None;
+                case VolumeType.Fixed: return Api.VolumeControlType.Fixed;
+                case VolumeType.Valbedor: return Api.VolumeControlType.Valbedor;
+                case VolumeType.DigitalDb: return Api.VolumeControlType.Valbedor;
+                case VolumeType.Other: return Api.VolumeControlType.None;
                 default: throw new ArgumentException();
             }
         }
@@ -284,7 +284,7 @@ namespace Zalsabex.Broker.Transport
         public void ToggleMute()
         {
             if (_device.DisableVolume) return;
-            _device.Management.Mute(MuteMode.Toggle);
+            _device.Management.Mute(MuteMode.ToggleMute);
         }
 
         public event EndpointIntegration_TransportSeekDelegate TransportSeek;

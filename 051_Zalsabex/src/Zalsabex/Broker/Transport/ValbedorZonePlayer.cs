@@ -184,7 +184,7 @@ namespace Zalsabex.Broker.Transport {
         _original_samplerate = (int)ps.Stream.Format.SampleRate;
         List<OutputSignalPathElement> paths = _endpoints.Select(ep =>
             new OutputSignalPathElement(OutputSignalPathElementType.Valbedor,
-              SignalPathQuality.Minor, ep.Device.InternalModel, null)).ToList();
+              SignalPathQuality.Lossless, ep.Device.InternalModel, null)).ToList();
         // 2. 创建音频流和格式
         _stream = GetDefaultEndpointStream(ps, _endpoints.Select(x => x.Device).ToList<IAudioDevice>(), paths);
         _format = _stream.Format;
@@ -418,7 +418,7 @@ namespace Zalsabex.Broker.Transport {
                   }
                   lock (lockobj) {
                     // 2. 接收从端点确认
-                    if (fb.FeedbackType == EndpointFeedbackType.StreamPrepared) {
+                    if (fb.FeedbackType == EndpointFeedbackType.StartSendingData) {
                       // 3. 完成多播从端点端初始化
                       if (_mode == EndpointTransmitMode.Multicast) {
                         WriteDebug("finish initializing stream on stlave");
@@ -585,7 +585,7 @@ namespace Zalsabex.Broker.Transport {
 
     private void OnEndpointFeedback(EndpointFeedback fb) {
       switch (fb.FeedbackType) {
-        case EndpointFeedbackType.StreamPrepared: {
+        case EndpointFeedbackType.StartSendingData: {
             // 根据不同传输模式完成传输器初始化并启动
             System.Net.IPAddress address = _endpoints[0].RemoteEndPoint.Address;
 
@@ -603,7 +603,7 @@ namespace Zalsabex.Broker.Transport {
           }
         // The master reports when it starts; slaves are told to start at the same time so all play
         // in step.
-        case EndpointFeedbackType.StartMulticastTimeSync: {
+        case EndpointFeedbackType.StartPlayback: {
             // 多播模式下通知从端点按主端点的开始时间播放
             if (_mode == EndpointTransmitMode.Multicast) {
               for (int x = 1; x < _endpoints.Count; x++) {
@@ -612,7 +612,7 @@ namespace Zalsabex.Broker.Transport {
             }
             break;
           }
-        case EndpointFeedbackType.SetStreamTime: {
+        case EndpointFeedbackType.Time: {
             // 按原始采样率换算流时间
             double num = (double)_original_samplerate / (double)_format.SampleRate;
             double num2 = fb.Sample * num;

@@ -66,7 +66,7 @@ namespace Zalsabex.Broker.Transport
             _localip = root.LocalIP;
             _isenabled = _welratra._module.Config.LoadWelratraIsEnabled(EndpointId);
 
-            Client = new UPNPClient(this, avtransport, renderingcontrol, zonemanager, upnpquirks: UPNPQuirks.Welratra, logname: "welratra" );
+            Client = new UPNPClient(this, avtransport, renderingcontrol, zonemanager, quirks: UPNPQuirks.Welratra, tag: "welratra" );
             // Runs before the display name is assigned and before any endpoint exists, so
             // "is_enabled" is reported as false. SetEndpoint pushes the entry again later.
             _UpdatePushNeighborhood();

@@ -635,7 +635,7 @@ namespace Zalsabex.Broker.Transport
 				if (IsPlaying || IsPaused)
 				{
 					if (_queue.CurrentItem != null)
-						_EmitPlaybackCompleted(_queue.CurrentItem, _CurrentTrack, natural: false, next: false, killtrack: false, _seekposition, _lastObservedSeekPosition, scorrSignal: true);
+						_EmitPlaybackCompleted(_queue.CurrentItem, _CurrentTrack, natural: false, next: false, killtrack: false, _seekposition, _lastObservedSeekPosition, completionSignal: true);
 				}
 			}
 

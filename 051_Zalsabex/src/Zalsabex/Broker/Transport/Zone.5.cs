@@ -463,7 +463,7 @@ namespace Zalsabex.Broker.Transport {
 			// Suspend without flushing state so the current item and position survive while the
 			// player is rebuilt; the play below resumes from them when the zone was playing or
 			// loading.
-			_Suspend (flush_state: false);
+			_Suspend (user: false);
 
 			if (_ll_zoneplayer != null) {
 				_ll_zoneplayer.TransportControl -= OnTransportControl;
@@ -570,8 +570,8 @@ namespace Zalsabex.Broker.Transport {
 				LL_MaybeStopStreamingWaveform (_ll_current);
 				_ll_current.PlayFeedback -= LL_ev_playfeedback;
 				_ll_stream.Clear ();
-				// completionSignal is false so a cleared track is never reported as completed.
-				OnPlayFeedback (LL_PlayFeedback.Stopped, hard, null, completionSignal: false);
+				// Stopped never reports the cleared track as completed.
+				OnPlayFeedback (LL_PlayFeedback.Stopped, hard, null);
 				LL_Stop (hard);
 			}
 		}
@@ -595,7 +595,7 @@ namespace Zalsabex.Broker.Transport {
 				// callback, so play accounting runs against it with the saved seconds and max
 				// position, then everything is reset to zero.
 				_ll_stream.Lend (_ll_suspended_current, () => {
-					_MaybeRecordPlay (play_log: false);
+					_MaybeRecordPlay (mark: false);
 				});
 				_ll_accountingseconds = 0;
 				_ll_accountingmaxpos = 0;

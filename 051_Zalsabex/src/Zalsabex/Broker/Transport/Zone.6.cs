@@ -386,7 +386,7 @@ namespace Zalsabex.Broker.Transport
                     {
                         LL_MaybeAnalyzeStreamingWaveform(_ll_current);
                     }
-                    OnPlayFeedback(LL_PlayFeedback.AutoAdvancedToNext);
+                    OnPlayFeedback(LL_PlayFeedback.OnToNext);
                     break;
                 case PlayFeedbackType.RequestSuspend:
                     _Suspend(false);
@@ -435,6 +435,15 @@ namespace Zalsabex.Broker.Transport
                     LL_DelaySuspend();
                     OnPlayFeedback(LL_PlayFeedback.Stopped);
                     _state.Alert(new Alert(AlertType.Error, "Transport", EndpointLostReason.AlertTextKey(fb.Reason), null, _zoneid, false));
+                    break;
+
+                case PlayFeedbackType.StoppedUser:
+                    // A stop the zone did not ask for (a Cast receiver stopped from its own app):
+                    // the zone stops as it does for a released endpoint.
+                    LL_PlaybackEnded(false, false);
+                    LL_ClearNext();
+                    LL_DelaySuspend();
+                    OnPlayFeedback(LL_PlayFeedback.Stopped);
                     break;
 
                 case PlayFeedbackType.StoppedEndpointReleased:

@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Transport
 			{
 				_zonemode = ZoneMode.Track;
 			}
-			_zonestate = ZoneState.Play;
+			_zonestate = ZoneState.Playing;
 			_is_delay_play = false;
 			this._SelectSource((result) =>
 			{
@@ -101,6 +101,8 @@ namespace Zalsabex.Broker.Transport
 			Unpaused,
 			StoppedLostEndpoint,
 			ResumeRequired,
+			StartingToNotifyClient,
+			SuspendedFromMemoryPressure,
 		}
 
 		internal TransportChannel _MakeTransportChannel(Sooid profileid, ChannelMedia channelmedia)

@@ -92,7 +92,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			get
 			{
 				if (!_device.DisableVolume)
-					return VolumeControlType.AirPlay;
+					return VolumeControlType.Other;
 				return VolumeControlType.None;
 			}
 		}
@@ -142,7 +142,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			cb_result(Status.Success);
 		}
 
-		readonly Logger VolumeLog = new Logger(category: "volume_debug", bit: "volume_debug", gates: Bits.Gate("zalsabex.broker.set_volume_debugging"));
+		readonly Logger VolumeLog = new Logger(prefix: "volume_debug", debugflag: "volume_debug", gate: Bits.Gate("zalsabex.broker.set_volume_debugging"));
 
 		void _SetDeviceVolume(double db)
 		{
