@@ -149,7 +149,7 @@ public class Bit {
     }
 
     // null when set to JSON null; default_value when unset or of the wrong type
-    public string GetString(string default_value) =>
+    public string GetString(string default_value = null) =>
         _Read(out object v) ? (v is null ? null : (v is string vs ? vs : WarnOut(default_value, "a string"))) : default_value;
     public JList GetJList(JList default_value) =>
         _Read(out object v) ? (v is null ? null : (v is JList vl ? vl : WarnOut(default_value, "a JList"))) : default_value;

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using Base;
 using Eldelin;
 using Zalsabex;
+using Utils = Base.Utils;
 
 namespace Zalsabex
 {

@@ -20,6 +20,11 @@ public static partial class Utils
         return long.Parse(s, NumberStyles.Integer, CultureInfo.InvariantCulture);
     }
 
+    public static double ParseDouble(this string s)
+    {
+        return double.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+    }
+
     public static bool TryParseInt(string s, out int d)
     {
         return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out d);

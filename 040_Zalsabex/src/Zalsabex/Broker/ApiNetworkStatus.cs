@@ -27,7 +27,7 @@ public sealed class ApiNetworkStatus : SharedObject<ApiNetworkStatus, MiscThread
     {
         // The reachability event may arrive on any thread, so the update is marshalled onto the
         // misc thread, which owns the field.
-        Post(delegate
+        Post(delegate ()
         {
             // Mark this object as mutated before writing, so the next access publishes a fresh
             // copy.

@@ -162,7 +162,8 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
     public bool Is64Bit => Environment.Is64BitProcess;
     public string Platform => AppEnvironment.Platform;
     public string Name => _name;
-    public Library Library => _state.Music.LocalLibrary;
+    // Library and LocalLibrary are the same object, the library API, which implements both.
+    public Library Library => (Library)_state.Music.LocalLibrary;
     public Images Images => _state.Images;
     public Api.Settings Settings => _state.Settings;
     public Api.Locations Locations => _state.Locations;
@@ -217,10 +218,25 @@ public class ApiRoot : SharedObject<ApiRoot, MiscThread>, Root, Api.Broker
         remove => RemoveHandler(AlertIssuedEvent, value);
     }
 
+    static Event<Action<Root>> IsMediaAvailableChangedEvent = new();
+    public event Action<Root> IsMediaAvailableChanged
+    {
+        add => AddHandler(IsMediaAvailableChangedEvent, value);
+        remove => RemoveHandler(IsMediaAvailableChangedEvent, value);
+    }
+
+    /// <summary>
+    /// Only fires the event. Handlers ask State.GetIsMediaAvailable for the new state.
+    /// </summary>
+    internal void NotifyMediaAvailableChanged()
+    {
+        Post(() => FireEvent(IsMediaAvailableChangedEvent, (action) => action(this)));
+    }
+
     public void Alert(Alert alert)
     {
         // Alerts are fired from the misc thread whatever thread raised them.
-        Post(delegate
+        Post(delegate ()
         {
             FireEvent(AlertIssuedEvent, (action) => action(this, alert));
         });

@@ -6,6 +6,7 @@ using Zalsabex.Concurrency;
 using Zalsabex.Broker.Api;
 using Eldelin.Msg.DistributedBroker;
 using Messaging;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Broker;
 

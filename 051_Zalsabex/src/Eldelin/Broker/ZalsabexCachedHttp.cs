@@ -5,6 +5,7 @@ using Base;
 using LevelDb;
 using Zalsabex.Broker;
 using Database = LevelDb.Database;
+using Exception = System.Exception;
 
 namespace Eldelin.Broker
 {

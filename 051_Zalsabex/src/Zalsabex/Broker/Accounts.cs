@@ -16,6 +16,7 @@ using Zalsabex.Media;
 using Zalsabex.ServiceProxies.SSOLoginServer;
 using AccountStatus = Zalsabex.Broker.Api.AccountStatus;
 using MachineStatus = Zalsabex.Broker.Api.MachineStatus;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker
 {
@@ -190,7 +191,7 @@ namespace Zalsabex.Broker
             if (_data != null)
             {
                 _data.AccountStatus = AccountStatus.Banned;
-                _data.MachineStatus = MachineStatus.Unknown;
+                _data.MachineStatus = MachineStatus.Indeterminate;
                 _DataUpdated();
             }
         }
@@ -204,8 +205,8 @@ namespace Zalsabex.Broker
             if (_data != null)
             {
                 Log.WriteWarning("[broker/accounts] session logged out by server");
-                _data.AccountStatus = AccountStatus.UnAuthenticated;
-                _data.MachineStatus = MachineStatus.ClientNotLoggedIn;
+                _data.AccountStatus = AccountStatus.Unauthorized;
+                _data.MachineStatus = MachineStatus.Unauthorized;
                 _DataUpdated();
             }
         }
@@ -256,7 +257,7 @@ namespace Zalsabex.Broker
 
             _data = null;
             _account = null;
-            _accountstatus = AccountStatus.NotLoggedIn;
+            _accountstatus = AccountStatus.NoAccountConfigured;
             OnChanged();
         }
 
@@ -354,10 +355,10 @@ namespace Zalsabex.Broker
             }
             else {
                 _account = null;
-                // With no data but a login in flight, the status reads LoggingIn rather than
-                // NotLoggedIn.
-                _accountstatus = !_pending_login.IsPending ? AccountStatus.NotLoggedIn : AccountStatus.LoggingIn;
-                _machinestatus = MachineStatus.NotAllocated;
+                // With no data but a login in flight, the status reads PendingLogin rather than
+                // NoAccountConfigured.
+                _accountstatus = !_pending_login.IsPending ? AccountStatus.NoAccountConfigured : AccountStatus.PendingLogin;
+                _machinestatus = MachineStatus.NeedsAccount;
                 _userid = null;
                 Eldelin.Debug.Token = null;
                 Eldelin.Debug.UserId = null;
@@ -369,7 +370,7 @@ namespace Zalsabex.Broker
             // Captured before _is_licensed changes. The event fires on a change in the combined
             // IsLicensed value, not on a change in the flag alone.
             bool old_licensed = IsLicensed;
-            bool new_licensed = _machinestatus == MachineStatus.MachineLicensed;
+            bool new_licensed = _machinestatus == MachineStatus.Licensed;
             if (new_licensed != _is_licensed) {
                 _is_licensed = new_licensed;
             }
@@ -729,7 +730,7 @@ namespace Zalsabex.Broker
                         cb_result(authresult);
                     }
                     else {
-                        account.MachineStatus = MachineStatus.MachineLicensed;
+                        account.MachineStatus = MachineStatus.Licensed;
                         _bumpmachines.Clear();
                         _DataUpdated();
                         Debug.WriteTrace("[broker/accounts] Machine Allocation Succeeded");
@@ -795,7 +796,7 @@ namespace Zalsabex.Broker
             // 35 days ahead of the current time.
             if (_data != null && _data.TokenExpiration > RealTime.Now.AddDays(35)) {
                 // An expiration this far out is not plausible, so the token is not trusted.
-                if (_data.AccountStatus != AccountStatus.UnAuthenticated || _data.MachineStatus != MachineStatus.ClientNotLoggedIn) {
+                if (_data.AccountStatus != AccountStatus.Unauthorized || _data.MachineStatus != MachineStatus.Unauthorized) {
                     Debug.WriteInfo("[broker/accounts] token is unauthorized. Updating status accordingly");
                     try {
                         File.Delete(_accountdatapath_v2);
@@ -811,7 +812,7 @@ namespace Zalsabex.Broker
                     // removes the userid file.
                     _data = null;
                     _account = null;
-                    _accountstatus = AccountStatus.NotLoggedIn;
+                    _accountstatus = AccountStatus.NoAccountConfigured;
                     _bumpmachines.Clear();
                     _DataUpdated();
                     _UpdatePush();
@@ -1385,7 +1386,7 @@ namespace Zalsabex.Broker
                             return;
                         }
 
-                        account.MachineStatus = MachineStatus.MachineLicensed;
+                        account.MachineStatus = MachineStatus.Licensed;
                         _DataUpdated();
                         clientcx.Post(() => cb_result(Status.Success));
                     }

@@ -12,6 +12,8 @@ using Zalsabex.Broker.Api;
 
 using System.Threading;
 using System.Diagnostics;
+using DriveType = Zalsabex.Broker.Api.DriveType;
+using Event = Zalsabex.Analytics.Event;
 
 namespace Zalsabex.Broker
 {

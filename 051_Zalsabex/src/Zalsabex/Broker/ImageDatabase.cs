@@ -10,6 +10,7 @@ using MessagePack;
 using Meltelio;
 using TimeSpan = System.TimeSpan;
 using ImageFormat = Meltelio.ImageFormat;
+using Utils = Base.Utils;
 
 namespace Zalsabex.Broker
 {

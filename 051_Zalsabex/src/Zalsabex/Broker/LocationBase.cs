@@ -7,6 +7,7 @@ using Zalsabex.Broker.FileBrowser;
 using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
 using Location = Eldelin.Broker.Location;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Zalsabex.Broker
 {

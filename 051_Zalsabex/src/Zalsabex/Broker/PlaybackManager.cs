@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Eldelin.Broker;
 using ChannelMedia = Eldelin.Broker.ChannelMedia;
+using Utils = Zalsabex.Broker.Api.Utils;
 
 namespace Zalsabex.Broker
 {

@@ -61,6 +61,9 @@ using Eldelin.Broker;
 using Sqlite.KvMigration;
 using RemoteImport = Zalsabex.Broker.Distributed.RemoteImport;
 using Status = Base.Status;
+using BaseProxy = Zalsabex.ServiceProxies.BaseProxy;
+using File = System.IO.File;
+using Stream = System.IO.Stream;
 
 namespace Zalsabex.Broker
 {
@@ -517,7 +520,7 @@ namespace Zalsabex.Broker
             try
             {
                 _miscthread.Post(
-                    delegate
+                    delegate ()
                     {
                         using StoreLease held = new StoreLease(mine);
                         work(held);
@@ -569,7 +572,7 @@ namespace Zalsabex.Broker
                                      // the cleaning notice is published, so clients get the notice
                                      // before the work starts.
                                      _miscthread.Post(
-                                         delegate
+                                         delegate ()
                                          {
                                              InitializeUserDatabase(true, userid, vacnow, loginedge, sqliteswitch);
                                          });
@@ -625,7 +628,7 @@ namespace Zalsabex.Broker
                                              LoadStatus.NotifyIsLibraryCleaningDatabase(true);
 
                                          _miscthread.Post(
-                                             delegate
+                                             delegate ()
                                              {
                                                  InitializeUserDatabase(true, userid, vacnow, loginedge, sqliteswitch);
                                              });
@@ -1115,14 +1118,14 @@ namespace Zalsabex.Broker
                         }
 
                         _transportthread.Post(
-                            delegate
+                            delegate ()
                             {
                                 if (_did_init_transport)
                                     _transport.Init(db);
                             });
 
                         _miscthread.Post(
-                            delegate
+                            delegate ()
                             {
                                 _accounts.ReloadProfileImages();
                             });
@@ -1731,7 +1734,7 @@ namespace Zalsabex.Broker
             // The transport init is posted from inside a later media step, so it runs after this
             // media init and after anything already queued on the media thread.
             _mediathread.Post(
-                delegate
+                delegate ()
                 {
                     _transportthread.Post(_InitTransportThreadAsync);
                 });
@@ -2451,7 +2454,7 @@ namespace Zalsabex.Broker
         private static Task<string> DottraceAuthTokenAsync(Accounts accounts)
         {
             TaskCompletionSource<string> tcs = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            Concurrency.SharedState<MiscThread>.Post(delegate
+            Concurrency.SharedState<MiscThread>.Post(delegate ()
             {
                 try
                 {

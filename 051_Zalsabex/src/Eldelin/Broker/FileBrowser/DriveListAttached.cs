@@ -8,6 +8,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.FileBrowser;
 using Drive = Zalsabex.Broker.FileBrowser.Drive;
 using Drives = Zalsabex.Broker.FileBrowser.Drives;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Eldelin.Broker.FileBrowser
 {

@@ -8,6 +8,7 @@ using Drive = Zalsabex.Broker.FileBrowser.Drive;
 using Drives = Zalsabex.Broker.FileBrowser.Drives;
 using Zalsabex.JSONExtensions;
 using Base;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Eldelin.Broker.FileBrowser
 {

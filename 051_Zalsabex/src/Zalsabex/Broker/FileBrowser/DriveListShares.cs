@@ -9,6 +9,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Text.Json;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Zalsabex.Broker.FileBrowser
 {

@@ -10,6 +10,7 @@ using Zalsabex.JSONExtensions;
 using Base;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Zalsabex.Broker.FileBrowser
 {

@@ -367,7 +367,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
             List<StreamingStorageBackend.LibraryItem> favorite_playlist_items = new List<StreamingStorageBackend.LibraryItem>();
             List<StreamingStorageBackend.LibraryItem> reparked_playlist_items = new List<StreamingStorageBackend.LibraryItem>();
             List<Task<Result<Zalsabex.Qobuz.Playlist>>> synctracks_playlist_tasks = new List<Task<Result<Zalsabex.Qobuz.Playlist>>>();
-            Result<PartialList<PlaylistLite>> status;
+            Result<Zalsabex.Qobuz.PartialList<PlaylistLite>> status;
             do
             {
                 status = await _proxy.GetUserPlaylistsZalsabexAsync(null, null, null, sync_tracks_limit, limit, cancelToken);
@@ -376,7 +376,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
                 {
                     break;
                 }
-                PartialList<PlaylistLite> all_playlists = status.Value;
+                Zalsabex.Qobuz.PartialList<PlaylistLite> all_playlists = status.Value;
                 if (all_playlists.Items.Count == 0)
                 {
                     break;
@@ -540,7 +540,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
     protected override async Task<Result<IList<Sooid>>> Locked_GetPlaylistTrackIdsAsync(Sooid playlistSooid, CancellationToken cancelToken)
     {
         // All tracks are requested in one call, from offset 0 with a limit of int.MaxValue.
-        Result<PartialList<Zalsabex.Qobuz.Track>> status = await _proxy.GetPlaylistTracksAsync(playlistSooid.StringData, 0, int.MaxValue, cancelToken);
+        Result<Zalsabex.Qobuz.PartialList<Zalsabex.Qobuz.Track>> status = await _proxy.GetPlaylistTracksAsync(playlistSooid.StringData, 0, int.MaxValue, cancelToken);
         if (((Result)status).IsSuccess)
         {
             return new Result<IList<Sooid>>(status.Value.Items.Select((Zalsabex.Qobuz.Track track) => track.TrackId.ToQobuzTrackSooid()).ToList());

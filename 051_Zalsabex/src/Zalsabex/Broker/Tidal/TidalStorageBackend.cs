@@ -10,6 +10,7 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Storage;
 using Zalsabex.Tidal;
 using Eldelin;
+using DeleteStatus = Zalsabex.Storage.DeleteStatus;
 
 namespace Zalsabex.Broker.Tidal
 {
