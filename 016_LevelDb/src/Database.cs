@@ -42,6 +42,36 @@ namespace LevelDb
 
         public string Path => _path;
 
+        public KeySpace GetKeySpace(byte ks) => new KeySpace(this, ks);
+
+        /// <summary>
+        /// Compacts the whole key range.
+        /// </summary>
+        public void Compact()
+        {
+            _Check();
+            Native.leveldb_compact_range(_db, null, IntPtr.Zero, null, IntPtr.Zero);
+        }
+
+        /// <summary>
+        /// Closes the native handle so the files on disk can be copied; EndTemporaryClose opens
+        /// them again with the same options. Calls in between throw ObjectDisposedException.
+        /// </summary>
+        public void BeginTemporaryClose()
+        {
+            _Check();
+            Native.leveldb_close(_db);
+            _db = IntPtr.Zero;
+        }
+
+        public void EndTemporaryClose()
+        {
+            if (_db != IntPtr.Zero)
+                return;
+            _db = Native.leveldb_open(_options, _path, out var err);
+            _Throw(err);
+        }
+
         public void Put(byte[] key, ByteBuffer val)
         {
             _Check();

@@ -8,5 +8,7 @@ namespace Zalsabex.Broker.Api
         Attached = 0,
         Share = 1,
         Dropbox = 2,
+        Home = 3,
+        NAS = 4,
     }
 }

@@ -8,5 +8,7 @@ namespace Zalsabex.Broker.Api {
         None                    = 0,
         IncompatibleProtocol    = 1,
         IncompatibleBranch      = 2,
+        VersionLocked           = 3,
+        InvalidVersion          = 4,
     }
 }

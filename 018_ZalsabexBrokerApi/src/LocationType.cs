@@ -21,6 +21,7 @@ namespace Zalsabex.Broker.Api
 		Internet = 501,
 		MetadataService = 502,
 		Offline = 503,
+		MigrationStorage = 504,
 	}
 	#endregion
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Eldelin.Metadata;
-using Eldelin.Metadata.WorkPartMunger;
 using Zalsabex;
 using ILib = Zalsabex.Broker.Api;
 using Zalsabex.Broker.Api;
@@ -16,7 +15,7 @@ namespace Eldelin.Broker
     /// Same self-referencing pattern as ServicePerformer. This class also tracks play history
     /// through library events.
     /// </summary>
-    public abstract class ServiceTrack<T> : SharedObject<T, MediaThread>, ILib.Track, ILib.TrackLite, ILib.TrackBase, ILib.FavoriteLite, ITrack, IServiceTrack, IServiceDetails, IToPersistentId<PersistentTrackId, TinyPersistentTrackId> where T : ServiceTrack<T>
+    public abstract class ServiceTrack<T> : SharedObject<T, MediaThread>, ILib.Track, ILib.TrackLite, ILib.TrackBase, ILib.FavoriteLite, WorkPartMunger.ITrack, IServiceTrack, IServiceDetails, IToPersistentId<PersistentTrackId, TinyPersistentTrackId> where T : ServiceTrack<T>
     {
         private static Event<Action<ILib.TrackLite>> ChangedEvent = new Event<Action<ILib.TrackLite>>();
 

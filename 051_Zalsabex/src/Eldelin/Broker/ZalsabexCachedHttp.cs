@@ -6,6 +6,7 @@ using LevelDb;
 using Zalsabex.Broker;
 using Database = LevelDb.Database;
 using Exception = System.Exception;
+using Zalsabex;
 
 namespace Eldelin.Broker
 {
@@ -26,7 +27,7 @@ namespace Eldelin.Broker
 		/// <summary>
 		/// With the nohttpcache flag, nothing is stored and every lookup misses.
 		/// </summary>
-		private bool _ignoreCache = EldelinCommandLine.Get("nohttpcache") != null;
+		private bool _ignoreCache = Zalsabex.CommandLine.Get("nohttpcache") != null;
 
 		public HttpCacheOld(string dbpath) {
 			try {

@@ -11,7 +11,7 @@ namespace Zalsabex.Broker;
 class AnalyticsContextManager
 {
     static readonly Bit _v2Enabled = Bits.Get("zalsabex.analytics.v2_enabled.prod");
-    static bool V2Enabled => _v2Enabled.GetBool(defaultValue: true);
+    static bool V2Enabled => _v2Enabled.GetBool(default_value: true);
     static readonly int PlaybackGapMs = (int)TimeSpan.FromMinutes(5).TotalMilliseconds;
     static readonly int AppInactivityMs = (int)TimeSpan.FromMinutes(30).TotalMilliseconds;
     internal static int LastAliveMs = (int)TimeSpan.FromMinutes(5).TotalMilliseconds;
@@ -731,7 +731,7 @@ class AnalyticsContextManager
                     { "removed_count", new PropertyValue(summary.RemovedCount) },
                     { "sync_type", new PropertyValue(syncType) },
                     { "sync_mode", new PropertyValue(syncMode) },
-                    { "duration_ms", new PropertyValue(PropertyValueType.Long, durationMs) },
+                    { "duration_ms", new PropertyValue(PropertyValueType.INTEGER, durationMs) },
                     { "outcome", new PropertyValue(outcome.ToString().ToLowerInvariant()) }
                 },
                 AnalyticsSurface.Core);

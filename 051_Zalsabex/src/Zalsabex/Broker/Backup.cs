@@ -358,22 +358,22 @@ namespace Zalsabex.Broker {
 			var json = new JDictionary();
 			json["version"] = JsonVersion;
 			json["location"] = _location.ToJSON();
-			if(Status._lastsuccessfulbackuptime != null) {
-				json["lastsuccessfulbackuptime"] = Status._lastsuccessfulbackuptime.Value.ToString("o");
+			if(_status._lastsuccessfulbackuptime != null) {
+				json["lastsuccessfulbackuptime"] = _status._lastsuccessfulbackuptime.Value.ToString("o");
 			}
-			if(Status._lastsuccessfulautobackuptime != null) {
-				json["lastsuccessfulautobackuptime"] = Status._lastsuccessfulautobackuptime.Value.ToString("o");
+			if(_status._lastsuccessfulautobackuptime != null) {
+				json["lastsuccessfulautobackuptime"] = _status._lastsuccessfulautobackuptime.Value.ToString("o");
 			}
-			if(Status._lastfailedbackuptime != null) {
-				json["lastfailedbackuptime"] = Status._lastfailedbackuptime.Value.ToString("o");
+			if(_status._lastfailedbackuptime != null) {
+				json["lastfailedbackuptime"] = _status._lastfailedbackuptime.Value.ToString("o");
 			}
-			if(Status._lastfailedbackuperror != null) {
-				json["lastfailedbackuperror"] = Status._lastfailedbackuperror;
+			if(_status._lastfailedbackuperror != null) {
+				json["lastfailedbackuperror"] = _status._lastfailedbackuperror;
 			}
 			// A zero count is omitted. FromJSON treats a missing key as 0, so the round trip keeps
 			// the value.
-			if(Status._consecutiveskippedprunes != 0) {
-				json["consecutiveskippedprunes"] = Status._consecutiveskippedprunes;
+			if(_status._consecutiveskippedprunes != 0) {
+				json["consecutiveskippedprunes"] = _status._consecutiveskippedprunes;
 			}
 			return json;
 		}
@@ -384,14 +384,14 @@ namespace Zalsabex.Broker {
 			// "location" and the three schedule integers are present in config.
 			var abd = new AutomaticBackupDestination(state, location, config.GetInt("secondsaftermidnight"), config.GetInt("secondsbetweenbackups"), config.GetInt("numberofbackupskept"));
 			var date = status.GetOptDateTime("lastsuccessfulbackuptime");
-			if(date != null) { abd.Status._lastsuccessfulbackuptime = date.Value.ToLocalTime(); }
+			if(date != null) { abd._status._lastsuccessfulbackuptime = date.Value.ToLocalTime(); }
 			date = status.GetOptDateTime("lastsuccessfulautobackuptime");
-			if(date != null) { abd.Status._lastsuccessfulautobackuptime = date.Value.ToLocalTime(); }
+			if(date != null) { abd._status._lastsuccessfulautobackuptime = date.Value.ToLocalTime(); }
 			date = status.GetOptDateTime("lastfailedbackuptime");
-			if(date != null) { abd.Status._lastfailedbackuptime = date.Value.ToLocalTime(); }
-			abd.Status._lastfailedbackuperror = status.GetOptString("lastfailedbackuperror");
+			if(date != null) { abd._status._lastfailedbackuptime = date.Value.ToLocalTime(); }
+			abd._status._lastfailedbackuperror = status.GetOptString("lastfailedbackuperror");
 			// Files written without this key load with no skipped prunes, so no stall is shown.
-			abd.Status._consecutiveskippedprunes = status.GetOptInt("consecutiveskippedprunes") ?? 0;
+			abd._status._consecutiveskippedprunes = status.GetOptInt("consecutiveskippedprunes") ?? 0;
 			return abd;
 		}
 

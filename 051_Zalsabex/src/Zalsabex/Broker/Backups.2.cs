@@ -67,7 +67,7 @@ namespace Zalsabex.Broker {
             // flag that another backup owns. The finally below always clears it once it is set.
             _state.Backups.InProgress = true;
 
-            _status.SetProgress(new Status("Computing"));
+            _status.SetProgress("Computing", null);
 
             var manifest = new PribeNia.Backup(DateTime.Now) {
                 MachineId = MachineId.GetMachineId().ToString(),

@@ -362,20 +362,20 @@ namespace Zalsabex.Broker
 					var drive = destination.Location.Drive;
 					switch (drive.Type)
 					{
-					case Zalsabex.Broker.Api.DriveType.LocalAttached:
+					case Zalsabex.Broker.Api.DriveType.Attached:
 						drive_local_attached++;
 						break;
-					case Zalsabex.Broker.Api.DriveType.NetworkShare:
+					case Zalsabex.Broker.Api.DriveType.Share:
 						drive_network_share++;
 						break;
-					case Zalsabex.Broker.Api.DriveType.CloudDropbox:
+					case Zalsabex.Broker.Api.DriveType.Dropbox:
 						drive_cloud_dropbox++;
 						break;
 					}
 
 					// Only locally attached drives count toward the offline flag; errors on
 					// network or cloud drives do not set it.
-					if (drive.Type == Zalsabex.Broker.Api.DriveType.LocalAttached &&
+					if (drive.Type == Zalsabex.Broker.Api.DriveType.Attached &&
 					    drive.Error != null)
 					{
 						any_offline = true;

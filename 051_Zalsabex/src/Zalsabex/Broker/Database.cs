@@ -307,7 +307,7 @@ namespace Zalsabex.Broker
                     _leveldb = new LevelDb.Database(brokerdbdir);
                     // Engine errors raised after the open go through the same corruption or
                     // unavailability routing as validation failures.
-                    _leveldb!.Error += delegate(LevelDb.Database _, LevelDb.Exception exc)
+                    _leveldb!.Error += delegate(LevelDb.Database _, System.Exception exc)
                     {
                         OnCorruptionDetected(exc);
                     };

@@ -59,12 +59,12 @@ namespace Zalsabex.Broker
 
 		public static Location CreateFolder(StorageLocationConfig config, State state, StorageScanTrigger attachTrigger = StorageScanTrigger.StorageStateChanged)
 		{
-			return new DirectoryStorageLocation(LocationType.Directory, config.LocationId, config, state, attachTrigger);
+			return new DirectoryStorageLocation(LocationType.Folder, config.LocationId, config, state, attachTrigger);
 		}
 
         public static Location CreateCIFS(StorageLocationConfig config, State state, StorageScanTrigger attachTrigger = StorageScanTrigger.StorageStateChanged)
 		{
-			return new DirectoryStorageLocation(LocationType.CIFS, config.LocationId, config, state, attachTrigger);
+			return new DirectoryStorageLocation(LocationType.CIFSShare, config.LocationId, config, state, attachTrigger);
 		}
 
 		private DirectoryStorageLocation(LocationType type, Guid locationid, StorageLocationConfig config, State state, StorageScanTrigger attachTrigger) : base(locationid, type, null)
@@ -76,7 +76,7 @@ namespace Zalsabex.Broker
 			// The volume raises this event on its own thread, so the work is posted to the misc
 			// thread. It passes force=false, so a repeat notice with the same availability only
 			// refreshes the offline reason.
-			_config.Location.Drive.Volume.AvailabilityChanged += () => SharedState<MiscThread>.Post(() => ev_drive_availability_changed(false, true, false));
+			((FileBrowser.Drive)_config.Location.Drive).Volume.AvailabilityChanged += () => SharedState<MiscThread>.Post(() => ev_drive_availability_changed(false, true, false));
 
 			// Init comes before the availability check below, because that check reads IsEnabled.
 			Init(!config.Disabled);
@@ -104,7 +104,7 @@ namespace Zalsabex.Broker
 
         private void ev_drive_availability_changed(bool firstrun, bool liveobject, bool force)
 		{
-			bool isavailable = _config.Location.Drive.Volume.IsAvailable && _config.Location.Drive.Volume.IsReadyForUse;
+			bool isavailable = ((FileBrowser.Drive)_config.Location.Drive).Volume.IsAvailable && ((FileBrowser.Drive)_config.Location.Drive).Volume.IsReadyForUse;
 
 			if (firstrun)
 			{
@@ -121,7 +121,7 @@ namespace Zalsabex.Broker
 			{
 				if (!_driveisavailable && IsEnabled)
 				{
-					var offline_reason = DriveOfflineReason(_config.Location.Drive.Volume);
+					var offline_reason = DriveOfflineReason(((FileBrowser.Drive)_config.Location.Drive).Volume);
 					if (offline_reason != OfflineReason)
 						_DetachBackend(true, offline_reason);
 				}
@@ -154,13 +154,13 @@ namespace Zalsabex.Broker
 					_fs = null;
 				}
 
-				_DetachBackend(true, DriveOfflineReason(_config.Location.Drive.Volume));
+				_DetachBackend(true, DriveOfflineReason(((FileBrowser.Drive)_config.Location.Drive).Volume));
 
-				Log.WriteInfo("[broker/locations/directorystoragelocation] we'd like to keep this volume mounted: {0}", _config.Location.Drive.Volume.VolumeId);
+				Log.WriteInfo("[broker/locations/directorystoragelocation] we'd like to keep this volume mounted: {0}", ((FileBrowser.Drive)_config.Location.Drive).Volume.VolumeId);
 
 				// This runs after teardown so the volume keeps trying to reconnect, and a
 				// reconnect raises AvailabilityChanged again.
-				_config.Location.Drive.Volume.KeepConnected();
+				((FileBrowser.Drive)_config.Location.Drive).Volume.KeepConnected();
 
 				return;
 			}
@@ -365,7 +365,7 @@ namespace Zalsabex.Broker
             base.OnAttachBackend(backend);
 
             // A RescanDelay of 0 turns off both the attach-time rescan and the periodic timer.
-            if (Type == LocationType.CIFS && _config.RescanDelay != 0)
+            if (Type == LocationType.CIFSShare && _config.RescanDelay != 0)
             {
                 // Taken before the timer is created, so that callbacks from any earlier timer
                 // compare false from now on.
@@ -471,7 +471,7 @@ namespace Zalsabex.Broker
 
         protected override void ForceScan(StorageScanTrigger trigger)
         {
-            if (Type == LocationType.CIFS)
+            if (Type == LocationType.CIFSShare)
             {
                 // only needed for CIFS
                 try
@@ -568,7 +568,7 @@ namespace Zalsabex.Broker
         protected override void OnDetachBackend(IStorageBackend backend)
         {
             base.OnDetachBackend(backend);
-            if (Type == LocationType.CIFS)
+            if (Type == LocationType.CIFSShare)
             {
                 // only needed for CIFS
                 _seq++;

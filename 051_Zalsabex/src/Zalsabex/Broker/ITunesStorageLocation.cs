@@ -37,7 +37,7 @@ namespace Zalsabex.Broker
 		private bool _isavailable;
 		private string _offlinereason;
 
-        private ITunesStorageLocation(Guid locationid, ITunesStorageConfig config) : base(locationid, LocationType.ITunesStorage, "ITunes Library")
+        private ITunesStorageLocation(Guid locationid, ITunesStorageConfig config) : base(locationid, LocationType.ITunes, "ITunes Library")
 		{
 			_config = config;
             // The default iTunes location always uses the standard library path and ignores any

@@ -816,7 +816,7 @@ namespace Zalsabex.Broker
 
         private void _FinishRenderImageToBitmap(ByteBuffer imagebytes, int? original_width_n, int? original_height_n, ImageScaleMode scale_mode, int? desired_width_n, int? desired_height_n, int? constrain_width_n, int? constrain_height_n, int? blur_radius_n, CallingThread cx, ResultCallback<Bitmap> cb_result) {
             try {
-                var bmp = Bitmap.FromByteBuffer(imagebytes, maxWidth: int.MaxValue, maxHeight: int.MaxValue);
+                var bmp = Bitmap.FromByteBuffer(imagebytes, advisory_max_w: int.MaxValue, advisory_max_h: int.MaxValue);
                 var original_width = original_width_n ?? bmp.Width;
                 var original_height = original_height_n ?? bmp.Height;
                 var desired_width = desired_width_n ?? original_width;
@@ -1013,7 +1013,7 @@ namespace Zalsabex.Broker
 
                     loghelper.DidScaleLocal = true;
                     var scaleSw = Stopwatch.StartNew();
-                    using (var bmp = Bitmap.FromByteBuffer(ByteBuffer.FromFile(imagepath), maxWidth: int.MaxValue, maxHeight: int.MaxValue))
+                    using (var bmp = Bitmap.FromByteBuffer(ByteBuffer.FromFile(imagepath), advisory_max_w: int.MaxValue, advisory_max_h: int.MaxValue))
                     {
                         {
                             var scale = Math.Max((double)desiredWidth / dbImage.localImage.originalWidth, (double)desiredHeight / dbImage.localImage.originalHeight);
@@ -1076,7 +1076,7 @@ namespace Zalsabex.Broker
                         ContentType = "image/jpeg",
                         OriginalWidth = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalWidth : null,
                         OriginalHeight = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalHeight : null,
-                        Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.ToJson(dbImage.remoteImage.features),
+                        Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.SerializeToJson(dbImage.remoteImage.features),
                         IsQuickAndDirty = now >= size.cacheExpiration,
                     };
                 }
@@ -1111,9 +1111,9 @@ namespace Zalsabex.Broker
                     }
                     else if (response.StatusCode == 304) // ETag matches
                     {
-                        var headers = ImageCacheResponseHeaders.Parse(response.Headers);
+                        var notmodifiedheaders = ImageCacheResponseHeaders.Parse(response.Headers);
                         // When the server gives no expiry, one more day is allowed.
-                        size.cacheExpiration = headers.CacheExpiration ?? now + TimeSpan.FromDays(1);
+                        size.cacheExpiration = notmodifiedheaders.CacheExpiration ?? now + TimeSpan.FromDays(1);
                         size.lastFetch = now;
                         // dbImage object is passed by reference and is shared with GetImage, meaning that size is also updated.
                         _db.PutImage(dbImage);
@@ -1127,7 +1127,7 @@ namespace Zalsabex.Broker
                             ContentType = "image/jpeg",
                             OriginalWidth = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalWidth : null,
                             OriginalHeight = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalHeight : null,
-                            Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.ToJson(dbImage.remoteImage.features)
+                            Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.SerializeToJson(dbImage.remoteImage.features)
                         };
                     }
                     else if (response.StatusCode != 200)
@@ -1158,7 +1158,7 @@ namespace Zalsabex.Broker
                                 ContentType = "image/jpeg",
                                 OriginalWidth = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalWidth : null,
                                 OriginalHeight = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalHeight : null,
-                                Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.ToJson(dbImage.remoteImage.features)
+                                Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.SerializeToJson(dbImage.remoteImage.features)
                             };
                         }
 
@@ -1200,7 +1200,7 @@ namespace Zalsabex.Broker
                         Data = data,
                         OriginalWidth = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalWidth : null,
                         OriginalHeight = scaleSpec?.AspectRatio == null ? dbImage.remoteImage.originalHeight : null,
-                        Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.ToJson(dbImage.remoteImage.features)
+                        Features = dbImage.remoteImage.features == null ? null : MessagePack.MessagePackSerializer.SerializeToJson(dbImage.remoteImage.features)
                     };
                 }
             }

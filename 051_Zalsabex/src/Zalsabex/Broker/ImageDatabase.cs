@@ -709,7 +709,7 @@ namespace Zalsabex.Broker
                     case ImageFormat.Jpeg: _ext = ".jpg"; break;
                     case ImageFormat.Png: _ext = ".png"; break;
                     case ImageFormat.Gif: _ext = ".gif"; break;
-                    case ImageFormat.Tif: _ext = ".tif"; break;
+                    case ImageFormat.Tiff: _ext = ".tif"; break;
                     case ImageFormat.Bmp: _ext = ".bmp"; break;
                     default: throw new InvalidOperationException($"unsupported image format: {_originalformat}");
                 }

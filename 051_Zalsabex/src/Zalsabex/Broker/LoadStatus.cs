@@ -231,11 +231,11 @@ namespace Zalsabex.Broker
             LibraryLoadIncompatibleReason _reason;
             switch (refusal)
             {
-                case DatabaseRefusal.TooNew:
-                    _reason = LibraryLoadIncompatibleReason.TooNew;
+                case DatabaseRefusal.NewerBuild:
+                    _reason = LibraryLoadIncompatibleReason.NewerBuild;
                     break;
-                case DatabaseRefusal.TooOld:
-                    _reason = LibraryLoadIncompatibleReason.TooOld;
+                case DatabaseRefusal.CannotOpen:
+                    _reason = LibraryLoadIncompatibleReason.CannotOpen;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(refusal));
@@ -437,7 +437,7 @@ namespace Zalsabex.Broker
             _istransportloading = false;
             _islocallibraryloading = false;
             _islibraryloadfailed = false;
-            _libraryloadincompatiblereason = LibraryLoadIncompatibleReason.None;
+            _libraryloadincompatiblereason = LibraryLoadIncompatibleReason.Unknown;
             _islibraryupgradingdatabase = false;
             _islibrarycleaningdatabase = false;
             _isbackupinprogress = false;

@@ -108,11 +108,11 @@ namespace Zalsabex.Broker
             {
                 // Streaming roots have no path, so they get fixed labels before any config is
                 // read.
-                if (Type == LocationType.QobuzRoot)
+                if (Type == LocationType.Qobuz)
                 {
                     return "Qobuz Library";
                 }
-                if (Type == LocationType.TidalRoot)
+                if (Type == LocationType.Tidal)
                 {
                     return "TIDAL Library";
                 }

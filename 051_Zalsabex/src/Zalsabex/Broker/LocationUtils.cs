@@ -139,25 +139,26 @@ namespace Zalsabex.Broker
         {
             switch (type)
             {
-                case LocationType.CifsEnabled:
-                case LocationType.CifsDisabled:
-                case LocationType.CifsMissingFile:
-                case LocationType.ITunesLibraryFileEnabled:
-                    return LocationCategory.Networks;
+                case LocationType.Folder:
+                case LocationType.DefaultMusicFolder:
+                case LocationType.CIFSShare:
+                case LocationType.AppFolder:
+                    return LocationCategory.WatchedFolder;
 
-                case LocationType.UsbDeviceEnabled:
-                    return LocationCategory.Local;
+                case LocationType.ITunes:
+                    return LocationCategory.ITunes;
 
-                case LocationType.ITunesLibraryPlaylistsDisabled:
-                case LocationType.ITunesLibraryPlaylistsEnabled:
-                case LocationType.ITunesLibraryPlaylistsMissingFile:
-                case LocationType.ITunesLibraryPlaylistsNotFound:
-                    return LocationCategory.Playlists;
+                case LocationType.Tidal:
+                case LocationType.Qobuz:
+                case LocationType.KKBox:
+                case LocationType.Zenvenex:
+                    return LocationCategory.Service;
 
-                case LocationType.ROCMusicSettingsDefaultDirectoryDisabled:
-                case LocationType.ROCMusicSettingsDefaultDirectoryEnabled:
-                case LocationType.ROCMusicSettingsDefaultDirectoryMissingFile:
-                    return LocationCategory.Nucleus;
+                case LocationType.Internet:
+                case LocationType.MetadataService:
+                case LocationType.Offline:
+                case LocationType.MigrationStorage:
+                    return LocationCategory.Other;
 
                 default:
                     throw new InvalidOperationException("Unrecognized Api.LocationType Value: " + type);

@@ -14,8 +14,8 @@ namespace Zalsabex.Broker {
         private readonly Accounts _accounts;
         private readonly Account _account;
         private readonly Sooid _profileid;
-        private LoginStatus _lastfm_login_status = LoginStatus.NotLoggedIn;
-        private LoginStatus _listenbrainz_login_status = LoginStatus.NotLoggedIn;
+        private LoginStatus _lastfm_login_status = LoginStatus.NoAccountConfigured;
+        private LoginStatus _listenbrainz_login_status = LoginStatus.NoAccountConfigured;
 
         private string _name;
         private string _imageurl;
@@ -125,16 +125,16 @@ namespace Zalsabex.Broker {
                 // token means NotLoggedIn; anything else stays LoginInProgress until a validation
                 // result arrives.
                 _lastfm_login_status = string.IsNullOrEmpty(_scrobbler_token)
-                    ? LoginStatus.NotLoggedIn
-                    : LoginStatus.LoginInProgress;
+                    ? LoginStatus.NoAccountConfigured
+                    : LoginStatus.AttemptingLogin;
                 _lastfm_username = null;
                 _lastfm_image_url = null;
             }
 
             if (oldlistenbrainztoken != _listenbrainz_token) {
                 _listenbrainz_login_status = string.IsNullOrEmpty(_listenbrainz_token)
-                    ? LoginStatus.NotLoggedIn
-                    : LoginStatus.LoginInProgress;
+                    ? LoginStatus.NoAccountConfigured
+                    : LoginStatus.AttemptingLogin;
                 _listenbrainz_username = null;
                 _listenbrainz_image_url = null;
             }
@@ -335,7 +335,7 @@ namespace Zalsabex.Broker {
                 // without a network call.
                 if (string.IsNullOrEmpty(_scrobbler_token)) {
                     WriteBarrier(false);
-                    _lastfm_login_status = LoginStatus.NotLoggedIn;
+                    _lastfm_login_status = LoginStatus.NoAccountConfigured;
                     _lastfm_username = null;
                     OnChanged();
                     return;
@@ -346,7 +346,7 @@ namespace Zalsabex.Broker {
                 if (!background) {
                     // Show "Connecting..." state for explicit connection attempts
                     WriteBarrier(false);
-                    _lastfm_login_status = LoginStatus.LoginInProgress;
+                    _lastfm_login_status = LoginStatus.AttemptingLogin;
                     OnChanged();
                 }
 
@@ -367,7 +367,7 @@ namespace Zalsabex.Broker {
                         if (userInfoResult.IsSuccess && userInfoResult.Value != null
                                 && !string.IsNullOrEmpty(userInfoResult.Value.Username)) {
                             // Valid credentials
-                            _lastfm_login_status = LoginStatus.LoggedIn;
+                            _lastfm_login_status = LoginStatus.LoginSucceeded;
                             _lastfm_username = userInfoResult.Value.Username;
                             _lastfm_image_url = userInfoResult.Value.ImageUrl;
                         } else {
@@ -413,7 +413,7 @@ namespace Zalsabex.Broker {
             Post(clientcx => {
                 if (string.IsNullOrEmpty(_listenbrainz_token)) {
                     WriteBarrier(false);
-                    _listenbrainz_login_status = LoginStatus.NotLoggedIn;
+                    _listenbrainz_login_status = LoginStatus.NoAccountConfigured;
                     _listenbrainz_username = null;
                     OnChanged();
                     return;
@@ -422,7 +422,7 @@ namespace Zalsabex.Broker {
                 if (!background) {
                     // Show "Connecting..." state for explicit connection attempts
                     WriteBarrier(false);
-                    _listenbrainz_login_status = LoginStatus.LoginInProgress;
+                    _listenbrainz_login_status = LoginStatus.AttemptingLogin;
                     OnChanged();
                 }
 
@@ -441,7 +441,7 @@ namespace Zalsabex.Broker {
                         if (userInfoResult.IsSuccess && userInfoResult.Value != null
                                 && !string.IsNullOrEmpty(userInfoResult.Value.Username)) {
                             // Valid credentials
-                            _listenbrainz_login_status = LoginStatus.LoggedIn;
+                            _listenbrainz_login_status = LoginStatus.LoginSucceeded;
                             _listenbrainz_username = userInfoResult.Value.Username;
                         } else {
                             // Invalid credentials

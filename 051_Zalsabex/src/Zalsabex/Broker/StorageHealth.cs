@@ -43,23 +43,23 @@ namespace Zalsabex.Broker
             StorageIssueKind kind;
             switch (state)
             {
-                case "mount_failed": kind = nvmeFail ? StorageIssueKind.NvmeFailing : StorageIssueKind.MountFailed; break;
-                case "repair_failed": kind = nvmeFail ? StorageIssueKind.NvmeFailing : StorageIssueKind.RepairFailed; break;
-                case "repair_needs_decision": kind = nvmeFail ? StorageIssueKind.NvmeFailing : StorageIssueKind.RepairNeedsDecision; break;
-                case "unsupported_fs": kind = nvmeFail ? StorageIssueKind.NvmeFailing : StorageIssueKind.UnsupportedFs; break;
+                case "mount_failed": kind = nvmeFail ? StorageIssueKind.DriveFailing : StorageIssueKind.DriveMountFailed; break;
+                case "repair_failed": kind = nvmeFail ? StorageIssueKind.DriveFailing : StorageIssueKind.DriveRepairFailed; break;
+                case "repair_needs_decision": kind = nvmeFail ? StorageIssueKind.DriveFailing : StorageIssueKind.DriveRepairNeedsDecision; break;
+                case "unsupported_fs": kind = nvmeFail ? StorageIssueKind.DriveFailing : StorageIssueKind.DriveUnsupportedFormat; break;
                 case "mounted_rw":
                     if (!nvmeFail) return null;
-                    kind = StorageIssueKind.NvmeFailing;
+                    kind = StorageIssueKind.DriveFailing;
                     break;
                 case "mounted_ro_dirty":
-                    if (nvmeFail) kind = StorageIssueKind.NvmeFailing;
+                    if (nvmeFail) kind = StorageIssueKind.DriveFailing;
                     else
                     {
                         var reason = GetString(doc, "ro_reason");
                         // A read-only mount counts only for the reasons "dirty" or "unwritable";
                         // other reasons produce no issue.
                         if (reason != "dirty" && reason != "unwritable") return null;
-                        kind = StorageIssueKind.MountedRoDirty;
+                        kind = StorageIssueKind.DriveReadOnly;
                     }
                     break;
                 default: return null;
@@ -82,13 +82,13 @@ namespace Zalsabex.Broker
                 Model = model,
                 SizeBytes = size,
                 MountableReadOnly = doc.TryGetValue("mountable_ro", out var mro) && mro is bool mb ? (bool?)mb : null,
-                FsType = kind == StorageIssueKind.UnsupportedFs ? GetText(doc, "fstype") : null
+                FsType = kind == StorageIssueKind.DriveUnsupportedFormat ? GetText(doc, "fstype") : null
             };
         }
 
         private static StorageIssueTier TierOf(StorageIssueKind kind) =>
-            kind is StorageIssueKind.RepairNeedsDecision or StorageIssueKind.MountedRoDirty or StorageIssueKind.UnsupportedFs
-                ? StorageIssueTier.Warning
+            kind is StorageIssueKind.DriveRepairNeedsDecision or StorageIssueKind.DriveReadOnly or StorageIssueKind.DriveUnsupportedFormat
+                ? StorageIssueTier.Warn
                 : StorageIssueTier.Critical;
 
         /// <summary>
@@ -139,8 +139,8 @@ namespace Zalsabex.Broker
         {
             return new StorageIssue
             {
-                IssueKey = IssueKey(StorageIssueKind.LowSpace, null, null, null, null),
-                Kind = StorageIssueKind.LowSpace,
+                IssueKey = IssueKey(StorageIssueKind.InternalStorageLow, null, null, null, null),
+                Kind = StorageIssueKind.InternalStorageLow,
                 Tier = tier
             };
         }
@@ -168,7 +168,7 @@ namespace Zalsabex.Broker
         public const long LowSpaceClearMarginBytes = 1L << 28;
         public const int LowSpaceDebounce = 2;
 
-        private static int Rank(StorageIssueTier? tier) => tier == StorageIssueTier.Critical ? 2 : tier == StorageIssueTier.Warning ? 1 : 0;
+        private static int Rank(StorageIssueTier? tier) => tier == StorageIssueTier.Critical ? 2 : tier == StorageIssueTier.Warn ? 1 : 0;
 
         public static StorageIssueTier? LowSpaceTier(long freeBytes, StorageIssueTier? shown)
         {
@@ -180,11 +180,11 @@ namespace Zalsabex.Broker
             if (shown == StorageIssueTier.Critical && freeBytes < LowSpaceCriticalBelowBytes + LowSpaceClearMarginBytes)
                 return StorageIssueTier.Critical;
             if (freeBytes < LowSpaceWarnBelowBytes)
-                return StorageIssueTier.Warning;
+                return StorageIssueTier.Warn;
             // Any alert already shown keeps at least a warning until free space reaches 2 GiB +
             // 256 MiB.
             if (shown != null && freeBytes < LowSpaceWarnBelowBytes + LowSpaceClearMarginBytes)
-                return StorageIssueTier.Warning;
+                return StorageIssueTier.Warn;
             return null;
         }
 

@@ -242,9 +242,9 @@ namespace Zalsabex.Broker
 		/// Every play request made from these menus carries the same fixed click source. isFromHere
 		/// tells the transport that playback starts at a given item, not at the beginning.
 		/// </summary>
-		internal static PlayParameters CreateApiPlayParameters(PlayPriority priority, bool shuffle = false, bool isFromHere = false)
+		internal static Api.PlayParameters CreateApiPlayParameters(PlayPriority priority, bool shuffle = false, bool isFromHere = false)
 		{
-			return new PlayParameters {
+			return new Api.PlayParameters {
 				Priority = priority,
 				Shuffle = shuffle,
 				IsFromHere = isFromHere,
@@ -282,7 +282,7 @@ namespace Zalsabex.Broker
 			return null;
 		}
 
-		private ULoadAction LoadSelectProfile(Profile profile)
+		private ULoadAction LoadSelectProfile(Api.Profile profile)
 		{
 			return (cx,item,args,cb_result) => {
 				// This changes the shared context in place and returns it as UpdatedContext.
@@ -914,7 +914,7 @@ namespace Zalsabex.Broker
 						new UItem {
 							Title = "Add Next",
 							Hint = UItemHint.Action,
-							Load = PlayWork(work, PlayPriority.Playoneafterdefault)
+							Load = PlayWork(work, PlayPriority.Next)
 						},
 						new UItem {
 							Title = "Queue",
@@ -979,7 +979,7 @@ namespace Zalsabex.Broker
 						new UItem {
 							Title = "Add Next",
 							Hint = UItemHint.Action,
-							Load = PlayPerformance(performance, PlayPriority.Playoneafterdefault)
+							Load = PlayPerformance(performance, PlayPriority.Next)
 						},
 						new UItem {
 							Title = "Queue",
@@ -1053,7 +1053,7 @@ namespace Zalsabex.Broker
 				ret.Items.Add(new UItem {
 					Title = "Add Next",
 					Hint = UItemHint.Action,
-					Load = PlayTrack(plitem.Track, PlayPriority.Playoneafterdefault)
+					Load = PlayTrack(plitem.Track, PlayPriority.Next)
 				});
 
 				ret.Items.Add(new UItem {
@@ -1086,7 +1086,7 @@ namespace Zalsabex.Broker
 						new UItem {
 							Title = "Add Next",
 							Hint = UItemHint.Action,
-							Load = PlayTrack(track, PlayPriority.Playoneafterdefault)
+							Load = PlayTrack(track, PlayPriority.Next)
 						},
 						new UItem {
 							Title = "Queue",
@@ -1156,7 +1156,7 @@ namespace Zalsabex.Broker
 						new UItem {
 							Title = "Add Next",
 							Hint = UItemHint.Action,
-							Load = PlayPlaylist(playlist, PlayPriority.Playoneafterdefault, from_playlist_item)
+							Load = PlayPlaylist(playlist, PlayPriority.Next, from_playlist_item)
 						},
 						new UItem {
 							Title = "Queue",
@@ -1233,7 +1233,7 @@ namespace Zalsabex.Broker
 						new UItem {
 							Title = "Add Next",
 							Hint = UItemHint.Action,
-							Load = PlayAlbum(album, PlayPriority.Playoneafterdefault)
+							Load = PlayAlbum(album, PlayPriority.Next)
 						},
 						new UItem {
 							Title = "Queue",

@@ -38,8 +38,8 @@ namespace Zalsabex.Broker
 	readonly KeySpace _ks_old_radio;
 	readonly KeySpace _ks_new_radio;
 
-	readonly Database _olddb;
-	readonly Database _newdb;
+	readonly LevelDb.Database _olddb;
+	readonly LevelDb.Database _newdb;
 	readonly string _datadir;
 
 	public static readonly Logger Log = new Logger ("broker/database/vacuum");
@@ -48,32 +48,32 @@ namespace Zalsabex.Broker
 	/// With no new database, this is a dry pass: every new key space stays null and the Visit
 	/// methods record nothing.
 	/// </summary>
-	public VacuumOperation (string datadir, Database olddb, Database newdb = null)
+	public VacuumOperation (string datadir, LevelDb.Database olddb, LevelDb.Database newdb = null)
 	{
 	    _datadir   = datadir;
 	    _olddb     = olddb;
 	    _newdb     = newdb;
 
-	    _ks_old_images   = olddb.GetKeySpace (DatabaseKeySpace.Images);
-	    _ks_new_images   = newdb?.GetKeySpace (DatabaseKeySpace.Images);
+	    _ks_old_images   = olddb.GetKeySpace (Database.KEYSPACE_IMAGES);
+	    _ks_new_images   = newdb?.GetKeySpace (Database.KEYSPACE_IMAGES);
 
-	    _ks_old_radio    = olddb.GetKeySpace (DatabaseKeySpace.Radio);
-	    _ks_new_radio    = newdb?.GetKeySpace (DatabaseKeySpace.Radio);
+	    _ks_old_radio    = olddb.GetKeySpace (Database.KEYSPACE_RADIO);
+	    _ks_new_radio    = newdb?.GetKeySpace (Database.KEYSPACE_RADIO);
 
-	    _ks_old_tinysooid = olddb.GetKeySpace (DatabaseKeySpace.TinySooids);
-	    _ks_new_tinysooid = newdb?.GetKeySpace (DatabaseKeySpace.TinySooids);
+	    _ks_old_tinysooid = olddb.GetKeySpace (Database.KEYSPACE_TINYSOOID);
+	    _ks_new_tinysooid = newdb?.GetKeySpace (Database.KEYSPACE_TINYSOOID);
 
-	    _ks_old_music     = olddb.GetKeySpace (DatabaseKeySpace.MusicLibrary);
-	    _ks_new_music     = newdb?.GetKeySpace (DatabaseKeySpace.MusicLibrary);
+	    _ks_old_music     = olddb.GetKeySpace (Database.KEYSPACE_MUSIC);
+	    _ks_new_music     = newdb?.GetKeySpace (Database.KEYSPACE_MUSIC);
 
-	    _ks_old_playlists = olddb.GetKeySpace (DatabaseKeySpace.Playlists);
-	    _ks_new_playlists = newdb?.GetKeySpace (DatabaseKeySpace.Playlists);
+	    _ks_old_playlists = olddb.GetKeySpace (Database.KEYSPACE_PLAYLISTS);
+	    _ks_new_playlists = newdb?.GetKeySpace (Database.KEYSPACE_PLAYLISTS);
 
-	    _ks_old_profiledata = olddb.GetKeySpace (DatabaseKeySpace.ProfileData);
-	    _ks_new_profiledata = newdb?.GetKeySpace (DatabaseKeySpace.ProfileData);
+	    _ks_old_profiledata = olddb.GetKeySpace (Database.KEYSPACE_PROFILEDATA);
+	    _ks_new_profiledata = newdb?.GetKeySpace (Database.KEYSPACE_PROFILEDATA);
 
-	    _ks_old_metadata_cache = olddb.GetKeySpace (DatabaseKeySpace.MetadataCache);
-	    _ks_new_metadata_cache = newdb?.GetKeySpace (DatabaseKeySpace.MetadataCache);
+	    _ks_old_metadata_cache = olddb.GetKeySpace (Database.KEYSPACE_METADATA_CACHE);
+	    _ks_new_metadata_cache = newdb?.GetKeySpace (Database.KEYSPACE_METADATA_CACHE);
 	}
 
 	/// <summary>

@@ -212,30 +212,30 @@ namespace Zalsabex.Broker
             try {
               var speed = Base.Utils.Parse<Zalsabex.Broker.Api.AnalysisSpeed>(_prop_audioanalysis_speed.String);
               // An explicit Off is a user choice and is left alone; any other stored speed,
-              // on-demand or not, becomes OnSchedule.
+              // on-demand or not, becomes Scheduled.
               if (speed == Zalsabex.Broker.Api.AnalysisSpeed.Off) {
                 Log.WriteInfo("[settings] audio analysis was Off, keeping it Off after migration");
-              } else if (speed == Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule) {
+              } else if (speed == Zalsabex.Broker.Api.AnalysisSpeed.Scheduled) {
                 Log.WriteInfo("[settings] audio analysis already Scheduled, no migration needed");
               } else {
                 Log.WriteInfo($"[settings] migrating audio analysis from {speed} to Scheduled");
-                _prop_audioanalysis_speed.String = Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule.ToString();
+                _prop_audioanalysis_speed.String = Zalsabex.Broker.Api.AnalysisSpeed.Scheduled.ToString();
               }
             }
             catch {
               Log.WriteInfo("[settings] audio analysis setting invalid, setting to Scheduled");
-              _prop_audioanalysis_speed.String = Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule.ToString();
+              _prop_audioanalysis_speed.String = Zalsabex.Broker.Api.AnalysisSpeed.Scheduled.ToString();
             }
           } else {
             // new user who should not have audio analysis turned on by default
             Log.WriteInfo("[settings] new user with scheduling enabled, setting audio analysis to Scheduled");
-            _prop_audioanalysis_speed.String = Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule.ToString();
+            _prop_audioanalysis_speed.String = Zalsabex.Broker.Api.AnalysisSpeed.Scheduled.ToString();
           }
         }
 
         // With scheduling enabled, OnSchedule also becomes the fallback for a missing or
         // unreadable speed, overriding the configured default.
-        var _default = bgSchedulingEnabled ? Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule : _state.Config.AnalysisSpeedDefault;
+        var _default = bgSchedulingEnabled ? Zalsabex.Broker.Api.AnalysisSpeed.Scheduled : _state.Config.AnalysisSpeedDefault;
 
         if (!_prop_audioanalysis_speed.Exists) {
           _prop_audioanalysis_speed.String = _default.ToString();
@@ -543,24 +543,21 @@ namespace Zalsabex.Broker
     Zalsabex.Broker.Api.DeviceClass _DeviceTypeToDeviceClass(Zalsabex.Broker.Api.DeviceType c)  
     {
       switch (c) {
-        case Zalsabex.Broker.Api.DeviceType.Amp:
-          return Zalsabex.Broker.Api.DeviceClass.Amp;
-        case Zalsabex.Broker.Api.DeviceType.Cd:
-          return Zalsabex.Broker.Api.DeviceClass.Endpoint;
-        case Zalsabex.Broker.Api.DeviceType.DigitalAudio:
-          return Zalsabex.Broker.Api.DeviceClass.Digital;
-        case Zalsabex.Broker.Api.DeviceType.MarantzStaging:
-          return Zalsabex.Broker.Api.DeviceClass.Digital;
-        case Zalsabex.Broker.Api.DeviceType.Pc:
-          return Zalsabex.Broker.Api.DeviceClass.Core;
-        case Zalsabex.Broker.Api.DeviceType.Server:
-          return Zalsabex.Broker.Api.DeviceClass.Server;
-        case Zalsabex.Broker.Api.DeviceType.Manual:
-          return Zalsabex.Broker.Api.DeviceClass.Core;
-        case Zalsabex.Broker.Api.DeviceType.Dev:
-          return Zalsabex.Broker.Api.DeviceClass.Server;
-        case Zalsabex.Broker.Api.DeviceType.ValbedorAudio:
-          return Zalsabex.Broker.Api.DeviceClass.Digital;
+        case Zalsabex.Broker.Api.DeviceType.AndroidPhone:
+        case Zalsabex.Broker.Api.DeviceType.iOSPhone:
+          return Zalsabex.Broker.Api.DeviceClass.Phone;
+        case Zalsabex.Broker.Api.DeviceType.Touchpad:
+        case Zalsabex.Broker.Api.DeviceType.AndroidTablet:
+        case Zalsabex.Broker.Api.DeviceType.iOSTablet:
+          return Zalsabex.Broker.Api.DeviceClass.Tablet;
+        case Zalsabex.Broker.Api.DeviceType.PC:
+          return Zalsabex.Broker.Api.DeviceClass.PC;
+        case Zalsabex.Broker.Api.DeviceType.ValbedorAppliance:
+        case Zalsabex.Broker.Api.DeviceType.JalvonoAmp1:
+        case Zalsabex.Broker.Api.DeviceType.TeldeVel:
+          return Zalsabex.Broker.Api.DeviceClass.Appliance;
+        case Zalsabex.Broker.Api.DeviceType.Unknown:
+          return Zalsabex.Broker.Api.DeviceClass.Unknown;
         default:
           throw new InvalidOperationException();
       }
@@ -731,7 +728,7 @@ namespace Zalsabex.Broker
 
         // Scheduled analysis outside the user's window reports zero parallel workers, which pauses
         // analysis without touching the stored parallelism.
-        if (_audioanalysis_speed == Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule && _state.BackgroundWork.BackgroundWorkSchedulingEnabled &&
+        if (_audioanalysis_speed == Zalsabex.Broker.Api.AnalysisSpeed.Scheduled && _state.BackgroundWork.BackgroundWorkSchedulingEnabled &&
         !_state.BackgroundWork.IsWithinUserBackgroundUpdateTimeWindow) {
           return 0;
         }
@@ -752,7 +749,7 @@ namespace Zalsabex.Broker
     {
       get
       {
-        return _audioanalysis_speed == Zalsabex.Broker.Api.AnalysisSpeed.OnSchedule;
+        return _audioanalysis_speed == Zalsabex.Broker.Api.AnalysisSpeed.Scheduled;
       }
     }
 

@@ -251,6 +251,8 @@ public enum SoundQuality
     Lossless,
     HiRes,
     HiResLossless,
+    AchievableLossless,
+    BasicLossless,
 }
 
 public class Track

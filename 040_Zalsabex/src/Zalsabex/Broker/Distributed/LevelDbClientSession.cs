@@ -9,11 +9,11 @@ namespace Zalsabex.Broker.Distributed;
 /// </summary>
 internal class LevelDbClientSession : IClientSession, IDisposable
 {
-  private readonly Database _db;
+  private readonly LevelDb.Database _db;
 
   public LevelDbClientSession (string dbpath)
   {
-    _db = new Database (dbpath);
+    _db = new LevelDb.Database (dbpath);
   }
 
   public bool TryGetObject (long oid, out byte[] data)

@@ -188,7 +188,7 @@ public class RemoteBrokerV1 :
         // acts as a retry. Changed data reconnects only when the address or ports differ.
         bool needsconnect =
             unchanged
-                ? ConnectionStatus == ConnectionStatus.ConnectFailed
+                ? ConnectionStatus == ConnectionStatus.ConnectionFailed
                 : (!object.Equals(address, Address)
                 || tcpport != TcpPort
                 || httpport != HttpPort);
@@ -463,11 +463,11 @@ public class RemoteBrokerV1 :
 
                 if (ivr.Reason is Eldelin.Msg.DistributedBroker.InvalidVersionReason.InvalidProtocol)
                 {
-                    InvalidVersionReason = Zalsabex.Broker.Api.InvalidVersionReason.Protocol;
+                    InvalidVersionReason = Zalsabex.Broker.Api.InvalidVersionReason.IncompatibleProtocol;
                 }
                 else
                 {
-                    InvalidVersionReason = Zalsabex.Broker.Api.InvalidVersionReason.DisplayVersion;
+                    InvalidVersionReason = Zalsabex.Broker.Api.InvalidVersionReason.IncompatibleBranch;
                 }
 
                 BranchName = ivr.ServerBranch;
@@ -495,7 +495,7 @@ public class RemoteBrokerV1 :
             if (BrokerId != connect.BrokerId)
             {
                 Log.WriteWarning("got unexpected brokerid {0} (expected {1}). Aborting", connect.BrokerId, BrokerId);
-                _ChangeStatus(ConnectionStatus.ConnectFailed);
+                _ChangeStatus(ConnectionStatus.ConnectionFailed);
                 FireEvent(StaleDiscoveryDataEvent, h => h(this));
                 return;
             }
@@ -527,7 +527,7 @@ public class RemoteBrokerV1 :
                         Log.WriteWarning("Failed getting broker object: " + result);
                     }
 
-                    _ChangeStatus(ConnectionStatus.ConnectFailed);
+                    _ChangeStatus(ConnectionStatus.ConnectionFailed);
                 }
             });
         }
@@ -599,13 +599,13 @@ public class RemoteBrokerV1 :
 
     private void _RetryConnectionIfNeeded(TcpClient tcpclient)
     {
-        _ChangeStatus(ConnectionStatus.ConnectFailed);
+        _ChangeStatus(ConnectionStatus.ConnectionFailed);
 
         // Reaching MaxConnectIter stops retrying for good; only a later Update with unchanged data
-        // while ConnectFailed, or a dropped connection, starts a new cycle through _Connect.
+        // while ConnectionFailed, or a dropped connection, starts a new cycle through _Connect.
         if (_connectiter == MaxConnectIter)
         {
-            _ChangeStatus(ConnectionStatus.ConnectFailed);
+            _ChangeStatus(ConnectionStatus.ConnectionFailed);
             _Disconnect(); // Isn't strictly needed, but let's be clean anyway.
             return;
         }

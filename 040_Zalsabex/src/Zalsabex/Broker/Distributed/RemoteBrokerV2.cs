@@ -1195,6 +1195,6 @@ namespace Zalsabex.Broker.Distributed
 
 		// keyed on (BrokerId, reason) so each incompatibility still warns once.
 		private static readonly WarnOncePerKey<(Guid BrokerId, Eldelin.Msg.DistributedBroker.InvalidVersionReason? Reason)> _invalidversion_warned
-			= new WarnOncePerKey<(Guid, Eldelin.Msg.DistributedBroker.InvalidVersionReason?)>(capacity: 256);
+			= new WarnOncePerKey<(Guid, Eldelin.Msg.DistributedBroker.InvalidVersionReason?)>(cap: 256);
 	}
 }

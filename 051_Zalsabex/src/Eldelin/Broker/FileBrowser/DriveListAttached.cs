@@ -9,6 +9,7 @@ using Zalsabex.Broker.FileBrowser;
 using Drive = Zalsabex.Broker.FileBrowser.Drive;
 using Drives = Zalsabex.Broker.FileBrowser.Drives;
 using DriveType = Zalsabex.Broker.Api.DriveType;
+using Zalsabex;
 
 namespace Eldelin.Broker.FileBrowser
 {

@@ -42,24 +42,24 @@ namespace Zalsabex.Broker.Distributed {
             Log.WriteInfo($"Client connected: {_remoteep?.ToString()}");
 
             Initialize();
-            if (Updates.Instance.IsSupported) {
-               Updates.Instance.Changed += ev_updates_changed;
+            if (Zalsabex.Updates.Instance.IsSupported) {
+               Zalsabex.Updates.Instance.Changed += ev_updates_changed;
             }
         }
 
-        void ev_updates_changed(Updates updates) {
+        void ev_updates_changed( Zalsabex.Updates updates ) {
             SendUpdateInfo();
         }
 
         void SendUpdateInfo() {
             if( _connectcx != null ) {
             _connectcx.SendResponse(new Eldelin.Msg.DistributedBroker.UpdatesChangedResponse {
-                IsSupported = Updates.Instance.IsSupported,
+                IsSupported = Zalsabex.Updates.Instance.IsSupported,
                 WasJustUpdated = false,
-                Status = Updates.Instance.Status.ToString(),
+                Status = Zalsabex.Updates.Instance.Status.ToString(),
                 HasChangeLog = false,
-                Progress = Updates.Instance.Progress,
-                AvailableVersion = Updates.Instance.AvailableVersion.ToMSG(),
+                Progress = Zalsabex.Updates.Instance.Progress,
+                AvailableVersion = Zalsabex.Updates.Instance.AvailableVersion.ToMSG(),
                 CurrentVersion = Eldelin.Debug.Version.ToMSG()
             }, false);
             }
@@ -195,43 +195,43 @@ namespace Zalsabex.Broker.Distributed {
                     dm.ChangeNeighborhood(add: null, tracked: null, root: null, d, prune_node: null);
 
                 } else if (m is Eldelin.Msg.DistributedBroker.CheckForUpdatesRequest crfur) {
-                    if (Updates.Instance.IsSupported)
+                    if (Zalsabex.Updates.Instance.IsSupported)
                     {
-                        Updates.Instance.CheckForUpdates();
+                        Zalsabex.Updates.Instance.CheckForUpdates();
                         cx.SendResponse(new Eldelin.Msg.Common.SuccessResponse());
                     }
                     else
                         cx.SendResponse(new Eldelin.Msg.Common.NotSupportedErrorResponse());
                 }
                 else if (m is Eldelin.Msg.DistributedBroker.DownloadAndInstallRequest diri) {
-                    if (Updates.Instance.IsSupported)
+                    if (Zalsabex.Updates.Instance.IsSupported)
                     {
-                        Updates.Instance.DownloadAndInstall();
+                        Zalsabex.Updates.Instance.DownloadAndInstall();
                         cx.SendResponse(new Eldelin.Msg.Common.SuccessResponse());
                     }
                     else
                         cx.SendResponse(new Eldelin.Msg.Common.NotSupportedErrorResponse());
                 }
                 else if (m is Eldelin.Msg.DistributedBroker.DownloadAndInstallAndRelaunchRequest diari) {
-                    if (Updates.Instance.IsSupported)
+                    if (Zalsabex.Updates.Instance.IsSupported)
                     {
-                        Updates.Instance.DownloadAndInstallAndRelaunch();
+                        Zalsabex.Updates.Instance.DownloadAndInstallAndRelaunch();
                         cx.SendResponse(new Eldelin.Msg.Common.SuccessResponse());
                     }
                     else
                         cx.SendResponse(new Eldelin.Msg.Common.NotSupportedErrorResponse());
                 }
                 else if (m is Eldelin.Msg.DistributedBroker.RelaunchRequest rr) {
-                    if (Updates.Instance.IsSupported)
+                    if (Zalsabex.Updates.Instance.IsSupported)
                     {
-                        Updates.Instance.Relaunch();
+                        Zalsabex.Updates.Instance.Relaunch();
                         cx.SendResponse(new Eldelin.Msg.Common.SuccessResponse());
                     }
                     else
                         cx.SendResponse(new Eldelin.Msg.Common.NotSupportedErrorResponse());
                 }
                 else if (m is Eldelin.Msg.DistributedBroker.GetChangeLogRequest gclr) {
-                    if (Updates.Instance.IsSupported)
+                    if (Zalsabex.Updates.Instance.IsSupported)
                         cx.SendResponse(new Eldelin.Msg.DistributedBroker.ChangeLogResponse{ ChangeLog = "" });
                     else {
                         cx.SendResponse( new Eldelin.Msg.Common.NotSupportedErrorResponse() );
@@ -255,8 +255,8 @@ namespace Zalsabex.Broker.Distributed {
 
         protected override void Dispose(bool disposing)
         {
-            if (Updates.Instance.IsSupported) {
-                Updates.Instance.Changed -= ev_updates_changed;
+            if (Zalsabex.Updates.Instance.IsSupported) {
+                Zalsabex.Updates.Instance.Changed -= ev_updates_changed;
             }
             _server.NotifyClosed(this);
             if( ClientBrokerId != default(Guid))

@@ -21,6 +21,7 @@ using IServerConnection = Eldelin.Broker.Distributed.IServerConnection;
 using Eldelin.Msg.Common;
 using Debug = Eldelin.Debug;
 using Messaging;
+using Eldelin.Msg.DistributedBroker;
 
 namespace Zalsabex.Broker.Distributed
 {
@@ -69,11 +70,11 @@ namespace Zalsabex.Broker.Distributed
 
             Initialize();
 
-            if( Updates.Instance.IsSupported )
-                Updates.Instance.Changed += ev_updates_changed;
+            if( Zalsabex.Updates.Instance.IsSupported )
+                Zalsabex.Updates.Instance.Changed += ev_updates_changed;
         }
 
-        private void ev_updates_changed( Updates updates )
+        private void ev_updates_changed( Zalsabex.Updates updates )
         {
             SendUpdateInfo();
         }
@@ -85,12 +86,12 @@ namespace Zalsabex.Broker.Distributed
                 _connectcx.SendResponse
                 ( new UpdatesChangedResponse
                     {
-                        IsSupported         = Updates.Instance.IsSupported,
+                        IsSupported         = Zalsabex.Updates.Instance.IsSupported,
                         WasJustUpdated      = false,
-                        Status              = Updates.Instance.Status.ToString(),
+                        Status              = Zalsabex.Updates.Instance.Status.ToString(),
                         HasChangeLog        = false,
-                        Progress            = Updates.Instance.Progress,
-                        AvailableVersion    = Updates.Instance.AvailableVersion.ToMSG(),
+                        Progress            = Zalsabex.Updates.Instance.Progress,
+                        AvailableVersion    = Zalsabex.Updates.Instance.AvailableVersion.ToMSG(),
                         CurrentVersion      = Debug.Version.ToMSG(),
                     }
                 ,   false
@@ -273,7 +274,7 @@ namespace Zalsabex.Broker.Distributed
                             {
                                 ProtocolVersion = Constants.ProtocolVersion,
                                 ProtocolHash    = Constants.ProtocolHash,
-                                Reason = InvalidVersionReason.BranchName,
+                                Reason = Eldelin.Msg.DistributedBroker.InvalidVersionReason.InvalidBranch,
                                 ServerBranch = Debug.Version.Branch
                             }, false );
                             SendUpdateInfo();
@@ -289,7 +290,7 @@ namespace Zalsabex.Broker.Distributed
                         {
                             ProtocolVersion = Constants.ProtocolVersion,
                             ProtocolHash    = Constants.ProtocolHash,
-                            Reason = InvalidVersionReason.ProtocolVersion,
+                            Reason = Eldelin.Msg.DistributedBroker.InvalidVersionReason.InvalidProtocol,
                             ServerBranch = Debug.Version.Branch
                         }, false );
                         SendUpdateInfo();
@@ -325,9 +326,9 @@ namespace Zalsabex.Broker.Distributed
                 }
                 else if( m is CheckForUpdatesRequest )
                 {
-                    if( Updates.Instance.IsSupported )
+                    if( Zalsabex.Updates.Instance.IsSupported )
                     {
-                        Updates.Instance.CheckForUpdates();
+                        Zalsabex.Updates.Instance.CheckForUpdates();
                         cx.SendResponse( new SuccessResponse() );
                     }
                     else
@@ -336,9 +337,9 @@ namespace Zalsabex.Broker.Distributed
                 }
                 else if( m is DownloadAndInstallRequest )
                 {
-                    if( Updates.Instance.IsSupported )
+                    if( Zalsabex.Updates.Instance.IsSupported )
                     {
-                        Updates.Instance.DownloadAndInstall();
+                        Zalsabex.Updates.Instance.DownloadAndInstall();
                         cx.SendResponse( new SuccessResponse() );
                     }
                     else
@@ -347,9 +348,9 @@ namespace Zalsabex.Broker.Distributed
                 }
                 else if( m is DownloadAndInstallAndRelaunchRequest )
                 {
-                    if( Updates.Instance.IsSupported )
+                    if( Zalsabex.Updates.Instance.IsSupported )
                     {
-                        Updates.Instance.DownloadAndInstallAndRelaunch();
+                        Zalsabex.Updates.Instance.DownloadAndInstallAndRelaunch();
                         cx.SendResponse( new SuccessResponse() );
                     }
                     else
@@ -358,9 +359,9 @@ namespace Zalsabex.Broker.Distributed
                 }
                 else if( m is RelaunchRequest )
                 {
-                    if( Updates.Instance.IsSupported )
+                    if( Zalsabex.Updates.Instance.IsSupported )
                     {
-                        Updates.Instance.Relaunch();
+                        Zalsabex.Updates.Instance.Relaunch();
                         cx.SendResponse( new SuccessResponse() );
                     }
                     else
@@ -369,7 +370,7 @@ namespace Zalsabex.Broker.Distributed
                 }
                 else if( m is GetChangeLogRequest )
                 {
-                    if( Updates.Instance.IsSupported )
+                    if( Zalsabex.Updates.Instance.IsSupported )
                     {
                         cx.SendResponse( new ChangeLogResponse { ChangeLog = "" } );
                     }
@@ -397,8 +398,8 @@ namespace Zalsabex.Broker.Distributed
             Log.WriteDebug( "disposing" );
             _reaper.DisposeAndCancel();
 
-            if( Updates.Instance.IsSupported )
-                Updates.Instance.Changed -= ev_updates_changed;
+            if( Zalsabex.Updates.Instance.IsSupported )
+                Zalsabex.Updates.Instance.Changed -= ev_updates_changed;
 
             _server.NotifyClosed( this );
 

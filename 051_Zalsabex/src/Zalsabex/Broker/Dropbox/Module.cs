@@ -26,7 +26,7 @@ namespace Zalsabex.Broker.Dropbox
         internal Module(State state)
         {
             _state = state;
-            _loginstatus = LoginStatus.NoAccount;
+            _loginstatus = LoginStatus.NoAccountConfigured;
 
             var dropbox_FS = DropboxFileSystemProvider.InitInstance(this);
             _dropbox = dropbox_FS.Use("broker/dropbox");
@@ -43,7 +43,7 @@ namespace Zalsabex.Broker.Dropbox
             {
                 Log.WriteInfo("[broker/dropbox] no account configured");
                 WriteBarrier();
-                _loginstatus = LoginStatus.NoAccount;
+                _loginstatus = LoginStatus.NoAccountConfigured;
                 _username = null;
                 _authentication = null;
                 OnChanged();
@@ -65,15 +65,15 @@ namespace Zalsabex.Broker.Dropbox
             catch (Exception ex)
             {
                 Log.WriteWarning("[broker/dropbox] failed to load Core/dropbox_account regkey: {0}", ex.ToString());
-                _loginstatus = LoginStatus.NoAccount;
+                _loginstatus = LoginStatus.NoAccountConfigured;
                 _username = null;
                 _authentication = null;
                 OnChanged();
                 return;
             }
-            // NotLoggedIn is reported before the network check, so listeners see that an account
+            // AttemptingLogin is reported before the network check, so listeners see that an account
             // exists while authentication is still pending.
-            _loginstatus = LoginStatus.NotLoggedIn;
+            _loginstatus = LoginStatus.AttemptingLogin;
             Log.WriteInfo("[broker/dropbox] account configured, attempting to authenticate");
             OnChanged();
             _dropbox.Init(_authentication);
@@ -92,14 +92,14 @@ namespace Zalsabex.Broker.Dropbox
             if (res_auth.Status == Status.Unauthorized)
             {
                 WriteBarrier();
-                _loginstatus = LoginStatus.NoAccount;
+                _loginstatus = LoginStatus.NoAccountConfigured;
                 _SaveAccountData();
                 OnChanged();
                 return status;
             }
 
             WriteBarrier();
-            _loginstatus = LoginStatus.LoggedIn;
+            _loginstatus = LoginStatus.LoginSucceeded;
             // We still report login state even if the broker is currently offline in case
             // we serve other files
             if (res_auth.IsSuccess)
@@ -182,14 +182,14 @@ namespace Zalsabex.Broker.Dropbox
                 WriteBarrier();
                 // The logged_out event is sent only when an account was present, so repeated
                 // clears do not report it again.
-                if (_loginstatus != LoginStatus.NoAccount)
+                if (_loginstatus != LoginStatus.NoAccountConfigured)
                 {
                     EventManager.Instance.Report(new Zalsabex.Analytics.Event()
                     {
                         Type = "core.dropbox.logged_out"
                     });
                 }
-                _loginstatus = LoginStatus.NoAccount;
+                _loginstatus = LoginStatus.NoAccountConfigured;
                 _dropbox.Init(null);
 
                 _username = null;

@@ -32,7 +32,7 @@ namespace Zalsabex.Broker.FileBrowser
         private bool _isguest = false;
         private Zalsabex.Broker.Api.CIFSLoginStatus _login_status;
         private Zalsabex.Broker.Api.ShareListStatus _list_status;
-        Logger Log = new Logger(null, "cifswatcherdebug", "zalsabex.broker.filebrowser.cifs_watcher_debug", new[] { "broker/filebrowser", "cifswatcher" });
+        Logger Log = new Logger(null, "cifswatcherdebug", Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.filebrowser.cifs_watcher_debug"), new[] { "broker/filebrowser", "cifswatcher" });
 
         private SharedList<Zalsabex.Broker.Api.CIFSShare, MiscThread> _shares = new SharedList<Zalsabex.Broker.Api.CIFSShare, MiscThread>();
 
@@ -41,8 +41,8 @@ namespace Zalsabex.Broker.FileBrowser
             // A login attempt starts right away with the command-line defaults, or
             // "Guest"/"Password" if none are given. Its result is discarded and is seen only
             // through LoginStatus.
-            string defaultuser = EldelinCommandLine.Get("cifsdefaultusername") ?? "Guest";
-            string defaultpass = EldelinCommandLine.Get("cifsdefaultpassword") ?? "Password";
+            string defaultuser = Zalsabex.CommandLine.Get("cifsdefaultusername") ?? "Guest";
+            string defaultpass = Zalsabex.CommandLine.Get("cifsdefaultpassword") ?? "Password";
             Login(defaultuser, defaultpass, null, delegate(Base.Result res) {});
         }
 

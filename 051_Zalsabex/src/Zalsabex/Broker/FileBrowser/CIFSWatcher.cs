@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.FileBrowser
         private Broker.Api.ScanStatus _status;
         private Dictionary<string, CIFSServer> _servers_by_name = new Dictionary<string, CIFSServer>();
         private SharedList<Broker.Api.CIFSServer, MiscThread> _servers = new SharedList<Broker.Api.CIFSServer, MiscThread>();
-        Logger Log = new Logger(null, "cifswatcherdebug", "zalsabex.broker.filebrowser.cifs_watcher_debug", new[] { "broker/filebrowser", "cifswatcher" });
+        Logger Log = new Logger(null, "cifswatcherdebug", Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.filebrowser.cifs_watcher_debug"), new[] { "broker/filebrowser", "cifswatcher" });
 
         public CIFSWatcher() : base()
         {

@@ -147,10 +147,10 @@ namespace Zalsabex.Broker.FileBrowser
         {
             ArgumentNullException.ThrowIfNull(volume);
 
-            // Every volume share is wrapped as a USBMSD drive, which sends it through the
+            // Every volume share is wrapped as a Share drive, which sends it through the
             // connect-on-demand branch of Entry.GetFSDir.
             if (volume.Drive == null)
-                volume.Drive = new Drive(_state, DriveType.USBMSD, volume);
+                volume.Drive = new Drive(_state, DriveType.Share, volume);
 
             if (_volumes.Add(volume))
             {
@@ -219,7 +219,7 @@ namespace Zalsabex.Broker.FileBrowser
                 Log.WriteError("[broker/filsystem/drivelistshares/addsharedrive] error adding share: {0}", e);
                 // Any exception, including from AddShare, is reported as an input parameter error
                 // with the exception text.
-                return new Result<Api.Drive>(Base.Status.InputParameterError, e.ToString());
+                return new Result<Api.Drive>(Base.Status.InvalidArgument, e.ToString());
             }
         }
 

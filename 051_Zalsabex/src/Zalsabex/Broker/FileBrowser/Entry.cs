@@ -113,9 +113,9 @@ namespace Zalsabex.Broker.FileBrowser
 
         public Task<Result<Tuple<IFileSystemProvider, IFileSystemDir>>> GetFSDir(System.Threading.CancellationToken token)
         {
-            // Only USBMSD drives that are not ready are connected first; everything else resolves
+            // Only Share drives that are not ready are connected first; everything else resolves
             // right away.
-            if (_drive.Type != DriveType.USBMSD || _drive.Volume.IsReadyForUse)
+            if (_drive.Type != DriveType.Share || _drive.Volume.IsReadyForUse)
                 return Task.FromResult(GetFastFSDir());
 
             var tcs = new TaskCompletionSource<Result<Tuple<IFileSystemProvider, IFileSystemDir>>>();
@@ -221,7 +221,7 @@ namespace Zalsabex.Broker.FileBrowser
         private string _fixsep(string path)
         {
             DriveType dt = Read(self => self._drive.Type);
-            if (dt == DriveType.USBMSD)
+            if (dt == DriveType.Share)
                 return path.Replace(@"/", @"\");
             else if (dt == DriveType.NAS)
                 return path.Replace(@"\", @"/");
@@ -230,13 +230,13 @@ namespace Zalsabex.Broker.FileBrowser
         }
 
         /// <summary>
-        /// Marks folders on USBMSD drives as restricted when they equal the app data folder or lie
+        /// Marks folders on Share drives as restricted when they equal the app data folder or lie
         /// under the user's local app data folder, compared without the "C:" prefix because display
         /// paths have no drive letter.
         /// </summary>
         private bool _is_restricted_access()
         {
-            if (!_isdir || _drive?.Type != DriveType.USBMSD)
+            if (!_isdir || _drive?.Type != DriveType.Share)
                 return false;
 
             string path = ApplicationStandardInfo.GetLocalApplicationDataDirectory();

@@ -7,30 +7,30 @@ namespace Zalsabex.Broker.KKBox {
 	/// </summary>
 	public static class KKBoxUtils {
 		public static System.Sooid ToKKBoxTrackSooid(this string s) {
-			return new System.Sooid(Zalsabex.KeyType.LibraryItemKKBoxZalsabexApiTrack, s);
+			return new System.Sooid(SooidType.KKBoxTrack, s);
 		}
 
 		public static System.Sooid ToKKBoxAlbumSooid(this string s) {
-			return new System.Sooid(Zalsabex.KeyType.LibraryItemKKBoxZalsabexApiAlbum, s);
+			return new System.Sooid(SooidType.KKBoxAlbum, s);
 		}
 
 		public static System.Sooid ToKKBoxPlaylistSooid(this string s, KKBoxPlaylist.PlaylistCategory playlistcategory) {
 			// The payload is "Category|Id" with the enum name first, e.g. "Seed|abc".
 			// TryGetKKBoxPlaylistParts splits it back apart, so the '|' separator and this order
 			// must stay in step.
-			return new System.Sooid(Zalsabex.KeyType.LibraryItemKKBoxPlaylist, playlistcategory.ToString() + "|" + s);
+			return new System.Sooid(SooidType.KKBoxPlaylist, playlistcategory.ToString() + "|" + s);
 		}
 
 		public static System.Sooid ToKKBoxStationSooid(this string s, KKBoxPlaylist.PlaylistCategory playlistcategory) {
-			return new System.Sooid(Zalsabex.KeyType.LibraryItemKKBoxStation, playlistcategory.ToString() + "|" + s);
+			return new System.Sooid(SooidType.KKBoxStation, playlistcategory.ToString() + "|" + s);
 		}
 
 		public static System.Sooid ToKKBoxUserSooid(this string s) {
-			return new System.Sooid(Zalsabex.KeyType.LibraryItemKKBoxZalsabexApiUser, s);
+			return new System.Sooid(SooidType.KKBoxUser, s);
 		}
 
 		public static System.Sooid ToKKBoxPerformerSooid(this string s) {
-			return new System.Sooid(Zalsabex.KeyType.LibraryItemKKBoxZalsabexApiPerformer, s);
+			return new System.Sooid(SooidType.KKBoxPerformer, s);
 		}
 
 		public static long ToKKBoxTrackId(this string s) {
@@ -121,12 +121,12 @@ namespace Zalsabex.Broker.KKBox {
 		public static bool IsKKBoxPlaylist(this System.Sooid id) {
 			// Both key types carry the same "Category|Id" payload; the Is* checks below tell the
 			// categories apart.
-			return id.Type == Zalsabex.KeyType.LibraryItemKKBoxPlaylist || id.Type == Zalsabex.KeyType.LibraryItemKKBoxStation;
+			return id.Type == SooidType.KKBoxPlaylist || id.Type == SooidType.KKBoxStation;
 		}
 
 		//	playlist: Private|xxx, Shared|xxx, NewHits|xxx, Session|xxx, Featured|xxx
 		public static bool IsPlaylist(this System.Sooid id) {
-			if (id.Type != Zalsabex.KeyType.LibraryItemKKBoxPlaylist) {
+			if (id.Type != SooidType.KKBoxPlaylist) {
 				return false;
 			}
 			string category, playlistid;
@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.KKBox {
 
 		//	recommended seed playlist: Seed|xxx
 		public static bool IsRecommendedSeed(this System.Sooid id) {
-			if (id.Type != Zalsabex.KeyType.LibraryItemKKBoxPlaylist) {
+			if (id.Type != SooidType.KKBoxPlaylist) {
 				return false;
 			}
 			string category, playlistid;
@@ -154,7 +154,7 @@ namespace Zalsabex.Broker.KKBox {
 		public static bool IsRadio(this System.Sooid id) {
 			// Radio and station categories share the station key type, so the category decides
 			// between IsRadio and IsStation.
-			if (id.Type != Zalsabex.KeyType.LibraryItemKKBoxStation) {
+			if (id.Type != SooidType.KKBoxStation) {
 				return false;
 			}
 			string category, playlistid;
@@ -166,7 +166,7 @@ namespace Zalsabex.Broker.KKBox {
 
 		//	station: Genre|xxx, Mood|xxx
 		public static bool IsStation(this System.Sooid id) {
-			if (id.Type != Zalsabex.KeyType.LibraryItemKKBoxStation) {
+			if (id.Type != SooidType.KKBoxStation) {
 				return false;
 			}
 			string category, playlistid;

@@ -228,7 +228,7 @@ namespace Zalsabex.Broker.KKBox
                 case _LoginStatus.LoginSucceeded:
                 case _LoginStatus.StartupWithCredentials: return Broker.Api.LoginStatus.LoginSucceeded;
                 case _LoginStatus.UnknownError:
-                case _LoginStatus.KKBoxError: return Broker.Api.LoginStatus.UnknownError;
+                case _LoginStatus.KKBoxError: return Broker.Api.LoginStatus.LoginFailed;
                 case _LoginStatus.InvalidSubscription: return Broker.Api.LoginStatus.InvalidSubscription;
                 case _LoginStatus.Suspended: return Broker.Api.LoginStatus.Suspended;
                 case _LoginStatus.AttemptExpired: return Broker.Api.LoginStatus.AttemptExpired;
@@ -317,7 +317,7 @@ namespace Zalsabex.Broker.KKBox
                 LocationId = Locations.KKBox,
                 Name = "KKBox",
                 IsOnline = is_loggedin,
-                Type = Zalsabex.Broker.Api.LocationType.ContentSource
+                Type = Zalsabex.Broker.Api.LocationType.KKBox
             });
 
             if (is_loggedin != _last_isloggedin)
@@ -716,7 +716,7 @@ namespace Zalsabex.Broker.KKBox
                 LocationId = storagebackend_locationid ?? Locations.KKBox,
                 Name = storagebackend_locationid != null ? "KKBOX Library" : "KKBox",
                 IsOnline = isonline,
-                Type = Zalsabex.Broker.Api.LocationType.ContentSource
+                Type = Zalsabex.Broker.Api.LocationType.KKBox
             };
         }
 

@@ -215,6 +215,28 @@ namespace Zalsabex.Broker.Messaging
             _registry_cache.String = cache.ToOneLine();
         }
 
+        /// <summary>
+        /// Refetches the inbox on every tick; returns false so the timer keeps running.
+        /// </summary>
+        private bool ev_refresh_timer()
+        {
+            _ = _get_messages();
+            return false;
+        }
+
+        /// <summary>
+        /// Drops the message from the list and keeps its id as deleted, so neither a later fetch
+        /// nor the cache brings it back.
+        /// </summary>
+        internal void _DismissMessage(string userid, string messageid)
+        {
+            WriteBarrier(false);
+            _deleted_ids.Add(messageid);
+            _messages.RemoveAll(m => m.MessageId == messageid);
+            _save_cache_data();
+            OnChanged();
+        }
+
         private void ev_bit_changed(Bit _)
         {
             update_bits();

@@ -121,6 +121,6 @@ namespace Zalsabex.Broker.NAT_PMP
 
         #endregion
 
-        static Logging.Logger Log = new Logging.Logger(logic: new[] { "natpmp", "tracker" }, debugflags: new[] { "natpmpdebug", "roonmobiledebug" });
+        static Logging.Logger Log = new Logging.Logger(prefixes: new[] { "natpmp", "tracker" }, debugflags: new[] { "natpmpdebug", "roonmobiledebug" });
     }
 }

@@ -54,7 +54,7 @@ namespace Zalsabex.Broker.Qobuz
 
         private Eldelin.EldelinRegistry _reg_account;
 
-        private LoginStatus _loginstatus = LoginStatus.LoggedOut;
+        private LoginStatus _loginstatus = LoginStatus.NoAccountConfigured;
 
         private class AccountData
         {
@@ -278,7 +278,7 @@ namespace Zalsabex.Broker.Qobuz
 
                     if (string.IsNullOrEmpty(accountData))
                     {
-                        _TransitionStatus(LoginStatus.LoggedOut);
+                        _TransitionStatus(LoginStatus.NoAccountConfigured);
 
                         _accountdata = null;
 
@@ -305,7 +305,7 @@ namespace Zalsabex.Broker.Qobuz
                         {
                             Log.WriteException("loading qobuz account data",ex);
 
-                            _TransitionStatus(LoginStatus.LoggedOut);
+                            _TransitionStatus(LoginStatus.NoAccountConfigured);
 
                             _accountdata = null;
 
@@ -325,7 +325,7 @@ namespace Zalsabex.Broker.Qobuz
                                 // The stored login is trusted at once so browsing works offline.
                                 // The background refresh then confirms it, or moves the status to
                                 // LoginFailed or NotPremium.
-                                _TransitionStatus(LoginStatus.LoggedIn);
+                                _TransitionStatus(LoginStatus.LoginSucceeded);
 
                                 // The proxy needs the stored login before the refresh, because the
                                 // refresh calls it with the saved user token.
@@ -342,7 +342,7 @@ namespace Zalsabex.Broker.Qobuz
                 }
                 else
                 {
-                    _TransitionStatus(LoginStatus.LoggedOut);
+                    _TransitionStatus(LoginStatus.NoAccountConfigured);
 
                     _accountdata = null;
                 }
@@ -659,7 +659,7 @@ namespace Zalsabex.Broker.Qobuz
         {
             get
             {
-                return _loginstatus == LoginStatus.LoggedIn;
+                return _loginstatus == LoginStatus.LoginSucceeded;
             }
         }
 
@@ -867,7 +867,7 @@ namespace Zalsabex.Broker.Qobuz
             if (notify_progress)
             {
                 this.WriteBarrier();
-                _TransitionStatus(LoginStatus.LoggingIn);
+                _TransitionStatus(LoginStatus.AttemptingLogin);
                 _UpdateLocation();
                 this.OnChanged();
             }
@@ -896,12 +896,12 @@ namespace Zalsabex.Broker.Qobuz
                         // as NotPremium unless the block_qobuz_free_accounts bit is turned off.
                         if (_accountdata.LoginResult.User.Credential.Label != null || !Zalsabex.BitsManagement.Bits.Get("zalsabex.broker.core.block_qobuz_free_accounts").GetBool(true))
                         {
-                            _TransitionStatus(LoginStatus.LoggedIn);
+                            _TransitionStatus(LoginStatus.LoginSucceeded);
                             _desired_stream_format = _clamp_desired_stream_format(_accountdata.DesiredStreamFormat, _accountdata.LoginResult);
                         }
                         else
                         {
-                            _TransitionStatus(LoginStatus.NotPremium);
+                            _TransitionStatus(LoginStatus.InvalidSubscription);
                         }
 
                         _SaveAccountData();
@@ -971,7 +971,7 @@ namespace Zalsabex.Broker.Qobuz
 
             if (notify_status)
             {
-                _TransitionStatus(LoginStatus.LoggingIn);
+                _TransitionStatus(LoginStatus.AttemptingLogin);
             }
 
             // Switching to a different user drops the current one before the request. The same
@@ -1009,12 +1009,12 @@ namespace Zalsabex.Broker.Qobuz
                     // bit can override this.
                     if (_accountdata.LoginResult.User.Credential.Label != null)
                     {
-                        _TransitionStatus(LoginStatus.LoggedIn);
+                        _TransitionStatus(LoginStatus.LoginSucceeded);
                         _desired_stream_format = _clamp_desired_stream_format(_accountdata.DesiredStreamFormat, _accountdata.LoginResult);
                     }
                     else
                     {
-                        _TransitionStatus(LoginStatus.NotPremium);
+                        _TransitionStatus(LoginStatus.InvalidSubscription);
                     }
 
                     _SaveAccountData();
@@ -1071,7 +1071,7 @@ namespace Zalsabex.Broker.Qobuz
         {
             this.WriteBarrier();
 
-            _TransitionStatus(LoginStatus.LoggedOut);
+            _TransitionStatus(LoginStatus.NoAccountConfigured);
 
             if( _accountdata!=null && _accountdata.LoginResult != null)
             {

@@ -127,8 +127,8 @@ namespace Zalsabex.Broker.Sharing
                                                                p.Date, p.Location,
                                                                waveform_data, artistnames, artistroles, p.Lyrics,
                                                                track.Album.ShowPerformanceDate != (NullDate)null);
-                        var res2 = await _UpdateImage(Meltelio.ImageFormat.PNG, ret.Width, ret.Height,
-                                                      s => ret.Save(s, Meltelio.ImageFormat.PNG));
+                        var res2 = await _UpdateImage(Meltelio.ImageFormat.Png, ret.Width, ret.Height,
+                                                      s => ret.Save(s, Meltelio.ImageFormat.Png));
                         clientcx.Post(() => cb_result(res2));
                     }
                     else
@@ -205,8 +205,8 @@ namespace Zalsabex.Broker.Sharing
                                                                _RemoveLinks(reviewText), null,
                                                                p.Location,
                                                                album.ShowPerformanceDate != (NullDate)null);
-                        var res2 = await _UpdateImage(Meltelio.ImageFormat.PNG, ret.Width, ret.Height,
-                                                      s => ret.Save(s, Meltelio.ImageFormat.PNG));
+                        var res2 = await _UpdateImage(Meltelio.ImageFormat.Png, ret.Width, ret.Height,
+                                                      s => ret.Save(s, Meltelio.ImageFormat.Png));
                         clientcx.Post(() => cb_result(res2));
                     }
                     finally
@@ -361,8 +361,8 @@ namespace Zalsabex.Broker.Sharing
                                                                 p.Contents?.Select(x => x.Content)?.ToList(),
                                                                 p.Genres);
 
-                        var res2 = await _UpdateImage(Meltelio.ImageFormat.PNG, ret.Width, ret.Height,
-                                                      s => ret.Save(s, Meltelio.ImageFormat.PNG));
+                        var res2 = await _UpdateImage(Meltelio.ImageFormat.Png, ret.Width, ret.Height,
+                                                      s => ret.Save(s, Meltelio.ImageFormat.Png));
                         clientcx.Post(() => cb_result(res2));
                     }
                     finally

@@ -154,7 +154,7 @@ namespace Zalsabex.Broker.Streaming
 		/// </summary>
 		private void ev_db_error(LevelDb.Database db, System.Exception e)
 		{
-			if (_rebuildgate.Decide(db, _db, e) != FaultResponse.RebuildCache)
+			if (_rebuildgate.Decide(db, _db, e) != FaultResponse.Rebuild)
 				return;
 			//There was likely a disk error, therefore we simply recreate the cache from where we left off.
 			// Catastrophic failure, try to recover by clearing

@@ -18,7 +18,7 @@ namespace Zalsabex.Broker.Tidal
 		{
 			switch (api_sq)
 			{
-				case Api.TidalStreamFormat.Best:              return SoundQuality.Hires;
+				case Api.TidalStreamFormat.Best:              return SoundQuality.HiRes;
 				case Api.TidalStreamFormat.Hires:             return SoundQuality.Lossless;
 				case Api.TidalStreamFormat.Standard:          return SoundQuality.High;
 				case Api.TidalStreamFormat.BasicLossy:        return SoundQuality.Low;
@@ -36,7 +36,7 @@ namespace Zalsabex.Broker.Tidal
 		{
 			switch (tidal_sq)
 			{
-				case SoundQuality.Hires:    return Api.TidalStreamFormat.Best;
+				case SoundQuality.HiRes:    return Api.TidalStreamFormat.Best;
 				case SoundQuality.Lossless: return Api.TidalStreamFormat.Hires;
 				case SoundQuality.High:     return Api.TidalStreamFormat.Standard;
 				case SoundQuality.Low:      return Api.TidalStreamFormat.BasicLossy;

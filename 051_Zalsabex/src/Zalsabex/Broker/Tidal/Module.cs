@@ -52,7 +52,7 @@ namespace Zalsabex.Broker.Tidal
                     return LoginStatus.LoginSucceeded;
                 case _LoginStatus.UnknownError:
                 case _LoginStatus.TidalError:
-                    return LoginStatus.TidalError;
+                    return LoginStatus.LoginFailed;
                 case _LoginStatus.InvalidSubscription: return LoginStatus.InvalidSubscription;
                 case _LoginStatus.Suspended: return LoginStatus.Suspended;
                 case _LoginStatus.AttemptExpired: return LoginStatus.AttemptExpired;
@@ -89,7 +89,7 @@ namespace Zalsabex.Broker.Tidal
                     IsDisabled = o.GetBool("isdisabled"),
                     DesiredStreamFormat = dsf != null
                         ? TidalUtils.ParseSoundQuality(dsf)
-                        : SoundQuality.HIRES,
+                        : SoundQuality.HiRes,
                 };
             }
 
@@ -121,8 +121,8 @@ namespace Zalsabex.Broker.Tidal
         private bool? _last_storageonline = null;
         private bool? _last_isloggedin = null;
         private Subscription _cached_subscription;
-        private SoundQuality _effective_stream_format = SoundQuality.UNKNOWN;
-        private List<SoundQuality> _available_stream_formats = new() { SoundQuality.UNKNOWN };
+        private SoundQuality _effective_stream_format = SoundQuality.None;
+        private List<SoundQuality> _available_stream_formats = new() { SoundQuality.None };
         private List<ResultCallback<string>> _refresh_token_result_cbs = new();
         private Timer _refresh_timer;
         private OauthTransactionFinisher _transaction_finisher;
@@ -416,7 +416,7 @@ namespace Zalsabex.Broker.Tidal
         {
             // Requires both the HIRES_LOSSLESS format and a PREMIUM_PLUS plan. This reads
             // _cached_subscription.Type without a null check.
-            get { return _effective_stream_format == SoundQuality.HIRES_LOSSLESS && _cached_subscription.Type == "PREMIUM_PLUS"; }
+            get { return _effective_stream_format == SoundQuality.HiResLossless && _cached_subscription.Type == "PREMIUM_PLUS"; }
         }
 
         public SoundQuality? HighestSoundQuality
@@ -454,10 +454,10 @@ namespace Zalsabex.Broker.Tidal
         {
             return _available_stream_formats.FirstOrDefault() switch
             {
-                SoundQuality.HIRES_LOSSLESS => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Flac", SampleRate = 192000, BitsPerSample = 24, Channels = 2, Bitrate = 0, IsLibrary = true, IsService = true }, ignoreContentSource),
-                SoundQuality.LOSSLESS => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Flac", SampleRate = 44100, BitsPerSample = 16, Channels = 2, Bitrate = 0, IsLibrary = true, IsService = true }, ignoreContentSource),
-                SoundQuality.HIGH => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Mp3", SampleRate = 44100, BitsPerSample = 16, Channels = 2, Bitrate = 320, IsLibrary = true, IsService = true }, ignoreContentSource),
-                SoundQuality.LOW => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Mp3", SampleRate = 44100, BitsPerSample = 16, Channels = 2, Bitrate = 96, IsLibrary = true, IsService = true }, ignoreContentSource),
+                SoundQuality.HiResLossless => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Flac", SampleRate = 192000, BitsPerSample = 24, Channels = 2, Bitrate = 0, IsLibrary = true, IsService = true }, ignoreContentSource),
+                SoundQuality.Lossless => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Flac", SampleRate = 44100, BitsPerSample = 16, Channels = 2, Bitrate = 0, IsLibrary = true, IsService = true }, ignoreContentSource),
+                SoundQuality.High => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Mp3", SampleRate = 44100, BitsPerSample = 16, Channels = 2, Bitrate = 320, IsLibrary = true, IsService = true }, ignoreContentSource),
+                SoundQuality.Low => TrackQuality.Parse(new TrackQualityParameter { FileFormat = "Mp3", SampleRate = 44100, BitsPerSample = 16, Channels = 2, Bitrate = 96, IsLibrary = true, IsService = true }, ignoreContentSource),
                 _ => 0,
             };
         }
@@ -1094,7 +1094,7 @@ namespace Zalsabex.Broker.Tidal
                         AccessToken = poll_res.Value.AccessToken,
                         RefreshToken = poll_res.Value.RefreshToken,
                         IsDisabled = false,
-                        DesiredStreamFormat = SoundQuality.UNKNOWN,
+                        DesiredStreamFormat = SoundQuality.None,
                     };
                     _RefreshSession(false, _ => { });
                 }
@@ -1588,8 +1588,8 @@ namespace Zalsabex.Broker.Tidal
             {
                 _cached_subscription = null;
                 _accountdata = null;
-                _effective_stream_format = SoundQuality.UNKNOWN;
-                _available_stream_formats = new List<SoundQuality> { SoundQuality.UNKNOWN };
+                _effective_stream_format = SoundQuality.None;
+                _available_stream_formats = new List<SoundQuality> { SoundQuality.None };
                 if (_refresh_timer != null)
                 {
                     _refresh_timer.Dispose();
@@ -1680,19 +1680,19 @@ namespace Zalsabex.Broker.Tidal
         private static List<SoundQuality> _get_available_stream_formats(Subscription sub)
         {
             if (sub == null)
-                return new List<SoundQuality> { SoundQuality.HIRES_LOSSLESS, SoundQuality.LOSSLESS, SoundQuality.HIGH, SoundQuality.LOW };
+                return new List<SoundQuality> { SoundQuality.HiResLossless, SoundQuality.Lossless, SoundQuality.High, SoundQuality.Low };
             if (sub.Type == "FREE")
-                return new List<SoundQuality> { SoundQuality.UNKNOWN };
+                return new List<SoundQuality> { SoundQuality.None };
             if (sub.Type == "PREMIUM_PLUS" || sub.Type == "PREMIUM")
-                return new List<SoundQuality> { SoundQuality.HIRES_LOSSLESS, SoundQuality.LOSSLESS, SoundQuality.HIGH, SoundQuality.LOW };
-            if (sub.HighestSoundQuality == SoundQuality.HIRES || sub.HighestSoundQuality == SoundQuality.LOSSLESS)
-                return new List<SoundQuality> { SoundQuality.HIRES, SoundQuality.LOSSLESS, SoundQuality.HIGH, SoundQuality.LOW };
-            else if (sub.HighestSoundQuality == SoundQuality.HIGH)
-                return new List<SoundQuality> { SoundQuality.HIGH, SoundQuality.LOW };
-            else if (sub.HighestSoundQuality == SoundQuality.LOW)
-                return new List<SoundQuality> { SoundQuality.LOW };
+                return new List<SoundQuality> { SoundQuality.HiResLossless, SoundQuality.Lossless, SoundQuality.High, SoundQuality.Low };
+            if (sub.HighestSoundQuality == SoundQuality.HiRes || sub.HighestSoundQuality == SoundQuality.Lossless)
+                return new List<SoundQuality> { SoundQuality.HiRes, SoundQuality.Lossless, SoundQuality.High, SoundQuality.Low };
+            else if (sub.HighestSoundQuality == SoundQuality.High)
+                return new List<SoundQuality> { SoundQuality.High, SoundQuality.Low };
+            else if (sub.HighestSoundQuality == SoundQuality.Low)
+                return new List<SoundQuality> { SoundQuality.Low };
             else
-                return new List<SoundQuality> { SoundQuality.UNKNOWN };
+                return new List<SoundQuality> { SoundQuality.None };
         }
 
         public void SetDesiredStreamFormat(TidalStreamFormat target, ResultCallback cb_result)

@@ -22,7 +22,7 @@ namespace Zalsabex.Broker.Tidal
 			{
 				// upconvert high to hires when unlocking lossless
 				if(sq == Zalsabex.Tidal.SoundQuality.High)
-					sq = Zalsabex.Tidal.SoundQuality.Hires;
+					sq = Zalsabex.Tidal.SoundQuality.HiRes;
 			}
 
 			// Don't exceed the quality selected for this user.

@@ -130,7 +130,7 @@ namespace Zalsabex.Broker.Zenvenex {
                 LocationId = Locations.Zenvenex,
                 Name = "Zenvenex",
                 IsOnline = isonline,
-                Type = LocationType.LocalMediaContainer
+                Type = LocationType.Zenvenex
             });
 
             // Only a change in online state switches the metadata collection and pushes
@@ -155,7 +155,7 @@ namespace Zalsabex.Broker.Zenvenex {
                 LocationId = Locations.Zenvenex,
                 Name = "Zenvenex",
                 IsOnline = isonline,
-                Type = LocationType.LocalMediaContainer
+                Type = LocationType.Zenvenex
             };
         }
 

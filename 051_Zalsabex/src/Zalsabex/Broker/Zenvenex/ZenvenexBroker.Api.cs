@@ -338,13 +338,13 @@ namespace Zalsabex.Broker.Zenvenex
                 case _LoginStatus.Disabled: return LoginStatus.Disabled;
                 case _LoginStatus.NoAccountConfigured: return LoginStatus.NoAccountConfigured;
                 case _LoginStatus.AttemptingLogin: return LoginStatus.AttemptingLogin;
-                case _LoginStatus.LoginSucceeded: return LoginStatus.Succeeded;
-                case _LoginStatus.UnknownError: return LoginStatus.Error;
+                case _LoginStatus.LoginSucceeded: return LoginStatus.LoginSucceeded;
+                case _LoginStatus.UnknownError: return LoginStatus.LoginFailed;
                 case _LoginStatus.InvalidSubscription: return LoginStatus.InvalidSubscription;
-                case _LoginStatus.ZenvenexError: return LoginStatus.Error;
+                case _LoginStatus.ZenvenexError: return LoginStatus.LoginFailed;
                 case _LoginStatus.Suspended: return LoginStatus.Suspended;
                 case _LoginStatus.AttemptExpired: return LoginStatus.AttemptExpired;
-                case _LoginStatus.StartupWithCredentials: return LoginStatus.Succeeded;
+                case _LoginStatus.StartupWithCredentials: return LoginStatus.LoginSucceeded;
                 default: throw new NotImplementedException($"Zenvenex internal status {internal_status} needs a translation to an Api.LoginStatus");
             }
         }
@@ -442,7 +442,7 @@ namespace Zalsabex.Broker.Zenvenex
                 if (track_soo.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Track)
                 {
                     Log.WriteWarning("GetPlaybackUrl: non-Zenvenex MediaId type {0} for track {1} — not a Zenvenex track", track_soo.Type, trackid);
-                    clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                    clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                     return;
                 }
 
@@ -761,7 +761,7 @@ namespace Zalsabex.Broker.Zenvenex
                     var artistContext = performer as IPerformerLite;
                     if (artistContext?.ArtistContext?.SourceId == null)
                     {
-                        clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                        clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
@@ -771,7 +771,7 @@ namespace Zalsabex.Broker.Zenvenex
                     if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
                     {
                         Log.WriteWarning("Invalid artist context for GetArtistRecentReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
-                        clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                        clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
@@ -803,7 +803,7 @@ namespace Zalsabex.Broker.Zenvenex
                 var artistContext = performer as IPerformerLite;
                 if (artistContext?.ArtistContext?.SourceId == null)
                 {
-                    clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                    clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                     return;
                 }
 
@@ -811,7 +811,7 @@ namespace Zalsabex.Broker.Zenvenex
                 if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
                 {
                     Log.WriteWarning("Invalid artist context for GetAllArtistReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
-                    clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                    clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                     return;
                 }
 
@@ -882,7 +882,7 @@ namespace Zalsabex.Broker.Zenvenex
                     var artistContext = performer as IPerformerLite;
                     if (artistContext?.ArtistContext?.SourceId == null)
                     {
-                        clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                        clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
@@ -890,7 +890,7 @@ namespace Zalsabex.Broker.Zenvenex
                     if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
                     {
                         Log.WriteWarning("Invalid artist context for GetArtistPopularReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
-                        clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                        clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
@@ -920,7 +920,7 @@ namespace Zalsabex.Broker.Zenvenex
                     var artistContext = performer as IPerformerLite;
                     if (artistContext?.ArtistContext?.SourceId == null)
                     {
-                        clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                        clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
@@ -928,7 +928,7 @@ namespace Zalsabex.Broker.Zenvenex
                     if (zenvenexContext.SourceId.Type != ZalsabexZenvenexApiMetadataType.Zenvenex_Artist || !long.TryParse(zenvenexContext.SourceId.StringData, out var artistId))
                     {
                         Log.WriteWarning("Invalid artist context for GetArtistReleases: expected Zenvenex_Artist type, got {0}", zenvenexContext.SourceId.Type);
-                        clientcx.Post(() => cb_result(Base.Status.BadArgument));
+                        clientcx.Post(() => cb_result(Base.Status.InvalidArgument));
                         return;
                     }
 
