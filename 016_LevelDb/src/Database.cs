@@ -81,6 +81,11 @@ namespace LevelDb
 
         public void Put(byte[] key, byte[] val) => Put(key, ByteBuffer.Get(val));
 
+        /// <summary>
+        /// Stores the text as UTF-8; TryGetValue with a string out reads it back.
+        /// </summary>
+        public void Put(byte[] key, string val) => Put(key, System.Text.Encoding.UTF8.GetBytes(val));
+
         public void Delete(byte[] key)
         {
             _Check();
@@ -104,6 +109,12 @@ namespace LevelDb
         public bool TryGetValue(byte[] key, out byte[] val)
         {
             if (TryGetValue(key, out ByteBuffer buffer)) { val = buffer.ToArray(); buffer.Release(); return true; }
+            val = null; return false;
+        }
+
+        public bool TryGetValue(byte[] key, out string val)
+        {
+            if (TryGetValue(key, out byte[] bytes)) { val = System.Text.Encoding.UTF8.GetString(bytes); return true; }
             val = null; return false;
         }
 

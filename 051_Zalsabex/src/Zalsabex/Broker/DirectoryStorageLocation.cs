@@ -14,6 +14,7 @@ using System.Threading;
 using System.Diagnostics;
 using DriveType = Zalsabex.Broker.Api.DriveType;
 using Event = Zalsabex.Analytics.Event;
+using Location = Eldelin.Broker.Location;
 
 namespace Zalsabex.Broker
 {

@@ -4,6 +4,7 @@ using Zalsabex.Storage;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using ITunesStorageConfig = Zalsabex.Broker.Api.ITunesStorageConfig;
+using Location = Eldelin.Broker.Location;
 
 namespace Zalsabex.Broker
 {

@@ -131,7 +131,7 @@ namespace Zalsabex.Broker
                 var conf = StorageLocationConfig.Unpack( state, DefaultMusicFolderLocation.GetRegistry().MultiLineString );
                 if ( conf == null )
                 {
-                    conf=new StorageLocationConfig(DefaultMusicFolderLocation.UniqueId, null);
+                    conf=new StorageLocationConfig(DefaultMusicFolderLocation.UniqueId, (Zalsabex.Broker.FileBrowser.Entry)null);
                     conf.Disabled=true;
                 }
 
@@ -216,7 +216,7 @@ namespace Zalsabex.Broker
                 ret = new DefaultMusicFolderLocation( config );
 
             // Type checks are done in sequence, and a later match overwrites an earlier one.
-            if ( path != null && path.Drive.Type == Api.DriveType.AttachedByCIFS )
+            if ( path != null && path.Drive.Type == Api.DriveType.Share )
                 ret = DirectoryStorageLocation.CreateCIFS( config, _state, attachTrigger );
 
             if ( path != null && path.Drive.Type == Api.DriveType.Attached )
@@ -409,7 +409,7 @@ namespace Zalsabex.Broker
                         Debug.WriteInfo( "[broker/locations] migrating old style dmf dmflocation_id config" );
                         propsetting.Delete();
 
-                        var config = new StorageLocationConfig( DefaultMusicFolderLocation.UniqueId, null );
+                        var config = new StorageLocationConfig(DefaultMusicFolderLocation.UniqueId, (Zalsabex.Broker.FileBrowser.Entry)null);
                         DefaultMusicFolderLocation.AddDefaultIgnoreStuff( config );
                         DefaultMusicFolderLocation.GetRegistry().String = config.Pack();
                     }
@@ -419,7 +419,7 @@ namespace Zalsabex.Broker
 
                         Debug.WriteInfo( "[broker/locations] migrating old style dmf enabled config" );
 
-                        var config = new StorageLocationConfig( DefaultMusicFolderLocation.UniqueId, null );
+                        var config = new StorageLocationConfig(DefaultMusicFolderLocation.UniqueId, (Zalsabex.Broker.FileBrowser.Entry)null);
                         DefaultMusicFolderLocation.AddDefaultIgnoreStuff( config );
                         // The old flag said enabled, and the new config says disabled, so the
                         // value is inverted.
@@ -807,7 +807,7 @@ namespace Zalsabex.Broker
                         var config = StorageLocationConfig.Unpack( _state, DefaultMusicFolderLocation.GetRegistry().MultiLineString );
                         if ( config == null )
                         {
-                            config=new StorageLocationConfig(DefaultMusicFolderLocation.UniqueId, null);
+                            config=new StorageLocationConfig(DefaultMusicFolderLocation.UniqueId, (Zalsabex.Broker.FileBrowser.Entry)null);
                             config.Disabled=false;
                         }
 

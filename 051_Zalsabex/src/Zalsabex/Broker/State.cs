@@ -546,7 +546,7 @@ namespace Zalsabex.Broker
             if (userid != null)
                 RefreshDottraceOnLoginEdge();
 
-            _miscthread.Post(delegate
+            _miscthread.Post(delegate ()
                              {
                                  DeviceMap.Instance.ChangeMyInfo("userid", userid);
                                  EventManager.Instance.AddUserId("zalsabex:" + userid);
@@ -1095,7 +1095,7 @@ namespace Zalsabex.Broker
                 // thread, are posted from inside that step, so they only start after the media
                 // modules have the database.
                 _mediathread.Post(
-                    delegate
+                    delegate ()
                     {
                         if (_did_init_media)
                         {

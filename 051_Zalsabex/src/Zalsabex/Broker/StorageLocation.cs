@@ -258,12 +258,12 @@ namespace Zalsabex.Broker
         protected virtual void OnAttachBackend(IStorageBackend backend)
         {
             // support file watching
-            StorageManager.ManageStorageBackend(backend);
+            Modules.Core.StorageManager.ManageStorageBackend(backend);
             OnAvailabilityChanged();
         }
         protected virtual void OnDetachBackend(IStorageBackend backend)
         {
-            StorageManager.UnmanageStorageBackend(backend);
+            Modules.Core.StorageManager.UnmanageStorageBackend(backend);
             OnAvailabilityChanged();
         }
     }

@@ -5,6 +5,7 @@ namespace Zalsabex.Broker.Modules
     using Zalsabex.Broker.Api;
     using Zalsabex.Broker.Music;
     using Zalsabex.BitsManagement;
+    using Zalsabex.Storage;
 
     public static class Core
     {
@@ -12,6 +13,7 @@ namespace Zalsabex.Broker.Modules
 
         static State __state;
         static BrokerConfig __config;
+        static StorageManager __storage = new StorageManager();
 
         #endregion private
 
@@ -36,7 +38,7 @@ namespace Zalsabex.Broker.Modules
             }
             // The config is stored together with the state, so Config stays null until Create
             // succeeds.
-            __state = new State(__config = config);
+            __state = new State(__config = config, __storage);
         }
 
         public static void SetRelaunch(System.Action relaunch)
@@ -47,6 +49,14 @@ namespace Zalsabex.Broker.Modules
         public static BrokerConfig Config
         {
             get { return __config; }
+        }
+
+        /// <summary>
+        /// The process's storage backends; it exists from the start, before Create.
+        /// </summary>
+        public static StorageManager StorageManager
+        {
+            get { return __storage; }
         }
 
         /// <summary>

@@ -294,10 +294,10 @@ namespace Zalsabex.Broker.Dropbox
                         _refresh_timer.Dispose();
                         _refresh_timer = null;
                     }
-                    // Each timer tick posts the renewal back through StateP, so it does not run on
+                    // Each timer tick posts the renewal to the misc thread, so it does not run on
                     // the timer thread. The tick passes an empty callback because nothing waits on
                     // the result.
-                    _refresh_timer = new Timer(_ => StateP.Post(() => { _RefreshToken((_) => { }, new()); }), null, refresh_ms, refresh_ms);
+                    _refresh_timer = new Timer(_ => SharedState<MiscThread>.Post(() => { _RefreshToken((_) => { }, new()); }), null, refresh_ms, refresh_ms);
                 }
                 OnChanged();
                 cb_result(res_refresh);

@@ -232,7 +232,7 @@ namespace Zalsabex.Broker.Messaging
         {
             WriteBarrier(false);
             _deleted_ids.Add(messageid);
-            _messages.RemoveAll(m => m.MessageId == messageid);
+            _messages.RemoveAll(m => ((Message)m).MessageId == messageid);
             _save_cache_data();
             OnChanged();
         }

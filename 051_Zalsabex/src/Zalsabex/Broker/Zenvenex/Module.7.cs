@@ -80,6 +80,7 @@ namespace Zalsabex.Broker.Zenvenex
       InvalidSubscription,
       Suspended,
       AttemptExpired,
+      HasValidSubscriptionNeedToken,
     }
 
     #endregion
