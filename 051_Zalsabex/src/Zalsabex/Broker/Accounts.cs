@@ -388,7 +388,7 @@ namespace Zalsabex.Broker
                 if (new_isloggedin) {
                     _state.NotifyIsLoggedIn(_account.UserId);
                     if (_userid != null) {
-                        ServiceManager.SetAccountId(Guid.Parse(_userid));
+                        Zalsabex.Media.ServiceManager.SetAccountId(Guid.Parse(_userid));
                     }
                 }
                 else {
@@ -996,7 +996,7 @@ namespace Zalsabex.Broker
         /// <summary>
         /// A snapshot list, or an empty one when there is no account.
         /// </summary>
-        internal IReadOnlyList<Zalsabex.Broker.Api.Profile> CurrentProfiles => _account?.Profiles.ToList<Zalsabex.Broker.Api.Profile>() ?? Array.Empty<Zalsabex.Broker.Api.Profile>();
+        internal IReadOnlyList<Zalsabex.Broker.Api.Profile> CurrentProfiles => (IReadOnlyList<Zalsabex.Broker.Api.Profile>)_account?.Profiles.ToList<Zalsabex.Broker.Api.Profile>() ?? Array.Empty<Zalsabex.Broker.Api.Profile>();
 
         public Zalsabex.Broker.Api.Profile GetProfile(Sooid profileid)
         {
@@ -1285,7 +1285,10 @@ namespace Zalsabex.Broker
         /// </summary>
         private async Task _LogoutInternal()
         {
-            await _pending_login.Cancel();
+            var pending = _pending_login.Current;
+            _pending_login.Cancel();
+            if (pending != null)
+                await pending;
             WriteBarrier();
 
             _Clear();

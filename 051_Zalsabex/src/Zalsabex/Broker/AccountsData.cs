@@ -5,6 +5,7 @@ using System.Linq;
 using Base;
 using Zalsabex.FiveAccountServer;
 using Zalsabex.JSONExtensions;
+using Profile = Zalsabex.FiveAccountServer.Profile;
 
 namespace Zalsabex.Broker
 {
@@ -80,7 +81,7 @@ namespace Zalsabex.Broker
 		User = jobj.GetObject("user", User.FromJSON),
 		Profiles = jobj.GetList("profiles", Profile.FromJSON),
 		AccountStatus = System.Enum.Parse<Api.AccountStatus>(jobj.GetString("accountstatus")),
-		MachineStatus = System.Enum.Parse<Api.MachineStatus>(jobj.GetOptString("machinestatus") ?? Api.MachineStatus.Unknown.ToString()),
+		MachineStatus = System.Enum.Parse<Api.MachineStatus>(jobj.GetOptString("machinestatus") ?? Api.MachineStatus.Indeterminate.ToString()),
 		LicenseId = jobj.GetOptString("licenseid"),
 		PhotoCache = photoCache,
 		AppEntitlement = (jobj.GetOptString("entitlement") == null ? null : Convert.FromBase64String(jobj.GetString("entitlement"))),

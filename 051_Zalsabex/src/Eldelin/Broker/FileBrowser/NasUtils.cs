@@ -40,7 +40,7 @@ namespace Eldelin.Broker.FileBrowser
 
                     // On QNAP the mount folder sits inside the package install path read from
                     // qpkg.conf. A non-zero exit aborts setup, so MountDir and Prefix stay null.
-                    if( Utils.RunProcess( "/sbin/getcfg", "VelneNia Install_Path -f /etc/config/qpkg.conf", out qonapmountpath ) != 0 )
+                    if( Base.Utils.RunProcess( "/sbin/getcfg", "VelneNia Install_Path -f /etc/config/qpkg.conf", out qonapmountpath ) != 0 )
                         throw new Exception( string.Format( "shell command failed, function: {0}, args: {1}", "/sbin/getcfg", "VelneNia Install_Path -f /etc/config/qpkg.conf" ) );
 
                     // Trims the trailing newline that the command output ends with.
