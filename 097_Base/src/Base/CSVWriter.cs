@@ -1,55 +1,46 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Base;
 
 /// <summary>
-/// Writes rows of comma-separated values (or another separator). A field holding the separator,
-/// a quote or a line break is quoted, with its quotes doubled. Disposing flushes and closes the
-/// underlying writer.
+/// Writes rows of text fields, one row a line, with the given separator between fields. A field
+/// that holds the separator, a quote or a line break is quoted and its quotes doubled; a null
+/// field is written empty. Disposing the writer disposes what it writes to.
 /// </summary>
 public sealed class CSVWriter : IDisposable
 {
-    private readonly TextWriter _writer;
-    private readonly char _separator;
+    readonly TextWriter _writer;
+    readonly char _separator;
+
+    public CSVWriter(Stream stream, char separator = ',') : this(new StreamWriter(stream), separator)
+    {
+    }
 
     public CSVWriter(TextWriter writer, char separator = ',')
     {
-        _writer = writer ?? throw new ArgumentNullException(nameof(writer));
+        _writer = writer;
         _separator = separator;
-    }
-
-    public CSVWriter(Stream stream, char separator = ',')
-        : this(new StreamWriter(stream, new UTF8Encoding(false)), separator)
-    {
     }
 
     public void WriteLine(params string[] fields)
     {
-        var line = new StringBuilder();
-        for (int i = 0; i < fields.Length; i++)
-        {
-            if (i > 0) line.Append(_separator);
-            _AppendField(line, fields[i]);
-        }
-        _writer.Write(line.Append("\r\n").ToString());
+        _writer.WriteLine(string.Join(_separator, fields.Select(_Quote)));
     }
 
-    private void _AppendField(StringBuilder line, string field)
+    string _Quote(string field)
     {
-        if (string.IsNullOrEmpty(field)) return;
+        if (field == null)
+            return "";
         if (field.IndexOf(_separator) < 0 && field.IndexOfAny(new[] { '"', '\r', '\n' }) < 0)
-        {
-            line.Append(field);
-            return;
-        }
-        line.Append('"').Append(field.Replace("\"", "\"\"")).Append('"');
+            return field;
+        return "\"" + field.Replace("\"", "\"\"") + "\"";
     }
 
     public void Dispose()
     {
-        _writer.Flush();
         _writer.Dispose();
     }
 }

@@ -314,10 +314,10 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.TrackMainPerformer:
-                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.GetMainPerformersSortKey(_env));
-                case TrackOrdering.TrackComposer:
-                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => track.GetComposersSortKey(_env));
+                case TrackOrdering.MainPerformers:
+                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => ((ISortableTrack)track).GetMainPerformersSortKey(_env));
+                case TrackOrdering.Composers:
+                    return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => ((ISortableTrack)track).GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
                 default:
@@ -356,10 +356,10 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.TrackMainPerformer:
-                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.GetMainPerformersSortKey(_env));
-                case TrackOrdering.TrackComposer:
-                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => track.GetComposersSortKey(_env));
+                case TrackOrdering.MainPerformers:
+                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => ((ISortableTrack)track).GetMainPerformersSortKey(_env));
+                case TrackOrdering.Composers:
+                    return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => ((ISortableTrack)track).GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
                 default:

@@ -45,7 +45,7 @@ namespace Zalsabex.Broker.Music {
 		public void EndLoad(Api.AlbumLite item) {
 		}
 
-		public Api.BrowserItemLoadState LoadState => Api.BrowserItemLoadState.loaded;
+		public Api.BrowserItemLoadState LoadState => Api.BrowserItemLoadState.Loaded;
 
 		/// <summary>
 		/// Handlers are discarded because this item never changes after construction.

@@ -52,7 +52,7 @@ namespace Zalsabex.Broker.Tidal
                     return LoginStatus.LoginSucceeded;
                 case _LoginStatus.UnknownError:
                 case _LoginStatus.TidalError:
-                    return LoginStatus.TidalError;
+                    return LoginStatus.LoginFailed;
                 case _LoginStatus.InvalidSubscription: return LoginStatus.InvalidSubscription;
                 case _LoginStatus.Suspended: return LoginStatus.Suspended;
                 case _LoginStatus.AttemptExpired: return LoginStatus.AttemptExpired;
