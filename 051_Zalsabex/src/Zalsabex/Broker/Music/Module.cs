@@ -785,7 +785,7 @@ namespace Zalsabex.Broker.Music
                                         {
                                             clientcx.Post(() =>
                                             {
-                                                cb_result(track);
+                                                cb_result(new Result<TrackLite>(track));
                                             });
                                             return;
                                         }
