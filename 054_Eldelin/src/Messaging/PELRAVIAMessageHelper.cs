@@ -58,6 +58,25 @@ namespace Messaging
             return (T)DecodeBinaryMessage(data);
         }
 
+        /// <summary>
+        /// The binary form as base64 text, for a message kept in a string field (a track's rights
+        /// in its tags). DecodeTextMessage reads it back.
+        /// </summary>
+        public static string EncodeCompactTextMessage(this IMessage m)
+        {
+            return Convert.ToBase64String(EncodeBinaryMessage(m));
+        }
+
+        public static IMessage DecodeTextMessage(string text)
+        {
+            return DecodeBinaryMessage(Convert.FromBase64String(text));
+        }
+
+        public static T DecodeTextMessage<T>(string text) where T : IMessage
+        {
+            return (T)DecodeTextMessage(text);
+        }
+
         public static T DecodeBinaryMessage<T>(Base.ByteBuffer data) where T : IMessage
         {
             return (T)DecodeBinaryMessage(data);

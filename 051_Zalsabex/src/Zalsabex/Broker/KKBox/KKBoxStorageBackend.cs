@@ -493,12 +493,12 @@ namespace Zalsabex.Broker.KKBox
                 {
                     out_data = new Dictionary<string, string>();
                     out_data[ "kkboxremovefavorites" ] = tmp.ToString();
-                    return DeletePreviewStatus.Deleteable;
+                    return DeletePreviewStatus.Ok;
                 }
                 else
                 {
                     out_data = null;
-                    return DeletePreviewStatus.ProviderDoesNotSupportDelete;
+                    return DeletePreviewStatus.NotSupported;
                 }
             }
         }

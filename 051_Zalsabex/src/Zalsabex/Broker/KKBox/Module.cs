@@ -1844,7 +1844,7 @@ namespace Zalsabex.Broker.KKBox
                         // take that category's form.
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.NewHits)).ToList(),
+                            Items = result.Value.Items.Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.NewHits)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -1879,7 +1879,7 @@ namespace Zalsabex.Broker.KKBox
                     {
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.NewHits)).ToList(),
+                            Items = result.Value.Items.Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.NewHits)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -1914,7 +1914,7 @@ namespace Zalsabex.Broker.KKBox
                     {
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.Featured)).ToList(),
+                            Items = result.Value.Items.Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.Featured)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -1950,7 +1950,7 @@ namespace Zalsabex.Broker.KKBox
                         // Sorting applies within the returned page only, not across pages.
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.OrderBy(x => x.Title).Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.Session)).ToList(),
+                            Items = result.Value.Items.OrderBy(x => x.Title).Select(x => GetOrCreatePlaylist(x, KKBoxPlaylist.PlaylistCategory.Session)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -2045,7 +2045,7 @@ namespace Zalsabex.Broker.KKBox
                     {
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.Select(x => GetOrCreateRadioCategory(x, KKBoxPlaylist.PlaylistCategory.Radio)).ToList(),
+                            Items = result.Value.Items.Select(x => GetOrCreateRadioCategory(x, KKBoxPlaylist.PlaylistCategory.Radio)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -2132,7 +2132,7 @@ namespace Zalsabex.Broker.KKBox
                     {
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.Select(x => GetOrCreateSeedPlaylist(x, KKBoxPlaylist.PlaylistCategory.Seed)).ToList(),
+                            Items = result.Value.Items.Select(x => GetOrCreateSeedPlaylist(x, KKBoxPlaylist.PlaylistCategory.Seed)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -2425,7 +2425,7 @@ namespace Zalsabex.Broker.KKBox
                         // same genres in different orders.
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.OrderBy(_ => Guid.NewGuid()).Select(x => GetOrCreateStation(x, KKBoxPlaylist.PlaylistCategory.Genre)).ToList(),
+                            Items = result.Value.Items.OrderBy(_ => Guid.NewGuid()).Select(x => GetOrCreateStation(x, KKBoxPlaylist.PlaylistCategory.Genre)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };
@@ -2461,7 +2461,7 @@ namespace Zalsabex.Broker.KKBox
                         // Moods are sorted by name within the page only.
                         var ret = new Zalsabex.Broker.Api.PartialList<Zalsabex.Broker.Api.Playlist>
                         {
-                            Items = result.Value.Items.OrderBy(x => x.Name).Select(x => GetOrCreateStation(x, KKBoxPlaylist.PlaylistCategory.Mood)).ToList(),
+                            Items = result.Value.Items.OrderBy(x => x.Name).Select(x => GetOrCreateStation(x, KKBoxPlaylist.PlaylistCategory.Mood)).ToList<Zalsabex.Broker.Api.Playlist>(),
                             Offset = result.Value.Offset,
                             TotalCount = result.Value.TotalCount
                         };

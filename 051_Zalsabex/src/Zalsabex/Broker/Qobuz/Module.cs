@@ -126,7 +126,7 @@ namespace Zalsabex.Broker.Qobuz
             QobuzPlaylist ret;
             if (_playlists.TryGetValue(sooid, out ret))
             {
-                ret.Load(playlist, refresh: false);
+                ret.Load(playlist, invalidateitems: false);
             }
             else
             {
@@ -1481,7 +1481,7 @@ namespace Zalsabex.Broker.Qobuz
 
                 // Only album ids of the Qobuz type are passed on. Other ids are dropped silently
                 // and will not appear in the result.
-                _state.Metadata.GetEquivalentAlbumLites(albumids.Where(x => TinySooid.GetType(x) == MediaType.QobuzAlbum), QobuzContext, _state.Music.Library.LibraryApi.ContentPreferencesString, result =>
+                _state.Metadata.GetEquivalentAlbumLites(albumids.Where(x => TinySooid.GetType(x) == SooidType.QobuzAlbum), QobuzContext, _state.Music.Library.LibraryApi.ContentPreferencesString, result =>
                 {
                     clientcx.Post(() =>
                     {
@@ -1897,7 +1897,7 @@ namespace Zalsabex.Broker.Qobuz
 
                 // Only tracks, albums and performers are kept. Other ids are dropped, and the call
                 // still reports Success.
-                List<System.Sooid> songids = objectids.Select(x => TinySooid.Get(x)).Where(x => x.Type == MediaType.QobuzTrack || x.Type == MediaType.QobuzAlbum || x.Type == MediaType.QobuzPerformer).ToList();
+                List<System.Sooid> songids = objectids.Select(x => TinySooid.Get(x)).Where(x => x.Type == SooidType.QobuzTrack || x.Type == SooidType.QobuzAlbum || x.Type == SooidType.QobuzPerformer).ToList();
 
                 _storagebackend.AddToLibrary(songids, null);
 
@@ -1968,7 +1968,7 @@ namespace Zalsabex.Broker.Qobuz
 
         private void _get_featured_albums(Zalsabex.Qobuz.FeaturedAlbumsType type, int offset, int count, IList<string> filter_genre_ids, ResultCallback<Zalsabex.Broker.Api.PartialList<AlbumLite>> cb_result)
         {
-            AlbumsListRequest(() => this._roonqobuzproxy.FeaturedAlbums(this._accountdata.UserToken, type.ToString().Parse<Zalsabex.ServiceProxies.QobuzService.FeaturedAlbumsType>(), QobuzContext.Collection, null, filter_genre_ids, offset, count, default(CancellationToken)), cb_result);
+            AlbumsListRequest(() => this._roonqobuzproxy.FeaturedAlbums(this._accountdata.UserToken, Base.Utils.Parse<Zalsabex.ServiceProxies.QobuzService.FeaturedAlbumsType>(type.ToString()), QobuzContext.Collection, null, filter_genre_ids, offset, count, default(CancellationToken)), cb_result);
         }
 
         public void GetNewAlbums(int offset, int count, IList<string> filter_genre_ids, ResultCallback<Zalsabex.Broker.Api.PartialList<AlbumLite>> cb_result)
@@ -2132,7 +2132,7 @@ namespace Zalsabex.Broker.Qobuz
 
         internal Task<Result<int>> GetFavoriteTracksTotalAsync(CancellationToken ctok)
         {
-            return PostAsync(async () => 
+            return SharedState<MediaThread>.PostAsync(async () => 
             {
                 if (!IsLoggedIn)
                 {
@@ -2149,7 +2149,7 @@ namespace Zalsabex.Broker.Qobuz
 
         internal Task<Result<int>> GetFavoriteAlbumsTotalAsync(CancellationToken ctok)
         {
-            return PostAsync(async () =>
+            return SharedState<MediaThread>.PostAsync(async () =>
             {
                 if (!IsLoggedIn)
                 {
@@ -2561,7 +2561,7 @@ namespace Zalsabex.Broker.Qobuz
             {
                 get 
                 {
-                    return new AuxFileDocumentProperties{Format=DocumentFormat.PDF};
+                    return new AuxFileDocumentProperties{Format=Zalsabex.Broker.Api.DocumentFormat.Pdf};
                 }
             }
 

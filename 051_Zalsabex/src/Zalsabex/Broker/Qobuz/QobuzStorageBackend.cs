@@ -725,7 +725,7 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
             }
         }
         out_data = null;
-        return DeletePreviewStatus.DeleteNotSupported;
+        return DeletePreviewStatus.NotSupported;
     }
 
     protected override async void RemoveItemsAsync(IList<string> track_ids, IList<string> album_ids)
@@ -736,18 +736,18 @@ internal partial class QobuzStorageBackend : StreamingStorageBackend
             foreach (List<string> part in track_ids.Partition(100))
             {
                 await _serviceSem.WaitAsync();
-                _proxy.DeleteFavorites(null, null, part, jti);
+                _proxy.DeleteFavorites(null, null, part, result => _serviceSem.Release());
             }
             foreach (List<string> part2 in album_ids.Partition(100))
             {
                 await _serviceSem.WaitAsync();
-                _proxy.DeleteFavorites(null, part2, null, jtj);
+                _proxy.DeleteFavorites(null, part2, null, result => _serviceSem.Release());
             }
         }
         else if (track_ids.Count != 0 || album_ids.Count != 0)
         {
             await _serviceSem.WaitAsync();
-            _proxy.DeleteFavorites(null, album_ids, track_ids, jtk);
+            _proxy.DeleteFavorites(null, album_ids, track_ids, result => _serviceSem.Release());
         }
     }
 

@@ -140,10 +140,10 @@ namespace Zalsabex.Broker.Streaming
             // current phasing interval. Both are read lazily, so bit changes take effect without
             // rebuilding the gate.
             _fullrefresh = new FullRefreshGate(
-                getLastScanned: () => _cachedlibrary.LastScanned,
-                queue: new Zalsabex.Broker.Music.BackgroundWorkRefreshSchedule(_state.BackgroundWork),
+                watermark: () => _cachedlibrary.LastScanned,
+                schedule: new Zalsabex.Broker.Music.BackgroundWorkRefreshSchedule(_state.BackgroundWork),
                 now: () => DateTime.UtcNow,
-                getInterval: () => FullRefreshInterval);
+                interval: () => FullRefreshInterval);
             // The initial limits allow 4 concurrent metadata and 4 concurrent service operations.
             _metaSem = new SemaphoreSlim(MaxPendingMetadataOpCount);
             _serviceSem = new SemaphoreSlim(MaxPendingServiceOpCount);
@@ -1103,7 +1103,7 @@ namespace Zalsabex.Broker.Streaming
                     // abort this full sync before the suspect set is persisted or replaces the cached library.
                     if (fullsync && !isplaylistonly && _existing_files != null &&
                         StreamingCollapseGuard.IsSuspectedCollapse(_service_name, oldFilesCount, incomingFilesCount,
-                            hasAuthoritativeFullResyncCompletenessGate: HasAuthoritativeFullResyncCompletenessGate))
+                            has_authoritative_gate: HasAuthoritativeFullResyncCompletenessGate))
                     {
                         _logger.WriteWarning($"[{_backendType}] ABORTING full resync: incoming={incomingFilesCount} collapsed from existing files={oldFilesCount}; suspected truncated remote data, keeping current library (sync_status={result.Status})");
                         try
@@ -1754,7 +1754,7 @@ namespace Zalsabex.Broker.Streaming
                         }
                         _existing_files.Remove(filekey);
 
-                        yield return didsomething ? DeleteStatus.Success : DeleteStatus.NotFound;
+                        yield return didsomething ? DeleteStatus.Deleted : DeleteStatus.FailedNotFound;
                     }
                 }
                 finally

@@ -88,7 +88,7 @@ namespace Zalsabex.Broker.Tidal
                     RefreshToken = o.GetOptString("refresh_token"),
                     IsDisabled = o.GetBool("isdisabled"),
                     DesiredStreamFormat = dsf != null
-                        ? TidalUtils.ParseSoundQuality(dsf)
+                        ? Zalsabex.Tidal.TidalUtils.ParseSoundQuality(dsf)
                         : SoundQuality.HiRes,
                 };
             }
@@ -105,7 +105,7 @@ namespace Zalsabex.Broker.Tidal
                 if(RefreshToken != null)
                     jd["refresh_token"] = RefreshToken;
                 jd["isdisabled"] = IsDisabled;
-                jd["desired_stream_format"] = TidalUtils.SoundQualityToString(DesiredStreamFormat);
+                jd["desired_stream_format"] = Zalsabex.Tidal.TidalUtils.SoundQualityToString(DesiredStreamFormat);
                 return jd;
             }
         }
@@ -441,7 +441,7 @@ namespace Zalsabex.Broker.Tidal
             get
             {
                 string userid = UserId;
-                return userid != null ? ("tidal:" + userid).StringToGuid() : null;
+                return userid != null ? StringHash.StringToGuid("tidal:" + userid) : null;
             }
         }
 
@@ -1408,10 +1408,10 @@ namespace Zalsabex.Broker.Tidal
                             {
                                 if(playback_result.IsSuccess)
                                 {
-                                    if (playback_result.Value.ManifestType == ManifestType.MPEG_DASH)
+                                    if (playback_result.Value.ManifestType == ManifestType.Dash)
                                     {
                                         var manifest = playback_result.Value.Manifest;
-                                        if (manifest.EncryptionType == EncryptionType.NONE)
+                                        if (manifest.EncryptionType == EncryptionType.None)
                                         {
                                             clientcx.Post(() => cb_result(playback_result.Value.Manifest.AssetUrls.First()));
                                         }
@@ -1485,7 +1485,7 @@ namespace Zalsabex.Broker.Tidal
                 if (IsLoggedIn)
                 {
                     JDictionary credentials = _tidalproxy.GetState();
-                    credentials["maxSoundQuality"] = TidalUtils.SoundQualityToString(_available_stream_formats.First());
+                    credentials["maxSoundQuality"] = Zalsabex.Tidal.TidalUtils.SoundQualityToString(_available_stream_formats.First());
                     _state.Mobile.UpdateCredentials("tidal", credentials);
                 }
                 else
@@ -2319,7 +2319,7 @@ namespace Zalsabex.Broker.Tidal
 
                 // Only track, album and performer ids are passed on. Other ids are dropped
                 // silently, and the call still reports success.
-                var ids = objectids.Select(x=>TinySooid.Get(x)).Where(x=>x.Type == TinySooid.Types.TidalTrack || x.Type == TinySooid.Types.TidalAlbum || x.Type == TinySooid.Types.TidalPerformer).ToList();
+                var ids = objectids.Select(x=>TinySooid.Get(x)).Where(x=>x.Type == SooidType.TidalTrack || x.Type == SooidType.TidalAlbum || x.Type == SooidType.TidalPerformer).ToList();
                 _storagebackend.AddToLibrary(ids);
 
                 clientcx.Post(() => cb_result(Status.Success));

@@ -29,7 +29,7 @@ namespace Zalsabex.Broker.Tidal
 		const int CacheClearIntervalMs = 300000;
 
 		// Decides whether a database fault warrants clearing and rebuilding the cache.
-		readonly RebuildGate _rebuildgate = new RebuildGate( "tidal_cache", intervalMs: CacheClearIntervalMs, disruptive: true, degradation: "New entries are not cached until the disk is fixed and Zalsabex restarts" );
+		readonly RebuildGate _rebuildgate = new RebuildGate( "tidal_cache", CacheClearIntervalMs, true, "New entries are not cached until the disk is fixed and Zalsabex restarts" );
 
 		public TidalCache(string cachedbpath)
 		{

@@ -55,13 +55,13 @@ namespace Zalsabex.Broker.Tidal
             // Only the largest available image URL is kept, as a single-entry list. With no URL at
             // all the list is empty, not null.
             if (mix.LargeImageUrl != null)
-                _images = new Image[] { ImageCollection.GetApiImageFromUrl(mix.LargeImageUrl) }.ToDataList();
+                _images = new Api.Image[] { ImageCollection.GetApiImageFromUrl(mix.LargeImageUrl) }.ToDataList();
             else if (mix.MediumImageUrl != null)
-                _images = new Image[] { ImageCollection.GetApiImageFromUrl(mix.MediumImageUrl) }.ToDataList();
+                _images = new Api.Image[] { ImageCollection.GetApiImageFromUrl(mix.MediumImageUrl) }.ToDataList();
             else if (mix.SmallImageUrl != null)
-                _images = new Image[] { ImageCollection.GetApiImageFromUrl(mix.SmallImageUrl) }.ToDataList();
+                _images = new Api.Image[] { ImageCollection.GetApiImageFromUrl(mix.SmallImageUrl) }.ToDataList();
             else
-                _images = EmptyDataList<Image>.Instance;
+                _images = EmptyDataList<Api.Image>.Instance;
 
             // Availability and playability always share one value, taken from the module state for
             // this broker and the Tidal location.

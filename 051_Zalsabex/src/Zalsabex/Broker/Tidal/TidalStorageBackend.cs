@@ -178,11 +178,11 @@ namespace Zalsabex.Broker.Tidal
                     (applied, outcome) => AnalyticsContextManager.Instance?.ReportLibrarySynced(
                         applied,
                         outcome,
-                        sync_source: "streaming_resync",
-                        storage_type: "tidal",
-                        sync_type: LibrarySyncTypes.ForTidalScan(IsPlaylistOnly || IsSinglePlaylist, ForceFullScan),
-                        sync_mode: SyncMode,
-                        elapsed_ms: _sync_watch.ElapsedMilliseconds));
+                        librarySource: "streaming_resync",
+                        streamingService: "tidal",
+                        syncType: LibrarySyncTypes.ForTidalScan(IsPlaylistOnly || IsSinglePlaylist, ForceFullScan),
+                        syncMode: SyncMode,
+                        durationMs: _sync_watch.ElapsedMilliseconds));
             }
 
             void CheckThread()
@@ -2095,7 +2095,7 @@ namespace Zalsabex.Broker.Tidal
                 // over it. Playlist-only scans are excluded so legitimate playlist deletions
                 // still apply.
                 if (scan.ForceFullScan && !scan.IsPlaylistOnly && _existing_files != null &&
-                    Streaming.StreamingCollapseGuard.IsSuspectedCollapse("tidal", _existing_files.Count, incoming_items.Count))
+                    Streaming.StreamingCollapseGuard.IsSuspectedCollapse("tidal", _existing_files.Count, incoming_items.Count, has_authoritative_gate: false))
                 {
                     Debug.WriteWarning("[tidal/storage] ABORTING full resync: incoming={0} collapsed from existing files={1}; suspected truncated remote data, keeping current library",
                         incoming_items.Count, _existing_files.Count);
@@ -2853,7 +2853,7 @@ namespace Zalsabex.Broker.Tidal
                 {
                     out_data = new Dictionary<string, string>();
                     out_data["tidalremovefavorites"] = sb.ToString();
-                    return DeletePreviewStatus.Success;
+                    return DeletePreviewStatus.Ok;
                 }
                 out_data = null;
                 return DeletePreviewStatus.NotSupported;
@@ -3004,13 +3004,13 @@ namespace Zalsabex.Broker.Tidal
                     if (result)
                     {
                         _existing_files.Remove(filekey);
-                        yield return DeleteStatus.Success;
+                        yield return DeleteStatus.Deleted;
                     }
                     else
                     {
                         unresolved += 1;
                         Debug.WriteDebug("[tidal/storage] no favorite to remove for track {0}", filekey);
-                        yield return DeleteStatus.Unknown;
+                        yield return DeleteStatus.FailedOther;
                     }
                 }
                 if (unresolved > 0)
