@@ -11,6 +11,7 @@ using Eldelin.Msg.Common;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.Broker.Api;
 using Messaging;
+using BrokerUtils = Eldelin.Broker.BrokerUtils;
 
 namespace Zalsabex.Broker.Music {
 	/*
@@ -237,7 +238,7 @@ namespace Zalsabex.Broker.Music {
 		}
 
 		// Matches any keyed string against the given key textfilter
-		public static bool MatchKeyTextFilterFast(Regex keytextfilter, string filter_key) {
+		public static bool MatchKeyTextFilterFast(this Regex keytextfilter, string filter_key) {
 			if (filter_key == null) return false;
 			return TextFilterHelper.MatchKeyTextFilterFast(keytextfilter, filter_key);
 		}
@@ -322,7 +323,7 @@ namespace Zalsabex.Broker.Music {
 				foreach (LibraryCredit ac in track.Credits) {
 					// Only credits of the performer kinds are searched. Other credit types, such
 					// as composer credits, do not make a track match here.
-					if (ac.Type == CreditType.OtherPerformers || ac.Type == CreditType.Performer) {
+					if (ac.Type == CreditType.Performer || ac.Type == CreditType.Performer) {
 						if (MatchKeyTextFilterFast(keytextfilter, ac.Performer.GetFilterKey(env))) {
 							return true;
 						}
@@ -352,7 +353,7 @@ namespace Zalsabex.Broker.Music {
 
 			using (var stream = new ByteBufferStream()) {
 				foreach (Sooid x in trackSooids_sortedLikeServer)
-					x.WriteSooid(stream);
+					BinaryHelper.WriteSooid(x, stream);
 				return Eldelin.Utils.BytesToGuid(stream.Buffer.Data, 0, stream.Buffer.Length);
 			}
 		}
@@ -367,7 +368,7 @@ namespace Zalsabex.Broker.Music {
 
 			using (var stream = new ByteBufferStream()) {
 				foreach (Sooid x in trackSooids_sortedLikeServer)
-					x.WriteSooid(stream);
+					BinaryHelper.WriteSooid(x, stream);
 
 				return new System.Sooid((byte)MusicDb.SooidType.LibraryPerformance, Eldelin.Utils.BytesToGuid(stream.Buffer.Data, 0, stream.Buffer.Length));
 			}
@@ -1316,13 +1317,10 @@ namespace Zalsabex.Broker.Music {
 		 public static bool IsLossless(this FileFormat? fileformat) {
 			 if (fileformat != null) {
 				switch (fileformat) {
-					 case FileFormat.FLAC:
-					 case FileFormat.WAV:
-					 case FileFormat.RAW:
-					 case FileFormat.AU:
-					 case FileFormat.AIFF:
-					 case FileFormat.ALAC:
-					 case FileFormat.ALAC_WEBRADIO:
+					 case FileFormat.Flac:
+					 case FileFormat.Wav:
+					 case FileFormat.Aiff:
+					 case FileFormat.Alac:
 						 return true;
 					 default:
 						 return false;
@@ -1498,14 +1496,14 @@ namespace Zalsabex.Broker.Music {
 
 		public static string PlaylistTypeToAnalytics(this PlaylistType type) {
 			switch (type) {
-				case PlaylistType.UserCreated:			return "user";
-				case PlaylistType.iTunes:				return "itunes";
+				case PlaylistType.Eldelin:			return "user";
+				case PlaylistType.ITunes:				return "itunes";
 				case PlaylistType.Tidal:				return "tidal";
 				case PlaylistType.KKBox:				return "kkbox";
 				case PlaylistType.Qobuz:				return "qobuz";
-				case PlaylistType.M3U:					return "file";
+				case PlaylistType.File:					return "file";
 				case PlaylistType.Smart:				return "smart";
-				case PlaylistType.UserCreatedEditorial:	return "zalsabex_editorial";
+				case PlaylistType.ZalsabexEditorial:	return "zalsabex_editorial";
 				default:
 					return null;
 			}

@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Transport
 		public SongcastDirectZonePlayer(State state, IEnumerable<Endpoint> realeps, IEnumerable<SongcastDirectDevice> endpoints)
 			: base(state, realeps)
 		{
-			this.Log = new Logger(context: null, prefix: "scddebug", gate: Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.transport.songcast_direct_debug"), initial_props: new[] { "songcastdirect", string.Join(" + ", endpoints.Select(x => x.ToString()))});
+			this.Log = new Logger(debugflag: "scddebug", gate: Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.transport.songcast_direct_debug"), prefixes: new[] { "songcastdirect", string.Join(" + ", endpoints.Select(x => x.ToString()))});
 			_endpoints = realeps.Zip(endpoints, (x, y) => new ScdEndpoint(this, x, y, realeps.Count() > 1)).ToList();
 			_listener = new TcpListener(new LenientIPEndPoint(IPAddress.Any, 0));
 			_listener.Start();
@@ -910,7 +910,7 @@ namespace Zalsabex.Broker.Transport
 									string aaurl = $"http://{ipaddr}:{listenport}/api/image" + $"/{key}?scale=fit&width=512&height=512&format=image%2Fpng";
 									ret.Add("albumArtwork", aaurl);
 								}
-								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.PerformedBy || x.Type == CreditType.Soloist))
+								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Performer || x.Type == CreditType.Performer))
 								{
 									ret.Add("artist", credit.Performer.Name);
 								}
@@ -920,7 +920,7 @@ namespace Zalsabex.Broker.Transport
 									ret.Add("genre", genre);
 								}
 								ret.Add("albumTitle", track.Album.Title);
-								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.ConductedBy))
+								foreach (var credit in track.Credits.Where(x => x.Type == CreditType.Conductor))
 								{
 									ret.Add("conductor", credit.Performer.Name);
 								}
