@@ -69,9 +69,9 @@ namespace Zalsabex.Broker.FileBrowser
                 {
                     _workgroup = workgroup;
                 }
-                // Running is published before the refresh starts, so listeners see the attempt in
+                // InProgress is published before the refresh starts, so listeners see the attempt in
                 // progress.
-                _login_status = Zalsabex.Broker.Api.CIFSLoginStatus.Running;
+                _login_status = Zalsabex.Broker.Api.CIFSLoginStatus.InProgress;
                 OnChanged();
 
                 Refresh(delegate(Base.Result res)
@@ -112,7 +112,7 @@ namespace Zalsabex.Broker.FileBrowser
             Post(clientcx =>
             {
                 WriteBarrier();
-                _list_status = Zalsabex.Broker.Api.ShareListStatus.Running;
+                _list_status = Zalsabex.Broker.Api.ShareListStatus.InProgress;
                 OnChanged();
                 // Name, address and credentials are read when the scan starts, so a later Login
                 // does not affect a scan already running.
@@ -176,24 +176,24 @@ namespace Zalsabex.Broker.FileBrowser
             {
                 if (_username == "Guest")
                 {
-                    return Zalsabex.Broker.Api.CIFSLoginStatus.NoGuest;
+                    return Zalsabex.Broker.Api.CIFSLoginStatus.GuestAuthError;
                 }
                 else
                 {
-                    return Zalsabex.Broker.Api.CIFSLoginStatus.BadCredentials;
+                    return Zalsabex.Broker.Api.CIFSLoginStatus.AuthError;
                 }
             }
             else if (s == Status.NetworkError)
             {
-                return Zalsabex.Broker.Api.CIFSLoginStatus.NetworkUnavailable;
+                return Zalsabex.Broker.Api.CIFSLoginStatus.NetworkError;
             }
             else if (s == Status.NotFound)
             {
-                return Zalsabex.Broker.Api.CIFSLoginStatus.NoSuchServer;
+                return Zalsabex.Broker.Api.CIFSLoginStatus.ServerNotFoundError;
             }
             else if (s == Status.InvalidProtocolVersion)
             {
-                return Zalsabex.Broker.Api.CIFSLoginStatus.OldServer;
+                return Zalsabex.Broker.Api.CIFSLoginStatus.ProtocolError;
             }
             return Zalsabex.Broker.Api.CIFSLoginStatus.UnexpectedError;
         }
@@ -220,16 +220,16 @@ namespace Zalsabex.Broker.FileBrowser
             {
                 if (_username == "Guest")
                 {
-                    return Zalsabex.Broker.Api.ShareListStatus.NoGuest;
+                    return Zalsabex.Broker.Api.ShareListStatus.GuestAuthError;
                 }
                 else
                 {
-                    return Zalsabex.Broker.Api.ShareListStatus.BadCredentials;
+                    return Zalsabex.Broker.Api.ShareListStatus.AuthError;
                 }
             }
             else if (s == Status.NetworkError)
             {
-                return Zalsabex.Broker.Api.ShareListStatus.NetworkUnavailable;
+                return Zalsabex.Broker.Api.ShareListStatus.NetworkError;
             }
             return Zalsabex.Broker.Api.ShareListStatus.UnexpectedError;
         }

@@ -75,7 +75,7 @@ namespace Zalsabex.Broker.FileBrowser
         public void Scan()
         {
             WriteBarrier();
-            _status = Broker.Api.ScanStatus.Running;
+            _status = Broker.Api.ScanStatus.InProgress;
             OnChanged();
             // The completion callback sets the final status: NetworkError becomes
             // NetworkUnavailable and any other failure becomes UnexpectedError.

@@ -214,7 +214,7 @@ namespace Zalsabex.Broker.FileBrowser
                 var e = entry ?? _rootdir;
                 // Entries handed to this drive are assumed to be this drive's Entry type; the cast
                 // throws otherwise.
-                Result<Tuple<IFileSystemProvider, IFileSystemDir>> res = await ((Entry) e).GetFSDir();
+                Result<Tuple<IFileSystemProvider, IFileSystemDir>> res = await ((Entry) e).GetFSDir(System.Threading.CancellationToken.None);
                 if (res.IsFailure) {
                     Log.WriteWarning("[broker/filebrowser/drive] DoFSCall: failed because volume is not mounted: {0} : {1}", res, entry);
                     cb(res.Status);
@@ -257,7 +257,7 @@ namespace Zalsabex.Broker.FileBrowser
                             _volume.Title, 
                             _volume.Subtitle ?? "",
                             ((Entry) edir).DisplayPath);
-                        Result<List<IFileSystemEntry>> res2 = await fs.LsDir(res.Value.Item2);
+                        Result<List<IFileSystemEntry>> res2 = await fs.LsDir(res.Value.Item2, System.Threading.CancellationToken.None);
                         if (res2.IsFailure) {
                             Log.WriteWarning("[broker/filebrowser/drive] GetEntries: failed to get entries: {0}", res2);
                             clientcx.Post(()=> {
@@ -268,7 +268,7 @@ namespace Zalsabex.Broker.FileBrowser
 
                         // Each listed item is wrapped as a child of edir, and items flagged
                         // DeletedAfterUse are dropped from the list.
-                        var l = res2.Value.Select(e2 => (FileSystemEntry) new Entry(e2, ((Entry) e2).Name, (Entry) edir)).Where(e2 => !((Entry) e2).DeletedAfterUse).ToList();
+                        var l = res2.Value.Select(e2 => (FileSystemEntry) new Entry(this, e2, (Entry) edir)).Where(e2 => !((Entry) e2).DeletedAfterUse).ToList();
                         clientcx.Post(()=> {
                             cb_result(l);
                         });
@@ -284,7 +284,7 @@ namespace Zalsabex.Broker.FileBrowser
                 await _volume.TryConnect();
 
                 // we're on the volume's thread (caller called Drive.Post())
-                Result<Tuple<IFileSystemProvider, IFileSystemDir>> ridir = await ((Entry) parent).GetFSDir();
+                Result<Tuple<IFileSystemProvider, IFileSystemDir>> ridir = await ((Entry) parent).GetFSDir(System.Threading.CancellationToken.None);
                 if (ridir.IsFailure) {
                     Log.WriteWarning("[broker/filebrowser/drive] NewFolder: failed to mkdir because volume is not mounted: {0} : {1}", ridir, parent);
                     clientcx.Post(()=> {
@@ -300,7 +300,7 @@ namespace Zalsabex.Broker.FileBrowser
                         _volume.Title, 
                         _volume.Subtitle ?? "",
                         ((Entry) parent).DisplayPath);
-                    Result<IFileSystemDir> res = await fs.MkDir(ridir.Value.Item2, name);
+                    Result<IFileSystemDir> res = await fs.MkDir(ridir.Value.Item2, name, System.Threading.CancellationToken.None);
                     if (res.IsFailure) {
                         Log.WriteWarning("[broker/filebrowser/drive] NewFolder: failed to mkdir: {0}", res);
                         clientcx.Post(()=> {

@@ -257,7 +257,7 @@ namespace Zalsabex.Broker.KKBox
         public Zalsabex.Broker.Api.DataList<Zalsabex.Broker.Api.KKBoxStreamFormat> AvailableDesiredStreamFormat { get { return Read(self => self._available_stream_formats.Select(x => x.ToApi()).ToDataList()); } }
 
         // Zalsabex library StorageBackend tracking KKBox library.
-        public Guid? StorageBackendId { get { return _accountdata?.TokenInfo?.Subject is { } tuserid ? ("kkbox:" + tuserid).StringToGuid() : null; } }
+        public Guid? StorageBackendId { get { return _accountdata?.TokenInfo?.Subject is { } tuserid ? StringHash.StringToGuid("kkbox:" + tuserid) : null; } }
 
         /// <summary>
         /// Reports the ceiling from the best available format only, not the user's chosen format.

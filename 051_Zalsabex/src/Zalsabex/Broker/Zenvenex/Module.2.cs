@@ -594,9 +594,9 @@ namespace Zalsabex.Broker.Zenvenex
                     return new Api.ZenvenexSearchResult
                     {
                         Query = query,
-                        Albums = new ImmutableDataList<Api.AlbumLite>(albumLites),
-                        Songs = new ImmutableDataList<Api.ZenvenexSong>(songs),
-                        Venues = new ImmutableDataList<Zalsabex.Broker.Api.ZenvenexVenue>(venues)
+                        Albums = new Api.ImmutableDataList<Api.AlbumLite>(albumLites),
+                        Songs = new Api.ImmutableDataList<Api.ZenvenexSong>(songs),
+                        Venues = new Api.ImmutableDataList<Zalsabex.Broker.Api.ZenvenexVenue>(venues)
                     };
                 }
                 else
@@ -607,7 +607,7 @@ namespace Zalsabex.Broker.Zenvenex
                         Query = query,
                         Albums = Api.EmptyDataList<Api.AlbumLite>.Instance,
                         Songs = Api.EmptyDataList<Api.ZenvenexSong>.Instance,
-                        Venues = new ImmutableDataList<Zalsabex.Broker.Api.ZenvenexVenue>(venues)
+                        Venues = new Api.ImmutableDataList<Zalsabex.Broker.Api.ZenvenexVenue>(venues)
                     };
                 }
             }

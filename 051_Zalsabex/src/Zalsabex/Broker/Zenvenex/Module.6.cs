@@ -20,9 +20,9 @@ namespace Zalsabex.Broker.Zenvenex
 			ResultCallback<Api.PartialList<AlbumLite>> cb_result,
 			int count,
 			int offset ) {
-			// The lookup and fetch run on the request queue, and the callback is always posted
+			// The lookup and fetch run on the module thread, and the callback is always posted
 			// back to the caller's context.
-			_Enqueue( async clientcx => {
+			Post( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
 					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
@@ -53,7 +53,7 @@ namespace Zalsabex.Broker.Zenvenex
 			ResultCallback<IList<AlbumLite>> cb_result,
 			int count,
 			int offset ) {
-			_Enqueue( async clientcx => {
+			Post( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
 					clientcx.Post( () => cb_result( new Result<IList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
@@ -113,7 +113,7 @@ namespace Zalsabex.Broker.Zenvenex
 												 int count,
 												 int offset )
 		{
-			_Enqueue( async clientcx => {
+			Post( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
 					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );
@@ -144,7 +144,7 @@ namespace Zalsabex.Broker.Zenvenex
 			ResultCallback<Api.PartialList<AlbumLite>> cb_result,
 			int count,
 			int offset ) {
-			_Enqueue( async clientcx => {
+			Post( async clientcx => {
 				var artistIdsResult = await GetZenvenexArtistIdsAsync( TinySooid.Get( performer.PerformerId ) );
 				if ( !artistIdsResult.IsSuccess ) {
 					clientcx.Post( () => cb_result( new Result<Api.PartialList<AlbumLite>>( artistIdsResult.Status, artistIdsResult.ErrorText ) ) );

@@ -25,7 +25,7 @@ namespace Zalsabex.Broker.Zenvenex {
 
         Zalsabex.Zenvenex.Proxy _zenvenex_proxy = null!;
 
-        static Logger Log = Logger.GetLogger("ZenvenexModule");
+        static Logger Log = new Logger("ZenvenexModule");
 
         Database? _currentdb;
 
@@ -405,7 +405,7 @@ namespace Zalsabex.Broker.Zenvenex {
         public void RetryOauth(ResultCallback cb_result) {
             CallingThread cx = CallingThread.Current;
             // The callback is always delivered on the thread that called this method.
-            SharedState.Post(() => {
+            SharedState<MediaThread>.Post(() => {
                 if (_accountdata?.RefreshToken != null) {
                     // We don't have an access token, but we have a refresh token available
                     _TransitionStatus(_LoginStatus.AttemptingLogin, null);
@@ -551,7 +551,7 @@ namespace Zalsabex.Broker.Zenvenex {
             _refresh_timer = new System.Threading.Timer(_ => {
                 // The timer fires on a pool thread, so the work is marshalled onto SharedState
                 // before any state is touched.
-                SharedState.Post(() => {
+                SharedState<MediaThread>.Post(() => {
                     _RefreshToken(forcerefresh: false, __ => {
                         // Refresh business logic is done in _RefreshToken
                         // Just sync credentials to ZalsabexMobile as well
