@@ -76,9 +76,9 @@ namespace Eldelin.Broker
 					throw new FormatException("invalid year range '" + range + "'");
 				}
 
-				min_yr = Math.Min(Utils.ParseInt(range.Substring(0, 4)), min_yr);
+				min_yr = Math.Min(Base.Utils.ParseInt(range.Substring(0, 4)), min_yr);
 
-				max_yr = Math.Max(Utils.ParseInt(range.Substring(5, 4)), max_yr);
+				max_yr = Math.Max(Base.Utils.ParseInt(range.Substring(5, 4)), max_yr);
 			}
 
 			// Caps open or future end years at next year.
@@ -125,7 +125,7 @@ namespace Eldelin.Broker
 		/// </summary>
 		public static string CleanXml(string s)
 		{
-			return StripTags(HttpUtility.HtmlDecode(s));
+			return StripTags(System.Web.HttpUtility.HtmlDecode(s));
 		}
 
 		/// <summary>

@@ -190,7 +190,7 @@ namespace Eldelin.Broker
 
 				alphakey = _MakeAlphaKey(alphakey);
 
-				if (mode == AlphaIndexOfMode.StartsWith)
+				if (mode == AlphaIndexOfMode.FirstPrefixMatch)
 				{
 					if (alphakey.StartsWith(value, StringComparison.OrdinalIgnoreCase))
 					{

@@ -5,7 +5,6 @@ using System.Linq;
 using Base;
 using Zalsabex.FiveAccountServer;
 using Zalsabex.JSONExtensions;
-using Profile = Zalsabex.FiveAccountServer.Profile;
 
 namespace Zalsabex.Broker
 {
@@ -25,7 +24,7 @@ namespace Zalsabex.Broker
 	public string UserId { get; set; }
 	public DateTime TokenExpiration { get; set; }
 	public User User { get; set; }
-	public IList<Profile> Profiles { get; set; }
+	public IList<Zalsabex.FiveAccountServer.Profile> Profiles { get; set; }
 	public Api.AccountStatus AccountStatus { get; set; }
 	public Api.MachineStatus MachineStatus { get; set; }
 	public string LicenseId { get; set; }
@@ -79,7 +78,7 @@ namespace Zalsabex.Broker
 		LogoutToken = jobj.GetOptString("logouttoken"),
 		UserId = jobj.GetString("userid"),
 		User = jobj.GetObject("user", User.FromJSON),
-		Profiles = jobj.GetList("profiles", Profile.FromJSON),
+		Profiles = jobj.GetList("profiles", Zalsabex.FiveAccountServer.Profile.FromJSON),
 		AccountStatus = System.Enum.Parse<Api.AccountStatus>(jobj.GetString("accountstatus")),
 		MachineStatus = System.Enum.Parse<Api.MachineStatus>(jobj.GetOptString("machinestatus") ?? Api.MachineStatus.Indeterminate.ToString()),
 		LicenseId = jobj.GetOptString("licenseid"),

@@ -216,9 +216,14 @@ namespace Eldelin.Broker.FileBrowser
             // The handler is hooked before the initial scan so a mount arriving during the scan is
             // not missed; the returned task is discarded because ev_volume_changed catches its own
             // exceptions.
-            VolumeWatcher.VolumeChanged += (evt, volumepath) => { _ = ev_volume_changed(evt, volumepath); };
+            // A rescan request from the platform's volume source is answered by loading what it
+            // lists now.
+            FileSystemAccess.VolumeSource.Subscribe(
+                volumepath => { _ = ev_volume_changed(VolumeWatcherEvent.DidMount, volumepath); },
+                volumepath => { _ = ev_volume_changed(VolumeWatcherEvent.DidUnmount, volumepath); },
+                () => { foreach (var volumepath in FileSystemAccess.VolumeSource.ScanVolumes()) _ = ev_volume_changed(VolumeWatcherEvent.DidMount, volumepath); });
             // Initial state:
-            var changes = VolumeWatcher.ScanVolumes();
+            var changes = FileSystemAccess.VolumeSource.ScanVolumes();
 
             foreach (var volumepath in changes)
             {
@@ -239,12 +244,12 @@ namespace Eldelin.Broker.FileBrowser
         {
             try
             {
-                if (evt == VolumeWatcherEvent.Added)
+                if (evt == VolumeWatcherEvent.DidMount)
                 {
                     Log.WriteDebug("[broker/filebrowser/volumeattached] found newly mounted drive at {0}", volumepath);
                     await _LoadFromMount(volumepath);
                 }
-                else if (evt == VolumeWatcherEvent.Removed)
+                else if (evt == VolumeWatcherEvent.DidUnmount)
                 {
                     // Matches on the current mount dir; a volume whose dir was already cleared is
                     // not found again.
@@ -328,7 +333,7 @@ namespace Eldelin.Broker.FileBrowser
         {
             return await Task.Run(async () =>
             {
-                var LinuxMounts = Zalsabex.LinuxMounts.GetAllMounts();
+                var LinuxMounts = Zalsabex.FileSystem.Mounts.GetAllMounts();
                 var mount = LinuxMounts.Where(x => x.MountDir == mountdir).FirstOrDefault();
                 if (mount == null)
                 {
@@ -342,7 +347,7 @@ namespace Eldelin.Broker.FileBrowser
                     return null;
                 }
 
-                var partinfo = await mount.GetPartitionInfo();
+                var partinfo = await Zalsabex.FileSystem.Mounts.GetPartitionInfo(mount);
                 if (partinfo == null)
                 {
                     Log.WriteDebug("[broker/filebrowser/volumeattached] skipping {0} because we failed to get PartitionInfo: {1}", mountdir, mount.MountLine);

@@ -212,7 +212,7 @@ namespace Zalsabex.Broker.FileBrowser
 
                 // Returns the registered drive, so a share that is already known yields its
                 // existing drive object.
-                return (Api.Drive)_Add(r.Value);
+                return new Base.Result<Api.Drive>((Api.Drive)_Add(r.Value));
             }
             catch (Exception e)
             {

@@ -239,7 +239,7 @@ namespace Zalsabex.Broker.FileBrowser
             if (!_isdir || _drive?.Type != DriveType.Share)
                 return false;
 
-            string path = ApplicationStandardInfo.GetLocalApplicationDataDirectory();
+            string path = AppEnvironment.GetLocalApplicationDataDirectory();
             if (path.StartsWith("C:", StringComparison.Ordinal))
                 path = path.Substring(2);
 
