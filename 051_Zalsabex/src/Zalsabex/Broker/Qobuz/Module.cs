@@ -1601,7 +1601,7 @@ namespace Zalsabex.Broker.Qobuz
 
         public void GetAlbum(long albumid, ResultCallback<Zalsabex.Broker.Api.Album> cb_result)
         {
-            GetAlbum(albumid, GetAlbumMode.Normal, cb_result);
+            GetAlbum(albumid, GetAlbumMode.Full, cb_result);
         }
 
         public void GetAlbum(long albumid, GetAlbumMode mode, ResultCallback<Zalsabex.Broker.Api.Album> cb_result)
@@ -1627,7 +1627,7 @@ namespace Zalsabex.Broker.Qobuz
 
         public void GetPerformer(long performerid, ResultCallback<Performer> cb_result)
         {
-            GetPerformer(performerid, GetPerformerMode.Normal, cb_result);
+            GetPerformer(performerid, GetPerformerMode.Full, cb_result);
         }
 
         public void GetPerformer(long performerid, GetPerformerMode mode, ResultCallback<Performer> cb_result)
@@ -1653,7 +1653,7 @@ namespace Zalsabex.Broker.Qobuz
 
         public void GetWork(long workid, ResultCallback<Work> cb_result)
         {
-            GetWork(workid, GetWorkMode.Normal, cb_result);
+            GetWork(workid, GetWorkMode.Full, cb_result);
         }
 
         public void GetWork(long workid, GetWorkMode mode, ResultCallback<Work> cb_result)

@@ -812,7 +812,7 @@ namespace Zalsabex.Broker.Tidal
 
         public void GetAlbum(long albumid, ResultCallback<Album> cb_result)
         {
-            GetAlbum(albumid, GetAlbumMode.Default, cb_result);
+            GetAlbum(albumid, GetAlbumMode.Full, cb_result);
         }
         public void GetAlbum(long albumid, GetAlbumMode mode, ResultCallback<Album> cb_result)
         {
@@ -832,7 +832,7 @@ namespace Zalsabex.Broker.Tidal
 
         public void GetPerformer(long performerid, ResultCallback<Performer> cb_result)
         {
-            GetPerformer(performerid, GetPerformerMode.Standard, cb_result);
+            GetPerformer(performerid, GetPerformerMode.Full, cb_result);
         }
         public void GetPerformer(long performerid, GetPerformerMode mode, ResultCallback<Performer> cb_result)
         {
@@ -852,7 +852,7 @@ namespace Zalsabex.Broker.Tidal
 
         public void GetWork(long workid, ResultCallback<Work> cb_result)
         {
-            GetWork(workid, GetWorkMode.Standard, cb_result);
+            GetWork(workid, GetWorkMode.Full, cb_result);
         }
         public void GetWork(long workid, GetWorkMode mode, ResultCallback<Work> cb_result)
         {
