@@ -156,7 +156,7 @@ namespace Zalsabex.Broker.FileBrowser
 
         /// <summary>
         /// Unauthorized is split by the recorded username. Only the exact string "Guest" gives
-        /// NoGuest, so "guest" gives BadCredentials. Unlisted statuses become UnexpectedError.
+        /// GuestAuthError, so "guest" gives AuthError. Unlisted statuses become UnexpectedError.
         /// </summary>
         private Zalsabex.Broker.Api.CIFSLoginStatus _ToLoginStatus(Status s)
         {

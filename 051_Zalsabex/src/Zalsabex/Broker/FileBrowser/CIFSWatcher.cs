@@ -77,18 +77,18 @@ namespace Zalsabex.Broker.FileBrowser
             WriteBarrier();
             _status = Broker.Api.ScanStatus.InProgress;
             OnChanged();
-            // The completion callback sets the final status: NetworkError becomes
-            // NetworkUnavailable and any other failure becomes UnexpectedError.
+            // The completion callback sets the final status: success returns to Idle, NetworkError
+            // is kept and any other failure becomes UnexpectedError.
             CIFSScanner.ScanHosts(this.ev_added, delegate(Base.Result res)
             {
                 WriteBarrier();
                 if (res.IsSuccess)
                 {
-                    _status = Broker.Api.ScanStatus.Success;
+                    _status = Broker.Api.ScanStatus.Idle;
                 }
                 else if (res.Status == Base.Status.NetworkError)
                 {
-                    _status = Broker.Api.ScanStatus.NetworkUnavailable;
+                    _status = Broker.Api.ScanStatus.NetworkError;
                 }
                 else
                 {
