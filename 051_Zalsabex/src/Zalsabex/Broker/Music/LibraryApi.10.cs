@@ -64,182 +64,55 @@ namespace Zalsabex.Broker.Music {
         }
 
         public void GetAlbumLite(PersistentAlbumId albumid, ResultCallback<AlbumLite> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var album = _library.GetAlbumByPersistentId(albumid);
-                if (album != null) {
-                    var lite = album;
-                    clientcx.Post(() => cb_result(lite));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetLocalAlbum(clientcx, albumid, cb_result));
         }
 
         public void GetAlbumLites(IEnumerable<PersistentAlbumId> albumids, ResultCallback<IList<AlbumLite>> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var ret = new List<AlbumLite>();
-                // Unlike the methods that check for null, this enumerates albumids without a null
-                // check or null-element filtering. The enumeration happens on the media thread,
-                // not the caller's thread.
-                foreach (var albumid in albumids) {
-                    var album = _library.GetAlbumByPersistentId(albumid);
-                    if (album != null) {
-                        var lite = album;
-                        ret.Add(lite);
-                    }
-                }
-                clientcx.Post(() => cb_result(ret));
-            });
+            Post(clientcx => GetLocalAlbums(clientcx, albumids, cb_result));
         }
 
         public void GetAlbum(PersistentAlbumId albumid, ResultCallback<Album> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var album = _library.GetAlbumByPersistentId(albumid);
-                if (album != null && _library.Index.TryGetAlbumDetails(album.AlbumId, clientcx.OwnerToken, out var details)) {
-                    clientcx.Post(() => cb_result(details));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetLocalAlbumDetails(clientcx, albumid, cb_result));
         }
 
         public void GetTrackLite(PersistentTrackId trackid, ResultCallback<TrackLite> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var track = _library.GetTrackByPersistentId(trackid);
-                if (track != null) {
-                    var lite = track;
-                    clientcx.Post(() => cb_result(lite));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetLocalTrack(clientcx, trackid, cb_result));
         }
 
         public void GetTrackLites(IEnumerable<PersistentTrackId> trackids, ResultCallback<IList<TrackLite>> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var ret = new List<TrackLite>();
-                foreach (var trackid in trackids) {
-                    var track = _library.GetTrackByPersistentId(trackid);
-                    if (track != null) {
-                        var lite = track;
-                        ret.Add(lite);
-                    }
-                }
-                clientcx.Post(() => cb_result(ret));
-            });
+            Post(clientcx => GetLocalTracks(clientcx, trackids, cb_result));
         }
 
         public void GetWorkLite(PersistentWorkId workid, ResultCallback<WorkLite> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var work = _library.GetWorkByPersistentId(workid);
-                if (work != null) {
-                    var lite = work;
-                    clientcx.Post(() => cb_result(lite));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetWork(clientcx, workid, cb_result));
         }
 
         public void GetWorkLites(IEnumerable<PersistentWorkId> workids, ResultCallback<IList<WorkLite>> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var ret = new List<WorkLite>();
-                foreach (var workid in workids) {
-                    var work = _library.GetWorkByPersistentId(workid);
-                    if (work != null) {
-                        var lite = work;
-                        ret.Add(lite);
-                    }
-                }
-                clientcx.Post(() => cb_result(ret));
-            });
+            Post(clientcx => GetWorks(clientcx, workids, cb_result));
         }
 
         public void GetWork(PersistentWorkId workid, ResultCallback<Work> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var work = _library.GetWorkByPersistentId(workid);
-                if (work != null && _library.Index.TryGetWorkDetails(work.WorkId, out var details)) {
-                    clientcx.Post(() => cb_result(details));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetWorkDetails(clientcx, workid, cb_result));
         }
 
         public void GetPerformerLite(PersistentPerformerId performerid, ResultCallback<PerformerLite> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var performer = _library.GetPerformerByPersistentId(performerid);
-                if (performer != null) {
-                    var lite = performer;
-                    clientcx.Post(() => cb_result(lite));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetPerformerLite(clientcx, performerid, cb_result));
         }
 
         public void GetPerformerLites(IEnumerable<PersistentPerformerId> performerids, ResultCallback<IList<PerformerLite>> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var ret = new List<PerformerLite>();
-                foreach (var performerid in performerids) {
-                    var performer = _library.GetPerformerByPersistentId(performerid);
-                    if (performer != null) {
-                        var lite = performer;
-                        ret.Add(lite);
-                    }
-                }
-                clientcx.Post(() => cb_result(ret));
-            });
+            Post(clientcx => GetPerformerLites(clientcx, performerids, cb_result));
         }
 
         public void GetPerformer(PersistentPerformerId performerid, ResultCallback<Performer> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var performer = _library.GetPerformerByPersistentId(performerid);
-                if (performer != null && _library.Index.TryGetPerformerDetails(performer.PerformerId, clientcx.OwnerToken, out var details)) {
-                    clientcx.Post(() => cb_result(details));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetPerformer(clientcx, performerid, cb_result));
         }
 
         public void GetPerformanceLite(PersistentPerformanceId performanceid, ResultCallback<PerformanceLite> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var performance = _library.GetPerformanceByPersistentId(performanceid);
-                if (performance != null) {
-                    var lite = performance;
-                    clientcx.Post(() => cb_result(lite));
-                } else {
-                    clientcx.Post(() => cb_result(Status.NotFound));
-                }
-            });
+            Post(clientcx => GetPerformance(clientcx, performanceid, cb_result));
         }
 
         public void GetPerformanceLites(IEnumerable<PersistentPerformanceId> performanceids, ResultCallback<IList<PerformanceLite>> cb_result) {
-            Post(clientcx => {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-                var ret = new List<PerformanceLite>();
-                foreach (var performanceid in performanceids) {
-                    var performance = _library.GetPerformanceByPersistentId(performanceid);
-                    if (performance != null) {
-                        var lite = performance;
-                        ret.Add(lite);
-                    }
-                }
-                clientcx.Post(() => cb_result(ret));
-            });
+            Post(clientcx => GetPerformances(clientcx, performanceids, cb_result));
         }
 
         public void GetAlternateAlbumVersions(IEnumerable<AlbumBase> ealbums, ResultCallback<IList<AlternateAlbumVersion>> cb_result) {

@@ -67,7 +67,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
                 return;
             }
             
-            var ret = new RecommendationList<AlbumWithExtras>(_library, newreleases, a=>a.Album, "PerformerNewReleases", hide_fanart:true, isunplayed_full:false);
+            var ret = new RecommendationList<AlbumWithExtras>(_library, newreleases, a=>a.Album, "PerformerNewReleases");
             // The list is kept in _recc_lists after being handed to the client, so it stays held
             // by this object for as long as that collection keeps it.
             _recc_lists.Add(ret);
@@ -338,47 +338,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     
     public void GetOneBoxPerformerAlsoFromLocalized(PerformerLite performer, Sooid profileid, string? textsources, ResultCallback<OneBox_PerformerAlsoFrom> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-                return;
-            }
-            
-            var masterId = performer.GetSourceIds().FirstOrDefault();
-
-            if (masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_PerformerAlsoFrom(_library.State.Metadata.RecommendationContext, masterId, profileid, textsources, default, ContentType.Unset);
-                if (result.IsSuccess)
-                {
-                    // The flag tells FromTextSources whether any recommendation collections exist.
-                    var ret = OneBox_PerformerAlsoFrom.FromTextSources(result.Value, _library.State.Metadata.RecommendationContext.Collections.Count > 0);
-                    clientcx.Post(() => cb_result(ret));
-                }
-                else
-                {
-                    clientcx.Post(()=> cb_result(result));
-                }
-            }
-            else
-            {
-                // With no source id, the lookup falls back to the performer's name and passes 0 as
-                // the id, so performers that are not in the metadata collection can still get a
-                // result.
-                var result = await _library.State.Metadata.Discover_PerformerAlsoFrom(_library.State.Metadata.RecommendationContext, 0, profileid, textsources, performer.Name, ContentType.Unset);
-                if (result.IsSuccess)
-                {
-                    var ret = OneBox_PerformerAlsoFrom.FromTextSources(result.Value, _library.State.Metadata.RecommendationContext.Collections.Count > 0);
-                    clientcx.Post(() => cb_result(ret));
-                }
-                else
-                {
-                    clientcx.Post(() => cb_result(result));
-                }
-            }
-        });
+        Post(clientcx => OneBox_PerformerAlsoFrom(clientcx, performer, profileid, textsources, cb_result));
     }
     #endregion AlsoFrom
     
@@ -620,7 +580,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
                 return;
             }
             
-            var ret = new RecommendationList<AlbumWithExtras>(_library, newreleases, a=>a.Album, "AlbumNewReleases", hide_fanart:true, isunplayed_full:false);
+            var ret = new RecommendationList<AlbumWithExtras>(_library, newreleases, a=>a.Album, "AlbumNewReleases");
             // The list is kept in _recc_lists after being handed to the client, so it stays held
             // by this object for as long as that collection keeps it.
             _recc_lists.Add(ret);

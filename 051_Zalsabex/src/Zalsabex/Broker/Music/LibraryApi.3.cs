@@ -78,21 +78,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetPerformanceEditInfo(IEnumerable<PerformanceBase> performanceids, ResultCallback<IList<PerformanceEditInfo>> cb_result)
 		{
-			Post(delegate (C clientcx) {
-				if (!EnsureLoaded(clientcx, cb_result))
-					return;
-				clientcx.Post(delegate () {
-					var performanceedits = new List<PerformanceEditInfo>();
-					foreach (var performanceid in performanceids)
-					{
-						var p = _library.GetPerformanceById(performanceid, false);
-						if (p == null)
-							continue;
-						performanceedits.Add(LibraryEditInfo.Compute(_library, p));
-					}
-					cb_result(new Result<IList<PerformanceEditInfo>>(performanceedits));
-				});
-			});
+			Post(clientcx => Get_PerformanceEditInfos(clientcx, performanceids, cb_result));
 		}
 
 
@@ -106,36 +92,12 @@ namespace Zalsabex.Broker.Music
 
 		public void GetMultiPerformerEditInfo(PerformerEditInfoParameters p, ResultCallback<IList<PerformerEditInfo>> cb_result)
 		{
-            Post(clientcx => {
-				if (!EnsureLoaded(clientcx, cb_result))
-					return;
-				clientcx.Post(() => {
-                    var performeredits = p.Performers.Select(x => _library.GetPerformerById(x, false, false)).Where(x => x != null).Select(x => LibraryEditInfo.Compute(_library, x, p.LanguagePreferences)).ToList();
-				    cb_result(new Result<IList<PerformerEditInfo>>(performeredits));
-
-                });
-			});
+			Post(clientcx => Get_PerformerEditInfos(clientcx, p, cb_result));
 		}
 
 		public void GetGenreEditInfo(IEnumerable<string> genreids, ResultCallback<IList<GenreEditInfo>> cb_result)
 		{
-			Post(delegate (C clientcx) {
-				if (!EnsureLoaded(clientcx, cb_result))
-					return;
-				clientcx.Post(delegate () {
-					var genreedits = new List<GenreEditInfo>();
-					foreach (var genreid in genreids)
-					{
-						// Genres are looked up by name. Unknown names are skipped rather than
-						// reported.
-						var p = _library.GetGenre(genreid);
-						if (p == null)
-							continue;
-						genreedits.Add(LibraryEditInfo.Compute(_library, p));
-					}
-					cb_result(new Result<IList<GenreEditInfo>>(genreedits));
-				});
-			});
+			Post(clientcx => Get_GenreEditInfos(clientcx, genreids, cb_result));
 		}
 
 		private void UpdateEditStatus()

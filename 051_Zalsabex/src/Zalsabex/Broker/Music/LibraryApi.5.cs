@@ -253,7 +253,7 @@ namespace Zalsabex.Broker.Music
             }
         }
 
-        private Zalsabex.Broker.Api.DataList<string> _toplevelgenrenames = Zalsabex.Broker.EmptyDataList<string>.Instance;
+        private Zalsabex.Broker.Api.DataList<string> _toplevelgenrenames = Zalsabex.Broker.Api.EmptyDataList<string>.Instance;
         public Zalsabex.Broker.Api.DataList<string> ToplevelGenreNames => _toplevelgenrenames;
 
         private object _instantSearchLock = new object();
@@ -407,7 +407,7 @@ namespace Zalsabex.Broker.Music
 
             // Refreshed on every mutation, whether or not the stats changed. A missing library or
             // genre hierarchy falls back to the shared empty list, never null.
-            _toplevelgenrenames = _library?.GenreHierarchy?.ToplevelGenreNames ?? Zalsabex.Broker.EmptyDataList<string>.Instance;
+            _toplevelgenrenames = _library?.GenreHierarchy?.ToplevelGenreNames ?? Zalsabex.Broker.Api.EmptyDataList<string>.Instance;
         }
 
         /// <summary>

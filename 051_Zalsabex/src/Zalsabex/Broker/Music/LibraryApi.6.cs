@@ -50,7 +50,7 @@ namespace Zalsabex.Broker.Music
             void getPerformerLites(ClientContext clientcx)
             {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                _processGetPerformerLites(performerids, cb_result);
+                GetPerformerLites(clientcx, cb_result, performerids);
             }
 
         }
@@ -278,51 +278,7 @@ namespace Zalsabex.Broker.Music
         public void GetAlbumLites(IEnumerable<long> albumids, ResultCallback<IList<AlbumLite>> cb_result)
         {
             albumids = albumids.ToArray();
-            Post(clientcx =>
-            {
-                if (!EnsureLoaded(clientcx, cb_result)) return;
-
-                var album_cache = _state.Metadata.StreamingContext.Library;
-                Dictionary<long, AlbumLite> list_albums = new Dictionary<long, AlbumLite>();
-                foreach (long albumid in albumids)
-                {
-                    var librarysid = album_cache.GetLibraryAlbumId(albumid) ?? albumid;
-                    var album = _library.GetAlbumLite(librarysid);
-                    if (album != null)
-                        list_albums[_getOriginalId(album, albumid)] = album;
-                }
-
-                if (_state.Metadata.StreamingContext.Collections.Count > 0)
-                {
-                    var allresults = _state.Metadata.GetAlbumLites(albumids, _state.Metadata.StreamingContext, ContentPreferencesString);
-
-                    if (allresults.IsSuccess)
-                    {
-                        foreach (var album in allresults.Value)
-                            foreach (var albumId in album.GetSourceIds())
-                                list_albums[albumId] = album;
-                    }
-
-                    List<AlbumLite> ret = new List<AlbumLite>();
-                    foreach (var albumid in albumids)
-                    {
-                        if (list_albums.ContainsKey(albumid))
-                            ret.Add(list_albums[albumid]);
-                    }
-                    clientcx.Post(() => cb_result.Invoke(new Result<IList<AlbumLite>>(ret)));
-                }
-                else
-                {
-                    // No metadata collections — return only albums found in library
-                    List<AlbumLite> ret = new List<AlbumLite>();
-                    foreach (var albumid in albumids)
-                    {
-                        if (list_albums.ContainsKey(albumid))
-                            ret.Add(list_albums[albumid]);
-                    }
-                    clientcx.Post(() => cb_result.Invoke(new Result<IList<AlbumLite>>(ret)));
-                }
-            });
+            Post(clientcx => GetAlbumLites(clientcx, cb_result, albumids));
         }
 
         public void GetTrackLite(long trackid, ResultCallback<TrackLite> cb_result)
@@ -379,7 +335,7 @@ namespace Zalsabex.Broker.Music
             Post(clientcx =>
             {
                 if (!EnsureLoaded(clientcx, cb_result)) return;
-                _getWorkLites((long[])workids, cb_result);
+                GetWorkLites(clientcx, cb_result, workids);
             });
         }
 
@@ -643,65 +599,5 @@ namespace Zalsabex.Broker.Music
 
         #endregion // permissions
 
-        // Library hits first, then whatever metadata finds for the remaining ids; runs on the
-        // media thread and answers through cb_result.
-        private void _processGetPerformerLites(List<long> performerids, ResultCallback<IList<PerformerLite>> cb_result)
-        {
-            var result = new List<PerformerLite>();
-            var ids = new List<long>();
-            foreach (long id in performerids)
-            {
-                var performer = _library.GetPerformerLite(id);
-                if (performer != null)
-                    result.Add(performer);
-                else
-                    ids.Add(id);
-            }
-
-            if (ids.Count == 0)
-            {
-                cb_result(new Result<IList<PerformerLite>>(result));
-                return;
-            }
-
-            _state.Metadata.GetPerformerLites(ids, _state.Metadata.StreamingContext, performerResult =>
-            {
-                result.AddRange(performerResult.Value);
-                cb_result(new Result<IList<PerformerLite>>(result));
-            });
-        }
-
-        private void _getWorkLites(long[] workids, ResultCallback<IList<WorkLite>> cb_result)
-        {
-            var works = new List<WorkLite>();
-            var ids = new List<long>();
-            foreach (long id in workids)
-            {
-                var work = _library.GetWorkLite(id);
-                if (work != null)
-                    works.Add(work);
-                else
-                    ids.Add(id);
-            }
-
-            if (ids.Count == 0)
-            {
-                cb_result(new Result<IList<WorkLite>>(works));
-                return;
-            }
-
-            _state.Metadata.GetWorkLites(ids, _state.Metadata.StreamingContext, workResult =>
-            {
-                works.AddRange(workResult.Value);
-                cb_result(new Result<IList<WorkLite>>(works));
-            });
-        }
-
-        // A library album found through the streaming id map is filed under the id the caller
-        // asked for, so the answer can be put back in the caller's order.
-        private static long _getOriginalId(AlbumLite album, long requestedid)
-        {
-            return requestedid;
-        }
     }
 }
