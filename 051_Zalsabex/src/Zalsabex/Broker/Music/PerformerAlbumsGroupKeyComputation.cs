@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalsabex.Broker.Api;
 using Zalsabex.Metadata.Credits;
+using CreditType = Zalsabex.Broker.Api.CreditType;
 
 namespace Zalsabex.Broker.Music;
 
@@ -325,5 +326,5 @@ public class PerformerAlbumsGroupKeyComputation
     /// <summary>
     /// Album, Live, EP and Single count as main releases; every other type is filed as other.
     /// </summary>
-    private static readonly AlbumType[] MainAlbumTypes = new AlbumType[] { AlbumType.Album, AlbumType.Live, AlbumType.EP, AlbumType.Single };
+    private static readonly AlbumType[] MainAlbumTypes = new AlbumType[] { AlbumType.Main, AlbumType.Live, AlbumType.ExtendedPlay, AlbumType.Single };
 }
