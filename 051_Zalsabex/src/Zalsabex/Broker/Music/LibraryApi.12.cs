@@ -256,7 +256,7 @@ namespace Zalsabex.Broker.Music
 
                 if(_library.State.Metadata.RecommendationContext.Collections.Count > 0)
                 {
-                    Result<IList<AlbumLite>> result = await _library.State.Metadata.Discover_GenreTopAlbums(_library.State.Metadata.RecommendationContext, genre, profileid);
+                    Result<IList<AlbumLite>> result = await _library.State.Metadata.Discover_GenreTopAlbums(_library.State.Metadata.RecommendationContext, genre, profileid, ContentPreferencesString);
                     if (result.IsSuccess)
                     {
                         DataList<AlbumLite> ret = _library.MapToLibrary(result.Value).ToDataList();
@@ -288,7 +288,7 @@ namespace Zalsabex.Broker.Music
 
                 if(_library.State.Metadata.RecommendationContext.Collections.Count > 0)
                 {
-                    Result<IList<TrackLite>> result = await _library.State.Metadata.Discover_GenreTopTracks(_library.State.Metadata.RecommendationContext, genre, profileid);
+                    Result<IList<TrackLite>> result = await _library.State.Metadata.Discover_GenreTopTracks(_library.State.Metadata.RecommendationContext, genre, profileid, ContentPreferencesString);
                     if (result.IsSuccess)
                     {
                         DataList<TrackLite> ret = _library.MapToLibrary(result.Value).ToDataList();

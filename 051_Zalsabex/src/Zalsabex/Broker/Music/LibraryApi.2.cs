@@ -81,7 +81,7 @@ namespace Zalsabex.Broker.Music
 			// The spelling-correction flag is passed both when the index is created and in the
 			// request, so the two settings always match.
 			var response = await
-				playlistIndex.Search(new PetitSearch.SearchRequest(query, maxHits: 10, boolean: false, trace: true, useSpellingCorrection: useSpellingCorrection));
+				playlistIndex.Search(new PetitSearch.SearchRequest(query, Size: 10, UseSpellingCorrection: useSpellingCorrection));
 
 			return response.Hits.ToList();
 		}

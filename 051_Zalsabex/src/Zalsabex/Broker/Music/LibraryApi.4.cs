@@ -52,16 +52,7 @@ namespace Zalsabex.Broker.Music
 				if (!EnsureLoaded(clientcx, cb_result))
 					return;
 
-				var query=new LibraryWorkFocusQuery(_library, profileid, criteria);
-
-				// ToArray enumerates the bins once, here on the owning thread, so the info passed
-				// to the client holds a fixed array rather than a lazy sequence over the library.
-				LibraryWorkAlphaBin[] bins = LibraryWorkAlphaBin.EnumerateForQuery(_library, query).ToArray();
-
-				// The count is taken from the focus query's Location before the answer is posted,
-				// so it reflects the library as it stood when this ran.
-				var info=new Zalsabex.Broker.Api.WorkQueryInfo(CountResult.FromCountingLocation(query.Location),
-					null, bins);
+				var info=new WorkQueryInfo(_library, profileid, criteria);
 				
 				clientcx.Post(new Action(() => cb_result(info)));
 			});
@@ -95,7 +86,7 @@ namespace Zalsabex.Broker.Music
 
 				// The body awaits, so AnswerExactlyOnce has charge of cb_result; the lambda
 				// returns the query rather than calling the callback itself.
-				AnswerExactlyOnce(clientcx, cb_result, $"[music/query] history query for {profileid}", async () => {
+				AnswerExactlyOnce<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.HistoryPlay>>(clientcx, cb_result, $"[music/query] history query for {profileid}", async () => {
 					Log.WriteTrace("[music/query] performing history query");
 					var history=_library.GetHistory(profileid.ToProfileGuid());
 					await history.EnsurePlaysLoaded();
@@ -118,7 +109,7 @@ namespace Zalsabex.Broker.Music
 				if (!EnsureLoaded(clientcx, cb_result))
 					return;
 
-				AnswerExactlyOnce(clientcx, cb_result, $"[music/query] folder item query for {profileid}", async () => {
+				AnswerExactlyOnce<Zalsabex.Broker.Api.Query<Zalsabex.Broker.Api.FolderItem>>(clientcx, cb_result, $"[music/query] folder item query for {profileid}", async () => {
 					Log.WriteTrace("[music/query] performing folder_item query");
 					// The raw and public types are both FolderItem, so this Query only tracks
 					// ownership and management and does no conversion.
@@ -133,8 +124,7 @@ namespace Zalsabex.Broker.Music
 		}
 
 		/// <summary>
-		/// Only the count reaches the client; the bin enumeration is built but never read, and as a
-		/// lazy sequence it may never run.
+		/// The info is built only after EnsurePlaysLoaded has finished, like the history query.
 		/// </summary>
 		public void GetHistoryQueryInfo(Sooid profileid, Zalsabex.Broker.Api.HistoryQueryCriteria criteria, ResultCallback<Zalsabex.Broker.Api.HistoryQueryInfo> cb_result)
 		{
@@ -146,12 +136,7 @@ namespace Zalsabex.Broker.Music
 					var history=_library.GetHistory(profileid.ToProfileGuid());
 					await history.EnsurePlaysLoaded();
 					
-					var query_in_progress=new LibraryHistoryFocusQuery(_library, history, profileid, criteria);
-
-					var bin_count=CountResult.FromCountingLocation(query_in_progress.Location);
-					var info=new Zalsabex.Broker.Api.HistoryQueryInfo(bin_count);
-
-					var bin_names = LibraryHistoryAlphaBin.EnumerateForQuery(_library, query_in_progress);
+					Zalsabex.Broker.Api.HistoryQueryInfo info=new HistoryQueryInfo(_library, profileid, criteria);
 					
 					return info;
 				});
@@ -438,7 +423,7 @@ namespace Zalsabex.Broker.Music
 				if (!EnsureLoaded(clientcx, cb_result))
 					return;
 
-				AnswerExactlyOnce(clientcx, cb_result, $"[music/query] virtual history query for {profileid}", async () => {
+				AnswerExactlyOnce<Zalsabex.Broker.Api.VirtualHistoryPlayQuery>(clientcx, cb_result, $"[music/query] virtual history query for {profileid}", async () => {
 					Log.WriteTrace("[music/query] performing history query");
 					var history=_library.GetHistory(profileid.ToProfileGuid());
 					await history.EnsurePlaysLoaded();
