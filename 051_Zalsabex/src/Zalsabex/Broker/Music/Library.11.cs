@@ -41,7 +41,7 @@ public class LibraryTrackExtendedInfo : ExtendedTrackInfo
     {
         Track = track;
         ContentSource = track.ContentSource;
-        Format = Zalsabex.Broker.Extensions.Parse<FileFormat>(track.FileFormat);
+        Format = Base.Utils.Parse<FileFormat>(track.FileFormat);
         BitsPerSample = track.BitsPerSample;
         SampleRate = track.SampleRate;
         Channels = track.Channels;

@@ -69,6 +69,18 @@ namespace Zalsabex.Broker.Music
             return GetTrackLite(TinySooid.Get(trackid))?.Album?.AlbumId;
         }
 
+        // the library tracks for ids, null where the library has no track of that id.
+        public IEnumerable<LibraryTrack> GetTracks(IEnumerable<long> trackids)
+        {
+            return trackids.Select(x => GetTrackById(x, true));
+        }
+
+        // the path the track's file is shown under, as stored when it was imported.
+        public string GetDisplayPath(LibraryTrack track)
+        {
+            return _db.TryGetValue(TinySooid.Get(track.TrackId), out MusicDb.LocalTrack local, true) ? local.UserVisiblePath : null;
+        }
+
         public Api.Location GetLocation(Guid locationid)
         {
             return _state.Locations.Locations.FirstOrDefault(x => x.LocationId == locationid);

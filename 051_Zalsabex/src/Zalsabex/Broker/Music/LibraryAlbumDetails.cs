@@ -12,6 +12,7 @@ using Zalsabex.Broker.Metadata;
 using A = Zalsabex.Broker.Api.AlbumLite;
 
 using AuxFileImageType = Eldelin.Broker.Music.AuxFileImageType;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music
 {

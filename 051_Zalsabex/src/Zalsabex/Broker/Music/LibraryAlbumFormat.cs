@@ -61,7 +61,7 @@ public struct LibraryAlbumFormat: Zalsabex.Broker.Api.AlbumFormat
 				return false;
 
 			// The decoded format may itself be null, which counts as not streaming.
-			var tinyformat = MusicDb.TinyFileFormat.GetFileFormat(_tinyformat.Value);
+			var tinyformat = TinyFileFormat.GetFileFormat(_tinyformat.Value);
 			if (tinyformat != null)
 			{
 				switch (tinyformat.Value)
@@ -81,18 +81,18 @@ public struct LibraryAlbumFormat: Zalsabex.Broker.Api.AlbumFormat
 	public int? MQASampleRate => _mqasamplerate;
 
 	public Zalsabex.Broker.Api.FileFormat? Format => _tinyformat == null ? (Zalsabex.Broker.Api.FileFormat?) null
-		: MusicDb.TinyFileFormat.GetFileFormat(_tinyformat.Value).ToApi();
+		: TinyFileFormat.GetFileFormat(_tinyformat.Value).ToApi();
 
 	public int? LossyBitRate => _bitrate;
 
 	public int? SampleRate => _tinyformat == null ? (int?) null 
-		: MusicDb.TinyFileFormat.GetSampleRate(_tinyformat.Value);
+		: TinyFileFormat.GetSampleRate(_tinyformat.Value);
 
 	public int? BitsPerSample => _tinyformat == null ? (int?) null 
-		: MusicDb.TinyFileFormat.GetBitsPerSample(_tinyformat.Value);
+		: TinyFileFormat.GetBitsPerSample(_tinyformat.Value);
 
 	public int? Channels => _tinyformat == null ? (int?) null 
-		: MusicDb.TinyFileFormat.GetChannels(_tinyformat.Value);
+		: TinyFileFormat.GetChannels(_tinyformat.Value);
 
 	/// <summary>
 	/// Unknown layout maps to null so the summary omits it.

@@ -266,16 +266,16 @@ namespace Zalsabex.Broker.Music
                 {
                     itemType = "album";
                     string resolvedFrom = null;
-                    // Seed lookup order: visible library album, then by service id among playable
+                    // Seed lookup order: visible library album, then by service id among visible
                     // albums, then the metadata cache.
-                    seedAlbum = _library.GetAlbumById(id, includeUnplayable: true, visible: true);
+                    seedAlbum = _library.GetAlbumById(id, quiet: true, require_has_references: true);
                     if (seedAlbum != null)
                     {
                         resolvedFrom = "library";
                     }
                     else
                     {
-                        seedAlbum = _library.GetAlbumByServiceId(id, includeUnplayable: false);
+                        seedAlbum = _library.GetAlbumByServiceId(id, require_has_references: true);
                         if (seedAlbum != null)
                         {
                             resolvedFrom = "service_id";
@@ -299,9 +299,9 @@ namespace Zalsabex.Broker.Music
                 {
                     itemType = "performer";
                     string resolvedFrom = null;
-                    // Performer lookup order: visible library performer including the VA parent,
-                    // then library lite, then the metadata cache.
-                    seedPerformer = _library.GetPerformerById(id, includeVAParent: true, visible: true);
+                    // Performer lookup order: visible library performer, then library lite, then
+                    // the metadata cache.
+                    seedPerformer = _library.GetPerformerById(id, quiet: true, require_has_references: true);
                     if (seedPerformer != null)
                     {
                         resolvedFrom = "library";

@@ -60,7 +60,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
         {
             // Tries the library by track id, then by service id, then the lite cache. Only if all
             // three miss does it fall back to the asynchronous lookup, which completes tcs itself.
-            TrackLite track = _library.GetTrackById(trackid, includeondeviceindex: true, includecloudindex: true) ??
+            TrackLite track = _library.GetTrackById(trackid, true, true) ??
                 (_library.GetTrackByServiceId(trackid, true) ?? (TrackLite)_library.GetTrackLite(trackid));
             if (track == null)
             {
@@ -83,7 +83,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
 
         Post((ClientContext clientcx) =>
         {
-            TrackLite track = _library.GetTrackById(trackid, includeondeviceindex: true, includecloudindex: true) ??
+            TrackLite track = _library.GetTrackById(trackid, true, true) ??
                 (_library.GetTrackByServiceId(trackid, true) ?? (TrackLite)_library.GetTrackLite(trackid));
             if (track == null)
             {

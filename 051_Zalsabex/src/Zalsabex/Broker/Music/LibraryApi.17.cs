@@ -78,7 +78,7 @@ namespace Zalsabex.Broker.Music {
                 // recorded; a call carrying both an album and a track records only the album.
                 if(albumid != null) {
                     recent.DataType = "album";
-                    var library_album = _library.GetAlbumById((long)albumid, load_if_necessary: true, only_use_cache: true);
+                    var library_album = _library.GetAlbumById((long)albumid, quiet: true);
                     if(library_album != null) {
                         recent.LibraryId = library_album.AlbumId;
                         var sourceIds = library_album.GetSourceIds();
@@ -100,7 +100,7 @@ namespace Zalsabex.Broker.Music {
                     }
                 } else if(trackid != null) {
                     recent.DataType = "track";
-                    var library_track = _library.GetTrackById((long)trackid, load_if_necessary: true, only_use_cache: true);
+                    var library_track = _library.GetTrackById((long)trackid, quiet: true);
                     if(library_track != null) {
                         recent.LibraryId = library_track.TrackId;
                         var sourceIds = library_track.GetSourceIds();
@@ -119,7 +119,7 @@ namespace Zalsabex.Broker.Music {
                     }
                 } else if(performerid != null) {
                     recent.DataType = "performer";
-                    var library_performer = _library.GetPerformerById((long)performerid, load_if_necessary: true, only_use_cache: true);
+                    var library_performer = _library.GetPerformerById((long)performerid, quiet: true);
                     // Performers and works never get a content id when found in the library; only
                     // the fallback branch sets one.
                     if(library_performer != null) {
@@ -133,7 +133,7 @@ namespace Zalsabex.Broker.Music {
                     }
                 } else if(workid != null) {
                     recent.DataType = "work";
-                    var library_work = _library.GetWorkById((long)workid, load_if_necessary: true, only_use_cache: true);
+                    var library_work = _library.GetWorkById((long)workid, quiet: true);
                     if(library_work != null) {
                         recent.LibraryId = library_work.WorkId;
                         var sourceIds = library_work.GetSourceIds();
@@ -148,7 +148,7 @@ namespace Zalsabex.Broker.Music {
                     // A performance is never stored itself; it is rewritten as a recent entry for
                     // its work and reported again. The repeat call posts a new job instead of
                     // running inline.
-                    var library_performance = _library.GetPerformanceById((long)performanceid, only_use_cache: true);
+                    var library_performance = _library.GetPerformanceById((long)performanceid, quiet: true);
                     if (library_performance != null) {
                         ReportRecent(profileid, type,
                                         work: library_performance.Work);
@@ -510,7 +510,7 @@ namespace Zalsabex.Broker.Music {
                 return null;
             }
 
-            var library_track = _library.GetTrackById(trackbase.TrackId, load_if_necessary: true, only_use_cache: true);
+            var library_track = _library.GetTrackById(trackbase.TrackId, quiet: true);
             // The match check guards against the lookup handing back a different track; the id
             // must equal either the local or the service id.
             if(library_track != null && (library_track.TrackId == trackbase.TrackId || library_track.ServiceTrackId == trackbase.TrackId)) {
@@ -519,7 +519,7 @@ namespace Zalsabex.Broker.Music {
 
             // Second attempt treats the id as a service id, for service tracks already in the
             // library.
-            library_track = _library.GetTrackByServiceId(trackbase.TrackId, load_if_necessary: true);
+            library_track = _library.GetTrackByServiceId(trackbase.TrackId);
             if(library_track != null && (library_track.TrackId == trackbase.TrackId || library_track.ServiceTrackId == trackbase.TrackId)) {
                 return library_track;
             }
@@ -577,12 +577,12 @@ namespace Zalsabex.Broker.Music {
                 return null;
             }
 
-            var library_album = _library.GetAlbumById(albumbase.AlbumId, load_if_necessary: true, only_use_cache: true);
+            var library_album = _library.GetAlbumById(albumbase.AlbumId, quiet: true);
             if(library_album != null && (library_album.AlbumId == albumbase.AlbumId || library_album.ServiceAlbumId == albumbase.AlbumId)) {
                 return library_album;
             }
 
-            library_album = _library.GetAlbumByServiceId(albumbase.AlbumId, load_if_necessary: true);
+            library_album = _library.GetAlbumByServiceId(albumbase.AlbumId);
             if(library_album != null && (library_album.AlbumId == albumbase.AlbumId || library_album.ServiceAlbumId == albumbase.AlbumId)) {
                 return library_album;
             }
@@ -635,7 +635,7 @@ namespace Zalsabex.Broker.Music {
                 return null;
             }
 
-            var library_performer = _library.GetPerformerById(performerbase.PerformerId, load_if_necessary: true, only_use_cache: true);
+            var library_performer = _library.GetPerformerById(performerbase.PerformerId, quiet: true);
 
             // Unlike tracks and albums, the performer lookup result is not checked against the
             // requested id.

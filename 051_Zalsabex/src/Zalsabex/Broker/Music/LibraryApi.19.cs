@@ -23,6 +23,11 @@ using Eldelin;
 using Eldelin;
 using Eldelin.Broker;
 using Zalsabex.Concurrency;
+using Album = Eldelin.Msg.Metadata.Album;
+using Performer = Eldelin.Msg.Metadata.Performer;
+using Work = Eldelin.Msg.Metadata.Work;
+using Lyrics = Eldelin.Msg.Metadata.Lyrics;
+using Performance = Eldelin.Msg.Metadata.Performance;
 using Eldelin.Metadata;
 using Eldelin.Msg.Metadata;
 using MetadataTrack = Eldelin.Msg.Metadata.Track;
@@ -33,6 +38,7 @@ using Zalsabex.ServiceProxies;
 using Zalsabex.Audio;
 using Debug=Eldelin.Debug;
 using Messaging;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music
 {

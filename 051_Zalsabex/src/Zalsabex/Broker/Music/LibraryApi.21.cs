@@ -17,6 +17,7 @@ using Eldelin.Msg;
 using Eldelin.Metadata;
 
 using static Zalsabex.ServiceManager;
+using static Zalsabex.Broker.Transport.Extensions;
 
 
 namespace Zalsabex.Broker.Music

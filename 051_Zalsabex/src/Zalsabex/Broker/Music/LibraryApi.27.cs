@@ -51,7 +51,7 @@ namespace Zalsabex.Broker.Music;
                 {
                     // The service callback may run on another thread, so the result is posted back
                     // to the caller's context.
-                    _state.Metadata.GetAlbumLite(item.Get(), _state.Metadata.StreamingContext, ContentPreferencesString, (result) =>
+                    _state.Metadata.GetAlbumLite(TinySooid.Get(item), _state.Metadata.StreamingContext, ContentPreferencesString, (result) =>
                     {
                         clientcx.Post(() => cb_result(result));
                     });
@@ -119,7 +119,7 @@ namespace Zalsabex.Broker.Music;
             {
                 if (item.Type.GetMediaSource().IsServiceMedia())
                 {
-                    _state.Metadata.GetAlbum(item.Get(), GetAlbumMode.Full, _state.Metadata.StreamingContext, (result) =>
+                    _state.Metadata.GetAlbum(TinySooid.Get(item), GetAlbumMode.Full, _state.Metadata.StreamingContext, (result) =>
                     {
                         clientcx.Post(() => cb_result(result));
                     });
@@ -151,7 +151,7 @@ namespace Zalsabex.Broker.Music;
             {
                 if (item.Type.GetMediaSource().IsServiceMedia())
                 {
-                    _state.Metadata.GetTrackLite(item.Get(), _state.Metadata.StreamingContext, ContentPreferencesString, (result) =>
+                    _state.Metadata.GetTrackLite(TinySooid.Get(item), _state.Metadata.StreamingContext, ContentPreferencesString, (result) =>
                     {
                         clientcx.Post(() => cb_result(result));
                     });
@@ -231,7 +231,7 @@ namespace Zalsabex.Broker.Music;
             if (workid.ExternalWorkIds.Count > 0)
             {
                 // Only the first external work id is used.
-                GetWork(workid.ExternalWorkIds.First().Get(), result => clientcx.Post(() => cb_result(result)));
+                GetWork(TinySooid.Get(workid.ExternalWorkIds.First()), result => clientcx.Post(() => cb_result(result)));
                 return;
             }
             clientcx.Post(() => cb_result((Result<Work>)Status.NotFound));
@@ -255,7 +255,7 @@ namespace Zalsabex.Broker.Music;
             {
                 foreach (var epid in performerid.ExternalPerformerIds)
                 {
-                    var performer = _library.GetPerformerLite(epid.Get());
+                    var performer = _library.GetPerformerLite(TinySooid.Get(epid));
                     if (performer != null)
                     {
                         clientcx.Post(() => cb_result(new Result<PerformerLite>(performer)));
@@ -317,7 +317,7 @@ namespace Zalsabex.Broker.Music;
             if (performerid.ExternalPerformerIds.Count > 0)
             {
                 // Only the first external performer id is used to complete the lookup.
-                _CompleteGetPerformerOnMutator(clientcx, performerid.ExternalPerformerIds.First().Get(), GetPerformerMode.Full, cb_result);
+                _CompleteGetPerformerOnMutator(clientcx, TinySooid.Get(performerid.ExternalPerformerIds.First()), GetPerformerMode.Full, cb_result);
                 return;
             }
 

@@ -10,6 +10,7 @@ using Zalsabex.Metadata;
 using System;
 using Zalsabex.Tidal;
 using Eldelin.Msg.Common;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music
 {

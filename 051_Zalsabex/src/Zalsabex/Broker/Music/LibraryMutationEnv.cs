@@ -1583,7 +1583,7 @@ namespace Zalsabex.Broker.Music
                     int compute_tracks_to_count = 0;
 
                     DateTime dbts = Eldelin.Debug.StartTime;
-                    bool preclumping = Eldelin.Debug._StartTime_Ticks < dbts.Ticks;
+                    bool preclumping = Eldelin.Debug.StartTime_Ticks < dbts.Ticks;
 
                     PTST.Start("process pending loads");
 

@@ -5,6 +5,7 @@ using Base;
 using Zalsabex.Concurrency;
 using Eldelin;
 using PerformerRelationshipType = Eldelin.Msg.Metadata.PerformerRelationshipType;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music
 {

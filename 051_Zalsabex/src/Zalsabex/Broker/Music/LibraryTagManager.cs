@@ -176,7 +176,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
          {
             musicdb_tag = new MusicDb.Tag
             {
-               TagId = new Sooid( (byte)Sooid.SooidType.TagData, Guid.NewGuid() ),
+               TagId = new Sooid( SooidType.BrokerTag, Guid.NewGuid() ),
                BrokerId = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
                CreateTimestamp = now,
                Name = tagname,
@@ -357,7 +357,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
 
          var musicdb_tag = new MusicDb.Tag
          {
-            TagId        = ps.TagId ?? new Sooid( (byte)Sooid.SooidType.TagData, Guid.NewGuid() ),
+            TagId        = ps.TagId ?? new Sooid( SooidType.BrokerTag, Guid.NewGuid() ),
             BrokerId     = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
             ProfileId   = ps.Profile?.ProfileId,
 
@@ -902,15 +902,15 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
       /// </summary>
       LibraryExplicitTag GetOrCreateUserTag( string name, bool trace = false, Sooid? not_tag_id = null )
       {
-         foreach( var musicdb_tag in _tags.Values )
+         foreach( var existing_tag in _tags.Values )
          {
-            if( trace ) {Debug.WriteInfo( "GetOrCreateUserTag: there is an existing tag called "+musicdb_tag.Name ); }
-            if( musicdb_tag.IsExplicit && musicdb_tag.Name.ToLowerInvariant() == name.ToLowerInvariant() )
+            if( trace ) {Debug.WriteInfo( "GetOrCreateUserTag: there is an existing tag called "+existing_tag.Name ); }
+            if( existing_tag.IsExplicit && existing_tag.Name.ToLowerInvariant() == name.ToLowerInvariant() )
             {
-               if( !not_tag_id.HasValue || musicdb_tag.TagId != not_tag_id.Value )
+               if( !not_tag_id.HasValue || existing_tag.TagId != not_tag_id.Value )
                {
                   if( trace ) { Debug.WriteInfo( $"        GetOrCreateUserTag: returning existing tag {name} (out of {_tags.Count} tags)"); }
-                  return (LibraryExplicitTag)musicdb_tag;
+                  return (LibraryExplicitTag)existing_tag;
                }
             }
          }
@@ -921,7 +921,7 @@ using TimestampUtil = Eldelin.Broker.TimestampUtil;
          long now = TimestampUtil.Get();
          var musicdb_tag = new MusicDb.Tag()
          {
-            TagId       = new Sooid( (byte)Sooid.SooidType.TagData, Guid.NewGuid() ),
+            TagId       = new Sooid( SooidType.BrokerTag, Guid.NewGuid() ),
             BrokerId    = ((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api).BrokerId,
             ProfileId   = null,
 

@@ -1006,7 +1006,7 @@ namespace Zalsabex.Broker.Music
         /// and OnCompute queues it again even when its analysis version is current.
         /// </summary>
         private bool _HasPoisonedR128Analysis
-            => _volume_normalization_source == VolumeNormalizationDataSource.R128Peak
+            => _volume_normalization_source == VolumeNormalizationDataSource.ZalsabexR128
                 && _trackgain == -23
                 && _trackpeak == 0;
 

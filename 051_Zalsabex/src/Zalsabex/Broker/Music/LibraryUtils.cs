@@ -74,7 +74,7 @@ namespace Zalsabex.Broker.Music {
 		public static System.Sooid NormalizeBrokenFileKey(System.Sooid fk) {
 			// Only string file-path keys are rewritten. Keys of any other type or kind are
 			// returned as they are.
-			if (fk.IsString && fk.Type == (byte)MusicDb.SooidType.Filepath) {
+			if (fk.IsString && fk.Type == SooidType.NormalFileKey) {
 				bool changed = false;
 				string str = fk.StringData;
 				// Backslashes are turned into forward slashes before the leading-slash check. This
@@ -91,7 +91,7 @@ namespace Zalsabex.Broker.Music {
 				// A new key is built only when the text changed, so an unchanged key is returned
 				// as the same value.
 				if (changed)
-					return new System.Sooid((byte)MusicDb.SooidType.Filepath, str);
+					return new System.Sooid(SooidType.NormalFileKey, str);
 			}
 			return fk;
 		}
@@ -370,7 +370,7 @@ namespace Zalsabex.Broker.Music {
 				foreach (Sooid x in trackSooids_sortedLikeServer)
 					BinaryHelper.WriteSooid(x, stream);
 
-				return new System.Sooid((byte)MusicDb.SooidType.LibraryPerformance, Eldelin.Utils.BytesToGuid(stream.Buffer.Data, 0, stream.Buffer.Length));
+				return new System.Sooid(SooidType.BrokerPerformance, Eldelin.Utils.BytesToGuid(stream.Buffer.Data, 0, stream.Buffer.Length));
 			}
 		}
 
@@ -636,8 +636,8 @@ namespace Zalsabex.Broker.Music {
 		/// </summary>
 		static Regex _markdown_link_regex = new Regex(@"\[(?'text'[^\]]+)\]\((?'link'[^)]+)\)", RegexOptions.Compiled);
 
-		public static (string, Dictionary<string, Image>) TransformMarkdownLinks(string text, Func<string, string> transform_link) {
-			Dictionary<string, Image> image_dict = new();
+		public static (string, Dictionary<string, Api.Image>) TransformMarkdownLinks(string text, Func<string, string> transform_link) {
+			Dictionary<string, Api.Image> image_dict = new();
 			// Links starting with "http" stay as they are and are collected once per URL as
 			// images. Other links go through the callback; a null result leaves only the bare
 			// text.
@@ -659,7 +659,7 @@ namespace Zalsabex.Broker.Music {
 			return (x, image_dict);
 		}
 
-		public static (string, Dictionary<string, Image>) TransformMarkdownLinks(string text, long selfid, Func<Sooid, long?> transform_link) {
+		public static (string, Dictionary<string, Api.Image>) TransformMarkdownLinks(string text, long selfid, Func<Sooid, long?> transform_link) {
 			return TransformMarkdownLinks(text, link => {
 				// A link that contains ':' is parsed as a full id string. Anything else is decoded
 				// from its compact form.
@@ -970,7 +970,7 @@ namespace Zalsabex.Broker.Music {
 			cb_text(newText);
 		}
 
-		public static void ResolveMarkdownLinksAndImagesV2(Library library, long selfid, string text, IList<string> availableIds, Action<(string, Dictionary<string, Image>)> cb) {
+		public static void ResolveMarkdownLinksAndImagesV2(Library library, long selfid, string text, IList<string> availableIds, Action<(string, Dictionary<string, Api.Image>)> cb) {
 			var (newText, image_dict) = TransformMarkdownLinks(text, selfid, linksooid => {
 				var transformedId = TransformLinkSooid(library, linksooid);
 				if (transformedId == null && availableIds.Contains(linksooid.ToString()))
@@ -1366,7 +1366,7 @@ namespace Zalsabex.Broker.Music {
 				Album = album,
 				ContentSources = new[] { album.ContentSource },
 				Formats = new[] { GetAlbumFormatDisplayString(album) },
-				ContentLocations = Array.Empty<ContentLocation>(),
+				ContentLocations = Array.Empty<Api.ContentLocation>(),
 				TrackCount = album is Zalsabex.Broker.Metadata.MetadataAlbumLite lite ? lite.TrackCount ?? 0 : 0,
 			};
 		}
@@ -1377,8 +1377,7 @@ namespace Zalsabex.Broker.Music {
 		/// Streaming albums use the album format string, and MQA replaces the bitrate.
 		/// </summary>
 		public static AlternateAlbumVersion MakeAlternateAlbumVersion(Library library, LibraryAlbum album) {
-			ILibraryState state = library;
-			state.Database.TryGetValue(album.AlbumId, out var albumdata);
+			library.Database.TryGetValue(album.AlbumId, out AlbumLiteData albumdata);
 			return new AlternateAlbumVersion {
 				Album = album,
 				TrackCount = album.Tracks.Count,
@@ -1403,7 +1402,7 @@ namespace Zalsabex.Broker.Music {
 					LibraryAlbumFormat albumFormat = album.AlbumFormat;
 					if (albumFormat.IsStreaming)
 						return GetAlbumFormatDisplayString(album);
-					string displayString = TinyFileFormat.ToDisplayString(key, StreamChannelLayout.ChannelLayoutAuto);
+					string displayString = TinyFileFormat.ToDisplayString(key);
 					int? mqaSampleRate = album.MQASampleRate;
 					return mqaSampleRate == null ? (num2 <= 0 ? displayString : $"{displayString}, {num1 / num2}kbps") : $"{displayString}, MQA {TinyFileFormat.SampleRateToString(mqaSampleRate.Value)}";
 				}).ToList(),
@@ -1415,9 +1414,9 @@ namespace Zalsabex.Broker.Music {
 		/// <summary>
 		/// A track has no location when its storage backend is unknown or it has no path.
 		/// </summary>
-		static ContentLocation _GetContentLocation(Library library, LibraryTrack track) {
+		static Api.ContentLocation _GetContentLocation(Library library, LibraryTrack track) {
 			return library.State.Storage.GetStorageBackendById(track.StorageBackendId) == null || track.ClumpingPath == null
-				? null : new ContentLocation(track.StorageBackendId, Base.IO.LongPath.GetDirectoryName(track.ClumpingPath));
+				? null : new Api.ContentLocation(track.StorageBackendId, Base.IO.LongPath.GetDirectoryName(track.ClumpingPath));
 		}
 
 		/// <summary>
@@ -1434,7 +1433,7 @@ namespace Zalsabex.Broker.Music {
 				return start;
 			if (end < start)
 				return NullDateValue.Empty;
-			if ((end.ToDateTime() - start.ToDateTime(true)) <= TimeSpan.FromDays(365 * 3))
+			if ((end.ToDateTime() - start.ToDateTime()) <= TimeSpan.FromDays(365 * 3))
 				return start;
 			return NullDateValue.Empty;
 		}

@@ -207,7 +207,7 @@ namespace Zalsabex.Broker.Music
             // Any type string that fails to parse becomes Misc.
             try
             {
-                Type = rel.type.Parse<Api.RelatedUrlType>();
+                Type = Base.Utils.Parse<Api.RelatedUrlType>(rel.type);
             }
             catch
             {
