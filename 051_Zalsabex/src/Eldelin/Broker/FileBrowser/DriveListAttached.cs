@@ -8,6 +8,8 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Broker.FileBrowser;
 using Drive = Zalsabex.Broker.FileBrowser.Drive;
 using Drives = Zalsabex.Broker.FileBrowser.Drives;
+using DriveType = Zalsabex.Broker.Api.DriveType;
+using Zalsabex;
 
 namespace Eldelin.Broker.FileBrowser
 {

@@ -83,12 +83,12 @@ namespace Zalsabex.Broker.Metadata
 
             var data = performer.MD2Performer;
             // Only the exact strings "Individual" and "Group" are recognised. Any other value,
-            // including a different letter case, maps to PerformerType.None.
+            // including a different letter case, maps to PerformerType.Unknown.
             switch (data.performerType)
             {
                 case "Individual": _performertype = PerformerType.Individual; break;
                 case "Group":      _performertype = PerformerType.Group; break;
-                default:           _performertype = PerformerType.None; break;
+                default:           _performertype = PerformerType.Unknown; break;
             }
 
             _sourceperformerids   = data.sourcePerformerIds.Select(x => TinySooid.Get(new Sooid(x))).ToDataList();
@@ -244,7 +244,7 @@ namespace Zalsabex.Broker.Metadata
         public long PerformerId            { get { return Read(self => self._metadataperformerlite.PerformerId); } }
         public long? ZalsabexPerformerId       { get { return Read(self => self._metadataperformerlite.ZalsabexPerformerId); } }
         public Zalsabex.Broker.Api.Broker Broker               { get { return Modules.Core.Api; } }
-        public MediaSource Source          { get { return MediaSource.Zalsabex; } }
+        public MediaSource Source          { get { return MediaSource.MetadataService; } }
         public string Name                 { get { return Read(self => self._metadataperformerlite.Name); } }
         public string LastFirstName        { get { return Read(self => self._metadataperformerlite.LastFirstName); } }
         public string LastFirstSortKey    { get { return Read(self => self._metadataperformerlite.LastFirstSortKey); } }
