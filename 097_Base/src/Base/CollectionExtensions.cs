@@ -44,17 +44,6 @@ public static class CollectionExtensions
         return System.Linq.Enumerable.DistinctBy(items, key);
     }
 
-    /// <summary>
-    /// A dictionary of the items by key; where a key comes again, the first item keeps it.
-    /// </summary>
-    public static Dictionary<K, T> ToDictionaryDupsOk<T, K>(this IEnumerable<T> items, System.Func<T, K> key)
-    {
-        var ret = new Dictionary<K, T>();
-        foreach (var x in items)
-            ret.TryAdd(key(x), x);
-        return ret;
-    }
-
     public static HashSet<T> ToSet<T>(this IEnumerable<T> items)
     {
         return new HashSet<T>(items);
