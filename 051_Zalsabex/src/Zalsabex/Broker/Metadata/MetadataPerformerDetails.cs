@@ -10,6 +10,7 @@ using Eldelin;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies;
 using static Zalsabex.Broker.Transport.Extensions;
+using PerformerRelationship = Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship;
 
 namespace Zalsabex.Broker.Metadata
 {
@@ -92,7 +93,7 @@ namespace Zalsabex.Broker.Metadata
             }
 
             _sourceperformerids   = data.sourcePerformerIds.Select(x => TinySooid.Get(new Sooid(x))).ToDataList();
-            _yearsactive          = data.yearsActive.ConvertYearsActive();
+            _yearsactive          = Eldelin.Broker.BrokerUtils.ConvertYearsActive(data.yearsActive);
             _numberingsystems     = new EmptyDataList<string>();
             _relatedurls          = references.Select(x => new RelatedUrlData(x).ToApi()).ToDataList();
 

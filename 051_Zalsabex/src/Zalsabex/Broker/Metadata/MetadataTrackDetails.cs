@@ -6,6 +6,7 @@ using Zalsabex.Broker.Music;
 
 using Zalsabex.Broker.Api;
 using ServiceCredit = Zalsabex.ServiceProxies.MetadataService2.Credit;
+using Play = Zalsabex.Broker.Music.Play;
 
 namespace Zalsabex.Broker.Metadata
 {

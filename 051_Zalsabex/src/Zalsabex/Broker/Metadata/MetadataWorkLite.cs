@@ -88,7 +88,7 @@ namespace Zalsabex.Broker.Metadata
             _description = work.descriptionPreview == null ? null : new Description { Text = LibraryUtils.StripLinks(work.descriptionPreview.text), Author = work.descriptionPreview.author };
             // Covers the library cannot resolve are dropped, so Images can be shorter than
             // sampleAlbumCoverIds or empty.
-            _images = work.sampleAlbumCoverIds.Select(x => metacx.Library.Images.GetMetadataAlbumCover(new Sooid(x))).Where(x => x != null).ToDataList();
+            _images = work.sampleAlbumCoverIds.Select(x => metacx.Library.Images.GetMetadataAlbumCover(new Sooid(x))).Where(x => x != null).ToDataList<Api.Image>();
             MusicDb.Instrumentation instmt = InstrumentationMunge.GetInstrumentation(_title);
             _instrumentation = instmt == null ? null : new Music.Instrumentation(metacx.Library, instmt);
             _form = work.form;

@@ -122,7 +122,7 @@ namespace Zalsabex.Broker.Metadata
         {
             // This runs on the caller's thread, not inside Post. cb_result is invoked wherever the
             // awaits resume, not posted back to a client context.
-            metacx = metacx ?? Module.GenericContext;
+            metacx = metacx ?? GenericContext;
 
             var tracklites = new List<Zalsabex.Broker.Api.TrackLite>();
             // Requests are capped at 2000 ids each and issued one after another, so a list of 4500

@@ -55,7 +55,7 @@ namespace Zalsabex.Broker.Music
                 LastFirstName = metadata.LastFirstName;
                 BirthDate = metadata.BirthDate != null ? metadata.BirthDate.ToNullDateValue() : NullDateValue.Empty;
                 DeathDate = metadata.DeathDate != null ? metadata.DeathDate.ToNullDateValue() : NullDateValue.Empty;
-                YearsActive = BrokerUtils.ConvertYearsActive(metadata.YearsActive, metadata.DecadesActive);
+                YearsActive = Eldelin.Broker.BrokerUtils.ConvertYearsActive(metadata.YearsActive, metadata.DecadesActive);
                 // When metadata has no type, this falls back to enum value 0.
                 Type = (Api.PerformerType)(metadata.Type != null ? Base.Utils.Parse<Api.PerformerType>(metadata.Type.Value) : 0);
                 BirthPlace = metadata.BirthPlace;
@@ -290,7 +290,7 @@ namespace Zalsabex.Broker.Music
                 }
                 if (overlay.YearsActive != null)
                 {
-                    YearsActive = overlay.YearsActive.ToYearRangeValue();
+                    YearsActive = Eldelin.Broker.BrokerUtils.ConvertYearsActive(overlay.YearsActive, Array.Empty<int>());
                 }
                 // The user's classical-composer choice is held back and applied in the final
                 // decision after the overlay block.

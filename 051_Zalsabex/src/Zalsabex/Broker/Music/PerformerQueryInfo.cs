@@ -205,7 +205,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 	/// </summary>
 	public void	GetTags(string? textfilter, Base.ResultCallback<System.Collections.Generic.IList<Api.HistogramItem<string>>> cb_result) {
 		Post(clientcx => {
-			clientcx.Post(()=>cb_result(Result.OK([])));
+			clientcx.Post(()=>cb_result(new([])));
 		});
 	}
 	
@@ -237,7 +237,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 					.Where(x => keytextfilter == null || LibraryUtils.MatchKeyTextFilter(keytextfilter, (LibraryTag)x.Value))
 					.ToList();
 
-			clientcx.Post(()=>cb_result(Result.OK(result)));
+			clientcx.Post(()=>cb_result(new(result)));
 		});
 	}
 
@@ -265,7 +265,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 					.Where(x => keytextfilter == null || LibraryUtils.MatchKeyTextFilter(keytextfilter, (LibraryTag)x.Value))
 					.ToList();
 
-			clientcx.Post(()=>cb_result(Result.OK(result)));
+			clientcx.Post(()=>cb_result(new(result)));
 		});
 	}
 
@@ -296,7 +296,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 					.Where(x => keytextfilter == null || LibraryUtils.MatchKeyTextFilter(keytextfilter, x.Value))
 					.ToList();
 
-			clientcx.Post(()=>cb_result(Result.OK(result)));
+			clientcx.Post(()=>cb_result(new(result)));
 		});
 	}
 
@@ -324,7 +324,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 					.Where(x => keytextfilter == null || LibraryUtils.MatchKeyTextFilter(keytextfilter, x.Value))
 					.ToList();
 
-			clientcx.Post(()=>cb_result(Result.OK(result)));
+			clientcx.Post(()=>cb_result(new(result)));
 		});
 	}
 
@@ -353,7 +353,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 					.OrderByDescending(x=>x.Count)
 					.ToList();
 
-			clientcx.Post(()=>cb_result(Result.OK(result)));
+			clientcx.Post(()=>cb_result(new(result)));
 		});
 	}
 
@@ -382,7 +382,7 @@ public class PerformerQueryInfo: SharedObject<PerformerQueryInfo, MediaThread>, 
 					.OrderByDescending(x=>x.Count)
 					.ToList();
 
-			clientcx.Post(()=>cb_result(Result.OK(result)));
+			clientcx.Post(()=>cb_result(new(result)));
 		});
 	}
 

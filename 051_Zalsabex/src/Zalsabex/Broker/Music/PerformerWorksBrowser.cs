@@ -10,7 +10,7 @@ using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music;
 
-public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaThread>, Zalsabex.Broker.Api.PerformerWorksBrowser
+public class PerformerWorksBrowser : SharedObject<PerformerWorksBrowser, MediaThread>, Zalsabex.Broker.Api.PerformerWorksBrowser, IQuery
 {
     private static readonly HashSet<LibraryWork> EmptyLibraryWorkSet = new HashSet<LibraryWork>();
 

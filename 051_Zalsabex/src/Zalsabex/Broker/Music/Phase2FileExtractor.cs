@@ -102,7 +102,7 @@ namespace Zalsabex.Broker.Music
                     // channels and duration.
                     try
                     {
-                        if (Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(path, file, ref fileFormat) != Zalsabex.Media.Status.Success)
+                        if (Zalsabex.Media.ServiceManager.AudioExtractionService.GetFileFormat(path, file, out fileFormat) != Zalsabex.Media.Status.Success)
                         {
                             fileFormat = null;
                         }

@@ -202,7 +202,7 @@ namespace Zalsabex.Broker.Music
         private List<PlaylistItem> _items = new();
         private readonly SharedList<Api.Image> _images = [];
         private Stopwatch _sw_since_last_update = new();
-        public static readonly Logger Log = new(category: "playlistdebug", subcategories: ["music", "playlist"]);
+        public static readonly Logger Log = new(debugflag: "playlistdebug", prefixes: ["music", "playlist"]);
         private Bit _bit_track_query_update_interval = Bits.Get("zalsabex.broker.core.playlist_track_query_update_interval_ms");
         private Bit _bit_track_query_update_interval_unconditional = Bits.Get("zalsabex.broker.core.playlist_track_query_update_interval_unconditional_ms");
         private Bit _bit_track_query_update_budget = Bits.Get("zalsabex.broker.core.playlist_track_query_update_ms");

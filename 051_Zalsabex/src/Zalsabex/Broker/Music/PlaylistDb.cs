@@ -32,7 +32,7 @@ namespace Zalsabex.Broker.Music
         {
             this._state = state;
             this._db = db.Retain();
-            this._ks = this._db.GetKeySpace( (byte) StorageSpace.Playlists );
+            this._ks = this._db.GetKeySpace( Database.KEYSPACE_PLAYLISTS );
         }
 
         public static byte[] KEY( byte first ) => new byte[] { first };

@@ -80,7 +80,7 @@ namespace Zalsabex.Broker.Music {
                 },
                 ctok,
                 "result exposure",
-                owner_chunk: 256) == false)
+                itemsPerSlice: 256) == false)
                 return false;
 
             // The barrier is raised before the fields are assigned, so that readers going through
@@ -288,7 +288,7 @@ namespace Zalsabex.Broker.Music {
                     },
                     ctok,
                     "library candidate build",
-                    process_ms: ms => librarySyncMs += ms) == false)
+                    observeStretch: ms => librarySyncMs += ms) == false)
                     return null;
 
                 return candidates;

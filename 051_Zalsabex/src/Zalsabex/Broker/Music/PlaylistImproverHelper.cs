@@ -113,15 +113,13 @@ public class PlaylistImproverHelper
     {
         // SAFETY: can only be created from actual playlist
         _playlist = (Zalsabex.Broker.Music.Playlist)playlist;
-        Log = new(subscriber: "improverdebug",
-            components: [
+        Log = new(debugflag: "improverdebug",
+            prefixes: [
                 "music/improver_helper",
                 $"id={_playlist.PlaylistId}",
                 $"name={_playlist.Name}",
             ],
-            bits: [
-                Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.improver_debug"),
-            ]);
+            gate: Zalsabex.BitsManagement.Bits.Gate("zalsabex.broker.improver_debug"));
 
         _state = state;
         // Kept as a field so another factory can replace CreateImprover; passes call it for each
@@ -240,11 +238,11 @@ public class PlaylistImproverHelper
     {
         return new(
             ItemsVersion: _playlist.ItemsVersion,
-            StreamingCollectionsKey:
+            StreamingCollections:
                 CollectionSetKey(_state.Metadata.StreamingContext.Collections),
-            LocalCollectionsKey:
+            GenericCollections:
                 CollectionSetKey(_state.Metadata.GenericContext.Collections),
-            ContentPreferencesKey:
+            ContentPreferences:
                 _state.Music.Library.LibraryApi.ContentPreferencesString);
     }
 
@@ -379,7 +377,7 @@ public class PlaylistImproverHelper
                 {
                     if (items[i]?.Track?.IsPlayable ?? false)
                         playableCount++;
-                }, ctok, stageName: "pass debug playable count");
+                }, ctok, phase: "pass debug playable count");
                 Log.WriteDebug($"Original items for playlist={_playlist.Name}) count={items.Count} playable count={playableCount}");
 
                 var rows = new List<string>(DebugBatchSize);
@@ -396,7 +394,7 @@ public class PlaylistImproverHelper
                         Log.WriteDebug("\n" + string.Join("\n   ", rows));
                         rows.Clear();
                     }
-                }, ctok, stageName: "pass debug item details");
+                }, ctok, phase: "pass debug item details");
 
                 if (rows.Count > 0)
                     Log.WriteDebug("\n" + string.Join("\n   ", rows));
@@ -534,7 +532,7 @@ public class PlaylistImproverHelper
                     // removed); for the other improvers it is one with a replacement.
                     if ((duplicates && item.NewItem is null) || (!duplicates && item.NewItem is not null))
                         improved_ids.Add(item.PlaylistItemId);
-                }, ctok, stageName: "pass notification item scan");
+                }, ctok, phase: "pass notification item scan");
 
                 // The chunk scan returns false when it stops early, which is handled like a
                 // cancellation.
@@ -565,7 +563,7 @@ public class PlaylistImproverHelper
                 var id = improved_ids[i];
                 if (unseenIds.Add(id) && !_playlist.SeenImprovementIds.Contains(id))
                     count++;
-            }, ctok, stageName: "pass notification count");
+            }, ctok, phase: "pass notification count");
 
             // Checked again after the count scan because the token may have been cancelled during
             // it; nothing is published past this point once cancelled.

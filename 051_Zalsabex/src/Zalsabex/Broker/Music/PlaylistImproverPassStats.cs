@@ -11,7 +11,7 @@ namespace Zalsabex.Broker.Music;
 /// </summary>
 public sealed class PlaylistImproverPassStats : IDisposable
 {
-    static readonly Zalsabex.Logging.Logger PerfLog = new(category: ["music/improver", "perf"]);
+    static readonly Zalsabex.Logging.Logger PerfLog = new(prefixes: ["music/improver", "perf"]);
 
     readonly string _phase;
     readonly PlaylistImproverPassStats? _passStats;

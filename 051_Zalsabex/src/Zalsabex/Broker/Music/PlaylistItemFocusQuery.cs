@@ -58,7 +58,7 @@ namespace Zalsabex.Broker.Music
             // TrackOrdering is given.
             switch (criteria.Ordering.Ordering)
             {
-                case PlaylistItemOrdering.Default:
+                case PlaylistItemOrdering.PlaylistItemIndex:
                     _ordering = criteria.Ordering.Direction == OrderingDirection.Descending ?
                         _Ordering.Instance.Reverse() : _Ordering.Instance;
                     break;

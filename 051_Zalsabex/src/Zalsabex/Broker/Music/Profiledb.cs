@@ -37,7 +37,7 @@ namespace Zalsabex.Broker.Music
         {
             _state = state;
             _db = db.Retain();
-            _ks = db.GetKeySpace(DatabaseType.Profile);
+            _ks = db.GetKeySpace(Database.KEYSPACE_PROFILEDATA);
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ using Zalsabex.Broker.Api;
 using Zalsabex.Audio;
 using Playlist = Zalsabex.Broker.Api.Playlist;
 using PlaylistItem = Zalsabex.Broker.Api.PlaylistItem;
+using ImageFormat = Meltelio.ImageFormat;
 
 namespace Zalsabex.Broker.Music
 {
@@ -942,7 +943,7 @@ namespace Zalsabex.Broker.Music
                     continue;
                 // A channel with no media URL is skipped. Only the first URL is sent, as
                 // media_url.
-                if (play.GetMediaUrls().Count == 0)
+                if (play.GetMediaUrls(null).Count == 0)
                     continue;
                 // The same 1 ms cutoff as the other categories, applied to the channel Timestamp.
                 if (orig_push_ts.HasValue && play.Timestamp.Value <= orig_push_ts.Value + TimeSpan.FromMilliseconds(1))
@@ -962,7 +963,7 @@ namespace Zalsabex.Broker.Music
                     {"broadcast_location", play.Location},
                     {"frequency", play.Frequency},
                     {"band", play.Band},
-                    {"media_url", play.GetMediaUrls().First()},
+                    {"media_url", play.GetMediaUrls(null).First()},
                     {"tunein_id", play.TuneInId},
                 };
                 // The image is sent inline as base64, together with its MIME type.

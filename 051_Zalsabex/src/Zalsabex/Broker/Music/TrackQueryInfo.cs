@@ -833,7 +833,7 @@ namespace Zalsabex.Broker.Music
 					if (track.FileFormat.HasValue && !track.ContentSource.IsServiceMedia())
 						fileformathisto.Add (track.ApiFileFormat.Value);
 					if (track.ContentSource.IsServiceMedia())
-						fileformathisto.Add (track.ContentSource.StreamingSourceToFileFormat());
+						fileformathisto.Add (Api.Utils.StreamingSourceToFileFormat(track.ContentSource));
 				}
 				if (_genres_query == query)
 				{
@@ -864,7 +864,7 @@ namespace Zalsabex.Broker.Music
 				}
 				if (_importdate_query == query)
 				{
-					NullDate dt = track.ImportDate.ToNullDate ();
+					NullDate dt = new NullDate (track.ImportDate);
 					if (dt != null)
 						importdatehisto.Add (dt);
 				}

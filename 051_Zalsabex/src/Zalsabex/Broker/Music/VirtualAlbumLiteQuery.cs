@@ -267,7 +267,7 @@ namespace Zalsabex.Broker.Music
             // Any ordering without a case here leaves Sections as it was.
             switch (_criteria.Ordering.Ordering)
             {
-                case AlbumOrdering.performedby:
+                case AlbumOrdering.MainPerformerName:
                     Sections = BuildSections(album =>
                     {
                         var longstring = string.Empty;
@@ -289,7 +289,7 @@ namespace Zalsabex.Broker.Music
                         longstring => longstring.ToUpper());
                     break;
                 
-                case AlbumOrdering.album:
+                case AlbumOrdering.Title:
                     // Math.Min keeps Substring from throwing on an empty key, which yields an
                     // empty section. The sort key is read twice.
                     Sections = BuildSections(
@@ -297,7 +297,7 @@ namespace Zalsabex.Broker.Music
                         longstring => longstring.ToUpper());
                     break;
                 
-                case AlbumOrdering.dateadded:
+                case AlbumOrdering.ImportDate:
                     // The item key is "yyyy-MM" and the section keeps the first four characters,
                     // so for example 2021-07 and 2021-11 both fall under "2021". Albums with no
                     // import date fall under "".
@@ -306,7 +306,7 @@ namespace Zalsabex.Broker.Music
                       longstring => longstring.Substring(0, Math.Min(longstring.Length, 4)));
                     break;
                 
-                case AlbumOrdering.releasedate:
+                case AlbumOrdering.Date:
                     Sections = BuildSections(
                         album =>
                         {

@@ -349,7 +349,7 @@ namespace Zalsabex.Broker.Music
         {
             Post(clientcx =>
             {
-                var ret = SelectedTracks.Select(x => (TrackBase) new TrackLink(Core.Api, x.TrackId)).ToList();
+                var ret = SelectedTracks.Select(x => (TrackBase) new TrackLink(Zalsabex.Broker.Modules.Core.Api, x.TrackId)).ToList();
                 clientcx.Post(() => cb_result(ret));
             });
         }
@@ -361,7 +361,7 @@ namespace Zalsabex.Broker.Music
         {
             Post(clientcx =>
             {
-                var ret = Tracks.Select(x => (TrackBase) new TrackLink(Core.Api, x.TrackId)).ToList();
+                var ret = Tracks.Select(x => (TrackBase) new TrackLink(Zalsabex.Broker.Modules.Core.Api, x.TrackId)).ToList();
                 clientcx.Post(() => cb_result(ret));
             });
         }

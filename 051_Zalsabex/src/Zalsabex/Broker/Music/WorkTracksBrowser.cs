@@ -12,7 +12,7 @@ using Eldelin.Broker;
 
 namespace Zalsabex.Broker.Music
 {
-    public class WorkTracksBrowser : SharedObject<WorkTracksBrowser, MediaThread>, Zalsabex.Broker.Api.WorkTracksBrowser
+    public class WorkTracksBrowser : SharedObject<WorkTracksBrowser, MediaThread>, Zalsabex.Broker.Api.WorkTracksBrowser, IQuery
     {
         readonly Profile _profile;
 

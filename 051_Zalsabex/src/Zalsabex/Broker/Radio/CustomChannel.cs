@@ -177,7 +177,7 @@ namespace Zalsabex.Broker.Radio
     /// <summary>
     /// Only channels whose id type is ChannelUser can be edited. Imported custom channels cannot.
     /// </summary>
-    public Boolean IsEditable => Read(self => self._channelid.Type == ChannelType.ChannelUser);
+    public Boolean IsEditable => Read(self => self._channelid.Type == SooidType.BrokerChannel);
 
     public Boolean IsDeletable => Read(self => self._isdeletable);
 
@@ -215,7 +215,7 @@ namespace Zalsabex.Broker.Radio
       get
       {
         // Only the first source id is checked. The TuneIn id is reported only when it comes first.
-        if(_sourceids.Count > 0 && _sourceids[0].Type == ChannelType.ChannelSource_TuneIn)
+        if(_sourceids.Count > 0 && _sourceids[0].Type == SooidType.TuneInStation)
           return _sourceids[0].StringData;
 
         return null;

@@ -356,7 +356,7 @@ namespace Zalsabex.Broker.Radio
             Dirty();
             // A directory channel id is made from the channel type tag and the directory station
             // id, so the same station always gets the same id.
-            var channelid = new Sooid((byte)ChannelType.DirectoryChannel, channel.stationId);
+            var channelid = new Sooid(SooidType.RadioDirectoryChannel, channel.stationId);
             if (persist)
             {
                 _db.PutDirectoryChannel(channelid, channel);

@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Radio
         /// request criteria, and as a string for comparing with directory results. Keep both values
         /// in step.
         /// </summary>
-        readonly Sooid CategoryId_Locations = new Sooid((byte)SooidType.RadioCategory,
+        readonly Sooid CategoryId_Locations = new Sooid(SooidType.RadioDirectoryCategory,
                                                         "914d84f8-be03-4dd5-8537-bd1051e515c1");
         readonly string CategoryIdString_Locations = "914d84f8-be03-4dd5-8537-bd1051e515c1";
 
@@ -723,11 +723,11 @@ namespace Zalsabex.Broker.Radio
             Post(async clientcx =>
             {
                 CustomChannel c;
-                if (channelid.Type == (byte)SooidType.RadioStreamUrl)
+                if (channelid.Type == SooidType.RadioDirectoryStream)
                 {
                     // CustomChannel instances aren't cleared after restart so we
                     // can find them in the cache using the first hash
-                    channelid = new Sooid((byte)SooidType.RadioDirectoryStation,
+                    channelid = new Sooid(SooidType.RadioDirectoryChannel,
                                           channelid.StringData.Split(_colon_separators)[0]);
                 }
 
@@ -737,7 +737,7 @@ namespace Zalsabex.Broker.Radio
                     return;
                 }
 
-                if (channelid.Type == (byte)SooidType.RadioDirectoryStation)
+                if (channelid.Type == SooidType.RadioDirectoryChannel)
                 {
                     var result = await _proxy.StationById(channelid.StringData);
                     if (result.IsSuccess)

@@ -25,7 +25,7 @@ namespace Zalsabex.Broker.Radio
     /// The identity comes from the directory's stationId. Stream ids and library lookups are all
     /// keyed from this value.
     /// </summary>
-    public Sooid ChannelId => new Sooid(ChannelType.ChannelDirectory, _channel.stationId);
+    public Sooid ChannelId => new Sooid(SooidType.RadioDirectoryChannel, _channel.stationId);
 
     public Api.Broker Broker => Modules.Core.Api;
 
@@ -231,7 +231,7 @@ namespace Zalsabex.Broker.Radio
   {
     public DirectoryCategory(Zalsabex.ServiceProxies.InternetRadioService.Category category)
     {
-      CategoryId = new Sooid(ChannelType.ChannelDirectory_Category, category.categoryId);
+      CategoryId = new Sooid(SooidType.RadioDirectoryCategory, category.categoryId);
       Name = category.name;
       Description = category.description;
       Image = ImageCollection.GetApiImageFromUrl(category.imageUrl);
@@ -262,7 +262,7 @@ namespace Zalsabex.Broker.Radio
       _channel = channel;
       // The id embeds the channel id, so stream ids from different stations cannot collide. The
       // format is "<channel StringData>:<streamId>".
-      StreamId = new Sooid(ChannelType.ChannelDirectory_Stream, channel.ChannelId.StringData + ":" + stream.streamId);
+      StreamId = new Sooid(SooidType.RadioDirectoryStream, channel.ChannelId.StringData + ":" + stream.streamId);
       Url = stream.streamUrl;
       Format = FormatToString(stream);
       _isdefault = library.GetIsDefault(_channel.ChannelId, StreamId);

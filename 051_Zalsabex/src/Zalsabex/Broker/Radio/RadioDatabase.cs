@@ -270,7 +270,7 @@ public class RadioDatabase : IDisposable
     /// </summary>
     private IKvTransaction TX => _tx ??= _ks.BeginTransaction();
 
-    public RadioDatabase(Database db) : this(db, db.GetKeySpace(KVNamespace.Radio))
+    public RadioDatabase(Database db) : this(db, db.GetKeySpace(Database.KEYSPACE_RADIO))
     {
     }
 

@@ -93,7 +93,7 @@ namespace Zalsabex.Broker.ZalsabexApi
 				case PlayAction.None: return "None";
 				case PlayAction.PlayedTracks: return "PlayedTracks";
 				case PlayAction.PlayedChannel: return "PlayedChannel";
-				case PlayAction.RadioStarted: return "RadioStarted";
+				case PlayAction.SwimStarted: return "RadioStarted";
 				// Unlisted enum values map to "Unknown" rather than throwing, so new values fall
 				// back to "Unknown" until they are added here. The same holds for the playlist
 				// type mapping.
@@ -295,7 +295,7 @@ namespace Zalsabex.Broker.ZalsabexApi
             switch (playlist_type)
             {
                 case PlaylistType.Invalid: return "Invalid";
-                case PlaylistType.Zalsabex: return "Zalsabex";
+                case PlaylistType.Eldelin: return "Zalsabex";
                 case PlaylistType.ITunes: return "ITunes";
                 case PlaylistType.File: return "File";
                 case PlaylistType.Tidal: return "Tidal";

@@ -55,7 +55,7 @@ public class ImageService : ApiService {
                 return;
             }
     
-            var aspect = tx.Request.Data.Get("aspect") ?? (source as Zalsabex.Broker.ZalsabexApi.Image)?.DefaultAspect;
+            var aspect = tx.Request.Data.Get("aspect") ?? (source as Zalsabex.Broker.Image)?.DefaultAspect;
     
             var fmt = (Meltelio.ImageFormat?)null;
             if (format != null) {
@@ -261,7 +261,7 @@ public class ImageService : ApiService {
             destHeight = request.GetInt("height");
         }
     
-        var aspect = request.GetOptString("aspect") ?? (source as Zalsabex.Broker.ZalsabexApi.Image)?.DefaultAspect;
+        var aspect = request.GetOptString("aspect") ?? (source as Zalsabex.Broker.Image)?.DefaultAspect;
         _state.Images.RenderImage(source, aspect, fmt, scalemode, destWidth, destHeight, maxWidth, maxHeight, blur, (result) => {
             if (result.IsSuccess) {
                 rcx.Complete("Success", _GetContentType(result.Value.Format), result.Value.Data);

@@ -8,6 +8,7 @@ using Zalsabex;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using static Zalsabex.Broker.Transport.Extensions;
+using Profile = Zalsabex.Broker.Api.Profile;
 
 
 namespace Zalsabex.Broker.ZalsabexApi {
@@ -116,7 +117,7 @@ public class ProfilesService_1: ApiService {
     }
 
     void req_subscribe_profiles(ApiRequestContext rcx, JDictionary request) {
-        request.RequireJsonObject();
+        ApiUtils.RequireJsonObject(request);
         _profiles_subscriptions.Subscribe(rcx, request);
         // The full list goes with the subscribe reply. Later messages carry only differences.
         rcx.Continue("Subscribed", new JDictionary {
@@ -125,7 +126,7 @@ public class ProfilesService_1: ApiService {
     }
 
     void req_unsubscribe_profiles(ApiRequestContext rcx, JDictionary request) {
-        request.RequireJsonObject();
+        ApiUtils.RequireJsonObject(request);
         _profiles_subscriptions.Unsubscribe(rcx, request);
     }
 

@@ -341,7 +341,7 @@ namespace Zalsabex.Broker.ZalsabexApi
                     }
 
                     _state.Settings.MachineNameChanged += (ev_machinenamechanged);
-                    ((Eldelin._NetworkReachability)_state.NetworkReachability).ReachabilityChanged += (ev_reachability_changed);
+                    ((Eldelin.NetworkReachability)_state.NetworkReachability).ReachabilityChanged += (ev_reachability_changed);
                     Eldelin.SOOD.Connection.Instance.MessageReceived += (ev_discovery_message);
                     // The server announces itself once at startup. Later changes to the name,
                     // HTTPS port or network reachability re-announce it.
