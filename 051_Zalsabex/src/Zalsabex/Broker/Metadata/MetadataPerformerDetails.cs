@@ -10,10 +10,10 @@ using Eldelin;
 using Zalsabex.ServiceProxies.MetadataService2;
 using Zalsabex.ServiceProxies;
 using static Zalsabex.Broker.Transport.Extensions;
-using PerformerRelationship = Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using PerformerRelationship = Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship;
     using Performer = Zalsabex.Broker.Api.Performer;
     using Image = Zalsabex.Broker.Api.Image;
     using Core=Zalsabex.Broker.Api;

@@ -6,7 +6,6 @@ using Zalsabex.Broker.Music;
 
 using Zalsabex.Broker.Api;
 using ServiceCredit = Zalsabex.ServiceProxies.MetadataService2.Credit;
-using Play = Zalsabex.Broker.Music.Play;
 
 namespace Zalsabex.Broker.Metadata
 {
@@ -133,7 +132,7 @@ namespace Zalsabex.Broker.Metadata
             OnChanged();
         }
 
-        void ev_play_recorded(Library library, Play rec)
+        void ev_play_recorded(Library library, Music.Play rec)
         {
             WriteBarrier();
 

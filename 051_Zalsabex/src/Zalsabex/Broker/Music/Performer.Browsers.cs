@@ -15,7 +15,7 @@ namespace Zalsabex.Broker.Music {
 	/// cover, and builds filter lists over the result. Library sets are kept in step through
 	/// NotifyBeginUpdate/NotifyEndUpdates.
 	/// </summary>
-	public class PerformerTracksBrowser : SharedObject<PerformerTracksBrowser,MediaThread>, Zalsabex.Broker.Api.PerformerTracksBrowser {
+	public class PerformerTracksBrowser : SharedObject<PerformerTracksBrowser,MediaThread>, Zalsabex.Broker.Api.PerformerTracksBrowser, IQuery {
 		private readonly Zalsabex.Broker.Api.Profile _profile;
 		private readonly Library _library;
 		private readonly ServiceProxies.BrowseService.GroupedBrowser _streamingbrowser;
@@ -395,7 +395,7 @@ namespace Zalsabex.Broker.Music {
 	/// Groups the performer's live shows by year, newest first. It never recomputes on updates, so
 	/// the list is fixed at construction.
 	/// </summary>
-	public class PerformerShowsBrowser : SharedObject<PerformerShowsBrowser,MediaThread>, Zalsabex.Broker.Api.PerformerShowsBrowser {
+	public class PerformerShowsBrowser : SharedObject<PerformerShowsBrowser,MediaThread>, Zalsabex.Broker.Api.PerformerShowsBrowser, IQuery {
 		private readonly Library _library;
 		private readonly Zalsabex.Broker.Api.PerformerLite _performer;
 		private readonly List<Zalsabex.Broker.Api.AlbumLite> _shows;

@@ -129,7 +129,7 @@ namespace Zalsabex.Broker.Music
 
             if (_enabled)
             {
-                ( (_NetworkReachability) _state.NetworkReachability ).ReachabilityChanged += ev_reachability_changed;
+                ( (Eldelin.NetworkReachability) _state.NetworkReachability ).ReachabilityChanged += ev_reachability_changed;
 
                 _state.BackgroundWork.MetadataUpdate.Initialized();
 
@@ -200,7 +200,7 @@ namespace Zalsabex.Broker.Music
                 return;
             }
 
-            ( (_NetworkReachability) _state.NetworkReachability ).ReachabilityChanged -= ev_reachability_changed;
+            ( (Eldelin.NetworkReachability) _state.NetworkReachability ).ReachabilityChanged -= ev_reachability_changed;
 
             bit_metadata_update_interval_hours.Changed -= ev_bit_changed;
 
@@ -646,7 +646,7 @@ namespace Zalsabex.Broker.Music
 
                                             foreach (var m in getresult.Value.Objects)
                                             {
-                                                Sooid id = m.GetMetadataObjectId();
+                                                Sooid id = LibraryUtils.GetMetadataObjectId(m);
 
                                                 ids.Remove(id);
 

@@ -184,11 +184,11 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
             bool hideconductor = performer.IsClassicalComposer || (performer.Classicalness > 0.8 && performer.Conductorness < 0.8);
             bool hideensemble = performer.IsClassicalComposer || (performer.Classicalness > 0.8 && performer.Ensembleness < 0.8);
             if (!hidecomposer)
-                _filterinfo.Composers.Clear();
+                ((PerformerHistogramBrowser)_filterinfo.Composers).Clear();
             if (!hideconductor)
-                _filterinfo.Conductors.Clear();
+                ((PerformerHistogramBrowser)_filterinfo.Conductors).Clear();
             if (!hideensemble)
-                _filterinfo.Ensembles.Clear();
+                ((PerformerHistogramBrowser)_filterinfo.Ensembles).Clear();
         }
 
         OnChanged();
@@ -201,7 +201,7 @@ public class WorkAlbumsBrowser : SharedObject<WorkAlbumsBrowser, MediaThread>, A
 
             HashSet<long> visitedsourceids = new HashSet<long>();
 
-            foreach (var album in group.items)
+            foreach (Zalsabex.ServiceProxies.BrowseService.AlbumBrowserItem album in group.items)
             {
                 AlbumLite reused = null;
 

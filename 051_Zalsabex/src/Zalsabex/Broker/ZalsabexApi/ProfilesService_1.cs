@@ -8,10 +8,10 @@ using Zalsabex;
 using Zalsabex.Broker.Api;
 using Eldelin;
 using static Zalsabex.Broker.Transport.Extensions;
-using Profile = Zalsabex.Broker.Api.Profile;
 
 
 namespace Zalsabex.Broker.ZalsabexApi {
+    using Profile = Zalsabex.Broker.Api.Profile;
 
 /// <summary>
 /// Identity for set operations is the profile id alone, so two different Profile objects with the
