@@ -7,6 +7,7 @@ using Zalsabex.Broker.FileBrowser;
 using Zalsabex.Broker.Api;
 using Zalsabex.Logging;
 using Location = Eldelin.Broker.Location;
+using DriveType = Zalsabex.Broker.Api.DriveType;
 
 namespace Zalsabex.Broker
 {
@@ -107,11 +108,11 @@ namespace Zalsabex.Broker
             {
                 // Streaming roots have no path, so they get fixed labels before any config is
                 // read.
-                if (Type == LocationType.QobuzRoot)
+                if (Type == LocationType.Qobuz)
                 {
                     return "Qobuz Library";
                 }
-                if (Type == LocationType.TidalRoot)
+                if (Type == LocationType.Tidal)
                 {
                     return "TIDAL Library";
                 }

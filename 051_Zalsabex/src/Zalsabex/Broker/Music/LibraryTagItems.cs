@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Base;
 
 namespace Zalsabex.Broker.Music
 {
@@ -169,7 +170,7 @@ namespace Zalsabex.Broker.Music
             if (credit.Performer == performer)
             {
               if (credit.Type == Broker.Api.CreditType.Performer ||
-                credit.Type == Broker.Api.CreditType.Soloist ||
+                credit.Type == Broker.Api.CreditType.Performer ||
                 credit.Type == Broker.Api.CreditType.Conductor ||
                 credit.Type == Broker.Api.CreditType.Ensemble)
               {
@@ -303,7 +304,7 @@ namespace Zalsabex.Broker.Music
             if (credit.Performer == _performer)
             {
               if (credit.Type == Broker.Api.CreditType.Performer ||
-                credit.Type == Broker.Api.CreditType.Soloist ||
+                credit.Type == Broker.Api.CreditType.Performer ||
                 credit.Type == Broker.Api.CreditType.Conductor ||
                 credit.Type == Broker.Api.CreditType.Ensemble)
               {
@@ -324,7 +325,7 @@ namespace Zalsabex.Broker.Music
         if (credit.Performer == _performer)
         {
           if (credit.Type == Broker.Api.CreditType.Performer ||
-            credit.Type == Broker.Api.CreditType.Soloist ||
+            credit.Type == Broker.Api.CreditType.Performer ||
             credit.Type == Broker.Api.CreditType.Conductor ||
             credit.Type == Broker.Api.CreditType.Ensemble)
           {
@@ -350,7 +351,7 @@ namespace Zalsabex.Broker.Music
         if (credit.Performer == _performer)
         {
           if (credit.Type == Broker.Api.CreditType.Performer ||
-            credit.Type == Broker.Api.CreditType.Soloist ||
+            credit.Type == Broker.Api.CreditType.Performer ||
             credit.Type == Broker.Api.CreditType.Conductor)
           {
             return true;
@@ -365,7 +366,7 @@ namespace Zalsabex.Broker.Music
           if (credit.Performer == _performer)
           {
             if (credit.Type == Broker.Api.CreditType.Performer ||
-              credit.Type == Broker.Api.CreditType.Soloist ||
+              credit.Type == Broker.Api.CreditType.Performer ||
               credit.Type == Broker.Api.CreditType.Conductor)
             {
               return true;
@@ -650,7 +651,7 @@ namespace Zalsabex.Broker.Music
               if (credit.Performer == performer)
               {
                 if (credit.Type == Broker.Api.CreditType.Performer ||
-                  credit.Type == Broker.Api.CreditType.Soloist ||
+                  credit.Type == Broker.Api.CreditType.Performer ||
                   credit.Type == Broker.Api.CreditType.Conductor ||
                   credit.Type == Broker.Api.CreditType.Ensemble)
                 {
