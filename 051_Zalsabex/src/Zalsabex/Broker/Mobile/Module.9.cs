@@ -405,7 +405,7 @@ public partial class Module : SharedObject<Module, MobileThread>, Broker.Api.Mob
 internal static string DecryptKey(string ciphertext_base16)
 {
     var overhead = ZalsabexPlatform.Invoke(132, 0);
-    var ciphertext = Utils.ConvertFromBase16(ciphertext_base16);
+    var ciphertext = Eldelin.Utils.ConvertFromBase16(ciphertext_base16);
     // The plaintext buffer is the ciphertext length minus the overhead reported by the platform.
     // For example, 48 ciphertext bytes with an overhead of 16 give 32 plaintext bytes.
     var plaintext = new byte[ciphertext.Length - (int)overhead];

@@ -301,8 +301,8 @@ namespace Zalsabex.Broker.Mobile
 
                 // Both keys come from receiveKey and are stored as hex strings. They must be
                 // converted to bytes before being passed to the platform decrypt call.
-                var transmit_public_key = Utils.ConvertFromBase16(kp.receiveKey.publicKey);
-                var receive_private_key = Utils.ConvertFromBase16(kp.receiveKey.privateKey);
+                var transmit_public_key = Eldelin.Utils.ConvertFromBase16(kp.receiveKey.publicKey);
+                var receive_private_key = Eldelin.Utils.ConvertFromBase16(kp.receiveKey.privateKey);
 
                 var result = ZalsabexPlatform.Invoke(128321, 0, body, output, body.Length, transmit_public_key, receive_private_key);
 

@@ -291,10 +291,10 @@ namespace Zalsabex.Broker.Mobile {
 				datastring = (string)_data;
 			} else if (_data is byte[]) {
 				var data = (byte[]) _data;
-				datastring = Utils.ToXxd((byte[])_data, 0, Math.Min (1024, data.Length));
+				datastring = Eldelin.Utils.ToXxd((byte[])_data, 0, Math.Min (1024, data.Length));
 			} else if (_data is ByteBuffer) {
 				var data = (ByteBuffer) _data;
-				datastring = Utils.ToXxd(data.Data, 0, Math.Min (1024, data.Length));
+				datastring = Eldelin.Utils.ToXxd(data.Data, 0, Math.Min (1024, data.Length));
 			} else if (_data is System.IO.Stream) {
 				datastring = "<" + _data.GetType().Name + ">";
 			} else {

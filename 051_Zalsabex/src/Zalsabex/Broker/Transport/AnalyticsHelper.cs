@@ -39,7 +39,7 @@ namespace Zalsabex.Broker.Transport
 
                 // Next holds the device behind a bridge. Its raw fields use the endpoint_bridged_
                 // prefix so they never overwrite the outer device's fields.
-                if (device.AutodetectData.Next is AudioDeviceData next)
+                if (device.AutodetectData.Next is Zalsabex.Broker.Audio.DeviceAutodetectData next)
                 {
                     if (next.Type.ToString().ToLowerInvariant() is string bridged_type)
                     { properties["endpoint_bridged_raw_type"] = bridged_type; }
@@ -67,8 +67,8 @@ namespace Zalsabex.Broker.Transport
             // Vendor and model are reported only when the product state is exactly "exact_match".
             // Any other state leaves the endpoint_vendor, endpoint_model and readiness keys out
             // entirely.
-            Product product = (dev_cls.ProductState == "exact_match") ? dev_cls.Product : null;
-            Product bridged_product = (dev_cls.BridgedProductState == "exact_match") ? dev_cls.BridgedProduct : null;
+            Api.Product product = (dev_cls.ProductState == "exact_match") ? dev_cls.Product : null;
+            Api.Product bridged_product = (dev_cls.BridgedProductState == "exact_match") ? dev_cls.BridgedProduct : null;
 
             if (product != null)
             {

@@ -83,7 +83,7 @@ namespace Zalsabex.Broker.Transport
             get
             {
                 if (_preset==null) return null;
-                return new Audio.AudioDeviceBranding
+                return new Zalsabex.Audio.AudioDeviceBranding
                 {
                     ManufacturerKey = "Audeze",
                     ModelKey = _preset.ModelName,

@@ -538,7 +538,7 @@ namespace Zalsabex.Broker.Transport
 			stream = new ConvolutionStream(env, stream, specs, 1.0, false);
 
 			// Convolution changes the signal, so the path is marked quality-restricted.
-			signal_path.Add(new DspSignalPathElement(Zalsabex.Broker.Api.SignalPathQuality.HighQuality, "audeze_spatializer", null as MQALevel));
+			signal_path.Add(new DspSignalPathElement(Zalsabex.Broker.Api.SignalPathQuality.HighQuality, "audeze_spatializer", null));
 
 			return stream;
 		}

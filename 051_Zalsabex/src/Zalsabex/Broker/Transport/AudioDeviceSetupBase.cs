@@ -131,7 +131,7 @@ namespace Zalsabex.Broker.Transport
 
 		bool AudioDeviceSetup.HasUnsavedChanges => Read( self=>self._has_unsaved_changes ) ;
 
-		public AudioDevice Device => _device ;
+		public AudioDevice Device => (AudioDevice)_device ;
 
 		virtual public bool SupportsProduct => false;
 		virtual public Api.Product Product => null;
@@ -897,7 +897,7 @@ namespace Zalsabex.Broker.Transport
 
 		bool _commonconfig_dirty;
 		bool _commonconfig_edit_volumecontrol;
-		ExternalVolumeControl _commonconfig_volumecontrol;
+		Api.ExternalVolumeControl _commonconfig_volumecontrol;
 		string _commonconfig_output_channels;
 		string _commonconfig_output_mixing;
 		bool _commonconfig_swap_rear_and_surround_channels;

@@ -334,7 +334,7 @@ namespace Zalsabex.Broker.Transport {
 		public AudioInputChannelPlayer(AudioInputTrack track)
 		{
 			_track = track;
-			_proc = new Audio.InternetChannelUrlProcessor(Zalsabex.ClientUserAgent.Instance, new[] { track.MediaUrl }, int.MaxValue);
+			_proc = new Zalsabex.Audio.InternetChannelUrlProcessor(Zalsabex.ClientUserAgent.Instance, new[] { track.MediaUrl }, int.MaxValue);
 		}
 
 		private void _Play()

@@ -140,7 +140,7 @@ namespace Zalsabex.Broker.Transport
 
                 var elements = _endpoints.Select(ep => new OutputSignalPathElement(OutputSignalPathElementType.Cast, SignalPathQuality.Lossless, ep.Device.DescriptiveName, null)).ToList();
 
-                jyb = ps.Env;
+                _stream_env = ps.Env;
                 _stream = GetDefaultEndpointStream(ps, _endpoints.Select<CastEndpoint, IAudioDevice>(x => x.Device).ToList(), elements);
 
                 var path = "/" + Guid.NewGuid().ToString("n");

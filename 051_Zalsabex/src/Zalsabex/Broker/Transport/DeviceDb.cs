@@ -614,7 +614,7 @@ namespace Zalsabex.Broker.Transport
                     if(filter_key == null || TextFilterHelper.ExactMatchKeyTextFilter (filter_key, v.Name) || TextFilterHelper.ExactMatchKeyTextFilter (filter_key, v.FriendlyName))
                         ret.Add (v);
                 ret.Sort ();
-                clientcx.Post (() => cb_result (ret.Select (x => (Zalsabex.Broker.Api.Vendor)x).ToDataList ()));
+                clientcx.Post (() => cb_result (new Result<DataList<Zalsabex.Broker.Api.Vendor>> (ret.Select (x => (Zalsabex.Broker.Api.Vendor)x).ToDataList ())));
             });
         }
 
@@ -655,7 +655,7 @@ namespace Zalsabex.Broker.Transport
                     }
                 }
                 ret.Sort ();
-                clientcx.Post (() => cb_result (ret.Select (x => (Zalsabex.Broker.Api.Product)x).ToDataList ()));
+                clientcx.Post (() => cb_result (new Result<DataList<Zalsabex.Broker.Api.Product>> (ret.Select (x => (Zalsabex.Broker.Api.Product)x).ToDataList ())));
             });
         }
         

@@ -829,7 +829,7 @@ namespace Zalsabex.Broker.Transport
 				{
 					clientcx.Post(delegate()
 					{
-						cb_result(result.FailureMessage);
+						cb_result(new Result<Api.Endpoint>(Status.UnexpectedError, result.FailureMessage));
 					});
 				}
 

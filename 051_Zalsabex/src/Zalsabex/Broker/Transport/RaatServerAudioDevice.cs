@@ -1098,7 +1098,7 @@ namespace Zalsabex.Broker.Transport
                         var config = result_config_info.Value.Config != null ? ((JDictionary)JSON.JsonDecode(result_config_info.Value.Config)) : null;
 
                         var setup = new Setup(this, deviceinfo, configinfo, config);
-                        clientcx.Post(() => cb_result((Api.AudioDeviceSetup)setup));
+                        clientcx.Post(() => cb_result(new Result<Api.AudioDeviceSetup>(setup)));
                     });
                 });
             });
@@ -2126,7 +2126,7 @@ namespace Zalsabex.Broker.Transport
                 // Enabling twice is a no-op that returns the existing endpoint.
                 if (_isenabled && _endpoint != null)
                 {
-                    clientcx.Post(() => cb_result((Api.Endpoint)_endpoint));
+                    clientcx.Post(() => cb_result(new Result<Api.Endpoint>(_endpoint)));
                     return;
                 }
 

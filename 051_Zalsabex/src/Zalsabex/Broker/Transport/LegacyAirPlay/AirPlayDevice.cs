@@ -694,7 +694,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
                     if (result.IsSuccess)
                         clientcx.Post(() => cb_result(_endpoint));
                     else
-                        clientcx.Post(() => cb_result(result));
+                        clientcx.Post(() => cb_result(new Result<Api.Endpoint>(result)));
                 });
 
                 if (Enabled != null)
