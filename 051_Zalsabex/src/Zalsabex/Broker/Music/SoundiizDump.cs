@@ -47,7 +47,7 @@ namespace Zalsabex.Broker.Music
 				var pb = LibraryUtils.StripLinks(track.Album.PerformedBy);
 				if (track.Album.IsVariousArtists || Zalsabex.Munge.IsPerformerNameSoundtrack(pb))
 				{
-					var credits = string.Join(", ", track.Credits.Where(x => x.Type == CreditType.TrackArtist).Select(x => x.Performer.Name));
+					var credits = string.Join(", ", track.Credits.Where(x => x.Type == CreditType.MainPerformer).Select(x => x.Performer.Name));
 					if (!string.IsNullOrWhiteSpace(credits))
 					{
 						pb = credits;
@@ -59,7 +59,7 @@ namespace Zalsabex.Broker.Music
 				string isrc = null;
 				if (track is LibraryTrack libraryTrack)
 				{
-					if (library.Database.TryGetValue(track.TrackId, out var soundiizTrack))
+					if (library.Database.TryGetValue(track.TrackId, out TrackLiteData soundiizTrack))
 					{
 						isrc = soundiizTrack.Isrc;
 					}
@@ -102,7 +102,7 @@ namespace Zalsabex.Broker.Music
 				string upc = null;
 				if (album is LibraryAlbum libraryAlbum)
 				{
-					if (library.Database.TryGetValue(libraryAlbum.AlbumId, out var soundiizAlbum))
+					if (library.Database.TryGetValue(libraryAlbum.AlbumId, out AlbumLiteData soundiizAlbum))
 					{
 						upc = soundiizAlbum.ProductCode;
 					}
