@@ -42,6 +42,8 @@ namespace Zalsabex.ServiceProxies.MetadataService2
         public bool? isCompilation;
         public bool? isBootleg;
         public int? trackCount;
+        public double? albumGain;
+        public double? albumPeak;
         public double? popularity;
         public double? weight;
     }

@@ -10,9 +10,11 @@ using static Zalsabex.Extensions;
 using Zalsabex.JSONExtensions;
 using Zalsabex.Logging;
 using Eldelin.Broker.Mobile;
+using CreditSummary = Zalsabex.Client.Models.CreditSummary;
 
 namespace Zalsabex.Broker.Mobile
 {
+	using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
 	/// <summary>
 	/// Assembles the album detail page from independent builders; each section reports its own
 	/// empty or error fragment, so a failing lookup never hides the rest of the page.
@@ -144,7 +146,7 @@ namespace Zalsabex.Broker.Mobile
 				new Builder(async () =>
 				{
 					Log.WriteInfo($"GetAlbum {albumid}");
-					Result<Album> result = await cx.Api.Library.GetAlbumForZalsabexMobile(new AlbumLink((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api, albumid), GetAlbumMode.Normal);
+					Result<Album> result = await cx.Api.Library.GetAlbumForZalsabexMobile(new AlbumLink((Zalsabex.Broker.Api.Broker)Zalsabex.Broker.Modules.Core.Api, albumid), GetAlbumMode.Full);
 					Log.WriteInfo("    result " + result.Status);
 					if (result.IsSuccess)
 					{
@@ -291,7 +293,7 @@ namespace Zalsabex.Broker.Mobile
 												// Only the blob that comes first in the returned
 												// list gets first priority; the other matches are
 												// normal priority.
-												list.Add(new Json("page.album.reviewv2." + source.ToLower(), MobileApiHelperExtensions.LocalizedDescriptionTextToApi(blob), null, null, result2.Value.Blobs.IndexOf(blob) == 0 ? Priority.First : Priority.Normal));
+												list.Add(new Json("page.album.reviewv2." + source.ToLower(), MobileApiHelperExtensions.LocalizedDescriptionTextToApi(blob), null, null, result2.Value.Blobs.IndexOf(blob) == 0 ? Priority.First : Priority.Default));
 											}
 											else
 											{

@@ -70,7 +70,7 @@ namespace Zalsabex.Broker.Mobile
         /// </summary>
         public static Task<Result<Album>> GetAlbumForZalsabexMobile(this Library library,
                                                                 AlbumBase albumbase,
-                                                                GetAlbumMode mode)
+                                                                GetAlbumMode mode = GetAlbumMode.Full)
             => Taskify<Album>(cb_result => (library as Zalsabex.Broker.Music.LibraryApi).GetAlbumForZalsabexMobile(albumbase, mode, cb_result));
 
         public static Task<Result<DataList<AlbumWithExtras>>> GetNewReleasesForYou(this Library library,

@@ -19,7 +19,7 @@ public static class CompositionQueryCriteriaHelpers
     /// <summary>
     /// Populate a WorkQueryCriteria from an ExtensionScreen.Focus dictionary.
     /// </summary>
-    public static async Task PopulateFromDictionary(JDictionary criteriaDict, WorkQueryCriteria criteria, Context cx)
+    public static async Task PopulateFromDictionary(this JDictionary criteriaDict, WorkQueryCriteria criteria, Context cx)
     {
         // Null arguments make the call return after a warning, with the criteria left unchanged.
         if (criteriaDict == null || criteria == null || cx == null)

@@ -50,7 +50,7 @@ namespace Zalsabex.Broker.Mobile {
 		{
 			_profileid = profileid;
 			// First throws when the account has no profile with this id.
-			_profile = state.Accounts.Account.Profiles.Where(x => x.ProfileId == profileid).First();
+			_profile = (Profile)state.Accounts.Account.Profiles.Where(x => x.ProfileId == profileid).First();
 		}
 
 		/// <summary>

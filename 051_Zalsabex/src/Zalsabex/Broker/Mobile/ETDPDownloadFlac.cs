@@ -182,6 +182,18 @@ namespace Zalsabex.Broker.Mobile
         private delegate int FLAC__StreamEncoderWriteCallback(
             nint encoder, nint buffer, nint bytes, int samples, int current_frame, nint client_data);
 
+        // libFLAC's status codes, as its C API numbers them.
+        private enum FlacStreamEncoderWriteStatus
+        {
+            FLAC__STREAM_ENCODER_WRITE_STATUS_OK = 0,
+            FLAC__STREAM_ENCODER_WRITE_STATUS_FATAL_ERROR = 1,
+        }
+
+        private enum FlacStreamEncoderInitStatus
+        {
+            FLAC__STREAM_ENCODER_INIT_STATUS_OK = 0,
+        }
+
         [DllImport("roonmedia", CallingConvention = CallingConvention.Cdecl)]
         private static extern int FLAC__stream_encoder_init_ogg_stream(
             nint encoder,

@@ -14,6 +14,7 @@ using Eldelin.Broker.Mobile;
 
 namespace Zalsabex.Broker.Mobile
 {
+	using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
 	public static class FolderDetails
 	{
 		private static readonly Logger Log = new Logger("mobile/page/folderdetails", "roonmobiledebug", Bits.Gate("zalsabex.broker.core.roonmobile_debug"));

@@ -181,7 +181,7 @@ namespace Zalsabex.Broker.Mobile
             }
 
             int segmentIndex = 0;
-            Audio.AudioBuffer buffer = new Audio.AudioBuffer(_stream.Env);
+            Zalsabex.Audio.AudioBuffer buffer = new Zalsabex.Audio.AudioBuffer(_stream.Env);
             int error;
             // Holds one interleaved block of channels. Reads never exceed SamplesPerBlock.
             float[] floatBuffer = new float[SamplesPerBlock * _stream.Format.Channels];

@@ -19,6 +19,7 @@ using CreditSummary = Zalsabex.Client.Models.CreditSummary;
 
 namespace Zalsabex.Broker.Mobile
 {
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
     using DocumentFormat = Zalsabex.Broker.Api.DocumentFormat;
     using Mix = Zalsabex.Broker.Api.Mix;
     using MixItem = Zalsabex.Broker.Api.MixItem;
@@ -298,7 +299,7 @@ namespace Zalsabex.Broker.Mobile
 
         private static readonly char[] _pathseparators = new[] { '/', '\\' };
 
-        public static JDictionary PerformerLiteToApi(this PerformerLite performer, Context cx, BrowseSettings settings)
+        public static JDictionary PerformerLiteToApi(this PerformerLite performer, Context cx, BrowseSettings settings = null)
         {
             var ret = new JDictionary();
             ret.Add("artistId", TinySooidToApi(performer.PerformerId));
@@ -314,7 +315,7 @@ namespace Zalsabex.Broker.Mobile
             return ret;
         }
 
-        public static JDictionary WorkLiteToApi(this WorkLite work, Context cx, BrowseSettings settings)
+        public static JDictionary WorkLiteToApi(this WorkLite work, Context cx, BrowseSettings settings = null)
         {
             var ret = new JDictionary();
             ret.Add("compositionId", TinySooidToApi(work.WorkId));
@@ -329,7 +330,7 @@ namespace Zalsabex.Broker.Mobile
             return ret;
         }
 
-        public static JDictionary TrackLiteToApi(this TrackLite track, Context cx, BrowseSettings settings)
+        public static JDictionary TrackLiteToApi(this TrackLite track, Context cx, BrowseSettings settings = null)
         {
             // The field "playbackTrackId" uses the API tiny form only for tiny type 50. Any other
             // type is sent as the full Sooid string from TinySooid.Get. "trackId" below always
@@ -470,7 +471,7 @@ namespace Zalsabex.Broker.Mobile
             return ret;
         }
 
-        public static JDictionary AlbumLiteToApi(this AlbumLite album, Context cx, BrowseSettings settings)
+        public static JDictionary AlbumLiteToApi(this AlbumLite album, Context cx, BrowseSettings settings = null)
         {
             var ret = new JDictionary();
 
@@ -1247,7 +1248,7 @@ namespace Zalsabex.Broker.Mobile
         /// in, checked with ==. A different settings instance rebuilds it even if its values are
         /// equal.
         /// </summary>
-        public static SortEnv GetSortEnv(Context cx, BrowseSettings settings)
+        public static SortEnv GetSortEnv(this Context cx, BrowseSettings settings)
         {
             if (cx.CachedSortEnv != null && cx.CachedSortEnvSettings == settings)
             {
@@ -1705,7 +1706,7 @@ namespace Zalsabex.Broker.Mobile
         /// The strings "original", "cd", "lossyHigh" and "lossy" map to quality levels. Any
         /// unrecognised value, including null, falls back to Original.
         /// </summary>
-        public static Quality ParseQuality(string s)
+        public static Quality ParseQuality(this string s)
         {
             switch (s)
             {
@@ -1726,7 +1727,7 @@ namespace Zalsabex.Broker.Mobile
         /// lookups are logged and left out, so the result can be shorter than the input. The order
         /// of the input is kept.
         /// </summary>
-        public static async Task<IList<TagLite>> GetTagLitesFromSooids(Context cx, IList<Sooid> tagSooids)
+        public static async Task<IList<TagLite>> GetTagLitesFromSooids(this Context cx, IList<Sooid> tagSooids)
         {
             var tagLites = new List<TagLite>();
 

@@ -135,7 +135,7 @@ namespace Zalsabex.Broker.Mobile
             }
         }
 
-        private async Task<JDictionary> iuf(string reason, JList log_json)
+        private async Task<JDictionary> RunVerificationAttempt(string reason, JList log_json)
         {
             var diagnostics = new JDictionary();
 
@@ -225,7 +225,7 @@ namespace Zalsabex.Broker.Mobile
                 natpmp_diag["status"] = Status.NotFound;
 
                 Task<(Status status, JDictionary server_response, string externalip, JList log_json)> upnp_task = null;
-                Task<(Status status, JDictionary server_response, JList log_json)> upnpipv6_task = null;
+                Task<(Status status, JDictionary server_response, string local_ip, JList log_json)> upnpipv6_task = null;
                 upnp_diag["status"] = Status.NotFound;
                 RootDevice rd = null;
                 Task<(Status status, JDictionary server_response, JList log_json)> initial_verify_task = null;

@@ -600,7 +600,7 @@ namespace Zalsabex.Broker.Mobile {
 
 				// attempt to do port forwarding, if successful we'll try getting the external ip address
 				UPnPTryAutoConfig(rd)
-				.Then(t => {
+				.ContinueWith(task => { var t = task.Result;
 					var status = (Status) t.Item1;
 					// The interface is refreshed only when mapping did not fail and an external
 					// address is already known.

@@ -44,7 +44,7 @@ namespace Zalsabex.Broker.Mobile {
 
                     // Adapts the callback API to a task. A failed fetch is treated as an empty
                     // list, so the client gets an empty array with 200 rather than an error.
-                    var itemsResult = await BrokerApiExtensions.Taskify<IList<HistogramItem<string>>>(callback => queryInfo.GetInstrumentations(textfilter, callback: callback));
+                    var itemsResult = await BrokerApiExtensions.Taskify<IList<HistogramItem<string>>>(callback => queryInfo.GetInstrumentations(textfilter, cb_result: callback));
                     IList<HistogramItem<string>> items = itemsResult.IsSuccess ? itemsResult.Value : new List<HistogramItem<string>>();
                     Log.WriteInfo($"API_focus_compositionbrowser_instrumentations: returned {items.Count} items");
 
@@ -88,7 +88,7 @@ namespace Zalsabex.Broker.Mobile {
                     Log.WriteInfo("API_focus_compositionbrowser_forms: textFilter=" + (textfilter ?? "(none)"));
 
                     // Failure turns into an empty list, as for instrumentations.
-                    var itemsResult = await BrokerApiExtensions.Taskify<IList<HistogramItem<string>>>(callback => queryInfo.GetForms(textfilter, callback: callback));
+                    var itemsResult = await BrokerApiExtensions.Taskify<IList<HistogramItem<string>>>(callback => queryInfo.GetForms(textfilter, cb_result: callback));
                     IList<HistogramItem<string>> items = itemsResult.IsSuccess ? itemsResult.Value : new List<HistogramItem<string>>();
                     Log.WriteInfo($"API_focus_compositionbrowser_forms: returned {items.Count} items");
 
@@ -129,7 +129,7 @@ namespace Zalsabex.Broker.Mobile {
 
                     // Composers are PerformerLite values, so serializing them below needs the
                     // context and browse settings, unlike the string facets.
-                    var itemsResult = await BrokerApiExtensions.Taskify<IList<HistogramItem<PerformerLite>>>(callback => queryInfo.GetComposers(textfilter, callback: callback));
+                    var itemsResult = await BrokerApiExtensions.Taskify<IList<HistogramItem<PerformerLite>>>(callback => queryInfo.GetComposers(textfilter, cb_result: callback));
                     IList<HistogramItem<PerformerLite>> items = itemsResult.IsSuccess ? itemsResult.Value : new List<HistogramItem<PerformerLite>>();
                     Log.WriteInfo($"API_focus_compositionbrowser_composers: returned {items.Count} items");
 

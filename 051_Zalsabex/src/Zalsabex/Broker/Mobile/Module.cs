@@ -237,9 +237,9 @@ namespace Zalsabex.Broker.Mobile
             if (MSresult.IsSuccess)
             {
                 result = MSresult.Value;
-                result.transmitKey.publicKey = Deobfuscate(result.transmitKey.publicKey);
-                result.receiveKey.publicKey = Deobfuscate(result.receiveKey.publicKey);
-                result.receiveKey.privateKey = Deobfuscate(result.receiveKey.privateKey);
+                result.transmitKey.publicKey = DecryptKey(result.transmitKey.publicKey);
+                result.receiveKey.publicKey = DecryptKey(result.receiveKey.publicKey);
+                result.receiveKey.privateKey = DecryptKey(result.receiveKey.privateKey);
                 // The entry is keyed by the keypairId the service returned, not the requested id,
                 // and it replaces any stale cached entry with that id.
                 _keypairs[result.keypairId] = result;
@@ -343,7 +343,7 @@ namespace Zalsabex.Broker.Mobile
         /// A corrupt or unavailable database wins over a backup in progress, which wins over
         /// any of the still-loading states; everything else is Ready.
         /// </summary>
-        internal BrokerLoadStatus GetBrokerLoadStatus(LoadStatus status)
+        internal BrokerLoadStatus GetBrokerLoadStatus(Api.LoadStatus status)
         {
             // Order matters here: database problems are checked before a backup in progress, and
             // that before the loading flags. A state with several flags set maps to the most
@@ -358,7 +358,7 @@ namespace Zalsabex.Broker.Mobile
                 return BrokerLoadStatus.Ready;
         }
 
-        private void ev_loadstatus_changed(LoadStatus load_status)
+        private void ev_loadstatus_changed(Api.LoadStatus load_status)
         {
             var broker_status = GetBrokerLoadStatus(load_status);
             // Verification is only triggered when the mapped status actually changes. Load changes
@@ -370,7 +370,7 @@ namespace Zalsabex.Broker.Mobile
             }
         }
 
-        private void ev_accounts_changed(Accounts accounts)
+        private void ev_accounts_changed(Api.Accounts accounts)
         {
             // Only account or machine status changes retrigger verification; other account updates
             // are ignored.
@@ -454,7 +454,7 @@ namespace Zalsabex.Broker.Mobile
             {
                 // Any value, including null, is rejected as NotSupported. The port always comes
                 // from the server's HttpsPort.
-                cb_result(new Result(Status.NotSupported, "ZALSABEX", "MOBILE-085", "Manual port configuration not yet supported"));
+                cb_result(new Result(Status.NotSupported, "Manual port configuration not yet supported"));
             });
         }
 

@@ -18,6 +18,7 @@ using TinySooid = Zalsabex.Broker.TinySooid;
 
 namespace Zalsabex.Broker.Mobile
 {
+    using ContentLocation = Zalsabex.Broker.Api.ContentLocation;
     public partial class Module : SharedObject<Module, MobileThread>, Zalsabex.Broker.Api.Mobile
     {
         async Task API_object_album_v2(HttpTransaction tx, KeypairResponse kp, JDictionary body, string albumidstring)

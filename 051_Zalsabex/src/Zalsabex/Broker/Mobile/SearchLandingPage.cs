@@ -49,7 +49,7 @@ namespace Zalsabex.Broker.Mobile
                                     // by the client.
                                     return new Group(result.Value
                                             .SelectMany(x => x.Performers)
-                                            .ToApiMetadataObjects(cx, settings, Zalsabex.Broker.Mobile.Priority.Default),
+                                            .ToApiMetadataObjects(cx, settings, Eldelin.Broker.Mobile.Priority.Default),
                                             new Json("page.searchlanding.genres_for_you", new JDictionary() {
                                             { "genres",
                                                     result.Value.Select(genreforyou => new JDictionary() {

@@ -14,6 +14,8 @@ using Zalsabex.ServiceProxies.MetadataService2;
 using Eldelin;
 using Zalsabex;
 using CalriRio;
+using AirPlayMetadata = Zalsabex.Audio.AirPlay.Legacy.AirPlayMetadata;
+using ImageFormat = Meltelio.ImageFormat;
 
 namespace Zalsabex.Broker.Transport
 {
@@ -437,7 +439,7 @@ namespace Zalsabex.Broker.Transport
 			{
 				sentNowPlaying.SentText(title, artist, album);
 			}
-			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Image) && sentNowPlaying.ImageDiffers(image))
+			if (device.DeviceData.SupportedMetadata.Contains(AirPlayMetadata.Artwork) && sentNowPlaying.ImageDiffers(image))
 			{
 				// The load number guards against an earlier, slower artwork load arriving after a
 				// newer one and overwriting it.

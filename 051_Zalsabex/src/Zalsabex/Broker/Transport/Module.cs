@@ -281,7 +281,7 @@ namespace Zalsabex.Broker.Transport
 				}
 				else
 				{
-					zoneid = new Sooid(SooidDomain.Core, Guid.NewGuid());
+					zoneid = new Sooid(22, Guid.NewGuid());
 					_pending_linkop_transfers.Add(Tuple.Create(apizone.ZoneId, zoneid));
 				}
 
@@ -639,7 +639,7 @@ namespace Zalsabex.Broker.Transport
 						else if (!_measurement.Endpoint.IsAvailable || _measurement.Endpoint.Zone.Endpoints.Count != 1)
 							status = new Status("FailedEndpointUnavailable");
 						else
-							_measurement.SubmitWav(wavdata.DataView);
+							_measurement.Submit(wavdata);
 						base.Post(/*[TransportThread]*/ () =>
 						{
 							clientcx.Post(/*[code thread]*/ () => cb_result((Base.Result)status));

@@ -238,7 +238,7 @@ namespace Zalsabex.Broker.Transport
 			// The equalizer's own signal path entry is replaced by one that carries this preset
 			// and its product. This assumes Build appended exactly one element at the end.
 			signal_path.RemoveAt(signal_path.Count - 1);
-			signal_path.Add(new OHDSignalPathElement(this, this.Product));
+			signal_path.Add(new OHDSignalPathElement(this, (OHDProduct)this.Product));
 			return s;
 		}
 

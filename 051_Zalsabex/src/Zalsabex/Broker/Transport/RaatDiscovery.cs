@@ -206,7 +206,7 @@ namespace Zalsabex.Broker.Transport
                 Broker.Api.AudioDevice clientDevice = null;
                 foreach (var d in _client_raatdevices)
                 {
-                    if (d.UniqueId == device.UniqueId)
+                    if (d.RaatUniqueId == device.UniqueId)
                     {
                         clientDevice = d;
                         break;
@@ -278,11 +278,11 @@ namespace Zalsabex.Broker.Transport
 
             // The check is by UniqueId rather than reference, so a reconnect never lists the same
             // device twice.
-            if (!_client_raatdevices.Any(d => d.UniqueId == device.UniqueId))
+            if (!_client_raatdevices.Any(d => d.RaatUniqueId == device.UniqueId))
                 _client_raatdevices.Add(device);
 
             // Ensure a deterministic order for the UI
-            _client_raatdevices.Sort((x, y) => x.CompareTo(y));
+            _client_raatdevices.Sort((x, y) => ((RaatAudioDevice)x).CompareTo((RaatAudioDevice)y));
         }
 
         void ev_raat_connectionfailed(RaatAudioDevice device)
@@ -470,7 +470,7 @@ namespace Zalsabex.Broker.Transport
 
         Sooid? IZoneDisplay.ActiveZoneId => _displayActiveZoneId;
         bool IZoneDisplay.SupportsEnableDisable => true;
-        string IZoneDisplay.AutoName => AutoName;
+        string IZoneDisplay.AutoName => ((RaatAudioDeviceBase)this).AutoName;
 
         public Sooid? AssociatedEndpointId => EndpointId;
 

@@ -19,6 +19,8 @@ using static Base.Utils;
 using Zalsabex.Audio;
 using Zalsabex;
 using Zalsabex.Media;
+using ImageFormat = Meltelio.ImageFormat;
+using Exception = System.Exception;
 
 namespace Zalsabex.Broker.Transport
 {

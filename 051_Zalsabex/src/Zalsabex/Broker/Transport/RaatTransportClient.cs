@@ -642,7 +642,7 @@ namespace Zalsabex.Broker.Transport
                             SupportedFormats = ParseStreamFormats(r.GetString("supported_formats"));
                             // The event is raised through a later post rather than inline in this
                             // reply handler. cb_done still runs in every case, changed or not.
-                            _cx.Post(() => SupportedFormatsChanged?.Invoke(this));
+                            Dispatcher.Post(() => SupportedFormatsChanged?.Invoke(this));
                             break;
                     }
                     cb_done();

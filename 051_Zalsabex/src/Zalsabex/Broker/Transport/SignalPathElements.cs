@@ -656,7 +656,7 @@ namespace Zalsabex.Broker.Transport
         public OHDSignalPathElement(OHDPreset preset, OHDProduct product)
         {
             _preset = preset;
-            _vendor = product.Vendor;
+            _vendor = (OHDVendor)product.Vendor;
             _product = product;
         }
 

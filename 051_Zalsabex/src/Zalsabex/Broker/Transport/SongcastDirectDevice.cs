@@ -943,7 +943,7 @@ namespace Zalsabex.Broker.Transport
       {
         get
         {
-          return new List<AudioDeviceVolumeControl> {
+          return new List<Api.AudioDeviceVolumeControl> {
         new AudioDeviceVolumeControl("device"),
         new AudioDeviceVolumeControl("fixed")
       }.ToDataList();

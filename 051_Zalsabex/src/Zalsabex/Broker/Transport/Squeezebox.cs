@@ -59,7 +59,7 @@ namespace Zalsabex.Broker.Transport
 
 		public void Init()
 		{
-			_state.Settings.Changed += new Action<Settings>(ev_settings_changed);
+			_state.Settings.Changed += new Action<Api.Settings>(ev_settings_changed);
 			_serverinfo = new SqueezeboxServerInfo
 			{
 				Uuid = _state.BrokerId.ToString(),
@@ -231,7 +231,7 @@ namespace Zalsabex.Broker.Transport
 			AnalyticsHelper.NotifyDiscovered(device);
 		}
 
-		private void ev_settings_changed(Settings settings)
+		private void ev_settings_changed(Api.Settings settings)
 		{
 			_serverinfo.Name = settings.MachineName;
 			_UpdateSqueezeboxSetting();
@@ -263,7 +263,7 @@ namespace Zalsabex.Broker.Transport
 				_sniffer = null;
 			}
 
-			_state.Settings.Changed -= new Action<Settings>(ev_settings_changed);
+			_state.Settings.Changed -= new Action<Api.Settings>(ev_settings_changed);
 
 			foreach (var device in _devices.Values)
 			{

@@ -90,7 +90,7 @@ public class SqueezeboxDevice : SharedObject<SqueezeboxDevice, TransportThread>,
       // construction.
       try
         {
-        _dsdstrategy = _setting_output_dsdstrategy.String.Parse<DsdStrategy>();    
+        _dsdstrategy = Base.Utils.Parse<DsdStrategy>(_setting_output_dsdstrategy.String);    
         }
       catch
         {

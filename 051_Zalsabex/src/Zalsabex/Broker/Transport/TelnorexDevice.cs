@@ -351,7 +351,7 @@ namespace Zalsabex.Broker.Transport
 					this.Dirty();
 					_edited_product_override = true;
 					if (value != null) {
-						_new_product_override = value.ProductId;
+						_new_product_override = ((Product)value).ProductId;
 					}
 					else {
 						_new_product_override = "";
@@ -363,7 +363,7 @@ namespace Zalsabex.Broker.Transport
 			protected override bool SupportsVolumeControl => true;
 
 			protected override DataList<Api.AudioDeviceVolumeControl> SupportedVolumeControls =>
-				new List<AudioDeviceVolumeControl>{
+				new List<Api.AudioDeviceVolumeControl>{
 					new AudioDeviceVolumeControl("device", null, null, null),
 					new AudioDeviceVolumeControl("fixed", null, null, null),
 				}.ToDataList();

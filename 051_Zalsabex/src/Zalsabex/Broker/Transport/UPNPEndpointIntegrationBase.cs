@@ -278,7 +278,7 @@ namespace Zalsabex.Broker.Transport
                 }
 
                 _logger.WriteDebug("new volume: " + volume);
-                _device.Client.SetVolumeAsync(volume);
+                _device.Client.SetVolumeAsync((ushort)volume);
             }, null);
         }
 

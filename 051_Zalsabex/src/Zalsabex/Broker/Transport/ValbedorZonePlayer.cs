@@ -554,7 +554,7 @@ namespace Zalsabex.Broker.Transport {
         _sent_streamframe += size2;
         // Waits 10 ms after each block before the pull thread takes the next request.
         Thread.Sleep(10);
-      }, null);
+      });
     }
 
     private void OnEcho(string echodata) {

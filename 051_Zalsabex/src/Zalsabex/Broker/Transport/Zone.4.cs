@@ -123,7 +123,7 @@ namespace Zalsabex.Broker.Transport
 				return;
 			}
 
-			foreach (var display in _module.ZoneDisplays)
+			foreach (ZoneDisplay display in _module.ZoneDisplays)
 			{
 				var containsAssociatedEndpoint = ZoneDisplay.ZoneContainsAssociatedEndpoint(_endpoints.Select(ep => ep.EndpointId), display.AssociatedEndpointId);
 				if (ZoneDisplay.ShouldAutoActivateDisplay(display.Type, display.IsAutomaticZone(this), display.IsEnabled, display.AssociatedEndpointId != null, containsAssociatedEndpoint))

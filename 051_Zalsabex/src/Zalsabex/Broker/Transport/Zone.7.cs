@@ -111,7 +111,7 @@ namespace Zalsabex.Broker.Transport
 			return new TransportChannel(rec, channelmedia);
 		}
 
-		private List<TransportItem> _MakeTransportItems(Sooid profileid, IEnumerable<TrackMedia> eitems, TransportAutoSwimMode? autoswimmode, Dictionary<string, string> analyticsprops, PlayParameters parameters)
+		private List<TransportItem> _MakeTransportItems(Sooid profileid, IEnumerable<TrackMedia> eitems, TransportAutoSwimMode? autoswimmode, Dictionary<string, string> analyticsprops, Api.PlayParameters parameters)
 		{
 			var rval = new List<TransportItem>();
 
@@ -155,7 +155,7 @@ namespace Zalsabex.Broker.Transport
 			return rval;
 		}
 
-		private TransportItem _MakeTransportItem(Sooid profileid, List<TrackMedia> items, TransportAutoSwimMode? autoswimmode, Dictionary<string, string> analyticsprops, PlayParameters parameters)
+		private TransportItem _MakeTransportItem(Sooid profileid, List<TrackMedia> items, TransportAutoSwimMode? autoswimmode, Dictionary<string, string> analyticsprops, Api.PlayParameters parameters)
 		{
 			var trackrecs = new List<TransportTrackRecord>();
 			var tracks = new List<TransportTrack>();

@@ -41,7 +41,7 @@ namespace Zalsabex.Broker.Transport
             _db.EndTemporaryClose();
         }
 
-        private void OnError(LevelDb.Exception e)
+        private void OnError(System.Exception e)
         {
             Error?.Invoke(this, e);
         }

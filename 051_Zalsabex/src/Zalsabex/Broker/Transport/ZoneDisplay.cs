@@ -1461,7 +1461,7 @@ namespace Zalsabex.Broker.Transport
 
                 if (ShouldSuspendAssociatedZone<Zalsabex.Broker.Api.Zone>(_associated_endpoint?.Zone, zone))
                 {
-                    _associated_endpoint.Zone.Suspend();
+                    _associated_endpoint.Zone._Suspend();
                 }
 
                 // Duplicate requests wait on the in-flight one through _joined instead of reaching

@@ -992,7 +992,7 @@ namespace Zalsabex.Broker.Transport {
                 }
                 
                 // copy next read into our return buffer after everything we read from this track
-                AudioBuffer.Copy(buf, longbuf, nextbuf);
+                AudioBuffer.Copy(buf, new[] { longbuf, nextbuf });
 
                 return read_this_track+read_next_track;
             }

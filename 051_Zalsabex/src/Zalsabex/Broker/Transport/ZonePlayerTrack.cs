@@ -84,7 +84,7 @@ public class ZonePlayerTrack
     static readonly int[] ValidBitsPerSample = new int[] { 1, 16, 24, 32 };
 
     public ZonePlayerTrack(String tag, Zalsabex.Audio.AudioEnv env, Zalsabex.Broker.State state, Zalsabex.Audio.IAudioSignal backing,
-        string format, int? bitrate, Zalsabex.Broker.Api.PlayParameters playparams, Eldelin.Broker.IPlayable p, string usertrackid,
+        string format, int? bitrate, Zalsabex.Broker.PlayParameters playparams, Eldelin.Broker.IPlayable p, string usertrackid,
         System.Action<Zalsabex.Audio.PlayFeedback> cb_playfeedback, string subtitle, bool startbuffering = false)
     {
         _cb_playfeedback = cb_playfeedback;

@@ -114,7 +114,7 @@ namespace Zalsabex.Broker.Transport.Qobuz
 					if (result.IsSuccess)
 					{
 						var info = new AudioPlaybackInfo(mediaid, Locations.Qobuz, result.Value, null, mediasooid, null);
-						TrackLite l; Track t;
+						TrackLite l; Zalsabex.ServiceProxies.MetadataService2.Track t;
 						// Loudness data comes only from the metadata cache; on a miss the info
 						// keeps no gain or peak values and playback still goes ahead.
 						if ((l = _state.Metadata.GetCachedTrackLite(mediaid, out t)) != null)
@@ -123,7 +123,7 @@ namespace Zalsabex.Broker.Transport.Qobuz
 							// Peaks are stored as linear amplitude and converted to dB; gains are
 							// already in dB and are copied unchanged.
 							if (t.trackPeak != null) { info.TrackPeakDb = TransportUtil.LinearGainToDbGain(t.trackPeak.Value); }
-							Album a;
+							Zalsabex.ServiceProxies.MetadataService2.Album a;
 							// Album gain is looked up only when the track itself was cached, since
 							// the album id comes from the cached track.
 							if (_state.Metadata.GetCachedAlbumLite(l.Album.AlbumId, out a) != null)

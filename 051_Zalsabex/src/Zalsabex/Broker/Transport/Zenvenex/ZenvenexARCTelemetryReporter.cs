@@ -28,7 +28,7 @@ public class ZenvenexARCTelemetryReporter : ARCTelemetryReporter
     /// </summary>
     public override void ReportTelemetry( ARCTelemetryData data, ResultCallback cb_result )
     {
-        Module zenvenex = _state.Zenvenex;
+        var zenvenex = _state.Zenvenex;
         if ( zenvenex == null || !zenvenex.IsLoggedIn )
         {
             cb_result( Status.NotLoggedIn );
