@@ -381,13 +381,13 @@ namespace Meltelio
 		}
 
 		/// <summary>
-		/// Writes the image to the specified destination stream in the specified format.  Note: this
+		/// Writes the image to the specified destination stream in the specified format (PNG when none is given).  Note: this
 		/// aliases the buffer, so it's effectively free.
 		/// </summary>
 		/// <returns>The bitmap in the layout that was written</returns>
 		/// <param name="output">Where to write the image</param>
 		/// <param name="format">What format to use to write it</param>
-		public unsafe Bitmap Save (System.IO.Stream output, ImageFormat format)
+		public unsafe Bitmap Save (System.IO.Stream output, ImageFormat format = ImageFormat.Png)
 		{
 			// Format conversions are done on a shallow clone so this bitmap keeps its layout. The
 			// clone is returned so callers can see the layout that was written.

@@ -365,6 +365,8 @@ public class ComplexTextRun
     Text,
     Whitespace,
     VerticalSpace,
-    Format
+    Format,
+    /// <summary>List bullets and numbers, drawn like text.</summary>
+    BulletsAndNumbers
   }
 }

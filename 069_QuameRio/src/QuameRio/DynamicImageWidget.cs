@@ -806,7 +806,7 @@ namespace QuameRio
 					{
 						int iw = dimg.OriginalWidth;
 						int ih = dimg.OriginalHeight;
-						var faceArea = new List<System.Drawing.Rectangle>();
+						var faceArea = new List<Rectangle>();
 						faceArea.AddRange(features.Faces);
 						// The box around all detected faces, in original pixel units, scaled below
 						// to texture units.

@@ -20,6 +20,8 @@ namespace QuameRio
 		readonly List<WindowWidget> _dirtytopwidgets = new List<WindowWidget>();
 		readonly List<WindowWidget> _toplevels = new List<WindowWidget>();
 		readonly HashSet<Widget> _seenactionwidgets = new HashSet<Widget>();
+		readonly Dictionary<string, TextFont> _fonts = new Dictionary<string, TextFont>();
+		Caltevia.FontSource _fontsource;
 
 		public Engine(DeviceTarget dt, Window window)
 		{
@@ -27,12 +29,47 @@ namespace QuameRio
 			_window = window;
 			Timers = new Timers();
 			RootRenNode = new RenNode(null);
+			DynamicImageLoader = new DynamicImageLoader(this);
+			FontEngine = new Caltevia.Engine(ScaleFactor);
+			GlyphTextureCache = new GlyphTextureCache(this);
 		}
 
 		public DeviceTarget DeviceTarget { get { return _dt; } }
 		public Window Window { get { return _window; } }
 		public Timers Timers { get; }
 		public RenNode RootRenNode { get; }
+		public DynamicImageLoader DynamicImageLoader { get; }
+
+		/// <summary>Lays text out and shapes it, at the window's scale.</summary>
+		public Caltevia.Engine FontEngine { get; }
+
+		/// <summary>The glyphs of laid-out text, rendered into font textures.</summary>
+		public GlyphTextureCache GlyphTextureCache { get; }
+
+		/// <summary>Where fonts come from: the Noto fonts among the resources, unless set.</summary>
+		public Caltevia.FontSource FontSource
+		{
+			get { return _fontsource ??= new Caltevia.NotoFontSource(FontEngine); }
+			set { _fontsource = value; }
+		}
+
+		/// <summary>Registers a font the markup defines, under its name.</summary>
+		public void AddFontDefinition(TextFont font)
+		{
+			_fonts[font.Name] = font;
+		}
+
+		/// <summary>The font defined under that name, or null.</summary>
+		public TextFont GetFont(string name)
+		{
+			return name != null && _fonts.TryGetValue(name, out var font) ? font : null;
+		}
+
+		public bool TryGetFont(string name, out TextFont font)
+		{
+			font = GetFont(name);
+			return font != null;
+		}
 		public BrooContext ScriptContext { get; set; }
 		public bool RenderTrace { get; set; }
 
@@ -53,6 +90,7 @@ namespace QuameRio
 		public void OnScaleFactorChanged()
 		{
 			LastGlobalRelayoutMs = Environment.TickCount64;
+			FontEngine.DisplayScale = ScaleFactor;
 			ScaleFactorChanged?.Invoke();
 			foreach (var w in _toplevels.ToArray())
 				w.RequestLayout();

@@ -252,7 +252,7 @@ namespace QuameRio {
 		private void SetAlignment(ContentAlignment alignment) {
 			switch (alignment) {
 				case ContentAlignment.BottomCenter: {
-						this._ctl.HorizontalTextAlignment = HorizontalTextAlignment.Center;
+						this._ctl.HorizontalTextAlignment = HorizontalTextAlignment.Middle;
 						this._ctl.VerticalTextAlignment = VerticalTextAlignment.Bottom;
 					}
 					break;
@@ -272,7 +272,7 @@ namespace QuameRio {
 					}
 					break;
 				case ContentAlignment.MiddleCenter: {
-						this._ctl.HorizontalTextAlignment = HorizontalTextAlignment.Center;
+						this._ctl.HorizontalTextAlignment = HorizontalTextAlignment.Middle;
 						this._ctl.VerticalTextAlignment = VerticalTextAlignment.Middle;
 					}
 					break;
@@ -292,7 +292,7 @@ namespace QuameRio {
 					}
 					break;
 				case ContentAlignment.TopCenter: {
-						this._ctl.HorizontalTextAlignment = HorizontalTextAlignment.Center;
+						this._ctl.HorizontalTextAlignment = HorizontalTextAlignment.Middle;
 						this._ctl.VerticalTextAlignment = VerticalTextAlignment.Top;
 					}
 					break;
@@ -944,7 +944,7 @@ namespace QuameRio {
 			WidgetState state = this.State;
 
 			if (_hasregions) {
-				state.Unset(WidgetState.Hovered); // we have to do this to prevent exclusion of updating hovered regions if we had one before hovered was unset
+				state.Unset(WidgetState.Hover); // we have to do this to prevent exclusion of updating hovered regions if we had one before hovered was unset
 			}
 
 			// Each style value is applied only when the matching property was not set explicitly,

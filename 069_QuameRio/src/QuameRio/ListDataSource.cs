@@ -77,6 +77,8 @@ namespace QuameRio
 
         public int IndexOf(T item) { return _items.IndexOf(item); }
         public bool Contains(T item) { return _items.Contains(item); }
+        /// <summary>Whether other holds the same items in the same order; null counts as empty.</summary>
+        public bool DataSequenceEqual(IEnumerable<T> other) { return System.Linq.Enumerable.SequenceEqual(_items, other ?? System.Array.Empty<T>()); }
         public void CopyTo(T[] array, int arrayIndex) { _items.CopyTo(array, arrayIndex); }
         public T[] ToArray() { return _items.ToArray(); }
 

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Threading.Tasks;
+using Zalsabex;
 using Zendazo;
+using Icon = Meltelio.Icon;
 
 namespace QuameRio
 {
@@ -17,6 +19,7 @@ namespace QuameRio
 		readonly Dictionary<string, string> _colors = new Dictionary<string, string>();
 		readonly Dictionary<string, Str> _strs = new Dictionary<string, Str>();
 		readonly Dictionary<string, Drawable> _drawables = new Dictionary<string, Drawable>();
+		readonly Dictionary<string, Icon> _icons = new Dictionary<string, Icon>();
 
 		public LoadContext(Engine engine, LoadContext parent, BrooContext brooContext)
 		{
@@ -95,6 +98,38 @@ namespace QuameRio
 				if (lc._drawables.TryGetValue(name, out var d))
 					return d;
 			return null;
+		}
+
+		/// <summary>
+		/// The icon of that name: one this context or a parent already has, else the image
+		/// resource of that name ("~/" names a path under the resources), loaded once.
+		/// </summary>
+		public Icon GetIcon(string name)
+		{
+			for (var lc = this; lc != null; lc = lc.Parent)
+				if (lc._icons.TryGetValue(name, out var icon))
+					return icon;
+			var root = this;
+			while (root.Parent != null)
+				root = root.Parent;
+			return root._icons[name] = GetIconFromFile(name, NullSize.Null, false, false);
+		}
+
+		/// <summary>
+		/// Loads an image resource into a texture of its own, at size where given (device pixels);
+		/// wrap repeats it (tiled images). Throws when there is no such resource or it can't be
+		/// loaded.
+		/// </summary>
+		public Icon GetIconFromFile(string path, NullSize size, bool wrap, bool genMipmaps)
+		{
+			var name = path.StartsWith("~/", StringComparison.Ordinal) ? path.Substring(2) : path;
+			if (AppEnvironment.PathForResource(name, false) == null)
+				throw new System.IO.FileNotFoundException("no image resource " + path);
+			var texture = OpenGlTexture.LoadResourceFull(Engine.DeviceTarget, name, (int?)size.Width, (int?)size.Height, true, wrap, genMipmaps, false, false, true).Result;
+			if (texture == null)
+				throw new FormatException("could not load image resource " + path);
+			return new Icon(texture, 0, 0, texture.ContentUvWidth, texture.ContentUvHeight,
+				new SizeF(texture.ContentWidth, texture.ContentHeight), !texture.ContentIsOpaque, texture.ContentIsPremultiplied);
 		}
 	}
 }

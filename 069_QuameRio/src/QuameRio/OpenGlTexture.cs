@@ -187,7 +187,7 @@ public class OpenGlTexture: DeviceTexture, IDisposable, IComparable<DeviceTextur
 
 				if (doScale)
 				{
-					Meltelio.Utils.FitScaleSize(w, h, max_w, max_h, ref scaleW, ref scaleH);
+					Meltelio.Utils.FitScaleSize(w, h, max_w, max_h, out scaleW, out scaleH);
 				}
 
 				// Three-channel data goes to a pinned managed buffer instead of straight into the
@@ -351,7 +351,7 @@ public class OpenGlTexture: DeviceTexture, IDisposable, IComparable<DeviceTextur
 				}
 				else
 				{
-					if (info.Item3 == 1)
+					if (info.Item6 == 1)
 					{
 						// Single-channel images are replicated to grey only when the reported
 						// colour order is pure red; otherwise they use the BGRA swizzle.

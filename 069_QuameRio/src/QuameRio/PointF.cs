@@ -20,6 +20,9 @@ namespace QuameRio
 
 		public bool IsEmpty => X == 0 && Y == 0;
 
+		/// <summary>Style offsets (drop shadows) are given in whole units.</summary>
+		public static implicit operator PointF(System.Drawing.Point p) => new PointF(p.X, p.Y);
+
 		public static PointF operator +(PointF p, SizeF s) => new PointF(p.X + s.Width, p.Y + s.Height);
 
 		public static PointF operator -(PointF p, SizeF s) => new PointF(p.X - s.Width, p.Y - s.Height);

@@ -24,6 +24,14 @@ namespace QuameRio
 			Height = height;
 		}
 
+		public int Left => X;
+
+		public int Top => Y;
+
+		public int Right => X + Width;
+
+		public int Bottom => Y + Height;
+
 		public static bool operator ==(Rectangle a, Rectangle b) => a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
 
 		public static bool operator !=(Rectangle a, Rectangle b) => !(a == b);

@@ -191,7 +191,7 @@ namespace QuameRio
 		/// <summary>
 		/// The flag selects which mask loses the bits, mirroring Set.
 		/// </summary>
-		public void Unset(int state, bool value)
+		public void Unset(int state, bool value = true)
 		{
 			if (value) PlusState &= ~state;
 			else MinusState &= ~state;

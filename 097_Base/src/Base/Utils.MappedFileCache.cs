@@ -61,7 +61,10 @@ public static partial class Utils
             }
         }
 
-        public static unsafe MappedFile AcquireMappedFile(string path)
+        /// <summary>
+        /// mapName names the map for other processes (null: unnamed).
+        /// </summary>
+        public static unsafe MappedFile AcquireMappedFile(string path, string mapName = null)
         {
             path = Path.GetFullPath(path);
             lock (_lock)
@@ -72,7 +75,7 @@ public static partial class Utils
                     // An empty file cannot be mapped; it is leased with no bytes.
                     if (entry.Size > 0)
                     {
-                        entry.File = MemoryMappedFile.CreateFromFile(path, FileMode.Open, null, 0, MemoryMappedFileAccess.Read);
+                        entry.File = MemoryMappedFile.CreateFromFile(path, FileMode.Open, mapName, 0, MemoryMappedFileAccess.Read);
                         entry.View = entry.File.CreateViewAccessor(0, entry.Size, MemoryMappedFileAccess.Read);
                         byte* p = null;
                         entry.View.SafeMemoryMappedViewHandle.AcquirePointer(ref p);

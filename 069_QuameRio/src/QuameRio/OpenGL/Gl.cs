@@ -96,6 +96,7 @@ namespace QuameRio.OpenGL
 		public const int GL_MAP_UNSYNCHRONIZED_BIT = 0x0020;
 		public const int GL_MAP_PERSISTENT_BIT = 0x0040;
 		public const int GL_RGBA8 = 0x8058;
+		public const int GL_R8 = 0x8229;
 
 		static int _lastname;
 
