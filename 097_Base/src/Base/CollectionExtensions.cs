@@ -13,6 +13,12 @@ public static class CollectionExtensions
             c.Add(x);
     }
 
+    public static void RemoveAll<T>(this ICollection<T> c, IEnumerable<T> items)
+    {
+        foreach (var x in items)
+            c.Remove(x);
+    }
+
     /// <summary>
     /// The items in order, in lists of size items; the last list holds what is left.
     /// </summary>
@@ -36,6 +42,17 @@ public static class CollectionExtensions
     public static IEnumerable<T> Distinct<T, K>(this IEnumerable<T> items, System.Func<T, K> key)
     {
         return System.Linq.Enumerable.DistinctBy(items, key);
+    }
+
+    /// <summary>
+    /// A dictionary of the items by key; where a key comes again, the first item keeps it.
+    /// </summary>
+    public static Dictionary<K, T> ToDictionaryDupsOk<T, K>(this IEnumerable<T> items, System.Func<T, K> key)
+    {
+        var ret = new Dictionary<K, T>();
+        foreach (var x in items)
+            ret.TryAdd(key(x), x);
+        return ret;
     }
 
     public static HashSet<T> ToSet<T>(this IEnumerable<T> items)

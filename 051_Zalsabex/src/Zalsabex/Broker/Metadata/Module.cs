@@ -89,7 +89,7 @@ namespace Zalsabex.Broker.Metadata
 
                 // GenericContext is the default for null contexts, unknown key names and
                 // unrecognised collections, so it must exist before any lookup runs.
-                GenericContext = new Context(this, "generic", _state.Music.Library, null, MediaSource.Unknown, MediaSource.File, Locations.MetadataService);
+                GenericContext = new Context(this, "generic", _state.Music.Library, null, MediaSource.None, MediaSource.Local, Locations.MetadataService);
                 StreamingContext = new Context(
                     this,
                     "streaming",
@@ -514,14 +514,14 @@ namespace Zalsabex.Broker.Metadata
             {
                 metacx = metacx ?? GenericContext;
 
-                const MSP.ExplicitContent excon = MSP.ExplicitContent.Omit;
+                const MSP.ExplicitContent excon = MSP.ExplicitContent.Exclude;
                 const MSP.DependencyMode deps = MSP.DependencyMode.None;
  
                 // ArtistCredit ids are dropped before the request, so the returned list can be
                 // shorter than albumids and is not matched to it by position.
                 var result = await _proxy.TranslateAlbums(
                     albumids.Where(x => x.Type != SooidType.ArtistCredit).Select(x => x.ToString()).ToList(),
-                    MSP.TranslateMode.DoNothing, 
+                    MSP.TranslateMode.TranslateNothing, 
                     excon,
                     deps, 
                     false,
