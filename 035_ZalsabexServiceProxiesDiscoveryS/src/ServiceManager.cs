@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Base;
+using Zalsabex.JSONExtensions;
 using Zalsabex.ServiceProxies.DiscoveryService;
 
 namespace Zalsabex
@@ -141,6 +142,19 @@ namespace Zalsabex
         public string DeviceId { get; }
         public JDictionary Properties { get; }
         public IList<ServiceInternetDiscoveryService> Services { get; }
+
+        // The first local endpoint of the device's services: where it answers on the LAN.
+        Uri Endpoint => Services.SelectMany(x => x.LocalEndpoints).Select(x => new Uri(x)).First();
+
+        public System.Net.IPAddress Address => System.Net.IPAddress.Parse(Endpoint.Host);
+        public int HttpPort => Endpoint.Port;
+
+        // The same fields a box sends over SOOD (serial_number, device_vendor, ...), in the
+        // camel case of the device properties (displayVersion).
+        public string SerialNumber => Properties.GetOptString("serialNumber");
+        public string DeviceVendor => Properties.GetOptString("deviceVendor");
+        public string DeviceModel => Properties.GetOptString("deviceModel");
+        public string DisplayVersion => Properties.GetOptString("displayVersion");
     }
 
     public class ServiceInternetDiscoveryService

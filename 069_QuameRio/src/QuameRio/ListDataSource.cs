@@ -65,7 +65,7 @@ namespace QuameRio
         /// <summary>
         /// Replaces the whole contents with one Changed.
         /// </summary>
-        public void Reset(IEnumerable<T> items)
+        public void Replace(IEnumerable<T> items)
         {
             _items.Clear();
             if (items != null) _items.AddRange(items);

@@ -105,6 +105,17 @@ namespace Zalsabex
         }
 
         /// <summary>
+        /// Run on the calling thread: at once when already on it, else scheduled without waiting
+        /// </summary>
+        public void Invoke(Action t, string name = null, string stacktrace = null)
+        {
+            if (IsInvokeRequired)
+                Post(t, name, stacktrace);
+            else
+                t();
+        }
+
+        /// <summary>
         /// Compares thread ids only, so it stays true on another thread even when both threads
         /// share one context.
         /// </summary>

@@ -14,6 +14,14 @@ public static class CollectionExtensions
     }
 
     /// <summary>
+    /// The items in a new queue, first item first.
+    /// </summary>
+    public static Queue<T> ToQueue<T>(this IEnumerable<T> items)
+    {
+        return new Queue<T>(items);
+    }
+
+    /// <summary>
     /// The items in order, in lists of size items; the last list holds what is left.
     /// </summary>
     public static IEnumerable<List<T>> Partition<T>(this IEnumerable<T> items, int size)

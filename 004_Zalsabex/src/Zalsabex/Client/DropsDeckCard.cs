@@ -236,7 +236,7 @@ namespace Zalsabex.Client
 
             // Direction comes from the current flag, so the same tap adds or removes.
             bool adding = !property_in_listen_later;
-            ListenLaterState state = adding ? ListenLaterState.Auditioned : ListenLaterState.Neither;
+            ListenLaterState state = adding ? ListenLaterState.Pending : ListenLaterState.None;
             if (target == DropsListenLaterTarget.Track)
             {
                 // The track is captured so the callback works on the same track even if the card

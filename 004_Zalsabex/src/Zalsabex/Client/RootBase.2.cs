@@ -220,7 +220,7 @@ namespace Zalsabex.Client
                 {
                     // Loopback targets are skipped because they would always map to the loopback
                     // interface and are not visible to other machines.
-                    if (!IPAddress.IsLoopback(ip) && Eldelin.IPAddresses.TryGetLocalInterfaceAddress(ip, ref localiface))
+                    if (!IPAddress.IsLoopback(ip) && Eldelin.IPAddresses.TryGetLocalInterfaceAddress(ip, out localiface))
                     {
                         int ct = 0;
                         // TryGetValue leaves ct at zero for an interface not yet seen, so the
@@ -774,7 +774,7 @@ namespace Zalsabex.Client
                 i = l.IndexOf(':');
                 // Entries without a colon or a numeric id are skipped. Duplicate ids are kept only
                 // on their first occurrence.
-                if (i != -1 && Base.Utils.TryParseLong(l.Substring(i + 1), ref id) && !idsfound.Contains(id))
+                if (i != -1 && Base.Utils.TryParseLong(l.Substring(i + 1), out id) && !idsfound.Contains(id))
                 {
                     // The id's type decides the bucket. Ids that are neither performers nor albums
                     // are still recorded as seen, but not returned.

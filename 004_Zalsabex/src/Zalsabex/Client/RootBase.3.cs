@@ -229,7 +229,7 @@ public bool property_show_hover_tooltips {
 
             Broker.Library.GenreQuery(account_id, new GenreQueryCriteria {
                 UiLanguage = uiLanguage,
-                Ordering = new GenreQueryOrdering { Ordering = GenreOrdering.NameDescending },
+                Ordering = new GenreQueryOrdering { Ordering = GenreOrdering.Name, Direction = OrderingDirection.Descending },
                 LimitToParent = focus.LimitToParent,
                 MaximumLevel = focus.MaximumLevel,
                 RequireInUse = focus.RequireInUse,

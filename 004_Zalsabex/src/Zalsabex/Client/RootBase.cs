@@ -152,12 +152,12 @@ namespace Zalsabex.Client
                 _globalscope.Set("webui_strings", WebViewStrings);
                 _globalscope.Set("debug", new DebugScriptObject());
                 _globalscope.Set("utils", new ScriptUtils());
-                _globalscope.Set("searchutils", new Zalsabex.Search.Utils.SearchUtils());
+                _globalscope.Set("searchutils", new Zalsabex.Client.SearchUtils());
                 _globalscope.Set("sw", new StopwatchScriptObject());
                 _globalscope.Set("imagehelper", new ImageHelperScriptObject(LoadContext));
                 _globalscope.Set("languages", Languages);
                 _globalscope.Set("localization", Localization);
-                _globalscope.Set("playlists", () => Playlists = new Playlists(this));
+                _globalscope.Set("playlists", () => Playlists = new Zalsabex.Client.Models.Playlists(this));
                 _globalscope.Set("correction", () => Correction = new Correction(this));
                 _globalscope.Set("alerts", () => Alerts = new Alerts(this));
                 _globalscope.Set("analytics", () => Analytics = new Zalsabex.Client.Models.Analytics(this));
@@ -438,18 +438,18 @@ namespace Zalsabex.Client
 
         private void ev_broker_connection_status_changed(Zalsabex.Broker.Api.RemoteBroker broker, Zalsabex.Broker.Api.ConnectionStatus oldstatus, Zalsabex.Broker.Api.ConnectionStatus newstatus)
         {
-            // Leaving RemoteControlling always clears ready. Entering it sets ready only if the
+            // Leaving Connected always clears ready. Entering it sets ready only if the
             // remote broker already has an account.
             if (oldstatus == newstatus)
                 return;
 
-            if (oldstatus == Zalsabex.Broker.Api.ConnectionStatus.RemoteControlling)
+            if (oldstatus == Zalsabex.Broker.Api.ConnectionStatus.Connected)
             {
                 this._brokerready = false;
                 if (BrokerReadyChanged != null)
                     BrokerReadyChanged();
             }
-            else if (newstatus == Zalsabex.Broker.Api.ConnectionStatus.RemoteControlling && broker.Broker.Accounts.Account != null)
+            else if (newstatus == Zalsabex.Broker.Api.ConnectionStatus.Connected && broker.Broker.Accounts.Account != null)
             {
                 this._brokerready = true;
                 if (BrokerReadyChanged != null)

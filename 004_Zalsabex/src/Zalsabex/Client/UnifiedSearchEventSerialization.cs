@@ -13,7 +13,7 @@ namespace Zalsabex.Client
     /// </summary>
     public static class UnifiedSearchEventSerialization
     {
-        public static JDictionary ToJDictionary(UnifiedSearchEvent searchEvent)
+        public static JDictionary ToJDictionary(this UnifiedSearchEvent searchEvent)
         {
             var root = new JDictionary
             {

@@ -30,7 +30,7 @@ namespace Zalsabex.Client
 			// once.
 			var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
 			var overlay = FavoriteOrBanOverlayProperty.Get(o);
-			var state = value ? FavoriteBanState.Favorite : FavoriteBanState.NotMarked;
+			var state = value ? FavoriteBanState.Favorite : FavoriteBanState.None;
 			var seq = ++_favban_seq;
 			overlay[profile] = Tuple.Create(state, seq);
 			RootBase.Instance.NotifyChanged(o);
@@ -57,7 +57,7 @@ namespace Zalsabex.Client
 		{
 			var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
 			var overlay = FavoriteOrBanOverlayProperty.Get(o);
-			var state = value ? FavoriteBanState.Banned : FavoriteBanState.NotMarked;
+			var state = value ? FavoriteBanState.Ban : FavoriteBanState.None;
 			var seq = ++_favban_seq;
 			overlay[profile] = Tuple.Create(state, seq);
 			RootBase.Instance.NotifyChanged(o);
@@ -102,7 +102,7 @@ namespace Zalsabex.Client
 			var overlay = FavoriteOrBanOverlayProperty.Get(o);
 			Tuple<FavoriteBanState, int> pending;
 			if(overlay.TryGetValue(profile, out pending))
-				return pending.Item1 == FavoriteBanState.Banned;
+				return pending.Item1 == FavoriteBanState.Ban;
 
 			return o.IsBanned[profile];
 		}

@@ -420,7 +420,7 @@ namespace Zalsabex.Client {
 
 				while (i < 10 && idx < o.Count) {
 					i++;
-					AlbumEdit e = new() { AlbumId = o[idx].AlbumId };
+					Zalsabex.Broker.Api.AlbumEdit e = new() { AlbumId = o[idx].AlbumId };
 					e.IsUserHidden.EditValue = true;
 					l.Albums.Add(e);
 					idx++;
@@ -439,7 +439,7 @@ namespace Zalsabex.Client {
 
 				while (i < 10 && idx < o.Count) {
 					i++;
-					AlbumEdit e = new() { AlbumId = o[idx].AlbumId };
+					Zalsabex.Broker.Api.AlbumEdit e = new() { AlbumId = o[idx].AlbumId };
 					// Unhiding clears the user edit instead of writing false.
 					e.IsUserHidden.ClearEdits = true;
 					l.Albums.Add(e);
@@ -461,7 +461,7 @@ namespace Zalsabex.Client {
 
 				while (i < 100 && idx < o.Count) {
 					i++;
-					TrackEdit e = new() { TrackId = o[idx].TrackId };
+					Zalsabex.Broker.Api.TrackEdit e = new() { TrackId = o[idx].TrackId };
 					e.IsUserHidden.EditValue=true;
 					l.Tracks.Add(e);
 					idx++;
@@ -480,7 +480,7 @@ namespace Zalsabex.Client {
 
 				while (i < 100 && idx < o.Count) {
 					i++;
-					TrackEdit e = new() { TrackId = o[idx].TrackId };
+					Zalsabex.Broker.Api.TrackEdit e = new() { TrackId = o[idx].TrackId };
 					e.IsUserHidden.ClearEdits = true;
 					l.Tracks.Add(e);
 					idx++;
@@ -528,7 +528,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Banned, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Ban, (Base.Result res) => {
 				});
 			}
 		}
@@ -548,7 +548,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.None, (Base.Result res) => {
 				});
 			}
 		}
@@ -574,7 +574,7 @@ namespace Zalsabex.Client {
 				// The batch size is copied into a local, so each callback subtracts its own batch
 				// even though list is reassigned.
 				var batchCount = list.Count;
-				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Wanted, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Pending, (Base.Result res) => {
 					leftover -= batchCount;
 					if (leftover == 0) {
 						cb(Status.Success);
@@ -600,7 +600,7 @@ namespace Zalsabex.Client {
 				}
 
 				var batchCount = list.Count;
-				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.None, (Base.Result res) => {
 					leftover -= batchCount;
 					if(leftover == 0) { 
 						cb(Status.Success);
@@ -660,7 +660,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.None, (Base.Result res) => {
 				});
 			}
 		}
@@ -680,7 +680,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Banned, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Ban, (Base.Result res) => {
 				});
 			}
 		}
@@ -702,7 +702,7 @@ namespace Zalsabex.Client {
 				}
 
 				var batchCount = list.Count;
-				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Wanted, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Pending, (Base.Result res) => {
 					leftover -= batchCount;
 					if (leftover == 0) {
 						cb(Status.Success);
@@ -728,7 +728,7 @@ namespace Zalsabex.Client {
 				}
 
 				var batchCount = list.Count;
-				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.None, (Base.Result res) => {
 					leftover -= batchCount;
 					if (leftover == 0) {
 						cb(Status.Success);
@@ -773,7 +773,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Banned, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Ban, (Base.Result res) => {
 				});
 			}
 		}
@@ -793,7 +793,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.None, (Base.Result res) => {
 				});
 			}
 		}
@@ -815,7 +815,7 @@ namespace Zalsabex.Client {
 				}
 
 				var batchCount = list.Count;
-				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Wanted, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Pending, (Base.Result res) => {
 					leftover -= batchCount;
 					if (leftover == 0) {
 						cb(Status.Success);
@@ -842,7 +842,7 @@ namespace Zalsabex.Client {
 				}
 
 				var batchCount = list.Count;
-				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.SetListenLaterState(p.ProfileId, list, ListenLaterState.None, (Base.Result res) => {
 					leftover -= batchCount;
 					if (leftover == 0) {
 						cb(Status.Success);
@@ -887,7 +887,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Banned, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Ban, (Base.Result res) => {
 				});
 			}
 		}
@@ -907,7 +907,7 @@ namespace Zalsabex.Client {
 					idx++;
 				}
 
-				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.Neutral, (Base.Result res) => {
+				RootBase.Instance.Broker.Library.FavoriteOrBan(p.ProfileId, list, FavoriteBanState.None, (Base.Result res) => {
 				});
 			}
 		}
@@ -921,7 +921,7 @@ namespace Zalsabex.Client {
 
 				while (i < 100 && idx < o.Count) {
 					i++;
-					TrackEdit e = new() { TrackId = o[idx].TrackId };
+					Zalsabex.Broker.Api.TrackEdit e = new() { TrackId = o[idx].TrackId };
 					e.ClearMetadataEdits = true;
 					l.Tracks.Add(e);
 					idx++;
@@ -940,7 +940,7 @@ namespace Zalsabex.Client {
 
 				while (i < 10 && idx < o.Count) {
 					i++;
-					PerformerEdit e = new() { PerformerId = o[idx].PerformerId };
+					Zalsabex.Broker.Api.PerformerEdit e = new() { PerformerId = o[idx].PerformerId };
 					e.ClearMetadataEdits = true;
 					l.Performers.Add(e);
 					idx++;
@@ -959,7 +959,7 @@ namespace Zalsabex.Client {
 
 				while (i < 10 && idx < o.Count) {
 					i++;
-					AlbumEdit e = new() { AlbumId = o[idx].AlbumId };
+					Zalsabex.Broker.Api.AlbumEdit e = new() { AlbumId = o[idx].AlbumId };
 					e.ClearMetadataEdits = true;
 					l.Albums.Add(e);
 					idx++;
@@ -1239,7 +1239,7 @@ namespace Zalsabex.Client {
 				// Only a successful state carries an instant search event. Any other outcome
 				// clears it, so the next publish finds nothing and only logs a trace.
 				_currentInstantSearchEvent =
-					res.IsSuccess && res.Value.SearchResultState == SearchResultState.Success
+					res.IsSuccess && res.Value.SearchResultState == SearchResultState.Complete
 						? res.Value.InstantSearchEvent
 						: null;
 			});
@@ -1313,7 +1313,7 @@ namespace Zalsabex.Client {
 			if (searchId == null || !_popupOpenSearches.Contains(searchId)) return;
 
 			switch (results?.SearchResultState) {
-				case SearchResultState.Success:
+				case SearchResultState.Complete:
 					// A null result list counts as zero results shown, not as a failure.
 					var popupResults = results.AutocompleteResults?.ToList() ?? new List<AutocompleteResult>();
 					Zalsabex.Client.Models.Analytics.SearchTracker.Shown(searchId, CountsByType(popupResults), latencyMs, NowMs(), null);
@@ -1393,7 +1393,7 @@ namespace Zalsabex.Client {
 
 		/// <summary>
 		/// Publishes the current instant search analytic, then clears
-		/// Will not publish if there is no instant search. This is common. The only result state that creates an instant search is SearchResultState.Success.
+		/// Will not publish if there is no instant search. This is common. The only result state that creates an instant search is SearchResultState.Complete.
 		/// </summary>
 		/// <param name="selectedPosition">position of the search result that was selected, or null if none were selected</param>
 		/// <param name="seeAllResultsClicked">true if the see all results button was clicked before publishing</param>
@@ -1522,7 +1522,7 @@ namespace Zalsabex.Client {
 					// The request was cancelled before the search finished.
 					EndPageSearch(searchId, "REQUEST_CANCELLED", false, null);
 					break;
-				case SearchResultState.Success:
+				case SearchResultState.Complete:
 					search.Results = result.Value.SearchPageEvent;
 					search.LatencyMs = latencyMs;
 					// Counts are reported twice: over all results, and over library items only.
@@ -1795,7 +1795,7 @@ namespace Zalsabex.Client {
 
 		public static object property_get_toplevel_genre_names(Zalsabex.Broker.Api.Library lib) {
 			// A missing name list is returned as an empty data source, never null.
-			return lib.ToplevelGenreNames ?? new ListDataSource<string>();
+			return (object)lib.ToplevelGenreNames ?? new ListDataSource<string>();
 		}
 
 		public static bool property_get_supports_get_onebox_heyday_albums(Zalsabex.Broker.Api.Library library) {

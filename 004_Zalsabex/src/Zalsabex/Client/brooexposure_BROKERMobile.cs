@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Base;
+using Utils = Base.Utils;
 using Zendazo;
 using Zalsabex.Broker.Api;
 

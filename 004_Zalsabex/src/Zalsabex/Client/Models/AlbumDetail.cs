@@ -212,7 +212,7 @@ namespace Zalsabex.Client.Models
 				creds = creds.Concat(_album.Tracks.SelectMany(t => t.Credits));
 
 				var trackcredits = creds.ToArray();
-				if(trackcredits.Length > 0 && _album.property_get_is_show()==false)
+				if(trackcredits.Length > 0 && brooexposure_BROKERAlbumLite.property_get_is_show(_album)==false)
 					_credits = new Credits(trackcredits);
 				else
 					_credits = null;
@@ -837,7 +837,7 @@ namespace Zalsabex.Client.Models
 							// A live track that is part of a show counts as not live here. The two
 							// live counts therefore always add up to the number of accepted
 							// tracks.
-							if (track.IsLive && !track.property_get_is_show()) IsLiveCount++; else IsNotLiveCount++;
+							if (track.IsLive && !brooexposure_BROKERTrackLite.property_get_is_show(track)) IsLiveCount++; else IsNotLiveCount++;
 						}
 
 						// The facet variables are either topfilter itself or their own clone. A

@@ -134,7 +134,7 @@ namespace Zalsabex.Client.Models
         public void Commit(System.Action<string, AlbumBase> cb_result)
         {
             var edits = new LibraryEdit();
-            var albumedit = new AlbumEdit();
+            var albumedit = new Zalsabex.Broker.Api.AlbumEdit();
             // The order of the tracks here is the displayed disc order followed by track order.
             // The album reported back comes from the first track, which throws when there are no
             // tracks.
@@ -142,7 +142,7 @@ namespace Zalsabex.Client.Models
 
             foreach (var track in tracks)
             {
-                var trackedit = new TrackEdit { TrackId = track.Info.Track.TrackId };
+                var trackedit = new Zalsabex.Broker.Api.TrackEdit { TrackId = track.Info.Track.TrackId };
                 edits.Tracks.Add(trackedit);
 
                 // Every track points at the same new AlbumEdit's id, which places them all in one
@@ -409,9 +409,9 @@ namespace Zalsabex.Client.Models
                     if (!tracks_by_number.Add(System.Tuple.Create(track.MediaNumber, track.TrackNumber)))
                         HasDuplicateTracks = true;
 
-                    if (track.Info.ContentSource == ListenerContentSource.Tidal)
+                    if (track.Info.ContentSource == MediaSource.Tidal)
                         ++TidalTrackCount;
-                    if (track.Info.ContentSource == ListenerContentSource.Qobuz)
+                    if (track.Info.ContentSource == MediaSource.Qobuz)
                         ++QobuzTrackCount;
 
                     // The prefix is cut to the first differing character and later trimmed back to
@@ -576,7 +576,7 @@ namespace Zalsabex.Client.Models
 
             // Groups are visited in SmartComparer key order, which decides which group keeps the
             // original number and which one moves.
-            groups.Sort((x, y) => SmartComparer.Compare(x.Key, y.Key));
+            groups.Sort((x, y) => new Zendazo.Lib.SmartComparer().Compare(x.Key, y.Key));
 
             var tracks_by_number = new HashSet<int>();
 

@@ -111,7 +111,7 @@ namespace Zalsabex.Client.Models
 			var mapping = ErrorCatalog.ResolveBrokerAlert(
 				alert.TextKey, alert.Type == Zalsabex.Broker.Api.AlertType.Error );
 			if( mapping == null ) return;
-			_root.Analytics?.ReportError( mapping.Value.id, "toast", detail: mapping.Value.detail );
+			_root.Analytics?.ReportError( mapping.Value.ErrorId, "toast", detail: mapping.Value.LegacyText );
 		}
 
 		void checktimer()

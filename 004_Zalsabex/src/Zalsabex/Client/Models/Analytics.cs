@@ -455,7 +455,7 @@ namespace Zalsabex.Client.Models
             return true;
         }
 
-        public void ReportError(string errorId, string presentation, string messageKey,
+        public void ReportError(string errorId, string presentation, string messageKey = null,
             string detail = null, string contentSource = null, string endpointType = null)
         {
             if (!V2Enabled) return;

@@ -60,7 +60,7 @@ namespace Zalsabex.Client.Models
         public static void method_set_version(AlbumBase o, string version, Action<string> cb)
         {
             var r = new LibraryEdit();
-            var e = new AlbumEdit { AlbumId = o.AlbumId };
+            var e = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = o.AlbumId };
             if (version == null)
             {
                 e.Version.ClearEdits = true;
@@ -117,7 +117,7 @@ namespace Zalsabex.Client.Models
                             if (res.IsSuccess)
                             {
                                 var r = new LibraryEdit();
-                                var e = new AlbumEdit { AlbumId = o.AlbumId };
+                                var e = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = o.AlbumId };
                                 e.Images.AddValues = new List<Image> { res.Value };
                                 r.Albums.Add(e);
                                 // cb receives the uploaded image even when the library edit fails;
@@ -144,7 +144,7 @@ namespace Zalsabex.Client.Models
         public static void method_edit_remove_image(AlbumBase o, Image image, bool killcurrentedits, Action<string> cb)
         {
             var r = new LibraryEdit();
-            var e = new AlbumEdit { AlbumId = o.AlbumId };
+            var e = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = o.AlbumId };
             e.Images.RemoveValues = new List<Image> { image };
             // When set, user edits to the main image are also dropped, so removing the current
             // main image leaves no dangling choice.
@@ -159,7 +159,7 @@ namespace Zalsabex.Client.Models
         public static void method_edit_set_main_image(AlbumBase o, global::Zalsabex.Broker.Api.Image img, Action<string> cb)
         {
             var r = new LibraryEdit();
-            var e = new AlbumEdit { AlbumId = o.AlbumId };
+            var e = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = o.AlbumId };
             // Null clears both the base value and the edits, leaving the album with no main image.
             if (img == null)
             {

@@ -21,8 +21,8 @@ namespace Zalsabex.Client.Models
             if (!format.Format.HasValue) return false;
             switch (format.Format.Value)
             {
-                case FileFormat.MP3:
-                case FileFormat.AAC:
+                case FileFormat.Mp3:
+                case FileFormat.Aac:
                 case FileFormat.Vorbis:
                 case FileFormat.Other:
                     return false;

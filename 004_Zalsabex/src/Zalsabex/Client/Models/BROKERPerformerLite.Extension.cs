@@ -311,7 +311,7 @@ namespace Zalsabex.Client.Models
         {
             var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
             var dict = FavoriteOrBanOverlayProperty.Get(o);
-            var state = value ? FavoriteBanState.Favorite : FavoriteBanState.Neither;
+            var state = value ? FavoriteBanState.Favorite : FavoriteBanState.None;
             // The sequence number lets only the latest request clear the overlay. A reply to an
             // older request returns without calling cb.
             var seq = ++_favban_seq;
@@ -333,7 +333,7 @@ namespace Zalsabex.Client.Models
         {
             var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
             var dict = FavoriteOrBanOverlayProperty.Get(o);
-            var state = value ? FavoriteBanState.Ban : FavoriteBanState.Neither;
+            var state = value ? FavoriteBanState.Ban : FavoriteBanState.None;
             var seq = ++_favban_seq;
             dict[profile] = Tuple.Create(state, seq);
             RootBase.Instance.NotifyChanged(o);

@@ -130,7 +130,7 @@ namespace Zalsabex.Client.Models
     public class HistoryFocus : BrowserFocus, IJumpTo
     {
         HistoryOrdering _order;
-        OrderingDirection _direction = OrderingDirection.Desc;
+        OrderingDirection _direction = OrderingDirection.Descending;
 
         public HistoryFocus()
         {
@@ -139,7 +139,7 @@ namespace Zalsabex.Client.Models
         }
         public HistoryFocus(HistoryQueryCriteria c)
         {
-            _direction = OrderingDirection.Desc;
+            _direction = OrderingDirection.Descending;
             if (c.MinPlayDate.HasValue)
                 this.Get<PlayDateTimeFocusUnit>().Min = c.MinPlayDate.ToNullDate();
             if (c.MaxPlayDate.HasValue)

@@ -47,9 +47,9 @@ public class ClumpingBrowser : VirtualBrowser<TrackLite, TrackBase, TrackFocus, 
     public void method_commit(IList<TrackWrapForMerge> tracks, Action<string, AlbumLite> cb)
     {
         var edit = new LibraryEdit();
-        var editalbum = new AlbumEdit();
+        var editalbum = new Zalsabex.Broker.Api.AlbumEdit();
         foreach (var track in tracks) {
-            var edittrack = new TrackEdit {
+            var edittrack = new Zalsabex.Broker.Api.TrackEdit {
                 TrackId = track.property_track.TrackId
             };
             edit.Tracks.Add(edittrack);

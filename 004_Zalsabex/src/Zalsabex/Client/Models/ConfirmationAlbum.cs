@@ -215,7 +215,7 @@ public class ConfirmationAlbum {
     public void method_commit(Action<string> cb)
     {
         var edit = new LibraryEdit();
-        var editalbum = new AlbumEdit {
+        var editalbum = new Zalsabex.Broker.Api.AlbumEdit {
             AlbumId = _edit_albumid,
             ClearMetadataEdits = true
         };
@@ -229,7 +229,7 @@ public class ConfirmationAlbum {
             var file = _files[ix];
 
             if (file.property_exists) {
-                var edittrack = new TrackEdit {
+                var edittrack = new Zalsabex.Broker.Api.TrackEdit {
                     TrackId = file.TrackId,
                     ClearMetadataEdits = true
                 };

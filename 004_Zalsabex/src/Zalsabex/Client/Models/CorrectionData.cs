@@ -332,14 +332,14 @@ namespace Zalsabex.Client.Models
       // Re-enabling clears the album's and every track's metadata edits and the clear flag itself,
       // so the automatic match applies again. It differs from the disable method only in
       // ClearBaseValue.
-      var album_edit = new AlbumEdit { AlbumId = album.AlbumId, ClearMetadataEdits = true };
+      var album_edit = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = album.AlbumId, ClearMetadataEdits = true };
       album_edit.MetadataAlbumId.ClearBaseValue = false;
       album_edit.MetadataAlbumId.ClearEdits = true;
       edit.Albums.Add(album_edit);
 
       foreach (var track in album.Tracks)
       {
-        var track_edit = new TrackEdit { TrackId = track.TrackId, ClearMetadataEdits = true };
+        var track_edit = new Zalsabex.Broker.Api.TrackEdit { TrackId = track.TrackId, ClearMetadataEdits = true };
         track_edit.MetadataTrackId.ClearBaseValue = false;
         track_edit.MetadataTrackId.ClearEdits = true;
         edit.Tracks.Add(track_edit);
@@ -361,14 +361,14 @@ namespace Zalsabex.Client.Models
 
       // The same edit is made for the album and each of its tracks and sent as one library edit,
       // so they are changed together.
-      var album_edit = new AlbumEdit { AlbumId = album.AlbumId, ClearMetadataEdits = true };
+      var album_edit = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = album.AlbumId, ClearMetadataEdits = true };
       album_edit.MetadataAlbumId.ClearBaseValue = true;
       album_edit.MetadataAlbumId.ClearEdits = true;
       edit.Albums.Add(album_edit);
 
       foreach (var track in album.Tracks)
       {
-        var track_edit = new TrackEdit { TrackId = track.TrackId, ClearMetadataEdits = true };
+        var track_edit = new Zalsabex.Broker.Api.TrackEdit { TrackId = track.TrackId, ClearMetadataEdits = true };
         track_edit.MetadataTrackId.ClearBaseValue = true;
         track_edit.MetadataTrackId.ClearEdits = true;
         edit.Tracks.Add(track_edit);
@@ -413,8 +413,8 @@ namespace Zalsabex.Client.Models
 
                         var mts = etiresult.Value.Select(eti => new MusicTags(eti.FileTagsMulti));
 
-                        var vote_artist = new MajorityVote<string>();
-                        var vote_album = new MajorityVote<string>();
+                        var vote_artist = new Zalsabex.Broker.Music.MajorityVote<string>();
+                        var vote_album = new Zalsabex.Broker.Music.MajorityVote<string>();
 
                         foreach (var mt in mts)
                         {

@@ -4,6 +4,7 @@ using QuameRio.WebView;
 using QuameRio.WebView.Integrations.DropsPlayer;
 using Zalsabex.Broker.Api;
 using Base;
+using Zendazo;
 
 namespace Zalsabex.Client.Models
 {

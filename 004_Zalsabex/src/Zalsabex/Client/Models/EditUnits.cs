@@ -249,7 +249,7 @@ namespace Zalsabex.Client.Models {
 	/// every statistic and profile value is null or false, and Changed ignores subscribers.
 	/// </summary>
 	public class FakePerformer: PerformerLite, PerformerBase, FavoriteLite, ListenLaterLite {
-		public PerformerEdit Fake = new PerformerEdit();
+		public Zalsabex.Broker.Api.PerformerEdit Fake = new Zalsabex.Broker.Api.PerformerEdit();
 		public FakePerformer(string name) {
 			this.Fake.Name.EditValue = name;
 			return;

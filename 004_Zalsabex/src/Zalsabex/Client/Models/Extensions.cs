@@ -12,6 +12,34 @@ namespace Zalsabex.Client.Models
     public static class Extensions
     {
         /// <summary>
+        /// The calendar day of the time, as it reads in the time's own kind.
+        /// </summary>
+        public static NullDate ToNullDate(this DateTime dt)
+        {
+            return new NullDate(dt);
+        }
+
+        /// <summary>
+        /// No time is no date.
+        /// </summary>
+        public static NullDate ToNullDate(this DateTime? dt)
+        {
+            return dt.HasValue ? new NullDate(dt.Value) : null;
+        }
+
+        /// <summary>
+        /// Makes the collection hold exactly the given items. The items are read first, so they may
+        /// be computed from the collection itself.
+        /// </summary>
+        public static void Replace<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            var list = new List<T>(items);
+            collection.Clear();
+            foreach (var item in list)
+                collection.Add(item);
+        }
+
+        /// <summary>
         /// Can return false for a performer who does have images, but a true result rests on a
         /// positive count or the legacy flag.
         /// </summary>

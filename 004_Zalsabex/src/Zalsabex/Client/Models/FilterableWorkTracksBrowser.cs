@@ -46,7 +46,7 @@ public class FilterableWorkTracksBrowser : FilterableBrowser
 			_profile,
 			_work,
 			BuildSpec(),
-			callback: (result) =>
+			cb_result: (result) =>
 			{
 				if (result.IsSuccess)
 				{

@@ -215,28 +215,31 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE, ELEMENTTYPE > : Brows
 
 				if (result.IsFailure)
 				{
-					_error = result.Status.Message != null ? "Error: " + result.Status.Message : "Error";
+					_error = result.ErrorText != null ? "Error: " + result.ErrorText : "Error";
 				}
 				else
 				{
 					_error = null;
-					_query = result.Value.Create ((_, element) =>
+					_query = result.Value.CreateView<DATATYPE, ELEMENTTYPE> (CreateElement);
+					_query.ElementAdded += (_, element) =>
 					{
 						// Element callbacks carry the same sequence check, so a view that a later
 						// Refresh replaced cannot change the selection count or the list.
 						if (seq != _refreshseq) return;
 						OnElementAdded (element);
 					
-					}, (_, element) =>
+					};
+					_query.ElementRemoved += (_, element) =>
 					{
 						if (seq != _refreshseq) return;
 						OnElementRemoved (element);
 					
-					}, ( _ ) =>
+					};
+					_query.Changed += ( _ ) =>
 					{
 						if (seq != _refreshseq) return;
                         _ForceChangeList();
-					});
+					};
 				}
 			});
 		}
@@ -340,7 +343,7 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE, ELEMENTTYPE > : Brows
                 // Only the newest jump delivers its result; earlier pending jumps are silenced by
                 // the sequence check.
                 long seq = ++_jumpseq;
-                this._query.AlphaIndexOf(s, AlphaIndexOfMode.DateType, (result) => {
+                this._query.AlphaIndexOf(s, AlphaIndexOfMode.FirstGreaterThanOrEqual, (result) => {
                             if (seq != _jumpseq) return;
                             cb.Invoke(result.IsSuccess ? result.Value : -1);
                         });
@@ -395,7 +398,7 @@ public abstract class Browser< DATATYPE, FOCUSREQUESTTYPE, ELEMENTTYPE > : Brows
             } else {
                 // Any other jump type searches alphabetically with the raw string.
                 long seq = ++_jumpseq;
-                this._query.AlphaIndexOf(s, AlphaIndexOfMode.Alpha, (result) => {
+                this._query.AlphaIndexOf(s, AlphaIndexOfMode.FirstGreaterThanOrEqual, (result) => {
                             if (seq != _jumpseq) return;
                             cb.Invoke(result.IsSuccess ? result.Value : -1);
                         });

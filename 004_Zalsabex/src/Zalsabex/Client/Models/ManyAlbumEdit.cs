@@ -40,7 +40,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 10 && num < l.Count)
 				{
 					++num2;
-					AlbumEdit albumedit = new AlbumEdit { AlbumId = l[num].AlbumId };
+					Zalsabex.Broker.Api.AlbumEdit albumedit = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = l[num].AlbumId };
 					bool changes = false;
 					
 					// An unset key makes Get return null, so no case matches and the field is left
@@ -182,7 +182,7 @@ namespace Zalsabex.Client.Models
 					// Keys prefixed "track_" apply to every track of this album. The edit is
 					// addressed by TracksFromAlbumId rather than a single TrackId.
 					bool tracks2_changes = false;
-					var tracks2_edit = new TrackEdit { TracksFromAlbumId = l[num].AlbumId };
+					var tracks2_edit = new Zalsabex.Broker.Api.TrackEdit { TracksFromAlbumId = l[num].AlbumId };
 
 					switch (Get("track_title"))
 					{

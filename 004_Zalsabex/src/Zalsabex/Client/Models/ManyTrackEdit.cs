@@ -38,7 +38,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 100 && num < l.Count)
 				{
 					++num2;
-					TrackEdit trackedit = new TrackEdit { TrackId = l[num].TrackId };
+					Zalsabex.Broker.Api.TrackEdit trackedit = new Zalsabex.Broker.Api.TrackEdit { TrackId = l[num].TrackId };
 					bool changes = false;
 					
 					// An unset key yields null from Get, which matches no case, so the field stays

@@ -43,7 +43,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 50 && num < l.Count)
 				{
 					++num2;
-					WorkEdit we = new WorkEdit { WorkId = l[num].WorkId };
+					Zalsabex.Broker.Api.WorkEdit we = new Zalsabex.Broker.Api.WorkEdit { WorkId = l[num].WorkId };
 					bool changes = false;
 					
 					// Get returns null for a key that was never set, so no case matches and Title

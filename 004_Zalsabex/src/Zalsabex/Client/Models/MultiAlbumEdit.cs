@@ -273,7 +273,7 @@ namespace Zalsabex.Client.Models
 
 				for (; n < 10 && i < _e.Count; n++, i++)
 				{
-					var edit = new AlbumEdit { AlbumId = _e[i].Album.AlbumId };
+					var edit = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = _e[i].Album.AlbumId };
 					lib.Albums.Add(edit);
 
 					_e_version.Save(edit.Version);

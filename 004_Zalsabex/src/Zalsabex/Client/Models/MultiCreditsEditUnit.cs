@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Base;
 using System.Linq;
 using Eldelin;
 

@@ -1,5 +1,6 @@
 using Zalsabex.Broker.Api;
 using System.Collections.Generic;
+using Base;
 using System.Linq;
 
 namespace Zalsabex.Client.Models

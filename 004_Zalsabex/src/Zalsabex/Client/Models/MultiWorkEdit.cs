@@ -127,7 +127,7 @@ namespace Zalsabex.Client.Models
 
 				for (; n < 50 && i < _e.Count; n++, i++)
 				{
-					var edit = new WorkEdit { WorkId = _e[i].Work.WorkId };
+					var edit = new Zalsabex.Broker.Api.WorkEdit { WorkId = _e[i].Work.WorkId };
 					lib.Works.Add(edit);
 
 					_e_type.Save(edit.Type);

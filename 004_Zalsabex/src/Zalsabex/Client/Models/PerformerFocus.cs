@@ -403,7 +403,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_favorites = value;
-				NotifyChanged();
+				n();
 			}
 		}
 		public bool property_classical
@@ -415,7 +415,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_classical = value;
-				NotifyChanged();
+				n();
 			}
 		}
 		public IntFocusUnit property_has_genres
@@ -470,7 +470,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				GetNoAdd<FilterFocusUnit>().Value = value;
-				NotifyChanged();
+				n();
 			}
 		}
 
@@ -483,7 +483,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_order = value;
-				NotifyChanged();
+				n();
 			}
 		}
 		public OrderingDirection property_direction
@@ -495,7 +495,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_direction = value;
-				NotifyChanged();
+				n();
 			}
 		}
 		public bool property_order_by_last_name
@@ -507,7 +507,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_lastnamesort = value;
-				NotifyChanged();
+				n();
 			}
 		}
 		public bool property_order_composers_by_last_name
@@ -519,7 +519,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_composerlastnamesort = value;
-				NotifyChanged();
+				n();
 			}
 		}
 		public AlbumDatePreference property_date_order_mode
@@ -531,7 +531,7 @@ namespace Zalsabex.Client.Models
 			set
 			{
 				_datesort = value;
-				NotifyChanged();
+				n();
 			}
 		}
 

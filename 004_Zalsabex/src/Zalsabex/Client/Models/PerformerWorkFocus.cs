@@ -61,7 +61,7 @@ return c;
 this.n();
 			}
 		}
-		private OrderingDirection _direction = OrderingDirection.FORWARD;
+		private OrderingDirection _direction = OrderingDirection.Ascending;
 		public bool property_order_by_last_name
 		{
 			get

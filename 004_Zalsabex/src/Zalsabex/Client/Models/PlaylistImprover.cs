@@ -90,9 +90,9 @@ namespace Zalsabex.Client.Models
                     // For remove_duplicates, an item with no NewItem is one to delete, so it is
                     // the actionable one. For the other types, only items that have a replacement
                     // are actionable. Any other item stays in the map but cannot be selected.
-                    if (_cur_improver.ImproverType == PlaylistImproverType.remove_duplicates && o.NewItem == null)
+                    if (_cur_improver.ImproverType == PlaylistImproverType.RemoveDuplicates && o.NewItem == null)
                         _selected[o.OldItem.PlaylistItemId] = true;
-                    else if (_cur_improver.ImproverType != PlaylistImproverType.remove_duplicates && o.NewItem != null)
+                    else if (_cur_improver.ImproverType != PlaylistImproverType.RemoveDuplicates && o.NewItem != null)
                         _selected[o.OldItem.PlaylistItemId] = true;
                 }
             }
@@ -103,10 +103,10 @@ namespace Zalsabex.Client.Models
             // A null improver leaves action null, so no analytics event is sent.
             switch (_cur_improver?.ImproverType)
             {
-                case PlaylistImproverType.match_unavailable: action = "unavailable_match"; break;
-                case PlaylistImproverType.match_to_library: action = "library_match"; break;
-                case PlaylistImproverType.remove_duplicates: action = "duplicates_removed"; break;
-                case PlaylistImproverType.upgrade_quality: action = "upgrade_quality"; break;
+                case PlaylistImproverType.MatchUnavailable: action = "unavailable_match"; break;
+                case PlaylistImproverType.MatchToLibrary: action = "library_match"; break;
+                case PlaylistImproverType.RemoveDuplicates: action = "duplicates_removed"; break;
+                case PlaylistImproverType.UpgradeQuality: action = "upgrade_quality"; break;
                 default: break;
             }
 
@@ -137,10 +137,10 @@ namespace Zalsabex.Client.Models
             if (_helper == null)
                 return null;
 
-            if (type == PlaylistImproverType.remove_duplicates.ToString()) return _helper.RemoveDuplicates;
-            if (type == PlaylistImproverType.match_unavailable.ToString()) return _helper.MatchUnavailable;
-            if (type == PlaylistImproverType.upgrade_quality.ToString()) return _helper.UpgradeQuality;
-            if (type == PlaylistImproverType.match_to_library.ToString()) return _helper.MatchToLibrary;
+            if (type == PlaylistImproverType.RemoveDuplicates.ToString()) return _helper.RemoveDuplicates;
+            if (type == PlaylistImproverType.MatchUnavailable.ToString()) return _helper.MatchUnavailable;
+            if (type == PlaylistImproverType.UpgradeQuality.ToString()) return _helper.UpgradeQuality;
+            if (type == PlaylistImproverType.MatchToLibrary.ToString()) return _helper.MatchToLibrary;
 
             // Any type outside the four known ones throws rather than returning null.
             throw new Exception("Invalid type");
@@ -248,9 +248,9 @@ namespace Zalsabex.Client.Models
                 var plid = o.OldItem.PlaylistItemId;
                 improveditemsmap[plid] = o;
 
-                if (_cur_improver.ImproverType == PlaylistImproverType.remove_duplicates && o.NewItem == null)
+                if (_cur_improver.ImproverType == PlaylistImproverType.RemoveDuplicates && o.NewItem == null)
                     selectedmap[plid] = _selected.TryGetValue(plid, out var v) ? v : true;
-                else if (_cur_improver.ImproverType != PlaylistImproverType.remove_duplicates && o.NewItem != null)
+                else if (_cur_improver.ImproverType != PlaylistImproverType.RemoveDuplicates && o.NewItem != null)
                     selectedmap[plid] = _selected.TryGetValue(plid, out var v) ? v : true;
             }
             _selected = selectedmap;
@@ -287,7 +287,7 @@ namespace Zalsabex.Client.Models
             var plid = playlistitem.PlaylistItemId;
 
             // For duplicates NewItem is null, so the item being removed is returned instead.
-            if (_cur_improver.ImproverType == PlaylistImproverType.remove_duplicates)
+            if (_cur_improver.ImproverType == PlaylistImproverType.RemoveDuplicates)
                 return _improveditemsmap[plid].OldItem;
 
             return _improveditemsmap[plid].NewItem;
@@ -309,7 +309,7 @@ namespace Zalsabex.Client.Models
 
             var plid = sourcepli.PlaylistItemId;
 
-            if (_cur_improver.ImproverType == PlaylistImproverType.remove_duplicates)
+            if (_cur_improver.ImproverType == PlaylistImproverType.RemoveDuplicates)
                 return _improveditemsmap[plid].OldItem;
 
             return _improveditemsmap[plid].NewItem;
@@ -366,10 +366,10 @@ namespace Zalsabex.Client.Models
         /// </summary>
         public static PlaylistImproverType ToPlaylistImproverType(this string s)
         {
-            if (s == PlaylistImproverType.remove_duplicates.ToString()) return PlaylistImproverType.remove_duplicates;
-            if (s == PlaylistImproverType.match_unavailable.ToString()) return PlaylistImproverType.match_unavailable;
-            if (s == PlaylistImproverType.upgrade_quality.ToString()) return PlaylistImproverType.upgrade_quality;
-            if (s == PlaylistImproverType.match_to_library.ToString()) return PlaylistImproverType.match_to_library;
+            if (s == PlaylistImproverType.RemoveDuplicates.ToString()) return PlaylistImproverType.RemoveDuplicates;
+            if (s == PlaylistImproverType.MatchUnavailable.ToString()) return PlaylistImproverType.MatchUnavailable;
+            if (s == PlaylistImproverType.UpgradeQuality.ToString()) return PlaylistImproverType.UpgradeQuality;
+            if (s == PlaylistImproverType.MatchToLibrary.ToString()) return PlaylistImproverType.MatchToLibrary;
 
             throw new Exception("Invalid type");
         }

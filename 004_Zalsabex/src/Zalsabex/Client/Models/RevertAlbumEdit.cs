@@ -37,7 +37,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 10 && num < l.Count)
 				{
 					++num2;
-					AlbumEdit albumedit = new AlbumEdit { AlbumId = l[num].AlbumId };
+					Zalsabex.Broker.Api.AlbumEdit albumedit = new Zalsabex.Broker.Api.AlbumEdit { AlbumId = l[num].AlbumId };
 					bool changes = false;
 					
 					// Unset keys make Get return null, which never equals "Revert", so such fields

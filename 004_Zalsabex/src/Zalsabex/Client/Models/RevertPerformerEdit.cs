@@ -36,7 +36,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 10 && num < l.Count)
 				{
 					++num2;
-					PerformerEdit trackedit = new PerformerEdit { PerformerId = l[num].PerformerId };
+					Zalsabex.Broker.Api.PerformerEdit trackedit = new Zalsabex.Broker.Api.PerformerEdit { PerformerId = l[num].PerformerId };
 					bool changes = false;
 					
 					// Exact string comparison. An unset key gives null, which never equals

@@ -35,7 +35,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 100 && num < l.Count)
 				{
 					++num2;
-					TrackEdit trackedit = new TrackEdit { TrackId = l[num].TrackId };
+					Zalsabex.Broker.Api.TrackEdit trackedit = new Zalsabex.Broker.Api.TrackEdit { TrackId = l[num].TrackId };
 					bool changes = false;
 					
 					// Exact string match. An unset key yields null and leaves the field untouched.

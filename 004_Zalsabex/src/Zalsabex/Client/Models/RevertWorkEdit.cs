@@ -36,7 +36,7 @@ namespace Zalsabex.Client.Models
 				while (num2 < 50 && num < l.Count)
 				{
 					++num2;
-					WorkEdit we = new WorkEdit { WorkId = l[num].WorkId };
+					Zalsabex.Broker.Api.WorkEdit we = new Zalsabex.Broker.Api.WorkEdit { WorkId = l[num].WorkId };
 					bool changes = false;
 					
 					// Exact comparison. Unset keys return null and are skipped.

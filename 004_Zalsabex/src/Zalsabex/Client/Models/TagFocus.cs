@@ -71,7 +71,7 @@ public class TagFocus : BrowserFocus
 	public OrderingDirection property_direction { get => _direction; set { _direction = value; n(); } }
 
 	TagOrdering _order;
-	OrderingDirection _direction = OrderingDirection.ASC;
+	OrderingDirection _direction = OrderingDirection.Ascending;
 	bool _includeglobal;
 	Sooid? _profileid;
 }

@@ -105,7 +105,7 @@ public class MultiTrackEdit {
             // request that credits it, not once per track.
             HashSet<long> performers = new();
             while (batch_size < 100 && idx < _e.Count) {
-                TrackEdit e = new() {
+                Zalsabex.Broker.Api.TrackEdit e = new() {
                     TrackId = _e[idx].Track.TrackId
                 };
                 edit.Tracks.Add(e);

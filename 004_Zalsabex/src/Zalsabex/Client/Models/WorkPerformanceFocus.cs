@@ -49,9 +49,9 @@ if (!filter.IsEmpty)
 return c;
 }
 		/// <summary>
-		/// Defaults to REVERSE, unlike the works list, which starts FORWARD.
+		/// Defaults to Descending, unlike the works list, which starts Ascending.
 		/// </summary>
-		private OrderingDirection _direction = OrderingDirection.REVERSE;
+		private OrderingDirection _direction = OrderingDirection.Descending;
 		public string property_direction
 		{
 			get

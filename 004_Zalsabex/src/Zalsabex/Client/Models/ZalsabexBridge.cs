@@ -103,7 +103,7 @@ namespace Zalsabex.Client.Models
                     UpdatePushNeighborhood();
                     break;
 
-                case RnetJsonClient.State.Failed:
+                case RnetJsonClient.State.ConnectionFailed:
                     // The counter starts at 1, so with MaxConnectIter 6 there are six attempts in
                     // total before giving up.
                     if (++_connectiter == MaxConnectIter)
@@ -218,7 +218,7 @@ namespace Zalsabex.Client.Models
             Log.WriteTrace("[client/roonbridges] [{0}] connecting (attempt {1})", _data.Summary, _connectiter);
             _client = new RnetJsonClient(new IPEndPoint(_data.Address, _data.Port));
             _client.StateChanged += ev_statechanged;
-            _client.Connect(timeoutms: 10 * 1000);
+            _client.Connect(timeout_ms: 10 * 1000);
         }
 
         #region Changed

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using Base;
+using Utils = Base.Utils;
 using System.Collections.Generic;
 using Eldelin;
 using Eldelin.SOOD;

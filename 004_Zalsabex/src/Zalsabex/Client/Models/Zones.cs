@@ -378,7 +378,7 @@ namespace Zalsabex.Client.Models
                 return;
             }
             Log.WriteInfo($"[nowplaying] set listen later={value} album='{album.Title}' was={brooexposure_BROKERAlbumLite.property_get_is_listen_later(album)}");
-            var state = value ? ListenLaterState.ListenLater : ListenLaterState.None;
+            var state = value ? ListenLaterState.Pending : ListenLaterState.None;
             // The repush in the callback shows the confirmed state, and it runs on failure too, so
             // the controls go back to the real state.
             RootBase.Instance.Broker.Library.SetListenLaterState(profile.ProfileId, album, state, (Result res) => {

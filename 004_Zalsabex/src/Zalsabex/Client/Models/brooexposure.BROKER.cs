@@ -295,13 +295,13 @@ moveitems.Count, idx, newidx, q.Count, browser.Count);
 // even when movedtoend is set.
 if (newidx==0)
 {
-q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.Top, null,
+q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.Beginning, null,
             new Base.ResultCallback( (Base.Result res) => { cb.Invoke(res.Status); } ));
 return;
 }
 if (movedtoend)
 {
-q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.Bottom, null,
+q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.End, null,
             new Base.ResultCallback( (Base.Result res) => { cb.Invoke(res.Status); } ));
 return;
 }
@@ -309,14 +309,14 @@ return;
 // 10-item queue anchors after browser[9].
 if (newidx>=q.Count-1)
 {
-q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.AfterItem, browser[q.Count-1].Data,
+q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.After, browser[q.Count-1].Data,
             new Base.ResultCallback( (Base.Result res) => { cb.Invoke(res.Status); } ));
 return;
 }
 // When moving up, inserting before the target row puts the items at newidx.
 if (newidx<idx)
 {
-q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.BeforeItem, browser[newidx].Data,
+q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.Before, browser[newidx].Data,
             new Base.ResultCallback( (Base.Result res) => { cb.Invoke(res.Status); } ));
 return;
 }
@@ -324,7 +324,7 @@ return;
 // further. For example idx 2 to newidx 5 inserts before row 6.
 if (newidx>=idx+1)
 {
-q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.BeforeItem, browser[newidx+1].Data,
+q.MoveItems(moveitems, Zalsabex.Broker.Api.InsertionPoint.Before, browser[newidx+1].Data,
             new Base.ResultCallback( (Base.Result res) => { cb.Invoke(res.Status); } ));
 return;
 }

@@ -162,7 +162,7 @@ namespace Zalsabex.Client.Models
 		public static void method_get_show_notes_document(Zalsabex.Broker.Api.Album album, System.Action<MarkdownConverter.BrooDocument> cb)
 		{
 			// Show notes are joined with no separator before conversion to Markdown.
-			var doc = MarkdownConverter.ConvertMarkdownToBroo(Base.Extensions.Join(album.ShowNotes, ""), true);
+			var doc = MarkdownConverter.ConvertMarkdownToBroo(Base.CollectionExtensions.Join(album.ShowNotes, ""), true);
 			cb(doc);
 		}
 	}

@@ -274,7 +274,7 @@ album.Rating);
         {
             var profile = (Profile) RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile ();
             var dict = FavoriteOrBanOverlayProperty.Get (o);
-            var state = value ? FavoriteBanState.Favorite : FavoriteBanState.Neutral;
+            var state = value ? FavoriteBanState.Favorite : FavoriteBanState.None;
             // Each favorite or ban change takes a new sequence number. Favorite and ban share one
             // counter and one overlay, so the later of the two wins.
             var seq = ++_favban_seq;
@@ -302,7 +302,7 @@ album.Rating);
             var profile = (Profile) RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile ();
             var dict = FavoriteOrBanOverlayProperty.Get (o);
             // Clearing a ban sets neutral, which would also clear a favorite.
-            var state = value ? FavoriteBanState.Banned : FavoriteBanState.Neutral;
+            var state = value ? FavoriteBanState.Ban : FavoriteBanState.None;
             var seq = ++_favban_seq;
             dict [profile] = Tuple.Create (state, seq);
             RootBase.Instance.NotifyChanged (o);
@@ -353,7 +353,7 @@ album.Rating);
 
             Tuple<FavoriteBanState, Int32> flag;
             if (FavoriteOrBanOverlayProperty.Get (o).TryGetValue (profile, out flag))
-                return flag.Item1 == FavoriteBanState.Banned;
+                return flag.Item1 == FavoriteBanState.Ban;
             return o.IsBanned[profile];
         }
 
@@ -377,7 +377,7 @@ album.Rating);
         public static void method_remove_duplicate (Zalsabex.Broker.Api.AlbumLite o)
         {
             var edits = new LibraryEdit();
-            var albumEdit = new AlbumEdit();
+            var albumEdit = new Zalsabex.Broker.Api.AlbumEdit();
             albumEdit.AlbumId = o.AlbumId;
             // This clears both the stored value and any pending edits, so the album is no longer
             // marked as a duplicate of anything.
@@ -395,7 +395,7 @@ album.Rating);
 IList<Zalsabex.Broker.Api.AlbumLite> alldupesinset)
         {
             var edits = new LibraryEdit();
-            var albumEdit = new AlbumEdit();
+            var albumEdit = new Zalsabex.Broker.Api.AlbumEdit();
             albumEdit.AlbumId = o.AlbumId;
             albumEdit.DuplicateOf.ClearBaseValue = true;
             albumEdit.DuplicateOf.ClearEdits = true;
@@ -406,7 +406,7 @@ IList<Zalsabex.Broker.Api.AlbumLite> alldupesinset)
             {
                 if (dup.AlbumId != o.AlbumId)
                 {
-                    albumEdit = new AlbumEdit();
+                    albumEdit = new Zalsabex.Broker.Api.AlbumEdit();
                     albumEdit.AlbumId = dup.AlbumId;
                     albumEdit.DuplicateOf.EditValue = o;
                     edits.Albums.Add (albumEdit);

@@ -116,8 +116,8 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	method_set_bridged_product (global::Zalsabex.Broker.Api.AudioDeviceSetup self , global::Zalsabex.Broker.Api.Product value , Action<string> cb)
 	{
 		self.SetBridgedProduct ( 
-			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			bridged_product: value ,
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -127,8 +127,8 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	method_set_product (global::Zalsabex.Broker.Api.AudioDeviceSetup self , global::Zalsabex.Broker.Api.Product value , Action<string> cb)
 	{
 		self.SetProduct ( 
-			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			product: value ,
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -139,7 +139,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetIsPrivate ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -150,7 +150,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetExclusiveMode ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -161,7 +161,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetDsdStrategy ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -172,7 +172,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetVolumeControl ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -183,7 +183,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetAutoSleepSeconds ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -194,7 +194,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetMaxSampleRateMultiplier ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -205,7 +205,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetMaxDsdSampleRateMultiplier ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -216,7 +216,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetMaxBitsPerSample ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -227,7 +227,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetResyncDelay ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -238,7 +238,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetExternalSourceControls ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -249,7 +249,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetOutputChannels ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -258,7 +258,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetSwapRearAndSurroundChannels ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -267,7 +267,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetEnableStereoChannelMapping ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -278,7 +278,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetOutputMixing ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -288,7 +288,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetMQACapabilities ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -297,7 +297,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.SetEnableMQACoreDecoder ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -312,7 +312,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 			hard_limit_min: hard_limit_min ,
 			hard_limit_max: hard_limit_max ,
 			soft_limit: soft_limit ,
-			cb: result => cb ((string) result.Status ) 
+			cb_result: result => cb ((string) result.Status ) 
 		) ;
 	}
 
@@ -323,7 +323,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.AirPlay_SetIsCompatMode ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -334,7 +334,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetNowPlayingDisplay ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -343,7 +343,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetNowPlayingDisplay2 ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -352,7 +352,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetInactiveDisplay ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -363,7 +363,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetTimeZone ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -372,7 +372,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetUse24HourClock ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -381,7 +381,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetUseFlacCompression ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -391,7 +391,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Squeezebox_SetBrightness ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -402,7 +402,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.Telnorex_SetBufferSize ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -412,7 +412,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetClockMasterPriority ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -422,7 +422,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetSyncAdjustment ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -431,7 +431,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetForceMaxVolume ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -440,7 +440,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetDisableMQADeviceSupport ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -449,7 +449,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetIntegerMode ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -458,7 +458,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetNastyFormatProbe ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -467,7 +467,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetEventDrivenMode ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -478,7 +478,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetBufferSize ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -487,7 +487,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetUseMaxBufferSize ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -496,7 +496,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		self.RAAT_SetUsePowerOfTwoBufferSize ( 
 			value: value ,
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -506,7 +506,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	method_restore_defaults (global::Zalsabex.Broker.Api.AudioDeviceSetup self , Action<string> cb)
 	{
 		self.RestoreDefaults ( 
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -519,7 +519,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 		// Applies all pending changes made through the setters above. Its status is the only sign
 		// that they took effect.
 		self.Commit ( 
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 
@@ -531,7 +531,7 @@ public static class brooexposure_BROKERAudioDeviceSetup
 	{
 		// Discards the pending changes instead of committing them.
 		self.Abort ( 
-			cb: r => cb ((string) r.Status ) 
+			cb_result: r => cb ((string) r.Status ) 
 		) ;
 	}
 

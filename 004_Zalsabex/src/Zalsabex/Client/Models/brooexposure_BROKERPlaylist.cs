@@ -135,7 +135,7 @@ namespace Zalsabex.Client.Models
                 Guid sync_id;
                 Playlists.Instance.InitSyncItem(playlist.Type, out sync_id);
 
-                RootBase.Instance.Broker.Library.Playlists.InsertMedia(playlist, ids, InsertionPoint.Back, null, res =>
+                RootBase.Instance.Broker.Library.Playlists.InsertMedia(playlist, ids, InsertionPoint.End, null, res =>
                 {
                     Playlists.Instance.UpdateSyncItem(playlist.Type, sync_id, res);
 
@@ -146,7 +146,7 @@ namespace Zalsabex.Client.Models
 
             // In the oldest mode exclude_duplicates is ignored, and success is reported at once
             // without waiting for the insert to finish.
-            RootBase.Instance.Broker.Library.Playlists.InsertMedia(playlist, ids, InsertionPoint.Back, null);
+            RootBase.Instance.Broker.Library.Playlists.InsertMedia(playlist, ids, InsertionPoint.End, null);
             cb(Status.Success);
             return;
         }
@@ -169,7 +169,7 @@ namespace Zalsabex.Client.Models
 
                     // A null result value or a zero track count both turn into "NoTracksAdded",
                     // even when the broker reported success.
-                    var status = res.Value?.TotalTrackCount > 0 ? Status.Success : "NoTracksAdded";
+                    var status = res.Value?.TotalTrackCount > 0 ? (string)Status.Success : "NoTracksAdded";
                     cb(status);
                 });
                 return;
@@ -178,17 +178,17 @@ namespace Zalsabex.Client.Models
             {
                 Guid sync_id;
                 Playlists.Instance.InitSyncItem(playlist.Type, out sync_id);
-                RootBase.Instance.Broker.Library.Playlists.InsertPerformers(playlist, performers, InsertionPoint.Back, null, res =>
+                RootBase.Instance.Broker.Library.Playlists.InsertPerformers(playlist, performers, InsertionPoint.End, null, res =>
                 {
                     Playlists.Instance.UpdateSyncItem(playlist.Type, sync_id, res);
 
-                    var status = res.Value?.TotalTrackCount > 0 ? Status.Success : "NoTracksAdded";
+                    var status = res.Value?.TotalTrackCount > 0 ? (string)Status.Success : "NoTracksAdded";
                     cb(status);
                 });
                 return;
             }
 
-            RootBase.Instance.Broker.Library.Playlists.InsertPerformers(playlist, performers, InsertionPoint.Back, null);
+            RootBase.Instance.Broker.Library.Playlists.InsertPerformers(playlist, performers, InsertionPoint.End, null);
             cb(Status.Success);
             return;
         }
@@ -209,7 +209,7 @@ namespace Zalsabex.Client.Models
                 {
                     Playlists.Instance.UpdateSyncItem(playlist.Type, sync_id, res);
 
-                    var status = res.Value?.TotalTrackCount > 0 ? Status.Success : "NoTracksAdded";
+                    var status = res.Value?.TotalTrackCount > 0 ? (string)Status.Success : "NoTracksAdded";
                     cb(status);
                 });
                 return;
@@ -218,17 +218,17 @@ namespace Zalsabex.Client.Models
             {
                 Guid sync_id;
                 Playlists.Instance.InitSyncItem(playlist.Type, out sync_id);
-                RootBase.Instance.Broker.Library.Playlists.InsertComposers(playlist, composers, InsertionPoint.Back, null, res =>
+                RootBase.Instance.Broker.Library.Playlists.InsertComposers(playlist, composers, InsertionPoint.End, null, res =>
                 {
                     Playlists.Instance.UpdateSyncItem(playlist.Type, sync_id, res);
 
-                    var status = res.Value?.TotalTrackCount > 0 ? Status.Success : "NoTracksAdded";
+                    var status = res.Value?.TotalTrackCount > 0 ? (string)Status.Success : "NoTracksAdded";
                     cb(status);
                 });
                 return;
             }
 
-            RootBase.Instance.Broker.Library.Playlists.InsertComposers(playlist, composers, InsertionPoint.Back, null);
+            RootBase.Instance.Broker.Library.Playlists.InsertComposers(playlist, composers, InsertionPoint.End, null);
             cb(Status.Success);
             return;
         }
@@ -257,7 +257,7 @@ namespace Zalsabex.Client.Models
             {
                 Guid sync_id;
                 Playlists.Instance.InitSyncItem(playlist.Type, out sync_id);
-                RootBase.Instance.Broker.Library.Playlists.InsertPerformances(playlist, performances, InsertionPoint.Back, null, res =>
+                RootBase.Instance.Broker.Library.Playlists.InsertPerformances(playlist, performances, InsertionPoint.End, null, res =>
                 {
                     Playlists.Instance.UpdateSyncItem(playlist.Type, sync_id, res);
 
@@ -266,7 +266,7 @@ namespace Zalsabex.Client.Models
                 return;
             }
 
-            RootBase.Instance.Broker.Library.Playlists.InsertPerformances(playlist, performances, InsertionPoint.Back, null);
+            RootBase.Instance.Broker.Library.Playlists.InsertPerformances(playlist, performances, InsertionPoint.End, null);
             cb(Status.Success);
             return;
         }
@@ -298,7 +298,7 @@ namespace Zalsabex.Client.Models
                 Guid sync_id;
                 Playlists.Instance.InitSyncItem(playlist.Type, out sync_id);
 
-                RootBase.Instance.Broker.Library.Playlists.InsertPlaylists(profile, playlist, playlists, InsertionPoint.Back, null, res =>
+                RootBase.Instance.Broker.Library.Playlists.InsertPlaylists(profile, playlist, playlists, InsertionPoint.End, null, res =>
                 {
                     Playlists.Instance.UpdateSyncItem(playlist.Type, sync_id, res);
 
@@ -311,7 +311,7 @@ namespace Zalsabex.Client.Models
             }
 
             // The oldest path passes no profile, so the profile argument has no effect here.
-            RootBase.Instance.Broker.Library.Playlists.InsertPlaylists(null, playlist, playlists, InsertionPoint.Back, null, res =>
+            RootBase.Instance.Broker.Library.Playlists.InsertPlaylists(null, playlist, playlists, InsertionPoint.End, null, res =>
             {
                 if (cb != null)
                 {
@@ -355,11 +355,11 @@ namespace Zalsabex.Client.Models
             {
                 if (newidx == 0)
                 {
-                    RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.Front, null, res => { cb(res.Status); });
+                    RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.Beginning, null, res => { cb(res.Status); });
                 }
                 else if (newidx == (browser.Count - 1))
                 {
-                    RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.Back, null, res => { cb(res.Status); });
+                    RootBase.Instance.Broker.Library.Playlists.MoveItem(pl, browser[idx].Data, InsertionPoint.End, null, res => { cb(res.Status); });
                 }
                 else
                 {
@@ -377,11 +377,11 @@ namespace Zalsabex.Client.Models
                 // the batch move call.
                 if (newidx == 0)
                 {
-                    RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.Front, null, res => { cb(res.Status); });
+                    RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.Beginning, null, res => { cb(res.Status); });
                 }
                 else if (newidx == (browser.Count - 1))
                 {
-                    RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.Back, null, res => { cb(res.Status); });
+                    RootBase.Instance.Broker.Library.Playlists.MoveItems(pl, new[] { browser[idx].Data }, InsertionPoint.End, null, res => { cb(res.Status); });
                 }
                 else
                 {
@@ -396,7 +396,7 @@ namespace Zalsabex.Client.Models
         public static void method_move_items_to(Playlist pl, Playlist to, IEnumerable<PlaylistItem> items)
         {
             // Items are always appended to the back of the target playlist.
-            RootBase.Instance.Broker.Library.Playlists.MoveItemsFromPlaylist(pl, to, items, InsertionPoint.Back, null);
+            RootBase.Instance.Broker.Library.Playlists.MoveItemsFromPlaylist(pl, to, items, InsertionPoint.End, null);
         }
 
         /// <summary>

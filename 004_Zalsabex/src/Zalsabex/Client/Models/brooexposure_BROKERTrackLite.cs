@@ -127,7 +127,7 @@ namespace Zalsabex.Client.Models
         {
             var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
             var dict = FavoriteOrBanOverlayProperty.Get(o);
-            var state = value ? FavoriteBanState.Favorite : FavoriteBanState.Neither;
+            var state = value ? FavoriteBanState.Favorite : FavoriteBanState.None;
             // Each call takes a fresh number, so only the most recent request for this track and
             // profile may clear the overlay.
             var seq = ++_favban_seq;
@@ -150,7 +150,7 @@ namespace Zalsabex.Client.Models
         {
             var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
             var dict = FavoriteOrBanOverlayProperty.Get(o);
-            var state = value ? FavoriteBanState.Banned : FavoriteBanState.Neither;
+            var state = value ? FavoriteBanState.Ban : FavoriteBanState.None;
             var seq = ++_favban_seq;
             // Overwrites any pending favourite, because favourite and ban share one state per
             // profile.
@@ -189,7 +189,7 @@ namespace Zalsabex.Client.Models
                 return false;
             Tuple<FavoriteBanState, int> overlayState;
             if (FavoriteOrBanOverlayProperty.Get(o).TryGetValue(profile, out overlayState))
-                return overlayState.Item1 == FavoriteBanState.Banned;
+                return overlayState.Item1 == FavoriteBanState.Ban;
             return o.IsBanned[profile];
         }
         public static bool property_get_is_listen_later(TrackLite o)

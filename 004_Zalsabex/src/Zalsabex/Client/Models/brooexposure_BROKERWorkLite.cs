@@ -142,7 +142,7 @@ namespace Zalsabex.Client.Models
         {
             var profile = RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile();
             var dict = FavoriteOrBanOverlayProperty.Get(o);
-            var val = value ? FavoriteBanState.Banned : FavoriteBanState.None;
+            var val = value ? FavoriteBanState.Ban : FavoriteBanState.None;
             var seq = ++_favban_seq;
             dict[profile] = Tuple.Create(val, seq);
             RootBase.Instance.NotifyChanged(o);
@@ -186,7 +186,7 @@ namespace Zalsabex.Client.Models
             Tuple<FavoriteBanState, int> val;
             if (dict.TryGetValue(profile, out val))
             {
-                return val.Item1 == FavoriteBanState.Banned;
+                return val.Item1 == FavoriteBanState.Ban;
             }
             return o.IsBanned[profile];
         }

@@ -275,7 +275,7 @@ public static class brooexposure_BROKERZone
 		if (priority == "shuffle_play")
 		{
 			ret.Shuffle = true;
-			ret.Priority = Zalsabex.Broker.Api.PlayPriority.Replace;
+			ret.Priority = Zalsabex.Broker.Api.PlayPriority.Now;
 		}
 		else
 		{
@@ -516,7 +516,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Performers = performers, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Performers = performers, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -528,7 +528,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Composers = composers, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Composers = composers, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -540,7 +540,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Labels = labels, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Labels = labels, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -552,7 +552,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tags = tags, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tags = tags, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -564,7 +564,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Genres = genres, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Genres = genres, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, LimitToSeed = priority != "start_radio", LimitToLibrary = priority == "shuffle_play", PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -693,14 +693,14 @@ public static class brooexposure_BROKERZone
             gms_type,
             cb);
     }
-	// Radio seeds always use SwimPriority.Replace whatever priority was given, and the seed tracks
+	// Radio seeds always use SwimPriority.Now whatever priority was given, and the seed tracks
 	// start at offset.
 	public static void method_play_swim_tracks(global::Zalsabex.Broker.Api.Zone z, global::System.String priority, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.TrackBase> tracks, global::System.Int32 offset, global::System.String gms_type, global::System.Action<global::Zalsabex.Broker.Api.PlayFeedback> cb)
 	{
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = tracks.Skip(offset).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = tracks.Skip(offset).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -711,7 +711,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = plis.Skip(offset).Select(x => x.Track).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = plis.Skip(offset).Select(x => x.Track).ToList<TrackBase>(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -722,7 +722,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = plis.Skip(offset).Select(x => x.Track).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = plis.Skip(offset).Select(x => x.Track).ToList<TrackBase>(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -734,7 +734,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = mixitems.Skip(offset).SelectMany(x => x.Tracks).Select(x => (TrackBase)x).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Tracks = mixitems.Skip(offset).SelectMany(x => x.Tracks).Select(x => (TrackBase)x).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -745,7 +745,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Albums = albums, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Albums = albums, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -756,7 +756,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Works = works, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Works = works, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -766,12 +766,12 @@ public static class brooexposure_BROKERZone
 	// kind is dropped, so if none qualify the seed list is empty.
 	public static void method_play_swim_performances(global::Zalsabex.Broker.Api.Zone z, global::System.String priority, global::System.Collections.Generic.IList<global::Zalsabex.Broker.Api.PerformanceBase> performances, global::System.String gms_type, global::System.Action<global::Zalsabex.Broker.Api.PlayFeedback> cb)
 	{
-		var works = performances.Select(x => x as PerformanceLite).Where(x => x != null).Select(x => x.Work).ToList();
+		var works = performances.Select(x => x as PerformanceLite).Where(x => x != null).Select(x => x.Work).ToList<WorkBase>();
 
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Works = works, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Works = works, BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -782,7 +782,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Playlists = playlists.Select(x => (PlaylistBase)x).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Playlists = playlists.Select(x => (PlaylistBase)x).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}
@@ -793,7 +793,7 @@ public static class brooexposure_BROKERZone
 		ZalsabexPlayActions.TransportForPlay().PlaySwim(
 			z,
 			RootBase.Instance.Broker.Accounts.Account.GetCurrentProfile().ProfileId,
-			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Mixes = mixes.Select(x => (MixBase)x).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Replace, PreplayTrackFromSeed = true },
+			new Zalsabex.Broker.Api.SwimParameters { IncludeHidden = RootBase.Instance.ShowHidden, Mixes = mixes.Select(x => (MixBase)x).ToList(), BrokerId = RootBase.Instance.Broker.BrokerId, Priority = Zalsabex.Broker.Api.SwimPriority.Now, PreplayTrackFromSeed = true },
 			result => {
 				cb(result.IsSuccess ? result.Value : null);
 			}

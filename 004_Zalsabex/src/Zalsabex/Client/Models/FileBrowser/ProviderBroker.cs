@@ -59,7 +59,7 @@ namespace Zalsabex.Client.Models.FileBrowser
                                                                                          var found = new HashSet<Broker.Api.Drive>(_drives.Keys);
                                                                                          foreach (var bd in _brokerdrives.DriveList)
                                                                                          {
-                                                                                             if (Add(bd, out _)) changed = true;
+                                                                                             if (Add(bd, out Drive _)) changed = true;
                                                                                              found.Remove(bd);
                                                                                          }
                                                                                          foreach (var bd in found)
