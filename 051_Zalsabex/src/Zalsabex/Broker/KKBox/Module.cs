@@ -228,7 +228,7 @@ namespace Zalsabex.Broker.KKBox
                 case _LoginStatus.LoginSucceeded:
                 case _LoginStatus.StartupWithCredentials: return Broker.Api.LoginStatus.LoginSucceeded;
                 case _LoginStatus.UnknownError:
-                case _LoginStatus.KKBoxError: return Broker.Api.LoginStatus.UnknownError;
+                case _LoginStatus.KKBoxError: return Broker.Api.LoginStatus.LoginFailed;
                 case _LoginStatus.InvalidSubscription: return Broker.Api.LoginStatus.InvalidSubscription;
                 case _LoginStatus.Suspended: return Broker.Api.LoginStatus.Suspended;
                 case _LoginStatus.AttemptExpired: return Broker.Api.LoginStatus.AttemptExpired;
@@ -317,7 +317,7 @@ namespace Zalsabex.Broker.KKBox
                 LocationId = Locations.KKBox,
                 Name = "KKBox",
                 IsOnline = is_loggedin,
-                Type = Zalsabex.Broker.Api.LocationType.ContentSource
+                Type = Zalsabex.Broker.Api.LocationType.KKBox
             });
 
             if (is_loggedin != _last_isloggedin)
@@ -716,7 +716,7 @@ namespace Zalsabex.Broker.KKBox
                 LocationId = storagebackend_locationid ?? Locations.KKBox,
                 Name = storagebackend_locationid != null ? "KKBOX Library" : "KKBox",
                 IsOnline = isonline,
-                Type = Zalsabex.Broker.Api.LocationType.ContentSource
+                Type = Zalsabex.Broker.Api.LocationType.KKBox
             };
         }
 
@@ -1158,9 +1158,9 @@ namespace Zalsabex.Broker.KKBox
         {
             switch (quality)
             {
-                case Zalsabex.Broker.Api.KKBoxStreamFormat.LOSSLESS: return "24bit Hi-Res Quality";
-                case Zalsabex.Broker.Api.KKBoxStreamFormat.CD: return "16bit CD Quality";
-                case Zalsabex.Broker.Api.KKBoxStreamFormat.HIGH: return "320k";
+                case Zalsabex.Broker.Api.KKBoxStreamFormat.FLAC_24_PLAIN: return "24bit Hi-Res Quality";
+                case Zalsabex.Broker.Api.KKBoxStreamFormat.FLAC_16_PLAIN: return "16bit CD Quality";
+                case Zalsabex.Broker.Api.KKBoxStreamFormat.AAC_320_PLAIN: return "320k";
                 case Zalsabex.Broker.Api.KKBoxStreamFormat.NONE: return "NONE";
                 default: throw new ArgumentException("quality");
             }
