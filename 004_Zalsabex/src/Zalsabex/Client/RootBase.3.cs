@@ -504,7 +504,7 @@ protected bool _ParseBackToAppUrl(string url) {
             // fetching the login token
             if (url.StartsWith("login", StringComparison.Ordinal)) {
                 url = url.Substring(url.IndexOf('?') + 1);
-                var qs = Zalsabex.Web.HttpUtility.ParseQueryString(url);
+                var qs = System.Web.HttpUtility.ParseQueryString(url);
                 if (Broker != null) {
                     Broker.Accounts.LoginSSOConfirm(qs["code"]);
                 } else {
@@ -525,7 +525,7 @@ protected bool _ParseBackToAppUrl(string url) {
                 // zalsabex-quill://quill?port=51431            -> enable on a custom port
                 // zalsabex-quill://quill?enable=0              -> disable (e.g. an automation cleaning up at exit)
                 var ql_q = url.IndexOf("?", StringComparison.Ordinal);
-                var ql_qs = Zalsabex.Web.HttpUtility.ParseQueryString(ql_q < 0 ? "" : url.Substring(ql_q + 1));
+                var ql_qs = System.Web.HttpUtility.ParseQueryString(ql_q < 0 ? "" : url.Substring(ql_q + 1));
                 var ql_enable = ql_qs["enable"];
                 if (ql_enable == "0" || string.Equals(ql_enable, "false", StringComparison.OrdinalIgnoreCase)) {
                     Log.WriteInfo("[client/quill-api] deep link: disabling");
@@ -613,7 +613,7 @@ protected bool _ParseBackToAppUrl(string url) {
 
             if (url.StartsWith("activate?", StringComparison.Ordinal)) {
                 url = url.Substring(url.IndexOf('?') + 1);
-                var qs = Zalsabex.Web.HttpUtility.ParseQueryString(url);
+                var qs = System.Web.HttpUtility.ParseQueryString(url);
 
                 int idletimeout = 0;
                 string backurl = null;
