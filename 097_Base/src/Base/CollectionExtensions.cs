@@ -20,6 +20,14 @@ public static class CollectionExtensions
     }
 
     /// <summary>
+    /// The items in a new queue, first item first.
+    /// </summary>
+    public static Queue<T> ToQueue<T>(this IEnumerable<T> items)
+    {
+        return new Queue<T>(items);
+    }
+
+    /// <summary>
     /// The items in order, in lists of size items; the last list holds what is left.
     /// </summary>
     public static IEnumerable<List<T>> Partition<T>(this IEnumerable<T> items, int size)
@@ -42,17 +50,6 @@ public static class CollectionExtensions
     public static IEnumerable<T> Distinct<T, K>(this IEnumerable<T> items, System.Func<T, K> key)
     {
         return System.Linq.Enumerable.DistinctBy(items, key);
-    }
-
-    /// <summary>
-    /// A dictionary of the items by key; where a key comes again, the first item keeps it.
-    /// </summary>
-    public static Dictionary<K, T> ToDictionaryDupsOk<T, K>(this IEnumerable<T> items, System.Func<T, K> key)
-    {
-        var ret = new Dictionary<K, T>();
-        foreach (var x in items)
-            ret.TryAdd(key(x), x);
-        return ret;
     }
 
     public static HashSet<T> ToSet<T>(this IEnumerable<T> items)
