@@ -59,22 +59,14 @@ namespace Zalsabex.Broker.Music
 
         public void UnifiedSearch(SearchParameters p, ResultCallback<Api.UnifiedSearchResults> cb_result)
         {
-            // Results are handed back through clientcx.Post. The slow radio query runs only when
-            // supplemental data is requested, and its results are attached as PendingResults
-            // before the callback.
+            // Results are handed back through clientcx.Post; the search itself is Search2's.
             Post(async clientcx =>
             {
                 if (!EnsureLoaded(clientcx, cb_result))
                     return;
-                
-                UnifiedSearchResults searchresults = await _library.Index.CommandCenter.PerformSearch(p);
-                if (p.IncludeSupplemental == IncludeRadioData.Included)
-                {
-                    Base.Log.WriteInfo("[search] performing slow radio query for {0}", p.Terms);
-                    searchresults.PendingResults = await _library.Index.CommandCenter.PerformSlowSearchWithoutWrites(p);
-                }
 
-				clientcx.Post(() => cb_result(searchresults));
+                var searchresults = await Search2(p, SearchTrace.Start(), CancellationToken.None);
+				clientcx.Post(() => cb_result(new Result<Api.UnifiedSearchResults>(searchresults)));
             });
         }
 
@@ -416,7 +408,7 @@ namespace Zalsabex.Broker.Music
                 await _library.State.Metadata.InstantSearch3(apiRequest,
                     context,
                     searchParameters.Terms,
-                    maxTopResultCount: searchParameters.MaxTopResultCount,
+                    count: searchParameters.MaxTopResultCount,
                     _library.LibraryApi.ContentPreferencesString,
                     cancellationToken);
             if (searchTask.Status == Status.Canceled)
