@@ -322,11 +322,11 @@ namespace Zalsabex.Broker.Music
 
             if (_content_preferences_edited.Exists)
             {
-                _contentPreferences.EditedContentPreference = _content_preferences_edited.Bool ? EditedContentPreference.PREFER_EDITED : EditedContentPreference.DEFAULT_VERSIONS;
+                _contentPreferences.EditedContentPreference = _content_preferences_edited.Bool ? EditedContentPreference.Prefer : EditedContentPreference.Default;
             }
             else
             {
-                _contentPreferences.EditedContentPreference = EditedContentPreference.DEFAULT_VERSIONS;
+                _contentPreferences.EditedContentPreference = EditedContentPreference.Default;
             }
 
             if (_content_preferences_mqa.Exists)
@@ -783,8 +783,8 @@ namespace Zalsabex.Broker.Music
             get
             {
                 // Preference names are turned into a MediaSource through the enum's ToString text.
-                // NONE is returned directly, so the mapping is never asked about it.
-                return Read<MediaSource>(self => self._contentPreferences.PreferredStreamingService != StreamingServicePreference.NONE ?
+                // Default is returned directly, so the mapping is never asked about it.
+                return Read<MediaSource>(self => self._contentPreferences.PreferredStreamingService != StreamingServicePreference.Default ?
                     LibraryUtils.StringToMediaSource(self._contentPreferences.PreferredStreamingService.ToString()) :
                     MediaSource.None);
             }
@@ -794,7 +794,7 @@ namespace Zalsabex.Broker.Music
         {
             get
             {
-                return Read(self => self._contentPreferences.EditedContentPreference == EditedContentPreference.PREFER_EDITED);
+                return Read(self => self._contentPreferences.EditedContentPreference == EditedContentPreference.Prefer);
             }
         }
 
@@ -900,11 +900,11 @@ namespace Zalsabex.Broker.Music
 
                     if (value)
                     {
-                        _contentPreferences.EditedContentPreference = EditedContentPreference.PREFER_EDITED;
+                        _contentPreferences.EditedContentPreference = EditedContentPreference.Prefer;
                     }
                     else
                     {
-                        _contentPreferences.EditedContentPreference = EditedContentPreference.DEFAULT_VERSIONS;
+                        _contentPreferences.EditedContentPreference = EditedContentPreference.Default;
                     }
 
                     ReportChangedContentPreferences();
@@ -958,13 +958,13 @@ namespace Zalsabex.Broker.Music
             switch (source.ToLowerInvariant())
             {
                 case "tidal":
-                    return StreamingServicePreference.TIDAL;
+                    return StreamingServicePreference.Tidal;
                 case "qobuz":
-                    return StreamingServicePreference.QOBUZ;
+                    return StreamingServicePreference.Qobuz;
                 case "kkbox":
-                    return StreamingServicePreference.KKBOX;
+                    return StreamingServicePreference.KKBox;
                 default:
-                    return StreamingServicePreference.NONE;
+                    return StreamingServicePreference.Default;
             }
         }
 
@@ -977,13 +977,13 @@ namespace Zalsabex.Broker.Music
             switch (preference.ToLowerInvariant())
             {
                 case "prefer":
-                    return MqaContentPreference.PREFER;
+                    return MqaContentPreference.Prefer;
                 case "avoid":
-                    return MqaContentPreference.AVOID;
+                    return MqaContentPreference.Avoid;
                 case "reallyavoid":
-                    return MqaContentPreference.REALLY_AVOID;
+                    return MqaContentPreference.ReallyAvoid;
                 default:
-                    return MqaContentPreference.DEFAULT;
+                    return MqaContentPreference.Default;
             }
         }
 
