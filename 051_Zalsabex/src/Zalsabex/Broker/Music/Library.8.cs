@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Base;
+using CreditType = Eldelin.Msg.Metadata.CreditType;
 using MusicDb;
 using Zalsabex.Broker.Api;
 using Eldelin;

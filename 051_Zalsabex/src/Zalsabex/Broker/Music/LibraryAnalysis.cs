@@ -16,6 +16,7 @@ using Eldelin;
 using Zalsabex;
 using Debug = Eldelin.Debug;
 using Log = Base.Log;
+using ImageFormat = Zalsabex.Media.ImageFormat;
 using Meltelio;
 using System.Threading;
 using System.Text.RegularExpressions;
