@@ -42,8 +42,11 @@ namespace Zalsabex.ServiceProxies.MetadataService2
         public bool? isCompilation;
         public bool? isBootleg;
         public int? trackCount;
+        public double? albumGain;
+        public double? albumPeak;
         public double? popularity;
         public double? weight;
+        public IList<Disc> discs;
     }
 
     [MessagePackObject(true)]

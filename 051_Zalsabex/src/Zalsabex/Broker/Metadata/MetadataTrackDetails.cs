@@ -132,7 +132,7 @@ namespace Zalsabex.Broker.Metadata
             OnChanged();
         }
 
-        void ev_play_recorded(Library library, Play rec)
+        void ev_play_recorded(Library library, Music.Play rec)
         {
             WriteBarrier();
 
