@@ -694,6 +694,30 @@ namespace Zalsabex.Broker.Music
             }
             return false;
         }
+
+        /// <summary>
+        /// The stored lyrics for an id as the API gives them, with the copyright of the account's
+        /// country; null when the database has no lyrics under that id.
+        /// </summary>
+        public Api.Lyrics GetLyricsById(long lyricsid)
+        {
+            LyricsData lyrics;
+            if (!_db.TryGetValue(lyricsid, out lyrics))
+            {
+                return null;
+            }
+            string author, publisher;
+            var iso = _state.Accounts.Account == null ? null : _state.Accounts.Account.Country2ISO;
+            lyrics.GetCopyright(iso, out author, out publisher);
+            return new Api.Lyrics
+            {
+                LyricsSooid = TinySooid.Get(lyrics.LyricsId),
+                Text = lyrics.Text,
+                LRC = lyrics.LRC,
+                Author = author,
+                Publisher = publisher,
+            };
+        }
         #endregion
     }
 }

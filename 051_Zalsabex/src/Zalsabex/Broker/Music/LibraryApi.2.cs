@@ -629,9 +629,9 @@ namespace Zalsabex.Broker.Music
 					}
 
 					var ret = new List<ApiTrackEditInfo>();
-					// Returns one entry for each track in the album's flat sequence, in that
-					// order. An album with no tracks gives an empty list rather than NotFound.
-					foreach (var t in album.FlatTrackSequence)
+					// Returns one entry for each of the album's tracks, in play order. An album
+					// with no tracks gives an empty list rather than NotFound.
+					foreach (var t in album.TracksInOrder)
 					{
 						var trackinfo = LibraryEditInfo.Compute(_library, t);
 						ret.Add(trackinfo);

@@ -478,6 +478,35 @@ namespace Zalsabex.Broker.Music
             StepFault?.Invoke(from);
         }
 
+        /// <summary>
+        /// Climbs the stored migration version up to CurrentMigrationVersion. A step that throws is
+        /// reported with its (from, to) pair and the error is passed on to the caller.
+        /// </summary>
+        public void MigrateIfNeeded(State state)
+        {
+            int migration_version = MIGRATION_VERSION;
+            byte[] version_bytes;
+            if (_TryGetValue(KEY(MIGRATION_VERSION), out version_bytes)) {
+                int offset = 0;
+                migration_version = BinaryHelper.ReadInteger(version_bytes, ref offset);
+            }
+
+            Debug.WriteInfo("[music/database] opened database. migration version = {0} current version = {1}", migration_version, CurrentMigrationVersion);
+            try {
+                _ClimbLadder(state, migration_version);
+            } catch (Exception e) {
+                var properties = new Dictionary<string, Zalsabex.Analytics.PropertyValue> {
+                    ["from_version"] = _step?.From ?? migration_version,
+                    ["to_version"] = _step?.To ?? migration_version,
+                    ["error"] = e.Message,
+                };
+                ReportEvent(MigrationFailedEventType, properties);
+                throw;
+            } finally {
+                _step = null;
+            }
+        }
+
         void _ClimbLadder(State state, int migration_version)
         {
             // 0 -> 1: fix brokenfilekey to be normalized
