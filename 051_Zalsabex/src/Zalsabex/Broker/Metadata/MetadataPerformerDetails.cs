@@ -13,7 +13,6 @@ using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Metadata
 {
-    using PerformerRelationship = Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship;
     using Performer = Zalsabex.Broker.Api.Performer;
     using Image = Zalsabex.Broker.Api.Image;
     using Core=Zalsabex.Broker.Api;
@@ -65,13 +64,13 @@ namespace Zalsabex.Broker.Metadata
         bool           _deleted;
         PersistentPerformerId _persistent_id;
 
-        IList<PerformerRelationship> _rels;
+        IList<Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship> _rels;
         HashSet<MediaSource> _last_services_loggedin;
 
         internal MetadataPerformerDetails(Context      metacx,
                                           MetadataPerformerLite performer,
                                           IList<Zalsabex.ServiceProxies.MetadataService2.Reference> references,
-                                          IList<PerformerRelationship> rels)
+                                          IList<Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship> rels)
         {
             _metacx              = metacx;
             _metadataperformerlite = performer;

@@ -14,6 +14,7 @@ using Zalsabex.Storage;
 using Eldelin;
 using Eldelin.Broker;
 using Eldelin.Broker.Music;
+using DeleteStatus = Zalsabex.Storage.DeleteStatus;
 
 namespace Zalsabex.Broker.Music
 {
@@ -565,14 +566,14 @@ namespace Zalsabex.Broker.Music
                 {
                     try
                     {
-                        // The first status that settles the outcome ends the loop. Removed or
-                        // Missing both count as deleted, ReadOnly maps to Unauthorized, and any
+                        // The first status that settles the outcome ends the loop. Deleted or
+                        // FailedNotFound both count as deleted, FailedPermissions maps to Unauthorized, and any
                         // other sequence ends in UnexpectedError.
                         foreach (var res in backend.Delete([filekey]))
                         {
                             Eldelin.Debug.WriteInfo("[playlist] delete result " + res);
 
-                            if ((res == DeleteStatus.Removed) || (res == DeleteStatus.Missing))
+                            if ((res == DeleteStatus.Deleted) || (res == DeleteStatus.FailedNotFound))
                             {
                                 // The backend delete runs on the thread pool, but the state change
                                 // and the callback are posted back to the originating context.
@@ -582,7 +583,7 @@ namespace Zalsabex.Broker.Music
                                     cb_result(Status.Success);
                                 });
                                 return;
-                            } else if (res == DeleteStatus.ReadOnly)
+                            } else if (res == DeleteStatus.FailedPermissions)
                             {
                                 cx.Post(() =>
                                 {

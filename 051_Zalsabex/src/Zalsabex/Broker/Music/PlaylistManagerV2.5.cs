@@ -15,6 +15,7 @@ using Zalsabex;
 using Zalsabex.Concurrency;
 using Zalsabex.FileSystem;
 using Eldelin.Broker.Music;
+using Status = Base.Status;
 
 namespace Zalsabex.Broker.Music
 {

@@ -26,9 +26,9 @@ namespace Zalsabex.Broker.Music
             object[] captured = Capture(recordtype, msg);
             switch (recordtype)
             {
-                case 20: // Zalsabex.Broker.Music.MusicDb.LocalTrack
+                case 20: // MusicDb.LocalTrack
                 {
-                    Zalsabex.Broker.Music.MusicDb.LocalTrack v = (Zalsabex.Broker.Music.MusicDb.LocalTrack)msg;
+                    MusicDb.LocalTrack v = (MusicDb.LocalTrack)msg;
                     var parentValues = new List<KeyValuePair<string, object>>();
                     var parentColumns = Columns(recordtype);
                     for (int ci = 0; ci < parentColumns.Length; ci++)
@@ -152,7 +152,7 @@ namespace Zalsabex.Broker.Music
                         children[2].Add(new KeyValuePair<string, object>[] { new KeyValuePair<string, object>("value", ToScalarValue(nested)) });
                     }
                     children[3] = new List<KeyValuePair<string, object>[]>();
-                    foreach (Zalsabex.Broker.Music.MusicDb.TrackSyncData nested in v.SyncData)
+                    foreach (MusicDb.TrackSyncData nested in v.SyncData)
                     {
                         if (nested == null)
                             throw Unwritable(recordtype, "SyncData");
@@ -252,7 +252,7 @@ namespace Zalsabex.Broker.Music
                     var children = new List<KeyValuePair<string, object>[]>[6];
                     children[0] = new List<KeyValuePair<string, object>[]>();
                     // Sooid values go through ToScalarValue with no null check on each element.
-                    foreach (Zalsabex.System.Sooid nested in v.SourceTrackIds)
+                    foreach (Sooid nested in v.SourceTrackIds)
                         children[0].Add(new KeyValuePair<string, object>[] { new KeyValuePair<string, object>("value", ToScalarValue(nested)) });
                     children[1] = new List<KeyValuePair<string, object>[]>();
                     foreach (Eldelin.Msg.Metadata.Credit nested in v.Credits)
@@ -264,7 +264,7 @@ namespace Zalsabex.Broker.Music
                         children[1].Add(new KeyValuePair<string, object>[] { new KeyValuePair<string, object>("PerformerId", ToScalarValue(nested.PerformerId)), new KeyValuePair<string, object>("Role", ToScalarValue(nested.Role)), new KeyValuePair<string, object>("Type", nested.Type == null ? null : nested.Type.Value.ToString()) });
                     }
                     children[2] = new List<KeyValuePair<string, object>[]>();
-                    foreach (Zalsabex.System.Sooid nested in v.PartIds)
+                    foreach (Sooid nested in v.PartIds)
                         children[2].Add(new KeyValuePair<string, object>[] { new KeyValuePair<string, object>("value", ToScalarValue(nested)) });
                     children[3] = new List<KeyValuePair<string, object>[]>();
                     // Both lists are created before the loop because titles and their languages
@@ -313,9 +313,9 @@ namespace Zalsabex.Broker.Music
                 }
                 // A TrackOverlay has no required scalar fields. ImportDate and the performance
                 // dates are optional here, unlike ImportDate for a LocalTrack.
-                case 40: // Zalsabex.Broker.Music.MusicDb.TrackOverlay
+                case 40: // MusicDb.TrackOverlay
                 {
-                    Zalsabex.Broker.Music.MusicDb.TrackOverlay v = (Zalsabex.Broker.Music.MusicDb.TrackOverlay)msg;
+                    MusicDb.TrackOverlay v = (MusicDb.TrackOverlay)msg;
                     var parentValues = new List<KeyValuePair<string, object>>();
                     var parentColumns = Columns(recordtype);
                     for (int ci = 0; ci < parentColumns.Length; ci++)
