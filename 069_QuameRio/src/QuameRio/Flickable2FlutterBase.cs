@@ -48,6 +48,40 @@ public abstract class Flickable2FlutterBase : Flickable2
         }
     }
 
+    /// <summary>
+    /// An overdamped spring (mass 0.5, stiffness 100, damping ratio 1.1) pulling the position
+    /// from p at velocity v to end.
+    /// </summary>
+    protected class SpringPhysics : FlutterPhysics
+    {
+        const double Mass = 0.5, Stiffness = 100.0, Ratio = 1.1;
+        readonly double _end, _r1, _r2, _c1, _c2;
+
+        public SpringPhysics(double position, double end, double velocity)
+        {
+            _end = end;
+            var damping = Ratio * 2.0 * Math.Sqrt(Mass * Stiffness);
+            var cmk = damping * damping - 4 * Mass * Stiffness;
+            _r1 = (-damping - Math.Sqrt(cmk)) / (2.0 * Mass);
+            _r2 = (-damping + Math.Sqrt(cmk)) / (2.0 * Mass);
+            var distance = position - end;
+            _c2 = (velocity - _r1 * distance) / (_r2 - _r1);
+            _c1 = distance - _c2;
+        }
+
+        public override void Compute(double t, out double x, out double dx)
+        {
+            x = _end + _c1 * Math.Exp(_r1 * t) + _c2 * Math.Exp(_r2 * t);
+            dx = _c1 * _r1 * Math.Exp(_r1 * t) + _c2 * _r2 * Math.Exp(_r2 * t);
+        }
+
+        public override bool IsDone(double t)
+        {
+            Compute(t, out var x, out var dx);
+            return Math.Abs(x - _end) < KTolerance && Math.Abs(dx) < KTolerance;
+        }
+    }
+
     protected abstract FlutterPhysics newPhysics(double p, double v);
 
     protected FlutterPhysics _physics;
