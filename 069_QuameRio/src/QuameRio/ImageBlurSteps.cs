@@ -14,7 +14,7 @@ namespace QuameRio
 
 			// Blurring works on three channels; alpha is dropped here.
 			if (bmp.Channels == 4) {
-				bmp.ConvertRGBAToRGB (discardZeros: false);
+				bmp.ConvertRGBAToRGB (premultiply: false);
 			}
 		}
 
