@@ -13,6 +13,7 @@ using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Metadata
 {
+    using PerformerRelationship = Zalsabex.ServiceProxies.MetadataService2.PerformerRelationship;
     using Performer = Zalsabex.Broker.Api.Performer;
     using Image = Zalsabex.Broker.Api.Image;
     using Core=Zalsabex.Broker.Api;
@@ -92,7 +93,7 @@ namespace Zalsabex.Broker.Metadata
             }
 
             _sourceperformerids   = data.sourcePerformerIds.Select(x => TinySooid.Get(new Sooid(x))).ToDataList();
-            _yearsactive          = data.yearsActive.ConvertYearsActive();
+            _yearsactive          = Eldelin.Broker.BrokerUtils.ConvertYearsActive(data.yearsActive);
             _numberingsystems     = new EmptyDataList<string>();
             _relatedurls          = references.Select(x => new RelatedUrlData(x).ToApi()).ToDataList();
 
