@@ -102,5 +102,6 @@ namespace Zalsabex.Audio
 		CH_7_0 = 0x000000f7,
 		CH_7_1 = 0x000000ff,
 		CH_4_0 = 0x00000107,
+		All = 0xFFFFFFFF,
 	}
 }

@@ -192,7 +192,7 @@ namespace Zalsabex.Broker.Mobile
 									Zalsabex.Broker.Api.DataList<string> genres = ((AlbumLite)album).Genres;
 									// If the genre lookup fails, localizedGenres is sent as an
 									// empty list while the raw genres are still sent.
-									Result<IList<GenreLite>> namesresult = await ((IBroker)cx.Api).Library.GetGenreLites(genres);
+									Result<IList<GenreLite>> namesresult = await ((Api.Broker)cx.Api).Library.GetGenreLites(genres);
 									if (namesresult.IsSuccess)
 									{
 										foreach (GenreLite genretag in namesresult.Value)
@@ -260,7 +260,7 @@ namespace Zalsabex.Broker.Mobile
 										},
 										{
 											"albumArtistWithLinks",
-											album.AlbumPerformedByForMobile(cx, settings, linkwithonly1: true)
+											album.AlbumPerformedByForMobile(cx, settings, withLinks: true)
 										},
 										{
 											"addedDate",
@@ -277,7 +277,7 @@ namespace Zalsabex.Broker.Mobile
 									{
 										return new Empty("page.album.reviewv2");
 									}
-									Result<LocalizedDescriptionContainer> result2 = await ((IBroker)cx.Api).Library.GetLocalizedDescriptionText(album.ExternalAlbumId, ((AlbumBase)album).AlbumId, "review", settings.LocalizationContentSources);
+									Result<LocalizedDescriptionContainer> result2 = await ((Api.Broker)cx.Api).Library.GetLocalizedDescriptionText(album.ExternalAlbumId, ((AlbumBase)album).AlbumId, "review", settings.LocalizationContentSources);
 									List<Fragment> list = new List<Fragment>();
 									if (result2.IsSuccess)
 									{

@@ -322,7 +322,7 @@ public static class ArtistPage
                     // Fragment order: object.artist and the info panel lead at Priority.First, and
                     // the relationship Builder comes last because it may wait for loading.
                     return new Group([
-                        new Json("object.artist", performer.PerformerLiteToApi(cx, settings),featuredid: performer.PerformerId.TinySooidToApi(), priority: Priority.First),
+                        new Json("object.artist", performer.PerformerLiteToApi(cx, settings),id: performer.PerformerId.TinySooidToApi(), priority: Priority.First),
                         new Builder(info),
                         new Json("page.artist.around_the_web") { { "refs", performer.RelatedUrls.Select(x => new JDictionary {
                             { "type", x.Type.ToString() },
@@ -359,7 +359,7 @@ public static class ArtistPage
             }
         }
         return new Page("page.artist",[
-            new(build)
+            new Builder(build)
         ]);
     }
 

@@ -604,7 +604,7 @@ namespace Zalsabex.Broker.Mobile {
 					var status = (Status) t.Item1;
 					// The interface is refreshed only when mapping did not fail and an external
 					// address is already known.
-					if (!status.IsFailure && _routerexternalipaddress != null) {
+					if (status == Status.Success && _routerexternalipaddress != null) {
 						Post(iui);
 					}
 				});

@@ -259,7 +259,7 @@ public partial class Module : SharedObject<Module, MobileThread>, Broker.Api.Mob
                 var genreResult = await ((Broker.Api.Broker)_state.ApiRoot).Library.GetGenreLites([objectId]);
                 if (genreResult.IsSuccess)
                 {
-                    description["genre"] = genreResult.Value?.FirstOrDefault()?.GenreToApi(uiLanguage: settings?.UiLanguage);
+                    description["genre"] = genreResult.Value?.FirstOrDefault()?.GenreToApi(language: settings?.UiLanguage);
                 }
                 break;
             }

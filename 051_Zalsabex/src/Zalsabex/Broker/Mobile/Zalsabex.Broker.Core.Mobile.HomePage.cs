@@ -226,7 +226,7 @@ namespace Zalsabex.Broker.Mobile
                                     "genres",
                                     result.Value.Select(genreforyou => new JDictionary {
                                         { "genre", genreforyou.Genre.Name },
-                                        { "localizedGenre", genreforyou.Genre.GenreToApi(uiLanguage: settings.UiLanguage) },
+                                        { "localizedGenre", genreforyou.Genre.GenreToApi(language: settings.UiLanguage) },
                                         { "artists", genreforyou.Performers.Select(x => x.PerformerIdToApi()).AsJList() }
                                     }).AsJList()
                                 }}

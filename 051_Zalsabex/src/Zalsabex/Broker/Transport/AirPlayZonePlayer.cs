@@ -510,7 +510,7 @@ namespace Zalsabex.Broker.Transport
             var inStream = _current_devices.Contains(device);
             // Newer is true only for a stale confirmation while a newer round still prepares and
             // has asked this device.
-            var newer = NewerRoundAsks(current, _gate.Preparing, _asked.Any(member => member.Device == device));
+            var newer = NewerRoundAsks(current, _gate.Preparing, _asked.Any(member => member.Item1 == device));
             var paused = _gate.PausedWhilePreparing;
 
             return WhenPrepared(first, current, started, running, inStream, newer, paused);

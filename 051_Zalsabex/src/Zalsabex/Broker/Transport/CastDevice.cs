@@ -596,7 +596,7 @@ namespace Zalsabex.Broker.Transport
 			}
 		}
 
-		private string NowPlayingImageUrl(Image image)
+		private string NowPlayingImageUrl(Api.Image image)
 		{
 			var key = image == null ? null : image.ToApiImageKey();
 			if (key == null) return null;
@@ -802,7 +802,7 @@ namespace Zalsabex.Broker.Transport
 							{ "is_enabled", (Endpoint != null) },
 							{ "zone_name", (Endpoint != null) ? Endpoint.ComputedName ?? "" : null }
 						}
-				}, ignored_addresses: null);
+				});
 		}
 
 		internal bool UpdateData(CastDeviceData data)

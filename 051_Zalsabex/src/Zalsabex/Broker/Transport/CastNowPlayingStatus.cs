@@ -11,7 +11,7 @@ namespace Zalsabex.Broker.Transport
     /// </summary>
     public static class CastNowPlayingStatus
     {
-        static public Zalsabex.Audio.Cast.CastMediaChannel.MusicTrackMediaMetadata For(ZoneStatus status, System.Func<Image, string> imageUrl)
+        static public Zalsabex.Audio.Cast.CastMediaChannel.MusicTrackMediaMetadata For(ZoneStatus status, System.Func<Api.Image, string> imageUrl)
         {
             // Null means nothing to show: no status, a stopped zone, or no now-playing data.
             if (status == null || status.State == Zalsabex.Broker.Api.ZoneState.Stopped)

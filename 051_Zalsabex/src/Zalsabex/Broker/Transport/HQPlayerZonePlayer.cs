@@ -508,9 +508,9 @@ public sealed class HQPlayerZonePlayer : ZonePlayerBase
                                     // Clearing this flag is skipped when a newer start wins first,
                                     // so the flag stays set until that start completes.
                                     _current_stream_pending = false;
-                                }, debug: false);
+                                }, abbreviate: false);
                         },
-                        debug: false);
+                        quiet: false);
                 });
             });
     }

@@ -528,7 +528,7 @@ namespace Zalsabex.Broker.Transport
 				timedout: Base.Status.NetworkTimeout,
 				on_timeout: () => Log.WriteWarning("Raat device {0} never answered request_source in {1}ms; failing source select", DescriptiveName, RequestSourceTimeoutMs),
 				send: finish => client.RequestSource(source_info, result => {
-					if (result == RaatRequestSourceResponse.Allowed) {
+					if (result == RaatRequestSourceResponse.Success) {
 						finish(Base.Status.Success);
 					} else {
 						finish(Base.Status.UnexpectedError);

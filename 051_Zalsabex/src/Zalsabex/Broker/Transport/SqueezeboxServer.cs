@@ -233,14 +233,14 @@ namespace Zalsabex.Broker.Transport
 						var width  = m.Groups[2].Value.ParseInt();
 						var height = m.Groups[3].Value.ParseInt();
 
-						Image image;
+						Api.Image image;
 						if(image_zpic.StartsWith("http", StringComparison.Ordinal))
 						{
 							image = ImageCollection.GetApiImageFromUrl(image_zpic);
 						}
 						else
 						{
-							image = _info.State.Images.GetImage(image_zpic.ParseLong());
+							image = _info.State.Images.GetImage(Base.Utils.ParseLong(image_zpic));
 						}
 
 						_info.State.Images.GetDisplayImageBytes(image, new ImageScaleSpec{Size = Math.Max(width, height)}, Meltelio.ImageFormat.Jpeg, result =>  {
@@ -252,7 +252,7 @@ namespace Zalsabex.Broker.Transport
 				else
 				{
 					WriteTrace("[HTTP] Unexpected {0} {1} from {2}", tx.Request.Method, tx.Request.RawPath, tx.Request.RemoteEndPoint);
-					foreach(var key in tx.Request.QueryData.Keys)
+					foreach(string key in tx.Request.QueryData.Keys)
 					{
 						WriteTrace("[HTTP]     {0} => {1}", key, tx.Request.QueryData.Get(key));
 					}

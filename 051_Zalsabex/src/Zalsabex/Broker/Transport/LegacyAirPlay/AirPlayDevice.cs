@@ -766,7 +766,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 
         public static Alert BuildUnauthorizedAlert(String ipaddress, String zonename, Sooid? zoneid)
         {
-            var alert = new Alert(AlertType.Error, "AirPlay", "airplay_unauthorized", zoneId: zoneid);
+            var alert = new Alert(AlertType.Error, "AirPlay", "airplay_unauthorized", zoneid: zoneid);
             alert.TextParameters["ip_address"] = ipaddress;
             alert.TextParameters["zone_name"] = zonename;
             return alert;
@@ -805,7 +805,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
             {
                 // Only 16-bit, 44.1 kHz stereo is offered, which is why the setup always uses
                 // exclusive mode.
-                StreamFormat format = new StreamFormat(StreamFormat.NumberOfChannels.Stereo, 16, 44100, StreamChannelLayout.Unknown, false);
+                StreamFormat format = new StreamFormat(2, 16, 44100, StreamChannelLayout.Unknown, false);
                 return new[] { format };
             }
         }

@@ -252,7 +252,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			}
 		}
 
-		bool _ImagesSame(Image a, Image b)
+		bool _ImagesSame(Api.Image a, Api.Image b)
 		{
 			if (a == b)
 				return true;
@@ -268,7 +268,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 			string title = null;
 			string artist = null;
 			string album = null;
-			Image image = null;
+			Api.Image image = null;
 			int? length = null;
 			int? seek = status.Seek;
 
@@ -505,7 +505,7 @@ namespace Zalsabex.Broker.Transport.LegacyAirPlay
 		string _last_title;
 		string _last_artist;
 		string _last_album;
-		Image _last_image;
+		Api.Image _last_image;
 		int? _last_length;
 		int? _last_seek;
 		int _imgload_seq;
