@@ -46,6 +46,7 @@ namespace Zalsabex.ServiceProxies.MetadataService2
         public double? albumPeak;
         public double? popularity;
         public double? weight;
+        public IList<Disc> discs;
     }
 
     [MessagePackObject(true)]

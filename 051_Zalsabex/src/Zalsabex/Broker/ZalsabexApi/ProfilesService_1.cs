@@ -11,6 +11,7 @@ using static Zalsabex.Broker.Transport.Extensions;
 
 
 namespace Zalsabex.Broker.ZalsabexApi {
+    using Profile = Zalsabex.Broker.Api.Profile;
 
 /// <summary>
 /// Identity for set operations is the profile id alone, so two different Profile objects with the
@@ -116,7 +117,7 @@ public class ProfilesService_1: ApiService {
     }
 
     void req_subscribe_profiles(ApiRequestContext rcx, JDictionary request) {
-        request.RequireJsonObject();
+        ApiUtils.RequireJsonObject(request);
         _profiles_subscriptions.Subscribe(rcx, request);
         // The full list goes with the subscribe reply. Later messages carry only differences.
         rcx.Continue("Subscribed", new JDictionary {
@@ -125,7 +126,7 @@ public class ProfilesService_1: ApiService {
     }
 
     void req_unsubscribe_profiles(ApiRequestContext rcx, JDictionary request) {
-        request.RequireJsonObject();
+        ApiUtils.RequireJsonObject(request);
         _profiles_subscriptions.Unsubscribe(rcx, request);
     }
 
