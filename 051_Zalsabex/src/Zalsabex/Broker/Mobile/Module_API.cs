@@ -392,6 +392,19 @@ namespace Zalsabex.Broker.Mobile
             }
         }
 
+        // Takes the folder's tracks in the query's order, at most limit of them; folders and other
+        // files are skipped.
+        static void FillFolderTracks(Query<FolderItem> itr, List<TrackLite> tracks, int limit)
+        {
+            foreach (var item in itr)
+            {
+                if (tracks.Count >= limit)
+                    break;
+                if (item is TrackLite track)
+                    tracks.Add(track);
+            }
+        }
+
         async Task API_folder_tracks(HttpTransaction tx, KeypairResponse kp, JDictionary body)
         {
             // This handler builds its context from the request body, unlike the other handlers,
