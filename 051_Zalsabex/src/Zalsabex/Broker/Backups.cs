@@ -49,6 +49,50 @@ namespace Zalsabex.Broker
 		private readonly DurableRegistryKey _reg_status;
 		private List<System.Tuple<Base.JDictionary, Base.JDictionary>> _legacy_configs;
 
+		public Backups (State state)
+		{
+			_state = state;
+			_destinations = new SharedList<Zalsabex.Broker.Api.AutomaticBackupDestination, MiscThread> ();
+			_immediate = new ImmediateBackupDestination (state);
+			_legacy_configs = new List<System.Tuple<Base.JDictionary, Base.JDictionary>> ();
+			_reg_config = new DurableRegistryKey ("Core", "backups_config", "[broker/backups] could not save the backup destinations; changes to them are lost on restart", Log.WriteWarning);
+			_reg_status = new DurableRegistryKey ("Core", "backups_status", "[broker/backups] could not save the backup status; the last backup times are lost on restart", Log.WriteWarning);
+
+			bool load_ok = _LoadState ();
+			_state.FileBrowser.AttachedDrives.DriveAdded += ev_volumechanged;
+			MigrateScheduleTimezones (load_ok);
+			SetupTimer ();
+			_ReportBackupConfig ();
+		}
+
+		// Config and status hold the destinations in the same order (SaveState); a config written
+		// before the current version keeps its old location form until its volume is attached.
+		private bool _LoadState ()
+		{
+			try
+			{
+				if (!_reg_config.Exists)
+					return true;
+				var configs = ((JDictionary) JSON.JsonDecode (_reg_config.MultiLineString)).GetList ("destinations");
+				var statuses = _reg_status.Exists ? ((JDictionary) JSON.JsonDecode (_reg_status.MultiLineString)).GetList ("destinations") : null;
+				for (int i = 0; i < configs.Count; ++i)
+				{
+					var cfg = configs [i].ToJDictionary ();
+					var st = statuses != null && i < statuses.Count ? statuses [i].ToJDictionary () : new JDictionary ();
+					if ((cfg.GetOptInt ("version") ?? 1) < AutomaticBackupDestination.JsonVersion)
+						_legacy_configs.Add (System.Tuple.Create (cfg, st));
+					else
+						_destinations.Add (AutomaticBackupDestination.FromJSON (_state, cfg, st));
+				}
+				return true;
+			}
+			catch (Exception e)
+			{
+				Log.WriteException ("[broker/backups] could not load the backup destinations", e);
+				return false;
+			}
+		}
+
 		internal const string MachineSettingsDir = "/zalsabex/data/MachineSettings";
 		internal const string PreviousTimezoneFile = "/zalsabex/data/MachineSettings/system/timezone.previous";
 
@@ -720,6 +764,73 @@ namespace Zalsabex.Broker
 		{
 			var location = (Zalsabex.Broker.FileBrowser.Entry) alocation;
 			Post ((clientcx) => _RestoreBackup2 (location, machineid, backupname));
+		}
+
+		private async Task _RestoreBackup2 (Zalsabex.Broker.FileBrowser.Entry location, string machineid, string backupname)
+		{
+			var status = new RestoreStatus ();
+			WriteBarrier (false);
+			_restore_progress = status;
+			OnChanged ();
+
+			if (InProgress)
+			{
+				status.OnDone (new Status ("AlreadyInProgress"), false);
+				return;
+			}
+			InProgress = true;
+			try
+			{
+				status.SetProgress ("Initializing", null);
+				var datadir = AppEnvironment.GetLocalApplicationDataDirectory ();
+				var restoretmpdir = System.IO.Path.Combine (datadir, ".restore_tmp");
+				var restoreonlaunchdir = System.IO.Path.Combine (datadir, ".restore_on_launch");
+				var clean = _CleanRestoreDirectories (restoretmpdir, restoreonlaunchdir);
+				if (clean != null)
+				{
+					status.OnDone (clean, false);
+					return;
+				}
+
+				var r = await FixBackupLocation (location, false, status.Canceler.Token);
+				if (!r.IsSuccess)
+				{
+					Log.WriteDebug ("[broker/backups] failed to fix restore location: {0}", r);
+					status.OnDone (r, false);
+					return;
+				}
+				var ri = await r.Value.GetFSDir (status.Canceler.Token);
+				if (!ri.IsSuccess)
+				{
+					status.OnDone (ri, false);
+					return;
+				}
+				using (var fs = ri.Value.Item1.Use ("broker/backups/restorebackup2"))
+				{
+					var x = await PribeNia.Backups.Restore (status.Canceler, fs, ri.Value.Item2, machineid, backupname, restoretmpdir, (y, z) => status.SetProgress (y, z));
+					if (!x.IsSuccess)
+					{
+						Log.WriteWarning ("[broker/backups] restore of {0} failed: {1}", backupname, x);
+						status.OnDone (x, false);
+						return;
+					}
+				}
+
+				if (!await DecompressRestoredSnapshots (status, restoretmpdir))
+					return;
+				if (!await ConvertRestoredStores (status, restoretmpdir))
+					return;
+				await InstallRestoredDirectory (status, restoretmpdir, restoreonlaunchdir);
+			}
+			catch (OperationCanceledException)
+			{
+				Log.WriteDebug ("[broker/backups] canceled restore from {0}", location);
+				status.OnDone (Status.Canceled, false);
+			}
+			finally
+			{
+				InProgress = false;
+			}
 		}
 
 		internal static async Task<bool> DecompressRestoredSnapshots (RestoreStatus status, string restoretmpdir, Func<string, long> availablebytes = null)
