@@ -241,7 +241,7 @@ namespace Eldelin.Broker
 
                      // With the exitafterimport command-line flag, the process exits as soon as no
                      // import work remains.
-                     if (_isworking == false && EldelinCommandLine.Get("exitafterimport") != null)
+                     if (_isworking == false && Zalsabex.CommandLine.Get("exitafterimport") != null)
                      {
                          Base.Utils.Exit(0);
                      }

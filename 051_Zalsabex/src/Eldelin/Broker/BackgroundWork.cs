@@ -204,7 +204,7 @@ namespace Eldelin.Broker
                 _snoozeUntilUtc = RealTime.UtcNow.AddDays(_snoozeCount);
 
                 // Debug support: bgworkaggressivenag uses minutes instead of days
-                if (EldelinCommandLine.Get("bgworkaggressivenag") != null)
+                if (Zalsabex.CommandLine.Get("bgworkaggressivenag") != null)
                 {
                     _snoozeUntilUtc = RealTime.UtcNow.AddMinutes(_snoozeCount);
                 }

@@ -134,7 +134,7 @@ namespace Eldelin.Broker
                 Debug.WriteInfo("[clientdata] initializing with " + _dbpath);
                 // The "purgeclientdata" command-line switch deletes the store before it opens. A
                 // failed delete is ignored, and the existing data then loads as usual.
-                if (EldelinCommandLine.Get("purgeclientdata") != null)
+                if (Zalsabex.CommandLine.Get("purgeclientdata") != null)
                 {
                     try
                     {

@@ -385,9 +385,9 @@ namespace Eldelin.Broker
 
     private void _LoadCollectionDump()
     {
-      if (EldelinCommandLine.Get("collectiondump") != null)
+      if (CommandLine.Get("collectiondump") != null)
       {
-        var files = EldelinCommandLine.Get("collectiondump").Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+        var files = CommandLine.Get("collectiondump").Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
 
         foreach (var file in files)
         {

@@ -42,7 +42,7 @@ namespace Eldelin.Broker.Distributed
         private int _debounce_seq;
         private static readonly TimeSpan DebounceInterval = TimeSpan.FromSeconds(1);
         private ServiceInternetDiscoveryQuery _internetquery;
-        private bool TestInternetDiscovery = EldelinCommandLine.Get("testinetdiscovery") != null;
+        private bool TestInternetDiscovery = CommandLine.Get("testinetdiscovery") != null;
 
         #region Events
         private static Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker>> ChangedEvent = new Eldelin.Concurrency.Event<Action<Eldelin.Broker.Api.DistributedBroker>>();

@@ -11,7 +11,7 @@ namespace Eldelin.Broker.Distributed
             get
             {
                 var pv = 
-                    EldelinCommandLine.Get("protocol") ??
+                    Zalsabex.CommandLine.Get("protocol") ??
                     CurrentProtocolVersion;
 
                 return pv;
@@ -24,7 +24,7 @@ namespace Eldelin.Broker.Distributed
             get
             {
                 if (__strictversionchecking == null)
-                    __strictversionchecking = EldelinCommandLine.GetBool("nonstrict") != true && Utils.IsDevEnvironment;
+                    __strictversionchecking = Zalsabex.CommandLine.GetBool("nonstrict") != true && Utils.IsDevEnvironment;
                 return __strictversionchecking.Value;
             }
         }

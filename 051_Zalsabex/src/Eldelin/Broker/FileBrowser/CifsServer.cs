@@ -57,8 +57,8 @@ namespace Eldelin.Broker.FileBrowser
         {
             // Without command-line defaults, the login is made as "Guest", which the status
             // mappings below treat as a guest login.
-            var username = EldelinCommandLine.Get("cifsdefaultusername") ?? "Guest";
-            var password = EldelinCommandLine.Get("cifsdefaultpassword") ?? "Password";
+            var username = CommandLine.Get("cifsdefaultusername") ?? "Guest";
+            var password = CommandLine.Get("cifsdefaultpassword") ?? "Password";
             // This runs before Update has set the name or IP, so the first share scan is queued
             // with both still unset.
             Login( username, password, null, _ => {});

@@ -54,7 +54,7 @@ namespace Eldelin.Broker.Modules
             InitRefresh();
 
             // The command-line switch makes codec-dependent features report codecs as missing.
-            if (EldelinCommandLine.Get("nocodecs") != null)
+            if (Zalsabex.CommandLine.Get("nocodecs") != null)
             {
                 AudioExtractionService.ForceMissingCodecs();
             }

@@ -55,6 +55,6 @@ namespace Eldelin.Broker.Music
         /// <summary>
         /// Read once when the class is first used; tracing is on if the option is present at all.
         /// </summary>
-        static bool _catalogmungetrace = EldelinCommandLine.Get("catalogmungetrace") != null;
+        static bool _catalogmungetrace = Zalsabex.CommandLine.Get("catalogmungetrace") != null;
     }
 }

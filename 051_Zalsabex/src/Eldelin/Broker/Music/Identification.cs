@@ -68,8 +68,8 @@ namespace Eldelin.Broker.Music
             _library=library;
             _cx = CallingThread.Current;
 
-            _enabled = EldelinCommandLine.Get("nometadata")==null && state.Config.MetadataRetrievalSupported;
-            _skipimagedownload = EldelinCommandLine.Get("skipimagedownload")!=null;
+            _enabled = Zalsabex.CommandLine.Get("nometadata")==null && state.Config.MetadataRetrievalSupported;
+            _skipimagedownload = Zalsabex.CommandLine.Get("skipimagedownload")!=null;
 
             if (_enabled)
             {

@@ -207,7 +207,7 @@ namespace Eldelin.Broker.Music
 
                     // Debug switch: retains every non-deleted track record instead of loading
                     // tracks on demand.
-                    if (EldelinCommandLine.Get("forceloadstorage") != null)
+                    if (Zalsabex.CommandLine.Get("forceloadstorage") != null)
                     {
                         Debug.WriteInfo("==================================");
                         Debug.WriteInfo("Loading ALL tracks (for debugging)");
@@ -218,7 +218,7 @@ namespace Eldelin.Broker.Music
                     }
 
                     // Debug switch that raises the corrupt-database notice without a real fault.
-                    if (EldelinCommandLine.Get("simulatestartupcorruptdatabase") != null)
+                    if (Zalsabex.CommandLine.Get("simulatestartupcorruptdatabase") != null)
                         _state.NotifyIsDatabaseCorrupt();
                 }
                 catch (Exception ex)

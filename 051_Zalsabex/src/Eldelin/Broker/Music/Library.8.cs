@@ -35,7 +35,7 @@ namespace Eldelin.Broker.Music
         /// </summary>
         private void _QuerySimulationLifecycle()
         {
-            if (EldelinCommandLine.Get("query-perf") == null)
+            if (CommandLine.Get("query-perf") == null)
                 return;
 
             // Cleaning takes a whole call and returns, so the next group can only start on a later
@@ -158,7 +158,7 @@ namespace Eldelin.Broker.Music
                 }
 
                 // writes csv for query simulator
-                var output_file = EldelinCommandLine.Get("query-perf-csv");
+                var output_file = CommandLine.Get("query-perf-csv");
                 if (output_file != null)
                 {
                     using (var wtr = new CSVWriter(File.OpenWrite(output_file)))

@@ -241,9 +241,9 @@ namespace Eldelin.Broker.Music
 
         #region Computing
 
-        private static readonly bool _trace = EldelinCommandLine.Get("clumpingtrace") != null; // Should be something, but unused right now
-        private static readonly bool _workmungetrace = EldelinCommandLine.Get("workmungetrace") != null;
-        private static readonly bool _disableworkmunge = EldelinCommandLine.Get("disableworkmunge") != null;
+        private static readonly bool _trace = CommandLine.Get("clumpingtrace") != null; // Should be something, but unused right now
+        private static readonly bool _workmungetrace = CommandLine.Get("workmungetrace") != null;
+        private static readonly bool _disableworkmunge = CommandLine.Get("disableworkmunge") != null;
 
         public class ComputeEnv
         {

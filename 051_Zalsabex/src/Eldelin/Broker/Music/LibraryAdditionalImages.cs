@@ -58,8 +58,8 @@ namespace Eldelin.Broker.Music
             // Disabled when either command-line switch is present or the config does not support
             // it. When disabled, all the public methods do nothing.
             _enabled =
-                (EldelinCommandLine.Get("noadditionalimages") == null) &&
-                (EldelinCommandLine.Get("nobg") == null) &&
+                (Zalsabex.CommandLine.Get("noadditionalimages") == null) &&
+                (Zalsabex.CommandLine.Get("nobg") == null) &&
                 state.Config.AdditionalImagesSupported;
 
             if (_enabled)

@@ -98,7 +98,7 @@ namespace Eldelin.Broker.Music
 
             // Analysis is disabled by the "noanalysis" command-line flag or by config. When
             // disabled, no handlers, scheduler or start timer are set up.
-            _enabled = EldelinCommandLine.Get("noanalysis") == null && state.Config.AnalysisSupported;
+            _enabled = Zalsabex.CommandLine.Get("noanalysis") == null && state.Config.AnalysisSupported;
             MinVersion = _bit_audio_analysis_min_version.GetInt(MinVersionDefault);
             _bit_audio_analysis_min_version.Changed += ev_audio_analysis_min_version_bit_changed;
             if (_enabled)

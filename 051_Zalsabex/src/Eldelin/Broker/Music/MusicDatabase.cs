@@ -87,7 +87,7 @@ namespace Eldelin.Broker.Music
         private int _cumops;
         private double _cumms;
 
-        private static bool _trace = EldelinCommandLine.Get( "dbtrace" ) != null;
+        private static bool _trace = Zalsabex.CommandLine.Get( "dbtrace" ) != null;
         // a shorthand way to prevent unnecessary byte allocations on tiny keys
         private static readonly byte[][] _singleByteKeys = _InitSingleByteKeys();
         
@@ -123,7 +123,7 @@ namespace Eldelin.Broker.Music
 
             // A command-line switch can force the incompatible path even when the version check
             // passed.
-            if( EldelinCommandLine.Get( "forceincompatibledb" ) != null )
+            if( Zalsabex.CommandLine.Get( "forceincompatibledb" ) != null )
             {
                 throw new MusicDatabaseIncompatibleException();
             }

@@ -15,7 +15,7 @@ namespace Eldelin.Broker.Music
         /// <summary>
         /// Read once when the type initialises, so turning trace on or off needs a restart.
         /// </summary>
-        private static bool Trace = EldelinCommandLine.Get("instrumentationtrace") != null;
+        private static bool Trace = Zalsabex.CommandLine.Get("instrumentationtrace") != null;
 
         /// <summary>
         /// Pairs a display name with its key form. The key goes through the same _Normalize as work

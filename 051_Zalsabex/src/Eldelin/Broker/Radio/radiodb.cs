@@ -20,7 +20,7 @@ namespace Eldelin.Broker.Radio
         /// Null until the first access through TX and again after each Flush or Dispose.
         /// </summary>
         private Transaction _tx;
-        private static bool _trace = EldelinCommandLine.Get("dbtrace") != null;
+        private static bool _trace = Zalsabex.CommandLine.Get("dbtrace") != null;
 
         public KeySpace KS
         {

@@ -270,7 +270,7 @@ namespace Zalsabex.Broker.Music {
                      ? _folder_sync_summary.TryTakeForced(out var s, out var r)
                      : _folder_sync_summary.TryTake(out s, out r))) {
                 AnalyticsContextManager.Instance?.ReportLibrarySynced(
-                    s, outcome, reason: "folder_sync", streaming_retry_count: r);
+                    s, outcome, librarySource: "folder_sync", durationMs: r);
             }
         }
 
