@@ -12,5 +12,8 @@ namespace Zalsabex.Broker.Api
         FailedNotAvailable = 4,
         FailedNotFound = 5,
         FailedInUse = 6,
+        LibraryError = 7,
+        StorageConflict = 8,
+        CloudReadonly = 9,
     }
 }

@@ -223,7 +223,10 @@ namespace Zalsabex.Storage
         FailedPermissions,
         FailedOther,
         FailedNotSupported,
-        FailedInUse
+        FailedInUse,
+        StorageError,
+        DependenciesExist,
+        Aborted
     }
 
     public interface IEndChangeDetection

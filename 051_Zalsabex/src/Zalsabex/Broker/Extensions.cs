@@ -225,7 +225,7 @@ namespace Zalsabex.Broker
             switch( type )
             {
                 case METAMSG.PerformerType.Individual: return PerformerType.Individual;
-                case METAMSG.PerformerType.Band: return PerformerType.Band;
+                case METAMSG.PerformerType.Group: return PerformerType.Group;
                 default:
                     throw new System.InvalidOperationException( "unknown performertype: " + type.ToString() );
             }
@@ -508,7 +508,7 @@ namespace Zalsabex.Broker
             switch( type )
             {
                 case Api.PerformerType.Individual: return METAMSG.PerformerType.Individual;
-                case Api.PerformerType.Band: return METAMSG.PerformerType.Band;
+                case Api.PerformerType.Group: return METAMSG.PerformerType.Group;
                 default:
                     throw new System.InvalidOperationException( "unknown performertype: " + type.ToString() );
             }

@@ -1695,7 +1695,7 @@ namespace Zalsabex.Broker
 					if (result.IsSuccess && result.Value != null) {
 						var work = result.Value;
 
-						work.GetPerformances(cx.ProfileId, MediaSource.Library, GetPerformancesMode.None, new WorkPerformanceQueryCriteria {
+						work.GetPerformances(cx.ProfileId, MediaSource.Library, GetPerformancesMode.Performances, new WorkPerformanceQueryCriteria {
 						}, result2 => {
 							if (result2.IsSuccess) {
 								var ret = new UList(item) {
@@ -1798,7 +1798,7 @@ namespace Zalsabex.Broker
 		{
 			return new WorkQueryCriteria {
 				Ordering = new WorkQueryOrdering {
-					Ordering = WorkOrdering.Alphabetical,
+					Ordering = WorkOrdering.Title,
 					OrderByLastFirstName = cx.ArtistsSortByLastFirst
 				}
 			};
@@ -1828,7 +1828,7 @@ namespace Zalsabex.Broker
 		{
 			return new PerformerQueryCriteria {
 				Ordering = new PerformerQueryOrdering {
-					Ordering = PerformerOrdering.Alphabetical,
+					Ordering = PerformerOrdering.Name,
 					OrderByLastFirstName = cx.ArtistsSortByLastFirst,
 				},
 				RequireIsComposer = true
@@ -1839,7 +1839,7 @@ namespace Zalsabex.Broker
 		{
 			return new PerformerQueryCriteria {
 				Ordering = new PerformerQueryOrdering {
-					Ordering = PerformerOrdering.Alphabetical,
+					Ordering = PerformerOrdering.Name,
 					OrderByLastFirstName = cx.ArtistsSortByLastFirst,
 				},
 				RequireIsMainPerformer = true

@@ -297,6 +297,13 @@ public enum MediaFileType
     Raw__DSD1,
     Raw__DSD2,
     Raw__DSD3,
+    Alac,
+    Wma,
+    DsdIff,
+    Opus,
+    OggVorbis,
+    TidalStreaming,
+    Deezer,
 }
 
 /// <summary>

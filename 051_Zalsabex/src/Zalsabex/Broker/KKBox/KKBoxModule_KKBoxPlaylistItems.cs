@@ -190,9 +190,9 @@ namespace Zalsabex.Broker.KKBox
                     LanguagePreferences = criteria.LanguagePreferences
                 };
 
-            // ByTrack keeps playlist position (Index), reversed for Descending. Any other ordering
+            // PlaylistItemIndex keeps playlist position (Index), reversed for Descending. Any other ordering
             // compares tracks, with TrackTitle used when no track ordering is given.
-            if (criteria.Ordering.Ordering == PlaylistItemOrdering.ByTrack)
+            if (criteria.Ordering.Ordering == PlaylistItemOrdering.PlaylistItemIndex)
                 _ordering = criteria.Ordering.Direction == OrderingDirection.Descending ? _Ordering.Instance.Reverse() : _Ordering.Instance;
             else
                 _ordering = new KKBoxPlaylistItemComparerAdapter(ComparerFactory.CreateTrackComparer(_sortenv, criteria.Ordering.TrackOrdering ?? TrackOrdering.TrackTitle, criteria.Ordering.Direction));

@@ -44,7 +44,7 @@ namespace Zalsabex.Broker.KKBox
 
 
         public KKBoxStorageBackend( State state, Guid uniqueid, Module module, StreamingCache cache, Zalsabex.KKBox.Proxy proxy )
-            : base( StorageBackendType.KKBOX, module.KKBoxContext, 207, 208, state, uniqueid, cache, state.BackgroundWork.KKBoxLibrarySync, module.UserId, -1 )
+            : base( StorageBackendType.KKBox, module.KKBoxContext, 207, 208, state, uniqueid, cache, state.BackgroundWork.KKBoxLibrarySync, module.UserId, -1 )
         {
             _module = module;
             _state = state;

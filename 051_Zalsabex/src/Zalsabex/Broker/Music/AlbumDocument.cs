@@ -111,7 +111,7 @@ namespace Zalsabex.Broker.Music
 			};
 		}
 
-		private static bool IsComposer(LibraryPerformer performer) => (performer.Type != PerformerType.Composer && performer.Composerness.GetValueOrDefault() > 0.6) || performer.IsComposerInteresting;
+		private static bool IsComposer(LibraryPerformer performer) => (performer.Type != PerformerType.Individual && performer.Composerness.GetValueOrDefault() > 0.6) || performer.IsComposerInteresting;
 
 		private static bool IsPerformer(LibraryPerformer performer) => performer.Composerness.GetValueOrDefault() < 0.8 && !performer.IsClassicalComposer;
 	}

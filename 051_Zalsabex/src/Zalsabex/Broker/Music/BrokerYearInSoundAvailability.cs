@@ -101,7 +101,7 @@ namespace Zalsabex.Broker.Music
                     var backend = account.BackendId();
                     // A missing backend or an account not yet logged in gives null, which leaves
                     // that source out.
-                    return backend == null || account.Status() == LoginStatus.NOT_YET_LOGGED_IN ? null : backend;
+                    return backend == null || account.Status() == LoginStatus.AttemptingLogin ? null : backend;
                 });
                 if (id.HasValue)
                 {

@@ -9,6 +9,7 @@ using ClosedXML.Excel;
 using Zalsabex.Broker.Api;
 using Zalsabex.Broker.Metadata;
 using Eldelin;
+using static Zalsabex.Broker.Transport.Extensions;
 
 namespace Zalsabex.Broker.Music;
 
@@ -387,7 +388,7 @@ public static class ExcelDump
             var album_comparer = ComparerFactory.CreateAlbumComparer(env, AlbumOrdering.MainPerformerName, OrderingDirection.Ascending);
             albums.Sort(album_comparer);
 
-            var performer_comparer = ComparerFactory.CreatePerformerComparer(env, PerformerOrdering.Default, OrderingDirection.Ascending);
+            var performer_comparer = ComparerFactory.CreatePerformerComparer(env, PerformerOrdering.Name, OrderingDirection.Ascending);
             performers.Sort(performer_comparer);
         }
 

@@ -7,5 +7,6 @@ namespace Zalsabex.Broker.Music
     public interface IDiagKeyedCriteria
     {
         byte[] BuildDiagKeyBytes();
+        string DiagDescription { get; }
     }
 }

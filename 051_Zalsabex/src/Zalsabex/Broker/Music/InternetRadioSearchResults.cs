@@ -303,7 +303,7 @@ namespace Zalsabex.Broker.Music
         [Feature()]
         public double ItemCountScore { get; set; }
 
-        public Playlist Playlist { get; set; }
+        public Zalsabex.Broker.Api.Playlist Playlist { get; set; }
     }
 
     public class RescoreTagDocument

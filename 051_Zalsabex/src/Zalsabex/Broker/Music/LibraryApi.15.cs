@@ -27,7 +27,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
             var request = MessagePack.MessagePackSerializer.Deserialize<MobileSyncRequest>(MessagePack.MessagePackSerializer.FromJson(requestjson));
             MobileSyncResponse response = await _library.MobileSyncManager.Sync(request);
 
-            var responsejson = MessagePack.MessagePackSerializer.ToJson(response);
+            var responsejson = MessagePack.MessagePackSerializer.SerializeToJson(response);
 
             clientcx.Post(() =>
             {
@@ -43,7 +43,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
             var request = MessagePack.MessagePackSerializer.Deserialize<DownloadSmartRequest>(MessagePack.MessagePackSerializer.FromJson(requestjson));
             DownloadSmartResponse response = await _library.MobileSyncManager.DownloadSmart(request);
 
-            var responsejson = MessagePack.MessagePackSerializer.ToJson(response);
+            var responsejson = MessagePack.MessagePackSerializer.SerializeToJson(response);
 
             clientcx.Post(() =>
             {

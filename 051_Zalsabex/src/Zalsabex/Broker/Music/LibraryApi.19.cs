@@ -49,7 +49,7 @@ namespace Zalsabex.Broker.Music
             /// </summary>
             private Eldelin.Msg.Metadata.PerformerType? _ToMETAMSG(Zalsabex.Broker.Api.PerformerType type) {
                 switch (type) {
-                    case Zalsabex.Broker.Api.PerformerType.Person:  return Eldelin.Msg.Metadata.PerformerType.Person;
+                    case Zalsabex.Broker.Api.PerformerType.Individual:  return Eldelin.Msg.Metadata.PerformerType.Individual;
                     case Zalsabex.Broker.Api.PerformerType.Group:   return Eldelin.Msg.Metadata.PerformerType.Group;
                     default:                    return null;
                 }

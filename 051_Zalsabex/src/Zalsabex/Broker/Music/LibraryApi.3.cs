@@ -297,7 +297,7 @@ namespace Zalsabex.Broker.Music
 								list.Add(new DeleteResult {
 									Preview = item,
 									StorageBackend = item.Metadb == null ? null : item.Metadb.StorageBackend,
-									Status = _Convert(item.Metadb == null ? null : item.Metadb.StorageBackend, canceled.Contains(item) ? Zalsabex.Storage.DeleteStatus.Aborted : Zalsabex.Storage.DeleteStatus.Success)
+									Status = _Convert(item.Metadb == null ? null : item.Metadb.StorageBackend, canceled.Contains(item) ? Zalsabex.Storage.DeleteStatus.Aborted : Zalsabex.Storage.DeleteStatus.Deleted)
 								});
 							}
 							cb_result(Result.Success<IList<DeleteResult>>(list));
@@ -311,7 +311,7 @@ namespace Zalsabex.Broker.Music
 								list.Add(new DeleteResult {
 									Preview = item,
 									StorageBackend = item.Metadb == null ? null : item.Metadb.StorageBackend,
-									Status = dotNetMobile.Runtime.StorageBackend.GetErrorSeverity(e) == ErrorSeverity.REMOVABLE ? DeleteStatus.StorageError : DeleteStatus.Aborted
+									Status = dotNetMobile.Runtime.StorageBackend.GetErrorSeverity(e) == ErrorSeverity.REMOVABLE ? DeleteStatus.FailedNotAvailable : DeleteStatus.FailedOther
 								});
 							}
 							cb_result(Result.Success<IList<DeleteResult>>(list));
@@ -324,25 +324,25 @@ namespace Zalsabex.Broker.Music
 		DeleteStatus _Convert(IStorageBackend storagebackend, Zalsabex.Storage.DeleteStatus status)
 		{
 			switch (status) {
-			case Zalsabex.Storage.DeleteStatus.Success:
-				return DeleteStatus.Success;
+			case Zalsabex.Storage.DeleteStatus.Deleted:
+				return DeleteStatus.Deleted;
 			case Zalsabex.Storage.DeleteStatus.StorageError:
-				return DeleteStatus.StorageError;
+				return DeleteStatus.FailedNotAvailable;
 			case Zalsabex.Storage.DeleteStatus.DependenciesExist:
 				return DeleteStatus.LibraryError;
-			case Zalsabex.Storage.DeleteStatus.Error:
-				return DeleteStatus.Aborted;
+			case Zalsabex.Storage.DeleteStatus.FailedOther:
+				return DeleteStatus.FailedOther;
 			case Zalsabex.Storage.DeleteStatus.Aborted:
 				return DeleteStatus.StorageConflict;
-			case Zalsabex.Storage.DeleteStatus.ReadOnly:
-				// The backend is dereferenced only for ReadOnly. Read-only cloud storage maps to
-				// CloudReadonly, and any other read-only backend maps to Aborted.
-				if (storagebackend.Type == StorageBackendType.CloudStorage)
+			case Zalsabex.Storage.DeleteStatus.FailedNotSupported:
+				// The backend is dereferenced only for FailedNotSupported (a read-only backend). Read-only cloud storage maps to
+				// CloudReadonly, and any other read-only backend maps to FailedOther.
+				if (storagebackend.Type is StorageBackendType.Tidal or StorageBackendType.Qobuz or StorageBackendType.KKBox)
 					return DeleteStatus.CloudReadonly;
 				else
-					return DeleteStatus.Aborted;
+					return DeleteStatus.FailedOther;
 			default:
-				return DeleteStatus.Aborted;
+				return DeleteStatus.FailedOther;
 			}
 		}
 

@@ -449,7 +449,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 							Preview = delete_previews[di],
 							Status = _Convert(backend, res)
 						});
-						if (res == Zalsabex.Storage.DeleteStatus.Success)
+						if (res == Zalsabex.Storage.DeleteStatus.Deleted)
 						{
 							backend_successful_deletions.Add(files_to_delete[di]);
 							backend_albums_deleted.Add(delete_previews[di]);

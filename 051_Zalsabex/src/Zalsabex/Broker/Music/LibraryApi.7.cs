@@ -97,18 +97,18 @@ namespace Zalsabex.Broker.Music
     {
       switch (format)
       {
-        case MusicDb.FileFormat.Mp3: return Eldelin.Msg.Music.Dump.MediaFileType.Mp3;
-        case MusicDb.FileFormat.Wav: return Eldelin.Msg.Music.Dump.MediaFileType.Wav;
+        case MusicDb.FileFormat.Mp3: return Eldelin.Msg.Music.Dump.MediaFileType.Raw__MP3;
+        case MusicDb.FileFormat.Wav: return Eldelin.Msg.Music.Dump.MediaFileType.Raw__WAV;
         // AIFF has no type of its own here and is reported as Wav.
-        case MusicDb.FileFormat.Aiff: return Eldelin.Msg.Music.Dump.MediaFileType.Wav;
+        case MusicDb.FileFormat.Aiff: return Eldelin.Msg.Music.Dump.MediaFileType.Raw__WAV;
         case MusicDb.FileFormat.Alac: return Eldelin.Msg.Music.Dump.MediaFileType.Alac;
-        case MusicDb.FileFormat.Flac: return Eldelin.Msg.Music.Dump.MediaFileType.Flac;
-        case MusicDb.FileFormat.Aac: return Eldelin.Msg.Music.Dump.MediaFileType.Aac;
+        case MusicDb.FileFormat.Flac: return Eldelin.Msg.Music.Dump.MediaFileType.Raw__FLAC;
+        case MusicDb.FileFormat.Aac: return Eldelin.Msg.Music.Dump.MediaFileType.Raw__AAC;
         case MusicDb.FileFormat.Wma: return Eldelin.Msg.Music.Dump.MediaFileType.Wma;
         case MusicDb.FileFormat.Dff: return Eldelin.Msg.Music.Dump.MediaFileType.DsdIff;
         case MusicDb.FileFormat.Opus: return Eldelin.Msg.Music.Dump.MediaFileType.Opus;
         case MusicDb.FileFormat.Vorbis: return Eldelin.Msg.Music.Dump.MediaFileType.OggVorbis;
-        case MusicDb.FileFormat.Hls: return Eldelin.Msg.Music.Dump.MediaFileType.Hls;
+        case MusicDb.FileFormat.Hls: return Eldelin.Msg.Music.Dump.MediaFileType.Raw__HLS;
         case MusicDb.FileFormat.Tidal: return Eldelin.Msg.Music.Dump.MediaFileType.TidalStreaming;
         case MusicDb.FileFormat.Deezer: return Eldelin.Msg.Music.Dump.MediaFileType.Deezer;
         // Formats not listed throw, so a new FileFormat value needs a case here before it can be

@@ -451,8 +451,8 @@ namespace Zalsabex.Broker.Music
 		private static Boolean _IsLoggedIn( LoginStatus status )
 		{
 			var status_val = status;
-			// Only LoggedIn counts. Every other login status leaves the service's collection out.
-			if ( status_val == Broker.Api.LoginStatus.LoggedIn )
+			// Only LoginSucceeded counts. Every other login status leaves the service's collection out.
+			if ( status_val == Broker.Api.LoginStatus.LoginSucceeded )
 				return true;
 			return false;
 		}

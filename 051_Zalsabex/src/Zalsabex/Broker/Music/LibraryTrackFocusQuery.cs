@@ -314,9 +314,9 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.MainPerformers:
+                case TrackOrdering.TrackMainPerformer:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => ((ISortableTrack)track).GetMainPerformersSortKey(_env));
-                case TrackOrdering.Composers:
+                case TrackOrdering.TrackComposer:
                     return FocusUtil.AlphaNavIndexOfHelper<LibraryTrack>(nodes, prefix, _asc, track => ((ISortableTrack)track).GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;
@@ -356,9 +356,9 @@ namespace Zalsabex.Broker.Music
                     return null;
                 case TrackOrdering.MinRating:
                     return null;
-                case TrackOrdering.MainPerformers:
+                case TrackOrdering.TrackMainPerformer:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => ((ISortableTrack)track).GetMainPerformersSortKey(_env));
-                case TrackOrdering.Composers:
+                case TrackOrdering.TrackComposer:
                     return FocusUtil.AlphaIndexOfHelper<LibraryTrack>(nodes, value, _asc, mode, track => ((ISortableTrack)track).GetComposersSortKey(_env));
                 case TrackOrdering.ComposersAndMainPerformers:
                     return null;

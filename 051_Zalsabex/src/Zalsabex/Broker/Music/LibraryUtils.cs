@@ -1004,7 +1004,7 @@ namespace Zalsabex.Broker.Music {
 
 		public static Eldelin.Msg.Metadata.PerformerType? ToMetadataMessage(this PerformerType? type) {
 			switch (type) {
-				case PerformerType.Person: return Eldelin.Msg.Metadata.PerformerType.Person;
+				case PerformerType.Individual: return Eldelin.Msg.Metadata.PerformerType.Individual;
 				case PerformerType.Group: return Eldelin.Msg.Metadata.PerformerType.Group;
 				default: return null;
 			}

@@ -43,7 +43,7 @@ namespace Zalsabex.Broker.Qobuz
 
             // Default ordering sorts by playlist position; Descending reverses it, so positions
             // 0,1,2 come out as 2,1,0.
-            if (criteria.Ordering.Ordering==Api.PlaylistItemOrdering.Default) {
+            if (criteria.Ordering.Ordering==Api.PlaylistItemOrdering.PlaylistItemIndex) {
                 _ordering = criteria.Ordering.Direction==Broker.Api.OrderingDirection.Descending ? _Ordering.Instance.Reverse() :
                     (IComparer<QobuzPlaylistItem>)_Ordering.Instance;
             }

@@ -77,7 +77,7 @@ namespace Zalsabex.Broker.Tidal
             // Default ordering sorts by mix position, reversed for Descending. Any other ordering
             // uses a track comparer built from the sort environment, with TrackOrdering.AlbumPerformedBy
             // when no track ordering is given.
-            if (criteria.Ordering.Ordering == PlaylistItemOrdering.Default)
+            if (criteria.Ordering.Ordering == PlaylistItemOrdering.PlaylistItemIndex)
             {
                 _ordering = criteria.Ordering.Direction == OrderingDirection.Descending ? _Ordering.Instance.Reverse() : (IComparer<TidalPlaylistItem>)_Ordering.Instance;
             }
