@@ -61,7 +61,7 @@ namespace Zalsabex.Broker.Music
             case FavoriteBanState.Ban:
                eventname = "core.library.ban";
                break;
-            case FavoriteBanState.NotSet:
+            case FavoriteBanState.None:
                eventname = "core.library.unfavoriteban";
                break;
             default:
@@ -556,7 +556,7 @@ namespace Zalsabex.Broker.Music
 
                if ( tid != null )
                {
-                  FavoriteOrBan( profileid, tid, FavoriteBanState.NotSet );
+                  FavoriteOrBan( profileid, tid, FavoriteBanState.None );
                }
             }
 
@@ -566,7 +566,7 @@ namespace Zalsabex.Broker.Music
 
                if ( aid != null )
                {
-                  FavoriteOrBan( profileid, aid, FavoriteBanState.NotSet );
+                  FavoriteOrBan( profileid, aid, FavoriteBanState.None );
                }
             }
          }

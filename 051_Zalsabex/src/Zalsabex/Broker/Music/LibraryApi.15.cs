@@ -24,7 +24,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
     {
         Post(async (ClientContext clientcx) =>
         {
-            var request = MessagePack.MessagePackSerializer.Deserialize<MobileSyncRequest>(MessagePack.MessagePackSerializer.FromJson(requestjson));
+            var request = MessagePack.MessagePackSerializer.Deserialize<MobileSyncRequest>(MessagePack.MessagePackSerializer.ConvertFromJson(requestjson));
             MobileSyncResponse response = await _library.MobileSyncManager.Sync(request);
 
             var responsejson = MessagePack.MessagePackSerializer.SerializeToJson(response);
@@ -40,7 +40,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
     {
         Post(async (ClientContext clientcx) =>
         {
-            var request = MessagePack.MessagePackSerializer.Deserialize<DownloadSmartRequest>(MessagePack.MessagePackSerializer.FromJson(requestjson));
+            var request = MessagePack.MessagePackSerializer.Deserialize<DownloadSmartRequest>(MessagePack.MessagePackSerializer.ConvertFromJson(requestjson));
             DownloadSmartResponse response = await _library.MobileSyncManager.DownloadSmart(request);
 
             var responsejson = MessagePack.MessagePackSerializer.SerializeToJson(response);

@@ -95,9 +95,9 @@ namespace Zalsabex.Broker.Music
 					this._GetPath(librarytrack, delegate(string display_path, string local_path)
 					{
 						MultiDictionary<string, string> tags = null;
-						// Default intent returns display-cleaned tags for file-sourced tracks
+						// Display intent returns display-cleaned tags for file-sourced tracks
 						// only; any other intent returns raw tags whatever the source.
-						if (intent == ExtendedTrackInfoIntent.Default)
+						if (intent == ExtendedTrackInfoIntent.Display)
 						{
 							// Tags are cleaned for display only when the track is file-sourced and
 							// its tags were found; otherwise the result carries null tags.
@@ -178,7 +178,7 @@ namespace Zalsabex.Broker.Music
 						_GetPath(librarytrack, delegate(string display_path, string local_path)
 						{
 							MultiDictionary<string, string> tags = null;
-							if (intent == ExtendedTrackInfoIntent.Default)
+							if (intent == ExtendedTrackInfoIntent.Display)
 							{
 								if (librarytrack.ContentSource == MediaSource.Local && _library.Database.TryGetTags(TinySooid.Get(librarytrack.TrackId), out tags))
 									tags = Zalsabex.Extensions.CleanFileTagsForDisplay(tags);

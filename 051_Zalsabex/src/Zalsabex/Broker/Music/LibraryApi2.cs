@@ -197,7 +197,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetAlbum( Int64 albumid, ResultCallback<Broker.Api.Album> cb_result )
 		{
-			GetAlbum( albumid, GetAlbumMode.Normal, cb_result );
+			GetAlbum( albumid, GetAlbumMode.Full, cb_result );
 		}
 
 		public void GetAlbum( Int64 albumid, GetAlbumMode mode, ResultCallback<Broker.Api.Album> cb_result )
@@ -219,7 +219,7 @@ namespace Zalsabex.Broker.Music
 			if ( _library.Index.TryGetAlbumDetails( albumid, clientcx.OwnerToken, out details ) && details.LibraryAlbum.HasReferences )
 			{
 				// If the caller didn't ask for a high performance minimal gettter, activate tracks and related data as well
-				if ( mode == GetAlbumMode.Normal )
+				if ( mode == GetAlbumMode.Full )
 					details.ActivateFull();
 				clientcx.Post( () => cb_result( details ) );
 				return;
@@ -287,7 +287,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetWork( Int64 workid, ResultCallback<Broker.Api.Work> cb_result )
 		{
-			GetWork( workid, GetWorkMode.Normal, cb_result );
+			GetWork( workid, GetWorkMode.Full, cb_result );
 		}
 
 		public void GetWork( Int64 workid, GetWorkMode mode, ResultCallback<Broker.Api.Work> cb_result )
@@ -303,7 +303,7 @@ namespace Zalsabex.Broker.Music
 				}
 				else
 				{
-					if ( mode == GetWorkMode.Normal )
+					if ( mode == GetWorkMode.Full )
 						details.ActivateFull();
 					clientcx.Post( () => cb_result( details ) );
 				}
@@ -316,7 +316,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetPerformer( Int64 performerid, ResultCallback<Performer> cb_result )
 		{
-			GetPerformer( performerid, GetPerformerMode.Normal, cb_result );
+			GetPerformer( performerid, GetPerformerMode.Full, cb_result );
 		}
 
 		public void GetPerformer( Int64 performerid, GetPerformerMode mode, ResultCallback<Performer> cb_result )
@@ -338,7 +338,7 @@ namespace Zalsabex.Broker.Music
 			if ( _library.Index.TryGetPerformerDetails( performerid, clientcx.OwnerToken, out details ) && details.LibraryPerformer.HasReferences )
 			{
 				// Not all performers have works associated
-				if ( mode == GetPerformerMode.Normal )
+				if ( mode == GetPerformerMode.Full )
 					details.ActivateFull();
 				else if ( mode == GetPerformerMode.MinimalWithWorks )
 					details.ActivateNecessaryWorks( true );

@@ -36,7 +36,7 @@ namespace Zalsabex.Broker.Music
             var asc = direction == OrderingDirection.Ascending;
             switch (ordering)
             {
-                case HistoryOrdering.Date:
+                case HistoryOrdering.DatePlayed:
                     return asc;
             }
             throw new ArgumentException("ordering");
@@ -48,7 +48,7 @@ namespace Zalsabex.Broker.Music
 
             switch (ordering)
             {
-                case HistoryOrdering.Date:
+                case HistoryOrdering.DatePlayed:
                     return new LibraryHistoryPlayOrdering(asc);
             }
             throw new ArgumentException("ordering");
