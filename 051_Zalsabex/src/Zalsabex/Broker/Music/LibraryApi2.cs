@@ -214,7 +214,7 @@ namespace Zalsabex.Broker.Music
 				return;
 
 			LibraryAlbumDetails details;
-			// An album with no remaining references is answered as BadArgument, the same as an
+			// An album with no remaining references is answered as InvalidArgument, the same as an
 			// unknown id.
 			if ( _library.Index.TryGetAlbumDetails( albumid, clientcx.OwnerToken, out details ) && details.LibraryAlbum.HasReferences )
 			{
@@ -224,7 +224,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post( () => cb_result( details ) );
 				return;
 			}
-			clientcx.Post( () => cb_result( Base.Status.BadArgument ) );
+			clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 		}
 
 		#endregion
@@ -299,7 +299,7 @@ namespace Zalsabex.Broker.Music
 				LibraryWorkDetails details;
 				if ( !_library.Index.TryGetWorkDetails( workid, clientcx.OwnerToken, out details ) )
 				{
-					clientcx.Post( () => cb_result( Base.Status.BadArgument ) );
+					clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 				}
 				else
 				{
@@ -333,7 +333,7 @@ namespace Zalsabex.Broker.Music
 				return;
 
 			LibraryPerformerDetails details;
-			// A performer with no remaining references is answered as BadArgument, the same as an
+			// A performer with no remaining references is answered as InvalidArgument, the same as an
 			// unknown id.
 			if ( _library.Index.TryGetPerformerDetails( performerid, clientcx.OwnerToken, out details ) && details.LibraryPerformer.HasReferences )
 			{
@@ -347,7 +347,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post( () => cb_result( details ) );
 				return;
 			}
-			clientcx.Post( () => cb_result( Base.Status.BadArgument ) );
+			clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 		}
 
 		#endregion
