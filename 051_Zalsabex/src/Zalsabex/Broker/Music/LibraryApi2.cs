@@ -197,7 +197,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetAlbum( Int64 albumid, ResultCallback<Broker.Api.Album> cb_result )
 		{
-			GetAlbum( albumid, GetAlbumMode.Normal, cb_result );
+			GetAlbum( albumid, GetAlbumMode.Full, cb_result );
 		}
 
 		public void GetAlbum( Int64 albumid, GetAlbumMode mode, ResultCallback<Broker.Api.Album> cb_result )
@@ -214,17 +214,17 @@ namespace Zalsabex.Broker.Music
 				return;
 
 			LibraryAlbumDetails details;
-			// An album with no remaining references is answered as BadArgument, the same as an
+			// An album with no remaining references is answered as InvalidArgument, the same as an
 			// unknown id.
 			if ( _library.Index.TryGetAlbumDetails( albumid, clientcx.OwnerToken, out details ) && details.LibraryAlbum.HasReferences )
 			{
 				// If the caller didn't ask for a high performance minimal gettter, activate tracks and related data as well
-				if ( mode == GetAlbumMode.Normal )
+				if ( mode == GetAlbumMode.Full )
 					details.ActivateFull();
 				clientcx.Post( () => cb_result( details ) );
 				return;
 			}
-			clientcx.Post( () => cb_result( Base.Status.BadArgument ) );
+			clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 		}
 
 		#endregion
@@ -287,7 +287,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetWork( Int64 workid, ResultCallback<Broker.Api.Work> cb_result )
 		{
-			GetWork( workid, GetWorkMode.Normal, cb_result );
+			GetWork( workid, GetWorkMode.Full, cb_result );
 		}
 
 		public void GetWork( Int64 workid, GetWorkMode mode, ResultCallback<Broker.Api.Work> cb_result )
@@ -299,11 +299,11 @@ namespace Zalsabex.Broker.Music
 				LibraryWorkDetails details;
 				if ( !_library.Index.TryGetWorkDetails( workid, clientcx.OwnerToken, out details ) )
 				{
-					clientcx.Post( () => cb_result( Base.Status.BadArgument ) );
+					clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 				}
 				else
 				{
-					if ( mode == GetWorkMode.Normal )
+					if ( mode == GetWorkMode.Full )
 						details.ActivateFull();
 					clientcx.Post( () => cb_result( details ) );
 				}
@@ -316,7 +316,7 @@ namespace Zalsabex.Broker.Music
 
 		public void GetPerformer( Int64 performerid, ResultCallback<Performer> cb_result )
 		{
-			GetPerformer( performerid, GetPerformerMode.Normal, cb_result );
+			GetPerformer( performerid, GetPerformerMode.Full, cb_result );
 		}
 
 		public void GetPerformer( Int64 performerid, GetPerformerMode mode, ResultCallback<Performer> cb_result )
@@ -333,12 +333,12 @@ namespace Zalsabex.Broker.Music
 				return;
 
 			LibraryPerformerDetails details;
-			// A performer with no remaining references is answered as BadArgument, the same as an
+			// A performer with no remaining references is answered as InvalidArgument, the same as an
 			// unknown id.
 			if ( _library.Index.TryGetPerformerDetails( performerid, clientcx.OwnerToken, out details ) && details.LibraryPerformer.HasReferences )
 			{
 				// Not all performers have works associated
-				if ( mode == GetPerformerMode.Normal )
+				if ( mode == GetPerformerMode.Full )
 					details.ActivateFull();
 				else if ( mode == GetPerformerMode.MinimalWithWorks )
 					details.ActivateNecessaryWorks( true );
@@ -347,7 +347,7 @@ namespace Zalsabex.Broker.Music
 				clientcx.Post( () => cb_result( details ) );
 				return;
 			}
-			clientcx.Post( () => cb_result( Base.Status.BadArgument ) );
+			clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 		}
 
 		#endregion
@@ -451,8 +451,8 @@ namespace Zalsabex.Broker.Music
 		private static Boolean _IsLoggedIn( LoginStatus status )
 		{
 			var status_val = status;
-			// Only LoggedIn counts. Every other login status leaves the service's collection out.
-			if ( status_val == Broker.Api.LoginStatus.LoggedIn )
+			// Only LoginSucceeded counts. Every other login status leaves the service's collection out.
+			if ( status_val == Broker.Api.LoginStatus.LoginSucceeded )
 				return true;
 			return false;
 		}
