@@ -703,7 +703,7 @@ namespace Zalsabex.Broker.Metadata
         {
             // Unlike Search3, voice requests are always serialized and logged at debug level, with
             // no bit check.
-            string content = MessagePackSerializer.ToJson(
+            string content = MessagePackSerializer.SerializeToJson(
                 new
                 {
                     Collections = metacx.Collections,
@@ -720,7 +720,7 @@ namespace Zalsabex.Broker.Metadata
             // without logging.
             if (voiceSearchResponse.IsSuccess)
             {
-                string responseContent = MessagePackSerializer.ToJson(voiceSearchResponse.Value);
+                string responseContent = MessagePackSerializer.SerializeToJson(voiceSearchResponse.Value);
                 Base.Log.WriteTrace("[search-proxy-voice-search] response content: \n" + responseContent);
             }
 

@@ -866,15 +866,15 @@ namespace Zalsabex.Broker.Mobile
         public static JDictionary LocationToFolderLocationApi(this Location location, Folder folder, Context cx)
         {
             var locationtype = "unknown";
-            if (location.Type == LocationType.Directory)
+            if (location.Type == LocationType.Folder)
             {
                 locationtype = "directory";
             }
-            else if (location.Type == LocationType.RemoteCifsDrive)
+            else if (location.Type == LocationType.CIFSShare)
             {
                 locationtype = "CIFSShare";
             }
-            else if (location.Type == LocationType.KnownFolder)
+            else if (location.Type == LocationType.DefaultMusicFolder)
             {
                 locationtype = "defaultMusicFolder";
             }

@@ -142,7 +142,7 @@ internal static class StoreGate
 				// any later record is read.
 				if (!PromotedAccessors.KnownFieldsEqual(type, msg, rebuilt))
 				{
-					_Refuse(DatabaseRefusal.ModelLoss,
+					_Refuse(DatabaseRefusal.CannotOpen,
 					        $"the rows of record type {type} do not keep every known field of key {Convert.ToHexStringLower(key)}; "
 					      + "this build's mapping loses data, and the store is left unchanged");
 				}
@@ -275,7 +275,7 @@ internal static class StoreGate
 			{
 				if (fault.Lossy)
 				{
-					_Refuse(DatabaseRefusal.ModelLoss, fault.Reason
+					_Refuse(DatabaseRefusal.CannotOpen, fault.Reason
 					      + "; this build's mapping loses data, and the store is left unchanged");
 				}
 
