@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-namespace Zalsabex.Broker
+namespace Base
 {
     /// <summary>
     /// In-place shuffles of the lists the queue and the mobile browse reorder. (The LINQ Shuffle
     /// returns a new sequence and leaves the list as it was.)
     /// </summary>
-    public static class ListShuffle
+    public static class Extensions
     {
         /// <summary>
         /// Puts the list in a random order (Fisher-Yates).
