@@ -380,13 +380,13 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
             
             if (masterId != 0)
             {
-                var result = await _library.State.Metadata.Discover_AlbumTimeline(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentType.Unset);
+                var result = await _library.State.Metadata.Discover_AlbumTimelineAlbums(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
                 if (result.IsSuccess)
                 {
 
-                    // Albums are converted against the recommendation context so the ids match the
-                    // library; IsMain is passed through unchanged.
-                    var ret = new TimelineAlbums(result.Value.Albums.Select(x=>x.ToDbLite(_library.State.Metadata.RecommendationContext)).ToArray(), result.Value.IsMain);
+                    // The albums come back resolved against the recommendation context, so the ids
+                    // match the library.
+                    var ret = result.Value;
                     
                     clientcx.Post(()=> cb_result(new (ret)));
                 }
@@ -432,50 +432,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
             // or an empty list.
             if (_library.State.Metadata.RecommendationContext.Collections.Count > 0 && masterId != 0)
             {
-                var result = await _library.State.Metadata.Discover_AlbumSimilarInDatabase(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentType.Unset);
+                var result = await _library.State.Metadata.Discover_AlbumSimilarAlbums(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
                 
                 if (result.IsSuccess)
                 {
-                    var appleToken = _library.GetAppleMusicToken(profileid);
-                    var ret = OneBox_SimilarAlbums.FromAlbumGroups(result.Value, () =>
-                        {
-                            OneBoxNoticeConfig config;
-                            // A non-empty Apple Music token leaves out the local-content notice;
-                            // without one, the notice that music services are disabled is shown.
-                            if (!appleToken.IsEmpty)
-                            {
-                                config = OneBoxNoticeConfig.Create().WithInfoAtExcluded(OneBoxNoticeConfig.NoticeMask.LocalContentPublic);
-                            }
-                            else
-                            {
-                                config = OneBoxNoticeConfig.Create().WithInfoAtIncluded(OneBoxNoticeConfig.NoticeMask.MusicServicesDisabled);
-                            }
-                            
-                            // This assigns an empty Remote source into the config when none is
-                            // set, so calling this callback changes shared config as well as
-                            // reading it.
-                            var remotelocalsource = _library.State.Config.SourcesFormat.Remote ??= new(DefaultValues.EMPTY_STRING);
-                            
-                            // Counts are fixed at one remote source; a remote auth error reports
-                            // zero errors and zero enabled sources, otherwise one of each.
-                            return new MusicServicesTestUncachedResult {
-                                all_length = 1,
-                                err_length = remotelocalsource.IsAuthError ? 0 : 1,
-                                local_length = 0,
-                                local_all_length = 0,
-                                local_err_length = 0,
-                                local_names = [],
-                                local_enabled_length = remotelocalsource.IsAuthError ? 0 : 1,
-                                names = [remotelocalsource.BrandName],
-                                enabled_length = remotelocalsource.IsAuthError ? 0 : 1,
-                                
-                                SuccessReason = remotelocalsource.AccessSource.SuccessReason,
-                                FailureReason = remotelocalsource.AccessSource.FailureReason,
-                                
-                                PreCheckLocalMatchesNames = PreCheckLocalMatchNames.Empty,
-                            };
-                        },
-                        () => OneBoxNoticeConfig.Create());
+                    var ret = result.Value;
                     clientcx.Post(()=> cb_result(ret));
                 }
                 else
@@ -511,13 +472,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
             
             if (masterId != 0)
             {
-                var result = await _library.State.Metadata.Discover_AlbumLandmarks(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentType.Unset);
+                var result = await _library.State.Metadata.Discover_AlbumMoreFromDateRange(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
                 
                 if (result.IsSuccess)
                 {
-                    // The flat album array and the mapped landmark groups both come from the same
-                    // result.Value.
-                    var ret = new OneBox_MoreFromDateRange(result.Value.SelectMany(x => x.Albums.Select(x=>x.ToDbLite(_library.State.Metadata.RecommendationContext)).ToArray()), _library.MapToLibrary(result.Value));
+                    var ret = result.Value;
                     
                     clientcx.Post(()=> cb_result(new (ret)));
                 }
@@ -611,29 +570,13 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
             
             if (masterId != 0)
             {
-                // The arguments 8 and (13, 16) go straight to Discover_AlbumByTags; the trailing
-                // notes tie them to repeat and mixed tags, with 16 being twice the album's genre
-                // tag count.
-                var result = await _library.State.Metadata.Discover_AlbumByTags(_library.State.Metadata.RecommendationContext, masterId, profileid, 8, (13, 16), view: false); // repeat and mixedtags
-                                                                                                                                                                            // 16 is 2x albums genre tags num
+                var result = await _library.State.Metadata.Discover_AlbumMoreFromGenre(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
                 if (result.IsSuccess)
                 {
-                    var ret = result.Value.Select(g =>
-                        {
-                            var d = new OneBox_MoreFromGenre();
-                            d.TagId = g.TagId;
-                            d.Name = g.Name;
-                            d.Kind = g.Kind;
-                            // Album and art ids come back in metadata-collection terms and are
-                            // turned into library ids through the recommendation collection before
-                            // reaching the client.
-                            d.AlbumIds = g.AlbumIds.Select(id=> _library.State.Metadata.RecommendationContext.Collection.ToLibraryId(id)).ToArray();
-                            d.AlbumArtImageIds = g.AlbumArtImageIds.Select(id=> _library.State.Metadata.RecommendationContext.Collection.ToLibraryId(id)).ToArray();
-                            return d;
-                        }
-                    ).ToDataList();
+                    // One entry per genre, its albums resolved against the recommendation context.
+                    var ret = result.Value;
                     
-                    clientcx.Post(()=> cb_result(ret));
+                    clientcx.Post(()=> cb_result(new Result<DataList<OneBox_MoreFromGenre>>(ret)));
                 }
                 else
                 {

@@ -468,45 +468,14 @@ namespace Zalsabex.Broker.Music
         public bool SupportsOneBoxGenreRecommendedPerformers { get { return true; } }
         public void GetOneBoxGenreRecommendedPerformers(string genre, System.Sooid profileid, ResultCallback<DataList<PerformerWithExtras>> cb_result)
         {
-            // Passes null language preferences through to Discover_GenreTopPerformersV2.
+            // Passes null language preferences through.
             GetOneBoxGenreRecommendedPerformers(genre, profileid, null, cb_result);
         }
         public void GetOneBoxGenreRecommendedPerformers(string genre, System.Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
         {
-            Post(async (clientcx) =>
-            {
-                if (!_library.State.Config.DiscoveryFeaturesSupported)
-                {
-                    clientcx.Post(() => { cb_result((Result<DataList<PerformerWithExtras>>)Status.NotFound); });
-                    return;
-                }
-
-                if(_library.State.Metadata.RecommendationContext.Collections.Count > 0)
-                {
-                    Result<IList<PerformerWithExtras>> result = await _library.State.Metadata.Discover_GenreTopPerformersV2(_library.State.Metadata.RecommendationContext, genre, profileid, languagePreferences);
-
-                    IEnumerable<PerformerWithExtras> ret;
-                    // As with recommended albums, a failed query yields an empty
-                    // RecommendationList rather than an error result.
-                    if (result.IsSuccess)
-                    {
-                        ret = result.Value;
-                    }
-                    else
-                    {
-                        ret = new List<PerformerWithExtras>();
-                    }
-
-                    RecommendationList<PerformerWithExtras> ret_2 = new RecommendationList<PerformerWithExtras>(_library, ret, (PerformerWithExtras a) => { return a.Performer; }, "GenreRecommendedPerformers", false, true);
-                    _recc_lists.Add(ret_2);
-
-                    clientcx.Post(() => { cb_result(new Result<DataList<PerformerWithExtras>>(ret_2)); });
-                }
-                else
-                {
-                    clientcx.Post(() => { cb_result(new Result<DataList<PerformerWithExtras>>(EmptyDataList<PerformerWithExtras>.Instance)); });
-                }
-            });
+            // The recommended performers of the genre, kept to those the profile may be offered
+            // and not already in the library.
+            Post(clientcx => Discover_GenreRecommendedPerformers(genre, profileid.GuidData, languagePreferences, clientcx, cb_result));
         }
 
         public bool SupportsOneBoxGenreWorksByForm { get { return true; } }

@@ -373,25 +373,21 @@ namespace Zalsabex.Broker.Music
             {
                 //Preferences
                 int limit = 5;
-                int offset = 0;
-                bool? unheard = null;
-                bool? unplayed = null;
-                SortOrder? order = null;
 
                 bool config_discovery_features = _library.State.Config.DiscoveryFeaturesSupported;
                 if (config_discovery_features && _library.State.Metadata.RecommendationContext.Collections.Count > 0)
                 {
-                    var result = await _library.State.Metadata.Discover_PerformerList(_library.State.Metadata.RecommendationContext, profileid, limit, offset, unplayed, unheard, order, languagePreferences);
+                    var result = await _library.State.Metadata.Discover_RecommendedPerformers(_library.State.Metadata.RecommendationContext, profileid, languagePreferences, limit);
                     if (result.IsSuccess)
                     {
-                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result.Value as DataList<PerformerWithExtras>)));
+                        clientcx.Post(() => cb_result(new Result<DataList<PerformerWithExtras>>(result.Value.ToDataList())));
                         return;
                     }
                     else if (result.Status != Status.NotFound) // Don't warn for not found
                     {
                         // Whatever the failure, the caller receives NotFound. The status is only
                         // kept in the log.
-                        Log.WriteInfo($"Discover_PerformerList : {result.Status} [query skipped for profile:{profileid}, unheard perf list empty:{'?'}]");
+                        Log.WriteInfo($"Discover_RecommendedPerformers : {result.Status} [query skipped for profile:{profileid}, unheard perf list empty:{'?'}]");
                     }
                 }
                 clientcx.Post(() => cb_result(Status.NotFound));

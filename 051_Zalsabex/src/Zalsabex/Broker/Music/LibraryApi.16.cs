@@ -17,10 +17,10 @@ namespace Zalsabex.Broker.Music {
     private void _SendDropReports(IReadOnlyList<DropsLicensingReport> reports) {
       foreach (var report in reports) {
         switch (report.Kind) {
-          case DropsLicensingReport.Kinds.Started:
+          case DropsLicensingReportKind.Start:
             _ReportStartedHere(report.Slot, report.Provider, report.TrackId);
             break;
-          case DropsLicensingReport.Kinds.Ended:
+          case DropsLicensingReportKind.End:
           default:
             _ReportEndedHere(report.Slot, report.Provider, report.TrackId, report.Seconds);
             break;
@@ -138,26 +138,15 @@ namespace Zalsabex.Broker.Music {
     }
     public void GetRecents(Profile profile, string mode, ResultCallback<DataList<RecentItem>> cb_result) {
       Post(clientcx => {
+        if (EnsureLoaded(clientcx, cb_result) == false) {
+          return;
+        }
+        // Every call makes and keeps a new list of at most 100 items; stored recents are realized
+        // through the library, and entries that no longer resolve are dropped.
         EnsureRecentsInitialized();
-        var recents = _library.ProfileDb.LoadRecents(profile.ProfileId.GuidData).ToList();
-        // The two filters state the same rule twice. A playlist entry of sampler type is dropped
-        // only when the profile hides sampler playlists; entries with no playlist id always pass.
-        var items = recents
-          .Where(x => profile.GetLibrarySettingsCache()?.HideSamplerPlaylists != true || x.PlaylistId == null || x.PlaylistType != LibraryPlaylistType.Sampler.Name)
-          .Where(x => (profile.GetLibrarySettingsCache()?.HideSamplerPlaylists == true && x.PlaylistId != null && x.PlaylistType == LibraryPlaylistType.Sampler.Name) == false)
-          .Select(x => new RecentItem() {
-            Timestamp=x.Timestamp, Text=x.Text, Mode=mode, RecentId=x.RecentId, ProfileId=new System.Sooid(x.ProfileId),
-            Channel=Metadata.Extensions.ToMetadataLite(x.Channel),
-            Genre=Library.GetGenre(x.Genre, profile),
-            Album=Metadata.Extensions.ToMetadataLite(x.Album),
-            Track=Metadata.Extensions.ToMetadataLite(x.Track),
-            Tag=_library.GetTag(x.TagId.SooidData)?.GetTagLite(profile),
-            Artist=Library.GetPerformer(x.ArtistId, profile),
-            Performer=Library.GetPerformer(x.PerformerId, profile),
-            Work=Library.GetWork(x.WorkId, profile),
-            Playlist=Library.GetPlaylist(x.PlaylistId, profile),
-          }).ToDataList();
-        clientcx.Post(() => cb_result(new Result<DataList<RecentItem>>(items)));
+        var ret = new RecentsList(_library, profile, 100, mode);
+        _recents_lists.Add(ret);
+        clientcx.Post(() => cb_result(ret));
       });
     }
 
@@ -169,40 +158,14 @@ namespace Zalsabex.Broker.Music {
 
     public void GetRecentsv2(Profile profile, string mode, IList<string> langPreferences, ResultCallback<DataList<RecentItem>> cb_result) {
       Post(clientcx => {
-        EnsureRecentsInitialized();
-        DateTime start = DateTime.UtcNow;
-        var recents = _library.ProfileDb.LoadRecents(profile.ProfileId.GuidData).ToList();
-        Log.WriteDebug("LibraryApi.GetRecentsv2 - obtained recents from database in {0} ms", (int)(DateTime.UtcNow - start).TotalMilliseconds);
-        HideOptions options = new HideOptions { HideSamplers = true };
-        var hidestate = HideState.Create(profile, options);
-        HideContext hidecx = null;
-        // Language refinement is applied only when preferences are given. With null or empty
-        // preferences, hidecx stays null.
-        if (langPreferences?.Count > 0) {
-          hidecx = new HideContext(_library.TagManager.GetRefinementTagIds(langPreferences), _library.MetadataInterface.GetKvCache(), langPreferences);
+        if (EnsureLoaded(clientcx, cb_result) == false) {
+          return;
         }
-        // The duplicate and hidden-album checks only apply to streaming entries. Local recents
-        // pass both checks unchanged.
-        var items = recents
-          .Where(x => IsStreaming(x) == false || _library.IsAlbumPerfectMatchDuplicate(x.AlbumId, profile, options) == false)
-          .Where(x => IsStreaming(x) == false || hidestate.GetIsAlbumIdHidden(x.AlbumId, contenttype: AlbumHiddenTypes.Filtered, hidecx) == false)
-          .Select(x => new RecentItem() {
-            Timestamp=x.Timestamp, Text=x.Text, Mode=mode, RecentId=x.RecentId, ProfileId=new System.Sooid(x.ProfileId),
-            Channel=Metadata.Extensions.ToMetadataLite(x.Channel),
-            Genre=Library.GetGenre(x.Genre, profile),
-            Album=Metadata.Extensions.ToMetadataLite(x.Album),
-            Track=Metadata.Extensions.ToMetadataLite(x.Track),
-            Tag=_library.GetTag(x.TagId.SooidData)?.GetTagLite(profile),
-            Artist=Library.GetPerformer(x.ArtistId, profile),
-            Performer=Library.GetPerformer(x.PerformerId, profile),
-            Work=Library.GetWork(x.WorkId, profile),
-            Playlist=Library.GetPlaylist(x.PlaylistId, profile),
-          }).Where(x => HidePlaylists(hidestate, x)).ToDataList();
-        Log.WriteDebug("LibraryApi.GetRecentsv2 - created response in {0} ms", (int)(DateTime.UtcNow - start).TotalMilliseconds);
-        // The last timing line is logged after the reply is posted, so it covers the posting and
-        // not the client's handling of the result.
-        clientcx.Post(() => cb_result(new Result<DataList<RecentItem>>(items)));
-        Log.WriteDebug("LibraryApi.GetRecentsv2 - completed in {0} ms", (int)(DateTime.UtcNow - start).TotalMilliseconds);
+        // The same as GetRecents, with the language preferences handed to the list.
+        EnsureRecentsInitialized();
+        var ret = new RecentsList(_library, profile, 100, mode, langPreferences);
+        _recents_lists.Add(ret);
+        clientcx.Post(() => cb_result(ret));
       });
     }
 

@@ -206,221 +206,19 @@ namespace Zalsabex.Broker.Music {
 
         public void GetListenLater(Profile profile, IList<string> langPreferences, ResultCallback<DataList<ListenLaterItem>> cb_result) {
             Post(clientcx => {
-                var returned = false;
-                try {
-                    // Inactive means the object is being torn down, so Destroyed is returned
-                    // directly rather than posted to a client context.
-                    if(!Is_active || !_loaded) {
-                        if(Is_active) {
-                            Log.Broker.Info("LibraryApi->GetListenLater: Not loaded... can not make the request.");
-                            cb_result(new Result(Status.NotAvailable, "Library doesn't support listen later"));
-                        } else {
-                            cb_result(Status.Destroyed);
-                        }
-                        returned = true;
-                        return;
-                    } else {
-                        // The callback is wrapped for the client context up front because the
-                        // library reply arrives on another thread.
-                        var cb_result_local = cb_result.Post(clientcx);
-                        _library.GetListenLater(
-                            profile.ProfileId,
-                            langPreferences,
-                            null,
-                            (tracks_result, data) => {
-                                if(tracks_result.Code != Status.Success) {
-                                    if(tracks_result.Code != Status.Cancelled) {
-                                        Log.Library.Error("Failed to get data from Library.GetListenLater().");
-                                    }
-                                    clientcx.Post(() => cb_result_local(tracks_result, null));
-                                    return;
-                                }
+                if(!EnsureLoaded(clientcx, cb_result))
+                    return;
 
-                                // Short-circuit order matters: a null collection returns empty
-                                // before Count() runs, but only when all three are null; if one is
-                                // null while another is non-empty, this check calls Count() on the
-                                // null one and throws.
-                                if((data == null) || ((data.Tracks == null) && (data.Albums == null) && (data.Performers == null)) || ((data.Tracks.Count() == 0) && (data.Albums.Count() == 0) && (data.Performers.Count() == 0))) {
-                                    clientcx.Post(() => cb_result_local(tracks_result, new DataList<ListenLaterItem>()));
-                                    return;
-                                }
-
-                                var items = new List<ListenLaterItem>();
-
-                                var trackIds = data.Tracks == null ? new long[0] : data.Tracks.Select(x => x.MediaId).Where(x => x > 0).ToArray();
-                                var albumIds = data.Albums == null ? new long[0] : data.Albums.Select(x => x.MediaId).Where(x => x > 0).ToArray();
-                                var performerIds = data.Performers == null ? new long[0] : data.Performers.Select(x => x.MediaId).Where(x => x > 0).ToArray();
-
-                                var tracks = _library.GetTrackMedia(trackIds, MediaSource.Default);
-                                var albums = _library.GetAlbums(albumIds, MediaSource.Default);
-                                var performers = _library.GetPerformers(performerIds, MediaSource.Default);
-
-                                // Each id takes the larger of the explicit local and service id;
-                                // if both are zero or negative the item is dropped and no media is
-                                // requested for it.
-                                var trackMediaIds = tracks?.Select(x => Math.Max(x.ExplicitTrackId, x.ExplicitServiceTrackId)).Where(x => x > 0).ToArray();
-                                var albumMediaIds = albums?.Select(x => Math.Max(x.ExplicitAlbumId, x.ExplicitServiceAlbumId)).Where(x => x > 0).ToArray();
-                                var performerMediaIds = performers?.Select(x => Math.Max(x.ExplicitPerformerId, x.ExplicitServicePerformerId)).Where(x => x > 0).ToArray();
-
-                                Result trackMediaResult = null;
-
-                                if(trackMediaIds != null && trackMediaIds.Length > 0) {
-                                    _state.Library.GetTrackMedia(profile.ServiceAccountId, profile.ServiceProfileId, trackMediaIds, null, (result, resultTracks) => {
-                                        if(result.Code == Status.Success || result.Code == Status.PendingCompletion) {
-                                            if(resultTracks != null) {
-                                                trackMediaResult = new Result(Status.Success);
-                                                tracks.Apply(resultTracks);
-                                            } else {
-                                                trackMediaResult = new Result(Status.NotFound);
-                                            }
-                                        } else {
-                                            // A non-null trackMediaResult here means an earlier
-                                            // callback for this same request already stored a
-                                            // result, so this failure ends the request and the
-                                            // reply is sent.
-                                            if(trackMediaResult != null) {
-                                                // We're done, and even if it failed we can send the primary result
-                                                _Complete();
-                                            } else {
-                                                trackMediaResult = result;
-                                            }
-                                        }
-                                    });
-                                } else {
-                                    // Report no tracks found
-                                    trackMediaResult = new Result(Status.NotFound);
-                                }
-
-                                Result albumMediaResult = null;
-
-                                if(albumMediaIds != null && albumMediaIds.Length > 0) {
-                                    _state.Library.GetAlbumMedia(profile.ServiceAccountId, profile.ServiceProfileId, albumMediaIds, null, (result, resultAlbums) => {
-                                        // Albums also accept PartialResult as usable, unlike the
-                                        // track and performer lookups.
-                                        if(result.Code == Status.Success || result.Code == Status.PendingCompletion || result.Code == Status.PartialResult) {
-                                            if(resultAlbums != null) {
-                                                albumMediaResult = new Result(Status.Success);
-                                                albums.Apply(resultAlbums);
-                                            } else {
-                                                albumMediaResult = new Result(Status.NotFound);
-                                            }
-                                        } else {
-                                            // Same rule as for tracks: a repeat callback that
-                                            // fails closes the request with whatever was gathered.
-                                            if(albumMediaResult != null) {
-                                                // We're done, and even if it failed we can send the primary result
-                                                _Complete();
-                                            } else {
-                                                albumMediaResult = result;
-                                            }
-                                        }
-                                    });
-                                } else {
-                                    // Report no albums found
-                                    albumMediaResult = new Result(Status.NotFound);
-                                }
-
-                                Result performerMediaResult = null;
-
-                                if(performerMediaIds != null && performerMediaIds.Length > 0) {
-                                    _state.Library.GetPerformerMedia(profile.ServiceAccountId, profile.ServiceProfileId, performerMediaIds, null, (result, resultPerformers) => {
-                                        if(result.Code == Status.Success || result.Code == Status.PendingCompletion) {
-                                            if(resultPerformers != null) {
-                                                performerMediaResult = new Result(Status.Success);
-                                                performers.Apply(resultPerformers);
-                                            } else {
-                                                performerMediaResult = new Result(Status.NotFound);
-                                            }
-                                        } else {
-                                            // Same rule as for tracks: a repeat callback that
-                                            // fails closes the request with whatever was gathered.
-                                            if(performerMediaResult != null) {
-                                                // We're done, and even if it failed we can send the primary result
-                                                _Complete();
-                                            } else {
-                                                performerMediaResult = result;
-                                            }
-                                        }
-                                    });
-                                } else {
-                                    // Report no artists found
-                                    performerMediaResult = new Result(Status.NotFound);
-                                }
-
-                                // The three result variables start null and are set from separate
-                                // callbacks; this runs only from a failure branch that finds its
-                                // own variable already set, so the other two may still be null
-                                // when their codes are read here.
-                                void _Complete() {
-                                    // Any one of the three lookups succeeding makes the whole
-                                    // reply Success; otherwise the track result is reported, even
-                                    // when the album or performer lookup held the more telling
-                                    // failure.
-                                    var result = trackMediaResult.Code == Status.Success || albumMediaResult.Code == Status.Success || performerMediaResult.Code == Status.Success ? new Result(Status.Success) : trackMediaResult;
-
-                                    if(result.Code == Status.Success) {
-                                        if(tracks != null) {
-                                            // An entry whose id was not resolved is still listed,
-                                            // with null metadata, so the caller sees every stored
-                                            // item.
-                                            foreach(var track in data.Tracks) {
-                                                if(track.MediaId > 0 && tracks.TryGetValue(track.MediaId, out var trackMedia1)) {
-                                                    items.Add(new ListenLaterItem(track, ProcessMetadataTrack.Create(trackMedia1)));
-                                                } else {
-                                                    items.Add(new ListenLaterItem(track, null));
-                                                }
-                                            }
-                                        }
-
-                                        if(albums != null) {
-                                            foreach(var album in data.Albums) {
-                                                if(album.MediaId > 0 && albums.TryGetValue(album.MediaId, out var albumMedia)) {
-                                                    items.Add(new ListenLaterItem(album, ProcessMetadataAlbum.Create(albumMedia)));
-                                                } else {
-                                                    items.Add(new ListenLaterItem(album, null));
-                                                }
-                                            }
-                                        }
-
-                                        if(performers != null) {
-                                            foreach(var performer in data.Performers) {
-                                                if(performer.MediaId > 0 && performers.TryGetValue(performer.MediaId, out var performerMedia)) {
-                                                    items.Add(new ListenLaterItem(performer, ProcessMetadataPerformer.Create(performerMedia)));
-                                                } else {
-                                                    items.Add(new ListenLaterItem(performer, null));
-                                                }
-                                            }
-                                        }
-
-                                        clientcx.Post(() => cb_result_local(result, new DataList<ListenLaterItem>(items)));
-                                        return;
-                                    } else {
-                                        if(result.Code != Status.Cancelled) {
-                                            Log.Library.Error("Failed to get data from Service.GetMediaAll()");
-                                        }
-
-                                        clientcx.Post(() => cb_result_local(result, null));
-                                        return;
-                                    }
-                                }
-                            });
-
-                        // Marks that the request has been handed off; its completion is now owned
-                        // by the library callback, not by the finally block.
-                        returned = true;
-                        return;
-                    }
-                } finally {
-                    // Reached only when an exception left the try before a reply was sent, so the
-                    // caller always gets exactly one callback.
-                    if(!returned) {
-                        if(Is_active) {
-                            clientcx.Post(() => cb_result(new Result(Status.InternalError)));
-                        } else {
-                            cb_result(Status.Destroyed);
-                        }
-                    }
+                ListenLaterList ret;
+                // There is one listen-later list per profile id. It is created on first request
+                // and reused afterwards, so language preferences given in later calls are ignored.
+                if(!_listen_later_lists.TryGetValue(profile.ProfileId, out ret)) {
+                    ret = new ListenLaterList(_library, profile, langPreferences);
+                    _listen_later_lists[profile.ProfileId] = ret;
                 }
+
+                // Results are always delivered on the client context, never on the media queue.
+                clientcx.Post(() => cb_result(ret));
             });
         }
 
@@ -467,7 +265,7 @@ namespace Zalsabex.Broker.Music {
                 case ListenLaterState.Played:
                     return ProfileListenState.Played;
 
-                case ListenLaterState.Cleared:
+                case ListenLaterState.None:
                     return ProfileListenState.Cleared;
             }
 
@@ -483,7 +281,7 @@ namespace Zalsabex.Broker.Music {
                     return ListenLaterState.Played;
 
                 case ProfileListenState.Cleared:
-                    return ListenLaterState.Cleared;
+                    return ListenLaterState.None;
             }
 
             throw new ArgumentException();

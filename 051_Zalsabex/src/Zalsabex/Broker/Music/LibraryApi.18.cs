@@ -10,6 +10,12 @@ using Zalsabex.BitsManagement;
 using Zalsabex.Concurrency;
 using System;
 using Zalsabex.Analytics;
+using Event = Zalsabex.Analytics.Event;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using GroupedBrowser = Zalsabex.ServiceProxies.BrowseService.GroupedBrowser;
+using AlbumFilterInfo = Zalsabex.ServiceProxies.BrowseService.AlbumFilterInfo;
+using WorkFilterInfo = Zalsabex.ServiceProxies.BrowseService.WorkFilterInfo;
+using LibraryInfo = Zalsabex.ServiceProxies.BrowseService.LibraryInfo;
 
 public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 						, LocalLibrary
@@ -203,9 +209,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 	void ReportListenLaterStatus(Sooid profileid,string dtype,ListenLaterState state,long mediaid,long? contentid=null,long? libraryid=null,bool is_from_mobile=false) {
 		string      event_type;
 		switch (state)	{
-			case ListenLaterState.Added  : {event_type = "core.library.listen_later.added";   break;}
+			case ListenLaterState.Pending: {event_type = "core.library.listen_later.added";   break;}
 			case ListenLaterState.Played : {event_type = "core.library.listen_later.played";  break;}
-			case ListenLaterState.Removed: {event_type = "core.library.listen_later.removed"; break;}
+			case ListenLaterState.None   : {event_type = "core.library.listen_later.removed"; break;}
 			// Only these three states produce an event. Any other state throws, so callers must
 			// not report other states.
 			default: { throw new ArgumentException(); }
@@ -233,33 +239,183 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 	}
 
 	public void BrowsePerformerAlbums(Api.Profile profile,Api.PerformerLite performer,Api.AlbumBrowserSpec spec,ResultCallback<Api.PerformerAlbumsBrowser> cb_result) {
-		var request = new BrowsePerformerAlbumsRequest() { performer=performer, spec=spec, libraryapi=this, profile=profile, cb_result=cb_result };
-		Post((ClientContext clientcx) => request.Run(clientcx));
+		Post(async (ClientContext clientcx) =>
+		{
+			const string tag = "performer/albums";
+			Log.WriteTrace($"[{tag}] Loading for {performer}");
+			var sortenv = new SortEnv
+			{
+				Language             = spec.UiLanguage,
+				LanguagePreferences  = spec.LanguagePreferences,
+				Library              = _library
+			};
+
+			var context = _library.State.Metadata.StreamingContext;
+			var sid     = performer.GetSourceIds().FirstOrDefault();
+
+			// The library performer may be null here, and the browser is still built from
+			// streaming results alone.
+			var perf = _library.GetPerformerById(performer);
+			/* Null the library performer if it's doesn't exist, is VA, or is name-only. */
+			if (perf != null && (perf.IsVariousArtists || perf.IsNameOnly))
+				perf = null;
+
+			// The streaming catalogue is consulted only when no filter restricts results to
+			// library, played or favourite items, the performer has a source id, and at least
+			// one streaming collection exists. Otherwise the browser is built from library
+			// items alone.
+			var streaming = !spec.Filter.RequireInLibrary &&
+							!spec.Filter.RequireIsPlayed &&
+							!spec.Filter.RequireIsFavorite &&
+							sid != 0 && context.Collections.Count > 0;
+
+			GroupedBrowser? streaming_browser = null;
+			AlbumFilterInfo? filterinfo = null;
+			PerformerAlbumsGroupKeyComputation? groupkey = null;
+
+			var collections = Zalsabex.ServiceProxies.BrowseService.LibraryItem.EmptyArray;
+			if (perf != null)
+			{
+				groupkey = new PerformerAlbumsGroupKeyComputation(perf, spec.DisableEquivalenceBasedDuplicateHandling);
+				var filter = new AlbumBrowserLibraryFilter(_library, profile, new AlbumBrowserSpec(), perf,
+					groupkey: groupkey,
+					sortEnv: sortenv);
+
+				// Create count filter: clear limiting filters
+				var countSpec = spec.Clone();
+				countSpec.Filter.RequireSources.Clear();
+				countSpec.Filter.ExcludeSources.Clear();
+				countSpec.Filter.RequireQualities.Clear();
+				countSpec.Filter.ExcludeQualities.Clear();
+				countSpec.Filter.RequireGroups.Clear();
+				countSpec.Filter.ExcludeGroups.Clear();
+
+				var countfilter = new AlbumBrowserLibraryFilter(_library, profile, countSpec, perf,
+					groupkey: groupkey,
+					sortEnv: sortenv);
+
+				// Candidates are accepted by an unfiltered spec, so every album is sent; the
+				// count filter, with source, quality and group restrictions removed, only
+				// decides how each item is counted.
+				collections = perf.GetAlbumBrowseCandidates()
+								.Where(x => filter.Accepts(x))
+								.ToBROWSELibraryItems(album => groupkey.GetGroupKey(album).PascalToCamelCase(),
+														album => countfilter.Accepts(album));
+			}
+
+			if (streaming)
+			{
+				var browser_spec = spec.ToBROWSE();
+				var sw           = Stopwatch.StartNew();
+				var library_info = new LibraryInfo { libraryItems = collections };
+				// The discography version is never sent as less than 1, even when the spec
+				// carries 0 or a negative value.
+				var dv = Math.Max (1, spec.DiscographyVersion);
+				var result = await _browse.PerformerAlbumsV2(TinySooid.Get(sid).ToString(), 
+															browser_spec,
+															library_info,
+															sortenv.LanguagePreferences,
+															context.Collections,
+															ContentPreferencesString,
+															dv);
+														
+				Log.WriteTrace($"[{tag}] Browser load from service took {sw.ElapsedMilliseconds}ms");
+
+				if (result.IsSuccess)
+				{
+					streaming_browser = result.Value;
+					filterinfo        = result.Value.filterInfo;
+				}
+				else
+				{
+					// A failed service call ends the request with that failure instead of
+					// falling back to library-only results.
+					clientcx.Post(() => cb_result(new Result<Api.PerformerAlbumsBrowser>(result)));
+					return;
+				}
+			}
+
+			var browser = new PerformerAlbumsBrowser(profile, _library, spec, perf, streaming_browser, filterinfo, groupkey, sortenv);
+			// The browser is registered with the query manager before it is handed to the
+			// client.
+			_library.QueryManager.Manage (browser);
+
+			clientcx.Post(() => cb_result(browser));
+		});
 	}
 
 	public void BrowsePerformerWorks(Api.Profile profile,Api.PerformerLite performer,Api.WorkBrowserSpec spec,ResultCallback<Api.PerformerWorksBrowser> cb_result) {
-		var request = new BrowsePerformerWorksRequest() { libraryapi=this, performer=performer, spec=spec, profile=profile, cb_result=cb_result };
-		Post((ClientContext clientcx) => request.Run(clientcx));
+		Post(async (ClientContext clientcx) =>
+		{
+			var context = _library.State.Metadata.StreamingContext;
+			var sid     = performer.GetSourceIds().FirstOrDefault();
+
+			var perf = _library.GetPerformerById(performer);
+
+			// Unlike the album browsers, a played-only filter does not disable the streaming
+			// lookup here.
+			var streaming = !spec.Filter.RequireInLibrary &&
+							!spec.Filter.RequireIsFavorite &&
+							sid != 0 && context.Collections.Count > 0;
+
+			GroupedBrowser? streaming_browser = null;
+			WorkFilterInfo? filterinfo = null;
+
+			var collections = Zalsabex.ServiceProxies.BrowseService.LibraryItem.EmptyArray;
+			if (perf != null)
+			{
+				// Library works are matched against the performer using a default spec, so
+				// every matching work is sent along to the streaming service.
+				var filter = new WorkBrowserLibraryFilter(_library, profile, new WorkBrowserSpec(), perf);
+				collections = _library.Works
+									.Where(x => filter.Accepts(x))
+									.ToBROWSELibraryItems();
+			}
+
+			if (streaming)
+			{
+				var browser_spec = spec.ToBROWSE();
+				var sw           = Stopwatch.StartNew();
+				var library_info = new LibraryInfo { libraryItems = collections };
+				// Only the first source id is used; with none it is 0, and streaming is
+				// already off.
+				var result       = await _browse.PerformerWorksV2 (TinySooid.Get(sid).ToString(), browser_spec, library_info, context.Collections);
+
+				Log.WriteTrace($"[performer/works] Browser load from service took {sw.ElapsedMilliseconds}ms");
+
+				if (result.IsSuccess)
+				{
+					streaming_browser = result.Value;
+					filterinfo        = result.Value.filterInfo;
+				}
+				else
+				{
+					clientcx.Post(() => cb_result(new Result<Api.PerformerWorksBrowser>(result)));
+					return;
+				}
+			}
+
+			var browser = new PerformerWorksBrowser(profile, _library, spec, perf, streaming_browser, filterinfo);
+			_library.QueryManager.Manage(browser);
+
+			clientcx.Post(() => cb_result(browser));
+		});
 	}
 
 	public void BrowseWorkAlbums(Api.Profile profile,Api.WorkLite work,Api.AlbumBrowserSpec spec,ResultCallback<Api.WorkAlbumsBrowser> cb_result) {
-		var request = new BrowseWorkAlbumsRequest() { libraryapi=this, spec=spec, work=work, profile=profile, cb_result=cb_result };
-		Post((ClientContext clientcx) => request.Run(clientcx));
+		WorkAlbumsV2(work, spec, profile, cb_result);
 	}
 
 	public void BrowseWorkTracks(Api.Profile profile,Api.WorkLite work,Api.TrackBrowserSpec spec,ResultCallback<Api.WorkTracksBrowser> cb_result) {
-		var request = new BrowseWorkTracksRequest() { libraryapi=this, spec=spec, work=work, profile=profile, cb_result=cb_result };
-		Post((ClientContext clientcx) => request.Run(clientcx));
+		WorkTracksV2(work, spec, profile, cb_result);
 	}
 
 	public void BrowsePerformerTracks(Api.Profile profile,Api.PerformerLite performer,Api.TrackBrowserSpec spec,ResultCallback<Api.PerformerTracksBrowser> cb_result) {
-		var request = new BrowsePerformerTracksRequest() { libraryapi=this, spec=spec, performer=performer, profile=profile, cb_result=cb_result };
-		Post((ClientContext clientcx) => request.Run(clientcx));
+		PerformerTracksV2(performer, spec, profile, cb_result);
 	}
 
 	public void BrowsePerformerShows(Api.Profile profile,Api.PerformerLite performer,ResultCallback<Api.PerformerShowsBrowser> cb_result) {
-		var request = new BrowsePerformerShowsRequest() { performer=performer, libraryapi=this, cb_result=cb_result };
-		Post((ClientContext clientcx) => request.Run(clientcx));
+		PerformerShowsBrowser(performer, cb_result);
 	}
 
 	void ProfileStatsEndMutation() {
@@ -364,18 +520,20 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 
 	public void GetFolder(FolderKey key,ResultCallback<Api.Folder> cb_result) {
 		Post((ClientContext clientcx) => {
-			var folder = Metadata.Module.GetFolder(_library,key.LocationId,key.RelativePath);
-			clientcx.Post(()=>cb_result(folder));
+			// Only folders the library holds are answered; an unknown key is NotFound.
+			if (_library.TryGetFolder(key,out var folder))
+				clientcx.Post(()=>cb_result(folder));
+			else
+				clientcx.Post(()=>cb_result(Status.NotFound));
 		});
 	}
 
 	public void GetFolderBrowserToplevel(Sooid profileid,ResultCallback<Api.FolderBrowserToplevel> cb_result) {
 		Post((ClientContext clientcx) => {
 			AnswerExactlyOnce<Api.FolderBrowserToplevel>(clientcx,cb_result,$"[library] GetFolderBrowserToplevel for {profileid}",async delegate() {
-				var folderbrowser = new FolderBrowserToplevel(_library,profileid);
-				await folderbrowser.WaitForResolution().ConfigureAwait(continueOnCapturedContext: false);
-				// The browser is registered only after it has resolved, so FoldersEndMutation
-				// updates only browsers that have resolved. RemoveFolderBrowser unregisters it.
+				// The browser resolves its folders as it is made, so FoldersEndMutation updates
+				// only browsers that have resolved. RemoveFolderBrowser unregisters it.
+				var folderbrowser = new FolderBrowserToplevel(_library,this,profileid);
 				_folderbrowsers.Add(folderbrowser);
 				return folderbrowser;
 			});
@@ -393,15 +551,23 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 
 	public void GetFolder(Api.TrackBase track,ResultCallback<Api.Folder> cb_result) {
 		Post((ClientContext clientcx) => {
-			var trackfolder = Metadata.Module.GetFolderForTrack(_library,track);
-			clientcx.Post(()=>cb_result(trackfolder));
+			// A track's folder is the one its file sits in; a track the library lacks is NotFound.
+			var trackfolder = _library.GetTrackById(track)?.Folder;
+			if (trackfolder != null)
+				clientcx.Post(()=>cb_result(trackfolder));
+			else
+				clientcx.Post(()=>cb_result(Status.NotFound));
 		});
 	}
 
 	public void GetFolder(Api.AlbumBase album,ResultCallback<Api.Folder> cb_result) {
 		Post((ClientContext clientcx) => {
-			var albumfolder = Metadata.Module.GetFolderForAlbum(_library,album);
-			clientcx.Post(()=>cb_result(albumfolder));
+			// An album's folder is the one its first track's file sits in.
+			var albumfolder = _library.GetAlbumById(album)?.Tracks.FirstOrDefault()?.Folder;
+			if (albumfolder != null)
+				clientcx.Post(()=>cb_result(albumfolder));
+			else
+				clientcx.Post(()=>cb_result(Status.NotFound));
 		});
 	}
 
@@ -444,7 +610,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 		/// </summary>
 		private Sooid _GetRealSooidForEdit(long id)
 		{
-			var type = Broker.Api.Utils.GetSooidType(id);
+			var type = Zalsabex.Broker.Api.Utils.GetSooidType(id);
 			if (type == 31)
 			{ //Fake Core Library Album Sooid
 				long tiny;
@@ -493,7 +659,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 
 		public bool _IsCreate(long id)
 		{
-			var type = Broker.Api.Utils.GetSooidType(id);
+			var type = Zalsabex.Broker.Api.Utils.GetSooidType(id);
 
 			// Must list the same types that _GetRealSooidForEdit maps to new ids.
 			return type == 31 || type == 30 || type == 32 || type == 33;
@@ -505,7 +671,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 		/// </summary>
 		private long _GetTinySooidForEdit(long id)
 		{
-			var type = Broker.Api.Utils.GetSooidType(id);
+			var type = Zalsabex.Broker.Api.Utils.GetSooidType(id);
 			if (type == 31)
 			{ //Fake Core Library Album Sooid
 				long tiny;

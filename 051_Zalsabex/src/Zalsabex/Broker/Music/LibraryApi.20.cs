@@ -176,7 +176,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     // Discs linked to an existing member album are collected per album. Their
                     // member ids are resolved after everything has been saved.
                     var disc_resolution_media_ids = album_edit.Discs
-                        .Where(d => d.LinkEdit == DiscLinkEdit.LinkToExistingMember && d.MemberAlbumId.HasValue)
+                        .Where(d => d.LinkEdit == DiscLinkEdit.Identify && d.MemberAlbumId.HasValue)
                         .Select(d => d.MemberAlbumId!.Value)
                         .ToHashSet();
                     if (disc_resolution_media_ids.Count > 0)
@@ -235,7 +235,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     EditOptionalRef(performer_edit.Country, value => overlay.ClearBaseCountry = value, value => overlay.Country = value);
                     EditOptionalRef(performer_edit.BirthDate, value => overlay.ClearBaseBirthDate = value, value => overlay.BirthDate = value == null ? null : new DateTime(value));
                     EditOptionalRef(performer_edit.DeathDate, value => overlay.ClearBaseDeathDate = value, value => overlay.DeathDate = value == null ? null : new DateTime(value));
-                    EditOptionalRef(performer_edit.YearsActive, value => overlay.ClearBaseYearsActive = value, value => overlay.YearsActive = new YearRange(value));
+                    EditOptionalRef(performer_edit.YearsActive, value => overlay.ClearBaseYearsActive = value, value => overlay.YearsActive = value == null ? new List<Eldelin.Msg.Metadata.YearRange>() : new List<Eldelin.Msg.Metadata.YearRange> { new Eldelin.Msg.Metadata.YearRange { StartYear = value.StartYear, EndYear = value.EndYear } });
                     EditList(performer_edit.Images, value => overlay.ClearBaseImageIds = value, overlay.AddImageIds, overlay.RemoveImageIds);
                     EditOptionalRef(performer_edit.MainImage, value => overlay.ClearBaseMainImageId = value, value => overlay.MainImageId = ((Image?)value)?.ImageId);
                     EditList(performer_edit.Relationships, value => overlay.ClearBaseRelationships = value, overlay.AddRelationships, overlay.RemoveRelationships);
@@ -361,7 +361,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                         if (track_edit.SetImportDateToFileModificationTime)
                         {
                             var track = _library.GetTrackById(target_track_id, false, false);
-                            if (track is not null && track.IsLocal && _library.Database.TryGetValue(target_track_id, out var track_lite))
+                            if (track is not null && track.IsLocal && _library.Database.TryGetValue(target_track_id, out TrackLiteData track_lite))
                             {
                                 track_edit.ImportDate.ClearEdits = true;
                                 track_edit.ImportDate.EditValue = new System.DateTime(track_lite.ModificationTime, DateTimeKind.Utc).ToLocalTime();
@@ -373,7 +373,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                         if (track_edit.SetImportDateToFileCreationTime)
                         {
                             var track = _library.GetTrackById(target_track_id, false, false);
-                            if (track is not null && track.IsLocal && _library.Database.TryGetValue(target_track_id, out var track_lite))
+                            if (track is not null && track.IsLocal && _library.Database.TryGetValue(target_track_id, out TrackLiteData track_lite))
                             {
                                 track_edit.ImportDate.ClearEdits = true;
                                 track_edit.ImportDate.EditValue = new System.DateTime(track_lite.CreationTime, DateTimeKind.Utc).ToLocalTime();

@@ -103,10 +103,10 @@ namespace Zalsabex.Broker.Music
             void EditList(EditList<Zalsabex.Broker.Api.Image> edit, Action<bool?> set_clear_base_value, IList<long> adds, IList<long> removes, Action<bool?> set_prefer_local = null)
             {
                 // remember which addvalues are really remove-overrides
-                var remove_overrides_that_are_really_adds = edit.AddValues.Select(x => x.ImageId).ToList(); // must materialize now
+                var remove_overrides_that_are_really_adds = edit.AddValues.Select(x => x.ImageId.Value).ToList(); // must materialize now
 
                 // remember which removevalues are really add-overrides
-                var remove_imageids = edit.RemoveValues.Select(x => x.ImageId).ToList(); // must materialize now
+                var remove_imageids = edit.RemoveValues.Select(x => x.ImageId.Value).ToList(); // must materialize now
 
                 // handle cleareditvalue
                 if (edit.ClearBaseValue == true)
@@ -344,17 +344,17 @@ namespace Zalsabex.Broker.Music
             /// The same album reached by different references then matches on the resolved id plus
             /// relationship type.
             /// </summary>
-            void EditList(EditList<AlbumRelationshipEdit> edit, Action<bool?> set_clear_base_value, IList<AlbumRelationship> adds, IList<AlbumRelationship> removes, Action<bool?> set_prefer_local = null)
+            void EditList(EditList<AlbumRelationshipEdit> edit, Action<bool?> set_clear_base_value, IList<Eldelin.Msg.Metadata.AlbumRelationship> adds, IList<Eldelin.Msg.Metadata.AlbumRelationship> removes, Action<bool?> set_prefer_local = null)
             {
                 // convert edit to legacy types
-                var adds2 = edit.AddValues.Select(x => new AlbumRelationship
+                var adds2 = edit.AddValues.Select(x => new Eldelin.Msg.Metadata.AlbumRelationship
                 {
                     AlbumId = _GetRealSooidForEdit(x.Album),
                     RelationshipType = x.RelationshipType.ToMETAMSG() 
                 }).ToList();
                 // Removes are resolved the same way as adds, so removes and stored adds compare on
                 // resolved ids.
-                var removes2 = edit.RemoveValues.Select(x => new AlbumRelationship
+                var removes2 = edit.RemoveValues.Select(x => new Eldelin.Msg.Metadata.AlbumRelationship
                 {
                     AlbumId = _GetRealSooidForEdit(x.Album),
                     RelationshipType = x.RelationshipType.ToMETAMSG() 
@@ -420,16 +420,16 @@ namespace Zalsabex.Broker.Music
             /// Performer references are resolved through _GetRealSooidForEdit and paired with the
             /// mapped relationship type. Matching is on that pair.
             /// </summary>
-            void EditList(EditList<PerformerRelationshipEdit> edit, Action<bool?> set_clear_base_value, IList<PerformerRelationship> adds, IList<PerformerRelationship> removes, Action<bool?> set_prefer_local = null)
+            void EditList(EditList<PerformerRelationshipEdit> edit, Action<bool?> set_clear_base_value, IList<Eldelin.Msg.Metadata.PerformerRelationship> adds, IList<Eldelin.Msg.Metadata.PerformerRelationship> removes, Action<bool?> set_prefer_local = null)
             {
                 // convert edit to legacy types
-                var adds2 = edit.AddValues.Select(x => new PerformerRelationship
+                var adds2 = edit.AddValues.Select(x => new Eldelin.Msg.Metadata.PerformerRelationship
                 {
                     PerformerId = _GetRealSooidForEdit(x.Performer),
                     RelationshipType = x.RelationshipType.ToMETAMSG() 
                 }).ToList();
                 // Removes are resolved the same way as adds, so they compare on the same ids.
-                var removes2 = edit.RemoveValues.Select(x => new PerformerRelationship
+                var removes2 = edit.RemoveValues.Select(x => new Eldelin.Msg.Metadata.PerformerRelationship
                 {
                     PerformerId = _GetRealSooidForEdit(x.Performer),
                     RelationshipType = x.RelationshipType.ToMETAMSG() 

@@ -74,7 +74,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                                   bool remove_library_items_later = false) {
             // Dismissed ids are loaded before PopulateList runs, because the filter there reads
             // _dismissed.
-            _dismissed = library.Database.LoadDismissedRecommendations(key).Select(x => x.itemphysicalid).ToSet();
+            _dismissed = library.Database.LoadDismissedRecommendations(key).Select(x => x.objectid).ToSet();
             _library           = library;
             _cb_album          = cb_album;
             PopulateList(albums, remove_library_items_initial);

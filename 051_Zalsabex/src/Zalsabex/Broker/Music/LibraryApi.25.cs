@@ -80,7 +80,7 @@ namespace Zalsabex.Broker.Music
                     _state.Metadata.GetTrackLitesInternal(new[] { sooid }, _state.Metadata.GetContextByCollectionName(collection),
                         ContentPreferencesString, TranslateMode.IncludeCompanions, res =>
                             Post(() => answer(res))),
-                (x, track) => x == track.ZalsabexTrackId,
+                (_, track) => track.ZalsabexTrackId == counter,
                 libraryCandidate,
                 res => clientcx.Post(() => cb_result(res)));
         }
@@ -300,7 +300,7 @@ namespace Zalsabex.Broker.Music
             var collections = _DropsCollections();
             var cardsTask = _FetchCardsAndFeed(performerId, perf, collections, tclk);
 
-            var affinity = new List<AffinityTrack>();
+            var affinity = new List<DropsHelpers.AffinityTrack>();
             // Details are only looked up for a performer that exists and has references; otherwise
             // affinity stays empty.
             if (hasRefs && _library.Index.TryGetPerformerDetails(performerId, clientcx.OwnerToken, out LibraryPerformerDetails details))
@@ -309,7 +309,7 @@ namespace Zalsabex.Broker.Music
                 // The details are released in the finally so an exception from
                 // ComputeAffinityTracks cannot leave them held for this owner token; at most 40
                 // affinity tracks are asked for.
-                try { affinity = new List<AffinityTrack>(details.ComputeAffinityTracks(profileId, 40)); }
+                try { affinity = new List<DropsHelpers.AffinityTrack>(details.ComputeAffinityTracks(new Sooid(profileId), 40)); }
                 finally { details.ReleaseOnceFor(clientcx.OwnerToken); }
                 tclk?.Record("affinity", taff);
             }

@@ -30,7 +30,7 @@ namespace Zalsabex.Broker.Music
 
 					var info = new TrackExportInfo
 					{
-						Track = utrack,
+						Track = libtrack,
 						FilePath = storage?.GetLocalPathSync(sooid),
 						HttpPath = "/file/" + libtrack.StorageBackendId + "/" + Sooid.Encode(sooid) + _FakeFileExtension(libtrack.FileFormat),
 					};
@@ -446,7 +446,7 @@ namespace Zalsabex.Broker.Music
 				var ret = SkipNullBatchElements(performances)
 					.Select(x => _library.GetPerformanceById(x.PerformanceId, true))
 					.Where(x => x != null)
-					.Select(x => this._GetPersistentPerformanceId(x))
+					.Select(x => x.ToPersistentId())
 					.Where(x => x != null)
 					.Distinct()
 					.ToList();

@@ -17,10 +17,10 @@ namespace Zalsabex.Broker.Music;
 
             // Library performances that cannot be resolved are dropped, so the list may be shorter
             // than the input.
-            var ret = SelectRefIds<PerformanceBase, long>(performances, x => x.Id)
+            var ret = SelectRefIds<PerformanceBase, long>(performances, x => x.PerformanceId)
                 .Select(id => _library.GetPerformanceById(id, false))
                 .Where(lp => lp != null)
-                .Select(lp => lp.PrimaryPersistentPerformanceId)
+                .Select(lp => lp.ToPersistentId())
                 .ToList();
 
             clientcx.Post(() => cb_result(ret));
@@ -210,8 +210,8 @@ namespace Zalsabex.Broker.Music;
             if (!EnsureLoaded<IList<WorkLite>>(clientcx, cb_result))
                 return;
             // Unknown ids are silently omitted, so the result can be shorter than the input.
-            var ret = workids.Select(x => _library.GetWorkByPersistentId(x)).Where(lp => lp != null).ToList();
-            clientcx.Post(() => cb_result(ret));
+            var ret = workids.Select(x => (WorkLite)_library.GetWorkByPersistentId(x)).Where(lp => lp != null).ToList();
+            clientcx.Post(() => cb_result(new Result<IList<WorkLite>>(ret)));
         }
 
         private void GetWorkDetails(ClientContext clientcx, PersistentWorkId workid, ResultCallback<Work> cb_result)

@@ -225,100 +225,21 @@ namespace Zalsabex.Broker.Music
 			});
 		}
 
+		/// <summary>
+		/// The previews are built by DeletePreview, one per track or favourite album.
+		/// </summary>
 		public void PreviewDelete(IEnumerable<long> mediaids, ResultCallback<IList<DeletePreview>> cb_result)
 		{
-			Post(delegate(C clientcx) {
-				if (!EnsureLoaded(clientcx, cb_result))
-					return;
-
-				// Legacy ids are cast to uint before conversion. The previews are computed on the
-				// media thread and then posted to the client.
-				var previews = _library.PreviewDelete(from mediaid in mediaids select Media.Types.MediaId.FromLegacyType((uint)mediaid));
-				clientcx.Post(delegate() {
-					cb_result(Result.Success(previews));
-				});
-			});
+			DeletePreview(cb_result, mediaids);
 		}
 
+		/// <summary>
+		/// The deletes run through MultiDelete, grouped by storage backend. cb_result is optional:
+		/// with no callback, deletes still run and nothing is reported.
+		/// </summary>
 		public void Delete(IList<DeletePreview> todelete, ResultCallback<IList<DeleteResult>> cb_result = null)
 		{
-			Post(delegate(C clientcx) {
-				// Declared outside the try so that items reported through DeleteCanceled can be
-				// collected while deletes run. Any preview passed to that event ends up with
-				// Aborted status.
-				var canceled = new List<DeletePreview>();
-				try {
-					// The sort works on a copy, so the result list below keeps the caller's order
-					// of todelete.
-					var orderedtodelete = new List<DeletePreview>(todelete);
-					// the goal here is simply to not mistakenly delete timecode in the backup.
-					// we can relax this restriction if anything
-					orderedtodelete.Sort((p, q) =>
-						{
-						// non-media objects like a creditrole or a playlist
-						if (p.Metadb == null && q.Metadb != null)
-							return -1;
-						if (p.Metadb != null && q.Metadb == null)
-							return 1;
-						if (p.Metadb == null && q.Metadb == null)
-							return 0;
-						// media objects sorted by storagedev id
-						// means we'll prejudicially delete from storageone first,
-						// getting that out of the way..
-						if (p.Metadb.StorageDeviceIndex > q.Metadb.StorageDeviceIndex)
-							return 1;
-						if (p.Metadb.StorageDeviceIndex < q.Metadb.StorageDeviceIndex)
-							return -1;
-						// Two items on the same device that are not both tracks compare as equal,
-						// so their relative order is not defined by this comparison.
-						if (p.Track != null && q.Track != null) {
-							if (p.Track.Itineration.MinOffset < q.Track.Itineration.MinOffset)
-								return 1;
-							if (p.Track.Itineration.MinOffset > q.Track.Itineration.MinOffset)
-								return -1;
-						}
-						return 0;
-					});
-					foreach (var preview in orderedtodelete) {
-						_library.DeleteCanceled += delegate(object sender, DeletePreview deletepreview) {
-							_library.DeleteCanceled -= delegate { };
-							canceled.Add(deletepreview);
-						};
-						// Deletes run one at a time, synchronously, on the media thread. Results
-						// are posted only after every preview has been attempted.
-						_library.PerformDelete(preview);
-					}
-					clientcx.Post(delegate() {
-						// cb_result is optional. With no callback, deletes still run and nothing
-						// is reported.
-						if (null != cb_result) {
-							var list = new List<DeleteResult>();
-							foreach (DeletePreview item in todelete) {
-								list.Add(new DeleteResult {
-									Preview = item,
-									StorageBackend = item.Metadb == null ? null : item.Metadb.StorageBackend,
-									Status = _Convert(item.Metadb == null ? null : item.Metadb.StorageBackend, canceled.Contains(item) ? Zalsabex.Storage.DeleteStatus.Aborted : Zalsabex.Storage.DeleteStatus.Deleted)
-								});
-							}
-							cb_result(Result.Success<IList<DeleteResult>>(list));
-						}
-					});
-				} catch (Exception e) {
-					clientcx.Post(delegate () {
-						if (null != cb_result) {
-							var list = new List<DeleteResult>();
-							foreach (DeletePreview item in todelete) {
-								list.Add(new DeleteResult {
-									Preview = item,
-									StorageBackend = item.Metadb == null ? null : item.Metadb.StorageBackend,
-									Status = dotNetMobile.Runtime.StorageBackend.GetErrorSeverity(e) == ErrorSeverity.REMOVABLE ? DeleteStatus.FailedNotAvailable : DeleteStatus.FailedOther
-								});
-							}
-							cb_result(Result.Success<IList<DeleteResult>>(list));
-						}
-					});
-				}
-			});
+			MultiDelete(cb_result ?? (_ => { }), todelete);
 		}
 
 		DeleteStatus _Convert(IStorageBackend storagebackend, Zalsabex.Storage.DeleteStatus status)

@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         public async void DiscoverThings(Sooid profileid, Zalsabex.Broker.Api.WorkLite work, Base.ResultCallback<Zalsabex.Broker.Api.OneBox_WorksByForm> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
-            _queue.Enqueue(async clientcx =>
+            Post(async clientcx =>
             {
                 // When discovery is switched off, callers see NotFound rather than an error
                 // status.
@@ -91,7 +91,7 @@ namespace Zalsabex.Broker.Music
 
         public async void DiscoverTopPerformers(Sooid profileid, string genre, Base.ResultCallback<DataList<PerformerLite>> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
-            _queue.Enqueue(async (clientcx) =>
+            Post(async (ClientContext clientcx) =>
             {
                 if (!_library.State.Config.DiscoveryFeaturesSupported)
                 {
@@ -129,7 +129,7 @@ namespace Zalsabex.Broker.Music
 
         public async void DiscoverTopAlbums(Sooid profileid, string genre, Base.ResultCallback<DataList<AlbumLite>> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
-            _queue.Enqueue(async (clientcx) =>
+            Post(async (ClientContext clientcx) =>
             {
                 if (!_library.State.Config.DiscoveryFeaturesSupported)
                 {
@@ -164,7 +164,7 @@ namespace Zalsabex.Broker.Music
 
         public async void DiscoverTopTracks(Sooid profileid, string genre, Base.ResultCallback<DataList<TrackLite>> cb_result, object request_context, System.Threading.CancellationToken cancel = default(System.Threading.CancellationToken))
         {
-            _queue.Enqueue(async (clientcx) =>
+            Post(async (ClientContext clientcx) =>
             {
                 if (!_library.State.Config.DiscoveryFeaturesSupported)
                 {

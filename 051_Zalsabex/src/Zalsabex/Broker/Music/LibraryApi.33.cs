@@ -20,6 +20,8 @@ using System.Linq;
 using System.Text.Json;
 using Debug = Eldelin.Debug;
 using DeleteStatus = Zalsabex.Broker.Api.DeleteStatus;
+using Status = Base.Status;
+using Event = Zalsabex.Analytics.Event;
 
 namespace Zalsabex.Broker.Music;
 
@@ -31,7 +33,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 	/// </summary>
 	public void DeletePreview(ResultCallback<IList<DeletePreview>> cb_result, IEnumerable<long> mediaids = null)
 	{
-		PlayController.Post(delegate (ClientContext clientcx)
+		Post(delegate (ClientContext clientcx)
 		{
 			if (EnsureLoaded(clientcx, cb_result))
 			{
@@ -54,54 +56,54 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						continue;
 					}
 
-					DeletePreviewStatus status = storagebackend.PreviewDelete(libtrack.FileKey.Get(), out var outputs);
-					if (status == DeletePreviewStatus.DeleteSelf)
+					DeletePreviewStatus status = storagebackend.PreviewDelete(TinySooid.Get(libtrack.FileKey), out var outputs);
+					if (status == DeletePreviewStatus.Ok && outputs != null && outputs.ContainsKey("path"))
 					{
 						ret.Add(new DeletePreview()
 						{
 							Action = DeleteAction.DeleteFile,
-							Track = ((TrackBase)libtrack),
+							Track = libtrack,
 						});
 						continue;
 					}
 
-					// A single-item delete is only offered for iTunes; for any other backend the
-					// track is left out.
-					if (status == DeletePreviewStatus.DeleteOne)
+					// An iTunes track can't be deleted from here, and is listed as such; any other
+					// backend that refuses leaves the track out.
+					if (status == DeletePreviewStatus.NotSupported)
 					{
-						if (storagebackend.Type == StorageBackendType.iTunes)
+						if (storagebackend.Type == StorageBackendType.ITunes)
 						{
 							ret.Add(new DeletePreview()
 							{
-								Action = DeleteAction.RemoveFromITunes,
-								Track = ((TrackBase)libtrack),
+								Action = DeleteAction.ITunesTrackCantDelete,
+								Track = libtrack,
 							});
 						}
 						continue;
 					}
 
-					// Any status other than DeleteSelf, DeleteOne or DeleteMany means the track
-					// cannot be deleted and gets no preview.
-					if (status != DeletePreviewStatus.DeleteMany)
+					// Any status other than Ok means the track cannot be deleted and gets no
+					// preview.
+					if (status != DeletePreviewStatus.Ok)
 					{
 						continue;
 					}
 
 					string favoritesOutputAlbum = null!;
-					DeleteAction deleteAction = DeleteAction.DeleteFromStorageBackend;
+					DeleteAction deleteAction = DeleteAction.DeleteFile;
 					switch (storagebackend.Type)
 					{
 						case StorageBackendType.Tidal:
 							favoritesOutputAlbum = "tidalremovefavorites";
-							deleteAction = DeleteAction.RemoveTidalFavorite;
+							deleteAction = DeleteAction.RemoveFromTidal;
 							break;
 						case StorageBackendType.Qobuz:
 							favoritesOutputAlbum = "qobuzremovefavorites";
-							deleteAction = DeleteAction.RemoveQobuzFavorite;
+							deleteAction = DeleteAction.RemoveFromQobuz;
 							break;
-						case StorageBackendType.Kkbox:
+						case StorageBackendType.KKBox:
 							favoritesOutputAlbum = "kkboxremovefavorites";
-							deleteAction = DeleteAction.RemoveKkboxFavorite;
+							deleteAction = DeleteAction.RemoveFromKKBox;
 							break;
 					}
 
@@ -111,8 +113,8 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 					{
 						ret.Add(new DeletePreview()
 						{
-							Action = DeleteAction.DeleteFromStorageBackend,
-							Track = ((TrackBase)libtrack),
+							Action = DeleteAction.DeleteFile,
+							Track = libtrack,
 						});
 						continue;
 					}
@@ -134,7 +136,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 										ret.Add(new DeletePreview
 										{
 											Action = deleteAction,
-											Track = ((TrackBase)libtrack)
+											Track = libtrack
 										});
 									}
 
@@ -148,9 +150,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 									// An album line needs a service id in its fourth column;
 									// without one, or with no matching library album, the track
 									// itself is listed.
-									if (cols.Length > 3 && Sooid.TryParse(cols[3], ref serviceid))
+									if (cols.Length > 3 && Sooid.TryParse(cols[3], out serviceid))
 									{
-										libalbum = _library.GetAlbumByServiceId(serviceid.Get(), false);
+										libalbum = _library.GetAlbumByServiceId(TinySooid.Get(serviceid), false);
 									}
 									else
 									{
@@ -164,7 +166,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 											ret.Add(new DeletePreview
 											{
 												Action = deleteAction,
-												Track = ((TrackBase)libtrack)
+												Track = libtrack
 											});
 										}
 									}
@@ -173,7 +175,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 										ret.Add(new DeletePreview
 										{
 											Action = deleteAction,
-											Album = ((AlbumBase)libalbum)
+											Album = libalbum
 										});
 									}
 								}
@@ -196,7 +198,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 	/// </summary>
 	public void AlbumMoreFromArtist(Zalsabex.Broker.Api.AlbumLite album, Sooid profileid, ResultCallback<AlbumMoreFromArtist> cb_result)
 	{
-		PlayController.Post(async delegate (ClientContext clientcx)
+		Post(async delegate (ClientContext clientcx)
 		{
 			if (!_library.State.Config.DiscoveryFeaturesSupported)
 			{
@@ -214,10 +216,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 			// empty.
 			if (libraryalbum is not null && !libraryalbum.IsVariousArtists)
 			{
-				AlbumOrdering order = new AlbumDateOrdering(new SortEnv
+				// Date order defaults to ascending, as for a browser's Date ordering.
+				var order = new AlbumDateOrdering(new SortEnv
 				{
 					AlbumDatePreference = AlbumDatePreference.ReleaseDate,
-				});
+				}, true);
 
 				// Only the first main performer is matched, and hidden or banned albums are
 				// excluded.
@@ -326,18 +329,18 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 
 	/// <summary>
 	/// Deletes the previewed items, grouped by storage backend, and returns one result per item;
-	/// unusable previews are reported as Unsupported.
+	/// unusable previews are reported as FailedOther.
 	/// </summary>
 	public void MultiDelete(ResultCallback<IList<DeleteResult>> cb_result, IList<DeletePreview> todelete)
 	{
-		PlayController.Post(delegate (ClientContext clientcx)
+		Post(delegate (ClientContext clientcx)
 		{
 			if (EnsureLoaded(clientcx, cb_result))
 			{
 				List<DeleteResult> ret = new List<DeleteResult>();
 				Dictionary<IStorageBackend, List<DeletePreview>> deleteMap = new Dictionary<IStorageBackend, List<DeletePreview>>();
 				// Counts come from the previews as passed in, so items that later turn out
-				// Unsupported are still counted.
+				// FailedOther are still counted.
 				EventManager.Instance.Report(new Event[]
 				{
 					new Event
@@ -346,14 +349,14 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						Properties =
 						{
 							{ "n_tracks", todelete.Count },
-							{ "n_tidal_tracks", todelete.Where((d) => d.Track?.GetMediaSource() == MediaSource.Tidal).Count() },
-							{ "n_qobuz_tracks", todelete.Where((d) => d.Track?.GetMediaSource() == MediaSource.Qobuz).Count() },
-							{ "n_kkbox_tracks", todelete.Where((d) => d.Track?.GetMediaSource() == MediaSource.Kkbox).Count() },
-							{ "n_local_tracks", todelete.Where((d) => d.Track?.GetMediaSource() == MediaSource.Local).Count() },
-							{ "n_tidal_albums", todelete.Where((d) => d.Album?.GetMediaSource() == MediaSource.Tidal).Count() },
-							{ "n_qobuz_albums", todelete.Where((d) => d.Album?.GetMediaSource() == MediaSource.Qobuz).Count() },
-							{ "n_kkbox_albums", todelete.Where((d) => d.Album?.GetMediaSource() == MediaSource.Kkbox).Count() },
-							{ "n_local_albums", todelete.Where((d) => d.Album?.GetMediaSource() == MediaSource.Local).Count() }
+							{ "n_tidal_tracks", todelete.Where((d) => d.Track?.ContentSource == MediaSource.Tidal).Count() },
+							{ "n_qobuz_tracks", todelete.Where((d) => d.Track?.ContentSource == MediaSource.Qobuz).Count() },
+							{ "n_kkbox_tracks", todelete.Where((d) => d.Track?.ContentSource == MediaSource.KKBox).Count() },
+							{ "n_local_tracks", todelete.Where((d) => d.Track?.ContentSource == MediaSource.Local).Count() },
+							{ "n_tidal_albums", todelete.Where((d) => d.Album?.ContentSource == MediaSource.Tidal).Count() },
+							{ "n_qobuz_albums", todelete.Where((d) => d.Album?.ContentSource == MediaSource.Qobuz).Count() },
+							{ "n_kkbox_albums", todelete.Where((d) => d.Album?.ContentSource == MediaSource.KKBox).Count() },
+							{ "n_local_albums", todelete.Where((d) => d.Album?.ContentSource == MediaSource.Local).Count() }
 						}
 					}
 				});
@@ -368,7 +371,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 							ret.Add(new DeleteResult
 							{
 								Preview = del,
-								Status = DeleteStatus.Unsupported
+								Status = DeleteStatus.FailedOther
 							});
 							continue;
 						}
@@ -378,7 +381,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						ret.Add(new DeleteResult
 						{
 							Preview = del,
-							Status = DeleteStatus.Unsupported
+							Status = DeleteStatus.FailedOther
 						});
 						continue;
 					}
@@ -423,7 +426,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						{
 							if (libtrack2.FileKey != 0)
 							{
-								files_to_delete.Add(libtrack2.FileKey.Get());
+								files_to_delete.Add(TinySooid.Get(libtrack2.FileKey));
 								trackids_to_delete.Add(libtrack2.TrackId);
 								// The preview is added once per file, so an album preview appears
 								// once for each of its tracks; delete_previews stays index-aligned
@@ -465,12 +468,12 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						if (album.Album is LibraryAlbum libAlbum2 && libAlbum2.SafeServiceAlbumId != null)
 						{
 							analyticsItemType = "album";
-							contentId = libAlbum2.SafeServiceAlbumId.Value.Get();
+							contentId = TinySooid.Get(libAlbum2.SafeServiceAlbumId.Value);
 						}
 						else if (album.Track is LibraryTrack libTrack && libTrack.ServiceTrackId != null)
 						{
 							analyticsItemType = "track";
-							contentId = libTrack.ServiceTrackId.Value.Get();
+							contentId = TinySooid.Get(libTrack.ServiceTrackId.Value);
 						}
 						else
 						{
@@ -483,7 +486,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						{
 							MediaSource.Tidal => "tidal",
 							MediaSource.Qobuz => "qobuz",
-							MediaSource.Kkbox => "kkbox",
+							MediaSource.KKBox => "kkbox",
 							_ => null
 						};
 
@@ -497,7 +500,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 							[$"{analyticsItemType}_id"] = contentId.Value.ToString(),
 							["library_source"] = "in_app",
 							["streaming_service"] = analyticsStreamingService
-						});
+						}, AnalyticsSurface.Core);
 					}
 
 					// Only files the backend confirmed as deleted are passed on; failed ones stay
@@ -517,10 +520,10 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 						{
 							// Album ids can be among trackids_to_delete; only track ids are
 							// removed from the database here.
-							if (TinySooid.GetType(trackid) == Sooid.Type.Track)
+							if (TinySooid.GetType(trackid) == SooidType.BrokerTrack)
 							{
 								LibraryTrack trackById = _library.GetTrackById(trackid);
-								_library.Database.DeleteTrack(trackid.Get());
+								_library.Database.DeleteTrack(TinySooid.Get(trackid));
 								trackById?.Delete(_library.Env);
 							}
 
@@ -550,7 +553,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
 	/// </summary>
 	public void DailyPicks(ResultCallback<DataList<DailyPicksBox>> cb_result, DailyPicksParameters parameters, Sooid profileid)
 	{
-		PlayController.Post(async delegate (ClientContext clientcx)
+		Post(async delegate (ClientContext clientcx)
 		{
 			if (!_library.State.Config.DiscoveryFeaturesSupported)
 			{

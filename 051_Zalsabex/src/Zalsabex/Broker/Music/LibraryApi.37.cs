@@ -25,10 +25,12 @@ namespace Zalsabex.Broker.Music {
 				{
 					Context context = _library.State.Metadata.RecommendationContext;
 
-					SortEnv envTmp = new SortEnv();
-					envTmp.Language = spec.UiLanguage;
-					envTmp.LanguagePreferences = spec.LanguagePreferences;
-					envTmp.Library = _library;
+					SortEnv envTmp = new SortEnv
+					{
+						Language = spec.UiLanguage,
+						LanguagePreferences = spec.LanguagePreferences,
+						Library = _library,
+					};
 					var env = envTmp;
 
 					// Zero means the work has no source id; it disables streaming below.
@@ -54,9 +56,9 @@ namespace Zalsabex.Broker.Music {
 							_library,
 							profile,
 							new Broker.Api.AlbumBrowserSpec(),
-							libParent: null,
+							performer: null,
 							localWork,
-							group: null,
+							groupkey: null,
 							env);
 
 						// The count spec drops source and quality restrictions so the per-item
@@ -66,11 +68,11 @@ namespace Zalsabex.Broker.Music {
 						countSpec.Filter.ExcludeSources.Clear();
 						countSpec.Filter.RequireQualities.Clear();
 						countSpec.Filter.ExcludeQualities.Clear();
-						AlbumBrowserLibraryFilter countfilter = new AlbumBrowserLibraryFilter(_library, profile, countSpec, libParent: null, localWork, group: null, env);
+						AlbumBrowserLibraryFilter countfilter = new AlbumBrowserLibraryFilter(_library, profile, countSpec, performer: null, localWork, groupkey: null, env);
 						// Accepts with an empty spec, so every album of the work counts regardless
 						// of the user's filters; countfilter then marks which of those survive the
 						// filters once the source and quality restrictions are lifted.
-						browserLibraryItems = _library.Albums.Where(x => filter.Accepts(x)).ToBROWSELibraryItems(group: null, album => countfilter.Accepts(album));
+						browserLibraryItems = _library.Albums.Where(x => filter.Accepts(x)).ToBROWSELibraryItems(grouping: null, album => countfilter.Accepts(album));
 					}
 
 					if (useStreaming)
@@ -115,10 +117,12 @@ namespace Zalsabex.Broker.Music {
 					// context.
 					Context context = _library.State.Metadata.StreamingContext;
 
-					SortEnv envTmp = new SortEnv();
-					envTmp.Language = spec.UiLanguage;
-					envTmp.LanguagePreferences = spec.LanguagePreferences;
-					envTmp.Library = _library;
+					SortEnv envTmp = new SortEnv
+					{
+						Language = spec.UiLanguage,
+						LanguagePreferences = spec.LanguagePreferences,
+						Library = _library,
+					};
 					var env = envTmp;
 
 					long workId = work.GetSourceIds().FirstOrDefault();
@@ -140,9 +144,8 @@ namespace Zalsabex.Broker.Music {
 							_library,
 							profile,
 							new Broker.Api.TrackBrowserSpec(),
-							parent: null,
-							localWork,
-							renderAlbumTrackNumber: false);
+							performer: null,
+							localWork);
 
 						var countSpec = spec.Clone();
 						countSpec.Filter.RequireSources.Clear();
@@ -153,14 +156,13 @@ namespace Zalsabex.Broker.Music {
 							_library,
 							profile,
 							countSpec,
-							parent: null,
-							localWork,
-							renderAlbumTrackNumber: false);
+							performer: null,
+							localWork);
 						var tracks = _library.Tracks
 							.Where(x => filter.Accepts(x))
 							.Select(t => MapTrackToPrimaryAlbum(t));
 						browserLibraryItems = tracks.ToBROWSELibraryItems(
-							track => MapTrackToPrimaryAlbumSlugId(track),
+							track => track.Title,
 							track => countfilter.Accepts(track));
 
 						// Checked on the items actually built, so it reflects only tracks that
@@ -198,7 +200,7 @@ namespace Zalsabex.Broker.Music {
 						localWork,
 						gbrowser,
 						filterInfo,
-						hasCompletePerformanceItems: hasCompletePerformanceItems,
+						has_complete_performances: hasCompletePerformanceItems,
 						env);
 					_library.QueryManager.Manage(browser);
 					
@@ -215,10 +217,12 @@ namespace Zalsabex.Broker.Music {
 				{
 					Context context = _library.State.Metadata.StreamingContext;
 
-					SortEnv envTmp = new SortEnv();
-					envTmp.Language = spec.UiLanguage;
-					envTmp.LanguagePreferences = spec.LanguagePreferences;
-					envTmp.Library = _library;
+					SortEnv envTmp = new SortEnv
+					{
+						Language = spec.UiLanguage,
+						LanguagePreferences = spec.LanguagePreferences,
+						Library = _library,
+					};
 					SortEnv env = envTmp;
 
 					long performerId = performer.GetSourceIds().FirstOrDefault();
@@ -240,9 +244,8 @@ namespace Zalsabex.Broker.Music {
 							_library,
 							profile,
 							new Broker.Api.TrackBrowserSpec(),
-							parent: localPerformer,
-							null,
-							renderAlbumTrackNumber: false);
+							performer: localPerformer,
+							null);
 						var tracks = localPerformer.GetTrackBrowseCandidates()
 							.Where(x => filter.Accepts(x))
 							.Select(t => MapTrackToPrimaryAlbum(t));
@@ -262,11 +265,10 @@ namespace Zalsabex.Broker.Music {
 								profile,
 								countSpec,
 								localPerformer,
-								null,
-								renderAlbumTrackNumber: false);
+								null);
 
 							browserLibraryItems = tracks.ToBROWSELibraryItems(
-								track => MapTrackToPrimaryAlbumSlugId(track),
+								track => track.Title,
 								track => countfilter.Accepts(track));
 
 							hasCompletePerformanceItems = browserLibraryItems.Any(x => x.isCompletePerformance == true);
@@ -307,7 +309,7 @@ namespace Zalsabex.Broker.Music {
 						localPerformer,
 						gbrowser,
 						filterInfo,
-						hasCompletePerformanceItems: hasCompletePerformanceItems,
+						has_complete_performances: hasCompletePerformanceItems,
 						env);
 					_library.QueryManager.Manage(browser);
 					clientcx.Post(() => cb_result(browser));

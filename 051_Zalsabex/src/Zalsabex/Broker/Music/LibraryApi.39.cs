@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Base;
 using Zalsabex.Broker.Api;
 using Zalsabex.Concurrency;
@@ -30,8 +31,53 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
         public Dictionary<WorkLite, int> librarycounts;
     }
 
+    /// <summary>
+    /// Counts each work's performances in the library and, when collection counts are asked for
+    /// and a streaming collection exists, adds the service's counts for the same works. The
+    /// complete counts come from the same pass, so only_complete_performances needs no pass of
+    /// its own.
+    /// </summary>
+    public Task<DataList<WorkCounts>> GetWorkCounts(GetWorkCountsMode mode, bool only_complete_performances, IList<WorkLite> works)
+    {
+        var stateMachine = new cnk
+        {
+            yob = AsyncTaskMethodBuilder<DataList<WorkCounts>>.Create(),
+            yoc = this,
+            works = works,
+            mode = mode,
+            yoa = -1,
+        };
+        stateMachine.yob.Start(ref stateMachine);
+        return stateMachine.yob.Task;
+    }
+
+    /// <summary>
+    /// The library-only answer: one entry per work found in the library. With no streaming
+    /// counts, a work's totals are its library counts.
+    /// </summary>
+    private static DataList<WorkCounts> jaq(ref cak counts)
+    {
+        return counts.librarycounts.Select(x => new WorkCounts
+        {
+            Work = x.Key,
+            LibraryCount = x.Value,
+            TotalCount = x.Value,
+            LibraryCompleteCount = x.Value,
+            TotalCompleteCount = x.Value
+        }).ToDataList();
+    }
+
     private partial struct cnk : IAsyncStateMachine
     {
+        public int yoa;
+        public AsyncTaskMethodBuilder<DataList<WorkCounts>> yob;
+        public LibraryApi yoc;
+        public IList<WorkLite> works;
+        public GetWorkCountsMode mode;
+        private cak yod;
+        private Dictionary<WorkLite, int> yoe;
+        private TaskAwaiter<Result<CountableTracksBrowser>> yof;
+
         void IAsyncStateMachine.MoveNext()
         {
             int num = yoa;
@@ -100,7 +146,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     // The service is queried only when collection counts are requested and at
                     // least one streaming collection exists; otherwise the result is the
                     // library-only result from jaq.
-                    if (mode == GetWorkCountsMode.GetCollectionCounts && libraryApi._state.Metadata.StreamingContext.Collections.Count > 0)
+                    if (mode == GetWorkCountsMode.All && libraryApi._state.Metadata.StreamingContext.Collections.Count > 0)
                     {
                         awaiter = libraryApi._browse.WorkCountableTracks(new WorkCountableTracksRequest
                         {
@@ -195,7 +241,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLi
                     TotalCompleteCount = value + num5
                 });
             }
-            return Extensions.ToDataList(list4);
+            return list4.ToDataList();
         }
 
         [DebuggerHidden]

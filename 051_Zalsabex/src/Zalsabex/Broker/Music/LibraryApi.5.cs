@@ -411,6 +411,28 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
+        /// The discover results handed out by GetDiscoverData recompute after each mutation.
+        /// </summary>
+        private void OldDiscoverEndMutation()
+        {
+            foreach (DiscoverResult result in _discover_results)
+            {
+                result.EndMutation();
+            }
+        }
+
+        /// <summary>
+        /// The recommendation lists handed out drop the items that a mutation put in the library.
+        /// </summary>
+        private void DiscoverEndMutation()
+        {
+            foreach (IRecommendationList list in _recc_lists)
+            {
+                list.Update();
+            }
+        }
+
+        /// <summary>
         /// Reports library statistics at most once per ten minutes, and never during the initial
         /// load. A call inside the window arms one ten-minute timer instead. For example, a change
         /// at 12:00 sends, and a change at 12:03 schedules a resend at 12:13.
@@ -627,112 +649,116 @@ namespace Zalsabex.Broker.Music
         }
 
         /// <summary>
-        /// Returns a localized description. With an id, it reads the stored text blob for an album
-        /// (the editorial review or the description, chosen by blobtype), a work, or a performer.
-        /// Without an id, it asks the metadata service about the radio channel that owns this
-        /// library. Any other case reports NotFound.
+        /// Returns the entity's text blobs from the metadata text service, ordered by the source
+        /// preferences, with links (and, for Wikipedia, images) resolved against the library.
+        /// selfid is the entity's own id; -1 derives it from the sooid.
         /// </summary>
         public void GetLocalizedEntityText(Sooid? id, long selfid, string blobtype, IList<string> sourcePrefs, ResultCallback<LocalizedDescriptionContainer> cb)
         {
-            Post(clientcx =>
+            Post(async clientcx =>
             {
-                if (!EnsureLoaded(clientcx, cb))
+                if (id == null)
                 {
+                    clientcx.Post(() => cb(new Result<LocalizedDescriptionContainer>(Status.InvalidArgument, "got null sooid parameter in GetLocalizedEntityText")));
                     return;
                 }
-
-                if (id.HasValue)
+                // selfid starts at -1 as a marker and is computed from the sooid only once, after
+                // the null check has passed.
+                if (selfid == -1)
                 {
-                    var thing = _library.Database.Get(id.Value);
-
-                    uint blob = (uint)Blob.OFFSET_NONE;
-                    switch (thing)
-                    {
-                        case AlbumReal album:
-                            blob = blobtype == LocalizedDescriptionTypes.EDITORIAL ? album.EditorialReviewBlob : album.DescriptionBlob;
-                            break;
-                        case Work work:
-                            blob = work.BiographyBlob;
-                            break;
-                        case Performer performer:
-                            blob = performer.BiographyBlob;
-                            break;
-                        // Unknown entity types are logged, not failed. The callback then gets an
-                        // empty container with no description.
-                        default:
-                            Eldelin.Debug.WriteError("[LibraryApi] invalid type for getlocalizedetc " + thing);
-                            break;
-                    }
-
-                    var localized = new LocalizedDescriptionContainer();
-                    if (blob != (uint)Blob.OFFSET_NONE)
-                    {
-                        localized.Description = _library.Blobs.Translate(_library, _library.Database.GetTextBlob(blob));
-                    }
-
-                    cb(localized);
-                    return;
+                    selfid = TinySooid.Get(id.Value);
                 }
-                else if (_library is Zalsabex.Broker.Music.ExtraSongsLibrary library && library.Owner is Zalsabex.Broker.Music.Radio.Channel channel)
+                // With any streaming service logged in, the streaming collections are sent.
+                // Otherwise the generic collections are used.
+                var collections = LoggedInStreamingServices.Count() > 0 ? _state.Metadata.StreamingContext.Collections : _state.Metadata.GenericContext.Collections;
+                var result = await _state.Metadata.MetadataTextProxy.GetEntityTextBlobs(id.ToString(),
+                                                                                        blobtype,
+                                                                                        string.Join(",", sourcePrefs),
+                                                                                        collections,
+                                                                                        ContentPreferencesString);
+                if (result.IsSuccess)
                 {
-                    // null-id condition tests for a radio channel view, like a personal radio station or built-in featured channel
-                    var fairyChannel = new Zalsabex.Metadata.Models.BuiltinChannelInfo()
+                    // completed counts finished resolver callbacks. It is compared against the
+                    // blob count in PostBlob, so the counter and the dictionary must not be reset
+                    // between blobs.
+                    int completed = 0;
+                    Dictionary<string, Zalsabex.Broker.Api.Image> image_dictionary = new Dictionary<string, Zalsabex.Broker.Api.Image>();
+                    var container = new LocalizedDescriptionContainer();
+                    foreach (var b in result.Value.blobs)
                     {
-                        Action = ZalsabexLabs.Cores.Metadata.CommonMediaActions.Radio,
-                        DescriptionKey = channel.DescriptionKey,
-                        Id = selfid,
-                        Name = channel.Name,
-                        ImageKeys = channel.ImageKeys.ToList()
-                    };
-                    var request = new Zalsabex.Metadata.Requests.RadioDescriptionRequest(fairyChannel)
-                    {
-                        LanguagePriority = _state.Localizer.Languages,
-                        ContentSourcePriority = MetadataContentSource.SourcesList(sourcePrefs),
-                    };
-
-                    _state.Metadata.GetText(request, (result, response) =>
-                    {
-                        // The metadata reply arrives off the client context. It is posted back and
-                        // the load state is checked again, since the library may have been
-                        // unloaded in the meantime.
-                        clientcx.Post(() =>
+                        // Only Wikipedia blobs go through the markdown resolver, which also yields
+                        // images. All other sources only get their links rewritten and add nothing
+                        // to the image dictionary.
+                        if (b.source.ToString() == "Wikipedia") //special handling for images
                         {
-                            if (!EnsureLoaded(clientcx, cb))
+                            LibraryUtils.ResolveMarkdownLinksAndImagesV2(_library, selfid, b.text, b.availableIds, (resolved)=>
                             {
-                                return;
-                            }
-
-                            if (!result.Succeeded)
+                                b.text = resolved.Item1;
+                                // A later blob that reports the same image key overwrites the
+                                // earlier entry.
+                                resolved.Item2.ToList().ForEach(x => { image_dictionary[x.Key] = x.Value; });
+                                completed++;
+                                PostBlob();
+                            });
+                        }
+                        else
+                        {
+                            LibraryUtils.ResolveLinksV2(_library, selfid, b.text, b.availableIds, (newtext) =>
                             {
-                                cb(Zalsabex.Broker.Extensions.Failed<LocalizedDescriptionContainer>(result.Code, result.Message));
-                                return;
-                            }
-                            var container = new LocalizedDescriptionContainer();
-                            container.Description = response;
-                            container.Source = result.Info.SourceId;
-                            container.SourceType = MetadataContentSource.SourceType(result.Info.ResponseSource, result.Info.SourceName);
-                            container.TextKey = result.Info.TextKey;
+                                b.text = newtext;
+                                completed++;
+                                PostBlob();
+                            });
+                        }
+                    }
+                    // we may have gotten no blobs back, in which case PostBlob will never get called
+                    if (result.Value.blobs.Length == 0)
+                    {
+                        clientcx.Post(() => cb(new Result<LocalizedDescriptionContainer>(Status.NotFound, $"No blobs returned for Sooid {id.ToString()}, sources: {string.Join(",", sourcePrefs)}")));
+                    }
+                    void PostBlob()
+                    {
+                        // Each blob's resolver calls back once, so the container is posted only
+                        // when the last of them has finished and every blob text has been
+                        // replaced.
+                        if (completed != result.Value.blobs.Length)
+                            return;
 
-                            // DescriptionKey gives us provenance information; mostly useful for debug.
-                            var (_, descriptionKey) = Zalsabex.Metadata.Requests.DescriptionRequestResponse.DecodeRequestKey(request.CacheKey);
-                            if (descriptionKey != null)
-                            {
-                                // When a description key decodes, the key and source id are placed
-                                // in front of the text, separated by CRLF.
-                                container.Description = Invariant($"[[ {descriptionKey}  -- {result.Info.SourceId} ]]\r\n{container.Description}");
-                            }
+                        // Each preference must hold a colon, as in "Wikipedia:en"; a preference
+                        // without one makes IndexOf return -1 and Substring throw. Only the part
+                        // before the colon is kept as the source name used for ordering.
+                        var sourceorder = sourcePrefs.Select(x => x.Substring(0, x.IndexOf(':'))).ToList();
 
-                            cb(container);
-                        });
-                    });
-                    return;
+                        // Blobs come out in the order of sourcePrefs. With prefs
+                        // "Wikipedia:en,Other:de", a Wikipedia blob sorts before an Other blob,
+                        // and a source missing from the prefs gets index -1 and so sorts ahead of
+                        // both.
+                        var blobs = result.Value.blobs.Select(blob => new LocalizedDescriptionText
+                        {
+                            Source = blob.source.ToString(),
+                            Language = blob.language,
+                            Text = blob.text,
+                            Author = blob.author,
+                            SourceUrl = blob.sourceUrl
+                        }).OrderBy(x => sourceorder.IndexOf(x.Source));
+
+                        container.Blobs = blobs.ToDataList();
+                        // The images are copied into a new dictionary, so the container never
+                        // shares image_dictionary.
+                        container.Images = new Dictionary<string, Zalsabex.Broker.Api.Image>(image_dictionary);
+
+                        clientcx.Post(() => { cb(container); });
+                    };
                 }
-                cb(Zalsabex.Broker.Extensions.Failed<LocalizedDescriptionContainer>(Base.Status.NotFound));
+                else
+                {
+                    clientcx.Post(() => cb(new Result<LocalizedDescriptionContainer>(result)));
+                }
             });
         }
 
         /// <summary>
-        /// Without an id, selfid becomes -1, and only the radio-channel path uses it.
+        /// Without an id, selfid becomes -1.
         /// </summary>
         public void GetLocalizedEntityText(Sooid? id, string blobtype, IList<string> sourcePrefs, ResultCallback<LocalizedDescriptionContainer> cb)
         {

@@ -18,7 +18,7 @@ namespace Zalsabex.Broker.Music
         {
             // Resolve the profile once, outside the callback, so the callback works with the same
             // id the request was scoped to.
-            var profileid = ProfileGuidToSooid(profile);
+            var profileid = profile.ToProfileSooid();
 
             async void send_data(Zalsabex.Concurrency.ClientContext clientcx)
             {
@@ -26,7 +26,7 @@ namespace Zalsabex.Broker.Music
                 // which tells them to hide the section.
                 if (_library.State.Config.DiscoveryFeaturesSupported == false)
                 {
-                    clientcx.Post(() => cb_result(NotFound));
+                    clientcx.Post(() => cb_result(Status.NotFound));
                     return;
                 }
 
@@ -56,9 +56,8 @@ namespace Zalsabex.Broker.Music
                 }
             }
 
-            // Runs send_data within the profile's scope; the null-returning factory means no
-            // per-profile state is built for this request.
-            ProfileScopedRequest<int?>(profile, () => null, send_data, clientcx);
+            // Runs send_data on the media thread; it answers on the caller's client context.
+            Post(() => send_data(clientcx));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Music
             ResultCallback<DataList<OneBox_GenreForYou>> cb_result,
             CancellationToken cancel = default)
         {
-            var profileid = ProfileGuidToSooid(profile);
+            var profileid = profile.ToProfileSooid();
 
             async void send_data(
                 Zalsabex.Concurrency.ClientContext clientcx)
@@ -58,7 +58,7 @@ namespace Zalsabex.Broker.Music
                 }
             }
 
-            ProfileScopedRequest<int?>(profile, () => null, send_data, clientcx);
+            Post(() => send_data(clientcx));
         }
     }
 }

@@ -18,13 +18,13 @@ namespace Zalsabex.Broker.Music
         {
             // Same flow as the album lookup: NotFound when discovery is off, an empty list when
             // there are no collections, otherwise the source's list filtered and mapped.
-            var profileid = ProfileGuidToSooid(profile);
+            var profileid = profile.ToProfileSooid();
 
             async void send_data(Zalsabex.Concurrency.ClientContext clientcx)
             {
                 if (_library.State.Config.DiscoveryFeaturesSupported == false)
                 {
-                    clientcx.Post(() => cb_result(NotFound));
+                    clientcx.Post(() => cb_result(Status.NotFound));
                     return;
                 }
 
@@ -51,7 +51,7 @@ namespace Zalsabex.Broker.Music
                 }
             }
 
-            ProfileScopedRequest<int?>(profile, () => null, send_data, clientcx);
+            Post(() => send_data(clientcx));
         }
 
         // Discover_GenreRecommendedPerformers
@@ -63,13 +63,13 @@ namespace Zalsabex.Broker.Music
         {
             // Only this lookup passes language preferences; the top composer lookup passes default
             // instead.
-            var profileid = ProfileGuidToSooid(profile);
+            var profileid = profile.ToProfileSooid();
 
             async void send_data(Zalsabex.Concurrency.ClientContext clientcx)
             {
                 if (_library.State.Config.DiscoveryFeaturesSupported == false)
                 {
-                    clientcx.Post(() => cb_result(NotFound));
+                    clientcx.Post(() => cb_result(Status.NotFound));
                     return;
                 }
 
@@ -95,7 +95,7 @@ namespace Zalsabex.Broker.Music
                 }
             }
 
-            ProfileScopedRequest<int?>(profile, () => null, send_data, clientcx);
+            Post(() => send_data(clientcx));
         }
     }
 }

@@ -16,14 +16,14 @@ namespace Zalsabex.Broker.Music
             ResultCallback<DataList<PerformerLite>> cb_result,
             CancellationToken cancel = default)
         {
-            var profileid = ProfileGuidToSooid(profile);
+            var profileid = profile.ToProfileSooid();
 
             async void send_data(
                 Zalsabex.Concurrency.ClientContext clientcx)
             {
                 if (!_library.State.Config.DiscoveryFeaturesSupported)
                 {
-                    clientcx.Post(() => cb_result(NotFound));
+                    clientcx.Post(() => cb_result(Status.NotFound));
                     return;
                 }
 
@@ -67,7 +67,7 @@ namespace Zalsabex.Broker.Music
                 // would leave a zero span in the decay below.
                 if (end == null || end == start)
                 {
-                    clientcx.Post(() => cb_result(NotFound));
+                    clientcx.Post(() => cb_result(Status.NotFound));
                     return;
                 }
 
@@ -154,11 +154,11 @@ namespace Zalsabex.Broker.Music
                 else
                 {
                     // Not enough results to show this section.
-                    clientcx.Post(() => cb_result(NotFound));
+                    clientcx.Post(() => cb_result(Status.NotFound));
                 }
             }
 
-            ProfileScopedRequest<int?>(profile, () => null, send_data, clientcx);
+            Post(() => send_data(clientcx));
         }
     }
 }

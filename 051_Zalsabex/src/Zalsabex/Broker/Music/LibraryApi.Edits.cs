@@ -21,19 +21,19 @@ namespace Zalsabex.Broker.Music
 
         public partial class EditState
         {
-          private void EditList(EditList<CreditEdit> edit, Action<bool?> set_clear_base_value, IList<Credit> adds, IList<Credit> removes, Action<bool?> set_prefer_local = null)
+          private void EditList(EditList<CreditEdit> edit, Action<bool?> set_clear_base_value, IList<Eldelin.Msg.Metadata.Credit> adds, IList<Eldelin.Msg.Metadata.Credit> removes, Action<bool?> set_prefer_local = null)
           {
             // Turn CreditEdits into Credits
-            var add_credits = edit.AddValues.Select(x => new Credit {
+            var add_credits = edit.AddValues.Select(x => new Eldelin.Msg.Metadata.Credit {
               PerformerId = _GetRealSooidForEdit(x.Performer),
               Role = x.Role,
-              Type = new CreditType?(CreditRoleHelper.ToMETAMSG(CreditRoleHelper.GetType(x.Role)))
+              Type = new Eldelin.Msg.Metadata.CreditType?(CreditRoleHelper.ToMETAMSG(CreditRoleHelper.GetType(x.Role)))
             }).ToList();
 
-            var remove_credits = edit.RemoveValues.Select(x => new Credit {
+            var remove_credits = edit.RemoveValues.Select(x => new Eldelin.Msg.Metadata.Credit {
               PerformerId = _GetRealSooidForEdit(x.Performer),
               Role        = x.Role,
-              Type = new CreditType?(CreditRoleHelper.ToMETAMSG(CreditRoleHelper.GetType(x.Role)))
+              Type = new Eldelin.Msg.Metadata.CreditType?(CreditRoleHelper.ToMETAMSG(CreditRoleHelper.GetType(x.Role)))
             }).ToList();
 
             // Handle meta actions (clear etc)
@@ -208,18 +208,18 @@ namespace Zalsabex.Broker.Music
 
                 switch (disc.LinkEdit)
                 {
-                  case DiscLinkEdit.MakeStandalone:
-                    // Standalone hides the base link with ClearBaseLink; ClearLink only drops the
+                  case DiscLinkEdit.Deny:
+                    // Deny hides the base link with ClearBaseLink; Revert only drops the
                     // local link and lets the base link show again.
                     entry.ClearBaseLink = true;
                     entry.Link = null;
                     break;
-                  case DiscLinkEdit.ClearLink:
+                  case DiscLinkEdit.Revert:
                     entry.ClearBaseLink = null;
                     entry.Link = null;
                     break;
-                  case DiscLinkEdit.None:
-                    // With LinkEdit None, a MemberAlbumId sets a CD link; without one the link is
+                  case DiscLinkEdit.Identify:
+                    // With LinkEdit Identify, a MemberAlbumId sets a CD link; without one the link is
                     // left unchanged.
                     if (disc.MemberAlbumId != null)
                     {

@@ -19,7 +19,7 @@ public partial class LibraryApi
         // The profile is read before posting, so results are filtered for the profile that was
         // active when the call was made, even if it changes while the request is in flight.
         var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             // If discovery is off, the answer is NotFound with no local fallback.
             if (!_library.State.Config.DiscoveryFeaturesSupported)
@@ -61,7 +61,7 @@ public partial class LibraryApi
     public void DiscoverAlbumsMoreFromDateRange(AlbumLite album, ResultCallback<OneBox_MoreFromDateRange> cb_result)
     {
         var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -94,7 +94,7 @@ public partial class LibraryApi
     public void DiscoverAlbumsMoreFromGenre(AlbumLite album, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
     {
         var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -133,7 +133,7 @@ public partial class LibraryApi
     public void DiscoverAlbumsAlbumTimeline(AlbumLite album, ResultCallback<TimelineAlbums> cb_result)
     {
         var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(async clientcx =>
+        Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {
@@ -174,7 +174,7 @@ public partial class LibraryApi
                 // Albums with a null popularity sort as 0, so they come after any album with a
                 // positive score.
                 var a = _library.Albums.Where(x => x.MainPerformers.Count == 1 && !x.IsVariousArtists 
-                                                              && x.MainPerformers[0].PerformerId == album.MainPerformers[0].PerformerId
+                                                              && x.MainPerformers.First.PerformerId == album.MainPerformers[0].PerformerId
                                                               ).OrderByDescending(x => x.Popularity ?? 0).ToList();
                 // IsFallback tells the caller this list came from local data rather than from the
                 // service.
@@ -195,7 +195,7 @@ public partial class LibraryApi
     public void DiscoverAlbumsFromWorkDiscography(WorkLite work, ResultCallback<OneBox_WorksByForm> cb_result)
     {
         var profileid = _library.State.Config.ActiveProfile.ID;
-        PostClient(clientcx =>
+        Post(clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
             {

@@ -173,9 +173,21 @@ namespace Zalsabex.Broker.Music
         /// </summary>
         bool IsRecommendable(Sooid profileid, PerformerWithExtras performer)
         {
+            return IsRecommendable(profileid, performer.Performer);
+        }
+
+        bool IsRecommendable(Sooid profileid, PerformerLite performer)
+        {
             var guid = profileid.GuidData;
-            return performer.Performer is LibraryPerformer lp ? !lp.GetIsBanned(guid)
-                 : !(performer.Performer is Metadata.MetadataPerformerLite mp && mp.GetIsBanned(guid));
+            return performer is LibraryPerformer lp ? !lp.GetIsBanned(guid)
+                 : !(performer is Metadata.MetadataPerformerLite mp && mp.GetIsBanned(guid));
+        }
+
+        bool IsRecommendable(Sooid profileid, TrackLite track)
+        {
+            var guid = profileid.GuidData;
+            return track is LibraryTrack lt ? !lt.GetIsBanned(guid)
+                 : !(track is Metadata.MetadataTrackLite mt && mt.GetIsBanned(guid));
         }
 
         bool IsRecommendable(Sooid profileid, AlbumLite album)

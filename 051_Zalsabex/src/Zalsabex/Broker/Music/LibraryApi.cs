@@ -433,7 +433,7 @@ namespace Zalsabex.Broker.Music
 
         private List<AutocompleteResult> BuildAutocompleteResults(Result<ApiInstantSearchResponse> searchTask,
             Context context,
-            List<Playlist> playlists,
+            List<Broker.Api.Playlist> playlists,
             List<LibraryTagDetails> tags,
             bool includeHidden)
         {

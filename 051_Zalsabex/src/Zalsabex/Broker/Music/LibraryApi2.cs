@@ -244,40 +244,34 @@ namespace Zalsabex.Broker.Music
 
 		public void GetToplevelGenres( GetGenreParameters p, ResultCallback<ToplevelGenres> cb_result )
 		{
-			Post( async clientcx =>
+			Post( clientcx =>
 			{
 				if ( !EnsureLoaded( clientcx, cb_result ) )
 					return;
-				// A genre parameter that cannot be mapped to a zalsabex genre id is answered as
-				// InvalidArgument before any metadata call is made.
-				if ( !_library.TryGetZalsabexGenreIdFrom( p, out var zalsabexId ) )
-				{
-					clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
-					return;
-				}
-				var genreService = new StandardMetadataService( _state, _state.Metadata, _state.Metadata.StreamingContext );
-				var zalsabexGenres = await genreService.GetFilteredGenres( zalsabexId, p.Source );
-				var ret = _library.BuildToplevelGenre( zalsabexGenres );
-				clientcx.Post( () => cb_result( ret ) );
+				// The toplevel genres come from the library index; when it has none for these
+				// parameters the answer is NotFound.
+				if ( _library.Index.TryGetToplevelGenres( p, out var toplevels ) )
+					clientcx.Post( () => cb_result( toplevels ) );
+				else
+					clientcx.Post( () => cb_result( Base.Status.NotFound ) );
 			} );
 		}
 
 		public void GetGenre( GetGenreParameters p, String genre, ResultCallback<Broker.Api.Genre> cb_result )
 		{
-			Post( async clientcx =>
+			Post( clientcx =>
 			{
 				if ( !EnsureLoaded( clientcx, cb_result ) )
 					return;
-				if ( !_library.TryGetZalsabexGenreIdFrom( p, out var zalsabexId )
-					|| !_library.TryGetZalsabexSubgenreIdFrom( p, out var subgenreId ) )
+				// Genres with no references are reported as NotFound unless they are the default
+				// genre.
+				if ( _library.Index.TryGetGenreDetails( p, genre, out var details )
+					&& ( details.LibraryGenre.HasReferences || details.LibraryGenre.IsDefaultGenre ) )
 				{
-					clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
+					clientcx.Post( () => cb_result( details ) );
 					return;
 				}
-				var genreService = new StandardMetadataService( _state, _state.Metadata, _state.Metadata.StreamingContext );
-				var zalsabexGenre = await genreService.GetFilteredGenre( zalsabexId, subgenreId, p.Source );
-				var ret = _library.BuildGenre( zalsabexGenre );
-				clientcx.Post( () => cb_result( ret ) );
+				clientcx.Post( () => cb_result( Base.Status.NotFound ) );
 			} );
 		}
 
@@ -297,7 +291,7 @@ namespace Zalsabex.Broker.Music
 				if ( !EnsureLoaded<Broker.Api.Work>( clientcx, cb_result ) )
 					return;
 				LibraryWorkDetails details;
-				if ( !_library.Index.TryGetWorkDetails( workid, clientcx.OwnerToken, out details ) )
+				if ( !_library.Index.TryGetWorkDetails( workid, out details ) )
 				{
 					clientcx.Post( () => cb_result( Base.Status.InvalidArgument ) );
 				}
@@ -340,8 +334,6 @@ namespace Zalsabex.Broker.Music
 				// Not all performers have works associated
 				if ( mode == GetPerformerMode.Full )
 					details.ActivateFull();
-				else if ( mode == GetPerformerMode.MinimalWithWorks )
-					details.ActivateNecessaryWorks( true );
 				else
 					details.ActivateNames();
 				clientcx.Post( () => cb_result( details ) );
@@ -524,7 +516,7 @@ namespace Zalsabex.Broker.Music
 			// the caller's thread, not on the client context.
 			if ( String.IsNullOrWhiteSpace( zalsabexTrackId ) )
 			{ cb_result( new Base.Result<Broker.Api.TrackLite>( Base.Status.InvalidArgument, "empty zalsabexTrackId" ) ); return; }
-			if ( !System.Sooid.TryParse( zalsabexTrackId, ref trackid ) )
+			if ( !System.Sooid.TryParse( zalsabexTrackId, out trackid ) )
 			{ cb_result( new Base.Result<Broker.Api.TrackLite>( Base.Status.InvalidArgument, "'" + zalsabexTrackId + "' is not a sooid" ) ); return; }
 			Post( (ClientContext clientcx) =>
 			{
@@ -552,31 +544,9 @@ namespace Zalsabex.Broker.Music
 			// An empty id is answered synchronously before any work is posted.
 			if ( String.IsNullOrWhiteSpace( zalsabexTrackId ) )
 			{ cb_result( new Base.Result<Broker.Api.TrackLite>( Base.Status.InvalidArgument, "empty zalsabexTrackId" ) ); return; }
-			Post( (ClientContext clientcx) =>
-			{
-				PopularTrackLite track;
-				// The list is copied before the lookup. A null collections list stays null.
-				_GetDropsStreamingTrackLite( zalsabexTrackId, collections?.ToList(), out track );
-				if ( track != null )
-				{
-					clientcx.Post( () => cb_result( new Base.Result<Broker.Api.TrackLite>( track ) ) );
-				}
-				else if ( libraryFallback )
-				{
-					// Metadata couldn't resolve the id: check the user's library by the same track id.
-					GetTracksByZalsabexTrackId( zalsabexTrackId, true, ( Base.Result<TrackLite> libResult ) =>
-					{
-						if ( libResult.IsSuccess && libResult.Value != null )
-							clientcx.Post( () => cb_result( new Base.Result<Broker.Api.TrackLite>( libResult.Value ) ) );
-						else
-							clientcx.Post( () => cb_result( new Base.Result<Broker.Api.TrackLite>( Base.Status.Success ) ) );
-					} );
-				}
-				else
-				{
-					clientcx.Post( () => cb_result( new Base.Result<Broker.Api.TrackLite>( Base.Status.NotAvailable ) ) );
-				}
-			});
+			// The collections are tried in turn, first hit wins; with libraryFallback the user's
+			// library track of the same id is the answer when none resolves it.
+			Post( (ClientContext clientcx) => GetDropsStreamingTrack( clientcx, zalsabexTrackId, collections, libraryFallback, cb_result ) );
 		}
 
 		// Upper bound on the tracks offered for creation (bit, capped at 50).
@@ -664,7 +634,7 @@ namespace Zalsabex.Broker.Music
 			profile?.NotifyDropsCreationOffered( IsDropsCreationOffered( profileid ) );
 		}
 
-		private void ev_loadstatus_changed( LoadStatus status )
+		private void ev_loadstatus_changed( Broker.Api.LoadStatus status )
 		{
 			// Publishing waits until loading ends, because the counter lives in the library's
 			// ProfileDb.
