@@ -12,6 +12,7 @@ namespace Zalsabex.Broker.Api
     {
         OriginalReleaseDate = 0,
         ReleaseDate = 1,
+        AcquiredDate = 2,
 
         Default = OriginalReleaseDate
     }

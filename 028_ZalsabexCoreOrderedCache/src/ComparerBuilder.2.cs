@@ -98,6 +98,14 @@ public class ComparerBuilder<T, C>
         return this;
     }
 
+    /// <summary>Add a secondary sort key of any comparable type; strings compare ordinally.</summary>
+    public ComparerBuilder<T, C> ThenBy<TKey>(Expression<Func<C, TKey>> accessor, bool descending = false)
+        where TKey : IComparable<TKey>
+    {
+        _steps.Add(new ValueStepDef<TKey>(accessor, descending));
+        return this;
+    }
+
     /// <summary>Add a nullable int sort key. Null handling defaults to nullLast (Last); override with nullLast parameter.</summary>
     public ComparerBuilder<T, C> ThenBy(Expression<Func<C, int?>> accessor, bool descending = false, bool nullLast = true)
     {

@@ -230,7 +230,7 @@ namespace Eldelin.Broker.Music
             if (libraryalbum != null && !libraryalbum.IsVariousArtists)
             {
                 // No need to include header as this is included in the Timeline data.
-                var comparer = new AlbumDateOrdering(new SortEnv { AlbumDatePreference = AlbumDatePreference.Original }, true);
+                var comparer = new AlbumDateOrdering(new SortEnv { AlbumDatePreference = AlbumDatePreference.OriginalReleaseDate }, true);
                 // Only the first main performer is matched, so albums credited to a later main
                 // performer alone are left out. MainPerformers must not be empty here, or First
                 // throws.

@@ -68,5 +68,35 @@ namespace Eldelin.Broker.Music
                 return xc - yc;
             }
         }
+
+        /// <summary>
+        /// Compare with digit runs by value, as Compare does; other characters are compared
+        /// case-insensitively in the given culture.
+        /// </summary>
+        public int LanguageCompare(string x, string y, System.Globalization.CultureInfo culture)
+        {
+            int xi = 0;
+            int yi = 0;
+            while (true)
+            {
+                if (xi == x.Length)
+                    return yi == y.Length ? 0 : -1;
+                if (yi == y.Length)
+                    return 1;
+                if (char.IsDigit(x[xi]) && char.IsDigit(y[yi]))
+                {
+                    var xv = _ConsumeNumber(x, ref xi);
+                    var yv = _ConsumeNumber(y, ref yi);
+                    if (xv != yv)
+                        return xv - yv;
+                    continue;
+                }
+                int c = culture.CompareInfo.Compare(x, xi, 1, y, yi, 1, System.Globalization.CompareOptions.IgnoreCase);
+                if (c != 0)
+                    return c;
+                xi++;
+                yi++;
+            }
+        }
     }
 }

@@ -53,7 +53,7 @@ public static class AlbumBrowserPage
     {
         // The preferred date comes first and the other date is used only when the preferred one is
         // null.
-        if (settings.OrderAlbumsByDate == AlbumDatePreference.Original)
+        if (settings.OrderAlbumsByDate == AlbumDatePreference.OriginalReleaseDate)
         {
             return GetDateSortKey(album.OriginalReleaseDate, album.ReleaseDate);
         }

@@ -97,7 +97,7 @@ public class LibraryGenre : LibraryObject<LibraryGenre>, GenreLite, ITextSearchN
                 }
             }
 
-            foreach (PerformerLite performer in topperformers)
+            foreach (LibraryPerformer performer in topperformers)
             {
                 if (performer.PhotoCount > 0)
                 {
