@@ -368,40 +368,9 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxTimelineAlbums(AlbumLite album, Sooid profileid, ResultCallback<TimelineAlbums> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            
-            if (masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumTimelineAlbums(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
-                if (result.IsSuccess)
-                {
-
-                    // The albums come back resolved against the recommendation context, so the ids
-                    // match the library.
-                    var ret = result.Value;
-                    
-                    clientcx.Post(()=> cb_result(new (ret)));
-                }
-                else
-                {
-                    // Any failure from the timeline lookup is reported as NotFound, and the
-                    // service status is not passed on.
-                    clientcx.Post(()=> cb_result( new (Status.NotFound)));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-            }
-        });
+        // Mapped to the library and kept to what the profile may be offered; without
+        // recommendation collections the library's own albums of the performer stand in.
+        DiscoverAlbumsAlbumTimeline(album, profileid, cb_result);
     }
     
     #endregion TimelineAlbums
@@ -418,37 +387,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxSimilarAlbums(AlbumLite album, Sooid profileid, ResultCallback<OneBox_SimilarAlbums> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            // Similar albums and top works are only asked for when recommendation collections
-            // exist and the album or performer has a source id; otherwise the caller gets NotFound
-            // or an empty list.
-            if (_library.State.Metadata.RecommendationContext.Collections.Count > 0 && masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumSimilarAlbums(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
-                
-                if (result.IsSuccess)
-                {
-                    var ret = result.Value;
-                    clientcx.Post(()=> cb_result(ret));
-                }
-                else
-                {
-                    clientcx.Post(()=> cb_result(result));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-            }
-        });
+        DiscoverAlbumsBecauseYouLikedAlbum(album, profileid, cb_result);
     }
     #endregion SimilarAlbums
     #region MoreFromDateRange
@@ -460,39 +399,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxMoreFromDateRange(AlbumLite album, Sooid profileid, ResultCallback<OneBox_MoreFromDateRange> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            
-            if (masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumMoreFromDateRange(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
-                
-                if (result.IsSuccess)
-                {
-                    var ret = result.Value;
-                    
-                    clientcx.Post(()=> cb_result(new (ret)));
-                }
-                else
-                {
-                    // Any failure from the landmarks lookup is reported as NotFound, and the
-                    // service status is not passed on.
-                    clientcx.Post(()=> cb_result(new (Status.NotFound)));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound))); 
-            }
-            
-        });
+        DiscoverAlbumsMoreFromDateRange(album, profileid, cb_result);
     }
     #endregion MoreFromDateRange
     
@@ -558,36 +465,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Api.Loc
     }
     public void GetOneBoxMoreFromGenre(AlbumLite album, Sooid profileid, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
     {
-        Post(async clientcx =>
-        {
-            if (!_library.State.Config.DiscoveryFeaturesSupported)
-            {
-                clientcx.Post(()=> cb_result(Status.NotFound));
-                return;
-            }
-            
-            var masterId = album.GetSourceIds().FirstOrDefault();
-            
-            if (masterId != 0)
-            {
-                var result = await _library.State.Metadata.Discover_AlbumMoreFromGenre(_library.State.Metadata.RecommendationContext, masterId, profileid, ContentPreferencesString);
-                if (result.IsSuccess)
-                {
-                    // One entry per genre, its albums resolved against the recommendation context.
-                    var ret = result.Value;
-                    
-                    clientcx.Post(()=> cb_result(new Result<DataList<OneBox_MoreFromGenre>>(ret)));
-                }
-                else
-                {
-                    clientcx.Post(()=> cb_result(result));
-                }
-            }
-            else
-            {
-                clientcx.Post(()=> cb_result(new (Status.NotFound)));
-            }
-        });
+        DiscoverAlbumsMoreFromGenre(album, profileid, cb_result);
     }
     
     #endregion MoreFromTags

@@ -239,8 +239,8 @@ namespace Zalsabex.Broker.Music
                     httpClient.Uri = HttpUri.Parse(_library.State.Config.DiscoveryEndpoint + "/topperformers?profileid=" + profileid + "&zalsabex_systemid=" + _library.State.SystemId);
                     await httpClient.Run();
                     Result<DataList<PerformerLite>> result;
-                    // Any status other than 200 gives Failed. A body that cannot be parsed as the
-                    // expected XML gives BadData.
+                    // Any status other than 200 gives NetworkError. A body that cannot be parsed as the
+                    // expected XML gives InvalidRemoteData.
                     if (httpClient.StatusCode == 200)
                     {
                         try
@@ -258,17 +258,17 @@ namespace Zalsabex.Broker.Music
                                 if (!performer.HasImages || performer._cached_work_count <= 0 || GetSecondsPlayed(profileid, performer) <= 0)
                                     continue;
                                 PerformerLite perf = _library.Shed(performer);
-                                result = new Result<DataList<PerformerLite>>(new DataList<PerformerLite>(perf));
+                                result = new Result<DataList<PerformerLite>>(new[] { perf }.ToDataList());
                                 break;
                             }
                         }
                         catch (Exception)
                         {
-                            result = new Result<DataList<PerformerLite>>(Status.BadData);
+                            result = new Result<DataList<PerformerLite>>(Status.InvalidRemoteData);
                         }
                     }
                     else
-                        result = new Result<DataList<PerformerLite>>(Status.Failed);
+                        result = new Result<DataList<PerformerLite>>(Status.NetworkError);
                     clientcx.Post(() => cb_result(result));
                 }
                 else

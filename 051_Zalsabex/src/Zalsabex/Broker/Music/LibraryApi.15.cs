@@ -785,7 +785,7 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, Zalsabe
             IReadOnlyList<DropsLicensingReport> reports;
             // Reports are sent even when no start is found; whatever the pairing yields is passed
             // on as it is.
-            if (_droppairing.End(connection, zalsabexTrackId, accountingSeconds, out reports) == DropsEnd.UntrackedTrackId)
+            if (_droppairing.End(connection, zalsabexTrackId, accountingSeconds, out reports) == DropsLicensingEndResult.NoStart)
             {
                 Log.WriteWarning("[Drops][licensing] ended not reported: no start for '{0}' on this connection", zalsabexTrackId);
             }

@@ -550,25 +550,11 @@ public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>
 	}
 
 	public void GetFolder(Api.TrackBase track,ResultCallback<Api.Folder> cb_result) {
-		Post((ClientContext clientcx) => {
-			// A track's folder is the one its file sits in; a track the library lacks is NotFound.
-			var trackfolder = _library.GetTrackById(track)?.Folder;
-			if (trackfolder != null)
-				clientcx.Post(()=>cb_result(trackfolder));
-			else
-				clientcx.Post(()=>cb_result(Status.NotFound));
-		});
+		Post((ClientContext clientcx) => GetLibraryFolderForTrack(track,clientcx,cb_result));
 	}
 
 	public void GetFolder(Api.AlbumBase album,ResultCallback<Api.Folder> cb_result) {
-		Post((ClientContext clientcx) => {
-			// An album's folder is the one its first track's file sits in.
-			var albumfolder = _library.GetAlbumById(album)?.Tracks.FirstOrDefault()?.Folder;
-			if (albumfolder != null)
-				clientcx.Post(()=>cb_result(albumfolder));
-			else
-				clientcx.Post(()=>cb_result(Status.NotFound));
-		});
+		Post((ClientContext clientcx) => GetLibraryFolderForAlbumCommonParent(album,clientcx,cb_result));
 	}
 
 	struct InstantSearchResult

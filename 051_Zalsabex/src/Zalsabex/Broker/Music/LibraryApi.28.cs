@@ -120,7 +120,7 @@ namespace Zalsabex.Broker.Music
           {
             if (ps.TextFilterMatchesTags)
               // intentionally *not* searching track artists or composers for now
-              tscore += qtext.Score(new[] { line.ClumpingData.AlbumMainPerformer, line.ClumpingData.AlbumTitle, line.ClumpingData.Title }.Select(x => x.DefaultSortKey()));
+              tscore += qtext.Score(new[] { line.ClumpingData.AlbumMainPerformer, line.ClumpingData.AlbumTitle, line.ClumpingData.Title }.Select(x => KeyNameHelper.DefaultSortKey(x)));
             if (ps.TextFilterMatchesUserVisiblePath && line.ClumpingData.ClumpingPath != null)
               tscore += qtext.Score(line.ClumpingData.ClumpingPath, true);
             // When a text filter is set, a track with no text score is dropped, even if it would
@@ -403,7 +403,7 @@ namespace Zalsabex.Broker.Music
     {
       Post(async (clientcx) =>
       {
-        var ci_result = await MetadataClient.GetSimilarAlbums(album, SimilarMetadataLimit);
+        var ci_result = await _library.State.Metadata.Discover_AlbumSimilarAlbums(_library.State.Metadata.RecommendationContext, album.GetSourceIds().FirstOrDefault(), profileid, ContentPreferencesString);
         if (!ci_result.IsSuccess)
         {
           clientcx.Post(() =>
@@ -415,10 +415,10 @@ namespace Zalsabex.Broker.Music
 
         // Keeps similar albums that are recommendable for the profile and not already in the
         // library. Any failure from the metadata service is reported as NotFound.
-        var ret = ci_result.Value.Where(a => IsRecommendable(profileid, a) && !IsInLibrary(a)).ToList();
+        var ret = ci_result.Value.Albums.Where(a => IsRecommendable(profileid, a) && !IsInLibrary(a)).ToDataList();
         clientcx.Post(() =>
         {
-          cb_result(new DataList<AlbumLite>(ret));
+          cb_result(new Result<DataList<AlbumLite>>(ret));
         });
       });
     }

@@ -14,7 +14,7 @@ namespace Zalsabex.Broker.Music;
 
 public partial class LibraryApi : SharedObject<LibraryApi, MediaThread>, LocalLibrary, Zalsabex.Broker.Api.Library
 {
-	async void Discover_PerformerSimilarPerformers(ClientContext clientcx, PerformerLite performer, Sooid profileid, string languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
+	async void Discover_PerformerSimilarPerformers(ClientContext clientcx, PerformerLite performer, Sooid profileid, IList<string> languagePreferences, ResultCallback<DataList<PerformerWithExtras>> cb_result)
 	{
 		// When discovery is switched off in the config, every discovery method answers NotFound
 		// before any id is examined.

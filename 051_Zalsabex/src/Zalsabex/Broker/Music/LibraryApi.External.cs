@@ -14,11 +14,8 @@ public partial class LibraryApi
     /// and keeps only those the profile may see. The answer always arrives through the callback,
     /// posted on the client context.
     /// </summary>
-    public void DiscoverAlbumsBecauseYouLikedAlbum(AlbumLite album, ResultCallback<OneBox_SimilarAlbums> cb_result)
+    public void DiscoverAlbumsBecauseYouLikedAlbum(AlbumLite album, Sooid profileid, ResultCallback<OneBox_SimilarAlbums> cb_result)
     {
-        // The profile is read before posting, so results are filtered for the profile that was
-        // active when the call was made, even if it changes while the request is in flight.
-        var profileid = _library.State.Config.ActiveProfile.ID;
         Post(async clientcx =>
         {
             // If discovery is off, the answer is NotFound with no local fallback.
@@ -58,9 +55,8 @@ public partial class LibraryApi
         });
     }
     
-    public void DiscoverAlbumsMoreFromDateRange(AlbumLite album, ResultCallback<OneBox_MoreFromDateRange> cb_result)
+    public void DiscoverAlbumsMoreFromDateRange(AlbumLite album, Sooid profileid, ResultCallback<OneBox_MoreFromDateRange> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
         Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
@@ -91,9 +87,8 @@ public partial class LibraryApi
         });
     }
     
-    public void DiscoverAlbumsMoreFromGenre(AlbumLite album, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
+    public void DiscoverAlbumsMoreFromGenre(AlbumLite album, Sooid profileid, ResultCallback<DataList<OneBox_MoreFromGenre>> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
         Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
@@ -112,7 +107,7 @@ public partial class LibraryApi
                     // filtered out stays in the list with an empty album list.
                     foreach (var ret in result.Value)
                         ret.Albums = _library.MapToLibrary(ret.Albums).Where(a => this.IsRecommendable(profileid, a)).ToDataList();
-                    clientcx.Post(() => cb_result(result.Value));
+                    clientcx.Post(() => cb_result(new Result<DataList<OneBox_MoreFromGenre>>(result.Value)));
                 }
                 else
                 {
@@ -130,9 +125,8 @@ public partial class LibraryApi
     /// Builds the artist timeline around the album. It uses the service when the recommendation
     /// context has collections, and the local library otherwise.
     /// </summary>
-    public void DiscoverAlbumsAlbumTimeline(AlbumLite album, ResultCallback<TimelineAlbums> cb_result)
+    public void DiscoverAlbumsAlbumTimeline(AlbumLite album, Sooid profileid, ResultCallback<TimelineAlbums> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
         Post(async clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)
@@ -192,9 +186,8 @@ public partial class LibraryApi
     /// Finds albums related to a classical work: works and albums by form from the service, or
     /// local albums that contain the work.
     /// </summary>
-    public void DiscoverAlbumsFromWorkDiscography(WorkLite work, ResultCallback<OneBox_WorksByForm> cb_result)
+    public void DiscoverAlbumsFromWorkDiscography(WorkLite work, Sooid profileid, ResultCallback<OneBox_WorksByForm> cb_result)
     {
-        var profileid = _library.State.Config.ActiveProfile.ID;
         Post(clientcx =>
         {
             if (!_library.State.Config.DiscoveryFeaturesSupported)

@@ -200,6 +200,13 @@ namespace Zalsabex.Broker.Music
         /// <summary>An album linked to a library album, which the recommendation lists leave out.</summary>
         static bool IsInLibrary(AlbumLite album) => album.LibraryAlbumId != null;
 
+        bool IsRecommendable(Sooid profileid, AlbumWithExtras album) => IsRecommendable(profileid, album.Album);
+
+        static bool IsInLibrary(AlbumWithExtras album) => IsInLibrary(album.Album);
+
+        /// <summary>A performer the library holds, which the recommendation lists leave out.</summary>
+        bool IsInLibrary(PerformerWithExtras performer) => _library.MapToLibrary(performer.Performer) is LibraryPerformer;
+
         public void SimulateCorruptDatabase()
         {
             _state.NotifyIsDatabaseCorrupt();

@@ -317,7 +317,20 @@ namespace Zalsabex.Broker.Music
             {
 	            async Task ComputeAndPostImmediateResults(SearchTrace trace, CancellationToken cancellationToken)
 	            {
-                    var instantSearch = await RunInstantSearch(p, cancellationToken);
+                    // The instant search reads its own parameters: up to 50 results, the top
+                    // results capped at the autocomplete's count.
+                    var searchParameters = new SearchParameters
+                    {
+                        Terms = p.Terms,
+                        ProfileId = p.ProfileId,
+                        MaxCount = 50,
+                        CancelKey = p.CancelKey,
+                        IsInstantSearch = true,
+                        MaxTopResultCount = p.MaxCount,
+                        RequestTimeoutInMs = p.RequestTimeoutInMs,
+                        IncludeHidden = p.IncludeHidden
+                    };
+                    var instantSearch = await RunInstantSearch(searchParameters, cancellationToken);
                     // On failure, including cancellation by a newer request or the timeout, the
                     // callback runs directly on this thread instead of through clientcx.Post.
                     if (!instantSearch.IsSuccess)
@@ -337,7 +350,7 @@ namespace Zalsabex.Broker.Music
                     });
 
                     trace.Start("Autocomplete3TotalClient");
-                    var apiInstantSearch = await RunInstantSearch(p, cancellationToken);
+                    var apiInstantSearch = await RunInstantSearch(searchParameters, cancellationToken);
                     if (!apiInstantSearch.IsSuccess)
                     {
                         cb_result(new Result<UnifiedAutocompleteSearchResults>(apiInstantSearch.Status,
@@ -681,28 +694,15 @@ namespace Zalsabex.Broker.Music
             // The index is rebuilt from every live tag on each call, so the cost grows with the
             // number of tags, and no cancellation token is used.
             var tagIndex =
-                PetitSearch.SearchIndex<RescoreTagDocument>.Create(filter: true, useSpellingCorrection: useSpellingCorrection);
+                PetitSearch.SearchIndex<RescoreTagDocument>.Create(true, useSpellingCorrection);
 
             await tagIndex.IndexDocuments(rescoreTagDocuments, CancellationToken.None);
 
-            // At most 10 tags are returned. Scores are normalized and averaged, and any term may
-            // match (OR).
-            var tagSearchRequest = new PetitSearch.SearchRequest(queryString: query,
-                requestedFields: null,
-                limit: 10,
-                searchOperator: PetitSearch.SearchOperator.Or,
-                keepScoringWhenScoringFilters: false,
-                useWeightedRescoring: true,
-                rescoringWeightExponent: 1.05,
-                matchLabelScoringFilters: false,
-                scoreConfiguration: null,
-                normalizeScores: true,
-                scoringOperator: PetitSearch.ScoringOperator.AverageScore,
-                scoringFilters: null,
-                instantSearch: null,
-                useSpellingCorrection: useSpellingCorrection,
-                preferExactHits: false,
-                exactHitScore: 2.0);
+            // At most 10 tags are returned, and any term may match (OR).
+            var tagSearchRequest = new PetitSearch.SearchRequest(query,
+                Size: 10,
+                SearchOperator: PetitSearch.SearchOperator.Or,
+                UseSpellingCorrection: useSpellingCorrection);
 
             var tagHits = await tagIndex.Search(tagSearchRequest, CancellationToken.None);
             // Tag details are built for the given profile, so the same tag can produce different
